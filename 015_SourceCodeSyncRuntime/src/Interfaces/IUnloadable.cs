@@ -1,0 +1,10 @@
+namespace SourceCode.Sync.Runtime.Interfaces
+{
+    /// <summary>
+    /// Lets a component release what it loaded.
+    /// </summary>
+    public interface IUnloadable
+    {
+        void Unload();
+    }
+}

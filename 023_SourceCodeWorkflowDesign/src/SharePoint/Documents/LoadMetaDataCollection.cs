@@ -1,0 +1,131 @@
+using System;
+using SourceCode.Framework;
+
+namespace SourceCode.Workflow.Design.SharePoint.Documents
+{
+    /// <summary>
+    /// The collection object for all load metadata operations.
+    /// </summary>
+    public class LoadMetaDataCollection : PersistableObjectCollectionBase<DocumentEventItem, LoadMetaDataItem>
+    {
+        #region Private Variables
+        /// <summary>
+        /// The owning event item, used as the owner for every load-metadata item built here.
+        /// </summary>
+        private DocumentEventItem _docEventItem;
+        #endregion
+
+        #region Constructors
+        /// <summary>
+        /// Constructor setting the current object key for use in various locations
+        /// </summary>
+        public LoadMetaDataCollection(DocumentEventItem docEvent) : base(docEvent)
+        {
+            _docEventItem = docEvent;
+        }
+        #endregion
+
+        #region Overrides
+
+        /// <summary>
+        /// Items are not looked up by name; always returns -1
+        /// </summary>
+        /// <param name="name"></param>
+        /// <returns></returns>
+        protected override int GetItemIndexByName(string name)
+        {
+            // With -1 returned for every name, these items can only be found by index or by
+            // reference.
+            return -1;
+        }
+        #endregion
+
+        #region Public Methods
+        /// <summary>
+        /// Builds a load-metadata item owned by this event; the content type name comes before the
+        /// filename.
+        /// </summary>
+        public void Add(Authoring.K2Field siteUrl, Authoring.K2Field docLibName, Authoring.K2Field docLibFolder, Authoring.K2Field contentTypeName, Authoring.K2Field filename, bool useXmlField, Authoring.K2Field fileMetaData, Authoring.K2Field mdXmlField, string mdXMLFieldName)
+        {
+            var item = new LoadMetaDataItem(_docEventItem, siteUrl, docLibName, docLibFolder, contentTypeName, filename, useXmlField, fileMetaData, mdXmlField, mdXMLFieldName);
+            base.Add(item);
+        }
+
+        /// <summary>
+        /// Add in the LoadMetaDataItem specified
+        /// </summary>
+        /// <param name="item"></param>
+        /// <returns>int</returns>
+        public override int Add(LoadMetaDataItem item)
+        {
+            return base.Add(item);
+        }
+
+        /// <summary>
+        /// Indexer for the LoadMetaDataItem collection
+        /// </summary>
+        public new LoadMetaDataItem this[int index]
+        {
+            get
+            {
+                // Valid positions run from 0 to Count - 1; index Count throws.
+                if (index > -1 && index < base.Count)
+                {
+                    return base[index];
+                }
+
+                throw new Exception("Index was out of bounds");
+            }
+            set
+            {
+                // The setter replaces an existing position only; it never appends.
+                if (index > -1 && index < base.Count)
+                {
+                    base[index] = value;
+                }
+                else
+                {
+                    throw new Exception("Index was out of bounds");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Remove the LoadMetaDataItem from the collection
+        /// </summary>
+        public override void Remove(LoadMetaDataItem item)
+        {
+            base.Remove(item);
+        }
+
+        /// <summary>
+        /// Remove the LoadMetaDataItem at the specified index from the collection.
+        /// </summary>
+        /// <param name="index">Index of the LoadMetaDataItem to be removed from the collection</param>
+        public override void RemoveAt(int index)
+        {
+            if (index > -1 && index < base.Count)
+            {
+                // Removal is by reference after a bounds-checked lookup.
+                base.Remove(base[index]);
+            }
+            else
+            {
+                throw new Exception("Index was out of bounds");
+            }
+        }
+
+        /// <summary>
+        /// Dispose method for the object
+        /// </summary>
+        /// <param name="disposing"></param>
+        protected override void Dispose(bool disposing)
+        {
+            // After Dispose the owner is null, so later Add calls pass a null owner.
+            _docEventItem = null;
+            base.Dispose(disposing);
+        }
+
+        #endregion
+    }
+}

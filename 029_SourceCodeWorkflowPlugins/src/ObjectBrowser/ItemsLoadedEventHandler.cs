@@ -1,0 +1,7 @@
+namespace SourceCode.Workflow.Plugins.ObjectBrowser
+{
+    /// <summary>
+    /// Items loaded event handler
+    /// </summary>
+	public delegate void ItemsLoadedEventHandler(object sender);
+}

@@ -1,0 +1,16 @@
+namespace SourceCode.Workflow.Design.References.Event
+{
+    internal class ExecutionOrderItem
+    {
+        public ExecutionOrderItem()
+        {
+        }
+
+    }
+    internal class ExecutionOrderItemCollection
+    {
+        public ExecutionOrderItemCollection()
+        {
+        }
+    }
+}

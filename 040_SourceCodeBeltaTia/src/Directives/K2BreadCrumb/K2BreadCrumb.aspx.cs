@@ -1,0 +1,13 @@
+namespace SourceCode.BeltaTia.Directives.K2BreadCrumb
+{
+    using System;
+    using System.Web.UI;
+
+    /// <summary>
+    /// Page class for this widget. The load handler is empty, so the server runs no logic for it.
+    /// </summary>
+    public class K2BreadCrumb : Page
+    {
+        protected void Page_Load(object sender, EventArgs e) { }
+    }
+}

@@ -1,0 +1,13 @@
+namespace SourceCode.BeltaTia.Directives.SolsaTixRules
+{
+    using System;
+    using System.Web.UI;
+
+    /// <summary>
+    /// Page class for this widget. The load handler is empty, so the server runs no logic for it.
+    /// </summary>
+    public class SolsaTixRules : Page
+    {
+        protected void Page_Load(object sender, EventArgs e) { }
+    }
+}

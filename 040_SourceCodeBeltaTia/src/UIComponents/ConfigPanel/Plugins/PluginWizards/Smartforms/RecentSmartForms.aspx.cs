@@ -1,0 +1,15 @@
+using System;
+
+namespace SourceCode.BeltaTia.UiComponents.ConfigPanel.Plugins.PluginWizards.Smartforms
+{
+    /// <summary>
+    /// Markup-only page; the load handler is empty.
+    /// </summary>
+    public class RecentSmartForms : System.Web.UI.Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace SourceCode.BeltaTia.UiComponents.ConfigPanel.Plugins.PluginWizards.Smartforms.UserTask
+{
+    /// <summary>
+    /// The class name differs from the file name; the markup must name this class.
+    /// </summary>
+    public class SubmitTaskActionSettings : System.Web.UI.Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+        }
+    }
+}

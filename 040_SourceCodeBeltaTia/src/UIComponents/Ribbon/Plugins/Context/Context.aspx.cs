@@ -1,0 +1,18 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace SourceCode.BeltaTia.UIComponents.Ribbon.Plugins.Context
+{
+    /// <summary>
+    /// The lowercase class name must match the Inherits value in the markup exactly.
+    /// </summary>
+    public class context : System.Web.UI.Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+        }
+    }
+}

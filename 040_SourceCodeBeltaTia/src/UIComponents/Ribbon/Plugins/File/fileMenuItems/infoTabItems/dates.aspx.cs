@@ -1,0 +1,18 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace SourceCode.BeltaTia.uiComponents.ribbon.plugins.file.fileMenuItems.infoTabItems
+{
+    public class dates : System.Web.UI.Page
+    {
+        /// <summary>
+        /// Info tab page; the load handler is empty, so it renders markup alone.
+        /// </summary>
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace SourceCode.BeltaTia.uiComponents.ribbon.plugins.file.fileMenuItems.optionsTabItems
+{
+    public class Preferences : System.Web.UI.Page
+    {
+        /// <summary>
+        /// Options tab page; the load handler is empty, so it renders its markup alone.
+        /// </summary>
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace SourceCode.BeltaTia.uiComponents.concierge.templates
+{
+    using System;
+    using System.Web.UI;
+
+    /// <summary>
+    /// Page class for this template. The load handler is empty, so the server runs no logic for it.
+    /// </summary>
+    public class embeddedTemplate : Page
+    {
+        protected void Page_Load(object sender, EventArgs e) { }
+    }
+}

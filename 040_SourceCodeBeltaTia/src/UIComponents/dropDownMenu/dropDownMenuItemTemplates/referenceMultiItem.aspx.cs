@@ -1,0 +1,21 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace SourceCode.BeltaTia.uiComponents.dropDownMenu.dropDownMenuItemTemplates
+{
+    public class referenceMultiItem : System.Web.UI.Page
+    {
+        /// <summary>
+        /// Field bound by name to the form element with id form1 in the markup; renaming either
+        /// breaks the binding.
+        /// </summary>
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
+{
+	/// <summary>
+	/// Values follow declaration order starting at zero.
+	/// </summary>
+	public enum ExtendRequestType
+	{
+		Create,
+		Update,
+		Delete
+	}
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
+{
+	/// <summary>
+	/// Marked Serializable; the numeric values depend on member order.
+	/// </summary>
+	[Serializable]
+	public enum MethodType
+	{
+		Read,
+		List,
+		Execute,
+		Update,
+		Delete,
+		Create
+	}
+}

@@ -1,0 +1,30 @@
+using System;
+
+namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
+{
+    /// <summary>
+    /// Marked Serializable; any new member should go at the end to keep existing values, since Time
+    /// is 16.
+    /// </summary>
+    [Serializable]
+    public enum SoType
+    {
+        Text,
+        Memo,
+        Number,
+        Decimal,
+        Autonumber,
+        YesNo,
+        DateTime,
+        Image,
+        File,
+        MultiValue,
+        Xml,
+        Default,
+        HyperLink,
+        Guid,
+        AutoGuid,
+        Date,
+        Time
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+
+namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
+{
+    /// <summary>
+    /// When called for, how the processor should insert the named property value.
+    /// </summary>
+    [Serializable]
+    public enum ValueBehaviour
+    {
+        /// <summary>
+        /// Insert nothing at all
+        /// </summary>
+        None,
+        /// <summary>
+        /// Insert the literal "CLEAR" to the exchange.
+        /// </summary>
+        Clear,
+        /// <summary>
+        /// Insert an Empty/Null value
+        /// </summary>
+        Empty,
+        /// <summary>
+        /// Don't change the property value at all
+        /// </summary>
+        Unchanged
+    }
+}

@@ -1,0 +1,15 @@
+using System.Resources;
+using SourceCode.Framework;
+
+namespace SourceCode.Workflow.Authoring
+{
+  /// <summary>
+  /// Values follow declaration order: Server 0, Client 1, IPC 2.
+  /// </summary>
+  public enum EventTypes
+  {
+    Server,
+    Client,
+    IPC
+  }
+}

@@ -1,0 +1,13 @@
+namespace SourceCode.Workflow.Authoring
+{
+	public enum FieldScope
+	{
+    /// <summary>
+    /// Unknown is 0, so an unset FieldScope reads as Unknown, not Process.
+    /// </summary>
+    Unknown = 0,
+		Process = 1,
+		Activity = 2,
+		Destination = 3
+	}
+}

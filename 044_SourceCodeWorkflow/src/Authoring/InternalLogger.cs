@@ -1,0 +1,27 @@
+using System;
+using Microsoft.Build.Framework;
+using Microsoft.Build.Logging;
+
+namespace SourceCode.Workflow.Authoring
+{
+    /// <summary>
+    /// Writes build output to the caller's file, appending so entries from earlier builds are kept.
+    /// </summary>
+    internal class InternalLogger : FileLogger
+    {
+        private String _fileName;
+
+        public InternalLogger(String fileName)
+        {
+            _fileName = fileName;
+        }
+
+        public override void Initialize(IEventSource eventSource)
+        {
+            base.Initialize(eventSource);
+
+            ApplyParameter("LOGFILE", _fileName);
+            ApplyParameter("APPEND", "true");
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using SourceCode.Workflow.Authoring;
+
+namespace SourceCode.Workflow.Design
+{
+    /// <summary>
+    /// Default start rule whose extender type follows the requested output type.
+    /// </summary>
+    public class DefaultProcessStartRule : ProcessStartRule
+    {
+        public DefaultProcessStartRule() : this(ExtenderOutputType.WindowsWorkflow)
+        {
+        }
+
+        /// <summary>
+        /// An output type other than the two handled leaves Extender unset, and PrepareCodeFiles
+        /// then throws on it.
+        /// </summary>
+        public DefaultProcessStartRule(ExtenderOutputType outputType)
+        {
+            switch (outputType)
+            {
+                case ExtenderOutputType.WindowsWorkflow:
+                    Extender = new WindowsWorkflowExtender();
+                    break;
+
+                case ExtenderOutputType.Code:
+                    Extender = new CodeExtender();
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Template files are read once, only when a process is attached and no code files exist
+        /// yet.
+        /// </summary>
+        protected override void PrepareCodeFiles()
+        {
+            if (Extender.Process != null && Extender.CodeFiles.Count == 0)
+            {
+                using (CodeFileResolver codeResolver = new CodeFileResolver(this.Extender, "Design.DefaultProcessStartRule\\StartRule"))
+                {
+                    foreach (CodeFile item in codeResolver.GetCodeFilesFromDisk())
+                        Extender.CodeFiles.Add(item);
+                }
+            }
+        }
+    }
+}

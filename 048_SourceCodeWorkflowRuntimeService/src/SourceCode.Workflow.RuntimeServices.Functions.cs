@@ -1,0 +1,3 @@
+namespace SourceCode.Workflow.RuntimeServices.Functions
+{
+}

@@ -1,0 +1,174 @@
+using System;
+using System.Xml;
+using System.Xml.Schema;
+using System.Xml.Serialization;
+
+using SourceCode.SmartObjects.Client.Properties;
+
+namespace SourceCode.SmartObjects.Client.Filters
+{
+	#region GreaterThan
+
+	/// <summary>
+	/// Greater-than comparison. Either side may be any Filter.
+	/// </summary>
+	[XmlRoot("greaterthan")]
+	public class GreaterThan : LogicalFilter, IXmlSerializable
+	{
+		#region Fields (2)
+
+		protected Filter _left;
+		protected Filter _right;
+
+		#endregion Fields
+
+		#region Constructors (2)
+
+		public GreaterThan() : this(null, null)
+		{
+		}
+
+		public GreaterThan(Filter left, Filter right)
+		{
+			_left = left;
+			_right = right;
+		}
+
+		#endregion Constructors
+
+		#region Properties (2)
+
+		public Filter Left
+		{
+			get { return _left; }
+			set { _left = value; }
+		}
+
+		public Filter Right
+		{
+			get { return _right; }
+			set { _right = value; }
+		}
+
+		#endregion Properties
+
+		#region IXmlSerializable Members (3)
+
+		XmlSchema IXmlSerializable.GetSchema()
+		{
+			throw new Exception(Resources.ErrorMethodOperationNotImplemented);
+		}
+
+		/// <summary>
+		/// A self-closing element is skipped. A missing or empty child keeps that operand's current
+		/// value.
+		/// </summary>
+		void IXmlSerializable.ReadXml(XmlReader reader)
+		{
+			if (reader.IsStartElement(FilterResource.GreaterThan))
+			{
+				if (!reader.IsEmptyElement)
+				{
+					reader.ReadStartElement(FilterResource.GreaterThan);
+					if (reader.IsStartElement(FilterResource.Left))
+					{
+						if (!reader.IsEmptyElement)
+						{
+							reader.ReadStartElement(FilterResource.Left);
+							// Fails if the child element name does not map to a type in the filter
+							// namespace.
+							XmlSerializer serializer = new XmlSerializer(Type.GetType(String.Format("{0}.{1}", FilterResource.NameSpace, FilterHelper.ConvertClassTypeName(reader.Name)), true, true));
+							_left = (Filter) serializer.Deserialize(reader);
+							reader.ReadEndElement();
+						}
+						else
+						{
+							reader.Skip();
+						}
+					} 
+
+					if (reader.IsStartElement(FilterResource.Right))
+					{
+						if (!reader.IsEmptyElement)
+						{
+							reader.ReadStartElement(FilterResource.Right);
+							XmlSerializer serializer = new XmlSerializer(Type.GetType(String.Format("{0}.{1}", FilterResource.NameSpace, FilterHelper.ConvertClassTypeName(reader.Name)), true, true));
+							_right = (Filter) serializer.Deserialize(reader);
+							reader.ReadEndElement();
+						}
+						else
+						{
+							reader.Skip();
+						}
+					}
+
+					reader.ReadEndElement();
+				}
+				else
+				{
+					reader.Skip();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Null operands are written as empty wrappers.
+		/// </summary>
+		void IXmlSerializable.WriteXml(XmlWriter writer)
+		{
+			writer.WriteStartElement("left");
+			
+			if (Left != null)
+			{
+				XmlSerializer serializer = new XmlSerializer(Left.GetType());
+				serializer.Serialize(writer, Left);
+			}
+
+			writer.WriteEndElement();
+
+			writer.WriteStartElement("right");
+
+			if (Right != null)
+			{
+				XmlSerializer serializer = new XmlSerializer(Right.GetType());
+				serializer.Serialize(writer, Right);
+			}
+
+			writer.WriteEndElement();
+		}
+
+		#endregion IXmlSerializable Members
+
+		#region Methods (2)
+
+		/// <summary>
+		/// Throws if either operand is null.
+		/// </summary>
+		public override string ToString()
+		{
+			return String.Format("{0} > {1}", Left.ToString(), Right.ToString());
+		}
+
+		#endregion Methods Methods
+		#region IDisposable Members (1)
+
+		/// <summary>
+		/// Disposes both owned operands.
+		/// </summary>
+		public override void Dispose()
+		{
+			if (_left != null)
+			{
+				_left.Dispose();
+			}
+			if (_right != null)
+			{
+				_right.Dispose();
+			}
+		}
+
+		#endregion
+	}
+
+	#endregion
+}

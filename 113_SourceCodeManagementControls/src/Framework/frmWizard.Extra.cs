@@ -1,0 +1,3 @@
+namespace SourceCode.Management.Controls.Framework
+{
+}

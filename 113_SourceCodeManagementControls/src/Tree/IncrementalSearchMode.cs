@@ -1,0 +1,12 @@
+namespace SourceCode.Management.Controls.Tree
+{
+    /// <summary>
+    /// How typing searches the tree.
+    /// </summary>
+    public enum IncrementalSearchMode
+    {
+        None,
+        Standard,
+        Continuous,
+    }
+}

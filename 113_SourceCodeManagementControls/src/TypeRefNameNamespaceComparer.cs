@@ -1,0 +1,34 @@
+using SourceCode.ComponentModel;
+using System;
+using System.Collections.Generic;
+
+namespace SourceCode.Management.Controls
+{
+    /// <summary>
+    /// Matches type references by name, display name and namespace, ignoring case.
+    /// </summary>
+    public class TypeRefNameNamespaceComparer : IEqualityComparer<TypeRef>
+    {
+        public static TypeRefNameNamespaceComparer Default = new TypeRefNameNamespaceComparer();
+
+        #region IEqualityComparer<TypeRef> Members
+
+        public bool Equals(TypeRef x, TypeRef y)
+        {
+            // Null Name, DisplayName or Namespace on x throws.
+            return
+                x.Name.Equals(y.Name, StringComparison.OrdinalIgnoreCase)
+                && x.DisplayName.Equals(y.DisplayName, StringComparison.OrdinalIgnoreCase)
+                && x.Namespace.Equals(y.Namespace, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public int GetHashCode(TypeRef obj)
+        {
+            // Equal references must hash alike; this hashes the raw strings, so values differing
+            // only in case can hash differently.
+            return AdvancedMath.CalculateHashCode(obj.Name, obj.DisplayName, obj.Namespace);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,4 @@
+public partial class Management_Controls_Default
+{
+    protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+}

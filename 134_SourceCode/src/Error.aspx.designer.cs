@@ -1,0 +1,5 @@
+public partial class GenericError
+{
+    protected global::System.Web.UI.HtmlControls.HtmlHead Head1;
+    protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+
+public partial class Management_Plugins_SmartBox_Pages_LookupData : System.Web.UI.Page
+{
+    private string _name;
+
+    public string Name
+    {
+        get { return this._name; }
+        set { this._name = value; }
+    }
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        Name = Request.QueryString["name"];
+    }
+}

@@ -1,0 +1,48 @@
+#region using
+
+using System;
+
+#endregion using
+public partial class Management_Plugins_K2Server_Pages_SecurityUsers : System.Web.UI.Page
+{ 
+    #region events
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        Users1.HostServerName = Request.QueryString["server"];
+        Users1.HostServerPort = Request.QueryString["port"];
+       
+        Users1.Domain = "";
+        Users1.ShowUserFilter = true;
+        Users1.ShowGroupFilter = true;
+        Users1.ShowEmailFilter = true;
+        Users1.ShowIncludeExclude = false;
+        Users1.IncludeFieldType = true;
+        Users1.IsParentControl = false;
+        Users1.IsRadio = false;
+        Users1.DisableGroupSearch = false;
+        Users1.DisableRoleSearch = true;
+        Users1.RelativePath = "../../../../";
+        Users1.HelpID = "35811";  // Workflow Server Rights Users - all users delta
+        Users1.OKFunction = "btnDeltaOKSOUM_Click(false);";
+
+        Users1.ShowRibbonBar = true;
+        Users1.ExcludeGroups = true;
+    }
+
+    #endregion events
+
+    #region overrides
+
+    protected override void OnPreInit(EventArgs e)
+    {
+        Response.CacheControl = "no-cache";
+        Response.AddHeader("Pragma", "no-cache");
+        Response.Expires = -1;
+        Response.Cache.SetNoStore();
+        Response.Cache.SetNoServerCaching();
+        base.OnPreInit(e);
+    }
+
+    #endregion overrides
+}

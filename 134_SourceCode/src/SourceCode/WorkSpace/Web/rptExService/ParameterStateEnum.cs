@@ -1,0 +1,28 @@
+using System;
+using System.Xml.Serialization;
+using System.CodeDom.Compiler;
+
+
+
+namespace SourceCode.WorkSpace.Web.rptExService
+{
+    /// <remarks/>
+    [GeneratedCodeAttribute("System.Xml", "2.0.50727.3074")]
+    [SerializableAttribute()]
+    [XmlTypeAttribute(Namespace = "http://schemas.microsoft.com/sqlserver/2005/06/30/reporting/reportingservices")]
+    public enum ParameterStateEnum
+    {
+
+        /// <remarks/>
+        HasValidValue,
+
+        /// <remarks/>
+        MissingValidValue,
+
+        /// <remarks/>
+        HasOutstandingDependencies,
+
+        /// <remarks/>
+        DynamicValuesUnavailable,
+    }
+}

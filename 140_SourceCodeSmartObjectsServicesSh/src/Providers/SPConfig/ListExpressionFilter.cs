@@ -1,0 +1,95 @@
+using Microsoft.SharePoint.Client;
+using SourceCode.SmartObjects.Services.SharePoint15.Common.Models;
+using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Interfaces;
+using System;
+
+namespace SourceCode.SmartObjects.Services.SharePoint.Providers.SPConfig
+{
+    /// <summary>
+    /// Key properties of a list kept as strings so that a list loaded through the client object
+    /// model and a list held as an IK2List can be matched against each other.
+    /// </summary>
+    internal struct ListExpressionFilter : IExpressionFilter, IEquatable<IExpressionFilter>
+    {
+        public string AllowContentTypes { get; private set; }
+        public string BaseType { get; private set; }
+        public string BaseTemplate { get; private set; }
+        public string Id { get; private set; }
+        public string Hidden { get; private set; }
+        public string Title { get; private set; }
+
+        public string RootFolderServerRelativeUrl { get; set; }
+        public string RootFolderName { get; set; }
+
+        /// <summary>
+        /// A property not loaded on the client object gives null here, but the root folder values
+        /// are read unconditionally, so RootFolder must already be loaded.
+        /// </summary>
+        internal ListExpressionFilter(List list)
+        {
+            AllowContentTypes = list.IsPropertyAvailable(nameof(list.AllowContentTypes)) ? list.AllowContentTypes.ToString() : null;
+            BaseType = list.IsPropertyAvailable(nameof(list.BaseType)) ? list.BaseType.ToString() : null;
+            // BaseTemplate and Title use the invariant culture so the strings compare alike
+            // whichever culture the server runs under.
+            BaseTemplate = list.IsPropertyAvailable(nameof(list.BaseTemplate)) ? list.BaseTemplate.ToString(System.Globalization.CultureInfo.InvariantCulture) : null;
+            Id = list.IsPropertyAvailable(nameof(list.Id)) ? list.Id.ToString() : null;
+            Hidden = list.IsPropertyAvailable(nameof(list.Hidden)) ? list.Hidden.ToString() : null;
+            Title = list.IsPropertyAvailable(nameof(list.Title)) ? list.Title.ToString(System.Globalization.CultureInfo.InvariantCulture) : null;
+
+            RootFolderServerRelativeUrl = list.RootFolder.ServerRelativeUrl;
+            RootFolderName = list.RootFolder.Name;
+        }
+
+        internal ListExpressionFilter(IK2List list)
+        {
+            AllowContentTypes = list.GetProperty<string>(nameof(list.AllowContentTypes));
+            BaseType = list.GetProperty<string>(nameof(list.BaseType));
+            BaseTemplate = list.GetProperty<string>(nameof(list.BaseTemplate));
+            Id = list.GetProperty<string>(nameof(list.Id));
+            Hidden = list.GetProperty<string>(nameof(list.Hidden));
+            Title = list.GetProperty<string>(nameof(list.Title));
+            // The root folder is read through K2Object, so RootFolder must be a K2Object or the
+            // cast throws.
+            RootFolderServerRelativeUrl = ((K2Object)list.RootFolder).GetProperty<string>("ServerRelativeUrl");
+            RootFolderName = ((K2Object)list.RootFolder).GetProperty<string>("Name");
+        }
+
+        public bool Equals(IExpressionFilter otherFilter)
+        {
+
+            // Only another ListExpressionFilter can match; any other IExpressionFilter gives
+            // false.
+            if (!(otherFilter is ListExpressionFilter f))
+            {
+                return false;
+            }
+
+            // Every field compares without regard to case, and a field left null on this side
+            // throws NullReferenceException rather than giving false.
+            return AllowContentTypes.Equals(f.AllowContentTypes, StringComparison.InvariantCultureIgnoreCase) &&
+                BaseType.Equals(f.BaseType, StringComparison.InvariantCultureIgnoreCase) &&
+                BaseTemplate.Equals(f.BaseTemplate, StringComparison.InvariantCultureIgnoreCase) &&
+                Id.Equals(f.Id, StringComparison.InvariantCultureIgnoreCase) &&
+                Hidden.Equals(f.Hidden, StringComparison.InvariantCultureIgnoreCase) &&
+                Title.Equals(f.Title, StringComparison.InvariantCultureIgnoreCase) &&
+                RootFolderServerRelativeUrl.Equals(f.RootFolderServerRelativeUrl, StringComparison.InvariantCultureIgnoreCase) &&
+                RootFolderName.Equals(f.RootFolderName, StringComparison.InvariantCultureIgnoreCase);
+        }
+
+        public override bool Equals(object obj) => obj is null ? false : obj is ListExpressionFilter && this.Equals((IExpressionFilter)obj);
+
+        public override int GetHashCode()
+        {
+            // GetHashCode is case-sensitive while Equals is not, so "Tasks" and "tasks" are equal
+            // but can hash differently in a dictionary or set.
+            return AllowContentTypes.GetHashCode() ^
+                BaseType.GetHashCode() ^
+                BaseTemplate.GetHashCode() ^
+                Id.GetHashCode() ^
+                Hidden.GetHashCode() ^
+                Title.GetHashCode() ^
+                RootFolderServerRelativeUrl.GetHashCode() ^
+                RootFolderName.GetHashCode();
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using SourceCode.SmartObjects.Client;
+using SmartObjectService.Web.OData;
+
+namespace SmartObjectService.Web.Extensions
+{
+  /// <summary>
+  /// Maps list reader paging onto SQL query paging.
+  /// </summary>
+  public static class ExecuteListReaderOptionsExtensions
+  {
+    public static ExecuteSQLQueryReaderOptions AsSqlQueryOptions(this ExecuteListReaderOptions listOptions, int maxRows, SqlFilter filter)
+    {
+      ExecuteSQLQueryReaderOptions queryOptions =  new ExecuteSQLQueryReaderOptions
+      {
+        IncludeTotalRecordCount = listOptions.IncludeTotalRecordCount,
+        StartRecord = (listOptions.PageSize > 0) ? Math.Max(filter.SkippedRecords, 0) : 0
+      };
+
+      if (maxRows > 0 || listOptions.PageSize > 0)
+      {
+        // With maxRows 100 and PageSize 0 this gives Min(100, 0) = 0, so MaxRecords becomes 0.
+        queryOptions.MaxRecords = maxRows > 0 ? Math.Min(maxRows, listOptions.PageSize) : listOptions.PageSize;
+      }
+
+      return queryOptions;
+    }
+  }
+}

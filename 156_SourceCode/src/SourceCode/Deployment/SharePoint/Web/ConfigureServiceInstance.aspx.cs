@@ -1,0 +1,27 @@
+using SourceCode.Deployment.SharePoint.Web.Properties;
+using SourceCode.Forms.Utilities;
+using System;
+using System.DirectoryServices.AccountManagement;
+using System.DirectoryServices;
+using System.Web;
+using System.Web.UI;
+using SourceCode.SmartObjects.Client;
+
+namespace SourceCode.Deployment.SharePoint.Web
+{
+    public class ConfigureServiceInstance : Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            // Anti-XSRF script variables are registered on every load, postbacks included.
+            SourceCode.Forms.AppFramework.BasePage.RegisterAntiXsrfJsVariables(this.Page);
+
+            // Exactly one bundle is registered: CommonLegacy when legacy browser support is on,
+            // otherwise Common.
+            if (!SourceCode.Forms.AppFramework.BundlingUtility.LegacyBrowserSupport)
+                SourceCode.Forms.AppFramework.BasePage.RegisterJSBundle(this.Page, "Common");
+            else
+                SourceCode.Forms.AppFramework.BasePage.RegisterJSBundle(this.Page, "CommonLegacy");
+        }
+    }
+}

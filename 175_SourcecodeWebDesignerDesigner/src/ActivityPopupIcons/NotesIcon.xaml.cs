@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+
+namespace Sourcecode.WebDesigner.Designer.ActivityPopupIcons
+{
+    public partial class NotesIcon : UserControl
+    {
+        /// <summary>
+        /// InitializeComponent loads the XAML drawing; the control has no behaviour.
+        /// </summary>
+        public NotesIcon()
+        {
+            InitializeComponent();
+        }
+    }
+}

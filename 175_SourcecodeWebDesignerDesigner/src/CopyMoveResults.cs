@@ -1,0 +1,11 @@
+namespace Sourcecode.WebDesigner.Designer
+{
+    /// <summary>
+    /// Copy is zero and so the default value of this type.
+    /// </summary>
+    public enum CopyMoveResults
+    {
+        Copy,
+        Move
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Sourcecode.WebDesigner.Designer.MenuIcons
+{
+	public partial class GeneralSettingsIcon
+	{
+		/// <summary>
+		/// Builds the vector shapes declared in the XAML for this menu icon.
+		/// </summary>
+		public GeneralSettingsIcon()
+		{
+			// Required to initialize variables
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace Sourcecode.WebDesigner.Designer.OperatorIcons
+{
+	public partial class GreaterThanIcon : UserControl
+	{
+		/// <summary>
+		/// Builds the icon's shapes from its XAML; without this call the canvas is empty.
+		/// </summary>
+		public GreaterThanIcon()
+		{
+			// Required to initialize variables
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins
+{
+    /// <summary>
+    /// A settings change of a given type, with optional extra data that can be replaced after
+    /// construction.
+    /// </summary>
+    [System.Diagnostics.DebuggerDisplay("Type={Type}")]
+    public class Change
+    {
+        public Change(ChangeType changeType, Object extraData = null)
+        {
+            Type = changeType;
+            ExtraData = extraData;
+        }
+
+        public ChangeType Type { get; private set; }
+        public Object ExtraData { get; set; }
+
+    }
+}

@@ -1,0 +1,17 @@
+using System.Diagnostics;
+using SourceCode.Install.Logging.CommonAttribute;
+
+namespace SourceCode.Install.IO
+{
+    public class VersionInfo
+    {
+        [AvailableAsVariable()]
+        public static string GetVersionFromFile(string filePath)
+        {
+            // A missing file throws FileNotFoundException. A file without a version resource gives
+            // null.
+            var fileVersion = FileVersionInfo.GetVersionInfo(filePath).FileVersion;
+            return fileVersion;
+        }
+    }
+}

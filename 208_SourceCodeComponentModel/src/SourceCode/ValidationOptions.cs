@@ -1,0 +1,16 @@
+using System;
+
+namespace SourceCode
+{
+    [Flags]
+    public enum ValidationOptions
+    {
+        /// <summary>
+        /// None is zero; Validate | Compare | TreatWarningsAsError is 7.
+        /// </summary>
+        None,
+        Validate = 1,
+        Compare = 2,
+        TreatWarningsAsError = 4
+    }
+}

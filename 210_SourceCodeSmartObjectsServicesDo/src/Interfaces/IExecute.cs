@@ -1,0 +1,9 @@
+using System.Data;
+
+namespace SourceCode.SmartObjects.Services.DocuSign.Interfaces
+{
+    internal interface IExecute
+    {
+        DataTable Execute();
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Xml.Serialization;
+using SourceCode.Workflow.Authoring;
+using SourceCode.Workflow.Design;
+using SourceCode.Framework;
+using SourceCode.Framework.Design;
+using SourceCode.Framework.Serialization;
+
+
+
+namespace SourceCode.Workflow.Design
+{
+    /// <summary>
+    /// Field references owned by a shape item, looked up by Name, ignoring case. The first match
+    /// wins and -1 means no match.
+    /// </summary>
+    public class ShapeSmartFieldCollection : PersistableObjectCollectionBase<ShapeItemBase, ShapeSmartField>
+    {
+
+        public ShapeSmartFieldCollection(ShapeItemBase parent)
+            : base(parent)
+        {
+
+        }
+
+        public override int Add(ShapeSmartField item)
+        {
+            return base.Add(item);
+        }
+
+        protected override int GetItemIndexByName(string name)
+        {
+            for (int i = 0; i < this.InnerList.Count; i++)
+            {
+                if (String.Compare(((NamedObject)(ShapeSmartField)this.InnerList[i]).Name, name, true) == 0)
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+    }
+}

@@ -1,0 +1,33 @@
+namespace SourceCode.Framework
+{
+    /// <summary>
+    /// An enumeration that lists the icon types of a modal window
+    /// </summary>
+    public enum ModalWindowIconTypes
+    {
+        /// <summary>
+        /// No Icon
+        /// </summary>
+        None,
+	
+        /// <summary>
+        /// Represents type Error
+        /// </summary>
+        Error,
+
+        /// <summary>
+        /// Represents type Information
+        /// </summary>
+        Information,
+
+        /// <summary>
+        /// Represents type Warning
+        /// </summary>
+        Warning,
+
+        /// <summary>
+        /// Represents type Question
+        /// </summary>
+        Question
+    }
+}

@@ -1,0 +1,33 @@
+namespace SourceCode.Framework
+{
+	/// <summary>
+	/// Represents the result of querying a diagram.
+	/// </summary>
+	public enum QueryCommandResult
+	{
+		/// <summary>
+		/// The command is not supported.
+		/// </summary>
+		NotSupported = 0,
+		/// <summary>
+		/// The command is supported.
+		/// </summary>
+		Supported = 1,
+		/// <summary>
+		/// The command is supported and it is available (enabled).
+		/// </summary>
+		Enabled = 2,
+		/// <summary>
+		/// The command is supported and its state is down, on, or active.
+		/// </summary>
+		Latched = 4,
+		/// <summary>
+		/// The command is supported and its state is indeterminate.
+		/// </summary>
+		Ninched = 8,
+		/// <summary>
+		/// The command is supported but is not currently available.
+		/// </summary>
+		Invisible = 16
+	}
+}

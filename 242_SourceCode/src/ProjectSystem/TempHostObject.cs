@@ -1,0 +1,54 @@
+using System;
+using System.Runtime.InteropServices;
+using Microsoft.Build.Framework;
+
+namespace SourceCode.ProjectSystem
+{
+	/// <summary>
+	/// Host object handed to MSBuild tasks that forwards service requests to a service provider.
+	/// </summary>
+	internal class TempHostObject : ITaskHost, IWorkflowBuildHostProperties, IOleServiceProvider
+	{
+		private const int E_NOINTERFACE = unchecked((int)0x80004002);
+
+		private IServiceProvider _provider;
+		private bool _skipWorkflowCompilation;
+
+		public TempHostObject(IServiceProvider provider)
+		{
+			_provider = provider;
+		}
+
+		public int QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject)
+		{
+			ppvObject = IntPtr.Zero;
+
+			if (_provider != null)
+			{
+				// The service type is looked up by treating guidService as a COM CLSID; riid is
+				// not consulted. A null provider or an unknown service falls through to
+				// E_NOINTERFACE.
+				object service = _provider.GetService(Type.GetTypeFromCLSID(guidService));
+				if (service != null)
+				{
+					// The pointer is released right after it is obtained, so the caller receives
+					// it without an added reference count.
+					ppvObject = Marshal.GetIUnknownForObject(service);
+					Marshal.Release(ppvObject);
+					return 0;
+				}
+			}
+
+			return E_NOINTERFACE;
+		}
+
+		/// <summary>
+		/// Gets or sets a value indicating whether workflow compilation is skipped.
+		/// </summary>
+		public bool SkipWorkflowCompilation
+		{
+			get { return _skipWorkflowCompilation; }
+			set { _skipWorkflowCompilation = value; }
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using SourceCode.Framework;
+
+namespace SourceCode.SmartObjects.Authoring
+{
+	/// <summary>
+	/// How an extended property gets its value.
+	/// </summary>
+	public enum ExtendPropertyType
+	{
+		Defined,
+		UniqueIdAuto,
+		UniqueAuto,
+		UniqueID,
+		Default
+	}
+}

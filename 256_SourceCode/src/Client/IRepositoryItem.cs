@@ -1,0 +1,9 @@
+using System;
+
+namespace SourceCode.Client
+{
+    public interface IRepositoryItem
+    {
+        event EventHandler<ChangeEventArgs> Changed;
+    }
+}

@@ -1,0 +1,8 @@
+namespace SourceCode.Client
+{
+    public interface ITranslatorService
+    {
+        TDest Translate<TSource, TDest>(TSource source);
+        TDest Translate<TSource, TDest>(TSource source, TDest destination);
+    }
+}

@@ -1,0 +1,10 @@
+namespace SourceCode.Client.Identities
+{
+    public interface IExtendedProperty
+    {
+        string Name { get; }
+
+        string Value { get; set; }
+
+    }
+}

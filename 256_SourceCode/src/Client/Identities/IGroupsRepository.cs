@@ -1,0 +1,7 @@
+namespace SourceCode.Client.Identities
+{
+    public interface IGroupsRepository
+    {
+        IGroup GetGroup(string fqn);
+    }
+}

@@ -1,0 +1,9 @@
+namespace SourceCode.Client.SmartObjects
+{
+    public interface ISmartMethodBase
+    {
+        SmartParameterCollectionProxy Parameters { get; }
+
+        SmartInputPropertyCollectionProxy InputProperties { get;  }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SourceCode.Client.SmartObjects
+{
+    public interface ISmartObjectList 
+    {
+        ISmartObjectCollection SmartObjectsList { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SourceCode.Client.SmartObjects
+{
+    public interface ISmartPropertyCollection
+    {
+        ISmartProperty this[string index] { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SourceCode.Client.SmartObjects
+{
+    public interface IWrap<out T>
+    {
+        T WrappedObject { get; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SourceCode.Client.SmartObjects.Model
+{
+    public enum AdoComparisonOperator
+    {
+        Equal,
+        NotEqual,
+        LessThan,
+        LessThanOrEqualTo,
+        GreaterThan,
+        GreaterThanOrEqualTo
+    }
+}

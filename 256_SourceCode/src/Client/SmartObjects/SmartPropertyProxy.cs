@@ -1,0 +1,61 @@
+namespace SourceCode.Client.SmartObjects
+{
+    using SourceCode.SmartObjects.Client;
+    using System;
+
+    /// <summary>
+    /// Proxy for <see cref="ISmartProperty"/> which uses the SourceCode.SmartObjects.Client service dll.
+    /// </summary>
+    public class SmartPropertyProxy : ISmartProperty, ICloneable, IWrap<SmartProperty>
+    {
+        #region Constructors
+
+        /// <summary>
+        /// With this constructor WrappedObject stays null, so any member access throws until one is
+        /// set.
+        /// </summary>
+        public SmartPropertyProxy()
+        {
+        }
+
+        public SmartPropertyProxy(SmartProperty subject)
+        {
+            WrappedObject = subject;
+        }
+
+        #endregion
+
+        #region Public Methods
+
+        public string Value
+        {
+            get
+            {
+                return WrappedObject.Value;
+            }
+            set
+            {
+                WrappedObject.Value = value;
+            }
+        }
+
+        #endregion
+
+        /// <inheritdoc />
+        public SmartProperty WrappedObject { get; private set; }
+
+        public string Name
+        {
+            get { return WrappedObject.Name; }
+            // The setter writes Value, not Name, so setting Name overwrites the property's value;
+            // callers set Name before Value so the value wins.
+            set { WrappedObject.Value = value; }
+        }
+
+        public object Clone()
+        {
+            // The clone wraps a client clone, so changes to it do not reach the original property.
+            return new SmartPropertyProxy(WrappedObject.Clone());
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace SourceCode.Client.Tasks
+{
+    public enum ActionType
+    {
+        Transition,
+        Redirect,
+        Share,
+        Sleep,
+        Wake
+    }
+}

@@ -1,0 +1,7 @@
+namespace SourceCode.Client.Tasks
+{
+    public interface IRedirectAction : ITaskAction
+    {
+        string FullyQualifiedName { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SourceCode.Client.Workflow
+{
+    public enum WorkflowDestinationSatus
+    {
+        Active,
+        Expired,
+        Completed
+    }
+}

@@ -1,0 +1,11 @@
+namespace SourceCode.Client.Workflow
+{
+    public enum WorkflowTaskStatus
+    {
+        Available,
+        Open,
+        Allocated,
+        Sleep,
+        Completed
+    }
+}

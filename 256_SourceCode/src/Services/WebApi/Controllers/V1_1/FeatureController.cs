@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Web.Http;
+using Elmah;
+using SourceCode.Client;
+using SourceCode.Services.WebApi.Attributes;
+using SourceCode.Services.WebApi.Models;
+using SourceCode.Workspace.Management;
+using SourceCode.Workspace.Management.Features;
+
+namespace SourceCode.Services.WebApi.Controllers.V1_1
+{
+    [K2WebApiAuthenticationFilter]
+    public class FeatureController : ApiController
+    {
+        private WorkspaceManagement workspaceManagement;
+
+        public FeatureController(WorkspaceManagement workspaceManagement)
+        {
+            this.workspaceManagement = workspaceManagement;
+        }
+
+        public FeatureCollection Get()
+        {
+            try
+            {
+                IEnumerable<IFeature> features = workspaceManagement.GetFeatures();
+                if (features == null)
+                {
+                    return new FeatureCollection();
+                }
+
+                return ConvertToFeaturesCollection(features);
+            }
+            catch (ClientException ex)
+            {
+                ErrorSignal.FromCurrentContext().Raise(ex);
+                throw new HttpResponseException(
+                    new HttpResponseMessage(HttpStatusCode.Forbidden) { ReasonPhrase = ex.Message });
+            }
+
+        }
+
+        private FeatureCollection ConvertToFeaturesCollection(IEnumerable<IFeature> features)
+        {
+            FeatureCollection featuresCollection = new FeatureCollection();
+            foreach (IFeature feature in features)
+            {
+                Models.Feature featureModel = new Models.Feature();
+                featureModel.FeatureName = feature.FeatureName;
+                featureModel.DisplayName = feature.DisplayName;
+                featureModel.Description = feature.Description;
+                featureModel.IsActive = feature.IsActive;
+                featuresCollection.Add(featureModel);
+            }
+            return featuresCollection;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SourceCode.Services.WebApi.Models
+{
+    public enum WellKnownSleepPeriod
+    {
+        SleepForAPeriod,
+        SleepUntilDate,
+        None
+    }
+}

@@ -1,0 +1,10 @@
+namespace SourceCode.PdfConverter.Api
+{
+    /// <summary>
+    /// Cef provider interface
+    /// </summary>
+    public interface ICefProvider
+    {
+        void Initialize();
+    }
+}

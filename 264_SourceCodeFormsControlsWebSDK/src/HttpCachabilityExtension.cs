@@ -1,0 +1,44 @@
+using System;
+using System.Configuration;
+using System.Web;
+
+namespace SourceCode.Forms.Controls.Web.SDK
+{
+    public static class HttpCachabilityExtension
+    {
+        /// <summary>
+        /// Read once per app domain by the static initializer and lowercased, so a changed setting
+        /// takes effect only after a restart.
+        /// </summary>
+        private static string NoStoreCacheControlCustomValue { get; } = ConfigurationManager.AppSettings["Forms.NoStoreCacheControl"]?.ToLowerInvariant();
+
+        private static bool UsesCustomCacheControlValue { get; } = !String.IsNullOrWhiteSpace(NoStoreCacheControlCustomValue);
+
+        /// <summary>
+        /// Without the setting, the ASP.NET cache policy emits the headers. With it, raw headers
+        /// carry the configured Cache-Control value.
+        /// </summary>
+        public static void SetNoCaching(this HttpResponse httpResponse)
+        {
+            if (!UsesCustomCacheControlValue)
+            {
+                httpResponse.Cache.SetCacheability(HttpCacheability.NoCache);
+                httpResponse.Cache.SetNoStore();
+                httpResponse.Cache.SetRevalidation(HttpCacheRevalidation.AllCaches);
+            }
+            else
+            {
+                // AppendHeader throws once headers are sent, so this branch does nothing at that
+                // point.
+                if (httpResponse.HeadersWritten)
+                {
+                    return;
+                }
+
+                httpResponse.AppendHeader("Cache-Control", NoStoreCacheControlCustomValue);
+                httpResponse.AppendHeader("Pragma", "no-cache");
+                httpResponse.AppendHeader("Expires", "-1");
+            }
+        }
+    }
+}

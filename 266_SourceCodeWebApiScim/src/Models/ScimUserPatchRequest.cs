@@ -1,0 +1,21 @@
+using SourceCode.Models.Scim.Patching;
+using System.ComponentModel.DataAnnotations;
+using TRex.Metadata;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.CodeDom.Compiler;
+using System.Net.Http;
+using SourceCode.Web.Api.Scim.Authorization;
+using static SourceCode.Web.Api.Scim.ScimApiConstants;
+using static SourceCode.Web.Api.Scim.Resources.Swagger;
+using SourceCode.Models.Scim;
+
+namespace SourceCode.Web.Api.Scim.Models
+{
+    /// <summary>
+    /// Represents a <see cref="ScimUser" /> PATCH request.
+    /// </summary>
+    public class ScimUserPatchRequest : ScimUserPatch
+    {
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Linq;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace SourceCode.Forms.Controls.Web
+{
+	#region Public Enum
+
+	/// <summary>
+	/// Behaviour of the template that is usually loaded.
+	/// </summary>
+	public enum TemplateBehaviour
+	{
+		/// <summary>
+		/// Attempt to get the template from the theme first and then control or generic
+		/// </summary>
+		Default,
+
+		/// <summary>
+		/// Don't load the control or generic templates
+		/// </summary>
+		ThemeControl,
+
+		/// <summary>
+		/// Don't load the theme or generic template
+		/// </summary>
+		Control,
+
+		/// <summary>
+		/// Don't load the control template
+		/// </summary>
+		ThemeGeneric,
+
+		/// <summary>
+		/// Don't load the theme template
+		/// </summary>
+		Generic
+	}
+
+	#endregion Public Enum
+}

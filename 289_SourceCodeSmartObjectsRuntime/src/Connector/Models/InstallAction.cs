@@ -1,0 +1,8 @@
+namespace SourceCode.SmartObjects.Runtime.Connector.Models
+{
+    enum InstallAction
+    {
+        Create,
+        Update,
+    }
+}

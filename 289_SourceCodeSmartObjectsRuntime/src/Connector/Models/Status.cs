@@ -1,0 +1,9 @@
+namespace SourceCode.SmartObjects.Runtime.Connector.Models
+{
+    enum Status
+    {
+        Created,
+        Updated,
+        Error
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Xml;
+using SourceCode.Data;
+using SourceCode.SmartObjects.Authoring;
+
+namespace SourceCode.SmartObjects.Runtime
+{
+    /// <summary>
+    /// Holds PropertyExtendType items owned by an ExtendObject; XML serialization throws in both
+    /// directions.
+    /// </summary>
+    public class PropertyExtendTypeCollection : CollectionBaseXmlTextSerializable<PropertyExtendType, ExtendObject>
+    {
+
+        #region Constructors
+
+        internal PropertyExtendTypeCollection(ExtendObject extendObject)
+            : base(extendObject)
+        {
+        }
+
+        #endregion
+
+        #region Methods
+        #region Xml Serializable
+
+        public override void WriteXml(XmlTextWriter writer)
+        {
+            throw new NotImplementedException("Method not implemented");
+        }
+
+        /// <summary>
+        /// Reads the XML.
+        /// </summary>
+        /// <param name="reader">The reader.</param>
+        /// <returns></returns>
+        public override void ReadXml(XmlTextReader reader)
+        {
+            throw new NotImplementedException("Method not implemented");
+        }
+
+
+
+        #endregion
+        #endregion
+    }
+}

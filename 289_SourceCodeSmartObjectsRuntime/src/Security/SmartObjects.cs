@@ -1,0 +1,9 @@
+namespace SourceCode.SmartObjects.Runtime.Security
+{
+    /// <summary>
+    /// Empty type with no members in this namespace.
+    /// </summary>
+    public class SmartObjects
+    {
+    }
+}

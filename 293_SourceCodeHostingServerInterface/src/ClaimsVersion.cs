@@ -1,0 +1,14 @@
+namespace SourceCode.Hosting.Server.Interfaces
+{
+    /// <summary>
+    /// Enumeration that defines the available versions of ClaimsIdentity for KSPI
+    /// </summary>
+    public enum ClaimsVersion : ushort
+    {
+        /// <summary>
+        /// V1 is 0, so an unset field reads as V1.
+        /// </summary>
+        V1 = 0,
+        V2,
+    }
+}

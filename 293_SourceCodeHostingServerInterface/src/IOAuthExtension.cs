@@ -1,0 +1,34 @@
+using System;
+using SourceCode.Security.OAuth;
+
+namespace SourceCode.Hosting.Server.Interfaces
+{
+    /// <summary>
+    /// IOAuthExtension interface.
+    /// </summary>
+    public interface IOAuthExtension
+    {
+        /// <summary>
+        /// Gets a value indicating whether this instance is high trust.
+        /// </summary>
+        /// <value><c>true</c> if high trust; otherwise, <c>false</c>.</value>
+        bool HighTrust { get; }
+        /// <summary>
+        /// The trust settings and IssuesUserToken are read-only flags of the extension.
+        /// </summary>
+        bool UseLowTrustForAppOnly { get; }
+        bool IssuesUserToken { get; }
+        /// <summary>
+        /// appOnly asks for a token without a user. primaryOAuthToken is passed together with the
+        /// primary credential id.
+        /// </summary>
+        OAuthToken IssueToken(Guid primaryCredentialID, OAuthResource oAuthResource, string resourceAudience, bool appOnly, OAuthToken primaryOAuthToken);
+        /// <summary>
+        /// Receives the resource, the state and the authorization endpoint, and returns the
+        /// app-only endpoint as a string.
+        /// </summary>
+        string GetAppOnlyAuthorizationEndpoint(OAuthResource oAuthResource, OAuthState oAuthState, string authorizationEndpoint);
+        string GetObjectID(string accessToken);
+        string DecodeAccessToken(string accessToken);
+    }
+}

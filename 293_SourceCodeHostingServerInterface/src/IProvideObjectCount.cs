@@ -1,0 +1,14 @@
+namespace SourceCode.Hosting.Server.Interfaces
+{
+    /// <summary>
+    /// IProvideObjectCount interface.
+    /// </summary>
+    public interface IProvideObjectCount
+    {
+        /// <summary>
+        /// Gets an gauge the number of dynamic users the role and group provider knows about.
+        /// </summary>
+        /// <returns>The number of user objects the provider has.</returns>
+        int GetUserObjectCount();
+    }
+}

@@ -1,0 +1,12 @@
+namespace SourceCode.Hosting.Server.Interfaces
+{
+    /// <summary>
+    /// Kinds of licensed objects.
+    /// </summary>
+    public enum LicensedObjectType
+    {
+        Workflow,
+        Form,
+        SmartObject,
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+
+using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields;
+
+namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields
+{
+    public static class ConfiguredSmartFieldTypesConverter
+    {
+        /// <summary>
+        /// Each member maps to one .NET type; Object and any unlisted value fall through to object.
+        /// </summary>
+        public static Type ToDotNetType(ConfiguredSmartFieldTypes type)
+        {
+            switch (type)
+            {
+                case ConfiguredSmartFieldTypes.String:
+                    {
+                        return typeof(string);
+                    }
+                case ConfiguredSmartFieldTypes.Number:
+                    {
+                        // Number maps to Int32 only, so values that need a larger or fractional
+                        // type belong to Decimal.
+                        return typeof(Int32);
+                    }
+                case ConfiguredSmartFieldTypes.Boolean:
+                    {
+                        return typeof(bool);
+                    }
+                case ConfiguredSmartFieldTypes.DateTime:
+                    {
+                        return typeof(DateTime);
+                    }
+                case ConfiguredSmartFieldTypes.Decimal:
+                    {
+                        return typeof(decimal);
+                    }
+
+                case ConfiguredSmartFieldTypes.Object:
+                default:
+                    {
+                        break;
+                    }
+            }
+
+            return typeof(object);
+        }
+
+        /// <summary>
+        /// Matching compares full type names as strings, so an equivalent type from another
+        /// assembly still matches. Only the five exact types are mapped; nullable forms such as
+        /// Nullable&lt;Int32&gt; and subclasses fall back to Object.
+        /// </summary>
+        public static ConfiguredSmartFieldTypes FromDotNetType(Type type)
+        {
+            // Null is treated as an unknown type rather than failing.
+            if (type == null)
+                return ConfiguredSmartFieldTypes.Object;
+
+            if (type.ToString().Equals(typeof(string).ToString()))
+            {
+                return ConfiguredSmartFieldTypes.String;
+            }
+         
+            if (type.ToString().Equals(typeof(Int32).ToString()))
+            {
+                return ConfiguredSmartFieldTypes.Number;
+            }
+            if (type.ToString().Equals(typeof(decimal).ToString()))
+            {
+                return ConfiguredSmartFieldTypes.Decimal;
+            }
+            if (type.ToString().Equals(typeof(bool).ToString()))
+            {
+                return ConfiguredSmartFieldTypes.Boolean;
+            }
+            if (type.ToString().Equals(typeof(DateTime).ToString()))
+            {
+                return (ConfiguredSmartFieldTypes.DateTime);
+            }
+            
+            return ConfiguredSmartFieldTypes.Object;
+        }
+    }
+}

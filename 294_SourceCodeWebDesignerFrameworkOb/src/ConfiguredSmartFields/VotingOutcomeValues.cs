@@ -1,0 +1,7 @@
+namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields
+{
+    /// <summary>
+    /// Values start at 1, so a default of zero matches neither outcome and reads as unset.
+    /// </summary>
+    public enum VotingOutcomeValues { allOutcomes = 1, oneOutcomeOnly = 2 }
+}

@@ -1,0 +1,33 @@
+using Newtonsoft.Json;
+using SourceCode.Web.Api.Workflow.Interfaces;
+
+namespace SourceCode.Web.Api.Workflow.Models
+{
+    public class User
+    {
+        /// <summary>
+        /// A null user leaves every property null instead of throwing.
+        /// </summary>
+        public User(IUser user)
+        {
+            if (user == null)
+                return;
+            // The JSON "username" comes from IUser.Name.
+            Username = user.Name;
+            FQN = user.FQN;
+            Email = user.Email;
+            Manager = user.Manager;
+            DisplayName = user.DisplayName;
+        }
+        [JsonProperty(PropertyName = "username", Order = 1)]
+        public string Username { get; internal set; }
+        [JsonProperty(PropertyName = "fqn", Order = 2)]
+        public string FQN { get; internal set; }
+        [JsonProperty(PropertyName = "email", Order = 3)]
+        public string Email { get; internal set; }
+        [JsonProperty(PropertyName = "manager", Order = 4)]
+        public string Manager { get; internal set; }
+        [JsonProperty(PropertyName = "displayName", Order = 5)]
+        public string DisplayName { get; internal set; }
+    }
+}

@@ -1,0 +1,16 @@
+namespace SourceCode.Hosting.Exceptions
+{
+    /// <summary>
+    /// The reason an authentication exception was raised.
+    /// </summary>
+    public enum AuthExceptionCode
+    {
+        ProviderNotHosted = 0,
+        AuthenticationRequired = 1,
+        PrimaryNotAuthenticated = 2,
+        CredentialsNotCached = 3,
+        AuthenticationFailed = 4,
+        OAuthAuthorizationRequired = 5,
+        OAuthException = 6
+    }
+}

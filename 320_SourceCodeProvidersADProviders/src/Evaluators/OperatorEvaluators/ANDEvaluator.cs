@@ -1,0 +1,36 @@
+namespace SourceCode.Providers.ADProviders.Evaluators.OperatorEvaluators
+{
+	public class ANDEvaluator: OperatorEvaluatorBase
+	{
+		public ANDEvaluator(): this(new SourceCode.Providers.ADProviders.Evaluators.ExpressionEvaluators.NullEvaluator(),new SourceCode.Providers.ADProviders.Evaluators.ExpressionEvaluators.NullEvaluator())
+		{
+
+		}
+
+		public ANDEvaluator(EvaluatorBase left, EvaluatorBase right): base(left,right)
+		{
+		}			
+		
+		/// <summary>
+		/// &amp;&amp; short-circuits, so the right side is skipped when the left is false.
+		/// </summary>
+		public override bool Evaluate(object obj)
+		{									
+			if(this._left != null && this._right != null)
+			{
+				return this._left.Evaluate(obj) && this._right.Evaluate(obj);
+			}
+			else if(this._left != null || this._right != null)
+			{
+				if(_left != null)
+					return this._left.Evaluate(obj) && new SourceCode.Providers.ADProviders.Evaluators.ExpressionEvaluators.NullEvaluator().Evaluate(obj);
+				else
+					return new SourceCode.Providers.ADProviders.Evaluators.ExpressionEvaluators.NullEvaluator().Evaluate(obj) && this._right.Evaluate(obj);
+			}
+			else
+			{				
+				return new SourceCode.Providers.ADProviders.Evaluators.ExpressionEvaluators.NullEvaluator().Evaluate(obj) && new SourceCode.Providers.ADProviders.Evaluators.ExpressionEvaluators.NullEvaluator().Evaluate(obj);
+			}
+		}		
+	}
+}

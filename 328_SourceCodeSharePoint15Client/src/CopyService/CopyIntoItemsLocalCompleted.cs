@@ -1,0 +1,8 @@
+namespace SourceCode.SharePoint15.Client.CopyService
+{
+    using System.Web.Services.Protocols;
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.17929")]
+    public delegate void CopyIntoItemsLocalCompletedEventHandler(object sender, CopyIntoItemsLocalCompletedEventArgs e);
+}

@@ -1,0 +1,35 @@
+using Microsoft.SharePoint.Client;
+using SourceCode.SharePoint15.Client.Properties;
+
+namespace SourceCode.SharePoint15.Client.Extensions.SharePoint
+{
+  public static class WebExtensions
+  {
+    /// <summary>
+    /// Tries a site group by name and falls back to EnsureUser in the same server round trip, so
+    /// one call settles both cases.
+    /// </summary>
+    public static Principal GetUserOrGroupByName(this Web web, string name)
+    {
+      ExceptionHandlingScope exceptionHandlingScope = new ExceptionHandlingScope(web.Context);
+      Principal principal;
+
+      using (exceptionHandlingScope.StartScope())
+      {
+        using (exceptionHandlingScope.StartTry())
+        {
+          principal = web.SiteGroups.GetByName(name);
+        }
+
+        using (exceptionHandlingScope.StartCatch())
+        {
+          principal = web.EnsureUser(name);
+        }
+      }
+
+      web.Context.ExecuteQuery();
+
+      return principal;
+    }
+  }
+}

@@ -1,0 +1,45 @@
+using SourceCode.Authorization.Client;
+using SourceCode.Authorization.Interfaces;
+using SourceCode.Hosting.Server.Interfaces;
+using SourceCode.Install.Package.Targets;
+using System;
+
+namespace SourceCode.Install.Package.Actions.Authorization
+{
+    /// <summary>
+    /// Grants rights on an Authorization class.
+    /// </summary>
+    public class GrantClassRights : AuthorizationBase
+    {
+        /// <summary>
+        /// Executes this action using the given target.
+        /// </summary>
+        /// <param name="target">The target to execute against.</param>
+        /// <returns><i>True</i> if target were executed successfully, otherwise <i>False</i>.</returns>
+        public override bool ExecuteTarget(Target target)
+        {
+            string className = target.GetValue(TargetParameters["ClassName"], true);
+            Guid classId = Guid.TryParse(target.GetValue(TargetParameters["ClassId"], true), out Guid cid) ? cid : Guid.Empty;
+            string identityName = target.GetValue(TargetParameters["IdentityName"], true);
+            IdentityType identityType = Enum.TryParse(target.GetValue(TargetParameters["IdentityType"], true), out IdentityType id) ? id : IdentityType.User;
+            // Rights defaults to "View". The string is handed to the helper as-is, and names can
+            // be combined with '|', as in the role grant default.
+            string rights = target.GetValue(TargetParameters["Rights"], true);
+
+            GrantClassRight(classId, className, identityName, identityType, rights);
+            return true;
+        }
+
+        /// <summary>
+        /// Action's target parameters.
+        /// </summary>
+        public override TargetParameterCollection TargetParameters { get; set; } = new TargetParameterCollection
+        {
+            new TargetParameter("ClassId", true) { DesiredvalueType = DesiredValueType.Guid, Required = false },
+            new TargetParameter("ClassName", true) { Required = true },
+            new TargetParameter("IdentityName", true) { Required = true },
+            new TargetParameter("IdentityType", true) { Required = true },
+            new TargetParameter("Rights", true) { DefaultValue = "View", Required = true }
+        };
+    }
+}

@@ -1,0 +1,11 @@
+namespace SourceCode.Forms.Runtime.Eventing
+{
+	/// <remarks />
+    public enum RenderMode
+	{
+		/// <remarks />
+		Normal,
+		/// <remarks />
+        Offline
+	}
+}

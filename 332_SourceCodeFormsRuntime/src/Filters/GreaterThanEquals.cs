@@ -1,0 +1,44 @@
+namespace SourceCode.Forms.Runtime.Filters
+{
+    /// <summary>
+    /// Greater-than-or-equal comparison. The setters require both operands to share one expression
+    /// type.
+    /// </summary>
+    public class GreaterThanEquals : LogicalExpression
+    {
+        public GreaterThanEquals() : base(OperatorType.GreaterThanEquals, OperatorArity.Binary, ExpressionTypes.All)
+        {
+        }
+
+        public GreaterThanEquals(Expression left, Expression right) : base(OperatorType.GreaterThanEquals, OperatorArity.Binary, ExpressionTypes.All, left, right)
+        {
+        }
+
+        public Expression Left
+        {
+            get => Operands[0];
+            set
+            {
+                // Null is refused before the expression type is read.
+                ThrowHelper.CheckNull(nameof(value), value);
+                // The check is skipped while the right side is still unset, so assignment order
+                // does not matter.
+                if (Operands[1] != null && value.ExpressionType != Operands[1].ExpressionType)
+                    throw new FilterException(SR.GetString("ErrorSameExpressionTypeExpected"));
+                Operands[0] = value;
+            }
+        }
+
+        public Expression Right
+        {
+            get => Operands[1];
+            set
+            {
+                ThrowHelper.CheckNull(nameof(value), value);
+                if (Operands[0] != null && value.ExpressionType != Operands[0].ExpressionType)
+                    throw new FilterException(SR.GetString("ErrorSameExpressionTypeExpected"));
+                Operands[1] = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace SourceCode.Forms.Runtime.Filters
+{
+    /// <summary>
+    /// Unary not-blank test. It takes a single property operand, and any expression type is
+    /// allowed.
+    /// </summary>
+    public class IsNotBlank : LogicalExpression
+    {
+        public IsNotBlank() : base(OperatorType.IsNotBlank, OperatorArity.Unary, ExpressionTypes.All)
+        {
+        }
+
+        public IsNotBlank(PropertyExpression property) : base(OperatorType.IsNotBlank, OperatorArity.Unary, ExpressionTypes.All, property)
+        {
+        }
+
+        public PropertyExpression Property
+        {
+            // This cast throws if the stored operand is not a PropertyExpression.
+            get => (PropertyExpression)Operands[0];
+            set
+            {
+                ThrowHelper.CheckNull(nameof(value), value);
+                Operands[0] = value;
+            }
+        }
+    }
+}

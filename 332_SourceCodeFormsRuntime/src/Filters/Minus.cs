@@ -1,0 +1,56 @@
+using System;
+
+namespace SourceCode.Forms.Runtime.Filters
+{
+    /// <summary>
+    /// Subtraction. The binary constructor requires matching operand types and uses that type as
+    /// the result type.
+    /// </summary>
+    public class Minus : OperatorExpression
+    {
+        public Minus() : base(OperatorType.Minus, OperatorArity.Binary, ExpressionTypes.Number)
+        {
+        }
+
+        /// <summary>
+        /// This constructor allows DateTime operands as well as Number.
+        /// </summary>
+        public Minus(Expression left, Expression right) : base(OperatorType.Minus, OperatorArity.Binary, ExpressionTypes.Number | ExpressionTypes.DateTime, left, right)
+        {
+            if (left.ExpressionType == right.ExpressionType)
+                this.ExpressionType = left.ExpressionType;
+            else
+                throw new Exception(SR.GetString("ErrorSameExpressionTypeExpected"));
+        }
+
+        public Expression Left
+        {
+            get => Operands[0];
+            set
+            {
+                ThrowHelper.CheckNull(nameof(value), value);
+                // Each side accepts a Number or a DateTime and is not compared with the other
+                // side.
+                if (value.ExpressionType != ExpressionType.Number && value.ExpressionType != ExpressionType.DateTime)
+                    throw new FilterException(SR.GetString("ErrorWrongExpressionType", "DateTime|Number", value.ExpressionType));
+                // The result type follows whichever operand was assigned last. For example,
+                // setting Left to Number and then Right to DateTime leaves the type as DateTime.
+                ExpressionType = value.ExpressionType;
+                Operands[0] = value;
+            }
+        }
+
+        public Expression Right
+        {
+            get => Operands[1];
+            set
+            {
+                ThrowHelper.CheckNull(nameof(value), value);
+                if (value.ExpressionType != ExpressionType.Number && value.ExpressionType != ExpressionType.DateTime)
+                    throw new FilterException(SR.GetString("ErrorWrongExpressionType", "DateTime|Number", value.ExpressionType));
+                this.ExpressionType = value.ExpressionType;
+                Operands[1] = value;
+            }
+        }
+    }
+}

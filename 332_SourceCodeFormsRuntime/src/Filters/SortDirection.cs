@@ -1,0 +1,11 @@
+namespace SourceCode.Forms.Runtime.Filters
+{
+	/// <remarks />
+	public enum SortDirection
+	{
+		/// <remarks />
+		Ascending,
+		/// <remarks />
+		Descending
+	}
+}

@@ -1,0 +1,66 @@
+using System;
+using SourceCode.Hosting.Server.Interfaces;
+using SourceCode.Licensing;
+
+namespace SourceCode.Forms.Runtime
+{
+    internal class LicenseHelper
+    {
+        /// <summary>
+        /// Returns the first license that passes validation, in dictionary order. Throws if none is
+        /// valid.
+        /// </summary>
+        internal static K2License RetrieveLicense(ILicenseManager licenseManager)
+        {
+            foreach (K2License lic in licenseManager.GetLicenses().Values)
+            {
+                if (ValidateLicense(lic, false))
+                {
+                    return lic;
+                }
+            }
+
+            throw new ApplicationException(SR.GetString("ErrorLicenseNotFoundOrExpired"));
+        }
+
+        internal static Boolean ValidateLicense(K2License license)
+        {
+            return ValidateLicense(license, true);
+        }
+
+        /// <summary>
+        /// A license is valid for Runtime or Development products that either never expire or whose
+        /// expiry is at or after the current local time. With throwLicenseException false, it
+        /// returns false instead of throwing.
+        /// </summary>
+        internal static Boolean ValidateLicense(K2License license, Boolean throwLicenseException)
+        {
+            if (license != null)
+            {
+                // Verify license is for Forms server
+                if(license.LicensedProduct == LicenseProduct.Runtime
+                    || license.LicensedProduct == LicenseProduct.Development)
+                {
+                    if (license.Expires)
+                    {
+                        if (license.ExpiryDate >= DateTime.Now)
+                        {
+                            return true;
+                        }
+                    }
+                    else
+                    {
+                        return true;
+                    }
+                }
+            }
+
+            if (throwLicenseException)
+            {
+                throw new ApplicationException(SR.GetString("ErrorLicenseNotFoundOrExpired"));
+            }
+
+            return false;
+        }
+    }
+}

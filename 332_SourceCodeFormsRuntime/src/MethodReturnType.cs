@@ -1,0 +1,27 @@
+using System;
+using System.Xml.Serialization;
+
+namespace SourceCode.Forms.Runtime
+{
+    /// <remarks/>
+    [XmlTypeAttribute(AnonymousType = true)]
+    [Serializable]
+    internal enum MethodReturnType
+    {
+
+        /// <remarks/>
+        None = -1,
+
+        /// <remarks/>
+        Text,
+
+        /// <remarks/>
+        Boolean,
+
+        /// <remarks/>
+        DateTime,
+
+        /// <remarks/>
+        Number,
+    }
+}

@@ -1,0 +1,56 @@
+namespace SourceCode.WebDesigner.Management.Filters
+{
+	using System;
+	using System.Text;
+
+	/// <summary>
+	/// Binary text test; operand 0 is the text and operand 1 the suffix.
+	/// </summary>
+	public class EndsWith : LogicalExpression
+	{
+		public EndsWith()
+			: base(OperatorType.EndsWith, OperatorArity.Binary, Expression.ExpressionTypes.Text)
+		{ }
+
+		/// <summary>This constructor initializes a new instance of the EndsWith expression that tests if the text parameter ends with the pattern parameter</summary>
+		/// <param name="text">Text to check.</param>
+		/// <param name="pattern">Pattern to check for.</param>
+		public EndsWith(Expression text, Expression pattern)
+			: base(OperatorType.EndsWith, OperatorArity.Binary, Expression.ExpressionTypes.Text, text, pattern)
+		{ }
+
+
+		// Properties
+		public Expression Text
+		{
+			get
+			{ return this.Operands[0]; }
+			set
+			{
+				// Rejects null first, then any expression that is not Text.
+				if (value == null)
+					throw new ArgumentNullException("value");
+				else if (value.ExpressionType != ExpressionType.Text)
+					throw new FilterException(SR.GetString("ErrorTextExpressionExpected"));
+
+				this.Operands[0] = value;
+			}
+		}
+
+		public Expression Pattern
+		{
+			get
+			{ return this.Operands[1]; }
+			set
+			{
+				// The suffix must also be Text.
+				if (value == null)
+					throw new ArgumentNullException("value");
+				else if (value.ExpressionType != ExpressionType.Text)
+					throw new FilterException(SR.GetString("ErrorTextExpressionExpected"));
+
+				this.Operands[1] = value;
+			}
+		}
+	}
+}

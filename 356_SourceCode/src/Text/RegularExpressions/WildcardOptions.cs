@@ -1,0 +1,67 @@
+#region Usings...
+using System;
+#endregion
+
+namespace SourceCode.Text.RegularExpressions
+{
+	/// <summary>
+	/// Provides enumerated values to use to set wildcard parsing options.
+	/// </summary>
+	[Flags]
+	public enum WildcardOptions
+	{
+		/// <summary>
+		/// Specifies that no options are set.
+		/// </summary>
+		None = 0,
+
+		/// <summary>
+		/// Specifies case-insensitive matching.
+		/// </summary>
+		IgnoreCase = 1,
+
+		/// <summary>
+		/// Causes a multiline pattern match.
+		/// </summary>
+		Multiline = 2,
+
+		/// <summary>
+		/// Causes the regular expression to be compiled to an assembly.
+		/// </summary>
+		Compiled = 8,
+
+		/// <summary>
+		/// Causes a singleline pattern match.
+		/// </summary>
+		/// <remarks>
+		/// In SingleLine mode, the period (.) matches any character, including a newline character.
+		/// In SingleLine mode, the dollar sign ($) and the circumflex (^) match the first character and last position in a string; all newline characters are treated as normal characters.
+		/// </remarks>
+		Singleline = 16,
+
+		/// <summary>
+		/// Causes the search to proceed from right to left instead of left to right.
+		/// </summary>
+		RightToLeft = 64,
+
+		/// <summary>
+		/// Causes the wildcard to be interpreted using the rules of the invariant culture.
+		/// </summary>
+		CultureInvariant = 512,
+
+        /// <summary>
+        /// The additional property for enable capturing/matching more than once
+        /// </summary>
+        GlobalMatching = 1024,
+
+		/// <summary>
+		/// Causes a path matching pattern.
+		/// </summary>
+		PathStyle = 2048,
+
+        /// <summary>
+        /// Causes a result of single matches rather then combining the matches into a grouped match
+        /// </summary>
+        SingleMatches = 4096,
+	}
+}

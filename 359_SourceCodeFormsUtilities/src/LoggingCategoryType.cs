@@ -1,0 +1,37 @@
+namespace SourceCode.Forms.Utilities
+{
+    /// <summary>
+    /// The categories that log entries are written to.
+    /// </summary>
+    public enum LoggingCategoryType
+    {
+        /// <summary>
+        /// The numbers are explicit. Give a new category the next free value, because renumbering
+        /// changes the integer each existing name converts to and from.
+        /// </summary>
+        Application = 0,
+        Request = 1,
+        Error = 2,
+        Administration = 3,
+        AppStudio = 4,
+        AppDesigner = 5,
+        AppRuntime = 6,
+        FormDesigner = 7,
+        FormRuntime = 8,
+        RuleDesigner = 9,
+        SODesigner = 10,
+        ViewDesigner = 11,
+        Categories = 12,
+        Performance = 13,
+        PerformanceSummary = 14,
+        Caching = 15,
+        Security = 16,
+        CombinedResources = 17,
+        Bundling = 18,
+        FormRuntimeFile = 19,
+        LessConversion = 20,
+        FileWatcher = 21,
+        StyleProfileDesigner = 22,
+        LinjaldaVex = 23
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Web.UI;
+
+using SourceCode.Forms.Management;
+using SourceCode.Forms.UI.Controls;
+using SourceCode.Forms.Web.Controls;
+using SourceCode.Forms.AppFramework;
+using SourceCode.Forms.Utilities;
+using SourceCode.Forms.Authoring.Eventing;
+using SourceCode.Forms.Controls.Web.SDK.Attributes;
+
+namespace SourceCode.Forms.Rules
+{
+    /// <summary>
+    /// Summary description for Order.
+    /// </summary>
+    [ValidateAntiXSRFToken]
+    public class Order : Page
+	{
+        #region Declarations
+
+        /// <summary>
+        /// The filter panel.
+        /// </summary>
+        protected Panel FilterPanel;
+
+        /// <summary>
+        /// The order grid.
+        /// </summary>
+        protected Grid OrderGrid;
+
+        #endregion Declarations
+
+        #region Page Events
+
+        /// <summary>
+        /// Event that fires on Page Load.
+        /// </summary>
+        protected void Page_Load(object sender, EventArgs e)
+        {           
+        }
+
+        #endregion Page Events
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+
+namespace SourceCode.Forms.Runtime.Server.Execution.Sources
+{
+	/// <summary>
+	/// Returns a literal value with JavaScript-style escape sequences unescaped.
+	/// </summary>
+	internal class Value : BaseSource
+	{
+		internal override string Evaluate()
+		{
+			return this.UnescapeStringJS(this.SourceModel.SourceValue);
+		}
+
+		private string UnescapeStringJS(string value)
+		{
+			if (!string.IsNullOrEmpty(value))
+			{
+
+				// The double backslash is replaced first, so a sequence such as
+				// backslash-backslash-n becomes backslash followed by n, and other sequences are
+				// left as they are.
+				value = value.Replace("\\\\", "\\")
+									.Replace("\\r", "\r")
+									.Replace("\\n", "\n")
+									.Replace("\\t", "\t")
+									.Replace(@"\'", "'")
+									.Replace("\\\"", "\"");
+			}
+			return value;
+		}
+	}
+}

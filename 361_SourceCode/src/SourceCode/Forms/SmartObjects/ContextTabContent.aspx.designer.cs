@@ -1,0 +1,7 @@
+namespace SourceCode.Forms.SmartObjects
+{
+  public partial class ContextTabContent
+  {
+    protected global::System.Web.UI.HtmlControls.HtmlAnchor SmartObjectTreeRoot;
+  }
+}

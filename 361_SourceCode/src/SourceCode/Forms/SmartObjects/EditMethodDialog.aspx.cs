@@ -1,0 +1,20 @@
+using System;
+using SourceCode.Forms.Controls.Web.SDK.Attributes;
+using SourceCode.Forms.Management;
+using SourceCode.HostClientAPI;
+using SourceCode.SmartObjects.Authoring;
+using SourceCode.SmartObjects.Management;
+
+namespace SourceCode.Forms.SmartObjects
+{
+  [ValidateAntiXSRFToken]
+  public partial class EditMethodDialog : System.Web.UI.Page
+  {
+    /// <summary>
+    /// No server-side setup is done; the dialog relies on its designer controls.
+    /// </summary>
+    protected void Page_Load(object sender, EventArgs e)
+    {
+    }
+  }
+}

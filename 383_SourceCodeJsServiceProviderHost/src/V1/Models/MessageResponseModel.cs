@@ -1,0 +1,6 @@
+namespace SourceCode.JsServiceProvider.Host.V1.Models;
+
+public class MessageResponseModel : IResponseModelWithEvent
+{
+    public EventResponseModel EventResponseModel { get; set; } = new EventResponseModel();
+}

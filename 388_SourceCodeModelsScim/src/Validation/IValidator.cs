@@ -1,0 +1,7 @@
+namespace SourceCode.Models.Scim.Validation
+{
+    internal interface IValidator
+    {
+        ScimError ValidateRequestModel();
+    }
+}

@@ -1,0 +1,17 @@
+namespace SourceCode.Sync.Enums
+{
+	/// <summary>
+	/// Byte-backed and numbered explicitly; values may be stored, so append new types rather than
+	/// renumbering.
+	/// </summary>
+	public enum ProviderType : byte
+	{
+		Unknown = 0,
+		AzureAD = 1,
+		SharePoint = 2,
+		AD = 3,
+		Legacy = 4,
+		MSGraph = 5,
+		SCIM = 6
+	}
+}

@@ -1,0 +1,7 @@
+namespace SourceCode.Sync.Interfaces
+{
+	public interface ISyncAuditCancelEventArgs
+	{
+		ISyncResult SyncResult { get; }
+	}
+}

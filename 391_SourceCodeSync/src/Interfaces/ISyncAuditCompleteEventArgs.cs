@@ -1,0 +1,7 @@
+namespace SourceCode.Sync.Interfaces
+{
+	public interface ISyncAuditCompleteEventArgs
+	{
+		ISyncResult SyncResult { get; }
+	}
+}

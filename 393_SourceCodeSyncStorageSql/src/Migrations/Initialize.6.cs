@@ -1,0 +1,8 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace SourceCode.Sync.Storage.Sql.Migrations
+{
+    public partial class Initialize : Migration
+    {
+    }
+}
