@@ -39,8 +39,8 @@ namespace SourceCode.Logging.Extension {
 		//----------------------------------------------------------------------
 		public string LogFilePath {
 			get { return logFilePath; }
-			// Trailing backslashes are stripped because paths are joined with "\\". Null or empty
-			// values are ignored and the previous path is kept.
+			// Trailing backslashes are stripped. Null or empty values are ignored and the previous
+			// path is kept.
 			set { if (!string.IsNullOrEmpty(value)) logFilePath = value.TrimEnd(new char[1]{'\\'}); }
 		}
 
@@ -52,7 +52,7 @@ namespace SourceCode.Logging.Extension {
 
 		//----------------------------------------------------------------------
 		public string QualifiedLogFileName {
-			get { return this.GetFullLogFilePath() + "\\" + logFileName; }
+			get { return Path.Combine(this.GetFullLogFilePath(), logFileName); }
 		}
 
 		//----------------------------------------------------------------------
@@ -233,7 +233,7 @@ namespace SourceCode.Logging.Extension {
 			do {
 				newFileName = baseLogFile + DateTime.Now.ToString("yyMMdd_") + logFileNumber.ToString() + logFileExt;
 				logFileNumber++;
-			} while (File.Exists(filePath + "\\" + newFileName));
+			} while (File.Exists(Path.Combine(filePath, newFileName)));
 			return newFileName;
 		}
 
@@ -256,7 +256,7 @@ namespace SourceCode.Logging.Extension {
 			string		assemblyPath = Assembly.GetExecutingAssembly().Location;
 
 			// Keeps the directory without a trailing backslash.
-			assemblyPath = assemblyPath.Substring(0, assemblyPath.LastIndexOf("\\"));
+			assemblyPath = Path.GetDirectoryName(assemblyPath);
 			return assemblyPath;
 		}
 
@@ -266,7 +266,7 @@ namespace SourceCode.Logging.Extension {
 
 			// A relative path is appended to the assembly's folder.
 			if (logFilePathIsRelative)
-				fullPath = GetAssemblyPath() + "\\" + logFilePath;
+				fullPath = Path.Combine(GetAssemblyPath(), logFilePath);
 			else
 				fullPath = logFilePath;
 			return fullPath;
