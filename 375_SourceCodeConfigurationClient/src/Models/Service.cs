@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using RestSharp.Deserializers;
 
 namespace SourceCode.Configuration.Client.Models
 {
@@ -35,6 +36,7 @@ namespace SourceCode.Configuration.Client.Models
         /// The wire key is "serviceCategory", even though the property is named ServiceType.
         /// </summary>
         [DataMember(Name = "serviceCategory")]
+        [DeserializeAs(Name = "serviceCategory")]
         public ServiceType ServiceType { get; set; }
     }
 }
