@@ -112,6 +112,9 @@ namespace SourceCode.Data
 				if (decision(exception))
 				{
 					_shouldRetry = true;
+					// The retry runs in fresh transactions, so a failure of the rolled-back attempt
+					// no longer counts.
+					_isFailed = false;
 					foreach (ConnectionSet connectionSet in _transactionInfo.Values)
 						foreach (ReliableDbConnection conn in connectionSet.Keys)
 						{

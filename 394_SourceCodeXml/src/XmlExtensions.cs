@@ -10,7 +10,7 @@ namespace SourceCode.Xml
     /// Container for <see cref="XmlReader"/>, <see cref="XmlWriter"/>, and
     /// <see cref="XmlDocument"/> extensions.
     /// </summary>
-    public static class XmlExtensions
+    public static partial class XmlExtensions
     {
         #region Basic XmlReader Methods
 

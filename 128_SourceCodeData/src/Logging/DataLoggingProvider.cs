@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics.Tracing;
-using SourceCode.Utilities.Tracing;
 
 namespace SourceCode.Data.Logging
 {
@@ -18,7 +17,7 @@ namespace SourceCode.Data.Logging
 		/// the type name. Renaming the source changes the GUID, and every session that enables the
 		/// provider by GUID would then need the new value.
 		/// </summary>
-		public static readonly Guid ProviderGuid = EventSource.GetGuid(typeof(NestedETWDacLogger));
+		public static Guid ProviderGuid => EventSource.GetGuid(typeof(NestedETWDacLogger));
 
 		/// <summary>
 		/// This is the single logger instance for the process. A second EventSource with the same

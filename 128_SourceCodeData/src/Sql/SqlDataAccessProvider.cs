@@ -367,7 +367,6 @@ namespace SourceCode.Data.Sql
             { typeof(SqlDateTime).TypeHandle, SqlDbType.DateTime },
             { typeof(SqlDecimal).TypeHandle, SqlDbType.Decimal },
             { typeof(SqlDouble).TypeHandle, SqlDbType.Real },
-            { typeof(SqlFileStream).TypeHandle, SqlDbType.Image },
             { typeof(SqlGuid).TypeHandle, SqlDbType.UniqueIdentifier },
             { typeof(SqlInt16).TypeHandle, SqlDbType.SmallInt },
             { typeof(SqlInt32).TypeHandle, SqlDbType.Int },
@@ -436,8 +435,6 @@ namespace SourceCode.Data.Sql
                         return this.CoerceFromDbValue<T>(((SqlDecimal)value).Value);
                     case SqlDbType.Real:
                         return this.CoerceFromDbValue<T>(((SqlDouble)value).Value);
-                    case SqlDbType.Image:
-                        return this.CoerceFromDbValue<T>((SqlFileStream)value);
                     case SqlDbType.UniqueIdentifier:
                         return this.CoerceFromDbValue<T>(((SqlGuid)value).Value);
                     case SqlDbType.SmallInt:

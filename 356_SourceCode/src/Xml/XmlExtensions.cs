@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 namespace SourceCode.Xml
 {
-    public static class XmlExtensions
+    public static partial class XmlExtensions
     {
         public static void DisableDtdProcessing(this XmlReaderSettings xmlReaderSettings)
         {

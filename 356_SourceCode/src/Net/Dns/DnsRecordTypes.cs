@@ -48,6 +48,11 @@ namespace SourceCode.Net.Dns
 		Server = 33,
 
 		/// <summary>
+		/// Service locator resource (SRV) record type; the same value as <see cref="Server"/>.
+		/// </summary>
+		Service = Server,
+
+		/// <summary>
 		/// All records.
 		/// </summary>
 		All = 255,

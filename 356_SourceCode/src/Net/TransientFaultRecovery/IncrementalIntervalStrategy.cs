@@ -151,7 +151,7 @@ namespace SourceCode.Net.TransientFaultRecovery
         {
           // We do not want to sleep if this is the first retry, and the FastFirstRetry is set.
           if (this.FastFirstRetry == false || currentRetryCount > 1)
-            System.Threading.Thread.Sleep((int)(this.Minimum.TotalMilliseconds + (this.Minimum.TotalMilliseconds * currentRetryCount)));
+            System.Threading.Thread.Sleep((int)(this.Minimum.TotalMilliseconds + (this.Delta.TotalMilliseconds * currentRetryCount)));
 
           return true;
         }
