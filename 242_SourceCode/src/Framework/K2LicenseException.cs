@@ -29,6 +29,6 @@ namespace SourceCode.Framework
         /// </summary>
         /// <param name="info"></param>
         /// <param name="context"></param>
-        private K2LicenseException(SerializationInfo info, StreamingContext context) :base(info, context) { }
+        private K2LicenseException(System.Runtime.Serialization.SerializationInfo info, StreamingContext context) :base(info, context) { }
     }
 }

@@ -12,7 +12,6 @@ using System.Xml;
 using SourceCode.Framework.Deployment;
 using System.ComponentModel;
 using SourceCode.Framework.Serialization;
-using SourceCode.Framework.Serialization.Metadata;
 using SourceCode.Framework.Design;
 using SourceCode.Framework.Utilities;
 using Microsoft.Win32;

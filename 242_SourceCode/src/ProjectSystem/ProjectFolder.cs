@@ -87,7 +87,7 @@ namespace SourceCode.ProjectSystem
             // name is left as is.
             if (String.IsNullOrEmpty(item.Name))
             {
-                item.Name = NameCreationService.GenerateUniqueName((IEnumerable)Files, item.GetType().Name);
+                item.Name = NameCreationService.GenerateUniqueName((IEnumerable)Folders, item.GetType().Name);
             }
         }
 

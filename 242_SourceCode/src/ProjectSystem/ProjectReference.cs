@@ -1,6 +1,4 @@
 using System;
-using SourceCode.Build.Framework;
-using SourceCode.Collection;
 using SourceCode.Framework;
 using Resources = SourceCode.Framework.Resources;
 using System.IO;

@@ -3,7 +3,6 @@ using System.Collections;
 using Microsoft.Build.Framework;
 using Microsoft.Build.Evaluation;
 using Microsoft.Build.Execution;
-using SourceCode.Build.Framework;
 using SourceCode.Framework;
 using SourceCode.Framework.Collections;
 using SourceCode.Framework.Deployment;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SourceCode.Collection;
 using SourceCode.Framework;
 using SourceCode.Framework.Collections;
 using Resources = SourceCode.Framework.Resources;

@@ -238,7 +238,7 @@ namespace SourceCode.Framework.Deployment
                     case PropertyType.Input:
                         switch (taskProperty.ValueType)
                         {
-                            case PropertyValueType.Link:
+                            case PropertyValueType.Variable:
                                 string storedId = string.Empty;
                                 storedId = PropertiesContainer.GetProperty(taskProperty.PropertyName);
                                 if (!propertyNameList.Contains(taskProperty.PropertyName.ToLower()))

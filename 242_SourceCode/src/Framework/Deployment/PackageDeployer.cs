@@ -2,6 +2,8 @@ using System;
 using Microsoft.Build.Evaluation;
 using Microsoft.Build.Framework;
 using SourceCode.ProjectSystem;
+using Project = Microsoft.Build.Evaluation.Project;
+using ProjectCollection = Microsoft.Build.Evaluation.ProjectCollection;
 
 
 namespace SourceCode.Framework.Deployment

@@ -381,7 +381,7 @@ namespace SourceCode.Framework.Design
 
 			if (pfContainer != null)
 			{
-                foreach (var item in pfContainer.Files) 
+                foreach (IProjectFile item in pfContainer.Files) 
                 {
 					if (item != ProjectFile && item.DependsOn == ProjectFile)
 					{

@@ -11,6 +11,8 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 namespace SourceCode.Framework.Design
 {
+    using SerializationInfo = System.Runtime.Serialization.SerializationInfo;
+
     /// <summary>
     /// A Data structure that encapsulates a processes serialized state. 
     /// </summary>

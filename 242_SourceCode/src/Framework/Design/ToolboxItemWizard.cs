@@ -14,6 +14,8 @@ using SourceCode.Configuration;
 
 namespace SourceCode.Framework.Design
 {
+	using SerializationInfo = System.Runtime.Serialization.SerializationInfo;
+
 	/// <summary>
 	/// An instance of a <see cref="System.Drawing.Design.ToolboxItem"/> that lets you load an Type descending from a class that inherits from <see cref="IWizard"/>
 	/// </summary>

@@ -1,0 +1,16 @@
+namespace SourceCode.Framework
+{
+	/// <summary>
+	/// The align commands a view can carry out.
+	/// </summary>
+	public enum Alignment
+	{
+		Bottom,
+		HorizontalCenters,
+		Left,
+		Right,
+		ToGrid,
+		Top,
+		VerticalCenters
+	}
+}

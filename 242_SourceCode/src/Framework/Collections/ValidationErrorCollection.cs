@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+
+namespace SourceCode.Framework.Collections
+{
+	/// <summary>
+	/// The validation errors found for an object and its children.
+	/// </summary>
+	public class ValidationErrorCollection : List<ValidationError>
+	{
+		private PersistableObject _owner;
+
+		public ValidationErrorCollection(PersistableObject owner)
+		{
+			_owner = owner;
+		}
+
+		/// <summary>
+		/// Gets the object that was validated.
+		/// </summary>
+		public PersistableObject Owner
+		{
+			get { return _owner; }
+		}
+	}
+}

@@ -1,0 +1,19 @@
+using System.IO;
+
+namespace SourceCode.Framework
+{
+	/// <summary>
+	/// The host's editor windows and source control, by file name.
+	/// </summary>
+	public interface IDocumentService
+	{
+		bool IsWindowOpen(string fileName);
+		void ShowWindow(string fileName);
+		void SaveWindow(string fileName);
+		void CloseWindow(string fileName, bool save);
+		TextReader GetWindowContent(string fileName);
+		void SetWindowContent(string fileName, string content);
+		bool IsDocumentEditable(string fileName);
+		void CheckOutDocument(string fileName);
+	}
+}

@@ -1,0 +1,15 @@
+namespace SourceCode.Framework
+{
+	/// <summary>
+	/// A top level project of an environment.
+	/// </summary>
+	public interface IProject : IBuildProject, ISubProjectContainer
+	{
+		IEnvironment Environment { get; }
+		SupportedLanguages DefaultLanguage { get; set; }
+		string Description { get; set; }
+		string MetaData { get; set; }
+
+		string GetTargetFrameworkVersion();
+	}
+}
