@@ -6,14 +6,7 @@ using System.Security.Principal;
 using System.Security.Permissions;
 using System.IO;
 using SourceCode.Security.Cryptography;
-using SourceCode.Security.Principals;
-using SourceCode.Description.Cryptography;
-using SourceCode.Workflow.Authentication;
-using SourceCode.Workflow.Management;
-using SourceCode.Workflow.Management.Criteria;
 using SourceCode.Workflow.Runtime;
-using K2Data = SourceCode.Workflow.Runtime.K2Data;
-using EventData = SourceCode.Workflow.Runtime.EventData;
 
 namespace SourceCode.Workflow.Client
 {
@@ -876,11 +869,11 @@ namespace SourceCode.Workflow.Client
 				switch ( m_Type )
 				{
 				case DataType.TypeBoolean:		m_Value = Convert.ToBoolean( value );	break;
-				case DataType.TypeDateTime:		m_Value = Convert.ToDateTime( value );	break;
+				case DataType.TypeDate:		m_Value = Convert.ToDateTime( value );	break;
 				case DataType.TypeDecimal:		m_Value = Convert.ToDecimal( value );	break;
 				case DataType.TypeDouble:		m_Value = Convert.ToDouble( value );	break;
-				case DataType.TypeInt:			m_Value = Convert.ToInt32( value );		break;
-				case DataType.TypeInt64:		m_Value = Convert.ToInt64( value );		break;
+				case DataType.TypeInteger:			m_Value = Convert.ToInt32( value );		break;
+				case DataType.TypeLong:		m_Value = Convert.ToInt64( value );		break;
 				case DataType.TypeString:		m_Value = Convert.ToString( value );	break;
 				case DataType.TypeBinary:
 					// Null or an empty string stores an empty byte array. Any other value must
@@ -1285,6 +1278,40 @@ namespace SourceCode.Workflow.Client
 		}
 
 		/// <summary>
+		/// This method will load the data field value from the bytes the server stores for it: the
+		/// value's little-endian form for its type, a DateTime as its binary form, and a binary
+		/// field as is. No bytes give a null value.
+		/// </summary>
+		/// <param name="bytes">The stored bytes.</param>
+		internal void LoadValueFromBytes( byte[] bytes )
+		{
+			if ( bytes == null || bytes.Length == 0 )
+				m_Value = ( m_Type == DataType.TypeBinary ) ? bytes : null;
+			else
+			{
+				switch ( m_Type )
+				{
+				case DataType.TypeBoolean:	m_Value = BitConverter.ToBoolean( bytes, 0 );	break;
+				case DataType.TypeDate:		m_Value = DateTime.FromBinary( BitConverter.ToInt64( bytes, 0 ) );	break;
+				case DataType.TypeDecimal:
+					int[] bits = new int[4];
+					for ( int i = 0; i < 4; i++ )
+						bits[i] = BitConverter.ToInt32( bytes, i * 4 );
+					m_Value = new Decimal( bits );
+					break;
+				case DataType.TypeDouble:	m_Value = BitConverter.ToDouble( bytes, 0 );	break;
+				case DataType.TypeInteger:	m_Value = BitConverter.ToInt32( bytes, 0 );	break;
+				case DataType.TypeLong:		m_Value = BitConverter.ToInt64( bytes, 0 );	break;
+				case DataType.TypeBinary:	m_Value = bytes;	break;
+				default:
+					return;
+				}
+			}
+			// Set as not modified since we have just loaded the data field
+			m_Modified = false;
+		}
+
+		/// <summary>
 		/// This method will save the data field value to the archive byte array.
 		/// </summary>
 		/// <param name="ar">The archive byte array.</param>
@@ -1296,11 +1323,11 @@ namespace SourceCode.Workflow.Client
 			// setter and the loaders ensure. A null value on a non-binary, non-string field throws
 			// here.
 			case DataType.TypeBoolean:	ar.AddBool( (Boolean)m_Value );	break;
-			case DataType.TypeDateTime:	ar.AddDateTime( (DateTime)m_Value );	break;
+			case DataType.TypeDate:	ar.AddDateTime( (DateTime)m_Value );	break;
 			case DataType.TypeDecimal:	ar.AddDecimal( (Decimal)m_Value );	break;
 			case DataType.TypeDouble:	ar.AddDouble( (Double)m_Value );	break;
-			case DataType.TypeInt:		ar.AddInt32( (Int32)m_Value );	break;
-			case DataType.TypeInt64:	ar.AddInt64( (Int64)m_Value );	break;
+			case DataType.TypeInteger:		ar.AddInt32( (Int32)m_Value );	break;
+			case DataType.TypeLong:	ar.AddInt64( (Int64)m_Value );	break;
 			case DataType.TypeString:	ar.AddString( (String)m_Value );	break;
 
 			case DataType.TypeBinary:	
@@ -1326,11 +1353,11 @@ namespace SourceCode.Workflow.Client
 			switch ( m_Type )
 			{
 			case DataType.TypeBoolean:	m_Value = ar.GetBool();	break;
-			case DataType.TypeDateTime:	m_Value = ar.GetDateTime();	break;
+			case DataType.TypeDate:	m_Value = ar.GetDateTime();	break;
 			case DataType.TypeDecimal:	m_Value = ar.GetDecimal();	break;
 			case DataType.TypeDouble:	m_Value = ar.GetDouble();	break;
-			case DataType.TypeInt:		m_Value = ar.GetInt32();	break;
-			case DataType.TypeInt64:	m_Value = ar.GetInt64();	break;
+			case DataType.TypeInteger:		m_Value = ar.GetInt32();	break;
+			case DataType.TypeLong:	m_Value = ar.GetInt64();	break;
 			case DataType.TypeString:	m_Value = ar.GetString();	break;
 
 			case DataType.TypeBinary:	
@@ -1381,7 +1408,7 @@ namespace SourceCode.Workflow.Client
 			case DataType.TypeBoolean:
 				return Convert.ToBoolean( this.m_Value ).CompareTo( Convert.ToBoolean( val ) );
 
-			case DataType.TypeDateTime:
+			case DataType.TypeDate:
 				DateTime DateTime = Convert.ToDateTime( val );
 				return DateTime.Compare( Convert.ToDateTime( m_Value ), DateTime );
 
@@ -1409,10 +1436,10 @@ namespace SourceCode.Workflow.Client
 					else
 						return -1;
 
-			case DataType.TypeInt:
+			case DataType.TypeInteger:
 				return Convert.ToInt32( this.m_Value ).CompareTo( Convert.ToInt32( val ) );
 
-			case DataType.TypeInt64:
+			case DataType.TypeLong:
 				return Convert.ToInt64( this.m_Value ).CompareTo( Convert.ToInt64( val ) );
 
 			case DataType.TypeString:

@@ -258,7 +258,7 @@ namespace SourceCode.Workflow.Client
 			}
 		}
 
-		private IEnumerable<IWorkflowAttachment> GetAttachments(int procInstId, int actInstDest, int id, bool includeFile)
+		private List<IWorkflowAttachment> GetAttachments(int procInstId, int actInstDest, int id, bool includeFile)
 		{
 			using (Runtime.ArchiveX packet = new Runtime.ArchiveX())
 			{
@@ -292,10 +292,20 @@ namespace SourceCode.Workflow.Client
 			}
 		}
 
-		internal IEnumerable<IWorkflowAttachment> GetAttachments(int procInstId, int actInstDestId, bool includeFile)
+		internal List<IWorkflowAttachment> GetAttachments(int procInstId, int actInstDestId, bool includeFile)
 		{
 			// An id of 0 asks for every attachment of the instance.
 			return GetAttachments(procInstId, actInstDestId, 0, includeFile);
+		}
+
+		/// <summary>
+		/// The item is opened without allocating it, and its activity destination's attachments
+		/// are read.
+		/// </summary>
+		internal IEnumerable<IWorkflowAttachment> GetAttachments(string serialNo, bool includeFile)
+		{
+			WorklistItem item = new Connection((InternalConnection)_connection).OpenWorklistItem(serialNo, string.Empty, false, false, string.Empty);
+			return GetAttachments(item.m_ProcInst.m_ID, item.m_ActInstDest.m_ID, includeFile);
 		}
 
 		internal IEnumerable<IWorkflowAttachment> GetAttachments(int procInstId, bool includeFile)

@@ -115,7 +115,17 @@ namespace SourceCode.Workflow.Client
 			}
 		}
 
-		internal IEnumerable<IWorkflowComment> GetComments(int procInstId, int actInstDest)
+		/// <summary>
+		/// The item is opened without allocating it, and the comment goes on its activity
+		/// destination.
+		/// </summary>
+		internal IWorkflowComment AddComment(string serialNo, string message)
+		{
+			WorklistItem item = new Connection((InternalConnection)_connection).OpenWorklistItem(serialNo, string.Empty, false, false, string.Empty);
+			return AddComment(item.m_ProcInst.m_ID, item.m_ActInstDest.m_ID, message);
+		}
+
+		internal List<IWorkflowComment> GetComments(int procInstId, int actInstDest)
 		{
 			using (Runtime.ArchiveX packet = new Runtime.ArchiveX())
 			{

@@ -1687,5 +1687,19 @@ namespace SourceCode.Workflow.Client
 
             m_WorkTypes.Load(ar);
         }
+
+        /// <summary>
+        /// Writes the layout Load reads; an unset date goes out as DateTime.MinValue.
+        /// </summary>
+        /// <param name="ar">The archive object.</param>
+        internal void Save(Runtime.ArchiveX ar)
+        {
+            ar.AddInt32(Convert.ToInt32(m_ID));
+            ar.AddString(m_UserName);
+            ar.AddDateTime(m_StartDate is DateTime ? (DateTime)m_StartDate : DateTime.MinValue);
+            ar.AddDateTime(m_EndDate is DateTime ? (DateTime)m_EndDate : DateTime.MinValue);
+            ar.AddInt16((short)m_ShareType);
+            m_WorkTypes.Save(ar);
+        }
     }
 }

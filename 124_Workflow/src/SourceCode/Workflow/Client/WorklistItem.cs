@@ -453,7 +453,7 @@ namespace SourceCode.Workflow.Client
 						int iProcInstID = m_ProcInst.m_ID;
 						ar.AddInt32(iProcInstID);
 						ar.AddInt32(m_ID);
-						ar.AddByte((byte) AsyncObjectType.WorklistItem);
+						ar.AddByte((byte) AsyncType.WakeWorklistItem);
 						ar.Update();
 
 						ret = m_Connection.CallFunction(ar);
