@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
-using CategoryServer;
+using static SourceCode.Categories.Client.CategoryServer;
 
 namespace SourceCode.Categories.Client {
     public class CategoryData {

@@ -87,6 +87,14 @@ namespace SourceCode.Categories.Client
         }
 
         /// <summary>
+        /// Every call in this class passes its parameters in the params form.
+        /// </summary>
+        private new object RemoteSessionCall(string TypeName, string MethodName, params object[] Parameters)
+        {
+            return base.RemoteSessionCall(TypeName, MethodName, Parameters);
+        }
+
+        /// <summary>
         /// Creates an empty category system.
         /// WARNING: This will delete existing categories and data.
         /// </summary>

@@ -178,6 +178,8 @@ namespace SourceCode.SocketService
             CancellationTokenSource prev = Interlocked.Exchange(ref _stop, null);
             if (prev != null)
                 prev.Cancel();
+            // Closing the listener ends the pending accept and frees the port.
+            _listener.Dispose();
         }
     }
 }

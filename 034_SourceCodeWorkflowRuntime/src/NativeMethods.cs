@@ -36,5 +36,12 @@ namespace SourceCode.Workflow.Runtime
 
 		[DllImport("kernel32.dll")]
 		internal static extern int CloseHandle(void* handle);
+
+		/// <summary>
+		/// Waits for the next completion posted to the port; a timeout of uint.MaxValue waits
+		/// without end.
+		/// </summary>
+		[DllImport("kernel32.dll")]
+		internal static extern int GetQueuedCompletionStatus(void* completionPort, out uint numberOfBytesTransferred, out ulong completionKey, out void* overlapped, uint milliseconds);
 	}
 }

@@ -166,8 +166,10 @@ namespace SourceCode.SmartObjects.Client
     {
         SP1,
         SP1_805,
+        SP1_806,
         SP1_807,
         SP1_904,
+        SP2_1009,
         R1_4612,
         /// <summary>
         /// Latest version
@@ -254,6 +256,7 @@ namespace SourceCode.SmartObjects.Client
     {
         Read,
         List,
-        Report
+        Report,
+        Create
     }
 }

@@ -4,8 +4,6 @@ using System.Xml.Serialization;
 using System.Xml.Schema;
 #region SourceCode Using Statements
 using SourceCode.SmartObjects.Client;
-using SourceCode.SmartObjects.Client.XMLParsers.Args;
-using SourceCode.SmartObjects.Client.Exceptions;
 #endregion
 namespace SourceCode.SmartObjects.Client
 {

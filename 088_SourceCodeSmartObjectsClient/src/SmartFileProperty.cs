@@ -9,7 +9,6 @@ using SourceCode.SmartObjects.Client.BaseClasses;
 using SourceCode.SmartObjects.Client.HelperClasses;
 using SourceCode.SmartObjects.Client.Filters;
 using SourceCode.SmartObjects.Client.Attributes;
-using SourceCode.SmartObjects.Services.Common;
 
 namespace SourceCode.SmartObjects.Client
 {
@@ -190,7 +189,7 @@ namespace SourceCode.SmartObjects.Client
             // server sees the property as not sent.
             SmartProperty.AddDefaultValue(methodToExec);
 
-            if (!(string.IsNullOrEmpty(_fileName) && string.IsNullOrEmpty(_content) && ValueBehaviour == ValueBehaviour.Default))
+            if (!(string.IsNullOrEmpty(_fileName) && string.IsNullOrEmpty(_content) && ValueBehaviour == ValueBehaviour.None))
             {
                 ax.AddString(this.GetType().ToString());
                 ax.AddString(this._name);

@@ -9,7 +9,6 @@ using SourceCode.SmartObjects.Client.BaseClasses;
 using SourceCode.SmartObjects.Client.HelperClasses;
 using SourceCode.SmartObjects.Client.Filters;
 using SourceCode.SmartObjects.Client.Attributes;
-using SourceCode.SmartObjects.Services.Common;
 
 namespace SourceCode.SmartObjects.Client
 {
@@ -174,7 +173,7 @@ namespace SourceCode.SmartObjects.Client
         {
             SmartProperty.AddDefaultValue(methodToExec);
 
-            if (!(String.IsNullOrEmpty(_display) && String.IsNullOrEmpty(_link) && ValueBehaviour == ValueBehaviour.Default))
+            if (!(String.IsNullOrEmpty(_display) && String.IsNullOrEmpty(_link) && ValueBehaviour == ValueBehaviour.None))
             {
                 ax.AddString(this.GetType().ToString());
                 ax.AddString(this._name);

@@ -9,7 +9,6 @@ using SourceCode.SmartObjects.Client.BaseClasses;
 using SourceCode.SmartObjects.Client.HelperClasses;
 using SourceCode.SmartObjects.Client.Filters;
 using SourceCode.SmartObjects.Client.Attributes;
-using SourceCode.SmartObjects.Services.Common;
 
 namespace SourceCode.SmartObjects.Client
 {
@@ -183,7 +182,7 @@ namespace SourceCode.SmartObjects.Client
 
             // An empty Default-behaviour image is not packed at all, so the server treats it as
             // not sent.
-            if (!(string.IsNullOrEmpty(_fileName) && String.IsNullOrEmpty(_content) && ValueBehaviour == ValueBehaviour.Default))
+            if (!(string.IsNullOrEmpty(_fileName) && String.IsNullOrEmpty(_content) && ValueBehaviour == ValueBehaviour.None))
             {
                 ax.AddString(this.GetType().ToString());
                 ax.AddString(this._name);

@@ -1,6 +1,5 @@
 using SourceCode.Serialization;
 using System.Xml.XPath;
-using SourceCode.SmartObjects.Client.XMLParsers.Args;
 using SourceCode.SmartObjects.Client.BaseClasses;
 namespace SourceCode.SmartObjects.Client
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.XPath;
 using SourceCode.Serialization;
-using SourceCode.SmartObjects.Client.XMLParsers.Args;
 using SourceCode.SmartObjects.Client.BaseClasses;
 
 

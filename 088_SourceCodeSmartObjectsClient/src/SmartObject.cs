@@ -1801,7 +1801,7 @@ namespace SourceCode.SmartObjects.Client
         {
             // Only values set explicitly are converted. An unset, null or empty value gives
             // DBNull.Value, and so does a type not listed in the switch.
-            if (smartProperty.Value != null && smartProperty.ValueBehaviour == PropertyValueBehavior.SetValue)
+            if (smartProperty.Value != null && smartProperty.ValueBehaviour == ValueBehaviour.None)
             {
                 switch (smartProperty.Type)
                 {
@@ -2716,7 +2716,7 @@ namespace SourceCode.SmartObjects.Client
                     parm.SetAttribute("name", parameter.Name);
 
                     XmlElement parmValue = xmlDoc.CreateElement("value");
-                    if (parameter.ResolveType == ParameterResolveType.Value)
+                    if (parameter.ResolveType == SmartParameterResolveType.Value)
                     {
                         // An empty parameter value is sent as the null marker and a null value as
                         // an empty element, matching the property rules above.
@@ -3037,7 +3037,7 @@ namespace SourceCode.SmartObjects.Client
                 // A required property must have been set explicitly. File and image properties
                 // also need a file name, hyperlinks a display text, and any other property a
                 // non-empty value.
-                if (m.ValueBehaviour != PropertyValueBehavior.SetValue)
+                if (!m.HasValue(smBase))
                 {
                     throw new NullReferenceException(string.Format(Resources.ErrorPropValueNotSet, m.Name, this.MethodToExecute));
                 }

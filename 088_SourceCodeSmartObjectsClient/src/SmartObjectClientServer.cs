@@ -91,7 +91,7 @@ namespace SourceCode.SmartObjects.Client
                     smartObject.MethodToExecute, smartObject.Metadata.DisplayName));
             }
 
-            SmartObjectMethod smartObjectMethod = smartObject.Methods[indexOfMethod];
+            SmartMethod smartObjectMethod = smartObject.Methods[indexOfMethod];
             DataTable inputTable = smartObject.GetInputTable();
             // BeginLoadData turns off notifications and constraint checks while rows are added.
             // EndLoadData turns them back on and checks all rows at once.

@@ -68,6 +68,11 @@ namespace SourceCode.SmartObjects.Client
 				this.List.Add(data);
 			}
 
+			public SmartObjectExceptionData this[int index]
+			{
+				get { return (SmartObjectExceptionData)this.List[index]; }
+			}
+
 		#endregion
 	}
 

@@ -22,7 +22,7 @@ namespace SourceCode.Authorization
                 throw new ArgumentNullException("ax");
             // Field order is ID, name, mask, then the owning class entity; C# evaluates arguments
             // left to right, which is what keeps these reads in stream order.
-            return new AuthorizationAction(ax.GetGuid(), ax.GetString(), ax.GetInt64(), ax.GetAuthorizationEntity(EntityType.AuthorizationClass));
+            return new AuthorizationAction(ax.GetGuid(), ax.GetString(), ax.GetInt64(), ax.GetAuthorizationEntity(EntityType.Class));
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace SourceCode.Authorization
             if (ax == null)
                 throw new ArgumentNullException("ax");
             // Two bools follow the name: inherit, then propagate, matching the writer's order.
-            return new AuthorizationClass(ax.GetGuid(), ax.GetString(), ax.GetBool(), ax.GetBool(), ax.GetAuthorizationEntity(EntityType.AuthorizationClass), ax.GetAuthorizationIdentity());
+            return new AuthorizationClass(ax.GetGuid(), ax.GetString(), ax.GetBool(), ax.GetBool(), ax.GetAuthorizationEntity(EntityType.Class), ax.GetAuthorizationIdentity());
         }
 
         internal static IAuthorizationAce GetAuthorizationAce(this ArchiveX ax)
@@ -113,7 +113,7 @@ namespace SourceCode.Authorization
             // entity, authoritative entity, identity and owner identity. Reading the three
             // entities as entity, entity, class would mismatch the writer, which emits entity,
             // class, authoritative.
-            return new AuthorizationAce(ax.GetInt64(), ax.GetInt64(), ax.GetInt64(), ax.GetInt64(), ax.GetAuthorizationEntity(entityType), ax.GetAuthorizationEntity(entityType), ax.GetAuthorizationEntity(EntityType.AuthorizationClass), ax.GetAuthorizationIdentity(), ax.GetAuthorizationIdentity());
+            return new AuthorizationAce(ax.GetInt64(), ax.GetInt64(), ax.GetInt64(), ax.GetInt64(), ax.GetAuthorizationEntity(entityType), ax.GetAuthorizationEntity(EntityType.Class), ax.GetAuthorizationEntity(entityType), ax.GetAuthorizationIdentity(), ax.GetAuthorizationIdentity());
         }
 
         internal static AuthorizationAceCollection GetAuthorizationAceCollection(this ArchiveX ax)
@@ -166,7 +166,7 @@ namespace SourceCode.Authorization
                 throw new ArgumentNullException("ax");
             // Entity order after the two flags is class, parent object, parent object class, then
             // the owner identity.
-            return new AuthorizationObject(ax.GetGuid(), ax.GetString(), ax.GetString(), ax.GetBool(), ax.GetBool(), ax.GetAuthorizationEntity(EntityType.AuthorizationClass), ax.GetAuthorizationEntity(EntityType.AuthorizationObject), ax.GetAuthorizationEntity(EntityType.AuthorizationClass), ax.GetAuthorizationIdentity());
+            return new AuthorizationObject(ax.GetGuid(), ax.GetString(), ax.GetString(), ax.GetBool(), ax.GetBool(), ax.GetAuthorizationEntity(EntityType.Class), ax.GetAuthorizationEntity(EntityType.Object), ax.GetAuthorizationEntity(EntityType.Class), ax.GetAuthorizationIdentity());
         }
 
         internal static AuthorizationObjectCollection GetAuthorizationObjectCollection(this ArchiveX ax)
@@ -208,9 +208,9 @@ namespace SourceCode.Authorization
             // Optional fields must be read in this fixed order, after the always-present audit
             // action byte, because the writer appends them in the same order only when their bit
             // is set.
-            IAuthorizationEntity classEntity = (include & 1) != 0 ? ax.GetAuthorizationEntity(EntityType.AuthorizationClass) : null;
-            IAuthorizationEntity objectEntity = (include & 2) != 0 ? ax.GetAuthorizationEntity(EntityType.AuthorizationObject) : null;
-            IAuthorizationEntity actionEntity = (include & 4) != 0 ? ax.GetAuthorizationEntity(EntityType.AuthorizationAction) : null;
+            IAuthorizationEntity classEntity = (include & 1) != 0 ? ax.GetAuthorizationEntity(EntityType.Class) : null;
+            IAuthorizationEntity objectEntity = (include & 2) != 0 ? ax.GetAuthorizationEntity(EntityType.Object) : null;
+            IAuthorizationEntity actionEntity = (include & 4) != 0 ? ax.GetAuthorizationEntity(EntityType.Action) : null;
             IIdentityReference affectedIdentity = (include & 8) != 0 ? ax.GetAuthorizationIdentity() : null;
             long? rights = (include & 16) != 0 ? (long?)ax.GetInt64() : (long?)null;
             return new AuthorizationAuditEntry(id, timestamp, modifiedBy, auditAction, classEntity, objectEntity, actionEntity, affectedIdentity, rights);

@@ -10,6 +10,8 @@ using SourceCode.Authorization.Interfaces.Internal;
 
 namespace SourceCode.Authorization
 {
+	using IAuthorizationIdentity = IIdentityReference;
+
 	/// <summary>
 	/// Immutable access-control entry: granted, denied and inherited right masks for one identity
 	/// on one entity, plus the class, authoritative entity and owner when known.
@@ -380,7 +382,7 @@ namespace SourceCode.Authorization
 				classEntity = new AuthorizationEntity(
 					(reader.IsDBNull(ordinalClassEntityId)) ? Guid.Empty : reader.GetGuid(ordinalClassEntityId),
 					(reader.IsDBNull(ordinalClassEntityName)) ? null : reader.GetString(ordinalClassEntityName),
-					EntityType.SecurableClass);
+					EntityType.Class);
 			}
 			else
 			{
@@ -388,7 +390,7 @@ namespace SourceCode.Authorization
 				classEntity = new AuthorizationEntity(
 					AuthorizationClass.EmptyEntity.ID,
 					AuthorizationClass.EmptyEntity.Name,
-					EntityType.SecurableClass);
+					EntityType.Class);
 			}
 
 			// The owner's enabled flag is always set to true, because the result set has no

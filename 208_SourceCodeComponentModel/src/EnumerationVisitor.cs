@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SourceCode.Utilities.DebuggingTools;
-using SourceCode.HostClientAPI;
 
 namespace SourceCode.ComponentModel
 {
@@ -92,7 +90,7 @@ namespace SourceCode.ComponentModel
             }
             // Value is yielded as it stands and is not walked further.
             if (item.Value is TResult)
-                yield return (TResult)item.Value;
+                yield return (TResult)(object)item.Value;
         }
 
         protected virtual IEnumerable<TResult> OnFind(ListOfTypeRef item)
@@ -169,7 +167,7 @@ namespace SourceCode.ComponentModel
 
             // As with PropertyRef, a matching Value is yielded but not walked into.
             if (item.Value is TResult)
-                yield return (TResult)item.Value;
+                yield return (TResult)(object)item.Value;
         }
 
         protected virtual IEnumerable<TResult> OnFind(Variable item)

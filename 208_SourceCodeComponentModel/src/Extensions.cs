@@ -437,7 +437,7 @@ namespace SourceCode.ComponentModel
     /// <summary>
     /// Determines whether the base namespace is the root namespace of the item namespace.
     /// </summary>
-    public static Boolean IsRootNamespaceOf(String baseNs, String itemNs)
+    public static Boolean IsRootNamespaceOf(this String baseNs, String itemNs)
     {
       // Climbs the item namespace root by root and compares each level with the base namespace
       // root, ignoring case.

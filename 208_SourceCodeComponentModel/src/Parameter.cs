@@ -6,8 +6,6 @@ namespace SourceCode.ComponentModel
     using System.Runtime.Serialization;
     using System.Text;
     using System.Xml.Serialization;
-    using SourceCode.Diagnostics;
-    using SourceCode.Drawing.IO;
     #endregion
 
     /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security.Permissions;
 
 using SourceCode.ComponentModel.Services;
-using SourceCode.HostClientAPI;
 
 namespace SourceCode.ComponentModel
 {

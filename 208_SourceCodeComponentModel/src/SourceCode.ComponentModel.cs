@@ -709,7 +709,9 @@ namespace SourceCode.ComponentModel {
 
         Property = 2,
 
-        Item = 3
+        Item = 3,
+
+        Escape = 4
     }
 
     public interface IComparisonResults : System.Runtime.Serialization.ISerializable, System.Collections.Generic.ICollection<ComparisonResult>, System.Collections.Generic.IEnumerable<ComparisonResult>, System.Collections.IEnumerable

@@ -66,7 +66,7 @@ namespace SourceCode.EventBus.ClientAPI
 
             t.Text = "CustomEvents DeployTarget";
             It.Text = "CustomEvents DeployTask";
-            DeploymentTaskResource r = new DeploymentTaskResource("CustomEventData", SourceCode.Framework.Deployment.ResourceValueTypes.Inline, customEvents);
+            DeploymentTaskResource r = new DeploymentTaskResource("CustomEventData", SourceCode.Framework.Deployment.ResourceValueTypes.Content, customEvents);
             It.Resources.Add(r);
             // This assembly and the Type below must name a task class that sits in one of the
             // dependency files listed above.

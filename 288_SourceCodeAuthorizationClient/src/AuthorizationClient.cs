@@ -575,13 +575,13 @@ namespace SourceCode.Authorization.Client
             switch (type)
             {
                 case IdentityType.Group:
-                    searchType |= AuthorizationIdentitySearchOptions.GroupsOnly;
+                    searchType |= AuthorizationIdentitySearchOptions.Groups;
                     break;
                 case IdentityType.Role:
-                    searchType |= AuthorizationIdentitySearchOptions.RolesOnly;
+                    searchType |= AuthorizationIdentitySearchOptions.Roles;
                     break;
                 case IdentityType.User:
-                    searchType |= AuthorizationIdentitySearchOptions.UsersOnly;
+                    searchType |= AuthorizationIdentitySearchOptions.Users;
                     break;
             }
 

@@ -21,6 +21,10 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// <summary>
         /// Authenication was unsuccessful or the user is not authorized.
         /// </summary>
-        AccessDenied = 8
+        AccessDenied = 8,
+        /// <summary>
+        /// The requested authentication type is not valid.
+        /// </summary>
+        InvalidAuthRequested = 16
     }
 }

@@ -10,5 +10,13 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// </summary>
         V1 = 0,
         V2,
+        /// <summary>
+        /// Microsoft.IdentityModel claims (WIF); the same as V1.
+        /// </summary>
+        v22 = V1,
+        /// <summary>
+        /// System.Security.Claims claims (.NET 4.5); the same as V2.
+        /// </summary>
+        v43 = V2,
     }
 }

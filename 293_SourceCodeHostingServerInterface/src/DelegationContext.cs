@@ -9,5 +9,6 @@ namespace SourceCode.Hosting.Server.Interfaces
         ClientKerberos = 1,
         ClientAny,
         ClientWindows,
+        Local,
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using SourceCode.Licensing;
 
 namespace SourceCode.Hosting.Server.Interfaces
 {
@@ -23,5 +24,15 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// Gets the unique environment guid.
         /// </summary>
         Guid Guid { get; }
+
+        /// <summary>
+        /// Gets the licensed product of this environment.
+        /// </summary>
+        LicenseProduct Product { get; }
+
+        /// <summary>
+        /// Gets the product version of this environment.
+        /// </summary>
+        string ProductVersion { get; }
     }
 }

@@ -1,21 +1,13 @@
 namespace SourceCode.Hosting.Server.Interfaces
 {
     /// <summary>
-    /// Delegate object.
-    /// </summary>
-    /// <param name="serviceObject">Service that threw the event.</param>
-    /// <param name="serviceEvent">Event details/status.</param>
-    public delegate void ServiceEvent(object serviceObject, ServiceEvents serviceEvent);
-
-    /// <summary>
     /// IHostableService interface.
     /// </summary>
     public interface IHostableService : IHostableType
     {
         /// <summary>
         /// A Service Event is used for event notification from the hosting system.<br/>
-        /// <see cref="ServiceEvent"/><br/>
-        /// <see cref="ServiceEvents"/>
+        /// <see cref="ServiceEvent"/>
         /// </summary>
         event ServiceEvent serviceEvent;
 

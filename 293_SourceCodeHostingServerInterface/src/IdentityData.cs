@@ -21,14 +21,11 @@ namespace SourceCode.Hosting.Server.Interfaces
         protected IdentityData(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            // The deserialized dictionary is copied into a new Dictionary instead of being kept.
+            // The deserialized dictionary is kept: its entries are filled in only after the whole
+            // graph is deserialized, so copying them here would copy none.
             IDictionary<string, object> properties = (IDictionary<string, object>)info.GetValue("Properties", typeof(IDictionary<string, object>));
 
-            _properties = new Dictionary<string, object>();
-            foreach (KeyValuePair<string, object> kvp in properties)
-            {
-                _properties[kvp.Key] = kvp.Value;
-            }
+            _properties = properties;
         }
 
         /// <summary>

@@ -131,6 +131,10 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// Raised when a User is Removed Completely from the System as Licensed or Form User.
         /// </summary>
         UserRemoved = 3,
+        Insert = 4,
+        Update = 5,
+        Delete = 6,
+        Logon = 7,
     }
 
     /// <summary>
@@ -145,7 +149,9 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// <summary>
         /// Indicates that a User has been added to the License Form
         /// </summary>
-        Form = 1
+        Form = 1,
+        Named = 2,
+        Concurrent = 3
     }
 
     /// <summary>

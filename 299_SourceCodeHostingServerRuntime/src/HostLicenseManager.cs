@@ -12,7 +12,6 @@ using System.Data.SqlClient;
 
 using SourceCode.Security;
 
-using SourceCode.Hosting.Common;
 
 using SourceCode.Licensing;
 using SourceCode.Hosting.Server.Interfaces;

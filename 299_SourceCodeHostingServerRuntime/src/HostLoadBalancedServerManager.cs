@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
-using SourceCode.Hosting.Data;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Logging;
 using SourceCode.Serialization;

@@ -23,7 +23,6 @@ using Microsoft.Win32;
 
 using SourceCode.Hosting;
 using SourceCode.Hosting.Exceptions;
-using SourceCode.Hosting.Common;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.Hosting.Server;
 using SourceCode.Hosting.Server.Interfaces;
@@ -1192,53 +1191,5 @@ namespace SourceCode.Hosting.Server.Runtime
         private NetworkAddressChangedEventHandler m_networkChangedHandler;
 
         #endregion
-    }
-
-    internal class HostEnvironment : IHostEnvironment
-    {
-        /// <summary>
-        /// The name must be non-empty and the guid non-empty; the ID is not checked and may be any
-        /// value.
-        /// </summary>
-        public HostEnvironment(int id, string name, Guid guid)
-        {
-            if (string.IsNullOrEmpty(name))
-            {
-                throw new ArgumentNullException("name");
-            }
-            if (guid == System.Guid.Empty)
-            {
-                throw new ArgumentException("guid");
-            }
-            this.m_EnvName = name;
-            this.m_EnvID = id;
-            this.m_EnvGuid = guid;
-        }
-
-        public virtual int ID
-        {
-            get
-            {
-                return this.m_EnvID;
-            }
-        }
-        public virtual string Name
-        {
-            get
-            {
-                return this.m_EnvName;
-            }
-        }
-        public virtual Guid Guid
-        {
-            get
-            {
-                return this.m_EnvGuid;
-            }
-        }
-
-        private int m_EnvID;
-        private string m_EnvName;
-        private Guid m_EnvGuid;
     }
 }

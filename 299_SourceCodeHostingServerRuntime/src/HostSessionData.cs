@@ -4,7 +4,6 @@ using System.Collections;
 using System.Runtime.InteropServices;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Logging;
-using Microsoft.IdentityModel;
 using Microsoft.Win32;
 
 namespace SourceCode.Hosting.Server.Runtime
@@ -152,7 +151,7 @@ namespace SourceCode.Hosting.Server.Runtime
 			{
 				if (m_Owner != null && m_Owner.PrimaryCredential != null)
 				{
-					AuthenticatedCredential m_cred = this.Owner.PrimaryCredential;
+					AuthenticatedCredential m_cred = (AuthenticatedCredential) this.Owner.PrimaryCredential;
 					
 					if (m_cred.SupportsImpersonation)
 					{
@@ -256,7 +255,7 @@ namespace SourceCode.Hosting.Server.Runtime
 		{
 			// Owner and its primary credential must be set; a null owner throws
 			// NullReferenceException.
-			AuthenticatedCredential m_cred = this.Owner.PrimaryCredential;
+			AuthenticatedCredential m_cred = (AuthenticatedCredential) this.Owner.PrimaryCredential;
 			if(m_cred.SupportsImpersonation && (!m_cred.IsAnonymous))
 			{
 				// Revert Security Context.
@@ -308,7 +307,7 @@ namespace SourceCode.Hosting.Server.Runtime
 		private bool IsThreadUser()
 		{
             WindowsIdentity wi = WindowsIdentity.GetCurrent();
-			AuthenticatedCredential m_cred = this.Owner.PrimaryCredential;
+			AuthenticatedCredential m_cred = (AuthenticatedCredential) this.Owner.PrimaryCredential;
 
 			try
 			{

@@ -467,7 +467,7 @@ namespace SourceCode.SocketService.Legacy
 
     private ArchiveX GetServerInfo()
     {
-      ICurrentServerEnvironment nlbEnv = _nlbManager.Environment;
+      IHostEnvironment nlbEnv = _nlbManager.Environment;
       var serverInfo = new APIServerInfo
       {
         EnvironmentGuid = nlbEnv.Guid,

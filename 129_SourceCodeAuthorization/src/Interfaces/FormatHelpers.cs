@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using SourceCode.Hosting.Server.Interfaces;
 
 namespace SourceCode.Authorization.Interfaces
 {

@@ -74,7 +74,7 @@ namespace SourceCode.Authorization.Interfaces
         #region GUIDs
 
         public UnauthorizedActionException(int identityId, String name, IAuthorizationEntity action, IAuthorizationEntity target)
-            : this(identityId, name, action, target, null) {; }
+            : this(identityId, name, action, target, (String)null) {; }
 
         public UnauthorizedActionException(int identityId, String name, IAuthorizationEntity action, IAuthorizationEntity target, String className)
         {

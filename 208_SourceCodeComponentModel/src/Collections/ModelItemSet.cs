@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
-using System.Diagnostics.CodeContracts;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using SourceCode.ComponentModel.Design;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
-using SourceCode.Components;
 using SourceCode.IO;
 using SourceCode.Runtime.Serialization;
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using SourceCode.ComponentModel.Collections;
-using SourceCode.Components;
 using SourceCode.IO;
 
 namespace SourceCode.ComponentModel.Design

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using SourceCode.Components;
 using SourceCode.IO;
 
 namespace SourceCode.ComponentModel.Design

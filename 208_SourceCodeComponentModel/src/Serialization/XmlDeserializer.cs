@@ -69,10 +69,9 @@ namespace SourceCode.ComponentModel.Serialization
         /// </summary>
         private T ReadXml<T>(params string[] localName) where T : INamedItem
         {
-            // With no names passed, params gives an empty array, not null. Contains then fails for
-            // every element, so the call returns default. That is why ReadXml<RefBase>() with no
-            // names never reads anything unless the current element is "null".
-            if (localName != null && localName.Contains(reader.LocalName) == false ||
+            // With no names passed, params gives an empty array, not null, and any element is
+            // read.
+            if (localName != null && localName.Length > 0 && localName.Contains(reader.LocalName) == false ||
                 reader.LocalName == "null")
             {
                 if (reader.LocalName == "null")
@@ -832,8 +831,7 @@ namespace SourceCode.ComponentModel.Serialization
         private void ReadXmlContent(MemberRefBase item)
         {
             ReadXmlContent(item as RefBase);
-            // Called with no element names, so this only consumes a "null" element and returns
-            // null. Any other element is left for the caller.
+            // Called with no element names, so whatever element comes first is the target.
             item.Target = ReadXml<RefBase>();           
         }
 

@@ -46,7 +46,7 @@ namespace SourceCode.Data.SmartObjectsClient
 
 		private SOConnectionStringBuilder _connectionString;
 
-		private Categories.CategoryServer _soCategoryServer;
+		private Categories::CategoryServer _soCategoryServer;
 		private SOClient _soClientServer;
 		private SOManagement _soManagementServer;
 
@@ -356,7 +356,7 @@ namespace SourceCode.Data.SmartObjectsClient
 		/// If the API object doesn't exist, create a new CategoryServer.
 		/// Otherwise, open up a new connection on the existing connection or return the connection's CategoryServer if connected.
 		/// </summary>
-		internal Categories.CategoryServer SOCategoryServer
+		internal Categories::CategoryServer SOCategoryServer
 		{
 			get
 			{
@@ -367,7 +367,7 @@ namespace SourceCode.Data.SmartObjectsClient
 
 				if(_soCategoryServer == null)
 				{
-					_soCategoryServer = new Categories.CategoryServer();
+					_soCategoryServer = new Categories::CategoryServer();
 				}
 
 				// This follows the same reuse order as the client accessor. It has no cleanup

@@ -84,7 +84,7 @@ namespace SourceCode.Security.UserRoleManager.Client.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to #SCNULL#.
+        ///   Looks up a localized string similar to _scnull_.
         /// </summary>
         internal static string SCNULL {
             get {

@@ -38,12 +38,12 @@ namespace SourceCode.Authorization.Interfaces.Internal
         /// </summary>
         public static IdentityCacheStatus CacheStatus
         {
-            get { return IdentityCacheStatus.NotBuilt; }
+            get { return IdentityCacheStatus.NotFound; }
         }
 
         public static IdentityCacheStatus ContainersCacheStatus
         {
-            get { return IdentityCacheStatus.NotBuilt; }
+            get { return IdentityCacheStatus.NotFound; }
         }
 
         public DateTime ContainersExpireOn { get; set; }

@@ -71,6 +71,11 @@ namespace SourceCode.Licensing
     public enum LicenseProduct : int
     {
         /// <summary>
+        /// No product; the value a new K2License starts with.
+        /// </summary>
+        [Description("None")]
+        NONE = -1,
+        /// <summary>
         /// CALRELIO Mobile
         /// </summary>
         [Description("CALRELIO Mobile")]
@@ -102,6 +107,11 @@ namespace SourceCode.Licensing
     /// </summary>
     public enum LicenseType : int
     {
+        /// <summary>
+        /// No license type; the value a new K2License starts with.
+        /// </summary>
+        [Description("None")]
+        NONE = -1,
         /// <summary>
         /// Evaluation License
         /// </summary>

@@ -290,6 +290,16 @@ namespace SourceCode.Hosting.Client.BaseAPI
         }
 
 
+        protected internal override int OnSendBuffer(byte[] sendBuff, int buffSize)
+        {
+            return m_Connection.OnSendBuffer(sendBuff, buffSize);
+        }
+
+        protected internal override int OnReceiveBuffer(ref byte[] recvBuff)
+        {
+            return m_Connection.OnReceiveBuffer(ref recvBuff);
+        }
+
         protected internal override BaseAPIConnection OnCreateConnection()
         {
             // The baseAPI argument is null here, unlike the instance created through

@@ -1186,7 +1186,7 @@ namespace SourceCode.Hosting.Client.BaseAPI
 					{
 						case MarshalMessageType.AuthenticateComplete:
 						case MarshalMessageType.AuthenticateSecurityLabelComplete:
-							IsAuthenticated = (ReturnArchive.GetInt16() == (short)SCAuthenticationMessages.Authenticated) ? true : false;
+							IsAuthenticated = (ReturnArchive.GetInt16() == (short)AuthResult.Authenticated) ? true : false;
 							break;
 						case MarshalMessageType.GeneralException:
 							throw (Exception)ReturnArchive.GetObject();
@@ -1242,7 +1242,7 @@ namespace SourceCode.Hosting.Client.BaseAPI
 				switch ((MarshalMessageType)((DataHeader)HeaderData).MessageType)
 				{
 					case MarshalMessageType.AuthenticateClaimsComplete:
-						IsAuthenticated = (ReturnArchive.GetInt16() == (short)SCAuthenticationMessages.Authenticated) ? true : false;
+						IsAuthenticated = (ReturnArchive.GetInt16() == (short)AuthResult.Authenticated) ? true : false;
 						break;
 					case MarshalMessageType.GeneralException:
 						throw (Exception)ReturnArchive.GetObject();

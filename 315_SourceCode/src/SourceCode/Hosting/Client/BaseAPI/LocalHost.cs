@@ -28,6 +28,33 @@ namespace SourceCode.Hosting.Client.BaseAPI
 
         internal byte[] HeaderData { get { return m_HeaderData; } }
         internal byte[] PacketData { get { return m_PacketData; } }
+
+        private Exception m_Exception;
+
+        /// <summary>
+        /// Set when the service failed; the worker thread must not throw.
+        /// </summary>
+        internal Exception Exception { get { return m_Exception; } }
+
+        /// <summary>
+        /// Hands the request to the server's marshaling service; the response replaces the
+        /// request's header and packet.
+        /// </summary>
+        internal void Execute()
+        {
+            try
+            {
+                byte[] responseHeaderData;
+                byte[] responsePacketData;
+                m_Context.ProcessMessage(m_SessionCookie, m_HeaderData, m_PacketData, out responseHeaderData, out responsePacketData);
+                m_HeaderData = responseHeaderData;
+                m_PacketData = responsePacketData ?? new byte[0];
+            }
+            catch (Exception e)
+            {
+                m_Exception = e;
+            }
+        }
     }
 
     internal class LocalBaseAPIConnection : BaseAPIConnection
@@ -131,6 +158,61 @@ namespace SourceCode.Hosting.Client.BaseAPI
                 // Zero means nothing is pending, not end of connection.
                 dataLength = 0;
                 return dataLength;
+            }
+            finally
+            {
+                m_Busy = false;
+                Monitor.Exit(this);
+            }
+        }
+
+        /// <summary>
+        /// Takes the header, then the packet. Once the packet is complete it is run on the worker
+        /// thread against the server's marshaling service, and the response waits in the receive
+        /// stream.
+        /// </summary>
+        protected internal override int OnSendBuffer(byte[] sendBuff, int buffSize)
+        {
+            Monitor.Enter(this);
+
+            try
+            {
+                m_Busy = true;
+
+                if (m_State == State_Header)
+                {
+                    m_HeaderBuffer = new byte[buffSize];
+                    Buffer.BlockCopy(sendBuff, 0, m_HeaderBuffer, 0, buffSize);
+                    m_DataHeader = (ValueType)ReadDataHeader(m_HeaderBuffer);
+                    m_SendStream.SetLength(0);
+                    m_SendTotalDataReceived = 0;
+                    m_State = State_Data;
+                }
+                else
+                {
+                    m_SendStream.Write(sendBuff, 0, buffSize);
+                    m_SendTotalDataReceived += buffSize;
+                }
+
+                if (m_State == State_Data && m_SendTotalDataReceived == ((DataHeader)m_DataHeader).DataSize)
+                {
+                    m_State = State_Header;
+
+                    IServerMarshalingService context = (IServerMarshalingService)HostServerContext.Current.GetService(typeof(IServerMarshalingService));
+                    LocalConnectionRequest request = new LocalConnectionRequest(context, SessionCookie, m_HeaderBuffer, m_SendStream.ToArray());
+                    EnqueueWork(request);
+                    if (request.Exception != null)
+                        throw request.Exception;
+
+                    m_ReceiveStream.SetLength(0);
+                    m_ReceiveStream.Write(request.HeaderData, 0, request.HeaderData.Length);
+                    m_ReceiveStream.Write(request.PacketData, 0, request.PacketData.Length);
+                    m_ReceiveStream.Seek(0, SeekOrigin.Begin);
+                    m_ReceiveStreamTotalLength = (ulong)m_ReceiveStream.Length;
+                    m_ReceiveDataProcessed = 0;
+                }
+
+                return buffSize;
             }
             finally
             {

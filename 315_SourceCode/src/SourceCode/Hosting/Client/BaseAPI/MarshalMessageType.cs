@@ -36,5 +36,26 @@ namespace SourceCode.Hosting.Client.BaseAPI
         ServerInfo = 0xFFBB,
         InvalidMessage = 0xFFFF,
 
+        // The server answers a request with the request's own type, a call with ServerResponse
+        // and a failure with ServerError; the client reads them under these names.
+        SDK = SingletonCall,
+        SDKSession = SessionCall,
+        GeneralComplete = ServerResponse,
+        GeneralException = ServerError,
+        KeyExchangeComplete = KeyExchange,
+        SessionCookieComplete = SessionCookie,
+        SessionResumeComplete = SessionResume,
+        DisconnectSessionComplete = DisconnectSession,
+        SessionEndComplete = SessionEnd,
+        SessionDataComplete = SessionData,
+        SessionImpersonateComplete = SessionImpersonate,
+        AuthenticateComplete = AuthenticationWindows,
+        AuthenticateSecurityLabelComplete = Authentication,
+        AuthenticateClaimsComplete = AuthenticationClaims,
+        GetConnectionSecurityContextComplete = GetConnSecCtxt,
+        SetConnectionSecurityContextComplete = SetConnSecCtxt,
+        ReleaseConnectionSecurityContextComplete = ReleaseConnSecCtxt,
+        PingComplete = Ping,
+        ServerInfoComplete = ServerInfo,
     }
 }

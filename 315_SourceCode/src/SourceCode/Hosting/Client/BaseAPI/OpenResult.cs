@@ -7,6 +7,7 @@ namespace SourceCode.Hosting.Client.BaseAPI
     {
         Unknown = 0,
         Connected = 1,
-        Authenticated = 2
+        Authenticated = 2,
+        Open = Connected
     }
 }

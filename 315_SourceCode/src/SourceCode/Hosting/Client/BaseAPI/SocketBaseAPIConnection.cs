@@ -147,6 +147,30 @@ namespace SourceCode.Hosting.Client.BaseAPI
 			}
 		}
 
+        protected internal override int OnSendBuffer(byte[] sendBuff, int buffSize)
+        {
+            int sent = 0;
+            while (sent < buffSize)
+                sent += m_ConnectionSocket.Send(sendBuff, sent, buffSize - sent, SocketFlags.None);
+            return sent;
+        }
+
+        /// <summary>
+        /// Fills the whole buffer; the server closing the connection first is an error.
+        /// </summary>
+        protected internal override int OnReceiveBuffer(ref byte[] recvBuff)
+        {
+            int received = 0;
+            while (received < recvBuff.Length)
+            {
+                int count = m_ConnectionSocket.Receive(recvBuff, received, recvBuff.Length - received, SocketFlags.None);
+                if (count == 0)
+                    throw new SocketException((int)SocketError.ConnectionReset);
+                received += count;
+            }
+            return received;
+        }
+
 
         private IPAddress GetIPAddressByName(string serverName)
         {

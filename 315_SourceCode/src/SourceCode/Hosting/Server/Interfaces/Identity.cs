@@ -1,5 +1,4 @@
 using System;
-using SourceCode.Data.SourceCodeSecurityClient;
 using System.Diagnostics.CodeAnalysis;
 using System.Security.Claims;
 

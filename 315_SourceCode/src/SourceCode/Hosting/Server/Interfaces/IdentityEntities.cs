@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
-using SourceCode.Data.SourceCodeSecurityClient;
 using System.Diagnostics.CodeAnalysis;
 using System.Security.Claims;
 

@@ -1,0 +1,53 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Security.Permissions;
+using SourceCode.Data.Properties;
+using SourceCode.Data.Schema;
+using Xunit;
+
+namespace SourceCode.Data.SmartObjectsClient.Tests
+{
+    /// <summary>The provider pieces that stand without a SmartObject server connection.</summary>
+    public class ProviderTests
+    {
+        [Fact]
+        public void SchemaFactory_ReturnsCollectionsFromEmbeddedMetadata()
+        {
+            DataTable collections = SOSchemaFactory.GetSchema("MetaDataCollections", null);
+            Assert.Contains(collections.Rows.Cast<DataRow>(), r => (string)r["CollectionName"] == "DataTypes");
+
+            DataTable types = SOSchemaFactory.GetSchema("DataTypes", null);
+            DataRow autoNumber = types.Select("TypeName = 'Autonumber'")[0];
+            Assert.Equal((int)SODbType.Autonumber, autoNumber["ProviderDbType"]);
+            Assert.Equal(true, autoNumber["IsAutoIncrement"]);
+        }
+
+        [Fact]
+        public void SchemaFactory_RejectsUnknownCollectionsAndExtraRestrictions()
+        {
+            Assert.Throws<NotSupportedException>(() => SOSchemaFactory.GetSchema("Tables", null));
+            Assert.Throws<NotSupportedException>(() => SOSchemaFactory.GetSchema("DataTypes", new[] { "x" }));
+        }
+
+        [Fact]
+        public void Resources_ResolveUnderTheManifestNameTheDesignerAsksFor()
+        {
+            Assert.Equal("SOCommand is not connected.", Resources.ADP_E_NotConnected);
+            Assert.Equal("Alias 'x' is ambiguous.", string.Format(Resources.ADP_E_AmbiguousAlias, "x"));
+        }
+
+        [Fact]
+        public void ClientPermission_ValidatesRestrictionsAndCopiesEntries()
+        {
+            var permission = new SOClientPermission(PermissionState.None);
+            Assert.Throws<ArgumentNullException>(() => permission.Add("Server=a;Port=5555", "", KeyRestrictionBehavior.AllowOnly));
+            Assert.Throws<System.ComponentModel.InvalidEnumArgumentException>(() => permission.Add("Server=a;Port=5555", "UserID=;", (KeyRestrictionBehavior)7));
+
+            permission.Add("Server=a;Port=5555", "UserID=;", KeyRestrictionBehavior.AllowOnly);
+            var copy = (SOClientPermission)permission.Copy();
+            Assert.True(copy.IsSubsetOf(permission));
+            Assert.False(copy.IsSubsetOf(new SOClientPermission(PermissionState.None)));
+        }
+    }
+}
