@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -12,6 +13,45 @@ namespace SourceCode.Framework
 	/// </summary>
 	public static class Fusion
 	{
+		/// <summary>
+		/// An assembly name to look for, or one found in the cache.
+		/// </summary>
+		public interface IAssemblyName
+		{
+		}
+
+		/// <summary>
+		/// An enumeration of the assemblies in the cache, read with <see cref="GetNextAssembly"/>.
+		/// </summary>
+		public interface IAssemblyEnum
+		{
+		}
+
+		public enum GACLocations
+		{
+			GAC
+		}
+
+		private class CacheAssemblyName : IAssemblyName
+		{
+			public readonly AssemblyName Name;
+
+			public CacheAssemblyName(AssemblyName name)
+			{
+				Name = name;
+			}
+		}
+
+		private class CacheAssemblyEnum : IAssemblyEnum
+		{
+			public readonly IEnumerator<AssemblyName> Names;
+
+			public CacheAssemblyEnum(IEnumerator<AssemblyName> names)
+			{
+				Names = names;
+			}
+		}
+
 		/// <summary>
 		/// Gets the folder of the running framework's assemblies.
 		/// </summary>
@@ -40,6 +80,148 @@ namespace SourceCode.Framework
 		public static string GetAssemblyPathFromAssemblyName(AssemblyName assemblyName)
 		{
 			return FindInCache(assemblyName, true);
+		}
+
+		/// <summary>
+		/// Returns the cached file of the assembly, or null; the .NET 4.0 cache is searched only
+		/// when <paramref name="includeCLR40"/> is set.
+		/// </summary>
+		public static string GetAssemblyInstalledPath(AssemblyName assemblyName, bool includeCLR40, GACLocations location)
+		{
+			return FindInCache(assemblyName, includeCLR40);
+		}
+
+		/// <summary>
+		/// Gets the folder of the cache: the assembly folder under Windows, Mono's gac folder
+		/// otherwise.
+		/// </summary>
+		public static string GetGACPath()
+		{
+			string windows = Environment.GetEnvironmentVariable("windir");
+			if (!string.IsNullOrEmpty(windows))
+				return Path.Combine(windows, "assembly");
+
+			// Mono keeps one cache for every runtime version: <prefix>/lib/mono/gac.
+			string frameworkFolder = Path.GetDirectoryName(typeof(object).Assembly.Location);
+			return Path.Combine(Path.GetDirectoryName(frameworkFolder), "gac");
+		}
+
+		/// <summary>
+		/// Parses a display name such as "System, Version=4.0.0.0"; the parts left out match any
+		/// assembly.
+		/// </summary>
+		public static IAssemblyName CreateAssemblyNameObject(string name)
+		{
+			return new CacheAssemblyName(new AssemblyName(name));
+		}
+
+		public static IAssemblyEnum CreateGACEnum()
+		{
+			return CreateGACEnum(null);
+		}
+
+		/// <summary>
+		/// Enumerates the cached assemblies that match the name, or all of them when it is null.
+		/// </summary>
+		public static IAssemblyEnum CreateGACEnum(IAssemblyName name)
+		{
+			AssemblyName filter = name == null ? null : ((CacheAssemblyName)name).Name;
+			return new CacheAssemblyEnum(EnumerateCache(filter).GetEnumerator());
+		}
+
+		/// <summary>
+		/// Returns 0 with the next assembly while there is one, and 1 with null at the end.
+		/// </summary>
+		public static int GetNextAssembly(IAssemblyEnum assemblyEnum, out IAssemblyName name)
+		{
+			IEnumerator<AssemblyName> names = ((CacheAssemblyEnum)assemblyEnum).Names;
+			if (names.MoveNext())
+			{
+				name = new CacheAssemblyName(names.Current);
+				return 0;
+			}
+
+			name = null;
+			return 1;
+		}
+
+		public static string GetName(IAssemblyName name)
+		{
+			return ((CacheAssemblyName)name).Name.Name;
+		}
+
+		public static Version GetVersion(IAssemblyName name)
+		{
+			return ((CacheAssemblyName)name).Name.Version;
+		}
+
+		public static CultureInfo GetCulture(IAssemblyName name)
+		{
+			return ((CacheAssemblyName)name).Name.CultureInfo;
+		}
+
+		public static byte[] GetPublicKeyToken(IAssemblyName name)
+		{
+			return ((CacheAssemblyName)name).Name.GetPublicKeyToken();
+		}
+
+		private static IEnumerable<AssemblyName> EnumerateCache(AssemblyName filter)
+		{
+			foreach (string root in GetCacheFolders(true))
+			{
+				if (!Directory.Exists(root))
+					continue;
+
+				string[] nameFolders = filter == null ? Directory.GetDirectories(root) : new[] { Path.Combine(root, filter.Name) };
+				foreach (string nameFolder in nameFolders)
+				{
+					if (!Directory.Exists(nameFolder))
+						continue;
+
+					string assemblyName = Path.GetFileName(nameFolder);
+					foreach (string versionFolder in Directory.GetDirectories(nameFolder))
+					{
+						if (filter != null && !Matches(Path.GetFileName(versionFolder), filter))
+							continue;
+
+						AssemblyName found = ParseCacheFolder(assemblyName, Path.GetFileName(versionFolder));
+						if (found != null && File.Exists(Path.Combine(versionFolder, assemblyName + ".dll")))
+							yield return found;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Reads a cache folder named "[v4.0_]version_culture_publickeytoken"; null when the name
+		/// is not of that form.
+		/// </summary>
+		private static AssemblyName ParseCacheFolder(string name, string folderName)
+		{
+			if (folderName.StartsWith("v4.0_", StringComparison.OrdinalIgnoreCase))
+				folderName = folderName.Substring(5);
+
+			string[] parts = folderName.Split('_');
+			Version version;
+			if (parts.Length != 3 || !Version.TryParse(parts[0], out version) || parts[2].Length % 2 != 0)
+				return null;
+
+			AssemblyName assemblyName = new AssemblyName(name);
+			assemblyName.Version = version;
+			try
+			{
+				assemblyName.CultureInfo = parts[1].Length == 0 ? CultureInfo.InvariantCulture : new CultureInfo(parts[1]);
+
+				byte[] token = new byte[parts[2].Length / 2];
+				for (int i = 0; i < token.Length; i++)
+					token[i] = Convert.ToByte(parts[2].Substring(i * 2, 2), 16);
+				assemblyName.SetPublicKeyToken(token);
+			}
+			catch (Exception e) when (e is CultureNotFoundException || e is FormatException)
+			{
+				return null;
+			}
+			return assemblyName;
 		}
 
 		private static string FindInCache(AssemblyName assemblyName, bool includeCLR40)
@@ -82,9 +264,7 @@ namespace SourceCode.Framework
 			}
 			else
 			{
-				// Mono keeps one cache for every runtime version: <prefix>/lib/mono/gac.
-				string frameworkFolder = Path.GetDirectoryName(typeof(object).Assembly.Location);
-				yield return Path.Combine(Path.GetDirectoryName(frameworkFolder), "gac");
+				yield return GetGACPath();
 			}
 		}
 

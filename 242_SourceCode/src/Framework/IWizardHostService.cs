@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 
 namespace SourceCode.Framework
 {
@@ -13,6 +14,7 @@ namespace SourceCode.Framework
 		object AvalonWindowObject { get; }
 		WizardHostFinishBehaviour FinishButtonBehaviour { get; set; }
 		IPropertyWizard CurrentWizard { get; set; }
+		List<PersistableContainerObject> CustomLayoutData { get; }
 
 		void ShowNextPage();
 		void ShowPreviousPage();
@@ -20,9 +22,14 @@ namespace SourceCode.Framework
 		void ChangeMouseCursorToWaiting();
 		void ResetMouseCursor();
 		void AddWizard(IPropertyWizard propertyWizard, object wizardParent);
+		void InsertWizard(int insertBeforeIndex, IPropertyWizard propertyWizard, object wizardParent);
+		bool GotoWizard(IPropertyWizard wizard);
+		void ShowWizards();
 		List<IPropertyWizard> GetWizards();
 		void ShowObjectBrowser();
 		object GetObjectBrowserContext();
 		void UpdateObjectBrowserContext(object newContext);
+		IModalWindow ShowModalWindow(IWizardPage[] pages, Size size, bool showWindow);
+		void ShowK2Error(object applyToControl, string errorMessage);
 	}
 }
