@@ -41,6 +41,15 @@ namespace SourceCode.Hosting.Servers
 
         #region IHostableServer Implementation
 
+        virtual public void Init(IServiceMarshalling serviceMarshalling, IServerMarshaling serverMarshaling)
+        {
+            m_ServerMarshalling = serverMarshaling;
+            m_LicMgr = serviceMarshalling.GetLicenseManagerContext();
+            m_CfgMgr = serviceMarshalling.GetConfigurationManagerContext();
+            m_SecMgr = serviceMarshalling.GetSecurityManagerContext();
+            m_LoadBalancedServerManager = serviceMarshalling.GetLoadBalancedServerManagerContext();
+        }
+
         virtual public void Unload()
         {
         }
@@ -230,13 +239,13 @@ namespace SourceCode.Hosting.Servers
 
                         switch (objectCounter.ObjectType)
                         {
-                            case LicensedObjectType.Forms:
+                            case LicensedObjectType.Form:
                                 formCount += count;
                                 break;
-                            case LicensedObjectType.SmartObjects:
+                            case LicensedObjectType.SmartObject:
                                 smartObjectCount += count;
                                 break;
-                            case LicensedObjectType.Workflows:
+                            case LicensedObjectType.Workflow:
                                 workflowCount += count;
                                 break;
                             default:

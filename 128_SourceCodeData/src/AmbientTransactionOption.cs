@@ -14,6 +14,7 @@ namespace SourceCode.Data
 		/// <summary>Same semantic as <see cref="System.Transactions.TransactionScopeOption.Suppress"/>.</summary>
 		Suppress,
 		/// <summary>Ignores the database server vendor semantic and asks the CLR to determine the current ambient transaction.</summary>
-		Optional
+		Optional,
+		New = RequiresNew
 	}
 }

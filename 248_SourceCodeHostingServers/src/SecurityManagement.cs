@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using SourceCode.SecurityManagement;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Serialization;
 using SourceCode.Hosting.Client;
@@ -45,6 +44,18 @@ namespace SourceCode.Hosting.Servers
 		#endregion Constructors
 
 		#region IHostableAPI Methods
+
+		/// <summary>
+		/// This method is called once when the server is hosted, to hand it the host's managers
+		/// </summary>
+		/// <param name="serviceMarshalling">the host's services</param>
+		/// <param name="serverMarshaling">the host's server broker</param>
+		public virtual void Init(IServiceMarshalling serviceMarshalling, IServerMarshaling serverMarshaling)
+		{
+			m_ServerMarshalling = serverMarshaling;
+			m_SecMgr = serviceMarshalling.GetSecurityManagerContext();
+			m_LoadBalanceServer = serviceMarshalling.GetLoadBalancedServerManagerContext();
+		}
 
 		/// <summary>
 		/// This method is called to unload the assembly

@@ -108,5 +108,15 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// exception. IFramework declares the same member.
         /// </summary>
         void ReconnectDB();
+
+        /// <summary>
+        /// Whether the named feature is switched on.
+        /// </summary>
+        bool GetFeatureStatus(string featureName);
+
+        /// <summary>
+        /// Switches the named feature on or off.
+        /// </summary>
+        void SetFeatureStatus(string featureName, bool isActive);
     }
 }

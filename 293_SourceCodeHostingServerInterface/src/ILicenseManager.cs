@@ -75,6 +75,12 @@ namespace SourceCode.Hosting.Server.Interfaces
         Dictionary<string, K2License> GetLicenses();
 
         /// <summary>
+        /// Reloads the licenses from the host server database, after a license key was added,
+        /// changed or removed.
+        /// </summary>
+        void LoadLicenses();
+
+        /// <summary>
         /// The three flags control reset, checking the current user set and fetching a new one. The
         /// result is an int.
         /// </summary>

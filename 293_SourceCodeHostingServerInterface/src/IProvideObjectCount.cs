@@ -10,5 +10,10 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// </summary>
         /// <returns>The number of user objects the provider has.</returns>
         int GetUserObjectCount();
+
+        /// <summary>
+        /// The kind of licensed object the count is of.
+        /// </summary>
+        LicensedObjectType ObjectType { get; }
     }
 }

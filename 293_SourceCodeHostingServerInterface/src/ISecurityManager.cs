@@ -64,6 +64,12 @@ namespace SourceCode.Hosting.Server.Interfaces
         void AddLabelSecurityProvider(string securityLabelName, string providerName, string securityProviderTypeName, string initData);
         void UpdateLabelSecurityProvider(string securityLabelName, string providerName, string initData);
         void RemoveLabelSecurityProvider(string securityLabelName, string providerName);
+        /// <summary>
+        /// Passes a label's provider init data on to the identity sync runtime; the security
+        /// management server calls it with an empty provider name for the label's role provider,
+        /// and with reset when the init data is taken away.
+        /// </summary>
+        void UpdateSyncRuntimeConfig(string securityLabelName, string providerName, string initData, bool reset);
         string GetAuthenticationProviderID(string securityLabelName);
         string GetRoleProviderID(string securityLabelName);
         List<string> GetAuthenticationProviderLabels(string securityProviderTypeName);

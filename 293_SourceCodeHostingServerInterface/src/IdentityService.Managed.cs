@@ -50,7 +50,11 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// <summary>
         /// Indicates that we will traverse the tree.
         /// </summary>
-        Recursive = 128
+        Recursive = 128,
+        RequestSelf = Identity,
+        ExpandExpiredOnly = OnlyPreviouslyResolvedSections,
+        IgnoreCache = WaitForUpdatedResults,
+        Recurse = Recursive
     }
 
     /// <summary>
@@ -91,7 +95,18 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// The resolve call will wait for AD to return all relevant results,
         /// before returning. This is typically slow, and not required if you call the instance method.
         /// </summary>
-        WaitForUpdatedResults = 64
+        WaitForUpdatedResults = 64,
+        ReleaseLockOnDisabledIdentity = 128,
+        Default = None,
+        IncludeUsers = Users,
+        IncludeGroups = Groups,
+        IncludeRoles = Roles,
+        RetrieveAssociatedUsersOnly = Users,
+        RetrieveAssociatedGroupsOnly = Groups,
+        RetrieveAssociatedRolesOnly = Roles,
+        IncludeDisabled = IncludeDisabledIdentities,
+        UseCacheOnly = CachedOnly,
+        IgnoreCache = WaitForUpdatedResults
     }
 
     /// <summary>

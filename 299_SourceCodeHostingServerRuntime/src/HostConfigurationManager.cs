@@ -15,6 +15,7 @@ namespace SourceCode.Hosting.Server.Runtime
 	internal class HostConfigurationManager : HostBase, IConfigurationManager
     {
         private string m_FilePath;
+        private readonly HashSet<string> m_Features = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public HostConfigurationManager(IFramework FrameWorkContext) : base(FrameWorkContext)
         {
@@ -131,6 +132,29 @@ namespace SourceCode.Hosting.Server.Runtime
 		public virtual void ReconnectDB()
         {
             this.m_FrameWorkContext.ReconnectDB();
+        }
+
+        /// <summary>
+        /// Features are switched on and off by the hosted services for the life of this host
+        /// server; a feature no one has switched on is off.
+        /// </summary>
+        public virtual bool GetFeatureStatus(string featureName)
+        {
+            lock (m_Features)
+            {
+                return m_Features.Contains(featureName);
+            }
+        }
+
+        public virtual void SetFeatureStatus(string featureName, bool isActive)
+        {
+            lock (m_Features)
+            {
+                if (isActive)
+                    m_Features.Add(featureName);
+                else
+                    m_Features.Remove(featureName);
+            }
         }
     }
 }

@@ -208,6 +208,14 @@ namespace SourceCode.Hosting.Server.Runtime
 			RemoveGroupProvider(securityLabelName, providerName);
 		}
 
+		/// <summary>
+		/// No identity sync runtime is hosted by this host server, so there is no sync
+		/// configuration to update.
+		/// </summary>
+		public virtual void UpdateSyncRuntimeConfig(string securityLabelName, string providerName, string initData, bool reset)
+		{
+		}
+
 		public virtual string GetAuthenticationProviderID(string securityLabelName)
 		{
 			return AsString(GetSecurityLabelItem("AuthSecurityProviderID", securityLabelName));

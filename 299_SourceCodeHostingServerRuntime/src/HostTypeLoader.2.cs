@@ -30,7 +30,16 @@ namespace SourceCode.Hosting.Server.Runtime {
             }
 
             var instance = (IHostableType) Activator.CreateInstance(hostableType);
-            instance.Init(m_FrameWorkContext.GetServiceMarshallingContext(), m_FrameWorkContext.GetServerMarshallingContext());
+            try {
+                instance.Init(m_FrameWorkContext.GetServiceMarshallingContext(), m_FrameWorkContext.GetServerMarshallingContext());
+            }
+            catch(Exception ex) {
+                // A type whose Init fails (a service that needs the database, say) is left out.
+                if(m_SCLogger != null) {
+                    m_SCLogger.LogErrorMessage(GetType().ToString() + ".InitAndEnrollHostableType", HostableTypeName + " could not be hosted: " + ex.GetBaseException().Message);
+                }
+                return;
+            }
             m_FrameWorkContext.EnrollHostableTypeInstance(instance);
         }
     }

@@ -13,6 +13,11 @@ namespace SourceCode.Threading
         /// <summary>
         /// The operation runs asynchronously.
         /// </summary>
-        Async = 1
+        Async = 1,
+        Synchronous = Sync,
+        WaitForResult = Sync,
+        Block = Sync,
+        Asynchronous = Async,
+        NoWait = Async
     }
 }

@@ -102,6 +102,18 @@ namespace SourceCode.Licensing
         public int LicensedUsers { get; set; }
 
         /// <summary>
+        /// Gets the number of forms licensed.
+        /// </summary>
+        /// <value>Integer</value>
+        public int LicensedForms { get; set; }
+
+        /// <summary>
+        /// Gets the number of workflows licensed.
+        /// </summary>
+        /// <value>Integer</value>
+        public int LicensedWorkflows { get; set; }
+
+        /// <summary>
         /// Gets the serial number or licensing key for this license.
         /// </summary>
         /// <value>String</value>

@@ -100,6 +100,16 @@ namespace SourceCode.Licensing
         /// </summary>
         [Description("CALRELIO connect")]
         K2CONNECT = (LicenseProduct.K2BELBERA + (1 << 4)),
+        /// <summary>
+        /// CALRELIO Five
+        /// </summary>
+        [Description("CALRELIO Five")]
+        K2Five = (LicenseProduct.K2CONNECT + (1 << 4)),
+        /// <summary>
+        /// CALRELIO Desktop
+        /// </summary>
+        [Description("CALRELIO Desktop")]
+        K2Desktop = (LicenseProduct.K2Five + (1 << 4)),
     }
 
     /// <summary>

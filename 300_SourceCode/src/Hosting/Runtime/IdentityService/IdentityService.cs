@@ -3,17 +3,18 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 	using System;
 	using System.Collections.Generic;
 	using System.Threading;
+	using SourceCode.Authorization.Interfaces;
 	using SourceCode.Hosting.Runtime.IdentityService.Interfaces;
 	using SourceCode.Hosting.Server.Interfaces;
 	using KSI = SourceCode.Hosting.Server.Interfaces;
 	using SOMessage = SourceCode.Hosting.Runtime.IdentityService.LogMessages;
-	using SOResources = SourceCode.Hosting.Runtime.IdentityService.Resources;
+	using SOResources = SourceCode.Hosting.Runtime.Resources;
 
 	/// <summary>
 	/// IdentityService hosted inside the Host Server service.
 	/// </summary>
 	[KSI.ServiceInterfaceType(typeof(KSI.IIdentityService))]
-	public sealed class IdentityService : MarshalByRefObject, KSI.IIdentityService
+	public sealed class IdentityService : MarshalByRefObject, KSI.IIdentityService, KSI.IHostableService
 	{
 		#region Constant Strings
 		
@@ -354,7 +355,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 						{
 							// The resolve is queued without waiting, so this call returns the
 							// cached members as they are now.
-							ResolverManager.Execute(new IdentityResolveRequest((KSI.ICachedIdentity)((Identity)identity).Clone(), KSI.IdentitySection.Members), Threading.OperationSyncOption.NoWait);
+							ResolverManager.Execute(new IdentityResolveRequest((KSI.ICachedIdentity)((Identity)identity).Clone(), KSI.IdentitySection.Members), SourceCode.Threading.OperationSyncOption.NoWait);
 						}
 					}
 				}
@@ -424,7 +425,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 						}
 						else
 						{
-							ResolverManager.Execute(new IdentityResolveRequest((KSI.ICachedIdentity)((Identity)identity).Clone(), KSI.IdentitySection.Containers), Threading.OperationSyncOption.NoWait);
+							ResolverManager.Execute(new IdentityResolveRequest((KSI.ICachedIdentity)((Identity)identity).Clone(), KSI.IdentitySection.Containers), SourceCode.Threading.OperationSyncOption.NoWait);
 						}
 					}
 
@@ -465,7 +466,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 				return null;
 			}
 
-			var identity = SqlCacheManager.CreateIdentity(fqn, type);
+			KSI.ICachedIdentity identity = SqlCacheManager.CreateIdentity(fqn, type);
 			identity.ProviderData = extraData;
 			ResolverManager.GetIdentity(ref identity);
 
@@ -493,7 +494,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 					{
 						// An expired entry that was already resolved is refreshed in the
 						// background on a clone. The stale cached values are returned now.
-						ResolverManager.Execute(new IdentityResolveRequest((KSI.ICachedIdentity)((Identity)identity).Clone(), KSI.IdentitySection.Default), Threading.OperationSyncOption.NoWait);
+						ResolverManager.Execute(new IdentityResolveRequest((KSI.ICachedIdentity)((Identity)identity).Clone(), KSI.IdentitySection.Default), SourceCode.Threading.OperationSyncOption.NoWait);
 					}
 
 					if (sync)
@@ -526,7 +527,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 					var req = new IdentityResolveRequest(SqlCacheManager.CreateIdentity(dynamicGroup.Key, dynamicGroup.Value), KSI.IdentitySection.Containers);
 					// In sync mode each dynamic identity is resolved one after another. Otherwise
 					// they are all only queued.
-					ResolverManager.Execute(req, sync ? Threading.OperationSyncOption.WaitForResult : Threading.OperationSyncOption.NoWait);
+					ResolverManager.Execute(req, sync ? SourceCode.Threading.OperationSyncOption.WaitForResult : SourceCode.Threading.OperationSyncOption.NoWait);
 
 					if (sync)
 					{
@@ -668,7 +669,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 				// outcome feeds the result. Without IgnoreCache, the requests are only queued and
 				// the result stays true.
 				bool await = (options & KSI.IdentityResolveOptions.IgnoreCache) == KSI.IdentityResolveOptions.IgnoreCache;
-				Threading.OperationSyncOption syncOption = await ? Threading.OperationSyncOption.WaitForResult : Threading.OperationSyncOption.NoWait;
+				SourceCode.Threading.OperationSyncOption syncOption = await ? SourceCode.Threading.OperationSyncOption.WaitForResult : SourceCode.Threading.OperationSyncOption.NoWait;
 				bool expandOnlyExpired = (options & KSI.IdentityResolveOptions.ExpandExpiredOnly) == KSI.IdentityResolveOptions.ExpandExpiredOnly;
 				bool expandMembers = (options & KSI.IdentityResolveOptions.Members) == KSI.IdentityResolveOptions.Members;
 				bool expandContainers = (options & KSI.IdentityResolveOptions.Containers) == KSI.IdentityResolveOptions.Containers;
@@ -824,9 +825,9 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 			// Any other service type is looked up through the service marshalling.
 			return (T)this._serviceMarshalling.GetHostedService(typeof(T));
 		}
-		internal IEnumerable<string> GetLabelGroupProviders(string label)
+		internal string[] GetLabelGroupProviders(string label)
 		{
-			return this._manager.GetLabelGroupProviders(label);
+			return this._manager.GetLabelGroupProviders(label).ToArray();
 		}
 		internal KSI.IGroupProvider GetGroupProviderContext(string label, string groupProvider)
 		{
@@ -841,7 +842,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 		/// <summary>
 		/// Messages are dropped while no logger has been obtained.
 		/// </summary>
-		internal void LogMessage(string methodName, LogMessages message, string[] parameters)
+		internal void LogMessage(string methodName, LogMessages message, params string[] parameters)
 		{
 			if (IdentityService.Logger != null)
 			{

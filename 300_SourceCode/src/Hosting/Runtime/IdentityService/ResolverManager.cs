@@ -1232,7 +1232,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 		/// </summary>
 		/// <param name="execute">Queues a single resolve request.</param>
 		/// <returns>False when the process was stopped while running.</returns>
-		internal bool ResolveExpiredItems(Action<IdentityResolveRequest, OperationSyncOption> execute)
+		internal bool ResolveExpiredItems(Func<IdentityResolveRequest, OperationSyncOption, bool> execute)
 		{
 			// Reads at most _batchSize expired rows, for example 150. The rows are marked complete
 			// only after every request for them has finished.

@@ -448,6 +448,29 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 			}
 		}
 
+		/// <summary>
+		/// The identity a role item names: a user by SID or name, a group whose members belong to
+		/// the role, or an attached role. Other items (values, SmartObjects) name no identity.
+		/// </summary>
+		internal static Identity CreateIdentity(FQName fqn, RoleItemType type)
+		{
+			switch (type)
+			{
+				case RoleItemType.Sid:
+				case RoleItemType.SimpleIdentity:
+					return new User(fqn);
+
+				case RoleItemType.Member:
+					return new Group(fqn);
+
+				case RoleItemType.AttachedRole:
+					return new RoleDefinition(fqn);
+
+				default:
+					return null;
+			}
+		}
+
 		internal IDictionary<FQName, IdentityType> GetDynamicIdentities()
 		{
 			IDictionary<FQName, IdentityType> identities = new Dictionary<FQName, IdentityType>();

@@ -4,7 +4,6 @@ using SourceCode.Hosting.Client;
 using SourceCode.Logging;
 using System.Collections.Generic;
 using System.Text;
-using SourceCode.Security.UserStore;
 using System.Linq;
 
 namespace SourceCode.Hosting.Runtime.IdentityService.Filters

@@ -20,7 +20,13 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// <summary>
         /// The related node of the identity exists and up to date.
         /// </summary>
-        UpToDate
+        UpToDate,
+        Unknown = NotFound,
+        NotCached = NotFound,
+        Dirty = Outdated,
+        Expired = Outdated,
+        Clean = UpToDate,
+        Cached = UpToDate
     }
 
     /// <summary>
@@ -76,7 +82,12 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// <summary>
         /// The identity's members.
         /// </summary>
-        Members = 4
+        Members = 4,
+        Default = Identity,
+        User = Identity,
+        Properties = Identity,
+        IdentityBlock = Identity,
+        Membership = Members
     }
 		/// <summary>
 		/// This enumeration is used to qualify each of the Identity types.
@@ -97,6 +108,9 @@ namespace SourceCode.Hosting.Server.Interfaces
 			/// Identity is a AD user.
 			/// </summary>
 			User = 1,
+			Users = User,
+			Groups = Group,
+			Roles = Role,
 		}
 
 		/// <summary>
@@ -127,6 +141,14 @@ namespace SourceCode.Hosting.Server.Interfaces
             /// <summary>
             /// Item is a Smart Object in a Role Definition.
             /// </summary>
-            SmartObject = 4
+            SmartObject = 4,
+            Constant = Value,
+            SimpleIdentity = User,
+            AttachedRole = Role,
+            Member = Group,
+            Sid = 5,
+            K2Group = 6,
+            Domain = 7,
+            DistributionListName = 8
 		}
 }
