@@ -424,7 +424,7 @@ namespace SourceCode.ComponentModel {
 		private FileItem _item;
 
 		public FileItemStreamReader(FileItem item, Stream stream, Boolean leaveOpen)
-			: base(stream, !leaveOpen) {
+			: base(stream, leaveOpen) {
 			_item = item;
 		}
 
@@ -441,7 +441,7 @@ namespace SourceCode.ComponentModel {
 		private Int32 _serviceSignalled;
 
 		public FileItemStreamWriter(FileItem item, Stream stream, Boolean leaveOpen)
-			: base(stream, !leaveOpen) {
+			: base(stream, leaveOpen) {
 			_item = item;
 			// Existing content is copied to the ".bac" Uri before any byte is written, so the
 			// previous content remains available even if the write fails part way. This needs
@@ -461,7 +461,7 @@ namespace SourceCode.ComponentModel {
 				if (Interlocked.Exchange(ref _serviceSignalled, 1) == 0) {
 					// The base stream is rewound before the notification, presumably so a listener
 					// reading the content starts at the beginning.
-					this.InnerStream.Seek(0, SeekOrigin.Begin);
+					this.BaseStream.Seek(0, SeekOrigin.Begin);
 					if (_item != null) {
 						IChangeManagerService service = _item.Model.GetService<IChangeManagerService>();
 						if (service != null) {

@@ -21,8 +21,8 @@ namespace SourceCode.Hosting.Server.Interfaces
         protected IdentityData(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            // The deserialized dictionary is kept: its entries are filled in only after the whole
-            // graph is deserialized, so copying them here would copy none.
+            // The deserialized dictionary itself is kept: its entries are filled in only once the
+            // whole graph is deserialized.
             IDictionary<string, object> properties = (IDictionary<string, object>)info.GetValue("Properties", typeof(IDictionary<string, object>));
 
             _properties = properties;

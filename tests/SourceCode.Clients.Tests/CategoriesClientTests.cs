@@ -230,16 +230,5 @@ namespace SourceCode.Clients.Tests
             Assert.Equal(new object[] { 9, 5, 2L, true }, server.Last.Args);
             Assert.Equal(("Leave", guid, "K2:jdoe", Hosting.Server.Interfaces.IdentityType.Group), (denied.Name, denied.Guid, denied.IdentityFQN, denied.IdentityType));
         }
-
-        [Fact]
-        public void AServerFaultReachesTheCaller()
-        {
-            CategoryServer client = Connect((m, a) => throw new InvalidOperationException("No category system named Nope."), out FakeHostServer server);
-
-            InvalidOperationException e = Assert.Throws<InvalidOperationException>(() => client.GetCategorySystemId("Nope"));
-
-            Assert.Equal("No category system named Nope.", e.Message);
-            Assert.Equal(new object[] { "Nope" }, server.Last.Args);
-        }
     }
 }

@@ -7,8 +7,9 @@ namespace SourceCode.Clients.Tests
 {
     /// <summary>
     /// The test's own host server at the far end of a client's connection. It reads each call off
-    /// the host wire format (16-byte header, then the call archive), hands the type, method and
-    /// arguments to a handler, and sends back its answer, or the exception it throws.
+    /// the host wire format (16-byte header, then the call archive), hands the method name and
+    /// arguments to a handler, and sends back its answer, or the exception it throws. The
+    /// SmartObject and event bus tests share it.
     /// </summary>
     internal sealed class FakeHostServer : BaseAPIConnection
     {
@@ -17,7 +18,7 @@ namespace SourceCode.Clients.Tests
 
         private readonly Func<string, object[], object> _handler;
         private readonly Queue<byte[]> _replies = new Queue<byte[]>();
-        private bool _headerRead;
+        private ushort? _messageType;
 
         public readonly List<Call> Calls = new List<Call>();
 
@@ -26,6 +27,7 @@ namespace SourceCode.Clients.Tests
             public string Type;
             public string Method;
             public object[] Args;
+            public ushort MessageType;
         }
 
         public FakeHostServer(Func<string, object[], object> handler, bool authenticated = true)
@@ -37,6 +39,15 @@ namespace SourceCode.Clients.Tests
         }
 
         public Call Last => Calls[Calls.Count - 1];
+
+        /// <summary>
+        /// A client API object whose calls all go to the handler.
+        /// </summary>
+        public static T Connect<T>(Func<string, object[], object> handler, out FakeHostServer server) where T : BaseAPI, new()
+        {
+            server = new FakeHostServer(handler);
+            return new T { Connection = server };
+        }
 
         /// <summary>
         /// Finishes an answer archive the way the server does and returns its bytes.
@@ -51,18 +62,18 @@ namespace SourceCode.Clients.Tests
 
         protected override int OnSendBuffer(byte[] sendBuff, int buffSize)
         {
-            // The header comes first and only says how long the archive is.
-            if (!_headerRead)
+            // The header comes first and says which kind of call follows.
+            if (_messageType == null)
             {
-                _headerRead = true;
+                _messageType = BitConverter.ToUInt16(sendBuff, 6);
                 return buffSize;
             }
-            _headerRead = false;
 
             byte[] data = new byte[buffSize];
             Buffer.BlockCopy(sendBuff, 0, data, 0, buffSize);
             ArchiveX request = new ArchiveX(data);
-            Call call = new Call { Type = request.GetString(), Method = request.GetString() };
+            Call call = new Call { Type = request.GetString(), Method = request.GetString(), MessageType = _messageType.Value };
+            _messageType = null;
             call.Args = new object[request.GetInt32()];
             if (call.Args.Length > 0)
             {

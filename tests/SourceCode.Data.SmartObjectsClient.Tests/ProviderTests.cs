@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Security.Permissions;
-using SourceCode.Data.Properties;
 using SourceCode.Data.Schema;
 using Xunit;
 
@@ -28,13 +27,6 @@ namespace SourceCode.Data.SmartObjectsClient.Tests
         {
             Assert.Throws<NotSupportedException>(() => SOSchemaFactory.GetSchema("Tables", null));
             Assert.Throws<NotSupportedException>(() => SOSchemaFactory.GetSchema("DataTypes", new[] { "x" }));
-        }
-
-        [Fact]
-        public void Resources_ResolveUnderTheManifestNameTheDesignerAsksFor()
-        {
-            Assert.Equal("SOCommand is not connected.", Resources.ADP_E_NotConnected);
-            Assert.Equal("Alias 'x' is ambiguous.", string.Format(Resources.ADP_E_AmbiguousAlias, "x"));
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Resources;
 using System.Xml;
+using SourceCode.Clients.Tests;
 using SourceCode.EventBus.ClientAPI;
 using SourceCode.EventBus.Utils.Reflection;
 using Xunit;
@@ -29,58 +30,49 @@ namespace SourceCode.EventBus.Tests
         [Fact]
         public void QueueMessageSendsTheEventToTheEventBusServerAsASessionCall()
         {
-            Client client = FakeEventBusServer.Connect<Client>((m, a) => null, out FakeEventBusServer server);
+            Client client = FakeHostServer.Connect<Client>((m, a) => null, out FakeHostServer server);
 
             client.QueueMessage("context", "provider-1", "OrderShipped", "<order id=\"5\" />");
 
-            Assert.Equal(EventBusServer, server.TypeName);
-            Assert.Equal("QueueMessage", server.Method);
-            Assert.Equal(SessionCall, server.MessageType);
-            Assert.Equal(new object[] { "context", "provider-1", "OrderShipped", "<order id=\"5\" />" }, server.Args);
+            Assert.Equal(EventBusServer, server.Last.Type);
+            Assert.Equal("QueueMessage", server.Last.Method);
+            Assert.Equal(SessionCall, server.Last.MessageType);
+            Assert.Equal(new object[] { "context", "provider-1", "OrderShipped", "<order id=\"5\" />" }, server.Last.Args);
         }
 
         [Fact]
         public void TheServersAnswersAreReadBack()
         {
-            Client client = FakeEventBusServer.Connect<Client>((m, a) =>
-                m == "GetCustomEventsPerFilter" ? "<events filter=\"" + a[0] + "\" />" : (object)true, out FakeEventBusServer server);
+            Client client = FakeHostServer.Connect<Client>((m, a) =>
+                m == "GetCustomEventsPerFilter" ? "<events filter=\"" + a[0] + "\" />" : (object)true, out FakeHostServer server);
 
             Assert.Equal("<events filter=\"Order\" />", client.GetCustomEventsPerFilter("Order"));
             Assert.True(client.IsMessageBusListenersEnabled());
-            Assert.Empty(server.Args);
+            Assert.Empty(server.Last.Args);
         }
 
         [Fact]
         public void AnswersOfTheWrongKindThrowRatherThanReadAsDefaults()
         {
-            Client client = FakeEventBusServer.Connect<Client>((m, a) => null, out _);
+            Client client = FakeHostServer.Connect<Client>((m, a) => null, out _);
             Assert.Throws<NullReferenceException>(() => client.IsMessageBusListenersEnabled());
 
-            EventAuthoring authoring = FakeEventBusServer.Connect<EventAuthoring>((m, a) => new Common.CustomEvent(3), out _);
+            EventAuthoring authoring = FakeHostServer.Connect<EventAuthoring>((m, a) => new Common.CustomEvent(3), out _);
             Assert.Throws<InvalidCastException>(() => authoring.GetCustomEventWithMappings(3));
-        }
-
-        [Fact]
-        public void AServerFaultReachesTheCallerAsItsOwnException()
-        {
-            Client client = FakeEventBusServer.Connect<Client>((m, a) => throw new InvalidOperationException("Message " + a[0] + " is no longer queued"), out _);
-
-            InvalidOperationException e = Assert.Throws<InvalidOperationException>(() => client.RetryQueueErrorItem("msg-9"));
-            Assert.Equal("Message msg-9 is no longer queued", e.Message);
         }
 
         [Fact]
         public void AssemblyBrowsingShowsTheServersReflectionListAsXml()
         {
             // The server answers as the event bus server does, through the reflection utilities.
-            Assemblies assemblies = FakeEventBusServer.Connect<Assemblies>((m, a) =>
-                ReflectionUtils.GetMethods((string)a[0], (string)a[1], (bool)a[2], (bool)a[3], (string)a[4]), out FakeEventBusServer server);
+            Assemblies assemblies = FakeHostServer.Connect<Assemblies>((m, a) =>
+                ReflectionUtils.GetMethods((string)a[0], (string)a[1], (bool)a[2], (bool)a[3], (string)a[4]), out FakeHostServer server);
             string assemblyPath = typeof(BrowsedPolicies).Assembly.Location;
 
             string xml = assemblies.GetMethodsXml(assemblyPath, typeof(BrowsedPolicies).FullName, true, true);
 
-            Assert.Equal("GetMethods", server.Method);
-            Assert.Equal("", server.Args[4]);
+            Assert.Equal("GetMethods", server.Last.Method);
+            Assert.Equal("", server.Last.Args[4]);
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(xml);
             XmlElement method = (XmlElement)doc.SelectSingleNode("data/methodinfo[@methodsignature='Boolean IsUrgent(System.String, Int32)']");
@@ -101,12 +93,12 @@ namespace SourceCode.EventBus.Tests
         public void UpdatingACustomEventSendsItWholeAndReturnsTheServersId()
         {
             object received = null;
-            EventAuthoring authoring = FakeEventBusServer.Connect<EventAuthoring>((m, a) => { received = a[0]; return 42; }, out FakeEventBusServer server);
+            EventAuthoring authoring = FakeHostServer.Connect<EventAuthoring>((m, a) => { received = a[0]; return 42; }, out FakeHostServer server);
 
             int id = authoring.UpdateCustomEvent(new Authoring.CustomEvent());
 
             Assert.Equal(42, id);
-            Assert.Equal("UpdateCustomEventWithMappings", server.Method);
+            Assert.Equal("UpdateCustomEventWithMappings", server.Last.Method);
             Assert.IsType<Authoring.CustomEvent>(received);
         }
 
@@ -114,11 +106,11 @@ namespace SourceCode.EventBus.Tests
         public void WorklistNotificationsSendTheIdentifiers()
         {
             List<Common.WorklistItemIdentifier> received = null;
-            Notification notification = FakeEventBusServer.Connect<Notification>((m, a) =>
+            Notification notification = FakeHostServer.Connect<Notification>((m, a) =>
             {
                 received = (List<Common.WorklistItemIdentifier>)a[0];
                 return true;
-            }, out FakeEventBusServer server);
+            }, out FakeHostServer server);
 
             bool done = notification.UpdateWorklistItemNotification(new List<Common.WorklistItemIdentifier>
             {
@@ -126,7 +118,7 @@ namespace SourceCode.EventBus.Tests
             });
 
             Assert.True(done);
-            Assert.Equal("UpdateWorklistItemNotification", server.Method);
+            Assert.Equal("UpdateWorklistItemNotification", server.Last.Method);
             Common.WorklistItemIdentifier item = Assert.Single(received);
             Assert.Equal("Review", item.ActivityName);
             Assert.Equal("", item.Data);

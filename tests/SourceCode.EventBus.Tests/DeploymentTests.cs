@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Resources;
+using SourceCode.Clients.Tests;
 using SourceCode.EventBus.ClientAPI;
 using Xunit;
 
@@ -44,14 +45,14 @@ namespace SourceCode.EventBus.Tests
             File.WriteAllText(Path.Combine(extensions, @"SourceCode\v3.5\ProjectDeployment.targets"), "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\" />");
             Environment.SetEnvironmentVariable("MSBuildExtensionsPath", extensions);
 
-            Deployment deployment = FakeEventBusServer.Connect<Deployment>((m, a) => "<customevents ids=\"" + string.Join(",", (List<int>)a[0]) + "\" />", out FakeEventBusServer server);
+            Deployment deployment = FakeHostServer.Connect<Deployment>((m, a) => "<customevents ids=\"" + string.Join(",", (List<int>)a[0]) + "\" />", out FakeHostServer server);
             string packageDir = Path.Combine(_root, "package");
             Directory.CreateDirectory(packageDir);
 
             bool saved = deployment.CreateDeploymentPackage("Host=localhost;Port=5555", new List<int> { 4, 7 }, packageDir);
 
             Assert.True(saved);
-            Assert.Equal("GetCustomEventsWithMappings", server.Method);
+            Assert.Equal("GetCustomEventsWithMappings", server.Last.Method);
             string project = File.ReadAllText(Path.Combine(packageDir, "CustomEventsPackage.msbuild"));
             Assert.Contains("<SourceCode.EventBus.Deployment.DeployCustomEventTask TaskGuid=", project);
             Assert.Contains("Field Name=\"EventBusServerConnectionString\" Value=\"Host=localhost%3BPort=5555\"", project);

@@ -2,11 +2,13 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.IO.Compression;
 using System.Reflection;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
+using SourceCode.Clients.Tests;
 using SourceCode.Serialization;
 using SourceCode.SmartObjects.Client;
 using SourceCode.SmartObjects.Client.Filters;
@@ -82,13 +84,13 @@ namespace SourceCode.SmartObjects.Client.Tests
         {
             // The server writes the definition with the client's own SaveInstance, in the version the client asks for.
             object[] asked = null;
-            SmartObjectClientServer client = FakeSmartObjectServer.Connect((method, args) =>
+            SmartObjectClientServer client = FakeHostServer.Connect<SmartObjectClientServer>((method, args) =>
             {
                 asked = args;
-                return FakeSmartObjectServer.Answer(ax => typeof(SmartObject)
+                return FakeHostServer.Answer(ax => typeof(SmartObject)
                     .GetMethod("SaveInstance", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(ArchiveX), typeof(SmartObjectVersion), typeof(bool) }, null)
                     .Invoke(Employee(), new object[] { ax, (SmartObjectVersion)args[1], false }));
-            }, out FakeSmartObjectServer server);
+            }, out FakeHostServer server);
 
             SmartObject so = client.GetSmartObject("Employee");
 
@@ -104,7 +106,7 @@ namespace SourceCode.SmartObjects.Client.Tests
         [Fact]
         public void UnknownSmartObjectIsReportedAsNotFound()
         {
-            SmartObjectClientServer client = FakeSmartObjectServer.Connect((method, args) => null, out _);
+            SmartObjectClientServer client = FakeHostServer.Connect<SmartObjectClientServer>((method, args) => null, out _);
 
             var e = Assert.Throws<SmartObjectNotFoundException>(() => client.GetSmartObject("Nobody"));
             Assert.Contains("Nobody", e.Message);
@@ -114,10 +116,10 @@ namespace SourceCode.SmartObjects.Client.Tests
         public void ScalarExecutionSendsTheValuesAndReadsTheResult()
         {
             ArchiveX request = null;
-            SmartObjectClientServer client = FakeSmartObjectServer.Connect((method, args) =>
+            SmartObjectClientServer client = FakeHostServer.Connect<SmartObjectClientServer>((method, args) =>
             {
                 request = new ArchiveX((byte[])args[0]);
-                return FakeSmartObjectServer.Answer(ax =>
+                return FakeHostServer.Answer(ax =>
                 {
                     ax.AddBool(true);
                     ax.AddBool(true);
@@ -130,14 +132,14 @@ namespace SourceCode.SmartObjects.Client.Tests
                     ax.AddString("ID");
                     ax.AddString("42");
                 });
-            }, out FakeSmartObjectServer server);
+            }, out FakeHostServer server);
 
             SmartObject so = Employee();
             so.MethodToExecute = "Create";
             so.Properties["Name"].Value = "Ann";
             client.ExecuteScalar(so);
 
-            Assert.Equal(new[] { "ExecuteInstance" }, server.Calls);
+            Assert.Equal(new[] { "ExecuteInstance" }, server.Calls.Select(c => c.Method));
             Assert.Equal(4, request.Version);
             Assert.Equal(1L, request.GetInt64());
             Assert.Equal(0L, request.GetInt64());
@@ -159,7 +161,7 @@ namespace SourceCode.SmartObjects.Client.Tests
         [Fact]
         public void RequiredPropertyWithoutValueStopsTheCallBeforeTheServer()
         {
-            SmartObjectClientServer client = FakeSmartObjectServer.Connect((method, args) => null, out FakeSmartObjectServer server);
+            SmartObjectClientServer client = FakeHostServer.Connect<SmartObjectClientServer>((method, args) => null, out FakeHostServer server);
             SmartObject so = Employee();
             so.MethodToExecute = "Create";
 
@@ -173,8 +175,8 @@ namespace SourceCode.SmartObjects.Client.Tests
             const string result = "<brokerpackage><result successful=\"false\"><serviceinstances><serviceinstance name=\"HR\" guid=\"1\"><messages>" +
                 "<message severity=\"Warning\">Slow</message></messages><exception><messages><message>Denied</message><innerexception>No rights</innerexception></messages></exception>" +
                 "</serviceinstance></serviceinstances></result></brokerpackage>";
-            SmartObjectClientServer client = FakeSmartObjectServer.Connect((method, args) =>
-                FakeSmartObjectServer.Answer(ax => { ax.AddBool(false); ax.AddString(result); }), out _);
+            SmartObjectClientServer client = FakeHostServer.Connect<SmartObjectClientServer>((method, args) =>
+                FakeHostServer.Answer(ax => { ax.AddBool(false); ax.AddString(result); }), out _);
             SmartObject so = Employee();
             so.MethodToExecute = "Load";
 
@@ -191,7 +193,7 @@ namespace SourceCode.SmartObjects.Client.Tests
         [Fact]
         public void ExceptionThrownByTheServerReachesTheCaller()
         {
-            SmartObjectClientServer client = FakeSmartObjectServer.Connect((method, args) =>
+            SmartObjectClientServer client = FakeHostServer.Connect<SmartObjectClientServer>((method, args) =>
             {
                 throw new SmartObjectException(SmartObjectClientServer.GetExceptionData(
                     "<brokerpackage><result successful=\"false\"><serviceinstances><serviceinstance name=\"HR\" guid=\"1\"><messages>" +
@@ -222,7 +224,7 @@ namespace SourceCode.SmartObjects.Client.Tests
         public void ListIsSentWithItsFilterAndItsPagesAreRead()
         {
             string filter = null;
-            SmartObjectClientServer client = FakeSmartObjectServer.Connect((method, args) =>
+            SmartObjectClientServer client = FakeHostServer.Connect<SmartObjectClientServer>((method, args) =>
             {
                 if (method == "ReturnResultsText")
                     return Page(false, "<result><l><r>3</r><r>Cy</r></l></result>");
@@ -232,7 +234,7 @@ namespace SourceCode.SmartObjects.Client.Tests
                 Assert.Equal("GetList", request.GetString());
                 Assert.True(request.GetBool());
                 filter = request.GetString();
-                return FakeSmartObjectServer.Answer(ax =>
+                return FakeHostServer.Answer(ax =>
                 {
                     ax.AddBool(true);
                     ax.AddBool(true);
@@ -244,7 +246,7 @@ namespace SourceCode.SmartObjects.Client.Tests
                     ax.AddInt32(0);
                     ax.AddByteArray(Page(true, "<result><l><r>1</r><r>Ann</r></l><l><r>2</r><r /></l></result>"));
                 });
-            }, out FakeSmartObjectServer server);
+            }, out FakeHostServer server);
             SmartObject so = Employee();
             so.MethodToExecute = "GetList";
             so.ListMethods["GetList"].Filter = new StartsWith(new PropertyExpression("Name", PropertyType.Text), new ValueExpression("A", PropertyType.Text));
@@ -258,19 +260,19 @@ namespace SourceCode.SmartObjects.Client.Tests
 
             Assert.StartsWith("<filterexp><startswith><left><propertyexp name=\"Name\"", filter);
             Assert.Equal(new[] { "1:Ann", "2:", "3:Cy" }, rows);
-            Assert.Equal(new[] { "ExecuteList", "ReturnResultsText" }, server.Calls.GetRange(0, 2));
+            Assert.Equal(new[] { "ExecuteList", "ReturnResultsText" }, server.Calls.Take(2).Select(c => c.Method));
         }
 
         [Fact]
         public void SqlQuerySendsItsParametersAndReadsTheColumns()
         {
             object[] sent = null;
-            SmartObjectClientServer client = FakeSmartObjectServer.Connect((method, args) =>
+            SmartObjectClientServer client = FakeHostServer.Connect<SmartObjectClientServer>((method, args) =>
             {
                 if (method != "ExecuteSQLQuery")
                     return null;
                 sent = args;
-                return FakeSmartObjectServer.Answer(ax =>
+                return FakeHostServer.Answer(ax =>
                 {
                     ax.AddBool(true);
                     ax.AddInt32(1);

@@ -118,13 +118,9 @@ namespace SourceCode.SocketService.Legacy
       return true;
     }
 
-    private async Task WriteAsync(byte[] buffer)
+    private Task WriteAsync(byte[] buffer)
     {
-      int offset = 0;
-      while (offset < buffer.Length)
-      {
-        offset += await DataSocketAsyncEventArgs.CheckOut().WriteAsync(_socket, buffer, offset, buffer.Length - offset);
-      }
+      return new SocketStream(_socket).WriteAsync(buffer, 0, buffer.Length);
     }
   }
 }

@@ -9,7 +9,7 @@ namespace SourceCode.IO
 	public class HashedStream : WrappedStream
 	{
 		public HashedStream(Stream target, bool ownsStream)
-			: base(target, ownsStream)
+			: base(target, !ownsStream)
 		{
 		}
 
@@ -18,7 +18,7 @@ namespace SourceCode.IO
 		/// </summary>
 		public override int GetHashCode()
 		{
-			var stream = InnerStream;
+			var stream = BaseStream;
 
 			lock (stream)
 			{
@@ -47,7 +47,7 @@ namespace SourceCode.IO
 		public override bool Equals(object obj)
 		{
 			var other = obj as HashedStream;
-			return other != null && InnerStream.CompareBytes(other.InnerStream);
+			return other != null && BaseStream.CompareBytes(other.BaseStream);
 		}
 	}
 }

@@ -9,7 +9,7 @@ namespace SourceCode.IO
 	public class ProtectedStream : WrappedStream
 	{
 		public ProtectedStream(Stream target)
-			: base(target, false)
+			: base(target, true)
 		{
 		}
 	}

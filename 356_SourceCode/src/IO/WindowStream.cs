@@ -17,7 +17,7 @@ namespace SourceCode.IO
 		/// Opens a window of <paramref name="length"/> bytes at the inner stream's current position.
 		/// </summary>
 		public WindowStream(Stream inner, int length, bool ownsStream)
-			: base(inner, ownsStream)
+			: base(inner, !ownsStream)
 		{
 			if (length < 0) throw new ArgumentOutOfRangeException("length");
 
@@ -30,7 +30,7 @@ namespace SourceCode.IO
 		/// seekable stream; the inner stream stays open when the window is disposed.
 		/// </summary>
 		public WindowStream(Stream inner, long offset, long length)
-			: base(inner, false)
+			: base(inner, true)
 		{
 			if (offset < 0) throw new ArgumentOutOfRangeException("offset");
 			if (length < 0) throw new ArgumentOutOfRangeException("length");
@@ -56,10 +56,10 @@ namespace SourceCode.IO
 
 			// A seekable inner stream is moved to the window position first, so other readers of
 			// it do not disturb this window.
-			if (InnerStream.CanSeek)
-				InnerStream.Position = _start + _position;
+			if (BaseStream.CanSeek)
+				BaseStream.Position = _start + _position;
 
-			int read = InnerStream.Read(buffer, offset, count);
+			int read = BaseStream.Read(buffer, offset, count);
 			_position += read;
 			return read;
 		}
@@ -81,8 +81,8 @@ namespace SourceCode.IO
 			// can be read next.
 			if (disposing && _position < _length && CanRead)
 			{
-				if (InnerStream.CanSeek)
-					InnerStream.Position = _start + _length;
+				if (BaseStream.CanSeek)
+					BaseStream.Position = _start + _length;
 				else
 				{
 					var skip = new byte[4096];

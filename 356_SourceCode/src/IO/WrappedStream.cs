@@ -10,25 +10,25 @@ namespace SourceCode.IO
 	public class WrappedStream : Stream
 	{
 		private Stream _inner;
-		private readonly bool _ownsStream;
+		private readonly bool _leaveOpen;
 
 		public WrappedStream(Stream inner)
-			: this(inner, true)
+			: this(inner, false)
 		{
 		}
 
-		public WrappedStream(Stream inner, bool ownsStream)
+		public WrappedStream(Stream inner, bool leaveOpen)
 		{
 			if (inner == null) throw new ArgumentNullException("inner");
 
 			_inner = inner;
-			_ownsStream = ownsStream;
+			_leaveOpen = leaveOpen;
 		}
 
 		/// <summary>
 		/// Gets the wrapped stream.
 		/// </summary>
-		protected Stream InnerStream
+		protected Stream BaseStream
 		{
 			get
 			{
@@ -40,46 +40,46 @@ namespace SourceCode.IO
 		public override bool CanRead { get { return _inner != null && _inner.CanRead; } }
 		public override bool CanSeek { get { return _inner != null && _inner.CanSeek; } }
 		public override bool CanWrite { get { return _inner != null && _inner.CanWrite; } }
-		public override long Length { get { return InnerStream.Length; } }
+		public override long Length { get { return BaseStream.Length; } }
 
 		public override long Position
 		{
-			get { return InnerStream.Position; }
-			set { InnerStream.Position = value; }
+			get { return BaseStream.Position; }
+			set { BaseStream.Position = value; }
 		}
 
 		public override void Flush()
 		{
-			InnerStream.Flush();
+			BaseStream.Flush();
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)
 		{
-			return InnerStream.Read(buffer, offset, count);
+			return BaseStream.Read(buffer, offset, count);
 		}
 
 		public override long Seek(long offset, SeekOrigin origin)
 		{
-			return InnerStream.Seek(offset, origin);
+			return BaseStream.Seek(offset, origin);
 		}
 
 		public override void SetLength(long value)
 		{
-			InnerStream.SetLength(value);
+			BaseStream.SetLength(value);
 		}
 
 		public override void Write(byte[] buffer, int offset, int count)
 		{
-			InnerStream.Write(buffer, offset, count);
+			BaseStream.Write(buffer, offset, count);
 		}
 
 		protected override void Dispose(bool disposing)
 		{
-			// The inner stream is closed only when this stream owns it; either way this stream
+			// The inner stream is closed unless it is to be left open; either way this stream
 			// lets go of it.
 			if (disposing && _inner != null)
 			{
-				if (_ownsStream)
+				if (!_leaveOpen)
 					_inner.Dispose();
 
 				_inner = null;

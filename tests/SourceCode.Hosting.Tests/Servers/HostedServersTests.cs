@@ -25,10 +25,11 @@ namespace SourceCode.Hosting.Tests.Servers
     }
 
     /// <summary>
-    /// The license and security management servers as the host joins them: enrolled by type name,
-    /// created and given the host's managers by its type loader, and called through its server
-    /// broker. There is no host server database, so what needs it fails at that call. Runs in the
-    /// collection of HostServerRulesTests, one engine at a time: engines share their log file.
+    /// The license management server as the host joins it: enrolled by type name, created and
+    /// given the host's managers by its type loader, and called through its server broker; the
+    /// security management server is licensed by product, so no test hosts it. There is no host
+    /// server database, so what needs it fails at that call. Runs in the collection of
+    /// HostServerRulesTests, one engine at a time: engines share their log file.
     /// </summary>
     [Collection("Test collection for SourceCode.Hosting.Tests.Server.HostServerRulesTests")]
     public class HostedServersTests
@@ -94,6 +95,10 @@ namespace SourceCode.Hosting.Tests.Servers
 
                     var reload = Assert.Throws<Exception>(() => broker.SingletonMarshal(LicenseManagement, "RefreshLicenses", new object[] { false }));
                     Assert.Equal("HostServer DB not connected..", reload.Message);
+
+                    string cookie = engine.GetSessionManagerContext().StartSession("127.0.0.1");
+                    var refused = Assert.Throws<AuthenticationException>(() => broker.SessionMarshal(LicenseManagement, "GetServerKey", null, cookie));
+                    Assert.Equal(AuthExceptionCode.AuthenticationRequired, refused.ExceptionCode);
                 }
                 finally
                 {
@@ -103,24 +108,19 @@ namespace SourceCode.Hosting.Tests.Servers
         }
 
         [Fact]
-        public void SecurityManagementAnswersFromTheHostAndRefusesUnknownItemsAndUnauthenticatedSessions()
+        public void WithoutALicenceOnlyTheLicenceAdministrationIsLicensed()
         {
             using (var engine = new HostServerEngine())
             {
                 engine.StartHostServer();
                 try
                 {
-                    Host(engine, Server(SecurityManagement));
-                    IServerMarshaling broker = engine.GetServerMarshallingContext();
+                    // There is no host server database, so no licence loads.
+                    var licences = new HostLicenseManager(engine);
+                    Assert.Equal("HostServer DB not connected..", Assert.Throws<Exception>(() => licences.Init(null)).Message);
 
-                    Assert.Equal(engine.ListAllSecurityProviders(), broker.SingletonMarshal(SecurityManagement, "GetSecurityProviderList", null));
-
-                    var error = Assert.Throws<ArgumentException>(() => broker.SingletonMarshal(SecurityManagement, "SetSecurityLabelItem", new object[] { "K2", "Password", "x" }));
-                    Assert.Equal("'Password' is not a security label item.", error.Message);
-
-                    string cookie = engine.GetSessionManagerContext().StartSession("127.0.0.1");
-                    var refused = Assert.Throws<AuthenticationException>(() => broker.SessionMarshal(SecurityManagement, "GetSecurityProviderList", null, cookie));
-                    Assert.Equal(AuthExceptionCode.AuthenticationRequired, refused.ExceptionCode);
+                    Assert.True(licences.IsComponentLicensed(LicenseManagement));
+                    Assert.False(licences.IsComponentLicensed(SecurityManagement));
                 }
                 finally
                 {
