@@ -1534,7 +1534,7 @@ namespace SourceCode.Categories.Client
             // serialized, so the server always receives a parent.
             if (!category.Equals(rootCategory) && (category.ParentCategory == null))
             {
-                category.ParentCategory = rootCategory;
+                category.SetParentCategory(rootCategory);
             }
         }
 

@@ -53,13 +53,9 @@ namespace SourceCode.EventBus.Common
                 this.InnerList.Remove(eventPolicyMapping);
             }
         }
-        /// <summary>
-        /// Removing inside a forward loop skips the element that shifts into slot i. Of two
-        /// adjacent matches, the second is left behind.
-        /// </summary>
         public void RemoveByID(int id)
         {
-            for (int i = 0; i < this.InnerList.Count; i++)
+            for (int i = this.InnerList.Count - 1; i >= 0; i--)
             {
                 EventPolicyMapping eventPolicyMapping = (EventPolicyMapping)this.InnerList[i];
                 if (eventPolicyMapping.ID == id)

@@ -129,6 +129,7 @@ namespace SourceCode.Clients.Tests
             Assert.Equal("1", (string)sent.Element("parentcategories").Element("parentcategory").Attribute("id"));
             Assert.Equal((12, guid, 3L), (hr.Id, hr.Guid, hr.ObjectRights));
             Assert.Same(hr, manager.Categories.GetCategoryById(12));
+            Assert.Same(hr, manager.RootCategory.GetChildCategories().Single());
         }
 
         [Fact]

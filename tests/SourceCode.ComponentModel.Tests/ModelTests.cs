@@ -184,6 +184,7 @@ namespace SourceCode.ComponentModel.Tests
 			var order = groups.SelectMany(g => g.Keys).ToList();
 			Assert.True(order.IndexOf(1u) < order.IndexOf(2u) && order.IndexOf(2u) < order.IndexOf(3u));
 			Assert.Equal(new uint[] { 4u, 5u }, groups.Single(g => g.Keys.Contains(4u)).Keys.OrderBy(k => k));
+			Assert.Equal(new[] { true }, groups.Where(g => g.IsCyclic).Select(g => g.Keys.Contains(4u)));
 		}
 
 		[Fact]

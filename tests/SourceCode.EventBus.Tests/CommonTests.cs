@@ -35,5 +35,23 @@ namespace SourceCode.EventBus.Tests
             Assert.Null(customEvent.ConditionalPolicyMappings.ItemByID(6));
             Assert.Equal(0, customEvent.ActionPolicyMappings.Count);
         }
+
+        [Fact]
+        public void RemoveByIdRemovesEveryMappingWithTheIdAlsoAdjacentOnes()
+        {
+            CustomEvent customEvent = new CustomEvent(1, "Order shipped", "");
+            foreach (int id in new[] { 5, 5, 6 })
+            {
+                customEvent.ActionPolicyMappings.Add(new EventPolicyMapping(id, 1, "Policies.dll", "Policies.Orders", "Void Ship()", (int)Enumerators.PolicyType.Action, (int)Enumerators.ExecutableType.Assembly, null, 0));
+                customEvent.ConditionalPolicyMappings.Add(new EventPolicyMapping(id, 1, "Policies.dll", "Policies.Orders", "Boolean IsUrgent()", (int)Enumerators.PolicyType.Conditional, (int)Enumerators.ExecutableType.Assembly, null, 0));
+            }
+
+            customEvent.ActionPolicyMappings.RemoveByID(5);
+            customEvent.ConditionalPolicyMappings.RemoveByID(5);
+
+            Assert.Equal(6, customEvent.ActionPolicyMappings.Item(0).ID);
+            Assert.Equal(1, customEvent.ActionPolicyMappings.Count);
+            Assert.Equal(1, customEvent.ConditionalPolicyMappings.Count);
+        }
     }
 }

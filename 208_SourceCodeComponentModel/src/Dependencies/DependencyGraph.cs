@@ -360,7 +360,7 @@ namespace SourceCode.ComponentModel.Dependencies
 
       foreach (HashSet<TKey> bucket in buckets)
       {
-        DependencyAggregateNode<TKey> aggregate = new DependencyAggregateNode<TKey>(true, _keyComparer, _nodeComparer);
+        DependencyAggregateNode<TKey> aggregate = new DependencyAggregateNode<TKey>(bucket.Count > 1, _keyComparer, _nodeComparer);
         aggregates.Enqueue(aggregate);
 
         foreach (TKey b in bucket.Where(x => lookup.ContainsKey(x)))
