@@ -59,7 +59,7 @@ namespace SourceCode.EventBus.Scheduler.ScheduleAdmin
 					// first.
 					switch (schedule.RecurrenceTypeID)
 					{
-						case (int)ScheduleRecurrenceType.Interval:
+						case (int)RecurrenceType.Interval:
 							// The seconds argument is always 0 here, so interval schedules are
 							// stored with minute precision at most.
 							scheduleID = Data.UpdateSchedule(schedule.ID,
@@ -82,7 +82,7 @@ namespace SourceCode.EventBus.Scheduler.ScheduleAdmin
 															  0);
 							break;
 
-						case (int)ScheduleRecurrenceType.Daily:
+						case (int)RecurrenceType.Daily:
 							// StartTime is sent as the string from Time.ToString(). GetSchedule
 							// rebuilds it with new Time(string), so both formats have to agree.
 							scheduleID = Data.UpdateSchedule(schedule.ID,
@@ -103,7 +103,7 @@ namespace SourceCode.EventBus.Scheduler.ScheduleAdmin
 
 							break;
 
-						case (int)ScheduleRecurrenceType.Weekly:
+						case (int)RecurrenceType.Weekly:
 							scheduleID = Data.UpdateSchedule(schedule.ID,
 															  schedule.Name,
 															  schedule.Description,
@@ -126,7 +126,7 @@ namespace SourceCode.EventBus.Scheduler.ScheduleAdmin
 															  schedule.RecurrencePatternWeekly.StartTime.ToString());
 							break;
 
-						case (int)ScheduleRecurrenceType.Monthly:
+						case (int)RecurrenceType.Monthly:
 							scheduleID = Data.UpdateSchedule(schedule.ID,
 															  schedule.Name,
 															  schedule.Description,
@@ -145,7 +145,7 @@ namespace SourceCode.EventBus.Scheduler.ScheduleAdmin
 															  schedule.RecurrencePatternMonthly.StartTime.ToString());
 							break;
 
-						case (int)ScheduleRecurrenceType.Yearly:
+						case (int)RecurrenceType.Yearly:
 
 							// The trailing true only selects the yearly overload, whose other
 							// parameter types match the monthly one. It sends the Year-prefixed
@@ -280,7 +280,7 @@ namespace SourceCode.EventBus.Scheduler.ScheduleAdmin
 			// left as the constructor set them.
 			switch (schedule.RecurrenceTypeID)
 			{
-				case (int)ScheduleRecurrenceType.Interval:
+				case (int)RecurrenceType.Interval:
 					schedule.RecurrencePatternInterval.ID = (int)row["RecurencePatternID"];
 					schedule.RecurrencePatternInterval.Years = (int)row["Years"];
 					schedule.RecurrencePatternInterval.Months = (int)row["Months"];
@@ -291,7 +291,7 @@ namespace SourceCode.EventBus.Scheduler.ScheduleAdmin
 
 					break;
 
-				case (int)ScheduleRecurrenceType.Daily:
+				case (int)RecurrenceType.Daily:
 					schedule.RecurrencePatternDaily.ID = (int)row["RecurencePatternID"];
 					schedule.RecurrencePatternDaily.EveryXDays = (int)row["EveryXDays"];
 					schedule.RecurrencePatternDaily.EveryWeekDay = (bool)row["EveryWeekDay"];
@@ -300,7 +300,7 @@ namespace SourceCode.EventBus.Scheduler.ScheduleAdmin
 					schedule.RecurrencePatternDaily.StartTime = row["StartTime"] == null ? new Time(0, 0) : new Time((string)row["StartTime"]);
 					break;
 
-				case (int)ScheduleRecurrenceType.Weekly:
+				case (int)RecurrenceType.Weekly:
 					schedule.RecurrencePatternWeekly.ID = (int)row["RecurencePatternID"];
 					schedule.RecurrencePatternWeekly.EveryXWeeks = (int)row["EveryXWeeks"];
 					schedule.RecurrencePatternWeekly.Sunday = (bool)row["Sunday"];
@@ -315,7 +315,7 @@ namespace SourceCode.EventBus.Scheduler.ScheduleAdmin
 					schedule.RecurrencePatternWeekly.StartTime = row["StartTime"] == null ? new Time(0, 0) : new Time((string)row["StartTime"]);
 					break;
 
-				case (int)ScheduleRecurrenceType.Monthly:
+				case (int)RecurrenceType.Monthly:
 					schedule.RecurrencePatternMonthly.ID = (int)row["RecurencePatternID"];
 					schedule.RecurrencePatternMonthly.DayX = (int)row["DayX"];
 					schedule.RecurrencePatternMonthly.EveryXMonth = (int)row["EveryXMonth"];
@@ -324,7 +324,7 @@ namespace SourceCode.EventBus.Scheduler.ScheduleAdmin
 					schedule.RecurrencePatternMonthly.StartTime = row["StartTime"] == null ? new Time(0, 0) : new Time((string)row["StartTime"]);
 					break;
 
-				case (int)ScheduleRecurrenceType.Yearly:
+				case (int)RecurrenceType.Yearly:
 					schedule.RecurrencePatternYearly.ID = (int)row["RecurencePatternID"];
 					// Yearly values come from Year-prefixed columns, kept apart from the monthly
 					// DayX/WeekX/DayType columns.

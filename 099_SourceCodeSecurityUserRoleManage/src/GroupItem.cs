@@ -32,8 +32,8 @@ namespace SourceCode.Security.UserRoleManager.Management
 		#region Properties
 		public string ExtraData
 		{
-			get {return _extraData;}
-			set {_extraData = value;}
+			get {return base.ExtraData;}
+			set {base.ExtraData = value;}
 		}
 		protected internal override string Item {
 			get { return "group"; }

@@ -391,6 +391,7 @@ namespace SourceCode.Workflow.Management
     {
         User = 1,
         Role,
-        Group
+        Group,
+        SmartObject
     }
 }

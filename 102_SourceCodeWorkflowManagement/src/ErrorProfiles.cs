@@ -9,6 +9,10 @@ namespace SourceCode.Workflow.Management
 	[Serializable()]
 	public class ErrorProfiles : IEnumerable
 	{
+		/// <summary>
+		/// The id of the default error profile, the first the server database holds.
+		/// </summary>
+		internal const int Default_Profile = 1;
 
 		#region internal
 		internal ErrorProfiles()

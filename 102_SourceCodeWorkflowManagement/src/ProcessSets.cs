@@ -12,6 +12,11 @@ namespace SourceCode.Workflow.Management
     public class ProcessSets : IEnumerable
     {
         /// <summary>
+        /// The process set id that error profiles use for all process sets.
+        /// </summary>
+        internal const int Proc_Global = 0;
+
+        /// <summary>
         /// Represents the list of versioned ProcessSets
         /// </summary>
         private List<ProcessSet> _list = new List<ProcessSet>();

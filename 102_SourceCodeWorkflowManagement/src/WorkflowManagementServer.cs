@@ -9,7 +9,6 @@ namespace SourceCode.Workflow.Management
 	using System.Web.Services;
 
 	using SourceCode.Hosting.Client.BaseAPI;
-	using SourceCode.Contracts;
 	using SourceCode.Serialization;
 
 	using SourceCode.Workflow.Management.Criteria;

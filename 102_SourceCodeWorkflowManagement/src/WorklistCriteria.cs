@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using SourceCode.Workflow;
+using SourceCode.Workflow.Client;
 using System.Linq;
 using System.Text;
 using System.Xml.Serialization;

@@ -15,6 +15,10 @@ namespace SourceCode.Data
 		Suppress,
 		/// <summary>Ignores the database server vendor semantic and asks the CLR to determine the current ambient transaction.</summary>
 		Optional,
-		New = RequiresNew
+		New = RequiresNew,
+		/// <summary>The transparent (default) semantic: same as <see cref="Required"/>.</summary>
+		Default = Required,
+		/// <summary>No other semantic asked for: the default, <see cref="Required"/>.</summary>
+		None = Required
 	}
 }

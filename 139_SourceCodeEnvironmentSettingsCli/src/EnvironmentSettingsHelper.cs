@@ -6,7 +6,6 @@ namespace SourceCode.EnvironmentSettings.Client
 	using System.Security.Principal;
 
 	using SourceCode.Security.UserRoleManager.Client;
-	using SourceCode.Security.UserRoleManager.Client.Schema;
 
 	public class EnvironmentSettingsHelper
 	{

@@ -826,8 +826,9 @@ namespace SourceCode.EnvironmentSettings.Client
                     string fieldTypeId = environmentArchive.GetString();
                     string fieldTypeName = environmentArchive.GetString();
                     string fieldDescription = environmentArchive.GetString();
-                    string serializedInstanceValue = environmentArchive.GetString();
+                    // The server sends the type name before its assembly.
                     string serializedInstanceType = environmentArchive.GetString();
+                    string serializedInstanceValue = environmentArchive.GetString();
                     string rendererType = environmentArchive.GetString();
                     bool requiresInternalEncryption = environmentArchive.GetBool();
 

@@ -62,7 +62,8 @@ namespace SourceCode.EnvironmentSettings.Client
         Warning,
         Error,
         Information,
-        Other
+        Other,
+        NotApplicable
     }
 
     /// <summary>

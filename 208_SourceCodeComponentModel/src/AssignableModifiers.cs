@@ -10,6 +10,8 @@ namespace SourceCode.ComponentModel
         /// </summary>
         ReadOnly = 1,
         WriteOnly = 2,
-        ReadWrite = ReadOnly | WriteOnly
+        ReadWrite = ReadOnly | WriteOnly,
+        Immutable = 4,
+        Static = 8
     }
 }

@@ -99,6 +99,8 @@ namespace SourceCode.ComponentModel {
             Clear = 5,
             
             FileContent = 6,
+            
+            Formatting = 7,
         }
         
         /// <summary>

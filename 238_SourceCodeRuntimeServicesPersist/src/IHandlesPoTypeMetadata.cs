@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using SourceCode.Runtime.Services.Extensibility;
 using SourceCode.ComponentModel;
 using SourceCode.PersistableObjects.Dom;
@@ -10,9 +11,12 @@ namespace SourceCode.Runtime.Services.PersistableObjects
 	public interface IHandlesPoTypeMetadata : IHandlesTypeMetadata
 	{
 		/// <summary>
-		/// Arrays let one handler claim several PO type names and assemblies.
+		/// Arrays let one handler claim several PO type names and assemblies. An export without
+		/// <see cref="HandlesPoTypeAttribute"/> has none, and is still imported.
 		/// </summary>
+		[DefaultValue(null)]
 		string[] PoTypeName { get; }
+		[DefaultValue(null)]
 		string[] PoTypeAssembly { get; }
 	}
 }

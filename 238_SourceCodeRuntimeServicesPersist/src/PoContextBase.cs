@@ -104,6 +104,17 @@ namespace SourceCode.Runtime.Services.PersistableObjects
 			return GetItem<ComplexType>(getOptions);
 		}
 
+		/// <summary>
+		/// Retrieves an item from the <see cref="QueryContext"/> using custom <paramref name="getOptions"/>; null when
+		/// nothing of type <typeparamref name="T"/> is found.
+		/// </summary>
+		/// <param name="getOptions">Options controlling how the item will be received.</param>
+		public T GetItem<T>(GetItemOptions getOptions) where T : MemberItemBase
+		{
+			var result = _queryContext.GetItem(getOptions);
+			return result == null ? null : result.Result as T;
+		}
+
 		private readonly Dictionary<RuntimeTypeHandle, Object> _subContexts = new Dictionary<RuntimeTypeHandle, object>();
 
 		public void Dispose()

@@ -105,7 +105,7 @@ namespace SourceCode.Runtime.Services.PersistableObjects
                 if (GetObject(document, ch, out ct).Length == 0)
                     continue;
 
-                yield return new PoAlterInformation(ctx, parent: null, associatedParent: ct, change: x, sourceItem: ch);
+                yield return new PoAlterInformation(ctx, obj: null, associatedParent: ct, change: x, changedItem: ch);
             }
         }
 

@@ -136,7 +136,7 @@ namespace SourceCode.Runtime.Services.PersistableObjects
 						var mis = complexType.Members;
 						// PoObject.Guid is read with Value, so an object without a GUID throws
 						// here.
-						var prop = new Property("OriginalGuid", complexType.CreateNamespace(), new TypeRef(DataType.Guid), AssignableModifiers.Static, new ValueRef(PoObject.Guid.Value), false);
+						var prop = new Property("OriginalGuid", complexType.CreateNamespace(), new TypeRef(DataType.GUID), AssignableModifiers.Static, new ValueRef(PoObject.Guid.Value), false);
 						prop.Scope = MemberScope.Public;
 						mis.Add(prop);
 					}
@@ -172,9 +172,9 @@ namespace SourceCode.Runtime.Services.PersistableObjects
 			var ns = _context.CurrentNamespace;
 			// A root namespace has no owning object to name, so no type reference can be built.
 			if(ns.Type == FormalNamespaceType.Root) throw new InvalidOperationException();
-			if(ns.Type == FormalNamespaceType.ComplexType) return new TypeRef(ns.ObjectName, ns.RootNamespace, baseType);
+			if(ns.Type == FormalNamespaceType.Object) return new TypeRef(ns.ObjectName, ns.RootNamespace, baseType);
 			string name;
-			if(ns.Type == FormalNamespaceType.Atom)
+			if(ns.Type == FormalNamespaceType.Item)
 			{
 				// For an atom the type takes the item name and the namespace keeps that atom
 				// reduced to its property name; otherwise the last atom is dropped from the
@@ -195,7 +195,7 @@ namespace SourceCode.Runtime.Services.PersistableObjects
 		private IEnumerable<FormalNamespaceAtom> NoAtoms(FormalNamespaceType type, IEnumerable<FormalNamespaceAtom> source)
 		{
 			var array = source as IList<FormalNamespaceAtom> ?? source.ToArray();
-			if(type == FormalNamespaceType.Atom)
+			if(type == FormalNamespaceType.Item)
 			{
 				for(int i = 0; i < array.Count; i++)
 				{

@@ -1041,7 +1041,7 @@ namespace SourceCode.SmartObjects.Authoring
                         Methods.ReadXml(reader);
 
                         // Move from methods to extendibles
-                        foreach (var method in Methods)
+                        foreach (ExtendObjectMethod method in Methods)
                         {
                             // Methods that are not defined are moved into ExtendibleMethods. The
                             // loop below then takes out of Methods every method that shares a type
@@ -1053,7 +1053,7 @@ namespace SourceCode.SmartObjects.Authoring
                         }
 
                         // Remove extendibles from methods
-                        foreach (var method in ExtendibleMethods)
+                        foreach (ExtendObjectMethod method in ExtendibleMethods)
                         {
                             ExtendObjectMethod removeMethod = null;
                             removeMethod = Methods.GetMethodByType(method.Type);

@@ -5,7 +5,7 @@ namespace SourceCode.SmartObjects.Authoring
 	/// <summary>
 	/// Interface that defines a simple xml serialization methods
 	/// </summary>
-	public interface IXmlTextSerialization
+	public interface IXmlTextSerialization : SourceCode.Framework.Serialization.IXmlTextSerialization
 	{
 		/// <summary>
 		/// Writes the current element to the text stream

@@ -264,7 +264,7 @@ namespace SourceCode.SmartObjects.Authoring
 				ExtendObjectProperty serviceExtendProperty = new ExtendObjectProperty();
 				serviceExtendProperty.Name = serviceObjectProperty.Name;
 				serviceExtendProperty.Type = serviceObjectProperty.Type;
-				serviceExtendProperty.Metadata = serviceObjectProperty.Metadata.Clone();
+				serviceExtendProperty.Metadata = serviceObjectProperty.Metadata.Clone<MetaDataDefinition>();
 				serviceExtendProperty.ExtendType = serviceObjectProperty.ExtendType;
 				serviceExtendProperty.ServicePropertyType = serviceObjectProperty.ServicePropertyType;
 				this.ExtendObjects[0].Properties.Add(serviceExtendProperty);

@@ -116,7 +116,7 @@ namespace SourceCode.SmartObjects.Authoring
             {
                 // The getter always recomputes from the execution blocks, so the value stored by
                 // the setter is only read back by OnSave, not by this getter.
-                foreach (var block in ExecutionBlocks)
+                foreach (ExecutionBlock block in ExecutionBlocks)
                 {
                     if (block.ServiceInstance.Inconsistent)
                     {

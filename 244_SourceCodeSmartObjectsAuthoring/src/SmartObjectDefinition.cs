@@ -22,7 +22,7 @@ using SourceCode.Framework.Collections;
 namespace SourceCode.SmartObjects.Authoring
 {
     public class SmartObjectDefinition : PersistableContainerObjectXmlTextSerializable, IProjectFileContent, IServiceProvider, IValidationContainer,
-        IDeploymentContainer, IRepairValidationError, ISupportViews<SmartObjectView>
+        IDeploymentContainer, IDeployable, IRepairValidationError, ISupportViews<SmartObjectView>
     {
         #region Variables
         private bool _published;
@@ -3208,7 +3208,7 @@ namespace SourceCode.SmartObjects.Authoring
             if (resourceName.Length > 245)
                 resourceName = resourceName.Substring(0, 245);
 
-            package.Resources.Add(new DeploymentPackageResource(ResourceGroups.Xml, resourceName, soDeployXml));
+            package.Resources.Add(new DeploymentPackageResource(ResourceGroups.SmartObjects, resourceName, soDeployXml));
         }
 
         private string ToSmartObjectDeployXml(string category)

@@ -4,6 +4,8 @@ using System.ComponentModel;
 using System.Xml;
 using System.Collections;
 using SourceCode.SmartObjects.Authoring.Properties;
+using CategoryAttribute = System.ComponentModel.CategoryAttribute;
+using DescriptionAttribute = System.ComponentModel.DescriptionAttribute;
 
 namespace SourceCode.SmartObjects.Authoring
 {

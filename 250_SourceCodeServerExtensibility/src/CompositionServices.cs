@@ -7,6 +7,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Logging;
 using SourceCode.Server.Extensibility.Configuration;

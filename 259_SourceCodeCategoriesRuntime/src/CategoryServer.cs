@@ -757,6 +757,39 @@ namespace SourceCode.Categories.Runtime
             }
         }
 
+        /// <summary>
+        /// Files one item under the category, or under the category that the backslash-separated
+        /// path names when the id is below 1.
+        /// </summary>
+        public int CreateObjectCategory(CategoryData obj, int systemID, int categoryID, string dataPath, DependentTransaction transaction)
+        {
+            return CreateObjectCategory(systemID, categoryID, obj.Data, obj.DataType, obj.Name, dataPath, false);
+        }
+
+        /// <summary>
+        /// Files the items under the category, each item that names no category of its own.
+        /// </summary>
+        public int CreateObjectCategory(CategoryDataCollection coll, int systemID, int categoryID, DependentTransaction transaction)
+        {
+            foreach (CategoryData data in coll)
+            {
+                data.Category = data.Category ?? new Category { Id = categoryID };
+            }
+
+            using (_core.RevertToSelf())
+            {
+                return _store.Execute(c => c.AddDataToCategory(coll, StoreBehaviors.None));
+            }
+        }
+
+        /// <summary>
+        /// Takes the items as the datalist XML of the client's CategoryDataCollection.
+        /// </summary>
+        public int CreateObjectCategory(string collXml, int systemID, int categoryID, DependentTransaction transaction)
+        {
+            return CreateObjectCategory(_legacyTranslator.CreateCategoryDataFromXml(collXml), systemID, categoryID, transaction);
+        }
+
         public int CreateObjectCategory(string objData, string dataTypes, string itemName, string dataPath, bool dataMove)
         {
             return CreateObjectCategory(1, 0, objData, dataTypes, itemName, dataPath, dataMove);
@@ -1015,10 +1048,7 @@ namespace SourceCode.Categories.Runtime
             {
                 return _store.Execute(c =>
                 {
-                    // Converts user wildcards into a LIKE pattern with SQL escaping; a null
-                    // wildcard is passed through unchanged.
-                    if (wildcard != null)
-                        wildcard = Wildcard.WildcardToSqlLike(wildcard, WildcardOptions.EscapeSqlString);
+                    // The store turns the user's wildcard into a LIKE pattern, escaping it once.
 
                     // A negative underCategory means no category filter.
                     Category catFilter = underCategory < 0 ? null : new Category { Id = underCategory };

@@ -367,7 +367,7 @@ namespace SourceCode.EventBus.Scheduler.ManagementServer
                     Schedule.RecurrencePatternWeekly.Thursday = (bool)dataRow["Thursday"];
                     Schedule.RecurrencePatternWeekly.Friday = (bool)dataRow["Friday"];
                     Schedule.RecurrencePatternWeekly.Saturday = (bool)dataRow["Saterday"];
-                    Schedule.RecurrencePatternDaily.StartTime = dataRow["StartTime"] == null ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
+                    Schedule.RecurrencePatternWeekly.StartTime = dataRow["StartTime"] == null ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
                     break;
                 case (int)Schedule.RecurrenceType.Monthly:
                     Schedule.RecurrencePatternMonthly.ID = (int)dataRow["RecurencePatternID"];
@@ -396,7 +396,7 @@ namespace SourceCode.EventBus.Scheduler.ManagementServer
         {
                 // This resolves the credentials of the most recently registered session cookie,
                 // which is shared statically across instances.
-                SCSession session = _securityManager.GetSessionPrimaryCredentials(_sessionCookie);
+                ICredential session = _securityManager.GetSessionPrimaryCredentials(_sessionCookie);
                 return session.FullyQualifiedName.FullName;
         }
 

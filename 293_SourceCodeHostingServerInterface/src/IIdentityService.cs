@@ -58,6 +58,7 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// outcome as a bool.
         /// </summary>
         IRole CreateRole(FQName fqn, bool dynamic, string providerData);
+        IRole CreateRole(FQName fqn, bool dynamic, System.Guid guid, string providerData);
         bool DeleteRole(IRole role);
         bool UpdateRole(IRole role);
         IRole GetRole(FQName fqn);

@@ -8,5 +8,6 @@ namespace SourceCode.Hosting.Server.Interfaces
         Workflow,
         Form,
         SmartObject,
+        Users,
     }
 }

@@ -721,13 +721,12 @@ namespace SourceCode.Authorization.Service
             {
                 _name = new FQName(name);
 
-                // InvalidIdentities is always added to the caller's flags before the lookup, so
-                // every search passes it to the identity service whatever the caller asked for.
-                IdentitySearchOptions options = IdentitySearchOptions.InvalidIdentities | (IdentitySearchOptions)identitySearchOptions;
-                bool searchRoles   = (options & IdentitySearchOptions.SearchRoles) == IdentitySearchOptions.SearchRoles;
-                bool searchGroups  = (options & IdentitySearchOptions.SearchGroups) == IdentitySearchOptions.SearchGroups;
-                bool searchUsers   = (options & IdentitySearchOptions.SearchUsers) == IdentitySearchOptions.SearchUsers;
-                bool onlyEnabled   = (options & IdentitySearchOptions.OnlyEnabled) == IdentitySearchOptions.OnlyEnabled;
+                // The caller's flags have the values of the identity service's search options.
+                IdentitySearchOptions options = (IdentitySearchOptions)identitySearchOptions;
+                bool searchRoles   = (options & IdentitySearchOptions.Roles) == IdentitySearchOptions.Roles;
+                bool searchGroups  = (options & IdentitySearchOptions.Groups) == IdentitySearchOptions.Groups;
+                bool searchUsers   = (options & IdentitySearchOptions.Users) == IdentitySearchOptions.Users;
+                bool onlyEnabled   = (options & IdentitySearchOptions.IncludeDisabledIdentities) == IdentitySearchOptions.IncludeDisabledIdentities;
                 
                 if (searchRoles)
                 {
@@ -1369,14 +1368,14 @@ namespace SourceCode.Authorization.Service
 
             try
             {
-				// InheritScopeOnly passes true to the data service;
-				// InheritScopeOnlyWithPropagation and any other value fall through to false.
+				// None (inheritance broken without copying) clears the inherited entries; Copy and
+				// any other value keep them.
 				switch(option)
 				{
-					case InheritanceRightOption.InheritScopeOnly:
+					case InheritanceRightOption.None:
 						_dataService.BreakObjectInheritance(objectId, true, sessionUserId);
 						break;
-					case InheritanceRightOption.InheritScopeOnlyWithPropagation:
+					case InheritanceRightOption.Copy:
 					default:
 						_dataService.BreakObjectInheritance(objectId, false, sessionUserId);
 						break;
@@ -1439,14 +1438,14 @@ namespace SourceCode.Authorization.Service
 
             try
             {
-				// Same mapping as when breaking inheritance: only InheritScopeOnly passes true,
+				// Same mapping as when breaking inheritance: only None passes true,
 				// every other option passes false.
 				switch(option)
 				{
-					case InheritanceRightOption.InheritScopeOnly:
+					case InheritanceRightOption.None:
 						_dataService.RestoreObjectInheritance(objectId, true, sessionUserId);
 						break;
-					case InheritanceRightOption.InheritScopeOnlyWithPropagation:
+					case InheritanceRightOption.Copy:
 					default:
 						_dataService.RestoreObjectInheritance(objectId, false, sessionUserId);
 						break;

@@ -288,11 +288,11 @@ namespace SourceCode.Authorization.Service
         case ResultType.Class:
           return GetColumn(resultType, SortProperty.ClassName);
         case ResultType.Identity:
-          return GetColumn(resultType, SortProperty.IdentityFQN);
+          return GetColumn(resultType, SortProperty.IdentityName);
         case ResultType.Object:
           return GetColumn(resultType, SortProperty.ObjectName);
         case ResultType.AuditEntry:
-          return GetColumn(resultType, SortProperty.AuditTimestampUtc);
+          return GetColumn(resultType, SortProperty.AuditTimestamp);
         default:
           throw new NotSupportedException(String.Format(CultureInfo.CurrentCulture, Resources.ResultTypeNotSupported, resultType));
       }
@@ -324,7 +324,7 @@ namespace SourceCode.Authorization.Service
 
       switch (filterProperty)
       {
-        case FilterProperty.ActionID:
+        case FilterProperty.ActionId:
           // An audit result reads the id straight from [AuditLog]. The joined [Action] row comes
           // from a LEFT OUTER JOIN and may be missing.
           if (resultType == ResultType.AuditEntry)
@@ -338,13 +338,13 @@ namespace SourceCode.Authorization.Service
 
         case FilterProperty.ActionName:
           return "[Action].[Name]";
-        case FilterProperty.ActionClassID:
+        case FilterProperty.ActionClassId:
           return "[Action].[ClassID]";
         case FilterProperty.ActionClassName:
           return "[Action].[ClassName]";
         case FilterProperty.ActionMask:
           return "[Action].[Mask]";
-        case FilterProperty.ClassID:
+        case FilterProperty.ClassId:
           if (resultType == ResultType.AuditEntry)
           {
             return "[AuditLog].[ClassID]";
@@ -356,39 +356,39 @@ namespace SourceCode.Authorization.Service
 
         case FilterProperty.ClassName:
           return "[Class].[Name]";
-        case FilterProperty.ClassOwnerIdentityID:
+        case FilterProperty.ClassOwnerId:
           return "[Class].[Owner_IdentityID]";
-        case FilterProperty.ClassOwnerIdentityFQN:
+        case FilterProperty.ClassOwnerName:
           return "[Class].[Owner_IdentityFQN]";
-        case FilterProperty.ClassOwnerIdentityType:
+        case FilterProperty.ClassOwnerType:
           return "[Class].[Owner_IdentityType]";
-        case FilterProperty.ClassParentClassID:
+        case FilterProperty.ClassParentId:
           return "[Class].[Parent_ClassID]";
-        case FilterProperty.ClassParentClassName:
+        case FilterProperty.ClassParentName:
           return "[Class].[Parent_ClassName]";
         case FilterProperty.ClassInherit:
           return "[Class].[Inherit]";
         case FilterProperty.ClassPropagate:
           return "[Class].[Propagate]";
-        case FilterProperty.IdentityContainerID:
+        case FilterProperty.IdentityContainerId:
           return "[IdentityContainer].[ID]";
-        case FilterProperty.IdentityContainerFQN:
+        case FilterProperty.IdentityContainerName:
           return "[IdentityContainer].[FQN]";
         case FilterProperty.IdentityContainerType:
           return "[IdentityContainer].[Type]";
-        case FilterProperty.IdentityMemberID:
+        case FilterProperty.IdentityMemberId:
           return "[IdentityMember].[ID]";
-        case FilterProperty.IdentityMemberFQN:
+        case FilterProperty.IdentityMemberName:
           return "[IdentityMember].[FQN]";
         case FilterProperty.IdentityMemberType:
           return "[IdentityMember].[Type]";
-        case FilterProperty.IdentityID:
+        case FilterProperty.IdentityId:
           return "[Identity].[ID]";
-        case FilterProperty.IdentityFQN:
+        case FilterProperty.IdentityName:
           return "[Identity].[FQN]";
         case FilterProperty.IdentityType:
           return "[Identity].[Type]";
-        case FilterProperty.ObjectID:
+        case FilterProperty.ObjectId:
           if (resultType == ResultType.AuditEntry)
           {
             return "[AuditLog].[ObjectID]";
@@ -402,25 +402,25 @@ namespace SourceCode.Authorization.Service
           return "[Object].[Name]";
         case FilterProperty.ObjectDisplayName:
           return "[Object].[DisplayName]";
-        case FilterProperty.ObjectClassID:
+        case FilterProperty.ObjectClassId:
           return "[Object].[ClassID]";
         case FilterProperty.ObjectClassName:
           return "[Object].[ClassName]";
-        case FilterProperty.ObjectOwnerIdentityID:
+        case FilterProperty.ObjectOwnerId:
           return "[Object].[Owner_IdentityID]";
-        case FilterProperty.ObjectOwnerIdentityFQN:
+        case FilterProperty.ObjectOwnerName:
           return "[Object].[Owner_IdentityFQN]";
-        case FilterProperty.ObjectOwnerIdentityType:
+        case FilterProperty.ObjectOwnerType:
           return "[Object].[Owner_IdentityType]";
-        case FilterProperty.ObjectParentObjectID:
+        case FilterProperty.ObjectParentId:
           return "[Object].[Parent_ObjectID]";
-        case FilterProperty.ObjectParentObjectName:
+        case FilterProperty.ObjectParentName:
           return "[ParentObject].[Name]";
-        case FilterProperty.ObjectParentObjectDisplayName:
+        case FilterProperty.ObjectParentDisplayName:
           return "[ParentObject].[DisplayName]";
-        case FilterProperty.ObjectParentObjectClassID:
+        case FilterProperty.ObjectParentClassId:
           return "[ParentObject].[ClassID]";
-        case FilterProperty.ObjectParentObjectClassName:
+        case FilterProperty.ObjectParentClassName:
           return "[ParentObjectClass].[Name]";
         case FilterProperty.ObjectInherit:
           return "[Object].[Inherit]";
@@ -428,14 +428,14 @@ namespace SourceCode.Authorization.Service
           return "[Object].[Propagate]";
         // The Audit and AffectedIdentity properties exist only on audit results. For every other
         // result type they break out of the switch to the NotSupportedException below.
-        case FilterProperty.AuditID:
+        case FilterProperty.AuditId:
           if (resultType == ResultType.AuditEntry)
           {
             return "[AuditLog].[AuditID]";
           }
 
           break;
-        case FilterProperty.AuditTimestampUtc:
+        case FilterProperty.AuditTimestamp:
           if (resultType == ResultType.AuditEntry)
           {
             return "[AuditLog].[LogTimestampUtc]";
@@ -470,14 +470,14 @@ namespace SourceCode.Authorization.Service
           }
 
           break;
-        case FilterProperty.AffectedIdentityID:
+        case FilterProperty.AffectedIdentityId:
           if (resultType == ResultType.AuditEntry)
           {
             return "[AffectedIdentity].[ID]";
           }
 
           break;
-        case FilterProperty.AffectedIdentityFQN:
+        case FilterProperty.AffectedIdentityName:
           if (resultType == ResultType.AuditEntry)
           {
             return "[AffectedIdentity].[Name]";
@@ -506,7 +506,7 @@ namespace SourceCode.Authorization.Service
     {
       switch (property)
       {
-        case SortProperty.ActionID:
+        case SortProperty.ActionId:
           if (resultType == ResultType.AuditEntry)
           {
             return "[AuditLog].[ActionID]";
@@ -515,13 +515,13 @@ namespace SourceCode.Authorization.Service
           return "[Action].[ActionID]";
         case SortProperty.ActionName:
           return "[Action].[Name]";
-        case SortProperty.ActionClassID:
+        case SortProperty.ActionClassId:
           return "[Action].[ClassID]";
         case SortProperty.ActionClassName:
           return "[Class].[Name]";
         case SortProperty.ActionMask:
           return "[Action].[Mask]";
-        case SortProperty.ClassID:
+        case SortProperty.ClassId:
           if (resultType == ResultType.AuditEntry)
           {
             return "[AuditLog].[ClassID]";
@@ -530,35 +530,35 @@ namespace SourceCode.Authorization.Service
           return "[Class].[ClassID]";
         case SortProperty.ClassName:
           return "[Class].[Name]";
-        case SortProperty.ClassOwnerIdentityID:
+        case SortProperty.ClassOwnerId:
           return "[Class].[Owner_IdentityID]";
-        case SortProperty.ClassOwnerIdentityFQN:
+        case SortProperty.ClassOwnerName:
           return "[ClassOwner].[FQN]";
-        case SortProperty.ClassOwnerIdentityType:
+        case SortProperty.ClassOwnerType:
           return "[ClassOwner].[Type]";
-        case SortProperty.ClassParentClassID:
+        case SortProperty.ClassParentId:
           return "[Class].[Parent_ClassID]";
-        case SortProperty.ClassParentClassName:
+        case SortProperty.ClassParentName:
           return "[ParentClass].[Name]";
         case SortProperty.ClassInherit:
           return "[Class].[Inherit]";
         case SortProperty.ClassPropagate:
           return "[Class].[Propagate]";
-        case SortProperty.IdentityContainerID:
+        case SortProperty.IdentityContainerId:
           return "[IdentityContainer].[ID]";
-        case SortProperty.IdentityContainerFQN:
+        case SortProperty.IdentityContainerName:
           return "[IdentityContainer].[FQN]";
         case SortProperty.IdentityContainerType:
           return "[IdentityContainer].[Type]";
-        case SortProperty.IdentityMemberID:
+        case SortProperty.IdentityMemberId:
           return "[IdentityMember].[ID]";
-        case SortProperty.IdentityMemberFQN:
+        case SortProperty.IdentityMemberName:
           return "[IdentityMember].[FQN]";
         case SortProperty.IdentityMemberType:
           return "[IdentityMember].[Type]";
         // Class and Object results join their owner as [ClassOwner] or [ObjectOwner], not
         // [Identity], so identity sorts are redirected to that alias.
-        case SortProperty.IdentityID:
+        case SortProperty.IdentityId:
           if (resultType == ResultType.Class)
           {
             return "[ClassOwner].[ID]";
@@ -572,7 +572,7 @@ namespace SourceCode.Authorization.Service
             return "[Identity].[ID]";
           }
 
-        case SortProperty.IdentityFQN:
+        case SortProperty.IdentityName:
           if (resultType == ResultType.Class)
           {
             return "[ClassOwner].[FQN]";
@@ -600,7 +600,7 @@ namespace SourceCode.Authorization.Service
             return "[Identity].[Type]";
           }
 
-        case SortProperty.ObjectID:
+        case SortProperty.ObjectId:
           if (resultType == ResultType.AuditEntry)
           {
             return "[AuditLog].[ObjectID]";
@@ -611,25 +611,25 @@ namespace SourceCode.Authorization.Service
           return "[Object].[Name]";
         case SortProperty.ObjectDisplayName:
           return "[Object].[DisplayName]";
-        case SortProperty.ObjectClassID:
+        case SortProperty.ObjectClassId:
           return "[Object].[ClassID]";
         case SortProperty.ObjectClassName:
           return "[Class].[Name]";
-        case SortProperty.ObjectOwnerIdentityID:
+        case SortProperty.ObjectOwnerId:
           return "[Object].[Owner_IdentityID]";
-        case SortProperty.ObjectOwnerIdentityFQN:
+        case SortProperty.ObjectOwnerName:
           return "[ObjectOwner].[FQN]";
-        case SortProperty.ObjectOwnerIdentityType:
+        case SortProperty.ObjectOwnerType:
           return "[ObjectOwner].[Type]";
-        case SortProperty.ObjectParentObjectID:
+        case SortProperty.ObjectParentId:
           return "[Object].[Parent_ObjectID]";
-        case SortProperty.ObjectParentObjectName:
+        case SortProperty.ObjectParentName:
           return "[ParentObject].[Name]";
-        case SortProperty.ObjectParentObjectDisplayName:
+        case SortProperty.ObjectParentDisplayName:
           return "[ParentObject].[DisplayName]";
-        case SortProperty.ObjectParentObjectClassID:
+        case SortProperty.ObjectParentClassId:
           return "[ParentObject].[ClassID]";
-        case SortProperty.ObjectParentObjectClassName:
+        case SortProperty.ObjectParentClassName:
           return "[ParentObjectClass].[Name]";
         case SortProperty.ObjectInherit:
           return "[Object].[Inherit]";
@@ -642,7 +642,7 @@ namespace SourceCode.Authorization.Service
           }
 
           break;
-        case SortProperty.AuditID:
+        case SortProperty.AuditId:
           if (resultType == ResultType.AuditEntry)
           {
             return "[AuditLog].[AuditID]";
@@ -670,29 +670,29 @@ namespace SourceCode.Authorization.Service
           }
 
           break;
-        case SortProperty.AuditTimestampUtc:
+        case SortProperty.AuditTimestamp:
           if (resultType == ResultType.AuditEntry)
           {
             return "[AuditLog].[LogTimestampUtc]";
           }
 
           break;
-        // Responsible-identity sorts read from the [AffectedIdentity] alias.
-        case SortProperty.ResponsibleIdentityID:
+        // Affected-identity sorts read from the [AffectedIdentity] alias.
+        case SortProperty.AffectedIdentityId:
           if (resultType == ResultType.AuditEntry)
           {
             return "[AffectedIdentity].[ID]";
           }
 
           break;
-        case SortProperty.ResponsibleIdentityFQN:
+        case SortProperty.AffectedIdentityName:
           if (resultType == ResultType.AuditEntry)
           {
             return "[AffectedIdentity].[Name]";
           }
 
           break;
-        case SortProperty.ResponsibleIdentityType:
+        case SortProperty.AffectedIdentityType:
           if (resultType == ResultType.AuditEntry)
           {
             return "[AffectedIdentity].[Type]";
@@ -744,68 +744,68 @@ namespace SourceCode.Authorization.Service
     {
       switch (property)
       {
-        case SortProperty.ActionID:
+        case SortProperty.ActionId:
         case SortProperty.ActionName:
-        case SortProperty.ActionClassID:
+        case SortProperty.ActionClassId:
         case SortProperty.ActionMask:
           return RelatedTypes.Action;
         case SortProperty.ActionClassName:
           return RelatedTypes.ActionClass;
-        case SortProperty.ClassID:
+        case SortProperty.ClassId:
         case SortProperty.ClassName:
-        case SortProperty.ClassOwnerIdentityID:
+        case SortProperty.ClassOwnerId:
         case SortProperty.ClassInherit:
         case SortProperty.ClassPropagate:
-        case SortProperty.ClassParentClassID:
+        case SortProperty.ClassParentId:
           return RelatedTypes.Class;
-        case SortProperty.ClassOwnerIdentityFQN:
-        case SortProperty.ClassOwnerIdentityType:
+        case SortProperty.ClassOwnerName:
+        case SortProperty.ClassOwnerType:
           return RelatedTypes.ClassOwner;
-        case SortProperty.ClassParentClassName:
+        case SortProperty.ClassParentName:
           return RelatedTypes.ParentClass;
-        case SortProperty.IdentityContainerID:
-        case SortProperty.IdentityContainerFQN:
+        case SortProperty.IdentityContainerId:
+        case SortProperty.IdentityContainerName:
         case SortProperty.IdentityContainerType:
           return RelatedTypes.IdentityContainer;
-        case SortProperty.IdentityMemberID:
-        case SortProperty.IdentityMemberFQN:
+        case SortProperty.IdentityMemberId:
+        case SortProperty.IdentityMemberName:
         case SortProperty.IdentityMemberType:
           return RelatedTypes.IdentityMember;
-        case SortProperty.IdentityID:
-        case SortProperty.IdentityFQN:
+        case SortProperty.IdentityId:
+        case SortProperty.IdentityName:
         case SortProperty.IdentityType:
           return RelatedTypes.Identity;
-        case SortProperty.ObjectID:
+        case SortProperty.ObjectId:
         case SortProperty.ObjectName:
         case SortProperty.ObjectDisplayName:
-        case SortProperty.ObjectClassID:
-        case SortProperty.ObjectOwnerIdentityID:
+        case SortProperty.ObjectClassId:
+        case SortProperty.ObjectOwnerId:
         case SortProperty.ObjectInherit:
         case SortProperty.ObjectPropagate:
-        case SortProperty.ObjectParentObjectID:
+        case SortProperty.ObjectParentId:
           return RelatedTypes.Object;
         case SortProperty.ObjectClassName:
           return RelatedTypes.ObjectClass;
-        case SortProperty.ObjectOwnerIdentityFQN:
-        case SortProperty.ObjectOwnerIdentityType:
+        case SortProperty.ObjectOwnerName:
+        case SortProperty.ObjectOwnerType:
           return RelatedTypes.ObjectOwner;
-        case SortProperty.ObjectParentObjectName:
-        case SortProperty.ObjectParentObjectDisplayName:
+        case SortProperty.ObjectParentName:
+        case SortProperty.ObjectParentDisplayName:
           return RelatedTypes.ParentObject;
-        case SortProperty.ObjectParentObjectClassID:
+        case SortProperty.ObjectParentClassId:
           return RelatedTypes.ParentObject;
-        case SortProperty.ObjectParentObjectClassName:
+        case SortProperty.ObjectParentClassName:
           return RelatedTypes.ParentObjectClass;
-        case SortProperty.AuditID:
-        case SortProperty.AuditTimestampUtc:
+        case SortProperty.AuditId:
+        case SortProperty.AuditTimestamp:
         case SortProperty.AuditAction:
         case SortProperty.AuditName:
         case SortProperty.AuditDisplayName:
         case SortProperty.AuditRights:
           return RelatedTypes.AuditEntry;
-        case SortProperty.ResponsibleIdentityID:
-        case SortProperty.ResponsibleIdentityFQN:
-        case SortProperty.ResponsibleIdentityType:
+        case SortProperty.AffectedIdentityId:
+        case SortProperty.AffectedIdentityName:
+        case SortProperty.AffectedIdentityType:
           return RelatedTypes.AffectedIdentity;
         default:
           throw new NotSupportedException(String.Format(CultureInfo.CurrentCulture, Resources.SortPropertyNotSupported, property));
@@ -1364,11 +1364,11 @@ namespace SourceCode.Authorization.Service
           sb.Append(" = 0");
           break;
         case OperatorExpression.OperatorType.Equals:
-        case OperatorExpression.OperatorType.DoesNotEqual:
+        case OperatorExpression.OperatorType.NotEquals:
         case OperatorExpression.OperatorType.GreaterThan:
-        case OperatorExpression.OperatorType.GreaterThanOrEqual:
+        case OperatorExpression.OperatorType.GreaterThanEquals:
         case OperatorExpression.OperatorType.LessThan:
-        case OperatorExpression.OperatorType.LessThanOrEqual:
+        case OperatorExpression.OperatorType.LessThanEquals:
           sb.Append(ParseFilter(queryParameters, operation.Operands[0]));
           sb.Append(" ");
           sb.Append(GetComparisonOperator(operation.Operator));
@@ -1387,15 +1387,15 @@ namespace SourceCode.Authorization.Service
       {
         case OperatorExpression.OperatorType.Equals:
           return "=";
-        case OperatorExpression.OperatorType.DoesNotEqual:
+        case OperatorExpression.OperatorType.NotEquals:
           return "<>";
         case OperatorExpression.OperatorType.GreaterThan:
           return ">";
-        case OperatorExpression.OperatorType.GreaterThanOrEqual:
+        case OperatorExpression.OperatorType.GreaterThanEquals:
           return ">=";
         case OperatorExpression.OperatorType.LessThan:
           return "<";
-        case OperatorExpression.OperatorType.LessThanOrEqual:
+        case OperatorExpression.OperatorType.LessThanEquals:
           return "<=";
         default:
           throw new ArgumentException(String.Format(CultureInfo.CurrentCulture, Resources.OperatorTypeNotSupported, operatorType));

@@ -72,15 +72,15 @@ namespace SourceCode.Authorization.Service
 				// Rights are read after registration so that only rights the creator lacks are
 				// granted.
 				long objectRights = _dataService.GetObjectRights(sessionUserIdentity.ID, authObject.ID);
-				// Builds the missing subset of CreateChild, Write and Delete; if the creator
+				// Builds the missing subset of Create, Update and Delete; if the creator
 				// already has all three, nothing is granted.
 				long rightsMask = 0L;
 				// Assignment rather than OR is fine here because the mask is still zero at this
 				// point.
-				if ((objectRights & (long)GeneralRights.CreateChild) != (long)GeneralRights.CreateChild)
-					rightsMask = (long)GeneralRights.CreateChild;
-				if ((objectRights & (long)GeneralRights.Write) != (long)GeneralRights.Write)
-					rightsMask |= (long)GeneralRights.Write;
+				if ((objectRights & (long)GeneralRights.Create) != (long)GeneralRights.Create)
+					rightsMask = (long)GeneralRights.Create;
+				if ((objectRights & (long)GeneralRights.Update) != (long)GeneralRights.Update)
+					rightsMask |= (long)GeneralRights.Update;
 				if ((objectRights & (long)GeneralRights.Delete) != (long)GeneralRights.Delete)
 					rightsMask |= (long)GeneralRights.Delete;
 				if (rightsMask > 0L)
@@ -156,7 +156,7 @@ namespace SourceCode.Authorization.Service
 
 			IIdentityReference sessionUserIdentity = GetUserIdentityReference(userFQN);
 
-			if (IsAuthorized(role, (long)GeneralRights.Write, sessionUserIdentity))
+			if (IsAuthorized(role, (long)GeneralRights.Update, sessionUserIdentity))
 			{
 				_dataService.UpdateRole(role, userFQN);
 				// For non-system users the owner is left null, so an existing object keeps its

@@ -9,12 +9,12 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Text;
-using SourceCode.Authorization.Common;
 using SourceCode.Authorization.Filters;
 using SourceCode.Authorization.Interfaces;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Logging;
 using SourceCode.Serialization;
+using Expression = System.Linq.Expressions.Expression;
 
 public class AuthorizationServer : IHostableServer
 {
@@ -126,6 +126,32 @@ public class AuthorizationServer : IHostableServer
                     _loadMethods.Add(ifc.TypeHandle, loadMethod);
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// Takes the authorization and identity services and the session manager from the host, and
+    /// builds the serialization tables once for every instance. Without either service the
+    /// server cannot work, so it is not hosted.
+    /// </summary>
+    public void Init(IServiceMarshalling serviceMarshalling, IServerMarshaling serverMarshaling)
+    {
+        _authorizationService = (IAuthorizationService)serviceMarshalling.GetHostedService(typeof(IAuthorizationService));
+        if(_authorizationService == null)
+        {
+            throw new ApplicationException(Resources.AuthorizationServiceNotHosted);
+        }
+
+        _identityService = (IIdentityService)serviceMarshalling.GetHostedService(typeof(IIdentityService));
+        if(_identityService == null)
+        {
+            throw new ApplicationException(Resources.IdentityServiceNotHosted);
+        }
+
+        _sessionManager = serverMarshaling.GetSessionManagerContext();
+        lock(_saveMethods)
+        {
+            InitializeArchiveXMethods();
         }
     }
 
@@ -286,12 +312,12 @@ public class AuthorizationServer : IHostableServer
     /// </summary>
     void ResolveGroupMembers(ICachedIdentity identity)
     {
-        if(!identity.Type.Equals(IdentityType.SecurityGroup))
+        if(!identity.Type.Equals(IdentityType.Group))
         {
             throw new NotSupportedException(String.Format(CultureInfo.CurrentCulture, Resources.IdentityTypeNotSupported, identity.Type.ToString()));
         }
 
-        _identityService.ResolveIdentity(identity, IdentityResolveOptions.Groups);
+        _identityService.ResolveIdentity(identity, IdentityResolveOptions.Members);
     }
 
     /// <summary>
@@ -309,7 +335,7 @@ public class AuthorizationServer : IHostableServer
         _authorizationService.DenyClassRights(identity.ID, classId, rights, GetSessionUserID());
         // The rights change is written first and group membership resolved afterwards. If
         // resolution throws, the deny has already been stored.
-        if (identityType.Equals(IdentityType.SecurityGroup))
+        if (identityType.Equals(IdentityType.Group))
         {
             ResolveGroupMembers(identity);
         }
@@ -326,7 +352,7 @@ public class AuthorizationServer : IHostableServer
     {
         ICachedIdentity identity = GetIdentityFromName(identityName, identityType);
         _authorizationService.DenyObjectRights(identity.ID, objectId, rights, GetSessionUserID());
-        if (identityType.Equals(IdentityType.SecurityGroup))
+        if (identityType.Equals(IdentityType.Group))
         {
             ResolveGroupMembers(identity);
         }
@@ -794,7 +820,7 @@ public class AuthorizationServer : IHostableServer
     {
         ICachedIdentity identity = GetIdentityFromName(identityName, identityType);
         _authorizationService.GrantClassRights(identity.ID, classId, actions, GetSessionUserID());
-        if (identityType.Equals(IdentityType.SecurityGroup))
+        if (identityType.Equals(IdentityType.Group))
         {
             ResolveGroupMembers(identity);
         }
@@ -811,7 +837,7 @@ public class AuthorizationServer : IHostableServer
     {
         ICachedIdentity identity = GetIdentityFromName(identityName, identityType);
         _authorizationService.GrantObjectRights(identity.ID, objectId, actions, GetSessionUserID());
-        if (identityType.Equals(IdentityType.SecurityGroup))
+        if (identityType.Equals(IdentityType.Group))
         {
             ResolveGroupMembers(identity);
         }

@@ -459,7 +459,7 @@ namespace SourceCode.Logging
         public bool LogMessage(string MessageSource, long MessageID, string[] MessageParameters, MessageIdentityObject messageIdentityObject)
             => Log(MessageFromID(MessageSource, MessageID, MessageParameters, messageIdentityObject), null);
 
-        public bool LogMessage(string MessageSource, long MessageID, string[] MessageParameters)
+        public bool LogMessage(string MessageSource, long MessageID, params string[] MessageParameters)
             => LogMessage(MessageSource, MessageID, MessageParameters, default(MessageIdentityObject));
 
         public bool LogMessage(string MessageSource, long MessageID, MessageIdentityObject messageIdentityObject)
@@ -621,6 +621,9 @@ namespace SourceCode.Logging
 
         public void ThrowLogMessage(string MessageSource, long MessageID, string[] MessageParameters)
             => ThrowLogMessage(MessageSource, MessageID, MessageParameters, null);
+
+        public void ThrowLogMessage(string MessageSource, long MessageID)
+            => ThrowLogMessage(MessageSource, MessageID, null, null);
 
         public void ThrowLogMessage(MessageObject LogMessageObj) => ThrowLogMessage(LogMessageObj, null);
 

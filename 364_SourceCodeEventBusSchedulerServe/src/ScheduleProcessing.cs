@@ -121,6 +121,12 @@ namespace SourceCode.EventBus.Scheduler.Server
             #region Variables
             #endregion
 
+            // Run on its own, no host has called Init: log as Init does when the host has none.
+            if (ServerImplimentation._logger == null)
+            {
+                ServerImplimentation._logger = new SourceCode.Logging.Logger();
+            }
+
             try
             {
                 ServerImplimentation.logMessage(className + MethodName, 7523);
@@ -427,7 +433,7 @@ namespace SourceCode.EventBus.Scheduler.Server
 
             try
             {
-                _scheduleConnectionString = Config.GetConnectionString(Config.ConnectionStringType.Scheduler);
+                _scheduleConnectionString = Config.GetConnectionString(Config.ConnectionStringType.EventBusSchedulerDB);
                 // The configured value is in seconds; the timer and the look-ahead test use
                 // milliseconds.
                 _getSchedulesInterval = Config.EventBusConfiguration.GetSchedulesInterval * 1000;

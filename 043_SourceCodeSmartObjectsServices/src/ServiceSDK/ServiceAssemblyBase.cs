@@ -138,7 +138,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK
         /// <summary>
         /// Turns DataTable filtering off
         /// </summary>
-        protected internal bool DisableDataTableFiltering { get; set; }
+        protected internal bool? DisableDataTableFiltering { get; set; }
         
         /// <summary>
         /// Sets the number of records that would be returned if all records where retrieved with no paging

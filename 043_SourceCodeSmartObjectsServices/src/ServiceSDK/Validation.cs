@@ -1,4 +1,4 @@
-namespace SourceCode.SmartObjects.Services.ServiceSDK
+namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 {
     using System;
     using System.Xml;

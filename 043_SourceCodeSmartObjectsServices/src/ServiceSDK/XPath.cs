@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 using System.Xml;
 using System.Xml.Schema;
 
-namespace SourceCode.SmartObjects.Services.ServiceSDK
+namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 {
 
     /// <summary>

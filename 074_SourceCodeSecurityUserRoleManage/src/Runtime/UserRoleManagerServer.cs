@@ -21,13 +21,13 @@ namespace SourceCode.Security.UserRoleManager.Runtime
     using System.Net;
     using System.Xml;
 
-    using SourceCode.Authorization.Common;
+    using IdentityReference = SourceCode.Authorization.IdentityReference;
 
 
     /// <summary>
     /// UserRoleManager server
     /// </summary>
-    public class UserRoleManagerServer : IUserRoleManagerServer
+    public class UserRoleManagerServer : IHostableServer, IUserRoleManagerServer
     {
         private const string SystemUserIdentityFQN = "K2SQL:System";
         private const string RoleContainerName = "Role";
@@ -257,7 +257,7 @@ namespace SourceCode.Security.UserRoleManager.Runtime
                     cachedIdentity = _identityService.GetIdentityFromName(role, IdentityType.Group, extraData);
 
                     if (cachedIdentity != null)
-                        return this.SerializeUserCollection(new UserCollection(this._identityService.GetIdentityMembers(cachedIdentity.ID, IdentitySearchOptions.GroupHierarchyDirectMember | IdentitySearchOptions.GroupHierarchyIndirectMember)), labelName);
+                        return this.SerializeUserCollection(new UserCollection(this._identityService.GetIdentityMembers(cachedIdentity.ID, IdentitySearchOptions.Users | IdentitySearchOptions.Recursive)), labelName);
                 }
                 else
                 {
@@ -266,7 +266,7 @@ namespace SourceCode.Security.UserRoleManager.Runtime
                     properties["IdentityType"] = IdentityType.User;
                     properties["Label"] = labelName;
 
-                    return SerializeUserCollection(new UserCollection(_identityService.FindIdentities(properties, IdentitySearchOptions.LabelSearch)), labelName);
+                    return SerializeUserCollection(new UserCollection(_identityService.FindIdentities(properties, IdentitySearchOptions.Users)), labelName);
                 }
 
                 return null;
@@ -327,15 +327,15 @@ namespace SourceCode.Security.UserRoleManager.Runtime
                     if (cachedIdentity == null)
                         return null;
 
-                    return this.SerializeGroupCollection(new GroupCollection(this._identityService.GetIdentityContainers(cachedIdentity.ID, IdentitySearchOptions.GroupHierarchyDirectMember | IdentitySearchOptions.GroupHierarchyIndirectMember)), labelName);
+                    return this.SerializeGroupCollection(new GroupCollection(this._identityService.GetIdentityContainers(cachedIdentity.ID, IdentitySearchOptions.Groups | IdentitySearchOptions.Recursive)), labelName);
                 }
 
                 // With no user name, groups are found by label and by the caller's filter
-                // properties; the hierarchy flags are passed here too, unlike in FindUsers.
+                // properties.
                 properties["IdentityType"] = IdentityType.Group;
                 properties["Label"] = labelName;
 
-                return this.SerializeGroupCollection(new GroupCollection(this._identityService.FindIdentities(properties, IdentitySearchOptions.LabelSearch | IdentitySearchOptions.GroupHierarchyDirectMember | IdentitySearchOptions.GroupHierarchyIndirectMember)), labelName);
+                return this.SerializeGroupCollection(new GroupCollection(this._identityService.FindIdentities(properties, IdentitySearchOptions.Groups)), labelName);
             }
             catch (Exception ex)
             {
@@ -603,7 +603,7 @@ namespace SourceCode.Security.UserRoleManager.Runtime
                 var role = this._identityService.GetIdentityFromName(new FQName(roleName), IdentityType.Role, null);
 
                 if (role != null)
-                    users = this._identityService.GetIdentityMembers(role.ID, IdentitySearchOptions.RoleHierarchyDirectMember | IdentitySearchOptions.RoleHierarchyIndirectMember | IdentitySearchOptions.Enabled | IdentitySearchOptions.NotExpired);
+                    users = this._identityService.GetIdentityMembers(role.ID, IdentitySearchOptions.Users | IdentitySearchOptions.Recursive);
 
                 // An unknown role yields null, while a known role with no members yields an empty
                 // <users></users> document.
@@ -680,7 +680,7 @@ namespace SourceCode.Security.UserRoleManager.Runtime
                 var role = this._identityService.GetIdentityFromName(new FQName(roleName), IdentityType.Role, null);
 
                 if (role != null)
-                    users = this._identityService.GetIdentityMembers(role.ID, IdentitySearchOptions.RoleHierarchyDirectMember | IdentitySearchOptions.RoleHierarchyIndirectMember | IdentitySearchOptions.Enabled | IdentitySearchOptions.NotExpired);
+                    users = this._identityService.GetIdentityMembers(role.ID, IdentitySearchOptions.Users | IdentitySearchOptions.Recursive);
 
                 // Always returns a list: an unknown role and a role without members both give an
                 // empty list rather than null.
@@ -866,17 +866,17 @@ namespace SourceCode.Security.UserRoleManager.Runtime
                                 return;
 
                             // The rights the caller already holds on the object are read so that
-                            // only missing Admin, Modify and Delete bits are granted.
+                            // only missing UpdateSecurity, ModifyObject and Delete bits are granted.
                             var objectRight = _authorizationService.GetObjectRights(this.IdentityReference.ID, authorizationObject.ID);
 
                             var otherRights = 0L;
 
                             // Assignment rather than OR is fine here because otherRights is still
                             // zero at this point; the later checks OR their bits in.
-                            if ((objectRight & (long)GeneralRights.Admin) != (long)GeneralRights.Admin)
-                                otherRights = (long)GeneralRights.Admin;
-                            if ((objectRight & (long)GeneralRights.Modify) != (long)GeneralRights.Modify)
-                                otherRights |= (long)GeneralRights.Modify;
+                            if ((objectRight & (long)GeneralRights.UpdateSecurity) != (long)GeneralRights.UpdateSecurity)
+                                otherRights = (long)GeneralRights.UpdateSecurity;
+                            if ((objectRight & (long)GeneralRights.ModifyObject) != (long)GeneralRights.ModifyObject)
+                                otherRights |= (long)GeneralRights.ModifyObject;
                             if ((objectRight & (long)GeneralRights.Delete) != (long)GeneralRights.Delete)
                                 otherRights |= (long)GeneralRights.Delete;
 
@@ -1157,7 +1157,7 @@ namespace SourceCode.Security.UserRoleManager.Runtime
                 filters["IdentityType"] = IdentityType.Role;
                 // The filter specifies only the identity type, so every role the service returns
                 // is listed by its fully qualified name.
-                var roleIdentities = this._identityService.FindIdentities(filters, IdentitySearchOptions.LabelSearch | IdentitySearchOptions.NameSearch);
+                var roleIdentities = this._identityService.FindIdentities(filters, IdentitySearchOptions.Roles);
 
                 var roles = new List<string>();
                 if (roleIdentities != null)
@@ -1205,7 +1205,7 @@ namespace SourceCode.Security.UserRoleManager.Runtime
 
                 // IsAuthorized throws UnauthorizedActionException rather than returning false, so
                 // only a null role reaches the generic update error.
-                if (roleIdentity != null && this.IsAuthorized(roleIdentity, (long)GeneralRights.Modify))
+                if (roleIdentity != null && this.IsAuthorized(roleIdentity, (long)GeneralRights.ModifyObject))
                 {
                     var role = new Role();
                     role.LoadData(roleData);
@@ -1393,9 +1393,9 @@ namespace SourceCode.Security.UserRoleManager.Runtime
         /// <returns>CachedIdentity instance</returns>
         private IRole GetRoleIdentityFromRole(Role role)
         {
-            // The Include option is what lets a role that does not exist yet come back as an
-            // identity for CreateRole to use; the caller handles a null result.
-            var roleIdentity = (IRole)this._identityService.GetIdentityFromName(new FQName(role.Name), IdentityType.Role, null, IdentitySearchOptions.Include);
+            // The identity service gives back an identity for a role that does not exist yet too,
+            // for CreateRole to use; the caller handles a null result.
+            var roleIdentity = (IRole)this._identityService.GetIdentityFromName(new FQName(role.Name), IdentityType.Role, null, IdentitySearchOptions.None);
 
             if (roleIdentity != null)
             {
@@ -1551,7 +1551,7 @@ namespace SourceCode.Security.UserRoleManager.Runtime
                 filters["PageNumber"] = pageNumber;
             }
 
-            var roleIdentities = this._identityService.FindIdentities(filters, IdentitySearchOptions.LabelSearch | IdentitySearchOptions.NameSearch);
+            var roleIdentities = this._identityService.FindIdentities(filters, IdentitySearchOptions.Roles);
             // A null result from the service gives an empty string, whereas an empty result gives
             // an empty <roles></roles> document.
             if (roleIdentities != null)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data;
 using System.Xml.Serialization;
-using SourceCode.Data.Management.Criteria; 
  
 namespace SourceCode.Workflow.Management.Criteria 
 {

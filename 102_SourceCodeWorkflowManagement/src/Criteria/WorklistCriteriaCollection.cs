@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SourceCode.Data.Management.Criteria;
 using System.IO;
 using System.Xml.Serialization;
 namespace SourceCode.Workflow.Management.Criteria

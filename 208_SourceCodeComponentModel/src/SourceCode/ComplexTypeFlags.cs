@@ -13,5 +13,10 @@ namespace SourceCode
         System = 2,
         Deployable = 4,
         Dynamic = 8,
+        BindInstances = 16,
+        Instantiable = 32,
+        Structure = 64,
+        Type = 128,
+        Generic = 256,
     }
 }

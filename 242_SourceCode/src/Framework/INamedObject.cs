@@ -6,5 +6,7 @@ namespace SourceCode.Framework
 	public interface INamedObject
 	{
 		string Name { get; }
+
+		string MetaData { get; set; }
 	}
 }

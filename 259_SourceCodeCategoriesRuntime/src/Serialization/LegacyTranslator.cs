@@ -215,9 +215,9 @@ namespace SourceCode.Categories.Runtime.Serialization
 					categoriesdataarchive.AddString(catdat.CategoryPath);
 					categoriesdataarchive.AddGuid(catdat.Guid);
 					categoriesdataarchive.AddInt64(catdat.ObjectRights);
-					// DataType must match a CategoryData.dataType member name, or Enum.Parse
-					// throws and no archive is returned.
-					categoriesdataarchive.AddInt32((int)Enum.Parse(typeof(CategoryData.dataType), catdat.DataType));
+					// DataType must match a member name of the client's CategoryServer.dataType, or
+					// Enum.Parse throws and no archive is returned.
+					categoriesdataarchive.AddInt32((int)Enum.Parse(typeof(Client.CategoryServer.dataType), catdat.DataType));
 					dataLength++;
 				}
 				categoriesdataarchive.Update();
@@ -350,6 +350,26 @@ namespace SourceCode.Categories.Runtime.Serialization
 
 				return sw.ToString();
 			}
+		}
+
+		/// <summary>
+		/// Reads the datalist that the client's CategoryDataCollection.ToXml writes: one
+		/// categorydata element per item.
+		/// </summary>
+		internal CategoryDataCollection CreateCategoryDataFromXml(string collXml)
+		{
+			var coll = new CategoryDataCollection();
+			foreach (var e in XDocument.Parse(collXml).Elements("datalist").Elements("categorydata"))
+			{
+				coll.Add(new CategoryData
+				{
+					CategoryPath = (string)e.Element("categorypath"),
+					Data = (string)e.Element("data"),
+					Name = (string)e.Element("objectname"),
+					DataType = (string)e.Element("datatype"),
+				});
+			}
+			return coll;
 		}
 
 		/// <summary>

@@ -171,13 +171,13 @@ namespace SourceCode.Categories.Runtime.Store
                     throw new UnauthorizedActionException(((CategoriesStore)Store).Identity.ID, ((CategoriesStore)Store).Identity.FullyQualifiedName.FQN, GeneralRights.None, hint);
 
                 case 1:
-                    throw new UnauthorizedActionException(((CategoriesStore)Store).Identity.ID, ((CategoriesStore)Store).Identity.FullyQualifiedName.FQN, GeneralRights.CreateBusinessApplication, hint);
+                    throw new UnauthorizedActionException(((CategoriesStore)Store).Identity.ID, ((CategoriesStore)Store).Identity.FullyQualifiedName.FQN, GeneralRights.Create, hint);
 
                 case 2:
-                    throw new UnauthorizedActionException(((CategoriesStore)Store).Identity.ID, ((CategoriesStore)Store).Identity.FullyQualifiedName.FQN, GeneralRights.ConfigureBusinessApplication, hint);
+                    throw new UnauthorizedActionException(((CategoriesStore)Store).Identity.ID, ((CategoriesStore)Store).Identity.FullyQualifiedName.FQN, GeneralRights.Update, hint);
 
                 case 3:
-                    throw new UnauthorizedActionException(((CategoriesStore)Store).Identity.ID, ((CategoriesStore)Store).Identity.FullyQualifiedName.FQN, GeneralRights.DeleteBusinessApplication, hint);
+                    throw new UnauthorizedActionException(((CategoriesStore)Store).Identity.ID, ((CategoriesStore)Store).Identity.FullyQualifiedName.FQN, GeneralRights.Delete, hint);
             }
         }
 
@@ -1102,9 +1102,9 @@ namespace SourceCode.Categories.Runtime.Store
 
         public IEnumerable<Tuple<Category, CategoryData>> FindCategoriesAndData(string wildcard, Category pc, StoreBehaviors storeBehaviors)
         {
-            // Star and question-mark wildcards are turned into a SQL LIKE pattern; a null wildcard
-            // is sent as NULL.
-            var like = wildcard == null ? null : Wildcard.WildcardToSqlLike(wildcard, WildcardOptions.StarQuestionMarks);
+            // Star and question-mark wildcards are turned into a SQL LIKE pattern, over the whole
+            // name, with the LIKE characters in it escaped; a null wildcard is sent as NULL.
+            var like = wildcard == null ? null : Wildcard.WildcardToSqlLike(wildcard, WildcardOptions.SingleMatches | WildcardOptions.GlobalMatching);
             // The id is boxed as object so a missing parent can be sent as NULL.
             var cat_id = pc != null ? (object)pc.Id : null;
             return ExecuteSprocList(

@@ -98,7 +98,7 @@ namespace SourceCode.SmartObjects.Services.Service.Filters
         /// <summary>
         /// String formatting to be used when placing an OrFilterCollection operator in between filter entries.
         /// </summary>
-        public string OrFilterCollectionOperator = ServiceResource.AndFilterCollectionOperator;
+        public string OrFilterCollectionOperator = ServiceResource.OrFilterCollectionOperator;
 
         /// <summary>
         /// IFormatProvider for the NotFormat.
@@ -557,8 +557,6 @@ namespace SourceCode.SmartObjects.Services.Service.Filters
                 if (i == 0 && !string.IsNullOrEmpty(OrFilterCollectionPrefix))
                     result.Append(OrFilterCollectionPrefix);
 
-                // OrFilterCollectionOperator starts with the And operator resource value unless a
-                // caller assigns another.
                 if (!string.IsNullOrEmpty(OrFilterCollectionFilterFormat))
                     result.Append((OrFilterCollectionFilterFormatProvider == null) ? string.Format(OrFilterCollectionFilterFormat, filters[i].accept(this)) : string.Format(OrFilterCollectionFilterFormatProvider, OrFilterCollectionFilterFormat, filters[i].accept(this)));
                 else

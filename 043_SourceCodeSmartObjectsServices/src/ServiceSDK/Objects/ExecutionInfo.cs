@@ -6,17 +6,15 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 
 using SourceCode.SmartObjects.Services.ServiceSDK;
-using SourceCode.SmartObjects.Services.ServiceSDK.Helper;
 using SourceCode.SmartObjects.Services.ServiceSDK.Resources;
 using SourceCode.SmartObjects.Services.ServiceSDK.Attributes;
-using SourceCode.SmartObjects.Services.ServiceSDK.Exceptions;
 
 namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 {
     /// <summary>
     /// The ExecutionInfo class is used to track ServiceObject Method execution, which information such as IsSuccessful Parameter and Exception Message
     /// </summary>
-    [XmlRoot(ServiceLookupResource.Result)]
+    [XmlRoot("result")]
     public class ExecutionInfo : IXmlSerializable
     {
         protected bool _isSuccessfull;

@@ -12,7 +12,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
     /// <summary>
     /// The FileProperty is used in connections with SoTypes which are kind of files
     /// </summary>
-    [XmlRoot(ServiceLookupResource.Property)]
+    [XmlRoot("property")]
     public class FileProperty : Property
     {
         private string _filename;

@@ -9,7 +9,7 @@ using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 
 namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 {
-    [XmlRoot(ServiceLookupResource.Property)]
+    [XmlRoot("property")]
     public class HyperlinkProperty : Property
     {
         private string _link;

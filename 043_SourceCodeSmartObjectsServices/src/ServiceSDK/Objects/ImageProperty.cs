@@ -9,7 +9,7 @@ using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 
 namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 {
-    [XmlRoot(ServiceLookupResource.Property)]
+    [XmlRoot("property")]
     public class ImageProperty : Property
     {
         private string _filename;

@@ -13,7 +13,7 @@ using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 
 namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 {
-    [XmlRoot(ServiceLookupResource.Mapping)]
+    [XmlRoot("mapping")]
     public class Mapping : MarshalByRefObject, IXmlSerializable
     {
         private MappingType _mappingType;

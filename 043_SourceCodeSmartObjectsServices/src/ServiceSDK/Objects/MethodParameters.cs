@@ -12,7 +12,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
     /// MethodParameters advanced object.
     /// </summary>
     [Serializable]
-    [XmlRoot(ServiceLookupResource.Parameters)]
+    [XmlRoot("parameters")]
     public class MethodParameters : MarshalByRefObject, IEnumerable<MethodParameter>, IEnumerable, IXmlSerializable
     {
         #region Private Members
@@ -580,7 +580,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
         public void WriteXml(XmlWriter writer)
         {
             Type currentType = this.GetType();
-            if (currentType != typeof(Methods))
+            if (currentType != typeof(MethodParameters))
                 writer.WriteAttributeString(ServiceLookupResource.Class, currentType.AssemblyQualifiedName);
 
             if (this._parameters != null)

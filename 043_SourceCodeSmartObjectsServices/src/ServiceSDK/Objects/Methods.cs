@@ -17,7 +17,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
     /// Methods advanced object that is used for querying service objects through ServiceBroker.
     /// </summary>
     [Serializable]
-    [XmlRoot(ServiceLookupResource.Methods)]
+    [XmlRoot("methods")]
     public class Methods : MarshalByRefObject, IEnumerable<Method>, IEnumerable, IXmlSerializable
     {
         #region Private Members

@@ -383,7 +383,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
         public void ReadXml(XmlReader reader)
         {
             // Unlike Property, a non-folder element is skipped here so the reader moves on.
-            if (!reader.IsStartElement(ServiceLookupResource.ServiceFolder)) { reader.Skip(); return; }
+            if (!reader.IsStartElement(ServiceLookupResource.Folder)) { reader.Skip(); return; }
             if (reader.IsEmptyElement) { reader.Skip(); return; }
 
             Name = reader.GetAttribute(ServiceLookupResource.Name);

@@ -227,7 +227,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 			if (reader.IsStartElement(ServiceLookupResource.ServiceFolders) && !reader.IsEmptyElement) {
 				reader.ReadStartElement();
 
-				while (reader.IsStartElement(ServiceLookupResource.ServiceFolder)) {
+				while (reader.IsStartElement(ServiceLookupResource.Folder)) {
 					var serializer = SerializerCache.Instance.GetSerializer<ServiceFolder>();
 					this.Add((ServiceFolder)serializer.Deserialize(reader));
 				}

@@ -394,10 +394,8 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 
 			if (ServiceFolders != null)
 			{
-				// Written under the ServiceFolders resource name while ReadXml looks for
-				// ServiceFolder, so the two names must resolve to the same element for folders to
-				// load back.
-				writer.WriteStartElement(ServiceLookupResource.ServiceFolders);
+				// The folders are wrapped in the same element that ReadXml looks for.
+				writer.WriteStartElement(ServiceLookupResource.ServiceFolder);
 				XmlSerializer serializer = SerializerCache.Instance.GetSerializer<ServiceFolders>();
 				serializer.Serialize(writer, ServiceFolders);
 				writer.WriteEndElement();

@@ -95,7 +95,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 		}
 
 		public void Add(Type key, SoType value) {
-			this.Add(key.FullName.ToLowerInvariant(), value);
+			this.Add(key.Name.ToLowerInvariant(), value);
 		}
 
 		public bool Contains(object obj) {

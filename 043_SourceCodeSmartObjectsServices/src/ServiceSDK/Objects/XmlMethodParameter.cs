@@ -12,7 +12,6 @@ using System.Xml.Schema;
 using System.Xml.XPath;
 
 using SourceCode.Xml;
-using SourceCode.SmartObjects.Services.ServiceSDK.Helper;
 using SourceCode.SmartObjects.Services.ServiceSDK.Resources;
 using SourceCode.SmartObjects.Services.ServiceSDK.Attributes;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
@@ -23,7 +22,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
     /// The XmlMethodParameter is used in connection with Service Object Method Paramters
     /// </summary>
     [Serializable]
-    [XmlRoot(ServiceLookupResource.Parameter)]
+    [XmlRoot("parameter")]
     public class XmlMethodParameter : MethodParameter, IXmlSerializable
     {
         private XmlSchema _schema;

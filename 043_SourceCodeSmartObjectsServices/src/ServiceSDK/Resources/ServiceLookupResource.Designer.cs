@@ -51,7 +51,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Active.
+        ///   Looks up a localized string similar to active.
         /// </summary>
         internal static string Active {
             get {
@@ -60,7 +60,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to And.
+        ///   Looks up a localized string similar to and.
         /// </summary>
         internal static string And {
             get {
@@ -69,7 +69,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to andFilterCollection.
+        ///   Looks up a localized string similar to andfiltercollection.
         /// </summary>
         internal static string AndFilterCollection {
             get {
@@ -87,7 +87,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to assemblyFullName.
+        ///   Looks up a localized string similar to assemblyfullname.
         /// </summary>
         internal static string AssemblyFullName {
             get {
@@ -114,7 +114,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to associationType.
+        ///   Looks up a localized string similar to associationtype.
         /// </summary>
         internal static string AssociationType {
             get {
@@ -123,7 +123,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to AttributeConstructorCache#{0}.
+        ///   Looks up a localized string similar to AttributeConstructorCache#{0}#{1}#{2}.
         /// </summary>
         internal static string AttributeConstructorsCahceFormat {
             get {
@@ -132,7 +132,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to AttributeFieldCache#{0}.
+        ///   Looks up a localized string similar to AttributeFieldCache#{0}#{1}#{2}.
         /// </summary>
         internal static string AttributeFieldsCacheFormat {
             get {
@@ -141,7 +141,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to AttributeMethodCache#{0}.
+        ///   Looks up a localized string similar to AttributeMethodCache#{0}#{1}#{2}.
         /// </summary>
         internal static string AttributeMethodsCacheFormat {
             get {
@@ -150,7 +150,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to AttributePropertyCache#{0}.
+        ///   Looks up a localized string similar to AttributePropertyCache#{0}#{1}#{2}.
         /// </summary>
         internal static string AttributePropertiesCacheFormat {
             get {
@@ -159,7 +159,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to &lt;!CacheOAuthTokenForServiceAccount&gt;.
+        ///   Looks up a localized string similar to cacheOAuthTokenForServiceAccount.
         /// </summary>
         internal static string CacheOAuthTokenForServiceAccount {
             get {
@@ -177,7 +177,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Contains.
+        ///   Looks up a localized string similar to contains.
         /// </summary>
         internal static string Contains {
             get {
@@ -222,7 +222,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to displayName.
+        ///   Looks up a localized string similar to displayname.
         /// </summary>
         internal static string DisplayName {
             get {
@@ -231,7 +231,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to EndsWith.
+        ///   Looks up a localized string similar to endswith.
         /// </summary>
         internal static string EndsWith {
             get {
@@ -240,7 +240,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to enforceImpersonation.
+        ///   Looks up a localized string similar to enforceimpersonation.
         /// </summary>
         internal static string EnforceImpersonation {
             get {
@@ -249,7 +249,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to equal.
+        ///   Looks up a localized string similar to equals.
         /// </summary>
         internal static string Equal {
             get {
@@ -267,7 +267,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendInput.
+        ///   Looks up a localized string similar to input.
         /// </summary>
         internal static string ExtendInput {
             get {
@@ -276,7 +276,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendInputProperties.
+        ///   Looks up a localized string similar to input.
         /// </summary>
         internal static string ExtendInputProperties {
             get {
@@ -285,7 +285,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendMethod.
+        ///   Looks up a localized string similar to methoddata.
         /// </summary>
         internal static string ExtendMethod {
             get {
@@ -294,7 +294,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendMethods.
+        ///   Looks up a localized string similar to methods.
         /// </summary>
         internal static string ExtendMethods {
             get {
@@ -303,7 +303,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendObject.
+        ///   Looks up a localized string similar to objectdata.
         /// </summary>
         internal static string ExtendObject {
             get {
@@ -312,7 +312,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendParameter.
+        ///   Looks up a localized string similar to parameter.
         /// </summary>
         internal static string ExtendParameter {
             get {
@@ -321,7 +321,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendParameters.
+        ///   Looks up a localized string similar to parameters.
         /// </summary>
         internal static string ExtendParameters {
             get {
@@ -330,7 +330,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendProperties.
+        ///   Looks up a localized string similar to properties.
         /// </summary>
         internal static string ExtendProperties {
             get {
@@ -339,7 +339,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendProperty.
+        ///   Looks up a localized string similar to propertydata.
         /// </summary>
         internal static string ExtendProperty {
             get {
@@ -348,7 +348,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendRequestType.
+        ///   Looks up a localized string similar to extendrequest.
         /// </summary>
         internal static string ExtendRequestType {
             get {
@@ -357,7 +357,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendRequiredProperties.
+        ///   Looks up a localized string similar to requiredproperties.
         /// </summary>
         internal static string ExtendRequiredProperties {
             get {
@@ -366,7 +366,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendReturn.
+        ///   Looks up a localized string similar to return.
         /// </summary>
         internal static string ExtendReturn {
             get {
@@ -375,7 +375,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendReturnProperties.
+        ///   Looks up a localized string similar to return.
         /// </summary>
         internal static string ExtendReturnProperties {
             get {
@@ -384,7 +384,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendType.
+        ///   Looks up a localized string similar to extendtype.
         /// </summary>
         internal static string ExtendType {
             get {
@@ -393,7 +393,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendTypes.
+        ///   Looks up a localized string similar to extendtypes.
         /// </summary>
         internal static string ExtendTypes {
             get {
@@ -402,7 +402,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extendValidation.
+        ///   Looks up a localized string similar to validation.
         /// </summary>
         internal static string ExtendValidation {
             get {
@@ -429,7 +429,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to filter.
+        ///   Looks up a localized string similar to filterexp.
         /// </summary>
         internal static string Filter {
             get {
@@ -438,7 +438,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to filterItem.
+        ///   Looks up a localized string similar to filteritem.
         /// </summary>
         internal static string FilterItem {
             get {
@@ -474,7 +474,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to GreaterThan.
+        ///   Looks up a localized string similar to greaterthan.
         /// </summary>
         internal static string GreaterThan {
             get {
@@ -483,7 +483,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Guid.
+        ///   Looks up a localized string similar to guid.
         /// </summary>
         internal static string Guid {
             get {
@@ -492,7 +492,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to HyperLink.
+        ///   Looks up a localized string similar to hyperlink.
         /// </summary>
         internal static string HyperLink {
             get {
@@ -501,7 +501,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Image.
+        ///   Looks up a localized string similar to image.
         /// </summary>
         internal static string Image {
             get {
@@ -537,7 +537,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to isDefined.
+        ///   Looks up a localized string similar to isdefined.
         /// </summary>
         internal static string IsDefined {
             get {
@@ -546,7 +546,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to IsNull.
+        ///   Looks up a localized string similar to isnull.
         /// </summary>
         internal static string IsNull {
             get {
@@ -555,7 +555,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to isProtected.
+        ///   Looks up a localized string similar to isprotectedfield.
         /// </summary>
         internal static string IsProtectedField {
             get {
@@ -564,7 +564,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to isRequired.
+        ///   Looks up a localized string similar to isrequired.
         /// </summary>
         internal static string IsRequired {
             get {
@@ -591,7 +591,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Left.
+        ///   Looks up a localized string similar to left.
         /// </summary>
         internal static string Left {
             get {
@@ -600,7 +600,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to LessThan.
+        ///   Looks up a localized string similar to lessthan.
         /// </summary>
         internal static string LessThan {
             get {
@@ -627,7 +627,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to MapTo.
+        ///   Looks up a localized string similar to mapto.
         /// </summary>
         internal static string MapTo {
             get {
@@ -681,7 +681,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to nameSpace.
+        ///   Looks up a localized string similar to SourceCode.SmartObjects.Services.Service.Filters.
         /// </summary>
         internal static string NameSpace {
             get {
@@ -690,7 +690,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Not.
+        ///   Looks up a localized string similar to not.
         /// </summary>
         internal static string Not {
             get {
@@ -699,7 +699,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to resourceAudience.
+        ///   Looks up a localized string similar to oauthresourceaudience.
         /// </summary>
         internal static string OAuthResourceAudience {
             get {
@@ -708,7 +708,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to resource.
+        ///   Looks up a localized string similar to oauthresourceid.
         /// </summary>
         internal static string OAuthResourceId {
             get {
@@ -717,7 +717,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to token.
+        ///   Looks up a localized string similar to oauthtoken.
         /// </summary>
         internal static string OAuthToken {
             get {
@@ -744,7 +744,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Or.
+        ///   Looks up a localized string similar to or.
         /// </summary>
         internal static string Or {
             get {
@@ -753,7 +753,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to orFilterCollection.
+        ///   Looks up a localized string similar to orfiltercollection.
         /// </summary>
         internal static string OrFilterCollection {
             get {
@@ -807,7 +807,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Predicate.
+        ///   Looks up a localized string similar to predicate.
         /// </summary>
         internal static string Predicate {
             get {
@@ -834,7 +834,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to propExp.
+        ///   Looks up a localized string similar to propertyexp.
         /// </summary>
         internal static string PropertyExp {
             get {
@@ -843,7 +843,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to requiredProperties.
+        ///   Looks up a localized string similar to requiredproperties.
         /// </summary>
         internal static string RequiredProperties {
             get {
@@ -861,7 +861,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to returnType.
+        ///   Looks up a localized string similar to ReturnType.
         /// </summary>
         internal static string ReturnType {
             get {
@@ -870,7 +870,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Right.
+        ///   Looks up a localized string similar to right.
         /// </summary>
         internal static string Right {
             get {
@@ -888,7 +888,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to SecurityProvider.
+        ///   Looks up a localized string similar to securityprovider.
         /// </summary>
         internal static string SecurityProvider {
             get {
@@ -906,7 +906,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to &lt;!ServiceAuthentication&gt;.
+        ///   Looks up a localized string similar to serviceauthentication.
         /// </summary>
         internal static string ServiceAuthentication {
             get {
@@ -915,7 +915,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to serviceConfig.
+        ///   Looks up a localized string similar to serviceconfig.
         /// </summary>
         internal static string ServiceConfig {
             get {
@@ -933,7 +933,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to extend.
+        ///   Looks up a localized string similar to serviceextend.
         /// </summary>
         internal static string ServiceExtend {
             get {
@@ -942,7 +942,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to serviceFolder.
+        ///   Looks up a localized string similar to servicefolder.
         /// </summary>
         internal static string ServiceFolder {
             get {
@@ -951,7 +951,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to serviceFolders.
+        ///   Looks up a localized string similar to folders.
         /// </summary>
         internal static string ServiceFolders {
             get {
@@ -960,7 +960,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to serviceInstance.
+        ///   Looks up a localized string similar to serviceinstance.
         /// </summary>
         internal static string ServiceInstance {
             get {
@@ -969,7 +969,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to serviceMetaDataXml.
+        ///   Looks up a localized string similar to serviceMetadataXML.
         /// </summary>
         internal static string ServiceMetadataXML {
             get {
@@ -978,7 +978,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to serviceObject.
+        ///   Looks up a localized string similar to serviceobject.
         /// </summary>
         internal static string ServiceObject {
             get {
@@ -987,7 +987,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to serviceObjectName.
+        ///   Looks up a localized string similar to serviceobjectname.
         /// </summary>
         internal static string ServiceObjectName {
             get {
@@ -1005,7 +1005,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to soType.
+        ///   Looks up a localized string similar to sotype.
         /// </summary>
         internal static string SOType {
             get {
@@ -1023,7 +1023,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to StartsWith.
+        ///   Looks up a localized string similar to startswith.
         /// </summary>
         internal static string StartsWith {
             get {
@@ -1032,7 +1032,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Successfull.
+        ///   Looks up a localized string similar to successfull.
         /// </summary>
         internal static string Successfull {
             get {
@@ -1041,7 +1041,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to &lt;!TargetFilter&gt;.
+        ///   Looks up a localized string similar to TargetFilter.
         /// </summary>
         internal static string TargetFilter {
             get {
@@ -1068,7 +1068,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to TypeCompareAttributePropertiesCacheFormat.
+        ///   Looks up a localized string similar to TypeCompareAttributePropertiesCache#{0}#{1}.
         /// </summary>
         internal static string TypeCompareAttributePropertiesCacheFormat {
             get {
@@ -1077,7 +1077,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to typeMapping.
+        ///   Looks up a localized string similar to typemapping.
         /// </summary>
         internal static string TypeMapping {
             get {
@@ -1086,7 +1086,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to typeMappings.
+        ///   Looks up a localized string similar to typemappings.
         /// </summary>
         internal static string TypeMappings {
             get {
@@ -1095,7 +1095,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to useOAuth.
+        ///   Looks up a localized string similar to useoauth.
         /// </summary>
         internal static string UseOAuth {
             get {
@@ -1131,7 +1131,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to valueExp.
+        ///   Looks up a localized string similar to valueexp.
         /// </summary>
         internal static string ValueExp {
             get {
@@ -1158,7 +1158,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to WebSeriveMetadataStream.
+        ///   Looks up a localized string similar to webSeriveMetadataStream.
         /// </summary>
         internal static string WebSeriveMetadataStream {
             get {
@@ -1167,7 +1167,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to XmlDocument.
+        ///   Looks up a localized string similar to xmldocument.
         /// </summary>
         internal static string XmlDocument {
             get {
@@ -1176,7 +1176,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to XPath.
+        ///   Looks up a localized string similar to xpath.
         /// </summary>
         internal static string XPath {
             get {
@@ -1185,7 +1185,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to XPaths.
+        ///   Looks up a localized string similar to xpaths.
         /// </summary>
         internal static string XPaths {
             get {

@@ -51,7 +51,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} AND {1}.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string AndFilterCollectionFilterFormat {
             get {
@@ -87,7 +87,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to <and>{0}</and>.
+        ///   Looks up a localized string similar to &lt;and&gt;{0}{1}&lt;/and&gt;.
         /// </summary>
         internal static string AndFormat {
             get {
@@ -96,7 +96,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {{{0}}}-%.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string AutoGuidFormat {
             get {
@@ -105,7 +105,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to %.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string AutonumberFormat {
             get {
@@ -114,7 +114,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to <contains field="{0}">{1}</contains>.
+        ///   Looks up a localized string similar to &lt;contains field="{0}"&gt;{1}&lt;/contains&gt;.
         /// </summary>
         internal static string ContainsFormat {
             get {
@@ -123,7 +123,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to %.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string DateFormat {
             get {
@@ -132,7 +132,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to %T.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string DateTimeFormat {
             get {
@@ -141,7 +141,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to %.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string DecimalFormat {
             get {
@@ -150,7 +150,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to <startswith field="{0}">{1}</startswith>.
+        ///   Looks up a localized string similar to &lt;endswith field="{0}"&gt;{1}&lt;/endswith&gt;.
         /// </summary>
         internal static string EndsWithFormat {
             get {
@@ -159,7 +159,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to <equal field="{0}">{1}</equal>.
+        ///   Looks up a localized string similar to &lt;equal field="{0}"&gt;{1}&lt;/equal&gt;.
         /// </summary>
         internal static string EqualFormat {
             get {
@@ -168,7 +168,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Keys not only have to be assigned, but contain something as well..
+        ///   Looks up a localized string similar to A {0} named '{1}' is already in this collection..
         /// </summary>
         internal static string ErrorContainsKey {
             get {
@@ -177,7 +177,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Field &apos;{1}&apos; content &apos;{2}&apos; can not be passed into Service Object &apos;{0}&apos; because the Service Object does not contain a Property with that Name..
+        ///   Looks up a localized string similar to The property '{0}' is already in this collection..
         /// </summary>
         internal static string ErrorContainsProperty {
             get {
@@ -186,7 +186,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {1}{0}.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string ErrorFormat {
             get {
@@ -195,7 +195,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Attribute &apos;{0}&apos; with value &apos;{2}&apos; usage error: expected {1}.
+        ///   Looks up a localized string similar to Invalid argument type attribute, valid attribute argument is of type System.Attribute.
         /// </summary>
         internal static string ErrorInvalidAttributeArgument {
             get {
@@ -204,7 +204,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to %.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string FileFormat {
             get {
@@ -213,7 +213,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to <filter name="{0}" id="{1}"/>.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string FilterFormat {
             get {
@@ -222,7 +222,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to <greaterthan field="{0}">{1}</greaterthan>.
+        ///   Looks up a localized string similar to &lt;greaterthan field="{0}"&gt;{1}&lt;/greaterthan&gt;.
         /// </summary>
         internal static string GreaterThanFormat {
             get {
@@ -231,7 +231,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to %.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string GuidFormat {
             get {
@@ -240,7 +240,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to %.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string ImageFormat {
             get {
@@ -249,7 +249,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to <isnull field="{0}" equal="{1}"/>.
+        ///   Looks up a localized string similar to &lt;isnull field="{0}"/&gt;.
         /// </summary>
         internal static string IsNullFormat {
             get {
@@ -258,7 +258,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to <lessthan field="{0}">{1}</lessthan>.
+        ///   Looks up a localized string similar to &lt;lessthan field="{0}"&gt;{1}&lt;/lessthan&gt;.
         /// </summary>
         internal static string LessThanFormat {
             get {
@@ -267,7 +267,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to %.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string MemoFormat {
             get {
@@ -276,7 +276,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to <multivalue field="{0}">{1}</multivalue>.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string MultiValueFormat {
             get {
@@ -285,7 +285,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to <not>{0}</not>.
+        ///   Looks up a localized string similar to &lt;not&gt;{0}&lt;/not&gt;.
         /// </summary>
         internal static string NotFormat {
             get {
@@ -294,7 +294,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to %.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string NumberFormat {
             get {
@@ -303,7 +303,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} OR {1}.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string OrFilterCollectionFilterFormat {
             get {
@@ -339,7 +339,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to <or>{0}</or>.
+        ///   Looks up a localized string similar to &lt;or&gt;{0}{1}&lt;/or&gt;.
         /// </summary>
         internal static string OrFormat {
             get {
@@ -348,7 +348,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to <property name="{0}" content="{1}" dataType="{2}"/>.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string PropertyFormat {
             get {
@@ -357,7 +357,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to <startswith field="{0}">{1}</startswith>.
+        ///   Looks up a localized string similar to &lt;startswith field="{0}"&gt;{1}&lt;/startswith&gt;.
         /// </summary>
         internal static string StartsWithFormat {
             get {
@@ -366,7 +366,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to %.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string TextFormat {
             get {
@@ -375,7 +375,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to %.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string TimeFormat {
             get {
@@ -384,7 +384,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to <value content="{0}">{1}</value>.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string ValueFormat {
             get {
@@ -393,7 +393,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to %.
+        ///   Looks up a localized string similar to {0}.
         /// </summary>
         internal static string YesNoFormat {
             get {

@@ -110,6 +110,16 @@ namespace SourceCode.Licensing
         /// </summary>
         [Description("CALRELIO Desktop")]
         K2Desktop = (LicenseProduct.K2Five + (1 << 4)),
+        /// <summary>
+        /// CALRELIO Server
+        /// </summary>
+        [Description("CALRELIO Server")]
+        K2Server = (LicenseProduct.K2Desktop + (1 << 4)),
+        /// <summary>
+        /// CALRELIO Server for AlwaysOn
+        /// </summary>
+        [Description("CALRELIO Server AlwaysOn")]
+        K2Server_AlwaysOn = (LicenseProduct.K2Server + (1 << 4)),
     }
 
     /// <summary>

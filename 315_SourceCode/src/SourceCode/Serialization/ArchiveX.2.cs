@@ -157,6 +157,17 @@ namespace SourceCode.Serialization
 		public void AddInt32(int val) { Write(BitConverter.GetBytes(val)); }
 		public int GetInt32() { return BitConverter.ToInt32(Read(4), 0); }
 
+		/// <summary>
+		/// Overwrites the Int32 added at pos, the Position before it was added: a count or checksum
+		/// written once the items after it are known.
+		/// </summary>
+		public void SetInt32(int pos, int val)
+		{
+			if (pos < m_StartIndex + 8 || pos + 4 > m_StartIndex + m_Size)
+				throw new IndexOutOfRangeException("Write past the end of the archive.");
+			System.Buffer.BlockCopy(BitConverter.GetBytes(val), 0, m_Buf, pos, 4);
+		}
+
 		public void AddInt64(long val) { Write(BitConverter.GetBytes(val)); }
 		public long GetInt64() { return BitConverter.ToInt64(Read(8), 0); }
 

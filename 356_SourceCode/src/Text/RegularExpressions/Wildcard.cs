@@ -301,6 +301,15 @@ namespace SourceCode.Text.RegularExpressions
 
             return pattern;
         }
+        /// <summary>
+        /// Converts with the options <see cref="Create(string)"/> gives: the thread's default, else
+        /// those of <see cref="Wildcard(string)"/>.
+        /// </summary>
+        public static string WildcardToSqlLike(string pattern)
+        {
+            return WildcardToSqlLike(pattern, Create(pattern).Options);
+        }
+
         public static string WildcardToSqlLike(string pattern, WildcardOptions options)
         {
             if (pattern == null)

@@ -162,8 +162,8 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
 						ExtendType extendtypeobj;
 						if (reader.IsEmptyElement)
 						{
-							var attvalue = reader.GetAttribute(ServiceLookupResource.ExtendType);
-							// An element without the extend type attribute is skipped without
+							var attvalue = reader.GetAttribute(ServiceLookupResource.Name);
+							// An element without the name attribute is skipped without
 							// adding anything.
 							if (attvalue != null)
 							{
@@ -177,7 +177,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
 						}
 						else
 						{
-							var attvalue = reader.GetAttribute(ServiceLookupResource.ExtendType);
+							var attvalue = reader.GetAttribute(ServiceLookupResource.Name);
 							if (attvalue != null)
 							{
 								extendtypeobj = (ExtendType)Enum.Parse(typeof(ExtendType), attvalue, true);
@@ -204,8 +204,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
 				while (types.MoveNext())
 				{
 					writer.WriteStartElement(ServiceLookupResource.ExtendType);
-					// Values are written in lower case under the name attribute, while ReadXml
-					// reads the extend type attribute.
+					// Values are written in lower case under the name attribute that ReadXml reads.
 					writer.WriteAttributeString(ServiceLookupResource.Name, Enum.GetName(typeof(ExtendType), types.Current).ToLowerInvariant());
 					writer.WriteEndElement();
 				}

@@ -40,6 +40,7 @@ namespace SourceCode.Workflow.Client
 		User = 1,
 		Role = 2,
 		Group = 3,
+		SmartObject = 4,
 	}
 
 	public enum ImpersonationType : ushort
@@ -61,6 +62,16 @@ namespace SourceCode.Workflow.Client
 		Information = 5,
 		Cluster = 6,
 		Reset = 7,
+
+		// The names the management host server (202) sends its commands under. The workflow
+		// server finds each command by the function name in its archive, so all go as function calls.
+		Message = FunctionServer,
+		Reply = FunctionServer,
+		SUCCESSORERROR = FunctionServer,
+		Set = FunctionServer,
+		Management = FunctionServer,
+		SmartPropertyUpdate = FunctionServer,
+		Designer = FunctionServer,
 	}
 
 	public enum ShareType : int

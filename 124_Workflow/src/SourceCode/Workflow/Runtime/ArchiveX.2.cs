@@ -56,6 +56,14 @@ namespace SourceCode.Workflow.Runtime
 		}
 
 		/// <summary>
+		/// The version read from the header, as AddVersion set it.
+		/// </summary>
+		public sbyte GetVersion()
+		{
+			return this.m_Version;
+		}
+
+		/// <summary>
 		/// The type of the field at the read position.
 		/// </summary>
 		public ArchiveXDataType NextFieldType

@@ -89,7 +89,7 @@ namespace SourceCode.Hosting.Client.BaseAPI
 			return RemoteCall(TypeName, MethodName, Parameters, NullList, MarshalMessageType.SDKSession);
 		}
 
-		protected object RemoteSessionCall(string TypeName, string MethodName, object[] Parameters)
+		protected object RemoteSessionCall(string TypeName, string MethodName, params object[] Parameters)
 		{
 			return RemoteCall(TypeName, MethodName, Parameters, null, MarshalMessageType.SDKSession);
 		}

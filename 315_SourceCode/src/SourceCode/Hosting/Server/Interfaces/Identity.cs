@@ -149,6 +149,13 @@ namespace SourceCode.Hosting.Server.Interfaces
             Sid = 5,
             K2Group = 6,
             Domain = 7,
-            DistributionListName = 8
+            DistributionListName = 8,
+            Unknown = -1,
+            // The types of the inputs of a SmartObject role item, as its XML stores them.
+            xsString = Value,
+            xsUser = User,
+            xsRole = Role,
+            xsGroup = Group,
+            xsXml = SmartObject
 		}
 }

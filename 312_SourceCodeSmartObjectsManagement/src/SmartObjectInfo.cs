@@ -1,0 +1,46 @@
+using System;
+using System.Collections;
+using SourceCode.SmartObjects.Management.BaseClasses;
+
+namespace SourceCode.SmartObjects.Management
+{
+    /// <summary>
+    /// A SmartObject as the management server lists it. Items sort by name, ignoring case, which
+    /// SmartObjectInfoCollection.Sort relies on.
+    /// </summary>
+    public class SmartObjectInfo : BaseContainer, IComparable
+    {
+        private SmartMethodInfoCollection _methods;
+
+        internal SmartObjectInfo()
+        {
+        }
+
+        public string Name { get; internal set; }
+
+        public SmartMethodInfoCollection Methods
+        {
+            get
+            {
+                if (_methods == null)
+                    _methods = new SmartMethodInfoCollection(this);
+                return _methods;
+            }
+        }
+
+        protected internal override IEnumerable ContainedList
+        {
+            get
+            {
+                SmartObjectExplorer explorer = Container as SmartObjectExplorer;
+                return explorer == null ? null : explorer.SmartObjects;
+            }
+        }
+
+        public int CompareTo(object obj)
+        {
+            SmartObjectInfo other = obj as SmartObjectInfo;
+            return String.Compare(Name, other == null ? null : other.Name, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+}

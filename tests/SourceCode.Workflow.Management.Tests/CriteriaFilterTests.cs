@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using SourceCode.Workflow.Management.Criteria;
+using Xunit;
+
+namespace SourceCode.Workflow.Management.Tests
+{
+    public class CriteriaFilterTests
+    {
+        [Fact]
+        public void AWorklistFilterBuiltFromScreenTextGivesItsQueryAndSurvivesBeingSaved()
+        {
+            var filter = new WorklistCriteriaFilter();
+            filter.BuildRegularQuery("Folio", "AND", "Like", "PO-%");
+            filter.BuildRegularQuery("Status", "OR", "=", "Open");
+            filter.BuildOrderByQuery("Start Date", "DESC");
+
+            Assert.Equal("[PI].[Folio] LIKE @Folio0 OR [WSL].[Status] = @Status1", filter.BuildWhere());
+            Assert.Equal(" @Folio0 NVARCHAR(4000), @Status1 INT ", filter.buildParameterList(true));
+            Assert.Equal(new Dictionary<string, object> { { "@Folio0", "PO-%" }, { "@Status1", 1 } }, filter.buildParameterDictionary());
+            Assert.Equal(" ORDER BY [WSL].[StartDate] DESC", Assert.Single(filter.OrderByCollection).OrderString);
+
+            var saved = new WorklistCriteriaCollection { filter };
+            WorklistCriteriaFilter read = Assert.Single(WorklistCriteriaCollection.DeserializeQueryCollection(saved.SerializeQueryCollection()));
+            Assert.Equal(filter.BuildWhere(), read.BuildWhere());
+            Assert.Equal(filter.buildParameterDictionary(), read.buildParameterDictionary());
+            Assert.Equal(" ORDER BY [WSL].[StartDate] DESC", Assert.Single(read.OrderByCollection).OrderString);
+        }
+
+        [Fact]
+        public void NotOnADayKeepsBothSidesOfItInOneBracketAndADateRangeStaysWhereItWasAdded()
+        {
+            var filter = new WorklistCriteriaFilter();
+            filter.REGULAR_FILTER(WorklistFields.Folio, "PO-1");
+            filter.DATE_FILTER(WorklistFields.StartDate, new DateTime(2024, 1, 1), new DateTime(2024, 1, 31));
+            filter.BuildRegularQuery("Start Date", "AND", "<>", "Today");
+
+            Assert.Equal("[PI].[Folio] = @Folio0 AND [WSL].[StartDate] BETWEEN @StartStartDate0 AND @EndStartDate0"
+                + " AND ([WSL].[StartDate] > @StartDate1 OR [WSL].[StartDate] < @StartDate2)", filter.BuildWhere());
+            Dictionary<string, object> values = filter.buildParameterDictionary();
+            Assert.Equal(DateTime.Today.AddDays(1).AddSeconds(-1), values["@StartDate1"]);
+            Assert.Equal(DateTime.Today, values["@StartDate2"]);
+        }
+
+        [Fact]
+        public void ABlankValueIsQueriedAsNullAndDroppedOnlyOnceTheWholeWhereIsBuilt()
+        {
+            var filter = new ProcessInstanceCriteriaFilter();
+            filter.REGULAR_FILTER(ProcessInstanceFields.Originator, Comparison.Is, DBNull.Value);
+            filter.REGULAR_FILTER(ProcessInstanceFields.ProcSetID, 7);
+
+            // The worklist query builds its first part with BuildWhere(false), then the second part.
+            Assert.Equal("Originator IS NULL AND ProcSetID = @ProcSetID1", filter.BuildWhere(false));
+            Assert.Equal(2, filter.buildParameterDictionary().Count);
+            Assert.Equal("Originator IS NULL AND ProcSetID = @ProcSetID1", filter.BuildWhere());
+            Assert.Equal(new Dictionary<string, object> { { "@ProcSetID1", 7 } }, filter.buildParameterDictionary());
+        }
+    }
+}
