@@ -83,6 +83,9 @@ namespace SourceCode.SocketService
 
                     _manager = new AsyncSocketManager(_logger, new NativeSocket(socket), _serverRunningEvent);
                     _manager.Register(new Legacy.LegacyConnectionTraits(_logger, _serviceMarshalling, _serverMarshalling));
+                    // Workflow clients frame by target and length; their frames go to the workflow
+                    // server's front end (WorkflowCommunication), once the workflow server starts it.
+                    _manager.Register(new Workflow.WorkflowConnectionTraits(_logger));
                     // Start is async void and returns at its first await, so the loop keeps
                     // running after this call.
                     _manager.Start();

@@ -111,7 +111,7 @@ namespace SourceCode.Security.OAuth.Extensions
                             x509Certificate = new X509Certificate2(certificateData, certificatePassword, X509KeyStorageFlags.Exportable);
 
                         ClientAssertionCertificate cac = new ClientAssertionCertificate(clientID, x509Certificate);
-                        AuthenticationResult authenticationResult = authContext.AcquireToken(resourceAudience, cac);
+                        AuthenticationResult authenticationResult = authContext.AcquireTokenAsync(resourceAudience, cac).Result;
 
                         oAuthToken = new OAuthToken()
                         {

@@ -1,6 +1,7 @@
 using SourceCode.Hosting.Server.Interfaces;
 using System;
 using System.Collections.Generic;
+using System.Net;
 
 namespace SourceCode.Security.OAuth.Service
 {
@@ -28,5 +29,10 @@ namespace SourceCode.Security.OAuth.Service
         void RemoveExpiredOAuthSessionStates();
 
         void UpdateNotification(NotificationData notification);
+
+        /// <summary>
+        /// Sends the data as the body of the request and returns the reply.
+        /// </summary>
+        WebResponse GetResponseFromWebRequest(WebRequest webRequest, byte[] data);
     }
 }

@@ -8,12 +8,17 @@ using System.Linq;
 using System.Net;
 using System.Security.Claims;
 using System.Text;
-using System.Web;
 using Microsoft.IdentityModel.Tokens.JWT;
+using SourceCode.Hosting.Exceptions;
 using OAuthErrorException = SourceCode.Hosting.Exceptions.AuthenticationException;
 
 namespace SourceCode.Security.OAuth.Service
 {
+    /// <remarks>
+    /// Values are form-encoded with System.Net's WebUtility: under Mono, System.Web's HttpUtility
+    /// switches the process to the web configuration system, and the host server then no longer
+    /// reads its own configuration file.
+    /// </remarks>
     internal sealed class OAuthServiceLegacy : IOAuthServiceDelegate, IOAuthService
     {
         #region fields
@@ -157,7 +162,7 @@ namespace SourceCode.Security.OAuth.Service
 
             // Both issue paths can return null, for example when an extension issues nothing.
             // Callers always get a token or an exception.
-            if (returnObject == null) throw new OAuthErrorException("", Resources.Error_Issuing_Token, AuthExceptionCode.InvalidToken, "OAuth");
+            if (returnObject == null) throw new OAuthErrorException("", Resources.Error_Issuing_Token, AuthExceptionCode.OAuthException, "OAuth");
 
             // Only logged at debug level. It needs an extension and returns null without one.
             string decodedAccessToken = DecodeOAuthAccessToken(returnObject.AccessToken, oAuthResource, resourceAudience, primaryCredentialId, serviceUser);
@@ -314,7 +319,7 @@ namespace SourceCode.Security.OAuth.Service
 
                     if (pair.Value.UrlEncode)
                     {
-                        queryString.AppendFormat(formatString, pair.Value.Name, HttpUtility.UrlEncode(pair.Value.Value));
+                        queryString.AppendFormat(formatString, pair.Value.Name, WebUtility.UrlEncode(pair.Value.Value));
                     }
                     else
                     {
@@ -326,7 +331,7 @@ namespace SourceCode.Security.OAuth.Service
             // gives a body such as "&code=abc".
             if (!string.IsNullOrEmpty(authorizationCode))
             {
-                queryString.AppendFormat("&code={0}", HttpUtility.UrlEncode(authorizationCode));
+                queryString.AppendFormat("&code={0}", WebUtility.UrlEncode(authorizationCode));
             }
 
             return queryString.ToString();
@@ -335,6 +340,25 @@ namespace SourceCode.Security.OAuth.Service
         public WebResponse GetResponseFromWebRequest(WebRequest webRequest, byte[] data)
         {
             return _dataLayer.GetResponseFromWebRequest(webRequest, data);
+        }
+
+        /// <summary>
+        /// Posts the data to the endpoint, with the access token as a bearer token for the
+        /// resource when one is given, and reads the token from the reply.
+        /// </summary>
+        public OAuthToken GetOAuthTokenFromWebRequest(Uri oAuthEndpoint, byte[] data, string resource, string accessToken)
+        {
+            return _dataLayer.GetOAuthTokenFromWebResponse(GetResponseFromWebRequest(BuildOAuthWebRequest(oAuthEndpoint, resource, accessToken), data));
+        }
+
+        public OAuthToken GetOAuthTokenBySession(string sessionCookie, Guid resourceId, string resourceAudience, bool forceTokenRefresh)
+        {
+            return GetOAuthToken(_securityManager.GetSessionPrimaryCredentials(sessionCookie).ID, resourceId, resourceAudience, forceTokenRefresh);
+        }
+
+        public OAuthToken GetOAuthTokenByFQN(string fqn, Guid resourceId, string resourceAudience, bool forceTokenRefresh)
+        {
+            return GetOAuthToken(new Guid(_securityManager.GetPrimaryCredentialID(_securityManager.GetCredentialID(fqn))), resourceId, resourceAudience, forceTokenRefresh);
         }
 
         /// <summary>
@@ -365,7 +389,7 @@ namespace SourceCode.Security.OAuth.Service
                     }
                     if (kp.Value.UrlEncode)
                     {
-                        queryString.AppendFormat(formatString, kp.Value.Name, HttpUtility.UrlEncode(kp.Value.Value));
+                        queryString.AppendFormat(formatString, kp.Value.Name, WebUtility.UrlEncode(kp.Value.Value));
                     }
                     else
                     {
@@ -519,12 +543,12 @@ namespace SourceCode.Security.OAuth.Service
                     if (!string.IsNullOrEmpty(oAuthError.Message))
                     {
                         customData = oAuthError.Message;
-                        throw new OAuthErrorException(string.Empty, customData, AuthExceptionCode.InvalidToken, "OAuth") { CustomData = OAuthError.WriteToXmlString(oAuthError) };
+                        throw new OAuthErrorException(string.Empty, customData, AuthExceptionCode.OAuthException, "OAuth") { CustomData = OAuthError.WriteToXmlString(oAuthError) };
                     }
                     else
                     {
                         customData = Resources.OAuth_Error;
-                        throw new OAuthErrorException(string.Empty, customData, AuthExceptionCode.InvalidToken, "OAuth") { CustomData = OAuthError.WriteToXmlString(oAuthError) };
+                        throw new OAuthErrorException(string.Empty, customData, AuthExceptionCode.OAuthException, "OAuth") { CustomData = OAuthError.WriteToXmlString(oAuthError) };
                     }
                 }
 
@@ -536,7 +560,7 @@ namespace SourceCode.Security.OAuth.Service
                         oAuthState.ResourceID,
                         oAuthState.PrimaryCredentialID,
                         oAuthState.ResourceAudience);
-                    throw new OAuthErrorException(string.Empty, customData, AuthExceptionCode.InvalidToken, "OAuth") { CustomData = OAuthError.WriteToXmlString(oAuthError) };
+                    throw new OAuthErrorException(string.Empty, customData, AuthExceptionCode.OAuthException, "OAuth") { CustomData = OAuthError.WriteToXmlString(oAuthError) };
                 }
             }
 
@@ -569,7 +593,7 @@ namespace SourceCode.Security.OAuth.Service
                             HandleInvalidRefreshToken(oAuthResource, oAuthToken.PrimaryCredentialID, oAuthToken.ResourceAudience, oAuthIdentity);
                         }
 
-                        OAuthErrorException ex = new OAuthErrorException(string.Empty, Resources.OAuth_Token_Requires_Authorization, AuthExceptionCode.NoCredentialAvailable, "OAuth", null) { CustomData = OAuthError.WriteToXmlString(oAuthError) };
+                        OAuthErrorException ex = new OAuthErrorException(string.Empty, Resources.OAuth_Token_Requires_Authorization, AuthExceptionCode.OAuthAuthorizationRequired, "OAuth", null) { CustomData = OAuthError.WriteToXmlString(oAuthError) };
                         // ThrowOAuthException always throws, so the code after this branch is not
                         // reached for these errors.
                         ThrowOAuthException(oAuthToken.PrimaryCredentialID, oAuthResource, oAuthToken.ResourceAudience, ex);
@@ -600,12 +624,12 @@ namespace SourceCode.Security.OAuth.Service
                     if (!string.IsNullOrEmpty(oAuthError.Message))
                     {
                         customData = oAuthError.Message;
-                        throw new OAuthErrorException(string.Empty, customData, AuthExceptionCode.InvalidToken, "OAuth") { CustomData = OAuthError.WriteToXmlString(oAuthError) };
+                        throw new OAuthErrorException(string.Empty, customData, AuthExceptionCode.OAuthException, "OAuth") { CustomData = OAuthError.WriteToXmlString(oAuthError) };
                     }
                     else
                     {
                         customData = Resources.OAuth_Error;
-                        throw new OAuthErrorException(string.Empty, customData, AuthExceptionCode.InvalidToken, "OAuth") { CustomData = OAuthError.WriteToXmlString(oAuthError) };
+                        throw new OAuthErrorException(string.Empty, customData, AuthExceptionCode.OAuthException, "OAuth") { CustomData = OAuthError.WriteToXmlString(oAuthError) };
                     }
                 }
 
@@ -618,7 +642,7 @@ namespace SourceCode.Security.OAuth.Service
                         oAuthToken.PrimaryCredentialID,
                         oAuthToken.ResourceAudience);
 
-                    throw new OAuthErrorException(string.Empty, customData, AuthExceptionCode.InvalidToken, "OAuth") { CustomData = OAuthError.WriteToXmlString(oAuthError) };
+                    throw new OAuthErrorException(string.Empty, customData, AuthExceptionCode.OAuthException, "OAuth") { CustomData = OAuthError.WriteToXmlString(oAuthError) };
                 }
             }
 
@@ -646,7 +670,7 @@ namespace SourceCode.Security.OAuth.Service
         #region exception handling
 
         /// <summary>
-        /// Always throws a NoCredentialAvailable exception whose CustomData holds an authorization
+        /// Always throws an OAuthAuthorizationRequired exception whose CustomData holds an authorization
         /// link, so the user can authorize the resource again. A new session state is saved for
         /// that link.
         /// </summary>
@@ -678,7 +702,7 @@ namespace SourceCode.Security.OAuth.Service
                 }
             }
 
-            OAuthErrorException exception = new OAuthErrorException(string.Empty, Resources.OAuth_Token_Requires_Authorization, AuthExceptionCode.NoCredentialAvailable, "OAuth", innerException);
+            OAuthErrorException exception = new OAuthErrorException(string.Empty, Resources.OAuth_Token_Requires_Authorization, AuthExceptionCode.OAuthAuthorizationRequired, "OAuth", innerException);
 
             if (string.IsNullOrEmpty(exception.CustomData))
             {
@@ -766,7 +790,7 @@ namespace SourceCode.Security.OAuth.Service
                 }
                 catch (Exception ex)
                 {
-                    throw new OAuthErrorException(string.Empty, Resources.Error_Issuing_App_Only_Token, AuthExceptionCode.InvalidToken, "OAuth", ex);
+                    throw new OAuthErrorException(string.Empty, Resources.Error_Issuing_App_Only_Token, AuthExceptionCode.OAuthException, "OAuth", ex);
                 }
 
                 if (returnObject != null)
@@ -1262,7 +1286,7 @@ namespace SourceCode.Security.OAuth.Service
 
         internal void ReplaceOAuthTokenValues(OAuthResource oAuthResource, ref OAuthToken oAuthToken)
         {
-            OAuthTokenReplacementValueCollection replacementValues = _dataLayer.GetOAuthTokenReplacementValues(oAuthResource.ResourceID);
+            List<OAuthTokenReplacementValue> replacementValues = _dataLayer.GetOAuthTokenReplacementValues(oAuthResource.ResourceID);
             foreach (OAuthTokenReplacementValue oAuthTokenReplacementValue in replacementValues)
             {
                 try
@@ -1305,7 +1329,7 @@ namespace SourceCode.Security.OAuth.Service
                     }
                     if (kp.Value.UrlEncode)
                     {
-                        postParam.AppendFormat(formatString, kp.Value.Name, HttpUtility.UrlEncode(kp.Value.Value));
+                        postParam.AppendFormat(formatString, kp.Value.Name, WebUtility.UrlEncode(kp.Value.Value));
                     }
                     else
                     {

@@ -214,7 +214,7 @@ namespace SourceCode.Security.OAuth.Service
                 int id = IdentityService.GetIdentityIdFromName(new FQName("OAuth Notifications"), IdentityType.Group);
                 // The search is recursive, so users in nested groups under the notifications group
                 // are included.
-                ICachedIdentity[] members = IdentityService.GetIdentityMembers(id, IdentitySearchOptions.Recursive | IdentitySearchOptions.Users);
+                ICollection<ICachedIdentity> members = IdentityService.GetIdentityMembers(id, IdentitySearchOptions.Recursive | IdentitySearchOptions.Users);
                 foreach (ICachedIdentity identity in members)
                 {
                     object value = identity.Properties["Email"];
@@ -287,6 +287,11 @@ namespace SourceCode.Security.OAuth.Service
         public WebResponse GetResponseFromWebRequest(WebRequest webRequest, byte[] data)
         {
             return _oAuthServiceDelegate.GetResponseFromWebRequest(webRequest, data);
+        }
+
+        public OAuthToken GetOAuthTokenFromWebRequest(Uri oAuthEndpoint, byte[] data, string resource, string accessToken)
+        {
+            return _oAuthServiceDelegate.GetOAuthTokenFromWebRequest(oAuthEndpoint, data, resource, accessToken);
         }
 
         void RefreshTokenExpirationWorker()

@@ -55,5 +55,14 @@ namespace SourceCode.Security.OAuth.Extensions {
                 return ResourceManager.GetString("InvalidAudienceUri", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The token server refused the request with error &apos;{0}&apos; (HTTP status {2}): {1}.
+        /// </summary>
+        internal static string Adal_Error_Message {
+            get {
+                return ResourceManager.GetString("Adal_Error_Message", resourceCulture);
+            }
+        }
     }
 }

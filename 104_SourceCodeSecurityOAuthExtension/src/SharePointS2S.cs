@@ -12,7 +12,6 @@ using System.Security.Principal;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Logging;
 using SourceCode.Security.OAuth.Common;
-using SourceCode.Security.OAuth.Extensions.OAuthExtensionBase;
 using ISecurityManager = SourceCode.Hosting.Server.Interfaces.ISecurityManager;
 using ISessionManager = SourceCode.Hosting.Server.Interfaces.ISessionManager;
 using X509SigningCredentials = Microsoft.IdentityModel.SecurityTokenService.X509SigningCredentials;
@@ -346,7 +345,7 @@ namespace SourceCode.Security.OAuth.Extensions
         claimToken.TokenXml = cred.TokenXml;
         // With empty token xml or an unknown token type, every identifier stays null, and the
         // check below returns null.
-        if (!string.IsNullOrEmpty(claimToken.TokenXml) && claimToken.TokenType != ClaimsTokenType.ClaimsTokenUnknown)
+        if (!string.IsNullOrEmpty(claimToken.TokenXml) && claimToken.TokenType != default(ClaimsTokenType))
         {
           logger.LogDebugMessage(GetType() + ".GenerateOuterToken", "Get claim info for user");
           userChainNameIdentifier = GetAttributeValueFromClaimToken(claimToken, "nameid");
@@ -503,14 +502,14 @@ namespace SourceCode.Security.OAuth.Extensions
       
       switch (claimsToken.TokenType)
       {
-        case ClaimsTokenType.StandardToken:
+        case ClaimsTokenType.SAML11:
           xmlnsmgr.AddNamespace("saml", "urn:oasis:names:tc:SAML:1.0:assertion");
           // SAML 1.0 attributes are matched on AttributeName with the bare name, for example
           // "upn".
           valueNode = root.SelectSingleNode(string.Format("//saml:Attribute[@AttributeName='{0}']/saml:AttributeValue", attributeName), xmlnsmgr);
           break;
 
-        case ClaimsTokenType.ClaimsToken:
+        case ClaimsTokenType.SAML2:
           xmlnsmgr.AddNamespace("saml", "urn:oasis:names:tc:SAML:2.0:assertion");
           // SAML 2.0 attributes are matched on Name with the identity claims namespace prefixed to
           // the bare name.

@@ -611,6 +611,11 @@ namespace SourceCode.Data
             }
         }
 
+        public void ExecuteInTransaction(Action<IReliableDbTransaction> unitOfWork)
+        {
+            this.ExecuteInTransaction(AmbientTransactionOption.Default, unitOfWork);
+        }
+
         public void ExecuteInTransaction(AmbientTransactionOption option, Action<IReliableDbTransaction> unitOfWork)
         {
             if (unitOfWork == null)

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using SourceCode.Workflow.Management;
+using Resources = SourceCode.Workflow.Runtime.Management.Properties.Resources;
 
 namespace SourceCode.Workflow.Runtime.Management
 {

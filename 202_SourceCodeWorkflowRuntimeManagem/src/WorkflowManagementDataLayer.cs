@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using SourceCode.Data;
 using SM = SourceCode.Workflow.Management;
+using Resources = SourceCode.Workflow.Runtime.Management.Properties.Resources;
 
 namespace SourceCode.Workflow.Runtime.Management
 {
@@ -835,12 +836,12 @@ namespace SourceCode.Workflow.Runtime.Management
 
                                 foreach (Workflow.Client.WCFilter filter in loadedCriteria.Filters)
                                 {
-                                    sm_wc.AddFilterField(filter.Logical, filter.Field, filter.SubField, filter.Compare, filter.Value);
+                                    sm_wc.AddFilterField((SM.WCLogical)filter.Logical, filter.Field, filter.SubField, (SM.WCCompare)filter.Compare, filter.Value);
                                 }
 
                                 foreach (Workflow.Client.WCSort sortItem in loadedCriteria.Sorts)
                                 {
-                                    sm_wc.AddSortField(sortItem.Field, sortItem.SubField, sortItem.SortOrder);
+                                    sm_wc.AddSortField(sortItem.Field, sortItem.SubField, (SM.WCSortOrder)sortItem.SortOrder);
                                 }
                                 workType.WorklistCriteria = sm_wc;
                             }
@@ -906,12 +907,12 @@ namespace SourceCode.Workflow.Runtime.Management
 
                                 foreach (Workflow.Client.WCFilter filter in loadedCriteria.Filters)
                                 {
-                                    sm_wc.AddFilterField(filter.Logical, filter.Field, filter.SubField, filter.Compare, filter.Value);
+                                    sm_wc.AddFilterField((SM.WCLogical)filter.Logical, filter.Field, filter.SubField, (SM.WCCompare)filter.Compare, filter.Value);
                                 }
 
                                 foreach (Workflow.Client.WCSort sortItem in loadedCriteria.Sorts)
                                 {
-                                    sm_wc.AddSortField(sortItem.Field, sortItem.SubField, sortItem.SortOrder);
+                                    sm_wc.AddSortField(sortItem.Field, sortItem.SubField, (SM.WCSortOrder)sortItem.SortOrder);
                                 }
                                 workTypeException.WorklistCriteria = sm_wc;
                             }
@@ -958,12 +959,12 @@ namespace SourceCode.Workflow.Runtime.Management
             wc.NoData = workType.WorklistCriteria.NoData;
             foreach (SM.WCFilter filter in workType.WorklistCriteria.Filters)
             {
-                wc.AddFilterField(filter.Logical, filter.Field, filter.SubField, filter.Compare, filter.Value);
+                wc.AddFilterField((Workflow.Client.WCLogical)filter.Logical, filter.Field, filter.SubField, (Workflow.Client.WCCompare)filter.Compare, filter.Value);
             }
 
             foreach (SM.WCSort sortItem in workType.WorklistCriteria.Sorts)
             {
-                wc.AddSortField(sortItem.Field, sortItem.SubField, sortItem.SortOrder);
+                wc.AddSortField(sortItem.Field, sortItem.SubField, (Workflow.Client.WCSortOrder)sortItem.SortOrder);
             }
 
             // Update is called after Save and before Buffer is read, so the parameter gets the
@@ -998,12 +999,12 @@ namespace SourceCode.Workflow.Runtime.Management
             wc.NoData = exception.WorklistCriteria.NoData;
             foreach (SM.WCFilter filter in exception.WorklistCriteria.Filters)
             {
-                wc.AddFilterField(filter.Logical, filter.Field, filter.SubField, filter.Compare, filter.Value);
+                wc.AddFilterField((Workflow.Client.WCLogical)filter.Logical, filter.Field, filter.SubField, (Workflow.Client.WCCompare)filter.Compare, filter.Value);
             }
 
             foreach (SM.WCSort sortItem in exception.WorklistCriteria.Sorts)
             {
-                wc.AddSortField(sortItem.Field, sortItem.SubField, sortItem.SortOrder);
+                wc.AddSortField(sortItem.Field, sortItem.SubField, (Workflow.Client.WCSortOrder)sortItem.SortOrder);
             }
 
             wc.Save(arc);

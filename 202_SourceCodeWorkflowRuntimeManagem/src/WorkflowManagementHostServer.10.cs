@@ -13,6 +13,13 @@ using SourceCode.Security.UserRoleManager.Client;
 using SourceCode.Serialization;
 using SourceCode.Workflow.Client;
 using SourceCode.Workflow.Management;
+using Resources = SourceCode.Workflow.Runtime.Management.Properties.Resources;
+using Destination = SourceCode.Workflow.Management.Destination;
+using User = SourceCode.Workflow.Client.User;
+using WorklistShare = SourceCode.Workflow.Management.WorklistShare;
+using WorkType = SourceCode.Workflow.Management.WorkType;
+using WorkTypeException = SourceCode.Workflow.Management.WorkTypeException;
+using WorkTypes = SourceCode.Workflow.Management.WorkTypes;
 
 namespace SourceCode.Workflow.Runtime.Management
 {
@@ -273,7 +280,7 @@ namespace SourceCode.Workflow.Runtime.Management
                 // The name is trimmed because surrounding whitespace would change the identity the
                 // server resolves.
                 sendArchive.AddString(userName.Trim());
-                sendArchive.AddInt16((Int16)ImpersonateLevel.Impersonate);
+                sendArchive.AddInt16((Int16)SourceCode.Workflow.Client.ImpersonationType.PassThrough);
                 sendArchive.AddBool(true);
                 sendArchive.Update();
                 returnArchive = iConnection.CallFunction(sendArchive);
@@ -361,7 +368,7 @@ namespace SourceCode.Workflow.Runtime.Management
                 userName = _securityManager.GetSessionPrimaryCredentials(_sessionID).FullyQualifiedName.FullName;
             bool isPassThrough = false;
             var context = _securityManager.GetDelegationContextValue();
-            if (context == DelegationContext.Kerberos || context == DelegationContext.KerberosOrNTLM)
+            if (context == DelegationContext.ClientKerberos || context == DelegationContext.ClientAny)
             {
                 string currentUser = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
                 if (!string.Equals(userName, currentUser, StringComparison.OrdinalIgnoreCase))
@@ -411,7 +418,7 @@ namespace SourceCode.Workflow.Runtime.Management
             try
             {
                 ValidateAdminExportRights("GetProjectReferences");
-                ArchiveX receiveArchive = new ArchiveX(bytes);
+                SourceCode.Serialization.ArchiveX receiveArchive = new SourceCode.Serialization.ArchiveX(bytes);
                 int procid = receiveArchive.GetInt32();
 
                 dal.ConnectionString = _connectionString;
@@ -427,7 +434,7 @@ namespace SourceCode.Workflow.Runtime.Management
                 else
                     reader = dal.ExecuteSQLCommand("[Server].[mProjectReferencesGet]", dal.Parameters);
 
-                receiveArchive = new ArchiveX();
+                receiveArchive = new SourceCode.Serialization.ArchiveX();
                 receiveArchive.AddVersion((sbyte)WMVariant.GetProjectReferences); //ProjectReferencesVariant = 16
                 References references = new References();
                 // No rows produce an empty References collection, not an error.
@@ -475,7 +482,7 @@ namespace SourceCode.Workflow.Runtime.Management
             try
             {
                 ValidateAdminExportRights("GetAssembly");
-                ArchiveX receiveArchive = new ArchiveX(bytes);
+                SourceCode.Serialization.ArchiveX receiveArchive = new SourceCode.Serialization.ArchiveX(bytes);
                 int procid = receiveArchive.GetInt32();
                 string assemblyName = receiveArchive.GetString();
 
@@ -491,7 +498,7 @@ namespace SourceCode.Workflow.Runtime.Management
                 else
                     reader = dal.ExecuteSQLCommand("[Server].[mAssemblyGet]", dal.Parameters);
 
-                receiveArchive = new ArchiveX();
+                receiveArchive = new SourceCode.Serialization.ArchiveX();
                 receiveArchive.AddVersion((sbyte)WMVariant.GetAssemblyVariant); //AssemblyVariant = 16
                 // Only the first matching row is used. No row is treated as an error and reaches
                 // the caller through the catch block.
@@ -759,7 +766,7 @@ namespace SourceCode.Workflow.Runtime.Management
             try
             {
                 ValidateAdminRights();
-                ArchiveX receiveArchive = new ArchiveX(bytes);
+                SourceCode.Serialization.ArchiveX receiveArchive = new SourceCode.Serialization.ArchiveX(bytes);
                 string user = receiveArchive.GetString();
                 dal.ConnectionString = _connectionString;
                 if (_useIntegrated)
@@ -773,7 +780,7 @@ namespace SourceCode.Workflow.Runtime.Management
                 else
                     reader = dal.GetActionerStatus(user);
                 receiveArchive.Reset();
-                receiveArchive = new ArchiveX();
+                receiveArchive = new SourceCode.Serialization.ArchiveX();
                 receiveArchive.AddVersion((sbyte)WMVariant.UserStatusShareVariant);
                 if (reader.HasRows)
                 {
@@ -812,7 +819,7 @@ namespace SourceCode.Workflow.Runtime.Management
             try
             {
                 ValidateAdminRights();
-                ArchiveX receiveArchive = new ArchiveX(bytes);
+                SourceCode.Serialization.ArchiveX receiveArchive = new SourceCode.Serialization.ArchiveX(bytes);
                 string user = receiveArchive.GetString();
                 int statusid = receiveArchive.GetInt32();
                 dal.ConnectionString = _connectionString;
@@ -826,7 +833,7 @@ namespace SourceCode.Workflow.Runtime.Management
                 else
                     result = dal.SetActionerStatus(user, statusid);
                 receiveArchive.Reset();
-                ArchiveX sendArchive = new ArchiveX();
+                SourceCode.Serialization.ArchiveX sendArchive = new SourceCode.Serialization.ArchiveX();
                 sendArchive.AddVersion((sbyte)WMVariant.UserStatusShareVariant);
                 sendArchive.AddBool(result);
                 sendArchive.Update();
@@ -858,7 +865,7 @@ namespace SourceCode.Workflow.Runtime.Management
             try
             {
                 ValidateAdminRights();
-                ArchiveX receiveArchive = new ArchiveX(bytes);
+                SourceCode.Serialization.ArchiveX receiveArchive = new SourceCode.Serialization.ArchiveX(bytes);
                 WorklistShare worklist = new WorklistShare();
                 worklist.Load(receiveArchive);
                 dal.ConnectionString = _connectionString;
@@ -958,7 +965,7 @@ namespace SourceCode.Workflow.Runtime.Management
                     }
                 }
                 receiveArchive.Reset();
-                receiveArchive = new ArchiveX();
+                receiveArchive = new SourceCode.Serialization.ArchiveX();
                 receiveArchive.AddVersion((sbyte)WMVariant.UserStatusShareVariant);
                 receiveArchive.AddBool(result);
                 // The reply carries the result flag followed by an empty WorklistShare, not the
@@ -992,7 +999,7 @@ namespace SourceCode.Workflow.Runtime.Management
             try
             {
                 ValidateAdminRights();
-                ArchiveX receiveArchive = new ArchiveX(bytes);
+                SourceCode.Serialization.ArchiveX receiveArchive = new SourceCode.Serialization.ArchiveX(bytes);
                 string user = receiveArchive.GetString();
                 dal.ConnectionString = _connectionString;
                 bool result = false;
@@ -1005,7 +1012,7 @@ namespace SourceCode.Workflow.Runtime.Management
                 else
                     result = dal.UnShareAll(user);
                 receiveArchive.Reset();
-                ArchiveX sendArchive = new ArchiveX();
+                SourceCode.Serialization.ArchiveX sendArchive = new SourceCode.Serialization.ArchiveX();
                 sendArchive.AddVersion((sbyte)WMVariant.UserStatusShareVariant);
                 sendArchive.AddBool(result);
                 sendArchive.Update();
@@ -1036,7 +1043,7 @@ namespace SourceCode.Workflow.Runtime.Management
             try
             {
                 ValidateAdminRights();
-                ArchiveX receiveArchive = new ArchiveX(bytes);
+                SourceCode.Serialization.ArchiveX receiveArchive = new SourceCode.Serialization.ArchiveX(bytes);
                 WorkTypes worktypes = new WorkTypes();
                 string user = receiveArchive.GetString();
                 dal.ConnectionString = _connectionString;
@@ -1061,7 +1068,7 @@ namespace SourceCode.Workflow.Runtime.Management
                     }
                 }
                 receiveArchive.Reset();
-                receiveArchive = new ArchiveX();
+                receiveArchive = new SourceCode.Serialization.ArchiveX();
                 receiveArchive.AddVersion((sbyte)WMVariant.UserStatusShareVariant);
                 // The flag tells the caller whether any work types follow. The collection is
                 // serialised either way.

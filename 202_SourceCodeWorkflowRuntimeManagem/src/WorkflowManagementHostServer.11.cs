@@ -13,6 +13,8 @@ using SourceCode.Workflow.Management;
 using SourceCode.Workflow.Management.OOF;
 using SourceCode.Workflow.Management.Serializers;
 using SourceCode.Workflow.Runtime;
+using User = SourceCode.Workflow.Management.OOF.User;
+using Users = SourceCode.Workflow.Management.OOF.Users;
 
 namespace SourceCode.Workflow.Runtime.Management
 {    
@@ -569,7 +571,7 @@ namespace SourceCode.Workflow.Runtime.Management
 
      public byte[] GetUserParticipatingProcesses(byte[] bytes)
      {
-      SourceCode.Serialization.ArchiveX arx = new ArchiveX(bytes);
+      SourceCode.Serialization.ArchiveX arx = new SourceCode.Serialization.ArchiveX(bytes);
       try
       {
         var userFQN = arx.GetString();
@@ -598,11 +600,11 @@ namespace SourceCode.Workflow.Runtime.Management
         }
 
         arx.Reset();
-        arx = new ArchiveX();
+        arx = new SourceCode.Serialization.ArchiveX();
         arx.AddVersion(HandlerArchive.Version13);
         arx.AddBool(true);   
         arx.AddInt32(retVal.Count);
-        foreach (var processSet in retVal)
+        foreach (ProcessSet processSet in retVal)
         {
           arx.AddString(processSet.Description);
           arx.AddString(processSet.Folder);
@@ -623,7 +625,7 @@ namespace SourceCode.Workflow.Runtime.Management
 	 public byte[] GetProcessActivities(byte[] bytes)
 	 {
 	  int procID = 0;
-	  SourceCode.Serialization.ArchiveX arx = new ArchiveX(bytes);
+	  SourceCode.Serialization.ArchiveX arx = new SourceCode.Serialization.ArchiveX(bytes);
       try
       {
 		arx.GetString();
@@ -641,7 +643,7 @@ namespace SourceCode.Workflow.Runtime.Management
 
 		  foreach (Event even in events)
 		  {
-		   if (even.EventType == EventTypes.Internal)
+		   if (even.EventType == EventTypes.ClientEvent)
 		   {
 		    IsInterAct = true;
 		   }
@@ -654,7 +656,7 @@ namespace SourceCode.Workflow.Runtime.Management
 		}
         
 		arx.Reset();
-		arx = new ArchiveX();
+		arx = new SourceCode.Serialization.ArchiveX();
 		arx.AddVersion(HandlerArchive.Version31);
 		arx.AddBool(true);   
 		arx.AddInt32(returnActivities.Count);

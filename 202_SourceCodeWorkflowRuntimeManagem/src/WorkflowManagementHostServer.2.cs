@@ -16,6 +16,9 @@ namespace SourceCode.Workflow.Runtime.Management
     using SourceCode.Logging;
     using SourceCode.Workflow.Management;
     using SourceCode.Workflow.Client;
+    using Process = SourceCode.Workflow.Management.Process;
+    using ProcessInstance = SourceCode.Workflow.Management.ProcessInstance;
+    using Resources = SourceCode.Workflow.Runtime.Management.Properties.Resources;
 
     public partial class WorkflowManagementHostServer : IHostableServer, IProvideObjectCount
     {

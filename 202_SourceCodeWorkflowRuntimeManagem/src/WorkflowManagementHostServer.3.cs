@@ -6,7 +6,7 @@ using System.Text;
 using System.Xml.Serialization;
 using SourceCode.Data;
 using SourceCode.Logging;
-using Resources       = SourceCode.Workflow.Management.Resources;
+using Resources       = SourceCode.Workflow.Runtime.Management.Properties.Resources;
 using CT        = SourceCode.Workflow.Client;
 
 namespace SourceCode.Workflow.Runtime.Management
@@ -197,7 +197,7 @@ namespace SourceCode.Workflow.Runtime.Management
                                 var processFolder = WorkflowManagementUtils.PopulateProcessFolder(reader);
 
                                 var value = new Management.ProcessSets();
-                                foreach (var processSet in processSets)
+                                foreach (Management.ProcessSet processSet in processSets)
                                 {
                                     if (string.Equals(processSet.Folder, processFolder.FolderName, StringComparison.OrdinalIgnoreCase))
                                         value.Add(processSet);
@@ -746,7 +746,7 @@ namespace SourceCode.Workflow.Runtime.Management
                     {
                         using (var reader = manager.ExecuteCommandTextWithPaging(sqlcommand, manager.Parameters, "Worklist", out totalRecordCount))
                         {
-                            var wklistUtils = new WorkflowManagementUtils(this._connectionString, this._useIntegrated, this._securityManager, this._sessionID);
+                            var wklistUtils = new WorkflowManagementUtils(_connectionString, _useIntegrated, this._securityManager, this._sessionID);
                             if (reader.Read())
                             {
                                 item = wklistUtils.PopulateWorklistItems(reader,false);

@@ -11,6 +11,8 @@ using SourceCode.Serialization;
 using SourceCode.Workflow.Client;
 using SourceCode.Workflow.Management;
 using SourceCode.Workflow.Management.Criteria;
+using Resources = SourceCode.Workflow.Runtime.Management.Properties.Resources;
+using WorklistItem = SourceCode.Workflow.Management.WorklistItem;
 #pragma warning disable
 
 namespace SourceCode.Workflow.Runtime.Management
@@ -92,7 +94,7 @@ namespace SourceCode.Workflow.Runtime.Management
                     worklistItems.TotalPages = totalRows;
 
                     // Serialize the data
-                    ArchiveX arx = new ArchiveX();
+                    SourceCode.Serialization.ArchiveX arx = new SourceCode.Serialization.ArchiveX();
 
                     arx.AddVersion(50);
                     worklistItems.Save(arx);

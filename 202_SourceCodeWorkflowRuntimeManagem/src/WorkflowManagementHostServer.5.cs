@@ -5,12 +5,15 @@ using System.Security.Principal;
 using SourceCode.Framework.ServiceBroker.Management;
 using HServer;
 using SourceCode.Workflow.Management;
+using WorklistCriteria = SourceCode.Workflow.Management.WorklistCriteria;
 using SourceCode.Hosting.Server;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Logging;
 using HSSRVInt = SourceCode.HostServerInterfaces;
 using System.Runtime.Serialization.Formatters.Binary;
 using SourceCode.Logging.Diagnostics;
+using Resources = SourceCode.Workflow.Runtime.Management.Properties.Resources;
+using WorklistItem = SourceCode.Workflow.Management.WorklistItem;
 
 namespace SourceCode.Workflow.Runtime.Management
 {
@@ -269,7 +272,7 @@ namespace SourceCode.Workflow.Runtime.Management
     {
       try
       {
-        ProcPermissions procPermissions =
+        ProcSetPermissions procPermissions =
           this.GetUserProcInstPermissions(procInstID, _sessionManager.CurrentSessionOwner.FQN);
 
         // Listing worklist users needs Admin rights on the process instance. Without them the
@@ -297,7 +300,7 @@ namespace SourceCode.Workflow.Runtime.Management
       {
         // The caller must have Admin rights on this process instance, checked through the session
         // owner's FQN, before the redirect is marshalled.
-        ProcPermissions procPermissions =
+        ProcSetPermissions procPermissions =
           this.GetUserProcInstPermissions(procInstID, _sessionManager.CurrentSessionOwner.FQN);
 
         if (!procPermissions.Admin)
@@ -695,7 +698,7 @@ namespace SourceCode.Workflow.Runtime.Management
       {
         // Admin rights are checked on the process set itself, not server-wide, before the archive
         // is built.
-        ProcPermissions procPermissions =
+        ProcSetPermissions procPermissions =
           this.GetUserProcSetPermissions(_sessionManager.CurrentSessionOwner.FQN, procSetID, null);
 
         if (!procPermissions.Admin)

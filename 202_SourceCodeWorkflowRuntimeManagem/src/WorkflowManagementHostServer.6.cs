@@ -25,6 +25,9 @@ namespace SourceCode.Workflow.Runtime.Management
     using System;
     using System.Collections.Generic;
     using System.Security.Principal;
+    using Resources = SourceCode.Workflow.Runtime.Management.Properties.Resources;
+    using TraceEventType = System.Diagnostics.TraceEventType;
+    using User = SourceCode.Workflow.Management.User;
 
     #endregion
 

@@ -10,6 +10,8 @@ using SourceCode.Logging;
 using SourceCode.Security.UserRoleManager.Client.ActiveDirectory;
 using SourceCode.Workflow.Client;
 using SourceCode.Workflow.Management;
+using Resources = SourceCode.Workflow.Runtime.Management.Properties.Resources;
+using DestinationType = SourceCode.Workflow.Client.DestinationType;
 
 namespace SourceCode.Workflow.Runtime.Management
 {

@@ -33,6 +33,8 @@ using SourceCode.Workflow.Management.Messaging;
 using SourceCode.Workflow.Runtime.Management;
 using SourceCode.Workflow.Security;
 using SourceCode.HostClientAPI;
+using Resources = SourceCode.Workflow.Runtime.Management.Properties.Resources;
+using Process = SourceCode.Workflow.Management.Process;
 
 namespace SourceCode.Workflow.Runtime.Management
 {
@@ -530,6 +532,11 @@ namespace SourceCode.Workflow.Runtime.Management
 	        /// <summary>
 	        /// logMessage - Logs a message to the logger.
 	        /// </summary>
+	        private void logMessage(string messageSource, string methodName, int messageCode, string messageParameter)
+	        {
+		        logMessage(messageSource, methodName, messageCode, new string[] { messageParameter });
+	        }
+
 	        private void logMessage(string messageSource, string methodName, int messageCode, string[] messageParameters)
 	        {
 		        // Log writes run under the service identity, and the caller's identity is restored
@@ -1118,7 +1125,7 @@ namespace SourceCode.Workflow.Runtime.Management
 		        this.RevertToSelf();
 		        try
 		        {
-			        IWorkQueues wqueues = server.ResolveQueue(roleName);
+			        IUserCollection wqueues = server.ResolveQueue(roleName);
 			        if (wqueues != null)
 			        {
 				        foreach (IUser member in wqueues)

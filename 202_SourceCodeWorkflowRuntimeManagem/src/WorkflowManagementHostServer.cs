@@ -15,6 +15,8 @@ using System.Collections.Generic;
 using System.Linq;
 using SourceCode.Workflow.Management.Criteria;
 using SourceCode.Hosting.Server.Interfaces.SecurityFramework;
+using Resources = SourceCode.Workflow.Runtime.Management.Properties.Resources;
+using ProcessInstance = SourceCode.Workflow.Management.ProcessInstance;
 
 
 

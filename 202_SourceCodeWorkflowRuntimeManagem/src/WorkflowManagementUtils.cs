@@ -10,6 +10,9 @@ using System.Collections.Generic;
 
 namespace SourceCode.Workflow.Runtime.Management
 {
+    // The archives here go to the management client, which reads them as SourceCode.Serialization archives.
+    using ArchiveX = SourceCode.Serialization.ArchiveX;
+
     internal class WorkflowManagementUtils
     {
         /// <summary>
@@ -498,13 +501,13 @@ namespace SourceCode.Workflow.Runtime.Management
 
             try
             {
-                // A missing or unparseable instance status becomes Invalid instead of failing the
+                // A missing or unparseable instance status becomes Undefined instead of failing the
                 // item.
                 newWorkListItem.ProcessInstanceStatus = (ProcessInstanceStatus) Enum.Parse(typeof (ProcessInstanceStatus), dr["ProcInstStatus"].ToString().Trim());
             }
             catch
             {
-                newWorkListItem.ProcessInstanceStatus = ProcessInstanceStatus.Invalid;
+                newWorkListItem.ProcessInstanceStatus = ProcessInstanceStatus.Undefined;
             }
 			//Workflow custom instruction field
 			newWorkListItem.InstructionField = dr.GetString(dr.GetOrdinal("InstructionField"));

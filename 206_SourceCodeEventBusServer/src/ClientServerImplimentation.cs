@@ -20,7 +20,7 @@ namespace SourceCode.EventBus.Server
     using SourceCode.EventBus.Configuration;
     using SourceCode.EventBus.EventAdmin;
     using SourceCode.EventBus.Interfaces;
-    using SourceCode.EventBus.Utils.Config;
+    using static SourceCode.EventBus.Utils.Config;
     using SourceCode.EventBus.Utils.Reflection;
     using SourceCode.EventBus.Mapping;
     using SourceCode.EventBus.Mapping.Common;
@@ -31,6 +31,9 @@ namespace SourceCode.EventBus.Server
     using SourceCode.Hosting.Server.Interfaces;
     using SourceCode.Logging;
     using SourceCode.MessageBus.Configuration;
+    using CustomEvent = SourceCode.EventBus.Authoring.CustomEvent;
+    using MethodInfo = System.Reflection.MethodInfo;
+    using Return = SourceCode.EventBus.Mapping.Common.Return;
 
     /// <summary>
     /// Participant server flow implementation file.

@@ -25,6 +25,8 @@ using SourceCode.EventBus.Eventing;
 using SourceCode.HostClientAPI;
 
 using Diag;
+using CustomEvent = SourceCode.EventBus.Authoring.CustomEvent;
+using MethodInfo = System.Reflection.MethodInfo;
 
 namespace SourceCode.EventBus.Server
 {
@@ -123,6 +125,12 @@ namespace SourceCode.EventBus.Server
         internal static void Main()
         {
             #region Service setup
+
+            // Run on its own, no host has called Init: log as Init does when the host has none.
+            if (ServerImplimentation._logger == null)
+            {
+                ServerImplimentation._logger = new SourceCode.Logging.Logger();
+            }
 
             try
             {
@@ -615,7 +623,7 @@ namespace SourceCode.EventBus.Server
         {
             try
             {
-                _eventBusConnectionString = Config.GetConnectionString(Config.ConnectionStringType.EventBusManager);
+                _eventBusConnectionString = Config.GetConnectionString(Config.ConnectionStringType.EventBusDB);
                 _eventPollingInterval = Config.EventBusConfiguration.EventPollingInterval;
                 _eventBufferSize = Config.EventBusConfiguration.EventBuffersize;
                 ServerImplimentation.logMessage(className + ".InitializeConfigSettings", ID.EventBusServerInitializeConfig, new string[] { });  

@@ -5,7 +5,7 @@ using System.Reflection;
 using SourceCode.EventBus.Common;
 using System.Resources;
 using SourceCode.EventBus.Utils;
-using SourceCode.EventBus.Utils.Config;
+using static SourceCode.EventBus.Utils.Config;
 using System.Threading;
 
 

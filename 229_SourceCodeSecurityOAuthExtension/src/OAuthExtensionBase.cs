@@ -9,7 +9,7 @@ namespace SourceCode.Security.OAuth.Extensions
   /// </summary>
   /// <remarks>This base class just provides default methods for IOAuthExtension.
   /// </remarks>
-  public abstract class OAuthExtensionBase : IOAuthExtension
+  public abstract class OAuthExtensionBase : IOAuthExtension2
   {
     /// <summary>
     /// Gets a value indicating whether [high trust].
@@ -43,11 +43,12 @@ namespace SourceCode.Security.OAuth.Extensions
     public abstract OAuthToken DeserializeTokenResponse(WebResponse response);
 
     /// <summary>
-    /// Gets the object ID.
+    /// Gets the object ID. (Optional Implementation: the OAuth service leaves the token's object id
+    /// unset when an extension does not implement it.)
     /// </summary>
     /// <param name="accessToken">The access token.</param>
     /// <returns></returns>
-    public abstract string GetObjectID(string accessToken);
+    public virtual string GetObjectID(string accessToken) => throw new NotImplementedException();
 
     /// <summary>
     /// Issues the token
@@ -162,5 +163,25 @@ namespace SourceCode.Security.OAuth.Extensions
     /// <param name="resourceAudience">The resource audience.</param>
     /// <returns>System.String.</returns>
     public virtual string BuildResourceAudience(OAuthResource oAuthResource, string resourceAudience) => resourceAudience;
+
+    /// <summary>(Optional Implementation)
+    /// Deserializes the token response of the authorization with the given state; by default as one without it.
+    /// </summary>
+    public virtual OAuthToken DeserializeTokenResponse(WebResponse response, OAuthState oAuthState) => DeserializeTokenResponse(response);
+
+    /// <summary>(Optional Implementation)
+    /// Customizes the token WebRequest of the authorization with the given state; by default as one without it.
+    /// </summary>
+    public virtual WebRequest CustomizeTokenWebRequest(WebRequest tokenRequest, OAuthResource oAuthResource, OAuthState state) => CustomizeTokenWebRequest(tokenRequest, oAuthResource);
+
+    /// <summary>(Optional Implementation)
+    /// Customizes the authorization endpoint that the user is sent to.
+    /// </summary>
+    public virtual string CustomizeAuthorizationEndpoint(string authEndpoint, OAuthResource oAuthResource) => authEndpoint;
+
+    /// <summary>(Optional Implementation)
+    /// Customizes the token endpoint that the authorization code is exchanged at.
+    /// </summary>
+    public virtual string CustomizeTokenEndpoint(string tokenEndpoint, OAuthResource oAuthResource) => tokenEndpoint;
   }
 }

@@ -129,7 +129,7 @@ namespace SourceCode.EventBus.Mapping
 
             // Walks every share, collecting destinations of exceptions without valid criteria and
             // every work type's own destinations, unless a valid exception matches first.
-            foreach (WorklistShare workListItem in _currentScope.GetCurrentSharingSettings(fqn, ShareType.Sharing))
+            foreach (WorklistShare workListItem in _currentScope.GetCurrentSharingSettings(fqn, ShareType.OOF))
             {
                 foreach (WorkType workType in workListItem.WorkTypes)
                 {
@@ -163,9 +163,9 @@ namespace SourceCode.EventBus.Mapping
         {
             if (criteria.Filters.Count() >= 2)
             {
-                if (criteria.Filters.Any(x => x.Field == WCField.ProcessFullName && x.Compare == WCCompare.Equal && x.Logical == WCLogical.AND && x.Value != null))
+                if (criteria.Filters.Any(x => x.Field == SourceCode.Workflow.Client.WCField.ProcessFullName && x.Compare == WCCompare.Equal && x.Logical == WCLogical.And && x.Value != null))
                 {
-                    if (criteria.Filters.Any(x => x.Field == WCField.ActivityName && x.Compare == WCCompare.Equal && x.Logical == WCLogical.AND && x.Value != null))
+                    if (criteria.Filters.Any(x => x.Field == SourceCode.Workflow.Client.WCField.ActivityName && x.Compare == WCCompare.Equal && x.Logical == WCLogical.And && x.Value != null))
                         return true;
                 }
             }
@@ -201,9 +201,9 @@ namespace SourceCode.EventBus.Mapping
         /// <returns></returns>
         internal bool IsOutOfOffice(string fqn)
         {
-            if (_currentScope.GetUserStatus(fqn) == UserStatuses.OutOfOffice)
+            if (_currentScope.GetUserStatus(fqn) == UserStatuses.OOF)
             {
-                var worklistItems = _currentScope.GetCurrentSharingSettings(fqn, ShareType.Sharing);
+                var worklistItems = _currentScope.GetCurrentSharingSettings(fqn, ShareType.OOF);
                 if (worklistItems.Count() > 0)
                 {
                     // Only the first share counts; both dates at DateTime.MinValue means no date

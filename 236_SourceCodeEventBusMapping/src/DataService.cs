@@ -83,7 +83,7 @@ namespace SourceCode.EventBus.Mapping
 
             public UserStatuses GetUserStatus(string userName)
             {
-                var result = UserStatuses.Normal;
+                var result = UserStatuses.Available;
 
                 // With no open scope, a temporary connection is opened under the process identity
                 // just for this call.

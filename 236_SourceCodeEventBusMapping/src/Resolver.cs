@@ -11,7 +11,7 @@ using SourceCode.EventBus.Common;
 using SourceCode.EventBus.Configuration;
 using SourceCode.EventBus.Mapping.Common;
 using SourceCode.EventBus.Mapping.OutOfOffice;
-using SourceCode.EventBus.Utils.Config;
+using static SourceCode.EventBus.Utils.Config;
 using SourceCode.EventBus.Utils.Reflection;
 using SourceCode.Framework.Data;
 using SourceCode.Hosting.Server.Interfaces;

@@ -8,7 +8,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Text;
 using System.Xml;
 
-using SourceCode.Forms.Management.DataAccess;
 using SourceCode.Serialization;
 
 namespace SourceCode.Forms.Management

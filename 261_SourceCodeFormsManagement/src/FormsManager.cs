@@ -10,7 +10,6 @@ using System.Diagnostics;
 using System.Xml;
 using SourceCode.Forms.Management.Caching;
 using SourceCode.Forms.Management.Filters;
-using SourceCode.Forms.Management.Logging;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Serialization;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace SourceCode.Forms.Management
 {
@@ -6,6 +7,11 @@ namespace SourceCode.Forms.Management
 
     internal sealed class Global
     {
+        /// <summary>
+        /// The format version written with serialized objects: the highest <see cref="ApiVersion"/>.
+        /// </summary>
+        internal static readonly int VERSION = ((ApiVersion[])Enum.GetValues(typeof(ApiVersion))).Max(v => (int)v);
+
         // Single Point of truth for Generated and UserModified flags.
         internal static CreationMethod GetCreationMethod(bool isGenerated, bool isUserModified)
         {

@@ -3,7 +3,6 @@ namespace SourceCode.Forms.Management
     using System;
     using System.Data;
     using System.Diagnostics;
-    using SourceCode.HostClientAPI;
     using SourceCode.Serialization;
 
     /// <summary>

@@ -324,7 +324,7 @@ namespace SourceCode.Forms.Management
 			ViewExplorer.GroupCollection groups = (explorer != null ? explorer.Groups : null);
 			ViewExplorer.Group group = null;
 			
-			ViewSourceType SourceType = ViewSourceType.UserForm;
+			ViewSourceType SourceType = ViewSourceType.Object;
 			string SourceID = null;
 			int SourceVersion = 0;
 			int SourceType_Column     = reader.GetOrdinal("SourceTypeID");

@@ -484,6 +484,16 @@ namespace SourceCode.Forms.Client.Filters
 		StyleProfileModifiedDate = 57,
 		StyleProfileIsCheckedOut = 58,
 		StyleProfileCheckedOutBy = 59,
+		LinkGuid = 60,
+		LinkName = 61,
+		LinkDisplayName = 62,
+		LinkUrl = 63,
+		LinkCategoryPath = 64,
+		LinkVersion = 65,
+		LinkCreatedBy = 66,
+		LinkCreatedDate = 67,
+		LinkModifiedBy = 68,
+		LinkModifiedDate = 69,
 	}
 	#endregion
 

@@ -38,6 +38,27 @@ IDisposable
     _DisposeRefs();
     GC.SuppressFinalize(this);
   }
+  /// <summary>
+  /// Disposes the extenders handed out and the pooled ones, and forgets the registered types.
+  /// </summary>
+  private void
+  _DisposeRefs()
+  {
+    if (m_Workers != null)
+    {
+      foreach (K2AppDomainExtenderFactoryWorker t_w in m_Workers.Values)
+        t_w.Dispose();
+      m_Workers.Clear();
+      m_Workers = null;
+    }
+    if (m_Reserves != null)
+    {
+      m_Reserves.Dispose();
+      m_Reserves = null;
+    }
+    m_ExtenderTypes = null;
+    m_ExtenderData = null;
+  }
   public
   void
   LoadExtenders(List<Extender> exts)
@@ -427,7 +448,7 @@ MarshalByRefObject, IDisposable
         // The last 20 characters of the first InternalsVisibleTo target name are taken as the key
         // token; a name shorter than 20 characters makes Substring throw.
         string sKeyToken = keyAttribute.AssemblyName.Substring(keyAttribute.AssemblyName.Length - 20);
-        rValue = SourceCode.KO.Module1.Check4License(product, sKeyToken);
+        rValue = Module1.Check4License(product, sKeyToken);
       }
       else
       {

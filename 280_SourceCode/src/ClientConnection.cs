@@ -12,10 +12,9 @@ using System.Xml.Serialization;
 using SourceCode.Workflow;
 using SourceCode.Data;
 using SourceCode.KO;
-using SourceCode.KO.Queue;
 
 using SourceCode.Workflow.Client;
-using SourceCode.HostServerInterfaces;
+using User = SourceCode.KO.User;
 
 #region iClientConnection
 /// <summary>
@@ -75,6 +74,18 @@ internal class ClientConnection:IWorkflowClientConnection, IDisposable
 	public virtual void Send(SourceCode.Workflow.Runtime.ArchiveX ar)
 	{
 		this.Send(ar, (sbyte)SocketSendType.Message);
+	}
+
+	/// <summary>
+	/// Drops the sign-in of the connection, so the client has to authenticate again.
+	/// </summary>
+	public void Reset()
+	{
+		m_AuthState = AuthState.none;
+		m_Impersonating = false;
+		m_User = null;
+		m_RealUser = null;
+		m_Label = null;
 	}
 
 	public void Send()
@@ -194,6 +205,15 @@ internal partial class K2ErrorFile
 		}
 
 		m_Sync = new Object();
+	}
+
+	/// <summary>
+	/// Appends the time, the location and the text to today's error file.
+	/// </summary>
+	public static void Add(string location, string message)
+	{
+		lock (m_Sync)
+			File.AppendAllText(m_File, DateTime.Now.ToString("s") + " " + location + Environment.NewLine + message + Environment.NewLine);
 	}
 
 	public static void Add(string location, Exception e)

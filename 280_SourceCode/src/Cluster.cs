@@ -81,7 +81,7 @@ internal class K2ClusterServer
 
             // If all three attempts failed and there is no client, inCon is null here. The
             // resulting exception is caught and logged by the outer handler.
-            ArchiveX o = inCon.Call(ar, MessageType.K2_ADMIN);
+            ArchiveX o = inCon.Call(ar, MessageType.Cluster);
             if(con != null)
                 con.Send(o);            
 		}
@@ -308,7 +308,7 @@ internal class K2Cluster
                             break;         
                         
                         case ClusterMsg.ExecuteIPC:
-                            IPC ipc = new IPC();
+                            SourceCode.KO.IPC ipc = new SourceCode.KO.IPC();
                             ipc.Load(ar);
                             K2Server.m_IPCThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(K2IPC.FetchAsync), ipc);
                             break;
@@ -350,7 +350,7 @@ internal class K2Cluster
                         // Fields are read in the order the sender wrote them: process count, id,
                         // queue item ticks, size, timeout ticks. Changing the order breaks every
                         // peer still sending the old layout.
-                        case ClusterMsg.UpdateServerThreshold:
+                        case ClusterMsg.UpdateProcThreshold:
                              int procs = ar.GetInt32();
                              int id = ar.GetInt32();
                              long qitem = ar.GetInt64();
@@ -365,7 +365,7 @@ internal class K2Cluster
 
                              break;
 
-                        case ClusterMsg.UpdateProcThreshold:
+                        case ClusterMsg.UpdateServerThreshold:
                             // Server-wide threshold: it updates the server cache and also the
                             // process cache under key 0.
                             int timeoutMins = ar.GetInt32();
@@ -588,6 +588,57 @@ internal class RightsList : IDisposable
 		}
 	}
 
+	public Rights GetRights(object key)
+	{
+		return m_Items[key] as Rights;
+	}
+
+	/// <summary>
+	/// Takes fresh copies of the other list's entries, so later merges into this list leave the
+	/// other list's cached entries unchanged.
+	/// </summary>
+	public void Copy(RightsList rl)
+	{
+		if (rl == null)
+			return;
+		foreach (DictionaryEntry en in rl.m_Items)
+		{
+			Rights r = (Rights)en.Value;
+			Add(en.Key, r.m_Admin, r.m_Start, r.m_View, r.m_ViewPart, r.m_ServerEvent, r.m_Type);
+		}
+	}
+
+	public void Merge(RightsList rl)
+	{
+		foreach (DictionaryEntry en in rl.m_Items)
+		{
+			Rights r = (Rights)en.Value;
+			AddMerge(en.Key, r.m_Admin, r.m_Start, r.m_View, r.m_ViewPart, r.m_ServerEvent, r.m_Type);
+		}
+	}
+
+	/// <summary>
+	/// As Merge, marking every merged entry with the given type bits.
+	/// </summary>
+	public void Merge(RightsList rl, byte type)
+	{
+		foreach (DictionaryEntry en in rl.m_Items)
+		{
+			Rights r = (Rights)en.Value;
+			AddMerge(en.Key, r.m_Admin, r.m_Start, r.m_View, r.m_ViewPart, r.m_ServerEvent, type);
+		}
+	}
+
+	/// <summary>
+	/// Replaces the entries with the other list's, keeping this object, so holders of the cached
+	/// list see the new rights.
+	/// </summary>
+	public void Refresh(RightsList rl)
+	{
+		m_Items.Clear();
+		Copy(rl);
+	}
+
 	public void Remove(object key)
 	{
 		m_Items.Remove(key);
@@ -653,11 +704,11 @@ internal class RightsList : IDisposable
         if(r == null)
             return false;
 
-        if((pr & ProcRights.RightAdmin) != 0 && r.m_Admin)
+        if((pr & ProcRights.Admin) != 0 && r.m_Admin)
             return true;
-        if((pr & ProcRights.RightStart) != 0 && r.m_Start)
+        if((pr & ProcRights.Start) != 0 && r.m_Start)
             return true;
-        if((pr & ProcRights.RightView) != 0 && r.m_View)
+        if((pr & ProcRights.View) != 0 && r.m_View)
             return true;
 
         return false;

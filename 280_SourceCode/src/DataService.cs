@@ -9,6 +9,8 @@ using SourceCode.KO;
 using SourceCode.Workflow.Runtime;
 using SourceCode.Workflow.Client;
 using SourceCode.Data.Sql;
+using WorkflowAttachment = SourceCode.KO.WorkflowAttachment;
+using WorkflowComment = SourceCode.KO.WorkflowComment;
 
 internal class DataService : IDataService
 {

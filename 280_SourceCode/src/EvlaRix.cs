@@ -310,7 +310,7 @@ internal partial class EvlaRix
         catch (Exception theException)
         {
             ex = theException;
-            ocon.SendError(Module1.ara(ex));
+            ocon.SendError(Module1.GetErrorMessage(ex));
         }
     }
 
@@ -502,7 +502,7 @@ internal partial class EvlaRix
                 }
 
                 ocon0.m_User = new User("Anonymous");
-                ocon0.m_User.LoadPermissions();
+                ocon0.m_User.GetAllRights();
             }
             else
             {
@@ -572,7 +572,7 @@ internal partial class EvlaRix
         catch (Exception theException)
         {
             ex = theException;
-            ocon0.SendError(Module1.ara(ex));
+            ocon0.SendError(Module1.GetErrorMessage(ex));
             K2Server.RaiseException("EvlaRix.AuthConStr", ex);
         }
         finally
@@ -676,7 +676,7 @@ internal partial class EvlaRix
         catch (Exception exception1)
         {
             var ex = exception1;
-            ocon0.SendError(Module1.ara(ex));
+            ocon0.SendError(Module1.GetErrorMessage(ex));
             K2Server.RaiseException("EvlaRix.Export", ex);
         }
     }
@@ -722,11 +722,11 @@ internal partial class EvlaRix
         catch (Exception exception1)
         {
             var ex = exception1;
-            ocon0.SendError(Module1.ara(ex));
+            ocon0.SendError(Module1.GetErrorMessage(ex));
             K2Server.RaiseException("EvlaRix.GetProcess", ex);
 
             string[] anAND = new string[1];
-            anAND[0] = Module1.ara(ex);
+            anAND[0] = Module1.GetErrorMessage(ex);
             K2Server.GetLogger().ThrowLogMessage("EvlaRix.GetProcess", 1, anAND);
         }
         finally
@@ -774,7 +774,7 @@ internal partial class EvlaRix
                 // forward message
                 ArchiveX arLock = new ArchiveX();
                 arLock.AddVersion((sbyte)13);
-                arLock.AddInt32((int)K2Cluster.Message.RunProcInst);
+                arLock.AddInt32((int)ClusterMsg.ExecuteQueueItem);
                 arLock.AddInt32(procInstID);
                 arLock.Update();
                 K2Cluster.ForwardDBMessage(lockSession.ServerId, arLock);
@@ -978,7 +978,7 @@ internal partial class EvlaRix
 
             if (permited == false)
             {
-                o.m_User.LoadPermissions();
+                o.m_User.GetAllRights();
                 listSimple = o.m_User.m_RightsList;
 
                 if (((listSimple.HasAdminRights(proc.m_ProcSetID)) == false) && ((listSimple.HasStartRights(proc.m_ProcSetID)) == false))
@@ -1018,7 +1018,7 @@ internal partial class EvlaRix
                 SourceCode.KO.DataFieldDefinition o1 = (SourceCode.KO.DataFieldDefinition)fieldEnumerator.Current;
                 fieldMy = new SourceCode.Workflow.Client.DataField(procInst);
                 fieldMy.m_Name = o1.m_Name;
-                fieldMy.m_Type = o1.m_Type;
+                fieldMy.m_Type = (SourceCode.Workflow.Client.DataType)o1.m_Type;
                 fieldMy.m_MetaData = o1.m_MetaData;
                 fieldMy.m_OnDemand = o1.m_OnDemand;
 
@@ -1067,7 +1067,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            o.SendError(Module1.ara(e));
+            o.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.CreateProcessInstance", e);
         }
         finally
@@ -1149,7 +1149,7 @@ internal partial class EvlaRix
 
             if (permited == false)
             {
-                ocon0.m_User.LoadPermissions();
+                ocon0.m_User.GetAllRights();
                 listSimple = ocon0.m_User.m_RightsList;
 
                 if (((listSimple.HasAdminRights(procMy.m_ProcSetID)) == false) && ((listSimple.HasStartRights(procMy.m_ProcSetID)) == false))
@@ -1291,7 +1291,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
 
             if (arProc != null && arProc.IsLocked)
             {
@@ -1352,7 +1352,7 @@ internal partial class EvlaRix
 
                 if (permited == false)
                 {
-                    ocon0.m_User.LoadPermissions();
+                    ocon0.m_User.GetAllRights();
                     if ((ocon0.m_User.m_RightsList.HasAdminRights(proc.m_ProcSetID) == false))
                     {
                         string[] anAND = new string[1];
@@ -1382,7 +1382,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.OpenProcessInstance", e);
         }
         finally
@@ -1443,7 +1443,7 @@ internal partial class EvlaRix
 
             if (permited == false)
             {
-                ocon0.m_User.LoadPermissions();
+                ocon0.m_User.GetAllRights();
                 rList = ocon0.m_User.m_RightsList;
                 if ((rList.HasAdminRights(procMy.m_ProcSetID) == false))
                 {
@@ -1543,7 +1543,7 @@ internal partial class EvlaRix
         catch (Exception exception1)
         {
             e = exception1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
 
             if (serverLock != null && serverLock.IsLocked)
             {
@@ -1648,7 +1648,7 @@ internal partial class EvlaRix
         catch (Exception exception1)
         {
             e = exception1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
 
             if(serverLock != null && serverLock.IsLocked)
             {
@@ -1895,7 +1895,7 @@ internal partial class EvlaRix
                     arResErr.AddBool(false);
                 }
                 else
-                    arResErr.AddString(Module1.ara(e));
+                    arResErr.AddString(Module1.GetErrorMessage(e));
 
                 arResErr.Update();
 
@@ -1966,7 +1966,7 @@ internal partial class EvlaRix
             s = new string[1];
             s[0] = e.Message;
             K2Server.GetLogger().LogExceptionMsg("EvlaRix.RecvIPCReturn", 28081, s, e);
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
         }
     }
 
@@ -2005,7 +2005,7 @@ internal partial class EvlaRix
             arOut = new ArchiveX();
             arOut.AddVersion(ocon0.m_Version);
             arOut.AddBool(false);
-            arOut.AddString(Module1.ara(e));
+            arOut.AddString(Module1.GetErrorMessage(e));
             arOut.Update();
             ocon0.Send(arOut);
         }
@@ -2043,7 +2043,7 @@ internal partial class EvlaRix
             arOut = new ArchiveX();
             arOut.AddVersion(ocon0.m_Version);
             arOut.AddBool(false);
-            arOut.AddString(Module1.ara(e));
+            arOut.AddString(Module1.GetErrorMessage(e));
             arOut.Update();
 
             ocon0.Send(arOut);
@@ -2077,7 +2077,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
         }
     }
 
@@ -2098,7 +2098,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
         }
     }
 
@@ -2133,7 +2133,7 @@ internal partial class EvlaRix
             {
                 arOut = new ArchiveX();
                 arOut.AddVersion((sbyte)23);
-                arOut.AddInt32((int)K2Cluster.Message.NewRunAs);
+                arOut.AddInt32((int)ClusterMsg.UpdateLayerCredentials);
                 arOut.AddInt32(procID);
                 arOut.AddGuid(credentialServerGuid);
                 arOut.AddGuid(credentialGuid);
@@ -2148,7 +2148,7 @@ internal partial class EvlaRix
         {
             e = e1;
 
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.CreateRunAsEntry", e);
         }
     }
@@ -2178,7 +2178,7 @@ internal partial class EvlaRix
             {
                 arOut = new ArchiveX();
                 arOut.AddVersion((sbyte)23);
-                arOut.AddInt32((int)K2Cluster.Message.NewRunAs);
+                arOut.AddInt32((int)ClusterMsg.UpdateLayerCredentials);
                 arOut.AddInt32(procID);
                 arOut.AddGuid(credentialServerGuid);
                 arOut.AddGuid(credentialGuid);
@@ -2192,7 +2192,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.CreateRunAsEntry", e);
         }
     }
@@ -2333,7 +2333,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.RedirectWorklistItem", e);
         }
     }
@@ -2354,7 +2354,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.GetDelegatedUsers", e);
         }
         finally
@@ -2419,7 +2419,7 @@ internal partial class EvlaRix
         {
             let = e;
 
-            ocon0.SendError(Module1.ara(let));
+            ocon0.SendError(Module1.GetErrorMessage(let));
             K2Server.RaiseException("EvlaRix.ReleaseWorklistItem", let);
         }
     }
@@ -2482,7 +2482,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.SleepWorklistItem", e);
         }
     }
@@ -2535,7 +2535,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.GotoActivity", e);
         }
     }
@@ -2587,7 +2587,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.GetAsyncItem", e);
         }
         finally
@@ -2631,7 +2631,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.UploadAttachmentContent", e);
         }
         finally
@@ -2837,7 +2837,7 @@ internal partial class EvlaRix
                     l = (SourceCode.Workflow.Client.WorklistItem)os.Current;
                     if (ocon0.m_Version < 10)
                     {
-                        l.m_SerialNumber = Module1.aqz(l.m_ProcInst.m_ID, l.m_EventInst.m_ID);
+                        l.m_SerialNumber = Module1.GetEventKey(l.m_ProcInst.m_ID, l.m_EventInst.m_ID);
                     }
 
                     if (ocon0.m_Version < 2)
@@ -2849,7 +2849,7 @@ internal partial class EvlaRix
                             dataMyField = (SourceCode.Workflow.Client.DataField)o.Current;
                             if ((dataMyField.m_Loaded == false))
                             {
-                                dataMyField.m_Value = SourceCode.KO.DataField.LoadValueOnDemand(dataMyField.m_ProcInst.ID, dataMyField.m_ID, dataMyField.m_Type);
+                                dataMyField.m_Value = SourceCode.KO.DataField.LoadValueOnDemand(dataMyField.m_ProcInst.ID, dataMyField.m_ID, (SourceCode.KO.DataType)dataMyField.m_Type);
                                 dataMyField.m_Loaded = true;
                             }
                         }
@@ -2871,7 +2871,7 @@ internal partial class EvlaRix
                             dataMyField = (SourceCode.Workflow.Client.DataField)o.Current;
                             if ((dataMyField.m_Loaded == false))
                             {
-                                dataMyField.m_Value = SourceCode.KO.DataField.LoadValueOnDemand(dataMyField.m_ProcInst.ID, dataMyField.m_ID, dataMyField.m_Type);
+                                dataMyField.m_Value = SourceCode.KO.DataField.LoadValueOnDemand(dataMyField.m_ProcInst.ID, dataMyField.m_ID, (SourceCode.KO.DataType)dataMyField.m_Type);
                                 dataMyField.m_Loaded = true;
                             }
                         }
@@ -2917,7 +2917,7 @@ internal partial class EvlaRix
         catch (Exception e)
         {
             theException = e;
-            ocon0.SendError(Module1.ara(theException));
+            ocon0.SendError(Module1.GetErrorMessage(theException));
             K2Server.RaiseException("EvlaRix.OpenWorklist", theException);
         }
         finally
@@ -2993,7 +2993,7 @@ internal partial class EvlaRix
             {
                 foreach (SourceCode.Workflow.Client.WorklistItem item in worklist)
                 {
-                    item.m_SerialNumber = Module1.aqz(item.m_ProcInst.m_ID, item.m_EventInst.m_ID);
+                    item.m_SerialNumber = Module1.GetEventKey(item.m_ProcInst.m_ID, item.m_EventInst.m_ID);
                 }
             }
 
@@ -3015,7 +3015,7 @@ internal partial class EvlaRix
         catch (Exception e)
         {
             theException = e;
-            ocon0.SendError(Module1.ara(theException));
+            ocon0.SendError(Module1.GetErrorMessage(theException));
             K2Server.RaiseException("EvlaRix.OpenWorklist2", theException);
         }
         finally
@@ -3151,7 +3151,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.LoadFieldOnDemand", e);
         }
         finally
@@ -3264,7 +3264,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.LoadDataFieldOnDemand", e);
         }
         finally
@@ -3348,7 +3348,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.LoadXmlFieldOnDemand", e);
         }
         finally
@@ -3378,7 +3378,7 @@ internal partial class EvlaRix
         {
             p = ar.GetInt32();
             v = K2SQLNewInt.GetPSIDFromPIID(p);
-            ocon0.m_User.LoadPermissions();
+            ocon0.m_User.GetAllRights();
             rights = ocon0.m_User.m_RightsList;
             if (((rights.HasAdminRights(v)) == false) && ((rights.HasViewRights(v)) == false))
             {
@@ -3405,11 +3405,11 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.ViewProcessInstance", e);
 
             string[] anAND = new string[1];
-            anAND[0] = Module1.ara(e);
+            anAND[0] = Module1.GetErrorMessage(e);
             K2Server.GetLogger().ThrowLogMessage("EvlaRix.ViewProcessInstance", 1, anAND);
         }
         finally
@@ -3438,7 +3438,7 @@ internal partial class EvlaRix
             int v;
 
             v = K2Sql.GetPSIDFromPID(p);
-            ocon0.m_User.LoadPermissions();
+            ocon0.m_User.GetAllRights();
             list = ocon0.m_User.m_RightsList;
 
             if (((list.HasAdminRights(v)) == false) && ((list.HasViewRights(v)) == false)
@@ -3465,11 +3465,11 @@ internal partial class EvlaRix
         catch (Exception exception12)
         {
             e = exception12;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.ViewProcessDefinition", e);
 
             string[] anAND = new string[1];
-            anAND[0] = Module1.ara(e);
+            anAND[0] = Module1.GetErrorMessage(e);
             K2Server.GetLogger().ThrowLogMessage("EvlaRix.ViewProcessDefinition", 1, anAND);
         }
         finally
@@ -3498,7 +3498,7 @@ internal partial class EvlaRix
             int v;
 
             v = K2Sql.GetPSIDFromPID(p);
-            ocon0.m_User.LoadPermissions();
+            ocon0.m_User.GetAllRights();
             list = ocon0.m_User.m_RightsList;
 
             if (((list.HasAdminRights(v)) == false) && ((list.HasViewRights(v)) == false) && ((list.HasViewPartRights(v)) == false))
@@ -3518,11 +3518,11 @@ internal partial class EvlaRix
         catch (Exception exception13)
         {
             e = exception13;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.GetProcessDefinitionViews", e);
 
             string[] anAND = new string[1];
-            anAND[0] = Module1.ara(e);
+            anAND[0] = Module1.GetErrorMessage(e);
             K2Server.GetLogger().ThrowLogMessage("EvlaRix.GetProcessDefinitionViews", 1, anAND);
         }
         finally
@@ -3551,7 +3551,7 @@ internal partial class EvlaRix
             int v;
 
             v = K2Sql.GetPSIDFromPIID(p);
-            ocon0.m_User.LoadPermissions();
+            ocon0.m_User.GetAllRights();
             list = ocon0.m_User.m_RightsList;
 
             if (((list.HasAdminRights(v)) == false) && ((list.HasViewRights(v)) == false) && ((list.HasViewPartRights(v)) == false))
@@ -3571,11 +3571,11 @@ internal partial class EvlaRix
         catch (Exception exception14)
         {
             e = exception14;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.GetProcessInstanceViews", e);
 
             string[] anAND = new string[1];
-            anAND[0] = Module1.ara(e);
+            anAND[0] = Module1.GetErrorMessage(e);
             K2Server.GetLogger().ThrowLogMessage("EvlaRix.GetProcessInstanceViews", 1, anAND);
         }
         finally
@@ -3616,11 +3616,11 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.GetProcesses", e);
 
             string[] anAND = new string[1];
-            anAND[0] = Module1.ara(e);
+            anAND[0] = Module1.GetErrorMessage(e);
             K2Server.GetLogger().ThrowLogMessage("EvlaRix.GetProcesses", 1, anAND);
         }
         finally
@@ -3662,7 +3662,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.RetryError", e);
         }
     }
@@ -3691,7 +3691,7 @@ internal partial class EvlaRix
             {
                 arOut = new ArchiveX();
                 arOut.AddVersion((sbyte)13);
-                arOut.AddInt32((int)K2Cluster.Message.UpdateProcSetID);
+                arOut.AddInt32((int)ClusterMsg.RemoveProcess);
                 arOut.AddInt32(procSetID);
                 arOut.Update();
 
@@ -3717,7 +3717,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.RetryError", e);
         }
     }
@@ -3748,7 +3748,7 @@ internal partial class EvlaRix
             {
                 arOut = new ArchiveX();
                 arOut.AddVersion((sbyte)13);
-                arOut.AddInt32((int)K2Cluster.Message.UpdateProcSetID);
+                arOut.AddInt32((int)ClusterMsg.RemoveProcess);
                 arOut.AddInt32(procSetID);
                 arOut.Update();
 
@@ -3774,7 +3774,7 @@ internal partial class EvlaRix
         catch (Exception exception13)
         {
             e = exception13;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.RepairError", e);
         }
     }
@@ -3830,12 +3830,12 @@ internal partial class EvlaRix
                     case 0:
                     case 2:
                         {
-                            arOut.AddInt32((int)K2Cluster.Message.UpdateRoleCache);
+                            arOut.AddInt32((int)ClusterMsg.UpdateUserRights);
                             break;
                         }
                     default:
                         {
-                            arOut.AddInt32((int)K2Cluster.Message.UpdateProcSetCache);
+                            arOut.AddInt32((int)ClusterMsg.UpdateGroupRights);
                             break;
                         }
                 }
@@ -3906,12 +3906,12 @@ internal partial class EvlaRix
                     case 0:
                     case 2:
                         {
-                            arOut.AddInt32((int)K2Cluster.Message.UpdateRoleCache);
+                            arOut.AddInt32((int)ClusterMsg.UpdateUserRights);
                             break;
                         }
                     default:
                         {
-                            arOut.AddInt32((int)K2Cluster.Message.UpdateProcSetCache);
+                            arOut.AddInt32((int)ClusterMsg.UpdateGroupRights);
                             break;
                         }
                 }
@@ -3931,7 +3931,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.SaveRights", e);
         }
     }
@@ -3949,7 +3949,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.SaveAnonymous", e);
         }
     }
@@ -4400,7 +4400,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.SaveDestQueue", e);
         }
     }
@@ -4426,7 +4426,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.RefreshDestQueue", e);
         }
     }
@@ -4492,7 +4492,7 @@ internal partial class EvlaRix
                 pilsObj = null;
             }
 
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.StartStoppedProcessInstance", e);
         }
         finally
@@ -4520,7 +4520,7 @@ internal partial class EvlaRix
         catch (Exception ex)
         {
             exception = ex;
-            ocon0.SendError(Module1.ara(exception));
+            ocon0.SendError(Module1.GetErrorMessage(exception));
 
             K2Server.RaiseException("EvlaRix.StopProcessInstance", exception);
         }
@@ -4557,7 +4557,7 @@ internal partial class EvlaRix
         {
             arLock = new ArchiveX();
             arLock.AddVersion((sbyte)40);
-            arLock.AddInt32((int)K2Cluster.Message.StopProcInstance);
+            arLock.AddInt32((int)ClusterMsg.StopProcessInstance);
             arLock.AddInt32(piid);
             arLock.AddString(fqn);
             arLock.Update();
@@ -4632,7 +4632,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
 
             if (ls != null && ls.IsLocked)
             {
@@ -4699,7 +4699,7 @@ internal partial class EvlaRix
         catch (Exception exception1)
         {
             e = exception1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
 
             if (ls != null && ls.IsLocked)
             {
@@ -4726,7 +4726,7 @@ internal partial class EvlaRix
             {
                 outCon = new ArchiveX();
                 outCon.AddVersion((sbyte)31);
-                outCon.AddInt32((int)K2Cluster.Message.DeleteProcessInstance);
+                outCon.AddInt32((int)ClusterMsg.RemoveAllProcessInstances);
                 outCon.AddString(procFullName);
                 outCon.AddInt32(version);
                 outCon.AddString(ocon0.m_User.FQN);
@@ -4743,7 +4743,7 @@ internal partial class EvlaRix
         {
             e = e1;
 
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.RemoveAllProcessInstances", e);
         }
     }
@@ -4788,7 +4788,7 @@ internal partial class EvlaRix
             {
                 outCon = new ArchiveX();
                 outCon.AddVersion((sbyte)19);
-                outCon.AddInt32((int)K2Cluster.Message.DeleteProcessDefinition);
+                outCon.AddInt32((int)ClusterMsg.RemoveProcessDefinition);
                 outCon.AddString(procName);
                 outCon.AddInt32(version);
                 outCon.AddString(user.FQN);
@@ -4835,7 +4835,7 @@ internal partial class EvlaRix
                 outCon = new ArchiveX();
 
                 outCon.AddVersion((sbyte)19);
-                outCon.AddInt32((int)K2Cluster.Message.DeleteProcessDefinition);
+                outCon.AddInt32((int)ClusterMsg.RemoveProcessDefinition);
                 outCon.AddString(procName);
                 outCon.AddInt32(version);
                 outCon.AddString(ocon0.m_User.FQN);
@@ -4857,7 +4857,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.RemoveProcessDefinition", e);
         }
     }
@@ -4925,7 +4925,7 @@ internal partial class EvlaRix
 
             if (permited == false)
             {
-                ocon0.m_User.LoadPermissions();
+                ocon0.m_User.GetAllRights();
                 lUser = ocon0.m_User.m_RightsList;
 
                 if ((VerifyAdminUser(ocon0.m_User) == false) && lUser.HasAdminRights(procID) == false)
@@ -4969,7 +4969,7 @@ internal partial class EvlaRix
         {
             e = e1;
 
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
 
             K2Server.RaiseException("EvlaRix.SetProcSetThreshold", e);
         }
@@ -5006,7 +5006,7 @@ internal partial class EvlaRix
 
             if (permited == false)
             {
-                ocon0.m_User.LoadPermissions();
+                ocon0.m_User.GetAllRights();
                 lUser = ocon0.m_User.m_RightsList;
 
                 if ((VerifyAdminUser(ocon0.m_User) == false) && lUser.HasAdminRights(procID) == false)
@@ -5018,7 +5018,7 @@ internal partial class EvlaRix
                 }
             }
 
-            kothreshold = K2SQLNewInt.GetProcSetThreshold(procID);
+            kothreshold = (ProcSetThreshold)K2SQLNewInt.GetProcSetThreshold(procID);
 
             if ((kothreshold == null))
             {
@@ -5037,7 +5037,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.GetProcSetThreshold", e);
         }
         finally
@@ -5077,7 +5077,7 @@ internal partial class EvlaRix
 
             if (permited == false)
             {
-                ocon0.m_User.LoadPermissions();
+                ocon0.m_User.GetAllRights();
                 lUser = ocon0.m_User.m_RightsList;
 
                 if ((VerifyAdminUser(ocon0.m_User) == false) && lUser.HasAdminRights(procID) == false)
@@ -5104,7 +5104,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.ClearProcSetThreshold", e);
         }
     }
@@ -5180,7 +5180,7 @@ internal partial class EvlaRix
         {
             arLock = new ArchiveX();
             arLock.AddVersion((sbyte)40);
-            arLock.AddInt32((int)K2Cluster.Message.UpdateProcSetThreshold);
+            arLock.AddInt32((int)ClusterMsg.UpdateProcThreshold);
             arLock.AddInt32(psid);
             arLock.AddInt32(threshold.ProcInstCountLimit);
             TimeSpan procInstCountDuration = threshold.ProcInstCountDuration;
@@ -5212,7 +5212,7 @@ internal partial class EvlaRix
 
         try
         {
-            ocon0.m_User.LoadPermissions();
+            ocon0.m_User.GetAllRights();
 
             RightsList lUser = null;
 
@@ -5251,7 +5251,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.SetServerThreshold", e);
         }
     }
@@ -5278,7 +5278,7 @@ internal partial class EvlaRix
         {
             arLock = new ArchiveX();
             arLock.AddVersion((sbyte)40);
-            arLock.AddInt32((int)K2Cluster.Message.UpdateServerThreshold);
+            arLock.AddInt32((int)ClusterMsg.UpdateServerThreshold);
             arLock.AddInt32(threshold.ProcInstCountLimit);
             TimeSpan procInstCountDuration = threshold.ProcInstCountDuration;
             arLock.AddInt64(procInstCountDuration.Ticks);
@@ -5325,7 +5325,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.GetServerThreshold", e);
         }
         finally
@@ -5395,7 +5395,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.SaveStringTable", e);
         }
 
@@ -5419,7 +5419,7 @@ internal partial class EvlaRix
             if ((K2Cluster.m_Cluster == true))
             {
                 arOut = new ArchiveX();
-                arOut.AddInt32((int)K2Cluster.Message.UpdateProcVerDefault);
+                arOut.AddInt32((int)ClusterMsg.UpdateProcVersionDefault);
                 arOut.AddString(procMyName);
                 arOut.Update();
 
@@ -5430,7 +5430,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.SaveProcVerDefault", e);
         }
     }
@@ -5488,7 +5488,7 @@ internal partial class EvlaRix
             {
                 arOut = new ArchiveX();
                 arOut.AddVersion((sbyte)13);
-                arOut.AddInt32((int)K2Cluster.Message.UpdateServerCache);
+                arOut.AddInt32((int)ClusterMsg.UpdateServerRights);
                 arOut.Update();
 
                 K2Cluster.BroadcastDBMessage(arOut);
@@ -5564,7 +5564,7 @@ internal partial class EvlaRix
             {
                 arOut = new ArchiveX();
                 arOut.AddVersion((sbyte)13);
-                arOut.AddInt32((int)K2Cluster.Message.UpdateServerCache);
+                arOut.AddInt32((int)ClusterMsg.UpdateServerRights);
                 arOut.Update();
 
                 K2Cluster.BroadcastDBMessage(arOut);
@@ -5575,7 +5575,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.SaveServerUsers", e);
         }
     }
@@ -5599,7 +5599,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.VerifyAdminUserEx", e);
         }
     }
@@ -5623,7 +5623,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.VerifyExportUserEx", e);
         }
     }
@@ -5646,7 +5646,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.VerifyImpersonationUserEx", e);
         }
     }
@@ -5710,7 +5710,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.GetServerInfo", e);
         }
         finally
@@ -5748,7 +5748,7 @@ internal partial class EvlaRix
         {
             e = e1;
 
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
 
             K2Server.RaiseException("EvlaRix.SaveServerInfo", e);
         }
@@ -5780,7 +5780,7 @@ internal partial class EvlaRix
             {
                 arOut = new ArchiveX();
                 arOut.AddVersion((sbyte)19);
-                arOut.AddInt32((int)K2Cluster.Message.StartDQProcInst);
+                arOut.AddInt32((int)ClusterMsg.ExecuteAsync);
                 A_0.Save(arOut);
 
                 arOut.Update();
@@ -5983,7 +5983,7 @@ internal partial class EvlaRix
         catch (Exception exception3)
         {
             e = exception3;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.GetSecurityLabelFromOriginalIssuer", e);
         }
         finally
@@ -6047,7 +6047,7 @@ internal partial class EvlaRix
         catch (Exception exception5)
         {
             e = exception5;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.GetSecurityLabelFromOriginalIssuer", e);
         }
         finally
@@ -6184,7 +6184,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
 
             K2Server.RaiseException("EvlaRix.ImpersonateUser", e);
         }
@@ -6244,7 +6244,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
 
             K2Server.RaiseException("EvlaRix.LoadUser", e);
         }
@@ -6292,7 +6292,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.LoadManagedGroups", e);
         }
         finally
@@ -6338,7 +6338,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.LoadManagedUsers", e);
         }
         finally
@@ -6380,7 +6380,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.RevertUser", e);
         }
         finally
@@ -6438,7 +6438,7 @@ internal partial class EvlaRix
         catch (Exception e1)
         {
             e = e1;
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
 
             K2Server.RaiseException("EvlaRix.LoadViewFlow", e);
         }
@@ -6542,7 +6542,7 @@ internal partial class EvlaRix
         }
         catch (Exception e)
         {
-            ocon0.SendError(Module1.ara(e));
+            ocon0.SendError(Module1.GetErrorMessage(e));
             K2Server.RaiseException("EvlaRix.ManagedUsersEnableForWorklist", e);
         }
         finally

@@ -273,10 +273,9 @@ internal class K2DestQueue
                                 {
                                     if (!i.MembersResolved)
                                         idresults = K2Server.m_IdentityService.GetIdentityMembers(i,
-                                            Hosting.Server.Interfaces.IdentitySearchOptions.Enabled |
-                                            Hosting.Server.Interfaces.IdentitySearchOptions.User);
+                                            Hosting.Server.Interfaces.IdentitySearchOptions.Users);
                                     else idresults = K2Server.m_IdentityService.GetIdentityMembers(i,
-                                        Hosting.Server.Interfaces.IdentitySearchOptions.FirstLevelOnly);
+                                        Hosting.Server.Interfaces.IdentitySearchOptions.None);
 
                                 }
                                 if (idresults != null)

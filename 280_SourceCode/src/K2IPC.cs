@@ -9,6 +9,7 @@ using SourceCode.Workflow.Client;
 using SourceCode.Workflow.Runtime;
 using User = SourceCode.KO.User;
 using ProcessInstance = SourceCode.KO.ProcessInstance;
+using EventInstance = SourceCode.KO.EventInstance;
 
 /// <summary>
 /// Drives the IPC queue between process instances. One background thread takes due items from the

@@ -44,6 +44,28 @@ internal class K2ProcInstDestQueues
 		}
 	}
 
+	/// <summary>
+	/// Writes the layout Load reads: the count, then each queue id with its AIID list.
+	/// </summary>
+	public void Save(ArchiveX ar)
+	{
+		ar.AddInt32(m_Items.Count);
+		foreach (KeyValuePair<int, IntArrayList> item in m_Items)
+		{
+			ar.AddInt32(item.Key);
+			item.Value.Save(ar);
+		}
+	}
+
+	/// <summary>
+	/// Takes the activity instance out of every queue it stands in.
+	/// </summary>
+	public void RemoveActInst(int aiid)
+	{
+		foreach (int queueid in new List<int>(m_Items.Keys))
+			Remove(queueid, aiid);
+	}
+
 	public void SetSaved()
 	{
 		if (m_Added.Count > 0)

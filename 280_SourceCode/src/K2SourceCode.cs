@@ -67,6 +67,10 @@ internal partial class K2LockObj : IDisposable
   {
     return Interlocked.Decrement(ref m_Ref);
   }
+  public int RefCount()
+  {
+    return Volatile.Read(ref m_Ref);
+  }
   public void Lock()
   {
     m_SemLockObj.WaitOne();

@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 
-using SourceCode.Utilities.DataAccess.Client;
-using SourceCode.Workflow.Common;
 using SourceCode.Workflow.Client;
 using System.Collections;
 
@@ -824,7 +822,7 @@ internal partial class K2Sql : K2SqlShared
 			// that is keyed by psid rather than by a process instance.
 			cmd.Parameters.AddWithValue("@ProcInstID", 0);
 			cmd.Parameters.AddWithValue("@ItemID", psid);
-			cmd.Parameters.AddWithValue("@Type", AsyncType.ProcRightsSetReceived);
+			cmd.Parameters.AddWithValue("@Type", AsyncType.ProcRights);
 			// Local server time, not UTC.
 			DateTime asyncDate = System.DateTime.Now;
 			cmd.Parameters.AddWithValue("@Date", asyncDate);
@@ -853,7 +851,7 @@ internal partial class K2Sql : K2SqlShared
 			cmd = CreateCommand("[Server].[kAsyncExists]", cn, st);
 			cmd.Parameters.AddWithValue("@ProcInstID", 0);
 			cmd.Parameters.AddWithValue("@ItemID", psid);
-			cmd.Parameters.AddWithValue("@Type", AsyncType.ProcRightsSetReceived);
+			cmd.Parameters.AddWithValue("@Type", AsyncType.ProcRights);
 
 			// ExecuteScalar returns null only when there is no row. A row whose first column is
 			// NULL gives DBNull.Value, which still counts as existing.

@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using SourceCode.KO;
 using SourceCode.Logging;
-using SourceCode.Data.SQLClient;
 
 /// <summary>
 /// This class encapsulates all SQL that is required for the IPC mechanism to function.

@@ -1,6 +1,3 @@
-using Project_Two;
-using SourceCode.Data.AssemblyManagement;
-using SourceCode.Workflow.Design;
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -61,14 +58,14 @@ internal partial class K2Sql : K2SqlShared
             // roll back.
             foreach (XmlNode xmlNode3 in xmlNode2)
             {
-                ExportWeekDay(cn, st, result, Convert.ToInt32(XmlUtils.GetNodeValue(xmlNode3, "Day")), Convert.ToInt32(XmlUtils.GetNodeValue(xmlNode3, "StartHour")), Convert.ToInt32(XmlUtils.GetNodeValue(xmlNode3, "StartMinute")), Convert.ToInt32(XmlUtils.GetNodeValue(xmlNode3, "FinishHour")), Convert.ToInt32(XmlUtils.GetNodeValue(xmlNode3, "FinishMinute")));
+                ExportWeekDay(cn, st, result, Convert.ToInt32(Module1.GetAttribute(xmlNode3, "Day")), Convert.ToInt32(Module1.GetAttribute(xmlNode3, "StartHour")), Convert.ToInt32(Module1.GetAttribute(xmlNode3, "StartMinute")), Convert.ToInt32(Module1.GetAttribute(xmlNode3, "FinishHour")), Convert.ToInt32(Module1.GetAttribute(xmlNode3, "FinishMinute")));
             }
             // Exception days are keyed by both Month and Day, while week days are keyed by Day
             // alone.
             XmlNode xmlNode4 = xmlNode.SelectSingleNode("ExcepDays");
             foreach (XmlNode xmlNode5 in xmlNode4)
             {
-                ExportExcepDay(cn, st, result, Convert.ToInt32(XmlUtils.GetNodeValue(xmlNode5, "Month")), Convert.ToInt32(XmlUtils.GetNodeValue(xmlNode5, "Day")), Convert.ToInt32(XmlUtils.GetNodeValue(xmlNode5, "StartHour")), Convert.ToInt32(XmlUtils.GetNodeValue(xmlNode5, "StartMinute")), Convert.ToInt32(XmlUtils.GetNodeValue(xmlNode5, "FinishHour")), Convert.ToInt32(XmlUtils.GetNodeValue(xmlNode5, "FinishMinute")));
+                ExportExcepDay(cn, st, result, Convert.ToInt32(Module1.GetAttribute(xmlNode5, "Month")), Convert.ToInt32(Module1.GetAttribute(xmlNode5, "Day")), Convert.ToInt32(Module1.GetAttribute(xmlNode5, "StartHour")), Convert.ToInt32(Module1.GetAttribute(xmlNode5, "StartMinute")), Convert.ToInt32(Module1.GetAttribute(xmlNode5, "FinishHour")), Convert.ToInt32(Module1.GetAttribute(xmlNode5, "FinishMinute")));
             }
             return result;
         }

@@ -4,7 +4,6 @@ using SourceCode.Workflow.Runtime;
 using System.Data;
 using System.Data.SqlClient;
 using System.Collections;
-using K2Worklist;
 using System.Text;
 using System.Collections.Generic;
 

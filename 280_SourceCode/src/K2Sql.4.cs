@@ -205,6 +205,31 @@ internal partial class K2Sql : K2SqlShared
   }
 
   /// <summary>
+  /// Reads the header on a connection of its own, outside any transaction.
+  /// </summary>
+  internal static WorklistItemContext GetWorklistHeaderDetails(
+    int ProcInstID,
+    int ActInstDestID,
+    SourceCode.KO.Destinations dests)
+  {
+    SqlConnection cn = null;
+    SqlCommand cd = null;
+    try
+    {
+      cn = K2SqlShared.OpenConnection();
+      return K2Sql.GetWorklistHeaderDetails(cn, null, ProcInstID, ActInstDestID, dests, ref cd);
+    }
+    finally
+    {
+      if (cd != null)
+        ((IDisposable) cd).Dispose();
+      K2SqlShared.CloseConnection(cn);
+      if (cn != null)
+        ((IDisposable) cn).Dispose();
+    }
+  }
+
+  /// <summary>
   /// Wraps a single destination and uses the overload that manages its own connection.
   /// </summary>
   internal static WorklistItemContext GetWorklistHeaderDetails(

@@ -6,14 +6,11 @@ using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 
 using SourceCode.Data;
-using SourceCode.Data.SQLClient;
 using SourceCode.Logging;
 using SourceCode.KO;
 using SourceCode.Workflow;
 using SourceCode.Workflow.Runtime;
 using SourceCode.Workflow.Client;
-using SourceCode.Workflow.Runtime.Interfaces;
-using SourceCode.Workflow.Security;
 using SourceCode.Threading;
 
 internal partial class K2Sql : K2SqlShared

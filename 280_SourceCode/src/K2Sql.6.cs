@@ -10,7 +10,7 @@ using SourceCode.KO;
 /// Each database call either runs in the caller's connection and transaction, or opens its own
 /// connection and retries a failed SqlException after a random wait from WaitRandom.
 /// </summary>
-internal class K2Sql : K2SqlShared
+internal partial class K2Sql : K2SqlShared
 {
     // <summary>
     //  [Server].[kProcInstErrorCheck]

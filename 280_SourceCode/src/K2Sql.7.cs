@@ -10,6 +10,7 @@ using SourceCode.Workflow.Runtime;
 using SourceCode.Workflow.Client;
 using SourceCode.Logging;
 using SourceCode.KO;
+using PropertyList = SourceCode.KO.PropertyList;
 
 
 partial class K2Sql : K2SqlShared

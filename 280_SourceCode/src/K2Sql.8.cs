@@ -447,7 +447,7 @@ internal partial class K2Sql : K2SqlShared
 				
 				saInserts[0] = ex.Message.ToString();
 
-				SourceCode.KO.K2Server.GetLogger().LogExceptionMsg(sSource, 1, saInserts, ex);
+				K2Server.GetLogger().LogExceptionMsg(sSource, 1, saInserts, ex);
 				
 				if (iTry >= iTryMax)
 				{
@@ -456,7 +456,7 @@ internal partial class K2Sql : K2SqlShared
 					
 					saErrors[0] = ex.Message.ToString();
 					
-					SourceCode.KO.K2Server.GetLogger().ThrowLogMessage(sSource, 24129, saErrors);
+					K2Server.GetLogger().ThrowLogMessage(sSource, 24129, saErrors);
 					
 					break;
 				}
@@ -621,7 +621,7 @@ internal partial class K2Sql : K2SqlShared
 				
 				saInserts[0] = ex.Message.ToString();
 
-				SourceCode.KO.K2Server.GetLogger().LogExceptionMsg(sSource, 1, saInserts, ex);
+				K2Server.GetLogger().LogExceptionMsg(sSource, 1, saInserts, ex);
 				
 				if (iTry >= iTryMax)
 				{
@@ -630,7 +630,7 @@ internal partial class K2Sql : K2SqlShared
 					
 					saErrors[0] = ex.Message.ToString();
 					
-					SourceCode.KO.K2Server.GetLogger().ThrowLogMessage(sSource, 24129, saErrors);
+					K2Server.GetLogger().ThrowLogMessage(sSource, 24129, saErrors);
 					break;
 				}
 				TestLogConnection();

@@ -14,7 +14,6 @@ using System.Xml;
 
 using SourceCode.Workflow.Runtime;
 using SourceCode.Licensing;
-using SourceCode.PerformanceMonitoring;
 using System.IO;
 
 internal partial class K2Sql : K2SqlShared
@@ -36,13 +35,13 @@ internal partial class K2Sql : K2SqlShared
 		{
 			XmlDocument xmldoc = new XmlDocument();
 			xmldoc.LoadXml(Xml);
-			string naul = Utilities.GetAttribute(xmldoc.DocumentElement, "Root");
-			string name = Utilities.GetAttribute(xmldoc.DocumentElement, "Name");
-			string descr = Utilities.GetAttribute(xmldoc.DocumentElement, "Desc");
-			string sVer = Utilities.GetAttribute(xmldoc.DocumentElement, "ClientVersion", null);
+			string naul = Module1.GetAttribute(xmldoc.DocumentElement, "Root");
+			string name = Module1.GetAttribute(xmldoc.DocumentElement, "Name");
+			string descr = Module1.GetAttribute(xmldoc.DocumentElement, "Desc");
+			string sVer = Module1.GetAttribute(xmldoc.DocumentElement, "ClientVersion", null);
 			// The licence check runs before any connection is opened, so an unsupported product
 			// writes nothing.
-			if (K2Server.m_License.LicensedProduct != LicenseProduct.Server && K2Server.m_License.LicensedProduct != LicenseProduct.Foundation)
+			if (K2Server.m_License.LicensedProduct != LicenseProduct.K2Server && K2Server.m_License.LicensedProduct != LicenseProduct.K2Server_AlwaysOn)
 			{
 				K2Server.GetLogger().ThrowLogMessage("K2Sql.Export", 28013L, new string[] {
 				K2License.GetEnumDesc(K2Server.m_License.LicensedProduct)
@@ -51,7 +50,7 @@ internal partial class K2Sql : K2SqlShared
 			// A missing or zero Version attribute marks the older package layout. That document is
 			// converted and reloaded before any node is read, so every lookup below sees the
 			// converted shape.
-			if (Convert.ToInt32(Utilities.GetAttribute(xmldoc.DocumentElement, "Version", "0")) == 0)
+			if (Convert.ToInt32(Module1.GetAttribute(xmldoc.DocumentElement, "Version", "0")) == 0)
 			{
 				string vo = K2ExportConverter.Convert(xmldoc.OuterXml);
 				xmldoc.LoadXml(vo);
@@ -86,20 +85,20 @@ internal partial class K2Sql : K2SqlShared
 					proc = xmldoc.DocumentElement.SelectSingleNode("Proc");
 				else
 					proc = (XmlNode)processesxk.Current;
-				string proNam = Utilities.GetAttribute(proc, "Name");
-				string proFol = Utilities.GetAttribute(proc, "Folder");
+				string proNam = Module1.GetAttribute(proc, "Name");
+				string proFol = Module1.GetAttribute(proc, "Folder");
 				// The full name is Folder\Name. The same form is rebuilt later for the cluster
 				// broadcast, and the two must stay identical.
 				string proName = proFol + @"\" + proNam;
-				string SYSrg = Utilities.GetAttribute(proc, "Descr");
-				string categoryPath = Utilities.GetAttribute(proc, "CategoryPath");
-				bool deployToCategory = Convert.ToBoolean(Utilities.GetAttribute(proc, "DeployToCategory", "True")); //Defaulted in case old XML file
-				bool istexhs = Convert.ToBoolean(Utilities.GetAttribute(proc, "DefaultVersion", "True"));
+				string SYSrg = Module1.GetAttribute(proc, "Descr");
+				string categoryPath = Module1.GetAttribute(proc, "CategoryPath");
+				bool deployToCategory = Convert.ToBoolean(Module1.GetAttribute(proc, "DeployToCategory", "True")); //Defaulted in case old XML file
+				bool istexhs = Convert.ToBoolean(Module1.GetAttribute(proc, "DefaultVersion", "True"));
 				string visrtring;
 				// Only the default version sets the process-set string table, falling back to the
 				// Root name. Any other version passes null.
 				if (istexhs)
-					visrtring = Utilities.GetAttribute(proc, "StringTable", naul);
+					visrtring = Module1.GetAttribute(proc, "StringTable", naul);
 				else
 					visrtring = null;
 				int vifsrd = ExportProcSet(constrg, traxrg, proNam, proName, proFol, SYSrg, visrtring);
@@ -115,25 +114,25 @@ internal partial class K2Sql : K2SqlShared
 				// woork starts with the process working-hours id. Distinct activity ids are
 				// appended later, and each one is linked to the process in ExportProcWork.
 				woork.Add(procafi);
-				Guid procss = new Guid(Utilities.GetAttribute(proc, "Guid"));
-				string metaByrrg = Utilities.GetAttribute(proc, "MetaData");
-				int priothab = Convert.ToInt32(Utilities.GetAttribute(proc, "Priority"));
-				int expDurrrrg = Convert.ToInt32(Utilities.GetAttribute(proc, "ExpectedDuration"));
-				string busddtx = Utilities.GetAttribute(proc, "BusinessOwner");
-				string techhhno = Utilities.GetAttribute(proc, "TechnicalOwner");
-				string stakkrt = Utilities.GetAttribute(proc, "StartActivity");
+				Guid procss = new Guid(Module1.GetAttribute(proc, "Guid"));
+				string metaByrrg = Module1.GetAttribute(proc, "MetaData");
+				int priothab = Convert.ToInt32(Module1.GetAttribute(proc, "Priority"));
+				int expDurrrrg = Convert.ToInt32(Module1.GetAttribute(proc, "ExpectedDuration"));
+				string busddtx = Module1.GetAttribute(proc, "BusinessOwner");
+				string techhhno = Module1.GetAttribute(proc, "TechnicalOwner");
+				string stakkrt = Module1.GetAttribute(proc, "StartActivity");
 				// An all-zero Guid means "no exception rule". Activities, events and lines that
 				// leave theirs empty inherit this one.
-				Guid expErt = new Guid(Utilities.GetAttribute(proc, "Exception", "00000000000000000000000000000000"));
+				Guid expErt = new Guid(Module1.GetAttribute(proc, "Exception", "00000000000000000000000000000000"));
 				Guid defaultExcepOfProcxx = expErt;
 				// Any value other than "CSharp" (case-insensitive), including a missing one,
 				// selects VB.
-				Language langrxq = String.Compare(Utilities.GetAttribute(proc, "Language"), "CSharp", true) != 0 ? Language.VB : Language.CSharp;
-				Guid starRrtRuleg = new Guid(Utilities.GetAttribute(proc, "StartRule", "00000000000000000000000000000000"));
-				Guid finxrRuleg = new Guid(Utilities.GetAttribute(proc, "FinishRule", "00000000000000000000000000000000"));
-				string procreDef = Utilities.GetAttribute(proc, "ProcDef");
-				string defauhtrt = Utilities.GetAttribute(proc, "DefaultView", null);
-				bool updateExisting = Convert.ToBoolean(Utilities.GetAttribute(proc, "UpdateMode", "false"));
+				Language langrxq = String.Compare(Module1.GetAttribute(proc, "Language"), "CSharp", true) != 0 ? Language.VB : Language.CSharp;
+				Guid starRrtRuleg = new Guid(Module1.GetAttribute(proc, "StartRule", "00000000000000000000000000000000"));
+				Guid finxrRuleg = new Guid(Module1.GetAttribute(proc, "FinishRule", "00000000000000000000000000000000"));
+				string procreDef = Module1.GetAttribute(proc, "ProcDef");
+				string defauhtrt = Module1.GetAttribute(proc, "DefaultView", null);
+				bool updateExisting = Convert.ToBoolean(Module1.GetAttribute(proc, "UpdateMode", "false"));
 				byte[] procDefBytxzx = new byte[0];
 				if (!string.IsNullOrEmpty(procreDef))
 				{
@@ -163,7 +162,7 @@ internal partial class K2Sql : K2SqlShared
 					while (viewsg.MoveNext())
 					{
 						XmlNode view = (XmlNode)viewsg.Current;
-						string viewName = Utilities.GetAttribute(view, "Name");
+						string viewName = Module1.GetAttribute(view, "Name");
 						byte[] viewData = Encoding.UTF8.GetBytes(view.InnerText);
 						bool isDefault = false;
 						// A view is the default when its name matches DefaultView. If no
@@ -192,16 +191,16 @@ internal partial class K2Sql : K2SqlShared
 					int activityHot = ExportWorkingHours(constrg, traxrg, activity, procafi, proName);
 					if (activityHot != procafi)
 						woork.Add(activityHot);
-					string tgeowNamxn = Utilities.GetAttribute(activity, "Name");
-                    string ftpfDescr = Utilities.GetAttribute(activity, "Descr");
-                    string NTFYsDoc = Utilities.GetAttribute(activity, "MetaData");
-					string displayName = Utilities.GetAttribute(activity, "DisplayName", tgeowNamxn);
-					int tgeowPriority = Convert.ToInt32(Utilities.GetAttribute(activity, "Priority"));
-					int trywrsxExpDuration = Convert.ToInt32(Utilities.GetAttribute(activity, "ExpectedDuration"));
-					int Tsddgype = Convert.ToInt32(Utilities.GetAttribute(activity, "Type"));
-					int syrsurSlots = Convert.ToInt32(Utilities.GetAttribute(activity, "Slots"));
-					bool trrsUseTsrran = Convert.ToBoolean(Utilities.GetAttribute(activity, "UseTran"));
-					Guid artsExxxption = new Guid(Utilities.GetAttribute(activity, "Exception", "00000000000000000000000000000000"));
+					string tgeowNamxn = Module1.GetAttribute(activity, "Name");
+                    string ftpfDescr = Module1.GetAttribute(activity, "Descr");
+                    string NTFYsDoc = Module1.GetAttribute(activity, "MetaData");
+					string displayName = Module1.GetAttribute(activity, "DisplayName", tgeowNamxn);
+					int tgeowPriority = Convert.ToInt32(Module1.GetAttribute(activity, "Priority"));
+					int trywrsxExpDuration = Convert.ToInt32(Module1.GetAttribute(activity, "ExpectedDuration"));
+					int Tsddgype = Convert.ToInt32(Module1.GetAttribute(activity, "Type"));
+					int syrsurSlots = Convert.ToInt32(Module1.GetAttribute(activity, "Slots"));
+					bool trrsUseTsrran = Convert.ToBoolean(Module1.GetAttribute(activity, "UseTran"));
+					Guid artsExxxption = new Guid(Module1.GetAttribute(activity, "Exception", "00000000000000000000000000000000"));
 					Guid expPssoInAcstg = artsExxxption;
 					// Exception inheritance follows the nesting. Here the activity falls back to
 					// the process exception; events later fall back to the activity value, which
@@ -218,13 +217,13 @@ internal partial class K2Sql : K2SqlShared
 					// The name comparison ignores case, so "Approve" and "approve" both match
 					// StartActivity.
 					bool starrtgt = (string.Compare(stakkrt, tgeowNamxn, true) == 0);
-					Guid FinishArthRulg = new Guid(Utilities.GetAttribute(activity, "FinishRule", "00000000000000000000000000000000"));
-					Guid SucdRulfdsse = new Guid(Utilities.GetAttribute(activity, "SucRule", "00000000000000000000000000000000"));
-					Guid coothgfggd = new Guid(Utilities.GetAttribute(activity, "DestRule", "00000000000000000000000000000000"));
-					Guid Startxlfsdgg = new Guid(Utilities.GetAttribute(activity, "StartRule", "00000000000000000000000000000000"));
-					Guid PrecRussslfsg = new Guid(Utilities.GetAttribute(activity, "PrecRule", "00000000000000000000000000000000"));
+					Guid FinishArthRulg = new Guid(Module1.GetAttribute(activity, "FinishRule", "00000000000000000000000000000000"));
+					Guid SucdRulfdsse = new Guid(Module1.GetAttribute(activity, "SucRule", "00000000000000000000000000000000"));
+					Guid coothgfggd = new Guid(Module1.GetAttribute(activity, "DestRule", "00000000000000000000000000000000"));
+					Guid Startxlfsdgg = new Guid(Module1.GetAttribute(activity, "StartRule", "00000000000000000000000000000000"));
+					Guid PrecRussslfsg = new Guid(Module1.GetAttribute(activity, "PrecRule", "00000000000000000000000000000000"));
 					int traw = ExportAct(constrg, traxrg, procBdsfgcd, tgeowNamxn, displayName, ftpfDescr, NTFYsDoc, tgeowPriority, trywrsxExpDuration, Tsddgype, activityHot, syrsurSlots, trrsUseTsrran, PrecRussslfsg, Startxlfsdgg, coothgfggd, SucdRulfdsse, expPssoInAcstg, FinishArthRulg, starrtgt);
-					ExportLogAct(constrg, traxrg, traw, procBdsfgcd, tgeowNamxn, displayName, ftpfDescr, NTFYsDoc, tgeowPriority, trywrsxExpDuration, Tsddgype, syrsurSlots, trrsUseTsrran, Utilities.GetAttribute(activity, "Rect"), Convert.ToBoolean(Utilities.GetAttribute(activity, "Maximized", "False")), starrtgt);
+					ExportLogAct(constrg, traxrg, traw, procBdsfgcd, tgeowNamxn, displayName, ftpfDescr, NTFYsDoc, tgeowPriority, trywrsxExpDuration, Tsddgype, syrsurSlots, trrsUseTsrran, Module1.GetAttribute(activity, "Rect"), Convert.ToBoolean(Module1.GetAttribute(activity, "Maximized", "False")), starrtgt);
 					XmlNode exxcve = activity.SelectSingleNode("Events");
 					// An activity with no Events node skips its escalations, data fields, XML
 					// fields and outcomes too, because continue jumps to the next activity. The
@@ -240,19 +239,19 @@ internal partial class K2Sql : K2SqlShared
 						XmlNode eventVt = (XmlNode)eventseg.Current;
 						// The activity-level locals are reused for each event. tgeowNamxn and the
 						// rest no longer hold the activity's values after this point.
-						tgeowNamxn = Utilities.GetAttribute(eventVt, "Name");
-						ftpfDescr = Utilities.GetAttribute(eventVt, "Descr");
-						NTFYsDoc = Utilities.GetAttribute(eventVt, "MetaData");
-						tgeowPriority = Convert.ToInt32(Utilities.GetAttribute(eventVt, "Priority"));
-						trywrsxExpDuration = Convert.ToInt32(Utilities.GetAttribute(eventVt, "ExpectedDuration"));
-						Tsddgype = Convert.ToInt32(Utilities.GetAttribute(eventVt, "Type"));
-						trrsUseTsrran = Convert.ToBoolean(Utilities.GetAttribute(eventVt, "UseTran"));
-						Guid expErtu = new Guid(Utilities.GetAttribute(eventVt, "Exception", "00000000000000000000000000000000"));
+						tgeowNamxn = Module1.GetAttribute(eventVt, "Name");
+						ftpfDescr = Module1.GetAttribute(eventVt, "Descr");
+						NTFYsDoc = Module1.GetAttribute(eventVt, "MetaData");
+						tgeowPriority = Convert.ToInt32(Module1.GetAttribute(eventVt, "Priority"));
+						trywrsxExpDuration = Convert.ToInt32(Module1.GetAttribute(eventVt, "ExpectedDuration"));
+						Tsddgype = Convert.ToInt32(Module1.GetAttribute(eventVt, "Type"));
+						trrsUseTsrran = Convert.ToBoolean(Module1.GetAttribute(eventVt, "UseTran"));
+						Guid expErtu = new Guid(Module1.GetAttribute(eventVt, "Exception", "00000000000000000000000000000000"));
 						Guid expPssoInEvtx = expErtu;
-						Guid eveSucdRulfdsse = new Guid(Utilities.GetAttribute(eventVt, "SucRule", "00000000000000000000000000000000"));
+						Guid eveSucdRulfdsse = new Guid(Module1.GetAttribute(eventVt, "SucRule", "00000000000000000000000000000000"));
 						if (expErtu == Guid.Empty)
 							expPssoInEvtx = expPssoInAcstg;
-						Guid coosdry = new Guid(Utilities.GetAttribute(eventVt, "Code", "00000000000000000000000000000000"));
+						Guid coosdry = new Guid(Module1.GetAttribute(eventVt, "Code", "00000000000000000000000000000000"));
 						int event_typevw = ExportEvent(constrg, traxrg, procBdsfgcd, traw, tgeowNamxn, ftpfDescr, NTFYsDoc, tgeowPriority, trywrsxExpDuration, seqNum, Tsddgype, trrsUseTsrran, coosdry, expPssoInEvtx, eveSucdRulfdsse);
 						ExportLogEvent(constrg, traxrg, event_typevw, procBdsfgcd, traw, tgeowNamxn, ftpfDescr, NTFYsDoc, tgeowPriority, trywrsxExpDuration, seqNum, Tsddgype, trrsUseTsrran);
 						seqNum++;
@@ -263,10 +262,10 @@ internal partial class K2Sql : K2SqlShared
 							while (evActionssrdf.MoveNext())
 							{
 								XmlNode evActionvdsa = (XmlNode)evActionssrdf.Current;
-								string evActioNxsfam = Utilities.GetAttribute(evActionvdsa, "Name");
-								bool evActioBdsch = (Utilities.GetAttribute(evActionvdsa, "Batched", "FALSE").ToUpper() == "TRUE" ? true : false);
-								Guid coossfdry = new Guid(Utilities.GetAttribute(evActionvdsa, "Code", "00000000000000000000000000000000"));
-								ExportAction(constrg, traxrg, procBdsfgcd, event_typevw, evActioNxsfam, Utilities.GetAttribute(evActionvdsa, "MetaData", evActioNxsfam), evActioBdsch, coossfdry, updateExisting);
+								string evActioNxsfam = Module1.GetAttribute(evActionvdsa, "Name");
+								bool evActioBdsch = (Module1.GetAttribute(evActionvdsa, "Batched", "FALSE").ToUpper() == "TRUE" ? true : false);
+								Guid coossfdry = new Guid(Module1.GetAttribute(evActionvdsa, "Code", "00000000000000000000000000000000"));
+								ExportAction(constrg, traxrg, procBdsfgcd, event_typevw, evActioNxsfam, Module1.GetAttribute(evActionvdsa, "MetaData", evActioNxsfam), evActioBdsch, coossfdry, updateExisting);
 								// In update mode, a cached worklist entry for this event is
 								// dropped so it is reloaded with the new actions. ContainsKey is
 								// checked outside the lock, so Remove is the only step that runs
@@ -292,10 +291,10 @@ internal partial class K2Sql : K2SqlShared
 							while (evEscssdffd.MoveNext())
 							{
 								XmlNode escd = (XmlNode)evEscssdffd.Current;
-								Guid coosmsdry = new Guid(Utilities.GetAttribute(escd, "Action", "00000000000000000000000000000000"));
-								Guid coossdcgfry = new Guid(Utilities.GetAttribute(escd, "Rule", "00000000000000000000000000000000"));
-								int evEscvdsad = ExportEventEsc(constrg, traxrg, procBdsfgcd, event_typevw, Utilities.GetAttribute(escd, "Name"), Utilities.GetAttribute(escd, "Descr"), Utilities.GetAttribute(escd, "MetaData"), coossdcgfry, coosmsdry);
-								ExportLogEventEsc(constrg, traxrg, evEscvdsad, procBdsfgcd, event_typevw, Utilities.GetAttribute(escd, "Name"), Utilities.GetAttribute(escd, "Descr"), Utilities.GetAttribute(escd, "MetaData"));
+								Guid coosmsdry = new Guid(Module1.GetAttribute(escd, "Action", "00000000000000000000000000000000"));
+								Guid coossdcgfry = new Guid(Module1.GetAttribute(escd, "Rule", "00000000000000000000000000000000"));
+								int evEscvdsad = ExportEventEsc(constrg, traxrg, procBdsfgcd, event_typevw, Module1.GetAttribute(escd, "Name"), Module1.GetAttribute(escd, "Descr"), Module1.GetAttribute(escd, "MetaData"), coossdcgfry, coosmsdry);
+								ExportLogEventEsc(constrg, traxrg, evEscvdsad, procBdsfgcd, event_typevw, Module1.GetAttribute(escd, "Name"), Module1.GetAttribute(escd, "Descr"), Module1.GetAttribute(escd, "MetaData"));
 							}
 						}
 					}
@@ -306,10 +305,10 @@ internal partial class K2Sql : K2SqlShared
 					while (escsefaActue.MoveNext())
 					{
 						XmlNode escalxvssrdf = (XmlNode)escsefaActue.Current;
-						Guid escxvdsacAcCoris = new Guid(Utilities.GetAttribute(escalxvssrdf, "Action", "00000000000000000000000000000000"));
-						Guid corssocvxcdfs = new Guid(Utilities.GetAttribute(escalxvssrdf, "Rule", "00000000000000000000000000000000"));
-						int escxvdsa = ExportEsc(constrg, traxrg, procBdsfgcd, traw, Utilities.GetAttribute(escalxvssrdf, "Name"), Utilities.GetAttribute(escalxvssrdf, "Descr"), Utilities.GetAttribute(escalxvssrdf, "MetaData"), corssocvxcdfs, escxvdsacAcCoris);
-						ExportLogEsc(constrg, traxrg, escxvdsa, procBdsfgcd, traw, Utilities.GetAttribute(escalxvssrdf, "Name"), Utilities.GetAttribute(escalxvssrdf, "Descr"), Utilities.GetAttribute(escalxvssrdf, "MetaData"));
+						Guid escxvdsacAcCoris = new Guid(Module1.GetAttribute(escalxvssrdf, "Action", "00000000000000000000000000000000"));
+						Guid corssocvxcdfs = new Guid(Module1.GetAttribute(escalxvssrdf, "Rule", "00000000000000000000000000000000"));
+						int escxvdsa = ExportEsc(constrg, traxrg, procBdsfgcd, traw, Module1.GetAttribute(escalxvssrdf, "Name"), Module1.GetAttribute(escalxvssrdf, "Descr"), Module1.GetAttribute(escalxvssrdf, "MetaData"), corssocvxcdfs, escxvdsacAcCoris);
+						ExportLogEsc(constrg, traxrg, escxvdsa, procBdsfgcd, traw, Module1.GetAttribute(escalxvssrdf, "Name"), Module1.GetAttribute(escalxvssrdf, "Descr"), Module1.GetAttribute(escalxvssrdf, "MetaData"));
 					}
 					XmlNode ydsvcsdatafsdsx = activity.SelectSingleNode("DataFields");
 					// DataFields and XmlFields are required on every activity that reaches this
@@ -318,49 +317,49 @@ internal partial class K2Sql : K2SqlShared
 					while (drsacdsteg.MoveNext())
 					{
 						XmlNode datagfads = (XmlNode)drsacdsteg.Current;
-						ExportActDataField(constrg, traxrg, traw, Utilities.GetAttribute(datagfads, "Name")
-							, Convert.ToBoolean(Utilities.GetAttribute(datagfads, "Hidden"))
-							, Convert.ToBoolean(Utilities.GetAttribute(datagfads, "Audit"))
-							, Convert.ToBoolean(Utilities.GetAttribute(datagfads, "OnDemand", "False"))
-							, Convert.ToBoolean(Utilities.GetAttribute(datagfads, "ActScope", "False"))
-							, Convert.ToInt32(Utilities.GetAttribute(datagfads, "Type"))
-							, Utilities.GetAttribute(datagfads, "Value")
-							, Utilities.GetAttribute(datagfads, "MetaData")
-							, Utilities.GetAttribute(datagfads, "Category"));
-						ExportLogActDataField(constrg, traxrg, traw, Utilities.GetAttribute(datagfads, "Name")
-							, Convert.ToBoolean(Utilities.GetAttribute(datagfads, "Hidden"))
-							, Convert.ToBoolean(Utilities.GetAttribute(datagfads, "Audit"))
-							, Convert.ToBoolean(Utilities.GetAttribute(datagfads, "OnDemand", "False"))
-							, Convert.ToBoolean(Utilities.GetAttribute(datagfads, "ActScope", "False"))
-							, Convert.ToInt32(Utilities.GetAttribute(datagfads, "Type"))
-							, Utilities.GetAttribute(datagfads, "Value")
-							, Utilities.GetAttribute(datagfads, "MetaData")
-							, Utilities.GetAttribute(datagfads, "Category"));
+						ExportActDataField(constrg, traxrg, traw, Module1.GetAttribute(datagfads, "Name")
+							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "Hidden"))
+							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "Audit"))
+							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "OnDemand", "False"))
+							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "ActScope", "False"))
+							, Convert.ToInt32(Module1.GetAttribute(datagfads, "Type"))
+							, Module1.GetAttribute(datagfads, "Value")
+							, Module1.GetAttribute(datagfads, "MetaData")
+							, Module1.GetAttribute(datagfads, "Category"));
+						ExportLogActDataField(constrg, traxrg, traw, Module1.GetAttribute(datagfads, "Name")
+							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "Hidden"))
+							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "Audit"))
+							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "OnDemand", "False"))
+							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "ActScope", "False"))
+							, Convert.ToInt32(Module1.GetAttribute(datagfads, "Type"))
+							, Module1.GetAttribute(datagfads, "Value")
+							, Module1.GetAttribute(datagfads, "MetaData")
+							, Module1.GetAttribute(datagfads, "Category"));
 					}
 					XmlNode xcvsdaatafdds = activity.SelectSingleNode("XmlFields");
 					drsacdsteg = xcvsdaatafdds.GetEnumerator();
 					while (drsacdsteg.MoveNext())
 					{
 						XmlNode xmdfdfldsfey = (XmlNode)drsacdsteg.Current;
-						ExportActXmlField(constrg, traxrg, traw, Utilities.GetAttribute(xmdfdfldsfey, "Name")
-							, Convert.ToBoolean(Utilities.GetAttribute(xmdfdfldsfey, "Hidden"))
-							, Convert.ToBoolean(Utilities.GetAttribute(xmdfdfldsfey, "Audit"))
-							, Convert.ToBoolean(Utilities.GetAttribute(xmdfdfldsfey, "OnDemand", "False"))
-							, Convert.ToBoolean(Utilities.GetAttribute(xmdfdfldsfey, "ActScope", "False"))
-							, Utilities.GetAttribute(xmdfdfldsfey, "Value", "")
-							, Utilities.GetAttribute(xmdfdfldsfey, "MetaData")
-							, Utilities.GetAttribute(xmdfdfldsfey, "Schema")
-							, Utilities.GetAttribute(xmdfdfldsfey, "Xsl")
-							, Utilities.GetAttribute(xmdfdfldsfey, "Category"));
-						ExportLogActXmlField(constrg, traxrg, traw, Utilities.GetAttribute(xmdfdfldsfey, "Name")
-							, Convert.ToBoolean(Utilities.GetAttribute(xmdfdfldsfey, "Hidden"))
-							, Convert.ToBoolean(Utilities.GetAttribute(xmdfdfldsfey, "Audit"))
-							, Convert.ToBoolean(Utilities.GetAttribute(xmdfdfldsfey, "OnDemand", "False"))
-							, Convert.ToBoolean(Utilities.GetAttribute(xmdfdfldsfey, "ActScope", "False"))
-							, Utilities.GetAttribute(xmdfdfldsfey, "MetaData")
-							, Utilities.GetAttribute(xmdfdfldsfey, "Schema")
-							, Utilities.GetAttribute(xmdfdfldsfey, "Xsl")
-							, Utilities.GetAttribute(xmdfdfldsfey, "Category"));
+						ExportActXmlField(constrg, traxrg, traw, Module1.GetAttribute(xmdfdfldsfey, "Name")
+							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "Hidden"))
+							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "Audit"))
+							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "OnDemand", "False"))
+							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "ActScope", "False"))
+							, Module1.GetAttribute(xmdfdfldsfey, "Value", "")
+							, Module1.GetAttribute(xmdfdfldsfey, "MetaData")
+							, Module1.GetAttribute(xmdfdfldsfey, "Schema")
+							, Module1.GetAttribute(xmdfdfldsfey, "Xsl")
+							, Module1.GetAttribute(xmdfdfldsfey, "Category"));
+						ExportLogActXmlField(constrg, traxrg, traw, Module1.GetAttribute(xmdfdfldsfey, "Name")
+							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "Hidden"))
+							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "Audit"))
+							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "OnDemand", "False"))
+							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "ActScope", "False"))
+							, Module1.GetAttribute(xmdfdfldsfey, "MetaData")
+							, Module1.GetAttribute(xmdfdfldsfey, "Schema")
+							, Module1.GetAttribute(xmdfdfldsfey, "Xsl")
+							, Module1.GetAttribute(xmdfdfldsfey, "Category"));
 					}
 					// Outcomes are collected into a table and written in one call. Nothing is
 					// written when the node is missing or empty.
@@ -379,9 +378,9 @@ internal partial class K2Sql : K2SqlShared
 							XmlNode popOtucome = (XmlNode)popuOtcome.Current;
 							dsdfsd.Rows.Add(new object[] {
 							traw,
-							Utilities.GetAttribute(popOtucome, "Name"),
-							Utilities.GetAttribute(popOtucome, "DisplayName"),
-							Utilities.GetAttribute(popOtucome, "Descr")
+							Module1.GetAttribute(popOtucome, "Name"),
+							Module1.GetAttribute(popOtucome, "DisplayName"),
+							Module1.GetAttribute(popOtucome, "Descr")
 						});
 						}
 						if (dsdfsd.Rows.Count > 0)
@@ -393,66 +392,66 @@ internal partial class K2Sql : K2SqlShared
 				while (linesxpoo.MoveNext())
 				{
 					XmlNode line = (XmlNode)linesxpoo.Current;
-					string tgeowNamxn = Utilities.GetAttribute(line, "Name");
-					string ftpfDescr = Utilities.GetAttribute(line, "Descr");
-					string NTFYsDoc = Utilities.GetAttribute(line, "MetaData");
-					string startActNam = Utilities.GetAttribute(line, "Start");
-					string finishActNaame = Utilities.GetAttribute(line, "Finish");
-					Guid expErtu = new Guid(Utilities.GetAttribute(line, "Exception", "00000000000000000000000000000000"));
+					string tgeowNamxn = Module1.GetAttribute(line, "Name");
+					string ftpfDescr = Module1.GetAttribute(line, "Descr");
+					string NTFYsDoc = Module1.GetAttribute(line, "MetaData");
+					string startActNam = Module1.GetAttribute(line, "Start");
+					string finishActNaame = Module1.GetAttribute(line, "Finish");
+					Guid expErtu = new Guid(Module1.GetAttribute(line, "Exception", "00000000000000000000000000000000"));
 					Guid expPssoInEvtx = expErtu;
-					string outcome = Utilities.GetAttribute(line, "Outcome", null);
+					string outcome = Module1.GetAttribute(line, "Outcome", null);
 					if (expErtu == Guid.Empty)
 						expPssoInEvtx = defaultExcepOfProcxx;
-					Guid lineRule = new Guid(Utilities.GetAttribute(line, "LineRule", "00000000000000000000000000000000"));
+					Guid lineRule = new Guid(Module1.GetAttribute(line, "LineRule", "00000000000000000000000000000000"));
 					// A line with no exception inherits the process exception, not the one from
 					// its start activity.
 					int lineId = ExportLine(constrg, traxrg, procBdsfgcd, tgeowNamxn, ftpfDescr, NTFYsDoc, startActNam, finishActNaame, lineRule, expPssoInEvtx, outcome);
-					ExportLogLine(constrg, traxrg, lineId, procBdsfgcd, tgeowNamxn, ftpfDescr, NTFYsDoc, startActNam, finishActNaame, Utilities.GetAttribute(line, "Coordinates"), Utilities.GetAttribute(line, "Type"), Utilities.GetAttribute(line, "Lbl"), Utilities.GetAttribute(line, "LblRect"), Utilities.GetAttribute(line, "LblOffset"), Convert.ToBoolean(Utilities.GetAttribute(line, "LblStart", "False")), Convert.ToBoolean(Utilities.GetAttribute(line, "LblPos", "False")), Convert.ToInt32(Utilities.GetAttribute(line, "LblStartOr", "0")), Convert.ToInt32(Utilities.GetAttribute(line, "LblFinishOr", "0")), outcome);
+					ExportLogLine(constrg, traxrg, lineId, procBdsfgcd, tgeowNamxn, ftpfDescr, NTFYsDoc, startActNam, finishActNaame, Module1.GetAttribute(line, "Coordinates"), Module1.GetAttribute(line, "Type"), Module1.GetAttribute(line, "Lbl"), Module1.GetAttribute(line, "LblRect"), Module1.GetAttribute(line, "LblOffset"), Convert.ToBoolean(Module1.GetAttribute(line, "LblStart", "False")), Convert.ToBoolean(Module1.GetAttribute(line, "LblPos", "False")), Convert.ToInt32(Module1.GetAttribute(line, "LblStartOr", "0")), Convert.ToInt32(Module1.GetAttribute(line, "LblFinishOr", "0")), outcome);
 				}
 				XmlNode dadaasfdsfsf = proc.SelectSingleNode("DataFields");
 				IEnumerator drsssstseg = dadaasfdsfsf.GetEnumerator();
 				while (drsssstseg.MoveNext())
 				{
 					XmlNode data = (XmlNode)drsssstseg.Current;
-					ExportProcDataField(constrg, traxrg, procBdsfgcd, Utilities.GetAttribute(data, "Name")
-						, Convert.ToBoolean(Utilities.GetAttribute(data, "Hidden"))
-						, Convert.ToBoolean(Utilities.GetAttribute(data, "Audit"))
-						, Convert.ToBoolean(Utilities.GetAttribute(data, "OnDemand", "False"))
-						, Convert.ToInt32(Utilities.GetAttribute(data, "Type"))
-						, Utilities.GetAttribute(data, "Value")
-						, Utilities.GetAttribute(data, "MetaData")
-						, Utilities.GetAttribute(data, "Category"));
-					ExportLogProcDataField(constrg, traxrg, procBdsfgcd, Utilities.GetAttribute(data, "Name")
-						, Convert.ToBoolean(Utilities.GetAttribute(data, "Hidden"))
-						, Convert.ToBoolean(Utilities.GetAttribute(data, "Audit"))
-						, Convert.ToBoolean(Utilities.GetAttribute(data, "OnDemand", "False"))
-						, Convert.ToInt32(Utilities.GetAttribute(data, "Type"))
-						, Utilities.GetAttribute(data, "Value")
-						, Utilities.GetAttribute(data, "MetaData")
-						, Utilities.GetAttribute(data, "Category"));
+					ExportProcDataField(constrg, traxrg, procBdsfgcd, Module1.GetAttribute(data, "Name")
+						, Convert.ToBoolean(Module1.GetAttribute(data, "Hidden"))
+						, Convert.ToBoolean(Module1.GetAttribute(data, "Audit"))
+						, Convert.ToBoolean(Module1.GetAttribute(data, "OnDemand", "False"))
+						, Convert.ToInt32(Module1.GetAttribute(data, "Type"))
+						, Module1.GetAttribute(data, "Value")
+						, Module1.GetAttribute(data, "MetaData")
+						, Module1.GetAttribute(data, "Category"));
+					ExportLogProcDataField(constrg, traxrg, procBdsfgcd, Module1.GetAttribute(data, "Name")
+						, Convert.ToBoolean(Module1.GetAttribute(data, "Hidden"))
+						, Convert.ToBoolean(Module1.GetAttribute(data, "Audit"))
+						, Convert.ToBoolean(Module1.GetAttribute(data, "OnDemand", "False"))
+						, Convert.ToInt32(Module1.GetAttribute(data, "Type"))
+						, Module1.GetAttribute(data, "Value")
+						, Module1.GetAttribute(data, "MetaData")
+						, Module1.GetAttribute(data, "Category"));
 				}
 				XmlNode xcvdsfsdfxmldatafsdsx = proc.SelectSingleNode("XmlFields");
 				drsssstseg = xcvdsfsdfxmldatafsdsx.GetEnumerator();
 				while (drsssstseg.MoveNext())
 				{
 					XmlNode xmldata = (XmlNode)drsssstseg.Current;
-					ExportProcXmlField(constrg, traxrg, procBdsfgcd, Utilities.GetAttribute(xmldata, "Name")
-						, Convert.ToBoolean(Utilities.GetAttribute(xmldata, "Hidden"))
-						, Convert.ToBoolean(Utilities.GetAttribute(xmldata, "Audit"))
-						, Convert.ToBoolean(Utilities.GetAttribute(xmldata, "OnDemand", "False"))
-						, Utilities.GetAttribute(xmldata, "Value", "")
-						, Utilities.GetAttribute(xmldata, "MetaData")
-						, Utilities.GetAttribute(xmldata, "Schema")
-						, Utilities.GetAttribute(xmldata, "Xsl")
-						, Utilities.GetAttribute(xmldata, "Category"));
-					ExportLogProcXmlField(constrg, traxrg, procBdsfgcd, Utilities.GetAttribute(xmldata, "Name")
-						, Convert.ToBoolean(Utilities.GetAttribute(xmldata, "Hidden"))
-						, Convert.ToBoolean(Utilities.GetAttribute(xmldata, "Audit"))
-						, Convert.ToBoolean(Utilities.GetAttribute(xmldata, "OnDemand", "False"))
-						, Utilities.GetAttribute(xmldata, "MetaData")
-						, Utilities.GetAttribute(xmldata, "Schema")
-						, Utilities.GetAttribute(xmldata, "Xsl")
-						, Utilities.GetAttribute(xmldata, "Category"));
+					ExportProcXmlField(constrg, traxrg, procBdsfgcd, Module1.GetAttribute(xmldata, "Name")
+						, Convert.ToBoolean(Module1.GetAttribute(xmldata, "Hidden"))
+						, Convert.ToBoolean(Module1.GetAttribute(xmldata, "Audit"))
+						, Convert.ToBoolean(Module1.GetAttribute(xmldata, "OnDemand", "False"))
+						, Module1.GetAttribute(xmldata, "Value", "")
+						, Module1.GetAttribute(xmldata, "MetaData")
+						, Module1.GetAttribute(xmldata, "Schema")
+						, Module1.GetAttribute(xmldata, "Xsl")
+						, Module1.GetAttribute(xmldata, "Category"));
+					ExportLogProcXmlField(constrg, traxrg, procBdsfgcd, Module1.GetAttribute(xmldata, "Name")
+						, Convert.ToBoolean(Module1.GetAttribute(xmldata, "Hidden"))
+						, Convert.ToBoolean(Module1.GetAttribute(xmldata, "Audit"))
+						, Convert.ToBoolean(Module1.GetAttribute(xmldata, "OnDemand", "False"))
+						, Module1.GetAttribute(xmldata, "MetaData")
+						, Module1.GetAttribute(xmldata, "Schema")
+						, Module1.GetAttribute(xmldata, "Xsl")
+						, Module1.GetAttribute(xmldata, "Category"));
 				}
 				XmlNode ecavsscaladtssdsssfsx = proc.SelectSingleNode("Escalations");
 				// A process with no Escalations node stops its own iteration here. That skips
@@ -468,10 +467,10 @@ internal partial class K2Sql : K2SqlShared
 				while (evEsdscEsacalatioefdfdsn.MoveNext())
 				{
 					XmlNode evEscalatioefdfdsn = (XmlNode)evEsdscEsacalatioefdfdsn.Current;
-					Guid coosmsdrsfsdfdfy = new Guid(Utilities.GetAttribute(evEscalatioefdfdsn, "Action", "00000000000000000000000000000000"));
-					Guid coossdcgfrsdfsfdy = new Guid(Utilities.GetAttribute(evEscalatioefdfdsn, "Rule", "00000000000000000000000000000000"));
-					int evEscvdsad = ExportProcEsc(constrg, traxrg, procBdsfgcd, Utilities.GetAttribute(evEscalatioefdfdsn, "Name"), Utilities.GetAttribute(evEscalatioefdfdsn, "Descr"), Utilities.GetAttribute(evEscalatioefdfdsn, "MetaData"), coossdcgfrsdfsfdy, coosmsdrsfsdfdfy);
-					ExportLogProcEsc(constrg, traxrg, evEscvdsad, procBdsfgcd, Utilities.GetAttribute(evEscalatioefdfdsn, "Name"), Utilities.GetAttribute(evEscalatioefdfdsn, "Descr"), Utilities.GetAttribute(evEscalatioefdfdsn, "MetaData"));
+					Guid coosmsdrsfsdfdfy = new Guid(Module1.GetAttribute(evEscalatioefdfdsn, "Action", "00000000000000000000000000000000"));
+					Guid coossdcgfrsdfsfdy = new Guid(Module1.GetAttribute(evEscalatioefdfdsn, "Rule", "00000000000000000000000000000000"));
+					int evEscvdsad = ExportProcEsc(constrg, traxrg, procBdsfgcd, Module1.GetAttribute(evEscalatioefdfdsn, "Name"), Module1.GetAttribute(evEscalatioefdfdsn, "Descr"), Module1.GetAttribute(evEscalatioefdfdsn, "MetaData"), coossdcgfrsdfsfdy, coosmsdrsfsdfdfy);
+					ExportLogProcEsc(constrg, traxrg, evEscvdsad, procBdsfgcd, Module1.GetAttribute(evEscalatioefdfdsn, "Name"), Module1.GetAttribute(evEscalatioefdfdsn, "Descr"), Module1.GetAttribute(evEscalatioefdfdsn, "MetaData"));
 				}
 				for (int i = 0; i < woork.Count; i++)
 				{
@@ -505,16 +504,16 @@ internal partial class K2Sql : K2SqlShared
 				while (saddslayers.MoveNext())
 				{
 					XmlNode layer = (XmlNode)saddslayers.Current;
-					Guid strsteGuid = new Guid(Utilities.GetAttribute(layer, "ProcGuid", "00000000000000000000000000000000"));
-					int layerId = ExportLayer(constrg, traxrg, Utilities.GetAttribute(layer, "Name"), Utilities.GetAttribute(layer, "Descr"), Utilities.GetAttribute(layer, "MetaData"), Utilities.GetAttribute(layer, "Parent"), strsteGuid);
+					Guid strsteGuid = new Guid(Module1.GetAttribute(layer, "ProcGuid", "00000000000000000000000000000000"));
+					int layerId = ExportLayer(constrg, traxrg, Module1.GetAttribute(layer, "Name"), Module1.GetAttribute(layer, "Descr"), Module1.GetAttribute(layer, "MetaData"), Module1.GetAttribute(layer, "Parent"), strsteGuid);
 					XmlNode layerEntryHost = layer.SelectSingleNode("LayerEntries");
 					IEnumerator layerEntries = layerEntryHost.GetEnumerator();
 					while (layerEntries.MoveNext())
 					{
 						XmlNode layerEntry = (XmlNode)layerEntries.Current;
-						Guid strssCetredentialGuid = new Guid(Utilities.GetAttribute(layerEntry, "CredentialGuid", "00000000000000000000000000000000"));
-						Guid layeresaEntryGuid = new Guid(Utilities.GetAttribute(layerEntry, "Guid"));
-						ExportLayerEntry(constrg, traxrg, layerId, layeresaEntryGuid, Utilities.GetAttribute(layerEntry, "ExtenderName"), Utilities.GetAttribute(layerEntry, "ExtenderData"), strssCetredentialGuid);
+						Guid strssCetredentialGuid = new Guid(Module1.GetAttribute(layerEntry, "CredentialGuid", "00000000000000000000000000000000"));
+						Guid layeresaEntryGuid = new Guid(Module1.GetAttribute(layerEntry, "Guid"));
+						ExportLayerEntry(constrg, traxrg, layerId, layeresaEntryGuid, Module1.GetAttribute(layerEntry, "ExtenderName"), Module1.GetAttribute(layerEntry, "ExtenderData"), strssCetredentialGuid);
 					}
 					XmlNode referenceHosfdst = layer.SelectSingleNode("References");
 					if (referenceHosfdst != null)
@@ -523,7 +522,7 @@ internal partial class K2Sql : K2SqlShared
 						while (layerRefs.MoveNext())
 						{
 							XmlNode layerRef = (XmlNode)layerRefs.Current;
-							ExportLayerRef(constrg, traxrg, layerId, Utilities.GetAttribute(layerRef, "Name"), Convert.ToBoolean(Utilities.GetAttribute(layerRef, "GlobalAssemblyCache")), Utilities.GetAttribute(layerRef, "FullName"));
+							ExportLayerRef(constrg, traxrg, layerId, Module1.GetAttribute(layerRef, "Name"), Convert.ToBoolean(Module1.GetAttribute(layerRef, "GlobalAssemblyCache")), Module1.GetAttribute(layerRef, "FullName"));
 						}
 					}
 					XmlNode importHossgfst = layer.SelectSingleNode("Imports");
@@ -533,7 +532,7 @@ internal partial class K2Sql : K2SqlShared
 						while (imports.MoveNext())
 						{
 							XmlNode import = (XmlNode)imports.Current;
-							ExportLayerImp(constrg, traxrg, layerId, Utilities.GetAttribute(import, "Name"));
+							ExportLayerImp(constrg, traxrg, layerId, Module1.GetAttribute(import, "Name"));
 						}
 					}
 				}
@@ -546,8 +545,8 @@ internal partial class K2Sql : K2SqlShared
 				while (queues.MoveNext())
 				{
 					XmlNode queue = (XmlNode)queues.Current;
-					string queNam = Utilities.GetAttribute(queue, "Name");
-					string queData = Utilities.GetAttribute(queue, "Data").Trim();
+					string queNam = Module1.GetAttribute(queue, "Name");
+					string queData = Module1.GetAttribute(queue, "Data").Trim();
 					bool createOnRem = false;
 					FQName fqname = null;
 					// Queues without Data get a plain name. Queues with Data get a name under the
@@ -572,12 +571,12 @@ internal partial class K2Sql : K2SqlShared
 					XmlNode stringTable = (XmlNode)stringTables.Current;
 					// A string table without a Name falls back to the package Root name. The same
 					// fallback is repeated after commit, so both passes reach the same table.
-					string stNam = Utilities.GetAttribute(stringTable, "Name", naul);
+					string stNam = Module1.GetAttribute(stringTable, "Name", naul);
 					IEnumerator strings = stringTable.GetEnumerator();
 					while (strings.MoveNext())
 					{
 						XmlNode st = (XmlNode)strings.Current;
-						ExportStringTable(constrg, traxrg, stNam, Utilities.GetAttribute(st, "Name"), Utilities.GetAttribute(st, "Value"));
+						ExportStringTable(constrg, traxrg, stNam, Module1.GetAttribute(st, "Name"), Module1.GetAttribute(st, "Value"));
 					}
 				}
 			}
@@ -591,7 +590,7 @@ internal partial class K2Sql : K2SqlShared
 				while (stringTables.MoveNext())
 				{
 					XmlNode stringTable = (XmlNode)stringTables.Current;
-					string stNam = Utilities.GetAttribute(stringTable, "Name", naul);
+					string stNam = Module1.GetAttribute(stringTable, "Name", naul);
 					K2StringTable.RefreshStringTable(stNam, true);
 				}
 			}
@@ -601,7 +600,7 @@ internal partial class K2Sql : K2SqlShared
 				// node exists.
 				foreach (XmlNode proc in processesp)
 				{
-					string procNam = Utilities.GetAttribute(proc, "Folder") + @"\" + Utilities.GetAttribute(proc, "Name");
+					string procNam = Module1.GetAttribute(proc, "Folder") + @"\" + Module1.GetAttribute(proc, "Name");
 
 					ArchiveX ar = new ArchiveX();
 					// Each node receives one message per process, carrying the process full name.

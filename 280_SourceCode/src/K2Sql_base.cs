@@ -197,14 +197,14 @@ internal partial class K2Sql : K2SqlShared
                     }
                     if (pi.m_DataFields.IsModified() || pi.m_XmlFields.IsModified())
                     {
-                        SaveFields(sqlConnection, sqlTransaction, 1, serialized: false, pi.m_ID, pi._FieldID, pi.m_DataFields, pi.m_XmlFields);
+                        SaveFields(sqlConnection, sqlTransaction, 1, create: false, pi.m_ID, pi._FieldID, pi.m_DataFields, pi.m_XmlFields);
                     }
                     // Fields loaded on demand are only written while the instance can still run. A
                     // completed or terminated instance is closed by kProcInstFinish, which does
                     // not take field state.
                     if (pi.Status != ProcInstStatus.Completed && pi.Status != ProcInstStatus.Terminated)
                     {
-                        SaveFieldsOnDemand(sqlConnection, sqlTransaction, serialized: false, pi.m_ID, pi.m_DataFields, pi.m_XmlFields);
+                        SaveFieldsOnDemand(sqlConnection, sqlTransaction, create: false, pi.m_ID, pi.m_DataFields, pi.m_XmlFields);
                     }
                     foreach (ActivityInstance i in pi.m_ActInsts)
                     {
@@ -216,8 +216,8 @@ internal partial class K2Sql : K2SqlShared
                             LogActInstCreate(i, archiveX);
                             // The field owner types used here are 1 for the process, 2 for an
                             // activity, 3 for an activity destination and 4 for a worklist slot.
-                            SaveFields(sqlConnection, sqlTransaction, 2, serialized: true, pi.m_ID, i.m_FieldID, i.m_DataFields, i.m_XmlFields);
-                            SaveFieldsOnDemand(sqlConnection, sqlTransaction, serialized: true, pi.m_ID, i.m_DataFields, i.m_XmlFields);
+                            SaveFields(sqlConnection, sqlTransaction, 2, create: true, pi.m_ID, i.m_FieldID, i.m_DataFields, i.m_XmlFields);
+                            SaveFieldsOnDemand(sqlConnection, sqlTransaction, create: true, pi.m_ID, i.m_DataFields, i.m_XmlFields);
                             LogAIDCreate(i, archiveX);
                             LogAIXCreate(i, archiveX);
                         }
@@ -233,17 +233,17 @@ internal partial class K2Sql : K2SqlShared
                             LogAIXAudit(i, archiveX);
                             if (i.m_DataFields.IsModified() || i.m_XmlFields.IsModified())
                             {
-                                SaveFields(sqlConnection, sqlTransaction, 2, serialized: false, pi.m_ID, i.m_FieldID, i.m_DataFields, i.m_XmlFields);
+                                SaveFields(sqlConnection, sqlTransaction, 2, create: false, pi.m_ID, i.m_FieldID, i.m_DataFields, i.m_XmlFields);
                             }
-                            SaveFieldsOnDemand(sqlConnection, sqlTransaction, serialized: false, pi.m_ID, i.m_DataFields, i.m_XmlFields);
+                            SaveFieldsOnDemand(sqlConnection, sqlTransaction, create: false, pi.m_ID, i.m_DataFields, i.m_XmlFields);
                             for (int j = 0; j < i.WorklistSlots.Count; j++)
                             {
                                 Slot slot = i.WorklistSlots[j];
                                 if (!slot.m_Serialized)
                                 {
                                     LogActInstSlotCreate(slot, archiveX);
-                                    SaveFields(sqlConnection, sqlTransaction, 4, serialized: true, pi.ID, slot.m_FieldID, slot.m_DataFields, slot.m_XmlFields);
-                                    SaveFieldsOnDemand(sqlConnection, sqlTransaction, serialized: true, pi.ID, slot.m_DataFields, slot.m_XmlFields);
+                                    SaveFields(sqlConnection, sqlTransaction, 4, create: true, pi.ID, slot.m_FieldID, slot.m_DataFields, slot.m_XmlFields);
+                                    SaveFieldsOnDemand(sqlConnection, sqlTransaction, create: true, pi.ID, slot.m_DataFields, slot.m_XmlFields);
                                     LogAISDCreate(slot, archiveX);
                                     LogAISXCreate(slot, archiveX);
                                     // A new slot is written in full, so the save and audit steps
@@ -260,9 +260,9 @@ internal partial class K2Sql : K2SqlShared
                                 LogAISXAudit(slot, archiveX);
                                 if (slot.m_DataFields.IsModified() || slot.m_XmlFields.IsModified())
                                 {
-                                    SaveFields(sqlConnection, sqlTransaction, 4, serialized: false, pi.ID, slot.m_FieldID, slot.m_DataFields, slot.m_XmlFields);
+                                    SaveFields(sqlConnection, sqlTransaction, 4, create: false, pi.ID, slot.m_FieldID, slot.m_DataFields, slot.m_XmlFields);
                                 }
-                                SaveFieldsOnDemand(sqlConnection, sqlTransaction, serialized: false, pi.ID, slot.m_DataFields, slot.m_XmlFields);
+                                SaveFieldsOnDemand(sqlConnection, sqlTransaction, create: false, pi.ID, slot.m_DataFields, slot.m_XmlFields);
                             }
                         }
 
@@ -348,8 +348,8 @@ internal partial class K2Sql : K2SqlShared
                         if (!current2.IsSerialized())
                         {
                             LogActInstDestCreate(current2, archiveX);
-                            SaveFields(sqlConnection, sqlTransaction, 3, serialized: true, pi.m_ID, current2.m_FieldID, current2.m_DataFields, current2.m_XmlFields);
-                            SaveFieldsOnDemand(sqlConnection, sqlTransaction, serialized: true, pi.m_ID, current2.m_DataFields, current2.m_XmlFields);
+                            SaveFields(sqlConnection, sqlTransaction, 3, create: true, pi.m_ID, current2.m_FieldID, current2.m_DataFields, current2.m_XmlFields);
+                            SaveFieldsOnDemand(sqlConnection, sqlTransaction, create: true, pi.m_ID, current2.m_DataFields, current2.m_XmlFields);
                             LogAIDDCreate(current2, archiveX);
                             LogAIDXCreate(current2, archiveX);
                         }
@@ -365,9 +365,9 @@ internal partial class K2Sql : K2SqlShared
                             LogAIDXAudit(current2, archiveX);
                             if (current2.m_DataFields.IsModified() || current2.m_XmlFields.IsModified())
                             {
-                                SaveFields(sqlConnection, sqlTransaction, 3, serialized: false, pi.m_ID, current2.m_FieldID, current2.m_DataFields, current2.m_XmlFields);
+                                SaveFields(sqlConnection, sqlTransaction, 3, create: false, pi.m_ID, current2.m_FieldID, current2.m_DataFields, current2.m_XmlFields);
                             }
-                            SaveFieldsOnDemand(sqlConnection, sqlTransaction, serialized: false, pi.m_ID, current2.m_DataFields, current2.m_XmlFields);
+                            SaveFieldsOnDemand(sqlConnection, sqlTransaction, create: false, pi.m_ID, current2.m_DataFields, current2.m_XmlFields);
                         }
                         // This key matches the entry added above for the owning activity. A
                         // destination is removed only when its activity's state was archived and
@@ -520,7 +520,7 @@ internal partial class K2Sql : K2SqlShared
                         {
                             DateTime now = DateTime.Now;
                             DateTime dateTime = now.AddSeconds(20.0);
-                            CreateAsyncItem(new K2AsyncItem(pi.m_ID, 0, SourceCode.Workflow.Client.AsyncType.Unlock, dateTime));
+                            CreateAsyncItem(new K2AsyncItem(pi.m_ID, 0, SourceCode.Workflow.Client.AsyncType.RunProcInst, dateTime));
                             now = DateTime.Now;
                             K2Async.Check(now.AddSeconds(30.0));
                         }

@@ -16,6 +16,15 @@ internal partial class LocalAuthenticate
         m_Pool = new Hashtable();
     }
 
+    /// <summary>
+    /// Integrated security signs the user on to Windows, which this host server does not offer.
+    /// </summary>
+    private static string AuthenticateWindows(string domain, string user, string password)
+    {
+        K2Server.GetLogger().ThrowLogMessage("LocalAuthenticate.AuthenticateWindows", 1, new string[] { "Windows sign-in of " + domain + "\\" + user + " is not available on this host server." });
+        return null;
+    }
+
     public static string Authenticate(string constr)
     {
         string sUser;

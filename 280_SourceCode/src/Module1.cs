@@ -6,6 +6,7 @@ using System.Xml;
 using System.IO;
 using SourceCode.Logging;
 using System.Diagnostics;
+using Process = System.Diagnostics.Process;
 
 class Module1
 {
@@ -76,6 +77,29 @@ class Module1
 
           return user;
         
+    }
+
+    /// <summary>
+    /// Qualifies a user name stored without a domain with the server's default domain.
+    /// </summary>
+    internal static string aqs(string user)
+    {
+        return K2Server.m_DefaultDomain + "\\" + user;
+    }
+
+    /// <summary>
+    /// Ends the impersonation a run-as extender started on this thread.
+    /// </summary>
+    [System.Runtime.InteropServices.DllImport("advapi32.dll", SetLastError = true)]
+    internal static extern bool RevertToSelf();
+
+    /// <summary>
+    /// An assembly of a licensed product may load only when the host's licences cover the
+    /// product and the assembly names the key token it was built for.
+    /// </summary>
+    internal static bool Check4License(SourceCode.Licensing.LicenseProduct product, string keyToken)
+    {
+        return !string.IsNullOrEmpty(keyToken) && K2Server.m_licenseManager != null && K2Server.m_licenseManager.IsProductLicensed(product);
     }
 
     internal static string RemoveSecurityLabel(string user)
@@ -176,6 +200,14 @@ class Module1
       Module1.ThrowModuleError(s);
   }
 
+
+  /// <summary>
+  /// Writes the bytes to the file, replacing a file that is there.
+  /// </summary>
+  internal static void WriteFile(string filename, Byte[] bytes)
+  {
+    File.WriteAllBytes(filename, bytes);
+  }
 
   internal static void WriteNewFile(string filename, Byte[] bytes)
   {

@@ -408,7 +408,7 @@ private void Dispose_Managed()
 
         // Due date exists from version 50, and is read only if the next field is a Boolean, so
         // archives written without the flag still load.
-        if (ar.Version >= 50 && ar.NextFieldType == ArchiveXDataType.Boolean)
+        if (ar.Version >= 50 && ar.NextFieldType == ArchiveXDataType.Bool)
         {
           bool hasDueDate = ar.GetBool();
           if (hasDueDate)

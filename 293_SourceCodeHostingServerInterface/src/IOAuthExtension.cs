@@ -30,5 +30,20 @@ namespace SourceCode.Hosting.Server.Interfaces
         string GetAppOnlyAuthorizationEndpoint(OAuthResource oAuthResource, OAuthState oAuthState, string authorizationEndpoint);
         string GetObjectID(string accessToken);
         string DecodeAccessToken(string accessToken);
+        /// <summary>
+        /// The OAuth service asks these of the extension of a resource as it builds its requests
+        /// and reads the token responses (OAuthExtensionBase gives their defaults).
+        /// </summary>
+        bool IssuesAppOnlyToken { get; }
+        OAuthToken DeserializeTokenResponse(System.Net.WebResponse response);
+        string CustomizeAuthorizationRequest(string authorizationRequest, OAuthResource oAuthResource);
+        System.Net.WebRequest CustomizeRefreshWebRequest(System.Net.WebRequest refreshRequest, OAuthResource oAuthResource);
+        string CustomizeRefreshData(string refreshData, OAuthResource oAuthResource);
+        System.Net.WebRequest CustomizeTokenWebRequest(System.Net.WebRequest tokenRequest, OAuthResource oAuthResource);
+        string CustomizeTokenData(string tokenData, OAuthResource oAuthResource);
+        OAuthToken IssueAppOnlyToken(OAuthResource oAuthResource, string resourceAudience);
+        OAuthToken IssueUserToken(Guid primaryCredentialID, OAuthResource oAuthResource, string resourceAudience, string refreshToken);
+        bool ValidateRefreshedAccessToken(OAuthResource oAuthResource, string oldAccessToken, string refreshedAccessToken);
+        string BuildResourceAudience(OAuthResource oAuthResource, string resourceAudience);
     }
 }

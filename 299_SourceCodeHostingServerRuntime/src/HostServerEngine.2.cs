@@ -75,6 +75,8 @@ namespace SourceCode.Hosting.Server.Runtime
 
             this.LoadHostedTypes();
             m_SCTypeLoader.InitAndEnrollHostableTypes(typeof(IHostableService).FullName);
+            // The OAuth extensions follow the services: they look up the OAuth service as they start.
+            m_SCTypeLoader.InitAndEnrollHostableTypes(typeof(IOAuthExtension).FullName);
 
             // The worker opens the connection on its first wake-up and keeps reopening it; the
             // contexts that need the database are initialized once it is open.
@@ -110,6 +112,7 @@ namespace SourceCode.Hosting.Server.Runtime
             // dependency order.
             UnloadHostableTypes(m_HostedServersSingletonList);
             UnloadHostableTypes(m_HostedSecurityProviders);
+            UnloadHostableTypes(m_OAuthExtensionList);
             UnloadHostableTypes(m_HostedServiceList);
 
             if (m_DBContextsReady)
@@ -207,6 +210,20 @@ namespace SourceCode.Hosting.Server.Runtime
                 if (string.IsNullOrEmpty(m_SCSecurityManager.GetSecProviderID(typeName)))
                 {
                     this.RegisterSecurityProvider(typeName);
+                }
+            }
+            else if (hostableTypeInstance is IOAuthExtension)
+            {
+                // Found by the OAuth service under the type name that an OAuth resource names as
+                // its extension.
+                Monitor.Enter(m_OAuthExtensionList);
+                try
+                {
+                    m_OAuthExtensionList[typeName] = hostableTypeInstance;
+                }
+                finally
+                {
+                    Monitor.Exit(m_OAuthExtensionList);
                 }
             }
             else

@@ -19,8 +19,8 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
 		{
 			using (var cmd = DacSettings.CreateCommand("[SmartBroker].[FindServiceInstanceSmartObjects]", CommandType.StoredProcedure))
 			{
-				cmd.Parameters.AddWithValue("@SmartObjectName", Text.RegularExpressions.Wildcard.WildcardToSqlLike(smartObjectName, SourceCode.Text.RegularExpressions.WildcardOptions.CaseInsensitive));
-				cmd.Parameters.AddWithValue("@ServiceInstanceName", Text.RegularExpressions.Wildcard.WildcardToSqlLike(serviceInstanceName, SourceCode.Text.RegularExpressions.WildcardOptions.CaseInsensitive));
+				cmd.Parameters.AddWithValue("@SmartObjectName", Text.RegularExpressions.Wildcard.WildcardToSqlLike(smartObjectName, SourceCode.Text.RegularExpressions.WildcardOptions.IgnoreCase));
+				cmd.Parameters.AddWithValue("@ServiceInstanceName", Text.RegularExpressions.Wildcard.WildcardToSqlLike(serviceInstanceName, SourceCode.Text.RegularExpressions.WildcardOptions.IgnoreCase));
 
 				var results = new List<SmartObject>();
 				using (var reader = cmd.ExecuteReader())
@@ -57,9 +57,9 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
 		{
 			using (var cmd = DacSettings.CreateCommand("[SmartBroker].[FindSmartObjectMethods]", CommandType.StoredProcedure))
 			{
-				cmd.Parameters.AddWithValue("@SmartObjectName", Text.RegularExpressions.Wildcard.WildcardToSqlLike(smartObjectName, SourceCode.Text.RegularExpressions.WildcardOptions.CaseInsensitive));
-				cmd.Parameters.AddWithValue("@MethodName", Text.RegularExpressions.Wildcard.WildcardToSqlLike(methodName, SourceCode.Text.RegularExpressions.WildcardOptions.CaseInsensitive));
-				cmd.Parameters.AddWithValue("@ReturnType", Text.RegularExpressions.Wildcard.WildcardToSqlLike(methodReturnTypeName, SourceCode.Text.RegularExpressions.WildcardOptions.CaseInsensitive));
+				cmd.Parameters.AddWithValue("@SmartObjectName", Text.RegularExpressions.Wildcard.WildcardToSqlLike(smartObjectName, SourceCode.Text.RegularExpressions.WildcardOptions.IgnoreCase));
+				cmd.Parameters.AddWithValue("@MethodName", Text.RegularExpressions.Wildcard.WildcardToSqlLike(methodName, SourceCode.Text.RegularExpressions.WildcardOptions.IgnoreCase));
+				cmd.Parameters.AddWithValue("@ReturnType", Text.RegularExpressions.Wildcard.WildcardToSqlLike(methodReturnTypeName, SourceCode.Text.RegularExpressions.WildcardOptions.IgnoreCase));
 				
 				using (var reader = cmd.ExecuteReader())
 				{
@@ -95,8 +95,8 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
 		{
 			using (var cmd = DacSettings.CreateCommand("[SmartBroker].[FindSmartObjectProperties]", CommandType.StoredProcedure))
 			{
-				cmd.Parameters.AddWithValue("@SmartObjectName", Text.RegularExpressions.Wildcard.WildcardToSqlLike(smartObjectName, SourceCode.Text.RegularExpressions.WildcardOptions.CaseInsensitive));
-				cmd.Parameters.AddWithValue("@PropertyName", Text.RegularExpressions.Wildcard.WildcardToSqlLike(propertyName, SourceCode.Text.RegularExpressions.WildcardOptions.CaseInsensitive));
+				cmd.Parameters.AddWithValue("@SmartObjectName", Text.RegularExpressions.Wildcard.WildcardToSqlLike(smartObjectName, SourceCode.Text.RegularExpressions.WildcardOptions.IgnoreCase));
+				cmd.Parameters.AddWithValue("@PropertyName", Text.RegularExpressions.Wildcard.WildcardToSqlLike(propertyName, SourceCode.Text.RegularExpressions.WildcardOptions.IgnoreCase));
 
 				using (var reader = cmd.ExecuteReader())
 				{
@@ -184,7 +184,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
 				// SmartObject authorization class.
 				cmd.Parameters.AddWithValue("@AuthorizationClassID", AUTHORIZATION_SMARTOBJECT_CLASS);
 				cmd.Parameters.AddWithValue("@IdentityID", IdentityReference.ID);
-				cmd.Parameters.AddWithValue("@Rights", (long)Authorization.Interfaces.GeneralRights.Browse);
+				cmd.Parameters.AddWithValue("@Rights", (long)Authorization.Interfaces.GeneralRights.Read);
 				return cmd.ExecuteScalar<string>();
 			}
 		}
@@ -487,7 +487,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
 				return null;
 			// Authorization is checked only after the cache hit. An unknown Guid returns null
 			// without any check.
-			CheckObjectAuthorization(serviceInstanceGuid, serviceInstance.Name, Authorization.Interfaces.GeneralRights.Browse, "ServiceInstance", true);
+			CheckObjectAuthorization(serviceInstanceGuid, serviceInstance.Name, Authorization.Interfaces.GeneralRights.Read, "ServiceInstance", true);
 
 			IServiceType serviceType;
 			// A missing service type leaves serviceType null, and that null is passed on to Clone.
@@ -500,8 +500,8 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
 		}
 		public IReadOnlyCollection<IServiceInstance> FindServiceInstances(string serviceName, string serviceInstanceName)
 		{
-			var serviceFilter = SourceCode.Text.RegularExpressions.Wildcard.Create(serviceName, SourceCode.Text.RegularExpressions.WildcardOptions.CaseInsensitive);
-			var serviceInstanceFilter = SourceCode.Text.RegularExpressions.Wildcard.Create(serviceInstanceName, SourceCode.Text.RegularExpressions.WildcardOptions.CaseInsensitive);
+			var serviceFilter = SourceCode.Text.RegularExpressions.Wildcard.Create(serviceName, SourceCode.Text.RegularExpressions.WildcardOptions.IgnoreCase);
+			var serviceInstanceFilter = SourceCode.Text.RegularExpressions.Wildcard.Create(serviceInstanceName, SourceCode.Text.RegularExpressions.WildcardOptions.IgnoreCase);
 			// The join is an inner join, so instances whose service type is not cached are left
 			// out. Both filters are case-insensitive wildcards.
 			return (

@@ -32,14 +32,14 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore {
         .ToList();
       // A null class is passed here, unlike GetServiceTypes, which checks against the service type
       // authorization class.
-      var authFilterServiceTypeIds = FilterObjectsAuthorization(null, null, serviceTypeIds, GeneralRights.Boundary);
+      var authFilterServiceTypeIds = FilterObjectsAuthorization(null, null, serviceTypeIds, GeneralRights.Read);
 
       // Get the service instances that we can see.
       var serviceInstanceIds = ServiceInstanceCache
         .Values
         .Select(x => x.Guid)
         .ToList();
-      var authFilterServiceInstancesIds = FilterObjectsAuthorization(null, null, serviceInstanceIds, GeneralRights.Boundary);
+      var authFilterServiceInstancesIds = FilterObjectsAuthorization(null, null, serviceInstanceIds, GeneralRights.Read);
 
       // Get the service types that we can't see for which we can see an instance.
       var filterServiceType = ServiceInstanceCache
@@ -49,7 +49,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore {
         .Distinct()
         .ToArray();
 
-      // A service type becomes visible either through its own boundary right or because the caller
+      // A service type becomes visible either through its own read right or because the caller
       // can see one of its instances, so a user with rights on an instance only still gets its
       // parent type. This is a lazy sequence and is re-enumerated for each cache entry tested
       // below.
@@ -95,7 +95,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore {
         .OfType<Model.ServiceType>()
         .Select(x => x.Guid)
         .ToList();
-      var authFilterServiceTypeIds = FilterObjectsAuthorization(null, null, serviceTypeIds, GeneralRights.Boundary);
+      var authFilterServiceTypeIds = FilterObjectsAuthorization(null, null, serviceTypeIds, GeneralRights.Read);
 
       // Get the service instances that we can see.
       var serviceInstanceIds = ServiceInstanceCache
@@ -104,7 +104,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore {
         .ToList();
       // Instances are checked against the service instance authorization class here, while
       // GetServicesCompact passes a null class for the same check.
-      var filterServiceInstancesIds = FilterObjectsAuthorization(AUTHORIZATION_SERVICEINSTANCE_CLASS, null, serviceInstanceIds, GeneralRights.Boundary);
+      var filterServiceInstancesIds = FilterObjectsAuthorization(AUTHORIZATION_SERVICEINSTANCE_CLASS, null, serviceInstanceIds, GeneralRights.Read);
 
       // Get the service types that we can't see for which we can see an instance.
       var filterServiceType = ServiceInstanceCache
@@ -220,7 +220,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore {
         .ToList();
       // Only instances of this type are sent for authorization; the full cache is then filtered by
       // that smaller set.
-      var filterServiceInstancesIds = FilterObjectsAuthorization(AUTHORIZATION_SERVICEINSTANCE_CLASS, null, serviceInstanceIds, GeneralRights.Boundary);
+      var filterServiceInstancesIds = FilterObjectsAuthorization(AUTHORIZATION_SERVICEINSTANCE_CLASS, null, serviceInstanceIds, GeneralRights.Read);
 
       return ServiceInstanceCache
         .Values
@@ -239,7 +239,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore {
         .Values
         .Select(x => x.Guid)
         .ToList();
-      var filterServiceInstancesIds = FilterObjectsAuthorization(AUTHORIZATION_SERVICEINSTANCE_CLASS, null, serviceInstanceIds, GeneralRights.Boundary);
+      var filterServiceInstancesIds = FilterObjectsAuthorization(AUTHORIZATION_SERVICEINSTANCE_CLASS, null, serviceInstanceIds, GeneralRights.Read);
 
       return ServiceInstanceCache
         .Values
@@ -285,14 +285,14 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore {
         .OfType<Model.ServiceType>()
         .Select(x => x.Guid)
         .ToList();
-      var autheFilterServiceTypeIds = FilterObjectsAuthorization(AUTHORIZATION_SERVICETYPE_CLASS, null, serviceTypeIds, GeneralRights.Boundary);
+      var autheFilterServiceTypeIds = FilterObjectsAuthorization(AUTHORIZATION_SERVICETYPE_CLASS, null, serviceTypeIds, GeneralRights.Read);
 
       // Get the service instances that we can see.
       var serviceInstanceIds = ServiceInstanceCache
         .Values
         .Select(x => x.Guid)
         .ToList();
-      var filterServiceInstancesIds = FilterObjectsAuthorization(AUTHORIZATION_SERVICEINSTANCE_CLASS, null, serviceInstanceIds, GeneralRights.Boundary);
+      var filterServiceInstancesIds = FilterObjectsAuthorization(AUTHORIZATION_SERVICEINSTANCE_CLASS, null, serviceInstanceIds, GeneralRights.Read);
 
       // Get the service types that we can't see for which we can see an instance.      
       var filterServiceType = ServiceInstanceCache

@@ -120,9 +120,9 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
 
         public static void RefreshStoreCache()
         {
-            // The cache is cleared together with authorization objects before it is rebuilt, so
-            // nothing stale survives the reload.
-            Store.ClearCache(refreshAuthObjects: true);
+            // The caches are cleared and disposed before they are rebuilt, so nothing stale
+            // survives the reload.
+            Store.ClearCache(dispose: true);
             Store.InitializeCache();
         }
 
@@ -630,7 +630,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
         {
             using (var dac = _dacSettings.Create())
             {
-                dac.ExecuteInTransaction(AmbientTransactionOption.CreateDefaultTransaction, t =>
+                dac.ExecuteInTransaction(AmbientTransactionOption.Required, t =>
                 {
                     // Commit runs only if the action returns normally. An exception skips it and
                     // leaves the transaction uncommitted.
@@ -652,7 +652,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
                 ParentObject = AuthorizationObject.CreateEntity(parentObjectId),
                 Inherit = true,
                 Propagate = true,
-                Owner = this.SecurityAdministratorsRoleIdentityReference as AuthorizationIdentityReference
+                Owner = this.SecurityAdministratorsRoleIdentityReference as Authorization.IdentityReference
             };
 
             this._authorizationService.RegisterObject(obj, this.IdentityReference.ID);

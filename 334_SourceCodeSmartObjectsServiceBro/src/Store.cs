@@ -646,9 +646,9 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
             var instance = GetServiceInstanceCompact(serviceInstanceGuid);
             if (instance == null) return;
 
-            // Deleting a service object needs only the Write right on its instance, not Delete.
+            // Deleting a service object needs only the Update right on its instance, not Delete.
             // Removing one object counts as changing the instance.
-            CheckObjectAuthorization(serviceInstanceGuid, instance?.Name, GeneralRights.Write, "ServiceInstance", true);
+            CheckObjectAuthorization(serviceInstanceGuid, instance?.Name, GeneralRights.Update, "ServiceInstance", true);
 
             // ALL is a sentinel compared by value. When it is passed, @Version is left out
             // entirely, and the stored procedure receives no version for that call.

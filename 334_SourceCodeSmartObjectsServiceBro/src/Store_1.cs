@@ -25,16 +25,6 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
     using SourceCode.Authorization.Interfaces;
     using SourceCode.Framework.Cryptography;
     using SourceCode.SmartObjects.Interfaces;
-    using WebMetadata = SourceCode.SmartObjects.Interfaces.WebMetadata;
-    using EntityMetadata = SourceCode.SmartObjects.Interfaces.EntityMetadata;
-    using MethodMetaData = SourceCode.SmartObjects.Interfaces.MethodMetaData;
-    using MethodFeatures = SourceCode.SmartObjects.Interfaces.MethodFeatures;
-    using HttpVerb = SourceCode.SmartObjects.Interfaces.HttpVerb;
-    using RequestFormat = SourceCode.SmartObjects.Interfaces.RequestFormat;
-    using ResponseFormat = SourceCode.SmartObjects.Interfaces.ResponseFormat;
-    using Security = SourceCode.SmartObjects.Interfaces.Security;
-    using InputParameter = SourceCode.SmartObjects.Interfaces.InputParameter;
-    using OutputParameter = SourceCode.SmartObjects.Interfaces.OutputParameter;
     using SourceCode.Configuration.Cryptography.Managed;
     using SourceCode.Configuration.Cryptography.Interfaces;
 
@@ -82,9 +72,9 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
             .Values
               .Where(i => i.ServiceTypeGuid == ServiceTypeGUID)
               .Select(i => i.Guid).ToList();
-            // Result keeps only instances the caller holds EXECUTE rights on, so it can be shorter
+            // Result keeps only instances the caller holds Execute rights on, so it can be shorter
             // than the cached list for the type, or empty.
-            return FilterObjectsAuthorization(AUTHORIZATION_SERVICEINSTANCE_CLASS, null, guidList, GeneralRights.EXECUTE).ToList();
+            return FilterObjectsAuthorization(AUTHORIZATION_SERVICEINSTANCE_CLASS, null, guidList, GeneralRights.Execute).ToList();
         }
 
         public IReadOnlyCollection<IServiceType> GetServiceInstanceForServiceType(Guid serviceTypeGuid, Guid serviceInstanceGuid)
@@ -168,9 +158,9 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
                 .Where(i => i.ServiceTypeGuid == serviceTypeGuid)
                 .Select(i => i.Guid).ToList();
 
-            // Only instances the caller holds EXECUTE rights on are returned; the service type
+            // Only instances the caller holds Execute rights on are returned; the service type
             // itself is returned even when none pass.
-            var authInstanceIds = FilterObjectsAuthorization(AUTHORIZATION_SERVICEINSTANCE_CLASS, null, serviceInstancesPreAuth, GeneralRights.EXECUTE);
+            var authInstanceIds = FilterObjectsAuthorization(AUTHORIZATION_SERVICEINSTANCE_CLASS, null, serviceInstancesPreAuth, GeneralRights.Execute);
 
             IServiceInstance[] serviceInstances = ServiceInstanceCache
                 .Values
@@ -373,11 +363,11 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
 
             // Types and instances are filtered under a null authorization class here, unlike the
             // per-type overloads which pass AUTHORIZATION_SERVICEINSTANCE_CLASS.
-            var serviceTypesAuthFilter = FilterObjectsAuthorization(null, null, serviceTypesPreAuth, GeneralRights.EXECUTE);
+            var serviceTypesAuthFilter = FilterObjectsAuthorization(null, null, serviceTypesPreAuth, GeneralRights.Execute);
            
             var serviceInstancesPreAuth = ServiceInstanceCache
             .Values.Select(x => x.Guid).ToList();
-            var serviceInstancesAuthFilter = FilterObjectsAuthorization(null, null, serviceInstancesPreAuth, GeneralRights.EXECUTE);
+            var serviceInstancesAuthFilter = FilterObjectsAuthorization(null, null, serviceInstancesPreAuth, GeneralRights.Execute);
 
             //only grant service types required for service instances that match auth filter, anything else
             //will require administrator permissions

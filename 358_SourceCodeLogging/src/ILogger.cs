@@ -353,7 +353,7 @@ namespace SourceCode.Logging
         /// <param name="MessageID">Message ID</param>
         /// <param name="MessageParameters">parameters string arry</param>
         /// <returns>Is it logged successfully</returns>
-        bool LogMessage(string MessageSource, long MessageID, string[] MessageParameters);
+        bool LogMessage(string MessageSource, long MessageID, params string[] MessageParameters);
 
 
         /// <summary>

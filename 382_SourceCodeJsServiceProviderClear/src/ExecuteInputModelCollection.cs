@@ -8,7 +8,7 @@ public class ExecuteInputModelCollection : IExecuteInputModelCollection
 {
     private TypeConverter _converter = new TypeConverter();
 
-    internal List<(string Name, dynamic Value, Types Type)> Items { get; set; } = new List<(string Name, dynamic Value, Types Type)>();
+    internal List<(string InputName, dynamic Value, Types Type)> Items { get; set; } = new List<(string InputName, dynamic Value, Types Type)>();
 
     public ExecuteInputModelCollection()
     {

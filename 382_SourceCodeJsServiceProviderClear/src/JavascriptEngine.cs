@@ -21,6 +21,7 @@ using SourceCode.JsServiceProvider.Clearscript.HostObjects;
 using SourceCode.JsServiceProvider.Domain.Configuration;
 using SourceCode.JsServiceProvider.Domain.Services.Shared;
 using prop = SourceCode.JsServiceProvider.Clearscript.Properties;
+using IXhrService = SourceCode.JsServiceProvider.Domain.Services.IXhrService;
 
 namespace SourceCode.JsServiceProvider.Clearscript
 {

@@ -26,6 +26,18 @@ using SourceCode.Configuration.Client.Interfaces;
 using SourceCode.JsServiceProvider.Host.Helpers;
 using SourceCode.JsServiceProvider.Host.V1.Services;
 using SourceCode.JsServiceProvider.Repository.SqlDapper;
+using Microsoft.Extensions.Options;
+using SourceCode.JsServiceProvider.Clearscript;
+using SourceCode.JsServiceProvider.Clearscript.Services;
+using SourceCode.JsServiceProvider.Domain.Configuration;
+using SourceCode.JsServiceProvider.Domain.Services;
+using SourceCode.JsServiceProvider.Domain.Services.Shared;
+using SourceCode.JsServiceProvider.Host.Services;
+using SourceCode.JsServiceProvider.Host.V1.Models;
+using SourceCode.JsServiceProvider.Host.V1.Services.Logging;
+using SourceCode.JsServiceProvider.Host.Wrappers;
+using SourceCode.JsServiceProvider.Storage.AzureQueue;
+using SourceCode.NetworkSecurity;
 
 
 namespace SourceCode.JsServiceProvider.Host;
@@ -57,7 +69,7 @@ public class Startup
 
     public void ConfigureServices(IServiceCollection services)
     {
-        services.AddControllers();
+        services.AddControllers().AddJsonOptions(JsonConfiguration.SetSerializerOptions);
 
         //Add services
         services.AddSingleton<ICorrelationIdHandler, CorrelationIdHandler>();
@@ -112,9 +124,30 @@ public class Startup
         services.AddSingleton(provider => new AsyncLazy<IConfigurationClient>(() => ConfigurationClientFactory.Create(provider)));
 
         //Configure swagger
-        SwaggerConfig.Configure(services);
+        services.AddSwagger();
 
         services.AddCertificateAuthentication(cert => this.ConfigureCertificateAuthentication(cert));
+
+        // The script runtime: its settings, the engine with its request context, the repositories and the logging.
+        services.Configure<ScriptSettings>(Configuration.GetSection(ScriptSettings.Section));
+        services.Configure<ConfigurationServiceSettings>(Configuration.GetSection(ConfigurationServiceSettings.Section));
+        services.AddMemoryCache();
+        services.AddSingleton<IActionContextAccessor, ActionContextAccessor>();
+        services.AddSingleton<IJsonSerializerWrapper, JsonSerializerWrapper>();
+        services.AddSingleton<IRule<Uri>>(provider => new OutboundInternetRule(provider.GetRequiredService<IOptions<ScriptSettings>>().Value.AllowedAuthorities));
+        services.AddSingleton<ITimerFactory, StopwatchTimerFactory>();
+        services.AddScoped<IScriptContext, ScriptContext>();
+        services.AddScoped<IXhrService, XhrService>();
+        services.AddScoped<IQueueStorageService, QueueStorageService>();
+        services.AddScoped<IJsServiceProviderRepository, JsServiceProviderRepository>();
+        services.AddScoped<IDatabaseLoggerRepository, DatabaseLoggerRepository>();
+        services.AddScoped<IJavascriptLogger, CombinedJavascriptLogger>();
+        services.AddHttpClient<IJavascriptEngine, JavascriptEngine>();
+        services.AddHttpClient<IScriptService, ScriptService>();
+        services.AddScoped<IMultipartService, MultipartService>();
+        services.AddScoped<IExecutionStrategyFactory, ExecutionStrategyFactory>();
+        services.AddTransient<IStartupFilter, SettingValidationStartupFilter>();
+        services.AddHostedService<StartupHostedService>();
     }
 
     public void Configure(IApplicationBuilder app, IWebHostEnvironment environment)

@@ -43,7 +43,7 @@ public abstract class DapperRepository
 		if (string.IsNullOrWhiteSpace(_connectionString))
 		{
 			Logger.RetrievingConnectionString();
-			var connection = await (await ConfigClient).GetVariableAsync(HostServerConnection).ConfigureAwait(false);
+			var connection = await (await ConfigClient).GetVariableAsync(HostServerConnection, default).ConfigureAwait(false);
 			_connectionString = connection?.VariableValue ?? throw new ArgumentException(nameof(_connectionString));
 			Logger.RetrievedConnectionString();
 		}

@@ -3,7 +3,7 @@ using System.Data.SqlTypes;
 
 namespace SourceCode.EventBus.Utils
 {
-    public class Formatting
+    public static class Formatting
     {
         public static string DateToDateString(DateTime datetime)
         {
@@ -11,7 +11,7 @@ namespace SourceCode.EventBus.Utils
             return datetime.ToString("dd MMM yyyy");
         }
 
-        public static string DateToDateTimeString(DateTime datetime)
+        public static string DateToDateTimeString(this DateTime datetime)
         {
             return datetime.ToString("dd MMM yyyy HH:mm:ss");
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using System.Xml;
-using SourceCode.EventBus.Utils.Config;
+using static SourceCode.EventBus.Utils.Config;
 using SourceCode.Framework.Data;
 using SourceCode.MessageBus.Configuration;
 

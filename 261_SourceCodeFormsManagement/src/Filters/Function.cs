@@ -8,7 +8,6 @@ namespace SourceCode.Forms.Management.Filters
     using System.Diagnostics;
     using System.Data;
     using SourceCode.Serialization;
-    using SourceCode.Forms.Management.Logic;
 
     /// <summary>
     /// Description of one callable filter function, including its signature, how it is shown, and

@@ -1,7 +1,6 @@
 namespace SourceCode.Forms.Management.Filters
 {
     using System;
-    using SourceCode.Forms.Management.Logic;
 
     /// <summary>
     /// Binary text operator whose first operand is the text and whose second is the pattern. Both

@@ -252,8 +252,8 @@ namespace SourceCode.Forms.Management.Filters
             if (!String.IsNullOrEmpty(this.SourcePathDisplayName))
                 writer.WriteAttributeString("SourcePathDisplayName", this.SourcePathDisplayName);
 
-            // Undefined is left out, so reading the XML back keeps whatever type the instance had.
-            if (this.ExpressionType != ExpressionType.Undefined)
+            // Unknown is left out, so reading the XML back keeps whatever type the instance had.
+            if (this.ExpressionType != ExpressionType.Unknown)
                 writer.WriteAttributeString("DataType", this.ExpressionType.ToString());
         }
 

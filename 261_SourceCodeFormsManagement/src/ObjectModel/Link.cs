@@ -317,7 +317,7 @@ namespace SourceCode.Forms.Management.ObjectModel
 			{
 				reader.ReadStartObject();
 
-				while (reader.JsonType != JsonReaderTypes.EndObject)
+				while (reader.JsonType != JsonReaderTypes.ObjectEnd)
 				{
 					switch (reader.ReadName().ToUpperInvariant())
 					{

@@ -307,8 +307,8 @@ namespace SourceCode.Forms.Client.Filters
                 writer.WriteAttributeString("DisplayPath", DisplayPath);
             }
 
-            // Undefined is omitted, so a read leaves ExpressionType as it was before ReadXml.
-            if(ExpressionType != ExpressionType.Undefined)
+            // Unknown is omitted, so a read leaves ExpressionType as it was before ReadXml.
+            if(ExpressionType != ExpressionType.Unknown)
             {
                 writer.WriteAttributeString("DataType", ExpressionType.ToString());
             }

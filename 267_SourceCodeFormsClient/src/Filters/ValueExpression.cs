@@ -364,7 +364,7 @@ namespace SourceCode.Forms.Client.Filters
             // SourceType "Value" marks this element as a literal, as opposed to the member groups
             // a PropertyExpression writes there.
             writer.WriteAttributeString("SourceType", "Value");
-            // Always written, including Undefined.
+            // Always written, including Unknown.
             writer.WriteAttributeString("DataType", ExpressionType.ToString());
 
             if(SourceTemplateId != Guid.Empty)

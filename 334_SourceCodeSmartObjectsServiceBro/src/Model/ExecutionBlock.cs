@@ -16,6 +16,8 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
     {
         public IList<Mapping> Mappings { get; } = new List<Mapping>();
         public int ExecutionBlockNumber { get; internal set; }
+        public int ID { get; internal set; }
+        public int SmartObjectMethodID { get; internal set; }
         public string MethodName { get; internal set; }
         public Guid ServiceInstanceGuid { get; internal set; }
         public string ServiceInstanceName { get; internal set; }
@@ -328,6 +330,8 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
         {
             // Missing numeric or GUID columns become 0 and Guid.Empty rather than null.
             ExecutionBlockNumber = dataReader.GetInt32("ExecutionBlockNumber").GetValueOrDefault();
+            ID = dataReader.GetInt32(nameof(ID)).GetValueOrDefault();
+            SmartObjectMethodID = dataReader.GetInt32(nameof(SmartObjectMethodID)).GetValueOrDefault();
             MethodName = dataReader.GetString("MethodName");
             ServiceInstanceGuid = dataReader.GetGuid("ServiceInstanceGuid").GetValueOrDefault();
             ServiceInstanceName = dataReader.GetString("ServiceInstanceName");

@@ -44,6 +44,11 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
             get; internal set;
         }
 
+        public int SmartObjectMethodExecutionBlockID
+        {
+            get; internal set;
+        }
+
         /// <summary>
         /// Gets the SmartObject's element name of this mapping.
         /// </summary>
@@ -252,6 +257,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
         /// </summary>
         internal void Parse(IDataReader dataReader)
         {
+            this.SmartObjectMethodExecutionBlockID = dataReader.GetInt32(nameof(this.SmartObjectMethodExecutionBlockID)).GetValueOrDefault();
             this.SmartObjectElementName = dataReader.GetString(nameof(this.SmartObjectElementName));
             this.ServiceObjectElementType = EnumLookupCache<ElementType>.Parse(dataReader.GetString(nameof(this.ServiceObjectElementType)));
             this.ServiceObjectElementName = dataReader.GetString(nameof(this.ServiceObjectElementName));

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Xml;
 using SourceCode.SmartObjects.ServiceBrokerStore.Extensions;
-using SourceCode.SmartObjects.ServiceBrokerStore.Metadata;
 
 namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
 {
@@ -83,7 +82,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
             result = HashCode.Hash(result, TypeFullName);
             result = HashCode.Hash(result, ConfigForm);
             result = HashCode.Hash(result, ConfigData);
-            result = HashCode.Hash(result, CheckSumCode.CheckSumEnumerable(DefaultServiceAuthentications));
+            result = HashCode.Hash(result, CheckSumCode.CheckSumEnumerable(CheckSumCode.Start, DefaultServiceAuthentications));
             return HashCode.Hash(result, IsFeature);
         }
 
@@ -148,7 +147,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
                         case "metadata":
                             // A missing metadata object leaves DisplayName and Description null
                             // instead of throwing.
-                            var metadata = reader.ReadObject<Metadata.Metadata>();
+                            var metadata = reader.ReadObject<Metadata>();
                             DisplayName = metadata?.DisplayName;
                             Description = metadata?.Description;
                             break;

@@ -63,6 +63,11 @@ public class SmartObject : IBaseXmlSerializable, IEquatable<SmartObject>, ICheck
 
     public Guid Guid { get; internal set; }
 
+    /// <summary>
+    /// The row id that the property and method rows of the same read point back to.
+    /// </summary>
+    public int ID { get; internal set; }
+
     public bool IsExtendible { get; internal set; }
 
     public Lookup Lookup { get; internal set; }
@@ -313,6 +318,7 @@ public class SmartObject : IBaseXmlSerializable, IEquatable<SmartObject>, ICheck
 
     internal void Parse(System.Data.IDataReader dataReader)
     {
+        this.ID = dataReader.GetInt32(nameof(this.ID)).GetValueOrDefault();
         this.Guid = dataReader.GetGuid("Guid").GetValueOrDefault();
         this.Name = dataReader.GetString("Name");
         // Missing database values become zero, false or Guid.Empty through GetValueOrDefault.

@@ -41,6 +41,8 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
 
         public string SmartObjectName { get; internal set; }
 
+        public int SmartObjectID { get; internal set; }
+
         #region IBaseXmlSerializable Implementation
 
         public void ReadXml(XmlReader reader)
@@ -148,6 +150,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
         internal long Read(IDataReader dataReader)
         {
             var result = dataReader.GetInt64("ID") ?? default;
+            SmartObjectID = dataReader.GetInt32(nameof(SmartObjectID)) ?? default;
             AssociationName = dataReader.GetString("AssociationName");
             // Trim is needed because the column may come padded; a NULL value would throw before
             // parsing.

@@ -15,6 +15,8 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
     public class SmartObjectMethod : IBaseXmlSerializable, ICheckSum
     {
         public int ExecutionBlockNumber { get; internal set; }
+        public int ID { get; internal set; }
+        public int SmartObjectID { get; internal set; }
 
         public string Description
         {
@@ -134,12 +136,12 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
                             if (!string.IsNullOrEmpty(reader.Value))
                             {
                                 // Accepts either an enum name or a boolean, where true maps to
-                                // Required and false to Disabled; a value that is neither is
+                                // Rollback and false to Continue; a value that is neither is
                                 // ignored.
                                 if (EnumLookupCache<TransactionType>.TryParse(reader.Value, out var transaction))
                                     Transaction = transaction;
                                 else if (bool.TryParse(reader.Value, out var isAtomic))
-                                    Transaction = isAtomic ? TransactionType.Required : TransactionType.Disabled;
+                                    Transaction = isAtomic ? TransactionType.Rollback : TransactionType.Continue;
                             }
                             break;
                         case "execblockno":
@@ -220,6 +222,8 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
         /// </summary>
         internal void Parse(IDataReader dataReader)
         {
+            ID = dataReader.GetInt32(nameof(ID)).GetValueOrDefault();
+            SmartObjectID = dataReader.GetInt32(nameof(SmartObjectID)).GetValueOrDefault();
             Name = dataReader.GetString("Name");
 
             Metadata = new Metadata();

@@ -40,6 +40,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
         }
 
         public string Name { get; internal set; }
+        public int SmartObjectMethodID { get; internal set; }
         public RequiredType Required { get; internal set; }
 
         public IEnumerable<ServiceKey> ServiceKeys
@@ -155,6 +156,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
 
         internal void Parse(IDataReader dataReader)
         {
+            SmartObjectMethodID = dataReader.GetInt32(nameof(SmartObjectMethodID)).GetValueOrDefault();
             Name = dataReader.GetString("Name");
 
             Metadata = new Metadata();

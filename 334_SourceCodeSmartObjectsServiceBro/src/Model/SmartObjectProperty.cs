@@ -52,6 +52,8 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
 
         public string Name { get; internal set; }
 
+        public int SmartObjectID { get; internal set; }
+
         public bool Required { get; internal set; }
 
         public bool System { get; internal set; }
@@ -191,6 +193,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
         /// </summary>
         internal void Parse(IDataReader dataReader)
         {
+            SmartObjectID = dataReader.GetInt32(nameof(SmartObjectID)).GetValueOrDefault();
             Name = dataReader.GetString("Name");
             Metadata = new Metadata();
             Metadata.Parse(dataReader);

@@ -178,7 +178,7 @@ namespace SourceCode.Hosting.Tests.Client
 
             using (var client = new TcpClient("127.0.0.1", _server.Port))
             {
-                client.GetStream().Write(new byte[] { 1, 2, 3, 4 }, 0, 4);
+                client.GetStream().Write(new byte[] { 0xFF, 2, 3, 4, 5, 6, 7, 8 }, 0, 8);
                 client.ReceiveTimeout = 10000;
                 Assert.Equal(0, client.GetStream().Read(new byte[1], 0, 1));
             }

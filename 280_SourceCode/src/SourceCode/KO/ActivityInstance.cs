@@ -7,12 +7,8 @@ using System.Linq;
 using System.Runtime.Remoting;
 
 #region SourceCode Using Statements
-using SourceCode.HostServer;
-using SourceCode.HostServer.Authentication;
 using SourceCode.Logging;
-using SourceCode.Logging.Exceptions;
 using SourceCode.Workflow.Management;
-using SourceCode.Workflow.Core;
 using SourceCode.KO.Eventing;
 #endregion
 
@@ -738,7 +734,7 @@ namespace SourceCode.KO
                             {
                                 SetStatus(ActInstStatus.Waiting);
                                 m_ProcInst.AddOpenItems(1);
-                                m_ProcInst._AsyncItems.Add(new K2AsyncItem(m_ProcInst.m_ID, m_ID, SourceCode.Workflow.Client.AsyncType.NotStarted, m_StartDate));
+                                m_ProcInst._AsyncItems.Add(new K2AsyncItem(m_ProcInst.m_ID, m_ID, SourceCode.Workflow.Client.AsyncType.StartActivity, m_StartDate));
                                 return true;
                             }
 
@@ -1145,6 +1141,11 @@ namespace SourceCode.KO
             m_Status = val;
             m_Modified = true;
         }
+        internal void SetStartDate(DateTime val)
+        {
+            m_StartDate = val;
+            m_Modified = true;
+        }
         internal void SetFinishDate(DateTime val)
         {
             m_FinishDate = val;
@@ -1234,7 +1235,7 @@ namespace SourceCode.KO
             }
             // The pending NotStarted async record for this step is always removed, even when the
             // step was already finished.
-            K2Sql.RemoveAsync(m_ProcInst.m_ID, m_ID, SourceCode.Workflow.Client.AsyncType.NotStarted);
+            K2Sql.RemoveAsync(m_ProcInst.m_ID, m_ID, SourceCode.Workflow.Client.AsyncType.StartActivity);
         }
         internal PrecedingRuleResult PrecedingRuleResult
         {
@@ -1357,7 +1358,7 @@ namespace SourceCode.KO
 
             // walk down from the start activity 
             // walk up from the finish activity
-            stack.AddRange((direction == TransverseDirection.Down ? StartLineInsts : new LineInstance[] { FinishLineInstance }).Cast<LineInstance>());
+            stack.AddRange((direction == TransverseDirection.Down ? (IEnumerable)StartLineInsts : new LineInstance[] { FinishLineInstance }).Cast<LineInstance>());
 
             while (stack.Count > 0)
             {
@@ -1380,7 +1381,7 @@ namespace SourceCode.KO
                 if (filterResult.HasFlag(TransverseFilterResult.Break))
                     break;
 
-                stack.InsertRange(0, (direction == TransverseDirection.Down ? act.StartLineInsts : new LineInstance[] { act.FinishLineInstance }).Cast<LineInstance>());
+                stack.InsertRange(0, (direction == TransverseDirection.Down ? (IEnumerable)act.StartLineInsts : new LineInstance[] { act.FinishLineInstance }).Cast<LineInstance>());
             }
             return results;
         }

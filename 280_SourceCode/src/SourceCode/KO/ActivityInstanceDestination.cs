@@ -8,7 +8,6 @@ namespace SourceCode.KO
 	using SourceCode.Logging;
 	using SourceCode.Workflow.Runtime;
 	using Eventing;
-	using Util;
 	using System;
 
 	/// <summary>

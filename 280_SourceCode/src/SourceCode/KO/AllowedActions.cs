@@ -10,8 +10,6 @@ using SourceCode.Logging;
 using SourceCode.KO;
 using SourceCode.Workflow;
 using SourceCode.Data;
-using SourceCode.Utilities.DataTypes;
-using SourceCode.HostServerInterfaces;
 
 namespace SourceCode.KO
 {

@@ -2,6 +2,7 @@ using System;
 using System.Security.Permissions;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Workflow.Runtime;
+using AsyncType = SourceCode.Workflow.Client.AsyncType;
 
 namespace SourceCode.KO
 {

@@ -700,6 +700,35 @@ namespace SourceCode.KO
 		#endregion
 
 		/// <summary>
+		/// Sets the default value from the text the process definition stores: the value's
+		/// ToString in the current culture, empty for the type's own default. Binary defaults are
+		/// not stored.
+		/// </summary>
+		internal void LoadValueFromString(string value)
+		{
+			switch (this.m_Type)
+			{
+				case DataType.TypeString:
+					this.m_Value = value;
+					return;
+				case DataType.TypeBinary:
+					this.m_Value = null;
+					return;
+			}
+			Type type;
+			switch (this.m_Type)
+			{
+				case DataType.TypeBoolean: type = typeof(bool); break;
+				case DataType.TypeDateTime: type = typeof(DateTime); break;
+				case DataType.TypeDecimal: type = typeof(decimal); break;
+				case DataType.TypeDouble: type = typeof(double); break;
+				case DataType.TypeInt: type = typeof(int); break;
+				default: type = typeof(long); break;
+			}
+			this.m_Value = string.IsNullOrEmpty(value) ? Activator.CreateInstance(type) : Convert.ChangeType(value, type, System.Globalization.CultureInfo.CurrentCulture);
+		}
+
+		/// <summary>
 		/// Binary values are copied so callers cannot change the definition's default. Other types
 		/// are returned as the same reference.
 		/// </summary>

@@ -47,7 +47,7 @@ namespace SourceCode.KO
                 {
                     // An unknown name is reported to the server logger under message 28005, with
                     // the name as its argument.
-                    K2Server.GetLogger().ThrowLogMessage("DataFieldDefs.Get", 28005, Index);
+                    K2Server.GetLogger().ThrowLogMessage("DataFieldDefs.Get", 28005, new string[] { Index });
                 }
                 return (DataFieldDef)m_Items[Index];
             }

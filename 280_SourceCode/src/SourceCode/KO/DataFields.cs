@@ -221,6 +221,20 @@ namespace SourceCode.KO
             m_Modified = false;
         }
 
+        /// <summary>
+        /// Points each field at its definition of the same name. When a field has none in these
+        /// definitions, nothing is linked and false is returned.
+        /// </summary>
+        internal bool LinkDefinition(DataFieldDefinitions dfs)
+        {
+            foreach (DataField df in m_Items.Values)
+                if (!dfs.Contains(df.m_Name))
+                    return false;
+            foreach (DataField df in m_Items.Values)
+                df.m_Definition = dfs[df.m_Name];
+            return true;
+        }
+
         internal void LinkDataFields(DataFields dfs)
         {
             m_LinkedFields = dfs;

@@ -127,12 +127,11 @@ namespace SourceCode.KO
 			// first time it is enumerated.
 			if (m_Type == DestinationType.Group && m_Users.Count == 0)
 			{
-				ICachedIdentity ID = K2Server.m_IdentityService.GetIdentityFromName(new FQName(m_Name), m_Type, null,
-				                                                                   Hosting.Server.Interfaces.IdentitySearchOptions.Enabled);
+				ICachedIdentity ID = K2Server.m_IdentityService.GetIdentityFromName(new FQName(m_Name), (Hosting.Server.Interfaces.IdentityType)m_Type, null,
+				                                                                   Hosting.Server.Interfaces.IdentitySearchOptions.None);
 				if (ID != null)
 				{
-					var ParentID = K2Server.m_IdentityService.GetIdentityMembers(ID, Hosting.Server.Interfaces.IdentitySearchOptions.Enabled |
-					                                                                  Hosting.Server.Interfaces.IdentitySearchOptions.User);
+					var ParentID = K2Server.m_IdentityService.GetIdentityMembers(ID, Hosting.Server.Interfaces.IdentitySearchOptions.Users);
 
 					if (ParentID != null)
 					{

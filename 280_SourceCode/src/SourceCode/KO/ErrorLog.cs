@@ -3,7 +3,6 @@ using System.Security.Principal;
 using System.Resources;
 
 using SourceCode.Logging;
-using SourceCode.HostClientAPI;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.Workflow.Runtime;
 using SourceCode.KO;

@@ -18,7 +18,7 @@ namespace SourceCode.KO
 
 		public EventEscalation Escalation
 		{
-			get{ return this.m_Esc; }
+			get{ return (EventEscalation)this.m_Esc; }
 		}
 
 		/// <summary>

@@ -436,12 +436,22 @@ namespace SourceCode.KO
     /// The catch disposes the base part before rethrowing, so a failed construction does not leave
     /// a remoting registration behind.
     /// </summary>
+    /// <summary>
+    /// An instance to Load from an archive: the escalation is found there by its ID.
+    /// </summary>
+    internal EscalationInstance(ActivityInstance actinst)
+            : base(actinst.m_ProcInst)
+    {
+      m_ActInst = actinst;
+      m_AsyncType = AsyncType.Escalation;
+    }
+
     internal EscalationInstance(ProcessInstance procinst, ActivityInstance actinst, ActivityEscalation esc)
             : base(procinst, esc)
     {
       m_ActInst = actinst;
       try {
-        m_AsyncType = AsyncType.ActivityEscalationItem;
+        m_AsyncType = AsyncType.Escalation;
       }
       catch(Exception) {
         base.Dispose(true);
@@ -653,7 +663,7 @@ namespace SourceCode.KO
                     int id = m_ID;
                     // The item and its owner both use this instance's ID, which is the same ID
                     // that Expire uses to remove it.
-                    m_ProcInst._AsyncItems.Add(new K2AsyncItem(id, id, AsyncType.ActivityEscalationItem, m_ExecDate));
+                    m_ProcInst._AsyncItems.Add(new K2AsyncItem(id, id, AsyncType.Escalation, m_ExecDate));
                     SetStatus(EscalationInstanceStatus.Active);
                     ActivityEscalationRuleEvents.ActivityEscalationInstanceActiveEvent(this);
                   }
@@ -799,6 +809,22 @@ namespace SourceCode.KO
         DateTime execdate = now.Add(timeout);
         m_EscInst.m_ExecDate = execdate;
       }
+    }
+
+    /// <summary>
+    /// As the overload with a zone name, with no zone: working hours or a plain time span.
+    /// </summary>
+    public virtual void SetEscalationRule(DateTime ExecDate, Int32 Days, Int32 Hours, Int32 Minutes, Int32 Seconds, Int32 Repeats)
+    {
+      SetEscalationRule(ExecDate, Days, Hours, Minutes, Seconds, Repeats, null);
+    }
+
+    /// <summary>
+    /// As the overload with a zone name, with no zone, counted from now.
+    /// </summary>
+    public virtual void SetEscalationRule(Int32 Days, Int32 Hours, Int32 Minutes, Int32 Seconds, Int32 Repeats)
+    {
+      SetEscalationRule(Days, Hours, Minutes, Seconds, Repeats, null);
     }
 
     /// <summary>

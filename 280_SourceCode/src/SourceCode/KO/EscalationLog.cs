@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SourceCode.HostClientAPI;
-using SourceCode.Hosting.Common;
 
 namespace SourceCode.KO
 {

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using SourceCode.Workflow;
 using System.Runtime.Remoting;
-using SourceCode.KO.Queue;
 using System.Linq;
 
 namespace SourceCode.KO
@@ -469,9 +468,9 @@ namespace SourceCode.KO
             // destination.
             if ((layerEntry != null) && (String.Equals(layerEntry.m_ExtenderName.ToUpper(), "K2_2003EXTENDER") ||
                                           String.Equals(layerEntry.m_ExtenderName.ToUpper(), "INTEROPCODEEXTENDER")))
-                m_SerialNumber = SourceCode.KO.Security.SerialNumber.GetNew(EventInst.m_ProcInst.m_ID, EventInst.m_ID);
+                m_SerialNumber = Module1.GetActivityKey(EventInst.m_ProcInst.m_ID, EventInst.m_ID);
             else
-                m_SerialNumber = SourceCode.KO.Security.SerialNumber.GetNew(EventInst.m_ProcInst.m_ID, EventInst.m_ActInstDest.m_ID);
+                m_SerialNumber = Module1.GetActivityKey(EventInst.m_ProcInst.m_ID, EventInst.m_ActInstDest.m_ID);
         }
 
 		#endregion

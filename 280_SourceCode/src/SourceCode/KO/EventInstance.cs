@@ -239,6 +239,26 @@ namespace SourceCode.KO
         }
 
         /// <summary>
+        /// Reads what Save wrote, finding the event by its ID in the destination's activity.
+        /// </summary>
+        internal void Load(ArchiveX ar)
+        {
+            m_ID = ar.GetInt32();
+            int eventID = ar.GetInt32();
+            m_Event = (eventID != 0 ? m_ActInstDest.m_ActInst.m_Activity.m_Events.Find(eventID) : null);
+            m_Status = (EventInstStatus)ar.GetByte();
+            m_StartDate = ar.GetDateTime();
+            m_FinishDate = ar.GetDateTime();
+            m_Priority = ar.GetInt32();
+            m_ExpectedDuration = ar.GetInt32();
+            m_EventListType = (EventListType)ar.GetByte();
+            m_SucceedingRuleResult = (SucceedingRuleResult)ar.GetByte();
+            m_EscInsts.Load(ar);
+            m_Serialized = true;
+            m_Modified = false;
+        }
+
+        /// <summary>
         /// Only an Active instance completes; the open-item count drops by one and its escalations
         /// expire. Calling it again does nothing.
         /// </summary>

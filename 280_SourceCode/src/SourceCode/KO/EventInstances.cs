@@ -265,6 +265,19 @@ namespace SourceCode.KO
 
         #region IEnumerator Members
 
+        /// <summary>
+        /// The destination user the enumerator stands on: the queue keys its users by name.
+        /// </summary>
+        public virtual object Current
+        {
+            get { return new User(((KeyValuePair<string, sbyte>)((IEnumerator)m_Enumerator).Current).Key); }
+        }
+
+        public virtual bool MoveNext()
+        {
+            return ((IEnumerator)m_Enumerator).MoveNext();
+        }
+
         public virtual void Reset()
         {
             ((IEnumerator)m_Enumerator).Reset();

@@ -1,10 +1,6 @@
 using System;
 using System.Runtime.Remoting.Messaging;
-using SourceCode.KO.Eventing.Context;
 using SourceCode.KO.Eventing;
-using SourceCode.KO.Logging;
-using SourceCode.KO.PerformanceMonitoring;
-using SourceCode.KO.Properties;
 using SourceCode.Workflow;
 using SourceCode.Workflow.Runtime;
 
@@ -47,10 +43,10 @@ namespace SourceCode.KO
         default:
           break;
       }
-      // The event runs only while its destination is waiting and its activity instance is active;
+      // The event runs only while its destination and its activity instance are active;
       // otherwise it returns without logging or changing status.
       t_aid = m_ActInstDest;
-      if (t_aid.m_Status != ActionDestStatus.Waiting) return;
+      if (t_aid.m_Status != ActInstDestStatus.Active) return;
       if (t_aid.m_ActInst.m_Status != ActInstStatus.Active) return;
       t_dt = DateTime.Now;
       SetStartDate(t_dt);

@@ -15,11 +15,10 @@ using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
 using Microsoft.SqlServer.Server;
 using SourceCode.Workflow.Runtime;
-using SourceCode.Workflow.Runtime.Interfaces;
 using SourceCode.Workflow.Client;
 using SourceCode.KO;
 using SourceCode.Data;
-using K2Worklist;
+using WorkflowAttachment = SourceCode.KO.WorkflowAttachment;
 
 internal partial class K2Sql : K2SqlShared
 {

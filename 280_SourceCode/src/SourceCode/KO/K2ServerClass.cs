@@ -6,17 +6,13 @@ using SourceCode.Workflow.Runtime;
 using System.Threading;
 using System.Resources;
 using System.Runtime.InteropServices;
-using SourceCode.K2Extender;
 using System.Xml;
 using System.Reflection;
 using System.Collections.Generic;
 using System.Security.Principal;
 using System.Diagnostics;
 using System.IO;
-using SourceCode.Security.AuthenticationTokens;
-using SourceCode.Security.AuthenticationTokens.K2;
 using SourceCode.Licensing;
-using SourceCode.PerformanceMonitoring;
 
 public class K2Server : SourceCode.Hosting.Server.Interfaces.IHostableServer
 {
@@ -318,6 +314,169 @@ public class K2Server : SourceCode.Hosting.Server.Interfaces.IHostableServer
 
 	public K2Server()
 	{
+	}
+
+	/// <summary>
+	/// Starts the workflow server inside the host server: the host's contexts, the settings of
+	/// the K2Server section of K2Server.setup beside the host, the thread pools, the network front
+	/// ends (which receive client frames from then on), the caches, then the workflow database
+	/// (the WorkflowServerDB and LogServerDB connection strings of the host's configuration) and
+	/// this server's settings in it. It is initialized when all of that is done; until then
+	/// clients are told so. Running work starts when the load-balanced server manager reports this
+	/// server running.
+	/// </summary>
+	public void Init(IServiceMarshalling SvcContext, IServerMarshaling SvrContext)
+	{
+		m_SvcContext = SvcContext;
+		m_SvrContext = SvrContext;
+		m_SCLogger = (Logger)SvcContext.GetHostedService("SourceCode.Logging.Logger");
+		m_configManager = SvcContext.GetConfigurationManagerContext();
+		m_SecurityManager = SvcContext.GetSecurityManagerContext();
+		m_licenseManager = SvcContext.GetLicenseManagerContext();
+		m_IdentityService = (IIdentityService)SvcContext.GetHostedService(typeof(IIdentityService));
+		m_SCLogger.LogMessage("K2Server.Init", 15L, new string[] { "Starting K2Server" });
+
+		m_Folder = m_configManager.AssemblyExecutionPath;
+		m_HostedFolder = m_Folder;
+		m_WorkingFolder = Path.Combine(m_Folder, "Work");
+		m_ComputerName = Environment.MachineName;
+		m_ServerName = m_ComputerName;
+		m_Port = m_configManager.Port;
+		m_bService = m_configManager.IsRunningAsService();
+		m_DelegationContext = m_SecurityManager.GetDelegationContextValue();
+		foreach (SourceCode.Licensing.K2License license in m_licenseManager.GetLicenses(GetType().FullName).Values)
+			m_License = license;
+
+		XmlNode setup = SetupReader.GetConfigSection(Path.Combine(m_Folder, "K2Server.setup"), "K2Server");
+		m_MakeUseOfLeases = SetupReader.GetBool(setup, "Settings", "MakeUseOfLeases", false);
+		m_bUseDomains = SetupReader.GetBool(setup, "Settings", "UseDomains", false);
+		m_AppDomainUnloadInterval = SetupReader.GetInt(setup, "Settings", "AppDomainUnloadMinutes", 10);
+		m_DefaultPlatform = SetupReader.GetString(setup, "Settings", "DefaultPlatform", "ASP");
+		m_DefaultDomain = SetupReader.GetString(setup, "Settings", "DefaultDomain", Environment.UserDomainName);
+		m_Principal = SetupReader.GetString(setup, "Settings", "Principal", Environment.UserDomainName + "\\" + Environment.UserName);
+		m_DefaultProcViewName = SetupReader.GetString(setup, "Settings", "DefaultProcessView", "Default");
+		m_ExternalSecurityLabelName = SetupReader.GetString(setup, "Settings", "ExternalSecurityLabel", "K2");
+		m_AsyncEnabled = SetupReader.GetBool(setup, "Settings", "AsyncEnabled", true);
+		m_IPCAsyncEnabled = SetupReader.GetBool(setup, "Settings", "IPCAsyncEnabled", true);
+		m_IPCExpireOnDelete = SetupReader.GetBool(setup, "Settings", "IPCExpireOnDelete", false);
+		m_IPCThreadInterval = SetupReader.GetInt(setup, "Settings", "IPCThreadIntervalSeconds", 30);
+		m_ServerDownTimeout = SetupReader.GetInt(setup, "Settings", "ServerDownTimeoutMinutes", 5);
+		m_SqlMaxDopWorklist = SetupReader.GetInt(setup, "Settings", "SqlMaxDopWorklist", 0);
+		m_UseWorklistQueryHints = SetupReader.GetBool(setup, "Settings", "UseWorklistQueryHints", false);
+		m_ThresholdPoliciesEnabled = SetupReader.GetBool(setup, "Settings", "ThresholdPoliciesEnabled", false);
+		m_PerfMonCountersEnable = SetupReader.GetBool(setup, "Settings", "PerformanceCounters", false);
+		m_PerfMonCountersInterval = SetupReader.GetInt(setup, "Settings", "PerformanceCountersInterval", 5000);
+		m_IsPartOfDomain = SetupReader.GetBool(setup, "Settings", "PartOfDomain", false);
+		m_IsFallbackEnabled = SetupReader.GetBool(setup, "Settings", "FallbackEnabled", false);
+
+		K2ErrorFile.Init();
+		LocalAuthenticate.Init();
+		EvlaRix.Init(new DataService(), SvcContext, SvrContext);
+		m_WorkflowLogger = new SourceCode.Workflow.Logger.WorkflowLogger(m_SCLogger);
+		m_ProcManager = new SourceCode.Threading.K2ProcManager();
+		m_ProcInstManager = new SourceCode.Threading.K2ProcInstManager();
+
+		m_WorkerThreadPool = CreatePlugIn<IK2ThreadPool>(setup.SelectSingleNode("WorkerThreadPool"));
+		m_WorkerThreadPool.Start(setup.SelectSingleNode("WorkerThreadPool"));
+		m_IPCThreadPoolSetup = setup.SelectSingleNode("IPCThreadPool");
+		m_IPCThreadPool = CreatePlugIn<IK2ThreadPool>(m_IPCThreadPoolSetup);
+		m_AsyncThreadPoolSetup = setup.SelectSingleNode("AsyncThreadPool");
+		m_AsyncThreadPool = CreatePlugIn<IK2ThreadPool>(m_AsyncThreadPoolSetup);
+
+		foreach (XmlNode node in setup.SelectNodes("Extenders/Extender"))
+			m_Extenders.Add(new Extender { m_Name = SetupReader.GetString(node, null, "Name"), m_Assembly = SetupReader.GetString(node, null, "Assembly"), m_Type = SetupReader.GetString(node, null, "Type"), m_Data = SetupReader.GetString(node, null, "Data") });
+		foreach (XmlNode node in setup.SelectNodes("Views/View"))
+			m_ProcessViews[SetupReader.GetString(node, null, "Name")] = CreatePlugIn<IK2View>(node);
+		foreach (XmlNode node in setup.SelectNodes("Services/Service"))
+		{
+			IK2Service service = CreatePlugIn<IK2Service>(node);
+			service.Start(node);
+			m_Services.Add(service);
+		}
+		foreach (XmlNode node in setup.SelectNodes("Communications/Communication"))
+		{
+			IK2Communication communication = CreatePlugIn<IK2Communication>(node);
+			communication.Receive += Receive;
+			communication.DecrementConcurrentConnections += DecrementConcurrentConnections;
+			communication.IncrementBytesSent += IncrementBytesSent;
+			communication.Start(node, m_SCLogger);
+			m_Communications.Add(communication);
+		}
+
+		m_ConStr = GetConnectionString("WorkflowServerDB");
+		m_LogConStr = GetConnectionString("LogServerDB");
+		K2Sql.Init(m_ConStr, m_LogConStr);
+		if (!K2Sql.LoadServerSettings(m_ServerName))
+			m_SCLogger.ThrowLogMessage("K2Server.Init", 1L, new string[] { "The workflow database has no server named " + m_ServerName });
+		m_AVZones = new SourceCode.KO.AvailabilityZones.AvailabilityServer();
+		m_AVZones.Init(m_ConStr);
+		if (m_PerfMonCountersEnable)
+		{
+			K2PerfMon.UpdateInterval = m_PerfMonCountersInterval;
+			K2PerfMon.Init();
+		}
+
+		m_AppDomainTimer = new System.Timers.Timer(m_AppDomainUnloadInterval * 60000);
+		m_AppDomainTimer.Elapsed += CheckAppDomainLifetime;
+		m_AppDomainTimer.Start();
+		m_bInitialized = true;
+
+		m_ServerMonitor = new SourceCode.KO.ServerMonitor(SvcContext);
+		m_ServerMonitor.ThisServerRunning += OnThisServerRunning;
+		m_ServerMonitor.Start();
+		m_bRunning = true;
+	}
+
+	/// <summary>
+	/// Stops what Init started, the front ends first so no new work arrives.
+	/// </summary>
+	public void Unload()
+	{
+		foreach (IK2Communication communication in m_Communications)
+			communication.Stop();
+		m_Communications.Clear();
+		foreach (IK2Service service in m_Services)
+			service.Stop();
+		m_Services.Clear();
+		if (m_ServerMonitor != null)
+		{
+			m_ServerMonitor.ThisServerRunning -= OnThisServerRunning;
+			m_ServerMonitor.Dispose();
+			m_ServerMonitor = null;
+		}
+		if (m_AppDomainTimer != null)
+		{
+			m_AppDomainTimer.Dispose();
+			m_AppDomainTimer = null;
+		}
+		foreach (IK2ThreadPool pool in new IK2ThreadPool[] { m_AsyncThreadPool, m_IPCThreadPool, m_WorkerThreadPool })
+			if (pool != null)
+				pool.Stop();
+		m_bInitialized = false;
+		m_bRunning = false;
+	}
+
+	/// <summary>
+	/// Creates the plug-in a setup node names by its Assembly and Type attributes; one that is
+	/// itself a hostable type gets the host's contexts.
+	/// </summary>
+	private static T CreatePlugIn<T>(XmlNode node)
+	{
+		object instance = Assembly.Load(SetupReader.GetString(node, null, "Assembly")).CreateInstance(SetupReader.GetString(node, null, "Type"), false);
+		if (instance == null)
+			m_SCLogger.ThrowLogMessage("K2Server.Init", 1L, new string[] { "The type " + SetupReader.GetString(node, null, "Type") + " of " + node.Name + " was not found" });
+		IHostableType hostable = instance as IHostableType;
+		if (hostable != null)
+			hostable.Init(m_SvcContext, m_SvrContext);
+		return (T)instance;
+	}
+
+	private static string GetConnectionString(string name)
+	{
+		System.Configuration.ConnectionStringSettings settings = System.Configuration.ConfigurationManager.ConnectionStrings[name];
+		if (settings == null)
+			m_SCLogger.ThrowLogMessage("K2Server.Init", 1L, new string[] { "The host server configuration has no connection string named " + name });
+		return settings.ConnectionString;
 	}
 	#endregion
 

@@ -5,15 +5,15 @@ using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.Runtime.InteropServices;
 using System.Threading;
-using SourceCode.HostClientAPI;
 using SourceCode.Logging;
-using SourceCode.PerformanceMonitoring;
 using SourceCode.Workflow.Client;
 using SourceCode.Workflow.Runtime;
 using SourceCode.Threading;
 
-namespace SourceCode.KO
-{
+using SourceCode.KO;
+using Process = SourceCode.KO.Process;
+using PropertyList = SourceCode.KO.PropertyList;
+using Eventing = SourceCode.KO.Eventing;
   internal partial class K2Sql : K2SqlShared
   {
     internal static void SaveProcVerDefault(String fullname, int procid, String username)
@@ -285,7 +285,7 @@ namespace SourceCode.KO
             if (deleteLog)
             {
               log = new ArchiveX();
-              SourceCode.KO.K2Sql.LogProcDelete(procid, log);
+              K2Sql.LogProcDelete(procid, log);
               log.Update();
               cmd.Parameters.AddWithValue("@LogData", log.GetBytes());
             }
@@ -722,4 +722,3 @@ namespace SourceCode.KO
       return p;
     }
   }
-}

@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Data;
 using SourceCode.KO;
+using ActivityInstanceDestination = SourceCode.KO.ActivityInstanceDestination;
+using Destination = SourceCode.KO.Destination;
 using SourceCode.Workflow.Client;
 using SourceCode.Workflow.Runtime;
 using System.Runtime.InteropServices;
@@ -9,8 +11,6 @@ using System.Collections.Generic;
 using Sql = System.Data.SqlClient;
 using MESSAGE = SourceCode.Workflow.Client.MESSAGE;
 
-namespace SourceCode.KO
-{
     internal partial class K2Sql : K2SqlShared
     {
         /// <summary>
@@ -72,7 +72,7 @@ namespace SourceCode.KO
                         ret.Add(ntype);
                         // Only activity rows carry the instance columns. For any other type the
                         // caller gets a one-element list and must not index past it.
-                        if (ntype == (int)AsyncType.Activity)
+                        if (ntype == (int)AsyncType.WakeWorklistItem)
                         {
                             ret.Add(dr.GetInt32(1));    //PIID
                             ret.Add(dr.GetInt32(2));    //AIID
@@ -456,14 +456,14 @@ namespace SourceCode.KO
                     command.Parameters.AddWithValue("@Date", date);
                     // Passing the enum lets AddWithValue send its underlying integer value as the
                     // type.
-                    command.Parameters.AddWithValue("@Type", AsyncType.Activity);
+                    command.Parameters.AddWithValue("@Type", AsyncType.WakeWorklistItem);
 
                     dr = command.ExecuteReader(CommandBehavior.Default);
                     if (dr.Read())
                     {
                         // Column 0 holds the async type. Columns 1 and 2 are read only for
                         // activity rows.
-                        if (dr.GetInt32(0) == (int)AsyncType.Activity)
+                        if (dr.GetInt32(0) == (int)AsyncType.WakeWorklistItem)
                         {
                             *piid = dr.GetInt32(1);     //PIID
                             *aiid = dr.GetInt32(2);     //AIID
@@ -551,7 +551,7 @@ namespace SourceCode.KO
 
                     command = K2SqlShared.CreateCommand("[Server].[kWorklistItemWake]", cnn, trans);
                     command.Parameters.AddWithValue("@ID", wid);
-                    command.Parameters.AddWithValue("@Type", AsyncType.Activity);
+                    command.Parameters.AddWithValue("@Type", AsyncType.WakeWorklistItem);
                     command.ExecuteNonQuery();
 
                     break;
@@ -843,4 +843,3 @@ namespace SourceCode.KO
             return ret;
         }
     }
-}

@@ -1,5 +1,4 @@
-namespace SourceCode.KO
-{
+using SourceCode.KO;
     using SourceCode.Data;
     using SourceCode.Hosting.Server.Interfaces;
     using SourceCode.Workflow.Runtime;
@@ -971,4 +970,3 @@ namespace SourceCode.KO
             }
         }
     }
-}

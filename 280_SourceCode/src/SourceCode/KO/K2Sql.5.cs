@@ -13,8 +13,7 @@ using SourceCode.Logging;
 using SourceCode.Workflow;
 using SourceCode.Workflow.Runtime;
 
-namespace SourceCode.KO
-{
+using SourceCode.KO;
     internal partial class K2Sql : K2SqlShared
     {
         /// <summary>
@@ -782,7 +781,7 @@ namespace SourceCode.KO
         /// </summary>
         internal static void LogProcInstCreate(ProcessInstance pi, ArchiveX ar)
         {
-            ar.AddByte((byte)JournalType.ProcInstCreate);
+            ar.AddByte((byte)LogType.ProcInstCreate);
             ar.AddInt32(pi.m_Process.m_ID);
             ar.AddByte((byte)pi.m_Status);
             ar.AddDateTime(pi.m_StartDate);
@@ -798,4 +797,3 @@ namespace SourceCode.KO
             ar.AddInt32(pi.Process.m_ProcSetID);
         }
     }
-}

@@ -4,8 +4,6 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using SourceCode.Workflow.Runtime;
 using SourceCode.KO;
-namespace SourceCode.KO
-{
 	internal partial class K2Sql : K2SqlShared
 	{
 		#region Procs. Inst.
@@ -14,7 +12,7 @@ namespace SourceCode.KO
 			// Every record starts with its RecordType byte, and the fields follow in a fixed order
 			// and width. The log reader depends on this layout, so any change here must match the
 			// reader.
-			ar.AddByte((byte) RecordType.PI_Save);
+			ar.AddByte((byte) LogType.ProcInstSave);
 			ar.AddByte((byte) pi.m_Status);
 			// A Completed or Terminated instance writes its finish date, and any other status
 			// writes its start date. The record has only one date slot.
@@ -26,13 +24,13 @@ namespace SourceCode.KO
 
 		internal static void LogProcInstRevision(int executingProcId, ArchiveX ar) 
 		{
-			ar.AddByte((byte) RecordType.PI_Revision);
+			ar.AddByte((byte) LogType.ProcInstRevision);
 			ar.AddInt32(executingProcId);
 		}
 
 		internal static void LogProcInstStatusSave(Int32 pid, ProcInstStatus status, ArchiveX ar)
 		{
-			ar.AddByte((byte) RecordType.PI_Status_Save);
+			ar.AddByte((byte) LogType.ProcInstStatusSave);
 			ar.AddByte((byte) status);
 		}
 		
@@ -44,21 +42,21 @@ namespace SourceCode.KO
 			// When deletelog is false, no delete record is written. A status record marking the
 			// instance Terminated is written instead, so the log rows are kept.
 			if (deletelog == true)
-				ar.AddByte( (byte) RecordType.PI_Delete );
+				ar.AddByte( (byte) LogType.ProcInstRemove );
 			else
 			{
-				ar.AddByte( (byte) RecordType.PI_Status_Save);
+				ar.AddByte( (byte) LogType.ProcInstStatusSave);
 				ar.AddByte( (byte) ProcInstStatus.Terminated);
 			}
 		}
 		internal static void LogProcDelete(Int32 pid, ArchiveX ar)
 		{
-			ar.AddByte((byte) RecordType.PI_Delete_PRC);
+			ar.AddByte((byte) LogType.ProcRemove);
 			ar.AddInt32(pid);
 		}
 		internal static void LogProcInstancesDelete(Int32 pid, ArchiveX ar)
 		{
-			ar.AddByte((byte) RecordType.PI_Delete_PROC_Inst);
+			ar.AddByte((byte) LogType.ProcInstancesDelete);
 			ar.AddInt32(pid);
 		}
 		
@@ -148,7 +146,7 @@ namespace SourceCode.KO
 		{
 			// The create record carries the activity definition ID and the start date. The save
 			// record below carries only the instance ID and the finish date.
-			ar.AddByte((byte) RecordType.AI_Create);
+			ar.AddByte((byte) LogType.ActInstCreate);
 			ar.AddInt32(ai.m_ID);
 			ar.AddInt32(ai.m_Activity.m_ID);
 			ar.AddByte((byte) ai.m_Status);
@@ -166,7 +164,7 @@ namespace SourceCode.KO
 
 		internal static void LogActInstSave(ActivityInstance ai, ArchiveX ar)
 		{
-			ar.AddByte((byte) RecordType.AI_Save);
+			ar.AddByte((byte) LogType.ActInstSave);
 			ar.AddInt32(ai.m_ID);
 			ar.AddByte((byte) ai.m_Status);
 			ar.AddDateTime(ai.m_FinishDate);
@@ -181,7 +179,7 @@ namespace SourceCode.KO
 
 		internal static void LogActInstDestCreate(ActivityInstanceDestination aid, ArchiveX ar)
 		{	
-			ar.AddByte((byte) RecordType.ActInstDest_Create);
+			ar.AddByte((byte) LogType.ActInstDestCreate);
 			ar.AddInt32(aid.m_ID);
 			ar.AddInt32(aid.m_ActInst.m_ID);
 			// The destination is logged by name, not by ID, in both the create and the save
@@ -195,7 +193,7 @@ namespace SourceCode.KO
 
 		internal static void LogActInstDestSave(ActivityInstanceDestination aid, ArchiveX ar)
 		{
-			ar.AddByte((byte) RecordType.AID_Save);
+			ar.AddByte((byte) LogType.ActInstDestSave);
 			ar.AddInt32(aid.m_ID);
 			ar.AddString(aid.GetDestinationName());
 			ar.AddByte((byte) aid.m_Status);
@@ -205,7 +203,7 @@ namespace SourceCode.KO
 
 		internal static void LogActInstSlotCreate(Slot slot, ArchiveX ar)
 		{
-			ar.AddByte((byte) RecordType.Slot_Create);
+			ar.AddByte((byte) LogType.ActInstSlotCreate);
 			ar.AddInt32(slot.m_ID);
 			ar.AddInt32(slot.m_ActInst.m_ID);
 			// The slot user is written as its FQN in both the create and the save records.
@@ -220,7 +218,7 @@ namespace SourceCode.KO
 
 		internal static void LogActInstSlotSave(Slot slot, ArchiveX ar)
 		{
-			ar.AddByte((byte) RecordType.Slot_Save);
+			ar.AddByte((byte) LogType.ActInstSlotSave);
 			ar.AddInt32(slot.m_ID);
 			ar.AddString(slot.User.FQN);
 			ar.AddByte((byte) slot.m_Status);
@@ -233,7 +231,7 @@ namespace SourceCode.KO
 
 		internal static void LogEventInstCreate(EventInstance ei, ArchiveX ar)
 		{
-			ar.AddByte((byte) RecordType.EI_Create);
+			ar.AddByte((byte) LogType.EventInstCreate);
 			ar.AddInt32(ei.m_ID);
 			ar.AddInt32(ei.m_ActInstDest.m_ID);
 			ar.AddInt32(ei.m_Event.m_ID);
@@ -245,7 +243,7 @@ namespace SourceCode.KO
 		}
 		internal static void LogEventInstSave(EventInstance ei, ArchiveX ar)
 		{
-			ar.AddByte((byte) RecordType.EI_Save);
+			ar.AddByte((byte) LogType.EventInstSave);
 			ar.AddInt32(ei.m_ID);
 			ar.AddByte((byte) ei.m_Status);
 			ar.AddDateTime(ei.m_FinishDate);
@@ -263,7 +261,7 @@ namespace SourceCode.KO
 			for (int i = 0; i < log.Count; i ++)
 			{
 				EscalationLogEntry e = log[i];
-				ar.AddByte((byte) RecordType.ESC_Create);
+				ar.AddByte((byte) LogType.EscInstCreate);
 				ar.AddInt32(e.m_ActInstID);
 				ar.AddInt32(e.m_EscID);
 				ar.AddDateTime(e.m_ExecDate);
@@ -277,7 +275,7 @@ namespace SourceCode.KO
 				ProcessEscalationLogEntry e = log[i];
 				// Process escalation entries carry no activity or event instance ID, only the
 				// escalation ID and the execution date.
-				ar.AddByte((byte) RecordType.PROCESS_ESCLOG_Create);
+				ar.AddByte((byte) LogType.ProcEscInstCreate);
 				ar.AddInt32(e.m_EscID);
 				ar.AddDateTime(e.m_ExecDate);
 			}
@@ -288,7 +286,7 @@ namespace SourceCode.KO
 			for (int i = 0; i < log.Count; i ++)
 			{
 				EventEscalationLogEntry e = log[i];
-				ar.AddByte((byte) RecordType.EVENTESC_Create);
+				ar.AddByte((byte) LogType.EventEscInstCreate);
 				ar.AddInt32(e.m_EventInstID);
 				ar.AddInt32(e.m_EscID);
 				ar.AddDateTime(e.m_ExecDate);
@@ -299,7 +297,7 @@ namespace SourceCode.KO
 		#region Line Inst.
 		internal static void LogLineInstCreate(LineInstance li, ArchiveX ar)
 		{
-			ar.AddByte((byte) RecordType.LI_Create);
+			ar.AddByte((byte) LogType.LineInstCreate);
 			ar.AddInt32(li.m_ID);
 			ar.AddInt32(li.m_Line.m_ID);
 			ar.AddInt32(li.StartActivityInstance.m_ID);
@@ -307,7 +305,7 @@ namespace SourceCode.KO
 		}
 		internal static void LogLineInstSave(LineInstance li, ArchiveX ar)
 		{
-			ar.AddByte((byte) RecordType.LI_Save);
+			ar.AddByte((byte) LogType.LineInstSave);
 			ar.AddInt32(li.m_ID);
 			Int32 aiid = 0;
 			// A line without a finish activity instance is logged with 0 as that ID.
@@ -328,7 +326,7 @@ namespace SourceCode.KO
 			if (pi.m_DataFields.Count > 0)
 				foreach (DataField df in pi.m_DataFields)
 				{
-					ar.AddByte((byte) RecordType.PID_Create);
+					ar.AddByte((byte) LogType.PIDCreate);
 					ar.AddInt32(df.m_ID);
 					ar.AddString(df.m_Name);
 					ar.AddString(df.GetValueAsString());
@@ -346,7 +344,7 @@ namespace SourceCode.KO
 					foreach (DataField df in pi.m_DataFields)
 						if (df.m_Modified == true)
 						{
-							ar.AddByte((byte) RecordType.PID_Modify);
+							ar.AddByte((byte) LogType.PIDSave);
 							ar.AddInt32(df.m_ID);
 							ar.AddString(df.GetValueAsString());
 						}
@@ -354,7 +352,7 @@ namespace SourceCode.KO
 						{
 							if (df.m_Serialized == false)
 							{
-								ar.AddByte((byte) RecordType.PID_Create);
+								ar.AddByte((byte) LogType.PIDCreate);
 								ar.AddInt32(df.m_ID);
 								ar.AddString(df.m_Name);
 								ar.AddString(df.GetValueAsString());
@@ -373,7 +371,7 @@ namespace SourceCode.KO
 					for (int i = 0; i < df.m_FieldAuditTrail.Count; i ++)
 					{
 						FieldAuditEntry fae = df.m_FieldAuditTrail[i];
-						ar.AddByte((byte) RecordType.PID_Audit);
+						ar.AddByte((byte) LogType.PIDAudit);
 						ar.AddString(df.m_Name );
 						ar.AddString(fae.m_User);
 						ar.AddString(fae.m_Location);
@@ -392,7 +390,7 @@ namespace SourceCode.KO
 			if (pi.m_XmlFields.Count > 0)
 				foreach (XmlField xf in pi.m_XmlFields)
 				{
-					ar.AddByte((byte) RecordType.PIX_Create);
+					ar.AddByte((byte) LogType.PIXCreate);
 					ar.AddInt32(xf.m_ID);
 					ar.AddString(xf.m_Name);
 					ar.AddString(xf.m_Value);
@@ -407,7 +405,7 @@ namespace SourceCode.KO
 					foreach (XmlField xf in pi.m_XmlFields)
 						if (xf.m_Modified == true)
 						{
-							ar.AddByte((byte) RecordType.PIX_Modify);
+							ar.AddByte((byte) LogType.PIXSave);
 							ar.AddInt32(xf.m_ID);
 							ar.AddString(xf.m_Value);
 						}
@@ -415,7 +413,7 @@ namespace SourceCode.KO
 						{
 							if (xf.m_Serialized == false)
 							{
-								ar.AddByte((byte) RecordType.PIX_Create);
+								ar.AddByte((byte) LogType.PIXCreate);
 								ar.AddInt32(xf.m_ID);
 								ar.AddString(xf.m_Name);
 								ar.AddString(xf.m_Value);
@@ -431,7 +429,7 @@ namespace SourceCode.KO
 					for (int i = 0; i < xf.m_FieldAuditTrail.Count; i ++)
 					{
 						FieldAuditEntry fae = xf.m_FieldAuditTrail[i];
-						ar.AddByte((byte) RecordType.PIX_Audit);
+						ar.AddByte((byte) LogType.PIXAudit);
 						ar.AddString(xf.m_Name );
 						ar.AddString(fae.m_User);
 						ar.AddString(fae.m_Location);
@@ -450,7 +448,7 @@ namespace SourceCode.KO
 			if (ai.m_DataFields.Count > 0)
 				foreach (DataField df in ai.m_DataFields)
 				{
-					ar.AddByte((byte) RecordType.AID_Create);
+					ar.AddByte((byte) LogType.AIDCreate);
 					ar.AddInt32(df.m_ID);
 					// Unlike the process-level records, each activity-level record also carries
 					// the owning activity instance ID, so the rows can be tied to it.
@@ -471,7 +469,7 @@ namespace SourceCode.KO
 						{
 							// Modify records carry no owner ID, only the field ID and the new
 							// value.
-							ar.AddByte((byte) RecordType.AID_Modify);
+							ar.AddByte((byte) LogType.AIDSave);
 							ar.AddInt32(df.m_ID);
 							ar.AddString(df.GetValueAsString());
 						}
@@ -479,7 +477,7 @@ namespace SourceCode.KO
 						{
 							if (df.m_Serialized == false)
 							{
-								ar.AddByte((byte) RecordType.AID_Create);
+								ar.AddByte((byte) LogType.AIDCreate);
 								ar.AddInt32(df.m_ID);
 								ar.AddInt32(ai.m_ID);
 								ar.AddString(df.m_Name);
@@ -496,7 +494,7 @@ namespace SourceCode.KO
 					for (int i = 0; i < df.m_FieldAuditTrail.Count; i ++)
 					{
 						FieldAuditEntry fae = df.m_FieldAuditTrail[i];
-						ar.AddByte((byte) RecordType.AID_Audit);
+						ar.AddByte((byte) LogType.AIDAudit);
 						ar.AddInt32(ai.m_ID);
 						ar.AddString(df.m_Name );
 						ar.AddString(fae.m_User);
@@ -516,7 +514,7 @@ namespace SourceCode.KO
 			if (ai.m_XmlFields.Count > 0)
 				foreach (XmlField xf in ai.m_XmlFields)
 				{
-					ar.AddByte((byte) RecordType.AIX_Create);
+					ar.AddByte((byte) LogType.AIXCreate);
 					ar.AddInt32(xf.m_ID);
 					ar.AddInt32(ai.m_ID);
 					ar.AddString(xf.m_Name);
@@ -531,7 +529,7 @@ namespace SourceCode.KO
 					foreach (XmlField xf in ai.m_XmlFields)
 						if (xf.m_Modified == true)
 						{
-							ar.AddByte((byte) RecordType.AIX_Modify);
+							ar.AddByte((byte) LogType.AIXSave);
 							ar.AddInt32(xf.m_ID);
 							ar.AddString(xf.m_Value);
 						}
@@ -539,7 +537,7 @@ namespace SourceCode.KO
 						{
 							if (xf.m_Serialized == false)
 							{
-								ar.AddByte((byte) RecordType.AIX_Create);
+								ar.AddByte((byte) LogType.AIXCreate);
 								ar.AddInt32(xf.m_ID);
 								ar.AddInt32(ai.m_ID);
 								ar.AddString(xf.m_Name);
@@ -556,7 +554,7 @@ namespace SourceCode.KO
 					for (int i = 0; i < xf.m_FieldAuditTrail.Count; i ++)
 					{
 						FieldAuditEntry fae = xf.m_FieldAuditTrail[i];
-						ar.AddByte((byte) RecordType.AIX_Audit);
+						ar.AddByte((byte) LogType.AIXAudit);
 						ar.AddInt32(ai.m_ID);
 						ar.AddString(xf.m_Name );
 						ar.AddString(fae.m_User);
@@ -575,7 +573,7 @@ namespace SourceCode.KO
 			if (aid.m_DataFields.Count > 0)
 				foreach (DataField df in aid.m_DataFields)
 				{
-					ar.AddByte((byte) RecordType.AIDD_Create);
+					ar.AddByte((byte) LogType.AIDDCreate);
 					ar.AddInt32(df.m_ID);
 					// Destination-level records carry the destination instance ID as their owner.
 					ar.AddInt32(aid.m_ID);
@@ -593,7 +591,7 @@ namespace SourceCode.KO
 					foreach (DataField df in aid.m_DataFields)
 						if (df.m_Modified == true)
 						{
-							ar.AddByte((byte) RecordType.AIDD_Modify);
+							ar.AddByte((byte) LogType.AIDDSave);
 							ar.AddInt32(df.m_ID);
 							ar.AddString(df.GetValueAsString());
 						}
@@ -601,7 +599,7 @@ namespace SourceCode.KO
 						{
 							if (df.m_Serialized == false)
 							{
-								ar.AddByte((byte) RecordType.AIDD_Create);
+								ar.AddByte((byte) LogType.AIDDCreate);
 								ar.AddInt32(df.m_ID);
 								ar.AddInt32(aid.m_ID);
 								ar.AddString(df.m_Name);
@@ -618,7 +616,7 @@ namespace SourceCode.KO
 					for (int i = 0; i < df.m_FieldAuditTrail.Count; i ++)
 					{
 						FieldAuditEntry fae = df.m_FieldAuditTrail[i];
-						ar.AddByte((byte) RecordType.AIDD_Audit);
+						ar.AddByte((byte) LogType.AIDDAudit);
 						ar.AddInt32(aid.m_ID);
 						ar.AddString(df.m_Name );
 						ar.AddString(fae.m_User);
@@ -638,7 +636,7 @@ namespace SourceCode.KO
 			if (aid.m_XmlFields.Count > 0)
 				foreach (XmlField xf in aid.m_XmlFields)
 				{
-					ar.AddByte((byte) RecordType.AIDX_Create);
+					ar.AddByte((byte) LogType.AIDXCreate);
 					ar.AddInt32(xf.m_ID);
 					ar.AddInt32(aid.m_ID);
 					ar.AddString(xf.m_Name);
@@ -653,7 +651,7 @@ namespace SourceCode.KO
 					foreach (XmlField xf in aid.m_XmlFields)
 						if (xf.m_Modified == true)
 						{
-							ar.AddByte((byte) RecordType.AIDX_Modify);
+							ar.AddByte((byte) LogType.AIDXSave);
 							ar.AddInt32(xf.m_ID);
 							ar.AddString(xf.m_Value);
 						}
@@ -661,7 +659,7 @@ namespace SourceCode.KO
 						{
 							if (xf.m_Serialized == false)
 							{
-								ar.AddByte((byte) RecordType.AIDX_Create);
+								ar.AddByte((byte) LogType.AIDXCreate);
 								ar.AddInt32(xf.m_ID);
 								ar.AddInt32(aid.m_ID);
 								ar.AddString(xf.m_Name);
@@ -678,7 +676,7 @@ namespace SourceCode.KO
 					for (int i = 0; i < xf.m_FieldAuditTrail.Count; i ++)
 					{
 						FieldAuditEntry fae = xf.m_FieldAuditTrail[i];
-						ar.AddByte((byte) RecordType.AIDX_Audit);
+						ar.AddByte((byte) LogType.AIDXAudit);
 						ar.AddInt32(aid.m_ID);
 						ar.AddString(xf.m_Name );
 						ar.AddString(fae.m_User);
@@ -697,7 +695,7 @@ namespace SourceCode.KO
 			if (slot.m_DataFields.Count > 0)
 				foreach (DataField df in slot.m_DataFields)
 				{
-					ar.AddByte((byte) RecordType.AISD_Create);
+					ar.AddByte((byte) LogType.AISDCreate);
 					ar.AddInt32(df.m_ID);
 					// Slot-level records carry the slot ID as their owner.
 					ar.AddInt32(slot.m_ID);
@@ -715,7 +713,7 @@ namespace SourceCode.KO
 					foreach (DataField df in slot.m_DataFields)
 						if (df.m_Modified == true)
 						{
-							ar.AddByte((byte) RecordType.AISD_Modify);
+							ar.AddByte((byte) LogType.AISDSave);
 							ar.AddInt32(df.m_ID);
 							ar.AddString(df.GetValueAsString());
 						}
@@ -723,7 +721,7 @@ namespace SourceCode.KO
 						{
 							if (df.m_Serialized == false)
 							{
-								ar.AddByte((byte) RecordType.AISD_Create);
+								ar.AddByte((byte) LogType.AISDCreate);
 								ar.AddInt32(df.m_ID);
 								ar.AddInt32(slot.m_ID);
 								ar.AddString(df.m_Name);
@@ -732,4 +730,3 @@ namespace SourceCode.KO
 						}
 		}
 	}
-}

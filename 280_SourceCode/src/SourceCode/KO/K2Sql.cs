@@ -6,8 +6,7 @@ using SourceCode.Threading;
 using SourceCode.Workflow.Runtime;
 
 
-namespace SourceCode.KO
-{
+using SourceCode.KO;
 	partial class K2Sql: K2SqlShared
 	{
       /// <summary>
@@ -597,4 +596,3 @@ namespace SourceCode.KO
          }
       }
    }
-}

@@ -899,6 +899,51 @@ namespace SourceCode.KO
 		internal object m_Sync;
 
 		internal bool m_Sending;
+		/// <summary>
+		/// Both directions of the in-process connection pass here. A request (CallFunction) is
+		/// handed to the server's packet handling on this thread; the server's reply, sent back
+		/// through the same connection while that runs, is kept in the receive buffer for
+		/// CallFunction to read. An error reply is raised as an exception with its text.
+		/// </summary>
+		public virtual void Send(byte[] SendBuffer, byte Target, int StartPosition, int Length)
+		{
+			byte[] buffer = null;
+			if (SendBuffer != null)
+			{
+				buffer = new byte[Length];
+				Array.Copy(SendBuffer, StartPosition, buffer, 0, Length);
+			}
+			if (m_Sending)
+			{
+				m_ClientConnection.m_RecvBuf = buffer;
+				m_ClientConnection.m_Target = Target;
+				return;
+			}
+			lock (m_Sync)
+			{
+				m_Sending = true;
+				try
+				{
+					m_ClientConnection.m_RecvBuf = buffer;
+					m_ClientConnection.m_Target = Target;
+					EvlaRix.AnalyzePacket(m_ClientConnection);
+				}
+				finally
+				{
+					m_Sending = false;
+				}
+				// A request the server does not answer leaves its own buffer behind: no reply.
+				if (ReferenceEquals(m_ClientConnection.m_RecvBuf, buffer))
+					m_ClientConnection.m_RecvBuf = null;
+				else if (m_ClientConnection.m_Target == (byte)SocketSendType.Error)
+				{
+					byte[] error = m_ClientConnection.m_RecvBuf;
+					m_ClientConnection.m_RecvBuf = null;
+					throw new Exception(error == null ? string.Empty : System.Text.Encoding.Unicode.GetString(error));
+				}
+			}
+		}
+
 		public virtual void Send(byte[] SendBuffer, byte Target)
 		{
 			// A null buffer is sent as zero length.

@@ -204,23 +204,25 @@ internal class TempLogger
 /// </summary>
 internal enum ClusterMsg
 {
-  StringTable = 1,
-  ServerRights = 2,
-  DestQueue = 3,
-  UserRights = 4,
-  GroupRights = 5,
-  Async = 6,
+  UpdateStringTable = 1,
+  UpdateServerRights = 2,
+  UpdateDestinationQueue = 3,
+  UpdateUserRights = 4,
+  UpdateGroupRights = 5,
+  ExecuteAsync = 6,
   RepairError = 7,
-  ProcVerDefault = 8,
-  RunProcess = 9,
-  FinishIPC = 10,
+  UpdateProcVersionDefault = 8,
+  ExecuteQueueItem = 9,
+  ExecuteIPC = 10,
   DynamicUpdate = 11,
-  RunAs = 12,
-  RemoveProc = 13,
-  RemoveAllProcInstances = 14,
+  UpdateLayerCredentials = 12,
+  RemoveProcess = 13,
+  RemoveAllProcessInstances = 14,
   StopProcessInstance = 15,
-  ProcSetThreshold = 16,
-  ServerThreshold = 17,
+  UpdateProcThreshold = 16,
+  UpdateServerThreshold = 17,
+  RemoveProcessDefinition = 18,
+  RemoveEvents = 19,
 }
 
 /// <summary>
@@ -285,6 +287,7 @@ internal enum IPCContextType
   IPCReturnCtxt = 21,
   IPCFetchCtxt = 22,
   IPCRemoveCtxt = 23,
+  IPCExpireCtxt = 25,
 }
 
 public interface IWorkflowClientConnection
@@ -298,12 +301,6 @@ public interface IWorkflowClientConnection
   void Send(SourceCode.Workflow.Runtime.ArchiveX ar);
 
   void SendError(string err);
-}
-
-internal enum Language
-{
-  CSharp = 1,
-  VBasic = 2,
 }
 
 public enum LogType

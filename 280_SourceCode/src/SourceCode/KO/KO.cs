@@ -1347,6 +1347,20 @@ namespace SourceCode.KO
 		}
 
 		/// <summary>
+		/// Writes what Load reads: the count, then each outcome's id and result.
+		/// </summary>
+		internal void Save(SourceCode.Workflow.Runtime.ArchiveX ar)
+		{
+			ar.AddInt32(m_Outcomes.Count);
+			foreach (KeyValuePair<string, OutcomeResult> result in m_Outcomes)
+			{
+				ar.AddInt32(m_ActivityOutcomes[result.Key].ID);
+				ar.AddByte((byte)result.Value);
+			}
+			m_Modified = false;
+		}
+
+		/// <summary>
 		/// Load the OutcomeResults from archive stream
 		/// </summary>
 		/// <param name="ar"></param>
@@ -1400,6 +1414,14 @@ namespace SourceCode.KO
 			}
 		}
 
+
+        /// <summary>
+        /// Enumerates the outcomes the activity defines; the indexer gives each one's result.
+        /// </summary>
+        public virtual System.Collections.Generic.IEnumerator<Outcome> GetEnumerator()
+        {
+            return m_ActivityOutcomes.GetEnumerator();
+        }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         virtual internal IEnumerator EnumerableGetEnumerator()

@@ -341,6 +341,16 @@ namespace SourceCode.KO
             return (ev == m_Events[m_Events.Count - 1] ? true : false);
         }
 
+        internal DataFieldDefinition GetDataFieldDef(String name)
+        {
+            return m_DataFieldDefs[name];
+        }
+
+        internal XmlFieldDefinition GetXmlFieldDef(String name)
+        {
+            return m_XmlFieldDefs[name];
+        }
+
         /// <summary>
         /// The match ignores case under the current culture, and the first match in insertion order
         /// wins. Each stored escalation and its m_Name must be non-null, because neither is checked

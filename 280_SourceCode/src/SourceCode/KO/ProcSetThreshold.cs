@@ -142,5 +142,14 @@ namespace SourceCode.KO
       t.Columns.Add("Value", typeof(string));
       return t;
     }
+
+    /// <summary>
+    /// One row per setting, in the column order of the representative table.
+    /// </summary>
+    public override IEnumerator<object[]> GetEnumerator()
+    {
+      foreach (var value in m_Values)
+        yield return new object[] { value.Key, value.Value };
+    }
   }
 }

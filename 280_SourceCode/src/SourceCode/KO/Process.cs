@@ -10,7 +10,7 @@ namespace SourceCode.KO
         internal bool m_GotoActivity = false;
 
         internal ProcessEscalationActionContext(ProcessEscalationInstance escinst)
-          : base((EscalationInstance)escinst)
+          : base((EscalationInstanceBase)escinst)
         {
         }
 
@@ -102,7 +102,7 @@ namespace SourceCode.KO
     public class ProcessEscalationRuleContext : EscalationRuleContextBase
     {
         internal ProcessEscalationRuleContext(ProcessEscalationInstance escinst)
-          : base((EscalationInstance)escinst)
+          : base((EscalationInstanceBase)escinst)
         {
         }
 
@@ -597,9 +597,9 @@ namespace SourceCode.KO
             m_GotoActivity = false;
             ProcessInstance procInst = EventInst.m_ProcInst;
             if (!(procInst).m_Process.m_IsOldProcDef)
-                m_SerialNumber = Module1.aqy(procInst.m_ID, this.m_ActInstDest.m_ID);
+                m_SerialNumber = Module1.GetActivityKey(procInst.m_ID, this.m_ActInstDest.m_ID);
             else
-                m_SerialNumber = Module1.aqz(procInst.m_ID, EventInst.m_ID);
+                m_SerialNumber = Module1.GetEventKey(procInst.m_ID, EventInst.m_ID);
         }
 
         private void DisposeManaged()

@@ -104,7 +104,7 @@ namespace SourceCode.KO
 					}
 
 					int iProcID = m_ID;
-					m_ProcInst._AsyncItems.Add(new K2AsyncItem(iProcID, iProcID, AsyncType.PEInstance, this.m_ExecDate));
+					m_ProcInst._AsyncItems.Add(new K2AsyncItem(iProcID, iProcID, AsyncType.ProcessEscalation, this.m_ExecDate));
 
 					// Set Status to active, so that it can be executed again.
 					SetStatus(EscalationInstanceStatus.Active);
@@ -140,7 +140,7 @@ namespace SourceCode.KO
 			bool complete = false;
 			try
 			{
-				m_AsyncType = AsyncType.PEInstance;
+				m_AsyncType = AsyncType.ProcessEscalation;
 				complete = true;
 			}
 			finally
@@ -156,7 +156,7 @@ namespace SourceCode.KO
 			bool complete = false;
 			try
 			{
-				m_AsyncType = AsyncType.PEInstance;
+				m_AsyncType = AsyncType.ProcessEscalation;
 				complete = true;
 			}
 			finally

@@ -748,6 +748,15 @@ namespace SourceCode.KO
     }
 
     /// <summary>
+    /// Stores the instance with its log in the database, then clears what the save wrote.
+    /// </summary>
+    internal void Save()
+    {
+      K2Sql.SaveProcInst(this);
+      this.SetSaved();
+    }
+
+    /// <summary>
     /// Always writes the newest layout. Any field added here must also be read in Load, after the
     /// existing fields and behind a version check, or older archives will be misread.
     /// </summary>
@@ -1179,7 +1188,7 @@ namespace SourceCode.KO
         // A successful rule schedules the escalation as an async item at its computed execution
         // date. One failing rule stops Start and leaves the instance in Error.
         case EscRuleResult.Completed:
-          this._AsyncItems.Add(new K2AsyncItem(this.m_ID, procEscInst.m_ID, SourceCode.Workflow.Client.AsyncType.ProcEsc, procEscInst.m_ExecDate));
+          this._AsyncItems.Add(new K2AsyncItem(this.m_ID, procEscInst.m_ID, SourceCode.Workflow.Client.AsyncType.ProcessEscalation, procEscInst.m_ExecDate));
           procEscInst.m_Status = EscalationInstanceStatus.Active;
           break;
         case EscRuleResult.Error:
@@ -1742,7 +1751,7 @@ namespace SourceCode.KO
                       ICachedIdentity entry = K2Server.m_IdentityService.GetIdentityFromName(new FQName(fqn), IdentityType.Group, null);
                       if(entry != null)
                       {
-                        identities = K2Server.m_IdentityService.GetIdentityMembers(entry, IdentitySearchOptions.SearchUQCache | IdentitySearchOptions.SearchADCache | IdentitySearchOptions.SearchAD);
+                        identities = K2Server.m_IdentityService.GetIdentityMembers(entry, IdentitySearchOptions.None);
                         if(identities != null)
                         {
                           eM = identities.GetEnumerator();
@@ -2345,6 +2354,28 @@ namespace SourceCode.KO
     }
 
     /// <summary>
+    /// Starts running an extender under the account stored for its layer entry. Entries without a
+    /// stored account run as the server and return false. Taking on another account needs the
+    /// Windows sign-in of the host server, which this host server does not offer.
+    /// </summary>
+    internal Boolean RunAs(Guid extenderID, Guid credentialGuid)
+    {
+      if (credentialGuid == Guid.Empty)
+        return false;
+      K2Server.GetLogger().ThrowLogMessage("ProcessInstance.RunAs", 1, new String[] { "Running extender " + extenderID + " as another account needs Windows sign-in, which is not available on this host server." });
+      return false;
+    }
+
+    /// <summary>
+    /// Names the account an extender runs as: the id of its stored credential.
+    /// </summary>
+    internal String RunAsUser(Guid extenderID, Guid credentialGuid)
+    {
+      return credentialGuid.ToString();
+    }
+
+
+    /// <summary>
     /// Runs one configured extension and returns false only when it failed and no exception handler
     /// dealt with the failure. An empty extension ID, or a layer entry with no data, counts as
     /// success. The layer comes from the process version the instance is executing on, and that may
@@ -2431,7 +2462,7 @@ namespace SourceCode.KO
             sMessage = String.Format("{0}\nUser: {1}\nURL: {2}", "OAuth token is expired and requires reauthorization.", runAsUser, ((AuthenticationException)inner).CustomData.ToString());
           }
           else
-            sMessage = Module1.GetExceptionMessage(exException);
+            sMessage = Module1.GetErrorMessage(exException);
 
           var now = DateTime.Now;
 

@@ -48,7 +48,7 @@ namespace SourceCode.KO
                 {
                     // An unknown name is reported to the server logger under message 28030, with
                     // the name as its argument.
-                    K2Server.GetLogger().ThrowLogMessage("XmlFieldDefs.Get", 28030, Index);
+                    K2Server.GetLogger().ThrowLogMessage("XmlFieldDefs.Get", 28030, new string[] { Index });
                 }
                
                 return (XmlFieldDef)m_Items[Index];

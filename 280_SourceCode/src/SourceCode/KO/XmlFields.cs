@@ -101,6 +101,20 @@ private void Dispose_Managed()
     }
   }
 
+  /// <summary>
+  /// Points each field at its definition of the same name. When a field has none in these
+  /// definitions, nothing is linked and false is returned.
+  /// </summary>
+  internal bool LinkDefinition(XmlFieldDefinitions xfds)
+  {
+    foreach (XmlField xf in m_Items.Values)
+      if (!xfds.Contains(xf.m_Name))
+        return false;
+    foreach (XmlField xf in m_Items.Values)
+      xf.m_Definition = xfds[xf.m_Name];
+    return true;
+  }
+
   internal bool IsModified()
   {
     int num;

@@ -289,7 +289,7 @@ namespace SourceCode.KO
             string text4;
             if (!string.IsNullOrEmpty(name))
             {
-                text2 = Global3.ExtractName(name);
+                text2 = Module1.RemoveSecurityLabel(name);
             }
             else
             {
@@ -316,7 +316,7 @@ namespace SourceCode.KO
             this.bIsGroup = isGroup;
             if (!string.IsNullOrEmpty(this.m_FQN))
             {
-                text4 = Global3.ExtractLabel(this.m_FQN);
+                text4 = Module1.GetSecurityLabel(this.m_FQN);
             }
             else
             {
@@ -339,7 +339,7 @@ namespace SourceCode.KO
             string text4;
             if (!string.IsNullOrEmpty(name))
             {
-                text2 = Global3.ExtractName(name);
+                text2 = Module1.RemoveSecurityLabel(name);
             }
             else
             {
@@ -374,7 +374,7 @@ namespace SourceCode.KO
             }
             if (!string.IsNullOrEmpty(this.m_FQN))
             {
-                text4 = Global3.ExtractLabel(this.m_FQN);
+                text4 = Module1.GetSecurityLabel(this.m_FQN);
             }
             else
             {
@@ -737,13 +737,13 @@ namespace SourceCode.KO
         {
             if (appendLabel)
             {
-                string str = Global3.ExtractName(this.m_FQN);
+                string str = Module1.RemoveSecurityLabel(this.m_FQN);
                 this.m_FQN = str;
                 this.m_FQN = this.m_Label + ":" + str;
             }
             else
             {
-                this.m_FQN = Global3.ExtractName(this.m_FQN);
+                this.m_FQN = Module1.RemoveSecurityLabel(this.m_FQN);
             }
         }
 

@@ -14,6 +14,14 @@ namespace SourceCode.Threading
   internal class K2ProcInstManager : LockManagerBase<ProcInstLockItemData, ProcessInstance>
   {
     /// <summary>
+    /// Instances are loaded from the database when first locked and dropped when the last lock
+    /// goes.
+    /// </summary>
+    public K2ProcInstManager() : base(false, K2Sql.LoadProcInstFromDB)
+    {
+    }
+
+    /// <summary>
     /// Returns all cached instances whose process has the given id; the list is empty when none
     /// match.
     /// </summary>

@@ -14,6 +14,13 @@ namespace SourceCode.Threading
   internal class K2ProcManager : LockManagerBase<int, Process>
   {
     /// <summary>
+    /// Processes are loaded from the database when first locked and stay cached.
+    /// </summary>
+    public K2ProcManager() : base(true, K2Sql.LoadProcessFromDB)
+    {
+    }
+
+    /// <summary>
     /// Snapshot of the processes currently cached; items with no loaded process are skipped.
     /// </summary>
     internal List<Process> GetCachedProcesses()

@@ -7,7 +7,10 @@ public class MultipartExecuteDataContent : IMultipartResultContent
 {
     public required string ContentType { get; set; }
 
-    public required string Id { get; set; }
+    /// <summary>
+    /// Only event parts carry an id; the layout and data parts have none.
+    /// </summary>
+    public string Id { get; set; }
 
     public required string ContentDispositionName { get; set; }
 

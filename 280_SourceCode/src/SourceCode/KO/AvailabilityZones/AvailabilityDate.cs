@@ -1,6 +1,5 @@
 using System;
 
-using SourceCode.Utilities.DataTypes;
 using SourceCode.Data;
 using SourceCode.Logging;
 using System.Runtime.Remoting;

@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 
-using SourceCode.Utilities.DataTypes;
 using SourceCode.Data;
 using SourceCode.Logging;
 using System.Runtime.Remoting;

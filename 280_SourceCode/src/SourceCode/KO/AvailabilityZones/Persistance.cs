@@ -269,6 +269,11 @@ namespace SourceCode.KO.AvailabilityZones
 			}
 		}
 
+		internal static bool ZoneExists(string zonename)
+		{
+			return internalGetZoneID(zonename) != null;
+		}
+
 		internal static void ZoneSetDefault(string zonename)
 		{
 			string _ZoneID = null;
@@ -720,6 +725,24 @@ namespace SourceCode.KO.AvailabilityZones
 				}
 				else
 					K2Server.GetLogger().ThrowLogMessage("SourceCode.KO.AvailabilityZones.Persistance.Persistance.internalAddUserZone", 28002L, new string[] { zonename });
+			}
+		}
+
+		/// <summary>
+		/// The ID of the zone with this name, or null when there is none.
+		/// </summary>
+		private static string internalGetZoneID(string zonename)
+		{
+			lock (m_Sync)
+			{
+				ConnectionCheck();
+
+				m_Command.CommandText = "[Server].[kGetZoneID]";
+				m_Command.CommandType = CommandType.StoredProcedure;
+				m_Command.Parameters.Clear();
+				m_Command.Parameters.AddWithValue("@ZoneName", zonename);
+				object _Res = m_Command.ExecuteScalar();
+				return (_Res == null || _Res is DBNull) ? null : _Res.ToString();
 			}
 		}
 

@@ -1,8 +1,5 @@
 using System;
 using System.Threading;
-using SourceCode.Data.SQLClient;
-using SourceCode.Data.MiscDataTypes;
-using SourceCode.Data.Management;
 using System.Data;
 using System.Runtime.ExceptionServices;
 using SourceCode.Logging;
@@ -11,8 +8,6 @@ using SourceCode.Workflow.Runtime;
 using SourceCode.Workflow.Client;
 using SourceCode.Workflow.Management;
 using SourceCode.Workflow.Management.Criteria;
-using SourceCode.Workflow.Design;
-using SourceCode.HostClientAPI;
 
 namespace SourceCode.KO.Eventing
 {

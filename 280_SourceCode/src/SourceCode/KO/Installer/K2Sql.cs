@@ -4,8 +4,6 @@ using System.IO;
 using SourceCode.KO;
 using SourceCode.Logging;
 
-namespace SourceCode.KO.Installer
-{
   internal partial class K2Sql : K2SqlShared
   {
     /// <summary>
@@ -960,4 +958,3 @@ namespace SourceCode.KO.Installer
       attachment._loaded = includeFile;
     }
   }
-}

@@ -267,6 +267,47 @@ namespace SourceCode.Workflow.OutOfOffice
 			}
 		}
 
+		/// <summary>
+		/// Stores a worklist share of the user and returns its id. Open start or end dates are
+		/// stored as NULL.
+		/// </summary>
+		public int UpdateWorklistShare(WorklistShare worklist_share)
+		{
+			string excep_source="OutOfOfficeSql::UpdateWorklistShare";
+			int retries=0;
+			while(true)
+			{
+				retries=retries+1;
+				SqlConnection conn=null;
+				try
+				{
+					conn=K2SqlShared.OpenConnection();
+					using (SqlCommand cmd=K2SqlShared.CreateCommand("[Server].[kProcUpdateActionerShare]", conn))
+					{
+						cmd.Parameters.AddWithValue("@UserName", worklist_share.m_UserName);
+						cmd.Parameters.AddWithValue("@ID", (object)worklist_share.m_ID ?? DBNull.Value);
+						cmd.Parameters.AddWithValue("@StartDate", (object)worklist_share.m_StartDate ?? DBNull.Value);
+						cmd.Parameters.AddWithValue("@EndDate", (object)worklist_share.m_EndDate ?? DBNull.Value);
+						cmd.Parameters.AddWithValue("@Type", (int)worklist_share.m_ShareType);
+						return int.Parse(cmd.ExecuteScalar().ToString());
+					}
+				}
+				catch(SqlException se)
+				{
+					K2Server.GetLogger().LogExceptionMsg(excep_source, 1, new string[] {se.Message}, se);
+					if (retries>=3)
+						K2Server.GetLogger().ThrowLogMessage(excep_source, 24129, new string[] {se.Message});
+					K2SqlShared.WaitRandom(retries);
+				}
+				finally
+				{
+					K2SqlShared.CloseConnection(conn);
+					if (conn!=null)
+						conn.Dispose();
+				}
+			}
+		}
+
 		public int UpdateWorkType(string user_name, WorkType work_type, ValueType share_id)
 		{
 			SqlCommand cmd=null;

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using SourceCode.KO;
 using SourceCode.Workflow.Client;
+using Destination = SourceCode.Workflow.Client.Destination;
 using SourceCode.Workflow.Runtime;
 
 namespace SourceCode.Workflow.OutOfOffice
@@ -339,6 +340,31 @@ namespace SourceCode.Workflow.OutOfOffice
             }
         }
 
+        /// <summary>
+        /// Removes one share of the user, or all of them when the client names no share id
+        /// (share id 0).
+        /// </summary>
+        public void UnShare()
+        {
+            string method_name = "OutOfOfficeWorker::UnShare";
+
+            try
+            {
+                string fqn = client_arch.GetString();
+                int id = client_arch.Position < client_arch.Size ? client_arch.GetInt32() : 0;
+
+                OutOfOfficeSql.Instance().UnshareWorkList(fqn, id);
+
+                result_arch.AddBool(true);
+
+                Send();
+            }
+            catch (Exception exception)
+            {
+                SendException(exception, method_name);
+            }
+        }
+
         public void CheckAsync()
         {
             string method_name = "EvlaRix::CheckAsync";
@@ -365,7 +391,7 @@ namespace SourceCode.Workflow.OutOfOffice
 
         private void SendException(Exception exception, string method_name)
         {
-            client_conn.SendError(Module1.ara(exception));
+            client_conn.SendError(Module1.GetErrorMessage(exception));
             K2Server.RaiseException(method_name, exception);
         }
 

@@ -102,6 +102,12 @@ namespace SourceCode.Hosting.Client.BaseAPI
             set { this["KeepAlive"] = value; }
         }
 
+        /// <summary>
+        /// The separator callers choose for credentials that hold ';'. The base builder quotes any
+        /// value holding ';', so the connection string reads back the same whatever is chosen.
+        /// </summary>
+        public string KeyValuePairDelimiter { get; set; } = ";";
+
         private object GetValue(string key, object defaultValue)
         {
             object value;

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using SourceCode.Serialization;
+
+namespace SourceCode.Forms.Client
+{
+	/// <summary>
+	/// The forms features the server has enabled, loaded once through a client.
+	/// </summary>
+	public static class Features
+	{
+		public const string SystemTranslationFeature = "RuntimeSystemLocalization";
+		public const string UserTranslationFeature = "RuntimeUserLocalization";
+
+		private static readonly object _syncFeatures = new object();
+
+		/// <summary>
+		/// Set before the server call, so a failed call is not repeated and leaves none enabled.
+		/// </summary>
+		private static bool _featuresLoaded;
+
+		/// <summary>
+		/// The names of the enabled features, compared without regard to case.
+		/// </summary>
+		private static HashSet<string> EnabledFeatures { get; } = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
+
+		public static bool Initialized()
+		{
+			return _featuresLoaded;
+		}
+
+		/// <summary>
+		/// Asks the server once for its enabled features: a count and then each name.
+		/// </summary>
+		public static void EnsureFeatures(FormsClient client)
+		{
+			if (_featuresLoaded)
+				return;
+
+			lock (_syncFeatures)
+			{
+				if (_featuresLoaded)
+					return;
+
+				_featuresLoaded = true;
+				var result = (byte[])client.DoSessionCall("GetFeaturesAx");
+				if (result != null)
+				{
+					var ax = new ArchiveX(result);
+					for (int count = ax.GetInt32(); count > 0; count--)
+						EnabledFeatures.Add(ax.GetString());
+				}
+			}
+		}
+
+		public static bool SystemTranslationEnabled()
+		{
+			return EnabledFeatures.Contains(SystemTranslationFeature);
+		}
+
+		public static bool UserTranslationEnabled()
+		{
+			return EnabledFeatures.Contains(UserTranslationFeature);
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace SourceCode.KO
+{
+	/// <summary>
+	/// Status of an activity instance slot; stored as an Int32.
+	/// </summary>
+	public enum ActInstSlotStatus
+	{
+		Available = 0,
+		Completed = 1
+	}
+}

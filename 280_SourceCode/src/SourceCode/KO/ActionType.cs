@@ -1,0 +1,10 @@
+namespace SourceCode.KO
+{
+	/// <summary>
+	/// Kind of action an event definition offers.
+	/// </summary>
+	public enum ActionType
+	{
+		Client = 0
+	}
+}

@@ -1,0 +1,13 @@
+namespace SourceCode.KO
+{
+	/// <summary>
+	/// What an IPC binding reads or writes; stored as a byte.
+	/// </summary>
+	public enum IPCBindType
+	{
+		ProcData = 0,
+		ProcXml = 1,
+		ActData = 2,
+		ActXml = 3
+	}
+}

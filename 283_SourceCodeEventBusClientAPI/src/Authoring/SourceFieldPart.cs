@@ -1,0 +1,18 @@
+using System;
+
+namespace SourceCode.EventBus.Authoring
+{
+    /// <summary>
+    /// One part of a source field: the data provider type and its data as authored, and the
+    /// runtime data the server builds from them for the resolvers.
+    /// </summary>
+    [Serializable]
+    public class SourceFieldPart
+    {
+        public string DisplayName = "";
+        public string DataProvider = "";
+        public string DataProviderData = "";
+        public bool IsValueType = false;
+        public string RuntimeData = "";
+    }
+}

@@ -1,0 +1,9 @@
+namespace SourceCode.JsServiceProvider.Domain.Services.Shared;
+
+/// <summary>
+/// Creates stopped timers.
+/// </summary>
+public interface ITimerFactory
+{
+    ITimer Create();
+}
