@@ -8,7 +8,7 @@ namespace SourceCode.Workflow.Runtime
 	/// </summary>
 	public interface IK2View
 	{
-		string RenderProcessDefinition(int ProcID, string ViewDefinition, IK2ViewProperties Properties, Logger Logger);
-		string RenderProcessInstance(int ProcInstID, string ViewDefinition, IK2ViewProperties Properties, Logger Logger);
+		string RenderProcessDefinition(int ProcID, string ViewDefinition, IK2ViewProperties Properties, ILogger Logger);
+		string RenderProcessInstance(int ProcInstID, string ViewDefinition, IK2ViewProperties Properties, ILogger Logger);
 	}
 }

@@ -145,6 +145,7 @@ namespace SourceCode.Forms.Authoring.Eventing
     /// </summary>
     public enum ActionItemState
     {
+        None,
         All,
         Unchanged,
         Changed,
@@ -207,6 +208,7 @@ namespace SourceCode.Forms.Authoring.Eventing
     }
     public enum HandlerType
     {
+        conditional,
         If,
         Else,
         Error,
@@ -475,6 +477,7 @@ namespace SourceCode.Forms.Authoring.Styling
     /// </summary>
     public enum UnitType
     {
+        Zero = 0,
         Cm = 6,
         Em = 8,
         Ex = 9,

@@ -7,7 +7,6 @@ namespace SourceCode.Forms.Authoring
   using SourceCode.Framework;
   using SourceCode.Framework.Collections;
   using SourceCode.Framework.Interfaces;
-  using Properties = SourceCode.Forms.Authoring.Properties;
   using System.Globalization;
   using SourceCode.Forms.Authoring.Filters;
 

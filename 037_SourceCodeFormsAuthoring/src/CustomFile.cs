@@ -221,7 +221,7 @@ namespace SourceCode.Forms.Authoring
 
       reader.ReadStartObject();
 
-      while (reader.JsonType != JsonReaderTypes.EndObject)
+      while (reader.JsonType != JsonReaderTypes.ObjectEnd)
       {
         // Property names are matched without regard to case.
         switch (reader.ReadName().ToUpperInvariant())

@@ -6,7 +6,6 @@ using System.Resources;
 using System.Diagnostics.CodeAnalysis;
 
 using SourceCode.Framework;
-using SourceCode.Framework.Authoring;
 using SourceCode.Framework.Serialization;
 
 namespace SourceCode.Forms.Authoring

@@ -7,9 +7,9 @@ using System.Xml;
 using System.Resources;
 
 using SourceCode.Framework;
-using SourceCode.Framework.Authoring;
 using SourceCode.Framework.Collections;
 using SourceCode.Framework.Serialization;
+using SourceCode.Forms.Authoring.Properties;
 
 namespace SourceCode.Forms.Authoring
 {
@@ -53,9 +53,9 @@ namespace SourceCode.Forms.Authoring
     public Panel(string name, PanelLayout layout)
     {
       if (name == null)
-        throw new ArgumentNullException(String.Format(CultureInfo.InvariantCulture, Properties.Resources.ErrorArgumentNull, "name"));
+        throw new ArgumentNullException(String.Format(CultureInfo.InvariantCulture, Resources.ErrorArgumentNull, "name"));
       if (name.Length == 0)
-        throw new ArgumentException(String.Format(CultureInfo.InvariantCulture, Properties.Resources.ErrorArgumentEmpty, "name"));
+        throw new ArgumentException(String.Format(CultureInfo.InvariantCulture, Resources.ErrorArgumentEmpty, "name"));
 
       Name = name;
       Layout = layout;
@@ -328,13 +328,13 @@ namespace SourceCode.Forms.Authoring
       ValidationErrorCollection errors = base.Validate();
 
       if (Guid.Equals(Guid.Empty))
-        errors.Add(new ValidationError(Properties.Resources.ValidationPanelGuidNullOrEmpty, false, this, "ValidationPanelGuidNullOrEmpty"));
+        errors.Add(new ValidationError(Resources.ValidationPanelGuidNullOrEmpty, false, this, "ValidationPanelGuidNullOrEmpty"));
       if (String.IsNullOrEmpty(Name))
-        errors.Add(new ValidationError(Properties.Resources.ValidationPanelNameNullOrEmpty, false, this, "ValidationPanelNameNullOrEmpty"));
+        errors.Add(new ValidationError(Resources.ValidationPanelNameNullOrEmpty, false, this, "ValidationPanelNameNullOrEmpty"));
       // The final argument true, unlike the false used for the other two checks, marks a panel
       // with no areas as a different kind of finding from a missing id or name.
       if (Areas.Count == 0)
-        errors.Add(new ValidationError(Properties.Resources.ValidationPanelHasNoAreas, true, this, "ValidationPanelHasNoAreas"));
+        errors.Add(new ValidationError(Resources.ValidationPanelHasNoAreas, true, this, "ValidationPanelHasNoAreas"));
 
       return errors;
     }

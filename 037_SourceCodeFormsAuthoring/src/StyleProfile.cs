@@ -11,6 +11,7 @@ using SourceCode.Framework;
 using SourceCode.Framework.Collections;
 using SourceCode.Framework.Deployment;
 using SourceCode.Json;
+using Resources = SourceCode.Forms.Authoring.Properties.Resources;
 
 namespace SourceCode.Forms.Authoring
 {
@@ -116,6 +117,11 @@ namespace SourceCode.Forms.Authoring
          get => (_flags & StyleProfileFlags.IsInternal) == StyleProfileFlags.IsInternal;
          set => FlagSetter(nameof(IsInternal), StyleProfileFlags.IsInternal, value);
       }
+
+      /// <summary>
+      /// The flags that IsSystem and IsInternal read; saved and loaded under this name.
+      /// </summary>
+      internal StyleProfileFlags Flags => _flags;
 
       /// <summary>
       /// The style profile's name property.
@@ -323,7 +329,7 @@ namespace SourceCode.Forms.Authoring
          if (!string.IsNullOrEmpty(Description))
          {
             // The description is saved as a body property rather than as an inline value.
-            content.SetProperty(nameof(Description), Description, bodyProperty: true);
+            content.SetProperty(nameof(Description), Description, true);
          }
 
          if (_variables != null && _variables.Count > 0)
@@ -661,7 +667,7 @@ namespace SourceCode.Forms.Authoring
          if (reader.Read())
          {
             reader.ReadStartObject();
-            while (reader.JsonType != JsonReaderTypes.EndObject)
+            while (reader.JsonType != JsonReaderTypes.ObjectEnd)
             {
                // Property names are compared in upper case, so "Name", "name" and "NAME" all
                // match.
@@ -707,7 +713,7 @@ namespace SourceCode.Forms.Authoring
                      // Each element is read into a new item and then added. Unlike ReadXml,
                      // existing variables and files are kept, and the read items are appended to
                      // them.
-                     while (reader.JsonType != JsonReaderTypes.EndArray)
+                     while (reader.JsonType != JsonReaderTypes.ArrayEnd)
                      {
                         StyleProfileVariable styleProfileVariable = new StyleProfileVariable();
                         styleProfileVariable.ReadJson(reader);
@@ -717,7 +723,7 @@ namespace SourceCode.Forms.Authoring
                      break;
                   case "FILES":
                      reader.ReadStartArray();
-                     while (reader.JsonType != JsonReaderTypes.EndArray)
+                     while (reader.JsonType != JsonReaderTypes.ArrayEnd)
                      {
                         CustomFile customFile = new CustomFile();
                         customFile.ReadJson(reader);
@@ -1181,7 +1187,7 @@ namespace SourceCode.Forms.Authoring
          // unchanged.
          if (string.IsNullOrEmpty(Name))
          {
-            errors.Add(new ValidationError(Properties.Resources.ValidationStyleProfileNameNullOrEmpty, false, this, "ValidationStyleProfileNameNullOrEmpty"));
+            errors.Add(new ValidationError(Resources.ValidationStyleProfileNameNullOrEmpty, false, this, "ValidationStyleProfileNameNullOrEmpty"));
          }
 
          return errors;
@@ -1234,7 +1240,7 @@ namespace SourceCode.Forms.Authoring
       {
          if (_variables != null)
          {
-            foreach (FormParameter parameter in _variables)
+            foreach (StyleProfileVariable parameter in _variables)
             {
                parameter.UpdateClonedGuids();
             }
@@ -1242,7 +1248,7 @@ namespace SourceCode.Forms.Authoring
 
          if (_files != null)
          {
-            foreach (FormParameter parameter in _files)
+            foreach (CustomFile parameter in _files)
             {
                parameter.UpdateClonedGuids();
             }

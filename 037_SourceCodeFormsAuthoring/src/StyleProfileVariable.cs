@@ -270,7 +270,7 @@ namespace SourceCode.Forms.Authoring
             // Expects the reader at the start of the object; property names are matched ignoring
             // case.
             reader.ReadStartObject();
-            while (reader.JsonType != JsonReaderTypes.EndObject)
+            while (reader.JsonType != JsonReaderTypes.ObjectEnd)
             {
                 switch (reader.ReadName().ToUpperInvariant())
                 {

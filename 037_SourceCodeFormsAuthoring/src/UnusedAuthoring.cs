@@ -2,7 +2,6 @@ namespace SourceCode.Forms.Authoring
 {
   using System;
 
-  using SourceCode.Forms.Authoring.Sections;
 
   public interface IBaseNamedObject
   {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Xml;
 
 using SourceCode.Framework;
-using SourceCode.Framework.Authoring;
+using SourceCode.Framework.Collections;
 using SourceCode.Framework.Serialization;
 
 namespace SourceCode.Forms.Authoring

@@ -10,7 +10,6 @@ namespace SourceCode.Forms.Authoring
   using System.Globalization;
   using SourceCode.Forms;
   using SourceCode.Forms.Authoring.Properties;
-  using SourceCode.Forms.Interfaces;
 
   /// <summary>
   ///   Parameter in a view </summary>

@@ -15,6 +15,8 @@ using System.Xml.Xsl;
 using SourceCode.Workflow.Common.SharePoint.ProcessFields;
 using SourceCode.Workflow.Common;
 using K2Actions = SourceCode.Workflow.Client.Actions;
+using ProcessInstance = SourceCode.Workflow.Client.ProcessInstance;
+using WorklistItem = SourceCode.Workflow.Client.WorklistItem;
 using SourceCode.Net.TransientFaultRecovery;
 
 namespace SourceCode.Workflow.RuntimeServices.Functions

@@ -1,5 +1,5 @@
 using SourceCode.Install.Logging;
-using SourceCode.Install.Logging.CommonAttribute;
+using static SourceCode.Install.Logging.CommonAttribute;
 using System;
 using System.Collections;
 using System.Linq;

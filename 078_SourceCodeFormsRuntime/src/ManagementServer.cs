@@ -71,7 +71,7 @@ namespace SourceCode.Forms.Runtime
 
         private IServerMarshaling _serverMarshalling;
         private ISecurityManager _securityManager;
-        private static Logger _logger;
+        private static SourceCode.Logging.Logger _logger;
         private static IIdentityService _identityService;
         private static IEventService _eventService;
         private ILoadBalancedServerManager _loadBalancedServerManager;
@@ -166,9 +166,9 @@ namespace SourceCode.Forms.Runtime
                     // Lookup logging service
                     if (_logger == null)
                     {
-                        if (ServiceMarshalling.IsServiceHosted(typeof(Logger).ToString()))
+                        if (ServiceMarshalling.IsServiceHosted(typeof(SourceCode.Logging.Logger).ToString()))
                         {
-                            _logger = (Logger)ServiceMarshalling.GetHostedService(typeof(Logger).ToString());
+                            _logger = (SourceCode.Logging.Logger)ServiceMarshalling.GetHostedService(typeof(SourceCode.Logging.Logger).ToString());
                         }
                         else
                         {
@@ -659,7 +659,7 @@ namespace SourceCode.Forms.Runtime
             {
                 this.LogMessage("CreateFunctionAx(byte[] data)", Message.CreateControlType, this.UserName);
 
-                Function function = Function.Create(new ArchiveX(data));
+                SourceCode.Forms.Management.Filters.Function function = SourceCode.Forms.Management.Filters.Function.Create(new ArchiveX(data));
                 function = this.CreateFunction(function);
 
                 ArchiveX ax = ManagementServer.GetAx();
@@ -681,7 +681,7 @@ namespace SourceCode.Forms.Runtime
             }
         }
 
-        public Function CreateFunction(Function item)
+        public SourceCode.Forms.Management.Filters.Function CreateFunction(SourceCode.Forms.Management.Filters.Function item)
         {
             this.ValidateDesignerRights(nameof(this.CreateFunction), item.DisplayName);
 
@@ -1296,7 +1296,7 @@ namespace SourceCode.Forms.Runtime
                 this.RevertToSelf();
 
             // Make sure that only include forms that should be included
-            Equals applicationForm = new Equals(new PropertyExpression(FilterProperty.FormIsApplicationEntry), new ValueExpression(true));
+            Equals applicationForm = new Equals(new PropertyExpression(FilterProperty.FormIsApplication), new ValueExpression(true));
             criteria.Filter = new And(criteria.Filter, applicationForm);
 
             FormExplorer explorer = _store.GetForms(this.UserName, culture, criteria, 128L);
@@ -1353,7 +1353,7 @@ namespace SourceCode.Forms.Runtime
                 or.Operands.Add(new Equals(new PropertyExpression(FilterProperty.FormGuid), new ValueExpression(guid)));
             }
 
-            Criteria criteria = new Criteria(Criteria.NoPaging, Criteria.NoSampling, or);
+            Criteria criteria = new Criteria(0, 0, or);
             return this.GetForms(culture, criteria, loadStates).Forms;
         }
 
@@ -1596,7 +1596,7 @@ namespace SourceCode.Forms.Runtime
                 or.Operands.Add(new Equals(new PropertyExpression(FilterProperty.StyleProfileGuid), new ValueExpression(guid)));
             }
 
-            Criteria criteria = new Criteria(Criteria.NoPaging, Criteria.NoSampling, or);
+            Criteria criteria = new Criteria(0, 0, or);
             return this.GetStyleProfiles(culture, criteria, true).StyleProfiles;
         }
 
@@ -1796,7 +1796,7 @@ namespace SourceCode.Forms.Runtime
             {
                 this.LogMessage("GetThemesAx(string culture)", Message.GetThemes, this.UserName, culture);
 
-                ThemeCollection explorer = this.GetThemes(culture);
+                SourceCode.Forms.Management.ThemeCollection explorer = this.GetThemes(culture);
 
                 ArchiveX ax = ManagementServer.GetAx();
                 explorer.Save(ax);
@@ -1818,12 +1818,12 @@ namespace SourceCode.Forms.Runtime
             }
         }
 
-        public ThemeCollection GetThemes(string culture)
+        public SourceCode.Forms.Management.ThemeCollection GetThemes(string culture)
         {
             if (_store.IsIntegrated)
                 this.RevertToSelf();
 
-            ThemeCollection explorer = _store.GetThemes(this.UserName, culture);
+            SourceCode.Forms.Management.ThemeCollection explorer = _store.GetThemes(this.UserName, culture);
 
             if (_store.IsIntegrated)
                 this.ImpersonateSessionUser();
@@ -2058,7 +2058,7 @@ namespace SourceCode.Forms.Runtime
                 or.Operands.Add(new Equals(new PropertyExpression(FilterProperty.ViewGuid), new ValueExpression(guid)));
             }
 
-            Criteria criteria = new Criteria(Criteria.NoPaging, Criteria.NoSampling, or);
+            Criteria criteria = new Criteria(0, 0, or);
             return this.GetViews(culture, criteria, loadStates).Views;
         }
 
@@ -2434,7 +2434,7 @@ namespace SourceCode.Forms.Runtime
                 this.LogMessage("SaveFunctionAx(byte[] data)", Message.SaveControlType, this.UserName);
 
                 ArchiveX pax = new ArchiveX(data);
-                Function item = Function.Create(pax);
+                SourceCode.Forms.Management.Filters.Function item = SourceCode.Forms.Management.Filters.Function.Create(pax);
 
                 item = this.SaveFunction(item);
 
@@ -2459,7 +2459,7 @@ namespace SourceCode.Forms.Runtime
             }
         }
 
-        public Function SaveFunction(Function item)
+        public SourceCode.Forms.Management.Filters.Function SaveFunction(SourceCode.Forms.Management.Filters.Function item)
         {
             this.ValidateDesignerRights(nameof(this.SaveFunction), item.DisplayName);
 
@@ -2589,7 +2589,7 @@ namespace SourceCode.Forms.Runtime
 
                 ArchiveX pax = new ArchiveX(data);
 
-                FormattingPattern item = new FormattingPattern();
+                SourceCode.Forms.Management.FormattingPattern item = new SourceCode.Forms.Management.FormattingPattern();
                 item.Load(pax);
 
                 item = this.SaveFormattingPattern(item);
@@ -2613,7 +2613,7 @@ namespace SourceCode.Forms.Runtime
             }
         }
 
-        public FormattingPattern SaveFormattingPattern(FormattingPattern item)
+        public SourceCode.Forms.Management.FormattingPattern SaveFormattingPattern(SourceCode.Forms.Management.FormattingPattern item)
         {
             this.ValidateDesignerRights(nameof(this.SaveFormattingPattern), item.Name);
 
@@ -3146,11 +3146,11 @@ namespace SourceCode.Forms.Runtime
                 contexts.Load(new ArchiveX(contextData));
 
                 // Check user rights on objects
-                this.CheckUserObjectRights(contexts, GeneralRights.Custom1);
+                this.CheckUserObjectRights(contexts, GeneralRights.ModifyObject);
 
                 this.LogMessage("CheckInContextsAx(byte[] contextData, string clientStack)", Message.CheckInContexts, contexts.Count, this.UserName);
 
-                this.ValidateDesignerRights(nameof(this.CheckInContexts), "ContextData");
+                this.ValidateDesignerRights("CheckInContexts", "ContextData");
 
                 if (_store.IsIntegrated)
                     this.RevertToSelf();
@@ -3217,11 +3217,11 @@ namespace SourceCode.Forms.Runtime
                 contexts.Load(new ArchiveX(contextData));
 
                 // Check user rights on objects
-                this.CheckUserObjectRights(contexts, GeneralRights.Custom1);
+                this.CheckUserObjectRights(contexts, GeneralRights.ModifyObject);
 
                 this.LogMessage("CheckOutContextsAx(byte[] contextData, string clientStack)", Message.CheckOutContexts, contexts.Count, this.UserName);
 
-                this.ValidateDesignerRights(nameof(this.CheckOutContexts), string.Join(", ", contexts.Select(x => x.Name)));
+                this.ValidateDesignerRights("CheckOutContexts", string.Join(", ", contexts.Select(x => x.Name)));
 
                 if (_store.IsIntegrated)
                     this.RevertToSelf();
@@ -3288,7 +3288,7 @@ namespace SourceCode.Forms.Runtime
                     catDataInfos[item.Guid] = !string.IsNullOrEmpty(item.DisplayName) ? item.DisplayName : item.Name;
                 }
 
-                this.CheckUserObjectRights(contexts, GeneralRights.Custom1);
+                this.CheckUserObjectRights(contexts, GeneralRights.ModifyObject);
 
                 using (var dac = _store.GetDac())
                 {
@@ -3803,7 +3803,7 @@ namespace SourceCode.Forms.Runtime
                 {
                     string displayName = string.Empty;
 
-                    ICachedIdentity userIdentity = _identityService.GetIdentityFromName(new FQName(this.UserName), IdentityType.User);
+                    ICachedIdentity userIdentity = _identityService.GetIdentityFromName(new FQName(this.UserName), IdentityType.User, null);
 
                     if (string.Equals(context.ContextType.ToString(), CATEGORY_TYPE_VIEW, StringComparison.OrdinalIgnoreCase))
                     {
@@ -3897,7 +3897,7 @@ namespace SourceCode.Forms.Runtime
 
                 ArchiveX pax = new ArchiveX(data);
 
-                ValidationPattern item = new ValidationPattern();
+                SourceCode.Forms.Management.ValidationPattern item = new SourceCode.Forms.Management.ValidationPattern();
                 item.Load(pax);
 
                 item = this.SetValidationPattern(item);
@@ -3921,7 +3921,7 @@ namespace SourceCode.Forms.Runtime
             }
         }
 
-        private ValidationPattern SetValidationPattern(ValidationPattern item)
+        private SourceCode.Forms.Management.ValidationPattern SetValidationPattern(SourceCode.Forms.Management.ValidationPattern item)
         {
             this.ValidateDesignerRights(nameof(this.SetValidationPattern), item.Name);
 
@@ -4022,7 +4022,7 @@ namespace SourceCode.Forms.Runtime
                     // Get the user identity
                     if (userIdentity == null)
                     {
-                        userIdentity = _identityService.GetIdentityFromName(new FQName(userName), IdentityType.User);
+                        userIdentity = _identityService.GetIdentityFromName(new FQName(userName), IdentityType.User, null);
                     }
 
                     // Get the user properties
@@ -4057,7 +4057,7 @@ namespace SourceCode.Forms.Runtime
                     // Get the user identity
                     if (userIdentity == null)
                     {
-                        userIdentity = _identityService.GetIdentityFromName(new FQName(userName), IdentityType.User);
+                        userIdentity = _identityService.GetIdentityFromName(new FQName(userName), IdentityType.User, null);
                     }
 
                     // Get the user containers
@@ -4079,9 +4079,9 @@ namespace SourceCode.Forms.Runtime
                     }
 
                     // If there are no identity containers and no groups and if the container cache status is NotInitialized, just resolve to initialize the containers
-                    if (!found && userIdentity.ContainersCacheStatus == IdentityCacheStatus.NotInitialized)
+                    if (!found && userIdentity.ContainersCacheStatus == IdentityCacheStatus.NotFound)
                     {
-                        _identityService.ResolveIdentity(userIdentity, IdentityResolveOptions.Restore | IdentityResolveOptions.IncludeContainer);
+                        _identityService.ResolveIdentity(userIdentity, IdentityResolveOptions.Identity | IdentityResolveOptions.Containers);
                         containers = _identityService.GetIdentityContainers(userIdentity, IdentitySearchOptions.Recursive);
                     }
 
@@ -4698,7 +4698,7 @@ namespace SourceCode.Forms.Runtime
 
         public LicensedObjectType ObjectType
         {
-            get { return LicensedObjectType.Developer; }
+            get { return LicensedObjectType.Form; }
         }
 
         #endregion

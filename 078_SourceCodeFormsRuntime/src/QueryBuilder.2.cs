@@ -347,7 +347,7 @@ namespace SourceCode.Forms.Runtime
             // below.
             switch ((FilterProperty)Enum.Parse(typeof(FilterProperty), property.SourceType.Replace("Member", String.Empty) + property.SourceID, true))
             {
-                case FilterProperty.FormID:
+                case FilterProperty.FormGuid:
                     return "[Form].[ID]";
                 case FilterProperty.FormFlags:
                     return "[Form].[Flags]";
@@ -391,7 +391,7 @@ namespace SourceCode.Forms.Runtime
                     return "[Form].[IsCheckedOut]";
                 case FilterProperty.FormCheckedOutBy:
                     return "[Form].[CheckedOutBy]";
-                case FilterProperty.ViewID:
+                case FilterProperty.ViewGuid:
                     return "[View].[ID]";
                 case FilterProperty.ViewFlags:
                     return "[View].[Flags]";
@@ -431,13 +431,13 @@ namespace SourceCode.Forms.Runtime
                     return "[View].[IsCheckedOut]";
                 case FilterProperty.ViewCheckedOutBy:
                     return "[View].[CheckedOutBy]";
-                case FilterProperty.ObjectID:
+                case FilterProperty.ObjectGuid:
                     return "[Object].[ID]";
                 case FilterProperty.ProcessName:
                     return "[Process].[Name]";
                 case FilterProperty.ProcessMethod:
                     return "[Process].[Method]";
-                case FilterProperty.StyleProfileID:
+                case FilterProperty.StyleProfileGuid:
                     return "[StyleProfile].[ID]";
                 case FilterProperty.StyleProfileFlags:
                     return "[StyleProfile].[Flags]";
@@ -481,7 +481,7 @@ namespace SourceCode.Forms.Runtime
         {
             switch (property)
             {
-                case SortProperty.FormID:
+                case SortProperty.FormGuid:
                     return "[Form].[ID]";
                 case SortProperty.FormVersion:
                     return "[Form].[Version]";
@@ -521,7 +521,7 @@ namespace SourceCode.Forms.Runtime
                     return GetFlagColumn("Form", 64, "IsGenerated");
                 case SortProperty.FormIsUserModified:
                     return GetFlagColumn("Form", 128, "IsUserModified");
-                case SortProperty.ViewID:
+                case SortProperty.ViewGuid:
                     return "[View].[ID]";
                 case SortProperty.ViewVersion:
                     return "[View].[Version]";
@@ -561,13 +561,13 @@ namespace SourceCode.Forms.Runtime
                     return GetFlagColumn("View", 64, "IsGenerated");
                 case SortProperty.ViewIsUserModified:
                     return GetFlagColumn("View", 128, "IsUserModified");
-                case SortProperty.ObjectID:
+                case SortProperty.ObjectGuid:
                     return "[Object].[ID]";
                 case SortProperty.ProcessName:
                     return "[Process].[Name]";
                 case SortProperty.ProcessMethod:
                     return "[Process].[Method]";
-                case SortProperty.StyleProfileID:
+                case SortProperty.StyleProfileGuid:
                     return "[StyleProfile].[ID]";
                 case SortProperty.StyleProfileVersion:
                     return "[StyleProfile].[Version]";
@@ -606,7 +606,7 @@ namespace SourceCode.Forms.Runtime
         {
             switch (property)
             {
-                case GroupProperty.FormID:
+                case GroupProperty.FormGuid:
                     return "[Form].[ID]";
                 case GroupProperty.FormVersion:
                     return "[Form].[Version]";
@@ -646,7 +646,7 @@ namespace SourceCode.Forms.Runtime
                     return GetFlagColumn("Form", 64, "IsGenerated");
                 case GroupProperty.FormIsUserModified:
                     return GetFlagColumn("Form", 128, "IsUserModified");
-                case GroupProperty.ViewID:
+                case GroupProperty.ViewGuid:
                     return "[View].[ID]";
                 case GroupProperty.ViewVersion:
                     return "[View].[Version]";
@@ -686,7 +686,7 @@ namespace SourceCode.Forms.Runtime
                     return GetFlagColumn("View", 64, "IsGenerated");
                 case GroupProperty.ViewIsUserModified:
                     return GetFlagColumn("View", 128, "IsUserModified");
-                case GroupProperty.ObjectID:
+                case GroupProperty.ObjectGuid:
                     return "[Object].[ID]";
                 case GroupProperty.ProcessName:
                     return "[Process].[Name]";
@@ -751,7 +751,7 @@ namespace SourceCode.Forms.Runtime
         {
             switch (property)
             {
-                case SortProperty.FormID:
+                case SortProperty.FormGuid:
                 case SortProperty.FormVersion:
                 case SortProperty.FormName:
                 case SortProperty.FormDescription:
@@ -771,7 +771,7 @@ namespace SourceCode.Forms.Runtime
                 case SortProperty.ProcessName:
                 case SortProperty.ProcessMethod:
                     return RelatedTypes.Process;
-                case SortProperty.ViewID:
+                case SortProperty.ViewGuid:
                 case SortProperty.ViewVersion:
                 case SortProperty.ViewName:
                 case SortProperty.ViewDescription:
@@ -788,7 +788,7 @@ namespace SourceCode.Forms.Runtime
                 case SortProperty.ViewIsGenerated:
                 case SortProperty.ViewIsUserModified:
                         return RelatedTypes.View;
-                case SortProperty.StyleProfileID:
+                case SortProperty.StyleProfileGuid:
                 case SortProperty.StyleProfileVersion:
                 case SortProperty.StyleProfileName:
                 case SortProperty.StyleProfileDescription:
@@ -802,7 +802,7 @@ namespace SourceCode.Forms.Runtime
                 case SortProperty.StyleProfileIsSystem:
                 case SortProperty.StyleProfileIsInternal:
                     return RelatedTypes.StyleProfile;
-                case SortProperty.ObjectID:
+                case SortProperty.ObjectGuid:
                     return RelatedTypes.Object;
                 default:
                     throw new NotSupportedException(SR.GetString("ErrorSortPropertyNotSupported", property));
@@ -817,7 +817,7 @@ namespace SourceCode.Forms.Runtime
         {
             switch (property)
             {
-                case GroupProperty.FormID:
+                case GroupProperty.FormGuid:
                 case GroupProperty.FormVersion:
                 case GroupProperty.FormName:
                 case GroupProperty.FormDisplayName:
@@ -832,7 +832,7 @@ namespace SourceCode.Forms.Runtime
                 case GroupProperty.ProcessName:
                 case GroupProperty.ProcessMethod:
                     return RelatedTypes.Process;
-                case GroupProperty.ViewID:
+                case GroupProperty.ViewGuid:
                 case GroupProperty.ViewVersion:
                 case GroupProperty.ViewName:
                 case GroupProperty.ViewDisplayName:
@@ -844,9 +844,8 @@ namespace SourceCode.Forms.Runtime
                 case GroupProperty.ViewIsCheckedOut:
                 case GroupProperty.ViewCheckedOutBy:
                     return RelatedTypes.View;
-                case GroupProperty.StyleProfileID:
+                case GroupProperty.StyleProfileGuid:
                 case GroupProperty.StyleProfileName:
-                case GroupProperty.StyleProfileDisplayName:
                 case GroupProperty.StyleProfileDescription:
                 case GroupProperty.StyleProfileCreatedBy:
                 case GroupProperty.StyleProfileCreatedDate:
@@ -855,7 +854,7 @@ namespace SourceCode.Forms.Runtime
                 case GroupProperty.StyleProfileIsCheckedOut:
                 case GroupProperty.StyleProfileCheckedOutBy:
                     return RelatedTypes.StyleProfile;
-                case GroupProperty.ObjectID:
+                case GroupProperty.ObjectGuid:
                     return RelatedTypes.Object;
                 default:
                     throw new NotSupportedException(SR.GetString("ErrorGroupPropertyNotSupported", property));
@@ -1270,7 +1269,7 @@ namespace SourceCode.Forms.Runtime
                         queryString.Append(ParseFilter(parameters, value));
                     }
                     break;
-                case OperatorExpression.OperatorType.BitwiseXor:
+                case OperatorExpression.OperatorType.BitwiseExclusiveOr:
                     if (operation.Operands.Count == 0) queryString.Append("1=0");
                     foreach (Expression value in operation.Operands)
                     {
@@ -1301,7 +1300,7 @@ namespace SourceCode.Forms.Runtime
                 // Two operands are expected: the property first, then the value. The value is the
                 // first argument to CHARINDEX, so the test is whether the value occurs anywhere in
                 // the column.
-                case OperatorExpression.OperatorType.StartsWith:
+                case OperatorExpression.OperatorType.Contains:
                     {
                         string propertyExpression = ParseFilter(parameters, operation.Operands[0]);
                         string value = ParseFilter(parameters, operation.Operands[1]);
@@ -1332,7 +1331,7 @@ namespace SourceCode.Forms.Runtime
                     }
                     break;
                 // Compares the first LEN(value) characters of the column with the value.
-                case OperatorExpression.OperatorType.SubString:
+                case OperatorExpression.OperatorType.StartsWith:
                     {
                         string propertyExpression = ParseFilter(parameters, operation.Operands[0]);
                         string value = ParseFilter(parameters, operation.Operands[1]);
@@ -1366,9 +1365,9 @@ namespace SourceCode.Forms.Runtime
                 case OperatorExpression.OperatorType.Equals:
                 case OperatorExpression.OperatorType.NotEquals:
                 case OperatorExpression.OperatorType.GreaterThan:
-                case OperatorExpression.OperatorType.GreaterThanOrEqual:
+                case OperatorExpression.OperatorType.GreaterThanEquals:
                 case OperatorExpression.OperatorType.LessThan:
-                case OperatorExpression.OperatorType.LessThanOrEqual:
+                case OperatorExpression.OperatorType.LessThanEquals:
                     // A binary comparison. Exactly the first two operands are read, left then
                     // right.
                     queryString.Append(ParseFilter(parameters, operation.Operands[0]));
@@ -1396,11 +1395,11 @@ namespace SourceCode.Forms.Runtime
                     return "<>";
                 case OperatorExpression.OperatorType.GreaterThan:
                     return ">";
-                case OperatorExpression.OperatorType.GreaterThanOrEqual:
+                case OperatorExpression.OperatorType.GreaterThanEquals:
                     return ">=";
                 case OperatorExpression.OperatorType.LessThan:
                     return "<";
-                case OperatorExpression.OperatorType.LessThanOrEqual:
+                case OperatorExpression.OperatorType.LessThanEquals:
                     return "<=";
                 default:
                     throw new ArgumentException(SR.GetString("ErrorOperatorTypeNotSupported", operatorType));

@@ -1206,7 +1206,7 @@ namespace SourceCode.Forms.Runtime
 
 			var output = this.ExecuteReader("[Form].[mGetValidationPatterns]", parameters, (IDataReader reader) =>
 			{
-				return ValidationPattern.Read(reader).Explorer;
+				return SourceCode.Forms.Management.ValidationPattern.Read(reader).Explorer;
 			});
 
 			return output;
@@ -1548,7 +1548,7 @@ namespace SourceCode.Forms.Runtime
 		/// <param name="userName">The user making the request.</param>
 		/// <param name="validationPattern">The <see cref="ValidationPattern"/> to set.</param>
 		/// <returns>The <see cref="ValidationPattern"/> that was set into the collection.</returns>
-		internal ValidationPattern SetValidationPattern(string userName, ValidationPattern validationPattern)
+		internal SourceCode.Forms.Management.ValidationPattern SetValidationPattern(string userName, SourceCode.Forms.Management.ValidationPattern validationPattern)
 		{
 			var parameters = new object[]
 			{
@@ -1563,7 +1563,7 @@ namespace SourceCode.Forms.Runtime
 
 			var validationPatternCollection = ExecuteReader("[Form].[mSetValidationPattern]", parameters, (IDataReader reader) =>
 			{
-				var result = ValidationPattern.Read(reader);
+				var result = SourceCode.Forms.Management.ValidationPattern.Read(reader);
 
 				if (result == null || result.Count != 1)
 					return null;
@@ -2020,7 +2020,7 @@ namespace SourceCode.Forms.Runtime
 			{
 				// The XML is read fully with ReadOuterXml before the reader closes. If the first
 				// Read fails, the result stays null.
-				dac.ExecuteInTransaction(AmbientTransactionOption.VerifyExistingOrRequireNew, (transaction) =>
+				dac.ExecuteInTransaction(AmbientTransactionOption.Required, (transaction) =>
 				{
 					using (var reader = dac.ExecuteXmlReader(storedProcedureName, parameters))
 					{
@@ -2065,7 +2065,7 @@ namespace SourceCode.Forms.Runtime
 
 			// Stays default(T) when nothing is assigned. Callers see null for reference types.
 			T result = default(T);
-			dac.ExecuteInTransaction(AmbientTransactionOption.VerifyExistingOrRequireNew, (transaction) =>
+			dac.ExecuteInTransaction(AmbientTransactionOption.Required, (transaction) =>
 			{
 				using (var dataReader = dac.ExecuteReader(commandType, commandText, parameters))
 					result = unitOfWork(dataReader);
@@ -2106,7 +2106,7 @@ namespace SourceCode.Forms.Runtime
 				throw new ArgumentNullException(nameof(unitOfWork));
 
 			T result = default(T);
-			dac.ExecuteInTransaction(AmbientTransactionOption.VerifyExistingOrRequireNew, (transaction) =>
+			dac.ExecuteInTransaction(AmbientTransactionOption.Required, (transaction) =>
 			{
 				using (var dataReader = dac.ExecuteReader(storedProcedureName, parameters))
 					result = unitOfWork(dataReader);

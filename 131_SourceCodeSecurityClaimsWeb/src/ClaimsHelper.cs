@@ -180,11 +180,11 @@ namespace SourceCode.Security.Claims.Web
             // is about to expire
             if (bootstrapContext.SecurityToken != null)
             {
-                if (!claimsIdentity.HasClaim(c => c.Type == ClaimTypes.Expiration))
+                if (!claimsIdentity.HasClaim(c => c.Type == System.Security.Claims.ClaimTypes.Expiration))
                 {
                     // Stored as a UTC "u" string, for example "2024-01-01 10:00:00Z", and only if
                     // the token did not already carry an expiry claim.
-                    claimsIdentity.AddClaim(new Claim(ClaimTypes.Expiration, bootstrapContext.SecurityToken.ValidTo.ToUniversalTime().ToString("u")));
+                    claimsIdentity.AddClaim(new Claim(System.Security.Claims.ClaimTypes.Expiration, bootstrapContext.SecurityToken.ValidTo.ToUniversalTime().ToString("u")));
                 }
             }
         }

@@ -249,7 +249,7 @@ namespace SourceCode.Forms.Runtime
                         bool containerResolved = false;
                         foreach (ICachedIdentity container in containers)
                         {
-                            if (container.Type == IdentityType.WindowsGroup)
+                            if (container.Type == IdentityType.Group)
                             {
                                 containerResolved = true;
                                 break;
@@ -258,9 +258,9 @@ namespace SourceCode.Forms.Runtime
 
                         if (!containerResolved)
                         {
-                            if (userIdentity.ContainersCacheStatus == IdentityCacheStatus.AttemptsExceeded)
+                            if (userIdentity.ContainersCacheStatus == IdentityCacheStatus.NotFound)
                             {
-                                _identityService.ResolveIdentity(userIdentity, IdentityResolveOptions.IncludeContainers | IdentityResolveOptions.UseLDAP);
+                                _identityService.ResolveIdentity(userIdentity, IdentityResolveOptions.Containers | IdentityResolveOptions.WaitForUpdatedResults);
                                 containers = _identityService.GetIdentityContainers(userIdentity, IdentitySearchOptions.IncludeGroups | IdentitySearchOptions.IncludeRoles);
                             }
                         }
@@ -1585,7 +1585,7 @@ namespace SourceCode.Forms.Runtime
                     {
                         foreach (ICachedIdentity container in containers)
                         {
-                            if (container.Type == IdentityType.WindowsGroup)
+                            if (container.Type == IdentityType.Group)
                             {
                                 user.Groups.Add(container.FullyQualifiedName.FQN);
                             }
@@ -2028,7 +2028,7 @@ namespace SourceCode.Forms.Runtime
             }
         }
 
-        private void ApplyGlobalRules(string culture, IStateContainer item, bool keepPartialExtendedRules, ViewCollection viewCache, FormCollection formCache, bool mergeSystemEvents, bool ignoreExecuteRights = false)
+        private void ApplyGlobalRules(string culture, Eventing.IStateContainer item, bool keepPartialExtendedRules, ViewCollection viewCache, FormCollection formCache, bool mergeSystemEvents, bool ignoreExecuteRights = false)
         {
             using (GlobalRuleInfoProvider globalRuleInfoProvider = new GlobalRuleInfoProvider(this, culture, 0, viewCache, formCache))
             {

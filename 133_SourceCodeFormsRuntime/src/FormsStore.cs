@@ -946,7 +946,7 @@ namespace SourceCode.Forms.Runtime
 
 			T result = default(T);
 			dac.ExecuteInTransaction(
-				SourceCode.Data.AmbientTransactionOption.RequiresTransaction,
+				SourceCode.Data.AmbientTransactionOption.Required,
 				transaction =>
 			{
 				using (System.Data.IDataReader reader = dac.ExecuteReader(storedProcedureName, parameters))

@@ -20,7 +20,7 @@ namespace SourceCode.Forms.Runtime
         internal Func<Action, bool> IsNonTranslatableSmartObject = (Action a) =>
         {
             var forceSkipTranslationWithTheseObjectIDs = new[] { "9b44fced-4d51-4b7a-962a-2c95c415d5a0", "9b15a26b-40f4-4e8c-af4c-f3d4118a2506", "382ebd5f-6787-489c-9dc4-5e01d0775b4e" };
-            if (a.ActionType == ActionType.SmartObjectExecute)
+            if (a.ActionType == ActionType.Execute)
             {
                 var objectId = a.Properties.Get("ObjectID")?.Value;
                 if (objectId == forceSkipTranslationWithTheseObjectIDs[0] || objectId == forceSkipTranslationWithTheseObjectIDs[1] || objectId == forceSkipTranslationWithTheseObjectIDs[2])
@@ -47,18 +47,13 @@ namespace SourceCode.Forms.Runtime
         /// </summary>
         internal Func<Mapping, Func<Control, IEnumerable<string>>, bool> IsNonTranslatableControlPropertyMapping = (Mapping actionParam, Func<Control, IEnumerable<string>> GetTranslatableProperties) =>
         {
-            if (actionParam.TargetType == MappingTargetType.ViewControlProperty ||
-                actionParam.TargetType == MappingTargetType.FormControlProperty)
+            if (actionParam.TargetType == MappingTargetType.ControlProperty)
             {
                 Guid targetControlGuid = Guid.Empty;
 
-                // For view control properties the view GUID is the lookup key. For form controls
-                // the GUID is parsed from TargetPath, and a path that fails to parse leaves
-                // Guid.Empty.
-                if (actionParam.TargetType == MappingTargetType.ViewControlProperty)
-                    targetControlGuid = actionParam.Action.ViewGuid;
-                else
-                    Guid.TryParse(actionParam.TargetPath, out targetControlGuid);
+                // The control's GUID is parsed from TargetPath, and a path that fails to parse
+                // leaves Guid.Empty.
+                Guid.TryParse(actionParam.TargetPath, out targetControlGuid);
 
                 var container = GetControlContainer(actionParam);
 
@@ -85,7 +80,7 @@ namespace SourceCode.Forms.Runtime
 
         internal Func<Mapping, bool> IsNonTranslatableControlMethodTarget = (Mapping actionParam) =>
         {
-            if (actionParam.TargetType == MappingTargetType.ControlMethod)
+            if (actionParam.TargetType == MappingTargetType.ControlMethodParameter)
                 return true;
 
             return false;
@@ -118,7 +113,7 @@ namespace SourceCode.Forms.Runtime
 
         internal Func<Mapping, bool> IsNonTranslatablePanelPropertyTarget = (Mapping actionParam) =>
         {
-            if (actionParam.Action.ActionType == ActionType.SetControlValue && actionParam.TargetType == MappingTargetType.PanelProperty && actionParam.TargetID.Equals("display", StringComparison.InvariantCultureIgnoreCase))
+            if (actionParam.Action.ActionType == ActionType.Transfer && actionParam.TargetType == MappingTargetType.PanelProperty && actionParam.TargetID.Equals("display", StringComparison.InvariantCultureIgnoreCase))
                 return true;
 
             return false;

@@ -347,13 +347,13 @@ namespace SourceCode.Forms.Runtime
         }
 
         /// <summary>
-        /// Only the Heading of alert and confirm messages, and the Heading and Message of popups,
+        /// Only the Heading of shown messages and prompts, and the Heading and Message of popups,
         /// are translated. Empty values are skipped.
         /// </summary>
         private void TranslateActionProperties(bool isSystem, string locale, Action action)
         {
             // Translate the message properties found on action types that support it.
-            if (action.ActionType == ActionType.AlertMessage || action.ActionType == ActionType.ConfirmMessage)
+            if (action.ActionType == ActionType.ShowMessage || action.ActionType == ActionType.Prompt)
             {
                 var titleProp = action.Properties.Get("Heading");
 
@@ -532,7 +532,7 @@ namespace SourceCode.Forms.Runtime
                 TranslateOutputMappings(isSystem, locale, action);
 
                 return false;
-            });
+            }, null);
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.DirectoryServices.Protocols;
 using System.Xml;
 using System.Xml.Serialization;
 using SourceCode.Logging;
-using SourceCode.Logging.Extensions;
 
 namespace SourceCode.Security.Providers.LdapProvider.Trusted
 {

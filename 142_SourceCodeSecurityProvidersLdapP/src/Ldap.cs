@@ -10,7 +10,6 @@ using System.Security.Principal;
 using System.Text;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Logging;
-using SourceCode.Logging.Extensions;
 
 namespace SourceCode.Security.Providers.LdapProvider.Trusted
 {

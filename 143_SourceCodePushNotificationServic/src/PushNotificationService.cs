@@ -184,7 +184,7 @@ namespace SourceCode.PushNotification.Service
             // The first type seen for a name wins; later entries with the same name are ignored.
             var uniqueRecipients = new Dictionary<string, int>();
 
-            foreach (var destination in itemContext.EventDestinations)
+            foreach (KO.Destination destination in itemContext.EventDestinations)
             {
                 if (!uniqueRecipients.ContainsKey(destination.Name))
                     uniqueRecipients.Add(destination.Name, (int) destination.Type);

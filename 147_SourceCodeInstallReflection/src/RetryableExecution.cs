@@ -12,6 +12,11 @@ namespace SourceCode.Install.Reflection
 
         public delegate bool ConditionDelegate(Exception exception);
 
+        public RetryableExecution()
+        : this(Settings.DefaultRetryCount, Settings.DefaultRetryDelay)
+        {
+        }
+
         public RetryableExecution(int retryCount, int retryDelay)
         {
             // Set before any caller can assign a custom Condition, so BasicCondition is the
@@ -67,7 +72,11 @@ namespace SourceCode.Install.Reflection
         /// Indicates whether the execution should be retried based on the <see cref="Condition"/>
         /// or will only be retried when <see cref="RetryCount"/> is greater than zero.
         /// </summary>
-        public static bool Enabled { get; set; }
+        public static bool Enabled
+        {
+            get => Settings.RetryableExecutionEnabled;
+            set => Settings.RetryableExecutionEnabled = value;
+        }
 
         /// <summary>
         /// Exception message patterns - if thrown causes retry. Additional check on top of Condition

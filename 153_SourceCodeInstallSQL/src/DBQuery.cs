@@ -2,6 +2,7 @@ namespace SourceCode.Install.SQL
 {
     using System;
     using System.Collections.Generic;
+    using System.Data;
     using System.Data.SqlClient;
     using System.IO;
     using System.Linq;
@@ -15,6 +16,8 @@ namespace SourceCode.Install.SQL
 
     using SourceCode.Install.Logging;
     using SourceCode.Install.Reflection;
+    using SourceCode.Install.Windows;
+    using Settings = SourceCode.Install.Settings;
 
 	public static class DBQuery
 	{
@@ -52,7 +55,7 @@ namespace SourceCode.Install.SQL
 		/// </summary>
 		/// <param name="connectionstring">The connection string.</param>
 		/// <returns></returns>
-		[Logging.CommonAttribute.AvailableAsVariable]
+		[CommonAttribute.AvailableAsVariable]
 		public static bool IsSqlConnectionString(string connectionstring)
 		{
 			var connection = new SqlConnectionStringBuilder();
@@ -75,7 +78,7 @@ namespace SourceCode.Install.SQL
 		/// <param name="tokenName">Name of the token.</param>
 		/// <param name="connection">The connection.</param>
 		/// <returns>The variable value.</returns>
-		[Logging.CommonAttribute.AvailableAsVariable("GetVarFromDb")]
+		[CommonAttribute.AvailableAsVariable("GetVarFromDb")]
 		public static string GetVariableFromDb(string tokenName, string connection)
 		{
 			if (!tokenName.StartsWith("[") || !tokenName.EndsWith("]"))
@@ -108,7 +111,7 @@ namespace SourceCode.Install.SQL
 		/// <returns>
 		/// The database value
 		/// </returns>
-		[Logging.CommonAttribute.AvailableAsVariable]
+		[CommonAttribute.AvailableAsVariable]
 		public static string GetDatabaseValue(string query, string connectionString)
 		{
 			var value = RunQuery(query, connectionString).FirstResult;
@@ -172,6 +175,29 @@ namespace SourceCode.Install.SQL
 			LastException = retryableExecution.LastException == null ? null : retryableExecution.LastException.ToString();
 
 			return queryResultList;
+		}
+
+		/// <summary>
+		/// Runs the query with its parameters. With throwOnError, the last failure is thrown once the retries are
+		/// spent; otherwise an empty list is returned, as by the other overload.
+		/// </summary>
+		public static DBQueryResultList RunQuery(string queryString, string connectionString, int retryCount, bool throwOnError, CommandType commandType = CommandType.Text, params SqlParameter[] sqlParameters)
+		{
+			var retryableExecution = new RetryableExecution
+			{
+				RetryMethod = parameters => RunQueryRetryable(queryString, connectionString, commandType, sqlParameters),
+				RetryCount = retryCount,
+				RetryExceptionMessages = RetryMessages
+			};
+
+			var queryResultList = (DBQueryResultList)retryableExecution.Execute();
+			LastException = retryableExecution.LastException == null ? null : retryableExecution.LastException.ToString();
+			if (queryResultList == null && throwOnError && retryableExecution.LastException != null)
+			{
+				throw retryableExecution.LastException;
+			}
+
+			return queryResultList ?? new DBQueryResultList();
 		}
 
 		/// <summary>
@@ -286,6 +312,41 @@ namespace SourceCode.Install.SQL
 		}
 
 		/// <summary>
+		/// Runs the query with its parameters; the parameters are released afterwards, so a retry can add them again.
+		/// </summary>
+		private static DBQueryResultList RunQueryRetryable(string sqlString, string connectionString, CommandType commandType, SqlParameter[] sqlParameters)
+		{
+			Log.WriteSpecial("Query: " + sqlString);
+			var results = new DBQueryResultList();
+
+			using (var con = new SqlConnection(connectionString))
+			using (var cmd = new SqlCommand(sqlString, con) { CommandType = commandType, CommandTimeout = Settings.VeryLongProcessTimeoutInSeconds })
+			{
+				cmd.Parameters.AddRange(sqlParameters);
+				try
+				{
+					con.Open();
+					var reader = cmd.ExecuteReader();
+					do
+					{
+						while (reader.Read())
+						{
+							results.Add(new DBQueryResultRow(ref reader));
+						}
+					}
+					while (reader.NextResult());
+				}
+				finally
+				{
+					cmd.Parameters.Clear();
+				}
+			}
+
+			Log.Write(string.Format("Return {0} results", results.Count));
+			return results;
+		}
+
+		/// <summary>
 		/// Executes the transactional script.
 		/// </summary>
 		/// <param name="parameters">The parameters.</param>
@@ -310,7 +371,7 @@ namespace SourceCode.Install.SQL
 			}
 
 			// Find path to the logs
-			var traceFile = Log.Logger == null ? DefaultFolderPaths.CurrentFolder : Log.Logger.TraceFile;
+			var traceFile = Log.Logger == null ? DefaultFolderPaths.CurrentFolder : (Log.Logger as InstallTrace)?.TraceFile;
 			var directoryPath = Path.GetDirectoryName(traceFile);
 
 			// Make sure directory path has value before proceeding
@@ -347,7 +408,7 @@ namespace SourceCode.Install.SQL
 				Log.Write("Finished executing scripts. Exception occurred. Successfully rolled back.");
 
 				// Remove the snapshot which was saved before processing, if processing was not successful
-				IO.IOHelper.DeleteFile(scriptPath, silentExecution: false, throwException: false);
+				IO.IOHelper.DeleteFile(scriptPath);
 
 				// Re-throw the exception to allow retrying
 				throw;

@@ -40,10 +40,10 @@ namespace SourceCode.Install.SQL
 				var result = new List<string>();
 				if (FirstRow != null)
 				{
-					foreach (var field in FirstRow)
+					foreach (var @field in FirstRow)
 					{
 						// Load all column names of the first row
-						result.Add(field.Name);
+						result.Add(@field.Name);
 					}
 				}
 

@@ -346,7 +346,7 @@ namespace SourceCode.Install.SQL
 		/// Gets the current db version.
 		/// </summary>
 		/// <value>The current db version.</value>
-		[Logging.CommonAttribute.AvailableAsVariable]
+		[CommonAttribute.AvailableAsVariable]
 		public static string CurrentDbVersion
 		{
 			get
@@ -369,7 +369,7 @@ namespace SourceCode.Install.SQL
 		/// <param name="settingName">Name of the setting.</param>
 		/// <param name="connection">The connection.</param>
 		/// <returns>The requested setting value.</returns>
-		[Logging.CommonAttribute.AvailableAsVariable]
+		[CommonAttribute.AvailableAsVariable]
 		public static string GetK2Setting(string settingName, string connection)
 		{
 			return DBQuery.RunQuery(string.Format("SELECT Value FROM [HostServer].[HostServerSetting] where [Name]='{0}'", StandardizeSQLValue(settingName ?? string.Empty)), connection).FirstResult;

@@ -3,7 +3,7 @@ using SourceCode.Install.Logging;
 
 namespace SourceCode.Install.SQL
 {
-	using SourceCode.Install.Logging.CommonAttribute;
+	using static SourceCode.Install.Logging.CommonAttribute;
 
 	/// <summary>
 	/// Resolves which environment field record holds a given web address, preferring an exact match

@@ -4,7 +4,7 @@ using SourceCode.Install.Logging;
 
 namespace SourceCode.Install.SQL
 {
-	using SourceCode.Install.Logging.CommonAttribute;
+	using static SourceCode.Install.Logging.CommonAttribute;
 
 	/// <summary>
 	/// Creates, checks and drops the database master key, certificate and symmetric key chain that

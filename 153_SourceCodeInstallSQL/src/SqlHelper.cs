@@ -9,7 +9,7 @@ using SourceCode.Install.Logging;
 
 namespace SourceCode.Install.SQL
 {
-	using SourceCode.Install.Logging.CommonAttribute;
+	using static SourceCode.Install.Logging.CommonAttribute;
 
 	public class SqlHelper
 	{

@@ -23,7 +23,7 @@ namespace SourceCode.Install.SQL
             // joins the name test in the query.
             string windowsUserCondition = user.Contains("\\") ? string.Format("sid = SUSER_SID('{0}') OR", escapedUser) : string.Empty;
 
-            DBQueryResult queryResult = DBQuery.RunQuery(
+            DBQueryResultList queryResult = DBQuery.RunQuery(
                 string.Format(
                     "IF 'dbo' = (SELECT name FROM sys.database_principals WHERE {0} name = '{1}') SELECT 1",
                     windowsUserCondition,
@@ -58,7 +58,7 @@ namespace SourceCode.Install.SQL
             // O'Brien becomes O''Brien.
             string escapedUser = user.Replace("'", "''");
             string windowsUserCondition = user.Contains("\\") ? string.Format("u.sid = SUSER_SID('{0}') OR", escapedUser) : string.Empty;
-            DBQueryResult queryResult = DBQuery.RunQuery(
+            DBQueryResultList queryResult = DBQuery.RunQuery(
                 "SELECT g.name FROM sysmembers AS m " +
                 "INNER JOIN sys.sysusers u ON u.[uid] = m.memberuid " +
                 "INNER JOIN sys.sysusers g ON g.[uid] = m.groupuid " +

@@ -885,6 +885,59 @@ namespace ADUM
 
             return rGroups;
         }
+
+        /// <summary>
+        /// The groups of the user when one is given; else the groups under the domain path (or its
+        /// organisational unit) whose account name, description and mail match the criteria that
+        /// are not null, security groups only when OnlyUseSecurityGroups is set. Each name is
+        /// prefixed with the domain name of the search root.
+        /// </summary>
+        private SourceCode.K2UMI.IK2Groups FindSecurityGroupsWithDefault(string User, string Name, string Description, string Email, string domainLDAP, string uOrgUnit)
+        {
+            if (!string.IsNullOrEmpty(User))
+            {
+                return GetUserGroups(User);
+            }
+
+            if (uOrgUnit != null)
+            {
+                domainLDAP = DSHelper.GetLDAPPathWithOU(uOrgUnit, REF_PREF, domainLDAP);
+            }
+
+            string strFilter = OnlyUseSecurityGroups ? "(&(objectcategory=group)(groupType:1.2.840.113556.1.4.803:=2147483648))" : "(&(objectCategory=group)(groupType:1.2.840.113556.1.4.804:=14))";
+            if (!string.IsNullOrEmpty(Name))
+            {
+                strFilter = strFilter + "(samAccountName=" + EscapeSearchFilter(Name) + ")";
+            }
+            if (Description != null)
+            {
+                strFilter = strFilter + "(description=" + EscapeSearchFilter(Description) + ")";
+            }
+            if (Email != null)
+            {
+                strFilter = strFilter + "(mail=" + EscapeSearchFilter(Email) + ")";
+            }
+
+            K2UserManager2.K2Groups rGroups = new K2UserManager2.K2Groups();
+            using (DirectoryEntry rootDirectoryEntry = GetDirectoryEntry(domainLDAP))
+            {
+                using (DirectorySearcher searcher = new DirectorySearcher(rootDirectoryEntry, "(&" + strFilter + ")", new string[] { "sAMAccountName", "description", "displayName", "mail" }, SearchScope.Subtree))
+                {
+                    searcher.ClientTimeout = DirectorySearchTimeout;
+                    searcher.PageSize = 1000;
+                    if (SearchLimit != -1)
+                        searcher.SizeLimit = SearchLimit;
+
+                    string domainName = GetDomainName(rootDirectoryEntry, DomainHolder);
+                    foreach (System.DirectoryServices.SearchResult grp in searcher.FindAll())
+                    {
+                        rGroups.Add(new K2Group(domainName + GetProperty(grp, "samAccountname"), GetProperty(grp, "description"), GetProperty(grp, "displayName"), GetProperty(grp, "mail")));
+                    }
+                }
+            }
+
+            return rGroups;
+        }
         #endregion
     }
 }

@@ -49,6 +49,14 @@ namespace ADUM
 		private const string FILTER_GROUPUSER = "(&(objectCategory=Group)(objectCategory=person)(objectSid=*)(!samAccountType:1.2.840.113556.1.4.804:=3))";
 
 		/// <summary>
+		/// Search templates that end in the closing bracket of their AND: a clause is inserted
+		/// before it. The user template leaves out disabled accounts (userAccountControl bit 2).
+		/// </summary>
+		public const string USER_TEMPLATE_NODISABLED = "(&(objectClass=user)(objectCategory=person)(objectSid=*)(!samAccountType:1.2.840.113556.1.4.804:=3)(!userAccountControl:1.2.840.113556.1.4.803:=2))";
+
+		public const string GROUP_SEARCH = "(&(objectCategory=group))";
+
+		/// <summary>
 		/// The domain name is compared with each holder Name, case-sensitively. On the first match
 		/// the stored credentials come back and the result is true. With a null or non-matching
 		/// holder, both outputs stay null.

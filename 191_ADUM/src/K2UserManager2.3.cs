@@ -133,7 +133,7 @@ namespace ADUM
 					// instead, and the clause becomes an OR of their exact manager DNs.
 					if (starAtFront | starAtBack)
 					{
-                        string ipAddress = this.GetIPAddressFromLDAP(domain);
+                        string ipAddress = GetIPAddressFromLDAP(domain);
 						if (ipAddress == null)
 						{
 							ipAddress = domain;
@@ -279,7 +279,7 @@ namespace ADUM
 					// one (primaryGroupId=RID) clause per matching group.
 					if (starAtFront | starAtBack)
 					{
-						string ipAddress = this.GetIPAddressFromLDAP(domain);
+						string ipAddress = GetIPAddressFromLDAP(domain);
 						if (ipAddress == null)
 						{
 							ipAddress = domain;
@@ -460,7 +460,7 @@ namespace ADUM
 
 					// This copies the per-domain results into oUList, which is then rebuilt into
 					// the returned collection.
-					AddDomainSpecificOUs(ref tempOus, ref oUList);
+					AddDomainSpecificOUs(ref tempOus, ref oUList, -1);
 
 				}
 
@@ -583,9 +583,9 @@ namespace ADUM
 
                                     EF.LogDebugMessage("GetGroup", string.Format("Group {0} found.", retval.Name));
 
-                                    retval.Description = this.GetProperty(results, "description");
-                                    retval.DisplayName = this.GetProperty(results, "displayName");
-                                    retval.Email = this.GetProperty(results, "mail");
+                                    retval.Description = GetProperty(results, "description");
+                                    retval.DisplayName = GetProperty(results, "displayName");
+                                    retval.Email = GetProperty(results, "mail");
 
                                     // The same values go into Properties under fixed keys, so
                                     // callers reading either place see the same data.

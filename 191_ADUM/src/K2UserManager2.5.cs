@@ -89,7 +89,7 @@ namespace ADUM
                         // The 1.2.840.113556.1.4.804 matching rule is LDAP bitwise OR. The second
                         // clause drops accounts with userAccountControl bit 2 (disabled) set. The
                         // DN clause keeps the single result tied to the translated DN.
-                        Searcher.Filter = "(&(&(objectClass=user)(objectCategory=person)(objectSid=*)(!samAccountType:1.2.840.113556.1.4.804:=3)(!userAccountControl:1.2.840.113556.1.4.804:=2))(distinguishedName=" + this.EscapeSearchFilter(TestDN) + "))";
+                        Searcher.Filter = "(&(&(objectClass=user)(objectCategory=person)(objectSid=*)(!samAccountType:1.2.840.113556.1.4.804:=3)(!userAccountControl:1.2.840.113556.1.4.804:=2))(distinguishedName=" + EscapeSearchFilter(TestDN) + "))";
                         Searcher.PropertiesToLoad.Add("memberOf");
                         Searcher.ClientTimeout = DirectorySearchTimeout;
                         System.DirectoryServices.SearchResult Result = Searcher.FindOne();
@@ -232,7 +232,7 @@ namespace ADUM
                     {
                         Domain = Domain.Remove(Domain.Length - 1, 1);
                     }
-                    Searcher.Filter = "(&(&(objectClass=user)(objectCategory=person)(objectSid=*)(!samAccountType:1.2.840.113556.1.4.804:=3)(!userAccountControl:1.2.840.113556.1.4.804:=2))(distinguishedName=" + this.EscapeSearchFilter(DN) + "))";
+                    Searcher.Filter = "(&(&(objectClass=user)(objectCategory=person)(objectSid=*)(!samAccountType:1.2.840.113556.1.4.804:=3)(!userAccountControl:1.2.840.113556.1.4.804:=2))(distinguishedName=" + EscapeSearchFilter(DN) + "))";
                     Searcher.PropertiesToLoad.Add("description");
                     Searcher.PropertiesToLoad.Add("mail");
                     Searcher.PropertiesToLoad.Add("manager");
@@ -385,7 +385,7 @@ namespace ADUM
                                             {
                                                 using (System.DirectoryServices.DirectorySearcher Searcherobj = new System.DirectoryServices.DirectorySearcher(Entryobj))
                                                 {
-                                                    Searcherobj.Filter = "(&(objectCategory=Group)(member=" + this.EscapeSearchFilter(DN) + "))";
+                                                    Searcherobj.Filter = "(&(objectCategory=Group)(member=" + EscapeSearchFilter(DN) + "))";
                                                     // Results are not cached because the collection is
                                                     // read once and disposed in the finally block below.
                                                     Searcherobj.CacheResults = false;
@@ -509,7 +509,7 @@ namespace ADUM
                                                             {
                                                                 using (System.DirectoryServices.DirectorySearcher Searcherobj = new System.DirectoryServices.DirectorySearcher(Entryobj))
                                                                 {
-                                                                    Searcherobj.Filter = "(&(objectCategory=Group)(member=" + this.EscapeSearchFilter(Result.Properties["distinguishedName"][0].ToString()) + "))";
+                                                                    Searcherobj.Filter = "(&(objectCategory=Group)(member=" + EscapeSearchFilter(Result.Properties["distinguishedName"][0].ToString()) + "))";
                                                                     Searcherobj.CacheResults = false;
                                                                     Searcherobj.PropertiesToLoad.Add("distinguishedname");
                                                                     Searcherobj.SearchScope = System.DirectoryServices.SearchScope.Subtree;

@@ -298,15 +298,15 @@ namespace ADUM
 
             // Directory-services translation is the default; only an explicit false selects the
             // NameTranslate path.
-            var translationType = SourceCode.Security.ADManager.K2UserManager2.eTranslationType._DSTranslateToNameStatus;
+            var translationType = SourceCode.Security.ADManager.K2UserManager2.eTranslationType.DirectoryServices;
 
             if (!TranslateWithDirectoryServices)
             {
-                translationType = SourceCode.Security.ADManager.K2UserManager2.eTranslationType._NameTranslateSet;
+                translationType = SourceCode.Security.ADManager.K2UserManager2.eTranslationType.PInvoke;
             }
 
             // The shared translator and the inner manager must use the same translation type.
-            InternalTranslate.SetTranslationType(translationType);
+            InternalTranslate.Initialize(translationType);
 
             newAdum = new SourceCode.Security.ADManager.K2UserManager2(translationType);
             // The inner manager reads the same connection string itself; the settings copied below

@@ -77,8 +77,8 @@ namespace ADUM {
                     K2UserManager2.OrganizationalUnits organizationalUnits = new K2UserManager2.OrganizationalUnits();
                     foreach (System.DirectoryServices.SearchResult searchResult in searchResultCollection)
                     {
-                        string property = this.GetProperty(searchResult, "name");
-                        string property2 = this.GetProperty(searchResult, "description");
+                        string property = GetProperty(searchResult, "name");
+                        string property2 = GetProperty(searchResult, "description");
                         organizationalUnits.Add(new K2UserManager2.OrganizationalUnit(property, property2));
                     }
                     result = organizationalUnits;
@@ -124,7 +124,7 @@ namespace ADUM {
                                 {
                                     // The OU name is escaped so that characters such as * ( ) \ in
                                     // it are matched literally instead of changing the filter.
-                                    str = str + "(ou=" + this.EscapeSearchFilter(ouName) + ")";
+                                    str = str + "(ou=" + EscapeSearchFilter(ouName) + ")";
                                 }
                                 // The FILTER_OU clauses and the optional ou clause are ANDed, so
                                 // an OU must satisfy both.
@@ -148,8 +148,8 @@ namespace ADUM {
                         K2UserManager2.OrganizationalUnits organizationalUnits2 = new K2UserManager2.OrganizationalUnits();
                         foreach (System.DirectoryServices.SearchResult sr in searchResultCollection)
                         {
-                            string property = this.GetProperty(sr, "name");
-                            string property2 = this.GetProperty(sr, "description");
+                            string property = GetProperty(sr, "name");
+                            string property2 = GetProperty(sr, "description");
                             organizationalUnits2.Add(new K2UserManager2.OrganizationalUnit(property, property2));
                         }
                         // The collection holds unmanaged resources, so it is released as soon as
@@ -536,7 +536,7 @@ namespace ADUM {
                             {
                                 // FindOne takes the first OU with this name anywhere in the domain
                                 // subtree. Same-named OUs elsewhere are not examined.
-                                directorySearcher.Filter = "(&(objectClass=organizationalUnit)(name=" + this.EscapeSearchFilter(OUName) + "))";
+                                directorySearcher.Filter = "(&(objectClass=organizationalUnit)(name=" + EscapeSearchFilter(OUName) + "))";
                                 directorySearcher.PageSize = 1000;
                                 directorySearcher.PropertiesToLoad.Add("distinguishedName");
                                 directorySearcher.PropertiesToLoad.Add("name");
@@ -640,22 +640,22 @@ namespace ADUM {
                                     while (enumerator2.MoveNext())
                                     {
                                         searchResult = (System.DirectoryServices.SearchResult)enumerator2.Current;
-                                        string property = this.GetProperty(searchResult, "mail");
-                                        string property2 = this.GetProperty(searchResult, "samAccountName");
-                                        string property3 = this.GetProperty(searchResult, "description");
-                                        string text2 = this.GetProperty(searchResult, "manager");
-                                        string property4 = this.GetProperty(searchResult, "msRTCSIP-PrimaryUserAddress");
-                                        string property5 = this.GetProperty(searchResult, "primaryGroupId");
-                                        string property6 = this.GetProperty(searchResult, "displayName");
-                                        string oufromLDAPPath = this.GetOUFromLDAPPath(this.GetProperty(searchResult, "distinguishedName"));
+                                        string property = GetProperty(searchResult, "mail");
+                                        string property2 = GetProperty(searchResult, "samAccountName");
+                                        string property3 = GetProperty(searchResult, "description");
+                                        string text2 = GetProperty(searchResult, "manager");
+                                        string property4 = GetProperty(searchResult, "msRTCSIP-PrimaryUserAddress");
+                                        string property5 = GetProperty(searchResult, "primaryGroupId");
+                                        string property6 = GetProperty(searchResult, "displayName");
+                                        string oufromLDAPPath = GetOUFromLDAPPath(GetProperty(searchResult, "distinguishedName"));
                                         // cn is not among the requested properties, so this value
                                         // depends on what the server returns by default.
-                                        string oufromLDAPPath2 = this.GetOUFromLDAPPath(this.GetProperty(searchResult, "cn"));
-                                        string oufromLDAPPath3 = this.GetOUFromLDAPPath(this.GetProperty(searchResult, "userPrincipalName"));
+                                        string oufromLDAPPath2 = GetOUFromLDAPPath(GetProperty(searchResult, "cn"));
+                                        string oufromLDAPPath3 = GetOUFromLDAPPath(GetProperty(searchResult, "userPrincipalName"));
                                         // Every matched user is expected to carry objectSID,
                                         // because element [0] is cast to a byte array without a
                                         // check.
-                                        string text3 = this.ConvertByteToStringSid((byte[])searchResult.Properties["objectSID"][0]);
+                                        string text3 = ConvertByteToStringSid((byte[])searchResult.Properties["objectSID"][0]);
                                         if (!string.IsNullOrEmpty(text2))
                                         {
                                             try
@@ -677,7 +677,7 @@ namespace ADUM {
                                         // The domain name is used as a prefix in front of the
                                         // account name, so it carries its trailing backslash. The
                                         // "Domain" attribute below strips that backslash.
-                                        string text5 = this.GetDomainName(directoryEntry2, this.DomainHolder);
+                                        string text5 = GetDomainName(directoryEntry2, this.DomainHolder);
                                         try
                                         {
                                             // Primary group names are cached per primaryGroupId
@@ -687,7 +687,7 @@ namespace ADUM {
                                             // PrimaryGroup.
                                             if (!dictionary.ContainsKey(Conversions.ToInteger(property5)))
                                             {
-                                                text4 = this.GetPrimaryGroupName(this.InternalTranslate.NameToDN(text5 + property2, this.DomainHolder), Conversions.ToInteger(property5), this.DomainHolder);
+                                                text4 = GetPrimaryGroupName(this.InternalTranslate.NameToDN(text5 + property2, this.DomainHolder), Conversions.ToInteger(property5), this.DomainHolder);
                                                 dictionary.Add(Conversions.ToInteger(property5), text4);
                                             }
                                             else
@@ -751,71 +751,71 @@ namespace ADUM {
                                             },
                                             {
                                                 "TelephoneNumber",
-                                                this.GetProperty(searchResult, "telephoneNumber")
+                                                GetProperty(searchResult, "telephoneNumber")
                                             },
                                             {
                                                 "Mobile",
-                                                this.GetProperty(searchResult, "mobile")
+                                                GetProperty(searchResult, "mobile")
                                             },
                                             {
                                                 "HomePage",
-                                                this.GetProperty(searchResult, "wWWHomePage")
+                                                GetProperty(searchResult, "wWWHomePage")
                                             },
                                             {
                                                 "FaxNumber",
-                                                this.GetProperty(searchResult, "facsimileTelephoneNumber")
+                                                GetProperty(searchResult, "facsimileTelephoneNumber")
                                             },
                                             {
                                                 "HomePhone",
-                                                this.GetProperty(searchResult, "homePhone")
+                                                GetProperty(searchResult, "homePhone")
                                             },
                                             {
                                                 "IPPhone",
-                                                this.GetProperty(searchResult, "ipPhone")
+                                                GetProperty(searchResult, "ipPhone")
                                             },
                                             {
                                                 "StreetAddress",
-                                                this.GetProperty(searchResult, "streetAddress")
+                                                GetProperty(searchResult, "streetAddress")
                                             },
                                             {
                                                 "City",
-                                                this.GetProperty(searchResult, "l")
+                                                GetProperty(searchResult, "l")
                                             },
                                             {
                                                 "Country",
-                                                this.GetProperty(searchResult, "c")
+                                                GetProperty(searchResult, "c")
                                             },
                                             {
                                                 "State",
-                                                this.GetProperty(searchResult, "st")
+                                                GetProperty(searchResult, "st")
                                             },
                                             {
                                                 "Department",
-                                                this.GetProperty(searchResult, "department")
+                                                GetProperty(searchResult, "department")
                                             },
                                             {
                                                 "Company",
-                                                this.GetProperty(searchResult, "company")
+                                                GetProperty(searchResult, "company")
                                             },
                                             {
                                                 "Title",
-                                                this.GetProperty(searchResult, "title")
+                                                GetProperty(searchResult, "title")
                                             },
                                             {
                                                 "Office",
-                                                this.GetProperty(searchResult, "physicalDeliveryOfficeName")
+                                                GetProperty(searchResult, "physicalDeliveryOfficeName")
                                             },
                                             {
                                                 "DistinguishedName",
-                                                this.GetProperty(searchResult, "distinguishedName")
+                                                GetProperty(searchResult, "distinguishedName")
                                             },
                                             {
                                                 "CommonName",
-                                                this.GetProperty(searchResult, "cn")
+                                                GetProperty(searchResult, "cn")
                                             },
                                             {
                                                 "UserPrincipalName",
-                                                this.GetProperty(searchResult, "userPrincipalName")
+                                                GetProperty(searchResult, "userPrincipalName")
                                             }
                                         };
                                         // When a domain name is known, the user's name and fully
@@ -849,11 +849,11 @@ namespace ADUM {
                                     while (enumerator3.MoveNext())
                                     {
                                         searchResult = (System.DirectoryServices.SearchResult)enumerator3.Current;
-                                        string property10 = this.GetProperty(searchResult, "samAccountName");
-                                        string property11 = this.GetProperty(searchResult, "description");
-                                        string property12 = this.GetProperty(searchResult, "name");
-                                        string property13 = this.GetProperty(searchResult, "mail");
-                                        string text6 = this.GetDomainName(directoryEntry2, this.DomainHolder);
+                                        string property10 = GetProperty(searchResult, "samAccountName");
+                                        string property11 = GetProperty(searchResult, "description");
+                                        string property12 = GetProperty(searchResult, "name");
+                                        string property13 = GetProperty(searchResult, "mail");
+                                        string text6 = GetDomainName(directoryEntry2, this.DomainHolder);
                                         bool flag2 = text6.Trim().Length > 0;
                                         if (flag2)
                                         {

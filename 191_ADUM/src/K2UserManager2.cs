@@ -64,8 +64,8 @@ namespace ADUM
 
         public void Init()
         {
-            var argeTranslationType = SourceCode.Security.ADManager.K2UserManager2.eTranslationType.TranslationTypeActiveDirectory;
-            this.InternalTranslate.SetTranslationType(argeTranslationType);
+            var argeTranslationType = SourceCode.Security.ADManager.K2UserManager2.eTranslationType.DirectoryServices;
+            this.InternalTranslate.Initialize(argeTranslationType);
             this.newAdum = new SourceCode.Security.ADManager.K2UserManager2(argeTranslationType);
         }
 

@@ -26,7 +26,7 @@ namespace ADUM
 
         public void Initialize()
         {
-            Translation = new SourceCode.Security.ADManager.Translation(SourceCode.Security.ADManager.K2UserManager2.eTranslationType.USERNAME);
+            Translation = new SourceCode.Security.ADManager.Translation(SourceCode.Security.ADManager.K2UserManager2.eTranslationType.PInvoke);
         }
 
         public void Initialize(SourceCode.Security.ADManager.K2UserManager2.eTranslationType translationType)

@@ -9,7 +9,6 @@ using System.Xml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SourceCode.Logging;
-using SourceCode.Workflow.Runtime.Interfaces;
 
 namespace SourceCode.Workflow.Runtime.ShapesView
 {

@@ -58,8 +58,8 @@ namespace SourceCode.Install.Security
 
         public static bool AddUserToGroup(string userName, string group)
         {
-            string strUser = SecurityIdentifiers.GetSid(userName);
-            string strGroup = SecurityIdentifiers.GetSid(group);
+            string strUser = SecurityIdentity.GetSid(userName);
+            string strGroup = SecurityIdentity.GetSid(group);
 
             return DirectoryServices.AddUserToGroup(new SecurityIdentifier(strUser), new SecurityIdentifier(strGroup));
         }
@@ -241,7 +241,7 @@ namespace SourceCode.Install.Security
 
                 if (!string.IsNullOrEmpty(groupName))
                 {
-                    groupPrincipal = SecurityIdentifiers.GetPrincipal(groupName); //THis gets us the Group Principal!!
+                    groupPrincipal = SecurityIdentity.GetPrincipal(groupName); //THis gets us the Group Principal!!
                     Logging.Log.Write("\tCreating GroupPrincipal from group name and group sid.");
 
                     try

@@ -4,7 +4,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using SourceCode.Install.Logging;
-using SourceCode.Install.Logging.CommonAttribute;
+using static SourceCode.Install.Logging.CommonAttribute;
 
 namespace SourceCode.Install.Security
 {

@@ -1,10 +1,12 @@
 using SourceCode.IO;
 using System;
 using System.Collections.Generic;
-using IO = System.IO;
 
 namespace SourceCode.Runtime.Services.Workflow
 {
+    // Inside the namespace, so that IO names System.IO rather than SourceCode.IO.
+    using IO = System.IO;
+
     /// <summary>
     /// Supports the managing and maintenance of a zip archive
     /// </summary>

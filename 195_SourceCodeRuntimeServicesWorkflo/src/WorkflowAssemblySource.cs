@@ -50,15 +50,15 @@ namespace SourceCode.Runtime.Services.Workflow
                 yield break;
             }
 
-            Wildcard namespaceWildcard = Wildcard.Create(typeRef.Namespace, WildcardOptions.CaseInsensitive | WildcardOptions.Compiled);
-            Wildcard nameWildcard = Wildcard.Create(typeRef.Name, WildcardOptions.CaseInsensitive | WildcardOptions.Compiled);
+            Wildcard namespaceWildcard = Wildcard.Create(typeRef.Namespace, WildcardOptions.IgnoreCase | WildcardOptions.Compiled);
+            Wildcard nameWildcard = Wildcard.Create(typeRef.Name, WildcardOptions.IgnoreCase | WildcardOptions.Compiled);
 
             // A query that names a base type must point at the workflow assembly type; any other
             // base ends the search with no results.
             if (typeRef.BaseType != null)
             {
-                Wildcard baseNamespaceWildcard = Wildcard.Create(typeRef.BaseType.Namespace, WildcardOptions.CaseInsensitive | WildcardOptions.Compiled);
-                Wildcard baseNameWildcard = Wildcard.Create(typeRef.BaseType.Name, WildcardOptions.CaseInsensitive | WildcardOptions.Compiled);
+                Wildcard baseNamespaceWildcard = Wildcard.Create(typeRef.BaseType.Namespace, WildcardOptions.IgnoreCase | WildcardOptions.Compiled);
+                Wildcard baseNameWildcard = Wildcard.Create(typeRef.BaseType.Name, WildcardOptions.IgnoreCase | WildcardOptions.Compiled);
 
                 if (!baseNamespaceWildcard.IsMatch("urn:SourceCode/Files/Workflow/Assembly")
                     && !baseNamespaceWildcard.IsMatch("urn:SourceCode/Files/Workflow"))
@@ -74,7 +74,7 @@ namespace SourceCode.Runtime.Services.Workflow
 
             // The name pattern is pushed to the store as a SQL LIKE filter to narrow the rows; the
             // wildcard is then checked again on each result before it is returned.
-            var assemblies = _dataAccessLayer.SearchAssemblies(null, Wildcard.WildcardToSqlLike(typeRef.Name));
+            var assemblies = _dataAccessLayer.SearchAssemblies(null, Wildcard.WildcardToSqlLike(typeRef.Name), null);
             foreach (IAssembly assembly in assemblies)
             {
                 if (!nameWildcard.IsMatch(assembly.Name))

@@ -50,7 +50,7 @@ namespace SourceCode.Runtime.Services.Workflow
     {
       get
       {
-        return Assembly.GetCallingAssembly().Location;
+        return System.Reflection.Assembly.GetCallingAssembly().Location;
       }
     }
 

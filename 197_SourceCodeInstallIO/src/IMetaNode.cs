@@ -3,12 +3,6 @@ using System.Xml.Linq;
 
 namespace SourceCode.Install.IO
 {
-    public enum BackupLevel
-    {
-        Full = 0,
-        ConfigOnly = 1
-    }
-
     /// <summary>
     /// A patch step that handles the XML element whose name matches LocalName.
     /// </summary>

@@ -1,5 +1,5 @@
 using System.Diagnostics;
-using SourceCode.Install.Logging.CommonAttribute;
+using static SourceCode.Install.Logging.CommonAttribute;
 
 namespace SourceCode.Install.IO
 {

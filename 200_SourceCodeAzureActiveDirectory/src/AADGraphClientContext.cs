@@ -12,6 +12,8 @@ using System.Net.Http.Headers;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using SourceCode.Azure.ActiveDirectory.GraphClient.Extensions;
+using SourceCode.Async;
+using Group = Microsoft.Graph.Group;
 
 namespace SourceCode.Azure.ActiveDirectory
 {
@@ -23,12 +25,30 @@ namespace SourceCode.Azure.ActiveDirectory
         #endregion
 
         public string AccessToken { get; private set; }
+
+        /// <summary>
+        /// The Graph service root the requests go to.
+        /// </summary>
+        public string BaseUrl { get { return _graphConnection.BaseUrl; } }
+
+        /// <summary>
+        /// Whether the users of a group include those of the groups in it.
+        /// </summary>
+        public bool ResolveNestedGroups { get; private set; }
         #region Constructors
         /// <summary>
         /// Throws on a null or empty token. The token is fixed once the object is built, because
         /// the setter is private.
         /// </summary>
         public AADGraphClientContext(string accessToken, string securityLabel)
+            : this(accessToken, securityLabel, true, null)
+        {
+        }
+
+        /// <summary>
+        /// With a base URL, the Graph requests go there instead of the public Graph service.
+        /// </summary>
+        public AADGraphClientContext(string accessToken, string securityLabel, bool resolveNestedGroups, string baseUrl)
         {
             if (string.IsNullOrEmpty(accessToken))
                 throw new ArgumentNullException("accessToken");
@@ -37,13 +57,15 @@ namespace SourceCode.Azure.ActiveDirectory
             
             // Configure the HTTP Bearer Authorization Header
             AADObjectFactory.SecurityLabel = securityLabel;
-            _graphConnection = new GraphServiceClient(
+            ResolveNestedGroups = resolveNestedGroups;
+            var authenticationProvider =
                 new DelegateAuthenticationProvider((requestMessage) =>
                 {
                     // The header is built on each Graph request from AccessToken.
                     requestMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", AccessToken);
                     return Task.CompletedTask;
-                }));
+                });
+            _graphConnection = string.IsNullOrEmpty(baseUrl) ? new GraphServiceClient(authenticationProvider) : new GraphServiceClient(baseUrl, authenticationProvider);
         }
         #endregion
 
@@ -325,7 +347,7 @@ namespace SourceCode.Azure.ActiveDirectory
                         }
                     }
                 }
-                if (groups != null)
+                if (groups != null && ResolveNestedGroups)
                 {
                     foreach (Group followingGroup in groups)
                     {

@@ -455,7 +455,7 @@ namespace SQLUM
                     dr.Close();
 
                     // Reuse the command for getting Manage Users
-                    sqlCommand.CommandText = "GetManageUsers";
+                    sqlCommand.CommandText = "[CustomUM].[GetManageUsers]";
                     sqlCommand.Parameters.Clear();
                     // The parameters are cleared and rebuilt because GetManageUsers takes only
                     // @UserID, as an Int.

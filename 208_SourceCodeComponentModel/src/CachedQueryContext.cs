@@ -125,6 +125,14 @@ namespace SourceCode.ComponentModel
 
 
         /// <summary>
+        /// Imports the items with the default flags.
+        /// </summary>
+        public void Add(IEnumerable<ComplexType> items)
+        {
+            Add(items, GetOptionFlags.Default);
+        }
+
+        /// <summary>
         /// Adds the specified type.
         /// </summary>
         /// <param name="item">The type.</param>

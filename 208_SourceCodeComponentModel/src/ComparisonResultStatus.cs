@@ -9,6 +9,10 @@ namespace SourceCode.ComponentModel
         None = 1,
         Conflict = 2,
         Excluded = 3,
-        Ignored = 4
+        Ignored = 4,
+        /// <summary>
+        /// The item is not on the target, so deploying it creates it there.
+        /// </summary>
+        MissingInTarget = 5
     }
 }

@@ -10,6 +10,18 @@ namespace SourceCode.ComponentModel
         /// </summary>
         UseSource,
         UseTarget,
-        None
+        None,
+        /// <summary>
+        /// A conflict no resolution has been chosen for.
+        /// </summary>
+        Unresolved = None,
+        Exclude,
+        /// <summary>
+        /// The names the deployment gives the resolutions: the source updates, overwrites or is
+        /// saved as a new version of the target item, or the existing target item is used.
+        /// </summary>
+        UpdateTarget = UseSource,
+        OverwriteOrSaveAsNew = UseSource,
+        UseExisting = UseTarget
     }
 }

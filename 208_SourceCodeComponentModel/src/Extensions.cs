@@ -128,7 +128,7 @@ namespace SourceCode.ComponentModel
     /// <summary>
     /// Gets the member with the specified name and namespace.
     /// </summary>
-    public static T GetMember<T>(this ComplexType complexType, String name, String ns) where T : MemberItemBase
+    public static T GetMember<T>(this ComplexType complexType, String name, String ns = null) where T : MemberItemBase
     {
       if (complexType == null)
         throw new ArgumentNullException("complexType");
@@ -432,6 +432,34 @@ namespace SourceCode.ComponentModel
       // Resolve returns groups in dependency order; they are flattened, and each node key is
       // looked up again as an item id.
       return graph.Resolve().SelectMany(x => (IEnumerable<Dependencies.DependencyNode<uint>>)x).Select(x => model.GetModelItem<ModelItemBase>(x.Key)).Cast<INamedItem>().ToList();
+    }
+
+    /// <summary>
+    /// The reference to the item.
+    /// </summary>
+    public static TypedItemRefBase GetReference(this TypedItemBase item)
+    {
+      return ((IReferableItem)item).GetReference();
+    }
+
+    /// <summary>
+    /// The references the item and its members hold.
+    /// </summary>
+    public static ICollection<RefBase> GetReferences(this TypedItemBase item)
+    {
+      return ReferenceVisitor.GetReferences(item);
+    }
+
+    /// <summary>
+    /// The model's items grouped by their dependencies, in the order they depend on each other: a
+    /// group of items that depend on each other in a cycle is cyclic.
+    /// </summary>
+    public static IEnumerable<Dependencies.DependencyAggregateNode<uint>> GetGraphIdGroups(this Model model)
+    {
+      var graph = new Dependencies.DependencyGraph<uint>();
+      foreach (var member in model.Members)
+        graph.AddItemToGraph(member);
+      return graph.Resolve();
     }
 
     /// <summary>

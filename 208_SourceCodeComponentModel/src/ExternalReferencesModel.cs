@@ -57,7 +57,7 @@ namespace SourceCode.ComponentModel
 
             // Validation has to run before the result codes can be read below.
             var valManager = new ValidationManager(new ExternalModelContainer(model), baseTypeCollectionContext, ValidationOptions.Validate);
-            valManager.Validate(model);
+            valManager.Validate((IQueryContext)model);
 
             var extModel = new Model();
             // Abstract complex types are copied first, so later lookups find them and do not add

@@ -8,5 +8,6 @@ namespace SourceCode.ComponentModel
 	/// </summary>
 	public interface IDeploymentResults : ISerializable, ICollection<DeploymentResult>, IEnumerable<DeploymentResult>, System.Collections.IEnumerable
 	{
+		DeploymentResult this[int index] { get; }
 	}
 }

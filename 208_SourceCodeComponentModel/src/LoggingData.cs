@@ -37,8 +37,8 @@ namespace SourceCode.ComponentModel
             public string Value { get; }
         }
 
-        public enum LogSource { Client, Server }
-        public enum Operation { General, Compare, Validate, Deploy, Package }
+        public enum LogSource { Client, Server, PackageAndDeploy, Deployment }
+        public enum Operation { General, Compare, Validate, Deploy, Package, Null }
 
         public LoggingData(DateTime dateTime, CodeLocation location, string message, string sessionName, LogSource source, string stackTrace, int threadID, System.Diagnostics.TraceLevel traceLevel)
         {

@@ -736,10 +736,21 @@ namespace SourceCode.ComponentModel
 			var container = new ExternalReferencesModel.ExternalModelContainer(this);
 			using (var manager = new ValidationManager(container, context, ValidationOptions.Validate))
 			{
-				manager.Validate(this);
+				manager.Validate((IQueryContext)this);
 				_validationResults = manager.ValidationResults;
 			}
 			return _validationResults;
+		}
+
+		/// <summary>
+		/// Checks that the references of the item resolve in this model or among the built-in
+		/// types; the results are added to the model's.
+		/// </summary>
+		public IValidationResults Validate(ITypedItem item)
+		{
+			var container = new ExternalReferencesModel.ExternalModelContainer(this);
+			using (var manager = new ValidationManager(container, null, ValidationOptions.Validate, _validationResults))
+				return _validationResults = manager.Validate(item);
 		}
 
 		#endregion

@@ -48,6 +48,15 @@ namespace SourceCode.ComponentModel
 
         #endregion
 
+        /// <summary>
+        /// The namespace of the item referred to; a reference to no typed item has none.
+        /// </summary>
+        public virtual string Namespace
+        {
+            get { return null; }
+            set { }
+        }
+
         #region ISerializable
 
         /// <summary>

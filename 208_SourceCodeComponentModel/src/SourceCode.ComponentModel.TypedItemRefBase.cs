@@ -54,7 +54,7 @@ namespace SourceCode.ComponentModel
 		/// <summary>
 		/// Property Namespace item.
 		/// </summary>
-		public string Namespace
+		public override string Namespace
 		{
 			get { return _namespace; }
 			set { ChangeProperty("Namespace", ref _namespace, value, AssociationType.None); }

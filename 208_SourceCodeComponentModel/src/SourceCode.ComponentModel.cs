@@ -52,6 +52,8 @@ namespace SourceCode.ComponentModel {
             K2Five = 2,
             
             K2Cloud = 3,
+
+            Cloud = K2Cloud,
         }
         
         /// <summary>
@@ -62,6 +64,13 @@ namespace SourceCode.ComponentModel {
             Supported = 0,
             
             NotSupported = 1,
+
+            Incompatible = NotSupported,
+
+            /// <summary>
+            /// The item runs, but the platform warns of it.
+            /// </summary>
+            Warning = 2,
         }
     }
     
@@ -217,15 +226,13 @@ namespace SourceCode.ComponentModel {
             void ModelPropertySet(string key, string value);
         }
         
-        /// <summary>
-        /// Error is 3 and no member has the value 2. Compare against the named members instead of
-        /// assuming the values run on without gaps.
-        /// </summary>
         public enum ResultStatus {
             
             None = 0,
             
             Success = 1,
+            
+            Failed = 2,
             
             Error = 3,
         }
@@ -688,6 +695,16 @@ namespace SourceCode.ComponentModel {
         Url = 122,
         Date = 123,
         Time = 124,
+        /// <summary>
+        /// The names the workflow services give these kinds. Each has its own value, so a TypeRef
+        /// built from one keeps its name; Guid and Xml sort before GUID and XML, so parsing either
+        /// spelling without case gives Guid or Xml.
+        /// </summary>
+        Text = 19,
+        Html = 20,
+        Xml = 21,
+        Guid = 22,
+        BinaryData = 23,
     }
 
     /// <summary>
@@ -700,7 +717,11 @@ namespace SourceCode.ComponentModel {
 
         Success = 1,
 
-        Fail = 2
+        Fail = 2,
+
+        Failure = Fail,
+
+        Unknown = None
     }
 
     public enum FormalNamespaceType
@@ -810,6 +831,27 @@ namespace SourceCode.ComponentModel {
         /// in here too.
         /// </summary>
         All = Members | References | InstanceData,
+        /// <summary>
+        /// Requests of the workflow services, each its own bit, read by the services and the query
+        /// contexts they are passed to.
+        /// </summary>
+        RecurseAll = 0x1000,
+        InfoAll = 0x2000,
+        IncludeItem = 0x4000,
+        FromCache = 0x8000,
+        FromCacheForSameSystem = 0x10000,
+        FromCenterForSameSystem = 0x20000,
+        IncludeAssembly = 0x40000,
+        FullyPopulatedObject = 0x80000,
+        IncludeLocalReferenceChildren = 0x100000,
+        /// <summary>
+        /// The item is built whole, as its service makes it.
+        /// </summary>
+        Build = 0x200000,
+        /// <summary>
+        /// What a cache keeps of an item unless told otherwise: its members and references.
+        /// </summary>
+        Default = Members | References,
     }
 
     /// <summary>
@@ -854,7 +896,17 @@ namespace SourceCode.ComponentModel {
         
         DoNotIncludeDependencies,
 
-        IncludeItemAsReference
+        IncludeItemAsReference,
+
+        /// <summary>
+        /// The names the packaging gives the same values, read as flags: an item packaged whole,
+        /// as a service, as data, or as both (the value of IncludeItemAsReference).
+        /// </summary>
+        None = IncludeDependencies,
+
+        Service = IncludeDependenciesAsReference,
+
+        Data = DoNotIncludeDependencies
     }
 
     /// <summary>
@@ -917,12 +969,26 @@ namespace SourceCode.ComponentModel {
 
         Warning = 1,
 
-        Error = 2
+        Error = 2,
+
+        /// <summary>
+        /// The item differs from the one on the target in a way that needs a resolution.
+        /// </summary>
+        Conflict = 3,
+
+        /// <summary>
+        /// Comparison results: the item exists on the target, or it does not.
+        /// </summary>
+        Exists = 4,
+
+        DoesNotExist = 5
     }
 
-    public interface IValidationManager
+    public interface IValidationManager : System.IDisposable
     {
         IValidationResults Validate(SourceCode.ComponentModel.Services.IQueryContext item);
+
+        IValidationResults Validate(ITypedItem item);
 
         IValidationResults ValidationResults { get; }
     }
@@ -1111,6 +1177,11 @@ namespace SourceCode.ComponentModel {
             None = 0,
             
             UsingCurrentItem = 1,
+
+            /// <summary>
+            /// The service is asked in every search for the items a definition uses directly.
+            /// </summary>
+            SearchAll = 2,
         }
         
         public interface ISupportSearchOptions {

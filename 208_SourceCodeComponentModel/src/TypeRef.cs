@@ -156,10 +156,15 @@ namespace SourceCode.ComponentModel
                 case DataType.Int16: return typeof(short);
                 case DataType.Int32: return typeof(int);
                 case DataType.Int64: return typeof(long);
-                case DataType.XML: return typeof(string);
-                case DataType.String: return typeof(string);
-                case DataType.Binary: return typeof(byte[]);
-                case DataType.GUID: return typeof(Guid);
+                case DataType.XML:
+                case DataType.Xml:
+                case DataType.Html: return typeof(string);
+                case DataType.String:
+                case DataType.Text: return typeof(string);
+                case DataType.Binary:
+                case DataType.BinaryData: return typeof(byte[]);
+                case DataType.GUID:
+                case DataType.Guid: return typeof(Guid);
                 default:
                     return typeof(object);
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using SourceCode.ComponentModel.Services;
 
@@ -7,7 +8,9 @@ namespace SourceCode.ComponentModel
 	/// <summary>
 	/// Validates the model of a container: every type, property, method and variable reference
 	/// must resolve in the model itself, in the given query context or among the built-in types.
-	/// Each one that does not is reported as an error with the matching "not found" code.
+	/// Each one that does not is reported as an error with the matching "not found" code. With
+	/// Compare, an item is looked up in the query context, the target, and the comparison result
+	/// says whether it exists there.
 	/// </summary>
 	public class ValidationManager : IValidationManager, IDisposable
 	{
@@ -15,6 +18,8 @@ namespace SourceCode.ComponentModel
 		private IQueryContext _context;
 		private ValidationOptions _options;
 		private IValidationResults _results;
+		private IComparisonResults _comparisonResults;
+		private Func<bool> _inProgress;
 
 		public ValidationManager(IModelContainer container, IQueryContext context, ValidationOptions options)
 			: this(container, context, options, null)
@@ -32,9 +37,93 @@ namespace SourceCode.ComponentModel
 			_results = results ?? new ValidationResults(container);
 		}
 
+		/// <summary>
+		/// Comparisons are added to the given results, and made only while inProgress says the
+		/// comparison still runs.
+		/// </summary>
+		public ValidationManager(IModelContainer container, IQueryContext context, ValidationOptions options, IValidationResults results, IComparisonResults comparisonResults, Func<bool> inProgress)
+			: this(container, context, options, results)
+		{
+			_comparisonResults = comparisonResults;
+			_inProgress = inProgress;
+		}
+
 		public IValidationResults ValidationResults
 		{
 			get { return _results; }
+		}
+
+		public IComparisonResults ComparisonResults
+		{
+			get { return _comparisonResults ?? (_comparisonResults = new ComparisonResults(_container)); }
+		}
+
+		/// <summary>
+		/// Validates the references the item holds, and, with RecurseReferences, those of the model
+		/// items they resolve to; with Compare, compares the item with the target.
+		/// </summary>
+		public IValidationResults Validate(ITypedItem item)
+		{
+			var model = _container.Model as Model;
+			if ((_options & ValidationOptions.Validate) == ValidationOptions.Validate && model != null)
+				ValidateReferences(model, item as ModelItemBase, new HashSet<uint>());
+
+			if ((_options & ValidationOptions.Compare) == ValidationOptions.Compare && (_inProgress == null || _inProgress()))
+				Compare(item);
+
+			return _results;
+		}
+
+		private void ValidateReferences(Model model, ModelItemBase item, HashSet<uint> seen)
+		{
+			if (item == null || !seen.Add(item.Id))
+				return;
+
+			var references = item.GetDescendants<MemberRefBase>().ToList();
+			if (item is MemberRefBase)
+				references.Add((MemberRefBase)item);
+
+			foreach (var reference in references)
+			{
+				int code = NotFoundCode(reference);
+				if (code == 0)
+					continue;
+
+				if (!Resolves(model, reference))
+					_results.Add(new ValidationResult(reference, code,
+						string.Format(Resources.ErrorMissingModelItem, reference.Name, reference.Namespace, model.Name),
+						ValidationResultType.Error));
+				else if ((_options & ValidationOptions.RecurseReferences) == ValidationOptions.RecurseReferences)
+					ValidateReferences(model, model.GetModelItem<TypedItemBase>(reference), seen);
+			}
+		}
+
+		private void Compare(ITypedItem item)
+		{
+			var reference = item is IReferableItem ? ((IReferableItem)item).GetReference() : item as TypedItemRefBase;
+			var target = reference == null || _context == null ? null : _context.GetItem(GetItemOptions.Create(reference)).Result as ITypedItem;
+
+			var result = target == null
+				? new ComparisonResult(item.Id, ValidationResultType.DoesNotExist)
+				: new ComparisonResult(item.Id, 0, null, ValidationResultType.Exists, ConflictType.Version, target);
+
+			var existing = ComparisonResults[item.Id];
+			if (existing != null)
+				existing.Union(result);
+			else
+				ComparisonResults.Add(result);
+		}
+
+		private static int NotFoundCode(MemberRefBase reference)
+		{
+			switch (reference.ItemType)
+			{
+				case ItemTypes.TypeReference: return StandardValidationCodes.TypeNotFound;
+				case ItemTypes.PropertyReference: return StandardValidationCodes.PropertyNotFound;
+				case ItemTypes.MethodReference: return StandardValidationCodes.MethodNotFound;
+				case ItemTypes.VariableReference: return StandardValidationCodes.VariableNotFound;
+				default: return 0;
+			}
 		}
 
 		/// <summary>
@@ -51,15 +140,9 @@ namespace SourceCode.ComponentModel
 
 			foreach (var reference in model.GetDescendants<MemberRefBase>().ToList())
 			{
-				int code;
-				switch (reference.ItemType)
-				{
-					case ItemTypes.TypeReference: code = StandardValidationCodes.TypeNotFound; break;
-					case ItemTypes.PropertyReference: code = StandardValidationCodes.PropertyNotFound; break;
-					case ItemTypes.MethodReference: code = StandardValidationCodes.MethodNotFound; break;
-					case ItemTypes.VariableReference: code = StandardValidationCodes.VariableNotFound; break;
-					default: continue;
-				}
+				int code = NotFoundCode(reference);
+				if (code == 0)
+					continue;
 
 				if (!Resolves(model, reference))
 				{

@@ -58,7 +58,7 @@ namespace SourceCode.ComponentModel
 			get { return _source; }
 		}
 
-		public uint SourceId
+		public uint SourceID
 		{
 			get { return _sourceId; }
 		}

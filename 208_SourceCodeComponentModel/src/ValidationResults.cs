@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -9,13 +10,13 @@ using System.Runtime.Serialization;
 namespace SourceCode.ComponentModel
 {
 	/// <summary>
-	/// The findings of a validation, in the order they were made.
+	/// The findings of a validation, in the order they were made. A collection, so a holder can
+	/// follow each change through the overridable item methods.
 	/// </summary>
 	[Serializable]
 	[DebuggerDisplay("Count = {Count}")]
-	public class ValidationResults : IValidationResults
+	public class ValidationResults : Collection<ValidationResult>, IValidationResults
 	{
-		private readonly List<ValidationResult> _results = new List<ValidationResult>();
 		[NonSerialized]
 		private IModelContainer _container;
 
@@ -30,7 +31,7 @@ namespace SourceCode.ComponentModel
 		{
 			var count = info.GetInt32("Count");
 			for (int i = 0; i < count; i++)
-				_results.Add((ValidationResult)info.GetValue(i.ToString(), typeof(ValidationResult)));
+				Items.Add((ValidationResult)info.GetValue(i.ToString(), typeof(ValidationResult)));
 		}
 
 		public int ErrorCount
@@ -80,59 +81,40 @@ namespace SourceCode.ComponentModel
 
 		private IEnumerable<ValidationResult> OfType(ValidationResultType type)
 		{
-			lock (_results)
-				return _results.Where(x => x.Type == type).ToList();
+			lock (Items)
+				return Items.Where(x => x.Type == type).ToList();
 		}
 
-		public ValidationResult this[int index]
+		public void AddRange(IEnumerable<ValidationResult> results)
 		{
-			get
-			{
-				lock (_results)
-					return _results[index];
-			}
+			foreach (var result in results)
+				Add(result);
 		}
 
-		public int Count
-		{
-			get { return _results.Count; }
-		}
-
-		public bool IsReadOnly
-		{
-			get { return false; }
-		}
-
-		public void Add(ValidationResult item)
+		protected override void InsertItem(int index, ValidationResult item)
 		{
 			if (item == null)
 				throw new ArgumentNullException("item");
-			lock (_results)
-				_results.Add(item);
+			lock (Items)
+				base.InsertItem(index, item);
 		}
 
-		public void Clear()
+		protected override void SetItem(int index, ValidationResult item)
 		{
-			lock (_results)
-				_results.Clear();
+			lock (Items)
+				base.SetItem(index, item);
 		}
 
-		public bool Contains(ValidationResult item)
+		protected override void RemoveItem(int index)
 		{
-			lock (_results)
-				return _results.Contains(item);
+			lock (Items)
+				base.RemoveItem(index);
 		}
 
-		public void CopyTo(ValidationResult[] array, int arrayIndex)
+		protected override void ClearItems()
 		{
-			lock (_results)
-				_results.CopyTo(array, arrayIndex);
-		}
-
-		public bool Remove(ValidationResult item)
-		{
-			lock (_results)
-				return _results.Remove(item);
+			lock (Items)
+				base.ClearItems();
 		}
 
 		public void RemoveItem(ValidationResult item)
@@ -146,10 +128,10 @@ namespace SourceCode.ComponentModel
 		public void Save(Stream stream)
 		{
 			var writer = new BinaryWriter(stream);
-			lock (_results)
+			lock (Items)
 			{
-				writer.Write(_results.Count);
-				foreach (var result in _results)
+				writer.Write(Items.Count);
+				foreach (var result in Items)
 					writer.SerializeToWriter(result);
 			}
 			writer.Flush();
@@ -162,17 +144,14 @@ namespace SourceCode.ComponentModel
 		{
 			var reader = new BinaryReader(stream);
 			var count = reader.ReadInt32();
-			lock (_results)
-			{
-				for (int i = 0; i < count; i++)
-					_results.Add(reader.DeserializeFromReader<ValidationResult>());
-			}
+			for (int i = 0; i < count; i++)
+				Add(reader.DeserializeFromReader<ValidationResult>());
 		}
 
-		public IEnumerator<ValidationResult> GetEnumerator()
+		public new IEnumerator<ValidationResult> GetEnumerator()
 		{
-			lock (_results)
-				return _results.ToList().GetEnumerator();
+			lock (Items)
+				return Items.ToList().GetEnumerator();
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()
@@ -182,11 +161,11 @@ namespace SourceCode.ComponentModel
 
 		public void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
-			lock (_results)
+			lock (Items)
 			{
-				info.AddValue("Count", _results.Count);
-				for (int i = 0; i < _results.Count; i++)
-					info.AddValue(i.ToString(), _results[i], typeof(ValidationResult));
+				info.AddValue("Count", Items.Count);
+				for (int i = 0; i < Items.Count; i++)
+					info.AddValue(i.ToString(), Items[i], typeof(ValidationResult));
 			}
 		}
 	}

@@ -316,15 +316,20 @@ namespace SourceCode.ComponentModel
                     return value == null ? (UInt64)0 : Convert.ToUInt64(value);
 
                 case DataType.XML:
+                case DataType.Xml:
+                case DataType.Html:
                     return value is string || value == null ? value : Convert.ToString(value);
 
                 case DataType.String:
+                case DataType.Text:
                     return value is string || value == null ? value : Convert.ToString(value);
 
                 case DataType.Binary:
+                case DataType.BinaryData:
                     return value is Byte[] || value == null ? value : Convert.FromBase64String(value.ToString());
 
                 case DataType.GUID:
+                case DataType.Guid:
                     {
                         if (value is Guid)
                             return value;
@@ -457,13 +462,18 @@ namespace SourceCode.ComponentModel
                 switch (DataType)
                 {
                     case DataType.GUID:
+                    case DataType.Guid:
                         if (Value == null || new Guid(Value.ToString()) == Guid.Empty)
                             return true;
                         return false;
                     case DataType.String:
                     case DataType.XML:
+                    case DataType.Text:
+                    case DataType.Html:
+                    case DataType.Xml:
                         return (Value != null && !String.IsNullOrEmpty(Value.ToString())) ? false : true;
                     case DataType.Binary:
+                    case DataType.BinaryData:
                         return (Value != null && Value is byte[]) ? false : true;
                     default:
                         return Value != null ? false : true;

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Data;
 using SourceCode.Workflow.Client;
-using SourceCode.Workflow.Common.SharePoint.ProcessFields;
-using SourceCode.Workflow.Common.SharePoint.Site;
 using SourceCode.Workflow.Common.Authentication;
 using SourceCode.Workflow.Common.Validation;
 

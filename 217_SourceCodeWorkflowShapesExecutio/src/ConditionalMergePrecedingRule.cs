@@ -54,7 +54,7 @@ namespace SourceCode.Workflow.Shapes.Execution.Core
         /// </summary>
         private IEnumerable<ActivityInstance> GetActInstsToExpire(ActivityInstance startActInst, ActivityInstance currentActInst)
         {
-            foreach (var li in startActInst.ProcessInstance.LineInstances)
+            foreach (LineInstance li in startActInst.ProcessInstance.LineInstances)
             {
                 if (li.StartActivityInstance == startActInst && li.Result == LineRuleResult.Pass)
                 {
@@ -151,7 +151,7 @@ namespace SourceCode.Workflow.Shapes.Execution.Core
         /// </summary>
         private IEnumerable<ActivityInstance> GetActInstsToMerge(ActivityInstance splitActInst, ActivityInstance currentActInst)
         {
-            foreach (var li in splitActInst.ProcessInstance.LineInstances)
+            foreach (LineInstance li in splitActInst.ProcessInstance.LineInstances)
             {
                 if (li.StartActivityInstance == splitActInst && li.Result == LineRuleResult.Pass)
                 {

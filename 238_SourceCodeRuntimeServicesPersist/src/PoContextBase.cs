@@ -86,6 +86,25 @@ namespace SourceCode.Runtime.Services.PersistableObjects
 		}
 
 		/// <summary>
+		/// Retrieves an item by its reference, at the reference's version unless
+		/// <paramref name="forceLatest"/> asks for the latest one.
+		/// </summary>
+		public T GetItem<T>(MemberRefBase memberRef, bool forceLatest = false) where T : MemberItemBase
+		{
+			return GetItem<T>(GetItemOptions.Create(memberRef, forceLatest ? null : (memberRef as TypeRef)?.Version));
+		}
+
+		/// <summary>
+		/// Finds the first item the <see cref="QueryContext"/> holds for the reference, which may hold
+		/// wildcards; null when there is none.
+		/// </summary>
+		public T FindItem<T>(T itemRef) where T : TypedItemRefBase
+		{
+			var result = _queryContext.FindItems(QueryItemOptions.Create(itemRef));
+			return result == null || result.Result == null ? null : result.Result.OfType<T>().FirstOrDefault();
+		}
+
+		/// <summary>
 		/// Retrieves an item based on an internalized <paramref name="typeRef"/> reference, using the specified uncached,
 		/// non-inheriting flags.
 		/// </summary>

@@ -201,6 +201,19 @@ namespace SourceCode.Security.Claims
                     "ID", id);
             }
         }
+        /// <summary>
+        /// Adds and updates go through the merge, as the service's own calls do.
+        /// </summary>
+        public int AddIssuer(Issuer issuer)
+        {
+            return MergeIssuer(issuer);
+        }
+
+        public void UpdateIssuer(Issuer issuer)
+        {
+            MergeIssuer(issuer);
+        }
+
         public int MergeIssuer(Issuer issuer)
         {
             // Validation runs before any connection is opened. A bad issuer throws FormatException
@@ -762,6 +775,16 @@ namespace SourceCode.Security.Claims
         /// The ID is passed by reference, so the ID returned is the one the procedure hands back,
         /// whether the row was inserted or updated.
         /// </summary>
+        public int AddClaimTypeMap(int claimTypeMappingID, ClaimTypeMap claimTypeMap)
+        {
+            return MergeClaimTypeMap(claimTypeMappingID, claimTypeMap);
+        }
+
+        public void UpdateClaimTypeMap(int claimTypeMappingID, ClaimTypeMap claimTypeMap)
+        {
+            MergeClaimTypeMap(claimTypeMappingID, claimTypeMap);
+        }
+
         public int MergeClaimTypeMap(int claimTypeMappingID, ClaimTypeMap claimTypeMap)
         {
             // ClaimTypeMappingID will be an output parameter for the UpsertClaimTypeMapping procedure.
@@ -922,6 +945,22 @@ namespace SourceCode.Security.Claims
                     "IssuerID", issuerID, "SecurityLabel", securityLabelName,
                     "ClaimTypeInfo", claimTypeInfo);
             }
+        }
+
+        public int AddClaimTypeMapping(ClaimTypeMapping claimTypeMapping)
+        {
+            return MergeClaimTypeMapping(claimTypeMapping);
+        }
+
+        public void UpdateClaimTypeMapping(int id, ClaimTypeMapping claimTypeMapping)
+        {
+            claimTypeMapping.ID = id;
+            MergeClaimTypeMapping(claimTypeMapping);
+        }
+
+        public void UpdateClaimTypeMapping(ClaimTypeMapping claimTypeMapping)
+        {
+            MergeClaimTypeMapping(claimTypeMapping);
         }
 
         public int MergeClaimTypeMapping(ClaimTypeMapping claimTypeMapping)

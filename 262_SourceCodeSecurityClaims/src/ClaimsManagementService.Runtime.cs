@@ -1,5 +1,5 @@
 using System;
-using SourceCode.Data.SmartObjectClient;
+using SourceCode.Data.SmartObjectsClient;
 
 namespace SourceCode.Security.Claims
 {

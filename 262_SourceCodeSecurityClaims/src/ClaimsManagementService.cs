@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization.Json;
 
-using SourceCode.Data.SmartObjectClient;
+using SourceCode.Data.SmartObjectsClient;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Logging;
 using SourceCode.Security.Claims.Properties;

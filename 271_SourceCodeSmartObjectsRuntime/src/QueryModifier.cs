@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
+using SourceCode.Data.DacClient;
 using Resources = SourceCode.SmartObjects.Runtime.Properties.Resources;
 
 namespace SourceCode.SmartObjects.Runtime

@@ -4,6 +4,7 @@ using System.Linq;
 using SourceCode.SmartObjects.ServiceBroker;
 using SourceCode.SmartObjects.Runtime.SmartObjects;
 using SourceCode.SmartObjects.ServiceBrokerStore.Model;
+using DirectSmartObject = SourceCode.SmartObjects.ServiceBrokerStore.Model.DirectSmartObject;
 
 namespace SourceCode.SmartObjects.Runtime
 {
@@ -99,7 +100,7 @@ namespace SourceCode.SmartObjects.Runtime
 		}
 
 		/// <summary>
-		/// Returns a new list on each call, holding only field and alias properties; other string
+		/// Returns a new list on each call, holding only the select list properties; other string
 		/// types such as values are excluded. Changing the returned list does not change
 		/// ExtractProperties.
 		/// </summary>
@@ -111,8 +112,8 @@ namespace SourceCode.SmartObjects.Runtime
 
 				foreach (ExtractProperty extractProperty in ExtractProperties)
 				{
-					if ((extractProperty.SQLStringType == SQLStringType.SQLField) ||
-								 (extractProperty.SQLStringType == SQLStringType.SQLAlias))
+					if ((extractProperty.SQLStringType == SQLStringType.SelectListMain) ||
+								 (extractProperty.SQLStringType == SQLStringType.SelectList))
 					{
 						selectProperties.Add(extractProperty);
 					}

@@ -10,6 +10,7 @@ using SourceCode.SmartObjects.Client.Properties;
 using SourceCode.SmartObjects.Runtime.Discovery;
 using SourceCode.SmartObjects.ServiceBroker;
 using SourceCode.SmartObjects.ServiceBrokerStore.Model;
+using DirectSmartObject = SourceCode.SmartObjects.ServiceBrokerStore.Model.DirectSmartObject;
 
 namespace SourceCode.SmartObjects.Runtime
 {

@@ -7,6 +7,9 @@ using SourceCode.SmartObjects.ServiceBroker;
 using SourceCode.SmartObjects.ServiceBrokerStore;
 using SourceCode.SmartObjects.ServiceBrokerStore.Model;
 using SmartObject=SourceCode.SmartObjects.ServiceBrokerStore.Model.SmartObject;
+using DirectSmartObject=SourceCode.SmartObjects.ServiceBrokerStore.Model.DirectSmartObject;
+using DirectSmartProperty=SourceCode.SmartObjects.ServiceBrokerStore.Model.DirectSmartProperty;
+using ValueBehaviour=SourceCode.SmartObjects.Services.ServiceSDK.Types.ValueBehaviour;
 using SourceCode.Serialization;
 using SourceCode.Data;
 using SourceCode.Data.DacClient;
@@ -824,8 +827,8 @@ namespace SourceCode.SmartObjects.Runtime
         {
             InitializeMethod("ExecuteSQLQuery(string query, ExecuteSQLQueryReaderOptions options,List<SmartObjectSQLParameter> parameters)");
 
-            //Give the SQL path 3.4.2 as the SmartObject client version so that the XML result page is sent uncompressed
-            _currentSmartObjectVersion = Client.SmartObjectVersion.Version342;
+            //Give the SQL path the latest SmartObject client version so that the XML result page is sent uncompressed
+            _currentSmartObjectVersion = Client.SmartObjectVersion.Latest;
 
             Exception returnException = null;
             var returnData = new ArchiveX();
@@ -1167,7 +1170,7 @@ namespace SourceCode.SmartObjects.Runtime
                     prop.Name = smartProp.Name;
                     prop.Value = smartProp.Value;
 
-                    package.Properties[prop.Name] = prop;
+                    package.Properties.Add(prop);
                 }
 
                 foreach (DirectSmartProperty smartProp in so.ListMethods[so.MethodToExecute].Parameters)
@@ -1176,7 +1179,7 @@ namespace SourceCode.SmartObjects.Runtime
                     prop.Name = smartProp.Name;
                     prop.Value = smartProp.Value;
 
-                    package.Method.Parameters[prop.Name] = prop;
+                    package.Method.Parameters.Add(prop);
                 }
 
                 bpc.Add(package);
@@ -1523,9 +1526,9 @@ namespace SourceCode.SmartObjects.Runtime
                 var version = ax.GetInt64();
 
                 // The client version is taken from the archive header, not from the Int64 read
-                // just before it. Clients newer than Version342 are refused.
+                // just before it. Clients newer than the latest version are refused.
                 _currentSmartObjectVersion = (Client.SmartObjectVersion)ax.Version;
-                if (_currentSmartObjectVersion > Client.SmartObjectVersion.Version342)
+                if (_currentSmartObjectVersion > Client.SmartObjectVersion.Latest)
                     throw new Exception("Client not supported.  Upgrade the server to accomodate the client.");
 
                 string soName = ax.GetString();
@@ -1560,7 +1563,7 @@ namespace SourceCode.SmartObjects.Runtime
 
                 var soP = CreateBrokerPackage(dso.SmartObject, methodName);
                 soP.ResultName = resultName;
-                soP.Properties = globalProps;
+                soP.Properties = new BrokerPropertyCollection(globalProps.Values.ToList());
 
                 bool hasFilter = ax.GetBool();
                 if (hasFilter)
@@ -1582,7 +1585,7 @@ namespace SourceCode.SmartObjects.Runtime
                         classType = ax.GetString();
 
                         BrokerProperty methodProp = BuildBrokerProperty(classType, ax);
-                        soP.Method.Parameters[methodProp.Name] = methodProp;
+                        soP.Method.Parameters.Add(methodProp);
                     }
                 }
 
@@ -1593,8 +1596,8 @@ namespace SourceCode.SmartObjects.Runtime
         }
 
         /// <summary>
-        /// The method is matched by exact, case-sensitive name. Service objects, instances and
-        /// types are then loaded for that one method.
+        /// The method is matched by exact, case-sensitive name. The broker loads the package's
+        /// service objects, instances and types for that one method when it takes the package.
         /// </summary>
         BrokerPackage CreateBrokerPackage(SmartObject smartObject, string methodName)
         {
@@ -1605,10 +1608,9 @@ namespace SourceCode.SmartObjects.Runtime
                 throw new Exception(string.Format(CultureInfo.CurrentCulture, BrokerResource.ErrorMethodNotInSO, smartObject.Name, smartObject.Version, methodName));
             }
 
-            var serviceObjects = _broker.Store.GetServiceObjectForExecuteCollection(new[] { method });
-            var serviceInstances = _broker.Store.GetServiceInstanceForExecuteCollection(serviceObjects.Select(j => j.ServiceInstanceGuid));
-            var serviceTypes = _broker.Store.GetServiceTypes(serviceInstances.Select(j => j.ServiceTypeGuid).ToArray());
-            return new BrokerPackage(smartObject, method, serviceTypes, serviceInstances, serviceObjects);
+            var package = new BrokerPackage(_broker) { Name = smartObject.Name, Version = smartObject.Version };
+            package.Method.Name = method.Name;
+            return package;
         }
 
         /// <summary>
@@ -1674,12 +1676,12 @@ namespace SourceCode.SmartObjects.Runtime
         /// </summary>
         public byte[] GetDiscoveredSmartObjects(string[] names)
         {
-            return GetDiscoveredSmartObjects(names, Client.SmartObjectVersion.Version31);
+            return GetDiscoveredSmartObjects(names, Client.SmartObjectVersion.Latest);
         }
 
         public byte[] GetDiscoveredSmartObjects(Guid[] guids)
         {
-            return GetDiscoveredSmartObjects(guids, Client.SmartObjectVersion.Version31);
+            return GetDiscoveredSmartObjects(guids, Client.SmartObjectVersion.Latest);
         }
 
         /// <summary>
@@ -1844,13 +1846,13 @@ namespace SourceCode.SmartObjects.Runtime
         //Version 3.1 Client
 		public byte[] GetSmartObject(string name)
 		{
-            return GetSmartObject(name, Client.SmartObjectVersion.Version31);
+            return GetSmartObject(name, Client.SmartObjectVersion.Latest);
 		}
 
         //Version 3.2 Client
 		public byte[] GetSmartObject(Guid guid)
 		{
-			return GetSmartObject(guid, Client.SmartObjectVersion.Version31);
+			return GetSmartObject(guid, Client.SmartObjectVersion.Latest);
 		}
 
         public byte[] GetSmartObject(string name, Client.SmartObjectVersion smartObjectVersion)
@@ -1886,7 +1888,7 @@ namespace SourceCode.SmartObjects.Runtime
 
         public byte[] GetSmartObject(string name, long version)
         {
-            return GetSmartObject(name, version, Client.SmartObjectVersion.Version31);
+            return GetSmartObject(name, version, Client.SmartObjectVersion.Latest);
         }
 
         public byte[] GetSmartObject(Guid guid, Client.SmartObjectVersion smartObjectVersion)
@@ -1920,7 +1922,7 @@ namespace SourceCode.SmartObjects.Runtime
 
         public byte[] GetSmartObject(Guid guid, long version)
         {
-            return GetSmartObject(guid, version, Client.SmartObjectVersion.Version31); 
+            return GetSmartObject(guid, version, Client.SmartObjectVersion.Latest); 
         }
 
         public byte[] GetSmartObject(string name, long version, Client.SmartObjectVersion smartObjectVersion)

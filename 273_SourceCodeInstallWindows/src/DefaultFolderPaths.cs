@@ -6,7 +6,7 @@ using System.Security.Principal;
 using System.Text;
 using System.Xml;
 using SourceCode.Install.Logging;
-using SourceCode.Install.Logging.CommonAttribute;
+using static SourceCode.Install.Logging.CommonAttribute;
 using Microsoft.Win32;
 #pragma warning disable 1591
 

@@ -10,7 +10,7 @@ namespace SourceCode.Install.Windows
     using System.ServiceProcess;
     using System.Threading;
     using SourceCode.Install.Logging;
-    using SourceCode.Install.Logging.CommonAttribute;
+    using static SourceCode.Install.Logging.CommonAttribute;
 
     public static class Services
     {

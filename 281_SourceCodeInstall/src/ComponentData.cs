@@ -603,25 +603,25 @@ namespace SourceCode.Install
         /// These helpers build versions with the default flag, so the release number never affects
         /// their results.
         /// </summary>
-        [Logging.Common.AvailableAsVariable]
+        [Logging.CommonAttribute.AvailableAsVariable]
         public static bool VersionGreater(string left, string right)
         {
             return new K2Version(left) > new K2Version(right);
         }
 
-        [Logging.Common.AvailableAsVariable]
+        [Logging.CommonAttribute.AvailableAsVariable]
         public static bool VersionGreaterOrEqual(string left, string right)
         {
             return new K2Version(left) >= new K2Version(right);
         }
 
-        [Logging.Common.AvailableAsVariable]
+        [Logging.CommonAttribute.AvailableAsVariable]
         public static bool VersionMatches(string left, string right)
         {
             return new K2Version(left) == new K2Version(right);
         }
 
-        [Logging.Common.AvailableAsVariable]
+        [Logging.CommonAttribute.AvailableAsVariable]
         public static bool VersionSmaller(string left, string right)
         {
             return new K2Version(left) < new K2Version(right);

@@ -182,8 +182,8 @@ namespace SourceCode.Install
                     // The installed version must be above the minimum and no higher than this
                     // release's version; with a minimum of 1.0 and a release of 4.7, 4.6 passes
                     // while 1.0 and 4.8 fail.
-                    retVal = VersionChecker.IsValidUpgradePath(installedVersion, VersionChecker.VersionCompare.Greater, MinimumPatchableVersions[productType]) &&
-                             VersionChecker.IsValidUpgradePath(installedVersion, VersionChecker.VersionCompare.LessOrEqual, currentRelVersion);
+                    retVal = VersionChecker.IsValidUpgradePath(installedVersion, VersionChecker.VersionCompare.After, MinimumPatchableVersions[productType]) &&
+                             VersionChecker.IsValidUpgradePath(installedVersion, VersionChecker.VersionCompare.BeforeOrFrom, currentRelVersion);
                     
                 }
                 else if (string.IsNullOrEmpty(installedVersion) && productType == ProductType.BelbeRa)

@@ -615,7 +615,7 @@ namespace SourceCode.SmartObjects.Runtime
 
                         // XML-typed parameters get the subtype that also reads mappings, schema
                         // and document content.
-                        if (soType == SmartObjectDataType.XML)
+                        if (soType == SmartObjectDataType.Xml)
                         {
                             //Lightweight UDM upgrade
                             XmlServiceObjectMethodParameter serviceObjectMethodParameter = new XmlServiceObjectMethodParameter();
@@ -671,7 +671,7 @@ namespace SourceCode.SmartObjects.Runtime
 
                         // XML-typed properties are read as XmlServiceObjectProperty so their
                         // schema and document are kept.
-                        if (soType == SmartObjectDataType.XML)
+                        if (soType == SmartObjectDataType.Xml)
                         {
                             //Lightweight UDM upgrade
                             XmlServiceObjectProperty serviceObjectProperty = new XmlServiceObjectProperty();

@@ -61,15 +61,16 @@ namespace SourceCode.SmartObjects.Runtime
             // "type" must be present and a valid MethodType name or Enum.Parse throws.
             Type = (MethodType)Enum.Parse(typeof(MethodType), reader.GetAttribute("type"), true);
             string transactionstring = reader.GetAttribute("transaction");
-            // Accepts the literal "true"/"false" as well as enum names, so "true" becomes Required
-            // and "false" None; other text must name a TransactionType or Enum.Parse throws.
+            // Accepts the literal "true"/"false" of older definitions as well as enum names: in a
+            // transaction ("true") a failure rolls back, without one ("false") execution continues;
+            // other text must name a TransactionType or Enum.Parse throws.
             if (transactionstring == "true")
             {
-                Transaction = TransactionType.Required;
+                Transaction = TransactionType.Rollback;
             }
             else if (transactionstring == "false")
             {
-                Transaction = TransactionType.None;
+                Transaction = TransactionType.Continue;
             }
             else
             {

@@ -56,10 +56,10 @@ namespace SourceCode.SmartObjects.Runtime
             // owning definition becomes the reference object, and the associated object becomes
             // the SmartObject.
             if (associationDefinitions.AssociationType ==
-                SourceCode.SmartObjects.AssociationType.ChildAssociation)
+                SourceCode.SmartObjects.AssociationType.ManyToOne)
             {
                 serviceBrokerAssociation.AssociationType =
-                    SourceCode.SmartObjects.AssociationType.CompositeAssociation;
+                    SourceCode.SmartObjects.AssociationType.OneToMany;
                 //Reverse Reference
                 serviceBrokerAssociation.RefSmartObjectName =
                     associationDefinitions.SmartObjectDefinition.Name;
@@ -92,7 +92,7 @@ namespace SourceCode.SmartObjects.Runtime
                     SmartObjectAssociationProperty();
 
                 if (associationDefinitions.AssociationType ==
-                    SourceCode.SmartObjects.AssociationType.ChildAssociation)
+                    SourceCode.SmartObjects.AssociationType.ManyToOne)
                 {
                     prop.From = associatedProp.Name;
                     prop.To = associatedProp.MapTo;

@@ -98,7 +98,7 @@ namespace SourceCode.SmartObjects.Runtime
                 Metadata = CreateFrom(smartMethodDefinition.Metadata),
                 ExecutionBlockNumber =
                     smartMethodDefinition.LastExecutionBlockNumber,
-                Transaction = smartMethodDefinition.Transaction,
+                Transaction = (SourceCode.SmartObjects.ServiceBrokerStore.TransactionType)smartMethodDefinition.Transaction,
                 Type = smartMethodDefinition.Type,
                 Parameters =
                     smartMethodDefinition.Parameters.Select(i => CreateFrom(i))
@@ -282,7 +282,7 @@ namespace SourceCode.SmartObjects.Runtime
                     var serviceBrokerMapping =
                       CreateFrom(mparam.Map,
                           serviceBrokerExecutionBlock,
-                          SourceCode.SmartObjects.ServiceBrokerStore.ElementType.Param,
+                          SourceCode.SmartObjects.ServiceBrokerStore.ElementType.Parameter,
                           mparam.Name);
 
                     if (serviceBrokerMapping != null)
@@ -298,7 +298,7 @@ namespace SourceCode.SmartObjects.Runtime
                         serviceBrokerExecutionBlock.Mappings.Add(
                             CreateFrom(mapping,
                            serviceBrokerExecutionBlock,
-                           SourceCode.SmartObjects.ServiceBrokerStore.ElementType.Param,
+                           SourceCode.SmartObjects.ServiceBrokerStore.ElementType.Parameter,
                            mparam.Name));
                     }
                 }
@@ -329,8 +329,8 @@ namespace SourceCode.SmartObjects.Runtime
                     MappingType = map.MappingType
                 };
 
-            // Property and Parameter mappings store map.Name as the SmartObject element name. Text
-            // and MappedValue store it as the literal value. Any other type sets neither.
+            // Property and Parameter mappings store map.Name as the SmartObject element name. Value
+            // stores it as the literal value. Any other type sets neither.
             switch (map.MappingType)
             {
                 case SourceCode.SmartObjects.ServiceBrokerStore.MappingType.Property:
@@ -338,9 +338,7 @@ namespace SourceCode.SmartObjects.Runtime
                     propertyMapping.SmartObjectElementName = map.Name;
                     break;
 
-                case SourceCode.SmartObjects.ServiceBrokerStore.MappingType.Text:
-                case SourceCode.SmartObjects.ServiceBrokerStore.MappingType
-                    .MappedValue:
+                case SourceCode.SmartObjects.ServiceBrokerStore.MappingType.Value:
                     propertyMapping.MappedValue = map.Name;
                     break;
             }
@@ -366,7 +364,7 @@ namespace SourceCode.SmartObjects.Runtime
             {
                 Name = smartMethodParameterDefinition.Name,
                 Metadata = CreateFrom(smartMethodParameterDefinition.Metadata),
-                Required = smartMethodParameterDefinition.UserRequired,
+                Required = (SourceCode.SmartObjects.ServiceBrokerStore.RequiredType)smartMethodParameterDefinition.UserRequired,
                 Type = smartMethodParameterDefinition.Type,
                 DefaultValue = smartMethodParameterDefinition.DefaultValue
             };
@@ -404,7 +402,7 @@ namespace SourceCode.SmartObjects.Runtime
                 SourceCode.SmartObjects.ServiceBrokerStore.Model.Lookup
             {
                 MethodName = lookup.Method,
-                MethodType = lookup.MethodType,
+                MethodType = SourceCode.SmartObjects.ServiceBrokerStore.Tools.EnumLookupCache<SourceCode.SmartObjects.ServiceBrokerStore.MethodType>.Parse(lookup.MethodType.ToString()),
                 DisplayProperties = lookup.LookupDisplayProperties.ToArray(),
                 KeyProperties = lookup.LookupKeyProperties.ToArray()
             };

@@ -1190,11 +1190,11 @@ namespace SourceCode.SmartObjects.Runtime
           bool smartObjectIsParent = false;
           switch (soAssociation.AssociationType)
           {
-            case AssociationType.HasMany:
+            case SourceCode.SmartObjects.AssociationType.OneToMany:
               smartObjectIsParent = true;
               break;
-            case AssociationType.None:
-            case AssociationType.HasAndBelongsToMany:
+            case SourceCode.SmartObjects.AssociationType.OneToOne:
+            case SourceCode.SmartObjects.AssociationType.ManyToMany:
               if (string.Compare(smartObject.Name, refSmartObject.Name, true, CultureInfo.CurrentCulture) <= 0)
               {
                 smartObjectIsParent = true;
@@ -3306,7 +3306,7 @@ namespace SourceCode.SmartObjects.Runtime
     {
       get
       {
-        return LicensedObjectType.Number;
+        return LicensedObjectType.SmartObject;
       }
     }
 
@@ -3568,7 +3568,7 @@ namespace SourceCode.SmartObjects.Runtime
         Guid id = new Guid(objectInfo.ObjectUID);
         return this.GetServiceBrokerStore().CheckSmartObjectExists(id);
       }
-      return objectInfo.ExtraData == "servicetype" ? this.GetServiceBrokerStore().CheckServicesTypeExist(new Guid(objectInfo.ObjectUID)) : this.GetServiceBrokerStore().CheckServicesInstanceForObject(objectInfo.ExtraData, new Guid(objectInfo.ObjectUID), objectInfo.SystemName);
+      return objectInfo.ExtraData == "servicetype" ? this.GetServiceBrokerStore().CheckServicesTypeExist(new Guid(objectInfo.ObjectUID)) : this.GetServiceBrokerStore().CheckServicesInstanceForObject(new Guid(objectInfo.ObjectUID), objectInfo.SystemName);
     }
 
     public SmartObjectManagementServer()

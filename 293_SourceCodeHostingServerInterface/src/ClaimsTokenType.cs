@@ -1,11 +1,13 @@
 namespace SourceCode.Hosting.Server.Interfaces
 {
     /// <summary>
-    /// Numbering starts at 1, so the default value 0 matches no member.
+    /// None, the default value 0, stands for a token type not yet known.
     /// </summary>
     public enum ClaimsTokenType : ushort
     {
+        None = 0,
         SAML11 = 1,
         SAML2,
+        JWT,
     }
 }

@@ -98,6 +98,8 @@ namespace SourceCode.Hosting.Server.Interfaces
         WaitForUpdatedResults = 64,
         ReleaseLockOnDisabledIdentity = 128,
         Default = None,
+        // Disabled identities are left out unless IncludeDisabledIdentities is given.
+        EnabledOnly = None,
         IncludeUsers = Users,
         IncludeGroups = Groups,
         IncludeRoles = Roles,

@@ -166,6 +166,22 @@ namespace SourceCode.Forms.Translation
             return key;
         }
 
+        /// <summary>
+        /// A template is looked up by its key, not by its text, so the same text in two templates
+        /// can translate differently. A key with no translation gives the value back.
+        /// </summary>
+        public string TranslateTemplate(string templateKey, string value, bool isSystem, string locale)
+        {
+            string translated;
+            if (!string.IsNullOrEmpty(templateKey) && !string.IsNullOrEmpty(value)
+                && this.GetTranslations(isSystem, locale).TryGetValue(Translator.GetHash(templateKey), out translated))
+            {
+                return translated;
+            }
+
+            return value;
+        }
+
         public string TranslateGenericListItem(string jsonConfig, bool isSystem, string locale)
         {
             var isChanged = false;

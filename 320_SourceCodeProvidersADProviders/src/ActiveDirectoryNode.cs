@@ -10,7 +10,7 @@ using SourceCode.SmartObjects.Services.ServiceSDK.Attributes;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.Providers.ADProviders.Resx;
-using SourceCode.Providers.ADProviders.Services.ServiceInfo;
+using static SourceCode.Providers.ADProviders.Services.ServiceInfo;
 using SourceCode.Providers.ADProviders.Filters;
 
 namespace SourceCode.Providers.ADProviders

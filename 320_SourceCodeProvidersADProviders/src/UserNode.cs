@@ -3,7 +3,6 @@ namespace SourceCode.Providers.ADProviders {
 	using System.Collections.Generic;
 	using SourceCode.SmartObjects.Services.ServiceSDK.Attributes;
 	using SourceCode.SmartObjects.Services.ServiceSDK.Types;
-	using SourceCode.SmartObjects.Services.ServiceSDK.Data;
 	using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 	using System.DirectoryServices;
 	using System.Collections;

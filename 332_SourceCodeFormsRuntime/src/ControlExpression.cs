@@ -151,6 +151,23 @@ namespace SourceCode.Forms.Runtime
         {
             _expression.Translate(translationMethod);
         }
+
+        /// <summary>
+        /// An expression built from a template is translated by its template, any other by its text.
+        /// </summary>
+        internal void Translate(Func<string, string> translationMethod, Func<string, string> templateTranslationMethod)
+        {
+            Translate(GetSourceTemplateId() != null ? templateTranslationMethod : translationMethod);
+        }
+
+        /// <summary>
+        /// The key of the template the expression's value was built from, or null when it has none.
+        /// </summary>
+        internal string GetSourceTemplateId()
+        {
+            var value = _expression as ValueExpression;
+            return value == null || value.SourceTemplateId == Guid.Empty ? null : value.SourceTemplateId.ToString();
+        }
     }
 
     internal sealed class ControlExpressionCollection : Collection<ControlExpression>

@@ -179,7 +179,7 @@ namespace SourceCode.Forms.Runtime
 
 			reader.ReadStartObject();
 
-			while (reader.JsonType != JsonReaderTypes.EndObject)
+			while (reader.JsonType != JsonReaderTypes.ObjectEnd)
 			{
 				// JSON property names are matched ignoring case, while XML element names must
 				// match exactly.

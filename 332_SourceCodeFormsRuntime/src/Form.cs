@@ -87,6 +87,11 @@ namespace SourceCode.Forms.Runtime
 
 		internal PropertyCollection Properties { get { return Control.Properties; } }
 
+		/// <summary>
+		/// The designer stores "AllowTranslations" as a property; a form without it allows translation.
+		/// </summary>
+		internal bool AllowTranslations { get { return Properties.GetBoolean("AllowTranslations", true); } }
+
 		internal StyleCollection Styles { get { return Control.Styles; } }
 
 		internal FormParameterCollection Parameters

@@ -29,7 +29,7 @@ namespace SourceCode.Forms.Runtime
         }
 
         /// <summary>
-        /// A license is valid for Runtime or Development products that either never expire or whose
+        /// A license is valid for the forms product (K2BLACKJAX) when it either never expires or its
         /// expiry is at or after the current local time. With throwLicenseException false, it
         /// returns false instead of throwing.
         /// </summary>
@@ -38,8 +38,7 @@ namespace SourceCode.Forms.Runtime
             if (license != null)
             {
                 // Verify license is for Forms server
-                if(license.LicensedProduct == LicenseProduct.Runtime
-                    || license.LicensedProduct == LicenseProduct.Development)
+                if(license.LicensedProduct == LicenseProduct.K2BLACKJAX)
                 {
                     if (license.Expires)
                     {

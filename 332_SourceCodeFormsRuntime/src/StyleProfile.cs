@@ -433,7 +433,7 @@ namespace SourceCode.Forms.Runtime
       if (reader.Read())
       {
         reader.ReadStartObject();
-        while (reader.JsonType != JsonReaderTypes.EndObject)
+        while (reader.JsonType != JsonReaderTypes.ObjectEnd)
         {
           // Names are upper-cased so matching ignores case. "Version", written by WriteJson, falls
           // to the default Skip. IsSystem and IsInternal arrive as strings such as "True" because
@@ -480,7 +480,7 @@ namespace SourceCode.Forms.Runtime
               break;
             case "VARIABLES":
               reader.ReadStartArray();
-              while (reader.JsonType != JsonReaderTypes.EndArray)
+              while (reader.JsonType != JsonReaderTypes.ArrayEnd)
               {
                 StyleProfileVariable svar = new StyleProfileVariable(this);
                 svar.ReadJson(reader);
@@ -1010,7 +1010,7 @@ namespace SourceCode.Forms.Runtime
       // Expects the reader on the object's opening brace and leaves it past the closing one. The
       // caller's array loop then sees the next object or the array end.
       reader.ReadStartObject();
-      while (reader.JsonType != JsonReaderTypes.EndObject)
+      while (reader.JsonType != JsonReaderTypes.ObjectEnd)
       {
         String item = reader.ReadName().ToUpperInvariant();
         switch (item)

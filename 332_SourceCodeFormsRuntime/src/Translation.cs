@@ -16,6 +16,14 @@ namespace SourceCode.Forms.Runtime
 
 		public string Direction { get; internal set; }
 
+		/// <summary>
+		/// The template text and description of a template translation, as the designer writes
+		/// them; empty for a plain text translation.
+		/// </summary>
+		public string TemplateValue { get; internal set; }
+
+		public string TemplateDescription { get; internal set; }
+
 		#region Internal Methods
 
 		/// <summary>
@@ -68,6 +76,12 @@ namespace SourceCode.Forms.Runtime
 						case "Direction":
 							Direction = reader.Value;
 							break;
+						case "TemplateValue":
+							TemplateValue = reader.Value;
+							break;
+						case "TemplateDescription":
+							TemplateDescription = reader.Value;
+							break;
 						default:
 							reader.Skip();
 							break;
@@ -103,6 +117,12 @@ namespace SourceCode.Forms.Runtime
 
 			if (!string.IsNullOrEmpty(Direction))
 				writer.WriteAttributeString("Direction", Direction);
+
+			if (!string.IsNullOrEmpty(TemplateValue))
+				writer.WriteAttributeString("TemplateValue", TemplateValue);
+
+			if (!string.IsNullOrEmpty(TemplateDescription))
+				writer.WriteAttributeString("TemplateDescription", TemplateDescription);
 
 			if (!string.IsNullOrEmpty(Value))
 				writer.WriteString(Value);

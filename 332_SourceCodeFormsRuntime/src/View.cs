@@ -67,6 +67,11 @@ namespace SourceCode.Forms.Runtime
 		public bool IsSystem => (_flags & ViewFlags.IsSystem) == ViewFlags.IsSystem;
 
 		/// <summary>
+		/// The designer stores "AllowTranslations" as a property; a view without it allows translation.
+		/// </summary>
+		internal bool AllowTranslations => Properties.GetBoolean("AllowTranslations", true);
+
+		/// <summary>
 		/// Gets a value specifying whether this View is an internal View
 		/// </summary>
 		public bool IsInternal => (_flags & ViewFlags.IsInternal) == ViewFlags.IsInternal;

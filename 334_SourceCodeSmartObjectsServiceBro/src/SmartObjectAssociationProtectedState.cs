@@ -10,6 +10,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
 	{
 		None = 0,
 		Update = 0x1,
-		Delete = 0x2
+		Delete = 0x2,
+		All = Update | Delete
 	}
 }

@@ -7,5 +7,6 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
 	{
 		Simple,
 		Advanced,
+		Outbound,
 	}
 }

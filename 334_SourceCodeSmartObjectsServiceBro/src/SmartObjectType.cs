@@ -22,5 +22,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
 		None,
 		Internal,
 		WorkflowAnalytics,
+		OutOfBox,
+		Custom,
 	}
 }

@@ -1,5 +1,5 @@
 using SourceCode.Install.Logging;
-using SourceCode.Install.Logging.CommonAttribute;
+using static SourceCode.Install.Logging.CommonAttribute;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -765,8 +765,8 @@ namespace SourceCode.Install.VariableStore
                     new Variable("[HOST]", Environment.MachineName, environment),
                     new Variable("[INSTALLUSER]", WindowsIdentity.GetCurrent().Name, environment),
                     new Variable("[INSTALLUSERNAME]", Environment.UserName, environment),
-                    new Variable("[NET4FRAMEWORKARCH]", DefaultFolderPaths.GetFrameworkPath(DefaultFolderPaths.DotNetVersion.V4, IntPtr.Size == 8), environment),
-                    new Variable("[NET2FRAMEWORKARCH]", DefaultFolderPaths.GetFrameworkPath(DefaultFolderPaths.DotNetVersion.V2, IntPtr.Size == 8), environment),
+                    new Variable("[NET4FRAMEWORKARCH]", DefaultFolderPaths.GetFrameworkPath(DefaultFolderPaths.DotNetVersion.Net40, IntPtr.Size == 8), environment),
+                    new Variable("[NET2FRAMEWORKARCH]", DefaultFolderPaths.GetFrameworkPath(DefaultFolderPaths.DotNetVersion.Net20, IntPtr.Size == 8), environment),
                     new Variable("[WINDOWSDIRECTORY]", Environment.GetEnvironmentVariable("windir") + "\\", environment)
                 };
 

@@ -16,7 +16,14 @@ namespace SourceCode.SmartObjects.ServiceBroker
             ActivityId = Guid.NewGuid();
 
             // Set the new id and get the old one back to restore later
-            EventSource.SetCurrentThreadActivityId(ActivityId, out _previousActivityId);
+            try
+            {
+                EventSource.SetCurrentThreadActivityId(ActivityId, out _previousActivityId);
+            }
+            catch (NotImplementedException)
+            {
+                // Mono keeps no thread activity ids; the scope still has its own.
+            }
         }
 
         public Guid ActivityId { get; private set; }
@@ -28,7 +35,13 @@ namespace SourceCode.SmartObjects.ServiceBroker
             if (ActivityId != EventSource.CurrentThreadActivityId)
                 ActivityId = EventSource.CurrentThreadActivityId;
 
-            EventSource.SetCurrentThreadActivityId(_previousActivityId);
+            try
+            {
+                EventSource.SetCurrentThreadActivityId(_previousActivityId);
+            }
+            catch (NotImplementedException)
+            {
+            }
         }
     }
 }

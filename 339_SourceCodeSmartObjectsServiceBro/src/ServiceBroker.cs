@@ -1438,9 +1438,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
           String.Compare(_executionblocks[i].ServiceObjectName, ServiceObjectName, true, CultureInfo.InvariantCulture) == 0 &&
           String.Compare(_executionblocks[i].ServiceObjectMethod, ServiceObjectMethod, true, CultureInfo.InvariantCulture) == 0)
         {
-          // Removing at i shifts later items down while i still advances, so when two matches sit
-          // next to each other the second is skipped.
-          _executionblocks.RemoveAt(i);
+          _executionblocks.RemoveAt(i--);
           returnValue = true;
         }
       }

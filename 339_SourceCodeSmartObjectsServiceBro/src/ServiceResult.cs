@@ -189,7 +189,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
                 if (string.Compare(_resulttables[i].ResultName, ResultName, true,
                     CultureInfo.InvariantCulture) == 0)
                 {
-                    _resulttables.RemoveAt(i);
+                    _resulttables.RemoveAt(i--);
                     result = true;
                 }
             }

@@ -761,7 +761,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
                                     string mname = string.Format("[{0}{1}]", executionblock, map.Name);
                                     if (indexOf != -1)
                                     {
-                                        if (map.XPath != null && (int)map.Type == (int)PropertyType.Both)
+                                        if (map.XPath != null && (int)map.Type == (int)MappingType.property)
                                         {
                                             string xpath = map.XPath;
                                             // A later mapping with the same output name replaces
@@ -789,7 +789,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
                                                              map.Name));
                                             }
                                         }
-                                        else if ((int)map.Type == (int)PropertyType.Both)
+                                        else if ((int)map.Type == (int)MappingType.property)
                                         {
                                             if (cols.ContainsKey(mname))
                                             {
@@ -845,7 +845,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
                                     string mname = string.Format("[{0}{1}]", executionblock, map.Name);
                                     if (indexOf != -1)
                                     {
-                                        if (map.XPath != null && (int)map.Type == (int)PropertyType.Both)
+                                        if (map.XPath != null && (int)map.Type == (int)MappingType.property)
                                         {
                                             if (cols.Contains(mname))
                                             {
@@ -853,7 +853,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
                                             }
                                             cols.Add(mname);
                                         }
-                                        else if ((int)map.Type == (int)PropertyType.Both)
+                                        else if ((int)map.Type == (int)MappingType.property)
                                         {
                                             if (cols.Contains(mname))
                                             {
@@ -907,7 +907,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
                                 foreach (Mapping map in prop.Mappings)
                                 {
 
-                                    if ((int)map.Type == (int)PropertyType.Both && sosr.ReturnProperties.IndexOf(prop.Name) != -1)
+                                    if ((int)map.Type == (int)MappingType.property && sosr.ReturnProperties.IndexOf(prop.Name) != -1)
                                     {
                                         return string.Format("[{0}{1}]", temptable, map.Name);
                                     }
@@ -965,10 +965,10 @@ namespace SourceCode.SmartObjects.ServiceBroker
                         }
 
                         var prop = props[c.ColumnName];
-                        var isXml = prop.Type.ToString().ToLowerInvariant() == SoType.XML.ToString().ToLowerInvariant();
+                        var isXml = prop.Type.ToString().ToLowerInvariant() == SoType.Xml.ToString().ToLowerInvariant();
                         foreach (Mapping map in prop.Mappings)
                         {
-                            if ((int)map.Type == (int)PropertyType.Both)
+                            if ((int)map.Type == (int)MappingType.property)
                             {
                                 string propertyName = map.Name;
                                 if (isXml)

@@ -154,9 +154,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
             {
                 if (string.Compare(_resulttables[i].FormatedResultName, ResultName, true, CultureInfo.InvariantCulture) == 0)
                 {
-                    // After RemoveAt the index still advances, so of two adjacent entries with the
-                    // same name the second is skipped.
-                    _resulttables.RemoveAt(i);
+                    _resulttables.RemoveAt(i--);
                     success = true;
                 }
             }

@@ -750,7 +750,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
                                 {
                                     foreach (Mapping mapping in executionBlockMethodProperty.Mappings)
                                     {
-                                        if (mapping.Type == PropertyType.Property)
+                                        if (mapping.Type == MappingType.property)
                                         {
                                             int foundIndex = serviceResult.ReturnProperties.IndexOf(executionBlockMethodProperty.Name);
                                             string executePropName = string.Format("{0}{1}", alias, mapping.Name);
@@ -1286,7 +1286,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
                                                     // on. The counter is never reset, so names stay
                                                     // unique within this reader.
                                                     string returnColumn = GetPropertyName();
-                                                    if (mapping.XPath != null && mapping.Type == PropertyType.Property)
+                                                    if (mapping.XPath != null && mapping.Type == MappingType.property)
                                                     {
                                                         string xpath = mapping.XPath;
                                                         if (mapping.XmlMappingType == XmlMappingType.XML)
@@ -1302,7 +1302,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
                                                             temp.Add(propertyName, string.Format("{0}{1}].value('({2})[1]','nvarchar(max)') as {3}", formattedResultName, mapping.Name, xpath, returnColumn));
                                                         }
                                                     }
-                                                    else if (mapping.Type == PropertyType.Property)
+                                                    else if (mapping.Type == MappingType.property)
                                                     {
                                                         temp.Add(propertyName, string.Format("{0}{1}] as {2}", formattedResultName, mapping.Name, returnColumn));
                                                     }

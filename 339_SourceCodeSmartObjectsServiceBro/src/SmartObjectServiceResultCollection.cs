@@ -148,9 +148,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
             {
                 if (string.Compare(_resulttables[i].ResultName, ResultName, true, CultureInfo.InvariantCulture) == 0)
                 {
-                    // After RemoveAt the loop index still advances, so of two adjacent entries
-                    // with the same name the second is skipped and kept.
-                    _resulttables.RemoveAt(i);
+                    _resulttables.RemoveAt(i--);
                     success = true;
                 }
             }

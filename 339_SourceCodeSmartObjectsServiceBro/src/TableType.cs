@@ -5,11 +5,12 @@ namespace SourceCode.SmartObjects.ServiceBroker
     using SourceCode.Data.SmartObjectsClient;
 
     /// <summary>
-    /// Says whether a table refers to a smart object or a service object.
+    /// Says whether a table refers to a smart object, a service object or a transaction result.
     /// </summary>
     public enum TableType
     {
         SmartObject,
-        ServiceObject
+        ServiceObject,
+        Transaction
     }
 }

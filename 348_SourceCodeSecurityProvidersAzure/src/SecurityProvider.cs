@@ -253,7 +253,7 @@ namespace SourceCode.Security.Providers.AzureActiveDirectory
                 ICollection<IdentityData> groups = new List<IdentityData>();
                 if (idRef.Type == IdentityType.User)
                 {
-                    foreach (var item in AadGraphClientContext.GetUserContainers(idRef.FullyQualifiedName.FullName))
+                    foreach (IGroup item in AadGraphClientContext.GetUserContainers(idRef.FullyQualifiedName.FullName))
                     {
                         groups.Add(new IdentityData(new FQName(idRef.FullyQualifiedName.Label, item.GroupName), IdentityType.Group, item.Properties));
                     }
@@ -265,7 +265,7 @@ namespace SourceCode.Security.Providers.AzureActiveDirectory
                 // identity types get an empty list.
                 if (idRef.Type == IdentityType.Group && ResolveNestedGroups)
                 {
-                    foreach (var item in AadGraphClientContext.GetGroupContainers(idRef.FullyQualifiedName.FullName))
+                    foreach (IGroup item in AadGraphClientContext.GetGroupContainers(idRef.FullyQualifiedName.FullName))
                     {
                         groups.Add(new IdentityData(new FQName(idRef.FullyQualifiedName.Label, item.GroupName), IdentityType.Group, item.Properties));
                     }
@@ -294,7 +294,7 @@ namespace SourceCode.Security.Providers.AzureActiveDirectory
                 if (idRef.Type == IdentityType.Group)
                 {
                     // Looked up by the short Name, while GetContainers passes FullName.
-                    foreach (var user in AadGraphClientContext.FindUsers(idRef.FullyQualifiedName.Name, properties))
+                    foreach (SourceCode.Hosting.Server.Interfaces.IUser user in AadGraphClientContext.FindUsers(idRef.FullyQualifiedName.Name, properties))
                     {
                         users.Add(new IdentityData(new FQName(idRef.FullyQualifiedName.Label, user.UserName), IdentityType.User,
                             user.Properties));

@@ -71,6 +71,22 @@ namespace SourceCode
 		}
 
 		/// <summary>
+		/// Sets the value for a key whose default is null, so a null value removes the key.
+		/// </summary>
+		protected void SetConvertedValue(string key, object value)
+		{
+			SetConvertedValue(key, value, null);
+		}
+
+		/// <summary>
+		/// Gets a value from the specific key, or the type's default value if not found.
+		/// </summary>
+		protected T GetConvertedValue<T>(string key)
+		{
+			return GetConvertedValue(key, default(T));
+		}
+
+		/// <summary>
 		/// Gets a value from the specific key, converting to the type specified by the default value.
 		/// </summary>
 		/// <typeparam name="T">The type to convert to.</typeparam>

@@ -10,6 +10,7 @@ namespace SourceCode.Forms.Authoring.Eventing
   using SourceCode.Framework;
   using SourceCode.Framework.Collections;
   using SourceCode.Forms.Authoring.Properties;
+  using View = SourceCode.Forms.Authoring.View;
 
   #endregion Namespaces
 

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Xml;
 
 using SourceCode.Framework;
-using SourceCode.Framework.Security;
 using SourceCode.Framework.Serialization;
 using SourceCode.Framework.Data;
 using SourceCode.Forms.Authoring.Properties;

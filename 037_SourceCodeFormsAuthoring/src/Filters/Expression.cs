@@ -8,6 +8,7 @@ namespace SourceCode.Forms.Authoring.Filters
 	using System.Collections;
 	using SourceCode.Framework;
 	using SourceCode.Forms.Authoring.Eventing;
+	using View = SourceCode.Forms.Authoring.View;
 
 	/// <summary>
 	/// Base of every filter node. Each concrete node must implement ReadXml, WriteXml and Traverse.

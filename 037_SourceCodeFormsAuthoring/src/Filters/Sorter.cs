@@ -246,8 +246,8 @@ namespace SourceCode.Forms.Authoring.Filters
 
                 switch (_sourceType)
                 {
-                    // Only Field sources are remapped. Other source types keep the original id.
-                    case PropertyExpressionSourceType.Field:
+                    // Only ViewField sources are remapped. Other source types keep the original id.
+                    case PropertyExpressionSourceType.ViewField:
                         instance = base.GetClonedInstance<Field>(id);
                         break;
                 }

@@ -49,9 +49,9 @@ namespace SourceCode.Forms.Authoring.Styling
                 {
                     try
                     {
-                        var values = new Unit[8];
+                        FromString(value);
                     }
-                    finally
+                    catch (FormatException)
                     {
                         All = null;
                     }
@@ -318,7 +318,7 @@ namespace SourceCode.Forms.Authoring.Styling
 
             // A self-closing element ends here, because its start tag has already been consumed.
             if (xmlIsElementEmpty) return;
-            var xmlText = reader.ReadElementString();
+            var xmlText = reader.ReadString();
 
             Value = xmlText;
 

@@ -28,7 +28,7 @@ namespace SourceCode.IdentityModel.Tokens
             };
         }
 
-        public static async Task<TokenValidationParameters> GetTokenValidationParametersAsync(List<OAuthResource> resources, CancellationToken cancel, Boolean saveSignInToken = true)
+        public static async Task<TokenValidationParameters> GetTokenValidationParametersAsync(List<OAuthResource> resources, CancellationToken cancel = default(CancellationToken), Boolean saveSignInToken = true)
         {
             if (resources == null)
                 throw new ArgumentNullException("resources");

@@ -394,13 +394,13 @@ namespace SourceCode.MessageBus.Ews.Destination
 		}
 
 		/// <summary>Returns a collection of all the email addresses in the provided collection.</summary>
-		private static IEnumerable<MailAddress> GetEmails(IEnumerable<AlternativeCollection> collection)
+		private IEnumerable<MailAddress> GetEmails(IEnumerable<AlternativeCollection> collection)
 		{
 			return collection.Where(x => x.ContainsKey("Email")).Select(GetEmail).Where(x => x != null);
 		}
 
 		/// <summary>Locates and interprets the email address and display name in the specified collection.</summary>
-		private static MailAddress GetEmail(AlternativeCollection alternativeCollection)
+		private MailAddress GetEmail(AlternativeCollection alternativeCollection)
 		{
 			if (alternativeCollection == null)
 			{

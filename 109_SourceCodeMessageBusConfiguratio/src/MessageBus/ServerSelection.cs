@@ -9,6 +9,11 @@ namespace SourceCode.MessageBus.Configuration.MessageBus
 	{
 		Automatic,
 		Disabled,
-		Forced
+		Forced,
+		// The modes the message bus server monitor runs: keep the role on this server, or hand it
+		// to any running server, looked up once or checked every minute.
+		ThisServerOnly,
+		AnyServerCached,
+		AnyServerNow
 	}
 }

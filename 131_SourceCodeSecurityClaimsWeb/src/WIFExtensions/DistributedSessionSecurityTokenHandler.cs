@@ -31,7 +31,7 @@ namespace SourceCode.Security.Claims.Web.WIFExtensions
       {
         if (!_initialized)
         {
-          _isReferenceMode = Shared.Configuration.IsReferenceMode;
+          _isReferenceMode = Web.Configuration.IsReferenceMode;
           TimeSpan purgePeriod = TimeSpan.FromSeconds(Int32.Parse(ConfigurationManager.AppSettings["WIFExtensions.PurgeModule.Interval"] ?? "300"));
           _purgeWSFedAuthModulesTimer = new Timer(OnPurgeWSFedAuthModules, null, purgePeriod, purgePeriod);
 

@@ -103,5 +103,41 @@ namespace SourceCode.Forms.Runtime.Resources {
                 return ResourceManager.GetString("MessageBusServiceNotHosted", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The category server is not hosted within the application..
+        /// </summary>
+        internal static string CategoryServerNotHosted {
+            get {
+                return ResourceManager.GetString("CategoryServerNotHosted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The event service is not hosted within the application..
+        /// </summary>
+        internal static string EventServiceNotHosted {
+            get {
+                return ResourceManager.GetString("EventServiceNotHosted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid context type &lt;{0}&gt;..
+        /// </summary>
+        internal static string InvalidContextType {
+            get {
+                return ResourceManager.GetString("InvalidContextType", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unknown.
+        /// </summary>
+        internal static string Unknown {
+            get {
+                return ResourceManager.GetString("Unknown", resourceCulture);
+            }
+        }
     }
 }

@@ -51,6 +51,24 @@ namespace SourceCode.Security.Claims.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to '{0}' cannot be null or empty..
+        /// </summary>
+        internal static string ErrorArgumentNullOrEmpty {
+            get {
+                return ResourceManager.GetString("ErrorArgumentNullOrEmpty", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to '{0}' is out of range..
+        /// </summary>
+        internal static string ErrorArgumentOutOfRange {
+            get {
+                return ResourceManager.GetString("ErrorArgumentOutOfRange", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Token and/or token type not supported..
         /// </summary>
         internal static string ErrorTokenTypeVersionNotSupported {

@@ -257,7 +257,7 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders
                 {
                     // One read-only CurrentView property is added for each Process element, in the
                     // process namespace.
-                    ct.Members.Add(new Property("CurrentView", fn.ToString(), new TypeRef(DataType.Text), AssignableModifiers.ReadOnly, new ValueRef((string)process.PropertyValue("CurrentView")), allowOverride: false));
+                    ct.Members.Add(new Property("CurrentView", fn.ToString(), new TypeRef(DataType.Text), AssignableModifiers.ReadOnly, new ValueRef((string)process.PropertyValue("CurrentView")), false));
                 } // Process\CurrentView
             }
 
@@ -292,8 +292,8 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders
         {
             TypeRef type;
             object value = null;
-            MemberScope scope = MemberScope.Published;
-            var modifiers = AssignableModifiers.Read | AssignableModifiers.Write;
+            MemberScope scope = MemberScope.Public;
+            var modifiers = AssignableModifiers.ReadWrite;
             // Any failure while reading or converting Type, Value, Hidden or MetaData drops this
             // data field silently, not the whole shred.
             try
@@ -316,7 +316,7 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders
                 return;
             }
 
-            var dfMember = new Property((string)item.PropertyValue("Name"), dfNs.ToString(), type, modifiers, ToValueRef(value, type), allowOverride: false)
+            var dfMember = new Property((string)item.PropertyValue("Name"), dfNs.ToString(), type, modifiers, ToValueRef(value, type), false)
             {
                 Scope = scope
             };

@@ -18,5 +18,35 @@ namespace SourceCode
         Structure = 64,
         Type = 128,
         Generic = 256,
+        /// <summary>
+        /// The type's events are implied by its members rather than declared.
+        /// </summary>
+        EventsImplicit = 512,
+        /// <summary>
+        /// Other items use the type by reference rather than by a copy of it.
+        /// </summary>
+        IsByRef = 1024,
+        /// <summary>
+        /// The type stands for a runtime service's kind of item rather than an item.
+        /// </summary>
+        Service = 2048,
+        /// <summary>
+        /// Items of the type are packaged and deployed; Serialize and Include are its other names.
+        /// </summary>
+        Serializable = 4096,
+        Serialize = Serializable,
+        Include = Serializable,
+        /// <summary>
+        /// The item came from a signed package, so it may be deployed into the system namespaces.
+        /// </summary>
+        DeployAsSystem = 8192,
+        /// <summary>
+        /// The type is a package of processes.
+        /// </summary>
+        ProcessPackage = 16384,
+        /// <summary>
+        /// The item stands in the model for one outside it, which the model only refers to.
+        /// </summary>
+        External = 32768,
     }
 }

@@ -10,6 +10,10 @@ namespace SourceCode
         /// </summary>
         Create,
         Update,
-        None
+        None,
+        /// <summary>
+        /// The deployment only analyzes the items.
+        /// </summary>
+        Analyze
     }
 }

@@ -10,6 +10,12 @@ namespace SourceCode
         /// </summary>
         Batch,
         Cycle,
-        Chain
+        Chain,
+        /// <summary>
+        /// The names the deployment gives the first two: the items of a cycle are visited one by
+        /// one, those of a batch together.
+        /// </summary>
+        VisitItemsOneByOne = Cycle,
+        VisitItemsTogether = Batch
     }
 }

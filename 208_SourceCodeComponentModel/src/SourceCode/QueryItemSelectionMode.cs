@@ -7,6 +7,12 @@ namespace SourceCode
     {
         MatchingCurrentItem = 0,
         ItemsUsedByCurrentItem = 1,
-        ItemsUsingCurrentItem = 2
+        ItemsUsingCurrentItem = 2,
+        /// <summary>
+        /// The items the definition uses, as the deployment names them: all of them, or only
+        /// those it uses directly.
+        /// </summary>
+        UsedByTheDefinition = ItemsUsedByCurrentItem,
+        DirectlyUsedByTheDefinition = 3
     }
 }

@@ -52,6 +52,15 @@ namespace SourceCode
 		}
 
 		/// <summary>
+		/// Runs the action on the value, unless the value is null.
+		/// </summary>
+		public static void ExecuteIfNotNull<T>(this T value, Action<T> action) where T : class
+		{
+			if (value != null)
+				action(value);
+		}
+
+		/// <summary>
 		/// A copy of the item, or null for a null item.
 		/// </summary>
 		public static T CreateClone<T>(this T item) where T : ICloneable

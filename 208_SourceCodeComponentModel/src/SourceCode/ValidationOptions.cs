@@ -11,6 +11,12 @@ namespace SourceCode
         None,
         Validate = 1,
         Compare = 2,
-        TreatWarningsAsError = 4
+        TreatWarningsAsError = 4,
+        /// <summary>
+        /// Also validates the items the item refers to.
+        /// </summary>
+        RecurseReferences = 8,
+        CompareOnly = Compare,
+        DoNotCompare = Validate
     }
 }

@@ -415,7 +415,7 @@ namespace SourceCode.Workflow.Common.Utilities
         #region Function GetXMLValue
         private object GetXMLValue(XmlDocument poXMLDoc, string psXPath)
         {
-            return null;
+            return this.XMLValueInternal(poXMLDoc, psXPath, null, "GET");
         }
         #endregion
 

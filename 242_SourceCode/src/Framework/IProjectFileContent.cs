@@ -13,7 +13,7 @@ namespace SourceCode.Framework
 		string FolderPath { get; }
 		string FullFileName { get; }
 		bool ContainedByProjectFile { get; }
-		IProjectFile ProjectFile { get; }
+		IProjectFile ProjectFile { get; set; }
 		IProjectFolder Folder { get; }
 		IBuildProject Project { get; }
 

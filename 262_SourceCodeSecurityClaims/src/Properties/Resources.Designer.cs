@@ -52,6 +52,42 @@ namespace SourceCode.Security.Claims.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to EXEC [Identity].[AddClaimType] @ClaimType = @ClaimType.
+        /// </summary>
+        internal static string ClaimType_Insert {
+            get {
+                return ResourceManager.GetString("ClaimType_Insert", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to EXEC [Identity].[GetClaimTypes].
+        /// </summary>
+        internal static string ClaimType_Select {
+            get {
+                return ResourceManager.GetString("ClaimType_Select", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The command has not been initialized..
+        /// </summary>
+        internal static string ErrorCommandNotInitialized {
+            get {
+                return ResourceManager.GetString("ErrorCommandNotInitialized", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The connection has not been initialized..
+        /// </summary>
+        internal static string ErrorConnectionNotInitialized {
+            get {
+                return ResourceManager.GetString("ErrorConnectionNotInitialized", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to '{0}' cannot be null or empty..
         /// </summary>
         internal static string ErrorArgumentNullOrEmpty {
@@ -66,6 +102,15 @@ namespace SourceCode.Security.Claims.Properties {
         internal static string ErrorArgumentOutOfRange {
             get {
                 return ResourceManager.GetString("ErrorArgumentOutOfRange", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The object has been disposed..
+        /// </summary>
+        internal static string ErrorObjectDisposed {
+            get {
+                return ResourceManager.GetString("ErrorObjectDisposed", resourceCulture);
             }
         }
     }

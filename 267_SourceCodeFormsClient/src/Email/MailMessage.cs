@@ -6,8 +6,9 @@ namespace SourceCode.Forms.Client.Email
 {
   /// <summary>
   /// An e-mail the forms server sends on a client's behalf. Serialize writes it as the XML that
-  /// the SendEmail call carries: the addresses, subject and body, and the attachments under
-  /// "files", one "file" element each with its content in base64.
+  /// the SendEmail call carries, as UTF-8 bytes: the addresses, subject and body, and the
+  /// attachments under "files", one "file" element each with its content in base64. The forms
+  /// server reads it back with Deserialize.
   /// </summary>
   internal class MailMessage
   {
@@ -28,7 +29,7 @@ namespace SourceCode.Forms.Client.Email
     public bool IsBodyHtml { get; set; }
     public MailAttachmentCollection Attachments { get; private set; }
 
-    public string Serialize()
+    public byte[] Serialize()
     {
       var builder = new StringBuilder();
       using(XmlWriter writer = XmlHelper.CreateXmlWriter(builder))
@@ -56,7 +57,32 @@ namespace SourceCode.Forms.Client.Email
 
         writer.WriteEndElement();
       }
-      return builder.ToString();
+      return Encoding.UTF8.GetBytes(builder.ToString());
+    }
+
+    public static MailMessage Deserialize(byte[] data)
+    {
+      var message = new MailMessage();
+      var root = new XmlDocument();
+      root.LoadXml(Encoding.UTF8.GetString(data));
+      var element = root.DocumentElement;
+      message.IsBodyHtml = XmlConvert.ToBoolean(element.GetAttribute("IsBodyHtml"));
+      foreach(XmlElement child in element.ChildNodes)
+      {
+        var address = new MailAddress(child.GetAttribute("Address"), child.HasAttribute("DisplayName") ? child.GetAttribute("DisplayName") : null);
+        switch(child.Name)
+        {
+          case "From": message.From = address; break;
+          case "To": message.To.Add(address); break;
+          case "CC": message.CC.Add(address); break;
+          case "Bcc": message.Bcc.Add(address); break;
+          case "Subject": message.Subject = child.InnerText; break;
+          case "Body": message.Body = child.InnerText; break;
+        }
+      }
+      foreach(XmlElement file in element.GetElementsByTagName(MailAttachment.ITEM_NODE_NAME))
+        message.Attachments.Add(new MailAttachment(Convert.FromBase64String(file.InnerText), file.GetAttribute("FileName"), file.GetAttribute("ContentType")));
+      return message;
     }
 
     private static void WriteAddresses(XmlWriter writer, string name, MailAddressCollection addresses)

@@ -4,6 +4,8 @@ using SourceCode.SmartObjects.ServiceBrokerStore.Model;
 
 namespace SourceCode.SmartObjects.Runtime.Extensions
 {
+    using Folder = SourceCode.SmartObjects.ServiceBrokerStore.Model.Folder;
+
     internal static class FolderExtensions
     {
         /// <summary>

@@ -26,7 +26,7 @@ namespace SourceCode.SmartObjects.Runtime.Extensions
                 Guid = Guid.NewGuid(),
                 IsExtendible = false,
                 CreatedFromLocal = false,
-                Mode = SmartObjectMode.Basic,
+                Mode = SmartObjectMode.Simple,
                 Types = new SmartObjectType[1],
             };
 
@@ -166,7 +166,7 @@ namespace SourceCode.SmartObjects.Runtime.Extensions
 
                         var mapping = new Mapping
                         {
-                            ServiceObjectElementType = ElementType.RemoteProperty,
+                            ServiceObjectElementType = ElementType.Parameter,
                             ServiceObjectElementName = serviceObjectMethodParameter.Name,
                             MappingType = MappingType.Parameter,
                             SmartObjectElementName = methodParameter.Name,

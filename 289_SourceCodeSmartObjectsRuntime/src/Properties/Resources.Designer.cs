@@ -437,11 +437,38 @@ namespace SourceCode.SmartObjects.Runtime.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The query is not supported: a name with database, schema and object parts is not allowed at position {0}: {1}.{2}.{3}..
+        /// </summary>
+        internal static string QueryNotSupportedDBQuery {
+            get {
+                return ResourceManager.GetString("QueryNotSupportedDBQuery", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The query is not supported: the reserved command at position {0} is not allowed: {1}..
+        /// </summary>
+        internal static string QueryNotSupportedReserverdCommand {
+            get {
+                return ResourceManager.GetString("QueryNotSupportedReserverdCommand", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Smart Object {0}.
         /// </summary>
         internal static string SmartObjectName {
             get {
                 return ResourceManager.GetString("SmartObjectName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SmartObject Runtime.
+        /// </summary>
+        internal static string SmartObjectRuntimeSource {
+            get {
+                return ResourceManager.GetString("SmartObjectRuntimeSource", resourceCulture);
             }
         }
         

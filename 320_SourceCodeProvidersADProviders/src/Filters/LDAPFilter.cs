@@ -44,7 +44,7 @@ namespace SourceCode.Providers.ADProviders.Filters
             this.OrFilterCollectionPrefix = "(|";
             this.OrFilterCollectionSuffix = ")";
             this.OrFilterCollectionOperator = "";
-            this.NotFormat = "!{0}";
+            this.NotFormat = "!({0})";
             this.AndFormat = "&({0})({1})";
             this.AndFilterCollectionFilterFormat = "({0})";
             this.AndFilterCollectionPrefix = "(&";

@@ -1,7 +1,6 @@
 namespace SourceCode.Providers.ADProviders.Services {
 	using System;
 	using SourceCode.SmartObjects.Services.ServiceSDK;
-	using SourceCode.SmartObjects.Services.ServiceSDK.Data;
 	using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 	using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 	using SourceCode.SmartObjects.Services.ServiceSDK.Attributes;

@@ -394,10 +394,10 @@ namespace SourceCode.Forms.Runtime.Eventing
             writer.WriteAttributeString("DefinitionID", this.DefinitionGuid.ToString());
             writer.WriteAttributeString("Type", this.ActionType.ToString());
             writer.WriteAttributeString("ExecutionType", this.ExecutionType.ToString());
-            // Attributes that equal their defaults are left out: Unknown state, enabled, not
+            // Attributes that equal their defaults are left out: All (the first) state, enabled, not
             // reference, not inherited and empty GUIDs. ReadXml restores these only because a new
             // Action already has those values.
-            if (this.ItemState != ActionItemState.Unknown)
+            if (this.ItemState != ActionItemState.All)
             { writer.WriteAttributeString("ItemState", this.ItemState.ToString()); }
             if (!this.IsEnabled)
             { writer.WriteAttributeString("IsEnabled", this.IsEnabled.ToString()); }

@@ -377,9 +377,9 @@ namespace SourceCode.Forms.Runtime.Eventing
 				writer.WriteAttributeString("IsReference", IsReference.ToString());
 			if (IsInherited)
 				writer.WriteAttributeString("IsInherited", IsInherited.ToString());
-			// Type is left out when it is Action, and a missing Type reads back as the enum's
+			// Type is left out when it is If, and a missing Type reads back as the enum's
 			// default value.
-			if (HandlerType != HandlerType.Action)
+			if (HandlerType != HandlerType.If)
 				writer.WriteAttributeString("Type", HandlerType.ToString());
 
 			if (_properties != null && _properties.Count > 0)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Xml.Serialization;
+using SourceCode.Forms.Management;
 using SourceCode.HostClientAPI;
 
 namespace SourceCode.Forms.Runtime.Eventing
@@ -264,18 +265,18 @@ namespace SourceCode.Forms.Runtime.Eventing
             for (int i = 0; i < source.Count; i++)
             {
                 var se = source[i];
-                // Loaded events are skipped entirely when system events are excluded.
-                if (se.EventType == EventType.Loaded && !mergeSystemEvents)
+                // System events are skipped entirely when system events are excluded.
+                if (se.EventType == EventType.System && !mergeSystemEvents)
                     continue;
 
                 #region Skip irrelevant events
 
-                // When merging into a sub-form context, source Loaded events and events already
+                // When merging into a sub-form context, source System events and events already
                 // bound to another sub-form are not carried over. Only the sub-form's own
                 // top-level rules are referenced.
                 if (!subFormGuid.Equals(Guid.Empty))
                 {
-                    if (se.EventType == EventType.Loaded)
+                    if (se.EventType == EventType.System)
                     {
                         continue;
                     }

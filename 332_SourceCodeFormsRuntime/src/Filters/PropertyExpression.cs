@@ -312,9 +312,9 @@ namespace SourceCode.Forms.Runtime.Filters {
             if (!string.IsNullOrEmpty(this.SourcePathDisplayName))
                 writer.WriteAttributeString("SourcePathDisplayName", this.SourcePathDisplayName);
 
-            // Undefined is left out, which keeps the type's initial value when the XML is read
+            // Unknown is left out, which keeps the type's initial value when the XML is read
             // back.
-            if (this.ExpressionType != ExpressionType.Undefined)
+            if (this.ExpressionType != ExpressionType.Unknown)
                 writer.WriteAttributeString("DataType", this.ExpressionType.ToString());
         }
 

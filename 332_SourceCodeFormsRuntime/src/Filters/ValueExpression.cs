@@ -18,6 +18,11 @@ namespace SourceCode.Forms.Runtime.Filters {
         private bool m_hasSourceValue;
         private string m_nodeName = "Item";
 
+        /// <summary>
+        /// The template a designer built this value from; Guid.Empty when it was typed in.
+        /// </summary>
+        internal Guid SourceTemplateId { get; set; }
+
         internal ValueExpression() {
             // needed for serialization
         }
@@ -185,6 +190,9 @@ namespace SourceCode.Forms.Runtime.Filters {
                             // A SourceValue attribute only seeds the value. Text or a SourceValue
                             // child found below replaces it.
                             m_value = reader.Value;
+                            break;
+                        case "SourceTemplateId":
+                            SourceTemplateId = new Guid(reader.Value);
                             break;
                     }
                 } while (reader.MoveToNextAttribute());

@@ -29,7 +29,7 @@ namespace SourceCode.Forms.Runtime.ObjectModel
         private void LoadMessageExtendedInformation()
         {
             _extendedInformation = new MessageExtendedInformation();
-            _extendedInformation.Options = MessageOptions.LegacyCompatible;
+            _extendedInformation.Options = MessageOption.LegacyCompatible;
 
             AlternativeCollection sender = FromMailAddress(_mailMessage.From);
 

@@ -13,6 +13,7 @@ namespace SourceCode.SmartObjects.Runtime
     using Client;
     using ServiceBrokerStore.Extensions;
     using ServiceBrokerStore.Model;
+    using DirectSmartObject = ServiceBrokerStore.Model.DirectSmartObject;
     using Association = ServiceBrokerStore.Association;
     using Discovery;
     using MethodType = Client.MethodType;
@@ -20,6 +21,7 @@ namespace SourceCode.SmartObjects.Runtime
     using SmartMethodBase = Client.SmartMethodBase;
     using SmartParameter = Client.SmartParameter;
     using SmartProperty = Client.SmartProperty;
+    using MappingType = ServiceBrokerStore.MappingType;
 
     /// <summary>
     /// Builds client-side SmartObject instances from stored definitions in the Store, and answers
@@ -189,7 +191,7 @@ namespace SourceCode.SmartObjects.Runtime
         internal Client.SmartObject GetSmartObject(string name, Guid guid, long version, bool includeAssociations)
         {
             MethodType methodType = default(MethodType);
-            TransactionType transactionType = default(TransactionType);
+            Client.TransactionType transactionType = default(Client.TransactionType);
 
             // A non-empty guid takes precedence over the name. A version of -1 is passed straight
             // to the store for it to resolve.
@@ -200,21 +202,21 @@ namespace SourceCode.SmartObjects.Runtime
 
             // Loads the service object definitions behind the SmartObject's methods. Every later
             // lookup of service methods and service keys is resolved against this set.
-            ServiceObject[] serviceObjectDefinitions =
+            ServiceBrokerStore.Model.ServiceObject[] serviceObjectDefinitions =
                 _store.GetServiceObjectForExecuteCollection(smartObject.SmartObject?.Methods?.ToArray());
 
             var smartObjectComponents = new Client.SmartObject
             {
                 Name = smartObject.SmartObject.Name,
-                Guid = smartObject.SmartObject.Guid ?? Guid.Empty,
-                Version = smartObject.SmartObject.Version ?? 0,
-                IsExtendible = smartObject.SmartObject.IsExtendible ?? false
+                Guid = smartObject.SmartObject.Guid,
+                Version = smartObject.SmartObject.Version,
+                IsExtendible = smartObject.SmartObject.IsExtendible
             };
 
             smartObjectComponents.Metadata.Copy(smartObject.SmartObject.Metadata);
             // Type names must parse as Client.SmartObjectType, and Parse is used here rather than
             // TryParse, so an unknown name fails the whole build.
-            smartObjectComponents.Types.AddRange(smartObject.SmartObject.Types.Select(i => EnumLookupCache<Client.SmartObjectType>.Parse(i.Name)));
+            smartObjectComponents.Types.AddRange(smartObject.SmartObject.Types.Select(i => EnumLookupCache<Client.SmartObjectType>.Parse(i.ToString())));
 
             var smartObjectPropertyComponentsLookup = new Dictionary<string, Client.SmartProperty>();
             // Each property is built as a specialised class for Image, File and Hyperlink, and as
@@ -232,7 +234,7 @@ namespace SourceCode.SmartObjects.Runtime
                 {
                     smartObjectPropertyComponents = new SmartFileProperty();
                 }
-                else if (propertyType == Client.PropertyType.Hyperlink)
+                else if (propertyType == Client.PropertyType.HyperLink)
                 {
                     smartObjectPropertyComponents = new SmartHyperlinkProperty();
                 }
@@ -254,35 +256,26 @@ namespace SourceCode.SmartObjects.Runtime
             //
             //  Task #65404
             //
+            // Each execution block of a method runs one service object method; its property
+            // mappings name the SmartObject property that each service object property fills.
             var smartObjectPropertyKeyMappingDictionary = smartObject.SmartObject
                 .Methods
-                .EmptyIfNull()
-                .SelectMany(i => i.ServiceInstances)
-                .SelectMany(serviceInstanceDefinition => serviceInstanceDefinition.ServiceObjects.EmptyIfNull(), (serviceInstanceDefinition, serviceObjectDefinition) => new
+                .SelectMany(i => Extensions.EnumerableExtensions.EmptyIfNull(i.ExecutionBlocks))
+                .SelectMany(executionBlock => executionBlock.Mappings, (executionBlock, mapping) => new
                 {
-                    serviceInstanceDefinition,
-                    serviceObjectDefinition
-                })
-                .SelectMany(g => g.serviceObjectDefinition.Properties.EmptyIfNull(), (g, serviceObjectPropertyDefinition) => new
-                {
-                    g,
-                    serviceObjectPropertyDefinition
-                })
-                .SelectMany(g => g.serviceObjectPropertyDefinition.Mappings.EmptyIfNull(), (g, mapping) => new
-                {
-                    g,
+                    executionBlock,
                     mapping
                 })
-                .Where(g => g.mapping.Type == MappingType.Property)
+                .Where(g => g.mapping.MappingType == MappingType.Property && g.mapping.ServiceObjectElementType == ElementType.Property)
                 .Select(g => new
                 {
                     ServiceObjectPropertyKey = new
                     {
-                        ServiceObjectInstanceGuid = g.g.g.serviceInstanceDefinition.Guid.Value,
-                        ServiceObjectName = g.g.g.serviceObjectDefinition.Name,
-                        ServiceObjectPropertyName = g.g.serviceObjectPropertyDefinition.Name
+                        ServiceObjectInstanceGuid = g.executionBlock.ServiceInstanceGuid,
+                        ServiceObjectName = g.executionBlock.ServiceObjectName,
+                        ServiceObjectPropertyName = g.mapping.ServiceObjectElementName
                     },
-                    SmartPropertyName = g.mapping.Name
+                    SmartPropertyName = g.mapping.SmartObjectElementName
                 })
                 .GroupBy(p => new
                 {
@@ -338,7 +331,7 @@ namespace SourceCode.SmartObjects.Runtime
                             ServiceObjectPropertyName = string.Empty
                         };
 
-                        ServiceObjectProperty serviceObjectProperty;
+                        ServiceBrokerStore.Model.ServiceObjectProperty serviceObjectProperty;
                         if (smartObjectPropertyKeyMappingDictionary.TryGetValue(smartProperty.Name, out serviceObjectPropertykey))
                         {
                             if (dictionaryServiceObjectPropertiesMapped
@@ -387,11 +380,11 @@ namespace SourceCode.SmartObjects.Runtime
             {
                 // methodType is shared across iterations. If TryParse fails it leaves the previous
                 // method's type in place, and on the first method the default value.
-                EnumLookupCache<MethodType>.TryParse(smartObjectMethodDefinition.Type, ref methodType);
+                EnumLookupCache<MethodType>.TryParse(smartObjectMethodDefinition.Type.ToString(), out methodType);
                 SmartMethodBase mobMethodComponents;
                 // List methods go into ListMethods and all other types into Methods. The defaults
                 // lookup further down depends on this split.
-                if (methodType == MethodType.List)
+                if (methodType == MethodType.list)
                 {
                     var smartObjectListMethodComponents = new SmartListMethod(smartObjectComponents);
                     smartObjectComponents.ListMethods.Add(smartObjectListMethodComponents);
@@ -406,160 +399,102 @@ namespace SourceCode.SmartObjects.Runtime
 
                 mobMethodComponents.Type = methodType;
                 mobMethodComponents.Name = smartObjectMethodDefinition.Name;
-                // An unparseable Transaction value that is not "true" or "false" leaves the
-                // method's Transaction at its constructor default.
-                if (EnumLookupCache<TransactionType>.TryParse(smartObjectMethodDefinition.Transaction, ref transactionType))
+                // An unparseable Transaction value leaves the method's Transaction at its
+                // constructor default.
+                if (EnumLookupCache<Client.TransactionType>.TryParse(smartObjectMethodDefinition.Transaction.ToString(), out transactionType))
                 {
                     mobMethodComponents.Transaction = transactionType;
                 }
-                else if (smartObjectMethodDefinition.Transaction?.Equals("true", StringComparison.InvariantCultureIgnoreCase) == true)
-                {
-                    // Legacy XML contains the value TRUE to enable transaction.
-                    mobMethodComponents.Transaction = TransactionType.Required;
-                }
-                else if (smartObjectMethodDefinition
-                             .Transaction?.Equals("false", StringComparison.InvariantCultureIgnoreCase) == true)
-                {
-                    // Legacy XML contains the value FALSE to disable transaction.
-                    mobMethodComponents.Transaction = TransactionType.None;
-                }
 
-                mobMethodComponents.Metadata.DisplayName = smartObjectMethodDefinition.Metadata.DisplayName;
-                mobMethodComponents.Metadata.Description = smartObjectMethodDefinition.Metadata.Description;
+                mobMethodComponents.Metadata.DisplayName = smartObjectMethodDefinition.Metadata?.DisplayName;
+                mobMethodComponents.Metadata.Description = smartObjectMethodDefinition.Metadata?.Description;
 
-                var serviceObjectMethodCompositions = new List<ServiceObjectMethodComposite>();
-                foreach (var serviceObjectInstanceServiceObject in smartObjectMethodDefinition.ServiceInstances
-                    .SelectMany(smartObjectXmlServiceInstance => smartObjectXmlServiceInstance.ServiceObjects, (smartObjectXmlServiceInstance, smartObjectXmlServiceObject) => new
-                    {
-                        smartObjectXmlServiceInstance,
-                        smartObjectXmlServiceObject
-                    })
-                    .SelectMany(g => g.smartObjectXmlServiceObject.Methods, (g, smartObjectXmlServiceObjectMethod) => new
-                    {
-                        ServiceInstanceGuid = g.smartObjectXmlServiceInstance.Guid,
-                        ServiceObject = g.smartObjectXmlServiceObject,
-                        ServiceObjectMethod = smartObjectXmlServiceObjectMethod
-                    }))
+                // These three lists accumulate across all execution blocks of this SmartObject
+                // method, so they depend on order. Outputs from an earlier service call hide
+                // matching inputs of later calls, because a value one call returns feeds the next
+                // call and is not user input.
+                var mappedInputPropertiesCollection = new List<ServiceBrokerStore.Model.Mapping>();
+                var mappedRequiredPropertiesCollection = new List<ServiceBrokerStore.Model.Mapping>();
+                var mappedOutputPropertiesCollection = new List<ServiceBrokerStore.Model.Mapping>();
+                Func<ServiceBrokerStore.Model.Mapping, ServiceBrokerStore.Model.Mapping, bool> sameElement = (i, j) => j.MappingType == i.MappingType && j.SmartObjectElementName == i.SmartObjectElementName;
+                foreach (var executionBlock in Extensions.EnumerableExtensions.EmptyIfNull(smartObjectMethodDefinition.ExecutionBlocks))
                 {
                     // The key must match the member names, types and order used in
                     // serviceObjectMethodDefinitions, or TryGetValue never finds an entry.
                     var serviceObjectMethodKey = new
                     {
-                        ServiceObjectInstanceGuid = serviceObjectInstanceServiceObject.ServiceInstanceGuid.Value,
-                        ServiceObjectName = serviceObjectInstanceServiceObject.ServiceObject.Name,
-                        ServiceObjectVersion = serviceObjectInstanceServiceObject.ServiceObject.Version,
-                        ServiceObjectMethodName = serviceObjectInstanceServiceObject.ServiceObjectMethod.Name
+                        ServiceObjectInstanceGuid = executionBlock.ServiceInstanceGuid,
+                        ServiceObjectName = executionBlock.ServiceObjectName,
+                        ServiceObjectVersion = executionBlock.ServiceObjectVersion,
+                        ServiceObjectMethodName = executionBlock.MethodName
                     };
-                    
-                    ServiceObjectMethod serviceObjectMethodDefinition;
+
+                    ServiceBrokerStore.Model.ServiceObjectMethod serviceObjectMethodDefinition;
                     if (!serviceObjectMethodDefinitions.TryGetValue(serviceObjectMethodKey, out serviceObjectMethodDefinition))
                     {
                         //
                         //  Validation Check - ensure all SmartObject Methods are backed by valid Service Object Methods.
                         //
-                        throw new Exception(string.Format(BrokerResource.ErrorMethodNotInServiceObject, serviceObjectInstanceServiceObject.ServiceObject.Name, serviceObjectInstanceServiceObject.ServiceObjectMethod.Name));
+                        throw new Exception(string.Format(BrokerResource.ErrorMethodNotInServiceObject, executionBlock.ServiceObjectName, executionBlock.MethodName));
                     }
 
-                    //
-                    // Add correct Service Object Method Definition to the call 
-                    //
-                    serviceObjectMethodCompositions.Add(new ServiceObjectMethodComposite(serviceObjectInstanceServiceObject.ServiceObject, serviceObjectInstanceServiceObject.ServiceObjectMethod, serviceObjectMethodDefinition));
-                }
+                    // The mappings of one service object property or parameter of this block.
+                    Func<string, ElementType, ServiceBrokerStore.Model.Mapping[]> mappingsOf = (elementName, elementType) => executionBlock.Mappings
+                        .Where(i => i.ServiceObjectElementType == elementType && i.ServiceObjectElementName == elementName).ToArray();
 
-                // These three lists accumulate across all composite service methods of this
-                // SmartObject method, so they depend on order. Outputs from an earlier service
-                // call hide matching inputs of later calls, because a value one call returns feeds
-                // the next call and is not user input.
-                var mappedInputPropertiesCollection = new List<ServiceBrokerStore.IMapping>();
-                var mappedRequiredPropertiesCollection = new List<ServiceBrokerStore.IMapping>();
-                var mappedOutputPropertiesCollection = new List<ServiceBrokerStore.IMapping>();
-                foreach (var smObjectXMLCompositeMethod in serviceObjectMethodCompositions)
-                {
-                    // The stored method's inputs are unioned with the live service method's
-                    // inputs, so a property declared on either side counts as an input.
-                    var smartObjectPropertiesUnion = (smObjectXMLCompositeMethod.SmartObjectServiceObjectMethod
-                        .Input ?? Enumerable.Empty<ServiceObjectProperty>()).Union(smObjectXMLCompositeMethod
-                        .ServiceObjectMethod.Input ?? Enumerable.Empty<ServiceObjectProperty>());
-
-                    foreach (var masteredServiceObjectProperty in smartObjectPropertiesUnion)
+                    foreach (var inputProperty in Extensions.EnumerableExtensions.EmptyIfNull(serviceObjectMethodDefinition.InputProperties))
                     {
-                        var mappedProperty = smObjectXMLCompositeMethod.GetServiceObjectProperty(masteredServiceObjectProperty.Name);
-                        if (mappedProperty?.Mappings != null && !mappedOutputPropertiesCollection.Any(i => mappedProperty.Mappings.Any(j => j.Type == i.Type && j.Name == i.Name)))
+                        var mappings = mappingsOf(inputProperty, ElementType.Property);
+                        if (!mappedOutputPropertiesCollection.Any(i => mappings.Any(j => sameElement(i, j))))
                         {
-                            mappedInputPropertiesCollection.AddRange(mappedProperty.Mappings);
+                            mappedInputPropertiesCollection.AddRange(mappings);
                         }
                     }
 
                     // A service-required property counts as required only if one of its mappings
                     // was already collected as an input. That keeps values produced by earlier
                     // outputs from becoming required.
-                    foreach (ServiceObjectProperty serviceObjectProperty in smObjectXMLCompositeMethod.ServiceObjectMethod.Validation
-                                                 .RequiredProperties ??
-                                                 Enumerable.Empty<ServiceObjectProperty>())
+                    foreach (var requiredProperty in Extensions.EnumerableExtensions.EmptyIfNull(serviceObjectMethodDefinition.RequiredProperties))
                     {
-                        var mappedProperty =
-                            smObjectXMLCompositeMethod.GetServiceObjectProperty(serviceObjectProperty.Name);
-                        if (mappedProperty?.Mappings != null && mappedInputPropertiesCollection.Any(i =>
-                                mappedProperty.Mappings.Any(j => j.Type == i.Type && j.Name == i.Name)))
+                        var mappings = mappingsOf(requiredProperty, ElementType.Property);
+                        if (mappedInputPropertiesCollection.Any(i => mappings.Any(j => sameElement(i, j))))
                         {
-                            mappedRequiredPropertiesCollection.AddRange(mappedProperty.Mappings);
+                            mappedRequiredPropertiesCollection.AddRange(mappings);
                         }
                     }
-                    
-                    var serviceObjectParameters = smObjectXMLCompositeMethod.SmartObjectServiceObjectMethod
-                        .Parameters ??
-                     Enumerable.Empty<ServiceObjectMethodParameter>();
-                    foreach (var mappedParameter in serviceObjectParameters)
+
+                    foreach (var parameter in Extensions.EnumerableExtensions.EmptyIfNull(serviceObjectMethodDefinition.Parameters))
                     {
-                        if (mappedParameter.Mappings != null)
+                        var mappings = mappingsOf(parameter.Name, ElementType.Parameter);
+                        if (mappings.Length == 0)
                         {
-                            var matchingParameter = (smObjectXMLCompositeMethod.ServiceObjectMethod.Parameters ?? Enumerable.Empty<ServiceObjectMethodParameter>()).FirstOrDefault(i => i.Name == mappedParameter.Name);
+                            continue;
+                        }
 
-                            if (matchingParameter != null)
+                        // A required parameter that already appears among the inputs is marked
+                        // required. The next check then re-adds it as an input and, again, as
+                        // required unless an earlier output supplies it. The lists can therefore
+                        // hold duplicates, which the Contains checks further down absorb.
+                        if (parameter.IsRequired && mappedInputPropertiesCollection.Any(i => mappings.Any(j => sameElement(i, j))))
+                        {
+                            mappedRequiredPropertiesCollection.AddRange(mappings);
+                        }
+
+                        if (!mappedOutputPropertiesCollection.Any(i => mappings.Any(j => sameElement(i, j))))
+                        {
+                            mappedInputPropertiesCollection.AddRange(mappings);
+                            if (parameter.IsRequired)
                             {
-                                // A parameter with no IsRequired value is treated as required.
-                                var isRequired = matchingParameter.IsRequired == null ||
-                                                 matchingParameter.IsRequired == true;
-                                // A required parameter that already appears among the inputs is
-                                // marked required. The next check then re-adds it as an input and,
-                                // again, as required unless an earlier output supplies it. The
-                                // lists can therefore hold duplicates, which the Contains checks
-                                // further down absorb.
-                                if (isRequired &&
-                                    mappedInputPropertiesCollection.Any(i =>
-                                        mappedParameter.Mappings.Any(
-                                            j => j.Type == i.Type && j.Name == i.Name)))
-                                {
-                                    mappedRequiredPropertiesCollection.AddRange(mappedParameter.Mappings);
-                                }
-
-                                if (!mappedOutputPropertiesCollection.Any(i =>
-                                    mappedParameter.Mappings.Any(j =>
-                                        j.Type == i.Type && j.Name == i.Name)))
-                                {
-                                    mappedInputPropertiesCollection.AddRange(mappedParameter.Mappings);
-                                    if (isRequired)
-                                    {
-                                        mappedRequiredPropertiesCollection.AddRange(mappedParameter.Mappings);
-                                    }
-                                }
+                                mappedRequiredPropertiesCollection.AddRange(mappings);
                             }
                         }
                     }
 
                     // Return properties are collected after this call's inputs, so they affect
                     // only the service calls that follow.
-                    var returnProperties =
-                        (smObjectXMLCompositeMethod.SmartObjectServiceObjectMethod.Return ??
-                         Enumerable.Empty<ServiceObjectProperty>()).Union(smObjectXMLCompositeMethod
-                            .ServiceObjectMethod.Return ?? Enumerable.Empty<ServiceObjectProperty>());
-                    foreach (var returnProperty in returnProperties)
+                    foreach (var returnProperty in Extensions.EnumerableExtensions.EmptyIfNull(serviceObjectMethodDefinition.ReturnProperties))
                     {
-                        var mappedProperty = smObjectXMLCompositeMethod.GetServiceObjectProperty(returnProperty.Name);
-                        if (mappedProperty?.Mappings != null)
-                        {
-                            mappedOutputPropertiesCollection.AddRange(mappedProperty.Mappings);
-                        }
+                        mappedOutputPropertiesCollection.AddRange(mappingsOf(returnProperty, ElementType.Property));
                     }
                 }
 
@@ -569,28 +504,26 @@ namespace SourceCode.SmartObjects.Runtime
                     SmartParameter smartObjectPropertyComponents = new SmartParameter();
                     smartObjectPropertyComponents.Name = smartObjectMethodParameter.Name;
                     smartObjectPropertyComponents.Type =
-                        EnumLookupCache<Client.PropertyType>.Parse(smartObjectMethodParameter.Type);
-                    smartObjectPropertyComponents.Metadata.Copy(smartObjectMethodParameter.Metadata);
+                        EnumLookupCache<Client.PropertyType>.Parse(smartObjectMethodParameter.Type.ToString());
+                    smartObjectPropertyComponents.Metadata.DisplayName = smartObjectMethodParameter.DisplayName;
+                    smartObjectPropertyComponents.Metadata.Description = smartObjectMethodParameter.Description;
                     smartObjectPropertyComponents.DefaultValue = smartObjectMethodParameter.DefaultValue;
 
                     bool? isRequiredParameter = null;
-                    // The parameter's own Required string decides first. Any other value,
-                    // including null, leaves it undecided, and the service-side required mappings
-                    // decide instead.
+                    // The parameter's own Required value decides first. Default leaves it
+                    // undecided, and the service-side required mappings decide instead.
                     switch (smartObjectMethodParameter.Required)
                     {
-                        case "required":
-                        case "true":
+                        case ServiceBrokerStore.RequiredType.Required:
                             isRequiredParameter = true;
                             break;
-                        case "optional":
-                        case "false":
+                        case ServiceBrokerStore.RequiredType.Optional:
                             isRequiredParameter = false;
                             break;
                     }
 
                     var mappings = mappedInputPropertiesCollection
-                        .Where(i => i.Name == smartObjectMethodParameter.Name).ToArray();
+                        .Where(i => i.SmartObjectElementName == smartObjectMethodParameter.Name).ToArray();
 
                     // A parameter is exposed only if some input mapping has its name. Unmapped
                     // parameters are dropped entirely.
@@ -606,10 +539,7 @@ namespace SourceCode.SmartObjects.Runtime
                         {
                             mobMethodComponents.RequiredProperties.Add(smartObjectPropertyComponents);
                         }
-                        else if (mappedRequiredPropertiesCollection.Any(i =>
-                            mappings.Any(j =>
-                                j.Type == i.Type &&
-                                j.Name == i.Name)))
+                        else if (mappedRequiredPropertiesCollection.Any(i => mappings.Any(j => sameElement(i, j))))
                         {
                             mobMethodComponents.RequiredProperties.Add(smartObjectPropertyComponents);
                         }
@@ -626,7 +556,7 @@ namespace SourceCode.SmartObjects.Runtime
                 foreach (var constantMappingInputProperty in mappedInputPropertiesCollection)
                 {
                     SourceCode.SmartObjects.Client.SmartProperty mobPropertyComponents;
-                    if (!string.IsNullOrEmpty(constantMappingInputProperty.Name) && smartObjectPropertyComponentsLookup.TryGetValue(constantMappingInputProperty.Name, out mobPropertyComponents) && !mobMethodComponents.InputProperties.Contains(mobPropertyComponents.Name))
+                    if (!string.IsNullOrEmpty(constantMappingInputProperty.SmartObjectElementName) && smartObjectPropertyComponentsLookup.TryGetValue(constantMappingInputProperty.SmartObjectElementName, out mobPropertyComponents) && !mobMethodComponents.InputProperties.Contains(mobPropertyComponents.Name))
                     {
                         mobMethodComponents.InputProperties.Add(mobPropertyComponents);
                     }
@@ -637,8 +567,8 @@ namespace SourceCode.SmartObjects.Runtime
                     SourceCode.SmartObjects.Client.SmartProperty mobPropertyComponents;
                     // A property is required only if it is also an input of this method, so a
                     // required output-only mapping never becomes required.
-                    if (!string.IsNullOrEmpty(constantMappingRequiredProperty.Name) &&
-                        smartObjectPropertyComponentsLookup.TryGetValue(constantMappingRequiredProperty.Name,
+                    if (!string.IsNullOrEmpty(constantMappingRequiredProperty.SmartObjectElementName) &&
+                        smartObjectPropertyComponentsLookup.TryGetValue(constantMappingRequiredProperty.SmartObjectElementName,
                             out mobPropertyComponents) &&
                         !mobMethodComponents.RequiredProperties.Contains(mobPropertyComponents.Name) &&
                         mobMethodComponents.InputProperties.Contains(mobPropertyComponents.Name))
@@ -650,8 +580,8 @@ namespace SourceCode.SmartObjects.Runtime
                 foreach (var constantMappingReturnProperty in mappedOutputPropertiesCollection)
                 {
                     SourceCode.SmartObjects.Client.SmartProperty mobPropertyComponents;
-                    if (!string.IsNullOrEmpty(constantMappingReturnProperty.Name) &&
-                        smartObjectPropertyComponentsLookup.TryGetValue(constantMappingReturnProperty.Name,
+                    if (!string.IsNullOrEmpty(constantMappingReturnProperty.SmartObjectElementName) &&
+                        smartObjectPropertyComponentsLookup.TryGetValue(constantMappingReturnProperty.SmartObjectElementName,
                             out mobPropertyComponents) &&
                         !mobMethodComponents.ReturnProperties.Contains(mobPropertyComponents.Name))
                     {
@@ -664,9 +594,9 @@ namespace SourceCode.SmartObjects.Runtime
                 //
                 if (requiredSmartObjectPropertyNames.Any())
                 {
-                    if (mobMethodComponents.Type != MethodType.Execute
-                        && mobMethodComponents.Type != MethodType.List
-                        && mobMethodComponents.Type != MethodType.Read)
+                    if (mobMethodComponents.Type != MethodType.execute
+                        && mobMethodComponents.Type != MethodType.list
+                        && mobMethodComponents.Type != MethodType.read)
                     {
                         foreach (string requiredSmartObjectPropertyName in requiredSmartObjectPropertyNames)
                         {
@@ -696,64 +626,49 @@ namespace SourceCode.SmartObjects.Runtime
             SmartListMethod smartObjectListMethodDefaultReport;
             // The default Read method must be a non-list method, and the default List and Report
             // methods must be list methods. A named default of the other kind is silently skipped.
-            if (smartObjectComponents.Methods.TryGetValue(smartObject.SmartObject.Defaults.Methods.Read.Name, out smartObjectMethodDefaultRead))
+            if (smartObjectComponents.Methods.TryGetValue(smartObject.SmartObject.DefaultMethodRead ?? string.Empty, out smartObjectMethodDefaultRead))
             {
                 smartObjectComponents.Default.AddDefaultMethod(DefaultsMethodType.Read, smartObjectMethodDefaultRead);
             }
-            if (smartObjectComponents.ListMethods.TryGetValue(smartObject.SmartObject.Defaults.Methods.List.Name, out smartObjectListMethodDefaultList))
+            if (smartObjectComponents.ListMethods.TryGetValue(smartObject.SmartObject.DefaultMethodList ?? string.Empty, out smartObjectListMethodDefaultList))
             {
                 smartObjectComponents.Default.AddDefaultMethod(DefaultsMethodType.List, smartObjectListMethodDefaultList);
             }
-            if (smartObjectComponents.ListMethods.TryGetValue(smartObject.SmartObject.Defaults.Methods.Report.Name, out smartObjectListMethodDefaultReport))
+            if (smartObjectComponents.ListMethods.TryGetValue(smartObject.SmartObject.DefaultMethodReport ?? string.Empty, out smartObjectListMethodDefaultReport))
             {
                 smartObjectComponents.Default.AddDefaultMethod(DefaultsMethodType.Report, smartObjectListMethodDefaultReport);
             }
 
             if (includeAssociations)
             {
-                var mobAssociations = _store.GetAssociations(smartObject.Guid)
-                    .Where(i => i.AssociationType == AssociationType.ServiceObject
-                                || i.AssociationType == AssociationType.SmartObject);
-                foreach (var association in mobAssociations)
+                foreach (var association in _store.GetAssociations(smartObject.Guid))
                 {
-                    // Skips ServiceObject associations that point at this object from some other
-                    // object. Only this object's own ServiceObject associations, including
-                    // self-references, are kept.
-                    if (association.AssociationType == AssociationType.ServiceObject
-                        && association.RefSmartObjectGuid == smartObjectComponents.Guid
-                        && association.SmartObjectGuid != association.RefSmartObjectGuid)
-                    {
-                        continue;
-                    }
-
                     Client.Association smartObjectAssociationComponents = new Client.Association();
                     smartObjectAssociationComponents.Name = association.AssociationName;
 
                     // When another SmartObject references this one, the association is exposed
                     // from this side and points back at the referencing object. The name falls
                     // back to the association name if no object name is stored.
-                    if (association.AssociationType == AssociationType.SmartObject
-                        && association.RefSmartObjectGuid == smartObjectComponents.Guid)
+                    if (association.RefSmartObjectGuid == smartObjectComponents.Guid
+                        && association.SmartObjectGuid != association.RefSmartObjectGuid)
                     {
                         smartObjectAssociationComponents.Guid = association.SmartObjectGuid;
                         smartObjectAssociationComponents.SoName = association.SmartObjectName ??
                                                                   smartObjectAssociationComponents.Name;
-                        smartObjectAssociationComponents.Version = association.SmartObjectVersion;
                     }
                     else
                     {
                         smartObjectAssociationComponents.Guid = association.RefSmartObjectGuid;
                         smartObjectAssociationComponents.SoName = association.RefSmartObjectName;
-                        smartObjectAssociationComponents.Version = association.RefSmartObjectVersion;
                     }
 
                     smartObjectAssociationComponents.Type =
                         EnumLookupCache<Client.AssociationType>.Parse(association.AssociationType.ToString());
                     smartObjectAssociationComponents.DisplayName = association.DisplayName;
                     smartObjectAssociationComponents.Description = association.Description ?? string.Empty;
-                    foreach (AssociationProperties associationProperty in association.AssociationProperties)
+                    foreach (SmartObjectAssociationProperty associationProperty in association.Properties)
                     {
-                        AssociatedProperty associatedProperty = new AssociatedProperty();
+                        Client.AssociatedProperty associatedProperty = new Client.AssociatedProperty();
                         // From and To are swapped depending on which end this object is. MapTo
                         // always ends up as this object's local property, and the property records
                         // the association name in AssociationsTo.
@@ -790,21 +705,21 @@ namespace SourceCode.SmartObjects.Runtime
                     {
                         Method =
                             smartObjectComponents.AllMethods
-                                .FirstOrDefault(i => i.Name == smartObject.SmartObject.Lookup.Method.Name)
+                                .FirstOrDefault(i => i.Name == smartObject.SmartObject.Lookup.MethodName)
                     };
-                foreach (LookupProperty lookupProperty in smartObject.SmartObject.Lookup.Key.Properties)
+                foreach (string lookupProperty in Extensions.EnumerableExtensions.EmptyIfNull(smartObject.SmartObject.Lookup.KeyProperties))
                 {
                     SourceCode.SmartObjects.Client.SmartProperty smartObjectPropertyComponents;
-                    if (smartObjectPropertyComponentsLookup.TryGetValue(lookupProperty.Name, out smartObjectPropertyComponents))
+                    if (smartObjectPropertyComponentsLookup.TryGetValue(lookupProperty, out smartObjectPropertyComponents))
                     {
                         smartObjectComponents.Lookup.LookupKeyProperties.Add(smartObjectPropertyComponents);
                     }
                 }
 
-                foreach (LookupProperty lookupProperty in smartObject.SmartObject.Lookup.Display.Properties)
+                foreach (string lookupProperty in Extensions.EnumerableExtensions.EmptyIfNull(smartObject.SmartObject.Lookup.DisplayProperties))
                 {
                     SourceCode.SmartObjects.Client.SmartProperty smartObjectPropertyComponents;
-                    if (smartObjectPropertyComponentsLookup.TryGetValue(lookupProperty.Name, out smartObjectPropertyComponents))
+                    if (smartObjectPropertyComponentsLookup.TryGetValue(lookupProperty, out smartObjectPropertyComponents))
                     {
                         smartObjectComponents.Lookup.LookupDisplayProperties.Add(smartObjectPropertyComponents);
                     }

@@ -126,7 +126,7 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.Events
                     }
                 }
             }
-            else if (alterInfo.Change.Type == ChangeType.Property)
+            else if (alterInfo.Change.Type == ChangeType.PropertyChange)
             {
                 PropertyChangeInstruction instruction = (PropertyChangeInstruction) alterInfo.Change;
                 VariableRef vr = alterInfo.ChangedItem as VariableRef;

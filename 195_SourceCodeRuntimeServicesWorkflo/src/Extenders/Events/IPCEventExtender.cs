@@ -62,9 +62,9 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.Events
         // are not duplicated.
         children.AddToAndRemoveFromSource(new[]
         {
-          SourceCode.Tuple.Create(process, processCt),
-          SourceCode.Tuple.Create(server, serverCt),
-          SourceCode.Tuple.Create(folio, folioCt),
+          Tuple.Create(process, processCt),
+          Tuple.Create(server, serverCt),
+          Tuple.Create(folio, folioCt),
         });
 
         children.AddTo(e);
@@ -155,7 +155,7 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.Events
         "FieldValue",
         "urn:SourceCode/EnvironmentSettings/Fields",
         new TypeRef(DataType.String));
-      var envProp = ctx.FindItems(QueryItemOptions.CreateInclude(envFieldRef))
+      var envProp = ctx.FindItems(QueryItemOptions.Create(envFieldRef))
         .Result
         .FirstOrDefault();
       if (envProp != null &&

@@ -235,6 +235,26 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.FieldParts
 		}
 
 
+		/// <summary>
+		/// Adds to the field part a reference to each SmartObject property that an entry of its inputs
+		/// or returns names, without the suffix of a property expression, so that a rename of the
+		/// property reaches the entry (see <see cref="AlterSmoProperties"/>).
+		/// </summary>
+		private void AddPropertiesToReferences(PoObject dictionary, TypeRef smartObject, ComplexType target, FormalNamespace propertiesNamespace)
+		{
+			foreach (var entry in dictionary.Properties("PersistableObjectDictionaryEntry"))
+			{
+				var propName = (string)entry.Properties("Value").Properties("Name").Values().FirstOrDefault();
+				if (string.IsNullOrEmpty(propName))
+					continue;
+
+				string suffix;
+				propName = RemoveComplexTypeProperties(propName, out suffix);
+				if (!target.References.OfType<PropertyRef>().Any(x => x.Name == propName))
+					target.References.Add(new PropertyRef(smartObject, propName, propertiesNamespace.ToString(), new TypeRef(DataType.Object)));
+			}
+		}
+
 		internal void AlterSmoProperties(IEnumerable<PoObject> poObjects, PropertyChangeInstruction prChange)
 		{
 			// inputs - for .XML the "parts" for ValueTypePart are actually attached to the parent entry instead of the "value" property
@@ -303,7 +323,7 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.FieldParts
 				PoObject properties = alterInfo.Replacement.Properties("Properties").Properties("Locals").FirstOrDefault();
 				if (properties != null)
 				{
-					ComplexType smoCt = context.GetComplexType(smoTypeRef.CreateInclude());
+					ComplexType smoCt = context.GetComplexType(GetItemOptions.Create(smoTypeRef));
 					if (smoCt != null)
 					{
 						string smoNamespace = smoCt.CreateNamespace();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SourceCode.ComponentModel;
 using SourceCode.ComponentModel.Design;
+using SourceCode.PersistableObjects.Dom;
 using SourceCode.Runtime.Services.Extensibility;
 using SourceCode.Runtime.Services.PersistableObjects;
 using SourceCode.Workflow.Design;
@@ -90,7 +91,7 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.FieldParts
 		{
 			ChangeType changeType = alterInfo.Change.Type;
 
-			if (changeType == ChangeType.Property)
+			if (changeType == ChangeType.PropertyChange)
 			{
 				PropertyChangeInstruction prChange = (PropertyChangeInstruction)alterInfo.Change;
 				// Only Name property changes are handled; other changes leave the stored value

@@ -35,12 +35,12 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.Forms
         public override void ExtendProcess(PoShredInformation context, ComplexType process)
         {
             var or = new Or();
-            or.Predicates.Add(new Equals(new PropertyExpression(FilterProperty.Name), new ValueExpression(process.Name)));
-            Expression isSystem = new Equals(new PropertyExpression(FilterProperty.IsSystem), new ValueExpression(false));
+            or.Predicates.Add(new Equals(new PropertyExpression(FilterProperty.FormName), new ValueExpression(process.Name)));
+            Expression isSystem = new Equals(new PropertyExpression(FilterProperty.FormIsSystem), new ValueExpression(false));
             var and = new And(isSystem, or);
             // Both criteria arguments are zero.
             var filter = new Criteria(0, 0, and);
-            filter.Groupers.Add(new Grouper(GroupProperty.Name));
+            filter.Groupers.Add(new Grouper(GroupProperty.FormName));
             var extenderNamespace = InternalExtensions.CreateNamespace(process);
             var formLinksCt = new ComplexType("FormIntegrations", extenderNamespace, CreateProcessBaseType());
 

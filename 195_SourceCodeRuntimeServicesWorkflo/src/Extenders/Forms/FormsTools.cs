@@ -257,10 +257,10 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.Forms
       {
         // Only the first reference inheriting from the SmartForms Form type is checked; with none,
         // the result is false.
-        var formRef = parent.GetReferences().OfType<MemberRefBase>().FirstOrDefault(x => x.IsInheritedFrom("Form", "urn:SourceCode/SmartForms"));
+        var formRef = parent.References.OfType<MemberRefBase>().FirstOrDefault(x => x.IsInheritedFrom("Form", "urn:SourceCode/SmartForms"));
         if (formRef != null)
         {
-          var item = alterInfo.ChangedItem.Model.GetItem(GetItemOptions.CreateInclude(formRef)).Result as ComplexType;
+          var item = alterInfo.ChangedItem.Model.GetItem(GetItemOptions.Create(formRef)).Result as ComplexType;
           if (item == null)
           {
             // In case the name is also changing with the type, get the old model item.
@@ -275,7 +275,7 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.Forms
               {
                 formName = change.OldValue.ToString();
                 var oldRef = new TypeRef(formName, formRef.Namespace);
-                item = alterInfo.ChangedItem.Model.GetItem(GetItemOptions.CreateInclude(oldRef)).Result as ComplexType;
+                item = alterInfo.ChangedItem.Model.GetItem(GetItemOptions.Create(oldRef)).Result as ComplexType;
                 if (item != null)
                 {
                   break;

@@ -169,7 +169,7 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.PropertyWizards
 					var receiverUrl = replacementPoObject.Property("SharePointEventReceiverURL");
 					if (receiverUrl == null)
 					{
-						receiverUrl = new PoObject("SharePointEventReceiverURL");
+						receiverUrl = new PoObject("SharePointEventReceiverURL", null, null);
 						replacementPoObject.Append(receiverUrl);
 					}
 					// The old value is cleared first, so the property ends up holding a single
@@ -226,7 +226,7 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.PropertyWizards
 			}
 			if (null == destPo)
 			{
-				destPo = new PoObject(destProperty);
+				destPo = new PoObject(destProperty, null, null);
 				dest.Append(destPo);
 			}
 			destPo.Clear();
@@ -245,7 +245,7 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.PropertyWizards
 			}
 			if (null == destPo)
 			{
-				destPo = new PoObject(destProperty);
+				destPo = new PoObject(destProperty, null, null);
 				dest.Append(destPo);
 			}
 			destPo.Clear();

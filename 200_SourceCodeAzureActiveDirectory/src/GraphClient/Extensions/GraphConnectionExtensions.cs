@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Runtime.CompilerServices;
 using Microsoft.Graph;
+using SourceCode.Async;
 using SourceCode.Azure.ActiveDirectory.Models;
 using SourceCode.Azure.ActiveDirectory.Properties;
 using SourceCode.Hosting.Server.Interfaces;

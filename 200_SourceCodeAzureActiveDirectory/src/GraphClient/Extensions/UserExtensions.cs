@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using Microsoft.Graph;
+using SourceCode.Async;
 
 #endregion
 

@@ -10,6 +10,8 @@ namespace SourceCode.KO
 		Active = 2,
 		Expired = 3,
 		Completed = 4,
-		Debug = 5
+		Debug = 5,
+		// The status the view and the shapes read a failed activity instance under.
+		Error = 6
 	}
 }

@@ -12,6 +12,8 @@ namespace SourceCode.KO
 		TypeInt = 5,
 		TypeLong = 6,
 		TypeString = 7,
-		TypeBinary = 8
+		TypeBinary = 8,
+		// The name the shapes bind text values under.
+		Text = TypeString
 	}
 }

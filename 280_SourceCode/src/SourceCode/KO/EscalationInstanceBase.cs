@@ -828,6 +828,23 @@ namespace SourceCode.KO
     }
 
     /// <summary>
+    /// With UseServerDefaultZone the server's default availability zone schedules the escalation;
+    /// without it no zone does.
+    /// </summary>
+    public virtual void SetEscalationRule(DateTime ExecDate, Int32 Days, Int32 Hours, Int32 Minutes, Int32 Seconds, Int32 Repeats, Boolean UseServerDefaultZone)
+    {
+      SetEscalationRule(ExecDate, Days, Hours, Minutes, Seconds, Repeats, UseServerDefaultZone ? K2Server.m_AVZones.ZoneGetDefault() : null);
+    }
+
+    /// <summary>
+    /// As the overload with a start date, counted from now.
+    /// </summary>
+    public virtual void SetEscalationRule(Int32 Days, Int32 Hours, Int32 Minutes, Int32 Seconds, Int32 Repeats, Boolean UseServerDefaultZone)
+    {
+      SetEscalationRule(Days, Hours, Minutes, Seconds, Repeats, UseServerDefaultZone ? K2Server.m_AVZones.ZoneGetDefault() : null);
+    }
+
+    /// <summary>
     /// Redefine the EscInst escalation rule. 
     /// The argument that are passed in are from the SetWorkRule vExtended Attribute (in the .NET assembly, it is the return value of the Escalation Rule function).
     /// These values can be modified within the function. The used working hours are from the ActivityDefinition.

@@ -8,6 +8,8 @@ namespace SourceCode.KO
 		ProcData = 0,
 		ProcXml = 1,
 		ActData = 2,
-		ActXml = 3
+		ActXml = 3,
+		// Bound, as an XML field, to the started process: the shapes pass its item references so.
+		Folio = 4
 	}
 }

@@ -7,6 +7,8 @@ namespace SourceCode.KO
 	{
 		Empty = 0,
 		True = 1,
-		False = 2
+		False = 2,
+		// The name the shapes read a true outcome under.
+		Set = True
 	}
 }

@@ -2259,7 +2259,7 @@ namespace SourceCode.SmartObjects.Runtime.SmartBox.DataAccess
 			// Resolve the session user identity.
 			identService.GetIdentityFromName(
 							new FQName(sessionUserFQN),
-							IdentityType.User);
+							IdentityType.User, null);
 
 			var returnItems = new List<PolicyAccess>();
 
@@ -2319,7 +2319,7 @@ namespace SourceCode.SmartObjects.Runtime.SmartBox.DataAccess
 
 			// The granting session user is resolved once and recorded on every grant in this call.
 			ICachedIdentity granterIdent =
-				identService.GetIdentityFromName(new FQName(sessionUserFqn), IdentityType.User);
+				identService.GetIdentityFromName(new FQName(sessionUserFqn), IdentityType.User, null);
 
 
 			//For rights management, we need to resolve fqn
@@ -2328,12 +2328,13 @@ namespace SourceCode.SmartObjects.Runtime.SmartBox.DataAccess
 
 			foreach (PolicyAccess access in accesses)
 			{
-				// IdentityType.None cannot receive rights and is rejected before any resolution.
-				if (access.IdentityType == IdentityType.None)
+				// An identity type that is not a user, group or role cannot receive rights and is
+				// rejected before any resolution.
+				if (!Enum.IsDefined(typeof(IdentityType), access.IdentityType))
 					throw new ArgumentException(string.Format(Resources.ErrorInvalidIdentityType, access.IdentityType));
 
 				//Resolve the user ident.
-				ICachedIdentity ident = identService.GetIdentityFromName(new FQName(access.Fqn), access.IdentityType);
+				ICachedIdentity ident = identService.GetIdentityFromName(new FQName(access.Fqn), access.IdentityType, null);
 
 				// Only the view bit is granted on the policy's SmartBox object. Rights granted
 				// earlier in the loop stay in place if a later entry fails.
@@ -2357,9 +2358,9 @@ namespace SourceCode.SmartObjects.Runtime.SmartBox.DataAccess
 
 			IIdentityService identService = ServiceMarshalling.GetHostedService(typeof(IIdentityService)) as IIdentityService;
 
-			ICachedIdentity granterIdent = identService.GetIdentityFromName(new FQName(sessionUserFqn), IdentityType.User);
+			ICachedIdentity granterIdent = identService.GetIdentityFromName(new FQName(sessionUserFqn), IdentityType.User, null);
 
-			ICachedIdentity ident = identService.GetIdentityFromName(new FQName(fqn), identityType);
+			ICachedIdentity ident = identService.GetIdentityFromName(new FQName(fqn), identityType, null);
 
 			IAuthorizationService authService =
 				ServiceMarshalling.GetHostedService(typeof(IAuthorizationService)) as IAuthorizationService;

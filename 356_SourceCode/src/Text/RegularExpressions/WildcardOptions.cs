@@ -63,5 +63,10 @@ namespace SourceCode.Text.RegularExpressions
         /// Causes a result of single matches rather then combining the matches into a grouped match
         /// </summary>
         SingleMatches = 4096,
+
+        /// <summary>
+        /// Marks a pattern written in POSIX glob syntax, as the workflow server's searches take it.
+        /// </summary>
+        Posix = 8192,
 	}
 }

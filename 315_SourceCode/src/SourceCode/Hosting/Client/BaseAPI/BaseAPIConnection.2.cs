@@ -12,7 +12,7 @@ namespace SourceCode.Hosting.Client.BaseAPI
 		/// Windows logon when it names none.
 		/// </summary>
 		[return: MarshalAs(UnmanagedType.U1)]
-		internal bool Authenticate(string connectionString)
+		public bool Authenticate(string connectionString)
 		{
 			SCConnectionStringBuilder connectionStringBuilder = new SCConnectionStringBuilder(connectionString);
 

@@ -1,0 +1,17 @@
+using SourceCode.Framework;
+
+namespace SourceCode.Forms.Authoring
+{
+    public abstract class BaseList<T> : PersistableObjectList<T>
+        where T : BaseObject
+    {
+        protected BaseList()
+        {
+        }
+
+        protected BaseList(BaseObject parent)
+            : base(parent)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SourceCode.Forms.Authoring
+{
+    /// <summary>
+    /// Marks the authoring definition of a view.
+    /// </summary>
+    public interface IView
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace SourceCode.DebugLog
+{
+    public enum LogTypeEnum
+    {
+        Information,
+        Start,
+        Trace,
+        Debug,
+        SqlData,
+        Warning,
+        Error,
+    }
+}

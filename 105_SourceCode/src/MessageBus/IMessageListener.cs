@@ -1,0 +1,7 @@
+namespace SourceCode.MessageBus
+{
+    public interface IMessageListener
+    {
+        ContinuationAction MessageReceived(ListenerContext e);
+    }
+}

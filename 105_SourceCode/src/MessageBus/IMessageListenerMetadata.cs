@@ -1,0 +1,7 @@
+namespace SourceCode.MessageBus
+{
+    public interface IMessageListenerMetadata
+    {
+        int Priority { get; }
+    }
+}

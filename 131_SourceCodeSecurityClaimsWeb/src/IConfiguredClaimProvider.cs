@@ -1,0 +1,11 @@
+namespace SourceCode.Security.Claims.Web
+{
+    /// <summary>
+    /// Finds the claims configuration (realm and trusted issuer) of a trust for the SharePoint
+    /// sign-in; SPAuth and the login page take it from a settable provider.
+    /// </summary>
+    internal interface IConfiguredClaimProvider
+    {
+        ConfiguredClaims GetConfiguredClaims(string trust, string upn, string metadataLocation, string microsoftOnlineFederationUrn, string windowsIdentityIssuerUrn);
+    }
+}

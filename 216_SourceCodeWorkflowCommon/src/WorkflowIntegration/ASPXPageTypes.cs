@@ -1,0 +1,11 @@
+namespace SourceCode.Workflow.Common.WorkflowIntegration
+{
+    /// <summary>
+    /// The kind of page a form event shows: a user control or a page.
+    /// </summary>
+    public enum ASPXPageTypes
+    {
+        ASCX,
+        ASPX
+    }
+}

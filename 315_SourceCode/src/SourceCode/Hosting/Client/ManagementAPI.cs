@@ -1,0 +1,16 @@
+namespace SourceCode.Hosting.Client
+{
+    /// <summary>
+    /// Client proxy for the host server's management service (SourceCode.Hosting.Servers.Management).
+    /// </summary>
+    public class ManagementAPI : BaseAPI.BaseAPI
+    {
+        /// <summary>
+        /// The type names of the servers the host server hosts.
+        /// </summary>
+        public string[] ListHostedServers()
+        {
+            return (string[])this.RemoteSessionCall("SourceCode.Hosting.Servers.Management", "ListHostedServers", null);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace SourceCode.Forms.Runtime
+{
+    internal static class GuidHelper
+    {
+        /// <summary>
+        /// Only the hyphenated form, bare or in braces, is a guid here; anything else gives false
+        /// and Guid.Empty.
+        /// </summary>
+        public static bool TryParse(string candidate, out Guid result)
+        {
+            return Guid.TryParseExact(candidate, "D", out result) || Guid.TryParseExact(candidate, "B", out result);
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using SourceCode.Install.Logging;
+
+namespace SourceCode.Install.VariableStore
+{
+    /// <summary>
+    /// Variables in the order they were added, found by name without regard to case. A name usually carries its
+    /// brackets, e.g. "[HOST]", and is the text that ReplaceVariables puts the value in place of.
+    /// </summary>
+    public class VariableCollection : List<Variable>
+    {
+        public Variable this[string name]
+        {
+            get { return this.First(v => Matches(v, name)); }
+        }
+
+        public bool ContainsKey(string name)
+        {
+            return this.Any(v => Matches(v, name));
+        }
+
+        /// <summary>
+        /// Sets the value and type of the variable with this name, or adds it.
+        /// </summary>
+        public void Update(string name, string value, VariableType type)
+        {
+            var variable = this.FirstOrDefault(v => Matches(v, name));
+            if (variable == null)
+            {
+                Add(new Variable(name, value, type));
+            }
+            else
+            {
+                variable.Value = value;
+                variable.Type = type;
+            }
+        }
+
+        /// <summary>
+        /// Sets or adds every variable of the collection, so its values win over the ones held here.
+        /// </summary>
+        public void Update(VariableCollection collection)
+        {
+            foreach (var variable in collection)
+            {
+                Update(variable.Name, variable.Value, variable.Type);
+            }
+        }
+
+        /// <summary>
+        /// Puts the value of each variable in place of its name in the text; names are matched without regard to
+        /// case, and a null value counts as empty. With log set, each variable replaced is named in the debug log.
+        /// </summary>
+        public string ReplaceVariables(string text, bool log = true)
+        {
+            if (string.IsNullOrEmpty(text))
+            {
+                return text;
+            }
+
+            foreach (var variable in this.Where(v => !string.IsNullOrEmpty(v.Name)).ToList())
+            {
+                if (text.IndexOf(variable.Name, StringComparison.OrdinalIgnoreCase) < 0)
+                {
+                    continue;
+                }
+
+                if (log)
+                {
+                    Log.WriteDebug($"Replace variable: {variable.Name}");
+                }
+                var value = variable.Value ?? string.Empty;
+                text = Regex.Replace(text, Regex.Escape(variable.Name), m => value, RegexOptions.IgnoreCase);
+            }
+
+            return text;
+        }
+
+        static bool Matches(Variable variable, string name)
+        {
+            return string.Equals(variable.Name, name, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+}

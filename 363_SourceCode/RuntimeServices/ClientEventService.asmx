@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="SourceCode.Workflow.RuntimeServices.ClientEventService, SourceCode.Workflow.RuntimeServices" %>

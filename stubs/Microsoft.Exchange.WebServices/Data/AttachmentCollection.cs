@@ -1,0 +1,15 @@
+// Stand-in for the Exchange Web Services managed API (see Microsoft.Exchange.WebServices.csproj).
+using System.Collections.Generic;
+
+namespace Microsoft.Exchange.WebServices.Data
+{
+    public class AttachmentCollection : List<FileAttachment>
+    {
+        public FileAttachment AddFileAttachment(string name, byte[] content)
+        {
+            var attachment = new FileAttachment(name, content);
+            Add(attachment);
+            return attachment;
+        }
+    }
+}

@@ -1,0 +1,5 @@
+// Stand-in for the Exchange Web Services managed API (see Microsoft.Exchange.WebServices.csproj).
+namespace Microsoft.Exchange.WebServices.Data
+{
+    public delegate bool AutodiscoverRedirectionUrlValidationCallback(string redirectionUrl);
+}

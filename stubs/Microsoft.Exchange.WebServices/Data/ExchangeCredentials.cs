@@ -1,0 +1,11 @@
+// Stand-in for the Exchange Web Services managed API (see Microsoft.Exchange.WebServices.csproj).
+using System.Net;
+
+namespace Microsoft.Exchange.WebServices.Data
+{
+    /// <summary>How a request authenticates.</summary>
+    public abstract class ExchangeCredentials
+    {
+        internal abstract void Apply(HttpWebRequest request);
+    }
+}

@@ -1,0 +1,79 @@
+// Stand-in for the Microsoft Graph client library (see Microsoft.Graph.csproj).
+using System;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+
+namespace Microsoft.Graph
+{
+    /// <summary>
+    /// The entry to the directory's REST resources under BaseUrl; each request is authenticated
+    /// by the provider and answered as JSON.
+    /// </summary>
+    public class GraphServiceClient
+    {
+        private static readonly HttpClient HttpClient = new HttpClient();
+
+        public GraphServiceClient(IAuthenticationProvider authenticationProvider)
+            : this("https://graph.microsoft.com/v1.0", authenticationProvider)
+        {
+        }
+
+        public GraphServiceClient(string baseUrl, IAuthenticationProvider authenticationProvider)
+        {
+            BaseUrl = baseUrl.TrimEnd('/');
+            AuthenticationProvider = authenticationProvider;
+        }
+
+        public string BaseUrl { get; set; }
+
+        public IAuthenticationProvider AuthenticationProvider { get; private set; }
+
+        public GroupsCollectionRequestBuilder Groups
+        {
+            get { return new GroupsCollectionRequestBuilder(this, BaseUrl + "/groups"); }
+        }
+
+        public UsersCollectionRequestBuilder Users
+        {
+            get { return new UsersCollectionRequestBuilder(this, BaseUrl + "/users"); }
+        }
+
+        /// <summary>
+        /// The JSON answer of one request; a status other than success throws a ServiceException
+        /// with that status and the service's error message.
+        /// </summary>
+        internal async Task<JObject> SendAsync(HttpMethod method, string url, JObject body)
+        {
+            using (var request = new HttpRequestMessage(method, url))
+            {
+                if (body != null)
+                    request.Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
+                await AuthenticationProvider.AuthenticateRequestAsync(request).ConfigureAwait(false);
+                using (HttpResponseMessage response = await HttpClient.SendAsync(request).ConfigureAwait(false))
+                {
+                    string text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    JObject json = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
+                    if (!response.IsSuccessStatusCode)
+                        throw new ServiceException(response.StatusCode, (string)json.SelectToken("error.message") ?? response.ReasonPhrase);
+                    return json;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A directory object as the JSON names its type (a user or a group), else as T.
+        /// </summary>
+        internal static T ToObject<T>(JToken item)
+        {
+            string type = item is JObject ? (string)item["@odata.type"] : null;
+            Type target = typeof(T);
+            if (type == "#microsoft.graph.user")
+                target = typeof(User);
+            else if (type == "#microsoft.graph.group")
+                target = typeof(Group);
+            return (T)item.ToObject(target);
+        }
+    }
+}

@@ -1,0 +1,27 @@
+// Stand-in for the Microsoft Graph client library (see Microsoft.Graph.csproj).
+namespace Microsoft.Graph
+{
+    public class GroupRequestBuilder : EntityRequestBuilder<Group>
+    {
+        internal GroupRequestBuilder(GraphServiceClient client, string url)
+            : base(client, url)
+        {
+        }
+
+        /// <summary>
+        /// The users and groups in the group.
+        /// </summary>
+        public CollectionRequestBuilder<DirectoryObject> Members
+        {
+            get { return new CollectionRequestBuilder<DirectoryObject>(Client, RequestUrl + "/members"); }
+        }
+
+        /// <summary>
+        /// The groups the group is in.
+        /// </summary>
+        public CollectionRequestBuilder<DirectoryObject> MemberOf
+        {
+            get { return new CollectionRequestBuilder<DirectoryObject>(Client, RequestUrl + "/memberOf"); }
+        }
+    }
+}

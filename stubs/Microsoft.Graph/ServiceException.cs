@@ -1,0 +1,20 @@
+// Stand-in for the Microsoft Graph client library (see Microsoft.Graph.csproj).
+using System;
+using System.Net;
+
+namespace Microsoft.Graph
+{
+    /// <summary>
+    /// A request that the service answered with an error status.
+    /// </summary>
+    public class ServiceException : Exception
+    {
+        public ServiceException(HttpStatusCode statusCode, string message)
+            : base(message)
+        {
+            StatusCode = statusCode;
+        }
+
+        public HttpStatusCode StatusCode { get; private set; }
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for PowerShell's object wrapper: the object a command returned.
+namespace System.Management.Automation
+{
+    public class PSObject
+    {
+        public PSObject(object obj)
+        {
+            BaseObject = obj;
+        }
+
+        public object BaseObject { get; }
+
+        public override string ToString()
+        {
+            return BaseObject.ToString();
+        }
+    }
+}

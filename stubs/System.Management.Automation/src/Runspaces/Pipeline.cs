@@ -1,0 +1,15 @@
+// Stand-in for a PowerShell pipeline: running it needs the engine, which these machines lack.
+using System.Collections.ObjectModel;
+
+namespace System.Management.Automation.Runspaces
+{
+    public class Pipeline
+    {
+        public CommandCollection Commands { get; } = new CommandCollection();
+
+        public Collection<PSObject> Invoke()
+        {
+            throw Engine.NotAvailable();
+        }
+    }
+}

@@ -1,0 +1,31 @@
+// Stand-in for a PowerShell runspace: opening one needs the engine, which these machines lack.
+namespace System.Management.Automation.Runspaces
+{
+    public class Runspace : IDisposable
+    {
+        internal Runspace(RunspaceConfiguration configuration)
+        {
+            RunspaceConfiguration = configuration;
+        }
+
+        public RunspaceConfiguration RunspaceConfiguration { get; }
+
+        public void Open()
+        {
+            throw Engine.NotAvailable();
+        }
+
+        public Pipeline CreatePipeline()
+        {
+            return new Pipeline();
+        }
+
+        public void Close()
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for the configuration of a PowerShell runspace.
+namespace System.Management.Automation.Runspaces
+{
+    public class RunspaceConfiguration
+    {
+        public static RunspaceConfiguration Create()
+        {
+            return new RunspaceConfiguration();
+        }
+    }
+}

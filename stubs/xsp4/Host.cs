@@ -1,0 +1,36 @@
+// Stand-in for Mono's xsp4 web server: lives in the site's ASP.NET application domain, takes each request from an
+// HttpListener and hands it to System.Web's runtime.
+using System;
+using System.Net;
+using System.Web;
+
+namespace Xsp4
+{
+    public class Host : MarshalByRefObject
+    {
+        private HttpListener listener;
+
+        public void Start(string address, int port)
+        {
+            listener = new HttpListener();
+            listener.Prefixes.Add(string.Format("http://{0}:{1}/", address == "0.0.0.0" ? "*" : address, port));
+            listener.Start();
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => listener.Close();
+            listener.BeginGetContext(OnContext, null);
+        }
+
+        public bool IsAlive() { return listener.IsListening; }
+
+        public override object InitializeLifetimeService() { return null; }
+
+        private void OnContext(IAsyncResult result)
+        {
+            HttpListenerContext context;
+            try { context = listener.EndGetContext(result); }
+            catch (ObjectDisposedException) { return; }
+            catch (HttpListenerException) { return; }
+            listener.BeginGetContext(OnContext, null);
+            HttpRuntime.ProcessRequest(new WorkerRequest(context));
+        }
+    }
+}
