@@ -119,7 +119,25 @@ namespace SourceCode.SmartObjects.Client
 
         Date,
 
-        Time
+        Time,
+
+        // The property types the workflow Web API's schema code (part 107, Utils.ToJsonValue) also
+        // names; appended, so the values above keep their numbers.
+        Char,
+
+        GrandNumber,
+
+        Bigint,
+
+        Binary,
+
+        Double,
+
+        Contentlist,
+
+        Table,
+
+        Hyperlink
     }
 
     /// <summary>

@@ -17,6 +17,7 @@ using SourceCode.ServiceObjectModel.Selections.Report;
 using ERPConnect;
 using ERPConnect.Queries;
 using ERPConnect.Queries.QueryHelper;
+using Query = ERPConnect.Queries.Query;
 
 namespace SourceCode.ServiceObjectModel.ERP.Connect
 {
@@ -701,17 +702,17 @@ namespace SourceCode.ServiceObjectModel.ERP.Connect
 
                         // An InputOutput parameter is sent to SAP and read back, so it is listed
                         // both in _expparam and in _tableparam.
-                        if (_sompam.Direction == InterfaceDirection.Input || _sompam.Direction == InterfaceDirection.InputOutput)
+                        if (_sompam.Direction == InterfaceDirection.In || _sompam.Direction == InterfaceDirection.InOut)
                         {
                             _expparam.Add(_pi);
                         }
 
-                        if (_sompam.Direction == InterfaceDirection.Output)
+                        if (_sompam.Direction == InterfaceDirection.Out)
                         {
                             _impparam.Add(_pi);
                         }
 
-                        if (_sompam.Direction == InterfaceDirection.InputOutput)
+                        if (_sompam.Direction == InterfaceDirection.InOut)
                         {
                             _tableparam.Add(_pi);
                         }

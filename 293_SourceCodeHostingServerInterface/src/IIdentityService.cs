@@ -37,6 +37,11 @@ namespace SourceCode.Hosting.Server.Interfaces
         ICachedIdentity GetIdentityFromId(int identityId);
 
         /// <summary>
+        /// Whether the service resolves identities against their providers.
+        /// </summary>
+        bool ResolvingEnabled { get; }
+
+        /// <summary>
         /// Queries the group properties for a security provider.
         /// </summary>
         /// <param name="label">Label name to query.</param>

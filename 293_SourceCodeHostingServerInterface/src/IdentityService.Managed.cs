@@ -108,7 +108,14 @@ namespace SourceCode.Hosting.Server.Interfaces
         RetrieveAssociatedRolesOnly = Roles,
         IncludeDisabled = IncludeDisabledIdentities,
         UseCacheOnly = CachedOnly,
-        IgnoreCache = WaitForUpdatedResults
+        IgnoreCache = WaitForUpdatedResults,
+        // Names of the older identity API: members and groups are always searched in depth here,
+        // searches always match the given properties, and results come in no set order.
+        RecursiveMembers = Recursive,
+        RecursiveGroups = Recursive,
+        PropertiesFilter = None,
+        Ascending = None,
+        Descending = None
     }
 
     /// <summary>
@@ -124,7 +131,11 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// <summary>
         /// CALRELIO Sever Control and Definsition of Behaviours - i.e. Disptaching pegotiations. 
         /// </summary>
-        PassThrough = 2
+        PassThrough = 2,
+        /// <summary>
+        /// The server impersonates a domain user by name on an integrated session, as a service broker does for a SmartObject's caller.
+        /// </summary>
+        Domain = 3
     }
 
     /// <summary>

@@ -14,6 +14,7 @@ using SourceCode.ServiceObjectModel.Server.DataStorage;
 using SourceCode.ServiceObjectModel.Server.StubClasses;
 
 using ComponentTemplate = SourceCode.ServiceObjectModel.Server.Repository.Information.ComponentTemplate;
+using ApplicationInstance = SourceCode.ServiceObjectModel.Server.Repository.Information.ApplicationInstance;
 
 namespace SourceCode.ServiceObjectModel.Server.Runtime.Service
 {
@@ -31,7 +32,7 @@ namespace SourceCode.ServiceObjectModel.Server.Runtime.Service
 
         public bool GenerateConnectInterfaces(ComponentTemplateCollection compColl)
         {
-            Generator generator = new Generator(ProjectType.ClassLibrary);
+            Generator generator = new Generator(ProjectType.CSharp);
 
             try
             {
@@ -120,7 +121,7 @@ namespace SourceCode.ServiceObjectModel.Server.Runtime.Service
                 int dest = 0;
 
                 ServiceObjectModelComponentRepository crApi = new ServiceObjectModelComponentRepository();
-                dest = crApi.GetComponentRepository().DefaultDestination;
+                dest = crApi.GetComponentRepository(true, null, RepositoryLoadTypes.ONLY_SERVER_INFO).DefaultDestination;
 
                 DestinationDetails dd = new DestinationDetails();
                 dd.DestinationId = dest;

@@ -23,7 +23,7 @@ namespace SourceCode.ServiceObjectModel.Server.Runtime.Service
             string LicKey = Registry.LicenseKey();
             K2License License = new K2License();
             License = K2LicenseValidator.ValidateServerLicenseKey(LicKey);
-            if (License.LicensedProduct != LicenseProduct.ServiceObjectModel)
+            if (License.LicensedProduct != LicenseProduct.K2CONNECT)
             {
                 Registry.SetLicenseDetails("Not a valid CALRELIO connect license.");
                 throw new Exception("Not a valid CALRELIO connect license");

@@ -396,7 +396,7 @@ namespace SourceCode.ServiceObjectModel.Server.Runtime.Service
 				{
 					EventLog.WriteEvent("Component ID " + ((iNetBase)CompTemplate).Id + " does not exist. Creating remoting");
 
-					Generator gen = new Generator(ProjectType.ClassLibrary);
+					Generator gen = new Generator(ProjectType.CSharp);
 
                     gen.GenerateService(true, information, mcachefile, false);
 				}
@@ -414,7 +414,7 @@ namespace SourceCode.ServiceObjectModel.Server.Runtime.Service
                     }
                     catch { }
 
-					Generator gen = new Generator(ProjectType.ClassLibrary);
+					Generator gen = new Generator(ProjectType.CSharp);
 
                     gen.GenerateService(true, information, mcachefile, false);
 				}
@@ -441,7 +441,7 @@ namespace SourceCode.ServiceObjectModel.Server.Runtime.Service
                     ServiceObjectModelIntegrator integrator = layer.GetServiceObjectModelServer(true);
 
                     // We need to start all registered components (load-on-startup)
-                    new Generator(ProjectType.ClassLibrary);
+                    new Generator(ProjectType.CSharp);
 
                     foreach (ComponentTemplate CompTemplate in integrator.FrameworkConfig.ComponentTemplateRepository.ComponentTemplates)
                     {

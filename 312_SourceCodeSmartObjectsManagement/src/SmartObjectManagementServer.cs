@@ -1,4 +1,5 @@
 using System;
+using System.Xml.Linq;
 using SourceCode.Hosting.Client.BaseAPI;
 
 namespace SourceCode.SmartObjects.Management
@@ -18,6 +19,21 @@ namespace SourceCode.SmartObjects.Management
         public string GetServiceInstance(Guid serviceInstanceGuid)
         {
             return (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetServiceInstance", serviceInstanceGuid);
+        }
+
+        /// <summary>
+        /// The SmartObjects of the given system name, read from the server's compact list.
+        /// </summary>
+        public SmartObjectExplorer GetSmartObjects(string smartObjectName)
+        {
+            string xml = (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetSmartObjects", new object[] { new string[] { smartObjectName } });
+            SmartObjectExplorer explorer = new SmartObjectExplorer();
+            if (!String.IsNullOrEmpty(xml))
+            {
+                foreach (XElement smartObject in XElement.Parse(xml).Elements("smartobject"))
+                    explorer.SmartObjects.Add(new SmartObjectInfo { Name = (string)smartObject.Attribute("name") });
+            }
+            return explorer;
         }
     }
 }

@@ -422,8 +422,8 @@ namespace SourceCode.ServiceObjectModel.WebServices
             // An in/out parameter is sent to the service and is also written back into Parameters
             // after the call. A plain out parameter only appears in the returned array.
             if
-            (_objectmodelparam.Direction == SourceCode.ServiceObjectModel.Server.Runtime.Classes.InterfaceDirection.parameter_in
-              || _objectmodelparam.Direction == SourceCode.ServiceObjectModel.Server.Runtime.Classes.InterfaceDirection.parameter_inout
+            (_objectmodelparam.Direction == SourceCode.ServiceObjectModel.Server.Runtime.Classes.InterfaceDirection.In
+              || _objectmodelparam.Direction == SourceCode.ServiceObjectModel.Server.Runtime.Classes.InterfaceDirection.InOut
             )
             {
               _ArrayListImport.Add(inf);
@@ -431,7 +431,7 @@ namespace SourceCode.ServiceObjectModel.WebServices
 
             if
             (
-              _objectmodelparam.Direction == SourceCode.ServiceObjectModel.Server.Runtime.Classes.InterfaceDirection.parameter_out
+              _objectmodelparam.Direction == SourceCode.ServiceObjectModel.Server.Runtime.Classes.InterfaceDirection.Out
             )
             {
               _ArrayListExport.Add(inf);
@@ -439,7 +439,7 @@ namespace SourceCode.ServiceObjectModel.WebServices
 
             if
             (
-              _objectmodelparam.Direction == SourceCode.ServiceObjectModel.Server.Runtime.Classes.InterfaceDirection.parameter_inout
+              _objectmodelparam.Direction == SourceCode.ServiceObjectModel.Server.Runtime.Classes.InterfaceDirection.InOut
             )
             {
               _ArrayListResult.Add(inf);

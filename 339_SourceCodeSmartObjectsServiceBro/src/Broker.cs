@@ -251,6 +251,10 @@ namespace SourceCode.SmartObjects.ServiceBroker
                 SetInputs(package, block, serviceObject, method);
 
                 var service = LoadService(Guid.Empty, GetServiceFile(block), block.ServiceClassName);
+                // A broker that is a hostable type reaches the host's services through the contexts
+                // the runtime hands the broker.
+                if (_serviceMarshalling != null && service is IHostableType hostable)
+                    hostable.Init(_serviceMarshalling, _serverMarshaling);
                 service.Init(definition);
                 service.InitializeServicePackage();
                 if (bulkInsertTable != null)

@@ -492,7 +492,7 @@ this.Refresh();
 try {
 SourceCode.ServiceObjectModel.Server.Repository.Information.ApplicationComponent component = new SourceCode.ServiceObjectModel.Server.Repository.Information.ApplicationComponent();
 component.Metadata = BusinessEntity;
-if(!iNetCrApi.CheckConsistency(component, DestinationDetails, ref consistencyXml)) {
+if(!iNetCrApi.CheckConsistency(component, DestinationDetails, out consistencyXml)) {
 progressBar.StopThread();
 SourceCode.ServiceObjectModel.Server.UI.Admin.frmConsistencyCheck consistencyForm = new SourceCode.ServiceObjectModel.Server.UI.Admin.frmConsistencyCheck();
 consistencyForm.BindXml(consistencyXml, true);

@@ -191,6 +191,15 @@ namespace SourceCode.SmartObjects.Client.BaseClasses
         }
 
         /// <summary>
+        /// Enumerates the items as <typeparamref name="TItem"/>.
+        /// </summary>
+        public new IEnumerator<TItem> GetEnumerator()
+        {
+            foreach (TItem item in this.InnerList)
+                yield return item;
+        }
+
+        /// <summary>
         /// Removes the first occurrence of a specific <paramref name="item"/> from the collection.
         /// </summary>
         /// <param name="item"></param>

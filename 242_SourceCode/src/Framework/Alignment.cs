@@ -11,6 +11,10 @@ namespace SourceCode.Framework
 		Right,
 		ToGrid,
 		Top,
-		VerticalCenters
+		VerticalCenters,
+		// The names the process view uses.
+		Center = HorizontalCenters,
+		Middle = VerticalCenters,
+		Grid = ToGrid
 	}
 }

@@ -9,6 +9,8 @@ namespace SourceCode.Framework
 	{
 		bool IsWindowOpen(string fileName);
 		void ShowWindow(string fileName);
+		void ShowWindow(string fileName, bool activate, bool showCode);
+		void UpdateWindowCaption(string fileName, string caption);
 		void SaveWindow(string fileName);
 		void CloseWindow(string fileName, bool save);
 		TextReader GetWindowContent(string fileName);

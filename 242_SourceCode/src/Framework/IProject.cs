@@ -9,6 +9,7 @@ namespace SourceCode.Framework
 		SupportedLanguages DefaultLanguage { get; set; }
 		string Description { get; set; }
 		string MetaData { get; set; }
+		string LongFileName { get; }
 
 		string GetTargetFrameworkVersion();
 	}

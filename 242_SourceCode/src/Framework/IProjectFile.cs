@@ -14,6 +14,7 @@ namespace SourceCode.Framework
 		string FolderPath { get; }
 		bool Excluded { get; set; }
 		bool IsOpen { get; }
+		bool HasLockingOwner { get; set; }
 		object Content { get; set; }
 		Type ContentType { get; }
 		IProjectFile DependsOn { get; set; }

@@ -9,6 +9,7 @@ namespace SourceCode.Framework
 	{
 		string Name { get; }
 		string Path { get; }
+		bool CopyLocal { get; }
 		IBuildProject Project { get; }
 	}
 }

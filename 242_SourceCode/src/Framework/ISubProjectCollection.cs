@@ -12,6 +12,7 @@ namespace SourceCode.Framework
 
 		int Add(ISubProject item);
 		void Remove(ISubProject item);
+		void RemoveAt(int index);
 		bool Contains(ISubProject item);
 		bool Contains(string name);
 	}

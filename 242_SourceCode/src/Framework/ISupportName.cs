@@ -5,6 +5,6 @@ namespace SourceCode.Framework
 	/// </summary>
 	public interface ISupportName
 	{
-		string Name { get; }
+		string Name { get; set; }
 	}
 }

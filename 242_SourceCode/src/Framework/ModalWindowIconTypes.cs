@@ -28,6 +28,8 @@ namespace SourceCode.Framework
         /// <summary>
         /// Represents type Question
         /// </summary>
-        Question
+        Question,
+
+        Stop = Error
     }
 }

@@ -567,6 +567,14 @@ using System;
 		}
 
 		/// <summary>
+		/// Sets the field under the name of the calling property.
+		/// </summary>
+		protected void OnNotifyPropertyChanged<T>(ref T localmember, T value, [System.Runtime.CompilerServices.CallerMemberName] string name = null)
+		{
+			OnNotifyPropertyChanged<T>(name, ref localmember, value, false);
+		}
+
+		/// <summary>
 		/// Called when a property value is being changed, up the hierarchy as we don't know when the set will take place).
 		/// </summary>
 		/// <typeparam name="T">.NET Primitive or SourceCode Type.</typeparam>

@@ -28,6 +28,18 @@ namespace SourceCode.Framework
 		/// <summary>
 		/// The command is supported but is not currently available.
 		/// </summary>
-		Invisible = 16
+		Invisible = 16,
+		/// <summary>
+		/// No handler has answered the query yet.
+		/// </summary>
+		Unhandled = 32,
+		/// <summary>
+		/// Other names the views use: shown (supported), shown but not enabled, checked
+		/// (latched) and not supported.
+		/// </summary>
+		Visible = Supported,
+		Disabled = Supported,
+		Checked = Latched,
+		Unsupported = NotSupported
 	}
 }

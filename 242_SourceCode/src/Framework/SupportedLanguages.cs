@@ -12,6 +12,16 @@ namespace SourceCode.Framework
         /// <summary>
         /// Represents Visual Basic.
         /// </summary>
-        VisualBasic
+        VisualBasic,
+        /// <summary>
+        /// No language has been chosen.
+        /// </summary>
+        Unknown,
+        /// <summary>
+        /// Other names the code uses for Visual C# and Visual Basic.
+        /// </summary>
+        CS = CSharp,
+        VB = VisualBasic,
+        VBDotNet = VisualBasic
     }
 }

@@ -13,6 +13,16 @@ namespace SourceCode.Framework
 
         private bool _isDisposed;
 
+        public WizardInitializeArgs(object parent)
+            : this(parent, false, 0)
+        {
+        }
+
+        public WizardInitializeArgs(object parent, bool delayedExecution)
+            : this(parent, delayedExecution, 0)
+        {
+        }
+
         public WizardInitializeArgs(object parent, bool delayedExecution, int insertIndex)
         {
             _insertIndex = insertIndex;

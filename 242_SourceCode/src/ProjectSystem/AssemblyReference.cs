@@ -15,9 +15,11 @@ namespace SourceCode.ProjectSystem
 	{
 		internal const string MSBuildItemName = "Reference";
 		internal const string MSBuildMetadataHintPath = "HintPath";
+		internal const string MSBuildMetadataRequiredTargetFramework = "RequiredTargetFramework";
 
 		private string _path;
 		private string _hintPath;
+		private string _requiredFramework;
 		private AssemblyName _resolvedAssemblyName;
 
 		public AssemblyReference()
@@ -53,6 +55,9 @@ namespace SourceCode.ProjectSystem
 
 			if (this.BuildItem.HasMetadata(MSBuildMetadataHintPath))
 				_hintPath = this.BuildItem.GetMetadataValue(MSBuildMetadataHintPath);
+
+			if (this.BuildItem.HasMetadata(MSBuildMetadataRequiredTargetFramework))
+				_requiredFramework = this.BuildItem.GetMetadataValue(MSBuildMetadataRequiredTargetFramework);
 		}
 
 		protected override void OnBuildItemLoaded()
@@ -106,6 +111,9 @@ namespace SourceCode.ProjectSystem
 				this.BuildItem.SetMetadataValue(MSBuildMetadataHintPath, BuildProject.MakeRelativePath(_path, this.Project.FolderPath));
 			else if (this.BuildItem.HasMetadata(MSBuildMetadataHintPath))
 				this.BuildItem.RemoveMetadata(MSBuildMetadataHintPath);
+
+			if (!String.IsNullOrEmpty(_requiredFramework))
+				this.BuildItem.SetMetadataValue(MSBuildMetadataRequiredTargetFramework, _requiredFramework);
 		}
 
 		private AssemblyName GetAssemblyName()
@@ -180,6 +188,15 @@ namespace SourceCode.ProjectSystem
 			}
 		}
 
+		/// <summary>
+		/// Gets or sets the lowest framework version the assembly needs, such as "3.5".
+		/// </summary>
+		public string RequiredFramework
+		{
+			get { return _requiredFramework; }
+			set { this.OnNotifyPropertyChanged("RequiredFramework", ref _requiredFramework, value); }
+		}
+
 		public override string Path
 		{
 			get { return _path; }
@@ -207,6 +224,7 @@ namespace SourceCode.ProjectSystem
 			AssemblyReference clone = base.Clone<AssemblyReference>();
 			clone._path = _path;
 			clone._hintPath = _hintPath;
+			clone._requiredFramework = _requiredFramework;
 			clone._resolvedAssemblyName = _resolvedAssemblyName;
 
 			return clone as T;

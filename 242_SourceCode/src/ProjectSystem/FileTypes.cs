@@ -9,6 +9,8 @@ namespace SourceCode.ProjectSystem
 		Compile,
 		Resource,
 		EmbeddedResource,
-		None
+		None,
+		File,
+		DependentUpon
 	}
 }

@@ -102,7 +102,7 @@ namespace SourceCode.ProjectSystem
 			_buildItem = this.Project.AddMSBuildItem(this.ItemName, this.ItemInclude);
 		}
 
-		protected internal void ResolveBuildItem()
+		public void ResolveBuildItem()
 		{
 			this.OnResolveBuildItem();
 		}

@@ -59,7 +59,7 @@ namespace SourceCode.SmartObjects.Management.BaseClasses
             return GetItemIndexByName(name) > -1;
         }
 
-        protected int Add(TItem item)
+        protected internal int Add(TItem item)
         {
             item.Container = _parent;
             return InnerList.Add(item);

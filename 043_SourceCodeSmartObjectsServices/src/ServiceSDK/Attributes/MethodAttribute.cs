@@ -21,6 +21,11 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Attributes
         /// All three arrays may be null. No check is made that required properties, inputs or
         /// returns name real properties.
         /// </summary>
+        /// <summary>
+        /// For declarations that name the rest as named arguments.
+        /// </summary>
+        public MethodAttribute(string name) : this(name, default(MethodType), null, null, null, null, null) { }
+
         public MethodAttribute(string name, MethodType type, string displayname, string description, string[] requiredproperties, string[] inputs, string[] returns)
         {
             _name = name;
@@ -40,17 +45,35 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Attributes
         {
             get { return _type; }
         }
+        public MethodType MethodType
+        {
+            get { return _type; }
+            set { _type = value; }
+        }
         public string DisplayName
         {
             get { return _displayname; }
+            set { _displayname = value; }
         }
         public string Description
         {
             get { return _description; }
+            set { _description = value; }
         }
         public string[] RequiredProperties
         {
             get { return _requiredproperties; }
+            set { _requiredproperties = value; }
+        }
+        public string[] InputParameters
+        {
+            get { return _inputs; }
+            set { _inputs = value; }
+        }
+        public string[] ReturnProperties
+        {
+            get { return _returns; }
+            set { _returns = value; }
         }
         public string[] Input
         {

@@ -17,6 +17,13 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Attributes
         public ParameterAttribute(string name, SoType sotype, string displayname, string description)
         : this(name, sotype, displayname, description, true) { }
 
+        /// <summary>
+        /// For declarations that name the type, display name and description as named arguments;
+        /// required, as above.
+        /// </summary>
+        public ParameterAttribute(string name)
+        : this(name, SoType.Text, null, null, true) { }
+
         public ParameterAttribute(string name, SoType sotype, string displayname, string description, bool isRequired)
         {
             _name = name;
@@ -35,13 +42,20 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Attributes
         {
             get { return _sotype; }
         }
+        public SoType Type
+        {
+            get { return _sotype; }
+            set { _sotype = value; }
+        }
         public string DisplayName
         {
             get { return _displayname; }
+            set { _displayname = value; }
         }
         public string Description
         {
             get { return _description; }
+            set { _description = value; }
         }
         public bool IsRequired
         {

@@ -17,6 +17,11 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Attributes
         private string _displayname;
         private string _description;
 
+        /// <summary>
+        /// For declarations that name the type, display name and description as named arguments.
+        /// </summary>
+        public PropertyAttribute(string name) : this(name, SoType.Text, null, null) { }
+
         public PropertyAttribute(string name, SoType sotype,string displayname, string description)
         {
             _name = name;
@@ -29,10 +34,12 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Attributes
         { get { return _name; } }
         public SoType SoType
         { get { return _sotype; } }
+        public SoType Type
+        { get { return _sotype; } set { _sotype = value; } }
         public string DisplayName
-        { get { return _displayname; } }
+        { get { return _displayname; } set { _displayname = value; } }
         public string Description
-        { get { return _description; } }
+        { get { return _description; } set { _description = value; } }
 
     }
 }

@@ -13,6 +13,11 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Attributes
         private string _displayname;
         private string _description;
 
+        /// <summary>
+        /// For declarations that name the display name and description as named arguments.
+        /// </summary>
+        public ServiceObjectAttribute(string name) : this(name, null, null) { }
+
         public ServiceObjectAttribute(string name,string displayName, string description)
         {
             _name = name;
@@ -33,6 +38,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Attributes
             {
                 return _displayname;
             }
+            set { _displayname = value; }
         }
         public string Description
         {
@@ -40,6 +46,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Attributes
             {
                 return _description;
             }
+            set { _description = value; }
         }
     }
 }

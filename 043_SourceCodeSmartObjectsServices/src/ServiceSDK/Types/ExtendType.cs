@@ -9,6 +9,9 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
 		UniqueId,
 		UniqueAuto,
 		Defined,
-		Default
+		Default,
+		// A property a template lists but that takes no value, as a workflow broker's start
+		// inputs and returns.
+		ReadOnly
 	}
 }

@@ -25,6 +25,10 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
         Guid,
         AutoGuid,
         Date,
-        Time
+        Time,
+        /// <summary>
+        /// A .NET type with no field type of its own, as the endpoint brokers map it.
+        /// </summary>
+        Unknown
     }
 }

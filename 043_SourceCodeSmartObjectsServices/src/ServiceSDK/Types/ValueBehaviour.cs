@@ -23,6 +23,14 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
         /// <summary>
         /// Don't change the property value at all
         /// </summary>
-        Unchanged
+        Unchanged,
+        /// <summary>
+        /// The property holds a null value
+        /// </summary>
+        Null,
+        /// <summary>
+        /// The property is written to the exchange but has no value to read back
+        /// </summary>
+        WriteOnly
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace SourceCode.Framework.Collections
@@ -5,7 +6,7 @@ namespace SourceCode.Framework.Collections
 	/// <summary>
 	/// The validation errors found for an object and its children.
 	/// </summary>
-	public class ValidationErrorCollection : List<ValidationError>
+	public class ValidationErrorCollection : List<ValidationError>, IDisposable
 	{
 		private PersistableObject _owner;
 
@@ -21,5 +22,14 @@ namespace SourceCode.Framework.Collections
 		{
 			get { return _owner; }
 		}
-	}
+	
+		/// <summary>
+		/// Empties the collection and lets go of its owner.
+		/// </summary>
+		public void Dispose()
+		{
+			Clear();
+			_owner = null;
+		}
+}
 }

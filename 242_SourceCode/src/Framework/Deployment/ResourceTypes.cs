@@ -32,7 +32,9 @@ namespace SourceCode.Framework.Deployment
         /// <summary>
         /// The <see cref="ResourceTypes.Views"/> resource group.
         /// </summary>
-        Views
+        Views,
+        Service,
+        AdditionalResources
     }
 
     /// <summary>

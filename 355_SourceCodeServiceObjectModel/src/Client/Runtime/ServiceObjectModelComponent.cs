@@ -2,6 +2,7 @@ using System;
 using SourceCode.ServiceObjectModel.Core.Remoting.Interfaces;
 using System.Runtime.Remoting.Lifetime;
 using System.Runtime.Remoting;
+using System.Runtime.Remoting.Proxies;
 using SourceCode.ServiceObjectModel.Server.Runtime.Classes;
 using SourceCode.ServiceObjectModel.Server.Repository.Information;
 using SourceCode.ServiceObjectModel.Core.Platform;

@@ -1425,7 +1425,7 @@ namespace SourceCode.ServiceObjectModel.Core.CodeGenerator
 			// in null, which means no key file is used.
 			try
 			{
-				Microsoft.Win32.RegistryKey hklmKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
+				Microsoft.Win32.RegistryKey hklmKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Default);
 				string cMainKey = @"Software\SourceCode\connect\configuration";
 				Microsoft.Win32.RegistryKey ClientRemotingKey = hklmKey.OpenSubKey(cMainKey);
 				object ClientRemotingValue = ClientRemotingKey.GetValue("SNKFileLocation");

@@ -101,7 +101,7 @@ namespace SourceCode.ServiceObjectModel.Core.CodeGenerator
             Types t1 = param.TypeDeclarer;
             switch ((int)t1)
             {
-                case ((int)Types.Primitive):
+                case ((int)Types.Flat):
                     if (mapping.Transformation != string.Empty)
                     {
                         // The generated transformation call needs a matching out or ref modifier.

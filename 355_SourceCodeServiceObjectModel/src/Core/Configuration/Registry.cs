@@ -32,8 +32,8 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     {
       try
       {
-        // An empty machine name opens the local machine's hive.
-        RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+        // Opens the local machine's hive.
+        RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
         string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
         RegistryKey key = rk.OpenSubKey(keystr);
         object o = key.GetValue("WebAdministrationEnabled");
@@ -50,7 +50,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     {
       try
       {
-        RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+        RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
         string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
         RegistryKey key = rk.OpenSubKey(keystr, true);
         // Stored as the strings "1" and "0" so the readers can compare with "1"; errors, including
@@ -63,7 +63,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     {
       try
       {
-        RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+        RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
         string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
         RegistryKey key = rk.OpenSubKey(keystr);
         object o = key.GetValue("ProductActivationUrl");
@@ -78,7 +78,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     {
       try
       {
-        RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+        RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
         string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
         // Opened writable because the first call may have to store a new id.
         RegistryKey key = rk.OpenSubKey(keystr, true);
@@ -105,7 +105,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     {
       try
       {
-        RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+        RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
         string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
         RegistryKey key = rk.OpenSubKey(keystr, true);
         // One-time conversion: a connection string stored in plain text with this flag set to "1"
@@ -138,7 +138,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     /// </summary>
     public static void SetSqlConnectionString(string SqlConnection)
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr, true);
       Encryption enc = new Encryption(Encryption.SymmProvEnum.Rijndael);
@@ -148,7 +148,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     {
       // Unlike the readers wrapped in try, this throws when the key is missing; only a missing
       // value gives an empty string. The same holds for the readers below without try.
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr);
       object o = key.GetValue("XmlConfiguration");
@@ -163,7 +163,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     }
     public static string CoreAssemblies()
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr);
       object o = key.GetValue("CoreAssemblies");
@@ -178,7 +178,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     }
     public static string ComponentRepository()
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr);
       object o = key.GetValue("ComponentRepository");
@@ -193,7 +193,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     }
     public static string Coordinator()
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr);
       object o = key.GetValue("Coordinator");
@@ -209,7 +209,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
     public static void SetCoordinator(string Coordinator)
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr, true);
       key.SetValue("Coordinator", Coordinator);
@@ -219,7 +219,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     {
       try
       {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr);
       object o = key.GetValue("ServiceTimeout");
@@ -233,7 +233,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     }
     public static bool UsePropertiesAsParameters()
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr);
       object o = key.GetValue("PropertiesAsParameters");
@@ -249,7 +249,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     }
     public static void SetUsePropertiesAsParameters(bool Enabled)
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr, true);
       key.SetValue("PropertiesAsParameters", (Enabled) ? "1" : "0"); 
@@ -257,7 +257,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
     public static bool AddSmartObjectToSolution()
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr);
       object o = key.GetValue("AddSmartObjectToSolution");
@@ -273,7 +273,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
     public static void SetAddSmartObjectToSolution(bool Enabled)
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr, true);
       key.SetValue("AddSmartObjectToSolution", (Enabled) ? "1" : "0");
@@ -281,7 +281,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
     public static bool CreateSmartObject()
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr);
       object o = key.GetValue("CreateSmartObject");
@@ -297,7 +297,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
     public static void SetCreateSmartObject(bool Enabled)
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr, true);
       key.SetValue("CreateSmartObject", (Enabled) ? "1" : "0");
@@ -305,7 +305,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
     public static string DefaultSmartObjectCategory()
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr);
       object o = key.GetValue("DefaultCategory");
@@ -321,7 +321,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
     public static void SetDefaultSmartObjectCategory(string Category)
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr, true);
       key.SetValue("DefaultCategory", Category);
@@ -329,7 +329,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
     public static string BelberaServerInstallDir()
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       // Read from a different key than the other settings.
       string keystr = SoftwareKey() + @"SourceCode\BelbeRa\BelbeRa Host Server";
       RegistryKey key = rk.OpenSubKey(keystr);
@@ -345,7 +345,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     }
     public static string LicenseKey()
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr);
       object o = key.GetValue("License");
@@ -361,7 +361,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
     public static void SetLicenseKey(string key)
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey reg = rk.OpenSubKey(keystr, true);
       reg.SetValue("License", key);
@@ -369,7 +369,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
     public static string LicenseDetails()
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr);
       object o = key.GetValue("LicenseDetails");
@@ -382,7 +382,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
     public static void SetLicenseDetails(string key)
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey reg = rk.OpenSubKey(keystr, true);
       reg.SetValue("LicenseDetails", key);
@@ -390,7 +390,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
     public static string ServerKey()
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr);
       object o = key.GetValue("Server");
@@ -406,7 +406,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
     public static void SetServerKey(string key)
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey reg = rk.OpenSubKey(keystr, true);
       reg.SetValue("Server", key);
@@ -416,7 +416,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     {
       try
       {
-        RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+        RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
         string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
         RegistryKey key = rk.OpenSubKey(keystr);
         object o = key.GetValue("Timeout");
@@ -433,7 +433,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     {
       try
       {
-        RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+        RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
         string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
         RegistryKey key = rk.OpenSubKey(keystr);
         object o = key.GetValue("MaxSize");
@@ -450,7 +450,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     {
       try
       {
-        RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+        RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
         string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
         RegistryKey key = rk.OpenSubKey(keystr);
         object o = key.GetValue("K2belberaPort");
@@ -464,7 +464,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     }
     public static void SetHostServerPort(uint port)
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr, true);
       // A uint is not an Int32, so SetValue stores it as its string form; Convert.ToUInt32 in
@@ -476,7 +476,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     {
       try
       {
-        RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+        RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
         string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
         // Opened writable because a plain-text or missing value is written back encrypted.
         RegistryKey key = rk.OpenSubKey(keystr, true);
@@ -521,7 +521,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     }
     public static void SetHostServerConnectionString(string HostServerConnection)
     {
-      RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+      RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
       string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
       RegistryKey key = rk.OpenSubKey(keystr, true);
       Encryption enc = new Encryption(Encryption.SymmProvEnum.Rijndael);
@@ -532,7 +532,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
     {
       try
       {
-        RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+        RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
         string keystr = SoftwareKey() + @"SourceCode\connect\configuration";
         RegistryKey key = rk.OpenSubKey(keystr);
         object o = key.GetValue("SAPSSOEnabled");

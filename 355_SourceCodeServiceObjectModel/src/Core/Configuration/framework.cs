@@ -122,7 +122,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
 		public static void GetAdminCredentials(out string Username, out byte[] Password)
 		{
-            RegistryKey K2Key = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+            RegistryKey K2Key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
             string strKey = Registry.SoftwareKey() + @"SourceCode\connect\configuration";
 
             RegistryKey I2Key = K2Key.OpenSubKey(strKey);
@@ -141,7 +141,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 
 		public static void SetAdminCredentials(string Username, string Password)
 		{
-            RegistryKey K2Key = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+            RegistryKey K2Key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
             string strKey = Registry.SoftwareKey() + @"SourceCode\connect\configuration";
             RegistryKey I2Key = K2Key.OpenSubKey(strKey, true);
 

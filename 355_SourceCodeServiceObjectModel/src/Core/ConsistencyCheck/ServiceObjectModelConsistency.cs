@@ -9,6 +9,7 @@ using SourceCode.ServiceObjectModel.Core.Configuration;
 using SourceCode.ServiceObjectModel.Core.Runtime;
 using SourceCode.ServiceObjectModel.Development.SDK.RFCBrowser.Types;
 using SourceCode.ServiceObjectModel.Development.SDK;
+using ComponentTemplate = SourceCode.ServiceObjectModel.Server.DataStorage.ComponentTemplate;
 
 namespace SourceCode.ServiceObjectModel.Core.ConsistencyCheck
 {
@@ -593,7 +594,7 @@ namespace SourceCode.ServiceObjectModel.Core.ConsistencyCheck
 					newFunction.FriendlyName = newFunction.Name.Trim();
 					newFunction.Documentation = FuncNode.description.Trim();
 					newFunction.AdditionalInformation = "FunctionGroup=" + FuncNode.functionGroup.Trim();
-					collectionParam exportParam = _reflector.GetFunctionInterface(FunctionName, "E");
+					collectionParameter exportParam = _reflector.GetFunctionInterface(FunctionName, "E");
 
 					foreach (SourceCode.ServiceObjectModel.Development.SDK.RFCBrowser.Types.Parameter parameter in exportParam)
 					{

@@ -1,5 +1,4 @@
 using System;
-using SourceCode.ServiceObjectModel.Connector;
 using SourceCode.ServiceObjectModel.Core.Runtime;
 
 namespace SourceCode.ServiceObjectModel.Selections.Query

@@ -1,5 +1,4 @@
 using System;
-using SourceCode.ServiceObjectModel.Connector;
 
 namespace SourceCode.ServiceObjectModel.Selections.Report
 {

@@ -16,7 +16,7 @@ namespace SourceCode.ServiceObjectModel.Server.Repository
 	/// <summary>
 	/// The argument is the database Id of the stored template or component that should be reloaded.
 	/// </summary>
-	public delegate void OnRestartComponent(long ComponentId);
+	public delegate void OnRestartComponent(int ComponentId);
 	/// <summary>
 	/// Known as the Component repository. This is the means by which a component can be updated into the system.
 	/// </summary>

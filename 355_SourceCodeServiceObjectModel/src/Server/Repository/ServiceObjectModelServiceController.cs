@@ -25,9 +25,9 @@ namespace SourceCode.ServiceObjectModel.Server.Repository
 		{
 			ServiceController sc;
 			if(MachineName==null)
-				sc=new ServiceController (Information.ServiceName);
+				sc=new ServiceController (Runtime.Service.Information.ServiceName);
 			else
-				sc=new ServiceController (Information.ServiceName,MachineName);
+				sc=new ServiceController (Runtime.Service.Information.ServiceName,MachineName);
 
 			// A service still starting counts as started, so callers do not start it twice.
 			return sc.Status.Equals(ServiceControllerStatus.Running) || sc.Status.Equals(ServiceControllerStatus.StartPending);
@@ -46,7 +46,7 @@ namespace SourceCode.ServiceObjectModel.Server.Repository
 			if(MachineName==null)
 				sc=new ServiceController ("CALRELIO connect Server");
 			else
-				sc=new ServiceController (Information.ServiceName, MachineName);
+				sc=new ServiceController (Runtime.Service.Information.ServiceName, MachineName);
 			// Stop only from Running or StartPending; any other state leaves the service
 			// untouched.
 			if(sc.Status.Equals(ServiceControllerStatus.Running) || sc.Status.Equals(ServiceControllerStatus.StartPending))
@@ -69,9 +69,9 @@ namespace SourceCode.ServiceObjectModel.Server.Repository
 			double timeout = Core.Configuration.Registry.ServiceTimeout();
 			ServiceController sc;
 			if(MachineName==null)
-				sc=new ServiceController (Information.ServiceName);
+				sc=new ServiceController (Runtime.Service.Information.ServiceName);
 			else
-				sc=new ServiceController (Information.ServiceName,MachineName);
+				sc=new ServiceController (Runtime.Service.Information.ServiceName,MachineName);
 			// StopPending is included so a start can follow straight after a stop.
 			if(sc.Status.Equals(ServiceControllerStatus.Stopped) || sc.Status.Equals(ServiceControllerStatus.StopPending))
 			{
@@ -87,9 +87,9 @@ namespace SourceCode.ServiceObjectModel.Server.Repository
 		{
 			ServiceController sc;
 			if(MachineName==null)
-				sc=new ServiceController (Information.ServiceName);
+				sc=new ServiceController (Runtime.Service.Information.ServiceName);
 			else
-				sc=new ServiceController (Information.ServiceName,MachineName);
+				sc=new ServiceController (Runtime.Service.Information.ServiceName,MachineName);
 			if(sc.Status.Equals(ServiceControllerStatus.Stopped) || sc.Status.Equals(ServiceControllerStatus.StopPending))
 			{
 				sc.Start();
@@ -177,9 +177,9 @@ namespace SourceCode.ServiceObjectModel.Server.Repository
 			{
 				ServiceController sc;
 				if(MachineName==null)
-					sc=new ServiceController (Information.ServiceName);
+					sc=new ServiceController (Runtime.Service.Information.ServiceName);
 				else
-					sc=new ServiceController (Information.ServiceName,MachineName);
+					sc=new ServiceController (Runtime.Service.Information.ServiceName,MachineName);
 				return sc.Status;
 			}
 			return ServiceControllerStatus.Stopped;

@@ -262,12 +262,12 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
 			//
 			// check if service basic service is running
 			//
-			if(!Repository.ServiceObjectModelServiceController.IsStarted()) 
+			if(!Repository.ServiceObjectModelServiceController.IsStarted(null)) 
 			{
 				// A failed start is ignored here and the machine key is still read.
 				try
 				{
-					Repository.ServiceObjectModelServiceController.Start();
+					Repository.ServiceObjectModelServiceController.Start(null);
 				}
 				catch{}
 			}
@@ -275,17 +275,17 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
 			//
 			// return machine key - will call the service connection
 			//
-			return Licensing.MachineKey;
+			return Core.Configuration.Licensing.MachineKey;
 		}
 
 		private string GetLicenceKey()
 		{
-			return Licensing.LicenseKey;
+			return Core.Configuration.Licensing.LicenseKey;
 		}
 
 		private string GetLicenceDetails()
 		{
-            return Licensing.LicenseDetails;
+            return Core.Configuration.Licensing.LicenseDetails;
 		}
 
 		private bool SetLicenseKey(string key)
@@ -307,11 +307,11 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
 			//
 			// restart service
 			//
-			if(!Repository.ServiceObjectModelServiceController.IsStarted()) 
+			if(!Repository.ServiceObjectModelServiceController.IsStarted(null)) 
 			{
 				try
 				{
-					Repository.ServiceObjectModelServiceController.Start();
+					Repository.ServiceObjectModelServiceController.Start(null);
 				}
                 catch (Exception)
 				{
@@ -328,7 +328,7 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
             {
                 try
                 {
-                    Repository.ServiceObjectModelServiceController.Restart();
+                    Repository.ServiceObjectModelServiceController.Restart(null);
                 }
                 catch (Exception)
                 {

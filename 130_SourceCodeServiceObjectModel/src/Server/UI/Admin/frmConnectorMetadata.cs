@@ -264,7 +264,7 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
 					ConnectorMetaData destMetaData = dgParam.Value == "" ? null : internalConnector.Metadatas.GetById(Convert.ToInt32(dgParam.Value));
 					if (destMetaData == null)
 					{
-						destMetaData = internalConnector.Metadatas.CreateNewMetaData("", Server.Runtime.Service.GetCurrentUser());
+						destMetaData = internalConnector.Metadatas.CreateNewMetaData("", Core.Platform.Win32Api.GetCurrentUser());
 						destMetaData.Keyname = dgParam.Name;
 						destMetaData.Keytype = dgParam.Datatype;
 						internalConnector.Metadatas.AddMetaData(ref destMetaData);

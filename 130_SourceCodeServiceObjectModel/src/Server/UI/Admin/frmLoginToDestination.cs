@@ -295,7 +295,7 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
             RemotePort      = Port;
 
             // get connectors
-            foreach (Connector cI in GetServiceObjectModelCoordinator().GetComponentRepository(false, null, RepositoryLoadTypes.Runtime).Connectors)
+            foreach (Connector cI in GetServiceObjectModelCoordinator().GetComponentRepository(false, null, RepositoryLoadTypes.CONNECTORS).Connectors)
             {
                 // get destination classes
                 foreach (Systemclass dC in cI.DestinationClasses)
@@ -367,13 +367,13 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
                             Cursor = Cursors.Arrow;
                             // Whatever text the test returned is added to the message as the
                             // failure reason.
-                            MessageBox.Show("Connection test failed. " + _result, Service.Information.MessageBoxHeader, MessageBoxButtons.OK , MessageBoxIcon.Error);
+                            MessageBox.Show("Connection test failed. " + _result, Runtime.Service.Information.MessageBoxHeader, MessageBoxButtons.OK , MessageBoxIcon.Error);
                         }
                     }
                     else
                     {
                         Cursor = Cursors.Arrow;
-                        MessageBox.Show ("You have to enter Username and Password.", Service.Information.MessageBoxHeader, MessageBoxButtons.OK , MessageBoxIcon.Error);
+                        MessageBox.Show ("You have to enter Username and Password.", Runtime.Service.Information.MessageBoxHeader, MessageBoxButtons.OK , MessageBoxIcon.Error);
                     }
                 }
                 // This also runs when no usable destination is selected, so the click quietly
@@ -385,7 +385,7 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
                 // Errors from the repository or the connection test are shown as messages and
                 // never leave this handler. The dialog stays open so the user can retry.
                 Cursor = Cursors.Arrow;
-                MessageBox.Show(Err.Message, Service.Information.MessageBoxHeader, MessageBoxButtons.OK , MessageBoxIcon.Error);
+                MessageBox.Show(Err.Message, Runtime.Service.Information.MessageBoxHeader, MessageBoxButtons.OK , MessageBoxIcon.Error);
             }
         }
 

@@ -16,6 +16,7 @@ using System.CodeDom.Compiler;
 using System.Reflection;
 using System.Security.Principal;
 using SourceCode.ServiceObjectModel.Core.Metadata;
+using Types = SourceCode.ServiceObjectModel.Core.Metadata.Types;
 
 namespace SourceCode.ServiceObjectModel.Core.Runtime.WebServices
 {

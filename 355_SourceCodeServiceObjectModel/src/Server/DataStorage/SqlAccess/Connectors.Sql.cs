@@ -71,7 +71,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
     /// <param name="connection">The connection.</param>
     /// <param name="transaction">The transaction.</param>
     /// <returns>The scalar result of the query as an integer.</returns>
-    public static int Insert(int hostID, string connectorName, string connectorPath, string companyInformation, string description, DateTime changeDate, string lastModifiedBy, SqlConnection connection, SqlTransaction transaction)
+    public static int Insert(int hostID, string connectorName, string connectorPath, string companyInformation, string description, DateTime changeDate, string lastModifiedBy, SqlConnection connection, SqlTransaction transaction = null)
     {
       // Returns the first column of the first row the procedure selects. A DBNull result throws
       // InvalidCastException.
@@ -101,7 +101,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
     /// <param name="lastModifiedBy">The last modified by.</param>
     /// <param name="connection">The connection.</param>
     /// <param name="transaction">The transaction.</param>
-    public static void Update(int iD, int hostID, string connectorName, string connectorPath, string companyInformation, string description, DateTime changeDate, string lastModifiedBy, SqlConnection connection, SqlTransaction transaction)
+    public static void Update(int iD, int hostID, string connectorName, string connectorPath, string companyInformation, string description, DateTime changeDate, string lastModifiedBy, SqlConnection connection, SqlTransaction transaction = null)
     {
       // Every column is rewritten, so callers pass the current values of fields they keep.
       DatabaseUtility.ExecuteNonQuery(
@@ -124,7 +124,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
     /// <param name="iD">The primary key value.</param>
     /// <param name="connection">The connection.</param>
     /// <param name="transaction">The transaction.</param>
-    public static void Delete(int iD, SqlConnection connection, SqlTransaction transaction)
+    public static void Delete(int iD, SqlConnection connection, SqlTransaction transaction = null)
     {
       // A closed connection is opened only for this call and closed afterwards.
       DatabaseUtility.ExecuteNonQuery(
@@ -140,7 +140,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
     /// <param name="hostID">The host identifier.</param>
     /// <param name="connection">The connection.</param>
     /// <param name="transaction">The transaction.</param>
-    public static void DeleteByHostID(int hostID, SqlConnection connection, SqlTransaction transaction)
+    public static void DeleteByHostID(int hostID, SqlConnection connection, SqlTransaction transaction = null)
     {
       // Removes every connector of the host. Metadata rows for those connectors are not touched
       // here.
@@ -158,7 +158,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
     /// <param name="connection">The connection.</param>
     /// <param name="transaction">The transaction.</param>
     /// <returns>A data reader.</returns>
-    public static SqlDataReader Select(int iD, SqlConnection connection, SqlTransaction transaction)
+    public static SqlDataReader Select(int iD, SqlConnection connection, SqlTransaction transaction = null)
     {
       // Read columns with the constants above; Description (5) comes before ChangeDate (6) in this
       // table.
@@ -175,7 +175,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
     /// <param name="connection">The connection.</param>
     /// <param name="transaction">The transaction.</param>
     /// <returns>A data reader.</returns>
-    public static SqlDataReader SelectAll(SqlConnection connection, SqlTransaction transaction)
+    public static SqlDataReader SelectAll(SqlConnection connection, SqlTransaction transaction = null)
     {
       // The caller must dispose the reader.
       return DatabaseUtility.ExecuteReader(
@@ -190,7 +190,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
     /// <param name="connection">The connection.</param>
     /// <param name="transaction">The transaction.</param>
     /// <returns>A data reader.</returns>
-    public static SqlDataReader SelectByHostID(int hostID, SqlConnection connection, SqlTransaction transaction)
+    public static SqlDataReader SelectByHostID(int hostID, SqlConnection connection, SqlTransaction transaction = null)
     {
       // Returns an empty reader when the host has no connectors.
       return DatabaseUtility.ExecuteReader(

@@ -43,7 +43,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
 			string lastModifiedBy, 
 			DateTime changeDate, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             // The port travels as a long and BeautifyNames as a byte flag; the SqlParameter type
             // is inferred from these CLR types, so changing them changes the SQL type sent. The
@@ -76,7 +76,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
 			string lastModifiedBy, 
 			DateTime changeDate, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(
                 connection, transaction, "DeveloperConfigurationUpdate",
@@ -94,7 +94,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         public static void Delete(
 			int iD, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(
                 connection, transaction, "DeveloperConfigurationDelete",
@@ -107,7 +107,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         public static void DeleteByHostID(
 			int hostID, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(
                 connection, transaction, "DeveloperConfigurationDeleteByHostID",
@@ -117,7 +117,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         public static SqlDataReader Select(
             int iD, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(
                 connection, transaction, "DeveloperConfigurationSelect",
@@ -126,7 +126,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
 
         public static SqlDataReader SelectAll(
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(
                 connection, transaction, "DeveloperConfigurationSelectAll");
@@ -138,7 +138,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         public static SqlDataReader SelectByHostID(
             int hostID, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(
                 connection, transaction, "DeveloperConfigurationSelectByHostID",

@@ -46,7 +46,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
 			string lastModifiedBy, 
 			DateTime changeDate, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             // Parameter names here match the procedure parameter names exactly, case included.
             // Returns the first result column as an int, or 0 when it is null.
@@ -82,7 +82,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
 			string lastModifiedBy, 
 			DateTime changeDate, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(
                 connection, transaction, "DeveloperFunctionFilterUpdate",
@@ -102,7 +102,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         public static void Delete(
 			int iD, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(
                 connection, transaction, "DeveloperFunctionFilterDelete",
@@ -116,7 +116,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         public static SqlDataReader SelectByHostID(
 			int hostID, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(
                 connection, transaction, "DeveloperFunctionFilterSelectByHostID",

@@ -43,7 +43,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
 			DateTime changeDate, 
 			string lastModifiedBy, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             // The port goes as a long and ProtocollingEnabled as a byte flag, which fixes the SQL
             // parameter types. Returns the first result column as an int, 0 when it is null.
@@ -74,7 +74,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
 			DateTime changeDate, 
 			string lastModifiedBy, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(
                 connection, transaction, "FrameworkConfigurationUpdate",
@@ -92,7 +92,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         public static void Delete(
 			int iD, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(
                 connection, transaction, "FrameworkConfigurationDelete",
@@ -105,7 +105,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         public static void DeleteByServerID(
 			int serverID, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(
                 connection, transaction, "FrameworkConfigurationDeleteByServerID",
@@ -115,7 +115,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         public static SqlDataReader Select(
             int iD, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(
                 connection, transaction, "FrameworkConfigurationSelect",
@@ -124,7 +124,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
 
         public static SqlDataReader SelectAll(
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(
                 connection, transaction, "FrameworkConfigurationSelectAll");
@@ -133,7 +133,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         public static SqlDataReader SelectByServerID(
             int serverID, 
 			SqlConnection connection, 
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(
                 connection, transaction, "FrameworkConfigurationSelectByServerID",
@@ -147,7 +147,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         /// </summary>
         public static void SetCurrentVersion(int serverID, string Version,
 			SqlConnection connection,
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(connection, transaction,
                 "FrameworkConfigurationSetCurrentVersion",
@@ -162,7 +162,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         public static SqlDataReader GetCurrentVersion(
             int serverID,
 			SqlConnection connection,
-			SqlTransaction transaction)
+			SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(connection, transaction,
                 "FrameworkConfigurationGetCurrentVersion",

@@ -27,7 +27,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
 		/// </summary>
 		private FrameworkProtocolSql(){}
 
-        public static int RecordCount(SqlConnection connection, SqlTransaction transaction)
+        public static int RecordCount(SqlConnection connection, SqlTransaction transaction = null)
         {
             // The scalar result is converted with Convert.ToInt32, so a null from the procedure
             // yields 0 rather than an exception.
@@ -38,7 +38,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         /// Returns the procedure's scalar result as an int, which callers can take as the new row's
         /// ID.
         /// </summary>
-        public static int Insert(int hostID, int protocolType, string protocolHeader, byte[] protocolBinary, DateTime changeDate, string lastModifiedBy, string description, SqlConnection connection, SqlTransaction transaction)
+        public static int Insert(int hostID, int protocolType, string protocolHeader, byte[] protocolBinary, DateTime changeDate, string lastModifiedBy, string description, SqlConnection connection, SqlTransaction transaction = null)
         {
             return Convert.ToInt32(DatabaseUtility.ExecuteScalar(connection, transaction, "FrameworkProtocolInsert", 
                 new SqlParameter("@HostID", hostID), 
@@ -55,7 +55,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         /// Every column is sent again, so callers must pass current values for fields they do not
         /// mean to change.
         /// </summary>
-        public static void Update(int iD, int hostID, int protocolType, string protocolHeader, byte[] protocolBinary, DateTime changeDate, string lastModifiedBy, string description, SqlConnection connection, SqlTransaction transaction)
+        public static void Update(int iD, int hostID, int protocolType, string protocolHeader, byte[] protocolBinary, DateTime changeDate, string lastModifiedBy, string description, SqlConnection connection, SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(connection, transaction, "FrameworkProtocolUpdate", 
                 new SqlParameter("@ID", iD), 
@@ -69,7 +69,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
             );
         }
 
-        public static void Delete(int iD, SqlConnection connection, SqlTransaction transaction)
+        public static void Delete(int iD, SqlConnection connection, SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(connection, transaction, "FrameworkProtocolDelete", 
                 new SqlParameter("@ID", iD)
@@ -79,7 +79,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         /// <summary>
         /// Removes all protocol rows for one host, for use before the host itself is deleted.
         /// </summary>
-        public static void DeleteByHostID(int hostID, SqlConnection connection, SqlTransaction transaction)
+        public static void DeleteByHostID(int hostID, SqlConnection connection, SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(connection, transaction, "FrameworkProtocolDeleteByHostID", 
                 new SqlParameter("@HostID", hostID)
@@ -90,14 +90,14 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         /// The returned reader stays open on the caller's connection; the caller must close it
         /// before issuing another command on that connection.
         /// </summary>
-        public static SqlDataReader Select(int iD, SqlConnection connection, SqlTransaction transaction)
+        public static SqlDataReader Select(int iD, SqlConnection connection, SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(connection, transaction, "FrameworkProtocolSelect", 
                 new SqlParameter("@ID", iD)
             );
         }
 
-        public static SqlDataReader SelectAll(SqlConnection connection, SqlTransaction transaction)
+        public static SqlDataReader SelectAll(SqlConnection connection, SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(connection, transaction, "FrameworkProtocolSelectAll");
         }
@@ -105,7 +105,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         /// <summary>
         /// Read columns through the ordinal constants above.
         /// </summary>
-        public static SqlDataReader SelectByHostID(int hostID, SqlConnection connection, SqlTransaction transaction)
+        public static SqlDataReader SelectByHostID(int hostID, SqlConnection connection, SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(connection, transaction, "FrameworkProtocolSelectByHostID", 
                 new SqlParameter("@HostID", hostID)

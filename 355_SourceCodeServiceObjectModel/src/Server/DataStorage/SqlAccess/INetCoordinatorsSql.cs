@@ -30,7 +30,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         /// Parameter order here differs from Update's column ordinals only in name binding;
         /// SqlParameter names, not positions, tie values to the procedure.
         /// </summary>
-        public static int Insert(int hostID, string servername, int serverport, string description, string lastModifiedBy, DateTime changeDate, SqlConnection connection, SqlTransaction transaction)
+        public static int Insert(int hostID, string servername, int serverport, string description, string lastModifiedBy, DateTime changeDate, SqlConnection connection, SqlTransaction transaction = null)
         {
             // Returns the scalar result as an int; a null result becomes 0.
             return Convert.ToInt32(DatabaseUtility.ExecuteScalar(connection, transaction, "iNetCoordinatorsInsert", 
@@ -43,7 +43,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
             ));
         }
 
-        public static void Update(int iD, int hostID, string servername, int serverport, string description, string lastModifiedBy, DateTime changeDate, SqlConnection connection, SqlTransaction transaction)
+        public static void Update(int iD, int hostID, string servername, int serverport, string description, string lastModifiedBy, DateTime changeDate, SqlConnection connection, SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(connection, transaction, "iNetCoordinatorsUpdate", 
                 new SqlParameter("@ID", iD), 
@@ -56,7 +56,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
             );
         }
 
-        public static void Delete(int iD, SqlConnection connection, SqlTransaction transaction)
+        public static void Delete(int iD, SqlConnection connection, SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(connection, transaction, "iNetCoordinatorsDelete", 
                 new SqlParameter("@ID", iD)
@@ -66,7 +66,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         /// <summary>
         /// Clears every coordinator row for the host, for use before that host is deleted.
         /// </summary>
-        public static void DeleteByHostID(int hostID, SqlConnection connection, SqlTransaction transaction)
+        public static void DeleteByHostID(int hostID, SqlConnection connection, SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(connection, transaction, "iNetCoordinatorsDeleteByHostID", 
                 new SqlParameter("@HostID", hostID)
@@ -76,19 +76,19 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         /// <summary>
         /// The caller owns the returned reader and must close it before the connection is reused.
         /// </summary>
-        public static SqlDataReader Select(int iD, SqlConnection connection, SqlTransaction transaction)
+        public static SqlDataReader Select(int iD, SqlConnection connection, SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(connection, transaction, "iNetCoordinatorsSelect", 
                 new SqlParameter("@ID", iD)
             );
         }
 
-        public static SqlDataReader SelectAll(SqlConnection connection, SqlTransaction transaction)
+        public static SqlDataReader SelectAll(SqlConnection connection, SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(connection, transaction, "iNetCoordinatorsSelectAll");
         }
 
-        public static SqlDataReader SelectByHostID(int hostID, SqlConnection connection, SqlTransaction transaction)
+        public static SqlDataReader SelectByHostID(int hostID, SqlConnection connection, SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(connection, transaction, "iNetCoordinatorsSelectByHostID", 
                 new SqlParameter("@HostID", hostID)

@@ -27,7 +27,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         /// <summary>
         /// Returns the scalar result as an int; a null result becomes 0.
         /// </summary>
-        public static int Insert(string hostname, DateTime changeDate, string lastModifiedBy, string description, SqlConnection connection, SqlTransaction transaction)
+        public static int Insert(string hostname, DateTime changeDate, string lastModifiedBy, string description, SqlConnection connection, SqlTransaction transaction = null)
         {
             return Convert.ToInt32(DatabaseUtility.ExecuteScalar(connection, transaction, "ServersInsert", 
                 new SqlParameter("@Hostname", hostname), 
@@ -37,7 +37,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
             ));
         }
 
-        public static void Update(int iD, string hostname, DateTime changeDate, string lastModifiedBy, string description, SqlConnection connection, SqlTransaction transaction)
+        public static void Update(int iD, string hostname, DateTime changeDate, string lastModifiedBy, string description, SqlConnection connection, SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(connection, transaction, "ServersUpdate", 
                 new SqlParameter("@ID", iD), 
@@ -52,21 +52,21 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         /// Rows keyed by this server's ID in other tables are not touched here; callers clear them
         /// first in the same transaction.
         /// </summary>
-        public static void Delete(int iD, SqlConnection connection, SqlTransaction transaction)
+        public static void Delete(int iD, SqlConnection connection, SqlTransaction transaction = null)
         {
             DatabaseUtility.ExecuteNonQuery(connection, transaction, "ServersDelete", 
                 new SqlParameter("@ID", iD)
             );
         }
 
-        public static SqlDataReader Select(int iD, SqlConnection connection, SqlTransaction transaction)
+        public static SqlDataReader Select(int iD, SqlConnection connection, SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(connection, transaction, "ServersSelect", 
                 new SqlParameter("@ID", iD)
             );
         }
 
-        public static SqlDataReader SelectAll(SqlConnection connection, SqlTransaction transaction)
+        public static SqlDataReader SelectAll(SqlConnection connection, SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(connection, transaction, "ServersSelectAll");
         }
@@ -75,12 +75,12 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         /// These two call the ClusterServers procedures, so their column layout is set by those
         /// procedures and may not match the ordinals above.
         /// </summary>
-        public static SqlDataReader SelectAllAvailable(SqlConnection connection, SqlTransaction transaction)
+        public static SqlDataReader SelectAllAvailable(SqlConnection connection, SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(connection, transaction, "ClusterServersSelectAvailable");
         }
 
-        public static SqlDataReader SelectAllAssigned(SqlConnection connection, SqlTransaction transaction)
+        public static SqlDataReader SelectAllAssigned(SqlConnection connection, SqlTransaction transaction = null)
         {
             return DatabaseUtility.ExecuteReader(connection, transaction, "ClusterServersSelectAssigned");
         }

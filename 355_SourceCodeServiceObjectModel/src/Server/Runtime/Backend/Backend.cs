@@ -134,7 +134,7 @@ namespace SourceCode.ServiceObjectModel.Server.Runtime.Backend
 
 		#region Private Methods
 		private object GetDefaultValue(ParamStructure param) {
-            DataTypes eType = param.Datatype.UniqueDataTypeId;
+            DataTypes eType = (DataTypes)param.Datatype.UniqueDataTypeId;
 			switch (eType) {
 				case DataTypes.SCText:
 					return "";
@@ -154,7 +154,7 @@ namespace SourceCode.ServiceObjectModel.Server.Runtime.Backend
                 dCol.AllowDBNull = true;
                 // MaxLength is only enforced for text fields with a positive length; zero means no
                 // limit.
-                if (param.Datatype.UniqueDataTypeId == DataTypes.SCText && param.Datatype.Length > 0) {
+                if (param.Datatype.UniqueDataTypeId == (int)DataTypes.SCText && param.Datatype.Length > 0) {
                     dCol.MaxLength = param.Datatype.Length;
                 }
 			}

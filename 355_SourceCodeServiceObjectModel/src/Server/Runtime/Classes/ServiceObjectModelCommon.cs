@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using SourceCode.ServiceObjectModel.Server.Repository.Information;
 using SourceCode.ServiceObjectModel.Server.DataStorage;
+using Connector = SourceCode.ServiceObjectModel.Server.DataStorage.Connector;
 
 namespace SourceCode.ServiceObjectModel.Server.Runtime.Classes
 {

@@ -15,7 +15,7 @@ namespace SourceCode.ServiceObjectModel.Server.Runtime.Generics
 	/// Description of ServiceObjectModelFunctionApi.
 	/// </summary>
 	[ServiceObjectModelObject("inside.module.iNetRunner")]
-	[ServiceObjectModelCommunicationModeAttribute("RFC")]
+	[ServiceObjectModelCommunicationMode("RFC")]
 	public class ServiceObjectModelFunctionApi : SourceCode.ServiceObjectModel.Core.Remoting.Interfaces.ServiceItem
 	{
 		#region Member Variables

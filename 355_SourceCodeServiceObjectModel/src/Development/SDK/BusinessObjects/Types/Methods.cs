@@ -9,7 +9,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
 	/// name, ties this type to the runtime object, so renaming the class leaves the binding intact
 	/// but changing the string does not.
 	/// </summary>
-	[ServiceObjectModelObjectAttribute("METHODS")]
+	[ServiceObjectModelObject("METHODS")]
 	public class Methods
 	{
 		public Methods()
@@ -54,175 +54,175 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
 		/// Each property name string must match the column name exactly, because the runtime maps
 		/// values by this string and not by the C# property name.
 		/// </summary>
-		[ServiceObjectModelPropertyAttribute("OBJTYPE", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("OBJTYPE", ServiceObjectModelTypes.Flat)]
 		public virtual string OBJTYPE
 		{
 			get{ return _OBJTYPE;	}
             set { _OBJTYPE = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("METHOD", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("METHOD", ServiceObjectModelTypes.Flat)]
 		public virtual string METHOD
 		{
 			get{ return _METHOD;	}
             set { _METHOD = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("OWNERTYPE", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("OWNERTYPE", ServiceObjectModelTypes.Flat)]
 		public virtual string OWNERTYPE
 		{
 			get{ return _OWNERTYPE;	}
             set { _OWNERTYPE = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("LANGUAGE", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("LANGUAGE", ServiceObjectModelTypes.Flat)]
 		public virtual string LANGUAGE
 		{
 			get{ return _LANGUAGE;	}
             set { _LANGUAGE = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("DESCRIPT", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("DESCRIPT", ServiceObjectModelTypes.Flat)]
 		public virtual string DESCRIPT
 		{
 			get{ return _DESCRIPT;	}
             set { _DESCRIPT = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("SHORTTEXT", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("SHORTTEXT", ServiceObjectModelTypes.Flat)]
 		public virtual string SHORTTEXT
 		{
 			get{ return _SHORTTEXT;	}
             set { _SHORTTEXT = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("FSTREL", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("FSTREL", ServiceObjectModelTypes.Flat)]
 		public virtual string FSTREL
 		{
 			get{ return _FSTREL;	}
             set { _FSTREL = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("EDITELEM", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("EDITELEM", ServiceObjectModelTypes.Flat)]
 		public virtual string EDITELEM
 		{
 			get{ return _EDITELEM;	}
             set { _EDITELEM = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("DIALOG", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("DIALOG", ServiceObjectModelTypes.Flat)]
 		public virtual string DIALOG
 		{
 			get{ return _DIALOG;	}
             set { _DIALOG = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("SYNCHRON", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("SYNCHRON", ServiceObjectModelTypes.Flat)]
 		public virtual string SYNCHRON
 		{
 			get{ return _SYNCHRON;	}
             set { _SYNCHRON = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("RESULT", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("RESULT", ServiceObjectModelTypes.Flat)]
 		public virtual string RESULT
 		{
 			get{ return _RESULT;	}
             set { _RESULT = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("CLASSVERB", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("CLASSVERB", ServiceObjectModelTypes.Flat)]
 		public virtual string CLASSVERB
 		{
 			get{ return _CLASSVERB;	}
             set { _CLASSVERB = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("COUNTPARAM", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("COUNTPARAM", ServiceObjectModelTypes.Flat)]
 		public virtual uint COUNTPARAM
 		{
 			get{ return _COUNTPARAM;}
             set { _COUNTPARAM = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("REFTYPE", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("REFTYPE", ServiceObjectModelTypes.Flat)]
 		public virtual string REFTYPE
 		{
 			get{ return _REFTYPE;	}
             set { _REFTYPE = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("REFSTRUCT", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("REFSTRUCT", ServiceObjectModelTypes.Flat)]
 		public virtual string REFSTRUCT
 		{
 			get{ return _REFSTRUCT;	}
             set { _REFSTRUCT = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("REFFIELD", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("REFFIELD", ServiceObjectModelTypes.Flat)]
 		public virtual string REFFIELD
 		{
 			get{ return _REFFIELD;	}
             set { _REFFIELD = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("MCODE", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("MCODE", ServiceObjectModelTypes.Flat)]
 		public virtual string MCODE
 		{
 			get{ return _MCODE;	}
             set { _MCODE = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("REFOBJTYPE", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("REFOBJTYPE", ServiceObjectModelTypes.Flat)]
 		public virtual string REFOBJTYPE
 		{
 			get{ return _REFOBJTYPE;	}
             set { _REFOBJTYPE = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("TABELEM", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("TABELEM", ServiceObjectModelTypes.Flat)]
 		public virtual string TABELEM
 		{
 			get{ return _TABELEM;	}
             set { _TABELEM = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("INTATYPE", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("INTATYPE", ServiceObjectModelTypes.Flat)]
 		public virtual string INTATYPE
 		{
 			get{ return _INTATYPE;	}
             set { _INTATYPE = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("INTLENGTH", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("INTLENGTH", ServiceObjectModelTypes.Flat)]
 		public virtual uint INTLENGTH
 		{
 			get{ return _INTLENGTH;	}
             set { _INTLENGTH = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("LOWERCASE", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("LOWERCASE", ServiceObjectModelTypes.Flat)]
 		public virtual string LOWERCASE
 		{
 			get{ return _LOWERCASE;	}
             set { _LOWERCASE = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("ABAPTYPE", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("ABAPTYPE", ServiceObjectModelTypes.Flat)]
 		public virtual string ABAPTYPE
 		{
 			get{ return _ABAPTYPE;	}
             set { _ABAPTYPE = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("ABAPNAME", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("ABAPNAME", ServiceObjectModelTypes.Flat)]
 		public virtual string ABAPNAME
 		{
 			get{ return _ABAPNAME;	}
             set { _ABAPNAME = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("ISAPI", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("ISAPI", ServiceObjectModelTypes.Flat)]
 		public virtual string ISAPI
 		{
 			get{ return _ISAPI;	}
             set { _ISAPI = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("GUISELECT", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("GUISELECT", ServiceObjectModelTypes.Flat)]
 		public virtual string GUISELECT
 		{
 			get{ return _GUISELECT;	}
             set { _GUISELECT = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("MODELONLY", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("MODELONLY", ServiceObjectModelTypes.Flat)]
 		public virtual string MODELONLY
 		{
 			get{ return _MODELONLY;	}
             set { _MODELONLY = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("FROZEN", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("FROZEN", ServiceObjectModelTypes.Flat)]
 		public virtual string FROZEN
 		{
 			get{ return _FROZEN;	}
             set { _FROZEN = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("OBSOLETE", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("OBSOLETE", ServiceObjectModelTypes.Flat)]
 		public virtual string OBSOLETE
 		{
 			get{ return _OBSOLETE;	}
@@ -234,7 +234,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
 	/// Shares the METHODS name with the element class so the runtime can pair the list with its row
 	/// type.
 	/// </summary>
-	[ServiceObjectModelObjectAttribute("METHODS")]
+	[ServiceObjectModelObject("METHODS")]
 	public class collectionMethods : ServiceObjectModelCollection
 	{
 		public collectionMethods()

@@ -8,7 +8,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
   /// Type for Business Object RPYLBBM  / Query Request
   /// </summary>
   [Serializable()]
-  [ServiceObjectModelObjectAttribute("RPYLBBM")]
+  [ServiceObjectModelObject("RPYLBBM")]
   public class RPYLBBM : ServiceObjectModelStructure
   {
     /// <summary>
@@ -23,7 +23,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Comphier
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("COMPHIER", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("COMPHIER", ServiceObjectModelTypes.Flat)]
     public virtual string Comphier
     {
       get
@@ -41,7 +41,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
   /// List of RPYLBBM / Query Request
   /// </summary>
   [Serializable()]
-  [ServiceObjectModelObjectAttribute("RPYLBBM")]
+  [ServiceObjectModelObject("RPYLBBM")]
   public class collectionRPYLBBM : ServiceObjectModelCollection
   {
     /// <summary>

@@ -8,7 +8,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
   /// Type for Business Object RPYLBBO  / Filter Configuration for Request
   /// </summary>
   [Serializable()]
-  [ServiceObjectModelObjectAttribute("RPYLBBO")]
+  [ServiceObjectModelObject("RPYLBBO")]
   public class RPYLBBO : ServiceObjectModelStructure
   {
     /// <summary>
@@ -27,7 +27,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Allobjtyps
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("ALLOBJTYPS", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("ALLOBJTYPS", ServiceObjectModelTypes.Flat)]
     public virtual string Allobjtyps
     {
       get
@@ -44,7 +44,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Modelled
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("MODELLED", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("MODELLED", ServiceObjectModelTypes.Flat)]
     public virtual string Modelled
     {
       get
@@ -64,7 +64,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Implemnted
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("IMPLEMNTED", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("IMPLEMNTED", ServiceObjectModelTypes.Flat)]
     public virtual string Implemnted
     {
       get
@@ -81,7 +81,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Released
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("RELEASED", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("RELEASED", ServiceObjectModelTypes.Flat)]
     public virtual string Released
     {
       get
@@ -98,7 +98,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Obsolete
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("OBSOLETE", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("OBSOLETE", ServiceObjectModelTypes.Flat)]
     public virtual string Obsolete
     {
       get
@@ -115,7 +115,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Busobject
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("BUSOBJECT", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("BUSOBJECT", ServiceObjectModelTypes.Flat)]
     public virtual string Busobject
     {
       get
@@ -132,7 +132,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Orgtypes
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("ORGTYPES", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("ORGTYPES", ServiceObjectModelTypes.Flat)]
     public virtual string Orgtypes
     {
       get
@@ -149,7 +149,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Others
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("OTHERS", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("OTHERS", ServiceObjectModelTypes.Flat)]
     public virtual string Others
     {
       get
@@ -166,7 +166,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Local
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("LOCAL", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("LOCAL", ServiceObjectModelTypes.Flat)]
     public virtual string Local
     {
       get
@@ -183,7 +183,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Global
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("GLOBAL", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("GLOBAL", ServiceObjectModelTypes.Flat)]
     public virtual string Global
     {
       get
@@ -204,7 +204,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// WithIntf
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("WITH_INTF", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("WITH_INTF", ServiceObjectModelTypes.Flat)]
     public virtual string WithIntf
     {
       get
@@ -222,7 +222,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
   /// List of RPYLBBO / Filter Configuration for Request
   /// </summary>
   [Serializable()]
-  [ServiceObjectModelObjectAttribute("RPYLBBO")]
+  [ServiceObjectModelObject("RPYLBBO")]
   public class collectionRPYLBBO : ServiceObjectModelCollection
   {
     /// <summary>

@@ -8,7 +8,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
   /// Type for Business Object RPYLBBR  / Filter configuration for relationships
   /// </summary>
   [Serializable()]
-  [ServiceObjectModelObjectAttribute("RPYLBBR")]
+  [ServiceObjectModelObject("RPYLBBR")]
   public class RPYLBBR : ServiceObjectModelStructure
   {
     /// <summary>
@@ -25,7 +25,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Allrelship
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("ALLRELSHIP", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("ALLRELSHIP", ServiceObjectModelTypes.Flat)]
     public virtual string Allrelship
     {
       get
@@ -43,7 +43,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Inhsub
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("INHSUB", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("INHSUB", ServiceObjectModelTypes.Flat)]
     public virtual string Inhsub
     {
       get
@@ -61,7 +61,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Comppart
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("COMPPART", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("COMPPART", ServiceObjectModelTypes.Flat)]
     public virtual string Comppart
     {
       get
@@ -79,7 +79,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
   /// List of RPYLBBR / Filter configuration for relationships
   /// </summary>
   [Serializable()]
-  [ServiceObjectModelObjectAttribute("RPYLBBR")]
+  [ServiceObjectModelObject("RPYLBBR")]
   public class collectionRPYLBBR : ServiceObjectModelCollection
   {
     /// <summary>

@@ -8,7 +8,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
   /// Type for Business Object RPYLBBT  / BAPI Object Type Hierarchy
   /// </summary>
   [Serializable()]
-  [ServiceObjectModelObjectAttribute("RPYLBBT")]
+  [ServiceObjectModelObject("RPYLBBT")]
   public class RPYLBBT : ServiceObjectModelStructure
   {
     /// <summary>
@@ -26,7 +26,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Id
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("ID", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("ID", ServiceObjectModelTypes.Flat)]
     public virtual uint Id
     {
       get
@@ -43,7 +43,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Type
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("TYPE", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("TYPE", ServiceObjectModelTypes.Flat)]
     public virtual string Type
     {
       get
@@ -60,7 +60,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Name
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("NAME", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("NAME", ServiceObjectModelTypes.Flat)]
     public virtual string Name
     {
       get
@@ -77,7 +77,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Level
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("LEVEL", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("LEVEL", ServiceObjectModelTypes.Flat)]
     public virtual uint Level
     {
       get
@@ -98,7 +98,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Parent
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("PARENT", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("PARENT", ServiceObjectModelTypes.Flat)]
     public virtual uint Parent
     {
       get
@@ -118,7 +118,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Child
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("CHILD", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("CHILD", ServiceObjectModelTypes.Flat)]
     public virtual uint Child
     {
       get
@@ -135,7 +135,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Next
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("NEXT", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("NEXT", ServiceObjectModelTypes.Flat)]
     public virtual uint Next
     {
       get
@@ -152,7 +152,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// Expandable
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("EXPANDABLE", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("EXPANDABLE", ServiceObjectModelTypes.Flat)]
     public virtual string Expandable
     {
       get
@@ -169,7 +169,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// IntId
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("INT_ID", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("INT_ID", ServiceObjectModelTypes.Flat)]
     public virtual string IntId
     {
       get
@@ -186,7 +186,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// ExtName
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("EXT_NAME", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("EXT_NAME", ServiceObjectModelTypes.Flat)]
     public virtual string ExtName
     {
       get
@@ -203,7 +203,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// ShortText
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("SHORT_TEXT", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("SHORT_TEXT", ServiceObjectModelTypes.Flat)]
     public virtual string ShortText
     {
       get
@@ -220,7 +220,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// IsModelld
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("IS_MODELLD", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("IS_MODELLD", ServiceObjectModelTypes.Flat)]
     public virtual string IsModelld
     {
       get
@@ -237,7 +237,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// IsImplem
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("IS_IMPLEM", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("IS_IMPLEM", ServiceObjectModelTypes.Flat)]
     public virtual string IsImplem
     {
       get
@@ -254,7 +254,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// IsReleasd
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("IS_RELEASD", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("IS_RELEASD", ServiceObjectModelTypes.Flat)]
     public virtual string IsReleasd
     {
       get
@@ -271,7 +271,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// IsObsolet
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("IS_OBSOLET", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("IS_OBSOLET", ServiceObjectModelTypes.Flat)]
     public virtual string IsObsolet
     {
       get
@@ -288,7 +288,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// IsBusobj
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("IS_BUSOBJ", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("IS_BUSOBJ", ServiceObjectModelTypes.Flat)]
     public virtual string IsBusobj
     {
       get
@@ -305,7 +305,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
     /// <summary>
     /// IsGen
     /// </summary>
-    [ServiceObjectModelPropertyAttribute("IS_GEN", ServiceObjectModelTypes.Flat)]
+    [ServiceObjectModelProperty("IS_GEN", ServiceObjectModelTypes.Flat)]
     public virtual string IsGen
     {
       get
@@ -323,7 +323,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
   /// List of RPYLBBT / BAPI Object Type Hierarchy
   /// </summary>
   [Serializable()]
-  [ServiceObjectModelObjectAttribute("RPYLBBT")]
+  [ServiceObjectModelObject("RPYLBBT")]
   public class collectionRPYLBBT : ServiceObjectModelCollection
   {
     /// <summary>

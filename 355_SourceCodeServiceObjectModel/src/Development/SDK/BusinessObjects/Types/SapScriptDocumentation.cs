@@ -8,7 +8,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
 	/// One text line of documentation; a full text is a sequence of these rows, and their order in
 	/// the list is the reading order.
 	/// </summary>
-	[ServiceObjectModelObjectAttribute("SAPSCRIPT_DOCUMENTATION")]
+	[ServiceObjectModelObject("SAPSCRIPT_DOCUMENTATION")]
 	public class SapScriptDocumentation
 	{
 		public SapScriptDocumentation()
@@ -18,13 +18,13 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
 		private string _TDLINE;
 
 
-		[ServiceObjectModelPropertyAttribute("TDFORMAT", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("TDFORMAT", ServiceObjectModelTypes.Flat)]
 		public virtual string TDFORMAT
 		{
 			get{ return _TDFORMAT;	}
             set { _TDFORMAT = value; }
 		}
-		[ServiceObjectModelPropertyAttribute("TDLINE", ServiceObjectModelTypes.Flat)]
+		[ServiceObjectModelProperty("TDLINE", ServiceObjectModelTypes.Flat)]
 		public virtual string TDLINE
 		{
 			get{ return _TDLINE;	}
@@ -35,7 +35,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects.Types
 	/// <summary>
 	/// Typed list of documentation lines; the indexer cast fails on any other element type.
 	/// </summary>
-	[ServiceObjectModelObjectAttribute("SAPSCRIPT_DOCUMENTATION")]
+	[ServiceObjectModelObject("SAPSCRIPT_DOCUMENTATION")]
 	public class collectionSapScriptDocumentation : ServiceObjectModelCollection
 	{
 		public collectionSapScriptDocumentation()

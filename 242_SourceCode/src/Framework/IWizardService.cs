@@ -1,0 +1,14 @@
+using System;
+
+namespace SourceCode.Framework
+{
+	/// <summary>
+	/// The designer's service that runs property wizards and shows messages over a window.
+	/// </summary>
+	public interface IWizardService
+	{
+		WizardHostResults RunWizard(IntPtr parentHandle, IPropertyWizard wizard, WizardInitializeArgs args, IServiceProvider serviceProvider, bool createTransaction, string transactionMessage);
+
+		ModalWindowButtonTypes ShowMessage(IntPtr parent, string title, string message, string additionalInfo, ModalWindowIconTypes icon, params ModalWindowButtonTypes[] buttons);
+	}
+}

@@ -1,0 +1,19 @@
+namespace SourceCode.ServiceObjectModel.Core.Remoting.Interfaces
+{
+	using System;
+
+	using SourceCode.ServiceObjectModel.Server.Runtime.Classes;
+	using SourceCode.ServiceObjectModel.Server.Repository.Information;
+
+	/// <summary>
+	/// A service object a client reaches over remoting: the members ServiceItem offers its callers.
+	/// </summary>
+	public interface IServiceItem
+	{
+		IServiceItem CreateNewInstance();
+		string GetUniqueIdentifier();
+		BackendConnectionInformation GetCommunicationInformation();
+		void SetClientRemotingConnection(RemotingConnection rc, string Loginticket);
+		object[] ServiceObjectModelAsyncInvoke(object classname, string method, BackendConnectionInformation _ci, object[] parameter);
+	}
+}
