@@ -54,7 +54,7 @@ namespace SourceCode.Sync.Runtime
                     },
                     Emails = emails.ToArray(),
                     ExternalId = identity.ExternalID,
-                    Active = identity.Status.Equals(SourceCode.Sync.Identity.Enums.IdentityStatus.Available),
+                    Active = identity.Status.Equals(SourceCode.Sync.Identity.Enums.IdentityStatus.Enabled),
                 };
 
             // Fallback: a non-blank identity.Email becomes the only address and is marked primary.

@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using SourceCode.Framework;
 
 namespace SourceCode.Workflow.DesignerFramework
 {

@@ -79,16 +79,16 @@ namespace SourceCode.Sync.RuntimeMarshal
                     // and does nothing.
                     switch ((Enums.ProviderType)Enum.Parse(typeof(Enums.ProviderType), providerType.Type))
                     {
-                        case Enums.ProviderType.AAD:
+                        case Enums.ProviderType.AzureAD:
                             SyncEngineSecurityLabelRepository.ProcessAadProvider(securityLabelName, initXmlValue, GetAadTenantId, disable);
                             break;
-                        case Enums.ProviderType.O365_MSG:
+                        case Enums.ProviderType.MSGraph:
                             SyncEngineSecurityLabelRepository.ProcessMSGraphProvider(securityLabelName, initXmlValue, GetAadTenantId, disable);
                             break;
-                        case Enums.ProviderType.SP:
+                        case Enums.ProviderType.SharePoint:
                             SyncEngineSecurityLabelRepository.ProcessSharePointProvider(securityLabelName, GetSPGroupProviders(securityLabelName, providerInstanceName), disable);
                             break;
-                        case Enums.ProviderType.SmartObject:
+                        case Enums.ProviderType.Legacy:
 #pragma warning disable 618
                             SyncEngineSecurityLabelRepository.ProcessLegacyProvider(securityLabelName, initXmlValue, disable);
 #pragma warning restore 618

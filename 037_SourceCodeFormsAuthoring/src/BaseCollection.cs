@@ -38,6 +38,21 @@ namespace SourceCode.Forms.Authoring
             }
         }
 
+        public bool Contains(Guid guid)
+        {
+            return this[guid] != null;
+        }
+
+        /// <summary>
+        /// Removes the item with the given Guid; a Guid the collection does not hold is ignored.
+        /// </summary>
+        public void Remove(Guid guid)
+        {
+            TItem item = this[guid];
+            if (item != null)
+                Remove(item);
+        }
+
         public new IEnumerator<TItem> GetEnumerator()
         {
             foreach (TItem item in InnerList)

@@ -114,13 +114,16 @@ namespace SourceCode.Forms.Authoring
     {
         Primary,
         Association,
-        External
+        External,
+        None,
+        PrimaryKeyProfile
     }
     public enum ViewSourceType
     {
         Object,
         Process,
-        WorklistItem
+        WorklistItem,
+        SmartObject
     }
     public enum ViewType
     {
@@ -137,7 +140,9 @@ namespace SourceCode.Forms.Authoring.Eventing
         Synchronous,
         Asynchronous,
         Single,
-        Parallel
+        Parallel,
+        Local,
+        Sync
     }
     /// <summary>
     /// Values are implicit from All = 0 to Unselected = 9; adding a member anywhere but the end
@@ -187,7 +192,25 @@ namespace SourceCode.Forms.Authoring.Eventing
         Continue,
         Exit,
         Handler,
-        PopulateControl
+        PopulateControl,
+        CallServerMethod,
+        ClientOnlyFunction,
+        Condition,
+        Data,
+        ExecuteMethod,
+        FormAction,
+        IfFormMode,
+        LoadFormExpression,
+        Method,
+        OpenDialog,
+        OpenForm,
+        OpenFormConditionally,
+        OpenView,
+        SetControlReadOnly,
+        SetInitialWorkflowFields,
+        SubForm,
+        ViewAction,
+        ViewParameter
     }
     /// <summary>
     /// Numbering starts at 1, so a default EventSourceType of 0 matches no member.
@@ -199,12 +222,23 @@ namespace SourceCode.Forms.Authoring.Eventing
         Control = 3,
         FormParameter = 4,
         ViewParameter = 5,
-        Rule = 6
+        Rule = 6,
+        Parameter,
+        Parent,
+        System
     }
     public enum EventType
     {
         System,
-        User
+        User,
+        Custom,
+        Event,
+        FormInit,
+        Page,
+        Property,
+        Standard,
+        State,
+        Unknown
     }
     public enum HandlerType
     {
@@ -276,7 +310,19 @@ namespace SourceCode.Forms.Authoring.Eventing
         ControlMethodResult = 33,
         ViewParameter = 34,
         EnvironmentField = 36,
-        ControlField = 37
+        ControlField = 37,
+        ActivityResult,
+        Custom,
+        FormConstant,
+        Methods,
+        MultiValue,
+        Process,
+        Property,
+        SmartObject,
+        SourceMappingCollection,
+        SqiFormParam,
+        View,
+        Workflow
     }
     /// <summary>
     /// Shares numbering with MappingSourceType, but MailProperty, MessageProperty and
@@ -311,7 +357,16 @@ namespace SourceCode.Forms.Authoring.Eventing
         ViewSource = 31,
         ControlMethodParameter = 32,
         ViewParameter = 34,
-        EnvironmentField = 36
+        EnvironmentField = 36,
+        Action,
+        AllEvents,
+        EventParam,
+        Expression,
+        List,
+        ListParameter,
+        Methods,
+        ProjectParameters,
+        View
     }
     public enum RenderMode
     {
@@ -337,7 +392,9 @@ namespace SourceCode.Forms.Authoring.Filters
         Date = 64,
         Time = 128,
         File = 256,
-        Any = -1
+        Any = -1,
+        Control = 512,
+        SmartObject = 1024
     }
     interface IExpressionVisitor
     {
@@ -422,7 +479,13 @@ namespace SourceCode.Forms.Authoring.Filters
         ControlField = 37,
         View = 38,
         Form = 39,
-        MethodReturnedProperty = 42
+        MethodReturnedProperty = 42,
+        Activity,
+        Custom,
+        Field,
+        ItemBuffer,
+        SqiFormParameter,
+        Workflow
     }
     public enum SortDirection
     {

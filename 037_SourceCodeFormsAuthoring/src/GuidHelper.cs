@@ -9,6 +9,12 @@ namespace SourceCode.Forms.Authoring
             return SourceCode.Framework.Utilities.GuidHelper.TryParse(candidate, out result);
         }
 
+        internal static bool IsGuid(string candidate)
+        {
+            Guid result;
+            return TryParse(candidate, out result);
+        }
+
         internal static bool IsEmptyGuid(string candidate)
         {
             return SourceCode.Framework.Utilities.GuidHelper.IsEmptyGuid(candidate);

@@ -139,6 +139,11 @@ namespace SourceCode.Forms.Authoring
       return defaultValue;
     }
 
+    public string GetString(string name)
+    {
+      return GetString(name, null);
+    }
+
     public string GetString(string name, string defaultValue)
     {
       // An empty string is returned as is. Only a missing property gives the default.

@@ -35,6 +35,11 @@ namespace SourceCode.Forms.Authoring
         /// </summary>
         /// <param name="key">The <see cref="Translation"/> key.</param>
         /// <param name="value">The <see cref="Translation"/> value.</param>
+        public Translation(string key, string value, string direction)
+            : this(key, value, direction, null, null)
+        {
+        }
+
         public Translation(string key, string value, string direction, string templateValue, string templateDescription)
         {
             // Key and value must be non-null but may be empty here; Validate reports empty ones.

@@ -118,118 +118,121 @@ namespace SourceCode.Forms.Authoring
     /// <summary>
     /// Version 2 of the page api.
     /// </summary>
-    V2 = 2,
+    Version2 = 2,
 
     /// <summary>
     /// Version 3 of the page api.
     /// </summary>
-    V3 = 3,
+    Version3 = 3,
 
     /// <summary>
     /// Version 4 of the page api.
     /// </summary>
-    V4 = 4,
+    Version4 = 4,
 
     /// <summary>
     /// Version 5 of the page api.
     /// </summary>
-    V5 = 5,
+    Version5 = 5,
 
     /// <summary>
     /// Version 6 of the page api.
     /// </summary>
-    V6 = 6,
+    Version6 = 6,
 
     /// <summary>
     /// Version 7 of the page api.
     /// </summary>
-    V7 = 7,
+    Version7 = 7,
 
     /// <summary>
     /// Version 9 of the page api.
     /// </summary>
-    V9 = 9,
+    Version9 = 9,
 
     /// <summary>
     /// Version 10 of the page api.
     /// </summary>
-    V10 = 10,
+    Version10 = 10,
 
     /// <summary>
     /// Version 11 of the page api.
     /// </summary>
-    V11 = 11,
+    Version11 = 11,
 
     /// <summary>
     /// Version 12 of the page api.
     /// </summary>
-    V12 = 12,
+    Version12 = 12,
 
     /// <summary>
     /// Version 13 of the page api.
     /// </summary>
-    V13 = 13,
+    Version13 = 13,
 
     /// <summary>
     /// Version 14 of the page api.
     /// </summary>
-    V14 = 14,
+    Version14 = 14,
 
     /// <summary>
     /// Version 15 of the page api.
     /// </summary>
-    V15 = 15,
+    Version15 = 15,
 
     /// <summary>
     /// Version 16 of the page api.
     /// </summary>
-    V16 = 16,
+    Version16 = 16,
 
     /// <summary>
     /// Version 17 of the page api.
     /// </summary>
-    V17 = 17,
+    Version17 = 17,
 
     /// <summary>
     /// Version 18 of the page api.
     /// </summary>
-    V18 = 18,
+    Version18 = 18,
 
     /// <summary>
     /// Version 19 of the page api.
     /// </summary>
-    V19 = 19,
+    Version19 = 19,
 
     /// <summary>
     /// Version 20 of the page api.
     /// </summary>
-    V20 = 20,
+    Version20 = 20,
 
     /// <summary>
     /// Version 21 of the page api.
     /// </summary>
-    V21 = 21,
+    Version21 = 21,
 
     /// <summary>
     /// Version 22 of the page api.
     /// </summary>
-    V22 = 22,
+    Version22 = 22,
 
     /// <summary>
     /// Version 23 of the page api.
     /// </summary>
-    V23 = 23,
+    Version23 = 23,
 
     /// <summary>
     /// Values skip 8, so arithmetic on versions must not assume every number in the range is
     /// defined.
     /// </summary>
-    V24 = 24,
-    V25 = 25,
-    V26 = 26,
-    V27 = 27,
-    V28 = 28
-  }
+    Version24 = 24,
+    Version25 = 25,
+    Version26 = 26,
+    Version27 = 27,
+    Version28 = 28,
+    Version29 = 29,
+    Version30 = 30,
+    Version31 = 31
+}
 
   /// <summary>
   ///   The <see cref="CreationMethod"/> enumerator defines whether a form was

@@ -169,7 +169,7 @@ namespace SourceCode.SmartObjects.Services.TaskAllocation
                 // NoData keeps the worklist items light, since only TotalCount is used.
                 wlCriteria.NoData = true;
                 wlCriteria.Platform = "ASP";
-                WorklistItems wlItems = conn.OpenWorklist(wlCriteria);
+                Worklist wlItems = conn.OpenWorklist(wlCriteria);
                 iWorkload = wlItems.TotalCount;               
             }
             catch (Exception)

@@ -69,7 +69,7 @@ namespace SourceCode.SmartObjects.Services.Common
         /// <param name="methodType">Type of the method.</param>
         /// <param name="description">The description.</param>
         /// <returns>The created Method.</returns>
-        public static Method CreateMethod(Enum methodName, string displayName, MethodType methodType, string description)
+        public static Method CreateMethod(Enum methodName, string displayName, MethodType methodType, string description = "")
         {
             // The enum member name becomes the method name, so renaming the member renames the
             // method.

@@ -6,7 +6,6 @@ using System.Xml.XPath;
 
 using SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
-using SourceCode.SmartObjects.Services.ServiceSDK.Data;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 
 namespace SourceCode.SmartObjects.Services

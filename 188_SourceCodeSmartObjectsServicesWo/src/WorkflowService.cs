@@ -6,17 +6,12 @@ using System.Text;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using SourceCode.SmartObjects.Services.ServiceSDK;
-using SourceCode.SmartObjects.Services.ServiceSDK.Helper;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.Data.SmartObjectsClient;
-using SourceCode.Data.SQLClient;
-using SourceCode.Data.SmartObjectsClient.Expressions;
-using SourceCode.Data.SQLExpressions;
-using SourceCode.Data.XmlClient;
 using SourceCode.Data;
 using SourceCode.Workflow.Client;
 
@@ -206,7 +201,7 @@ namespace SourceCode.SmartObjects.Services.Workflow
                     ExtendObject procInst = new ExtendObject("process");
                     procInst.Type = "process";
                     ExtendProperties extendProps = new ExtendProperties();
-                    List<WorkflowProperty> procInstProps = GetProperties("process");
+                    WorkflowProperties procInstProps = GetProperties("process");
                     foreach (WorkflowProperty prop in procInstProps)
                     {
                         Property soProp = GetProperty(prop.DisplayName, prop.Name, "", prop.Type, prop.SOType, "Workflow");
@@ -218,7 +213,7 @@ namespace SourceCode.SmartObjects.Services.Workflow
                     // The start template exposes Folio and Priority as inputs and returns the new
                     // instance ID with them.
                     ExtendMethod extendStart = new ExtendMethod("StartProcess", true);
-                    extendStart.Type = MethodType.Start;
+                    extendStart.Type = MethodType.Create;
                     extendStart.MetaData.DisplayName = "Start Process";
                     extendStart.ExtendInputProperties.Add("Folio");
                     extendStart.ExtendInputProperties.Add("Priority");
@@ -238,7 +233,7 @@ namespace SourceCode.SmartObjects.Services.Workflow
                     ExtendObject wlItem = new ExtendObject("client");
                     wlItem.Type = "client";
                     extendProps = new ExtendProperties();
-                    List<WorkflowProperty> wlProps = GetProperties("event");
+                    WorkflowProperties wlProps = GetProperties("event");
                     foreach (WorkflowProperty prop in wlProps)
                     {
                         Property soProp = GetProperty(prop.DisplayName, prop.Name, "", prop.Type, prop.SOType, "Workflow");
@@ -510,10 +505,10 @@ namespace SourceCode.SmartObjects.Services.Workflow
 
             if (soProcInst.Properties == null)
             {
-                soProcInst.Properties = new Properties();
+                soProcInst.Properties = new SourceCode.SmartObjects.Services.ServiceSDK.Objects.Properties();
             }
 
-            List<WorkflowProperty> procInstProps = GetProperties("process");
+            WorkflowProperties procInstProps = GetProperties("process");
             foreach (WorkflowProperty prop in procInstProps)
             {
                 soProcInst.Properties.Add(GetProperty(prop.DisplayName, prop.Name, "", prop.Type, prop.SOType, "Workflow"));
@@ -567,7 +562,7 @@ namespace SourceCode.SmartObjects.Services.Workflow
                 returnProps.Add(HelperFunctions.FormatObjectName(field.Name) + "_ProcXMLField");
             }
 
-            soProcInst.Methods.Add(GetMethod("Start Process", "StartProcess", MethodType.Start, null, inputProps, returnProps));
+            soProcInst.Methods.Add(GetMethod("Start Process", "StartProcess", MethodType.Create, null, inputProps, returnProps));
 
             #endregion
 
@@ -606,10 +601,10 @@ namespace SourceCode.SmartObjects.Services.Workflow
 
             if (soClientEvent.Properties == null)
             {
-                soClientEvent.Properties = new Properties();
+                soClientEvent.Properties = new SourceCode.SmartObjects.Services.ServiceSDK.Objects.Properties();
             }
 
-            List<WorkflowProperty> wlProps = GetProperties("event");
+            WorkflowProperties wlProps = GetProperties("event");
             foreach (WorkflowProperty prop in wlProps)
             {
                 soClientEvent.Properties.Add(GetProperty(prop.DisplayName, prop.Name, "", prop.Type, prop.SOType, "Workflow"));
@@ -1125,8 +1120,8 @@ namespace SourceCode.SmartObjects.Services.Workflow
             {
                 case 1: return SoType.YesNo;
                 case 2: return SoType.DateTime;
-                case 3: return SoType.Currency;
-                case 4: return SoType.Currency;
+                case 3: return SoType.Decimal;
+                case 4: return SoType.Decimal;
                 case 5: return SoType.Number;
                 case 6: return SoType.Number;
                 case 7: return SoType.Text;

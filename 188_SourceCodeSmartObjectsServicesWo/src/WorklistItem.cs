@@ -310,7 +310,7 @@ namespace SourceCode.SmartObjects.Services.Workflow
                 _worklistItemID = wli.ID;
                 _processInstanceID = wli.ProcessInstance.ID;
                 _serialNumber = wli.SerialNumber;
-                _status = wli.Status;
+                _status = (WorkListStatus)wli.Status;
 
                 _activityName = wli.ActivityInstanceDestination.Name;
                 _eventName = wli.EventInstance.Name;
@@ -746,7 +746,7 @@ namespace SourceCode.SmartObjects.Services.Workflow
                     temp.WorklistItemID = wli.ID;
                     temp.ProcessInstanceID = wli.ProcessInstance.ID;
                     temp.SerialNumber = wli.SerialNumber;
-                    temp.Status = wli.Status;
+                    temp.Status = (WorklistItem.WorkListStatus)wli.Status;
 
                     temp.ProcessFolio = wli.ProcessInstance.Folio;
                     temp.StartDate = wli.EventInstance.StartDate;

@@ -32,7 +32,7 @@ namespace ADUM
         private const string REF_PREF = "LDAP://";
 
         private string ConfigFile;
-        public List<Domain> DomainHolder;
+        public List<Domain> DomainHolder = new List<Domain>();
         public string Domain;
         public bool GetNestedGroups;
         public bool ReturnAllUsersInNestedGroups;
@@ -50,7 +50,7 @@ namespace ADUM
         public int RetryCount;
         public LogLevel LoggingLevel;
 
-        private Translate InternalTranslate;
+        private Translate InternalTranslate = new Translate();
         private Boolean RaiseErrors;
         private Boolean TranslateWithDirectoryServices;
         private int SearchLimit;

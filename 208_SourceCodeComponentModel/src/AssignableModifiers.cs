@@ -12,6 +12,10 @@ namespace SourceCode.ComponentModel
         WriteOnly = 2,
         ReadWrite = ReadOnly | WriteOnly,
         Immutable = 4,
-        Static = 8
+        Static = 8,
+        /// <summary>
+        /// Readable and settable by all: the name the persistable objects give ReadWrite.
+        /// </summary>
+        Public = ReadWrite
     }
 }

@@ -17,11 +17,12 @@ namespace SourceCode.ComponentModel
         Unresolved = None,
         Exclude,
         /// <summary>
-        /// The names the deployment gives the resolutions: the source updates, overwrites or is
-        /// saved as a new version of the target item, or the existing target item is used.
+        /// The names the deployment gives the resolutions: the source overwrites, or is saved as a
+        /// new version of, the target item; or the existing target item is used, and what refers
+        /// to the item is updated to the target's.
         /// </summary>
-        UpdateTarget = UseSource,
         OverwriteOrSaveAsNew = UseSource,
-        UseExisting = UseTarget
+        UseExisting = UseTarget,
+        UpdateTarget = UseTarget
     }
 }

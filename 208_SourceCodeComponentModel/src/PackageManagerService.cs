@@ -1,5 +1,6 @@
 using System.IO;
 using System.IO.Packaging;
+using System.Linq;
 
 namespace SourceCode.ComponentModel
 {
@@ -9,6 +10,8 @@ namespace SourceCode.ComponentModel
 	/// </summary>
 	public static class PackageManagerService
 	{
+		private const string DigitalSignatureOrigin = "http://schemas.openxmlformats.org/package/2006/relationships/digital-signature/origin";
+
 		/// <summary>
 		/// True when the package in the stream is signed and every signature verifies. The stream is
 		/// read from its current position and is left open.
@@ -17,6 +20,10 @@ namespace SourceCode.ComponentModel
 		{
 			using (var package = Package.Open(packageStream, FileMode.Open, FileAccess.Read))
 			{
+				// A package that names no signature origin holds no signature.
+				if (!package.GetRelationshipsByType(DigitalSignatureOrigin).Any())
+					return false;
+
 				var signatures = new PackageDigitalSignatureManager(package);
 				return signatures.IsSigned && signatures.VerifySignatures(false) == VerifyResult.Success;
 			}

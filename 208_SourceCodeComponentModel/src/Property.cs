@@ -82,7 +82,7 @@ namespace SourceCode.ComponentModel
         /// <summary>
         /// The return type is required, and a null one throws before any state is set.
         /// </summary>
-        public Property(string name, string ns, TypeRef returnType, AssignableModifiers modifierAttributes, RefBase value, bool unique)
+        public Property(string name, string ns, TypeRef returnType, AssignableModifiers modifierAttributes, RefBase value, bool unique = false)
             : base(name, ns)
         {
             if (returnType == null)

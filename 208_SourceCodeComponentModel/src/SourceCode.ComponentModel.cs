@@ -705,6 +705,7 @@ namespace SourceCode.ComponentModel {
         Xml = 21,
         Guid = 22,
         BinaryData = 23,
+        Enum = 24,
     }
 
     /// <summary>
@@ -849,6 +850,22 @@ namespace SourceCode.ComponentModel {
         /// </summary>
         Build = 0x200000,
         /// <summary>
+        /// Requests of the persistable object contexts: loading an item that is missing from its
+        /// source, reporting the items of a form that are not found, and not throwing when an
+        /// item's id, key or namespace is invalid (null or empty among them).
+        /// </summary>
+        LoadFromSourceIfMissing = 0x400000,
+        ThrowIfFormNotFound = 0x800000,
+        TypedPropertyNotFound = 0x1000000,
+        MemberForTypeNotFound = 0x2000000,
+        TypedFormNotFound = 0x4000000,
+        DoNotThrowOnInvalidItemId = 0x8000000,
+        DoNotThrowOnInvalidKey = 0x10000000,
+        DoNotThrowOnInvalidNamespace = 0x20000000,
+        DoNotThrowOnNullOrEmptyItemId = DoNotThrowOnInvalidItemId,
+        DoNotThrowOnNullOrEmptyKey = DoNotThrowOnInvalidKey,
+        DoNotThrowOnNullOrEmptyNamespace = DoNotThrowOnInvalidNamespace,
+        /// <summary>
         /// What a cache keeps of an item unless told otherwise: its members and references.
         /// </summary>
         Default = Members | References,
@@ -886,6 +903,11 @@ namespace SourceCode.ComponentModel {
         Internal = 1,
 
         Private = 2,
+
+        /// <summary>
+        /// The member belongs to the type rather than to its instances.
+        /// </summary>
+        Type = 3,
     }
 
     public enum PackageItemMode

@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using SourceCode.SmartObjects.Services.K2GenericSettings.Properties;
-using SourceCode.SmartObjects.Services.ServiceSDK.AppInterfaces;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 

@@ -1,6 +1,5 @@
 using System;
 using SourceCode.SmartObjects.Services.K2GenericSettings.Properties;
-using SourceCode.SmartObjects.Services.ServiceSDK.AppInterfaces;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 

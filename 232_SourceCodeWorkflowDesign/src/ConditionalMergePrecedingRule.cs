@@ -2,6 +2,7 @@ namespace SourceCode.Workflow.Design
 {
     using System;
     using SourceCode.Framework;
+    using SourceCode.Framework.Collections;
     using SourceCode.Workflow.Authoring;
     using SourceCode.Workflow.Design.Shapes.Properties;
     using SourceCode.Workflow.Shapes.Execution.Core;

@@ -4,7 +4,7 @@ using SourceCode.Workflow.Shapes.Execution.Core;
 namespace SourceCode.Workflow.Design
 {
     /// <summary>
-    /// Activity item that stores reminder and deadline settings using the run-time enum types.
+    /// Activity item that stores reminder and deadline settings.
     /// </summary>
     public class ShapeReminderActivityItem : ShapeActivityItem
     {
@@ -31,17 +31,17 @@ namespace SourceCode.Workflow.Design
 
             if (content.HasProperty("ReminderOption"))
             {
-                // The enum types are named in full so that parsing uses the run-time execution
-                // types. Renaming their members breaks loading of saved content.
-                this.ReminderOption = (ReminderOption)content.GetPropertyAsEnum("ReminderOption", typeof(Shapes.Execution.Core.ReminderOption));
+                // The saved names are parsed into the design-time enums. Renaming their members
+                // breaks loading of saved content.
+                this.ReminderOption = (ReminderOption)content.GetPropertyAsEnum("ReminderOption", typeof(ReminderOption));
             }
             if (content.HasProperty("DeadlineOption"))
             {
-                this.DeadlineOption = (DeadlineOption)content.GetPropertyAsEnum("DeadlineOption", typeof(Shapes.Execution.Core.DeadlineOption));
+                this.DeadlineOption = (DeadlineOption)content.GetPropertyAsEnum("DeadlineOption", typeof(DeadlineOption));
             }
             if (content.HasProperty("DeadlineType"))
             {
-                this.DeadlineType = (DeadlineType)content.GetPropertyAsEnum("DeadlineType", typeof(Shapes.Execution.Core.DeadlineType));
+                this.DeadlineType = (DeadlineType)content.GetPropertyAsEnum("DeadlineType", typeof(DeadlineType));
             }
         }
     }

@@ -1,7 +1,7 @@
 using System;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Shapes.Execution.Core;
-using SourceCode.Workflow.Shapes.Execution.Mail;
+using DestinationRule = SourceCode.Workflow.Authoring.DestinationRule;
 
 namespace SourceCode.Workflow.Design
 {

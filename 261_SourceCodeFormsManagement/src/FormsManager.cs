@@ -1863,6 +1863,15 @@ namespace SourceCode.Forms.Management
       return controlTypes;
     }
 
+    /// <summary>
+    /// Gets the control types of the given platform (such as "ALL") instead of this manager's own.
+    /// </summary>
+    public ControlTypeExplorer GetControlTypes(string platform)
+    {
+      this.Platform = platform;
+      return this.GetControlTypes();
+    }
+
     internal ControlTypeExplorer GetControlTypesInternal()
     {
       object ret = this.DoSessionCall(

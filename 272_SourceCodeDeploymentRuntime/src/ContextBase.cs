@@ -8,7 +8,7 @@ namespace SourceCode.Deployment.Runtime
     /// Base for the contexts: resolves the model and query context from the provider once, at
     /// construction, and drops them on dispose.
     /// </summary>
-    abstract class ContextBase : IContext
+    abstract class ContextBase : IContext, IDisposable
     {
         private IServiceProvider _provider;
 

@@ -25,7 +25,7 @@ namespace SourceCode.Deployment.Runtime
     /// Hosted entry point: sends each session call to the local or remote deployment server and
     /// checks the caller's rights. Most state is static and shared by all instances.
     /// </summary>
-    public class DeploymentServer : IHostableServer, IStreamContainer, IDeploymentServer
+    public class DeploymentServer : IHostableServer, IStreamContainer, IDeploymentServer, IServiceProvider
     {
         /// <summary>
         /// Static and overwritten on every Init with the farm's current server id.

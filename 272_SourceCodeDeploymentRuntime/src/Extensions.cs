@@ -5,7 +5,7 @@ namespace SourceCode.Deployment.Runtime
     using System.Diagnostics;
     using System.Linq;
     using SourceCode.ComponentModel;
-    using SourceCode.ComponentModel.LoggingData;
+    using static SourceCode.ComponentModel.LoggingData;
     using SourceCode.ComponentModel.Services;
     using SourceCode.Data.Sql;
     using SourceCode.Deployment.Management;
@@ -79,7 +79,7 @@ namespace SourceCode.Deployment.Runtime
         /// <param name="message">Message to log</param>
         /// <param name="traceLevel">Trace level (verbosity)</param>
         /// <param name="operation"></param>
-        public static void LogMessage(this SessionManager manager, string sessionName, LoggingData.CodeLocation codeLocation, string message, TraceLevel traceLevel, LoggingData.Operation operation)
+        public static void LogMessage(this SessionManager manager, string sessionName, LoggingData.CodeLocation codeLocation, string message, TraceLevel traceLevel = TraceLevel.Info, LoggingData.Operation operation = LoggingData.Operation.Null)
         {
             // Local time is used here, unlike the UTC times written to the database.
             LoggingData logData = new LoggingData(DateTime.Now,

@@ -1,6 +1,6 @@
 using System;
 using SourceCode.ComponentModel;
-using SourceCode.ComponentModel.LoggingData;
+using static SourceCode.ComponentModel.LoggingData;
 
 namespace SourceCode.Deployment.Runtime
 {

@@ -8,7 +8,7 @@ namespace SourceCode.Deployment.Runtime
     /// Holds the inputs for packaging one type reference and carries the packaged ComplexType back
     /// in Result.
     /// </summary>
-    public class PackagingContext : IPackageContext
+    public class PackagingContext : IPackageContext, IDisposable
     {
         private IQueryContext _context;
         private IModelProperties _modelProperties;

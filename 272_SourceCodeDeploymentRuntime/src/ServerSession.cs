@@ -54,7 +54,7 @@ namespace SourceCode.Deployment.Runtime
         internal ServerSession(IServiceProvider provider, string name, FQName owner)
             : base(provider, name, owner)
         {
-            this.Model = Model.Create(this, name, String.Empty);
+            this.Model = SourceCode.ComponentModel.Model.Create(this, name, String.Empty);
             this._deployFunction = this.AsyncDeploy;
             this._packageFunction = this.AsyncPackageItems;
         }
@@ -63,7 +63,7 @@ namespace SourceCode.Deployment.Runtime
             this._deployFunction = this.AsyncDeploy;
             this._packageFunction = this.AsyncPackageItems;
             ValidatePackageStream(packageStream);
-            this.Model = Model.Load(packageStream, this);
+            this.Model = SourceCode.ComponentModel.Model.Load(packageStream, this);
         }
         internal void Close()
         {
@@ -168,7 +168,7 @@ namespace SourceCode.Deployment.Runtime
             {
 
                 this.ValidatePackageStream(packageStream);
-                this.Model = Model.Load(packageStream, this);
+                this.Model = SourceCode.ComponentModel.Model.Load(packageStream, this);
                 this.ValidatePackageVersion();
 
                 // An upgraded model asks the client to save and revalidate.
@@ -623,9 +623,9 @@ namespace SourceCode.Deployment.Runtime
                 throw new InvalidOperationException(Runtime.Resources.SessionManagerNotFound);
             }
 
+            IValidationResults results = null;
             using (var context = manager.GetSessionContext(this.Name))
             {
-                IValidationResults results = null;
                 try
                 {
                     this.ValidationInProgress = true;
@@ -796,7 +796,7 @@ namespace SourceCode.Deployment.Runtime
 
             // Results are kept in a local map by item id so the plan's getter sees results set
             // earlier in the same run.
-            var order = new DeploymentSortOrder(this.Model, this.ComparisonResults);
+            var order = new DeploymentSortOrder((SourceCode.ComponentModel.Model)this.Model, this.ComparisonResults);
 
             DeploymentPlan deploymentPlan;
             lock (ModelSync)

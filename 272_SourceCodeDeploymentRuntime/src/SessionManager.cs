@@ -6,7 +6,7 @@ using System.ComponentModel.Design;
 using System.IO;
 using System.Threading;
 using SourceCode.ComponentModel;
-using SourceCode.ComponentModel.LoggingData;
+using static SourceCode.ComponentModel.LoggingData;
 using SourceCode.ComponentModel.Services;
 using SourceCode.ComponentModel.Services.Extensions;
 using SourceCode.Deployment.Management;

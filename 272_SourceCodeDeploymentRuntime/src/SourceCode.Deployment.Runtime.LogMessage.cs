@@ -16,5 +16,6 @@ namespace SourceCode.Deployment.Runtime
         eUserRequiresAuthorizationObjectAndCategoryObjectClasses = 30011,
         eUserDoesNotHaveViewRightsOnOneOrMoreCategoryItems = 30012,
         eUserNotMemberOfPnDRoleAndOrRequiresExportRights = 30013,
+        eDeploymentFailure = eDeploymentResultFailure,
     }
 }

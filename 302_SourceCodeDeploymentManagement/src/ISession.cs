@@ -18,7 +18,8 @@ namespace SourceCode.Deployment.Management
         ComparisonResults = 1 << 1,
         DeploymentResults = 1 << 2,
         IncludeDefinitions = 1 << 3,
-        All = ValidationResults | ComparisonResults | DeploymentResults
+        All = ValidationResults | ComparisonResults | DeploymentResults,
+        ValidateAll = All
     }
 
     [Flags]
@@ -26,7 +27,9 @@ namespace SourceCode.Deployment.Management
     {
         None = 0,
         ModelChanged = 1 << 0,
-        UpgradeOccurred = 0 | (1<<0) | (1<<1)
+        UpgradeOccurred = 0 | (1<<0) | (1<<1),
+        Save = 1 << 2,
+        ValidateModel = 1 << 3
     }
 
     public enum ProgressState
@@ -44,7 +47,9 @@ namespace SourceCode.Deployment.Management
         Compare,
         Deploy,
         Upload,
-        Edit
+        Edit,
+        Load,
+        UploadResources = Upload
     }
 
     public interface ISession : IModelContainer, ISupportDefinition, ISupportVersioning, IModelPropertyChangeEvents

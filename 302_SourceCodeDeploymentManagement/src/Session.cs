@@ -32,10 +32,10 @@ namespace SourceCode.Deployment.Management
 		/// </summary>
 		private class ObserverSession<T> : IDisposable
 		{
-			private IList<IObserver<T>> _containedlist;
-			private IObserver<T> _observer;
+			private IList<SourceCode.IObserver<T>> _containedlist;
+			private SourceCode.IObserver<T> _observer;
 
-			internal ObserverSession(IList<IObserver<T>> list, IObserver<T> observer)
+			internal ObserverSession(IList<SourceCode.IObserver<T>> list, SourceCode.IObserver<T> observer)
 			{
 				this._containedlist = list;
 				this._observer = observer;
@@ -122,9 +122,9 @@ namespace SourceCode.Deployment.Management
 		private IServiceProvider _serviceProvider;
 		private bool _isRequestingService = false;
 		private String _name;
-		private IList<IObserver<ComparisonResult>> _comparisonObservers;
-		private IList<IObserver<DeploymentResult>> _deploymentObservers;
-		private IList<IObserver<ValidationResult>> _validationObservers;
+		private IList<SourceCode.IObserver<ComparisonResult>> _comparisonObservers;
+		private IList<SourceCode.IObserver<DeploymentResult>> _deploymentObservers;
+		private IList<SourceCode.IObserver<ValidationResult>> _validationObservers;
 		private Dictionary<String, Object> _options;
 		private ServerQueryContext _serverQueryContext;
 		private CachedQueryContext _builtInTypes;
@@ -157,9 +157,9 @@ namespace SourceCode.Deployment.Management
 			this._name = name;
 			this.SessionOwner = owner;
 			this._active = true;
-			this._comparisonObservers = new List<IObserver<ComparisonResult>>();
-			this._deploymentObservers = new List<IObserver<DeploymentResult>>();
-			this._validationObservers = new List<IObserver<ValidationResult>>();
+			this._comparisonObservers = new List<SourceCode.IObserver<ComparisonResult>>();
+			this._deploymentObservers = new List<SourceCode.IObserver<DeploymentResult>>();
+			this._validationObservers = new List<SourceCode.IObserver<ValidationResult>>();
 			this._options = new Dictionary<String, Object>();
 			this._outgoingQueue = new ConcurrentQueue<SyncRequest>();
 
@@ -566,6 +566,17 @@ namespace SourceCode.Deployment.Management
 						_comparisonResults.AddDirect(item);
 					}
 				}
+			}
+		}
+
+		/// <summary>
+		/// Drops a comparison result from the session's results.
+		/// </summary>
+		internal void RemoveConflict(ComparisonResult result)
+		{
+			lock (ComparisonSync)
+			{
+				_comparisonResults.RemoveDirect(result);
 			}
 		}
 
@@ -982,17 +993,17 @@ namespace SourceCode.Deployment.Management
 		#endregion
 
 		#region IObservable members
-		public IDisposable Subscribe(IObserver<ComparisonResult> observer)
+		public IDisposable Subscribe(SourceCode.IObserver<ComparisonResult> observer)
 		{
 			return new ObserverSession<ComparisonResult>(this._comparisonObservers, observer);
 		}
 
-		public IDisposable Subscribe(IObserver<DeploymentResult> observer)
+		public IDisposable Subscribe(SourceCode.IObserver<DeploymentResult> observer)
 		{
 			return new ObserverSession<DeploymentResult>(this._deploymentObservers, observer);
 		}
 
-		public IDisposable Subscribe(IObserver<ValidationResult> observer)
+		public IDisposable Subscribe(SourceCode.IObserver<ValidationResult> observer)
 		{
 			return new ObserverSession<ValidationResult>(this._validationObservers, observer);
 		}

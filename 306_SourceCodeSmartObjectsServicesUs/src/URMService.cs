@@ -5,7 +5,6 @@ using System.Security.Principal;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
-using SourceCode.SmartObjects.Services.ServiceSDK.Params;
 using SourceCode.SmartObjects.Services.ServiceSDK.Attributes;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 

@@ -432,6 +432,9 @@ namespace SourceCode.SmartObjects.ServiceBroker
         public string GetServiceInstanceSchemaDoc(string fileName, string className, string completedConfig, string xmlKeyPair, int keySize, Guid serviceInstanceGuid, string serviceInstanceName, string serviceInstanceDisplayName, string serviceInstanceDescription)
         {
             var service = LoadService(Guid.Empty, fileName, className);
+            service.InitializeServicePackage();
+            // The instance is described under its own name; a service with no name yet only names itself.
+            service.Service.Name = serviceInstanceName;
             string schema = service.DescribeSchema(DecryptConfig(completedConfig, xmlKeyPair, keySize));
             return SetIdentity(schema, serviceInstanceGuid, serviceInstanceName, serviceInstanceDisplayName, serviceInstanceDescription);
         }
@@ -469,6 +472,8 @@ namespace SourceCode.SmartObjects.ServiceBroker
             config = DecryptConfig(config, xmlKeyPair, keySize);
 
             var service = LoadService(Guid.Empty, serviceType.AssemblyLocation, serviceType.TypeFullName);
+            service.InitializeServicePackage();
+            service.Service.Name = instance.Name;
             string schema = serviceObjects == null ? service.DescribeSchema(config) : service.DescribeSchema(serviceObjects, config);
             var metadata = stored.Element("metadata")?.Element("display");
             schema = SetIdentity(schema, serviceInstanceGuid, instance.Name, (string)metadata?.Element("displayname"), (string)metadata?.Element("description"));

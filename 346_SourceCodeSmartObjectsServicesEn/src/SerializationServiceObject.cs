@@ -456,7 +456,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Common
             // The result table has to be initialised before values are bound, and binding runs
             // once per row.
             ServiceObject.Properties.InitResultTable();
-            Method.PopulatePropertyValues(EndpointFormatter, Method.GetMethodInfoReturnTypeProperty(Method), deserializedItem);
+            Method.PopulatePropertyValues(EndpointFormatter, Method.GetMethodInfoReturnTypeProperty(), deserializedItem);
             ServiceObject.Properties.BindPropertiesToResultTable();
         }
 
@@ -484,7 +484,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Common
                 ServiceObject.Properties.InitResultTable();
                 foreach (var item in deserializedItem)
                 {
-                    Method.PopulatePropertyValues(EndpointFormatter, Method.GetMethodInfoReturnTypeProperty(Method), item);
+                    Method.PopulatePropertyValues(EndpointFormatter, Method.GetMethodInfoReturnTypeProperty(), item);
                     ServiceObject.Properties.BindPropertiesToResultTable();
                 }
             }

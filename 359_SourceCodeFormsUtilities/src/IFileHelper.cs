@@ -14,5 +14,7 @@ namespace SourceCode.Forms.Utilities
 		/// Writes a text file.
 		/// </summary>
 		void WriteAllText(string path, string contents);
+
+		bool Exists(string path);
 	}
 }

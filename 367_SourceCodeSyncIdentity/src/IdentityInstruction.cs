@@ -68,7 +68,7 @@ namespace SourceCode.Sync.Identity
             || !string.IsNullOrWhiteSpace(Email)
             || ManagerKey.HasValue
             || IdentityType != IdentityType.Unknown
-            || IdentityStatus != IdentityStatus.Unknown;
+            || IdentityStatus != IdentityStatus.None;
 
         /// <summary>
         /// ExternalID

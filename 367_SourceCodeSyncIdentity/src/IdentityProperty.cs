@@ -57,7 +57,7 @@ namespace SourceCode.Sync.Identity
         /// Gets a value indicating whether this property has a
         /// <see cref="Value"/>.
         /// </summary>
-        public bool HasValue => Name != null || PropertyType != PropertyType.Unspecified;
+        public bool HasValue => Name != null || PropertyType != PropertyType.Object;
 
         /// <summary>
         /// Gets the <see cref="PropertyType"/> of this property.

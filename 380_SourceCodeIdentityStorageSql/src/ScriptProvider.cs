@@ -17,7 +17,7 @@ namespace SourceCode.Identity.Storage.Sql
             // changes the shared definition.
             List<SqlScript> scritps = SqlSyncSchema.UpgradeEngineScripts;
 
-            connectionManager.ExecuteCommandsWithManagedConnection(databaseAction: (Func<IDbCommand> dbCommandFactory) =>
+            connectionManager.ExecuteCommandsWithManagedConnection(action: (Func<IDbCommand> dbCommandFactory) =>
             {
                 using (IDbCommand command = dbCommandFactory.Invoke())
                 {

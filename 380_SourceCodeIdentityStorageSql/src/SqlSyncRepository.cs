@@ -14,7 +14,7 @@ using SourceCode.Identity.Sync.Enums;
 using SourceCode.Identity.Sync.Interfaces;
 using System.Data;
 using System.Security.Cryptography;
-using System.Data.HashFunction;
+using System.Data.HashFunction.CityHash;
 
 namespace SourceCode.Identity.Storage.Sql
 {
@@ -263,7 +263,7 @@ namespace SourceCode.Identity.Storage.Sql
                     new SqlMetaData(nameof(inst.DisplayName), SqlDbType.NVarChar, 200),
                     new SqlMetaData(nameof(inst.Description), SqlDbType.NVarChar, 255),
                     new SqlMetaData(nameof(inst.Email), SqlDbType.NVarChar, 200),
-                    new SqlMetaData(nameof(inst.Manager), SqlDbType.NVarChar, 200),
+                    new SqlMetaData("Manager", SqlDbType.NVarChar, 200),
                     new SqlMetaData("ManagerHashKey", SqlDbType.BigInt)
                 );
 
@@ -295,7 +295,7 @@ namespace SourceCode.Identity.Storage.Sql
 
                 // The manager hash is filled only when the manager key has a value. In every other
                 // case it is SQL NULL, even when the manager name column holds an empty string.
-                record.SetSqlInt64(9, inst.ManagerKey != null && inst.ManagerKey.HasValue ? inst.ManagerKey.Hash : System.Data.SqlTypes.SqlInt64.Null);
+                record.SetSqlInt64(9, inst.ManagerKey != null && inst.ManagerKey.HasValue ? GenerateHash(inst.ManagerKey.Value) : System.Data.SqlTypes.SqlInt64.Null);
 
                 // Records are keyed by the identity hash, so when a page holds several
                 // instructions for the same key, the last one wins and only one row per key
@@ -482,7 +482,7 @@ namespace SourceCode.Identity.Storage.Sql
             if (value == null) throw new ArgumentException(nameof(value));
             if (value.Count > 64) throw new ArgumentOutOfRangeException(nameof(value));
 
-            var bytes = Hash.ComputeHash(value);
+            var bytes = Hash.ComputeHash(value.ToArray()).Hash;
             // The 64-bit hash yields 8 bytes, which become one long in machine byte order.
             // Changing the hash width or the byte order would change every stored hash key.
             return BitConverter.ToInt64(bytes, 0);
@@ -491,7 +491,7 @@ namespace SourceCode.Identity.Storage.Sql
         /// <summary>
         /// One shared 64-bit CityHash instance serves every call and every thread.
         /// </summary>
-        private static CityHash Hash { get; } = new CityHash(64);
+        private static ICityHash Hash { get; } = CityHashFactory.Instance.Create(new CityHashConfig { HashSizeInBits = 64 });
 
         internal static SqlDataRecord BuildPropertyRecord(long hashKey, string name, string value, PropertyType type, CoreProperty property, SyncOperation operation)
         {

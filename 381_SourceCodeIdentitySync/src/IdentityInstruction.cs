@@ -99,7 +99,7 @@ namespace SourceCode.Identity.Sync
         public bool HasValue => Key.HasValue ||
                                 !String.IsNullOrWhiteSpace(DisplayName) || !String.IsNullOrWhiteSpace(Description) ||
                                 !String.IsNullOrWhiteSpace(Email) || ManagerKey?.HasValue == true ||
-                                IdentityType != IdentityType.None || IdentityStatus != IdentityStatus.Unknown;
+                                IdentityType != IdentityType.Unknown || IdentityStatus != IdentityStatus.None;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="IdentityInstruction"/> class based on the provided details.
@@ -250,7 +250,7 @@ namespace SourceCode.Identity.Sync
         /// <param name="email">The e-mail address of the identity in RFC 821 format (username@domain).</param>
         /// <param name="manager">The <see cref="SyncKey"/> of the manager of the identity.</param>
         public IdentityInstruction(SyncKey key, string identifierNamePart, string name, string displayName, string description, string email,
-            SyncKey manager) : this(key, identifierNamePart, name, displayName, description, email, manager, IdentityType.None, IdentityStatus.Unknown)
+            SyncKey manager) : this(key, identifierNamePart, name, displayName, description, email, manager, IdentityType.Unknown, IdentityStatus.None)
         {
         }
 
@@ -272,7 +272,7 @@ namespace SourceCode.Identity.Sync
         /// <param name="key">The <see cref="SyncKey"/> of the instruction being added or updated.</param>
         /// <param name="identifierNamePart">The identifier name part of the identity.</param>
         public IdentityInstruction(SyncKey key, string identifierNamePart)
-            : this(key, identifierNamePart, new List<IdentityProperty>(), IdentityType.None, IdentityStatus.Unknown)
+            : this(key, identifierNamePart, new List<IdentityProperty>(), IdentityType.Unknown, IdentityStatus.None)
         {
         }
 

@@ -18,13 +18,13 @@ namespace SourceCode.Identity.Sync
             /// <summary>
             /// The mask strips the list flag, so the debugger shows the element type on its own.
             /// </summary>
-            public PropertyType Type => _property.PropertyType & PropertyType.Mask;
+            public PropertyType Type => _property.PropertyType & ~PropertyType.List;
 
             /// <summary>
             /// Whether the value is multi-valued is read only from the flag in PropertyType, not
             /// from the shape of the stored value.
             /// </summary>
-            public bool IsList => _property.PropertyType.HasFlag(PropertyType.IsList);
+            public bool IsList => _property.PropertyType.HasFlag(PropertyType.List);
 
             public object Value => _property.Value;
 

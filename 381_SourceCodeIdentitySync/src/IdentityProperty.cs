@@ -59,7 +59,7 @@ namespace SourceCode.Identity.Sync
         /// <summary>
         /// Gets a value which determines whether this is not the default (empty) instance.
         /// </summary>
-        public bool HasValue => Name != null || PropertyType != PropertyType.None;
+        public bool HasValue => Name != null || PropertyType != PropertyType.Object;
 
         /// <summary>
         /// Gets the type of the underlying value.

@@ -8,6 +8,11 @@ namespace SourceCode.Sync
 	{
 		MergeSet = 0,
 		ReplaceSet = 1,
-		DeleteSet = 2
+		DeleteSet = 2,
+		/// <summary>
+		/// The names the identity instructions and the storage use for a merge and a delete.
+		/// </summary>
+		Create = MergeSet,
+		Delete = DeleteSet
 	}
 }

@@ -92,10 +92,10 @@ namespace SourceCode.Sync.Runtime.Validation
 
         internal async Task<IScimIdentity> GetIdentityAsync(string scimId, IdentityType identityType = IdentityType.User)
         {
-            IScimIdentity identity = await Repository.GetIdentityAsync(ProviderName, ProviderInstanceName, scimId, identityType).ConfigureAwait(false);
-            // Archived identities are reported as null so every caller treats them the same as
+            IScimIdentity identity = await Repository.GetIdentityAsync(ProviderName, ProviderInstanceName, scimId, identityType, false).ConfigureAwait(false);
+            // Deleted identities are reported as null so every caller treats them the same as
             // missing ones.
-            return identity != null && identity.Status != IdentityStatus.Archived ? identity : null;
+            return identity != null && identity.Status != IdentityStatus.Deleted ? identity : null;
         }
 
         /// <summary>

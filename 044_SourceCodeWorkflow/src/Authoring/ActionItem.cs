@@ -2,9 +2,7 @@ using System.ComponentModel.Design;
 using System.Windows.Forms;
 
 using SourceCode.Framework;
-using SourceCode.Framework.Rules;
 using SourceCode.Framework.Serialization;
-using SourceCode.Workflow.ActivityDesigners;
 using SourceCode.Workflow.Authoring.Design;
 using SourceCode.Workflow.Authoring.Design.Serialization;
 using SourceCode.Workflow.Design;

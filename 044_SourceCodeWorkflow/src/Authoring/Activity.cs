@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using System.Xml;
 using SourceCode.Framework;
 using SourceCode.Framework.Collections;
-using SourceCode.Framework.Configuration;
 using SourceCode.Framework.Serialization;
 using SourceCode.Workflow.Authoring.Design;
 
@@ -1034,22 +1033,22 @@ namespace SourceCode.Workflow.Authoring
             // Each rule that is set adds its own errors. The rules are read through the layered
             // getters, so the rules checked are those of the current layer.
             if (PrecedingRule != null)
-                errors.AddRange(PrecedingRule.Validate());
+                errors.AddRange(((IValidationContainer)PrecedingRule).Validate());
 
             if (StartRule != null)
-                errors.AddRange(StartRule.Validate());
+                errors.AddRange(((IValidationContainer)StartRule).Validate());
 
             if (DestinationRule != null)
-                errors.AddRange(DestinationRule.Validate());
+                errors.AddRange(((IValidationContainer)DestinationRule).Validate());
 
             if (SucceedingRule != null)
-                errors.AddRange(SucceedingRule.Validate());
+                errors.AddRange(((IValidationContainer)SucceedingRule).Validate());
 
             if (FinishRule != null)
-                errors.AddRange(FinishRule.Validate());
+                errors.AddRange(((IValidationContainer)FinishRule).Validate());
 
             if (Exception != null)
-                errors.AddRange(Exception.Validate());
+                errors.AddRange(((IValidationContainer)Exception).Validate());
 
             return errors;
         }

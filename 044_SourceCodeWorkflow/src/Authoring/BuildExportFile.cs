@@ -6,21 +6,14 @@ using System.Xml.Serialization;
 using SourceCode.Framework;
 using SourceCode.Framework.Data;
 using SourceCode.Hosting.Client;
-using SourceCode.Utilities.Parsing;
-using SourceCode.Utilities.Security;
 using System.Collections;
 using SourceCode.Configuration;
-using SourceCode.Utilities;
-using SourceCode.Workflow.Authoring.Properties;
 using System.Collections.Generic;
-using SourceCode.Framework.Management;
 using SourceCode.Workflow.Authoring.Revision;
 using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using SourceCode.Workflow.Design;
-using SourceCode.Framework.Common;
-using SourceCode.ResolverFramework;
 using SourceCode.Framework.Deployment;
 
 namespace SourceCode.Workflow.Authoring
@@ -316,10 +309,10 @@ namespace SourceCode.Workflow.Authoring
                     {
                         XmlElement xmlLayerEntry = CreateElement(xmlLayerEntries, "LayerEntry");
                         CreateAttribute(xmlLayerEntry, "Guid", execItem.Extender.Guid.ToString("N"));
-                        CreateAttribute(xmlLayerEntry, "ExtenderName", execItem.Extender.Name);
+                        CreateAttribute(xmlLayerEntry, "ExtenderName", ((IExtender)execItem.Extender).Name);
                         CreateAttribute(xmlLayerEntry, "ExtenderData", this.GetExtenderData(execItem.Extender));
                         // A missing credential is written as Guid.Empty in "N" format.
-                        CreateAttribute(xmlLayerEntry, "CredentialGuid", (execItem.Extender.CredentialGuid ?? Guid.Empty).ToString("N"));
+                        CreateAttribute(xmlLayerEntry, "CredentialGuid", execItem.Extender.CredentialGuid.ToString("N"));
 
                         if (_revisionResult != null)
                         {

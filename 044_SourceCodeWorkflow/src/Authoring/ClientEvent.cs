@@ -1,8 +1,7 @@
 using System;
-using SourceCode.Authoring.Property.Controls;
 using SourceCode.Framework.Design;
-using SourceCode.Workflow.Authoring.Collections;
 using SourceCode.Workflow.Images;
+using SourceCode.Workflow.Design;
 
 namespace SourceCode.Workflow.Authoring
 {

@@ -79,7 +79,7 @@ namespace SourceCode.Workflow.Authoring
         {
             get
             {
-                var parent = Parent;
+                SourceCode.Framework.PersistableContainerObject parent = Parent;
                 // Walks up the containers until an Activity is found, giving null if there is
                 // none. Every ancestor passed on the way must be a PersistableObject, or the cast
                 // throws.

@@ -30,5 +30,7 @@ namespace SourceCode.Workflow.Authoring
 		String,
 		[DescriptionAttribute("SourceCode.Workflow.Properties.Resources", "DataTypes_Binary", typeof(DataTypes))]
 		Binary,
+		[DescriptionAttribute("SourceCode.Workflow.Properties.Resources", "DataTypes_Memo", typeof(DataTypes))]
+		Memo,
 	}
 }

@@ -11,6 +11,8 @@ namespace SourceCode.Workflow.Authoring
   {
     User = 0,
     Group = 1,
-    Queue = 2
+    Queue = 2,
+    Role = 3,
+    None = 4
   }
 }

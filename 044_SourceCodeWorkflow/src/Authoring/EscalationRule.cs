@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Diagnostics;
 using SourceCode.Framework;
-using SourceCode.Framework.Configuration;
 using SourceCode.Framework.Design;
 using SourceCode.Framework.Serialization;
 using SourceCode.Workflow.Authoring.Design.Serialization;

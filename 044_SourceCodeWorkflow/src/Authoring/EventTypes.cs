@@ -10,6 +10,8 @@ namespace SourceCode.Workflow.Authoring
   {
     Server,
     Client,
-    IPC
+    IPC,
+    SubProcess,
+    UserTask
   }
 }

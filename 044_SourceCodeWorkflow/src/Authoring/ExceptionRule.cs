@@ -1,6 +1,5 @@
 using System;
 
-using SourceCode.Framework.Configuration;
 using SourceCode.Framework.Serialization;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Authoring.Design.Serialization;

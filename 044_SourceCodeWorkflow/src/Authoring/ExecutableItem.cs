@@ -7,7 +7,6 @@ using System.CodeDom;
 using SourceCode.Workflow.Authoring.Design.Serialization;
 using SourceCode.Framework.Design;
 using System.ComponentModel;
-using SourceCode.Framework.Configuration;
 using SourceCode.Framework.Collections;
 using SourceCode.Framework.Deployment;
 
@@ -424,6 +423,10 @@ namespace SourceCode.Workflow.Authoring
         protected virtual PlaceHolderCollection GetPlaceHolders()
         {
             return new PlaceHolderCollection(this);
+        }
+
+        protected virtual void SetPlaceHolders(PlaceHolderCollection items)
+        {
         }
 
         PlaceHolderCollection IPlaceHolderContainer.GetPlaceHolders()

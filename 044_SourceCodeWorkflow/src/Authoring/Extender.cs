@@ -10,10 +10,10 @@ using System.IO;
 using SourceCode.Framework;
 using SourceCode.Framework.Design;
 using SourceCode.ProjectSystem;
-using SourceCode.Workflow.Management.Design;
 
 using Microsoft.Build.Framework;
 using Microsoft.Build.Evaluation;
+using ProjectCollection = Microsoft.Build.Evaluation.ProjectCollection;
 
 namespace SourceCode.Workflow.Authoring
 {

@@ -8,6 +8,7 @@ namespace SourceCode.Workflow.Authoring
     Unknown = 0,
 		Process = 1,
 		Activity = 2,
-		Destination = 3
+		Destination = 3,
+		Internal = 4
 	}
 }

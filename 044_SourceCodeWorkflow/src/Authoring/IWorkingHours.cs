@@ -1,3 +1,5 @@
+using SourceCode.Framework;
+
 namespace SourceCode.Workflow.Authoring
 {
   public interface IWorkingHours

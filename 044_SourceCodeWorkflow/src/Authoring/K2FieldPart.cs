@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using SourceCode.Framework;
 using SourceCode.Framework.Data;
-using SourceCode.Workflow.Authoring.Validation;
-using SourceCode.Utilities.Exceptions;
 using SourceCode.Workflow.Design;
 namespace SourceCode.Workflow.Authoring
 {
@@ -266,7 +264,7 @@ namespace SourceCode.Workflow.Authoring
 		/// <summary>
 		/// Retrieves the DataValueInfo for the part and calls RuntimeDataBuilder
 		/// </summary>
-		string IRuntimeDataProvider.GetGetRuntimeData()
+		public string GetGetRuntimeData()
 		{
 			// A null ValueType falls back to string, the same default OnLoad uses.
 			RuntimeDataValueInfo valueInfo = new RuntimeDataValueInfo(ValueType == null ? typeof (string) : ValueType, IsList, CanWrite, CanRead, ListType);
@@ -283,7 +281,7 @@ namespace SourceCode.Workflow.Authoring
 		/// <summary>
 		/// Retrieves the DataValueInfo for the part and calls RuntimeDataBuilder
 		/// </summary>
-		string IRuntimeDataProvider.GetSetRuntimeData()
+		public string GetSetRuntimeData()
 		{
 			RuntimeDataValueInfo valueInfo = new RuntimeDataValueInfo(ValueType == null ? typeof (string) : ValueType, IsList, CanWrite, CanRead, ListType);
 

@@ -2,10 +2,8 @@ using System.Diagnostics;
 using SourceCode.Workflow.Authoring.Design.Serialization;
 using SourceCode.Framework.Serialization;
 using SourceCode.Workflow.Design;
-using SourceCode.Framework.Configuration;
 using SourceCode.Framework.Design;
 using System.Windows.Forms.Design;
-using SourceCode.Framework.Design.UITypeEditors;
 
 namespace SourceCode.Workflow.Authoring
 {

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using SourceCode.Workflow.Authoring.Design.Serialization;
 using SourceCode.Framework.Serialization;
 using SourceCode.Workflow.Design;
-using SourceCode.Framework.Configuration;
 using SourceCode.Framework.Design;
 
 namespace SourceCode.Workflow.Authoring

@@ -3745,7 +3745,7 @@ namespace SourceCode.Workflow.Authoring
 
                 // Extender projects are saved unless a designer loader is present and excludes
                 // sub-projects.
-                if (designerLoader == null || (designerLoader.SaveOptions & DesignerSaveOptions.SaveSubProjects) == DesignerSaveOptions.SaveSubProjects)
+                if (designerLoader == null || (designerLoader.SaveOptions & SourceCode.Framework.Design.SaveOptions.SaveChildren) == SourceCode.Framework.Design.SaveOptions.SaveChildren)
                 {
                     // Save the extender projects
                     foreach (ExtenderProject project in ExtenderProjects)

@@ -6,9 +6,6 @@ using SourceCode.Framework;
 using SourceCode.Workflow.Authoring.Design;
 using SourceCode.Workflow.Images;
 using System.Windows.Forms;
-using SourceCode.Authoring.Property;
-using SourceCode.Workflow.Authoring.Collections;
-using SourceCode.Workflow.Authoring.Property;
 using SourceCode.Configuration;
 
 namespace SourceCode.Workflow.Authoring

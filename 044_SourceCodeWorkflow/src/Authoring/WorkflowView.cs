@@ -5,7 +5,6 @@ using SourceCode.Workflow.Authoring.Design;
 using System.ComponentModel;
 using SourceCode.Workflow.Authoring.Design.Serialization;
 using SourceCode.Workflow.Authoring.Environment;
-using SourceCode.Framework.Configuration;
 using System.Collections;
 using System.Drawing.Design;
 

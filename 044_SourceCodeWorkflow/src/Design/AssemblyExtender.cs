@@ -19,6 +19,7 @@ namespace SourceCode.Workflow.Design
         internal string _executionAssemblyName;
         internal string _executionTypeName;
         private Type _executionType;
+        private SupportedLanguages _language = SupportedLanguages.Unknown;
 
         #endregion
 
@@ -195,6 +196,25 @@ namespace SourceCode.Workflow.Design
         /// </summary>
         /// <value>true if an extender generated from this <see cref="Extender" /> require code compilation; false otherwise.</value>
         public override bool RequireCompilation { get { return false; } }
+
+        /// <summary>
+        /// The language of the uploaded assembly's source; it is not compiled here.
+        /// </summary>
+        public override SupportedLanguages Language
+        {
+            get { return _language; }
+            set { OnNotifyPropertyChanged("Language", ref _language, value); }
+        }
+
+        /// <summary>
+        /// An uploaded assembly needs no extender project: the project name, content and template
+        /// are empty.
+        /// </summary>
+        public override string ExtenderProjectBaseName { get { return string.Empty; } }
+
+        public override string ExtenderProjectContent { get { return string.Empty; } }
+
+        public override string ExtenderProjectTemplate { get { return string.Empty; } }
 
         #endregion
     }

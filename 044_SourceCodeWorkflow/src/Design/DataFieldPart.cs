@@ -9,7 +9,6 @@ namespace SourceCode.Workflow.Design
 	using SourceCode.Framework.Collections;
 	
 	using Resources = SourceCode.Workflow.Authoring.Resources;
-	using SourceCode.Workflow.Design.Properties;
 
 	/// <summary>
 	/// Reference to a process or activity data field. It keeps the scope, name and type as strings,

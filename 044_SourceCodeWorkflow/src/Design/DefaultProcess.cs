@@ -1,6 +1,5 @@
 namespace SourceCode.Workflow.Design
 {
-	using System.Diagnostics;
 	using System.Windows.Forms;
 	using SourceCode.Workflow.Authoring;
 	using SourceCode.Framework;

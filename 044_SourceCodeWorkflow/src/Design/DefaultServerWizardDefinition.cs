@@ -4,7 +4,6 @@ namespace SourceCode.Workflow.Design
 	using SourceCode.Framework;
 	using SourceCode.Configuration;
 	using SourceCode.Workflow.Images;
-	using SourceCode.Workflow.Design.Properties;
 	using System.Resources;
 	using SourceCode.Framework.Design;
 

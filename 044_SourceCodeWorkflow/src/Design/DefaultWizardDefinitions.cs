@@ -6,7 +6,6 @@ namespace SourceCode.Workflow.Design
 	using SourceCode.Workflow.Images;
 	
 	using Resources = SourceCode.Workflow.Authoring.Resources;
-	using SourceCode.Workflow.Design.Properties;
 	using System.Resources;
 
 	/// <summary>

@@ -7,6 +7,7 @@ using System.Xml;
 using SourceCode.Framework;
 using SourceCode.Framework.Deployment;
 using SourceCode.Workflow.Authoring;
+using XmlConvert = System.Xml.XmlConvert;
 
 namespace SourceCode.Workflow.Design
 {

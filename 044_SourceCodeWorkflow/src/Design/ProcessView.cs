@@ -14,6 +14,7 @@ namespace SourceCode.Workflow.Design
 	using SourceCode.Framework;
 	using SourceCode.Framework.Design;
 	using SourceCode.Framework.Deployment;
+	using ClipBoardFormats = SourceCode.Workflow.Authoring.Design.ClipBoardFormats;
 
 	using System.Collections;
 

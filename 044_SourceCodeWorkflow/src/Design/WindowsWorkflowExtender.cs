@@ -6,15 +6,11 @@ namespace SourceCode.Workflow.Design
 	using System.Text;
 	using SourceCode.Framework;
 	using SourceCode.Workflow.Authoring;
-	using SourceCode.Workflow.Compilation;
 	using Microsoft.CSharp;
 	using Microsoft.VisualBasic;
 	using Microsoft.Build.Utilities;
-	using SourceCode.Compilation;
 	using SourceCode.Configuration;
-	using SourceCode.Workflow.Rules;
 	using System.CodeDom.Compiler;
-	using SourceCode.Build;
 
 	using Resources = SourceCode.Workflow.Authoring.Resources;
 

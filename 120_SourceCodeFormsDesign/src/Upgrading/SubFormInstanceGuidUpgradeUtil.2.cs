@@ -10,6 +10,7 @@ namespace SourceCode.Forms.Design.Upgrading
     using SourceCode.Framework;
 
     using Action = SourceCode.Forms.Authoring.Eventing.Action;
+    using View = SourceCode.Forms.Authoring.View;
 
     internal class SubFormInstanceGuidUpgradeUtil : IDisposable
     {

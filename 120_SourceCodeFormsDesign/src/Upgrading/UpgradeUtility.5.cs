@@ -4,22 +4,15 @@ using System.Xml.Linq;
 using System.Linq;
 using System.Configuration;
 using System.Collections.Generic;
-using SourceCode.Forms.Data;
 using SourceCode.Forms.Management;
 using SourceCode.Forms.Authoring;
-using SourceCode.Forms.Authoring.Providers.Data;
-using SourceCode.Forms.Authoring.Surrogates;
 using SourceCode.Forms.Authoring.Eventing;
 using SourceCode.Forms.Authoring.Filters;
-using SourceCode.Forms.Authoring.ConfigurationData;
-using SourceCode.Forms.Security;
 using SourceCode.Framework;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.ComponentModel;
-using IHACategory = SourceCode.Hosting.Client.BaseAPI.Category;
+using Property = SourceCode.Forms.Authoring.Property;
 
-using SourceCode.Forms.ControlToolbox;
-using SourceCode.Forms.ControlToolbox.Data;
 
 namespace SourceCode.Forms.Design.Upgrading
 {

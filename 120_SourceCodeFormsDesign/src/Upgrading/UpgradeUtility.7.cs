@@ -12,6 +12,9 @@ namespace SourceCode.Forms.Design.Upgrading {
     using Expression = Authoring.Filters.Expression;
     using ExpressionCollection = Authoring.Filters.ExpressionCollection;
     using Filter = Authoring.Filters.Filter;
+    using IBaseNamedObject = Authoring.IBaseNamedObject;
+    using PropertyCollection = Authoring.PropertyCollection;
+    using State = Authoring.Eventing.State;
     using FunctionExpression = Authoring.Filters.FunctionExpression;
     using OperatorExpression = Authoring.Filters.OperatorExpression;
     using PropertyExpression = Authoring.Filters.PropertyExpression;
@@ -19,9 +22,7 @@ namespace SourceCode.Forms.Design.Upgrading {
     using Source = Authoring.Source;
     using ValueExpression = Authoring.Filters.ValueExpression;
     using View = Authoring.View;
-    using ViewField = Authoring.ViewField;
     using ViewParameter = Authoring.ViewParameter;
-    using ViewRule = Authoring.ViewRule;
 
     internal partial class UpgradeUtility : IDisposable {
         #region Upgrade Methods

@@ -1,20 +1,13 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SourceCode.ComponentModel.PowerParsers;
-using SourceCode.Data.Management.Dynamics365;
 using SourceCode.Forms.Authoring;
 using SourceCode.Forms.Authoring.Eventing;
-using SourceCode.Forms.Design.DataAccess.Dynamics365;
 using SourceCode.Forms.Management;
-using SourceCode.Forms.Management.MobileUtility;
-using SourceCode.Forms.Management.Sharepoint;
 using SourceCode.Framework;
 using SourceCode.Framework.Design;
 using SourceCode.Hosting.Client.BaseAPI;
-using SourceCode.OneSalesforce;
 using SourceCode.SmartObjects.Client;
 using SourceCode.SmartObjects.Management;
-using SourceCode.SmartObjects.PowerParsers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -187,6 +180,9 @@ namespace SourceCode.Forms.Design.Upgrading
 				VersionMethod.Add(ApiVersion.Version26, UpgradeToVersion26);
 				VersionMethod.Add(ApiVersion.Version27, UpgradeToVersion27);
 				VersionMethod.Add(ApiVersion.Version28, UpgradeToVersion28);
+				VersionMethod.Add(ApiVersion.Version29, UpgradeToVersion29);
+				VersionMethod.Add(ApiVersion.Version30, UpgradeToVersion30);
+				VersionMethod.Add(ApiVersion.Version31, UpgradeToVersion31);
 
 				// When no maximum was passed to the constructor, definitions are upgraded all the
 				// way to Global.VERSION.

@@ -46,7 +46,7 @@ namespace SourceCode.SmartObjects.Services.Common.Extensions
         /// <param name="propName">The name of the Property.</param>
         /// <param name="required">if set to <c>true</c> [required].</param>
         /// <returns>The Method.</returns>
-        public static Method AddInput(this Method method, string propName, bool required)
+        public static Method AddInput(this Method method, string propName, bool required = false)
         {
             Requires.NotNull(method, "method");
             Requires.NotNullOrWhiteSpace(propName, "propName");

@@ -20,7 +20,7 @@ namespace SourceCode.SmartObjects.Services.Common.Extensions
         /// <returns></returns>
         /// <exception cref="System.InvalidCastException">Key contains the value 'text', which cannot be cast as type 'decimal'.</exception>
         /// <exception cref="BrokerException"></exception>
-        public static T GetValue<T>(this ServiceConfiguration configuration, string keyName, bool required)
+        public static T GetValue<T>(this ServiceConfiguration configuration, string keyName, bool required = false)
         {
             Requires.NotNull(configuration, "configuration");
             Requires.NotNullOrWhiteSpace(keyName, "keyName");

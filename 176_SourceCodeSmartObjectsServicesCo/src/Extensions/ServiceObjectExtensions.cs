@@ -20,7 +20,7 @@ namespace SourceCode.SmartObjects.Services.Common.Extensions
         /// <param name="soType">The type of the <see cref="Property"/>.</param>
         /// <param name="description">The Property description.</param>
         /// <returns>The ServiceObject.</returns>
-        public static ServiceObject AddProperty(this ServiceObject serviceObject, string name, string displayName, SoType soType, string description)
+        public static ServiceObject AddProperty(this ServiceObject serviceObject, string name, string displayName, SoType soType = SoType.Text, string description = "")
         {
             Requires.NotNull(serviceObject, "serviceObject");
             Requires.NotNullOrWhiteSpace(name, "name");

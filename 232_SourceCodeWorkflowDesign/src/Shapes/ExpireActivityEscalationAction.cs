@@ -73,7 +73,6 @@ namespace SourceCode.Workflow.Design.Shapes
         /// <summary>
         ///     Gets/Sets Activity Outcomes.
         /// </summary>
-        [EditorAttribute(typeof(System.Drawing.Design.UITypeEditor))]
         [System.ComponentModel.Editor(typeof(System.Drawing.Design.UITypeEditor), typeof(System.Drawing.Design.UITypeEditor))]
         public K2Field Outcomes
         {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Runtime.Serialization;
 using SourceCode.Framework;
-using SourceCode.Framework.Attributes;
 using SourceCode.Workflow.Authoring;
 
 namespace SourceCode.Workflow.Design.Shapes

@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using SourceCode.Framework;
 using SourceCode.Framework.Collections;
 using System.Xml.XPath;
-using SourceCode.Workflow.Authoring.BuildComponents;
-using SourceCode.Workflow.Authoring.Collections;
 
 namespace SourceCode.Workflow.Design.Shapes
 {
@@ -221,7 +219,7 @@ namespace SourceCode.Workflow.Design.Shapes
             }
             if (this.DestinationSets?.Count > 0)
             {
-                content.SetListProperty<UserTaskDestinationSetCollection, UserTaskDestinationSet>("DestinationSets", this.DestinationSets);
+                content.SetListProperty("DestinationSets", this.DestinationSets);
             }
         }
 

@@ -5,6 +5,7 @@ using SourceCode.Framework;
 using SourceCode.Framework.Data;
 using SourceCode.KO;
 using SourceCode.Workflow.Authoring;
+using Event = SourceCode.Workflow.Authoring.Event;
 
 namespace SourceCode.Workflow.Design.Shapes;
 

@@ -51,9 +51,9 @@ namespace SourceCode.Workflow.Design.Shapes
         protected override void OnSave(ISerializationInfo content)
         {
             base.OnSave(content);
-            // Wait is not saved since it is treated as the default; on load a missing key leaves
-            // the field at its default enum value.
-            if (_waitMode != WaitMode.Wait)
+            // None, the default, is not saved; on load a missing key leaves the field at its
+            // default enum value.
+            if (_waitMode != WaitMode.None)
                 content.SetProperty("WaitMode", _waitMode);
         }
 

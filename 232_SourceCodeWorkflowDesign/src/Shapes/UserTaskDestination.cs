@@ -6,11 +6,9 @@ using System.Collections;
 using SourceCode.Framework;
 using SourceCode.Framework.Collections;
 using SourceCode.Framework.Data;
-using SourceCode.Framework.ComponentModel;
 
 using SourceCode.Workflow.Authoring;
 using SourceCode.Framework.Serialization;
-using SourceCode.Workflow.Authoring.Collections;
 
 namespace SourceCode.Workflow.Design.Shapes
 {

@@ -4,7 +4,6 @@ using SourceCode.Framework;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Framework.Collections;
 using SourceCode.Framework.Data;
-using SourceCode.Workflow.Authoring.Collections;
 using System.Reflection;
 
 namespace SourceCode.Workflow.Design.Shapes
@@ -62,7 +61,7 @@ namespace SourceCode.Workflow.Design.Shapes
             }
             if (this._destinations != null && this._destinations.Count > 0)
             {
-                content.SetListProperty<UserTaskDestinationCollection, UserTaskDestination>("Destinations", this._destinations);
+                content.SetListProperty("Destinations", this._destinations);
             }
             // An Identifier of zero or less is not written and so loads back as zero.
             if (this.Identifier > 0)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using SourceCode.SmartObjects.Services.Endpoints.Common.Enums;
 using SourceCode.SmartObjects.Services.Endpoints.Common.Properties;
 using SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;

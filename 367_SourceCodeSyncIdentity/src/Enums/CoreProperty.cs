@@ -20,7 +20,11 @@ namespace SourceCode.Sync.Identity.Enums
         PhoneNumber = 128,
         MobileNumber = 256,
         SipAddress = 512,
-        ThumbnailUrl = 1024
+        ThumbnailUrl = 1024,
+        /// <summary>
+        /// The name the identity properties use for no core property.
+        /// </summary>
+        Empty = None
 
     }
 }

@@ -9,9 +9,9 @@ namespace SourceCode.Identity.Storage.Sql.Interfaces
     internal interface ISyncRepositoryLogger
     {
         void CreateSchemaInstance(DbFqn dbFqn, string connectionString);
-        void UpgradeDatabaseFailed(DbFqn dbFqn, Exception e);
+        void UpgradeDatabaseFailed(DbFqn fqn, Exception exception);
         void UpgradeDatabaseStart(DbFqn dbFqn, string connectionString);
-        void UpgradeDatabaseStop(DbFqn dbFqn);
+        void UpgradeDatabaseStop(DbFqn fqn);
         void CreateSyncInstance(Guid environmentId, string connectionString);
         void ProcessAsyncFailed(Guid environmentId, Exception e);
         void ProcessAsyncStart(Guid environmentId, int instructionCount, string providerInstanceName, string providerName);

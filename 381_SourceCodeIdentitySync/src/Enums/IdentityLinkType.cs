@@ -36,6 +36,11 @@ namespace SourceCode.Identity.Sync.Enums
         /// <summary>
         /// Represents a relationship where one identity is the manager of another and the manager is disabled.
         /// </summary>
-        DisabledManagerOf = 5
+        DisabledManagerOf = 5,
+
+        /// <summary>
+        /// Stands for every kind of link of an identity, as when all of them are removed at once.
+        /// </summary>
+        All = byte.MaxValue
     }
 }

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SourceCode.Models.Scim.Resources;
 
 namespace SourceCode.Models.Scim.Patching
 {

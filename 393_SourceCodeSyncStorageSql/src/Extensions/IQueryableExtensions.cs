@@ -3,6 +3,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
+using SourceCode.Models.Scim.Interfaces;
 using SourceCode.Sync.Identity.Interfaces;
 using SourceCode.Sync.Storage.Sql.Models;
 
@@ -20,7 +21,7 @@ namespace SourceCode.Sync.Storage.Sql.Extensions
 		/// <param name="queryable">The <see cref="IQueryable{T}"/>.</param>
 		/// <param name="requestedPage">The requested <see cref="IPage"/> details.</param>
 		/// <returns>A <see cref="Task" /> containing the paged result.</returns>
-		public static async Task<PagedResult<T>> ToPagedListAsync<T>(this IQueryable<T> queryable, IPage requestedPage)
+		public static async Task<PagedResult<T>> ToPagedListAsync<T>(this IQueryable<T> queryable, IPagingOptions requestedPage)
 			where T : IIdentityQueryResult
 		{
 			// Without page details the whole query is materialised and no count, start index or
@@ -50,7 +51,7 @@ namespace SourceCode.Sync.Storage.Sql.Extensions
 		public static async Task<PagedResult<T>> ToPagedListAsync<T>(
 			this IQueryable<T> queryable,
 			Func<IQueryable<T>> countQuery,
-			IPage requestedPage) where T : IIdentityQueryResult
+			IPagingOptions requestedPage) where T : IIdentityQueryResult
 		{
 			// Both paths set TotalRowCount, so callers can rely on it even when paging is skipped.
 			PagedResult<T> response;

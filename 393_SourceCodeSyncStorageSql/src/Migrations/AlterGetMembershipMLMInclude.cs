@@ -50,7 +50,7 @@ namespace SourceCode.Sync.Storage.Sql.Migrations
             migrationBuilder.AlterProcedure(
                 schema: "SyncEngine",
                 name: "GetMembership",
-                body: @"	--BEGIN - Filter view MLMForETL to only have type 1 and 3
+                selectStatement: @"	--BEGIN - Filter view MLMForETL to only have type 1 and 3
 	CREATE TABLE #MlMFiltered (
 		 [SourceProviderInstanceID]  INT
 		,[SourceIdentityHashKey] BIGINT

@@ -38,9 +38,9 @@ namespace SourceCode.Sync.Storage.Sql.Migrations
             // returns no rows at all. The INNER JOIN to [S] does the same if the allocated server
             // row is missing.
             migrationBuilder.CreateProcedure(
-                schemaName: "SyncEngine",
+                schema: "SyncEngine",
                 name: "GetETLStatus",
-                body: @"
+                selectStatement: @"
     DECLARE @RepoConfigID UNIQUEIDENTIFIER = '579E84D3-758B-42F6-A6DB-AB1BD63C0296';
     DECLARE @IdentityStateValue NVARCHAR(50) = (
             SELECT [ConfigValue]

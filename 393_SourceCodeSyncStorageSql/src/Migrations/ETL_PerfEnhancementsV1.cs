@@ -87,7 +87,7 @@ namespace SourceCode.Sync.Storage.Sql.Migrations
             migrationBuilder.CreateView(
 schema: "SyncEngine",
                 name: "MLMMapping",
-                sql: @"
+                selectStatement: @"
     SELECT [SourceProviderInstanceID] = [SPI].[ID]
         ,[SourcePropertyName] = [SPOP].[Name]
         ,[SourceIdentityType] = CASE 
@@ -117,7 +117,7 @@ schema: "SyncEngine",
     INNER JOIN [SyncEngine].[Provider] AS [TP] WITH (READCOMMITTED) ON [TP].[ProviderTypeID] = [TPO].[ProviderTypeID]
     INNER JOIN [SyncEngine].[ProviderInstance] AS [SPI] WITH (READCOMMITTED) ON [SPI].[ProviderID] = [SP].[ID]
     INNER JOIN [SyncEngine].[ProviderInstance] AS [TPI] WITH (READCOMMITTED) ON [TPI].[ProviderID] = [TP].[ID];",
-suppressTransaction: true);
+schemabinding: false);
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ suppressTransaction: true);
             migrationBuilder.CreateView(
 schema: "SyncEngine",
                 name: "MLMForETL",
-                sql: @"
+                selectStatement: @"
     SELECT 
         [SourceProviderInstanceID] = [SIP].[ProviderInstanceID]
         ,[SourceIdentityHashKey] = [SIP].[HashKey]
@@ -154,7 +154,7 @@ schema: "SyncEngine",
         [TIP].[Name] = [MLM].[TargetPropertyName] AND [TIP].[ProviderInstanceID] = [MLM].[TargetProviderInstanceID] AND [TIP].[Value] = [SIP].[Value]
     INNER JOIN [SyncEngine].[Identity] AS [TI] WITH (READCOMMITTED) ON
         [TIP].[ProviderInstanceID] = [TI].[ProviderInstanceID] AND [TIP].[HashKey] = [TI].[HashKey] AND [MLM].[TargetIdentityType] = [TI].[Type];",
-suppressTransaction: true);
+schemabinding: false);
         }
 
         internal static void CreateGetDTUStatus(MigrationBuilder migrationBuilder)
@@ -164,7 +164,7 @@ suppressTransaction: true);
             migrationBuilder.CreateProcedure(
                 schema: "SyncEngine",
                 name: "GetDTUStatus",
-                sql: @"
+                selectStatement: @"
     IF ((SELECT ServerProperty('EngineEdition')) = 5 
             AND (SELECT [ConfigValue] FROM [SyncEngine].[RepositoryConfig] WHERE [ID] = '579E84D3-758B-42F6-A6DB-AB1BD63C0296' AND [ConfigKey] = 'EnableAudit') = 'true')
     BEGIN
@@ -191,7 +191,7 @@ suppressTransaction: true);
             migrationBuilder.AlterProcedure(
                 schema: "SyncEngine",
                 name: "GetIdentities",
-                sql: @"
+                selectStatement: @"
     SELECT 
         [ProviderInstanceID]
         ,[HashKey]
@@ -242,7 +242,7 @@ suppressTransaction: true);
             migrationBuilder.AlterProcedure(
                 schema: "SyncEngine",
                 name: "GetIdentityManager",
-                sql: @"
+                selectStatement: @"
     CREATE TABLE #Results (
         [ProviderInstanceID] INT
         ,[HashKey] BIGINT
@@ -453,7 +453,7 @@ suppressTransaction: true);
             migrationBuilder.AlterProcedure(
                 schema: "SyncEngine",
                 name: "GetMembership",
-                sql: @"
+                selectStatement: @"
     CREATE TABLE #Results (
         [SourceProviderInstanceID] INT
         ,[SourceHashKey] BIGINT
@@ -634,7 +634,7 @@ suppressTransaction: true);
             migrationBuilder.AlterProcedure(
                 schema: "SyncEngine",
                 name: "SaveIdentities",
-                sql: @"
+                selectStatement: @"
     SET NOCOUNT ON;
     SET XACT_ABORT ON;
 
@@ -959,7 +959,7 @@ suppressTransaction: true);
             migrationBuilder.AlterProcedure(
                 schema: "SyncEngine",
                 name: "SaveMembers",
-                sql: @"
+                selectStatement: @"
     SET NOCOUNT ON;
     SET XACT_ABORT ON;
 
@@ -1051,7 +1051,7 @@ suppressTransaction: true);
             migrationBuilder.AlterProcedure(
                 schema: "SyncEngine",
                 name: "GetIdentities",
-                sql: @"
+                selectStatement: @"
     SELECT TOP (@BatchSize)
         [ProviderInstanceID]
         ,[HashKey]
@@ -1101,7 +1101,7 @@ suppressTransaction: true);
             migrationBuilder.AlterProcedure(
                 schema: "SyncEngine",
                 name: "GetIdentityManager",
-                sql: @"
+                selectStatement: @"
     DECLARE @Results TABLE (ProviderInstanceID INT, HashKey BIGINT, ManagerName NVARCHAR(426));
     DECLARE @SPProviderTypeID INT = (SELECT [ID] FROM [SyncEngine].[ProviderType] WHERE [Type] = 'SharePoint');
 
@@ -1343,7 +1343,7 @@ suppressTransaction: true);
             migrationBuilder.AlterProcedure(
                 schema: "SyncEngine",
                 name: "GetMembership",
-                sql: @"
+                selectStatement: @"
     WITH [L]
     AS (SELECT TOP (@BatchSize)
             [ProviderInstanceID]
@@ -1478,7 +1478,7 @@ suppressTransaction: true);
             migrationBuilder.AlterProcedure(
                 schema: "SyncEngine",
                 name: "SaveIdentities",
-                sql: @"
+                selectStatement: @"
     SET NOCOUNT ON;
     SET XACT_ABORT ON;
 
@@ -1807,7 +1807,7 @@ suppressTransaction: true);
             migrationBuilder.AlterProcedure(
                 schema: "SyncEngine",
                 name: "SaveMembers",
-                sql: @"
+                selectStatement: @"
     SET NOCOUNT ON;
     SET XACT_ABORT ON;
 

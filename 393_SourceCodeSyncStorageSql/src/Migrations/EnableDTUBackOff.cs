@@ -60,7 +60,7 @@ namespace SourceCode.Sync.Storage.Sql.Migrations
             // The new body drops the audit-flag check, so on a cloud database the outputs are
             // filled whether or not auditing is on. Anywhere else the IF is false and neither
             // output parameter is assigned.
-            migrationBuilder.AlterProcedure("SyncEngine", "GetDTUStatus", body: @"
+            migrationBuilder.AlterProcedure("SyncEngine", "GetDTUStatus", selectStatement: @"
     IF ((SELECT ServerProperty('EngineEdition')) = 5)
     BEGIN
         SELECT TOP(1) @DTUEndTime = end_time
@@ -85,7 +85,7 @@ namespace SourceCode.Sync.Storage.Sql.Migrations
             // the engine edition is 5 and the EnableAudit row under the given ID is exactly
             // 'true'. Any other value, or no matching row, leaves both outputs unassigned, the
             // same as on an on-premises server.
-            migrationBuilder.AlterProcedure("SyncEngine", "GetDTUStatus", body: @"
+            migrationBuilder.AlterProcedure("SyncEngine", "GetDTUStatus", selectStatement: @"
     IF ((SELECT ServerProperty('EngineEdition')) = 5 
             AND (SELECT [ConfigValue] FROM [SyncEngine].[RepositoryConfig] WHERE [ID] = '579E84D3-758B-42F6-A6DB-AB1BD63C0296' AND [ConfigKey] = 'EnableAudit') = 'true')
     BEGIN

@@ -467,7 +467,7 @@ namespace SourceCode.Sync.Storage.Sql.Repositories
                         validIdentityName,
                         providerInstance.Provider.Name,
                         (byte)identity.Type,
-                        identity.Status.Equals(IdentityStatus.Provisioned), // Note that Suspended or Invalid Identities are disabled
+                        identity.Status.Equals(IdentityStatus.Enabled), // Note that Suspended or Invalid Identities are disabled
                         this.ConvertPropertiesToXml(context, providerObject?.Properties, identity, validIdentityName, identitiesManager, GetManagerLabel(providerInstance, etlConfig), identityPropertiesFiltered, replacePropNameWithIdentityName),
                         identity.ProviderInstanceId,
                         identity.HashKey,
@@ -502,7 +502,7 @@ namespace SourceCode.Sync.Storage.Sql.Repositories
             // The prefix applies only when the config flag is on and the provider type is
             // PowerShell or AzureDirectory. For a provider named "P" it returns "P:", which is put
             // in front of the manager name.
-            if (config.IncludeManagerLabelForAad && (providerInstance.Provider.Type.Type.Equals(SourceCode.Sync.Enums.ProviderType.PowerShell.ToString()) || providerInstance.Provider.Type.Type.Equals(SourceCode.Sync.Enums.ProviderType.AzureDirectory.ToString())))
+            if (config.IncludeManagerLabelForAad && (providerInstance.Provider.Type.Type.Equals(SourceCode.Sync.Enums.ProviderType.PowerShell.ToString()) || providerInstance.Provider.Type.Type.Equals(SourceCode.Sync.Enums.ProviderType.AzureAD.ToString())))
             {
                 return $"{providerInstance.Provider.Name}:";
             }
@@ -778,10 +778,10 @@ namespace SourceCode.Sync.Storage.Sql.Repositories
             if (identity.Type == IdentityType.Unknown) { code = ValidationCode.IdentityType; return false; }
 
             // 5. Check SystemIdentityType 
-            if (identity.Type == IdentityType.SystemIdentityType) { code = ValidationCode.SystemIdentityType; return false; }
+            if (identity.Type == IdentityType.Fsp) { code = ValidationCode.SystemIdentityType; return false; }
 
             // 6. Check Identity Status
-            if (identity.Status.Equals(IdentityStatus.Conflicting)) { code = ValidationCode.IdentityStatus; return false; }
+            if (identity.Status.Equals(IdentityStatus.None)) { code = ValidationCode.IdentityStatus; return false; }
 
             // 7. Check IdentifierNamePart (this will prevent bad data from being processed to begin with)
             // Negative Check for Non-Blank and for Disallowed Characters, see https://msdn.microsoft.com/en-us/library/aa302333(v=vs.71).aspx
@@ -836,7 +836,7 @@ namespace SourceCode.Sync.Storage.Sql.Repositories
             try
             {
                 fqn = String.Format("{0}:{1}{2}", providerInstance.Provider.Name, providerInstance.Name, FormatIdentifierNamePart(identifierNamePart));
-                if (providerInstance.Provider.Type.Type.Equals(SourceCode.Sync.Enums.ProviderType.AzureDirectory.ToString()) || providerInstance.Provider.Type.Type.Equals(SourceCode.Sync.Enums.ProviderType.AzureDirectoryGraph.ToString()) || providerInstance.Provider.Type.Type.Equals(SourceCode.Sync.Enums.ProviderType.AzureDirectoryGraphAPI.ToString()) || providerInstance.Provider.Type.Type.Equals(SourceCode.Sync.Enums.ProviderType.PowerShell.ToString()))
+                if (providerInstance.Provider.Type.Type.Equals(SourceCode.Sync.Enums.ProviderType.AzureAD.ToString()) || providerInstance.Provider.Type.Type.Equals(SourceCode.Sync.Enums.ProviderType.MSGraph.ToString()) || providerInstance.Provider.Type.Type.Equals(SourceCode.Sync.Enums.ProviderType.AzureDirectoryGraphAPI.ToString()) || providerInstance.Provider.Type.Type.Equals(SourceCode.Sync.Enums.ProviderType.PowerShell.ToString()))
                 {
                     return fqn.Contains(":"); //AD/Azure Colon vs SAP _vs OData \
                 }
@@ -946,7 +946,7 @@ namespace SourceCode.Sync.Storage.Sql.Repositories
                 var providerInstance = context.ProviderInstances.FirstOrDefault(p => p.Id == identity.ProviderInstanceId);
                 var providerType = providerInstance.Provider.Type.Type;
                 
-                if (providerType == SourceCode.Sync.Enums.ProviderType.AzureDirectory.ToString() || providerType == SourceCode.Sync.Enums.ProviderType.PowerShell.ToString())
+                if (providerType == SourceCode.Sync.Enums.ProviderType.AzureAD.ToString() || providerType == SourceCode.Sync.Enums.ProviderType.PowerShell.ToString())
                 {
                     var propObjectId = identityPropertiesFiltered.FirstOrDefault(p => p.Name == "ObjectId");
                     // For AzureDirectory and PowerShell, ObjectSID copies the ObjectId property.

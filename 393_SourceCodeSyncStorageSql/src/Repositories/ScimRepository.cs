@@ -77,7 +77,7 @@ namespace SourceCode.Sync.Storage.Sql.Repositories
 
 			// Only Group and SCIMUser can be looked up. Any other type fails here before a
 			// database context is opened.
-			if (!identityType.Equals(IdentityType.Group) && !identityType.Equals(IdentityType.SCIMUser))
+			if (!identityType.Equals(IdentityType.Group) && !identityType.Equals(IdentityType.User))
 			{
 				throw new ArgumentException(nameof(identityType));
 			}
@@ -241,7 +241,7 @@ namespace SourceCode.Sync.Storage.Sql.Repositories
 				throw new ArgumentException(nameof(providerInstanceName));
 			}
 
-			if (!identityType.Equals(IdentityType.Group) && !identityType.Equals(IdentityType.SCIMUser))
+			if (!identityType.Equals(IdentityType.Group) && !identityType.Equals(IdentityType.User))
 			{
 				throw new ArgumentException(nameof(identityType));
 			}
@@ -275,7 +275,7 @@ namespace SourceCode.Sync.Storage.Sql.Repositories
 		{
 			switch (identityType)
 			{
-				case IdentityType.SCIMUser:
+				case IdentityType.User:
 					return await GetUserInternalAsync(providerName, providerInstanceName, includeSubattributes, x => x.Identity.ScimID == id, maxResults).ConfigureAwait(false);
 				case IdentityType.Group:
 					return await GetGroupInternalAsync(providerName, providerInstanceName, includeSubattributes, x => x.Identity.ScimID == id, maxResults).ConfigureAwait(false);
@@ -288,7 +288,7 @@ namespace SourceCode.Sync.Storage.Sql.Repositories
 		{
 			switch (identityType)
 			{
-				case IdentityType.SCIMUser:
+				case IdentityType.User:
 					return await GetUserInternalAsync(providerName, providerInstanceName, includeSubattributes, x => x.Identity.Key == key, maxResults).ConfigureAwait(false);
 				case IdentityType.Group:
 					return await GetGroupInternalAsync(providerName, providerInstanceName, includeSubattributes, x => x.Identity.Key == key, maxResults).ConfigureAwait(false);
@@ -320,7 +320,7 @@ namespace SourceCode.Sync.Storage.Sql.Repositories
 		{
 			switch (identityType)
 			{
-				case IdentityType.SCIMUser:
+				case IdentityType.User:
 					return await GetUsersInternalAsync(providerName, providerInstanceName, scimRequestOptions).ConfigureAwait(false);
 				case IdentityType.Group:
 					return await GetGroupsInternalAsync(providerName, providerInstanceName, scimRequestOptions).ConfigureAwait(false);
@@ -357,7 +357,7 @@ namespace SourceCode.Sync.Storage.Sql.Repositories
 
 				// The single-function overload counts the same query it pages, which with
 				// subattributes includes the manager join.
-				var pagedUserQueryResult = await pagedUsers.ToPagedListAsync(scimRequestOptions).ConfigureAwait(false);
+				var pagedUserQueryResult = await pagedUsers.ToPagedListAsync(scimRequestOptions.PagingOptions).ConfigureAwait(false);
 
 				return AssembleScimUserIdentities(pagedUserQueryResult);
 			}
@@ -404,7 +404,7 @@ namespace SourceCode.Sync.Storage.Sql.Repositories
 					return BuildGetGroupsCountQuery(context, providerName, providerInstanceName, predicate, scimRequestOptions);
 				});
 
-				var pagedGroupQueryResult = await pagedGroups.ToPagedListAsync(getTotalCount, scimRequestOptions).ConfigureAwait(false);
+				var pagedGroupQueryResult = await pagedGroups.ToPagedListAsync(getTotalCount, scimRequestOptions.PagingOptions).ConfigureAwait(false);
 				return AssembleScimGroupIdentities(pagedGroupQueryResult);
 			}
 		}
@@ -420,12 +420,12 @@ namespace SourceCode.Sync.Storage.Sql.Repositories
 
 		internal IQueryable<Models.Identity> BuildGetGroupNoSubAttributeQuery(SyncEngineContext context, string providerName, string providerInstanceName)
 		{
-			return BuildGetIdentityNoSubAttributeQuery(context, providerName, providerInstanceName).Where(identity => identity.Type == (short)IdentityType.Group);
+			return BuildGetIdentityNoSubAttributeQuery(context, providerName, providerInstanceName).Where(identity => identity.Type == IdentityType.Group);
 		}
 
 		internal IQueryable<Models.Identity> BuildGetUsersNoSubAttributeQuery(SyncEngineContext context, string providerName, string providerInstanceName)
 		{
-			return BuildGetIdentityNoSubAttributeQuery(context, providerName, providerInstanceName).Where(identity => identity.Type == (short)IdentityType.SCIMUser);
+			return BuildGetIdentityNoSubAttributeQuery(context, providerName, providerInstanceName).Where(identity => identity.Type == IdentityType.User);
 		}
 
 		internal IQueryable<UserIdentityQueryResult> BuildGetUsersQuery(SyncEngineContext context, string providerName, string providerInstanceName, bool includeSubattributes, Expression<Func<UserIdentityQueryResult, bool>> predicate)
@@ -631,12 +631,12 @@ namespace SourceCode.Sync.Storage.Sql.Repositories
 			// GetIdentityProperty throws.
 			switch (option.Attribute)
 			{
-				case SourceCode.Models.Scim.Enums.ScimQueryAttribute.Manager:
+				case SourceCode.Models.Scim.Enums.ScimQueryAttribute.ManagerValue:
 				case SourceCode.Models.Scim.Enums.ScimQueryAttribute.ManagerDisplayName:
 					scimDescriptor = GetIdentityProperty(typeof(T), nameof(UserIdentityQueryResult.Manager));
 					break;
-				case SourceCode.Models.Scim.Enums.ScimQueryAttribute.MemberDisplayName:
-				case SourceCode.Models.Scim.Enums.ScimQueryAttribute.MemberEmployeeId:
+				case SourceCode.Models.Scim.Enums.ScimQueryAttribute.MemberDisplay:
+				case SourceCode.Models.Scim.Enums.ScimQueryAttribute.MemberValue:
 					scimDescriptor = GetIdentityProperty(typeof(T), nameof(GroupIdentityQueryResult.Member));
 					break;
 				default:

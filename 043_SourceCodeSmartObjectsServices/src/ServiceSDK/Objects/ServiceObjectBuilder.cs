@@ -114,7 +114,31 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 
 		public MethodBuilder WithMethodBuilder(M method, MethodType methodType, string displayName = null, string description = null)
 		{
-			return new MethodBuilder(this, method, methodType, displayName, description);
+			return _method = new MethodBuilder(this, method, methodType, displayName, description);
+		}
+
+		/// <summary>
+		/// The method WithMethodBuilder last began: callers that keep the service object builder
+		/// add its inputs and returns here, and end it with EndMethod.
+		/// </summary>
+		MethodBuilder _method;
+
+		public ServiceObjectBuilder<M> WithInput(bool required, params string[] properties)
+		{
+			_method.WithInput(required, properties);
+			return this;
+		}
+
+		public ServiceObjectBuilder<M> WithReturn(params string[] properties)
+		{
+			_method.WithReturn(properties);
+			return this;
+		}
+
+		public ServiceObjectBuilder<M> EndMethod()
+		{
+			_method = null;
+			return this;
 		}
 
 		/// <summary>
@@ -283,17 +307,17 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 			/// Null or empty names are skipped silently. Unknown or duplicate names throw
 			/// ArgumentException, and names processed before the throw stay added.
 			/// </summary>
-			public MethodBuilder WithInput(bool isRequired, params string[] names)
+			public MethodBuilder WithInput(bool required, params string[] properties)
 			{
-				if (names == null || names.Length == 0)
+				if (properties == null || properties.Length == 0)
 					return this;
 
-				foreach (var name in names)
+				foreach (var name in properties)
 				{
 					if (String.IsNullOrEmpty(name))
 						continue;
 
-					AddMethodProperty(Method, name, true, isRequired, false);
+					AddMethodProperty(Method, name, true, required, false);
 				}
 
 				return this;

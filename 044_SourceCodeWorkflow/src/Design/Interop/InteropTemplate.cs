@@ -3,6 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using SourceCode.Framework;
+using DescriptionAttribute = System.ComponentModel.DescriptionAttribute;
 
 namespace SourceCode.Workflow.Design.Interop {
 

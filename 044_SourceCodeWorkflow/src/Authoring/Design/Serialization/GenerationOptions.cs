@@ -2,7 +2,6 @@ using System.Xml.Xsl;
 using System.CodeDom;
 using System.ComponentModel.Design;
 using System.ComponentModel.Design.Serialization;
-using SourceCode.Framework.Runtime;
 
 namespace SourceCode.Workflow.Authoring.Design.Serialization
 {

@@ -9,7 +9,6 @@ using System.Collections;
 using SourceCode.Workflow.Authoring;
 using SourceCode.ProjectSystem;
 using SourceCode.Framework;
-using SourceCode.Framework.Configuration;
 using SourceCode.Framework.Serialization;
 using SourceCode.Framework.Data;
 
@@ -509,7 +508,7 @@ namespace SourceCode.Workflow.Authoring.Design.Serialization
                 // for that project is impossible, so an exception is thrown.
                 if (String.IsNullOrEmpty(language))
                 {
-                    throw new Exception(String.Format(Properties.Resources.ErrorLanguageCannotBeRetrievedFromExtenderProject, extender.FileName));
+                    throw new Exception(String.Format(Resources.ErrorLanguageCannotBeRetrievedFromExtenderProject, extender.FileName));
                 }
 
                 // Generate code from the generated compile unit

@@ -595,6 +595,16 @@ namespace SourceCode.Workflow.Client
             return GetComments(procInstId,0);
         }
 
+        /// <summary>
+        /// The comments of the worklist item's activity, as GetAttachments(serialNo,...) finds its
+        /// attachments.
+        /// </summary>
+        public IEnumerable<IWorkflowComment> GetComments(string serialNo)
+        {
+            WorklistItem item=OpenWorklistItem(serialNo,string.Empty,false,false,string.Empty);
+            return GetComments(item.m_ProcInst.m_ID,item.m_ActInstDest.m_ID);
+        }
+
         public IEnumerable<IWorkflowAttachment> GetAttachments(int procInstId,int actInstDestId,
                                                                bool includeFile)
         {

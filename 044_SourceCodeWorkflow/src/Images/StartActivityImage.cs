@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace SourceCode.Workflow.Images
+{
+    /// <summary>
+    /// StartActivityImage
+    /// </summary>
+    public class StartActivityImage : UserControl
+    {
+    }
+}

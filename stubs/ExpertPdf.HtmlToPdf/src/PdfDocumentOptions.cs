@@ -1,0 +1,20 @@
+// Stand-in for ExpertPdf.HtmlToPdf: how the document's pages are laid out.
+namespace ExpertPdf.HtmlToPdf
+{
+    public class PdfDocumentOptions
+    {
+        public bool EmbedFonts { get; set; }
+
+        public bool JpegCompressionEnabled { get; set; }
+
+        public bool LiveUrlsEnabled { get; set; }
+
+        public bool AutoSizePdfPage { get; set; }
+
+        public int TopMargin { get; set; }
+
+        public bool ShowFooter { get; set; }
+
+        public bool ShowHeader { get; set; }
+    }
+}

@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Linq;
+using SourceCode.Framework;
+using SourceCode.Workflow.Design;
+using Xunit;
+
+namespace SourceCode.Workflow.Authoring.Tests
+{
+    public class AuthoringTests
+    {
+        [Fact]
+        public void AProcessIsOnlyBuiltOrLoadedBehindTheLicence()
+        {
+            // No licence configuration ships, so the licence provider refuses every process.
+            var built = Assert.Throws<TypeInitializationException>(() => new DefaultProcess());
+            Assert.Equal("SourceCode.Framework.K2LicenseProvider", built.TypeName);
+
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".kprx");
+            File.WriteAllText(file, "<Process Type=\"SourceCode.Workflow.Design.DefaultProcess\" Assembly=\"" + typeof(DefaultProcess).Assembly.FullName + "\" Version=\"4\"><Name>P1</Name></Process>");
+            try
+            {
+                var loaded = Assert.Throws<System.Reflection.TargetInvocationException>(() => Process.Load(file));
+                Assert.IsType<TypeInitializationException>(loaded.InnerException);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void AnActivityWithItsEventsAndDataFieldsIsValidatedSavedAndLoadedBack()
+        {
+            var activity = new DefaultActivity { Name = "Approve" };
+            activity.DataFields.Add(new DataField("Amount", 5));
+            activity.DataFields.Add(new DataField("Scan", new byte[] { 1, 2, 3 }));
+            activity.Events.Add(new ClientEvent { Name = "Review" });
+            activity.Events.Add(new ServerEvent { Name = "Notify" });
+
+            var errors = ((IValidationContainer)activity).Validate();
+            Assert.Contains(errors, e => e.Message == "Activity 'Approve' has no lines leading to it.");
+
+            var loaded = Kprx.Load<DefaultActivity>(Kprx.Save(activity));
+
+            Assert.Equal("Approve", loaded.Name);
+            DataField amount = loaded.DataFields["Amount"];
+            Assert.Equal(DataTypes.Integer, amount.Type);
+            Assert.Equal(5, amount.Value);
+            Assert.Equal(FieldScope.Destination, amount.Scope);
+            Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])loaded.DataFields["Scan"].Value);
+            Assert.Equal(new[] { "Review", "Notify" }, loaded.Events.Cast<Event>().Select(e => e.Name));
+            var review = Assert.IsType<ClientEvent>(loaded.Events["Review"]);
+            Assert.Equal(EventTypes.Client, review.Type);
+            Assert.IsType<WindowsWorkflowExtender>(review.EventItem.Extender);
+        }
+
+        [Fact]
+        public void ADataFieldTakesOnlySupportedValuesAndTheScopeOfItsParent()
+        {
+            var field = new DataField("Rate", 1);
+            var unsupported = Assert.Throws<NotSupportedException>(() => field.Value = 1.5f);
+            Assert.Equal("The type of the value is not supported by a data field.", unsupported.Message);
+            Assert.Equal(DataTypes.Integer, field.Type);
+
+            var activity = new DefaultActivity { Name = "Approve" };
+            activity.DataFields.Add(field);
+            Assert.Equal(FieldScope.Destination, field.Scope);
+            field.Scope = FieldScope.Activity;
+            Assert.Throws<InvalidOperationException>(() => field.Scope = FieldScope.Process);
+            Assert.Equal(FieldScope.Activity, field.Scope);
+        }
+
+        [Fact]
+        public void ALineMustJoinTwoActivitiesAndALoopNeedsARule()
+        {
+            var first = new DefaultActivity { Name = "First" };
+            var line = new DefaultLine { Name = "Next" };
+
+            var unconnected = ((IValidationContainer)line).Validate().Single();
+            Assert.Equal("Line 'Next' needs to be connected to a start and a finish activity.", unconnected.Message);
+            Assert.False(unconnected.IsWarning);
+
+            line.StartActivity = first;
+            line.FinishActivity = first;
+            var loop = ((IValidationContainer)line).Validate().Single();
+            Assert.True(loop.IsWarning);
+        }
+
+        [Fact]
+        public void AClientEventHandsOutReadOnlyPlaceHoldersAndTakesBackTheChannelsItSends()
+        {
+            var item = new ClientEventItem { SendToInternet = true, InternetUrl = new K2Field(new ValueTypePart("http://tasks/")) };
+            IPlaceHolderContainer container = item;
+
+            PlaceHolderCollection placeHolders = container.GetPlaceHolders();
+            Assert.True(placeHolders.Contains("Internet URL"));
+            var readOnly = Assert.Throws<Exception>(() => placeHolders.Add(new PlaceHolder("Other", new K2Field(), true)));
+            Assert.Equal("The placeholder collection is read-only.", readOnly.Message);
+
+            var replaced = new K2Field(new ValueTypePart("http://other/"));
+            var edited = new PlaceHolderCollection(item);
+            edited.Add(new PlaceHolder("Internet URL", replaced, true));
+            edited.Add(new PlaceHolder("Mobile URL", new K2Field(new ValueTypePart("http://mobile/")), true));
+            container.SetPlaceHolders(edited);
+
+            Assert.Same(replaced, item.InternetUrl);
+            Assert.True(K2Field.IsNullOrEmpty(item.MobileUrl));
+        }
+    }
+}
