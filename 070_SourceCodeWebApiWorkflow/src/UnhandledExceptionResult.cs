@@ -6,7 +6,6 @@ using SourceCode.Web.Api.Workflow.Autofac;
 using SourceCode.Web.Api.Workflow.DataContext;
 using SourceCode.Web.Api.Workflow.Interfaces;
 using SourceCode.Web.Api.Workflow.Models;
-using SourceCode.Web.Api.Workflow.Properties;
 using SourceCode.Web.Api.Workflow.Resources;
 using System.Net.Http;
 using System.Web.Http;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SourceCode.Web.Api.Common.Utilities;
 using SourceCode.Web.Api.Workflow.Interfaces;
 using SourceCode.Web.Api.Workflow.Resources;
 using SourceCode.Web.Api.Workflow.Utils;

@@ -1,14 +1,11 @@
 using Autofac;
 using SourceCode.Web.Api.Common.Caching;
-using SourceCode.Web.Api.Common.Exceptions;
 using SourceCode.Web.Api.Common.Logging;
 using SourceCode.Web.Api.Common.Properties;
 using SourceCode.Web.Api.Common.Resources;
 using SourceCode.Web.Api.Common.Sync;
-using SourceCode.Web.Api.Common.Utilities;
 using SourceCode.Web.Api.Workflow.Autofac;
 using SourceCode.Web.Api.Workflow.DataContext;
-using SourceCode.Web.Api.Workflow.Properties;
 using SourceCode.Web.Api.Workflow.Resources;
 using System;
 using System.Diagnostics;

@@ -237,7 +237,7 @@ namespace SourceCode.Services
 			return GetString(paramName, null, true);
 		}
 
-		public String GetString(String paramName, String defaultValue, Boolean isRequired)
+		public String GetString(String paramName, String defaultValue, Boolean isRequired = false)
 		{
 			String value;
 			// A value that is present is returned even when it is empty.
@@ -265,7 +265,7 @@ namespace SourceCode.Services
 		/// <summary>
 		/// Accepts XML boolean forms: "true", "false", "1" and "0".
 		/// </summary>
-		public Boolean GetBoolean(String paramName, Boolean defaultValue, Boolean isRequired)
+		public Boolean GetBoolean(String paramName, Boolean defaultValue, Boolean isRequired = false)
 		{
 			String value = GetString(paramName, null, isRequired);
 			if (value == null) return defaultValue;

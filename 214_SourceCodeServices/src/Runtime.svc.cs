@@ -23,6 +23,8 @@ using System.Web;
 using ProcInst = SourceCode.Services.DataContracts.ProcessInstance;
 using Resources = SourceCode.Services.Properties.Resources;
 using W3cxb = SourceCode.Workflow.Client;
+using IIdentityService = SourceCode.Services.ServiceContracts.IIdentityService;
+using UserCollection = SourceCode.Services.DataContracts.UserCollection;
 
 namespace SourceCode.Services
 {

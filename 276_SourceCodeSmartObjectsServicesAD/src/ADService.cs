@@ -5,7 +5,6 @@ using SourceCode.SmartObjects.Services;
 using SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
-using SourceCode.SmartObjects.Services.ServiceSDK.Data;
 using System.Data.Odbc;
 
 namespace SourceCode.SmartObjects.Services.AD

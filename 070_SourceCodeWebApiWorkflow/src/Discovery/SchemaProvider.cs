@@ -65,7 +65,7 @@ namespace SourceCode.Web.Api.Workflow.Discovery
                     {
                         DevLog.Warn(ex, ex.Message);
                     }
-                else if (exampleText.CanDeserialize<T>(ref errors))
+                else if (exampleText.CanDeserialize<T>(out errors))
                     return JsonConvert.DeserializeObject(exampleText);
 
                 if (errors != null)

@@ -93,6 +93,6 @@ namespace SourceCode.Web.Api.Workflow.Models
     /// <summary>
     /// The example contains schema definitions only.
     /// </summary>
-    public override object CreateExample() { return GetSwaggerExample<ServerEventDataResponse>(definitionsOnly: true); }
+    public override object CreateExample() { return GetSwaggerExample<ServerEventDataResponse>(justValidJson: true); }
   }
 }

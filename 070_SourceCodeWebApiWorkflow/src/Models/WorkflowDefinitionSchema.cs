@@ -10,6 +10,6 @@ namespace SourceCode.Web.Api.Workflow.Models
   /// </summary>
   public class WorkflowDefinitionSchema : SchemaProvider
   {
-    public override object CreateExample() { return GetSwaggerExample<WorkflowDefinitionSchema>(definitionsOnly: true); }
+    public override object CreateExample() { return GetSwaggerExample<WorkflowDefinitionSchema>(justValidJson: true); }
   }
 }

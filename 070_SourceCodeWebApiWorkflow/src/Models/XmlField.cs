@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 namespace SourceCode.Web.Api.Workflow.Models
 {
-  public class XmlField : IXmlField
+  public class XmlField
   {
     /// <summary>
     /// The constructor and setters are internal, so only this assembly, for example the mapper,

@@ -13,26 +13,25 @@ namespace SourceCode.Web.Api.Workflow.Utils
         {
             switch (type)
             {
-                case DataType.String:
-                case DataType.MLString:
+                case DataType.TypeString:
                     return typeof(string);
 
-                case DataType.Boolean:
+                case DataType.TypeBoolean:
                     return typeof(bool);
 
-                case DataType.DateTime:
+                case DataType.TypeDate:
                     return typeof(DateTime);
 
-                case DataType.Decimal:
+                case DataType.TypeDecimal:
                     return typeof(decimal);
 
-                case DataType.Double:
+                case DataType.TypeDouble:
                     return typeof(double);
 
-                case DataType.Integer:
+                case DataType.TypeInteger:
                     return typeof(int);
 
-                case DataType.LongInteger:
+                case DataType.TypeLong:
                     return typeof(long);
 
                 // Types with no explicit case, including any added later, fall back to string.

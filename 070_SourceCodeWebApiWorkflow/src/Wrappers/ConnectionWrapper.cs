@@ -162,7 +162,7 @@ namespace SourceCode.Web.Api.Workflow.Wrappers
 
         #endregion
 
-        public virtual IEnumerable<IProcess> GetProcesses(SMO.ProcRights Rights)
+        public virtual IEnumerable<IProcess> GetProcesses(ProcRights Rights)
         {
             // Connection is null-checked only for this log line; the call on the next line still
             // needs it to be set.

@@ -210,6 +210,44 @@ namespace SourceCode.Web.Api.Common.Caching
     }
 
     /// <summary>
+    /// Retrieves a primitive value from the cache, converting a stored value of another primitive
+    /// type; a missing key or a value that does not convert gives <paramref name="defaultValue"/>.
+    /// </summary>
+    public T GetPrimitive<T>(string key, T defaultValue)
+      where T : struct
+    {
+      return GetPrimitive(key, (T?)defaultValue) ?? defaultValue;
+    }
+
+    /// <summary>
+    /// Retrieves a nullable primitive value from the cache, as <see cref="GetPrimitive{T}(string, T)"/> does.
+    /// </summary>
+    public T? GetPrimitive<T>(string key, T? defaultValue)
+      where T : struct
+    {
+      object obj = null;
+      if (string.IsNullOrWhiteSpace(key) || _properties?.TryGetValue(key, out obj) != true || obj == null)
+      {
+        return defaultValue;
+      }
+
+      if (obj is T value)
+      {
+        return value;
+      }
+
+      try
+      {
+        return (T)Convert.ChangeType(obj, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+      }
+      catch (Exception ex) when (ex is InvalidCastException || ex is FormatException || ex is OverflowException)
+      {
+        DevLog.Warn(ex, "Failed to retrieve '{0}' from cache.", key);
+        return defaultValue;
+      }
+    }
+
+    /// <summary>
     /// Takes a snapshot of this cache and copies it to a destination cache.
     /// </summary>
     /// <param name="destinationCache">An instance of <see cref="IApplicationCache"/>, by ref.</param>

@@ -11,7 +11,7 @@ namespace SourceCode.Web.Api.Common.Sync
   using Interfaces;
   using Logging;
   using Newtonsoft.Json;
-  using Security.OAuth;
+  using SourceCode.Security.OAuth;
 
   /// <summary>
   /// Specifies common behavior shared by setting synchronization strategies.
@@ -110,7 +110,7 @@ namespace SourceCode.Web.Api.Common.Sync
     /// <param name="configuration">
     /// The Web API HTTP configuration to add settings to.
     /// </param>
-    protected static void Execute(Func<T> constructor, HttpConfiguration configuration)
+    protected static void Execute(Func<T> constructor, HttpConfiguration configuration = null)
     {
       // A null constructor yields no instance, and the startup sync is silently skipped.
       var instance = GetSingleton(constructor);

@@ -48,5 +48,14 @@ namespace SourceCode
         /// The item stands in the model for one outside it, which the model only refers to.
         /// </summary>
         External = 32768,
+        /// <summary>
+        /// The type is offered to every session, as the base types of a runtime service are.
+        /// </summary>
+        IsPublic = 65536,
+        /// <summary>
+        /// The type belongs to the runtime service that declares it, as the service types of the
+        /// SmartObjects runtime service do.
+        /// </summary>
+        IsLocal = 131072,
     }
 }

@@ -183,7 +183,7 @@ namespace SourceCode.Services.DataContracts
 		/// </summary>
 		/// <param name="api">The API.</param>
 		/// <returns>Task.</returns>
-		public static Task FromApi(WorklistItem api)
+		public static Task FromApi(SourceCode.Workflow.Client.WorklistItem api)
 		{
 			Task result = new Task();
 			// Each field set is included only when the query option asks for it, falling back to
@@ -239,7 +239,7 @@ namespace SourceCode.Services.DataContracts
 		/// <param name="api">The API.</param>
 		/// <param name="urm">The urm.</param>
 		/// <returns>Task.</returns>
-		public static Task FromApi(WorklistItem api, UserRoleManagerServer urm)
+		public static Task FromApi(SourceCode.Workflow.Client.WorklistItem api, UserRoleManagerServer urm)
 		{
 			// Builds the task first, so the originator set from the process instance is what the
 			// user lookup uses.
@@ -254,7 +254,7 @@ namespace SourceCode.Services.DataContracts
 		/// To the API.
 		/// </summary>
 		/// <param name="worklistItem">The worklist item.</param>
-		internal void ToApi(WorklistItem worklistItem)
+		internal void ToApi(SourceCode.Workflow.Client.WorklistItem worklistItem)
 		{
 			// Only supplied values are written back: -1 priority and null or empty folio leave the
 			// server values unchanged, so a folio cannot be cleared through this call.

@@ -26,7 +26,7 @@ namespace SourceCode.Services.DataContracts
 		{
 			TaskCollection result = new TaskCollection();
 
-			foreach (WorklistItem item in api)
+			foreach (SourceCode.Workflow.Client.WorklistItem item in api)
 			{
 				result.Add(Task.FromApi(item));
 			}
@@ -46,7 +46,7 @@ namespace SourceCode.Services.DataContracts
 			// task.
 			TaskCollection result = new TaskCollection();
 
-			foreach (WorklistItem item in api)
+			foreach (SourceCode.Workflow.Client.WorklistItem item in api)
 			{
 				result.Add(Task.FromApi(item));
 			}

@@ -21,6 +21,8 @@ namespace SourceCode.Runtime.Services.Extensibility
 
 		public HandlesTypeFlags Flags { get; private set; }
 
+		public string DisplayName { get; private set; }
+
 		public HandlesTypeAttribute(string @namespace)
 			: this(null, @namespace)
 		{
@@ -34,6 +36,12 @@ namespace SourceCode.Runtime.Services.Extensibility
 		public HandlesTypeAttribute(string name, string @namespace, HandlesTypeFlags flags)
 			: this(name, @namespace, null, null, flags)
 		{
+		}
+
+		public HandlesTypeAttribute(string name, string @namespace, string displayName, HandlesTypeFlags flags)
+			: this(name, @namespace, flags)
+		{
+			DisplayName = displayName;
 		}
 
 		public HandlesTypeAttribute(string name, string @namespace, string baseName, string baseNamespace)

@@ -17,7 +17,7 @@ namespace SourceCode.Runtime.Services.Extensibility
 		/// <summary>
 		/// The session's query context, set by <see cref="Initialize"/>.
 		/// </summary>
-		protected IQueryContext QueryContext { get; private set; }
+		public IQueryContext QueryContext { get; private set; }
 
 		public void Initialize(IQueryContext queryContext, string sessionName)
 		{

@@ -81,7 +81,7 @@ namespace SourceCode.SmartObjects.Services.Sync.ServiceObjects
                 .WithProperty(PropertyNames.ProviderName, SoType.Text)
                 .WithProperty(PropertyNames.ProviderInstanceName, SoType.Text)
                 .WithProperty(PropertyNames.ProviderInstanceId, SoType.Number)
-                .WithProperty(PropertyNames.Schedule, SoType.Timespan)
+                .WithProperty(PropertyNames.Schedule, SoType.Time)
                 .WithProperty(PropertyNames.SkipDeleted, SoType.YesNo)
                 .WithProperty(PropertyNames.ResourceID, SoType.Text)
                 .WithProperty(PropertyNames.ResourceMethod, SoType.Text)

@@ -105,7 +105,7 @@ namespace SourceCode.SmartObjects.Services.Sync.ServiceObjects
         /// </summary>
         private const int Version = 1;
 
-        public RunHistory(Service service) : base(service)
+        public RunHistory(Sync.Service service) : base(service)
         {
         }
 
@@ -129,23 +129,23 @@ namespace SourceCode.SmartObjects.Services.Sync.ServiceObjects
             // by the same value.
             var serviceObjectBuilder =
                 new ServiceObjectBuilder<RunHistoryMethods>(Name,
-                                                    Properties.Resources.RunHistoryDisplayName,
-                                                    Properties.Resources.RunHistoryDescription);
+                                                    Sync.Properties.Resources.RunHistoryDisplayName,
+                                                    Sync.Properties.Resources.RunHistoryDescription);
 
             serviceObjectBuilder.WithServiceType("SyncService");
             // Every property is declared here before the methods that reference it as input or
             // return.
-            serviceObjectBuilder.WithProperty(PropertyNames.RunHistoryEntryId, SoType.Number, null);
-            serviceObjectBuilder.WithProperty(PropertyNames.ProviderInstanceId, SoType.Number, null);
-            serviceObjectBuilder.WithProperty(PropertyNames.ProviderInstanceName, SoType.Text, null);
-            serviceObjectBuilder.WithProperty(PropertyNames.ProviderName, SoType.Text, null);
-            serviceObjectBuilder.WithProperty(PropertyNames.RunStatus, SoType.Text, null);
-            serviceObjectBuilder.WithProperty(PropertyNames.SyncStart, SoType.DateTime, null);
-            serviceObjectBuilder.WithProperty(PropertyNames.SyncEnd, SoType.DateTime, null);
-            serviceObjectBuilder.WithProperty(PropertyNames.IdentityCount, SoType.Number, null);
-            serviceObjectBuilder.WithProperty(PropertyNames.LinkCount, SoType.Number, null);
-            serviceObjectBuilder.WithProperty(PropertyNames.PropertyCount, SoType.Number, null);
-            serviceObjectBuilder.WithProperty(PropertyNames.AdditionalInfo, SoType.Text, null);
+            serviceObjectBuilder.WithProperty(PropertyNames.RunHistoryEntryId, SoType.Number);
+            serviceObjectBuilder.WithProperty(PropertyNames.ProviderInstanceId, SoType.Number);
+            serviceObjectBuilder.WithProperty(PropertyNames.ProviderInstanceName, SoType.Text);
+            serviceObjectBuilder.WithProperty(PropertyNames.ProviderName, SoType.Text);
+            serviceObjectBuilder.WithProperty(PropertyNames.RunStatus, SoType.Text);
+            serviceObjectBuilder.WithProperty(PropertyNames.SyncStart, SoType.DateTime);
+            serviceObjectBuilder.WithProperty(PropertyNames.SyncEnd, SoType.DateTime);
+            serviceObjectBuilder.WithProperty(PropertyNames.IdentityCount, SoType.Number);
+            serviceObjectBuilder.WithProperty(PropertyNames.LinkCount, SoType.Number);
+            serviceObjectBuilder.WithProperty(PropertyNames.PropertyCount, SoType.Number);
+            serviceObjectBuilder.WithProperty(PropertyNames.AdditionalInfo, SoType.Text);
 
             serviceObjectBuilder.WithMethodBuilder(RunHistoryMethods.GetRunHistoryEntriesByDateRange,
                                                    MethodType.List)
@@ -201,7 +201,7 @@ namespace SourceCode.SmartObjects.Services.Sync.ServiceObjects
             // Any name outside the enum is rejected here, before the switch.
             if (!Enum.TryParse(method, true, out providerMethod))
             {
-                throw new NotImplementedException(String.Format(Properties.Resources.ServiceObjectMethodNotImplemented, method, "com_K2_System_Sync_Provider"));
+                throw new NotImplementedException(String.Format(Sync.Properties.Resources.ServiceObjectMethodNotImplemented, method, "com_K2_System_Sync_Provider"));
             }
 
             switch (providerMethod)

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using IWorklist = SourceCode.Web.Api.Workflow.Interfaces.IWorklist;
 using IWorklistItem = SourceCode.Web.Api.Workflow.Interfaces.IWorklistItem;
+using WorklistCriteria = SourceCode.Workflow.Client.WorklistCriteria;
 using SourceCode.SmartObjects.Client;
 
 namespace SourceCode.Web.Api.Workflow.DataContext

@@ -1,5 +1,5 @@
 using SourceCode.Web.Api.Workflow.Resources;
-using SourceCode.Web.Api.Workflow.Utils.Versioning;
+using static SourceCode.Web.Api.Workflow.Utils.Versioning;
 using System.Linq;
 using System.Net;
 using System.Net.Http;

@@ -226,6 +226,43 @@ namespace SourceCode.Web.Api.Workflow.Logging
             if (!EtwLogger.IsEnabled()) return;
             EtwLogger.RecordExceptionAsWarning(EnvironmentID, exception, typeof(T).Name + '.' + caller, Guid.NewGuid());
         }
+
+        /// <summary>
+        /// The steps of a request (parsing its fields, checking sign-in, SmartObject calls, task,
+        /// task list and process calls) are logged to the debug log, each Start under an activity
+        /// scope of its own when ETW is on, as ExecuteRequestStart does.
+        /// </summary>
+        private WorkflowApiLoggingScope StepStart<T>(string caller, string message)
+        {
+            DevLog.Debug($"ETW: {typeof(T).Name}.{caller}: {message}");
+            WorkflowApiLoggingScope details = default;
+            if (EtwLogger.IsEnabled()) details.Start<T>(caller);
+            return details;
+        }
+
+        private static void StepStop(WorkflowApiLoggingScope scope, string message)
+        {
+            DevLog.Debug($"ETW: {scope.Caller}: {message}");
+        }
+
+        public WorkflowApiLoggingScope ParseJsonStart<T>(string json, [System.Runtime.CompilerServices.CallerMemberName] string caller = null) => StepStart<T>(caller, $"Parse JSON: {json}");
+        public void ParseJsonStop(WorkflowApiLoggingScope scope) => StepStop(scope, "JSON parsed");
+        public WorkflowApiLoggingScope ParseXmlStart<T>(string xml, [System.Runtime.CompilerServices.CallerMemberName] string caller = null) => StepStart<T>(caller, $"Parse XML: {xml}");
+        public void ParseXmlStop(WorkflowApiLoggingScope scope) => StepStop(scope, "XML parsed");
+        public WorkflowApiLoggingScope CheckAuthStart<T>(string login, [System.Runtime.CompilerServices.CallerMemberName] string caller = null) => StepStart<T>(caller, $"Check sign-in of {login}");
+        public void CheckAuthStop(WorkflowApiLoggingScope scope, bool success, string message) => StepStop(scope, $"Sign-in {(success ? "succeeded" : "failed")}: {message}");
+        public WorkflowApiLoggingScope ExecuteSmartObjectStart<T>(string smartObjectName, string methodName, [System.Runtime.CompilerServices.CallerMemberName] string caller = null) => StepStart<T>(caller, $"Execute {smartObjectName}.{methodName}");
+        public void ExecuteSmartObjectStop(WorkflowApiLoggingScope scope, int count) => StepStop(scope, $"{count} items returned");
+        public WorkflowApiLoggingScope AccessTaskStart<T>(string serialNumber, string action, [System.Runtime.CompilerServices.CallerMemberName] string caller = null) => StepStart<T>(caller, $"{action} task {serialNumber}");
+        public void AccessTaskStop(WorkflowApiLoggingScope scope) => StepStop(scope, "Task done");
+        public WorkflowApiLoggingScope AccessTaskListStart<T>(string platform, [System.Runtime.CompilerServices.CallerMemberName] string caller = null) => StepStart<T>(caller, $"Open task list ({platform})");
+        public void AccessTaskListStop(WorkflowApiLoggingScope scope, int count) => StepStop(scope, $"{count} tasks");
+        public WorkflowApiLoggingScope GetProcessListStart<T>([System.Runtime.CompilerServices.CallerMemberName] string caller = null) => StepStart<T>(caller, "Get workflows");
+        public void GetProcessListStop(WorkflowApiLoggingScope scope, int count) => StepStop(scope, $"{count} workflows");
+        public WorkflowApiLoggingScope CreateProcessInstanceStart<T>(int id, [System.Runtime.CompilerServices.CallerMemberName] string caller = null) => StepStart<T>(caller, $"Create instance of workflow {id}");
+        public void CreateProcessInstanceStop(WorkflowApiLoggingScope scope, bool success, string processName, int processInstanceID) => StepStop(scope, $"Instance {processInstanceID} of {processName} {(success ? "created" : "not created")}");
+        public WorkflowApiLoggingScope StartProcessInstanceStart<T>(int id, [System.Runtime.CompilerServices.CallerMemberName] string caller = null) => StepStart<T>(caller, $"Start instance {id}");
+        public void StartProcessInstanceStop(WorkflowApiLoggingScope scope, bool success) => StepStop(scope, success ? "Started" : "Not started");
     }
 
     /// <summary>

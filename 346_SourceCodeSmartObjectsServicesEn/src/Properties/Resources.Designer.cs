@@ -51,6 +51,15 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Common.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to AddAuthForDescribe.
+        /// </summary>
+        public static string AddAuthForDescribe {
+            get {
+                return ResourceManager.GetString("AddAuthForDescribe", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Configure the header(s) that should be added to this method calls. This method is applicable to SmartObjects that is configured to use the &quot;Soap&quot; or the &quot;SoapV2&quot; service broker..
         /// </summary>
         public static string AddHttpRequestHeaderToMethods {

@@ -24,7 +24,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects {
         /// <param name="messageParameters">
         /// The message parameters.
         /// </param>
-        public LogMessage(string messageSource, long messageID, string[] messageParameters) {
+        public LogMessage(string messageSource, long messageID, params string[] messageParameters) {
             MessageSource = messageSource;
             MessageID = messageID;
             MessageParameters = messageParameters;

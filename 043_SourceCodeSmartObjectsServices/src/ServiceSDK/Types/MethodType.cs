@@ -13,6 +13,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
 		Execute,
 		Update,
 		Delete,
-		Create
+		Create,
+		Save
 	}
 }

@@ -10,7 +10,6 @@ using SourceCode.SmartObjects.Management.Tools;
 using SourceCode.Web.Api.Common;
 using SourceCode.Web.Api.Workflow.Interfaces;
 using SourceCode.Web.Api.Workflow.Resources;
-using SourceCode.Web.Api.Workflow.Requests;
 
 namespace SourceCode.Web.Api.Workflow.Models.Profiles
 {
@@ -409,7 +408,7 @@ namespace SourceCode.Web.Api.Workflow.Models.Profiles
                 return xmlFields;
             }
 
-            foreach (var xmlField in xmlFields)
+            foreach (IXmlField xmlField in xmlFields)
             {
                 // Each field receives a fresh list copy, but the ItemReference objects are shared.
                 // The merges inside then mutate them field after field.

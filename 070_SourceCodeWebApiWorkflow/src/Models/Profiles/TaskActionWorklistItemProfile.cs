@@ -2,7 +2,7 @@ namespace SourceCode.Web.Api.Workflow.Models.Profiles
 {
   using System.Linq;
   using AutoMapper;
-  using Common;
+  using Api.Common;
   using Interfaces;
   using Resources;
   using System.Net;

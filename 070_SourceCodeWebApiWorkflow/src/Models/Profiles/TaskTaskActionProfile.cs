@@ -5,6 +5,7 @@ namespace SourceCode.Web.Api.Workflow.Models.Profiles
   using AutoMapper;
   using SourceCode.Web.Api.Common;
   using SourceCode.Workflow.Client;
+  using DataField = SourceCode.Web.Api.Workflow.Models.DataField;
 
   public class TaskTaskActionProfile : ApiProfile
   {

@@ -68,5 +68,10 @@ namespace SourceCode.Text.RegularExpressions
         /// Marks a pattern written in POSIX glob syntax, as the workflow server's searches take it.
         /// </summary>
         Posix = 8192,
+
+		/// <summary>
+		/// The options a <see cref="Wildcard"/> built from a pattern alone takes.
+		/// </summary>
+		DefaultOptions = IgnoreCase | Compiled | GlobalMatching | PathStyle,
 	}
 }

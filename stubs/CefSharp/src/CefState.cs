@@ -1,0 +1,10 @@
+// Stand-in for CefSharp's tri-state browser setting.
+namespace CefSharp
+{
+    public enum CefState
+    {
+        Default = 0,
+        Enabled,
+        Disabled
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for CefSharp's resource request.
+namespace CefSharp
+{
+    public interface IRequest
+    {
+        string Url { get; }
+    }
+}

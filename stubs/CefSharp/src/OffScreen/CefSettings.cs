@@ -1,0 +1,7 @@
+// Stand-in for CefSharp.OffScreen's browser settings.
+namespace CefSharp.OffScreen
+{
+    public class CefSettings : CefSettingsBase
+    {
+    }
+}

@@ -1,0 +1,48 @@
+// Stand-in for PowerShell's command base class: the engine that binds parameters and runs commands is not on
+// these machines, so Invoke runs the command's own processing steps and hands back what it wrote.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace System.Management.Automation
+{
+    public abstract class Cmdlet
+    {
+        private List<object> _output;
+
+        protected virtual void BeginProcessing()
+        {
+        }
+
+        protected virtual void ProcessRecord()
+        {
+        }
+
+        protected virtual void EndProcessing()
+        {
+        }
+
+        public void WriteObject(object sendToPipeline)
+        {
+            _output?.Add(sendToPipeline);
+        }
+
+        /// <summary>
+        /// Runs the command once over the parameters already set on it, and returns the objects it wrote.
+        /// </summary>
+        public IEnumerable Invoke()
+        {
+            _output = new List<object>();
+            try
+            {
+                BeginProcessing();
+                ProcessRecord();
+                EndProcessing();
+                return _output;
+            }
+            finally
+            {
+                _output = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for PowerShell's attribute that marks a command parameter.
+namespace System.Management.Automation
+{
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+    public sealed class ParameterAttribute : Attribute
+    {
+        public bool Mandatory { get; set; }
+
+        public int Position { get; set; } = int.MinValue;
+
+        public string HelpMessage { get; set; }
+
+        public bool ValueFromPipeline { get; set; }
+
+        public bool ValueFromPipelineByPropertyName { get; set; }
+    }
+}

@@ -1,0 +1,43 @@
+using SourceCode.Services;
+using SourceCode.Services.DataContracts;
+using Xunit;
+
+namespace SourceCode.Web.Api.Tests
+{
+    public class ServicesTests
+    {
+        [Fact]
+        public void TheRestServiceAnswersACallWithoutASignInWithAFailure()
+        {
+            using (var site = new Site("214_SourceCodeServices/site"))
+            {
+                // Runtime.svc's core endpoint runs WhoAmI through the jsonOrXml formatter; with no
+                // Basic credentials there is no user, and the failure comes back as the XML body.
+                var answer = site.Get("Runtime.svc/Core/WhoAmI");
+                Assert.StartsWith("<?xml", answer.Body);
+                Assert.Contains("<Failure ", answer.Body);
+            }
+        }
+
+        [Fact]
+        public void EscapedNamesTurnBackIntoLabelsDomainsAndPaths()
+        {
+            Assert.Equal("K2:DOM\\bob", Helpers.UnescapeAlways("K2_C_DOM_B_bob"));
+            Assert.Equal("Folder/Process_1", Helpers.UnescapeAlways("Folder_S_Process_U_1"));
+            Assert.Equal("a_Qb_Sx", Helpers.UnescapeAlways("a_Qb_Sx"));
+        }
+
+        [Fact]
+        public void AServerErrorNumberIsSplitFromItsMessage()
+        {
+            var failure = new Failure(new ClientException("26030 Worklist item not found"));
+            Assert.Equal(26030, failure.Code);
+            Assert.Equal("Worklist item not found", failure.Message);
+            Assert.Equal("client-failure", failure.Description);
+
+            var plain = new Failure(new ClientException("Not a number first"));
+            Assert.Equal(-1, plain.Code);
+            Assert.Equal("Not a number first", plain.Message);
+        }
+    }
+}
