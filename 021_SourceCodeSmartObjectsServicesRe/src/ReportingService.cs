@@ -15,9 +15,7 @@ using System.IO;
 using System.Windows.Forms;
 using SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
-using SourceCode.SmartObjects.Services.ServiceSDK.Enums;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
-using SourceCode.SmartObjects.Services.ServiceSDK.Exceptions;
 using SourceCode.SmartObjects.Services.ReportingService.rs2005;
 using MSRS=Microsoft.SqlServer.ReportingServices2005.Execution;
 

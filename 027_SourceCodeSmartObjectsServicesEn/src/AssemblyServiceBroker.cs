@@ -7,7 +7,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.AssemblyService
     using SourceCode.SmartObjects.Services.Endpoints.AssemblyService.Extensions;
     using SourceCode.SmartObjects.Services.Endpoints.Common;
     using SourceCode.SmartObjects.Services.Endpoints.Common.Extensions;
-    using SourceCode.SmartObjects.Services.Endpoints.Common.MethodEnums;
+    using static SourceCode.SmartObjects.Services.Endpoints.Common.MethodEnums;
     using SourceCode.SmartObjects.Services.ServiceSDK;
 
     /// <summary>
@@ -187,7 +187,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.AssemblyService
 
                 switch (endpointMethod)
                 {
-                    case EndpointMethodType.AssemblyExecuteReturnsValue:
+                    case EndpointMethodType.Method:
                         var type = serviceObject.GetResolvedType(this.EndpointFormatter);
                         var assemblyExecution = Assembly.CreateInstance(type.AssemblyQualifiedName);
                         // Credentials are set on the type, not on the created instance, because
@@ -195,7 +195,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.AssemblyService
                         type.SetCredentials(this.Service.GetCredentials());
                         EndpointServiceObject.Execute(this.EndpointFormatter, method, assemblyExecution);
                         break;
-                    case EndpointMethodType.SerializationMethod:
+                    case EndpointMethodType.Serialization:
                         new SerializationServiceObject(this.EndpointFormatter).Execute(method);
                         break;
                     default:

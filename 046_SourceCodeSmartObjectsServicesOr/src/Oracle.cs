@@ -151,7 +151,7 @@ namespace SourceCode.SmartObjects.Services.Oracle {
             catch (Exception _err) {
                 // The exception is reported as a critical service message rather than rethrown, so
                 // the host always receives the base schema result below, even after a failure.
-                ServicePackage.ServiceMessages.Add(_err.Message, SourceCode.SmartObjects.Services.ServiceSDK.Types.MessageSeverity.Critical, _err.ToString());
+                ServicePackage.ServiceMessages.Add(_err.Message, SourceCode.SmartObjects.Services.ServiceSDK.Types.MessageSeverity.Error, _err.ToString());
                 ServicePackage.IsSuccessful = false;
             }
             // The base result is returned on both success and failure; callers must check
@@ -170,7 +170,7 @@ namespace SourceCode.SmartObjects.Services.Oracle {
                 // Unlike DescribeSchema and Execute, this path does not set IsSuccessful and
                 // leaves out the exception detail, so a failed configuration setup surfaces only
                 // as a message.
-                ServicePackage.ServiceMessages.Add(_err.Message, SourceCode.SmartObjects.Services.ServiceSDK.Types.MessageSeverity.Critical);
+                ServicePackage.ServiceMessages.Add(_err.Message, SourceCode.SmartObjects.Services.ServiceSDK.Types.MessageSeverity.Error);
             }
             return base.GetConfigSection();
         }
@@ -187,7 +187,7 @@ namespace SourceCode.SmartObjects.Services.Oracle {
                 ServicePackage.IsSuccessful = true;
             }
             catch (Exception _err) {
-                ServicePackage.ServiceMessages.Add(_err.Message, SourceCode.SmartObjects.Services.ServiceSDK.Types.MessageSeverity.Critical, _err.ToString());
+                ServicePackage.ServiceMessages.Add(_err.Message, SourceCode.SmartObjects.Services.ServiceSDK.Types.MessageSeverity.Error, _err.ToString());
                 ServicePackage.IsSuccessful = false;
             }
         }

@@ -296,7 +296,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.WCFService
 
                 switch (endpointMethodType)
                 {
-                    case EndpointMethodType.ServiceObject:
+                    case EndpointMethodType.Method:
 
                         var methodInfo = method.GetResolvedMethod(EndpointFormatter, type);
 

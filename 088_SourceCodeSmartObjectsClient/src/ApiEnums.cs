@@ -137,7 +137,12 @@ namespace SourceCode.SmartObjects.Client
 
         Table,
 
-        Hyperlink
+        Hyperlink,
+
+        // The types the PDF converter (part 146) refuses as a key property; appended likewise.
+        Structured,
+
+        BlankEnumeration
     }
 
     /// <summary>

@@ -103,7 +103,7 @@ namespace SourceCode.SmartObjects.Services.SQL
         public override string visit(ValueExp value)
         {
             _pos++;
-            string guid = Guid.NewGuid().ToString().Replace("-", string.Empty);
+            string guid = System.Guid.NewGuid().ToString().Replace("-", string.Empty);
             if (_parameters == null)
             {
                 _parameters = new DacParameterCollection();

@@ -56,7 +56,7 @@ namespace SourceCode.SmartObjects.Services.SQL
                 ServicePackage.ServiceMessages.Add(ex.Message, MessageSeverity.Error, ex.ToString());
                 ServicePackage.IsSuccessful = false;
             }
-            return null;
+            return base.DescribeSchema();
         }
 
         /// <summary>

@@ -20,6 +20,7 @@ using System.Text.Json.Serialization;
 using Microsoft.AspNetCore.Authorization;
 using SourceCode.PdfConverter.Api.Data;
 using SourceCode.PdfConverter.Api.Middleware;
+using SourceCode.PdfConverter.Api.NetworkSecurity;
 using SourceCode.PdfConverter.Api.Services;
 
 namespace SourceCode.PdfConverter.Api
@@ -36,7 +37,7 @@ namespace SourceCode.PdfConverter.Api
             CefProvider.Initialize();
             if (Configuration["Configuration:IgnoreCertificateErrors"] == "True")
             {
-                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(AuthenticatedUrlHtmlHelper.AcceptAllCertifications);
+                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(PingUrlHtmlHelper.AcceptAllCertifications);
             }
 
         }
@@ -45,6 +46,31 @@ namespace SourceCode.PdfConverter.Api
         public IConfiguration Configuration { get; }
         public ILocaleService LocaleService { get; }
         public ICefSettingsService CefSettingsService { get; }
+
+        // This method gets called by the runtime. Use this method to add services to the container.
+        public void ConfigureServices(IServiceCollection services)
+        {
+            services.AddSingleton(LocaleService);
+            services.AddSingleton<IConverterFactory, ConverterFactory>();
+            services.AddSingleton<INetworkSecurityFilterProvider, NetworkSecurityFilterProvider>();
+
+            services.AddControllers()
+                .AddJsonOptions(options => options.JsonSerializerOptions.Converters.Add(new JsonStringEnumConverter()));
+            services.AddApiVersioning(options =>
+            {
+                options.DefaultApiVersion = new ApiVersion(1, 0);
+                options.AssumeDefaultVersionWhenUnspecified = true;
+                options.ReportApiVersions = true;
+            });
+            services.AddSwaggerGen(c =>
+            {
+                c.SwaggerDoc("v1", new OpenApiInfo { Title = "PdfConverterApi", Version = "v1" });
+                c.EnableAnnotations();
+            });
+
+            // The EnvironmentOwner policy comes with the certificate authentication.
+            services.AddCertificateAuthentication(BindCertificateAuthenticationOptions);
+        }
 
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
         public void Configure(IApplicationBuilder app, IWebHostEnvironment env)

@@ -364,7 +364,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
                 method = serviceObject.Methods[0];
                 switch (method.GetEndpointMethodType())
                 {
-                    case EndpointMethodType.RestClient:
+                    case EndpointMethodType.Method:
                         IRequestMethods instance = CreateServiceInstance();
                         if (instance == null)
                         {
@@ -399,7 +399,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
                         GetHttpResponse(instance);
                         break;
 
-                    case EndpointMethodType.SerializationServiceObject:
+                    case EndpointMethodType.Serialization:
                         var serializationServiceObject = new SerializationServiceObject(EndpointFormatter);
                         serializationServiceObject.Execute(method);
                         break;
@@ -755,7 +755,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
             // HttpResponseCode and HttpResponseContent are excluded because GetHttpResponse fills
             // those after the call.
             var ret = method.GetServiceObject().Properties.LastOrDefault(p => method.ReturnProperties.Contains(p.Name)
-                                                && p.GetEndpointPropertyType() != EndpointPropertyType.Header
+                                                && p.GetEndpointPropertyType() != EndpointPropertyType.HttpHeaders
                                                 && p.Name != "HttpResponseCode"
                                                 && p.Name != "HttpResponseContent");
             return ret;
@@ -946,7 +946,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
 
             ServiceObject soInfo = Service.ServiceObjects[0];
             Method method = soInfo.Methods[0];
-            Property property = soInfo.GetProperty(EndpointPropertyType.Header);
+            Property property = soInfo.GetProperty(EndpointPropertyType.HttpHeaders);
 
             if (property != null && method.ReturnProperties.Contains(property.Name))
             {

@@ -25,11 +25,11 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
             _request = WebRequest.Create(uri);
         }
 
-        public Stream GetResponseStream(ServiceAuthentication authenticationSettings)
+        public Stream GetResponseStream(ServiceAuthentication authenticationSettings, bool authenticate)
         {
             // File URIs create a FileWebRequest, which takes no authentication, so every auth mode
-            // is skipped for them.
-            if (!(_request is FileWebRequest))
+            // is skipped for them; so it is when the instance reads its descriptor anonymously.
+            if (authenticate && !(_request is FileWebRequest))
             {
                 switch (authenticationSettings.AuthenticationMode)
                 {

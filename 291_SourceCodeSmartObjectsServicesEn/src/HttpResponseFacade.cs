@@ -17,6 +17,8 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
 
         public string ContentType { get; set; }
 
+        public string Content { get; set; }
+
         public IList<Parameter> Headers => _headers;
 
         public string Message { get; set; }
@@ -67,6 +69,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
             }
 
             facade.ContentType = response.ContentType;
+            facade.Content = response.Content;
             facade.SetHeaders(response.Headers);
 
             return facade;

@@ -4,6 +4,7 @@ using SourceCode.SmartObjects.Services.Endpoints.Common;
 using SourceCode.SmartObjects.Services.Endpoints.Common.Extensions;
 using SourceCode.SmartObjects.Services.Endpoints.Common.Properties;
 using SourceCode.SmartObjects.Services.Endpoints.Rest.Extensions;
+using SourceCode.SmartObjects.Services.Endpoints.Rest.Generator;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 
 namespace SourceCode.SmartObjects.Services.Endpoints.Rest

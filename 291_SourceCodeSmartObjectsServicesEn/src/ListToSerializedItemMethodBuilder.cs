@@ -2,6 +2,7 @@ using System.Reflection;
 using SourceCode.SmartObjects.Services.Endpoints.Common;
 using SourceCode.SmartObjects.Services.Endpoints.Common.Extensions;
 using SourceCode.SmartObjects.Services.Endpoints.Common.Properties;
+using SourceCode.SmartObjects.Services.Endpoints.Rest.Generator;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 
 namespace SourceCode.SmartObjects.Services.Endpoints.Rest

@@ -46,6 +46,30 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest {
             }
         }
         
+        internal static string Config_BypassSslValidation {
+            get {
+                return ResourceManager.GetString("Config_BypassSslValidation", resourceCulture);
+            }
+        }
+        
+        internal static string Config_IsNewInstance {
+            get {
+                return ResourceManager.GetString("Config_IsNewInstance", resourceCulture);
+            }
+        }
+        
+        internal static string Config_ServiceUrl {
+            get {
+                return ResourceManager.GetString("Config_ServiceUrl", resourceCulture);
+            }
+        }
+        
+        internal static string Config_TreatBinaryAsFile {
+            get {
+                return ResourceManager.GetString("Config_TreatBinaryAsFile", resourceCulture);
+            }
+        }
+        
         internal static string Config_AuthorizationHeaderFormat {
             get {
                 return ResourceManager.GetString("Config_AuthorizationHeaderFormat", resourceCulture);

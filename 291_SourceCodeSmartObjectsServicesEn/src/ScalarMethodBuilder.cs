@@ -3,6 +3,7 @@ using System.Reflection;
 using SourceCode.SmartObjects.Services.Endpoints.Common;
 using SourceCode.SmartObjects.Services.Endpoints.Common.Extensions;
 using SourceCode.SmartObjects.Services.Endpoints.Rest.Extensions;
+using SourceCode.SmartObjects.Services.Endpoints.Rest.Generator;
 
 namespace SourceCode.SmartObjects.Services.Endpoints.Rest
 {

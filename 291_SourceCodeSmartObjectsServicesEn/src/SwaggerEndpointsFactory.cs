@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RestSharp;
+using Method = RestSharp.Method;
 using SourceCode.SmartObjects.Services.Endpoints.Rest.Extensions;
 using SourceCode.SmartObjects.Services.Endpoints.Rest.Generator;
 using SourceCode.SmartObjects.Services.Endpoints.Rest.Generator.Descriptors;

@@ -40,7 +40,7 @@ namespace SourceCode.SharePoint15.Client
         /// <summary>
         /// Gets or sets chained command data
         /// </summary>
-        public ExpandoObject PlanData { get; set; }
+        public dynamic PlanData { get; set; }
 
         /// <summary>
         /// Gets client execution plan context containing SharePoint service connection

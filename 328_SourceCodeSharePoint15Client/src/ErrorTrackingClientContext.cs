@@ -8,13 +8,10 @@ namespace SourceCode.SharePoint15.Client
     using System.Security.Cryptography;
     using System.Security.Cryptography.X509Certificates;
 
-    using Microsoft.IdentityModel.Tokens;
     using Microsoft.SharePoint.Client;
     using Microsoft.SharePoint.Client.Taxonomy;
 
-    using SourceCode.Logging.Extensions;
     using SourceCode.SharePoint15.Client.Properties;
-    using SourceCode.SharePoint15.Client.Shared.K2CustomPages;
     using SourceCode.SharePoint15.Client.Shared.RegionalSettings;
 
     /// <summary>

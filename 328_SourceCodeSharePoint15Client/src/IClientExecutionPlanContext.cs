@@ -16,7 +16,7 @@ namespace SourceCode.SharePoint15.Client
         /// <value>
         /// The plan data.
         /// </value>
-        ExpandoObject PlanData { get; set; }
+        dynamic PlanData { get; set; }
 
         /// <summary>
         /// Gets or sets the context.

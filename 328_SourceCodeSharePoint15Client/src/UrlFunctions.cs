@@ -79,6 +79,14 @@ namespace SourceCode.SharePoint15.Client
         }
 
         /// <summary>
+        /// The relative URL with a leading slash.
+        /// </summary>
+        public static string GetFormattedRelativeUrl(string relativeUrl)
+        {
+            return GetFormattedRelativeUrl(relativeUrl, true);
+        }
+
+        /// <summary>
         /// Adds or removes a single leading slash; for example "lists/x" with true gives
         /// "/lists/x".
         /// </summary>

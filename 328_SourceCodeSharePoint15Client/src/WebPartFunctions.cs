@@ -8,6 +8,9 @@ using SourceCode.SharePoint15.Client.Properties;
 
 namespace SourceCode.SharePoint15.Client
 {
+    // SourceCode.Web (the password helper) would hide the SharePoint web here.
+    using Web = Microsoft.SharePoint.Client.Web;
+
     /// <summary>
     /// Contains client object model functions related to uploading CALRELIO webparts and setting them as auto-deployed webparts for home pages
     /// </summary>

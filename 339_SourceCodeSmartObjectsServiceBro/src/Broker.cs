@@ -410,7 +410,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
         /// </summary>
         public string LoadServiceInstanceConfig(Guid domain, string fileName, string className)
         {
-            return LoadService(domain, fileName, className).GetConfigSection();
+            return Hosted(LoadService(domain, fileName, className)).GetConfigSection();
         }
 
         public void UnloadDomain(Guid domain)
@@ -431,7 +431,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
         /// </summary>
         public string GetServiceInstanceSchemaDoc(string fileName, string className, string completedConfig, string xmlKeyPair, int keySize, Guid serviceInstanceGuid, string serviceInstanceName, string serviceInstanceDisplayName, string serviceInstanceDescription)
         {
-            var service = LoadService(Guid.Empty, fileName, className);
+            var service = Hosted(LoadService(Guid.Empty, fileName, className));
             service.InitializeServicePackage();
             // The instance is described under its own name; a service with no name yet only names itself.
             service.Service.Name = serviceInstanceName;
@@ -558,6 +558,17 @@ namespace SourceCode.SmartObjects.ServiceBroker
             var service = instance as ServiceAssemblyBase;
             if (service == null)
                 throw new Exception(BrokerResource.ErrorServiceInterface);
+            return service;
+        }
+
+        /// <summary>
+        /// A broker that is a hostable type reaches the host's services through the contexts the
+        /// runtime hands the broker, for its configuration section and description as for execution.
+        /// </summary>
+        private ServiceAssemblyBase Hosted(ServiceAssemblyBase service)
+        {
+            if (_serviceMarshalling != null && service is IHostableType hostable)
+                hostable.Init(_serviceMarshalling, _serverMarshaling);
             return service;
         }
 

@@ -250,7 +250,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.WebService
 
                 switch (endpointMethodType)
                 {
-                    case EndpointMethodType.Custom:
+                    case EndpointMethodType.Method:
                         {
                             SoapHttpClientProtocol instance = null;
 
@@ -512,7 +512,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.WebService
             ServiceObject serviceObject = Service.ServiceObjects[0];
             Method method = serviceObject.Methods[0];
             MethodInfo getHttpResponseMethod = instance.GetType().GetMethod("GetWebHeaderCollection");
-            Property httpHeaderProperty = serviceObject.GetProperty(EndpointPropertyType.HttpHeaderResponse);
+            Property httpHeaderProperty = serviceObject.GetProperty(EndpointPropertyType.HttpHeaders);
 
             // Response headers are returned only when the method returns the header property and
             // the proxy exposes a method for reading them.

@@ -30,6 +30,7 @@ namespace SourceCode.Configuration.Repository
         public DbSet<Service> Services { get; set; }
         public DbSet<ServiceType> ServiceTypes { get; set; }
         public DbSet<Variable> Variables { get; set; }
+        public DbSet<Shard> Shards { get; set; }
 
         /// <summary>
         /// Runs for both constructors, so with the options constructor the connection string and

@@ -208,7 +208,7 @@ namespace SourceCode.Sync.Runtime.Cloud
                 }
 
                 // Nothing is done when the name cannot be mapped, so the call silently succeeds.
-                if (TryParse(providerName, ProviderType.AzureActiveDirectory, out string microProviderName, out string providerInstanceName))
+                if (TryParse(providerName, ProviderType.Aad, out string microProviderName, out string providerInstanceName))
                 {
                     EnsureProviderInstance(microProviderName, providerInstanceName);
 
@@ -231,7 +231,7 @@ namespace SourceCode.Sync.Runtime.Cloud
                         throw new ArgumentException(Properties.Resources.error_DatabaseConfiguration);
                     }
 
-                    Client.ConfigureProviderDatabase(_environmentId, providerName, connectionString.DataSource, connectionString.InitialCatalog, connectionString.UserID, connectionString.Password, ProviderType.AzureActiveDirectory);
+                    Client.ConfigureProviderDatabase(_environmentId, providerName, connectionString.DataSource, connectionString.InitialCatalog, connectionString.UserID, connectionString.Password, ProviderType.Aad);
                 }
             });
         }
@@ -260,7 +260,7 @@ namespace SourceCode.Sync.Runtime.Cloud
                     throw new ArgumentNullException(nameof(resourceId));
                 }
 
-                if (TryParse(providerName, ProviderType.SharePointOnline, out string microProviderName, out string providerInstanceName))
+                if (TryParse(providerName, ProviderType.Spo, out string microProviderName, out string providerInstanceName))
                 {
                     // Here the instance is keyed by the literal provider name SP and the full
                     // provider name, not by the parsed names used for the runtime entries below.
@@ -282,7 +282,7 @@ namespace SourceCode.Sync.Runtime.Cloud
                         throw new ArgumentException(Properties.Resources.error_DatabaseConfiguration);
                     }
 
-                    Client.ConfigureProviderDatabase(_environmentId, providerName, connectionString.DataSource, connectionString.InitialCatalog, connectionString.UserID, connectionString.Password, ProviderType.SharePointOnline);
+                    Client.ConfigureProviderDatabase(_environmentId, providerName, connectionString.DataSource, connectionString.InitialCatalog, connectionString.UserID, connectionString.Password, ProviderType.Spo);
                 }
             });
         }
@@ -480,7 +480,7 @@ namespace SourceCode.Sync.Runtime.Cloud
             {
                 // An empty AAD instance name maps to the default name aad.
                 microProviderName = string.IsNullOrEmpty(providerInstanceName) ? "aad" : providerInstanceName;
-                microProviderType = ProviderType.AzureActiveDirectory;
+                microProviderType = ProviderType.Aad;
                 converted = true;
             }
 
@@ -488,7 +488,7 @@ namespace SourceCode.Sync.Runtime.Cloud
             if (Constants.SPO.ProviderTypeNames.Any(x => x.Equals(providerName, StringComparison.OrdinalIgnoreCase)))
             {
                 microProviderName = providerInstanceName;
-                microProviderType = ProviderType.SharePointOnline;
+                microProviderType = ProviderType.Spo;
                 converted = true;
             }
 
@@ -511,14 +511,14 @@ namespace SourceCode.Sync.Runtime.Cloud
 
             switch (microProviderType)
             {
-                case ProviderType.AzureActiveDirectory:
+                case ProviderType.Aad:
                     providerName = "AAD";
                     // The reverse of the mapping above: the default name aad becomes an empty
                     // instance name, for example aad gives AAD with an empty instance.
                     providerInstanceName = microProviderName.Equals("aad", StringComparison.OrdinalIgnoreCase) ? "" : microProviderName;
                     break;
 
-                case ProviderType.SharePointOnline:
+                case ProviderType.Spo:
                     providerName = "SP";
                     providerInstanceName = microProviderName;
                     break;

@@ -511,5 +511,10 @@ namespace SourceCode.Workflow.Design
         [Description("SourceCode.Workflow.Properties.Resources", "WorkflowContextProperty_ProcessCategory"
             , typeof(WorkflowContextProperty))]
         ProcessCategory,
+
+        /// <summary>
+        /// A link to a forms page
+        /// </summary>
+        FormsPage,
     }
 }

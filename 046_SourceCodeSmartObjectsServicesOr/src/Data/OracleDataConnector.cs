@@ -1490,7 +1490,7 @@ namespace SourceCode.SmartObjects.Services.Oracle.Data
                             {
                                 // Update sets only columns that have a value or are explicitly
                                 // cleared. Other columns keep their stored values.
-                                if (inputs[i].ValueBehaviour != ValueBehaviour.Ignore && (inputs[i].Value != null || inputs[i].IsClear))
+                                if (inputs[i].ValueBehaviour != ValueBehaviour.Unchanged && (inputs[i].Value != null || inputs[i].IsClear))
                                 {
                                     assignmentList.Append(GenerateAssignmentPair(inputs[i]) + Separator);
                                 }

@@ -158,7 +158,7 @@ namespace SourceCode.SmartObjects.Services.Oracle.Data
           case Types.SoType.DateTime:
             // Parsing follows the current culture, and a string it cannot read raises the
             // FormatException handled in visit.
-            return DateTime.Parse(input.Value.ToString());
+            return System.DateTime.Parse(input.Value.ToString());
       }
 
       return input.Value;

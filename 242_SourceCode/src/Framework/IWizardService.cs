@@ -9,6 +9,10 @@ namespace SourceCode.Framework
 	{
 		WizardHostResults RunWizard(IntPtr parentHandle, IPropertyWizard wizard, WizardInitializeArgs args, IServiceProvider serviceProvider, bool createTransaction, string transactionMessage);
 
+		WizardHostResults RunWizard(IntPtr parentHandle, IPropertyWizard wizard, WizardInitializeArgs args, IServiceProvider serviceProvider, bool createTransaction, string transactionMessage, WizardHostDisplayStates states);
+
+		WizardHostResults RunWizard(object parentWindow, IPropertyWizard wizard, WizardInitializeArgs args, IServiceProvider serviceProvider, bool createTransaction, string transactionMessage, WizardHostDisplayStates states);
+
 		ModalWindowButtonTypes ShowMessage(IntPtr parent, string title, string message, string additionalInfo, ModalWindowIconTypes icon, params ModalWindowButtonTypes[] buttons);
 	}
 }

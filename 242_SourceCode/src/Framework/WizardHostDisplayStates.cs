@@ -15,14 +15,18 @@ namespace SourceCode.Framework
         /// <summary>
         /// The list of wizards is visible and enabled.
         /// </summary>
-        ShowWizards         = 1 << 0,
+        WizardAreaVisible      = 1 << 0,
         /// <summary>
         /// The wizard pages are visible and enabled.
         /// </summary>
-        ShowWizardPages     = 1 << 1,
+        WizardPageAreaVisible  = 1 << 1,
         /// <summary>
         /// The object browser is visible and enabled.
         /// </summary>
-        ShowObjectBrowser   = 1 << 2
+        ObjectBrowserVisible   = 1 << 2,
+        /// <summary>
+        /// The window shows its control box.
+        /// </summary>
+        ControlBox             = 1 << 3
     }
 }

@@ -113,6 +113,14 @@ namespace SourceCode.ProjectSystem
 		}
 
 		/// <summary>
+		/// Returns the files with the given extension (without its dot, any case), such as "KPRX".
+		/// </summary>
+		public IList<IProjectFile> GetAllFiles(string extension, bool recursive)
+		{
+			return new List<IProjectFile>(GetAllFiles(recursive)).FindAll(file => string.Equals(System.IO.Path.GetExtension(file.FileName).TrimStart('.'), extension, StringComparison.OrdinalIgnoreCase));
+		}
+
+		/// <summary>
 		/// Returns the folders of this item and, when recursive, every folder below them.
 		/// </summary>
 		public IProjectFolder[] GetAllFolders(bool recursive)

@@ -46,6 +46,21 @@ namespace SourceCode.PdfConverter.Api.Data
             return new Tuple<bool, string>(false, sb.ToString());
         }
 
+        /// <summary>
+        /// The response of a URL that answers as a page would (success, redirect or a request to sign in), or null.
+        /// </summary>
+        public static async Task<HttpResponseMessage> GetHtmlStreamFromUri(Uri uri, CookieContainer cookieJar)
+        {
+            var response = await GetFinalResponse(uri, cookieJar);
+            if (response.IsSuccessStatusCode || IsAdditionalStatusCodeValid(response.StatusCode))
+            {
+                return response;
+            }
+
+            response.Dispose();
+            return null;
+        }
+
         private static bool IsAdditionalStatusCodeValid(HttpStatusCode statusCode)
         {
             switch (statusCode)

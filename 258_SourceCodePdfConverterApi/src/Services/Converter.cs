@@ -36,7 +36,7 @@ namespace SourceCode.PdfConverter.Api.Services
 
         public async Task<byte[]> CreatePdf(CancellationToken cancellationToken = default(CancellationToken))
         {
-            if (_convertRequest.RequestType == RequestType.Invalid)
+            if (_convertRequest.RequestType == RequestType.Unknown)
             {
                 var isUrl = await IsValidUrlAsync(_convertRequest.Content);
 
@@ -191,7 +191,7 @@ namespace SourceCode.PdfConverter.Api.Services
                     Uri uriResult;
                     Uri.TryCreate(url, UriKind.Absolute, out uriResult);
                     using (var httpWebResponse =
-                        await AuthenticatedUrlHtmlHelper.GetHtmlStreamFromUri(uriResult, cookieContainer))
+                        await PingUrlHtmlHelper.GetHtmlStreamFromUri(uriResult, cookieContainer))
                     {
                         return httpWebResponse != null;
                     }

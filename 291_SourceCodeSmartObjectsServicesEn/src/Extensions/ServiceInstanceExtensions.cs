@@ -10,6 +10,20 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Extensions
     public static class ServiceInstanceExtensions
     {
         /// <summary>
+        /// Adds the setting that says whether the descriptor is read with the instance's
+        /// authentication; on by default.
+        /// </summary>
+        public static void AddAuthForDescribeConfigurationSettings(this ServiceInstance serviceInstance)
+        {
+            if (serviceInstance == null)
+            {
+                throw new ArgumentNullException(nameof(serviceInstance));
+            }
+
+            serviceInstance.ServiceConfiguration.Add(Common.Properties.Resources.AddAuthForDescribe, false, true.ToString());
+        }
+
+        /// <summary>
         /// Gets the folder containing the endpoint service objects for the specified service instance.
         /// </summary>
         /// <param name="serviceInstance">The service instance.</param>

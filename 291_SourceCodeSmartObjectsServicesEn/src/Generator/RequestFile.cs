@@ -43,5 +43,21 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                     ContentLength = data.Length,
                 };
         }
+
+        /// <summary>
+        /// A file from the bytes of a response, under the given name and content type.
+        /// </summary>
+        public static RequestFile Create(byte[] data, string fileName, string contentType)
+        {
+            if (data == null)
+                throw new ArgumentNullException(nameof(data));
+
+            return new RequestFile(data)
+            {
+                FileName = fileName ?? Resources.UnknownFileName,
+                ContentType = contentType,
+                ContentLength = data.Length,
+            };
+        }
     }
 }

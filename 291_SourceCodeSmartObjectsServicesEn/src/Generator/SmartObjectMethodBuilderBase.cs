@@ -76,7 +76,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
 				// property path.
 				if (DotNetMethod.ReturnParameter.IsReturnProperty() && DotNetMethod.ReturnType.IsFileType())
 				{
-					_ = Method.AddReturnFileProperty(EndpointFormatter, DotNetMethod.ReturnParameter);
+					Method.AddReturnFileProperty(EndpointFormatter, DotNetMethod.ReturnParameter);
 					return;
 				}
 			}
@@ -255,9 +255,9 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
 					// Keeps the untrimmed parameter name so the value can be matched back to the
 					// .NET parameter.
 					fileProperty.MetaData.ServiceProperties["parameterInfoName"] = parameterInfo.Name;
-					_ = fileProperty.AddResolvedType(EndpointFormatter, parameterInfo.ParameterType);
-					_ = serviceObject.Properties.Create(fileProperty);
-					_ = Method.InputProperties.Add(fileProperty);
+					fileProperty.AddResolvedType(EndpointFormatter, parameterInfo.ParameterType);
+					serviceObject.Properties.Create(fileProperty);
+					Method.InputProperties.Add(fileProperty);
 					continue;
 				}
 
@@ -355,7 +355,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
 			// List methods get no HttpResponseCode return property.
 			if (Method.Type != MethodType.List)
 			{
-				_ = Method.AddReturnProperty(EndpointFormatter, Constants.HttpResponseCode, typeof(int));
+				Method.AddReturnProperty(EndpointFormatter, Constants.HttpResponseCode, typeof(int));
 			}
 		}
 

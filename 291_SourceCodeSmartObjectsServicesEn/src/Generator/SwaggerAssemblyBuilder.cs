@@ -1,7 +1,5 @@
-using NJsonSchema.Infrastructure;
 using SourceCode.SmartObjects.Services.Endpoints.Rest.Extensions;
 using SourceCode.SmartObjects.Services.Endpoints.Rest.Generator.Descriptors;
-using SourceCode.SmartObjects.Services.Endpoints.Rest.Generator.V2;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using System;
 using System.Collections.Generic;

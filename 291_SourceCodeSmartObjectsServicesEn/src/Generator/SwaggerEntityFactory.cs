@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SourceCode.SmartObjects.Services.Endpoints.Rest.Generator.Descriptors;
-using SourceCode.SmartObjects.Services.Endpoints.Rest.Generator.V2;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 
 namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator

@@ -4,10 +4,10 @@ using System.Linq;
 using SourceCode.SmartObjects.Services.Endpoints.Rest.Exceptions;
 using SourceCode.SmartObjects.Services.Endpoints.Rest.Extensions;
 using SourceCode.SmartObjects.Services.Endpoints.Rest.Generator.Descriptors;
-using SourceCode.SmartObjects.Services.Endpoints.Rest.Helpers;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 using RestSharp;
+using Method = RestSharp.Method;
 using RestSharp.Extensions;
 
 namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Security;
 using Microsoft.SharePoint.Client;
 using SourceCode.SharePoint15.Client.Shared;
-using SourceCode.SharePoint15.Client.Core;
 using System.Net;
 using SourceCode.Web.Utilities;
 using SourceCode.SharePoint15.Client.Properties;

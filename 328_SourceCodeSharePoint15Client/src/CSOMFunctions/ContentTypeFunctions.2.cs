@@ -169,6 +169,16 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             return loadContentTypeFormUrls(list.ContentTypes.GetById(list.RootFolder.ContentTypeOrder[0].ToString()));
         }
 
+        /// <summary>
+        /// Loads the content type's default properties.
+        /// </summary>
+        private ContentType loadContentType(ContentType ct)
+        {
+            _context.ClientContext.Load(ct);
+            _context.ClientContext.ExecuteQuery();
+            return ct;
+        }
+
         //Special function to retrieve form urls. list.ContentTypes.GetById() does not exhibit this behavior.
         private ContentType loadContentTypeFormUrls(ContentType ct)
         {

@@ -12,8 +12,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
     using System.Threading.Tasks;
     using SourceCode.SharePoint15.Client.CSOMFunctions.Bases;
     using SourceCode.Logging;
-    using SourceCode.Utilities.ExpressionUtilities;
-    using SourceCode.Security.Utilities.Authentication;
+    using ListItem = Microsoft.SharePoint.Client.ListItem;
     using System.Collections;
 
     /// <summary>

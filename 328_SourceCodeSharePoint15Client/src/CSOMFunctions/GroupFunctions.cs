@@ -1,7 +1,6 @@
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.Utilities;
 using SourceCode.Logging.Extension;
-using SourceCode.SharePoint15.Client.Extension;
 using SourceCode.SharePoint15.Client.Objects;
 using SourceCode.SharePoint15.Client.Properties;
 using SourceCode.SharePoint15.Client.Shared;

@@ -5,6 +5,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
     using Microsoft.SharePoint.Client;
     using SourceCode.Logging;
     using SourceCode.SharePoint15.Client.Objects;
+    using ListItem = Microsoft.SharePoint.Client.ListItem;
     using System;
     using System.Collections.Generic;
     using System.Linq;

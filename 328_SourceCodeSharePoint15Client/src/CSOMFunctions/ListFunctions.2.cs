@@ -1,6 +1,5 @@
 using Microsoft.SharePoint.Client;
 using SourceCode.SharePoint15.Client.CSOMFunctions.Bases;
-using SourceCode.SharePoint15.Client.Helper;
 using SourceCode.SharePoint15.Client.Objects;
 using SourceCode.SharePoint15.Client.Properties;
 using System;

@@ -9,7 +9,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
     using System.Linq;
     using System.Linq.Expressions;
 
-    public class ListFunctions : ListBaseFunctions, IListFunctions
+    public partial class ListFunctions : ListBaseFunctions, IListFunctions
     {
         /// <summary>
         /// Returns the SharePoint list instance with specified name.

@@ -1,7 +1,6 @@
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.Taxonomy;
 using SourceCode.SharePoint15.Client.CSOMFunctions.Bases;
-using SourceCode.SharePoint15.Client.CSOMFunctions.Extensions;
 using SourceCode.SharePoint15.Client.Properties;
 using System;
 using System.Collections.Generic;

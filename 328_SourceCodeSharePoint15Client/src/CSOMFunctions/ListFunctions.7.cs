@@ -1,26 +1,15 @@
 using Microsoft.SharePoint.Client;
 using SourceCode.Logging;
-using SourceCode.SharePoint15.Client.ActivityLibraries;
 using SourceCode.SharePoint15.Client.CSOMFunctions.Bases;
-using SourceCode.SharePoint15.Client.SoapFunctions;
-using SourceCode.SharePoint15.Client.ServiceClient.Extensions;
-using SourceCode.SharePoint15.Client.ServiceClient.List;
-using SourceCode.SharePoint15.Client.ServiceClient.Services;
-using SourceCode.SharePoint15.Client.Shared.Common;
-using SourceCode.SharePoint15.Client.Shared.Enums;
-using SourceCode.SharePoint15.Client.Shared.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security;
 using System.Security.Cryptography;
 using System.Text;
-using SourceCode.SharePoint15.Client.ServiceClient;
-using SourceCode.SharePoint15.Client.ServiceClient.RequestContent.Fields;
 using System.Xml.XPath;
 using SourceCode.SharePoint15.Client.Shared.REST;
 using Newtonsoft.Json.Linq;
-using SourceCode.SharePoint15.Client.Shared.Constants;
 using System.Linq.Expressions;
 
 namespace SourceCode.SharePoint15.Client.CSOMFunctions

@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.SharePoint.Client;
-using SourceCode.Data.ManagementServices;
-using SourceCode.SharePoint15.Client.Shared.Conditions;
 using SourceCode.SharePoint15.Client.Shared.Paging;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using Newtonsoft.Json.Linq;
-using SourceCode.SharePoint15.Client.Shared.Constants;
-using SourceCode.SharePoint15.Client.Shared.Rest;
 
 namespace SourceCode.SharePoint15.Client.CSOMFunctions
 {

@@ -1,17 +1,14 @@
 using Microsoft.SharePoint.Client;
 using SourceCode.SharePoint15.Client.CSOMFunctions.Bases;
-using SourceCode.SharePoint15.Client.Shared.CSOM.Speciality;
 using SourceCode.SharePoint15.Client.Shared.Paging;
 using SourceCode.SharePoint15.Client.Shared.REST;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SourceCode.SharePoint15.Client.Shared.CSOM;
-using SourceCode.SharePoint15.Client.Shared.CSOM.Security;
 
 namespace SourceCode.SharePoint15.Client.CSOMFunctions
 {
-    public class ListItemFunctions: ListItemBaseFunctions
+    public partial class ListItemFunctions: ListItemBaseFunctions
     {
         public PagingIndex CalculatePagingStartPositionREST(Guid listId, UInt32 pageNumber, UInt32 pageSize, Dictionary<string, string> orderByFields, IList<RuntimeField> inputPropertyFilterFields, IList<RuntimeField> methodFilterFields, string methodFilter, string listServerRelativeUrl, string folder, bool isLibrary, int serviceTimeout = 0, string siteUrl = null, string oAuthToken = null, List list = null, bool recursiveAll = false, bool isDocSetQuery = false)
 

@@ -1,10 +1,6 @@
 using Microsoft.SharePoint.Client;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.SharePoint15.Client.CSOMFunctions.Bases;
-using SourceCode.SharePoint15.Client.Shared.Helpers;
-using SourceCode.SharePoint15.Client.Shared.Models.Base;
-using SourceCode.SharePoint15.Client.Shared.Models.ListItems;
-using SourceCode.SharePoint15.Client.Shared.Models.Lists;
 using SourceCode.SmartObjects.Client.Filters;
 using System.Collections.Generic;
 

@@ -10,8 +10,6 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 {
     public partial class ListItemFunctions : Bases.ListItemBaseFunctions
     {
-        internal Microsoft.SharePoint.Client.ContentType ContentType;
-
         public ListItem CreateListItem(Microsoft.SharePoint.Client.ContentType contentType, string folder, IList<RuntimeField> fields)
         {
             if (List == null)

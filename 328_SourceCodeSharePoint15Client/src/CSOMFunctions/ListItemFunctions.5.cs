@@ -12,8 +12,6 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 {
     public partial class ListItemFunctions : ListItemBaseFunctions
     {
-        internal ContentType ContentType;
-
         public IList<ListItem> GetPagedAndSortedListItems(IClientExecutionPlanContext clientExecutionPlanContext)
         {
             dynamic dpd = clientExecutionPlanContext.PlanData;

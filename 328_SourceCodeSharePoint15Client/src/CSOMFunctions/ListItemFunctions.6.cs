@@ -10,8 +10,6 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 
   public partial class ListItemFunctions : ListItemBaseFunctions
   {
-    internal ContentType ContentType;
-
     public IList<ListItem> GetPagedAndSortedListItems(List list, IList<RuntimeField> fields, bool includeFile, string folderPath, uint pageNumber, uint pageSize, bool recursiveAll, uint? pagingIndexStartingPosition, IDictionary<uint, uint> pagingAndSortingIdCollection)
     {
       //Get the list fields

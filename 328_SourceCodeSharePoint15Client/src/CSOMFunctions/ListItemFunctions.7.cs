@@ -7,7 +7,6 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
     using System.Xml.Linq;
     using Microsoft.SharePoint.Client;
     using SourceCode.SharePoint15.Client.CSOMFunctions.Bases;
-    using SourceCode.SharePoint15.Client.ErrorHandling;
     using SourceCode.SharePoint15.Client.Properties;
     using SourceCode.SharePoint15.Client.Shared;
     using SourceCode.SharePoint15.Client.Shared.REST;

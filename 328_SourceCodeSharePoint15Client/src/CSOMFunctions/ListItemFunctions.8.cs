@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Services.Description;
 using SourceCode.SharePoint15.Client.CSOMFunctions.Bases;
-using SourceCode.SharePoint15.Client.CSOMFunctions.REST;
 namespace SourceCode.SharePoint15.Client.CSOMFunctions
 {
     public partial class ListItemFunctions : ListItemBaseFunctions

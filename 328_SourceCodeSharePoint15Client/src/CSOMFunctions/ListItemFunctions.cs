@@ -4,6 +4,18 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 {
     public partial class ListItemFunctions : SourceCode.SharePoint15.Client.CSOMFunctions.Bases.ListItemBaseFunctions
     {
+        public ListItemFunctions()
+        {
+        }
+
+        public ListItemFunctions(Context context, Microsoft.SharePoint.Client.List list) : base(context, list)
+        {
+        }
+
+        public ListItemFunctions(Context context, string listTitle) : base(context, listTitle)
+        {
+        }
+
         /// <summary>
         /// Adds a list item from the plan data, which must hold "List" and "Fields". The new item
         /// is stored back into the plan as ListItem. The server round trip happens here only when

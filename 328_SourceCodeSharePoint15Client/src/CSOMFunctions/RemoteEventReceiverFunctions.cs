@@ -15,6 +15,9 @@ using SourceCode.SharePoint15.Client.Properties;
 
 namespace SourceCode.SharePoint15.Client.CSOMFunctions
 {
+    // SourceCode.Web (the password helper) would hide the SharePoint web here.
+    using Web = Microsoft.SharePoint.Client.Web;
+
     public class RemoteEventReceiverFunctions
     {
         private readonly Context _context;

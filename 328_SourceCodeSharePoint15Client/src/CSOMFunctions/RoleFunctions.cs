@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using Microsoft.SharePoint.Client;
-using SourceCode.SharePoint15.Client.Helpers;
 using SourceCode.SharePoint15.Client.Objects;
 using SourceCode.SharePoint15.Client.Shared;
 

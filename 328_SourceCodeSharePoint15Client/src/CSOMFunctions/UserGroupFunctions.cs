@@ -39,6 +39,20 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             }
         }
 
+        /// <summary>
+        /// The site user whose display name is displayName, or null when there is none.
+        /// </summary>
+        public User FindUserFromDisplayName(string displayName)
+        {
+            using (var newContext = new Context(_context.SiteUrl, _context))
+            {
+                var users = newContext.ClientContext.LoadQuery(newContext.ClientContext.Web.SiteUsers.Where(usr => usr.Title == displayName)
+                    .Include(usr => usr.Id, usr => usr.Email, usr => usr.LoginName, usr => usr.PrincipalType, usr => usr.Title));
+                newContext.ClientContext.ExecuteQuery();
+                return users.FirstOrDefault();
+            }
+        }
+
         public bool IsUserInAnyOneGroup(string loginName, IEnumerable<int> groupIds)
         {
             if (groupIds == null)

@@ -13,6 +13,8 @@ using SourceCode.Logging;
 
 namespace SourceCode.SharePoint15.Client.CSOMFunctions
 {
+    // SourceCode.Web (the password helper) would hide the SharePoint web here.
+    using Web = Microsoft.SharePoint.Client.Web;
 
     public partial class WebFunctions
     {

@@ -1,6 +1,4 @@
 using SourceCode.Framework;
-using SourceCode.Logging.Diagnostics.ExceptionTrace;
-using SourceCode.Logging.Tracing.TraceEvent;
 using SourceCode.SharePoint15.Client.Properties;
 using SourceCode.SharePoint15.Client.Shared.REST;
 using System;
@@ -8,7 +6,6 @@ using System.Collections.Generic;
 using System.Security;
 using Microsoft.SharePoint.Client;
 using System.Text;
-using SourceCode.SharePoint15.Client.Shared.Extensions.Javascript;
 
 namespace SourceCode.SharePoint15.Client.RESTFunctions
 {

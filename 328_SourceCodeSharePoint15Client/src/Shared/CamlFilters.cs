@@ -1,3 +1,4 @@
+using SourceCode.SmartObjects.Client;
 using SourceCode.SmartObjects.Client.Filters;
 using System;
 using System.Collections;

@@ -92,6 +92,14 @@ namespace SourceCode.SharePoint15.Client.Shared
             return camlQuery;
         }
 
+        /// <summary>
+        /// The query over the items directly in folderPath, without a filter.
+        /// </summary>
+        public static CamlQuery CreateCamlQuery(uint rowLimit, IList<RuntimeField> queryFields, string comparison, Microsoft.SharePoint.Client.List list, string folderPath)
+        {
+            return CreateCamlQuery(rowLimit, queryFields, comparison, list, folderPath, false);
+        }
+
         public static CamlQuery CreateCamlQuery(uint rowLimit, IList<RuntimeField> queryFields, string comparison, Microsoft.SharePoint.Client.List list, string folderPath, bool recurseiveAll, CAMLLogicalFilter filter = null, uint? pagingIdStartPosition = null, string[] includeViewFields = null)
         {
             return CreateCamlQuery(null, rowLimit, queryFields, comparison, list, folderPath, recurseiveAll, filter, pagingIdStartPosition, includeViewFields);

@@ -6,10 +6,14 @@ using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.Taxonomy;
 using SourceCode.SharePoint15.Client.CSOMFunctions;
 using SourceCode.SharePoint15.Client.Objects;
+using Term = Microsoft.SharePoint.Client.Taxonomy.Term;
 using List = Microsoft.SharePoint.Client.List;
 
 namespace SourceCode.SharePoint15.Client.Shared
 {
+    // SourceCode.Web (the password helper) would hide the SharePoint web here.
+    using Web = Microsoft.SharePoint.Client.Web;
+
     /// <summary>
     /// Filters collections already fetched through CSOM, in memory. Each query field narrows the
     /// result of the previous ones, so the fields combine as AND. A property repeated with two

@@ -38,7 +38,7 @@ namespace SourceCode.Configuration.Api.Controllers
 
             // The stored boolean is mapped onto the two-value status, true to Active and false to
             // Disabled; an empty repository result gives an empty list, not 404.
-            return Ok(features.Select(f => new FeatureResponse(f.Name, f.DisplayName, f.Description, f.IsActive ? FeatureStatus.Active : FeatureStatus.Disabled)));
+            return Ok(features.Select(f => new FeatureResponse(f.Name, f.DisplayName, f.Description, f.IsActive ? FeatureStatus.Active : FeatureStatus.Inactive)));
         }
         
         /// <summary>
@@ -58,7 +58,7 @@ namespace SourceCode.Configuration.Api.Controllers
 
             if (feature == null) { return NotFound("The specified feature could not be found."); }
 
-            return Ok(new FeatureResponse(feature.Name, feature.DisplayName, feature.Description, feature.IsActive ? FeatureStatus.Active : FeatureStatus.Disabled));
+            return Ok(new FeatureResponse(feature.Name, feature.DisplayName, feature.Description, feature.IsActive ? FeatureStatus.Active : FeatureStatus.Inactive));
         }
 
         [ProducesResponseType(StatusCodes.Status200OK)]
@@ -74,7 +74,7 @@ namespace SourceCode.Configuration.Api.Controllers
 
             if (feature == null) { return NotFound("The specified feature was not found."); }
              
-            var featureStatus = feature.IsActive ? FeatureStatus.Active : FeatureStatus.Disabled;
+            var featureStatus = feature.IsActive ? FeatureStatus.Active : FeatureStatus.Inactive;
 
             return Ok(featureStatus);
         }

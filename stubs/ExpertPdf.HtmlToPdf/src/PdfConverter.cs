@@ -24,6 +24,53 @@ namespace ExpertPdf.HtmlToPdf
 
         public PdfHeaderOptions PdfHeaderOptions { get; } = new PdfHeaderOptions();
 
+        public PdfSecurityOptions PdfSecurityOptions { get; } = new PdfSecurityOptions();
+
+        public PdfDocumentInfo PdfDocumentInfo { get; } = new PdfDocumentInfo();
+
+        public PdfBookmarkOptions PdfBookmarkOptions { get; } = new PdfBookmarkOptions();
+
+        public HtmlExcludedRegionsOptions HtmlExcludedRegionsOptions { get; } = new HtmlExcludedRegionsOptions();
+
+        public int PageWidth { get; set; }
+
+        public int PageHeight { get; set; }
+
+        public bool UsePrintCSSMediaType { get; set; }
+
+        public bool OptimizePdfPageBreaks { get; set; }
+
+        public int NavigationTimeout { get; set; }
+
+        public int ConversionDelay { get; set; }
+
+        public bool ActiveXEnabled { get; set; }
+
+        public bool ActiveXEnabledInImage { get; set; }
+
+        public bool ScriptsEnabled { get; set; }
+
+        public bool ScriptsEnabledInImage { get; set; }
+
+        /// <summary>
+        /// The base URL only resolves the page's links, which this stand-in does not follow.
+        /// </summary>
+        public byte[] GetPdfBytesFromHtmlString(string html, string baseUrl)
+        {
+            return GetPdfBytesFromHtmlString(html);
+        }
+
+        public byte[] GetPdfBytesFromUrl(string url)
+        {
+            using (var client = new WebClient { Credentials = CredentialCache.DefaultNetworkCredentials })
+                return GetPdfBytesFromHtmlString(client.DownloadString(url));
+        }
+
+        public byte[] GetPdfBytesFromUrl(string url, string baseUrl)
+        {
+            return GetPdfBytesFromUrl(url);
+        }
+
         public byte[] GetPdfBytesFromHtmlString(string html)
         {
             var lines = TextLines(html);

@@ -16,5 +16,23 @@ namespace ExpertPdf.HtmlToPdf
         public bool ShowFooter { get; set; }
 
         public bool ShowHeader { get; set; }
+
+        public bool FitWidth { get; set; }
+
+        public bool FitHeight { get; set; }
+
+        public bool GenerateSelectablePdf { get; set; }
+
+        public PdfPageSize PdfPageSize { get; set; }
+
+        public PDFPageOrientation PdfPageOrientation { get; set; }
+
+        public PdfCompressionLevel PdfCompressionLevel { get; set; }
+
+        public int LeftMargin { get; set; }
+
+        public int RightMargin { get; set; }
+
+        public int BottomMargin { get; set; }
     }
 }

@@ -3,6 +3,7 @@ namespace ExpertPdf.HtmlToPdf
 {
     public enum RenderingEngine
     {
-        WebKit
+        WebKit,
+        InternetExplorer
     }
 }

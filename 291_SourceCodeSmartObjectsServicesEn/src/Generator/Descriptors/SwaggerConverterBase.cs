@@ -4,9 +4,9 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SourceCode.SmartObjects.Services.Endpoints.Rest.Extensions;
-using Security = System.Web.Security;
 
 namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator.Descriptors {
+    using Security = System.Web.Security;
     public abstract class SwaggerConverterBase<T> : JsonConverter {
         private const string AdditionalPropertiesSuffix = "Entity";
         private const string ArrayItemsSuffix = "Item";

@@ -5,7 +5,7 @@ using SourceCode.SmartObjects.Services.Endpoints.Rest.Extensions;
 
 namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator.Descriptors
 {
-    public class SwaggerDescriptor
+    public class SwaggerDescriptor : ISwaggerDescriptor
     {
         /// <summary>
         /// Operation properties starting with this prefix are copied into the operation's

@@ -7,7 +7,7 @@ using SourceCode.SmartObjects.Services.Endpoints.Rest.Extensions;
 
 namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator.Descriptors
 {
-    public class SwaggerOperationConverter : SwaggerConverterBase<SwaggerOperation>
+    public class SwaggerOperationConverter : SwaggerConverterBase<SwaggerBaseOperation>
     {
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
@@ -43,14 +43,14 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator.Descriptors
             return null;
         }
 
-        private SwaggerOperation ReadOperation(JObject obj)
+        private SwaggerBaseOperation ReadOperation(JObject obj)
         {
             if (obj == null)
             {
                 return null;
             }
 
-            var operation = new SwaggerOperation();
+            var operation = new SwaggerBaseOperation();
 
             obj.SetFromProperty("operationId", JTokenType.String, o => operation.MethodName = o.Value<string>());
             obj.SetFromProperty("consumes", JTokenType.Array, o => operation.Consumes = o.Values<string>().ToArray());

@@ -5,27 +5,34 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator.Descriptors
     /// <summary>
     /// One slot per HTTP method; a method absent from the path item leaves its operation null.
     /// </summary>
-    public class SwaggerPathItem
+    public class SwaggerPathItem : ISwaggerPathItem
     {
         [JsonProperty("patch")]
-        public SwaggerOperation Patch { get; set; }
+        [JsonConverter(typeof(SwaggerOperationConverter))]
+        public SwaggerBaseOperation Patch { get; set; }
 
         [JsonProperty("delete")]
-        public SwaggerOperation Delete { get; set; }
+        [JsonConverter(typeof(SwaggerOperationConverter))]
+        public SwaggerBaseOperation Delete { get; set; }
 
         [JsonProperty("get")]
-        public SwaggerOperation Get { get; set; }
+        [JsonConverter(typeof(SwaggerOperationConverter))]
+        public SwaggerBaseOperation Get { get; set; }
 
         [JsonProperty("head")]
-        public SwaggerOperation Head { get; set; }
+        [JsonConverter(typeof(SwaggerOperationConverter))]
+        public SwaggerBaseOperation Head { get; set; }
 
         [JsonProperty("options")]
-        public SwaggerOperation Options { get; set; }
+        [JsonConverter(typeof(SwaggerOperationConverter))]
+        public SwaggerBaseOperation Options { get; set; }
 
         [JsonProperty("post")]
-        public SwaggerOperation Post { get; set; }
+        [JsonConverter(typeof(SwaggerOperationConverter))]
+        public SwaggerBaseOperation Post { get; set; }
 
         [JsonProperty("put")]
-        public SwaggerOperation Put { get; set; }
+        [JsonConverter(typeof(SwaggerOperationConverter))]
+        public SwaggerBaseOperation Put { get; set; }
     }
 }

@@ -22,5 +22,11 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator.Descriptors
 
         [JsonProperty("schema")]
         public SwaggerSchema Schema { get; set; }
+
+        /// <summary>
+        /// The body schemas of an OpenAPI 3 response, by media type.
+        /// </summary>
+        [JsonProperty("content")]
+        public Content Content { get; set; }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using Microsoft.SharePoint.Client;
-using SourceCode.SharePoint15.Client.HelperFunctionality;
 
 namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
 {

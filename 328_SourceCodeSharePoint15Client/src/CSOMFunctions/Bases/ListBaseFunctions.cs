@@ -1,15 +1,11 @@
 using Microsoft.SharePoint.Client;
 using SourceCode.SharePoint15.Client.Objects;
-using SourceCode.SharePoint15.Client.CSOMFunctions.Objects;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using SourceCode.SharePoint15.Client.CSOMFunctions;
-using SourceCode.SharePoint15.Client.CSOMFunctions.Interfaces.Bases;
-using SourceCode.SharePoint15.Client.Attributes;
-using SourceCode.SharePoint15.Client.CSOMFunctions.Objects.ExtensionMethods;
 using SourceCode.SharePoint15.Client.Properties;
 
 namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases

@@ -1,10 +1,6 @@
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.Taxonomy;
 using SourceCode.SharePoint15.Client.Extensions;
-using SourceCode.SharePoint15.Client.ExtensionMethods;
-using SourceCode.SharePoint15.Client.Helpers;
-using SourceCode.SharePoint15.Client.Structures;
-using SourceCode.SharePoint15.Client.ValueTypes;
 using SourceCode.SmartObjects.Client;
 using System;
 using System.Collections.Generic;

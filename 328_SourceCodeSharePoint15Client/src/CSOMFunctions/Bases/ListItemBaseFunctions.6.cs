@@ -4,8 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.Taxonomy;
-using SourceCode.SharePoint15.CS;
-using SourceCode.SharePoint15.Client.CSOMFunctions.Wrappers;
+using Group = Microsoft.SharePoint.Client.Group;
 using SourceCode.SharePoint15.Client.Shared.RegionalSettings;
 using SourceCode.SharePoint15.Client.Shared;
 

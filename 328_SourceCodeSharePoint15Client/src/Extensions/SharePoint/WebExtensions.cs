@@ -3,6 +3,9 @@ using SourceCode.SharePoint15.Client.Properties;
 
 namespace SourceCode.SharePoint15.Client.Extensions.SharePoint
 {
+    // SourceCode.Web (the password helper) would hide the SharePoint web here.
+    using Web = Microsoft.SharePoint.Client.Web;
+
   public static class WebExtensions
   {
     /// <summary>

@@ -8,7 +8,6 @@ namespace SourceCode.SharePoint15.Client.Shared.REST
 
     using Microsoft.SharePoint.Client;
 
-    using SourceCode.SharePoint15.Client.Shared.REST.JsonData;
 
     using ListItem = SourceCode.SharePoint15.Client.Shared.REST.JsonData.ListItem;
 
@@ -142,7 +141,7 @@ namespace SourceCode.SharePoint15.Client.Shared.REST
             return sbExpandQuery.ToString();
         }
 
-        public string AddFilterQueryOption(ICollection<RuntimeField> filterOptions, QueryStringParameterType queryStringParameterType, bool addANDClause, bool addFilterQueryOption, bool addParenthesis, bool isLookupThresholdSafe = false)
+        public string AddFilterQueryOption(ICollection<RuntimeField> filterOptions, QueryStringParameterType queryStringParameterType, bool addANDClause = false, bool addFilterQueryOption = true, bool addParenthesis = false, bool isLookupThresholdSafe = false)
         {
             if (filterOptions == null || filterOptions.Count <= 0)
             {
@@ -304,7 +303,7 @@ namespace SourceCode.SharePoint15.Client.Shared.REST
             return sbRowLimitQueryOption.ToString();
         }
 
-        public string AddPagingQueryOptions(QueryStringParameterType queryStringParameterType, uint pageItemCount, uint? pagingItemStartPosition, bool addFilterQueryOption)
+        public string AddPagingQueryOptions(QueryStringParameterType queryStringParameterType, uint pageItemCount, uint? pagingItemStartPosition, bool addFilterQueryOption = false)
         {
             // A page size of zero produces no paging options.
             if (pageItemCount <= 0 || pageItemCount <= 0)

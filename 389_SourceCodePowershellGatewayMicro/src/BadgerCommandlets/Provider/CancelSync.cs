@@ -10,7 +10,7 @@ namespace SourceCode.Powershell.GatewayMicro.BadgerCommandlets.Provider
     /// means the provider was not found.
     /// </summary>
     [OutputType(typeof(string))]
-    [Cmdlet(VerbsCommon.Start, "CancelSync")]
+    [Cmdlet(VerbsLifecycle.Start, "CancelSync")]
     public sealed class CancelSync : PSCmdlet
     {
         [Parameter(HelpMessage = "Environment ID. Example: 8B8A6774-5FEC-4A64-9596-64A6CE526FA4", Mandatory = true)]

@@ -1,9 +1,9 @@
 namespace SourceCode.SmartObjects.Services.SharePoint.Extensions.SharePoint
 {
-    using System;
-    using System.Collections.Generic;
-    using System.Linq;
-    using System.Web;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
+    using global::System.Web;
 
     using Microsoft.SharePoint.Client;
 

@@ -1,8 +1,8 @@
 namespace SourceCode.SmartObjects.Services.SharePoint.Extensions.System.GenericsExtensions
 {
-    using System;
-    using System.Collections.Generic;
-    using System.Text;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Text;
 
     using SourceCode.SharePoint15.Client.Objects;
 

@@ -1,0 +1,14 @@
+namespace SourceCode.SharePoint15.Client.Objects
+{
+    /// <summary>
+    /// How a query field's value is compared.
+    /// </summary>
+    public enum QueryFieldOperator
+    {
+        Equals,
+        NotEquals,
+        StartsWith,
+        EndsWith,
+        Contains
+    }
+}

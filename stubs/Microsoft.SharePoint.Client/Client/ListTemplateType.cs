@@ -1,0 +1,9 @@
+// Stand-in for SharePoint's client object model (see Microsoft.SharePoint.Client.csproj).
+
+namespace Microsoft.SharePoint.Client
+{
+    public enum ListTemplateType
+    {
+        WebPartCatalog = 113,
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for SharePoint's client object model (see Microsoft.SharePoint.Client.csproj).
+
+namespace Microsoft.SharePoint.Client
+{
+    public class SubwebQuery : ClientValue
+    {
+    }
+}

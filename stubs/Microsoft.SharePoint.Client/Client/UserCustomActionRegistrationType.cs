@@ -1,0 +1,10 @@
+// Stand-in for SharePoint's client object model (see Microsoft.SharePoint.Client.csproj).
+
+namespace Microsoft.SharePoint.Client
+{
+    public enum UserCustomActionRegistrationType
+    {
+        None,
+        ContentType,
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for SharePoint's client object model (see Microsoft.SharePoint.Client.csproj).
+
+namespace Microsoft.SharePoint.Client.WebParts
+{
+    public enum PersonalizationScope
+    {
+        User,
+        Shared,
+    }
+}
