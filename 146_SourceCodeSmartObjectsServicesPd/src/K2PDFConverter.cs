@@ -21,6 +21,7 @@ namespace SourceCode.SmartObjects.Services.PdfConverter
     using SourceCode.SmartObjects.Client.BaseClasses;
 
     using SoType = ServiceSDK.Types.SoType;
+    using MethodType = ServiceSDK.Types.MethodType;
 
     /// <summary>
     /// Service object used to convert an HTML string to a PDF and either save it to a Smart Object or 

@@ -53,7 +53,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage
             filePath.CheckString(nameof(filePath));
 
             IRestRequest request = GetAuthorizedRequest("files", Method.DELETE);
-            request.Parameters.Add(new Parameter { Type = ParameterType.QueryString, Name = "path", Value = filePath });
+            request.Parameters.Add(new Parameter("path", filePath, ParameterType.QueryString));
             IRestResponse response = _restSharpFactory.CreateRestClient(_brokerConfiguration.CeElementsBaseUrl).Execute(request);
             return HandleErrorMessages(response);
         }
@@ -64,7 +64,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage
             filePath.CheckString(nameof(filePath));
 
             IRestRequest request = GetAuthorizedRequest("files/metadata", Method.GET);
-            request.Parameters.Add(new Parameter { Type = ParameterType.QueryString, Name = "path", Value = filePath });
+            request.Parameters.Add(new Parameter("path", filePath, ParameterType.QueryString));
             IRestResponse response = _restSharpFactory.CreateRestClient(_brokerConfiguration.CeElementsBaseUrl).Execute(request);
             return HandleErrorMessages(response);
         }

@@ -6,6 +6,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage
     using System.Linq;
     using System.Reflection;
     using Common.Extensions;
+    using Constants;
     using Extensions;
     using Logging;
     using Properties;

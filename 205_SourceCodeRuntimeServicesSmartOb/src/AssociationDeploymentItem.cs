@@ -138,7 +138,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                 }
             }
             ServerLayer.DeployAssociation(SmartObjectDefinition);
-            return new DeploymentResult(DeploymentResultStatus.Deployed);
+            return new DeploymentResult(DeploymentResultStatus.Success);
         }
 
         /// <summary>
@@ -263,11 +263,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
             if (getOptions.Contains(GetOptionFlags.Definition))
             {
-                Property associationType = new Property("AssociationType", Namespaces.GetAssociationMemberNamespace(associationName), new TypeRef(DataType.Text), AssignableModifiers.Constant, new ValueRef(DataType.Text, association.AssociationType.ToString()));
+                Property associationType = new Property("AssociationType", Namespaces.GetAssociationMemberNamespace(associationName), new TypeRef(DataType.Text), AssignableModifiers.Immutable, new ValueRef(DataType.Text, association.AssociationType.ToString()));
                 complexType.Members.Add(associationType);
             }
 
-            if (getOptions.Contains(GetOptionFlags.Reference))
+            if (getOptions.Contains(GetOptionFlags.References))
             {
                 // One-to-one and one-to-many associations reference the mapped fields and Guid on
                 // both ends. Many-to-many instead references the associations on the composite
@@ -289,7 +289,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                             complexType.AddReference(complexTypeProperty);
                         }
                     }
-                    PropertyRef resultProperty = new PropertyRef(resultComplexType, "Guid", Namespaces.GetSmartObjectMemberNamespace(resultComplexType.Name), new TypeRef(DataType.Unique), new ValueRef(resultSmartObject.Guid));
+                    PropertyRef resultProperty = new PropertyRef(resultComplexType, "Guid", Namespaces.GetSmartObjectMemberNamespace(resultComplexType.Name), new TypeRef(DataType.Guid), new ValueRef(resultSmartObject.Guid));
                     complexType.References.Add(resultProperty);
 
                     ComplexType compositeObjectType = new ComplexType(smartObject.Name, "urn:SourceCode/SmartObjects/SmartObject", new TypeRef("SmartObject", "urn:SourceCode/SmartObjects"));
@@ -303,7 +303,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
                         }
                     }
-                    PropertyRef compositeObjectProp = new PropertyRef(compositeObjectType, "Guid", Namespaces.GetSmartObjectMemberNamespace(compositeObjectType.Name), new TypeRef(DataType.Unique), new ValueRef(smartObject.Guid));
+                    PropertyRef compositeObjectProp = new PropertyRef(compositeObjectType, "Guid", Namespaces.GetSmartObjectMemberNamespace(compositeObjectType.Name), new TypeRef(DataType.Guid), new ValueRef(smartObject.Guid));
                     complexType.References.Add(compositeObjectProp);
                 }
                 else
@@ -325,7 +325,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
             }
 
-            if (getOptions.Contains(GetOptionFlags.Contents))
+            if (getOptions.Contains(GetOptionFlags.Definition))
             {
                 // Sets IsExtendible to false on the definition before reading its association
                 // content.
@@ -339,7 +339,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                 }
             }
             // Every item returned from here is flagged as deployed.
-            complexType.Flags |= ComplexTypeFlags.IsDeployed;
+            complexType.Flags |= ComplexTypeFlags.Serializable;
             return complexType;
         }
     }

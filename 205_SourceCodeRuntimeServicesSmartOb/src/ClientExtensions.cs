@@ -87,7 +87,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
         public static string GetCreateMethod(this SmartObject smartObject)
         {
             // Takes the first Create method in collection order, or null when there is none.
-            return smartObject.AllMethods.OfType<SmartMethod>().Where(m => m.Type == MethodType.Create).Select(m => m.Name).FirstOrDefault();
+            return smartObject.AllMethods.OfType<SmartMethod>().Where(m => m.Type == MethodType.create).Select(m => m.Name).FirstOrDefault();
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
         public static string GetDeleteMethod(this SmartObject smartObject)
         {
             // Takes the first Delete method in collection order, or null when there is none.
-            return smartObject.AllMethods.OfType<SmartMethod>().Where(m => m.Type == MethodType.Delete).Select(m => m.Name).FirstOrDefault();
+            return smartObject.AllMethods.OfType<SmartMethod>().Where(m => m.Type == MethodType.delete).Select(m => m.Name).FirstOrDefault();
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
             var listMethod = smartObject.GetDefaultMethod(DefaultsMethodType.List);
             if (listMethod == null)
             {
-                listMethod = smartObject.AllMethods.Where(m => m.Type == MethodType.List).Select(m => m.Name).FirstOrDefault();
+                listMethod = smartObject.AllMethods.Where(m => m.Type == MethodType.list).Select(m => m.Name).FirstOrDefault();
             }
             return listMethod;
         }
@@ -165,7 +165,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
             var readMethod = smartObject.GetDefaultMethod(DefaultsMethodType.Read);
             if (readMethod == null)
             {
-                readMethod = smartObject.AllMethods.Where(m => m.Type == MethodType.Read).Select(m => m.Name).FirstOrDefault();
+                readMethod = smartObject.AllMethods.Where(m => m.Type == MethodType.read).Select(m => m.Name).FirstOrDefault();
             }
             return readMethod;
         }
@@ -354,7 +354,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
         public static string GetUpdateMethod(this SmartObject smartObject)
         {
             // Takes the first Update method in collection order, or null when there is none.
-            return smartObject.AllMethods.OfType<SmartMethod>().Where(m => m.Type == MethodType.Update).Select(m => m.Name).FirstOrDefault();
+            return smartObject.AllMethods.OfType<SmartMethod>().Where(m => m.Type == MethodType.update).Select(m => m.Name).FirstOrDefault();
         }
 
         /// <summary>
@@ -705,7 +705,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
             return smartObject
                 .Default
                 .DefaultMethods
-                .OfType<DefaultMethod>()
+                .OfType<SourceCode.SmartObjects.Client.DefaultMethod>()
                 .Where(d => d.Type == defaultMethodType)
                 .Select(d => d.Method.Name)
                 .FirstOrDefault();

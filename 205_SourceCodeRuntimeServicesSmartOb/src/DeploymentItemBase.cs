@@ -62,11 +62,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
 			MethodRef methodRef = (MethodRef)options.Item;
 
 			// Finds the parent types matching the method's owning type, then reads each one with
-			// Backdate to collect its matching methods.
+			// its methods to collect the matching ones.
 			IEnumerable<TypedItemRefBase> result =  this.RuntimeService.FindItems(QueryItemOptions.CreateInclude(methodRef.FindParentTargetOfType<TypeRef>(), options.IncludeFlags)).Result;
 			foreach(TypedItemRefBase typeRef in result)
 			{
-				ComplexType complexItem = ServerLayer.QueryContext.GetItem(GetItemOptions.CreateInclude(typeRef, GetOptionFlags.Backdate)).Result as ComplexType;
+				ComplexType complexItem = ServerLayer.QueryContext.GetItem(GetItemOptions.CreateInclude(typeRef, GetOptionFlags.Methods)).Result as ComplexType;
 				if (complexItem == null)
 				{
 					// A match that does not load as a ComplexType ends the whole enumeration with
@@ -92,10 +92,10 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
 			foreach (TypedItemRefBase typeRef in result)
 			{
-				// Tries the inherited view first and falls back to the backdated one only when the
+				// Reads the type with its properties first, and with its methods too only when the
 				// first result is not a ComplexType.
-				ComplexType complexItem = ServerLayer.QueryContext.GetItem(GetItemOptions.CreateInclude(typeRef, GetOptionFlags.Inherit)).Result as ComplexType
-					?? ServerLayer.QueryContext.GetItem(GetItemOptions.CreateInclude(typeRef, GetOptionFlags.Inherit | GetOptionFlags.Backdate)).Result as ComplexType;
+				ComplexType complexItem = ServerLayer.QueryContext.GetItem(GetItemOptions.CreateInclude(typeRef, GetOptionFlags.Properties)).Result as ComplexType
+					?? ServerLayer.QueryContext.GetItem(GetItemOptions.CreateInclude(typeRef, GetOptionFlags.Properties | GetOptionFlags.Methods)).Result as ComplexType;
 
 				if (complexItem == null)
 				{

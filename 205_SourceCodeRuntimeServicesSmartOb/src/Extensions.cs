@@ -127,7 +127,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
         internal static void AddGuidProperty(this ComplexType complexType, Guid guid, string ns)
         {
             // Add guid.
-            var property = new Property("Guid", ns, new TypeRef(DataType.Guid), AssignableModifiers.ReadOnly | AssignableModifiers.StaticRead, new ValueRef(DataType.Guid, guid), true);
+            var property = new Property("Guid", ns, new TypeRef(DataType.Guid), AssignableModifiers.ReadOnly | AssignableModifiers.Static, new ValueRef(DataType.Guid, guid), true);
             // The property is read-only and static-read, and holds a fixed Guid. Calling this
             // twice adds two such members, since nothing checks for an existing one.
             complexType.Members.Add(property);
@@ -449,7 +449,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     return new TypeRef(DataType.Guid);
                 case PropertyDefinitionType.Autonumber:
                 case PropertyDefinitionType.Number:
-                    return new TypeRef(DataType.Number);
+                    return new TypeRef(DataType.Int32);
                 case PropertyDefinitionType.Date:
                     return new TypeRef(DataType.Date);
                 case PropertyDefinitionType.DateTime:
@@ -458,7 +458,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     return new TypeRef(DataType.Decimal);
                 case PropertyDefinitionType.File:
                 case PropertyDefinitionType.Image:
-                    return new TypeRef(DataType.Image);
+                    return new TypeRef(DataType.BinaryData);
                 case PropertyDefinitionType.HyperLink:
                 // HyperLink and MultiValue share the Xml data type with XML.
                 case PropertyDefinitionType.MultiValue:
@@ -470,7 +470,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                 case PropertyDefinitionType.Time:
                     return new TypeRef(DataType.Time);
                 case PropertyDefinitionType.YesNo:
-                    return new TypeRef(DataType.YesNo);
+                    return new TypeRef(DataType.Boolean);
                 // Any unlisted definition type falls back to Text, so new enum members never throw
                 // here.
                 default:
@@ -608,7 +608,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
             // The options are set on an opened context and apply while it is open, so the pattern
             // is built inside it. Matching ignores case and culture and must cover the whole
             // value.
-            using (Wildcard.OpenContext(WildcardOptions.IgnoreCase | WildcardOptions.Compiled | WildcardOptions.Singleline | WildcardOptions.CultureInvariant | WildcardOptions.FullMatch))
+            using (Wildcard.OpenContext(WildcardOptions.IgnoreCase | WildcardOptions.Compiled | WildcardOptions.Singleline | WildcardOptions.CultureInvariant | WildcardOptions.GlobalMatching))
             {
                 return Wildcard.Create(pattern).IsMatch(value);
             }

@@ -269,7 +269,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 			return DirectSmartObject.GetDefinitionWithAssociation(associationName);
 		}
 
-		public List<SourceCode.SmartObjects.Client.SmartObjectDefinitionType> Types
+		public List<SmartObjectDefinitionType> Types
 		{
 			get { return DirectSmartObject.Types; }
 			set { DirectSmartObject.Types = value; }

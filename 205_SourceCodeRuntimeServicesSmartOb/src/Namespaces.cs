@@ -13,6 +13,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
         public const string AssociationNamespace = "urn:SourceCode/SmartObjects/Association";
         public const string AssociationType = "SmartObject Association";
         public const string BaseNamespace = "urn:SourceCode/SmartObjects";
+        public const string SmartObjects = BaseNamespace;
 
         public const string ServiceInstanceConfigurationAtom = "Configuration";
         public const string ServiceInstanceNamespace = "urn:SourceCode/SmartObjects/ServiceInstance";

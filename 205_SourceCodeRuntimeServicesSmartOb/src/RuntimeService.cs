@@ -49,14 +49,14 @@ namespace SourceCode.Runtime.Services.SmartObjects
         [MemberAnnotationImportMany(typeof(RuntimeService))]
         private IEnumerable<IMemberAnnotation> _memberAnnotations;
 
-        [Import(typeof(SourceCode.SmartObjects.Services.ServiceSDK.IDataService))]
+        [Import(typeof(IDataService))]
         private IDataService _serverLayer;
 
         public RuntimeService()
         {
         }
 
-        public RuntimeService(SourceCode.SmartObjects.Services.ServiceSDK.IDataService dataLayer)
+        public RuntimeService(IDataService dataLayer)
         {
             this._serverLayer = dataLayer;
         }
@@ -67,7 +67,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
             set { _logger = value; }
         }
 
-        public SourceCode.SmartObjects.Services.ServiceSDK.IDataService ServerLayer
+        public IDataService ServerLayer
         {
             get { return _serverLayer; }
         }
@@ -97,28 +97,28 @@ namespace SourceCode.Runtime.Services.SmartObjects
                 _baseTypes = new Dictionary<string, ComplexType>();
 
                 // SmartObject.
-                _baseTypes.Add("SmartObject", new ComplexType("SmartObject", "urn:SourceCode/SmartObjects") { Flags = ComplexTypeFlags.IsBaseType | ComplexTypeFlags.IsPublic | ComplexTypeFlags.IsSystem });
-                _baseTypes.Add("SmartObject Association", new ComplexType("SmartObject Association", "urn:SourceCode/SmartObjects") { Flags = ComplexTypeFlags.IsBaseType | ComplexTypeFlags.IsPublic | ComplexTypeFlags.IsSystem });
-                _baseTypes.Add("SmartObjectData", new ComplexType("SmartObjectData", "urn:SourceCode/SmartObjects") { Flags = ComplexTypeFlags.IsBaseType | ComplexTypeFlags.IsPublic | ComplexTypeFlags.IsSystem, DisplayName = SmartObjectDataTypeDisplayName });
-                _baseTypes.Add("SmartObjectDataRow", new ComplexType("SmartObjectDataRow", "urn:SourceCode/SmartObjects") { Flags = ComplexTypeFlags.IsPublic | ComplexTypeFlags.IsSystem });
-                _baseTypes.Add("ServiceObject", new ComplexType("ServiceObject", "urn:SourceCode/SmartObjects") { Flags = ComplexTypeFlags.IsBaseType | ComplexTypeFlags.IsPublic | ComplexTypeFlags.IsSystem, DisplayName = ServiceObjectTypeDisplayName });
+                _baseTypes.Add("SmartObject", new ComplexType("SmartObject", "urn:SourceCode/SmartObjects") { Flags = ComplexTypeFlags.Abstract | ComplexTypeFlags.IsPublic | ComplexTypeFlags.System });
+                _baseTypes.Add("SmartObject Association", new ComplexType("SmartObject Association", "urn:SourceCode/SmartObjects") { Flags = ComplexTypeFlags.Abstract | ComplexTypeFlags.IsPublic | ComplexTypeFlags.System });
+                _baseTypes.Add("SmartObjectData", new ComplexType("SmartObjectData", "urn:SourceCode/SmartObjects") { Flags = ComplexTypeFlags.Abstract | ComplexTypeFlags.IsPublic | ComplexTypeFlags.System, DisplayName = SmartObjectDataTypeDisplayName });
+                _baseTypes.Add("SmartObjectDataRow", new ComplexType("SmartObjectDataRow", "urn:SourceCode/SmartObjects") { Flags = ComplexTypeFlags.IsPublic | ComplexTypeFlags.System });
+                _baseTypes.Add("ServiceObject", new ComplexType("ServiceObject", "urn:SourceCode/SmartObjects") { Flags = ComplexTypeFlags.Abstract | ComplexTypeFlags.IsPublic | ComplexTypeFlags.System, DisplayName = ServiceObjectTypeDisplayName });
 
                 // Service Instance.
-                _baseTypes.Add("Service Instance", new ComplexType("Service Instance", "urn:SourceCode/SmartObjects") { Flags = ComplexTypeFlags.IsBaseType | ComplexTypeFlags.IsPublic | ComplexTypeFlags.IsSystem });
+                _baseTypes.Add("Service Instance", new ComplexType("Service Instance", "urn:SourceCode/SmartObjects") { Flags = ComplexTypeFlags.Abstract | ComplexTypeFlags.IsPublic | ComplexTypeFlags.System });
 
                 // Service.
-                _baseTypes.Add("Service", new ComplexType("Service", "urn:SourceCode/SmartObjects") { Flags = ComplexTypeFlags.IsPublic | ComplexTypeFlags.IsSystem });
+                _baseTypes.Add("Service", new ComplexType("Service", "urn:SourceCode/SmartObjects") { Flags = ComplexTypeFlags.IsPublic | ComplexTypeFlags.System });
 
                 // First level services.
                 foreach (var serviceType in this.ServerLayer.GetServices())
                 {
-                    var complexBaseType = new ComplexType(serviceType.Name, "urn:SourceCode/SmartObjects/Service", new TypeRef("Service Instance", "urn:SourceCode/SmartObjects")) { Flags = ComplexTypeFlags.IsLocal | ComplexTypeFlags.IsPublic | ComplexTypeFlags.IsSystem, DisplayName = serviceType.DisplayName };
+                    var complexBaseType = new ComplexType(serviceType.Name, "urn:SourceCode/SmartObjects/Service", new TypeRef("Service Instance", "urn:SourceCode/SmartObjects")) { Flags = ComplexTypeFlags.IsLocal | ComplexTypeFlags.IsPublic | ComplexTypeFlags.System, DisplayName = serviceType.DisplayName };
                     var serviceComplexType = complexBaseType as ComplexType;
                     if (serviceComplexType != null)
                     {
-                        // The flag set above never includes IsBaseType, so this clear has no
+                        // The flag set above never includes Abstract, so this clear has no
                         // effect on the value built here.
-                        serviceComplexType.Flags &= ~ComplexTypeFlags.IsBaseType;
+                        serviceComplexType.Flags &= ~ComplexTypeFlags.Abstract;
 
                         if (!_baseTypes.ContainsKey(serviceType.Name))
                         {
@@ -154,7 +154,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
         }
 
         /// <summary>
-        /// Forces IsSystem on or off on every deploy, so a type's system flag comes only from the
+        /// Forces System on or off on every deploy, so a type's system flag comes only from the
         /// model's IDeployOptions; a missing option or DeployAsSystem false clears it even if it
         /// was set before.
         /// </summary>
@@ -164,11 +164,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
             var rootDeploy = itemToDeploy.Model.GetService<IDeployOptions>();
             if (rootDeploy != null && rootDeploy.DeployAsSystem)
             {
-                itemToDeploy.Flags |= ComplexTypeFlags.IsSystem;
+                itemToDeploy.Flags |= ComplexTypeFlags.System;
             }
             else
             {
-                itemToDeploy.Flags &= ~ComplexTypeFlags.IsSystem;
+                itemToDeploy.Flags &= ~ComplexTypeFlags.System;
             }
 
             // The definition stream is opened and deployed under the identity from
@@ -194,23 +194,23 @@ namespace SourceCode.Runtime.Services.SmartObjects
         {
             switch (options.SelectionMode)
             {
-                case QueryItemSelectionMode.UsingCurrentItem:
+                case QueryItemSelectionMode.ItemsUsingCurrentItem:
 
                     return new FindItemsResult(FindItemsUsingCurrentItem(options));
 
-                case QueryItemSelectionMode.Finding:
+                case QueryItemSelectionMode.MatchingCurrentItem:
 
                     var itemType = options.Item.ItemType;
 
                     switch (itemType)
                     {
-                        case ItemTypes.Method:
+                        case ItemTypes.MethodReference:
                             return new FindItemsResult(FindMethods(options));
 
-                        case ItemTypes.Property:
+                        case ItemTypes.PropertyReference:
                             return new FindItemsResult(FindProperties(options));
 
-                        case ItemTypes.ComplexType:
+                        case ItemTypes.TypeReference:
                             return new FindItemsResult(FindComplexTypes(options));
                     }
 
@@ -227,15 +227,15 @@ namespace SourceCode.Runtime.Services.SmartObjects
         {
             switch (options.Item.ItemType)
             {
-                case ItemTypes.Property:
+                case ItemTypes.PropertyReference:
 
                     return GetProperty(options);
 
-                case ItemTypes.Method:
+                case ItemTypes.MethodReference:
 
                     return GetMethod(options);
 
-                case ItemTypes.ComplexType:
+                case ItemTypes.TypeReference:
 
                     return GetComplexType(options);
 
@@ -249,7 +249,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
         /// </summary>
         public override Stream GetItemDefinition(MemberRefBase memberRef)
         {
-            if (memberRef.ItemType == ItemTypes.ComplexType)
+            if (memberRef.ItemType == ItemTypes.TypeReference)
             {
                 var typeRef = (TypeRef)memberRef;
                 var ns = FormalNamespace.Parse(typeRef.Namespace);
@@ -409,7 +409,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
             var methodRef = (MethodRef)options.Item;
             var parent = methodRef.FindParentTargetOfType<TypeRef>();
             var getItemResult = QueryContext
-                .GetItem(GetItemOptions.CreateInclude(parent, GetOptionFlags.IncludeMethods))
+                .GetItem(GetItemOptions.CreateInclude(parent, GetOptionFlags.Methods))
                 .Result as ComplexType;
 
             if (getItemResult == null)
@@ -433,7 +433,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
             var propertyRef = (PropertyRef)options.Item;
             var propertyParent = propertyRef.FindParentTargetOfType<TypeRef>();
             var getItemResult = QueryContext
-                .GetItem(GetItemOptions.CreateInclude(propertyParent, GetOptionFlags.IncludeProperties))
+                .GetItem(GetItemOptions.CreateInclude(propertyParent, GetOptionFlags.Properties))
                 .Result as ComplexType;
 
             if (getItemResult == null)
@@ -493,7 +493,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
                 var typedItem = new ComplexType(refItem.Name, "urn:SourceCode/SmartObjects/Service", new TypeRef("Service Instance", "urn:SourceCode/SmartObjects"))
                 {
-                    Flags = ComplexTypeFlags.IsLocal | ComplexTypeFlags.IsPublic | ComplexTypeFlags.IsSystem
+                    Flags = ComplexTypeFlags.IsLocal | ComplexTypeFlags.IsPublic | ComplexTypeFlags.System
                 };
 
                 // Add throws if the found name is already a key, for example when it differs from
@@ -520,11 +520,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
         }
 
         /// <summary>
-        /// NoTypeExpand is always returned, whatever the query.
+        /// None is always returned, whatever the query.
         /// </summary>
         public SearchOptions SearchOptions
         {
-            get { return SearchOptions.NoTypeExpand; }
+            get { return SearchOptions.None; }
         }
 
         public void ExpireAll()

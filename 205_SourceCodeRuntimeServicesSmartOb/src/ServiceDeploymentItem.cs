@@ -138,11 +138,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
             // Path is given as assignable and readable before assignment, so it can be read back
             // and set on deploy.
-            const AssignableModifiers assignableModifiers = AssignableModifiers.Assignable | AssignableModifiers.ReadBeforeAssignment;
+            const AssignableModifiers assignableModifiers = AssignableModifiers.WriteOnly | AssignableModifiers.ReadOnly;
 
             // Path is only added together with the Guid, so asking for Guid alone still returns
             // both.
-            if (getOptions.Contains(GetOptionFlags.Guid))
+            if (getOptions.Contains(GetOptionFlags.Properties))
             {
                 complexItem.AddGuidProperty(service.Guid, Namespaces.GetServiceMemberNamespace(service.Name));
 
@@ -163,8 +163,9 @@ namespace SourceCode.Runtime.Services.SmartObjects
                 }
             }
 
-            // Services are leaf items, so the HasItems flag is always cleared.
-            complexItem.Flags &= ~ComplexTypeFlags.HasItems;
+            // Services are leaf items and are not deployed on their own, so the Serializable flag
+            // is always cleared.
+            complexItem.Flags &= ~ComplexTypeFlags.Serializable;
 
             return complexItem;
         }

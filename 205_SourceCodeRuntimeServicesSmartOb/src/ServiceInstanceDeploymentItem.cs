@@ -90,11 +90,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
 			try
 			{
 				ServerLayer.DeployServiceInstance(serviceInstance, serviceGuid, serviceGuidFolderPath);
-				return new DeploymentResult(DeploymentResultStatus.Successful);
+				return new DeploymentResult(DeploymentResultStatus.Success);
 			}
 			catch (Exception ex)
 			{
-				return new DeploymentResult(DeploymentResultStatus.Failed, ex.Message);
+				return new DeploymentResult(DeploymentResultStatus.Fail, ex.Message);
 			}
 		}
 
@@ -260,9 +260,9 @@ namespace SourceCode.Runtime.Services.SmartObjects
 				serviceInstanceComplexItem.AddGuidProperty(serviceInstance.Guid, isOldNamespace ? Namespaces.GetOldServiceInstanceMemberNamespace(serviceInstance.Name, serviceInstance.ServiceName) : Namespaces.GetServiceInstanceMemberNamespace(serviceInstance.Name));
 
 				//IsExtendible
-				var isExtendible = new Property(Resources.IsExtendibleProperty, isOldNamespace ? Namespaces.GetOldServiceInstanceMemberNamespace(serviceInstance.Name, serviceInstance.ServiceName) : Namespaces.GetServiceInstanceMemberNamespace(serviceInstance.Name), new TypeRef(DataType.Boolean), AssignableModifiers.Readonly, new ValueRef(serviceInstance.IsExtendible));
-				// Shared scope and read-only, so this value is reported but not deployed back.
-				isExtendible.Scope = MemberScope.Shared;
+				var isExtendible = new Property(Resources.IsExtendibleProperty, isOldNamespace ? Namespaces.GetOldServiceInstanceMemberNamespace(serviceInstance.Name, serviceInstance.ServiceName) : Namespaces.GetServiceInstanceMemberNamespace(serviceInstance.Name), new TypeRef(DataType.Boolean), AssignableModifiers.ReadOnly, new ValueRef(serviceInstance.IsExtendible));
+				// Type scope and read-only, so this value is reported but not deployed back.
+				isExtendible.Scope = MemberScope.Type;
 				serviceInstanceComplexItem.Members.Add(isExtendible);
 
 				//ServiceAuth.
@@ -297,7 +297,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
 			}
 
-			if (getOptions.Contains(GetOptionFlags.ExtractReferences))
+			if (getOptions.Contains(GetOptionFlags.References))
 			{
 				var serviceRef = new TypeRef(serviceInstance.ServiceName, Namespaces.SmartObjects + "/Service", new TypeRef("Service", Namespaces.SmartObjects));
 				if (serviceInstance != null)
@@ -306,7 +306,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 				}
 			}
 
-			if (getOptions.Contains(GetOptionFlags.ExtractDefinition))
+			if (getOptions.Contains(GetOptionFlags.Definition))
 			{
 				using (var ms = serviceInstance.GetItemDefinition())
 				{
@@ -320,7 +320,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 			// Service types in the excluded list never get the manual splash flag.
 			if (!ExcludedServiceInstances.Contains(serviceInstance.ServiceType))
 			{
-				serviceInstanceComplexItem.Flags |= ComplexTypeFlags.CanCreateManualSplash;
+				serviceInstanceComplexItem.Flags |= ComplexTypeFlags.Serializable;
 			}
 
 			return serviceInstanceComplexItem;
@@ -346,7 +346,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 				// Item3 marks smart objects that are to be rendered into scope.
 				if (serviceInstanceSmartObject.Item3)
 				{
-					smartObjectTypeRef.Flags |= ComplexTypeFlags.RenderToScope;
+					smartObjectTypeRef.Flags |= ComplexTypeFlags.System;
 				}
 
 				yield return smartObjectTypeRef;

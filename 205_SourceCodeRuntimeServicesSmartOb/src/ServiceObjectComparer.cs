@@ -32,12 +32,12 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     ServiceObjectDisplayInfo source = new ServiceObjectDisplayInfo() { Name = xMethod.DisplayName, Type = xMethod.Type.ToString() };
                     if (yMethod == null)
                     {
-                        _differences.Add(new ServiceObjectDifference(ServiceObjectDifference.Source.Source, source, ServiceObjectDifference.Difference.MissingSource));
+                        _differences.Add(new ServiceObjectDifference(ServiceObjectDifference.Source.Target, source, ServiceObjectDifference.Difference.MethodMissing));
                     }
                     else if (xMethod.Type != yMethod.Type)
                     {
                         ServiceObjectDisplayInfo target = new ServiceObjectDisplayInfo() { Name = yMethod.DisplayName, Type = yMethod.Type.ToString() };
-                        _differences.Add(new ServiceObjectDifference(source, target, ServiceObjectDifference.Difference.DifferentType));
+                        _differences.Add(new ServiceObjectDifference(source, target, ServiceObjectDifference.Difference.MethodTypeDifferent));
                     }
                 }
             }
@@ -56,9 +56,9 @@ namespace SourceCode.Runtime.Services.SmartObjects
                 ServiceObjectDisplayInfo source = new ServiceObjectDisplayInfo() { Name = string.Format("{0} ({1})", xProperty.DisplayName, xProperty.Name), Type = xProperty.ServicePropertyType.ToString() };
                 if (yProperty == null)
                 {
-                    // A property missing on the target is reported as MissingTarget, while a
-                    // missing method above is reported as MissingSource.
-                    _differences.Add(new ServiceObjectDifference(ServiceObjectDifference.Source.Source, source, ServiceObjectDifference.Difference.MissingTarget));
+                    // A property missing on the target is reported as PropertyMissing, as a
+                    // missing method above is reported as MethodMissing.
+                    _differences.Add(new ServiceObjectDifference(ServiceObjectDifference.Source.Target, source, ServiceObjectDifference.Difference.PropertyMissing));
                 }
                 else
                 {
@@ -68,19 +68,19 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     if (xProperty.ServicePropertyType != yProperty.ServicePropertyType)
                     {
                         ServiceObjectDisplayInfo target = new ServiceObjectDisplayInfo() { Name = string.Format("{0} ({1})", yProperty.DisplayName, yProperty.Name), Type = yProperty.ServicePropertyType.ToString() };
-                        _differences.Add(new ServiceObjectDifference(source, target, ServiceObjectDifference.Difference.DifferentType));
+                        _differences.Add(new ServiceObjectDifference(source, target, ServiceObjectDifference.Difference.PropertyTypeDifferent));
                     }
                     else if (!String.IsNullOrEmpty(sourceTypeValue) && !String.IsNullOrEmpty(targetTypeValue) && !sourceTypeValue.Equals(targetTypeValue, StringComparison.OrdinalIgnoreCase))
                     {
                         source = new ServiceObjectDisplayInfo() { Name = string.Format("{0} ({1})", xProperty.DisplayName, xProperty.Name), Type = sourceTypeValue };
                         ServiceObjectDisplayInfo target = new ServiceObjectDisplayInfo() { Name = string.Format("{0} ({1})", yProperty.DisplayName, yProperty.Name), Type = targetTypeValue };
-                        _differences.Add(new ServiceObjectDifference(source, target, ServiceObjectDifference.Difference.DifferentType));
+                        _differences.Add(new ServiceObjectDifference(source, target, ServiceObjectDifference.Difference.PropertyTypeDifferent));
                     }
                     else if (xProperty.Type != yProperty.Type)
                     {
                         source = new ServiceObjectDisplayInfo() { Name = string.Format("{0} ({1})", xProperty.DisplayName, xProperty.Name), Type = xProperty.Type.ToString() };
                         ServiceObjectDisplayInfo target = new ServiceObjectDisplayInfo() { Name = string.Format("{0} ({1})", yProperty.DisplayName, yProperty.Name), Type = yProperty.Type.ToString() };
-                        _differences.Add(new ServiceObjectDifference(source, target, ServiceObjectDifference.Difference.DifferentType));
+                        _differences.Add(new ServiceObjectDifference(source, target, ServiceObjectDifference.Difference.PropertyTypeDifferent));
                     }
                 }
             }
@@ -93,7 +93,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
             {
                 ServiceObjectDisplayInfo source = new ServiceObjectDisplayInfo() { Name = x.Name, Type = x.ServiceObjectType.ToString() };
                 ServiceObjectDisplayInfo target = new ServiceObjectDisplayInfo() { Name = y.Name, Type = y.ServiceObjectType.ToString() };
-                _differences.Add(new ServiceObjectDifference(source, target, ServiceObjectDifference.Difference.DifferentType));
+                _differences.Add(new ServiceObjectDifference(source, target, ServiceObjectDifference.Difference.ObjectType));
             }
 
             IsEquals(x.Properties, y.Properties);

@@ -67,12 +67,12 @@ namespace SourceCode.Runtime.Services.SmartObjects
       {
         foreach (var serviceObjectProperty in serviceObject.Properties)
         {
-          var property = new Property(serviceObjectProperty.Name, new FormalNamespace(complexType.Namespace, serviceObject.Name).ToString(), serviceObjectProperty.Type.GetReturnType());
-          complexType.AddMember(property);
+          var property = new Property(serviceObjectProperty.Name, new FormalNamespace(complexType.Namespace, serviceObject.Name).ToString(), serviceObjectProperty.Type.GetReturnType(), AssignableModifiers.ReadWrite, null);
+          complexType.Members.Add(property);
         }
       }
 
-      if (getOptions.Contains(GetOptionFlags.Behaviors))
+      if (getOptions.Contains(GetOptionFlags.Methods))
       {
         foreach (var serviceObjectMethod in serviceObject.Methods)
         {
@@ -81,23 +81,23 @@ namespace SourceCode.Runtime.Services.SmartObjects
           {
             foreach (var returnProperty in serviceObjectMethod.ReturnProperties)
             {
-              var property = new Property(returnProperty.Name, Namespaces.GetServiceMethodReturnTypePropertyNamespace(serviceObject.Name, serviceObjectMethod.Name, returnType.Name), returnProperty.Type.GetReturnType());
-              returnType.AddMember(property);
+              var property = new Property(returnProperty.Name, Namespaces.GetServiceMethodReturnTypePropertyNamespace(serviceObject.Name, serviceObjectMethod.Name, returnType.Name), returnProperty.Type.GetReturnType(), AssignableModifiers.ReadWrite, null);
+              returnType.Members.Add(property);
             }
           }
           if (complexType.Contains(returnType) == false)
           {
-            complexType.AddMember(returnType);
+            complexType.Members.Add(returnType);
           }
 
           var method = new Method(serviceObjectMethod.Name, Namespaces.GetServiceMethodNamespace(serviceObject.Name), returnType);
           string parametersNamespace = new FormalNamespace(method.Namespace, method.Name).ToString();
           foreach (var methodParameter in serviceObjectMethod.Parameters)
           {
-            var parameter = new Parameter(methodParameter.Name, parametersNamespace, methodParameter.Type.GetReturnType());
+            var parameter = new Parameter(methodParameter.Name, parametersNamespace, methodParameter.Type.GetReturnType(), null);
             method.Parameters.Add(parameter);
           }
-          complexType.AddMember(method);
+          complexType.Members.Add(method);
         }
       }
 
@@ -169,13 +169,13 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
                   //Adding reference to the url
                   var siteUrlRef = new TypeRef(serviceInstanceUri, "urn:SourceCode/SharePoint/Items", new TypeRef("Server", "urn:SourceCode/SharePoint"));
-                  siteUrlRef.Scope = MemberScope.Target;
+                  siteUrlRef.Scope = MemberScope.Public;
                   siteUrlRef.Required = false;
                   complexType.AddReference(siteUrlRef);
 
                   //Adding reference to the site url
                   var siteRef = new TypeRef(serviceObjectListSiteUrlSetting, listNamespaceSite.ToString(), new TypeRef("Site", "urn:SourceCode/SharePoint"));
-                  siteRef.Scope = MemberScope.Target;
+                  siteRef.Scope = MemberScope.Public;
                   siteRef.Required = false;
                   complexType.AddReference(siteRef);
 
@@ -388,15 +388,15 @@ namespace SourceCode.Runtime.Services.SmartObjects
             if (serviceObject != null && serviceObject.Metadata.ServiceElements[Resources.Type] != null)
             {
               string value = serviceObject.Metadata.ServiceElements[Resources.Type].Value;
-              Property typeProperty = new Property(Resources.SharePointTypeProperty, new FormalNamespace(complexType.Namespace, serviceObject.Name).ToString(), new TypeRef(DataType.Text), AssignableModifiers.OptionalGet, new ValueRef(value), false);
-              complexType.AddMember(typeProperty);
+              Property typeProperty = new Property(Resources.SharePointTypeProperty, new FormalNamespace(complexType.Namespace, serviceObject.Name).ToString(), new TypeRef(DataType.Text), AssignableModifiers.ReadOnly, new ValueRef(value), false);
+              complexType.Members.Add(typeProperty);
             }
 
             if (serviceObject != null && serviceObject.Metadata.ServiceElements[Resources.DefaultContentTypeId] != null)
             {
               string value = serviceObject.Metadata.ServiceElements[Resources.DefaultContentTypeId].Value;
-              Property typeProperty = new Property(Resources.SharePointDefaultContentTypeIdProperty, new FormalNamespace(complexType.Namespace, serviceObject.Name).ToString(), new TypeRef(DataType.Text), AssignableModifiers.OptionalGet, new ValueRef(value), false);
-              complexType.AddMember(typeProperty);
+              Property typeProperty = new Property(Resources.SharePointDefaultContentTypeIdProperty, new FormalNamespace(complexType.Namespace, serviceObject.Name).ToString(), new TypeRef(DataType.Text), AssignableModifiers.ReadOnly, new ValueRef(value), false);
+              complexType.Members.Add(typeProperty);
             }
           }
         }
@@ -419,7 +419,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
       // Flags is set only for enabled items. Otherwise the value left by the constructor stays.
       if (enabled)
       {
-        complexType.Flags = ComplexTypeFlags.RuntimeEnabled;
+        complexType.Flags = ComplexTypeFlags.Serializable;
       }
 
       return complexType;
@@ -1154,9 +1154,9 @@ namespace SourceCode.Runtime.Services.SmartObjects
       {
         // Registration happens under the target instance GUID. A false result from the server
         // layer becomes a failed deployment result rather than an exception.
-        return (ServerLayer.DeployServiceObject(new Guid(serviceInstanceGuidValue), serviceObject, serviceObjectXML)) ? new DeploymentResult(DeploymentResultStatus.Success) : new DeploymentResult(DeploymentResultStatus.Failed);
+        return (ServerLayer.DeployServiceObject(new Guid(serviceInstanceGuidValue), serviceObject, serviceObjectXML)) ? new DeploymentResult(DeploymentResultStatus.Success) : new DeploymentResult(DeploymentResultStatus.Fail);
       }
-      return (ServerLayer.DeployServiceObject(new Guid(serviceInstanceGuidValue), serviceObject, serviceObjectXML)) ? new DeploymentResult(DeploymentResultStatus.Success) : new DeploymentResult(DeploymentResultStatus.Failed);
+      return (ServerLayer.DeployServiceObject(new Guid(serviceInstanceGuidValue), serviceObject, serviceObjectXML)) ? new DeploymentResult(DeploymentResultStatus.Success) : new DeploymentResult(DeploymentResultStatus.Fail);
     }
   }
 }

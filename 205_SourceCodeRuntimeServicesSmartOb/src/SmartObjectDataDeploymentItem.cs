@@ -42,13 +42,13 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
 			if (smartObjectRef == null)
 			{
-				return new DeploymentResult(DeploymentResultStatus.Failed, string.Format(Resources.ErrorDataCannotBeDeployedSmartObjectCannotBeFound, complexType.Name));
+				return new DeploymentResult(DeploymentResultStatus.Fail, string.Format(Resources.ErrorDataCannotBeDeployedSmartObjectCannotBeFound, complexType.Name));
 			}
 
 			var smartObject = ServerLayer.GetSmartObject(smartObjectRef.Name);
 			if (smartObject == null)
 			{
-				return new DeploymentResult(DeploymentResultStatus.Failed, string.Format(Resources.ErrorDataCannotBeDeployedSmartObjectCannotBeFound, smartObjectRef.Name));
+				return new DeploymentResult(DeploymentResultStatus.Fail, string.Format(Resources.ErrorDataCannotBeDeployedSmartObjectCannotBeFound, smartObjectRef.Name));
 			}
 
 			// Records are inserted, not merged; whether repeated deploys duplicate rows depends on
@@ -57,7 +57,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 			{
 				ServerLayer.InsertSmartBoxData(smartObject, dataTable.CreateDataReader());
 			}
-			return new DeploymentResult(DeploymentResultStatus.Successful);
+			return new DeploymentResult(DeploymentResultStatus.Success);
 		}
 
 		/// <summary>
@@ -167,16 +167,16 @@ namespace SourceCode.Runtime.Services.SmartObjects
 			ComplexType dataCt = new ComplexType(string.Format("{0} {1}", smartObject.Name, "Data"), Namespaces.GetSmartObjectDataNamespace(smartObject.Name), new TypeRef("SmartObjectData", Namespaces.SmartObjects));
 			dataCt.DisplayName = string.Format("{0} {1}", smartObject.DisplayName, "Data");
 
-			if (getOptions.Contains(GetOptionFlags.ExtractReferences))
+			if (getOptions.Contains(GetOptionFlags.References))
 			{
 				var smartObjectTypeRef = new TypeRef(smartObject.Name, Namespaces.SmartObjects + "/SmartObject", new TypeRef("SmartObject", Namespaces.SmartObjects));
-				// Local scope keeps the smart object reference tied to this data item.
-				smartObjectTypeRef.Scope = MemberScope.Local;
+				// Private scope keeps the smart object reference tied to this data item.
+				smartObjectTypeRef.Scope = MemberScope.Private;
 
 				dataCt.AddReference(smartObjectTypeRef);
 			}
 
-			if (getOptions.Contains(GetOptionFlags.ExtractDefinition))
+			if (getOptions.Contains(GetOptionFlags.Definition))
 			{
 				using (var dataReader = ServerLayer.GetDataForSmartObject(smartObject))
 				{
@@ -197,7 +197,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 				}
 			}
 
-			dataCt.Flags |= ComplexTypeFlags.RenderToScope;
+			dataCt.Flags |= ComplexTypeFlags.Serializable;
 			return dataCt;
 		}
 	}

@@ -7,8 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Mo=SourceCode.Runtime.Services.SmartObjects.ClientExtensions;
-using Mc=SourceCode.Runtime.Services.SmartObjects.ServerLayer;
-using In=SourceCode.SmartObjects.Interfaces;
+using In=SourceCode.Runtime.Services.SmartObjects;
  
 namespace SourceCode.Runtime.Services.SmartObjects
 {
@@ -30,19 +29,19 @@ namespace SourceCode.Runtime.Services.SmartObjects
 			// packaged rows and their target.
 			var dataTable = stream.DeserializeDataTable();
 
-			var smartObject = Mc.GetSmartObject(dataTable.TableName);
+			var smartObject = ServerLayer.GetSmartObject(dataTable.TableName);
 			
 			// A missing target is reported as an Error result rather than thrown, so the
 			// deployment run gets a status it can show.
 			if (smartObject == null)
 			{
-				return new ComponentModel.DeploymentResult(ComponentModel.DeploymentResultStatus.Error,
-															string.Format(Properties.Resources.ErrorDataCannotBeDeployedSmartObjectCannotBeFound,
+				return new ComponentModel.DeploymentResult(ComponentModel.DeploymentResultStatus.Fail,
+															string.Format(Resources.ErrorDataCannotBeDeployedSmartObjectCannotBeFound,
 																		dataTable.TableName));
 			}
 
 			// Replace, not merge: the target's data ends up matching the packaged table.
-			Mc.ReplaceSmartObjectData(smartObject, dataTable.CreateDataReader());
+			ServerLayer.ReplaceSmartObjectData(smartObject, dataTable.CreateDataReader());
 
 			return new ComponentModel.DeploymentResult(ComponentModel.DeploymentResultStatus.Success);
 		}
@@ -62,12 +61,12 @@ namespace SourceCode.Runtime.Services.SmartObjects
 			// ObjectName parsed to.
 			if (string.IsNullOrEmpty(smartObjectName) || smartObjectName.Contains("*") || typeRef.Namespace.IsEqual("*"))
 			{
-				foreach (var smartObject in Mc.GetDataDeployableSmartObjects())
+				foreach (var smartObject in ServerLayer.GetDataDeployableSmartObjects())
 				{
 					// An empty name matches every deployable SmartObject.
 					if (string.IsNullOrEmpty(smartObjectName) || smartObject.Name.WildcardCompare(smartObjectName))
 					{
-						var smartObjects = Mc.GetMethodReturnSmartObjects(smartObject);
+						var smartObjects = ServerLayer.GetMethodReturnSmartObjects(smartObject);
 
 						foreach (var getSmartObject in smartObjects)
 						{
@@ -86,18 +85,18 @@ namespace SourceCode.Runtime.Services.SmartObjects
 			if (string.IsNullOrEmpty(dataTableXml) || dataTableXml.Contains("*"))
 			{
 				// Returns nothing when the name is not a data-deployable SmartObject.
-				var smartObject = Mc.GetDataDeployableSmartObject(smartObjectName);
+				var smartObject = ServerLayer.GetDataDeployableSmartObject(smartObjectName);
 
 				if (smartObject == null)
 				{
 					yield break;
 				}
 
-				var smartObjects = Mc.GetMethodReturnSmartObjects(smartObject);
+				var smartObjects = ServerLayer.GetMethodReturnSmartObjects(smartObject);
 
 				foreach (var getSmartObject in smartObjects)
 				{
-					var xml = Mc.SerializeSmartObjectInputData(getSmartObject);
+					var xml = ServerLayer.SerializeSmartObjectInputData(getSmartObject);
 
 					// The row key is matched against the serialized input data, so a pattern must
 					// be written in that serialized form.
@@ -142,7 +141,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
 			var dataTableXml = typeRef.Name;
 
-			var executedSmartObject = Mc.ExecuteReadOnSmartObject(smartObjectName, dataTableXml);
+			var executedSmartObject = ServerLayer.ExecuteReadOnSmartObject(smartObjectName, dataTableXml);
 
 			if (executedSmartObject == null)
 			{
@@ -167,14 +166,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
 				return null;
 			}
 
-			var complexItem = new ComponentModel.ComplexType(Mc.SerializeSmartObjectInputData(executedSmartObject), Namespaces.GetSmartObjectDataRowNamespace(executedSmartObject.Name), new ComponentModel.TypeRef("SmartObjectDataRow", "urn:SourceCode/SmartObjects"));
+			var complexItem = new ComponentModel.ComplexType(ServerLayer.SerializeSmartObjectInputData(executedSmartObject), Namespaces.GetSmartObjectDataRowNamespace(executedSmartObject.Name), new ComponentModel.TypeRef("SmartObjectDataRow", "urn:SourceCode/SmartObjects"));
 
 			// Any one of the SmartObject-related flags adds a reference to the owning SmartObject
 			// definition.
-			if (getOptions.Contains(ComponentModel.GetOptionFlags.SmartBroker
-									| ComponentModel.GetOptionFlags.SmartObjectStore
-									| ComponentModel.GetOptionFlags.SmartObjectRuntime
-									| ComponentModel.GetOptionFlags.SmartObjectExecute))
+			if (getOptions.Contains(ComponentModel.GetOptionFlags.ComplexTypeReferences))
 			{
 				var reference = new ComponentModel.TypeRef(executedSmartObject.Name, "urn:SourceCode/SmartObjects/SmartObject",
 															new ComponentModel.TypeRef("SmartObject", "urn:SourceCode/SmartObjects"));
@@ -194,7 +190,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 			}
 
 			// Marked generated because the row item is derived from executing the SmartObject.
-			complexItem.Flags |= ComplexTypeFlags.GeneratedItem;
+			complexItem.Flags |= ComplexTypeFlags.Dynamic;
 
 			return complexItem;
 		}

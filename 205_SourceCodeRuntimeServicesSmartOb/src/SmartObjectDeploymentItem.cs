@@ -61,7 +61,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
                 // If a referenced service object cannot be resolved from the model, it is skipped
                 // rather than failing the deployment.
-                if (!(complexType.Model.GetItem(GetItemOptions.CreateInclude(reference, GetOptionFlags.ExtendRelationships | GetOptionFlags.ResolveInheritedMembers)).Result is ComplexType serviceObject))
+                if (!(complexType.Model.GetItem(GetItemOptions.CreateInclude(reference, GetOptionFlags.References)).Result is ComplexType serviceObject))
                 {
                     continue;
                 }
@@ -73,11 +73,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     if (listSetting is not null)
                     {
                         // Ask locally
-                        ComplexType listSettingComplexType = this.RuntimeService.QueryContext.GetItem(GetItemOptions.CreateInclude(listSetting, GetOptionFlags.IncludeMembers)).Result as ComplexType;
+                        ComplexType listSettingComplexType = this.RuntimeService.QueryContext.GetItem(GetItemOptions.CreateInclude(listSetting, GetOptionFlags.Properties)).Result as ComplexType;
                         if (listSettingComplexType is null)
                         {
                             // Ask the Model at the end in case its been defined earlier in the process
-                            listSettingComplexType = complexType.Model.GetItem(GetItemOptions.CreateInclude(listSetting, GetOptionFlags.IncludeMembers)).Result as ComplexType;
+                            listSettingComplexType = complexType.Model.GetItem(GetItemOptions.CreateInclude(listSetting, GetOptionFlags.Properties)).Result as ComplexType;
                         }
 
                         if (!(listSettingComplexType is null))
@@ -167,7 +167,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
             // Pre-deploy checks run before the definition is changed or deployed. An error here
             // stops the deployment with nothing written.
             var preAnnotations = this.RuntimeService.DeployingSmartObjectAnnotations(complexType);
-            var preAnnotation = preAnnotations.FirstOrDefault(x => x.Result == DeploymentResultStatus.Error);
+            var preAnnotation = preAnnotations.FirstOrDefault(x => x.Result == DeploymentResultStatus.Fail);
             if (preAnnotation is not null)
             {
                 return preAnnotation;
@@ -179,7 +179,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
             definition.Guid = complexType.GetDefaultMemberValue<Guid>("Guid");
             definition.DisplayName = complexType.DisplayName;
 
-            if (complexType.Flags.Contains(ComplexTypeFlags.SystemSMO) == true)
+            if (complexType.Flags.Contains(ComplexTypeFlags.System) == true)
             {
                 definition.Types.Add(SmartObjectDefinitionType.System);
             }
@@ -343,7 +343,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
             // Post-deploy annotations can still report an error, but by then the definition has
             // already been deployed.
             var annotations = this.RuntimeService.DeployedSmartObjectAnnotations(complexType);
-            var annotation = annotations.FirstOrDefault(x => x.Result == DeploymentResultStatus.Error);
+            var annotation = annotations.FirstOrDefault(x => x.Result == DeploymentResultStatus.Fail);
             if (annotation is not null)
             {
                 return annotation;
@@ -405,7 +405,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
                             if (definition.Types.Contains(SmartObjectDefinitionType.System))
                             {
-                                childtype.Flags = ComplexTypeFlags.SystemSMO;
+                                childtype.Flags = ComplexTypeFlags.System;
                             }
 
                             yield return childtype;
@@ -424,7 +424,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
                     if (definition.Types.Contains(SmartObjectDefinitionType.System))
                     {
-                        childtype.Flags = ComplexTypeFlags.SystemSMO;
+                        childtype.Flags = ComplexTypeFlags.System;
                     }
 
                     yield return childtype;
@@ -555,7 +555,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                 TypeRef smartObjectNameTypeRef = new TypeRef(property.SmartObjectName, "urn:SourceCode/SmartObjects/SmartObject", new TypeRef("SmartObject", "urn:SourceCode/SmartObjects"));
                 if (property.IsSystem)
                 {
-                    smartObjectNameTypeRef.Flags |= ComplexTypeFlags.SystemSMO;
+                    smartObjectNameTypeRef.Flags |= ComplexTypeFlags.System;
                 }
 
                 PropertyRef propertyRef = new PropertyRef(smartObjectNameTypeRef, property.Name, Namespaces.GetSmartPropertyNamespace(property.SmartObjectName), property.Type.GetReturnType())
@@ -639,11 +639,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
             return
               new PropertyRef(
-                smartObjectOwner: new TypeRef(smartObjectName, "urn:SourceCode/SmartObjects/SmartObject", new TypeRef("SmartObject", "urn:SourceCode/SmartObjects")),
-                name: "Guid",
-                braseType: new TypeRef(DataType.Unique),
+                target: new TypeRef(smartObjectName, "urn:SourceCode/SmartObjects/SmartObject", new TypeRef("SmartObject", "urn:SourceCode/SmartObjects")),
+                propertyName: "Guid",
+                returnType: new TypeRef(DataType.Guid),
                 value: new ValueRef(guid))
-            { ModifierAttributes = AssignableModifiers.IsFinal | AssignableModifiers.IsStatic };
+            { ModifierAttributes = AssignableModifiers.Immutable | AssignableModifiers.Static };
         }
 
         /// <summary>
@@ -665,13 +665,13 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
             complexItem.DisplayName = smartObject.DisplayName;
 
-            if (getOptions.Contains(GetOptionFlags.IncludeMembers))
+            if (getOptions.Contains(GetOptionFlags.Properties))
             {
                 complexItem.AddGuidProperty(smartObject.Guid, Namespaces.GetSmartObjectMemberNamespace(smartObject.Name));
 
                 if (smartObject.Types.Contains(SmartObjectDefinitionType.System))
                 {
-                    complexItem.Flags |= ComplexTypeFlags.SystemSMO;
+                    complexItem.Flags |= ComplexTypeFlags.System;
                 }
 
                 foreach (ISmartPropertyDefinition property in smartObject.Properties)
@@ -679,11 +679,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     Property smoProperty =
                       new Property(
                         name: property.Name,
-                        ownerNamespace: Namespaces.GetSmartPropertyNamespace(smartObject.Name),
+                        ns: Namespaces.GetSmartPropertyNamespace(smartObject.Name),
                         returnType: property.Type.GetReturnType(),
-                        modifierAttributes: AssignableModifiers.IsOverrideable,
-                        defaultValue: null,
-                        isJunior: false)
+                        modifierAttributes: AssignableModifiers.ReadWrite,
+                        value: null,
+                        unique: false)
                     {
                         DisplayName = property.DisplayName,
                     };
@@ -693,23 +693,23 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
             // Methods are included when children are asked for, or when the caller needs a return
             // type to be resolvable.
-            if (getOptions.Contains(GetOptionFlags.IncludeChildren) || isReturnType == true)
+            if (getOptions.Contains(GetOptionFlags.Methods) || isReturnType == true)
             {
                 foreach (ISmartMethodDefinition smartMethodDefinition in smartObject.Methods)
                 {
                     ComplexType returnType = smartMethodDefinition.Type.GetSmartObjectReturnType(smartObject.Name, smartMethodDefinition.Name);
-                    if (getOptions.Contains(GetOptionFlags.IncludeMembers))
+                    if (getOptions.Contains(GetOptionFlags.Properties))
                     {
                         foreach (ISmartPropertyDefinition smartPropertyDefinition in this.ServerLayer.GetSmartObjectReturnProperties(smartObject, smartMethodDefinition.Name))
                         {
                             Property property =
                               new Property(
                                 name: smartPropertyDefinition.Name,
-                                ownerNamespace: Namespaces.GetSmartMethodReturnTypePropertyNamespace(smartObject.Name, smartMethodDefinition.Name, returnType.Name),
+                                ns: Namespaces.GetSmartMethodReturnTypePropertyNamespace(smartObject.Name, smartMethodDefinition.Name, returnType.Name),
                                 returnType: smartPropertyDefinition.Type.GetReturnType(),
-                                modifierAttributes: AssignableModifiers.IsOverrideable,
-                                defaultValue: null,
-                                isJunior: false)
+                                modifierAttributes: AssignableModifiers.ReadWrite,
+                                value: null,
+                                unique: false)
                             {
                                 DisplayName = smartPropertyDefinition.DisplayName,
                             };
@@ -723,11 +723,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
                             Property property =
                               new Property(
                                 name: smartPropertyDefinition.Name,
-                                ownerNamespace: methodTypeNamespace,
+                                ns: methodTypeNamespace,
                                 returnType: returnTypeRef,
-                                modifierAttributes: AssignableModifiers.IsOverrideable,
-                                defaultValue: null,
-                                isJunior: false)
+                                modifierAttributes: AssignableModifiers.ReadWrite,
+                                value: null,
+                                unique: false)
                             {
                                 DisplayName = smartPropertyDefinition.DisplayName,
                             };
@@ -742,7 +742,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                         complexItem.Members.Add(returnType);
                     }
 
-                    Method method = new Method(name: smartMethodDefinition.Name, ownerNamespace: Namespaces.GetSmartMethodNamespace(smartObject.Name), returnType: returnType)
+                    Method method = new Method(name: smartMethodDefinition.Name, ns: Namespaces.GetSmartMethodNamespace(smartObject.Name), returnType: returnType)
                     {
                         DisplayName = smartMethodDefinition.DisplayName,
                     };
@@ -750,7 +750,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     foreach (KeyValuePair<string, PropertyDefinitionType> keyValuePair in this.ServerLayer.GetSmartObjectMethodParameters(smartObject, smartMethodDefinition.Name))
                     {
                         KeyValuePair<string, PropertyDefinitionType> metadata = keyValuePair;
-                        Parameter parameter = new Parameter(metadata.Key, str, metadata.Value.GetReturnType());
+                        Parameter parameter = new Parameter(metadata.Key, str, metadata.Value.GetReturnType(), null);
                         method.Parameters.Add(parameter);
                     }
 
@@ -758,7 +758,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                 }
             }
 
-            if (getOptions.Contains(GetOptionFlags.LazyLoad))
+            if (getOptions.Contains(GetOptionFlags.References))
             {
                 // A Guid is recorded only the first time it is seen and only if the instance has a
                 // service name. This way an instance that backs several service objects is
@@ -791,7 +791,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     {
                         if (smartObject.IsDeployable)
                         {
-                            foreach (SourceCode.SmartObjects.ServiceBrokerStore.IServiceObject serviceObject in serviceInstance.ServiceObjects)
+                            foreach (IServiceObject serviceObject in serviceInstance.ServiceObjects)
                             {
                                 TypeRef soTypeRef = new TypeRef(serviceObject.Name, Namespaces.GetServiceObjectNamespace(serviceInstance.Name));
                                 // An existing item found in the query context is preferred over
@@ -952,7 +952,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                 if (smartObject.CanDataDeploy && serviceInstanceGuids.Count == 1 && serviceInstanceGuids.Contains(new Guid("e5609413-d844-4325-98c3-db3cacbd406d")))
                 {
                     bool isData = this.ServerLayer.GetDataRowCount(smartObject) > 0;
-                    TypeRef soDataReferenceType = new TypeRef($"{smartObject.Name} Data")
+                    TypeRef soDataReferenceType = new TypeRef($"{smartObject.Name} Data", null)
                     {
                         Namespace = Namespaces.GetSmartObjectDataNamespace(smartObject.Name),
                         BaseType = new TypeRef("SmartObjectData", "urn:SourceCode/SmartObjects"),
@@ -985,7 +985,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
             // System SmartObjects get no definition file. The specific SmartObject hash is tried
             // first, and the generic SHA of the stream is the fallback when it returns empty.
-            if (getOptions.Contains(GetOptionFlags.IncludeExampleData) && !complexItem.Flags.Contains(ComplexTypeFlags.SystemSMO))
+            if (getOptions.Contains(GetOptionFlags.Definition) && !complexItem.Flags.Contains(ComplexTypeFlags.System))
             {
                 using (Stream fileStream = smartObject.GetItemDefinition())
                 {
@@ -1002,12 +1002,12 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
             if (smartObject.IsDeployable)
             {
-                complexItem.Flags |= ComplexTypeFlags.Browsable;
+                complexItem.Flags |= ComplexTypeFlags.Serializable;
             }
 
             // Annotations run only when members were requested and the built item is the requested
             // item itself. A member lookup through GetItem does not trigger them.
-            if (getOptions.Contains(GetOptionFlags.IncludeMembers) && new FormalNamespace(new FormalNamespace(complexItem.Namespace), complexItem.Name).ToString().Equals(new FormalNamespace(new FormalNamespace(getOptions.Item.Namespace), getOptions.Item.Name).ToString()))
+            if (getOptions.Contains(GetOptionFlags.Properties) && new FormalNamespace(new FormalNamespace(complexItem.Namespace), complexItem.Name).ToString().Equals(new FormalNamespace(new FormalNamespace(getOptions.Item.Namespace), getOptions.Item.Name).ToString()))
             {
                 this.RuntimeService.AnnotateSmartObjectAnnotations(complexItem, getOptions);
             }

@@ -50,6 +50,10 @@ namespace SourceCode.SmartObjects.Services.FeatureSettings
 
         }
 
+        public override void Extend()
+        {
+        }
+
         /// <summary>
         /// Describes the service instance Service Objects
         /// Expects the 'Name' property to contain the namespace of the service

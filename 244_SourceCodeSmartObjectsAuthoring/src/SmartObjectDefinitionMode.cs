@@ -15,6 +15,11 @@ namespace SourceCode.SmartObjects.Authoring
 		/// <summary>
 		/// Represents the join wizard
 		/// </summary>
-		Advanced
+		Advanced,
+
+		/// <summary>
+		/// A definition made from a service object to be created on the server
+		/// </summary>
+		Create
 	}
 }

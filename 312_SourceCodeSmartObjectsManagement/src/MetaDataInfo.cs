@@ -14,6 +14,10 @@ namespace SourceCode.SmartObjects.Management
         {
         }
 
+        public string DisplayName { get; internal set; }
+
+        public string Description { get; internal set; }
+
         public ServiceElementInfoCollection ServiceElements
         {
             get

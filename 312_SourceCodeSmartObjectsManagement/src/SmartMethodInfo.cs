@@ -13,6 +13,8 @@ namespace SourceCode.SmartObjects.Management
     {
         public string Name { get; internal set; }
 
+        public string Type { get; internal set; }
+
         protected internal override IEnumerable ContainedList
         {
             get
@@ -31,11 +33,12 @@ namespace SourceCode.SmartObjects.Management
         }
 
         /// <summary>
-        /// Reads the method from its element; a missing name attribute reads as empty.
+        /// Reads the method from its element; a missing name or type attribute reads as empty.
         /// </summary>
         public void GetMethod(XPathNavigator method)
         {
             Name = method.GetAttribute("name", string.Empty);
+            Type = method.GetAttribute("type", string.Empty);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using SourceCode.SmartObjects.Management.BaseClasses;
 
 namespace SourceCode.SmartObjects.Management
@@ -16,7 +17,25 @@ namespace SourceCode.SmartObjects.Management
         {
         }
 
+        private MetaDataInfo _metadata;
+
         public string Name { get; internal set; }
+
+        public Guid Guid { get; internal set; }
+
+        public int Version { get; internal set; }
+
+        public List<SmartPropertyInfo> Properties { get; } = new List<SmartPropertyInfo>();
+
+        public MetaDataInfo Metadata
+        {
+            get
+            {
+                if (_metadata == null)
+                    _metadata = new MetaDataInfo();
+                return _metadata;
+            }
+        }
 
         public SmartMethodInfoCollection Methods
         {

@@ -6,6 +6,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
     using SourceCode.SmartObjects.Services.Management;
     using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
     using SourceCode.SmartObjects.Services.SharePoint15.Common.Properties;
+    using ServiceInstance = SourceCode.SmartObjects.Authoring.ServiceInstance;
 
     using System;
     using System.Collections.Generic;

@@ -9,6 +9,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
     using SourceCode.SmartObjects.Services.Management;
     using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
     using SourceCode.SmartObjects.Services.ServiceSDK.Types;
+    using AssociationType = SourceCode.SmartObjects.Authoring.AssociationType;
+    using ServiceInstance = SourceCode.SmartObjects.Authoring.ServiceInstance;
+    using ServiceObject = SourceCode.SmartObjects.Authoring.ServiceObject;
     public class SharePointServiceInstance : IDisposable
     {
         private SmoMgntServers _smoMngtServers;
@@ -43,7 +46,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
                 // Converts between the two enum types by member name. A mode name that
                 // AuthenticationMode lacks makes Enum.Parse throw.
                 _serviceAuthentication.AuthenticationMode =
-                    (AuthenticationMode) Enum.Parse(typeof (AuthenticationMode),
+                    (ServiceSDK.Types.AuthenticationMode) Enum.Parse(typeof (ServiceSDK.Types.AuthenticationMode),
                         serviceAuthenticationInfo.AuthenticationMode.ToString());
                 _serviceAuthentication.UserName = serviceAuthenticationInfo.UserName;
                 _serviceAuthentication.Password = serviceAuthenticationInfo.Password;

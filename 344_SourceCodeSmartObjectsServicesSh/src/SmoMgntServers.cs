@@ -12,6 +12,8 @@ using SourceCode.Xml;
 
 namespace SourceCode.SmartObjects.Services.SharePoint15.Common
 	{
+    using Service = SourceCode.SmartObjects.Authoring.Service;
+
     /// <summary>
     /// Wraps a SmartObject management server and a service management server that share one
     /// connection string. Each server is created and connected on first use, and both connections

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RestSharp.Contrib;
+using System.Web;
 using SourceCode.SmartObjects.Services.Endpoints.CloudStorage.Constants;
 using SourceCode.SmartObjects.Services.Endpoints.CloudStorage.Properties;
 using SourceCode.SmartObjects.Services.Endpoints.CloudStorage.Wrappers.Interfaces;

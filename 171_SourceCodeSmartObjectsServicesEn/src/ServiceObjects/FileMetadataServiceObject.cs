@@ -8,6 +8,7 @@ using SourceCode.SmartObjects.Services.Endpoints.Common.Extensions;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 using Tuple = System.Tuple;
+using ValueTuple = SourceCode.SmartObjects.Services.Endpoints.CloudStorage.Utilities.ValueTuple;
 using SourceCode.SmartObjects.Services.Common;
 using SourceCode.SmartObjects.Services.Endpoints.CloudStorage.Utilities;
 using RestSharp;

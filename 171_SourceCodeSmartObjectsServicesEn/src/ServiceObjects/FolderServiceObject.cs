@@ -3,6 +3,7 @@ using RestSharp;
 using SourceCode.SmartObjects.Services.Common;
 using SourceCode.SmartObjects.Services.Common.Extensions;
 using SourceCode.SmartObjects.Services.Endpoints.CloudStorage.Extensions;
+using SourceCode.SmartObjects.Services.Endpoints.CloudStorage.Properties;
 using SourceCode.SmartObjects.Services.Endpoints.CloudStorage.Utilities;
 using SourceCode.SmartObjects.Services.Endpoints.CloudStorage.Wrappers.Interfaces;
 using SourceCode.SmartObjects.Services.Endpoints.Common;
@@ -61,9 +62,9 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage.ServiceObjects
 			Type type = typeof(FolderServiceObject);
 			// SourcePath and DestinationPath are added here because only Copy and Move use them;
 			// every other operation takes Path.
-			ServiceObject so = DescribeSchema(Properties.Resources.ServiceObjectNameFolder, Properties.Resources.ServiceObjectDisplayNameFolder, type)
-				.AddSoProperty("SourcePath".ToK2SystemName(), Properties.Resources.PropertyDisplayNameSourcePath, null, default(SoType))
-				.AddSoProperty("DestinationPath".ToK2SystemName(), Properties.Resources.PropertyDisplayNameDestinationPath, null, default(SoType));
+			ServiceObject so = DescribeSchema(Resources.ServiceObjectNameFolder, Resources.ServiceObjectDisplayNameFolder, type)
+				.AddSoProperty("SourcePath".ToK2SystemName(), Resources.PropertyDisplayNameSourcePath, null, default(SoType))
+				.AddSoProperty("DestinationPath".ToK2SystemName(), Resources.PropertyDisplayNameDestinationPath, null, default(SoType));
 			DescribeMethodListContents(so, type);
 			DescribeMethodGetInfo(so, type);
 			DescribeMethodCreate(so, type);
@@ -80,7 +81,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage.ServiceObjects
 			// the factory and client directly and fails with a null reference if they are missing.
 			if (_servicePackageWrapperFactory == null || _cloudElementsClient == null || _serviceObjectHelper == null || _servicePackage == null)
 			{
-				throw new InvalidOperationException(Properties.Resources.ErrorMisconfiguredBroker);
+				throw new InvalidOperationException(Resources.ErrorMisconfiguredBroker);
 			}
 			IServicePackage servicePackage = _servicePackageWrapperFactory.Create();
 			// IsEmpty records the missing-input message on the package itself, so returning it
@@ -256,7 +257,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage.ServiceObjects
 		{
 			so.CheckNull("so");
 			type.CheckNull("type");
-			SourceCode.SmartObjects.Services.ServiceSDK.Objects.Method method = SoFactory.CreateMethod("ListContents".ToK2SystemName(), Properties.Resources.MethodDisplayNameListContents, MethodType.List, Properties.Resources.MethodDisplayNameListContents);
+			SourceCode.SmartObjects.Services.ServiceSDK.Objects.Method method = SoFactory.CreateMethod("ListContents".ToK2SystemName(), Resources.MethodDisplayNameListContents, MethodType.List, Resources.MethodDisplayNameListContents);
 			MethodInfo method2 = type.GetMethod("ListContents");
 			method.AddResolvedMethod(method2);
 			// Path is required, and the returned rows carry the shared file-metadata properties.
@@ -267,7 +268,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage.ServiceObjects
 		{
 			so.CheckNull("so");
 			type.CheckNull("type");
-			SourceCode.SmartObjects.Services.ServiceSDK.Objects.Method method = SoFactory.CreateMethod("GetInfo".ToK2SystemName(), Properties.Resources.MethodDisplayNameGetInfo, MethodType.Read, Properties.Resources.MethodDisplayNameGetInfo);
+			SourceCode.SmartObjects.Services.ServiceSDK.Objects.Method method = SoFactory.CreateMethod("GetInfo".ToK2SystemName(), Resources.MethodDisplayNameGetInfo, MethodType.Read, Resources.MethodDisplayNameGetInfo);
 			MethodInfo method2 = type.GetMethod("GetInfo");
 			method.AddResolvedMethod(method2);
 			so.Methods.Create(method).AddInput("Path".ToK2SystemName(), true).AddFileMetadataReturnProperties();
@@ -277,7 +278,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage.ServiceObjects
 		{
 			so.CheckNull("so");
 			type.CheckNull("type");
-			SourceCode.SmartObjects.Services.ServiceSDK.Objects.Method method = SoFactory.CreateMethod("Create".ToK2SystemName(), Properties.Resources.MethodDisplayNameCreate, MethodType.Create, Properties.Resources.MethodDisplayNameCreate);
+			SourceCode.SmartObjects.Services.ServiceSDK.Objects.Method method = SoFactory.CreateMethod("Create".ToK2SystemName(), Resources.MethodDisplayNameCreate, MethodType.Create, Resources.MethodDisplayNameCreate);
 			MethodInfo method2 = type.GetMethod("Create");
 			method.AddResolvedMethod(method2);
 			so.Methods.Create(method).AddInput("Path".ToK2SystemName(), true).AddFileMetadataReturnProperties();
@@ -287,7 +288,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage.ServiceObjects
 		{
 			so.CheckNull("so");
 			type.CheckNull("type");
-			SourceCode.SmartObjects.Services.ServiceSDK.Objects.Method method = SoFactory.CreateMethod("Copy".ToK2SystemName(), Properties.Resources.MethodDisplayNameCopy, MethodType.Execute, Properties.Resources.MethodDisplayNameCopy);
+			SourceCode.SmartObjects.Services.ServiceSDK.Objects.Method method = SoFactory.CreateMethod("Copy".ToK2SystemName(), Resources.MethodDisplayNameCopy, MethodType.Execute, Resources.MethodDisplayNameCopy);
 			MethodInfo method2 = type.GetMethod("Copy");
 			method.AddResolvedMethod(method2);
 			so.Methods.Create(method).AddInput("SourcePath".ToK2SystemName(), true).AddInput("DestinationPath".ToK2SystemName(), true).AddFileMetadataReturnProperties();
@@ -297,7 +298,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage.ServiceObjects
 		{
 			so.CheckNull("so");
 			type.CheckNull("type");
-			SourceCode.SmartObjects.Services.ServiceSDK.Objects.Method method = SoFactory.CreateMethod("Move".ToK2SystemName(), Properties.Resources.MethodDisplayNameMove, MethodType.Execute, Properties.Resources.MethodDisplayNameMove);
+			SourceCode.SmartObjects.Services.ServiceSDK.Objects.Method method = SoFactory.CreateMethod("Move".ToK2SystemName(), Resources.MethodDisplayNameMove, MethodType.Execute, Resources.MethodDisplayNameMove);
 			MethodInfo method2 = type.GetMethod("Move");
 			method.AddResolvedMethod(method2);
 			so.Methods.Create(method).AddInput("SourcePath".ToK2SystemName(), true).AddInput("DestinationPath".ToK2SystemName(), true).AddFileMetadataReturnProperties();
@@ -307,7 +308,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage.ServiceObjects
 		{
 			so.CheckNull("so");
 			type.CheckNull("type");
-			SourceCode.SmartObjects.Services.ServiceSDK.Objects.Method method = SoFactory.CreateMethod("UpdateTags".ToK2SystemName(), Properties.Resources.MethodDisplayNameUpdateTags, MethodType.Execute, Properties.Resources.MethodDisplayNameUpdateTags);
+			SourceCode.SmartObjects.Services.ServiceSDK.Objects.Method method = SoFactory.CreateMethod("UpdateTags".ToK2SystemName(), Resources.MethodDisplayNameUpdateTags, MethodType.Execute, Resources.MethodDisplayNameUpdateTags);
 			MethodInfo method2 = type.GetMethod("UpdateTags");
 			method.AddResolvedMethod(method2);
 			so.Methods.Create(method).AddInput("Path".ToK2SystemName(), true).AddInput("Tags".ToK2SystemName(), true)
@@ -318,7 +319,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage.ServiceObjects
 		{
 			so.CheckNull("so");
 			type.CheckNull("type");
-			SourceCode.SmartObjects.Services.ServiceSDK.Objects.Method method = SoFactory.CreateMethod("Delete".ToK2SystemName(), Properties.Resources.MethodDisplayNameDelete, MethodType.Delete, Properties.Resources.MethodDisplayNameDelete);
+			SourceCode.SmartObjects.Services.ServiceSDK.Objects.Method method = SoFactory.CreateMethod("Delete".ToK2SystemName(), Resources.MethodDisplayNameDelete, MethodType.Delete, Resources.MethodDisplayNameDelete);
 			MethodInfo method2 = type.GetMethod("Delete");
 			method.AddResolvedMethod(method2);
 			// Delete declares no return properties, because it sets no result table.

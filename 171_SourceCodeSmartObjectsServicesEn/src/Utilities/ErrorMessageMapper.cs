@@ -12,7 +12,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage.Utilities
     /// Maps API error messages to CALRELIO error messages
     /// </summary>
     /// <seealso cref="System.Collections.Generic.Dictionary{Tuple{System.Net.HttpStatusCode, string, string}, string}" />
-    public class ErrorMessageMapper : Dictionary<Tuple<HttpStatusCode, string, string>, (string message, Func<IServicePackage, IRestResponse, IServicePackage> callback)>
+    public class ErrorMessageMapper : Dictionary<Tuple<HttpStatusCode, string, string>, ValueTuple>
     {
         /// <summary>
         /// Adds the specified code.
@@ -46,7 +46,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage.Utilities
 
             // Dictionary.Add throws on a duplicate key, so each status, endpoint and message
             // combination can be mapped only once.
-            this.Add(new Tuple<HttpStatusCode, string, string>(code, endpoint, message), (newMessage, callback));
+            this.Add(new Tuple<HttpStatusCode, string, string>(code, endpoint, message), new ValueTuple(newMessage, callback));
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace SourceCode.Runtime.Services.SmartObjects.Data
 
         public string GetServicesCompact()
         {
-            return ClientExtensions.InvokeAsServiceAccount<string>(() => SmartObjectsServiceBrokerStore.GetServicesCompact());
+            return ClientExtensions.InvokeAsServiceAccount<string>(() => SmartObjectsServiceBrokerStore.GetServicesCompact()?.ToXml("services"));
         }
 
 
@@ -72,7 +72,7 @@ namespace SourceCode.Runtime.Services.SmartObjects.Data
 
         public string GetSmartObjectDefinition(string smartObjectName, bool throwInconsistentException)
         {
-            return ClientExtensions.InvokeAsServiceAccount<string>(() => SmartObjectsServiceBrokerStore.GetSmartObject(smartObjectName, throwInconsistentException));
+            return ClientExtensions.InvokeAsServiceAccount<string>(() => SmartObjectsServiceBrokerStore.GetSmartObjectDefinition(smartObjectName, throwInconsistentException));
         }
 
 

@@ -319,7 +319,7 @@ namespace SourceCode.Workflow.Common.HostedServers
             using (categories)
             {
                 CategoryDataCollection categoryDataCollection = categories.GetCategoryDataCollection(categoryId,
-                    CategoryServer.dataType.GUID);
+                    CategoryServer.dataType.SmartObject);
 
                 if (categoryDataCollection == null)
                 {
@@ -362,7 +362,7 @@ namespace SourceCode.Workflow.Common.HostedServers
                     // Category entries are keyed by guid.ToString(), the lower-case hyphenated "D"
                     // form. This is the same text that GetSmartObjectGuidCollectionForCategory
                     // parses back with new Guid(string).
-                    categories.DeleteCategoryData(guid.ToString(), CategoryServer.dataType.GUID);
+                    categories.DeleteCategoryData(guid.ToString(), CategoryServer.dataType.SmartObject);
                 }
             }
             catch (DependancyException e)
@@ -537,9 +537,9 @@ namespace SourceCode.Workflow.Common.HostedServers
                 case SourceCode.SmartObjects.Client.PropertyType.DateTime:
                 case SourceCode.SmartObjects.Client.PropertyType.Decimal:
                 case SourceCode.SmartObjects.Client.PropertyType.Number:
-                case SourceCode.SmartObjects.Client.PropertyType.OptionSet:
+                case SourceCode.SmartObjects.Client.PropertyType.Autonumber:
                 case SourceCode.SmartObjects.Client.PropertyType.MultiValue:
-                case SourceCode.SmartObjects.Client.PropertyType.System:
+                case SourceCode.SmartObjects.Client.PropertyType.Guid:
                     // For these types, an empty value (null, "" or a DateTime on the day of
                     // DateTime.MinValue) returns null. The default branch returns Value unchanged,
                     // including "".
@@ -666,9 +666,9 @@ namespace SourceCode.Workflow.Common.HostedServers
                 case SourceCode.SmartObjects.Client.PropertyType.DateTime:
                 case SourceCode.SmartObjects.Client.PropertyType.Decimal:
                 case SourceCode.SmartObjects.Client.PropertyType.Number:
-                case SourceCode.SmartObjects.Client.PropertyType.OptionSet:
+                case SourceCode.SmartObjects.Client.PropertyType.Autonumber:
                 case SourceCode.SmartObjects.Client.PropertyType.MultiValue:
-                case SourceCode.SmartObjects.Client.PropertyType.System:
+                case SourceCode.SmartObjects.Client.PropertyType.Guid:
                     // For these types, an empty column value (null, "" or a date on the day of
                     // DateTime.MinValue) returns null. Anything else is returned as its ToString()
                     // text, not as the typed value.
@@ -884,9 +884,9 @@ namespace SourceCode.Workflow.Common.HostedServers
                         // does not trigger the "SmartObject is empty." exception. For any other
                         // method type, the exception is thrown only when the method also declares
                         // return properties.
-                        if (returnObject.Methods[methodtoexecute].Type == MethodType.Create
-                            || returnObject.Methods[methodtoexecute].Type == MethodType.Update
-                            || returnObject.Methods[methodtoexecute].Type == MethodType.Delete
+                        if (returnObject.Methods[methodtoexecute].Type == MethodType.create
+                            || returnObject.Methods[methodtoexecute].Type == MethodType.update
+                            || returnObject.Methods[methodtoexecute].Type == MethodType.delete
                         )
                         {
                             isEmpty = false;

@@ -22,7 +22,7 @@ namespace SourceCode.ProjectSystem
     /// <summary>
     /// Represents an IBuildProject with the base functionality to implement a Project
     /// </summary>
-    public abstract class BuildProject : ProjectItemContainer, IBuildProject
+    public abstract class BuildProject : ProjectItemContainer, IBuildProject, IServiceProvider
     {
         private MSEvaluation.Project _msBuildProject;
         private SerializationInfoProvider _provider;

@@ -250,7 +250,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Helpers {
                 using (var smoDef = new SmartObjectDefinition())
                 {
                     smoDef.FromXml(smoMngmtHelper.GetSmartObjectDefinition(smartObjectSystemName));
-                    foreach (var prop in smoDef.Methods[methodSystemName].ExecutionBlocks[0].ServiceInstance.ServiceObjects[0].Properties)
+                    foreach (ServiceObjectProperty prop in smoDef.Methods[methodSystemName].ExecutionBlocks[0].ServiceInstance.ServiceObjects[0].Properties)
                     {
                         // Properties without a "typeasstring" service element are not SharePoint
                         // user fields, so they are skipped.

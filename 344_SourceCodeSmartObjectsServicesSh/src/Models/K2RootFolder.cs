@@ -23,6 +23,37 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Models
 
         public IList<string> SubFolderNames { get; set; }
 
+        /// <summary>
+        /// Reads a root folder of the verbose reply shape: its content type order and the names of
+        /// its sub folders, when expanded, fill the two lists; every other key is stored as a
+        /// string property.
+        /// </summary>
+        public static K2RootFolder CreateNew(JObject json)
+        {
+            var newObject = new K2RootFolder();
+
+            foreach (var pair in json)
+                switch (pair.Key)
+                {
+                    case "ContentTypeOrder":
+                        var contentTypeOrder = CreateK2ContentTypeOrderCollection(pair.Value as JObject);
+                        if (contentTypeOrder != null)
+                            newObject.ContentTypeOrder = new List<string>(contentTypeOrder);
+                        break;
+
+                    case "Folders":
+                        var subFolderNames = CreateRootFolderSubFolderCollection(pair.Value as JObject);
+                        if (subFolderNames != null)
+                            newObject.SubFolderNames = new List<string>(subFolderNames);
+                        break;
+
+                    default:
+                        newObject.SetProperty(pair.Key, pair.Value.ToString());
+                        break;
+                }
+
+            return newObject;
+        }
 
         private static IEnumerable<string> CreateK2ContentTypeOrderCollection(JObject json)
         {

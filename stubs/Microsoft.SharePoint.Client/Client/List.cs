@@ -12,6 +12,8 @@ namespace Microsoft.SharePoint.Client
         public string Description { get { return GetProperty<string>(nameof(Description)); } set { SetProperty(nameof(Description), value); } }
         public int BaseTemplate => GetProperty<int>(nameof(BaseTemplate));
         public BaseType BaseType => GetProperty<BaseType>(nameof(BaseType));
+        public bool AllowContentTypes => GetProperty<bool>(nameof(AllowContentTypes));
+        public DateTime Created => GetProperty<DateTime>(nameof(Created));
         public bool ContentTypesEnabled { get { return GetProperty<bool>(nameof(ContentTypesEnabled)); } set { SetProperty(nameof(ContentTypesEnabled), value); } }
         public string DefaultDisplayFormUrl { get { return GetProperty<string>(nameof(DefaultDisplayFormUrl)); } set { SetProperty(nameof(DefaultDisplayFormUrl), value); } }
         public string DefaultEditFormUrl { get { return GetProperty<string>(nameof(DefaultEditFormUrl)); } set { SetProperty(nameof(DefaultEditFormUrl), value); } }

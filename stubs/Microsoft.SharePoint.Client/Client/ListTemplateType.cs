@@ -4,6 +4,8 @@ namespace Microsoft.SharePoint.Client
 {
     public enum ListTemplateType
     {
+        Contacts = 105,
+        Events = 106,
         WebPartCatalog = 113,
     }
 }

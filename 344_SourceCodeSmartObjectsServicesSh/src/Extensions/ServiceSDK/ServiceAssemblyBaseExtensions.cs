@@ -6,6 +6,8 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Models;
 
 namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.ServiceSDK
 {
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     /// <summary>
     /// Extension to the <see cref="ServiceAssemblyBase"/> class
     /// </summary>

@@ -131,7 +131,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.Servic
             }
         }
 
-        public static Property AddServiceObjectProperty<T>(this Property serviceProperty, System.Collections.Generic.KeyValuePair<string, T> serviceObjectKeyValuePair)
+        public static Property AddServiceObjectProperty<T>(this Property serviceProperty, global::System.Collections.Generic.KeyValuePair<string, T> serviceObjectKeyValuePair)
         {
             // This throws if the key is already present. It returns the same property so calls can
             // be chained.

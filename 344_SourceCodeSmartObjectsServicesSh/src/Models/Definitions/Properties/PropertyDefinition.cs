@@ -9,6 +9,8 @@ using System;
 
 namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definitions.Properties
 {
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     /// <summary>
     /// A property definition interned by name, display name and type. Repeated requests return one
     /// shared instance, so its ServiceProperties set is shared too.
@@ -42,8 +44,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definition
             return GetInstance(name, displayName, soType, new HashSet<IServicePropertyDefinition>());
         }
 
-        public static PropertyDefinition GetInstance(string name, string displayName, SoType soType, ISet<IServicePropertyDefinition> serviceProperties)
+        public static PropertyDefinition GetInstance(string name, string displayName, SoType soType = SoType.Text, ISet<IServicePropertyDefinition> serviceProps = null)
         {
+            var serviceProperties = serviceProps ?? new HashSet<IServicePropertyDefinition>();
             // Name and display name are matched ignoring case. A cache hit returns the existing
             // instance and discards the serviceProperties passed in, so the first caller's set
             // wins.

@@ -272,7 +272,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definition
                 K2ContentType == null ? string.Empty : K2ContentType.GetProperty<string>(SharePointContentType.Id));
             // GetDefaultContentType is expected to return a content type here, because its Id and
             // ReadOnly values are read without a null check.
-            var defaultContentType = K2List.GetDefaultContentType();
+            var defaultContentType = Models.K2List.GetDefaultContentType(K2List);
             var defaultContentTypeIdServiceProperty = ServicePropertyDefinition.GetInstance(
                 "DefaultContentTypeId",
                 defaultContentType.GetProperty<string>(SharePointContentType.Id));
