@@ -211,7 +211,7 @@ namespace SourceCode.Categories.Client
         /// <param name="systemId">Category system Id.</param>
         /// <param name="getCategoryData">Whether to get the category data or not.</param>
         /// <returns>The populated CategoryManager with data</returns>
-        public CategoryManager GetCategoryManager(int systemId, bool getCategoryData)
+        public CategoryManager GetCategoryManager(int systemId, bool getCategoryData = false)
         {
             return GetCategoryManager(systemId, getCategoryData, false);
         }
@@ -2344,7 +2344,12 @@ namespace SourceCode.Categories.Client
             /// </summary>
             WorkflowStep,
 
-            StyleProfile
+            StyleProfile,
+
+            /// <summary>
+            /// A web designer process; the designer links its processes to categories under this type.
+            /// </summary>
+            Process
         }
 
         #endregion -- Enumerations ------------------------

@@ -154,12 +154,12 @@ namespace SourceCode.Workflow.Design
                 string value = String.Empty;
                 // Looks the field up again on every read, so the value follows the current
                 // environment.
-                EnvironmentField field = RetrieveField();
-                if (field != null)
+                EnvironmentField @field = RetrieveField();
+                if (@field != null)
                 {
-                    value = field.Value;
+                    value = @field.Value;
                 }
-                field = null;
+                @field = null;
                 return value;
             }
         }
@@ -172,13 +172,13 @@ namespace SourceCode.Workflow.Design
             get
             {
                 string type = String.Empty;
-                EnvironmentField field = RetrieveField();
-                if (field != null)
+                EnvironmentField @field = RetrieveField();
+                if (@field != null)
                 {
                     // Gives the runtime class name of the field, not its FieldTypeId.
-                    type = field.GetType().ToString();
+                    type = @field.GetType().ToString();
                 }
-                field = null;
+                @field = null;
                 return type;
             }
         }
@@ -443,7 +443,7 @@ namespace SourceCode.Workflow.Design
 
                 if (field == null && fieldType != null)
                 {
-                    field = env.GetDefaultField(fieldType.GetType());
+                    field = env.GetDefaultField(fieldType.FieldInstance?.GetType());
                 }
             }
 
@@ -581,11 +581,11 @@ namespace SourceCode.Workflow.Design
             {
                 return "Preceding Rule";
             }
-            else if (container.GetType().BaseType.Equals(typeof(ProcessFinishRule)))
+            else if (container.GetType().BaseType.Equals(typeof(Authoring.ProcessFinishRule)))
             {
                 return "Process Finish Rule";
             }
-            else if (container.GetType().BaseType.Equals(typeof(ProcessStartRule)))
+            else if (container.GetType().BaseType.Equals(typeof(Authoring.ProcessStartRule)))
             {
                 return "Process Start Rule";
             }

@@ -38,6 +38,11 @@ namespace SourceCode.Workflow.Design
         /// <summary>
         /// XML list.
         /// </summary>
-        XmlList
+        XmlList,
+
+        /// <summary>
+        /// Closes a decorated run of parts.
+        /// </summary>
+        EndDecorator
     }
 }

@@ -25,8 +25,7 @@ namespace SourceCode.Workflow.Design
 		public static bool ActivityInstanceDestUserWorkflowContextInK2Field(K2Field k2field, bool userOnly)
 		{
 			// The result is sticky: once a matching part sets it true, later parts never reset it.
-			// Role parts always count; user parts count only when userOnly is false, so with
-			// userOnly true only roles make this return true.
+			// Destination user parts count only when userOnly is false.
 			var containsActivityInstance = false;
 			foreach (K2FieldPart part in k2field.Parts)
 			{
@@ -37,20 +36,14 @@ namespace SourceCode.Workflow.Design
 				{
 					switch (contextPart.WorkflowContextProperty)
 					{
-						case WorkflowContextProperty.ActivityInstanceDestinationRoleDescription:
-						case WorkflowContextProperty.ActivityInstanceDestinationRoleName:
-						case WorkflowContextProperty.LineInstanceDestinationRoleDescription:
-						case WorkflowContextProperty.LineInstanceDestinationRoleName:
-						case WorkflowContextProperty.ProcessInstanceDestinationRoleDescription:
-						case WorkflowContextProperty.ProcessInstanceDestinationRoleName:
-						case WorkflowContextProperty.WorklistItemDestinationRoleDescription:
-						case WorkflowContextProperty.WorklistItemDestinationRoleName:
-							containsActivityInstance = true;
-							break;
-						case WorkflowContextProperty.ActivityInstanceDestinationUser:
-						case WorkflowContextProperty.ProcessInstanceDestinationUser:
-						case WorkflowContextProperty.LineInstanceDestinationUser:
-						case WorkflowContextProperty.WorklistItemDestinationUser:
+						case WorkflowContextProperty.ActivityInstanceDestUserName:
+						case WorkflowContextProperty.ActivityInstanceDestUserDisplayName:
+						case WorkflowContextProperty.ActivityInstanceDestUserEmail:
+						case WorkflowContextProperty.ActivityInstanceDestUserDescription:
+						case WorkflowContextProperty.ActivityInstanceDestUserFQN:
+						case WorkflowContextProperty.ActivityInstanceDestUserManagedUsers:
+						case WorkflowContextProperty.ActivityInstanceDestUserManager:
+						case WorkflowContextProperty.ActivityInstanceDestUserLabel:
 							// With userOnly true a destination user part is ignored here, so a
 							// field holding only user parts returns false.
 							if (!userOnly)

@@ -214,7 +214,7 @@ namespace SourceCode.Workflow.Design
             // The settings are carried to the deployment task as one XML string resource.
             string ClientEventToolbarInfo = this.GetSettingsAsXmlNode();
 
-            Framework.Deployment.DeploymentTaskResource sett = new Framework.Deployment.DeploymentTaskResource("FormsGenerationClientEventSettings", Framework.Deployment.ResourceValueTypes.String, ClientEventToolbarInfo);
+            Framework.Deployment.DeploymentTaskResource sett = new Framework.Deployment.DeploymentTaskResource("FormsGenerationClientEventSettings", Framework.Deployment.ResourceValueTypes.Content, ClientEventToolbarInfo);
             task.Resources.Add(sett);
             task.ExecutionOrder = 2;
             return task;

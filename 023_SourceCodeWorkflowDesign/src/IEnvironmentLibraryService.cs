@@ -1,3 +1,4 @@
+using System;
 using SourceCode.EnvironmentSettings.Client;
 using SourceCode.Framework;
 
@@ -6,7 +7,7 @@ namespace SourceCode.Workflow.Design
     /// <summary>
     /// Gives design-time code access to the environment settings manager.
     /// </summary>
-    public interface IEnvironmentLibraryService : IEnvironmentService
+    public interface IEnvironmentLibraryService : IEnvironmentService, IDisposable
     {
         EnvironmentSettingsManager EnvironmentSettingsManager { get; }
     }

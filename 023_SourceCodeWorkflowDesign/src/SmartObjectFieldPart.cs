@@ -304,7 +304,7 @@ namespace SourceCode.Workflow.Design
 			{
 				string activityItemName = null;
 
-				Association parentAssociation = Container.FindContainerOfType<Association>();
+				Associations.Association parentAssociation = Container.FindContainerOfType<Associations.Association>();
 				if (parentAssociation != null)
 				{
 					activityItemName = parentAssociation.AliasName;
@@ -957,8 +957,8 @@ namespace SourceCode.Workflow.Design
 					continue;
 				switch ((PropertyType)Enum.Parse(typeof(PropertyType), r.Type, true))
 				{
-					case PropertyType.Long:
-					case PropertyType.MemoLong:
+					case PropertyType.Number:
+					case PropertyType.Bigint:
 						valueType = typeof(long);
 						break;
 					case PropertyType.Decimal:
@@ -968,14 +968,14 @@ namespace SourceCode.Workflow.Design
 						valueType = typeof(bool);
 						break;
 					case PropertyType.DateTime:
-					case PropertyType.LongDateTime:
+					case PropertyType.Date:
 						valueType = typeof(System.DateTime);
 						break;
 					case PropertyType.Time:
 						valueType = typeof(System.TimeSpan);
 						break;
-					case PropertyType.GUID:
-					case PropertyType.SmartObjectGUID:
+					case PropertyType.Guid:
+					case PropertyType.AutoGuid:
 						valueType = typeof(Guid);
 						break;
 
@@ -983,7 +983,7 @@ namespace SourceCode.Workflow.Design
 					case PropertyType.Binary: /// base64 binary
 					case PropertyType.Image: /// base64 binary
 					case PropertyType.File: /// base64 binary
-					case PropertyType.MemoShort:
+					case PropertyType.Char:
 					case PropertyType.Memo:
 					case PropertyType.Text:
 					default:
@@ -1093,6 +1093,54 @@ namespace SourceCode.Workflow.Design
 			else
 				Initialize(so);
 		}
+		/// <summary>
+		/// Configures this part for the SmartObject and, when a method name is given, for that
+		/// method: the locals name the object and the method, the object's properties become the
+		/// properties, and the method's input properties, parameters and return properties become
+		/// the inputs and returns, each with an empty value. The server local is kept.
+		/// </summary>
+		/// <param name="smartObject"><see cref="SmartObject"/> initialized for the Server/Guid selected</param>
+		/// <param name="methodName">System name of the method, or empty for the SmartObject only</param>
+		/// <param name="isListMethod">Method is a List method or not</param>
+		public void Initialize(SmartObject smartObject, string methodName, bool isListMethod)
+		{
+			if (smartObject == null)
+				throw new ArgumentNullException("smartObject");
+
+			SmartObjectGuid = smartObject.Guid;
+			Name = new K2Field(new ValueTypePart(smartObject.Name));
+			DisplayName = new K2Field(new ValueTypePart(smartObject.Metadata.DisplayName));
+			IsListMethod = isListMethod;
+			Properties.Properties.Clear();
+			Properties.Inputs.Clear();
+			Properties.Returns.Clear();
+			foreach (SmartProperty property in smartObject.Properties)
+				Properties.Properties.Add(property.Name, new Property(property.Name, property.Metadata.DisplayName, new K2Field(), property.Type.ToString(), property.IsUnique));
+
+			SmartMethodBase method = string.IsNullOrEmpty(methodName) ? null : smartObject.GetMethod(methodName);
+			if (method == null)
+			{
+				MethodName = new K2Field();
+				MethodDisplayName = new K2Field();
+				MethodType = new K2Field();
+				return;
+			}
+
+			MethodName = new K2Field(new ValueTypePart(method.Name));
+			MethodDisplayName = new K2Field(new ValueTypePart(method.Metadata.DisplayName));
+			MethodType = new K2Field(new ValueTypePart(method.Type.ToString()));
+			foreach (SmartProperty property in method.InputProperties)
+				Properties.Inputs.Add(property.Name, new Input(property.Name, property.Metadata.DisplayName, property.Type.ToString(), method.RequiredProperties.Contains(property.Name), false, property.IsUnique, new K2Field()));
+			foreach (SmartParameter parameter in method.Parameters)
+			{
+				Input input = new Input(parameter.Name, parameter.Metadata.DisplayName, parameter.Type.ToString(), parameter.IsRequired, false, false, new K2Field());
+				input.IsParameter = true;
+				Properties.Inputs.Add(parameter.Name, input);
+			}
+			foreach (SmartProperty property in method.ReturnProperties)
+				Properties.Returns.Add(property.Name, new Return(property.Name, property.Metadata.DisplayName, new K2Field(), property.Type.ToString(), false, isListMethod, property.IsUnique));
+		}
+
 		/// <summary>
 		/// Initialize for the configuration info set
 		/// </summary>
@@ -1204,12 +1252,12 @@ namespace SourceCode.Workflow.Design
 		private PropertyType GetFromSystemType(Type type)
 		{
 			// Types that are not listed fall back to GUID. Guid itself maps to SmartObjectGUID.
-			PropertyType result = PropertyType.GUID;
+			PropertyType result = PropertyType.Guid;
 
 			if (type == typeof(Guid))
-				result = PropertyType.SmartObjectGUID;
+				result = PropertyType.AutoGuid;
 			else if (type == typeof(int) || type == typeof(short) || type == typeof(long))
-				result = PropertyType.Long;
+				result = PropertyType.Number;
 			else if (type == typeof(double) || type == typeof(decimal))
 				result = PropertyType.Decimal;
 			else if (type == typeof(byte[]))

@@ -239,7 +239,7 @@ namespace SourceCode.Workflow.Design
 					if (_smartObjectFieldPart != null && _smartObjectFieldPart.HideSelectedReturnInText == false)
 					{
 						string dotOrAnd = ".";
-						foreach (SourceCode.SmartObjects.Authoring.Return rt in _smartObjectFieldPart.GetSelectedReturn)
+						foreach (Return rt in _smartObjectFieldPart.GetSelectedReturn)
 						{
 							if (rt != null)
 							{

@@ -38,7 +38,7 @@ namespace SourceCode.Workflow.Design
         /// </summary>
         /// <param name="elementName">Name of the element.</param>
         /// <param name="childElementNames">The child element names.</param>
-        public XmlListSettings(string elementName, string[] childElementNames)
+        public XmlListSettings(string elementName, params string[] childElementNames)
         {
             // Constructors without a root name leave the list unwrapped; supplying a root name
             // turns OmitRoot back off.

@@ -21,20 +21,24 @@ namespace SourceCode.Workflow.Design
                 {
                     switch ((part as WorkflowContextFieldPart).WorkflowContextProperty)
                     {
-                        case WorkflowContextProperty.ProcessDestinationUser:
-                        case WorkflowContextProperty.ProcessDestinationRole:
-                        case WorkflowContextProperty.ProcessDestinationUserManager:
-                        case WorkflowContextProperty.ActivityDestinationUser:
-                        case WorkflowContextProperty.ActivityDestinationRole:
-                        case WorkflowContextProperty.ActivityDestinationUserManager:
-                        case WorkflowContextProperty.DefaultTaskDestinationUser:
+                        case WorkflowContextProperty.ActivityInstanceDestUserName:
+                        case WorkflowContextProperty.ActivityInstanceDestUserDisplayName:
+                        case WorkflowContextProperty.ActivityInstanceDestUserEmail:
+                        case WorkflowContextProperty.ActivityInstanceDestUserDescription:
+                        case WorkflowContextProperty.ActivityInstanceDestUserFQN:
+                        case WorkflowContextProperty.ActivityInstanceDestUserManagedUsers:
+                        case WorkflowContextProperty.ActivityInstanceDestUserManager:
+                        case WorkflowContextProperty.ActivityInstanceDestUserLabel:
                             found = true;
                             break;
-                        case WorkflowContextProperty.ProcessStartUser:
-                        case WorkflowContextProperty.ActivityTaskUser:
-                        case WorkflowContextProperty.ProcessRequester:
-                        case WorkflowContextProperty.ProcessStartUserManager:
-                        case WorkflowContextProperty.ActivityTaskUserManager:
+                        case WorkflowContextProperty.ProcessOriginatorName:
+                        case WorkflowContextProperty.ProcessOriginatorDisplayName:
+                        case WorkflowContextProperty.ProcessOriginatorEmail:
+                        case WorkflowContextProperty.ProcessOriginatorDescription:
+                        case WorkflowContextProperty.ProcessOriginatorFQN:
+                        case WorkflowContextProperty.ProcessOriginatorManagedUsers:
+                        case WorkflowContextProperty.ProcessOriginatorManager:
+                        case WorkflowContextProperty.ProcessOriginatorUserLabel:
                             if (!userOnly)
                             {
                                 found = true;

@@ -448,7 +448,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime
             {
                 foreach (DefaultMethod dm in so.Default.DefaultMethods)
                 {
-                    if (dm.Method.Type == MethodType.Read)
+                    if (dm.Method.Type == MethodType.read)
                     {
                         defaultLoadMethod = dm.Method.Type.ToString();
                         break;
@@ -460,7 +460,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime
             {
                 foreach (SmartMethodBase m in so.Methods)
                 {
-                    if (m.Type == MethodType.Read)
+                    if (m.Type == MethodType.read)
                     {
                         defaultLoadMethod = m.Type.ToString();
                         break;
@@ -496,7 +496,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime
             {
                 foreach (DefaultMethod dm in so.Default.DefaultMethods)
                 {
-                    if (dm.Method.Type == MethodType.Read)
+                    if (dm.Method.Type == MethodType.read)
                     {
                         defaultLoadMethod = dm.Method.Name;
                         break;
@@ -508,7 +508,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime
             {
                 foreach (SmartMethodBase m in so.Methods)
                 {
-                    if (m.Type == MethodType.Read)
+                    if (m.Type == MethodType.read)
                     {
                         defaultLoadMethod = m.Name;
                         break;
@@ -1276,7 +1276,7 @@ Joke for the day:  So an SQL statement walks into a bar. It sees two tables sitt
                         }
                     }
                     // Loop through property_values and look for value = null then o=""
-                    foreach (var current_property in smartMethod.InputProperties)
+                    foreach (SmartProperty current_property in smartMethod.InputProperties)
                     {
                         if (String.IsNullOrEmpty(smartMethod.InputProperties[current_property.Name].Value) && !unsetProperties.Contains(current_property.Name))
                             unsetProperties.Add(current_property.Name);

@@ -14,7 +14,9 @@ namespace SourceCode.SmartObjects.Client
         update,
         delete,
         list,
-        execute
+        execute,
+        // Methods that work on one record; the smart wizard runtime asks for them by this name.
+        SingleRecord
     }
 
     /// <summary>
@@ -280,6 +282,8 @@ namespace SourceCode.SmartObjects.Client
         Read,
         List,
         Report,
-        Create
+        Create,
+        // The default method that runs a SmartObject's transaction; the smart wizard runtime asks for it.
+        TransactionSmartMethod
     }
 }

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Text;
 using System.Threading;
 using SourceCode.ComponentModel;
+using Property = SourceCode.ComponentModel.Property;
 using SC = SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.Hosting.Server.Interfaces;
@@ -414,7 +415,7 @@ namespace SourceCode.Runtime.Services.Workflow
 		/// Throws when the results are unsuccessful. The message lists each compiler error, or a
 		/// generic error line if none were reported.
 		/// </summary>
-		private void HandleDeploymentResults(DeploymentResults results, string error)
+		private void HandleDeploymentResults(SourceCode.Framework.Deployment.DeploymentResults results, string error)
 		{
 			if (!results.Successful)
 			{

@@ -27,12 +27,3 @@ namespace SourceCode.Runtime.Services.PersistableObjects.ShredExtenders
 namespace SourceCode.Security.SessionManagement.OneWay
 {
 }
-
-namespace SourceCode.Workflow.Design.SimpleRules
-{
-}
-
-// Part 044, not in the build yet, holds this one.
-namespace SourceCode.Workflow.Authoring
-{
-}

@@ -30,7 +30,7 @@ namespace SourceCode.Forms.Client
 		#region Internal Construction
 
 		internal GridColumn(GridLayout parentLayout) { _parentLayout = parentLayout; }
-		internal GridColumn(GridLayout parentLayout, Guid guid) { _parentLayout = parentLayout; _guid = guid; }
+		public GridColumn(GridLayout parentLayout, Guid guid) { _parentLayout = parentLayout; _guid = guid; }
 
 		#endregion
 

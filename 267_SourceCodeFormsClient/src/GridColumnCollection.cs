@@ -68,7 +68,7 @@ namespace SourceCode.Forms.Client
 		/// <summary>
 		/// Duplicates are not rejected; adding the same column twice lists it twice.
 		/// </summary>
-		internal void Add(GridColumn column)
+		public void Add(GridColumn column)
 		{
 			_items.Add(column);
 		}

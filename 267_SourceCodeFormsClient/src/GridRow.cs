@@ -30,7 +30,7 @@ namespace SourceCode.Forms.Client
 		#region Internal Construction
 
 		internal GridRow(GridLayout parentLayout) { _parentLayout = parentLayout; }
-		internal GridRow(GridLayout parentLayout, Guid guid) { _parentLayout = parentLayout; _guid = guid; }
+		public GridRow(GridLayout parentLayout, Guid guid) { _parentLayout = parentLayout; _guid = guid; }
 
 		#endregion
 

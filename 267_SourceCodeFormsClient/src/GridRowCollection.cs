@@ -69,7 +69,7 @@ namespace SourceCode.Forms.Client
 		/// <summary>
 		/// Duplicates are not rejected; adding the same row twice lists it twice.
 		/// </summary>
-		internal void Add(GridRow row)
+		public void Add(GridRow row)
 		{
 			_items.Add(row);
 		}

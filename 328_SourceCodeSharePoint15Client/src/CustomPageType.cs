@@ -33,5 +33,11 @@ namespace SourceCode.SharePoint15.Client
         /// The custom page will be used by the Dynamic Task Forms Module in SharePoint 2016/Online to verify the Site Collection can be installed for a client side integration with SmartForms.
         /// </summary>
         CheckSiteCollection = 8,
+        Default = 9,
+        DispForm = 10,
+        EditForm = 11,
+        SendBy = 12,
+        VersionPolicy = 13,
+        PublishVersions = 14,
     }
 }

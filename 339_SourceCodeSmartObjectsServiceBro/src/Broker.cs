@@ -435,7 +435,8 @@ namespace SourceCode.SmartObjects.ServiceBroker
             service.InitializeServicePackage();
             // The instance is described under its own name; a service with no name yet only names itself.
             service.Service.Name = serviceInstanceName;
-            string schema = service.DescribeSchema(DecryptConfig(completedConfig, xmlKeyPair, keySize));
+            // A service that publishes its schema through its service instance returns none.
+            string schema = service.DescribeSchema(DecryptConfig(completedConfig, xmlKeyPair, keySize)) ?? service.ToXml();
             return SetIdentity(schema, serviceInstanceGuid, serviceInstanceName, serviceInstanceDisplayName, serviceInstanceDescription);
         }
 
@@ -474,7 +475,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
             var service = LoadService(Guid.Empty, serviceType.AssemblyLocation, serviceType.TypeFullName);
             service.InitializeServicePackage();
             service.Service.Name = instance.Name;
-            string schema = serviceObjects == null ? service.DescribeSchema(config) : service.DescribeSchema(serviceObjects, config);
+            string schema = (serviceObjects == null ? service.DescribeSchema(config) : service.DescribeSchema(serviceObjects, config)) ?? service.ToXml();
             var metadata = stored.Element("metadata")?.Element("display");
             schema = SetIdentity(schema, serviceInstanceGuid, instance.Name, (string)metadata?.Element("displayname"), (string)metadata?.Element("description"));
             Store.RefreshServiceInstance(serviceInstanceGuid, schema);

@@ -53,7 +53,16 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
             Empty = 1,
             PartialManagement = 2,
             PartialContent = 3,
-            Taxonomy = 4
+            Taxonomy = 4,
+            Normal = 5,
+            Default = 6,
+            None = 7,
+            Content = 8,
+            ByField = 9,
+            BySiteOrRootWeb = 10,
+            ByList = 11,
+            DescribeManagementExecutables = 12,
+            DescribeDataExecutables = 13
         }
 
         public const string SPSETTINGSLISTTITLE = "CALRELIO Settings";
@@ -211,7 +220,24 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
           return null;
       }
 
-      public static bool? GetNullableBooleanPropertyValue(string fieldName, IEnumerable<Property> properties, bool? defaultValue)
+      /// <summary>
+      /// The value as the typed overload for T reads it.
+      /// </summary>
+      public static T GetPropertyValue<T>(string fieldName, IEnumerable<Property> properties, T defaultValue = default(T))
+      {
+          object value;
+          if (typeof(T) == typeof(bool))
+              value = GetPropertyValue(fieldName, properties, (bool)(object)defaultValue);
+          else if (typeof(T) == typeof(int))
+              value = GetPropertyValue(fieldName, properties, (int)(object)defaultValue);
+          else if (typeof(T) == typeof(Guid))
+              value = GetPropertyValue(fieldName, properties, (Guid)(object)defaultValue);
+          else
+              value = GetPropertyValue(fieldName, properties, (string)(object)defaultValue);
+          return (T)value;
+      }
+
+      public static bool? GetNullableBooleanPropertyValue(string fieldName, IEnumerable<Property> properties, bool? defaultValue = null)
       {
           Property property = GetProperty(fieldName, properties);
 

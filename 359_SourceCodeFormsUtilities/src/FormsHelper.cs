@@ -17,6 +17,8 @@ using SourceCode.SmartObjects.Management;
 using SourceCode.SmartObjects.Management.BaseClasses;
 using SourceCode.SmartObjects.Management.Criteria;
 using SourceCode.Workflow.Management;
+using StateCollection = SourceCode.Forms.Management.StateCollection;
+using ViewType = SourceCode.Forms.Management.ViewType;
 
 namespace SourceCode.Forms.Utilities
 {

@@ -17,6 +17,7 @@ using SourceCode.SmartObjects.Services.Management;
 using SourceCode.Workflow.Management;
 using SourceCode.Workflow.Management.CategoryChangeHelper;
 using Action = SourceCode.Forms.Authoring.Eventing.Action;
+using Event = SourceCode.Forms.Authoring.Eventing.Event;
 
 namespace SourceCode.Forms.Utilities {
     /// <summary>

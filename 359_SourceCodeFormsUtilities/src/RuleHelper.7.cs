@@ -22,6 +22,9 @@ using System.Xml;
 using SourceCode.Forms.Utilities;
 using SourceCode.Workflow.Management;
 using SourceCode.Categories.Client;
+using Condition = SourceCode.Forms.Authoring.Eventing.Condition;
+using Event = SourceCode.Forms.Authoring.Eventing.Event;
+using View = SourceCode.Forms.Authoring.View;
 
 namespace SourceCode.Forms.Utilities
 {

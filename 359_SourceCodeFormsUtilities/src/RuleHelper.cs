@@ -19,6 +19,8 @@ using SourceCode.SmartObjects.Authoring;
 using SourceCode.SmartObjects.Management;
 using SourceCode.Workflow.Client;
 using SourceCode.Workflow.Management;
+using IBaseNamedObject = SourceCode.Forms.Authoring.IBaseNamedObject;
+using View = SourceCode.Forms.Authoring.View;
 
 namespace SourceCode.Forms.Utilities
 {

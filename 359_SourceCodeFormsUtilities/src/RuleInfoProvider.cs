@@ -5,6 +5,7 @@ using SourceCode.SmartObjects.Client;
 using SourceCode.Workflow.Management;
 using System;
 using System.Collections.Generic;
+using IBaseNamedObject = SourceCode.Forms.Authoring.IBaseNamedObject;
 
 namespace SourceCode.Forms.Utilities
 {
@@ -22,7 +23,7 @@ namespace SourceCode.Forms.Utilities
     private IDictionary<Guid, IBaseNamedObject> _baseObjectCache;
     private IDictionary<Guid, SmartObject> _smartObjectCache;
     private IDictionary<string, Workflow.Management.Process> _processeCache;
-    private IDictionary<Key<string, string>, Workflow.Management.Activity> _activityCache;
+    private IDictionary<SourceCode.Forms.Authoring.Key<string, string>, Workflow.Management.Activity> _activityCache;
 
     /// <summary>
     /// The connection is required up front; the forms manager and SmartObject client are created
@@ -113,12 +114,12 @@ namespace SourceCode.Forms.Utilities
       set => this._processeCache = value;
     }
 
-    internal IDictionary<Key<string, string>, Workflow.Management.Activity> ActivityCache
+    internal IDictionary<SourceCode.Forms.Authoring.Key<string, string>, Workflow.Management.Activity> ActivityCache
     {
       get
       {
         if (this._activityCache == null)
-          this._activityCache = (IDictionary<Key<string, string>, Workflow.Management.Activity>) new Dictionary<Key<string, string>, Workflow.Management.Activity>();
+          this._activityCache = (IDictionary<SourceCode.Forms.Authoring.Key<string, string>, Workflow.Management.Activity>) new Dictionary<SourceCode.Forms.Authoring.Key<string, string>, Workflow.Management.Activity>();
         return this._activityCache;
       }
       set => this._activityCache = value;
@@ -310,7 +311,7 @@ namespace SourceCode.Forms.Utilities
       Workflow.Management.Activity activity;
       // The key is (activity, process), so the same activity name in two processes is cached
       // separately.
-      Key<string, string> key = new Key<string, string>(activityName, processFullName);
+      SourceCode.Forms.Authoring.Key<string, string> key = new SourceCode.Forms.Authoring.Key<string, string>(activityName, processFullName);
       if (!this.ActivityCache.TryGetValue(key, out activity))
       {
         Workflow.Management.Process process = this.GetProcess(processFullName);

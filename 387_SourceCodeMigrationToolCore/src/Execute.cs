@@ -77,6 +77,11 @@ namespace SourceCode.MigrationTool.Core
         /// </summary>
         public bool MigratePossible = true;
         private SmartObjectClientServer _soServer = new SmartObjectClientServer();
+        /// <summary>
+        /// The K2 server connection string: the serverConnection setting, or the one the injected
+        /// constructor is given.
+        /// </summary>
+        private string _serverConnection = ConfigurationManager.AppSettings["serverConnection"];
         private static object logLock = new object();
         private StringBuilder sbCount = new StringBuilder();
         private StringBuilder sbETA = new StringBuilder();
@@ -167,10 +172,9 @@ namespace SourceCode.MigrationTool.Core
         {
             _loggingService = serviceProvider.GetService<ILoggingService>();
             _messenger = messenger;
-            // Stored in AppSettings so the connection below and
-            // GetK2WebServiceUrlEnvironmentField, which both read serverConnection, use the
+            // Kept so the connection below and GetK2WebServiceUrlEnvironmentField both use the
             // caller's connection string.
-            ConfigurationManager.AppSettings["serverConnection"] = connectionString;
+            _serverConnection = connectionString;
             timevarSF = Convert.ToInt32(ConfigurationManager.AppSettings["timevarSF"]);
             timevarRERs = Convert.ToInt32(ConfigurationManager.AppSettings["timevarRERs"]);
 
@@ -199,7 +203,7 @@ namespace SourceCode.MigrationTool.Core
             }
 
             _soServer.CreateConnection();
-            _soServer.Connection.Open(ConfigurationManager.AppSettings["serverConnection"]);
+            _soServer.Connection.Open(_serverConnection);
             CheckIfFailure();
         }
         #endregion Constructor
@@ -1770,7 +1774,7 @@ namespace SourceCode.MigrationTool.Core
             {
                 using (EnvironmentSettingsManager esm = new EnvironmentSettingsManager(true, false))
                 {
-                    esm.ConnectToServer(ConfigurationManager.AppSettings["serverConnection"]);
+                    esm.ConnectToServer(_serverConnection);
                     esm.InitializeSettingsManager(true);
                     esm.Refresh();
                     foreach (var column in esm.CurrentEnvironment.EnvironmentFields)
@@ -2093,10 +2097,10 @@ namespace SourceCode.MigrationTool.Core
                 catch (AuthenticationException authEx)
                 {
                     // Setting successfulOperation only ends the loop; every path out of this block
-                    // throws. OAuthRedirect opens the consent URL from CustomData in the default
+                    // throws. OAuthAuthorizationRequired opens the consent URL from CustomData in the default
                     // browser and asks the user to rerun. It is never retried here.
                     successfulOperation = true;
-                    if (authEx.ExceptionCode == AuthExceptionCode.OAuthRedirect)
+                    if (authEx.ExceptionCode == AuthExceptionCode.OAuthAuthorizationRequired)
                     {
                         System.Diagnostics.Process.Start(authEx.CustomData);
                         MessageBox.Show("Please retry the operation after successful OAuth Authorization.", "OAuth Authorization Required");
@@ -2267,7 +2271,7 @@ namespace SourceCode.MigrationTool.Core
                 catch (AuthenticationException authEx)
                 {
                     successfulOperation = true;
-                    if (authEx.ExceptionCode == AuthExceptionCode.OAuthRedirect)
+                    if (authEx.ExceptionCode == AuthExceptionCode.OAuthAuthorizationRequired)
                     {
                         System.Diagnostics.Process.Start(authEx.CustomData);
                         MessageBox.Show("Please retry the operation after successful OAuth Authorization.", "OAuth Authorization Required");
@@ -2434,7 +2438,7 @@ namespace SourceCode.MigrationTool.Core
                 catch (AuthenticationException authEx)
                 {
                     successfulOperation = true;
-                    if (authEx.ExceptionCode == AuthExceptionCode.OAuthRedirect)
+                    if (authEx.ExceptionCode == AuthExceptionCode.OAuthAuthorizationRequired)
                     {
                         System.Diagnostics.Process.Start(authEx.CustomData);
                         MessageBox.Show("Please retry the operation after successful OAuth Authorization.", "OAuth Authorization Required");
@@ -3220,7 +3224,7 @@ namespace SourceCode.MigrationTool.Core
         /// <summary>
         /// Fault injection keyed by exceptionArea. Area 1 throws a plain exception. Area 2 throws a
         /// SmartObjectException whose broker message has neither retry marker, so it fails without
-        /// retrying. Area 3 throws an AuthenticationException that is not OAuthRedirect, so no
+        /// retrying. Area 3 throws an AuthenticationException that is not OAuthAuthorizationRequired, so no
         /// browser opens. Areas 4, 6 and 7 set a nonexistent site and a random list ID, which
         /// callers substitute into the row. Area 5 sets only the site. Area 8 throws an IOException
         /// once per instance.
@@ -3240,7 +3244,7 @@ namespace SourceCode.MigrationTool.Core
 
             if (flag.Equals(3))
             {
-                throw new AuthenticationException("", "Auth Test Exception", AuthExceptionCode.InvalidOAuthToken, "Auth Test Exception");
+                throw new AuthenticationException("", "Auth Test Exception", AuthExceptionCode.OAuthException, "Auth Test Exception");
             }
 
             if (flag.Equals(4) || flag.Equals(6) || flag.Equals(7))

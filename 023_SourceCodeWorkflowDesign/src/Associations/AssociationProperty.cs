@@ -220,7 +220,7 @@ namespace SourceCode.Workflow.Design.Associations
         public void NotifyPropertyChanged(String info)
         {
             if (PropertyChanged != null)
-                PropertyChanged(this, new PropertyChangedEventArgs(info));
+                PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(info));
         }
     }
 }

@@ -606,7 +606,7 @@ namespace SourceCode.Workflow.Design.IPC
                     // IN mappings are checked against the child process fields that receive the
                     // data; every other direction is checked against the source fields on the
                     // parent process or the activity.
-                    if (fieldMapping.DataDirection == DataDirections.IN)
+                    if (fieldMapping.DataDirection == DataDirections.Input)
                     {
                         if (fieldMapping.DestinationFieldName is DataFieldPart)
                         {
@@ -693,7 +693,7 @@ namespace SourceCode.Workflow.Design.IPC
                 // the enumeration.
                 foreach (IPCFieldMapping fieldMapping in removableMappings)
                 {
-                    if (fieldMapping.DataDirection == DataDirections.IN)
+                    if (fieldMapping.DataDirection == DataDirections.Input)
                     {
                         if (fieldMapping.DestinationFieldName is DataFieldPart)
                         {
@@ -716,7 +716,7 @@ namespace SourceCode.Workflow.Design.IPC
                             }
                         }
                     }
-                    else if (fieldMapping.DataDirection == DataDirections.OUT)
+                    else if (fieldMapping.DataDirection == DataDirections.Output)
                     {
                         if (fieldMapping.SourceFieldName is DataFieldPart)
                         {
@@ -835,8 +835,8 @@ namespace SourceCode.Workflow.Design.IPC
             val.Category = "Configuration";
             val.Hidden = true;
             val.Log = false;
-            val.Scope = FieldScope.MetaData;
-            val.Type = DataTypes.PlainText;
+            val.Scope = FieldScope.Internal;
+            val.Type = DataTypes.String;
             Event.Activity.DataFields.Add(val);
         }
 

@@ -93,7 +93,7 @@ namespace SourceCode.Workflow.Design.IPC
             {
                 // Standard setter behaviours are off here and for StoreFieldName but on for
                 // DestinationFieldName; keep that split when adding part properties.
-                base.OnNotifyPropertyChanged<K2FieldPart>("SourceFieldName", ref _sourceFieldName, value, bStandardSetterBehaviors: false);
+                base.OnNotifyPropertyChanged<K2FieldPart>("SourceFieldName", ref _sourceFieldName, value, isReference: true);
             }
         }
 
@@ -110,7 +110,7 @@ namespace SourceCode.Workflow.Design.IPC
             }
             set
             {
-                base.OnNotifyPropertyChanged<K2FieldPart>("StoreFieldName", ref _storeFieldName, value, bStandardSetterBehaviors: false);
+                base.OnNotifyPropertyChanged<K2FieldPart>("StoreFieldName", ref _storeFieldName, value, isReference: true);
             }
         }
 
@@ -127,7 +127,7 @@ namespace SourceCode.Workflow.Design.IPC
             }
             set
             {
-                base.OnNotifyPropertyChanged<K2FieldPart>("DestinationFieldName", ref _destinationFieldName, value, bStandardSetterBehaviors: true);
+                base.OnNotifyPropertyChanged<K2FieldPart>("DestinationFieldName", ref _destinationFieldName, value, isReference: false);
             }
         }
 
@@ -515,7 +515,7 @@ namespace SourceCode.Workflow.Design.IPC
             Datafield.Category = "Configuration";
             Datafield.Hidden = true;
             Datafield.Log = false;
-            Datafield.Scope = FieldScope.Instance;
+            Datafield.Scope = FieldScope.Activity;
             Datafield.Type = DataTypes.String;
 
             this.Parent.Event.Activity.DataFields.Add(Datafield);
@@ -569,10 +569,10 @@ namespace SourceCode.Workflow.Design.IPC
                             return true;
                     }
                     break;
-                case DataTypes.DateTime:
+                case DataTypes.Date:
                     switch (destinationType)
                     {
-                        case DataTypes.DateTime:
+                        case DataTypes.Date:
                         case DataTypes.String:
                             return true;
                     }

@@ -1,6 +1,5 @@
 using System.Reflection;
 using SourceCode.Framework.Design;
-using SourceCode.Workflow.Design.Design.Project;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Common.IPC;
 using SourceCode.Configuration;
@@ -112,7 +111,7 @@ namespace SourceCode.Workflow.Design.IPC
                         mapping.DataDirection = direction;
                         mapping.SourceFieldName = new DataFieldPart(SourceDataField);
                         mapping.DestinationFieldName = new DataFieldPart(DestinationDataField);
-                        mapping.SourceFieldType = BindFieldTypes.ProcessInstance;
+                        mapping.SourceFieldType = BindFieldTypes.ProcInstId;
 
                         ev.EventItem.FieldMappings.Add(mapping);
                     }
@@ -128,7 +127,7 @@ namespace SourceCode.Workflow.Design.IPC
                         mapping.DataDirection = direction;
                         mapping.SourceFieldName = new XmlFieldPart(SourceXmlField);
                         mapping.DestinationFieldName = new XmlFieldPart(DestinationXmlField);
-                        mapping.SourceFieldType = BindFieldTypes.ProcessXml;
+                        mapping.SourceFieldType = BindFieldTypes.XmlProcInstId;
 
                         ev.EventItem.FieldMappings.Add(mapping);
 

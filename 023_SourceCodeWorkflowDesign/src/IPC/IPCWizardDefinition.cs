@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using SourceCode.Framework.Design;
 using SourceCode.Framework;
-using SourceCode.Workflow.Design.Design.Project;
 using SourceCode.Workflow.Common.IPC;
 using SourceCode.Workflow.Authoring;
 using System.Collections.Generic;
@@ -157,7 +156,7 @@ namespace SourceCode.Workflow.Design.IPC
                         mapping.DestinationFieldValue = new K2Field(new DataFieldPart(DestinationDataField));
 
                         mapping.SourceFieldName = new DataFieldPart(SourceDataField);
-                        mapping.SourceFieldType = BindFieldTypes.ProcessInstance;
+                        mapping.SourceFieldType = BindFieldTypes.ProcInstId;
                         eventItem.FieldMappings.Add(mapping);
                     }
 
@@ -174,7 +173,7 @@ namespace SourceCode.Workflow.Design.IPC
                         mapping.DestinationFieldValue = new K2Field(new XmlFieldPart(DestinationXmlField));
                         mapping.DestinationFieldName = new XmlFieldPart(DestinationXmlField);
                         
-                        mapping.SourceFieldType = BindFieldTypes.ProcessXml;
+                        mapping.SourceFieldType = BindFieldTypes.XmlProcInstId;
                         eventItem.FieldMappings.Add(mapping);
 
                     }
@@ -241,7 +240,8 @@ namespace SourceCode.Workflow.Design.IPC
                         {
                             foreach (PropertyWizardDefinition propertyWizardDefinition in process.WizardDefinition.PropertyWizardDefinitions)
                             {
-                                if (propertyWizardDefinition is SharePoint.WorkflowIntegration.Process.WFIntegrationPropertyWizardDefinition)
+                                // Matched by name: the SharePoint workflow integration definitions are not in this build.
+                                if (propertyWizardDefinition.GetType().FullName == "SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Process.WFIntegrationPropertyWizardDefinition")
                                 {
                                     isWFIProcess = true;
                                     // Set once any such process is found and never cleared here,
@@ -418,13 +418,13 @@ namespace SourceCode.Workflow.Design.IPC
         /// </summary>
         private bool SourceDataFieldExists(IPCEvent ev, DataFieldPart field, IPCFieldMapping mapping)
         {
-            if (mapping.SourceFieldType == BindFieldTypes.Activity)
+            if (mapping.SourceFieldType == BindFieldTypes.DestinationField)
             {
                 foreach (DataField dataField in ev.Activity.DataFields)
                     if (dataField.Name.Equals(field.DataFieldName))
                         return true;
             }
-            else if (mapping.SourceFieldType == BindFieldTypes.ProcessInstance)
+            else if (mapping.SourceFieldType == BindFieldTypes.ProcInstId)
             {
                 foreach (DataField dataField in ev.Activity.Process.DataFields)
                     if (dataField.Name.Equals(field.DataFieldName))
@@ -435,13 +435,13 @@ namespace SourceCode.Workflow.Design.IPC
 
         private bool SourceXmlFieldExists(IPCEvent ev, XmlFieldPart field, IPCFieldMapping mapping)
         {
-            if (mapping.SourceFieldType == BindFieldTypes.ActivityXml)
+            if (mapping.SourceFieldType == BindFieldTypes.DestinationXmlField)
             {
                 foreach (XmlField xmlField in ev.Activity.XmlFields)
                     if (xmlField.Name.Equals(field.XmlFieldName))
                         return true;
             }
-            else if (mapping.SourceFieldType == BindFieldTypes.ProcessXml)
+            else if (mapping.SourceFieldType == BindFieldTypes.XmlProcInstId)
             {
                 foreach (XmlField xmlField in ev.Activity.Process.XmlFields)
                     if (xmlField.Name.Equals(field.XmlFieldName))

@@ -1063,7 +1063,7 @@ namespace SourceCode.Workflow.Design.InfoPath
             {
                 // The handler is removed from this object's own event. AddEventHandlers subscribes
                 // on the Process event, so these two do not pair up.
-                this.AnyItemRemoving -= new EventHandler<ItemChangeEventArgs>(Process_AnyItemRemoving);
+                this.AnyItemRemoving -= new EventHandler<SourceCode.Framework.ItemChangeEventArgs>(Process_AnyItemRemoving);
                 
                 if (_soMethods != null)
                 {
@@ -1095,7 +1095,7 @@ namespace SourceCode.Workflow.Design.InfoPath
         #endregion
 
         #region Private event procedures.
-        private void Process_AnyItemRemoving(object sender, ItemChangeEventArgs e)
+        private void Process_AnyItemRemoving(object sender, SourceCode.Framework.ItemChangeEventArgs e)
         {
             if (e.Item is InfoPathClientEvent && (e.Item as InfoPathClientEvent).EventItem.FormTemplate != null)
             {
@@ -1364,7 +1364,7 @@ namespace SourceCode.Workflow.Design.InfoPath
         {
             if (this.InfoPathProcessSettings != null && this.InfoPathProcessSettings.Process != null)
             {
-                this.InfoPathProcessSettings.Process.AnyItemRemoving += new EventHandler<ItemChangeEventArgs>(Process_AnyItemRemoving);
+                this.InfoPathProcessSettings.Process.AnyItemRemoving += new EventHandler<SourceCode.Framework.ItemChangeEventArgs>(Process_AnyItemRemoving);
             }
         }
 

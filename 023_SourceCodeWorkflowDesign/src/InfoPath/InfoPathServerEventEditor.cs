@@ -20,7 +20,7 @@ namespace SourceCode.Workflow.Design.InfoPath
         #region Instance Variables
 
         private TaskActionControlObject _ctrlObj;
-        private View _view;
+        private FormTemplate.Views.View _view;
         private string _bindingPath = string.Empty;
         private string _dataConnectionName = string.Empty;
         private string _repeatingPath = string.Empty;

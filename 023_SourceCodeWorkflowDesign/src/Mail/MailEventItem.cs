@@ -717,7 +717,7 @@ namespace SourceCode.Workflow.Design.Mail
                 {
                     _attachmentsVersion = LatestAttachmentsVersion;
                     CodeFileResolver resolver = new CodeFileResolver(Extender, "Mail.MailEventItem\\EventItem");
-                    CodeFileCollection codefiles = resolver.GetCodeFilesFromDisk();
+                    CodeFile[] codefiles = resolver.GetCodeFilesFromDisk();
 
                     foreach (CodeFile codeFile in codefiles)
                     {
@@ -789,7 +789,7 @@ namespace SourceCode.Workflow.Design.Mail
             {
                 if (fieldPart.IsList)
                 {
-                    fieldCollection.Parts.Add(new DecoratorPart(fieldPart, DecoratorPartOptions.AutoWrap | DecoratorPartOptions.AutoUnwrap, ";"));
+                    fieldCollection.Parts.Add(new DecoratorPart(fieldPart, DecoratorPartOptions.FlattenList, ";"));
                 }
                 else
                 {
@@ -1140,13 +1140,13 @@ namespace SourceCode.Workflow.Design.Mail
                                 if ((item.IsIPAttachments) && (!item.IsEncodingText))
                                 {
                                     if ((item.Content.Parts[0] as XmlFieldPart).Scope.ToUpper() == "PROCESS")
-                                        value.Parts.Add(new DecoratorPart(new XmlFieldPart(this.Event.Activity.Process.XmlFields[(item.Content.Parts[0] as XmlFieldPart).XmlFieldName]), DecoratorPartOptions.AutoWrap));
+                                        value.Parts.Add(new DecoratorPart(new XmlFieldPart(this.Event.Activity.Process.XmlFields[(item.Content.Parts[0] as XmlFieldPart).XmlFieldName]), DecoratorPartOptions.XmlEncode));
                                     if ((item.Content.Parts[0] as XmlFieldPart).Scope.ToUpper() == "ACTIVITY")
-                                        value.Parts.Add(new DecoratorPart(new XmlFieldPart(this.Event.Activity.XmlFields[(item.Content.Parts[0] as XmlFieldPart).XmlFieldName]), DecoratorPartOptions.AutoWrap));
+                                        value.Parts.Add(new DecoratorPart(new XmlFieldPart(this.Event.Activity.XmlFields[(item.Content.Parts[0] as XmlFieldPart).XmlFieldName]), DecoratorPartOptions.XmlEncode));
                                 }
                                 else
                                 {
-                                    value.Parts.Add(new DecoratorPart(item.Content.Parts[0], DecoratorPartOptions.AutoWrap));
+                                    value.Parts.Add(new DecoratorPart(item.Content.Parts[0], DecoratorPartOptions.XmlEncode));
                                 }
                             }
                             else if (item.Content.Parts[0] is DataFieldPart)
@@ -1211,7 +1211,7 @@ namespace SourceCode.Workflow.Design.Mail
                                 "content", "filename", "isfileondisk", "isencodingtext", "isencodingenabled", "isxmlfield", "xmlfieldxpath",
                                 "isipattachments", "isstringfield", "issofield", "issolistfield", "fieldname", "location", "xmlfilenamefield", "xmlfilenamefieldscope",
                                 "xmlfilenamexpath", "xmlfilecontentfield", "xmlfilecontentfieldscope", "xmlfilecontentxpath");
-                        DecoratorPart xmlDecPart = new DecoratorPart(item.ListContent.Parts[0], DecoratorPartOptions.AutoWrapIndividual, settings.ToString());
+                        DecoratorPart xmlDecPart = new DecoratorPart(item.ListContent.Parts[0], DecoratorPartOptions.XmlList, settings.ToString());
                         value.Parts.Add(xmlDecPart);
                     }
                 }

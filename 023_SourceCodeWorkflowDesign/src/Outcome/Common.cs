@@ -167,9 +167,9 @@ namespace SourceCode.Workflow.Design.Outcome
             {
                 switch (fieldscope)
                 {
-                    case FieldScope.Output:
-                    case FieldScope.Local:
-                        if (df.Scope == FieldScope.Output || df.Scope == FieldScope.Local)
+                    case FieldScope.Destination:
+                    case FieldScope.Activity:
+                        if (df.Scope == FieldScope.Destination || df.Scope == FieldScope.Activity)
                         {
                             if (df.Name.ToUpper() == name.ToUpper())
                             {
@@ -184,7 +184,7 @@ namespace SourceCode.Workflow.Design.Outcome
                             }
                         }
                         break;
-                    case FieldScope.Input:
+                    case FieldScope.Process:
                         if (df.Scope == fieldscope && df.Name.ToUpper() == name.ToUpper())
                         {
                             //make sure it is not marked for on demand
@@ -300,7 +300,7 @@ namespace SourceCode.Workflow.Design.Outcome
             defLine.WizardDefinition = new DefaultLineWizardDefinition(ConfigurationManager.Wizards["Default Line Wizard"]);
             // Marked complete so the line counts as configured without the user running the
             // wizard.
-            defLine.WizardDefinition.Status = WizardStatus.Complete;
+            defLine.WizardDefinition.Status = WizardStatus.Executed;
 
             // The line has to be in the process before the views are asked for its layout data.
             activity.Process.Lines.Add(defLine);
@@ -438,7 +438,7 @@ namespace SourceCode.Workflow.Design.Outcome
 
             DataFieldPart dfPart = ActionResultDataFieldPart();
             dfPart.IsList = true;
-            dfPart.ListOption = FieldListOption.Item;
+            dfPart.ListOption = FieldListOption.All;
             
             K2Field leftK2Field = new K2Field(dfPart);
             leftK2Field.IsList = true;
@@ -455,7 +455,7 @@ namespace SourceCode.Workflow.Design.Outcome
 
         public static DataFieldPart ActionResultDataFieldPart()
         {
-            return new DataFieldPart(FieldScope.Output.ToString(), ActionResultDataField, DataTypes.Text);
+            return new DataFieldPart(FieldScope.Destination.ToString(), ActionResultDataField, DataTypes.String);
         }
 
         public static DataFieldPart ActionResultDataFieldPart(object context)
@@ -471,7 +471,7 @@ namespace SourceCode.Workflow.Design.Outcome
         public static DataFieldPart GetDataFieldPart(object context, DataFieldPart inputPart)
         {
             DataFieldPart retVal = inputPart;
-            if (retVal.Scope == FieldScope.Output.ToString())
+            if (retVal.Scope == FieldScope.Destination.ToString())
             {
                 if (context is SucceedingRule ||
                     context is EventSucceedingRule ||
@@ -489,7 +489,7 @@ namespace SourceCode.Workflow.Design.Outcome
 
         public static DataFieldPart OutcomeDataFieldPart()
         {
-            return new DataFieldPart(FieldScope.Local.ToString(), OutcomeDataField, DataTypes.Text);
+            return new DataFieldPart(FieldScope.Activity.ToString(), OutcomeDataField, DataTypes.String);
         }
 
         public static DataFieldPart OutcomeDataFieldPart(object context)
@@ -779,7 +779,7 @@ namespace SourceCode.Workflow.Design.Outcome
         /// <summary>
         /// A null outcome list or a null error collection produces no error.
         /// </summary>
-        public static void ValidateOutcomesCollection(OutcomeCollection outcomes, ValidationErrorCollection validateErrorCollection, PersistableObject owner)
+        public static void ValidateOutcomesCollection(Base.OutcomeCollection outcomes, ValidationErrorCollection validateErrorCollection, PersistableObject owner)
         {
             if (outcomes != null && outcomes.Count == 0 && validateErrorCollection != null)
             {

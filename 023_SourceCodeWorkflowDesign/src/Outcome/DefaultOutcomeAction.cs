@@ -46,7 +46,7 @@ namespace SourceCode.Workflow.Design.Outcome
 				// Files from this folder are added before the base class adds its helper files,
 				// and only when no file of the same name is already there.
 				CodeFileResolver cfr = new CodeFileResolver(Extender, @"Outcome.Action\DefaultAction");
-				CodeFileCollection cfc = cfr.GetCodeFilesFromDisk();
+				CodeFile[] cfc = cfr.GetCodeFilesFromDisk();
 				foreach (CodeFile cf in cfc)
 				{
 					// Skipping names already present keeps repeated preparation from adding the

@@ -44,7 +44,7 @@ namespace SourceCode.Workflow.Design.Outcome
 			{
 				// This folder is resolved first; the base then adds the shared event helper files.
 				CodeFileResolver cfr = new CodeFileResolver(Extender, @"Outcome.SucceedingRule\DefaultEventSucceedingRule");
-				CodeFileCollection cfc = cfr.GetCodeFilesFromDisk();
+				CodeFile[] cfc = cfr.GetCodeFilesFromDisk();
 				foreach (CodeFile cf in cfc)
 				{
 					// A file whose name is already registered is left alone, so running the

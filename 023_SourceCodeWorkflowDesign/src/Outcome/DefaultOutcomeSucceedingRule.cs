@@ -43,7 +43,7 @@ namespace SourceCode.Workflow.Design.Outcome
 				// The default rule files are added first, and the shared succeeding rule helper is
 				// added by the base afterwards.
 				CodeFileResolver cfr = new CodeFileResolver(Extender, @"Outcome.SucceedingRule\DefaultSucceedingRule");
-				CodeFileCollection cfc = cfr.GetCodeFilesFromDisk();
+				CodeFile[] cfc = cfr.GetCodeFilesFromDisk();
 				foreach (CodeFile cf in cfc)
 				{
 					// Name checks keep one copy of each file even when preparation runs more than

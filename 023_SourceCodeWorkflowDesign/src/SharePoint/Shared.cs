@@ -8,6 +8,7 @@ using System.Web;
 using SourceCode.Configuration;
 using SourceCode.Utilities;
 using SourceCode.Workflow.Authoring;
+using Process = SourceCode.Workflow.Authoring.Process;
 using SourceCode.Workflow.Common;
 using SourceCode.Workflow.Common.SharePoint.ProcessFields;
 

@@ -134,7 +134,7 @@ namespace SourceCode.Workflow.Design.SimpleRules
             //First see if there is an event that raises the error flag hit
             foreach (Event evt in ((Activity)this.Parent).Events)
             {
-                if (evt.Type == EventTypes.Error)
+                if (evt.Type == EventTypes.Client)
                 {
                     raiseErrorHit = true;
                     break;
@@ -392,7 +392,7 @@ namespace SourceCode.Workflow.Design.SimpleRules
             K2Field destinationTable = new K2Field();
             destinationTable.ValueType = typeof(string);
             destinationTable.IsList = true;
-            destinationTable.ListType = Data.ListType.Multi;
+            destinationTable.ListType = Framework.Data.ListType.MultiValue;
 
             //run through the destinations
             if (destinationSet != null)
@@ -402,7 +402,7 @@ namespace SourceCode.Workflow.Design.SimpleRules
                     bool multiPartDestination = false;
                     K2Field destinationRecord = new K2Field();
                     destinationRecord.IsList = true;
-                    destinationRecord.ListType = Data.ListType.Simple;
+                    destinationRecord.ListType = Framework.Data.ListType.Simple;
                     destinationRecord.ValueType = typeof(string);
 
                     K2Field destinationRow = null;
@@ -471,7 +471,7 @@ namespace SourceCode.Workflow.Design.SimpleRules
             K2Field destinationSetDestinationsField = new K2Field();
             destinationSetDestinationsField.ValueType = typeof(string);
             destinationSetDestinationsField.IsList = true;
-            destinationSetDestinationsField.ListType = Data.ListType.Simple;
+            destinationSetDestinationsField.ListType = Framework.Data.ListType.Simple;
 
             //run through the destinations
             if (destinationSet != null)
@@ -521,7 +521,7 @@ namespace SourceCode.Workflow.Design.SimpleRules
             K2Field destinationSetDestinationQueuesField = new K2Field();
             destinationSetDestinationQueuesField.ValueType = typeof(string);
             destinationSetDestinationQueuesField.IsList = true;
-            destinationSetDestinationQueuesField.ListType = Data.ListType.Simple;
+            destinationSetDestinationQueuesField.ListType = Framework.Data.ListType.Simple;
 
             //run through the destinations
             if (destinationSet != null)

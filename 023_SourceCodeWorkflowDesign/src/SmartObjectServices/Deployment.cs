@@ -113,7 +113,7 @@ namespace SourceCode.Workflow.Design.SmartObjectServices
                         // The service is disposed once the XML string has been built.
                         using (WorkflowService service = new WorkflowService())
                         {
-                            package.Resources.Add(new DeploymentPackageResource(ResourceGroups.FormsProcesses, String.Format("WorkflowServiceDetails {0}", process.Guid), service.BuildServiceItemObject(process, association, mappings, useSmartObjectServicesDesignerMapping, smartObjectCreation).ToXmlString()));
+                            package.Resources.Add(new DeploymentPackageResource(ResourceGroups.WorkflowSmartObjects, String.Format("WorkflowServiceDetails {0}", process.Guid), service.BuildServiceItemObject(process, association, mappings, useSmartObjectServicesDesignerMapping, smartObjectCreation).ToXmlString()));
                         }
                     }
                     break;
@@ -122,7 +122,7 @@ namespace SourceCode.Workflow.Design.SmartObjectServices
                     {
                         using (WorkflowReportingService service = new WorkflowReportingService())
                         {
-                            package.Resources.Add(new DeploymentPackageResource(ResourceGroups.FormsProcessesReporting, String.Format("WorkflowReportingServiceDetails {0}", process.Guid), service.BuildServiceItemObject(process, association, mappings, useSmartObjectServicesDesignerMapping, smartObjectCreation).ToXmlString()));
+                            package.Resources.Add(new DeploymentPackageResource(ResourceGroups.WorkflowReportingSmartObjects, String.Format("WorkflowReportingServiceDetails {0}", process.Guid), service.BuildServiceItemObject(process, association, mappings, useSmartObjectServicesDesignerMapping, smartObjectCreation).ToXmlString()));
                         }
                     }
                      break;

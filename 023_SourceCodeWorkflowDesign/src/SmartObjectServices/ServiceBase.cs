@@ -344,10 +344,10 @@ namespace SourceCode.Workflow.Design.SmartObjectServices
                             property.DataType = Workflow.Common.DeploymentDataObjects.SmartObjectServices.PropertyItem.PropertyDataType.Text;
                             break;
                         case Authoring.DataTypes.Boolean:
-                            property.DataType = Workflow.Common.DeploymentDataObjects.SmartObjectServices.PropertyItem.PropertyDataType.YesNo;
+                            property.DataType = Workflow.Common.DeploymentDataObjects.SmartObjectServices.PropertyItem.PropertyDataType.Yesno;
                             break;
-                        case Authoring.DataTypes.DateTime:
-                            property.DataType = Workflow.Common.DeploymentDataObjects.SmartObjectServices.PropertyItem.PropertyDataType.DateTime;
+                        case Authoring.DataTypes.Date:
+                            property.DataType = Workflow.Common.DeploymentDataObjects.SmartObjectServices.PropertyItem.PropertyDataType.Datetime;
                             break;
                         case Authoring.DataTypes.Decimal:
                             property.DataType = Workflow.Common.DeploymentDataObjects.SmartObjectServices.PropertyItem.PropertyDataType.Decimal;

@@ -149,7 +149,7 @@ namespace SourceCode.Workflow.Design.SmartObjectServices
 
                 // Names from both services are queried in one call, and each result is then looked
                 // up in both local items, since one name may belong to either service.
-                using (SmartObjects sos = new SmartObjects(serverConnectionString))
+                using (Workflow.Common.HostedServers.SmartObjects sos = new Workflow.Common.HostedServers.SmartObjects(serverConnectionString))
                 {
                     foreach (SourceCode.SmartObjects.Management.SmartObjectInfo soinfo in sos.GetSmartObjectCollection(sonames.ToArray()))
                     {

@@ -334,11 +334,11 @@ namespace SourceCode.Workflow.Design.SmartObjectServices
 			{
 				case DataTypes.Boolean:
 					return "Int32";
-				case DataTypes.Character:
+				case DataTypes.String:
 					return "String";
-				case DataTypes.DateTime:
+				case DataTypes.Date:
 					return "DateTime";
-				case DataTypes.Number:
+				case DataTypes.Long:
 					return "Int64";
 				default:
 					return datatype.ToString();

@@ -153,7 +153,7 @@ namespace SourceCode.Workflow.Design.SmartObjectServices
 			{
 				foreach (Auth.Event oev in act.Events)
 				{
-					if (oev.Type == EventTypes.ClientEvent)
+					if (oev.Type == EventTypes.Client)
 					{ ConfigureServiceItem(oev, serviceitem); }
 				}
 			}

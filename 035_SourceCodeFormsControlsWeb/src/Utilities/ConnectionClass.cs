@@ -1424,7 +1424,7 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 			HandleIdentityImpersonation(asAppPool, () => connection.Open(connectionSetup));
 		}
 
-		private static void HandleIdentityImpersonation(bool asAppPool, Action action)
+		private static void HandleIdentityImpersonation(bool asAppPool, System.Action action)
 		{
 			if (asAppPool)
 			{

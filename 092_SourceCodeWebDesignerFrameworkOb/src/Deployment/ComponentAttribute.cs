@@ -8,6 +8,13 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment
     /// </summary>
     public class ComponentAttribute : Attribute
     {
+        /// <summary>
+        /// A class tagged without an id keeps 0, the id of the boilerplate Component.
+        /// </summary>
+        public ComponentAttribute()
+        {
+        }
+
         public ComponentAttribute(int componentId)
         {
             ComponentId = componentId;

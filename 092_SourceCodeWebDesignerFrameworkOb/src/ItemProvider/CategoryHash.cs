@@ -7,7 +7,7 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Core.ItemProvider
 {
-	[Component("CategoryHash")]
+	[Component(-1)]
 	public class CategoryHash
 	{
 		[SuppressMessage("Microsoft.Naming", "CA1709:IdentifiersShouldBeCasedCorrectly", MessageId = "environment")]

@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Core.ItemProvider
 {
-	[Component("CategoryItem")]
+	[Component(-1)]
 	public class Item : ItemBase<Item, DefaultItemTypes>
 	{
         /// <summary>

@@ -6,7 +6,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Core.ItemProvider
 {
-    [Component(ComponentAttribute.ComponentType.Data)]
+    [Component(-1)]
     public class ItemProviderResult<IImplementation> where IImplementation : class, new()
     {
         #region Constructor

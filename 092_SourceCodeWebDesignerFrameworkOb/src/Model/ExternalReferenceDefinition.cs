@@ -2,8 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Enums;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Utilities;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Core.Model
 {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using SourceCode.Framework;
 using System.Windows.Media;
 using System.Windows.Controls.Primitives;
-using SourceCode.Workflow.WizardFramework.UIControls;
 
 
 namespace SourceCode.Workflow.WizardFramework.Controls

@@ -8,7 +8,6 @@ using System.Windows.Interop;
 using SourceCode.Framework;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.Security.UserRoleManager.Client;
-using SourceCode.Workflow.WizardFramework.Design;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.WizardFramework.Controls;
@@ -191,7 +190,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                     urm.CreateConnection();
                     urm.Connection.Open(csb.ConnectionString);
                     _defaultLabel = urm.GetDefaultLabelName();
-                    List<string> names = urm.GetLabels();
+                    string[] names = urm.GetLabels();
                     foreach (string name in names)
                     {
                         SecurityLabelComboBox.Items.Add(name);

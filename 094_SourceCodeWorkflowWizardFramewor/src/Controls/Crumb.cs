@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Collections.ObjectModel;
-using SourceCode.Workflow.WizardFramework.Common;
 
 namespace SourceCode.Workflow.WizardFramework.Controls
 {

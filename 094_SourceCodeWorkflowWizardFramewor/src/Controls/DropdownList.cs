@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using SourceCode.Workflow.WizardFramework.Common;
 
 namespace SourceCode.Workflow.WizardFramework.Controls
 {

@@ -2816,7 +2816,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 				if (field.Parts.Count == 0)
 					return field;
 			}
-			foreach (var part in field.Parts)
+			foreach (K2FieldPart part in field.Parts)
 			{
 				if (part.Text.Contains("HTML"))
 				{

@@ -1800,7 +1800,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 
             if (decPart != null)
             {
-                decPart.DecoratorPartFormatOption = EnableFormatting ? DecoratorPartFormatOptions.None : DecoratorPartFormatOptions.Text;
+                decPart.DecoratorPartFormatOption = EnableFormatting ? DecoratorPartFormatOptions.Html : DecoratorPartFormatOptions.PlainText;
             }
 
             #region if single field only, then remove field here
@@ -1933,7 +1933,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                         if (dragData is K2FieldPart)
                         {
                             // if AnyList is selected, then we can return true right here.
-                            if (ListField == ListType.AnyList)
+                            if (ListField == ListType.Any)
                             {
                                 return true;
                             }

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using SourceCode.Framework;
-using SourceCode.Workflow.WizardFramework.Exceptions;
-using SourceCode.Workflow.WizardFramework.Wizard.ClientEvents;
 using System.Xml.Serialization;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using SourceCode.Workflow.WizardFramework;
 using System.ComponentModel;
 using SourceCode.Workflow.WizardFramework.Controls;
-using SourceCode.Hosting.Client.WebApplication;
 using System.Windows.Controls;
 using System.Drawing.Imaging;
 

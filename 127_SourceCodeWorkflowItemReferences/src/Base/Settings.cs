@@ -19,5 +19,13 @@ namespace SourceCode.Workflow.ItemReferences.Base
 		{
 			get { return _element.Elements(); }
 		}
+
+		/// <summary>
+		/// The settings element as XML text.
+		/// </summary>
+		public string GetXml()
+		{
+			return _element.ToString();
+		}
 	}
 }

@@ -4,13 +4,9 @@ using SourceCode.WebDesigner.Framework.CodeGen.Core.Attributes;
 using SourceCode.WebDesigner.Framework.CodeGen.Core.ConfiguredSmartFields;
 using SourceCode.WebDesigner.Framework.CodeGen.Core.Deployment;
 using SourceCode.WebDesigner.Framework.CodeGen.Core.Model;
-using SourceCode.WebDesigner.Framework.CodeGen.Core.Utilities;
 using SourceCode.WebDesigner.Framework.CodeGen.Core.ConfiguredRules;
 using SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process;
 using SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Events.SmartWizard;
-using SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Serialization.WizardConfiguration.WizardControl;
-using SourceCode.WebDesigner.Framework.CodeGen.Workflow.Wizard;
-using SourceCode.WebDesigner.Framework.CodeGen.Workflow.Wizard.Controls;
 namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.ConfiguredSmartFields
 {
 

@@ -8,7 +8,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.ItemProvider {
     /// 0a4bedb7-fc59-4bff-9e83-64eeac7b4a0c
     /// </summary>
     [SourceCode.WebDesigner.Framework.CodeGen.Core.Attributes.GenerateCodeAttribute("ObjectModel/Workflow/ItemProvider/itemProviderWorkflowClasses.json")]
-    [SourceCode.WebDesigner.Framework.CodeGen.Core.Attributes.GetterBindingAttribute("itemReferenceDefinitionReference", "title", SourceCode.WebDesigner.Framework.CodeGen.Core.Attributes.TypeScriptTypes.String, "itemReferenceTitle", IsPropertyReference=true)]
+    [SourceCode.WebDesigner.Framework.CodeGen.Core.Attributes.GetterBindingAttribute("itemReferenceDefinitionReference", "title", SourceCode.WebDesigner.Framework.CodeGen.Core.Attributes.TypeScriptTypes.@string, "itemReferenceTitle", IsPropertyReference=true)]
     public interface IItemReferenceItem : SourceCode.WebDesigner.Framework.CodeGen.Core.ItemProvider.IItemBase<IItemReferenceItem, ItemReferenceItemTypes> {
         /// <summary>
         /// Marked as a tracking reference, and the type-level getter binding reads "title" through

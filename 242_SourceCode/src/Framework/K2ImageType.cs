@@ -9,6 +9,8 @@ namespace SourceCode.Framework
 		Icon,
 		PngStream,
 		XamlBytes,
-		Xaml
+		Xaml,
+		GDIIcon = Icon,
+		Png = PngStream
 	}
 }

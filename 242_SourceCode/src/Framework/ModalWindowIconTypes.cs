@@ -30,6 +30,8 @@ namespace SourceCode.Framework
         /// </summary>
         Question,
 
-        Stop = Error
+        Stop = Error,
+
+        Info = Information
     }
 }

@@ -15,18 +15,24 @@ namespace SourceCode.Framework
         /// <summary>
         /// The list of wizards is visible and enabled.
         /// </summary>
-        WizardAreaVisible      = 1 << 0,
+        ShowWizards         = 1 << 0,
         /// <summary>
         /// The wizard pages are visible and enabled.
         /// </summary>
-        WizardPageAreaVisible  = 1 << 1,
+        ShowWizardPages     = 1 << 1,
         /// <summary>
         /// The object browser is visible and enabled.
         /// </summary>
-        ObjectBrowserVisible   = 1 << 2,
+        ShowObjectBrowser   = 1 << 2,
         /// <summary>
         /// The window shows its control box.
         /// </summary>
-        ControlBox             = 1 << 3
+        ControlBox          = 1 << 3,
+        /// <summary>
+        /// The names the designer's wizard service reads the panels by.
+        /// </summary>
+        WizardAreaVisible       = ShowWizards,
+        WizardPageAreaVisible   = ShowWizardPages,
+        ObjectBrowserVisible    = ShowObjectBrowser
     }
 }

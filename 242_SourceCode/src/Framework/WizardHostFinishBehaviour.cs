@@ -12,6 +12,11 @@ namespace SourceCode.Framework
         /// <summary>
         /// The wizard will be hidden when host is completed.
         /// </summary>
-        ShowNextWizard
+        ShowNextWizard,
+        /// <summary>
+        /// The names the designer's wizard host reads the behaviours by.
+        /// </summary>
+        CloseWizardWhenComplete = CloseWizardHost,
+        StayOpenAndChainToNextWizard = ShowNextWizard
     }
 }

@@ -13,6 +13,14 @@ namespace SourceCode.Framework
         /// <summary>
         /// The user cancelled the action.
         /// </summary>
-        Cancel = 2
+        Cancel = 2,
+
+        /// <summary>
+        /// The names the designer's wizard host and service report the results by.
+        /// </summary>
+        Completed = Finish,
+        WizardFinished = Finish,
+        Cancelled = Cancel,
+        WizardCancelled = Cancel
     }
 }

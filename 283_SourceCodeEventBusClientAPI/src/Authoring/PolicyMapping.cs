@@ -22,5 +22,17 @@ namespace SourceCode.EventBus.Authoring
         /// </summary>
         public string Return = "";
         public List<InputMapping> InputMappings = new List<InputMapping>();
+
+        public PolicyMapping()
+        {
+        }
+
+        public PolicyMapping(int id, string assemblyFullName, string assemblyTypeName, string methodSignature)
+        {
+            this.ID = id;
+            this.AssemblyFullName = assemblyFullName;
+            this.AssemblyTypeName = assemblyTypeName;
+            this.MethodSignature = methodSignature;
+        }
     }
 }

@@ -14,5 +14,20 @@ namespace SourceCode.EventBus.Authoring
         public string DataProviderData = "";
         public bool IsValueType = false;
         public string RuntimeData = "";
+        public string DataType = "";
+        public bool IsList = false;
+
+        public SourceFieldPart()
+        {
+        }
+
+        public SourceFieldPart(string dataType, bool isList, bool isValueType, string dataProvider, string dataProviderData)
+        {
+            this.DataType = dataType;
+            this.IsList = isList;
+            this.IsValueType = isValueType;
+            this.DataProvider = dataProvider;
+            this.DataProviderData = dataProviderData;
+        }
     }
 }

@@ -39,7 +39,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredRules
 
                 // The component id comes from the Component attribute on the runtime type, so a
                 // subclass with its own attribute reports its own id.
-                Component attr = this.GetType().GetCustomAttribute<Component>();
+                ComponentAttribute attr = this.GetType().GetCustomAttribute<ComponentAttribute>();
                 if (attr != null)
                 {
                     this.componentId = attr.ComponentId;
@@ -53,7 +53,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredRules
         {
             this.selectedItems = new VariantListCollection<ConfiguredRuleDisplayItem>();
 
-            Component attr = this.GetType().GetCustomAttribute<Component>();
+            ComponentAttribute attr = this.GetType().GetCustomAttribute<ComponentAttribute>();
             if (attr != null)
             {
                 this.componentId = attr.ComponentId;

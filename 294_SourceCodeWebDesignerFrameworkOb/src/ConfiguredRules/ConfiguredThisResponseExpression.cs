@@ -32,14 +32,14 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredRules
 				// GetComponentId returns a positive index when leftOperandValue refers to an
 				// existing Expression; zero or less means the JSON holds a new expression built
 				// here instead.
-				int leftOperandValueIndex = controller.GetComponentId(((dynamic)jsonObject).leftOperandValue, typeof(ConfiguredSmartFields.Expression));
+				int leftOperandValueIndex = controller.GetComponentId(((dynamic)jsonObject).leftOperandValue, typeof(Core.ConfiguredSmartFields.Expression));
 				if (leftOperandValueIndex > 0)
 				{
-					this.leftOperandValue = (ConfiguredSmartFields.Expression)controller.GetObject<ConfiguredSmartFields.Expression>(this, ((dynamic)jsonObject).leftOperandValue, leftOperandValueIndex);
+					this.leftOperandValue = (Core.ConfiguredSmartFields.Expression)controller.GetObject<Core.ConfiguredSmartFields.Expression>(this, ((dynamic)jsonObject).leftOperandValue, leftOperandValueIndex);
 				}
 				else
 				{
-					this.leftOperandValue = new ConfiguredSmartFields.Expression(controller, this, ((dynamic)jsonObject).leftOperandValue);
+					this.leftOperandValue = new Core.ConfiguredSmartFields.Expression(controller, this, ((dynamic)jsonObject).leftOperandValue);
 				}
 				this.taskActionReference = (string)(((dynamic)jsonObject).taskActionReference == null? GetDefaultValue("taskActionReference"):((dynamic)jsonObject).taskActionReference);
 				this.taskActionTitle = (string)(((dynamic)jsonObject).taskActionTitle == null? GetDefaultValue("taskActionTitle"):((dynamic)jsonObject).taskActionTitle);
@@ -68,7 +68,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredRules
 
 
 
-			this.leftOperandValue = new ConfiguredSmartFields.Expression();
+			this.leftOperandValue = new Core.ConfiguredSmartFields.Expression();
 
 
 			ComponentAttribute componentAttribute = (ComponentAttribute)Attribute.GetCustomAttribute(GetType(), typeof(ComponentAttribute));
@@ -92,7 +92,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredRules
 		public string leftOperandType { get; set; }
 		public string logicalOperator { get; set; }
 
-		public ConfiguredSmartFields.Expression leftOperandValue { get; set; }
+		public Core.ConfiguredSmartFields.Expression leftOperandValue { get; set; }
 		public string taskActionReference { get; set; }
 		public string taskActionTitle { get; set; }
 	}

@@ -13,30 +13,30 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartF
         {
             switch (type)
             {
-                case ConfiguredSmartFieldTypes.String:
+                case ConfiguredSmartFieldTypes.@string:
                     {
                         return typeof(string);
                     }
-                case ConfiguredSmartFieldTypes.Number:
+                case ConfiguredSmartFieldTypes.number:
                     {
                         // Number maps to Int32 only, so values that need a larger or fractional
                         // type belong to Decimal.
                         return typeof(Int32);
                     }
-                case ConfiguredSmartFieldTypes.Boolean:
+                case ConfiguredSmartFieldTypes.yesNo:
                     {
                         return typeof(bool);
                     }
-                case ConfiguredSmartFieldTypes.DateTime:
+                case ConfiguredSmartFieldTypes.dateTime:
                     {
                         return typeof(DateTime);
                     }
-                case ConfiguredSmartFieldTypes.Decimal:
+                case ConfiguredSmartFieldTypes.@decimal:
                     {
                         return typeof(decimal);
                     }
 
-                case ConfiguredSmartFieldTypes.Object:
+                case ConfiguredSmartFieldTypes.@object:
                 default:
                     {
                         break;
@@ -55,31 +55,31 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartF
         {
             // Null is treated as an unknown type rather than failing.
             if (type == null)
-                return ConfiguredSmartFieldTypes.Object;
+                return ConfiguredSmartFieldTypes.@object;
 
             if (type.ToString().Equals(typeof(string).ToString()))
             {
-                return ConfiguredSmartFieldTypes.String;
+                return ConfiguredSmartFieldTypes.@string;
             }
          
             if (type.ToString().Equals(typeof(Int32).ToString()))
             {
-                return ConfiguredSmartFieldTypes.Number;
+                return ConfiguredSmartFieldTypes.number;
             }
             if (type.ToString().Equals(typeof(decimal).ToString()))
             {
-                return ConfiguredSmartFieldTypes.Decimal;
+                return ConfiguredSmartFieldTypes.@decimal;
             }
             if (type.ToString().Equals(typeof(bool).ToString()))
             {
-                return ConfiguredSmartFieldTypes.Boolean;
+                return ConfiguredSmartFieldTypes.yesNo;
             }
             if (type.ToString().Equals(typeof(DateTime).ToString()))
             {
-                return (ConfiguredSmartFieldTypes.DateTime);
+                return (ConfiguredSmartFieldTypes.dateTime);
             }
             
-            return ConfiguredSmartFieldTypes.Object;
+            return ConfiguredSmartFieldTypes.@object;
         }
     }
 }

@@ -30,7 +30,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartF
             InitializeComponent();
         }
 
-        public DateTimeField(ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, parent, jsonObject)
+        public DateTimeField(ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, (object)parent, jsonObject)
         {
             this.parent = parent;
             if (jsonObject != null)

@@ -31,7 +31,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartF
             InitializeComponent();
         }
 
-        public EnvironmentField(ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, parent, jsonObject)
+        public EnvironmentField(ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, (object)parent, jsonObject)
         {
             this.parent = parent;
             if (jsonObject != null)

@@ -31,7 +31,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartF
             InitializeComponent();
         }
 
-        public FormControlSmartField(SourceCode.WebDesigner.Framework.ObjectModel.Core.ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, parent, jsonObject)
+        public FormControlSmartField(SourceCode.WebDesigner.Framework.ObjectModel.Core.ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, (object)parent, jsonObject)
         {
             this.parent = parent;
             // No properties are read from jsonObject here; only componentId is set, the same as

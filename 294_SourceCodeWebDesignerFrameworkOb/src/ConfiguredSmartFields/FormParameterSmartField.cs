@@ -30,7 +30,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartF
             InitializeComponent();
         }
 
-        public FormParameterSmartField(ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, parent, jsonObject)
+        public FormParameterSmartField(ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, (object)parent, jsonObject)
         {
             this.parent = parent;
             // With or without designer data the only state set here is componentId; no value is

@@ -30,7 +30,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartF
             InitializeComponent();
         }
 
-        public FormSystemValueSmartField(ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, parent, jsonObject)
+        public FormSystemValueSmartField(ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, (object)parent, jsonObject)
         {
             this.parent = parent;
             // Both branches end with only componentId set; jsonObject supplies no values to this

@@ -5,17 +5,15 @@ using System.ComponentModel.Design.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Reflection;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Extensions;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Security;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields
 {
-    [Component(ComponentType.ConfiguredSmartField)]
+    [Component(10013)]
 	public class HtmlElementField: ConfiguredSmartField
 	{
         #region p:parent, JsonIgnore

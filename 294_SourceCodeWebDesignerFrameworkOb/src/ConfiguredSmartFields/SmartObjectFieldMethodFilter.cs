@@ -45,7 +45,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartF
                 int existingId = controller.GetComponentId(json.configuredFilter, typeof(ConfiguredFilter));
 			    if (existingId > 0)
 			    {
-				    this.configuredFilter = controller.GetObject<ConfiguredFilter>(json.configuredFilter, this, existingId);
+				    this.configuredFilter = controller.GetObject<ConfiguredFilter>(this, json.configuredFilter, existingId);
 			    }
 			    else
 			    {
@@ -55,7 +55,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartF
                 existingId = controller.GetComponentId(json.configuredListOptions, typeof(SmartObjectListOptions));
 			    if (existingId > 0)
 			    {
-				    this.configuredListOptions = controller.GetObject<SmartObjectListOptions>(json.configuredListOptions, this, existingId);
+				    this.configuredListOptions = controller.GetObject<SmartObjectListOptions>(this, json.configuredListOptions, existingId);
 			    }
 			    else
 			    {

@@ -30,7 +30,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartF
                 // fetched and shared instead of built again.
                 int guid = controller.GetComponentId(((dynamic)jsonObject).value, typeof(Expression));
                 if (guid > 0)
-                    value = controller.GetObject<Expression>(((dynamic)jsonObject).value, this, guid);
+                    value = controller.GetObject<Expression>(this, ((dynamic)jsonObject).value, guid);
                 else
                     value = new Expression(controller, this, ((dynamic)jsonObject).value);
                 // Reading the Component attribute tags the instance with 10026, the same as the

@@ -5,7 +5,6 @@ using SourceCode.SmartObjects.Client;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.PropertyType;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields
 {

@@ -1,16 +1,12 @@
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Constants;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Enumerations;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Providers;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Serialization;
 using Newtonsoft.Json.Linq;
 using System;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartObjectResult
 {
-	[Component(DeploymentServices.None)]
+	[Component(-1)]
 	public class SmartObjectResultItems
 	{
         public SmartObjectResultItems()

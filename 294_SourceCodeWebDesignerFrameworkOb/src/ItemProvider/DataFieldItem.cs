@@ -14,7 +14,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider
     /// Item for a process data field, carrying the field reference and the name of its parent so
     /// the designer can resolve it within the process.
     /// </summary>
-    [Component(EntityID = UNLOCKED_OBJECTS.K2Quick_Step_Commands_Process_DataFields)]
+    [Component]
     public class DataFieldItem : ItemBase<DataFieldItem, DataFieldTypes>
     {
         [JsonIgnore]

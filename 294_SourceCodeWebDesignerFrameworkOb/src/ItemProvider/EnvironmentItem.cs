@@ -14,7 +14,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider
     /// Item for a process environment; it reads nothing of its own from the JSON beyond what the
     /// base constructor handles.
     /// </summary>
-    [Component(EntityID = UNLOCKED_OBJECTS.K2Quick_Step_Commands_Processes_Environments)]
+    [Component]
     public class EnvironmentItem : ItemBase<EnvironmentItem, DataFieldTypes>
     {
         [JsonIgnore]

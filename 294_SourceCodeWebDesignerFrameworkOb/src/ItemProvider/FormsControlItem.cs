@@ -12,7 +12,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider
     /// <summary>
     /// Item for a control on a form; it carries no fields of its own beyond the parent reference.
     /// </summary>
-    [Component(EntityID = UNLOCKED_OBJECTS.Forms_Subview_Controls)]
+    [Component]
     public class FormsControlItem : ItemBase<FormsControlItem, WorkflowContextBrowserItemTypes>
     {
         /// <summary>

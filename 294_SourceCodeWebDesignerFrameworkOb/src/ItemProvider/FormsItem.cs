@@ -12,7 +12,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider
     /// <summary>
     /// Item for a form, identified by formGuid and smoGuid as read from the JSON.
     /// </summary>
-    [Component(EntityID = UNLOCKED_OBJECTS.Forms_Subviews)]
+    [Component]
     public class FormsItem : ItemBase<FormsItem, WorkflowContextBrowserItemTypes>
     {
         [JsonIgnore]

@@ -2,10 +2,7 @@ using System;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.ComponentModel;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Designer;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Helpers;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ItemProvider;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
@@ -34,7 +31,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider
 
             if (jsonObject != null)
             {
-                parameters = CreateVariantList<InlineParameter>(controller, this, ((dynamic)jsonObject).parameters);
+                parameters = controller.CreateVariantList<InlineParameter>(this, ((dynamic)jsonObject).parameters);
                 // A JSON value that is present is assigned through dynamic conversion, so a
                 // non-numeric assemblyId fails at runtime; a missing one becomes 0 from
                 // GetDefaultValue.

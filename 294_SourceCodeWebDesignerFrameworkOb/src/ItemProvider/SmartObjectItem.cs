@@ -18,7 +18,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider
         #region Constructor
 
         public SmartObjectItem(ComponentController controller, dynamic parent, JObject jsonObject)
-                   : base(controller, parent, jsonObject)
+                   : base(controller, (object)parent, jsonObject)
         {
             // Stores the dynamic parent on this instance as well as passing it to the base
             // constructor.

@@ -6,7 +6,7 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Core.ItemProvider;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider
 {
-    [Component(ComponentType.ItemProvider)]
+    [Component]
     public partial class SmartObjectItem : ItemBase<SmartObjectItem, SmartObjectItemTypes>
     {
         /// <summary>

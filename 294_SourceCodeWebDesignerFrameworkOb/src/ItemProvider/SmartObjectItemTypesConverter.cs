@@ -23,7 +23,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider
             case PropertyType.AutoGuid:
                sObjPropTypes = SmartObjectItemTypes.autoGuid;
                break;
-            case PropertyType.AutoNumber:
+            case PropertyType.Autonumber:
                sObjPropTypes = SmartObjectItemTypes.autoNumber;
                break;
             case PropertyType.Date:
@@ -64,7 +64,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider
             case PropertyType.Time:
                sObjPropTypes = SmartObjectItemTypes.time;
                break;
-            case PropertyType.XML:
+            case PropertyType.Xml:
                sObjPropTypes = SmartObjectItemTypes.xml;
                break;
             case PropertyType.YesNo:

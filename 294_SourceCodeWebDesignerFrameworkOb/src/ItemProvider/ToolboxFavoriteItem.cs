@@ -8,7 +8,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider
     /// <summary>
     /// Represents a ToolboxFavoriteItem object
     /// </summary>
-    [Component(ComponentPriorityType.Normal)]
+    [Component]
     public class ToolboxFavoriteItem : ToolboxItem<ToolboxFavoriteItem>
     {
         /// <summary>

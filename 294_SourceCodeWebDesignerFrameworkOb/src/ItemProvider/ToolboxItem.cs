@@ -2,7 +2,6 @@ using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Design;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ItemProvider;
 using System;

@@ -6,7 +6,7 @@ using System;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process
 {
-    [Component(ComponentType.PROCESS)]
+    [Component(-2)]
     public class Artefact<IConfigurationType, IUIType> 
         :NamedObject
         where IConfigurationType : class, new()
@@ -35,7 +35,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process
 
 
         public Artefact(ComponentController controller, dynamic parent, JObject jsonObject) 
-            : base(controller, parent, jsonObject)
+            : base(controller, (object)parent, jsonObject)
         {
             this.parent = parent;
 

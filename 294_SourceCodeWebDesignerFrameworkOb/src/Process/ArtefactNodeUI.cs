@@ -7,7 +7,7 @@ using System;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process
 {
-    [Component(ComponentType.ARTEFACT_NODE_UI)]
+    [Component(-2)]
     public class ArtefactNodeUI : ArtefactUI
     {
 

@@ -172,7 +172,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.SmartWizards
         /// empty state as the parameterless constructor, with all collections and sub-objects
         /// created.
         /// </summary>
-        public SmartWizardDefinition(ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, parent, jsonObject)
+        public SmartWizardDefinition(ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, (object)parent, jsonObject)
         {
 
             // Kept on this class and marked JsonIgnore so the back-reference is not written out
@@ -233,7 +233,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.SmartWizards
 
                 // The component number comes from the Component attribute of the runtime type, so
                 // a subclass carrying its own attribute reports its own number rather than 60001.
-                Component attr = GetType().GetCustomAttribute<Component>();
+                ComponentAttribute attr = GetType().GetCustomAttribute<ComponentAttribute>();
                 if (attr != null)
                 {
                     this.componentId = attr.ComponentId;
@@ -265,7 +265,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.SmartWizards
             rules = new VariantListCollection<Outcomes.OutcomeRule>();
             dataFields = new VariantListCollection<Datafields.Datafield>();
             exceptions = new Exceptions.SmartWizardExceptions();
-            Component attr = GetType().GetCustomAttribute<Component>();
+            ComponentAttribute attr = GetType().GetCustomAttribute<ComponentAttribute>();
             if (attr != null)
             {
                 this.componentId = attr.ComponentId;

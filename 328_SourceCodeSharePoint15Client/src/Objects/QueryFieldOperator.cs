@@ -9,6 +9,8 @@ namespace SourceCode.SharePoint15.Client.Objects
         NotEquals,
         StartsWith,
         EndsWith,
-        Contains
+        Contains,
+        Equal = Equals,
+        And
     }
 }

@@ -362,3 +362,105 @@ public sealed class ReferenceItem
     }
   }
 }
+
+/// <summary>
+/// The kinds of forms, views and SmartObject parts a reference can point at. Custom controls add
+/// their own kinds by deriving from this class under their own namespace; the built-in kinds carry
+/// no namespace, so their full name is the kind's name alone.
+/// </summary>
+public class ReferenceType : ReferenceTypeBase
+{
+  private const string NAMESPACE = "";
+
+  protected ReferenceType()
+  { }
+
+  public ReferenceType(string @namespace, string value)
+    : base(@namespace, value)
+  { }
+
+  public static readonly ReferenceType Action = new ReferenceType(NAMESPACE, "Action");
+  public static readonly ReferenceType ActionProperty = new ReferenceType(NAMESPACE, "ActionProperty");
+  public static readonly ReferenceType Area = new ReferenceType(NAMESPACE, "Area");
+  public static readonly ReferenceType AreaItem = new ReferenceType(NAMESPACE, "AreaItem");
+  public static readonly ReferenceType Condition = new ReferenceType(NAMESPACE, "Condition");
+  public static readonly ReferenceType ConditionProperty = new ReferenceType(NAMESPACE, "ConditionProperty");
+  public static readonly ReferenceType Control = new ReferenceType(NAMESPACE, "Control");
+  public static readonly ReferenceType ControlEvent = new ReferenceType(NAMESPACE, "ControlEvent");
+  public static readonly ReferenceType ControlExpression = new ReferenceType(NAMESPACE, "ControlExpression");
+  public static readonly ReferenceType ControlField = new ReferenceType(NAMESPACE, "ControlField");
+  public static readonly ReferenceType ControlMethod = new ReferenceType(NAMESPACE, "ControlMethod");
+  public static readonly ReferenceType ControlProperty = new ReferenceType(NAMESPACE, "ControlProperty");
+  public static readonly ReferenceType ControlType = new ReferenceType(NAMESPACE, "ControlType");
+  public static readonly ReferenceType ControlTypeEvent = new ReferenceType(NAMESPACE, "ControlTypeEvent");
+  public static readonly ReferenceType ControlTypeMethod = new ReferenceType(NAMESPACE, "ControlTypeMethod");
+  public static readonly ReferenceType ControlTypeMethodParameter = new ReferenceType(NAMESPACE, "ControlTypeMethodParameter");
+  public static readonly ReferenceType ControlTypeMethodResult = new ReferenceType(NAMESPACE, "ControlTypeMethodResult");
+  public static readonly ReferenceType ControlTypeProperty = new ReferenceType(NAMESPACE, "ControlTypeProperty");
+  public static readonly ReferenceType EnvironmentField = new ReferenceType(NAMESPACE, "EnvironmentField");
+  public static readonly ReferenceType Event = new ReferenceType(NAMESPACE, "Event");
+  public static readonly ReferenceType EventProperty = new ReferenceType(NAMESPACE, "EventProperty");
+  public static readonly ReferenceType Expression = new ReferenceType(NAMESPACE, "Expression");
+  public static readonly ReferenceType Filter = new ReferenceType(NAMESPACE, "Filter");
+  public static readonly ReferenceType Form = new ReferenceType(NAMESPACE, "Form");
+  public static readonly ReferenceType FormEvent = new ReferenceType(NAMESPACE, "FormEvent");
+  public static readonly ReferenceType FormMethod = new ReferenceType(NAMESPACE, "FormMethod");
+  public static readonly ReferenceType FormParameter = new ReferenceType(NAMESPACE, "FormParameter");
+  public static readonly ReferenceType Function = new ReferenceType(NAMESPACE, "Function");
+  public static readonly ReferenceType Handler = new ReferenceType(NAMESPACE, "Handler");
+  public static readonly ReferenceType HandlerFunction = new ReferenceType(NAMESPACE, "HandlerFunction");
+  public static readonly ReferenceType HandlerProperty = new ReferenceType(NAMESPACE, "HandlerProperty");
+  public static readonly ReferenceType Layout = new ReferenceType(NAMESPACE, "Layout");
+  public static readonly ReferenceType LayoutItem = new ReferenceType(NAMESPACE, "LayoutItem");
+  public static readonly ReferenceType Object = new ReferenceType(NAMESPACE, "Object");
+  public static readonly ReferenceType ObjectDefinitionAssociation = new ReferenceType(NAMESPACE, "ObjectDefinitionAssociation");
+  public static readonly ReferenceType ObjectDefinitionAssociationProperty = new ReferenceType(NAMESPACE, "ObjectDefinitionAssociationProperty");
+  public static readonly ReferenceType ObjectMethod = new ReferenceType(NAMESPACE, "ObjectMethod");
+  public static readonly ReferenceType ObjectMethodInput = new ReferenceType(NAMESPACE, "ObjectMethodInput");
+  public static readonly ReferenceType ObjectMethodParameter = new ReferenceType(NAMESPACE, "ObjectMethodParameter");
+  public static readonly ReferenceType ObjectMethodReturn = new ReferenceType(NAMESPACE, "ObjectMethodReturn");
+  public static readonly ReferenceType ObjectProperty = new ReferenceType(NAMESPACE, "ObjectProperty");
+  public static readonly ReferenceType Order = new ReferenceType(NAMESPACE, "Order");
+  public static readonly ReferenceType Panel = new ReferenceType(NAMESPACE, "Panel");
+  public static readonly ReferenceType ParameterMapping = new ReferenceType(NAMESPACE, "ParameterMapping");
+  public static readonly ReferenceType ResultMapping = new ReferenceType(NAMESPACE, "ResultMapping");
+  public static readonly ReferenceType Source = new ReferenceType(NAMESPACE, "Source");
+  public static readonly ReferenceType SourceField = new ReferenceType(NAMESPACE, "SourceField");
+  public static readonly ReferenceType SourceValue = new ReferenceType(NAMESPACE, "SourceValue");
+  public static readonly ReferenceType State = new ReferenceType(NAMESPACE, "State");
+  public static readonly ReferenceType StateProperty = new ReferenceType(NAMESPACE, "StateProperty");
+  public static readonly ReferenceType StyleProfile = new ReferenceType(NAMESPACE, "StyleProfile");
+  public static readonly ReferenceType SubForm = new ReferenceType(NAMESPACE, "SubForm");
+  public static readonly ReferenceType SystemVariable = new ReferenceType(NAMESPACE, "SystemVariable");
+  public static readonly ReferenceType Theme = new ReferenceType(NAMESPACE, "Theme");
+  public static readonly ReferenceType Unknown = new ReferenceType(NAMESPACE, "Unknown");
+  public static readonly ReferenceType ValidationGroup = new ReferenceType(NAMESPACE, "ValidationGroup");
+  public static readonly ReferenceType ValidationGroupControl = new ReferenceType(NAMESPACE, "ValidationGroupControl");
+  public static readonly ReferenceType ValidationPattern = new ReferenceType(NAMESPACE, "ValidationPattern");
+  public static readonly ReferenceType View = new ReferenceType(NAMESPACE, "View");
+  public static readonly ReferenceType ViewEvent = new ReferenceType(NAMESPACE, "ViewEvent");
+  public static readonly ReferenceType ViewInstance = new ReferenceType(NAMESPACE, "ViewInstance");
+  public static readonly ReferenceType ViewMethod = new ReferenceType(NAMESPACE, "ViewMethod");
+  public static readonly ReferenceType ViewParameter = new ReferenceType(NAMESPACE, "ViewParameter");
+  public static readonly ReferenceType ViewSelection = new ReferenceType(NAMESPACE, "ViewSelection");
+  public static readonly ReferenceType WorkflowActivityDataField = new ReferenceType(NAMESPACE, "WorkflowActivityDataField");
+  public static readonly ReferenceType WorkflowActivityProperty = new ReferenceType(NAMESPACE, "WorkflowActivityProperty");
+  public static readonly ReferenceType WorkflowActivityXmlField = new ReferenceType(NAMESPACE, "WorkflowActivityXmlField");
+  public static readonly ReferenceType WorkflowEventProperty = new ReferenceType(NAMESPACE, "WorkflowEventProperty");
+  public static readonly ReferenceType WorkflowProcess = new ReferenceType(NAMESPACE, "WorkflowProcess");
+  public static readonly ReferenceType WorkflowProcessActivity = new ReferenceType(NAMESPACE, "WorkflowProcessActivity");
+  public static readonly ReferenceType WorkflowProcessDataField = new ReferenceType(NAMESPACE, "WorkflowProcessDataField");
+  public static readonly ReferenceType WorkflowProcessItemReference = new ReferenceType(NAMESPACE, "WorkflowProcessItemReference");
+  public static readonly ReferenceType WorkflowProcessProperty = new ReferenceType(NAMESPACE, "WorkflowProcessProperty");
+  public static readonly ReferenceType WorkflowProcessXmlField = new ReferenceType(NAMESPACE, "WorkflowProcessXmlField");
+
+  /// <summary>
+  /// Reads a kind back from its full name, as validation messages carry it.
+  /// </summary>
+  public static ReferenceType Parse(string fullName)
+  {
+    var result = new ReferenceType();
+    result.Split(fullName);
+    return result;
+  }
+}

@@ -13,6 +13,10 @@ using SourceCode.Forms.Management;
 using SourceCode.HostClientAPI;
 using SourceCode.SmartObjects.Authoring;
 using SourceCode.SmartObjects.Management;
+using FormParameter = SourceCode.Forms.Authoring.FormParameter;
+using IBaseNamedObject = SourceCode.Forms.Authoring.IBaseNamedObject;
+using IStateContainer = SourceCode.Forms.Authoring.Eventing.IStateContainer;
+using View = SourceCode.Forms.Authoring.View;
 
 namespace SourceCode.Forms.Utilities.Design
 {

@@ -4,6 +4,7 @@ namespace SourceCode.Forms.Utilities.Design
   using System;
   using SourceCode.Forms.Authoring;
   using SourceCode.Framework;
+  using View = SourceCode.Forms.Authoring.View;
   #endregion
 
   public partial class SmartFormsAnalyzerResolver : IAnalyzer, IDisposable, IResolver

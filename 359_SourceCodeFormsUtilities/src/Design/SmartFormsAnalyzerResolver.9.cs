@@ -7,10 +7,8 @@ using Newtonsoft.Json;
 using SourceCode.Forms.Authoring;
 using SourceCode.Forms.Management;
 using SourceCode.Forms.Management.Filters;
-using SourceCode.Forms.Management.Translation;
 using SourceCode.Forms.Translation;
 using SourceCode.Forms.Utilities;
-using SourceCode.Forms.Utilities.Analyzer;
 using SourceCode.Framework;
 using SourceCode.Framework.Management;
 using SourceCode.Framework.ServiceManagement;
@@ -19,6 +17,7 @@ using SourceCode.Security.SharedLibraries.Authentication;
 using SourceCode.SmartObjects.Authoring;
 using SourceCode.SmartObjects.Management;
 using SourceCode.SmartObjects.Reporting;
+using View = SourceCode.Forms.Authoring.View;
 
 namespace SourceCode.Forms.Utilities.Design
 {

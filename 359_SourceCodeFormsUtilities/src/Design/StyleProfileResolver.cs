@@ -60,7 +60,7 @@ namespace SourceCode.Forms.Utilities.Design
 
             if (!guid.Equals(Guid.Empty))
             {
-                if (Analyzer.GuidLookup.TryGetValue(new Key<string, Guid>(typeName, guid), out reference))
+                if (Analyzer.GuidLookup.TryGetValue(new Authoring.Key<string, Guid>(typeName, guid), out reference))
                 {
                     isLoaded = true;
                     sp = reference as StyleProfileInfo;
@@ -76,8 +76,8 @@ namespace SourceCode.Forms.Utilities.Design
 
             if (sp != null && !isLoaded)
             {
-                Analyzer.GuidLookup[new Key<string, Guid>(typeName, sp.Guid)] = sp;
-                Analyzer.NameLookup[new Key<string, string>(typeName, sp.Name)] = sp;
+                Analyzer.GuidLookup[new Authoring.Key<string, Guid>(typeName, sp.Guid)] = sp;
+                Analyzer.NameLookup[new Authoring.Key<string, string>(typeName, sp.Name)] = sp;
             }
 
             return sp;

@@ -68,6 +68,7 @@ namespace SourceCode.MigrationTool.UserControls
                     // A failure is expected to surface as an exception; any exception type is
                     // caught below.
                     shellWindow.Context.TestConnection(serverURI);
+                    shellWindow.Context.StartAction(Action);
                 }
                 catch (Exception conEx)
                 {
@@ -79,6 +80,11 @@ namespace SourceCode.MigrationTool.UserControls
                     shellWindow.Context.ConnectionStatus = "Disconnected";
                 }
             }
+        }
+
+        private void ViewAction_Click(object sender, RoutedEventArgs e)
+        {
+            ((ShellWindow)Application.Current.MainWindow).Context.ViewAction(Action);
         }
     }
 }

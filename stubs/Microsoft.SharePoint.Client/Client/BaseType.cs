@@ -4,6 +4,7 @@ namespace Microsoft.SharePoint.Client
 {
     public enum BaseType
     {
+        None = -1,
         GenericList = 0,
         DocumentLibrary = 1,
     }

@@ -8,6 +8,10 @@ namespace Microsoft.SharePoint.Client
 
         public ContentTypeId Id => GetProperty<ContentTypeId>(nameof(Id));
         public string StringId => GetProperty<string>(nameof(StringId));
+        public string Group { get { return GetProperty<string>(nameof(Group)); } set { SetProperty(nameof(Group), value); } }
+        public string DisplayFormTemplateName => GetProperty<string>(nameof(DisplayFormTemplateName));
+        public string EditFormTemplateName => GetProperty<string>(nameof(EditFormTemplateName));
+        public string NewFormTemplateName => GetProperty<string>(nameof(NewFormTemplateName));
         public string Name { get { return GetProperty<string>(nameof(Name)); } set { SetProperty(nameof(Name), value); } }
         public string Description { get { return GetProperty<string>(nameof(Description)); } set { SetProperty(nameof(Description), value); } }
         public bool Hidden { get { return GetProperty<bool>(nameof(Hidden)); } set { SetProperty(nameof(Hidden), value); } }

@@ -5,5 +5,6 @@ namespace Microsoft.SharePoint.Client
     public enum EventReceiverType
     {
         InvalidReceiver = -1,
+        WebProvisioned = 10204,
     }
 }

@@ -20,6 +20,12 @@ namespace Microsoft.SharePoint.Client
         public string DefaultValue { get { return GetProperty<string>(nameof(DefaultValue)); } set { SetProperty(nameof(DefaultValue), value); } }
         public string Description { get { return GetProperty<string>(nameof(Description)); } set { SetProperty(nameof(Description), value); } }
         public string SchemaXml => GetProperty<string>(nameof(SchemaXml));
+        public string SchemaXmlWithResourceTokens => GetProperty<string>(nameof(SchemaXmlWithResourceTokens));
+        public string JSLink => GetProperty<string>(nameof(JSLink));
+        public string TypeDisplayName => GetProperty<string>(nameof(TypeDisplayName));
+        public string TypeShortDescription => GetProperty<string>(nameof(TypeShortDescription));
+        public bool CanBeDeleted => GetProperty<bool>(nameof(CanBeDeleted));
+        public bool Filterable => GetProperty<bool>(nameof(Filterable));
         public void Update() => Invoke("Update");
         public void DeleteObject() => DeleteObjectInternal();
         public string ValidationMessage { get { return GetProperty<string>(nameof(ValidationMessage)); } set { SetProperty(nameof(ValidationMessage), value); } }

@@ -4,6 +4,7 @@ namespace Microsoft.SharePoint.Client
 {
     public enum FileSystemObjectType
     {
+        Invalid = -1,
         File = 0,
         Folder = 1,
     }

@@ -7,5 +7,8 @@ namespace Microsoft.SharePoint.Client
         public FileVersionCollection(ClientRuntimeContext context, ObjectPath objectPath) : base(context, objectPath) { }
 
         public FileVersion GetById(int versionid) => Method<FileVersion>("GetById", versionid);
+        public void RestoreByLabel(string versionlabel) => Invoke("RestoreByLabel", versionlabel);
+        public void DeleteByLabel(string versionlabel) => Invoke("DeleteByLabel", versionlabel);
+        public void DeleteAll() => Invoke("DeleteAll");
     }
 }

@@ -41,6 +41,9 @@ namespace Microsoft.SharePoint.Client
         public string ParentWebUrl => GetProperty<string>(nameof(ParentWebUrl));
         public string SchemaXml => GetProperty<string>(nameof(SchemaXml));
         public Guid TemplateFeatureId => GetProperty<Guid>(nameof(TemplateFeatureId));
+        public Guid DefaultContentApprovalWorkflowId => GetProperty<Guid>(nameof(DefaultContentApprovalWorkflowId));
+        public Web ParentWeb => GetChild<Web>(nameof(ParentWeb));
+        public Workflow.WorkflowAssociationCollection WorkflowAssociations => GetChild<Workflow.WorkflowAssociationCollection>(nameof(WorkflowAssociations));
         public Folder RootFolder => GetChild<Folder>(nameof(RootFolder));
         public FieldCollection Fields => GetChild<FieldCollection>(nameof(Fields));
         public ContentTypeCollection ContentTypes => GetChild<ContentTypeCollection>(nameof(ContentTypes));

@@ -6,6 +6,7 @@ namespace Microsoft.SharePoint.Client
     {
         public NavigationNode(ClientRuntimeContext context, ObjectPath objectPath) : base(context, objectPath) { }
 
+        public int Id => GetProperty<int>(nameof(Id));
         public string Title { get { return GetProperty<string>(nameof(Title)); } set { SetProperty(nameof(Title), value); } }
         public string Url { get { return GetProperty<string>(nameof(Url)); } set { SetProperty(nameof(Url), value); } }
         public NavigationNodeCollection Children => GetChild<NavigationNodeCollection>(nameof(Children));

@@ -12,6 +12,8 @@ namespace Microsoft.SharePoint.Client
         public string LeafName => GetProperty<string>(nameof(LeafName));
         public DateTime DeletedDate => GetProperty<DateTime>(nameof(DeletedDate));
         public User Author => GetChild<User>(nameof(Author));
+        public User DeletedBy => GetChild<User>(nameof(DeletedBy));
+        public RecycleBinItemType ItemType => GetProperty<RecycleBinItemType>(nameof(ItemType));
         public void DeleteObject() => DeleteObjectInternal();
     }
 }

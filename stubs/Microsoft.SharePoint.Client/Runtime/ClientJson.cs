@@ -48,6 +48,8 @@ namespace Microsoft.SharePoint.Client
                 value.FromJson(token);
                 return value;
             }
+            if (target == typeof(System.IO.Stream))
+                return new System.IO.MemoryStream(System.Convert.FromBase64String((string)token));
             if (target == typeof(string))
                 return token.Type == JTokenType.String ? (string)token : token.ToString(Newtonsoft.Json.Formatting.None);
             if (target.IsArray)

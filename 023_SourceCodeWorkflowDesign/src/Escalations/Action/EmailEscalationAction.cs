@@ -508,7 +508,7 @@ namespace SourceCode.Workflow.Design.Escalations.Action
             if (content.HasProperty("AddressItemToCollection"))
             {
                 AddressItemCollection addToColl = new AddressItemCollection(this);
-                content.GetListProperty<AddressItemCollection>("AddressItemToCollection", addToColl);
+                content.GetListProperty("AddressItemToCollection", addToColl);
 
                 foreach (AddressItem addItem in addToColl)
                 {
@@ -584,7 +584,7 @@ namespace SourceCode.Workflow.Design.Escalations.Action
             if (content.HasProperty("AddressItemCcCollection"))
             {
                 AddressItemCollection addCcColl = new AddressItemCollection(this);
-                content.GetListProperty<AddressItemCollection>("AddressItemCcCollection", addCcColl);
+                content.GetListProperty("AddressItemCcCollection", addCcColl);
 
                 foreach (AddressItem addItem in addCcColl)
                 {
@@ -647,7 +647,7 @@ namespace SourceCode.Workflow.Design.Escalations.Action
             if (content.HasProperty("AddressItemBccCollection"))
             {
                 AddressItemCollection addBccColl = new AddressItemCollection(this);
-                content.GetListProperty<AddressItemCollection>("AddressItemBccCollection", addBccColl);
+                content.GetListProperty("AddressItemBccCollection", addBccColl);
 
                 foreach (AddressItem addItem in addBccColl)
                 {
@@ -885,7 +885,7 @@ namespace SourceCode.Workflow.Design.Escalations.Action
 
                 // pull from the disk
                 CodeFileResolver resolver = new CodeFileResolver(Extender, resourceParentFolder);
-                List<CodeFile> files = resolver.GetCodeFilesFromDisk();
+                CodeFile[] files = resolver.GetCodeFilesFromDisk();
 
                 // copy all the code files to the extender.
                 foreach (CodeFile file in files)
@@ -1072,7 +1072,7 @@ namespace SourceCode.Workflow.Design.Escalations.Action
                                                                                "xmlfilecontentfieldscope",
                                                                                "xmlfilecontentxpath"});
 
-                        DecoratorPart decoratorPart = new DecoratorPart(item.ListContent.Parts[0], DecoratorPartOptions.XmlMarkupOnBothSides, settings.ToString());
+                        DecoratorPart decoratorPart = new DecoratorPart(item.ListContent.Parts[0], DecoratorPartOptions.XmlList, settings.ToString());
                         value.Parts.Add(decoratorPart);
                     }
                 }
@@ -1095,7 +1095,7 @@ namespace SourceCode.Workflow.Design.Escalations.Action
             foreach (K2FieldPart part in recipientField.Parts)
             {
                 if (part.IsList)
-                    value.Parts.Add(new DecoratorPart(part, DecoratorPartOptions.ListSplit, ";"));
+                    value.Parts.Add(new DecoratorPart(part, DecoratorPartOptions.FlattenList, ";"));
                 else
                     value.Parts.Add(part);
             }

@@ -178,14 +178,14 @@ namespace SourceCode.Workflow.Design.Escalations.Action
 						if (destination.Value.Parts[0] is UserFieldPart)
 						{
 							UserFieldPart currentPart = destination.Value.Parts[0] as UserFieldPart;
-							if (currentPart.UserPartType == UserFieldPart.UserPartTypes.Participant || currentPart.UserPartType == UserFieldPart.UserPartTypes.Group)
+							if (currentPart.UserPartType == UserFieldPart.UserPartTypes.User || currentPart.UserPartType == UserFieldPart.UserPartTypes.Group)
 							{
 								field.Parts.Add((K2FieldPart) destination.Value.Clone<K2Field>());
 							}
 						}
 						else
 						{
-							if (destination.Type == DestinationTypes.ProcessDataField || destination.Type == DestinationTypes.ActivityDataField)
+							if (destination.Type == DestinationTypes.User || destination.Type == DestinationTypes.Group)
 							{
 								field.Parts.Add((K2FieldPart)destination.Value.Clone<K2Field>());
 							}
@@ -195,7 +195,7 @@ namespace SourceCode.Workflow.Design.Escalations.Action
 					{
 						// Multi-part values are kept only for data fields; other multi-part
 						// destinations are dropped.
-						if (destination.Type == DestinationTypes.ProcessDataField || destination.Type == DestinationTypes.ActivityDataField)
+						if (destination.Type == DestinationTypes.User || destination.Type == DestinationTypes.Group)
 						{
 							field.Parts.Add((K2FieldPart)destination.Value.Clone<K2Field>());
 						}

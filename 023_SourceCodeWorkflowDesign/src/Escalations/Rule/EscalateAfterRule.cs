@@ -214,7 +214,7 @@ namespace SourceCode.Workflow.Design.Escalations.Rule
                 // Loads the runtime code files kept on disk under this relative path for the
                 // EscalateAfterRule escalation item.
                 CodeFileResolver resolver = new CodeFileResolver(Extender, @"Escalation.EscalationItem\EscalateAfterRule");
-                CodeFileCollection files = resolver.GetCodeFilesFromDisk();
+                CodeFile[] files = resolver.GetCodeFilesFromDisk();
 
                 foreach (CodeFile file in files)
                     Extender.CodeFiles.Add(file);
@@ -369,7 +369,7 @@ namespace SourceCode.Workflow.Design.Escalations.Rule
                     {
                         // Server activities have no destination users, so UseUserDefault on them
                         // is reported as an error.
-                        if (activity.Type != ActivityTypes.Server)
+                        if (activity.Type != ActivityTypes.SingleInstance)
                         {
                             if (activity.DestinationRule is SimpleDestinationRule)
                                 destinationRule = (SimpleDestinationRule)(activity.DestinationRule);

@@ -617,7 +617,7 @@ namespace SourceCode.Workflow.Design.Escalations.Rule
 			// a legacy rule.
 			if( Extender.Process != null && Extender.CodeFiles.Count == 0 )
 			{
-				CodeFiles cfs = new CodeFileResolver( Extender, "Escalation.EscalationItem\\EscalateOnRule" ).GetCodeFilesFromDisk();
+				CodeFile[] cfs = new CodeFileResolver( Extender, "Escalation.EscalationItem\\EscalateOnRule" ).GetCodeFilesFromDisk();
 				foreach( CodeFile cf in cfs )
 					Extender.CodeFiles.Add( cf );
 			}
@@ -790,7 +790,7 @@ namespace SourceCode.Workflow.Design.Escalations.Rule
 
                     if (destinationActivity != null)
                     {
-                        if (destinationActivity.Type != ActivityTypes.Client)
+                        if (destinationActivity.Type != ActivityTypes.DestinationInstanceParralel)
                         {
                             //Validate using the simple rule as loosely given its completely generic
                             SimpleDestinationRule destinationRule = null;

@@ -112,7 +112,7 @@ namespace SourceCode.Workflow.Design.InfoPath.SucceedingRule
             if (this.Extender != null && this.Extender.Process != null && this.Extender.CodeFiles != null) {
                 try {
                     CodeFileResolver resolver = new CodeFileResolver(this.Extender, "InfoPath.InfoPathSucceedingRule");
-                    List<CodeFile> codeFiles = resolver.GetCodeFilesFromDisk();
+                    CodeFile[] codeFiles = resolver.GetCodeFilesFromDisk();
                     foreach (CodeFile codeFile in codeFiles) {
                         // The check is by file name, so a disk file whose name is already present
                         // is not added again and the existing entry is kept.

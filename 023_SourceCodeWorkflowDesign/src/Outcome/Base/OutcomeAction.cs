@@ -81,7 +81,7 @@ namespace SourceCode.Workflow.Design.Outcome.Base
 			if (Extender != null)
 			{
 				CodeFileResolver cfr = new CodeFileResolver(Extender, @"Outcome.Action\Helper");
-				CodeFileCollection cfc = cfr.GetCodeFilesFromDisk();
+				CodeFile[] cfc = cfr.GetCodeFilesFromDisk();
 				foreach (CodeFile cf in cfc)
 				{
 					if (!Extender.CodeFiles.Contains(cf.FileName))
@@ -140,7 +140,7 @@ namespace SourceCode.Workflow.Design.Outcome.Base
 			// This also casts the parent to EventAction, and a parent of another type fails here.
 			if (Parent != null && (Parent as EventAction).Event != null)
 			{
-				Common.Common.EnsureThatRequiredDataFieldExists((Parent as EventAction).Event.Activity, "Action Result", DataTypes.Text, FieldScope.Process, string.Empty);
+				Common.EnsureThatRequiredDataFieldExists((Parent as EventAction).Event.Activity, "Action Result", DataTypes.String, FieldScope.Destination, string.Empty);
 			}
 		}
 		#endregion

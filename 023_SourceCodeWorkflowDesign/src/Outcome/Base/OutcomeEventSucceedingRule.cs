@@ -75,7 +75,7 @@ namespace SourceCode.Workflow.Design.Outcome.Base
 			if (Extender != null)
 			{
 				CodeFileResolver cfr = new CodeFileResolver(Extender, @"Outcome.SucceedingRule\EventHelper");
-				CodeFileCollection cfc = cfr.GetCodeFilesFromDisk();
+				CodeFile[] cfc = cfr.GetCodeFilesFromDisk();
 				foreach (CodeFile cf in cfc)
 				{
 					if (!Extender.CodeFiles.Contains(cf.FileName))
@@ -150,7 +150,7 @@ namespace SourceCode.Workflow.Design.Outcome.Base
 		protected override ValidationErrorCollection Validate()
 		{
 			ValidationErrorCollection validationErrors = base.Validate();
-			Common.Common.ValidateOutcomeSucceedingRule(this, validationErrors);
+			Common.ValidateOutcomeSucceedingRule(this, validationErrors);
 			return validationErrors;
 		}
 		#endregion

@@ -79,7 +79,7 @@ namespace SourceCode.Workflow.Design.Outcome.Base
 			if (Extender != null)
 			{
 				CodeFileResolver cfr = new CodeFileResolver(Extender, @"Outcome.SucceedingRule\Helper");
-				CodeFileCollection cfc = cfr.GetCodeFilesFromDisk();
+				CodeFile[] cfc = cfr.GetCodeFilesFromDisk();
 				foreach (CodeFile cf in cfc)
 				{
 					if (!Extender.CodeFiles.Contains(cf.FileName))
@@ -97,7 +97,7 @@ namespace SourceCode.Workflow.Design.Outcome.Base
 
 			// The parent activity is marked as using the outcome rule type so that its property
 			// definition matches.
-			Common.Common.EnsureThatSucceedingRulePropertyDefinitionExists(Parent as Authoring.Activity, Common.Common.SucceedingRuleTypes.OutcomeSucceedingRule);
+			Common.EnsureThatSucceedingRulePropertyDefinitionExists(Parent as Authoring.Activity, Common.SucceedingRuleTypes.OutcomeSucceedingRule);
 
 			// SetCount is written even when there are no outcomes, as 0.
 			int setCount = 0;
@@ -175,7 +175,7 @@ namespace SourceCode.Workflow.Design.Outcome.Base
 		protected override ValidationErrorCollection Validate()
 		{
 			ValidationErrorCollection validationErrors = base.Validate();
-			Common.Common.ValidateOutcomeSucceedingRule(this, validationErrors);
+			Common.ValidateOutcomeSucceedingRule(this, validationErrors);
 			return validationErrors;
 		}
 		#endregion
@@ -190,7 +190,7 @@ namespace SourceCode.Workflow.Design.Outcome.Base
 		{
 			// Only removing an AfterFinishTask event matters, since that is the event that fills
 			// in the outcome.
-			if (e.Item is EventItem && (e.Item as EventItem).Event.Type == EventTypes.AfterFinishTask)
+			if (e.Item is EventItem && (e.Item as EventItem).Event.Type == EventTypes.Client)
 			{
 				Activity myActivity = (e.Item as EventItem).Event.Activity;
 				// The activity's own rule is checked, which may be a different object from the one
@@ -204,22 +204,23 @@ namespace SourceCode.Workflow.Design.Outcome.Base
 					//go through the outcome items and remove any line to it.
 					for (int intCounter = newSR.Outcomes.Count -1; intCounter >=0; intCounter--)
 					{
-						Common.Common.RemoveOutcomeFromLines(newSR.Outcomes[intCounter], myActivity);						
+						Common.RemoveOutcomeFromLines(newSR.Outcomes[intCounter], myActivity);						
 					}
 					//succeeding rule
 					myActivity.SucceedingRule = null;
 					// After the outcome rule is dropped, the activity goes back to the simple rule
 					// property definition.
-					Common.Common.EnsureThatSucceedingRulePropertyDefinitionExists(myActivity, Common.Common.SucceedingRuleTypes.SimpleRuleSucceedingRule);
+					Common.EnsureThatSucceedingRulePropertyDefinitionExists(myActivity, Common.SucceedingRuleTypes.SimpleRuleSucceedingRule);
 				}
 			}
 		}
 
 		private void EnsureThatRequiredDataFieldsExists()
 		{
-			// "Outcome" is kept per instance and "Action Result" per process.
-			Common.Common.EnsureThatRequiredDataFieldExists(Parent as Authoring.Activity, "Outcome", DataTypes.Text, FieldScope.Instance);
-			Common.Common.EnsureThatRequiredDataFieldExists(Parent as Authoring.Activity, "Action Result", DataTypes.Text, FieldScope.Process);
+			// "Outcome" is kept per instance and "Action Result" per destination, which succeeding rules
+			// read as a list.
+			Common.EnsureThatRequiredDataFieldExists(Parent as Authoring.Activity, "Outcome", DataTypes.String, FieldScope.Activity);
+			Common.EnsureThatRequiredDataFieldExists(Parent as Authoring.Activity, "Action Result", DataTypes.String, FieldScope.Destination);
 		}
 		#endregion
 	}

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using SourceCode.Workflow.Authoring;
+using Process = SourceCode.Workflow.Authoring.Process;
 using SourceCode.Workflow.Common.SharePoint.ProcessFields;
 
 namespace SourceCode.Workflow.Design.SharePoint.ProcessFields

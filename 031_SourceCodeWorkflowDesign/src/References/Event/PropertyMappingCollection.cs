@@ -134,7 +134,7 @@ namespace SourceCode.Workflow.Design.References.Event
                         // and Name unset.
                         if (mapping.Assign.Parts[0].GetType().Equals(typeof(DataFieldPart)))
                         {
-                            xmlAssign.SetAttribute("Type", K2FieldTypes.Data.ToString());
+                            xmlAssign.SetAttribute("Type", K2FieldTypes.Field.ToString());
                             xmlAssign.SetAttribute("Scope", ((DataFieldPart)mapping.Assign.Parts[0]).Scope);
                             xmlAssign.SetAttribute("Name", ((DataFieldPart)mapping.Assign.Parts[0]).DataFieldName);
                             xmlAssign.SetAttribute("XPath", string.Empty);
@@ -187,7 +187,7 @@ namespace SourceCode.Workflow.Design.References.Event
                     {
                         if (mapping.Retrieve.Parts[0].GetType().Equals(typeof(DataFieldPart)))
                         {
-                            xmlRetrieve.SetAttribute("Type", K2FieldTypes.Data.ToString());
+                            xmlRetrieve.SetAttribute("Type", K2FieldTypes.Field.ToString());
                             xmlRetrieve.SetAttribute("Scope", ((DataFieldPart)mapping.Retrieve.Parts[0]).Scope);
                             xmlRetrieve.SetAttribute("Name", ((DataFieldPart)mapping.Retrieve.Parts[0]).DataFieldName);
                             xmlRetrieve.SetAttribute("XPath", string.Empty);
@@ -304,7 +304,7 @@ namespace SourceCode.Workflow.Design.References.Event
                     {
                         if (mapping.Retrieve.Parts[0].GetType().Equals(typeof(DataFieldPart)))
                         {
-                            xmlWriter.WriteAttributeValue("Type", K2FieldTypes.Data.ToString());
+                            xmlWriter.WriteAttributeValue("Type", K2FieldTypes.Field.ToString());
                             xmlWriter.WriteAttributeValue("Scope", ((DataFieldPart)mapping.Retrieve.Parts[0]).Scope);
                             xmlWriter.WriteAttributeValue("Name", ((DataFieldPart)mapping.Retrieve.Parts[0]).DataFieldName);
                             xmlWriter.WriteAttributeValue("XPath", string.Empty);

@@ -121,7 +121,7 @@ namespace SourceCode.Workflow.Design.References.Event
             {
                 bool hasError = false;
                 ActivityTypes activityType = (this.Parent as SourceCode.Workflow.Authoring.Event).Activity.Type;
-                if (activityType == ActivityTypes.Discrete || activityType == ActivityTypes.Client)
+                if (activityType == ActivityTypes.DestinationInstanceSerial || activityType == ActivityTypes.DestinationInstanceParralel)
                     hasError = true;
                 if (hasError)
                     results.Add(new ValidationError(Resources.Resources.ErrorIncorrectAction, this));

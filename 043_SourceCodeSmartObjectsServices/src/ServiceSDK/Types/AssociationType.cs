@@ -8,6 +8,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
     {
         OneToOne,
         OneToMany,
-        ManyToOne
+        ManyToOne,
+        ManyToMany
     }
 }

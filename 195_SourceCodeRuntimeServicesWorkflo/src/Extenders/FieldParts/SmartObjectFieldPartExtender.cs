@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Security.Principal;
 using SourceCode.Clients;
 using SourceCode.ComponentModel;
+using Property = SourceCode.ComponentModel.Property;
 using SourceCode.ComponentModel.Design;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.HostClientAPI;

@@ -5,6 +5,7 @@ using SourceCode.WebDesigner.Framework.CodeGen.Core.Attributes;
 using SourceCode.WebDesigner.Framework.CodeGen.Core.ConfiguredRules;
 using SourceCode.WebDesigner.Framework.CodeGen.Core.Deployment;
 using SourceCode.WebDesigner.Framework.CodeGen.Core.Model;
+using IComponent = SourceCode.WebDesigner.Framework.CodeGen.Core.Model.IComponent;
 
 namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process
 {

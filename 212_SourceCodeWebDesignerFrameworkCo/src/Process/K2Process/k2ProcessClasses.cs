@@ -767,8 +767,8 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process
     #region Interface IItemReference
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
     [Component(LookupTypes.ExternalReference)]
-    [GetterBinding("methodReference", "systemName", TypeScriptTypes.String, "smartObjectMethod", IsPropertyReference = true)]
-    [GetterBinding("smartObjectReference", "systemName", TypeScriptTypes.String, "smartObjectSystemName", IsPropertyReference = true)]
+    [GetterBinding("methodReference", "systemName", TypeScriptTypes.@string, "smartObjectMethod", IsPropertyReference = true)]
+    [GetterBinding("smartObjectReference", "systemName", TypeScriptTypes.@string, "smartObjectSystemName", IsPropertyReference = true)]
     public interface IItemReference : IValidatedComponent, IComponent
     {
         [RequiredProperty()]

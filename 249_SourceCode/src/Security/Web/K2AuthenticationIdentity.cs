@@ -49,5 +49,13 @@ namespace SourceCode.Security.Web
             identity = principal?.Identity as K2AuthenticationIdentity;
             return identity != null;
         }
+
+        /// <summary>
+        /// The identity of the request's user; false without a request.
+        /// </summary>
+        public static bool TryCast(HttpContext context, out K2AuthenticationIdentity identity)
+        {
+            return TryCast(context?.User, out identity);
+        }
     }
 }

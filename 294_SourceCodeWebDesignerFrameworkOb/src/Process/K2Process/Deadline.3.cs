@@ -8,10 +8,6 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Model;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Deadline;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Deadline.Actions;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Enumerations;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Exceptions;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process
 {

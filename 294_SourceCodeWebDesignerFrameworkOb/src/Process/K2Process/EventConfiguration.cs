@@ -10,7 +10,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
     /// <summary>
     /// Registered under the event configuration component id.
     /// </summary>
-    [Component(componentId.Event_config)]
+    [Component(-2)]
     public class EventConfiguration : Configuration
     {
         [JsonIgnore]
@@ -32,7 +32,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
                 if (componentId > 0)
                     this.exceptionSettings = (ExceptionSettings)controller.GetObject<ExceptionSettings>(this, jsonObject["exceptionSettings"], componentId);
                 else
-                    this.exceptionSettings = new ExceptionSettings(controller, this, jsonObject["exceptionSettings"]);
+                    this.exceptionSettings = new ExceptionSettings(controller, this, (JObject)jsonObject["exceptionSettings"]);
             }
             else
             {

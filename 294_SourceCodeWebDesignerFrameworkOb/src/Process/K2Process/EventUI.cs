@@ -6,7 +6,7 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process
 {
-    [Component(componentId.Event_ui)]
+    [Component(-2)]
     public class EventUI : ArtefactUI
     {
         [JsonIgnore]

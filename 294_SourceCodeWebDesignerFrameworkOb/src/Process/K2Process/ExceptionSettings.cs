@@ -7,7 +7,7 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Core.Model;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process
 {
-    [Component(ComponentId.ExceptionSettings)]
+    [Component(50012)]
     public class ExceptionSettings : Component
     {
         #region Components

@@ -51,7 +51,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
                 
                 serviceTypes = json.serviceTypes != null ? ((JArray)json.serviceTypes).ToObject<List<string>>() : new List<string>();
                 
-                propertyReferences = this.CreateVariantList<ExternalReferencePropertyReference>(controller, this, json.propertyReferences);
+                propertyReferences = controller.CreateVariantList<ExternalReferencePropertyReference>(this, json.propertyReferences);
                 
                 methodReference = json.methodReference != null ? json.methodReference : GetDefaultValue("methodReference");
                 
@@ -59,7 +59,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
                 
                 referenceControl = json.referenceControl != null ? json.referenceControl : GetDefaultValue("referenceControl");
                 
-                properties = this.CreateVariantList<ItemReferenceProperty>(controller, this, json.properties);
+                properties = controller.CreateVariantList<ItemReferenceProperty>(this, json.properties);
                 
                 definition = json.definition != null ? json.definition : GetDefaultValue("definition");
                 

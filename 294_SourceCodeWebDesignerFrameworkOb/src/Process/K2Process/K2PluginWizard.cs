@@ -4,7 +4,6 @@ using System;
 using System.Reflection;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Helpers;
 using ComponentAttribute = SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment.ComponentAttribute;
 using Newtonsoft.Json;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Model;

@@ -3,7 +3,7 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process
 {
-    [Deployment.Component(-2)]
+    [Core.Deployment.Component(-2)]
     public class ViewflowRuntimeNode : ViewflowRuntime
     {
         // a back pointer to the parent class for advanced scenarios.

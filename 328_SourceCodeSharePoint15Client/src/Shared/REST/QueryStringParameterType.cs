@@ -8,6 +8,10 @@ namespace SourceCode.SharePoint15.Client.Shared.REST
     {
         Ignore,
         StartingType,
-        ANDType
+        ANDType,
+        Normal = StartingType,
+        FirstQueryStringParameter = StartingType,
+        ODataV3 = ANDType,
+        AmpersandPrefix = ANDType
     }
 }

@@ -78,7 +78,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.Servic
         /// <param name="parameterDefinition">The parameter to add.</param>
         /// <param name="required">Indicates whether the parameter is required.</param>
         /// <returns>The method after the addition has occurred.</returns>
-        public static Method AddParameter(this Method method, IParameterDefinition parameterDefinition, bool required)
+        public static Method AddParameter(this Method method, IParameterDefinition parameterDefinition, bool required = false)
         {
             if (method == null)
             {
@@ -114,7 +114,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.Servic
         /// <param name="property">The property to add.</param>
         /// <param name="required">Indicates whether the property is required.</param>
         /// <returns>The method after the addition has occurred.</returns>
-        public static Method AddInputProperty(this Method method, Property property, bool required)
+        public static Method AddInputProperty(this Method method, Property property, bool required = false)
         {
             if (method == null)
             {
@@ -150,7 +150,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.Servic
         /// <param name="propertyDefinition">The property to add.</param>
         /// <param name="required">Indicates whether the property is required.</param>
         /// <returns>The method after the addition has occurred.</returns>
-        public static Method AddInputProperty(this Method method, Models.Definitions.Properties.IPropertyDefinition propertyDefinition, bool required)
+        public static Method AddInputProperty(this Method method, Models.Definitions.Properties.IPropertyDefinition propertyDefinition, bool required = false)
         {
             if (method == null)
             {
@@ -172,7 +172,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.Servic
         /// <param name="field">The <see cref="ISmoSPField"/> to add.</param>
         /// <param name="required">Indicates whether the property is required.</param>
         /// <returns>The method after the addition has occurred.</returns>
-        public static Method AddInputProperty(this Method method, ISmoSPField field, bool required)
+        public static Method AddInputProperty(this Method method, ISmoSPField field, bool required = false)
         {
             if (method == null)
             {

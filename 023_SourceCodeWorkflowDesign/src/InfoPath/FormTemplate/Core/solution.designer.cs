@@ -12,11 +12,11 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.Core {
 			get;
 		}
 		
-		SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.SolutionFormatVersions FormatVersion {
+		SourceCode.Workflow.Design.InfoPath.FormTemplate.SolutionFormatVersions FormatVersion {
 			get;
 		}
 		
-		SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.ProductVersions ProductVersion {
+		SourceCode.Workflow.Design.InfoPath.FormTemplate.ProductVersions ProductVersion {
 			get;
 		}
 		
@@ -52,7 +52,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.Core {
 			set;
 		}
 		
-		SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.TrustLevels TrustLevel {
+		SourceCode.Workflow.Design.InfoPath.FormTemplate.TrustLevels TrustLevel {
 			get;
 			set;
 		}
@@ -67,7 +67,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.Core {
 			set;
 		}
 		
-		SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.SubmitTypes SubmitType {
+		SourceCode.Workflow.Design.InfoPath.FormTemplate.SubmitTypes SubmitType {
 			get;
 		}
 		
@@ -81,7 +81,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.Core {
 			set;
 		}
 		
-		SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.AfterSubmitOptions OnAfterSubmit {
+		SourceCode.Workflow.Design.InfoPath.FormTemplate.AfterSubmitOptions OnAfterSubmit {
 			get;
 			set;
 		}
@@ -106,17 +106,17 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.Core {
 		
 		void Update();
 		
-		SourceCode.Workflow.Design.InfoPath.FormTemplate.Files.FileCollection GetPackageFiles(SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.Solution parent);
+		SourceCode.Workflow.Design.InfoPath.FormTemplate.Files.FileCollection GetPackageFiles(SourceCode.Workflow.Design.InfoPath.FormTemplate.Solution parent);
 		
-		SourceCode.Workflow.Design.InfoPath.FormTemplate.Views.ViewCollection GetViews(SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.Solution parent);
+		SourceCode.Workflow.Design.InfoPath.FormTemplate.Views.ViewCollection GetViews(SourceCode.Workflow.Design.InfoPath.FormTemplate.Solution parent);
 		
 		SourceCode.Workflow.Design.InfoPath.FormTemplate.Views.View GetDefaultView(SourceCode.Workflow.Design.InfoPath.FormTemplate.Views.ViewCollection views);
 		
 		void SetDefaultView(SourceCode.Workflow.Design.InfoPath.FormTemplate.Views.View view);
 		
-		SourceCode.Workflow.Design.InfoPath.FormTemplate.DataConnections.DataAdapterCollection GetDataAdapters(SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.Solution parent);
+		SourceCode.Workflow.Design.InfoPath.FormTemplate.DataConnections.DataAdapterCollection GetDataAdapters(SourceCode.Workflow.Design.InfoPath.FormTemplate.Solution parent);
 		
-		SourceCode.Workflow.Design.InfoPath.FormTemplate.DataConnections.DataObjectCollection GetDataObjects(SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.Solution parent);
+		SourceCode.Workflow.Design.InfoPath.FormTemplate.DataConnections.DataObjectCollection GetDataObjects(SourceCode.Workflow.Design.InfoPath.FormTemplate.Solution parent);
 		
 		bool HasDocumentSchema(string fileName);
 		
@@ -144,13 +144,13 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.Core {
 		
 		void DeleteTaskPane();
 		
-		SourceCode.Workflow.Design.InfoPath.FormTemplate.Rules.RuleSetCollection GetRuleSets(SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.Solution parent);
+		SourceCode.Workflow.Design.InfoPath.FormTemplate.Rules.RuleSetCollection GetRuleSets(SourceCode.Workflow.Design.InfoPath.FormTemplate.Solution parent);
 		
 		bool HasDependencies(SourceCode.Workflow.Design.InfoPath.FormTemplate.Rules.RuleSet set);
 		
-		bool IsPublishedBrowserEnabled(SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.XsnLocation solutionLocation);
+		bool IsPublishedBrowserEnabled(SourceCode.Workflow.Design.InfoPath.FormTemplate.XsnLocation solutionLocation);
 		
-		void AddSolutionPropertiesExtension(SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.XsnLocation branch, bool removeOtherBranches);
+		void AddSolutionPropertiesExtension(SourceCode.Workflow.Design.InfoPath.FormTemplate.XsnLocation branch, bool removeOtherBranches);
 		
 		void RemoveAllBranches();
 		
@@ -236,7 +236,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.Core {
 			get;
 		}
 		
-		SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.SolutionFormatVersions FormatVersion {
+		SourceCode.Workflow.Design.InfoPath.FormTemplate.SolutionFormatVersions FormatVersion {
 			get;
 		}
 		
@@ -270,11 +270,11 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.Core {
 			get;
 		}
 		
-		SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.ProductVersions ProductVersion {
+		SourceCode.Workflow.Design.InfoPath.FormTemplate.ProductVersions ProductVersion {
 			get;
 		}
 		
-		void Publish(SourceCode.Workflow.Design.InfoPath.FormTemplate.Core.XsnLocation location);
+		void Publish(SourceCode.Workflow.Design.InfoPath.FormTemplate.XsnLocation location);
 		
 		void RaiseOpenException();
 		

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Process
 {
-    public class ProcessWorkflowIntegrationProcessFinishRule : ProcessFinishRule
+    public class ProcessWorkflowIntegrationProcessFinishRule : Authoring.ProcessFinishRule
     {
         private K2Field _server;
 

@@ -510,10 +510,10 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
 		/// </summary>
 		protected override System.Collections.IEnumerable ContainedList
 		{
-			// The override adds nothing and returns the base class's list unchanged.
+			// These properties have no sibling list for unique naming.
 			get
 			{
-				return base.ContainedList;
+				return null;
 			}
 		}
 

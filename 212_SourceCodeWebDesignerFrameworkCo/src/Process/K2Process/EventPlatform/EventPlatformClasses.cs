@@ -12,7 +12,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
     /// data-field mappings to apply.
     /// </summary>
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.EventPlatformSubscriptionData)]
+    [Component(Core.Deployment.LookupTypes.EventPlatformSubscriptionData)]
     public interface IData : IValidatedComponent
     {
         string id { get;set ;}
@@ -35,7 +35,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
     /// type, and the authoring type lists the designer shape it maps to.
     /// </summary>
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.K2ProcessEventPlatform, @"SourceCode.WebDesigner.Deployment.K2Process.EventPlatform.ConfigurationHandler, SourceCode.WebDesigner.Deployment.K2Process, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d", null, AuthoringTypes = new string[] {
+    [Component(Core.Deployment.LookupTypes.K2ProcessEventPlatform, @"SourceCode.WebDesigner.Deployment.K2Process.EventPlatform.ConfigurationHandler, SourceCode.WebDesigner.Deployment.K2Process, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d", null, AuthoringTypes = new string[] {
             "SourceCode.Workflow.Design.EventPlatform.ShapeEventPlatformConfiguration"})]
     public interface IEventPlatformConfiguration : IValidatedComponent
     {
@@ -45,14 +45,14 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
 
     }
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.EventPlatformSubscriptionMapping)]
+    [Component(Core.Deployment.LookupTypes.EventPlatformSubscriptionMapping)]
     public interface IMapping : IValidatedComponent
     {
         SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.EventPlatform.IData data { get;set ;}
 
     }
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.EventPlatformSubscription)]
+    [Component(Core.Deployment.LookupTypes.EventPlatformSubscription)]
     public interface ISubscription : IValidatedComponent
     {
         /// <summary>

@@ -29,7 +29,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
         }
 
         public Data(ComponentController controller, dynamic parent, JObject jsonObject)
-			: base(controller, parent, jsonObject)
+			: base(controller, (object)parent, jsonObject)
         {
 			this.parent = parent;
 			
@@ -42,7 +42,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
 				this.version = (((dynamic)jsonObject).version != null) ? ((dynamic)jsonObject).version : GetDefaultValue("version");
 				// Fields are not defaulted here; what happens when the JSON has no fields entry
 				// depends on CreateVariantList.
-				this.fields = controller.CreateVariantList<SetDataFieldMapping>(((dynamic)jsonObject).fields, this);
+				this.fields = controller.CreateVariantList<SetDataFieldMapping>(this, ((dynamic)jsonObject).fields);
 				
 				//Set the Id of the object to the GUID/Template defined in the component attribute
 				var attr = base.GetType().GetCustomAttribute(typeof(ComponentAttribute), true) as ComponentAttribute;

@@ -1,5 +1,4 @@
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Diagnostics;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Model;
 using System;
 using System.Collections.Concurrent;

@@ -6,10 +6,6 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Core.Draw;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Commands;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Compilation;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Expressions;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Globalization;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.SmartWizards.WizardPages.Controls
 {

@@ -11,7 +11,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ac
     /// selectedSplitStepReference to the generated TypeScript as selectedSplitStepTitle.
     /// </summary>
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.DynamicMergeActivityConfiguration)]
+    [Component(Core.Deployment.LookupTypes.DynamicMergeActivityConfiguration)]
     [GetterBinding("selectedSplitStepReference", "title", TypeScriptTypes.@Array, "selectedSplitStepTitle", IsPropertyReference = true)]
     public interface IMergeActivityConfiguration : IActivityConfiguration
     {

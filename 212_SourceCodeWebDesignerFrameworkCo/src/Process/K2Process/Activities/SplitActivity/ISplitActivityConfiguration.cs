@@ -9,7 +9,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ac
     /// Split step settings; the only field of its own is optional in the generated TypeScript.
     /// </summary>
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.DynamicSplitActivityConfiguration)]
+    [Component(Core.Deployment.LookupTypes.DynamicSplitActivityConfiguration)]
     public interface ISplitActivityConfiguration : IActivityConfiguration
     {      
 

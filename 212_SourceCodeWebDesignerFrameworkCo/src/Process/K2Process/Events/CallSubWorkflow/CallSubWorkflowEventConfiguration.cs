@@ -38,7 +38,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
     /// name, and all three are required.
     /// </summary>
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.K2ProcessCallSubWorkflowEvent, @"SourceCode.WebDesigner.Deployment.K2Process.Events.CallSubWorkflow.CallSubWorkflowEventItemHandler, SourceCode.WebDesigner.Deployment.K2Process, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d", null, AuthoringTypes = new string[] {
+    [Component(Core.Deployment.LookupTypes.K2ProcessCallSubWorkflowEvent, @"SourceCode.WebDesigner.Deployment.K2Process.Events.CallSubWorkflow.CallSubWorkflowEventItemHandler, SourceCode.WebDesigner.Deployment.K2Process, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d", null, AuthoringTypes = new string[] {
             "SourceCode.Workflow.Design.Shapes.SubProcessEventItem"})]
     public interface ICallSubWorkflowEventConfiguration : IEventConfiguration
     {
@@ -78,7 +78,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
     }
 
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.K2ProcessCallSubWorkflowEventUI)]
+    [Component(Core.Deployment.LookupTypes.K2ProcessCallSubWorkflowEventUI)]
     public interface ICallSubWorkflowEventUI : IEventUI
     {
         [TypeScriptOptional]

@@ -14,7 +14,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
     /// User task event; deployment resolves it to the client event item handler named here.
     /// </summary>
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.K2ProcessClientEvent, @"SourceCode.WebDesigner.Deployment.K2Process.Events.Client.ClientEventItemHandler, SourceCode.WebDesigner.Deployment.K2Process, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d", null, AuthoringTypes = new string[] {
+    [Component(Core.Deployment.LookupTypes.K2ProcessClientEvent, @"SourceCode.WebDesigner.Deployment.K2Process.Events.Client.ClientEventItemHandler, SourceCode.WebDesigner.Deployment.K2Process, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d", null, AuthoringTypes = new string[] {
             "SourceCode.Workflow.Design.Shapes.UserTaskEventItem"})]
     public interface IClientEventConfiguration : IEventConfiguration
     {
@@ -40,7 +40,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
 
         [TypeScriptOptional]
         [PropertyDefinition(IsComponent = true)]
-        List<SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Events.Client.IDestinationSet> destinationSets { get; set; }
+        List<SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.IDestinationSet> destinationSets { get; set; }
 
         [TypeScriptOptional]
         bool allRecipients { get; set; }
@@ -65,10 +65,10 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
         IConfiguredRule destintationRule { get; set; }
 
         [TypeScriptOptional]
-        SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Events.Client.IDeadline timeLine { get; set; }
+        SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.IDeadline timeLine { get; set; }
 
         [TypeScriptOptional]
-        SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Events.Client.IReminder reminder { get; set; }
+        SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.IReminder reminder { get; set; }
 
         // The misspelling is part of the generated contract; keep it as it stands.
         [TypeScriptOptional]
@@ -92,7 +92,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
     }
 
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.K2ProcessClientEventAction, @"SourceCode.WebDesigner.Deployment.K2Process.Events.Client.ClientEventActionHandler, SourceCode.WebDesigner.Deployment.K2Process, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d", null, AuthoringTypes = new string[] {
+    [Component(Core.Deployment.LookupTypes.K2ProcessClientEventAction, @"SourceCode.WebDesigner.Deployment.K2Process.Events.Client.ClientEventActionHandler, SourceCode.WebDesigner.Deployment.K2Process, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d", null, AuthoringTypes = new string[] {
             "SourceCode.Workflow.Authoring.EventAction"})]
     public interface IClientEventConfigurationAction : IValidatedComponent
     {
@@ -130,7 +130,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
     }
 
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.K2ProcessClientEventUI)]
+    [Component(Core.Deployment.LookupTypes.K2ProcessClientEventUI)]
     public interface IClientEventUI : IEventUI
     {
         [TypeScriptOptional]
@@ -147,7 +147,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
     /// Custom form: a URL expression plus name and value expression pairs passed as parameters.
     /// </summary>
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.K2ProcessCustomForm)]
+    [Component(Core.Deployment.LookupTypes.K2ProcessCustomForm)]
     public interface ICustomForm : SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Events.Client.IClientForm
     {
         IExpression url { get; set; }
@@ -159,7 +159,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
     }
 
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.K2ProcessClientEventFormParameter)]
+    [Component(Core.Deployment.LookupTypes.K2ProcessClientEventFormParameter)]
     public interface IFormParameter : IValidatedComponent
     {
         IExpression name { get; set; }

@@ -27,7 +27,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
     /// Email event; two authoring shape types map to the same deployment handler.
     /// </summary>
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.K2ProcessEmailEvent, @"SourceCode.WebDesigner.Deployment.K2Process.Events.Email.EmailEventItemHandler, SourceCode.WebDesigner.Deployment.K2Process, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d", null, AuthoringTypes = new string[] {
+    [Component(Core.Deployment.LookupTypes.K2ProcessEmailEvent, @"SourceCode.WebDesigner.Deployment.K2Process.Events.Email.EmailEventItemHandler, SourceCode.WebDesigner.Deployment.K2Process, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d", null, AuthoringTypes = new string[] {
             "SourceCode.Workflow.Design.Mail.MailEventItem",
             "SourceCode.Workflow.Design.Shapes.EmailEventItem"})]
     public interface IEmailConfiguration : IEventConfiguration
@@ -66,7 +66,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
     }
 
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.K2ProcessEmailEventUI)]
+    [Component(Core.Deployment.LookupTypes.K2ProcessEmailEventUI)]
     public interface IEmailEventUI : IEventUI
     {
         [TypeScriptOptional]

@@ -11,7 +11,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
     /// the field title with no alias.
     /// </summary>
     [GenerateCode(@"ObjectModel/Workflow/Process/k2Process/k2ProcessClasses.json")]
-    [Component(Deployment.LookupTypes.K2ProcessSetDataField)]
+    [Component(Core.Deployment.LookupTypes.K2ProcessSetDataField)]
     [GetterBinding("dataFieldReference", "title", TypeScriptTypes.@Array, null, IsPropertyReference = true)]
     public interface ISetDataFieldMapping : IValidatedComponent
     {

@@ -1,9 +1,6 @@
 using System;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Config;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Objects;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Activities.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Reflection;

@@ -7,8 +7,6 @@ using System.Reflection;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
 using SourceCode.SmartObjects.Client;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Tree;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.ContextHelper;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.CallSubWorkflow
 {

@@ -41,15 +41,15 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
 
 				// A positive id means the controller already holds this expression, so the
 				// existing object is reused instead of a duplicate being built.
-				int selectedWorkflowIndex = controller.GetComponentId(json.selectedWorkflow, typeof(ConfiguredSmartFields.Expression));
+				int selectedWorkflowIndex = controller.GetComponentId(json.selectedWorkflow, typeof(Core.ConfiguredSmartFields.Expression));
 
                 if (selectedWorkflowIndex > 0)
                 {
-                    this.selectedWorkflow = controller.GetObject<ConfiguredSmartFields.Expression>(this, json.selectedWorkflow, selectedWorkflowIndex);
+                    this.selectedWorkflow = controller.GetObject<Core.ConfiguredSmartFields.Expression>(this, json.selectedWorkflow, selectedWorkflowIndex);
                 }
                 else
                 {
-                    this.selectedWorkflow = new ConfiguredSmartFields.Expression(controller, this, json.selectedWorkflow);
+                    this.selectedWorkflow = new Core.ConfiguredSmartFields.Expression(controller, this, json.selectedWorkflow);
                 }
 
 				// Each scalar falls back to its type's default when the JSON key is absent, so a
@@ -58,22 +58,22 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
 				this.selectedWorkflowFullName = (string)(json.selectedWorkflowFullName != null ? json.selectedWorkflowFullName : GetDefaultValue("selectedWorkflowFullName"));
 				this.synchronous = (bool)(json.synchronous != null ? json.synchronous : GetDefaultValue("synchronous"));
 				this.processSendFields = controller.CreateVariantDictionary<string, PropertyMapperRowValueCollection>(this, json.processSendFields);
-				this.processReturnFields = controller.CreateVariantDictionary<string, ConfiguredSmartFields.Expression>(this, json.processReturnFields);
+				this.processReturnFields = controller.CreateVariantDictionary<string, Core.ConfiguredSmartFields.Expression>(this, json.processReturnFields);
 				this.account = (string)(json.account != null ? json.account : GetDefaultValue("account"));
 				this.subWorkflowCallType = (CallSubWorkflowCallingType)(json.subWorkflowCallType != null ? json.subWorkflowCallType : GetDefaultValue("subWorkflowCallType"));
 				this.waitMode = (CallSubWorkflowWaitMode)(json.waitMode != null ? json.waitMode : GetDefaultValue("waitMode"));
 
 				// This follows the same reuse rule as selectedWorkflow: an id above zero reuses
 				// the object, and anything else builds a new expression from the JSON.
-				int slotInstanceDataIndex = controller.GetComponentId(json.slotInstanceData, typeof(ConfiguredSmartFields.Expression));
+				int slotInstanceDataIndex = controller.GetComponentId(json.slotInstanceData, typeof(Core.ConfiguredSmartFields.Expression));
 
                 if (slotInstanceDataIndex > 0)
                 {
-                    this.slotInstanceData = controller.GetObject<ConfiguredSmartFields.Expression>(this, json.slotInstanceData, slotInstanceDataIndex);
+                    this.slotInstanceData = controller.GetObject<Core.ConfiguredSmartFields.Expression>(this, json.slotInstanceData, slotInstanceDataIndex);
                 }
                 else
                 {
-                    this.slotInstanceData = new ConfiguredSmartFields.Expression(controller, this, json.slotInstanceData);
+                    this.slotInstanceData = new Core.ConfiguredSmartFields.Expression(controller, this, json.slotInstanceData);
                 }
             }
 			else
@@ -97,10 +97,10 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.selectedWorkflow = new ConfiguredSmartFields.Expression();
+			this.selectedWorkflow = new Core.ConfiguredSmartFields.Expression();
 			this.processSendFields = new VariantDictionaryCollection<string, PropertyMapperRowValueCollection>();
-			this.processReturnFields = new VariantDictionaryCollection<string, ConfiguredSmartFields.Expression>();
-			this.slotInstanceData = new ConfiguredSmartFields.Expression();
+			this.processReturnFields = new VariantDictionaryCollection<string, Core.ConfiguredSmartFields.Expression>();
+			this.slotInstanceData = new Core.ConfiguredSmartFields.Expression();
 
 			ComponentAttribute componentAttribute = this.GetType().GetCustomAttribute<ComponentAttribute>();
 
@@ -125,7 +125,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
 			return null;
 		}
 
-		public ConfiguredSmartFields.Expression selectedWorkflow { get; set; }
+		public Core.ConfiguredSmartFields.Expression selectedWorkflow { get; set; }
 
 		public int selectedWorkflowId { get; set; }
 
@@ -135,7 +135,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
 
 		public VariantDictionaryCollection<string, PropertyMapperRowValueCollection> processSendFields { get; set; }
 
-		public VariantDictionaryCollection<string, ConfiguredSmartFields.Expression> processReturnFields { get; set; }
+		public VariantDictionaryCollection<string, Core.ConfiguredSmartFields.Expression> processReturnFields { get; set; }
 
 		public string account { get; set; }
 
@@ -143,7 +143,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
 
 		public CallSubWorkflowWaitMode waitMode { get; set; }
 
-		public ConfiguredSmartFields.Expression slotInstanceData { get; set; }
+		public Core.ConfiguredSmartFields.Expression slotInstanceData { get; set; }
 
 		#endregion
 	}

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Support.Serialisation;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events;
 using System;

@@ -6,8 +6,6 @@ using Newtonsoft.Json.Linq;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredRules;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.References;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Templates;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Client
 {

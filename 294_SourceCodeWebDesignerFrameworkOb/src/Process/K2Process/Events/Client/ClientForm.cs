@@ -2,7 +2,6 @@ using System;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Model;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Escalation;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -6,12 +6,10 @@ using Newtonsoft.Json.Linq;
 
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Model;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Serialization;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections;
 
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Escalation;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Client

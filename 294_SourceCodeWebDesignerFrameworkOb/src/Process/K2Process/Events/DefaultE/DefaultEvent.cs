@@ -4,7 +4,6 @@ using System;
 using System.Reflection;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Association;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.DefaultE
 {

@@ -23,7 +23,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
             InitializeComponent();
         }
 
-        public FormProcessDefinition(ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, parent, jsonObject)
+        public FormProcessDefinition(ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, (object)parent, jsonObject)
         {
             this.parent = parent;
             if (jsonObject != null)

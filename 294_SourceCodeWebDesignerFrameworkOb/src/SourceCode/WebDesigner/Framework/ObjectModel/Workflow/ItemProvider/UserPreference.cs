@@ -1,16 +1,13 @@
 using System;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Deployment;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Utilities;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.ActivityExecution.ProcessMetadata;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.ActivityExecution.Templates;
 using Newtonsoft.Json.Linq;
 
 namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider
 {
 	///<summary>Serializable entity used to share data</summary>
 	[Serializable()]
-	[Component(ComponentType.Item)]
+	[Component]
 	public class UserPreference
 	{
 		#region Constructors

@@ -22,7 +22,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.SmartWizards.Wiz
             InitializeComponent();
         }
 
-        public SmartWizardSecurityControl(ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, parent, jsonObject)
+        public SmartWizardSecurityControl(ComponentController controller, dynamic parent, JObject jsonObject) : base(controller, (object)parent, jsonObject)
         {
             this.parent = parent;
             if (jsonObject != null)

@@ -1,0 +1,9 @@
+namespace SourceCode.WebDesigner.Framework.CodeGen.Core.Draw
+{
+    /// <summary>
+    /// Contract of the object model's Size.
+    /// </summary>
+    public interface ISize
+    {
+    }
+}
