@@ -322,7 +322,16 @@ namespace SourceCode.Forms.Authoring.Eventing
         SourceMappingCollection,
         SqiFormParam,
         View,
-        Workflow
+        Workflow,
+        Action,
+        ContainingFormParameter,
+        ExternalDataField,
+        ExternalXmlField,
+        FormItemReference,
+        ProcessDataField,
+        ProcessProperty,
+        ProcessXmlField,
+        ServerMethod
     }
     /// <summary>
     /// Shares numbering with MappingSourceType, but MailProperty, MessageProperty and

@@ -163,7 +163,7 @@ namespace SourceCode.SmartObjects.Services.DocuSign
             Verify.ValidWebAddress(PropDocuSignUrlKey, rootUrl);
 
             var restUri = new Uri(rootUrl);
-            Service.ServiceConfiguration[PropDocuSignUrlKey] = restUri.Scheme + "://" + restUri.Host;
+            Service.ServiceConfiguration[PropDocuSignUrlKey] = restUri.GetLeftPart(UriPartial.Authority);
 
             if (Service.ServiceConfiguration.ServiceAuthentication.AuthenticationMode == ServiceSDK.Types.AuthenticationMode.Static)
             {

@@ -1,4 +1,5 @@
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
+using SourceCode.SmartObjects.Services.DocuSign.Extensions;
 using System;
 
 namespace SourceCode.SmartObjects.Services.DocuSign

@@ -47,6 +47,17 @@ namespace SourceCode.SmartObjects.Services.WebApiSettings
         #region Service Setup
 
         /// <summary>
+        /// The addresses of the workflow and OData services' refresh operations, set per service
+        /// instance.
+        /// </summary>
+        public override string GetConfigSection()
+        {
+            Service.ServiceConfiguration.Add(Constants.BrokerConfigSection.WorkflowRefreshEndpoint, false, string.Empty);
+            Service.ServiceConfiguration.Add(Constants.BrokerConfigSection.ODataRefreshEndpoint, false, string.Empty);
+            return base.GetConfigSection();
+        }
+
+        /// <summary>
         /// Generates the service object broker schema.
         /// </summary>
         /// <returns>
@@ -130,6 +141,8 @@ namespace SourceCode.SmartObjects.Services.WebApiSettings
             // here.
             var serviceObject = Service.ServiceObjects[0];
             var method = serviceObject.Methods[0];
+            WorkflowRefreshEndpoint = Service.ServiceConfiguration[Constants.BrokerConfigSection.WorkflowRefreshEndpoint] as string;
+            ODataRefreshEndpoint = Service.ServiceConfiguration[Constants.BrokerConfigSection.ODataRefreshEndpoint] as string;
 
             // If it's serialization, handle it here
             var methodType = method.GetEndpointMethodType();
@@ -163,6 +176,23 @@ namespace SourceCode.SmartObjects.Services.WebApiSettings
         }
 
         #endregion
+
+        /// <summary>
+        /// Takes the host's contexts for the call: the logger, the caller's session and its
+        /// connection to the host server, through which the call is authorized.
+        /// </summary>
+        public void Init(IServiceMarshalling serviceMarshalling, IServerMarshaling serverMarshaling)
+        {
+            _serviceMarshalling = serviceMarshalling;
+            _serverMarshaling = serverMarshaling;
+            _sessionManager = serverMarshaling?.GetSessionManagerContext();
+            _securityManager = serverMarshaling?.GetSecurityManagerContext();
+            Logger = serviceMarshalling?.GetHostedService(typeof(ILogger)) as ILogger;
+            WebApiSettingsJsonSerializerEndpointFormatter.Init(Logger);
+            HostServerConnectionString = _securityManager?.GetSessionConnectionString(_sessionManager?.CurrentSessionCookie);
+            _workflowServerManagementContext = new Contexts.WorkflowManagementServerContext(new SourceCode.Workflow.Management.WorkflowManagementServer(), HostServerConnectionString);
+            _brokerSecurity = new Security.BrokerSecurity(_workflowServerManagementContext, new Contexts.K2DbContext());
+        }
 
         /// <summary>
         /// Unloads the service broker.

@@ -11,7 +11,7 @@ namespace SourceCode.SmartObjects.Services.WebApiSettings
         /// The constructor is private so that the single shared Instance is the only formatter, and
         /// Init sets its logger for every caller.
         /// </summary>
-        private WebApiSettingsJsonSerializerEndpointFormatter() : base(false, typeof(WebApiSettingsJsonSerializerEndpointFormatter).Assembly, null, "WebAPISettingsBroker") { }
+        private WebApiSettingsJsonSerializerEndpointFormatter() : base(false, typeof(WebApiSettingsJsonSerializerEndpointFormatter).Assembly, (ILogger)null, "WebAPISettingsBroker") { }
 
         public static WebApiSettingsJsonSerializerEndpointFormatter Instance { get; } = new WebApiSettingsJsonSerializerEndpointFormatter();
 

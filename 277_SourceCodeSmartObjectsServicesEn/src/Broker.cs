@@ -87,7 +87,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce
             }
             catch (Exception ex)
             {
-                this.ErrorHandling(ex);
+                ServiceObjects.Extensions.ServiceAssemblyBaseExtensions.ErrorHandling(this, ex);
             }
 
             // The schema is published through the Service object rather than returned, so null is
@@ -193,7 +193,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce
             }
             catch (Exception ex)
             {
-                this.ErrorHandling(ex);
+                ServiceObjects.Extensions.ServiceAssemblyBaseExtensions.ErrorHandling(this, ex);
             }
         }
 

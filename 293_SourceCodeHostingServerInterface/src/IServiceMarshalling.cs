@@ -19,6 +19,7 @@ namespace SourceCode.Hosting.Server.Interfaces
         ISecurityManager GetSecurityManagerContext();
         ISessionManager GetSessionManagerContext();
         IConfigurationManager GetConfigurationManagerContext();
+        IConfigurationManager2 GetConfigurationManager2Context();
         ILicenseManager GetLicenseManagerContext();
         ILoadBalancedServerManager GetLoadBalancedServerManagerContext();
     }

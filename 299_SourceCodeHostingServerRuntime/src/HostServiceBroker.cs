@@ -119,6 +119,13 @@ namespace SourceCode.Hosting.Server.Runtime {
         }
 
         /// <summary>
+        /// The configuration manager when it is also an IConfigurationManager2; otherwise null.
+        /// </summary>
+        public virtual IConfigurationManager2 GetConfigurationManager2Context() {
+            return (m_FrameWorkContext.GetConfigurationManagerContext() as IConfigurationManager2);
+        }
+
+        /// <summary>
         /// Retrieves the License Manager class that should be used by this instance
         /// </summary>
         /// <returns>License manager class reference</returns>

@@ -93,7 +93,7 @@ namespace SourceCode.SmartObjects.Services.DocGen
                     // we don't support "Service Account" mode since we need to know 
                     // which user is connected with DocGen
                     return null;
-                case AuthenticationMode.UsernamePassword:
+                case AuthenticationMode.Static:
                 // Any mode other than ServiceAccount, including unknown ones, is treated as
                 // username and password.
                 default:

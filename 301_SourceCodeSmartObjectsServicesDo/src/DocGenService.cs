@@ -35,12 +35,12 @@ namespace SourceCode.SmartObjects.Services.DocGen
             // define configuration properties for the service as key/value pairs
             Service.ServiceConfiguration.Add(PropDocGenUrlKey, @"https://docgen.url");
             // Stored as secured so the key value is masked in configuration.
-            Service.ServiceConfiguration.Add(PropApiKey, true, value: @"xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx", IsSecured: true);
+            Service.ServiceConfiguration.Add(PropApiKey, true, value: @"xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx", protectedField: true);
             // Impersonation is off because calls use the configured username and password rather
             // than the caller identity.
             Service.ServiceConfiguration.ServiceAuthentication.Impersonate = false;
             Service.ServiceConfiguration.ServiceAuthentication.UserName = "<Username>";
-            Service.ServiceConfiguration.ServiceAuthentication.AuthenticationMode = AuthenticationMode.UsernamePassword;
+            Service.ServiceConfiguration.ServiceAuthentication.AuthenticationMode = AuthenticationMode.Static;
 
             // Base call serializes the values added above, so the additions must come first.
             return base.GetConfigSection();
@@ -99,7 +99,7 @@ namespace SourceCode.SmartObjects.Services.DocGen
         /// <returns>A populated instance of DgServiceContext on success, or throws an exception on failure</returns>
         private DgServiceContext TryGetServiceSettings()
         {
-            if (Service.ServiceConfiguration.ServiceAuthentication.AuthenticationMode != AuthenticationMode.UsernamePassword)
+            if (Service.ServiceConfiguration.ServiceAuthentication.AuthenticationMode != AuthenticationMode.Static)
             {
                 // Throws, so the remaining steps run only for UsernamePassword.
                 ThrowHelper.ThrowServiceAuthenticationModeNotSupported(Service.ServiceConfiguration.ServiceAuthentication.AuthenticationMode.ToString());

@@ -25,6 +25,11 @@ namespace SourceCode.SmartObjects.Management
 
         public int Version { get; internal set; }
 
+        /// <summary>
+        /// The association that links this SmartObject to another in a SmartObject graph, or null.
+        /// </summary>
+        public AssociationInfo Association { get; internal set; }
+
         public List<SmartPropertyInfo> Properties { get; } = new List<SmartPropertyInfo>();
 
         public MetaDataInfo Metadata

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using SourceCode.Hosting.Client.BaseAPI;
+using SourceCode.Serialization;
 
 namespace SourceCode.SmartObjects.Management
 {
@@ -151,6 +153,10 @@ namespace SourceCode.SmartObjects.Management
             XElement display = smartObject.Elements("metadata").Elements("display").FirstOrDefault();
             info.Metadata.DisplayName = (string)display?.Element("displayname");
             info.Metadata.Description = (string)display?.Element("description");
+            // A SmartObject of a SmartObject graph carries the association that links it.
+            XElement association = smartObject.Element("association");
+            if (association != null)
+                info.Association = new AssociationInfo { Name = (string)association.Element("name"), DisplayName = (string)association.Element("displayname") };
             foreach (XElement property in smartObject.Elements("properties").Elements("property"))
             {
                 SmartPropertyInfo propertyInfo = new SmartPropertyInfo { Name = Read(property, "name"), Type = Read(property, "type") };
@@ -179,10 +185,92 @@ namespace SourceCode.SmartObjects.Management
                     if (smartObject.Attribute("guid") != null)
                         info.Guid = new Guid((string)smartObject.Attribute("guid"));
                     info.Metadata.DisplayName = (string)smartObject.Elements("metadata").Elements("display").Elements("displayname").FirstOrDefault();
+                    XElement methods = smartObject.Element("methods");
+                    if (methods != null)
+                        info.Methods.GetMethods(methods.CreateNavigator());
                     explorer.SmartObjects.Add(info);
                 }
             }
             return explorer;
+        }
+
+        /// <summary>
+        /// Generates SmartObjects from the named service objects of a service instance: new ones,
+        /// existing ones again, or removes those whose service object is gone, as asked.
+        /// </summary>
+        public int GenerateSmartObjects(Guid serviceInstanceGuid, bool createNew, bool updateExisting, bool deleteRemoved, params string[] selectedServiceObjects)
+        {
+            return (int)RemoteSessionCall(SERVERQUALIFIEDNAME, "GenerateSmartObjects", serviceInstanceGuid, createNew, updateExisting, deleteRemoved, selectedServiceObjects);
+        }
+
+        /// <summary>
+        /// The SmartObject generated from a service object of a service instance, or null.
+        /// </summary>
+        public SmartObjectInfo GetGeneratedSmartObject(Guid serviceInstanceGuid, string serviceObjectName)
+        {
+            string xml = (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetGeneratedSmartObject", serviceInstanceGuid, serviceObjectName);
+            return String.IsNullOrEmpty(xml) ? null : ReadExplorer(new XElement("smartobjects", XElement.Parse(xml)).ToString()).SmartObjects[0];
+        }
+
+        /// <summary>
+        /// The checksum of the SmartObject definitions, which changes whenever one of them does.
+        /// </summary>
+        public int GetCheckSum()
+        {
+            return (int)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetCheckSum");
+        }
+
+        /// <summary>
+        /// When each SmartObject last changed, by guid.
+        /// </summary>
+        public IDictionary<Guid, DateTime> GetSmartObjectChanges()
+        {
+            return ReadSmartObjectChanges(null, null);
+        }
+
+        /// <summary>
+        /// When each of the given SmartObjects last changed, by guid.
+        /// </summary>
+        public IDictionary<Guid, DateTime> GetSmartObjectChanges(IEnumerable<Guid> smartObjects)
+        {
+            return ReadSmartObjectChanges(null, smartObjects);
+        }
+
+        /// <summary>
+        /// As above, and empty when the checksum is still the given one.
+        /// </summary>
+        public IDictionary<Guid, DateTime> GetSmartObjectChanges(int checkSum, IEnumerable<Guid> smartObjects)
+        {
+            return ReadSmartObjectChanges(checkSum, smartObjects);
+        }
+
+        /// <summary>
+        /// The request holds the checksum and the guids, each after a flag that says whether it is
+        /// given; the answer holds the count, then each guid with its time of change.
+        /// </summary>
+        private IDictionary<Guid, DateTime> ReadSmartObjectChanges(int? checkSum, IEnumerable<Guid> smartObjects)
+        {
+            ArchiveX request = new ArchiveX();
+            request.AddBool(checkSum.HasValue);
+            if (checkSum.HasValue)
+                request.AddInt32(checkSum.Value);
+            Guid[] guids = smartObjects?.ToArray();
+            request.AddBool(guids != null);
+            if (guids != null)
+            {
+                request.AddInt32(guids.Length);
+                foreach (Guid guid in guids)
+                    request.AddGuid(guid);
+            }
+            byte[] data = new byte[request.Position];
+            Buffer.BlockCopy(request.Buffer, 0, data, 0, request.Position);
+
+            ArchiveX response = new ArchiveX((byte[])RemoteSessionCall(SERVERQUALIFIEDNAME, "GetSmartObjectChanges", data));
+            int count = response.GetInt32();
+            Dictionary<Guid, DateTime> changes = new Dictionary<Guid, DateTime>(count);
+            for (int i = 0; i < count; i++)
+                changes[response.GetGuid()] = response.GetDateTime();
+            return changes;
         }
 
         /// <summary>
@@ -209,6 +297,51 @@ namespace SourceCode.SmartObjects.Management
         public string PublishSmartObjects(string smartObjectDefinitionsPublish)
         {
             return (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "PublishSmartObjects", smartObjectDefinitionsPublish);
+        }
+
+        /// <summary>
+        /// All SmartObjects, read from the server's compact list.
+        /// </summary>
+        public SmartObjectExplorer GetSmartObjects()
+        {
+            return ReadExplorer((string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetSmartObjects", String.Empty));
+        }
+
+        /// <summary>
+        /// The design graph of the named SmartObjects, as the server writes it: the objects associated
+        /// with them, to the given depth (0 for none, -1 for all).
+        /// </summary>
+        public string GetDesignSmartObjectGraph(string[] names, int level)
+        {
+            return (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetDesignSmartObjectGraph", names, level);
+        }
+
+        /// <summary>
+        /// The data graph of the named SmartObjects, as the server writes it: every object associated
+        /// with them, to full depth.
+        /// </summary>
+        public string GetSmartObjectGraph(string[] names)
+        {
+            return (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetSmartObjectGraph", new object[] { names });
+        }
+
+        /// <summary>
+        /// The SmartObjects associated with the given one, read from its design graph without depth:
+        /// its ascendants are those its edges lead to, the others those whose edges lead to it.
+        /// </summary>
+        public SmartObjectExplorer GetAssociationDependancies(string smartObjectName, AssociationDependencyType dependencyType)
+        {
+            XElement graph = XElement.Parse(GetDesignSmartObjectGraph(new string[] { smartObjectName }, 0));
+            string from = dependencyType == AssociationDependencyType.Ascendant ? "vertex1" : "vertex2";
+            string to = dependencyType == AssociationDependencyType.Ascendant ? "vertex2" : "vertex1";
+            SmartObjectExplorer explorer = new SmartObjectExplorer();
+            foreach (XElement edge in graph.Elements("edges").Elements("edge").Where(e => (string)e.Attribute(from) == smartObjectName && (string)e.Attribute(to) != smartObjectName))
+            {
+                XElement smartObject = graph.Elements("vertices").Elements("vertex").Where(v => (string)v.Attribute("key") == (string)edge.Attribute(to)).Elements("smartobject").FirstOrDefault();
+                if (smartObject != null)
+                    explorer.SmartObjects.Add(GetSmartObjectInfo(smartObject.ToString()));
+            }
+            return explorer;
         }
     }
 }

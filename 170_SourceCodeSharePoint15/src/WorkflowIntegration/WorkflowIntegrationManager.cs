@@ -10,6 +10,9 @@ using SmartObjectClient = SourceCode.SmartObjects.Client;
 
 namespace SourceCode.SharePoint15.WorkflowIntegration
 {
+    // SourceCode.Common is also a namespace (the SmartObject graph classes): Common here is the utilities class.
+    using Common = SourceCode.SharePoint15.Utilities.Common;
+
     /// <summary>
     /// WorkflowIntegrationManager contains methods to deal with interacting with the K2 SharePoint
     /// WF Integration package

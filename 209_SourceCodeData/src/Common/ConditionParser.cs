@@ -866,7 +866,7 @@ namespace SourceCode.Data.Common
                     string lhsKey = lhsValue;
                     lhsValue = SOUtils.GetPropertyValue(lhsKey, _cmd.Parameters);
                     if (lhsValue != null)
-                        lhsPropertyType = _cmd.Parameters[lhsKey].SODbType;
+                        lhsPropertyType = (PropertyType)_cmd.Parameters[lhsKey].SODbType;
                     else if (rhsProperty != null)
                         lhsPropertyType = rhsProperty.Type;
 
@@ -897,7 +897,7 @@ namespace SourceCode.Data.Common
                     string rhsKey = rhsValue;
                     rhsValue = SOUtils.GetPropertyValue(rhsKey, _cmd.Parameters);
                     if (rhsValue != null)
-                        rhsPropertyType = _cmd.Parameters[rhsKey].SODbType;
+                        rhsPropertyType = (PropertyType)_cmd.Parameters[rhsKey].SODbType;
                     else if (lhsProperty != null)
                         rhsPropertyType = lhsProperty.Type;
 

@@ -127,7 +127,7 @@ namespace SourceCode.Data.Common
                     if (SOUtils.IsScalarMethod(so, method))
                     {
                         sm = so.Methods[method];
-                        if (sm.Type != MethodType.Delete)
+                        if (sm.Type != MethodType.delete)
                             throw new SODataProviderException(
                                 string.Format(CultureInfo.CurrentCulture, Resources.ADP_E_MethodType, "DELETE", "delete", method));
                     }
@@ -139,7 +139,7 @@ namespace SourceCode.Data.Common
                     // there are no parameters, the default scalar delete method is used.
                     if (_cmd.Parameters.Count > 0)
                     {
-                        method = SOUtils.FindSmartMethodName(so, MethodType.Delete, _cmd.Parameters);
+                        method = SOUtils.FindSmartMethodName(so, MethodType.delete, _cmd.Parameters);
                         if (!string.IsNullOrEmpty(method))
                             sm = so.Methods[method];
                     }
@@ -148,7 +148,7 @@ namespace SourceCode.Data.Common
 
                     if (string.IsNullOrEmpty(method))
                     {
-                        sm = SOUtils.GetDefaultScalarMethod(so, MethodType.Delete);
+                        sm = SOUtils.GetDefaultScalarMethod(so, MethodType.delete);
                         method = sm.Name;
                     }
                 }
@@ -164,7 +164,7 @@ namespace SourceCode.Data.Common
                     soNames.Add(so.Name + "." + method);
                     using (ConditionParser conparser = new ConditionParser(_cmd, soNames, cond))
                     {
-                        if (!conparser.ParseCondition(ConditionParser.Context.Procedure).HasValue)
+                        if (!conparser.ParseCondition(ConditionParser.Context.Input).HasValue)
                             throw new SODataProviderException(
                                 string.Format(CultureInfo.CurrentCulture, Resources.ADP_E_InvalidCondition, "DELETE", "WHERE"));
 

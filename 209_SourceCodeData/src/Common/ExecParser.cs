@@ -533,7 +533,7 @@ namespace SourceCode.Data.Common
 						    				MethodName));
 
 					SmartMethodBase method = null;
-					if (smType == MethodType.List.ToString())
+					if (smType == MethodType.list.ToString())
 						method = smartObject.ListMethods[MethodName];
 					else
 						method = smartObject.Methods[MethodName];
@@ -599,7 +599,7 @@ namespace SourceCode.Data.Common
 						    				smartObject.Name,
 						    				soMethodName));
 
-					if (smType == MethodType.List.ToString())
+					if (smType == MethodType.list.ToString())
 					{
 						SmartListMethod method = smartObject.ListMethods[soMethodName];
 						if (method != null)
@@ -738,7 +738,7 @@ namespace SourceCode.Data.Common
 
 				// MethodToExecute must be set before the execute call.
 				smartObject.MethodToExecute = MethodName;
-				if (smType == MethodType.List.ToString())
+				if (smType == MethodType.list.ToString())
 				{
 					SmartListMethod method = smartObject.ListMethods[MethodName];
 					SmartObjectList soList = null;
@@ -778,7 +778,7 @@ namespace SourceCode.Data.Common
 					{
 						// Create methods pass true for the last argument, as list methods do;
 						// other scalar methods pass false.
-						if (smType == MethodType.Create.ToString())
+						if (smType == MethodType.create.ToString())
 							_data = SOUtils.CreateSOMethodTable(
 								method, _cmd.Connection.AutoAlias, null, null, null, true);
 						else

@@ -135,7 +135,7 @@ namespace SourceCode.Data.Common
 					if( SOUtils.IsScalarMethod(so, _soMethod) )
 					{
 						sm = so.Methods[_soMethod];
-						if( sm.Type != MethodType.Create )
+						if( sm.Type != MethodType.create )
 							throw new SODataProviderException(string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.ADP_E_MethodType, "INSERT", "create", _soMethod));
 					}
 				}
@@ -145,7 +145,7 @@ namespace SourceCode.Data.Common
 				{
 					if( _cmd.Parameters.Count > 0 )
 					{
-						_soMethod = SOUtils.FindSmartMethodName(so, MethodType.Create, _cmd.Parameters);
+						_soMethod = SOUtils.FindSmartMethodName(so, MethodType.create, _cmd.Parameters);
 						if( !string.IsNullOrEmpty(_soMethod) )
 							sm = so.Methods[_soMethod];
 					}
@@ -155,7 +155,7 @@ namespace SourceCode.Data.Common
 					// last resort: just grab the first scalar method
 					if( string.IsNullOrEmpty(_soMethod) )
 					{
-						sm = SOUtils.GetDefaultScalarMethod(so, MethodType.Create);
+						sm = SOUtils.GetDefaultScalarMethod(so, MethodType.create);
 						_soMethod = sm.Name;
 					}
 				}
@@ -243,7 +243,7 @@ namespace SourceCode.Data.Common
 				{
 					// The schema is built before the executable check, so a command that is not
 					// executed still returns the method's columns.
-					_data = SOUtils.CreateSOMethodTable(sm, _cmd.Connection.AutoAlias);
+					_data = SOUtils.CreateSOMethodTable(sm, _cmd.Connection.AutoAlias, null, null, null, true);
 
 					if( _cmd.IsExecutable )
 					{

@@ -214,7 +214,7 @@ namespace SourceCode.Data.Common
 					{
 						foreach (SmartMethodInfo smartMethod in smartObject.Methods)
 						{
-							if (smartMethod.Type == MethodInfoType.List)
+							if (smartMethod.Type == MethodType.list.ToString())
 							{
 								AddObjectSchema(
 									soTable,
@@ -714,10 +714,10 @@ namespace SourceCode.Data.Common
 				row["MethodName"] = validMethodName;
 				row["PropertyName"] = StrUtils.GetValidIdentifier(soProperty.Name, String.Empty);
 
-				row["FrameworkType"] = SOUtils.SOTypeToSystemType(soProperty.Type, ParameterDirection.Output);
+				row["FrameworkType"] = SOUtils.SOTypeToSystemType((SODbType)soProperty.Type, ParameterDirection.Output);
 				row["ProviderType"] = soProperty.Type.ToString();
 				row["IsPrimary"] = soProperty.IsUnique;
-				row["Length"] = SOUtils.GetPropertyMaxLength(soProperty.Type);
+				row["Length"] = SOUtils.GetPropertyMaxLength((SODbType)soProperty.Type);
 				if (soProperty.IsUnique)
 				{
 					object defaultValue = SOUtils.GetDefaultValue(soProperty.Type);
@@ -731,7 +731,7 @@ namespace SourceCode.Data.Common
 				{
 					row["Nullable"] = true;
 				}
-				if (soProperty.Type == PropertyType.Number)
+				if (soProperty.Type == PropertyType.Decimal)
 				{
 					row["Precision"] = 255;
 					row["Scale"] = 255;
@@ -779,21 +779,21 @@ namespace SourceCode.Data.Common
 			{
 				case PropertyType.Guid:
 					return new Guid("00000000-0000-0000-0000-000000000000");
-				case PropertyType.Int:
+				case PropertyType.Number:
 					return 0L;
 				case PropertyType.DateTime:
 				case PropertyType.Date:
 					return DateTime.MinValue;
 				case PropertyType.Time:
 					return TimeSpan.Zero;
-				case PropertyType.Number:
+				case PropertyType.Decimal:
 					return 0.0;
-				case PropertyType.String:
+				case PropertyType.Text:
 				case PropertyType.Memo:
-				case PropertyType.Multivalues:
-				case PropertyType.Hyperlink:
+				case PropertyType.MultiValue:
+				case PropertyType.HyperLink:
 					return String.Empty;
-				case PropertyType.Bool:
+				case PropertyType.YesNo:
 					return Boolean.FalseString;
 				default:
 					return DBNull.Value;
@@ -1076,15 +1076,15 @@ namespace SourceCode.Data.Common
 				if ("IN".Equals(Direction))
 				{
 					row["PropertyDirection"] = "IN";
-					row["FrameworkType"] = SOUtils.SOTypeToSystemType(soParameter.Type, ParameterDirection.Input);
+					row["FrameworkType"] = SOUtils.SOTypeToSystemType((SODbType)soParameter.Type, ParameterDirection.Input);
 				}
 				else
 				{
 					row["PropertyDirection"] = "OUT";
-					row["FrameworkType"] = SOUtils.SOTypeToSystemType(soParameter.Type, ParameterDirection.Output);
+					row["FrameworkType"] = SOUtils.SOTypeToSystemType((SODbType)soParameter.Type, ParameterDirection.Output);
 				}
 				row["ProviderType"] = soParameter.Type.ToString();
-				row["Length"] = SOUtils.GetPropertyMaxLength(soParameter.Type);
+				row["Length"] = SOUtils.GetPropertyMaxLength((SODbType)soParameter.Type);
 
 				bool isNullable;
 				if (SOUtils.IsRequiredParameter(soMethod, soParameter.Name))
@@ -1120,7 +1120,7 @@ namespace SourceCode.Data.Common
 					}
 				}
 				row["Nullable"] = isNullable;
-				if (soMethod.Type == MethodType.Delete)
+				if (soMethod.Type == MethodType.delete)
 				{
 					row["IsPrimary"] = !isNullable;
 				}
@@ -1130,7 +1130,7 @@ namespace SourceCode.Data.Common
 				}
 				row["Ordinal"] = Ordinal;
 
-				if (soParameter.Type == PropertyType.Number)
+				if (soParameter.Type == PropertyType.Decimal)
 				{
 					row["Precision"] = 255;
 					row["Scale"] = 255;
@@ -1150,7 +1150,7 @@ namespace SourceCode.Data.Common
 				{
 					existingRow = schemaTable.Rows.Add(existingRow.ItemArray);
 					existingRow["PropertyDirection"] = "OUT";
-					existingRow["FrameworkType"] = SOUtils.SOTypeToSystemType(soParameter.Type, ParameterDirection.Output);
+					existingRow["FrameworkType"] = SOUtils.SOTypeToSystemType((SODbType)soParameter.Type, ParameterDirection.Output);
 				}
 			}
 			return false;
@@ -1279,7 +1279,7 @@ namespace SourceCode.Data.Common
 				throw new ArgumentNullException("soProperty");
 			}
 			// Convert the SOProperty type into a system type in order to add it to the table.
-			Type dataType = SOUtils.SOTypeToSystemType(soProperty.Type, soDirection);
+			Type dataType = SOUtils.SOTypeToSystemType((SODbType)soProperty.Type, soDirection);
 
 			// Add the new column and set its properties.
 			// Set the Name of the Column to the propertyName only if it is not null. If null, set the name of the column to the 'Name' property of the 'Property'.
@@ -1625,7 +1625,7 @@ namespace SourceCode.Data.Common
 			{
 				throw new ArgumentNullException("relatedObjects");
 			}
-			var soGraph = connection.SOManagementServer.GetDesignSmartObjectGraph(new string[] { objectName }, levels);
+			var soGraph = new SmartObjectGraph(connection, connection.SOManagementServer.GetDesignSmartObjectGraph(new string[] { objectName }, levels));
 			VertexCollection<string, SmartObjectInfo> soVertices = soGraph.Vertices;
 			if (!soVertices.ContainsKey(objectName))
 			{
@@ -2352,7 +2352,7 @@ namespace SourceCode.Data.Common
 						}
 					}
 					break;
-				case PropertyType.Hyperlink:
+				case PropertyType.HyperLink:
 					SmartHyperlinkProperty soHyperlinkProperty = soProperty as SmartHyperlinkProperty;
 					if (soHyperlinkProperty != null)
 					{
@@ -2523,7 +2523,7 @@ namespace SourceCode.Data.Common
 					SOParameter soParameter = Parameters[parameterName];
 					if (soParameter.Direction == ParameterDirection.Input || soParameter.Direction == ParameterDirection.InputOutput)
 					{
-						soParameter.SODbType = soProperty.Type;
+						soParameter.SODbType = (SODbType)soProperty.Type;
 						if (!soParameter.IsNull)
 						{
 							object soValue = soParameter.Value;
@@ -2588,7 +2588,7 @@ namespace SourceCode.Data.Common
 				ConditionParser parser = new ConditionParser(command, objectNames, conditionText.ToString());
 				using (parser)
 				{
-					ConditionParser.OperatorType? resultOperator = parser.ParseCondition(ConditionParser.Context.Output);
+					bool? resultOperator = parser.ParseCondition(ConditionParser.Context.Output);
 					if (resultOperator != null)
 					{
 						return parser.LogicalFilter;
@@ -2635,7 +2635,7 @@ namespace SourceCode.Data.Common
 
 		public static object GetSmartPropertyValue(SmartProperty soProperty)
 		{
-			if (soProperty.Type == PropertyType.File || soProperty.Type == PropertyType.Image || soProperty.Type == PropertyType.Hyperlink)
+			if (soProperty.Type == PropertyType.File || soProperty.Type == PropertyType.Image || soProperty.Type == PropertyType.HyperLink)
 			{
 				switch (soProperty.Type)
 				{
@@ -2649,7 +2649,7 @@ namespace SourceCode.Data.Common
 						{
 							return Convert.FromBase64String(soFileProperty.Content);
 						}
-					case PropertyType.Hyperlink:
+					case PropertyType.HyperLink:
 						SmartHyperlinkProperty soHyperlinkProperty = (SmartHyperlinkProperty)soProperty;
 						if (String.IsNullOrEmpty(soHyperlinkProperty.Link))
 						{
@@ -2679,7 +2679,7 @@ namespace SourceCode.Data.Common
 				{
 					return DBNull.Value;
 				}
-				return GetSmartPropertyValue(soProperty.Value, soProperty.Type);
+				return GetSmartPropertyValue(soProperty.Value, (SODbType)soProperty.Type);
 			}
 		}
 
@@ -2820,7 +2820,7 @@ namespace SourceCode.Data.Common
 			}
 		}
 
-		public static void SetPropertiesFromParameters(SmartMethodBase soMethod, SOParameterCollection cmdParameters, SmartParameterResolveType? soResolveType)
+		public static void SetPropertiesFromParameters(SmartMethodBase soMethod, SOParameterCollection cmdParameters, SmartParameterResolveType? soResolveType = null)
 		{
 			if (soMethod == null)
 			{
@@ -2873,7 +2873,7 @@ namespace SourceCode.Data.Common
 					if (soParameter.Direction == ParameterDirection.Input || soParameter.Direction == ParameterDirection.InputOutput)
 					{
 						// Try and keep the parameter type in sync with the SmartObject property as IsDBNull, IsBoolean, etc use this.
-						soParameter.SODbType = soProperty.Type;
+						soParameter.SODbType = (SODbType)soProperty.Type;
 						if (soParameter.IsSONull)
 						{
 							ClearSOProperty(soProperty);
@@ -3001,7 +3001,7 @@ namespace SourceCode.Data.Common
 				return;
 			}
 			SmartMethodBase smartMethod = null;
-			if (MethodType.List.ToString() == SOUtils.FindSmartMethodType(soObject, storedProcedure[1]))
+			if (MethodType.list.ToString() == SOUtils.FindSmartMethodType(soObject, storedProcedure[1]))
 			{
 				smartMethod = soObject.ListMethods[storedProcedure[1]];
 			}
@@ -3015,7 +3015,7 @@ namespace SourceCode.Data.Common
 				foreach (SmartProperty soProperty in smartMethod.InputProperties)
 				{
 					SOParameter soParameter = new SOParameter();
-					soParameter.DbType = SOUtils.SOTypeToDbType(soProperty.Type, ParameterDirection.Input);
+					soParameter.DbType = SOUtils.SOTypeToDbType((SODbType)soProperty.Type, ParameterDirection.Input);
 					soParameter.Direction = ParameterDirection.Input;
 					if (SOUtils.IsRequiredParameter(smartMethod, soProperty.Name))
 					{
@@ -3026,7 +3026,7 @@ namespace SourceCode.Data.Common
 						soParameter.IsNullable = true;
 					}
 					soParameter.ParameterName = soProperty.Name;
-					soParameter.Size = SOUtils.GetPropertyMaxLength(soProperty.Type);
+					soParameter.Size = SOUtils.GetPropertyMaxLength((SODbType)soProperty.Type);
 					command.Parameters.Add(soParameter);
 				}
 			}
@@ -3044,11 +3044,11 @@ namespace SourceCode.Data.Common
 					else
 					{
 						soParameter = new SOParameter();
-						soParameter.DbType = SOUtils.SOTypeToDbType(soProperty.Type, ParameterDirection.Output);
+						soParameter.DbType = SOUtils.SOTypeToDbType((SODbType)soProperty.Type, ParameterDirection.Output);
 						soParameter.Direction = ParameterDirection.Output;
 						soParameter.IsNullable = true;
 						soParameter.ParameterName = soProperty.Name;
-						soParameter.Size = SOUtils.GetPropertyMaxLength(soProperty.Type);
+						soParameter.Size = SOUtils.GetPropertyMaxLength((SODbType)soProperty.Type);
 						command.Parameters.Add(soParameter);
 					}
 				}
@@ -3253,7 +3253,7 @@ namespace SourceCode.Data.Common
 			{
 				throw new ArgumentNullException("soObject"); ;
 			}
-			if (soMethodType == MethodType.List)
+			if (soMethodType == MethodType.list)
 			{
 				if (soObject.ListMethods.Count == 0)
 				{
@@ -3355,7 +3355,7 @@ namespace SourceCode.Data.Common
 			SmartObject soObject = SOUtils.GetSmartObject(connection, objectName);
 			if (soObject == null)
 			{
-				throw new SODataProviderException(String.Format(CultureInfo.CurrentCulture, Resources.ADP_E_SmartObject, SOUtils.GetSqlType(MethodType.List), objectName));
+				throw new SODataProviderException(String.Format(CultureInfo.CurrentCulture, Resources.ADP_E_SmartObject, SOUtils.GetSqlType(MethodType.list), objectName));
 			}
 			return GetDefaultListMethod(soObject);
 		}
@@ -3392,7 +3392,7 @@ namespace SourceCode.Data.Common
 			{
 				throw new ArgumentNullException("objectName");
 			}
-			if (soScalarType == MethodType.List)
+			if (soScalarType == MethodType.list)
 			{
 				throw new ArgumentException(Resources.ADP_E_NotScalarType, "soScalarType");
 			}
@@ -3410,7 +3410,7 @@ namespace SourceCode.Data.Common
 			{
 				throw new ArgumentNullException("soObject");
 			}
-			if (soScalarType == MethodType.List)
+			if (soScalarType == MethodType.list)
 			{
 				throw new ArgumentException(Resources.ADP_E_NotScalarType, "soScalarType");
 			}
@@ -3446,17 +3446,17 @@ namespace SourceCode.Data.Common
 		{
 			switch (soScalarType)
 			{
-				case MethodType.Create:
+				case MethodType.create:
 					return "INSERT";
-				case MethodType.Delete:
+				case MethodType.delete:
 					return "DELETE";
-				case MethodType.Execute:
+				case MethodType.execute:
 					return "EXEC(UTE)";
-				case MethodType.List:
+				case MethodType.list:
 					return "SELECT";
-				case MethodType.Read:
+				case MethodType.read:
 					return "EXEC(UTE)";
-				case MethodType.Update:
+				case MethodType.update:
 					return "UPDATE";
 				default:
 					throw new NotSupportedException();
@@ -3657,19 +3657,19 @@ namespace SourceCode.Data.Common
 				case "Byte[]":
 					return (int)PropertyType.File;
 				case "String":
-					return (int)PropertyType.String;
+					return (int)PropertyType.Text;
 				case "TimeSpan":
 					return (int)PropertyType.Time;
 				case "DateTime":
 					return (int)PropertyType.DateTime;
 				case "Boolean":
-					return (int)PropertyType.Bool;
+					return (int)PropertyType.YesNo;
 				case "Int64":
 				case "Int16":
 				case "Int32":
-					return (int)PropertyType.Int;
-				case "Decimal":
 					return (int)PropertyType.Number;
+				case "Decimal":
+					return (int)PropertyType.Decimal;
 				default:
 					return -1;
 			}

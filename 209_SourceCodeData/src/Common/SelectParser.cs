@@ -976,7 +976,7 @@ namespace SourceCode.Data.Common
 				// A cross join is kept only with no conditions, and any other type only with at
 				// least one. The first join added fixes _joinDetails.From.
 				if (join.Conditions.Count == 0
-					&& join.Type == JoinType.Cross)
+					&& join.Type == JoinType.none)
 				{
 
 					if (_joinDetails.From == null || String.IsNullOrEmpty(_joinDetails.From.Name))
@@ -1038,8 +1038,8 @@ namespace SourceCode.Data.Common
 					soDeclarations.Add(soObject.Name);
 
 				soDeclarations.Sort(); // to create unique graphs in WebServices
-				_soGraph = _cmd.Connection.SOManagementServer.
-					GetSmartObjectGraph(soDeclarations.ToArray());
+				_soGraph = new SmartObjectGraph(_cmd.Connection, _cmd.Connection.SOManagementServer.
+					GetSmartObjectGraph(soDeclarations.ToArray()));
 				if (_soGraph == null)
 					return;
 
@@ -1239,8 +1239,8 @@ namespace SourceCode.Data.Common
 				if (rhsObject.Name.Equals(association.SoName, StringComparison.CurrentCultureIgnoreCase))
 				{
 					Join tempJoin = new Join();
-					tempJoin.Type = JoinType.Inner; // should be able to support that of the method param's
-					tempJoin.Scope = JoinScope.Inner;
+					tempJoin.Type = JoinType.inner; // should be able to support that of the method param's
+					tempJoin.Scope = JoinScope.none;
 					tempJoin.From = lhsObject;
 					tempJoin.To = rhsObject;
 
@@ -1293,24 +1293,24 @@ namespace SourceCode.Data.Common
 			switch (joinType)
 			{
 				case "CROSS":
-					manualJoin.Type = JoinType.Cross;
-					manualJoin.Scope = JoinScope.Inner;
+					manualJoin.Type = JoinType.none;
+					manualJoin.Scope = JoinScope.none;
 					break;
 				case "INNER":
-					manualJoin.Type = JoinType.Inner;
-					manualJoin.Scope = JoinScope.Inner;
+					manualJoin.Type = JoinType.inner;
+					manualJoin.Scope = JoinScope.none;
 					break;
 				case "LEFT":
-					manualJoin.Type = JoinType.Outer;
-					manualJoin.Scope = JoinScope.Left;
+					manualJoin.Type = JoinType.outer;
+					manualJoin.Scope = JoinScope.left;
 					break;
 				case "RIGHT":
-					manualJoin.Type = JoinType.Outer;
-					manualJoin.Scope = JoinScope.Right;
+					manualJoin.Type = JoinType.outer;
+					manualJoin.Scope = JoinScope.right;
 					break;
 				case "FULL":
-					manualJoin.Type = JoinType.Outer;
-					manualJoin.Scope = JoinScope.FullOuter;
+					manualJoin.Type = JoinType.outer;
+					manualJoin.Scope = JoinScope.full;
 					break;
 			}
 			manualJoin.From = lhsObject;

@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Xml;
+using System.Xml.Linq;
 using SourceCode.Common.Graph;
 using SourceCode.Data.SmartObjectsClient;
 using SourceCode.SmartObjects.Management;
@@ -25,6 +28,22 @@ namespace SourceCode.Data.Common
             // are added as leaves.
             _objectLevels = objectLevels;
             ConstructGraph();
+        }
+
+        /// <summary>
+        /// Reads a graph as the management server writes it: each vertex holds a SmartObject with
+        /// the association that links it.
+        /// </summary>
+        public SmartObjectGraph(SOConnection connection, string graphXml)
+        {
+            _connection = connection;
+            using (XmlReader reader = XmlReader.Create(new StringReader(graphXml)))
+                ReadXml(reader);
+        }
+
+        protected override SmartObjectInfo ReadValueXml(XmlReader reader)
+        {
+            return _connection.SOManagementServer.GetSmartObjectInfo(XElement.Load(reader).ToString());
         }
 
         private void ConstructGraph()

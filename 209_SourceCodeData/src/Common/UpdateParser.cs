@@ -143,7 +143,7 @@ namespace SourceCode.Data.Common
                     {
                         method = soUnified.Methods[soMethod];
 
-                        if (method.Type != SmartObjectUnified.MethodType.Update)
+                        if (method.Type != SmartObjectUnified.MethodType.update)
                         {
                             throw new SODataProviderException(string.Format(CultureInfo.CurrentCulture, Properties.Resources.ADP_E_MethodType, "UPDATE", "update", soMethod));
                         }
@@ -156,7 +156,7 @@ namespace SourceCode.Data.Common
                 {
                     if (_cmd.Parameters.Count > 0)
                     {
-                        soMethod = SOUtils.FindSmartMethodName(soUnified, SmartObjectUnified.MethodType.Update, _cmd.Parameters);
+                        soMethod = SOUtils.FindSmartMethodName(soUnified, SmartObjectUnified.MethodType.update, _cmd.Parameters);
 
                         if (!string.IsNullOrEmpty(soMethod))
                         {
@@ -170,7 +170,7 @@ namespace SourceCode.Data.Common
 
                     if (string.IsNullOrEmpty(soMethod))
                     {
-                        method = SOUtils.GetDefaultScalarMethod(soUnified, SmartObjectUnified.MethodType.Update);
+                        method = SOUtils.GetDefaultScalarMethod(soUnified, SmartObjectUnified.MethodType.update);
                         soMethod = method.Name;
                     }
                 }
@@ -186,7 +186,7 @@ namespace SourceCode.Data.Common
                     temp.Add(soUnified.Name + "." + soMethod);
                     ConditionParser cp = new ConditionParser(_cmd, temp, conditionStr);
 
-                    if (cp.ParseCondition(ConditionParser.Context.Update) == null)
+                    if (cp.ParseCondition(ConditionParser.Context.Input) == null)
                     {
                         throw new SODataProviderException(string.Format(CultureInfo.CurrentCulture, Properties.Resources.ADP_E_InvalidCondition, "UPDATE", "WHERE"));
                     }

@@ -232,7 +232,7 @@ namespace SourceCode.Data.SmartObjectsClient
 									// The stored text is converted to the property's type through
 									// SOUtils before assignment. A null value leaves the builder's
 									// default in place.
-									propInfo.SetValue(scCsb, SOUtils.GetSmartPropertyValue(propValue.ToString(), SOUtils.SystemTypeToSOType(propInfo.PropertyType)), null);
+									propInfo.SetValue(scCsb, SOUtils.GetSmartPropertyValue(propValue.ToString(), (SODbType)SOUtils.SystemTypeToSOType(propInfo.PropertyType)), null);
 								}
 							}
 							break;

@@ -900,8 +900,8 @@ namespace SourceCode.Data.SmartObjectsClient
 						schemaRow[SchemaTableOptionalColumn.ProviderSpecificDataType] = dc.DataType;
 						schemaRow[SchemaTableColumn.NonVersionedProviderType] = providerType;
 						schemaRow["DataTypeName"] = ((SODbType)providerType).ToString();
-						// Only CharIdentity and IntIdentity are reported as identity columns.
-						if (providerType == (int)SODbType.CharIdentity || providerType == (int)SODbType.IntIdentity)
+						// Only AutoGuid and Autonumber are reported as identity columns.
+						if (providerType == (int)SODbType.AutoGuid || providerType == (int)SODbType.Autonumber)
 							schemaRow["IsIdentity"] = true;
 						else
 							schemaRow["IsIdentity"] = false;

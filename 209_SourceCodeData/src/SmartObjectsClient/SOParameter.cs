@@ -219,7 +219,7 @@ namespace SourceCode.Data.SmartObjectsClient
             {
                 if (_disposed) throw new ObjectDisposedException(ToString());
 
-                return (_soType == (int)SODbType.Boolean) ? true : false;
+                return (_soType == (int)SODbType.YesNo) ? true : false;
             }
         }
 
@@ -295,7 +295,7 @@ namespace SourceCode.Data.SmartObjectsClient
             {
                 if (_disposed) throw new ObjectDisposedException(ToString());
 
-                return (_soType == (int)SODbType.Hyperlink) ? true : false;
+                return (_soType == (int)SODbType.HyperLink) ? true : false;
             }
         }
 
@@ -309,7 +309,7 @@ namespace SourceCode.Data.SmartObjectsClient
                 // an unset one, does not.
                 switch ((SODbType)_soType)
                 {
-                    case SODbType.None:
+                    case SODbType.Text:
                     case SODbType.Memo:
                     case SODbType.MultiValue:
                         return true;

@@ -53,7 +53,7 @@ namespace SourceCode.SmartObjects.Services.DocuSign.Extensions
             {
                 case SoType.AutoGuid:
                     return typeof(Guid).FullName;
-                case SoType.AutoNumber:
+                case SoType.Autonumber:
                     return typeof(long).FullName;
                 case SoType.Decimal:
                     return typeof(double).FullName;

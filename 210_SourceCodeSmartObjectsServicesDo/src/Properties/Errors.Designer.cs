@@ -96,7 +96,7 @@ namespace SourceCode.SmartObjects.Services.DocuSign.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to An internal error occurred: {1}.
+        ///   Looks up a localized string similar to An internal error occurred: {0}.
         /// </summary>
         internal static string GenericException {
             get {

@@ -46,7 +46,7 @@ namespace SourceCode.SmartObjects.Services.DocuSign.ServiceObjects
             {
                 Active = true,
                 MetaData = {
-                    DisplayName = Properties.SoProps.BrandSvcObj, Description = ""
+                    DisplayName = DocuSign.Properties.SoProps.BrandSvcObj, Description = ""
                 }
             };
             // Broker reads typeName back to create this class at execute time, so it must stay the
@@ -64,8 +64,8 @@ namespace SourceCode.SmartObjects.Services.DocuSign.ServiceObjects
             // List has no inputs and no required properties; it always returns every brand.
             var listMethod = new Method(MethodList)
             {
-                MetaData = { DisplayName = Properties.SoProps.BrandMethodList },
-                Type = MethodType.Read,
+                MetaData = { DisplayName = DocuSign.Properties.SoProps.BrandMethodList },
+                Type = MethodType.List,
                 Validation = GetRequiredProperties(svcObj, MethodList),
                 MethodParameters = GetMethodParameters(MethodList),
                 InputProperties = GetInputProperties(svcObj, MethodList),
@@ -78,11 +78,11 @@ namespace SourceCode.SmartObjects.Services.DocuSign.ServiceObjects
         private static void AddProperties(ServiceObject svcObj)
         {
             // The Name property reuses the folder display text resource.
-            ServiceObjectBuilder.AddProperty(svcObj, PropId, SoType.Text, Properties.SoProps.BrandPropID, "");
-            ServiceObjectBuilder.AddProperty(svcObj, PropName, SoType.Text, Properties.SoProps.FolderPropName, "");
-            ServiceObjectBuilder.AddProperty(svcObj, PropCompany, SoType.Text, Properties.SoProps.BrandPropCompany, "");
-            ServiceObjectBuilder.AddProperty(svcObj, PropIsSenderDefault, SoType.YesNo, Properties.SoProps.BrandPropIsSenderDefault, "");
-            ServiceObjectBuilder.AddProperty(svcObj, PropIsRecipientDefault, SoType.YesNo, Properties.SoProps.BrandPropIsRecipientDefault, "");
+            ServiceObjectBuilder.AddProperty(svcObj, PropId, SoType.Text, DocuSign.Properties.SoProps.BrandPropID, "");
+            ServiceObjectBuilder.AddProperty(svcObj, PropName, SoType.Text, DocuSign.Properties.SoProps.FolderPropName, "");
+            ServiceObjectBuilder.AddProperty(svcObj, PropCompany, SoType.Text, DocuSign.Properties.SoProps.BrandPropCompany, "");
+            ServiceObjectBuilder.AddProperty(svcObj, PropIsSenderDefault, SoType.YesNo, DocuSign.Properties.SoProps.BrandPropIsSenderDefault, "");
+            ServiceObjectBuilder.AddProperty(svcObj, PropIsRecipientDefault, SoType.YesNo, DocuSign.Properties.SoProps.BrandPropIsRecipientDefault, "");
         }
         
         private static ReturnProperties GetReturnProperties(ServiceObject svcObj, string methodName)

@@ -476,7 +476,7 @@ namespace SourceCode.SmartObjects.Services.DocuSign.ServiceObjects
                 StartPosition = Parameters.TryGetValue<int>(ParamStartPosition)
             };
 
-            DsFolderItemResult envelopes = DsClient.GetEnvelopesByFolder(folderId, searchParameters);
+            DsEnvelopeSearchResults envelopes = DsClient.GetEnvelopesByFolder(folderId, searchParameters);
             // Each folder item becomes one row, in the order the client returns them. An empty
             // folder produces an empty table.
             foreach (DsFolderItem item in envelopes.FolderItems)

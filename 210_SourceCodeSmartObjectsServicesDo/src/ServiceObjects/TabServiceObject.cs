@@ -300,7 +300,7 @@ namespace SourceCode.SmartObjects.Services.DocuSign.ServiceObjects
                 {
                     DisplayName = DocuSign.Properties.SoProps.TabMethodCreateTab
                 },
-                Type = MethodType.CreateNew,
+                Type = MethodType.Create,
                 Validation = GetRequiredProperties(svcObj, MethodCreate),
                 MethodParameters = GetMethodParameters(MethodCreate),
                 InputProperties = GetInputProperties(svcObj, MethodCreate),
@@ -315,7 +315,7 @@ namespace SourceCode.SmartObjects.Services.DocuSign.ServiceObjects
                 {
                     DisplayName = DocuSign.Properties.SoProps.TabMethodCreateAnchored
                 },
-                Type = MethodType.CreateNew,
+                Type = MethodType.Create,
                 Validation = GetRequiredProperties(svcObj, MethodCreateAnchored),
                 MethodParameters = GetMethodParameters(MethodCreateAnchored),
                 InputProperties = GetInputProperties(svcObj, MethodCreateAnchored),

@@ -17,9 +17,9 @@ namespace SourceCode.SmartObjects.Services.WebApiSettings.ServiceObjects
 
         private readonly IK2DbContext _k2DbContext;
 
-        private readonly IList<Setting> _currentSettings;
+        private readonly IList<Data.Models.Setting> _currentSettings;
 
-        private readonly IList<CorsSetting> _currentCorsSettings;
+        private readonly IList<Data.Models.CorsSetting> _currentCorsSettings;
 
         private DateTime _timestamp;
         public DateTime Timestamp
@@ -119,7 +119,7 @@ namespace SourceCode.SmartObjects.Services.WebApiSettings.ServiceObjects
 
             // The setting name is the service type plus "_PUBLISH_SMARTOBJECTS"; it must exist,
             // since its fields are read below without null checks.
-            Setting smartObjectSetting = _currentSettings?.FirstOrDefault(s => s.Name.Equals(_serviceObject?.ServiceType + Setting_PublishSmartobjects, StringComparison.OrdinalIgnoreCase));
+            Data.Models.Setting smartObjectSetting = _currentSettings?.FirstOrDefault(s => s.Name.Equals(_serviceObject?.ServiceType + Setting_PublishSmartobjects, StringComparison.OrdinalIgnoreCase));
 
             // Both flags are settled before any lookup: a setting changed after a non-minimum
             // previous check, or a previous check at or below the SQL minimum date, each selects
@@ -250,7 +250,7 @@ namespace SourceCode.SmartObjects.Services.WebApiSettings.ServiceObjects
             return smoSettings;
         }
 
-        private Func<PublishedObject, bool> GetSmartObjectFilter()
+        private Func<Data.Models.PublishedObject, bool> GetSmartObjectFilter()
         {
             string setting = _currentSettings?.FirstOrDefault(s => s.Name.Equals(_serviceObject?.ServiceType + Setting_PublishSmartobjects, StringComparison.OrdinalIgnoreCase))?.Value;
 

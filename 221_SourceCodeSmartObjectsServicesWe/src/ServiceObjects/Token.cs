@@ -42,7 +42,7 @@ namespace SourceCode.SmartObjects.Services.WebApiSettings.ServiceObjects
 
       using (var dac = _k2DbDacFactory.Create())
       {
-        var retval = DbRefValue.CreateReturn<int>();
+        var retval = SourceCode.Data.DbRefValue.CreateReturn();
         dac.ExecuteNonQuery(CommandType.StoredProcedure, "[WebAPI].[ValidateToken]", new object[] { ServiceObjectName, token, "ReturnValue", retval });
         // The stored procedure returns 1 for a valid token; any other value is invalid.
         IsValid = retval.Result == 1;

@@ -3,7 +3,7 @@ namespace SourceCode.Framework
 	/// <summary>
 	/// A top level project of an environment.
 	/// </summary>
-	public interface IProject : IBuildProject, ISubProjectContainer
+	public interface IProject : IBuildProject, ISubProjectContainer, System.IServiceProvider
 	{
 		IEnvironment Environment { get; }
 		SupportedLanguages DefaultLanguage { get; set; }

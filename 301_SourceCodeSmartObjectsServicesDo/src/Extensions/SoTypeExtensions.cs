@@ -45,7 +45,7 @@ namespace SourceCode.SmartObjects.Services.DocGen.Extensions
                 case SoType.File:
                     return "System.String";
 
-                case SoType.AutoNumber:
+                case SoType.Autonumber:
                     return "System.Int64";
 
                 case SoType.Default:

@@ -7,7 +7,7 @@ namespace SourceCode.SmartObjects.Management.BaseClasses
     /// <summary>
     /// A collection whose items point back at its parent while they are in it.
     /// </summary>
-    public abstract class ContainerCollectionBase<TParent, TItem> : CollectionBase
+    public abstract class ContainerCollectionBase<TParent, TItem> : CollectionBase, IEnumerable<TItem>
         where TParent : BaseContainer
         where TItem : BaseContainer
     {
@@ -57,6 +57,12 @@ namespace SourceCode.SmartObjects.Management.BaseClasses
         public virtual bool Contains(string name)
         {
             return GetItemIndexByName(name) > -1;
+        }
+
+        IEnumerator<TItem> IEnumerable<TItem>.GetEnumerator()
+        {
+            foreach (TItem item in InnerList)
+                yield return item;
         }
 
         protected internal int Add(TItem item)

@@ -273,7 +273,7 @@ namespace SourceCode.SmartObjects.Services.AssureSign.ServiceObjects
 			// SimpleSubmission takes all placeholders as one JSON array in the values property.
 			if (ServiceObject.Name != ServiceObjectName)
 			{
-				List<PlaceholderValuePair> pairValues = new List<PlaceholderValuePair>();
+				List<Models.PlaceholderValuePair> pairValues = new List<Models.PlaceholderValuePair>();
 				// Inputs with no value are skipped, so no empty placeholder pairs are sent.
 				foreach (string item in ServiceObject.Methods[0].InputProperties)
 				{
@@ -311,11 +311,11 @@ namespace SourceCode.SmartObjects.Services.AssureSign.ServiceObjects
 								FileToUpload = fileToUpload,
 							};
 
-							pairValues.Add(new PlaceholderValuePair { Name = item, Files = new ApiFile[] { apiFile } });
+							pairValues.Add(new Models.PlaceholderValuePair { Name = item, Files = new ApiFile[] { apiFile } });
 						}
 						else
 						{
-							pairValues.Add(new PlaceholderValuePair { Name = item, Value = value });
+							pairValues.Add(new Models.PlaceholderValuePair { Name = item, Value = value });
 						}
 					}
 				}
@@ -326,7 +326,7 @@ namespace SourceCode.SmartObjects.Services.AssureSign.ServiceObjects
 			{
 				// The values property must hold a JSON array of placeholder name/value pairs.
 				// Invalid JSON or a non-array throws here before anything is submitted.
-				templateParsed.Templates[0].Values = JArray.Parse(this.Properties.TryGetValue<string>(PropValues, false)).ToObject<PlaceholderValuePair[]>();
+				templateParsed.Templates[0].Values = JArray.Parse(this.Properties.TryGetValue<string>(PropValues, false)).ToObject<Models.PlaceholderValuePair[]>();
 			}
 
 			// The account ID is also passed to the client explicitly, alongside the cloned context

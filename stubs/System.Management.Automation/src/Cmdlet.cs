@@ -1,5 +1,6 @@
 // Stand-in for PowerShell's command base class: the engine that binds parameters and runs commands is not on
-// these machines, so Invoke runs the command's own processing steps and hands back what it wrote.
+// these machines, so Invoke runs the command's own processing steps and hands back what it wrote. Errors,
+// warnings and verbose lines go to the console, as a console host shows them.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -21,9 +22,32 @@ namespace System.Management.Automation
         {
         }
 
+        protected virtual void StopProcessing()
+        {
+        }
+
         public void WriteObject(object sendToPipeline)
         {
             _output?.Add(sendToPipeline);
+        }
+
+        public void WriteError(ErrorRecord errorRecord)
+        {
+            Console.Error.WriteLine(errorRecord);
+        }
+
+        public void WriteWarning(string text)
+        {
+            Console.WriteLine("WARNING: " + text);
+        }
+
+        public void WriteVerbose(string text)
+        {
+            Console.WriteLine("VERBOSE: " + text);
+        }
+
+        public void WriteProgress(ProgressRecord progressRecord)
+        {
         }
 
         /// <summary>

@@ -8,7 +8,21 @@ namespace System.Management.Automation
             Exception = exception;
         }
 
+        public ErrorRecord(Exception exception, string errorId, ErrorCategory errorCategory, object targetObject)
+            : this(exception)
+        {
+            FullyQualifiedErrorId = errorId;
+            Category = errorCategory;
+            TargetObject = targetObject;
+        }
+
         public Exception Exception { get; }
+
+        public string FullyQualifiedErrorId { get; }
+
+        public ErrorCategory Category { get; }
+
+        public object TargetObject { get; }
 
         public override string ToString()
         {

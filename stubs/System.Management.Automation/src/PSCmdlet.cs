@@ -1,8 +1,14 @@
-// Stand-in for PowerShell's command base class that knows how it was invoked.
+// Stand-in for PowerShell's command base class that knows how it was invoked and the host it runs in.
+using System.Management.Automation.Host;
+
 namespace System.Management.Automation
 {
     public abstract class PSCmdlet : Cmdlet
     {
         public InvocationInfo MyInvocation { get; } = new InvocationInfo();
+
+        public PSHost Host { get; } = new PSHost();
+
+        public CommandInvocationIntrinsics InvokeCommand { get; } = new CommandInvocationIntrinsics();
     }
 }

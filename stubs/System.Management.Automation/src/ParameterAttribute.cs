@@ -1,7 +1,7 @@
 // Stand-in for PowerShell's attribute that marks a command parameter.
 namespace System.Management.Automation
 {
-    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = true)]
     public sealed class ParameterAttribute : Attribute
     {
         public bool Mandatory { get; set; }
@@ -9,6 +9,8 @@ namespace System.Management.Automation
         public int Position { get; set; } = int.MinValue;
 
         public string HelpMessage { get; set; }
+
+        public string ParameterSetName { get; set; }
 
         public bool ValueFromPipeline { get; set; }
 

@@ -9,5 +9,6 @@ namespace System.Management.Automation
         public const string New = "New";
         public const string Remove = "Remove";
         public const string Set = "Set";
+        public const string Write = "Write";
     }
 }

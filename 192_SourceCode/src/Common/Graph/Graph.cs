@@ -126,10 +126,10 @@ namespace SourceCode.Common.Graph
 
     /// <summary>
     /// The shortest path over the edges, in either direction, from one vertex to another: the
-    /// vertices after the start, keyed in path order, the end last. It is empty when the two are
+    /// vertices after the start, in path order, the end last. It is empty when the two are
     /// the same vertex, and null when either is null or no path joins them.
     /// </summary>
-    public Dictionary<TKey, Vertex<TKey, TValue>> TraverseShortestPath(Vertex<TKey, TValue> from, Vertex<TKey, TValue> to)
+    public VertexCollection<TKey, TValue> TraverseShortestPath(Vertex<TKey, TValue> from, Vertex<TKey, TValue> to)
     {
       if (from == null || to == null)
       {
@@ -167,10 +167,10 @@ namespace SourceCode.Common.Graph
         steps.Push(vertex);
       }
 
-      var path = new Dictionary<TKey, Vertex<TKey, TValue>>();
+      var path = new VertexCollection<TKey, TValue>();
       foreach (var vertex in steps)
       {
-        path.Add(vertex.Key, vertex);
+        path.Add(vertex);
       }
 
       return path;

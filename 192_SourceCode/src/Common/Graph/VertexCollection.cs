@@ -55,6 +55,11 @@ namespace SourceCode.Common.Graph
     public Vertex<TKey, TValue> this[int index] => _vertices[index];
 
     /// <summary>
+    /// The keys of the vertices, in the order they were added.
+    /// </summary>
+    public ICollection<TKey> Keys => _vertices.ConvertAll(vertex => vertex.Key);
+
+    /// <summary>
     /// The number of vertices.
     /// </summary>
     public int Count => _vertices.Count;

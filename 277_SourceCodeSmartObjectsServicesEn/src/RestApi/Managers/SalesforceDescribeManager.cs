@@ -68,7 +68,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.RestApi.Managers
 
             var uri = new Uri(userInfo["urls"]["rest"]
                 .Value<string>());
-            return uri.Scheme + "://" + uri.Host;
+            return uri.GetLeftPart(UriPartial.Authority);
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.C
         /// Builds a lead conversion request from the method inputs. Id must be present and not
         /// blank, otherwise the call throws before anything else is read.
         /// </summary>
-        internal static LeadConvertRequest ToLeadConvertRequest(ExecuteHelper executeHelper)
+        internal static LeadConvertRequest ToLeadConvertRequest(this ExecuteHelper executeHelper)
         {
             var leadConvertRequest = new LeadConvertRequest();
             leadConvertRequest.LeadId = executeHelper.GetInputValue<string>("Id");
@@ -64,7 +64,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.C
         /// required to match the id pattern. The second is only checked and added when it is not
         /// empty.
         /// </summary>
-        internal static MergeRequest ToMergeRequest(ExecuteHelper executeHelper)
+        internal static MergeRequest ToMergeRequest(this ExecuteHelper executeHelper)
         {
             var mergeRequest = new MergeRequest();
             mergeRequest.Id = executeHelper.GetInputValue<string>("Id");
@@ -100,7 +100,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.C
         /// <summary>
         /// Both metadata values are read with GetValue, so a blank setting comes back as null.
         /// </summary>
-        internal static SalesforceConfig ToSalesforceConfig(ServiceConfiguration serviceConfiguration)
+        internal static SalesforceConfig ToSalesforceConfig(this ServiceConfiguration serviceConfiguration)
         {
             return new SalesforceConfig
             {

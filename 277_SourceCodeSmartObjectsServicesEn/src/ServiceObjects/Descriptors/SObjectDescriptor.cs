@@ -100,7 +100,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.D
                         ServiceObjectName = parentServiceObject.Name,
                         AssociationMetaData = new MetaData { DisplayName = associationName },
                         AssociatedServiceObjectMetaData = new MetaData { DisplayName = parentServiceObject.MetaData.DisplayName },
-                        AssociationType = AssociationType.Reference
+                        AssociationType = AssociationType.ManyToOne
                     };
                     AssociatedProperty associatedProperty = new AssociatedProperty
                     {
@@ -161,7 +161,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.D
                 ServiceObjectName = FormatText.SystemName(associatedServiceObjectDisplayName),
                 AssociationMetaData = new MetaData { DisplayName = associationDisplayName },
                 AssociatedServiceObjectMetaData = new MetaData { DisplayName = associatedServiceObjectDisplayName },
-                AssociationType = ServiceSDK.Types.AssociationType.Reference
+                AssociationType = ServiceSDK.Types.AssociationType.ManyToOne
             };
             serviceObject.Associations.Add(association);
 

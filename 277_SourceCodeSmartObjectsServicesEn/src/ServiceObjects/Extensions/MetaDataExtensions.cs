@@ -26,6 +26,22 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.E
         }
 
         /// <summary>
+        /// Reads back what AddEnumServiceElement stored for this enum type, ignoring case; null
+        /// when the element is missing or names no member.
+        /// </summary>
+        internal static TEnum? GetEnumServiceElement<TEnum>(this MetaData metaData)
+            where TEnum : struct
+        {
+            if (metaData == null)
+            {
+                throw new ArgumentNullException(nameof(metaData));
+            }
+
+            var value = metaData.ServiceProperties[typeof(TEnum).Name.ToUpperInvariant()] as string;
+            return Enum.TryParse(value, true, out TEnum result) ? result : (TEnum?)null;
+        }
+
+        /// <summary>
         /// Replaces the value if the key already exists and adds it otherwise, so repeated calls
         /// never fail on a duplicate key.
         /// </summary>

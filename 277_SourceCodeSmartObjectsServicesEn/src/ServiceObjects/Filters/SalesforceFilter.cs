@@ -84,7 +84,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.F
                         throw new Exception(Resources.ImageFilterUnsupported);
                     case SoType.Memo:
                         return Memo(value);
-                    case SoType.Multivalue:
+                    case SoType.MultiValue:
                         return Multi(value);
                     case SoType.Number:
                         Convert.ToInt32(value.Value);

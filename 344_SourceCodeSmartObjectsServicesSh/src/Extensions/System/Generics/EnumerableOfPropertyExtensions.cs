@@ -83,7 +83,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.System
         /// <returns>
         /// The boolean value of the incomming property
         /// </returns>
-        public static bool? GetPropertyBoolValue(this IEnumerable<Property> properties, string name, bool? defaultValue)
+        public static bool? GetPropertyBoolValue(this IEnumerable<Property> properties, string name, bool? defaultValue = null)
         {
             var p = GetPropertyByName(properties, name);
             if (p != null)
@@ -219,7 +219,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.System
         /// <param name="propertyName">Name of the property.</param>
         /// <param name="required">if set to <c>true</c> [required].</param>
         /// <param name="isReturn">If this property is a return value for a method, this should be true, otherwise if this is a set value for a SO method false.</param>
-        public static void AddPropertyToMethod(this IEnumerable<Property> properties, Method method, string propertyName, bool required, bool isReturn)
+        public static void AddPropertyToMethod(this IEnumerable<Property> properties, Method method, string propertyName, bool required = false, bool isReturn = true)
         {
             // If the name is unknown, an exception is thrown instead of the method being skipped
             // silently. The lookup ignores case.

@@ -144,7 +144,7 @@ namespace SourceCode.SmartObjects.Services.Helpers.Execute
                 case SoType.AutoGuid:
                     return typeof(Guid);
                 case SoType.Number:
-                case SoType.AutoNumber:
+                case SoType.Autonumber:
                     return typeof(long);
                 case SoType.DateTime:
                     return typeof(DateTime);
@@ -256,11 +256,11 @@ namespace SourceCode.SmartObjects.Services.Helpers.Execute
                 throw new ArgumentNullException("value");
             // An explicit behaviour wins; otherwise IsClear gives Clear, and a null value gives
             // Null.
-            return value.ValueBehaviour != ValueBehaviour.Default
+            return value.ValueBehaviour != ValueBehaviour.None
                 ? value.ValueBehaviour
                 : (value.IsClear
                     ? ValueBehaviour.Clear
-                    : (value.Value != null ? ValueBehaviour.Default : ValueBehaviour.Null));
+                    : (value.Value != null ? ValueBehaviour.None : ValueBehaviour.Null));
         }
 
         protected virtual ValueBehaviour GetDerivedValueBehavior(MethodParameter parameter)
@@ -272,7 +272,7 @@ namespace SourceCode.SmartObjects.Services.Helpers.Execute
             // Default.
             return string.Equals(valueString, _scnull, StringComparison.CurrentCultureIgnoreCase)
                 ? ValueBehaviour.Clear
-                : (valueString == null ? ValueBehaviour.Null : ValueBehaviour.Default);
+                : (valueString == null ? ValueBehaviour.Null : ValueBehaviour.None);
         }
 
         protected virtual object GetEmptyValue(Type type)

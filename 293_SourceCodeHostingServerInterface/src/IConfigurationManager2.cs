@@ -1,0 +1,10 @@
+namespace SourceCode.Hosting.Server.Interfaces
+{
+    /// <summary>
+    /// The host's configuration manager as the services that need more of the configuration ask for
+    /// it; null from the host when its configuration manager is not one.
+    /// </summary>
+    public interface IConfigurationManager2 : IConfigurationManager
+    {
+    }
+}

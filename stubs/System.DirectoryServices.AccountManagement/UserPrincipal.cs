@@ -1,0 +1,21 @@
+// Stand-in for System.DirectoryServices.AccountManagement (not shipped by Mono): a user account of a
+// directory, found by its identity within a context.
+namespace System.DirectoryServices.AccountManagement
+{
+    public class UserPrincipal : IDisposable
+    {
+        public string UserPrincipalName { get; set; }
+
+        public static UserPrincipal FindByIdentity(PrincipalContext context, string identityValue)
+        {
+            if (context == null)
+                throw new ArgumentNullException("context");
+
+            throw new PrincipalServerDownException("The server could not be contacted.");
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
