@@ -144,7 +144,13 @@ namespace SourceCode.SmartObjects.Client
         // The types the PDF converter (part 146) refuses as a key property; appended likewise.
         Structured,
 
-        BlankEnumeration
+        BlankEnumeration,
+
+        // The types the workflow's SmartObject filter builder (part 222) gives string and time span
+        // values; appended likewise.
+        String,
+
+        TimeSpan
     }
 
     /// <summary>

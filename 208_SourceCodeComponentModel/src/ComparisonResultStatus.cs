@@ -13,6 +13,10 @@ namespace SourceCode.ComponentModel
         /// <summary>
         /// The item is not on the target, so deploying it creates it there.
         /// </summary>
-        MissingInTarget = 5
+        MissingInTarget = 5,
+        /// <summary>
+        /// The item is the same as the one on the target, so it need not be deployed again.
+        /// </summary>
+        Unchanged = 6
     }
 }

@@ -11,6 +11,10 @@ namespace SourceCode.ComponentModel
         /// </summary>
         None,
         Version,
-        MissingReference
+        MissingReference,
+        /// <summary>
+        /// A conflict a rule of the user's raised.
+        /// </summary>
+        UserDefinedConflict
     }
 }

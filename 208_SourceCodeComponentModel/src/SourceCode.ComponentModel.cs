@@ -866,6 +866,10 @@ namespace SourceCode.ComponentModel {
         DoNotThrowOnNullOrEmptyKey = DoNotThrowOnInvalidKey,
         DoNotThrowOnNullOrEmptyNamespace = DoNotThrowOnInvalidNamespace,
         /// <summary>
+        /// The item is looked up as the session's conflict resolutions resolve it.
+        /// </summary>
+        ResolveConflicting = 0x40000000,
+        /// <summary>
         /// What a cache keeps of an item unless told otherwise: its members and references.
         /// </summary>
         Default = Members | References,
@@ -957,7 +961,11 @@ namespace SourceCode.ComponentModel {
         /// <summary>
         /// References is the union of the three single bits: 1 | 2 | 4 = 7.
         /// </summary>
-        References = 7
+        References = 7,
+        /// <summary>
+        /// The items are looked up as the session's conflict resolutions resolve them.
+        /// </summary>
+        ResolveConflicting = 8
     }
 
     /// <summary>

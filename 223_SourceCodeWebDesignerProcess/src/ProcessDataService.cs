@@ -28,6 +28,7 @@ namespace SourceCode.WebDesigner.Process
     using SourceCode.WebDesigner.Process.Models;
     using SourceCode.WebDesigner.Process.ProcessObjects;
     using SourceCode.WebDesigner.Process.ProcessObjects.Interfaces;
+    using ProcessHistoryInfo = SourceCode.WebDesigner.Management.ProcessHistoryInfo;
 
     public class ProcessDataService : IProcessDataService
     {
@@ -1086,7 +1087,7 @@ namespace SourceCode.WebDesigner.Process
                 Guid workflowId = workflowIntegration.SaveSharePointWorkflowStatus(
                     workflowName,
                     new Guid(settingsId),
-                    WorkflowStatus.Available,
+                    WorkflowStatus.Deployed,
                     getStartWorkflowType(getEventReceiverList(eventReceivers)),
                     siteUrl,
                     new Guid(listId),
@@ -1148,7 +1149,7 @@ namespace SourceCode.WebDesigner.Process
                 // Remote receivers are registered only when there is at least one automatic event.
                 // A Manual-only or empty list skips registration, but the receiver list is still
                 // handed to ManageEventReceivers below.
-                if (startType == WorkflowStartType.Auto || startType == WorkflowStartType.AutoAndManual)
+                if (startType == WorkflowStartType.Events || startType == WorkflowStartType.EventAndManual)
                 {
                     WebServiceUrlHelper webServiceUrlHelper = new WebServiceUrlHelper(siteUrl);
                     workflowIntegration.RegisterRemoteEventReceivers(siteUrl, listId, eventReceivers.Replace(manualEventType.ToString(), string.Empty), webServiceUrlHelper.GetWebServiceUrl());
@@ -1275,7 +1276,7 @@ namespace SourceCode.WebDesigner.Process
                 Guid workflowId = workflowIntegration.SaveSharePointWorkflowStatus(
                     workflowName,
                     settingId,
-                    WorkflowStatus.Available,
+                    WorkflowStatus.Deployed,
                     getStartWorkflowType(eventReceiverIntList),
                     siteUrl,
                     listId,
@@ -1293,7 +1294,7 @@ namespace SourceCode.WebDesigner.Process
                     {
                         workflowIntegration.ManageEventReceivers(workflowId, settingId, eventReceiverIntList, siteUrl, listId);
                     }
-                    if (startType == WorkflowStartType.Auto || startType == WorkflowStartType.AutoAndManual)
+                    if (startType == WorkflowStartType.Events || startType == WorkflowStartType.EventAndManual)
                     {
                         WebServiceUrlHelper webServiceUrlHelper = new WebServiceUrlHelper(siteUrl);
                         workflowIntegration.RegisterRemoteEventReceivers(siteUrl, listId, eventReceivers.Replace(manualEventType.ToString(), string.Empty), webServiceUrlHelper.GetWebServiceUrl());
@@ -1448,7 +1449,7 @@ namespace SourceCode.WebDesigner.Process
                                 // look for a read method type first
                                 foreach (SmartMethodBase method in allMethods)
                                 {
-                                    if (method.Type == MethodType.Read)
+                                    if (method.Type == MethodType.read)
                                     {
                                         secondaryItemRef.smartObjectMethodName = method.Name;
                                         secondaryItemRef.smartObjectMethodDisplyName = method.Metadata.DisplayName;
@@ -1463,7 +1464,7 @@ namespace SourceCode.WebDesigner.Process
                                 {
                                     foreach (SmartMethodBase method in allMethods)
                                     {
-                                        if (method.Type == MethodType.List)
+                                        if (method.Type == MethodType.list)
                                         {
                                             secondaryItemRef.smartObjectMethodName = method.Name;
                                             secondaryItemRef.smartObjectMethodDisplyName = method.Metadata.DisplayName;
@@ -1552,16 +1553,16 @@ namespace SourceCode.WebDesigner.Process
             }
             else if (eventReceiverIntList.Count > 1 & isManualEventType)
             {
-                return WorkflowStartType.AutoAndManual;
+                return WorkflowStartType.EventAndManual;
             }
 
             if (eventReceiverIntList.Count > 0)
             {
-                return WorkflowStartType.Auto;
+                return WorkflowStartType.Events;
             }
             else
             {
-                return WorkflowStartType.Unavailable;
+                return WorkflowStartType.None;
             }
 
         }
@@ -1857,7 +1858,7 @@ namespace SourceCode.WebDesigner.Process
             {
                 // The procedure's result comes back through a return-value parameter, not through
                 // a result set.
-                var returnValue = DbRefValue.CreateReturn<int>();
+                var returnValue = DbRefValue.CreateReturn();
                 dac.ExecuteNonQuery(
     "[Designer].[CheckCollabKprx]",
     "ProcessId", existingId,

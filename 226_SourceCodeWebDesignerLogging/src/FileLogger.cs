@@ -292,7 +292,7 @@ namespace SourceCode.WebDesigner.Logging
         {
             // Name and category are joined as "name - category"; overloads without a category pass
             // the name alone, and those without a name pass an empty category.
-            return this.Log(Severity.DEBUG, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Debug, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageCategory">Message Category.</param>
         public bool LogDebugMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory)
         {
-            return this.Log(Severity.DEBUG, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Debug, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         /// <summary>
@@ -318,7 +318,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="messageIdentityObject">IdentityObject</param>
         public bool LogDebugMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory, long MessageID, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.DEBUG, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Debug, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         /// <summary>
@@ -331,7 +331,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageID">MessageID</param>
         public bool LogDebugMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory, long MessageID)
         {
-            return this.Log(Severity.DEBUG, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Debug, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         /// <summary>
@@ -342,7 +342,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="messageIdentityObject">IdentityObject</param>
         public bool LogDebugMessage(string MessageSource, string MessageString, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.DEBUG, MessageString, string.Empty, MessageSource);
+            return this.Log(Severity.Debug, MessageString, string.Empty, MessageSource);
         }
 
         /// <summary>
@@ -352,7 +352,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageString">Message string.</param>
         public bool LogDebugMessage(string MessageSource, string MessageString)
         {
-            return this.Log(Severity.DEBUG, MessageString, string.Empty, MessageSource);
+            return this.Log(Severity.Debug, MessageString, string.Empty, MessageSource);
         }
 
         /// <summary>
@@ -364,7 +364,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="messageIdentityObject">IdentityObject</param>
         public bool LogDebugMessage(string MessageSource, string MessageName, string MessageString, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.DEBUG, MessageString, MessageName, MessageSource);
+            return this.Log(Severity.Debug, MessageString, MessageName, MessageSource);
         }
 
         /// <summary>
@@ -375,7 +375,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageString">Message string.</param>
         public bool LogDebugMessage(string MessageSource, string MessageName, string MessageString)
         {
-            return this.Log(Severity.DEBUG, MessageString, MessageName, MessageSource);
+            return this.Log(Severity.Debug, MessageString, MessageName, MessageSource);
         }
 
         #region LogErrorMessage
@@ -388,7 +388,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageString">Message string.</param>
         public bool LogErrorMessage(string MessageSource, string MessageName, string MessageString)
         {
-            return this.Log(Severity.ERROR, MessageString, MessageName, MessageSource);
+            return this.Log(Severity.Error, MessageString, MessageName, MessageSource);
         }
 
         /// <summary>
@@ -400,7 +400,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="messageIdentityObject">IdentityObject</param>
         public bool LogErrorMessage(string MessageSource, string MessageName, string MessageString, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.ERROR, MessageString, MessageName, MessageSource);
+            return this.Log(Severity.Error, MessageString, MessageName, MessageSource);
         }
 
         /// <summary>
@@ -410,7 +410,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageString">Message string.</param>
         public bool LogErrorMessage(string MessageSource, string MessageString)
         {
-            return this.Log(Severity.ERROR, MessageString, string.Empty, MessageSource);
+            return this.Log(Severity.Error, MessageString, string.Empty, MessageSource);
         }
 
         /// <summary>
@@ -421,7 +421,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="messageIdentityObject">IdentityObject</param>
         public bool LogErrorMessage(string MessageSource, string MessageString, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.ERROR, MessageString, string.Empty, MessageSource);
+            return this.Log(Severity.Error, MessageString, string.Empty, MessageSource);
         }
 
         /// <summary>
@@ -434,7 +434,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageID">MessageID</param>
         public bool LogErrorMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory, long MessageID)
         {
-            return this.Log(Severity.ERROR, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Error, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         /// <summary>
@@ -448,7 +448,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageID">MessageID</param>
         public bool LogErrorMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory, long MessageID, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.ERROR, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Error, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         /// <summary>
@@ -460,7 +460,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageCategory">Message Category</param>
         public bool LogErrorMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory)
         {
-            return this.Log(Severity.ERROR, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Error, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         /// <summary>
@@ -473,7 +473,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="messageIdentityObject">IdentityObject</param>
         public bool LogErrorMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.ERROR, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Error, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
         #endregion LogErrorMessage
 
@@ -514,7 +514,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageCategory">Message Category</param>
         public bool LogInfoMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory)
         {
-            return this.Log(Severity.INFO, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Info, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         /// <summary>
@@ -528,7 +528,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="messageIdentityObject">IdentityObject</param>
         public bool LogInfoMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory, long MessageID, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.INFO, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Info, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         /// <summary>
@@ -541,7 +541,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageID">MessageID</param>
         public bool LogInfoMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory, long MessageID)
         {
-            return this.Log(Severity.INFO, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Info, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         /// <summary>
@@ -552,7 +552,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageString">Message string.</param>
         public bool LogInfoMessage(string MessageSource, string MessageName, string MessageString)
         {
-            return this.Log(Severity.INFO, MessageString, MessageName, MessageSource);
+            return this.Log(Severity.Info, MessageString, MessageName, MessageSource);
         }
 
         /// <summary>
@@ -563,7 +563,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="messageIdentityObject">IdentityObject</param>
         public bool LogInfoMessage(string MessageSource, string MessageString, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.INFO, MessageString, string.Empty, MessageSource);
+            return this.Log(Severity.Info, MessageString, string.Empty, MessageSource);
         }
 
         /// <summary>
@@ -575,7 +575,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="messageIdentityObject">IdentityObject</param>
         public bool LogInfoMessage(string MessageSource, string MessageName, string MessageString, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.INFO, MessageString, MessageName, MessageSource);
+            return this.Log(Severity.Info, MessageString, MessageName, MessageSource);
         }
 
         /// <summary>
@@ -588,7 +588,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="messageIdentityObject">IdentityObject</param>
         public bool LogInfoMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.INFO, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Info, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         /// <summary>
@@ -598,7 +598,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageString">Message string.</param>
         public bool LogInfoMessage(string MessageSource, string MessageString)
         {
-            return this.Log(Severity.INFO, MessageString, string.Empty, MessageSource);
+            return this.Log(Severity.Info, MessageString, string.Empty, MessageSource);
         }
         #endregion LogInfoMessge
 
@@ -722,7 +722,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="messageIdentityObject">IdentityObject</param>
         public bool LogWarningMessage(string MessageSource, string MessageString, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.WARNING, MessageString, string.Empty, MessageSource);
+            return this.Log(Severity.Warning, MessageString, string.Empty, MessageSource);
         }
 
         /// <summary>
@@ -734,7 +734,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageCategory">The Message Category.</param>
         public bool LogWarningMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory)
         {
-            return this.Log(Severity.WARNING, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Warning, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         /// <summary>
@@ -746,7 +746,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="messageIdentityObject">IdentityObject</param>
         public bool LogWarningMessage(string MessageSource, string MessageName, string MessageString, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.WARNING, MessageString, MessageName, MessageSource);
+            return this.Log(Severity.Warning, MessageString, MessageName, MessageSource);
         }
 
         /// <summary>
@@ -757,7 +757,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageString">The message string.</param>
         public bool LogWarningMessage(string MessageSource, string MessageName, string MessageString)
         {
-            return this.Log(Severity.WARNING, MessageString, MessageName, MessageSource);
+            return this.Log(Severity.Warning, MessageString, MessageName, MessageSource);
         }
 
         /// <summary>
@@ -770,7 +770,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="messageIdentityObject">IdentityObject</param>
         public bool LogWarningMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.WARNING, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Warning, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         /// <summary>
@@ -780,7 +780,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageString">The message string.</param>
         public bool LogWarningMessage(string MessageSource, string MessageString)
         {
-            return this.Log(Severity.WARNING, MessageString, string.Empty, MessageSource);
+            return this.Log(Severity.Warning, MessageString, string.Empty, MessageSource);
         }
 
         /// <summary>
@@ -794,7 +794,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="messageIdentityObject">IdentityObject</param>
         public bool LogWarningMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory, long MessageID, MessageIdentityObject messageIdentityObject)
         {
-            return this.Log(Severity.WARNING, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Warning, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         /// <summary>
@@ -807,7 +807,7 @@ namespace SourceCode.WebDesigner.Logging
         /// <param name="MessageID">MessageID.</param>
         public bool LogWarningMessage(string MessageSource, string MessageName, string MessageString, string MessageCategory, long MessageID)
         {
-            return this.Log(Severity.WARNING, MessageString, MessageName + " - " + MessageCategory, MessageSource);
+            return this.Log(Severity.Warning, MessageString, MessageName + " - " + MessageCategory, MessageSource);
         }
 
         #endregion

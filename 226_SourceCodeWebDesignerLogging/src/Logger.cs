@@ -81,7 +81,7 @@ namespace SourceCode.WebDesigner.Logging
             bool hasValue = Enum.TryParse<Severity>(ConfigurationManager.AppSettings["Logging.LogSeverity"], out configuredSeverity);
             // A missing or unrecognised Logging.LogSeverity defaults to ERROR, so only ERROR and
             // higher pass AllowSeverity.
-            _loggingConfig.ConfiguredSeverity = hasValue ? configuredSeverity : Severity.ERROR;
+            _loggingConfig.ConfiguredSeverity = hasValue ? configuredSeverity : Severity.Error;
 
             // Cached as an int so AllowSeverity compares without touching the configuration;
             // ConfiguredSeverity on this class is not the value used.

@@ -1333,7 +1333,7 @@ namespace SourceCode.WebDesigner.ServerProvider
           {
             try
             {
-              var decrypted = MachineKeyUtility.Decrypt(cookie.Value);
+              var decrypted = MachineKeyUtility.Decrypt(cookie.Value, false);
               var parts = decrypted.Split((char)0);
               if (identityName.Equals(parts[1], StringComparison.OrdinalIgnoreCase))
               {
@@ -1437,7 +1437,7 @@ namespace SourceCode.WebDesigner.ServerProvider
           }
 
           // Save to cookie
-          var cookieValue = MachineKeyUtility.Encrypt(token.ToString());
+          var cookieValue = MachineKeyUtility.Encrypt(token.ToString(), false);
           var cookie = new HttpCookie(AuthenticationCookieName, cookieValue);
           cookie.HttpOnly = ConnectionClass.HttpOnlyCookie;
           cookie.Path = HttpRuntime.AppDomainAppVirtualPath;
@@ -2170,9 +2170,9 @@ namespace SourceCode.WebDesigner.ServerProvider
     /// Returns a K2 environment settings manager object; initializes environment object model to Live if it is not already set.
     /// </summary>
     /// <returns></returns>
-    public static EnvironmentSettingsManager GetEnvironmentSettingsManagerInstance()
+    public static SourceCode.EnvironmentSettings.Client.EnvironmentSettingsManager GetEnvironmentSettingsManagerInstance()
     {
-      var environmentManager = new EnvironmentSettingsManager(false, false);
+      var environmentManager = new SourceCode.EnvironmentSettings.Client.EnvironmentSettingsManager(false, false);
 
       // Even if only reading (IsReadOnly) can't use connectAsInternalPool because it doesn't authenticate it first - it needs to know the label.
       // Environment settings extend to tables in the K2[Server] database ("K2HOST_ToplineEnvironmentVars"), which requires authenticated credentials to retrieve in *most* cases.

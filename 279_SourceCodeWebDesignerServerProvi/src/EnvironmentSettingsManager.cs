@@ -125,7 +125,7 @@ namespace SourceCode.WebDesigner.ServerProvider
     /// </summary>
     public void Refresh()
     {
-      ((EnvironmentObject)_environmentManager).Refresh();
+      _environmentManager.Refresh();
     }
 
     #region GetEnvironmentFields

@@ -54,7 +54,7 @@ namespace SourceCode.WebDesigner.ServerProvider
                         new ProcessInfo
                         {
                             FullName = s.FullName,
-                            ProcID = s.ProcID,
+                            ProcessID = s.ProcID,
                             VersionNumber = s.VersionNumber
                         })
                 .FirstOrDefault();

@@ -412,7 +412,7 @@ MarshalByRefObject, IDisposable
     return (null);
   }
 
-  public
+  internal
   void
   LoadExtenders(List<Extender> exts)
   {

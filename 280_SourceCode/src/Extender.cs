@@ -1,10 +1,11 @@
 using System;
 
 /// <summary>
-/// Serializable, so instances can be copied by value across remoting or serialization.
+/// Serializable, so instances can be copied by value across remoting or serialization. Internal:
+/// the authoring Extender that the design shapes name must not be hidden by this global one.
 /// </summary>
 [global::System.Serializable]
-public class Extender
+internal class Extender
 {
     public Extender()
     {

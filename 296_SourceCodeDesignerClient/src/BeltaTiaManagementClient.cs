@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
-using SourceCode.Categories.Client.CategoryServer;
+using static SourceCode.Categories.Client.CategoryServer;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Management;
@@ -736,11 +736,11 @@ namespace SourceCode.Designer.Client
         /// <param name="jsonString">Sring value for json</param>
         /// <returns>JSON object</returns>
         [SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods")]
-        public static object ParseJSON(string jsonString)
+        public static Newtonsoft.Json.Linq.JObject ParseJSON(string jsonString)
         {
             // The argument is passed through unchecked, and the suppression attribute covers that
             // missing check.
-            return ComponentController.ParseJSON(jsonString);
+            return (Newtonsoft.Json.Linq.JObject)ComponentController.ParseJSON(jsonString);
         }
 
         #region IDisposable Support

@@ -49,7 +49,7 @@ namespace SourceCode.Designer.Client
 		/// Constructor for a session call
 		/// </summary>
 		/// <param name="parameters">Parameters to the execute call</param>
-		public FrameworkMethodInfo(object[] parameters)
+		public FrameworkMethodInfo(params object[] parameters)
 		{
 			// The array is stored as given, not copied, so changes the caller makes to it later
 			// show up in GetParameters().

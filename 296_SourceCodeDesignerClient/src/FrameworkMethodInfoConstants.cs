@@ -96,9 +96,9 @@ namespace SourceCode.Designer.Client
         /// </summary>
         public static class Hosts
         {
-            public static string SmartForms = "SmartForms";
-            public static string StandAlone = "StandAlone";
-            public static string SharePoint = "SharePoint";
+            public const string SmartForms = "SmartForms";
+            public const string StandAlone = "StandAlone";
+            public const string SharePoint = "SharePoint";
         }
     }
 }

@@ -2,7 +2,7 @@
 
 using System;
 using System.Collections.Generic;
-using SourceCode.Categories.Client.CategoryServer;
+using static SourceCode.Categories.Client.CategoryServer;
 using SourceCode.WebDesigner.Management;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider;
 
@@ -53,7 +53,7 @@ namespace SourceCode.Designer.Client
 
         void LinkProcessToCategory(string host, string categoryId, string processDataId, string processName);
 
-		IEnumerable<ProcessInfo> FindProcessesByName(string processName);
+		IEnumerable<SourceCode.WebDesigner.Management.ProcessInfo> FindProcessesByName(string processName);
 		
 		IProcessInfo GetProcessInfo(string jsonId);
 

@@ -1,4 +1,4 @@
-using SourceCode.Categories.Client.CategoryServer;
+using static SourceCode.Categories.Client.CategoryServer;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Management;
 using System;

@@ -25,7 +25,7 @@ using SourceCode.WebDesigner.Process;
 
 namespace SourceCode.Designer.Runtime
 {
-    public class BeltaTiaHostedServer : IHostableServer
+    public class BeltaTiaHostedServer : IHostableServer, IServiceProvider
     {
         private SolutionHostedServer _solutionHostedServer;
         private ILogger _logger;
@@ -258,7 +258,7 @@ namespace SourceCode.Designer.Runtime
 
             // The session user is impersonated only after the connection has been opened with the
             // configured connection string.
-            this._serviceMarshalling.GetSecurityManagerContext().ImpersonateSessionUserByName(this._serviceMarshalling.GetSessionManagerContext().CurrentSessionCookie, this._serviceMarshalling.GetSessionManagerContext().CurrentSessionOwner.FQN, ImpersonationType.Normal, true);
+            this._serviceMarshalling.GetSecurityManagerContext().ImpersonateSessionUserByName(this._serviceMarshalling.GetSessionManagerContext().CurrentSessionCookie, this._serviceMarshalling.GetSessionManagerContext().CurrentSessionOwner.FQN, ImpersonationType.UserRequested, true);
             return api;
         }
 
@@ -551,7 +551,7 @@ namespace SourceCode.Designer.Runtime
             if (processInfo == null)
                 throw new ArgumentNullException("processInfo");
 
-            var category = GetCategoryDataByDataIdInternal(processInfo.Id.ToString(), CategoryServer.dataType.ProcessData);
+            var category = GetCategoryDataByDataIdInternal(processInfo.Id.ToString(), CategoryServer.dataType.Process);
             return GetFileInfoModel(processInfo, category);
         }
 
@@ -658,7 +658,7 @@ namespace SourceCode.Designer.Runtime
                 //delete the Source (Kprx) if it was never published, otherwise don't delete it since its linked to a smartobject.
                 if(deleteSource)
                 {
-                    var categoryIdBySourceProcess = api.GetCategoryIdByDataId(sourceProcessId.ToString(), CategoryServer.dataType.ProcessData);
+                    var categoryIdBySourceProcess = api.GetCategoryIdByDataId(sourceProcessId.ToString(), CategoryServer.dataType.Process);
                     api.DeleteProcessById(FrameworkMethodInfoConstants.Hosts.SmartForms, sourceProcessId.GetValueOrDefault(), user, categoryIdBySourceProcess);
                 }
                 // The new copy is unlocked last, after it has been linked and any temporary source

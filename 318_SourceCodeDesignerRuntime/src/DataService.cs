@@ -7,6 +7,7 @@ using SourceCode.Designer.Client;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider;
 using SourceCode.WebDesigner.Management;
 using ProcessInfo = SourceCode.WebDesigner.Management.ProcessInfo;
+using ProcessHistoryInfo = SourceCode.Designer.Client.ProcessHistoryInfo;
 
 namespace SourceCode.Designer.Runtime
 {

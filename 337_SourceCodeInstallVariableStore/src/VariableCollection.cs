@@ -79,6 +79,16 @@ namespace SourceCode.Install.VariableStore
             return text;
         }
 
+        /// <summary>
+        /// The variable names, e.g. "[HOST]", that the text refers to, each once.
+        /// </summary>
+        public static List<string> ParseRequiredVariables(string text)
+        {
+            return string.IsNullOrEmpty(text)
+                ? new List<string>()
+                : Regex.Matches(text, @"\[[^\[\]]+\]").Cast<Match>().Select(m => m.Value).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+        }
+
         static bool Matches(Variable variable, string name)
         {
             return string.Equals(variable.Name, name, StringComparison.OrdinalIgnoreCase);

@@ -1,9 +1,13 @@
 // Stand-in for the Microsoft Graph client library (see Microsoft.Graph.csproj).
 using System;
+using System.Configuration;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 
 namespace Microsoft.Graph
 {
@@ -15,8 +19,24 @@ namespace Microsoft.Graph
     {
         private static readonly HttpClient HttpClient = new HttpClient();
 
+        private static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings
+        {
+            ContractResolver = new CamelCasePropertyNamesContractResolver(),
+            NullValueHandling = NullValueHandling.Ignore,
+            Converters = { new StringEnumConverter(new CamelCaseNamingStrategy()) }
+        });
+
+        /// <summary>
+        /// The service's address, unless the appSettings key Microsoft.Graph.BaseUrl names another
+        /// (the tests: a listener on this machine).
+        /// </summary>
         public GraphServiceClient(IAuthenticationProvider authenticationProvider)
-            : this("https://graph.microsoft.com/v1.0", authenticationProvider)
+            : this(ConfigurationManager.AppSettings["Microsoft.Graph.BaseUrl"] ?? "https://graph.microsoft.com/v1.0", authenticationProvider)
+        {
+        }
+
+        public GraphServiceClient(IAuthenticationProvider authenticationProvider, IHttpProvider httpProvider)
+            : this(authenticationProvider)
         {
         }
 
@@ -41,6 +61,14 @@ namespace Microsoft.Graph
         }
 
         /// <summary>
+        /// The signed-in user of the token.
+        /// </summary>
+        public UserRequestBuilder Me
+        {
+            get { return new UserRequestBuilder(this, BaseUrl + "/me"); }
+        }
+
+        /// <summary>
         /// The JSON answer of one request; a status other than success throws a ServiceException
         /// with that status and the service's error message.
         /// </summary>
@@ -56,10 +84,18 @@ namespace Microsoft.Graph
                     string text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     JObject json = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
                     if (!response.IsSuccessStatusCode)
-                        throw new ServiceException(response.StatusCode, (string)json.SelectToken("error.message") ?? response.ReasonPhrase);
+                        throw new ServiceException(response.StatusCode, (string)json.SelectToken("error.message") ?? response.ReasonPhrase, (string)json.SelectToken("error.code"));
                     return json;
                 }
             }
+        }
+
+        /// <summary>
+        /// An object as the service's JSON.
+        /// </summary>
+        internal static JObject ToJson(object value)
+        {
+            return JObject.FromObject(value, Serializer);
         }
 
         /// <summary>

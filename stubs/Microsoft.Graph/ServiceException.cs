@@ -9,12 +9,15 @@ namespace Microsoft.Graph
     /// </summary>
     public class ServiceException : Exception
     {
-        public ServiceException(HttpStatusCode statusCode, string message)
+        public ServiceException(HttpStatusCode statusCode, string message, string code = null)
             : base(message)
         {
             StatusCode = statusCode;
+            Error = new Error { Code = code, Message = message };
         }
 
         public HttpStatusCode StatusCode { get; private set; }
+
+        public Error Error { get; private set; }
     }
 }

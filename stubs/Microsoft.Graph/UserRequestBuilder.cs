@@ -14,6 +14,25 @@ namespace Microsoft.Graph
         }
 
         /// <summary>
+        /// The messages of the user's mailbox.
+        /// </summary>
+        public MessagesCollectionRequestBuilder Messages
+        {
+            get { return new MessagesCollectionRequestBuilder(Client, RequestUrl + "/messages"); }
+        }
+
+        /// <summary>
+        /// The sendMail action: sends the message from the user's mailbox.
+        /// </summary>
+        public ActionRequestBuilder SendMail(Message message, bool? saveToSentItems = null)
+        {
+            var parameters = new Newtonsoft.Json.Linq.JObject(new Newtonsoft.Json.Linq.JProperty("message", GraphServiceClient.ToJson(message)));
+            if (saveToSentItems.HasValue)
+                parameters.Add("saveToSentItems", saveToSentItems.Value);
+            return new ActionRequestBuilder(Client, RequestUrl + "/sendMail", parameters);
+        }
+
+        /// <summary>
         /// The ids of the groups the user is in, directly or through other groups.
         /// </summary>
         public GetMemberGroupsRequestBuilder GetMemberGroups(bool securityEnabledOnly)

@@ -9,5 +9,8 @@ namespace SourceCode.DebugLog
         SqlData,
         Warning,
         Error,
+        // The names the mail shape (270) writes its step traces and errors under.
+        VERBOSE = Trace,
+        ERROR = Error,
     }
 }

@@ -57,5 +57,24 @@ namespace SourceCode
         /// SmartObjects runtime service do.
         /// </summary>
         IsLocal = 131072,
+        /// <summary>
+        /// The type is not deployed with the package.
+        /// </summary>
+        NotDeployable = 262144,
+        /// <summary>
+        /// The item replaces the one it stands for outside the model.
+        /// </summary>
+        Replace = 524288,
+        /// <summary>
+        /// The type is a service instance, which runs as system when ExecuteAsSystem is set.
+        /// </summary>
+        ServiceInstance = 1048576,
+        ExecuteAsSystem = 2097152,
+        /// <summary>
+        /// The type is a routing token, a category or a deployment server type.
+        /// </summary>
+        RoutingToken = 4194304,
+        Category = 8388608,
+        DeployServer = 16777216,
     }
 }

@@ -67,7 +67,7 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
                     break;
                 emailAddress = redirectAddress;
             }
-            throw new InvalidOperationException("Autodiscover found no service URL for " + emailAddress + ".", last);
+            throw new AutodiscoverLocalException("Autodiscover found no service URL for " + emailAddress + ".", last);
         }
 
         private XDocument Post(Uri url, string emailAddress)

@@ -20,8 +20,11 @@ namespace Microsoft.Exchange.WebServices.Data
             ToRecipients = new EmailAddressCollection();
             CcRecipients = new EmailAddressCollection();
             BccRecipients = new EmailAddressCollection();
+            ReplyTo = new EmailAddressCollection();
             Attachments = new AttachmentCollection();
         }
+
+        private Importance? _importance;
 
         public ExchangeService Service { get; private set; }
         public ItemId Id { get; private set; }
@@ -31,7 +34,15 @@ namespace Microsoft.Exchange.WebServices.Data
         public EmailAddressCollection ToRecipients { get; private set; }
         public EmailAddressCollection CcRecipients { get; private set; }
         public EmailAddressCollection BccRecipients { get; private set; }
+        public EmailAddressCollection ReplyTo { get; private set; }
         public AttachmentCollection Attachments { get; private set; }
+
+        /// <summary>Sent only once it is set; the service takes Normal otherwise.</summary>
+        public Importance Importance
+        {
+            get { return _importance ?? Importance.Normal; }
+            set { _importance = value; }
+        }
 
         public static EmailMessage Bind(ExchangeService service, ItemId id, PropertySet propertySet)
         {
@@ -107,11 +118,14 @@ namespace Microsoft.Exchange.WebServices.Data
                 }
                 writer.WriteEndElement();
             }
+            if (_importance.HasValue)
+                writer.WriteElementString("Importance", T, _importance.Value.ToString());
             WriteAddresses(writer, "ToRecipients", ToRecipients);
             WriteAddresses(writer, "CcRecipients", CcRecipients);
             WriteAddresses(writer, "BccRecipients", BccRecipients);
             if (From != null)
                 WriteAddresses(writer, "From", new[] { From });
+            WriteAddresses(writer, "ReplyTo", ReplyTo);
             writer.WriteEndElement();
             writer.WriteEndElement();
             writer.WriteEndElement();

@@ -97,7 +97,7 @@ namespace Microsoft.Exchange.WebServices.Data
             {
                 var httpResponse = ex.Response as HttpWebResponse;
                 if (httpResponse == null)
-                    throw;
+                    throw new ServiceRequestException("The request failed. " + ex.Message, ex);
                 if (httpResponse.StatusCode == HttpStatusCode.ServiceUnavailable)
                     throw new ServerBusyException(ex.Message);
                 try
@@ -106,7 +106,7 @@ namespace Microsoft.Exchange.WebServices.Data
                 }
                 catch (XmlException)
                 {
-                    throw ex;
+                    throw new ServiceRequestException("The request failed. " + ex.Message, ex);
                 }
             }
 

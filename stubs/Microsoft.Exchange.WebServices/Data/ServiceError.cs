@@ -10,5 +10,11 @@ namespace Microsoft.Exchange.WebServices.Data
         ErrorNonExistentMailbox,
         ErrorSendAsDenied,
         ErrorServerBusy,
+        ErrorSubmissionQuotaExceeded,
+        ErrorInvalidRecipients,
+        ErrorAccessDenied,
+        ErrorQuotaExceeded,
+        ErrorItemSave,
+        ErrorInvalidPropertyValue,
     }
 }

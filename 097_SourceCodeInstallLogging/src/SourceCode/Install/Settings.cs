@@ -59,6 +59,16 @@ namespace SourceCode.Install
 
     public static bool BreakOnFailure { get; set; }
 
+    /// <summary>
+    /// A failed install target stops the install.
+    /// </summary>
+    public static bool BreakOnError { get; set; }
+
+    /// <summary>
+    /// A failed critical install target stops the install.
+    /// </summary>
+    public static bool BreakOnCritical { get; set; } = true;
+
     public static bool ForceLoadDialogs { get; set; }
   }
 }

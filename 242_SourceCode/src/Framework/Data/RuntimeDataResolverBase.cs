@@ -23,6 +23,12 @@ namespace SourceCode.Framework.Data
 			set { _resolverManager = value; }
 		}
 
+		/// <summary>
+		/// Gets or sets whether the resolver reads and writes through the manager's context; such a
+		/// resolver refuses to run without one.
+		/// </summary>
+		public bool RequiresContext { get; set; }
+
 		public RuntimeDataValueInfo RuntimeValueInfo
 		{
 			get { return _runtimeValueInfo; }
@@ -66,6 +72,7 @@ namespace SourceCode.Framework.Data
 
 		object IRuntimeDataResolver.GetValue(string data, RuntimeDataValueInfo valueInfo)
 		{
+			EnsureContext();
 			RuntimeDataValueInfo previous = _runtimeValueInfo;
 			_runtimeValueInfo = valueInfo;
 			try
@@ -80,6 +87,7 @@ namespace SourceCode.Framework.Data
 
 		void IRuntimeDataResolver.SetValue(string data, RuntimeDataValueInfo valueInfo, object value)
 		{
+			EnsureContext();
 			RuntimeDataValueInfo previous = _runtimeValueInfo;
 			_runtimeValueInfo = valueInfo;
 			try
@@ -90,6 +98,12 @@ namespace SourceCode.Framework.Data
 			{
 				_runtimeValueInfo = previous;
 			}
+		}
+
+		private void EnsureContext()
+		{
+			if (RequiresContext && (_resolverManager == null || _resolverManager.Context == null))
+				throw new InvalidOperationException(string.Format("The resolver '{0}' needs a context.", GetType().FullName));
 		}
 
 		void IRuntimeDataResolver.Commit()

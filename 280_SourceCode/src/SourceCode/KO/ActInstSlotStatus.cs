@@ -6,6 +6,8 @@ namespace SourceCode.KO
 	public enum ActInstSlotStatus
 	{
 		Available = 0,
-		Completed = 1
+		Completed = 1,
+		// The name the resolvers read a completed slot under.
+		Done = Completed
 	}
 }

@@ -14,6 +14,8 @@ namespace SourceCode.KO
 		TypeString = 7,
 		TypeBinary = 8,
 		// The name the shapes bind text values under.
-		Text = TypeString
+		Text = TypeString,
+		// The name the resolvers give a binary field that holds a file.
+		File = TypeBinary
 	}
 }

@@ -9,6 +9,7 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.SetDataFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.EventPlatform;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events;
+using ConfiguredSmartFields = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields;
 
 using SourceCode.EventBus.ClientAPI;
 using SourceCode.EventBus.Authoring;
@@ -62,7 +63,7 @@ namespace SourceCode.Designer.Client.EventPlatform.EventBus
                 if (eventId == 0)
                     _logger?.LogInfoMessage(_messageSource, string.Format("No On Workflow Error event with name '{0}' '({1})' found. Creating new On Workflow Error event...", subscription.identifier, subscription.mapping.data.id));
 
-                if (subscription.state == State.Active)
+                if (subscription.state == State.Enabled)
                 {
                     // Passing an eventId of 0 lets UpdateCustomEvent create a new event. The id it
                     // returns is then used for the policy mapping, so the mapping must be built

@@ -6,6 +6,7 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.SetDataFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.EventPlatform;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields;
+using DataField = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.DataField;
 
 namespace SourceCode.Designer.Client.EventPlatform.Translation
 {

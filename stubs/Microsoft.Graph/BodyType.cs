@@ -1,0 +1,9 @@
+// Stand-in for the Microsoft Graph client library (see Microsoft.Graph.csproj).
+namespace Microsoft.Graph
+{
+    public enum BodyType
+    {
+        Text,
+        Html
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for a binding of an IIS site: its protocol, "ip:port:host" and, for https, its certificate.
+using System;
+using System.Xml.Linq;
+
+namespace Microsoft.Web.Administration
+{
+    public sealed class Binding : ConfigurationElement
+    {
+        internal Binding(XElement element) : base(element)
+        {
+        }
+
+        public string Protocol => (string)Element.Attribute("protocol");
+
+        public string BindingInformation => (string)Element.Attribute("bindingInformation");
+
+        public byte[] CertificateHash
+        {
+            get
+            {
+                var hash = (string)Element.Attribute("certificateHash");
+                return hash == null ? null : Convert.FromBase64String(hash);
+            }
+        }
+
+        public string CertificateStoreName => (string)Element.Attribute("certificateStoreName");
+    }
+}

@@ -1,0 +1,49 @@
+// Stand-in for the bindings of an IIS site; a binding added with a certificate is an https binding.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace Microsoft.Web.Administration
+{
+    public sealed class BindingCollection : IEnumerable<Binding>
+    {
+        private readonly XElement _bindings;
+
+        internal BindingCollection(XElement bindings)
+        {
+            _bindings = bindings;
+        }
+
+        public int Count => _bindings.Elements("binding").Count();
+
+        public Binding this[int index] => new Binding(_bindings.Elements("binding").ElementAt(index));
+
+        public Binding Add(string bindingInformation, byte[] certificateHash, string certificateStoreName)
+        {
+            var binding = new XElement("binding",
+                new XAttribute("protocol", "https"),
+                new XAttribute("bindingInformation", bindingInformation),
+                new XAttribute("certificateHash", Convert.ToBase64String(certificateHash)),
+                new XAttribute("certificateStoreName", certificateStoreName));
+            _bindings.Add(binding);
+            return new Binding(binding);
+        }
+
+        public void Remove(Binding element)
+        {
+            element.Element.Remove();
+        }
+
+        public IEnumerator<Binding> GetEnumerator()
+        {
+            return _bindings.Elements("binding").Select(b => new Binding(b)).GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for the members of a PowerShell object: looked up by name, without case, among the public
+// properties of the object it wraps; a name it lacks gives null.
+using System.Reflection;
+
+namespace System.Management.Automation
+{
+    public class PSMemberInfoCollection<T> where T : PSMemberInfo
+    {
+        private readonly object _instance;
+
+        internal PSMemberInfoCollection(object instance)
+        {
+            _instance = instance;
+        }
+
+        public T this[string name]
+        {
+            get
+            {
+                var property = _instance?.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                return property == null ? null : (T)new PSMemberInfo(_instance, property);
+            }
+        }
+    }
+}
