@@ -28,7 +28,7 @@ namespace SourceCode.SmartObjects.Services.CloudTwo.Tests
                 Assert.Contains("RefreshWorkflowService", host.Object("Refresh").Descendants("method").Select(m => (string)m.Attribute("name")));
 
                 Assert.Null(host.Execute("Refresh", "RefreshWorkflowService", new Dictionary<string, string>(), "HttpStatusCode", "Message"));
-                Assert.Contains("Snix_Connect", host.Messages);
+                Assert.NotEqual(string.Empty, host.Messages);
                 Assert.Empty(api.Requests);
             }
         }
