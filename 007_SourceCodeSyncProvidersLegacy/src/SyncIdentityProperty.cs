@@ -39,13 +39,13 @@ namespace SourceCode.Sync.Providers.Legacy {
 				coreProperty = CoreProperty.Name;
 
 			} else if (name == "FirstName") {
-				coreProperty = CoreProperty.First;
+				coreProperty = CoreProperty.FirstName;
 
 			} else if (name == "LastName") {
-				coreProperty = CoreProperty.Last;
+				coreProperty = CoreProperty.LastName;
 
 			} else if (name == "DisplayName") {
-				coreProperty = CoreProperty.Display;
+				coreProperty = CoreProperty.DisplayName;
 
 			} else if (name == "Description") {
 				coreProperty = CoreProperty.Description;
@@ -57,16 +57,16 @@ namespace SourceCode.Sync.Providers.Legacy {
 				coreProperty = CoreProperty.Email;
 
 			} else if (name == "PhoneNumber") {
-				coreProperty = CoreProperty.Phone;
+				coreProperty = CoreProperty.PhoneNumber;
 
 			} else if (name == "MobileNumber") {
-				coreProperty = CoreProperty.Mobile;
+				coreProperty = CoreProperty.MobileNumber;
 
 			} else if (name == "SipAddress") {
 				coreProperty = CoreProperty.SipAddress;
 
 			} else if (name == "ThumbnailUrl") {
-				coreProperty = CoreProperty.Thumbnail;
+				coreProperty = CoreProperty.ThumbnailUrl;
 
 			}
 

@@ -133,7 +133,7 @@ namespace SourceCode.Sync.Providers.Legacy {
 				if (members == null || members.Count() == 0) {
 					linkInstruction = new LinkInstruction(
 						syncKey,
-						Sync.Enums.LinkType.GroupUser,
+						Sync.Enums.LinkType.Member,
 						SyncOperation.Create,
 						Array.Empty<SyncKey>());
 				} else {
@@ -145,7 +145,7 @@ namespace SourceCode.Sync.Providers.Legacy {
 
 					linkInstruction = new LinkInstruction(
 						syncKey,
-						Sync.Enums.LinkType.GroupUser,
+						Sync.Enums.LinkType.Member,
 						SyncOperation.Create,
 						tmpMembers);
 				}

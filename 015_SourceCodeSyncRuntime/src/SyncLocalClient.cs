@@ -33,6 +33,7 @@ using SourceCode.Sync.Runtime.Interfaces;
 using SourceCode.Sync.Runtime.Properties;
 using SourceCode.Sync.Runtime.Validation;
 using SourceCode.Sync.Storage.Sql.Interfaces;
+using IdentityType = SourceCode.Sync.Identity.Enums.IdentityType;
 
 namespace SourceCode.Sync.Runtime
 {
@@ -150,6 +151,8 @@ namespace SourceCode.Sync.Runtime
 
                     case ProviderType.Ldap:
                     case ProviderType.Salesforce:
+                    case ProviderType.AzureAD:
+                    case ProviderType.SharePoint:
 
                         // IAccessTokenService is registered only when the host provides an OAuth
                         // service. Otherwise the provider gets no token service.
@@ -164,7 +167,7 @@ namespace SourceCode.Sync.Runtime
                         }
                         break;
 
-                    case ProviderType.SecurityLabel:
+                    case ProviderType.Legacy:
 
 #pragma warning disable IDE0045 // Convert to conditional expression
 #pragma warning disable CS0618 // Type or member is obsolete
@@ -205,7 +208,7 @@ namespace SourceCode.Sync.Runtime
                         }
                         break;
 
-                    case ProviderType.Scim:
+                    case ProviderType.SCIM:
 
                         // The SCIM identity service is scoped to this provider and instance name.
                         dependencyResolver.Add<IScimIdentityService>(new ScimIdentityService(_scimRepository, providerInstance.Provider.Name, providerInstance.Name));

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Microsoft.Web.Administration;
 using SourceCode.Install.Logging;
-using SourceCode.Install.Logging.CommonAttribute;
+using static SourceCode.Install.Logging.CommonAttribute;
 using SourceCode.Install.Security;
 using SourceCode.Install.Windows;
 using Site = Microsoft.Web.Administration.Site;

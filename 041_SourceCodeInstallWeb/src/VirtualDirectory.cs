@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Web.Administration;
 using SourceCode.Install.Logging;
-using SourceCode.Install.Logging.CommonAttribute;
+using static SourceCode.Install.Logging.CommonAttribute;
 using SourceCode.Install.Windows;
 
 namespace SourceCode.Install.Web

@@ -1,6 +1,6 @@
 using Microsoft.Web.Administration;
 using SourceCode.Install.Logging;
-using SourceCode.Install.Logging.CommonAttribute;
+using static SourceCode.Install.Logging.CommonAttribute;
 using SourceCode.Install.Security;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using SourceCode.Models.Scim;
 using SourceCode.Models.Scim.Exceptions;
+using SourceCode.Async;
 using SourceCode.Sync.Core.Extensions;
 using SourceCode.Sync.Identity;
 using SourceCode.Sync.Identity.Enums;
@@ -42,7 +43,7 @@ namespace SourceCode.Sync.Providers.Scim
             // A stored identity with a null or empty key is reported as missing, just like no
             // identity at all.
             if (string.IsNullOrEmpty(identity?.Key))
-                throw new ScimRequestProcessingException("Missing resource.", HttpStatusCode.NotFound, scimType: ScimErrorKind.NoTarget);
+                throw new ScimRequestProcessingException("Missing resource.", HttpStatusCode.NotFound, errorKind: ScimErrorKind.NoTarget);
 
 
             return identity.Key;
@@ -64,7 +65,7 @@ namespace SourceCode.Sync.Providers.Scim
         {
             var result = await _scimRepository.GetIdentityByKeyAsync(_providerName, _providerInstanceName, key, identityType, true).ConfigureAwait(false);
             if (result == null)
-                throw new ScimRequestProcessingException("Missing resource.", HttpStatusCode.NotFound, scimType: ScimErrorKind.NoTarget);
+                throw new ScimRequestProcessingException("Missing resource.", HttpStatusCode.NotFound, errorKind: ScimErrorKind.NoTarget);
 
             return result;
         }
@@ -98,7 +99,7 @@ namespace SourceCode.Sync.Providers.Scim
             // Any entry whose key came back null is treated as a member that does not exist, and
             // the whole request fails with 400 and no partial result.
             if (FilterOnNullValues(cacheLookup).Any())
-                throw new ScimRequestProcessingException("Not all members exist.", HttpStatusCode.BadRequest, scimType: ScimErrorKind.InvalidValue);
+                throw new ScimRequestProcessingException("Not all members exist.", HttpStatusCode.BadRequest, errorKind: ScimErrorKind.InvalidValue);
 
             // Only ids the repository returned are present here, so an id it returns nothing for
             // does not raise this error and is just missing from the result.

@@ -223,7 +223,7 @@ namespace SourceCode.Viewflow.SLViewer.Web
                 using (Connection connection = new Connection())
                 {
                     connection.Open(server);
-                    Views processViews = connection.GetProcessInstanceViews(procInstID);
+                    ViewList processViews = connection.GetProcessInstanceViews(procInstID);
 
                     foreach (View view in processViews)
                     {

@@ -201,19 +201,58 @@ namespace SourceCode.Install.SQL
 		}
 
 		/// <summary>
+		/// Runs the query with its parameters, failing quietly as the first overload does.
+		/// </summary>
+		public static DBQueryResultList RunQuery(string queryString, string connectionString, CommandType commandType, SqlParameter[] parameters)
+		{
+			return RunQuery(queryString, connectionString, 5, false, commandType, parameters);
+		}
+
+		/// <summary>
+		/// True when the text parses as a connection string that names a server.
+		/// </summary>
+		public static bool IsValidConnectionString(string connectionString)
+		{
+			try
+			{
+				return !string.IsNullOrEmpty(connectionString) && !string.IsNullOrEmpty(new SqlConnectionStringBuilder(connectionString).DataSource);
+			}
+			catch (ArgumentException)
+			{
+				return false;
+			}
+		}
+
+		public static SqlConnectionStringBuilder GetConnectionStringBuilder(string connectionString)
+		{
+			return new SqlConnectionStringBuilder(connectionString ?? string.Empty);
+		}
+
+		/// <summary>
+		/// The same server and credentials, on the master database.
+		/// </summary>
+		public static string GetMasterConnectionString(string connectionString)
+		{
+			var builder = GetConnectionStringBuilder(connectionString);
+			builder.InitialCatalog = "master";
+			return builder.ToString();
+		}
+
+		/// <summary>
 		/// Executes the transactional script.
 		/// </summary>
 		/// <param name="scriptFile">The script file.</param>
 		/// <param name="connectionString">The connection string.</param>
 		/// <param name="retryCount">The retry count.</param>
 		/// <returns></returns>
-		public static bool ExecuteTransactionalScript(string scriptFile, string connectionString, int retryCount = 5)
+		public static bool ExecuteTransactionalScript(string scriptFile, string connectionString, int retryCount = 5, int retryDelay = Settings.DefaultRetryDelay)
 		{
 			//Create Retry execution
 			var retryableExecution = new RetryableExecution
 			{
 				RetryMethod = ExecuteRetryableTransactionalScript,
 				RetryCount = retryCount,
+				RetryDelay = retryDelay,
 				RetryExceptionMessages = RetryMessages,
 
 				Parameters = new Dictionary<string, string>

@@ -22,7 +22,7 @@ namespace SourceCode.Workflow.Design.Forms
             Type = EventTypes.Client;
 
             // the default behaviour for client events
-            SucceedingRule = new DefaultEventSucceedingRule(ExtenderOutputType.CreateCode);
+            SucceedingRule = new DefaultEventSucceedingRule(ExtenderOutputType.Code);
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using SourceCode.Configuration;
+using SourceCode.Framework;
 
 using SourceCode.Framework.Design;
 using SourceCode.Framework.Deployment;
@@ -504,12 +505,11 @@ namespace SourceCode.Workflow.Design.Forms
             if (this._configureOwnRule)
                 content.SetProperty("ConfigureOwnRule", this._configureOwnRule);
 
-            if (this._useItemReference != ItemReferenceUsage.None)
+            if (this._useItemReference != ItemReferenceUsage.NotSet)
                 content.SetProperty("UseItemReference", this._useItemReference);
 
-            // Allocate defaults to true, so only true is written; a saved false is omitted and
-            // comes back as true on load.
-            if (this._allocate)
+            // Allocate defaults to true, so only false is written.
+            if (!this._allocate)
                 content.SetProperty(FieldName_allocate, this.AllocateWorkflow);
 
             if (this._skipFormUpdate)
@@ -663,7 +663,7 @@ namespace SourceCode.Workflow.Design.Forms
             // files yet; files already present are kept.
             if (Extender != null && Extender.Process != null && Extender.CodeFiles.Count == 0)
             {
-                foreach (CodeFile codeFile in new SourceCode.Workflow.Design.Forms.CodeFileResolver(Extender, "Forms.ClientEventItem").GetCodeFilesFromDisk())
+                foreach (CodeFile codeFile in new SourceCode.Workflow.Design.CodeFileResolver(Extender, "Forms.ClientEventItem").GetCodeFilesFromDisk())
                 {
                     Extender.CodeFiles.Add(codeFile);
                 }

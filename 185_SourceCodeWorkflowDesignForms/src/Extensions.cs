@@ -49,7 +49,7 @@ namespace SourceCode.Workflow.Design.Forms
 			}
 			else
 			{
-				deploymentTask.Resources.Add(new DeploymentTaskResource(name, ResourceValueTypes.DirectValues, value));
+				deploymentTask.Resources.Add(new DeploymentTaskResource(name, ResourceValueTypes.Content, value));
 			}
 		}
 

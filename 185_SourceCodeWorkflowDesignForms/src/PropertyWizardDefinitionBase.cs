@@ -116,7 +116,7 @@ namespace SourceCode.Workflow.Design.Forms
 			}
 			else
 			{
-				DeploymentTask.Resources.Add(new DeploymentTaskResource("FormXML", ResourceValueTypes.String, FormXml));
+				DeploymentTask.Resources.Add(new DeploymentTaskResource("FormXML", ResourceValueTypes.Content, FormXml));
 			}
 			if (DeploymentTask.Resources.Contains("SelectedState"))
 			{
@@ -124,7 +124,7 @@ namespace SourceCode.Workflow.Design.Forms
 			}
 			else
 			{
-				DeploymentTask.Resources.Add(new DeploymentTaskResource("SelectedState", ResourceValueTypes.String, SelectedState));
+				DeploymentTask.Resources.Add(new DeploymentTaskResource("SelectedState", ResourceValueTypes.Content, SelectedState));
 			}
 			if (DeploymentTask.Resources.Contains("ModifiedDate"))
 			{
@@ -132,7 +132,7 @@ namespace SourceCode.Workflow.Design.Forms
 			}
 			else
 			{
-				DeploymentTask.Resources.Add(new DeploymentTaskResource("ModifiedDate", ResourceValueTypes.String, ModifiedDate));
+				DeploymentTask.Resources.Add(new DeploymentTaskResource("ModifiedDate", ResourceValueTypes.Content, ModifiedDate));
 			}
 
 			// Targets are matched by Text. The first wizard of a given target name creates the

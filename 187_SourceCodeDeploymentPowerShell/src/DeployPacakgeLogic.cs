@@ -58,12 +58,12 @@ namespace SourceCode.Deployment.PowerShell
 
                 // Only items of kind Type are handled. Items of any other kind get no resolution
                 // and no log line.
-                if (item.ItemType == ItemTypes.Type)
+                if (item.ItemType == ItemTypes.ComplexType)
                 {
                     var type = (ComplexType)item;
                     // A remote type without the Replace flag goes through the configured defaults
                     // first, then through the per-kind rules below.
-                    if (type.Flags.Contains(ComplexTypeFlags.Remote) && !type.Flags.Contains(ComplexTypeFlags.Replace))
+                    if (type.Flags.Contains(ComplexTypeFlags.External) && !type.Flags.Contains(ComplexTypeFlags.Replace))
                     {
                         var changesResolved = false;
                         // Configured defaults apply only when a config file was loaded. Otherwise
@@ -227,7 +227,7 @@ namespace SourceCode.Deployment.PowerShell
                             {
                                 // A process reuses the server copy only when it is identical to
                                 // the packaged one. Any difference deploys the packaged process.
-                                if (result != null && result.Target != null && result.ComparisonStatus == ComparisonStatus.Equal)
+                                if (result != null && result.Target != null && result.ComparisonStatus == ComparisonStatus.Equals)
                                 {
                                     ResolveResultToUseTarget(result, result.Target, session, ref totalDeploymentCounter, logger);
                                     message = string.Format(Resources.WarnUseTargetIdentical, Utilities.GetTypeFromNamespace(((ComplexType)item).Namespace).PadRight(TypePadding), item.Name.PadRight(NamePadding));
@@ -244,7 +244,7 @@ namespace SourceCode.Deployment.PowerShell
                             {
                                 // Every other type follows the same rule as processes: reuse the
                                 // server copy only when it is identical, otherwise deploy.
-                                if (result != null && result.Target != null && result.ComparisonStatus == ComparisonStatus.Equal)
+                                if (result != null && result.Target != null && result.ComparisonStatus == ComparisonStatus.Equals)
                                 {
                                     ResolveResultToUseTarget(result, result.Target, session, ref totalDeploymentCounter, logger);
                                     message = string.Format(Resources.WarnUseTargetIdentical, Utilities.GetTypeFromNamespace(((ComplexType)item).Namespace).PadRight(TypePadding), item.Name.PadRight(NamePadding));
@@ -259,7 +259,7 @@ namespace SourceCode.Deployment.PowerShell
                             }
                         }
                     }
-                    else if (type.Flags.Contains(ComplexTypeFlags.Remote) && type.Flags.Contains(ComplexTypeFlags.Replace))
+                    else if (type.Flags.Contains(ComplexTypeFlags.External) && type.Flags.Contains(ComplexTypeFlags.Replace))
                     {
                         // Check result exists
                         if (result?.Target != null)
@@ -329,7 +329,7 @@ namespace SourceCode.Deployment.PowerShell
 
                         // If found in model set the value
                         // This is to solve issue EnumValue being null
-                        var fromModel = session.GetItem(GetItemOptions.CreateInclude(localProp)).Result as Property;
+                        var fromModel = session.GetItem(GetItemOptions.Create(localProp)).Result as Property;
                         // Only a value that is a ValueRef is copied back onto the reference. Any
                         // other value, or none, leaves the reference as it was.
                         if (fromModel != null && fromModel.Value != null && fromModel.Value is ValueRef)
@@ -466,13 +466,13 @@ namespace SourceCode.Deployment.PowerShell
             // Matches every field of any name in the Fields namespace whose type is this item's
             // base type under EnvironmentSettings.
             TypeRef queryType = new TypeRef("*", "urn:SourceCode/EnvironmentSettings/Fields", new TypeRef(item.BaseType.Name, "urn:SourceCode/EnvironmentSettings", null));
-            var envFields = session.FindItems(QueryItemOptions.CreateInclude(queryType)).Result;
+            var envFields = session.FindItems(QueryItemOptions.Create(queryType)).Result;
             if (envFields != null)
             {
                 foreach (TypedItemRefBase field in envFields)
                 {
                     // Get Environment Field
-                    var retrievedField = (ComplexType)session.GetItem(GetItemOptions.CreateInclude(field)).Result;
+                    var retrievedField = (ComplexType)session.GetItem(GetItemOptions.Create(field)).Result;
 
                     if (retrievedField != null)
                     {

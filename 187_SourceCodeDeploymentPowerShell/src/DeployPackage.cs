@@ -816,7 +816,7 @@ namespace SourceCode.Deployment.PowerShell
 			{
 				// Only complex types flagged as deployed are compared in this mode. Their count
 				// becomes the deployment total used by the progress text.
-				var elements = _session.Model.OfType<ComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.Deployed)).ToList();
+				var elements = _session.Model.OfType<ComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.Include)).ToList();
 				_totalDeploymentCounter = total = elements.Count();
 
 				var ds = _session.GetService<IDeployOptions>();
@@ -959,10 +959,10 @@ namespace SourceCode.Deployment.PowerShell
 					// types. The counter still runs over every model member, so the percentage can
 					// exceed 100.
 					total = _session.Model.Members.Count;
-					var elements = _session.Model.OfType<ComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.Deployed)).ToList();
+					var elements = _session.Model.OfType<ComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.Include)).ToList();
 					_totalDeploymentCounter = total = elements.Count();
 
-					foreach (var item in _session.Model.Members)
+					foreach (ITypedItem item in _session.Model.Members)
 					{
 						bool performedSpecificActions = false;
 						counter++;
@@ -999,9 +999,9 @@ namespace SourceCode.Deployment.PowerShell
 
 						// Identical items are excluded rather than redeployed. Closed results are
 						// left alone, and everything else is resolved with the choice made above.
-						if (result.Status == ComparisonResultStatus.Same)
+						if (result.Status == ComparisonResultStatus.Unchanged)
 							_session.ExcludeConflict(result);
-						else if (result.Status != ComparisonResultStatus.Closed)
+						else if (result.Status != ComparisonResultStatus.Excluded)
 							_session.ResolveConflict(result);
 					}
 
@@ -1048,7 +1048,7 @@ namespace SourceCode.Deployment.PowerShell
 
 					// Any error that is still unresolved and open blocks deployment; each one is
 					// logged, with a readable message for the known missing-item codes.
-					foreach (var comparisonResult in _session.ComparisonResults.Errors.Where(x => x.Type == ValidationResultType.Error && x.Resolution == ConflictResolution.NotResolved && x.Status != ComparisonResultStatus.Closed))
+					foreach (var comparisonResult in _session.ComparisonResults.Errors.Where(x => x.Type == ValidationResultType.Error && x.Resolution == ConflictResolution.Unresolved && x.Status != ComparisonResultStatus.Excluded))
 					{
 						_canDeploy = false;
 
@@ -1110,7 +1110,7 @@ namespace SourceCode.Deployment.PowerShell
 					}
 
 					// User-defined conflicts that are still open also block deployment.
-					foreach (var comparisonResult in _session.ComparisonResults.Errors.Where(x => x.ConflictType == ConflictType.UserDefinedConflict && x.Status == ComparisonResultStatus.Open))
+					foreach (var comparisonResult in _session.ComparisonResults.Errors.Where(x => x.ConflictType == ConflictType.UserDefinedConflict && x.Status == ComparisonResultStatus.Conflict))
 					{
 						_canDeploy = false;
 						LogMessage(MessageType.Error, comparisonResult.Message);
@@ -1314,9 +1314,9 @@ namespace SourceCode.Deployment.PowerShell
 		public void OnCompleted()
 		{
 			DeploymentResult result = null;
-			if (_session.DeploymentResults.Any(x => x.Result == DeploymentResultStatus.Failed))
+			if (_session.DeploymentResults.Any(x => x.Result == DeploymentResultStatus.Fail))
 			{
-				result = new DeploymentResult(DeploymentResultStatus.Failed, _session.DeploymentResults.Where(x => x.Result == DeploymentResultStatus.Failed).First().Message);
+				result = new DeploymentResult(DeploymentResultStatus.Fail, _session.DeploymentResults.Where(x => x.Result == DeploymentResultStatus.Fail).First().Message);
 				Host.UI.WriteErrorLine(result.Message);
 			}
 			else
@@ -1362,13 +1362,13 @@ namespace SourceCode.Deployment.PowerShell
 			//  Increment the current activity counter
 			_currentDeploymentCounter++;
 
-			ITypedItem ti = value.Source;
+			ITypedItem ti = (ITypedItem)value.Source;
 			int typePadding = TypePadding; // The amount of padding needed after the item Type
 			int sourcePadding = 64; // The amount of padding needed after the item name
 			int successPadding = 8; // The default success\failed message padding (Success)
 
 			// Write the status
-			if (value.Result == DeploymentResultStatus.Failed)
+			if (value.Result == DeploymentResultStatus.Fail)
 			{
 				//  ErrorRecord
 				string requestMessageText = string.Format("{0} {1} {2} {3} {4}", Resources.ErrorFailedDeployment.PadRight(successPadding),
@@ -1538,7 +1538,7 @@ namespace SourceCode.Deployment.PowerShell
 				case DataType.UInt16: return value == null ? default(UInt16) : XmlConvert.ToUInt16(value);
 				case DataType.UInt32: return value == null ? default(UInt32) : XmlConvert.ToUInt32(value);
 				case DataType.UInt64: return value == null ? default(UInt64) : XmlConvert.ToUInt64(value);
-				case DataType.Uri: return value == null ? null : new Uri(value.ToString());
+				case DataType.Url: return value == null ? null : new Uri(value.ToString());
 
 				case DataType.Binary:
 					if (value == null)

@@ -8,7 +8,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using SourceCode.ComponentModel;
-using SourceCode.ComponentModel.Versioning;
 using SourceCode.Deployment.Management;
 
 
@@ -125,10 +124,10 @@ namespace SourceCode.Deployment.PowerShell {
                 // "*" includes every match; otherwise only the first match is included, and no
                 // match includes nothing.
                 if (this._currentCategory.Equals("*")) {
-                    foreach (var cat in categories) { options.Include(cat, PackageItemMode.Normal); }
+                    foreach (var cat in categories) { options.Include(cat, PackageItemMode.IncludeDependencies); }
                 }
                 else if (categories.Any()) {
-                    options.Include(categories.FirstOrDefault(), PackageItemMode.Normal);
+                    options.Include(categories.FirstOrDefault(), PackageItemMode.IncludeDependencies);
                 }
             }
 
@@ -158,7 +157,7 @@ namespace SourceCode.Deployment.PowerShell {
                 // Includes default to carrying dependencies, whereas removals below default to not
                 // removing them.
                 bool includeDependencies = bool.Parse((string)include.Attribute("includeDependencies") ?? "true");
-                var mode = includeDependencies ? PackageItemMode.Normal : PackageItemMode.SkipDependencies;
+                var mode = includeDependencies ? PackageItemMode.IncludeDependencies : PackageItemMode.DoNotIncludeDependencies;
                 if (btName != null) {
                     options.Include(new TypeRef(name, ns, new TypeRef(btName, btNs)), mode);
                 }

@@ -196,7 +196,7 @@ namespace SourceCode.Deployment.PowerShell
                             string text = string.Format("{0} {1} {2}", "Busy Creating New", System.IO.Path.GetFileNameWithoutExtension(_SourceFileName), "Package");
                             this.LogMessage(MessageType.VerboseLine, string.Format(text));
                             PackageItemOptions packageItemOptions = PackageItemOptions.Create();
-                            packageItemOptions.PackageItemMode = PackageItemMode.MustInclude;
+                            packageItemOptions.PackageItemMode = PackageItemMode.IncludeDependencies;
                             foreach (Tuple<string, string, TypeRef> term in _complexTypeList)
                             {
                                 // Each routing-token type captured from the uploaded package is
@@ -204,7 +204,7 @@ namespace SourceCode.Deployment.PowerShell
                                 // session. A type the new session cannot find makes the cast or
                                 // Include fail, and the outer catch reports it.
                                 ComplexType ct = (ComplexType)packageSession.GetItem(GetItemOptions.Create(new TypeRef(term.Item1, term.Item2, term.Item3))).Result;
-                                packageItemOptions.Include(ct, PackageItemMode.MustInclude);
+                                packageItemOptions.Include(ct, PackageItemMode.IncludeDependencies);
                             }
                             packageSession.PackageItems(packageItemOptions);
                             // FileMode.Create overwrites an existing target file, so a rerun with
@@ -879,7 +879,7 @@ namespace SourceCode.Deployment.PowerShell
                                     // For processes and other types, the target is kept only when
                                     // the comparison is Inconsistent. Any other status, or a
                                     // missing target, deploys the source.
-                                    if (result != null && result.Target != null && result.ComparisonStatus == ComparisonStatus.Inconsistent)
+                                    if (result != null && result.Target != null && result.ComparisonStatus == ComparisonStatus.Incompatible)
                                     {
                                         ResolveResultToUseTarget(result, result.Target);
                                         message = string.Format(Resources.WarnUseTargetIdentical, Utilities.GetTypeFromNamespace(ct.Namespace).PadRight(TypePadding), item.Name.PadRight(NamePadding));
@@ -893,7 +893,7 @@ namespace SourceCode.Deployment.PowerShell
                                 }
                                 else
                                 {
-                                    if (result != null && result.Target != null && result.ComparisonStatus == ComparisonStatus.Inconsistent)
+                                    if (result != null && result.Target != null && result.ComparisonStatus == ComparisonStatus.Incompatible)
                                     {
                                         ResolveResultToUseTarget(result, result.Target);
                                         message = string.Format(Resources.WarnUseTargetIdentical, Utilities.GetTypeFromNamespace(ct.Namespace).PadRight(TypePadding), item.Name.PadRight(NamePadding));
@@ -1277,18 +1277,18 @@ namespace SourceCode.Deployment.PowerShell
         {
             DeploymentResult deploymentResult = null;
             //If there was a queued deployment error
-            if (_session.DeploymentResults.Where(x => x.Result == DeploymentResultStatus.Failed).Any())
+            if (_session.DeploymentResults.Where(x => x.Result == DeploymentResultStatus.Fail).Any())
             {
                 // Only the first failed result's message is shown here. Each failure was already
                 // printed per item by OnNext.
-                deploymentResult = new DeploymentResult(DeploymentResultStatus.Failed, _session.DeploymentResults.Where(x => x.Result == DeploymentResultStatus.Failed).First().Message);
+                deploymentResult = new DeploymentResult(DeploymentResultStatus.Fail, _session.DeploymentResults.Where(x => x.Result == DeploymentResultStatus.Fail).First().Message);
 
                 //Print out the failed items
                 Host.UI.WriteErrorLine(deploymentResult.Message);
             }
             else
             {
-                deploymentResult = new DeploymentResult(DeploymentResultStatus.Passed);
+                deploymentResult = new DeploymentResult(DeploymentResultStatus.Success);
             }
 
             deploymentResult.Duration = _totalDuration;
@@ -1333,7 +1333,7 @@ namespace SourceCode.Deployment.PowerShell
             int padding = 30;
             int namePadding = 64;
             int messagePadding = 8;
-            if (value.Result == DeploymentResultStatus.Failed)
+            if (value.Result == DeploymentResultStatus.Fail)
             {
                 //Write the Message to the Host_UI so that the user knows exactly what item failed deploying
                 //There are also try-catch loops set up to break the comparison and queued deployment in case failed item                

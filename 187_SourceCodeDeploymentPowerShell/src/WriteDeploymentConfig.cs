@@ -210,7 +210,7 @@ namespace SourceCode.Deployment.PowerShell
 
             CreateDefaultOptions(defaultOptionsElement);
             CreateSpecificOptions(specificOptionsElement, filteredModel, deployableItemsCounter);
-            CreateReferenceOptions(referenceOptionsElement, session.Model, deployableItemsCounter);
+            CreateReferenceOptions(referenceOptionsElement, (Model)session.Model, deployableItemsCounter);
 
             xdoc.Save(_outputFile);
 

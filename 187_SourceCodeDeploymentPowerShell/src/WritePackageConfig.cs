@@ -271,7 +271,7 @@ namespace SourceCode.Deployment.PowerShell
 
                 // Assumes Value and its inner Value are non-null; a variable without a value
                 // throws here and aborts the whole file.
-                string variableVal = variable.Value.Value.ToString();
+                string variableVal = ((ValueRef)variable.Value).Value.ToString();
                 XElement xVariable = new XElement(_ns + "v",
                     new XAttribute("n", variable.Name),
                     new XAttribute("ns", variable.Namespace),

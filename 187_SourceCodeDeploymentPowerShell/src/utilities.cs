@@ -2,14 +2,14 @@ using SourceCode.ComponentModel;
 
 namespace SourceCode.Deployment.PowerShell
 {
-    internal class Utilities
+    internal static class Utilities
     {
         /// <summary>
         /// Returns the share of cur in total as a whole percent, cut down to the whole number below
         /// and capped at 100. For example, 3 of 8 gives 37. A total of zero or less gives 100, so
         /// an empty package never divides by zero.
         /// </summary>
-        internal static int CalculatePercentage(int cur, int total)
+        internal static int CalculatePercentage(this int cur, int total)
         {
             if (total <= 0)
                 return 100;

@@ -385,6 +385,74 @@ namespace SourceCode.Install.Security
         }
 
         /// <summary>
+        /// The first certificate of the store whose subject name holds the given text; null when none does.
+        /// </summary>
+        public static X509Certificate2 FindCertificateBySubject(string subject, StoreName storeName, StoreLocation location)
+        {
+            using (var store = new X509Store(storeName, location))
+            {
+                store.Open(OpenFlags.ReadOnly);
+                var found = store.Certificates.Find(X509FindType.FindBySubjectName, subject, false);
+                Log.Write("Found {0} certificates for subject {1} in {2}\\{3}", found.Count, subject, location, storeName);
+                return found.Count == 0 ? null : found[0];
+            }
+        }
+
+        /// <summary>
+        /// The certificates of every store, of the machine and of the user, whose subject is the given distinguished
+        /// name; a store that cannot be opened is skipped.
+        /// </summary>
+        public static X509Certificate2Collection FindBySubjectDistinguishedName(string subject)
+        {
+            var result = new X509Certificate2Collection();
+            foreach (StoreLocation location in Enum.GetValues(typeof(StoreLocation)))
+            {
+                foreach (StoreName storeName in Enum.GetValues(typeof(StoreName)))
+                {
+                    try
+                    {
+                        using (var store = new X509Store(storeName, location))
+                        {
+                            store.Open(OpenFlags.ReadOnly);
+                            result.AddRange(store.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, subject, false));
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Write("Could not search {0}\\{1}: {2}", location, storeName, ex.Message);
+                    }
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Removes the certificate with the thumbprint from every store, of the machine and of the user, that holds
+        /// it.
+        /// </summary>
+        public static void DeleteCertificateFromAllStores(string thumbprint)
+        {
+            foreach (StoreLocation location in Enum.GetValues(typeof(StoreLocation)))
+            {
+                foreach (StoreName storeName in Enum.GetValues(typeof(StoreName)))
+                {
+                    try
+                    {
+                        var certificate = FindCertificate(thumbprint, storeName, location);
+                        if (certificate != null)
+                        {
+                            UninstallCert(certificate, storeName, location);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Write("Could not search {0}\\{1}: {2}", location, storeName, ex.Message);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Removes by matching the certificate in the store. A certificate that is absent is logged
         /// and counts as success.
         /// </summary>

@@ -21,6 +21,28 @@ namespace SourceCode.Install.Security
         }
 
         /// <summary>
+        /// Grants the rights on the folder; with propagate they are inherited by its subfolders and files, else they
+        /// hold on the folder alone. Never throws: a failure is logged as a warning and returned as false.
+        /// </summary>
+        public static bool SetFolderPermissions(string userName, string path, FileSystemRights rights, bool propagate)
+        {
+            try
+            {
+                Log.Write("Setting: {0} Permissions on {1} for {2}, propagate: {3}", rights, path, userName, propagate);
+                var inheritance = propagate ? InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit : InheritanceFlags.None;
+                var security = Directory.GetAccessControl(path);
+                security.AddAccessRule(new FileSystemAccessRule(userName, rights, inheritance, PropagationFlags.None, AccessControlType.Allow));
+                Directory.SetAccessControl(path, security);
+                return true;
+            }
+            catch (System.Exception ex)
+            {
+                Log.WriteWarning("Could not set {0} on {1} for {2}. The following exception occurred: {3}", rights, path, userName, ex);
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Grants the rights on one file. Never throws: a failure is logged as a warning and returned as false.
         /// </summary>
         public static bool SetFilePermissions(string userName, string path, FileSystemRights rights)

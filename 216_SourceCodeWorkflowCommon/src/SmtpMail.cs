@@ -12,6 +12,7 @@ using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.MessageBus;
 
 using EWS = Microsoft.Exchange.WebServices.Data;
+using ISecurityManagerContext = SourceCode.Hosting.Server.Interfaces.ISecurityManager;
 
 using System.IO.Compression;
 

@@ -160,6 +160,21 @@ namespace SourceCode.Workflow.Common
 		}
 
 		/// <summary>
+		/// Replaces the whole content of the document with the xml, read as CreateXmlDocument reads it.
+		/// </summary>
+		public static void UpdateXmlDocument(XmlDocument doc, string xml, bool preserveWhitespace = false)
+		{
+			var xrs = new XmlReaderSettings();
+			xrs.ProhibitDtd = true;
+			xrs.IgnoreWhitespace = !preserveWhitespace;
+			doc.PreserveWhitespace = preserveWhitespace;
+
+			using (var sr = new System.IO.StringReader(xml))
+			using (var xr = XmlReader.Create(sr, xrs))
+				doc.Load(xr);
+		}
+
+		/// <summary>
 		/// This method will clean the contents of any XML Tags and associatd properties
 		/// The XML passed could be a SOAP request or a meta data node that requires cleaning 
 		/// </summary>

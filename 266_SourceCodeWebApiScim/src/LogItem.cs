@@ -1,6 +1,6 @@
 using System;
 using System.Web;
-using SourceCode.Security.UserRoleManager.Client.UserRoleManagerServer;
+using static SourceCode.Security.UserRoleManager.Client.UserRoleManagerServer;
 
 /// <summary>
 /// One operation log record; Context keeps the HttpContext the record was captured in.

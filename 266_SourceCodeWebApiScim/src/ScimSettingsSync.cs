@@ -31,7 +31,7 @@ namespace SourceCode.Web.Api.Scim
 
             // Runs one refresh straight away through the instance the base keeps, instead of
             // waiting a full interval for the first tick; skipped when no instance exists yet.
-            _instance?.Execute(null);
+            _instance?.Execute((object)null);
 
             return timer;
         }

@@ -29,14 +29,16 @@ namespace SourceCode.Workflow.Shapes.Execution.Mail
             _context = context;
 
             // Builds a label that goes to the sender. A missing event or destination gives an
-            // empty part, e.g. "Workflow= 'X', PID= '42', Event= '', Activity= ''".
+            // empty part, e.g. "Workflow= 'X', PID= '42', Event= '', Activity= ''". The context
+            // comes from the server's app domain: Mono calls the members of a ?. chain on the
+            // remoting proxy itself, so each is read through a plain member access.
             string processInstanceIdentifier = String.Format(
                 CultureInfo.InvariantCulture,
                 "Workflow= '{0}', PID= '{1}', Event= '{2}', Activity= '{3}'",
                 context.ProcessInstance.Process.FullName,
                 context.ProcessInstance.ID,
-                context?.EventInstance?.Event.Name,
-                context?.ActivityInstanceDestination?.Activity.DisplayName);
+                context.EventInstance == null ? null : context.EventInstance.Event.Name,
+                context.ActivityInstanceDestination == null ? null : context.ActivityInstanceDestination.Activity.DisplayName);
 
             Run(resolver, context.ProcessInstance.Logger, processInstanceIdentifier);
         }

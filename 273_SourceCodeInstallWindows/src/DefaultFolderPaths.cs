@@ -104,6 +104,10 @@ namespace SourceCode.Install.Windows
             /// 
             /// </summary>
             Net45,
+            /// <summary>
+            /// The full .NET 4 framework, beside the client profile (Net40): the same folder.
+            /// </summary>
+            Net40Full,
         }
 
         #endregion
@@ -547,6 +551,7 @@ namespace SourceCode.Install.Windows
                     break;
 
                 case DotNetVersion.Net40:
+                case DotNetVersion.Net40Full:
                     version = "v4.0.30319";
                     break;
 

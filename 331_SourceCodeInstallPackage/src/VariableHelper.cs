@@ -234,7 +234,7 @@ namespace SourceCode.Install.Package
             List<DBQueryResultRow> queryResult = DBQuery.RunQuery("SELECT [VariableToken], [VariableValue], [Encrypted] FROM [HostServer].[Configuration]", connectionString);
 
             // Find machine variable first and parse XML from it
-            DBQueryResultRow machine = queryResult.Find(m => m.FirstValue.Equals(TokenConstants.MachineVariable, StringComparison.InvariantCultureIgnoreCase));
+            DBQueryResultRow machine = queryResult.Find(m => m.FirstValue.Equals(VariableStore.VariableHelper.MachineVariable, StringComparison.InvariantCultureIgnoreCase));
             if (machine != null)
             {
                 Log.Write(string.Format("Found machine variable {0}. Parsing XML", machine.FirstValue));
@@ -247,7 +247,7 @@ namespace SourceCode.Install.Package
                 string token = resultRow.FirstValue;
 
                 // Skip machine for cleanliness
-                if (token.Equals(TokenConstants.MachineVariable, StringComparison.InvariantCultureIgnoreCase))
+                if (token.Equals(VariableStore.VariableHelper.MachineVariable, StringComparison.InvariantCultureIgnoreCase))
                 {
                     continue;
                 }
@@ -379,10 +379,10 @@ namespace SourceCode.Install.Package
 
                 // XML-listed variables are read from the machine XML first. The check against the
                 // machine token stops the recursive call below from looping forever.
-                if (variableToken != TokenConstants.MachineVariable &&
+                if (variableToken != VariableStore.VariableHelper.MachineVariable &&
                     VariableOnXmlList(variableToken))
                 {
-                    string machineXml = GetVariableFromDb(TokenConstants.MachineVariable, connectionString);
+                    string machineXml = GetVariableFromDb(VariableStore.VariableHelper.MachineVariable, connectionString);
                     if (!string.IsNullOrEmpty(machineXml))
                     {
                         XmlDocument doc = new XmlDocument();
@@ -671,7 +671,7 @@ namespace SourceCode.Install.Package
                     if (VariableOnXmlList(token))
                     {
                         value = BuildXmlVariable(token, value, connectionString);
-                        token = VariableStore.TokenConstants.MachineVariable;
+                        token = VariableStore.VariableHelper.MachineVariable;
                     }
 
                     DBQuery.RunQuery(string.Format(UpdateOrCreateInstallVariable, EscapeSqlValue(token), EscapeSqlValue(value)), connectionString);
@@ -755,7 +755,7 @@ namespace SourceCode.Install.Package
         private static string BuildXmlVariable(string token, string value, string connectionString)
         {
             return BuildXmlVariable(
-                GetVariableFromDb(VariableStore.TokenConstants.MachineVariable, connectionString),
+                GetVariableFromDb(VariableStore.VariableHelper.MachineVariable, connectionString),
                 token,
                 value,
                 connectionString);

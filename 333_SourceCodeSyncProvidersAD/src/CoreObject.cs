@@ -130,14 +130,14 @@ namespace SourceCode.Sync.Providers.AD
                 // answer.
                 _identityType = this.K2SearchResult.GetIdentityFromSamAccount();
 
-                if (_identityType == IdentityType.None)
+                if (_identityType == IdentityType.Unknown)
                 {
                     _identityType = this.K2SearchResult.GetIdentityFromObjectClass();
 
                     // Binding to the entry is skipped for deleted objects. Such an object stays at
                     // IdentityType.None when neither the account name nor the object class decides
                     // its type.
-                    if (_identityType == IdentityType.None && IdentityStatus != IdentityStatus.Deleted)
+                    if (_identityType == IdentityType.Unknown && IdentityStatus != IdentityStatus.Deleted)
                     {
                         // This must run before the next line, because the static lookup reads the
                         // field that it fills.

@@ -356,7 +356,7 @@ namespace SourceCode.Sync.Providers.AD
                 {
                     Logger.LogInfo("AddPrimaryGroupRelationshipsAsync", "WriteGroupMemberLinkInstructionAsync [" + groupSyncKey.StringValue + "]");
 
-                    await _instructionWriter.WriteGroupMemberLinkInstructionAsync(groupSyncKey, userSet.Value, SyncOperation.Insert);
+                    await _instructionWriter.WriteGroupMemberLinkInstructionAsync(groupSyncKey, userSet.Value, SyncOperation.Create);
                 }
 
                 // Progress advances once per primary group, not once per user.
@@ -732,7 +732,7 @@ namespace SourceCode.Sync.Providers.AD
             switch (ldapProperty)
             {
                 case "sAMAccountName":
-                    return CoreProperty.Fqn;
+                    return CoreProperty.Name;
                 case "mail":
                     return CoreProperty.Email;
                 case "description":
@@ -740,7 +740,7 @@ namespace SourceCode.Sync.Providers.AD
                 case "displayName":
                     return CoreProperty.DisplayName;
                 case "msRTCSIP-PrimaryUserAddress":
-                    return CoreProperty.Extended2;
+                    return CoreProperty.SipAddress;
                 default:
                     return CoreProperty.None;
             }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Linq;
 using System.Security.Principal;
+using SourceCode.Security.ADManager;
 using SourceCode.Sync.Identity.Enums;
 using SourceCode.Sync.Providers.AD.Interfaces;
 using SourceCode.Sync.Providers.AD.Properties;
@@ -185,10 +186,10 @@ namespace SourceCode.Sync.Providers.AD
       // A missing or zero userAccountControl gives Unknown instead of guessing active or inactive.
       if (!isActive.HasValue)
         {
-        return IdentityStatus.Unknown;
+        return IdentityStatus.None;
         }
 
-      return isActive.Value ? IdentityStatus.Active : IdentityStatus.InActive;
+      return isActive.Value ? IdentityStatus.Enabled : IdentityStatus.Disabled;
       }
 
     internal static IdentityType GetIdentityFromSamAccount(this IK2SearchResult searchResult)

@@ -29,6 +29,11 @@ namespace SourceCode.Install.VariableStore
             Variables.Update(token, value, varType);
         }
 
+        public static void RemoveVariable(string token)
+        {
+            Variables.RemoveAll(v => string.Equals(v.Name, token, System.StringComparison.OrdinalIgnoreCase));
+        }
+
         public static void Update(VariableCollection collection)
         {
             Variables.Update(collection);

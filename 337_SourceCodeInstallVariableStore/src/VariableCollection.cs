@@ -15,6 +15,7 @@ namespace SourceCode.Install.VariableStore
         public Variable this[string name]
         {
             get { return this.First(v => Matches(v, name)); }
+            set { this[FindIndex(v => Matches(v, name))] = value; }
         }
 
         public bool ContainsKey(string name)
@@ -37,6 +38,11 @@ namespace SourceCode.Install.VariableStore
                 variable.Value = value;
                 variable.Type = type;
             }
+        }
+
+        public void Update(Variable variable)
+        {
+            Update(variable.Name, variable.Value, variable.Type);
         }
 
         /// <summary>

@@ -2,12 +2,22 @@ namespace SourceCode.Install.VariableStore
 {
     /// <summary>
     /// Where a variable comes from: set by the installer, read from the environment, or read from the installed
-    /// product's database or variable file.
+    /// product's database or variable file; and how the install actions treat it: Both (specific to this machine)
+    /// and Temporary ones are not written to the database.
     /// </summary>
     public enum VariableType
     {
         Normal,
         Environment,
-        InstallerVariable
+        InstallerVariable,
+        Default,
+        Standard,
+        Temp,
+        Temporary,
+        Both,
+        User,
+        CleanText,
+        Resource,
+        HostServerManaged
     }
 }

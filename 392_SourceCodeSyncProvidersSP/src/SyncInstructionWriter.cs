@@ -213,28 +213,28 @@ namespace SourceCode.Sync.Providers.SP
                 case ChangeLogEvent.Changed:
                     // Changed inserts members only when the list is present; a null list adds no
                     // link at all, unlike the other cases.
-                    var groupCreateInsruction = new IdentityInstruction(groupIdKey, groupFullName, group.LoginName, group.Title, string.Empty, IdentityType.Group, IdentityStatus.Active);
+                    var groupCreateInsruction = new IdentityInstruction(groupIdKey, groupFullName, group.LoginName, group.Title, string.Empty, IdentityType.Group, IdentityStatus.Enabled);
                     _identityInstructions.Add(groupCreateInsruction);
 
                     PropertyInstructions.Add(BuildGroupPropertyInstruction(group, groupIdKey));
 
                     if (group.Users != null)
                     {
-                        this.ProcessGroupMemberLinkInstructions(groupIdKey, group.Users, SyncOperation.Insert);
+                        this.ProcessGroupMemberLinkInstructions(groupIdKey, group.Users, SyncOperation.Create);
                     }
                     break;
                 case ChangeLogEvent.MemberChanged:
                     // Member changes emit only the membership link, with no identity or property
                     // instruction.
-                    this.ProcessGroupMemberLinkInstructions(groupIdKey, group.Users, SyncOperation.Update);
+                    this.ProcessGroupMemberLinkInstructions(groupIdKey, group.Users, SyncOperation.ReplaceSet);
                     break;
                 case ChangeLogEvent.AllChanged:
-                    var entireGRoupCreateInsruction = new IdentityInstruction(groupIdKey, groupFullName, group.LoginName, group.Title, string.Empty, IdentityType.Group, IdentityStatus.Active);
+                    var entireGRoupCreateInsruction = new IdentityInstruction(groupIdKey, groupFullName, group.LoginName, group.Title, string.Empty, IdentityType.Group, IdentityStatus.Enabled);
                     _identityInstructions.Add(entireGRoupCreateInsruction);
 
                     PropertyInstructions.Add(BuildGroupPropertyInstruction(group, groupIdKey));
 
-                    this.ProcessGroupMemberLinkInstructions(groupIdKey, group.Users, SyncOperation.Update);
+                    this.ProcessGroupMemberLinkInstructions(groupIdKey, group.Users, SyncOperation.ReplaceSet);
                     break;
                 default:
                     // Any other event, including Deleted, throws; deletes are handled by
@@ -254,7 +254,7 @@ namespace SourceCode.Sync.Providers.SP
                 case ChangeLogEvent.Changed:
                     // Anything other than a single user, such as a directory group added as a site
                     // user, is synced as a group.
-                    var identityType = user.DirectoryIdentityType == DirectoryIdentityType.SingleUser
+                    var identityType = user.DirectoryIdentityType == DirectoryIdentityType.User
                         ? IdentityType.User
                         : IdentityType.Group;
 
@@ -264,10 +264,12 @@ namespace SourceCode.Sync.Providers.SP
                         user.LoginName,
                         user.Title,
                         string.Empty,
-                        user.Email)
+                        user.Email,
+                        identityType,
+                        IdentityStatus.Enabled)
                     {
                         IdentityType = identityType,
-                        IdentityStatus = IdentityStatus.Active,
+                        IdentityStatus = IdentityStatus.Enabled,
                     };
 
                     _identityInstructions.Add(instruction);
@@ -282,17 +284,17 @@ namespace SourceCode.Sync.Providers.SP
                         // This counter is never read.
                         ++writeInstructionResult.LinkCount;
 
-                        var link = new LinkInstruction(SyncKey.Create(group.Id), LinkType.ContainsLink, SyncOperation.Update,
+                        var link = new LinkInstruction(SyncKey.Create(group.Id), LinkType.Member, SyncOperation.ReplaceSet,
                             new[] { userIdKey })
                         {
-                            IdentityLinkType = IdentityLinkType.MemberLink,
+                            IdentityLinkType = IdentityLinkType.GroupMember,
                         };
 
                         _linkInstructions.Add(link);
                     }
                     break;
                 case ChangeLogEvent.Deleted:
-                    var identityTypeDel = user.DirectoryIdentityType == DirectoryIdentityType.SingleUser
+                    var identityTypeDel = user.DirectoryIdentityType == DirectoryIdentityType.User
                         ? IdentityType.User
                         : IdentityType.Group;
 
@@ -314,9 +316,9 @@ namespace SourceCode.Sync.Providers.SP
             // treat as an emptied group, whatever operation was asked for.
             if (users == null)
             {
-                this._linkInstructions.Add(new LinkInstruction(groupIdKey, LinkType.ContainsLink, SyncOperation.Update, Array.Empty<SyncKey>())
+                this._linkInstructions.Add(new LinkInstruction(groupIdKey, LinkType.Member, SyncOperation.ReplaceSet, Array.Empty<SyncKey>())
                 {
-                    IdentityLinkType = IdentityLinkType.MemberLink
+                    IdentityLinkType = IdentityLinkType.GroupMember
                 });
 
                 return;
@@ -330,9 +332,9 @@ namespace SourceCode.Sync.Providers.SP
 
             // All members go in one link instruction; an empty but non-null list gives an empty
             // key array.
-            this._linkInstructions.Add(new LinkInstruction(groupIdKey, LinkType.ContainsLink, syncOperation, userIdKeys.ToArray())
+            this._linkInstructions.Add(new LinkInstruction(groupIdKey, LinkType.Member, syncOperation, userIdKeys.ToArray())
             {
-                IdentityLinkType = IdentityLinkType.MemberLink
+                IdentityLinkType = IdentityLinkType.GroupMember
             });
         }
 
@@ -371,7 +373,7 @@ namespace SourceCode.Sync.Providers.SP
                 properties.AddRange(AddMappedProperties(SpoIdentityProvider.MappedUserProperties, "Id", user.Id));
             }
 
-            return new PropertyInstruction(syncKey, SyncOperation.Update, properties);
+            return new PropertyInstruction(syncKey, SyncOperation.ReplaceSet, properties);
         }
 
         private PropertyInstruction BuildGroupPropertyInstruction(SpGroup group, SyncKey syncKey)
@@ -436,7 +438,7 @@ namespace SourceCode.Sync.Providers.SP
                 properties.AddRange(AddMappedProperties(SpoIdentityProvider.MappedGroupProperties, "AllowMembersEditMembership", group.AllowMembersEditMembership.Value));
             }
 
-            return new PropertyInstruction(syncKey, SyncOperation.Update, properties);
+            return new PropertyInstruction(syncKey, SyncOperation.ReplaceSet, properties);
         }
 
         internal static IdentityProperty DecodeLoginName(string loginName)

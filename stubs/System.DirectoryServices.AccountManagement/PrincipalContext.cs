@@ -4,9 +4,19 @@ namespace System.DirectoryServices.AccountManagement
 {
     public class PrincipalContext : IDisposable
     {
+        public PrincipalContext(ContextType contextType)
+            : this(contextType, null)
+        {
+        }
+
         public PrincipalContext(ContextType contextType, string name)
         {
             throw new PrincipalServerDownException("The server could not be contacted: " + contextType + " '" + name + "'.");
+        }
+
+        public bool ValidateCredentials(string userName, string password)
+        {
+            throw new PrincipalServerDownException("The server could not be contacted.");
         }
 
         public void Dispose()

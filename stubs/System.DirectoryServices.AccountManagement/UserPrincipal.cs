@@ -2,9 +2,15 @@
 // directory, found by its identity within a context.
 namespace System.DirectoryServices.AccountManagement
 {
-    public class UserPrincipal : IDisposable
+    public class UserPrincipal : Principal
     {
-        public string UserPrincipalName { get; set; }
+        public UserPrincipal(PrincipalContext context)
+        {
+            if (context == null)
+                throw new ArgumentNullException("context");
+        }
+
+        public string EmailAddress { get; set; }
 
         public static UserPrincipal FindByIdentity(PrincipalContext context, string identityValue)
         {
@@ -12,10 +18,6 @@ namespace System.DirectoryServices.AccountManagement
                 throw new ArgumentNullException("context");
 
             throw new PrincipalServerDownException("The server could not be contacted.");
-        }
-
-        public void Dispose()
-        {
         }
     }
 }

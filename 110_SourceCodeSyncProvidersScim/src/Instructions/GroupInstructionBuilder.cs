@@ -6,6 +6,7 @@ using SourceCode.Sync.Identity;
 using SourceCode.Sync.Identity.Enums;
 using SourceCode.Sync.Interfaces;
 using SourceCode.Sync.Providers.Scim.Interfaces;
+using SourceCode.Sync.Runtime;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,8 +43,8 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
             };
 
             var displayName = resourceObj.DisplayName;
-            // Groups are stored as identities of type Role.
-            result.Add(new IdentityInstruction(key, displayName, identityAttributes, IdentityType.Role, IdentityStatus.Active)
+            // Groups are stored as identities of type Group.
+            result.Add(new IdentityInstruction(key, displayName, identityAttributes, IdentityType.Group, IdentityStatus.Enabled)
             {
                 ExternalID = resourceObj.ExternalId,
                 Options = IdentityInstructionOptions.IncrementBatchSize,
@@ -56,7 +57,7 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
             if (resourceObj.Members != null && resourceObj.Members.Any())
             {
                 var members = GetMemberKeys(resourceObj.Members, identityService);
-                result.Add(new LinkInstruction(key, LinkType.Member, SyncOperation.Replace, members));
+                result.Add(new LinkInstruction(key, LinkType.Member, SyncOperation.ReplaceSet, members));
             }
 
             return result;
@@ -80,7 +81,7 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
             // A patch is applied to the stored group, and the result is written back as a full
             // replace, so the patch never turns into a partial write.
-            var resource = identityService.GetIdentityByKey(resourceId, IdentityType.Role).ToScimGroup();
+            var resource = identityService.GetIdentityByKey(resourceId, IdentityType.Group).ToScimGroup();
             resource = resourceObj.Apply(resource);
 
             // Unchanged patches produce an empty set, so nothing is synced.
@@ -112,13 +113,13 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
                 new IdentityProperty(nameof(ScimResource.ExternalId), resourceObj.ExternalId),
             };
 
-            var identityInstruction = new IdentityInstruction(key, resourceObj.DisplayName, identityAttributes, IdentityType.Role, IdentityStatus.Active)
+            var identityInstruction = new IdentityInstruction(key, resourceObj.DisplayName, identityAttributes, IdentityType.Group, IdentityStatus.Enabled)
             {
                 ExternalID = resourceObj.ExternalId,
                 Options = IdentityInstructionOptions.ClearBeforeSync | IdentityInstructionOptions.IncrementBatchSize,
             };
 
-            var propertyInstruction = new PropertyInstruction(key, SyncOperation.Replace, identityAttributes);
+            var propertyInstruction = new PropertyInstruction(key, SyncOperation.ReplaceSet, identityAttributes);
 
             ISyncInstruction linkInstruction;
             // Missing or empty members still produce a Replace with no keys, which removes every
@@ -126,12 +127,12 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
             if (resourceObj.Members == null || resourceObj.Members.Length == 0)
             {
                 var emptyMembers = Array.Empty<SyncKey>();
-                linkInstruction = new LinkInstruction(key, LinkType.Member, SyncOperation.Replace, emptyMembers);
+                linkInstruction = new LinkInstruction(key, LinkType.Member, SyncOperation.ReplaceSet, emptyMembers);
             }
             else
             {
                 var members = GetMemberKeys(resourceObj.Members, identityService);
-                linkInstruction = new LinkInstruction(key, LinkType.Member, SyncOperation.Replace, members);
+                linkInstruction = new LinkInstruction(key, LinkType.Member, SyncOperation.ReplaceSet, members);
             }
 
             // Built as a set, so the order these are applied in depends on the consumer and not on
@@ -148,9 +149,9 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
         {
             var result = new HashSet<ISyncInstruction>();
             var key = SyncKey.Create(resourceId);
-            // Deletion marks the Role identity as Deleted and sends no property or link
+            // Deletion marks the Group identity as Deleted and sends no property or link
             // instructions.
-            result.Add(new IdentityInstruction(key, null, IdentityType.Role, IdentityStatus.Deleted));
+            result.Add(new IdentityInstruction(key, null, IdentityType.Group, IdentityStatus.Deleted));
             return result;
         }
 

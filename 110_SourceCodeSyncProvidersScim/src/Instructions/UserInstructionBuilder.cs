@@ -6,10 +6,12 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
   using SourceCode.Models.Scim;
   using SourceCode.Models.Scim.Patching;
+  using SourceCode.Sync.Core.Extensions;
   using SourceCode.Sync.Identity.Enums;
   using SourceCode.Sync.Identity;
   using SourceCode.Sync.Interfaces;
   using SourceCode.Sync.Providers.Scim.Interfaces;
+  using SourceCode.Sync.Runtime;
 
   /// <summary>
   /// Turns SCIM user requests into sync instructions. An identity instruction carries the core
@@ -49,8 +51,8 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       var props = GenerateProperties(resourceObj);
       // Upsert lets a create for an existing key update it rather than fail. Active maps to
-      // Active, and anything else maps to Disabled.
-      results.Add(new IdentityInstruction(syncKey, resourceObj.Username, props.GetCoreProperties(), IdentityType.User, resourceObj.Active ? IdentityStatus.Active : IdentityStatus.Disabled)
+      // Enabled, and anything else maps to Disabled.
+      results.Add(new IdentityInstruction(syncKey, resourceObj.Username, props.GetCoreProperties(), IdentityType.User, resourceObj.Active ? IdentityStatus.Enabled : IdentityStatus.Disabled)
       {
         ManagerKey = GetManagerKey(resourceObj, identityService),
         ExternalID = resourceObj.ExternalId,
@@ -134,18 +136,18 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
       var props = GenerateProperties(resourceObj);
       return new HashSet<ISyncInstruction>
       {
-        new IdentityInstruction(syncKey, resourceObj.Username, props.GetCoreProperties(), IdentityType.User, resourceObj.Active ? IdentityStatus.Active : IdentityStatus.Disabled)
+        new IdentityInstruction(syncKey, resourceObj.Username, props.GetCoreProperties(), IdentityType.User, resourceObj.Active ? IdentityStatus.Enabled : IdentityStatus.Disabled)
         {
           ManagerKey = GetManagerKey(resourceObj, identityService),
           ExternalID = resourceObj.ExternalId,
           Options = IdentityInstructionOptions.Replace,
         },
-        new PropertyInstruction(syncKey, SyncOperation.Replace, props),
+        new PropertyInstruction(syncKey, SyncOperation.ReplaceSet, props),
       };
     }
 
     /// <summary>
-    /// A delete sends only the identity with Removed status. No property instruction is sent, and
+    /// A delete sends only the identity with Deleted status. No property instruction is sent, and
     /// no username or properties are needed.
     /// </summary>
     public IEnumerable<ISyncInstruction> DeleteOperation(string resourceId)
@@ -154,7 +156,7 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
       var results = new HashSet<ISyncInstruction>();
 
       var syncKey = SyncKey.Create(resourceId);
-      results.Add(new IdentityInstruction(syncKey, null, IdentityType.User, IdentityStatus.Removed));
+      results.Add(new IdentityInstruction(syncKey, null, IdentityType.User, IdentityStatus.Deleted));
 
       return results;
     }
@@ -194,44 +196,44 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
     {
       var props = new List<IdentityProperty>
       {
-        new IdentityProperty(CoreProperty.Username, "Username", scimUser.Username),
+        new IdentityProperty(CoreProperty.Name, "Username", scimUser.Username),
         new IdentityProperty(CoreProperty.DisplayName, "DisplayName", scimUser.DisplayName),
-        new IdentityProperty(CoreProperty.Custom, "ExternalId", scimUser.ExternalId),
+        new IdentityProperty(CoreProperty.None, "ExternalId", scimUser.ExternalId),
       };
 
       if (scimUser.Language != null)
       {
-        props.Add(new IdentityProperty(CoreProperty.Custom, "Language", scimUser.Language));
+        props.Add(new IdentityProperty(CoreProperty.None, "Language", scimUser.Language));
       }
 
       if (scimUser.Locale != null)
       {
-        props.Add(new IdentityProperty(CoreProperty.Custom, "Locale", scimUser.Locale));
+        props.Add(new IdentityProperty(CoreProperty.None, "Locale", scimUser.Locale));
       }
 
       if (scimUser.NickName != null)
       {
-        props.Add(new IdentityProperty(CoreProperty.Custom, "NickName", scimUser.NickName));
+        props.Add(new IdentityProperty(CoreProperty.None, "NickName", scimUser.NickName));
       }
 
       if (scimUser.ProfileUrl != null)
       {
-        props.Add(new IdentityProperty(CoreProperty.Custom, "ProfileUrl", scimUser.ProfileUrl));
+        props.Add(new IdentityProperty(CoreProperty.None, "ProfileUrl", scimUser.ProfileUrl));
       }
 
       if (scimUser.Timezone != null)
       {
-        props.Add(new IdentityProperty(CoreProperty.Custom, "Timezone", scimUser.Timezone));
+        props.Add(new IdentityProperty(CoreProperty.None, "Timezone", scimUser.Timezone));
       }
 
       if (scimUser.Title != null)
       {
-        props.Add(new IdentityProperty(CoreProperty.Custom, "Title", scimUser.Title));
+        props.Add(new IdentityProperty(CoreProperty.None, "Title", scimUser.Title));
       }
 
       if (scimUser.UserType != null)
       {
-        props.Add(new IdentityProperty(CoreProperty.Custom, "UserType", scimUser.UserType));
+        props.Add(new IdentityProperty(CoreProperty.None, "UserType", scimUser.UserType));
       }
 
       // Add main attributes.
@@ -263,7 +265,7 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       if (scimUserName?.MiddleName != null)
       {
-        properties.Add(new IdentityProperty(CoreProperty.Custom, "Name.MiddleName", scimUserName?.MiddleName));
+        properties.Add(new IdentityProperty(CoreProperty.None, "Name.MiddleName", scimUserName?.MiddleName));
       }
 
       if (scimUserName?.LastName != null)
@@ -273,17 +275,17 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       if (scimUserName?.Prefix != null)
       {
-        properties.Add(new IdentityProperty(CoreProperty.Custom, "Name.Prefix", scimUserName?.Prefix));
+        properties.Add(new IdentityProperty(CoreProperty.None, "Name.Prefix", scimUserName?.Prefix));
       }
 
       if (scimUserName?.Suffix != null)
       {
-        properties.Add(new IdentityProperty(CoreProperty.Custom, "Name.Suffix", scimUserName?.Suffix));
+        properties.Add(new IdentityProperty(CoreProperty.None, "Name.Suffix", scimUserName?.Suffix));
       };
 
       if (scimUserName?.Formatted != null)
       {
-        properties.Add(new IdentityProperty(CoreProperty.Custom, "Name.Formatted", scimUserName?.Formatted));
+        properties.Add(new IdentityProperty(CoreProperty.None, "Name.Formatted", scimUserName?.Formatted));
       };
 
       return properties;
@@ -304,7 +306,7 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       if (scimEnterpriseUser?.CostCenter != null)
       {
-        properties.Add(new IdentityProperty(CoreProperty.Custom, "EnterpriseUser.CostCenter", scimEnterpriseUser?.CostCenter));
+        properties.Add(new IdentityProperty(CoreProperty.None, "EnterpriseUser.CostCenter", scimEnterpriseUser?.CostCenter));
       }
 
       if (scimEnterpriseUser?.Department != null)
@@ -314,17 +316,17 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       if (scimEnterpriseUser?.Division != null)
       {
-        properties.Add(new IdentityProperty(CoreProperty.Custom, "EnterpriseUser.Division", scimEnterpriseUser?.Division));
+        properties.Add(new IdentityProperty(CoreProperty.None, "EnterpriseUser.Division", scimEnterpriseUser?.Division));
       }
 
       if (scimEnterpriseUser?.EmployeeNumber != null)
       {
-        properties.Add(new IdentityProperty(CoreProperty.Custom, "EnterpriseUser.EmployeeNumber", scimEnterpriseUser?.EmployeeNumber));
+        properties.Add(new IdentityProperty(CoreProperty.None, "EnterpriseUser.EmployeeNumber", scimEnterpriseUser?.EmployeeNumber));
       }
 
       if (scimEnterpriseUser?.Organization != null)
       {
-        properties.Add(new IdentityProperty(CoreProperty.Custom, "EnterpriseUser.Organization", scimEnterpriseUser?.Organization));
+        properties.Add(new IdentityProperty(CoreProperty.None, "EnterpriseUser.Organization", scimEnterpriseUser?.Organization));
       }
 
       return properties;
@@ -340,7 +342,7 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       if (scimEmails != null)
       {
-        results.Add(new IdentityProperty(CoreProperty.PrimaryEmail, "Email", scimEmails.Any(a => a.IsPrimary) ? scimEmails.First(f => f.IsPrimary).Value : scimEmails.FirstOrDefault()?.Value));
+        results.Add(new IdentityProperty(CoreProperty.Email, "Email", scimEmails.Any(a => a.IsPrimary) ? scimEmails.First(f => f.IsPrimary).Value : scimEmails.FirstOrDefault()?.Value));
 
         for (var i = 0; i < scimEmails.Length; i++)
         {
@@ -351,7 +353,7 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
       {
         // A missing email array still writes "Email" as an empty string, so the stored primary
         // email is cleared on replace.
-        results.Add(new IdentityProperty(CoreProperty.PrimaryEmail, "Email", string.Empty));
+        results.Add(new IdentityProperty(CoreProperty.Email, "Email", string.Empty));
       }
 
       return results;
@@ -366,9 +368,9 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       return new List<IdentityProperty>
       {
-        new IdentityProperty(CoreProperty.Custom, $"Email.IsPrimary{postFix}", scimEmail.IsPrimary.ToString()),
-        new IdentityProperty(CoreProperty.Custom, $"Email.Kind{postFix}", scimEmail.Kind),
-        new IdentityProperty(CoreProperty.Custom, $"Email.Value{postFix}", scimEmail.Value),
+        new IdentityProperty(CoreProperty.None, $"Email.IsPrimary{postFix}", scimEmail.IsPrimary.ToString()),
+        new IdentityProperty(CoreProperty.None, $"Email.Kind{postFix}", scimEmail.Kind),
+        new IdentityProperty(CoreProperty.None, $"Email.Value{postFix}", scimEmail.Value),
       };
     }
 
@@ -384,7 +386,7 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
       {
         // With phones [work, mobile(primary)], PrimaryPhone takes the mobile value, and both
         // phones are still listed under ".0" and ".1".
-        results.Add(new IdentityProperty(CoreProperty.PrimaryPhone, "PhoneNumber", scimPhoneNumbers.Any(a => a.IsPrimary) ? scimPhoneNumbers.First(f => f.IsPrimary).Value : scimPhoneNumbers.FirstOrDefault()?.Value));
+        results.Add(new IdentityProperty(CoreProperty.PhoneNumber, "PhoneNumber", scimPhoneNumbers.Any(a => a.IsPrimary) ? scimPhoneNumbers.First(f => f.IsPrimary).Value : scimPhoneNumbers.FirstOrDefault()?.Value));
 
         for (var i = 0; i < scimPhoneNumbers.Length; i++)
         {
@@ -407,9 +409,9 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       return new List<IdentityProperty>
       {
-        new IdentityProperty(CoreProperty.Custom, $"PhoneNumber.IsPrimary{postFix}", scimPhone.IsPrimary.ToString()),
-        new IdentityProperty(CoreProperty.Custom, $"PhoneNumber.Kind{postFix}", scimPhone.Kind),
-        new IdentityProperty(CoreProperty.Custom, $"PhoneNumber.Value{postFix}", scimPhone.Value),
+        new IdentityProperty(CoreProperty.None, $"PhoneNumber.IsPrimary{postFix}", scimPhone.IsPrimary.ToString()),
+        new IdentityProperty(CoreProperty.None, $"PhoneNumber.Kind{postFix}", scimPhone.Kind),
+        new IdentityProperty(CoreProperty.None, $"PhoneNumber.Value{postFix}", scimPhone.Value),
       };
     }
 
@@ -423,7 +425,7 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       if (scimPhotos != null)
       {
-        results.Add(new IdentityProperty(CoreProperty.Image, "Photo", scimPhotos.Any(a => a.Kind.Equals("thumbnail", StringComparison.OrdinalIgnoreCase)) ? scimPhotos.First(f => f.Kind.Equals("thumbnail", StringComparison.OrdinalIgnoreCase)).Value.ToString() : string.Empty));
+        results.Add(new IdentityProperty(CoreProperty.ThumbnailUrl, "Photo", scimPhotos.Any(a => a.Kind.Equals("thumbnail", StringComparison.OrdinalIgnoreCase)) ? scimPhotos.First(f => f.Kind.Equals("thumbnail", StringComparison.OrdinalIgnoreCase)).Value.ToString() : string.Empty));
 
         for (var i = 0; i < scimPhotos.Length; i++)
         {
@@ -446,8 +448,8 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       return new List<IdentityProperty>
       {
-        new IdentityProperty(CoreProperty.Custom, $"Photo.Kind{postFix}", scimPhoto.Kind),
-        new IdentityProperty(CoreProperty.Custom, $"Photo.Value{postFix}", scimPhoto.Value.ToString()),
+        new IdentityProperty(CoreProperty.None, $"Photo.Kind{postFix}", scimPhoto.Kind),
+        new IdentityProperty(CoreProperty.None, $"Photo.Value{postFix}", scimPhoto.Value.ToString()),
       };
     }
 
@@ -481,12 +483,12 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       return new List<IdentityProperty>
       {
-        new IdentityProperty(CoreProperty.Custom, $"Address.Formatted{postFix}", scimAddress.Formatted),
-        new IdentityProperty(CoreProperty.Custom, $"Address.IsPrimary{postFix}", scimAddress.IsPrimary),
-        new IdentityProperty(CoreProperty.Custom, $"Address.Locality{postFix}", scimAddress.Locality),
-        new IdentityProperty(CoreProperty.Custom, $"Address.PostalCode{postFix}", scimAddress.PostalCode),
-        new IdentityProperty(CoreProperty.Custom, $"Address.Region{postFix}", scimAddress.Region),
-        new IdentityProperty(CoreProperty.Custom, $"Address.StreetAddress{postFix}", scimAddress.StreetAddress),
+        new IdentityProperty(CoreProperty.None, $"Address.Formatted{postFix}", scimAddress.Formatted),
+        new IdentityProperty(CoreProperty.None, $"Address.IsPrimary{postFix}", scimAddress.IsPrimary),
+        new IdentityProperty(CoreProperty.None, $"Address.Locality{postFix}", scimAddress.Locality),
+        new IdentityProperty(CoreProperty.None, $"Address.PostalCode{postFix}", scimAddress.PostalCode),
+        new IdentityProperty(CoreProperty.None, $"Address.Region{postFix}", scimAddress.Region),
+        new IdentityProperty(CoreProperty.None, $"Address.StreetAddress{postFix}", scimAddress.StreetAddress),
       };
     }
 
@@ -520,7 +522,7 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       return new List<IdentityProperty>
       {
-        new IdentityProperty(CoreProperty.Custom, $"Certificate{postFix}", Convert.ToBase64String(scimCertificate.Value, 0, scimCertificate.Value.Length)),
+        new IdentityProperty(CoreProperty.None, $"Certificate{postFix}", Convert.ToBase64String(scimCertificate.Value, 0, scimCertificate.Value.Length)),
       };
     }
 
@@ -553,7 +555,7 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       return new List<IdentityProperty>
       {
-        new IdentityProperty(CoreProperty.Custom, $"Entitlement{postFix}", scimEntitlement.Value),
+        new IdentityProperty(CoreProperty.None, $"Entitlement{postFix}", scimEntitlement.Value),
       };
     }
 
@@ -586,9 +588,9 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       return new List<IdentityProperty>
       {
-        new IdentityProperty(CoreProperty.Custom, $"IM.IsPrimary{postFix}", scimIM.IsPrimary),
-        new IdentityProperty(CoreProperty.Custom, $"IM.Kind{postFix}", scimIM.Kind),
-        new IdentityProperty(CoreProperty.Custom, $"IM.Value{postFix}", scimIM.Value),
+        new IdentityProperty(CoreProperty.None, $"IM.IsPrimary{postFix}", scimIM.IsPrimary),
+        new IdentityProperty(CoreProperty.None, $"IM.Kind{postFix}", scimIM.Kind),
+        new IdentityProperty(CoreProperty.None, $"IM.Value{postFix}", scimIM.Value),
       };
     }
   }

@@ -11,6 +11,10 @@ namespace SourceCode.Authorization.Interfaces
 	public enum InheritanceRightOption
 	{
 		None = 0,
+		/// <summary>
+		/// The inherited entries are neither copied nor cleared: the service keeps them, as for Copy.
+		/// </summary>
+		Ignore = 1,
 		Copy = 2,
 	}
 

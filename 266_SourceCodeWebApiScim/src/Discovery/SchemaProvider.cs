@@ -59,7 +59,7 @@ namespace SourceCode.Web.Api.Scim.Discovery
                         DevLog.Warn(error, error.Message);
                     }
                 }
-                else if (json.CanDeserialize<T>(ref errors))
+                else if (json.CanDeserialize<T>(out errors))
                 {
                     // Returns an untyped token tree, not a T, so the example keeps the resource's
                     // exact shape.

@@ -5,10 +5,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.CodeDom.Compiler;
 using System.Net.Http;
-using SourceCode.Web.Api.Scim.Authorization;
 using static SourceCode.Web.Api.Scim.ScimApiConstants;
 using static SourceCode.Web.Api.Scim.Resources.Swagger;
-using static SourceCode.Web.Api.Common.Resources.RegEx;
 using SourceCode.Models.Scim;
 
 namespace SourceCode.Web.Api.Scim.Models

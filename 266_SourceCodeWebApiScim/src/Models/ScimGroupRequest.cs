@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.CodeDom.Compiler;
 using SourceCode.Models.Scim;
-using static SourceCode.Web.Api.Common.Resources.RegEx;
 using static SourceCode.Web.Api.Scim.Resources.Swagger;
 
 namespace SourceCode.Web.Api.Scim.Models

@@ -4,7 +4,6 @@ using TRex.Metadata;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.CodeDom.Compiler;
-using static SourceCode.Web.Api.Common.Resources.RegEx;
 using static SourceCode.Web.Api.Scim.Resources.Swagger;
 
 namespace SourceCode.Web.Api.Scim.Models

@@ -5,9 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.CodeDom.Compiler;
 using System.Net.Http;
-using static SourceCode.Web.Api.Common.Resources.RegEx;
 using static SourceCode.Web.Api.Scim.Resources.Swagger;
-using SourceCode.Web.Api.Scim.Authorization;
 using static SourceCode.Web.Api.Scim.ScimApiConstants;
 
 namespace SourceCode.Web.Api.Scim.Models

@@ -1,13 +1,10 @@
 using SourceCode.Models.Scim;
-using SourceCode.Security.UserRoleManager.Management.Authentication;
 using System.ComponentModel.DataAnnotations;
 using TRex.Metadata;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.CodeDom.Compiler;
 using System.Net.Http;
-using SourceCode.Web.Api.Scim.Authorization;
-using static SourceCode.Web.Api.Common.Resources.RegEx;
 using static SourceCode.Web.Api.Scim.Resources.Swagger;
 using static SourceCode.Web.Api.Scim.ScimApiConstants;
 

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.CodeDom.Compiler;
 using System.Net.Http;
-using SourceCode.Web.Api.Scim.Authorization;
 using static SourceCode.Web.Api.Scim.ScimApiConstants;
 using static SourceCode.Web.Api.Scim.Resources.Swagger;
 using SourceCode.Models.Scim;

@@ -71,7 +71,11 @@ namespace SourceCode.Install.Package.Actions
 		/// <summary>
 		/// OncePerVersionGlobal - This action will only execute once per new version.
 		/// </summary>
-		OncePerVersionGlobal
+		OncePerVersionGlobal,
+		/// <summary>
+		/// Once - This action will only execute once, based on its ID.
+		/// </summary>
+		Once
 	}
 
 	/// <summary>

@@ -3,7 +3,7 @@ using SourceCode.Hosting.Client.BaseAPI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SourceCode.Install.Logging.CommonAttribute;
+using static SourceCode.Install.Logging.CommonAttribute;
 
 namespace SourceCode.Install.Package.Actions
 {

@@ -1,3 +1,4 @@
+extern alias release;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -8,11 +9,13 @@ using System.Text.RegularExpressions;
 using SourceCode.Install.IO;
 using SourceCode.Install.Logging;
 using SourceCode.Install.Package.Targets;
-using SourceCode.Install.Release;
+using SourceCode.Install.Package.Actions.Windows;
 using SourceCode.Install.VariableStore;
 
 namespace SourceCode.Install.Package.Actions
 {
+    using VersionData = release::SourceCode.Install.Release.VersionData;
+
     /// <summary>
     /// Installer action that registers a form control assembly through controlutil.exe, after
     /// making sure the host service is running. Each run is recorded in the database by target ID
@@ -57,11 +60,11 @@ namespace SourceCode.Install.Package.Actions
             // runs the target again, even if its CRC is unchanged.
             string connectionString = StartService.ActionVariables["[HOSTSERVERCONNECTIONSTRING]"].Value;
             string checkId = $"{target.ID} {VersionData.LatestRelease.InternalVersion}";
-            if (ExecuteSqlScript.CheckDbIfTargetHasRun(checkId, connectionString, Run))
+            if (ActionHelper.CheckDbIfTargetHasRun(checkId, connectionString, Run))
             {
                 // A recorded run is skipped only while its CRC still matches. A changed CRC
                 // re-registers the control under the same key.
-                if (ExecuteSqlScript.CheckIfCurrentTargetMatchesCrc(checkId, connectionString, Crc))
+                if (ActionHelper.CheckIfCurrentTargetMatchesCrc(checkId, connectionString, Crc))
                 {
                     Log.Write("Target has run and last run matches current CRC, skipping");
                     return true;
@@ -114,7 +117,7 @@ namespace SourceCode.Install.Package.Actions
             if (success)
             {
                 // write the ActionId and Crc to the database
-                ExecuteSqlScript.UpdateDbForTarget(StartService.ActionVariables["[HOSTSERVERCONNECTIONSTRING]"].Value, checkId, Crc);
+                ActionHelper.UpdateDbForTarget(StartService.ActionVariables["[HOSTSERVERCONNECTIONSTRING]"].Value, checkId, Crc);
             }
 
             Log.Write("Completed.  Revert console binding.");
@@ -314,7 +317,7 @@ namespace SourceCode.Install.Package.Actions
                 if (_startService == null)
                 {
                     _startService = new StartService();
-                    _startService.Targets = new List<ITarget> { new Target("x", "[SERVICE_NAME]") };
+                    _startService.Targets = new List<Target> { new Target("x", "[SERVICE_NAME]") };
                     _startService.Targets.First().Action = _startService;
                 }
                 return _startService;

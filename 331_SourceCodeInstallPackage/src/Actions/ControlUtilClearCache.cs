@@ -1,13 +1,16 @@
+extern alias release;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using SourceCode.Install.Logging;
 using SourceCode.Install.Package.Targets;
-using SourceCode.Install.Release;
+using SourceCode.Install.Package.Actions.Windows;
 using SourceCode.Install.VariableStore;
 
 namespace SourceCode.Install.Package.Actions
 {
+    using VersionData = release::SourceCode.Install.Release.VersionData;
+
     /// <summary>
     /// Clears the controlutil control cache once per release after the host service is started.
     /// Unlike ControlUtil, a recorded run is always skipped and no CRC is compared.
@@ -25,7 +28,7 @@ namespace SourceCode.Install.Package.Actions
             string checkId = $"{target.ID} {VersionData.LatestRelease.InternalVersion}";
             // Any recorded run for this target and release version skips the action, whatever the
             // CRC.
-            if (ExecuteSqlScript.CheckDbIfTargetHasRun(checkId, connectionString, Run))
+            if (ActionHelper.CheckDbIfTargetHasRun(checkId, connectionString, Run))
             {
                 return true;
             }
@@ -69,7 +72,7 @@ namespace SourceCode.Install.Package.Actions
             if (success)
             {
                 // write the ActionId and Crc to the database
-                ExecuteSqlScript.UpdateDbForTarget(StartService.ActionVariables["[HOSTSERVERCONNECTIONSTRING]"].Value, checkId, "");
+                ActionHelper.UpdateDbForTarget(StartService.ActionVariables["[HOSTSERVERCONNECTIONSTRING]"].Value, checkId, "");
             }
 
             Log.Write("Completed.  Revert console binding.");
@@ -99,7 +102,7 @@ namespace SourceCode.Install.Package.Actions
                 if (_startService == null)
                 {
                     _startService = new StartService();
-                    _startService.Targets = new List<ITarget> { new Target("x", "[SERVICE_NAME]") };
+                    _startService.Targets = new List<Target> { new Target("x", "[SERVICE_NAME]") };
                     _startService.Targets.First().Action = _startService;
                 }
                 return _startService;

@@ -87,7 +87,7 @@ namespace SourceCode.Install.Package.Actions
             return success;
         }
 
-        public bool Uninstall(ITarget target)
+        public bool Uninstall(Target target)
         {
             Log.Write("Start uninstall Shortcuts");
             bool success = false;

@@ -160,7 +160,7 @@ namespace SourceCode.Install.Package.Actions
                     // When several packages match, the last one loaded sets the culture.
                     foreach (string packageName in packNameFiles)
                     {
-                        InstallPackage package = Load(packageName);
+                        InstallPackage package = Factories.PackageFactory.Load(packageName);
                         package.LoadData(true);
                         GacCulture = package.Abbreviation; ;
                     }

@@ -171,7 +171,7 @@ namespace SourceCode.Install.Package.Actions
 
 					// The token name is wrapped in square brackets, so the input must be given
 					// without them. For example, "Result" is stored as "[Result]".
-					Store.SetVariable($"[{InputTokens.OutputVariableToken}]", result, VariableType.User, false);
+					Store.SetVariable($"[{InputTokens.OutputVariableToken}]", result, VariableType.User);
 				}
 				
 			}

@@ -5,7 +5,7 @@ using System;
 using IOPath = System.IO.Path;
 using IOFile = System.IO.File;
 using System.Xml;
-using SourceCode.Install.Logging.CommonAttribute;
+using static SourceCode.Install.Logging.CommonAttribute;
 using SourceCode.Install.Windows;
 using SourceCode.Install.Security;
 using System.Runtime.CompilerServices;

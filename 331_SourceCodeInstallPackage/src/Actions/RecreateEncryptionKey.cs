@@ -33,7 +33,7 @@ namespace SourceCode.Install.Package.Actions
 				// literal; a null KeySource stays null and is interpolated as an empty literal.
 				string keySource = t.GetValue(TargetParameters["KeySource"])?.Replace("'", "''");
 
-				if (!ExecuteSqlScript.CheckDbIfTargetHasRun(target.ID, connectionString, Run))
+				if (!ActionHelper.CheckDbIfTargetHasRun(target.ID, connectionString, Run))
 				{
 					// An empty result means no SCSSOKey exists yet, so the master key and
 					// certificate may also be missing and Create builds them first.
@@ -101,7 +101,7 @@ namespace SourceCode.Install.Package.Actions
 					Log.Write($@"Finished creating key.");
 					// The target is recorded as run only after the key exists, so a failed attempt
 					// is retried on the next run.
-					ExecuteSqlScript.UpdateDbForTarget(connectionString, target.ID);
+					ActionHelper.UpdateDbForTarget(connectionString, target.ID);
 				}
 				else
 				{
@@ -145,7 +145,7 @@ namespace SourceCode.Install.Package.Actions
 			{
 				result = true;
 				Log.Write($@"Finished recreating key.");
-				ExecuteSqlScript.UpdateDbForTarget(connectionString, target.ID);
+				ActionHelper.UpdateDbForTarget(connectionString, target.ID);
 			}
 			else
 			{

@@ -13,7 +13,7 @@ namespace SourceCode.Install.Package.Actions
         /// Uninstall. 
         /// </summary>
         /// <returns></returns>
-        public bool Uninstall(ITarget target)
+        public bool Uninstall(Target target)
         {
             InitializeParameters(target);
             return ExecuteRetryable(target, RemoveServices);

@@ -6,7 +6,7 @@ using IOFile = System.IO.File;
 using System;
 using System.Xml;
 using System.Linq;
-using SourceCode.Install.Logging.CommonAttribute;
+using static SourceCode.Install.Logging.CommonAttribute;
 using SourceCode.Install.Windows;
 using SourceCode.Install.Security;
 

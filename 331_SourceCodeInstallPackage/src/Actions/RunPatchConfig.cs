@@ -126,7 +126,7 @@ namespace SourceCode.Install.Package.Actions
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">Extra exception event arguments.</param>
-        private void PatchingExceptionOccured(object sender, ExceptionEventArgs e)
+        private void PatchingExceptionOccured(object sender, InstallExceptionEventArgs e)
         {
             Log.WriteError($"Config patch exception: {e.Exception}");
             _hasLoggedError = true;

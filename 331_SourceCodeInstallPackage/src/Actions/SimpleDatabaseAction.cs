@@ -1,7 +1,6 @@
 using SourceCode.Install.Logging;
 using SourceCode.Install.Package.Actions.Database;
 using SourceCode.Install.Package.Targets;
-using SourceCode.Install.Validation;
 
 namespace SourceCode.Install.Package.Actions
 {

@@ -1,6 +1,6 @@
 using SourceCode.Install.Package.Targets;
 using SourceCode.Install.Logging;
-using SourceCode.Install.Logging.CommonAttribute;
+using static SourceCode.Install.Logging.CommonAttribute;
 using System;
 
 namespace SourceCode.Install.Package.Actions

@@ -130,7 +130,7 @@ namespace SourceCode.Install.Package.Actions
 			XmlAction action = (XmlAction)Enum.Parse(typeof(XmlAction), xmlTarget.GetValue(TargetParameters["Action"]));
 			string xpath = xmlTarget.GetValue(TargetParameters["Xpath"]);
 			string value = xmlTarget.GetValue(TargetParameters["Value"]);
-			var configFunction = new ConfigFunctions.ConfigFunctions(new Dictionary<string, string>());
+			var configFunction = new SourceCode.Install.IO.ConfigFunctions.ConfigFunctions(new Dictionary<string, string>());
 
 			var attributeAction = false;
 			// Split once here, and read again only by the create, update and comment branch to

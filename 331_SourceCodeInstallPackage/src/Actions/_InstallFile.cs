@@ -1,6 +1,7 @@
 using Ionic.Zip;
 using SourceCode.Install.IO;
 using SourceCode.Install.Logging;
+using SourceCode.Install.Package.Repositories;
 using SourceCode.Install.Package.Targets;
 using SourceCode.Install.VariableStore;
 using SourceCode.Install.Windows;
@@ -52,6 +53,20 @@ namespace SourceCode.Install.Package.Actions
 
         [ActionProperty(true, DesiredValueType = DesiredValueType.File)]
         public string Source { get; set; }
+
+        /// <summary>
+        /// Files packed and installed beside the file, by their paths relative to its folder,
+        /// '|'-separated; e.g. "de\\Name.resources.dll".
+        /// </summary>
+        [ActionProperty(false)]
+        public string Satellites { get; set; }
+
+        public IDataRepository FileDataRepository { get; set; }
+
+        public List<string> GetSatellites()
+        {
+            return string.IsNullOrEmpty(Satellites) ? new List<string>() : Satellites.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+        }
 
         /// <summary>
         /// Decoded once from the cached bytes and then kept. An empty result is decoded again on
@@ -141,6 +156,15 @@ namespace SourceCode.Install.Package.Actions
                 tempFile = Path.Combine(fixedDestination, installFile.Name);
 
                 ExtractFile(tempFile, installFile);
+                foreach (var satellite in installFile.GetSatellites())
+                {
+                    var satelliteFile = Path.Combine(fixedDestination, satellite.Replace('\\', Path.DirectorySeparatorChar));
+                    Directory.CreateDirectory(Path.GetDirectoryName(satelliteFile));
+                    using (var stream = new FileStream(satelliteFile, FileMode.Create, FileAccess.Write))
+                    {
+                        installFile.FileDataRepository.GetStream(Path.Combine(Path.GetDirectoryName(installFile.Source), satellite).Replace('/', '\\')).WriteTo(stream);
+                    }
+                }
 
                 if (target.Destination == "[GlobalAssemblyCache]" || target.Destination == "![GAC]!")
                 {
@@ -207,7 +231,7 @@ namespace SourceCode.Install.Package.Actions
                     fixedDestination = Path.Combine(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), installFile.Name);
                     ExtractFile(fixedDestination, target.Action as InstallFile);
                     Log.Write("Using temp path: {0}", fixedDestination);
-                    IOHelper.GacRemove(fixedDestination);
+                    new Publish().GacRemove(fixedDestination);
                     IOHelper.DeleteFile(fixedDestination, false, false);
                 }
                 else
@@ -332,6 +356,11 @@ namespace SourceCode.Install.Package.Actions
             return Source;
         }
 
+        public virtual bool Uninstall(Target target)
+        {
+            return Uninstall((ITarget)target);
+        }
+
         public virtual bool Uninstall(ITarget target)
         {
             ProgressCounter.EntryStarted(target.ID);
@@ -346,7 +375,7 @@ namespace SourceCode.Install.Package.Actions
         /// retryCount 3 on, listed services that hold the file are stopped. After the last try the
         /// error is thrown again.
         /// </summary>
-        public static void ExtractFile(string fullPath, IInstallActionWithZipData action, int retryCount = 0)
+        public static void ExtractFile(string fullPath, InstallFile action, int retryCount = 0)
         {
             try
             {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Xml;
-using SourceCode.Install.Contracts;
 using SourceCode.Install.Package.Targets;
 
 namespace SourceCode.Install.Package.Components

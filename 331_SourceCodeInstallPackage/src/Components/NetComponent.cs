@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using SourceCode.Install.Package.Actions;
 using SourceCode.Install.Package.Repositories;
 using SourceCode.Install.SQL;
-using SourceCode.Install.Validation;
 using SourceCode.Install.VariableStore;
 
 namespace SourceCode.Install.Package.Components

@@ -79,7 +79,7 @@ public class FileRepository : Dictionary<string, IRepositoryEntry>, IRepository
             repo.LoadXml("<FileRepository />");
             foreach (var entry in Values)
             {
-                repo.DocumentElement.AppendChild(repo.ImportNode(entry.Save(), true));
+                repo.DocumentElement.AppendChild(repo.ImportNode((XmlNode)entry.Save(), true));
             }
             Directory.CreateDirectory(Path.GetDirectoryName(Location));
             repo.Save(Location);

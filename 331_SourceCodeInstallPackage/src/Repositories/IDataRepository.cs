@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using SourceCode.Install.Package.Targets;
-using SourceCode.Install.Validation;
 using SourceCode.Install.VariableStore;
 
 namespace SourceCode.Install.Package.Repositories

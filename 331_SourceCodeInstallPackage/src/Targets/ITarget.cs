@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using SourceCode.Install.Package.Actions;
 using SourceCode.Install.Package.Preservation;
+using SourceCode.Install.VariableStore;
 
 namespace SourceCode.Install.Package.Targets
 {
@@ -108,5 +109,20 @@ namespace SourceCode.Install.Package.Targets
 		/// </summary>
 		/// <param name="parameter"></param>
 		void UpdateParameter(KeyValuePair<string, string> parameter);
+
+		/// <summary>
+		/// Gets the destination the action works on.
+		/// </summary>
+		string Destination { get; }
+
+		/// <summary>
+		/// Returns the variables the target's values refer to.
+		/// </summary>
+		List<string> GetVariables();
+
+		/// <summary>
+		/// Replaces the variables in the target's values.
+		/// </summary>
+		void UpdateVariables(VariableCollection variables);
 	}
 }

@@ -1,7 +1,6 @@
 using System.Xml.XPath;
 using SourceCode.Install.Package.Components;
 using SourceCode.Install.Package.Repositories;
-using SourceCode.Install.Validation;
 using SourceCode.Install.VariableStore;
 
 namespace SourceCode.Install.Package.Targets
@@ -31,5 +30,13 @@ namespace SourceCode.Install.Package.Targets
         /// </summary>
         AlwaysExecute = 5,
         AlwaysInclude = 6,
+        /// <summary>
+        /// The target is kept but its file is not installed.
+        /// </summary>
+        DoNotInstall = 7,
+        /// <summary>
+        /// The target is left out: its file is not packed and it does not run.
+        /// </summary>
+        Exclude = 8,
     }
 }

@@ -98,7 +98,7 @@ namespace SourceCode.Sync.Providers.AAD.Builder
             var hashSet = new List<IdentityProperty>();
             foreach (var item in _properties.Values)
             {
-                if (item.CoreProperty.HasFlag(CoreProperty.UserName) || item.CoreProperty.HasFlag(CoreProperty.DisplayName) || item.CoreProperty.HasFlag(CoreProperty.Description) || item.CoreProperty.HasFlag(CoreProperty.Email))
+                if (item.CoreProperty.HasFlag(CoreProperty.Name) || item.CoreProperty.HasFlag(CoreProperty.DisplayName) || item.CoreProperty.HasFlag(CoreProperty.Description) || item.CoreProperty.HasFlag(CoreProperty.Email))
                 {
                     hashSet.Add(item);
                 }

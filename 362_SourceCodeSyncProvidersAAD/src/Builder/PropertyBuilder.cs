@@ -25,10 +25,10 @@ namespace SourceCode.Sync.Providers.AAD.Builder
                 ["jobTitle"] = CoreProperty.Description,
                 ["department"] = CoreProperty.Department,
                 ["mail"] = CoreProperty.Email,
-                ["telephoneNumber"] = CoreProperty.TelephoneNumber,
-                ["mobile"] = CoreProperty.Mobile,
-                ["sipProxyAddress"] = CoreProperty.SipProxyAddress,
-                ["userPrincipalName"] = CoreProperty.UserName,
+                ["telephoneNumber"] = CoreProperty.PhoneNumber,
+                ["mobile"] = CoreProperty.MobileNumber,
+                ["sipProxyAddress"] = CoreProperty.SipAddress,
+                ["userPrincipalName"] = CoreProperty.Name,
             };
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace SourceCode.Sync.Providers.AAD.Builder
             new Dictionary<string, CoreProperty>()
             {
                 ["description"] = CoreProperty.Description,
-                ["displayName"] = CoreProperty.UserName | CoreProperty.DisplayName,
+                ["displayName"] = CoreProperty.Name | CoreProperty.DisplayName,
                 ["mail"] = CoreProperty.Email,
             };
 

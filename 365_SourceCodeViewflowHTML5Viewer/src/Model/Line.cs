@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using SourceCode.Json;
-using SourceCode.Viewflow.HTML5Viewer.Reader;
 using System.Web;
 
 #endregion

@@ -3,7 +3,6 @@
 using System;
 using System.Xml;
 using SourceCode.Json;
-using SourceCode.Viewflow.HTML5Viewer.Reader;
 using System.Web;
 
 #endregion

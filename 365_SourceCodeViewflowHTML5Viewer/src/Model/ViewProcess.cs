@@ -1173,7 +1173,7 @@ namespace SourceCode.Viewflow.HTML5Viewer.Model
                 _activity.Type = CONST_SERVEREVENT;
                 foreach (Event _evt in _activity.Events)
                 {
-                    if (_evt.Type == EventType.Client)
+                    if (_evt.Type == EventType.ClientEvent)
                     {
                         _activity.Type = CONST_CLIENTEVENT;
                         break;

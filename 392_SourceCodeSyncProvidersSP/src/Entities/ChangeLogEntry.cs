@@ -28,7 +28,7 @@ namespace SourceCode.Sync.Providers.SP.Entities
                 throw new ArgumentOutOfRangeException(nameof(principalId));
             }
 
-            if (identityType == IdentityType.None)
+            if (identityType == IdentityType.Unknown)
             {
                 throw new ArgumentOutOfRangeException(nameof(identityType));
             }

@@ -67,8 +67,8 @@ namespace SourceCode.Sync.Providers.SP.Extensions
             }
 
             var directoryIdentityType = Equals(user.PrincipalType, Microsoft.SharePoint.Client.Utilities.PrincipalType.User)
-                ? (DirectoryIdentityType.Domain)
-                : DirectoryIdentityType.Foreign;
+                ? (DirectoryIdentityType.User)
+                : DirectoryIdentityType.Group;
 
             return new SpUser(user.Id, user.LoginName, user.Title, user.Email, directoryIdentityType, groups);
         }

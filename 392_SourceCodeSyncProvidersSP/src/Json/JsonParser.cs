@@ -93,6 +93,8 @@ namespace SourceCode.Sync.Providers.SP.Json
 
             string currentProperty = string.Empty;
             var spUserToAdd = new List<SpUser>();
+            // The list of groups is itself an array; only an array inside a group is a user list.
+            var listDepth = jsonTextReader.Depth;
 
             while (jsonTextReader.Read())
             {
@@ -120,7 +122,7 @@ namespace SourceCode.Sync.Providers.SP.Json
 
                 // Any array inside a group is read as its user list. The user reader consumes
                 // tokens up to the matching EndArray, so the outer loop resumes after it.
-                if (jsonTextReader.TokenType == JsonToken.StartArray)
+                if (jsonTextReader.TokenType == JsonToken.StartArray && jsonTextReader.Depth > listDepth)
                 {
                     spUserToAdd = ReadUserValueCollection(jsonTextReader).Values.ToList();
                 }
@@ -255,8 +257,8 @@ namespace SourceCode.Sync.Providers.SP.Json
                     System.Enum.TryParse(scalarProperty.Value, out dirType);
 
                     spUser.DirectoryIdentityType = Equals(dirType, PrincipalType.User)
-                        ? (DirectoryIdentityType.Domain)
-                        : DirectoryIdentityType.Foreign;
+                        ? (DirectoryIdentityType.User)
+                        : DirectoryIdentityType.Group;
                 }
             }
 

@@ -15,5 +15,6 @@ namespace Microsoft.SharePoint.Client
         public Web RootWeb => GetChild<Web>(nameof(RootWeb));
         public UserCustomActionCollection UserCustomActions => GetChild<UserCustomActionCollection>(nameof(UserCustomActions));
         public ListTemplateCollection GetCustomListTemplates(Web web) => Method<ListTemplateCollection>("GetCustomListTemplates", web);
+        public ChangeCollection GetChanges(ChangeQuery query) => Method<ChangeCollection>("GetChanges", query);
     }
 }

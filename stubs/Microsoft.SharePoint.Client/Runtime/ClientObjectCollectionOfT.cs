@@ -57,7 +57,10 @@ namespace Microsoft.SharePoint.Client
             var itemQuery = query == null ? null : query.ChildItems;
             foreach (var child in children)
             {
-                var item = (T)Create(typeof(T), Context, Path);
+                // An item answered as a derived type (_ObjectType_ "SP.ChangeUser" in a collection
+                // of changes) is made as that type.
+                var itemType = typeof(T).Assembly.GetType(typeof(T).Namespace + "." + ((string)child["_ObjectType_"] ?? string.Empty).Split('.').Last());
+                var item = (T)Create(itemType != null && typeof(T).IsAssignableFrom(itemType) ? itemType : typeof(T), Context, Path);
                 item.SetIdentityPath((string)child["_ObjectIdentity_"]);
                 item.FromJson(child, itemQuery);
                 items.Add(item);

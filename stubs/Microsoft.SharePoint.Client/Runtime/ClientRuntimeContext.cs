@@ -129,6 +129,11 @@ namespace Microsoft.SharePoint.Client
             return cast;
         }
 
+        public virtual System.Threading.Tasks.Task ExecuteQueryAsync()
+        {
+            return System.Threading.Tasks.Task.Run(() => ExecuteQuery());
+        }
+
         public virtual void ExecuteQuery()
         {
             var actions = _actions;

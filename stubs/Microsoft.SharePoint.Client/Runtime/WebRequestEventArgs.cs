@@ -11,5 +11,7 @@ namespace Microsoft.SharePoint.Client
         }
 
         public WebRequestExecutor WebRequestExecutor { get; }
+
+        public System.Net.HttpWebRequest WebRequest => WebRequestExecutor?.WebRequest;
     }
 }

@@ -10,7 +10,7 @@ namespace Microsoft.Web.Administration
             Element = element;
         }
 
-        internal XElement Element { get; }
+        internal XElement Element { get; set; }
 
         public object this[string attributeName]
         {

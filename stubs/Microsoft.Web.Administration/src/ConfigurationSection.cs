@@ -1,10 +1,15 @@
-// Stand-in for a section of IIS configuration.
+// Stand-in for a section of IIS configuration; a typed section class derives from it and is bound to
+// its element when GetSection is asked for that type.
 using System.Xml.Linq;
 
 namespace Microsoft.Web.Administration
 {
-    public sealed class ConfigurationSection : ConfigurationElement
+    public class ConfigurationSection : ConfigurationElement
     {
+        protected ConfigurationSection() : base(null)
+        {
+        }
+
         internal ConfigurationSection(XElement element) : base(element)
         {
         }

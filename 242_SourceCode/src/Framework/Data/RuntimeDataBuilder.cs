@@ -235,13 +235,15 @@ namespace SourceCode.Framework.Data
 					valueType = namedType;
 			}
 
-			ListType listType = ListType.None;
+			// A list that names no list type is read as a collection of its values.
+			bool isList = GetFlag(element, IsListAttributeName, false);
+			ListType listType = isList ? ListType.Collection : ListType.None;
 			XAttribute listTypeAttribute = element.Attribute(ListTypeAttributeName);
 			if (listTypeAttribute != null)
 				listType = (ListType)Enum.Parse(typeof(ListType), listTypeAttribute.Value);
 
 			RuntimeDataValueInfo valueInfo = new RuntimeDataValueInfo(valueType,
-				GetFlag(element, IsListAttributeName, false),
+				isList,
 				GetFlag(element, CanWriteAttributeName, true),
 				GetFlag(element, CanReadAttributeName, true),
 				listType);

@@ -773,6 +773,8 @@ public class K2Server : SourceCode.Hosting.Server.Interfaces.IHostableServer
 				var setup = new AppDomainSetup();
 				setup.ApplicationBase = m_Folder;
 				setup.PrivateBinPath = strPvtPath;
+				// The shapes run here read the host's configuration (connection strings, mail settings).
+				setup.ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
 				appdomain.m_Domain = AppDomain.CreateDomain(strDomain, null, setup);
 				appdomain.m_Manager = (K2AppDomainManager)appdomain.m_Domain.CreateInstanceAndUnwrap(Assembly.GetExecutingAssembly().FullName, "K2AppDomainManager");
 				// Extenders are loaded into each new domain once, at creation. Domains created

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SourceCode.Install.Package.Targets;
-using SourceCode.Security.Claims.Management;
 
 namespace SourceCode.Install.Package.Actions.Authorization
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SourceCode.Install.Logging;
 using SourceCode.Install.Package.Targets;
-using SourceCode.Security.Claims.Management;
 
 namespace SourceCode.Install.Package.Actions.Authorization
 {

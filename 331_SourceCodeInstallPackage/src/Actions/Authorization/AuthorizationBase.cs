@@ -10,12 +10,12 @@ using SourceCode.Install.Package.Components;
 using SourceCode.Install.Package.Targets;
 using SourceCode.Install.SQL;
 using SourceCode.Install.VariableStore;
-using SourceCode.Install.Package.Actions.Authorization.Resources;
 using SourceCode.Authorization;
 using System.Data;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Security.UserRoleManager.Management;
 using SourceCode.Workflow.Management;
+using Role = SourceCode.Security.UserRoleManager.Management.Role;
 
 namespace SourceCode.Install.Package.Actions.Authorization
 {
@@ -200,7 +200,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 					if (actions.ContainsKey(right))
 						mask = (mask == Int64.MinValue) ? actions[right] : (mask | actions[right]);
 					else
-						throw new Exception(Install.Package.Actions.Authorization.Resources.Resources.InvalidRightsException);
+						throw new Exception(Resources.InvalidRightsException);
 				}
 
 				return mask;
@@ -230,7 +230,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 					parentClass = client.GetClass(parentID, parentName);
 
 					if (parentClass == null)
-						throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ItemDoesNotExistException, parentID != Guid.Empty ? parentID.ToString() : parentName));
+						throw new Exception(String.Format(Resources.ItemDoesNotExistException, parentID != Guid.Empty ? parentID.ToString() : parentName));
 
 					// Do the validation
 					parentClass.Validate(parentID, parentName);
@@ -309,7 +309,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 					parentObject = client.GetObject(parentID);
 
 					if (parentObject == null)
-						throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ItemDoesNotExistException, parentID.ToString()));
+						throw new Exception(String.Format(Resources.ItemDoesNotExistException, parentID.ToString()));
 
 					// Do the validation
 					parentObject.Validate(parentID, null);
@@ -324,7 +324,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 				thisClass = client.GetClass(classID, className);
 
 				if (thisClass == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ItemDoesNotExistException, classID != Guid.Empty ? classID.ToString() : className));
+					throw new Exception(String.Format(Resources.ItemDoesNotExistException, classID != Guid.Empty ? classID.ToString() : className));
 
 				// Do the validation
 				thisClass.Validate(classID, className);
@@ -433,7 +433,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 					thisClass = client.GetClass(classID, className);
 
 					if (thisClass == null)
-						throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ItemDoesNotExistException, classID != Guid.Empty ? classID.ToString() : className));
+						throw new Exception(String.Format(Resources.ItemDoesNotExistException, classID != Guid.Empty ? classID.ToString() : className));
 
 					// Do the validation
 					thisClass.Validate(classID, className);
@@ -587,7 +587,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 				UserRoleManager urm = ConnectionHelper.GetServerInstance<UserRoleManager>(context);
 				Role thisRole = urm.GetRole(roleName);
 				if (thisRole == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.RoleNotFoundException, roleName));
+					throw new Exception(String.Format(Resources.RoleNotFoundException, roleName));
 
 				AddRoleItemsToRole(thisRole, roleItems);
 			}
@@ -745,7 +745,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 
 				IIdentityReference identity = client.GetIdentity(identityName, identityType);
 				if (identity == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.IdentityDoesNotExistException, identityName));
+					throw new Exception(String.Format(Resources.IdentityDoesNotExistException, identityName));
 
 				return identity;
 			}
@@ -757,7 +757,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 			{
 				Role role = ConnectionHelper.GetServerInstance<UserRoleManager>(context).GetRole(roleName);
 				if (role == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.RoleNotFoundException, roleName));
+					throw new Exception(String.Format(Resources.RoleNotFoundException, roleName));
 
 				return role.AuthorizationGuid;
 			}
@@ -782,7 +782,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 				CategoryExplorer explorer = categoryServer.GetCategoryExplorer(systemName, false, list);
 				cat = explorer.Categories.FirstOrDefault();
 				if (cat == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.errorCategoryNotFound, systemName, path));
+					throw new Exception(String.Format(Resources.errorCategoryNotFound, systemName, path));
 
 				return cat.Guid;
 			}
@@ -798,7 +798,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 
 				IAuthorizationClass thisClass = client.GetClass(classID, className);
 				if (thisClass == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ItemDoesNotExistException, classID != Guid.Empty ? classID.ToString() : className));
+					throw new Exception(String.Format(Resources.ItemDoesNotExistException, classID != Guid.Empty ? classID.ToString() : className));
 
 				thisClass.Validate(classID, className);
 				client.GrantClassRights(identity, thisClass.ID, rights);
@@ -823,7 +823,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 
 				IAuthorizationClass thisClass = client.GetClass(classID, className);
 				if (thisClass == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ItemDoesNotExistException, classID != Guid.Empty ? classID.ToString() : className));
+					throw new Exception(String.Format(Resources.ItemDoesNotExistException, classID != Guid.Empty ? classID.ToString() : className));
 
 				// Rights are parsed against the resolved class ID, since a name-only lookup has no
 				// ID yet. The class is fetched again by the overload that does the grant.
@@ -839,7 +839,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 				IAuthorizationClass thisClass = client.GetClass(classID, className);
 
 				if (thisClass == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ItemDoesNotExistException, classID != Guid.Empty ? classID.ToString() : className));
+					throw new Exception(String.Format(Resources.ItemDoesNotExistException, classID != Guid.Empty ? classID.ToString() : className));
 
 				thisClass.Validate(classID, className);
 				// Revoke takes the FQN and identity type, not the reference, so identity must not
@@ -864,7 +864,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 				IAuthorizationClass thisClass = ConnectionHelper.GetServerInstance<AuthorizationClient>(context).GetClass(classID, className);
 
 				if (thisClass == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ItemDoesNotExistException, classID != Guid.Empty ? classID.ToString() : className));
+					throw new Exception(String.Format(Resources.ItemDoesNotExistException, classID != Guid.Empty ? classID.ToString() : className));
 
 				RevokeClassRights(classID, className, identityName, identityType, ParseRights(rights, thisClass.ID));
 			}
@@ -1022,7 +1022,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 			{
 				IAuthorizationObject thisObject = ConnectionHelper.GetServerInstance<AuthorizationClient>(context).GetObject(objectID);
 				if (thisObject == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ItemDoesNotExistException, objectID));
+					throw new Exception(String.Format(Resources.ItemDoesNotExistException, objectID));
 
 				// The rights string is parsed against the object's class because valid right names
 				// differ by class.
@@ -1060,7 +1060,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 
 				IAuthorizationObject thisObject = client.GetObject(guid);
 				if (thisObject == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ItemDoesNotExistException, guid));
+					throw new Exception(String.Format(Resources.ItemDoesNotExistException, guid));
 
 				// A role's authorization object is looked up only to find the class whose action
 				// names apply to the rights string.
@@ -1081,7 +1081,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 
 				IAuthorizationObject thisCategory = client.GetObject(guid);
 				if (thisCategory == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ItemDoesNotExistException, guid));
+					throw new Exception(String.Format(Resources.ItemDoesNotExistException, guid));
 
 				GrantCategoryRight(systemName, fullPath, identityName, identityType, ParseRights(rights, thisCategory.Class.ID));
 			}
@@ -1150,7 +1150,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 
 				IAuthorizationObject thisObject = client.GetObject(guid);
 				if (thisObject == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ItemDoesNotExistException, guid));
+					throw new Exception(String.Format(Resources.ItemDoesNotExistException, guid));
 
 				DenyRoleRights(roleName, identityName, identityType, ParseRights(rights, thisObject.Class.ID));
 			}
@@ -1189,7 +1189,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 				AuthorizationClient client = ConnectionHelper.GetServerInstance<AuthorizationClient>(context);
 				IAuthorizationClass thisClass = client.GetClass(name);
 				if (thisClass == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ErrorClassNameNotFound, name));
+					throw new Exception(String.Format(Resources.ErrorClassNameNotFound, name));
 
 				client.BreakClassInheritance(thisClass.ID);
 			}
@@ -1218,7 +1218,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 
 				IAuthorizationObject thisCategory = client.GetObject(guid);
 				if (thisCategory == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ItemDoesNotExistException, guid));
+					throw new Exception(String.Format(Resources.ItemDoesNotExistException, guid));
 
 				client.BreakObjectInheritance(guid, option);
 			}
@@ -1235,7 +1235,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
 
 				IAuthorizationObject thisObject = client.GetObject(objectID);
 				if (thisObject == null)
-					throw new Exception(String.Format(Install.Package.Actions.Authorization.Resources.Resources.ItemDoesNotExistException, objectID));
+					throw new Exception(String.Format(Resources.ItemDoesNotExistException, objectID));
 
 				// The new owner is resolved before the update, so an unknown identity leaves the
 				// object unchanged.

@@ -14,7 +14,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
         {
             // As with the post-deployment group, the ordering is looked up by type, so renaming or
             // moving this class may change where it runs.
-            SortOrder = GetDefaultOrderingForType(typeof(AuthorizationGroup));
+            SortOrder = Component.GetDefaultOrderingForType(typeof(AuthorizationGroup));
         }
     }
 }

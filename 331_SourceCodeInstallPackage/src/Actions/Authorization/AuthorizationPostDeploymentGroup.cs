@@ -14,7 +14,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
         {
             // The sort order comes from the type itself, so this group keeps a fixed place among
             // the action groups without any ordering being set in the package.
-            SortOrder = GetDefaultOrderingForType(typeof(AuthorizationPostDeploymentGroup));
+            SortOrder = Component.GetDefaultOrderingForType(typeof(AuthorizationPostDeploymentGroup));
         }
     }
 }

@@ -1,4 +1,4 @@
-using Parameter = SourceCode.Install.Package.Targets.TargetParameter;
+using Parameter = SourceCode.Install.Package.Actions.TargetParameter;
 using SourceCode.Install.Package.Targets;
 using System;
 

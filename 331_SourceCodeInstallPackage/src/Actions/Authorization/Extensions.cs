@@ -23,7 +23,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
                 // under the same name with another id. This throws rather than re-registering.
                 if (id != Guid.Empty && entity.ID != id)
                 {
-                    throw new Exception(string.Format(Properties.Resources.ItemAlreadyRegisterdWithDifferentIDNameException, entity.Name, id, entity.ID));
+                    throw new Exception(string.Format(Resources.ItemAlreadyRegisterdWithDifferentIDNameException, entity.Name, id, entity.ID));
                 }
 
                 // The name comparison uses string.Equals, which is ordinal and case-sensitive, so
@@ -32,7 +32,7 @@ namespace SourceCode.Install.Package.Actions.Authorization
                 {
                     // The arguments are id, new name and old name, in the same order as the id
                     // check above, so one resource string serves both cases.
-                    throw new Exception(string.Format(Properties.Resources.ItemAlreadyRegisterdWithDifferentIDNameException, entity.ID, name, entity.Name));
+                    throw new Exception(string.Format(Resources.ItemAlreadyRegisterdWithDifferentIDNameException, entity.ID, name, entity.Name));
                 }
             }
         }

@@ -1,6 +1,5 @@
 using SourceCode.Install.Logging;
 using SourceCode.Install.Package.Targets;
-using SourceCode.Install.Package.Validation.Property;
 using SourceCode.Install.SQL;
 using System;
 using System.Data;

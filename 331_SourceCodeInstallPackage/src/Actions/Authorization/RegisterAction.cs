@@ -1,5 +1,4 @@
 using SourceCode.Authorization.Client;
-using SourceCode.Authorization.Exceptions;
 using SourceCode.Authorization.Interfaces;
 using SourceCode.Install.Logging;
 using SourceCode.Install.Package.Targets;

@@ -97,7 +97,7 @@ namespace SourceCode.Install.Package.Actions.Database
         {
             new TargetParameter("ConnectionString", true) { Required = true, DefaultValue = "[HOSTSERVERCONNECTIONSTRING]", DesiredvalueType = DesiredValueType.SqlConnectionString },
             new TargetParameter("User", true) { Required = true, DefaultValue = "CALRELIO" },
-            new TargetParameter("Role", true) { Required = true, DefaultValue = SqlUserRoleHelper.Roles.DbDataReader | SqlUserRoleHelper.Roles.DbDataWriter | SqlUserRoleHelper.Roles.DbDdlAdmin }
+            new TargetParameter("Role", true) { Required = true, DefaultValue = SqlUserRoleHelper.Roles.db_datareader }
         };
     }
 }

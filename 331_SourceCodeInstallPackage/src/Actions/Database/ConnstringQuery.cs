@@ -3,7 +3,7 @@ using System.Data.SqlClient;
 
 using SourceCode.Install.Package;
 using SourceCode.Install.Package.Targets;
-using SourceCode.Install.Logging.CommonAttribute;
+using static SourceCode.Install.Logging.CommonAttribute;
 
 namespace SourceCode.Install.Package.Actions.Database
 {

@@ -76,13 +76,13 @@ namespace SourceCode.Install.Package.Actions.Database
         {
             _connectionString = target.GetValue(TargetParameters["ConnectionString"], true);
             // Must run before Execute. An empty machine variable name falls back to
-            // TokenConstants.MachineVariable, and any other name is put in brackets to match how
+            // VariableStore.VariableHelper.MachineVariable, and any other name is put in brackets to match how
             // Execute stores names.
             if (InputTokens.Load(target))
             {
                 if (string.IsNullOrEmpty(InputTokens.MachineVariableName))
                 {
-                    InputTokens.MachineVariableName = TokenConstants.MachineVariable;
+                    InputTokens.MachineVariableName = VariableStore.VariableHelper.MachineVariable;
                 }
                 else
                 {

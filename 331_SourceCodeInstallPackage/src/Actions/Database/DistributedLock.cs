@@ -86,14 +86,14 @@ namespace SourceCode.Install.Package.Actions.Database
 
                 // Checking and writing the lock are separate steps, so two machines that both see
                 // it free can both take it.
-                VariableHelper.UpdateVariableInHostServerDb(busyVariable,
+                Package.VariableHelper.UpdateVariableInHostServerDb(busyVariable,
                     $"{Environment.MachineName}|{VersionData.ThisRelease.InternalVersion}",
                     connectionString);
             }
             else
             {
                 Log.Write($"Release current lock for {busyVariable}");
-                VariableHelper.UpdateVariableInHostServerDb(busyVariable, string.Empty, connectionString);
+                Package.VariableHelper.UpdateVariableInHostServerDb(busyVariable, string.Empty, connectionString);
                 // The lock is also cleared in the local store so later reads do not see the old
                 // holder.
                 Store.SetVariable(busyVariable, string.Empty, VariableType.HostServerManaged);
@@ -108,7 +108,7 @@ namespace SourceCode.Install.Package.Actions.Database
             Log.Write($"Check if component is busy installing");
             Log.Write("busyVariable: {0}", busyVariable);
             
-            busyInfo = VariableHelper.GetVariableFromDb(busyVariable, connectionString);
+            busyInfo = Package.VariableHelper.GetVariableFromDb(busyVariable, connectionString);
             
             if (string.IsNullOrEmpty(busyInfo))
             {

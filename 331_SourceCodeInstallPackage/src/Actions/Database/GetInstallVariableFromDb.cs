@@ -3,10 +3,8 @@
 using System.Data.SqlClient;
 
 using SourceCode.Install.Logging;
-using SourceCode.Install.Package.Shared;
 using SourceCode.Install.Package.Targets;
 using SourceCode.Install.Security;
-using SourceCode.Install.Security.Extractors;
 using SourceCode.Install.SQL;
 using SourceCode.Install.VariableStore;
 

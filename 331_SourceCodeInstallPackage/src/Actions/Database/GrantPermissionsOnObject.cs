@@ -4,7 +4,6 @@ using System;
 using System.Data.SqlClient;
 
 using SourceCode.Install.Logging;
-using SourceCode.Install.Package.Shared;
 using SourceCode.Install.Package.Targets;
 using SourceCode.Install.SQL;
 

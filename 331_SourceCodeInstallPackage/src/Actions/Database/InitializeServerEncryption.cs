@@ -1,6 +1,7 @@
 using SourceCode.Install.IO;
 using SourceCode.Install.Logging;
 using SourceCode.Install.Security;
+using Encryption = SourceCode.Install.Security.Encryption;
 using SourceCode.Install.VariableStore;
 using SourceCode.Security.Cryptography;
 using System;

@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 
 using SourceCode.Install.Logging;
-using SourceCode.Install.Package.Shared;
 using SourceCode.Install.Package.Targets;
 using SourceCode.Install.SQL;
 using SourceCode.Install.VariableStore;

@@ -1,6 +1,5 @@
 using System.Data.SqlClient;
 
-using SourceCode.Install.Package.Shared;
 using SourceCode.Install.SQL;
 
 namespace SourceCode.Install.Package.Actions.Database

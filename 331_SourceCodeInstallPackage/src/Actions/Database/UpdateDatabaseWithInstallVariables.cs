@@ -34,14 +34,14 @@ namespace SourceCode.Install.Package.Actions.Database
                     Log.Write("Variable is environment specific or temporary, skip update.");
                     continue;
                 }
-                VariableHelper.UpdateVariableInHostServerDb(variable.Name, variable.Value, _connectionString);
+                Package.VariableHelper.UpdateVariableInHostServerDb(variable.Name, variable.Value, _connectionString);
             }
 
             Log.Write("Cleanup all temporary variables in the Database");
             // Temporary variables are deleted whether or not they were written in this pass.
             foreach (var temporaryVariable in TemporaryVariableConstants.TemporaryVariables)
             {
-                VariableHelper.DeleteVariableFromDb(temporaryVariable, _connectionString);
+                Package.VariableHelper.DeleteVariableFromDb(temporaryVariable, _connectionString);
             }
 
             Log.WriteUnindent("Done");

@@ -1,5 +1,5 @@
 using SourceCode.Install.Logging;
-using SourceCode.Install.Logging.CommonAttribute;
+using static SourceCode.Install.Logging.CommonAttribute;
 using SourceCode.Install.Package;
 using SourceCode.Install.Package.Targets;
 using SourceCode.Install.Package.Actions;

@@ -6,7 +6,6 @@ namespace SourceCode.Install.Package.Actions.IO
 	#region using
 
 	using SourceCode.Install.Logging;
-	using SourceCode.Install.Package.ExtensionMethods;
 	using SourceCode.Install.Package.Targets;
 	using SourceCode.Install.VariableStore;
 

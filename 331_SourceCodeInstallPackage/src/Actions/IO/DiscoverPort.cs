@@ -68,7 +68,7 @@ namespace SourceCode.Install.Package.Actions.IO
 		{
 			var chosenPort = Input.DesiredPort;
 			Log.Write($"Using port: '{chosenPort}', set variable.");
-			Store.SetVariable(Input.OutputVariable, chosenPort.ToString(), VariableType.CleanText, false);
+			Store.SetVariable(Input.OutputVariable, chosenPort.ToString(), VariableType.CleanText);
 
 			return true;
 		}

@@ -17,9 +17,6 @@ namespace SourceCode.Install.Package.Actions.K2
 	using SourceCode.Install.IO;
 	using System.Management.Automation;
 	using SourceCode.Authorization.Client;
-	using SourceCode.Authorization.Common;
-	using SourceCode.Install.Common;
-	using SourceCode.Security.Claims.Management.Runtime;
 
 	/// <summary>
 	/// Copies the data-provider entry from the 32-bit to the 64-bit machine configuration when

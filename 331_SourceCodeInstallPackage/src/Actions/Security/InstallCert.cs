@@ -2,6 +2,7 @@ using System;
 using SourceCode.Install.Logging;
 using SourceCode.Install.Package.Targets;
 using SourceCode.Install.Security;
+using Encryption = SourceCode.Install.Security.Encryption;
 using SourceCode.Install.VariableStore;
 using System.Security.Cryptography.X509Certificates;
 

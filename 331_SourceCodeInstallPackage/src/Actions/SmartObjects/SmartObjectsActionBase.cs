@@ -1,6 +1,5 @@
 using System;
 using SourceCode.Install.Logging;
-using SourceCode.Install.Package.Actions.Processes;
 using SourceCode.Install.VariableStore;
 using SourceCode.Install.Package.Targets;
 

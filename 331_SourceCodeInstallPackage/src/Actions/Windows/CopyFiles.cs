@@ -1,12 +1,10 @@
 using System;
 using System.IO;
 
-using SourceCode.Install.Common;
 using SourceCode.Install.Logging;
 using SourceCode.Install.Package.Preservation;
 using SourceCode.Install.Package.Targets;
 using SourceCode.Install.Security;
-using SourceCode.Install.Security.Enterprise;
 using SourceCode.Install.Xml;
 
 namespace SourceCode.Install.Package.Actions.Windows

@@ -1,10 +1,7 @@
 using System;
-using SourceCode.Install.Common;
 using SourceCode.Install.Package.Targets;
 using SourceCode.Install.Logging;
-using SourceCode.Install.Package.Registration;
 using SourceCode.Install.Security;
-using SourceCode.Install.Security.Enterprise;
 using SourceCode.Install.Package.Preservation;
 using SourceCode.Install.Xml;
 

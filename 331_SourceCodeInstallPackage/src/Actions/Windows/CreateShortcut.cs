@@ -60,7 +60,7 @@ namespace SourceCode.Install.Package.Actions.Windows
                 var shortcutPath = Path.Combine(destinationPath, shortcutName);
                 // Any existing shortcut is deleted first so the new one replaces it instead of
                 // clashing with it.
-                IOHelper.DeleteFile(shortcutPath, recursive: false, useCmd:true);
+                IOHelper.DeleteFile(shortcutPath);
 
                 retval = WindowsShellFunctions.CreateShortcut(
                     shortcutPath,
@@ -109,7 +109,7 @@ namespace SourceCode.Install.Package.Actions.Windows
 
             try
             {
-                retval = IOHelper.DeleteFile(Path.Combine(destinationPath, shortcutName), recursive: false, useCmd:true);
+                retval = IOHelper.DeleteFile(Path.Combine(destinationPath, shortcutName));
                 Log.Write("Shortcut deleted: {0}", retval);
 
                 //Only delete the Shortcuts directory if it is empty...

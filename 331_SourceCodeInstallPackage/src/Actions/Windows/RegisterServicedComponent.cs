@@ -3,7 +3,6 @@ using System.EnterpriseServices;
 using System.Threading;
 using SourceCode.Install.Logging;
 using SourceCode.Install.Package.Targets;
-using SourceCode.Install.Validation;
 
 namespace SourceCode.Install.Package.Actions.Windows
 {

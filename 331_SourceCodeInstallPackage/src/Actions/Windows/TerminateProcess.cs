@@ -4,7 +4,6 @@ using System.IO;
 using SourceCode.Install.IO;
 using SourceCode.Install.Logging;
 using SourceCode.Install.Package.Targets;
-using SourceCode.Install.Validation;
 using SourceCode.Install.Windows;
 
 namespace SourceCode.Install.Package.Actions.Windows

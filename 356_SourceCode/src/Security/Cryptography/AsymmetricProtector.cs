@@ -30,6 +30,14 @@ namespace SourceCode.Security.Cryptography
             }
         }
 
+        /// <summary>
+        /// An encryptor over the certificate with this thumbprint; encrypting needs its public key only.
+        /// </summary>
+        public static IAsymmetricEncryptor CreateEncryptor(string thumbprint, StoreName storeName, StoreLocation storeLocation)
+        {
+            return CreateDecryptor(thumbprint, storeName, storeLocation);
+        }
+
         private sealed class CertificateDecryptor : IAsymmetricDecryptor
         {
             private readonly X509Certificate2 _certificate;

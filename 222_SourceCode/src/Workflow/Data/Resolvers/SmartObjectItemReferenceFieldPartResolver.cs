@@ -122,6 +122,61 @@ namespace SourceCode.Workflow.Data.Resolvers
 			return new Tuple<SingleItemOption, int>(listOption, listIndex);
 		}
 
+		/// <summary>
+		/// Reads the property named in Prop from each item of the process's item reference named in
+		/// Name: a value kept with the item answers, unless it is marked to be read from the
+		/// SmartObject; else the reference's method runs with the item's properties as its inputs,
+		/// once per item. A list is asked for as an array; else the values are joined.
+		/// </summary>
+		public override object OnGetValue(string data)
+		{
+			XElement properties = XElement.Parse(data);
+			string name = (string)properties.Element("Name");
+			string propertyName = (string)properties.Element("Prop");
+
+			var manager = new SOItemReferenceManager(KOHelper.GetXmlField(ResolverManager.Context, "Process", "ItemReferences").Value);
+			SOMethod method = manager.GetSettings(name).Method;
+			var values = new List<string>();
+			foreach (SOItem item in FilterItems(manager.GetItems(name), GetListItemOptions(data)))
+			{
+				SOProperty kept = item.Properties.FirstOrDefault(p => p.Name == propertyName && !p.AlwaysGetFromSmo);
+				if (kept != null)
+				{
+					values.Add(kept.Value);
+					continue;
+				}
+
+				int soHash = GetHashCode(name, method.ObjectName + "." + method.MethodName, item.ID.ToString());
+				if (!ExistsInCache(soHash))
+					AddToCache(soHash, Execute(method, item.Properties.ToDictionary(p => p.Name, p => p.Value)));
+				foreach (Dictionary<string, string> result in (List<Dictionary<string, string>>)GetFromCache(soHash))
+					values.Add(result[propertyName]);
+			}
+
+			if (IsList)
+				return values.ToArray();
+			return values.Count == 0 ? null : string.Concat(values);
+		}
+
+		/// <summary>
+		/// Runs the method on the host server's SmartObject server: a list method gives a row per
+		/// result, any other one row.
+		/// </summary>
+		private static List<Dictionary<string, string>> Execute(SOMethod method, Dictionary<string, string> inputs)
+		{
+			var server = new SmartObjectClientServer();
+			server.CreateConnection();
+			server.Connection.Open(System.Configuration.ConfigurationManager.ConnectionStrings["HostServer"].ConnectionString);
+			using (server.Connection)
+			{
+				SmartObject smo = server.GetSmartObject(method.ObjectName);
+				AssignSmoInputProperties(smo, method.MethodName, inputs);
+				if (string.Equals(method.MethodType, "list", StringComparison.OrdinalIgnoreCase))
+					return server.ExecuteList(smo).SmartObjectsList.Cast<SmartObject>().Select(row => ConvertResultToDictionary(row.Properties)).ToList();
+				return new List<Dictionary<string, string>> { ConvertResultToDictionary(server.ExecuteScalar(smo).Properties) };
+			}
+		}
+
 		public override void OnSetValue(string data, object value)
 		{
 		}

@@ -3,6 +3,7 @@ using SourceCode.Install.Logging;
 using SourceCode.Install.Package.Targets;
 using SourceCode.Install.SQL;
 using SourceCode.Sync.Storage.Sql;
+using Microsoft.EntityFrameworkCore;
 
 namespace SourceCode.Install.Package.Actions.Database.Migrations
 {
@@ -75,7 +76,7 @@ namespace SourceCode.Install.Package.Actions.Database.Migrations
                 builder.ConnectTimeout = 300;
                 using (var sync = new SyncEngineContext(builder.ToString()))
                 {
-                    sync.DatabaseMigrate();
+                    sync.Database.Migrate();
                 }
 
                 return true;

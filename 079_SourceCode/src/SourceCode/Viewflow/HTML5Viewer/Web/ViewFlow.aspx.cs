@@ -34,7 +34,7 @@ namespace SourceCode.Viewflow.HTML5Viewer.Web
                 {
                     // Caught below, so an invalid ID is shown on the page rather than failing the
                     // request.
-                    throw new Exception(Resources.CommonActions.ErrorInvalidProcessID);
+                    throw new Exception(global::Resources.CommonActions.ErrorInvalidProcessID);
                 }
 
                 this.InstanceID.Value = intProcessID.ToString();

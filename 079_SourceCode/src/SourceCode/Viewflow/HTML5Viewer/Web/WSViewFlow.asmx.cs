@@ -72,7 +72,7 @@ namespace SourceCode.Viewflow.HTML5Viewer.Web
                     string retXMLVals = server.Connection.ViewProcessInstance(procInstID, vd2);
 
                     // Argument order matters: the values XML goes before the definition XML.
-                    jsonOutput = new ViewFlow().CreateViewProcess(viewType, retXMLVals, retXMLDef);
+                    jsonOutput = new Model.ViewFlow().CreateViewProcess(viewType, retXMLVals, retXMLDef);
                     
                     // Throws when the JSON is too large; the catch below turns that into an error
                     // JSON, so the caller never receives a partial diagram.
@@ -117,7 +117,7 @@ namespace SourceCode.Viewflow.HTML5Viewer.Web
             {
                 // Stops at the first view flagged Default; any later default flags are ignored.
                 var Views = cn.GetProcessInstanceViews(procInstID);
-                foreach (var view in Views)
+                foreach (View view in Views)
                 {
                     if (view.Default)
                     {
@@ -426,8 +426,8 @@ namespace SourceCode.Viewflow.HTML5Viewer.Web
                     // The server parameter is not used; the host and port always come from
                     // configuration.
                     cn.Open(string.Format("{0}:{1}", ConfigurationManager.AppSettings["HostName"], ConfigurationManager.AppSettings["WorkflowServerPort"]));
-                    SourceCode.Workflow.Client.View[] Views = cn.GetProcessInstanceViews(procInstID);
-                    foreach (var view in Views)
+                    SourceCode.Workflow.Client.ViewList Views = cn.GetProcessInstanceViews(procInstID);
+                    foreach (SourceCode.Workflow.Client.View view in Views)
                     {
                         if (view.Default)
                         {

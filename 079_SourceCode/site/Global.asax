@@ -1,0 +1,1 @@
+<%@ Application Language="C#" Inherits="SourceCode.Viewflow.HTML5Viewer.Web.Global" %>

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="SourceCode.Viewflow.HTML5Viewer.Web.WSViewFlow" %>

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace SourceCode.Install.Package.Preservation
+{
+	/// <summary>
+	/// The values a target keeps across an upgrade.
+	/// </summary>
+	public class PreservationDataCollection : List<IPreservationData>
+	{
+	}
+}
