@@ -8,6 +8,8 @@ using SourceCode.Framework.Design;
 using SourceCode.EnvironmentSettings.Client;
 
 using SourceCode.Workflow.VisualDesigners;
+
+using WizardHost = SourceCode.Workflow.VisualDesigners.WizardHost;
 using SourceCode.Workflow.VisualDesigners.Common;
 using SourceCode.Workflow.VisualDesigners.WizardHost;
 using SourceCode.Workflow.Plugins.ObjectBrowser;

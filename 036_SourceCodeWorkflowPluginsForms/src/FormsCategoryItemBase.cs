@@ -76,7 +76,7 @@ namespace SourceCode.Workflow.Plugins.Forms
         {
           foreach (CategoryData data in CurrentCategory.DataList)
           {
-            if (data.DataType == CategoryServer.dataType.FORM)
+            if (data.DataType == CategoryServer.dataType.Form)
             {
               return true;
             }
@@ -124,7 +124,7 @@ namespace SourceCode.Workflow.Plugins.Forms
             System.Guid[] formGuids = new System.Guid[count];
             for (int i = 0; i < count; i++)
             {
-              if (CurrentCategory.DataList[i].DataType == CategoryServer.dataType.FORM)
+              if (CurrentCategory.DataList[i].DataType == CategoryServer.dataType.Form)
               {
                 // Data is parsed as a Guid; a value that is not a Guid throws and is reported by
                 // the catch below.

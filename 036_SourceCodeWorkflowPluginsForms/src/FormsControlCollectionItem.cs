@@ -4,6 +4,7 @@ using System.ComponentModel.Design;
 using SourceCode.Workflow.Plugins.ObjectBrowser;
 using SourceCode.Forms.Management;
 using SourceCode.Forms.Client;
+using ControlTypeCategory = SourceCode.Forms.Client.ControlTypeCategory;
 using SourceCode.Workflow.Plugins.Forms.Environment;
 using SourceCode.Workflow.VisualDesigners.WizardHost;
 using SourceCode.Framework;

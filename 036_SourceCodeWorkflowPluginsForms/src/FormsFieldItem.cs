@@ -4,6 +4,7 @@ using System;
 using System.ComponentModel;
 
 using SourceCode.Forms.Client;
+using View = SourceCode.Forms.Client.View;
 
 using SourceCode.Framework;
 using SourceCode.Framework.Design;

@@ -7,6 +7,7 @@ using System.ComponentModel.Design;
 using System.Linq;
 using SourceCode.Categories.Client;
 using SourceCode.Forms.Client;
+using ControlTypeCategory = SourceCode.Forms.Client.ControlTypeCategory;
 using SourceCode.Forms.Management;
 
 using SourceCode.Framework;
@@ -14,6 +15,8 @@ using SourceCode.Framework.Design;
 using SourceCode.EnvironmentSettings.Client;
 
 using SourceCode.Workflow.VisualDesigners;
+
+using WizardHost = SourceCode.Workflow.VisualDesigners.WizardHost;
 using SourceCode.Workflow.VisualDesigners.Common;
 using SourceCode.Workflow.VisualDesigners.WizardHost;
 using SourceCode.Workflow.Plugins.ObjectBrowser;
@@ -21,6 +24,7 @@ using SourceCode.Workflow.Plugins.Forms.Environment;
 using SourceCode.Workflow.Plugins.Forms.Properties;
 using SourceCode.Workflow.Common.HostedServers;
 using FormsFormInfo = SourceCode.Forms.Management.FormInfo;
+using FormParameter = SourceCode.Forms.Management.FormParameter;
 using FormsViewInfo = SourceCode.Forms.Management.ViewInfo;
 using Categories = SourceCode.Workflow.Common.HostedServers.Categories;
 using FormsResources = SourceCode.Workflow.Plugins.Forms.Properties.Resources;

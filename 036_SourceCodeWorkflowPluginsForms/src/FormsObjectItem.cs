@@ -5,6 +5,7 @@ using SourceCode.Workflow.Plugins.ObjectBrowser;
 using SourceCode.Workflow.Plugins.Forms.Environment;
 using SourceCode.Forms.Management;
 using SourceCode.Forms.Client;
+using View = SourceCode.Forms.Client.View;
 using SourceCode.Workflow.Design.Forms.FieldParts;
 using SourceCode.Framework.Design;
 using SourceCode.Workflow.VisualDesigners.WizardHost;

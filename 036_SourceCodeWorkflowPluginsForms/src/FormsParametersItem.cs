@@ -5,6 +5,7 @@ using SourceCode.Workflow.Design.Forms.FieldParts;
 using SourceCode.Workflow.Plugins.Forms.Environment;
 using SourceCode.Forms.Management;
 using SourceCode.Forms.Client;
+using FormParameter = SourceCode.Forms.Management.FormParameter;
 using SourceCode.Categories;
 using SourceCode.Categories.Client;
 using SourceCode.Forms;

@@ -7,6 +7,8 @@ using System.ComponentModel.Design;
 using System.Linq;
 
 using SourceCode.Forms.Client;
+using ControlTypeCategory = SourceCode.Forms.Client.ControlTypeCategory;
+using ViewSourceType = SourceCode.Forms.Client.ViewSourceType;
 using SourceCode.Forms.Management;
 
 using SourceCode.Framework;
@@ -14,6 +16,8 @@ using SourceCode.Framework.Design;
 using SourceCode.EnvironmentSettings.Client;
 
 using SourceCode.Workflow.VisualDesigners;
+
+using WizardHost = SourceCode.Workflow.VisualDesigners.WizardHost;
 using SourceCode.Workflow.VisualDesigners.Common;
 using SourceCode.Workflow.VisualDesigners.WizardHost;
 using SourceCode.Workflow.Plugins.ObjectBrowser;

@@ -529,5 +529,82 @@ namespace SourceCode.Install.SQL
 			Log.Write("Done getting machine variables");
 			return variables;
 		}
+
+		/// <summary>
+		/// The message of the last failed connection test.
+		/// </summary>
+		public static string LastExceptionMessage;
+
+		/// <summary>
+		/// True when the last query ended in an error.
+		/// </summary>
+		public static bool LastExecutionFailed => !string.IsNullOrEmpty(LastException);
+
+		private static readonly HashSet<string> TestedConnections = new HashSet<string>();
+
+		/// <summary>
+		/// True when the connection opens, trying up to retryCount times. A connection that opened
+		/// once is not tried again unless force is set.
+		/// </summary>
+		public static bool TestConnection(string connectionString, bool force = false, int retryCount = 1)
+		{
+			if (!force && TestedConnections.Contains(connectionString ?? string.Empty))
+				return true;
+
+			for (int attempt = 1; attempt <= Math.Max(1, retryCount); attempt++)
+			{
+				try
+				{
+					using (var connection = new SqlConnection(connectionString))
+					{
+						connection.Open();
+					}
+					TestedConnections.Add(connectionString);
+					return true;
+				}
+				catch (Exception ex)
+				{
+					LastException = ex.ToString();
+					LastExceptionMessage = ex.Message;
+					Log.Write("Connection test {0} of {1} failed: {2}", attempt, retryCount, ex.Message);
+					if (attempt < retryCount)
+						System.Threading.Thread.Sleep(Settings.DefaultRetryDelay);
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// The compatibility level of the connection's database, or -1 when it cannot be read.
+		/// </summary>
+		public static int GetCompatiblityLevel(string connectionString)
+		{
+			var result = RunQuery("SELECT [compatibility_level] FROM sys.databases WHERE [name] = DB_NAME()", connectionString);
+			return int.TryParse(result?.FirstResult, out int level) ? level : -1;
+		}
+
+		public static string GetConnectionStringWithTrustServerCertificate(string connectionString)
+		{
+			var builder = GetConnectionStringBuilder(connectionString);
+			builder.TrustServerCertificate = true;
+			return builder.ToString();
+		}
+
+		public static string GetConnectionStringWithEncrypt(string connectionString)
+		{
+			var builder = GetConnectionStringBuilder(connectionString);
+			builder.Encrypt = true;
+			return builder.ToString();
+		}
+
+		/// <summary>
+		/// The same server and credentials with no database named, so the login's default database is used.
+		/// </summary>
+		public static string GetConnectionStringWithNoCatalog(string connectionString)
+		{
+			var builder = GetConnectionStringBuilder(connectionString);
+			builder.Remove("Initial Catalog");
+			return builder.ToString();
+		}
 	}
 }

@@ -160,6 +160,29 @@ namespace SourceCode.Install.SQL
 		}
 
 		/// <summary>
+		/// True when the default symmetric key opens through its certificate, which needs the database master key.
+		/// </summary>
+		public static bool IsEncryptionValid(string connectionString)
+		{
+			string query = string.Format("OPEN SYMMETRIC KEY {0} DECRYPTION BY CERTIFICATE {1}; SELECT 1 FROM sys.openkeys WHERE [key_name] = '{2}'; CLOSE SYMMETRIC KEY {0};",
+				SqlHelper.QuoteIdentifier(DefaultKeyName), SqlHelper.QuoteIdentifier(DefaultCertName), SqlHelper.EscapeLiteral(DefaultKeyName));
+			var result = DBQuery.RunQuery(query, connectionString);
+			return string.IsNullOrEmpty(DBQuery.LastException) && result != null && result.Any();
+		}
+
+		/// <summary>
+		/// The tokens of the stored configuration values that the default key does not decrypt.
+		/// </summary>
+		public static System.Collections.Generic.List<string> GetUndecryptableVariables(string connectionString)
+		{
+			string query = string.Format("OPEN SYMMETRIC KEY {0} DECRYPTION BY CERTIFICATE {1}; SELECT [VariableToken] FROM [HostServer].[Configuration] WHERE [VariableValue] IS NOT NULL AND DecryptByKey([VariableValue]) IS NULL; CLOSE SYMMETRIC KEY {0};",
+				SqlHelper.QuoteIdentifier(DefaultKeyName), SqlHelper.QuoteIdentifier(DefaultCertName));
+			var result = DBQuery.RunQuery(query, connectionString);
+			ThrowExceptionIfFailed("Unable to read the encrypted variables");
+			return result.Select(row => row.FirstValue).ToList();
+		}
+
+		/// <summary>
 		/// Rotates the key and certificate via a stored procedure, passing through a temporary
 		/// identity before returning to the default one.
 		/// </summary>

@@ -47,6 +47,15 @@ namespace SourceCode.Install.SQL
 			return builder.UserID;
 		}
 
+		/// <summary>
+		/// True when the connection's login is a member of the fixed server role (sysadmin, dbcreator...).
+		/// </summary>
+		public static bool UserInServerRole(string connection, string role)
+		{
+			DBQueryResultList result = DBQuery.RunQuery("SELECT IS_SRVROLEMEMBER(@role)", connection, System.Data.CommandType.Text, new[] { new SqlParameter("@role", role ?? string.Empty) });
+			return result != null && result.FirstResult == "1";
+		}
+
 		internal static string EscapeLiteral(string value)
 		{
 			return value?.Replace("'", "''");

@@ -359,6 +359,40 @@ namespace SourceCode.Install.Licensing
 			return KL.GetType().GetProperty(sProperty).GetValue(KL,null);
 		}
 
+        /// <summary>
+        /// What a license key gives for the products asked for.
+        /// </summary>
+        public enum LicenseState
+        {
+            Unknown,
+            Valid,
+            Invalid,
+            Expired
+        }
+
+        //---------------------------------------------------------------------------
+        /// <summary>
+        /// Valid when the licensing library validates the key for one of the products and it has not
+        /// expired; Unknown when the library cannot be used.
+        /// </summary>
+        public LicenseState GetLicenseState(params string[] productTypes)
+        {
+            try
+            {
+                foreach (string productType in productTypes)
+                {
+                    if (ValidPearlLicense(productType))
+                        return _expires && ExpiryDate < DateTime.Now ? LicenseState.Expired : LicenseState.Valid;
+                }
+                return LicenseState.Invalid;
+            }
+            catch (Exception ex)
+            {
+                Log.Write("Could not determine the license state: {0}", ex.Message);
+                return LicenseState.Unknown;
+            }
+        }
+
         //---------------------------------------------------------------------------
         public bool ValidPearlLicense(string productType)
         {

@@ -7,7 +7,7 @@ namespace SourceCode.Install.Security
     /// <summary>
     /// Account name translation through the Windows security library.
     /// </summary>
-    internal static class Secur32
+    public static class Secur32
     {
         enum EXTENDED_NAME_FORMAT
         {
@@ -24,7 +24,7 @@ namespace SourceCode.Install.Security
         /// <summary>
         /// The distinguished name of an account given as user@domain, DOMAIN\user or any other form Windows knows.
         /// </summary>
-        internal static string TranslateNameToDN(string name)
+        public static string TranslateNameToDN(string name)
         {
             var format = name.Contains("@") ? EXTENDED_NAME_FORMAT.NameUserPrincipal
                 : name.Contains("\\") ? EXTENDED_NAME_FORMAT.NameSamCompatible

@@ -56,6 +56,33 @@ namespace SourceCode.Install.Security
 		}
 
 		/// <summary>
+		/// Determines whether the user (DOMAIN\user or user) is a member of the local Administrators group.
+		/// </summary>
+		public static bool UserIsAdmin(string user)
+		{
+			string name = user.Contains("\\") ? user.Substring(user.IndexOf('\\') + 1) : user;
+			try
+			{
+				using (var group = new DirectoryEntry($"WinNT://{Environment.MachineName}/Administrators,group"))
+				{
+					foreach (object member in (IEnumerable)group.Invoke("Members"))
+					{
+						using (var entry = new DirectoryEntry(member))
+						{
+							if (string.Equals(entry.Name, name, StringComparison.OrdinalIgnoreCase))
+								return true;
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				Log.Write("Could not read the local Administrators group: {0}", ex.Message);
+			}
+			return false;
+		}
+
+		/// <summary>
 		/// Determines whether the current user is an administrator.
 		/// </summary>
 		public static bool CurrentUserIsAdmin()

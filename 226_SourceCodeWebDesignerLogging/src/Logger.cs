@@ -11,7 +11,7 @@ namespace SourceCode.WebDesigner.Logging
     /// Wraps an ILogger with configuration read from appSettings, a severity filter and session
     /// details added to every message.
     /// </summary>
-    public class Logger
+    public class Logger : IWebLogger
     {
         /// <summary>
         /// This constructor is here for when logging interface overrides are required (such as to a file logger, or to a console logger)

@@ -44,5 +44,6 @@ namespace SourceCode.Forms.Client
 		/// Represents a control that carries out some action against the user state.
 		/// </summary>
 		Execution = 7,
+		EditableTable = 8,
 	}
 }

@@ -39,6 +39,7 @@ namespace SourceCode.Forms.Client
 	public enum ViewSourceType
 	{
 		Object = 0,
+		Primary = 1,
 		Process = 2,
 		WorklistItem = 3,
 	}
@@ -50,6 +51,7 @@ namespace SourceCode.Forms.Client
 		Primary = 0,
 		Association = 1,
 		External = 2,
+		View = 3,
 	}
 	#endregion
 

@@ -224,6 +224,26 @@ namespace SourceCode.Install.Windows
 
 
         /// <summary>
+        /// The host server connection string in the Configuration.config of a setup folder: the value
+        /// of its first connectionString entry, or empty when it has none.
+        /// </summary>
+        public static string GetInstalledConnectionStr(string setupDir)
+        {
+            XmlDocument xml = new XmlDocument();
+            xml.Load(Path.Combine(setupDir, "Configuration.config"));
+            XmlNode node = xml.DocumentElement.SelectSingleNode(@"//add[@key='connectionString']");
+            return node?.Attributes["value"]?.Value ?? string.Empty;
+        }
+
+        /// <summary>
+        /// True when the installed Configuration.config, which holds the host server connection string, is there.
+        /// </summary>
+        public static bool ConfigurationConfigExists()
+        {
+            return File.Exists(Path.Combine(SetupDir, "Configuration.config"));
+        }
+
+        /// <summary>
         /// Gets the users folder. Standard is C:\Users
         /// </summary>
         /// <value>The users folder.</value>

@@ -14,6 +14,13 @@ namespace SourceCode.Install.Windows
 
         public int OSMinorVersion { get; private set; }
 
+        /// <summary>
+        /// The installed service pack, e.g. "Service Pack 1"; empty when there is none.
+        /// </summary>
+        public string OSCSDVersion { get; private set; }
+
+        public int OSServicePackMajor { get; private set; }
+
         public static OperatingSystemVersion Current
         {
             get
@@ -25,8 +32,12 @@ namespace SourceCode.Install.Windows
                     {
                         OSMajorVersion = os.Version.Major,
                         OSMinorVersion = os.Version.Minor,
-                        _OSProductType = ReadProductType()
+                        _OSProductType = ReadProductType(),
+                        OSCSDVersion = os.ServicePack
                     };
+                    var servicePack = os.ServicePack.Split(' ');
+                    int servicePackMajor;
+                    current.OSServicePackMajor = int.TryParse(servicePack[servicePack.Length - 1], out servicePackMajor) ? servicePackMajor : 0;
                     current.Version = new Version(current.OSMajorVersion, current.OSMinorVersion);
                     var known = Find(current.Version, current._OSProductType);
                     current.OSVersion = known?.OSVersion ?? OSVersion.Unknown;
@@ -45,6 +56,16 @@ namespace SourceCode.Install.Windows
             var required = new Version(version);
             var current = Current.Version;
             return exact ? current == new Version(required.Major, required.Minor) : current >= required;
+        }
+
+        /// <summary>
+        /// True when this system is the release named in slot 1 of a dependency's slots, e.g.
+        /// "Microsoft Windows Server 2012 R2"; a name not known never matches.
+        /// </summary>
+        public static bool EqualsCurrentOperatingSystem(string[] dependant)
+        {
+            var named = GetOSVersionInfo(dependant[1]);
+            return named != null && named.Version == Current.Version && named.OSProductType == Current.OSProductType;
         }
 
         static OSProductType ReadProductType()

@@ -109,6 +109,8 @@ namespace SourceCode.Hosting.Server.Interfaces
         IncludeDisabled = IncludeDisabledIdentities,
         UseCacheOnly = CachedOnly,
         IgnoreCache = WaitForUpdatedResults,
+        // Every user beneath a group, through its nested groups.
+        AllRecursiveUsers = Recursive | Users,
         // Names of the older identity API: members and groups are always searched in depth here,
         // searches always match the given properties, and results come in no set order.
         RecursiveMembers = Recursive,

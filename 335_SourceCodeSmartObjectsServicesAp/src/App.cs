@@ -13,13 +13,12 @@ namespace SourceCode.SmartObjects.Services.Apps.Catalog
     using System.Security;
     using System.Security.Principal;
     using SourceCode.Apps.Catalog;
-    using Deployment.Management;
+    using SourceCode.Deployment.Management;
     using Properties;
     using Hosting.Client.BaseAPI;
     using ServiceSDK.Objects;
     using SourceCode.Workflow.Management;
     using Security.UserRoleManager.Management;
-    using SecurityManagementAPI;
     using System.Management.Automation;
 
     #endregion

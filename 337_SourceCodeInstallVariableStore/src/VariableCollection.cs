@@ -40,6 +40,32 @@ namespace SourceCode.Install.VariableStore
             }
         }
 
+        public void Add(string name, string value)
+        {
+            Add(new Variable(name, value));
+        }
+
+        /// <summary>
+        /// Reads a variable file: a root element holding Variable elements with name, value and type attributes.
+        /// </summary>
+        public static VariableCollection LoadFile(string fileName)
+        {
+            var document = new System.Xml.XmlDocument();
+            document.Load(fileName);
+            return Load(document.DocumentElement);
+        }
+
+        public static VariableCollection Load(System.Xml.XmlElement element)
+        {
+            var collection = new VariableCollection();
+            foreach (System.Xml.XmlElement node in element.SelectNodes("Variable"))
+            {
+                Enum.TryParse(node.GetAttribute("type"), true, out VariableType type);
+                collection.Update(node.GetAttribute("name"), node.GetAttribute("value"), type);
+            }
+            return collection;
+        }
+
         public void Update(Variable variable)
         {
             Update(variable.Name, variable.Value, variable.Type);
@@ -93,6 +119,14 @@ namespace SourceCode.Install.VariableStore
             return string.IsNullOrEmpty(text)
                 ? new List<string>()
                 : Regex.Matches(text, @"\[[^\[\]]+\]").Cast<Match>().Select(m => m.Value).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+        }
+
+        /// <summary>
+        /// True when the value is empty or is still an unreplaced variable name such as "[HOST]".
+        /// </summary>
+        public static bool VariableEmpty(string value)
+        {
+            return string.IsNullOrEmpty(value) || Regex.IsMatch(value.Trim(), @"^\[[^\[\]]+\]$");
         }
 
         static bool Matches(Variable variable, string name)

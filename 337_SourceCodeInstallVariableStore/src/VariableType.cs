@@ -18,6 +18,9 @@ namespace SourceCode.Install.VariableStore
         User,
         CleanText,
         Resource,
-        HostServerManaged
+        HostServerManaged,
+        Global,
+        Generic,
+        System
     }
 }

@@ -98,11 +98,13 @@ public class WorkflowImportService : ServiceAssemblyBase, IHostableType
                     int retentionLimit = 21;
                     if (Service.ServiceConfiguration[Constants.LOG_RETAIN_LIMIT] != null)
                     {
-                        // A non-numeric limit becomes 0, not 21.
-                        int.TryParse(
+                        // A non-numeric limit, such as the empty default, keeps 21: the file sink
+                        // refuses 0.
+                        if (!int.TryParse(
                             Service.ServiceConfiguration[Constants.LOG_RETAIN_LIMIT].ToString(),
                             out retentionLimit
-                        );
+                        ))
+                            retentionLimit = 21;
                     }
 
                     // An empty stored template is not null, so it replaces the default.

@@ -27,6 +27,12 @@ namespace Autofac.Integration.WebApi
             return ((IEnumerable<object>)_scope.Resolve(all)).ToList();
         }
 
+        internal void InjectProperties(object instance)
+        {
+            if (_scope.IsRegistered(instance.GetType()))
+                _scope.InjectProperties(instance);
+        }
+
         public IDependencyScope BeginScope()
         {
             return new AutofacWebApiDependencyResolver(_scope.BeginLifetimeScope());

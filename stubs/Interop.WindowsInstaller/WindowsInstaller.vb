@@ -40,6 +40,7 @@ Namespace WindowsInstaller
     Public Interface Installer
         ReadOnly Property Version As String
         ReadOnly Property Products As StringList
+        ReadOnly Property Components As StringList
         ReadOnly Property ProductInfo(Product As String, Attribute As String) As String
         ReadOnly Property Features(Product As String) As StringList
         ReadOnly Property FeatureState(Product As String, Feature As String) As MsiInstallState

@@ -19,9 +19,9 @@ using SourceCode.Workflow.Management.Vcs;
 using SourceCode.Workflow.Plugins.ObjectBrowser;
 using SourceCode.Workflow.Plugins.Properties;
 using SourceCode.Workflow.Plugins;
-using LF = SourceCode.Workflow.Design.Wizards.Forms.Controls.LocalizeManager;
-using VBR = SourceCode.Workflow.Design.Validation.ValidationBrokenReferences;
 using SourceCode.Workflow.Design.Associations;
+using ItemChangeEventArgs = SourceCode.Framework.ItemChangeEventArgs;
+using Association = SourceCode.Workflow.Design.Associations.Association;
 
 namespace SourceCode.Workflow.Plugins.DataBrowser
 {

@@ -7,6 +7,7 @@ using SourceCode.Workflow.Design.Associations;
 using SourceCode.Workflow.Plugins.ObjectBrowser;
 using SourceCode.Workflow.Plugins.Properties;
 using SourceCode.Workflow.VisualDesigners.WizardHost;
+using WizardHost = SourceCode.Workflow.VisualDesigners.WizardHost;
 using System.Collections.Generic;
 using SourceCode.Framework;
 using System.Configuration;
@@ -352,7 +353,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
             {
                 if (sender is ProcessRootItem)
                 {
-                    if ((sender as ProcessRootItem).Type == CollectionType.Datafields)
+                    if ((sender as ProcessRootItem).Type == CollectionType.DataFields)
                     {
                         // The form is shown non-modal; the window handle is passed to the control
                         // so it can close its own window when OK or Cancel is pressed.
@@ -381,7 +382,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
                 }
                 else if (sender is ActivityRootItem)
                 {
-                    if ((sender as ActivityRootItem).Type == CollectionType.Datafields)
+                    if ((sender as ActivityRootItem).Type == CollectionType.DataFields)
                     {
                         DataFieldAddEditForm3 formControl = new DataFieldAddEditForm3((sender as ActivityRootItem).Activity);
                         IModalWindow frm = WizardHost.ModalWindow.ShowModalWindow(this.RootItem.ObjectBrowserPlugin.WindowHandle, formControl, new Size(440, 380),false);

@@ -7,6 +7,7 @@ using SourceCode.Workflow.Plugins.Properties;
 using SourceCode.Workflow.Plugins.ObjectBrowser;
 using SourceCode.Workflow.VisualDesigners.Messages;
 using SourceCode.Workflow.VisualDesigners.WizardHost;
+using WizardHost = SourceCode.Workflow.VisualDesigners.WizardHost;
 
 using SourceCode.Framework;
 

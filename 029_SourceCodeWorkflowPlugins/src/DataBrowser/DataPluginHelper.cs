@@ -16,6 +16,7 @@ using SourceCode.Workflow.Plugins.Properties;
 using SourceCode.Workflow.SharePoint.Common;
 using SourceCode.Workflow.SharePoint.Offline;
 using SourceCode.Workflow.VisualDesigners;
+using WizardHost = SourceCode.Workflow.VisualDesigners.WizardHost;
 using SourceCode.Categories.Client;
 using System.Linq;
 using MessageBoxButton = System.Windows.MessageBoxButton;
@@ -24,7 +25,6 @@ using SourceCode.Framework;
 
 namespace SourceCode.Workflow.Plugins.DataBrowser
 {
-	using WizardClosedHandler = WizardHostApp.WizardClosedHandler;
 
 	/// <exclude/>
 	public partial class DataPluginHelper

@@ -13,6 +13,7 @@ using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Plugins.ObjectBrowser;
 using SourceCode.Workflow.Plugins.Properties;
 using SourceCode.Workflow.VisualDesigners.WizardHost;
+using WizardHost = SourceCode.Workflow.VisualDesigners.WizardHost;
 
 namespace SourceCode.Workflow.Plugins.DataBrowser
 {

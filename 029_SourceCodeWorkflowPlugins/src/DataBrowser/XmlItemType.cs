@@ -7,6 +7,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
     {
       Group,
       FieldElement,
-      FieldAttribute
+      FieldAttribute,
+      None
       }
 }

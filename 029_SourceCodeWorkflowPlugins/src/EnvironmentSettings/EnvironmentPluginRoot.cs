@@ -99,7 +99,7 @@ namespace SourceCode.Workflow.Plugins.EnvironmentSettings
         if (this.EnvironmentPlugin != null)
         {
           // Dereferences the settings manager without a null check.
-          if (this.EnvironmentPlugin.EnvironmentSettingsManager.ConnectionState == EnvSettingsHelper.ConnectionState.Disconnected)
+          if (this.EnvironmentPlugin.EnvironmentSettingsManager.ConnectionState == EnvSettingsHelper.ConnectionState.Closed)
             return Resx.labelNotConnected;
 
           string connectionString = this.EnvironmentPlugin.EnvironmentSettingsManager.ConnectionString;

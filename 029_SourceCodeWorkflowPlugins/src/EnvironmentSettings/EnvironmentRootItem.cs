@@ -382,7 +382,7 @@ namespace SourceCode.Workflow.Plugins.EnvironmentSettings
 					if (_firstLoad)
 					{
 						reconnectClicked = EnvironmentPlugin.NotifyRefresh(
-							promptOnError: false, forced: false);
+							changingServer: false, refresh: false);
 						_firstLoad = false;
 					}
 					else
@@ -395,7 +395,7 @@ namespace SourceCode.Workflow.Plugins.EnvironmentSettings
 						while (buttons == ModalWindowButtonTypes.Retry)
 						{
 							reconnectClicked = EnvironmentPlugin.NotifyRefresh(
-								promptOnError: false, forced: false);
+								changingServer: false, refresh: false);
 							if (reconnectClicked)
 							{
 								buttons = ModalWindowButtonTypes.Close;
@@ -407,10 +407,10 @@ namespace SourceCode.Workflow.Plugins.EnvironmentSettings
 								buttons = EnvironmentPluginHelper.ShowServerConnectionMessage(
 									this.ObjectBrowserPlugin.WindowHandle, 
 									Resources.Resources.lblErrorGeneric,
-									content: Resources.Resources.lblConnectionRetry,
-									ex: new SocketException(errorCode: 10061),
-									showContactSupport: false,
-									allowRetry: false);
+									message: Resources.Resources.lblConnectionRetry,
+									notifyException: new SocketException(errorCode: 10061),
+									isWarning: false,
+									okOnly: true);
 								if (buttons == ModalWindowButtonTypes.Close)
 								{
 									this.EnvironmentPlugin.QueryReconnect = false;
@@ -421,7 +421,7 @@ namespace SourceCode.Workflow.Plugins.EnvironmentSettings
 					
                     if (this.CurrentEnvironment == null)
                     {
-						this.Text = EnvironmentPluginHelper.GetRootItemName(EnvironmentPlugin, serverName: null, hideCount: reconnectClicked);
+						this.Text = EnvironmentPluginHelper.GetRootItemName(EnvironmentPlugin, currentEnvironment: null, connected: reconnectClicked);
 					}
 					else
 					{

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Reflection;
 using SourceCode.Workflow.Plugins.ObjectBrowser;
-using SourceCode.Workflow.Plugins.ObjectBrowser.SourceCode.SmartObjects;
 using SourceCode.Framework;
 using SourceCode.EnvironmentSettings.Client;
 using SourceCode.Workflow.WizardFramework.Controls;

@@ -131,7 +131,7 @@ namespace SourceCode.Workflow.Plugins.UI
 
         void browserItem_VisibilityChanged(object sender, ObjectBrowser.VisibilityEventArgs e)
         {
-            if (e.Visible)
+            if (e.IsVisible)
                 Visibility = Visibility.Visible;
             else
                 Visibility = Visibility.Collapsed;
@@ -532,13 +532,13 @@ namespace SourceCode.Workflow.Plugins.UI
         {
             foreach (string format in obj.GetFormats())
             {
-                if (format.Equals(Design.ClipBoardFormats.CF_PersistableObjectFormat))
+                if (format.Equals(Framework.Design.ClipBoardFormats.CF_PersistableObjectFormat))
                     return true;
 
-                if (format.Equals(Design.ClipBoardFormats.CF_PersistableObjectFormatList))
+                if (format.Equals(Framework.Design.ClipBoardFormats.CF_PersistableObjectFormatList))
                     return true;
 
-                if (format.Equals(Design.ClipBoardFormats.CF_GetPersistableObjectFormatListFromDesigner))
+                if (format.Equals(Framework.Design.ClipBoardFormats.CF_GetPersistableObjectFormatListFromDesigner))
                     return true;
             }
 

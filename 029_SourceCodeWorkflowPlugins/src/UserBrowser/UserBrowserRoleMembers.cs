@@ -14,6 +14,7 @@ using SourceCode.Security.UserRoleManager.Client;
 using SourceCode.Framework;
 using SourceCode.Framework.Design;
 using SourceCode.Security.UserRoleManager.Management;
+using Role = SourceCode.Security.UserRoleManager.Management.Role;
 using SourceCode.Workflow.VisualDesigners;
 using SourceCode.Workflow.VisualDesigners.WizardHost;
 using SourceCode.Workflow.Authoring;

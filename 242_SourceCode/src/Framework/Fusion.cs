@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace SourceCode.Framework
 {
@@ -18,6 +19,24 @@ namespace SourceCode.Framework
 		/// </summary>
 		public interface IAssemblyName
 		{
+			/// <summary>
+			/// Writes the simple name into the buffer; pccBuf gets its length with the closing null.
+			/// </summary>
+			int GetName(ref uint pccBuf, StringBuilder buffer);
+
+			/// <summary>
+			/// Copies a property into the buffer and gives its size in pcbBuf; a buffer too small
+			/// returns ERROR_INSUFFICIENT_BUFFER with the size needed.
+			/// </summary>
+			int GetProperty(ASM_NAME propertyId, IntPtr buffer, ref uint pcbBuf);
+		}
+
+		/// <summary>
+		/// The properties of an assembly name that GetProperty reads.
+		/// </summary>
+		public enum ASM_NAME
+		{
+			ASM_NAME_PUBLIC_KEY = 0
 		}
 
 		/// <summary>
@@ -39,6 +58,28 @@ namespace SourceCode.Framework
 			public CacheAssemblyName(AssemblyName name)
 			{
 				Name = name;
+			}
+
+			public int GetName(ref uint pccBuf, StringBuilder buffer)
+			{
+				buffer.Append(Name.Name);
+				pccBuf = (uint)Name.Name.Length + 1;
+				return 0;
+			}
+
+			/// <summary>
+			/// The public key is read from the cached assembly's file.
+			/// </summary>
+			public int GetProperty(ASM_NAME propertyId, IntPtr buffer, ref uint pcbBuf)
+			{
+				byte[] key = AssemblyName.GetAssemblyName(FindInCache(Name, true)).GetPublicKey() ?? new byte[0];
+				bool fits = key.Length <= pcbBuf;
+				pcbBuf = (uint)key.Length;
+				if (!fits)
+					return unchecked((int)0x8007007A);
+
+				Marshal.Copy(key, 0, buffer, key.Length);
+				return 0;
 			}
 		}
 

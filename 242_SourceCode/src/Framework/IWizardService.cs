@@ -14,5 +14,7 @@ namespace SourceCode.Framework
 		WizardHostResults RunWizard(object parentWindow, IPropertyWizard wizard, WizardInitializeArgs args, IServiceProvider serviceProvider, bool createTransaction, string transactionMessage, WizardHostDisplayStates states);
 
 		ModalWindowButtonTypes ShowMessage(IntPtr parent, string title, string message, string additionalInfo, ModalWindowIconTypes icon, params ModalWindowButtonTypes[] buttons);
+
+		IModalWindow CreateModalWindow(IntPtr parentHandle, object content);
 	}
 }

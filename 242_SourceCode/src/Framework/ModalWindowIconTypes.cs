@@ -32,6 +32,8 @@ namespace SourceCode.Framework
 
         Stop = Error,
 
-        Info = Information
+        Info = Information,
+
+        Exclamation = Warning
     }
 }

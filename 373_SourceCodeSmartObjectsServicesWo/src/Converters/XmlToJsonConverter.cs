@@ -60,8 +60,9 @@ namespace SourceCode.SmartObjects.Services.WorkflowImporter.Converters
                     continue;
                 }
                 // Plain text such as "abc" fails a document-level parse, so only complete XML
-                // documents are expanded.
-                if (IsSerializedXml(child.InnerText))
+                // documents are expanded, and only where the text itself stands: an element whose
+                // text lies in a child element is walked instead, so that child is kept.
+                if (child.FirstChild is XmlText && IsSerializedXml(child.InnerText))
                 {
                     child.InnerText = RemoveBOM(child.InnerText);
                     var innerDoc = SourceCode.Xml.XmlExtensions.CreateXmlDocument(child.InnerText, false);

@@ -14,6 +14,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using ExpressionBuilderResx = SourceCode.SmartObjects.Services.WorkflowImporter.Resources.ExpressionBuilder;
+using MetaData = SourceCode.SmartObjects.Services.ServiceSDK.Objects.MetaData;
 
 namespace SourceCode.SmartObjects.Services.WorkflowImporter.ServiceObjects
 {

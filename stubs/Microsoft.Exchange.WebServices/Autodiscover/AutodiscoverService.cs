@@ -21,9 +21,134 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
 
         private readonly ExchangeService _service;
 
+        private static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/";
+        private static readonly XNamespace Addressing = "http://www.w3.org/2005/08/addressing";
+        private static readonly XNamespace SoapAutodiscover = "http://schemas.microsoft.com/exchange/2010/Autodiscover";
+
         public AutodiscoverService(ExchangeService service)
         {
             _service = service;
+        }
+
+        /// <summary>
+        /// Autodiscover by SOAP, at autodiscover.DOMAIN and then DOMAIN.
+        /// </summary>
+        public AutodiscoverService()
+        {
+        }
+
+        public ExchangeCredentials Credentials { get; set; }
+
+        public AutodiscoverRedirectionUrlValidationCallback RedirectionUrlValidationCallback { get; set; }
+
+        /// <summary>The version of the server that answered the last SOAP request.</summary>
+        public ExchangeServerInfo ServerInfo { get; private set; }
+
+        public GetUserSettingsResponse GetUserSettings(string userSmtpAddress, params UserSettingName[] userSettingNames)
+        {
+            var request = new XElement(SoapAutodiscover + "Request",
+                new XElement(SoapAutodiscover + "Users", new XElement(SoapAutodiscover + "User", new XElement(SoapAutodiscover + "Mailbox", userSmtpAddress))),
+                new XElement(SoapAutodiscover + "RequestedSettings", userSettingNames.Select(n => new XElement(SoapAutodiscover + "Setting", n.ToString()))));
+            var result = new GetUserSettingsResponse();
+            foreach (var setting in Call(userSmtpAddress.Substring(userSmtpAddress.IndexOf('@') + 1), "GetUserSettings", request).Descendants().Where(x => x.Name.LocalName == "UserSetting"))
+            {
+                UserSettingName name;
+                if (!Enum.TryParse(Value(setting, "Name"), out name))
+                    continue;
+
+                var connections = setting.Elements().FirstOrDefault(x => x.Name.LocalName == "ProtocolConnections");
+                if (connections == null)
+                {
+                    result.Settings[name] = Value(setting, "Value");
+                    continue;
+                }
+
+                var collection = new ProtocolConnectionCollection();
+                foreach (var connection in connections.Elements())
+                    collection.Connections.Add(new ProtocolConnection { Hostname = Value(connection, "Hostname"), Port = int.Parse(Value(connection, "Port") ?? "0"), EncryptionMethod = Value(connection, "EncryptionMethod") });
+                result.Settings[name] = collection;
+            }
+            return result;
+        }
+
+        public GetDomainSettingsResponse GetDomainSettings(string domain, ExchangeVersion? requestedVersion, params DomainSettingName[] domainSettingNames)
+        {
+            var request = new XElement(SoapAutodiscover + "Request",
+                new XElement(SoapAutodiscover + "Domains", new XElement(SoapAutodiscover + "Domain", domain)),
+                new XElement(SoapAutodiscover + "RequestedSettings", domainSettingNames.Select(n => new XElement(SoapAutodiscover + "Setting", n.ToString()))),
+                requestedVersion == null ? null : new XElement(SoapAutodiscover + "RequestedVersion", requestedVersion.ToString()));
+            var result = new GetDomainSettingsResponse();
+            foreach (var setting in Call(domain, "GetDomainSettings", request).Descendants().Where(x => x.Name.LocalName == "DomainSetting"))
+            {
+                DomainSettingName name;
+                if (Enum.TryParse(Value(setting, "Name"), out name))
+                    result.Settings[name] = Value(setting, "Value");
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Posts one SOAP request to the domain's autodiscover service, following a redirection the
+        /// callback accepts; an error code other than NoError throws.
+        /// </summary>
+        private XDocument Call(string domain, string action, XElement request)
+        {
+            Exception last = null;
+            foreach (var url in new[] { "https://autodiscover." + domain + "/autodiscover/autodiscover.svc", "https://" + domain + "/autodiscover/autodiscover.svc" })
+            {
+                var target = url;
+                try
+                {
+                    for (int hop = 0; hop < MaxRedirections; hop++)
+                    {
+                        var envelope = new XDocument(new XElement(Soap + "Envelope",
+                            new XElement(Soap + "Header",
+                                new XElement(SoapAutodiscover + "RequestedServerVersion", "Exchange2010"),
+                                new XElement(Addressing + "Action", SoapAutodiscover.NamespaceName + "/Autodiscover/" + action),
+                                new XElement(Addressing + "To", target)),
+                            new XElement(Soap + "Body", new XElement(SoapAutodiscover + (action + "RequestMessage"), request))));
+                        var response = Send(new Uri(target), envelope.ToString(), "text/xml; charset=utf-8");
+                        ServerInfo = ExchangeServerInfo.Read(response) ?? ServerInfo;
+                        var errorCode = Value(response.Root, "ErrorCode") ?? "NoError";
+                        if (errorCode == "NoError")
+                            return response;
+                        if (errorCode != "RedirectUrl")
+                            throw new AutodiscoverLocalException("Autodiscover answered " + errorCode + ".", null);
+
+                        target = Value(response.Root, "RedirectTarget");
+                        if (target == null || RedirectionUrlValidationCallback == null || !RedirectionUrlValidationCallback(target))
+                            throw new InvalidOperationException("Autodiscover redirection to " + target + " was not allowed.");
+                    }
+                }
+                catch (WebException ex)
+                {
+                    last = ex;
+                }
+            }
+            throw new AutodiscoverLocalException("Autodiscover found no service for " + domain + ".", last);
+        }
+
+        private XDocument Send(Uri url, string body, string contentType)
+        {
+            HttpWebRequest request;
+            if (_service != null)
+            {
+                request = _service.CreateRequest(url);
+            }
+            else
+            {
+                request = (HttpWebRequest)WebRequest.Create(url);
+                request.Method = "POST";
+                if (Credentials != null)
+                    Credentials.Apply(request);
+            }
+            request.ContentType = contentType;
+            var bytes = new UTF8Encoding(false).GetBytes(body);
+            using (var stream = request.GetRequestStream())
+                stream.Write(bytes, 0, bytes.Length);
+            using (var response = request.GetResponse())
+            using (var stream = response.GetResponseStream())
+                return XDocument.Load(stream);
         }
 
         public Uri GetEwsUrl(string emailAddress, AutodiscoverRedirectionUrlValidationCallback validateRedirectionUrlCallback)
@@ -72,22 +197,16 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
 
         private XDocument Post(Uri url, string emailAddress)
         {
-            var request = _service.CreateRequest(url);
             var body = new XDocument(new XElement(XName.Get("Autodiscover", RequestNamespace),
                 new XElement(XName.Get("Request", RequestNamespace),
                     new XElement(XName.Get("EMailAddress", RequestNamespace), emailAddress),
                     new XElement(XName.Get("AcceptableResponseSchema", RequestNamespace), ResponseSchema))));
-            var bytes = new UTF8Encoding(false).GetBytes(body.ToString());
-            using (var stream = request.GetRequestStream())
-                stream.Write(bytes, 0, bytes.Length);
-            using (var response = request.GetResponse())
-            using (var stream = response.GetResponseStream())
-                return XDocument.Load(stream);
+            return Send(url, body.ToString(), "text/xml; charset=utf-8");
         }
 
-        private static string Value(XDocument document, string name)
+        private static string Value(XContainer container, string name)
         {
-            return document.Descendants().Where(x => x.Name.LocalName == name).Select(x => x.Value).FirstOrDefault();
+            return container.Descendants().Where(x => x.Name.LocalName == name).Select(x => x.Value).FirstOrDefault();
         }
     }
 }

@@ -7,5 +7,10 @@ namespace Microsoft.Exchange.WebServices.Data
     public abstract class ExchangeCredentials
     {
         internal abstract void Apply(HttpWebRequest request);
+
+        public static implicit operator ExchangeCredentials(NetworkCredential credentials)
+        {
+            return new WebCredentials(credentials.UserName, credentials.Password, credentials.Domain);
+        }
     }
 }

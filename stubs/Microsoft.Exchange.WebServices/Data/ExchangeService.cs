@@ -34,6 +34,35 @@ namespace Microsoft.Exchange.WebServices.Data
         public Uri Url { get; set; }
         public bool EnableScpLookup { get; set; }
 
+        /// <summary>The version of the server that answered the last request.</summary>
+        public ExchangeServerInfo ServerInfo { get; private set; }
+
+        /// <summary>The folders under a well-known folder, one page of the view's size.</summary>
+        public FindFoldersResults FindFolders(WellKnownFolderName parentFolderName, FolderView view)
+        {
+            var response = Execute(writer =>
+            {
+                writer.WriteStartElement("FindFolder", MessagesNamespace);
+                writer.WriteAttributeString("Traversal", "Shallow");
+                writer.WriteStartElement("FolderShape", MessagesNamespace);
+                writer.WriteElementString("BaseShape", TypesNamespace, "IdOnly");
+                writer.WriteEndElement();
+                writer.WriteStartElement("IndexedPageFolderView", MessagesNamespace);
+                writer.WriteAttributeString("MaxEntriesReturned", view.PageSize.ToString());
+                writer.WriteAttributeString("Offset", "0");
+                writer.WriteAttributeString("BasePoint", "Beginning");
+                writer.WriteEndElement();
+                writer.WriteStartElement("ParentFolderIds", MessagesNamespace);
+                writer.WriteStartElement("DistinguishedFolderId", TypesNamespace);
+                writer.WriteAttributeString("Id", parentFolderName.ToString().ToLowerInvariant());
+                writer.WriteEndElement();
+                writer.WriteEndElement();
+                writer.WriteEndElement();
+            });
+            var root = response.Descendants().FirstOrDefault(x => x.Name.LocalName == "RootFolder");
+            return new FindFoldersResults((int?)root?.Attribute("TotalItemsInView") ?? 0);
+        }
+
         /// <summary>Sets Url to the service of the mailbox, found by autodiscover.</summary>
         public void AutodiscoverUrl(string emailAddress, AutodiscoverRedirectionUrlValidationCallback validateRedirectionUrlCallback)
         {
@@ -110,6 +139,7 @@ namespace Microsoft.Exchange.WebServices.Data
                 }
             }
 
+            ServerInfo = ExchangeServerInfo.Read(response) ?? ServerInfo;
             var message = response.Descendants().FirstOrDefault(x => x.Name.LocalName.EndsWith("ResponseMessage", StringComparison.Ordinal));
             var code = response.Descendants().FirstOrDefault(x => x.Name.LocalName == "ResponseCode");
             if (message != null && (string)message.Attribute("ResponseClass") == "Success")

@@ -4,6 +4,7 @@ namespace Microsoft.Exchange.WebServices.Data
     public enum ExchangeVersion
     {
         Exchange2007_SP1,
+        Exchange2010,
         Exchange2013,
     }
 }

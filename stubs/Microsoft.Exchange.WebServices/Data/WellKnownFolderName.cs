@@ -5,5 +5,6 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         Drafts,
         SentItems,
+        Root,
     }
 }

@@ -17,6 +17,14 @@ namespace Microsoft.Web.Administration
             set { Element.SetAttributeValue("applicationPool", value); }
         }
 
+        /// <summary>
+        /// The configuration of the application's location: the site's name followed by its path.
+        /// </summary>
+        public Configuration GetWebConfiguration()
+        {
+            return new Configuration(Element.Document.Root, (string)Element.Parent.Attribute("name") + Path.TrimEnd('/'));
+        }
+
         public VirtualDirectoryCollection VirtualDirectories => new VirtualDirectoryCollection(Element);
     }
 }

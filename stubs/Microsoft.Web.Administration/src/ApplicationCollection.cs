@@ -21,6 +21,13 @@ namespace Microsoft.Web.Administration
             get { return this.FirstOrDefault(a => a.Path == path); }
         }
 
+        public int Count => _site.Elements("application").Count();
+
+        public void Remove(Application element)
+        {
+            element.Element.Remove();
+        }
+
         public Application Add(string path, string physicalPath)
         {
             var application = new XElement("application", new XAttribute("path", path),

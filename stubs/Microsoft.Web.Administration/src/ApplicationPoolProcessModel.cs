@@ -20,6 +20,28 @@ namespace Microsoft.Web.Administration
             set { Element.SetAttributeValue("identityType", value); }
         }
 
+        public TimeSpan IdleTimeout
+        {
+            get { return GetTimeSpan("idleTimeout", TimeSpan.FromMinutes(20)); }
+            set { Element.SetAttributeValue("idleTimeout", value); }
+        }
+
+        public IdleTimeoutAction IdleTimeoutAction
+        {
+            get
+            {
+                var action = (string)Element.Attribute("idleTimeoutAction");
+                return action == null ? IdleTimeoutAction.Terminate : (IdleTimeoutAction)Enum.Parse(typeof(IdleTimeoutAction), action);
+            }
+            set { Element.SetAttributeValue("idleTimeoutAction", value); }
+        }
+
+        public bool LoadUserProfile
+        {
+            get { return GetBoolean("loadUserProfile", true); }
+            set { Element.SetAttributeValue("loadUserProfile", value); }
+        }
+
         public string UserName
         {
             get { return (string)Element.Attribute("userName") ?? string.Empty; }

@@ -10,9 +10,17 @@ namespace Microsoft.Web.Administration
         {
         }
 
-        public string Protocol => (string)Element.Attribute("protocol");
+        public string Protocol
+        {
+            get { return (string)Element.Attribute("protocol"); }
+            set { Element.SetAttributeValue("protocol", value); }
+        }
 
-        public string BindingInformation => (string)Element.Attribute("bindingInformation");
+        public string BindingInformation
+        {
+            get { return (string)Element.Attribute("bindingInformation"); }
+            set { Element.SetAttributeValue("bindingInformation", value); }
+        }
 
         public byte[] CertificateHash
         {

@@ -31,6 +31,26 @@ namespace Microsoft.Web.Administration
             return new Binding(binding);
         }
 
+        public Binding Add(string bindingInformation, string bindingProtocol)
+        {
+            var binding = new XElement("binding", new XAttribute("protocol", bindingProtocol), new XAttribute("bindingInformation", bindingInformation));
+            _bindings.Add(binding);
+            return new Binding(binding);
+        }
+
+        /// <summary>
+        /// Puts a binding, new or removed from a collection, at the index.
+        /// </summary>
+        public void AddAt(int index, Binding element)
+        {
+            element.Element.Remove();
+            var bindings = _bindings.Elements("binding").ToList();
+            if (index < bindings.Count)
+                bindings[index].AddBeforeSelf(element.Element);
+            else
+                _bindings.Add(element.Element);
+        }
+
         public void Remove(Binding element)
         {
             element.Element.Remove();

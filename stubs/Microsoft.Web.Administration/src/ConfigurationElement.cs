@@ -1,4 +1,5 @@
 // Stand-in for an element of IIS configuration: its attributes, read and set by name.
+using System;
 using System.Xml.Linq;
 
 namespace Microsoft.Web.Administration
@@ -31,6 +32,40 @@ namespace Microsoft.Web.Administration
         public void SetAttributeValue(string attributeName, object value)
         {
             Element.SetAttributeValue(attributeName, value);
+        }
+
+        public string ElementTagName => Element.Name.LocalName;
+
+        public ConfigurationAttributeCollection Attributes => new ConfigurationAttributeCollection(this);
+
+        /// <summary>
+        /// The element's own child elements as a collection.
+        /// </summary>
+        public ConfigurationElementCollection GetCollection()
+        {
+            return new ConfigurationElementCollection(Element);
+        }
+
+        public ConfigurationElementCollection GetCollection(string collectionName)
+        {
+            return new ConfigurationElementCollection(Child(collectionName));
+        }
+
+        public ConfigurationElement GetChildElement(string elementName)
+        {
+            return new ConfigurationElement(Child(elementName));
+        }
+
+        internal TimeSpan GetTimeSpan(string attributeName, TimeSpan defaultValue)
+        {
+            var value = (string)Element.Attribute(attributeName);
+            return value == null ? defaultValue : TimeSpan.Parse(value);
+        }
+
+        internal bool GetBoolean(string attributeName, bool defaultValue)
+        {
+            var value = (string)Element.Attribute(attributeName);
+            return value == null ? defaultValue : bool.Parse(value);
         }
 
         internal XElement Child(string name)

@@ -32,6 +32,14 @@ namespace Microsoft.Web.Administration
             return new Configuration(_configuration.Root);
         }
 
+        /// <summary>
+        /// The configuration of a site, or of one of its applications by virtual path.
+        /// </summary>
+        public Configuration GetWebConfiguration(string siteName, string virtualPath = "/")
+        {
+            return new Configuration(_configuration.Root, siteName + virtualPath.TrimEnd('/'));
+        }
+
         public void CommitChanges()
         {
             lock (Sync)

@@ -13,6 +13,16 @@ namespace Microsoft.Web.Administration
 
         public long Id => (long)Element.Attribute("id");
 
+        /// <summary>
+        /// IIS does not run on these machines, so no site has a run state.
+        /// </summary>
+        public ObjectState State => ObjectState.Unknown;
+
+        public Configuration GetWebConfiguration()
+        {
+            return new Configuration(Element.Document.Root, Name);
+        }
+
         public BindingCollection Bindings => new BindingCollection(Child("bindings"));
 
         public ApplicationCollection Applications => new ApplicationCollection(Element);

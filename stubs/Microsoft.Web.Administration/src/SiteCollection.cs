@@ -31,6 +31,19 @@ namespace Microsoft.Web.Administration
             return site;
         }
 
+        /// <summary>
+        /// A site with an http binding on all addresses at the port and a root application over its folder.
+        /// </summary>
+        public Site Add(string name, string physicalPath, int port)
+        {
+            var id = _sites.Elements("site").Select(s => (long)s.Attribute("id")).DefaultIfEmpty(0).Max() + 1;
+            var site = new Site(new XElement("site", new XAttribute("name", name), new XAttribute("id", id)));
+            _sites.Add(site.Element);
+            site.Applications.Add("/", physicalPath);
+            site.Bindings.Add("*:" + port + ":", "http");
+            return site;
+        }
+
         public void Remove(Site element)
         {
             element.Element.Remove();

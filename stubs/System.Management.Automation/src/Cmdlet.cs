@@ -46,6 +46,21 @@ namespace System.Management.Automation
             Console.WriteLine("VERBOSE: " + text);
         }
 
+        public void WriteDebug(string text)
+        {
+            Console.WriteLine("DEBUG: " + text);
+        }
+
+        /// <summary>
+        /// No host is here to ask for confirmation, so the operation goes ahead, as it does when the
+        /// confirmation preference is above the command's impact.
+        /// </summary>
+        public bool ShouldProcess(string target)
+        {
+            Console.WriteLine("Performing the operation on target \"" + target + "\".");
+            return true;
+        }
+
         public void WriteProgress(ProgressRecord progressRecord)
         {
         }

@@ -15,5 +15,7 @@ namespace System.Management.Automation
         public string NounName { get; }
 
         public bool SupportsShouldProcess { get; set; }
+
+        public ConfirmImpact ConfirmImpact { get; set; }
     }
 }

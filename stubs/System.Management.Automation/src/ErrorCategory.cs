@@ -10,6 +10,8 @@ namespace System.Management.Automation
         InvalidResult,
         OperationStopped,
         WriteError,
-        ConnectionError
+        ConnectionError,
+        InvalidData,
+        InvalidOperation
     }
 }

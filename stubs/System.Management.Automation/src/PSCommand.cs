@@ -13,5 +13,28 @@ namespace System.Management.Automation
             Commands.Add(new Command(command));
             return this;
         }
+
+        public PSCommand AddCommand(Command command)
+        {
+            Commands.Add(command);
+            return this;
+        }
+
+        public PSCommand AddParameter(string parameterName, object value)
+        {
+            Commands[Commands.Count - 1].Parameters.Add(new KeyValuePair<string, object>(parameterName, value));
+            return this;
+        }
+
+        public PSCommand AddScript(string script)
+        {
+            Commands.Add(new Command(script, true));
+            return this;
+        }
+
+        public PSCommand AddParameter(string parameterName)
+        {
+            return AddParameter(parameterName, true);
+        }
     }
 }

@@ -10,6 +10,8 @@ namespace System.Management.Automation
 
         public object BaseObject { get; }
 
+        public PSMemberInfoCollection<PSPropertyInfo> Properties => new PSMemberInfoCollection<PSPropertyInfo>(BaseObject);
+
         public PSMemberInfoCollection<PSMemberInfo> Members => new PSMemberInfoCollection<PSMemberInfo>(BaseObject);
 
         public override string ToString()

@@ -21,9 +21,31 @@ namespace System.Management.Automation
 
         public PSDataStreams Streams { get; } = new PSDataStreams();
 
+        public event EventHandler<PSInvocationStateChangedEventArgs> InvocationStateChanged;
+
+        public PowerShell AddParameter(string parameterName, object value)
+        {
+            Commands.AddParameter(parameterName, value);
+            return this;
+        }
+
+        public IAsyncResult BeginInvoke<TInput, TOutput>(PSDataCollection<TInput> input, PSDataCollection<TOutput> output)
+        {
+            throw Engine.NotAvailable();
+        }
+
         public Collection<PSObject> Invoke()
         {
             throw Engine.NotAvailable();
+        }
+
+        public Collection<T> Invoke<T>()
+        {
+            throw Engine.NotAvailable();
+        }
+
+        public void Stop()
+        {
         }
 
         public void Dispose()

@@ -9,6 +9,7 @@ namespace System.Management.Automation
         public const string New = "New";
         public const string Remove = "Remove";
         public const string Set = "Set";
+        public const string Show = "Show";
         public const string Write = "Write";
     }
 }

@@ -28,6 +28,7 @@ using System.Xml.Schema;
 using SourceCode.Workflow.Common.HostedServers;
 using SourceCode.Plugins.SmartObjectBrowser.Framework;
 using SourceCode.Workflow.ItemReferences.Base;
+using ItemChangeEventArgs = SourceCode.Framework.ItemChangeEventArgs;
 using SourceCode.Workflow.ItemReferences.SmartObjectItem;
 
 namespace SourceCode.Workflow.Plugins.SmartObjectBrowser.PreviousVersion

@@ -14,6 +14,7 @@ using SourceCode.Workflow.Plugins.EnvironmentSettings;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.EnvironmentSettings;
 using SourceCode.Workflow.Authoring;
+using Process = SourceCode.Workflow.Authoring.Process;
 using SourceCode.Workflow.Plugins.Properties;
 using SourceCode.Workflow.VisualDesigners.WizardHost;
 namespace SourceCode.Workflow.Plugins.SmartObjectBrowser.PreviousVersion

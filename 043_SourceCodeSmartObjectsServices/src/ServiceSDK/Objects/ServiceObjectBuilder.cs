@@ -68,7 +68,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 			return this;
 		}
 
-		public ServiceObjectBuilder<M> WithParameterDefinition(string name, SoType soType, string displayName = null, string description = null)
+		public ServiceObjectBuilder<M> WithParameterDefinition(string name, SoType soType = SoType.Text, string displayName = null, string description = null)
 		{
 			if (String.IsNullOrEmpty(name))
 				throw new ArgumentException("Name is required", "name");
@@ -93,7 +93,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 			return this;
 		}
 
-		public ServiceObjectBuilder<M> WithProperty(string name, SoType soType, string displayName = null, string description = null)
+		public ServiceObjectBuilder<M> WithProperty(string name, SoType soType = SoType.Text, string displayName = null, string description = null)
 		{
 			return WithProperty(name, soType, null, displayName, description);
 		}

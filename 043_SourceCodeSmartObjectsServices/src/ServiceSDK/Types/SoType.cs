@@ -29,6 +29,13 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
         /// <summary>
         /// A .NET type with no field type of its own, as the endpoint brokers map it.
         /// </summary>
-        Unknown
+        Unknown,
+        // Field types the workflow importer maps to .NET types.
+        Hyperlink,
+        List,
+        Password,
+        Masked,
+        Bit,
+        Binary
     }
 }

@@ -5,6 +5,8 @@ using System.Xml;
 using System.Text.RegularExpressions;
 using System.Collections;
 using SourceCode.Install.Common.Classes;
+using SourceCode.Install.IO.ConfigFunctions;
+using SourceCode.Install.IO;
 
 namespace SourceCode.Install.Common
 {
@@ -709,7 +711,7 @@ namespace SourceCode.Install.Common
                         }
                     }
 
-                    success = IO.TrySaveXMLFile(outputContent, cus.FileName, 0);
+                    success = IOHelper.TrySaveXMLFile(outputContent, cus.FileName, 0);
                 }
                 outputContent = null;
 

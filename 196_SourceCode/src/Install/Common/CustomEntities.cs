@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SourceCode.Install.Common.Classes;
+using SourceCode.Install.IO.ConfigFunctions;
 
 namespace SourceCode.Install.Common
 {

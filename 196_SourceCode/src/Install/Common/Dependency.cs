@@ -474,13 +474,13 @@ namespace SourceCode.Install.Common
 						case "Microsoft .NET Framework 4.5":
 							return CheckNetVersion("4.5.50709");
 						case "Microsoft .NET Framework 4.5.1":
-                            return SourceCode.Install.Windows.DotNetVersionChecker.GetDotNetVersion() >= SourceCode.Install.Windows.DotNetVersion.Version451;
+                            return SourceCode.Install.Windows.DotNetVersionChecker.GetDotNetVersion() >= SourceCode.Install.Windows.DotNetVersion.Net451;
 						case "Microsoft .NET Framework 4.5.2":
-                            return SourceCode.Install.Windows.DotNetVersionChecker.GetDotNetVersion() >= SourceCode.Install.Windows.DotNetVersion.Version452;
+                            return SourceCode.Install.Windows.DotNetVersionChecker.GetDotNetVersion() >= SourceCode.Install.Windows.DotNetVersion.Net452;
 						case "Microsoft .NET Framework 4.6":
-                            return SourceCode.Install.Windows.DotNetVersionChecker.GetDotNetVersion() >= SourceCode.Install.Windows.DotNetVersion.Version46;
+                            return SourceCode.Install.Windows.DotNetVersionChecker.GetDotNetVersion() >= SourceCode.Install.Windows.DotNetVersion.Net46;
 						case "Microsoft .NET Framework 4.6.1":
-                            return SourceCode.Install.Windows.DotNetVersionChecker.GetDotNetVersion() >= SourceCode.Install.Windows.DotNetVersion.Version461;
+                            return SourceCode.Install.Windows.DotNetVersionChecker.GetDotNetVersion() >= SourceCode.Install.Windows.DotNetVersion.Net461;
 						case "PowerShell 3":
                             return Windows.PowerShell.GetPowerShellVersion() >= new Version(3, 0);
 						case "Microsoft Exchange Server 2010":

@@ -6,7 +6,10 @@ using System.EnterpriseServices;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using SourceCode.Install.Common.Classes;
-using SourceCode.Install.Common.GAC;
+using AssemblyCache = SourceCode.Framework.Fusion;
+using IAssemblyEnum = SourceCode.Framework.Fusion.IAssemblyEnum;
+using IAssemblyName = SourceCode.Framework.Fusion.IAssemblyName;
+using ASM_NAME = SourceCode.Framework.Fusion.ASM_NAME;
 
 namespace SourceCode.Install.Common
 {

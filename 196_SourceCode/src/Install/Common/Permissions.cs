@@ -8,6 +8,8 @@ using System.Security.Principal;
 using System.Text;
 using Microsoft.Win32;
 using SourceCode.Install.Common.Classes;
+using SourceCode.Install.Security;
+using UserAccounts = SourceCode.Install.Common.Classes.UserAccounts;
 
 namespace SourceCode.Install.Common
 {

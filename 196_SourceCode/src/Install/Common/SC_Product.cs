@@ -36,6 +36,7 @@ namespace SourceCode.Install.Common
 	using SourceCode.Install.Common.Classes.Execution.FileSystem;
 	using SourceCode.Install.Common.Classes.Rollback;
 	using LicenseTypes = SourceCode.Install.Common.LicenseType;
+	using WindowsFeature = SourceCode.Install.Common.Classes.ProductConfig.WindowsFeature;
 	#endregion
 
 	#region Install Types
@@ -2433,7 +2434,7 @@ namespace SourceCode.Install.Common
                                 }
                                 else
                                 {
-                                    foreach (var productPah in InstallChecker.GetProductComponentPaths(item[0]))
+                                    foreach (string productPah in InstallChecker.GetProductComponentPaths(item[0]))
                                     {
                                         if (!string.IsNullOrEmpty(productPah) && File.Exists(Path.Combine(productPah, "Product.config")))
                                         {

@@ -7,6 +7,7 @@ namespace SourceCode.Install.Common
     using System.ServiceProcess;
     using System.Xml;
     using Microsoft.Win32;
+    using Services = SourceCode.Install.Windows.Services;
 
     public class SC_WindowsFunctions
     {

@@ -26,6 +26,7 @@ using SourceCode.Install.Windows.Globals;
 using SourceCode.Install.Common.Classes;
 using SourceCode.Install.Windows;
 using SourceCode.Logging;
+using DescriptionAttribute = System.ComponentModel.DescriptionAttribute;
 using System.Security.Principal;
 
 

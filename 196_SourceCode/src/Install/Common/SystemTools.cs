@@ -45,7 +45,7 @@ namespace SourceCode.Install.Common
                     else
                     {
                         var colComponentsPath = InstallChecker.GetProductComponentPaths(sGuid);
-                        foreach (var sComponentPath in colComponentsPath)
+                        foreach (string sComponentPath in colComponentsPath)
                         {
                             sSetSPNPath = string.Empty;
 

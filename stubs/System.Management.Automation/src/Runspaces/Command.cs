@@ -1,4 +1,6 @@
-// Stand-in for one command of a pipeline: its text and whether it is a script.
+// Stand-in for one command of a pipeline: its text, whether it is a script, and its parameters.
+using System.Collections.Generic;
+
 namespace System.Management.Automation.Runspaces
 {
     public sealed class Command
@@ -16,5 +18,7 @@ namespace System.Management.Automation.Runspaces
         public string CommandText { get; }
 
         public bool IsScript { get; }
+
+        public CommandParameterCollection Parameters { get; } = new CommandParameterCollection();
     }
 }

@@ -10,6 +10,12 @@ namespace System.Management.Automation.Runspaces
 
         public RunspaceConfiguration RunspaceConfiguration { get; }
 
+        /// <summary>
+        /// The runspace that commands of this thread run in when none is given.
+        /// </summary>
+        [ThreadStatic]
+        public static Runspace DefaultRunspace;
+
         public void Open()
         {
             throw Engine.NotAvailable();

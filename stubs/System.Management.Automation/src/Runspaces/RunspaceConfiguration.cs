@@ -7,5 +7,10 @@ namespace System.Management.Automation.Runspaces
         {
             return new RunspaceConfiguration();
         }
+
+        public PSSnapInInfo AddPSSnapIn(string name, out PSSnapInException warning)
+        {
+            throw Engine.NotAvailable();
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Security.Principal;
 using SourceCode.Install.Windows;
+using SourceCode.Install.IO;
 
 namespace SourceCode.Install.Common.Classes
 {

@@ -191,7 +191,7 @@ namespace SourceCode.Install.Common.Classes
 			string result = null;
 			try
 			{
-				var hostEntry = new SourceCode.Net.Dns.DnsRequest(string.Format("_autodiscover._tcp.{0}", domain), SourceCode.Net.Dns.DnsRecordTypes.SRV);
+				var hostEntry = new SourceCode.Net.Dns.DnsRequest(string.Format("_autodiscover._tcp.{0}", domain), SourceCode.Net.Dns.DnsRecordTypes.Server);
 				hostEntry.UseOnlyNetwork = true;
 				SC_Trace.Write("Request HostName: {0}", hostEntry.HostName);
 				SourceCode.Net.Dns.DnsResponse response = SourceCode.Net.Dns.AdvancedDns.Lookup(hostEntry);

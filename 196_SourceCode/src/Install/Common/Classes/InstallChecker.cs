@@ -371,7 +371,7 @@ namespace SourceCode.Install.Common.Classes
         /// does. Unlike the loop in IsProductInstalledfromNamePart, this one keeps checking after a
         /// miss, which does not change the result.
         /// </summary>
-        public static string GetGUIDfromNamePart(string[] sProduct, bool bCaseSensitive)
+        public static string GetGUIDfromNamePart(string[] sProduct, bool bCaseSensitive = false)
         {
             var installer = getInstaller();
             foreach (string sProd in installer.Products)

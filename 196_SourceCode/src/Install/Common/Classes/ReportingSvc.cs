@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Management;
+using Services = SourceCode.Install.Windows.Services;
 
 namespace SourceCode.Install.Common.Classes
 {

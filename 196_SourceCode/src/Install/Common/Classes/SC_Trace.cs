@@ -185,7 +185,7 @@ namespace SourceCode.Install.Common.Classes
 				Instantiated = true;
 
 				// create new instance of the logging class
-				SourceCode.Install.Logging.Log.Instantiate(new SourceCode.Install.Logging.InstallTrace(), TraceFile, "", true);
+				SourceCode.Install.Logging.Log.Instantiate(new SourceCode.Install.Logging.InstallTrace(TraceFile, "", true));
 			}
 			else
 			{

@@ -6,6 +6,7 @@ using System.DirectoryServices.ActiveDirectory;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
+using SourceCode.Install.Security;
 
 namespace SourceCode.Install.Common.Classes
 {

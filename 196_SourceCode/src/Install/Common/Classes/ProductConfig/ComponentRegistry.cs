@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
+using SourceCode.Install.IO;
 
 namespace SourceCode.Install.Common.Classes.ProductConfig
 {
@@ -40,7 +41,7 @@ namespace SourceCode.Install.Common.Classes.ProductConfig
             // Only ".reg" text is rewritten. A file without it yields the same path, and the
             // tokenized write would overwrite the source.
             var destFile = sourceFile.Replace(".reg", "_tokenized.reg");
-            IO.DeleteFile(destFile, false);
+            IOHelper.DeleteFile(destFile, false);
             File.WriteAllText(destFile, ReplaceVars(File.ReadAllText(sourceFile), configVariables));
             success = SC_Registry.ExecuteRegedit(destFile);
             SC_Trace.Write("Key install status: {0}", success);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using SourceCode.Install.IO;
 
 namespace SourceCode.Install.Common.Classes.ProductConfig
 {
@@ -34,7 +35,7 @@ namespace SourceCode.Install.Common.Classes.ProductConfig
                 if (configVars[_condition].Equals(_value, StringComparison.OrdinalIgnoreCase))
                 {
                     SC_Trace.Write("Value match");
-                    IO.CopyFile(Helper.ReplaceVars(_source, configVars), Helper.ReplaceVars(_dest, configVars), true);
+                    IOHelper.CopyFile(Helper.ReplaceVars(_source, configVars), Helper.ReplaceVars(_dest, configVars), true);
                 }
                 else
                 {
@@ -44,7 +45,7 @@ namespace SourceCode.Install.Common.Classes.ProductConfig
             else if (_condition.Equals(_value, StringComparison.OrdinalIgnoreCase))
             {
                 SC_Trace.Write("Value match");
-                IO.CopyFile(Helper.ReplaceVars(_source, configVars), Helper.ReplaceVars(_dest, configVars), true);
+                IOHelper.CopyFile(Helper.ReplaceVars(_source, configVars), Helper.ReplaceVars(_dest, configVars), true);
             }
             else
             {

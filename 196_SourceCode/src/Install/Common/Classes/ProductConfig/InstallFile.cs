@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Xml;
+using SourceCode.Install.IO;
 
 namespace SourceCode.Install.Common.Classes.ProductConfig
 {
@@ -102,7 +103,7 @@ namespace SourceCode.Install.Common.Classes.ProductConfig
                 if (install)
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(Target));
-                    IO.CopyFile(Source, Target, true);
+                    IOHelper.CopyFile(Source, Target, true);
                     SC_Trace.Write("File installed, attempt GAC file: {0}", _gac);
                     if (_gac)
                     {

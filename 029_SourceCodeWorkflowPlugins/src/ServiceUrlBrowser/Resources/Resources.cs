@@ -1,0 +1,29 @@
+namespace SourceCode.Workflow.Plugins.ServiceUrlBrowser.Resources {
+    /// <summary>
+    ///   The strings of this browser, read from Resources.resx beside this file.
+    /// </summary>
+    internal class Resources {
+
+        private static global::System.Resources.ResourceManager resourceMan;
+
+        private static global::System.Globalization.CultureInfo resourceCulture;
+
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    resourceMan = new global::System.Resources.ResourceManager("SourceCode.Workflow.Plugins.ServiceUrlBrowser.Resources.Resources", typeof(Resources).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Service URLs.
+        /// </summary>
+        internal static string labelServiceUrlBrowser {
+            get {
+                return ResourceManager.GetString("labelServiceUrlBrowser", resourceCulture);
+            }
+        }
+    }
+}

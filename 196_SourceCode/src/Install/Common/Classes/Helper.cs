@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Xml;
+using SourceCode.Install.Common.Classes.ProductConfig;
+
+namespace SourceCode.Install.Common.Classes
+{
+    /// <summary>
+    /// Reads the product configuration: attributes, variables, conditions and enum string values.
+    /// </summary>
+    public static class Helper
+    {
+        /// <summary>
+        /// A missing attribute gives an empty string, or throws when it is required.
+        /// </summary>
+        public static string GetAttributeValue(XmlNode node, string attribute, bool required = false)
+        {
+            XmlNode item = node.Attributes == null ? null : node.Attributes.GetNamedItem(attribute);
+            if (item != null)
+                return item.Value;
+
+            if (required)
+                throw new Exception(string.Format("Required attribute '{0}' is missing on node '{1}'.", attribute, node.Name));
+
+            return string.Empty;
+        }
+
+        public static string ReplaceVars(string sVars, Dictionary<string, string> configVars)
+        {
+            return ComponentRegistry.ReplaceVars(sVars, configVars);
+        }
+
+        /// <summary>
+        /// An empty condition holds. Otherwise the variables are replaced and the condition is read
+        /// as "a=b" parts joined by '&amp;' (all hold) or '|' (one holds); a '!' before a side negates
+        /// its part.
+        /// </summary>
+        public static bool ConditionValid(string condition, Dictionary<string, string> configVars)
+        {
+            if (string.IsNullOrEmpty(condition))
+                return true;
+
+            condition = ReplaceVars(condition, configVars);
+            char divider = condition.Contains("|") ? '|' : '&';
+            foreach (string part in condition.Split(divider))
+            {
+                string[] sides = part.Split('=');
+                bool pass = sides[0].Trim().TrimStart('!').Equals(sides[1].Trim().TrimStart('!'), StringComparison.OrdinalIgnoreCase);
+                if (sides[0].Trim().StartsWith("!") || sides[1].Trim().StartsWith("!"))
+                    pass = !pass;
+
+                if (pass == (divider == '|'))
+                    return pass;
+            }
+            return divider == '&';
+        }
+
+        /// <summary>
+        /// The text of the member's StringValue attribute, or its name when it has none.
+        /// </summary>
+        public static string GetStringValue(this Enum value)
+        {
+            FieldInfo field = value.GetType().GetField(value.ToString());
+            var attributes = field == null ? null : (StringValueAttribute[])field.GetCustomAttributes(typeof(StringValueAttribute), false);
+            return attributes != null && attributes.Length > 0 ? attributes[0].StringValue : value.ToString();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace SourceCode.Install.Common.Classes
+{
+    /// <summary>
+    /// Whether a script that has run before runs again.
+    /// </summary>
+    public enum RepeatCondition
+    {
+        Never,
+        Always
+    }
+}

@@ -1,0 +1,146 @@
+using System.Collections.Generic;
+
+namespace SourceCode.Install.Common
+{
+    /// <summary>
+    /// IIS values shared by the metabase (IIS 6) and the ServerManager (IIS 7 and later) functions,
+    /// and the calls that pick one of them by the IIS version of this machine.
+    /// </summary>
+    public class WebFunctions
+    {
+        /// <summary>
+        /// The machine whose metabase is addressed; "localhost" when none is named.
+        /// </summary>
+        public class IPAddress
+        {
+            private readonly string _ip;
+
+            public IPAddress(string ip)
+            {
+                _ip = ip;
+            }
+
+            public string GetIP()
+            {
+                return string.IsNullOrEmpty(_ip) ? "localhost" : _ip;
+            }
+        }
+
+        /// <summary>
+        /// AppPoolIdentityType values of the metabase.
+        /// </summary>
+        public enum MD_POOL
+        {
+            MD_POOL_LOCALSYSTEM = 0,
+            MD_POOL_LOCALSERVICE = 1,
+            MD_POOL_NETWORKSERVICE = 2,
+            MD_POOL_CONFIGURABLE = 3
+        }
+
+        /// <summary>
+        /// AuthFlags bits of the metabase.
+        /// </summary>
+        [System.Flags]
+        public enum MD_AUTH
+        {
+            MD_AUTH_ANONYMOUS = 0x01,
+            MD_AUTH_BASIC = 0x02,
+            MD_AUTH_NT = 0x04,
+            MD_AUTH_MD5 = 0x10
+        }
+
+        /// <summary>
+        /// AccessFlags bits of the metabase.
+        /// </summary>
+        [System.Flags]
+        public enum MD_ACCESS
+        {
+            MD_ACCESS_READ = 0x01,
+            MD_ACCESS_WRITE = 0x02,
+            MD_ACCESS_EXECUTE = 0x04,
+            MD_ACCESS_SOURCE = 0x10,
+            MD_ACCESS_SCRIPT = 0x200
+        }
+
+        /// <summary>
+        /// AccessSSLFlags bits of the metabase, the values of the access section's flags.
+        /// </summary>
+        [System.Flags]
+        public enum MD_SSL
+        {
+            MD_ACCESS_SSL = (int)EnumAccessShowFlags.Ssl,
+            MD_ACCESS_NEGO_CERT = (int)EnumAccessShowFlags.SslNegotiateCert,
+            MD_ACCESS_REQUIRE_CERT = (int)EnumAccessShowFlags.SslRequireCert,
+            MD_ACCESS_SSL128 = (int)EnumAccessShowFlags.Ssl128
+        }
+
+        /// <summary>
+        /// DirBrowseFlags bits of the metabase, the values of the directory browse section's flags.
+        /// </summary>
+        [System.Flags]
+        public enum MD_DIRBROW
+        {
+            MD_DIRBROW_SHOW_DATE = (int)EnumDirectoryBrowseShowFlags.Date,
+            MD_DIRBROW_SHOW_TIME = (int)EnumDirectoryBrowseShowFlags.Time,
+            MD_DIRBROW_SHOW_SIZE = (int)EnumDirectoryBrowseShowFlags.Size,
+            MD_DIRBROW_SHOW_EXTENSION = (int)EnumDirectoryBrowseShowFlags.Extension,
+            MD_DIRBROW_LONG_DATE = (int)EnumDirectoryBrowseShowFlags.LongDate
+        }
+
+        public enum PipelineMode
+        {
+            Integrated,
+            Classic
+        }
+
+        private readonly bool _iis7;
+
+        /// <summary>
+        /// Works through ServerManager when the IIS 7 management tools are on this machine, through
+        /// the metabase otherwise.
+        /// </summary>
+        public WebFunctions() : this(SC_WindowsFunctions.IsIIS7ManagementToolsInstalled())
+        {
+        }
+
+        public WebFunctions(bool iis7)
+        {
+            _iis7 = iis7;
+        }
+
+        /// <summary>
+        /// The physical folder of a site's virtual directory.
+        /// </summary>
+        public string GetPathToRoot(int iSiteID, string vDir)
+        {
+            return _iis7 ? IIS7WebFunctions.GetPath(iSiteID, vDir) : IIS6WebFunctions.GetPathToRoot(iSiteID, vDir);
+        }
+
+        /// <summary>
+        /// The ids of the sites, as text.
+        /// </summary>
+        public List<string> GetSiteIDList()
+        {
+            var ids = new List<string>();
+            if (_iis7)
+            {
+                foreach (int id in IIS7WebFunctions.GetSitesIDList())
+                    ids.Add(id.ToString());
+            }
+            else
+            {
+                foreach (object id in IIS6WebFunctions.GetSiteIDList())
+                    ids.Add(id.ToString());
+            }
+            return ids;
+        }
+
+        /// <summary>
+        /// The "ip:port" parts of a site's bindings.
+        /// </summary>
+        public List<string> GetSitePorts(int iSiteID)
+        {
+            return _iis7 ? IIS7WebFunctions.GetSitePorts(iSiteID) : IIS6WebFunctions.GetSitePorts(iSiteID);
+        }
+    }
+}

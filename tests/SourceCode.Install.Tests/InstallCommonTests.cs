@@ -1,0 +1,86 @@
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using SourceCode.Install.Common;
+using SourceCode.Install.Common.Classes;
+using SourceCode.Install.DatabaseUpgrade;
+using Xunit;
+
+namespace SourceCode.Install.Tests
+{
+    public class InstallCommonTests
+    {
+        // Nothing listens on port 1: the database calls are refused at once.
+        const string HostServer = "Data Source=127.0.0.1,1;Initial Catalog=K2;User ID=sa;Password=pw;Connect Timeout=2";
+
+        [Fact]
+        public void VariablesAreWrittenToTheHostServerDatabase()
+        {
+            var vars = new Dictionary<string, string> { { "[HOSTSERVERCONNECTIONSTRING]", HostServer }, { "[PORT]", "5555" } };
+
+            Assert.Throws<SqlException>(() => DatabaseUpgrade.DatabaseUpgrade.UpdateDbWithVariables(vars));
+        }
+
+        [Fact]
+        public void SiteAndAppPoolAreCreatedInTheWebServerConfiguration()
+        {
+            IIS7WebFunctions.CreateSite("Install Tests", "/srv/www", 8181);
+            IIS7WebFunctions.CreateAppPool("InstallTestsPool");
+
+            int id = IIS7WebFunctions.GetSiteID("Install Tests");
+            Assert.Equal(8181, IIS7WebFunctions.GetSitePort(id));
+            Assert.True(IIS7WebFunctions.IsAppPoolPipelineModeClassic("InstallTestsPool"));
+
+            IIS7WebFunctions.SetAppPoolPipelineMode("InstallTestsPool", WebFunctions.PipelineMode.Integrated);
+            Assert.False(IIS7WebFunctions.IsAppPoolPipelineModeClassic("InstallTestsPool"));
+            Assert.True(IIS7WebFunctions.DeleteSite(id));
+            Assert.False(IIS7WebFunctions.SiteNameExists("Install Tests"));
+        }
+
+        [Fact]
+        public void AnExchangeServerIsKnownByItsAnswerToAFolderRequest()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/EWS/Exchange.asmx";
+            port.Stop();
+            Assert.False(Exchange.IsExchangeServer(url));
+
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(url.Replace("Exchange.asmx", ""));
+                listener.Start();
+                string request = null;
+                var server = Task.Run(() =>
+                {
+                    var context = listener.GetContext();
+                    request = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    context.Response.ContentType = "text/xml; charset=utf-8";
+                    var body = Encoding.UTF8.GetBytes("<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body>" +
+                        "<m:GetFolderResponse xmlns:m=\"http://schemas.microsoft.com/exchange/services/2006/messages\"><m:ResponseMessages /></m:GetFolderResponse></s:Body></s:Envelope>");
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                });
+
+                Assert.True(Exchange.IsExchangeServer(url));
+                server.Wait();
+                Assert.Contains("DistinguishedFolderId Id=\"inbox\"", request);
+                Assert.Contains("RequestServerVersion", request);
+            }
+        }
+
+        [Fact]
+        public void SaltedEncryptionRoundTripsOnlyWithTheSameSalt()
+        {
+            string secret = Encryption.SaltedEncrypt("p@ss word", "machine-a");
+
+            Assert.NotEqual("p@ss word", secret);
+            Assert.Equal("p@ss word", Encryption.SaltedDecrypt(secret, "machine-a"));
+            Assert.NotEqual("p@ss word", Encryption.SaltedDecrypt(secret, "machine-b"));
+        }
+    }
+}
