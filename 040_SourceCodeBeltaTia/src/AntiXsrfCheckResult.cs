@@ -1,6 +1,5 @@
 using Microsoft.AspNet.SignalR;
 using Newtonsoft.Json;
-using SourceCode.BeltaTia.Attributes;
 using SourceCode.BeltaTia.Helpers.Constants;
 using SourceCode.WebDesigner.Logging;
 

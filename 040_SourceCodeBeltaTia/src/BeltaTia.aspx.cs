@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using Newtonsoft.Json;
 using SourceCode.Designer.Client;
+using ProcessInfo = SourceCode.WebDesigner.Management.ProcessInfo;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.SmartObjects.Client;
 using SourceCode.SmartObjects.Client.BaseClasses;

@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Web;
 using System.Web.Security;
 using System.Xml;
-using SourceCode.BeltaTia.Resources;
 using SourceCode.WebDesigner.ServerProvider;
 using cfg = System.Configuration.ConfigurationManager;
 

@@ -95,7 +95,7 @@ namespace SourceCode.BeltaTia
 
             if (!SupportedFileFormat.Contains(ext))
             {
-                throw new System.InvalidOperationException(string.Format(Exceptions.IsolatedStorage_FileFormatNotSupported, ext.ToLower()));
+                throw new System.InvalidOperationException(string.Format(Properties.Exceptions.IsolatedStorage_FileFormatNotSupported, ext.ToLower()));
             }
         }
 

@@ -7,7 +7,7 @@ namespace SourceCode.BeltaTia
     /// This attribute is applied on every request to this page, which inherits the rest of its
     /// behaviour from BeltaTia.
     /// </summary>
-    [SourceCode.WebDesigner.Framework.ObjectModel.Core.GenerateNewAntiXSRFToken]
+    [GenerateNewAntiXSRFToken]
     public class Viewflow : BeltaTia
     {
         /// <summary>

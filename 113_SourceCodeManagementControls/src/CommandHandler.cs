@@ -4,6 +4,7 @@ namespace SourceCode.Management.Controls
   using System.Collections.Generic;
   using System.ComponentModel.Design;
   using System.Windows.Forms;
+  using SourceCode.Management.Controls.Framework;
 
   /// <summary>
   /// Provides data for command events.

@@ -5,7 +5,6 @@ using System.Linq;
 using Microsoft.VisualStudio.GraphModel.CodeSchema;
 using SourceCode.ComponentModel;
 using SourceCode.ComponentModel.Design;
-using SourceCode.ComponentModel.Extensions;
 using SourceCode.ComponentModel.Services;
 using SourceCode.Deployment.Management;
 using SourceCode.IntegrationServices.DeployConfigure;

@@ -6,7 +6,6 @@ using System.Reflection;
 
 using SourceCode.ComponentModel;
 using SourceCode.ComponentModel.Design;
-using SourceCode.ComponentModel.Extensions;
 using SourceCode.ComponentModel.Services;
 using SourceCode.Deployment.Management;
 using SourceCode.Hosting.Client.BaseAPI;

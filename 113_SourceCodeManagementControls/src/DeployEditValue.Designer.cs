@@ -1,6 +1,5 @@
 using System;
 using SourceCode.Management.Controls.Framework;
-using SourceCode.Management.Controls.Resources;
 
 namespace SourceCode.Management.Controls
 {

@@ -4,7 +4,6 @@ using System.Globalization;
 using SourceCode.ComponentModel;
 using SourceCode.ComponentModel.Models;
 using SourceCode.Management.Controls.Framework;
-using SourceCode.Management.Controls.Resources;
 
 namespace SourceCode.Management.Controls
 {

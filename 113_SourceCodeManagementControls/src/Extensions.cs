@@ -1,5 +1,7 @@
 namespace SourceCode.Management.Controls
 {
+  using SourceCode.Management.Controls.Framework;
+
   public static class Extensions
   {
     /// <summary>

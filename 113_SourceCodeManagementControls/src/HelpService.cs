@@ -10,6 +10,7 @@ namespace SourceCode.Management.Controls
   using System.Xml.XPath;
 
   using Microsoft.Win32;
+  using SourceCode.Management.Controls.Framework;
 
   /// <summary>
   /// Provides a basic implementation of IHelpService that opens help topics for the add-in from the online help files.

@@ -10,7 +10,7 @@ namespace SourceCode.Management.Controls
     /// <summary>
     /// Defines the interface for a component model view.
     /// </summary>
-    public interface IModelView : ViewModel.IViewModel
+    public interface IModelView : Framework.IViewModel
     {
         /// <summary>
         /// Gets a model which may be used to operate services against.
@@ -50,14 +50,14 @@ namespace SourceCode.Management.Controls
         /// <summary>
         /// Gets a model which may be used to operate services against.
         /// </summary>
-        ComponentModel.Model UnderlyingModel { get; }
+        global::SourceCode.ComponentModel.Model UnderlyingModel { get; }
 
         /// <summary>
         /// Creates a node.
         /// </summary>
         /// <param name="parentNode">The parent node.</param>
         /// <param name="underlyingItem">The underlying item.</param>
-        ViewModelNode CreateNode(ViewModelNode parentNode, ComponentModel.INamedItem underlyingItem);
+        ViewModelNode CreateNode(ViewModelNode parentNode, global::SourceCode.ComponentModel.INamedItem underlyingItem);
 
         /// <summary>
         /// Finds the nodes from the underlying item's identifier. Multiple nodes share the same underlying items.

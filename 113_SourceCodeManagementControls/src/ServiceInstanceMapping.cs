@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SourceCode.ComponentModel;
 using SourceCode.Management.Controls.Framework;
-using SourceCode.Management.Deployment.Services;
 
 namespace SourceCode.Management.Controls
 {

@@ -40,11 +40,11 @@ namespace SourceCode.Install.Powershell
             varColl.Add("[CONFIGURATIONFOLDER]", Path.Combine(varColl["[INSTALLDIR]"].Value, "Configuration"));
             // Update runs last so stored environment values take precedence over the defaults set
             // above.
-            varColl.Update(VariableStore.Store.GetEnvironmentVariables());
+            varColl.Update(VariableStore.VariableHelper.GetEnvironmentVariables());
             WriteObject(varColl);
         }
     }
-    [Cmdlet(VerbsDiagnostic.Confirm, "CurrentUserIsAdmin")]
+    [Cmdlet(VerbsLifecycle.Confirm, "CurrentUserIsAdmin")]
     [OutputType(typeof(bool))]
     public class ConfirmCurrentUserIsAdmin : Cmdlet
     {

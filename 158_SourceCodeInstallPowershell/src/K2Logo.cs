@@ -3,7 +3,7 @@ using System.Management.Automation;
 
 namespace SourceCode.Install.Powershell
 {
-    [Cmdlet(VerbsLifecycle.Show, "K2Logo")]
+    [Cmdlet(VerbsCommon.Show, "K2Logo")]
     [OutputType(typeof(Package.InstallPackage))]
     public class K2Logo : Cmdlet
     {

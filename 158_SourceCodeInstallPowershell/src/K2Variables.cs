@@ -67,7 +67,7 @@ namespace SourceCode.Install.Powershell
                         vc = VariableCollection.LoadFile(File);
                         if (!vc.Any())
                         {
-                            vc = VariableHelper.GetVariablesFromOldInputFile(File);
+                            vc = Package.VariableHelper.GetVariablesFromOldInputFile(File);
                         }
                     }                    
                 }
@@ -100,7 +100,7 @@ namespace SourceCode.Install.Powershell
             {
                 // An empty connection string is replaced with the one found on this machine.
                 if (string.IsNullOrEmpty(ConnectionString)) ConnectionString = DefaultFolderPaths.GetHostServerConnectionString();
-                vc = VariableHelper.GetAllVariablesFromDatabase(ConnectionString);
+                vc = Package.VariableHelper.GetAllVariablesFromDatabase(ConnectionString);
             }
             WriteObject(vc);
         }

@@ -54,10 +54,10 @@ namespace SourceCode.Install.Powershell
             if(string.IsNullOrEmpty(ConnectionString)) ConnectionString = DefaultFolderPaths.GetHostServerConnectionString();
             // The host server database is written first, then the local variable store. If this
             // call throws, the store is not changed.
-            VariableHelper.UpdateVariableInHostServerDb(Name, Value, ConnectionString);
+            Package.VariableHelper.UpdateVariableInHostServerDb(Name, Value, ConnectionString);
             // The store entry is always written as Generic, whatever the variable's type
             // elsewhere.
-            Store.SetVariable(Name, Value, VariableType.Generic, false);
+            Store.SetVariable(Name, Value, VariableType.Generic);
             // Only the variable name is written to the pipeline, never the value.
             WriteObject(Name);
         }

@@ -52,6 +52,8 @@ namespace SourceCode.Forms.Client
 		Association = 1,
 		External = 2,
 		View = 3,
+		Local = 4,
+		Remote = 5,
 	}
 	#endregion
 
@@ -62,6 +64,7 @@ namespace SourceCode.Forms.Client
 		Header = 1,
 		Footer = 2,
 		ToolBar = 3,
+		Edit = 4,
 	}
 	#endregion
 

@@ -18,7 +18,7 @@ namespace SourceCode.Install.Validation
             { ValidatorType.Directory, typeof(DirectoryValidator) },
             { ValidatorType.UserAndPassword, typeof(UserValidator) },
             { ValidatorType.Password, typeof(WinFormsPasswordValidator) },
-            { ValidatorType.Message, typeof(MessageValidator) },
+            { ValidatorType.Message, typeof(UI.MessageValidator) },
             { ValidatorType.LicenseKey, typeof(LicenseValidator) },
         };
         public static ValidatorControlBase GetUserControlFor(IValidator validator)

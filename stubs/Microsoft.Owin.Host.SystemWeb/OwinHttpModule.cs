@@ -72,6 +72,8 @@ namespace Microsoft.Owin.Host.SystemWeb
                 { "System.Web.HttpContextBase", new HttpContextWrapper(httpContext) },
             });
 
+            httpContext.Items[HttpContextBaseExtensions.EnvironmentKey] = context.Environment;
+
             // Continuations run on the thread pool, not on ASP.NET's context that this thread waits on.
             var previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(null);

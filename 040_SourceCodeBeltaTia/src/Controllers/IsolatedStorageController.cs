@@ -57,7 +57,7 @@ namespace SourceCode.BeltaTia.Controllers
                 {
                     // A missing file answers 400 with a plain-text message, not 404.
                     response = new HttpResponseMessage(HttpStatusCode.BadRequest);
-                    response.Content = new ByteArrayContent(Encoding.UTF8.GetBytes(Exceptions.IsolatedStorageController_FileNotFound));
+                    response.Content = new ByteArrayContent(Encoding.UTF8.GetBytes(Properties.Exceptions.IsolatedStorageController_FileNotFound));
                     response.Content.Headers.ContentType = new MediaTypeHeaderValue("text/plain");
                 }
             }

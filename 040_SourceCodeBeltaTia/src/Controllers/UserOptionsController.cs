@@ -6,7 +6,7 @@ namespace SourceCode.BeltaTia.Controllers
     using Model.UserOptions;
     using Newtonsoft.Json;
     using Pipeline.Http;
-    using SourceCode.WebDesigner.Framework.CodeGen.Workflow.ItemProvider;
+    using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider;
     using SourceCode.WebDesigner.Interfaces.Enums;
     using SourceCode.WebDesigner.Interfaces.Providers;
 
@@ -89,7 +89,7 @@ namespace SourceCode.BeltaTia.Controllers
         {
             // Only the canvas selection inversion setting is saved. Any other values in the
             // parameter are ignored.
-            UserOptionsManagementProvider.SetUserOption(UserOptions.Canvas_SelectionInverted, param.CanvasSelectionInverted);
+            UserOptionsManagementProvider.SetUserOption(UserOptions.CanvasSelectionInverted, param.CanvasSelectionInverted);
             return string.Empty;
         }
 

@@ -38,6 +38,7 @@ namespace Resources
             set { resourceCulture = value; }
         }
 
+        internal static string workflowDesignerTitle => ResourceManager.GetString("workflowDesignerTitle", resourceCulture);
         internal static string defaultNewWorkflowName => ResourceManager.GetString("defaultNewWorkflowName", resourceCulture);
         internal static string popup_newDataField_label_datatype => ResourceManager.GetString("popup_newDataField_label_datatype", resourceCulture);
         internal static string popup_newDataField_label_description => ResourceManager.GetString("popup_newDataField_label_description", resourceCulture);

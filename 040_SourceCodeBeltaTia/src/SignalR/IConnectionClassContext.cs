@@ -6,7 +6,6 @@ using SourceCode.Designer.Client;
 using System.Collections.Concurrent;
 using Autofac;
 using Autofac.Integration.Web;
-using SourceCode.BeltaTia.SignalR.Communication;
 
 namespace SourceCode.BeltaTia.SignalR
 {

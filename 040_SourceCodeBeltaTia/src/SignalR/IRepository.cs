@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using SourceCode.Designer.Client;
-using SourceCode.WebDesigner.Interfaces.SignalR;
 using System;
 using System.Collections.Generic;
 

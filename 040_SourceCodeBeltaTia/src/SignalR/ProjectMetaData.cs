@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SourceCode.WebDesigner.Interfaces.SignalR;
 using System;
 
 namespace SourceCode.BeltaTia.SignalR

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SourceCode.WebDesigner.Interfaces.SignalR;
 using System.Collections.Generic;
 
 namespace SourceCode.BeltaTia.SignalR

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SourceCode.Data;
 using SourceCode.BeltaTia.SignalR.Types;
-using SourceCode.WebDesigner.Interfaces.SignalR;
 using System;
 using System.Collections.Generic;
 using System.Linq;

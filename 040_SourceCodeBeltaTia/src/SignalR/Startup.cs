@@ -10,7 +10,6 @@ using Owin;
 
 using SourceCode.Designer.Client;
 
-using SourceCode.HostClientAPI;
 using SourceCode.Hosting.Client.BaseAPI;
 
 using SourceCode.BeltaTia.Clients.Legacy;
@@ -100,7 +99,7 @@ namespace SourceCode.BeltaTia.SignalR
 
             // SignalR is mapped before Web API in the OWIN pipeline, so requests under /signalR
             // are handled there first.
-            app.MapSignalR("/signalR", hubConfig);
+            SignalRAppBuilderExtensions.MapSignalR(app, "/signalR", hubConfig);
             app.UseWebApi(config);
         }
 

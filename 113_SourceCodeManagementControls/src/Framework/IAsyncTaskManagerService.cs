@@ -7,7 +7,7 @@ namespace SourceCode.Management.Controls.Framework
     /// </summary>
     public interface IAsyncTaskManagerService : IDisposable
     {
-        void Enqueue(QueuePriority priority, Action callback);
+        void Enqueue(QueuePriority queuePriority, Action workItem);
         /// <summary>
         /// startMessage is a message to show when the callback begins.
         /// </summary>

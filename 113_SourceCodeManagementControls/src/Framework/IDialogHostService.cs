@@ -15,7 +15,7 @@ namespace SourceCode.Management.Controls.Framework
 
         FormBorderStyle BorderStyle { get; set; }
 
-        IPage Page { get; set; }
+        Controls.IPage Page { get; set; }
 
         /// <summary>
         /// Whether the host can be used.

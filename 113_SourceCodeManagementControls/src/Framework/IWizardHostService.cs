@@ -8,7 +8,7 @@ namespace SourceCode.Management.Controls.Framework
     /// </summary>
     public interface IWizardHostService : IDialogHostService
     {
-        Collection<IPage> Pages { get; }
+        Collection<Controls.IPage> Pages { get; }
 
         /// <summary>
         /// Index into Pages of the page now shown.

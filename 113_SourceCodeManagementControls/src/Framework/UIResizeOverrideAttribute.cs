@@ -32,6 +32,21 @@ namespace SourceCode.Management.Controls.Framework
         }
 
         /// <summary>
+        /// Tells whether the initial size is set and whether the minimum size is set from it;
+        /// repositioning stays off.
+        /// </summary>
+        public UIResizeOverrideAttribute(bool setInitialSize, bool setMinimumSize, bool allowResize = false)
+            : this(allowResize, false)
+        {
+            SetInitialSize = setInitialSize;
+            SetMinimumSize = setMinimumSize;
+        }
+
+        public bool SetInitialSize { get; private set; }
+
+        public bool SetMinimumSize { get; private set; }
+
+        /// <summary>
         /// Getter AllowResize Boolean
         /// </summary>
         public bool AllowResize { get; private set; }

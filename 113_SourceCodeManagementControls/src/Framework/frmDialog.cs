@@ -12,7 +12,7 @@ namespace SourceCode.Management.Controls.Framework
     /// </summary>
     public class frmDialog : Form, IDialogHostService, ISpinnerHost, IServiceProvider
     {
-        private IPage _page;
+        private Controls.IPage _page;
         private System.ComponentModel.Design.ServiceContainer _serviceContainer;
         private IUIFrameworkService _uiService;
 
@@ -135,7 +135,7 @@ namespace SourceCode.Management.Controls.Framework
                 {
                     // In OK mode the Cancel button is relabelled OK and becomes the only visible
                     // button, so closing still goes through Cancel.
-                    case DialogButtons.OkCancel:
+                    case DialogButtons.OKCancel:
                         this.btnCancel.Visible = true;
                         this.btnFinish.Visible = true;
                         this.btnFinish.Text = Resources.OkButtonText;
@@ -475,7 +475,7 @@ namespace SourceCode.Management.Controls.Framework
         /// Sets a <see cref="Control"/> within the dialog to web style wizard pages.
         /// </summary>
         /// <exception cref="System.InvalidCastException">ctrl is not an <see cref="Control"/> that supports <see cref="IPage"/>.</exception>
-        public IPage Page
+        public Controls.IPage Page
         {
             get
             {

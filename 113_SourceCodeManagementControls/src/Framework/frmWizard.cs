@@ -65,7 +65,7 @@ namespace SourceCode.Management.Controls.Framework
                 case NotifyCollectionChangedAction.Reset:
                     // Reset comes from Clear with the removed pages attached, so each one is
                     // deactivated and detached from the provider before the wizard goes empty.
-                    foreach(IPage p in e.OldItems)
+                    foreach(Controls.IPage p in e.OldItems)
                     {
                         p.Deactivate();
                         p.SetProvider(null);
@@ -102,8 +102,8 @@ namespace SourceCode.Management.Controls.Framework
             {
                 Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
                 SpinnerActive = true;
-                if ((Page is IWizardPage && ((IWizardPage)Page).ValidateNext()) ||
-                    (!(Page is IWizardPage) && Page.ValidateAccept()))
+                if ((Page is Controls.IWizardPage && ((Controls.IWizardPage)Page).ValidateNext()) ||
+                    (!(Page is Controls.IWizardPage) && Page.ValidateAccept()))
                 {
                     // Locks the buttons so that a second click cannot start another transition
                     // while Finish runs.
@@ -133,7 +133,7 @@ namespace SourceCode.Management.Controls.Framework
             {
                 Cursor.Current = Cursors.WaitCursor;
                 SpinnerActive = true;
-                if (!(Page is IWizardPage) && Page.ValidateCancel())
+                if (!(Page is Controls.IWizardPage) && Page.ValidateCancel())
                 {
                     LockNavigation();
                     if (Page != null && Page.Cancel())
@@ -175,7 +175,7 @@ namespace SourceCode.Management.Controls.Framework
             btnNext.Enabled = false;
         }
 
-        public Collection<IPage> Pages
+        public Collection<Controls.IPage> Pages
         {
             get
             {
@@ -214,9 +214,9 @@ namespace SourceCode.Management.Controls.Framework
             // disables Finish. On the last page, Next is off and Enter maps to Finish.
             if(CurrentPageIndex < Pages.Count - 1 && CurrentPageIndex >= 0)
             {
-                if(Page is IWizardPage)
+                if(Page is Controls.IWizardPage)
                 {
-                    btnNext.Enabled = ((IWizardPage)Page).ValidateNext();
+                    btnNext.Enabled = ((Controls.IWizardPage)Page).ValidateNext();
                 }
                 else
                 {
@@ -297,7 +297,7 @@ namespace SourceCode.Management.Controls.Framework
     /// Page collection that raises one CollectionChanged event per insert, remove or replace, and a
     /// Reset carrying the old items on clear.
     /// </summary>
-    internal class UserControlCollection : Collection<IPage>, INotifyCollectionChanged
+    internal class UserControlCollection : Collection<Controls.IPage>, INotifyCollectionChanged
     {
         public UserControlCollection() {}
 
@@ -309,13 +309,13 @@ namespace SourceCode.Management.Controls.Framework
         {
             // Copy the items before clearing so that the Reset event can hand the removed pages to
             // handlers.
-            var old = new System.Collections.Generic.List<IPage>(Items);
+            var old = new System.Collections.Generic.List<Controls.IPage>(Items);
             base.ClearItems();
             CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset, old, 0));
             
         }
 
-        protected override void InsertItem(int index, IPage item)
+        protected override void InsertItem(int index, Controls.IPage item)
         {
             base.InsertItem(index, item);
             CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
@@ -331,7 +331,7 @@ namespace SourceCode.Management.Controls.Framework
             
         }
 
-        protected override void SetItem(int index, IPage item)
+        protected override void SetItem(int index, Controls.IPage item)
         {
             var o = this[index];
             base.SetItem(index, item);

@@ -44,13 +44,18 @@ namespace SourceCode.Configuration.Checklist.Model
 		{
 			// Repair is offered only when enabled and the result failed or is a warning. A plain
 			// success never offers repair.
-			get{ return _canRepair && (!_isSuccess || _isWarning);}
+			get{ return _canRepair && (CanAlwaysRepair || !_isSuccess || _isWarning);}
 			protected set {_canRepair = value;}
 		}
 
         /// <summary>
         /// Defaults to true and is independent of CanRepair.
         /// </summary>
+        /// <summary>
+        /// Lets a passing result still be repaired (an action that can force its repair).
+        /// </summary>
+        public bool CanAlwaysRepair { get; protected set; }
+
         private bool _canRepairAll = true;
         /// <summary>
         /// Gets or sets a value indicating whether this instance can [repair all].

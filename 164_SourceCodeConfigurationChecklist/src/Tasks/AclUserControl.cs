@@ -1,12 +1,10 @@
 using System;
 using System.Xml;
 using SourceCode.Configuration.Checklist.Model;
-using SourceCode.Configuration.Checklist.ChecklistUI;
 using SourceCode.Install.Common;
 using SourceCode.Install.Common.Classes;
 using SourceCode.Configuration.Checklist.Presentation;
 using SourceCode.Configuration.Checklist.View;
-using SourceCode.Configuration.Checklist.Utilities;
 using SourceCode.Hosting.Client;
 
 namespace SourceCode.Configuration.Checklist.Tasks

@@ -10,7 +10,6 @@ using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.Presentation;
 using SourceCode.Configuration.Checklist.Resolvers;
 using SourceCode.Configuration.Checklist.View;
-using SourceCode.Configuration.Checklist.Views;
 using SourceCode.Install.Common.Classes;
 #endregion
 

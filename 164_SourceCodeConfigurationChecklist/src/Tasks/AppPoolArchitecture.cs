@@ -85,13 +85,13 @@ namespace SourceCode.Configuration.Checklist.Tasks
 				this.IsWarning = false;
 				if (this.IsSuccess)
 				{
-					view.CreateText(Configuration.Checklist.Properties.Resources.Line1Pass).ForeColor = System.Drawing.Color.Green;
+					view.CreateText(Properties.Resources.Line1Pass).ForeColor = System.Drawing.Color.Green;
 					view.CreateText(String.Format(TaskResources.Enable_32bit_Apps_Success, task._pool));
 				    this.CanRepair = false;
 			    }
 				else
 				{
-					view.CreateText(Configuration.Checklist.Properties.Resources.Line1Warning).ForeColor = System.Drawing.Color.Orange;
+					view.CreateText(Properties.Resources.Line1Warning).ForeColor = System.Drawing.Color.Orange;
 					var message = new StringBuilder();
 					message.AppendLine(String.Format(TaskResources.Enable_32bit_Apps_Failure, task._pool));					
 					view.CreateText(message.ToString());

@@ -6,7 +6,6 @@ using SourceCode.Install.Common;
 using SourceCode.Configuration.Checklist.Resolvers;
 using SourceCode.Configuration.Checklist.View;
 using SourceCode.Configuration.Checklist.Model;
-using SourceCode.Configuration.Checklist.Utilities;
 using Microsoft.Web.Administration;
 using SourceCode.Configuration.Checklist.Presentation;
 using SourceCode.Install.Common.Classes;

@@ -7,7 +7,6 @@ using System.Xml;
 using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.Resolvers;
 using SourceCode.Configuration.Checklist.View;
-using SourceCode.Configuration.Checklist.Views;
 using SourceCode.Install.Common.Classes;
 using SourceCode.Install.Web;
 #endregion
@@ -128,7 +127,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
 			_property = (string) new Resolver(element.SelectSingleNode("@propertyname") as XmlAttribute);
 			_expectedPropertyValue = (string) new Resolver(element.SelectSingleNode("@expectedvalue") as XmlAttribute);
 
-			_siteNameExists = Website.SiteNameExists(_site);
+			_siteNameExists = Website.Exists(_site);
 			_appPoolExists = AppPool.AppPoolExists(_appPool);
 			SC_Trace.Write("Application Pool: {0}", _appPool);
 			SC_Trace.Write("Site: {0}", _site);

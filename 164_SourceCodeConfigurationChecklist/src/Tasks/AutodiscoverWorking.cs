@@ -3,7 +3,6 @@ using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.Resolvers;
 using SourceCode.Configuration.Checklist.Presentation;
 using SourceCode.Configuration.Checklist.View;
-using SourceCode.Configuration.Checklist.Utilities;
 using SourceCode.Install.Common.Classes;
 using SourceCode.Install.Common;
 

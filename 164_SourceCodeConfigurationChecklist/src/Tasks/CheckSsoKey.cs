@@ -9,8 +9,6 @@ using SourceCode.Install.Common;
 using SourceCode.Configuration.Checklist.View;
 using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.Presentation;
-using SourceCode.Configuration.Checklist.ChecklistUI;
-using SourceCode.Configuration.Checklist.Utilities;
 
 using SourceCode.Install.Common.Classes;
 using System.Web.Services.Description;

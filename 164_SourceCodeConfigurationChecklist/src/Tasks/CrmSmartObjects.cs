@@ -7,6 +7,7 @@ using SourceCode.Configuration.Checklist.Properties;
 using SourceCode.Configuration.Checklist.Resolvers;
 using SourceCode.Install.Common;
 using SourceCode.Install.Common.Classes;
+using Services = SourceCode.Install.Windows.Services;
 
 namespace SourceCode.Configuration.Checklist.Tasks
 {

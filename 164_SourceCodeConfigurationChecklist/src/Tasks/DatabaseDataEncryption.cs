@@ -38,7 +38,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
 				consString = DefaultFolderPaths.GetHostServerConnectionString();
 				if (!string.IsNullOrWhiteSpace(consString))
 				{
-					Store.SetVariable("[HOSTSERVERCONNECTIONSTRING]", consString, VariableType.InstallVariable);
+					Store.SetVariable("[HOSTSERVERCONNECTIONSTRING]", consString, VariableType.InstallerVariable);
 				}
 			}
 

@@ -6,12 +6,10 @@ using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
-using SourceCode.Configuration.Checklist.Extensions;
 using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.View;
 using SourceCode.Install.Common;
 using SourceCode.Install.Common.Classes;
-using SourceCode.Install.Common.Extensions;
 
 namespace SourceCode.Configuration.Checklist.Tasks
 {

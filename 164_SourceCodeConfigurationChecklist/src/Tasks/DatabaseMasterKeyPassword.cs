@@ -45,7 +45,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
 					dbServerConnectionString = DefaultFolderPaths.GetHostServerConnectionString();
 					if (!string.IsNullOrWhiteSpace(dbServerConnectionString))
 					{
-						Store.SetVariable("[HOSTSERVERCONNECTIONSTRING]", dbServerConnectionString, VariableType.InstallVariable);
+						Store.SetVariable("[HOSTSERVERCONNECTIONSTRING]", dbServerConnectionString, VariableType.InstallerVariable);
 					}
 				}
 

@@ -6,6 +6,8 @@ using SourceCode.Configuration.Checklist.View;
 using SourceCode.Install.Common.Classes;
 using SourceCode.Install.Common.Classes.ProductConfig;
 using SourceCode.Install.Windows;
+using PowerShellUtilWrapper = SourceCode.Install.Windows.PowerShellUtilWrapper;
+using WindowsFeature = SourceCode.Install.Windows.WindowsFeature;
 
 namespace SourceCode.Configuration.Checklist.Tasks
 {

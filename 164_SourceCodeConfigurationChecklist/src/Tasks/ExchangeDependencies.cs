@@ -1,8 +1,6 @@
 using System.Xml;
-using SourceCode.Configuration.Checklist.Extensions;
 using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.View;
-using SourceCode.Configuration.Checklist.Views;
 using SourceCode.Install.Common.Classes;
 
 namespace SourceCode.Configuration.Checklist.Tasks

@@ -5,6 +5,7 @@ using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.Resolvers;
 using SourceCode.Install.Common.Classes;
 using SourceCode.Install.Windows;
+using PowerShellUtilWrapper = SourceCode.Install.Windows.PowerShellUtilWrapper;
 
 namespace SourceCode.Configuration.Checklist.Tasks
 {

@@ -2,7 +2,6 @@ using System;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Xml;
-using SourceCode.Configuration.Checklist.DataViewItems;
 using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.Properties;
 using SourceCode.Configuration.Checklist.Resolvers;

@@ -1,7 +1,6 @@
 using System.Data;
 using System.Data.SqlClient;
 using System.Xml;
-using SourceCode.Configuration.Checklist.DataViewItems;
 using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.Properties;
 using SourceCode.Configuration.Checklist.Resolvers;

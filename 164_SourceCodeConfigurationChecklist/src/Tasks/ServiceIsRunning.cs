@@ -9,7 +9,6 @@ using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.Resolvers;
 using SourceCode.Configuration.Checklist.View;
 using SourceCode.Configuration.Checklist.Properties;
-using SourceCode.Configuration.Checklist.Classes;
 using System.Security.Principal;
 using SourceCode.Install.Common.Classes;
 

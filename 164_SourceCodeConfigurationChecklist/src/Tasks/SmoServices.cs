@@ -1,7 +1,6 @@
 using System.Xml;
 using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.Resolvers;
-using SourceCode.Configuration.Checklist.Exceptions;
 using System.Drawing;
 using SourceCode.Configuration.Checklist.View;
 

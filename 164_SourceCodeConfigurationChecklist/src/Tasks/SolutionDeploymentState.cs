@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.Resolvers;
-using SourceCode.Configuration.Checklist.Exceptions;
 using System.Drawing;
 using SourceCode.Configuration.Checklist.View;
 using System;

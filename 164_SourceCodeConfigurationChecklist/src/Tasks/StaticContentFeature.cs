@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.Resolvers;
-using SourceCode.Configuration.Checklist.Exceptions;
 using System.Drawing;
 using SourceCode.Configuration.Checklist.View;
 using System.Security.Principal;

@@ -51,12 +51,12 @@ namespace SourceCode.Configuration.Checklist.Tasks
             try
             {
                 // Removes any stale copy so the script run is always the current resource text.
-                IO.DeleteFile(PowerShellScriptPath, false);
+                SourceCode.Install.IO.IOHelper.DeleteFile(PowerShellScriptPath, false);
                 File.WriteAllText(PowerShellScriptPath, SP2013AppDeploymentTasks.SubscriptionSettingServiceTask);
                 var psObjects = Powershell.Runscript(PowerShellScriptPath);
                 // The script is deleted right after running; the next call writes it back out
                 // through OutputScriptForUserMode for the view link.
-                IO.DeleteFile(PowerShellScriptPath, false);
+                SourceCode.Install.IO.IOHelper.DeleteFile(PowerShellScriptPath, false);
                 Common.OutputScriptForUserMode(PowerShellScriptPath, SP2013AppDeploymentTasks.SubscriptionSettingServiceTask);
 
 

@@ -49,14 +49,14 @@ namespace SourceCode.Configuration.Checklist.Tasks
             {
                 // An old copy is deleted first so the script that runs is always the embedded
                 // text.
-                SourceCode.Install.Common.Classes.IO.DeleteFile(bootstrapScriptPath, false);
+                SourceCode.Install.IO.IOHelper.DeleteFile(bootstrapScriptPath, false);
 
                 File.WriteAllText(bootstrapScriptPath, SP2013AppDeploymentTasks.TestAppCatalogTask);
 
                 var results  = Powershell.Runscript(bootstrapScriptPath);
 
                 //Delete File for Security when running as the logged in user
-                SourceCode.Install.Common.Classes.IO.DeleteFile(bootstrapScriptPath, false);
+                SourceCode.Install.IO.IOHelper.DeleteFile(bootstrapScriptPath, false);
                 // The script is written out again after it has run, so the view can link to the
                 // script that was used.
                 Common.OutputScriptForUserMode(bootstrapScriptPath,

@@ -55,10 +55,10 @@ namespace SourceCode.Configuration.Checklist.Tasks
             {
                 // The script is written fresh from the embedded text each time, then removed once
                 // run.
-                IO.DeleteFile(scriptPath, false);
+                SourceCode.Install.IO.IOHelper.DeleteFile(scriptPath, false);
                 File.WriteAllText(scriptPath, SP2013AppDeploymentTasks.UserProfileSyncConnectionTasks);
                 Collection<PSObject> results = Powershell.Runscript(scriptPath);
-                IO.DeleteFile(scriptPath, false);
+                SourceCode.Install.IO.IOHelper.DeleteFile(scriptPath, false);
                 // Writes the script back for user mode after the temporary copy is gone.
                 Common.OutputScriptForUserMode(scriptPath, SP2013AppDeploymentTasks.UserProfileSyncConnectionTasks);
                 foreach (PSObject psObject in results)

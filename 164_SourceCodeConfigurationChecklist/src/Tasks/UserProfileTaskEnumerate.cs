@@ -53,14 +53,14 @@ namespace SourceCode.Configuration.Checklist.Tasks
             {
                 // Any leftover copy is removed so the file written next holds exactly the embedded
                 // script text.
-                IO.DeleteFile(aPath, false);
+                SourceCode.Install.IO.IOHelper.DeleteFile(aPath, false);
                 // Write resource file to disk
                 File.WriteAllText(aPath, SP2013AppDeploymentTasks.UserProfileTaskEnumerate);
 
                 Collection<PSObject> results = Powershell.Runscript(aPath);
                 // The temporary copy is deleted right after the run. The copy for the user to run
                 // by hand is written separately below.
-                SourceCode.Install.Common.Classes.IO.DeleteFile(aPath, false);
+                SourceCode.Install.IO.IOHelper.DeleteFile(aPath, false);
 
                 // ENU: Build Action Script for User to run manually in DevOps - for PowerShell user account
                 Common.OutputScriptForUserMode(aPath, SP2013AppDeploymentTasks.UserProfileTaskEnumerate);

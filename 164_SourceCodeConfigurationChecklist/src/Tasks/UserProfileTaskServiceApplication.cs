@@ -50,12 +50,12 @@ namespace SourceCode.Configuration.Checklist.Tasks
             {
                 // Any leftover copy is removed so the file written next holds exactly the embedded
                 // script text.
-                IO.DeleteFile(path, false);
+                SourceCode.Install.IO.IOHelper.DeleteFile(path, false);
                 // Write resource file to disk
                 File.WriteAllText(path, SP2013AppDeploymentTasks.UserProfileTaskServiceApplication);
 
                 Collection<PSObject> results = Powershell.Runscript(path);
-                SourceCode.Install.Common.Classes.IO.DeleteFile(path, false);
+                SourceCode.Install.IO.IOHelper.DeleteFile(path, false);
 
                 // ENU: Build Action Script for User to run manually in DevOps - for PowerShell user account
                 Common.OutputScriptForUserMode(path, SP2013AppDeploymentTasks.UserProfileTaskServiceApplication);

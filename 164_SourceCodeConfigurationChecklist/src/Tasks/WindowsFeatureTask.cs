@@ -7,6 +7,7 @@ using SourceCode.Configuration.Checklist.View;
 using SourceCode.Install.Common.Classes;
 using SourceCode.Install.Windows;
 using System.Collections.Generic;
+using PowerShellUtilWrapper = SourceCode.Install.Windows.PowerShellUtilWrapper;
 
 namespace SourceCode.Configuration.Checklist.Tasks
 {

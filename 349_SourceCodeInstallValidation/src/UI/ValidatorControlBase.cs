@@ -39,6 +39,14 @@ namespace SourceCode.Install.Validation.UI
 		}
 
 		/// <summary>
+		/// Checks the values the control holds; by default the validator itself decides.
+		/// </summary>
+		public virtual bool ValidateControl()
+		{
+			return BaseValidator.Validate();
+		}
+
+		/// <summary>
 		/// Sets the state of the control.
 		/// </summary>
 		/// <param name="enabled">if set to <c>true</c> [enabled].</param>

@@ -77,7 +77,7 @@ namespace SourceCode.Install.Validation.Validators
 
         public bool Validate()
         {
-            Log.WriteIndent();
+            Log.WriteIndent("Start Validation");
 
             if (_acceptChange)
             {
@@ -116,7 +116,7 @@ namespace SourceCode.Install.Validation.Validators
 
         internal bool FixConnectionStringWithAddedParams()
         {
-            Log.WriteIndent();
+            Log.WriteIndent("Start FixConnectionStringWithAddedParams");
             bool anyConnectionsUpdated = false;
             foreach (string connectionStringVariableName in ConnectionStringVariables)
             {
@@ -131,9 +131,9 @@ namespace SourceCode.Install.Validation.Validators
                             TrustServerCertificate = true
                         });
                         Store.SetVariable(
-                            variableName: connectionStringVariableName, 
-                            variableValue: newConnectionString,
-                            type: VariableType.Standard);
+                            connectionStringVariableName,
+                            newConnectionString,
+                            VariableType.Standard);
                         anyConnectionsUpdated = true;
                         Log.Write($"Updated {connectionStringVariableName} encryption.");
                     }

@@ -49,7 +49,7 @@ namespace SourceCode.Install.Validation.Validators
             {
                 // The stored password is encrypted and encoded. A missing variable gives an empty
                 // password, which Validate rejects.
-                Password = Encryption.DecryptAndDecode(SmartVariables.GetSmartVariable(OutputVariable));
+                Password = Security.Encryption.DecryptAndDecode(SmartVariables.GetSmartVariable(OutputVariable));
             }
             else
             {

@@ -67,8 +67,8 @@ namespace SourceCode.Install.Validation.Validators
 
             // Both values are stored as global variables so later setup steps can read them by
             // name.
-            Store.SetVariable(this.OutputVariable, this.User, VariableType.Global, false, true);
-            Store.SetVariable(this.PasswordOutputVariable, this.Password, VariableType.Global, false, true);
+            Store.SetVariable(this.OutputVariable, this.User, VariableType.Global);
+            Store.SetVariable(this.PasswordOutputVariable, this.Password, VariableType.Global);
         }
 
         public void Tokenize()
@@ -86,7 +86,7 @@ namespace SourceCode.Install.Validation.Validators
             {
                 // Saved passwords are decrypted here. With no saved value the password is reset to
                 // empty, which makes Validate fail until one is entered.
-                this.Password = Encryption.DecryptAndDecode(Store.Variables.ReplaceVariables(this.PasswordOutputVariable, false));
+                this.Password = Security.Encryption.DecryptAndDecode(Store.Variables.ReplaceVariables(this.PasswordOutputVariable, false));
             }
             else
             {

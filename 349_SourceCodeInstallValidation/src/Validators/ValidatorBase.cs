@@ -10,6 +10,8 @@ namespace SourceCode.Install.Validation.Validators
 
         public ValidatorType InputType { get; set; }
 
+        public string ExtraMessage { get; set; }
+
         public abstract string Message { get; set; }
 
         public string Label { get; set; }

@@ -34,6 +34,12 @@ namespace Microsoft.Web.Administration
             set { Element.SetAttributeValue("autoStart", value); }
         }
 
+        public bool Enable32BitAppOnWin64
+        {
+            get { return GetBoolean("enable32BitAppOnWin64", false); }
+            set { Element.SetAttributeValue("enable32BitAppOnWin64", value); }
+        }
+
         public ApplicationPoolRecycling Recycling => new ApplicationPoolRecycling(Child("recycling"));
 
         /// <summary>

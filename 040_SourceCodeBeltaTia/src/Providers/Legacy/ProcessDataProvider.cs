@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SourceCode.Designer.Client;
+using ProcessInfo = SourceCode.WebDesigner.Management.ProcessInfo;
 using SourceCode.WebDesigner.Interfaces.Providers;
 using SourceCode.WebDesigner.Management;
 using System;
@@ -23,7 +24,7 @@ namespace SourceCode.BeltaTia.Providers.Legacy
 
         public int? CheckProcessKprx(string host, string username, int? existingId, string systemName)
         {
-            return DesignerClient.CheckProcessKprx(host, username, existingId, systemName);
+            return DesignerClient.CheckProcessKprx(host, username, existingId, systemName, null);
         }
 
         /// <summary>

@@ -68,6 +68,7 @@ namespace SourceCode.BeltaTia.Providers.Legacy
                 processJson,
                 categoryId,
                 includeExceptionDetails,
+                null,
                 deploy,
                 close,
                 clientIdentifier,

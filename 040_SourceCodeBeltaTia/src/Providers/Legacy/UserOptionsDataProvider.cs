@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SourceCode.Designer.Client;
-using SourceCode.WebDesigner.Framework.CodeGen.Workflow.ItemProvider;
+using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider;
 using SourceCode.WebDesigner.Interfaces.Enums;
 using SourceCode.WebDesigner.Interfaces.Providers;
 

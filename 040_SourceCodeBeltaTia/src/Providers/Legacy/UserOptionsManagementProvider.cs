@@ -1,6 +1,6 @@
 using System;
 using SourceCode.Designer.Client;
-using SourceCode.WebDesigner.Framework.CodeGen.Workflow.ItemProvider;
+using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider;
 using SourceCode.WebDesigner.Interfaces.Enums;
 using SourceCode.WebDesigner.Interfaces.Providers;
 

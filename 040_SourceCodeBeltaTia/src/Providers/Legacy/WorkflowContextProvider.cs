@@ -3,6 +3,7 @@ using SourceCode.Designer.Client;
 using SourceCode.BeltaTia.Controllers;
 using SourceCode.WebDesigner.Framework.ObjectModel;
 using SourceCode.WebDesigner.Interfaces.Providers;
+using SourceCode.WebDesigner.ServerProvider;
 
 namespace SourceCode.BeltaTia.Providers.Legacy
 {

@@ -35,6 +35,12 @@ namespace SourceCode.Configuration.Checklist.Tasks.Kerberos
         /// </summary>
         /// <param name="info">Deserialization information.</param>
         /// <param name="context">Deserialization context.</param>
+        public ServicePrincipalNameException(string spn, ServicePrincipalNameFailure failure)
+            : base(String.Format(failure == ServicePrincipalNameFailure.Duplicate ? Resources.EX_SPNDuplicate : failure == ServicePrincipalNameFailure.DoesNotExist ? Resources.Ex_SPNNotFound : Resources.EX_Unknown, spn))
+        {
+            FailureReason = failure;
+        }
+
         protected ServicePrincipalNameException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
             // This expects a "FailureReason" entry, and deserializing without one throws.

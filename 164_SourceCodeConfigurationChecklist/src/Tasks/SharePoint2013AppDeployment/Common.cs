@@ -26,14 +26,14 @@ namespace SourceCode.Configuration.Checklist.Tasks.SharePoint2013AppDeployment
                 {
                     var repairFolder = Path.Combine(Environment.CurrentDirectory, "Repair");
 
-                   IO.CopyFolder(repairFolder, Path.Combine(tempPath, "Repair"));
+                   SourceCode.Install.IO.IOHelper.CopyFolder(repairFolder, Path.Combine(tempPath, "Repair"));
                 }
 
                 if (!new DirectoryInfo(Path.Combine(tempPath, "K2SPTestApp")).Exists)
                 {
                     var testAppFolder = Path.Combine(Environment.CurrentDirectory, "K2SPTestApp");
 
-                    IO.CopyFolder(testAppFolder, Path.Combine(tempPath, "K2SPTestApp"));
+                    SourceCode.Install.IO.IOHelper.CopyFolder(testAppFolder, Path.Combine(tempPath, "K2SPTestApp"));
                 }
             }
             catch (Exception ex)
@@ -119,7 +119,7 @@ namespace SourceCode.Configuration.Checklist.Tasks.SharePoint2013AppDeployment
 
 		public static string GetAppName()
 		{
-			return SharePoint.GetHighTrustAppIssuerName();
+			return Install.Common.Classes.SharePoint.GetHighTrustAppIssuerName();
 		}
 
 	}

@@ -5,14 +5,14 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
-using SourceCode.Install.Actions;
 using SourceCode.Install.Common.Classes;
 using SourceCode.Install.Logging;
 using SourceCode.Install.Package.Actions.Security;
 using SourceCode.Install.Package.Targets;
 using SourceCode.Install.SQL;
-using SourceCode.Install.Utilities;
 using SourceCode.Install.VariableStore;
+using ClaimsConfig = SourceCode.Install.Package.Actions.Security.ClaimsConfig;
+using DBQuery = SourceCode.Install.SQL.DBQuery;
 
 namespace SourceCode.Install.Package.Actions.K2
 {

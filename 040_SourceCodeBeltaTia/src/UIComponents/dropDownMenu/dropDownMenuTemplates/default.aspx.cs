@@ -1,4 +1,3 @@
-using SourceCode.HostClientAPI;
 using System;
 using System.Web;
 using System.Web.UI;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Xml;
 using SourceCode.Install.Common.Classes.ProductConfig;
 
@@ -54,6 +55,24 @@ namespace SourceCode.Install.Common.Classes
                     return pass;
             }
             return divider == '&';
+        }
+
+        /// <summary>
+        /// The URL without the port after its host: "https://host:443/x" gives "https://host/x".
+        /// </summary>
+        public static string RemovePortFromURL(string url)
+        {
+            return Regex.Replace(url, @"^([^:/]+://[^/:]+):\d+", "$1");
+        }
+
+        /// <summary>
+        /// The scheme and authority of the URI as written, without its path: "https://host:443/x" gives "https://host:443".
+        /// </summary>
+        public static string RemoveAbsolutePathFromUri(string uri)
+        {
+            int start = uri.IndexOf("://", StringComparison.Ordinal);
+            int slash = uri.IndexOf('/', start < 0 ? 0 : start + 3);
+            return slash < 0 ? uri : uri.Substring(0, slash);
         }
 
         /// <summary>

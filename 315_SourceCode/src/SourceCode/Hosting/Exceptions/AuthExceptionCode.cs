@@ -11,6 +11,8 @@ namespace SourceCode.Hosting.Exceptions
         CredentialsNotCached = 3,
         AuthenticationFailed = 4,
         OAuthAuthorizationRequired = 5,
-        OAuthException = 6
+        OAuthException = 6,
+        AccessDenied = 7,
+        Unauthorized = 8
     }
 }

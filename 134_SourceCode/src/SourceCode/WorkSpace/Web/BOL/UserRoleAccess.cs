@@ -7,6 +7,8 @@ using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.Security.UserRoleManager.Management;
 using SourceCode.WorkSpace.Web.Utilities;
 using SourceCode.WorkSpace.Web.Filtering;
+using CriteriaTable = SourceCode.WorkSpace.Web.Filtering.CriteriaTable;
+using CriteriaColumn = SourceCode.WorkSpace.Web.Filtering.CriteriaColumn;
 using SourceCode.Security.UserRoleManager.Management.UserRoleCriteria;
 using System.Security.Principal;
 

@@ -2,15 +2,14 @@ using System;
 using System.Data;
 using SourceCode.Security.UserRoleManager.Management;
 using SourceCode.SmartObjects.Management;
-using SourceCode.WorkSpace.Web.SmartObjects;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.WorkSpace.Web.Filtering;
-using SourceCode.WorkSpace.Web.General;
+using CriteriaFilter = SourceCode.WorkSpace.Web.Filtering.CriteriaFilter;
+using RegularFilter = SourceCode.WorkSpace.Web.Filtering.RegularFilter;
 using SourceCode.WorkSpace.Web.BOL;
 using SourceCode.Security.UserRoleManager.Management.UserRoleCriteria;
 using System.Security.Principal;
 using System.Web;
-using SourceCode.WorkSpace.Web.Error;
 using System.Web.Configuration;
 
 namespace SourceCode.WorkSpace.Web.BOL

@@ -1,0 +1,32 @@
+// Files of this assembly import these namespaces but use none of their types; these declarations
+// give those using directives their namespaces.
+namespace SolutionPublish.Extensions {}
+namespace SourceCode.Clients.Framework {}
+namespace SourceCode.Clients.SystemUI.Dialogs.Properties {}
+namespace SourceCode.Clients.Windows.Controls {}
+namespace SourceCode.ComponentModel.Interfaces {}
+namespace SourceCode.ComponentModel.Localization {}
+namespace SourceCode.ComponentModel.ModelBuilders {}
+namespace SourceCode.ComponentModel.Models {}
+namespace SourceCode.ComponentModel.Nodes {}
+namespace SourceCode.ComponentModel.SmartObjects {}
+namespace SourceCode.ComponentModel.SmartObjects.DataTags {}
+namespace SourceCode.ComponentModel.SourceControl.Items {}
+namespace SourceCode.ComponentModel.SourceControl.Providers.Runtime.Interfaces.Direct {}
+namespace SourceCode.Deployment.Management.Security {}
+namespace SourceCode.Drawing {}
+namespace SourceCode.ExceptionHandling.Extensions {}
+namespace SourceCode.HostClientAPI {}
+namespace SourceCode.IntegrationServices.DeployConfigure {}
+namespace SourceCode.Logging.Extensions {}
+namespace SourceCode.Management.Controls.Common {}
+namespace SourceCode.Management.Controls.ComponentModel.Framework {}
+namespace SourceCode.Management.Controls.Configuration {}
+namespace SourceCode.Management.Controls.Framework.MessageManager {}
+namespace SourceCode.Management.Controls.ModelViewNodes {}
+namespace SourceCode.Management.Services {}
+namespace SourceCode.Management.UIUtilities {}
+namespace SourceCode.Management.UIUtilities.Tree {}
+namespace SourceCode.Management.UIUtilities.UserControls {}
+namespace SourceCode.SmartObjects.Description {}
+namespace SourceCode.Visualization.GraphViewing {}

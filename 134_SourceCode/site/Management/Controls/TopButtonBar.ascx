@@ -1,0 +1,1 @@
+<%@ Control Language="C#" Inherits="Management_Controls_TopButtonBar" %>

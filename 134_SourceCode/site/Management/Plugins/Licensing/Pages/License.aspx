@@ -1,0 +1,13 @@
+<%@ Page Language="C#" Inherits="Management_Plugins_Licensing_Pages_License" %>
+<html>
+<head runat="server">
+</head>
+<body>
+<form id="form1" runat="server">
+<asp:Label ID="SystemKey" runat="server" />
+<asp:TextBox ID="NewLicenseKey" runat="server" />
+<input type="text" id="currentServer" runat="server" />
+<input type="text" id="currentPort" runat="server" />
+</form>
+</body>
+</html>

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace SourceCode.WorkSpace.Web.Filtering
+{
+    /// <summary>
+    /// The operators of one column.
+    /// </summary>
+    [Serializable]
+    public class Operators : List<Operator>
+    {
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in: a type of the report server's management service client.
+namespace SourceCode.Install.SSRS.ReportServer
+{
+    using System.Xml.Serialization;
+
+    [XmlType(Namespace = ReportingService2010.Namespace)]
+    public class CatalogItem
+    {
+        public string Path { get; set; }
+        public string Name { get; set; }
+        public string TypeName { get; set; }
+    }
+}

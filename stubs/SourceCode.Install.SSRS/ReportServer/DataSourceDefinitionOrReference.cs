@@ -1,0 +1,12 @@
+// Stand-in: a type of the report server's management service client.
+namespace SourceCode.Install.SSRS.ReportServer
+{
+    using System.Xml.Serialization;
+
+    [XmlType(Namespace = ReportingService2010.Namespace)]
+    [XmlInclude(typeof(DataSourceDefinition))]
+    [XmlInclude(typeof(DataSourceReference))]
+    public class DataSourceDefinitionOrReference
+    {
+    }
+}

@@ -1,0 +1,25 @@
+using System.Data;
+using SourceCode.WorkSpace.Web.BOL;
+using SourceCode.WorkSpace.Web.Filtering;
+using Xunit;
+
+namespace SourceCode.WorkSpace.Tests
+{
+    public class FilteringTests
+    {
+        [Fact]
+        public void TheErrorLogGridTakesItsColumnsFromTheServersFilterXml()
+        {
+            DataTable grid = ErrorLogAccess.GenerateWorklistItemsDataTable();
+
+            Assert.Equal("Selected", grid.Columns[0].ColumnName);
+            Assert.Equal(typeof(bool), grid.Columns[0].DataType);
+            Assert.Equal(ErrorLogAccess.WorkspaceTable.Columns.Count + 1, grid.Columns.Count);
+            CriteriaColumn folio = ErrorLogAccess.WorkspaceTable.Columns.Find(column => column.Actual == "Folio");
+            Assert.Equal(DbType.String, folio.DataType);
+            Assert.Equal("ErrorLog_Folio", folio.ResourceName);
+            Assert.Contains(folio.Operators, op => op.Name == "Not Like");
+            Assert.Same(ErrorLogAccess.WorkspaceTable, ErrorLogAccess.WorkspaceTable);
+        }
+    }
+}
