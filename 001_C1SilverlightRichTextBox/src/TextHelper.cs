@@ -135,7 +135,7 @@ namespace C1.Silverlight.RichTextBox
                 FontStyle = style == 1 ? FontStyles.Italic : FontStyles.Normal,
                 FontSize = fontsize,
                 Text = c.ToString(),
-                LineStackingStrategy = LineStackingStrategy.BaselineToBaseline,
+                LineStackingStrategy = LineStackingStrategy.BlockLineHeight,
                 LineHeight = fontsize
             };
 

@@ -1,5 +1,4 @@
 using System;
-using System.Net.Browser;
 using System.ServiceModel;
 using System.Windows.Browser;
 

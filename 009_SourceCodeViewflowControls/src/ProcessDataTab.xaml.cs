@@ -9,8 +9,6 @@ using System.Windows.Media.Animation;
 using System.Xml.Linq;
 using SourceCode.Viewflow.Controls.VFService;
 using System.Windows.Controls.DataVisualization.Charting;
-using Microsoft.Windows.Controls.Data.DataGridHelpers;
-using Microsoft.Windows.Controls.Data;
 using SourceCode.Viewflow.Controls.Resources;
 
 namespace SourceCode.Viewflow.Controls

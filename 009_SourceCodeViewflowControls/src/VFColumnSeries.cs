@@ -4,7 +4,6 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Controls.DataVisualization.Charting;
-using System.Windows.Controls.DataVisualization.Charting.Primitives;
 using System.Windows.Markup;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls.DataVisualization;

@@ -17,6 +17,8 @@ namespace SourceCode.Viewflow.Controls
         Stopped,
 
         Deleted,
+
+        Aborted,
     }
 
     public enum ActivityStatus

@@ -14,7 +14,7 @@ namespace SourceCode.Viewflow.SLViewer
             // Both handlers are attached before InitializeComponent, so they are in place before
             // any startup or error event can be raised.
             this.Startup += this.Application_Startup;
-            this.UnhandledException += this.Application_UnhandledException;
+            this.DispatcherUnhandledException += this.Application_UnhandledException;
 
             InitializeComponent();
         }
@@ -30,15 +30,15 @@ namespace SourceCode.Viewflow.SLViewer
         private void Application_Exit(object sender, EventArgs e)
         {
             this.Startup -= this.Application_Startup;
-            this.UnhandledException -= this.Application_UnhandledException;
+            this.DispatcherUnhandledException -= this.Application_UnhandledException;
         }
 
-        private void Application_UnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e)
+        private void Application_UnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
             // Marking the exception handled keeps the application running, so the error window
             // below can be shown instead of the plug-in stopping.
             e.Handled = true;
-            ErrorWindow errorWindow = new ErrorWindow(e.ExceptionObject);
+            ErrorWindow errorWindow = new ErrorWindow(e.Exception);
             errorWindow.Show();
         }
     }

@@ -14,6 +14,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Xml.Linq;
 using SourceCode.Viewflow.Controls;
+using Line = SourceCode.Viewflow.Controls.Line;
 using SourceCode.Viewflow.Controls.MelneLin;
 
 namespace SourceCode.Viewflow.SLViewer
@@ -280,7 +281,7 @@ namespace SourceCode.Viewflow.SLViewer
         private void CreateActivityList()
         {
             StudioActivity activityControl;
-            VFEvent eventControl;
+            StudioEvent eventControl;
             List<Point> activityPoints;
 
             try
@@ -294,7 +295,7 @@ namespace SourceCode.Viewflow.SLViewer
 
                     foreach (Event actEvent in activity.Events)
                     {
-                        eventControl = new VFEvent();
+                        eventControl = new StudioEvent();
                         eventControl.EventDisplayName = actEvent.Name;
                         eventControl.Website = main._websiteURL;
                         eventControl.IconURL = actEvent.Icon;

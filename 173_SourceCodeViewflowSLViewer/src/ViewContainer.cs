@@ -441,7 +441,7 @@ namespace SourceCode.Viewflow.SLViewer
         public void OpenView()
         {
             // Bring the Views that are opened to the top on double click
-            this.SetValue(Canvas.ZIndexProperty, System.Linq.Enumerable.Count<UIElement>(this.main.LayoutRoot.Children));
+            this.SetValue(Canvas.ZIndexProperty, this.main.LayoutRoot.Children.Count);
             this.Width = Convert.ToDouble(this.Parent.GetValue(ActualWidthProperty));
             this.Height = Convert.ToDouble(this.Parent.GetValue(ActualHeightProperty));
             // Animate Size
@@ -460,7 +460,7 @@ namespace SourceCode.Viewflow.SLViewer
         public void ReloadView()
         {
             // Bring the Views that are opened to the top on double click
-            this.SetValue(Canvas.ZIndexProperty, System.Linq.Enumerable.Count<UIElement>(this.main.LayoutRoot.Children));
+            this.SetValue(Canvas.ZIndexProperty, this.main.LayoutRoot.Children.Count);
 
             VisualStateManager.GoToState(this, "OpenNext", true);
         }

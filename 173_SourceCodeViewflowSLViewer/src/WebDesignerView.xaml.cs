@@ -11,6 +11,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Xml.Linq;
 using SourceCode.Viewflow.Controls;
+using Line = SourceCode.Viewflow.Controls.Line;
 
 namespace SourceCode.Viewflow.SLViewer
 {

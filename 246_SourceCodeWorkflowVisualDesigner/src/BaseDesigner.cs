@@ -18,7 +18,6 @@ namespace SourceCode.Workflow.VisualDesigners
     using SourceCode.Workflow.Authoring.Design;
     using SourceCode.Workflow.Design;
     using SourceCode.Workflow.DesignerFramework;
-    using SourceCode.Workflow.VisualDesigners.ObjectAdapters;
 
     #endregion
 
@@ -555,7 +554,7 @@ namespace SourceCode.Workflow.VisualDesigners
                                 localVerbs = selectedObject.Verbs;
                                 foreach (WorkflowDesignerVerb verb in localVerbs)
                                 {
-                                    verb.GroupId = WorkflowDesignerVerbGroups.ContextMenu;
+                                    verb.GroupId = WorkflowDesignerVerbGroups.SelectedItemVerbsGroup;
                                 }
                             }
                             else
@@ -580,9 +579,9 @@ namespace SourceCode.Workflow.VisualDesigners
                                 // Each zoom verb is disabled at its limit. For example, Zoom In is
                                 // greyed out once the editor is fully zoomed in, and Zoom 100% is
                                 // greyed out when the view is already at actual size.
-                                localVerbs.Add(CreateVerb(new WorkflowDesignerVerb(Properties.Resources.ZoomInMenuText, Menu_ZoomIn, WorkflowDesignerVerbGroups.Zoom), rootEditor.RemoveCommandList, !rootEditor.IsCompletelyZoomedIn));
-                                localVerbs.Add(CreateVerb(new WorkflowDesignerVerb(Properties.Resources.ZoomOutMenuText, Menu_ZoomOut, WorkflowDesignerVerbGroups.Zoom), rootEditor.RemoveCommandList, !rootEditor.IsCompletelyZoomedOut));
-                                localVerbs.Add(CreateVerb(new WorkflowDesignerVerb(Properties.Resources.Zoom100MenuText, Menu_Zoom100, WorkflowDesignerVerbGroups.Zoom), rootEditor.RemoveCommandList, !rootEditor.IsOnActualZoomLevel));
+                                localVerbs.Add(CreateVerb(new WorkflowDesignerVerb(VisualDesigners.Resources.ZoomInMenuText, Menu_ZoomIn, WorkflowDesignerVerbGroups.ZoomingGroup), rootEditor.RemoveCommandList, !rootEditor.IsCompletelyZoomedIn));
+                                localVerbs.Add(CreateVerb(new WorkflowDesignerVerb(VisualDesigners.Resources.ZoomOutMenuText, Menu_ZoomOut, WorkflowDesignerVerbGroups.ZoomingGroup), rootEditor.RemoveCommandList, !rootEditor.IsCompletelyZoomedOut));
+                                localVerbs.Add(CreateVerb(new WorkflowDesignerVerb(VisualDesigners.Resources.Zoom100MenuText, Menu_Zoom100, WorkflowDesignerVerbGroups.ZoomingGroup), rootEditor.RemoveCommandList, !rootEditor.IsOnActualZoomLevel));
                             }
 
                             foreach (WorkflowDesignerVerb verb in ContextMenuVerbs)

@@ -10,6 +10,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
+using SourceCode.Framework;
 
 #endregion
 
@@ -94,7 +95,7 @@ namespace SourceCode.Workflow.VisualDesigners
 			// action's PropertyChanged handler is not yet.
 			if (_parentDesigner.KPRContainer.RootEditor.Process.GetService(typeof(System.ComponentModel.Design.IComponentChangeService)) is System.ComponentModel.Design.IComponentChangeService == false)
 			{
-				throw new InvalidOperationException(string.Format(Resources.MissingServiceException, typeof(System.ComponentModel.Design.IComponentChangeService).FullName));
+				throw new InvalidOperationException(string.Format(VisualDesigners.Resources.MissingServiceException, typeof(System.ComponentModel.Design.IComponentChangeService).FullName));
 			}
 			// Changes made to the action outside this view flow back into the header through this
 			// subscription; Dispose removes it again so the action does not keep this item alive.
@@ -168,11 +169,11 @@ namespace SourceCode.Workflow.VisualDesigners
 			object icon = null;
 			switch (_action.Image.Type)
 			{
-				case K2ImageType.BlankIcon:
+				case K2ImageType.None:
 					icon = GetBlankIcon();
 					break;
 
-				case K2ImageType.SystemIcon:
+				case K2ImageType.Icon:
 					Grid objectContainer = new Grid();
 					Image image1 = new Image();
 					image1.Source = Workflow.WizardFramework.Controls.CommonMethods.CreateBitmapSourceFromBitmap(_action.Image.Icon);
@@ -181,7 +182,7 @@ namespace SourceCode.Workflow.VisualDesigners
 					break;
 
 				case K2ImageType.Xaml:
-				case K2ImageType.ExternalXaml:
+				case K2ImageType.XamlBytes:
 					Grid objectContainer1 = new Grid();
 
 					FrameworkElement element = KPREditorsContainer.GetXAMLObject(_action.Image.XamlBytes);

@@ -160,7 +160,7 @@ namespace SourceCode.Workflow.VisualDesigners
                 IComponentChangeService icgs = (IComponentChangeService)_parentDesigner.KPRContainer.RootEditor.Process.GetService(typeof(IComponentChangeService));
 
                 if (icgs == null)
-                    throw new InvalidOperationException(String.Format(Resources.MissingServiceException, typeof(IComponentChangeService).FullName));
+                    throw new InvalidOperationException(String.Format(VisualDesigners.Resources.MissingServiceException, typeof(IComponentChangeService).FullName));
 
                 icgs.ComponentAdded += new ComponentEventHandler(icgs_ComponentAdded);
                 icgs.ComponentRemoving += new ComponentEventHandler(icgs_ComponentRemoving);
@@ -306,14 +306,14 @@ namespace SourceCode.Workflow.VisualDesigners
                 case K2ImageType.None:
                     icon = GetBlankIcon();
                     break;
-                case K2ImageType.Bitmap:
+                case K2ImageType.Icon:
                     icon = new Grid();
                     Image i = new Image();
-                    i.Source = _activity.Image.Icon.CreateBitmapSourceFromBitmap();
+                    i.Source = CommonMethods.CreateBitmapSourceFromBitmap(_activity.Image.Icon);
                     icon.Children.Add(i);
                     break;
                 case K2ImageType.Xaml:
-                case K2ImageType.XamlVB:
+                case K2ImageType.XamlBytes:
                     icon = new Grid();
                     FrameworkElement fe = KPREditorsContainer.GetXAMLObject(_activity.Image.XamlBytes);
                     // Scales the XAML element to 16×16 whatever its declared size; for example,

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using SourceCode.Framework;
 using SourceCode.Framework.Design;
 using SourceCode.Workflow.WizardFramework.Controls;
-using SourceCode.Workflow.WizardFramework.Controls.Controls;
 
 namespace SourceCode.Workflow.VisualDesigners
 {

@@ -441,7 +441,7 @@ namespace SourceCode.Workflow.VisualDesigners
       IComponentChangeService changeService = base.View.Process.GetService(typeof(IComponentChangeService)) as IComponentChangeService;
       if (changeService == null)
       {
-        throw new InvalidOperationException(string.Format(Resources.MissingServiceException, typeof(IComponentChangeService).FullName));
+        throw new InvalidOperationException(string.Format(VisualDesigners.Resources.MissingServiceException, typeof(IComponentChangeService).FullName));
       }
 
       changeService.ComponentAdded += new ComponentEventHandler(icgs_ComponentAdded);

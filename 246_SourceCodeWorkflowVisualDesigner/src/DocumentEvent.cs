@@ -242,14 +242,14 @@ namespace SourceCode.Workflow.VisualDesigners
                 case K2ImageType.None:
                 result = GetBlankIcon();
                 break;
-                case K2ImageType.ImageBytes:
+                case K2ImageType.Icon:
                 result = new Grid();
                 Image image1 = new Image();
                 image1.Source = CommonMethods.CreateBitmapSourceFromBitmap(_event.Image.Icon);
                 result.Children.Add(image1);
                 break;
                 case K2ImageType.XamlBytes:
-                case K2ImageType.XamlObject:
+                case K2ImageType.Xaml:
                 result = new Grid();
                 FrameworkElement element = KPREditorsContainer.GetXAMLObject(_event.Image.XamlBytes);
                 // XAML images have arbitrary sizes, so they are scaled to 16 units. For example, a
@@ -257,7 +257,7 @@ namespace SourceCode.Workflow.VisualDesigners
                 element.LayoutTransform = new System.Windows.Media.ScaleTransform(16.0 / element.Width, 16.0 / element.Height);
                 result.Children.Add(element);
                 break;
-                case K2ImageType.PngBytes:
+                case K2ImageType.Png:
                 // OnLoad decodes the whole stream now, so the stream is not needed after this
                 // call.
                 BitmapSource img = new PngBitmapDecoder(_event.Image.PngStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad)

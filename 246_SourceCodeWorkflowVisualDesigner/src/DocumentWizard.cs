@@ -9,7 +9,6 @@ using System.Windows.Media.Imaging;
 
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.WizardFramework.Controls;
-using SourceCode.Workflow.WizardFramework.Controls.Controls;
 using SourceCode.Framework;
 using SourceCode.Framework.Design;
 using SourceCode.Configuration;
@@ -76,14 +75,14 @@ namespace SourceCode.Workflow.VisualDesigners
                     // every other branch.
                     grid = GetBlankIcon();
                     break;
-                case K2ImageType.GDIBitmap:
+                case K2ImageType.Icon:
                     grid = new Grid();
                     System.Windows.Controls.Image bitmap = new System.Windows.Controls.Image();
                     bitmap.Source = SourceCode.Workflow.WizardFramework.Controls.CommonMethods.CreateBitmapSourceFromBitmap(_wizardDefinition.Image.Icon);
                     grid.Children.Add(bitmap);
                     break;
-                case K2ImageType.WPFObject:
-                case K2ImageType.XamlObject:
+                case K2ImageType.Xaml:
+                case K2ImageType.XamlBytes:
                     grid = new Grid();
 
                     FrameworkElement element = KPREditorsContainer.GetXAMLObject(_wizardDefinition.Image.XamlBytes);
@@ -94,7 +93,7 @@ namespace SourceCode.Workflow.VisualDesigners
                     element.LayoutTransform = new ScaleTransform(16d / element.Width, 16d / element.Height);
                     grid.Children.Add(element);
                     break;
-                case K2ImageType.PNGImage:
+                case K2ImageType.Png:
                     // OnLoad reads the whole stream into the frame now, so the decoded image does
                     // not depend on the stream staying open.
                     BitmapSource bitmapSource = new PngBitmapDecoder(_wizardDefinition.Image.PngStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad).Frames[0];

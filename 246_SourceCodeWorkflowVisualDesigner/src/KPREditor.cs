@@ -539,7 +539,7 @@ namespace SourceCode.Workflow.VisualDesigners
                 return _currentViewDesigner.View.QueryCommandStatus(commandId);
             }
 
-            return SourceCode.Framework.QueryCommandResult.ResetSupportAndEnabledState;
+            return SourceCode.Framework.QueryCommandResult.NotSupported;
         }
 
         bool IDesignerHostView.SelectObjects(object[] selectedObjects)

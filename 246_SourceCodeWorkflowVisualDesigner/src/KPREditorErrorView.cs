@@ -26,13 +26,13 @@ namespace SourceCode.Workflow.VisualDesigners
             uiExceptionTitle.FontFamily = new System.Windows.Media.FontFamily("Arial");
             uiExceptionTitle.FontSize = 18f;
             uiExceptionTitle.FontWeight = System.Windows.FontWeights.Bold;
-            uiExceptionTitle.Text = Properties.Resources.ErrorViewHeader;
+            uiExceptionTitle.Text = VisualDesigners.Resources.ErrorViewHeader;
             Grid.SetRow(uiExceptionTitle, 0);
             Grid.SetColumnSpan(uiExceptionTitle, 2);
             Children.Add(uiExceptionTitle);
 
             AddBlankRow();
-            AddRow(Properties.Resources.ErrorViewMessage);
+            AddRow(VisualDesigners.Resources.ErrorViewMessage);
             AddBlankRow();
 
             // count advances for every item, including non-Exception ones, so numbers follow

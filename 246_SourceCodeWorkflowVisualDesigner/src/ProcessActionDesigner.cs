@@ -89,7 +89,7 @@ namespace SourceCode.Workflow.VisualDesigners
                         _icon = GetBlankIcon();
                         break;
 
-                    case K2ImageType.GDIPlus:
+                    case K2ImageType.Icon:
                         _icon = new Grid();
                           System.Windows.Controls.Image img = new System.Windows.Controls.Image();
 
@@ -99,7 +99,7 @@ namespace SourceCode.Workflow.VisualDesigners
                         break;
 
                     case K2ImageType.Xaml:
-                    case K2ImageType.XamlZip:
+                    case K2ImageType.XamlBytes:
                         _icon = new Grid();
 
                         FrameworkElement fel = KPREditorsContainer.GetXAMLObject( _eventAction.Image.XamlBytes );

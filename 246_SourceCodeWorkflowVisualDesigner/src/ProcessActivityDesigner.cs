@@ -94,7 +94,7 @@ namespace SourceCode.Workflow.VisualDesigners
             IComponentChangeService icgs = _activity.Process.GetService(typeof(IComponentChangeService)) as IComponentChangeService;
 
             if (icgs == null && !(_parentDesigner as ProcessDesigner).IsReadOnly)
-                throw new InvalidOperationException(string.Format(Resources.MissingServiceException, typeof(IComponentChangeService).FullName));
+                throw new InvalidOperationException(string.Format(VisualDesigners.Resources.MissingServiceException, typeof(IComponentChangeService).FullName));
 
             if (!(_parentDesigner as ProcessDesigner).IsReadOnly)
                 icgs.ComponentChanged += new ComponentChangedEventHandler(icgs_ComponentChanged);
@@ -1439,7 +1439,7 @@ namespace SourceCode.Workflow.VisualDesigners
 
             if (notes.Count == 0)
             {
-                TextLabel newNote = (_parentDesigner as ProcessDesigner).AddNote(Guid.NewGuid().ToString(), _activity.Guid.ToString("B"), Resources.NewNote,
+                TextLabel newNote = (_parentDesigner as ProcessDesigner).AddNote(Guid.NewGuid().ToString(), _activity.Guid.ToString("B"), VisualDesigners.Resources.NewNote,
                     new Point(Canvas.GetLeft(this), Canvas.GetTop(this)), ProcessViewNoteLayoutData.DefaultSize.ConvertToSystemWindowsSize(), true, true);
 
                 if (newNote != null)

@@ -7,6 +7,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using Rectangle = System.Windows.Shapes.Rectangle;
+using Line = System.Windows.Shapes.Line;
 
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;

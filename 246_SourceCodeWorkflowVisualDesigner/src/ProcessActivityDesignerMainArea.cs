@@ -11,6 +11,7 @@ namespace SourceCode.Workflow.VisualDesigners
 	using System.Windows.Media.Effects;
 	using System.Windows.Media.Imaging;
 	using System.Windows.Shapes;
+	using Line = System.Windows.Shapes.Line;
 
 	using SourceCode.Framework;
 	using SourceCode.Framework.Design;
@@ -305,13 +306,13 @@ namespace SourceCode.Workflow.VisualDesigners
                 // null for the lines below.
                 switch (_parentActivityDesigner.Activity.Image.Type)
                 {
-                    case SourceCode.Framework.K2ImageType.TransparentBlank:
+                    case SourceCode.Framework.K2ImageType.None:
                         {
                             _icon = GetBlankIcon();
 
                             break;
                         }
-                    case SourceCode.Framework.K2ImageType.BitmapSource:
+                    case SourceCode.Framework.K2ImageType.Icon:
                         {
                             _icon = new Grid();
 
@@ -322,8 +323,8 @@ namespace SourceCode.Workflow.VisualDesigners
 
                             break;
                         }
-                    case SourceCode.Framework.K2ImageType.XamlStream:
-                    case SourceCode.Framework.K2ImageType.XamlSource:
+                    case SourceCode.Framework.K2ImageType.Xaml:
+                    case SourceCode.Framework.K2ImageType.XamlBytes:
                         {
                             _icon = new Grid();
                             FrameworkElement xamlIconFromActivity = KPREditorsContainer.GetXAMLObject(_parentActivityDesigner.Activity.Image.XamlBytes) as FrameworkElement;

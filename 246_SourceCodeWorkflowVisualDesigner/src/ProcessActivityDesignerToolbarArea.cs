@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
+using Line = System.Windows.Shapes.Line;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Input;
@@ -122,26 +123,26 @@ namespace SourceCode.Workflow.VisualDesigners
             {
                 switch (propWiz.Image.Type)
                 {
-                    case K2ImageType.Unspecified:
+                    case K2ImageType.None:
                         // The blank icon is 64 by 64, but the Width and Height set below shrink it
                         // to the 16 pixel slot.
                         icon = GetBlankIcon();
                         break;
-                    case K2ImageType.Bitmap:
+                    case K2ImageType.Icon:
                         icon = new Grid();
                         Image image = new Image();
                         image.Source = CommonMethods.CreateBitmapSourceFromBitmap(propWiz.Image.Icon);
                         icon.Children.Add(image);
                         break;
                     case K2ImageType.Xaml:
-                    case K2ImageType.XamlIntegratedBitmap:
+                    case K2ImageType.XamlBytes:
                         icon = new Grid();
                         FrameworkElement fe = KPREditorsContainer.GetXAMLObject(propWiz.Image.XamlBytes);
 
                         fe.LayoutTransform = new ScaleTransform(((double)16 / fe.Width), ((double)16 / fe.Height));
                         icon.Children.Add(fe);
                         break;
-                    case K2ImageType.PNG:
+                    case K2ImageType.Png:
                         PngBitmapDecoder decoder = new PngBitmapDecoder(
                         propWiz.Image.PngStream,
                         BitmapCreateOptions.PreservePixelFormat,

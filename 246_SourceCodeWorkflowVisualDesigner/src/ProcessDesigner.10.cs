@@ -22,7 +22,6 @@ namespace SourceCode.Workflow.VisualDesigners
     using SourceCode.Workflow.Authoring;
     using SourceCode.Workflow.Authoring.Design;
 
-    using SourceCode.Workflow.WizardFramework.Proxies;
     using SourceCode.Workflow.WizardFramework;
 
     using mw = System.Windows;
@@ -843,7 +842,7 @@ namespace SourceCode.Workflow.VisualDesigners
 
                     if (anyShownNotes == true)
                     {
-                        WorkflowDesignerVerb verb = new WorkflowDesignerVerb(Resources.ToggleNotesMenuText, Menu_ToggleNotes, WorkflowDesignerVerbGroups.Notes);
+                        WorkflowDesignerVerb verb = new WorkflowDesignerVerb(VisualDesigners.Resources.ToggleNotesMenuText, Menu_ToggleNotes, WorkflowDesignerVerbGroups.ShowGroup);
                         // The notes item shows as checked only in the Hide branch, that is, when
                         // all notes are already visible.
                         verb.Checked = !anyShownNotes;
@@ -851,51 +850,51 @@ namespace SourceCode.Workflow.VisualDesigners
                     }
                     else
                     {
-                        WorkflowDesignerVerb verb = new WorkflowDesignerVerb(Resources.ToggleNotesMenuText, Menu_HideNotes, WorkflowDesignerVerbGroups.Notes);
+                        WorkflowDesignerVerb verb = new WorkflowDesignerVerb(VisualDesigners.Resources.ToggleNotesMenuText, Menu_HideNotes, WorkflowDesignerVerbGroups.ShowGroup);
                         verb.Checked = !anyShownNotes;
                         menuItems.Add(CreateVerb(verb, editor.RemoveCommandList));
                     }
 
                     if (lineSelected == true)
                     {
-                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(Resources.ChangeColorMenuText, Menu_ChangeColor, WorkflowDesignerVerbGroups.FormatArrange), editor.RemoveCommandList));
+                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(VisualDesigners.Resources.ChangeColorMenuText, Menu_ChangeColor, WorkflowDesignerVerbGroups.AlignGroup), editor.RemoveCommandList));
                     }
 
                     if (canEditLabel == true)
                     {
-                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(Resources.ShowLabelMenuText, Menu_EditLabel, WorkflowDesignerVerbGroups.Labels), editor.RemoveCommandList));
+                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(VisualDesigners.Resources.ShowLabelMenuText, Menu_EditLabel, WorkflowDesignerVerbGroups.LabelGroup), editor.RemoveCommandList));
                     }
 
                     if (canShowLabel == true)
                     {
-                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(Resources.ShowLabelMenuText, Menu_ShowLabel, WorkflowDesignerVerbGroups.Labels), editor.RemoveCommandList));
+                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(VisualDesigners.Resources.ShowLabelMenuText, Menu_ShowLabel, WorkflowDesignerVerbGroups.LabelGroup), editor.RemoveCommandList));
                     }
 
                     if (canHideLabel == true)
                     {
-                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(Resources.HideLabelMenuText, Menu_HideLabel, WorkflowDesignerVerbGroups.Labels), editor.RemoveCommandList));
+                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(VisualDesigners.Resources.HideLabelMenuText, Menu_HideLabel, WorkflowDesignerVerbGroups.LabelGroup), editor.RemoveCommandList));
                     }
 
                     if (canUnPinLine == true)
                     {
-                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(Resources.UnPinLineMenuText, Menu_PinLine, WorkflowDesignerVerbGroups.FormatArrange), editor.RemoveCommandList));
+                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(VisualDesigners.Resources.UnPinLineMenuText, Menu_PinLine, WorkflowDesignerVerbGroups.AlignGroup), editor.RemoveCommandList));
                     }
 
                     if (canPinLine == true)
                     {
-                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(Resources.PinLineMenuText, Menu_PinLine, WorkflowDesignerVerbGroups.FormatArrange), editor.RemoveCommandList));
+                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(VisualDesigners.Resources.PinLineMenuText, Menu_PinLine, WorkflowDesignerVerbGroups.AlignGroup), editor.RemoveCommandList));
                     }
 
                     if (canDockLabel == true)
                     {
-                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(Resources.DockLineLabelMenuText, Menu_DockLineLabel, WorkflowDesignerVerbGroups.Labels), editor.RemoveCommandList));
+                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(VisualDesigners.Resources.DockLineLabelMenuText, Menu_DockLineLabel, WorkflowDesignerVerbGroups.LabelGroup), editor.RemoveCommandList));
                     }
 
                     // Change Icon is offered only when an activity is selected, even though its
                     // handler also applies icons to events.
                     if (activitySelected == true)
                     {
-                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(Resources.ChangeIconMenuText, Menu_ChangeIcon, WorkflowDesignerVerbGroups.FormatArrange), editor.RemoveCommandList));
+                        menuItems.Add(CreateVerb(new WorkflowDesignerVerb(VisualDesigners.Resources.ChangeIconMenuText, Menu_ChangeIcon, WorkflowDesignerVerbGroups.AlignGroup), editor.RemoveCommandList));
                     }
                 }
 

@@ -153,8 +153,8 @@ namespace SourceCode.Workflow.VisualDesigners
 							toolStripItem.SetIcon(System.Drawing.Image.FromStream(pwd.Image.PngStream) as System.Drawing.Bitmap);
 							KPRContainer.RootEditor.PropertiesToolBar.Items.Add(toolStripItem);
 							break;
-						case K2ImageType.Bitmap:
-						case K2ImageType.GDIPlus:
+						case K2ImageType.Xaml:
+						case K2ImageType.XamlBytes:
 							Border shape = new Border();
 							shape.Width = 16;
 							shape.Height = 16;
@@ -205,8 +205,8 @@ namespace SourceCode.Workflow.VisualDesigners
                             iPNG.EndInit();
 							toolBar.Items.Add(toolStripItem);
 							break;
-						case K2ImageType.Bitmap:
-						case K2ImageType.GDIPlus:
+						case K2ImageType.Xaml:
+						case K2ImageType.XamlBytes:
 							FrameworkElement gdiPlusImage = KPREditorsContainer.GetXAMLObject(pwd.Image.XamlBytes);
 							gdiPlusImage.LayoutTransform = new ScaleTransform(16d / gdiPlusImage.Width, 16d / gdiPlusImage.Height);
 							toolStripItem.Header = gdiPlusImage;

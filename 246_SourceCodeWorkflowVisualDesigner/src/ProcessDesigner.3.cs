@@ -20,10 +20,7 @@ using SourceCode.Workflow.WizardFramework.Controls;
 using VB = Microsoft.VisualBasic.Interaction;
 using System.Windows.Controls.Primitives;
 using System.Collections;
-using SourceCode.Workflow.WizardFramework.StencilPanel;
 using SourceCode.Workflow.Authoring;
-using SourceCode.Framework.Configuration;
-using SourceCode.Workflow.WizardFramework.OutlookView;
 
 namespace SourceCode.Workflow.VisualDesigners
 {

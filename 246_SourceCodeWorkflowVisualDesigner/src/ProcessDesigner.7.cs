@@ -12,6 +12,7 @@ using System.Windows.Input;
 using SourceCode.Workflow.Design;
 
 using DocUndoSystem = System.ComponentModel.Design.UndoEngine;
+using UndoEngine = System.ComponentModel.Design.UndoEngine;
 using SourceCode.Framework.Design;
 
 namespace SourceCode.Workflow.VisualDesigners

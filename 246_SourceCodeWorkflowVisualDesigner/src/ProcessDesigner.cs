@@ -272,7 +272,7 @@ namespace SourceCode.Workflow.VisualDesigners
             // and remove designers for new and removed components.
             if (icgs == null && !_isReadonly)
             {
-                throw new InvalidOperationException(String.Format(Resources.MissingServiceException, typeof(IComponentChangeService).FullName));
+                throw new InvalidOperationException(String.Format(VisualDesigners.Resources.MissingServiceException, typeof(IComponentChangeService).FullName));
             }
 
             // A read-only designer never subscribes to component or selection changes, so the

@@ -9,18 +9,14 @@ using System.Windows.Media.Animation;
 using System.Collections.Generic;
 using SourceCode.Framework.Design;
 using SourceCode.Framework;
-using SourceCode.Design.DesignerControls;
 using SourceCode.Workflow.Design;
 using WF=SourceCode.Workflow;
 using WD=SourceCode.Workflow.Design;
 using WDIPC=SourceCode.Workflow.Design.IPC;
-using AWIPC=SourceCode.Workflow.Authoring.IPC;
 using System;
 using System.Diagnostics;
 using System.ComponentModel.Design;
 using SourceCode.Workflow.WizardFramework.Controls;
-using SourceCode.Workflow.WizardFramework.ReusableWizards;
-using SourceCode.Workflow.DesignerFramework.TypeDescriptors;
 using SourceCode.Workflow.WizardFramework;
 
 namespace SourceCode.Workflow.VisualDesigners
@@ -85,17 +81,17 @@ namespace SourceCode.Workflow.VisualDesigners
       {
           switch (_event.Image.Type)
           {
-              case K2ImageType.Blank:
+              case K2ImageType.None:
                   _icon = GetBlankIcon();
                   break;
-              case K2ImageType.DrawingImage:
+              case K2ImageType.Icon:
               _icon = new Grid();
               System.Windows.Controls.Image icon2 = new System.Windows.Controls.Image();
               icon2.Source = CommonMethods.CreateBitmapSourceFromBitmap(_event.Image.Icon);
               _icon.Children.Add(icon2);
               break;
-            case K2ImageType.XAML:
-            case K2ImageType.Image:
+            case K2ImageType.Xaml:
+            case K2ImageType.XamlBytes:
             _icon = new Grid();
             FrameworkElement xamlImage = KPREditorsContainer.GetXAMLObject(_event.Image.XamlBytes);
             // Assumes the XAML root has an explicit size. A NaN width or height would make the
@@ -229,7 +225,7 @@ namespace SourceCode.Workflow.VisualDesigners
       // A writable designer cannot work without change notifications, so it fails fast. In
       // read-only mode a missing service is allowed, and no subscription is made.
       if (service == null && (_parentActivityDesigner.ParentDesigner as ProcessDesigner).IsReadOnly == false)
-        throw new InvalidOperationException(string.Format(Resources.MissingServiceException, typeof(IComponentChangeService).FullName));
+        throw new InvalidOperationException(string.Format(VisualDesigners.Resources.MissingServiceException, typeof(IComponentChangeService).FullName));
       if ((_parentActivityDesigner.ParentDesigner as ProcessDesigner).IsReadOnly == false)
         service.ComponentChanged += new ComponentChangedEventHandler(icgs_ComponentChanged);
 
@@ -1128,7 +1124,7 @@ namespace SourceCode.Workflow.VisualDesigners
       // view; otherwise the existing notes' visibility is set.
       if (notes.Count == 0)
       {
-        TextLabel note = (_parentActivityDesigner.ParentDesigner as ProcessDesigner).AddNote(Guid.NewGuid().ToString(), _event.Guid.ToString("B"), Resources.NewNote, new Point(Canvas.GetLeft(_parentActivityDesigner), Canvas.GetTop(_parentActivityDesigner)),  Utilities.ConvertToSystemWindowsSize(ProcessViewNoteLayoutData.DefaultSize), true, true);
+        TextLabel note = (_parentActivityDesigner.ParentDesigner as ProcessDesigner).AddNote(Guid.NewGuid().ToString(), _event.Guid.ToString("B"), VisualDesigners.Resources.NewNote, new Point(Canvas.GetLeft(_parentActivityDesigner), Canvas.GetTop(_parentActivityDesigner)),  Utilities.ConvertToSystemWindowsSize(ProcessViewNoteLayoutData.DefaultSize), true, true);
         // Bring the newly added note into view.
         if (note != null)
         {

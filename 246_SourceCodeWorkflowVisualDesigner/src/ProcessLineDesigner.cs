@@ -2825,7 +2825,7 @@ namespace SourceCode.Workflow.VisualDesigners
       if (notes.Count == 0)
       {
         // The owner is keyed by the line's Guid in braces format.
-        TextLabel tmpNote = _parentDesigner.AddNote(Guid.NewGuid().ToString(), _k2Line.Guid.ToString("B"), Resources.NewNote,
+        TextLabel tmpNote = _parentDesigner.AddNote(Guid.NewGuid().ToString(), _k2Line.Guid.ToString("B"), VisualDesigners.Resources.NewNote,
           GetTopleft(), Utilities.ConvertToSystemWindowsSize(ProcessViewNoteLayoutData.DefaultSize), true, true);
         if (tmpNote != null)
           tmpNote.BringIntoView();

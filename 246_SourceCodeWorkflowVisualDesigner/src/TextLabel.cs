@@ -62,6 +62,10 @@ namespace SourceCode.Workflow.VisualDesigners
         internal event EventHandler WidthUpdated;
         public event EventHandler BeforeStartEditing;
         
+        public TextLabel(string text) : this(text, null)
+        {
+        }
+
         public TextLabel(string text, View parentView)
         {
             _readyToResize = false;
@@ -613,7 +617,7 @@ namespace SourceCode.Workflow.VisualDesigners
                             {
                                 if (_currentTransaction == null)
                                 {
-                                    _currentTransaction = DesignerHost.CreateTransaction(Properties.Resources.UndoMessage_MoveObject);
+                                    _currentTransaction = DesignerHost.CreateTransaction(VisualDesigners.Resources.UndoMessage_MoveObject);
                                 }
 
                                 Point pos = Mouse.GetPosition(this);
@@ -636,7 +640,7 @@ namespace SourceCode.Workflow.VisualDesigners
                                     {
                                         if (_currentTransaction == null)
                                         {
-                                            _currentTransaction = DesignerHost.CreateTransaction(Properties.Resources.UndoMessage_MoveObject);
+                                            _currentTransaction = DesignerHost.CreateTransaction(VisualDesigners.Resources.UndoMessage_MoveObject);
                                         }
 
                                         _freeCoordinates = true;
@@ -683,7 +687,7 @@ namespace SourceCode.Workflow.VisualDesigners
             }
 
             throw new InvalidOperationException(
-              string.Format(Properties.Resources.MissingServiceException, typeof(IDesignerHost).FullName));
+              string.Format(VisualDesigners.Resources.MissingServiceException, typeof(IDesignerHost).FullName));
           }
         }
 
@@ -703,7 +707,7 @@ namespace SourceCode.Workflow.VisualDesigners
             if (_resizeArea != null && _resizeArea.IsMouseOver)
             {
                 //Start resizing
-                _currentTransaction = DesignerHost.CreateTransaction(Properties.Resources.UndoMessage_ResizeObject);
+                _currentTransaction = DesignerHost.CreateTransaction(VisualDesigners.Resources.UndoMessage_ResizeObject);
                 _readyToResize = true;
                 _resizeMousePos = e.GetPosition(this);
                 // Width and Height must already hold numbers, set by CreateBorder through SetWidth

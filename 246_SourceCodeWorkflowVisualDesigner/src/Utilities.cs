@@ -21,7 +21,7 @@ using System.ComponentModel.Design;
 
 namespace SourceCode.Workflow.VisualDesigners
 {
-    public class Utilities
+    public static class Utilities
     {
         /// <summary>
         /// Shared by every static helper below; the methods that read it return null or do nothing
@@ -231,34 +231,34 @@ namespace SourceCode.Workflow.VisualDesigners
             return image;
         }
 
-        public static Point ConvertToSystemWindowsPoint(Drawing.Point point)
+        public static Point ConvertToSystemWindowsPoint(this Drawing.Point point)
         {
             return new Point(point.X, point.Y);
         }
 
-        public static Drawing.Point ConvertToSystemDrawingPoint(Point point)
+        public static Drawing.Point ConvertToSystemDrawingPoint(this Point point)
         {
             // The casts drop the fraction, so (3.9, -1.7) becomes (3, -1).
             return new Drawing.Point((int)point.X, (int)point.Y);
         }
 
-        public static Drawing.Size ConvertToSystemDrawingSize(System.Windows.Size size)
+        public static Drawing.Size ConvertToSystemDrawingSize(this System.Windows.Size size)
         {
             return new Drawing.Size((int)size.Width, (int)size.Height);
         }
 
-        public static System.Windows.Size ConvertToSystemWindowsSize(Drawing.Size size)
+        public static System.Windows.Size ConvertToSystemWindowsSize(this Drawing.Size size)
         {
             return new System.Windows.Size(size.Width, size.Height);
         }
 
-        public static Drawing.Color ConvertToSystemDrawingColor(System.Windows.Media.Color color)
+        public static Drawing.Color ConvertToSystemDrawingColor(this System.Windows.Media.Color color)
         {
             // Alpha is dropped, so the result is always fully opaque.
             return Drawing.Color.FromArgb(color.R, color.G, color.B);
         }
 
-        public static System.Windows.Media.Color ConvertToSystemWindowsMediaColor(Drawing.Color color)
+        public static System.Windows.Media.Color ConvertToSystemWindowsMediaColor(this Drawing.Color color)
         {
             // FromRgb sets alpha to 255, so source transparency is lost.
             return System.Windows.Media.Color.FromRgb(color.R, color.G, color.B);
@@ -284,7 +284,7 @@ namespace SourceCode.Workflow.VisualDesigners
                                                                                                                    showStackTrace ? e.Source + "\r\n\r\n" + e.StackTrace : "", ModalWindowIconTypes.Error, ModalWindowButtonTypes.OK);
         }
 
-        internal static Dictionary<string, object> ConvertDataObjectForWizardDataObject(Forms.IDataObject dataObject)
+        internal static Dictionary<string, object> ConvertDataObjectForWizardDataObject(this Forms.IDataObject dataObject)
         {
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
             // A format whose data cannot be read is skipped without an error, so the dictionary
@@ -304,7 +304,7 @@ namespace SourceCode.Workflow.VisualDesigners
         /// <summary>
         /// Same as the Windows Forms overload, for the data object type imported into this file.
         /// </summary>
-        internal static Dictionary<string, object> ConvertDataObjectForWizardDataObject(IDataObject dataObject)
+        internal static Dictionary<string, object> ConvertDataObjectForWizardDataObject(this IDataObject dataObject)
         {
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
             foreach (string format in dataObject.GetFormats())

@@ -360,7 +360,7 @@ namespace SourceCode.Workflow.VisualDesigners
             switch (type)
             {
                 case K2ImageType.None: { _icon = GetBlankIcon(); } break;
-                case K2ImageType.WinForms:
+                case K2ImageType.Icon:
                     {
                         _icon = new Grid();
                         var image = new System.Windows.Controls.Image();
@@ -368,8 +368,8 @@ namespace SourceCode.Workflow.VisualDesigners
                         _icon.Children.Add(image);
                     }
                     break;
-                case K2ImageType.WPF_FrameworkElement:
-                case K2ImageType.WPF_XamlFile:
+                case K2ImageType.Xaml:
+                case K2ImageType.XamlBytes:
                     {
                         _icon = new Grid();
                         FrameworkElement o = KPREditorsContainer.GetXAMLObject(wizardInstance.Definition.Image.XamlBytes);
@@ -379,7 +379,7 @@ namespace SourceCode.Workflow.VisualDesigners
                         _icon.Children.Add(o);
                     }
                     break;
-                case K2ImageType.WPF_PngStream:
+                case K2ImageType.Png:
                     // OnLoad reads the whole PNG stream now, so the image does not depend on the
                     // stream later.
                     BitmapSource bmpSrc = new PngBitmapDecoder(wizardInstance.Definition.Image.PngStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad).Frames[0];

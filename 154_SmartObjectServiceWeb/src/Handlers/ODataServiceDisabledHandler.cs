@@ -10,7 +10,6 @@ using SmartObjectService.Web.Properties;
 using SourceCode.Web.Api.Common;
 using SourceCode.Web.Api.Common.Extensions;
 using SourceCode.Web.Api.Common.Logging;
-using SourceCode.Web.Api.Common.Logging.Extensions;
 
 namespace SmartObjectService.Web.Handlers
 {

@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Microsoft.Data.Edm;
-using Microsoft.Data.Edm.Library;
+using Microsoft.OData.Edm;
 using SmartObjectService.Web.Extensions;
 using SourceCode.SmartObjects.Client;
-using EdmMultiplicity = Microsoft.Data.Edm.EdmMultiplicity;
+using EdmMultiplicity = Microsoft.OData.Edm.EdmMultiplicity;
 
 namespace SmartObjectService.Web.Models
 {
@@ -107,7 +106,7 @@ namespace SmartObjectService.Web.Models
             if (!TryGetTargetEntitySet(container, out EdmEntitySet entity)) { return; }
             // Requires ConflictingPluralSmartObjectNames to be set, since
             // GetNonConflictingEntityName enumerates it.
-            if (!(entity.ElementType is EdmEntityType entityTypeTarget)) { return; }
+            if (!(entity.EntityType() is EdmEntityType entityTypeTarget)) { return; }
 
             EdmNavigationPropertyInfo navigationTarget = new EdmNavigationPropertyInfo
             {
@@ -119,8 +118,8 @@ namespace SmartObjectService.Web.Models
                 Target = entityType
             };
 
-            IList<Microsoft.Data.Edm.IEdmStructuralProperty> targetProperties = GetTargetProperties(entityType);
-            IList<Microsoft.Data.Edm.IEdmStructuralProperty> sourceProperties = GetSourceProperties(entityTypeTarget);
+            IList<Microsoft.OData.Edm.IEdmStructuralProperty> targetProperties = GetTargetProperties(entityType);
+            IList<Microsoft.OData.Edm.IEdmStructuralProperty> sourceProperties = GetSourceProperties(entityTypeTarget);
 
             // The principal side decides which navigation carries the dependent properties; if
             // neither type is principal over the mapped keys, no navigation is added.
@@ -146,7 +145,7 @@ namespace SmartObjectService.Web.Models
                     navigationTarget.SetNavigation(entityType, EdmMultiplicity.ZeroOrOne);
                     navigationSource.SetNavigation(entityTypeTarget, EdmMultiplicity.ZeroOrOne);
 
-                    IEdmNavigationProperty publicNavProp = entityType.AddUnidirectionalNavigation(navigationTarget, navigationSource);
+                    IEdmNavigationProperty publicNavProp = entityType.AddUnidirectionalNavigation(navigationTarget);
 
                     // Add the navigation target to the underlying entity set
                     entityTypeEntitySet.AddNavigationTarget(publicNavProp, entity);
@@ -201,11 +200,11 @@ namespace SmartObjectService.Web.Models
         /// <summary>
         /// Gets the collection of associated target properties.
         /// </summary>
-        private IList<Microsoft.Data.Edm.IEdmStructuralProperty> GetTargetProperties(EdmEntityType entity)
+        private IList<Microsoft.OData.Edm.IEdmStructuralProperty> GetTargetProperties(EdmEntityType entity)
         {
             if (AssociatedProperties == null)
             {
-                return new List<Microsoft.Data.Edm.IEdmStructuralProperty>();
+                return new List<Microsoft.OData.Edm.IEdmStructuralProperty>();
             }
 
             // Target properties are those whose names appear as MapTo values; source properties
@@ -217,11 +216,11 @@ namespace SmartObjectService.Web.Models
         /// <summary>
         /// Gets the collection of associated source properties.
         /// </summary>
-        private IList<Microsoft.Data.Edm.IEdmStructuralProperty> GetSourceProperties(EdmEntityType entity)
+        private IList<Microsoft.OData.Edm.IEdmStructuralProperty> GetSourceProperties(EdmEntityType entity)
         {
             if (AssociatedProperties == null)
             {
-                return new List<Microsoft.Data.Edm.IEdmStructuralProperty>();
+                return new List<Microsoft.OData.Edm.IEdmStructuralProperty>();
             }
 
             return entity.StructuralProperties().Where(p =>

@@ -147,7 +147,7 @@ namespace SmartObjectService.Web.Models
 
                 // Each row produces a facade with no associations, because row facades carry data
                 // only.
-                var properties = smartObjectReader.GetProperties(smartObject, mapWithColumnNames);
+                var properties = smartObjectReader.GetProperties(smartObject);
                 // smartObject is dereferenced here, so it must be non-null whenever the reader has
                 // a row.
                 collection.Add(Create(smartObject.Name, smartObject.Guid, properties));

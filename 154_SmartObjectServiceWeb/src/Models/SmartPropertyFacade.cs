@@ -74,7 +74,7 @@ namespace SmartObjectService.Web.Models
 
             return new SmartPropertyFacade
             {
-                Name = name.PrefixInvalidODataPropertyName(),
+                Name = name.PrefixInvalidODataPropertyName(null),
                 Type = type,
                 IsUnique = isUnique
             };

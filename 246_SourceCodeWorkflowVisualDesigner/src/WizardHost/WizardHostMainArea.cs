@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using Microsoft.Win32;
 using System.Windows.Shapes;
 using System.Windows.Input;
-using SourceCode.Workflow.VisualDesigners.Resources;
-using SourceCode.Workflow.WizardDatabaseUtils;
 using SourceCode.Workflow.DesignerFramework;
 using System.Windows.Media.Animation;
 

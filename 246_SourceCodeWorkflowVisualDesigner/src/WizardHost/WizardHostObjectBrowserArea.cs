@@ -10,7 +10,6 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
 
 	using SourceCode.Framework;
 	using SourceCode.Workflow.Authoring;
-    using SourceCode.Workflow.Design.UI;
     using SourceCode.Workflow.WizardFramework.Interfaces;
 
     /// <summary>

@@ -1,4 +1,3 @@
-using SourceCode.Framework.VisualStudio;
 using SourceCode.Workflow.WizardFramework;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -357,7 +357,7 @@ namespace SmartObjectService.Web.Controllers
 										.FirstOrDefault();
 
 				var entityType = (EdmEntityType) (path.EdmType.AsElementType());
-				using (var context = WebApiConfig.SmartObjectFactory.Create(entityType))
+				using (var context = WebApiConfig.SmartObjectFactory.Create(entityType, null))
 				{
 					var facade = context.ExecuteCreate(methodName, entityObject);
 					// When the create returns no data, an empty entity of the same type is
@@ -403,7 +403,7 @@ namespace SmartObjectService.Web.Controllers
 										.FirstOrDefault();
 
 				var entityType = (EdmEntityType) (path.EdmType.AsElementType());
-				using (var context = WebApiConfig.SmartObjectFactory.Create(entityType))
+				using (var context = WebApiConfig.SmartObjectFactory.Create(entityType, null))
 				{
 					var facade = context.ExecuteSave(methodName, entityObject);
 					if (facade == null)
@@ -447,7 +447,7 @@ namespace SmartObjectService.Web.Controllers
 										.FirstOrDefault();
 
 				var entityType = (EdmEntityType) (path.EdmType.AsElementType());
-				using (var context = WebApiConfig.SmartObjectFactory.Create(entityType))
+				using (var context = WebApiConfig.SmartObjectFactory.Create(entityType, null))
 				{
 					context.ExecuteDelete(methodName, entityObject);
 				}
@@ -497,7 +497,7 @@ namespace SmartObjectService.Web.Controllers
 				if (entitySet == null)
 					throw ExceptionHelper.BadRequest(Resources.exOData_EntitySetNotFound, Request);
 
-				using (var context = WebApiConfig.SmartObjectFactory.Create(entitySet.EntityType()))
+				using (var context = WebApiConfig.SmartObjectFactory.Create(entitySet.EntityType(), null))
 				{
 					return Ok(JsonConvert.SerializeObject(context.GetMethodList()));
 				}

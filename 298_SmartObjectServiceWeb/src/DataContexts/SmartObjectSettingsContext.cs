@@ -139,6 +139,26 @@ namespace SmartObjectService.Web.DataContexts
     /// Settings are applied from the delta first; the facades must then succeed before default keys
     /// and methods are rebuilt, because the &amp;&amp; skips the second step if the first fails.
     /// </summary>
+    /// <summary>
+    /// Reads the API settings and CORS settings the data context holds and applies them by the same
+    /// rules as a cache reload; a context that has none leaves every value unchanged.
+    /// </summary>
+    public void Reload(IDataContext dataContext)
+    {
+      if (dataContext == null || !dataContext.TryGetApiSettings(out var settings, out var corsSettings))
+        return;
+      var cache = new ApplicationCache();
+      cache.AddOrUpdate(@"Settings", settings);
+      cache.AddOrUpdate(@"CORS", corsSettings ?? new ApiCorsSettings());
+      cache.AddOrUpdateStruct(@"OAuth", OAuth);
+      Reload(cache, this);
+    }
+
+    /// <summary>
+    /// Reloads from the server context the dependency resolver gives.
+    /// </summary>
+    public void ReLoad() => Reload(ServerContext);
+
     public bool Reload(IApplicationCache currentCache, IApplicationCache deltaCache)
     {
       Reload(deltaCache, this);

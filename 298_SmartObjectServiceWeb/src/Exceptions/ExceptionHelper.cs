@@ -15,7 +15,6 @@ using Microsoft.OData.Edm;
 using SmartObjectService.Web.DataContexts;
 using SmartObjectService.Web.Extensions;
 using SmartObjectService.Web.Properties;
-using SmartObjectService.Web.SmartObjects.Options;
 using SourceCode.Hosting.Exceptions;
 using SourceCode.SmartObjects.Client;
 using SourceCode.Security.Web;

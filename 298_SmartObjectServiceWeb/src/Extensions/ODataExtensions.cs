@@ -6,6 +6,7 @@ using Microsoft.AspNet.OData.Query;
 using Microsoft.AspNet.OData.Routing;
 using Microsoft.OData.Edm;
 using Microsoft.OData.UriParser;
+using ODataPath = Microsoft.AspNet.OData.Routing.ODataPath;
 using SmartObjectService.Web.DataContexts;
 using SmartObjectService.Web.Exceptions;
 using SmartObjectService.Web.Models;

@@ -125,10 +125,10 @@ namespace SmartObjectService.Web.Extensions
 			// 2. Default read method not supplied. Find the first method of type "Read"
 			if (smartObject.AllMethods != null)
 			{
-				if (smartObject.AllMethods.Any(m => m.Type == MethodType.Read))
+				if (smartObject.AllMethods.Any(m => m.Type == MethodType.read))
 				{
 					// Takes the first read method in AllMethods order when several exist.
-					return smartObject.AllMethods.First(m => m.Type == MethodType.Read) as SmartMethod;
+					return smartObject.AllMethods.First(m => m.Type == MethodType.read) as SmartMethod;
 				}
 			}
 

@@ -21,7 +21,7 @@ namespace SmartObjectService.Web.Extensions
                 case PropertyType.Xml:
                     return EdmPrimitiveTypeKind.String;
                 case PropertyType.Guid:
-                case PropertyType.Autoguid:
+                case PropertyType.AutoGuid:
                     return EdmPrimitiveTypeKind.Guid;
                 case PropertyType.Number:
                 case PropertyType.Autonumber:
@@ -68,7 +68,7 @@ namespace SmartObjectService.Web.Extensions
                 case PropertyType.Xml:
                     return typeof(string);
                 case PropertyType.Guid:
-                case PropertyType.Autoguid:
+                case PropertyType.AutoGuid:
                     return typeof(Guid?);
                 case PropertyType.Number:
                 case PropertyType.Autonumber:

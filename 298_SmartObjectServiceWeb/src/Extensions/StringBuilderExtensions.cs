@@ -23,7 +23,7 @@ namespace SmartObjectService.Web.Extensions
                 return message.Append(Resources.exUnableToDetermineSmartObject);
 
             return message.AppendFormat(Resources.exSmartObjectAuthorizationFailedDetail,
-                smartObjectName, string.IsNullOrWhiteSpace(methodName) ? methodType == MethodType.Load ? Resources.LoadMethodTypeName : Resources.ListMethodTypeName : methodName);
+                smartObjectName, string.IsNullOrWhiteSpace(methodName) ? methodType == MethodType.read ? Resources.LoadMethodTypeName : Resources.ListMethodTypeName : methodName);
         }
     }
 }

@@ -2,6 +2,7 @@ using Microsoft.AspNet.OData.Routing;
 using Microsoft.AspNet.OData.Routing.Conventions;
 using Microsoft.OData.Edm;
 using Microsoft.OData.UriParser;
+using ODataPath = Microsoft.AspNet.OData.Routing.ODataPath;
 using SmartObjectService.Web.Exceptions;
 using SmartObjectService.Web.Extensions;
 using SmartObjectService.Web.Properties;

@@ -99,7 +99,7 @@ namespace SmartObjectService.Web.OData
                             break;
                         }
 
-                        listMethod.OrderBy.Add(listMethod.ReturnProperties[key], OrderByDirection.Ascending);
+                        listMethod.OrderBy.Add(listMethod.ReturnProperties[key], OrderByDirection.ASC);
                         break;
                     }
                 }
@@ -112,7 +112,7 @@ namespace SmartObjectService.Web.OData
             }
             catch (SecurityException ex) when (ex.IsAuthorizationFailure())
             {
-                throw ExceptionHelper.SmartObjectAuthorization(ex, smartObject, MethodType.List);
+                throw ExceptionHelper.SmartObjectAuthorization(ex, smartObject, MethodType.list);
             }
         }
 
@@ -176,7 +176,7 @@ namespace SmartObjectService.Web.OData
             }
             catch (SecurityException ex) when (ex.IsAuthorizationFailure())
             {
-                throw ExceptionHelper.SmartObjectAuthorization(ex, smartObject, MethodType.Read);
+                throw ExceptionHelper.SmartObjectAuthorization(ex, smartObject, MethodType.read);
             }
         }
 
@@ -229,7 +229,7 @@ namespace SmartObjectService.Web.OData
             }
             catch (SecurityException ex) when (ex.IsAuthorizationFailure())
             {
-                throw ExceptionHelper.SmartObjectAuthorization(ex, smartObject, MethodType.Create);
+                throw ExceptionHelper.SmartObjectAuthorization(ex, smartObject, MethodType.create);
             }
         }
 
@@ -280,7 +280,7 @@ namespace SmartObjectService.Web.OData
             }
             catch (SecurityException ex) when (ex.IsAuthorizationFailure())
             {
-                throw ExceptionHelper.SmartObjectAuthorization(ex, smartObject, MethodType.Update);
+                throw ExceptionHelper.SmartObjectAuthorization(ex, smartObject, MethodType.update);
             }
         }
 
@@ -330,7 +330,7 @@ namespace SmartObjectService.Web.OData
             }
             catch (SecurityException ex) when (ex.IsAuthorizationFailure())
             {
-                throw ExceptionHelper.SmartObjectAuthorization(ex, smartObject, MethodType.Delete);
+                throw ExceptionHelper.SmartObjectAuthorization(ex, smartObject, MethodType.delete);
             }
         }
 

@@ -79,7 +79,7 @@ namespace SmartObjectService.Web.OData
                 throw ExceptionHelper.SmartObjectAuthorization(
                     thrownEx,
                     smartObject,
-                    MethodType.List);
+                    MethodType.list);
             }
         }
 
@@ -128,7 +128,7 @@ namespace SmartObjectService.Web.OData
                 throw ExceptionHelper.SmartObjectAuthorization(
                     thrownEx,
                     smartObject,
-                    MethodType.List);
+                    MethodType.list);
             }
         }
 
@@ -156,8 +156,9 @@ namespace SmartObjectService.Web.OData
                 throw ExceptionHelper.SmartObjectAuthorization(
                     thrownEx,
                     smartObject,
-                    MethodType.List,
-                    associatedSmartObjectName);
+                    MethodType.list,
+                    associatedSmartObjectName,
+                    MethodType.read);
             }
         }
     }

@@ -1,7 +1,6 @@
 using Microsoft.AspNet.OData.Query;
 using Microsoft.OData.Edm;
 using Microsoft.OData.UriParser;
-using SmartObjectService.Web.Enumerations;
 using SmartObjectService.Web.Exceptions;
 using SmartObjectService.Web.Extensions;
 using SmartObjectService.Web.Properties;

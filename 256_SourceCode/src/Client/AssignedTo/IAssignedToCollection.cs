@@ -6,7 +6,8 @@ namespace SourceCode.Client.AssignedTo
     {
         AssignedTo,
         RedirectedTo,
-        DelegatedTo
+        DelegatedTo,
+        Null
     }
 
     /// <summary>

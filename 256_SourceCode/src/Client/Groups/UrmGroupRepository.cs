@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using SourceCode.Client.Identities;
-using SourceCode.Loggers;
-using SourceCode.Loggers.Interfaces;
 
 namespace SourceCode.Client.Groups
 {

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using SourceCode.Client.Identities;
 using SourceCode.Client.SmartObjects;
 using SourceCode.Client.SmartObjects.Model;
-using SourceCode.Loggers;
 
 namespace SourceCode.Client.Participants
 {

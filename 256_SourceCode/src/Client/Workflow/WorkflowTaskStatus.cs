@@ -6,6 +6,7 @@ namespace SourceCode.Client.Workflow
         Open,
         Allocated,
         Sleep,
-        Completed
+        Completed,
+        NotSet
     }
 }

@@ -14,7 +14,6 @@ using System.Web;
 using System.Web.Http.Controllers;
 using System.Xml;
 using Elmah;
-using SourceCode.Services.WebApi.Tools.SmartObjectsTools;
 using Newtonsoft.Json;
 using System.Net.Http.Formatting;
 using System.Security.Principal;

@@ -1,7 +1,6 @@
 using System.Net.Http.Formatting;
 using System.Runtime.Serialization;
 using System.Web.Http;
-using System.Web.Http.OData;
 using System.Xml.Serialization;
 using AutoMapper;
 

@@ -13,6 +13,8 @@ namespace SourceCode.Hosting.Exceptions
         OAuthAuthorizationRequired = 5,
         OAuthException = 6,
         AccessDenied = 7,
-        Unauthorized = 8
+        Unauthorized = 8,
+        SSOCredentialsNotFound = 9,
+        OAuthScopeValidationFailed = 10
     }
 }

@@ -39,7 +39,7 @@ namespace SourceCode.Services.WebApi.Controllers.V1_0
     {
       try
       {
-        var processInstance = _translator.Translate<WorkflowInstance, ProcessInstanceSettable>(request);
+        IProcessInstance processInstance = _translator.Translate<WorkflowInstance, ProcessInstanceSettable>(request);
         processInstance = _workflowContext.ProcessInstances.Start(processInstance);
         return _translator.Translate<IProcessInstance, WorkflowInstance>(processInstance);
       }

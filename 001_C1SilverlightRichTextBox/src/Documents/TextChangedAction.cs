@@ -1,0 +1,13 @@
+namespace C1.Silverlight.RichTextBox.Documents
+{
+    /// <summary>
+    /// What a change did to the document.
+    /// </summary>
+    public enum TextChangedAction
+    {
+        Insert,
+        Remove,
+        Replace,
+        StyleChange,
+    }
+}

@@ -1,0 +1,27 @@
+using System.ComponentModel;
+using System.Runtime.Serialization;
+using System.ServiceModel;
+
+namespace SourceCode.Viewflow.SLViewer.VFService
+{
+    public class GetDefaultViewTypeCompletedEventArgs : AsyncCompletedEventArgs
+    {
+        private readonly object[] results;
+
+        public GetDefaultViewTypeCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+            : base(exception, cancelled, userState)
+        {
+            this.results = results;
+        }
+
+        /// <summary>The service's answer; throws the call's error if it failed.</summary>
+        public string Result
+        {
+            get
+            {
+                base.RaiseExceptionIfNecessary();
+                return (string)this.results[0];
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace SourceCode.Client.Tasks
+{
+    public interface IWakeAction : ITaskAction
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace SourceCode.Client.Workflow
+{
+    public interface IDestinationCollection : IList<IDestination>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace SourceCode.Client.Workflow
+{
+    public interface IWorkflowTaskSet : IRepositorySet<IWorkflowTask>
+    {
+    }
+}
