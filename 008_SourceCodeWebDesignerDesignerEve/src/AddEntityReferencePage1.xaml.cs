@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Input;
 using Sourcecode.WebDesigner.Designer;
 using SourceCode.WebDesigner.Designer.Events.CRM.Controls;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.Designer.Events.CRM.Service;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.Xml.Linq;

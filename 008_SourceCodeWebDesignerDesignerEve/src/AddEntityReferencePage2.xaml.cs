@@ -10,10 +10,10 @@ using System.Windows.Input;
 using System.Xml.Linq;
 using SourceCode.WebDesigner.Designer.Events.CRM.Service;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using Page = Sourcecode.WebDesigner.Designer.Page;
 using DragDrop = Sourcecode.WebDesigner.Designer.DragDrop;
 

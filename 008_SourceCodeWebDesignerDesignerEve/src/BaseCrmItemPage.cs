@@ -6,9 +6,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Linq;
 using SourceCode.WebDesigner.Designer.Events.CRM.Service;
-using SourceCode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using SourceCode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.Designer.WizardContainer;
 using System.ServiceModel;
 

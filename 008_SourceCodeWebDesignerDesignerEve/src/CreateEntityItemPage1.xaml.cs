@@ -7,7 +7,7 @@ using System.Linq;
 using SourceCode.WebDesigner.Designer.Events.CRM.Service;
 using SourceCode.WebDesigner.Designer.Events.CRM.Controls;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.Designer.ObjectModel.XRef;
 using SourceCode.WebDesigner.Designer.ObjectModel.XRef.Collections;
 using SourceCode.WebDesigner.Designer;

@@ -12,8 +12,8 @@ using Sourcecode.WebDesigner.Designer.Loaders;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
-using Sourcecode.WebDesigner.Designer.Page;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 
 namespace SourceCode.WebDesigner.Designer.Events.CRM

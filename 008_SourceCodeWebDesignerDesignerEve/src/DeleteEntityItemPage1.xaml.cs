@@ -6,9 +6,9 @@ using System.Xml.Linq;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer.MVC;
 using System.Collections.Generic;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 
 namespace SourceCode.WebDesigner.Designer.Events.CRM
 {

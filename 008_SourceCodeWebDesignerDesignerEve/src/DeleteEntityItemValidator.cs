@@ -1,4 +1,4 @@
-using SourceCode.WebDesigner.Designer.MVC;
+using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 
 namespace SourceCode.WebDesigner.Designer.Events.CRM

@@ -5,7 +5,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using System.Globalization;
-using SourceCode.Clients.Utilities;
 using System.ComponentModel;
 
 namespace SourceCode.WebDesigner.Designer.ObjectModel
@@ -1019,7 +1018,7 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
                     switch (mUnit)
                     {
                         // Larger parts are converted down to the chosen unit. For example, 1 day,
-                        // 2 hours and 30 seconds becomes 95430 seconds, and 1 day and 2 hours
+                        // 2 hours and 30 seconds becomes 93630 seconds, and 1 day and 2 hours
                         // becomes 26 hours.
                         case "seconds": valA = EscalateAfterSeconds + (EscalateAfterMinutes * 60) + (EscalateAfterHours * 3600) + (EscalateAfterDays * 86400); break;
                         case "minutes": valA = EscalateAfterMinutes + (EscalateAfterHours * 60) + (EscalateAfterDays * 1440); break;

@@ -200,9 +200,16 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
                     invalidCharacters = ExtensiveInvalidCharacters;
                     break;
                 case ValidationTypes.Moderate:
+                case ValidationTypes.SpecialCharacters:
+                case ValidationTypes.FileFolderNames:
                     invalidCharacters = ModerateInvalidCharacters;
                     break;
                 case ValidationTypes.Simple:
+                case ValidationTypes.SimpleInput:
+                case ValidationTypes.SimpleValidation:
+                case ValidationTypes.SimpleAllowedValuesOnly:
+                case ValidationTypes.SimpleInvalidCharacters:
+                case ValidationTypes.ProcessDescription:
                     invalidCharacters = SimpleInvalidCharacters;
                     break;
                 default:
@@ -240,9 +247,16 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
                     invalidCharacters = ExtensiveInvalidCharacters;
                     break;
                 case ValidationTypes.Moderate:
+                case ValidationTypes.SpecialCharacters:
+                case ValidationTypes.FileFolderNames:
                     invalidCharacters = ModerateInvalidCharacters;
                     break;
                 case ValidationTypes.Simple:
+                case ValidationTypes.SimpleInput:
+                case ValidationTypes.SimpleValidation:
+                case ValidationTypes.SimpleAllowedValuesOnly:
+                case ValidationTypes.SimpleInvalidCharacters:
+                case ValidationTypes.ProcessDescription:
                     invalidCharacters = SimpleInvalidCharacters;
                     break;
                 default:
@@ -291,9 +305,16 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
                             invalidCharacters = ExtensiveInvalidCharacters;
                             break;
                         case ValidationTypes.Moderate:
+                        case ValidationTypes.SpecialCharacters:
+                        case ValidationTypes.FileFolderNames:
                             invalidCharacters = ModerateInvalidCharacters;
                             break;
                         case ValidationTypes.Simple:
+                        case ValidationTypes.SimpleInput:
+                        case ValidationTypes.SimpleValidation:
+                        case ValidationTypes.SimpleAllowedValuesOnly:
+                        case ValidationTypes.SimpleInvalidCharacters:
+                        case ValidationTypes.ProcessDescription:
                             invalidCharacters = SimpleInvalidCharacters;
                             break;
                         default:

@@ -24,5 +24,28 @@ public enum ProcessShareTypes
   /// <summary>
   /// Both Copy and Edit modes are supported.
   /// </summary>
-  BothShare
+  BothShare,
+  /// <summary>
+  /// The designer's names for the modes above: not shared, copied, edited, or both.
+  /// </summary>
+  None = NoShare,
+  Copy = CopyShare,
+  Editable = EditShare,
+  Both = BothShare,
+  /// <summary>
+  /// Shared with others to edit ("share").
+  /// </summary>
+  Share,
+  /// <summary>
+  /// Offered to others to reuse as a copy ("reuse").
+  /// </summary>
+  Reuse,
+  /// <summary>
+  /// No share type was asked for: the process opens as the system holds it.
+  /// </summary>
+  System,
+  /// <summary>
+  /// A running instance's process: opening it keeps its id and name.
+  /// </summary>
+  Instance
 }

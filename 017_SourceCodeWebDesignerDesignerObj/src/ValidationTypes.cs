@@ -26,5 +26,23 @@ public enum ValidationTypes
   /// attempt to use this mode unless you know what 
   /// you are doing.
   /// </summary>
-  Extensive
+  Extensive,
+  /// <summary>
+  /// Field-specific modes, appended as flags since callers combine them (ProcessName | SoftcoText).
+  /// Each is checked against the character set of the level above that it stands for.
+  /// </summary>
+  SimpleInput = 4,
+  SimpleValidation = 8,
+  SimpleAllowedValuesOnly = 16,
+  SimpleInvalidCharacters = 32,
+  ProcessDescription = 64,
+  SpecialCharacters = 128,
+  FileFolderNames = 256,
+  ExtensiveValidation = 512,
+  ExtensiveAllowedValuesOnly = 1024,
+  ExtensiveInvalidCharacters = 2048,
+  ProcessName = 4096,
+  SoftcoText = 8192,
+  NameOnly = 16384,
+  Outcome = 32768
 }

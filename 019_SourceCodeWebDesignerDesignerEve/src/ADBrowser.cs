@@ -14,10 +14,11 @@ using System.Windows.Shapes;
 using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.DragDrop;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.Page;
+using CommonButtonIcons = Sourcecode.WebDesigner.Designer.CommonButtonIcons;
+using static Sourcecode.WebDesigner.Designer.Page;
 
 namespace SourceCode.WebDesigner.Designer.Events.Controls
 {

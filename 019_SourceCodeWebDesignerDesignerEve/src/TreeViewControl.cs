@@ -63,7 +63,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
         public TreeViewItemControl AddItem(string heading, object data, string imageName, string collapsedIcon)
         {
             TreeViewItemControl treeViewItemControl = null;
-            treeViewItemControl = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.Small), this, new ServerWizardIcon(collapsedIcon, ServerWizardIconSizes.Small));
+            treeViewItemControl = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), this, new ServerWizardIcon(collapsedIcon, ServerWizardIconSizes.s16));
 
             // The item goes into both _items and ItemsStack. Items exposes the first, while
             // search, selection and disposal walk the second.
@@ -76,7 +76,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
         public TreeViewItemControl AddItem(string heading, object data, string imageName)
         {
             TreeViewItemControl treeViewItemControl = null;
-            treeViewItemControl = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.Small), this);
+            treeViewItemControl = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), this);
 
             _items.Add(treeViewItemControl);
             this.ItemsStack.Children.Add(treeViewItemControl);
@@ -87,7 +87,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
         public TreeViewItemControl AddItem(string heading, object data, string imageName, bool Expand)
         {
             TreeViewItemControl treeViewItemControl = null;
-            treeViewItemControl = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.Small), this, Expand);
+            treeViewItemControl = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), this, Expand);
 
             _items.Add(treeViewItemControl);
             this.ItemsStack.Children.Add(treeViewItemControl);

@@ -152,7 +152,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
 
                 if (_collapsedIcon != null)
                 {
-                    Icon.Content = new ServerWizardIcon("FolderClosed16flat.png", ServerWizardIconSizes.Small);
+                    Icon.Content = new ServerWizardIcon("FolderClosed16flat.png", ServerWizardIconSizes.s16);
                 }
             }
         }
@@ -186,7 +186,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
 
                         if (item._collapsedIcon != null)
                         {
-                            item.Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.Small);
+                            item.Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.s16);
                         }
                     }
                 }
@@ -203,7 +203,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
 
                 if (_collapsedIcon != null)
                 {
-                    Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.Small);
+                    Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.s16);
                 }
             }
         }
@@ -218,7 +218,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
 
                 if (_collapsedIcon != null)
                 {
-                    Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.Small);
+                    Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.s16);
                 }
             }
         }
@@ -237,7 +237,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
         {
             // Children share the root TreeViewControl as _parent, so a click anywhere in the tree
             // routes selection through that one control.
-            TreeViewItemControl treeViewItemControl = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.Small), _parent, new ServerWizardIcon(collapsedImageName, ServerWizardIconSizes.Small));
+            TreeViewItemControl treeViewItemControl = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), _parent, new ServerWizardIcon(collapsedImageName, ServerWizardIconSizes.s16));
             treeViewItemControl.ParentItem = this;
             _items.Add(treeViewItemControl);
             this.ItemsStack.Children.Add(treeViewItemControl);
@@ -251,7 +251,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
 
         public TreeViewItemControl AddItem(string heading, object data, string imageName)
         {
-            TreeViewItemControl treeViewItemControl = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.Small), _parent);
+            TreeViewItemControl treeViewItemControl = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), _parent);
             treeViewItemControl.ParentItem = this;
             _items.Add(treeViewItemControl);
             this.ItemsStack.Children.Add(treeViewItemControl);
@@ -263,7 +263,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
 
         public TreeViewItemControl AddItem(string heading, object data, string imageName, bool expandRoot)
         {
-            TreeViewItemControl treeViewItemControl = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.Small), _parent, expandRoot);
+            TreeViewItemControl treeViewItemControl = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), _parent, expandRoot);
             treeViewItemControl.ParentItem = this;
             _items.Add(treeViewItemControl);
             this.ItemsStack.Children.Add(treeViewItemControl);

@@ -2,8 +2,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
 {
   using System.Collections.Generic;
   
-using Sourcecode.WebDesigner.Designer.Clients;
-  using Sourcecode.WebDesigner.Designer.MainApplication;
+  using static Sourcecode.WebDesigner.Designer.MainApplication;
 
   using System;
   using System.Windows;

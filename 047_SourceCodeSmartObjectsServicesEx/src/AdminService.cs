@@ -84,6 +84,13 @@ namespace SourceCode.SmartObjects.Services.ExchangeAdminService
 
             return base.GetConfigSection();
         }
+
+        /// <summary>
+        /// The service has no extensions.
+        /// </summary>
+        public override void Extend()
+        {
+        }
         #endregion
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using SourceCode.SmartObjects.Client;
 using SourceCode.SmartObjects.Client.Filters;
 using System.Globalization;
 using System.Security;
@@ -500,7 +501,7 @@ namespace SourceCode.SharePoint.Client
             {
                 case PropertyType.Text:
                     return "Text";
-                case PropertyType.Bool:
+                case PropertyType.YesNo:
                     return "Boolean";
                 case PropertyType.Number:
                 case PropertyType.Decimal:

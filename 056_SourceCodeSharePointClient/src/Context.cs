@@ -1,6 +1,6 @@
 using System;
 using Microsoft.SharePoint.Client;
-using SourceCode.SharePoint.Client.Authentication;
+using SourceCode.SharePoint15.Client.Authentication;
 using System.Security;
 
 namespace SourceCode.SharePoint.Client

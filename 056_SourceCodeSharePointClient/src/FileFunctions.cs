@@ -13,7 +13,7 @@ namespace SourceCode.SharePoint.Client
     /// <summary>
     /// File reading, upload and delete helpers for one list, working through the given context.
     /// </summary>
-    public class FileFunctions
+    public partial class FileFunctions
     {
         private Context _context = null;
         private List _list = null;

@@ -184,15 +184,16 @@ namespace SourceCode.SharePoint.Client
 
         internal Microsoft.SharePoint.Client.Folder getFolder(Microsoft.SharePoint.Client.List list, string folderPath)
         {
-            // The root URL keeps its trailing slash and the folder path keeps its leading one, and
-            // both are joined as-is; a null or empty folderPath yields the list's root folder.
-            var serverRelativeUrl = UrlFunctions.GetFormattedRelativeUrl(list.RootFolder.ServerRelativeUrl, removeLeadingSlash: true, keepTrailingSlash: true);
+            // The root URL gets a leading and a trailing slash and the folder path loses its leading
+            // one, so they join with one slash; a null or empty folderPath yields the list's root
+            // folder.
+            var serverRelativeUrl = UrlFunctions.GetFormattedRelativeUrl(list.RootFolder.ServerRelativeUrl, includeFrontSlash: true, includeTrailingSlash: true);
             Microsoft.SharePoint.Client.Folder folder = null;
             var clientActionHandler = new Microsoft.SharePoint.Client.ExceptionHandlingScope(this._context.ClientContext);
 
             if (!String.IsNullOrEmpty(folderPath))
             {
-                serverRelativeUrl += UrlFunctions.GetFormattedRelativeUrl(folderPath, removeLeadingSlash: false);
+                serverRelativeUrl += UrlFunctions.GetFormattedRelativeUrl(folderPath, includeFrontSlash: false);
             }
 
             // Lookup and load run inside one server-side exception scope so a missing path costs a

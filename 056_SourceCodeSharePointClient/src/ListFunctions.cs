@@ -10,7 +10,7 @@ namespace SourceCode.SharePoint.Client
     /// Helpers for creating, updating, deleting and finding lists and their folders, content types
     /// and templates. Most methods send their changes to the server at once through ExecuteQuery.
     /// </summary>
-    public class ListFunctions : ListBaseFunctions
+    public partial class ListFunctions : ListBaseFunctions
     {
         public ListFunctions(Context context) : base(context)
         { }

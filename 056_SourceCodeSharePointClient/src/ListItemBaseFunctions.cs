@@ -10,7 +10,7 @@ namespace SourceCode.SharePoint.Client
     /// A manager class for handling the logic for 
     /// interacting with SharePoint Lists.
     /// </summary>
-    public class ListItemBaseFunctions : ListBaseFunctions
+    public partial class ListItemBaseFunctions : ListBaseFunctions
     {
         #region member variables
 

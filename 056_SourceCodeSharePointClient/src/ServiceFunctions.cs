@@ -1,6 +1,6 @@
 using System;
 using System.Net;
-using SourceCode.SharePoint.Client.Authentication;
+using SourceCode.SharePoint15.Client.Authentication;
 using SourceCode.Web.Utilities;
 using System.Web.Services.Protocols;
 

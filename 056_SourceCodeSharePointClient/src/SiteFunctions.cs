@@ -1,6 +1,6 @@
 using System;
 using System.Web.Services.Protocols;
-using SourceCode.SharePoint.Client.AdminService;
+using SourceCode.SharePoint15.Client.AdminService;
 
 namespace SourceCode.SharePoint.Client
 {
@@ -44,7 +44,7 @@ namespace SourceCode.SharePoint.Client
 		{
 			WebFunctions webs = new WebFunctions(_context);
 
-			SourceCode.SharePoint.Client.AdminService.Admin WS = new SourceCode.SharePoint.Client.AdminService.Admin();
+			SourceCode.SharePoint15.Client.AdminService.Admin WS = new SourceCode.SharePoint15.Client.AdminService.Admin();
 			ServiceFunctions.CreateWSClient(WS, Context, Resources.AdminWebService);
 			// The template is looked up before the service call, and its Name is what the service
 			// receives, so an Id given here is turned into the matching name.
@@ -74,7 +74,7 @@ namespace SourceCode.SharePoint.Client
 		/// <param name="url"></param>
 		public void DeleteSite(string url)
 		{
-			SourceCode.SharePoint.Client.AdminService.Admin WS = new SourceCode.SharePoint.Client.AdminService.Admin();
+			SourceCode.SharePoint15.Client.AdminService.Admin WS = new SourceCode.SharePoint15.Client.AdminService.Admin();
 			// The admin service client is set up from the same context as site creation, so a
 			// SiteFunctions built with the parameterless constructor has no context to use.
 			ServiceFunctions.CreateWSClient(WS, Context, Resources.AdminWebService);

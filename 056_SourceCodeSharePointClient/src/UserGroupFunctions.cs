@@ -2,7 +2,7 @@ using Microsoft.SharePoint.Client;
 
 namespace SourceCode.SharePoint.Client
 {
-    public class UserGroupFunctions
+    public partial class UserGroupFunctions
     {
         private Context _context;
         public Context Context

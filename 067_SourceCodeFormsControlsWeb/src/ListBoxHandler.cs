@@ -7,6 +7,7 @@ using SourceCode.SmartObjects.Client;
 using SourceCode.Forms.Controls.Web.SDK.Utilities; 
 using System.Web.Script.Serialization;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;
+using SourceCode.Forms.Controls.Web.Utilities;
 
 namespace SourceCode.Forms.Controls.Web
 {

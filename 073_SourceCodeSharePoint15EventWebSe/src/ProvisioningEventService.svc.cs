@@ -119,13 +119,13 @@ namespace SourceCode.SharePoint15.Event.WebService
             switch (logtype)
             {
                 case LogType.Information:
-                    logger.LogInformation(LogSourceTypes.SourceCode_Logging_Extension, _executingAssembly, _executingClass, methodName, message, message, message);
+                    logger.LogInformation(LogSourceTypes.K2SharePointWorkflowIntegration, _executingAssembly, _executingClass, methodName, message, message, message);
                     break;
                 case LogType.Warning:
-                    logger.LogWarning(LogSourceTypes.SourceCode_Logging_Extension, _executingAssembly, _executingClass, methodName, message);
+                    logger.LogWarning(LogSourceTypes.K2SharePointWorkflowIntegration, _executingAssembly, _executingClass, methodName, message);
                     break;
                 case LogType.Error:
-                    logger.LogError(LogSourceTypes.SourceCode_Logging_Extension, _executingAssembly, _executingClass, methodName, exception, message);
+                    logger.LogError(LogSourceTypes.K2SharePointWorkflowIntegration, _executingAssembly, _executingClass, methodName, exception, message);
                     break;
             }
         }

@@ -186,13 +186,13 @@ namespace SourceCode.SharePoint15.Event.WebService
             switch (logtype)
             {
                 case LogType.Information:
-                    logger.LogInformation(LogSourceTypes.SourceCode_Logging_Extension, ExecutingAssembly, ExecutingClass, methodName, message, message, message);
+                    logger.LogInformation(LogSourceTypes.K2SharePointWorkflowIntegration, ExecutingAssembly, ExecutingClass, methodName, message, message, message);
                     break;
                 case LogType.Warning:
-                    logger.LogWarning(LogSourceTypes.SourceCode_Logging_Extension, ExecutingAssembly, ExecutingClass, methodName, message);
+                    logger.LogWarning(LogSourceTypes.K2SharePointWorkflowIntegration, ExecutingAssembly, ExecutingClass, methodName, message);
                     break;
                 case LogType.Error:
-                    logger.LogError(LogSourceTypes.SourceCode_Logging_Extension, ExecutingAssembly, ExecutingClass, methodName, exception, message);
+                    logger.LogError(LogSourceTypes.K2SharePointWorkflowIntegration, ExecutingAssembly, ExecutingClass, methodName, exception, message);
                     break;
             }
         }

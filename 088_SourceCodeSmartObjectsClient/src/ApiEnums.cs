@@ -162,7 +162,12 @@ namespace SourceCode.SmartObjects.Client
         Information,
         Warning,
         Error,
-        General
+        General,
+
+        // The task list's user control (part 096) shows these with the information messages;
+        // appended so the values above stay.
+        Hint,
+        Success
     }
 
     /// <summary>
@@ -290,6 +295,8 @@ namespace SourceCode.SmartObjects.Client
         Report,
         Create,
         // The default method that runs a SmartObject's transaction; the smart wizard runtime asks for it.
-        TransactionSmartMethod
+        TransactionSmartMethod,
+        // The default method that runs when a SmartObject loads; the SmartObject service functions ask for it.
+        LoadEvent
     }
 }

@@ -36,6 +36,14 @@ namespace SourceCode.SmartObjects.Client
 		/// <summary>
 		/// Constructor, and implicityly adds a Join
 		/// </summary>
+		public JoinDetails(SmartObject fromSmartObject, SmartProperty fromProperty, SmartObject toSmartObject, SmartProperty toProperty)
+			: this(fromSmartObject, fromProperty, toSmartObject, toProperty, JoinType.inner)
+		{
+		}
+
+		/// <summary>
+		/// Constructor, and implicityly adds a Join of the given type
+		/// </summary>
 		public JoinDetails(SmartObject fromSmartObject, SmartProperty fromProperty, SmartObject toSmartObject, SmartProperty toProperty, JoinType joinType)
 			: this()
 		{

@@ -93,6 +93,16 @@ namespace SourceCode.Workflow.WizardFramework
 			Host = host;
 		}
 
+		/// <summary>
+		/// Completes the configuration once the wizard has finished. Declared before the page
+		/// navigation members, whose signatures name WPF types, so that an override resolves
+		/// without them.
+		/// </summary>
+		public virtual bool Complete()
+		{
+			return true;
+		}
+
 		public void Activated()
 		{
 			OnActivated();
@@ -201,7 +211,7 @@ namespace SourceCode.Workflow.WizardFramework
 			return true;
 		}
 
-		protected void SetWizardMode(WizardModes mode)
+		public void SetWizardMode(WizardModes mode)
 		{
 			if (_wizardMode == mode)
 				return;
@@ -209,6 +219,7 @@ namespace SourceCode.Workflow.WizardFramework
 			_wizardMode = mode;
 			OnWizardModeChanged(EventArgs.Empty);
 		}
+
 
 		protected virtual void OnWizardModeChanged(EventArgs e)
 		{

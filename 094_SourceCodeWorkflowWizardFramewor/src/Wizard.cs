@@ -20,9 +20,15 @@ namespace SourceCode.Workflow.WizardFramework
 			get { return Definition.Status; }
 		}
 
+		/// <summary>
+		/// The object the wizard was started on: the process, activity or event it configures.
+		/// </summary>
+		public object ContainerObject { get; private set; }
+
 		public override void Initialize(WizardInitializeArgs args)
 		{
 			base.Initialize(args);
+			ContainerObject = args.Parent;
 
 			switch (Status)
 			{
@@ -75,7 +81,7 @@ namespace SourceCode.Workflow.WizardFramework
 		/// <summary>
 		/// Marks the wizard executed once its configuration is complete.
 		/// </summary>
-		public virtual bool Complete()
+		public override bool Complete()
 		{
 			Definition.Status = WizardStatus.Executed;
 			return true;

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Windows;
 using System.Windows.Controls;
+using SourceCode.Workflow.WizardFramework.Controls;
 using SourceCode.Framework;
 
 namespace SourceCode.Workflow.WizardFramework
@@ -14,6 +17,7 @@ namespace SourceCode.Workflow.WizardFramework
 		private bool _visible = true;
 		private bool _enabled = true;
 		private bool _isDisposed;
+		private readonly List<K2Error> _errors = new List<K2Error>();
 
 		public event EventHandler VisibilityChanged;
 		public event EventHandler EnabledChanged;
@@ -95,6 +99,46 @@ namespace SourceCode.Workflow.WizardFramework
 		public void SetPluginContext()
 		{
 			OnSetPluginContext();
+		}
+
+		/// <summary>
+		/// Runs once the page has joined its wizard.
+		/// </summary>
+		public void Initialize()
+		{
+			OnInitialize();
+		}
+
+		/// <summary>
+		/// Marks a control of the page as in error, with the message (and header) its balloon shows.
+		/// </summary>
+		public void ShowK2Error(object applyToControl, string errorMessage)
+		{
+			ShowK2Error(applyToControl, errorMessage, "Error");
+		}
+
+		public void ShowK2Error(object applyToControl, string errorMessage, string header)
+		{
+			K2Error error = _errors.Find(e => e.PlacementControl == applyToControl);
+			if (error == null)
+			{
+				error = new K2Error((UIElement)applyToControl);
+				_errors.Add(error);
+			}
+			error.ErrorMessage = errorMessage;
+			error.Header = header;
+			error.Show();
+		}
+
+		public void HideK2Error(object applyToControl)
+		{
+			K2Error error = _errors.Find(e => e.PlacementControl == applyToControl);
+			if (error != null)
+				error.Close();
+		}
+
+		protected virtual void OnInitialize()
+		{
 		}
 
 		protected virtual bool OnActivate()

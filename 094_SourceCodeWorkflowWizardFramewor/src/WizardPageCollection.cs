@@ -66,6 +66,7 @@ namespace SourceCode.Workflow.WizardFramework
 		protected override void OnInsertComplete(int index, object value)
 		{
 			((WizardPage)value).Wizard = _wizard;
+			((WizardPage)value).Initialize();
 			OnCollectionChanged(NotifyCollectionChangedAction.Add, value);
 		}
 

@@ -10,7 +10,6 @@ using System.Web.UI.HtmlControls;
 using SourceCode.Workflow.TaskList.Configuration;
 using SourceCode.SmartObjects.Client;
 using SourceCode.Security.UserRoleManager.Client;
-using SourceCode.SecurityManagementAPI;
 using System.Configuration;
 using SourceCode.SmartObjects.Client.Filters;
 

@@ -4,6 +4,10 @@ using System.Security.Principal;
 using SourceCode.Workflow.Client;
 using SourceCode.Workflow.Management;
 using SourceCode.Workflow.Management.Criteria;
+using ShareType = SourceCode.Workflow.Client.ShareType;
+using UserStatuses = SourceCode.Workflow.Client.UserStatuses;
+using WorklistShare = SourceCode.Workflow.Client.WorklistShare;
+using WorklistShares = SourceCode.Workflow.Client.WorklistShares;
 using System.Web;
 
 namespace SourceCode.Workflow.TaskList

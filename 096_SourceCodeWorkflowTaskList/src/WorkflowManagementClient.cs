@@ -57,7 +57,7 @@ namespace SourceCode.Workflow.TaskList
         public WorklistShares GetCurrentSharingSettings(string userName)
         {
             if (IsOpen)
-                return Svr.GetCurrentSharingSettings(userName, ShareType.Temporary);
+                return Svr.GetCurrentSharingSettings(userName, ShareType.OOF);
             throw new Exception(NullServer);
         }
 

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.ServiceModel;
 using System.Xml.Linq;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 
 namespace SourceCode.WebDesigner.Designer.Events.InfoPath
 {

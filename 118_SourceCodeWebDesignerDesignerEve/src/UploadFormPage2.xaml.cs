@@ -11,13 +11,13 @@ using System.Xml.Linq;
 using System.ComponentModel;
 using System.Xml.XPath;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using SourceCode.WebDesigner.Designer.Events.InfoPath.Models;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using System.Reflection;
 using SourceCode.WebDesigner.Designer.Events.InfoPath.Sharepoint.Service;
 using SourceCode.WebDesigner.Designer.Events.InfoPath.Sharepoint;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
 

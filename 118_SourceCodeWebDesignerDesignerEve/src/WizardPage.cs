@@ -4,10 +4,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.Aggregates;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 
 namespace SourceCode.WebDesigner.Designer.Events.InfoPath

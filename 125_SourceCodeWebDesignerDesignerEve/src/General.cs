@@ -3,7 +3,7 @@ using System.Windows;
 using System.ServiceModel;
 using System.Xml.Linq;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using System.Collections.Generic;
 using System.Text;
 using System.Linq;

@@ -866,7 +866,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint
         /// <param name="inputs">The inputs.</param>
         /// <param name="listServerRelativeUrl">List server relative URL.</param>
         /// <returns>Collection of runtime fields.</returns>
-        public static List<RuntimeField> GetFilterFields(IList<Property> inputs, string listServerRelativeUrl)
+        public static List<RuntimeField> GetFilterFields(IList<Property> inputs, string listServerRelativeUrl = null)
         {
             if (inputs == null)
             {

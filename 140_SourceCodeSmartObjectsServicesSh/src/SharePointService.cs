@@ -21,6 +21,7 @@ using SourceCode.Web.Utilities;
 
 namespace SourceCode.SmartObjects.Services.SharePoint
 {
+    using AuthenticationMode = SourceCode.SmartObjects.Services.ServiceSDK.Types.AuthenticationMode;
     /// <summary>
     /// Service broker for a collaboration-site server: reads its settings into a per-thread
     /// Configuration, describes lists and libraries as service objects, and executes them with

@@ -12,6 +12,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
     using SourceCode.Forms.Controls.Web.SDK.Utilities;
     using SourceCode.Forms.Controls.Web.Shared;
     using SourceCode.Forms.Web.Controls;
+    using Panel = System.Web.UI.WebControls.Panel;
     using System.Web.Script.Serialization;
 
     /// <summary>

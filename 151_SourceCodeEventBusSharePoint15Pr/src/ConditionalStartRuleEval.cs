@@ -137,8 +137,9 @@ namespace SourceCode.EventBus.SharePoint15.ProcessStarter
                     else
                     {
                         var description = Resources.errorListItemIdNotSet;
-                        logger.LogError(LogSourceTypes.Application, ExecutingAssembly, ExecutingClass, methodname, null,
-                            description);
+                        // The logger reads the message of the exception it is handed, so the error goes as one.
+                        logger.LogError(LogSourceTypes.Application, ExecutingAssembly, ExecutingClass, methodname, new InvalidOperationException(description),
+                            string.Empty);
                     }
                 }
 

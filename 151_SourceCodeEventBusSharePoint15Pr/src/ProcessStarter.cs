@@ -15,7 +15,7 @@ using SourceCode.Framework.Data;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.SharePoint15.EventBus.RemoteEventRecorder;
-using SourceCode.SharePoint15.EventBus.RemoteEventRecorder.EventManagement;
+using static SourceCode.SharePoint15.EventBus.RemoteEventRecorder.EventManagement;
 using SourceCode.SharePoint15.EventBus.RemoteEventRecorder.Objects;
 using SourceCode.SharePoint15.Utilities;
 using SourceCode.SharePoint15.WorkflowIntegration;

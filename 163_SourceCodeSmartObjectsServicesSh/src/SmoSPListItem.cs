@@ -15,6 +15,7 @@ using SourceCode.SmartObjects.Services.SharePoint.Common;
 
 
 using SourceCode.SmartObjects.Services.ServiceSDK;
+using MethodType = SourceCode.SmartObjects.Services.ServiceSDK.Types.MethodType;
 
 #endregion
 

@@ -42,18 +42,18 @@ namespace Sourcecode.WebDesigner.Designer {
             // Required to initialize variables
             InitializeComponent();
 
-            Text1.Text = Resources.ActivityWhoControl_Text1;
-            Text2.Text = Resources.ActivityWhoControl_Text2;
-            Text3.Text = Resources.ActivityWhoControl_Text3;
-            Text4.Text= Resources.ActivityWhoControl_Text4;
-            Text5.Text = Resources.ActivityWhoControl_Text5;
-            SpecifyUsersCheck.Content = Resources.ActivityWhoControl_Text6;
-            AddFavouriteUsersCheck.Content = Resources.ActivityWhoControl_Text7;
-            SerialActivityCheck.Content = Resources.ActivityWhoControl_Text8;
-            NotifyPeople.Content = Resources.ActivityWhoControl_Text9;
+            Text1.Text = Sourcecode.WebDesigner.Designer.Resources.ActivityWhoControl_Text1;
+            Text2.Text = Sourcecode.WebDesigner.Designer.Resources.ActivityWhoControl_Text2;
+            Text3.Text = Sourcecode.WebDesigner.Designer.Resources.ActivityWhoControl_Text3;
+            Text4.Text= Sourcecode.WebDesigner.Designer.Resources.ActivityWhoControl_Text4;
+            Text5.Text = Sourcecode.WebDesigner.Designer.Resources.ActivityWhoControl_Text5;
+            SpecifyUsersCheck.Content = Sourcecode.WebDesigner.Designer.Resources.ActivityWhoControl_Text6;
+            AddFavouriteUsersCheck.Content = Sourcecode.WebDesigner.Designer.Resources.ActivityWhoControl_Text7;
+            SerialActivityCheck.Content = Sourcecode.WebDesigner.Designer.Resources.ActivityWhoControl_Text8;
+            NotifyPeople.Content = Sourcecode.WebDesigner.Designer.Resources.ActivityWhoControl_Text9;
 
-            OKButton.Content = Resources.Button_OK;
-            CancelButton.Content = Resources.Button_Cancel;
+            OKButton.Content = Sourcecode.WebDesigner.Designer.Resources.Button_OK;
+            CancelButton.Content = Sourcecode.WebDesigner.Designer.Resources.Button_Cancel;
                         
             SearchResultScroller.Visibility = Visibility.Collapsed;
             SelectionScroller.Visibility = Visibility.Collapsed;
@@ -270,7 +270,7 @@ namespace Sourcecode.WebDesigner.Designer {
             }
             catch (Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + ex.Message, false);
 
                 // On a failed call, the completion handler still runs with an error payload so the
                 // loader animation stops. The handler then returns on e.Error.
@@ -284,7 +284,7 @@ namespace Sourcecode.WebDesigner.Designer {
 
             if (e.Error != null)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message, false);
 
                 return;
             }
@@ -297,7 +297,7 @@ namespace Sourcecode.WebDesigner.Designer {
             // as an exception.
             if (resultXml.Root.Name == "error" || resultXml.Root.Name == "Error")
             {
-                Page.MainPage.ShowMessage(Resources.Message_ControlCouldNotBeInitialized + "\r" + Page.GetErrorMessage(resultXml), false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ControlCouldNotBeInitialized + "\r" + Page.GetErrorMessage(resultXml), false);
 
                 return;
             }
@@ -376,7 +376,7 @@ namespace Sourcecode.WebDesigner.Designer {
                 XDocument doc = XDocument.Parse(e.Result);
 
                 if (doc.Root.Name == "error" || doc.Root.Name == "Error")
-                    Page.MainPage.ShowMessage(Resources.Message_UnableToPerformSearch + "\r\r" + Page.GetErrorMessage(doc), false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToPerformSearch + "\r\r" + Page.GetErrorMessage(doc), false);
                 else
                 {
 
@@ -449,7 +449,7 @@ namespace Sourcecode.WebDesigner.Designer {
 
             }
             else
-                Page.MainPage.ShowMessage(Resources.Message_UnableToPerformSearch, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToPerformSearch, false);
 
             LoaderAnimation.StopAnimation();
         }

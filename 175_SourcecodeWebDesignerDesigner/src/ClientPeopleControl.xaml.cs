@@ -81,21 +81,21 @@ namespace Sourcecode.WebDesigner.Designer
 		{
 			this.InitializeComponent();
 
-            this.MainFrame.Text = Resources.ClientPeopleHeading;
+            this.MainFrame.Text = Sourcecode.WebDesigner.Designer.Resources.ClientPeopleHeading;
 
-			this.ClientPeopleParticipantName.Text = Resources.ClientPeopleName;
-			this.ClientPeopleParticipantType.Text = Resources.ClientPeopleType;
-			this.ClientPeopleTaskRoute.Text = Resources.ClientPeopleRoute;
-			RuntimeUsers.Content = Resources.ClientPeopleRuntime;
-            AddToFavorites.Content = Resources.ClientPeopleFavorites;
-			NotifyUsers.Content = Resources.ClientPeopleNotify;
-			RouteAllAtOnce.Content = Resources.ClientPeopleRunAtOnce;
-			RouteOneAtATime.Content = Resources.ClientPeopleOneAtATime;
+			this.ClientPeopleParticipantName.Text = Sourcecode.WebDesigner.Designer.Resources.ClientPeopleName;
+			this.ClientPeopleParticipantType.Text = Sourcecode.WebDesigner.Designer.Resources.ClientPeopleType;
+			this.ClientPeopleTaskRoute.Text = Sourcecode.WebDesigner.Designer.Resources.ClientPeopleRoute;
+			RuntimeUsers.Content = Sourcecode.WebDesigner.Designer.Resources.ClientPeopleRuntime;
+            AddToFavorites.Content = Sourcecode.WebDesigner.Designer.Resources.ClientPeopleFavorites;
+			NotifyUsers.Content = Sourcecode.WebDesigner.Designer.Resources.ClientPeopleNotify;
+			RouteAllAtOnce.Content = Sourcecode.WebDesigner.Designer.Resources.ClientPeopleRunAtOnce;
+			RouteOneAtATime.Content = Sourcecode.WebDesigner.Designer.Resources.ClientPeopleOneAtATime;
 
             // Buttons
-            this.AddButton.Content = new IconTextContentControlSmall(new CommonButtonIcons.AddIcon14(), Resources.ClientPeopleAddTaskGroup);
-            this.EditButton.Content = new IconTextContentControlSmall(new CommonButtonIcons.EditIcon14(), Resources.ClientPeopleEditTaskGroup);
-            this.RemoveButton.Content = new IconTextContentControlSmall(new CommonButtonIcons.DeleteIcon14(), Resources.ClientPeopleRemoveTaskGroup);
+            this.AddButton.Content = new IconTextContentControlSmall(new CommonButtonIcons.AddIcon14(), Sourcecode.WebDesigner.Designer.Resources.ClientPeopleAddTaskGroup);
+            this.EditButton.Content = new IconTextContentControlSmall(new CommonButtonIcons.EditIcon14(), Sourcecode.WebDesigner.Designer.Resources.ClientPeopleEditTaskGroup);
+            this.RemoveButton.Content = new IconTextContentControlSmall(new CommonButtonIcons.DeleteIcon14(), Sourcecode.WebDesigner.Designer.Resources.ClientPeopleRemoveTaskGroup);
 
 			RuntimeUsers.Visibility = Visibility.Collapsed;
             NotifyUsers.IsChecked = notify;
@@ -168,8 +168,8 @@ namespace Sourcecode.WebDesigner.Designer
 			// TaskGroupList has at least one child, which holds because either the default group
 			// or the loaded sets are present.
 			if (runtime)
-				this.AddDestination((this.TaskGroupList.Children[0] as TaskGroupControl), new DestinationTemplate(-1, Resources.Destination_RuntimeUser,
-						Resources.Destination_RuntimeUser, "RUNTIME", Resources.Destination_RuntimeUser, "", "", "", "", "", null, ""), false, false);
+				this.AddDestination((this.TaskGroupList.Children[0] as TaskGroupControl), new DestinationTemplate(-1, Sourcecode.WebDesigner.Designer.Resources.Destination_RuntimeUser,
+						Sourcecode.WebDesigner.Designer.Resources.Destination_RuntimeUser, "RUNTIME", Sourcecode.WebDesigner.Designer.Resources.Destination_RuntimeUser, "", "", "", "", "", null, ""), false, false);
 		}
 
 		private void ClientPeopleControl_KeyDown(object sender, KeyEventArgs e)
@@ -585,7 +585,7 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 if (showMessages)
                 {
-                    Page.MainPage.ShowMessage(Resources.ClientPeopleControl_InvalidTaskGroups1, false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.ClientPeopleControl_InvalidTaskGroups1, false);
                     return false;
                 }
             }
@@ -611,7 +611,7 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 if (showMessages)
                 {
-                    Page.MainPage.ShowMessage(Resources.ClientPeopleControl_InvalidTaskGroups2, false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.ClientPeopleControl_InvalidTaskGroups2, false);
                     return false;
                 }
             }
@@ -621,7 +621,7 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 if (showMessages)
                 {
-                    Page.MainPage.ShowMessage(Resources.ClientPeopleControl_InvalidTaskGroups4, false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.ClientPeopleControl_InvalidTaskGroups4, false);
                     return false;
                 }
             }
@@ -769,7 +769,7 @@ namespace Sourcecode.WebDesigner.Designer
         {
             get
             {
-                return Resources.ClientPeople_Title;
+                return Sourcecode.WebDesigner.Designer.Resources.ClientPeople_Title;
             }
         }
 
@@ -1088,7 +1088,7 @@ namespace Sourcecode.WebDesigner.Designer
         private string CreateUniqueDefaultTaskListName(int taskNumber)
         {
             bool nameFound = true;
-            string taskGroupName = string.Format(Resources.TaskGroupDefaultNameWithNumber, taskNumber);
+            string taskGroupName = string.Format(Sourcecode.WebDesigner.Designer.Resources.TaskGroupDefaultNameWithNumber, taskNumber);
 
             foreach (TaskGroupControl tgControl in this.TaskGroupList.Children)
             {

@@ -19,7 +19,6 @@ namespace Sourcecode.WebDesigner.Designer {
     using System.ComponentModel;
     using System.Windows.Threading;
     using Sourcecode.WebDesigner.Designer.Loaders;
-    using Sourcecode.WebDesigner.Designer.DataContracts.FrameworkInterop;
 
     public partial class ContextBrowser : UserControl, IDisposable {
 
@@ -426,7 +425,7 @@ namespace Sourcecode.WebDesigner.Designer {
         /// </summary>
         private void PopulateRefenceFields() {
             _referenceFieldsHeading = null;
-            string refFieldsXml = Process.GetReferenceFieldsXmlForContextBrowser(MainApplication.MainApplicationControl.Process.ReferenceFields, MainApplication.MainApplicationControl.InputData);
+            string refFieldsXml = SourceCode.WebDesigner.Designer.ObjectModel.Process.GetReferenceFieldsXmlForContextBrowser(MainApplication.MainApplicationControl.Process.ReferenceFields, MainApplication.MainApplicationControl.InputData);
             if (!string.IsNullOrEmpty(refFieldsXml)) {
                 XDocument refFieldsData = XDocument.Parse(refFieldsXml);
                 foreach (XElement xe in refFieldsData.Root.Elements()) {
@@ -438,7 +437,7 @@ namespace Sourcecode.WebDesigner.Designer {
         }
 
         private void PopulateForEachField(string forEachName) {
-            string forEachXml = Process.GetForEachFieldXmlForContextBrowser(MainApplication.MainApplicationControl.InputData, forEachName);
+            string forEachXml = SourceCode.WebDesigner.Designer.ObjectModel.Process.GetForEachFieldXmlForContextBrowser(MainApplication.MainApplicationControl.InputData, forEachName);
             if (string.IsNullOrEmpty(forEachXml)) {
                 return;
             }
@@ -459,7 +458,7 @@ namespace Sourcecode.WebDesigner.Designer {
 
             this._dataFieldsHeading = null;
 
-            string dataFieldsXml = Process.GetDataFieldsXmlForContextBrowser(_tempDataFields.ToArray());
+            string dataFieldsXml = SourceCode.WebDesigner.Designer.ObjectModel.Process.GetDataFieldsXmlForContextBrowser(_tempDataFields.ToArray());
 
             if (!string.IsNullOrEmpty(dataFieldsXml)) {
                 XDocument dataFieldsData = XDocument.Parse(dataFieldsXml);
@@ -710,7 +709,7 @@ namespace Sourcecode.WebDesigner.Designer {
             this._wizardContainer.ResizeContextBrowser(newWidth);
         }
 
-        internal void OnContextMenu(ContextMenuEventArgs e) {
+        internal void OnContextMenu(MVC.ContextMenuEventArgs e) {
             // Offers the menu to each group in order and stops at the first that handles it.
             foreach (ContextRuleGroupControl contextRuleGroupControl in ItemsStack.Children) {
                 contextRuleGroupControl.OnContextMenu(this, e);

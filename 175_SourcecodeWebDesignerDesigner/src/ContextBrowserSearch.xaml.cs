@@ -22,7 +22,7 @@ namespace Sourcecode.WebDesigner.Designer
 		public ContextBrowserSearch()
 		{
 			InitializeComponent();
-      SearchType.Text = Resources.ContextBrowserSearch_Search;
+      SearchType.Text = Sourcecode.WebDesigner.Designer.Resources.ContextBrowserSearch_Search;
       // Only Safari gets an extra KeyUp handler for backspace. Passing true for handledEventsToo
       // lets it run even when the TextBox has already handled the key.
       if (HtmlPage.BrowserInformation.ProductName == "Safari")

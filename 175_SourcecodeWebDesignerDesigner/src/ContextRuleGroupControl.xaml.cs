@@ -162,9 +162,9 @@ namespace Sourcecode.WebDesigner.Designer
                         ContextRuleTemplate template = new ContextRuleTemplate(resolver, imageName, element);
 
                         // a group of 1, that will never be shown
-                        ContextRuleGroupItemControl itemControl = new ContextRuleGroupItemControl(null, template, new ServerWizardIcon(template.ImageName, ServerWizardIconSizes.s16), null, null, doSilverlightDrag, true);
+                        ContextRuleGroupItemControl itemControl = new ContextRuleGroupItemControl(null, template, new ServerWizardIcon(template.ImageName, ServerWizardIconSizes.s16), null, null, doSilverlightDrag, true, _isDataField);
 
-                        ItemsStack.Children.Add(new ContextRuleGroupItemControl(_dragDropPanel, template, new ServerWizardIcon(template.ImageName, ServerWizardIconSizes.s16), itemControl, element, doSilverlightDrag, false));
+                        ItemsStack.Children.Add(new ContextRuleGroupItemControl(_dragDropPanel, template, new ServerWizardIcon(template.ImageName, ServerWizardIconSizes.s16), itemControl, element, doSilverlightDrag, false, _isDataField));
                     }
                     else
                     {

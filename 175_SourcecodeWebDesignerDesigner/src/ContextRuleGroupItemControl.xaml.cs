@@ -261,7 +261,7 @@ namespace Sourcecode.WebDesigner.Designer
       if (_isDeleting)
         return;
 
-      string message = String.Format(_isDeletableExpression ? Resources.Message_AreYouSureYouWantToDeleteSavedExpression : Resources.Message_AreYouSureYouWantToDeleteSavedInlineFunction, this.FieldName.Text);
+      string message = String.Format(_isDeletableExpression ? Sourcecode.WebDesigner.Designer.Resources.Message_AreYouSureYouWantToDeleteSavedExpression : Sourcecode.WebDesigner.Designer.Resources.Message_AreYouSureYouWantToDeleteSavedInlineFunction, this.FieldName.Text);
       MessageBoxControl mc = Page.MainPage.ShowMessage(message, true);
       
       EventHandler yes = null;
@@ -291,7 +291,7 @@ namespace Sourcecode.WebDesigner.Designer
     /// </summary>
     void c_DeleteObjectForLaterUseCompleted(object sender, FrameworkInterop.DeleteObjectForLaterUseCompletedEventArgs e)
     {
-      string errorMessage = String.Format(_isDeletableExpression ? Resources.Message_UnableToDeleteSavedExpression : Resources.Message_UnableToDeleteSavedInlineFunction, this.FieldName.Text);
+      string errorMessage = String.Format(_isDeletableExpression ? Sourcecode.WebDesigner.Designer.Resources.Message_UnableToDeleteSavedExpression : Sourcecode.WebDesigner.Designer.Resources.Message_UnableToDeleteSavedInlineFunction, this.FieldName.Text);
 
       _isDeleting = false;
       this.Opacity = 1;
@@ -302,7 +302,7 @@ namespace Sourcecode.WebDesigner.Designer
 
         if (e.Error != null)
         {
-          result = "<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>";
+          result = "<Error>" + Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>";
         }
         else
         {

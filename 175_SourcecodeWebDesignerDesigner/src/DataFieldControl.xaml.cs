@@ -31,8 +31,8 @@ namespace Sourcecode.WebDesigner.Designer
             TypeCombo.SelectedItemData = listItem.DataField.UIType;
             TypeCombo.SelectedItemText = listItem.DataField.DisplayType;
             
-            chkTrue.Content = Resources.RadioButtonTrueValue;
-            chkFalse.Content = Resources.RadioButtonFalseValue;
+            chkTrue.Content = Sourcecode.WebDesigner.Designer.Resources.RadioButtonTrueValue;
+            chkFalse.Content = Sourcecode.WebDesigner.Designer.Resources.RadioButtonFalseValue;
 
             // Shows the editor that matches the stored type. The comparison ignores case, so
             // "system.datetime" also matches the "System.DateTime" key used in the type list. Any
@@ -101,7 +101,7 @@ namespace Sourcecode.WebDesigner.Designer
             _isEdit = false;
             Initialize();
             TypeCombo.SelectedItemData = "System.String";
-            TypeCombo.SelectedItemText = Resources.DataFieldControl_TypeComboString;
+            TypeCombo.SelectedItemText = Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboString;
         }
 
         /// <summary>
@@ -112,25 +112,25 @@ namespace Sourcecode.WebDesigner.Designer
         private void Initialize()
         {
             InitializeComponent();
-            MainFrame.Text = Resources.DataFieldsControl_Text1;
-            TypeCombo.SetDefaultText(Resources.DataFieldControl_TypeComboDefaultValue);
-            TypeCombo.AddItem(Resources.DataFieldControl_TypeComboBoolean, "System.Boolean");
-            TypeCombo.AddItem(Resources.DataFieldControl_TypeComboDateTime, "System.DateTime");
-            TypeCombo.AddItem(Resources.DataFieldControl_TypeComboDecimal, "System.Decimal");
-            TypeCombo.AddItem(Resources.DataFieldControl_TypeComboDouble, "System.Double");
-            TypeCombo.AddItem(Resources.DataFieldControl_TypeComboInteger, "System.Int32");
-            TypeCombo.AddItem(Resources.DataFieldControl_TypeComboLong, "System.Int64");
+            MainFrame.Text = Sourcecode.WebDesigner.Designer.Resources.DataFieldsControl_Text1;
+            TypeCombo.SetDefaultText(Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboDefaultValue);
+            TypeCombo.AddItem(Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboBoolean, "System.Boolean");
+            TypeCombo.AddItem(Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboDateTime, "System.DateTime");
+            TypeCombo.AddItem(Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboDecimal, "System.Decimal");
+            TypeCombo.AddItem(Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboDouble, "System.Double");
+            TypeCombo.AddItem(Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboInteger, "System.Int32");
+            TypeCombo.AddItem(Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboLong, "System.Int64");
             // Person/Group is not a .NET type. GetDataFieldListItem and UpdateDataFieldListItem
             // store it as System.String in Type and keep "Person/Group" in UIType.
-            TypeCombo.AddItem(Resources.DataFieldControl_TypeComboPersonGroup, "Person/Group");
-            TypeCombo.AddItem(Resources.DataFieldControl_TypeComboString, "System.String");
+            TypeCombo.AddItem(Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboPersonGroup, "Person/Group");
+            TypeCombo.AddItem(Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboString, "System.String");
             // Read-only, so the type can only be chosen from the list, never typed in.
             TypeCombo.SelectionText.IsReadOnly = true;
-            Text2.Text = Resources.DataFieldControl_Text2;
-            Text3.Text = Resources.DataFieldControl_Text3;
-            Text4.Text = Resources.DataFieldControl_Text4;
-            Text5.Text = Resources.DataFieldControl_Text5;
-            Text6.Text = Resources.DataFieldControl_Text6;
+            Text2.Text = Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_Text2;
+            Text3.Text = Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_Text3;
+            Text4.Text = Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_Text4;
+            Text5.Text = Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_Text5;
+            Text6.Text = Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_Text6;
             // Limits the date column of the embedded picker so the hour, minute and AM/PM
             // drop-downs still fit in the 400-wide page.
             DefaultDateTimePicker.layoutRoot.ColumnDefinitions[0].MaxWidth = 140;
@@ -191,7 +191,7 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 if (showMessages)
                 {
-                    Page.MainPage.ShowMessage(Resources.DataField_SpecifyDataFieldName, false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.DataField_SpecifyDataFieldName, false);
                 }
                 return false;
             }
@@ -202,7 +202,7 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 if (showMessages)
                 {
-                    Page.MainPage.ShowMessage(String.Format(Resources.DataFieldName_InvalidChars, invalidChars, MVCBaseObject.ExtensiveInvalidCharacters), false);
+                    Page.MainPage.ShowMessage(String.Format(Sourcecode.WebDesigner.Designer.Resources.DataFieldName_InvalidChars, invalidChars, MVCBaseObject.ExtensiveInvalidCharacters), false);
                     
                 }
                 return false;
@@ -214,7 +214,7 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 if (showMessages)
                 {
-                    Page.MainPage.ShowMessage(String.Format(Resources.DataFieldDescription_InvalidChars, invalidChars, MVCBaseObject.SimpleInvalidCharacters), false);
+                    Page.MainPage.ShowMessage(String.Format(Sourcecode.WebDesigner.Designer.Resources.DataFieldDescription_InvalidChars, invalidChars, MVCBaseObject.SimpleInvalidCharacters), false);
                     
                 }
                 return false;
@@ -227,7 +227,7 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 if (showMessages)
                 {
-                    Page.MainPage.ShowMessage(Resources.DataField_SpecifyDataFieldType, false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.DataField_SpecifyDataFieldType, false);
                 }
                 return false;
             }
@@ -243,7 +243,7 @@ namespace Sourcecode.WebDesigner.Designer
                     {
                         if (showMessages)
                         {
-                            Page.MainPage.ShowMessage(Resources.DataField_InvalidDateTime, false);
+                            Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.DataField_InvalidDateTime, false);
                         }
                         return false;                       
                     }
@@ -259,7 +259,7 @@ namespace Sourcecode.WebDesigner.Designer
                         {
                             if (showMessages)
                             {
-                                Page.MainPage.ShowMessage(String.Format(Resources.DataField_InvalidDefaultValue, DefaultValueText.Text, Resources.DataFieldControl_TypeComboDecimal), false);
+                                Page.MainPage.ShowMessage(String.Format(Sourcecode.WebDesigner.Designer.Resources.DataField_InvalidDefaultValue, DefaultValueText.Text, Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboDecimal), false);
                             }
                             return false;
                         }
@@ -271,7 +271,7 @@ namespace Sourcecode.WebDesigner.Designer
                         {
                             if (showMessages)
                             {
-                                Page.MainPage.ShowMessage(String.Format(Resources.DataField_InvalidDefaultValue, DefaultValueText.Text, Resources.DataFieldControl_TypeComboDouble), false);
+                                Page.MainPage.ShowMessage(String.Format(Sourcecode.WebDesigner.Designer.Resources.DataField_InvalidDefaultValue, DefaultValueText.Text, Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboDouble), false);
                             }
                             return false;
                         }
@@ -283,7 +283,7 @@ namespace Sourcecode.WebDesigner.Designer
                         {
                             if (showMessages)
                             {
-                                Page.MainPage.ShowMessage(String.Format(Resources.DataField_InvalidDefaultValue, DefaultValueText.Text, Resources.DataFieldControl_TypeComboLong), false);
+                                Page.MainPage.ShowMessage(String.Format(Sourcecode.WebDesigner.Designer.Resources.DataField_InvalidDefaultValue, DefaultValueText.Text, Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboLong), false);
                             }
                             return false;
                         }
@@ -295,7 +295,7 @@ namespace Sourcecode.WebDesigner.Designer
                         {
                             if (showMessages)
                             {
-                                Page.MainPage.ShowMessage(String.Format(Resources.DataField_InvalidDefaultValue, DefaultValueText.Text, Resources.DataFieldControl_TypeComboInteger), false);
+                                Page.MainPage.ShowMessage(String.Format(Sourcecode.WebDesigner.Designer.Resources.DataField_InvalidDefaultValue, DefaultValueText.Text, Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboInteger), false);
                             }
                             return false;
                         }
@@ -346,7 +346,7 @@ namespace Sourcecode.WebDesigner.Designer
         /// </summary>
         public string PageTitle
         {
-            get { return _isEdit ? Resources.DataFieldsWizardEdit_PageTitle : Resources.DataFieldsWizardAdd_PageTitle; }
+            get { return _isEdit ? Sourcecode.WebDesigner.Designer.Resources.DataFieldsWizardEdit_PageTitle : Sourcecode.WebDesigner.Designer.Resources.DataFieldsWizardAdd_PageTitle; }
         }
 
         public string PageHeading

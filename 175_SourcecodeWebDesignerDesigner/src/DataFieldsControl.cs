@@ -11,7 +11,6 @@ using Sourcecode.WebDesigner.Designer.CommonButtonIcons;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.Collections.Generic;
 using Sourcecode.WebDesigner.Designer.DragDrop;
-using Sourcecode.WebDesigner.Designer.DragDrop.Behaviours;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.DesignerPlugin;
 
@@ -174,14 +173,14 @@ namespace Sourcecode.WebDesigner.Designer
         {
             InitializeComponent();
 
-            AddButton.Content = new IconTextContentControlSmall(new AddIcon14(), Properties.Resources.Button_Add);
-            EditButton.Content = new IconTextContentControlSmall(new EditIcon14(), Properties.Resources.Button_Edit);
-            RemoveButton.Content = new IconTextContentControlSmall(new DeleteIcon14(), Properties.Resources.Button_Remove);
-            RemoveAllButton.Content = new IconTextContentControlSmall(new DeleteAllIcon14(), Properties.Resources.Button_RemoveAll);
+            AddButton.Content = new IconTextContentControlSmall(new AddIcon14(), Sourcecode.WebDesigner.Designer.Resources.Button_Add);
+            EditButton.Content = new IconTextContentControlSmall(new EditIcon14(), Sourcecode.WebDesigner.Designer.Resources.Button_Edit);
+            RemoveButton.Content = new IconTextContentControlSmall(new DeleteIcon14(), Sourcecode.WebDesigner.Designer.Resources.Button_Remove);
+            RemoveAllButton.Content = new IconTextContentControlSmall(new DeleteAllIcon14(), Sourcecode.WebDesigner.Designer.Resources.Button_RemoveAll);
 
-            MainFrame.Text = Properties.Resources.DataFieldsControl_Text1;
-            Text2.Text = Properties.Resources.DataFieldsControl_Text2;
-            Text3.Text = Properties.Resources.DataFieldsControl_Text3;
+            MainFrame.Text = Sourcecode.WebDesigner.Designer.Resources.DataFieldsControl_Text1;
+            Text2.Text = Sourcecode.WebDesigner.Designer.Resources.DataFieldsControl_Text2;
+            Text3.Text = Sourcecode.WebDesigner.Designer.Resources.DataFieldsControl_Text3;
             CheckButtons();
         }
 
@@ -300,7 +299,7 @@ namespace Sourcecode.WebDesigner.Designer
 
         public string PageTitle
         {
-            get { return Properties.Resources.DataFieldsWizard_PageTitle; }
+            get { return Sourcecode.WebDesigner.Designer.Resources.DataFieldsWizard_PageTitle; }
         }
 
         public string PageHeading
@@ -523,7 +522,7 @@ namespace Sourcecode.WebDesigner.Designer
                         }
                         else
                         {
-                            Page.MainPage.ShowMessage(string.Format(Designer.Properties.Resources.DataField_ExistingDataFieldName, s), false);
+                            Page.MainPage.ShowMessage(string.Format(Designer.Resources.DataField_ExistingDataFieldName, s), false);
                         }
                     }
                 }
@@ -594,7 +593,7 @@ namespace Sourcecode.WebDesigner.Designer
                             }
                             else
                             {
-                                Page.MainPage.ShowMessage(string.Format(Designer.Properties.Resources.DataField_ExistingDataFieldName, s), false);
+                                Page.MainPage.ShowMessage(string.Format(Designer.Resources.DataField_ExistingDataFieldName, s), false);
 
                             }
                         }

@@ -25,6 +25,7 @@ namespace Sourcecode.WebDesigner.Designer
         Export,
         ShareProcess,
         DesignerOptions,
-        GeneralHelp
+        GeneralHelp,
+        MessageControl
     }
 }

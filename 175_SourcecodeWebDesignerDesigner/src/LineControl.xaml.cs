@@ -1,3 +1,4 @@
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +10,6 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 

@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 using System.Xml.XPath;
 using System.Xml.Linq;
 using System.Windows.Browser;
-using Sourcecode.WebDesigner.DesignerPlugin;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 
 namespace Sourcecode.WebDesigner.Designer
@@ -157,7 +156,7 @@ namespace Sourcecode.WebDesigner.Designer
                 }
                 catch (Exception e)
                 {
-                    Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Message, false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Message, false);
                     // Feeds the failure through the normal completion path so _isSearching and the
                     // cursor are reset and SearchException is raised.
                     this.c_GetUsersPerDomainCompleted(null, new FrameworkInterop.GetUsersPerDomainCompletedEventArgs(new Object[] { "<Error>" + e.Message + "</Error>" }, e, false, null)); 
@@ -173,7 +172,7 @@ namespace Sourcecode.WebDesigner.Designer
                 }
                 catch (Exception e)
                 {
-                    Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Message, false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Message, false);
                     this.c_GetUsersCompleted(null, new FrameworkInterop.GetUsersCompletedEventArgs(new Object[] { "<Error>" + e.Message + "</Error>" }, e, false, null));
                 }
             }
@@ -190,7 +189,7 @@ namespace Sourcecode.WebDesigner.Designer
 
             if (exception != null)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + exception.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + exception.Message, false);
                 if (SearchException != null)
                     SearchException(this, EventArgs.Empty);
                 return;
@@ -206,7 +205,7 @@ namespace Sourcecode.WebDesigner.Designer
                     if (x.Root.Name == "error" || x.Root.Name == "Error")
                     {
                         if (this.SearchCompleted == null)
-                            Page.MainPage.ShowMessage( Resources.Message_UnableToPerformSearch + "\r\r" + Page.GetErrorMessage(x), false);
+                            Page.MainPage.ShowMessage( Sourcecode.WebDesigner.Designer.Resources.Message_UnableToPerformSearch + "\r\r" + Page.GetErrorMessage(x), false);
                     }
                 }
             }

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows;
 using System.Xml.Linq;
-using Sourcecode.WebDesigner.Designer.Graphics;
 using Sourcecode.WebDesigner.Designer.PeopleIcons;
 
 namespace Sourcecode.WebDesigner.Designer

@@ -77,7 +77,7 @@ namespace Sourcecode.WebDesigner.Designer
                 //cleanup all recent processes
                 _recentProcesses.Clear();
 
-                Page.MainPage.ShowMessage(Resources.Message_UnableToLoadSpecifiedProcess);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToLoadSpecifiedProcess);
                 // CreateBlankProcess replaces _process, so InitializeMVC must come after it to
                 // bind the designer to the new blank process and not the old one.
                 CreateBlankProcess();
@@ -146,7 +146,7 @@ namespace Sourcecode.WebDesigner.Designer
                     else
                     {
                         ClearProcess(true, false, true);
-                        Page.MainPage.ShowMessage(Resources.Message_CantLoadProcessInvalidContextType);
+                        Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_CantLoadProcessInvalidContextType);
                     }
 
                     UpdateProcessName();
@@ -167,7 +167,7 @@ namespace Sourcecode.WebDesigner.Designer
         {
             if (e.Error != null)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message);
 
                 //hide animations
                 HideLoaderAnimation();
@@ -189,7 +189,7 @@ namespace Sourcecode.WebDesigner.Designer
         {
             if (e.Error != null)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message);
 
                 //hide animations
                 HideLoaderAnimation();
@@ -239,7 +239,7 @@ namespace Sourcecode.WebDesigner.Designer
             else
             {
                 ClearProcess(true, false, true);
-                Page.MainPage.ShowMessage(Resources.Message_CantLoadProcessInvalidContextType);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_CantLoadProcessInvalidContextType);
 
             }
         }
@@ -463,7 +463,7 @@ namespace Sourcecode.WebDesigner.Designer
                                 if (!muliipleBackOutcomesMessageDisplayed)
                                 {
                                     //wizard activities can't have return outcomes
-                                    Page.MainPage.ShowMessage(Resources.OutcomesWizard_NoBackOutcomes);
+                                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.OutcomesWizard_NoBackOutcomes);
                                     muliipleBackOutcomesMessageDisplayed = true;
                                 }
                                 continue;
@@ -996,7 +996,7 @@ namespace Sourcecode.WebDesigner.Designer
                     XDocument doc = XDocument.Parse(xml);
                     if (doc.Root.Name == "error" || doc.Root.Name == "Error")
                     {
-                        Page.MainPage.ShowMessage(Resources.Message_UnableToLoadProcess + "\r\r" + Page.GetErrorMessage(doc));
+                        Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToLoadProcess + "\r\r" + Page.GetErrorMessage(doc));
                         if (MainApplicationControl.ProcessLoaded != null)
                         {
                             MainApplicationControl.ProcessLoaded(Page.MainPage, EventArgs.Empty);
@@ -1012,7 +1012,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
             catch (Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorParsingProcessXml + "\r" + ex.Message + "\r" + ex.StackTrace);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorParsingProcessXml + "\r" + ex.Message + "\r" + ex.StackTrace);
             }
 
             if (MainApplicationControl.ProcessLoaded != null)

@@ -16,10 +16,8 @@ using SourceCode.WebDesigner.DesignerPlugin;
 using System.Diagnostics;
 using Sourcecode.WebDesigner.Designer.Ribbon;
 using System.ServiceModel;
-using SourceCode.WebDesigner.Designer.ObjectModel.ProcessElements;
 using System.ServiceModel.Channels;
 using Sourcecode.WebDesigner.Designer.ProcessNavigator;
-using System.Windows.Input.Touch;
 using System.Windows.Controls.Primitives;
 using System.Windows.Automation;
 using System.Windows.Browser;
@@ -106,7 +104,7 @@ namespace Sourcecode.WebDesigner.Designer
                         catch (Exception ex)
                         {
                             mainScreenSettingsPlugins = null;
-                            Page.MainPage.ShowMessage(string.Format(Resources.Message_PluginCreateError, MainApplicationControl.Plugins["MAINSCREENSETTINGS"].GetClass()) + "\r" + ex.Message);
+                            Page.MainPage.ShowMessage(string.Format(Sourcecode.WebDesigner.Designer.Resources.Message_PluginCreateError, MainApplicationControl.Plugins["MAINSCREENSETTINGS"].GetClass()) + "\r" + ex.Message);
                         }
                     }
                     // Built for page 2 as well, even though it is not added there. The Closed
@@ -146,7 +144,7 @@ namespace Sourcecode.WebDesigner.Designer
                                 try
                                 {
                                     PluginContainer pc = new PluginContainer("UserForm", plugin as IPlugin);
-                                    pc.PageTitle = Resources.Plugin_StartFormPageTitle;
+                                    pc.PageTitle = Sourcecode.WebDesigner.Designer.Resources.Plugin_StartFormPageTitle;
                                     // On page 1 the plugin pages are created but not added. Their
                                     // results are still appended to SettingsData when the wizard
                                     // finishes.
@@ -183,7 +181,7 @@ namespace Sourcecode.WebDesigner.Designer
                         string.Empty,
                         true,
                         double.NaN);
-                    newOutcomesWizardControl.PageTitle = Resources.OutcomesWizard_ProcessSettingsPageTitle;
+                    newOutcomesWizardControl.PageTitle = Sourcecode.WebDesigner.Designer.Resources.OutcomesWizard_ProcessSettingsPageTitle;
 
                     popContainer.AddPage(newOutcomesWizardControl, page == 3);
                 }
@@ -205,7 +203,7 @@ namespace Sourcecode.WebDesigner.Designer
                                     try
                                     {
                                         PluginContainer pc = new PluginContainer(string.Empty, plugin as IPlugin);
-                                        pc.SetHeading(Resources.ProcessRights_PageTitle);
+                                        pc.SetHeading(Sourcecode.WebDesigner.Designer.Resources.ProcessRights_PageTitle);
                                         popContainer.AddPage(pc, page == 5);
 
                                         // Called once per added rights page, with the same values
@@ -369,13 +367,13 @@ namespace Sourcecode.WebDesigner.Designer
                         mainScreenSettingsPlugins = MainApplicationControl.Plugins["MAINSCREENSETTINGS"].CreatePlugin(DesignerPluginTypes.Class, _process.SettingsData, _currentProcessSettingsWizardContainer);
                         if (mainScreenSettingsPlugins.Count != 1)
                         {
-                            throw new Exception(string.Format(Resources.OnlyOnePage, mainScreenSettingsPlugins.Count.ToString()));
+                            throw new Exception(string.Format(Sourcecode.WebDesigner.Designer.Resources.OnlyOnePage, mainScreenSettingsPlugins.Count.ToString()));
                         }
                     }
                     catch (Exception ex)
                     {
                         mainScreenSettingsPlugins = null;
-                        Page.MainPage.ShowMessage(string.Format(Resources.Message_PluginCreateError, MainApplicationControl.Plugins["MAINSCREENSETTINGS"].GetClass()) + "\r" + ex.Message);
+                        Page.MainPage.ShowMessage(string.Format(Sourcecode.WebDesigner.Designer.Resources.Message_PluginCreateError, MainApplicationControl.Plugins["MAINSCREENSETTINGS"].GetClass()) + "\r" + ex.Message);
                     }
                 }
                 saveProcessControl = new SaveProcessControl(mainScreenSettingsPlugins != null ? mainScreenSettingsPlugins[0] : null);
@@ -392,7 +390,7 @@ namespace Sourcecode.WebDesigner.Designer
                             try
                             {
                                 PluginContainer pc = new PluginContainer("UserForm", plugin as IPlugin);
-                                pc.PageTitle = Resources.Plugin_StartFormPageTitle;
+                                pc.PageTitle = Sourcecode.WebDesigner.Designer.Resources.Plugin_StartFormPageTitle;
                                 if (plugin is IPluginHideOnFirstRun)
                                 {
                                     // Pages that ask to be hidden on first run are still shown if

@@ -65,7 +65,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
             catch(Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
                 // A synthetic completion carrying the error is raised so the same completion path
                 // runs as for a failed asynchronous call.
                 c_SaveProcessXMLCompleted(null, new SaveProcessXMLCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
@@ -259,9 +259,9 @@ namespace Sourcecode.WebDesigner.Designer
                 // e.Result throws when the download itself failed, so e.Error is checked first to
                 // choose which details to show.
                 if (e.Error != null)
-                    Page.MainPage.ShowMessage(Resources.Message_UnableToLoadPlugin + "\r" + ex.Message + "\r" + e.Error.Message + "\r" + (e.Error.InnerException != null ? e.Error.InnerException.Message : ""),false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToLoadPlugin + "\r" + ex.Message + "\r" + e.Error.Message + "\r" + (e.Error.InnerException != null ? e.Error.InnerException.Message : ""),false);
                 else
-                    Page.MainPage.ShowMessage(Resources.Message_UnableToLoadPlugin + "\r" + ex.Message + "\r" + e.Result + "\r" + (ex.InnerException != null ? ex.InnerException.Message : ""), false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToLoadPlugin + "\r" + ex.Message + "\r" + e.Result + "\r" + (ex.InnerException != null ? ex.InnerException.Message : ""), false);
             }
             CheckAllPluginsLoaded();
         }
@@ -290,7 +290,7 @@ namespace Sourcecode.WebDesigner.Designer
                         string version = HtmlPage.Document.GetElementById("FileVersion").GetAttribute("value");
                         dependency = dependency.Replace(".bin", "." + version + ".bin");
 
-                        WebClient webClient = new WebClient() { AllowReadStreamBuffering = true };
+                        WebClient webClient = new WebClient();
                         webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(OnPluginDependencyLoaded);
                         // The URI is relative, so it resolves against the location the application
                         // was served from.
@@ -333,7 +333,7 @@ namespace Sourcecode.WebDesigner.Designer
                 }
                 dataField.Type = "system.string";
                 dataField.UIType = "system.string";
-                dataField.DisplayType = Resources.DataFieldControl_TypeComboString;
+                dataField.DisplayType = Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboString;
                 _process.DataFields.Add(dataField);
             }
         }
@@ -357,7 +357,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
             catch (Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
                 c_GetProcessTemplatesCompleted(null, new GetProcessTemplatesCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
             }
         }
@@ -391,7 +391,7 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 // The failure is passed on as <Error> markup so GetTemplateIdToLoad reports it.
                 // That happens only when the input asks for a TemplateName.
-                GetTemplateIdToLoad("<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>");
+                GetTemplateIdToLoad("<Error>" + Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>");
             }
         }
 
@@ -412,7 +412,7 @@ namespace Sourcecode.WebDesigner.Designer
             XDocument xdoc = XDocument.Parse(data);
             if (StringComparer.OrdinalIgnoreCase.Equals(xdoc.Root.Name.LocalName, "Error"))
             {
-                Page.MainPage.ShowMessage(Resources.Message_NoProcessTemplatesLoaded + "\r\r" + Page.GetErrorMessage(xdoc), false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_NoProcessTemplatesLoaded + "\r\r" + Page.GetErrorMessage(xdoc), false);
             }
 
             else
@@ -460,7 +460,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
             catch (Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
                 c_GetProcessTemplateXmlCompleted(null,new GetProcessTemplateXmlCompletedEventArgs(new object[]{"<Error>" + ex.Message + "</Error>"}, ex,false,null));
             }
         }
@@ -480,7 +480,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
             else
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
             }
 
         }
@@ -558,7 +558,7 @@ namespace Sourcecode.WebDesigner.Designer
 
             if (e.Error != null)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
                 return;
             }
             OnProcessSaved(e.Result);
@@ -570,7 +570,7 @@ namespace Sourcecode.WebDesigner.Designer
 
             if (e.Error != null)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
                 return;
             }
             OnProcessSaved(e.Result);

@@ -3,19 +3,15 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
 using System.Collections.Generic;
-using SourceCode.WebDesigner.Designer.MVC;
 using Sourcecode.WebDesigner.Designer.MVC;
 using System.Windows.Browser;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System;
 using System.Xml.XPath;
 using SourceCode.WebDesigner.DesignerPlugin;
-using Sourcecode.WebDesigner.SharedObject;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation;
-using Sourcecode.WebDesigner.Designer.PopupDrag;
 using Sourcecode.WebDesigner.Designer.DragDrop;
-using Sourcecode.WebDesigner.Designer.Deployment;
 
 namespace Sourcecode.WebDesigner.Designer
 {

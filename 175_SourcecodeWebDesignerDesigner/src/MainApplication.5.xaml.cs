@@ -12,7 +12,6 @@ using System.Windows.Controls.Primitives;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Linq;
-using SourceCode.WebDesigner.Designer.Common;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 
@@ -673,7 +672,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
             catch (Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
                 // Connection failures go through the normal completion path, with an Error
                 // document and the exception, so the loading cleanup runs in one place.
                 c_GetProcessXMLCompleted(null, new Sourcecode.WebDesigner.Designer.FrameworkInterop.GetProcessXMLCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
@@ -700,7 +699,7 @@ namespace Sourcecode.WebDesigner.Designer
                     }
                     catch (Exception ex)
                     {
-                        Page.MainPage.ShowMessage(string.Format(Resources.Message_PluginCreateError, MainApplicationControl.Plugins["PROCESSLOADPREPROCESSOR"].GetClass()) + "\r" + ex.Message, false);
+                        Page.MainPage.ShowMessage(string.Format(Sourcecode.WebDesigner.Designer.Resources.Message_PluginCreateError, MainApplicationControl.Plugins["PROCESSLOADPREPROCESSOR"].GetClass()) + "\r" + ex.Message, false);
                     }
 
                     Popup popup = Page.MainPage.ShowPopup(popContainer, null, true, false);
@@ -750,7 +749,7 @@ namespace Sourcecode.WebDesigner.Designer
         {
             if (e.Error != null)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
 
                 this.HideLoaderAnimation();
                 // The process is cleared and ProcessLoaded is still raised on error, so listeners

@@ -18,14 +18,10 @@ using System.ServiceModel.Channels;
 using Sourcecode.WebDesigner.Designer.FrameworkInterop;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.SmartMessages;
-using Sourcecode.WebDesigner.Designer.Utilities;
-using Sourcecode.WebDesigner.Designer.VisualComponents.Modal;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.ProcessNavigator;
 using SourceCode.WebDesigner.DesignerPlugin;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.GuidedCreation;
 
 #pragma warning disable 1591
 
@@ -34,6 +30,13 @@ namespace Sourcecode.WebDesigner.Designer
     public partial class MainApplication : UserControl, IDragDrop, IContent, IContextMenu
     {
         public void OnDragLeave(object dragdata, MouseEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// A drop goes to the target OnDragOver handed back, never to the application itself.
+        /// </summary>
+        public void OnDrop(object dragData, MouseEventArgs e)
         {
         }
 
@@ -599,7 +602,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
             catch (Exception ex)
             {   
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + ex.Message, false);
                 // A synchronous failure is sent through the normal completion path with an <Error>
                 // result, so the loader is hidden. The exception is also set as Error, so the
                 // handler rebuilds the message from it.
@@ -616,7 +619,7 @@ namespace Sourcecode.WebDesigner.Designer
                 int processId = (int)e.UserState;
                 string xml = "";
                 if (e.Error != null)
-                    xml = "<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message + "</Error>";
+                    xml = "<Error>" + Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message + "</Error>";
                 else
                     xml = e.Result;
                 XDocument result = !string.IsNullOrEmpty(xml) ? XDocument.Parse(xml) : null;
@@ -627,7 +630,7 @@ namespace Sourcecode.WebDesigner.Designer
                     // failure.
                     if (result.Root.Name == "error" || result.Root.Name == "Error")
                     {
-                        Page.MainPage.ShowMessage(Resources.Message_UnableToDeleteProcess + " - " + Page.GetErrorMessage(result), false);
+                        Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToDeleteProcess + " - " + Page.GetErrorMessage(result), false);
                         return;
                     }
                 }
@@ -640,7 +643,7 @@ namespace Sourcecode.WebDesigner.Designer
                     HtmlPage.Window.Invoke("ProcessDeleted", MainApplicationControl.Process.ID.ToString(), MainApplicationControl.Process.CategoryId.ToString());
                 }
 
-                Page.MainPage.ShowMessage(Resources.Message_ProcessDeleted, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ProcessDeleted, false);
                 ClearProcess(true, false, true);
                 RemoveRecentProcess(processId);
             }
@@ -823,7 +826,7 @@ namespace Sourcecode.WebDesigner.Designer
 
             if (e.Error != null) //server error
             {
-                xmlResult = Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message;
+                xmlResult = Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message;
             }
             else
             {

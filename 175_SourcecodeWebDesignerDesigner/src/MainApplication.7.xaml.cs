@@ -62,7 +62,7 @@ namespace Sourcecode.WebDesigner.Designer
             // Check FunctionName is empty or not
             if (string.IsNullOrEmpty(functionName))
             {
-                Page.MainPage.ShowMessage(Resources.Message_SaveObjectResultToDataField_EmptyName, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_SaveObjectResultToDataField_EmptyName, false);
                 callback(string.Empty);
                 return;
             }
@@ -72,11 +72,11 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 if (type == SaveObjectsForLaterUseTypes.InlineFunction)
                 {
-                    Page.MainPage.ShowMessage(Resources.Message_SaveObjectResultToDataField_InvalidType_InlineFunction, false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_SaveObjectResultToDataField_InvalidType_InlineFunction, false);
                 }
                 else
                 {
-                    Page.MainPage.ShowMessage(Resources.Message_SaveObjectResultToDataField_InvalidType_Expression, false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_SaveObjectResultToDataField_InvalidType_Expression, false);
                 }
                 callback(string.Empty);
                 return;
@@ -105,25 +105,25 @@ namespace Sourcecode.WebDesigner.Designer
             switch (returnType)
             {
                 case "System.Boolean":
-                    displayType = Resources.DataFieldControl_TypeComboBoolean;
+                    displayType = Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboBoolean;
                     break;
                 case "System.DateTime":
-                    displayType = Resources.DataFieldControl_TypeComboDateTime;
+                    displayType = Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboDateTime;
                     break;
                 case "System.Decimal":
-                    displayType = Resources.DataFieldControl_TypeComboDecimal;
+                    displayType = Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboDecimal;
                     break;
                 case "System.Double":
-                    displayType = Resources.DataFieldControl_TypeComboDouble;
+                    displayType = Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboDouble;
                     break;
                 case "System.Int32":
-                    displayType = Resources.DataFieldControl_TypeComboInteger;
+                    displayType = Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboInteger;
                     break;
                 case "System.Int64":
-                    displayType = Resources.DataFieldControl_TypeComboLong;
+                    displayType = Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboLong;
                     break;
                 case "System.String":
-                    displayType = Resources.DataFieldControl_TypeComboString;
+                    displayType = Sourcecode.WebDesigner.Designer.Resources.DataFieldControl_TypeComboString;
                     break;
             }
             
@@ -183,7 +183,7 @@ namespace Sourcecode.WebDesigner.Designer
                 
                 // The callback is deferred until the user answers. No handler here calls it
                 // otherwise.
-                MessageBoxControl mc = Page.MainPage.ShowMessage(string.Format(Resources.Message_SaveToDataField_ReuseDataField, existingDF.Name), true);
+                MessageBoxControl mc = Page.MainPage.ShowMessage(string.Format(Sourcecode.WebDesigner.Designer.Resources.Message_SaveToDataField_ReuseDataField, existingDF.Name), true);
 
                 // Each handler removes both subscriptions, so a later answer on the same dialog
                 // cannot run this flow twice.
@@ -227,7 +227,7 @@ namespace Sourcecode.WebDesigner.Designer
                 Page.MainPage.ShowMessage(
                         string.Format(
                         _saveObjectForLaterUseStateDF.SaveType == SaveObjectsForLaterUseTypes.InlineFunction ? 
-                        Resources.Message_SaveInlineResultToDataField_IncompatibleTypes : Resources.Message_SaveExpressionResultToDataField_IncompatibleTypes, _saveObjectForLaterUseStateDF.DataField.Name),
+                        Sourcecode.WebDesigner.Designer.Resources.Message_SaveInlineResultToDataField_IncompatibleTypes : Sourcecode.WebDesigner.Designer.Resources.Message_SaveExpressionResultToDataField_IncompatibleTypes, _saveObjectForLaterUseStateDF.DataField.Name),
                         false);
                 _saveObjectForLaterUseStateDF.CallbackForDataField(string.Empty);
                 _saveObjectForLaterUseStateDF = null;
@@ -246,7 +246,7 @@ namespace Sourcecode.WebDesigner.Designer
 		{
             if (string.IsNullOrEmpty(functionName) )
             {
-                Page.MainPage.ShowMessage(Resources.Message_SaveObjectForLaterUse_EmptyName, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_SaveObjectForLaterUse_EmptyName, false);
                 callback(false);
             }
             else
@@ -272,7 +272,7 @@ namespace Sourcecode.WebDesigner.Designer
                 // A transport failure is wrapped in an Error document so it takes the same path as
                 // an error reply from the service. The message, the endpoint and the exception
                 // text are separated by carriage returns.
-                result = "<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>";
+                result = "<Error>" + Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>";
 			}
 			else
 			{
@@ -285,7 +285,7 @@ namespace Sourcecode.WebDesigner.Designer
             // Both casings of the error root element are treated as an error reply.
             if (response.Root.Name == "error" || response.Root.Name == "Error")
             {
-                Page.MainPage.ShowMessage(Resources.Message_UnableToGetListOfObjectsSavedForLaterUse + " - " + Page.GetErrorMessage(response), false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToGetListOfObjectsSavedForLaterUse + " - " + Page.GetErrorMessage(response), false);
                 _saveObjectForLaterUseStateOb.CallbackForLaterUse(false);
                 _saveObjectForLaterUseStateOb = null;
             }
@@ -306,7 +306,7 @@ namespace Sourcecode.WebDesigner.Designer
                 if (func_found)
                 {
                     string msg_itemType = _saveObjectForLaterUseStateOb.SaveType == SaveObjectsForLaterUseTypes.InlineFunction ? 
-                        Resources.Message_SaveIFForLaterUse_AlreadyExist : Resources.Message_SaveExpForLaterUse_AlreadyExist;
+                        Sourcecode.WebDesigner.Designer.Resources.Message_SaveIFForLaterUse_AlreadyExist : Sourcecode.WebDesigner.Designer.Resources.Message_SaveExpForLaterUse_AlreadyExist;
                     MessageBoxControl mc = Page.MainPage.ShowMessage(string.Format(msg_itemType, _saveObjectForLaterUseStateOb.FunctionName), true);
 
                     mc.YesClicked += OverwriteExistingObjectWithSameName;
@@ -350,7 +350,7 @@ namespace Sourcecode.WebDesigner.Designer
             string result = "";
             if (e.Error != null)
             {
-                result = "<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>";
+                result = "<Error>" + Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>";
             }
             else
             {
@@ -362,7 +362,7 @@ namespace Sourcecode.WebDesigner.Designer
 
             if (response.Root.Name == "error" || response.Root.Name == "Error")
             {
-                Page.MainPage.ShowMessage(Resources.Message_SaveObjectForLaterUse_Error + " - " + Page.GetErrorMessage(response), false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_SaveObjectForLaterUse_Error + " - " + Page.GetErrorMessage(response), false);
                 _saveObjectForLaterUseStateOb.CallbackForLaterUse(false);
             }
             else
@@ -387,7 +387,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
             catch
             {
-                Page.MainPage.ShowMessage(Resources.Message_UnableToMaximizeMinimize, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToMaximizeMinimize, false);
             }
         }
 
@@ -397,7 +397,7 @@ namespace Sourcecode.WebDesigner.Designer
             // The return URL is read at click time, so it reflects the current input data.
             _returnUrl = LoadCloseURLFromInputData();	
 
-            MessageBoxControl mc = Page.MainPage.ShowMessage(Resources.Message_Exit, true);
+            MessageBoxControl mc = Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_Exit, true);
 
             EventHandler del = null;
             // The handler is held in a variable so the lambda can unsubscribe itself. With an
@@ -558,7 +558,7 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 TextBlock textBlock = new TextBlock()
                 {
-                    Text = Resources.Watermark_ProcessLocked,
+                    Text = Sourcecode.WebDesigner.Designer.Resources.Watermark_ProcessLocked,
                     FontFamily = (FontFamily)Application.Current.Resources["TextFontName"],
                     FontSize = (double)Application.Current.Resources["TextFontSize"],
                     Foreground = (SolidColorBrush)Application.Current.Resources["TextFontColor"],

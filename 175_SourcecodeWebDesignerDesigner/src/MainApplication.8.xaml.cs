@@ -23,12 +23,8 @@ using System.Xml.XPath;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.Panel;
-using Sourcecode.WebDesigner.Designer.Panel.Workspace;
 using SourceCode.WebDesigner.DesignerPlugin;
-using Workflow.Xaml.XamlDeserializer;
 using Timer = System.Threading.Timer;
-using Version = Sourcecode.WebDesigner.Designer.Panel.Version;
 
 #endregion
 
@@ -554,7 +550,7 @@ namespace Sourcecode.WebDesigner.Designer
 
                     if (_xmlHttpRequest == null)
                     {
-                        throw new Exception(Resources.XmlHttpRequestFailed);
+                        throw new Exception(Sourcecode.WebDesigner.Designer.Resources.XmlHttpRequestFailed);
                     }
 
                     _body = new StringBuilder();
@@ -698,7 +694,7 @@ namespace Sourcecode.WebDesigner.Designer
                 }
                 catch
                 {
-                    Page.MainPage.ShowMessage(Resources.Message_UnableToMaximizeMinimize, false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToMaximizeMinimize, false);
                 }
             }
         }

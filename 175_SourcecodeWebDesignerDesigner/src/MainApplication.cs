@@ -47,13 +47,13 @@ namespace Sourcecode.WebDesigner.Designer
                     XDocument errorXml = XDocument.Parse(result);
 
                     if (errorXml.Root.Name == "error" || errorXml.Root.Name == "Error") // Is this designer error? if so, let user know it happened and why.
-                        Page.MainPage.ShowMessage(Resources.Message_UnableToSaveProcess + " - " + Page.GetErrorMessage(errorXml), false);
+                        Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToSaveProcess + " - " + Page.GetErrorMessage(errorXml), false);
                     else
-                        Page.MainPage.ShowMessage(Resources.Message_UnableToSaveProcess + " - An unspecified error has occurred.", false);
+                        Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToSaveProcess + " - An unspecified error has occurred.", false);
                 }
                 else
                 {
-                    Page.MainPage.ShowMessage(Resources.Message_UnableToSaveProcess + " - An unspecified error has occurred.", false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToSaveProcess + " - An unspecified error has occurred.", false);
                 } 
             }
 
@@ -86,13 +86,13 @@ namespace Sourcecode.WebDesigner.Designer
 
             // The activity is built against MainApplicationControl.Process rather than _process,
             // so both must refer to the same object here.
-            _process.Activities.Add(new Activity(MainApplicationControl.Process));
-            _process.StartActivity.DisplayName = Resources.StartActivityName;
-            _process.StartActivity.Name = Resources.StartActivityName;
+            _process.Activities.Add(new Activity(MainApplicationControl.Process, 0));
+            _process.StartActivity.DisplayName = Sourcecode.WebDesigner.Designer.Resources.StartActivityName;
+            _process.StartActivity.Name = Sourcecode.WebDesigner.Designer.Resources.StartActivityName;
 
-            Line line = new Line(_process.StartActivity);
-            line.DisplayName = Resources.StartActivityName;
-            line.Name = Resources.StartActivityName;
+            Line line = new Line(_process.StartActivity, null);
+            line.DisplayName = Sourcecode.WebDesigner.Designer.Resources.StartActivityName;
+            line.Name = Sourcecode.WebDesigner.Designer.Resources.StartActivityName;
             _process.Lines.Add(line);
 
             Unlock();

@@ -18,24 +18,12 @@ using System.Text;
 using System.ServiceModel;
 
 
-using Sourcecode.WebDesigner.Designer.CustomComboBoxControl;
 using Sourcecode.WebDesigner.Designer.ProcessNavigator;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.ObjectModel.Extended;
 using Sourcecode.WebDesigner.Designer.DragDrop;
-using Sourcecode.WebDesigner.Designer.Serialization;
-using Sourcecode.WebDesigner.Designer.Serialization.Converters;
-using Sourcecode.WebDesigner.DesignerPlugin;
-using Sourcecode.WebDesigner.DesignerPlugin.MVC;
 
-using Sourcecode.WebDesigner.Designer.ServiceSmartObjectWebService;
-using Sourcecode.WebDesigner.Designer.Web;
-using Sourcecode.WebDesigner.Designer.Queries.WebCfgMgt ;
-using Sourcecode.WebDesigner.Designer.AutoTrack;
 using Sourcecode.WebDesigner.Designer.Ribbon;
-using Sourcecode.WebDesigner.Designer.Ribbon.Tabs.Objects;
-using Sourcecode.WebDesigner.Designer.QuickActions;
 using System.Windows.Controls.Primitives;
 using Sourcecode.WebDesigner.Designer.FrameworkInterop;
 
@@ -55,7 +43,6 @@ namespace Sourcecode.WebDesigner.Designer
         public const string ProcessGuidesFileName = "PROCESSGUIDES";     
         public const int MaximumFavouriteTemplates = 10;
         private string _returnUrl = string.Empty;
-        private Process _process;
         private DesignerControl _designerControl;       
 
         public static MainApplication MainApplicationControl;
@@ -112,7 +99,6 @@ namespace Sourcecode.WebDesigner.Designer
         bool _loadProcess;
         private bool _showAdvancedDeployScreen;
         internal bool IsEscalationsOpen;
-        bool _isDynamicPage;
         int _dynamicPagesCount;
         Activity _activity;
         MVC.DesignerPlugin _plugin;
@@ -475,7 +461,7 @@ namespace Sourcecode.WebDesigner.Designer
                     }
                 }
                 //Add Outcomes to start activity
-                NewOutcomesWizardControl outcomesWizardControl = new NewOutcomesWizardControl(string.Empty, string.Empty, MainApplicationControl.Process, 0, true, MainApplicationControl.Process.StartActivity.Lines);
+                NewOutcomesWizardControl outcomesWizardControl = new NewOutcomesWizardControl(string.Empty, string.Empty, MainApplicationControl.Process, 0, true, MainApplicationControl.Process.StartActivity.Lines, null, string.Empty, true, double.NaN);
                 outcomesWizardControl.PageTitle = Sourcecode.WebDesigner.Designer.Resources.OutcomesWizard_ProcessSettingsPageTitle;
 
                 if (outcomesWizardControl != null)

@@ -1,8 +1,8 @@
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using MainApplication;
 using Sourcecode.WebDesigner.Designer.MessageBoxIcons;
 using Sourcecode.WebDesigner.Designer.MVC;
 using System.Windows.Browser;

@@ -20,8 +20,8 @@ namespace Sourcecode.WebDesigner.Designer
             _actionRule = actionRule;
             InitializeComponent();
 
-            Text1.Text = Resources.ActionRuleControl_Text1;
-            Text2.Text = Resources.ActionRuleControl_Text2;
+            Text1.Text = Sourcecode.WebDesigner.Designer.Resources.ActionRuleControl_Text1;
+            Text2.Text = Sourcecode.WebDesigner.Designer.Resources.ActionRuleControl_Text2;
 
             ParticipantCombo.EnableNumeric();
             ParticipantCombo.SelectionText.GotFocus += SelectionText_GotFocus;
@@ -86,13 +86,13 @@ namespace Sourcecode.WebDesigner.Designer
         {
             // -1 stands for all participants and 0 for none. SetParticipantComboText maps these
             // same values back to their labels.
-            ParticipantCombo.AddItem(Resources.ActionRuleAllParticipants, -1);
+            ParticipantCombo.AddItem(Sourcecode.WebDesigner.Designer.Resources.ActionRuleAllParticipants, -1);
             // Each word label is registered with AddNumericSkip after AddItem, so the
             // numeric-entry mode set up by EnableNumeric treats these labels differently from
             // typed digits.
-            ParticipantCombo.AddNumericSkip(Resources.ActionRuleAllParticipants);
-            ParticipantCombo.AddItem(Resources.ActionRuleNoParticipants, 0);
-            ParticipantCombo.AddNumericSkip(Resources.ActionRuleNoParticipants);
+            ParticipantCombo.AddNumericSkip(Sourcecode.WebDesigner.Designer.Resources.ActionRuleAllParticipants);
+            ParticipantCombo.AddItem(Sourcecode.WebDesigner.Designer.Resources.ActionRuleNoParticipants, 0);
+            ParticipantCombo.AddNumericSkip(Sourcecode.WebDesigner.Designer.Resources.ActionRuleNoParticipants);
             // The list covers 1 to 20 because GetNumberName has word resources only for that
             // range.
             for (int i = 1; i <= 20; i++)
@@ -110,9 +110,9 @@ namespace Sourcecode.WebDesigner.Designer
             switch ((int)_actionRule.ParticipantCount)
             {
                 case -1:
-                    return Resources.ActionRuleAllParticipants;
+                    return Sourcecode.WebDesigner.Designer.Resources.ActionRuleAllParticipants;
                 case 0:
-                    return Resources.ActionRuleNoParticipants;
+                    return Sourcecode.WebDesigner.Designer.Resources.ActionRuleNoParticipants;
                 default:
                     return GetNumberName((int)_actionRule.ParticipantCount);
             }
@@ -123,45 +123,45 @@ namespace Sourcecode.WebDesigner.Designer
             switch (number)
             {
                 case 1:
-                    return Resources.NumberWord_1;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_1;
                 case 2:
-                    return Resources.NumberWord_2;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_2;
                 case 3:
-                    return Resources.NumberWord_3;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_3;
                 case 4:
-                    return Resources.NumberWord_4;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_4;
                 case 5:
-                    return Resources.NumberWord_5;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_5;
                 case 6:
-                    return Resources.NumberWord_6;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_6;
                 case 7:
-                    return Resources.NumberWord_7;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_7;
                 case 8:
-                    return Resources.NumberWord_8;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_8;
                 case 9:
-                    return Resources.NumberWord_9;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_9;
                 case 10:
-                    return Resources.NumberWord_10;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_10;
                 case 11:
-                    return Resources.NumberWord_11;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_11;
                 case 12:
-                    return Resources.NumberWord_12;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_12;
                 case 13:
-                    return Resources.NumberWord_13;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_13;
                 case 14:
-                    return Resources.NumberWord_14;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_14;
                 case 15:
-                    return Resources.NumberWord_15;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_15;
                 case 16:
-                    return Resources.NumberWord_16;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_16;
                 case 17:
-                    return Resources.NumberWord_17;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_17;
                 case 18:
-                    return Resources.NumberWord_18;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_18;
                 case 19:
-                    return Resources.NumberWord_19;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_19;
                 case 20:
-                    return Resources.NumberWord_20;
+                    return Sourcecode.WebDesigner.Designer.Resources.NumberWord_20;
                 // Numbers without a word resource are shown as plain digits, so a count of 0
                 // passed here would read "0".
                 default:

@@ -1,3 +1,4 @@
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -7,7 +8,6 @@ using System.Windows.Media.Animation;
 using System.Xml.Linq;
 using System.Collections.Generic;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using MainApplication;
 using Sourcecode.WebDesigner.Designer.WizardIcons;
 using System.Windows.Browser;
 using Sourcecode.WebDesigner.Designer.OperatorIcons;

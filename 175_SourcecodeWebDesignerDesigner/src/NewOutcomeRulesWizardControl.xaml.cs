@@ -33,12 +33,12 @@ namespace Sourcecode.WebDesigner.Designer
 
 			this.InitializeComponent();
 
-			Text4.Text = Resources.OutcomeRulesWizardControl_Text4;
-			MainFrame.Text = Resources.OutcomeRules_SpecifyDetails;
-			AddActionButton.Content = new IconTextContentControlSmall(new AddIcon14(), Resources.OutcomeRulesWizardControl_Text7);
-			AddContextButton.Content = new IconTextContentControlSmall(new AddIcon14(), Resources.OutcomeRulesWizardControl_Text8);
-			RemoveButton.Content = new IconTextContentControlSmall(new DeleteIcon14(), Resources.OutcomeRulesWizardControl_Text9);
-			RemoveAllButton.Content = new IconTextContentControlSmall(new DeleteAllIcon14(), Resources.OutcomeRulesWizardControl_Text10);
+			Text4.Text = Sourcecode.WebDesigner.Designer.Resources.OutcomeRulesWizardControl_Text4;
+			MainFrame.Text = Sourcecode.WebDesigner.Designer.Resources.OutcomeRules_SpecifyDetails;
+			AddActionButton.Content = new IconTextContentControlSmall(new AddIcon14(), Sourcecode.WebDesigner.Designer.Resources.OutcomeRulesWizardControl_Text7);
+			AddContextButton.Content = new IconTextContentControlSmall(new AddIcon14(), Sourcecode.WebDesigner.Designer.Resources.OutcomeRulesWizardControl_Text8);
+			RemoveButton.Content = new IconTextContentControlSmall(new DeleteIcon14(), Sourcecode.WebDesigner.Designer.Resources.OutcomeRulesWizardControl_Text9);
+			RemoveAllButton.Content = new IconTextContentControlSmall(new DeleteAllIcon14(), Sourcecode.WebDesigner.Designer.Resources.OutcomeRulesWizardControl_Text10);
 
 			NameText.Text = name;
 
@@ -51,7 +51,7 @@ namespace Sourcecode.WebDesigner.Designer
 			{
 				AddActionButton.Visibility = Visibility.Collapsed;
 				AddActionSeparator.Visibility = Visibility.Collapsed;
-				AddContextButton.Content = new IconTextContentControlSmall(new AddIcon14(), Resources.OutcomeRulesWizardControl_Text11);
+				AddContextButton.Content = new IconTextContentControlSmall(new AddIcon14(), Sourcecode.WebDesigner.Designer.Resources.OutcomeRulesWizardControl_Text11);
 			}
 
 			CheckButtons();
@@ -345,7 +345,7 @@ namespace Sourcecode.WebDesigner.Designer
 			{
 				if (showMessages)
 				{
-					MessageBoxControl mc = Page.MainPage.ShowMessage(String.Format(Resources.OutcomeName_InvalidChars, invalidCharString, Cons.MVCBaseObject.ExtensiveInvalidCharacters), false);
+					MessageBoxControl mc = Page.MainPage.ShowMessage(String.Format(Sourcecode.WebDesigner.Designer.Resources.OutcomeName_InvalidChars, invalidCharString, Cons.MVCBaseObject.ExtensiveInvalidCharacters), false);
 					// The handler removes itself on close and disposes the message box, so a
 					// repeated validation does not leave handlers attached. It then returns focus
 					// to the name box.
@@ -373,7 +373,7 @@ namespace Sourcecode.WebDesigner.Designer
 					{
 						retVal = false;
 						if (showMessages)
-							Page.MainPage.ShowMessage(Resources.OutcomeRulesWizardControl_InvalidActionRule, false);
+							Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.OutcomeRulesWizardControl_InvalidActionRule, false);
 						break;
 					}
 				}
@@ -383,7 +383,7 @@ namespace Sourcecode.WebDesigner.Designer
 					{
 						retVal = false;
 						if (showMessages)
-							Page.MainPage.ShowMessage(Resources.OutcomeRulesWizardControl_InvalidContextRule, false);
+							Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.OutcomeRulesWizardControl_InvalidContextRule, false);
 						break;
 					}
 				}
@@ -414,7 +414,7 @@ namespace Sourcecode.WebDesigner.Designer
 
 		public string PageTitle
 		{
-			get { return Resources.OutcomeRules_PageTitle; }
+			get { return Sourcecode.WebDesigner.Designer.Resources.OutcomeRules_PageTitle; }
 		}
 
 		public string PageHeading

@@ -40,7 +40,7 @@ namespace Sourcecode.WebDesigner.Designer
 		private bool _isLoadedOutcome;
 		private WizardContainer _wizardContainer;
 
-		private string _pageTitle = Resources.OutcomesWizard_PageTitle;
+		private string _pageTitle = Sourcecode.WebDesigner.Designer.Resources.OutcomesWizard_PageTitle;
 		private bool _isMinMaxButtonEnabled;
 		#endregion
 
@@ -83,15 +83,15 @@ namespace Sourcecode.WebDesigner.Designer
 			_originalActions = _actions;
 
 			this.InitializeComponent();
-			this.Text1.Text = Resources.OutcomesWizardControl_Text1;
-			this.Text2.Text = Resources.OutcomesWizardControl_Text2;
-			this.MainFrame.Text = Resources.OutcomesWizardControl_Text3;
-			this.AddButton.Content = new IconTextContentControlSmall(new AddIcon14(), Resources.Button_Add);
-			this.EditButton.Content = new IconTextContentControlSmall(new EditIcon14(), Resources.Button_Edit);
-			this.RemoveButton.Content = new IconTextContentControlSmall(new DeleteIcon14(), Resources.Button_Remove);
-			this.RemoveAllButton.Content = new IconTextContentControlSmall(new DeleteAllIcon14(), Resources.Button_RemoveAll);
-			this.MoveUpButton.Content = new IconTextContentControlSmall(new MoveUpIcon14(), Resources.Button_MoveUp);
-			this.MoveDownButton.Content = new IconTextContentControlSmall(new MoveDownIcon14(), Resources.Button_MoveDown);
+			this.Text1.Text = Sourcecode.WebDesigner.Designer.Resources.OutcomesWizardControl_Text1;
+			this.Text2.Text = Sourcecode.WebDesigner.Designer.Resources.OutcomesWizardControl_Text2;
+			this.MainFrame.Text = Sourcecode.WebDesigner.Designer.Resources.OutcomesWizardControl_Text3;
+			this.AddButton.Content = new IconTextContentControlSmall(new AddIcon14(), Sourcecode.WebDesigner.Designer.Resources.Button_Add);
+			this.EditButton.Content = new IconTextContentControlSmall(new EditIcon14(), Sourcecode.WebDesigner.Designer.Resources.Button_Edit);
+			this.RemoveButton.Content = new IconTextContentControlSmall(new DeleteIcon14(), Sourcecode.WebDesigner.Designer.Resources.Button_Remove);
+			this.RemoveAllButton.Content = new IconTextContentControlSmall(new DeleteAllIcon14(), Sourcecode.WebDesigner.Designer.Resources.Button_RemoveAll);
+			this.MoveUpButton.Content = new IconTextContentControlSmall(new MoveUpIcon14(), Sourcecode.WebDesigner.Designer.Resources.Button_MoveUp);
+			this.MoveDownButton.Content = new IconTextContentControlSmall(new MoveDownIcon14(), Sourcecode.WebDesigner.Designer.Resources.Button_MoveDown);
 
 			if (outcomes != null)
 			{
@@ -597,7 +597,7 @@ namespace Sourcecode.WebDesigner.Designer
 						// message. Lines already changed stay changed.
 						if (string.IsNullOrEmpty(name.Trim(new char[] { ' ', '\r', '\n' })))
 						{
-							Page.MainPage.ShowMessage(Resources.Message_InvalidActions, false);
+							Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_InvalidActions, false);
 							//this is just a whitespace name, skip it
 							return;
 						}
@@ -684,7 +684,7 @@ namespace Sourcecode.WebDesigner.Designer
 									}
 
 									line.LinkedLine = null;
-									Activity originalTo = line.To;
+									originalTo = line.To;
 									line.To = null;
 									if (originalTo != null)
 									{										
@@ -944,7 +944,7 @@ namespace Sourcecode.WebDesigner.Designer
 		{
 			// Picks the first free default name, ignoring case. With "New Outcome" taken the
 			// result is "New Outcome2", then "New Outcome3".
-			string str = Resources.OutcomesWizard_NewOutcome;
+			string str = Sourcecode.WebDesigner.Designer.Resources.OutcomesWizard_NewOutcome;
 			int i = 1;
 			bool nameInUse = true;
 			while (nameInUse)
@@ -955,7 +955,7 @@ namespace Sourcecode.WebDesigner.Designer
 					if (string.Compare(str, child.OutcomeName.Text, StringComparison.OrdinalIgnoreCase) == 0)
 					{
 						i++;
-						str = Resources.OutcomesWizard_NewOutcome + i;
+						str = Sourcecode.WebDesigner.Designer.Resources.OutcomesWizard_NewOutcome + i;
 						nameInUse = true;
 						break;
 					}
@@ -1085,7 +1085,7 @@ namespace Sourcecode.WebDesigner.Designer
 							{
 								if (showMessages)
 								{		
-									Page.MainPage.ShowMessage(Resources.OutcomeRulesWizardControl_InvalidActionRule, true);
+									Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.OutcomeRulesWizardControl_InvalidActionRule, true);
 								}
 								return false;
 							}
@@ -1099,7 +1099,7 @@ namespace Sourcecode.WebDesigner.Designer
 			{
 				if (showMessages)
 				{
-					Page.MainPage.ShowMessage(Resources.OutcomeRulesWizardControl_Outcome_NoActionStatements, false);
+					Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.OutcomeRulesWizardControl_Outcome_NoActionStatements, false);
 					return false;
 				}
 			}
@@ -1281,7 +1281,7 @@ namespace Sourcecode.WebDesigner.Designer
 		{
 			if (_isLoadedOutcome)
 			{
-				Page.MainPage.ShowMessage(Resources.Message_OutcomeAlreadyDropped,false);
+				Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_OutcomeAlreadyDropped,false);
 				return;
 			}
 
@@ -1436,7 +1436,7 @@ namespace Sourcecode.WebDesigner.Designer
 				}
 				else
 				{
-					Page.MainPage.ShowMessage(Resources.OutcomesWizard_NoBackOutcomes, false);
+					Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.OutcomesWizard_NoBackOutcomes, false);
 				}
 			}
 		}
@@ -1562,7 +1562,7 @@ namespace Sourcecode.WebDesigner.Designer
 					{
 						if (showMessages)
 						{
-							Page.MainPage.ShowMessage(Resources.OutcomeWizardDuplicateOutcomeName, false);
+							Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.OutcomeWizardDuplicateOutcomeName, false);
 						}
 						return false;
 					}
@@ -1612,7 +1612,7 @@ namespace Sourcecode.WebDesigner.Designer
 		{
 			get
 			{
-				return Resources.ContextBrowser_OutcomeTemplates;
+				return Sourcecode.WebDesigner.Designer.Resources.ContextBrowser_OutcomeTemplates;
 			}
 		}
 
@@ -1670,7 +1670,7 @@ namespace Sourcecode.WebDesigner.Designer
 				{
 					if ((control2 != control) && (string.Compare(control2.OutcomeName.Text, control.OutcomeName.Text, StringComparison.OrdinalIgnoreCase) == 0))
 					{
-						Page.MainPage.ShowMessage(Resources.OutcomeWizardDuplicateOutcomeName, false);
+						Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.OutcomeWizardDuplicateOutcomeName, false);
 						return false;
 					}
 				}

@@ -621,6 +621,11 @@ namespace Sourcecode.WebDesigner.Designer
 
         private bool _hasMessageOpen;
         
+        public MessageBoxControl ShowMessage(string message)
+        {
+            return ShowMessage(message, false);
+        }
+
         public MessageBoxControl ShowMessage(string message, bool yesNo)
         {
             return ShowMessage(message, yesNo, false);
@@ -1157,7 +1162,7 @@ namespace Sourcecode.WebDesigner.Designer
                 }
                 if (myContent is WizardContainer)
                 {
-                    (myContent as WizardContainer).Closed();
+                    (myContent as WizardContainer).Dispose();
                 }
                 if (_popups.Count > 0)
                     _popups.Remove(p);

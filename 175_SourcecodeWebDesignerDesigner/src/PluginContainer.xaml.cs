@@ -294,7 +294,7 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 return _topPlugin != null && _topPlugin is PluginControlBase 
                     ? (_topPlugin as PluginControlBase).PageTitle
-                    : string.IsNullOrEmpty(_pageTitle) ? string.IsNullOrEmpty(_heading) ? Resources.Plugin_PageTitle : _heading : _pageTitle;
+                    : string.IsNullOrEmpty(_pageTitle) ? string.IsNullOrEmpty(_heading) ? Sourcecode.WebDesigner.Designer.Resources.Plugin_PageTitle : _heading : _pageTitle;
             }
             set
             {

@@ -32,10 +32,10 @@ namespace Sourcecode.WebDesigner.Designer
             _processId = processId;
             InitializeComponent();
 
-            VersionHeading.Text = Resources.ProcessHistory_Version;
-            DateHeading.Text = Resources.ProcessHistory_Date;
-            UserHeading.Text = Resources.ProcessHistory_SavedBy;
-            MessageHeading.Text = Resources.ProcessHistory_Message;
+            VersionHeading.Text = Sourcecode.WebDesigner.Designer.Resources.ProcessHistory_Version;
+            DateHeading.Text = Sourcecode.WebDesigner.Designer.Resources.ProcessHistory_Date;
+            UserHeading.Text = Sourcecode.WebDesigner.Designer.Resources.ProcessHistory_SavedBy;
+            MessageHeading.Text = Sourcecode.WebDesigner.Designer.Resources.ProcessHistory_Message;
             _pageTitle = "(" + processName + ")";
 
             // The history request starts from the constructor, so its completion may arrive before
@@ -48,7 +48,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
             catch (Exception e)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Message, false);
                 // Routes a connection failure through the completion handler, which reports the
                 // error again and returns before notifying the host.
                 c_GetProcessXMLHistoryListCompleted(null, new FrameworkInterop.GetProcessXMLHistoryListCompletedEventArgs(new Object[] { "<Error>" + e.Message + "</Error>" }, e, false, null));
@@ -68,7 +68,7 @@ namespace Sourcecode.WebDesigner.Designer
             // On a failed call the host's initialization callback is never invoked.
             if (e.Error != null)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message, false);
                 return;
             }
 
@@ -77,7 +77,7 @@ namespace Sourcecode.WebDesigner.Designer
                 XDocument x = XDocument.Parse(e.Result);
                 if (x.Root.Name == "error" || x.Root.Name == "Error")
                 {
-                    Page.MainPage.ShowMessage(Resources.Message_UnableToLoadProcesses + "\r\r" + Page.GetErrorMessage(x), false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToLoadProcesses + "\r\r" + Page.GetErrorMessage(x), false);
                 }
                 else
                 {
@@ -126,7 +126,7 @@ namespace Sourcecode.WebDesigner.Designer
             if (showMessages)
             {
                 if (_selectedHistoryId == -1)
-                    Page.MainPage.ShowMessage(Resources.ProcessHistory_NoVersionSelected, false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.ProcessHistory_NoVersionSelected, false);
             }
             return (_selectedHistoryId > -1);
         }
@@ -168,7 +168,7 @@ namespace Sourcecode.WebDesigner.Designer
 
         public string PageHeading
         {
-            get { return Resources.ProcessHistory_Heading; }
+            get { return Sourcecode.WebDesigner.Designer.Resources.ProcessHistory_Heading; }
         }
 
         public double RequiredHeight

@@ -66,7 +66,7 @@ namespace Sourcecode.WebDesigner.Designer
         internal void FlagAsCurrent()
         {
             _isCurrent = true;
-            Version.Text += " (" + Resources.ProcessHistory_CurrentVersion + ")";
+            Version.Text += " (" + Sourcecode.WebDesigner.Designer.Resources.ProcessHistory_CurrentVersion + ")";
         }
 
         internal bool IsCurrent

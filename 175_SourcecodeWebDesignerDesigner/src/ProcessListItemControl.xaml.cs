@@ -67,7 +67,7 @@ namespace Sourcecode.WebDesigner.Designer
             if (_parentControl.SelectedProcessType == ProcessesListControl.ProcessesTypes.Personal)
             {
                 // CHECK SETTINGS
-                if (_parentControl.AllowedProcessType == ProcesstTypes.Personal)
+                if (_parentControl.AllowedProcessType == ProcessesListControl.ProcessesTypes.Personal)
                 {
                     // ALLOWED TYPE = PERSONAL -> we show only editable icon 
                     ShareIcon.Content = new Designer.ProcessStatusIcons.PersonalIcon();
@@ -245,7 +245,7 @@ namespace Sourcecode.WebDesigner.Designer
                 // allowed type: Personal gives Both and any other type gives Copy.
                 if (_copyShared && _editShared)
                 {
-                    if (_parentControl.AllowedProcessType == ProcesstTypes.Personal)
+                    if (_parentControl.AllowedProcessType == ProcessesListControl.ProcessesTypes.Personal)
                     {
                         switch (_parentControl.SelectedProcessType)
                         {

@@ -61,7 +61,7 @@ namespace Sourcecode.WebDesigner.Designer
 			catch (Exception ex)
 			{
 				//Something failed, 
-				Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + ex.Message, false);
+				Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + ex.Message, false);
 
 				//Call the event handler and pass in some of the parameters so the settings will get setup correctly
 				c_SaveProcessTemplateCompleted(null, new SaveProcessTemplateCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
@@ -80,7 +80,7 @@ namespace Sourcecode.WebDesigner.Designer
 			if (e.Error != null)
 			{
 				//Something failed, 
-				Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message, false);
+				Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message, false);
 				return;
 			}
 
@@ -95,7 +95,7 @@ namespace Sourcecode.WebDesigner.Designer
                 //Check for possible error strings in the XML.
                 if ((xmlDoc.Root.Name == "error") || (xmlDoc.Root.Name == "Error"))
                 {
-                    Page.MainPage.ShowMessage(Resources.Message_UnableToSaveProcessTemplate + " - " + Page.GetErrorMessage(xmlDoc), false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToSaveProcessTemplate + " - " + Page.GetErrorMessage(xmlDoc), false);
                     return;
                 }
 

@@ -8,7 +8,6 @@ using SourceCode.WebDesigner.DesignerPlugin;
 using Sourcecode.WebDesigner.Designer.Category;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Page = Sourcecode.WebDesigner.Designer.MainApplication.Page;
 using Sourcecode.WebDesigner.Designer.MVC;
 using System.Xml.Linq;
 using System.Windows.Input;
@@ -57,10 +56,10 @@ namespace Sourcecode.WebDesigner.Designer
     public SaveProcessControl(UserControl settingsPlugin)
     {
       InitializeComponent();
-      Text1.Text = Resources.SaveProcessControl_Text1;
-      Text2.Text = Resources.SaveProcessControl_Text2;
-      Text3.Text = Resources.SaveProcessControl_Text3;
-      ProjectText.Text = Resources.SaveProcess_Project;
+      Text1.Text = Sourcecode.WebDesigner.Designer.Resources.SaveProcessControl_Text1;
+      Text2.Text = Sourcecode.WebDesigner.Designer.Resources.SaveProcessControl_Text2;
+      Text3.Text = Sourcecode.WebDesigner.Designer.Resources.SaveProcessControl_Text3;
+      ProjectText.Text = Sourcecode.WebDesigner.Designer.Resources.SaveProcess_Project;
       // Host input must be well-formed XML. Parse throws otherwise, and the page is never built.
       XDocument inputData = XDocument.Parse(MainApplication.MainApplicationControl.InputData);
       if (!string.IsNullOrEmpty(MainApplication.MainApplicationControl.Process.Name))
@@ -125,7 +124,7 @@ namespace Sourcecode.WebDesigner.Designer
         XElement catname = inputData.XPathSelectElement("InputData/Property[Name='CategoryName']/Value");
         XElement catfullpath = inputData.XPathSelectElement("InputData/Property[Name='CategoryFullPath']/Value");
         XElement catId = inputData.XPathSelectElement("InputData/Property[Name='CategoryId']/Value");
-          Project.Watermark.Text = Resources.SelectCategoryControlText;
+          Project.Watermark.Text = Sourcecode.WebDesigner.Designer.Resources.SelectCategoryControlText;
         if (catname != null)
         {
           if (!string.IsNullOrEmpty(catname.Value))
@@ -347,7 +346,7 @@ namespace Sourcecode.WebDesigner.Designer
       {
         if (showMessages)
         {
-          Page.MainPage.ShowMessage(String.Format(Resources.ProcessName_InvalidChars, Valid, MVCBaseObject.ExtensiveInvalidCharacters),false);
+          Page.MainPage.ShowMessage(String.Format(Sourcecode.WebDesigner.Designer.Resources.ProcessName_InvalidChars, Valid, MVCBaseObject.ExtensiveInvalidCharacters),false);
         }
         return false;
       }
@@ -357,7 +356,7 @@ namespace Sourcecode.WebDesigner.Designer
       {
         if (showMessages)
         {
-          Page.MainPage.ShowMessage(String.Format(Resources.ProcessDescription_InvalidChars, Valid, MVCBaseObject.SimpleInvalidCharacters), false);
+          Page.MainPage.ShowMessage(String.Format(Sourcecode.WebDesigner.Designer.Resources.ProcessDescription_InvalidChars, Valid, MVCBaseObject.SimpleInvalidCharacters), false);
         }
         return false;
       }
@@ -367,7 +366,7 @@ namespace Sourcecode.WebDesigner.Designer
       {
         if (showMessages)
         {
-          Page.MainPage.ShowMessage(Resources.Message_SpecifyProcessName, false);
+          Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_SpecifyProcessName, false);
         }
         return false;
       }
@@ -376,7 +375,7 @@ namespace Sourcecode.WebDesigner.Designer
       {
         if (showMessages)
         {
-          Page.MainPage.ShowMessage(Resources.Message_SpecifyProcessProject, false);
+          Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_SpecifyProcessProject, false);
         }
         return false;
       }
@@ -443,12 +442,12 @@ namespace Sourcecode.WebDesigner.Designer
 
     public string PageTitle
     {
-      get { return Resources.ProcessSettingsName; }
+      get { return Sourcecode.WebDesigner.Designer.Resources.ProcessSettingsName; }
     }
 
     public string PageHeading
     {
-      get { return Resources.ProcessSettingsHeading; }
+      get { return Sourcecode.WebDesigner.Designer.Resources.ProcessSettingsHeading; }
     }
 
     public double RequiredHeight
@@ -491,7 +490,7 @@ namespace Sourcecode.WebDesigner.Designer
         && !(string.Equals(_origninalWorkflowName, NameText.Text))
         && !_userWarnedIfProcessNameChanged)
       {
-        MessageBoxControl mc = Page.MainPage.ShowMessage(Resources.RenamingProcessCauseMissingReferences, true);
+        MessageBoxControl mc = Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.RenamingProcessCauseMissingReferences, true);
         _userWarnedIfProcessNameChanged = true;
         // Use event handlers...
         EventHandler yesDelegate = null;

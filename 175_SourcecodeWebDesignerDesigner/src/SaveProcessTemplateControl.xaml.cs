@@ -36,13 +36,13 @@ namespace Sourcecode.WebDesigner.Designer
 		{
 			InitializeComponent();
 
-			Text1.Text = Resources.SaveProcessTemplateControl_Text1;
-			MainFrame.Text = Resources.SaveProcessTemplateControl_Text2;
-			Text3.Text = Resources.SaveProcessTemplateControl_Text3;
-			Text4.Text = Resources.SaveProcessTemplateControl_Text4;
-			Text5.Text = Resources.SaveProcessTemplateControl_Text5;
-			OKButton.Content = Resources.Button_OK;
-			CancelButton.Content = Resources.Button_Cancel;
+			Text1.Text = Sourcecode.WebDesigner.Designer.Resources.SaveProcessTemplateControl_Text1;
+			MainFrame.Text = Sourcecode.WebDesigner.Designer.Resources.SaveProcessTemplateControl_Text2;
+			Text3.Text = Sourcecode.WebDesigner.Designer.Resources.SaveProcessTemplateControl_Text3;
+			Text4.Text = Sourcecode.WebDesigner.Designer.Resources.SaveProcessTemplateControl_Text4;
+			Text5.Text = Sourcecode.WebDesigner.Designer.Resources.SaveProcessTemplateControl_Text5;
+			OKButton.Content = Sourcecode.WebDesigner.Designer.Resources.Button_OK;
+			CancelButton.Content = Sourcecode.WebDesigner.Designer.Resources.Button_Cancel;
 
 			// One item per known template; TemplateNameAlreadyExists and SelectProcess read the
 			// templates back through these children, so only SaveProcessTemplateItemControl may be
@@ -77,7 +77,7 @@ namespace Sourcecode.WebDesigner.Designer
 			// click.
 			if (string.IsNullOrEmpty(TemplatesNameText.Text))
 			{
-				MessageBoxControl messageBox = Page.MainPage.ShowMessage(Resources.SaveProcessTemplateEmptyName, false);
+				MessageBoxControl messageBox = Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.SaveProcessTemplateEmptyName, false);
 				EventHandler messageBoxClosed = null;
 				// The handler is declared before it is assigned so the lambda can refer to itself
 				// and detach from the message box before disposing it.
@@ -97,7 +97,7 @@ namespace Sourcecode.WebDesigner.Designer
 			var s = MVCBaseObject.GetInvalidChars(ValidationTypes.ExtensiveValidation, TemplatesNameText.Text);
 			if (!string.IsNullOrEmpty(s))
 			{ 
-				MessageBoxControl messageBox = Page.MainPage.ShowMessage(string.Format(Resources.SaveProcessTemplateName_InvalidChars, s, MVCBaseObject.ExtensiveInvalidCharacters), false);
+				MessageBoxControl messageBox = Page.MainPage.ShowMessage(string.Format(Sourcecode.WebDesigner.Designer.Resources.SaveProcessTemplateName_InvalidChars, s, MVCBaseObject.ExtensiveInvalidCharacters), false);
 				EventHandler messageBoxClosed = null;
 				messageBoxClosed = (a, b) =>
 				{
@@ -113,7 +113,7 @@ namespace Sourcecode.WebDesigner.Designer
 			s = MVCBaseObject.GetInvalidChars(ValidationTypes.SimpleValidation, DescriptionText.Text);
 			if (!string.IsNullOrEmpty(s))
 			{ 
-				MessageBoxControl messageBox = Page.MainPage.ShowMessage(string.Format(Resources.SaveProcessTemplateDescription_InvalidChars, s, MVCBaseObject.SimpleInvalidCharacters), false);
+				MessageBoxControl messageBox = Page.MainPage.ShowMessage(string.Format(Sourcecode.WebDesigner.Designer.Resources.SaveProcessTemplateDescription_InvalidChars, s, MVCBaseObject.SimpleInvalidCharacters), false);
 				EventHandler messageBoxClosed = null;
 				messageBoxClosed = (a, b) =>
 				{
@@ -130,7 +130,7 @@ namespace Sourcecode.WebDesigner.Designer
 			//An id other than -1 means that an existing template has been selected
 			if (_selectedId != -1)
 			{
-				MessageBoxControl messageBox = Page.MainPage.ShowMessage(Resources.SaveProcessTemplateMessageOverride, true);
+				MessageBoxControl messageBox = Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.SaveProcessTemplateMessageOverride, true);
 
 				messageBox.YesClicked += DoOverrideExisting;
 				messageBox.NoClicked += DoNotOverrideExisting;
@@ -143,7 +143,7 @@ namespace Sourcecode.WebDesigner.Designer
 				// selected its own name would always match.
 				if (TemplateNameAlreadyExists(TemplatesNameText.Text))
 				{
-					MessageBoxControl messageBox = Page.MainPage.ShowMessage(Resources.SaveProcessTemplateNameExists, false);
+					MessageBoxControl messageBox = Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.SaveProcessTemplateNameExists, false);
 					EventHandler messageBoxClosed = null;
 					messageBoxClosed = (a, b) =>
 					{
@@ -230,7 +230,7 @@ namespace Sourcecode.WebDesigner.Designer
 				// The failure is routed through the completion handler so the loader and white
 				// overlay are hidden again; because Error is set there, the handler shows a second
 				// message and returns.
-				Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + ex.Message, false);
+				Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + ex.Message, false);
 				c_SaveProcessTemplateCompleted(null, new SaveProcessTemplateCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
 			}
 		}
@@ -263,7 +263,7 @@ namespace Sourcecode.WebDesigner.Designer
 
 			if (e.Error != null)
 			{
-				Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message, false);
+				Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message, false);
 				return;
 			}
 
@@ -281,7 +281,7 @@ namespace Sourcecode.WebDesigner.Designer
 				// root name.
 				if (doc.Root.Name == "error" || doc.Root.Name == "Error") //error is lower case in BPM and upper case in SmartObjects
 				{
-					Page.MainPage.ShowMessage(Resources.Message_UnableToSaveProcessTemplate + " - " + Page.GetErrorMessage(doc), false);
+					Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToSaveProcessTemplate + " - " + Page.GetErrorMessage(doc), false);
 					return;
 				}
 				else

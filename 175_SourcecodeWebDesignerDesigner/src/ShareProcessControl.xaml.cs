@@ -17,7 +17,6 @@ using SourceCode.WebDesigner.Designer.ObjectModel;
 
 using Sourcecode.WebDesigner.Designer.MVC;
 
-using Sourcecode.WebDesigner.Designer.MouseEvents;
 
 using System.Xml.XPath;
 using Sourcecode.WebDesigner.Designer.MVC;
@@ -25,7 +24,6 @@ using Sourcecode.WebDesigner.Designer.FrameworkInterop;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 
 using System.Xml.Linq;
-using Sourcecode.WebDesigner.Designer.ContextMenu;
 using System.Windows.Browser;
 
 namespace Sourcecode.WebDesigner.Designer

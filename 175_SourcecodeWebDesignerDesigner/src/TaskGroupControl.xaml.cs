@@ -91,13 +91,13 @@ namespace Sourcecode.WebDesigner.Designer
         {
             InitializeComponent();
             
-            this.NameText.Text = Resources.TaskGroupDefaultName;
-            this.TaskGroupName = Resources.TaskGroupDefaultName;
+            this.NameText.Text = Sourcecode.WebDesigner.Designer.Resources.TaskGroupDefaultName;
+            this.TaskGroupName = Sourcecode.WebDesigner.Designer.Resources.TaskGroupDefaultName;
             // The tooltip is set once here, to the default name. Changing TaskGroupName later does
             // not update it.
             ToolTipService.SetToolTip(this.stackPanelHeader, this.TaskGroupName);
-            this.RuleText.Text = Resources.TaskGroupAlwaysRule;
-            this.DragUserText.Text = Resources.TaskGroupDragText;
+            this.RuleText.Text = Sourcecode.WebDesigner.Designer.Resources.TaskGroupAlwaysRule;
+            this.DragUserText.Text = Sourcecode.WebDesigner.Designer.Resources.TaskGroupDragText;
 
             this._taskRules = new List<ContextRule>();
 
@@ -205,9 +205,9 @@ namespace Sourcecode.WebDesigner.Designer
         internal void UpdateRulesText()
         {
             if (this.TaskRules.Count > 0)
-                this.RuleText.Text = Resources.TaskGroupConditionsRule;
+                this.RuleText.Text = Sourcecode.WebDesigner.Designer.Resources.TaskGroupConditionsRule;
             else
-                this.RuleText.Text = Resources.TaskGroupAlwaysRule;
+                this.RuleText.Text = Sourcecode.WebDesigner.Designer.Resources.TaskGroupAlwaysRule;
         }
 
         void doubleClick_Timer(object sender, EventArgs e)

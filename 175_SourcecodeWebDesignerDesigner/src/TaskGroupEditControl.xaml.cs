@@ -59,14 +59,14 @@ namespace Sourcecode.WebDesigner.Designer
         {
             InitializeComponent();
 
-            AddButton.Content = new IconTextContentControlSmall(new AddIcon14(), Resources.Button_Add);
-            RemoveButton.Content = new IconTextContentControlSmall(new DeleteIcon14(), Resources.Button_Remove);
-            RemoveAllButton.Content = new IconTextContentControlSmall(new DeleteAllIcon14(), Resources.Button_RemoveAll);
+            AddButton.Content = new IconTextContentControlSmall(new AddIcon14(), Sourcecode.WebDesigner.Designer.Resources.Button_Add);
+            RemoveButton.Content = new IconTextContentControlSmall(new DeleteIcon14(), Sourcecode.WebDesigner.Designer.Resources.Button_Remove);
+            RemoveAllButton.Content = new IconTextContentControlSmall(new DeleteAllIcon14(), Sourcecode.WebDesigner.Designer.Resources.Button_RemoveAll);
 
-            MainFrame.Text = Resources.TaskGroupEditControl_Text1;
-            Text1.Text = Resources.TaskGroupEditControl_Text2;
-            TaskGroupAlwaysChoice.Content = Resources.TaskGroupEditControl_Text3;
-            TaskGroupConditionChoice.Content = Resources.TaskGroupEditControl_Text4 + "...";
+            MainFrame.Text = Sourcecode.WebDesigner.Designer.Resources.TaskGroupEditControl_Text1;
+            Text1.Text = Sourcecode.WebDesigner.Designer.Resources.TaskGroupEditControl_Text2;
+            TaskGroupAlwaysChoice.Content = Sourcecode.WebDesigner.Designer.Resources.TaskGroupEditControl_Text3;
+            TaskGroupConditionChoice.Content = Sourcecode.WebDesigner.Designer.Resources.TaskGroupEditControl_Text4 + "...";
 
             // When this is the only task group, it must always apply. Both choices are locked and
             // any incoming rules are cleared, so the branch below always picks "always". Note that
@@ -76,7 +76,7 @@ namespace Sourcecode.WebDesigner.Designer
                 TaskGroupAlwaysChoice.IsEnabled = false;
                 TaskGroupConditionChoice.IsEnabled = false;
                 _requiresContextBrowser = false;
-                TaskGroupToolTip.Text = Resources.TaskGroupEditControl_Text5;
+                TaskGroupToolTip.Text = Sourcecode.WebDesigner.Designer.Resources.TaskGroupEditControl_Text5;
                 TaskGroupToolTipParent.Visibility = Visibility.Visible;
                 rules.Clear();
             }
@@ -95,7 +95,7 @@ namespace Sourcecode.WebDesigner.Designer
             else
             {
                 TaskGroupConditionChoice.IsChecked = true;
-                TaskGroupConditionChoice.Content = Resources.TaskGroupEditControl_Text4 + ":";
+                TaskGroupConditionChoice.Content = Sourcecode.WebDesigner.Designer.Resources.TaskGroupEditControl_Text4 + ":";
                 // Height 259 makes room for the conditions grid, and 90 fits the name and the two
                 // choices alone. Keep these values in step with the Checked handlers.
                 _requiredHeight = 259;
@@ -123,7 +123,7 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 if (showMessages)
                 {
-                    Page.MainPage.ShowMessage(Resources.TaskGroupEdit_SpecifyName, false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.TaskGroupEdit_SpecifyName, false);
                 }
                 return false;
             }
@@ -133,7 +133,7 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 if (showMessages)
                 {
-                    Page.MainPage.ShowMessage(string.Format(Resources.TaskGroupEdit_InvalidChars, invalidCharacters, MVCBaseObject.ExtensiveInvalidCharacters), false);
+                    Page.MainPage.ShowMessage(string.Format(Sourcecode.WebDesigner.Designer.Resources.TaskGroupEdit_InvalidChars, invalidCharacters, MVCBaseObject.ExtensiveInvalidCharacters), false);
                 }
                 return false;
             }
@@ -144,7 +144,7 @@ namespace Sourcecode.WebDesigner.Designer
                 {
                     if (showMessages)
                     {
-                        Page.MainPage.ShowMessage(Resources.TaskGroupEdit_SpecifyRule, false);
+                        Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.TaskGroupEdit_SpecifyRule, false);
                     }
                     return false;
                 }
@@ -166,7 +166,7 @@ namespace Sourcecode.WebDesigner.Designer
                 {
                     if (showMessages)
                     {
-                        Page.MainPage.ShowMessage(Resources.OutcomeRulesWizardControl_InvalidContextRule, false);
+                        Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.OutcomeRulesWizardControl_InvalidContextRule, false);
                     }
                     return false;
                 }
@@ -192,7 +192,7 @@ namespace Sourcecode.WebDesigner.Designer
         {
             get
             {
-                return Resources.TaskGroupEdit_Heading;
+                return Sourcecode.WebDesigner.Designer.Resources.TaskGroupEdit_Heading;
             }
         }
 
@@ -374,7 +374,7 @@ namespace Sourcecode.WebDesigner.Designer
             // page that is not hosted yet and would clear rules.
             if (TaskGroupAlwaysChoice != null && TaskGroupConditionChoice != null && _wizardContainer != null)
             {
-                TaskGroupConditionChoice.Content = Resources.TaskGroupEditControl_Text4 + "...";
+                TaskGroupConditionChoice.Content = Sourcecode.WebDesigner.Designer.Resources.TaskGroupEditControl_Text4 + "...";
                 _requiredHeight = 90;
                 ConditionsGrid.Visibility = Visibility.Collapsed;
                 _requiresContextBrowser = false;
@@ -392,7 +392,7 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 _requiredHeight = 259;
                 ConditionsGrid.Visibility = Visibility.Visible;
-                TaskGroupConditionChoice.Content = Resources.TaskGroupEditControl_Text4 + ":";
+                TaskGroupConditionChoice.Content = Sourcecode.WebDesigner.Designer.Resources.TaskGroupEditControl_Text4 + ":";
                 _requiresContextBrowser = true;
                 _wizardContainer.RefreshCurrentPageSize();
 
@@ -438,7 +438,7 @@ namespace Sourcecode.WebDesigner.Designer
             if (TaskGroupAlwaysChoice.IsChecked == true)
             {
                 taskGroup.TaskRules.Clear();
-                taskGroup.RuleText.Text = Resources.TaskGroupAlwaysRule;
+                taskGroup.RuleText.Text = Sourcecode.WebDesigner.Designer.Resources.TaskGroupAlwaysRule;
             }
             else
             {
@@ -457,7 +457,7 @@ namespace Sourcecode.WebDesigner.Designer
                     }
                 }
 
-                taskGroup.RuleText.Text = Resources.TaskGroupConditionsRule;
+                taskGroup.RuleText.Text = Sourcecode.WebDesigner.Designer.Resources.TaskGroupConditionsRule;
             }
         }
 

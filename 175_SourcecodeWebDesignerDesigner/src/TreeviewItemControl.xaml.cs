@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 using Sourcecode.WebDesigner.Designer.CommonButtonIcons;
 using Sourcecode.WebDesigner.Designer.MVC;
 using Sourcecode.WebDesigner.Designer.WizardIcons;
-using Sourcecode.WebDesigner.Designer.Functions;
 using System.Windows.Media;
 
 namespace Sourcecode.WebDesigner.Designer

@@ -24,6 +24,11 @@ namespace Sourcecode.WebDesigner.Designer
         private System.Windows.Controls.Panel _dragBackground = null;
         private object _parent = null;
         private List<CheckBox> _flags = null;
+        /// <summary>
+        /// Flag positions of a share row, built with its edit then its copy flag.
+        /// </summary>
+        public const int ITEM_EDIT_POS = 0;
+        public const int ITEM_COPY_POS = 1;
         private MVC.ContextTemplatePlugin _pluginData = null;
 
         private bool _isDisposed = false;

@@ -1,3 +1,4 @@
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 namespace Sourcecode.WebDesigner.Designer
 {
     using System.Windows.Controls;
@@ -6,8 +7,6 @@ namespace Sourcecode.WebDesigner.Designer
     using System;
     using System.Windows.Input;
     using System.Windows.Media.Animation;
-    using Sourcecode.WebDesigner.Designer.WindowManager;
-    using Sourcecode.WebDesigner.Designer.MainApplication;
     using System.Windows.Browser;
     using System.IO.IsolatedStorage;
 

@@ -9,7 +9,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms
     using System.ServiceModel;
     using SourceCode.WebDesigner.Designer;
     using Sourcecode.WebDesigner.Designer;
-    using Sourcecode.WebDesigner.Designer.Page;
+    using static Sourcecode.WebDesigner.Designer.Page;
     using System.Windows;
     using Service;
     using SourceCode.WebDesigner.Designer.ObjectModel;

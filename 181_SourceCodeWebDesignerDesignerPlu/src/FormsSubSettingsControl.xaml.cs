@@ -14,10 +14,10 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms
 	using C1.Silverlight.RichTextBox;
 	using Sourcecode.WebDesigner.Designer;
 	using Sourcecode.WebDesigner.Designer.DragDrop;
-	using Sourcecode.WebDesigner.Designer.MainApplication;
+	using static Sourcecode.WebDesigner.Designer.MainApplication;
 	using Sourcecode.WebDesigner.Designer.MVC;
 	using SourceCode.WebDesigner.Designer.ObjectModel;
-	using Sourcecode.WebDesigner.Designer.Page;
+	using static Sourcecode.WebDesigner.Designer.Page;
 	using SourceCode.WebDesigner.DesignerPlugin.Forms.FormPlugins;
 	using SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls;
 	using SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers;

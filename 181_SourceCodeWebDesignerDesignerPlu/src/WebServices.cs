@@ -3,7 +3,7 @@ using System.Linq;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.ObjectModel;
 using System.Windows.Browser;
 using SourceCode.WebDesigner.DesignerPlugin.Forms;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using System.ServiceModel;
 using System.Xml.Linq;
 using System.Xml.XPath;

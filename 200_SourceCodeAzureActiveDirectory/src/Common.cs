@@ -37,5 +37,14 @@ namespace SourceCode.Azure.ActiveDirectory
             }
             return true;
         }
+
+        /// <summary>
+        /// True for a name that is a GUID, the form of a group's or role's object id.
+        /// </summary>
+        public static bool IsValidGuid(string name)
+        {
+            Guid guid;
+            return Guid.TryParse(name, out guid);
+        }
     }
 }

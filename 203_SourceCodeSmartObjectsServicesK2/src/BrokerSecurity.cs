@@ -9,8 +9,6 @@ namespace SourceCode.SmartObjects.Services.K2Management
     using SourceCode.SmartObjects.Services.K2Management.Attributes;
     using SourceCode.SmartObjects.Services.K2Management.Extensions;
     using SourceCode.SmartObjects.Services.K2Management.Workflow.Management;
-    using SourceCode.SmartObjects.Services.ServiceSDK.BuiltInTypes;
-    using SourceCode.SmartObjects.Services.ServiceSDK.Extensions;
     using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 
     /// <summary>

@@ -32,7 +32,7 @@ namespace SourceCode.SmartObjects.Services.K2Management
     /// <summary>
     /// Private, so Instance is the only formatter.
     /// </summary>
-    private K2JsonEndpointFormatter() : base(false, typeof(K2JsonEndpointFormatter).Assembly, null, "K2ManagementBroker") { }
+    private K2JsonEndpointFormatter() : base(false, typeof(K2JsonEndpointFormatter).Assembly, (ILogger)null, "K2ManagementBroker") { }
 
     /// <summary>
     /// Sets the logger on the shared instance; call it before the formatter is used.

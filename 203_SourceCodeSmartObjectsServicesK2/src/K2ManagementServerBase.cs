@@ -59,9 +59,9 @@ namespace SourceCode.SmartObjects.Services.K2Management
 
     public BrokerBase BrokerBase => _brokerBase;
 
-    internal static Hosting.Server.Interfaces.IIdentityService IdentityService { get; set; }
+    internal static global::SourceCode.Hosting.Server.Interfaces.IIdentityService IdentityService { get; set; }
 
-    internal static Hosting.Server.Interfaces.ISecurityManager SecurityManager { get; set; }
+    internal static global::SourceCode.Hosting.Server.Interfaces.ISecurityManager SecurityManager { get; set; }
 
     internal CacheClient CacheClient => _cacheClient.Value;
     private static InstallType? _installType;

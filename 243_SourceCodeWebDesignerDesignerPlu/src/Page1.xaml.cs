@@ -7,8 +7,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Xml.Linq;
-using Sourcecode.WebDesigner.Designer.MainApplication;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.SharePointClientEvent

@@ -16,8 +16,10 @@ namespace SourceCode.Forms.Management
 
         public string DisplayName { get; private set; }
 
+        public string InitialValue { get; private set; }
+
         /// <summary>
-        /// Reads the id and friendlyname attributes, whose names match regardless of case, and moves
+        /// Reads the id and friendlyname attributes, whose names match regardless of case, and the InitialValue element, and moves
         /// past the whole element.
         /// </summary>
         internal void ReadXml(XmlReader reader)
@@ -34,6 +36,18 @@ namespace SourceCode.Forms.Management
                         this.DisplayName = reader.Value;
                 } while (reader.MoveToNextAttribute());
                 reader.MoveToElement();
+            }
+
+            if (!reader.IsEmptyElement)
+            {
+                using (XmlReader property = reader.ReadSubtree())
+                {
+                    while (property.Read())
+                    {
+                        if (property.NodeType == XmlNodeType.Element && property.Name == "InitialValue")
+                            this.InitialValue = property.ReadElementContentAsString();
+                    }
+                }
             }
 
             reader.Skip();

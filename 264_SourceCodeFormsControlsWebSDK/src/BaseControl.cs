@@ -426,7 +426,7 @@ namespace SourceCode.Forms.Controls.Web.SDK
 		public ControlState State
 		{
 			// An unset state is reported as designtime.
-			get { return _controlState == ControlState.unknown ? ControlState.designtime : _controlState; }
+			get { return _controlState == ControlState.Unknown ? ControlState.Designtime : _controlState; }
 			set { _controlState = value; }
 		}
 
@@ -490,15 +490,15 @@ namespace SourceCode.Forms.Controls.Web.SDK
 					{
 						// State classes are appended to CssClass itself, so rendering twice adds
 						// them twice.
-						if (this.State == ControlState.designtime)
+						if (this.State == ControlState.Designtime)
 							this.CssClass.Add("designtime");
-						if (this.State == ControlState.preview)
+						if (this.State == ControlState.Preview)
 							this.CssClass.Add("preview");
 						if (!enabled)
 							this.CssClass.Add("disabled");
 						// Hidden is never added at design time, so hidden controls stay visible in
 						// the designer.
-						if (this.State != ControlState.designtime && !visible)
+						if (this.State != ControlState.Designtime && !visible)
 							this.CssClass.Add("hidden");
 						if (readOnly)
 							this.CssClass.Add("readonly");
@@ -507,11 +507,11 @@ namespace SourceCode.Forms.Controls.Web.SDK
 					//Add "last known" state classes
 					if (UseAdditionalStateClasses)
 					{
-						if (this.State == ControlState.runtime)
+						if (this.State == ControlState.Runtime)
 							this.CssClass.Add("runtime");
 						if (enabled)
 							this.CssClass.Add("enabled");
-						if (this.State != ControlState.designtime)
+						if (this.State != ControlState.Designtime)
 							if (visible)
 								this.CssClass.Add("visible");
 						if (!readOnly)

@@ -57,7 +57,7 @@ namespace SourceCode.Forms.Controls.Web.SDK
             GetResourceTracker = DefaultGetResourceTracker;
             GetResourceDeployer = DefaultGetResourceDeployer;
             _resourcesAddedForType = new HashSet<string>(StringComparer.Ordinal);
-            Logger = new Logging(LOGFILE_PREFIX);
+            Logger = new Utilities.Logging(LOGFILE_PREFIX);
             if (ConfigurationManager == null)
             {
                 ConfigurationManager = new ConfigurationManagerProvider();

@@ -53,6 +53,11 @@ namespace SourceCode.Forms.Client
 			}
 		}
 
+		public static bool FeatureEnabled(string feature)
+		{
+			return EnabledFeatures.Contains(feature);
+		}
+
 		public static bool SystemTranslationEnabled()
 		{
 			return EnabledFeatures.Contains(SystemTranslationFeature);

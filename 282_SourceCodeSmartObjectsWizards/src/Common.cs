@@ -228,13 +228,13 @@ namespace SourceCode.SmartObjects.Wizards
                 SystemType systemType = (SystemType)Enum.Parse(typeof(SystemType), mappingName);
                 switch (systemType)
                 {
-                    case SystemType.ConnectedUser:
+                    case SystemType.ConnectedUserFQN:
                         displayName = Resource.SystemSOConnectedUser;
                         break;
                     case SystemType.ConnectedUserEmail:
                         displayName = Resource.SystemSOConnectedUserEmail;
                         break;
-                    case SystemType.DisplayName:
+                    case SystemType.ThisSmartObjectDisplayName:
                         displayName = Resource.SystemSODisplayName;
                         break;
                     case SystemType.ConnectedUserName:
@@ -246,10 +246,10 @@ namespace SourceCode.SmartObjects.Wizards
                     case SystemType.ConnectedUserManager:
                         displayName = Resource.SystemSOConnectedUserManager;
                         break;
-                    case SystemType.Guid:
+                    case SystemType.ThisSmartObjectGuid:
                         displayName = Resource.SystemSOGuid;
                         break;
-                    case SystemType.Name:
+                    case SystemType.ThisSmartObjectName:
                         displayName = Resource.SystemSOName;
                         break;
                     case SystemType.ServerDate:

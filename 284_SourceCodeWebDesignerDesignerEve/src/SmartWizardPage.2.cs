@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Ink;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using System.ComponentModel;
 using Sourcecode.WebDesigner.Designer.Validation;
 using Sourcecode.WebDesigner.Designer.DragDrop;

@@ -22,7 +22,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
 	using Sourcecode.WebDesigner.Designer.MVC;
 	using Sourcecode.WebDesigner.Designer.BackgroundWorker;
 	using Sourcecode.WebDesigner.Designer.Controls.Text;
-	using Sourcecode.WebDesigner.Designer.MainApplication;
+	using static Sourcecode.WebDesigner.Designer.MainApplication;
 	using SourceCode.WebDesigner.DesignerPlugin.General;
 	using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 	using SourceCode.WebDesigner.DesignerPlugin.General.Events;

@@ -12,7 +12,7 @@ using System.Text.RegularExpressions;
 using Sourcecode.WebDesigner.Designer.MVC;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using SourceCode.WebDesigner.Designer.Controls;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using SourceCode.WebDesigner.Designer.Properties;

@@ -10,7 +10,7 @@ using System.Windows.Documents;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 using SourceCodeHelpers.ConversionHelpers;
 using System.Xml.XPath;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using System.Linq;
 using RuntimeConnection = SourceCode.WebDesigner.Designer.Communication.Core;
 using RunTime = SourceCode.WebDesigner.Designer.Communication;

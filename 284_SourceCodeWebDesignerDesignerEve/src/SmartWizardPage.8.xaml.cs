@@ -4,7 +4,7 @@ using System.Windows;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Windows.Controls;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.Collections.Generic;
 using Sourcecode.WebDesigner.Designer.DragDrop;

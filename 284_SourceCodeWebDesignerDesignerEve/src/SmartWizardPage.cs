@@ -5,9 +5,9 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
     using Sourcecode.WebDesigner.Designer.DragDrop;
     using SourceCode.WebDesigner.Designer.Events.SmartWizard.SmartWizardWebService;
     using Sourcecode.WebDesigner.Designer.Loaders;
-    using Sourcecode.WebDesigner.Designer.MainApplication;
+    using static Sourcecode.WebDesigner.Designer.MainApplication;
     using Sourcecode.WebDesigner.Designer.MVC;
-    using Sourcecode.WebDesigner.Designer.Page;
+    using static Sourcecode.WebDesigner.Designer.Page;
     using SourceCode.WebDesigner.Designer.ObjectModel;
     using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
     using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;

@@ -4,6 +4,7 @@ using System.Web.UI;
 using SourceCode.Forms.Controls.Web.Shared;
 using SourceCode.Forms.Controls.Web.SDK;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;
+using BaseControl = SourceCode.Forms.Controls.Web.SDK.BaseControl;
 
 
 namespace SourceCode.Forms.Controls.Web

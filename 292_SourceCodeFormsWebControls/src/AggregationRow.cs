@@ -10,7 +10,6 @@ namespace SourceCode.Forms.Web.Controls
   using System.Web.UI.HtmlControls;
   using System.Web.Script.Serialization;
 
-  using Log = SourceCode.Forms.Utilities.Logging.Log;
 
   [ToolboxData("<{0}:AggregationRow runat=server></{0}:AggregationRow>")]
   public class AggregationRow

@@ -22,9 +22,4 @@ namespace SourceCode.Forms.Web.Controls
 		top,
 		bottom
 	}
-
-	public interface IHttpContextItems
-	{
-		System.Collections.IDictionary Items { get; }
-	}
 }

@@ -936,7 +936,7 @@ namespace SourceCode.Forms.Web.Controls
                             td.Attributes.Add("class", "hidden");
                         }
 
-                        if (itemColumn.Align != GridColumn.Alignment.none)
+                        if (itemColumn.Align != ItemColumn.Alignment.none)
                         {
                             td.Style.Add("text-align", itemColumn.Align.ToString());
                         }

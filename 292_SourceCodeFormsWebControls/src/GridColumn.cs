@@ -11,7 +11,6 @@ namespace SourceCode.Forms.Web.Controls
   using System.Web.UI.HtmlControls;
   using System.Web.Script.Serialization;
 
-  using Log = SourceCode.Forms.Utilities.Logging.Log;
   using SourceCode.Forms.Web.Controls.Properties;
 
 

@@ -18,7 +18,8 @@ namespace SourceCode.Forms.Web.Controls {
         public enum Behaviors
         {
             Fluid,
-            FullSize
+            FullSize,
+            Tabbed
         }
         public enum CollapsibleDirections
         {

@@ -116,6 +116,12 @@ namespace SourceCode.Hosting.Server.Interfaces
         RecursiveMembers = Recursive,
         RecursiveGroups = Recursive,
         PropertiesFilter = None,
+        // Names of the management broker: searches match the given properties, enabled identities
+        // are the default, members are searched in depth, and no option limits the provider.
+        Exact = None,
+        IncludeEnabled = None,
+        IncludeMembers = Recursive,
+        IncludeIgnoreProviderName = None,
         Ascending = None,
         Descending = None
     }

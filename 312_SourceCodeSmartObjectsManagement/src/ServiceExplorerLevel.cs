@@ -8,6 +8,18 @@ namespace SourceCode.SmartObjects.Management
         /// <summary>
         /// The service types with their instances.
         /// </summary>
-        Instances
+        Instances,
+
+        /// <summary>
+        /// The service types with their instances and the instances' environment variables (the broker console's
+        /// import form).
+        /// </summary>
+        Variables,
+
+        /// <summary>
+        /// The service instances, each with its service type and the SmartObjects built on it (the broker
+        /// console's export form).
+        /// </summary>
+        ServiceInstanceWithServiceTypeSmartObjects
     }
 }

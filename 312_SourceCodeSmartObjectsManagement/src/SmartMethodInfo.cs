@@ -15,6 +15,20 @@ namespace SourceCode.SmartObjects.Management
 
         public string Type { get; internal set; }
 
+        public SmartObjectInfo SmartObjectInfo { get { return Container as SmartObjectInfo; } }
+
+        private MetaDataInfo _metadata;
+
+        public MetaDataInfo Metadata
+        {
+            get
+            {
+                if (_metadata == null)
+                    _metadata = new MetaDataInfo();
+                return _metadata;
+            }
+        }
+
         protected internal override IEnumerable ContainedList
         {
             get

@@ -30,6 +30,8 @@ namespace SourceCode.SmartObjects.Management
         /// </summary>
         public AssociationInfo Association { get; internal set; }
 
+        public SmartObjectInfoType[] Types { get; internal set; }
+
         public List<SmartPropertyInfo> Properties { get; } = new List<SmartPropertyInfo>();
 
         public MetaDataInfo Metadata

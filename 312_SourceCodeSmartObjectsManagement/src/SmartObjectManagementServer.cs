@@ -26,6 +26,14 @@ namespace SourceCode.SmartObjects.Management
         }
 
         /// <summary>
+        /// The service folders of a registered service instance, as XML.
+        /// </summary>
+        public string GetServiceFolders(Guid serviceInstanceGuid)
+        {
+            return (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetServiceFolders", serviceInstanceGuid);
+        }
+
+        /// <summary>
         /// The SmartObjects of the given system name, read from the server's compact list.
         /// </summary>
         public SmartObjectExplorer GetSmartObjects(string smartObjectName)
@@ -71,6 +79,17 @@ namespace SourceCode.SmartObjects.Management
         public string GetSmartObjectDefinitions(Guid[] guids, bool ignoreSmartObjectErrors)
         {
             return (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetSmartObjectDefinitions", guids, ignoreSmartObjectErrors);
+        }
+
+        /// <summary>
+        /// The definitions XML of every SmartObject on the server.
+        /// </summary>
+        public string GetSmartObjectDefinitions(bool ignoreSmartObjectErrors)
+        {
+            List<Guid> guids = new List<Guid>();
+            foreach (SmartObjectInfo info in GetSmartObjects().SmartObjects)
+                guids.Add(info.Guid);
+            return GetSmartObjectDefinitions(guids.ToArray(), ignoreSmartObjectErrors);
         }
 
         /// <summary>
@@ -159,14 +178,25 @@ namespace SourceCode.SmartObjects.Management
                 info.Association = new AssociationInfo { Name = (string)association.Element("name"), DisplayName = (string)association.Element("displayname") };
             foreach (XElement property in smartObject.Elements("properties").Elements("property"))
             {
-                SmartPropertyInfo propertyInfo = new SmartPropertyInfo { Name = Read(property, "name"), Type = Read(property, "type") };
+                SmartPropertyInfo propertyInfo = new SmartPropertyInfo { Name = Read(property, "name"), Type = Read(property, "type"), SmartObjectInfo = info, IsUnique = String.Equals(Read(property, "unique"), "true", StringComparison.OrdinalIgnoreCase) };
                 propertyInfo.Metadata.DisplayName = (string)property.Elements("metadata").Elements("display").Elements("displayname").FirstOrDefault() ?? propertyInfo.Name;
                 info.Properties.Add(propertyInfo);
             }
+            SmartObjectInfoType type;
+            info.Types = smartObject.Elements("types").Elements("type").Where(t => Enum.TryParse(t.Value, true, out type)).Select(t => (SmartObjectInfoType)Enum.Parse(typeof(SmartObjectInfoType), t.Value, true)).ToArray();
             XElement methods = smartObject.Element("methods");
             if (methods != null)
                 info.Methods.GetMethods(methods.CreateNavigator());
             return info;
+        }
+
+        /// <summary>
+        /// The SmartObject with the given guid, read from its definition; null when the server has none.
+        /// </summary>
+        public SmartObjectInfo GetSmartObjectInfo(Guid guid)
+        {
+            string definition = GetSmartObjectDefinition(guid);
+            return String.IsNullOrEmpty(definition) ? null : GetSmartObjectInfo(definition);
         }
 
         private static string Read(XElement element, string name)
@@ -289,6 +319,14 @@ namespace SourceCode.SmartObjects.Management
         public string GetServiceExplorer(ServiceExplorerLevel level)
         {
             return (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetServiceExplorer", level.ToString());
+        }
+
+        /// <summary>
+        /// The registered service types with their instances (the broker console's tree).
+        /// </summary>
+        public string GetServiceExplorer()
+        {
+            return GetServiceExplorer(ServiceExplorerLevel.Instances);
         }
 
         /// <summary>

@@ -15,6 +15,10 @@ namespace SourceCode.SmartObjects.Management
 
         public string Type { get; internal set; }
 
+        public bool IsUnique { get; internal set; }
+
+        public SmartObjectInfo SmartObjectInfo { get; internal set; }
+
         public MetaDataInfo Metadata
         {
             get

@@ -5,6 +5,7 @@ namespace SourceCode.Forms.Controls.Web
     using System.Web.UI;
     using System.Web.UI.WebControls;
     using SourceCode.Forms.Controls.Web.Shared;
+    using TargetControlTypeAttribute = SourceCode.Forms.Controls.Web.Shared.TargetControlTypeAttribute;
     using SourceCode.Forms.Web.Controls.Input;
 
     /// <summary>

@@ -7,6 +7,7 @@ using SourceCode.Forms.Controls.Web.Shared;
 using SourceCode.Forms.Controls.Web.Utilities;
 using SourceCode.Forms.Web.Controls;
 using SourceCode.Forms.Web.Controls.Input;
+using Panel = System.Web.UI.WebControls.Panel;
 
 namespace SourceCode.Forms.Controls.Web
 {

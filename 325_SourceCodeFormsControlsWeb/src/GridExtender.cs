@@ -1,6 +1,7 @@
 namespace SourceCode.Forms.Controls.Web
 {
     using SourceCode.Forms.Controls.Web.Shared;
+    using TargetControlTypeAttribute = SourceCode.Forms.Controls.Web.Shared.TargetControlTypeAttribute;
     using System.ComponentModel;
     using System.Web.UI;
 

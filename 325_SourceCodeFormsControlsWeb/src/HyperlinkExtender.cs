@@ -6,6 +6,7 @@ namespace SourceCode.Forms.Controls.Web
     using System.Web.UI;
     using System.Web.UI.WebControls;
     using SourceCode.Forms.Controls.Web.Shared;
+    using TargetControlTypeAttribute = SourceCode.Forms.Controls.Web.Shared.TargetControlTypeAttribute;
 
     /// <summary>
     /// Carries hyperlink settings to the HyperlinkBehavior script. Each value is stored under the

@@ -3,6 +3,7 @@ namespace SourceCode.Forms.Controls.Web
     using System.ComponentModel;
     using System.Web.UI;
     using SourceCode.Forms.Controls.Web.Shared;
+    using TargetControlTypeAttribute = SourceCode.Forms.Controls.Web.Shared.TargetControlTypeAttribute;
     using SourceCode.Forms.Web.Controls.Input;
 
     /// <summary>

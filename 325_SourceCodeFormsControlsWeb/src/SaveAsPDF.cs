@@ -11,6 +11,7 @@ namespace SourceCode.Forms.Controls.Web
   using SourceCode.Forms.Controls.Web.SDK.Utilities;
   using SourceCode.Forms.Controls.Web.Properties;
   using System.ComponentModel.Design;
+  using BaseControl = SourceCode.Forms.Controls.Web.SDK.BaseControl;
 
   /// <summary>
   /// Control class that renders the Save As PDF control.

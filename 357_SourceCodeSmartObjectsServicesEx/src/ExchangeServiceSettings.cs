@@ -71,8 +71,8 @@ namespace SourceCode.SmartObjects.Services.Exchange
                     // null.
                     this.OnBehalfOfEmail = serviceInstance.ServiceConfiguration.GetValue<string>("On Behalf Of Email", false);
                     break;
-                case ST.AuthenticationMode.BasicAuthentication:
-                case ST.AuthenticationMode.NTLMAuthentication:
+                case ST.AuthenticationMode.Static:
+                case ST.AuthenticationMode.Windows:
                     var userName = serviceInstance.ServiceConfiguration.ServiceAuthentication.UserName;
                     var password = serviceInstance.ServiceConfiguration.ServiceAuthentication.Password;
 

@@ -109,7 +109,7 @@ namespace SourceCode.SmartObjects.Services.Exchange
         /// </summary>
         /// <param name="servicObject">ServiceObject Reference</param>
         /// <returns>Unique Prefix</returns>
-        internal string GetMapperPrefix(ServiceSDK.ServiceObject servicObject)
+        internal string GetMapperPrefix(ServiceSDK.Objects.ServiceObject servicObject)
         {
             Requires.NotNull(servicObject, "servicObject");
             return servicObject.MetaData.HasValue(Constants.Attributes.MapPrefix) ? servicObject.MetaData.GetValue<string>(Constants.Attributes.MapPrefix) : servicObject.Name;
@@ -121,7 +121,7 @@ namespace SourceCode.SmartObjects.Services.Exchange
         /// </summary>
         /// <param name="method">Method where input parameters reside</param>
         /// <returns>List of valid searchfilters out of input parameters</returns>
-        internal List<SearchFilter> GetInputFilters(ServiceSDK.Method method)
+        internal List<SearchFilter> GetInputFilters(ServiceSDK.Objects.Method method)
         {
             Requires.NotNull(method, "method");
 
@@ -172,7 +172,7 @@ namespace SourceCode.SmartObjects.Services.Exchange
             return inputsFilterList;
         }
 
-        internal List<PropertyDefinitionBase> GetReturnPropertyDefinitions(ServiceSDK.Method method)
+        internal List<PropertyDefinitionBase> GetReturnPropertyDefinitions(ServiceSDK.Objects.Method method)
         {
             var methodName = GetMapperPrefix(method.Parent.Parent);
             List<PropertyDefinitionBase> returnProperties = null;
@@ -197,7 +197,7 @@ namespace SourceCode.SmartObjects.Services.Exchange
             return returnProperties;
         }
 
-        internal void BindObjectsToReturns(DataTable resultTable, ServiceSDK.Method method, IEnumerable<Entity> sourceObjects, bool checkDups = false)
+        internal void BindObjectsToReturns(DataTable resultTable, ServiceSDK.Objects.Method method, IEnumerable<Entity> sourceObjects, bool checkDups = false)
         {
             Requires.NotNull(method, "method");
             // Avoids enumerating the sequence twice; a null sequence throws here.
@@ -213,7 +213,7 @@ namespace SourceCode.SmartObjects.Services.Exchange
             }
         }
 
-        internal void BindObjectToReturns(DataTable resultTable, ServiceSDK.Method method, Entity entity, bool checkDups = false)
+        internal void BindObjectToReturns(DataTable resultTable, ServiceSDK.Objects.Method method, Entity entity, bool checkDups = false)
         {
             Requires.NotNull(method, "method");
             string prefix;

@@ -35,7 +35,7 @@ namespace SourceCode.SmartObjects.Services.Exchange
         /// </summary>
         /// <param name="servicObject">ServiceObject Reference</param>
         /// <returns>Unique Prefix</returns>
-        internal string GetMapperPrefix(ServiceSDK.ServiceObject servicObject)
+        internal string GetMapperPrefix(ServiceSDK.Objects.ServiceObject servicObject)
         {
             Requires.NotNull(servicObject, "servicObject");
             return servicObject.MetaData.HasValue(Constants.Attributes.MapPrefix) ? servicObject.MetaData.GetValue<string>(Constants.Attributes.MapPrefix) : servicObject.Name;
@@ -47,7 +47,7 @@ namespace SourceCode.SmartObjects.Services.Exchange
         /// </summary>
         /// <param name="method">Method where input parameters reside</param>
         /// <returns>List of valid searchfilters out of input parameters</returns>
-        internal List<SearchFilter> GetInputFilters(ServiceSDK.Method method)
+        internal List<SearchFilter> GetInputFilters(ServiceSDK.Objects.Method method)
         {
             Requires.NotNull(method, "method");
 
@@ -106,7 +106,7 @@ namespace SourceCode.SmartObjects.Services.Exchange
             return inputsFilterList;
         }
 
-        internal List<PropertyDefinitionBase> GetReturnPropertyDefinitions(ServiceSDK.Method method)
+        internal List<PropertyDefinitionBase> GetReturnPropertyDefinitions(ServiceSDK.Objects.Method method)
         {
             // Despite its name this holds the service object's mapper prefix, which keys the map
             // table.
@@ -133,7 +133,7 @@ namespace SourceCode.SmartObjects.Services.Exchange
             return returnProperties;
         }
 
-        internal void BindObjectsToReturns(DataTable resultTable, ServiceSDK.Method method, IEnumerable<ServiceObject> sourceObjects)
+        internal void BindObjectsToReturns(DataTable resultTable, ServiceSDK.Objects.Method method, IEnumerable<ServiceObject> sourceObjects)
         {
             Requires.NotNull(method, "method");
             // Avoids enumerating the sequence twice when it is not already a list; a null sequence
@@ -150,7 +150,7 @@ namespace SourceCode.SmartObjects.Services.Exchange
             }
         }
 
-        internal void BindObjectToReturns(DataTable resultTable, ServiceSDK.Method method, ServiceObject sourceObject)
+        internal void BindObjectToReturns(DataTable resultTable, ServiceSDK.Objects.Method method, ServiceObject sourceObject)
         {
             Requires.NotNull(method, "method");
             string prefix;

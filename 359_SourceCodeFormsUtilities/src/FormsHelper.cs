@@ -17,7 +17,14 @@ using SourceCode.SmartObjects.Management;
 using SourceCode.SmartObjects.Management.BaseClasses;
 using SourceCode.SmartObjects.Management.Criteria;
 using SourceCode.Workflow.Management;
+using AssociatedProperty = SourceCode.SmartObjects.Authoring.AssociatedProperty;
+using ControlTypeCategory = SourceCode.Forms.Client.ControlTypeCategory;
+using ControlTypeMethod = SourceCode.Forms.Management.ControlTypeMethod;
+using ControlTypeMethodParameter = SourceCode.Forms.Management.ControlTypeMethodParameter;
+using FormParameter = SourceCode.Forms.Management.FormParameter;
+using State = SourceCode.Forms.Management.State;
 using StateCollection = SourceCode.Forms.Management.StateCollection;
+using ViewParameter = SourceCode.Forms.Management.ViewParameter;
 using ViewType = SourceCode.Forms.Management.ViewType;
 
 namespace SourceCode.Forms.Utilities
@@ -578,7 +585,7 @@ namespace SourceCode.Forms.Utilities
                 }
             }
 
-            foreach (var objectInfo in objectExplorer.SmartObjects)
+            foreach (SmartObjectInfo objectInfo in objectExplorer.SmartObjects)
             {
                 SmartObject objectDetail = null;
                 SmartObjectDefinition objectDefinition = null;
@@ -666,7 +673,7 @@ namespace SourceCode.Forms.Utilities
             {
                 foreach (SmartPropertyInfo property in smartObject.Properties)
                 {
-                    var propertyItem = new Item(Guid.Empty, (int)property.SmartObjectInfo.Version, property.Name, property.Metadata.DisplayName, property.Metadata.Description, property.Type, ItemType.ObjectProperty);
+                    var propertyItem = new Item(Guid.Empty, (int)property.SmartObjectInfo.Version, property.Name, property.Metadata.DisplayName, property.Metadata.Description, (Enum)Enum.Parse(typeof(SourceCode.SmartObjects.Client.PropertyType), property.Type, true), ItemType.ObjectProperty);
                     propertyItem.Properties.Add("IsUnique", property.IsUnique.ToString());
                     soItem.Items.Add(propertyItem);
                 }
@@ -677,7 +684,7 @@ namespace SourceCode.Forms.Utilities
             {
                 foreach (SmartMethodInfo method in smartObject.Methods)
                 {
-                    var methodItem = new Item(Guid.Empty, (int)method.SmartObjectInfo.Version, method.Name, method.Metadata.DisplayName, method.Metadata.Description, method.Type, ItemType.Method, context: null, value: method.Name);
+                    var methodItem = new Item(Guid.Empty, (int)method.SmartObjectInfo.Version, method.Name, method.Metadata.DisplayName, method.Metadata.Description, EnumParser<MethodInfoType>.Parse(method.Type, true), ItemType.Method, context: null, value: method.Name);
                     SmartMethodBase methodDetails = null;
                     soItem.Items.Add(methodItem);
 
@@ -685,7 +692,7 @@ namespace SourceCode.Forms.Utilities
                     {
                         // List methods and other methods live in separate collections on the data
                         // object, so the method type chooses which to read.
-                        if (method.Type == MethodInfoType.List)
+                        if (EnumParser<MethodInfoType>.Parse(method.Type, true) == MethodInfoType.List)
                         {
                             methodDetails = objectDetail.ListMethods[method.Name];
                         }
@@ -995,7 +1002,7 @@ namespace SourceCode.Forms.Utilities
                             // When only listing controls are asked for (FormListingControls
                             // without FormControls), only controls in the List category pass. Any
                             // other combination passes every form-level control.
-                            if (((resultTypes & (ResultTypes.FormControls | ResultTypes.FormListingControls)) != (ResultTypes.FormListingControls)) || (c.Type.Category == ControlTypeCategory.List))
+                            if (((resultTypes & (ResultTypes.FormControls | ResultTypes.FormListingControls)) != (ResultTypes.FormListingControls)) || (c.Type.Category == ControlTypeCategory.Listing))
                             {
                                 var controlItem = new Item();
 
@@ -1367,7 +1374,7 @@ namespace SourceCode.Forms.Utilities
                                 switch (s.ContextType)
                                 {
                                     case ViewSourceContextType.Primary:
-                                        if (s.SourceType == SourceCode.Forms.Client.ViewSourceType.SmartObject)
+                                        if (s.SourceType == SourceCode.Forms.Client.ViewSourceType.Object)
                                         {
                                             // The full data object subtree is attached under the
                                             // view only when Objects is requested without
@@ -1565,7 +1572,7 @@ namespace SourceCode.Forms.Utilities
 
                                         if (c.Field != null)
                                         {
-                                            if (categoryType == ControlTypeCategory.Basic || categoryType == ControlTypeCategory.List)
+                                            if (categoryType == ControlTypeCategory.Input || categoryType == ControlTypeCategory.Listing)
                                             {
                                                 // the guid links back to a view field
                                                 if (c.Field.Guid == fieldItem.Guid)
@@ -1629,14 +1636,14 @@ namespace SourceCode.Forms.Utilities
 
                 if ((resultTypes & ResultTypes.ViewMethods) == ResultTypes.ViewMethods && viewInfo.Source != null)
                 {
-                    if (viewInfo.Source.SourceType == SourceCode.Forms.Management.ViewSourceType.SmartObject &&
+                    if (viewInfo.Source.SourceType == SourceCode.Forms.Management.ViewSourceType.Object &&
                         !string.IsNullOrEmpty(viewInfo.Source.SourceID))
                     {
                         viewItem.Items.AddRange(GetSmartObjectResults(new Guid(viewInfo.Source.SourceID), resultTypes));
 
                         // For Detail views, list methods are removed; for List and ListEditable
                         // views every method is kept. Non-method children always stay.
-                        if (viewInfo.Type == ViewType.Detail || viewInfo.Type == ViewType.List)
+                        if (viewInfo.Type == ViewType.Capture || viewInfo.Type == ViewType.List)
                         {
                             Item objectItem = null;
                             // The filter applies only when the first child is the data object item
@@ -1652,7 +1659,7 @@ namespace SourceCode.Forms.Utilities
                                 for (int i = 0; i < objectItem.Items.Count; i++)
                                 {
                                     if (objectItem.Items[i].ItemType == ItemType.Method &&
-                                        viewInfo.Type == ViewType.Detail &&
+                                        viewInfo.Type == ViewType.Capture &&
                                         objectItem.Items[i].SubType.ToString() != "list")
                                     {
                                         filteredList.Add(objectItem.Items[i]);
@@ -1663,7 +1670,7 @@ namespace SourceCode.Forms.Utilities
                                         filteredList.Add(objectItem.Items[i]);
                                     }
                                     else if (objectItem.Items[i].ItemType == ItemType.Method &&
-                                        viewInfo.Type == ViewType.ListEditable)
+                                        viewInfo.Type == ViewType.CaptureList)
                                     {
                                         filteredList.Add(objectItem.Items[i]);
                                     }
@@ -1687,7 +1694,7 @@ namespace SourceCode.Forms.Utilities
                     // editable, which adds the list item events.
                     if (viewType == ViewType.List && !string.IsNullOrEmpty(viewDetail.Properties["ListEditable"]))
                     {
-                        viewType = ViewType.ListEditable;
+                        viewType = ViewType.CaptureList;
                     }
 
                     viewItem.Items.AddRange(GetViewSystemEvents(viewType, resultTypes));
@@ -1836,7 +1843,7 @@ namespace SourceCode.Forms.Utilities
 
             // In listing-only mode, a control outside the List category yields null and is not
             // added.
-            if (listControlsOnly == false || control.Type.Category == ControlTypeCategory.List)
+            if (listControlsOnly == false || control.Type.Category == ControlTypeCategory.Listing)
             {
                 controlItem = new Item();
                 controlItem.Guid = control.Guid;
@@ -2083,14 +2090,14 @@ namespace SourceCode.Forms.Utilities
 
                 // A null view type means the kind of view is unknown, so list entries are included
                 // as well.
-                if (viewType == ViewType.List || viewType == ViewType.ListEditable || viewType == null)
+                if (viewType == ViewType.List || viewType == ViewType.CaptureList || viewType == null)
                 {
                     results.Add(GetViewSystemItem("ListRefresh"));
                     results.Add(GetViewSystemItem("ListExportExcel"));
                 }
             }
 
-            if (viewType == ViewType.List || viewType == ViewType.ListEditable || viewType == null)
+            if (viewType == ViewType.List || viewType == ViewType.CaptureList || viewType == null)
             {
                 results.Add(GetViewSystemItem("ListClick"));
                 results.Add(GetViewSystemItem("ListDoubleClick"));
@@ -2098,7 +2105,7 @@ namespace SourceCode.Forms.Utilities
 
             // Editable-list item events are offered only for ListEditable views or an unknown
             // type.
-            if (viewType == null || viewType == ViewType.ListEditable)
+            if (viewType == null || viewType == ViewType.CaptureList)
             {
                 results.Add(GetViewSystemItem("ListItemAdded"));
                 results.Add(GetViewSystemItem("ListItemRemoved"));
@@ -2141,8 +2148,8 @@ namespace SourceCode.Forms.Utilities
                     {
                         var item = new Item(Guid.Empty, 0, "ListExportExcel", SR.GetString("ViewMethodDisplayName_ListExportExcel"), null, null, ItemType.ViewMethod, context: null, value: "ListExportExcel");
                         var properties = new ItemCollection();
-                        properties.Add(Guid.Empty, 0, "RowLimit", SR.GetString("ViewMethodListExportExcel_RowLimitProperty"), null, SourceCode.Forms.Authoring.DataType.Numeric, ItemType.MethodOptionalProperty, context: "RowLimit");
-                        properties.Add(Guid.Empty, 0, "AllPages", SR.GetString("ViewMethodListExportExcel_AllPagesProperty"), null, SourceCode.Forms.Authoring.DataType.Boolean, ItemType.MethodOptionalProperty, context: "AllPages");
+                        properties.Add(Guid.Empty, 0, "RowLimit", SR.GetString("ViewMethodListExportExcel_RowLimitProperty"), null, SourceCode.Forms.Authoring.DataType.Number, ItemType.MethodOptionalProperty, context: "RowLimit");
+                        properties.Add(Guid.Empty, 0, "AllPages", SR.GetString("ViewMethodListExportExcel_AllPagesProperty"), null, SourceCode.Forms.Authoring.DataType.YesNo, ItemType.MethodOptionalProperty, context: "AllPages");
                         item.Items.AddRange(properties);
                         return item;
                     }
@@ -2340,7 +2347,7 @@ namespace SourceCode.Forms.Utilities
                 if ((resultFlags & ResultFlags.Client) != 0)
                 {
                     var conn = GetWorkflowClient();
-                    var procRights = ProcRights.Execute | ProcRights.Read;
+                    var procRights = ProcRights.Start | ProcRights.View;
                     var procInstances = conn.GetProcesses(procRights);
 
                     foreach (SourceCode.Workflow.Client.Process procInstance in procInstances)
@@ -2521,7 +2528,7 @@ namespace SourceCode.Forms.Utilities
                         workflowFolders = manager.GetDefaultProcSetProcesses();
                     }
 
-                    foreach (var procFolder in workflowFolders)
+                    foreach (ProcessFolder procFolder in workflowFolders)
                     {
                         Item folderItem = null;
                         ItemCollection folderItems = null;
@@ -2609,7 +2616,7 @@ namespace SourceCode.Forms.Utilities
 
                             if ((resultsTypes & (ResultTypes.ProcessSets | ResultTypes.Processes)) != 0)
                             {
-                                foreach (var procSet in procFolder.ProcessSets)
+                                foreach (ProcessSet procSet in procFolder.ProcessSets)
                                 {
                                     if (targetNames == null || String.IsNullOrEmpty(procName) || procName == procSet.Name)
                                     {
@@ -2623,7 +2630,7 @@ namespace SourceCode.Forms.Utilities
 
                                         if ((resultsTypes & ResultTypes.Processes) != 0)
                                         {
-                                            foreach (var proc in procSet.Processes)
+                                            foreach (Process proc in procSet.Processes)
                                             {
                                                 bool displayedProcess = false;
 
@@ -2642,7 +2649,7 @@ namespace SourceCode.Forms.Utilities
 
                                                         if ((resultsTypes & ResultTypes.Activities) != 0)
                                                         {
-                                                            foreach (var activity in proc.Activities)
+                                                            foreach (Activity activity in proc.Activities)
                                                             {
                                                                 if (targetNames == null || String.IsNullOrEmpty(activityName) || activityName == activity.Name)
                                                                 {
@@ -2722,7 +2729,7 @@ namespace SourceCode.Forms.Utilities
                                                                     {
                                                                         var actDataFields = manager.GetActivityDataFields(activity.ProcID, activity.ID);
 
-                                                                        foreach (var actDataField in actDataFields)
+                                                                        foreach (ActivityDataField actDataField in actDataFields)
                                                                         {
                                                                             // Hidden data fields are never listed. The Hidden
                                                                             // property added below is therefore always "False".
@@ -2745,7 +2752,7 @@ namespace SourceCode.Forms.Utilities
                                                                     {
                                                                         var actXmlFields = manager.GetActivityXmlFields(activity.ProcID, activity.ID);
 
-                                                                        foreach (var actXmlField in actXmlFields)
+                                                                        foreach (ActivityXMLField actXmlField in actXmlFields)
                                                                         {
                                                                             // Hidden XML fields are skipped in the same way as
                                                                             // hidden data fields.
@@ -2768,7 +2775,7 @@ namespace SourceCode.Forms.Utilities
                                                                     {
                                                                         var events = manager.GetActivityEvents(activity.ID);
 
-                                                                        foreach (var e in events)
+                                                                        foreach (SourceCode.Workflow.Management.Event e in events)
                                                                         {
                                                                             var resultItem2 = new Item();
                                                                             resultItem2.Name = e.Name;
@@ -2791,7 +2798,7 @@ namespace SourceCode.Forms.Utilities
                                                         {
                                                             var procDataFields = manager.GetProcessDataFields(proc.ProcID);
 
-                                                            foreach (var procDataField in procDataFields)
+                                                            foreach (ProcessDataField procDataField in procDataFields)
                                                             {
                                                                 // Hidden process data fields are skipped; the Hidden
                                                                 // property recorded below is always "False".
@@ -2813,7 +2820,7 @@ namespace SourceCode.Forms.Utilities
                                                         {
                                                             var procXmlFields = manager.GetProcessXMLFields(proc.ProcID);
 
-                                                            foreach (var procXmlField in procXmlFields)
+                                                            foreach (ProcessXMLField procXmlField in procXmlFields)
                                                             {
                                                                 // ItemReferences is kept out of the plain XML field
                                                                 // list because it is exposed separately as item
@@ -2840,7 +2847,7 @@ namespace SourceCode.Forms.Utilities
                                                             // flag.
                                                             var procXmlFields = manager.GetProcessXMLFields(proc.ProcID);
 
-                                                            foreach (var procXmlField in procXmlFields)
+                                                            foreach (ProcessXMLField procXmlField in procXmlFields)
                                                             {
                                                                 if (procXmlField.Name == "ItemReferences")
                                                                 {
@@ -3163,7 +3170,7 @@ namespace SourceCode.Forms.Utilities
         SmartObjectDefinition[] GetSmartObjectDefinitions(Guid[] guids)
         {
             string smartObjectsDefinition;
-            smartObjectsDefinition = GetSmartObjectManagementServer().GetSmartObjectDefinitions(guids);
+            smartObjectsDefinition = GetSmartObjectManagementServer().GetSmartObjectDefinitions(guids, false);
             var defs = SmartObjectDefinitionsPublish.Create(smartObjectsDefinition);
             return defs.SmartObjects.ToArray();
         }

@@ -39,15 +39,15 @@ namespace SourceCode.Forms.Utilities
             : this(guid, version, name, displayName, description, subType, itemType, null)
         { }
 
-        internal Item(Guid guid, int version, string name, string displayName, string description, Enum subType, ItemType itemType, string data)
-            : this(guid, version, name, displayName, description, subType, itemType, data, null)
+        internal Item(Guid guid, int version, string name, string displayName, string description, Enum subType, ItemType itemType, string context)
+            : this(guid, version, name, displayName, description, subType, itemType, context, null)
         { }
 
         /// <summary>
         /// A null or empty display name is stored as the name, so it is written out even when only
         /// a name was given. Parent is not set here; ItemCollection.Add(Item) sets it.
         /// </summary>
-        internal Item(Guid guid, int version, string name, string displayName, string description, Enum subType, ItemType itemType, string data, string value)
+        internal Item(Guid guid, int version, string name, string displayName, string description, Enum subType, ItemType itemType, string context, string value)
         {
             _guid = guid;
             _version = version;
@@ -56,7 +56,7 @@ namespace SourceCode.Forms.Utilities
             _description = description;
             _subType = subType;
             _itemType = itemType;
-            _data = data;
+            _data = context;
             _value = value;
         }
 
@@ -501,15 +501,15 @@ namespace SourceCode.Forms.Utilities
             Add(guid, version, name, displayName, description, subType, itemType, null);
         }
 
-        internal void Add(Guid guid, int version, string name, string displayName, string description, Enum subType, ItemType itemType, string data)
+        internal void Add(Guid guid, int version, string name, string displayName, string description, Enum subType, ItemType itemType, string context)
         {
-            Item item = new Item(guid, version, name, displayName, description, subType, itemType, data);
+            Item item = new Item(guid, version, name, displayName, description, subType, itemType, context);
             Items.Add(item);
         }
 
-        internal void Add(Guid guid, int version, string name, string displayName, string description, Enum subType, ItemType itemType, string data, string value)
+        internal void Add(Guid guid, int version, string name, string displayName, string description, Enum subType, ItemType itemType, string context, string value)
         {
-            Item item = new Item(guid, version, name, displayName, description, subType, itemType, data, value);
+            Item item = new Item(guid, version, name, displayName, description, subType, itemType, context, value);
             Items.Add(item);
         }
 

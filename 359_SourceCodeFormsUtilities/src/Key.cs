@@ -3,6 +3,40 @@ using System.Collections.Generic;
 namespace SourceCode.Forms.Utilities
 {
 	/// <summary>
+	/// A key of two parts, equal when each part is equal.
+	/// </summary>
+	public struct Key<T1, T2>
+	{
+		public T1 Primary;
+		public T2 Secondary;
+
+		public Key(T1 primary, T2 secondary)
+		{
+			this.Primary = primary;
+			this.Secondary = secondary;
+		}
+
+		public override bool Equals(object obj)
+		{
+			if (!(obj is Key<T1, T2>))
+				return false;
+
+			var other = (Key<T1, T2>)obj;
+			return EqualityComparer<T1>.Default.Equals(this.Primary, other.Primary)
+				&& EqualityComparer<T2>.Default.Equals(this.Secondary, other.Secondary);
+		}
+
+		public override int GetHashCode()
+		{
+			unchecked
+			{
+				int hash = this.Primary == null ? 0 : this.Primary.GetHashCode();
+				return hash * 31 + (this.Secondary == null ? 0 : this.Secondary.GetHashCode());
+			}
+		}
+	}
+
+	/// <summary>
 	/// A key of three parts, equal when each part is equal.
 	/// </summary>
 	public struct Key<T1, T2, T3>

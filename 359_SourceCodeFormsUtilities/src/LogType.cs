@@ -31,6 +31,8 @@ namespace SourceCode.Forms.Utilities
 		/// The event is verbose.
 		/// </summary>
 		[DebuggerDisplay("V")]
-		Verbose
+		Verbose,
+
+		ClientSide
 	}
 }

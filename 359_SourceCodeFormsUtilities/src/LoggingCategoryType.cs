@@ -32,6 +32,8 @@ namespace SourceCode.Forms.Utilities
         LessConversion = 20,
         FileWatcher = 21,
         StyleProfileDesigner = 22,
-        LinjaldaVex = 23
+        LinjaldaVex = 23,
+        ControlBP = 24,
+        Data = 25
     }
 }

@@ -8,5 +8,6 @@ namespace SourceCode.SharePoint
         Core = 0,
         Designer = 1,
         All = 2,
+        ServiceInstance = Core,
     }
 }

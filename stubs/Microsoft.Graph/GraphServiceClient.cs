@@ -60,6 +60,21 @@ namespace Microsoft.Graph
             get { return new UsersCollectionRequestBuilder(this, BaseUrl + "/users"); }
         }
 
+        public SubscribedSkusCollectionRequestBuilder SubscribedSkus
+        {
+            get { return new SubscribedSkusCollectionRequestBuilder(this, BaseUrl + "/subscribedSkus"); }
+        }
+
+        public DirectoryObjectsCollectionRequestBuilder DirectoryObjects
+        {
+            get { return new DirectoryObjectsCollectionRequestBuilder(this, BaseUrl + "/directoryObjects"); }
+        }
+
+        public DirectoryRolesCollectionRequestBuilder DirectoryRoles
+        {
+            get { return new DirectoryRolesCollectionRequestBuilder(this, BaseUrl + "/directoryRoles"); }
+        }
+
         /// <summary>
         /// The signed-in user of the token.
         /// </summary>
@@ -109,6 +124,8 @@ namespace Microsoft.Graph
                 target = typeof(User);
             else if (type == "#microsoft.graph.group")
                 target = typeof(Group);
+            else if (type == "#microsoft.graph.directoryRole")
+                target = typeof(DirectoryRole);
             return (T)item.ToObject(target);
         }
     }

@@ -8,5 +8,11 @@ namespace Microsoft.Graph
         public string Description { get; set; }
 
         public string Mail { get; set; }
+
+        public string MailNickname { get; set; }
+
+        public bool? MailEnabled { get; set; }
+
+        public bool? SecurityEnabled { get; set; }
     }
 }

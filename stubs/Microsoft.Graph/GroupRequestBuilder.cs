@@ -11,9 +11,9 @@ namespace Microsoft.Graph
         /// <summary>
         /// The users and groups in the group.
         /// </summary>
-        public CollectionRequestBuilder<DirectoryObject> Members
+        public MembersCollectionRequestBuilder Members
         {
-            get { return new CollectionRequestBuilder<DirectoryObject>(Client, RequestUrl + "/members"); }
+            get { return new MembersCollectionRequestBuilder(Client, RequestUrl + "/members"); }
         }
 
         /// <summary>
@@ -22,6 +22,14 @@ namespace Microsoft.Graph
         public CollectionRequestBuilder<DirectoryObject> MemberOf
         {
             get { return new CollectionRequestBuilder<DirectoryObject>(Client, RequestUrl + "/memberOf"); }
+        }
+
+        /// <summary>
+        /// The ids of the groups the group is in, directly or through other groups.
+        /// </summary>
+        public GetMemberGroupsRequestBuilder GetMemberGroups(bool securityEnabledOnly)
+        {
+            return new GetMemberGroupsRequestBuilder(Client, RequestUrl + "/getMemberGroups", securityEnabledOnly);
         }
     }
 }

@@ -33,6 +33,40 @@ namespace Microsoft.Graph
 
         public IEnumerable<string> BusinessPhones { get; set; }
 
+        public string MobilePhone { get; set; }
+
+        public string OfficeLocation { get; set; }
+
+        public string PreferredLanguage { get; set; }
+
+        public bool? AccountEnabled { get; set; }
+
+        public PasswordProfile PasswordProfile { get; set; }
+
+        public string PasswordPolicies { get; set; }
+
+        public string MailNickname { get; set; }
+
+        public IEnumerable<string> OtherMails { get; set; }
+
+        public string CompanyName { get; set; }
+
+        public string UsageLocation { get; set; }
+
+        public IEnumerable<AssignedLicense> AssignedLicenses { get; set; }
+
+        /// <summary>
+        /// Not sent by the service with the user: set by whoever reads the user's direct reports.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ICollectionPage<DirectoryObject> DirectReports { get; set; }
+
+        /// <summary>
+        /// Not sent by the service with the user: set by whoever reads the user's groups.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ICollectionPage<DirectoryObject> MemberOf { get; set; }
+
         /// <summary>
         /// Not sent by the service with the user: set by whoever reads the user's manager.
         /// </summary>

@@ -1,4 +1,7 @@
 // Stand-in for the Microsoft Graph client library (see Microsoft.Graph.csproj).
+using System.Collections.Generic;
+using System.Linq;
+
 namespace Microsoft.Graph
 {
     public class UserRequestBuilder : EntityRequestBuilder<User>
@@ -8,9 +11,38 @@ namespace Microsoft.Graph
         {
         }
 
-        public EntityRequestBuilder<DirectoryObject> Manager
+        public MemberRequestBuilder Manager
         {
-            get { return new EntityRequestBuilder<DirectoryObject>(Client, RequestUrl + "/manager"); }
+            get { return new MemberRequestBuilder(Client, RequestUrl + "/manager"); }
+        }
+
+        public CollectionRequestBuilder<DirectoryObject> DirectReports
+        {
+            get { return new CollectionRequestBuilder<DirectoryObject>(Client, RequestUrl + "/directReports"); }
+        }
+
+        /// <summary>
+        /// The groups and roles the user is directly in.
+        /// </summary>
+        public CollectionRequestBuilder<DirectoryObject> MemberOf
+        {
+            get { return new CollectionRequestBuilder<DirectoryObject>(Client, RequestUrl + "/memberOf"); }
+        }
+
+        public CollectionRequestBuilder<LicenseDetails> LicenseDetails
+        {
+            get { return new CollectionRequestBuilder<LicenseDetails>(Client, RequestUrl + "/licenseDetails"); }
+        }
+
+        /// <summary>
+        /// The assignLicense action: adds these licences and removes the licences of these SKU ids.
+        /// </summary>
+        public AssignLicenseRequestBuilder AssignLicense(IEnumerable<AssignedLicense> addLicenses, IEnumerable<System.Guid> removeLicenses)
+        {
+            var parameters = new Newtonsoft.Json.Linq.JObject(
+                new Newtonsoft.Json.Linq.JProperty("addLicenses", Newtonsoft.Json.Linq.JArray.FromObject(addLicenses.Select(GraphServiceClient.ToJson))),
+                new Newtonsoft.Json.Linq.JProperty("removeLicenses", Newtonsoft.Json.Linq.JArray.FromObject(removeLicenses)));
+            return new AssignLicenseRequestBuilder(Client, RequestUrl + "/assignLicense", parameters);
         }
 
         /// <summary>

@@ -12,6 +12,18 @@ namespace System.DirectoryServices.AccountManagement
 
         public SecurityIdentifier Sid { get; protected set; }
 
+        public string Name { get; set; }
+
+        public bool IsMemberOf(PrincipalContext context, IdentityType identityType, string identityValue)
+        {
+            throw new PrincipalServerDownException("The server could not be contacted.");
+        }
+
+        public Collections.Generic.IEnumerable<Principal> GetGroups()
+        {
+            throw new PrincipalServerDownException("The server could not be contacted.");
+        }
+
         public static Principal FindByIdentity(PrincipalContext context, IdentityType identityType, string identityValue)
         {
             if (context == null)

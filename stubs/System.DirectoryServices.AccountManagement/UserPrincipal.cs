@@ -12,6 +12,16 @@ namespace System.DirectoryServices.AccountManagement
 
         public string EmailAddress { get; set; }
 
+        public static new UserPrincipal FindByIdentity(PrincipalContext context, IdentityType identityType, string identityValue)
+        {
+            return FindByIdentity(context, identityValue);
+        }
+
+        public Collections.Generic.IEnumerable<Principal> GetAuthorizationGroups()
+        {
+            throw new PrincipalServerDownException("The server could not be contacted.");
+        }
+
         public static UserPrincipal FindByIdentity(PrincipalContext context, string identityValue)
         {
             if (context == null)

@@ -62,7 +62,7 @@ namespace SourceCode.Workflow.Wizards.Tests
         public void ForEachStepPutsTheNextItemInTheCurrentReference()
         {
             ActivityInstanceDestination destination = Destination();
-            DataFields fields = destination.ActivityInstance.ProcessInstance.DataFields;
+            var fields = destination.ActivityInstance.ProcessInstance.DataFields;
 
             Assert.Equal("7", Resolve(destination));
             Assert.Equal(1, fields["Index"].Value);

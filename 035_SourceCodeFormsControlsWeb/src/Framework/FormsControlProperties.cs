@@ -31,6 +31,23 @@ namespace SourceCode.Forms.Controls.Web.Framework
         }
 
         /// <summary>
+        /// Gets or sets the id the client script knows the control by.
+        /// </summary>
+        [SourceCode.Forms.Controls.Web.Shared.ExtenderControlProperty()]
+        [SourceCode.Forms.Controls.Web.Shared.ClientPropertyName("_controlID")]
+        public virtual String ControlID
+        {
+            get
+            {
+                return this.GetPropertyValue<String>("ControlID", null);
+            }
+            set
+            {
+                this.SetPropertyValue<String>("ControlID", value);
+            }
+        }
+
+        /// <summary>
         /// Gets or sets the width of the control.
         /// </summary>
         /// <value>

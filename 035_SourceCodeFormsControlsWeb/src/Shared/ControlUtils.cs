@@ -16,6 +16,8 @@ using ConnectionClass = SourceCode.Forms.Controls.Web.Utilities.ConnectionClass;
 
 namespace SourceCode.Forms.Controls.Web.Shared
 {
+    using Logging = SourceCode.Forms.Utilities.Logging;
+
     /// <summary>
     /// ControlUtils provides shared facilities for control development.
     /// This enables the framework to track the assemblies that have

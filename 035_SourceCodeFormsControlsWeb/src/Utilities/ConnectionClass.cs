@@ -32,6 +32,10 @@ using System.Text;
 using System.Threading;
 using Microsoft.IdentityModel.Claims;
 using SourceCode.Forms.Controls.Web.Shared;
+using ContextType = System.DirectoryServices.AccountManagement.ContextType;
+using Domain = System.DirectoryServices.ActiveDirectory.Domain;
+using Log = SourceCode.Forms.Controls.Web.Shared.Log;
+using Resources = SourceCode.Forms.Utilities.Properties.Resources;
 
 namespace SourceCode.Forms.Controls.Web.Utilities
 {
@@ -2151,6 +2155,16 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 		}
 
 		/// <summary>
+		/// Obtains an environment settings manager connected to the server as the application pool; the caller disposes it.
+		/// </summary>
+		public static SourceCode.EnvironmentSettings.Client.EnvironmentSettingsManager GetEnvironmentSettingsManagerInstance()
+		{
+			var manager = new SourceCode.EnvironmentSettings.Client.EnvironmentSettingsManager(false);
+			manager.ConnectToServer(GetAppPoolConnectionString());
+			return manager;
+		}
+
+		/// <summary>
 		/// Gets a Forms Client connection, does NOT cache or close the connection object.
 		/// </summary>
 		/// <returns>Forms Client connection object.</returns>
@@ -2201,6 +2215,17 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 		public static SmartObjectClientServer GetSmartObjectClient()
 		{
 			SmartObjectClientServer client = new SmartObjectClientServer();
+			Connect(client);
+			return client;
+		}
+
+		/// <summary>
+		/// Obtains a SmartObjectManagementServer to the webserver, does NOT cache the SmartObjectManagementServer object.
+		/// </summary>
+		/// <returns>SmartObjectManagementServer object or exception is thrown on authentication failure.</returns>
+		public static SourceCode.SmartObjects.Management.SmartObjectManagementServer GetSmartObjectManager()
+		{
+			SourceCode.SmartObjects.Management.SmartObjectManagementServer client = new SourceCode.SmartObjects.Management.SmartObjectManagementServer();
 			Connect(client);
 			return client;
 		}

@@ -13,7 +13,7 @@ using System.Runtime.Serialization.Json;
 using System.Resources;
 using System.ServiceModel.Security;
 using System.Xml.Linq;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using Sourcecode.WebDesigner.DesignerPlugin.General.Expressions;
 
 using Sourcecode.WebDesigner.Designer;
@@ -24,7 +24,7 @@ using System.Net.Browser;
 using SourceCode.WebDesigner.DesignerPlugin.General;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 
 namespace SourceCode.WebDesigner.Designer.Events.Exchange.DisableMailbox
 {

@@ -15,9 +15,9 @@ namespace SourceCode.WebDesigner.Designer.Events.Exchange.SendMeetingRequest
     using System.Xml.Linq;
     using Sourcecode.WebDesigner.Designer;
     using Sourcecode.WebDesigner.Designer.DragDrop;
-    using Sourcecode.WebDesigner.Designer.MainApplication;
+    using static Sourcecode.WebDesigner.Designer.MainApplication;
     using Sourcecode.WebDesigner.Designer.MVC;
-    using Sourcecode.WebDesigner.Designer.Page;
+    using static Sourcecode.WebDesigner.Designer.Page;
     using SourceCode.WebDesigner.Designer.ObjectModel;
     using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
     using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;

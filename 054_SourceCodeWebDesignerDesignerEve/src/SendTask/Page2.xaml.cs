@@ -5,7 +5,7 @@ using System.Xml.Linq;
 using System.Windows.Input;
 using System.Linq;
 using Sourcecode.WebDesigner.Designer;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using SourceCode.WebDesigner.DesignerPlugin.General.Client;
 using Sourcecode.WebDesigner.Designer.MVC;

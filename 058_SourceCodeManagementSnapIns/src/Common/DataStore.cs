@@ -39,7 +39,7 @@ namespace SourceCode.Management.SnapIns.Common
 			// value to it.
 			lock (locker)
 			{
-				Configuration configuration = GetConfiguration();
+				System.Configuration.Configuration configuration = GetConfiguration();
 				configuration.AppSettings.Settings.Remove(key);
 				configuration.AppSettings.Settings.Add(key, value);
 
@@ -50,7 +50,7 @@ namespace SourceCode.Management.SnapIns.Common
 		/// <summary>
 		/// Opens the mapped file fresh on every call, so reads see the latest saved values.
 		/// </summary>
-		static Configuration GetConfiguration()
+		static System.Configuration.Configuration GetConfiguration()
 		{
 			string configFilePath = Path.Combine(_folderPath, _fileName);
 			var executableFileMap = new ExeConfigurationFileMap { ExeConfigFilename = configFilePath };

@@ -481,7 +481,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 
 			var styleWrapper = new PanelInternal();
 
-			if (this.State != ControlState.Designer)
+			if (this.State != ControlState.Designtime)
 			{
 				styleWrapper.CssClass = "stylewrapper hidden";
 			}
@@ -546,7 +546,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 								foreach (var item in items)
 								{
 									var option = new HtmlGenericControlInternal();
-									if (item.IsDefault && this.State == ControlState.Designer)
+									if (item.IsDefault && this.State == ControlState.Designtime)
 										option.Attributes.Add("class", "option hoverdiv selected");
 									else
 										option.Attributes.Add("class", "option hoverdiv ");
@@ -601,7 +601,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 			}
 			else
 			{
-				if (this.State != ControlState.Designer)
+				if (this.State != ControlState.Designtime)
 				{
 					for (var i = 1; i < 6; i++)
 					{

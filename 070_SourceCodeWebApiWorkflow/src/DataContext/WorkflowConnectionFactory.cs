@@ -8,7 +8,7 @@ namespace SourceCode.Web.Api.Workflow.DataContext
         public IConnection GetConnection()
         {
             // A new wrapper is created on every call; who disposes it is up to the caller.
-            return new ConnectionWrapper(Forms.AppFramework.ConnectionClass.GetWorkflowClientConnection());
+            return new ConnectionWrapper(Forms.Controls.Web.Utilities.ConnectionClass.GetWorkflowClientConnection());
         }
     }
 }

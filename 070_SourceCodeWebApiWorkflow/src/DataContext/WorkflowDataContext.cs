@@ -6,7 +6,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Web;
 using System.Web.Http;
-using SourceCode.Forms.AppFramework;
+using SourceCode.Forms.Controls.Web.Utilities;
 using SourceCode.SmartObjects.Client;
 using SourceCode.Web.Api.Common;
 using SourceCode.Web.Api.Common.DataContexts;
@@ -170,7 +170,7 @@ namespace SourceCode.Web.Api.Workflow.DataContext
         // Looks up the process by set ID among processes the user can both execute and view; when
         // no match is found the action is called with null and no instance is created.
         string processName = client
-                            ?.GetProcesses(ProcRights.Execute | ProcRights.View)
+                            ?.GetProcesses(ProcRights.Start | ProcRights.View)
                             ?.FirstOrDefault(p => p.ProcSetID.Equals(id))
                             ?.FullName;
 

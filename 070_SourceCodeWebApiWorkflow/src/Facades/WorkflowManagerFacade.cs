@@ -1,4 +1,4 @@
-using SourceCode.Forms.AppFramework;
+using SourceCode.Forms.Controls.Web.Utilities;
 using SourceCode.Workflow.Management;
 using SourceCode.Workflow.Management.Criteria;
 using SourceCode.Web.Api.Workflow.Interfaces;
@@ -12,7 +12,7 @@ namespace SourceCode.Web.Api.Workflow.Facades
         {
             // Gets a workflow manager from ConnectionClass for each call; nothing is held between
             // calls.
-            WorkflowManager manager = ConnectionClass.GetWorkflowManager(false);
+            WorkflowManagementServer manager = ConnectionClass.GetWorkflowManager(false);
             // Returns every process instance the filter matches.
             return manager.GetProcessInstancesAll(filter);
         }

@@ -46,7 +46,7 @@ namespace SourceCode.SharePoint15.Event.WebService.Controllers
 
 			using (Logger logger = new Logger())
 			{
-				LogMessage(logger, "Called SPWebhookController", LogType.INFORMATION, "SPWebhooks");
+				LogMessage(logger, "Called SPWebhookController", LogType.Information, "SPWebhooks");
 			}
 
 			// First, check if this is coming from the SharePoint webhook infrastructure while it is trying to validate a new or refresh webhook subscription.
@@ -61,7 +61,7 @@ namespace SourceCode.SharePoint15.Event.WebService.Controllers
 				resp.Content = new StringContent(respMessage);
 				using (Logger logger = new Logger())
 				{
-					LogMessage(logger, String.Format("Received validation token: {0}", respMessage), LogType.INFORMATION, "SPWebhooks");
+					LogMessage(logger, String.Format("Received validation token: {0}", respMessage), LogType.Information, "SPWebhooks");
 				}
 				// This is the end of the validation process and validation token is returned in this response. All done
 				return resp;
@@ -84,7 +84,7 @@ namespace SourceCode.SharePoint15.Event.WebService.Controllers
 				{
 					using (Logger logger = new Logger())
 					{
-						LogMessageError(logger, String.Format("JSON deserialization error: {0}", jsonException.InnerException), jsonException.InnerException, LogType.ERROR, "SPWebhooks");
+						LogMessageError(logger, String.Format("JSON deserialization error: {0}", jsonException.InnerException), jsonException.InnerException ?? jsonException, LogType.Error, "SPWebhooks");
 					}
 
 					return resp;
@@ -117,11 +117,11 @@ namespace SourceCode.SharePoint15.Event.WebService.Controllers
 		{
 			switch (logtype)
 			{
-				case LogType.INFORMATION:
-					logger.LogInformation(LogSourceTypes.SharePointCSOM, ExecutingAssembly, ExecutingClass, methodName, message, message, message);
+				case LogType.Information:
+					logger.LogInformation(LogSourceTypes.K2SharePointWorkflowIntegration, ExecutingAssembly, ExecutingClass, methodName, message, message, message);
 					break;
-				case LogType.WARNING:
-					logger.LogWarning(LogSourceTypes.SharePointCSOM, ExecutingAssembly, ExecutingClass, methodName, message);
+				case LogType.Warning:
+					logger.LogWarning(LogSourceTypes.K2SharePointWorkflowIntegration, ExecutingAssembly, ExecutingClass, methodName, message);
 					break;
 			}
 		}
@@ -130,8 +130,8 @@ namespace SourceCode.SharePoint15.Event.WebService.Controllers
 		{
 			switch (logtype)
 			{
-				case LogType.ERROR:
-					logger.LogError(LogSourceTypes.SharePointCSOM, ExecutingAssembly, ExecutingClass, methodName, exception, message);
+				case LogType.Error:
+					logger.LogError(LogSourceTypes.K2SharePointWorkflowIntegration, ExecutingAssembly, ExecutingClass, methodName, exception, message);
 					break;
 			}
 		}

@@ -62,7 +62,7 @@ namespace SourceCode.SharePoint15.Event.WebService.Helpers
 			{
 				using (Logger logger = new Logger())
 				{
-					LogMessage(logger, string.Empty, ex, LogType.ERROR, routineName);
+					LogMessage(logger, string.Empty, ex, LogType.Error, routineName);
 				}
 			}
 		}
@@ -79,7 +79,7 @@ namespace SourceCode.SharePoint15.Event.WebService.Helpers
 				logText.AppendLine(string.Format("Id : {0}", eventLogLinkId));
 				logText.AppendLine(string.Format(Properties.Resources.RemoteEventReceiverInvoked, EventManagement.SharePointEventBusEventData.ItemAdded.ToString()));
 				logText.AppendLine(string.Format(Properties.Resources.ListId, listId.ToString()));
-				LogMessage(logger, logText.ToString(), null, LogType.INFORMATION, "StartProcess");
+				LogMessage(logger, logText.ToString(), null, LogType.Information, "StartProcess");
 
 				if (this.ConnectionSettingsExist())
 				{
@@ -96,7 +96,7 @@ namespace SourceCode.SharePoint15.Event.WebService.Helpers
 							listSoName = wfManager.GetListSiteSmartObjectName(siteUrl, listId);
 							if (String.IsNullOrWhiteSpace(listSoName))
 							{
-								LogMessage(logger, String.Format(CultureInfo.InvariantCulture, Properties.Resources.SmartObjectName_null, listId, siteUrl), null, LogType.INFORMATION, routineName);
+								LogMessage(logger, String.Format(CultureInfo.InvariantCulture, Properties.Resources.SmartObjectName_null, listId, siteUrl), null, LogType.Information, routineName);
 								return;
 							}
 						}
@@ -151,11 +151,11 @@ namespace SourceCode.SharePoint15.Event.WebService.Helpers
 						logText.AppendLine(string.Format("Id : {0}", eventLogLinkId));
 						logText.AppendLine(string.Format(Properties.Resources.Info_StartProcess_EventRaised, EventManagement.SharePointEventBusEventData.ItemAdded.ToString()));
 						logText.AppendLine(string.Format(Properties.Resources.ListId, listId.ToString()));
-						LogMessage(logger, logText.ToString(), null, LogType.INFORMATION, routineName);
+						LogMessage(logger, logText.ToString(), null, LogType.Information, routineName);
 					}
 					catch (Exception ex)
 					{
-						LogMessage(logger, string.Empty, ex, LogType.ERROR, routineName);
+						LogMessage(logger, string.Empty, ex, LogType.Error, routineName);
 					}
 				}
 			}
@@ -191,14 +191,14 @@ namespace SourceCode.SharePoint15.Event.WebService.Helpers
 		{
 			switch (logtype)
 			{
-				case LogType.INFORMATION:
-					logger.LogInformation(LogSourceTypes.SharePointCSOM, ExecutingAssembly, ExecutingClass, methodName, message, message, message);
+				case LogType.Information:
+					logger.LogInformation(LogSourceTypes.K2SharePointWorkflowIntegration, ExecutingAssembly, ExecutingClass, methodName, message, message, message);
 					break;
-				case LogType.WARNING:
-					logger.LogWarning(LogSourceTypes.SharePointCSOM, ExecutingAssembly, ExecutingClass, methodName, message);
+				case LogType.Warning:
+					logger.LogWarning(LogSourceTypes.K2SharePointWorkflowIntegration, ExecutingAssembly, ExecutingClass, methodName, message);
 					break;
-				case LogType.ERROR:
-					logger.LogError(LogSourceTypes.SharePointCSOM, ExecutingAssembly, ExecutingClass, methodName, exception, message);
+				case LogType.Error:
+					logger.LogError(LogSourceTypes.K2SharePointWorkflowIntegration, ExecutingAssembly, ExecutingClass, methodName, exception, message);
 					break;
 			}
 		}
@@ -214,7 +214,7 @@ namespace SourceCode.SharePoint15.Event.WebService.Helpers
 			{
 				using (Logger logger = new Logger())
 				{
-					LogMessage(logger, Properties.Resources.Warning_ConnectionSettingsExist_NotValid, null, LogType.WARNING, routineName);
+					LogMessage(logger, Properties.Resources.Warning_ConnectionSettingsExist_NotValid, null, LogType.Warning, routineName);
 				}
 				return false;
 			}

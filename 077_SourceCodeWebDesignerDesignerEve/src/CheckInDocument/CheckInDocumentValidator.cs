@@ -29,7 +29,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckInDocument
                 // only when missing, so an existing label from GetRelatedContentFields is kept.
                 if (!dicFields.Keys.Contains("WFIProcessField"))
                 {
-                    dicFields.Add("WFIProcessField", Properties.Resources.SelectCurrentDocumentContentField);
+                    dicFields.Add("WFIProcessField", Resources.SelectCurrentDocumentContentField);
                 }
 
                 dicNewFields = ge.NotAllowedAfterInternalEventData(activity.FromLines, XDocument.Parse(activity.WizardEventXml));
@@ -43,7 +43,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckInDocument
                     }
                 }
                 if (!dynamicValues)
-                    return Properties.Resources.ValidationNotAllowCheckinAfterDelete.Replace("{0}", activity.DisplayName);
+                    return Resources.ValidationNotAllowCheckinAfterDelete.Replace("{0}", activity.DisplayName);
 
                 return this.ValidateIfCreated(process, activity);
             }
@@ -64,7 +64,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckInDocument
             {
                 // Seeding before the merge makes "WFIProcessField" available here, so a step with
                 // no stored value always passes.
-                dicFields.Add("WFIProcessField", Properties.Resources.SelectCurrentDocumentContentField);
+                dicFields.Add("WFIProcessField", Resources.SelectCurrentDocumentContentField);
                 dicFields = ge.GetRelatedContentFields(activity.FromLines, XDocument.Parse(activity.WizardEventXml), activity.Level, dicFields);
                 string selected = string.Empty;
 
@@ -86,7 +86,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckInDocument
                     selected = "WFIProcessField";
 
                 if (!dicFields.ContainsKey(selected))
-                    return Properties.Resources.ValidationNotAllowedCheckInAfterNoCreate.Replace("{0}", activity.DisplayName);
+                    return Resources.ValidationNotAllowedCheckInAfterNoCreate.Replace("{0}", activity.DisplayName);
 
                 return string.Empty;
             }

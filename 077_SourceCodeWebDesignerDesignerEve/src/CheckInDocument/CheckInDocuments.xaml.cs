@@ -10,7 +10,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Sourcecode.WebDesigner.Designer.Helpers;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using System.Collections.Generic;
 using System.Linq;
 using SourceCode.WebDesigner.DesignerPlugin.General;

@@ -26,7 +26,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckOutDocument
             {
                 // The current document is seeded before the related fields are merged so it counts
                 // as a candidate; if it is also in the not-allowed set it adds nothing.
-                dicFields.Add("WFIProcessField", Properties.Resources.SelectCurrentDocumentContentField);
+                dicFields.Add("WFIProcessField", Resources.SelectCurrentDocumentContentField);
 
                 dicFields = ge.GetRelatedContentFields(activity.FromLines, XDocument.Parse(activity.WizardEventXml), activity.Level, dicFields);
                 dicNewFields = ge.NotAllowedAfterInternalEventData(activity.FromLines, XDocument.Parse(activity.WizardEventXml));
@@ -43,7 +43,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckOutDocument
                 }
 
                 if (!dynamicValues)
-                    return Properties.Resources.ValidationNotAllowedCheckOutAfterDeleteOrMoved.Replace("{0}", activity.DisplayName);
+                    return Resources.ValidationNotAllowedCheckOutAfterDeleteOrMoved.Replace("{0}", activity.DisplayName);
 
                 return this.ValidateIfCreated(process, activity);
             }
@@ -91,11 +91,11 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckOutDocument
                 // "WFIProcessField" or stored nothing passes this check.
                 if (!dicFields.Keys.Contains("WFIProcessField"))
                 {
-                    dicFields.Add("WFIProcessField", Properties.Resources.SelectCurrentDocumentContentField);
+                    dicFields.Add("WFIProcessField", Resources.SelectCurrentDocumentContentField);
                 }
 
                 if (!dicFields.ContainsKey(value))
-                    return Properties.Resources.ValidationNotAllowedCheckOutAfterNoCreate.Replace("{0}", activity.DisplayName);
+                    return Resources.ValidationNotAllowedCheckOutAfterNoCreate.Replace("{0}", activity.DisplayName);
 
                 return string.Empty;
 

@@ -14,7 +14,7 @@ using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using System.ServiceModel;
 using Sourcecode.WebDesigner.Designer;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;

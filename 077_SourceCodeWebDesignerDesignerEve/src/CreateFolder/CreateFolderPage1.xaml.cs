@@ -5,7 +5,7 @@ using System.Windows.Documents;
 using System.Xml.Linq;
 using System.Linq;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 using Sourcecode.WebDesigner.Designer;
 using SourceCode.WebDesigner.Designer.ObjectModel;

@@ -10,7 +10,7 @@ using System.Xml.Linq;
 using System.Net.Browser;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.ServiceModel;
 using System.Windows.Media.Animation;

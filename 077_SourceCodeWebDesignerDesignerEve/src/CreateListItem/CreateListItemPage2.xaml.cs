@@ -25,7 +25,7 @@ using TreeViewItem = Sourcecode.WebDesigner.Designer.TreeViewItem;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using System.ServiceModel;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.Designer.Events;
 using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
 

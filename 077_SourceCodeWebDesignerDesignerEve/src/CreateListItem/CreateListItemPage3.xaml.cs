@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using System.Collections.Generic;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.Designer.Events.SilverlightServiceReference;
 
 namespace SourceCode.WebDesigner.Designer.Events.CreateListItem

@@ -11,7 +11,7 @@ using System.Xml.Linq;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using Sourcecode.WebDesigner.Designer.MVC;
 using System.Text;
 using System.Diagnostics;

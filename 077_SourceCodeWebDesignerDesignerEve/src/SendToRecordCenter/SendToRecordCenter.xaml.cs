@@ -11,7 +11,7 @@ using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 using System.ServiceModel;
 using SourceCode.WebDesigner.Designer.Events.SilverlightServiceReference;

@@ -17,7 +17,7 @@ using System.ServiceModel;
 using SourceCode.WebDesigner.Designer;
 using System.Text;
 
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 
 
 namespace SourceCode.WebDesigner.Designer.Events.SetDataFields

@@ -7,7 +7,7 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using System.Xml.Linq;
 using SourceCode.WebDesigner.DesignerPlugin.Model;
 using SourceCode.WebDesigner.DesignerPlugin.Model.Exceptions;

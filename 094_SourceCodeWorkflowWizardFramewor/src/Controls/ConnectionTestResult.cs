@@ -11,6 +11,16 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 	/// </summary>
 	public enum ConnectionTestResult
 	{
-		NullOp, InvalidString, PingFailed, PingSucceeded
+		NullOp, InvalidString, PingFailed, PingSucceeded,
+
+		// The names the environment canvases read the builder's results under.
+		InvalidConnection = InvalidString,
+		ConnctionTestFailure = PingFailed,
+		NoConnection = PingFailed,
+		CompleteSuccess = PingSucceeded,
+		ValidConnection = PingSucceeded,
+		InvalidConnectionDetails,
+		NoDiscoveryService,
+		NoSecurityLabelName
 	}
 }

@@ -102,7 +102,7 @@ namespace SourceCode.Workflow.TaskList.Configuration {
 				mCriteria = value;
 			}
 		}
-		private WorklistCriteria mCriteria;
+		private SourceCode.Workflow.Client.WorklistCriteria mCriteria;
 
 		public static ColumnInformation CreateColumn(String ColumnName) {
 			switch (ColumnName) {
@@ -600,7 +600,8 @@ namespace SourceCode.Workflow.TaskList.Configuration {
 			Short,
 			DateOnly,
 			TimeOnly,
-			Custom
+			Custom,
+			Default
 		}
 
 		DateFormatSetup mDateFormat;

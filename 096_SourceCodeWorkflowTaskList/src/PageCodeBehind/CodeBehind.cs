@@ -2,8 +2,6 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 using SourceCode.Workflow.TaskList;
-using SourceCode.HostClientAPI;
-using HostClientAPI = SourceCode.HostClientAPI;
 using Client = SourceCode.Workflow.Client;
 using SourceCode.Workflow.Management;
 using Mgt = SourceCode.Workflow.Management;

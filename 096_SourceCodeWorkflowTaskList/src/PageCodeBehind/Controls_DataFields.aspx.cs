@@ -16,8 +16,6 @@ using SourceCode.Workflow.TaskList.K2Factory;
 using SourceCode.Workflow.TaskList.Modal;
 using SourceCode.Workflow.TaskList.Configuration;
 using SourceCode.Workflow.TaskList.K2Factory.Serializable;
-using SourceCode.Workflow.TaskList.SharePoint;
-using SourceCode.Workflow.TaskList.Storage;
 using System.Web.UI.WebControls;
 
 namespace SourceCode.Workflow.TaskList.PageCodeBehind

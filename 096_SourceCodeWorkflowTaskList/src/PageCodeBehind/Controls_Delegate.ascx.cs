@@ -13,7 +13,6 @@ using System.Web.UI.WebControls;
 using SourceCode.Workflow.TaskList.Modal;
 using SourceCode.Workflow.TaskList.General;
 using SourceCode.Workflow.TaskList.Configuration;
-using SourceCode.Workflow.TaskList.PageManagers;
 
 
 namespace SourceCode.Workflow.TaskList.PageCodeBehind

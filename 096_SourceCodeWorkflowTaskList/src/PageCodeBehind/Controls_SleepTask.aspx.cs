@@ -9,13 +9,10 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Drawing;
 
-using Resources = SourceCode.Workflow.TaskList.Resources.AvailableResources;
+using Resources = SourceCode.Workflow.TaskList.Resources;
 using Configuration = SourceCode.Workflow.TaskList.Configuration;
 using EventLogEntryType = System.Diagnostics.EventLogEntryType;
 
-using SourceCode.Workflow.TaskList.Control.Data.Execution;
-using SourceCode.Workflow.TaskList.Control.Data.Worklist;
-using SourceCode.Workflow.TaskList.Control.Data.ViewFlow;
 using APIExceptions = SourceCode.Workflow.Client;
 
 using SourceCode.Workflow.TaskList.Modal;

@@ -12,8 +12,8 @@ using System.Data;
 
 using SourceCode.Workflow.Management;
 using SourceCode.Workflow.Client;
+using WCLogical = SourceCode.Workflow.Client.WCLogical;
 using SourceCode.SmartObjects.Client;
-using SourceCode.SharePoint.Client.Properties;
 using SourceCode.Security.Cryptography;
 #endregion
 

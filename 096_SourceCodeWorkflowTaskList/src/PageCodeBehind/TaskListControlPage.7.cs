@@ -354,7 +354,7 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
                                     ApplyFilter("", true);
                                     using (SerializableWorkListItem WorkListItem = K2ROMWrapper.GetWorkListItems(serialNumber, currentK2Server, CurrentConfiguration))
                                     {
-                                        string actInstId = WorkListItem.ActivityInstance.ActID;
+                                        string actInstId = WorkListItem.ActivityInstance.ActID.ToString();
                                         string returnValue = string.Empty;
                                         if (WorkListItem.Actions != null)
                                         {

@@ -7,15 +7,13 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Resources;
 
-using SourceCode.HostClientAPI;
 using SourceCode.Workflow.Client;
 using SourceCode.Workflow.Management;
+using ProcessInstance = SourceCode.Workflow.Client.ProcessInstance;
 
 using SourceCode.Workflow.TaskList.Configuration;
-using SourceCode.Workflow.TaskList.JavascriptBehind;
 using SourceCode.Workflow.TaskList.K2Factory;
 using SourceCode.Workflow.TaskList.K2Factory.Serializable;
-using SourceCode.Security.Sessions.Authentication.OOM;
 
 using SourceCode.SharePoint;
 
@@ -63,23 +61,15 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
         private string _stateObjectID = null;
         private bool disposed = false;
 
-        public delegate void SaveSettingsEventHandler(object sender, SettingEventArgs e);
         public event SaveSettingsEventHandler SaveSettings;
 
-        public delegate void RowSelectedEventHandler(object sender, ConnectionEventArgs e);
         public event RowSelectedEventHandler RowDataBound;
 
-        public delegate void SaveLayoutEventHandler(object sender, LayoutEventArgs e);
         public event SaveLayoutEventHandler SaveLayout;
 
-        public delegate void SessionAliveEventHandler(object sender, SessionObjectEventArgs e);
         public event SessionAliveEventHandler SessionAlive;
 
         private TaskListOOOControl taskListOOOControl;
-        /// <summary>
-        /// The child control is created on first use and then reused for the life of this control.
-        /// </summary>
-        private TaskListOOOControl InnerOOOControl { get { if (taskListOOOControl == null) { taskListOOOControl = new TaskListOOOControl(); } return taskListOOOControl; } }
 
         private bool _isUserScope = false;
         private string _extraFilters = null;

@@ -5,7 +5,7 @@ using System.Xml;
 using System.Web.UI.WebControls;
 using System.Web.UI;
 using SourceCode.Workflow.Management;
-using SourceCode.HostClientAPI;
+using WCField = SourceCode.Workflow.Client.WCField;
 using System.IO;
 using System.Security;
 using System.Security.Principal;

@@ -16,12 +16,9 @@ using System.Data;
 using SourceCode.Workflow.Client;
 using SourceCode.Hosting.Client;
 using SourceCode.Hosting.Client.BaseAPI;
-using SourceCode.Hosting.Client.WebAPI;
 using SourceCode.Security.UserRoleManager.Client;
 using SourceCode.Security.UserRoleManager.Management;
-using ManagementProvider = SourceCode.Security.UserRoleManager.Management.Providers;
 using System.Text;
-using SourceCode.Security.UserRoleManager.Management.Interfaces;
 using SourceCode.SmartObjects.Client.BaseClasses;
 using SourceCode.SmartObjects.Client;
 

@@ -22,14 +22,10 @@ using System.Runtime.Remoting;
 using SOMO=SourceCode.SmartObjects.Client;
 
 using System.Web.Configuration;
-using SourceCode.HostClientAPI;
-using SourceCode.SecurityManagementAPI;
 using SourceCode.Workflow.Client;
 using SourceCode.Workflow.TaskList.Configuration;
-using SourceCode.Workflow.TaskList.Configuration.Schemas;
 using SourceCode.Workflow.TaskList.K2Factory.Serializable;
 using SourceCode.Workflow.TaskList.K2Factory;
-using SourceCode.Workflow.TaskList.Languages;
 using Resolver = SourceCode.Workflow.TaskList.Configuration.Resolver;
 
 namespace SourceCode.Workflow.TaskList.PageCodeBehind

@@ -6,12 +6,9 @@ using System.IO;
 using System.Web.UI;
 using SourceCode.Workflow.Management;
 using SourceCode.Workflow.TaskList.Configuration;
-using SourceCode.Workflow.TaskList.MyTasks;
 using SourceCode.Workflow.TaskList.K2Factory;
 using SourceCode.Workflow.TaskList.Tables.Columns;
 using SourceCode.Workflow.TaskList.Tables.Menu;
-using DocumentSet = SourceCode.Workflow.TaskList.MyTasks.DocumentSet;
-using SourceCode.Workflow.TaskList.Utilities;
 using SourceCode.Workflow.TaskList.K2Factory.Serializable;
 
 namespace SourceCode.Workflow.TaskList.Tables

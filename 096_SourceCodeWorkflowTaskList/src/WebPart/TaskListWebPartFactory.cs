@@ -487,7 +487,7 @@ namespace SourceCode.Workflow.TaskList.WebPart
                 }
                 // A default row state (1, 0) is built on first access with the current connection
                 // flag and the work item URL as source field, then cached in view state.
-                state = new RowConnectionState(1, 0, IsConnected, SourceCode.Workflow.TaskList.PageCodeBehind.SourceField.WorklistItemUrl);
+                state = new RowConnectionState(1, 0, IsConnected, SourceCode.Workflow.TaskList.SourceField.WorklistItemUrl);
                 ViewState["RowConnectionState"] = state;
                 return state;
             }

@@ -5,7 +5,7 @@ using System.Data;
 using System.Linq;
 using System.Reflection;
 using System.Security.Principal;
-using SourceCode.Forms.AppFramework;
+using SourceCode.Forms.Controls.Web.Utilities;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.Security.OAuth;
 using SourceCode.Security.UserRoleManager.Client;

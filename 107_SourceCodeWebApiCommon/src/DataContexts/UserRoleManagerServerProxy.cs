@@ -1,7 +1,7 @@
 using SourceCode.Security.UserRoleManager.Client;
 using System;
 using System.Configuration;
-using SourceCode.Forms.AppFramework;
+using SourceCode.Forms.Controls.Web.Utilities;
 
 namespace SourceCode.Web.Api.Common.DataContexts
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json;
-using SourceCode.Forms.AppFramework;
+using SourceCode.Forms.Controls.Web.Utilities;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.Security.OAuth;
 using SourceCode.SmartObjects.Client;

@@ -13,12 +13,13 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client {
     using SourceCode.WebDesigner.DesignerPlugin.General;
     using Sourcecode.WebDesigner.Designer;
     using System.Linq;
-    using Sourcecode.WebDesigner.Designer.MainApplication;
+    using static Sourcecode.WebDesigner.Designer.MainApplication;
     using Sourcecode.WebDesigner.Designer.MVC;
     using SourceCode.WebDesigner.DesignerPlugin;
     using System.ServiceModel;
     using System.ServiceModel.Channels;
     using System.Diagnostics;
+    using Page = Sourcecode.WebDesigner.Designer.Page;
 
 
     public partial class BrowseSmartObjectsControl : UserControl, IWizardControl {
@@ -60,7 +61,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client {
                 proxy.GetCategorySmartObjectsDynamicAsync(SmartObjectServer, -1, this._smartObjectId, this._categoryId);
             } catch (Exception e) {
                 this.Loader.StopAnimation();
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Message, false);
+                Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Message, false);
             }
         }
 
@@ -85,7 +86,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client {
                 proxy.GetCategorySmartObjectsDynamicAsync(SmartObjectServer, categoryID, null, -1);
             } catch (Exception e) {
                 this.Loader.StopAnimation();
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Message, false);
+                Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Message, false);
             }
         }
 
@@ -100,7 +101,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client {
                 proxy.GetSmartObjectNameAsync(SmartObjectServer, smartObjectId);
             } catch (Exception e) {
                 this.Loader.StopAnimation();
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Message, false);
+                Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Message, false);
             }
         }
 
@@ -118,7 +119,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client {
             if (e.Error != null) {
                 // A transport failure is wrapped in an <Error> element, so the same root-name
                 // check below handles both server-reported and connection errors.
-                xmlResult = "<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + webSerUrl + "\r" + e.Error.Message + "</Error>";
+                xmlResult = "<Error>" + global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + webSerUrl + "\r" + e.Error.Message + "</Error>";
             } else {
                 xmlResult = e.Result;
             }
@@ -135,7 +136,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client {
             XElement results = XElement.Parse(e.Result);
 
             // Display a root item
-            TreeviewItemControl tvRootItem = tvCategories.AddItem(Resources.AllItems, "-1", "FolderOpen16flat.png", "FolderClosed16flat.png");
+            TreeviewItemControl tvRootItem = tvCategories.AddItem(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.AllItems, "-1", "FolderOpen16flat.png", "FolderClosed16flat.png");
             // The root "all items" node is not selectable. It uses the same lazy-load handler as
             // the other categories.
             tvRootItem.doubleClick += new EventHandler(this.tvItemControl_LoadItem);
@@ -164,7 +165,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client {
             this.Loader.StopAnimation();
 
             if (e.Error != null) {
-                xmlResult = "<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + webSerUrl + "\r" + e.Error.Message + "</Error>";
+                xmlResult = "<Error>" + global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + webSerUrl + "\r" + e.Error.Message + "</Error>";
             } else {
                 xmlResult = e.Result;
             }
@@ -203,7 +204,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client {
             this.Loader.StopAnimation();
 
             if (e.Error != null) {
-                xmlResult = "<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + webSerUrl + "\r" + e.Error.Message + "</Error>";
+                xmlResult = "<Error>" + global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + webSerUrl + "\r" + e.Error.Message + "</Error>";
             } else {
                 xmlResult = e.Result;
             }
@@ -527,7 +528,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client {
         /// Plugin control Heading.
         /// </summary>
         public string PageHeading {
-            get { return Resources.SelectSmartObject; }
+            get { return global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.SelectSmartObject; }
         }
 
         /// <summary>
@@ -535,7 +536,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client {
         /// If not set, this is set from the Plugin control Heading.
         /// </summary>
         public string PageTitle {
-            get { return Resources.SelectSmartObject; }
+            get { return global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.SelectSmartObject; }
         }
 
         /// <summary>

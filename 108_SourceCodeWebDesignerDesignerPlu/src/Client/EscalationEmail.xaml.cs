@@ -11,7 +11,7 @@ using SourceCode.WebDesigner.DesignerPlugin.General.Escalations;
 using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.DragDrop;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using System.Windows;
 using System.Windows.Controls;
@@ -23,7 +23,7 @@ using C1.Silverlight.Resources;
 using System.Text.RegularExpressions;
 using System.Linq;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 
 #endregion
 

@@ -73,7 +73,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 		public TreeViewItemControl AddItem(string heading, object data, string imageName, string collapsedIcon)
 		{
 			TreeViewItemControl newItem = null;
-			newItem = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.Small), this, new ServerWizardIcon(collapsedIcon, ServerWizardIconSizes.Small));
+			newItem = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), this, new ServerWizardIcon(collapsedIcon, ServerWizardIconSizes.s16));
 			_items.Add(newItem);
 			ItemsStack.Children.Add(newItem);
 			return newItem;
@@ -81,7 +81,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 		public TreeViewItemControl AddItem(string heading, object data, string imageName)
 		{
 			TreeViewItemControl newItem = null;
-			newItem = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.Small), this);
+			newItem = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), this);
 			_items.Add(newItem);
 			ItemsStack.Children.Add(newItem);
 			return newItem;
@@ -90,7 +90,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 		public TreeViewItemControl AddItem(string heading, object data, string imageName, bool Expand)
 		{
 			TreeViewItemControl newItem = null;
-			newItem = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.Small), this, Expand);
+			newItem = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), this, Expand);
 			_items.Add(newItem);
 			ItemsStack.Children.Add(newItem);
 			return newItem;

@@ -11,7 +11,6 @@ using System.Windows.Media.Animation;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.CommonButtonIcons;
 using Sourcecode.WebDesigner.Designer.WizardIcons;
-using SourceCode.WebDesigner.DesignerPlugin.Utilities;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 {
@@ -154,7 +153,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
                 {
                     // The folder image replaces the node's own icon, so the icon passed to the
                     // constructor is lost after the first collapse.
-                    Icon.Content = new ServerWizardIcon("FolderClosed16flat.png", ServerWizardIconSizes.Icon16);
+                    Icon.Content = new ServerWizardIcon("FolderClosed16flat.png", ServerWizardIconSizes.s16);
                 }
             }
         }
@@ -187,7 +186,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 
                         if (current._collapsedIcon != null)
                         {
-                            current.Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.Icon16);
+                            current.Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.s16);
                         }
                     }
                    
@@ -208,7 +207,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 
                 if (_collapsedIcon != null)
                 {
-                    Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.Icon16);
+                    Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.s16);
                 }
             }
         }
@@ -223,7 +222,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 
                 if (_collapsedIcon != null)
                 {
-                    Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.Icon16);
+                    Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.s16);
                 }
             }
         }
@@ -248,9 +247,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
             TreeViewItemControl ctrl = new TreeViewItemControl(
                 heading,
                 data,
-                new ServerWizardIcon(imageName, ServerWizardIconSizes.Icon16),
+                new ServerWizardIcon(imageName, ServerWizardIconSizes.s16),
                 _parent,
-                new ServerWizardIcon(collapsedImageName, ServerWizardIconSizes.Icon16));
+                new ServerWizardIcon(collapsedImageName, ServerWizardIconSizes.s16));
 
             ctrl._parentItem = this;
 
@@ -266,7 +265,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
             TreeViewItemControl ctrl = new TreeViewItemControl(
                 heading,
                 data,
-                new ServerWizardIcon(imageName, ServerWizardIconSizes.Icon16), _parent);
+                new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), _parent);
 
             ctrl._parentItem = this;
 
@@ -285,7 +284,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
         public TreeViewItemControl AddItem(string heading, object data, string imageName, bool expandRoot)
         {
 
-            TreeViewItemControl ctrl = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.Icon16), _parent, expandRoot);
+            TreeViewItemControl ctrl = new TreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), _parent, expandRoot);
             ctrl._parentItem = this;
 
             _items.Add(ctrl);

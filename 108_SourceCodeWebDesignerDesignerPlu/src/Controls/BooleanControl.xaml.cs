@@ -26,8 +26,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             // Sharing the id as group name makes checking one button uncheck the other.
             chkFalse.GroupName = id;
             chkTrue.GroupName = id;
-            chkFalse.Content = Properties.Resources.BooleanFalseValue;
-            chkTrue.Content = Properties.Resources.BooleanTrueValue;
+            chkFalse.Content = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.BooleanFalseValue;
+            chkTrue.Content = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.BooleanTrueValue;
         }
 
         public bool IsDisposed

@@ -12,9 +12,9 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using Sourcecode.WebDesigner.Designer.WizardIcons;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
@@ -59,8 +59,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             SetImageSource("BreadCrumbUp.png", "SmartWizards/Refresh24.png", "BreadCrumbInfo.png");
 
             btnRoot.Data = "";
-            btnRoot.Text = Resources.BreadCrumbRootButtonText;
-            lblNoFields.Text = Resources.NoFields;
+            btnRoot.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.BreadCrumbRootButtonText;
+            lblNoFields.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.NoFields;
             
         }
 
@@ -645,7 +645,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                 _isPlainBreadCrumbControl = value;
                 // Setting this property, whether true or false, switches the empty-list text to
                 // the folders message.
-                lblNoFields.Text = Resources.NoFolders;
+                lblNoFields.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.NoFolders;
 
             }
         }

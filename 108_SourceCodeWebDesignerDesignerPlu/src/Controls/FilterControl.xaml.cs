@@ -11,7 +11,7 @@ using System.Windows.Media.Animation;
 using Sourcecode.WebDesigner.Designer;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer.CommonButtonIcons;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 
@@ -67,11 +67,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 		{
 			InitializeComponent();
 
-			AddButton.Content = new IconTextContentControlSmall(new AddIcon14(), Resources.Button_Add);
-			RemoveButton.Content = new IconTextContentControlSmall(new DeleteIcon14(), Resources.Button_Remove);
-			InsertButton.Content = new IconTextContentControlSmall(new AddIcon14(), Resources.Button_Insert);
-			GroupButton.Content = new IconTextContentControlSmall(new GroupIcon14(), Resources.Button_Group);
-			UngroupButton.Content = new IconTextContentControlSmall(new UngroupIcon14(), Resources.Button_Ungroup);
+			AddButton.Content = new IconTextContentControlSmall(new AddIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_Add);
+			RemoveButton.Content = new IconTextContentControlSmall(new DeleteIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_Remove);
+			InsertButton.Content = new IconTextContentControlSmall(new AddIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_Insert);
+			GroupButton.Content = new IconTextContentControlSmall(new GroupIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_Group);
+			UngroupButton.Content = new IconTextContentControlSmall(new UngroupIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_Ungroup);
 
 			AddButton.IsEnabled = RemoveButton.IsEnabled = MoveDownButton.IsEnabled = MoveUpButton.IsEnabled = UngroupButton.IsEnabled = GroupButton.IsEnabled = false;
 
@@ -519,7 +519,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 			}
 			catch (Exception ex)
 			{
-				Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
+				Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
 				// A failed call is routed through the normal completion handler with the exception
 				// as Error, so the handler's error branch runs.
 				client_GetSmartObjectFieldsCompleted(null, new Sourcecode.WebDesigner.Designer.FrameworkInterop.GetSmartObjectFieldsCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
@@ -534,7 +534,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 			}
 			catch (Exception ex)
 			{
-				Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
+				Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
 				client_GetSmartObjectInputsCompleted(null, new Sourcecode.WebDesigner.Designer.FrameworkInterop.GetSmartObjectInputsCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
 			}
 		}
@@ -545,7 +545,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 			{
 				_showLoaderAnimation = false;
 
-				Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
+				Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
 				DisableButtons();
 				return;
 			}
@@ -562,7 +562,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 				if (inputs.Root.Name == "error" || inputs.Root.Name == "Error")
 				{
 					error = true;
-					Page.MainPage.ShowMessage(Resources.Message_UnableToLoadSharepointColumsData + "\r\r" + Page.GetErrorMessage(inputs), false);
+					Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_UnableToLoadSharepointColumsData + "\r\r" + Page.GetErrorMessage(inputs), false);
 				}
 				else
 				{
@@ -637,7 +637,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 				_showLoaderAnimation = false;
 				LoaderAnimation2.StopAnimation();
 
-				Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
+				Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
 				DisableButtons();
 				return;
 			}
@@ -654,7 +654,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 				if (fields.Root.Name == "error" || fields.Root.Name == "Error")
 				{
 					error = true;
-					Page.MainPage.ShowMessage(Resources.Message_UnableToLoadSharepointColumsData + "\r\r" + Page.GetErrorMessage(fields), false);
+					Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_UnableToLoadSharepointColumsData + "\r\r" + Page.GetErrorMessage(fields), false);
 				}
 				else
 				{

@@ -9,7 +9,7 @@ using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer.WizardIcons;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 {

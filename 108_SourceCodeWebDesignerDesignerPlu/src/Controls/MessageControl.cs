@@ -5,9 +5,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Sourcecode.WebDesigner.Designer;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 {
@@ -34,8 +34,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
         {
             InitializeComponent();
 
-            Heading.Text = SourceCode.WebDesigner.DesignerPlugin.General.Controls.Resources.MessageControl_Information;
-            OKButton.Content = SourceCode.WebDesigner.DesignerPlugin.General.Controls.Resources.Button_OK;
+            Heading.Text = SourceCode.WebDesigner.DesignerPlugin.General.Resources.MessageControl_Information;
+            OKButton.Content = SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_OK;
 
             string iconUrl = string.Concat(MainApplicationControl.RootURL, "/images/", "InfoQuestion32.png");
             ImageSourceConverter converter = new ImageSourceConverter();

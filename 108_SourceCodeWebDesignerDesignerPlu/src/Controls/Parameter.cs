@@ -8,7 +8,7 @@ using System.Windows.Media.Animation;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
 using Sourcecode.WebDesigner.Designer;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using Sourcecode.WebDesigner.Designer.Common;
 using C1.Silverlight.RichTextBox;
 
@@ -99,6 +99,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
         /// </summary>
         public void Dispose()
         {
+        }
+
+        public bool IsDisposed
+        {
+            get { return false; }
         }
     }
 }

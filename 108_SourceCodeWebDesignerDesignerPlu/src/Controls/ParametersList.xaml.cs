@@ -16,12 +16,12 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls {
     public partial class ParametersList : UserControl, IDragDrop {
         public ParametersList() {
             InitializeComponent();
-            btnRemoveButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.DeleteIcon14(), Resources.Remove);
-            btnRemoveAllButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.DeleteAllIcon14(), Resources.RemoveAll);
-            btnAddButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.AddIcon14(), Resources.Add);
-            lblHeader.Text = Resources.AddUserToGroupGroupName;
-            lblParamName.Text = Resources.ParametersListNameHeading;
-            lblParamValue.Text = Resources.ParametersListValueHeading;
+            btnRemoveButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.DeleteIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Remove);
+            btnRemoveAllButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.DeleteAllIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.RemoveAll);
+            btnAddButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.AddIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Add);
+            lblHeader.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.AddUserToGroupGroupName;
+            lblParamName.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.ParametersListNameHeading;
+            lblParamValue.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.ParametersListValueHeading;
         }
 
         public event RoutedEventHandler _changed;
@@ -29,15 +29,15 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls {
         bool IsMemberList = false;
         public void ApplyUserList() {
             IsUserlist = true;
-            lblHeader.Text = Resources.AddUserToGroupGroupName;
-            lblParamName.Text = Resources.ParametersListNameHeading;
-            lblParamValue.Text = Resources.ParametersListValueHeading;
+            lblHeader.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.AddUserToGroupGroupName;
+            lblParamName.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.ParametersListNameHeading;
+            lblParamValue.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.ParametersListValueHeading;
         }
         public void ApplyMemberList() {
             IsMemberList = true;
-            lblHeader.Text = Resources.AddUserToGroupGroupName;
-            lblParamName.Text = Resources.ParametersListNameHeading;
-            lblParamValue.Text = Resources.ParametersListValueHeading;
+            lblHeader.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.AddUserToGroupGroupName;
+            lblParamName.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.ParametersListNameHeading;
+            lblParamValue.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.ParametersListValueHeading;
         }
 
 

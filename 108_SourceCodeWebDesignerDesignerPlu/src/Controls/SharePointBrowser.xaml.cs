@@ -16,8 +16,8 @@ using SourceCode.WebDesigner.DesignerPlugin.General.Service;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.Page;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 {

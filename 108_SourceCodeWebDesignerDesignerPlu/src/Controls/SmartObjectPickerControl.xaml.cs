@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows;
 using Sourcecode.WebDesigner.Designer;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.DesignerPlugin.General;
 using SourceCode.WebDesigner.DesignerPlugin.General.Client;
 using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;

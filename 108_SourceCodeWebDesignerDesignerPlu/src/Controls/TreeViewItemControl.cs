@@ -74,9 +74,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             UserControl serverWiz = null;
             //One more icon bug fix...
             if( !string.IsNullOrEmpty(collapseIconName ) )
-              serverWiz = new ServerWizardIcon(collapseIconName, ServerWizardIconSizes.ExtraSmall);
+              serverWiz = new ServerWizardIcon(collapseIconName, ServerWizardIconSizes.s16);
             else
-              serverWiz = new ServerWizardIcon(_openIconName, ServerWizardIconSizes.ExtraSmall);
+              serverWiz = new ServerWizardIcon(_openIconName, ServerWizardIconSizes.s16);
             
             serverWiz.HorizontalContentAlignment = HorizontalAlignment.Stretch;
             serverWiz.VerticalContentAlignment = VerticalAlignment.Stretch;
@@ -128,7 +128,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                 ExpandIcon.Content = new Sourcecode.WebDesigner.Designer.CommonButtonIcons.ExpandIcon();
                 if (!string.IsNullOrEmpty(_collapsedIconName))
                 {
-                    Icon.Content = new ServerWizardIcon(_collapsedIconName, ServerWizardIconSizes.ExtraSmall);
+                    Icon.Content = new ServerWizardIcon(_collapsedIconName, ServerWizardIconSizes.s16);
                 }
 
             }
@@ -170,7 +170,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
                         if (!string.IsNullOrEmpty(temp._collapsedIconName))
                         {
-                            temp.Icon.Content = new ServerWizardIcon(temp._openIconName, ServerWizardIconSizes.ExtraSmall);
+                            temp.Icon.Content = new ServerWizardIcon(temp._openIconName, ServerWizardIconSizes.s16);
                         }
 
                     }
@@ -193,7 +193,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
                 if (!string.IsNullOrEmpty(_collapsedIconName))
                 {
-                  Icon.Content = new ServerWizardIcon(_openIconName, ServerWizardIconSizes.ExtraSmall);
+                  Icon.Content = new ServerWizardIcon(_openIconName, ServerWizardIconSizes.s16);
                 }
 
             }
@@ -215,7 +215,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
                 if (!string.IsNullOrEmpty(_collapsedIconName))
                 {
-                    Icon.Content = new ServerWizardIcon(_openIconName, ServerWizardIconSizes.ExtraSmall);
+                    Icon.Content = new ServerWizardIcon(_openIconName, ServerWizardIconSizes.s16);
                 }
 
             }

@@ -9,11 +9,12 @@ using System.Windows.Media.Animation;
 using System.Xml.Linq;
 
 using Sourcecode.WebDesigner.Designer;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using System.Windows.Controls.Primitives;
 using Sourcecode.WebDesigner.Designer.MVC;
+using CommonButtonIcons = Sourcecode.WebDesigner.Designer.CommonButtonIcons;
 
 
 namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
@@ -25,10 +26,10 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
             InitializeComponent();
             // Button contents are set after InitializeComponent because that call assigns the
             // button fields.
-            AddButton.Content = new IconTextContentControlSmall(new CommonButtonIcons.AddIcon14(), Resources.Button_Add);
-            EditButton.Content = new IconTextContentControlSmall(new CommonButtonIcons.EditIcon14(), Resources.Button_Edit);
-            RemoveButton.Content = new IconTextContentControlSmall(new CommonButtonIcons.DeleteIcon14(), Resources.Button_Remove);
-            RemoveAllButton.Content = new IconTextContentControlSmall(new CommonButtonIcons.DeleteAllIcon14(), Resources.Button_RemoveAll);
+            AddButton.Content = new IconTextContentControlSmall(new CommonButtonIcons.AddIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_Add);
+            EditButton.Content = new IconTextContentControlSmall(new CommonButtonIcons.EditIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_Edit);
+            RemoveButton.Content = new IconTextContentControlSmall(new CommonButtonIcons.DeleteIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_Remove);
+            RemoveAllButton.Content = new IconTextContentControlSmall(new CommonButtonIcons.DeleteAllIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_RemoveAll);
         }
 
         private void ShowEditEscalationWizard(bool deleteOnCancel, EscalationLine line)
@@ -88,7 +89,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
         private void AddButton_Click(object sender, RoutedEventArgs e)
         {
             // create default new name
-            string defaultName = Resources.Escalations_NewEscalation;
+            string defaultName = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Escalations_NewEscalation;
             // The bare name counts as number 1, so the first suffix tried is 2. For example, if B
             // and B2 exist, the new name is B3.
             int count = 1;
@@ -106,7 +107,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
                     if (string.Compare(defaultName, item.EscalationName.Text, StringComparison.OrdinalIgnoreCase ) == 0)
                     {
                         count++;
-                        defaultName = Resources.Escalations_NewEscalation + count.ToString();
+                        defaultName = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Escalations_NewEscalation + count.ToString();
                         nameTaken = true;
                         break;
                     }
@@ -341,12 +342,12 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 
         public string PageTitle
         {
-            get { return Resources.Escalation_PageTitle; }
+            get { return global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Escalation_PageTitle; }
         }
 
         public string PageHeading
         {
-            get { return Resources.Escalation_PageHeading; }
+            get { return global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Escalation_PageHeading; }
         }
 
         public double RequiredHeight

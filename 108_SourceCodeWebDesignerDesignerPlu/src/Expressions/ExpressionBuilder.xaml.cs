@@ -9,7 +9,7 @@ using System.Windows.Media.Animation;
 using SourceCode.WebDesigner.Designer;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using Sourcecode.WebDesigner.Designer.WizardIcons;
 using C1.Silverlight.RichTextBox.Documents;
 using System.Xml.Linq;

@@ -16,10 +16,10 @@ using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC.IREvents;
 using Sourcecode.WebDesigner.Designer.Rules;
 #endif
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer.MVC.ExpressionBuilding;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using System.Windows.Browser;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Collections.Generic;
 using SourceCode.WebDesigner.DesignerPlugin.General.Service;
+using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 using System;
 using System.ServiceModel;
 using System.Windows;
@@ -208,13 +209,13 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
 
       switch (droppedTemplateMetaDataAssociatedObjectType)
       {
-        case Process.DroppedTemplateMetaDataAssociatedObjectTypes.Destination:
+        case Process.DroppedTemplateMetaDataAssociatedObjectTypes.ActivityDestination:
           destination = associatedObject as Destination;
           destinationSet = destination.Parent as DestinationSet;
           activity = destinationSet.Parent as Activity;
           error = string.Format(Resources.LoadPreprocessor_EnvFieldUsed_ActivityDestination, activity.DisplayName, destinationSet.Name, destination.Name);
           break;
-        case Process.DroppedTemplateMetaDataAssociatedObjectTypes.DestinationRule:
+        case Process.DroppedTemplateMetaDataAssociatedObjectTypes.ActivityDestinationRule:
           rule = associatedObject as ContextRule;
           destinationSet = rule.Parent as DestinationSet;
           activity = destinationSet.Parent as Activity;
@@ -222,20 +223,20 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
           // zero-based.
           error = string.Format(Resources.LoadPreprocessor_EnvFieldUsed_ActivityDestination, activity.DisplayName, destinationSet.Name, destinationSet.Rules.IndexOf(rule));
           break;
-        case Process.DroppedTemplateMetaDataAssociatedObjectTypes.Email:
+        case Process.DroppedTemplateMetaDataAssociatedObjectTypes.ActivityEmail:
           activity = associatedObject as Activity;
           error = string.Format(Resources.LoadPreprocessor_EnvFieldUsed_ActivityEmail, activity.DisplayName);
           break;
-        case Process.DroppedTemplateMetaDataAssociatedObjectTypes.Escalation:
+        case Process.DroppedTemplateMetaDataAssociatedObjectTypes.ActivityEscalation:
           escalation = associatedObject as Escalation;
           activity = escalation.Parent as Activity;
           error = string.Format(Resources.LoadPreprocessor_EnvFieldUsed_ActivityEscalation, activity.DisplayName, escalation.EscalationName);
           break;
-        case Process.DroppedTemplateMetaDataAssociatedObjectTypes.Event:
+        case Process.DroppedTemplateMetaDataAssociatedObjectTypes.ActivityServerEvent:
           activity = associatedObject as Activity;
           error = string.Format(Resources.LoadPreprocessor_EnvFieldUsed_ActivityServerEvent, activity.DisplayName);
           break;
-        case Process.DroppedTemplateMetaDataAssociatedObjectTypes.Settings:
+        case Process.DroppedTemplateMetaDataAssociatedObjectTypes.ActivitySettings:
           activity = associatedObject as Activity;
           error = string.Format(Resources.LoadPreprocessor_EnvFieldUsed_ActivitySettings, activity.DisplayName);
           break;
@@ -248,7 +249,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
         case Process.DroppedTemplateMetaDataAssociatedObjectTypes.ProcessSettings:
           error = Resources.LoadPreprocessor_EnvFieldUsed_ProcessSettings;
           break;
-        case Process.DroppedTemplateMetaDataAssociatedObjectTypes.None:
+        case Process.DroppedTemplateMetaDataAssociatedObjectTypes.NotApplicable:
         default:
           
           break;
@@ -277,7 +278,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
       }
       else
       {
-        error = (droppedTemplateMetaDataAssociatedObjectType == Process.DroppedTemplateMetaDataAssociatedObjectTypes.None) ? Resources.LoadPreprocessor_EnvironmentFieldEmpty :
+        error = (droppedTemplateMetaDataAssociatedObjectType == Process.DroppedTemplateMetaDataAssociatedObjectTypes.NotApplicable) ? Resources.LoadPreprocessor_EnvironmentFieldEmpty :
           Resources.LoadPreprocessor_EnvironmentFieldEmptyUsed;
         result.Add(String.Format(error, fieldName, GetAssociatedObject(associatedObject, droppedTemplateMetaDataAssociatedObjectType)));
       }
@@ -285,7 +286,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
 
     private void AddError(ref List<string> result, string fieldName, ErrorTypes errorType)
     {
-      AddError(ref result, fieldName, errorType, null, Process.DroppedTemplateMetaDataAssociatedObjectTypes.None, "");
+      AddError(ref result, fieldName, errorType, null, Process.DroppedTemplateMetaDataAssociatedObjectTypes.NotApplicable, "");
     }
 
     private void ValidateItemreferences(Process process)

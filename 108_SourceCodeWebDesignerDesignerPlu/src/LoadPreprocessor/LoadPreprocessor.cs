@@ -9,6 +9,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
 
     using SourceCode.WebDesigner.DesignerPlugin.General.Helpers;
     using SourceCode.WebDesigner.DesignerPlugin.General.Service;
+    using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 
     public partial class LoadPreprocessor : PluginControlBase
     {

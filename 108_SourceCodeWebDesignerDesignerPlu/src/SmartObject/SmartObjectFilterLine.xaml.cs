@@ -14,13 +14,14 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
     using System.Xml.Linq;
     using Sourcecode.WebDesigner.Designer;
     using Sourcecode.WebDesigner.Designer.DragDrop;
-    using Sourcecode.WebDesigner.Designer.MainApplication;
+    using static Sourcecode.WebDesigner.Designer.MainApplication;
     using Sourcecode.WebDesigner.Designer.MVC;
     using Sourcecode.WebDesigner.Designer.OperatorIcons;
-    using Sourcecode.WebDesigner.Designer.Page;
+    using static Sourcecode.WebDesigner.Designer.Page;
     using Sourcecode.WebDesigner.Designer.WizardIcons;
     using SourceCode.WebDesigner.Designer.ObjectModel;
     using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
+    using Line = System.Windows.Shapes.Line;
 
     public partial class SmartObjectFilterLine : UserControl, IDisposable, IDragDrop
     {
@@ -146,7 +147,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
                 this.RightCombo.SelectedItemData = obj;
                 // The icon is clickable only when the expression carries plugin data. The handler
                 // is attached only then, so a click reopens the plugin editor.
-                this.RightCombo.SetIcon(new ServerWizardIcon(obj.Template.ImageName, ServerWizardIconSizes.Size001616), !string.IsNullOrEmpty(obj.TemplatePluginData));
+                this.RightCombo.SetIcon(new ServerWizardIcon(obj.Template.ImageName, ServerWizardIconSizes.s16), !string.IsNullOrEmpty(obj.TemplatePluginData));
                 if (!string.IsNullOrEmpty(obj.TemplatePluginData))
                 {
                     this.RightCombo.IconClicked += new EventHandler(this.RightCombo_IconClicked);
@@ -208,7 +209,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
                 ExpressionField obj = new ExpressionField(element.Element("Right").Element("ExpressionField"));
                 this.RightCombo.SelectedItemText = obj.Template.Title;
                 this.RightCombo.SelectedItemData = obj;
-                this.RightCombo.SetIcon(new ServerWizardIcon(obj.Template.ImageName, ServerWizardIconSizes.Size001616), !string.IsNullOrEmpty(obj.TemplatePluginData));
+                this.RightCombo.SetIcon(new ServerWizardIcon(obj.Template.ImageName, ServerWizardIconSizes.s16), !string.IsNullOrEmpty(obj.TemplatePluginData));
                 if (!string.IsNullOrEmpty(obj.TemplatePluginData))
                 {
                     this.RightCombo.IconClicked += new EventHandler(this.RightCombo_IconClicked);
@@ -692,7 +693,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
 
             if (!finish && showMessage)
             {
-                MainPage.ShowMessage(Properties.Resources.Message_CompleteSmartObjectFilterFields, false);
+                MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_CompleteSmartObjectFilterFields, false);
             }
 
             return finish;
@@ -707,7 +708,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
         {
             this._operators.Clear();
 
-            this.OperatorCombo.SetDefaultText(Properties.Resources.SmartObjectFilter_SelectOperator);
+            this.OperatorCombo.SetDefaultText(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.SmartObjectFilter_SelectOperator);
 
             // Single throws unless the field has exactly one Type child.
             if (this.LeftCombo.SelectedItemData != null)
@@ -797,7 +798,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
 
             this.RightCombo.SelectedItemText = con.Title;
             this.RightCombo.SelectedItemData = obj;
-            ServerWizardIcon sw = new ServerWizardIcon(con.ImageName, ServerWizardIconSizes.Size001616);
+            ServerWizardIcon sw = new ServerWizardIcon(con.ImageName, ServerWizardIconSizes.s16);
 
             this.RightCombo.SetIcon(sw, !string.IsNullOrEmpty(con.PluginXml));
             if (!string.IsNullOrEmpty(con.PluginXml))

@@ -6,7 +6,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
     using System.Windows.Input;
     using Sourcecode.WebDesigner.Designer;
     using Sourcecode.WebDesigner.Designer.DragDrop;
-    using Sourcecode.WebDesigner.Designer.MainApplication;
+    using static Sourcecode.WebDesigner.Designer.MainApplication;
     using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
     using System.Linq;
     using System.Text;

@@ -8,7 +8,7 @@ using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.FrameworkInterop;
 using System.Collections.Generic;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using System.Windows.Input;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
@@ -49,15 +49,15 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
 
             InitializeComponent();
 
-            AddButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.AddIcon14(), Resources.Button_Add);
-            RemoveButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.DeleteIcon14(), Resources.Button_Remove);
-            InsertButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.AddIcon14(), Resources.Button_Insert);
-            GroupButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.GroupIcon14(), Resources.Button_Group);
-            UngroupButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.UngroupIcon14(), Resources.Button_Ungroup);
+            AddButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.AddIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_Add);
+            RemoveButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.DeleteIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_Remove);
+            InsertButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.AddIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_Insert);
+            GroupButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.GroupIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_Group);
+            UngroupButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.UngroupIcon14(), global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Button_Ungroup);
 
-            InputsHeadingFrame.Text = Resources.SmartObjectInput_Heading;
-            this.NameLabel.Text = Resources.SmartObjectInput_Name;
-            ValueLabel.Text = Resources.SmartObjectInput_Value;
+            InputsHeadingFrame.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.SmartObjectInput_Heading;
+            this.NameLabel.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.SmartObjectInput_Name;
+            ValueLabel.Text = global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.SmartObjectInput_Value;
 
             // Everything starts disabled. CheckButtons then enables Add, and the Loaded handler
             // switches it off again until the data arrives.
@@ -541,7 +541,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
             }
             catch (Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + ex.Message, false);
                 // The handler is called directly with Error set, so it takes its error path and
                 // stops the loader. The error string given as the result is not read on that path.
                 c_GetSmartObjectFieldsCompleted(null, new GetSmartObjectFieldsCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
@@ -556,7 +556,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
             }
             catch (Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + ex.Message, false);
                 c_GetSmartObjectInputsCompleted(null, new GetSmartObjectInputsCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
             }
         }
@@ -567,7 +567,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
             {
                 _showLoaderAnimation = false;
                 LoaderAnimation1.StopAnimation();
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message, false);
+                Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message, false);
                 DisableButtons();
                 return;
             }
@@ -587,7 +587,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
                 {
                     //for now we need to show the error for the child properties, we cant operate without this data. 
                     isErrorInFieldData = true;
-                    Page.MainPage.ShowMessage(Resources.Message_UnableToLoadSharepointColumsData + "\r\r" + Page.GetErrorMessage(objectData), false);
+                    Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_UnableToLoadSharepointColumsData + "\r\r" + Page.GetErrorMessage(objectData), false);
                 }
                 else
                 {
@@ -656,7 +656,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
             {
                 _showLoaderAnimation = false;
                 LoaderAnimation2.StopAnimation();
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message, false);
+                Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + e.Error.Message, false);
                 DisableButtons();
                 return;
             }
@@ -674,7 +674,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
                 {
                     //for now we need to show the error for the child properties, we cant operate without this data. 
                     isErrorInFieldData = true;
-                    Page.MainPage.ShowMessage(Resources.Message_UnableToLoadSharepointColumsData + "\r\r" + Page.GetErrorMessage(objectData), false);
+                    Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_UnableToLoadSharepointColumsData + "\r\r" + Page.GetErrorMessage(objectData), false);
                 }
                 else
                 {

@@ -14,6 +14,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject {
     using Sourcecode.WebDesigner.Designer;
     using Sourcecode.WebDesigner.Designer.DragDrop;
     using Sourcecode.WebDesigner.Designer.MVC;
+    using Page = Sourcecode.WebDesigner.Designer.Page;
 
     public partial class SmartObjectPlugin : UserControl, IPlugin, IDisposable, IDragDrop {
         #region Fields (4) 
@@ -98,7 +99,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject {
         /// </summary>
         void c_GetSmartObjectFieldsCompleted(object sender, Sourcecode.WebDesigner.Designer.FrameworkInterop.GetSmartObjectFieldsCompletedEventArgs e) {
             if (e.Error != null) {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
+                Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
                 return;
             } else {
                 if (!string.IsNullOrEmpty(e.Result)) {
@@ -115,7 +116,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject {
                     // The service reports failure as a root named error or Error, not as a fault,
                     // so both spellings are checked.
                     if (xdoc.Root.Name == "error" || xdoc.Root.Name == "Error") {
-                        Page.MainPage.ShowMessage(Resources.Message_UnableToLoadSharepointColumsData + "\r\r" + Page.GetErrorMessage(xdoc), false);
+                        Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_UnableToLoadSharepointColumsData + "\r\r" + Page.GetErrorMessage(xdoc), false);
                     } else {
                         // One line per field, in the order the service returns them. A binding
                         // whose field is no longer returned gets no line, so it is dropped from

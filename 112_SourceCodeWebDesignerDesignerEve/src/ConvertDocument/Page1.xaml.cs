@@ -10,7 +10,7 @@ using System.Windows.Media.Animation;
 using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.DesignerPlugin.General;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 using SourceCode.WebDesigner.Designer.ObjectModel;

@@ -2,7 +2,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
 {
     #region using statements
     using Sourcecode.WebDesigner.Designer.MVC;
-    using Sourcecode.WebDesigner.Designer.Page;
+    using static Sourcecode.WebDesigner.Designer.Page;
     using SourceCode.WebDesigner.Designer.ObjectModel;
     #endregion
 

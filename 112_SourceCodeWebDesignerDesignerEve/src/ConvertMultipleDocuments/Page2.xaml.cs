@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.Events.WDE.SilverlightServiceReference;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using System.Text;
 using System.Collections.Generic;

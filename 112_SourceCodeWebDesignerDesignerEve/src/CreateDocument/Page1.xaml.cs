@@ -20,7 +20,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
     using Sourcecode.WebDesigner.Designer;
     using Sourcecode.WebDesigner.Designer.MVC;
     using SourceCode.WebDesigner.Designer.ObjectModel;
-    using Sourcecode.WebDesigner.Designer.Page;
+    using static Sourcecode.WebDesigner.Designer.Page;
     using SourceCode.WebDesigner.Designer.Events.WDE;
     using SourceCode.WebDesigner.DesignerPlugin.General;
     using SourceCode.WebDesigner.DesignerPlugin.General.Helpers;

@@ -13,7 +13,7 @@ using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.Designer.Events.ReferenceItem;
 
 namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddDocumentReference

@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using Sourcecode.WebDesigner.DesignerPlugin.General;
 using SourceCode.WebDesigner.Designer.ObjectModel;

@@ -14,7 +14,7 @@ using Sourcecode.WebDesigner.Designer.MVC;
 using C1.Silverlight.RichTextBox;
 using SourceCode.WebDesigner.Designer.Events.ActiveDirectory.Service;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using System.ServiceModel;
 
 namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser

@@ -17,7 +17,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser {
     using SourceCode.WebDesigner.Designer.Events.ActiveDirectory.Service;
     using SourceCode.WebDesigner.Designer.Events.Controls;
     using SourceCode.WebDesigner.Designer.ObjectModel;
-    using Sourcecode.WebDesigner.Designer.Page;
+    using static Sourcecode.WebDesigner.Designer.Page;
     using MainApplicationControl = Sourcecode.WebDesigner.Designer.MainApplication.MainApplicationControl;
 
     public partial class Page4 : UserControl, IWizardControl, IEventWizardControl, IDisposable, IDragDrop {

@@ -3,7 +3,7 @@ using Sourcecode.WebDesigner.Designer.Browser;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer.Events;
 using Sourcecode.WebDesigner.Designer.EventWizardData;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System;

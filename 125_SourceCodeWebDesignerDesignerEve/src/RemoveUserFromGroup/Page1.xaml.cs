@@ -11,7 +11,7 @@ using SourceCode.WebDesigner.Designer.ObjectModel;
 using SourceCode.WebDesigner.DesignerPlugin.General;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.Designer.Events.Controls;
 using SourceCode.WebDesigner.Designer.Events.ActiveDirectory;
 namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveUserFromGroup

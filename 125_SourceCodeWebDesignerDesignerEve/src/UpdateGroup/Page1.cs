@@ -3,10 +3,10 @@ using Sourcecode.WebDesigner.Designer;
 using System.Xml.Linq;
 using System.Text;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using Sourcecode.WebDesigner.Designer.DragDrop;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 
 using System.Windows;
 using System.Windows.Controls;

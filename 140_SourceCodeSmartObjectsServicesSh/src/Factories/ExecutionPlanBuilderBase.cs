@@ -6,6 +6,8 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.ServiceSDK
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Factories
 {
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
   /// <summary>
   /// Holds the inputs shared by execution plan builders. The context passed in must be the concrete
   /// ClientExecutionPlanContext, or the cast throws.

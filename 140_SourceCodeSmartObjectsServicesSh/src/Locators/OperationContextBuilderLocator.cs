@@ -1,5 +1,4 @@
 using System;
-using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
 using ServiceSDK = SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Logging;
@@ -30,6 +29,7 @@ using Properties = SourceCode.SmartObjects.Services.SharePoint.Properties;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Locators
 {
+    using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
     /// <summary>
     /// CreatesOperationContext Builders
     /// </summary>

@@ -6,47 +6,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Properties {
     // class via a tool like ResGen or Visual Studio.
     // To add or remove a member, edit your .ResX file then rerun ResGen
     // with the /str option, or rebuild your VS project.
-    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0")]
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources {
-        
-        private static global::System.Resources.ResourceManager resourceMan;
-        
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal Resources() {
-        }
-        
-        /// <summary>
-        ///   Returns the cached ResourceManager instance used by this class.
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager {
-            get {
-                if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("SourceCode.SmartObjects.Services.SharePoint.Properties.Resources", typeof(Resources).Assembly);
-                    resourceMan = temp;
-                }
-                return resourceMan;
-            }
-        }
-        
-        /// <summary>
-        ///   Overrides the current thread's CurrentUICulture property for all
-        ///   resource lookups using this strongly typed resource class.
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
-        
+    internal partial class Resources {
         /// <summary>
         ///   Looks up a localized string similar to A catch-all Subsite Data Service for SharePoint Sites..
         /// </summary>
@@ -57,86 +17,6 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The property {0} already exists if the folder..
-        /// </summary>
-        internal static string error_ServicePropertyExistsInFolder {
-            get {
-                return ResourceManager.GetString("error_ServicePropertyExistsInFolder", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string for a service object that is not linked to a service instance.
-        /// </summary>
-        internal static string error_ServiceObjectNotLinkedToServiceInstance {
-            get {
-                return ResourceManager.GetString("error_ServiceObjectNotLinkedToServiceInstance", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string for a service property {0} missing from a service object.
-        /// </summary>
-        internal static string error_ServicePropertyNotExistInServiceObject {
-            get {
-                return ResourceManager.GetString("error_ServicePropertyNotExistInServiceObject", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string for a list title that is null or empty.
-        /// </summary>
-        internal static string error_ListTitleNullOrEmpty {
-            get {
-                return ResourceManager.GetString("error_ListTitleNullOrEmpty", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Lists.
-        /// </summary>
-        internal static string label_ListsFolder {
-            get {
-                return ResourceManager.GetString("label_ListsFolder", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Libraries.
-        /// </summary>
-        internal static string label_LibrariesFolder {
-            get {
-                return ResourceManager.GetString("label_LibrariesFolder", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Subsites.
-        /// </summary>
-        internal static string label_SubsitesFolder {
-            get {
-                return ResourceManager.GetString("label_SubsitesFolder", resourceCulture);
-            }
-        }
-
-        /// <summary>
-        ///   Looks up a localized string similar to Sites.
-        /// </summary>
-        internal static string label_SitesFolder {
-            get {
-                return ResourceManager.GetString("label_SitesFolder", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Document Sets.
-        /// </summary>
-        internal static string label_DocumentSetFolder {
-            get {
-                return ResourceManager.GetString("label_DocumentSetFolder", resourceCulture);
-            }
-        }
-        /// <summary>
         /// Looks up a localized string similar to Joint context can only join on {0}.
         /// </summary>
         internal static string error_JointContextOnlyCanJoinOnFieldTypeSpecified
@@ -146,7 +26,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Properties {
                 return ResourceManager.GetString("error_JointContextOnlyCanJoinOnFieldTypeSpecified", resourceCulture);
             }
         }
-
+        
         /// <summary>
         /// Looks up a localized string similar to Argument cannot be null empty.
         /// </summary>
@@ -157,7 +37,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Properties {
                 return ResourceManager.GetString("error_ArgumentCannotBeNullOrEmpty", resourceCulture);
             }
         }
-
+        
         /// <summary>
         ///   Looks up a localized string similar to DataTable has no rows.
         /// </summary>
@@ -355,5 +235,6 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Properties {
                 return ResourceManager.GetString("error_xml_UnsupportedSPVersion", resourceCulture);
             }
         }
+        
     }
 }

@@ -59,10 +59,10 @@ namespace SourceCode.SmartObjects.VisualStudio.DataSourceProvider
 
         protected override string GetTypeFrom(object value)
         {
-            // A null or DBNull value cannot supply a runtime type, so it maps to Undefined.
+            // A null or DBNull value cannot supply a runtime type, so it maps to Unknown.
             if (value == null || value == DBNull.Value)
             {
-                return SODbType.Undefined.ToString();
+                return SODbType.Unknown.ToString();
             }
 
             return ((SODbType)SOUtils.SystemTypeToSOType(value.GetType())).ToString();
@@ -111,11 +111,11 @@ namespace SourceCode.SmartObjects.VisualStudio.DataSourceProvider
 
         protected override void SetTypeImpl(string value)
         {
-            // An empty type, or one that cannot be parsed, resets the parameter to Undefined
+            // An empty type, or one that cannot be parsed, resets the parameter to Unknown
             // instead of throwing.
             if (string.IsNullOrEmpty(value))
             {
-                SOParameter.SODbType = SODbType.Undefined;
+                SOParameter.SODbType = SODbType.Unknown;
                 return;
             }
 
@@ -125,7 +125,7 @@ namespace SourceCode.SmartObjects.VisualStudio.DataSourceProvider
             }
             catch (ArgumentException)
             {
-                SOParameter.SODbType = SODbType.Undefined;
+                SOParameter.SODbType = SODbType.Unknown;
             }
         }
 

@@ -63,7 +63,7 @@ namespace SourceCode.SharePoint.JobDefinitions
 
 			foreach (SPUrlZone zone in this.WebApplication.IisSettings.Keys)
 			{
-				Configuration webConfig = WebConfigModification.GetWebConfiguration(this.WebApplication, zone);
+				System.Configuration.Configuration webConfig = WebConfigModification.GetWebConfiguration(this.WebApplication, zone);
 
 				// A failing zone is logged and skipped, so the other zones are still processed.
 				try

@@ -43,7 +43,15 @@ namespace SourceCode.SharePoint15.Utilities
         /// <summary>
         /// K2 SourceCode SharePoint Broker
         /// </summary>
-        K2SourceCodeSharePointBroker
+        K2SourceCodeSharePointBroker,
+        /// <summary>
+        /// Application (the SharePoint process starter)
+        /// </summary>
+        Application,
+        /// <summary>
+        /// Service (the SharePoint process starter)
+        /// </summary>
+        Service
     }
 
     /// <summary>

@@ -27,8 +27,8 @@ namespace Sourcecode.WebDesigner.Designer.Category
             this.NameText.Focus();
             _parentCategoryId = ParentCategoryId;
             //set language versions
-            heading.Text = Resources.Name;
-            lblDescription.Text = Resources.Desription;
+            heading.Text = Sourcecode.WebDesigner.Designer.Resources.Name;
+            lblDescription.Text = Sourcecode.WebDesigner.Designer.Resources.Desription;
         }
 
         #region Implementation of IWizardControl
@@ -55,7 +55,7 @@ namespace Sourcecode.WebDesigner.Designer.Category
                 // the connection error.
                 XDocument inputDoc = XDocument.Parse(MainApplication.MainApplicationControl.InputData);
 
-                SourceCode.WebDesigner.Designer.FrameworkInterop.FrameworkInteropSoapClient CategoryWebservice = Page.GetFrameworkInteropSoapClient();
+                Sourcecode.WebDesigner.Designer.FrameworkInterop.FrameworkInteropSoapClient CategoryWebservice = Page.GetFrameworkInteropSoapClient();
 
                 // A new client is made on each call, so this handler is attached to that client
                 // alone and is never attached twice.
@@ -64,7 +64,7 @@ namespace Sourcecode.WebDesigner.Designer.Category
             }
             catch (Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
             }
         }
 
@@ -83,7 +83,7 @@ namespace Sourcecode.WebDesigner.Designer.Category
             string result = "";
             if (e.Error != null)
             {
-                result = "<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>";
+                result = "<Error>" + Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>";
             }
             else
             {
@@ -211,12 +211,12 @@ namespace Sourcecode.WebDesigner.Designer.Category
 
         public string PageHeading
         {
-            get { return Resources.ProcessSettingsHeading; }
+            get { return Sourcecode.WebDesigner.Designer.Resources.ProcessSettingsHeading; }
         }
 
         public string PageTitle
         {
-            get { return Resources.RightClickMenu_AddCategory; }
+            get { return Sourcecode.WebDesigner.Designer.Resources.RightClickMenu_AddCategory; }
         }
 
         public double RequiredHeight
@@ -267,7 +267,7 @@ namespace Sourcecode.WebDesigner.Designer.Category
             // An empty name blocks the save; a name of only spaces passes this check.
             if (string.IsNullOrEmpty(NameText.TextBox.Text))
             {
-                Page.MainPage.ShowMessage(Resources.RequiredName, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.RequiredName, false);
                 return false;
             }
             if (saved == false)

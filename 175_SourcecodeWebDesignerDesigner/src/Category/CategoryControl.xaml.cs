@@ -132,7 +132,7 @@ namespace Sourcecode.WebDesigner.Designer.Category
 
                 XDocument inputDoc = XDocument.Parse(MainApplication.MainApplicationControl.InputData);
 
-                SourceCode.WebDesigner.Designer.FrameworkInterop.FrameworkInteropSoapClient categoryWebservice = Page.GetFrameworkInteropSoapClient();
+                Sourcecode.WebDesigner.Designer.FrameworkInterop.FrameworkInteropSoapClient categoryWebservice = Page.GetFrameworkInteropSoapClient();
 
                 categoryWebservice.GetCategoriesCompleted += new EventHandler<FrameworkInterop.GetCategoriesCompletedEventArgs>(GetCategoriesCompleted);
                 categoryWebservice.GetCategoriesAsync(inputDoc.XPathSelectElement("InputData/Property[Name='SmartObjectServer']").Element("Value").Value);
@@ -140,7 +140,7 @@ namespace Sourcecode.WebDesigner.Designer.Category
             catch (Exception ex)
             {
                 this.Loader.StopAnimation();
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
             }
 
 
@@ -158,7 +158,7 @@ namespace Sourcecode.WebDesigner.Designer.Category
             string result = "";
             if (e.Error != null)
             {
-                result = "<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>";
+                result = "<Error>" + Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>";
             }
             else
             {
@@ -182,7 +182,7 @@ namespace Sourcecode.WebDesigner.Designer.Category
 
             // A fixed "All items" root with id "-1" holds every top-level category and cannot be
             // selected.
-            TreeviewItemControl tvRootItem = tvCategories.AddItem(Resources.AllItems, "-1", "FolderOpen16flat.png", "FolderClosed16flat.png");
+            TreeviewItemControl tvRootItem = tvCategories.AddItem(Sourcecode.WebDesigner.Designer.Resources.AllItems, "-1", "FolderOpen16flat.png", "FolderClosed16flat.png");
 
             tvRootItem.IsSelectable = false;
 
@@ -379,12 +379,12 @@ namespace Sourcecode.WebDesigner.Designer.Category
 
         public string PageHeading
         {
-            get { return Resources.ProcessSettingsHeading; }
+            get { return Sourcecode.WebDesigner.Designer.Resources.ProcessSettingsHeading; }
         }
 
         public string PageTitle
         {
-            get { return Resources.SelectCategory; }
+            get { return Sourcecode.WebDesigner.Designer.Resources.SelectCategory; }
         }
 
         public double RequiredHeight
@@ -432,7 +432,7 @@ namespace Sourcecode.WebDesigner.Designer.Category
             // from dereferencing null.
             if (this.tvCategories.SelectedItem == null)
             {
-                Page.MainPage.ShowMessage(Resources.SelectCategory, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.SelectCategory, false);
                 return false;
             }
 

@@ -55,7 +55,6 @@ namespace Sourcecode.WebDesigner.Designer.MVC
 			WebClient theClient = new WebClient();
 
 			theClient.OpenReadCompleted += new OpenReadCompletedEventHandler(OnPluginLoaded);
-			theClient.AllowReadStreamBuffering = true;
 			// The URL is taken as relative to the application's origin. The instance is passed as
 			// user state so the callback can recover it.
 			theClient.OpenReadAsync(new Uri(url, UriKind.Relative), this);

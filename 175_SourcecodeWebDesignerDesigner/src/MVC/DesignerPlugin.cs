@@ -86,7 +86,6 @@ namespace Sourcecode.WebDesigner.Designer.MVC
 			//Create a new plugin
 			WebClient wc = new WebClient();
 			wc.OpenReadCompleted += new OpenReadCompletedEventHandler(OnPluginLoaded);
-			wc.AllowReadStreamBuffering = true;
 			// The plugin itself is passed as user state and LoadAssembly sets Assembly on that
 			// object.
 			wc.OpenReadAsync(new Uri(_file, UriKind.Relative), this);
@@ -145,7 +144,6 @@ namespace Sourcecode.WebDesigner.Designer.MVC
 					// Load the autoConfigurePlugin if required!
 					WebClient wc = new WebClient();
 					wc.OpenReadCompleted += new OpenReadCompletedEventHandler(OnPluginAutoConfugreLoaded);
-					wc.AllowReadStreamBuffering = true;
 					wc.OpenReadAsync(new Uri(_file, UriKind.Relative), this);
 				}
 			}

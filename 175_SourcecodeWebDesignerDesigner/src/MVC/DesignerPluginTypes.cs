@@ -6,6 +6,10 @@ namespace Sourcecode.WebDesigner.Designer.MVC
     public enum DesignerPluginTypes
     {
         Class = 0,
-        Validator
+        Validator,
+        /// <summary>
+        /// The name CreatePlugin tests for the plug-in's own screens: the same as Class.
+        /// </summary>
+        Popup = Class
     }
 }

@@ -194,19 +194,19 @@ namespace Sourcecode.WebDesigner.Designer.MVC
 		{
 			get
 			{
-				XElement field = new XElement("Field");
-				field.Add(new XAttribute("drag", true));
-				field.Add(new XElement("Name", _name));
+				XElement @field = new XElement("Field");
+				@field.Add(new XAttribute("drag", true));
+				@field.Add(new XElement("Name", _name));
 				// The name is added as text after an empty Title element, not inside Title.
-				field.Add(new XElement("Title"), _name);
-				field.Add(new XElement("DisplayType", _displayType));
-				field.Add(new XElement("DestinationType", _destinationType));
-				field.Add(new XElement("Type", _type));
-				field.Add(new XElement("ContextType", _type));
-				field.Add(new XElement("Image", _imageName));
-				field.Add(new XElement("ExtraData", _extradata));
-				field.Add(new XElement("Resolver", _resolver));
-				return field.ToString();
+				@field.Add(new XElement("Title"), _name);
+				@field.Add(new XElement("DisplayType", _displayType));
+				@field.Add(new XElement("DestinationType", _destinationType));
+				@field.Add(new XElement("Type", _type));
+				@field.Add(new XElement("ContextType", _type));
+				@field.Add(new XElement("Image", _imageName));
+				@field.Add(new XElement("ExtraData", _extradata));
+				@field.Add(new XElement("Resolver", _resolver));
+				return @field.ToString();
 			}
 		}
 

@@ -46,9 +46,6 @@ namespace Sourcecode.WebDesigner.Designer.MVC
 
             WebClient wc = new WebClient();
             wc.OpenReadCompleted += new OpenReadCompletedEventHandler(OnPluginLoaded);
-            // AssemblyPart.Load needs the complete stream, so the response is buffered before
-            // OpenReadCompleted fires.
-            wc.AllowReadStreamBuffering = true;
             // The file name is resolved relative to the hosting page. The instance is passed as
             // user state but is not read back in the handler.
             wc.OpenReadAsync(new Uri(file, UriKind.Relative), this);

@@ -113,14 +113,14 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             OutcomeTemplates = new List<Sourcecode.WebDesigner.Designer.MVC.OutcomeTemplate>();
             ProcessTemplates = new List<Sourcecode.WebDesigner.Designer.MVC.ProcessTemplate>();
             LoaderAnimation.Visibility = Visibility.Visible;
-            WorkflowStepsTab.Header = Resources.TabButton_Wizards;
-            SmartObjectsTab.Header = Resources.TabButton_SmartObjects;
-            ProcessTemplatesTab.Header = Resources.TabButton_WorkflowTemplates;
-            FavoritesTab.Header = Resources.TabButton_Favorites;
-            ProcessGuidesTab.Header = Resources.TabButton_ProcessGuides;
+            WorkflowStepsTab.Header = Sourcecode.WebDesigner.Designer.Resources.TabButton_Wizards;
+            SmartObjectsTab.Header = Sourcecode.WebDesigner.Designer.Resources.TabButton_SmartObjects;
+            ProcessTemplatesTab.Header = Sourcecode.WebDesigner.Designer.Resources.TabButton_WorkflowTemplates;
+            FavoritesTab.Header = Sourcecode.WebDesigner.Designer.Resources.TabButton_Favorites;
+            ProcessGuidesTab.Header = Sourcecode.WebDesigner.Designer.Resources.TabButton_ProcessGuides;
             SmartObjectsDropdownButton.Visibility = Visibility.Collapsed;
             ProcessTemplatesTab.Visibility = Visibility.Collapsed;
-            FavoritesWatermark.Text = Resources.RibbonMenu_Favorites_Watermark_Text;
+            FavoritesWatermark.Text = Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_Favorites_Watermark_Text;
         }
         /// <summary>
         /// Order matters here. The outcome category is rebuilt before anything else, the old items
@@ -131,7 +131,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         {
             // The outcome category is created fresh on each Load. Its fixed id "-100" is the key
             // it uses in _categories, so server category ids must not use that value.
-            _outcomesCategory = new WizardCategory("-100", Resources.OutcomesTemplates, "OutcomeTemplate32Reflected.png", Resources.OutcomeTemplatesDescription);
+            _outcomesCategory = new WizardCategory("-100", Sourcecode.WebDesigner.Designer.Resources.OutcomesTemplates, "OutcomeTemplate32Reflected.png", Sourcecode.WebDesigner.Designer.Resources.OutcomeTemplatesDescription);
             LoaderAnimation.StartAnimation();
             ClearEverything();
             DisableRibbon();
@@ -259,7 +259,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             }
             catch (Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
                 // A failure while starting the call is routed through the normal completion
                 // handler with a synthetic Error document. That way the loading flag is cleared
                 // and CheckLoading still runs, just as it would for a server-side error.
@@ -275,7 +275,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             string result = "";
             if (e.Error != null)
             {
-                result = "<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>";
+                result = "<Error>" + Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>";
             }
             else
             {
@@ -284,7 +284,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             XDocument input = XDocument.Parse(result);
             if (input.Root.Name == "error" || input.Root.Name == "Error")
             {
-                Page.MainPage.ShowMessage(Resources.Message_NoProcessGuidesLoaded + "\r\r" + Page.GetErrorMessage(input), false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_NoProcessGuidesLoaded + "\r\r" + Page.GetErrorMessage(input), false);
             }
             else
             {
@@ -363,7 +363,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             }
             catch (Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
                 c_GetFavouriteUsersCompleted(null, new Sourcecode.WebDesigner.Designer.FrameworkInterop.GetFavouriteUsersCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
             }
         }
@@ -371,7 +371,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         {
             if (e.Error != null)
             {
-                ProcessLoadedFavouriteUsers("<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>");
+                ProcessLoadedFavouriteUsers("<Error>" + Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>");
             }
             else
             {
@@ -384,7 +384,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             XDocument input = XDocument.Parse(data);
             if (input.Root.Name == "error" || input.Root.Name == "Error")
             {
-                Page.MainPage.ShowMessage(Resources.Message_NoFavoriteUsersLoaded + "\r\r" + Page.GetErrorMessage(input), false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_NoFavoriteUsersLoaded + "\r\r" + Page.GetErrorMessage(input), false);
             }
             else
             {
@@ -450,7 +450,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             // The item is kept in a field because the delete runs across a confirmation box and a
             // service call. Only one pending delete is tracked at a time.
             _deletingItem = sender as RibbonTabItem;
-            MessageBoxControl mc = Page.MainPage.ShowMessage(Resources.Message_DeleteUserFromFavorites, true);
+            MessageBoxControl mc = Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_DeleteUserFromFavorites, true);
             mc.YesClicked += new EventHandler(DoDeleteFavorite);
         }
         private void DoDeleteFavorite(object sender, EventArgs e)
@@ -501,7 +501,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
 
             // The originator destination is never stored as a favourite. The match ignores case in
             // the current culture.
-            if (string.Compare(dest.Name, Resources.Destination_Originator, StringComparison.CurrentCultureIgnoreCase) != 0)
+            if (string.Compare(dest.Name, Sourcecode.WebDesigner.Designer.Resources.Destination_Originator, StringComparison.CurrentCultureIgnoreCase) != 0)
             {
                 bool alreadyExists = false;
                 // A favourite counts as a duplicate only when email, label, name, resolver and
@@ -552,7 +552,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
 
             if (e.Error != null)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
             }
             else if (!string.IsNullOrEmpty(e.Result))
             {
@@ -670,7 +670,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             }
             catch (Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
                 c_GetProcessTemplatesCompleted(null, new Sourcecode.WebDesigner.Designer.FrameworkInterop.GetProcessTemplatesCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
             }
         }
@@ -678,7 +678,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         {
             if (e.Error != null)
             {
-                ProcessLoadedProcessTemplates("<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>");
+                ProcessLoadedProcessTemplates("<Error>" + Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>");
             }
             else
             {
@@ -691,7 +691,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             XDocument input = XDocument.Parse(data);
             if (input.Root.Name == "error" || input.Root.Name == "Error")
             {
-                Page.MainPage.ShowMessage(Resources.Message_NoProcessTemplatesLoaded + "\r\r" + Page.GetErrorMessage(input), false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_NoProcessTemplatesLoaded + "\r\r" + Page.GetErrorMessage(input), false);
             }
             else
             {
@@ -735,7 +735,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         private void TryDeleteProcessTemplate(object sender, EventArgs e)
         {
             _deletingItem = sender as RibbonTabItem;
-            MessageBoxControl mc = Page.MainPage.ShowMessage(Resources.Message_DeleteWorkflowTemplate, true);
+            MessageBoxControl mc = Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_DeleteWorkflowTemplate, true);
             mc.YesClicked += new EventHandler(DoDeleteProcessTemplate);
         }
         private void DoDeleteProcessTemplate(object sender, EventArgs e)
@@ -795,7 +795,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             }
             catch (Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
                 c_GetOutcomesCompleted(null, new Sourcecode.WebDesigner.Designer.FrameworkInterop.GetOutcomesCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
             }
         }
@@ -805,7 +805,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             XDocument input = XDocument.Parse(data);
             if (input.Root.Name == "error" || input.Root.Name == "Error")
             {
-                Page.MainPage.ShowMessage(Resources.Message_NoOutcomesLoaded + "\r\r" + Page.GetErrorMessage(input), false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_NoOutcomesLoaded + "\r\r" + Page.GetErrorMessage(input), false);
             }
             else
             {
@@ -886,7 +886,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         {
             if (e.Error != null)
             {
-                ProcessLoadedOutcomeTemplates("<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>");
+                ProcessLoadedOutcomeTemplates("<Error>" + Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>");
             }
             else
             {
@@ -908,7 +908,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             }
             catch (Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
                 c_GetWizardsCompleted(null, new Sourcecode.WebDesigner.Designer.FrameworkInterop.GetWizardsCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
             }
         }
@@ -916,7 +916,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         {
             if (e.Error != null)
             {
-                ProcessLoadedWizardTemplates("<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>");
+                ProcessLoadedWizardTemplates("<Error>" + Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>");
             }
             else
             {
@@ -930,7 +930,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             XDocument input = XDocument.Parse(data);
             if (input.Root.Name == "error" || input.Root.Name == "Error")
             {
-                Page.MainPage.ShowMessage(Resources.Message_NoWizardsLoaded + "\r\r" + Page.GetErrorMessage(input), false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_NoWizardsLoaded + "\r\r" + Page.GetErrorMessage(input), false);
             }
             else
             {
@@ -1066,7 +1066,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             }
             catch (Exception ex)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + ex.Message, false);
                 c_GetExtendedWizardsCompleted(null, new Sourcecode.WebDesigner.Designer.FrameworkInterop.GetExtendedWizardsCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
             }
         }
@@ -1083,7 +1083,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         {
             if (e.Error != null)
             {
-                ProcessLoadeSmartObjectTemplates("<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>");
+                ProcessLoadeSmartObjectTemplates("<Error>" + Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message + "</Error>");
             }
             else
             {
@@ -1096,7 +1096,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             XDocument input = XDocument.Parse(data);
             if (input.Root.Name == "error" || input.Root.Name == "Error")
             {
-                Page.MainPage.ShowMessage(Resources.Message_NoSmartObjectsLoaded + "\r\r" + Page.GetErrorMessage(input), false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_NoSmartObjectsLoaded + "\r\r" + Page.GetErrorMessage(input), false);
             }
             else
             {
@@ -1193,33 +1193,33 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         {
             RibbonMenu menu1 = new RibbonMenu();
             RibbonMenu menu2 = null;
-            RibbonMenuItem newItem = menu1.AddItem(Resources.RibbonMenu_New, Resources.RibbonMenu_NewDescription, new MenuIcons.CreateNewProcessIcon(), GetMenuState("new"));
+            RibbonMenuItem newItem = menu1.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_New, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_NewDescription, new MenuIcons.CreateNewProcessIcon(), GetMenuState("new"));
             RibbonMenu newMenu = new RibbonMenu();
-            newMenu.AddItem(Resources.RibbonMenu_CreateNewProcess, Resources.RibbonMenu_CreateNewProcessDescription, new MenuIcons.CreateNewProcessNewIcon(), GetMenuState("new")).ItemClicked += createNewProcess_ItemClicked;
-            newMenu.AddItem(Resources.RibbonMenu_NewProcessPersonal, Resources.RibbonMenu_NewProcessPersonalDescription, new MenuIcons.CreateNewProcessReusePersonalIcon(), GetMenuState("newpersonal")).ItemClicked += newProcessReusePersonal_ItemClicked;
-            newMenu.AddItem(Resources.RibbonMenu_NewProcessShared, Resources.RibbonMenu_NewProcessSharedDescription, new MenuIcons.CreateNewProcessReuseAvailableIcon(), GetMenuState("newshared")).ItemClicked += newProcessReuseShared_ItemClicked;
+            newMenu.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_CreateNewProcess, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_CreateNewProcessDescription, new MenuIcons.CreateNewProcessNewIcon(), GetMenuState("new")).ItemClicked += createNewProcess_ItemClicked;
+            newMenu.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_NewProcessPersonal, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_NewProcessPersonalDescription, new MenuIcons.CreateNewProcessReusePersonalIcon(), GetMenuState("newpersonal")).ItemClicked += newProcessReusePersonal_ItemClicked;
+            newMenu.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_NewProcessShared, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_NewProcessSharedDescription, new MenuIcons.CreateNewProcessReuseAvailableIcon(), GetMenuState("newshared")).ItemClicked += newProcessReuseShared_ItemClicked;
             newItem.SetSubMenu(newMenu);
-            RibbonMenuItem openItem = menu1.AddItem(Resources.RibbonMenu_OpenProcess, Resources.RibbonMenu_OpenProcessDescription, new MenuIcons.OpenProcessIcon(), GetMenuState("open"));
+            RibbonMenuItem openItem = menu1.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_OpenProcess, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_OpenProcessDescription, new MenuIcons.OpenProcessIcon(), GetMenuState("open"));
             RibbonMenu openMenu = new RibbonMenu();
-            openMenu.AddItem(Resources.RibbonMenu_OpenProcessFromLibrary, Resources.RibbonMenu_OpenProcessFromLibraryDescription, new MenuIcons.OpenProcessFromLibraryIcon(), GetMenuState("loadprocess")).ItemClicked += openProcessFromLibrary_ItemClicked;
-            openMenu.AddItem(Resources.RibbonMenu_OpenProcessFromFile, Resources.RibbonMenu_OpenProcessFromFileDescription, new MenuIcons.OpenProcessFromFileIcon(), GetMenuState("loadkprx")).ItemClicked += openProcessFromFile_ItemClicked;
+            openMenu.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_OpenProcessFromLibrary, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_OpenProcessFromLibraryDescription, new MenuIcons.OpenProcessFromLibraryIcon(), GetMenuState("loadprocess")).ItemClicked += openProcessFromLibrary_ItemClicked;
+            openMenu.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_OpenProcessFromFile, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_OpenProcessFromFileDescription, new MenuIcons.OpenProcessFromFileIcon(), GetMenuState("loadkprx")).ItemClicked += openProcessFromFile_ItemClicked;
             openItem.SetSubMenu(openMenu);
             // Recent processes are listed only when some exist and isolated storage is usable.
             if (MainApplication.MainApplicationControl.RecentProcesses.Count > 0 && MainApplication.MainApplicationControl.IsolatedStorageEnabled)
             {
                 _recentProcessesList = new List<RibbonMenuItem>();
                 openMenu.AddSeparator();
-                openMenu.AddHeading(Resources.RibbonMenu_OpenRecentProcess, MainApplication.MainApplicationControl.RecentProcessesState);
+                openMenu.AddHeading(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_OpenRecentProcess, MainApplication.MainApplicationControl.RecentProcessesState);
                 GetRecentProcesses(openMenu);
             }
-            menu1.AddItem(Resources.RibbonMenu_SaveProcess, Resources.RibbonMenu_SaveProcessDescription, new MenuIcons.SaveProcessIcon(), GetMenuState("save")).ItemClicked += saveProcess_ItemClicked;
-            RibbonMenuItem saveItem = menu1.AddItem(Resources.RibbonMenu_SaveProcessAs, Resources.RibbonMenu_SaveProcessAsDescription, new MenuIcons.SaveProcessAsIcon(), GetMenuState("saveas"));
+            menu1.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_SaveProcess, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_SaveProcessDescription, new MenuIcons.SaveProcessIcon(), GetMenuState("save")).ItemClicked += saveProcess_ItemClicked;
+            RibbonMenuItem saveItem = menu1.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_SaveProcessAs, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_SaveProcessAsDescription, new MenuIcons.SaveProcessAsIcon(), GetMenuState("saveas"));
             RibbonMenu saveMenu = new RibbonMenu();
-            saveMenu.AddItem(Resources.RibbonMenu_SaveProcessAsFile, Resources.RibbonMenu_SaveProcessAsFileDescription, new MenuIcons.SaveProcessAsFileIcon(), GetMenuState("savekprx")).ItemClicked += saveProcessAsFile_ItemClicked;
-            saveMenu.AddItem(Resources.RibbonMenu_SaveProcessAsExport, Resources.RibbonMenu_SaveProcessAsExportDescription, new MenuIcons.SaveProcessAsExportIcon(), GetMenuState("export")).ItemClicked += saveProcessAsExport_ItemClicked;
-            saveMenu.AddItem(Resources.RibbonMenu_SaveProcessAsTemplate, Resources.RibbonMenu_SaveProcessAsTemplateDescription, new MenuIcons.SaveProcessAsTemplateIcon(), GetMenuState("savetemplate")).ItemClicked += saveProcessAsTemplate_ItemClicked;
+            saveMenu.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_SaveProcessAsFile, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_SaveProcessAsFileDescription, new MenuIcons.SaveProcessAsFileIcon(), GetMenuState("savekprx")).ItemClicked += saveProcessAsFile_ItemClicked;
+            saveMenu.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_SaveProcessAsExport, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_SaveProcessAsExportDescription, new MenuIcons.SaveProcessAsExportIcon(), GetMenuState("export")).ItemClicked += saveProcessAsExport_ItemClicked;
+            saveMenu.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_SaveProcessAsTemplate, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_SaveProcessAsTemplateDescription, new MenuIcons.SaveProcessAsTemplateIcon(), GetMenuState("savetemplate")).ItemClicked += saveProcessAsTemplate_ItemClicked;
             saveItem.SetSubMenu(saveMenu);
-            RibbonMenuItem deleteItem = menu1.AddItem(Resources.RibbonMenu_DeleteProcess, Resources.RibbonMenu_DeleteProcessDescription, new MenuIcons.DeleteProcessIcon(), GetMenuState("delete"));
+            RibbonMenuItem deleteItem = menu1.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_DeleteProcess, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_DeleteProcessDescription, new MenuIcons.DeleteProcessIcon(), GetMenuState("delete"));
             deleteItem.ItemClicked += deleteProcess_ItemClicked;
             // A process without a positive ID has not been saved, so Delete and Share are disabled
             // and drawn at half opacity.
@@ -1234,15 +1234,15 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             {
                 menu1.AddSeparator();
             }
-            menu1.AddItem(Resources.RibbonMenu_DeployProcess, Resources.RibbonMenu_DeployProcessDescription, new MenuIcons.DeployProcessIcon(), GetMenuState("publish")).ItemClicked += deployProcess_ItemClicked;
-            RibbonMenuItem shareItem = menu1.AddItem(Resources.RibbonMenu_ShareProcess, Resources.RibbonMenu_ShareProcessDescription, new MenuIcons.ShareProcessIcon(), GetMenuState("share"));
+            menu1.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_DeployProcess, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_DeployProcessDescription, new MenuIcons.DeployProcessIcon(), GetMenuState("publish")).ItemClicked += deployProcess_ItemClicked;
+            RibbonMenuItem shareItem = menu1.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ShareProcess, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ShareProcessDescription, new MenuIcons.ShareProcessIcon(), GetMenuState("share"));
             shareItem.ItemClicked += shareProcess_ItemClicked;
             if (MainApplication.MainApplicationControl.Process.ID <= 0)
             {
                 shareItem.IsEnabled = false;
                 shareItem.Opacity = 0.5;
             }
-            RibbonMenuItem processItem = menu1.AddItem(Resources.RibbonMenu_ProcessSettings, Resources.RibbonMenu_ProcessSettingsDescription, new MenuIcons.ProcessSettingsIcon(), GetMenuState("settings"));
+            RibbonMenuItem processItem = menu1.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ProcessSettings, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ProcessSettingsDescription, new MenuIcons.ProcessSettingsIcon(), GetMenuState("settings"));
             RibbonMenu processMenu = new RibbonMenu();
 
             XElement doc = XElement.Parse(MainApplication.MainApplicationControl.InputData);
@@ -1251,36 +1251,36 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             // bool.Parse throws.
             if (doc.XPathSelectElement("Property[Name='Menu']/Value/Menu/GeneralSettings") == null || bool.Parse(doc.XPathSelectElement("Property[Name='Menu']/Value/Menu/GeneralSettings").Attribute("visible").Value))
             {
-                processMenu.AddItem(Resources.RibbonMenu_ProcessSettingsGeneral, Resources.RibbonMenu_ProcessSettingsGeneralDescription, new MenuIcons.ProcessSettingsGeneralIcon(), GetMenuState("generalsettings")).ItemClicked += processSettingsGeneral_ItemClicked;
+                processMenu.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ProcessSettingsGeneral, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ProcessSettingsGeneralDescription, new MenuIcons.ProcessSettingsGeneralIcon(), GetMenuState("generalsettings")).ItemClicked += processSettingsGeneral_ItemClicked;
             }
             if (doc.XPathSelectElement("Property[Name='Menu']/Value/Menu/DataFields") == null || bool.Parse(doc.XPathSelectElement("Property[Name='Menu']/Value/Menu/DataFields").Attribute("visible").Value))
             {
-                processMenu.AddItem(Resources.RibbonMenu_ProcessSettingsDataFields, Resources.RibbonMenu_ProcessSettingsDataFieldsDescription, new MenuIcons.ProcessSettingsDataFieldsIcon(), GetMenuState("datafieldssettings")).ItemClicked += processSettingsDataFields_ItemClicked;
+                processMenu.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ProcessSettingsDataFields, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ProcessSettingsDataFieldsDescription, new MenuIcons.ProcessSettingsDataFieldsIcon(), GetMenuState("datafieldssettings")).ItemClicked += processSettingsDataFields_ItemClicked;
             }
             if (doc.XPathSelectElement("Property[Name='Menu']/Value/Menu/StartForm") == null || bool.Parse(doc.XPathSelectElement("Property[Name='Menu']/Value/Menu/StartForm").Attribute("visible").Value))
             {
-                processMenu.AddItem(Resources.RibbonMenu_ProcessSettingsStartForm, Resources.RibbonMenu_ProcessSettingsStartFormDescription, new MenuIcons.ProcessSettingsStartFormIcon(), GetMenuState("startformsettings")).ItemClicked += processSettingsStartForm_ItemClicked;
+                processMenu.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ProcessSettingsStartForm, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ProcessSettingsStartFormDescription, new MenuIcons.ProcessSettingsStartFormIcon(), GetMenuState("startformsettings")).ItemClicked += processSettingsStartForm_ItemClicked;
             }
             if (doc.XPathSelectElement("Property[Name='Menu']/Value/Menu/StartOutcomes") == null || bool.Parse(doc.XPathSelectElement("Property[Name='Menu']/Value/Menu/StartOutcomes").Attribute("visible").Value))
             {
-                processMenu.AddItem(Resources.RibbonMenu_ProcessSettingsStartOutcomes, Resources.RibbonMenu_ProcessSettingsStartOutcomesDescription, new MenuIcons.ProcessSettingsStartOutcomesIcon(), GetMenuState("startoutcomessettings")).ItemClicked += processSettingsStartOutcomes_ItemClicked;
+                processMenu.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ProcessSettingsStartOutcomes, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ProcessSettingsStartOutcomesDescription, new MenuIcons.ProcessSettingsStartOutcomesIcon(), GetMenuState("startoutcomessettings")).ItemClicked += processSettingsStartOutcomes_ItemClicked;
             }
             if (doc.XPathSelectElement("Property[Name='Menu']/Value/Menu/WorkflowRights") == null || bool.Parse(doc.XPathSelectElement("Property[Name='Menu']/Value/Menu/WorkflowRights").Attribute("visible").Value))
             {
-                processMenu.AddItem(Resources.RibbonMenu_ProcessSettingsProcessRights, Resources.RibbonMenu_ProcessSettingsProcessRightsDescription, new MenuIcons.ProcessSettingsProcessRightsIcon(), GetMenuState("processrightssettings")).ItemClicked += processSettingsProcessRights_ItemClicked;
+                processMenu.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ProcessSettingsProcessRights, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ProcessSettingsProcessRightsDescription, new MenuIcons.ProcessSettingsProcessRightsIcon(), GetMenuState("processrightssettings")).ItemClicked += processSettingsProcessRights_ItemClicked;
             }
             processItem.SetSubMenu(processMenu);
-            menu1.AddItem(Resources.RibbonMenu_ClearDesigner, Resources.RibbonMenu_ClearDesignerDescription, new MenuIcons.ClearDesignerIcon(), GetMenuState("clear")).ItemClicked += clearDesigner_ItemClicked;
+            menu1.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ClearDesigner, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ClearDesignerDescription, new MenuIcons.ClearDesignerIcon(), GetMenuState("clear")).ItemClicked += clearDesigner_ItemClicked;
             if (MainApplication.MainApplicationControl.IsolatedStorageEnabled)
             {
                 menu1.AddSeparator();
-                menu1.AddItem(Resources.RibbonMenu_Options, Resources.RibbonMenu_OptionsDescription, new MenuIcons.OptionsIcon(), MenuItemState.Enable).ItemClicked += options_ItemClicked;
+                menu1.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_Options, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_OptionsDescription, new MenuIcons.OptionsIcon(), MenuItemState.Enable).ItemClicked += options_ItemClicked;
             }
             _returnURL = MainApplication.MainApplicationControl.LoadCloseURLFromInputData();
             if (!string.IsNullOrEmpty(_returnURL))
             {
                 menu1.AddSeparator();
-                menu1.AddItem(Resources.RibbonMenu_Exit, Resources.RibbonMenu_ExitDescription, new MenuIcons.ExitIcon(), MenuItemState.Enable).ItemClicked += close_ItemClicked;
+                menu1.AddItem(Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_Exit, Sourcecode.WebDesigner.Designer.Resources.RibbonMenu_ExitDescription, new MenuIcons.ExitIcon(), MenuItemState.Enable).ItemClicked += close_ItemClicked;
             }
             RibbonMenuContainer container = new RibbonMenuContainer();
             container.AddMenu(menu1);
@@ -1328,14 +1328,14 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         {
             if (e.Error != null)
             {
-                Page.MainPage.ShowMessage(Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
             }
             else if (!string.IsNullOrEmpty(e.Result))
             {
                 XDocument resultDoc = XDocument.Parse(e.Result);
                 if (resultDoc.Root.Name == "error" || resultDoc.Root.Name == "Error")
                 {
-                    Page.MainPage.ShowMessage(Resources.Message_UnableToGetProcessStates + " - " + Page.GetErrorMessage(resultDoc), false);
+                    Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToGetProcessStates + " - " + Page.GetErrorMessage(resultDoc), false);
                 }
                 else
                 {
@@ -1361,7 +1361,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
                                 if (item2.Equals("Pending Approval", StringComparison.OrdinalIgnoreCase))
                                 {
                                     item.IsEnabled = false;
-                                    item.SetHeading(item.GetHeading() + " (" + Resources.ProcessState_PendingApproval + ")");
+                                    item.SetHeading(item.GetHeading() + " (" + Sourcecode.WebDesigner.Designer.Resources.ProcessState_PendingApproval + ")");
                                     item.Opacity = 0.5;
                                 }
                             }
@@ -1384,7 +1384,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
                             if (int.Parse(checkLocked.Attribute("Locked").Value) == 1 && !checkLocked.Attribute("LockedBy").Value.Equals(MainApplication.MainApplicationControl.UserName, StringComparison.CurrentCultureIgnoreCase))
                             {
                                 item.IsEnabled = false;
-                                item.SetHeading(item.GetHeading() + " (" + Resources.ProcessState_Locked + ")");
+                                item.SetHeading(item.GetHeading() + " (" + Sourcecode.WebDesigner.Designer.Resources.ProcessState_Locked + ")");
                                 item.Opacity = 0.5;
                             }
                             // "edit" and "share" both mean Share. "copy" and "reuse" both mean
@@ -1410,7 +1410,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             }
             else
             {
-                Page.MainPage.ShowMessage(Resources.Message_UnableToGetProcessStates + " - An unspecified error has occurred, no result.", false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToGetProcessStates + " - An unspecified error has occurred, no result.", false);
             }
         }
 
@@ -1467,7 +1467,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         private void clearDesigner_ItemClicked(object sender, EventArgs e)
         {
             CloseMenu();
-            MessageBoxControl mc = Page.MainPage.ShowMessage(Resources.Message_ClearProcess, true);
+            MessageBoxControl mc = Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ClearProcess, true);
             EventHandler del = null;
             del = ((a, b) =>
             {
@@ -1567,7 +1567,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         private void deleteProcess_ItemClicked(object sender, EventArgs e)
         {
             CloseMenu();
-            MessageBoxControl mc = Page.MainPage.ShowMessage(Resources.Message_DeleteProcess, true);
+            MessageBoxControl mc = Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_DeleteProcess, true);
             EventHandler del = null;
             del = ((a, b) =>
             {
@@ -1591,7 +1591,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             // a message is shown instead.
             if (MainApplication.MainApplicationControl.Process.Activities.Count == 1)
             {
-                Page.MainPage.ShowMessage(Resources.Message_CantSaveTemplateNoActivities, false);
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_CantSaveTemplateNoActivities, false);
             }
             else
             {
@@ -1682,7 +1682,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         {
             CloseMenu();
             RibbonMenuItem item = sender as RibbonMenuItem;
-            MessageBoxControl mc = Page.MainPage.ShowMessage(string.Format(Resources.Message_LoadProcess, item.Heading.Text), true);
+            MessageBoxControl mc = Page.MainPage.ShowMessage(string.Format(Sourcecode.WebDesigner.Designer.Resources.Message_LoadProcess, item.Heading.Text), true);
             EventHandler del = null;
             del = ((a, b) =>
             {
@@ -1740,7 +1740,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         private void createNewProcess_ItemClicked(object sender, EventArgs e)
         {
             CloseMenu();
-            MessageBoxControl mc = Page.MainPage.ShowMessage(Resources.Message_NewProcess, true);
+            MessageBoxControl mc = Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_NewProcess, true);
             EventHandler del = null;
             del = ((a, b) =>
             {
@@ -1757,7 +1757,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         private void close_ItemClicked(object sender, EventArgs e)
         {
             CloseMenu();
-            MessageBoxControl mc = Page.MainPage.ShowMessage(Resources.Message_Exit, true);
+            MessageBoxControl mc = Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_Exit, true);
             EventHandler del = null;
             del = ((a, b) =>
             {
@@ -2064,8 +2064,8 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
             button.Content = content;
             var plugins = XElement.Parse(MainApplication.MainApplicationControl.DesignerPlugins);
             Sourcecode.WebDesigner.Designer.MVC.ContextTemplatePlugin contextPlugin = null;
-            string displayName = Resources.Destination_ClientStep;
-            string description = Resources.UserStep_Description;
+            string displayName = Sourcecode.WebDesigner.Designer.Resources.Destination_ClientStep;
+            string description = Sourcecode.WebDesigner.Designer.Resources.UserStep_Description;
             // When a FormPlugin with an Images element is configured, its name, description and
             // default image replace the standard client-step text and icon. A FormPlugin without
             // Images is ignored.

@@ -7,7 +7,7 @@ using System.Windows.Media.Animation;
 using System.Xml.Linq;
 using System.ComponentModel;
 using System.Xml.XPath;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.ObjectModel;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.ObjectModel.FormPlugin;
@@ -16,7 +16,7 @@ using SourceCode.WebDesigner.Designer.ObjectModel;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers;
 using SourceCode.WebDesigner.DesignerPlugin.General.Helpers;
 using System.ServiceModel;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.Forms.AutoConfigure
 {

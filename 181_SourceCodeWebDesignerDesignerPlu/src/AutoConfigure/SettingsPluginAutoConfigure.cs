@@ -7,7 +7,7 @@ using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Xml.Linq;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using System.Xml.XPath;
 using Sourcecode.WebDesigner.Designer.ObjectModel.Route;

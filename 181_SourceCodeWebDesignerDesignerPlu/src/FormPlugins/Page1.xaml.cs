@@ -16,9 +16,9 @@ using System.Xml.XPath;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using Sourcecode.WebDesigner.Designer.WizardIcons;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 
 using SourceCode.WebDesigner.DesignerPlugin.Forms.FormPlugins.HelperClasses;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls;

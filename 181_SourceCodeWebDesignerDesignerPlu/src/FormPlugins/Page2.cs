@@ -4,7 +4,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.FormPlugins {
     using System.Windows.Controls;
     using SourceCode.WebDesigner.Designer.ObjectModel;
     using SourceCode.WebDesigner.DesignerPlugin.Forms.FormPlugins.HelperClasses;
-    using Sourcecode.WebDesigner.Designer.MainApplication;
+    using static Sourcecode.WebDesigner.Designer.MainApplication;
     using System.Xml.XPath;
     using System.Xml.Linq;
     public partial class Page2 : UserControl, Sourcecode.WebDesigner.Designer.MVC.IExtendedPlugin, IActivityDetails {

@@ -15,7 +15,7 @@ using SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins;
 using SourceCode.WebDesigner.DesignerPlugin.General;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.DragDrop;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using System.Xml.XPath;
 

@@ -11,7 +11,7 @@ using SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers;
 using SourceCode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
 using Sourcecode.WebDesigner.Designer.Login;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.ServiceModel;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.Service;

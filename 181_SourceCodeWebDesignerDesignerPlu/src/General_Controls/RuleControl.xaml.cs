@@ -16,8 +16,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
     using SourceCode.WebDesigner.DesignerPlugin.Forms.Service;
     using SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins;
     using Sourcecode.WebDesigner.Designer;
-    using Sourcecode.WebDesigner.Designer.MainApplication;
-    using Sourcecode.WebDesigner.Designer.Page;
+    using static Sourcecode.WebDesigner.Designer.MainApplication;
+    using static Sourcecode.WebDesigner.Designer.Page;
 
     using DesignerOMActivity = SourceCode.WebDesigner.Designer.ObjectModel.Activity;
     using MVC = Sourcecode.WebDesigner.Designer.MVC;

@@ -11,8 +11,8 @@ using System.Xml.Linq;
 using System.Windows.Media;
 using System.Windows;
 using System.ServiceModel;
-using Sourcecode.WebDesigner.Designer.MainApplication;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.Page;
 using System.Xml.XPath;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.Forms.LoadPreProcessor

@@ -14,7 +14,7 @@ using System.Windows.Controls.Primitives;
 using System.Xml.XPath;
 using SourceCode.WebDesigner.Designer;
 using SourceCode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers;
 using Sourcecode.WebDesigner.Designer;

@@ -16,11 +16,11 @@ using SourceCode.SmartObjects.Services.Management;
 using SourceCode.SmartObjects.Management;
 using SourceCode.SmartObjects.Management.BaseClasses;
 using SourceCode.SmartObjects.Client;
-using SourceCode.SmartObjects.Management.Serialization;
 using SourceCode.SmartObjects.Authoring;
 
 using ServiceInstance = SourceCode.SmartObjects.Services.ServiceSDK.Objects.ServiceInstance;
 using ServiceObject = SourceCode.SmartObjects.Services.ServiceSDK.Objects.ServiceObject;
+using DefaultMethod = SourceCode.SmartObjects.Client.DefaultMethod;
 
 
 namespace SourceCode.SmartObjects.Services.SmartObjectServiceFunctions.Execution
@@ -1133,7 +1133,7 @@ namespace SourceCode.SmartObjects.Services.SmartObjectServiceFunctions.Execution
                     smartObjectsExplorer = smartObjectServer.GetSmartObjects(serviceInstanceGuid);
 
                     // if SmartObject exists then it is of category type for a Field
-                    bool isFieldSmartObject = !String.IsNullOrEmpty(smartObjectName) && smartObjectsExplorer.SmartObjectList.Where( i => i.Name.Equals(smartObjectName) ).Count() > 0;
+                    bool isFieldSmartObject = !String.IsNullOrEmpty(smartObjectName) && smartObjectsExplorer.SmartObjects.Where( i => i.Name.Equals(smartObjectName) ).Count() > 0;
 
                     // if true then fetch the Service Folder information for the field
                     if (isFieldSmartObject)
@@ -1196,7 +1196,7 @@ namespace SourceCode.SmartObjects.Services.SmartObjectServiceFunctions.Execution
                            
                             // Definitions for all SmartObjects of the instance are loaded in one
                             // call and shared by the whole recursive walk.
-                            definitionsXml = smartObjectServer.GetSmartObjectDefinitions( smartObjectsExplorer.SmartObjectList.Select(i => i.Guid).ToArray(), true );
+                            definitionsXml = smartObjectServer.GetSmartObjectDefinitions( smartObjectsExplorer.SmartObjects.Select(i => i.Guid).ToArray(), true );
 
                             if (!string.IsNullOrEmpty(definitionsXml))
                             {
@@ -1222,7 +1222,7 @@ namespace SourceCode.SmartObjects.Services.SmartObjectServiceFunctions.Execution
                         }
                         else
                         {
-                            definitionsXml = smartObjectServer.GetSmartObjectDefinitions(smartObjectsExplorer.SmartObjectList.Select(i => i.Guid).ToArray(), true);
+                            definitionsXml = smartObjectServer.GetSmartObjectDefinitions(smartObjectsExplorer.SmartObjects.Select(i => i.Guid).ToArray(), true);
 
                             if (!string.IsNullOrEmpty(definitionsXml))
                             {

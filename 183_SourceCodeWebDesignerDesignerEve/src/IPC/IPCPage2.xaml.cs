@@ -12,7 +12,7 @@ using System.Windows.Automation.Peers;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using System.ServiceModel.Channels;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer.Loaders;

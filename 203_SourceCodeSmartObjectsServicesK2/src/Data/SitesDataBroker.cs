@@ -9,6 +9,8 @@ using SourceCode.SmartObjects.Services.K2Management.Properties;
 using SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.SQL;
+using ServiceInstance = SourceCode.SmartObjects.Services.ServiceSDK.Objects.ServiceInstance;
+using ServiceObject = SourceCode.SmartObjects.Services.ServiceSDK.Objects.ServiceObject;
 
 namespace SourceCode.SmartObjects.Services.K2Management.Data
 {

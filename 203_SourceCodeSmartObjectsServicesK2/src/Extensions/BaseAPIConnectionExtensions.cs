@@ -45,7 +45,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Extensions
                     return;
                 }
 
-                K2ManagementServerBase.SecurityManager.ImpersonateSessionUserByName(sessionCookie, brokerBase.UserName, SourceCode.Hosting.Server.Interfaces.ImpersonationType.Level2Synchronization, true);
+                K2ManagementServerBase.SecurityManager.ImpersonateSessionUserByName(sessionCookie, brokerBase.UserName, SourceCode.Hosting.Server.Interfaces.ImpersonationType.Domain, true);
             }
             catch
             {

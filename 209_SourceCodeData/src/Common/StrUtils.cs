@@ -128,6 +128,11 @@ namespace SourceCode.Data.Common
       return StrUtils.RemoveQuotes(match.Groups["value"].Captures[0].Value);
     }
 
+    public static string GetValidIdentifier(string primaryPart)
+    {
+      return GetValidIdentifier(primaryPart, null);
+    }
+
     /// <summary>
     /// Without a secondary part, the name is wrapped only when it is not already a valid
     /// identifier; with one, both parts are joined by '.' inside a single pair of quotes, e.g.

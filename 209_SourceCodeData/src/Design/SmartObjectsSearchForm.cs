@@ -46,6 +46,11 @@ namespace SourceCode.Data.Design
 			this._searchTree.LoadSmartObjects(server, port);
 		}
 
+		public void SelectAllSmartObjects(Boolean checkedStatus)
+		{
+			this._searchTree.SelectRootObject(checkedStatus);
+		}
+
 		public void SelectSmartObjects(String selectedObjects)
 		{
 			this._searchTree.SelectSmartObjects(selectedObjects);

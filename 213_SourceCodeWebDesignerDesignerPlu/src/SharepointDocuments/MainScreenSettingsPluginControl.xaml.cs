@@ -7,11 +7,11 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Xml.Linq;
 using System.Text;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
 using Sourcecode.WebDesigner.Designer;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.SharepointDocuments
 {

@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.DragDrop;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MultiLingualString;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.Diagnostics;

@@ -10,7 +10,7 @@ using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
 using System.Windows.Browser;
 using SourceCode.WebDesigner.DesignerPlugin.Sharepoint;
 using SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using System.Text;
 using System.ServiceModel;
 

@@ -10,9 +10,9 @@ using Sourcecode.WebDesigner.Designer.DragDrop;
 using SourceCode.WebDesigner.DesignerPlugin.Sharepoint;
 using SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service;
 using Sourcecode.WebDesigner.Designer.Loaders;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.SharepointInfoPath
 {

@@ -5,6 +5,7 @@ using System.Reflection;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;
 using SourceCode.Forms.Controls.Web.Shared;
 using SourceCode.Forms.Management;
+using SourceCode.Forms.Controls.Web.Utilities;
 
 namespace SourceCode.Forms.Controls.Web.SDK.Utilities
 {

@@ -265,7 +265,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
         {
             // Compared with ==, so a bundle matches only if its type is exactly RT|JSON or
             // DT|JSON. A bundle with any extra flag is skipped.
-            var bundleTypeComparison = isRuntime ? BundleType.RT | BundleType.JSON : BundleType.DT | BundleType.JSON;
+            var bundleTypeComparison = isRuntime ? BundleType.Runtime | BundleType.JSON : BundleType.Designer | BundleType.JSON;
             foreach (var bundle in bundles)
             {
                 if (bundle.BundleType == (bundleTypeComparison))
@@ -304,7 +304,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
             // The prefix matches the bundle keys, e.g. "~/Bundles/Css/RT.Name" or
             // "~/Bundles/Js/DT.Name".
             var bundleNamePrefix = isRuntime ? "RT." : "DT.";
-            var bundleTypeComparison = isRuntime ? BundleType.RT : BundleType.DT;
+            var bundleTypeComparison = isRuntime ? BundleType.Runtime : BundleType.Designer;
 
             foreach (BundleInfo bundle in bundles.GetBundleList(bundleTypeComparison | BundleType.CSS))
             {

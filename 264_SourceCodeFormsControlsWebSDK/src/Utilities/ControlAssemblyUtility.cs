@@ -8,6 +8,8 @@ using System.Text;
 using System.Xml;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;
 using SourceCode.Forms.Management;
+using FileInfo = SourceCode.Forms.Management.FileInfo;
+using GuidHelper = SourceCode.Forms.Management.Utilities.GuidHelper;
 
 
 namespace SourceCode.Forms.Controls.Web.SDK.Utilities

@@ -6,6 +6,7 @@ using System.Web;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;
 using SourceCode.Forms.Controls.Web.Shared;
 using SourceCode.Forms.Management;
+using SourceCode.Forms.Controls.Web.Utilities;
 
 namespace SourceCode.Forms.Controls.Web.SDK.Utilities
 {

@@ -3,6 +3,7 @@ using System.Text;
 using System.Web;
 using System.Web.Security;
 using System.Collections.Generic;
+using SourceCode.Forms.Controls.Web.Utilities;
 
 namespace SourceCode.Forms.Controls.Web.SDK.Utilities
 {

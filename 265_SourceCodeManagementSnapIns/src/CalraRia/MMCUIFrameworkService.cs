@@ -10,9 +10,9 @@ namespace SourceCode.Management.SnapIns.CalraRia
     /// </summary>
     internal class MMCUIFrameworkService: DefaultFrameworkService
 	{
-        private CalraRiaSnapIn _managementSnapIn;
+        private K2ManagementSnapIn _managementSnapIn;
 
-        public MMCUIFrameworkService(CalraRiaSnapIn managementSnapIn)
+        public MMCUIFrameworkService(K2ManagementSnapIn managementSnapIn)
         {
             _managementSnapIn = managementSnapIn;
         }

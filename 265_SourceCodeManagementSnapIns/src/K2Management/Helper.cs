@@ -1,6 +1,6 @@
 using Microsoft.Win32;
 
-namespace SourceCode.Management.SnapIns.K2Management
+namespace SourceCode.Management.SnapIns.CalraRia
 {
     internal class Helper
     {

@@ -49,13 +49,13 @@ namespace SourceCode.Management.SnapIns.K2Management
 		private void SaveFormLayout(object sender, FormClosingEventArgs e)
 		{
 			Form form = (Form)sender;
-			ExecuteUISizeHandler(form, UISizeHandlerAttribute.UIResizeEventTypes.BeforeSizeSave);
+			ExecuteUISizeHandler(form, UISizeHandlerAttribute.UIResizeEventTypes.PreSizeSave);
 			if (CanResize(form))
 			{
 				var formSize = form.Size;
 				(ServiceProvider as IDataStoreService).SetValue(uniqueFormId, formSize);
 			}
-			ExecuteUISizeHandler(form, UISizeHandlerAttribute.UIResizeEventTypes.AfterSizeSave);
+			ExecuteUISizeHandler(form, UISizeHandlerAttribute.UIResizeEventTypes.PostSizeSave);
 		}
 
 		private void LoadFormLayout(object sender, LayoutEventArgs e)
@@ -70,7 +70,7 @@ namespace SourceCode.Management.SnapIns.K2Management
 				}
 
 				Form form = (Form)sender;
-				ExecuteUISizeHandler(form, UISizeHandlerAttribute.UIResizeEventTypes.BeforeSizeRecall);
+				ExecuteUISizeHandler(form, UISizeHandlerAttribute.UIResizeEventTypes.PreResize);
 				form.Layout -= LoadFormLayout;
 				// Size and location changes are batched into one layout pass at ResumeLayout.
 				form.SuspendLayout();
@@ -134,7 +134,7 @@ namespace SourceCode.Management.SnapIns.K2Management
 		private void PerformPostResize(object sender, EventArgs e)
 		{
 			Form form = (Form)sender;
-			ExecuteUISizeHandler(form, UISizeHandlerAttribute.UIResizeEventTypes.PostSizeRecall);
+			ExecuteUISizeHandler(form, UISizeHandlerAttribute.UIResizeEventTypes.PostResize);
 			form.Activated -= PerformPostResize;
 		}
 

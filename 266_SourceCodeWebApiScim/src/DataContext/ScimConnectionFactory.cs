@@ -1,4 +1,4 @@
-using SourceCode.Forms.AppFramework;
+using SourceCode.Forms.Controls.Web.Utilities;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.Web.Api.Scim.Interfaces;
 

@@ -7,7 +7,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using SourceCode.Forms.AppFramework;
+using SourceCode.Forms.Controls.Web.Utilities;
 using SourceCode.Security.UserRoleManager.Client;
 using SourceCode.Web.Api.Scim.Interfaces;
 using System.Diagnostics.Eventing.Reader;

@@ -90,7 +90,7 @@ namespace SourceCode.SmartObjects.Wizards.Pages
 
         private void chkAdvanced_UnChecked(object sender, RoutedEventArgs e)
         {
-            this.SetAdvancedMode(Framework.WizardModes.Basic);
+            this.SetAdvancedMode(Framework.WizardModes.Normal);
         }
         #endregion
 

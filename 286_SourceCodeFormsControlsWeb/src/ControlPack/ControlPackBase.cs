@@ -8,6 +8,7 @@ using SourceCode.Forms.Controls.Web.SDK;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;
 using SourceCode.Forms.Controls.Web.SDK.Utilities;
 using SourceCode.EnvironmentSettings.Client;
+using SourceCode.Forms.Controls.Web.Utilities;
 
 namespace SourceCode.Forms.Controls.Web.ControlPack
 {

@@ -81,7 +81,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
                 foreach (var item in imageList)
                 {
                     var imgExtension = ImageValidator.GetImageSupport(Path.GetExtension(item.FileName));
-                    if (imgExtension == SupportedImageExtension.None
+                    if (imgExtension == SupportedImageExtension.NotSupported
                         || (ImageValidator.ValidateImageData(item.FileContents, imgExtension)
                             && (!item.IsExtended || ((item.HoverFileContents == null || item.HoverFileContents.Length == 0)
                                                      || ImageValidator.ValidateImageData(item.HoverFileContents, imgExtension))
@@ -271,7 +271,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
             {
                 foreach (SmartMethod method in smo.Methods)
                 {
-                    if (method.Type == MethodType.Create)
+                    if (method.Type == MethodType.create)
                     {
                         smo.MethodToExecute = method.Name;
                         break;

@@ -103,7 +103,7 @@ namespace SourceCode.Workflow.Wizards.AdvancedSettings
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, Framework.ModalWindowIconTypes.Stop, Resources.Resource.labelErrorDialogTitle, ex.Message, Framework.ModalWindowButtonTypes.OK);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, Framework.ModalWindowIconTypes.Stop, SourceCode.Workflow.Wizards.AdvancedSettings.Resources.Resource.labelErrorDialogTitle, ex.Message, Framework.ModalWindowButtonTypes.OK);
                 return false;
             }
         }
@@ -126,7 +126,7 @@ namespace SourceCode.Workflow.Wizards.AdvancedSettings
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, Framework.ModalWindowIconTypes.Stop, Resources.Resource.labelErrorDialogTitle, ex.Message, Framework.ModalWindowButtonTypes.OK);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, Framework.ModalWindowIconTypes.Stop, SourceCode.Workflow.Wizards.AdvancedSettings.Resources.Resource.labelErrorDialogTitle, ex.Message, Framework.ModalWindowButtonTypes.OK);
                 return false;
             }
         }
@@ -675,14 +675,14 @@ namespace SourceCode.Workflow.Wizards.AdvancedSettings
         {
             if (txtWorkflowServer.IsEmpty)
             {
-                ShowK2Error(txtWorkflowServer, Resources.Resource.errorWorkflowServerEmpty);
+                ShowK2Error(txtWorkflowServer, SourceCode.Workflow.Wizards.AdvancedSettings.Resources.Resource.errorWorkflowServerEmpty);
                 return false;
             }
             // A design-time value made only of whitespace is rejected with its own message. This
             // is separate from a text box that is empty.
             if (String.IsNullOrEmpty(txtWorkflowServer.DesignTimeValue.Trim()))
             {
-                ShowK2Error(txtWorkflowServer, Resources.Resource.errorDesignTimeValueEmpty);
+                ShowK2Error(txtWorkflowServer, SourceCode.Workflow.Wizards.AdvancedSettings.Resources.Resource.errorDesignTimeValueEmpty);
                 return false;
             }
             // Validation can rewrite the text box field with the default port as a side effect.
@@ -693,12 +693,12 @@ namespace SourceCode.Workflow.Wizards.AdvancedSettings
         {
             if (txtSmartObjectServer.IsEmpty)
             {
-                ShowK2Error(txtSmartObjectServer, Resources.Resource.errorSmartObjectServerEmpty);
+                ShowK2Error(txtSmartObjectServer, SourceCode.Workflow.Wizards.AdvancedSettings.Resources.Resource.errorSmartObjectServerEmpty);
                 return false;
             }
             if (String.IsNullOrEmpty(txtSmartObjectServer.DesignTimeValue.Trim()))
             {
-                ShowK2Error(txtSmartObjectServer, Resources.Resource.errorDesignTimeValueEmpty);
+                ShowK2Error(txtSmartObjectServer, SourceCode.Workflow.Wizards.AdvancedSettings.Resources.Resource.errorDesignTimeValueEmpty);
                 return false;
             }
             return SetDefaultConnectionStringIfOnlyServerNameIsSpecified(txtSmartObjectServer, 5555);
@@ -708,12 +708,12 @@ namespace SourceCode.Workflow.Wizards.AdvancedSettings
         {
             if (txtSmtpServer.IsEmpty)
             {
-                ShowK2Error(txtSmtpServer, Resources.Resource.errorSmtpServerEmpty);
+                ShowK2Error(txtSmtpServer, SourceCode.Workflow.Wizards.AdvancedSettings.Resources.Resource.errorSmtpServerEmpty);
                 return false;
             }
             if (String.IsNullOrEmpty(txtSmtpServer.DesignTimeValue.Trim()))
             {
-                ShowK2Error(txtSmtpServer, Resources.Resource.errorDesignTimeValueEmpty);
+                ShowK2Error(txtSmtpServer, SourceCode.Workflow.Wizards.AdvancedSettings.Resources.Resource.errorDesignTimeValueEmpty);
                 return false;
             }
             // No default port is filled in for the mail server; it only has to be non-empty.
@@ -724,12 +724,12 @@ namespace SourceCode.Workflow.Wizards.AdvancedSettings
         {
             if (txtWorkflowManagementServer.IsEmpty)
             {
-                ShowK2Error(txtWorkflowManagementServer, Resources.Resource.errorWorkflowManagementServerEmpty);
+                ShowK2Error(txtWorkflowManagementServer, SourceCode.Workflow.Wizards.AdvancedSettings.Resources.Resource.errorWorkflowManagementServerEmpty);
                 return false;
             }
             if (String.IsNullOrEmpty(txtWorkflowManagementServer.DesignTimeValue.Trim()))
             {
-                ShowK2Error(txtWorkflowManagementServer, Resources.Resource.errorDesignTimeValueEmpty);
+                ShowK2Error(txtWorkflowManagementServer, SourceCode.Workflow.Wizards.AdvancedSettings.Resources.Resource.errorDesignTimeValueEmpty);
                 return false;
             }
             return SetDefaultConnectionStringIfOnlyServerNameIsSpecified(txtWorkflowManagementServer, 5555);
@@ -739,12 +739,12 @@ namespace SourceCode.Workflow.Wizards.AdvancedSettings
         {
             if (txtWorkflowWebServicesUrl.IsEmpty)
             {
-                ShowK2Error(txtWorkflowWebServicesUrl, Resources.Resource.errorWorkflowWebServicesEmpty);
+                ShowK2Error(txtWorkflowWebServicesUrl, SourceCode.Workflow.Wizards.AdvancedSettings.Resources.Resource.errorWorkflowWebServicesEmpty);
                 return false;
             }
             if (String.IsNullOrEmpty(txtWorkflowWebServicesUrl.DesignTimeValue.Trim()))
             {
-                ShowK2Error(txtWorkflowWebServicesUrl, Resources.Resource.errorDesignTimeValueEmpty);
+                ShowK2Error(txtWorkflowWebServicesUrl, SourceCode.Workflow.Wizards.AdvancedSettings.Resources.Resource.errorDesignTimeValueEmpty);
                 return false;
             }
             // The value is unescaped and then escaped again before the check. Input that is
@@ -759,7 +759,7 @@ namespace SourceCode.Workflow.Wizards.AdvancedSettings
             // ContainsCorrectSegments would throw on anything else.
             if (!ContainsCorrectSegments(txtWorkflowWebServicesUrl.DesignTimeValue.Trim()))
             {
-                ShowK2Error(txtWorkflowWebServicesUrl, Resources.Resource.errorUrlCorrectSegments);
+                ShowK2Error(txtWorkflowWebServicesUrl, SourceCode.Workflow.Wizards.AdvancedSettings.Resources.Resource.errorUrlCorrectSegments);
                 return false;
             }
             return true;
@@ -780,7 +780,7 @@ namespace SourceCode.Workflow.Wizards.AdvancedSettings
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, Framework.ModalWindowIconTypes.Stop, Resources.Resource.labelErrorDialogTitle, ex.Message, Framework.ModalWindowButtonTypes.OK);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, Framework.ModalWindowIconTypes.Stop, SourceCode.Workflow.Wizards.AdvancedSettings.Resources.Resource.labelErrorDialogTitle, ex.Message, Framework.ModalWindowButtonTypes.OK);
             }
         }
 

@@ -1,4 +1,4 @@
-using Duality = WizardResources.Resources;
+using Duality = SourceCode.Workflow.Wizards.Resources;
 using System;
 using System.Collections.Generic;
 using SourceCode.Workflow.WizardFramework;

@@ -86,7 +86,7 @@ namespace SourceCode.Workflow.Wizards.Controls
         {
 
             txbMessage.Text = Message;
-            CreateImage(Resources.LoaderImage);
+            CreateImage(SourceCode.Workflow.Wizards.Resources.LoaderImage);
         }
 
         /// <summary>

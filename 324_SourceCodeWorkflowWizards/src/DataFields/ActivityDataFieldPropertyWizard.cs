@@ -2,7 +2,6 @@ using System.Windows;
 using SourceCode.Framework;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.WizardFramework;
-using KW = SourceCode.Workflow.WizardFramework.Constants.K2WizardConstants;
 
 namespace SourceCode.Workflow.Wizards.DataFields
 {
@@ -33,7 +32,7 @@ namespace SourceCode.Workflow.Wizards.DataFields
                     break;
                 case WizardStatus.Delayed:
                     break;
-                case WizardStatus.ReExecute:
+                case WizardStatus.Executed:
                     break;
             }
 

@@ -35,7 +35,7 @@ namespace SourceCode.Workflow.Wizards.DataFields
 						break;
 
 					}
-				case WizardStatus.ReExecute:
+				case WizardStatus.Executed:
 					{
 						break;
 

@@ -77,11 +77,11 @@ namespace SourceCode.Workflow.Wizards.DefaultActivity
 		{
 			switch (Status)
 			{
-				case WizardStatus.InProgress:
+				case WizardStatus.NewDelayed:
 				case WizardStatus.New:
 					// Marking the definition in progress before adding the activity means a second
 					// pass through the InProgress case finds the same status.
-					Definition.Status = WizardStatus.InProgress;
+					Definition.Status = WizardStatus.NewDelayed;
 					// The activity carries the definition so it can be reopened later in Editing
 					// or Reexecute mode.
 					_defaultActivity = new Design.DefaultActivity { WizardDefinition = Definition };
@@ -90,8 +90,8 @@ namespace SourceCode.Workflow.Wizards.DefaultActivity
 					// sees it as part of the process.
 					WizardHelper.CheckForActivityDefaultDestinationRule(_defaultActivity);
 					break;
-				case WizardStatus.Editing:
-				case WizardStatus.Reexecute:
+				case WizardStatus.Delayed:
+				case WizardStatus.Executed:
 					// If the parent is not a default activity the field stays unset.
 					if (e.Parent is Design.DefaultActivity)
 					{

@@ -11,6 +11,7 @@ using SourceCode.Workflow.Design;
 
 namespace SourceCode.Workflow.Wizards.DefaultClient
 {
+    using ClientEvent = SourceCode.Workflow.Authoring.ClientEvent;
 	#region ClientItemPropertyPage
 	public partial class ClientEventItemPropertyPage : WizardPage
 	{
@@ -74,14 +75,14 @@ namespace SourceCode.Workflow.Wizards.DefaultClient
 			{
 				if (k2txtURL.IsEmpty == true)
 				{
-					ShowK2Error(this.k2txtURL, Resources.Resource.errClientEventItemPropertyPage_URL);
+					ShowK2Error(this.k2txtURL, SourceCode.Workflow.Wizards.DefaultClient.Resources.Resource.errClientEventItemPropertyPage_URL);
 					Error = true;
 				}
 				else
 				{
 					if (!StandardValidation.IsUrl(k2txtURL.K2Field, false))
 					{
-						ShowK2Error(this.k2txtURL, Resources.Resource.errClientEventItemPropertyPage_InValidURL);
+						ShowK2Error(this.k2txtURL, SourceCode.Workflow.Wizards.DefaultClient.Resources.Resource.errClientEventItemPropertyPage_InValidURL);
 						Error = true;
 					}
 					else
@@ -97,14 +98,14 @@ namespace SourceCode.Workflow.Wizards.DefaultClient
 			{
 				if (k2txtAdditionalURL.IsEmpty == true)
 				{
-					ShowK2Error(this.k2txtAdditionalURL, Resources.Resource.errClientEventItemPropertyPage_URL);
+					ShowK2Error(this.k2txtAdditionalURL, SourceCode.Workflow.Wizards.DefaultClient.Resources.Resource.errClientEventItemPropertyPage_URL);
 					Error = true;
 				}
 				else
 				{
 					if (!StandardValidation.IsUrl(k2txtAdditionalURL.K2Field, false))
 					{
-						ShowK2Error(this.k2txtAdditionalURL, Resources.Resource.errClientEventItemPropertyPage_InValidURL);
+						ShowK2Error(this.k2txtAdditionalURL, SourceCode.Workflow.Wizards.DefaultClient.Resources.Resource.errClientEventItemPropertyPage_InValidURL);
 						Error = true;
 					}
 					else
@@ -310,7 +311,7 @@ namespace SourceCode.Workflow.Wizards.DefaultClient
 		{
 			if (this.k2txtEventName.IsEmpty)
 			{
-				ShowK2Error(this.k2txtEventName, Resources.Resource.errClientEventItemPropertyPage_EventName);
+				ShowK2Error(this.k2txtEventName, SourceCode.Workflow.Wizards.DefaultClient.Resources.Resource.errClientEventItemPropertyPage_EventName);
 				return false;
 			}
 

@@ -19,7 +19,7 @@ namespace SourceCode.Workflow.Wizards.DefaultClient
 		/// <summary>
 		/// Set in Initialize from the parent; it is null when the parent is not a ClientEvent.
 		/// </summary>
-		private Client.ClientEvent _clientEvent;
+		private ClientEvent _clientEvent;
 		#endregion
 
 		#region Public Constructors
@@ -38,7 +38,7 @@ namespace SourceCode.Workflow.Wizards.DefaultClient
 
 			// A parent that is not a ClientEvent gives null here, and that null is passed on to
 			// both pages.
-			_clientEvent = e.Parent as Client.ClientEvent;
+			_clientEvent = e.Parent as ClientEvent;
 
 			this.Pages.Add(new ClientEventItemPropertyPage(_clientEvent));
 			// The notification page comes after the item page; the cast of a null event to Event

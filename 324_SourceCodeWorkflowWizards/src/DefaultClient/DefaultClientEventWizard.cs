@@ -79,7 +79,7 @@ namespace SourceCode.Workflow.Wizards.DefaultClient
 
                 case (WizardStatus.Delayed):
 
-                case (WizardStatus.Reconfigure):
+                case (WizardStatus.Executed):
 
                     // Existing event being edited: the parent passed in is the event itself, not
                     // the activity that holds it.

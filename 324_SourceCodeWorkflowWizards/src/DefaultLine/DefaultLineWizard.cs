@@ -50,12 +50,12 @@ namespace SourceCode.Workflow.Wizards.DefaultLine
 
 			switch (this.Status)
 			{
-				case WizardStatus.NewExecution:
-				case WizardStatus.NewDelayedExecution:
+				case WizardStatus.New:
+				case WizardStatus.NewDelayed:
 
 
 					// The delayed-new state is stored as a plain new execution in the definition.
-					this.Definition.Status = WizardStatus.NewExecution;
+					this.Definition.Status = WizardStatus.New;
 					_defaultLine = new SourceCode.Workflow.Design.DefaultLine();
 					if (args != null)
 					{
@@ -68,8 +68,8 @@ namespace SourceCode.Workflow.Wizards.DefaultLine
 
 					(this.ContainerObject as SourceCode.Workflow.Authoring.Process).Lines.Add(_defaultLine);
 					break;
-				case WizardStatus.DelayedExecution:
-				case WizardStatus.ReExecution:
+				case WizardStatus.Delayed:
+				case WizardStatus.Executed:
 					// A parent of another type leaves _defaultLine unset.
 					if (e.Parent is SourceCode.Workflow.Design.DefaultLine)
 					{

@@ -33,13 +33,13 @@ namespace SourceCode.Workflow.Wizards.DefaultProcess
 		{
 			switch (this.Status)
 			{
-				case WizardStatus.NewExecution:
-				case WizardStatus.NewDelayedExecution:
+				case WizardStatus.New:
+				case WizardStatus.NewDelayed:
 
 
 					// NewDelayedExecution is stored as NewExecution, so a saved definition is
 					// never in the delayed state.
-					this.Definition.Status = WizardStatus.NewExecution;
+					this.Definition.Status = WizardStatus.New;
 					_defaultProcess = new SourceCode.Workflow.Design.DefaultProcess();
 					// The process keeps this wizard's Definition so it can be reopened with the
 					// same settings.
@@ -52,8 +52,8 @@ namespace SourceCode.Workflow.Wizards.DefaultProcess
 					defaultProcessFile.Save();
 					
 					break;
-				case WizardStatus.DelayedExecution:
-				case WizardStatus.ReExecution:
+				case WizardStatus.Delayed:
+				case WizardStatus.Executed:
 					// Any other parent leaves _defaultProcess unset, which is not an error.
 					if (e.Parent is SourceCode.Workflow.Design.DefaultProcess)
 					{

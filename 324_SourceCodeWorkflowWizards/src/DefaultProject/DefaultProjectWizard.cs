@@ -30,8 +30,8 @@ namespace SourceCode.Workflow.Wizards.DefaultProject
 		{
 			switch (this.Status)
 			{
-				case WizardStatus.NewExecution:
-				case WizardStatus.NewDelayedExecution:
+				case WizardStatus.New:
+				case WizardStatus.NewDelayed:
 					// The parent must be an IProject, otherwise the next line throws
 					// NullReferenceException.
 					_defaultProject = e.Parent as IProject;
@@ -57,8 +57,8 @@ namespace SourceCode.Workflow.Wizards.DefaultProject
 					if (doc != null)
 						doc.ShowWindow(pFile.FullFileName);
 					break;
-				case WizardStatus.DelayedExecution:
-				case WizardStatus.ReExecution:
+				case WizardStatus.Delayed:
+				case WizardStatus.Executed:
 					break;
 				default:
 					break;

@@ -37,7 +37,7 @@ namespace SourceCode.Workflow.Wizards.DefaultServer
 			switch ( this.Status )
 			{
 				case WizardStatus.New:
-				case WizardStatus.InitializeError:
+				case WizardStatus.NewDelayed:
 					// The definition starts as New, so the code wizard is left for the user to
 					// finish configuring.
 					this.Definition.Status = WizardStatus.New;
@@ -46,8 +46,8 @@ namespace SourceCode.Workflow.Wizards.DefaultServer
 					_serverEvent.WizardDefinition = base.Definition;
 					WizardHelper.GetEventActivity( e.Parent ).Events.Insert( e.InsertIndex, _serverEvent );
 					break;
-				case WizardStatus.Available:
-				case WizardStatus.CompleteSuccessfully:
+				case WizardStatus.Delayed:
+				case WizardStatus.Executed:
 					// For an existing event the parent must itself be the ServerEvent; otherwise
 					// _serverEvent keeps whatever value it had.
 					if ( e.Parent is ServerEvent )

@@ -36,19 +36,19 @@ namespace SourceCode.Workflow.Wizards.DefaultServer
 			switch ( this.Status )
 			{
 				case WizardStatus.New:
-				case WizardStatus.InitializeError:
+				case WizardStatus.NewDelayed:
 					// Unlike the code wizard, the definition is marked CompleteSuccessfully
 					// straight away, so later runs take the existing-event branch.
-					this.Definition.Status = WizardStatus.CompleteSuccessfully;
+					this.Definition.Status = WizardStatus.Executed;
 					_serverEvent = new ServerEvent();
-					_serverEvent.EventItem = new ServerEventItem( ExtenderOutputType.Workflow );
+					_serverEvent.EventItem = new ServerEventItem( ExtenderOutputType.WindowsWorkflow );
 					_serverEvent.WizardDefinition = base.Definition;
 					// InitializeError also lands here, so a retry inserts a second event at
 					// InsertIndex.
 					WizardHelper.GetEventActivity( e.Parent ).Events.Insert( e.InsertIndex, _serverEvent );
 					break;
-				case WizardStatus.Available:
-				case WizardStatus.CompleteSuccessfully:
+				case WizardStatus.Delayed:
+				case WizardStatus.Executed:
 					// The existing event is taken only when the parent is that ServerEvent; any
 					// other parent leaves _serverEvent unchanged.
 					if ( e.Parent is ServerEvent )

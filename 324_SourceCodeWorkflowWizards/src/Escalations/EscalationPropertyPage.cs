@@ -237,7 +237,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
 
         private void removeAllRibbonItem_Click(object sender, RoutedEventArgs e)
         {
-            if (WizardHost.ModalWindow.ShowMessage(
+            if (VisualDesigners.WizardHost.ModalWindow.ShowMessage(
                 this.Wizard.Host.WindowHandle,
                 ModalWindowIconTypes.Question,
                 Wizards.Resources.MessageBoxTitle_General,
@@ -251,7 +251,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 }
                 catch (Exception ex)
                 {
-                    WizardHost.ModalWindow.ShowMessage(
+                    VisualDesigners.WizardHost.ModalWindow.ShowMessage(
                         Wizard.Host.WindowHandle,
                         ModalWindowIconTypes.Error,
                         Wizards.Resources.MessageBoxTitle_General,
@@ -284,7 +284,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 }
                 catch (Exception ex)
                 {
-                    WizardHost.ModalWindow.ShowMessage(
+                    VisualDesigners.WizardHost.ModalWindow.ShowMessage(
                         Wizard.Host.WindowHandle,
                         ModalWindowIconTypes.Error,
                         Wizards.Resources.MessageBoxTitle_General,
@@ -298,7 +298,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
         {
             try
             {
-                if (WizardHost.ModalWindow.ShowMessage(
+                if (VisualDesigners.WizardHost.ModalWindow.ShowMessage(
                             this.Wizard.Host.WindowHandle,
                             ModalWindowIconTypes.Question,
                             Wizards.Resources.MessageBoxTitle_General,
@@ -318,7 +318,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(
                             Wizard.Host.WindowHandle,
                             ModalWindowIconTypes.Error,
                             Wizards.Resources.MessageBoxTitle_General,
@@ -343,7 +343,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 }
                 catch (Exception ex)
                 {
-                    WizardHost.ModalWindow.ShowMessage(
+                    VisualDesigners.WizardHost.ModalWindow.ShowMessage(
                         Wizard.Host.WindowHandle,
                         ModalWindowIconTypes.Error,
                         Wizards.Resources.MessageBoxTitle_General,
@@ -368,7 +368,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 }
                 catch (Exception ex)
                 {
-                    WizardHost.ModalWindow.ShowMessage(
+                    VisualDesigners.WizardHost.ModalWindow.ShowMessage(
                         Wizard.Host.WindowHandle,
                         ModalWindowIconTypes.Error,
                         Wizards.Resources.MessageBoxTitle_General,
@@ -435,7 +435,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(
                         Wizard.Host.WindowHandle,
                         ModalWindowIconTypes.Error,
                         Wizards.Resources.MessageBoxTitle_General,
@@ -456,7 +456,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(
                         Wizard.Host.WindowHandle,
                         ModalWindowIconTypes.Error,
                         Wizards.Resources.MessageBoxTitle_General,
@@ -590,7 +590,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(
                         Wizard.Host.WindowHandle,
                         ModalWindowIconTypes.Error,
                         Wizards.Resources.MessageBoxTitle_General,
@@ -1061,7 +1061,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(
                         Wizard.Host.WindowHandle,
                         ModalWindowIconTypes.Error,
                         Wizards.Resources.MessageBoxTitle_General,

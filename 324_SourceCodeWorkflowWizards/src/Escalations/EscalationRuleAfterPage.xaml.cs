@@ -11,8 +11,6 @@ using SourceCode.Workflow.WizardFramework;
 using SourceCode.Workflow.WizardFramework.Localization;
 using SourceCode.Workflow.Wizards.Validation;
 
-using ControlHelper = SourceCode.Workflow.Wizards.Utility.ControlHelper;
-using StaticStringFormatter = SourceCode.Workflow.WizardFramework.StaticStringFormatter;
 using WizardHost = SourceCode.Workflow.VisualDesigners.WizardHost;
 using K2ComboBox = SourceCode.Workflow.WizardFramework.Controls.K2ComboBox;
 using WizardResources = SourceCode.Workflow.Wizards.Resources;

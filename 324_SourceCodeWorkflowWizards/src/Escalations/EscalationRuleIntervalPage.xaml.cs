@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Data;
 
-using ControlHelper = SourceCode.Workflow.Wizards.Utility.ControlHelper;
 
 using SourceCode.Framework;
 
@@ -14,10 +13,7 @@ using SourceCode.Workflow.WizardFramework;
 using SourceCode.Workflow.WizardFramework.Localization;
 using SourceCode.Workflow.Wizards.Validation;
 
-using StaticStringFormatter = SourceCode.Workflow.WizardFramework.StaticStringFormatter;
 using WizardHost = SourceCode.Workflow.VisualDesigners.WizardHost;
-using Rule = SourceCode.Workflow.Design.Rule;
-using ValueRule = SourceCode.Workflow.Design.ValueRule;
 using WizardResources = SourceCode.Workflow.Wizards.Resources;
 
 namespace SourceCode.Workflow.Wizards.Escalations
@@ -98,7 +94,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
 			{
 				// If the text cannot be loaded, the error is shown to the user and the page is
 				// still built.
-				WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, WizardResources.MessageBoxTitle_General, ex.Message.ToString(), new ModalWindowButtonTypes[] { ModalWindowButtonTypes.OK });
+				VisualDesigners.WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, WizardResources.MessageBoxTitle_General, ex.Message.ToString(), new ModalWindowButtonTypes[] { ModalWindowButtonTypes.OK });
 			}
 		}
 

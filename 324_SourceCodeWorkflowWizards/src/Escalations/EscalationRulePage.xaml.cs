@@ -131,12 +131,12 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 K2ActionItem item = null;
 
                 item = new K2ActionItem();
-                item.Text = Resources.Resource.actionitemEscalationRulePage_EscalateAfter;
+                item.Text = SourceCode.Workflow.Wizards.Escalations.Resources.Resource.actionitemEscalationRulePage_EscalateAfter;
                 item.Tag = EscalationRuleType.EscalateAfter;
                 actionSelector.Items.Add(item);
 
                 item = new K2ActionItem();
-                item.Text = Resources.Resource.actionitemEscalationRulePage_EscalateOn;
+                item.Text = SourceCode.Workflow.Wizards.Escalations.Resources.Resource.actionitemEscalationRulePage_EscalateOn;
                 item.Tag = EscalationRuleType.EscalateOn;
                 actionSelector.Items.Add(item);
 
@@ -180,7 +180,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
             if (actionSelector.SelectedItem == null)
             {
                 retVal = false;
-                this.ShowK2Error(actionSelector, Resources.Resource.errEscalationRulePage_NoRuleSelected);
+                this.ShowK2Error(actionSelector, SourceCode.Workflow.Wizards.Escalations.Resources.Resource.errEscalationRulePage_NoRuleSelected);
             }
             else
             {

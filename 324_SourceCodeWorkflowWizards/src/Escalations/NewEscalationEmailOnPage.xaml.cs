@@ -451,7 +451,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 if (datePicker.Value.ToString().Trim() == "")
                 {
                     blnResult = false;
-                    ShowK2Error(datePicker, Resources.Resource.errEscalationRule_Date);
+                    ShowK2Error(datePicker, SourceCode.Workflow.Wizards.Escalations.Resources.Resource.errEscalationRule_Date);
                 }
             }
 
@@ -460,7 +460,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 if (k2txtDateTime.IsEmpty)
                 {
                     blnResult = false;
-                    ShowK2Error(k2txtDateTime, Resources.Resource.errEscalationRule_Date);
+                    ShowK2Error(k2txtDateTime, SourceCode.Workflow.Wizards.Escalations.Resources.Resource.errEscalationRule_Date);
                 }
             }
 
@@ -472,7 +472,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 }
                 else
                 {
-                    ShowK2Error(cbDays, Resources.Resource.errEscalationRule_DaysEscalateOn);
+                    ShowK2Error(cbDays, SourceCode.Workflow.Wizards.Escalations.Resources.Resource.errEscalationRule_DaysEscalateOn);
                     blnResult = false;
                 }
                 if (Wizards.Validation.StandardValidation.IsNumberTypeField(cbHours.K2Field))
@@ -481,7 +481,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 }
                 else
                 {
-                    ShowK2Error(cbHours, Resources.Resource.errEscalationRule_HoursEscalateOn);
+                    ShowK2Error(cbHours, SourceCode.Workflow.Wizards.Escalations.Resources.Resource.errEscalationRule_HoursEscalateOn);
                     blnResult = false;
                 }
                 if (Wizards.Validation.StandardValidation.IsNumberTypeField(cbMinutes.K2Field))
@@ -490,7 +490,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 }
                 else
                 {
-                    ShowK2Error(cbMinutes, Resources.Resource.errEscalationRule_MinutesEscalateOn);
+                    ShowK2Error(cbMinutes, SourceCode.Workflow.Wizards.Escalations.Resources.Resource.errEscalationRule_MinutesEscalateOn);
                     blnResult = false;
                 }
                 if (Wizards.Validation.StandardValidation.IsNumberTypeField(cbSeconds.K2Field))
@@ -499,7 +499,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 }
                 else
                 {
-                    ShowK2Error(cbSeconds, Resources.Resource.errEscalationRule_SecondsEscalateOn);
+                    ShowK2Error(cbSeconds, SourceCode.Workflow.Wizards.Escalations.Resources.Resource.errEscalationRule_SecondsEscalateOn);
                     blnResult = false;
                 }
 
@@ -520,10 +520,10 @@ namespace SourceCode.Workflow.Wizards.Escalations
                         && Convert.ToInt64(cbMinutes.DesignTimeValue) == 0
                         && Convert.ToInt64(cbSeconds.DesignTimeValue) == 0)
                     {
-                        ShowK2Error(cbDays, Resources.Resource.errEscalationRule_DaysEscalateOn);
-                        ShowK2Error(cbHours, Resources.Resource.errEscalationRule_HoursEscalateOn);
-                        ShowK2Error(cbMinutes, Resources.Resource.errEscalationRule_MinutesEscalateOn);
-                        ShowK2Error(cbSeconds, Resources.Resource.errEscalationRule_SecondsEscalateOn);
+                        ShowK2Error(cbDays, SourceCode.Workflow.Wizards.Escalations.Resources.Resource.errEscalationRule_DaysEscalateOn);
+                        ShowK2Error(cbHours, SourceCode.Workflow.Wizards.Escalations.Resources.Resource.errEscalationRule_HoursEscalateOn);
+                        ShowK2Error(cbMinutes, SourceCode.Workflow.Wizards.Escalations.Resources.Resource.errEscalationRule_MinutesEscalateOn);
+                        ShowK2Error(cbSeconds, SourceCode.Workflow.Wizards.Escalations.Resources.Resource.errEscalationRule_SecondsEscalateOn);
                         blnResult = false;
                     }
                 }
@@ -538,7 +538,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
                     }
                     else
                     {
-                        ShowK2Error(cbTimesToRepeat, Resources.Resource.errEscalationRule_TimesToRepeat);
+                        ShowK2Error(cbTimesToRepeat, SourceCode.Workflow.Wizards.Escalations.Resources.Resource.errEscalationRule_TimesToRepeat);
                         blnResult = false;
                     }
                 }

@@ -359,7 +359,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 }
                 else
                 {
-                    ShowK2Error(cbEscEscalationManager, Resources.Resource.errEscalationEmailPage_EscalationManager_K2Error);
+                    ShowK2Error(cbEscEscalationManager, SourceCode.Workflow.Wizards.Escalations.Resources.Resource.errEscalationEmailPage_EscalationManager_K2Error);
                     blnResult = false;
                 }
             }

@@ -25,6 +25,11 @@ using SourceCode.Framework.Design;
 
 namespace SourceCode.Workflow.Wizards.GeneralProperties
 {
+    using Activity = SourceCode.Workflow.Authoring.Activity;
+    using Event = SourceCode.Workflow.Authoring.Event;
+    using EventTypes = SourceCode.Workflow.Authoring.EventTypes;
+    using Process = SourceCode.Workflow.Authoring.Process;
+    using Resource = SourceCode.Workflow.Wizards.GeneralProperties.Resources.Resource;
     /// <summary>
     /// Interaction logic for GeneralPropertyPage.xaml
     /// </summary>

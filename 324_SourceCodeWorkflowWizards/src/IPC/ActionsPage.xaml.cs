@@ -12,6 +12,7 @@ using SourceCode.Workflow.Management;
 
 namespace SourceCode.Workflow.Wizards.IPC
 {
+    using Resource = SourceCode.Workflow.Wizards.IPC.Resources.Resource;
     public partial class ActionPage : WizardPage
     {
         #region Members

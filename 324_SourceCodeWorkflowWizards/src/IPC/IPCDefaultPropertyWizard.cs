@@ -1,5 +1,6 @@
 namespace SourceCode.Workflow.Wizards.IPC
 {
+    using IPCFieldMapping = SourceCode.Workflow.Design.IPC.IPCFieldMapping;
 	using System;
 	using SourceCode.Configuration;
 	using SourceCode.Framework;

@@ -14,6 +14,9 @@ using SourceCode.Workflow.Common.IPC;
 
 namespace SourceCode.Workflow.Wizards.IPC
 {
+    using IPCEvent = SourceCode.Workflow.Design.IPC.IPCEvent;
+    using IPCEventItem = SourceCode.Workflow.Design.IPC.IPCEventItem;
+    using IPCFieldMapping = SourceCode.Workflow.Design.IPC.IPCFieldMapping;
     [ConfigurationName("IPC Server Event Wizard")]
     [DisplayName("SourceCode.Workflow.Wizards.IPC.Resources.Resource", "IPCEventWizardDisplayName", typeof(IPCDefaultWizard))]
     [Description("SourceCode.Workflow.Wizards.IPC.Resources.Resource", "IPCEventWizardDescription", typeof(IPCDefaultWizard))]

@@ -1,11 +1,12 @@
 namespace SourceCode.Workflow.Wizards.IPC
 {
+    using IPCEvent = SourceCode.Workflow.Design.IPC.IPCEvent;
+    using IPCEventItem = SourceCode.Workflow.Design.IPC.IPCEventItem;
 	using System.Data;
 	using System;
 	using System.Resources;
 	using System.Threading;
 	using System.Windows;
-	using AUtility = SourceCode.Utilities.Utility;
 	using SourceCode.Design;
 	using SourceCode.Framework;
 	using SourceCode.Workflow.Authoring;

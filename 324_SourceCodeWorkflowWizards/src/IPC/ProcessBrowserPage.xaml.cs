@@ -5,7 +5,6 @@ namespace SourceCode.Workflow.Wizards.IPC
 	using System;
 	using System.Resources;
 	using System.Windows;
-	using AUtility = SourceCode.Utilities.Utility;
 	using SourceCode.Design;
 	using SourceCode.Framework;
 	using SourceCode.Framework.Data;

@@ -25,6 +25,9 @@ using SourceCode.Workflow.WizardFramework.Controls;
 
 namespace SourceCode.Workflow.Wizards.IPC
 {
+    using IPCEvent = SourceCode.Workflow.Design.IPC.IPCEvent;
+    using IPCEventItem = SourceCode.Workflow.Design.IPC.IPCEventItem;
+    using IPCFieldMapping = SourceCode.Workflow.Design.IPC.IPCFieldMapping;
     /// <summary>
     /// Interaction logic for ProcessDetailsPage.xaml
     /// </summary>

@@ -1,6 +1,9 @@
 #pragma warning disable 1591
 namespace SourceCode.Workflow.Wizards.IPC
 {
+    using IPCEvent = SourceCode.Workflow.Design.IPC.IPCEvent;
+    using IPCEventItem = SourceCode.Workflow.Design.IPC.IPCEventItem;
+    using IPCFieldMapping = SourceCode.Workflow.Design.IPC.IPCFieldMapping;
 	using System;
 	using System.Collections.Generic;
 	using System.Data;
@@ -1034,7 +1037,7 @@ namespace SourceCode.Workflow.Wizards.IPC
                     string heading = this._resourceManager.GetString("processPromptHeading", CultureInfo.CurrentCulture);
                     string message = this._resourceManager.GetString("processPromptMessage", CultureInfo.CurrentCulture);
 
-                    if (WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, heading, message, ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No).Equals(ModalWindowButtonTypes.Yes))
+                    if (VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, heading, message, ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No).Equals(ModalWindowButtonTypes.Yes))
                     {
                         LoadProcessAndExecute(ItemAction.AutoMap);
                     }

@@ -1,5 +1,9 @@
 namespace SourceCode.Workflow.Wizards.IPC
 {
+    using Common = SourceCode.Workflow.Common;
+    using IPCEvent = SourceCode.Workflow.Design.IPC.IPCEvent;
+    using IPCEventItem = SourceCode.Workflow.Design.IPC.IPCEventItem;
+    using IPCFieldMapping = SourceCode.Workflow.Design.IPC.IPCFieldMapping;
   using System;
   using System.Collections.Generic;
   using System.ComponentModel;

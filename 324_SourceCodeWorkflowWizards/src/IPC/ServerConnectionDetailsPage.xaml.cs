@@ -16,6 +16,9 @@ using SourceCode.Configuration;
 
 namespace SourceCode.Workflow.Wizards.IPC
 {
+    using Resource = SourceCode.Workflow.Wizards.IPC.Resources.Resource;
+    using IPCEvent = SourceCode.Workflow.Design.IPC.IPCEvent;
+    using IPCEventItem = SourceCode.Workflow.Design.IPC.IPCEventItem;
     public partial class ServerConnectionDetailsPage : WizardPage
     {
         #region Members

@@ -3,6 +3,7 @@ using SourceCode.Workflow.WizardFramework;
 
 namespace SourceCode.Workflow.Wizards.LineRule
 {
+    using DefaultLine = SourceCode.Workflow.Design.DefaultLine;
     /// <summary>
     /// Interaction logic for LineRulePropertyPage.xaml
     /// </summary>

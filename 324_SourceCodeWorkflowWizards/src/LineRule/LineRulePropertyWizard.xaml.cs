@@ -10,6 +10,7 @@ using SourceCode.Workflow.Design;
 
 namespace SourceCode.Workflow.Wizards.LineRule
 {
+    using DefaultLine = SourceCode.Workflow.Design.DefaultLine;
     /// <summary>
     /// This PropertyWizard is used to create a workflow line rule by using the SmartFunction rule wizard.
     /// </summary>
@@ -32,7 +33,7 @@ namespace SourceCode.Workflow.Wizards.LineRule
             LineWizardInitializeArgs args = e as LineWizardInitializeArgs;
 
             // A new execution creates the line, adds it to the process, and then gets a page.
-            if (this.Status == WizardStatus.NewExecution)
+            if (this.Status == WizardStatus.New)
             {
                 this._defaultLine = new DefaultLine();
                 this._defaultLine.StartActivity = args.StartActivity;
@@ -42,11 +43,11 @@ namespace SourceCode.Workflow.Wizards.LineRule
             }
 
             // cleanup existing wizard status
-            else if (base.Status == WizardStatus.ReExecution)
+            else if (base.Status == WizardStatus.Executed)
             {
                 // Re-execution resets the definition to new execution and adds a fresh line,
                 // without any page, by returning early.
-                this.Definition.Status = WizardStatus.NewExecution;
+                this.Definition.Status = WizardStatus.New;
                 this._defaultLine = new DefaultLine();
                 this._defaultLine.StartActivity = args.StartActivity;
                 this._defaultLine.FinishActivity = args.FinishActivity;

@@ -188,7 +188,7 @@ namespace SourceCode.Workflow.Wizards.Mail
         {
             switch (this.Status)
             {
-                case WizardStatus.AddingNew:
+                case WizardStatus.New:
                     _mailEvent = new MailEvent();
 
                     _mailEvent.WizardDefinition = this.Definition;
@@ -198,8 +198,8 @@ namespace SourceCode.Workflow.Wizards.Mail
                     WizardHelper.GetEventActivity(e.Parent).Events.Insert(e.InsertIndex, _mailEvent);
                     break;
 
-                case WizardStatus.Configuring:
-                case WizardStatus.AddingExisting:
+                case WizardStatus.Delayed:
+                case WizardStatus.Executed:
                     // When the parent is not a mail event, _mailEvent stays null and the page
                     // constructors below receive null.
                     if (e.Parent is MailEvent)
@@ -208,7 +208,7 @@ namespace SourceCode.Workflow.Wizards.Mail
                     }
                     break;
 
-                case WizardStatus.Reconfiguring:
+                case WizardStatus.NewDelayed:
                     _mailEvent = new MailEvent();
 
                     _mailEvent.WizardDefinition = this.Definition;

@@ -27,6 +27,7 @@ using SourceCode.Workflow.Wizards.SharePoint.Common;
 
 namespace SourceCode.Workflow.Wizards.Mail
 {
+    using Event = SourceCode.Workflow.Authoring.Event;
     public partial class MailEventItemAttachmentAddPage : WizardPage
     {
         /// <summary>
@@ -506,7 +507,7 @@ namespace SourceCode.Workflow.Wizards.Mail
                 {
                     if (k2txtFilename.IsEmpty)
                     {
-                        this.ShowK2Error(k2txtFilename, Resources.Resource.errorFileNameRequired);
+                        this.ShowK2Error(k2txtFilename, SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorFileNameRequired);
                         result = false;
                     }
                     else

@@ -157,7 +157,7 @@ namespace SourceCode.Workflow.Wizards.Mail
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.Continue);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.Continue);
             }
         }
 
@@ -319,7 +319,7 @@ namespace SourceCode.Workflow.Wizards.Mail
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.Continue);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.Continue);
             }
         }
 
@@ -494,7 +494,7 @@ namespace SourceCode.Workflow.Wizards.Mail
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.Continue);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.Continue);
             }
         }
 
@@ -575,7 +575,7 @@ namespace SourceCode.Workflow.Wizards.Mail
             // a warning, and nothing is added.
             if (this._eventItem != null && (this._eventItem.AttachmentsVersion) < 2)
             {
-                WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Warning, Resource.errorUpgradeEventTemplatesHeading, Resource.errorUpgradeEventTemplates, ModalWindowButtonTypes.Continue);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Warning, Resource.errorUpgradeEventTemplatesHeading, Resource.errorUpgradeEventTemplates, ModalWindowButtonTypes.Continue);
                 addXmlFields = false;
             }
 
@@ -649,7 +649,7 @@ namespace SourceCode.Workflow.Wizards.Mail
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.Continue);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.Continue);
             }
 
             this.InitializeListView();
@@ -665,7 +665,7 @@ namespace SourceCode.Workflow.Wizards.Mail
 
             // The collection is cleared only after a Yes answer, but the list and buttons are
             // refreshed either way.
-            if (WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Question, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, Resource.MailEventItemAttachmentPropertyPage_RemoveAllConfirmation, ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No) == ModalWindowButtonTypes.Yes)
+            if (VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Question, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, Resource.MailEventItemAttachmentPropertyPage_RemoveAllConfirmation, ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No) == ModalWindowButtonTypes.Yes)
             {
                 Properties.Attachments.Clear();
             }

@@ -12,7 +12,6 @@ using design = SourceCode.Workflow.Design;
 using SimpleRules = SourceCode.Workflow.Design.SimpleRules;
 using Authoring = SourceCode.Workflow.Authoring;
 using WizardFramework = SourceCode.Workflow.WizardFramework;
-using SecurityLabel = SourceCode.Workflow.Design.EnvironmentSettings.SecurityLabel;
 using ModalWindow = SourceCode.Workflow.VisualDesigners.WizardHost.ModalWindow;
 using SourceCode.Workflow.Design.Mail;
 using SourceCode.Workflow.Design;
@@ -175,8 +174,8 @@ namespace SourceCode.Workflow.Wizards.Mail
 				ModalWindow.ShowMessage(
 					this.Wizard.Host.WindowHandle,
 					ModalWindowIconTypes.Warning,
-					Resources.Resource.errorUpgradeEventTemplatesHeading,
-					Resources.Resource.errorUpgradeEventTemplates,
+					SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorUpgradeEventTemplatesHeading,
+					SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorUpgradeEventTemplates,
 					new ModalWindowButtonTypes[] { ModalWindowButtonTypes.OK });
 				valid = false;
 			}
@@ -429,9 +428,9 @@ namespace SourceCode.Workflow.Wizards.Mail
 				//Label titles
 				this.ResourceManager.InitializeResources(this);
 
-				this.cbiHigh.Content = Resources.Resource.cbiHigh;
-				this.cbiNormal.Content = Resources.Resource.cbiNormal;
-				this.cbiLow.Content = Resources.Resource.cbiLow;
+				this.cbiHigh.Content = SourceCode.Workflow.Wizards.Mail.Resources.Resource.cbiHigh;
+				this.cbiNormal.Content = SourceCode.Workflow.Wizards.Mail.Resources.Resource.cbiNormal;
+				this.cbiLow.Content = SourceCode.Workflow.Wizards.Mail.Resources.Resource.cbiLow;
 			}
 			catch (Exception ex)
 			{
@@ -693,12 +692,12 @@ namespace SourceCode.Workflow.Wizards.Mail
 				// design-time value, is rejected before the format check.
 				if (this.k2txtFrom.IsEmpty || this.k2txtFrom.DesignTimeValue.Contains(";"))
 				{
-					this.ShowK2Error(k2txtFrom, Resources.Resource.errorFromAddressRequiresOne);
+					this.ShowK2Error(k2txtFrom, SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorFromAddressRequiresOne);
 					success = false;
 				}
 				else if (!(StandardValidation.IsEmail(k2txtFrom)))
 				{
-					this.ShowK2Error(k2txtFrom, Resources.Resource.errorFromAddress);
+					this.ShowK2Error(k2txtFrom, SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorFromAddress);
 					success = false;
 				}
 				else
@@ -722,14 +721,14 @@ namespace SourceCode.Workflow.Wizards.Mail
 						isBlank = false;
 						if (!(StandardValidation.IsEmail(k2txtTo)))
 						{
-							this.ShowK2Error(k2txtTo, Resources.Resource.errorInvalidToAddress);
+							this.ShowK2Error(k2txtTo, SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorInvalidToAddress);
 							success = false;
 						}
 					}
 					else
 					{
 						//The To is empty
-						this.ShowK2Error(k2txtTo, Resources.Resource.errorInvalidToAddress);
+						this.ShowK2Error(k2txtTo, SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorInvalidToAddress);
 						success = false;
 					}
 
@@ -738,7 +737,7 @@ namespace SourceCode.Workflow.Wizards.Mail
 						isBlank = false;
 						if (!(StandardValidation.IsEmail(k2txtCc)))
 						{
-							this.ShowK2Error(k2txtCc, Resources.Resource.errorInvalidCCAddress);
+							this.ShowK2Error(k2txtCc, SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorInvalidCCAddress);
 							success = false;
 						}
 					}
@@ -748,14 +747,14 @@ namespace SourceCode.Workflow.Wizards.Mail
 						isBlank = false;
 						if (!(StandardValidation.IsEmail(k2txtBcc)))
 						{
-							this.ShowK2Error(k2txtBcc, Resources.Resource.errorInvalidBCCAddress);
+							this.ShowK2Error(k2txtBcc, SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorInvalidBCCAddress);
 							success = false;
 						}
 					}
 
 					if (isBlank)
 					{
-						this.ShowK2Error(k2txtTo, Resources.Resource.errorInvalidToAddress);
+						this.ShowK2Error(k2txtTo, SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorInvalidToAddress);
 						success = false;
 					}
 				}
@@ -770,13 +769,13 @@ namespace SourceCode.Workflow.Wizards.Mail
 					{
 						if (!this.k2txtCc.IsEmpty && !(StandardValidation.IsEmail(k2txtCc)))
 						{
-							this.ShowK2Error(k2txtCc, Resources.Resource.errorInvalidCCAddress);
+							this.ShowK2Error(k2txtCc, SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorInvalidCCAddress);
 							success = false;
 						}
 
 						if (!this.k2txtBcc.IsEmpty && !(StandardValidation.IsEmail(k2txtBcc)))
 						{
-							this.ShowK2Error(this.k2txtBcc, Resources.Resource.errorInvalidBCCAddress);
+							this.ShowK2Error(this.k2txtBcc, SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorInvalidBCCAddress);
 							success = false;
 						}
 					}
@@ -799,9 +798,9 @@ namespace SourceCode.Workflow.Wizards.Mail
 
 				if (!isChecked)
 				{
-					base.ShowK2Error(this.checkboxMailEventItemHeaderPropertyPage_ToSpecify, Resources.Resource.errorcheckboxMailEventItemHeaderPropertyPage);
-					base.ShowK2Error(checkboxMailEventItemHeaderPropertyPage_ToDestUser, Resources.Resource.errorcheckboxMailEventItemHeaderPropertyPage);
-					base.ShowK2Error(checkboxMailEventItemHeaderPropertyPage_ToOriginator, Resources.Resource.errorcheckboxMailEventItemHeaderPropertyPage);
+					base.ShowK2Error(this.checkboxMailEventItemHeaderPropertyPage_ToSpecify, SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorcheckboxMailEventItemHeaderPropertyPage);
+					base.ShowK2Error(checkboxMailEventItemHeaderPropertyPage_ToDestUser, SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorcheckboxMailEventItemHeaderPropertyPage);
+					base.ShowK2Error(checkboxMailEventItemHeaderPropertyPage_ToOriginator, SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorcheckboxMailEventItemHeaderPropertyPage);
 
 					success = false;
 				}
@@ -857,7 +856,7 @@ namespace SourceCode.Workflow.Wizards.Mail
 
 			if (properties == null)
 			{
-				throw new Exception(Resources.Resource.errorIMailItem);
+				throw new Exception(SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorIMailItem);
 			}
 			#endregion
 
@@ -1655,8 +1654,8 @@ namespace SourceCode.Workflow.Wizards.Mail
 					ModalWindow.ShowMessage(
 						this.Wizard.Host.WindowHandle,
 						ModalWindowIconTypes.Warning,
-						Resources.Resource.errorUpgradeEventTemplatesHeading,
-						Resources.Resource.errorUpgradeEventTemplates,
+						SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorUpgradeEventTemplatesHeading,
+						SourceCode.Workflow.Wizards.Mail.Resources.Resource.errorUpgradeEventTemplates,
 						new ModalWindowButtonTypes[] { ModalWindowButtonTypes.OK });
 					valid = false;
 				}

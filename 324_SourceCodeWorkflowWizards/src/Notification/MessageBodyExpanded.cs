@@ -39,7 +39,7 @@ namespace SourceCode.Workflow.Wizards.Notification
             // The drop handler always returns true, so no dropped field part is refused.
             this.K2TxTBody.AddingFieldPart += new AddingPartHandler(K2TxTBody_FieldPartDrop);
             this.K2TxTBody.CollapseRequiredVisualSpace = true;
-            this.K2TxTBody.ItemFilterByName = new List<string>() { Resources.Resource.UpdateDataField };
+            this.K2TxTBody.ItemFilterByName = new List<string>() { SourceCode.Workflow.Wizards.Notification.Resources.Resource.UpdateDataField };
         }
         #region ResourceManagemnet
         /// <summary>

@@ -242,7 +242,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
 			// Name must not be empty
 			if (this.k2txtName.IsEmpty)
 			{
-				this.ShowK2Error(this.k2txtName, Resources.Resource.errActionItemPage_Name);
+				this.ShowK2Error(this.k2txtName, SourceCode.Workflow.Wizards.Outcome.Resources.Resource.errActionItemPage_Name);
 				flag = false;
 			}
 			else
@@ -273,7 +273,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
                     // actions count there.
                     if (!SourceCode.Workflow.Design.Outcome.Common.ActionNotUsedInOutcome(this.DataObject as EventAction, ((this.DataObject as EventAction).Event.Activity.SucceedingRule as OutcomeSucceedingRule)))
 					{
-						this.ShowK2Error(this.k2txtName, string.Format(Resources.Resource.errActionItempage_UpdateActionFromFinishToUpdateUsedInOutcomes, this.radActionItemPage_ActionUpdate.Content));
+						this.ShowK2Error(this.k2txtName, string.Format(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.errActionItempage_UpdateActionFromFinishToUpdateUsedInOutcomes, this.radActionItemPage_ActionUpdate.Content));
 						flag = false;
 					}
 				}

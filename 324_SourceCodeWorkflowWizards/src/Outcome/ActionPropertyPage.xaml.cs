@@ -132,7 +132,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
                 retValue = false;
                 // Only events of type OnCreation are supported here. Any other type aborts
                 // activation with an exception instead of returning false.
-                throw new Exception(Resources.Resource.ActionsAndOutcomesEventTypeException);
+                throw new Exception(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.ActionsAndOutcomesEventTypeException);
             }
 
             return retValue;
@@ -171,25 +171,25 @@ namespace SourceCode.Workflow.Wizards.Outcome
                 {
                     rm.InitializeResources(this);
 
-                    this.addRibbonItem.SetContent(Resources.Resource.lblActionPropertyPage_ribbonAdd, GetImage(Resources.Resource.AddImage));
-                    this.editRibbonItem.SetContent(Resources.Resource.lblActionPropertyPage_ribbonEdit, GetImage(Resources.Resource.EditImage));
-                    this.deleteRibbonItem.SetContent(Resources.Resource.lblActionPropertyPage_ribbonDelete, GetImage(Resources.Resource.RemoveImage));
-                    this.deleteAllRibbonItem.SetContent(Resources.Resource.lblActionPropertyPage_ribbonDeleteAll, GetImage(Resources.Resource.RemoveAllImage));
-                    this.moveUpRibbonItem.SetContent(Resources.Resource.lblActionPropertyPage_ribbonMoveUp, GetImage(Resources.Resource.MoveUpImage));
-                    this.moveDownRibbonItem.SetContent(Resources.Resource.lblActionPropertyPage_ribbonMoveDown, GetImage(Resources.Resource.MoveDownImage));
+                    this.addRibbonItem.SetContent(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.lblActionPropertyPage_ribbonAdd, GetImage(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.AddImage));
+                    this.editRibbonItem.SetContent(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.lblActionPropertyPage_ribbonEdit, GetImage(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.EditImage));
+                    this.deleteRibbonItem.SetContent(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.lblActionPropertyPage_ribbonDelete, GetImage(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.RemoveImage));
+                    this.deleteAllRibbonItem.SetContent(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.lblActionPropertyPage_ribbonDeleteAll, GetImage(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.RemoveAllImage));
+                    this.moveUpRibbonItem.SetContent(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.lblActionPropertyPage_ribbonMoveUp, GetImage(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.MoveUpImage));
+                    this.moveDownRibbonItem.SetContent(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.lblActionPropertyPage_ribbonMoveDown, GetImage(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.MoveDownImage));
                 }
             }
             catch (Exception ex)
             {
                 // Resource loading failures are reported and not rethrown, so the page still
                 // opens, possibly with unlabeled buttons.
-                WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
             }
         }
 
         private void addRibbonItem_Click(object sender, RoutedEventArgs e)
         {
-            this.ActionModalScreen(Resources.Resource.ActionPropertyPage_ActionModalScreenTitleAdd);
+            this.ActionModalScreen(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.ActionPropertyPage_ActionModalScreenTitleAdd);
 
             RefreshDataSet();
             SetRibbonButtonsAccordingToSelectedItem();
@@ -197,7 +197,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
 
         private void editRibbonItem_Click(object sender, RoutedEventArgs e)
         {
-            this.ActionModalScreen(GetActionItemFromDataRow((((DataRowView)lvActions.SelectedItem).Row)), Resources.Resource.ActionPropertyPage_ActionModalScreenTitleEdit);
+            this.ActionModalScreen(GetActionItemFromDataRow((((DataRowView)lvActions.SelectedItem).Row)), SourceCode.Workflow.Wizards.Outcome.Resources.Resource.ActionPropertyPage_ActionModalScreenTitleEdit);
 
             RefreshDataSet();
             SetRibbonButtonsAccordingToSelectedItem();
@@ -219,7 +219,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
             }
 
             this.RefreshDataSet();
@@ -248,9 +248,9 @@ namespace SourceCode.Workflow.Wizards.Outcome
 
         private void deleteAllRibbonItem_Click(object sender, RoutedEventArgs e)
         {
-            bool confirmed = WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Question,
+            bool confirmed = VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Question,
                                                          SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General,
-                                                         Resources.Resource.ActionPropertyPage_ActionRemoveAllConfirmation,
+                                                         SourceCode.Workflow.Wizards.Outcome.Resources.Resource.ActionPropertyPage_ActionRemoveAllConfirmation,
                                                          ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No).Equals(ModalWindowButtonTypes.Yes);
 
             if (confirmed)
@@ -266,7 +266,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
                 }
                 catch (Exception ex)
                 {
-                    WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
+                    VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
                 }
 
                 this.RefreshDataSet();
@@ -338,7 +338,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
                 //If User selected an Action...then...continue...
                 if (lvActions.SelectedItem != null)
                 {
-                    this.ActionModalScreen(GetActionItemFromDataRow(((System.Data.DataRowView)lvActions.SelectedItem).Row), Resources.Resource.ActionPropertyPage_ActionModalScreenTitleEdit);
+                    this.ActionModalScreen(GetActionItemFromDataRow(((System.Data.DataRowView)lvActions.SelectedItem).Row), SourceCode.Workflow.Wizards.Outcome.Resources.Resource.ActionPropertyPage_ActionModalScreenTitleEdit);
 
                     RefreshDataSet();
                     SetRibbonButtonsAccordingToSelectedItem();
@@ -427,7 +427,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
             catch (Exception e)
             {
                 // This reports the failure and returns null. Callers then work with a null action.
-                WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, e.Message.ToString(), ModalWindowButtonTypes.OK);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, e.Message.ToString(), ModalWindowButtonTypes.OK);
             }
 
             return null;
@@ -483,11 +483,11 @@ namespace SourceCode.Workflow.Wizards.Outcome
                     row["colEventAction"] = action;
                     if (isFinishAction)
                     {
-                        row["colType"] = Resources.Resource.lblActionItemPage_ActionType_Finish;
+                        row["colType"] = SourceCode.Workflow.Wizards.Outcome.Resources.Resource.lblActionItemPage_ActionType_Finish;
                     }
                     else
                     {
-                        row["colType"] = Resources.Resource.lblActionItemPage_ActionType_Update;
+                        row["colType"] = SourceCode.Workflow.Wizards.Outcome.Resources.Resource.lblActionItemPage_ActionType_Update;
                     }
                     actionTable.Rows.Add(row);
                 }
@@ -513,13 +513,13 @@ namespace SourceCode.Workflow.Wizards.Outcome
                 this.lvActions.DataContext = InitializeDataSet();
 
                 GridView gridView = (GridView)this.lvActions.View;
-                gridView.Columns[0].Header = Resources.Resource.lblActionPropertyPage_lvActionsName;
-                gridView.Columns[1].Header = Resources.Resource.lblActionPropertyPage_lvActionsDescription;
-                gridView.Columns[2].Header = Resources.Resource.lblActionPropertyPage_lvActionsType;
+                gridView.Columns[0].Header = SourceCode.Workflow.Wizards.Outcome.Resources.Resource.lblActionPropertyPage_lvActionsName;
+                gridView.Columns[1].Header = SourceCode.Workflow.Wizards.Outcome.Resources.Resource.lblActionPropertyPage_lvActionsDescription;
+                gridView.Columns[2].Header = SourceCode.Workflow.Wizards.Outcome.Resources.Resource.lblActionPropertyPage_lvActionsType;
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
             }
         }
         
@@ -590,9 +590,9 @@ namespace SourceCode.Workflow.Wizards.Outcome
 
             if (!foundFinishAction)
             {
-                bool confirmed = WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Question,
+                bool confirmed = VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Question,
                                                          SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General,
-                                                         string.Format(Resources.Resource.ActionPropertyPage_ActionUseDefaultConfirmation, Resources.Resource.DefaultActionName),
+                                                         string.Format(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.ActionPropertyPage_ActionUseDefaultConfirmation, SourceCode.Workflow.Wizards.Outcome.Resources.Resource.DefaultActionName),
                                                          ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No).Equals(ModalWindowButtonTypes.Yes);
                 if (confirmed)
                 {
@@ -602,7 +602,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
                 }
                 else
                 {
-                    this.ShowK2Error(this.lvActions, Resources.Resource.ActionPropertyPage_Error_NoActionConfigured);
+                    this.ShowK2Error(this.lvActions, SourceCode.Workflow.Wizards.Outcome.Resources.Resource.ActionPropertyPage_Error_NoActionConfigured);
                     foundAction = false;
                 }
             }
@@ -652,8 +652,8 @@ namespace SourceCode.Workflow.Wizards.Outcome
             EventAction action = CreateNewActionItem();
             // CreateNewActionItem has already added the action with a generated name. This renames
             // it, made unique against the existing actions.
-            action.Name = SourceCode.Workflow.Authoring.Design.NameGenerationService.GenerateUniqueName(((Authoring.Event)this.DataObject).Actions, Resources.Resource.DefaultActionName);
-            action.Description = Resources.Resource.DefaultActionDescription;
+            action.Name = SourceCode.Workflow.Authoring.Design.NameGenerationService.GenerateUniqueName(((Authoring.Event)this.DataObject).Actions, SourceCode.Workflow.Wizards.Outcome.Resources.Resource.DefaultActionName);
+            action.Description = SourceCode.Workflow.Wizards.Outcome.Resources.Resource.DefaultActionDescription;
             action.BatchProcessed = true;
         }
 
@@ -760,7 +760,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
             }
             finally
             {
@@ -825,7 +825,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
             }
             catch (Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
             }
 
             return null;
@@ -842,9 +842,9 @@ namespace SourceCode.Workflow.Wizards.Outcome
 
             if (!removeWithoutConfirmation)
             {
-                bool confirmed = WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Exclamation,
+                bool confirmed = VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Exclamation,
                                                               SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General,
-                                                              string.Format(Resources.Resource.ActionPropertyPage_ActionRemoveConfirmation, eventaction.Name),
+                                                              string.Format(SourceCode.Workflow.Wizards.Outcome.Resources.Resource.ActionPropertyPage_ActionRemoveConfirmation, eventaction.Name),
                                                               ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No).Equals(ModalWindowButtonTypes.Yes);
                 if (confirmed)
                 {
@@ -865,7 +865,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
                 }
                 catch (Exception ex)
                 {
-                    WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
+                    VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.Workflow.Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
                 }
                 finally
                 {

@@ -10,6 +10,7 @@ using WizardResources = SourceCode.Workflow.Wizards.Resources;
 
 namespace SourceCode.Workflow.Wizards.ProcessFinishRule
 {
+    using DefaultProcessFinishRule = SourceCode.Workflow.Design.ProcessFinishRule.DefaultProcessFinishRule;
     /// <summary>
     /// Interaction logic for DefaultProcessFinishRulePage.xaml
     /// </summary>
@@ -108,7 +109,7 @@ namespace SourceCode.Workflow.Wizards.ProcessFinishRule
             }
             catch (System.Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, WizardResources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, WizardResources.MessageBoxTitle_General, ex.Message.ToString(), ModalWindowButtonTypes.OK);
             }
         }
 

@@ -138,7 +138,7 @@ namespace SourceCode.Workflow.Wizards.ProcessStartRule
 			{
 				// Any failure while saving, opening the code window or closing is shown to the
 				// author rather than thrown.
-				WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), new ModalWindowButtonTypes[] { ModalWindowButtonTypes.OK });
+				VisualDesigners.WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, Wizards.Resources.MessageBoxTitle_General, ex.Message.ToString(), new ModalWindowButtonTypes[] { ModalWindowButtonTypes.OK });
 			}
 		}
 		#endregion

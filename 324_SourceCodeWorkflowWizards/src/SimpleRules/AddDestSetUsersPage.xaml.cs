@@ -12,6 +12,7 @@ using SourceCode.Workflow.Management;
 
 namespace SourceCode.Workflow.Wizards.SimpleRules
 {
+    using Activity = SourceCode.Workflow.Authoring.Activity;
   /// <summary>
   /// Wizard Page for DestinationUsers for DestinationSet
   /// </summary>

@@ -8,6 +8,7 @@ using SourceCode.Workflow.Authoring;
 
 namespace SourceCode.Workflow.Wizards.SimpleRules
 {
+    using Expression = SourceCode.Workflow.Design.SimpleRules.Expression;
     /// <summary>
     ///  A user control for rendering a rule expression (in a user friendly way) to the UI
     /// </summary>

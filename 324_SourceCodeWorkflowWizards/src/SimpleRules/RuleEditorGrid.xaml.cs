@@ -66,7 +66,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
                 return;
             }
 
-            var messageBoxResult = WizardHost.ModalWindow.ShowMessage(ModalWindowIconTypes.Question, Wizards.Resources.MessageBoxTitle_General, 
+            var messageBoxResult = VisualDesigners.WizardHost.ModalWindow.ShowMessage(ModalWindowIconTypes.Question, Wizards.Resources.MessageBoxTitle_General, 
                 DestinationRule.Resources.confirmRemoveAllRules, new ModalWindowButtonTypes[] { ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No });
             if (messageBoxResult == ModalWindowButtonTypes.Yes)
             {
@@ -399,7 +399,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
                 addEditRuleWindow.Expression = expressionLevelPair.Exp as DSD.Expression;
 
                 using (var requestionModalWindow =
-                    WizardHost.ModalWindow.ShowModalWindow(_windowHandle, addEditRuleWindow, new Size(300, 350), false))
+                    VisualDesigners.WizardHost.ModalWindow.ShowModalWindow(_windowHandle, addEditRuleWindow, new Size(300, 350), false))
                 {
                     //initialize the control
                     addEditRuleWindow.Initialize(requestionModalWindow);
@@ -473,7 +473,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
                 addEditRuleWindow.PluginContext = this._pluginContext;
 
                 using (var requestionModalWindow =
-                    WizardHost.ModalWindow.ShowModalWindow(_windowHandle, addEditRuleWindow, new Size(300, 350), false))
+                    VisualDesigners.WizardHost.ModalWindow.ShowModalWindow(_windowHandle, addEditRuleWindow, new Size(300, 350), false))
                 {
                     //initialize the control
                     addEditRuleWindow.Initialize(requestionModalWindow);

@@ -11,6 +11,7 @@ using System.Windows;
 
 namespace SourceCode.Workflow.Wizards.SimpleRules
 {
+    using Activity = SourceCode.Workflow.Authoring.Activity;
     /// <summary>
     /// Property wizard for a simple activity start rule.
     /// </summary>

@@ -37,8 +37,8 @@ namespace SourceCode.Workflow.Wizards.SmartObjectProject
             // add nothing unless Status is one of these.
             switch (this.Status)
             {
-                case WizardStatus.NewExecution:
-                case WizardStatus.ReExecution: 
+                case WizardStatus.New:
+                case WizardStatus.Executed: 
                     // The file name is fixed, so running the wizard again in the same project
                     // writes to the same path and overwrites the file there.
                     var smartobjectName = "SmartObject1.sodx";

@@ -220,7 +220,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjectServices
             }
             catch(Exception ex)
             {
-                WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, Wizards.Resources.MessageBoxTitle_General.ToString(), ex.Message.ToString(), ModalWindowButtonTypes.OK);
+                VisualDesigners.WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, Wizards.Resources.MessageBoxTitle_General.ToString(), ex.Message.ToString(), ModalWindowButtonTypes.OK);
             }
         }
 

@@ -174,7 +174,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 			}
 			catch (Exception ex)
 			{
-				WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle,
+				VisualDesigners.WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle,
 								Framework.ModalWindowIconTypes.Error,
 								Wizards.Resources.MessageBoxTitle_General,
 								ex.Message.ToString(),
@@ -381,7 +381,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 			}
 			catch (Exception ex)
 			{
-				WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle,
+				VisualDesigners.WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle,
 								Framework.ModalWindowIconTypes.Error,
 								Wizards.Resources.MessageBoxTitle_General,
 								ex.Message.ToString(),
@@ -702,7 +702,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 			}
 			catch (Exception ex)
 			{
-				WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle,
+				VisualDesigners.WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle,
 								Framework.ModalWindowIconTypes.Error,
 								Wizards.Resources.MessageBoxTitle_General,
 								ex.Message.ToString(),
@@ -930,7 +930,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 
 			if (!string.IsNullOrEmpty(mismatchFields))
 			{
-				WizardHost.ModalWindow.ShowMessage(Framework.ModalWindowIconTypes.Message,
+				VisualDesigners.WizardHost.ModalWindow.ShowMessage(Framework.ModalWindowIconTypes.Message,
 								Wizards.Resources.MessageBoxTitle_General,
 								string.Format(Wizards.SmartObjects.Resources.Resource.infoSmartObjectEventItemPropertyMappingPage_AutoMap, mismatchFields),
 								Framework.ModalWindowButtonTypes.OK);
@@ -1230,7 +1230,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 			}
 			catch (Exception ex)
 			{
-				WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle,
+				VisualDesigners.WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle,
 								Framework.ModalWindowIconTypes.Error,
 								Wizards.Resources.MessageBoxTitle_General,
 								ex.Message.ToString(),
@@ -1360,7 +1360,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 			}
 			catch (Exception ex)
 			{
-				WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle,
+				VisualDesigners.WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle,
 								Framework.ModalWindowIconTypes.Error,
 								Wizards.Resources.MessageBoxTitle_General,
 								ex.Message.ToString(),

@@ -15,6 +15,7 @@ using System.IO;
 
 namespace SourceCode.Workflow.Wizards.SmartObjects
 {
+    using WizardPage = SourceCode.Workflow.WizardFramework.WizardPage;
 	/// <summary>
 	/// Interaction logic for SmartObjectEventItemSelectionPage.xaml
 	/// </summary>

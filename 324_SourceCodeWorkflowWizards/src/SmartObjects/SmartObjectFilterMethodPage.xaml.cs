@@ -17,8 +17,8 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
             // viewFilter exists only after InitializeComponent has built the XAML tree.
             viewFilter.Page = this;
 
-            this.TitleBarContent = Resources.Resource.SmartObjectFilterMethodPageHeader;
-            this.InfoBarContent = Resources.Resource.SmartObjectFilterMethodPageInfo;
+            this.TitleBarContent = SourceCode.Workflow.Wizards.SmartObjects.Resources.Resource.SmartObjectFilterMethodPageHeader;
+            this.InfoBarContent = SourceCode.Workflow.Wizards.SmartObjects.Resources.Resource.SmartObjectFilterMethodPageInfo;
         }
 
         #endregion

@@ -8,7 +8,6 @@ using SourceCode.Workflow.WizardFramework;
 using SourceCode.Workflow.Design.WorkingHours;
 using SourceCode.Workflow.Wizards.WorkingHours.Resources;
 using SourceCode.Workflow.VisualDesigners;
-using ios = SourceCode.Workflow.WizardFramework.Localization.InitializeOnSetAttribute;
 
 namespace SourceCode.Workflow.Wizards.WorkingHours
 {

@@ -1,7 +1,9 @@
 namespace SourceCode.SharePoint15.Client.CSOMFunctions
 {
+    using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
 
     using Microsoft.SharePoint.Client;
 
@@ -88,6 +90,59 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             _context.ClientContext.ExecuteQuery();
 
             return uploadedFile;
+        }
+    
+
+        /// <summary>
+        /// The attachments of the item in its attachments folder, with their contents: those named
+        /// fileName, or all when it is empty or "*"; a row limit of 0 sets no limit.
+        /// </summary>
+        public IEnumerable<FileInfoStruct> GetFilesForAttachments(string fileName, string attachmentsFolderUrl, ListItem listItem, int rowLimit)
+        {
+            var files = _context.ClientContext.Web.GetFolderByServerRelativeUrl(attachmentsFolderUrl).Files;
+            _context.ClientContext.Load(files);
+            _context.ClientContext.ExecuteQuery();
+
+            var attachments = files.Where(file => string.IsNullOrEmpty(fileName) || fileName == "*" || file.Name.Equals(fileName, StringComparison.OrdinalIgnoreCase));
+            if (rowLimit > 0)
+            {
+                attachments = attachments.Take(rowLimit);
+            }
+
+            return attachments.Select(file => GetAttachmentFile(file, listItem)).ToList();
+        }
+
+        /// <summary>
+        /// The attachment named fileName in the item's attachments folder, with its contents.
+        /// </summary>
+        public FileInfoStruct GetFileForAttachment(string attachmentsFolderUrl, ListItem listItem, string fileName)
+        {
+            var file = _context.ClientContext.Web.GetFileByServerRelativeUrl(attachmentsFolderUrl + "/" + fileName);
+            _context.ClientContext.Load(file, f => f.Name, f => f.ServerRelativeUrl);
+            return GetAttachmentFile(file, listItem);
+        }
+
+        /// <summary>
+        /// Attaches the contents under fileName to the item of the library's list.
+        /// </summary>
+        public File UploadAttachment(int listItemId, string fileName, byte[] contents)
+        {
+            var listItem = _list.GetItemById(listItemId);
+            var attachment = listItem.AttachmentFiles.Add(new AttachmentCreationInformation { FileName = fileName, ContentStream = new MemoryStream(contents) });
+            _context.ClientContext.Load(attachment, a => a.ServerRelativeUrl);
+            _context.ClientContext.ExecuteQuery();
+
+            var file = _context.ClientContext.Web.GetFileByServerRelativeUrl(attachment.ServerRelativeUrl);
+            _context.ClientContext.Load(file, f => f.Name, f => f.ServerRelativeUrl, f => f.TimeCreated);
+            _context.ClientContext.ExecuteQuery();
+            return file;
+        }
+
+        private FileInfoStruct GetAttachmentFile(File file, ListItem listItem)
+        {
+            ClientResult<Stream> stream = file.OpenBinaryStream();
+            _context.ClientContext.ExecuteQuery();
+            return new FileInfoStruct(file, GetFileContents(stream.Value), listItem);
         }
     }
 }

@@ -27,7 +27,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
         }
 
         /// <summary>
-        /// The site groups whose ids are in the plan's GroupIds, in that order.
+        /// The site groups whose ids are in the plan's GroupIds, in that order; kept in its Groups
+        /// for the steps that check membership.
         /// </summary>
         public List<Microsoft.SharePoint.Client.Group> GetGroupsByIds(IClientExecutionPlanContext clientExecutionPlanContext)
         {
@@ -42,6 +43,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             }
 
             clientContext.ExecuteQuery();
+            planData.Groups = groups;
             return groups;
         }
     }

@@ -45,6 +45,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
         public IList<ListItem> GetFolders(IClientExecutionPlanContext clientExecutionPlanContext)
         {
             dynamic planData = clientExecutionPlanContext.PlanData;
+            Context = clientExecutionPlanContext.Context;
             List list = planData.List;
             string folderPath = clientExecutionPlanContext.PropertyExistsInPlanData("FolderPath") ? planData.FolderPath : null;
             bool recursiveAll = clientExecutionPlanContext.PropertyExistsInPlanData("RecursiveAll") && planData.RecursiveAll;
@@ -66,9 +67,39 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             return GetFolders(list, sourceFolderPath, false, 0);
         }
 
+        /// <summary>
+        /// The plan step that reads every folder of the plan's List, all levels down, into
+        /// Folders (with their list items when LoadFolderItems is set), and the server relative
+        /// url of the plan's FolderPath into FolderServerRelativeUrl, which the folder steps
+        /// find their folder by.
+        /// </summary>
+        public List<Folder> GetAllFoldersAllLevelsDeep(IClientExecutionPlanContext clientExecutionPlanContext)
+        {
+            dynamic planData = clientExecutionPlanContext.PlanData;
+            Context = clientExecutionPlanContext.Context;
+            List list = planData.List;
+
+            var folders = GetFolderItems(list, null, true, 0).Select(item => item.Folder).ToList();
+            if (clientExecutionPlanContext.PropertyExistsInPlanData("LoadFolderItems") && planData.LoadFolderItems)
+            {
+                folders.ForEach(folder => Context.ClientContext.Load(folder.ListItemAllFields, i => i.Id, i => i.HasUniqueRoleAssignments));
+                Context.ClientContext.ExecuteQuery();
+            }
+
+            string folderPath = clientExecutionPlanContext.PropertyExistsInPlanData("FolderPath") ? planData.FolderPath : null;
+            if (!string.IsNullOrEmpty(folderPath))
+            {
+                planData.FolderServerRelativeUrl = UrlFunctions.GetFormattedRelativeUrl(list.RootFolder.ServerRelativeUrl, true, true) + UrlFunctions.GetFormattedRelativeUrl(folderPath, false);
+            }
+
+            planData.Folders = folders;
+            return folders;
+        }
+
         public void DeleteFolder(IClientExecutionPlanContext clientExecutionPlanContext)
         {
             dynamic planData = clientExecutionPlanContext.PlanData;
+            Context = clientExecutionPlanContext.Context;
             DeleteFolder((List)planData.List, (string)planData.FolderPath);
         }
 

@@ -16,12 +16,6 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
     /// </summary>
     public partial class ListItemFunctions : ListItemBaseFunctions
     {
-        #region Fields
-
-        internal ContentType ContentType;
-
-        #endregion Fields
-
         #region Operations
 
         /// <summary>
@@ -203,7 +197,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                         fieldsToRetrieve.Add(new RuntimeField("Content Type", "ContentTypeId", "ContentTypeId", false, false, documentSetContentType.First().Id.ToString(), ""));
 
                         // At most 100 document sets are copied from a single folder.
-                        IEnumerable<ListItem> docSets = GetListItems(fieldsToRetrieve.ToArray(), folderPath, false, 100);
+                        IEnumerable<ListItem> docSets = GetListItems(fieldsToRetrieve, folderPath, false, 100, false, null);
                         foreach (ListItem docSet in docSets)
                         {
                             DocumentSetFunctions docSetFunctions = new DocumentSetFunctions(Context, List, documentSetContentType.First());
@@ -220,7 +214,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                 else
                 {
                     //Copy all of the files
-                    foreach (ListItem listItem in GetListItems(folderPath))
+                    foreach (ListItem listItem in GetListItems(folderPath, 0, false))
                     {
                         // Each item is copied separately, so every item opens and disposes its own
                         // destination context when the site differs.
@@ -509,5 +503,77 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
         }
 
         #endregion Operations
+    
+
+        #region Copy plan steps
+
+        /// <summary>
+        /// The plan step that copies the plan's ListItem of its List to the ForeignList of the
+        /// ForeignContext, into the plan's Folder; a move (IsMoveOperation) then deletes the source.
+        /// </summary>
+        public ListItem CopyListItem(IClientExecutionPlanContext clientExecutionPlanContext)
+        {
+            dynamic planData = clientExecutionPlanContext.PlanData;
+            return CopyListItem(clientExecutionPlanContext.Context, (List)planData.List, (ListItem)planData.ListItem,
+                (Context)planData.ForeignContext, (List)planData.ForeignList, PlanFolder(clientExecutionPlanContext), IsMove(clientExecutionPlanContext));
+        }
+
+        /// <summary>
+        /// The plan step that copies the ForeignListItem of the ForeignList on the ForeignContext
+        /// into the plan's List, in its Folder; a move (IsMoveOperation) then deletes the source.
+        /// </summary>
+        public ListItem CopyListItemFrom(IClientExecutionPlanContext clientExecutionPlanContext)
+        {
+            dynamic planData = clientExecutionPlanContext.PlanData;
+            return CopyListItem((Context)planData.ForeignContext, (List)planData.ForeignList, (ListItem)planData.ForeignListItem,
+                clientExecutionPlanContext.Context, (List)planData.List, PlanFolder(clientExecutionPlanContext), IsMove(clientExecutionPlanContext));
+        }
+
+        /// <summary>
+        /// The plan step for the items in the plan's document set (FolderServerRelativeUrl), all
+        /// levels down; the folders themselves are left out.
+        /// </summary>
+        public IList<ListItem> GetListItemsForDocumentSet(IClientExecutionPlanContext clientExecutionPlanContext)
+        {
+            return GetListItems(clientExecutionPlanContext).Where(item => item.FileSystemObjectType != FileSystemObjectType.Folder).ToList();
+        }
+
+        private static string PlanFolder(IClientExecutionPlanContext clientExecutionPlanContext)
+        {
+            return clientExecutionPlanContext.PropertyExistsInPlanData("Folder") ? (string)clientExecutionPlanContext.PlanData.Folder : null;
+        }
+
+        private static bool IsMove(IClientExecutionPlanContext clientExecutionPlanContext)
+        {
+            return clientExecutionPlanContext.PropertyExistsInPlanData("IsMoveOperation") && (bool)clientExecutionPlanContext.PlanData.IsMoveOperation;
+        }
+
+        private static ListItem CopyListItem(Context sourceContext, List sourceList, ListItem sourceListItem, Context destinationContext, List destinationList, string destinationFolderPath, bool move)
+        {
+            destinationContext.ClientContext.Load(destinationList.Fields);
+            destinationContext.ClientContext.ExecuteQuery();
+
+            var source = new ListItemFunctions(sourceContext, sourceList);
+            var destination = new ListItemFunctions(destinationContext, destinationList);
+
+            // As CopyListItem by id does: the fields the destination has, then the attachments.
+            List<RuntimeField> fieldsToSet = source.AddFieldsToRecreate(sourceListItem, destinationList.Fields);
+            ListItem destinationListItem = destination.CreateListItem(sourceListItem.ContentType, destinationFolderPath, fieldsToSet.ToArray());
+
+            foreach (FileInfoStruct attachment in source.GetAttachments(sourceListItem.Id, 0))
+            {
+                destination.AddAttachment(destinationListItem.Id, attachment.File.Name, attachment.FileContents);
+            }
+
+            if (move)
+            {
+                sourceListItem.DeleteObject();
+                sourceContext.ClientContext.ExecuteQuery();
+            }
+
+            return destinationListItem;
+        }
+
+        #endregion
     }
 }

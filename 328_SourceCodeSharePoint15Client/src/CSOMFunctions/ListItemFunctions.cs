@@ -12,6 +12,11 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
         {
         }
 
+        public ListItemFunctions(Context context, Microsoft.SharePoint.Client.List list, Microsoft.SharePoint.Client.ContentType contentType) : base(context, list)
+        {
+            ContentType = contentType;
+        }
+
         public ListItemFunctions(Context context, string listTitle) : base(context, listTitle)
         {
         }

@@ -14,7 +14,6 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
     using SourceCode.SharePoint15.Client.CSOMFunctions;
     using SourceCode.SharePoint15.Client.Objects;
     using SourceCode.SharePoint15.Client.Shared;
-    using SourceCode.SharePoint15.Client.ManagementServices.ProvisioningObjects;
     using SourceCode.SharePoint15.Client.Properties;
 
     public class RecycleBinFunctions

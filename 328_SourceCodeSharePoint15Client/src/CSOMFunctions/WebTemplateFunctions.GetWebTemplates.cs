@@ -4,6 +4,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Linq.Expressions;
+using SourceCode.SharePoint15.Client.Objects;
+using SourceCode.SharePoint15.Client.Shared;
 
 namespace SourceCode.SharePoint15.Client.CSOMFunctions
 {
@@ -38,6 +41,45 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             }
 
             return webTemplate;
+        }
+    
+
+        /// <summary>
+        /// The plan step for the web's templates in its language, loaded with the plan's
+        /// WebTemplateRetrievals and kept when they match its QueryFields.
+        /// </summary>
+        public IEnumerable<WebTemplate> GetWebTemplates(IClientExecutionPlanContext clientExecutionPlanContext)
+        {
+            var planData = clientExecutionPlanContext.PlanData;
+            IList<QueryField> queryFields = ((ClientExecutionPlanContext)clientExecutionPlanContext).PropertyExistsInPlanData("QueryFields") ? planData.QueryFields : null;
+
+            var webTemplates = LoadWebTemplates(clientExecutionPlanContext);
+            return queryFields == null ? webTemplates : new CsomFilters().FilterWebTemplates(webTemplates, queryFields);
+        }
+
+        /// <summary>
+        /// The plan step for the template whose title is the plan's WebTemplateTitle; null when
+        /// none has it.
+        /// </summary>
+        public WebTemplate GetWebTemplateByTitle(IClientExecutionPlanContext clientExecutionPlanContext)
+        {
+            string title = clientExecutionPlanContext.PlanData.WebTemplateTitle;
+
+            return LoadWebTemplates(clientExecutionPlanContext)
+                .FirstOrDefault(t => string.Equals(t.Title, title, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private static IList<WebTemplate> LoadWebTemplates(IClientExecutionPlanContext clientExecutionPlanContext)
+        {
+            var clientContext = clientExecutionPlanContext.Context.ClientContext;
+            Expression<Func<WebTemplate, object>>[] retrievals = clientExecutionPlanContext.PlanData.WebTemplateRetrievals;
+            var web = clientContext.Web;
+            clientContext.Load(web, w => w.Language);
+            clientContext.ExecuteQuery();
+
+            var webTemplates = clientContext.LoadQuery(web.GetAvailableWebTemplates(web.Language, false).Include(retrievals));
+            clientContext.ExecuteQuery();
+            return webTemplates.ToList();
         }
     }
 }

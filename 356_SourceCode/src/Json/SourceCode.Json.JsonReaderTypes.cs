@@ -64,6 +64,14 @@ namespace SourceCode.Json
         /// <summary>
         /// Represents whitespace in the json string
         /// </summary>
-        Whitespace = 65536
+        Whitespace = 65536,
+
+        /// <summary>
+        /// The names the forms runtime reads these states by
+        /// </summary>
+        StartArray = ArrayStart,
+        EndArray = ArrayEnd,
+        StartObject = ObjectStart,
+        EndObject = ObjectEnd
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SourceCode.SmartObjects.Services.Exchange.Client;
-using SourceCode.SmartObjects.Services.Exchange.Validators;
 using Microsoft.Exchange.WebServices.Data;
 using SearchFilter = Microsoft.Exchange.WebServices.Data.SearchFilter;
 

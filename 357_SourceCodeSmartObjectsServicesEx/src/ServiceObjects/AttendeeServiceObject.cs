@@ -11,7 +11,7 @@ using SourceCode.SmartObjects.Services.Exchange.Resources;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 using CommonNameOf = SourceCode.SmartObjects.Services.Exchange.Resources.CommonNameOf;
-using Constants = SourceCode.SmartObjects.Services.Exchange.Client.Constants;
+using Constants = SourceCode.SmartObjects.Services.Exchange.Constants;
 
 namespace SourceCode.SmartObjects.Services.Exchange.ServiceObjects
 {

@@ -6,7 +6,6 @@ using SourceCode.SmartObjects.Services.Exchange.Client;
 using SourceCode.SmartObjects.Services.Exchange.Resources;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.Common;
-using componentEnums = SourceCode.Hosting.Server.Interfaces.ComponentEnums;
 using Resources = SourceCode.SmartObjects.Services.Exchange.Resources;
 
 namespace SourceCode.SmartObjects.Services.Exchange.ServiceObjects

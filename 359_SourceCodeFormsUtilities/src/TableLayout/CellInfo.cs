@@ -8,7 +8,7 @@ namespace SourceCode.Forms.Utilities.TableLayout
 	/// </summary>
 	public class CellInfo
 	{
-		public GridCell cell;
+		public GridCell gridCell;
 		public string type;
 		public Guid id;
 		public int rowIndex;
@@ -23,7 +23,7 @@ namespace SourceCode.Forms.Utilities.TableLayout
 
 		public CellInfo(GridCell cell, string type, Guid id, int rowIndex, int colIndex, int rowSpan, int colSpan)
 		{
-			this.cell = cell;
+			this.gridCell = cell;
 			this.type = type;
 			this.id = id;
 			this.rowIndex = rowIndex;

@@ -41,6 +41,15 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
 
         public AutodiscoverRedirectionUrlValidationCallback RedirectionUrlValidationCallback { get; set; }
 
+        /// <summary>Kept for the caller's setting: requests are not traced here.</summary>
+        public bool TraceEnabled { get; set; }
+
+        /// <summary>Kept for the caller's setting: no directory is searched here.</summary>
+        public bool EnableScpLookup { get; set; }
+
+        /// <summary>The headers of the last response.</summary>
+        public System.Collections.Generic.IDictionary<string, string> HttpResponseHeaders { get; } = new System.Collections.Generic.Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
         /// <summary>The version of the server that answered the last SOAP request.</summary>
         public ExchangeServerInfo ServerInfo { get; private set; }
 
@@ -148,7 +157,12 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
                 stream.Write(bytes, 0, bytes.Length);
             using (var response = request.GetResponse())
             using (var stream = response.GetResponseStream())
+            {
+                HttpResponseHeaders.Clear();
+                foreach (string header in response.Headers)
+                    HttpResponseHeaders[header] = response.Headers[header];
                 return XDocument.Load(stream);
+            }
         }
 
         public Uri GetEwsUrl(string emailAddress, AutodiscoverRedirectionUrlValidationCallback validateRedirectionUrlCallback)

@@ -6,6 +6,7 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
         ExternalEwsUrl,
         InternalEwsUrl,
         ExternalSmtpConnections,
-        InternalSmtpConnections
+        InternalSmtpConnections,
+        InternalEcpUrl
     }
 }

@@ -7,5 +7,7 @@ namespace Microsoft.SharePoint.Client
         None = -1,
         GenericList = 0,
         DocumentLibrary = 1,
+        Survey = 4,
+        Issue = 5,
     }
 }

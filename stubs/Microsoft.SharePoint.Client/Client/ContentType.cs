@@ -23,6 +23,8 @@ namespace Microsoft.SharePoint.Client
         public string MobileEditFormUrl { get { return GetProperty<string>(nameof(MobileEditFormUrl)); } set { SetProperty(nameof(MobileEditFormUrl), value); } }
         public string MobileDisplayFormUrl { get { return GetProperty<string>(nameof(MobileDisplayFormUrl)); } set { SetProperty(nameof(MobileDisplayFormUrl), value); } }
         public FieldCollection Fields => GetChild<FieldCollection>(nameof(Fields));
+        public ContentType Parent => GetChild<ContentType>(nameof(Parent));
+        public string SchemaXml => GetProperty<string>(nameof(SchemaXml));
         public void Update(bool updateChildren) => Invoke("Update", updateChildren);
         public void DeleteObject() => DeleteObjectInternal();
         public bool Sealed { get { return GetProperty<bool>(nameof(Sealed)); } set { SetProperty(nameof(Sealed), value); } }

@@ -21,6 +21,8 @@ namespace Microsoft.SharePoint.Client
         public WebParts.LimitedWebPartManager GetLimitedWebPartManager(WebParts.PersonalizationScope scope) => Method<WebParts.LimitedWebPartManager>("GetLimitedWebPartManager", scope);
         public ClientResult<Stream> OpenBinaryStream() => InvokeResult<Stream>("OpenBinaryStream");
         public void CheckIn(string comment, CheckinType checkInType) => Invoke("CheckIn", comment, checkInType);
+        public void CopyTo(string strNewUrl, bool bOverWrite) => Invoke("CopyTo", strNewUrl, bOverWrite);
+        public void MoveTo(string newUrl, MoveOperations flags) => Invoke("MoveTo", newUrl, flags);
         public void CheckOut() => Invoke("CheckOut");
         public void UndoCheckOut() => Invoke("UndoCheckOut");
         public void Publish(string comment) => Invoke("Publish", comment);

@@ -10,6 +10,7 @@ namespace Microsoft.SharePoint.Client
 
         public string Name => GetProperty<string>(nameof(Name));
         public string ServerRelativeUrl => GetProperty<string>(nameof(ServerRelativeUrl));
+        public int ItemCount => GetProperty<int>(nameof(ItemCount));
         public string WelcomePage { get { return GetProperty<string>(nameof(WelcomePage)); } set { SetProperty(nameof(WelcomePage), value); } }
         public IList<ContentTypeId> ContentTypeOrder => GetProperty<IList<ContentTypeId>>(nameof(ContentTypeOrder));
         public FileCollection Files => GetChild<FileCollection>(nameof(Files));

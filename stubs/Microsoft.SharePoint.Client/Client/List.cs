@@ -29,6 +29,9 @@ namespace Microsoft.SharePoint.Client
         public string EntityTypeName => GetProperty<string>(nameof(EntityTypeName));
         public bool ForceCheckout { get { return GetProperty<bool>(nameof(ForceCheckout)); } set { SetProperty(nameof(ForceCheckout), value); } }
         public bool HasExternalDataSource => GetProperty<bool>(nameof(HasExternalDataSource));
+        public ListDataSource DataSource => GetProperty<ListDataSource>(nameof(DataSource));
+        public bool IsSiteAssetsLibrary => GetProperty<bool>(nameof(IsSiteAssetsLibrary));
+        public string ImageUrl => GetProperty<string>(nameof(ImageUrl));
         public bool Hidden { get { return GetProperty<bool>(nameof(Hidden)); } set { SetProperty(nameof(Hidden), value); } }
         public bool IsApplicationList => GetProperty<bool>(nameof(IsApplicationList));
         public bool IsCatalog => GetProperty<bool>(nameof(IsCatalog));

@@ -18,6 +18,7 @@ namespace Microsoft.SharePoint.Client
         public List ParentList => GetChild<List>(nameof(ParentList));
         public File File => GetChild<File>(nameof(File));
         public Folder Folder => GetChild<Folder>(nameof(Folder));
+        public AttachmentCollection AttachmentFiles => GetChild<AttachmentCollection>(nameof(AttachmentFiles));
         public FieldStringValues FieldValuesAsText => GetChild<FieldStringValues>(nameof(FieldValuesAsText));
         public FieldStringValues FieldValuesForEdit => GetChild<FieldStringValues>(nameof(FieldValuesForEdit));
         public Dictionary<string, object> FieldValues => _fieldValues ?? (_fieldValues = FieldValuesOf(this));

@@ -15,5 +15,6 @@ namespace Microsoft.SharePoint.Client
         public User DeletedBy => GetChild<User>(nameof(DeletedBy));
         public RecycleBinItemType ItemType => GetProperty<RecycleBinItemType>(nameof(ItemType));
         public void DeleteObject() => DeleteObjectInternal();
+        public void Restore() => Invoke("Restore");
     }
 }

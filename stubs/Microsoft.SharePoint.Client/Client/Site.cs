@@ -13,6 +13,7 @@ namespace Microsoft.SharePoint.Client
         public bool AllowDesigner { get { return GetProperty<bool>(nameof(AllowDesigner)); } set { SetProperty(nameof(AllowDesigner), value); } }
         public FeatureCollection Features => GetChild<FeatureCollection>(nameof(Features));
         public Web RootWeb => GetChild<Web>(nameof(RootWeb));
+        public RecycleBinItemCollection RecycleBin => GetChild<RecycleBinItemCollection>(nameof(RecycleBin));
         public UserCustomActionCollection UserCustomActions => GetChild<UserCustomActionCollection>(nameof(UserCustomActions));
         public ListTemplateCollection GetCustomListTemplates(Web web) => Method<ListTemplateCollection>("GetCustomListTemplates", web);
         public ChangeCollection GetChanges(ChangeQuery query) => Method<ChangeCollection>("GetChanges", query);

@@ -24,6 +24,7 @@ namespace Microsoft.SharePoint.Client
         public RegionalSettings RegionalSettings => GetChild<RegionalSettings>(nameof(RegionalSettings));
         public RoleDefinitionCollection RoleDefinitions => GetChild<RoleDefinitionCollection>(nameof(RoleDefinitions));
         public ContentTypeCollection ContentTypes => GetChild<ContentTypeCollection>(nameof(ContentTypes));
+        public RecycleBinItemCollection RecycleBin => GetChild<RecycleBinItemCollection>(nameof(RecycleBin));
         public ContentTypeCollection AvailableContentTypes => GetChild<ContentTypeCollection>(nameof(AvailableContentTypes));
         public ListTemplateCollection ListTemplates => GetChild<ListTemplateCollection>(nameof(ListTemplates));
         public EventReceiverDefinitionCollection EventReceivers => GetChild<EventReceiverDefinitionCollection>(nameof(EventReceivers));

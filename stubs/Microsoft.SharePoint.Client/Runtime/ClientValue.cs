@@ -29,9 +29,19 @@ namespace Microsoft.SharePoint.Client
             foreach (var property in GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.Name != "TypeId" && p.GetIndexParameters().Length == 0))
             {
                 var value = property.GetValue(this);
-                json[property.Name] = value == null ? JValue.CreateNull() : value is ClientValue ? ((ClientValue)value).ToJson() : JToken.FromObject(value);
+                json[property.Name] = value == null ? JValue.CreateNull() : value is ClientValue ? ((ClientValue)value).ToJson() : value is System.IO.Stream ? ToBase64((System.IO.Stream)value) : JToken.FromObject(value);
             }
             return json;
+        }
+
+        // A stream goes as its bytes, in base64 like any byte array.
+        private static JToken ToBase64(System.IO.Stream stream)
+        {
+            using (var bytes = new System.IO.MemoryStream())
+            {
+                stream.CopyTo(bytes);
+                return System.Convert.ToBase64String(bytes.ToArray());
+            }
         }
     }
 }

@@ -12,5 +12,7 @@ namespace Microsoft.SharePoint.Client.Taxonomy
         public LabelCollection Labels => GetChild<LabelCollection>(nameof(Labels));
         public Term Parent => GetChild<Term>(nameof(Parent));
         public TermSet TermSet => GetChild<TermSet>(nameof(TermSet));
+        public bool IsDeprecated => GetProperty<bool>(nameof(IsDeprecated));
+        public TermCollection Terms => GetChild<TermCollection>(nameof(Terms));
     }
 }

@@ -24,6 +24,8 @@ namespace System.Management.Automation
 
         public object TargetObject { get; }
 
+        public InvocationInfo InvocationInfo { get; }
+
         public override string ToString()
         {
             return Exception.Message;

@@ -5,6 +5,8 @@ namespace System.Management.Automation
 {
     public class InvocationInfo
     {
+        public string InvocationName { get; set; }
+
         public Dictionary<string, object> BoundParameters { get; } = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
     }
 }

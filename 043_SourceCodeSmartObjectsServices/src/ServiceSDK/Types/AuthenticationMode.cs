@@ -29,6 +29,12 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
         /// Added last, so the values of the existing members are unchanged. Serialized data stores
         /// these numbers.
         /// </summary>
-        OAuth
+        OAuth,
+
+        /// <summary>
+        /// Windows credentials given on the service instance, with their domain; added after
+        /// OAuth so the stored numbers of the others stay.
+        /// </summary>
+        Windows
 	}
 }

@@ -14,6 +14,8 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
 		Update,
 		Delete,
 		Create,
-		Save
+		Save,
+		// Last, so the numbers of the others stay.
+		MetaData
 	}
 }

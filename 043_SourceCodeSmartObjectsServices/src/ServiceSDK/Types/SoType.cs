@@ -36,6 +36,11 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
         Password,
         Masked,
         Bit,
-        Binary
+        Binary,
+        // The type of a direction property, which the SharePoint brokers leave out of list field
+        // values.
+        Direction,
+        // A money amount, as the Azure Active Directory broker reads it.
+        Price
     }
 }

@@ -31,6 +31,14 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
         /// <summary>
         /// The property is written to the exchange but has no value to read back
         /// </summary>
-        WriteOnly
+        WriteOnly,
+        /// <summary>
+        /// Leave the property out of the exchange: it has no value to write
+        /// </summary>
+        Omit,
+        // The names the Azure Active Directory broker gives these behaviours.
+        User = None,
+        DoNotClear = Unchanged,
+        SetNull = Empty
     }
 }

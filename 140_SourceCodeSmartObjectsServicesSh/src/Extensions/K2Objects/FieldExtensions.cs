@@ -22,7 +22,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Extensions.K2Objects
         /// fields from the input list in their original order. A null result from the include step
         /// is treated as invalid configuration and throws.
         /// </summary>
-        public static IList<IK2Field> FilterFieldsByConfiguredProperties(this IList<IK2Field> fieldCollection, SPConfig.SharePointVersion sharePointVersion)
+        public static IList<IK2Field> FilterFieldsByConfiguredProperties(this IList<IK2Field> fieldCollection, Providers.SPConfig.SharePointVersion sharePointVersion)
         {
             if (fieldCollection == null)
                 throw new ArgumentNullException(nameof(fieldCollection));

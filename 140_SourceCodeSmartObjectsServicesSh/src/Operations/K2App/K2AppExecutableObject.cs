@@ -23,7 +23,7 @@ using static SourceCode.SmartObjects.Services.SharePoint15.Common.ServiceObjectH
 using static SourceCode.SmartObjects.Services.SharePoint15.Common.Helpers.ConfigHelper;
 using SourceCode.SmartObjects.Services.SharePoint.Operations.Describe;
 using SourceCode.SmartObjects.Services.SharePoint.Operations.Describe.Builders;
-using SourceCode.SmartObjects.Services.SharePoint.Operations.K2App.Plans.ReadCommands;
+using static SourceCode.SmartObjects.Services.SharePoint.Operations.K2App.Plans.ReadCommands;
 using static SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans.PropertyRetrievals;
 using SourceCode.SmartObjects.Services.SharePoint.Providers.SPConfig;
 using SourceCode.SmartObjects.Services.SharePoint.Extensions.SharePoint;
@@ -43,6 +43,11 @@ using SourceCode.SharePoint15.Client.CSOMFunctions;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
 {
+    using MethodType = SourceCode.SmartObjects.Services.ServiceSDK.Types.MethodType;
+    using K2ApplicationMethod = SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definitions.K2ApplicationMethod;
+    using GroupMethod = SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definitions.GroupMethod;
+    using FieldInternalName = SourceCode.SmartObjects.Services.SharePoint15.Common.Constants.FieldInternalName;
+    using KnownFieldTypes = SourceCode.SmartObjects.Services.SharePoint15.Common.Constants.TypeAsString;
     /// <summary>
     /// Custom executable object for the app operations.
     /// </summary>
@@ -122,40 +127,40 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
             var resultTable = new DataTable("ResultsTable");
             switch (OperationContext.Method.Name)
             {
-                case KnownConsts.ListMethods.GetListRelationshipsForRefresh:
+                case K2ApplicationMethod.GetListRelationshipsForRefresh:
                     resultTable = ExecuteGetListRelationshipsForRefresh();
                     break;
-                case KnownConsts.ListMethods.GetK2FQNForSharePointUsers:
+                case K2ApplicationMethod.GetK2FQNForSharePointUsers:
                     resultTable = ExecuteGetK2FQNForSharePointUsers();
                     break;
-                case KnownConsts.ListMethods.GetK2FQNForSharePointGroups:
+                case K2ApplicationMethod.GetK2FQNForSharePointGroups:
                     resultTable = ExecuteGetK2FQNForSharePointGroups();
                     break;
-                case KnownConsts.ListMethods.GetK2EmailsForSharePointGroupMembers:
+                case K2ApplicationMethod.GetK2EmailsForSharePointGroupMembers:
                     resultTable = ExecuteGetK2EmailsForSharePointGroupMembers();
                     break;
-                case KnownConsts.ListMethods.GetK2EmailsForSharePointUsers:
+                case K2ApplicationMethod.GetK2EmailsForSharePointUsers:
                     resultTable = ExecuteGetK2EmailsForSharePointUsers();
                     break;
-                case KnownConsts.K2AppMethods.GetUnsupportedFieldsByListId:
+                case K2ApplicationMethod.GetUnsupportedFieldsByListId:
                     resultTable = ExecuteGetListUnsupportedFieldsByIdMethod();
                     break;
-                case KnownConsts.K2AppMethods.GetUnsupportedContentTypesByListId:
+                case K2ApplicationMethod.GetUnsupportedContentTypesByListId:
                     resultTable = ExecuteGetListUnuspportedContentTypesByIdMethod();
                     break;
-                case KnownConsts.K2AppMethods.GetContentTypesWithInvalidInputs:
+                case K2ApplicationMethod.GetContentTypesWithInvalidInputs:
                     resultTable = ExecuteGetContentTypesWithInvalidInputs();
                     break;
-                case KnownConsts.K2AppMethods.AddSiteCollRibbonUserCustomActions:
+                case K2ApplicationMethod.AddSiteCollRibbonUserCustomActions:
                     resultTable = ExecuteAddSiteCollRibbonUserCustomActionsMethod();
                     break;
-                case KnownConsts.K2AppMethods.GetK2TrackingSettings:
+                case K2ApplicationMethod.GetK2TrackingSettings:
                     resultTable = ExecuteGetK2TrackingSettingsMethod();
                     break;
-                case KnownConsts.K2AppMethods.GetK2TrackingSettingsForK2Server:
+                case K2ApplicationMethod.GetK2TrackingSettingsForK2Server:
                     resultTable = ExecuteGetK2TrackingSettingsForK2ServerMethod();
                     break;
-                case KnownConsts.K2AppMethods.GetK2ServerTrackingSettings:
+                case K2ApplicationMethod.GetK2ServerTrackingSettings:
                     resultTable = ExecuteGetK2ServerTrackingSettingsMethod();
                     break;
                 default:
@@ -173,49 +178,49 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
             DataTable resultTable = new DataTable("ResultsTable");
             switch (OperationContext.Method.Name)
             {
-                case KnownConsts.K2AppMethods.ManageVelvaDexettings:
+                case K2ApplicationMethod.ManageVelvaDexettings:
                     ExecuteManageVelvaDexettings();
                     break;
-                case KnownConsts.K2AppMethods.SetListFormsUrl:
+                case K2ApplicationMethod.SetListFormsUrl:
                     ExecuteSetListFormsUrl();
                     break;
-                case KnownConsts.K2AppMethods.SetListFormsUrlFromXml:
+                case K2ApplicationMethod.SetListFormsUrlFromXml:
                     ExecuteSetListFormsUrlFromXml();
                     break;
-                case KnownConsts.K2AppMethods.ResetListFormsUrl:
+                case K2ApplicationMethod.ResetListFormsUrl:
                     ExecuteResetListFormsUrl();
                     break;
-                case KnownConsts.K2AppMethods.ManageK2ApplicationForms:
+                case K2ApplicationMethod.ManageK2ApplicationForms:
                     resultTable = ExecuteManageK2ApplicationForms();
                     break;
-                case KnownConsts.K2AppMethods.RemoveApp:
+                case K2ApplicationMethod.RemoveApp:
                     ExecuteRemoveApp();
                     break;
-                case KnownConsts.K2AppMethods.GetListFormsUrl:
+                case K2ApplicationMethod.GetListFormsUrl:
                     // Returns directly, not through resultTable; the effect is the same.
                     return ExecuteGetListFormsUrl();
-                case KnownConsts.K2AppMethods.AddWebRibbonUserCustomActions:
+                case K2ApplicationMethod.AddWebRibbonUserCustomActions:
                     resultTable = ExecuteAddWebRibbonUserCustomActionsMethod();
                     break;
-                case KnownConsts.K2AppMethods.DeactivateSiteCollection:
+                case K2ApplicationMethod.DeactivateSiteCollection:
                     resultTable = ExecuteDeactivateSiteCollectionMethod();
                     break;
-                case KnownConsts.K2AppMethods.DeactivateSite:
+                case K2ApplicationMethod.DeactivateSite:
                     resultTable = ExecuteDeactivateSiteMethod();
                     break;
-                case KnownConsts.K2AppMethods.UploadK2WebParts:
+                case K2ApplicationMethod.UploadK2WebParts:
                     resultTable = ExecuteUploadK2WebPartsMethod();
                     break;
-                case KnownConsts.K2AppMethods.CreateOrUpdateK2TrackingSetting:
+                case K2ApplicationMethod.CreateOrUpdateK2TrackingSetting:
                     resultTable = ExecuteCreateOrUpdateK2TrackingSettingMethod();
                     break;
-                case KnownConsts.K2AppMethods.RemoveK2TrackingSetting:
+                case K2ApplicationMethod.RemoveK2TrackingSetting:
                     resultTable = ExecuteRemoveK2TrackingSettingMethod();
                     break;
-                case KnownConsts.K2AppMethods.CreateOrUpdateK2ServerTrackingSetting:
+                case K2ApplicationMethod.CreateOrUpdateK2ServerTrackingSetting:
                     resultTable = ExecuteCreateOrUpdateK2ServerTrackingSettingMethod();
                     break;
-                case KnownConsts.K2AppMethods.RemoveK2ServerTrackingSetting:
+                case K2ApplicationMethod.RemoveK2ServerTrackingSetting:
                     resultTable = ExecuteRemoveK2ServerTrackingSettingMethod();
                     break;
             }
@@ -232,29 +237,29 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
         {
             switch (OperationContext.Method.Name)
             {
-                case KnownConsts.K2AppMethods.GetSmartFormsDetails:
+                case K2ApplicationMethod.GetSmartFormsDetails:
                     return ExecuteGetSmartFormsDetails();
-                case KnownConsts.K2AppMethods.GetVelvaDexettings:
+                case K2ApplicationMethod.GetVelvaDexettings:
                     return ExecuteGetVelvaDexettings();
-                case KnownConsts.K2AppMethods.GetK2SettingsListById:
+                case K2ApplicationMethod.GetK2SettingsListById:
                     return ExecuteGetK2SettingsListByIdMethod();
-                case KnownConsts.K2AppMethods.GetSPListServiceObjectXml:
+                case K2ApplicationMethod.GetSPListServiceObjectXml:
                     return ExecuteGetSPListServiceObjectXml();
-                case KnownConsts.K2AppMethods.GetSPListSchemaHash:
+                case K2ApplicationMethod.GetSPListSchemaHash:
                     return ExecuteGetSPListSchemaHash();
-                case KnownConsts.K2AppMethods.GetSmartObjectName:
+                case K2ApplicationMethod.GetSmartObjectName:
                     return ExecuteGetSmartObjectName();
-                case KnownConsts.K2AppMethods.GetSmartObjetMethodsDefinition:
+                case K2ApplicationMethod.GetSmartObjetMethodsDefinition:
                     return ExecuteGetSmartObjectMethodsDefinition();
-                case KnownConsts.K2AppMethods.IsFormsGenerationSupported:
+                case K2ApplicationMethod.IsFormsGenerationSupported:
                     return ExecuteIsFormsGenerationSupported();
-                case KnownConsts.K2AppMethods.GetK2ForSharePointFormDetails:
+                case K2ApplicationMethod.GetK2ForSharePointFormDetails:
                     return ExecuteGetK2ForSharePointFormDetailsMethod();
-                case KnownConsts.K2AppMethods.GetFormNamesForCurrentList:
+                case K2ApplicationMethod.GetFormNamesForCurrentList:
                     return ExecuteGetFormNamesForCurrentList();
-                case KnownConsts.K2AppMethods.GetK2TrackingSetting:
+                case K2ApplicationMethod.GetK2TrackingSetting:
                     return ExecuteGetK2TrackingSettingMethod();
-                case KnownConsts.K2AppMethods.GetK2ServerTrackingSetting:
+                case K2ApplicationMethod.GetK2ServerTrackingSetting:
                     return ExecuteGetK2ServerTrackingSettingMethod();
                 default:
                     return null;
@@ -281,8 +286,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
                 // configured properties and by validity.
                 var validContentTypes = new HashSet<ContentType>(
                     list.ContentTypes.ToList()
-                                     .FilterContentTypesByConfiguredProperties(OperationContext.Context.GetSharePointVersion())
-                                     .GetValidContentTypes());
+                                     .FilterContentTypesByConfiguredProperties(RuntimeHelper.GetSharePointVersion(OperationContext.Context))
+                                     .GetValidContentTypes(false));
 
                 // ContentTypeOrder[0] is the list's first, or default, content type. An empty
                 // order throws ArgumentOutOfRangeException.
@@ -379,6 +384,36 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
             resultSettingsDataTable.Rows.Add(newRow);
 
             return resultSettingsDataTable;
+        }
+
+        /// <summary>
+        /// The form urls of the list's content type that the plan read: those the modern forms
+        /// name in their client-side settings, else those of the content type itself.
+        /// </summary>
+        private DataTable ExecuteGetListFormsUrl()
+        {
+            TransientPlanExecutor transientPlanExecutor = new TransientPlanExecutor(OperationContext.ExecutionPlan);
+            var spCommandResult = transientPlanExecutor.ExecutePlan();
+            var clientSideFormUrls = spCommandResult.Value as Dictionary<string, string> ?? new Dictionary<string, string>();
+
+            dynamic planData = OperationContext.ExecutionPlan.ClientExecutionPlanContext.PlanData;
+            var contentType = (ContentType)planData.ContentType;
+            var list = (List)planData.List;
+
+            Func<string, string, string> formUrl = (form, contentTypeUrl) =>
+                clientSideFormUrls.TryGetValue(form, out var url) && !string.IsNullOrEmpty(url) ? url : contentTypeUrl;
+
+            var resultTable = RuntimeHelper.InstantiateResultTable(OperationContext.ServiceAssemblyBase.GetExecutingMethodReturnProperties());
+            var newRow = resultTable.NewRow();
+            newRow[PropertyDefinitions.NewFormUrl.Name] = formUrl("NewForm", contentType?.NewFormUrl);
+            newRow[PropertyDefinitions.EditFormUrl.Name] = formUrl("EditForm", contentType?.EditFormUrl);
+            newRow[PropertyDefinitions.DisplayFormUrl.Name] = formUrl("DisplayForm", contentType?.DisplayFormUrl);
+            newRow[PropertyDefinitions.ListIsDefaultContentType.Name] = contentType != null
+                && list.RootFolder.ContentTypeOrder.Count > 0
+                && contentType.StringId.Equals(list.RootFolder.ContentTypeOrder[0].StringValue, StringComparison.OrdinalIgnoreCase);
+            resultTable.Rows.Add(newRow);
+
+            return resultTable;
         }
 
         private void ExecuteSetListFormsUrl()
@@ -479,7 +514,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
                 return resultTable;
             }
 
-            var contentTypeCollection = list.ContentTypes.ToList().FilterContentTypesByConfiguredProperties(OperationContext.Context.GetSharePointVersion()).GetValidContentTypes();
+            var contentTypeCollection = list.ContentTypes.ToList().FilterContentTypesByConfiguredProperties(RuntimeHelper.GetSharePointVersion(OperationContext.Context)).GetValidContentTypes(false);
             var contentTypeList = contentTypeCollection as IList<ContentType> ?? contentTypeCollection.ToList();
 
             // A single valid content type is treated as no split and gives no CONTENTTYPE rows.
@@ -501,18 +536,18 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
         {
             if (list.IsCalendarList())
             {
-                if (field.InternalName.Equals(KnownConsts.FieldNames.ParticipantsPicker) ||
+                if (field.InternalName.Equals(FieldInternalName.ParticipantsPicker) ||
                     field.InternalName.Equals("ParticipantsPicker_Value") ||
-                    field.InternalName.Equals(KnownConsts.FieldNames.Facilities) ||
-                    field.InternalName.Equals(KnownConsts.FieldNames.FreeBusy) ||
-                    field.InternalName.Equals(KnownConsts.FieldNames.Overbook))
+                    field.InternalName.Equals(FieldInternalName.Facilities) ||
+                    field.InternalName.Equals(FieldInternalName.FreeBusy) ||
+                    field.InternalName.Equals(FieldInternalName.Overbook))
                     return false;
             }
             if (list.IsContactList())
             {
-                if (field.InternalName.Equals(KnownConsts.FieldNames.LastNamePhonetic) ||
-                    field.InternalName.Equals(KnownConsts.FieldNames.FirstNamePhonetic) ||
-                    field.InternalName.Equals(KnownConsts.FieldNames.CompanyPhonetic))
+                if (field.InternalName.Equals(FieldInternalName.LastNamePhonetic) ||
+                    field.InternalName.Equals(FieldInternalName.FirstNamePhonetic) ||
+                    field.InternalName.Equals(FieldInternalName.CompanyPhonetic))
                     return false;
             }
 
@@ -838,7 +873,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
                     // returned groups whose provider name equals it (case-insensitive) are kept.
                     var realm = ((listItem.ParentList.ParentWeb).Context as ClientContext).Web.Title;
                     var smartObjectName = "UMGroup";
-                    var methodName = KnownConsts.OperationMethods.GetGroups;
+                    var methodName = GroupMethod.GetGroups;
                     var generatedGroupTable = ExecuteSmartObjectListMethod(smartObjectName, methodName, connectionString, new Dictionary<string, string>
                     {
                         {"labelName", k2Label},
@@ -980,7 +1015,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
             var K2list = K2List.CreateNew(K2ListStr);
             // The hash is taken over the SchemaXml property, so any schema change gives a
             // different value, which callers can compare to detect drift.
-            var listSchemaHashCode = K2list.GetProperty<string>("SchemaXml").GetSchemaHashCode();
+            var listSchemaHashCode = GetSchemaHashCode(K2list.GetProperty<string>("SchemaXml"));
 
             var resultTable = new DataTable("resultTable") { Locale = CultureInfo.InvariantCulture, Columns = { { "ListSchemaHash", typeof(string) } } };
             var newResultRow = resultTable.NewRow();
@@ -1104,12 +1139,12 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
                 jsonResult.ContentTypes.Add(new K2ContentType { { KnownConsts.Title, contentTypeTitle }, { KnownConsts.Inputs, false } });
             }
 
-            foreach (var unsupportedFieldTitle in list.Fields.GetUnsupportedFields(OperationContext.Context.GetSharePointVersion()))
+            foreach (var unsupportedFieldTitle in list.Fields.GetUnsupportedFields(RuntimeHelper.GetSharePointVersion(OperationContext.Context)))
             {
                 jsonResult.Fields.Add(new K2Field { { KnownConsts.Title, unsupportedFieldTitle.Title }, { KnownConsts.Supported, false } });
             }
 
-            foreach (var unsupportedContentTypeTitle in list.ContentTypes.GetUnsupportedContentTypes(OperationContext.Context.GetSharePointVersion()))
+            foreach (var unsupportedContentTypeTitle in list.ContentTypes.GetUnsupportedContentTypes(RuntimeHelper.GetSharePointVersion(OperationContext.Context)))
             {
                 jsonResult.ContentTypes.Add(new K2ContentType { { KnownConsts.Title, unsupportedContentTypeTitle.Name }, { KnownConsts.Supported, false } });
             }
@@ -1135,7 +1170,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
             var k2List = K2List.CreateNew(jsonList);
             // Filters against Version16 regardless of the connected server.
             var supportedContentTypes = k2List.ContentTypes.ToList().FilterContentTypesByConfiguredProperties(SharePointVersion.Version16);
-            k2List.ContentTypes = new HashSet<K2ContentType>(supportedContentTypes.GetValidContentTypes());
+            k2List.ContentTypes = new HashSet<K2ContentType>(supportedContentTypes.GetValidContentTypes(false));
 
             var resultTable = new DataTable { Columns = { { PropertyDefinitions.JsonResult.Name, typeof(string) } } };
             var newResultRow = resultTable.NewRow();
@@ -1839,7 +1874,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
 
         private DataTable ExecuteGetContentTypesWithInvalidInputs()
         {
-            throw new NotImplementedException(string.Format(Resources.error_MethodObsolete, KnownConsts.K2AppMethods.IsFormsGenerationSupported));
+            throw new NotImplementedException(string.Format(Resources.error_MethodObsolete, K2ApplicationMethod.IsFormsGenerationSupported));
         }
 
         private DataTable ExecuteIsFormsGenerationSupported()

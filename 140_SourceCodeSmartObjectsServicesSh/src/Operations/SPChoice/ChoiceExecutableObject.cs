@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
-using SourceCode.SmartObjects.Services.SharePoint.Operations.ServiceObject;
 using SourceCode.SmartObjects.Services.SharePoint.Properties;
 using Field = Microsoft.SharePoint.Client.Field;
 

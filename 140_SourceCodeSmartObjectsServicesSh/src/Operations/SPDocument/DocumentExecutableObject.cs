@@ -466,7 +466,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument
                     // Only the last return property receives the display value; the first one is
                     // filled from ID above. This relies on the return property order set when the
                     // lookup method is defined.
-                    AddFieldValue(row, OperationContext.ServiceAssemblyBase.GetExecutingMethodReturnProperties().LastOrDefault(), item, addLookupId: false, displayColumnName: displayColumn);
+                    AddFieldValue(row, OperationContext.ServiceAssemblyBase.GetExecutingMethodReturnProperties().LastOrDefault(), item, false, displayColumn);
                     returnTable.Rows.Add(row);
                 }
             }

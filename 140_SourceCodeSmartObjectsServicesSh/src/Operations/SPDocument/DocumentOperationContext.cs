@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Microsoft.SharePoint.Client;
 using SourceCode.Logging;
 using SourceCode.SharePoint15.Client;
+using SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 using SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Base;

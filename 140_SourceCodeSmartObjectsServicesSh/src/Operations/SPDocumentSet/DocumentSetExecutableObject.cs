@@ -2,6 +2,8 @@
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocumentSet
 {
+    using SharePointService = SourceCode.SmartObjects.Services.SharePoint.SharePointService;
+    using ListItem = Microsoft.SharePoint.Client.ListItem;
     using System;
     using System.Collections.Generic;
     using System.Data;
@@ -371,7 +373,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocumentSet
         /// </summary>
         /// <param name="item">The List Item</param>
         /// <returns>A DataTable</returns>
-        private DataTable BuildLinkToItemTable(ListItem item)
+        private DataTable BuildLinkToItemTable(Microsoft.SharePoint.Client.ListItem item)
         {
             DataTable dt = new DataTable("ResultSet");
             DataRow newlyCreatedRow = dt.NewRow();

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using SourceCode.Logging;
 using SourceCode.SharePoint15.Client;
+using SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.ServiceBroker;
 

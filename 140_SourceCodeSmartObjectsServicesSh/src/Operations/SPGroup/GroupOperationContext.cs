@@ -4,7 +4,6 @@ using SourceCode.SharePoint15.Client;
 using SourceCode.SmartObjects.Services.SharePoint.Operations.SPItem.Generated;
 using SourceCode.SmartObjects.Services.SharePoint.Operations.SPItem.Plans;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
-using SourceCode.SmartObjects.Services.SharePoint.Operations.Extensions.Extend;
 using SourceCode.SmartObjects.Services.SharePoint.ExceptionManagement;
 using SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.SmartObjects.Services.SharePoint.SchemaManagement;

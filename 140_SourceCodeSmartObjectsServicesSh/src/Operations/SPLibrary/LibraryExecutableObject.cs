@@ -21,6 +21,7 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definitions.Pr
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPLibrary
 {
+    using SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.System;
     /// <summary>
     /// Runs the library operations of the data objects. Each method runs the prepared execution
     /// plan and turns the result into a data table whose columns come from the executing method's
@@ -615,7 +616,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPLibrary
                     // If neither collection matches, this builder reports "Document Library".
                     // CreateTableRowForFields reports "Custom List" in the same case.
                     dr[PropertyDefinitions.ListTemplate.Name] = listTemplateName ?? "Document Library";
-                    dr[PropertyDefinitions.RelativeUrl.Name] = list.RootFolder.ServerRelativeUrl.UnescapeUrl();
+                    dr[PropertyDefinitions.RelativeUrl.Name] = list.RootFolder.ServerRelativeUrl.UnEscapeUrl();
                     dr[PropertyDefinitions.EntityTypeName.Name] = list.EntityTypeName;
                     // The first entry of the root folder's content type order is treated as the
                     // default content type. The order must contain at least one entry.
@@ -662,7 +663,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPLibrary
                 // The parent web URL is reduced to a relative form and unescaped before it is
                 // stored as the subsite path.
                 var relativeUrl = list.ParentWebUrl.GetFormattedRelativeUrl(true, false);
-                dr[PropertyDefinitions.SubSiteRelativeUrl.Name] = relativeUrl.UnescapeUrl();
+                dr[PropertyDefinitions.SubSiteRelativeUrl.Name] = relativeUrl.UnEscapeUrl();
                 dr[PropertyDefinitions.Description.Name] = list.Description;
                 dr[PropertyDefinitions.ListTemplateId.Name] = list.BaseTemplate;
                 dr[PropertyDefinitions.BaseType.Name] = list.BaseType;
@@ -711,7 +712,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPLibrary
             // The absolute URL joins the connected site URL with the root folder's server-relative
             // URL.
             dr[PropertyDefinitions.Url.Name] = ConfigHelper.CombineUrlWithRelativeUrl(_context.ClientContext.Url, list.RootFolder.ServerRelativeUrl, true, true);
-            dr[PropertyDefinitions.RelativeUrl.Name] = list.RootFolder.ServerRelativeUrl.UnescapeUrl();
+            dr[PropertyDefinitions.RelativeUrl.Name] = list.RootFolder.ServerRelativeUrl.UnEscapeUrl();
 
             // Only List and Read fill these detail columns. For Create and Update they stay
             // DBNull.
@@ -724,10 +725,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPLibrary
                 // LastItemDeletedDate and LastItemModifiedDate below are converted the same way.
                 dr[PropertyDefinitions.Created.Name] = DateTimeFunctions.ConvertFromSharePointDateTime(list.Created, SharePointRegionalSettings.SharePointTimeZoneInfo.SharePointTimeZoneId);
                 dr[PropertyDefinitions.DefaultContentApprovalWorkflowId.Name] = list.DefaultContentApprovalWorkflowId;
-                dr[PropertyDefinitions.DefaultDisplayFormUrl.Name] = list.DefaultDisplayFormUrl.UnescapeUrl();
-                dr[PropertyDefinitions.DefaultEditFormUrl.Name] = list.DefaultEditFormUrl.UnescapeUrl();
-                dr[PropertyDefinitions.DefaultNewFormUrl.Name] = list.DefaultNewFormUrl.UnescapeUrl();
-                dr[PropertyDefinitions.DocumentTemplateUrl.Name] = list.DocumentTemplateUrl.UnescapeUrl();
+                dr[PropertyDefinitions.DefaultDisplayFormUrl.Name] = list.DefaultDisplayFormUrl.UnEscapeUrl();
+                dr[PropertyDefinitions.DefaultEditFormUrl.Name] = list.DefaultEditFormUrl.UnEscapeUrl();
+                dr[PropertyDefinitions.DefaultNewFormUrl.Name] = list.DefaultNewFormUrl.UnEscapeUrl();
+                dr[PropertyDefinitions.DocumentTemplateUrl.Name] = list.DocumentTemplateUrl.UnEscapeUrl();
                 dr[PropertyDefinitions.DraftVersionVisibility.Name] = list.DraftVersionVisibility;
                 dr[PropertyDefinitions.FolderCreationEnabled.Name] = list.EnableFolderCreation;
                 dr[PropertyDefinitions.MinorVersionsEnabled.Name] = list.EnableMinorVersions;
@@ -743,7 +744,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPLibrary
                 dr[PropertyDefinitions.MultipleDataList.Name] = list.MultipleDataList;
                 dr[PropertyDefinitions.NoCrawlEnabled.Name] = list.NoCrawl;
                 dr[PropertyDefinitions.OnQuickLaunch.Name] = list.OnQuickLaunch;
-                dr[PropertyDefinitions.ParentWebUrl.Name] = list.ParentWebUrl.UnescapeUrl();
+                dr[PropertyDefinitions.ParentWebUrl.Name] = list.ParentWebUrl.UnEscapeUrl();
                 dr[PropertyDefinitions.TemplateFeatureId.Name] = list.TemplateFeatureId;
                 // The support check runs only when the caller asked for this column, which avoids
                 // writing a column that may be absent from the schema.

@@ -957,7 +957,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList
                     // Lists whose template kind matches neither collection are reported as "Custom
                     // List".
                     row[PropertyDefinitions.ListTemplate.Name] = listTemplateName ?? "Custom List";
-                    row[PropertyDefinitions.RelativeUrl.Name] = list.RootFolder.ServerRelativeUrl.UnescapeUrl();
+                    row[PropertyDefinitions.RelativeUrl.Name] = list.RootFolder.ServerRelativeUrl.UnEscapeUrl();
                     row[PropertyDefinitions.EntityTypeName.Name] = list.EntityTypeName;
                     // The first entry in the root folder's content type order is taken as the
                     // default content type. When the order is empty, the column is left unset.
@@ -1020,7 +1020,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList
             // and base type columns below are for List, Read, Create and Update.
             if (type == MethodType.List || type == MethodType.Read || type == MethodType.Create || type == MethodType.Update)
             {
-                var subWebUrl = list.ParentWebUrl.GetFormattedRelativeUrl(true, false).UnescapeUrl();
+                var subWebUrl = list.ParentWebUrl.GetFormattedRelativeUrl(true, false).UnEscapeUrl();
                 newRow[PropertyDefinitions.SubSiteRelativeUrl.Name] = subWebUrl;
                 newRow[PropertyDefinitions.Description.Name] = list.Description;
                 newRow[PropertyDefinitions.ListTemplateId.Name] = list.BaseTemplate;
@@ -1065,7 +1065,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList
             // The absolute URL is the client context's site URL combined with the root folder's
             // server-relative URL.
             newRow[PropertyDefinitions.Url.Name] = ConfigHelper.CombineUrlWithRelativeUrl(_context.ClientContext.Url, list.RootFolder.ServerRelativeUrl, true, true);
-            newRow[PropertyDefinitions.RelativeUrl.Name] = list.RootFolder.ServerRelativeUrl.UnescapeUrl();
+            newRow[PropertyDefinitions.RelativeUrl.Name] = list.RootFolder.ServerRelativeUrl.UnEscapeUrl();
             // The wider property set is only for List and Read; lists returned by Create and
             // Update do not fill these columns.
             if (type == MethodType.List || type == MethodType.Read)
@@ -1075,12 +1075,12 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList
                 // List dates are converted from the server's stored value using the server's
                 // regional time zone.
                 newRow[PropertyDefinitions.Created.Name] =
-                    list.Created.ConvertFromSharePointDateTime(SharePointRegionalSettings.SharePointTimeZoneInfo.SharePointTimeZoneId);
+                    DateTimeFunctions.ConvertFromSharePointDateTime(list.Created, SharePointRegionalSettings.SharePointTimeZoneInfo.SharePointTimeZoneId);
                 newRow[PropertyDefinitions.DefaultContentApprovalWorkflowId.Name] = list.DefaultContentApprovalWorkflowId;
-                newRow[PropertyDefinitions.DefaultDisplayFormUrl.Name] = list.DefaultDisplayFormUrl.UnescapeUrl();
-                newRow[PropertyDefinitions.DefaultEditFormUrl.Name] = list.DefaultEditFormUrl.UnescapeUrl();
-                newRow[PropertyDefinitions.DefaultNewFormUrl.Name] = list.DefaultNewFormUrl.UnescapeUrl();
-                newRow[PropertyDefinitions.DocumentTemplateUrl.Name] = list.DocumentTemplateUrl.UnescapeUrl();
+                newRow[PropertyDefinitions.DefaultDisplayFormUrl.Name] = list.DefaultDisplayFormUrl.UnEscapeUrl();
+                newRow[PropertyDefinitions.DefaultEditFormUrl.Name] = list.DefaultEditFormUrl.UnEscapeUrl();
+                newRow[PropertyDefinitions.DefaultNewFormUrl.Name] = list.DefaultNewFormUrl.UnEscapeUrl();
+                newRow[PropertyDefinitions.DocumentTemplateUrl.Name] = list.DocumentTemplateUrl.UnEscapeUrl();
                 newRow[PropertyDefinitions.DraftVersionVisibility.Name] = list.DraftVersionVisibility;
                 newRow[PropertyDefinitions.AttachmentsEnabled.Name] = list.EnableAttachments;
                 newRow[PropertyDefinitions.FolderCreationEnabled.Name] = list.EnableFolderCreation;
@@ -1092,13 +1092,13 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList
                 newRow[PropertyDefinitions.IsCatalog.Name] = list.IsCatalog;
                 newRow[PropertyDefinitions.ItemCount.Name] = list.ItemCount;
                 newRow[PropertyDefinitions.LastItemDeletedDate.Name] =
-                    list.LastItemDeletedDate.ConvertFromSharePointDateTime(SharePointRegionalSettings.SharePointTimeZoneInfo.SharePointTimeZoneId);
+                    DateTimeFunctions.ConvertFromSharePointDateTime(list.LastItemDeletedDate, SharePointRegionalSettings.SharePointTimeZoneInfo.SharePointTimeZoneId);
                 newRow[PropertyDefinitions.LastItemModifiedDate.Name] =
-                    list.LastItemModifiedDate.ConvertFromSharePointDateTime(SharePointRegionalSettings.SharePointTimeZoneInfo.SharePointTimeZoneId);
+                    DateTimeFunctions.ConvertFromSharePointDateTime(list.LastItemModifiedDate, SharePointRegionalSettings.SharePointTimeZoneInfo.SharePointTimeZoneId);
                 newRow[PropertyDefinitions.MultipleDataList.Name] = list.MultipleDataList;
                 newRow[PropertyDefinitions.NoCrawlEnabled.Name] = list.NoCrawl;
                 newRow[PropertyDefinitions.OnQuickLaunch.Name] = list.OnQuickLaunch;
-                newRow[PropertyDefinitions.ParentWebUrl.Name] = list.ParentWebUrl.UnescapeUrl();
+                newRow[PropertyDefinitions.ParentWebUrl.Name] = list.ParentWebUrl.UnEscapeUrl();
                 newRow[PropertyDefinitions.TemplateFeatureId.Name] = list.TemplateFeatureId;
                 // The support check runs only when the method returns that property, so methods
                 // without it skip the version lookup.

@@ -96,7 +96,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem
             if (RecurrenceId.TryParse(ServiceObjectHelper.GetProperty("ID", inputs).Value.ToString(), out RecurrenceId recId)
                 && recId is RecurrenceIdException)
             {
-                AddAttachmentsListResultTable(resultTable, recId.MasterSeriesItemID, functions.GetAttachmentsList(recId.MasterSeriesItemID), returns);
+                AddAttachmentsListResultTable(resultTable, ((RecurrenceIdException)recId).MasterSeriesItemID, functions.GetAttachmentsList(((RecurrenceIdException)recId).MasterSeriesItemID), returns);
             }
 
             return resultTable;
@@ -197,7 +197,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem
             {
                 if (RecurrenceId.TryParse(str, out RecurrenceId recId))
                 {
-                    return recId.ID;
+                    return recId.ItemId;
                 }
 
                 // Every caller logs under the same method name, not just the attachments-list
@@ -895,6 +895,135 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem
             }
         }
         
+        /// <summary>
+        /// A read of one item by its key field, returning every field of the item.
+        /// </summary>
+        ServiceObjects.Method DefineGetListItemMethod(string displayName, string keyFieldName, string methodName)
+        {
+            var method = new ServiceObjects.Method(methodName);
+
+            method.Type = MethodType.Read;
+
+            method.MetaData.DisplayName = displayName;
+
+            if (SharePointService.Configuration.Dynamic)
+                method.MethodParameters.Create(ServiceObjectHelper.SiteUrlParameter());
+
+            var keyField = SmoSPFields.First(field => field.InternalName.Equals(keyFieldName));
+
+            method.Validation.RequiredProperties.Add(keyField.GetProperty());
+            method.InputProperties.Add(keyField.GetProperty());
+
+            foreach (var smoField in SmoSPFields)
+                method.ReturnProperties.Add(smoField.GetProperty());
+
+            return method;
+        }
+
+        /// <summary>
+        /// A list of the items, filtered by any field, returning every field.
+        /// </summary>
+        ServiceObjects.Method DefineGetListItemsMethod()
+        {
+            var method = new ServiceObjects.Method("GetListItems");
+
+            method.Type = MethodType.List;
+
+            method.MetaData.DisplayName = List.BaseTemplate == 106 ? Resources.label_GetCalendarItems : Resources.label_GetListItems;
+
+            if (SharePointService.Configuration.Dynamic)
+            {
+                method.AddDynamicParameters();
+            }
+
+            foreach (var smoField in SmoSPFields)
+            {
+                method.InputProperties.Add(smoField.GetProperty());
+                method.ReturnProperties.Add(smoField.GetProperty());
+            }
+
+            return method;
+        }
+
+        /// <summary>
+        /// Creation takes every writable field; the new item's ID and link are returned.
+        /// </summary>
+        ServiceObjects.Method DefineCreateListItemMethod(string displayName)
+        {
+            var method = new ServiceObjects.Method("CreateListItem");
+
+            method.Type = MethodType.Create;
+
+            method.MetaData.DisplayName = displayName;
+
+            if (SharePointService.Configuration.Dynamic)
+                method.MethodParameters.Create(ServiceObjectHelper.SiteUrlParameter());
+
+            foreach (var smoField in SmoSPFields.Where(field => !field.ReadOnly))
+            {
+                method.InputProperties.Add(smoField.GetProperty());
+
+                if (smoField.Required)
+                    method.Validation.RequiredProperties.Add(smoField.GetProperty());
+            }
+
+            AddIdAndLinkReturnProperties(method);
+
+            return method;
+        }
+
+        /// <summary>
+        /// An update is keyed by ID (BdcIdentity on template 600) and takes every writable field.
+        /// </summary>
+        ServiceObjects.Method DefineUpdateListItemMethod(string displayName)
+        {
+            var method = new ServiceObjects.Method("UpdateListItem");
+
+            method.Type = MethodType.Update;
+
+            method.MetaData.DisplayName = displayName;
+
+            if (SharePointService.Configuration.Dynamic)
+                method.MethodParameters.Create(ServiceObjectHelper.SiteUrlParameter());
+
+            string identifierName = List.BaseTemplate.Equals(600) ? "BdcIdentity" : "ID";
+            var identifer = SmoSPFields.First(field => field.InternalName.Equals(identifierName));
+
+            method.Validation.RequiredProperties.Add(identifer.GetProperty());
+            method.InputProperties.Add(identifer.GetProperty());
+
+            foreach (var smoField in SmoSPFields.Where(field => !field.ReadOnly && !field.InternalName.Equals(identifierName)))
+                method.InputProperties.Add(smoField.GetProperty());
+
+            return method;
+        }
+
+        /// <summary>
+        /// Approval takes the item ID, the moderation status (a ContentApprovalTypes name) and a
+        /// comment, which ExecuteApproveContent reads.
+        /// </summary>
+        ServiceObjects.Method DefineApproveContentMethod()
+        {
+            var method = new ServiceObjects.Method("ApproveContent");
+
+            method.Type = MethodType.Execute;
+
+            method.MetaData.DisplayName = Resources.label_ApproveContent;
+
+            if (SharePointService.Configuration.Dynamic)
+                method.MethodParameters.Create(ServiceObjectHelper.SiteUrlParameter());
+
+            foreach (var name in new[] { "ID", "_ModerationStatus", "_ModerationComments" })
+            {
+                var smoField = SmoSPFields.First(field => field.InternalName.Equals(name));
+                method.InputProperties.Add(smoField.GetProperty());
+                if (!name.Equals("_ModerationComments"))
+                    method.Validation.RequiredProperties.Add(smoField.GetProperty());
+            }
+
+            return method;
+        }
+
         ServiceObjects.Method DefineDeleteListItemMethod()
         {
             switch (List.BaseTemplate)

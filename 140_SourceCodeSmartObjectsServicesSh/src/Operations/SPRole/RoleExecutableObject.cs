@@ -7,10 +7,10 @@ using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 using SourceCode.SmartObjects.Services.SharePoint.Properties;
 using SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.ServiceSDK;
-using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPRole
 {
+    using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
 	///<inheritdoc cref="IExecutableObject"/>
 	public class RoleExecutableObject : IExecutableObject
 	{

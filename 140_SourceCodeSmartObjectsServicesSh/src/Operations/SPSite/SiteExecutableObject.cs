@@ -18,6 +18,9 @@ using System.Linq;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite
 {
+    using SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.System;
+    using MethodType = SourceCode.SmartObjects.Services.ServiceSDK.Types.MethodType;
+    using RegionalSettings = SourceCode.SharePoint15.Client.Shared.RegionalSettings;
     public class SiteExecutableObject : IExecutableObject
     {
         public IOperationContext OperationContext { get; set; }
@@ -227,7 +230,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite
             // formatted again afterwards, so both follow the same slash convention as in
             // CreateSubWebTableRows.
             string parentPath = RuntimeHelper.GetSiteParentWebServerRelativeUrl(newWeb.ServerRelativeUrl.GetFormattedRelativeUrl(true, false)).GetFormattedRelativeUrl(true, false);
-            dr[PropertyDefinitions.SubSiteRelativeUrl.Name] = parentPath.UnescapeUrl();
+            dr[PropertyDefinitions.SubSiteRelativeUrl.Name] = parentPath.UnEscapeUrl();
             returnTable.Rows.Add(dr);
             return returnTable;
         }
@@ -366,8 +369,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite
             dr[PropertyDefinitions.Title.Name] = web.Title;
             dr[PropertyDefinitions.Description.Name] = web.Description;
             dr[PropertyDefinitions.InheritPermissions.Name] = !web.HasUniqueRoleAssignments;
-            dr[PropertyDefinitions.Url.Name] = web.Url.UnescapeUrl();
-            dr[PropertyDefinitions.SubSiteRelativeUrl.Name] = serverRelativeUrl.UnescapeUrl();
+            dr[PropertyDefinitions.Url.Name] = web.Url.UnEscapeUrl();
+            dr[PropertyDefinitions.SubSiteRelativeUrl.Name] = serverRelativeUrl.UnEscapeUrl();
             dr[PropertyDefinitions.WebTemplate.Name] = web.WebTemplate;
             dt.Rows.Add(dr);
         }
@@ -390,8 +393,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite
             dr[PropertyDefinitions.Id.Name] = web.Id;
             dr[PropertyDefinitions.Title.Name] = web.Title;
             dr[PropertyDefinitions.Description.Name] = web.Description;
-            dr[PropertyDefinitions.Url.Name] = web.Url.UnescapeUrl();
-            dr[PropertyDefinitions.SubSiteRelativeUrl.Name] = serverRelativeUrl.UnescapeUrl();
+            dr[PropertyDefinitions.Url.Name] = web.Url.UnEscapeUrl();
+            dr[PropertyDefinitions.SubSiteRelativeUrl.Name] = serverRelativeUrl.UnEscapeUrl();
             dr[PropertyDefinitions.WebTemplate.Name] = web.WebTemplate;
             dt.Rows.Add(dr);
         }
@@ -421,9 +424,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite
             dr[PropertyDefinitions.Title.Name] = web.Title;
             dr[PropertyDefinitions.Description.Name] = web.Description;
             dr[PropertyDefinitions.InheritPermissions.Name] = !web.HasUniqueRoleAssignments;
-            dr[PropertyDefinitions.Url.Name] = web.Url.UnescapeUrl();
-            dr[PropertyDefinitions.RelativeUrl.Name] = relativeUrl.UnescapeUrl();
-            dr[PropertyDefinitions.SubSiteRelativeUrl.Name] = parentPath.UnescapeUrl();
+            dr[PropertyDefinitions.Url.Name] = web.Url.UnEscapeUrl();
+            dr[PropertyDefinitions.RelativeUrl.Name] = relativeUrl.UnEscapeUrl();
+            dr[PropertyDefinitions.SubSiteRelativeUrl.Name] = parentPath.UnEscapeUrl();
             dt.Rows.Add(dr);
         }
 

@@ -3,7 +3,6 @@ using System.Data;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 using Properties = SourceCode.SmartObjects.Services.SharePoint.Properties;
 using CSOM = SourceCode.SharePoint15.Client.CSOMFunctions;
-using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
 using System.Collections.Generic;
 using System.Globalization;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
@@ -12,6 +11,7 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.System.Gen
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSiteCollection
 {
+    using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
 	/// <summary>
 	/// Class to create site collection and delete site collection objects
 	/// </summary>
@@ -108,12 +108,12 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSiteCollectio
 				url: url,
 				title: title,
 				description: description,
-				LCID: CultureInfo.CurrentUICulture.LCID,
-				template: webTemplate,
-				ownerLoginName: ownerLoginName,
+				lcid: CultureInfo.CurrentUICulture.LCID,
+				webTemplateIdOrName: webTemplate,
+				ownerLogin: ownerLoginName,
 				ownerName: ownerName,
 				ownerEmail: ownerEmail,
-				secondaryContact: string.Empty, secondaryEmail: string.Empty); ;
+				portalUrl: string.Empty, portalName: string.Empty); ;
 		}
 		private void CallDeleteMethod()
 		{

@@ -42,12 +42,12 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.SPConfig
 
         internal ListExpressionFilter(IK2List list)
         {
-            AllowContentTypes = list.GetProperty<string>(nameof(list.AllowContentTypes));
-            BaseType = list.GetProperty<string>(nameof(list.BaseType));
-            BaseTemplate = list.GetProperty<string>(nameof(list.BaseTemplate));
-            Id = list.GetProperty<string>(nameof(list.Id));
-            Hidden = list.GetProperty<string>(nameof(list.Hidden));
-            Title = list.GetProperty<string>(nameof(list.Title));
+            AllowContentTypes = list.GetProperty<string>("AllowContentTypes");
+            BaseType = list.GetProperty<string>("BaseType");
+            BaseTemplate = list.GetProperty<string>("BaseTemplate");
+            Id = list.GetProperty<string>("Id");
+            Hidden = list.GetProperty<string>("Hidden");
+            Title = list.GetProperty<string>("Title");
             // The root folder is read through K2Object, so RootFolder must be a K2Object or the
             // cast throws.
             RootFolderServerRelativeUrl = ((K2Object)list.RootFolder).GetProperty<string>("ServerRelativeUrl");

@@ -9,6 +9,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.SPConfig
         Version15,
         Version15Compatibility,
         Version16,
-        Unknown
+        Unknown,
+        SharePoint2010 = Version14,
+        Client14 = Version14
     }
 }

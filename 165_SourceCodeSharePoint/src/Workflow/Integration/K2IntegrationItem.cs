@@ -383,12 +383,12 @@ namespace SourceCode.SharePoint.Workflow.Integration
                 }
             }
 
-            if (spListItem["Associations"] != null)
+            if (Lists.CheckFieldExists(spListItem.Fields, "Associations") && spListItem["Associations"] != null)
             {
                 this.Associations = spListItem["Associations"].ToString();
             }
 
-            if (spListItem["FormsTechnology"] != null)
+            if (Lists.CheckFieldExists(spListItem.Fields, "FormsTechnology") && spListItem["FormsTechnology"] != null)
             {
                 this.FormsTechnology = spListItem["FormsTechnology"].ToString();
             }          

@@ -3,7 +3,7 @@ using System.Linq;
 using SourceCode.Logging;
 using SourceCode.SmartObjects.Services.K2Management.Extensions;
 using SourceCode.SmartObjects.Services.K2Management.Properties;
-using SourceCode.SmartObjects.Services.K2Management.Services.Log;
+using static SourceCode.SmartObjects.Services.K2Management.Services.Log;
 
 namespace SourceCode.SmartObjects.Services.K2Management.Hosting.Client
 {

@@ -33,7 +33,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Model.Cache
             using (var managedCon = new K2Connection<SmartObjectManagementServer>(_brokerBase))
             {
                 // ToDictionary throws if the server returns two entries with the same Guid.
-                return new ConcurrentDictionary<Guid, SmartObjectInfo>(managedCon.Server.GetSmartObjects().SmartObjectList.ToDictionary(i => i.Guid, i => i));
+                return new ConcurrentDictionary<Guid, SmartObjectInfo>(managedCon.Server.GetSmartObjects().SmartObjects.ToDictionary(i => i.Guid, i => i));
             }
         }
     }

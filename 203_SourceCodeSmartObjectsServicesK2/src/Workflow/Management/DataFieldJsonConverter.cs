@@ -9,7 +9,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
   {
     #region Constants
     /// <summary>
-    /// These are the JSON property names for a data field. None of them is read in this class.
+    /// These are the JSON property names for a data field, which ReadJson reads.
     /// </summary>
     const string DataFieldName = "Name";
     const string DataFieldType = "Type";
@@ -48,9 +48,26 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
     /// </value>
     public override bool CanRead
     {
-      // CanRead is true, but ReadJson is not overridden here, so reading depends on the base
-      // class.
       get { return true; }
+    }
+
+    /// <summary>
+    /// Reads a data field from its name, type and value; a value that is not text (such as a
+    /// number or an object) is kept as its JSON text.
+    /// </summary>
+    public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+    {
+      if (reader.TokenType == JsonToken.Null)
+        return null;
+
+      var item = JObject.Load(reader);
+      var value = item[DataFieldValue];
+      return new DataField
+      {
+        Name = (string)item[DataFieldName],
+        Type = (string)item[DataFieldType],
+        Value = value == null || value.Type == JTokenType.Null ? null : value.Type == JTokenType.String ? (string)value : value.ToString(Formatting.None)
+      };
     }
 
     /// <summary>

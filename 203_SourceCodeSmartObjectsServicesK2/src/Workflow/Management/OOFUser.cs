@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using SourceCode.Workflow.Management;
 using SourceCode.Workflow.Management.OOF;
+using User = SourceCode.Workflow.Management.OOF.User;
 
 namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
 {
@@ -26,7 +27,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
             {
                 FQN = oofUser.FQN,
                 ID = oofUser.ID,
-                Status = oofUser.Status == SourceCode.Workflow.Management.UserStatuses.AwayFromOffice
+                Status = oofUser.Status == SourceCode.Workflow.Management.UserStatuses.OOF
             };
         }
 
@@ -73,7 +74,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
         /// </summary>
         internal SourceCode.Workflow.Client.UserStatuses GetClientUserStatuses()
         {
-            return Status ? SourceCode.Workflow.Client.UserStatuses.AwayFromOffice : SourceCode.Workflow.Client.UserStatuses.Available;
+            return Status ? SourceCode.Workflow.Client.UserStatuses.OOF : SourceCode.Workflow.Client.UserStatuses.Available;
         }
 
         /// <summary>
@@ -98,7 +99,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
 
         internal SourceCode.Workflow.Management.UserStatuses GetManagementUserStatuses()
         {
-            return Status ? SourceCode.Workflow.Management.UserStatuses.AwayFromOffice : SourceCode.Workflow.Management.UserStatuses.Available;
+            return Status ? SourceCode.Workflow.Management.UserStatuses.OOF : SourceCode.Workflow.Management.UserStatuses.Available;
         }
     }
 }

@@ -8,7 +8,7 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using SourceCode.WebDesigner.DesignerPlugin.Sharepoint;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer;
 using System.Windows.Browser;
 using Sourcecode.WebDesigner.Designer.MVC;

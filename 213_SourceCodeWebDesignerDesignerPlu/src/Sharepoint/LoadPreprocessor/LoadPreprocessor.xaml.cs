@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using SourceCode.WebDesigner.DesignerPlugin;
 using Sourcecode.WebDesigner.Designer;
-using Sourcecode.WebDesigner.Designer.Page;
+using static Sourcecode.WebDesigner.Designer.Page;
 using System.Xml.Linq;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using SourceCode.WebDesigner.Designer.ObjectModel.Process;

@@ -2,7 +2,7 @@ namespace SourceCode.Workflow.Common.SharePoint.ProcessFields
 {
     /// <summary>
     /// The kinds of SharePoint item a process field describes; the name is written in the Type
-    /// attribute of the field's Items root (empty for any kind).
+    /// attribute of the field's Items root (empty for any kind, and for a group).
     /// </summary>
     public enum ItemTypes
     {
@@ -20,6 +20,7 @@ namespace SourceCode.Workflow.Common.SharePoint.ProcessFields
         ListItems,
         Records,
         StartDate,
-        DueDate
+        DueDate,
+        Group
     }
 }

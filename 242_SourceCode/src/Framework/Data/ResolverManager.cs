@@ -110,7 +110,15 @@ namespace SourceCode.Framework.Data
 				Fill(complexResolver.Returns, returns);
 			}
 
-			object value = resolver.GetValue(RuntimeDataBuilder.GetData(element), valueInfo);
+			object value;
+			try
+			{
+				value = resolver.GetValue(RuntimeDataBuilder.GetData(element), valueInfo);
+			}
+			catch (Exception e) when (!(e is GetValueException))
+			{
+				throw new GetValueException(string.Format("The resolver '{0}' could not resolve its value.", resolverId), e);
+			}
 
 			if (complexResolver != null)
 			{

@@ -40,5 +40,14 @@ namespace SourceCode.Security.Windows
                 factory.Abort();
             }
         }
+
+        /// <summary>
+        /// The impersonation level of the given Windows token.
+        /// </summary>
+        public static TokenImpersonationLevel GetTokenLevel(IntPtr token)
+        {
+            using (WindowsIdentity identity = new WindowsIdentity(token))
+                return identity.ImpersonationLevel;
+        }
     }
 }

@@ -17,6 +17,9 @@ using SourceCode.Forms.Controls.Web.ControlPack.Common.Properties;
 
 namespace SourceCode.Forms.Controls.Web.ControlPack.Common
 {
+    using Logging = SourceCode.Forms.Utilities.Logging;
+    using Resources = SourceCode.Forms.Controls.Web.ControlPack.Common.Properties.Resources;
+
     /// <summary>
     /// This provides a way to handle exceptions in a format that is usable to control developers.
     /// </summary>

@@ -2,6 +2,7 @@ using SourceCode.Forms.Controls.Web.ControlPack.Common.Properties;
 using SourceCode.Forms.Controls.Web.SDK.Utilities;
 using System;
 using System.Xml;
+using SourceCode.Forms.Controls.Web.Utilities;
 
 namespace SourceCode.Forms.Controls.Web.ControlPack.Common
 {

@@ -334,7 +334,7 @@ namespace SourceCode.Workflow.Wizards.DesignTemplateUpgrade.Pages
   		ItemHasBeenSelected(trvItems.Items[0] as CheckableTreeItem, ref isChecked);
 			if( isChecked )
 			{
-				ModalWindowButtonTypes result = WizardHost.ModalWindow.ShowMessage(
+				ModalWindowButtonTypes result = VisualDesigners.WizardHost.ModalWindow.ShowMessage(
 					Wizard.Host.WindowHandle,
 					ModalWindowIconTypes.Question,
 					Resources.UpgradeTemplatesMessageHeader,
@@ -370,7 +370,7 @@ namespace SourceCode.Workflow.Wizards.DesignTemplateUpgrade.Pages
 			}
 			else
 			{
-				ModalWindowButtonTypes result = WizardHost.ModalWindow.ShowMessage(
+				ModalWindowButtonTypes result = VisualDesigners.WizardHost.ModalWindow.ShowMessage(
 					Wizard.Host.WindowHandle,
 					ModalWindowIconTypes.Question,
 					Resources.UpgradeTemplatesMessageHeader,

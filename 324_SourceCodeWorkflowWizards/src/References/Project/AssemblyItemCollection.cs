@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using SourceCode.Framework;
-using SourceCode.Framework.Fusion;
+using static SourceCode.Framework.Fusion;
 using System.Reflection;
 
 namespace SourceCode.Workflow.Wizards.References.Project

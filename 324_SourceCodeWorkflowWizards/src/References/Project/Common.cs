@@ -191,7 +191,7 @@ namespace SourceCode.Workflow.Wizards.References.Project
 			}
 
 			// This uses the static WizardHost; it throws if Execute has not yet given it a host.
-			return WizardHost.ModalWindow.ShowMessage(parent, icon, iconCaption, message, buttons);
+			return VisualDesigners.WizardHost.ModalWindow.ShowMessage(parent, icon, iconCaption, message, buttons);
 		}
 
 		/// <summary>
@@ -227,7 +227,7 @@ namespace SourceCode.Workflow.Wizards.References.Project
 					break;
 			}
 
-			return WizardHost.ModalWindow.ShowMessage(parentWindowHandle, icon, iconCaption, message, additionalInfo, new ModalWindowButtonTypes[] { ModalWindowButtonTypes.OK });
+			return VisualDesigners.WizardHost.ModalWindow.ShowMessage(parentWindowHandle, icon, iconCaption, message, additionalInfo, new ModalWindowButtonTypes[] { ModalWindowButtonTypes.OK });
 		}
 
 		/// <summary>
@@ -273,7 +273,7 @@ namespace SourceCode.Workflow.Wizards.References.Project
 					break;
 			}
 
-			return WizardHost.ModalWindow.ShowMessage(parentWindowHandle, icon, iconCaption, message, buttons);
+			return VisualDesigners.WizardHost.ModalWindow.ShowMessage(parentWindowHandle, icon, iconCaption, message, buttons);
 		}
 
 		/// <summary>
@@ -288,7 +288,7 @@ namespace SourceCode.Workflow.Wizards.References.Project
 				IModalWindow theModalWindow = null;
 				// The window is sized to the canvas's Width and Height, so both must be set before
 				// this call.
-				theModalWindow = WizardHost.ModalWindow.ShowModalWindow(parentWindowHandle, referenceCanvas,
+				theModalWindow = VisualDesigners.WizardHost.ModalWindow.ShowModalWindow(parentWindowHandle, referenceCanvas,
 					new Size(referenceCanvas.Width, referenceCanvas.Height), false);
 
 				theModalWindow.SetTitle(referenceCanvas.PopupTitleString);

@@ -175,7 +175,7 @@ namespace SourceCode.Workflow.Wizards.References.Project
             try
             {
                 IModalWindow modalWindow = null;
-                modalWindow = WizardHost.ModalWindow.ShowModalWindow(_windowHandle, this.ServiceAdvancedWindow,
+                modalWindow = VisualDesigners.WizardHost.ModalWindow.ShowModalWindow(_windowHandle, this.ServiceAdvancedWindow,
                     new Size(this.ServiceAdvancedWindow.Width, this.ServiceAdvancedWindow.Height), false);
                 modalWindow.SetTitle("Configure Service Reference");
                 modalWindow.CreateButtonArea(true);

@@ -72,6 +72,44 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
         }
 
         /// <summary>
+        /// The plan step for the earlier versions of the file of the plan's ListItem.
+        /// </summary>
+        public FileVersionCollection GetVersions(IClientExecutionPlanContext clientExecutionPlanContext)
+        {
+            return GetVersions(PlanFile(clientExecutionPlanContext));
+        }
+
+        /// <summary>
+        /// The plan step for the version with the plan's VersionLabel of the file of its ListItem.
+        /// </summary>
+        public K2FileVersion GetVersion(IClientExecutionPlanContext clientExecutionPlanContext)
+        {
+            return GetVersion(PlanFile(clientExecutionPlanContext), (string)clientExecutionPlanContext.PlanData.VersionLabel);
+        }
+
+        /// <summary>
+        /// The plan step that restores the version with the plan's VersionLabel.
+        /// </summary>
+        public void RestoreVersion(IClientExecutionPlanContext clientExecutionPlanContext)
+        {
+            RestoreVersion(PlanFile(clientExecutionPlanContext), (string)clientExecutionPlanContext.PlanData.VersionLabel);
+        }
+
+        /// <summary>
+        /// The plan step that deletes the version with the plan's VersionLabel.
+        /// </summary>
+        public void DeleteVersion(IClientExecutionPlanContext clientExecutionPlanContext)
+        {
+            DeleteVersion(PlanFile(clientExecutionPlanContext), (string)clientExecutionPlanContext.PlanData.VersionLabel);
+        }
+
+        private File PlanFile(IClientExecutionPlanContext clientExecutionPlanContext)
+        {
+            Context = clientExecutionPlanContext.Context;
+            return ((ListItem)clientExecutionPlanContext.PlanData.ListItem).File;
+        }
+
+        /// <summary>
         /// The values of item that its copy in a list with destinationFields can take: writable,
         /// visible fields other than attachments and the content type that the item has a value
         /// for; several lookup values go as one "id;id;" text.

@@ -21,6 +21,16 @@ namespace SourceCode.SharePoint15.Client.Shared.REST
             return ToDictionary(entity);
         }
 
+        /// <summary>
+        /// The entities of a collection held under the given property (its "results"), each as
+        /// its properties; null when the property holds no collection.
+        /// </summary>
+        public static List<Dictionary<string, object>> ParseMultiLevelJSONResult(JObject response, string collectionPropertyName)
+        {
+            var collection = response[collectionPropertyName] as JArray;
+            return collection?.OfType<JObject>().Select(entity => entity.ToObject<Dictionary<string, object>>()).ToList();
+        }
+
         internal static Dictionary<string, object> ToDictionary(JObject entity)
         {
             return entity.Properties()

@@ -32,6 +32,12 @@ namespace SourceCode.SharePoint15.Client.Shared.RecurrenceDates
             {
                 recurrenceId = new RecurrenceIdNormal(itemId, parts[2]);
             }
+            else if (parts.Length == 3 && parts[1] == "1"
+                && int.TryParse(parts[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out itemId)
+                && int.TryParse(parts[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out int masterSeriesItemID))
+            {
+                recurrenceId = new RecurrenceIdException(itemId, masterSeriesItemID);
+            }
 
             return recurrenceId != null;
         }

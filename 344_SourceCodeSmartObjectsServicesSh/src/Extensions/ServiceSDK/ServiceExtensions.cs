@@ -16,7 +16,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.Servic
         /// <param name="servicePropertyName">Name of the service property.</param>
         /// <param name="defaultValue">The value to return if the service property is not defined.</param>
         /// <returns>A <see cref="string"/> representing the service configuration property value.</returns>
-        public static string GetServicePropertyValue(this Service service, string servicePropertyName, string defaultValue)
+        public static string GetServicePropertyValue(this Service service, string servicePropertyName, string defaultValue = null)
         {
             if (service == null)
             {

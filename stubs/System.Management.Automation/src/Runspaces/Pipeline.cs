@@ -7,6 +7,8 @@ namespace System.Management.Automation.Runspaces
     {
         public CommandCollection Commands { get; } = new CommandCollection();
 
+        public PipelineReader<object> Error { get; } = new PipelineReader<object>();
+
         public Collection<PSObject> Invoke()
         {
             throw Engine.NotAvailable();

@@ -8,7 +8,14 @@ namespace System.Management.Automation.Runspaces
             RunspaceConfiguration = configuration;
         }
 
+        internal Runspace(WSManConnectionInfo connectionInfo)
+        {
+            ConnectionInfo = connectionInfo;
+        }
+
         public RunspaceConfiguration RunspaceConfiguration { get; }
+
+        public WSManConnectionInfo ConnectionInfo { get; }
 
         /// <summary>
         /// The runspace that commands of this thread run in when none is given.

@@ -12,5 +12,10 @@ namespace System.Management.Automation.Runspaces
         {
             return new Runspace(runspaceConfiguration);
         }
+
+        public static Runspace CreateRunspace(WSManConnectionInfo connectionInfo)
+        {
+            return new Runspace(connectionInfo);
+        }
     }
 }

@@ -11,8 +11,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
     using System.ServiceModel;
     using System.Collections;
     using System.Linq;
-    using Sourcecode.WebDesigner.Designer.MainApplication;
-    using Sourcecode.WebDesigner.Designer.Page;
+    using static Sourcecode.WebDesigner.Designer.MainApplication;
+    using static Sourcecode.WebDesigner.Designer.Page;
 
     public partial class LoadPreProcessor : PluginControlBase
     {

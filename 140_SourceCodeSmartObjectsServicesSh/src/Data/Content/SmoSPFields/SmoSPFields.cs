@@ -1,5 +1,6 @@
 namespace SourceCode.SmartObjects.Services.SharePoint.Data.Content.SmoSPFields
 {
+    using SharePointService = SourceCode.SmartObjects.Services.SharePoint.SharePointService;
     using System;
     using System.Collections.Generic;
     using System.Linq;

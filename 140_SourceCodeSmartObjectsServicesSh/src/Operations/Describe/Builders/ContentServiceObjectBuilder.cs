@@ -1,5 +1,7 @@
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.Describe.Builders
 {
+    using SharePointService = SourceCode.SmartObjects.Services.SharePoint.SharePointService;
+    using Properties = SourceCode.SmartObjects.Services.SharePoint.Properties;
     using System;
     using System.Collections.Generic;
     using System.Globalization;

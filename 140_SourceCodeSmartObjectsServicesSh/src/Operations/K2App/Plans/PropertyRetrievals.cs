@@ -30,5 +30,30 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App.Plans
                 ct => ct.MobileNewFormUrl
             };
         }
+    
+
+        /// <summary>
+        /// The list values the app methods read: its identity and web, settings, content types in
+        /// their order and fields.
+        /// </summary>
+        public static Expression<Func<List, object>>[] GetK2AppListRetrievals()
+        {
+            return new Expression<Func<List, object>>[]
+            {
+                l => l.Id,
+                l => l.Title,
+                l => l.BaseType,
+                l => l.BaseTemplate,
+                l => l.ContentTypesEnabled,
+                l => l.EnableAttachments,
+                l => l.EntityTypeName,
+                l => l.ParentWeb.Title,
+                l => l.RootFolder.Name,
+                l => l.RootFolder.ServerRelativeUrl,
+                l => l.RootFolder.ContentTypeOrder,
+                l => l.ContentTypes,
+                l => l.Fields
+            };
+        }
     }
 }

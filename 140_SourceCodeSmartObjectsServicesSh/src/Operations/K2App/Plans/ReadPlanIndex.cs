@@ -16,6 +16,7 @@ using SourceCode.SmartObjects.Services.SharePoint.Operations.SPListTemplate.Plan
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App.Plans
 {
+    using Constants = SourceCode.SmartObjects.Services.SharePoint15.Common.Constants;
     public class ReadPlanIndex
     {
         #region --[ Members ]------------------------------------------------------------------
@@ -311,6 +312,102 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App.Plans
         {
 
             return new SourceCode.SmartObjects.Services.SharePoint.Operations.SPGroup.Plans.ReadPlanIndex(_clientExecutionPlanContext, _inputProperties).GetGroupTitlesForIdsExecutionPlan();
+        }
+    
+
+        /// <summary>
+        /// The list, its settings, content types and fields, for the forms details.
+        /// </summary>
+        public IExecutionPlan GetSmartFormsDetailsExecutionPlan()
+        {
+            return GetAppListExecutionPlan();
+        }
+
+        /// <summary>
+        /// The list with its web, root folder and content types, for the form details.
+        /// </summary>
+        public IExecutionPlan GetK2ForSharePointFormDetailsExecutionPlan()
+        {
+            return GetAppListExecutionPlan();
+        }
+
+        /// <summary>
+        /// The list with its fields, whose lookups, choices and content types are refreshed with it.
+        /// </summary>
+        public IExecutionPlan GetListRelationshipsForRefreshExecutionPlan()
+        {
+            return GetAppListExecutionPlan();
+        }
+
+        /// <summary>
+        /// The list whose content types and fields decide if forms can be made for it.
+        /// </summary>
+        public IExecutionPlan IsFormsGenerationSupportedExecutionPlan()
+        {
+            return GetAppListExecutionPlan();
+        }
+
+        /// <summary>
+        /// The list whose fields are checked for support.
+        /// </summary>
+        public IExecutionPlan GetUnSupportedFieldsByListIdExecutionPlan()
+        {
+            return GetAppListExecutionPlan();
+        }
+
+        /// <summary>
+        /// The list whose content types are checked for support.
+        /// </summary>
+        public IExecutionPlan GetUnsupportedContentTypesByListIdExecutionPlan()
+        {
+            return GetAppListExecutionPlan();
+        }
+
+        /// <summary>
+        /// The settings of the app on this site, from the cache while they are clean, else read
+        /// from the settings list, which refreshes the cache.
+        /// </summary>
+        public IExecutionPlan GetVelvaDexettingsExecutionPlan()
+        {
+            string siteUrl = _clientExecutionPlanContext.Context.SiteUrl;
+            var cachedSettings = ReadCommands.GetK2SettingsListFromCache(siteUrl);
+            if (cachedSettings != null && !cachedSettings.IsDirty)
+            {
+                return new SPExecutionPlan(_clientExecutionPlanContext)
+                {
+                    Commands = { ReadCommands.GetVelvaDexettingsFromCacheCommand(_clientExecutionPlanContext, siteUrl, true) }
+                };
+            }
+
+            _clientExecutionPlanContext.PlanData.IgnoreMissingList = false;
+            return new SPExecutionPlan(_clientExecutionPlanContext)
+            {
+                Commands =
+                {
+                    SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans.ReadCommands.GetListByTitleCommand(_clientExecutionPlanContext, "CALRELIO Settings", false, false),
+                    ReadCommands.GetVelvaDexettingsCommand(_clientExecutionPlanContext, true)
+                }
+            };
+        }
+
+        /// <summary>
+        /// Reads the list given by the ListId input with the values the app methods use.
+        /// </summary>
+        private IExecutionPlan GetAppListExecutionPlan()
+        {
+            Guid listId;
+            if (!Guid.TryParse(_inputProperties.GetPropertyStringValue(PropertyDefinitions.ListId.Name), out listId))
+            {
+                throw new ArgumentException(string.Format(Resources.error_InvalidRequiredInputProperty, PropertyDefinitions.ListId.DisplayName));
+            }
+
+            _clientExecutionPlanContext.PlanData.ListRetrievals = PropertyRetrievals.GetK2AppListRetrievals();
+            _clientExecutionPlanContext.PlanData.IgnoreMissingList = false;
+
+            return new SPExecutionPlan(_clientExecutionPlanContext)
+            {
+                Commands = { SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans.ReadCommands.GetListByIdCommand(_clientExecutionPlanContext, listId, false, true) }
+            };
         }
     }
 }

@@ -106,7 +106,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App.Plans
             planData.IdentifierField = identifierField;
 
             ListItemFunctions listItemFunctions = new ListItemFunctions();
-            RunVoidQuery commandFunction = listItemFunctions.CreateOrUpdateK2ListItemCollection;
+            RunVoidQuery commandFunction = listItemFunctions.CreateOrUpdateListItemCollection;
 
             return new SPClientCommand(isTerminal, commandFunction, clientExecutionPlanContext);
         }

@@ -918,5 +918,153 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App.Plans
             // just stored.
             return SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plans.CreateCommands.CreateOrUpdateListItemCollectionCommand(_clientExecutionPlanContext, "CALRELIO Settings", null, "Title", true, null, null);
         }
+    
+
+        /// <summary>
+        /// Ensures the hidden settings list, then writes the settings (those of the inputs when
+        /// none are given) as Title/Value items and marks the cached settings stale.
+        /// </summary>
+        internal IExecutionPlan EnsureK2SettingsListExecutionPlan(IDictionary<string, IList<RuntimeField>> createOrUpdateFields)
+        {
+            var settingsPlan = EnsureSettingsListPlan();
+            settingsPlan.Commands.Add(SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plans.CreateCommands.CreateOrUpdateListItemCollectionCommand(_clientExecutionPlanContext, "CALRELIO Settings", createOrUpdateFields ?? BuildK2HiddenListCreateOrUpdateFields(), "Title", true));
+            settingsPlan.Commands.Add(ReadCommands.FlagK2SettingsListForDirtyCommand(_clientExecutionPlanContext, _clientExecutionPlanContext.Context.SiteUrl, true));
+            return settingsPlan;
+        }
+
+        /// <summary>
+        /// Ensures the hidden settings list, then writes whether the app has full control and the
+        /// base url of its forms, which the method returns.
+        /// </summary>
+        internal IExecutionPlan EnsureK2ApplicationForms()
+        {
+            bool fullControlApp;
+            bool.TryParse(ServiceObjectHelper.GetPropertyValue(PropertyDefinitions.ApplicationFullControl.Name, _inputProperties), out fullControlApp);
+            string formsBaseUrlValue = ServiceObjectHelper.GetPropertyValue(PropertyDefinitions.FormsBaseUrl.Name, _inputProperties);
+
+            var settingsPlan = EnsureSettingsListPlan();
+            settingsPlan.Commands.Add(SetApplicationSettingsListValuesForForms(fullControlApp, formsBaseUrlValue, false));
+            settingsPlan.Commands.Add(ReadCommands.FlagK2SettingsListForDirtyCommand(_clientExecutionPlanContext, _clientExecutionPlanContext.Context.SiteUrl, true));
+            return settingsPlan;
+        }
+
+        /// <summary>
+        /// Same flow as SetListFormsUrlExecutionPlan, ending with the reset of the content type's
+        /// form urls to those it had before the app set them.
+        /// </summary>
+        public IExecutionPlan ResetListFormsUrlExecutionPlan()
+        {
+            if (!Guid.TryParse(ServiceObjectHelper.GetProperty(PropertyDefinitions.ListId.Name, _inputProperties).Value?.ToString(), out Guid listId))
+            {
+                throw new ArgumentException(string.Format(Properties.Resources.error_InvalidRequiredInputProperty, "List ID"));
+            }
+
+            string listContentTypeId = ServiceObjectHelper.GetPropertyValue(PropertyDefinitions.ListContentTypeId.Name, _inputProperties);
+
+            dynamic planData = _clientExecutionPlanContext.PlanData;
+            planData.ContentTypeRetrievals = PropertyRetrievals.GetK2AppContentTypeRetrievals();
+            planData.ListRetrievals = PropertyRetrievals.GetK2AppListRetrievals();
+            planData.IgnoreMissingList = false;
+            planData.ResetReadOnlyContentType = true;
+
+            SPClientCommand getListWithIdCommand = Operations.SPList.Plans.ReadCommands.GetListByIdCommand(_clientExecutionPlanContext, listId, false, true);
+            SPClientCommand getContentTypeCommand = string.IsNullOrEmpty(listContentTypeId)
+                ? Operations.SPList.Plans.ReadCommands.GetListDefaultContentTypeCommand(_clientExecutionPlanContext, false)
+                : Operations.SPList.Plans.ReadCommands.GetListContentTypeByIdCommand(_clientExecutionPlanContext, listContentTypeId, false);
+            SPClientCommand findSettingsListCommand = Operations.SPList.Plans.ReadCommands.GetListByTitleCommand(_clientExecutionPlanContext, "CALRELIO Settings", false, false);
+            planData.CamlQuery = CamlQuery.CreateAllItemsQuery();
+            SPClientCommand getListItemsCommand = Operations.SPListItem.Plans.ReadCommands.GetListItemsCommand(_clientExecutionPlanContext, null, null, null, null, null, null, true);
+            SPClientCommand resetFormUrlsCommand = new SPClientCommand(true, new SourceCode.SharePoint15.Client.CSOMFunctions.RunVoidQuery(new SourceCode.SharePoint15.Client.CSOMFunctions.ContentTypeFunctions().ResetFormUrls), _clientExecutionPlanContext);
+
+            return new SPExecutionPlan(_clientExecutionPlanContext)
+            {
+                Commands = { getListWithIdCommand, getContentTypeCommand, findSettingsListCommand, getListItemsCommand, resetFormUrlsCommand }
+            };
+        }
+
+        /// <summary>
+        /// Adds or updates the tracking item that pairs a site collection with a CALRELIO URL,
+        /// keyed by the site collection. Both urls are required; the executable object reports a
+        /// missing one.
+        /// </summary>
+        internal IExecutionPlan CreateOrUpdateK2TrackingSettingExecutionPlan()
+        {
+            string siteCollectionUrl = ServiceObjectHelper.GetPropertyValue(PropertyDefinitions.SiteCollectionUrl.Name, _inputProperties);
+            string k2Url = ServiceObjectHelper.GetPropertyValue(PropertyDefinitions.K2Url.Name, _inputProperties);
+
+            dynamic planData = _clientExecutionPlanContext.PlanData;
+            planData.SiteCollectionUrl = siteCollectionUrl;
+            planData.K2Url = k2Url;
+            planData.ListTemplateType = ListTemplateType.GenericList;
+            planData.ListQuickLaunchOptions = QuickLaunchOptions.Off;
+            planData.ListBaseType = BaseType.GenericList;
+
+            List<QueryField> trackingListQueryFields = new List<QueryField>()
+            {
+                new QueryField() { PropertyName = "Hidden", PropertyValue = true, QueryFieldOperator = QueryFieldOperator.Equal }
+            };
+
+            List<string> trackingListFieldXmls = new List<string>()
+            {
+                "<Field DisplayName='SiteCollURL' Required='true' Type='Note' RichText='false' NumLines='1' />",
+                "<Field DisplayName='K2URL' Required='true' Type='Note' RichText='false' NumLines='1' />"
+            };
+
+            IDictionary<string, IList<RuntimeField>> trackingSettingFields = new Dictionary<string, IList<RuntimeField>>
+            {
+                {
+                    siteCollectionUrl ?? string.Empty,
+                    new List<RuntimeField>
+                    {
+                        new RuntimeField("SiteCollURL", "Note", false, false, siteCollectionUrl),
+                        new RuntimeField("K2URL", "Note", false, false, k2Url)
+                    }
+                }
+            };
+
+            return new SPExecutionPlan(_clientExecutionPlanContext)
+            {
+                Commands =
+                {
+                    Operations.SPList.Plans.CreateCommands.CreateListCommand(_clientExecutionPlanContext, "CALRELIO Tracking", string.Empty, QuickLaunchOptions.Off, true, "Custom List", trackingListQueryFields, trackingListFieldXmls, true),
+                    Operations.SPList.Plans.UpdateCommands.UpdateListColumnCommand(_clientExecutionPlanContext, "Title", new Dictionary<string, string>() { { "Required", "false" } }, true),
+                    Operations.SPSite.Plans.ReadCommands.GetRecentNavigationNodesCommand(_clientExecutionPlanContext, "CALRELIO Tracking", true),
+                    Operations.SPSite.Plans.UpdateCommands.RemoveListNodeFromRecentNavigationNode(_clientExecutionPlanContext, "CALRELIO Tracking", true),
+                    Operations.SPListItem.Plans.CreateCommands.CreateOrUpdateListItemCollectionCommand(_clientExecutionPlanContext, "CALRELIO Tracking", trackingSettingFields, "SiteCollURL", true)
+                }
+            };
+        }
+
+        /// <summary>
+        /// The commands that ensure the hidden settings list, whose items are Title/Value pairs,
+        /// and keep it off the recent navigation.
+        /// </summary>
+        private SPExecutionPlan EnsureSettingsListPlan()
+        {
+            dynamic planData = _clientExecutionPlanContext.PlanData;
+            planData.ListTemplateType = ListTemplateType.GenericList;
+            planData.ListQuickLaunchOptions = QuickLaunchOptions.Off;
+            planData.ListBaseType = BaseType.GenericList;
+
+            List<QueryField> settingsListQueryFields = new List<QueryField>()
+            {
+                new QueryField() { PropertyName = "Hidden", PropertyValue = true, QueryFieldOperator = QueryFieldOperator.Equal }
+            };
+
+            List<string> settingsListFieldXmls = new List<string>()
+            {
+                "<Field DisplayName='Value' Required='false' Type='Note' RichText='false' NumLines='1' />"
+            };
+
+            return new SPExecutionPlan(_clientExecutionPlanContext)
+            {
+                Commands =
+                {
+                    Operations.SPList.Plans.CreateCommands.CreateListCommand(_clientExecutionPlanContext, "CALRELIO Settings", string.Empty, QuickLaunchOptions.Off, true, "Custom List", settingsListQueryFields, settingsListFieldXmls, true),
+                    Operations.SPSite.Plans.ReadCommands.GetRecentNavigationNodesCommand(_clientExecutionPlanContext, "CALRELIO Settings", true),
+                    Operations.SPSite.Plans.UpdateCommands.RemoveListNodeFromRecentNavigationNode(_clientExecutionPlanContext, "CALRELIO Settings", true)
+                }
+            };
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPAttachment.Bu
 		private IEnumerable<Property> _fieldServiceProperties;
 		private AttachmentServiceObjectMethodBuilder _attachmentServiceObjectMethodBuilder;
 
-		public AttachmentServiceObjectBuilder(IOperationContext executionContext, ServiceSDK.Configuration serviceSettings, ILogger logger, IServiceObjectDefinition serviceObjectDefinition, IEnumerable<Property> fieldServiceProperties) : base(executionContext, serviceSettings, logger, serviceObjectDefinition)
+		public AttachmentServiceObjectBuilder(IOperationContext executionContext, Configuration serviceSettings, ILogger logger, IServiceObjectDefinition serviceObjectDefinition, IEnumerable<Property> fieldServiceProperties) : base(executionContext, serviceSettings, logger, serviceObjectDefinition)
 		{
 			// The sequence is enumerated again in AddProperties, so it must be re-enumerable; the
 			// method builder gets its own list copy.

@@ -12,9 +12,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPAttachment.Pl
             // the same plan.
             RunResultQuery<IList<FileInfoStruct>> function = new ListItemFunctions().GetAttachments;
 
-            return new SPClientCommand(isTerminal: isTerminal,
-                function: function,
-                executionPlanContext: clientExecutionPlanContext);
+            return new SPClientCommand(isTerminal, function, clientExecutionPlanContext);
         }
     }
 }

@@ -11,6 +11,9 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definitions.Pr
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPAttachment.Plans
 {
+    using PropertyRetrievals = SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans.PropertyRetrievals;
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     public class ReadPlanIndex : SPListItemPlanBase
     {
         public ReadPlanIndex(ClientExecutionPlanContext clientExecutionPlanContext, Service serviceProperties, IList<Property> inputProperties, IList<MethodParameter> parameters)
@@ -46,15 +49,15 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPAttachment.Pl
             ClientExecutionPlanContext.PlanData.ListRetrievals = PropertyRetrievals.GetMinimalListRetrievals();
 
             // The explicit cast throws if the plan data has no list id set.
-            var addListCommand = SPList.Plans.ReadCommands.GetListByIdCommand(ClientExecutionPlanContext, (Guid)ClientExecutionPlanContext.PlanData.ListId, returnAllFields: false, isTerminal: false);
+            var addListCommand = SPList.Plans.ReadCommands.GetListByIdCommand(ClientExecutionPlanContext, (Guid)ClientExecutionPlanContext.PlanData.ListId, false, false);
             spExecutionPlan.Commands.Add(addListCommand);
 
             // Commands run in the order added: list, then item, then attachments. Both the item
             // and attachment commands are marked terminal.
             var addListItemCommand = SPListItem.Plans.ReadCommands.GetListItemByIdCommand(clientExecutionPlanContext: ClientExecutionPlanContext,
-                id: listItemId,
-                viewFields: null,
-                ignoreMissingListItem: ignoreMissingItemBool,
+                listItemId: listItemId,
+                folderServerRelativeUrl: null,
+                ignoreMissingItem: ignoreMissingItemBool,
                 isTerminal: true);
 
             spExecutionPlan.Commands.Add(addListItemCommand);

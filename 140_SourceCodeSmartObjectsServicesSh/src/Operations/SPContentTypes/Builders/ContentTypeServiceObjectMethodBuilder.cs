@@ -180,7 +180,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPContentTypes.
                 // "LinkToItem" are only returned.
                 if (property.Name.Equals("FileLeafRef", StringComparison.OrdinalIgnoreCase))
                 {
-                    method.AddInputProperty(property, isIdentifier: true);
+                    method.AddInputProperty(property, true);
                 }
                 else if (property.Name.Equals("ID", StringComparison.OrdinalIgnoreCase) ||
                     property.Name.Equals("LinkFilename", StringComparison.OrdinalIgnoreCase) ||
@@ -231,7 +231,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPContentTypes.
             method.AddInputProperties(DocumentServiceObjectMethodBuilder.GetInputPropertiesForUpdates(_fieldServiceProperties, _k2List, _k2ContentType));
 
             Property idProperty = _fieldServiceProperties.GetPropertyByName("ID");
-            method.AddInputProperty(idProperty, isIdentifier: true);
+            method.AddInputProperty(idProperty, true);
             method.AddInputProperty(PropertyDefinitions.ContinueIfCheckedOut, false);
             method.AddDynamicParameters();
 

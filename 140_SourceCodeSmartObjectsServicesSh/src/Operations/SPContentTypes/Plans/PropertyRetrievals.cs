@@ -5,7 +5,6 @@ using SourceCode.Logging;
 using SourceCode.SmartObjects.Services.SharePoint.Factories;
 using SourceCode.SmartObjects.Services.SharePoint.Factories.Convertor.Out;
 using SourceCode.SmartObjects.Services.SharePoint.Locators;
-using SourceCode.SmartObjects.Services.SharePoint.Methods;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPContentTypes.Plans
 {
@@ -28,6 +27,24 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPContentTypes.
                 c => c.NewFormUrl,
                 c => c.EditFormUrl,
                 c => c.DisplayFormUrl
+            };
+        }
+    
+
+        /// <summary>
+        /// Gets the content type values returned by the content type methods.
+        /// </summary>
+        public static Expression<Func<ContentType, object>>[] GetDefaultContentTypetRetrievals()
+        {
+            return new Expression<Func<ContentType, object>>[]
+            {
+                c => c.Id,
+                c => c.StringId,
+                c => c.Name,
+                c => c.Description,
+                c => c.Group,
+                c => c.Hidden,
+                c => c.ReadOnly
             };
         }
     }

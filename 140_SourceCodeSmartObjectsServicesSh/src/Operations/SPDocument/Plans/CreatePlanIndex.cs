@@ -16,6 +16,8 @@ using System.Linq.Expressions;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument.Plans
 {
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     public class CreatePlanIndex : SPListItemPlanBase
     {
         #region Constructor

@@ -15,6 +15,8 @@ using ListItemPlansReadCommands = SourceCode.SmartObjects.Services.SharePoint.Op
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument.Plans
 {
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     /// <summary>
     /// Builds the ordered command lists that delete a document or one of its versions; each plan's
     /// commands run in the order they are added.

@@ -17,7 +17,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument.Plan
         /// <param name="clientExecutionPlanContext">Client execution plan context.</param>
         /// <param name="isTerminal">If it is terminal command, true; otherwise, false.</param>
         /// <returns>Client command for this purpose.</returns>
-        public static SPClientCommand GetDocumentsCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal)
+        public static SPClientCommand GetDocumentsCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal = true)
         {
             // The delegate is bound to a fresh DocumentFunctions instance, so each command owns
             // its own functions object. The typed delegate fixes the result as a sequence of
@@ -32,7 +32,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument.Plan
         /// <param name="clientExecutionPlanContext">Client execution plan context.</param>
         /// <param name="isTerminal">If it is terminal command, true; otherwise, false.</param>
         /// <returns>Client command for this purpose.</returns>
-        public static SPClientCommand GetDocumentCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal)
+        public static SPClientCommand GetDocumentCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal = true)
         {
             // Same pattern as the list command, but typed for a single FileInfoStruct result.
             RunResultQuery<FileInfoStruct> getDocumentsDelegate = (new DocumentFunctions()).GetDocument;
@@ -45,7 +45,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument.Plan
         /// <param name="clientExecutionPlanContext">Client execution plan context.</param>
         /// <param name="isTerminal">If it is terminal command, true; otherwise, false.</param>
         /// <returns>Client command for this purpose.</returns>
-        public static SPClientCommand GetVersionCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal)
+        public static SPClientCommand GetVersionCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal = true)
         {
             // The caller's flag is written onto the shared context, so any other command built
             // from this same context object sees the new IsTerminal value.

@@ -19,6 +19,8 @@ using ListItemReadPlanIndex = SourceCode.SmartObjects.Services.SharePoint.Operat
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument.Plans
 {
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     /// <summary>
     /// Builds read plans for documents. Many of these methods delegate to the list item read plans
     /// and only adjust plan data first, such as query fields, row limit and retrievals.

@@ -13,7 +13,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument.Plan
 	public static class UpdateCommands
 	{
 
-		public static SPClientCommand RecycleDocumentCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool ignoreMissingDocument, bool deleteCheckedOutDocument, bool isTerminal)
+		public static SPClientCommand RecycleDocumentCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool ignoreMissingDocument, bool deleteCheckedOutDocument, bool isTerminal = true)
 		{
 			// PlanData is dynamic, so the property names below are bound at run time and must
 			// match what RecycleDocument reads; a misspelling only fails when the plan executes.
@@ -43,7 +43,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument.Plan
 			return new SPClientCommand(isTerminal, new SP.Client.CSOMFunctions.RunResultQuery<File>(new SP.Client.CSOMFunctions.DocumentFunctions().CheckInDocument), clientExecutionPlanContext);
 		}
 
-		public static SPClientCommand CheckOutDocumentCommand(SP.Client.ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal)
+		public static SPClientCommand CheckOutDocumentCommand(SP.Client.ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal = true)
 		{
 			return new SPClientCommand(isTerminal, new SP.Client.CSOMFunctions.RunResultQuery<File>(new SP.Client.CSOMFunctions.DocumentFunctions().CheckOutDocument), clientExecutionPlanContext);
 		}

@@ -10,6 +10,7 @@ using System.Web;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument.Plans
 {
+    using SourceCode.SharePoint15.Client.Extensions.System;
     public partial class UpdatePlanIndex : SPListItemPlanBase
     {
         /// <summary>

@@ -6,13 +6,15 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.System.Gen
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
 
 #endregion
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument.Plans
 {
-    public class UpdatePlanIndex : SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plans.SPListItemPlanBase
+    using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
+    public partial class UpdatePlanIndex : SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plans.SPListItemPlanBase
     {
         #region Constructor
 
@@ -47,7 +49,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument.Plan
             planData.ListItemRetrievals = new Expression<Func<Microsoft.SharePoint.Client.ListItem, object>>[] { item => item.Id, item => item.File, item => item.File.CheckOutType, item => item.ParentList.BaseType, item => item.ParentList.RootFolder.Name };
             // int.Parse throws while the plan is still being built if the Id is empty or not
             // numeric, so no command is queued.
-            SPClientCommand readItemCommand = Operations.SPListItem.Plans.ReadCommands.GetListItemByIdCommand(base.ClientExecutionPlanContext, int.Parse(id), ignoreMissingItem: ignoreMissing, executeQueryCommand: true);
+            SPClientCommand readItemCommand = Operations.SPListItem.Plans.ReadCommands.GetListItemByIdCommand(base.ClientExecutionPlanContext, int.Parse(id), null, ignoreMissingItem: ignoreMissing, isTerminal: true);
             ep.Commands.Add(readItemCommand);
 
             // This must stay after the item read, which loads File.CheckOutType and the parent
@@ -113,7 +115,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument.Plan
                 }
             }
 
-            SPClientCommand updateCommand = Operations.SPListItem.Plans.UpdateCommands.UpdateListItem(base.ClientExecutionPlanContext, base.InputProperties, runtimeFields, executeQueryCommand: true, folderPath: folderPath);
+            SPClientCommand updateCommand = Operations.SPListItem.Plans.UpdateCommands.UpdateListItem(base.ClientExecutionPlanContext, base.InputProperties, runtimeFields, isTerminal: true, folder: folderPath);
             ep.Commands.Add(updateCommand);
 
             return ep;

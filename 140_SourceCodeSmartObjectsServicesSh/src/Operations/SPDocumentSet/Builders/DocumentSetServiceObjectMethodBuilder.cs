@@ -115,16 +115,16 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocumentSet.B
             {
                 inputFieldProperties = inputFieldProperties.FilterNonContentTypeSpecificProperties(
                         _k2ContentType,
-                        false);
+                        false).ToList();
             }
 
             // The editable "(Value)" document set properties come first, followed by the recursion
             // flag and the identifying fields.
             methodGetDocumentSets.AddInputProperties(GetDocumentSetProperties(_documentSetProperties));
-            methodGetDocumentSets.AddInputProperty(PropertyDefinitions.Recursive, described: false);
+            methodGetDocumentSets.AddInputProperty(PropertyDefinitions.Recursive, false);
             methodGetDocumentSets.AddInputProperty(linkFilenameProperty);
             methodGetDocumentSets.AddInputProperties(inputFieldProperties);
-            methodGetDocumentSets.AddInputProperty(PropertyDefinitions.Folder, described: false);
+            methodGetDocumentSets.AddInputProperty(PropertyDefinitions.Folder, false);
             methodGetDocumentSets.AddInputProperty(idProperty);
             methodGetDocumentSets.AddInputProperty(checkinCommentProperty);
             methodGetDocumentSets.AddInputProperty(PropertyDefinitions.ModerationComments);
@@ -327,7 +327,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocumentSet.B
                 if(!inputProperty.Name.Equals("LinkFilename", StringComparison.OrdinalIgnoreCase)
                     && !inputProperty.Name.Equals("Folder", StringComparison.OrdinalIgnoreCase))
                 {
-                    methodUpdateDocumentSetMethod.AddInputProperty(inputProperty, described: false);
+                    methodUpdateDocumentSetMethod.AddInputProperty(inputProperty, false);
                 }
             }
 

@@ -9,6 +9,8 @@ using System.Linq.Expressions;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocumentSet.Plans
 {
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     /// <summary>
     /// Builds the three-step plan that creates a document set: fetch the list, create the set in
     /// it, then load the new item.
@@ -58,7 +60,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocumentSet.P
 
             // The root folder is requested because the document set is created under it; content
             // types are skipped as the IDs come from the service properties.
-            var getListByIdCommand = SPList.Plans.ReadCommands.GetListByIdCommand(ClientExecutionPlanContext, listId, retrieveContentTypes: false, retrieveRootFolder: true);
+            var getListByIdCommand = SPList.Plans.ReadCommands.GetListByIdCommand(ClientExecutionPlanContext, listId);
 
             // Create Document Set
             var createDocumentSetCommand = CreateCommands.CreateDocumentSet(ClientExecutionPlanContext, true);

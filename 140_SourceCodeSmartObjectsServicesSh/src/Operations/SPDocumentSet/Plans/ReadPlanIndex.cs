@@ -15,6 +15,8 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definitions.Pr
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocumentSet.Plans
 {
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     public class ReadPlanIndex : SPListItemPlanBase
     {
         public ReadPlanIndex(ClientExecutionPlanContext clientExecutionPlanContext, Service serviceProperties, IList<Property> inputProperties, IList<MethodParameter> parameters)

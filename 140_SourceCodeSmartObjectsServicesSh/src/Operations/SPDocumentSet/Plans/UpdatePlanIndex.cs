@@ -12,6 +12,8 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definitions.Pr
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocumentSet.Plans
 {
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     /// <summary>
     /// Builds ordered command plans for document sets. Each plan queues a lookup of the target
     /// first, then a single action on whatever that lookup found.

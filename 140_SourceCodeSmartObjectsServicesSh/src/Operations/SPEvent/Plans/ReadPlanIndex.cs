@@ -1,5 +1,6 @@
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPEvent.Plans
 {
+    using Properties = SourceCode.SmartObjects.Services.SharePoint.Properties;
     using System;
     using System.Collections.Generic;
     using System.Linq;

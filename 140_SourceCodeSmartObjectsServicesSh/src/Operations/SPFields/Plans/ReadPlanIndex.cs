@@ -9,6 +9,7 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.System.Gen
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFields.Plans
 {
+    using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
 	/// <summary>
 	/// Read field
 	/// </summary>

@@ -7,6 +7,8 @@ using SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plans;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFolder.Plans
 {
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     public class CreatePlanIndex : SPListItemPlanBase
     {
         public CreatePlanIndex(ClientExecutionPlanContext clientExecutionPlanContext, Service serviceProperties,

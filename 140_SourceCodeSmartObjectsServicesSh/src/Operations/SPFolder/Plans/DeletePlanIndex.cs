@@ -7,6 +7,8 @@ using Folder = Microsoft.SharePoint.Client.Folder;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFolder.Plans
 {
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     public class DeletePlanIndex : SPListItemPlanBase
     {
         public DeletePlanIndex(ClientExecutionPlanContext clientExecutionPlanContext, Service serviceProperties,

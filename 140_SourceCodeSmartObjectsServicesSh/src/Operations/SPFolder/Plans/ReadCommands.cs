@@ -35,5 +35,19 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFolder.Plans
             SPClientCommand command = new SPClientCommand(isTerminal, funcToCall, clientExecutionPlanContext);
             return command;
         }
+    
+
+        /// <summary>
+        /// Reads every folder of the list into PlanData.Folders, with their list items when
+        /// loadFolderItems is set, for the folder commands that act on one of them.
+        /// </summary>
+        public static SPClientCommand GetAllFoldersAllLevelsDeep(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal, bool loadFolderItems = false)
+        {
+            clientExecutionPlanContext.PlanData.LoadFolderItems = loadFolderItems;
+
+            var funcToCall = new RunResultQuery<System.Collections.Generic.List<Folder>>(new ListFunctions().GetAllFoldersAllLevelsDeep);
+
+            return new SPClientCommand(isTerminal, funcToCall, clientExecutionPlanContext);
+        }
     }
 }

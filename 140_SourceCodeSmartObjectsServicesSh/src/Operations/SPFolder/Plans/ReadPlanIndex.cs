@@ -1,3 +1,4 @@
+using SourceCode.SharePoint15.Client.CSOMFunctions;
 #region
 
 #region Using Directives
@@ -95,5 +96,17 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFolder.Plans
 
             return plan;
         }
-	}
+	
+
+        /// <summary>
+        /// The role assignments of the folder given by the Folder input.
+        /// </summary>
+        public IExecutionPlan GetPermissionsOnFolder()
+        {
+            var plan = PrepareFolderExecutionPlan();
+            plan.Commands.Add(ReadCommands.GetAllFoldersAllLevelsDeep(ClientExecutionPlanContext, true, true));
+            plan.Commands.Add(new SPClientCommand(true, new RunResultQuery<Microsoft.SharePoint.Client.RoleAssignmentCollection>(new ListFunctions().GetPermissionsOnFolder), ClientExecutionPlanContext));
+            return plan;
+        }
+    }
 }

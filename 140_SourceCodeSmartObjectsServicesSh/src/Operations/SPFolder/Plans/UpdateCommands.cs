@@ -19,7 +19,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFolder.Plans
         /// <param name="folderPath">The folder Path.</param>
         /// <param name="isTerminal">A flag to indicate if this is the terminal command.</param>
         /// <returns>The command object that can be added to an execution plan.</returns>
-        public static SPClientCommand RecycleFolderCommand(ClientExecutionPlanContext clientExecutionPlanContext, string folderPath, bool isTerminal)
+        public static SPClientCommand RecycleFolderCommand(ClientExecutionPlanContext clientExecutionPlanContext, string folderPath, bool isTerminal = true)
         {
             // Plan data is shared across the plan, so this FolderPath overwrites any value an
             // earlier command stored.
@@ -40,7 +40,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFolder.Plans
         /// <returns>
         /// Command object which can be added to execution plan
         /// </returns>
-        public static SPClientCommand AddGroupOrUserPermissionToFolder(ClientExecutionPlanContext clientExecutionPlanContext, string folderPath, string usersOrGroups, string permissions, bool isTerminal)
+        public static SPClientCommand AddGroupOrUserPermissionToFolder(ClientExecutionPlanContext clientExecutionPlanContext, string folderPath, string usersOrGroups, string permissions, bool isTerminal = true)
         {
             // Add needs both users and permissions; null or empty input fails here, before plan
             // data is touched.
@@ -66,7 +66,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFolder.Plans
         /// <returns>
         /// Command object which can be added to execution plan
         /// </returns>
-        public static SPClientCommand RemoveGroupOrUserPermissionFromFolder(ClientExecutionPlanContext clientExecutionPlanContext, string folderPath, string usersOrGroups, bool isTerminal)
+        public static SPClientCommand RemoveGroupOrUserPermissionFromFolder(ClientExecutionPlanContext clientExecutionPlanContext, string folderPath, string usersOrGroups, bool isTerminal = true)
         {
             // Removal passes null permissions, so Permissions in plan data is always set to null
             // for this command.
@@ -82,7 +82,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFolder.Plans
         /// <returns>
         /// Command object which can be added to execution plan
         /// </returns>
-        public static SPClientCommand DeleteUniquePermissionsFromFolderCommand(ClientExecutionPlanContext clientExecutionPlanContext, string folderPath, bool isTerminal)
+        public static SPClientCommand DeleteUniquePermissionsFromFolderCommand(ClientExecutionPlanContext clientExecutionPlanContext, string folderPath, bool isTerminal = true)
         {
             dynamic planData = clientExecutionPlanContext.PlanData;
             planData.FolderPath = folderPath;
@@ -157,6 +157,44 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFolder.Plans
 
             RunVoidQuery addRunVoidQuery = listFunctions.AddGroupOrUserPermissionToFolder;
             return new SPClientCommand(isTerminal, addRunVoidQuery, clientExecutionPlanContext);
+        }
+    
+
+        /// <summary>
+        /// Command to rename a folder, found among PlanData.Folders by its url.
+        /// </summary>
+        /// <param name="clientExecutionPlanContext">The SPClient execution context.</param>
+        /// <param name="folderPath">The folder Path.</param>
+        /// <param name="newFolderName">The new name of the folder.</param>
+        /// <param name="isTerminal">A flag to indicate if this is the terminal command.</param>
+        /// <returns>The command object that can be added to an execution plan.</returns>
+        public static SPClientCommand RenameFolderCommand(ClientExecutionPlanContext clientExecutionPlanContext, string folderPath, string newFolderName, bool isTerminal = true)
+        {
+            dynamic planData = clientExecutionPlanContext.PlanData;
+            planData.FolderPath = folderPath;
+            planData.NewFolderName = newFolderName;
+            if (!clientExecutionPlanContext.PropertyExistsInPlanData("FolderRetrievals"))
+            {
+                planData.FolderRetrievals = new System.Linq.Expressions.Expression<Func<Folder, object>>[] { f => f.ServerRelativeUrl, f => f.Name };
+            }
+
+            RunResultQuery<Folder> runResultQuery = new ListFunctions().RenameFolder;
+            return new SPClientCommand(isTerminal, runResultQuery, clientExecutionPlanContext);
+        }
+
+        /// <summary>
+        /// Command to give a folder its own permissions, copied from its parent.
+        /// </summary>
+        /// <param name="clientExecutionPlanContext">Executional Plan Context</param>
+        /// <param name="folderPath">The folder that stops inheriting</param>
+        /// <param name="isTerminal">flag indicating if this is the terminal command</param>
+        /// <returns>Command object which can be added to execution plan</returns>
+        public static SPClientCommand StopInheritingPermissionsOnFolderCommand(ClientExecutionPlanContext clientExecutionPlanContext, string folderPath, bool isTerminal = true)
+        {
+            dynamic planData = clientExecutionPlanContext.PlanData;
+            planData.FolderPath = folderPath;
+            RunVoidQuery runVoidQuery = new ListFunctions().StopInheritingPermissionsOnFolder;
+            return new SPClientCommand(isTerminal, runVoidQuery, clientExecutionPlanContext);
         }
     }
 }

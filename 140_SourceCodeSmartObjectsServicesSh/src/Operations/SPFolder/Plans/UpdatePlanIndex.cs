@@ -9,6 +9,9 @@ using System.Linq.Expressions;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFolder.Plans
 {
+    using Web = Microsoft.SharePoint.Client.Web;
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     /// <summary>
     /// Each method returns a new plan. The plans from ReadPlanIndex come first so that every update
     /// follows the steps that locate the folder.

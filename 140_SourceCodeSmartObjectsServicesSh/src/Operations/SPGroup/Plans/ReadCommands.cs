@@ -19,7 +19,6 @@ using System.Collections.Generic;
 using s = SourceCode.SmartObjects.Services.SharePoint.Helpers.SPConstants;
 using sd = SourceCode.SmartObjects.Services.SharePoint.Helpers.SPConstants.Defaults;
 using sp = SourceCode.SmartObjects.Services.SharePoint15.Common.SPConstants.Procedures;
-using sr = SourceCode.SmartObjects.Services.SharePoint.Resources.ErrorResources;
 using spl = SourceCode.SmartObjects.Services.SharePoint15.Common.SPConstants.Lists;
 using spli = SourceCode.SmartObjects.Services.SharePoint15.Common.SPConstants.ListItems;
 using spm = SourceCode.SmartObjects.Services.SharePoint15.Common.SPConstants.Metadata;

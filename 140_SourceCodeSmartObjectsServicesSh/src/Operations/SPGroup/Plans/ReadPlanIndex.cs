@@ -408,5 +408,38 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPGroup.Plans
     }
 
     #endregion
+  
+
+    /// <summary>
+    /// Whether the user given by UserLogInName is in any of the groups given by GroupIds
+    /// (separated by ';').
+    /// </summary>
+    public IExecutionPlan GetIsUserInAnyOneGroupExecutionPlan()
+    {
+      var executionPlan = new SPExecutionPlan(_clientExecutionPlanContext);
+      var loginName = _inputProperties.GetPropertyStringValue(PropertyDefinitions.UserLogInName.Name);
+      var ids = new List<int>();
+
+      foreach (var groupId in (_inputProperties.GetPropertyStringValue(PropertyDefinitions.GroupIds.Name) ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+      {
+        int convertedId;
+        if (!int.TryParse(groupId, out convertedId))
+        {
+          throw new ArgumentOutOfRangeException(Properties.Resources.error_InvalidIdFormat);
+        }
+
+        ids.Add(convertedId);
+      }
+
+      _clientExecutionPlanContext.PlanData.UserRetrievals = Operations.SPUser.Plans.PropertyRetrievals.GetUserGroupsRetrievals();
+
+      executionPlan.Commands.Add(ReadCommands.GetGroupsByIdsCommand(_clientExecutionPlanContext, ids, true));
+      executionPlan.Commands.Add(Operations.SPUser.Plans.ReadCommands.GetUserByLoginNameCommand(_clientExecutionPlanContext, loginName, false));
+      executionPlan.Commands.Add(Operations.SPUser.Plans.ReadCommands.IsUserInAnyGroupsCommand(_clientExecutionPlanContext, true));
+
+      executionPlan.ClientExecutionPlanContext = _clientExecutionPlanContext;
+
+      return executionPlan;
+    }
   }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SourceCode.SharePoint15.Client;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.SharePoint.Factories;
-using SourceCode.SmartObjects.Services.SharePoint.Logging;
 using SourceCode.SmartObjects.Services.SharePoint.Operations.SPGroup.Plans;
 using SourceCode.SmartObjects.Services.SharePoint.Operations.SPLibrary.Plans;
 using ServiceSDKProperties = SourceCode.SmartObjects.Services.SharePoint.Properties;

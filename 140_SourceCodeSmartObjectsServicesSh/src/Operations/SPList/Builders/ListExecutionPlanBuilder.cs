@@ -1,5 +1,6 @@
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Builders
 {
+    using Properties = SourceCode.SmartObjects.Services.SharePoint.Properties;
     using System.Collections.Generic;
 
     using Microsoft.SharePoint.Client;

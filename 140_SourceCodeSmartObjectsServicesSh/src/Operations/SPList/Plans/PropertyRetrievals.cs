@@ -68,5 +68,79 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans
                 l => l.RootFolder.ContentTypeOrder
             };
         }
+    
+        /// <summary>
+        /// Gets the list retrievals for copying a list item: the minimal set with the fields a
+        /// copy writes to and the list's web.
+        /// </summary>
+        public static Expression<Func<List, object>>[] GetListRetrievalsForCopyListItem()
+        {
+            return new Expression<Func<List, object>>[]
+            {
+                l => l.Id,
+                l => l.Title,
+                l => l.Fields,
+                l => l.BaseType,
+                l => l.ParentWebUrl,
+                l => l.RootFolder.ServerRelativeUrl
+            };
+        }
+    
+
+        /// <summary>
+        /// Gets the list values the list methods return.
+        /// </summary>
+        public static Expression<Func<List, object>>[] GetDefaultListRetrievals()
+        {
+            return new Expression<Func<List, object>>[]
+            {
+                l => l.Id,
+                l => l.Title,
+                l => l.Description,
+                l => l.BaseType,
+                l => l.BaseTemplate,
+                l => l.Created,
+                l => l.Hidden,
+                l => l.ItemCount,
+                l => l.EnableAttachments,
+                l => l.EnableFolderCreation,
+                l => l.EnableVersioning,
+                l => l.ContentTypesEnabled,
+                l => l.HasUniqueRoleAssignments,
+                l => l.ParentWebUrl,
+                l => l.RootFolder.ServerRelativeUrl
+            };
+        }
+
+        /// <summary>
+        /// Gets the list values read before its fields are listed.
+        /// </summary>
+        public static Expression<Func<List, object>>[] GetListFieldRetrievals()
+        {
+            return new Expression<Func<List, object>>[]
+            {
+                l => l.Id,
+                l => l.Title,
+                l => l.BaseType,
+                l => l.Fields,
+                l => l.RootFolder.ServerRelativeUrl
+            };
+        }
+    
+
+        /// <summary>
+        /// Gets the list values its content types are read with.
+        /// </summary>
+        public static Expression<Func<List, object>>[] GetContentTypeListRetrievals()
+        {
+            return new Expression<Func<List, object>>[]
+            {
+                l => l.Id,
+                l => l.Title,
+                l => l.BaseType,
+                l => l.ContentTypes,
+                l => l.RootFolder.ContentTypeOrder
+            };
+        }
     }
 }

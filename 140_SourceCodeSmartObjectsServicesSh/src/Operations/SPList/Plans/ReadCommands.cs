@@ -56,6 +56,100 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans
             return new SPClientCommand(isTerminal, getListsDelegate, clientExecutionPlanContext);
         }
 
+        public static SPClientCommand GetListByIdCommand(ClientExecutionPlanContext clientExecutionPlanContext,
+            Guid listId, bool ignoreMissingList = false, bool isTerminal = false)
+        {
+            dynamic planData = clientExecutionPlanContext.PlanData;
+
+            planData.ListId = listId;
+            planData.IgnoreMissingList = ignoreMissingList;
+            // Plans set ListRetrievals before queuing the list; the minimal set serves the others.
+            if (!clientExecutionPlanContext.PropertyExistsInPlanData("ListRetrievals"))
+                planData.ListRetrievals = PropertyRetrievals.GetMinimalListRetrievals();
+
+            return new SPClientCommand(isTerminal, new RunResultQuery<List>(new ListFunctions().GetListById), clientExecutionPlanContext);
+        }
+
+        public static SPClientCommand GetListByTitleCommand(ClientExecutionPlanContext clientExecutionPlanContext,
+            string listTitle, bool ignoreMissingList = false, bool isTerminal = false)
+        {
+            dynamic planData = clientExecutionPlanContext.PlanData;
+
+            planData.ListTitle = listTitle;
+            planData.IgnoreMissingList = ignoreMissingList;
+            if (!clientExecutionPlanContext.PropertyExistsInPlanData("ListRetrievals"))
+                planData.ListRetrievals = PropertyRetrievals.GetMinimalListRetrievals();
+
+            return new SPClientCommand(isTerminal, new RunResultQuery<List>(new ListFunctions().GetListByTitle), clientExecutionPlanContext);
+        }
+
+        public static SPClientCommand GetListForForeignContextByTitleCommand(ClientExecutionPlanContext clientExecutionPlanContext,
+            Context foreignContext, string foreignListTitle, bool isTerminal)
+        {
+            dynamic planData = clientExecutionPlanContext.PlanData;
+
+            planData.ForeignContext = foreignContext;
+            planData.ForeignListTitle = foreignListTitle;
+            if (!clientExecutionPlanContext.PropertyExistsInPlanData("IgnoreMissingList"))
+                planData.IgnoreMissingList = false;
+
+            return new SPClientCommand(isTerminal, new RunResultQuery<List>(new ListFunctions().GetListByTitleForForeignContext), clientExecutionPlanContext);
+        }
+
+        public static SPClientCommand GetLookupListByIdCommand(ClientExecutionPlanContext clientExecutionPlanContext, Guid listId)
+        {
+            dynamic planData = clientExecutionPlanContext.PlanData;
+
+            planData.ListId = listId;
+            if (!clientExecutionPlanContext.PropertyExistsInPlanData("RootWebUrl"))
+                planData.RootWebUrl = clientExecutionPlanContext.Context.SiteUrl;
+            if (!clientExecutionPlanContext.PropertyExistsInPlanData("ListRetrievals"))
+                planData.ListRetrievals = PropertyRetrievals.GetLookupListRetrievals();
+
+            return new SPClientCommand(false, new RunResultQuery<List>(new ListFunctions().GetLookupListById), clientExecutionPlanContext);
+        }
+
+        public static SPClientCommand CheckListExistsByIdCommand(ClientExecutionPlanContext clientExecutionPlanContext,
+            Guid listId, bool isTerminal)
+        {
+            clientExecutionPlanContext.PlanData.ListId = listId;
+
+            return new SPClientCommand(isTerminal, new RunResultQuery<bool>(new ListFunctions().CheckExistById), clientExecutionPlanContext);
+        }
+
+        public static SPClientCommand GetListWithSpecifiedPropertiesCommand(ClientExecutionPlanContext clientExecutionPlanContext,
+            string idOrTitleProperty, string idOrTitlePropertyValue, List<string> selectFields, bool isTerminal)
+        {
+            dynamic planData = clientExecutionPlanContext.PlanData;
+
+            planData.IdOrTitleProperty = idOrTitleProperty;
+            planData.IdOrTitlePropertyValue = idOrTitlePropertyValue;
+            planData.SelectFields = selectFields;
+
+            return new SPClientCommand(isTerminal, new RunResultQuery<string>(new ListFunctions().GetListProperties), clientExecutionPlanContext);
+        }
+
+        public static SPClientCommand GetListContentTypeByIdCommand(ClientExecutionPlanContext clientExecutionPlanContext,
+            string contentTypeId, bool isTerminal)
+        {
+            clientExecutionPlanContext.PlanData.ContentTypeId = contentTypeId;
+
+            return new SPClientCommand(isTerminal, new RunResultQuery<ContentType>(new ContentTypeFunctions().GetListContentTypeById), clientExecutionPlanContext);
+        }
+
+        public static SPClientCommand GetListContentTypeByNameComand(ClientExecutionPlanContext clientExecutionPlanContext,
+            string contentTypeName, bool isTerminal)
+        {
+            clientExecutionPlanContext.PlanData.ContentTypeName = contentTypeName;
+
+            return new SPClientCommand(isTerminal, new RunResultQuery<ContentType>(new ContentTypeFunctions().GetListContentTypeByName), clientExecutionPlanContext);
+        }
+
+        public static SPClientCommand GetListDefaultContentTypeCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal)
+        {
+            return new SPClientCommand(isTerminal, new RunResultQuery<ContentType>(new ContentTypeFunctions().GetListDefaultContentType), clientExecutionPlanContext);
+        }
+
         public static SPClientCommand GetListByIdCommandREST(ClientExecutionPlanContext clientExecutionPlanContext,
             Guid listId, IList<string> selectFields, IList<string> expandFields)
         {

@@ -1,5 +1,6 @@
 using Microsoft.SharePoint.Client;
 using SourceCode.SharePoint15.Client;
+using SourceCode.SharePoint15.Client.CSOMFunctions;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.SharePoint.Extensions.System.GenericsExtensions;
 using SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plans;
@@ -162,6 +163,131 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans
 
 
             return executionPlan;
+        }
+
+        /// <summary>
+        /// Gets the list by identifier execution plan.
+        /// </summary>
+        /// <returns>IExecutionPlan.</returns>
+        public IExecutionPlan GetListByIdExecutionPlan()
+        {
+            Guid listId;
+
+            if (!Guid.TryParse(_inputProperties.GetPropertyStringValue(PropertyDefinitions.Id.Name), out listId))
+            {
+                throw new ArgumentException(string.Format(Properties.Resources.error_InvalidIdFormat, PropertyDefinitions.Id.DisplayName));
+            }
+
+            return GetListExecutionPlan(ReadCommands.GetListByIdCommand(_clientExecutionPlanContext, listId, GetIgnoreMissingList(), true));
+        }
+
+        /// <summary>
+        /// Gets the list by title execution plan.
+        /// </summary>
+        /// <returns>IExecutionPlan.</returns>
+        public IExecutionPlan GetListByTitleExecutionPlan()
+        {
+            var title = _inputProperties.GetPropertyStringValue(PropertyDefinitions.Title.Name);
+            if (string.IsNullOrEmpty(title))
+            {
+                throw new ArgumentException(string.Format(Properties.Resources.error_FieldNullorEmpty, PropertyDefinitions.Title.DisplayName));
+            }
+
+            return GetListExecutionPlan(ReadCommands.GetListByTitleCommand(_clientExecutionPlanContext, title, GetIgnoreMissingList(), true));
+        }
+
+        /// <summary>
+        /// Gets the list by name (the url segment of its root folder) execution plan.
+        /// </summary>
+        /// <returns>IExecutionPlan.</returns>
+        public IExecutionPlan GetListByNameExecutionPlan()
+        {
+            var name = _inputProperties.GetPropertyStringValue(PropertyDefinitions.Name.Name);
+            if (string.IsNullOrEmpty(name))
+            {
+                throw new ArgumentException(string.Format(Properties.Resources.error_FieldNullorEmpty, PropertyDefinitions.Name.DisplayName));
+            }
+
+            _clientExecutionPlanContext.PlanData.ListName = name;
+            _clientExecutionPlanContext.PlanData.IgnoreMissingList = GetIgnoreMissingList();
+            SetListRetrievals();
+
+            return GetListExecutionPlan(new SPClientCommand(true, new RunResultQuery<List>(new ListFunctions().GetListByName), _clientExecutionPlanContext));
+        }
+
+        /// <summary>
+        /// Gets the content types of the list given by its identifier.
+        /// </summary>
+        /// <returns>IExecutionPlan.</returns>
+        public IExecutionPlan GetContentTypesByListIdExecutionPlan()
+        {
+            Guid listId;
+
+            if (!Guid.TryParse(_inputProperties.GetPropertyStringValue(PropertyDefinitions.Id.Name), out listId))
+            {
+                throw new ArgumentException(string.Format(Properties.Resources.error_InvalidIdFormat, PropertyDefinitions.Id.DisplayName));
+            }
+
+            _clientExecutionPlanContext.PlanData.ListRetrievals = PropertyRetrievals.GetContentTypeListRetrievals();
+            return GetContentTypesExecutionPlan(ReadCommands.GetListByIdCommand(_clientExecutionPlanContext, listId, false, true));
+        }
+
+        /// <summary>
+        /// Gets the content types of the list given by its title.
+        /// </summary>
+        /// <returns>IExecutionPlan.</returns>
+        public IExecutionPlan GetContentTypesByListTitleExecutionPlan()
+        {
+            var title = _inputProperties.GetPropertyStringValue(PropertyDefinitions.Title.Name);
+            if (string.IsNullOrEmpty(title))
+            {
+                throw new ArgumentException(string.Format(Properties.Resources.error_FieldNullorEmpty, PropertyDefinitions.Title.DisplayName));
+            }
+
+            _clientExecutionPlanContext.PlanData.ListRetrievals = PropertyRetrievals.GetContentTypeListRetrievals();
+            return GetContentTypesExecutionPlan(ReadCommands.GetListByTitleCommand(_clientExecutionPlanContext, title, false, true));
+        }
+
+        private bool GetIgnoreMissingList()
+        {
+            return ServiceObjectHelper.GetPropertyValue(PropertyDefinitions.IgnoreMissingList.Name, _inputProperties, false);
+        }
+
+        private void SetListRetrievals()
+        {
+            if (!_clientExecutionPlanContext.PropertyExistsInPlanData("ListRetrievals"))
+            {
+                _clientExecutionPlanContext.PlanData.ListRetrievals = PropertyRetrievals.GetDefaultListRetrievals();
+            }
+        }
+
+        private IExecutionPlan GetListExecutionPlan(SPClientCommand getListCommand)
+        {
+            SetListRetrievals();
+
+            // The templates are read first, as for the list collection, so the list's template
+            // can be named in its result.
+            var executionPlan = AddListTemplatesToExecutionPlan(new SPExecutionPlan(_clientExecutionPlanContext), false);
+            executionPlan.Commands.Add(getListCommand);
+            executionPlan.ClientExecutionPlanContext = _clientExecutionPlanContext;
+            return executionPlan;
+        }
+
+        private IExecutionPlan GetContentTypesExecutionPlan(SPClientCommand getListCommand)
+        {
+            dynamic planData = _clientExecutionPlanContext.PlanData;
+            planData.IncludeFolderContentType = ServiceObjectHelper.GetPropertyValue(PropertyDefinitions.IncludeFolderContentType.Name, _inputProperties, false);
+            planData.IncludeHiddenContentTypes = ServiceObjectHelper.GetPropertyValue(PropertyDefinitions.IncludeHiddenContentTypes.Name, _inputProperties, false);
+            planData.IncludeInvalidRedirectContentTypes = ServiceObjectHelper.GetPropertyValue(PropertyDefinitions.IncludeInvalidRedirectContentTypes.Name, _inputProperties, false);
+            planData.ContentTypeId = _inputProperties.GetPropertyStringValue(PropertyDefinitions.ContentTypeId.Name);
+            planData.ContentTypeName = _inputProperties.GetPropertyStringValue(PropertyDefinitions.ContentTypeName.Name);
+
+            var getContentTypesCommand = new SPClientCommand(true, new RunResultQuery<IEnumerable<ContentType>>(new ListFunctions().GetListContentTypes), _clientExecutionPlanContext);
+
+            return new SPExecutionPlan(_clientExecutionPlanContext)
+            {
+                Commands = { getListCommand, getContentTypesCommand }
+            };
         }
 
         /// <summary>

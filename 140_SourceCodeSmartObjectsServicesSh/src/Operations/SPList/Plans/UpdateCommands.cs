@@ -1,3 +1,5 @@
+using Microsoft.SharePoint.Client;
+using SourceCode.SharePoint15.Client.Objects;
 using SourceCode.SharePoint15.Client.CSOMFunctions;
 using SourceCode.SharePoint15.Client;
 using SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Results;
@@ -116,6 +118,66 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans
             // than a void query.
             RunResultQuery<Guid> __command = new RunResultQuery<Guid>(new RecycleBinFunctions().RecycleList);
             return new SPClientCommand(isTerminal, __command, clientExecutionPlanContext);
+        }
+    
+
+        /// <summary>
+        /// This method will prepare a command to let the list inherit its permissions again
+        /// </summary>
+        /// <param name="clientExecutionPlanContext">Client Execution Plan Context</param>
+        /// <returns><see cref="SPClientCommand"/></returns>
+        public static SPClientCommand DeleteUniquePermissionsFromListByIdCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal)
+        {
+            return new SPClientCommand(isTerminal, new RunVoidQuery(new ListFunctions().DeleteUniquePermissions), clientExecutionPlanContext);
+        }
+
+        /// <summary>
+        /// This method will prepare a command to give the list its own permissions
+        /// </summary>
+        /// <param name="clientExecutionPlanContext">Client Execution Plan Context</param>
+        /// <returns><see cref="SPClientCommand"/></returns>
+        public static SPClientCommand StopInheritingPermissionsOnListByIdCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal)
+        {
+            return new SPClientCommand(isTerminal, new RunVoidQuery(new ListFunctions().StopInheritingPermissions), clientExecutionPlanContext);
+        }
+
+        /// <summary>
+        /// This method will prepare a command to write the given values to the list
+        /// </summary>
+        /// <param name="clientExecutionPlanContext">Client Execution Plan Context</param>
+        /// <param name="listUpdateFields">The list properties to set, with their values</param>
+        /// <returns><see cref="SPClientCommand"/></returns>
+        public static SPClientCommand UpdateListCommand(ClientExecutionPlanContext clientExecutionPlanContext, List<QueryField> listUpdateFields, bool isTerminal)
+        {
+            clientExecutionPlanContext.PlanData.ListUpdateFields = listUpdateFields;
+            return new SPClientCommand(isTerminal, new RunResultQuery<List>(new ListFunctions().UpdateListByField), clientExecutionPlanContext);
+        }
+
+        /// <summary>
+        /// This method will prepare a command to add site content types to the list by name
+        /// </summary>
+        /// <param name="clientExecutionPlanContext">Client Execution Plan Context</param>
+        /// <param name="contentTypeNames">Splitted with ; char</param>
+        /// <returns><see cref="SPClientCommand"/></returns>
+        public static SPClientCommand AddContentTypesCommand(ClientExecutionPlanContext clientExecutionPlanContext, string contentTypeNames, bool isTerminal)
+        {
+            clientExecutionPlanContext.PlanData.ContentTypeNames = (contentTypeNames ?? string.Empty).Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries).Select(n => n.Trim()).ToList();
+            return new SPClientCommand(isTerminal, new RunVoidQuery(new ListFunctions().AddContentTypes), clientExecutionPlanContext);
+        }
+    
+
+        /// <summary>
+        /// This method will prepare a command to change attributes of a column of the list
+        /// </summary>
+        /// <param name="clientExecutionPlanContext">Client Execution Plan Context</param>
+        /// <param name="columnName">The column's internal name or title</param>
+        /// <param name="columnProps">The attributes of its schema to set, with their values</param>
+        /// <returns><see cref="SPClientCommand"/></returns>
+        public static SPClientCommand UpdateListColumnCommand(ClientExecutionPlanContext clientExecutionPlanContext, string columnName, Dictionary<string, string> columnProps, bool isTerminal)
+        {
+            clientExecutionPlanContext.PlanData.ColumnName = columnName;
+            clientExecutionPlanContext.PlanData.ColumnProps = columnProps;
+            return new SPClientCommand(isTerminal, new RunVoidQuery(new ListFunctions().UpdateListColumn), clientExecutionPlanContext);
         }
     }
 }

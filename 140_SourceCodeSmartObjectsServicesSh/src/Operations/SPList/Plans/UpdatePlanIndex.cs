@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.Client;
+using SourceCode.SmartObjects.Services.SharePoint.Extensions.System.GenericsExtensions;
 using SourceCode.SharePoint15.Client;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.SharePoint.Exceptions;
 using SourceCode.SmartObjects.Services.SharePoint.Extensions;
 using SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.System.Generics;
 using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definitions.Properties;
-using ExtConstants = SourceCode.SmartObjects.Services.SharePoint.Constants;
 using Resources = SourceCode.SmartObjects.Services.SharePoint.Properties.Resources;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans
@@ -235,6 +237,113 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans
             
             return __plan;
                         
+        }
+    
+
+        /// <summary>
+        /// This method will prepare a execution plan to UpdateList, the list given by its title
+        /// </summary>
+        /// <returns><see cref="IExecutionPlan"/></returns>
+        public IExecutionPlan UpdateListExecutionPlan()
+        {
+            string listTitle = _inputProperties.GetPropertyStringValue(PropertyDefinitions.Title.Name);
+
+            if (string.IsNullOrEmpty(listTitle))
+            {
+                throw new ArgumentException(Resources.error_FieldNullorEmpty, PropertyDefinitions.Title.DisplayName);
+            }
+
+            _clientExecutionPlanContext.PlanData.IgnoreMissingList = false;
+            var getListCommand = ReadCommands.GetListByTitleCommand(_clientExecutionPlanContext, listTitle, false, false);
+
+            return PrepareUpdateListExecutionPlan(getListCommand, PropertyDefinitions.Title.Name);
+        }
+
+        /// <summary>
+        /// This method will prepare a execution plan to UpdateListById
+        /// </summary>
+        /// <returns><see cref="IExecutionPlan"/></returns>
+        public IExecutionPlan UpdateListByIdExecutionPlan()
+        {
+            return PrepareUpdateListExecutionPlan(GetListByIdCommand(), PropertyDefinitions.Id.Name);
+        }
+
+        /// <summary>
+        /// This method will prepare a execution plan to AddContentTypes to the list given by its id
+        /// </summary>
+        /// <returns><see cref="IExecutionPlan"/></returns>
+        public IExecutionPlan AddContentTypesExecutionPlan()
+        {
+            string contentTypeNames = _inputProperties.GetPropertyStringValue(PropertyDefinitions.ContentTypes.Name);
+
+            if (string.IsNullOrEmpty(contentTypeNames))
+            {
+                throw new ArgumentException(Resources.error_FieldNullorEmpty, PropertyDefinitions.ContentTypes.DisplayName);
+            }
+
+            // The list's own content types are compared with the names, so they are loaded too.
+            _clientExecutionPlanContext.PlanData.ListRetrievals = PropertyRetrievals.GetContentTypeListRetrievals();
+            _clientExecutionPlanContext.PlanData.ContentTypeRetrievals = new System.Linq.Expressions.Expression<Func<Microsoft.SharePoint.Client.ContentTypeCollection, object>>[]
+            {
+                c => c.Include(ct => ct.Id, ct => ct.Name)
+            };
+
+            var getAvailableContentTypesCommand = new SPClientCommand(false, new SourceCode.SharePoint15.Client.CSOMFunctions.RunResultQuery<Microsoft.SharePoint.Client.ContentTypeCollection>(new SourceCode.SharePoint15.Client.CSOMFunctions.ContentTypeFunctions().GetAvailableContentTypes), _clientExecutionPlanContext);
+
+            return new SPExecutionPlan(_clientExecutionPlanContext)
+            {
+                Commands =
+                {
+                    GetListByIdCommand(),
+                    getAvailableContentTypesCommand,
+                    UpdateCommands.AddContentTypesCommand(_clientExecutionPlanContext, contentTypeNames, true)
+                }
+            };
+        }
+
+        /// <summary>
+        /// Reads the list given by the Id input, which the list permission commands then change.
+        /// </summary>
+        private IExecutionPlan PrepareUpdateListPermissionForUserOrGroupOperationExecutionPlan()
+        {
+            return new SPExecutionPlan(_clientExecutionPlanContext)
+            {
+                Commands = { GetListByIdCommand() }
+            };
+        }
+
+        private SPClientCommand GetListByIdCommand()
+        {
+            Guid listId;
+            if (!Guid.TryParse(_inputProperties.GetPropertyStringValue(PropertyDefinitions.Id.Name), out listId))
+            {
+                throw new ArgumentException(Resources.error_ListItemIdNotValid);
+            }
+
+            _clientExecutionPlanContext.PlanData.IgnoreMissingList = false;
+            return ReadCommands.GetListByIdCommand(_clientExecutionPlanContext, listId, false, false);
+        }
+
+        private IExecutionPlan PrepareUpdateListExecutionPlan(SPClientCommand getListCommand, string identifierName)
+        {
+            // Every other input that has a value is written to the list.
+            var listUpdateFields = _inputProperties.GetQueryFieldsFromSearchProperties()
+                .Where(field => !field.PropertyName.Equals(identifierName, StringComparison.OrdinalIgnoreCase))
+                .ToList();
+
+            if (!_clientExecutionPlanContext.PropertyExistsInPlanData("ListRetrievals"))
+            {
+                _clientExecutionPlanContext.PlanData.ListRetrievals = PropertyRetrievals.GetDefaultListRetrievals();
+            }
+
+            return new SPExecutionPlan(_clientExecutionPlanContext)
+            {
+                Commands =
+                {
+                    getListCommand,
+                    UpdateCommands.UpdateListCommand(_clientExecutionPlanContext, listUpdateFields, true)
+                }
+            };
         }
     }
 }

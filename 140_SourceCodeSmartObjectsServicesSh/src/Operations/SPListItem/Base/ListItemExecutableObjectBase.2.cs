@@ -11,7 +11,6 @@ using SourceCode.SharePoint.Common.Extensions.Permissions;
 using SP = Microsoft.SharePoint.Client;
 using Newtonsoft.Json;
 using SourceCode.SharePoint.Common.Constants;
-using SourceCode.SmartObjects.Services.SharePoint.Common;
 using SourceCode.SmartObjects.Services.SharePoint.Data.Content.SmoSPFields;
 using SourceCode.SmartObjects.Services.SharePoint15.Common;
 

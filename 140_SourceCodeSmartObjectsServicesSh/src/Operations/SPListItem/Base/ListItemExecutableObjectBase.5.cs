@@ -285,6 +285,43 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Base
             }
         }
 
+        /// <summary>
+        /// Writes the terms of a multi-value taxonomy field like one term each: parsed, their
+        /// guids and labels go to separate columns as "g1;g2" and "l1;l2"; unparsed, the column
+        /// holds "g1;#l1;g2;#l2". Terms come as a typed collection, as dictionaries or, from
+        /// older servers, as "Label|TermGuid" text separated by ';'.
+        /// </summary>
+        private static void AddTaxonomyFieldValueMulti(DataRow newRow, Property prop, object fieldValue)
+        {
+            IEnumerable<KeyValuePair<string, string>> terms;
+            if (fieldValue is IEnumerable<TaxonomyFieldValue> typedTerms)
+            {
+                terms = typedTerms.Select(term => new KeyValuePair<string, string>(term.TermGuid, term.Label));
+            }
+            else if (fieldValue is IEnumerable<object> termObjects)
+            {
+                terms = termObjects.OfType<Dictionary<string, object>>()
+                    .Select(term => new KeyValuePair<string, string>(term["TermGuid"].ToString(), term["Label"].ToString()));
+            }
+            else
+            {
+                terms = fieldValue.ToString().Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(term => term.Split('|'))
+                    .Select(valuePair => new KeyValuePair<string, string>(valuePair[1], valuePair[0]));
+            }
+
+            var termList = terms.ToList();
+            if (SharePointService.Configuration.ParseLookupFieldValues)
+            {
+                newRow[prop.Name] = string.Join(";", termList.Select(term => term.Key));
+                newRow[prop.Name + "_Value"] = string.Join(";", termList.Select(term => term.Value));
+            }
+            else
+            {
+                newRow[prop.Name] = string.Join(";", termList.Select(term => term.Key + ";#" + term.Value));
+            }
+        }
+
         // get version family methods
         private Method defineGetVersionsMethod()
         {

@@ -18,16 +18,6 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Base
 {
     public abstract partial class ListItemExecutableObjectBase
     {
-        private Context _context;
-
-        private List _sourceList;
-
-        private SmoSPFields _smoSPFields;
-
-        public List List { get; set; }
-
-        public IOperationContext OperationContext { get; set; }
-
         private Method defineDeleteMinorVersionsMethod()
         {
             // Folder is offered only for document libraries; other lists get just the item ID.

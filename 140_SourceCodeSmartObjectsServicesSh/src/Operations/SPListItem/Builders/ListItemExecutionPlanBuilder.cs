@@ -10,6 +10,7 @@ using SourceCode.SharePoint15.Client.Npx;
 using SourceCode.SharePoint15.Client;
 using SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plans.Npx;
 using SourceCode.SmartObjects.Services.SharePoint.Properties;
+using Methods = SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definitions.ListItemMethod;
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Builders
 {
     /// <summary>
@@ -229,7 +230,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Buil
                 case Methods.AddAttachment:
                 case Methods.RemoveAttachment:
                 case Methods.RemoveAllAttachments:
-                case Methods.GetAttachmentsList:
+                case Methods.GetAttachmentList:
                 case Methods.GetAttachments:
                 case Methods.CopyFolder:
                 case Methods.MoveFolder:

@@ -7,6 +7,7 @@ using Microsoft.SharePoint.Client;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plans
 {
+    using CSOMFunctions = SourceCode.SharePoint15.Client.CSOMFunctions;
     public static class DeleteCommands
     {
         #region Delete ListItem

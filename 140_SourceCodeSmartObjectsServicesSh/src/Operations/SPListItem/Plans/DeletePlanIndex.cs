@@ -10,6 +10,8 @@ using System.Collections.Generic;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plans
 {
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     public class DeletePlanIndex : SPListItemPlanBase
     {
         public DeletePlanIndex(ClientExecutionPlanContext clientExecutionPlanContext, Service serviceProperties, IList<Property> inputProperties, IList<MethodParameter> parameters)
@@ -38,9 +40,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plan
             // The list is fetched before the delete is queued, since the delete acts on an item
             // within that list; the cast requires that PlanData.ListId is already set, or it
             // throws.
-            plan.Commands.Add(ReadCommands.GetListByIdCommand(ClientExecutionPlanContext, (Guid)ClientExecutionPlanContext.PlanData.ListId, updateNow: false));
+            plan.Commands.Add(SPList.Plans.ReadCommands.GetListByIdCommand(ClientExecutionPlanContext, (Guid)ClientExecutionPlanContext.PlanData.ListId, isTerminal: false));
 
-            plan.Commands.Add(DeleteCommands.DeleteListItemByIdCommand(ClientExecutionPlanContext, id, ignoreNotFound: ignoreMissing, delete_ListPlanResult: true));
+            plan.Commands.Add(DeleteCommands.DeleteListItemByIdCommand(ClientExecutionPlanContext, id, ignoreMissingItem: ignoreMissing, isTerminal: true));
 
             plan.ClientExecutionPlanContext = ClientExecutionPlanContext;
 

@@ -29,5 +29,27 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plan
                 item => item.File.ListItemAllFields
             };
         }
+    
+        /// <summary>
+        /// The list retrievals that list item plans load their list with.
+        /// </summary>
+        public static Expression<Func<List, object>>[] GetMinimalListRetrievals()
+        {
+            return SPList.Plans.PropertyRetrievals.GetMinimalListRetrievals();
+        }
+
+        /// <summary>
+        /// The item values a copy reads from its source item: its fields, content type and kind.
+        /// </summary>
+        public static Expression<Func<ListItem, object>>[] GetListItemRetrievalsForCopy()
+        {
+            return new Expression<Func<ListItem, object>>[]
+            {
+                item => item.Id,
+                item => item.FieldValuesAsText,
+                item => item.ContentType.Id,
+                item => item.FileSystemObjectType
+            };
+        }
     }
 }

@@ -38,10 +38,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plan
         (
             ClientExecutionPlanContext clientExecutionPlanContext,
             int listItemId,
-            string folderServerRelativeUrl,
-            bool ignoreMissingItem,
-            bool isTerminal
-        )
+            string folderServerRelativeUrl = null,
+            bool ignoreMissingItem = false,
+            bool isTerminal = true)
         {
             // These settings stay in the shared plan data after this step, so later steps in the
             // same plan can read them.
@@ -241,9 +240,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plan
             ClientExecutionPlanContext clientExecutionPlanContext,
             string listItemName,
             string folder,
-            bool ignoreMissingItem,
-            bool isTerminal
-        )
+            bool ignoreMissingItem = false,
+            bool isTerminal = true)
         {
             return GetListItemByTitleOrNameCommand(clientExecutionPlanContext, listItemName, folder, ignoreMissingItem, isTerminal, false);
         }
@@ -611,6 +609,20 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plan
             // Always built as terminal, whatever the caller's intent, so every REST single-field
             // lookup ends its plan.
             return new SPClientCommand(true, runCommand, clientExecutionPlanContext);
+        }
+
+        /// <summary>
+        /// The folder items of the plan's list under folderPath (the root folder when null), all
+        /// levels down when PlanData.RecursiveAll is set.
+        /// </summary>
+        public static SPClientCommand GetListItemFoldersCommand(ClientExecutionPlanContext clientExecutionPlanContext, string folderPath, bool isTerminal = true)
+        {
+            if (folderPath != null)
+                clientExecutionPlanContext.PlanData.FolderPath = folderPath;
+
+            var runCommand = new CSOMFunctions.RunResultQuery<IList<Microsoft.SharePoint.Client.ListItem>>(new CSOMFunctions.ListFunctions().GetFolders);
+
+            return new SPClientCommand(isTerminal, runCommand, clientExecutionPlanContext);
         }
 
         public static SPClientCommand GetVersionsCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal)

@@ -13,6 +13,9 @@ using ListReadCommands = SourceCode.SmartObjects.Services.SharePoint.Operations.
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plans
 {
+    using CSOMFunctions = SourceCode.SharePoint15.Client.CSOMFunctions;
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     public partial class ReadPlanIndex : SPListItemPlanBase
     {
         public ReadPlanIndex(ClientExecutionPlanContext clientExecutionPlanContext, Service serviceProperties,
@@ -459,6 +462,80 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plan
             executionPlan.Commands.Add(getDocumentCommand);
             executionPlan.Commands.Add(getVersionsCommand);
 
+            return executionPlan;
+        }
+    
+
+        /// <summary>
+        /// Reads the plan's list, then its items that the inputs and the method filter select,
+        /// in the Folder input (all levels down when Recursive is set) and up to RowLimit.
+        /// </summary>
+        internal IExecutionPlan BuildBasicGetListItemsExecutionPlan(bool isTerminal)
+        {
+            var executionPlan = new SPExecutionPlan(ClientExecutionPlanContext);
+            var plandata = ClientExecutionPlanContext.PlanData;
+
+            plandata.IgnoreMissingList = false;
+            if (!ClientExecutionPlanContext.PropertyExistsInPlanData("ListRetrievals"))
+                plandata.ListRetrievals = PropertyRetrievals.GetMinimalListRetrievals();
+            executionPlan.Commands.Add(ListReadCommands.GetListByIdCommand(ClientExecutionPlanContext, (Guid)plandata.ListId, false, false));
+
+            var rowLimitValue = InputProperties.GetPropertyStringValue(ModelValue.PropertyDefinitions.RowLimit.Name);
+            if (!string.IsNullOrEmpty(rowLimitValue))
+                plandata.RowLimit = uint.Parse(rowLimitValue);
+            if (!ClientExecutionPlanContext.PropertyExistsInPlanData("RecursiveAll"))
+                plandata.RecursiveAll = ServiceObjectHelper.GetPropertyValue(ModelValue.PropertyDefinitions.Recursive.Name, InputProperties, false);
+
+            string methodFilter = ClientExecutionPlanContext.PropertyExistsInPlanData("MethodFilter") ? plandata.MethodFilter : null;
+            var queryFields = RuntimeHelper.GetFilterFields(InputProperties);
+            var command = ReadCommands.GetListItemsCommand(ClientExecutionPlanContext, queryFields, InputProperties.GetFolderValue(), null, methodFilter, null, null, isTerminal);
+            executionPlan.Commands.Add(command);
+            executionPlan.ClientExecutionPlanContext = ClientExecutionPlanContext;
+            return executionPlan;
+        }
+
+        /// <summary>
+        /// The items the list's view given by the ViewTitle input selects, with its fields.
+        /// </summary>
+        public IExecutionPlan GetListItemsByViewExecutionPlan()
+        {
+            var viewTitle = InputProperties.GetPropertyStringValue(ModelValue.PropertyDefinitions.ViewTitle.Name);
+            if (string.IsNullOrEmpty(viewTitle))
+                throw new ArgumentException(string.Format(Properties.Resources.error_FieldNullorEmpty, ModelValue.PropertyDefinitions.ViewTitle.DisplayName));
+
+            // The views are read with the list, so the view step can take its fields.
+            ClientExecutionPlanContext.PlanData.ListRetrievals = PropertyRetrievals.GetMinimalListRetrievals()
+                .Concat(new System.Linq.Expressions.Expression<Func<Microsoft.SharePoint.Client.List, object>>[] { l => Microsoft.SharePoint.Client.ClientObjectQueryableExtension.Include(l.Views, v => v.Title, v => v.ViewFields) })
+                .ToArray();
+
+            var executionPlan = (SPExecutionPlan)BuildBasicGetListItemsExecutionPlan(true);
+            executionPlan.Commands.Insert(1, ListReadCommands.GetListViewFieldsByViewTitleCommand(ClientExecutionPlanContext, viewTitle, false));
+            return executionPlan;
+        }
+
+        /// <summary>
+        /// The items the inputs select, with the RowLimit and Recursive method options.
+        /// </summary>
+        public IExecutionPlan GetListItemsWithMethodOptionsExecutionPlan()
+        {
+            return BuildBasicGetListItemsExecutionPlan(true);
+        }
+
+        /// <summary>
+        /// The role assignments of the list item given by the ID input.
+        /// </summary>
+        public IExecutionPlan GetPermissionsOnListItemByIdExecutionPlan()
+        {
+            int id;
+            if (!int.TryParse(InputProperties.GetPropertyStringValue(ModelValue.PropertyDefinitions.Id.Name), out id))
+                throw new ArgumentException(string.Format(Properties.Resources.error_InvalidRequiredInputProperty, "ID"));
+
+            var executionPlan = new SPExecutionPlan(ClientExecutionPlanContext);
+            ClientExecutionPlanContext.PlanData.IgnoreMissingList = false;
+            ClientExecutionPlanContext.PlanData.ListRetrievals = PropertyRetrievals.GetMinimalListRetrievals();
+            executionPlan.Commands.Add(ListReadCommands.GetListByIdCommand(ClientExecutionPlanContext, (Guid)ClientExecutionPlanContext.PlanData.ListId, false, false));
+            executionPlan.Commands.Add(ReadCommands.GetPermissionsCommand(ClientExecutionPlanContext, id, true));
+            executionPlan.ClientExecutionPlanContext = ClientExecutionPlanContext;
             return executionPlan;
         }
     }

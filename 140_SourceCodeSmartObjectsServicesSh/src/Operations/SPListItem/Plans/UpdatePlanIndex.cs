@@ -14,6 +14,8 @@ using SourceCode.SmartObjects.Services.SharePoint.Operations.SPRecycleBin;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plans
 {
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     /// <summary>
     /// Each method builds an execution plan whose commands run in the order they are added and
     /// share state through ClientExecutionPlanContext.PlanData.
@@ -270,6 +272,44 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Plan
             executionPlan.Commands.Add(getDestinationListByTitleCommand);
             executionPlan.Commands.Add(spClientCommand);
 
+            return executionPlan;
+        }
+    
+
+        /// <summary>
+        /// Reads the list and the item given by the ID input, then writes the other inputs to it.
+        /// A list-specific method names its list, which is read by title when the plan has no
+        /// list id.
+        /// </summary>
+        public IExecutionPlan UpdateListItemByIdPlan(string listName = null)
+        {
+            IExecutionPlan executionPlan = PrepareGetListAndItemByIdOperationExecutionPlan(listName);
+
+            var fields = RuntimeHelper.GetPopulatedInputPropertiesAsRumtimeFields(ClientExecutionPlanContext.Context, InputProperties);
+            executionPlan.Commands.Add(UpdateCommands.UpdateListItem(ClientExecutionPlanContext, InputProperties, fields, true));
+
+            return executionPlan;
+        }
+
+        /// <summary>
+        /// The commands that read the list and the item given by the ID input, for the commands
+        /// that act on that item.
+        /// </summary>
+        private IExecutionPlan PrepareGetListAndItemByIdOperationExecutionPlan(string listName = null)
+        {
+            int id;
+            if (!int.TryParse(InputProperties.GetPropertyStringValue(PropertyDefinitions.Id.Name), out id))
+                throw new ArgumentException(string.Format(Properties.Resources.error_InvalidRequiredInputProperty, "ID"));
+
+            var executionPlan = new SPExecutionPlan(ClientExecutionPlanContext);
+            ClientExecutionPlanContext.PlanData.IgnoreMissingList = false;
+            ClientExecutionPlanContext.PlanData.ListRetrievals = PropertyRetrievals.GetMinimalListRetrievals();
+
+            executionPlan.Commands.Add(!string.IsNullOrEmpty(listName) && !ClientExecutionPlanContext.PropertyExistsInPlanData("ListId")
+                ? SPList.Plans.ReadCommands.GetListByTitleCommand(ClientExecutionPlanContext, listName, false, false)
+                : SPList.Plans.ReadCommands.GetListByIdCommand(ClientExecutionPlanContext, (Guid)ClientExecutionPlanContext.PlanData.ListId, false, false));
+            executionPlan.Commands.Add(ReadCommands.GetListItemByIdCommand(ClientExecutionPlanContext, id, InputProperties.GetFolderValue(), false, false));
+            executionPlan.ClientExecutionPlanContext = ClientExecutionPlanContext;
             return executionPlan;
         }
     }

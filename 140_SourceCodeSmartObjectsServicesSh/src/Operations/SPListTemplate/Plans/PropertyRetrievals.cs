@@ -33,5 +33,17 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListTemplate.
                 (lt => lt.Unique),
             };
         }
+    
+
+        /// <summary>
+        /// Gets the template values a list is created or matched by.
+        /// </summary>
+        public static Expression<Func<ListTemplateCollection, object>>[] GetMinimalListTemplateCollectionRetrievals()
+        {
+            return new Expression<Func<ListTemplateCollection, object>>[]
+            {
+                c => c.Include(lt => lt.Name, lt => lt.InternalName, lt => lt.ListTemplateTypeKind, lt => lt.BaseType, lt => lt.FeatureId, lt => lt.IsCustomTemplate)
+            };
+        }
     }
 }

@@ -58,5 +58,19 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListTemplate.
             RunResultQuery<IEnumerable<ListTemplate>> getListTemplates = (new ListTemplateFunctions()).GetListTemplates;
             return new SPClientCommand(isTerminal, getListTemplates, clientExecutionPlanContext);
         }
+    
+
+        /// <summary>
+        /// The built-in and the saved templates of the web, one command each, both loaded with
+        /// the ListTemplateRetrievals on the plan data; plans queue them before the lists that
+        /// name their templates.
+        /// </summary>
+        public static IEnumerable<SPClientCommand> GetAllListTemplatesCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal)
+        {
+            var listTemplateFunctions = new ListTemplateFunctions();
+
+            yield return new SPClientCommand(isTerminal, new RunResultQuery<ListTemplateCollection>(listTemplateFunctions.GetSharePointListTemplates), clientExecutionPlanContext);
+            yield return new SPClientCommand(isTerminal, new RunResultQuery<ListTemplateCollection>(listTemplateFunctions.GetCustomListTemplates), clientExecutionPlanContext);
+        }
     }
 }

@@ -8,6 +8,9 @@ using System.Collections.Generic;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPLookup.Plans
 {
+    using PropertyRetrievals = SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans.PropertyRetrievals;
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     /// <summary>
     /// Builds the two-command plan for the lookup read method: first fetch the source list by id,
     /// then fetch its items with only the lookup column as a view field.

@@ -1,6 +1,5 @@
 using SourceCode.Logging;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
-using SourceCode.SmartObjects.Services.SharePoint.Common;
 using SourceCode.SmartObjects.Services.SharePoint.Operations.Describe.Builders;
 using SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.ServiceSDK;
 using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definitions.Properties;

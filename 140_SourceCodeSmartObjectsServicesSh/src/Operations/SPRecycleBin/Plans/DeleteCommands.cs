@@ -3,6 +3,7 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPRecycleBin.Plans
 {
+    using CSOMFunctions = SourceCode.SharePoint15.Client.CSOMFunctions;
     public static class DeleteCommands
     {
 

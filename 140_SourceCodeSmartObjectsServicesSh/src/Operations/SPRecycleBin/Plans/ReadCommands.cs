@@ -8,13 +8,14 @@ using System.Linq.Expressions;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPRecycleBin.Plans
 {
+    using CSOMFunctions = SourceCode.SharePoint15.Client.CSOMFunctions;
     public static class ReadCommands
     {
         /// <summary>
         /// Stores the id in the shared plan data so that later commands in the same plan (delete,
         /// restore) can act on the same item.
         /// </summary>
-        public static SPClientCommand GetRecycleBinItemByIdCommand(ClientExecutionPlanContext clientExecutionPlanContext, Guid recycleBinItemId, bool isTerminal)
+        public static SPClientCommand GetRecycleBinItemByIdCommand(ClientExecutionPlanContext clientExecutionPlanContext, Guid recycleBinItemId, bool isTerminal = true)
         {
             dynamic planData = clientExecutionPlanContext.PlanData;
             planData.RecycleBinItemId = recycleBinItemId;

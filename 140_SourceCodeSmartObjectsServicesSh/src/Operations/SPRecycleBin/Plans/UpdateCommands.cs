@@ -3,6 +3,7 @@ using SourceCode.SharePoint15.Client;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPRecycleBin.Plans
 {
+    using CSOMFunctions = SourceCode.SharePoint15.Client.CSOMFunctions;
     public static class UpdateCommands
     {
 
@@ -10,7 +11,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPRecycleBin.Pl
         /// Builds the command that restores an item from the recycle bin; like delete, it gets the
         /// item through the plan data rather than a parameter.
         /// </summary>
-        public static SPClientCommand RestoreRecycleBinItemByIdCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal)
+        public static SPClientCommand RestoreRecycleBinItemByIdCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal = true)
         {
             var runQueryDelegate = new CSOMFunctions.RunVoidQuery(new CSOMFunctions.RecycleBinFunctions().RestoreItem);
             return new SPClientCommand(isTerminal, runQueryDelegate, clientExecutionPlanContext);

@@ -41,7 +41,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPRole.Plans
             _clientExecutionPlanContext.PlanData.RoleRetrievals = PropertyRetrievals.GetRoleRetrievals();
 
             var updateRoleCommand = UpdateCommands.UpdateRoleCommand(_clientExecutionPlanContext, currentName, description, order,
-                 basePermissions, isFluentCommand: true);
+                 basePermissions, isTerminal: true);
 
             var executionPlan = new SPExecutionPlan(_clientExecutionPlanContext)
             {
@@ -63,7 +63,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPRole.Plans
             var executionPlan = PrepareUserRoleOperationExecutionPlan(roleName, loginName);
 
             // Runs third, after the user and role reads that the shared helper queued.
-            var addUserToGroupCommand = UpdateCommands.AddUserToRoleCommand(_clientExecutionPlanContext, loginName, roleName, isFluentCommand: true);
+            var addUserToGroupCommand = UpdateCommands.AddUserToRoleCommand(_clientExecutionPlanContext, loginName, roleName, isTerminal: true);
             executionPlan.Commands.Add(addUserToGroupCommand);
 
             return executionPlan;
@@ -79,7 +79,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPRole.Plans
 
             var executionPlan = PrepareUserRoleOperationExecutionPlan(roleName, loginName);
 
-            var removeUserFromGroupCommand = UpdateCommands.RemoveUserFromGroupCommand(_clientExecutionPlanContext, loginName, roleName, isFluentCommand: true);
+            var removeUserFromGroupCommand = UpdateCommands.RemoveUserFromGroupCommand(_clientExecutionPlanContext, loginName, roleName, isTerminal: true);
             executionPlan.Commands.Add(removeUserFromGroupCommand);
 
             return executionPlan;
@@ -108,11 +108,11 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPRole.Plans
             // role retrievals are then replaced with the minimal set, so this order matters.
             _clientExecutionPlanContext.PlanData.UserRetrievals = SPUser.Plans.PropertyRetrievals.GetUserRetrievals();
 
-            var getUserCommand = SPUser.Plans.ReadCommands.GetUserByLoginNameCommand(_clientExecutionPlanContext, userName, isFluentCommand: false);
+            var getUserCommand = SPUser.Plans.ReadCommands.GetUserByLoginNameCommand(_clientExecutionPlanContext, userName, isTerminal: false);
 
             _clientExecutionPlanContext.PlanData.RoleRetrievals = PropertyRetrievals.GetMinimalRoleRetrievals();
 
-            var getRoleCommand = ReadCommands.GetRoleByNameCommand(_clientExecutionPlanContext, roleName, isFluentCommand: false);
+            var getRoleCommand = ReadCommands.GetRoleByNameCommand(_clientExecutionPlanContext, roleName, isTerminal: false);
 
             var executionPlan = new SPExecutionPlan(_clientExecutionPlanContext)
             {
@@ -134,7 +134,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPRole.Plans
             // Depends on the helper having run first; otherwise plan data holds no parsed group id
             // to cast.
             var groupId = (int)_clientExecutionPlanContext.PlanData.groupId;
-            var addGroupToRoleCommand = UpdateCommands.AddGroupToRoleCommand(_clientExecutionPlanContext, groupId, roleName, isFluentCommand: true);
+            var addGroupToRoleCommand = UpdateCommands.AddGroupToRoleCommand(_clientExecutionPlanContext, groupId, roleName, isTerminal: true);
             executionPlan.Commands.Add(addGroupToRoleCommand);
 
             return executionPlan;
@@ -148,7 +148,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPRole.Plans
             var executionPlan = PrepareGroupToRoleOperationExecutionPlan(roleName, groupIdString);
 
             var groupId = (int)_clientExecutionPlanContext.PlanData.groupId;
-            var removeGroupFromRoleCommand = UpdateCommands.RemoveGroupFromRoleCommand(_clientExecutionPlanContext, groupId, roleName, isFluentCommand: true);
+            var removeGroupFromRoleCommand = UpdateCommands.RemoveGroupFromRoleCommand(_clientExecutionPlanContext, groupId, roleName, isTerminal: true);
             executionPlan.Commands.Add(removeGroupFromRoleCommand);
 
             return executionPlan;
@@ -178,11 +178,11 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPRole.Plans
             // group read command sees.
             _clientExecutionPlanContext.PlanData.UserRetrievals = SPGroup.Plans.PropertyRetrievals.GetMinimalGroupRetrievals();
 
-            var getUserCommand = SPGroup.Plans.ReadCommands.GetGroupByIdCommand(_clientExecutionPlanContext, groupId, isFluentCommand: false);
+            var getUserCommand = SPGroup.Plans.ReadCommands.GetGroupByIdCommand(_clientExecutionPlanContext, groupId, isTerminal: false);
 
             _clientExecutionPlanContext.PlanData.RoleRetrievals = PropertyRetrievals.GetMinimalRoleRetrievals();
 
-            var getRoleCommand = ReadCommands.GetRoleByNameCommand(_clientExecutionPlanContext, roleName, isFluentCommand: false);
+            var getRoleCommand = ReadCommands.GetRoleByNameCommand(_clientExecutionPlanContext, roleName, isTerminal: false);
 
             var executionPlan = new SPExecutionPlan(_clientExecutionPlanContext)
             {

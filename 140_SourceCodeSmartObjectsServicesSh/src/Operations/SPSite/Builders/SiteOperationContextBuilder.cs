@@ -3,6 +3,7 @@ using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Logging;
 using SourceCode.SharePoint15.Client;
 using SourceCode.SharePoint15.Client.Objects;
+using SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 using SourceCode.SmartObjects.Services.SharePoint.Factories;

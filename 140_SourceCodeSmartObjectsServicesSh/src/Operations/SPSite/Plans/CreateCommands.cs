@@ -6,6 +6,7 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definitions.Pr
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite.Plans
 {
+    using Web = Microsoft.SharePoint.Client.Web;
     /// <summary>
     /// Static factories that pack site-creation inputs into the shared plan data and wrap the
     /// web-creation call in a command.

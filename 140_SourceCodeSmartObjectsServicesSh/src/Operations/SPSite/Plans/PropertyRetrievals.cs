@@ -52,5 +52,42 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite.Plans
                 w => w.Navigation.QuickLaunch
             };
         }
+    
+
+        /// <summary>
+        /// Gets the web values needed to find and change a site.
+        /// </summary>
+        public static Expression<Func<SharePointClient.Web, object>>[] GetMinimalWebRetrievals()
+        {
+            return new Expression<Func<SharePointClient.Web, object>>[]
+            {
+                w => w.Id,
+                w => w.Title,
+                w => w.ServerRelativeUrl,
+                w => w.Url
+            };
+        }
+
+        /// <summary>
+        /// Gets the web values returned for each site of a site list.
+        /// </summary>
+        public static Expression<Func<SharePointClient.Web, object>>[] GetDefaultWebsRetrievals()
+        {
+            return GetDefaultWebRetrievals();
+        }
+
+        /// <summary>
+        /// Gets the quick launch node values that nodes are found by.
+        /// </summary>
+        public static Expression<Func<SharePointClient.NavigationNode, object>>[] GetNavigationNodeRetrievals()
+        {
+            return new Expression<Func<SharePointClient.NavigationNode, object>>[]
+            {
+                n => n.Id,
+                n => n.Title,
+                n => n.Url,
+                n => n.Children
+            };
+        }
     }
 }

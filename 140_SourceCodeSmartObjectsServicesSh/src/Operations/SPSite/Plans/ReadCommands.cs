@@ -21,7 +21,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite.Plans
         public static SharePoint.SPClientCommand GetSubSitesCommand(
             SharePoint.ClientExecutionPlanContext clientExecutionPlanContext,
             IList<QueryField> queryFields,
-            bool isTerminal)
+            bool isTerminal = true)
         {
             var planData = clientExecutionPlanContext.PlanData;
             var webFunctions = new WebFunctions();

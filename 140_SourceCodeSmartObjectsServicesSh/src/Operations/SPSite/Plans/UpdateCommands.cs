@@ -8,6 +8,8 @@ using System.Linq;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite.Plans
 {
+    using CSOMFunctions = SourceCode.SharePoint15.Client.CSOMFunctions;
+    using Web = Microsoft.SharePoint.Client.Web;
     /// <summary>
     /// Each factory stores its inputs on the context's plan data and pairs it with a query
     /// delegate. Nothing runs against the server here. The work happens when the returned command
@@ -15,7 +17,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite.Plans
     /// </summary>
     public class UpdateCommands
     {
-        public static SPClientCommand AddUserOrGroupPermissionsToSiteCommand(ClientExecutionPlanContext clientExecutionPlanContext, string usersOrGroups, string permissions, bool isTerminal)
+        public static SPClientCommand AddUserOrGroupPermissionsToSiteCommand(ClientExecutionPlanContext clientExecutionPlanContext, string usersOrGroups, string permissions, bool isTerminal = true)
         {
             // PlanData is dynamic, so the members assigned below are resolved at run time. A
             // misspelt member name compiles and only fails, or goes unread, when the query
@@ -40,7 +42,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite.Plans
             return new SPClientCommand(isTerminal, runQuery, clientExecutionPlanContext);
         }
 
-        public static SPClientCommand RemoveUsersOrGroupPermissionsFromSiteCommand(ClientExecutionPlanContext clientExecutionPlanContext, string usersOrGroups, string relativeUrl, bool isTerminal)
+        public static SPClientCommand RemoveUsersOrGroupPermissionsFromSiteCommand(ClientExecutionPlanContext clientExecutionPlanContext, string usersOrGroups, string relativeUrl, bool isTerminal = true)
         {
             dynamic clientPlanData = clientExecutionPlanContext.PlanData;
             if (string.IsNullOrEmpty(usersOrGroups)) throw new ArgumentException("UsersAndOrGroups");
@@ -58,7 +60,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite.Plans
         /// plan data. Any values they need must be set by earlier steps that share the same
         /// context.
         /// </summary>
-        public static SPClientCommand StopInheritingPermissionsFromSiteCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal)
+        public static SPClientCommand StopInheritingPermissionsFromSiteCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal = true)
         {
             CSOMFunctions.RunVoidQuery runQuery = new WebFunctions().StopInheritingPermissionForSite;
             return new SPClientCommand(isTerminal, runQuery, clientExecutionPlanContext);
@@ -70,7 +72,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite.Plans
             return new SPClientCommand(isTerminal, runQuery, clientExecutionPlanContext);
         }
 
-        public static SPClientCommand DeleteUniquePermissionsFromSiteCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal)
+        public static SPClientCommand DeleteUniquePermissionsFromSiteCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal = true)
         {
             CSOMFunctions.RunVoidQuery runQuery = new WebFunctions().DeleteUniquePermissionForSite;
             return new SPClientCommand(isTerminal, runQuery, clientExecutionPlanContext);
@@ -81,7 +83,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite.Plans
             string relativeUrl,
             string title,
             string description,
-            bool isTerminal)
+            bool isTerminal = true)
         {
             // No input is validated, so null title, description or URL are stored as given. Unlike
             // the void commands, this binds a query that returns the Web.

@@ -63,7 +63,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite.Plans
             }
             else
             {
-                var getSiteCommand = ReadCommands.GetSiteCommand(_clientExecutionPlanContext, justMakeRequest: false);
+                var getSiteCommand = ReadCommands.GetSiteCommand(_clientExecutionPlanContext, false, false);
                 plan.Commands.Add(getSiteCommand);
             }
 
@@ -155,7 +155,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite.Plans
             }
             else
             {
-                var getSiteCommand = ReadCommands.GetSiteCommand(_clientExecutionPlanContext, justMakeRequest: false);
+                var getSiteCommand = ReadCommands.GetSiteCommand(_clientExecutionPlanContext, false, false);
                 plan.Commands.Add(getSiteCommand);
             }
 
@@ -192,7 +192,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSite.Plans
             }
             else
             {
-                var getSiteCommand = ReadCommands.GetSiteCommand(_clientExecutionPlanContext, justMakeRequest: false);
+                var getSiteCommand = ReadCommands.GetSiteCommand(_clientExecutionPlanContext, false, false);
                 plan.Commands.Add(getSiteCommand);
             }
             return plan;

@@ -4,10 +4,10 @@ using SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.SmartObjects.Services.SharePoint.Factories;
 using SourceCode.Hosting.Server.Interfaces;
 using Cnv = SourceCode.SmartObjects.Services.SharePoint.Operations.SPSiteCollection;
-using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSiteCollection.Builders
 {
+    using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
 	/// <summary>
 	/// Execution Context Builder for Write Context
 	/// </summary>

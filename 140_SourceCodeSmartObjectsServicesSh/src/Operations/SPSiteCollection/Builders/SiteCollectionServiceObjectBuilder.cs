@@ -2,11 +2,11 @@ using SourceCode.Logging;
 using SourceCode.SmartObjects.Services.SharePoint.Operations.Describe.Builders;
 using SourceCode.SmartObjects.Services.SharePoint.Properties;
 using SMO = SourceCode.SmartObjects.Services.ServiceSDK.Objects;
-using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
 using SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.ServiceSDK;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSiteCollection.Builders
 {
+    using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
 	internal class SiteCollectionServiceObjectBuilder : ServiceObjectBuilderBase
 	{
 		private readonly SiteCollectionServiceObjectMethodBuilder _siteColleectionServiceObjectMethodBuilder;

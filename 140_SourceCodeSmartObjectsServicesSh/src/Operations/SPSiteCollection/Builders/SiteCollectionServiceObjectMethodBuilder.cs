@@ -3,12 +3,12 @@ using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.SharePoint.Factories;
 using SourceCode.SmartObjects.Services.SharePoint.Properties;
 using ServiceSDK = SourceCode.SmartObjects.Services.ServiceSDK;
-using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
 using System;
 using SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.ServiceSDK;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSiteCollection.Builders
 {
+    using Common = SourceCode.SmartObjects.Services.SharePoint15.Common;
 	internal class SiteCollectionServiceObjectMethodBuilder : IServiceObjectMethodBuilder<IList<Method>>
 	{
 		public IList<ServiceSDK.Objects.Method> Create()

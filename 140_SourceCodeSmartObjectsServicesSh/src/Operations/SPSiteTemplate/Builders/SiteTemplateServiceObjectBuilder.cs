@@ -23,7 +23,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSiteTemplate.
         /// </summary>
         internal SiteTemplateServiceObjectBuilder(
             IOperationContext executionContext,
-            Settings.Configuration serviceSettings,
+            Configuration serviceSettings,
             ILogger logger)
             : base(executionContext, serviceSettings, logger, ManagementServiceObjectDefinitions.SiteTemplateServiceObject)
         {

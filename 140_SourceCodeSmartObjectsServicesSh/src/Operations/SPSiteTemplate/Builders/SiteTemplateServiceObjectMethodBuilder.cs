@@ -72,7 +72,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSiteTemplate.
 
             // Title is the only input and is required, so callers cannot read a template by any
             // other field.
-            method.AddInputProperty(PropertyDefinitions.Title, isRequired: true);
+            method.AddInputProperty(PropertyDefinitions.Title, required: true);
             method.AddReturnProperty(PropertyDefinitions.Title);
             method.AddReturnProperty(PropertyDefinitions.Name);
             method.AddReturnProperty(PropertyDefinitions.Description);

@@ -25,6 +25,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSiteTemplate.
                 planData.WebTemplateRetrievals = webTemplatesRetrievals;
             }
 
+            planData.QueryFields = queryFields;
             var searchAction = new RunResultQuery<IEnumerable<WebTemplate>>(new SourceCode.SharePoint15.Client.CSOMFunctions.WebTemplateFunctions().GetWebTemplates);
 
             return new SPClientCommand(isTerminal, searchAction, clientExecutionPlanContext);

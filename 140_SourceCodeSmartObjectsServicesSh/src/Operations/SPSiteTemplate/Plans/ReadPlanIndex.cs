@@ -46,7 +46,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSiteTemplate.
             data.WebTemplateRetrievals = PropertyRetrievals.GetDefaultWebTemplateRetrievals();
 
             // Get the web template by title command.
-            var webTemplateCommand = ReadCommands.GetWebTemplateByTitleCommand( _clientExecutionPlanContext, title, useInPlan: true );
+            var webTemplateCommand = ReadCommands.GetWebTemplateByTitleCommand( _clientExecutionPlanContext, title, isTerminal: true );
 
             // Add the commands in order.
             executionPlan.Commands.Add(webTemplateCommand);
@@ -74,7 +74,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPSiteTemplate.
             data.QueryFields = listQueryFields;
 
             // Get the full web templates command.
-            var webTemplatesCommand = ReadCommands.GetWebTemplatesCommand(_clientExecutionPlanContext, listQueryFields, useInPlan: true);
+            var webTemplatesCommand = ReadCommands.GetWebTemplatesCommand(_clientExecutionPlanContext, listQueryFields, isTerminal: true);
 
             // Add the commands in order.
             executionPlan.Commands.Add(webTemplatesCommand);

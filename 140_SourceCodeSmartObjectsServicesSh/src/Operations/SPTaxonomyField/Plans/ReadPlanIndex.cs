@@ -41,8 +41,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPTaxonomyField
 
             // The term set id is read from the service property named termsetid, with an empty
             // string when it is not set.
-            string termstoreid = _serviceProperties.GetServicePropertyValue<string>("termsetid", String.Empty);
-            string taxsspid = _serviceProperties.GetServicePropertyValue<string>("SspId", String.Empty);
+            string termstoreid = _serviceProperties.GetServicePropertyValue("termsetid", String.Empty);
+            string taxsspid = _serviceProperties.GetServicePropertyValue("SspId", String.Empty);
 
             Guid termSetId;
             // A value that is not a GUID is skipped quietly and no TermSetId is set; no error is

@@ -42,5 +42,22 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPUser.Plans
             };
         }
 
+    
+
+        /// <summary>
+        /// Gets the user values with the groups the user is in.
+        /// </summary>
+        public static Expression<Func<User, object>>[] GetUserGroupsRetrievals()
+        {
+            return new Expression<Func<User, object>>[]
+            {
+                u => u.Id,
+                u => u.Title,
+                u => u.Email,
+                u => u.LoginName,
+                u => u.PrincipalType,
+                u => u.Groups
+            };
+        }
     }
 }

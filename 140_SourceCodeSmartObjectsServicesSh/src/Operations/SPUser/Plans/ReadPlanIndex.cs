@@ -110,5 +110,25 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPUser.Plans
             executionPlan.ClientExecutionPlanContext = _clientExecutionPlanContext;
             return executionPlan;
         }
+    
+
+        /// <summary>
+        /// The groups of the user given by the LoginName input.
+        /// </summary>
+        public IExecutionPlan GetGroupsForUserExecutionPlan()
+        {
+            var loginName = _inputProperties.GetPropertyStringValue(PropertyDefinitions.LoginName.Name);
+
+            var executionPlan = new SPExecutionPlan(_clientExecutionPlanContext);
+
+            // The groups are loaded with the user, so they can be read when the plan ends.
+            _clientExecutionPlanContext.PlanData.UserRetrievals = PropertyRetrievals.GetUserGroupsRetrievals();
+
+            executionPlan.Commands.Add(ReadCommands.GetUserByLoginNameCommand(_clientExecutionPlanContext, loginName, false));
+            executionPlan.Commands.Add(ReadCommands.GetGroupsForUserCommand(_clientExecutionPlanContext, true));
+
+            executionPlan.ClientExecutionPlanContext = _clientExecutionPlanContext;
+            return executionPlan;
+        }
     }
 }

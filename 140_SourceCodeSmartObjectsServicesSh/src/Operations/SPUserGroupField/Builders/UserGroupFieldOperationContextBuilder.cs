@@ -35,7 +35,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPUserGroupFiel
 
             // Context and Logger come from the base builder and must already be set before Create
             // is called.
-            ClientExecutionPlanContext optionalClientExecutionPlanContext = new ClientExecutionPlanContext(typeof(ClientExecutionPlanContext), Context, Logger, dynamicObject);
+            ClientExecutionPlanContext optionalClientExecutionPlanContext = new ClientExecutionPlanContext(Context, Logger, dynamicObject);
 
             var executionPlanLocator = new ExecutionPlanLocator(optionalClientExecutionPlanContext, executionContext.Method.Name, InputProperties, Parameters, ServiceAssemblyBase);
             // The plan is located by the UserGroupField plan type and the current method name, so

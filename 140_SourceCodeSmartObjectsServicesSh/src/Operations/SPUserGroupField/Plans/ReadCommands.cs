@@ -12,6 +12,7 @@ using SourceCode.SmartObjects.Services.SharePoint.Core.SPSite;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPUserGroupField.Plans
 {
+    using CSOMFunctions = SourceCode.SharePoint15.Client.CSOMFunctions;
     internal class ReadCommands
     {
         /// <summary>

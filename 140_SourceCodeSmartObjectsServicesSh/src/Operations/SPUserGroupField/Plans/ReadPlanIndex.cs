@@ -16,6 +16,8 @@ using SPGroupPlans = SourceCode.SmartObjects.Services.SharePoint.Operations.SPGr
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPUserGroupField.Plans
 {
+    using Service = SourceCode.SmartObjects.Services.ServiceSDK.Objects.Service;
+
     internal class ReadPlanIndex
     {
         private readonly IList<Property> _inputProperties;
@@ -116,8 +118,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPUserGroupFiel
                 throw new ArgumentNullException("label");
             }
 
-            PropertyExpression startWithProperty = new PropertyExpression("FQN", PropertyType.String);
-            ValueExpression startWithValue = new ValueExpression(label, PropertyType.String);
+            PropertyExpression startWithProperty = new PropertyExpression("FQN", PropertyType.Text);
+            ValueExpression startWithValue = new ValueExpression(label, PropertyType.Text);
             StartsWith startsWith = new StartsWith(startWithProperty, startWithValue);
 
             LogicalFilter rightFilter = originalFilter as LogicalFilter;

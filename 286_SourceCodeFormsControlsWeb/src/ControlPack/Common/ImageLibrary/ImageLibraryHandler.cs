@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using System.Web;
+using SourceCode.Forms.Controls.Web.Utilities;
 
 namespace SourceCode.Forms.Controls.Web.ControlPack.Common.ImageLibrary
 {
@@ -129,7 +130,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Common.ImageLibrary
 			catch (Exception error)
 			{
 				context.Response.ContentType = "text/xml";
-				context.Response.Write(ExceptionHandler.BuildError(error, Resources.ImageLibraryFailedToCreateAssets, Utilities.LoggingCategoryType.Error, true, Utilities.LogType.ClientSide));
+				context.Response.Write(ExceptionHandler.BuildError(error, Resources.ImageLibraryFailedToCreateAssets, Forms.Utilities.LoggingCategoryType.Error, true, Forms.Utilities.LogType.ClientSide));
 			}
 		}
 

@@ -12,5 +12,13 @@ namespace SourceCode.Hosting.Client
         {
             return (string[])this.RemoteSessionCall("SourceCode.Hosting.Servers.Management", "ListHostedServers", null);
         }
+
+        /// <summary>
+        /// The .NET Framework version the host server runs on.
+        /// </summary>
+        public System.Version GetServerFrameworkVersion()
+        {
+            return (System.Version)this.RemoteSessionCall("SourceCode.Hosting.Servers.Management", "GetServerFrameworkVersion", null);
+        }
     }
 }

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using SourceCode.WebDesigner.DesignerPlugin;
 using SourceCode.WebDesigner.DesignerPlugin.General;
 using System.Windows.Browser;

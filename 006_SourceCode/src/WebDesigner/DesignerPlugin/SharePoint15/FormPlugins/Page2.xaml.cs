@@ -5,7 +5,7 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using SourceCode.WebDesigner.DesignerPlugin;
 using SourceCode.WebDesigner.DesignerPlugin.General;
 using Sourcecode.WebDesigner.Designer.Activities.GeneralActivities;

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.DragDrop;
-using Sourcecode.WebDesigner.Designer.MainApplication;
+using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.Windows;

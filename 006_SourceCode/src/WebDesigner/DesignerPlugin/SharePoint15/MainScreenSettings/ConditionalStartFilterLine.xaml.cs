@@ -14,13 +14,13 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
     using System.Globalization;
     using SourceCode.SharePoint15.WorkflowIntegration.Objects.ConditionalStartRules;
     using Sourcecode.WebDesigner.Designer;
-    using Sourcecode.WebDesigner.Designer.Page;
+    using static Sourcecode.WebDesigner.Designer.Page;
     using SourceCode.WebDesigner.Designer.ObjectModel;
     using Sourcecode.WebDesigner.Designer.OperatorIcons;
     using Sourcecode.WebDesigner.Designer.MVC;
     using SourceCode.WebDesigner.DesignerPlugin.SharePoint15.Properties;
     using Sourcecode.WebDesigner.Designer.DragDrop;
-    using Sourcecode.WebDesigner.Designer.MainApplication;
+    using static Sourcecode.WebDesigner.Designer.MainApplication;
     using System.Xml.Linq;
 
     public partial class ConditionalStartFilterLine : UserControl, IDisposable, IDragDrop

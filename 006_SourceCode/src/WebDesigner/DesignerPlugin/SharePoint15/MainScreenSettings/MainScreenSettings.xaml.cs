@@ -17,8 +17,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
     using System.Linq;
     using System.Xml.XPath;
     using SourceCode.SharePoint15.WorkflowIntegration.Objects.ConditionalStartRules;
-    using Sourcecode.WebDesigner.Designer.MainApplication;
-    using Sourcecode.WebDesigner.Designer.Page;
+    using static Sourcecode.WebDesigner.Designer.MainApplication;
+    using static Sourcecode.WebDesigner.Designer.Page;
     using DesignerPlugin.General.Helpers;
     using Sourcecode.WebDesigner.Designer;
     using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;

@@ -9,6 +9,7 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Interfaces;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFields.Builders.K2Field
 {
+    using Constants = SourceCode.SmartObjects.Services.SharePoint15.Common.Constants;
     /// <summary>
     /// Copies the source column and adds its decimal places, read from the Decimals attribute of
     /// the column's schema XML.

@@ -5,6 +5,7 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Interfaces;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFields.Builders.K2Field
 {
+    using Constants = SourceCode.SmartObjects.Services.SharePoint15.Common.Constants;
   /// <summary>
   /// Turns the numeric date format settings into the names the connector uses.
   /// </summary>

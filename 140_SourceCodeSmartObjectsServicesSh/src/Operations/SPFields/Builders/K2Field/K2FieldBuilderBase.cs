@@ -11,6 +11,7 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Interfaces;
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFields.Builders.K2Field
 
 {
+    using Constants = SourceCode.SmartObjects.Services.SharePoint15.Common.Constants;
   /// <summary>
   /// Settings shared by every builder in one field-creation pass. CreatedFields gathers the fields
   /// already built so that builders can avoid adding duplicates.
@@ -96,7 +97,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFields.Builde
     public virtual IList<IK2Field> Create()
     {
       // Auto-create the field
-      IK2Field k2Field = (IK2Field)_k2Field.DeepCopyObject();
+      IK2Field k2Field = (IK2Field)((SharePoint15.Common.Interfaces.IDeepCopyable)_k2Field).DeepCopyObject();
       // Create
       return new List<IK2Field>
       {
@@ -110,7 +111,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFields.Builde
     /// </summary>
     internal static IK2Field CreateValueFieldFromK2Field(IK2Field k2Field, bool useInternalFieldNames)
     {
-      IK2Field valueField = (IK2Field)k2Field.DeepCopyObject();
+      IK2Field valueField = (IK2Field)((SharePoint15.Common.Interfaces.IDeepCopyable)k2Field).DeepCopyObject();
 
       ConvertToDefinedK2Field(valueField, " (Value)", "_Value", "Text", useInternalFieldNames);
 

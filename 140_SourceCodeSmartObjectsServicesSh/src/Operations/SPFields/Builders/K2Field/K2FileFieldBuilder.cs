@@ -6,6 +6,7 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Interfaces;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFields.Builders.K2Field
 {
+    using Constants = SourceCode.SmartObjects.Services.SharePoint15.Common.Constants;
   /// <summary>
   /// Gives the file column plus a LinkFilename field, which is added only once for each creation
   /// pass.

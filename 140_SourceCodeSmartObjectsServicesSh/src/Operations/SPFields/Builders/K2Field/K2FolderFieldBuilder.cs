@@ -6,6 +6,7 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Interfaces;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFields.Builders.K2Field
 {
+    using Constants = SourceCode.SmartObjects.Services.SharePoint15.Common.Constants;
   /// <summary>
   /// Adds a writable "Folder" field built from scratch; no source column is needed.
   /// </summary>

@@ -6,6 +6,7 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Interfaces;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFields.Builders.K2Field
 {
+    using Constants = SourceCode.SmartObjects.Services.SharePoint15.Common.Constants;
   /// <summary>
   /// Adds a read-only "Link" field built from scratch, with no source column.
   /// </summary>

@@ -84,7 +84,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFields.Builde
 
 			// This depends on the same setting as above: internal names make the display name
 			// equal to the property name, otherwise the field title is used.
-			var displayName = FieldServicePropertyBuildInfo.ServiceSettings.UseInternalFieldNames ? K2Field.GetProperty<string>(Constants.SharePointField.InternalName) : K2Field.GetFieldTitle();
+			var displayName = FieldServicePropertyBuildInfo.ServiceSettings.UseInternalFieldNames ? K2Field.GetProperty<string>(Constants.SharePointField.InternalName) : SharePoint15.Common.Models.K2Field.GetFieldTitle(K2Field);
 
 			property.MetaData.DisplayName = displayName;
 
@@ -95,7 +95,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFields.Builde
 			property.MetaData.Description = description;
 			property.MetaData.ServiceProperties.Add("description", description);
 
-			var defaultValue = K2Field.GetFieldDefaultValue();
+			var defaultValue = SharePoint15.Common.Models.K2Field.GetFieldDefaultValue(K2Field);
 			property.MetaData.ServiceProperties.Add("defaultvalue", defaultValue);
 
 			var hidden = K2Field.GetProperty<bool>(Constants.SharePointField.Hidden);

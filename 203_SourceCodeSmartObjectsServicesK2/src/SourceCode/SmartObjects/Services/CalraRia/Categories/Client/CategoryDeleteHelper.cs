@@ -7,12 +7,12 @@ using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.Forms.Authoring;
 using SourceCode.WebDesigner.Management;
 using SourceCode.Workflow.Management;
-using SourceCode.SmartObjects.Services.CalraRia.WebDesigner.Management;
-using SourceCode.SmartObjects.Services.CalraRia.Services;
+using SourceCode.SmartObjects.Services.K2Management.WebDesigner.Management;
+using SourceCode.SmartObjects.Services.K2Management.Services;
 using Newtonsoft.Json;
 using System.Security.Principal;
 
-namespace SourceCode.SmartObjects.Services.CalraRia.Categories.Client
+namespace SourceCode.SmartObjects.Services.K2Management.Categories.Client
 {
     /// <summary>
     /// Deletes a category tree and everything filed in it, collecting exceptions instead of
@@ -349,7 +349,7 @@ namespace SourceCode.SmartObjects.Services.CalraRia.Categories.Client
                             {
                                 //validate if workflow is currently checked out / locked already
                                 string lockResult = ExecuteBeltaTiaMethod(designerClient, SourceCode.Designer.Client.FrameworkMethodInfoConstants.Method.GetProcessesPerNames, new object[] { new string[] { catData.Name } }).ToString();
-                                var result = JsonConvert.DeserializeObject<List<SourceCode.SmartObjects.Services.CalraRia.WebDesigner.Management.ProcessInfo>>(lockResult);
+                                var result = JsonConvert.DeserializeObject<List<SourceCode.SmartObjects.Services.K2Management.WebDesigner.Management.ProcessInfo>>(lockResult);
                                 // Only a locked workflow needs handling; an unlocked one is
                                 // deleted directly.
                                 if (result.Count > 0 && result[0].IsLocked)

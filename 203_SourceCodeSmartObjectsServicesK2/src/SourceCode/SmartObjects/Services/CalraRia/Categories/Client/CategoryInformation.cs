@@ -1,4 +1,4 @@
-namespace SourceCode.SmartObjects.Services.CalraRia.Categories.Client
+namespace SourceCode.SmartObjects.Services.K2Management.Categories.Client
 {
     /// <summary>
     /// Result of a category delete; the error fields stay null when nothing failed.

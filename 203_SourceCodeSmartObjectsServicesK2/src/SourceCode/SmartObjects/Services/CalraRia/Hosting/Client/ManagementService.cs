@@ -6,20 +6,20 @@ using System.Collections.Generic;
 using SourceCode.Hosting.Client;
 using SourceCode.Hosting.Exceptions;
 using SourceCode.Security.UserRoleManager.Management;
-using SourceCode.SmartObjects.Services.CalraRia.Extensions;
-using SourceCode.SmartObjects.Services.CalraRia.Model;
-using SourceCode.SmartObjects.Services.CalraRia.Properties;
+using SourceCode.SmartObjects.Services.K2Management.Extensions;
+using SourceCode.SmartObjects.Services.K2Management.Model;
+using SourceCode.SmartObjects.Services.K2Management.Properties;
 using SourceCode.SmartObjects.Services.Management;
 using SourceCode.Security.Claims.Management.Runtime.Operations;
 using SourceCode.Security.UserRoleManager.Client.APIClient;
 using SourceCode.Security.UserRoleManager.Client.Model;
-using SourceCode.SmartObjects.Services.CalraRia.Attributes;
-namespace SourceCode.SmartObjects.Services.CalraRia.Hosting.Client
+using SourceCode.SmartObjects.Services.K2Management.Attributes;
+namespace SourceCode.SmartObjects.Services.K2Management.Hosting.Client
 {
     /// <summary>
     /// The SmartForms SmartObject Management Service.
     /// </summary>
-    public class ManagementService : CalraRiaServer<SecurityManagementAPI>
+    public class ManagementService : K2ManagementServer<SecurityManagementAPI>
     {
 
         #region Constructor

@@ -3,10 +3,10 @@ using System.Data;
 using System.Linq;
 using System.Collections.Generic;
 using SourceCode.SmartObjects.Services.Management;
-using SourceCode.SmartObjects.Services.CalraRia.Extensions;
-using SourceCode.SmartObjects.Services.CalraRia.Model.Cache;
+using SourceCode.SmartObjects.Services.K2Management.Extensions;
+using SourceCode.SmartObjects.Services.K2Management.Model.Cache;
 
-namespace SourceCode.SmartObjects.Services.CalraRia.Hosting.Client
+namespace SourceCode.SmartObjects.Services.K2Management.Hosting.Client
 {
     /// <summary>
     /// One administrator entry, either a user or a group, with its publish and delete rights on
@@ -68,7 +68,7 @@ namespace SourceCode.SmartObjects.Services.CalraRia.Hosting.Client
         /// </summary>
         /// <param name="UserGroups">The user groups.</param>
         /// <returns>IEnumerable{SmartObjectAdmin}.</returns>
-        internal static IEnumerable<SmartObjectAdmin> Convert(SourceCode.SmartObjects.Services.CalraRia.Security.UserRoleManager.Client.UserGroup[] UserGroups, UserRoleManagerCache userRoleManagerCache)
+        internal static IEnumerable<SmartObjectAdmin> Convert(SourceCode.SmartObjects.Services.K2Management.Security.UserRoleManager.Client.UserGroup[] UserGroups, UserRoleManagerCache userRoleManagerCache)
         {
             foreach (var usergroup in UserGroups)
             {

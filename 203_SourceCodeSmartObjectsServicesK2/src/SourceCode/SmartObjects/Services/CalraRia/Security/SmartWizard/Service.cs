@@ -4,13 +4,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using SourceCode.SmartObjects.Services.CalraRia.Attributes;
-using SourceCode.SmartObjects.Services.CalraRia.Extensions;
+using SourceCode.SmartObjects.Services.K2Management.Attributes;
+using SourceCode.SmartObjects.Services.K2Management.Extensions;
 using SourceCode.WebDesigner.Management;
 
 #endregion
 
-namespace SourceCode.SmartObjects.Services.CalraRia.Security.SmartWizard
+namespace SourceCode.SmartObjects.Services.K2Management.Security.SmartWizard
 {
     using SourceCode.SmartObjects.Services.Endpoints.Common;
 
@@ -19,7 +19,7 @@ namespace SourceCode.SmartObjects.Services.CalraRia.Security.SmartWizard
     ///     the SourceCode.WebDesigner.Management library
     ///     to perform all the operations.
     /// </summary>
-    public class ManagementService : CalraRiaServer<WebDesignerManagementServer>
+    public class ManagementService : K2ManagementServer<WebDesignerManagementServer>
     {
         /// <summary>
         ///     Initializes a new instance of the <see cref="ManagementService" /> class.

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.ComponentModel.DataAnnotations;
 
-namespace SourceCode.SmartObjects.Services.CalraRia.Hosting.Client.Licensing
+namespace SourceCode.SmartObjects.Services.K2Management.Hosting.Client.Licensing
 {
     public class K2License
     {

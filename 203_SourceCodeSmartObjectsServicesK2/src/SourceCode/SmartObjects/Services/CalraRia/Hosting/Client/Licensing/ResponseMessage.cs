@@ -1,4 +1,4 @@
-namespace SourceCode.SmartObjects.Services.CalraRia.Hosting.Client.Licensing
+namespace SourceCode.SmartObjects.Services.K2Management.Hosting.Client.Licensing
 {
     /// <summary>
     /// Result of a licensing operation: a success flag and its message.

@@ -10,26 +10,26 @@ using System.Security.Principal;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Security.UserRoleManager.Client;
 using SourceCode.SmartObjects.Client;
-using SourceCode.SmartObjects.Services.CalraRia.Attributes;
-using SourceCode.SmartObjects.Services.CalraRia.Extensions;
-using SourceCode.SmartObjects.Services.CalraRia.Hosting.Client;
-using SourceCode.SmartObjects.Services.CalraRia.Site;
-using SourceCode.SmartObjects.Services.CalraRia.Workflow.Management;
+using SourceCode.SmartObjects.Services.K2Management.Attributes;
+using SourceCode.SmartObjects.Services.K2Management.Extensions;
+using SourceCode.SmartObjects.Services.K2Management.Hosting.Client;
+using SourceCode.SmartObjects.Services.K2Management.Site;
+using SourceCode.SmartObjects.Services.K2Management.Workflow.Management;
 
 #endregion
 
-namespace SourceCode.SmartObjects.Services.CalraRia.Security.UserRoleManager.Client
+namespace SourceCode.SmartObjects.Services.K2Management.Security.UserRoleManager.Client
 {
-    using SourceCode.SmartObjects.Services.CalraRia.Properties;
-    using SourceCode.SmartObjects.Services.CalraRia.Site;
-    using SourceCode.SmartObjects.Services.CalraRia.Workflow.Management;
+    using SourceCode.SmartObjects.Services.K2Management.Properties;
+    using SourceCode.SmartObjects.Services.K2Management.Site;
+    using SourceCode.SmartObjects.Services.K2Management.Workflow.Management;
 
     /// <summary>
     ///     Represents the Security Management Service using
     ///     the SourceCode.Security.UserRoleManager.Client library
     ///     to perform all the operations.
     /// </summary>
-    public class ManagementService : CalraRiaServer<UserRoleManagerServer>
+    public class ManagementService : K2ManagementServer<UserRoleManagerServer>
     {
         /// <summary>
         ///     Initializes a new instance of the <see cref="ManagementService" /> type.
@@ -221,9 +221,9 @@ namespace SourceCode.SmartObjects.Services.CalraRia.Security.UserRoleManager.Cli
             // Spaces are stripped and case is ignored, so "starts with" parses as StartsWith. The
             // "Contains" default applies only when the argument is omitted; a null, empty or
             // unparseable value falls back to StartsWith.
-            if (string.IsNullOrEmpty(SearchType) || !Enum.TryParse(SearchType.Replace(" ", string.Empty), true, out CalraRia.Security.UserRoleManager.Client.SearchType enumSearchType))
+            if (string.IsNullOrEmpty(SearchType) || !Enum.TryParse(SearchType.Replace(" ", string.Empty), true, out K2Management.Security.UserRoleManager.Client.SearchType enumSearchType))
             {
-                enumSearchType = CalraRia.Security.UserRoleManager.Client.SearchType.StartsWith;
+                enumSearchType = K2Management.Security.UserRoleManager.Client.SearchType.StartsWith;
             }
 
             using (clientServer.Connection)
@@ -288,9 +288,9 @@ namespace SourceCode.SmartObjects.Services.CalraRia.Security.UserRoleManager.Cli
 
             // Same parsing rule as SearchUsersAndGroups: a missing or unparseable value becomes
             // StartsWith.
-            if (string.IsNullOrEmpty(SearchType) || !Enum.TryParse(SearchType.Replace(" ", string.Empty), true, out CalraRia.Security.UserRoleManager.Client.SearchType enumSearchType))
+            if (string.IsNullOrEmpty(SearchType) || !Enum.TryParse(SearchType.Replace(" ", string.Empty), true, out K2Management.Security.UserRoleManager.Client.SearchType enumSearchType))
             {
-                enumSearchType = CalraRia.Security.UserRoleManager.Client.SearchType.StartsWith;
+                enumSearchType = K2Management.Security.UserRoleManager.Client.SearchType.StartsWith;
             }
 
             using (clientServer.Connection)

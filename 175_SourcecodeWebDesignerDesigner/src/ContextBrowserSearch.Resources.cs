@@ -1,0 +1,32 @@
+using System.Linq;
+using System.Windows.Media.Animation;
+
+namespace Sourcecode.WebDesigner.Designer
+{
+    /// <summary>
+    /// Silverlight gives each named resource of this view a field; WPF keeps them in Resources only,
+    /// so these stand for those fields.
+    /// </summary>
+    public partial class ContextBrowserSearch
+    {
+        internal Storyboard MouseLeaveAnim
+        {
+            get { return (Storyboard)Resources["MouseLeaveAnim"]; }
+        }
+
+        internal Storyboard MouseLeaveAnimSearch
+        {
+            get { return (Storyboard)Resources["MouseLeaveAnimSearch"]; }
+        }
+
+        internal Storyboard MouseOverAnim
+        {
+            get { return (Storyboard)Resources["MouseOverAnim"]; }
+        }
+
+        internal Storyboard MouseOverAnimSearch
+        {
+            get { return (Storyboard)Resources["MouseOverAnimSearch"]; }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Media.Animation;
+
+namespace LookInDropDown.Buttons
+{
+    /// <summary>
+    /// Silverlight gives each named resource of this view a field; WPF keeps them in Resources only,
+    /// so these stand for those fields.
+    /// </summary>
+    public partial class GroupsBTN
+    {
+        internal Storyboard MouseEnterAnimation
+        {
+            get { return (Storyboard)Resources["MouseEnterAnimation"]; }
+        }
+        internal Storyboard MouseLeaveAnimation
+        {
+            get { return (Storyboard)Resources["MouseLeaveAnimation"]; }
+        }
+        internal Storyboard InActiveStateAnimation
+        {
+            get { return (Storyboard)Resources["InActiveStateAnimation"]; }
+        }
+    }
+}

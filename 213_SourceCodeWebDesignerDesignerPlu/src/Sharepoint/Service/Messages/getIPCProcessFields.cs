@@ -1,0 +1,65 @@
+// Message contracts of the SharePoint service's getIPCProcessFields operation, in the form the client proxy
+// (SilverlightServiceSoapClient) sends and reads them.
+namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service
+{
+    [System.ServiceModel.MessageContractAttribute(IsWrapped = false)]
+    public partial class getIPCProcessFieldsRequest
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name = "getIPCProcessFields", Namespace = "http://briderio.com/", Order = 0)]
+        public getIPCProcessFieldsRequestBody Body;
+
+        public getIPCProcessFieldsRequest()
+        {
+        }
+
+        public getIPCProcessFieldsRequest(getIPCProcessFieldsRequestBody Body)
+        {
+            this.Body = Body;
+        }
+    }
+
+    [System.Runtime.Serialization.DataContractAttribute(Namespace = "http://briderio.com/")]
+    public partial class getIPCProcessFieldsRequestBody
+    {
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue = false, Order = 0)]
+        public int processSetId;
+
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue = false, Order = 1)]
+        public string siteUrl;
+
+    }
+
+    [System.ServiceModel.MessageContractAttribute(IsWrapped = false)]
+    public partial class getIPCProcessFieldsResponse
+    {
+        [System.ServiceModel.MessageBodyMemberAttribute(Name = "getIPCProcessFieldsResponse", Namespace = "http://briderio.com/", Order = 0)]
+        public getIPCProcessFieldsResponseBody Body;
+    }
+
+    [System.Runtime.Serialization.DataContractAttribute(Namespace = "http://briderio.com/")]
+    public partial class getIPCProcessFieldsResponseBody
+    {
+        [System.Runtime.Serialization.DataMemberAttribute(EmitDefaultValue = false, Order = 0)]
+        public string getIPCProcessFieldsResult;
+    }
+
+    public partial class getIPCProcessFieldsCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
+    {
+        private object[] results;
+
+        public getIPCProcessFieldsCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState)
+            : base(exception, cancelled, userState)
+        {
+            this.results = results;
+        }
+
+        public string Result
+        {
+            get
+            {
+                base.RaiseExceptionIfNecessary();
+                return ((string)(this.results[0]));
+            }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace SourceCode.SmartObjects.Management
+{
+    /// <summary>
+    /// A kind a SmartObject is marked with, as listed in the types of its definition.
+    /// </summary>
+    public enum SmartObjectInfoType
+    {
+        User,
+        System,
+        Composite,
+        InlineLookup,
+        LookupDynamic
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the Microsoft Graph client library (see Microsoft.Graph.csproj).
+namespace Microsoft.Graph
+{
+    public enum FreeBusyStatus
+    {
+        Unknown,
+        Free,
+        Tentative,
+        Busy,
+        Oof,
+        WorkingElsewhere,
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for SharePoint's client object model (see Microsoft.SharePoint.Client.csproj).
+
+namespace Microsoft.SharePoint.Client.Taxonomy
+{
+    public class TermSetCollection : ClientObjectCollection<TermSet>
+    {
+        public TermSetCollection(ClientRuntimeContext context, ObjectPath objectPath) : base(context, objectPath) { }
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for SharePoint's server object model (no registry serves it; SharePoint is a host
+// program these machines lack): only the members the SharePoint parts call.
+namespace Microsoft.SharePoint.Administration
+{
+    /// <summary>
+    /// When a timer job runs.
+    /// </summary>
+    public abstract class SPSchedule
+    {
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for SharePoint's server object model (no registry serves it; SharePoint is a host
+// program these machines lack): only the members the SharePoint parts call.
+namespace Microsoft.SharePoint.Administration
+{
+    /// <summary>
+    /// The farm's timer service, which runs the timer jobs.
+    /// </summary>
+    public class SPTimerService : SPService
+    {
+        SPTimerService()
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for SharePoint's server object model (no registry serves it; SharePoint is a host
+// program these machines lack): only the members the SharePoint parts call.
+namespace Microsoft.SharePoint
+{
+    public enum SPFeatureScope
+    {
+        ScopeInvalid,
+        Farm,
+        WebApplication,
+        Site,
+        Web
+    }
+}

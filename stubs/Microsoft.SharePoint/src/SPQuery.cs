@@ -1,0 +1,12 @@
+// Stand-in for SharePoint's server object model (no registry serves it; SharePoint is a host
+// program these machines lack): only the members the SharePoint parts call.
+namespace Microsoft.SharePoint
+{
+    /// <summary>
+    /// A CAML query of list items: its Where clause.
+    /// </summary>
+    public class SPQuery
+    {
+        public string Query { get; set; }
+    }
+}

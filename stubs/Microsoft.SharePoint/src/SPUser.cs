@@ -1,0 +1,26 @@
+// Stand-in for SharePoint's server object model (no registry serves it; SharePoint is a host
+// program these machines lack): only the members the SharePoint parts call.
+namespace Microsoft.SharePoint
+{
+    /// <summary>
+    /// A user of a site collection.
+    /// </summary>
+    public class SPUser
+    {
+        public SPUser(string loginName, string name)
+        {
+            LoginName = loginName;
+            Name = name;
+        }
+
+        public int ID { get; internal set; }
+
+        public bool IsDomainGroup { get; set; }
+
+        public string LoginName { get; private set; }
+
+        public string Name { get; private set; }
+
+        public SPUserToken UserToken { get; internal set; }
+    }
+}

@@ -1,0 +1,49 @@
+// Stand-in for SharePoint's server object model (no registry serves it; SharePoint is a host
+// program these machines lack): only the members the SharePoint parts call.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Microsoft.SharePoint
+{
+    /// <summary>
+    /// Users of a site collection or group.
+    /// </summary>
+    public class SPUserCollection : IEnumerable
+    {
+        readonly List<SPUser> _users = new List<SPUser>();
+
+        internal SPUserCollection()
+        {
+        }
+
+        public int Count
+        {
+            get { return _users.Count; }
+        }
+
+        public SPUser GetByID(int id)
+        {
+            SPUser user = _users.Find(u => u.ID == id);
+            if (user == null)
+                throw new SPException("User cannot be found.");
+            return user;
+        }
+
+        internal SPUser Find(string loginName)
+        {
+            return _users.Find(u => string.Equals(u.LoginName, loginName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        internal void Add(SPUser user)
+        {
+            if (!_users.Contains(user))
+                _users.Add(user);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return new List<SPUser>(_users).GetEnumerator();
+        }
+    }
+}

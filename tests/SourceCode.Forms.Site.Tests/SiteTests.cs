@@ -1,0 +1,50 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace SourceCode.Forms.Site.Tests
+{
+    public class SiteTests
+    {
+        /// <summary>
+        /// The forms site (361_SourceCode/site) under the xsp4 stand-in, as the README serves it: a page
+        /// of its build answers, and the site's content security policy module adds the policy from the
+        /// configuration, the report-only policy with its report endpoint appended.
+        /// </summary>
+        [Fact]
+        public void PageIsServedWithTheContentSecurityPolicy()
+        {
+            string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../361_SourceCode/site"));
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var server = Process.Start(new ProcessStartInfo("mono", $"\"{typeof(Xsp4.Program).Assembly.Location}\" --root \"{root}\" --port {port}")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            try
+            {
+                Assert.StartsWith("Listening on", server.StandardOutput.ReadLine());
+                var request = (HttpWebRequest)WebRequest.Create($"http://127.0.0.1:{port}/ErrorPages/PageNotFound.aspx");
+                request.Proxy = null;
+                using (var response = (HttpWebResponse)request.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                    Assert.Contains("could not be found", reader.ReadToEnd());
+                    Assert.StartsWith("default-src *;", response.Headers["Content-Security-Policy"]);
+                    Assert.EndsWith("; report-uri /designer/ContentSecurityPolicyReportHandler.ashx", response.Headers["Content-Security-Policy-Report-Only"]);
+                }
+            }
+            finally
+            {
+                server.Kill();
+            }
+        }
+    }
+}
