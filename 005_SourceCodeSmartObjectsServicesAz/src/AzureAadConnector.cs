@@ -1,9 +1,9 @@
 using Microsoft.Graph;
+using SourceCode.Async;
 using Microsoft.WindowsAzure.ActiveDirectory.GraphHelper;
 using SourceCode.Azure.ActiveDirectory;
 using SourceCode.SmartObjects.Services.AzureActiveDirectory.Extensions;
 using SourceCode.SmartObjects.Services.AzureActiveDirectory.ServiceObjects;
-using SourceCode.SmartObjects.Services.AzureActiveDirectory.Types;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 using System;
 using System.Collections.Generic;

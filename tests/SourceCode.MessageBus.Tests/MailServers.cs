@@ -63,6 +63,8 @@ namespace SourceCode.MessageBus.Tests
             }
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
+            // Stopped before the thread first waited for a client.
+            catch (InvalidOperationException) { }
         }
 
         public void Dispose()

@@ -1,4 +1,5 @@
 using Microsoft.Graph;
+using SourceCode.Async;
 using static SourceCode.SmartObjects.Services.AzureActiveDirectory.GraphHelper.Enums;
 using System.Collections.Generic;
 using Group = Microsoft.Graph.Group;

@@ -1,4 +1,5 @@
 using Microsoft.Graph;
+using SourceCode.Async;
 using System;
 using System.Linq;
 using System.Collections.Generic;
