@@ -210,7 +210,10 @@ namespace SourceCode.Forms.Authoring.Eventing
         SetInitialWorkflowFields,
         SubForm,
         ViewAction,
-        ViewParameter
+        ViewParameter,
+        View,
+        Workflow,
+        Folder
     }
     /// <summary>
     /// Numbering starts at 1, so a default EventSourceType of 0 matches no member.
@@ -238,7 +241,8 @@ namespace SourceCode.Forms.Authoring.Eventing
         Property,
         Standard,
         State,
-        Unknown
+        Unknown,
+        Submit
     }
     public enum HandlerType
     {
@@ -246,7 +250,9 @@ namespace SourceCode.Forms.Authoring.Eventing
         If,
         Else,
         Error,
-        ForEach
+        ForEach,
+        When,
+        Client
     }
     public interface IEventSource
     {
@@ -331,7 +337,10 @@ namespace SourceCode.Forms.Authoring.Eventing
         ProcessDataField,
         ProcessProperty,
         ProcessXmlField,
-        ServerMethod
+        ServerMethod,
+        CurrentWorkflowActivity,
+        Load,
+        ActionParameter
     }
     /// <summary>
     /// Shares numbering with MappingSourceType, but MailProperty, MessageProperty and
@@ -375,7 +384,8 @@ namespace SourceCode.Forms.Authoring.Eventing
         ListParameter,
         Methods,
         ProjectParameters,
-        View
+        View,
+        Parameter
     }
     public enum RenderMode
     {
@@ -403,7 +413,8 @@ namespace SourceCode.Forms.Authoring.Filters
         File = 256,
         Any = -1,
         Control = 512,
-        SmartObject = 1024
+        SmartObject = 1024,
+        Property = 2048
     }
     interface IExpressionVisitor
     {
@@ -494,7 +505,11 @@ namespace SourceCode.Forms.Authoring.Filters
         Field,
         ItemBuffer,
         SqiFormParameter,
-        Workflow
+        Workflow,
+        CurrentWorkflowActivity,
+        WorkflowProcess,
+        _Event,
+        _ConstantValue
     }
     public enum SortDirection
     {

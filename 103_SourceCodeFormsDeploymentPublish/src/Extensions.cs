@@ -461,7 +461,7 @@ namespace SourceCode.Forms.Deployment.Publish
 		/// Builds a condition that holds when the current workflow activity name equals the given
 		/// process item.
 		/// </summary>
-		internal static Workflow.Condition CreateCondition(string name, string displayName)
+		internal static Workflow.Condition CreateCondition(this string name, string displayName)
 		{
 			Workflow.Condition condition = new Workflow.Condition();
 			condition.Properties.Add("Location", "Form");
@@ -509,7 +509,7 @@ namespace SourceCode.Forms.Deployment.Publish
 			return rule;
 		}
 
-        internal static Workflow.Event CreateWorkflowSubmit(Guid formID, string formName, string formDisplayName)
+        internal static Workflow.Event CreateWorkflowSubmit(this Guid formID, string formName, string formDisplayName)
         {
             Workflow.Event rule = new Workflow.Event();
             rule.Name = "WorkflowSubmit";
@@ -669,7 +669,7 @@ namespace SourceCode.Forms.Deployment.Publish
 			return null;
 		}
 
-		internal static Workflow.Action CreateViewAction(Guid viewGuid, string methodName, Guid instanceGuid)
+		internal static Workflow.Action CreateViewAction(this Guid viewGuid, string methodName, Guid instanceGuid)
 		{
 			Workflow.Action action = new Workflow.Action();
 			action.ActionType = ActionType.View;

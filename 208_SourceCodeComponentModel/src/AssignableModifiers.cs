@@ -16,6 +16,23 @@ namespace SourceCode.ComponentModel
         /// <summary>
         /// Readable and settable by all: the name the persistable objects give ReadWrite.
         /// </summary>
-        Public = ReadWrite
+        Public = ReadWrite,
+
+        // The names the SharePoint runtime services (part 260) give these modifiers, and the
+        // markings of theirs that no other modifier stands for.
+        Read = ReadOnly,
+        Readable = ReadOnly,
+        Output = ReadOnly,
+        Input = WriteOnly,
+        Assignable = WriteOnly,
+        Create = WriteOnly,
+        Editable = ReadWrite,
+        Property = ReadWrite,
+        Key = 16,
+        Active = 32,
+        Visible = 64,
+        Optional = 128,
+        IsRequired = 256,
+        Content = 512
     }
 }

@@ -63,6 +63,10 @@ namespace SourceCode.ComponentModel
 		{
 			return CreateExclude(itemRef, options, null);
 		}
+        public static GetItemOptions CreateInclude(TypedItemRefBase itemRef)
+        {
+            return Create(itemRef);
+        }
         public static GetItemOptions Create(TypedItemRefBase itemRef)
         {
             return CreateInclude(itemRef, GetItemOptions.Default);

@@ -118,6 +118,7 @@ namespace SourceCode.ComponentModel
         }
 
         public static QueryItemOptions Create(TypedItemRefBase item) { return new QueryItemOptions(item); }
+        public static QueryItemOptions CreateInclude(TypedItemRefBase item) { return Create(item); }
         public void Include(QueryItemOptionFlags options)
         {
             this.IncludeFlags |= options;

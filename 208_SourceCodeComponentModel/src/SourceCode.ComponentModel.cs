@@ -706,6 +706,18 @@ namespace SourceCode.ComponentModel {
         Guid = 22,
         BinaryData = 23,
         Enum = 24,
+        // The names the deployment brokers give a yes/no and a string value, each with its own
+        // value like those above.
+        Bool = 25,
+        NVarChar = 26,
+        // The names the SharePoint runtime services (part 260) give these types.
+        Int = Int32,
+        Number = Decimal,
+        YesNo = Boolean,
+        TrueFalse = Boolean,
+        Memo = Text,
+        LongText = Text,
+        Any = Object,
     }
 
     /// <summary>
@@ -721,6 +733,12 @@ namespace SourceCode.ComponentModel {
         Fail = 2,
 
         Failure = Fail,
+
+        Failed = Fail,
+
+        Error = Fail,
+
+        Succeeded = Success,
 
         Unknown = None
     }
@@ -865,6 +883,30 @@ namespace SourceCode.ComponentModel {
         DoNotThrowOnNullOrEmptyItemId = DoNotThrowOnInvalidItemId,
         DoNotThrowOnNullOrEmptyKey = DoNotThrowOnInvalidKey,
         DoNotThrowOnNullOrEmptyNamespace = DoNotThrowOnInvalidNamespace,
+        // The names the SharePoint runtime services (part 260) give these options.
+        Metadata = Members,
+        MetaData = Metadata,
+        Meta = Metadata,
+        GetMembers = Members,
+        Content = Members,
+        Structure = Members,
+        Property = Properties,
+        IncludeProperties = Properties,
+        PropertiesExpanded = NestedProperties,
+        Operations = Methods,
+        CategoryDefinition = Definition,
+        Item = IncludeItem,
+        String = InstanceData,
+        StringValue = InstanceData,
+        PropertyRef = PropertyReferences,
+        Reference = References,
+        GetRefs = References,
+        DefaultReferences = References,
+        AllReferences = References,
+        IncludeDependencies = References,
+        ReferencesReverse = References,
+        ReferenceMembers = References,
+        MemberReferences = References,
         /// <summary>
         /// The item is looked up as the session's conflict resolutions resolve it.
         /// </summary>
@@ -912,6 +954,8 @@ namespace SourceCode.ComponentModel {
         /// The member belongs to the type rather than to its instances.
         /// </summary>
         Type = 3,
+        Content = 4,
+        Instance = 5,
     }
 
     public enum PackageItemMode
@@ -965,7 +1009,16 @@ namespace SourceCode.ComponentModel {
         /// <summary>
         /// The items are looked up as the session's conflict resolutions resolve them.
         /// </summary>
-        ResolveConflicting = 8
+        ResolveConflicting = 8,
+        // The names and markings of the SharePoint runtime services (part 260).
+        Property = PropertyRefs,
+        PropertyRef = PropertyRefs,
+        XmlEnvelope = 16,
+        Namespace = 32,
+        TypeName = 64,
+        Name = TypeName,
+        Kind = 128,
+        Include = 256
     }
 
     /// <summary>

@@ -12,7 +12,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Accelerators
 {
   internal static class Extensions
   {
-    internal static string ToSmartObjectFileFormat(string base64)
+    internal static string ToSmartObjectFileFormat(this string base64)
     {
       // Whitespace-only input is rejected along with null, so a blank payload never reaches
       // FileProperty.

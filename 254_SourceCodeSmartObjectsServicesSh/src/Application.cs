@@ -10,9 +10,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Accelerators
   using System.Text;
   using ServiceSDK.Objects;
   using ServiceSDK.Types;
-  using Deployment.Management;
+  using SourceCode.Deployment.Management;
   using ComponentModel;
   using ComponentModel.Services;
+  using Property = SourceCode.ComponentModel.Property;
 
   /// <summary>
   /// Publishes the accelerator catalogue as one service object; DescribeSchema declares its

@@ -121,6 +121,7 @@ namespace SourceCode.Hosting.Server.Interfaces
         Exact = None,
         IncludeEnabled = None,
         IncludeMembers = Recursive,
+        IncludeNestedMembers = Recursive,
         IncludeIgnoreProviderName = None,
         Ascending = None,
         Descending = None

@@ -19,7 +19,16 @@ namespace SourceCode.Deployment.Management
         DeploymentResults = 1 << 2,
         IncludeDefinitions = 1 << 3,
         All = ValidationResults | ComparisonResults | DeploymentResults,
-        ValidateAll = All
+        ValidateAll = All,
+        // Names of another version of the deployment client: the model, with its schema and runtime
+        // items, comes with every opened session here, and dependency properties and sub items are
+        // not loaded apart from it, so these ask for nothing more.
+        Schema = None,
+        Runtime = None,
+        Model = None,
+        DependencyPropertiesNotLoaded = None,
+        NoDependencyProperties = None,
+        NoSubItem = None
     }
 
     [Flags]

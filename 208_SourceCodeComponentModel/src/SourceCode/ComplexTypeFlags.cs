@@ -76,5 +76,16 @@ namespace SourceCode
         RoutingToken = 4194304,
         Category = 8388608,
         DeployServer = 16777216,
+        // The names and markings of the SharePoint runtime services (part 260).
+        IsDynamic = Dynamic,
+        IsStructureOnly = Structure,
+        SPField = 0x2000000,
+        ReadOnly = 0x4000000,
+        Readonly = ReadOnly,
+        IsReadOnly = ReadOnly,
+        OverridesProperties = 0x8000000,
+        CustomUI = 0x10000000,
+        Root = 0x20000000,
+        RootTypeDefinition = Root,
     }
 }

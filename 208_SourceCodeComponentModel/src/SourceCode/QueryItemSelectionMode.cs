@@ -6,6 +6,7 @@ namespace SourceCode
     public enum QueryItemSelectionMode
     {
         MatchingCurrentItem = 0,
+        Normal = MatchingCurrentItem,
         ItemsUsedByCurrentItem = 1,
         ItemsUsingCurrentItem = 2,
         /// <summary>

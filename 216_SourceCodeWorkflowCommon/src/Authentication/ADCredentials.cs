@@ -1,3 +1,6 @@
+using System;
+using System.Net;
+
 namespace SourceCode.Workflow.Common.Authentication
 {
     /// <summary>
@@ -5,5 +8,31 @@ namespace SourceCode.Workflow.Common.Authentication
     /// </summary>
     public class ADCredentials
     {
+        /// <summary>
+        /// The process's own Windows credentials for the site, under Negotiate and NTLM.
+        /// </summary>
+        public CredentialCache GetCredentials(string siteUrl)
+        {
+            return GetCredentials(siteUrl, CredentialCache.DefaultNetworkCredentials);
+        }
+
+        /// <summary>
+        /// The given account's credentials for the site; a DOMAIN\user name is split at the
+        /// backslash.
+        /// </summary>
+        public CredentialCache GetCredentials(string siteUrl, string userName, string password)
+        {
+            string[] parts = userName.Split('\\');
+            return GetCredentials(siteUrl, parts.Length == 2 ? new NetworkCredential(parts[1], password, parts[0]) : new NetworkCredential(userName, password));
+        }
+
+        private static CredentialCache GetCredentials(string siteUrl, NetworkCredential credential)
+        {
+            var uri = new Uri(siteUrl);
+            var cache = new CredentialCache();
+            cache.Add(uri, "Negotiate", credential);
+            cache.Add(uri, "NTLM", credential);
+            return cache;
+        }
     }
 }
