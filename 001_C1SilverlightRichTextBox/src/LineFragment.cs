@@ -23,6 +23,11 @@ namespace C1.Silverlight.RichTextBox
 
         public LineFragment() { }
 
+        public LineFragment(TextElementView view)
+            : this(view, view.DesiredSize)
+        {
+        }
+
         public LineFragment(TextElementView view, Sizef size)
             : this(view, size.Width, size.Height)
         {

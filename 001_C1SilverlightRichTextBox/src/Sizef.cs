@@ -13,5 +13,25 @@ namespace C1.Silverlight.RichTextBox
             Width = width;
             Height = height;
         }
+
+        public static bool operator ==(Sizef left, Sizef right)
+        {
+            return left.Width == right.Width && left.Height == right.Height;
+        }
+
+        public static bool operator !=(Sizef left, Sizef right)
+        {
+            return !(left == right);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Sizef && this == (Sizef)obj;
+        }
+
+        public override int GetHashCode()
+        {
+            return Width.GetHashCode() ^ Height.GetHashCode();
+        }
     }
 }

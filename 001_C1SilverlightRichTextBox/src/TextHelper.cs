@@ -139,8 +139,10 @@ namespace C1.Silverlight.RichTextBox
                 LineHeight = fontsize
             };
 
-            size.Width = (float)textBlock.ActualWidth;
-            size.Height = (float)textBlock.ActualHeight;
+            // WPF sizes a text block only when it is measured (Silverlight did on setting its text).
+            textBlock.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            size.Width = (float)textBlock.DesiredSize.Width;
+            size.Height = (float)textBlock.DesiredSize.Height;
 
             // Add throws if the key already exists, so this relies on one thread doing the
             // measuring.

@@ -343,7 +343,7 @@ namespace C1.Silverlight.RichTextBox
 
             // Persistent children start hidden on each pass, and the draw pass shows again the
             // ones it still uses.
-            foreach (var child in _persistentCanvas.Children)
+            foreach (UIElement child in _persistentCanvas.Children)
                 child.Visibility = Visibility.Collapsed;
             {
                 IEnumerable<C1RangeStyle> styles;

@@ -406,6 +406,40 @@ namespace SourceCode.Categories.Client
         {
             return GetCategoryChildren(GetCategorySystemId(systemName), getCategoryData, parentCategoryId);
         }
+
+        /// <summary>
+        /// Gets a CategoryExplorer of the categories under the category (specified by ID): only those directly under it,
+        /// or, with cascade, those under them too.
+        /// </summary>
+        /// <param name="systemId">Category system Id.</param>
+        /// <param name="categoryId">Parent category Id.</param>
+        /// <param name="cascade">Whether to get the categories under the children too.</param>
+        /// <returns>CategoryExplorer</returns>
+        public CategoryExplorer GetCategoryChildren(int systemId, int categoryId, bool cascade)
+        {
+            CategoryExplorer categoryExplorer = GetCategoryChildren(systemId, false, categoryId);
+            foreach (Category child in cascade ? categoryExplorer.Categories.ToList() : new List<Category>())
+            {
+                foreach (Category descendant in GetCategoryChildren(systemId, child.Id, true).Categories)
+                {
+                    categoryExplorer.Categories.Add(descendant);
+                }
+            }
+            return categoryExplorer;
+        }
+
+        /// <summary>
+        /// Gets a CategoryExplorer, with the category data, of the categories with IDs in the specified list. This server
+        /// keeps no system categories apart, so every category asked for is shown.
+        /// </summary>
+        /// <param name="systemId">Category system Id</param>
+        /// <param name="categoryIds">List of category IDs.</param>
+        /// <param name="showSystemCategories">Whether system categories are shown.</param>
+        /// <returns>CategoryExplorer</returns>
+        public CategoryExplorer GetCategoryExplorer(int systemId, List<int> categoryIds, bool showSystemCategories)
+        {
+            return GetCategoryExplorer(systemId, true, categoryIds);
+        }
         #region Category
 
         /// <summary>
@@ -1155,7 +1189,7 @@ namespace SourceCode.Categories.Client
         /// <param name="itemName">displayname of category.</param>
         public void AddCategoryData(int systemId, int categoryId, string data, dataType dataType, string itemName)
         {
-            RemoteSessionCall(CategoryServerRuntime, "CreateObjectCategory", systemId, categoryId, new List<string>() { data }, dataType.ToString(), itemName);
+            RemoteSessionCall(CategoryServerRuntime, "CreateObjectCategory", systemId, categoryId, new List<string>() { data }, ServerName(dataType.ToString()), itemName);
         }
 
         /// <summary>
@@ -1303,7 +1337,7 @@ namespace SourceCode.Categories.Client
         /// <param name="data">The data.</param>
         public void DeleteCategoryData(string data, dataType dataTypes)
         {
-            RemoteSessionCall(CategoryServerRuntime, "DeleteObjectCategoryData", data, dataTypes.ToString());
+            RemoteSessionCall(CategoryServerRuntime, "DeleteObjectCategoryData", data, ServerName(dataTypes.ToString()));
         }
 
         /// <summary>
@@ -1403,7 +1437,7 @@ namespace SourceCode.Categories.Client
         /// <param name="dataType">The type of data that defines what the category data value is for. </param>
         public bool DoesCategoryDataExist(int systemId, int parentCategoryId, String data, string dataType)
         {
-            return (bool)RemoteSessionCall(CategoryServerRuntime, "DoesCategoryDataExist", systemId, parentCategoryId, data, dataType);
+            return (bool)RemoteSessionCall(CategoryServerRuntime, "DoesCategoryDataExist", systemId, parentCategoryId, data, ServerName(dataType));
         }
 
         /// <summary>
@@ -2139,7 +2173,7 @@ namespace SourceCode.Categories.Client
         /// </returns>
         public int GetCategoryDataById(string dataId, CategoryServer.dataType dataTypes)
         {
-            return (int)RemoteSessionCall(CategoryServerRuntime, "GetCategoryDataById", dataId, dataTypes.ToString());
+            return (int)RemoteSessionCall(CategoryServerRuntime, "GetCategoryDataById", dataId, ServerName(dataTypes.ToString()));
         }
 
         /// <summary>
@@ -2349,7 +2383,31 @@ namespace SourceCode.Categories.Client
             /// <summary>
             /// A web designer process; the designer links its processes to categories under this type.
             /// </summary>
-            Process
+            Process,
+
+            // The names the forms utilities and the web designer's deployment look their objects up by; each is sent
+            // under the name of the type it stands for (ServerName), as the forms, views, style profiles, SmartObjects
+            // and processes are linked.
+            FormID, ViewId, ObjectId, StyleProfileId, ProcessInstanceId, LinkId, kprx, Processes
+        }
+
+        /// <summary>
+        /// The name the server knows a data type by: the forms utilities' and the designer deployment's names map to the type their objects are
+        /// linked under. A link has no type of its own and keeps its name.
+        /// </summary>
+        private static string ServerName(string dataTypeName)
+        {
+            switch (dataTypeName)
+            {
+                case nameof(dataType.FormID): return nameof(dataType.Form);
+                case nameof(dataType.ViewId): return nameof(dataType.View);
+                case nameof(dataType.ObjectId): return nameof(dataType.SmartObject);
+                case nameof(dataType.StyleProfileId): return nameof(dataType.StyleProfile);
+                case nameof(dataType.ProcessInstanceId):
+                case nameof(dataType.kprx):
+                case nameof(dataType.Processes): return nameof(dataType.Process);
+                default: return dataTypeName;
+            }
         }
 
         #endregion -- Enumerations ------------------------

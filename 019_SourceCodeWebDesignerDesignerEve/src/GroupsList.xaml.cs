@@ -25,26 +25,26 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
             this.InitializeComponent();
 
             // Button content is built in code, since the XAML leaves the buttons empty.
-            btnRemoveButton.Content = new IconTextContentControlSmall(new DeleteIcon14(), Properties.Resources.Remove);
-            btnRemoveAllButton.Content = new IconTextContentControlSmall(new DeleteAllIcon14(), Properties.Resources.RemoveAll);
-            btnAddButton.Content = new IconTextContentControlSmall(new AddIcon14(), Properties.Resources.Add);
+            btnRemoveButton.Content = new IconTextContentControlSmall(new DeleteIcon14(), SourceCode.WebDesigner.Designer.Events.Controls.Resources.Remove);
+            btnRemoveAllButton.Content = new IconTextContentControlSmall(new DeleteAllIcon14(), SourceCode.WebDesigner.Designer.Events.Controls.Resources.RemoveAll);
+            btnAddButton.Content = new IconTextContentControlSmall(new AddIcon14(), SourceCode.WebDesigner.Designer.Events.Controls.Resources.Add);
 
-            this.lblHeader.Text = Properties.Resources.AddUserToGroupGroupName;
-            this.lblName.Text = Properties.Resources.AddUserToGroupName;
+            this.lblHeader.Text = SourceCode.WebDesigner.Designer.Events.Controls.Resources.AddUserToGroupGroupName;
+            this.lblName.Text = SourceCode.WebDesigner.Designer.Events.Controls.Resources.AddUserToGroupName;
         }
 
         public void ApplyUserList()
         {
             this.IsUserlist = true;
-            this.lblHeader.Text = Properties.Resources.UserListHelperText;
-            this.lblName.Text = Properties.Resources.UserListHeader;
+            this.lblHeader.Text = SourceCode.WebDesigner.Designer.Events.Controls.Resources.UserListHelperText;
+            this.lblName.Text = SourceCode.WebDesigner.Designer.Events.Controls.Resources.UserListHeader;
         }
 
         public void ApplyMemberList()
         {
             this.IsMemberList = true;
-            this.lblHeader.Text = Properties.Resources.MemebersListHelperText;
-            this.lblName.Text = Properties.Resources.MemebersListHeader;
+            this.lblHeader.Text = SourceCode.WebDesigner.Designer.Events.Controls.Resources.MemebersListHelperText;
+            this.lblName.Text = SourceCode.WebDesigner.Designer.Events.Controls.Resources.MemebersListHeader;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -366,7 +366,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
             {
                 if (child._txtGroupName.IsEmpty())
                 {
-                    errorMessage.Append(Properties.Resources.GroupNameCantBeEmpty + Environment.NewLine);
+                    errorMessage.Append(SourceCode.WebDesigner.Designer.Events.Controls.Resources.GroupNameCantBeEmpty + Environment.NewLine);
                     break;
                 }
             }
@@ -384,9 +384,9 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
                 if (child._txtGroupName.IsEmpty())
                 {
                     if (IsMemberList)
-                        errorMessage.Append(Properties.Resources.MembersNameCantBeEmpty + Environment.NewLine);
+                        errorMessage.Append(SourceCode.WebDesigner.Designer.Events.Controls.Resources.MembersNameCantBeEmpty + Environment.NewLine);
                     else
-                        errorMessage.Append(Properties.Resources.UserNameCantBeEmpty + Environment.NewLine);
+                        errorMessage.Append(SourceCode.WebDesigner.Designer.Events.Controls.Resources.UserNameCantBeEmpty + Environment.NewLine);
                     break;
                 }
             }

@@ -36,8 +36,8 @@ using Sourcecode.WebDesigner.Designer.Clients;
       // selections and controls sharing an id exclude each other.
       this.chkFalse.GroupName = id;
       this.chkTrue.GroupName = id;
-      this.chkFalse.Content = Sourcecode.WebDesigner.Designer.Properties.Resources.No;
-      this.chkTrue.Content = Sourcecode.WebDesigner.Designer.Properties.Resources.Yes;
+      this.chkFalse.Content = SourceCode.WebDesigner.Designer.Events.Controls.Resources.No;
+      this.chkTrue.Content = SourceCode.WebDesigner.Designer.Events.Controls.Resources.Yes;
     }
 
     /// <summary>

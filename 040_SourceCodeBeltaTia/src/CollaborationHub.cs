@@ -4,7 +4,6 @@ using Microsoft.AspNet.SignalR;
 using SourceCode.BeltaTia.Controllers;
 using SourceCode.WebDesigner.Interfaces.Providers;
 using SourceCode.WebDesigner.Management;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Web.Serialization;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow;
 using SourceCode.WebDesigner.Logging;
 using Microsoft.AspNet.SignalR.Hubs;

@@ -197,7 +197,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 
             try
             {
-                SmartObjectClientServer cs = SourceCode.Forms.Controls.Web.SDK.Utilities.ConnectionClass.GetSmartObjectClient();
+                SmartObjectClientServer cs = ConnectionClass.GetSmartObjectClient();
                 List<Item> rootValues = new List<Item>();
 
                 for (int i = 0; i < sources.Length; i++)

@@ -26,7 +26,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
         {
             Panel mainPopup = new Panel { ControlID = "dataSourceConfig_mainPopup", CssClass = "wrapper" };
             {
-                Web.Controls.Panel panel = new Web.Controls.Panel { Behavior = Web.Controls.Panel.Behaviors.TogglePanel };
+                global::SourceCode.Forms.Web.Controls.Panel panel = new global::SourceCode.Forms.Web.Controls.Panel { Behavior = global::SourceCode.Forms.Web.Controls.Panel.Behaviors.TogglePanel };
                 mainPopup.Controls.Add(panel);
 
                 Panel innerPanel = new Panel { ControlID = "dataSourceConfig_innerPanel", CssClass = "wrapper association-property-config" };
@@ -72,7 +72,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
             {
                 // The tree section gets its own toggle panel, so it collapses independently of the
                 // data-source fields.
-                Web.Controls.Panel panel = new Web.Controls.Panel { Behavior = Web.Controls.Panel.Behaviors.TogglePanel };
+                global::SourceCode.Forms.Web.Controls.Panel panel = new global::SourceCode.Forms.Web.Controls.Panel { Behavior = global::SourceCode.Forms.Web.Controls.Panel.Behaviors.TogglePanel };
                 treeCtrl.Controls.Add(panel);
 
                 // This container is left empty here for the tree to be built into on the client.

@@ -18,6 +18,7 @@ using System.Reflection;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 using System.Security.Principal;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
+using AuthenticationMode = SourceCode.SmartObjects.Services.ServiceSDK.Types.AuthenticationMode;
 
 namespace SourceCode.SmartObjects.CRM5Functions
 {
@@ -450,7 +451,7 @@ namespace SourceCode.SmartObjects.CRM5Functions
 						}
 					}
 					// Custom with username
-					else if (serviceAuthentication.AuthenticationMode == AuthenticationMode.StaticServiceAccount)
+					else if (serviceAuthentication.AuthenticationMode == AuthenticationMode.Static)
 					{
 						username = serviceAuthentication.UserName;
 						password = serviceAuthentication.Password;

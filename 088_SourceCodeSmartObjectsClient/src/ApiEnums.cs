@@ -190,7 +190,9 @@ namespace SourceCode.SmartObjects.Client
 
         Internal,
 
-        WorkflowAnalytics
+        WorkflowAnalytics,
+
+        Uber
     }
 
     /// <summary>

@@ -861,6 +861,14 @@ namespace SourceCode.SmartObjects.Client
         }
 
         /// <summary>
+        /// Executes the SQL query with the given options and no parameters (the reporting handlers' paged reads).
+        /// </summary>
+        public SmartObjectReader ExecuteSQLQueryReader(string sqlString, ExecuteSQLQueryReaderOptions options)
+        {
+            return this.ExecuteSQLQueryReader(sqlString, options, null);
+        }
+
+        /// <summary>
         /// Executes the SQL query. This SQL query must be a SELECT statement
         /// </summary>
         /// <param name="sqlString">SQL statement containing the code to be executed.</param>

@@ -256,7 +256,7 @@ namespace SourceCode.Forms.Deployment.Publish
 						FollowingAction = action;
 					}
 					// Process names are compared without regard to case.
-					if (!moveAction && action.ActionType == ActionType.Process && action.Method == "StartProcess"
+					if (!moveAction && action.ActionType == ActionType.Workflow && action.Method == "StartProcess"
 					   && ProcessName.Equals(action.Properties["ProcessName"], StringComparison.InvariantCultureIgnoreCase))
 					{
 						existingAction = action;

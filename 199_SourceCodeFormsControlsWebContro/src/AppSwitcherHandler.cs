@@ -18,8 +18,6 @@ using System.Web;
 using System.Web.Script.Serialization;
 using System.Xml;
 using System.Xml.Serialization;
-using Utilities = SourceCode.Forms.Controls.Web.ControlPack.Common.Utilities;
-using WebTools = SourceCode.Forms.Controls.Web.SDK.WebTools;
 
 namespace SourceCode.Forms.Controls.Web.ControlPack
 {
@@ -244,7 +242,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
                     // A non-numeric page value throws here and ends in the 500 response below.
                     options.PageNumber = Int32.Parse(pageNumber);
                     options.PageSize = Int32.Parse(pageSize);
-                    ((SmartListMethod)method).OrderBy.Add(smartObject.Properties["Name"], OrderByDirection.Asc);
+                    ((SmartListMethod)method).OrderBy.Add(smartObject.Properties["Name"], OrderByDirection.ASC);
 
                     Equals equalsFilter = new Equals();
                     // The filter is read from XML and keeps only rows whose IsVisible is true; the

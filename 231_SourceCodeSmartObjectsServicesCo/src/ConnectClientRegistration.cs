@@ -35,7 +35,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
 
         public bool GenerateConnectInterfaces(string servername, ServiceInstance svcInstance)
         {
-                Generator g = new Generator(ProjectType.Client);
+                Generator g = new Generator(ProjectType.CSharp);
                 try
                 {
                     string compileerrors = string.Empty;
@@ -139,7 +139,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                 ServiceObjectModelComponentRepository cRep = new ServiceObjectModelComponentRepository();
                 // An empty server name is passed as null when looking up the repository whose
                 // default destination is read.
-                iDestination = cRep.GetComponentRepository(true, servername == string.Empty ? null : servername, RepositoryLoadTypes.ConfigurationOnly).DefaultDestination;
+                iDestination = cRep.GetComponentRepository(true, servername == string.Empty ? null : servername, RepositoryLoadTypes.ONLY_SERVER_INFO).DefaultDestination;
                 DestinationDetails dest = new DestinationDetails();
                 dest.DestinationId = iDestination;
                 string instancepath = Path.Combine(SourceCode.ServiceObjectModel.Core.Configuration.Registry.XmlConfiguration(), "DynamicProxies\\" + ApplicationName);

@@ -188,14 +188,14 @@ namespace SourceCode.SmartObjects.Services.ConnectService
 
                             // Once set to Read, the type stays Read for the rest of the loop. Only
                             // the List check further down can override it.
-                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.INOUT || param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.OUT)
+                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.InOut || param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.Out)
                             {
                                 method.Type = MethodType.Read;
                             }
 
                             switch (param.TypeDeclarer)
                             {
-                                case SourceCode.ServiceObjectModel.Core.Metadata.Types.Primitive:
+                                case SourceCode.ServiceObjectModel.Core.Metadata.Types.Flat:
                                     {
                                         parmname = param.FriendlyName;
                                         parmdisplayname = param.FriendlyName;
@@ -218,7 +218,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                         // check the direction
                                         // if either IN/INOUT we need to create as method parameter
                                         // if OUT we create as property directly under the service object
-                                        if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.IN)
+                                        if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.In)
                                         {
                                             // The "p_" prefix keeps method parameters apart from
                                             // properties with the same friendly name. A repeated
@@ -265,7 +265,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
 
                                             // OUT values are only returned. INOUT values are bound
                                             // as both input and return.
-                                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.OUT)
+                                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.Out)
                                             {
                                                 method.ReturnProperties.Add(parmname);
 
@@ -278,7 +278,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                         }
                                     }
                                     break;
-                                case SourceCode.ServiceObjectModel.Core.Metadata.Types.ByReference:
+                                case SourceCode.ServiceObjectModel.Core.Metadata.Types.Structure:
                                     {
                                         // The structure is looked up in the module by identifier.
                                         // The parameter's StructureIdentifier has to exist in
@@ -303,7 +303,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                 XmlProperty xmlprop = new XmlProperty();
                                                 xmlprop.Name = parmname;
                                                 xmlprop.Type = parmtype;
-                                                xmlprop.SoType = SoType.XML;
+                                                xmlprop.SoType = SoType.Xml;
                                                 xmlprop.Schema = xmlstruct.Schema;
                                                 xmlprop.XmlDocument = xmlstruct.Document;
                                                 xmlprop.MetaData.DisplayName = parmdisplayname;
@@ -315,7 +315,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                 parmname = serviceObject.Properties[parmname].Name;
                                             }
 
-                                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.OUT)
+                                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.Out)
                                             {
                                                 method.ReturnProperties.Add(parmname);
                                             }
@@ -367,7 +367,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                         {
                                                             parmname = serviceObject.Properties[parmname].Name;
                                                         }
-                                                        if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.OUT)
+                                                        if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.Out)
                                                         {
                                                             method.ReturnProperties.Add(parmname);
                                                         }
@@ -380,7 +380,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                     // This can only be true in a JaggedArray case, so
                                                     // inside the ByReference branch it never sets the
                                                     // flag. It runs for every field, selected or not.
-                                                    if (param.TypeDeclarer == SourceCode.ServiceObjectModel.Core.Metadata.Types.JaggedArray)
+                                                    if (param.TypeDeclarer == SourceCode.ServiceObjectModel.Core.Metadata.Types.TableStructure)
                                                     {
                                                         bhasarray = true;
                                                     }
@@ -389,7 +389,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                         }
                                     }
                                     break;
-                                case SourceCode.ServiceObjectModel.Core.Metadata.Types.JaggedArray:
+                                case SourceCode.ServiceObjectModel.Core.Metadata.Types.TableStructure:
                                     {
                                         SourceCode.ServiceObjectModel.Core.Metadata.ReflectedStructure udfp = rm.Structures[param.StructureIdentifier];
                                         if (udfp.IsXML)
@@ -409,7 +409,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                 XmlProperty xmlprop = new XmlProperty();
                                                 xmlprop.Name = parmname;
                                                 xmlprop.Type = parmtype;
-                                                xmlprop.SoType = SoType.XML;
+                                                xmlprop.SoType = SoType.Xml;
                                                 xmlprop.Schema = xmlstruct.Schema;
                                                 xmlprop.XmlDocument = xmlstruct.Document;
                                                 xmlprop.MetaData.DisplayName = parmdisplayname;
@@ -421,7 +421,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                 parmname = serviceObject.Properties[parmname].Name;
                                             }
 
-                                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.OUT)
+                                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.Out)
                                             {
                                                 method.ReturnProperties.Add(parmname);
 
@@ -470,7 +470,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                         parmname = serviceObject.Properties[parmname].Name;
                                                     }
 
-                                                    if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.OUT)
+                                                    if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.Out)
                                                     {
                                                         method.ReturnProperties.Add(parmname);
                                                     }
@@ -485,7 +485,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                 // structure has at least one field, whether or not
                                                 // that field is selected. A structure with no fields
                                                 // never sets the flag.
-                                                if (param.TypeDeclarer == SourceCode.ServiceObjectModel.Core.Metadata.Types.JaggedArray)
+                                                if (param.TypeDeclarer == SourceCode.ServiceObjectModel.Core.Metadata.Types.TableStructure)
                                                 {
                                                     bhasarray = true;
                                                 }
@@ -510,7 +510,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                 // become "p_" method parameters.
                 foreach (SourceCode.ServiceObjectModel.Core.Metadata.CustomFunction rf in rm.CustomFunctions)
                 {
-                    string _rmname = rm.GeneratorInformation.Name + "_" + rf.FriendlyName;
+                    _rmname = rm.GeneratorInformation.Name + "_" + rf.FriendlyName;
 
                     Method method = new Method();
                     method.Name = _rmname;
@@ -549,14 +549,14 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                             string parmdesc = "";
                             string parmtype = "";
 
-                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.INOUT || param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.OUT)
+                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.InOut || param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.Out)
                             {
                                 method.Type = MethodType.Read;
                             }
 
                             switch (param.TypeDeclarer)
                             {
-                                case SourceCode.ServiceObjectModel.Core.Metadata.Types.Primitive:
+                                case SourceCode.ServiceObjectModel.Core.Metadata.Types.Flat:
                                     {
                                         parmname = param.FriendlyName;
                                         parmdisplayname = param.FriendlyName;
@@ -574,7 +574,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                         // check the direction
                                         // if either IN/INOUT we need to create as method parameter
                                         // if OUT we create as property directly under the service object
-                                        if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.IN)
+                                        if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.In)
                                         {
                                             if (!method.MethodParameters.Contains("p_" + parmname))
                                             {
@@ -606,7 +606,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                 parmname = serviceObject.Properties[parmname].Name;
                                             }
 
-                                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.OUT)
+                                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.Out)
                                             {
                                                 method.ReturnProperties.Add(parmname);
 
@@ -619,7 +619,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                         }
                                     }
                                     break;
-                                case SourceCode.ServiceObjectModel.Core.Metadata.Types.ByReference:
+                                case SourceCode.ServiceObjectModel.Core.Metadata.Types.Structure:
                                     {
                                         SourceCode.ServiceObjectModel.Core.Metadata.ReflectedStructure udfp = rm.Structures[param.StructureIdentifier];
                                         if (udfp.IsXML)
@@ -637,7 +637,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                 XmlProperty xmlprop = new XmlProperty();
                                                 xmlprop.Name = parmname;
                                                 xmlprop.Type = parmtype;
-                                                xmlprop.SoType = SoType.XML;
+                                                xmlprop.SoType = SoType.Xml;
                                                 xmlprop.Schema = xmlstruct.Schema;
                                                 xmlprop.XmlDocument = xmlstruct.Document;
                                                 xmlprop.MetaData.DisplayName = parmdisplayname;
@@ -649,7 +649,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                 parmname = serviceObject.Properties[parmname].Name;
                                             }
 
-                                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.OUT)
+                                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.Out)
                                             {
                                                 method.ReturnProperties.Add(parmname);
                                             }
@@ -682,7 +682,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                     // check the direction
                                                     // if either IN/INOUT we need to create as method parameter
                                                     // if OUT we create as property directly under the service object
-                                                    if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.IN)
+                                                    if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.In)
                                                     {
                                                         // pure atomic, will get treated as parameter
                                                         if (!method.MethodParameters.Contains("p_" + parmname))
@@ -714,7 +714,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                             parmname = serviceObject.Properties[parmname].Name;
                                                         }
 
-                                                        if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.OUT)
+                                                        if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.Out)
                                                         {
                                                             method.ReturnProperties.Add(parmname);
                                                         }
@@ -728,7 +728,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                 // This can never be true inside the ByReference
                                                 // case, so ByReference structures never make a
                                                 // custom method a List.
-                                                if (param.TypeDeclarer == SourceCode.ServiceObjectModel.Core.Metadata.Types.JaggedArray)
+                                                if (param.TypeDeclarer == SourceCode.ServiceObjectModel.Core.Metadata.Types.TableStructure)
                                                 {
                                                     bhasarray = true;
                                                 }
@@ -736,7 +736,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                         }
                                     }
                                     break;
-                                case SourceCode.ServiceObjectModel.Core.Metadata.Types.JaggedArray:
+                                case SourceCode.ServiceObjectModel.Core.Metadata.Types.TableStructure:
                                     {
 
                                         SourceCode.ServiceObjectModel.Core.Metadata.ReflectedStructure udfp = rm.Structures[param.StructureIdentifier];
@@ -757,7 +757,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                 XmlProperty xmlprop = new XmlProperty();
                                                 xmlprop.Name = parmname;
                                                 xmlprop.Type = parmtype;
-                                                xmlprop.SoType = SoType.XML;
+                                                xmlprop.SoType = SoType.Xml;
                                                 xmlprop.Schema = xmlstruct.Schema;
                                                 xmlprop.XmlDocument = xmlstruct.Document;
                                                 xmlprop.MetaData.DisplayName = parmdisplayname;
@@ -769,7 +769,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                 parmname = serviceObject.Properties[parmname].Name;
                                             }
 
-                                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.OUT)
+                                            if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.Out)
                                             {
                                                 method.ReturnProperties.Add(parmname);
 
@@ -816,7 +816,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                     }
 
 
-                                                    if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.OUT)
+                                                    if (param.Direction == SourceCode.ServiceObjectModel.Core.Metadata.Direction.Out)
                                                     {
                                                         method.ReturnProperties.Add(parmname);
                                                     }
@@ -826,7 +826,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                                                         method.ReturnProperties.Add(parmname);
                                                     }
                                                 }
-                                                if (param.TypeDeclarer == SourceCode.ServiceObjectModel.Core.Metadata.Types.JaggedArray)
+                                                if (param.TypeDeclarer == SourceCode.ServiceObjectModel.Core.Metadata.Types.TableStructure)
                                                 {
                                                     bhasarray = true;
                                                 }

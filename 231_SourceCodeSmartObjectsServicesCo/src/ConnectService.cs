@@ -370,7 +370,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
             // Throws when the port setting is empty or not numeric.
             int port = int.Parse((string)Service.ServiceConfiguration["port"]);
             //get the destinations
-            var connectors = ServiceObjectModelComponentRepository.GetCoordinatorInstance(server, port, null).GetComponentRepository(true, null, RepositoryLoadTypes.Connectors).Connectors;
+            var connectors = ServiceObjectModelComponentRepository.GetCoordinatorInstance(server, port, null).GetComponentRepository(true, null, RepositoryLoadTypes.CONNECTORS).Connectors;
 
             foreach (Connector connector in connectors)
             {

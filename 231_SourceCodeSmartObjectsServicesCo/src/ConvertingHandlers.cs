@@ -24,7 +24,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
         /// <param name="Type"></param>
         /// <param name="props"></param>
         /// <returns></returns>
-        public static ServiceObjectModelCollection FillCollectionWithObject(string ElementName, Type Type, Properties props)
+        public static ServiceObjectModelCollection FillCollectionWithObject(string ElementName, Type Type, ServiceSDK.Objects.Properties props)
         {
             // The type must derive from ServiceObjectModelCollection and have a public
             // parameterless constructor. Otherwise tempcol is null, and the next call throws
@@ -64,7 +64,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
         /// <param name="props"></param>
         /// <param name="pars"></param>
         /// <returns></returns>
-        public static ServiceObjectModelCollection FillCollectionHybridWithObject(string ElementName, Type Type, Properties props, MethodParameters pars)
+        public static ServiceObjectModelCollection FillCollectionHybridWithObject(string ElementName, Type Type, ServiceSDK.Objects.Properties props, MethodParameters pars)
         {
             // The type must derive from ServiceObjectModelCollection and have a parameterless
             // constructor. Input is taken from an XML property, from an XML parameter, or from
@@ -277,7 +277,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
         /// <param name="props"></param>
         /// <param name="pars"></param>
         /// <returns></returns>
-        public static ServiceObjectModelStructure FillStructureHybridWithObject(string ElementName, Type Type, Properties props, MethodParameters pars)
+        public static ServiceObjectModelStructure FillStructureHybridWithObject(string ElementName, Type Type, ServiceSDK.Objects.Properties props, MethodParameters pars)
         {
             // The same rules as the collection version apply, except that the parameter XML branch
             // reads InnerXml. Several XML nodes therefore give a structure table more than one
@@ -460,7 +460,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
         /// <param name="Type"></param>
         /// <param name="props"></param>
         /// <returns></returns>
-        public static ServiceObjectModelStructure FillStructureWithObject(string ElementName, Type Type, Properties props)
+        public static ServiceObjectModelStructure FillStructureWithObject(string ElementName, Type Type, ServiceSDK.Objects.Properties props)
         {
             // The type must derive from ServiceObjectModelStructure and have a parameterless
             // constructor.
@@ -492,7 +492,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
         /// </summary>
         /// <param name="ElementName"></param>
         /// <returns></returns>
-        public static object FillFlatParameterWithObject(string ElementName, Type Type, Properties props)
+        public static object FillFlatParameterWithObject(string ElementName, Type Type, ServiceSDK.Objects.Properties props)
         {
             // The value goes through its string form before ChangeType, so the target type must be
             // convertible from string in the current culture.
@@ -573,7 +573,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                 if (sob.Parent.Parent.Parent.ServicePackage.ResultTable != null)
                     initrestable = false;
 
-                Properties props = sob.Properties;
+                ServiceSDK.Objects.Properties props = sob.Properties;
                 // Only the first method's return properties are considered, here and in every
                 // lookup below.
                 if (props.Contains(ElementName) && sob.Methods[0].ReturnProperties.Contains(props[ElementName]))
@@ -748,7 +748,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                     // When no result table exists yet, this flag is true. In this method it is
                     // computed but not consulted.
                     bool initrestable = sob.Parent.Parent.Parent.ServicePackage.ResultTable == null;
-                    Properties props = sob.Properties;
+                    ServiceSDK.Objects.Properties props = sob.Properties;
 
                     if (props.Contains(ElementName) && sob.Methods[0].ReturnProperties.Contains(props[ElementName]))
                     {

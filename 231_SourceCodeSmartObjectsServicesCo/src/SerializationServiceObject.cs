@@ -5,7 +5,6 @@ using System.Resources;
 using System.Xml.Schema;
 using SourceCode.SmartObjects.Services.ConnectService.Extensions;
 using SourceCode.SmartObjects.Services.ConnectService.Properties;
-using SourceCode.SmartObjects.Services.ServiceSDK.Data;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 

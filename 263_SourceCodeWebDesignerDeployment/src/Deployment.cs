@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using SourceCode.Categories.Client.CategoryServer;
+using static SourceCode.Categories.Client.CategoryServer;
 using SourceCode.EnvironmentSettings.Client;
 using System;
 using System.Collections.Generic;
@@ -762,7 +762,7 @@ namespace SourceCode.WebDesigner.Deployment
       {
         using (var dynamicClient = (IDesignerClient)((IProvideBaseAPI)componentController.ServiceProvider.GetService(typeof(IProvideBaseAPI))).GetService(typeof(IDesignerClient)))
         {
-          var jObj = BeltaTiaManagementClient.ParseJSON(dynamicClient.GetUserProcessKprx(host, processId, userName));
+          dynamic jObj = BeltaTiaManagementClient.ParseJSON(dynamicClient.GetUserProcessKprx(host, processId, userName));
           byte[] kprx = jObj.Kprx;
           string jsonId = jObj.JsonId;
           return LoadKprx(componentController, GetKprxProcess(kprx), jsonId);

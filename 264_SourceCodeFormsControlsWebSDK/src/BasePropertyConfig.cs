@@ -74,6 +74,11 @@ namespace SourceCode.Forms.Controls.Web.SDK
 			}
 		}
 
+		/// <summary>
+		/// The scripts of the configuration page, which derived pages add to.
+		/// </summary>
+		protected Dictionary<string, string> CodePaths { get { return _codePaths; } }
+
 		#region IPropertyConfiguration explicit implementations
 
 		Dictionary<String, String> IPropertyConfiguration.CodePaths { get { return _codePaths; } }

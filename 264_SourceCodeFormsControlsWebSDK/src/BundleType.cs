@@ -23,6 +23,11 @@ namespace SourceCode.Forms.Controls.Web.SDK
 		Designer = 0x10,
 		/// <summary>ViewDesigner client resource files for the Preview, which is <![CDATA[ Runtime & Preview.Theme ]]></summary>
 		Preview = 0x20,
+		/// <summary>Resources at an outside address, which a control registers on its page at runtime instead of bundling</summary>
+		External = 0x40,
+		/// <summary>The control packs' names for the style sheet and script bundles</summary>
+		StyleInternal = CSS,
+		ScriptInternal = JS,
 	}
 
 	internal interface IBundleInfoCollection : IEnumerable<BundleInfo>

@@ -694,6 +694,8 @@ namespace SourceCode.Forms.Client.Styling
 		Center = 1,
 		Right = 2,
 		Justify = 3,
+		// The unset alignment, which the toolbar table (325) writes no style for.
+		NotSet = -1,
 	}
 	#endregion
 
@@ -713,6 +715,8 @@ namespace SourceCode.Forms.Client.Styling
 		Top = 0,
 		Middle = 1,
 		Bottom = 2,
+		// The unset alignment, which the toolbar table (325) writes no style for.
+		NotSet = -1,
 	}
 	#endregion
 

@@ -11,6 +11,7 @@ namespace SourceCode.Forms.Client
 	{
 		public const string SystemTranslationFeature = "RuntimeSystemLocalization";
 		public const string UserTranslationFeature = "RuntimeUserLocalization";
+		public const string DesignerTranslationsFeature = "DesignerTranslations";
 
 		private static readonly object _syncFeatures = new object();
 
@@ -61,6 +62,11 @@ namespace SourceCode.Forms.Client
 		public static bool SystemTranslationEnabled()
 		{
 			return EnabledFeatures.Contains(SystemTranslationFeature);
+		}
+
+		public static bool DesignerTranslationsEnabled()
+		{
+			return EnabledFeatures.Contains(DesignerTranslationsFeature);
 		}
 
 		public static bool UserTranslationEnabled()

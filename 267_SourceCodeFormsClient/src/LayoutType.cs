@@ -19,5 +19,10 @@ namespace SourceCode.Forms.Client
 		/// Represents a section-based layout of controls.
 		/// </summary>
 		Section = 2,
+
+		// The names the form list table (325) switches on.
+		FlowLayout = Flow,
+		GridLayout = Grid,
+		SectionLayout = Section,
 	}
 }

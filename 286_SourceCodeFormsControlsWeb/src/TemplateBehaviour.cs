@@ -35,7 +35,16 @@ namespace SourceCode.Forms.Controls.Web
 		/// <summary>
 		/// Don't load the theme template
 		/// </summary>
-		Generic
+		Generic,
+
+		/// <summary>
+		/// The control packs' own behaviours: they say how the control uses the template's markup (merged into the
+		/// control's, shared by all steps, taken as raw HTML, or as an option), and are found as Default is.
+		/// </summary>
+		MergeControl,
+		Shared,
+		UseRawHtml,
+		Option
 	}
 
 	#endregion Public Enum

@@ -58,6 +58,8 @@ namespace SourceCode.Forms.Controls.Web
 
             // Names and keys are compared upper-case, so lookups ignore case.
             name = name.ToUpper(); //Ensure uppercase
+            // The control packs' own behaviours are looked up through every tier, as Default is.
+            if (behaviour > TemplateBehaviour.Generic) behaviour = TemplateBehaviour.Default;
             string key = control.GetType().FullName.ToUpper();
             Template dbfoundTempate = null;
 

@@ -51,6 +51,8 @@ namespace SourceCode.Forms.Controls.Web
                                     TemplateBehaviour behaviour = TemplateBehaviour.Default)            
         {
             string method = "TemplateResolver, GetTemplate():";
+            // The control packs' own behaviours are looked up through every tier, as Default is.
+            if (behaviour > TemplateBehaviour.Generic) behaviour = TemplateBehaviour.Default;
             // Needs the control's TemplateContext, so the control must have an HTTP context.
             string appPath = _control.TemplateContext.Path;
             

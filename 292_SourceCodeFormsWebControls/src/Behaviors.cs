@@ -6,7 +6,9 @@ namespace SourceCode.Forms.Web.Controls
 	public enum Behaviors : int
 	{
 		Fluid,
-		Fullsize
+		Fullsize,
+		// Sections that expand one at a time (the tree view configuration's tab box); laid out as Fluid.
+		Accordion
 	}
 
 	public enum DivResize : int

@@ -23,7 +23,9 @@ namespace SourceCode.Forms.Web.Controls
         public enum Behaviors
         {
             Fluid,
-            FullSize
+            FullSize,
+            // A grid edited only through its toolbar (the pattern configuration, 325); laid out as Fluid.
+            ReadOnly
         }
 
         public enum CollapsibleDirections

@@ -34,7 +34,9 @@ namespace SourceCode.Forms.Web.Controls
     {
       text,
       number,
-      date
+      date,
+      // The name the management control pack's column grid uses (its own member: the grid writes the name to the client).
+      Number
     }
 
     public string DisplayText

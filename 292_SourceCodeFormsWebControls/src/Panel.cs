@@ -19,7 +19,32 @@ namespace SourceCode.Forms.Web.Controls {
         {
             Fluid,
             FullSize,
-            Tabbed
+            Tabbed,
+            // The property configuration panels' behaviours; Fill takes the available space as FullSize does.
+            Fill = FullSize,
+            Container,
+            AccordionItem,
+            WrapperPanel,
+            DrawerWizard,
+            Scroll,
+            Collapsible,
+            PropertiesDialog,
+            AUTO,
+            // A plain wrapper with no built-in behaviour (the serialization grid configuration).
+            None,
+            // Content stacked top to bottom (the dynamic chart's data source configuration), content that folds
+            // open and shut (the generic chart's data source configuration) and content shown while the rest loads
+            // (the worklist's filter picker); all laid out as Fluid.
+            Vertical,
+            TogglePanel,
+            Preload,
+            // The reporting control pack's configuration panels: templated content, a property page, an accordion and a
+            // sliding panel.
+            CustomTemplate,
+            StaticTemplate,
+            PropertyPanel,
+            Accordion,
+            Slide
         }
         public enum CollapsibleDirections
         {

@@ -49,6 +49,9 @@ namespace SourceCode.SmartObjects.Services.ExchangeService
             Service.ServiceConfiguration.Add("Default difference between two successive slots in the free/busy information", "30");
             Service.ServiceConfiguration.Add("Maximum amount of hours after work to Consider", "0");
             Service.ServiceConfiguration.Add("Maximum amount of meetings per day", "20");
+            // The EWS helpers also read these two settings.
+            Service.ServiceConfiguration.Add(ManagementService.ConfigUseAutoDiscover, true.ToString());
+            Service.ServiceConfiguration.Add(ManagementService.ConfigIsOnlineExchange, false.ToString());
 
             return base.GetConfigSection();
         }

@@ -6,6 +6,7 @@ using SourceCode.Forms.Controls.Web.Shared;
 using SourceCode.Forms.Controls.Web.SDK.CustomControls;
 using SourceCode.Forms.Controls.Web.SDK.CustomControls.Helpers;
 using SourceCode.Forms.Management;
+using ContentScope = SourceCode.Forms.Controls.Web.SDK.BundleType;
 
 namespace SourceCode.Forms.Controls.Web
 {

@@ -21,7 +21,7 @@ namespace SourceCode.Forms.Controls.Web
     using Utilities;
     using Properties;
     using Forms.Utility;
-    using BaseControl = SourceCode.Forms.Controls.Web.SDK.BaseControl;
+    using BaseControl = SourceCode.Forms.Controls.Web.Shared.BaseControl;
 
     #endregion
 

@@ -11,6 +11,8 @@ using SourceCode.Forms.Controls.Web.Shared;
 using SourceCode.Forms.Client;
 using ControlState = SourceCode.Forms.Controls.Web.Shared.ControlState;
 using SourceCode.Forms.Controls.Web.Properties;
+using Control = System.Web.UI.Control;
+using Panel = System.Web.UI.WebControls.Panel;
 
 namespace SourceCode.Forms.Controls.Web
 {
@@ -317,7 +319,7 @@ namespace SourceCode.Forms.Controls.Web
             {
                 case SourceCode.Forms.Client.Styling.TextAlign.Left:
                     return HorizontalAlign.Left;
-                case SourceCode.Forms.Client.Styling.TextAlign.Centre:
+                case SourceCode.Forms.Client.Styling.TextAlign.Center:
                     return HorizontalAlign.Center;
                 case SourceCode.Forms.Client.Styling.TextAlign.Right:
                     return HorizontalAlign.Right;                

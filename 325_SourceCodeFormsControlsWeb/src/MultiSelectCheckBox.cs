@@ -13,6 +13,7 @@ using SourceCode.Forms.Web.Controls.Input;
 using SourceCode.Forms.Web.Controls.Static;
 using SourceCode.Forms.Controls.Web.Properties;
 using SourceCode.Forms.Utilities;
+using SourceCode.Xml;
 
 namespace SourceCode.Forms.Controls.Web
 {
@@ -441,7 +442,7 @@ namespace SourceCode.Forms.Controls.Web
         /// </summary>
         protected override void CreateChildControls()
         {
-            var panel = new TextArea();
+            var panel = new SourceCode.Forms.Web.Controls.Input.TextArea();
 
             // This ID must match the extender TargetControlID below, or the client behaviour has
             // nothing to attach to.

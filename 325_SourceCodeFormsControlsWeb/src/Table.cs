@@ -18,6 +18,7 @@ using Style = SourceCode.Forms.Client.Styling.Style;
 using VerticalAlign = SourceCode.Forms.Client.Styling.VerticalAlign;
 using TextAlign = SourceCode.Forms.Client.Styling.TextAlign;
 using Unit = System.Web.UI.WebControls.Unit;
+using Control = System.Web.UI.Control;
 
 namespace SourceCode.Forms.Controls.Web
 {

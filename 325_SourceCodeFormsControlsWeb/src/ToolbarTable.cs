@@ -8,6 +8,8 @@ using SourceCode.Forms.Controls.Web.Shared;
 using SourceCode.Forms.Controls.Web.Shared.Base.Common;
 using System.Web.UI.WebControls;
 using SourceCode.Forms.Controls.Web.Utilities;
+using Control = System.Web.UI.Control;
+using Unit = System.Web.UI.WebControls.Unit;
 
 namespace SourceCode.Forms.Controls.Web
 {

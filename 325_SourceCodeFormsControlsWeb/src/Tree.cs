@@ -449,7 +449,7 @@ namespace SourceCode.Forms.Controls.Web
                         so.Properties[lNode.Attributes["ValueProperty"].Value].Value = currentValue;
                     }
 
-                    j.Type= JoinType.InnerJoin;
+                    j.Type= JoinType.inner;
 
                     SmartProperty foreignProp = so.Properties[lNode.Attributes["ForeignProperty"].Value];
                     SmartProperty parentProp = soj.Properties[lNode.Attributes["ParentProperty"].Value];

@@ -233,7 +233,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
             {
                 // The address is passed through SanitizeLogOutput before logging because it comes
                 // from form data and could otherwise inject content into the log.
-                Logging.Instance.WriteToLog(LoggingCategoryType.CustomLoggingCategory, string.Format("ControlID: {0}, Received url '{1}' is either not well formed or the provided scheme is not allowed",
+                SourceCode.Forms.Utilities.Logging.Instance.WriteToLog(LoggingCategoryType.CustomLoggingCategory, string.Format("ControlID: {0}, Received url '{1}' is either not well formed or the provided scheme is not allowed",
                    this.ID, UrlHelper.SanitizeLogOutput(URL)), LogType.Warning);
                 URL = string.Empty;
             } 

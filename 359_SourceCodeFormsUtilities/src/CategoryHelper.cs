@@ -439,12 +439,12 @@ namespace SourceCode.Forms.Utilities
                         string categoryName = categoryNameForException?.Invoke();
                         // Falls back to the message without a category name when the callback is
                         // null or returns blank text.
-                        throw new NotAuthorizedException(string.IsNullOrWhiteSpace(categoryName) ? string.Format(Resources.CategoryAuthorizationException, ConnectionClass.GetUserDisplayName(currentUser)) :
-                            string.Format(Resources.CategoryAuthorizationExceptionWithCatName, ConnectionClass.GetUserDisplayName(currentUser), categoryName), currentUser, "GeneralRights.ViewObject", "Category");
+                        throw new NotAuthorizedException(string.IsNullOrWhiteSpace(categoryName) ? string.Format(Properties.Resources.CategoryAuthorizationException, ConnectionClass.GetUserDisplayName(currentUser)) :
+                            string.Format(Properties.Resources.CategoryAuthorizationExceptionWithCatName, ConnectionClass.GetUserDisplayName(currentUser), categoryName), currentUser, "GeneralRights.ViewObject", "Category");
                     }
                     // Plain Exception, so GetCategoryOrDefault's XmlException handler does not
                     // catch it.
-                    throw new Exception(Resources.CategoryNotFoundException);
+                    throw new Exception(Properties.Resources.CategoryNotFoundException);
                 }
 
                 return ce.Categories[0];

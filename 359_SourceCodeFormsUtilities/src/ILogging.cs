@@ -49,7 +49,7 @@ namespace SourceCode.Forms.Utilities
 		/// <param name="asWarning">if set to true [as warning].</param>
 		/// <param name="generateStackTrace">Ignores the exception's stack trace, and creates a new one.</param>
 		/// <param name="correlationId">Correlation Ids to be added to both the error and the blob</param>
-		void LogException(Exception exception, string additional = null, bool asWarning = false, bool generateStackTrace = true, Guid? correlationId = null);
+		void LogException(Exception exception, string additional = null, bool asWarning = false, bool generateStackTrace = true, Guid? correlationId = null, bool isAnonymous = false);
 
 		/// <summary>
 		/// Perform the end user logging.

@@ -53,6 +53,8 @@ namespace SourceCode.Forms.Utilities
         ViewField,
         ViewMethod,
         ViewParameter,
-        ViewParameterEvent
+        ViewParameterEvent,
+        // A SmartObject among the items a server (source) holds, as the process publisher reads them.
+        SmartObject
     }
 }

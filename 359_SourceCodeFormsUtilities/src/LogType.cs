@@ -33,6 +33,11 @@ namespace SourceCode.Forms.Utilities
 		[DebuggerDisplay("V")]
 		Verbose,
 
-		ClientSide
+		ClientSide,
+
+		/// <summary>
+		/// Debugging detail, written as verbose.
+		/// </summary>
+		Debug = Verbose
 	}
 }

@@ -315,7 +315,8 @@ namespace SourceCode.Forms.Utilities
         /// <param name="asWarning">if set to <c>true</c> [as warning]. Defaults to <code>false</code> when omitted.</param>
         /// <param name="generateStackTrace">If set to <c>true</c> [generate stack trace]. Defaults to <code>true</code> when omitted.</param>
         /// <param name="correlationId">The trace calling chain Id. Defaults to <code>null</code> when omitted.</param>
-        public void LogException(Exception exception, string additional = null, bool asWarning = false, bool generateStackTrace = true, Guid? correlationId = null)
+        /// <param name="isAnonymous">If set to <c>true</c>, the user was shown only the correlation id (the anonymous error of the form controls), which the report says.</param>
+        public void LogException(Exception exception, string additional = null, bool asWarning = false, bool generateStackTrace = true, Guid? correlationId = null, bool isAnonymous = false)
         {
             // If any thread is already inside LogException, this call returns without logging
             // instead of waiting. That stops recursion when building the report raises more
@@ -327,6 +328,7 @@ namespace SourceCode.Forms.Utilities
                     var log = new StringBuilder();
                     string exceptionDetails = string.Format("Exception on {0:o}", DateTime.UtcNow);
                     exceptionDetails = correlationId.HasValue ? $"{exceptionDetails}. CorrelationId: {correlationId}" : exceptionDetails;
+                    exceptionDetails = isAnonymous ? $"{exceptionDetails}. Shown to the user as an anonymous error" : exceptionDetails;
                     log.AppendLine(exceptionDetails);
 
                     if (!string.IsNullOrEmpty(additional))

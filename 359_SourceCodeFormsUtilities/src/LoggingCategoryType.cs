@@ -34,6 +34,15 @@ namespace SourceCode.Forms.Utilities
         StyleProfileDesigner = 22,
         LinjaldaVex = 23,
         ControlBP = 24,
-        Data = 25
+        Data = 25,
+        // Messages of the custom form controls (the SharePoint hyperlink's rejected addresses).
+        CustomLoggingCategory = 26,
+        // Categories the forms site writes to (its file access and watching, and its view loading and execution).
+        FileWatcherStrategy = 27,
+        Loading = 28,
+        Execution = 29,
+        Forms = 30,
+        // Messages of the form controls about what they show (the hyperlink's rejected addresses).
+        UserInterface = 64
     }
 }

@@ -70,6 +70,11 @@ namespace SourceCode.Forms.Utilities
         ActivitiesWithClientEvents = 1L << 57,
         ActivityProperties = 1L << 58,
         ActivityDataFields = 1L << 59,
-        ActivityXmlFields = 1L << 60
+        ActivityXmlFields = 1L << 60,
+        // How the process publisher asks for an item's dependencies: with their overrides, separated by server, or only
+        // the local ones.
+        Overrides = 1L << 61,
+        Separated = 1L << 62,
+        Local = 1L << 63
     }
 }

@@ -15,6 +15,11 @@ namespace SourceCode.Forms.Utilities
         ProcessFolder = 7,
         Process = 8,
         Activity = 9,
-        ActivityEvent = 10
+        ActivityEvent = 10,
+        // The tree view handler's name for a SmartObject (Object).
+        SmartObject = Object,
+        // The publishers ask for the items an item stands on, and the items a server (source) holds.
+        Item = 11,
+        Server = 12
     }
 }

@@ -17,6 +17,9 @@ namespace C1.Silverlight.RichTextBox.Documents
         /// </summary>
         public FrameworkElement Child { get; set; }
 
+        /// <summary>Whether the hosted element may be edited in place; a field that changes only by its own editor is not.</summary>
+        public bool IsEditable { get; set; } = true;
+
         /// <summary>
         /// Get a <see cref="C1TextPointer"/> which is placed immediately before this <see cref="C1TextElement"/>  
         /// </summary>

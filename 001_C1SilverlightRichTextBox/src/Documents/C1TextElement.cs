@@ -23,6 +23,108 @@ namespace C1.Silverlight.RichTextBox.Documents
 
         public C1TextElement Parent { get; internal set; }
 
+        /// <summary>Raised before each change of this element or of one inside it.</summary>
+        public event EventHandler<C1TextChangedEventArgs> TextChanging;
+
+        /// <summary>Raised after each change of this element or of one inside it.</summary>
+        public event EventHandler<C1TextChangedEventArgs> TextChanged;
+
+        public static readonly StyleProperty FontFamilyProperty = new StyleProperty("FontFamily", null, true, true);
+        public static readonly StyleProperty FontSizeProperty = new StyleProperty("FontSize", null, true, true);
+        public static readonly StyleProperty FontWeightProperty = new StyleProperty("FontWeight", null, true, true);
+        public static readonly StyleProperty FontStyleProperty = new StyleProperty("FontStyle", null, true, true);
+        public static readonly StyleProperty MarginProperty = new StyleProperty("Margin", null, false, true);
+        public static readonly StyleProperty PaddingProperty = new StyleProperty("Padding", null, false, true);
+        public static readonly StyleProperty BorderThicknessProperty = new StyleProperty("BorderThickness", null, false, true);
+        public static readonly StyleProperty BorderBrushProperty = new StyleProperty("BorderBrush", null, false, false);
+        public static readonly StyleProperty BackgroundProperty = new StyleProperty("Background", null, false, false);
+        public static readonly StyleProperty ForegroundProperty = new StyleProperty("Foreground", null, true, false);
+        public static readonly StyleProperty TextDecorationsProperty = new StyleProperty("TextDecorations", null, true, false);
+        public static readonly StyleProperty TextEffectProperty = new StyleProperty("TextEffect", null, true, false);
+        public static readonly StyleProperty LineHeightProperty = new StyleProperty("LineHeight", 1.0, true, true);
+        public static readonly StyleProperty VerticalAlignmentProperty = new StyleProperty("VerticalAlignment", C1VerticalAlignment.Baseline, false, true);
+        public static readonly StyleProperty VisibilityProperty = new StyleProperty("Visibility", C1Visibility.Visible, false, true);
+
+        /// <summary>
+        /// The value of a style property: the element's own, else, for an inherited property, its
+        /// nearest parent's, else the property's default.
+        /// </summary>
+        public T GetValue<T>(StyleProperty property)
+        {
+            for (C1TextElement element = this; element != null; element = property.Inherited ? element.Parent : null)
+            {
+                object value = element.Style[property.Name];
+                if (value != null)
+                {
+                    return (T)value;
+                }
+            }
+            // No default (null) gives the type's own: no thickness, no brush, the first member.
+            return property.DefaultValue == null ? default(T) : (T)property.DefaultValue;
+        }
+
+        /// <summary>Sets a style property of this element, as a change the history can undo.</summary>
+        public void SetValue(StyleProperty property, object value)
+        {
+            object oldValue = Style[property.Name];
+            TextChange(
+                TextChangedAction.StyleChange,
+                ContentRange,
+                ContentRange,
+                null,
+                undo: p => p.Element.SetValue(property, oldValue),
+                redo: p => p.Element.SetValue(property, value),
+                action: () => Style[property.Name] = value,
+                styleProperty: property);
+        }
+
+        public Thickness Margin { get { return GetValue<Thickness>(MarginProperty); } set { SetValue(MarginProperty, value); } }
+        public Thickness Padding { get { return GetValue<Thickness>(PaddingProperty); } set { SetValue(PaddingProperty, value); } }
+        public Thickness BorderThickness { get { return GetValue<Thickness>(BorderThicknessProperty); } set { SetValue(BorderThicknessProperty, value); } }
+        public Brush BorderBrush { get { return GetValue<Brush>(BorderBrushProperty); } set { SetValue(BorderBrushProperty, value); } }
+        public Brush Background { get { return GetValue<Brush>(BackgroundProperty); } set { SetValue(BackgroundProperty, value); } }
+        public Brush Foreground { get { return GetValue<Brush>(ForegroundProperty); } set { SetValue(ForegroundProperty, value); } }
+        public C1TextDecorationCollection TextDecorations { get { return GetValue<C1TextDecorationCollection>(TextDecorationsProperty); } set { SetValue(TextDecorationsProperty, value); } }
+        public double LineHeight { get { return GetValue<double>(LineHeightProperty); } set { SetValue(LineHeightProperty, value); } }
+        public C1VerticalAlignment VerticalAlignment { get { return GetValue<C1VerticalAlignment>(VerticalAlignmentProperty); } set { SetValue(VerticalAlignmentProperty, value); } }
+        public C1Visibility Visibility { get { return GetValue<C1Visibility>(VisibilityProperty); } set { SetValue(VisibilityProperty, value); } }
+
+        /// <summary>A collapsed element takes no room and is skipped by layout.</summary>
+        public bool IsCollapsed
+        {
+            get { return Visibility == C1Visibility.Collapsed; }
+        }
+
+        /// <summary>An element whose content is not elements: text, or a hosted user interface element.</summary>
+        public bool IsLeaf
+        {
+            get { return this is C1Run || this is C1InlineUIContainer || this is C1BlockUIContainer; }
+        }
+
+        /// <summary>The elements that hold this one, the root first; the element itself is not in it.</summary>
+        public List<C1TextElement> GetParents()
+        {
+            var parents = new List<C1TextElement>();
+            for (C1TextElement parent = Parent; parent != null; parent = parent.Parent)
+            {
+                parents.Insert(0, parent);
+            }
+            return parents;
+        }
+
+        /// <summary>This element and every element inside it, parents before their children.</summary>
+        public IEnumerable<C1TextElement> EnumerateSubtree()
+        {
+            yield return this;
+            foreach (C1TextElement child in Children)
+            {
+                foreach (C1TextElement element in child.EnumerateSubtree())
+                {
+                    yield return element;
+                }
+            }
+        }
+
         public C1TextElementCollection Children
         {
             get { return _children; }
@@ -41,21 +143,25 @@ namespace C1.Silverlight.RichTextBox.Documents
         public FontFamily FontFamily
         {
             get { return (FontFamily)GetStyleValue("FontFamily") ?? TextHelper.DefaultFontFamily; }
+            set { SetValue(FontFamilyProperty, value); }
         }
 
         public double FontSize
         {
             get { return (double?)GetStyleValue("FontSize") ?? 11.0; }
+            set { SetValue(FontSizeProperty, value); }
         }
 
         public FontWeight FontWeight
         {
             get { return (FontWeight?)GetStyleValue("FontWeight") ?? FontWeights.Normal; }
+            set { SetValue(FontWeightProperty, value); }
         }
 
         public FontStyle FontStyle
         {
             get { return (FontStyle?)GetStyleValue("FontStyle") ?? FontStyles.Normal; }
+            set { SetValue(FontStyleProperty, value); }
         }
 
         /// <summary>The codes the text measuring packs a font into.</summary>
@@ -112,6 +218,15 @@ namespace C1.Silverlight.RichTextBox.Documents
             {
                 int index = Index;
                 return Parent != null && index + 1 < Parent.Children.Count ? Parent.Children[index + 1] : null;
+            }
+        }
+
+        public C1TextElement PreviousSibling
+        {
+            get
+            {
+                int index = Index;
+                return Parent != null && index > 0 ? Parent.Children[index - 1] : null;
             }
         }
 
@@ -298,8 +413,9 @@ namespace C1.Silverlight.RichTextBox.Documents
         }
 
         /// <summary>
-        /// Applies a change: the document hears of it before (TextChanging) and after (TextChanged),
-        /// then what waits for the change to be applied runs. The pointer map tells, for each
+        /// Applies a change: the element and those that hold it, up to the document, hear of it
+        /// before (TextChanging) and after (TextChanged), then what waits for the change to be
+        /// applied runs. The pointer map tells, for each
         /// element changed, where a position in it moves.
         /// </summary>
         protected void TextChange(
@@ -309,19 +425,27 @@ namespace C1.Silverlight.RichTextBox.Documents
             Dictionary<C1TextElement, Func<C1TextPointer, bool, C1TextPointer>> pointerMap,
             Action<C1TextPointer> undo,
             Action<C1TextPointer> redo,
-            Action action)
+            Action action,
+            StyleProperty styleProperty = null)
         {
-            var document = Root as C1Document;
-
-            var e = new C1TextChangedEventArgs(changeAction, oldRange, newRange, undo, redo, pointerMap);
-            if (document != null)
+            var e = new C1TextChangedEventArgs(changeAction, oldRange, newRange, undo, redo, pointerMap) { StyleProperty = styleProperty };
+            var elements = new List<C1TextElement> { this };
+            elements.AddRange(GetParents().AsEnumerable().Reverse());
+            foreach (C1TextElement element in elements)
             {
-                document.OnTextChanging(e);
+                if (element.TextChanging != null)
+                {
+                    element.TextChanging(element, e);
+                }
             }
             action();
-            if (document != null)
+            e.TakeNewElements();
+            foreach (C1TextElement element in elements)
             {
-                document.OnTextChanged(e);
+                if (element.TextChanged != null)
+                {
+                    element.TextChanged(element, e);
+                }
             }
             e.RaiseChanged();
         }

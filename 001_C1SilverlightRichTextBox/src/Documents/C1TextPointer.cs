@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace C1.Silverlight.RichTextBox.Documents
 {
@@ -8,7 +10,7 @@ namespace C1.Silverlight.RichTextBox.Documents
     /// is its start tag, its content and its end tag, so moving into or out of an element is one
     /// step, as is each character.
     /// </summary>
-    public class C1TextPointer
+    public class C1TextPointer : IComparable<C1TextPointer>
     {
         public C1TextPointer(C1TextElement element, int offset)
         {
@@ -23,6 +25,15 @@ namespace C1.Silverlight.RichTextBox.Documents
         public C1TextElement Element { get; private set; }
 
         public int Offset { get; private set; }
+
+        /// <summary>The side the position keeps to where one position ends a line and starts the next.</summary>
+        public LogicalDirection LogicalDirection { get; set; }
+
+        /// <summary>Negative where this position is before the other, 0 where they are the same, positive after.</summary>
+        public int CompareTo(C1TextPointer other)
+        {
+            return -GetOffsetToPosition(other);
+        }
 
         /// <summary>The number of symbols from this position to the other (negative before it).</summary>
         public int GetOffsetToPosition(C1TextPointer position)
@@ -40,6 +51,48 @@ namespace C1.Silverlight.RichTextBox.Documents
                 throw new ArgumentOutOfRangeException("offset");
             }
             return Find(root, 0, target);
+        }
+
+        /// <summary>
+        /// The position the given number of symbols away, or null past either end of the
+        /// document, counting only the symbols the filter
+        /// takes (C1TextRange.TextTagFilter: the characters) and stepping over the others.
+        /// </summary>
+        public C1TextPointer GetPositionAtOffset(int offset, Predicate<object> filter)
+        {
+            var root = Element.Root;
+            var symbols = new C1TextRange(root.ContentStart, root.ContentEnd).Symbols.ToList();
+            int index = Symbol - 1;
+            int step = Math.Sign(offset);
+            for (int counted = 0; counted < Math.Abs(offset); index += step)
+            {
+                int symbol = step > 0 ? index : index - 1;
+                if (symbol < 0 || symbol >= symbols.Count)
+                {
+                    return null;
+                }
+                if (filter(symbols[symbol]))
+                {
+                    counted++;
+                }
+            }
+            return GetPositionAtOffset(index - (Symbol - 1));
+        }
+
+        /// <summary>This position and each after it, one symbol at a time, to the end of the document.</summary>
+        public IEnumerable<C1TextPointer> Enumerate()
+        {
+            int last = Element.Root.SymbolLength + 1 - Symbol;
+            for (int offset = 0; offset <= last; offset++)
+            {
+                yield return GetPositionAtOffset(offset);
+            }
+        }
+
+        /// <summary>The offset of the position in the text of its document, as the rich text box counts it.</summary>
+        public int TextOffset
+        {
+            get { return new C1TextRange(Element.Root.ContentStart, this).Text.Length; }
         }
 
         /// <summary>The symbols before this position, the root's start tag being the first.</summary>
@@ -84,6 +137,26 @@ namespace C1.Silverlight.RichTextBox.Documents
         public static bool operator >(C1TextPointer left, C1TextPointer right)
         {
             return left.GetOffsetToPosition(right) < 0;
+        }
+
+        public static bool operator <=(C1TextPointer left, C1TextPointer right)
+        {
+            return left.GetOffsetToPosition(right) >= 0;
+        }
+
+        public static bool operator >=(C1TextPointer left, C1TextPointer right)
+        {
+            return left.GetOffsetToPosition(right) <= 0;
+        }
+
+        public static bool operator ==(C1TextPointer left, C1TextPointer right)
+        {
+            return ReferenceEquals(left, null) ? ReferenceEquals(right, null) : left.Equals(right);
+        }
+
+        public static bool operator !=(C1TextPointer left, C1TextPointer right)
+        {
+            return !(left == right);
         }
 
         public override bool Equals(object obj)

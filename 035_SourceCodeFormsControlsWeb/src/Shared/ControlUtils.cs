@@ -1059,6 +1059,11 @@ namespace SourceCode.Forms.Controls.Web.Shared
         /// </summary>
         /// <param name="page">The page.</param>
         /// <param name="path">The path.</param>
+        public bool RegisterStyleSheet(Page page, string path)
+        {
+            return RegisterStyleSheet(page, path, true, false);
+        }
+
         public bool RegisterStyleSheet(Page page, string path, bool addFileVersion, bool validateExists, Type assemblyType = null)
         {
             // With post-render combining enabled, sheets go in as link elements. Otherwise they go

@@ -12,6 +12,24 @@ namespace SourceCode.Forms.Controls.Web.Shared
     /// </summary>
     public class ExtenderControlBase : ExtenderControl
     {
+        /// <summary>
+        /// The ID of the form control whose properties this extender carries.
+        /// </summary>
+        public string ControlID
+        {
+            get { return GetPropertyValue("ControlID", string.Empty); }
+            set { SetPropertyValue("ControlID", value); }
+        }
+
+        /// <summary>
+        /// Whether the client behavior keeps its state in a hidden field posted back with the form.
+        /// </summary>
+        public bool EnableClientState
+        {
+            get { return GetPropertyValue("EnableClientState", false); }
+            set { SetPropertyValue("EnableClientState", value); }
+        }
+
         protected V GetPropertyValue<V>(string propertyName, V nullValue)
         {
             object value = ViewState[propertyName];

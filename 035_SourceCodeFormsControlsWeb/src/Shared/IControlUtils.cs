@@ -46,6 +46,7 @@ namespace SourceCode.Forms.Controls.Web.Shared
         bool RegisterJavaScript(Page page, string path, bool addFileVersion, bool validateExists, bool convertToRootedUrl = true, Type assemblyType = null);
         bool HasJavaScript(Page page, string path);
         bool IsScriptRegisteredInHeader(HtmlHead header, string path);
+        bool RegisterStyleSheet(Page page, string path);
         bool RegisterStyleSheet(Page page, string path, bool addFileVersion, bool validateExists, Type assemblyType = null);
         /// <summary>
         /// Unlike the JavaScript overload, convertToRootedUrl has no default here, so every caller

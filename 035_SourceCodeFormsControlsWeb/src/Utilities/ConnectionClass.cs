@@ -257,6 +257,16 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 		/// <c>true</c> if the site is using Forms AuthenticationMode; otherwise, <c>false</c>.
 		/// </value>
 		public static bool IsForms { get { return AuthenticationMode == System.Web.Configuration.AuthenticationMode.Forms; } }
+
+		/// <summary>
+		/// Gets a value indicating whether the site is the forms runtime rather than the designer (the Forms.IsRuntime
+		/// app setting; the designer when it is not set).
+		/// </summary>
+		public static bool IsRuntime
+		{
+			get { return XmlConvert.ToBoolean((ConfigurationManager.AppSettings["Forms.IsRuntime"] ?? "false").ToLowerInvariant()); }
+		}
+
 		/// <summary>
 		/// Gets whether the site is using Claims.
 		/// </summary>
@@ -2206,6 +2216,16 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 			BaseAPI baseapi = new BaseAPI();
 			Connect(baseapi);
 			return new SourceCode.Forms.Utilities.FormsHelper(baseapi.Connection, () => { return GetWorkflowClientConnection(); }, enabledFeatures);
+		}
+
+		/// <summary>
+		/// Obtains a LicenseManagementAPI to the webserver, does NOT cache or close the connection object.
+		/// </summary>
+		public static SourceCode.Hosting.Client.LicenseManagementAPI GetLicenseManager()
+		{
+			var client = new SourceCode.Hosting.Client.LicenseManagementAPI();
+			Connect(client);
+			return client;
 		}
 
 		/// <summary>

@@ -1,10 +1,8 @@
 using SourceCode.Forms.Controls.Web.ControlPack.Properties;
-using SourceCode.Forms.Controls.Web.ControlPack.Shared;
 using SourceCode.Forms.Controls.Web.Shared;
 using SourceCode.Forms.Web;
 using SourceCode.Forms.Web.Controls;
 using SourceCode.Forms.Web.Controls.Input;
-using SourceCode.Forms.Web.Controls.Layout;
 using RadioButton = System.Web.UI.WebControls.RadioButton;
 
 namespace SourceCode.Forms.Controls.Web.ControlPack.Datasource
@@ -63,7 +61,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Datasource
             // this line still appear in the output.
             outerPanel.Content = propertyConfigTemplate;
 
-            var smartObjectInputField = new FormField { ID = "dataSourceConfig_associationSOFormField", Text = DynamicChart.SmartobjectLabel };
+            var smartObjectInputField = new FormField { ID = "dataSourceConfig_associationSOFormField", Text = Properties.DynamicChart.SmartobjectLabel };
             // Icon is set to "none" so the lookup is opened through the button named by ButtonID
             // rather than an icon.
             var smartObjectInput = new LookupBox{ID = "dataSourceConfig_associationSOInput", ButtonID = "dataSourceConfig_associationSOInputButton", Icon = "none"}; // Use the button
@@ -72,29 +70,29 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Datasource
             smartObjectInputField.Controls.Add(smartObjectInput);
             innerPanel.Controls.Add(smartObjectInputField);
             
-            var smartObjectMethod = new FormField { ID = "dataSourceConfig_associationMethodFormField", Text = DynamicChart.MethodLabel };
+            var smartObjectMethod = new FormField { ID = "dataSourceConfig_associationMethodFormField", Text = Properties.DynamicChart.MethodLabel };
             var smartObjectMethodInput = new DropDownListInternal{ControlID = "dataSourceConfig_associationMethodInput", CssClass = "icon-control"} ;
             smartObjectMethod.Controls.Add(smartObjectMethodInput);
             innerPanel.Controls.Add(smartObjectMethod);
 
-            var datasourceCategoryAxisFormField = new FormField { ID = "dataSourceConfig_categoryAxisPropertyFormField", Text = DynamicChart.CategoryAxisLabel };
+            var datasourceCategoryAxisFormField = new FormField { ID = "dataSourceConfig_categoryAxisPropertyFormField", Text = Properties.DynamicChart.CategoryAxisLabel };
             var datasourceCategoryAxisPropertyInput = new DropDownListInternal { ControlID = "dataSourceConfig_categoryAxisPropertyInput", CssClass = "icon-control" };
             datasourceCategoryAxisFormField.Controls.Add(datasourceCategoryAxisPropertyInput);
             innerPanel.Controls.Add(datasourceCategoryAxisFormField);
 
-            var datasourceValueAxisFormField = new FormField { ID = "dataSourceConfig_valueAxisPropertyFormField", Text = DynamicChart.ValueAxisLabel };
+            var datasourceValueAxisFormField = new FormField { ID = "dataSourceConfig_valueAxisPropertyFormField", Text = Properties.DynamicChart.ValueAxisLabel };
             var datasourceValueAxisPropertyInput = new DropDownListInternal { ControlID = "dataSourceConfig_valueAxisPropertyInput", CssClass = "icon-control" };
             datasourceValueAxisFormField.Controls.Add(datasourceValueAxisPropertyInput);
             innerPanel.Controls.Add(datasourceValueAxisFormField);
 
-            var datasourceSeriesFormField = new FormField { ID = "dataSourceConfig_seriesPropertyFormField", Text = DynamicChart.SeriesLabel };
+            var datasourceSeriesFormField = new FormField { ID = "dataSourceConfig_seriesPropertyFormField", Text = Properties.DynamicChart.SeriesLabel };
             var datasourceSeriesPropertyInput = new DropDownListInternal { ControlID = "dataSourceConfig_seriesPropertyInput", CssClass = "icon-control" };
             datasourceSeriesFormField.Controls.Add(datasourceSeriesPropertyInput);
             innerPanel.Controls.Add(datasourceSeriesFormField);
 
             var limitResultsFormField = new FormField { ID = "dataSourceConfig_limitPropertyFormField" };
             // Checked by default, so preview results are limited unless the user clears the box.
-            var limitResults = new Checkbox { ID = "dataSourceConfig_limitPropertyInput", Value = "true", Checked = true, Label=DynamicChart.LimitPreviewResultsLabel };
+            var limitResults = new Checkbox { ID = "dataSourceConfig_limitPropertyInput", Value = "true", Checked = true, Label=Properties.DynamicChart.LimitPreviewResultsLabel };
             limitResultsFormField.Controls.Add(limitResults);
             innerPanel.Controls.Add(limitResultsFormField);
 

@@ -80,7 +80,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                     string password = null;
 
                     //Check which authentication method to use
-                    Utils.GetUser(serviceInstance, out principal, out username, out password);
+                    Utils.GetUser(serviceInstance, ref principal, ref username, ref password);
 
                     //Obtain Guid for impersonation
                     string impersonategGUID = null;
@@ -211,7 +211,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                     string password = null;
 
                     //Check which authentication method to use
-                    Utils.GetUser(serviceInstance, out principal, out username, out password);
+                    Utils.GetUser(serviceInstance, ref principal, ref username, ref password);
 
                     //Obtain Guid for impersonation
                     string impersonategGUID = null;
@@ -360,7 +360,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                     string password = null;
 
                     //Check which authentication method to use
-                    Utils.GetUser(serviceInstance, out principal, out username, out password);
+                    Utils.GetUser(serviceInstance, ref principal, ref username, ref password);
 
                     //Obtain Guid for impersonation
                     string impersonategGUID = null;
@@ -494,7 +494,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                     string password = null;
 
                     //Check which authentication method to use
-                    Utils.GetUser(serviceInstance, out principal, out username, out password);
+                    Utils.GetUser(serviceInstance, ref principal, ref username, ref password);
 
                     //Obtain Guid for impersonation
                     string impersonategGUID = null;

@@ -46,7 +46,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                 string password = null;
 
                 //Check which authentication method to use
-                Utils.GetUser(serviceInstance, out principal, out username, out password);
+                Utils.GetUser(serviceInstance, ref principal, ref username, ref password);
 
                 //Obtain Guid for impersonation
                 string impersonategGUID = null;
@@ -160,7 +160,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                 string password = null;
 
                 //Check which authentication method to use
-                Utils.GetUser(serviceInstance, out principal, out username, out password);
+                Utils.GetUser(serviceInstance, ref principal, ref username, ref password);
 
                 //Obtain Guid for impersonation
                 string impersonategGUID = null;
@@ -226,7 +226,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                 string password = null;
 
                 //Check which authentication method to use
-                Utils.GetUser(serviceInstance, out principal, out username, out password);
+                Utils.GetUser(serviceInstance, ref principal, ref username, ref password);
 
                 //Obtain Guid for impersonation
                 string impersonategGUID = null;
@@ -308,7 +308,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                 string password = null;
 
                 //Check which authentication method to use
-                Utils.GetUser(serviceInstance, out principal, out username, out password);
+                Utils.GetUser(serviceInstance, ref principal, ref username, ref password);
 
                 //Obtain Guid for impersonation
                 string impersonategGUID = null;
@@ -417,7 +417,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                 string password = null;
 
                 //Check which authentication method to use
-                Utils.GetUser(serviceInstance, out principal, out username, out password);
+                Utils.GetUser(serviceInstance, ref principal, ref username, ref password);
 
                 //Obtain Guid for impersonation
                 string impersonategGUID = null;

@@ -92,10 +92,10 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
             try
             {
                 //Initalize the text on the dialog
-                txtDocumentLibrary.Text = Properties.Resources.DocumentLibraryControlLibrary;
-                txtHeader.Text = Properties.Resources.DocumentLibraryControlCaption;
-                txtSite.Text = Properties.Resources.DocumentLibraryControlSite;
-                txtHtml.Text = Properties.Resources.DocumentLibraryControlHtml;
+                txtDocumentLibrary.Text = General.Resources.DocumentLibraryControlLibrary;
+                txtHeader.Text = General.Resources.DocumentLibraryControlCaption;
+                txtSite.Text = General.Resources.DocumentLibraryControlSite;
+                txtHtml.Text = General.Resources.DocumentLibraryControlHtml;
 
                 siteLoader.StartAnimation();
                 endpoint = new EndpointAddress(webserviceURL);
@@ -142,7 +142,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 
         public string PageTitle
         {
-            get { return Properties.Resources.DocumentLibraryControlHeader; }
+            get { return General.Resources.DocumentLibraryControlHeader; }
         }
 
         public string PageHeading
@@ -558,7 +558,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
         {
 
             XDocument docList = null;
-            TreeViewItemControl t = null;
+            Controls.TreeViewItemControl t = null;
             XElement elemError = null;
             try
             {

@@ -72,18 +72,18 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
             BackgroundColor.Content = new IconTextContentControlSmall(new BackgrounColorIcon(), String.Empty);
 
             // Add Tool Tips
-            ToolTipService.SetToolTip(MakeBold, Resources.EmailTooltip_Bold);
-            ToolTipService.SetToolTip(MakeItalic, Resources.EmailTooltip_Italic);
-            ToolTipService.SetToolTip(MakeUnderline, Resources.EmailTooltip_Underline);
-            ToolTipService.SetToolTip(AlignCenter, Resources.EmailTooltip_CenterAlign);
-            ToolTipService.SetToolTip(AlignLeft, Resources.EmailTooltip_LeftAlign);
-            ToolTipService.SetToolTip(AlignRight, Resources.EmailTooltip_RightAlign);
-            ToolTipService.SetToolTip(ForegroundColor, Resources.EmailTooltip_Foreground);
-            ToolTipService.SetToolTip(BackgroundColor, Resources.EmailTooltip_Background);
-            ToolTipService.SetToolTip(LoadTemplateButton, Resources.EmailTooltip_LoadTemplate);
-            ToolTipService.SetToolTip(PreviewButton, Resources.EmailTooltip_Preview);
-            ToolTipService.SetToolTip(MaximizeEmailButton, Resources.EmailTooltip_MaximizeMinimize);
-            ToolTipService.SetToolTip(ClearButton, Resources.EmailTooltip_ClearTemplate);
+            ToolTipService.SetToolTip(MakeBold, General.Resources.EmailTooltip_Bold);
+            ToolTipService.SetToolTip(MakeItalic, General.Resources.EmailTooltip_Italic);
+            ToolTipService.SetToolTip(MakeUnderline, General.Resources.EmailTooltip_Underline);
+            ToolTipService.SetToolTip(AlignCenter, General.Resources.EmailTooltip_CenterAlign);
+            ToolTipService.SetToolTip(AlignLeft, General.Resources.EmailTooltip_LeftAlign);
+            ToolTipService.SetToolTip(AlignRight, General.Resources.EmailTooltip_RightAlign);
+            ToolTipService.SetToolTip(ForegroundColor, General.Resources.EmailTooltip_Foreground);
+            ToolTipService.SetToolTip(BackgroundColor, General.Resources.EmailTooltip_Background);
+            ToolTipService.SetToolTip(LoadTemplateButton, General.Resources.EmailTooltip_LoadTemplate);
+            ToolTipService.SetToolTip(PreviewButton, General.Resources.EmailTooltip_Preview);
+            ToolTipService.SetToolTip(MaximizeEmailButton, General.Resources.EmailTooltip_MaximizeMinimize);
+            ToolTipService.SetToolTip(ClearButton, General.Resources.EmailTooltip_ClearTemplate);
         }
 
         #endregion
@@ -866,7 +866,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
             if (string.IsNullOrEmpty(_rawData)) //show preview
             {
                 PreviewButton.IsChecked = false;
-                ToolTipService.SetToolTip(PreviewButton, Resources.EmailTooltip_EditHTML);
+                ToolTipService.SetToolTip(PreviewButton, General.Resources.EmailTooltip_EditHTML);
                 _rawData = richTextBox.GetHtml();
                 string previewHtml = richTextBox.GetPreviewHtml();//keep this before removing child
 
@@ -878,7 +878,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 
                 richTextBox.LoadHtmlTemplate(previewHtml);
                 richTextBox.IsReadOnly = true;
-                richTextBox.DisableDragDrop(Resources.ExpressionDragDropDisabled);
+                richTextBox.DisableDragDrop(General.Resources.ExpressionDragDropDisabled);
 
                 MakeBold.IsEnabled = MakeItalic.IsEnabled = MakeUnderline.IsEnabled =
                     AlignLeft.IsEnabled = AlignCenter.IsEnabled = AlignRight.IsEnabled =
@@ -891,7 +891,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
             else //show html
             {
                 PreviewButton.IsChecked = true;
-                ToolTipService.SetToolTip(PreviewButton, Resources.EmailTooltip_Preview);
+                ToolTipService.SetToolTip(PreviewButton, General.Resources.EmailTooltip_Preview);
 
                 LayoutRoot.Children.Remove(richTextBox);
                 richTextBox.Dispose();

@@ -400,28 +400,28 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
                 }
                 if (isSmartActionsEnabled)
                 {
-                    dummyEmailMessage = SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.MailTemplate3;
+                    dummyEmailMessage = General.Resources.MailTemplate3;
                 }
                 else
                 {
-                    dummyEmailMessage = SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.MailTemplate2;
+                    dummyEmailMessage = General.Resources.MailTemplate2;
                 }
                 // The placeholders {0} to {13} are filled with resource text. The result must be
                 // well-formed XML because it is parsed next.
-                dummyEmailMessage = dummyEmailMessage.Replace("{0}", Properties.Resources.DearMail);
-                dummyEmailMessage = dummyEmailMessage.Replace("{1}", SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.ParticipantName);
-                dummyEmailMessage = dummyEmailMessage.Replace("{2}", SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.ParticipantName);
-                dummyEmailMessage = dummyEmailMessage.Replace("{3}", SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.DefaultWorkListItemLinkDescriptionBody);
-                dummyEmailMessage = dummyEmailMessage.Replace("{4}", SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.DefaultWorkListItemLink);
-                dummyEmailMessage = dummyEmailMessage.Replace("{5}", SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.DefaultWorkListItemLink);
-                dummyEmailMessage = dummyEmailMessage.Replace("{6}", SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.DefaultWorkListItemLinkDescription);
-                dummyEmailMessage = dummyEmailMessage.Replace("{7}", SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.DefaultMailFooterPart1);
-                dummyEmailMessage = dummyEmailMessage.Replace("{8}", SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.DefaultMailFooterPart2);
-                dummyEmailMessage = dummyEmailMessage.Replace("{9}", SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.WorklistItemSerialNum);
-                dummyEmailMessage = dummyEmailMessage.Replace("{10}", SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.ConfiguredActionsGreenBlockDesc);
-                dummyEmailMessage = dummyEmailMessage.Replace("{11}", SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.ConfiguredActionsGreenBlockTitle);
-                dummyEmailMessage = dummyEmailMessage.Replace("{12}", SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.StandardActionsGreenBlockDesc);
-                dummyEmailMessage = dummyEmailMessage.Replace("{13}", SourceCode.WebDesigner.DesignerPlugin.Workflow.Client.Properties.Resources.StandardActionsGreenBlockTitle);
+                dummyEmailMessage = dummyEmailMessage.Replace("{0}", General.Resources.DearMail);
+                dummyEmailMessage = dummyEmailMessage.Replace("{1}", General.Resources.ParticipantName);
+                dummyEmailMessage = dummyEmailMessage.Replace("{2}", General.Resources.ParticipantName);
+                dummyEmailMessage = dummyEmailMessage.Replace("{3}", General.Resources.DefaultWorkListItemLinkDescriptionBody);
+                dummyEmailMessage = dummyEmailMessage.Replace("{4}", General.Resources.DefaultWorkListItemLink);
+                dummyEmailMessage = dummyEmailMessage.Replace("{5}", General.Resources.DefaultWorkListItemLink);
+                dummyEmailMessage = dummyEmailMessage.Replace("{6}", General.Resources.DefaultWorkListItemLinkDescription);
+                dummyEmailMessage = dummyEmailMessage.Replace("{7}", General.Resources.DefaultMailFooterPart1);
+                dummyEmailMessage = dummyEmailMessage.Replace("{8}", General.Resources.DefaultMailFooterPart2);
+                dummyEmailMessage = dummyEmailMessage.Replace("{9}", General.Resources.WorklistItemSerialNum);
+                dummyEmailMessage = dummyEmailMessage.Replace("{10}", General.Resources.ConfiguredActionsGreenBlockDesc);
+                dummyEmailMessage = dummyEmailMessage.Replace("{11}", General.Resources.ConfiguredActionsGreenBlockTitle);
+                dummyEmailMessage = dummyEmailMessage.Replace("{12}", General.Resources.StandardActionsGreenBlockDesc);
+                dummyEmailMessage = dummyEmailMessage.Replace("{13}", General.Resources.StandardActionsGreenBlockTitle);
                 this.richTextBox.SetValue(XElement.Parse(dummyEmailMessage));
                 // Cleared so that unchecking and checking again never overwrites what the user
                 // typed.
@@ -638,7 +638,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
                 {
                     if (!objNotNaturalPattern.Match(Emails[j]).Success && Emails[j].Trim() != String.Empty)
                     {
-                        stb.Append((Properties.Resources.Email_ValidAddress.Replace("{0}", Emails[j]) + Environment.NewLine));
+                        stb.Append((General.Resources.Email_ValidAddress.Replace("{0}", Emails[j]) + Environment.NewLine));
                         doBreak = true;
                         // Stops at the first bad address in this element, and the outer break
                         // stops the scan entirely, so the result holds at most one line.

@@ -733,7 +733,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 					//Check if email array items are not empty or white spaces and if it matches the email pattern.
 					if (!emailPattern.Match(emailArray[i]).Success && emailArray[i].Trim() != string.Empty)
 					{
-						autoMessageString.Append(Resources.Email_ValidAddress.Replace("{0}", emailArray[i]) + Environment.NewLine);
+						autoMessageString.Append(General.Resources.Email_ValidAddress.Replace("{0}", emailArray[i]) + Environment.NewLine);
 						finished = true;
 						break;
 					}
@@ -766,7 +766,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 				//Only 1 'from email' addess is allowed.
 				if (emailArray.Count() > 1)
 				{
-					autoMessageString.Append(Resources.Email_ValidFromCount + Environment.NewLine);
+					autoMessageString.Append(General.Resources.Email_ValidFromCount + Environment.NewLine);
 				}
 			}
 
@@ -791,7 +791,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 				result = false;
 				if (showMessage)
 				{
-					MainPage.ShowMessage(Resources.Email_EnterFromAddress, false);
+					MainPage.ShowMessage(General.Resources.Email_EnterFromAddress, false);
 				}
 			}
 			else if (!string.IsNullOrEmpty(validateEmails(MessageFrom.GetXml()).ToString()))
@@ -831,7 +831,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 						result = false;
 						if (showMessage)
 						{
-							MainPage.ShowMessage(Resources.Email_EnterToAddress, false);
+							MainPage.ShowMessage(General.Resources.Email_EnterToAddress, false);
 						}
 					}
 				}
@@ -1333,7 +1333,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 
 			var field = new XElement("ExpressionField");
 			field.Add(new XAttribute("Type", "template"));
-			field.Add(new XElement("Text", Resources.Email_DefaultFromAddress));
+			field.Add(new XElement("Text", General.Resources.Email_DefaultFromAddress));
 			field.Add(new XElement("TemplateName", templateName));
 			field.Add(new XElement("Template", "System.String~EnvironmentFields~" + templateName + "~" + templateName +
 				"~SourceCode.Workflow.Design.EnvironmentSettings.SMTPField|SourceCode.Workflow.Design, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d"));
@@ -1362,7 +1362,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 				result = false;
 				if (showMessages)
 				{
-					MainPage.ShowMessage(Resources.Email_EnterFromAddress, false);
+					MainPage.ShowMessage(General.Resources.Email_EnterFromAddress, false);
 				}
 			}
 			else if (!string.IsNullOrEmpty(validateEmails(MessageFrom.GetXml())))
@@ -1408,7 +1408,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 						result = false;
 						if (showMessages)
 						{
-							MainPage.ShowMessage(Resources.Email_EnterToAddress, false);
+							MainPage.ShowMessage(General.Resources.Email_EnterToAddress, false);
 						}
 					}
 				}
@@ -1523,7 +1523,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 		///</summary>
 		public string PageHeading
 		{
-			get { return Resources.Escalations_EmailScreen; }
+			get { return General.Resources.Escalations_EmailScreen; }
 		}
 
 		/// <summary>
@@ -1568,7 +1568,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 		///</summary>
 		public string ContextBrowserHeading
 		{
-			get { return Resources.Escalations_ContextBrowserHeading; }
+			get { return General.Resources.Escalations_ContextBrowserHeading; }
 		}
 
 		bool _multilineFocussed;

@@ -25,9 +25,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 		{
 			this._parent = parent;
 			InitializeComponent();
-			ToolTipService.SetToolTip(this.btnDocumentLibrary, SourceCode.WebDesigner.DesignerPlugin.General.Client.Resources.LoadTemplateTooltip_DocumentLibrary);
-			ToolTipService.SetToolTip(this.btnFile, SourceCode.WebDesigner.DesignerPlugin.General.Client.Resources.LoadTemplateTooltip_File);
-			this.watermark.Text = SourceCode.WebDesigner.DesignerPlugin.General.Client.Resources.LoadTemplateWatermark;
+			ToolTipService.SetToolTip(this.btnDocumentLibrary, General.Resources.LoadTemplateTooltip_DocumentLibrary);
+			ToolTipService.SetToolTip(this.btnFile, General.Resources.LoadTemplateTooltip_File);
+			this.watermark.Text = General.Resources.LoadTemplateWatermark;
 		}
 		#region IWizardControl Members
 		public bool IsComplete(bool showMessages)
@@ -48,8 +48,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 
 		public void OnActivated()
 		{
-			this.txtPreview.Text = SourceCode.WebDesigner.DesignerPlugin.General.Client.Resources.LoadTemplatePreview;
-			this.btnDocumentLibrary.Content = new IconTextContentControl(new SourceCode.WebDesigner.DesignerPlugin.General.Client.Icons.DocumentLibraryIcon(), SourceCode.WebDesigner.DesignerPlugin.General.Client.Resources.LoadTemplateFromDocLibrary);
+			this.txtPreview.Text = General.Resources.LoadTemplatePreview;
+			this.btnDocumentLibrary.Content = new IconTextContentControl(new SourceCode.WebDesigner.DesignerPlugin.General.Client.Icons.DocumentLibraryIcon(), General.Resources.LoadTemplateFromDocLibrary);
 			// Throws if the InputData is not well-formed XML.
 			XDocument actionOutputDocument = XDocument.Parse(MainApplication.MainApplicationControl.InputData);
 			// The document library source is offered only when the input carries a
@@ -63,8 +63,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 				Rectangle_7.Visibility = System.Windows.Visibility.Collapsed;
 				Rectangle_8.Visibility = System.Windows.Visibility.Collapsed;
 			}
-			this.btnFile.Content = new IconTextContentControl(new SourceCode.WebDesigner.DesignerPlugin.General.Client.Icons.FileIcon(), SourceCode.WebDesigner.DesignerPlugin.General.Client.Resources.LoadTemplateFromFile);
-			this.txtPreview.Text = SourceCode.WebDesigner.DesignerPlugin.General.Client.Resources.LoadTemplatePreview;
+			this.btnFile.Content = new IconTextContentControl(new SourceCode.WebDesigner.DesignerPlugin.General.Client.Icons.FileIcon(), General.Resources.LoadTemplateFromFile);
+			this.txtPreview.Text = General.Resources.LoadTemplatePreview;
 			// The watermark shows only while the editor has no text. The same check runs after
 			// every load path, so it stays in sync with the content.
 			if (string.IsNullOrEmpty(this.txtHtml.Text))
@@ -85,7 +85,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 		{
 			get
 			{
-				return SourceCode.WebDesigner.DesignerPlugin.General.Client.Resources.LoadTemplateHeader;
+				return General.Resources.LoadTemplateHeader;
 			}
 		}
 
@@ -320,7 +320,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 		private void File_Click(object sender, RoutedEventArgs e)
 		{
 			OpenFileDialog dlg = new OpenFileDialog();
-			dlg.Filter = SourceCode.WebDesigner.DesignerPlugin.General.Client.Resources.LoadTemplateHTMLFilesOnly + "|*.html;*.htm";
+			dlg.Filter = General.Resources.LoadTemplateHTMLFilesOnly + "|*.html;*.htm";
 			dlg.Multiselect = false;
 
 			// ShowDialog returns a nullable bool, so the cast throws if it comes back null.

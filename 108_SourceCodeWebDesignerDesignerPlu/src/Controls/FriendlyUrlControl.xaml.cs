@@ -23,8 +23,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             InitializeComponent();
             txtDescription.EnableSimpleExpressions();
             txtUrl.EnableSimpleExpressions();
-            watermarkDescription.Text = Controls.Resources.WatermarkDropTypeUrlDescription;
-            watermarkUrl.Text = Controls.Resources.WatermarkDropTypeUrl;
+            watermarkDescription.Text = General.Resources.WatermarkDropTypeUrlDescription;
+            watermarkUrl.Text = General.Resources.WatermarkDropTypeUrl;
             txtDescription.ExpressionType = "system.string";
             txtUrl.ExpressionType = "system.string";
             txtDescription.SetParentType("system.string", true);

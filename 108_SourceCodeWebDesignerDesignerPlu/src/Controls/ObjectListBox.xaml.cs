@@ -59,17 +59,17 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
         {
             this.InitializeComponent();
 
-            this.txtFilter.Watermark = Resources.Search;
-            this.lblFilterHeader.Text = Resources.DefaultFilterFieldSearchHeader;
+            this.txtFilter.Watermark = General.Resources.Search;
+            this.lblFilterHeader.Text = General.Resources.DefaultFilterFieldSearchHeader;
 
-            this.lblSearch.Text = Resources.FilterSearch;
-            this.lblShow.Text = Resources.FilterShow;
+            this.lblSearch.Text = General.Resources.FilterSearch;
+            this.lblShow.Text = General.Resources.FilterShow;
 
-            this.chkAllFields.Content = Resources.FilterAllFields;
-            this.chkRequiredFields.Content = Resources.FilterRequiredFields;
+            this.chkAllFields.Content = General.Resources.FilterAllFields;
+            this.chkRequiredFields.Content = General.Resources.FilterRequiredFields;
 
-            this.btnName.Content = Resources.FilterName;
-            this.btnUpdate.Content = Resources.FilterUpdateOrFilterHeader;
+            this.btnName.Content = General.Resources.FilterName;
+            this.btnUpdate.Content = General.Resources.FilterUpdateOrFilterHeader;
 
             // The design-time widths and margin are saved so that UpdateCheckboxVisibility can
             // restore them after it has set the columns to 0.
@@ -1347,13 +1347,13 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
 								if (badValue)
 								{
-									messages.Append(Resources.MessageValidateNumericField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
+									messages.Append(General.Resources.MessageValidateNumericField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
 								}
 
 								// A MaxLength of 0 means no limit.
 								if (maxLength > 0 && text.Length > maxLength)
 								{
-									messages.Append(string.Format(Resources.MessageValidateMaxLength, maxLength, ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
+									messages.Append(string.Format(General.Resources.MessageValidateMaxLength, maxLength, ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
 								}
 							}
 						}
@@ -1366,7 +1366,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 						{
 							if (((DateTimePickerControl)((ObjectListBoxControl)this.stackObjectControls.Children[i]).GetDefaultControl()).SelectedDate == DateTime.MinValue && ((DateTimePickerControl)((ObjectListBoxControl)this.stackObjectControls.Children[i]).GetDefaultControl()).Visibility == Visibility.Visible || ((WatermarkExpressionBuilder)((ObjectListBoxControl)this.stackObjectControls.Children[i]).GetExpressionControl()).IsEmpty() && ((WatermarkExpressionBuilder)((ObjectListBoxControl)this.stackObjectControls.Children[i]).GetExpressionControl()).Visibility == Visibility.Visible)
 							{
-								messages.Append(Resources.MessageRequiredField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
+								messages.Append(General.Resources.MessageRequiredField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
 							}
 						}
 
@@ -1375,7 +1375,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 							if (((FriendlyUrlControl)((ObjectListBoxControl)this.stackObjectControls.Children[i]).GetDefaultControl()).txtUrl.IsEmpty() ||
 								((FriendlyUrlControl)((ObjectListBoxControl)this.stackObjectControls.Children[i]).GetDefaultControl()).txtDescription.IsEmpty())
 							{
-								messages.Append(Resources.MessageRequiredField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
+								messages.Append(General.Resources.MessageRequiredField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
 							}
 						}
 
@@ -1383,7 +1383,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 						{
 							if (((WatermarkExpressionBuilder)((ObjectListBoxControl)this.stackObjectControls.Children[i]).GetDefaultControl()).IsEmpty())
 							{
-								messages.Append(Resources.MessageRequiredField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
+								messages.Append(General.Resources.MessageRequiredField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
 							}
 						}
 
@@ -1394,7 +1394,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 							if (dropDownCombo.SelectedItemData == null && dropDownCombo.Visibility == Visibility.Visible ||
 								expressionControl.IsEmpty() && expressionControl.Visibility == Visibility.Visible)
 							{
-								messages.Append(Resources.MessageRequiredField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
+								messages.Append(General.Resources.MessageRequiredField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
 							}
 						}
 
@@ -1405,13 +1405,13 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 							if (checkBoxListControlControl.SelectedItemData == "" && checkBoxListControlControl.Visibility == Visibility.Visible ||
 								expressionControl.IsEmpty() && expressionControl.Visibility == Visibility.Visible)
 							{
-								messages.Append(Resources.MessageRequiredField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
+								messages.Append(General.Resources.MessageRequiredField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
 							}
 						}
 
 						if (((ObjectListBoxControl)this.stackObjectControls.Children[i]).GetDefaultControl() is BooleanControl && ((ObjectListBoxControl)this.stackObjectControls.Children[i]).TextBoxShown && ((WatermarkExpressionBuilder)((ObjectListBoxControl)this.stackObjectControls.Children[i]).GetExpressionControl()).IsEmpty())
 						{
-							messages.Append(Resources.MessageRequiredField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
+							messages.Append(General.Resources.MessageRequiredField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
 						}
 					}
 					else
@@ -1429,7 +1429,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
 							if (defaultControl.DateChanged() && defaultControl.SelectedDate == DateTime.MinValue && defaultControl.Visibility == Visibility.Visible)
 							{
-								messages.Append(Resources.MessageValidateDateField.Replace("{0}", displayName + "." + Environment.NewLine));
+								messages.Append(General.Resources.MessageValidateDateField.Replace("{0}", displayName + "." + Environment.NewLine));
 							}
 						}
 
@@ -1440,7 +1440,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
 							if (defaultControl.SelectedItemData == null && expressionControl.Visibility == Visibility.Collapsed && chkBox)
 							{
-								messages.Append(Resources.MessageRequiredField.Replace("{0}", displayName) + Environment.NewLine);
+								messages.Append(General.Resources.MessageRequiredField.Replace("{0}", displayName) + Environment.NewLine);
 							}
 						}
 
@@ -1452,7 +1452,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 								if (((FriendlyUrlControl)((ObjectListBoxControl)this.stackObjectControls.Children[i]).GetDefaultControl()).txtUrl.IsEmpty() && ((FriendlyUrlControl)((ObjectListBoxControl)this.stackObjectControls.Children[i]).GetDefaultControl()).Visibility == Visibility.Visible ||
 									((FriendlyUrlControl)((ObjectListBoxControl)this.stackObjectControls.Children[i]).GetDefaultControl()).txtDescription.IsEmpty())
 								{
-									messages.Append(Resources.MessageRequiredField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
+									messages.Append(General.Resources.MessageRequiredField.Replace("{0}", ((ObjectListBoxControl)this.stackObjectControls.Children[i]).txtTitle.Text) + Environment.NewLine);
 								}
 							}
 						}
@@ -2162,7 +2162,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
                         // The "please select" entry is added first with null data. A null
                         // SelectedItemData therefore means that nothing was chosen.
-                        comboBox.AddItem(Resources.PleaseSelect, null, true);
+                        comboBox.AddItem(General.Resources.PleaseSelect, null, true);
 
                         bool selectedItemWasFound = false;
                         foreach (var keyValuePair in dictionary)
@@ -2195,7 +2195,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
                         if (!selectedItemWasFound)
                         {
-                            comboBox.SelectedItemText = Resources.PleaseSelect;
+                            comboBox.SelectedItemText = General.Resources.PleaseSelect;
                         }
 
                         newControl = this.AddUIItem(el.Element("Title").Value, comboBox, id, dataType, isCreate, typeName, internalName, required, populateWithDefaultValues, index);
@@ -2226,7 +2226,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                         }
 
 
-                        dropDown.AddItem(Resources.PleaseSelect, null, true);
+                        dropDown.AddItem(General.Resources.PleaseSelect, null, true);
 
                         selectedItemWasFound = false;
                         foreach (var keyValuePair in dictionary)
@@ -2243,7 +2243,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
                         if (!selectedItemWasFound)
                         {
-                            dropDown.SelectedItemText = Resources.PleaseSelect;
+                            dropDown.SelectedItemText = General.Resources.PleaseSelect;
                         }
 
                         newControl = this.AddUIItem(el.Element("Title").Value, dropDown, id, dataType, isCreate, typeName, internalName, required, populateWithDefaultValues, index);
@@ -2303,7 +2303,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                             expressionBuilder.DisableUserType();
                             expressionBuilder.DisableMultipleDrop();
 
-                            expressionBuilder.Watermark = Resources.ExpressionDropOnlydataFields;
+                            expressionBuilder.Watermark = General.Resources.ExpressionDropOnlydataFields;
                         }
 
                         if (this._transverseDropValidation)

@@ -27,7 +27,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
         {
             InitializeComponent();
             Treeview.AllowDragDrop = false;
-            this.txtListName.Watermark = Resources.ListName;
+            this.txtListName.Watermark = General.Resources.ListName;
             this.txtListName.EnableSimpleExpressions();
             this.txtSiteUrl.IsDesignTimeValueOptional = false ;
             this.btnToggle.ShowExpression = false;
@@ -402,7 +402,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                             break;
                         case BrowserType.Libraries:
 
-                                lblNoDataFields.Text = Resources.NoLibrariesAvailable;
+                                lblNoDataFields.Text = General.Resources.NoLibrariesAvailable;
 
                                 // A saved value that parses as XML is an expression typed by the
                                 // user, so the panel opens in text input mode and skips the
@@ -423,7 +423,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                             break;
                         case BrowserType.FormLibraries:
 
-                                lblNoDataFields.Text = Resources.NoFormLibrariesAvailable;
+                                lblNoDataFields.Text = General.Resources.NoFormLibrariesAvailable;
                                                             
                                 if (TryParseXElement(this.SavedLibrary, out element))
                                 {
@@ -442,7 +442,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                             break;
                         case BrowserType.Lists:
 
-                                lblNoDataFields.Text = Resources.NoListsAvailable;
+                                lblNoDataFields.Text = General.Resources.NoListsAvailable;
                                 
                                 if (TryParseXElement(this.SavedList, out element))
                                 {
@@ -531,7 +531,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                  // current site; otherwise it is labelled with the environment field name.
                  if (string.Equals(siteUrl, environmentValue,StringComparison.OrdinalIgnoreCase))
                  {
-                     text = Resources.CurrentSite;
+                     text = General.Resources.CurrentSite;
                      defaultSelected = true;
                  }
                  else
@@ -554,7 +554,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                      if (siteUrl.StartsWith(environmentValue))
                      {
                          //if current site url starts with the setting then we must have a subsite so update the text
-                         expressionField.Element("Text").Value = Resources.CurrentSiteCollection;
+                         expressionField.Element("Text").Value = General.Resources.CurrentSiteCollection;
                          // Replace removes every occurrence of the value, not only the leading
                          // one.
                          element.Add(new XElement("Text", siteUrl.Replace(environmentValue, "")));
@@ -809,7 +809,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                 // load and then cleared so it shows once.
                 if (popEnvironmentWarningMessage)
                 {
-                    MainPage.ShowMessage(Resources.EnvironmentFieldsNotSet, false);
+                    MainPage.ShowMessage(General.Resources.EnvironmentFieldsNotSet, false);
                     popEnvironmentWarningMessage = false;
                 }
                 if (this.Treeview.Items.Count == 0 && this.grdTreeview.Visibility == System.Windows.Visibility.Visible)
@@ -995,7 +995,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             // browser type.
             if (!IsValidURL(this.SharePointUrl))         
             {
-                MainPage.ShowMessage(Resources.SpecifyValidUrl,false);
+                MainPage.ShowMessage(General.Resources.SpecifyValidUrl,false);
                 return;
             }
             switch (SharePointBrowserType)

@@ -44,33 +44,33 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 			_redirectScreen = new EscalationRedirect();
 			_redirectScreen.SetMainPage(this);
 
-			TypeCombo.AddItem(Resources.EscalateType_Email, "email");
-			TypeCombo.AddItem(Resources.EscalateType_Redirect, "redirect");
-			TypeCombo.AddItem(Resources.EscalateType_Expire, "expire");
+			TypeCombo.AddItem(General.Resources.EscalateType_Email, "email");
+			TypeCombo.AddItem(General.Resources.EscalateType_Redirect, "redirect");
+			TypeCombo.AddItem(General.Resources.EscalateType_Expire, "expire");
 			TypeCombo.SelectFirst();
 
-			MainHeading.Text = Resources.Escalations_DetailsHeading;
-			NameHeading.Text = Resources.Escalations_DetailsName;
-			InstructionHeading.Text = Resources.Escalations_DetailsDescription;
-			TypeHeading.Text = Resources.Escalations_DetailsType;
-			SettingsHeading.Text = Resources.Escalations_DetailsSettingsHeading;
-			EscalateAfterRadio.Content = Resources.Escalations_DetailsEscalateAfterText;
-			EscalateAfterRepeat.Content = Resources.Escalations_DetailsEscalateAfterToBeRepeated;
-			EscalateOnRadio.Content = Resources.Escalations_DetailsEscalateOnText;
-			EscalateOnRepeatAfter.Content = Resources.Escalations_DetailsEscalateOnRepeatAfter;
-			EscalateOnRepeat.Content = Resources.Escalations_DetailsEscalateOnToBeRepeated;
-			EscalateAfterRepeatTimesText.Text = Resources.Escalations_DetailsRepeatTimes;
-			EscalateOnRepeatTimesText.Text = Resources.Escalations_DetailsRepeatTimes;
+			MainHeading.Text = General.Resources.Escalations_DetailsHeading;
+			NameHeading.Text = General.Resources.Escalations_DetailsName;
+			InstructionHeading.Text = General.Resources.Escalations_DetailsDescription;
+			TypeHeading.Text = General.Resources.Escalations_DetailsType;
+			SettingsHeading.Text = General.Resources.Escalations_DetailsSettingsHeading;
+			EscalateAfterRadio.Content = General.Resources.Escalations_DetailsEscalateAfterText;
+			EscalateAfterRepeat.Content = General.Resources.Escalations_DetailsEscalateAfterToBeRepeated;
+			EscalateOnRadio.Content = General.Resources.Escalations_DetailsEscalateOnText;
+			EscalateOnRepeatAfter.Content = General.Resources.Escalations_DetailsEscalateOnRepeatAfter;
+			EscalateOnRepeat.Content = General.Resources.Escalations_DetailsEscalateOnToBeRepeated;
+			EscalateAfterRepeatTimesText.Text = General.Resources.Escalations_DetailsRepeatTimes;
+			EscalateOnRepeatTimesText.Text = General.Resources.Escalations_DetailsRepeatTimes;
 
-			EscalateAfterTimeUnit.AddItem(Resources.Escalation_TimeUnit_Seconds, "seconds");
-			EscalateAfterTimeUnit.AddItem(Resources.Escalation_TimeUnit_Minutes, "minutes");
-			EscalateAfterTimeUnit.AddItem(Resources.Escalation_TimeUnit_Hours, "hours");
-			EscalateAfterTimeUnit.AddItem(Resources.Escalation_TimeUnit_Days, "days");
+			EscalateAfterTimeUnit.AddItem(General.Resources.Escalation_TimeUnit_Seconds, "seconds");
+			EscalateAfterTimeUnit.AddItem(General.Resources.Escalation_TimeUnit_Minutes, "minutes");
+			EscalateAfterTimeUnit.AddItem(General.Resources.Escalation_TimeUnit_Hours, "hours");
+			EscalateAfterTimeUnit.AddItem(General.Resources.Escalation_TimeUnit_Days, "days");
 
-			EscalateRepeatAfterTimeUnit.AddItem(Resources.Escalation_TimeUnit_Seconds, "seconds");
-			EscalateRepeatAfterTimeUnit.AddItem(Resources.Escalation_TimeUnit_Minutes, "minutes");
-			EscalateRepeatAfterTimeUnit.AddItem(Resources.Escalation_TimeUnit_Hours, "hours");
-			EscalateRepeatAfterTimeUnit.AddItem(Resources.Escalation_TimeUnit_Days, "days");
+			EscalateRepeatAfterTimeUnit.AddItem(General.Resources.Escalation_TimeUnit_Seconds, "seconds");
+			EscalateRepeatAfterTimeUnit.AddItem(General.Resources.Escalation_TimeUnit_Minutes, "minutes");
+			EscalateRepeatAfterTimeUnit.AddItem(General.Resources.Escalation_TimeUnit_Hours, "hours");
+			EscalateRepeatAfterTimeUnit.AddItem(General.Resources.Escalation_TimeUnit_Days, "days");
 
 			EscalateAfterTime.EnableSimpleExpressions(false);
 			EscalateOnRepeatAfterTime.EnableSimpleExpressions(false);
@@ -283,7 +283,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 			{
 				if (showMessages)
 				{
-					Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.EscalateMessage_InvalidEscalationName, false);
+					Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(General.Resources.EscalateMessage_InvalidEscalationName, false);
 				}
 
 				return false;
@@ -296,7 +296,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 				{
 					if (showMessages)
 					{
-						Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.EscalateMessage_InvalidEscalationTime, false);
+						Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(General.Resources.EscalateMessage_InvalidEscalationTime, false);
 					}
 
 					return false;
@@ -305,7 +305,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 				{
 					if (showMessages)
 					{
-						Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.EscalateMessage_InvalidEscalationTimeUnit, false);
+						Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(General.Resources.EscalateMessage_InvalidEscalationTimeUnit, false);
 					}
 
 					return false;
@@ -320,7 +320,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 					{
 						if (showMessages)
 						{
-							Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.EscalateMessage_InvalidEscalationRepeatCount, false);
+							Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(General.Resources.EscalateMessage_InvalidEscalationRepeatCount, false);
 						}
 
 						return false;
@@ -337,7 +337,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 				{
 					if (showMessages && string.IsNullOrEmpty(EscalateOnDate.GetText(true)))
 					{
-						Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.EscalateMessage_InvalidEscalationDate, false);
+						Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(General.Resources.EscalateMessage_InvalidEscalationDate, false);
 						return false;
 					}
 					else if (showMessages && XElement.Parse(EscalateOnDate.GetXml()).Elements("ExpressionField").Count() == 0) //It contains no Expression Fields
@@ -346,7 +346,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 
 						if (!DateTime.TryParse(EscalateOnDate.GetText(true), out result)) //If the date can't be parsed
 						{
-							Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.EscalateMessage_InvalidEscalationDate, false);
+							Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(General.Resources.EscalateMessage_InvalidEscalationDate, false);
 							return false;
 						}
 					}
@@ -359,7 +359,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 						// converts to an empty string.
 						if (EscalateOnDate.DatePicker == null || string.IsNullOrEmpty(EscalateOnDate.DatePicker.SelectedDate.ToString()))
 						{
-							Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.EscalateMessage_InvalidEscalationDate, false);
+							Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(General.Resources.EscalateMessage_InvalidEscalationDate, false);
 							return false;
 						}
 					}
@@ -372,7 +372,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 					{
 						if (showMessages)
 						{
-							Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.EscalateMessage_InvalidEscalationRepeatAfterTime, false);
+							Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(General.Resources.EscalateMessage_InvalidEscalationRepeatAfterTime, false);
 						}
 
 						return false;
@@ -381,7 +381,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 					{
 						if (showMessages)
 						{
-							Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.EscalateMessage_InvalidEscalationRepeatTimeUnit, false);
+							Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(General.Resources.EscalateMessage_InvalidEscalationRepeatTimeUnit, false);
 						}
 
 						return false;
@@ -394,7 +394,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 						{
 							if (showMessages)
 							{
-								Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.EscalateMessage_InvalidEscalationRepeatCount, false);
+								Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(General.Resources.EscalateMessage_InvalidEscalationRepeatCount, false);
 							}
 
 							return false;
@@ -461,11 +461,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 			{
 				if (!_isNew)
 				{
-					return Resources.Escalations_PageHeadingEdit;
+					return General.Resources.Escalations_PageHeadingEdit;
 				}
 				else
 				{
-					return Resources.Escalations_PageHeadingAdd; 
+					return General.Resources.Escalations_PageHeadingAdd; 
 				}
 			}
 		}
@@ -533,7 +533,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 		#region IContextBrowser Members
 		public bool ContextBrowserUsesSilverlightDragDrop { get { return true; } }
 		public string ContextBrowserType { get { return "Escalation"; } }
-		public string ContextBrowserHeading { get { return Resources.Escalations_ContextBrowserHeading; } }
+		public string ContextBrowserHeading { get { return General.Resources.Escalations_ContextBrowserHeading; } }
 		public bool ShowDataFieldsInContextBrowser { get { return true; } }
 		public bool ShowReferenceFieldsInContextBrowser { get { return true; } }
 

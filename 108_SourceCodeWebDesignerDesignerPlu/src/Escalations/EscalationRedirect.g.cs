@@ -298,7 +298,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations {
                     }
                     if (dragData is Sourcecode.WebDesigner.Designer.MVC.DestinationTemplate) {
                         Sourcecode.WebDesigner.Designer.MVC.DestinationTemplate destination = (dragData as Sourcecode.WebDesigner.Designer.MVC.DestinationTemplate);
-                        System.Collections.Generic.IEnumerator<System.Windows.UIElement> enumerator = this.ItemsStack.Children.GetEnumerator();
+                        System.Collections.Generic.IEnumerator<System.Windows.UIElement> enumerator = System.Linq.Enumerable.Cast<System.Windows.UIElement>(this.ItemsStack.Children).GetEnumerator();
                         try {
                             while (enumerator.MoveNext()) {
                                 Sourcecode.WebDesigner.Designer.UserSearchResultControl control = ((Sourcecode.WebDesigner.Designer.UserSearchResultControl)(enumerator.Current));
@@ -322,7 +322,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations {
                     else {
                         if (dragData is SourceCode.WebDesigner.Designer.ObjectModel.ContextRuleTemplate) {
                             Sourcecode.WebDesigner.Designer.MVC.DestinationTemplate newTemplate = new Sourcecode.WebDesigner.Designer.MVC.DestinationTemplate((dragData as SourceCode.WebDesigner.Designer.ObjectModel.ContextRuleTemplate));
-                            System.Collections.Generic.IEnumerator<System.Windows.UIElement> enumerator = this.ItemsStack.Children.GetEnumerator();
+                            System.Collections.Generic.IEnumerator<System.Windows.UIElement> enumerator = System.Linq.Enumerable.Cast<System.Windows.UIElement>(this.ItemsStack.Children).GetEnumerator();
                             try {
                                 while (enumerator.MoveNext()) {
                                     Sourcecode.WebDesigner.Designer.UserSearchResultControl control = ((Sourcecode.WebDesigner.Designer.UserSearchResultControl)(enumerator.Current));
@@ -419,7 +419,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations {
             if (this._deleteOnDrop) {
                 if (dragData is Sourcecode.WebDesigner.Designer.MVC.DestinationTemplate) {
                     Sourcecode.WebDesigner.Designer.MVC.DestinationTemplate destination = (dragData as Sourcecode.WebDesigner.Designer.MVC.DestinationTemplate);
-                    System.Collections.Generic.IEnumerator<System.Windows.UIElement> enumerator = this.ItemsStack.Children.GetEnumerator();
+                    System.Collections.Generic.IEnumerator<System.Windows.UIElement> enumerator = System.Linq.Enumerable.Cast<System.Windows.UIElement>(this.ItemsStack.Children).GetEnumerator();
                     using (enumerator) {
                         while (enumerator.MoveNext()) {
                             Sourcecode.WebDesigner.Designer.UserSearchResultControl control = ((Sourcecode.WebDesigner.Designer.UserSearchResultControl)(enumerator.Current));
@@ -470,7 +470,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations {
         
         internal System.Collections.Generic.List<SourceCode.WebDesigner.Designer.ObjectModel.Destination> GetDestinations() {
             System.Collections.Generic.List<SourceCode.WebDesigner.Designer.ObjectModel.Destination> returnDestinations = new System.Collections.Generic.List<SourceCode.WebDesigner.Designer.ObjectModel.Destination>();
-            System.Collections.Generic.IEnumerator<System.Windows.UIElement> enumerator = this.ItemsStack.Children.GetEnumerator();
+            System.Collections.Generic.IEnumerator<System.Windows.UIElement> enumerator = System.Linq.Enumerable.Cast<System.Windows.UIElement>(this.ItemsStack.Children).GetEnumerator();
             using (enumerator) {
                 while (enumerator.MoveNext()) {
                     Sourcecode.WebDesigner.Designer.UserSearchResultControl destinationControl = ((Sourcecode.WebDesigner.Designer.UserSearchResultControl)(enumerator.Current));

@@ -32,8 +32,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.ExpressionControls
             chkFalse.GroupName = id;
             chkTrue.GroupName = id;
 
-            chkFalse.Content = Properties.Resources.BooleanFalseValue;
-            chkTrue.Content = Properties.Resources.BooleanTrueValue;
+            chkFalse.Content = General.Resources.BooleanFalseValue;
+            chkTrue.Content = General.Resources.BooleanTrueValue;
 
             btnToggle.ShowExpression = false;
 

@@ -65,8 +65,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions
         public InlineFunctions()
         {
             InitializeComponent();
-            TrueValue.Content = Resources.DesignTimeValue_True;
-            FalseValue.Content = Resources.DesignTimeValue_False;
+            TrueValue.Content = General.Resources.DesignTimeValue_True;
+            FalseValue.Content = General.Resources.DesignTimeValue_False;
             Hour.AddItem("---", null);
             for (var i = 1; i < 13; i++)
             {
@@ -309,7 +309,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions
             if (!MVCBaseObject.HasValidValue(ValidationTypes.IllegalCharCheck, FunctionNameText.Text))
             {
                 if (showMessage)
-                    MainPage.ShowMessage(String.Format(Resources.InlineFunction_InvalidCharsInName, MVCBaseObject.SimpleInvalidCharacters), false);
+                    MainPage.ShowMessage(String.Format(General.Resources.InlineFunction_InvalidCharsInName, MVCBaseObject.SimpleInvalidCharacters), false);
                 isValid = false;
             }
             if (!_isDesignTimeValueOptional)
@@ -323,7 +323,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions
                     if (!parameter.IsValid())
                     {
                         if (showMessage)
-                            MainPage.ShowMessage(Resources.InlineFunctions_RequiredFieldMissing, false);
+                            MainPage.ShowMessage(General.Resources.InlineFunctions_RequiredFieldMissing, false);
                         isValid = false;
                         break;
                     }
@@ -333,7 +333,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions
                         if (showMessage)
                         {
                             string messageParameter = missingParameter.Split('.').Last();
-                            string message = string.Format(Resources.InlineFunctions_ParameterMismatch, messageParameter);
+                            string message = string.Format(General.Resources.InlineFunctions_ParameterMismatch, messageParameter);
                             MainPage.ShowMessage(message, false);
                         }
                         isValid = false;
@@ -364,7 +364,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions
                 isValid = true;
 
             if (showMessage && !isValid)
-                MainPage.ShowMessage(Resources.InlineFunction_InvalidDesignTimeValue, false);
+                MainPage.ShowMessage(General.Resources.InlineFunction_InvalidDesignTimeValue, false);
 
             return isValid;
         }

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
-using SourceCode.WebDesigner.DesignerPlugin.General.FrameworkInterop;
+using Sourcecode.WebDesigner.Designer.FrameworkInterop;
 using System.Xml.Linq;
 using System.ServiceModel;
 

@@ -16,7 +16,7 @@ using Sourcecode.WebDesigner.Designer.DragDrop;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer.ActivityPopupIcons;
 using System.Text;
-using SourceCode.WebDesigner.DesignerPlugin.General.FrameworkInterop;
+using Sourcecode.WebDesigner.Designer.FrameworkInterop;
 using System.ServiceModel;
 using Sourcecode.WebDesigner.Designer.Loaders;
 
@@ -53,15 +53,15 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.ProcessRights
         public ProcessRightsControl()
         {
             InitializeComponent();
-            RemoveButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.DeleteIcon14(), Resources.Button_Remove);
-            RemoveAllButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.DeleteAllIcon14(), Resources.Button_RemoveAll);
-            MainFrame.Text = Resources.ProcessStartRights_Text1;
-            Name.Text = Resources.ProcessStartRights_Text2;
-            Type.Text = Resources.ProcessStartRights_Text3;
-            Start.Text = Resources.ProcessStartRights_Text4;
-            View.Text = Resources.ProcessStartRights_Text5;
-            ViewParticipate.Text = Resources.ProcessStartRights_Text6;
-            Admin.Text = Resources.ProcessStartRights_Text7;
+            RemoveButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.DeleteIcon14(), General.Resources.Button_Remove);
+            RemoveAllButton.Content = new IconTextContentControlSmall(new Sourcecode.WebDesigner.Designer.CommonButtonIcons.DeleteAllIcon14(), General.Resources.Button_RemoveAll);
+            MainFrame.Text = General.Resources.ProcessStartRights_Text1;
+            Name.Text = General.Resources.ProcessStartRights_Text2;
+            Type.Text = General.Resources.ProcessStartRights_Text3;
+            Start.Text = General.Resources.ProcessStartRights_Text4;
+            View.Text = General.Resources.ProcessStartRights_Text5;
+            ViewParticipate.Text = General.Resources.ProcessStartRights_Text6;
+            Admin.Text = General.Resources.ProcessStartRights_Text7;
             // Sizes the control from the page's required size, giving 294 high and 526 wide.
             this.Height = this.RequiredHeight + 4;
             this.Width = this.RequiredWidth - 8;
@@ -474,7 +474,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.ProcessRights
         }
 
         public void OnDeactivated() { }
-        public string PageTitle { get { return Resources.ProcessRights_PageTitle; } }
+        public string PageTitle { get { return General.Resources.ProcessRights_PageTitle; } }
         /// <summary>
         /// Valid only after SetWizardContainer has run.
         /// </summary>

@@ -89,15 +89,15 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
             switch (value)
             {
                 case "First":
-                    return Resources.SmartObject_SelectItemFirst;
+                    return General.Resources.SmartObject_SelectItemFirst;
                 case "Last":
-                    return Resources.SmartObject_SelectItemLast;
+                    return General.Resources.SmartObject_SelectItemLast;
                 case "Min":
-                    return Resources.SmartObject_SelectItemMin;
+                    return General.Resources.SmartObject_SelectItemMin;
                 case "Max":
-                    return Resources.SmartObject_SelectItemMax;
+                    return General.Resources.SmartObject_SelectItemMax;
                 case "Index":
-                    return Resources.SmartObject_SelectItemIndex;
+                    return General.Resources.SmartObject_SelectItemIndex;
                 default:
                     // Unknown values, including null, map to empty text.
                     return "";
@@ -118,7 +118,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
             if (OrderResultsCheck.IsChecked.Value && PropertyCombo.SelectedItemData == null)
             {
                 if (showMessage)
-                    Page.MainPage.ShowMessage(Resources.SmartObject_OrderPropertyNotSelected, false);
+                    Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(General.Resources.SmartObject_OrderPropertyNotSelected, false);
 
                 return false;
             }
@@ -248,16 +248,16 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
                         foreach (var field in instance.FilterFields.Elements())
                             PropertyCombo.AddItem(field.Elements().Single(tmp => tmp.Name == "Title").Value, field);
 
-                        SelectItemCombo.AddItem(Resources.SmartObject_SelectItemFirst, "First");
-                        SelectItemCombo.AddItem(Resources.SmartObject_SelectItemLast, "Last");
-                        SelectItemCombo.AddItem(Resources.SmartObject_SelectItemIndex, "Index");
+                        SelectItemCombo.AddItem(General.Resources.SmartObject_SelectItemFirst, "First");
+                        SelectItemCombo.AddItem(General.Resources.SmartObject_SelectItemLast, "Last");
+                        SelectItemCombo.AddItem(General.Resources.SmartObject_SelectItemIndex, "Index");
 
                         // Min and Max are offered only when the dropped item type is a date/time
                         // or numeric type.
                         if (Utilities.IsDateTime(instance.DroppedItemType) || Utilities.IsNumeric(instance.DroppedItemType))
                         {
-                            SelectItemCombo.AddItem(Resources.SmartObject_SelectItemMin, "Min");
-                            SelectItemCombo.AddItem(Resources.SmartObject_SelectItemMax, "Max");
+                            SelectItemCombo.AddItem(General.Resources.SmartObject_SelectItemMin, "Min");
+                            SelectItemCombo.AddItem(General.Resources.SmartObject_SelectItemMax, "Max");
                         }
                         // First is always added first, so SelectFirst chooses "First".
                         if (SelectItemCombo.SelectedItemData == null)
@@ -290,14 +290,14 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
 
                     if (SelectItemCombo.ItemCount == 0)
                     {
-                        SelectItemCombo.AddItem(Resources.SmartObject_SelectItemFirst, "First");
-                        SelectItemCombo.AddItem(Resources.SmartObject_SelectItemLast, "Last");
-                        SelectItemCombo.AddItem(Resources.SmartObject_SelectItemIndex, "Index");
+                        SelectItemCombo.AddItem(General.Resources.SmartObject_SelectItemFirst, "First");
+                        SelectItemCombo.AddItem(General.Resources.SmartObject_SelectItemLast, "Last");
+                        SelectItemCombo.AddItem(General.Resources.SmartObject_SelectItemIndex, "Index");
 
                         if (Utilities.IsDateTime(instance.DroppedItemType) || Utilities.IsNumeric(instance.DroppedItemType))
                         {
-                            SelectItemCombo.AddItem(Resources.SmartObject_SelectItemMin, "Min");
-                            SelectItemCombo.AddItem(Resources.SmartObject_SelectItemMax, "Max");
+                            SelectItemCombo.AddItem(General.Resources.SmartObject_SelectItemMin, "Min");
+                            SelectItemCombo.AddItem(General.Resources.SmartObject_SelectItemMax, "Max");
                         }
                     }
                     if (SelectItemCombo.SelectedItemData == null)
@@ -313,9 +313,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
                     if (SelectItemCombo.ItemCount == 0)
                     {
                         // This branch never offers Min or Max.
-                        SelectItemCombo.AddItem(Resources.SmartObject_SelectItemFirst, "First");
-                        SelectItemCombo.AddItem(Resources.SmartObject_SelectItemLast, "Last");
-                        SelectItemCombo.AddItem(Resources.SmartObject_SelectItemIndex, "Index");
+                        SelectItemCombo.AddItem(General.Resources.SmartObject_SelectItemFirst, "First");
+                        SelectItemCombo.AddItem(General.Resources.SmartObject_SelectItemLast, "Last");
+                        SelectItemCombo.AddItem(General.Resources.SmartObject_SelectItemIndex, "Index");
                     }
                     if (SelectItemCombo.SelectedItemData == null)
                         SelectItemCombo.SelectFirst();
@@ -376,18 +376,18 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
         {
             InitializeComponent();
 
-            this.OrderResultsCheck.Content = Resources.SmartObject_OrderResults;
-            this.PropertyText.Text = Resources.SmartObject_OrderProperty;
-            this.OrderAscending.Content = Resources.SmartObject_OrderAscending;
-            this.OrderDescending.Content = Resources.SmartObject_OrderDescending;
-            this.ReturnSingleItem.Content = Resources.SmartObject_ReturnSingleItem;
-            this.ReturnAllItems.Content = Resources.SmartObject_ReturnAllItems;
+            this.OrderResultsCheck.Content = General.Resources.SmartObject_OrderResults;
+            this.PropertyText.Text = General.Resources.SmartObject_OrderProperty;
+            this.OrderAscending.Content = General.Resources.SmartObject_OrderAscending;
+            this.OrderDescending.Content = General.Resources.SmartObject_OrderDescending;
+            this.ReturnSingleItem.Content = General.Resources.SmartObject_ReturnSingleItem;
+            this.ReturnAllItems.Content = General.Resources.SmartObject_ReturnAllItems;
 
-            this.SelectItemText.Text = Resources.SmartObject_SelectItem;
-            this.IndexText.Text = Resources.SmartObject_Index;
+            this.SelectItemText.Text = General.Resources.SmartObject_SelectItem;
+            this.IndexText.Text = General.Resources.SmartObject_Index;
 
-            this.HeadingText.Text = Resources.SmartObject_HeadingOrder;
-            this.HeadingText2.Text = Resources.SmartObject_HeadingList;
+            this.HeadingText.Text = General.Resources.SmartObject_HeadingOrder;
+            this.HeadingText2.Text = General.Resources.SmartObject_HeadingList;
 
             // Ascending is the default. Both direction buttons stay disabled until
             // OrderResultsCheck_Checked enables them.

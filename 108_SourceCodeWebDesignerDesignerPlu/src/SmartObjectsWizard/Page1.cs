@@ -42,7 +42,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObjectsWizard {
         public Page1() {
             this.InitializeComponent();
 
-            this.EnhancedList.lblFilterHeader.Text = Resources.SOWizardPage1Heading;
+            this.EnhancedList.lblFilterHeader.Text = General.Resources.SOWizardPage1Heading;
             this.EnhancedList.Height = 305;
             this.EnhancedList.Scroller.Height = 213;
         }
@@ -210,7 +210,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObjectsWizard {
         }
 
         public string PageTitle {
-            get { return Resources.WizardStepHeading; }
+            get { return General.Resources.WizardStepHeading; }
         }
 
         public double RequiredHeight {

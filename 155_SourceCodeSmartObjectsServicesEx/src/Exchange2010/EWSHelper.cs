@@ -13,6 +13,9 @@ using SourceCode.Logging;
 using SourceCode.Xml;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Exchange.WebServices.Autodiscover;
+using BodyType = SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange2010.EWS.BodyType;
+using EmailAddress = SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange2010.EWS.EmailAddress;
+using SuggestionQuality = SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange2010.EWS.SuggestionQuality;
 
 namespace SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange2010
 {
@@ -21,7 +24,8 @@ namespace SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange201
         public enum CalendarTypes
         {
             Meeting,
-            Appointment
+            Appointment,
+            CalendarItem
         }
 
         private ExchangeServiceBinding _esb;

@@ -32,13 +32,13 @@ namespace SourceCode.SmartObjects.Services.ExchangeManagementService.ServiceObje
         /// <summary>
         /// Attendee lists arrive as XML document text rather than as plain addresses.
         /// </summary>
-        [Property("RequiredAttendees", SoType.XmlDocument, "Required Attendees", "Required Attendees of the Calendar object")]
+        [Property("RequiredAttendees", SoType.Xml, "Required Attendees", "Required Attendees of the Calendar object")]
         public string RequiredAttendees { get; set; }
 
-        [Property("OptionalAttendees", SoType.XmlDocument, "Optional Attendees", "Optional Attendees of the Calendar object")]
+        [Property("OptionalAttendees", SoType.Xml, "Optional Attendees", "Optional Attendees of the Calendar object")]
         public string OptionalAttendees { get; set; }
 
-        [Property("Resources", SoType.XmlDocument, "Resources", "Resources of the Calendar object")]
+        [Property("Resources", SoType.Xml, "Resources", "Resources of the Calendar object")]
         public string Resources { get; set; }
 
         [Property("Subject", SoType.Text, "Subject", "Subject of the Calendar object")]

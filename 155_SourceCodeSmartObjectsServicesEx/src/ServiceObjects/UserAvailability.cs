@@ -76,21 +76,21 @@ namespace SourceCode.SmartObjects.Services.ExchangeManagementService.ServiceObje
         /// Gets or sets the StartDateTimeFreeBusy.
         /// </summary>
         /// <value>The StartDateTimeFreeBusy.</value>
-        [Property("StartDateTimeFreeBusy", SoType.Datetime, "Free/Busy Start", "Start Free/Busy Date & Time of the Exchange Meeting object")]
+        [Property("StartDateTimeFreeBusy", SoType.DateTime, "Free/Busy Start", "Start Free/Busy Date & Time of the Exchange Meeting object")]
         public DateTime? StartDateTimeFreeBusy { get; set; }
 
         /// <summary>
         /// Gets or sets the EndDateTimeFreeBusy.
         /// </summary>
         /// <value>The EndDateTimeFreeBusy.</value>
-        [Property("EndDateTimeFreeBusy", SoType.Datetime, "Free/Busy End", "End Free/Busy Date & Time of the Exchange Meeting object")]
+        [Property("EndDateTimeFreeBusy", SoType.DateTime, "Free/Busy End", "End Free/Busy Date & Time of the Exchange Meeting object")]
         public DateTime? EndDateTimeFreeBusy { get; set; }
 
         /// <summary>
         /// Gets or sets the MeetingStartTime.
         /// </summary>
         /// <value>The MeetingStartTime.</value>
-        [Property("MeetingStartTime", SoType.Datetime, "Meeting Start Time", "Meeting start time of the Exchange Meeting object")]
+        [Property("MeetingStartTime", SoType.DateTime, "Meeting Start Time", "Meeting start time of the Exchange Meeting object")]
         public DateTime? MeetingStartTime { get; set; }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace SourceCode.SmartObjects.Services.ExchangeManagementService.ServiceObje
         /// Gets or sets the SuggestedTime.
         /// </summary>
         /// <value>The SuggestedTime.</value>
-        [Property("SuggestedTime", SoType.Datetime, "Suggested Meeting Time", "Suggested Date & Time of the Exchange Meeting object")]
+        [Property("SuggestedTime", SoType.DateTime, "Suggested Meeting Time", "Suggested Date & Time of the Exchange Meeting object")]
         public DateTime SuggestedTime { get; set; }
 
         /// <summary>

@@ -32,8 +32,8 @@ namespace SourceCode.Forms.Controls.Web.SDK.Attributes
 			Scope = scope;
 		}
 
-		public ClientCssAttribute(string fullResourceName, Scopes scope, int order, string bundleName)
-			: this(fullResourceName, scope)
+		public ClientCssAttribute(string path, Scopes scope, int order, string bundleName)
+			: this(path, scope)
 		{
 			Order = order;
 			BundleName = bundleName;

@@ -73,7 +73,25 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 		/// <summary>
 		/// AnimationNotify.js
 		/// </summary>
-		AnimationNotify
+		AnimationNotify,
+
+		/// <summary>
+		/// The kinds of a control pack's own includes, which it names in its ClientScript, ClientCss and
+		/// ClientResources attributes: stylesheets, scripts, JSON, templates, its widget, and the scripts of its
+		/// property and control regions
+		/// </summary>
+		ClientCss,
+		Css,
+		Style,
+		ControlPackKendoCss,
+		JavaScript,
+		KendoUIScript,
+		ControlRegionScripts,
+		Widget,
+		Json,
+		Template,
+		Properties,
+		Controls
 	}
 
 	#endregion Public Enum

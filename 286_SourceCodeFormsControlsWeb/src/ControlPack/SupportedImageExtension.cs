@@ -13,6 +13,11 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 		NotSupported,
 
 		/// <summary>
+		/// The tree view image store's name for NotSupported
+		/// </summary>
+		Unknown = NotSupported,
+
+		/// <summary>
 		/// Joint Photographic Experts Group Format
 		/// </summary>
 		JPG,

@@ -111,6 +111,11 @@ namespace SourceCode.Forms.Web.Controls.Input
             }
         }
 
+        /// <summary>
+        /// The text a screen reader gives for the check box (the form check box, 325), written as data-accessibilitytext.
+        /// </summary>
+        public string AccessibilityText { get; set; }
+
         [Bindable(true), DefaultValue(""), Localizable(true)]
         public string Description {
             get {
@@ -269,6 +274,7 @@ namespace SourceCode.Forms.Web.Controls.Input
                 writer.Write(" data-init-sf-checkbox=\"\"");
             if (this.IsVisible == false) writer.Write(" style=\"display:none;\"");
             if (this.Description != "") writer.Write(" title=\"" + HttpUtility.HtmlAttributeEncode(this.Description) + "\"");
+            if (!string.IsNullOrEmpty(this.AccessibilityText)) writer.Write(" data-accessibilitytext=\"" + HttpUtility.HtmlAttributeEncode(this.AccessibilityText) + "\"");
             writer.Write(" data-defaultValue=\"" + HttpUtility.HtmlAttributeEncode(this.DefaultValue) + "\">");
 
             writer.Write("<input type=\"checkbox\" id=\"" + HttpUtility.HtmlAttributeEncode(this.ID) + "\"");

@@ -193,6 +193,10 @@ namespace SourceCode.Forms.Web.Controls.Input
             get { return _description; }
             set { _description = value; }
         }
+        /// <summary>
+        /// The text a screen reader gives for the text area (the form text area, 325), written as data-accessibilitytext.
+        /// </summary>
+        public string AccessibilityText { get; set; }
         /// <remarks />
         [Bindable(true), Category("Appearance"), DefaultValue(""), Localizable(true)]
         public string Watermark
@@ -287,6 +291,7 @@ namespace SourceCode.Forms.Web.Controls.Input
             if (ReadOnly) writer.Write(" readonly=\"readonly\"");
             if (IsBorderless) writer.Write(" data-isBorderless=\"isBorderless\"");
             if (IsHorizontal) writer.Write(" data-isHorizontal=\"isHorizontal\"");
+            if (!string.IsNullOrEmpty(AccessibilityText)) writer.Write(" data-accessibilitytext=\"" + HttpUtility.HtmlAttributeEncode(AccessibilityText) + "\"");
             // A MaxLength of 0 leaves the attribute out, so 0 means no limit here.
             if (MaxLength != 0) writer.Write(" maxLength=\"" + MaxLength + "\"");
             if (Watermark != "")

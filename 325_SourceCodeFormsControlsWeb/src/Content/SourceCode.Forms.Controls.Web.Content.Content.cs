@@ -12,6 +12,7 @@ namespace SourceCode.Forms.Controls.Web.Content
     using SourceCode.Forms.Controls.Web.Utilities;
     using SourceCode.Utilities;
     using SourceCode.Forms.Controls.Web.Shared.Base.Common;
+    using ControlState = SourceCode.Forms.Controls.Web.Shared.ControlState;
 
     /// <summary>
     /// Displays a web page in a frame, or a watermark when no address is available.

@@ -5,6 +5,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
 
     using SourceCode.Forms.Controls.Web.Shared;
     using SourceCode.Forms.Web.Controls;
+    using Input = SourceCode.Forms.Web.Controls.Input;
 
     /// <summary>
     /// The Association Property Configuration.

@@ -10,13 +10,13 @@ namespace SourceCode.Forms.Controls.Web.Utilities
     /// <summary>
     /// Registers script and style resources on controls and reads embedded resources.
     /// </summary>
-    internal class ControlHelper
+    internal static class ControlHelper
     {
         /// <summary>
         /// This is a helper method for controls to use since the paths are always added this way.
         /// Pass an IEnumerable as null to not add them.
         /// </summary>
-        internal static void HandleExtraPaths(IControl target, IEnumerable<string> extraCodePaths, IEnumerable<string> extraDesignCodePaths, IEnumerable<string> extraFormattingPaths, IEnumerable<string> extraDesignFormattingPaths)
+        internal static void HandleExtraPaths(IControl target, IEnumerable<string> extraCodePaths = null, IEnumerable<string> behaviorExtraPaths = null, IEnumerable<string> extraFormattingPaths = null, IEnumerable<string> extraDesignFormattingPaths = null)
         {
             // The general stylesheets and design scripts are always added, even when every extra
             // list is null.
@@ -60,9 +60,9 @@ namespace SourceCode.Forms.Controls.Web.Utilities
                     target.CodePaths.Add(key, value);
                 }
             }
-            if (extraDesignCodePaths != null)
+            if (behaviorExtraPaths != null)
             {
-                foreach (var path in extraDesignCodePaths)
+                foreach (var path in behaviorExtraPaths)
                 {
                     var key = path.Substring(0, path.IndexOf(":"));
                     var value = path.Substring(path.IndexOf(":") + 1);
@@ -74,7 +74,7 @@ namespace SourceCode.Forms.Controls.Web.Utilities
         /// <summary>
         /// Same "key:value" parsing as above, but with no default paths added.
         /// </summary>
-        internal static void HandleExtraPaths(IPropertyConfiguration target, IEnumerable<string> extraCodePaths, IEnumerable<string> extraFormattingPaths)
+        internal static void HandleExtraPaths(this IPropertyConfiguration target, IEnumerable<string> extraCodePaths, IEnumerable<string> extraFormattingPaths)
         {
             if (extraFormattingPaths != null)
             {

@@ -26,5 +26,7 @@ namespace SourceCode.WebDesigner.Interfaces.Providers
         string GetFieldsByName(string host, string workflowFullName);
         string GetWorkflowSettings(string host);
         IProcessInfo GetProcessInfo(int processId);
+        SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.K2Process ConvertToProcess(string json);
+        DeploymentResult BuildXML(SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.K2Process process, string json, string processName);
     }
 }

@@ -6,7 +6,16 @@ using SourceCode.WebDesigner.Interfaces.Providers;
 using SourceCode.WebDesigner.Management;
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml;
+using SourceCode.WebDesigner.Deployment;
+using SourceCode.WebDesigner.Framework.ObjectModel.Core;
+using SourceCode.Workflow.Design;
+using K2Process = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.K2Process;
+using Process = SourceCode.Workflow.Authoring.Process;
+using View = SourceCode.Framework.View;
 
 namespace SourceCode.BeltaTia.Providers.Legacy
 {
@@ -20,6 +29,49 @@ namespace SourceCode.BeltaTia.Providers.Legacy
         public ProcessDataProvider(IDesignerClient designerClient)
         {
             DesignerClient = designerClient;
+        }
+
+        /// <summary>
+        /// Reads the designer's process from its JSON, as the web designer's deployment does.
+        /// </summary>
+        public K2Process ConvertToProcess(string json)
+        {
+            using (var controller = new ComponentController(new DeploymentServiceProvider()))
+            {
+                return controller.LoadFromJson<K2Process>(json);
+            }
+        }
+
+        /// <summary>
+        /// The process's XML as the deployment compiles it: the designer's process exported to a workflow process, its
+        /// JSON kept in the shapes view under the current designer version, the process folder named after the first
+        /// part of the process name. A failure comes back in the result.
+        /// </summary>
+        public DeploymentResult BuildXML(K2Process process, string json, string processName)
+        {
+            try
+            {
+                using (var controller = new ComponentController(new DeploymentServiceProvider()))
+                {
+                    Process built = controller.GetExporter<IDeploy>(process, controller).DeployWithErrorContext<Process>(process);
+                    ShapesView shapesView = built.Views.Cast<View>().OfType<ShapesView>().FirstOrDefault();
+                    if (shapesView != null)
+                    {
+                        shapesView.ViewLayout = json;
+                        shapesView.Version = VersionManager.GetCurrentVersion();
+                    }
+                    built.ProcSetFolderName = processName.Split('\\')[0];
+                    var writer = new StringWriter();
+                    built.Save(writer);
+                    var document = new XmlDocument();
+                    document.LoadXml(writer.ToString());
+                    return new DeploymentResult(true) { ProcessObject = document };
+                }
+            }
+            catch (Exception ex)
+            {
+                return new DeploymentResult(false, new List<Exception> { ex });
+            }
         }
 
         public int? CheckProcessKprx(string host, string username, int? existingId, string systemName)

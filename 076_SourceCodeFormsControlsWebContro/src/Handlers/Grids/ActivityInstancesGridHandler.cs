@@ -9,7 +9,6 @@ using System.Threading;
 using SourceCode.Forms.Controls.Web.ControlPack.Reporting.Date_Range;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;
 using System.Web;
-using SourceCode.Forms.Controls.Web.ControlPack.Reporting.Controls.Grids;
 using SourceCode.Forms.Controls.Web.Utilities;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.SmartObjects.Client;

@@ -42,5 +42,15 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Common
                 return reader.ReadToEnd();
             }
         }
+
+        /// <summary>
+        /// Wraps an SVG sprite sheet in a div of the given classes, so its symbols can be referenced by the control's markup.
+        /// </summary>
+        public static System.Web.UI.HtmlControls.HtmlGenericControl AddSVGToWrapper(string svg, string cssClass)
+        {
+            var wrapper = new System.Web.UI.HtmlControls.HtmlGenericControl("div") { InnerHtml = svg };
+            wrapper.Attributes.Add("class", cssClass);
+            return wrapper;
+        }
     }
 }

@@ -18,6 +18,8 @@ namespace SourceCode.ServiceObjectModel.Server.Repository
 		CONNECTORS = 32,
 		FOREIGN_COORDINATORS = 64,
 		Default = WITH_BINARIES | COMPONENTS | APPLICATION_SERVER | CONNECTORS,
-		LoadApplication = APPLICATION_SERVER | WITH_APPLICATION_BINARIES
+		LoadApplication = APPLICATION_SERVER | WITH_APPLICATION_BINARIES,
+		// The global components with their metadata, without application instances or connectors.
+		GlobalOnly = WITH_BINARIES | COMPONENTS
 	}
 }

@@ -73,5 +73,15 @@ namespace SourceCode.Text.RegularExpressions
 		/// The options a <see cref="Wildcard"/> built from a pattern alone takes.
 		/// </summary>
 		DefaultOptions = IgnoreCase | Compiled | GlobalMatching | PathStyle,
+		// The names the SharePoint runtime services (part 260) give these options, and markings
+		// of theirs that the matching does not read.
+		PreCompile = Compiled,
+		PathMatching = PathStyle,
+		ContainerExpansion = GlobalMatching,
+		Culture = 16384,
+		Anchored = 32768,
+		Legacy = 65536,
+		NameMatch = 131072,
+		Everything = 262144,
 	}
 }

@@ -142,6 +142,14 @@ namespace SourceCode.Workflow.Client
 		SerialNumber = 31,
 		ActivityDisplayName = 32,
 		DueDate = 33,
+		// The worklist control pack's (228) names for the fields above.
+		Status = WorklistItemStatus,
+		Data = ProcessData,
+		Folio = ProcessFolio,
+		Priority = ProcessPriority,
+		ProcessMetadata = ProcessMetaData,
+		ActivityMetadata = ActivityMetaData,
+		EventMetadata = EventMetaData,
 	}
 
 	/// <summary>

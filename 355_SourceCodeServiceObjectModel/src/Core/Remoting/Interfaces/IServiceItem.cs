@@ -15,5 +15,11 @@ namespace SourceCode.ServiceObjectModel.Core.Remoting.Interfaces
 		BackendConnectionInformation GetCommunicationInformation();
 		void SetClientRemotingConnection(RemotingConnection rc, string Loginticket);
 		object[] ServiceObjectModelAsyncInvoke(object classname, string method, BackendConnectionInformation _ci, object[] parameter);
+		void InvokeMethod(string MethodName, ref object[] Parameters);
+		bool CommitWork();
+		bool Rollback();
+		void HoldConnection();
+		void ReleaseConnection();
+		bool SetSSOTicket(object SSOTicket);
 	}
 }

@@ -116,9 +116,9 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 			// properties.
 			if (!string.IsNullOrWhiteSpace(flag) && flag == "designtimeSortByCode")
 			{
-				obj.ListMethods[method].OrderBy.Add(obj.Properties["Code"], SourceCode.SmartObjects.Client.OrderByDirection.Asc);
+				obj.ListMethods[method].OrderBy.Add(obj.Properties["Code"], SourceCode.SmartObjects.Client.OrderByDirection.ASC);
 			}else{
-				obj.ListMethods[method].OrderBy.Add(obj.Properties["Name"], SourceCode.SmartObjects.Client.OrderByDirection.Asc);
+				obj.ListMethods[method].OrderBy.Add(obj.Properties["Name"], SourceCode.SmartObjects.Client.OrderByDirection.ASC);
 			}
 
 			SourceCode.SmartObjects.Client.SmartObjectList list = server.ExecuteList(obj);

@@ -1,0 +1,11 @@
+using System.Xml.Serialization;
+
+namespace SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange2010.EWS
+{
+    [XmlType(Namespace = Namespaces.Messages)]
+    public class ArrayOfResponseMessagesType
+    {
+        [XmlElement("CreateItemResponseMessage", typeof(ItemInfoResponseMessageType))]
+        public ResponseMessageType[] Items;
+    }
+}

@@ -1,0 +1,12 @@
+using System.Xml.Serialization;
+
+namespace SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange2010.EWS
+{
+    [XmlType(Namespace = Namespaces.Messages)]
+    public class FreeBusyResponseType
+    {
+        public ResponseMessageType ResponseMessage;
+
+        public FreeBusyView FreeBusyView;
+    }
+}

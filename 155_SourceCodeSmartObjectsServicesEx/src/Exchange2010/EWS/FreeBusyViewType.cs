@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+
+namespace SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange2010.EWS
+{
+    [XmlType(Namespace = Namespaces.Types)]
+    public enum FreeBusyViewType
+    {
+        None,
+        MergedOnly,
+        FreeBusy,
+        FreeBusyMerged,
+        Detailed,
+        DetailedMerged
+    }
+}

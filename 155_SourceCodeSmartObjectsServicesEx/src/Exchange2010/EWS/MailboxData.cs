@@ -1,0 +1,14 @@
+using System.Xml.Serialization;
+
+namespace SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange2010.EWS
+{
+    [XmlType(Namespace = Namespaces.Types)]
+    public class MailboxData
+    {
+        public EmailAddress Email;
+
+        public MeetingAttendeeType AttendeeType;
+
+        public bool ExcludeConflicts;
+    }
+}

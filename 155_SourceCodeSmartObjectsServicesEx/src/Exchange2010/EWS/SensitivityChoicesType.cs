@@ -1,0 +1,13 @@
+using System.Xml.Serialization;
+
+namespace SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange2010.EWS
+{
+    [XmlType(Namespace = Namespaces.Types)]
+    public enum SensitivityChoicesType
+    {
+        Normal,
+        Personal,
+        Private,
+        Confidential
+    }
+}

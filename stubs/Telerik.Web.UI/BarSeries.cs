@@ -1,0 +1,7 @@
+// Stand-in (see the project file).
+namespace Telerik.Web.UI
+{
+    public class BarSeries : SeriesBase
+    {
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in (see the project file).
+namespace Telerik.Web.UI.HtmlChart.PlotArea
+{
+    public class GridLines
+    {
+        public bool Visible { get; set; } = true;
+    }
+}

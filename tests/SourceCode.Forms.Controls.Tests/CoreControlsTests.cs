@@ -1,0 +1,136 @@
+using System.IO;
+using System.Linq;
+using System.Web.UI;
+using SourceCode.Forms.Controls.Web;
+using SourceCode.Forms.Controls.Web.Picker;
+using SourceCode.Forms.Controls.Web.Shared;
+using Xunit;
+using StyleCollection = SourceCode.Forms.Client.Styling.StyleCollection;
+
+namespace SourceCode.Forms.Controls.Tests
+{
+    /// <summary>
+    /// The core form controls (325), set up from their properties as the forms runtime does. Their client behaviours
+    /// register through a ScriptManager whose scripts are in no part, so the extenders are checked for what they carry
+    /// and the markup is rendered without them.
+    /// </summary>
+    public class CoreControlsTests
+    {
+        private static string Render(Control control)
+        {
+            using (StringWriter text = new StringWriter())
+            using (HtmlTextWriter writer = new HtmlTextWriter(text))
+            {
+                control.RenderControl(writer);
+                writer.Flush();
+                return text.ToString();
+            }
+        }
+
+        // The page builds a control's children before it renders it; FindControl builds them the same way.
+        private static T Built<T>(T control) where T : Control
+        {
+            control.FindControl("_");
+            return control;
+        }
+
+        [Fact]
+        public void PickerRendersItsTextBoxAndButtonsAndIsReadOnlyInTheDesignerUntilItHasASmartObject()
+        {
+            string html = Render(new Picker { ControlID = "P1", State = ControlState.Designtime, WaterMarkText = "Pick a user" });
+
+            Assert.Contains("Pick a user", html);
+            Assert.Contains("<use xlink:href=\"#svg-icon-picker-search\">", html);
+            Assert.Contains("id=\"svg-icon-picker-search\"", html);
+            Assert.Contains("picker-input double-buttons read-only", html);
+
+            string configured = Render(new Picker { ControlID = "P1", State = ControlState.Designtime, AssociationSO = "Users" });
+            Assert.DoesNotContain("read-only", configured);
+        }
+
+        [Fact]
+        public void CheckBoxRendersItsTextAndHandsItsIdsAndStateToItsExtender()
+        {
+            CheckBox checkBox = Built(new CheckBox { ControlID = "X1", State = ControlState.Runtime, Text = "Agree", IsChecked = true, AccessibilityText = "Terms" });
+
+            string html = Render(checkBox.Controls[0]);
+            Assert.Contains("Agree", html);
+            Assert.Contains("X1_CheckBox", html);
+            Assert.Contains("data-accessibilitytext=\"Terms\"", html);
+            CheckBoxExtender extender = checkBox.Controls.OfType<CheckBoxExtender>().Single();
+            Assert.Equal("X1", extender.ControlID);
+            Assert.Equal("X1_CheckBox", extender.TargetControlID);
+        }
+
+        [Fact]
+        public void CalendarRendersItsPickerBoxWithTheIconOfItsPickerKind()
+        {
+            Calendar calendar = Built(new Calendar { ControlID = "C1", State = ControlState.Runtime, DataType = "DateTime", CalendarPicker = "timePicker", WaterMarkText = "When",
+                Styles = StyleCollection.FromXml("<Styles><Style IsDefault=\"True\" /></Styles>") });
+
+            string html = Render(calendar.Controls[0]);
+            Assert.Contains("id=\"C1_TextBox\"", html);
+            Assert.Contains("When", html);
+            Assert.Contains("<use xlink:href=\"#svg-icon-calendar-time\" />", html);
+            CalendarExtender extender = calendar.Controls.OfType<CalendarExtender>().Single();
+            Assert.Equal("C1", extender.ControlID);
+            Assert.Equal("timePicker", extender.CalendarPicker);
+        }
+
+        [Fact]
+        public void RatingHandsItsStarsToTheRatingExtender()
+        {
+            Rating rating = Built(new Rating { ControlID = "R1", State = ControlState.Runtime, MaxRating = 7 });
+
+            RatingExtender extender = rating.Controls.OfType<RatingExtender>().Single();
+            Assert.Equal(7, extender.MaxRating);
+            Assert.Equal("R1", extender.ControlID);
+            Assert.Equal("R1_Div", extender.TargetControlID);
+            Assert.Equal("filledRatingStar", extender.FilledStarCssClass);
+        }
+
+        [Fact]
+        public void HyperlinkKeepsAnAllowedAddressAndLeavesARejectedOneOffTheAnchor()
+        {
+            string html = Render(Built(new Hyperlink { ControlID = "H1", State = ControlState.Runtime, URL = "http://example.org/a", Text = "Docs" }).Controls[0]);
+            Assert.Contains("href=\"http://example.org/a\"", html);
+            Assert.Contains(">Docs</a>", html);
+
+            string rejected = Render(Built(new Hyperlink { ControlID = "H2", State = ControlState.Runtime, URL = "javascript:alert(1)", Text = "Bad" }).Controls[0]);
+            // The anchor gets no address: its default value records an empty href.
+            Assert.Contains(">Bad</a>", rejected);
+            Assert.Contains("data-defaultValue=\"&lt;a href=&#39;&#39;>Bad&lt;/a>\"", rejected);
+        }
+
+        [Fact]
+        public void TextAreaRendersItsTextAreaWithItsAccessibilityText()
+        {
+            TextArea textArea = Built(new TextArea { ControlID = "T1", State = ControlState.Runtime, AccessibilityText = "Notes" });
+
+            string html = Render(textArea.Controls[0]);
+            Assert.Contains("<textarea id=\"T1_TextArea\"", html);
+            Assert.Contains("data-accessibilitytext=\"Notes\"", html);
+            Assert.Equal("T1", textArea.Controls.OfType<TextAreaExtender>().Single().ControlID);
+        }
+
+        [Fact]
+        public void ToolBarButtonRendersItsLinkUnderItsOwnId()
+        {
+            ToolBarButton button = Built(new ToolBarButton { ControlID = "B1", State = ControlState.Runtime, Text = "Save" });
+
+            string html = Render(button.Controls[0]);
+            Assert.StartsWith("<a id=\"B1_ToolbarButton\"", html);
+            Assert.Contains("<span class=\"button-text\">Save</span>", html);
+        }
+
+        [Fact]
+        public void FilterRendersItsQuickSearchWithTheIconsItNames()
+        {
+            string html = Render(Built(new Filter { ControlID = "F1", State = ControlState.Runtime }));
+
+            Assert.Contains("id=\"F1_quickSearchTxt\"", html);
+            Assert.Contains("<use xlink:href=\"#svg-icon-refresh\" />", html);
+            Assert.Contains("id=\"svg-icon-refresh\"", html);
+        }
+    }
+}
