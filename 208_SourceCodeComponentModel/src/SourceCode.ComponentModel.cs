@@ -710,14 +710,16 @@ namespace SourceCode.ComponentModel {
         // value like those above.
         Bool = 25,
         NVarChar = 26,
-        // The names the SharePoint runtime services (part 260) give these types.
-        Int = Int32,
-        Number = Decimal,
-        YesNo = Boolean,
-        TrueFalse = Boolean,
-        Memo = Text,
-        LongText = Text,
-        Any = Object,
+        // The types the SharePoint runtime services (part 260) give their properties, each with
+        // its own value so the names above stay those of their types; a value takes them as the
+        // type each stands for.
+        Int = 27,
+        Number = 28,
+        YesNo = 29,
+        TrueFalse = YesNo,
+        Memo = 30,
+        LongText = Memo,
+        Any = 31,
     }
 
     /// <summary>

@@ -276,9 +276,11 @@ namespace SourceCode.ComponentModel
                     return value == null ? (sbyte)0 : Convert.ToSByte(value);
 
                 case DataType.Object:
+                case DataType.Any:
                     return value == null ? null : value;
 
                 case DataType.Boolean:
+                case DataType.YesNo:
                     return value == null ? false : Convert.ToBoolean(value);
 
                 case DataType.DateTime:
@@ -289,6 +291,7 @@ namespace SourceCode.ComponentModel
                     return value == null ? new DateTime().TimeOfDay : Convert.ToDateTime(value).TimeOfDay;
 
                 case DataType.Decimal:
+                case DataType.Number:
                     return value == null ? 0M : Convert.ToDecimal(value);
 
                 case DataType.Single:
@@ -301,6 +304,7 @@ namespace SourceCode.ComponentModel
                     return value == null ? (Int16)0 : Convert.ToInt16(value);
 
                 case DataType.Int32:
+                case DataType.Int:
                     return value == null ? (Int32)0 : Convert.ToInt32(value);
 
                 case DataType.Int64:
@@ -322,6 +326,7 @@ namespace SourceCode.ComponentModel
 
                 case DataType.String:
                 case DataType.Text:
+                case DataType.Memo:
                     return value is string || value == null ? value : Convert.ToString(value);
 
                 case DataType.Binary:

@@ -127,7 +127,7 @@ namespace SourceCode.Runtime.Services.SharePoint
 
                                                 if (smoServiceObject != null)
                                                 {
-                                                    var m = plan.Model.GetItem(GetItemOptions.CreateInclude(smoServiceObject, GetOptionFlags.Item | GetOptionFlags.References)).Result as TypedItemBase;
+                                                    var m = plan.Model.GetItem(GetItemOptions.CreateInclude(smoServiceObject, GetOptionFlags.Item | GetOptionFlags.References)).Result as ComplexType;
                                                     if (m != null)
                                                     {
                                                         var smoServiceObjectLS = m.References.OfType<TypeRef>().FirstOrDefault(x => x.BaseType.IsInheritedFrom("List", "urn:SourceCode/SharePoint"));

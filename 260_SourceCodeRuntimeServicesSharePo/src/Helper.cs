@@ -977,5 +977,46 @@ namespace SourceCode.Runtime.Services.SharePoint
                 internal const string ManagementLibraryDisplay = "Management_Library";
             }
         }
+
+        /// <summary>
+        /// The names the conditional start rule items are kept under: their type name, the items
+        /// namespace, the namespace atoms of their parents and the canonical names of their
+        /// properties.
+        /// </summary>
+        internal static class SmartObjectNames
+        {
+            internal const string CSR = Constants.Properties.ConditionalStartRuleCSR;
+            internal const string ItemsNamespace = "urn:SourceCode/SharePoint/Items";
+            internal const string NamespaceAtomWFSetting = Constants.Properties.WorkflowSetting;
+            internal const string NamespaceAtomWFEventSetting = Constants.Properties.WorkflowEventSetting;
+            internal const string NamespaceAtomConditionalStartRule = Constants.Properties.ConditionalStartRule;
+            internal const string NamespaceAtomCSRFilterProperty = Constants.Properties.CSRFilterProperty;
+
+            internal static class PropertyCanonicalNames
+            {
+                internal const string Name = Constants.ConditionalStartRules.Name;
+                internal const string EventType = Constants.ConditionalStartRules.EventType;
+                internal const string Operator = Constants.ConditionalStartRules.Operator;
+                internal const string LogicalOperator = Constants.ConditionalStartRules.LogicalOperator;
+                internal const string StartIndex = Constants.ConditionalStartRules.StartIndex;
+                internal const string StopIndex = Constants.ConditionalStartRules.StopIndex;
+                internal const string LeftKey = Constants.ConditionalStartRules.LeftKey;
+                internal const string LeftValue = Constants.ConditionalStartRules.LeftValue;
+                internal const string LeftSourceFieldBeforeProperty = Constants.ConditionalStartRules.LeftSourceFieldBeforeProperty;
+                internal const string LeftSourceFieldFieldTitle = Constants.ConditionalStartRules.LeftSourceFieldFieldTitle;
+                internal const string LeftSourceFieldInternalName = Constants.ConditionalStartRules.LeftSourceFieldInternalName;
+                internal const string LeftSourceFieldSmartObjectPropertyType = Constants.ConditionalStartRules.LeftSourceFieldSmartObjectPropertyType;
+                internal const string LeftSourceFieldTitle = Constants.ConditionalStartRules.LeftSourceFieldTitle;
+                internal const string LeftSourceFieldTypeAsString = Constants.ConditionalStartRules.LeftSourceFieldTypeAsString;
+                internal const string RightKey = Constants.ConditionalStartRules.RightKey;
+                internal const string RightValue = Constants.ConditionalStartRules.RightValue;
+                internal const string RightSourceFieldBeforeProperty = Constants.ConditionalStartRules.RightSourceFieldBeforeProperty;
+                internal const string RightSourceFieldFieldTitle = Constants.ConditionalStartRules.RightSourceFieldFieldTitle;
+                internal const string RightSourceFieldInternalName = Constants.ConditionalStartRules.RightSourceFieldInternalName;
+                internal const string RightSourceFieldSmartObjectPropertyType = Constants.ConditionalStartRules.RightSourceFieldSmartObjectPropertyType;
+                internal const string RightSourceFieldTitle = Constants.ConditionalStartRules.RightSourceFieldTitle;
+                internal const string RightSourceFieldTypeAsString = Constants.ConditionalStartRules.RightSourceFieldTypeAsString;
+            }
+        }
     }
 }

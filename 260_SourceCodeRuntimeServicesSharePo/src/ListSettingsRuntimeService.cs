@@ -21,6 +21,7 @@ namespace SourceCode.Runtime.Services.SharePoint
     using SourceCode.Deployment.Management;
     using Newtonsoft.Json.Linq;
     using SourceCode.Forms.Utilities;
+    using Property = SourceCode.ComponentModel.Property;
     using System.Configuration;
     using System.IO;
 
@@ -177,7 +178,7 @@ namespace SourceCode.Runtime.Services.SharePoint
             {
                 ISPListSetting listSetting = new ListSetting();
                 // The queried value must be an integer; this throws FormatException otherwise.
-                listSetting.CategoryID = int.Parse(((PropertyRefBase)propRef).GetValueRefFromReference().Value.ToString());
+                listSetting.CategoryID = int.Parse(((PropertyRef)propRef).GetValueRefFromReference().Value.ToString());
                 var uniqueProperyKey = Helper.GenerateKeyForUniquePropery("CategoryID", listSetting.CategoryID.ToString());
                 // This cast assumes the injected data service is a DataService; any other
                 // implementation makes it null and the call throws.
@@ -1272,7 +1273,7 @@ namespace SourceCode.Runtime.Services.SharePoint
         /// <param name="context">The query context, used to retrieve references.</param>
         /// <param name="deploymentResult">The deployment result to update in case of an error.</param>
         /// <returns>The converted ListSetting.</returns>
-        public static ISPListSetting ToObject(ComplexType listSettingComplexType, IQueryContext context, DeploymentResult deploymentResult)
+        public static ISPListSetting ToObject(ComplexType listSettingComplexType, IQueryContext context, DeploymentResult deploymentResult = null)
         {
             ISPListSetting listSetting = null;
 

@@ -6,16 +6,13 @@ using System.Linq;
 using System.Runtime.Caching;
 using SourceCode.ComponentModel;
 using SourceCode.ComponentModel.Services;
-using SourceCode.Configuration.Common.Utilities;
 using SourceCode.Logging;
-using SourceCode.Logging.ExceptionManagement;
 using SourceCode.Runtime.Services.Extensibility;
 using SourceCode.Runtime.Services.SharePoint.Interfaces;
 using SourceCode.Runtime.Services.SharePoint.Objects;
 using SourceCode.SmartObjects.Client;
 using SourceCode.SmartObjects.Services;
 using SourceCode.SmartObjects.Services.SharePoint15.Common;
-using SourceCode.SmartObjects.Services.SharePoint15.Common.Objects;
 using SourceCode.Text.RegularExpressions;
 using IDeploymentContext = SourceCode.ComponentModel.Services.IDeploymentContext;
 

@@ -105,10 +105,8 @@ namespace SourceCode.Runtime.Services.SharePoint
             FormalNamespace parentNamespace = GetParentNamespace(field);
             TypeRef typeRef = new TypeRef(field.Name, parentNamespace.ToString(), Helper.BaseTypes.FieldItemTypeBase);
 
-            // A field counts as a built-in column when its kind is SharePoint or None; the None
-            // case is compared as an int because it comes from a different FieldType enum than the
-            // SharePoint value.
-            if (field.FieldKind == SourceCode.Runtime.Services.SharePoint.Interfaces.FieldType.SharePoint || (int)field.FieldKind == (int)FieldType.None)
+            // A field counts as a built-in column when its kind is SharePoint or None.
+            if (field.FieldKind == FieldType.SharePoint || (int)field.FieldKind == (int)FieldType.None)
                 typeRef.Flags |= ComplexTypeFlags.SPField;
 
             return typeRef;
@@ -160,9 +158,9 @@ namespace SourceCode.Runtime.Services.SharePoint
                 else
                 {
                     //For SPCustomField ( eg Telephone, Currency etc)
-                    bool isSPCustomFieldType = field.FieldKind == SourceCode.Runtime.Services.SharePoint.Interfaces.FieldType.Custom && requested.Flags == ComplexTypeFlags.None;
+                    bool isSPCustomFieldType = field.FieldKind == FieldType.Custom && requested.Flags == ComplexTypeFlags.None;
                     //For SPOOTBField Type that does not have custom properties (all except Taxonomy and lookup field)
-                    bool isSPOOTBFieldType = field.FieldKind == SourceCode.Runtime.Services.SharePoint.Interfaces.FieldType.SharePoint || ((int)field.FieldKind == (int)FieldType.None) && requested.Flags == ComplexTypeFlags.SPField;
+                    bool isSPOOTBFieldType = field.FieldKind == FieldType.SharePoint || ((int)field.FieldKind == (int)FieldType.None) && requested.Flags == ComplexTypeFlags.SPField;
                     //When user tries to Refresh Consume Complex Type
                     //Check if the Type is Field and the Runtime Field Type is None
                     bool isRefreshConsume = ((int)field.FieldKind == (int)FieldType.None) && requested.Flags == ComplexTypeFlags.None;
@@ -234,7 +232,7 @@ namespace SourceCode.Runtime.Services.SharePoint
 
             // This must match the flag rule in ToTypeRef, so that a type found by
             // FindTypeReferences is later accepted by the flag checks in GetComplexType.
-            if (field.FieldKind == SourceCode.Runtime.Services.SharePoint.Interfaces.FieldType.SharePoint || (int)field.FieldKind == (int)FieldType.None)
+            if (field.FieldKind == FieldType.SharePoint || (int)field.FieldKind == (int)FieldType.None)
                 fieldType.Flags |= ComplexTypeFlags.SPField;
 
             return fieldType;
@@ -362,7 +360,7 @@ namespace SourceCode.Runtime.Services.SharePoint
                 // Picks the first complex type that is not itself a SmartForms or SharePoint type
                 // and that records a host version; that type's version decides whether the
                 // requested type's Flags can be relied on.
-                var complexTypeItem = ((Session)QueryContext).Model.Members.Where(x => x is ComplexType
+                var complexTypeItem = ((Session)QueryContext).Model.Members.Cast<MemberItemBase>().Where(x => x is ComplexType
                                             && !x.IsInheritedFrom("urn:SourceCode/SmartForms")
                                             && !x.IsInheritedFrom("urn:SourceCode/SharePoint")
                                             && ((ComplexType)x).HostVersion != null)

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using SourceCode.Runtime.Services.SharePoint.Interfaces;
 using SourceCode.ComponentModel;
-using SourceCode.ComponentModel.Helpers;
 using SourceCode.Logging;
 using SourceCode.ComponentModel.Services;
 using SourceCode.Runtime.Services.SharePoint.Objects;

@@ -1,17 +1,9 @@
 using Newtonsoft.Json.Linq;
-using SourceCode.Catalog;
-using SourceCode.Catalog.Base;
 using SourceCode.Collections.Generic;
 using SourceCode.ComponentModel;
-using SourceCode.Connector.SharePoint;
-using SourceCode.Connector.SharePoint.Common;
-using SourceCode.Integration.Infrastructure;
 using SourceCode.Logging;
-using SourceCode.MessageCatalog;
-using SourceCode.MessageCatalog.Exceptions;
 using SourceCode.Runtime.Services.Extensibility;
 using SourceCode.Runtime.Services.SharePoint.Interfaces;
-using SourceCode.SharePoint15.ClientIntegration;
 using SourceCode.SmartObjects.Services.Management;
 using System;
 using System.ComponentModel.Composition;
@@ -34,9 +26,9 @@ namespace SourceCode.Runtime.Services.SharePoint
 		{
 		}
 
-		public abstract SourceCode.ComponentModel.ComplexType Parse(System.IO.Stream definition, SourceCode.ComponentModel.TypeRef baseType);
+		public virtual SourceCode.ComponentModel.ComplexType Parse(System.IO.Stream definition, SourceCode.ComponentModel.TypeRef baseType) { throw new NotSupportedException(); }
 
-		public abstract System.IO.Stream Alter(SourceCode.ComponentModel.Services.IDeploymentContext context);
+		public virtual System.IO.Stream Alter(SourceCode.ComponentModel.Services.IDeploymentContext context) { throw new NotSupportedException(); }
 
 		internal static readonly string ExecutingAssembly = System.Reflection.Assembly.GetExecutingAssembly().FullName;
 		/// <summary>
@@ -99,7 +91,7 @@ namespace SourceCode.Runtime.Services.SharePoint
 		{
 			switch (options.SelectionMode)
 			{
-				case SourceCode.ComponentModel.QueryItemSelectionMode.Normal:
+				case QueryItemSelectionMode.Normal:
 					switch (options.Item.ItemType)
 					{
 						case SourceCode.ComponentModel.ItemTypes.PropertyReference:
@@ -212,7 +204,7 @@ namespace SourceCode.Runtime.Services.SharePoint
 						// Only root type definitions with no host version yet are stamped, so the
 						// environment lookup runs once per type object and an existing version is
 						// never overwritten.
-						if (ct != null && ct.Flags.Contains(SourceCode.ComponentModel.ComplexTypeFlags.RootTypeDefinition)
+						if (ct != null && ct.Flags.Contains(ComplexTypeFlags.RootTypeDefinition)
 							&& ct.HostVersion == null)
 						{
 							// The environment query uses a "*" value, so the setting is found

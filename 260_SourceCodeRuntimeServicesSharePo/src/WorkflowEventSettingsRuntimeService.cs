@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using SourceCode.ComponentModel;
-using SourceCode.ComponentModel.Attributes;
 using SourceCode.ComponentModel.Services;
 using SourceCode.Logging;
 using SourceCode.Runtime.Services.Extensibility;

@@ -466,7 +466,7 @@ namespace SourceCode.Runtime.Services.SharePoint
     /// no list-setting reference or the list cannot be converted; errors are thrown only when no
     /// DeploymentResult is given.
     /// </summary>
-    public static ISPWorkflowSetting ToObject(ComplexType workflowSettingComplexType, IQueryContext context, DeploymentResult deploymentResult)
+    public static ISPWorkflowSetting ToObject(ComplexType workflowSettingComplexType, IQueryContext context, DeploymentResult deploymentResult = null)
     {
       ISPWorkflowSetting workflowSetting = null;
       if (workflowSettingComplexType == null)

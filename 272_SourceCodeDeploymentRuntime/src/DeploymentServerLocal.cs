@@ -39,12 +39,12 @@ namespace SourceCode.Deployment.Runtime
                 throw new ArgumentNullException("provider");
 
             _serviceProvider = provider;
-            _sessionManager = new SessionManager(this, _dataService);
             _serverMarshaling = provider.GetService<IServerMarshaling>();
             var sm = provider.GetService<IServiceMarshalling>();
             
             if(_dataService == null)
                 _dataService = new SqlDataService(serverId, (ILogger)sm.GetHostedService(typeof(ILogger)));
+            _sessionManager = new SessionManager(this, _dataService);
         }
 
         /// <summary>Creates a new resource in the Deployment Server.</summary>

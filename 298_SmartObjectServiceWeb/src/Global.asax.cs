@@ -6,7 +6,7 @@ using SmartObjectService.Web.DataContexts;
 using SmartObjectService.Web.Handlers;
 using SmartObjectService.Web.OData;
 
-using SourceCode.Forms.AppFramework;
+using SourceCode.Forms.Controls.Web.Utilities;
 using SourceCode.Web.Api.Common;
 using SourceCode.Web.Api.Common.Caching;
 using SourceCode.Web.Api.Common.DataContexts;

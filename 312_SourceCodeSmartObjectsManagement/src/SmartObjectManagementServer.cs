@@ -58,6 +58,15 @@ namespace SourceCode.SmartObjects.Management
         }
 
         /// <summary>
+        /// The SmartObjects whose system or display name matches the search value, read from the
+        /// server's compact list.
+        /// </summary>
+        public SmartObjectExplorer GetSmartObjects(SearchProperty searchProperty, SearchOperator searchOperator, string value)
+        {
+            return ReadExplorer((string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetSmartObjects", searchProperty.ToString(), searchOperator.ToString(), value));
+        }
+
+        /// <summary>
         /// The definition XML of a SmartObject.
         /// </summary>
         public string GetSmartObjectDefinition(Guid guid)

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Http.Dependencies;
+using Autofac.Core.Lifetime;
 
 // Stand-in (see the project file): answers Web API's service requests from an Autofac lifetime
-// scope; a service the container doesn't hold is null, so Web API falls back to its own.
+// scope; a service the container doesn't hold is null, so Web API falls back to its own. Each
+// request's scope is tagged as the request scope, so registrations made InstancePerRequest resolve.
 namespace Autofac.Integration.WebApi
 {
     public class AutofacWebApiDependencyResolver : IDependencyResolver
@@ -35,7 +37,7 @@ namespace Autofac.Integration.WebApi
 
         public IDependencyScope BeginScope()
         {
-            return new AutofacWebApiDependencyResolver(_scope.BeginLifetimeScope());
+            return new AutofacWebApiDependencyResolver(_scope.BeginLifetimeScope(MatchingScopeLifetimeTags.RequestLifetimeScopeTag));
         }
 
         public void Dispose()

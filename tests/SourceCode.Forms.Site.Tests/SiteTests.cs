@@ -17,6 +17,32 @@ namespace SourceCode.Forms.Site.Tests
         [Fact]
         public void PageIsServedWithTheContentSecurityPolicy()
         {
+            Serve("ErrorPages/PageNotFound.aspx", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Contains("could not be found", body);
+                Assert.StartsWith("default-src *;", response.Headers["Content-Security-Policy"]);
+                Assert.EndsWith("; report-uri /designer/ContentSecurityPolicyReportHandler.ashx", response.Headers["Content-Security-Policy-Report-Only"]);
+            });
+        }
+
+        /// <summary>
+        /// The category dialog of the site opened for a new category: the category asked for becomes the new
+        /// one's parent, in the first category system.
+        /// </summary>
+        [Fact]
+        public void NewCategoryDialogTakesTheParentCategory()
+        {
+            Serve("Categories/CategoryDialogs.aspx?catid=5&action=new", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Contains("id=\"CategoryDialogPanel_ParentCategoryID\" type=\"hidden\" value=\"5\"", body);
+                Assert.Contains("id=\"CategoryDialogPanel_CategorySystemID\" type=\"hidden\" value=\"1\"", body);
+            });
+        }
+
+        private static void Serve(string path, Action<HttpWebResponse, string> check)
+        {
             string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../361_SourceCode/site"));
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -30,15 +56,12 @@ namespace SourceCode.Forms.Site.Tests
             try
             {
                 Assert.StartsWith("Listening on", server.StandardOutput.ReadLine());
-                var request = (HttpWebRequest)WebRequest.Create($"http://127.0.0.1:{port}/ErrorPages/PageNotFound.aspx");
+                var request = (HttpWebRequest)WebRequest.Create($"http://127.0.0.1:{port}/{path}");
                 request.Proxy = null;
                 using (var response = (HttpWebResponse)request.GetResponse())
                 using (var reader = new StreamReader(response.GetResponseStream()))
                 {
-                    Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-                    Assert.Contains("could not be found", reader.ReadToEnd());
-                    Assert.StartsWith("default-src *;", response.Headers["Content-Security-Policy"]);
-                    Assert.EndsWith("; report-uri /designer/ContentSecurityPolicyReportHandler.ashx", response.Headers["Content-Security-Policy-Report-Only"]);
+                    check(response, reader.ReadToEnd());
                 }
             }
             finally

@@ -2219,16 +2219,6 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 		}
 
 		/// <summary>
-		/// Obtains a LicenseManagementAPI to the webserver, does NOT cache or close the connection object.
-		/// </summary>
-		public static SourceCode.Hosting.Client.LicenseManagementAPI GetLicenseManager()
-		{
-			var client = new SourceCode.Hosting.Client.LicenseManagementAPI();
-			Connect(client);
-			return client;
-		}
-
-		/// <summary>
 		/// Obtains a SmartObjectClientServer to the webserver, does NOT cache the SmartObjectClientServer object.
 		/// </summary>
 		/// <returns>SmartObjectClientServer object or exception is thrown on authentication failure.</returns>

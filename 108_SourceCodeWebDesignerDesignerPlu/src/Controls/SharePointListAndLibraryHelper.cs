@@ -39,7 +39,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
     /// Endpoint behavior whose only job is to register the header inspector on the client runtime;
     /// the other members are left empty.
     /// </summary>
-    public class CustomHeaderBehavior : IEndpointBehavior
+    internal class CustomHeaderBehavior : IEndpointBehavior
     {
         string hostServerConnectionString = string.Empty;
         public CustomHeaderBehavior(string conString)

@@ -109,6 +109,25 @@ namespace SourceCode.Runtime.Services.Extensibility
 		/// <summary>
 		/// The jobs of a declaration that names no flags: all of them.
 		/// </summary>
-		Default = All
+		Default = All,
+
+		// The SharePoint runtime services (part 260) declare these jobs of theirs; no session reads
+		// them apart from the bits above.
+		Collation = 0x10000,
+		CollationDependent = 0x20000,
+		SchemaMonitor = 0x40000,
+		SchemaMonitorAlways = 0x80000,
+		GetOperations = 0x100000,
+		NameMatch = 0x200000,
+		FindRefs = 0x400000,
+		AllowChildTypes = 0x800000,
+		Complex = 0x1000000,
+		CheckDerivedConstraint = 0x2000000,
+		Type = 0x4000000,
+		Source = 0x8000000,
+		References = 0x10000000,
+		TypeSpecification = 0x20000000,
+		Definition = 0x40000000,
+		DefinitionTypeRef = 1 << 31
 	}
 }

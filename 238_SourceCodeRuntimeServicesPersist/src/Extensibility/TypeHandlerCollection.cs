@@ -46,7 +46,10 @@ namespace SourceCode.Runtime.Services.Extensibility
 
 		/// <summary>
 		/// Returns each handler that declares, for at least one of the given jobs, the item's type or
-		/// a type it derives from, the most derived first. Names and namespaces compare without case.
+		/// a type it derives from, the most derived first; handlers that take the items of a root
+		/// namespace alone come after those that name the type, so the first handler of a type that
+		/// several services share by namespace is the one that serves it. Names and namespaces
+		/// compare without case.
 		/// </summary>
 		public IEnumerable<T> SupportingTypedItemRef(ITypedItem item, HandlesTypeFlags flags)
 		{
@@ -54,13 +57,20 @@ namespace SourceCode.Runtime.Services.Extensibility
 				_declarations = ReadDeclarations().ToList();
 
 			var handlers = new List<T>();
+			var byNamespace = new List<T>();
 			for (var type = item; type != null; type = type is ComplexType ? ((ComplexType)type).BaseType : (type as TypeRef)?.BaseType)
 			{
 				foreach (var x in _declarations)
 				{
-					if ((x.Item3 & flags) != 0
-						&& (string.IsNullOrEmpty(x.Item1) ? RootNamespaceIs(type, x.Item2) : StringComparer.OrdinalIgnoreCase.Equals(x.Item1, type.Name)
-							&& StringComparer.OrdinalIgnoreCase.Equals(x.Item2, type.Namespace))
+					if ((x.Item3 & flags) == 0)
+						continue;
+					if (string.IsNullOrEmpty(x.Item1))
+					{
+						if (RootNamespaceIs(type, x.Item2) && !byNamespace.Contains(x.Item4.Value))
+							byNamespace.Add(x.Item4.Value);
+					}
+					else if (StringComparer.OrdinalIgnoreCase.Equals(x.Item1, type.Name)
+						&& StringComparer.OrdinalIgnoreCase.Equals(x.Item2, type.Namespace)
 						&& !handlers.Contains(x.Item4.Value))
 						handlers.Add(x.Item4.Value);
 				}
@@ -69,6 +79,7 @@ namespace SourceCode.Runtime.Services.Extensibility
 				if (type.Namespace != null && type.Name != null && _added.TryGetValue(Tuple.Create(type.Namespace, type.Name), out added) && !handlers.Contains(added))
 					handlers.Add(added);
 			}
+			handlers.AddRange(byNamespace.Where(x => !handlers.Contains(x)));
 			return handlers;
 		}
 

@@ -6,7 +6,6 @@ using SourceCode.ComponentModel.Services;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.Logging;
 using SourceCode.Runtime.Services.Extensibility;
-using SourceCode.Runtime.Services.SharePoint.Common;
 using SourceCode.Runtime.Services.SharePoint.Interfaces;
 using SourceCode.Runtime.Services.SharePoint.Objects;
 

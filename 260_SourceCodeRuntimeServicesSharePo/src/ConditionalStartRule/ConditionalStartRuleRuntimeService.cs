@@ -823,7 +823,7 @@ namespace SourceCode.Runtime.Services.SharePoint.ConditionalStartRule
       // (And) the result is "A And B"; for a single line "B" (And) it is "And B".
       foreach (ComplexType c in cFilterList)
       {
-        if ((LogicalOperator)Enum.Parse(typeof(LogicalOperator), c.Members.OfType<Property>().FirstOrDefault(x => x.Name.Equals(Helper.SmartObjectNames.PropertyCanonicalNames.LogicalOperator)).GetValue()).Equals(LogicalOperator.NotApplicable))
+        if (((LogicalOperator)Enum.Parse(typeof(LogicalOperator), c.Members.OfType<Property>().FirstOrDefault(x => x.Name.Equals(Helper.SmartObjectNames.PropertyCanonicalNames.LogicalOperator)).GetValue())).Equals(LogicalOperator.NotApplicable))
         {
           nameBuilder.Append(c.Members.OfType<Property>().FirstOrDefault(x => x.Name.Equals(Helper.SmartObjectNames.PropertyCanonicalNames.Name)).GetValue());
         }

@@ -29,6 +29,7 @@ using SourceCode.SmartObjects.Services.SharePoint15.Common;
 using SourceCode.SmartObjects.Services.SharePoint15.Common.Models;
 using SourceCode.Text.RegularExpressions;
 using Wildcard = SourceCode.Text.RegularExpressions.Wildcard;
+using Filter = SourceCode.SmartObjects.Client.Filters.Filter;
 
 namespace SourceCode.Runtime.Services.SharePoint.Data
 {
@@ -1368,7 +1369,7 @@ namespace SourceCode.Runtime.Services.SharePoint.Data
                 return _cacheManagement.FieldMetaData[fieldKey];
             }
 
-            foreach (var objectElementNames in trueObject)
+            foreach (KeyValuePair<string, object> objectElementNames in trueObject)
             {
                 // Keys are stored uppercased. Two JSON keys that differ only in case collide, and
                 // the Add throws.
@@ -2214,7 +2215,7 @@ namespace SourceCode.Runtime.Services.SharePoint.Data
                     {
                         // The stored rule must be well-formed XML.
                         XElement conditionalStartRule = XElement.Parse(properties["ConditionalStartRule"].Value);
-                        wf_event.ConditionalStartRule = ConditionalStartRule.Parse(conditionalStartRule);
+                        wf_event.ConditionalStartRule = SourceCode.SharePoint15.WorkflowIntegration.Objects.ConditionalStartRules.ConditionalStartRule.Parse(conditionalStartRule);
                     }
                 }
             }

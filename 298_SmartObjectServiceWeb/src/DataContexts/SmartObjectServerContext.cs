@@ -10,7 +10,7 @@ using SmartObjectService.Web.Extensions;
 using SmartObjectService.Web.Models;
 using SmartObjectService.Web.OData;
 using SmartObjectService.Web.Properties;
-using SourceCode.Forms.AppFramework;
+using SourceCode.Forms.Controls.Web.Utilities;
 using SourceCode.SmartObjects.Client;
 using SourceCode.SmartObjects.Management;
 using SourceCode.Web.Api.Common.DataContexts;
@@ -323,7 +323,7 @@ namespace SmartObjectService.Web.DataContexts
                     // Throws if orderByField is not a return property of the method. Adding to
                     // OrderBy changes the method definition on this SmartObject instance.
                     smo.ListMethods[methodName].OrderBy.Add(smo.ListMethods[methodName].ReturnProperties[orderByField],
-                                                  OrderByDirection.Asc);
+                                                  OrderByDirection.ASC);
                 }
 
                 using (var reader = ExecuteListReader(smo))
@@ -372,7 +372,7 @@ namespace SmartObjectService.Web.DataContexts
         {
             // Unlike the other overloads, this search applies neither the IsEnabled check nor the
             // publish filter.
-            return GetSmartObjects(s => s.GetSmartObjects(SearchProperty.Name, SearchOperator.Like, searchTerm))
+            return GetSmartObjects(s => s.GetSmartObjects(SearchProperty.SystemName, SearchOperator.StartsWith, searchTerm))
                 .Select(SmartObjectFacade.Create);
         }
 
@@ -415,12 +415,12 @@ namespace SmartObjectService.Web.DataContexts
             {
                 var ms = GetManagementServer();
                 var sos = getSmartObjectsFunction(ms);
-                if (sos?.SmartObjectList == null || !sos.SmartObjectList.Any())
+                if (sos?.SmartObjects == null || !sos.SmartObjects.Any())
                 {
                     return Enumerable.Empty<SmartObject>();
                 }
 
-                var list = sos.SmartObjectList.ToList();
+                var list = sos.SmartObjects.ToList();
                 var cs = GetClientServer();
                 cs.UseSmartObjectCaching = false;
 

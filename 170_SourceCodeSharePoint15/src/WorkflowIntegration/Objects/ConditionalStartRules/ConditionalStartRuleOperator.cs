@@ -18,7 +18,12 @@ namespace SourceCode.SharePoint15.WorkflowIntegration.Objects.ConditionalStartRu
         /// <summary>
         /// Or
         /// </summary>
-        Or
+        Or,
+
+        /// <summary>
+        /// No operator joins the condition to the next.
+        /// </summary>
+        NotApplicable
     }
 
     /// <summary>

@@ -74,7 +74,7 @@ namespace SourceCode.Forms.Categories
                         SourceCode.Categories.Client.Category cat;
                         // Loads only this category through an explorer on system 1. A catid that
                         // does not resolve makes the next lines throw.
-                        cat = SourceCode.Forms.AppFramework.ConnectionClass.GetCategoryClient().GetCategoryExplorer(1, false, new System.Collections.Generic.List<int>() { catid }, false).Categories.GetCategoryById(catid);
+                        cat = ConnectionClass.GetCategoryClient().GetCategoryExplorer(1, false, new System.Collections.Generic.List<int>() { catid }, false).Categories.GetCategoryById(catid);
 
                         CategoryID.Value = catid.ToString();
                         CategoryName.Value = cat.Metadata.DisplayName;
