@@ -23,6 +23,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Exchange.SendMeetingRequest
     using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
     using SourceCode.WebDesigner.DesignerPlugin.General.Helpers;
     using SourceCode.WebDesigner.DesignerPlugin.General.Validation;
+    using DateTimePickerControl = SourceCode.WebDesigner.DesignerPlugin.General.Controls.DateTimePickerControl;
 
     /// <summary>
     /// Wizard page holding the meeting request details.

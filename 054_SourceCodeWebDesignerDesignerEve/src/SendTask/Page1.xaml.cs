@@ -11,6 +11,7 @@ using System.Windows.Media.Animation;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
 using System.Xml.Linq;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
+using DateTimePickerControl = SourceCode.WebDesigner.DesignerPlugin.General.Controls.DateTimePickerControl;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using SourceCode.WebDesigner.DesignerPlugin.General.Helpers;
 using SourceCode.WebDesigner.DesignerPlugin.General.Validation;

@@ -19,7 +19,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Exchange.SendTask
 	/// Wizard page that edits the Body and BodyAsHtml entries of the event properties held by
 	/// Page1, and forwards field drags onto the email editor.
 	/// </summary>
-	public class Page2 : UserControl, IEventWizardControl, IDragDrop
+	public class Page2 : UserControl, IWizardControl, IEventWizardControl, IDragDrop
 	{
 		#region Fields
 

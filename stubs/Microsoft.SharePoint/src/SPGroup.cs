@@ -7,7 +7,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A group of a site collection with its users.
     /// </summary>
-    public class SPGroup
+    public class SPGroup : SPPrincipal
     {
         public SPGroup(string name)
         {
@@ -18,6 +18,9 @@ namespace Microsoft.SharePoint
         public string Name { get; private set; }
 
         public SPUserCollection Users { get; private set; }
+
+        /// <summary>The permission levels the group is assigned on the webs.</summary>
+        public System.Collections.Generic.List<SPRoleDefinition> Roles { get; } = new System.Collections.Generic.List<SPRoleDefinition>();
 
         /// <summary>
         /// Whether the user this process runs as is a member.

@@ -5,7 +5,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A user of a site collection.
     /// </summary>
-    public class SPUser
+    public class SPUser : SPPrincipal
     {
         public SPUser(string loginName, string name)
         {
@@ -17,10 +17,17 @@ namespace Microsoft.SharePoint
 
         public bool IsDomainGroup { get; set; }
 
+        public bool IsSiteAdmin { get; set; }
+
         public string LoginName { get; private set; }
 
         public string Name { get; private set; }
 
         public SPUserToken UserToken { get; internal set; }
+
+        /// <summary>The user is held in memory, so there is nothing to write back.</summary>
+        public void Update()
+        {
+        }
     }
 }

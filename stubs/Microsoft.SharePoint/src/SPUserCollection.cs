@@ -30,6 +30,18 @@ namespace Microsoft.SharePoint
             return user;
         }
 
+        /// <summary>The user with the login name; null when there is none.</summary>
+        public SPUser this[string loginName]
+        {
+            get { return Find(loginName); }
+        }
+
+        public void Add(string loginName, string email, string name, string notes)
+        {
+            if (Find(loginName) == null)
+                Add(new SPUser(loginName, name) { ID = _users.Count + 1 });
+        }
+
         internal SPUser Find(string loginName)
         {
             return _users.Find(u => string.Equals(u.LoginName, loginName, StringComparison.OrdinalIgnoreCase));

@@ -105,6 +105,48 @@ namespace Microsoft.SharePoint
             get { return Site.Users; }
         }
 
+        public SPUserCollection AllUsers
+        {
+            get { return Site.Users; }
+        }
+
+        /// <summary>The user this process runs as.</summary>
+        public SPUser CurrentUser
+        {
+            get { return EnsureUser(Environment.UserDomainName + "\\" + Environment.UserName); }
+        }
+
+        /// <summary>The users of the web: here those of its site collection.</summary>
+        public SPUserCollection Users
+        {
+            get { return Site.Users; }
+        }
+
+        public SPRoleDefinitionCollection RoleDefinitions { get; } = new SPRoleDefinitionCollection();
+
+        public SPRoleAssignmentCollection RoleAssignments { get; } = new SPRoleAssignmentCollection();
+
+        /// <summary>
+        /// Whether the user, or a group that holds the user, is assigned a permission level that
+        /// grants all the rights asked.
+        /// </summary>
+        public bool DoesUserHavePermissions(string login, SPBasePermissions permissionMask)
+        {
+            foreach (SPRoleAssignment assignment in RoleAssignments.Assignments)
+            {
+                SPUser user = assignment.Member as SPUser;
+                SPGroup group = assignment.Member as SPGroup;
+                bool holdsUser = user != null ? string.Equals(user.LoginName, login, StringComparison.OrdinalIgnoreCase) : group.Users.Find(login) != null;
+                if (!holdsUser) continue;
+                foreach (SPRoleDefinition definition in assignment.RoleDefinitionBindings.Definitions)
+                {
+                    if ((definition.BasePermissions & permissionMask) == permissionMask)
+                        return true;
+                }
+            }
+            return false;
+        }
+
         /// <summary>
         /// The user with the login name, added to the site collection first if needed.
         /// </summary>

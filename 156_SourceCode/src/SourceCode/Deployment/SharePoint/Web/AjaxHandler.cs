@@ -8,6 +8,7 @@ namespace SourceCode.Deployment.SharePoint.Web
 	using Newtonsoft.Json;
 	using Newtonsoft.Json.Linq;
 	using SourceCode.Forms.Controls.Web.SDK.Attributes;
+	using SourceCode.Forms.Controls.Web.Utilities;
 	using SourceCode.Hosting.Client.BaseAPI;
 	using SourceCode.SmartObjects.Client;
 

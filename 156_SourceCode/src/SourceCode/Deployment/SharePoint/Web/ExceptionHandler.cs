@@ -5,6 +5,7 @@ using System.Text;
 using System.Web;
 using System.Xml;
 using SourceCode.Deployment.SharePoint.Web.Properties;
+using SourceCode.Forms.Management;
 using SourceCode.Forms.Utilities;
 using SourceCode.SmartObjects.Client;
 
@@ -19,6 +20,14 @@ namespace SourceCode.Deployment.SharePoint.Web
         #region Static Methods
 
         private static readonly object lockObject = new object();
+
+        /// <summary>
+        /// Parses the exception, with no display message.
+        /// </summary>
+        internal static string ParseException(Exception exception)
+        {
+            return ParseException(exception, null);
+        }
 
         /// <summary>
         /// Parses the exception.
