@@ -34,7 +34,7 @@ namespace SourceCode.WebDesigner.Services.Tests
             string cookie = _host.Engine.GetSessionManagerContext().StartSession("127.0.0.1");
             var client = new BeltaTiaManagementClient { Connection = new Wire((type, method, args) => broker.SessionMarshal(type, method, args, cookie)) };
             // The framework call reaches the host server's broker, which finds no designer server
-            // hosted: it waits for the process data service (see the README).
+            // hosted: this host's configuration lists none.
             var missing = Assert.Throws<SCException>(() => client.SaveProcessData(FrameworkMethodInfoConstants.Hosts.SmartForms, "K2:ann", 0, Guid.NewGuid().ToString(), "Leave", "{}", 1, 2, 0, 0, null));
             Assert.Equal("SourceCode.Designer.Runtime.BeltaTiaHostedServer is not hosted (TypeNotFound).", missing.Message);
         }
