@@ -19,6 +19,10 @@ namespace SourceCode.Data
 		/// <summary>The transparent (default) semantic: same as <see cref="Required"/>.</summary>
 		Default = Required,
 		/// <summary>No other semantic asked for: the default, <see cref="Required"/>.</summary>
-		None = Required
+		None = Required,
+		// The names the SmartBox broker gives these options.
+		CreateOrparticipate = Required,
+		CreateNew = RequiresNew,
+		TransactionRequired = Required
 	}
 }

@@ -284,6 +284,14 @@ namespace SourceCode.Data
 
         #endregion Constructors
 
+        /// <summary>
+        /// Creates a command that runs on this instance, in its transaction when one is open.
+        /// </summary>
+        public DacClient.DacCommand CreateCommand(string query = null, CommandType commandType = CommandType.Text)
+        {
+            return new DacClient.DacCommand(this, query, commandType);
+        }
+
         #region Dispose
 
         /// <summary>

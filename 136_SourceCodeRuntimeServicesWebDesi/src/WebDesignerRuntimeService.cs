@@ -1927,9 +1927,9 @@ namespace SourceCode.Runtime.Services.WebDesigner
                 // If no Active Directory change was already recorded, every variable on the item
                 // is added as an unchanged Active Directory entry. Old and new hold the same
                 // value, so the resolver still writes the current value into the XML.
-                if (ct != null && ct.Model != null && !changes.ContainsChange(Change.ChangeType.ActiveDirectory) && ct.Members.OfType<Variable>().Any())
+                if (ct != null && ct.Model != null && !changes.ContainsChange(Change.ChangeType.ActiveDirectory) && ct.Members.OfType<SourceCode.ComponentModel.Variable>().Any())
                 {
-                    foreach (Variable item in ct.Members.OfType<Variable>())
+                    foreach (SourceCode.ComponentModel.Variable item in ct.Members.OfType<SourceCode.ComponentModel.Variable>())
                     {
                         PropertyChangeObject(ct, item.Name, item.Namespace, changes);
                     }
@@ -2956,7 +2956,7 @@ namespace SourceCode.Runtime.Services.WebDesigner
                     }
                 }
 
-                newCT.Flags |= SourceCode.ComponentModel.ComplexTypeFlags.WeavesContents;
+                newCT.Flags |= ComplexTypeFlags.WeavesContents;
             }
             result.Result = newCT;
             return result;

@@ -33,6 +33,10 @@ namespace SourceCode.ComponentModel
         Visible = 64,
         Optional = 128,
         IsRequired = 256,
-        Content = 512
+        Content = 512,
+        // The names the web designer runtime service (part 136) gives its markings.
+        SettableGetSet = ReadWrite,
+        Abstract = 1024,
+        End = 2048
     }
 }

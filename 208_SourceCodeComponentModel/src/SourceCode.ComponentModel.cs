@@ -110,6 +110,14 @@ namespace SourceCode.ComponentModel {
             FileContent = 6,
             
             Formatting = 7,
+            // The names the web designer runtime service (part 136) gives these changes, and two of
+            // its own.
+            Create = Insert,
+            ItemDelete = Remove,
+            ArrayElementChange = Replace,
+            ArrayElementMove = Move,
+            None = 8,
+            NestedItemDelete = 9,
         }
         
         /// <summary>
@@ -720,6 +728,9 @@ namespace SourceCode.ComponentModel {
         Memo = 30,
         LongText = Memo,
         Any = 31,
+        // The names the web designer runtime service (part 136) gives a yes/no and a 64-bit value.
+        Bit = Boolean,
+        Long = Int64,
     }
 
     /// <summary>
@@ -917,6 +928,11 @@ namespace SourceCode.ComponentModel {
         /// What a cache keeps of an item unless told otherwise: its members and references.
         /// </summary>
         Default = Members | References,
+        // The web designer runtime service (part 136): a process with its ID property, with its
+        // references, and with its annotations.
+        SingleLife = Properties,
+        Completelife = References,
+        IncludeAnnotations = 4,
     }
 
     /// <summary>
@@ -942,6 +958,10 @@ namespace SourceCode.ComponentModel {
         Variable,
         VariableReference,
         ModelReference,
+        // The names the web designer runtime service (part 136) gives these kinds.
+        TypeRef = TypeReference,
+        PropertyRef = PropertyReference,
+        ValueRef = ValueReference,
     }
     
     public enum MemberScope {
@@ -1020,7 +1040,9 @@ namespace SourceCode.ComponentModel {
         TypeName = 64,
         Name = TypeName,
         Kind = 128,
-        Include = 256
+        Include = 256,
+        // The web designer runtime service (part 136) looks a type up with no further options.
+        Default = None
     }
 
     /// <summary>

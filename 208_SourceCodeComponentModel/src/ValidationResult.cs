@@ -37,6 +37,12 @@ namespace SourceCode.ComponentModel
 			_type = type;
 		}
 
+		// The web designer runtime service (part 136) gives its code as a long.
+		public ValidationResult(ITypedItem source, long code, string message, ValidationResultType type)
+			: this(source, (int)code, message, type)
+		{
+		}
+
 		public ValidationResult(ITypedItem source, Exception exception)
 			: this(source, StandardValidationCodes.General, exception.Message, ValidationResultType.Error)
 		{

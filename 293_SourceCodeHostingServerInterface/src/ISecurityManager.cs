@@ -234,6 +234,8 @@ namespace SourceCode.Hosting.Server.Interfaces
         
         object GetOAuthExtension(string extensionName);
         string GetHostServerConfigurationValue(string variableToken);
+        void SetHostServerConfigurationValue(string variableToken, string variableValue, bool encrypted);
+        void DeleteHostServerConfigurationValue(string variableToken);
 
         #endregion
 

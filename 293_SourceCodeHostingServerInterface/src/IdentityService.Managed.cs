@@ -123,6 +123,9 @@ namespace SourceCode.Hosting.Server.Interfaces
         IncludeMembers = Recursive,
         IncludeNestedMembers = Recursive,
         IncludeIgnoreProviderName = None,
+        // Names of the feature settings broker: users only, disabled identities left out (the default).
+        FindUsers = Users,
+        FilterDisabled = None,
         Ascending = None,
         Descending = None
     }

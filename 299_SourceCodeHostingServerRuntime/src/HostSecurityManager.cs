@@ -689,6 +689,22 @@ namespace SourceCode.Hosting.Server.Runtime
 			return AsString(ExecuteScalar("SELECT [VariableValue] FROM [Configuration] WHERE [VariableToken] = @Token", "@Token", variableToken));
 		}
 
+		/// <summary>
+		/// Writes a value of the host server's [Configuration] table, adding the row when it is not there.
+		/// Host server encryption is not available here (UseHostServerEncryption), so the value is stored
+		/// as given, the form GetHostServerConfigurationValue reads.
+		/// </summary>
+		public virtual void SetHostServerConfigurationValue(string variableToken, string variableValue, bool encrypted)
+		{
+			ExecuteNonQuery("UPDATE [Configuration] SET [VariableValue] = @Value WHERE [VariableToken] = @Token IF @@ROWCOUNT = 0 INSERT INTO [Configuration] ([VariableToken], [VariableValue]) VALUES (@Token, @Value)",
+				"@Token", variableToken, "@Value", variableValue);
+		}
+
+		public virtual void DeleteHostServerConfigurationValue(string variableToken)
+		{
+			ExecuteNonQuery("DELETE FROM [Configuration] WHERE [VariableToken] = @Token", "@Token", variableToken);
+		}
+
 		public virtual IDictionary<string, string> GetProductVersionsForAutoDiscover()
 		{
 			Dictionary<string, string> versions = new Dictionary<string, string>();

@@ -600,6 +600,8 @@ namespace SourceCode.SmartObjects.Services.SmartBox
 	enum DatabaseType
 		{
 		/// <summary>Integration with Microsoft's MSSQL. This is the default database for SQL.</summary>
-		SQL, MySQL
+		SQL, MySQL,
+		/// <summary>The names the service and the definition store give SQL.</summary>
+		Sql = SQL, SqlDatabase = SQL
 		}
 	}

@@ -73,6 +73,14 @@ namespace SourceCode.SmartObjects.Services.SmartBox
 
 
         /// <summary>
+        /// The method-level and error-level messages of an error that takes no parameters.
+        /// </summary>
+        internal static string GetErrorMessage(string methodName, string errorName)
+        {
+            return GetErrorMessage(methodName, errorName, null);
+        }
+
+        /// <summary>
         /// Unlike the overload above, this one has no fallback for a missing resource. With
         /// parameters, string.Format gets a null template and throws.
         /// </summary>

@@ -12,6 +12,7 @@ namespace SourceCode.Data.DacClient
     public sealed class DacCommand : IDisposable
     {
         private readonly DacSettings _settings;
+        private readonly bool _ownsDac = true;
         private Dac _dac;
 
         internal DacCommand(DacSettings settings, string commandText, CommandType commandType)
@@ -25,13 +26,24 @@ namespace SourceCode.Data.DacClient
             this.Parameters = new DacParameterCollection();
         }
 
+        // A command that a Dac creates runs on that Dac (and so in its transaction), which it
+        // leaves open.
+        internal DacCommand(Dac dac, string commandText, CommandType commandType)
+        {
+            _dac = dac ?? throw new ArgumentNullException(nameof(dac));
+            _ownsDac = false;
+            this.CommandText = commandText;
+            this.CommandType = commandType;
+            this.Parameters = new DacParameterCollection();
+        }
+
         public string CommandText { get; set; }
 
         public CommandType CommandType { get; set; }
 
         public DacParameterCollection Parameters { get; private set; }
 
-        private Dac Dac
+        public Dac Dac
         {
             get { return _dac ?? (_dac = _settings.Create()); }
         }
@@ -68,8 +80,11 @@ namespace SourceCode.Data.DacClient
 
         public void Dispose()
         {
-            _dac?.Dispose();
-            _dac = null;
+            if (_ownsDac)
+            {
+                _dac?.Dispose();
+                _dac = null;
+            }
         }
     }
 }

@@ -2,6 +2,8 @@ namespace SourceCode.Data.DacClient
 {
     using System;
     using System.Collections.Generic;
+    using System.Data.SqlClient;
+    using System.Linq;
 
     /// <summary>
     /// The parameters of a <see cref="DacCommand"/>, also filled on their own and then added to a
@@ -29,6 +31,11 @@ namespace SourceCode.Data.DacClient
                 values.Add(parameter.Value);
             }
             return values;
+        }
+
+        public SqlParameter[] ToSqlParameterCollection()
+        {
+            return this.Select(p => new SqlParameter(p.ParameterName, p.Value ?? DBNull.Value)).ToArray();
         }
 
         public void Dispose()

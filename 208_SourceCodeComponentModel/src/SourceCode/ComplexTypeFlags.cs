@@ -87,5 +87,7 @@ namespace SourceCode
         CustomUI = 0x10000000,
         Root = 0x20000000,
         RootTypeDefinition = Root,
+        // The marking the web designer runtime service (part 136) gives the process types it weaves.
+        WeavesContents = 0x40000000,
     }
 }

@@ -14,6 +14,8 @@ namespace SourceCode
         /// those it uses directly.
         /// </summary>
         UsedByTheDefinition = ItemsUsedByCurrentItem,
-        DirectlyUsedByTheDefinition = 3
+        DirectlyUsedByTheDefinition = 3,
+        // The web designer runtime service (part 136): one particular item or section only.
+        Explicit = 4
     }
 }

@@ -7,6 +7,10 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
 	{
 		Create,
 		Update,
-		Delete
+		Delete,
+		// The names the SmartBox broker gives these requests.
+		CreateType = Create,
+		UpdateType = Update,
+		DeleteType = Delete
 	}
 }

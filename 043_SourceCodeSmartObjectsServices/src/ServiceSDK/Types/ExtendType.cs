@@ -12,6 +12,13 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
 		Default,
 		// A property a template lists but that takes no value, as a workflow broker's start
 		// inputs and returns.
-		ReadOnly
+		ReadOnly,
+		// The kinds of property that the SmartBox broker's extend methods take, return and require.
+		Text,
+		Number,
+		Guid,
+		Image,
+		AutoNumber,
+		UniqueIdentifier
 	}
 }

@@ -16,6 +16,12 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
 		Create,
 		Save,
 		// Last, so the numbers of the others stay.
-		MetaData
+		MetaData,
+		// The names the SmartBox broker gives these methods.
+		create = Create,
+		read = Read,
+		update = Update,
+		delete = Delete,
+		list = List
 	}
 }

@@ -41,6 +41,18 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
         // values.
         Direction,
         // A money amount, as the Azure Active Directory broker reads it.
-        Price
+        Price,
+        // The reference types the SmartBox broker stores as unique identifiers, and its auto guid.
+        // AutonumberGuid stays a value of its own: as another name of AutoGuid it would change
+        // the name written for AutoGuid.
+        ListView,
+        SmartObject,
+        AutonumberGuid,
+        // A single character, which the workflow reporting filter quotes like text.
+        Char,
+        // The SmartBox broker's names for these types. Keep them last: a member declared after
+        // them would take their value plus one.
+        AutoNumber = Autonumber,
+        GUID = Guid
     }
 }

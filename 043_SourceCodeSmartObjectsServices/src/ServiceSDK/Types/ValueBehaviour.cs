@@ -39,6 +39,15 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
         // The names the Azure Active Directory broker gives these behaviours.
         User = None,
         DoNotClear = Unchanged,
-        SetNull = Empty
+        SetNull = Empty,
+        // The behaviours the SmartBox broker reads: NULL is Null; the others are its own. Keep
+        // NULL last: a member declared after it would take its value plus one.
+        // Default follows Omit, not the aliases above.
+        Default = Omit + 1,
+        Ignore,
+        Remove,
+        Reset,
+        Replace,
+        NULL = Null
     }
 }

@@ -83,5 +83,8 @@ namespace SourceCode.Text.RegularExpressions
 		Legacy = 65536,
 		NameMatch = 131072,
 		Everything = 262144,
+		// Markings the web designer runtime service (part 136) gives, which the matching does not read.
+		Cultured = 524288,
+		ExplicitWildcard = 1048576,
 	}
 }
