@@ -14,7 +14,6 @@ using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using static Sourcecode.WebDesigner.Designer.Page;
-using Page = Sourcecode.WebDesigner.Designer.Page;
 using DragDrop = Sourcecode.WebDesigner.Designer.DragDrop;
 
 namespace SourceCode.WebDesigner.Designer.Events.CRM
@@ -283,7 +282,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CRM
             _page1 = (AddEntityReferencePage1)eventWizardPages[0];
         }
 
-        public override void InitializeBaseCrmItem(Process process, Activity activity)
+        public override void InitializeBaseCrmItem(SourceCode.WebDesigner.Designer.ObjectModel.Process process, Activity activity)
         {
             txtReferencedItem.TypeOnly();
             lblReferenceItem.Text = Resource.ReferenceItem;

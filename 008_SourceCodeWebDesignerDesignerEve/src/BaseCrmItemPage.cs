@@ -9,13 +9,13 @@ using SourceCode.WebDesigner.Designer.Events.CRM.Service;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using static Sourcecode.WebDesigner.Designer.Page;
-using SourceCode.WebDesigner.Designer.WizardContainer;
+using static Sourcecode.WebDesigner.Designer.WizardContainer;
 using System.ServiceModel;
 
 namespace SourceCode.WebDesigner.Designer.Events.CRM
 {
     //abstract class to inherit from by all EventWizard pages.
-    public abstract class BaseCrmItemPage : UserControl, Designer.MVC.IWizardControl, Designer.MVC.IEventWizardControl, IDisposable, Designer.DragDrop.IDragDrop
+    public abstract class BaseCrmItemPage : UserControl, Sourcecode.WebDesigner.Designer.MVC.IWizardControl, Sourcecode.WebDesigner.Designer.MVC.IEventWizardControl, IDisposable, Sourcecode.WebDesigner.Designer.DragDrop.IDragDrop
     {
         /// <summary>
         /// Caches the IsInCrm answer; the flag below records that the input document has already
@@ -26,7 +26,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CRM
 
         internal bool IsLoading { get; set; }
         internal bool WindowClosed { get; set; }
-        internal Designer.WizardContainer.WizardContainer CurrentWizardContainer { get; set; }
+        internal Sourcecode.WebDesigner.Designer.WizardContainer CurrentWizardContainer { get; set; }
 
         private XDocument _docInputXML;
         internal XDocument DocInputXML
@@ -127,7 +127,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CRM
             return true;
         }
 
-        public void SetWizardContainer(Designer.WizardContainer.WizardContainer wizardContainer)
+        public void SetWizardContainer(Sourcecode.WebDesigner.Designer.WizardContainer wizardContainer)
         {
             CurrentWizardContainer = wizardContainer;
         }
@@ -248,14 +248,14 @@ namespace SourceCode.WebDesigner.Designer.Events.CRM
             CheckSdkInstallation();
         }
 
-        public virtual void SetPages(List<Designer.MVC.IWizardControl> eventWizardPages)
+        public virtual void SetPages(List<Sourcecode.WebDesigner.Designer.MVC.IWizardControl> eventWizardPages)
         {
         }
 
         public virtual void OnDragLeave(object dragdata, MouseEventArgs e)
         {
         }
-        public virtual Designer.DragDrop.IDragDrop OnDragOver(object dragData, MouseEventArgs e)
+        public virtual Sourcecode.WebDesigner.Designer.DragDrop.IDragDrop OnDragOver(object dragData, MouseEventArgs e)
         {
             return null;
         }
@@ -380,7 +380,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CRM
             EndpointAddress endpointAddress = null;
 
             //--Get the url to the WebService.asmx Assembly.xxx file
-            url = MainApplication.MainApplication.SelectSingleNode(this.XDocEventData.Root, "Event/EventPageDetails/WebServiceURL").Value.ToString();
+            url = Sourcecode.WebDesigner.Designer.MainApplication.SelectSingleNode(this.XDocEventData.Root, "Event/EventPageDetails/WebServiceURL").Value.ToString();
 
             // A relative address is prefixed with the application root; a case-insensitive check
             // for a leading "http" also matches "https".

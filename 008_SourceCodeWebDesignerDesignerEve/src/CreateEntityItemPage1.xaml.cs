@@ -8,8 +8,6 @@ using SourceCode.WebDesigner.Designer.Events.CRM.Service;
 using SourceCode.WebDesigner.Designer.Events.CRM.Controls;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using static Sourcecode.WebDesigner.Designer.Page;
-using SourceCode.WebDesigner.Designer.ObjectModel.XRef;
-using SourceCode.WebDesigner.Designer.ObjectModel.XRef.Collections;
 using SourceCode.WebDesigner.Designer;
 using System.Windows;
 using Sourcecode.WebDesigner.Designer;

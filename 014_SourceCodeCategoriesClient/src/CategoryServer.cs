@@ -2149,7 +2149,7 @@ namespace SourceCode.Categories.Client
         {
             string xmlFormattedByte;
             // xmlFormattedByte = xml format byte array
-            xmlFormattedByte = (string)RemoteSessionCall(CategoryServerRuntime, "GetObjectsByCategoryId", category.CategoryManager.SystemId, category.Id, dataType);
+            xmlFormattedByte = (string)RemoteSessionCall(CategoryServerRuntime, "GetObjectsByCategoryId", category.CategoryManager.SystemId, category.Id, ServerName(dataType));
             XmlDocument doc = new XmlDocument();
 
             using (StringReader responseStringReader = new StringReader(xmlFormattedByte))
@@ -2388,7 +2388,13 @@ namespace SourceCode.Categories.Client
             // The names the forms utilities and the web designer's deployment look their objects up by; each is sent
             // under the name of the type it stands for (ServerName), as the forms, views, style profiles, SmartObjects
             // and processes are linked.
-            FormID, ViewId, ObjectId, StyleProfileId, ProcessInstanceId, LinkId, kprx, Processes
+            FormID, ViewId, ObjectId, StyleProfileId, ProcessInstanceId, LinkId, kprx, Processes,
+
+            // A SmartObject's guid, as the web designer's forms framework lists the SmartObjects of a category.
+            ObjectGuid,
+
+            // The forms of a category, as the web designer's SharePoint forms framework asks for them (sent as Form).
+            Forms
         }
 
         /// <summary>
@@ -2399,7 +2405,8 @@ namespace SourceCode.Categories.Client
         {
             switch (dataTypeName)
             {
-                case nameof(dataType.FormID): return nameof(dataType.Form);
+                case nameof(dataType.FormID):
+                case nameof(dataType.Forms): return nameof(dataType.Form);
                 case nameof(dataType.ViewId): return nameof(dataType.View);
                 case nameof(dataType.ObjectId): return nameof(dataType.SmartObject);
                 case nameof(dataType.StyleProfileId): return nameof(dataType.StyleProfile);

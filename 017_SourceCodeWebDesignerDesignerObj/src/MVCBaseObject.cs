@@ -249,6 +249,7 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
                 case ValidationTypes.Moderate:
                 case ValidationTypes.SpecialCharacters:
                 case ValidationTypes.FileFolderNames:
+                case ValidationTypes.Path:
                     invalidCharacters = ModerateInvalidCharacters;
                     break;
                 case ValidationTypes.Simple:

@@ -44,5 +44,7 @@ public enum ValidationTypes
   ProcessName = 4096,
   SoftcoText = 8192,
   NameOnly = 16384,
-  Outcome = 32768
+  Outcome = 32768,
+  /// <summary>A project path: checked as file and folder names.</summary>
+  Path = 65536
 }

@@ -32,6 +32,14 @@ namespace SourceCode.Forms.Authoring
         }
 
         /// <summary>
+        /// Creates an item that shows the view with the given Guid.
+        /// </summary>
+        public AreaItem(Guid viewGuid)
+        {
+            _viewGuid = viewGuid;
+        }
+
+        /// <summary>
         /// Creates an item that shows the given view.
         /// </summary>
         public AreaItem(View view)

@@ -17,6 +17,16 @@ namespace SourceCode.Forms.Authoring
 
         private List<string[]> _extendedAttributes;
 
+        private ValidationResult _validation;
+
+        /// <summary>
+        /// Gets the result the dependency analysis left on this object; created on first read.
+        /// </summary>
+        public ValidationResult Validation
+        {
+            get { return _validation ?? (_validation = new ValidationResult(this)); }
+        }
+
         /// <summary>
         /// Gets the authoring object that contains this one, or null.
         /// </summary>

@@ -123,14 +123,22 @@ namespace SourceCode.Forms.Authoring
         Object,
         Process,
         WorklistItem,
-        SmartObject
+        SmartObject,
+        // Names the forms runtime service (part 251) gives, each with its own value.
+        DataView = 4,
+        StaticData = 5,
+        Data = 6,
     }
     public enum ViewType
     {
         Capture,
         List,
         Content,
-        CaptureList
+        CaptureList,
+        Form,
+        Workflow,
+        Default,
+        Context
     }
 }
 namespace SourceCode.Forms.Authoring.Eventing
@@ -142,7 +150,8 @@ namespace SourceCode.Forms.Authoring.Eventing
         Single,
         Parallel,
         Local,
-        Sync
+        Sync,
+        Always
     }
     /// <summary>
     /// Values are implicit from All = 0 to Unselected = 9; adding a member anywhere but the end
@@ -213,7 +222,19 @@ namespace SourceCode.Forms.Authoring.Eventing
         ViewParameter,
         View,
         Workflow,
-        Folder
+        Folder,
+        SetProperty,
+        SessionContext,
+        Label,
+        SmartObject,
+        // Names the forms runtime service (part 251) gives, each with its own value.
+        CallSmartObjectMethod = 50,
+        FormLifeCycle = 51,
+        InitiateProcess = 52,
+        OpnF = 53,
+        OprF = 54,
+        Srv = 55,
+        UpdateSmartObject = 56,
     }
     /// <summary>
     /// Numbering starts at 1, so a default EventSourceType of 0 matches no member.
@@ -228,7 +249,10 @@ namespace SourceCode.Forms.Authoring.Eventing
         Rule = 6,
         Parameter,
         Parent,
-        System
+        System,
+        // Names the forms runtime service (part 251) gives, each with its own value.
+        InputParameter = 10,
+        OutputParameter = 11,
     }
     public enum EventType
     {
@@ -242,7 +266,10 @@ namespace SourceCode.Forms.Authoring.Eventing
         Standard,
         State,
         Unknown,
-        Submit
+        Submit,
+        Form,
+        // Names the forms runtime service (part 251) gives, each with its own value.
+        Control = 12,
     }
     public enum HandlerType
     {
@@ -340,7 +367,22 @@ namespace SourceCode.Forms.Authoring.Eventing
         ServerMethod,
         CurrentWorkflowActivity,
         Load,
-        ActionParameter
+        ActionParameter,
+        // Names the forms runtime service (part 251) gives, each with its own value.
+        Com = 62,
+        Data = 63,
+        DtLc = 64,
+        Entity = 65,
+        Environment = 66,
+        Inst = 67,
+        Path = 68,
+        Prm = 69,
+        PrmC = 70,
+        Prop = 71,
+        Reference = 72,
+        Str = 73,
+        XO = 74,
+        XOP = 75,
     }
     /// <summary>
     /// Shares numbering with MappingSourceType, but MailProperty, MessageProperty and
@@ -385,7 +427,20 @@ namespace SourceCode.Forms.Authoring.Eventing
         Methods,
         ProjectParameters,
         View,
-        Parameter
+        Parameter,
+        Grid,
+        Method,
+        Panel,
+        // Names the forms runtime service (part 251) gives, each with its own value.
+        Com = 50,
+        Data = 51,
+        Inst = 52,
+        Path = 53,
+        Prm = 54,
+        PrmC = 55,
+        Prop = 56,
+        PropertyType = 57,
+        XOP = 58,
     }
     public enum RenderMode
     {
@@ -509,7 +564,13 @@ namespace SourceCode.Forms.Authoring.Filters
         CurrentWorkflowActivity,
         WorkflowProcess,
         _Event,
-        _ConstantValue
+        _ConstantValue,
+        // Names the forms runtime service (part 251) gives, each with its own value.
+        ContextObject = 53,
+        ContextParameter = 54,
+        Environment = 55,
+        FormDataItems = 56,
+        ProcessFact = 57,
     }
     public enum SortDirection
     {

@@ -392,7 +392,19 @@ namespace SourceCode.Forms.Authoring
     /// Time.
     /// </summary>
     /// <remarks>Representing time information. Only valid in the MsSql data provider.</remarks>
-    Time = 15
+    Time = 15,
+    // Names the forms runtime service (part 251) gives, each with its own value.
+    Char = 16,
+    String = 17,
+    Bit = 18,
+    Money = 19,
+    Float = 20,
+    Real = 21,
+    Integer = 22,
+    Long = 23,
+    Int = 24,
+    SmallInt = 25,
+    TinyInt = 26,
   }
 
   /// <summary>

@@ -126,6 +126,14 @@ namespace SourceCode.BeltaTia
         }
 
         /// <summary>
+        /// Parses a JSON object, as the designer client does.
+        /// </summary>
+        public static Newtonsoft.Json.Linq.JObject ParseJSON(string json)
+        {
+            return SourceCode.Designer.Client.BeltaTiaManagementClient.ParseJSON(json);
+        }
+
+        /// <summary>
         /// Gets the current user.
         /// Defaults to HttpContext.Current if no context is provided.
         /// </summary>

@@ -3,7 +3,6 @@ using System.Web.UI;
 using System.IO;
 using SourceCode.Forms.Controls.Web.SDK;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;
-using SourceCode.Forms.Controls.Web.SDK.Enumeration;
 using SourceCode.Forms.Controls.Web.SDK.Utilities;
 using SourceCode.Forms.Controls.Web.Shared;
 using SourceCode.Forms.Controls.Web;
@@ -12,6 +11,8 @@ using System.Xml;
 using System.Web.UI.WebControls;
 
 using SourceCode.Forms.Utilities;
+using BaseControl = SourceCode.Forms.Controls.Web.SDK.BaseControl;
+using XmlHelper = SourceCode.Xml.XmlExtensions;
 
 namespace SourceCode.QA.SmartFormsTester
 {

@@ -16,7 +16,9 @@ namespace SourceCode.SmartObjects.Client
         list,
         execute,
         // Methods that work on one record; the smart wizard runtime asks for them by this name.
-        SingleRecord
+        SingleRecord,
+        // A method of a type this client does not support; the form generator skips them.
+        Unsupported_Method
     }
 
     /// <summary>
@@ -299,6 +301,8 @@ namespace SourceCode.SmartObjects.Client
         // The default method that runs a SmartObject's transaction; the smart wizard runtime asks for it.
         TransactionSmartMethod,
         // The default method that runs when a SmartObject loads; the SmartObject service functions ask for it.
-        LoadEvent
+        LoadEvent,
+        // The default methods other than Create; the form generator asks for them.
+        NonCreateMethod
     }
 }

@@ -18,6 +18,7 @@ namespace SourceCode.Workflow.WizardFramework
 		private bool _enabled = true;
 
 		public event EventHandler WizardModeChanged;
+		public event EventHandler EnabledChanged;
 
 		protected PropertyWizard()
 		{
@@ -57,7 +58,14 @@ namespace SourceCode.Workflow.WizardFramework
 		public bool Enabled
 		{
 			get { return _enabled; }
-			set { _enabled = value; }
+			set
+			{
+				if (_enabled == value)
+					return;
+				_enabled = value;
+				if (EnabledChanged != null)
+					EnabledChanged(this, EventArgs.Empty);
+			}
 		}
 
 		public WizardModes WizardMode
@@ -101,6 +109,13 @@ namespace SourceCode.Workflow.WizardFramework
 		public virtual bool Complete()
 		{
 			return true;
+		}
+
+		/// <summary>
+		/// Called by a host that runs the wizard on a drop without showing it, once it has executed.
+		/// </summary>
+		public virtual void WizardDroppedMustContinue(object parent, IWizardHostService host)
+		{
 		}
 
 		public void Activated()

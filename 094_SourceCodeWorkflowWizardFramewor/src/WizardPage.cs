@@ -42,7 +42,7 @@ namespace SourceCode.Workflow.WizardFramework
 		/// <summary>
 		/// The wizard whose page collection holds this page.
 		/// </summary>
-		public PropertyWizard Wizard { get; internal set; }
+		public PropertyWizard Wizard { get; set; }
 
 		public bool IsTitleBarVisible { get; set; }
 		public object TitleBarContent { get; set; }
@@ -94,6 +94,14 @@ namespace SourceCode.Workflow.WizardFramework
 		public void AfterPageDisplayed()
 		{
 			OnAfterPageDisplayed();
+		}
+
+		/// <summary>
+		/// The page's object as a stream for the host to drag out of the page; null when the page has nothing to drag.
+		/// </summary>
+		public virtual System.IO.Stream GetDataObject()
+		{
+			return null;
 		}
 
 		public void SetPluginContext()

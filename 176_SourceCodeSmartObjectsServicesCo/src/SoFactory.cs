@@ -49,7 +49,7 @@ namespace SourceCode.SmartObjects.Services.Common
         /// <param name="displayName">The display name.</param>
         /// <param name="active">if set to <c>true</c> [active].</param>
         /// <returns></returns>
-        public static ServiceObject CreateServiceObject(string name, string displayName, bool active)
+        public static ServiceObject CreateServiceObject(string name, string displayName, bool active = true)
         {
             // Unlike CreateProperty, a whitespace-only name is rejected here.
             Requires.NotNullOrWhiteSpace(name, "name");

@@ -14,7 +14,7 @@ namespace SourceCode.WebDesigner.FrameworkForms
     /// individual lookups. Each data method opens its own connection and reports errors as returned
     /// strings rather than thrown exceptions.
     /// </summary>
-    public class FrameworkBase : IFramework
+    public partial class FrameworkBase : IFramework
     {
         /// <summary>
         /// Returns the identity name as is. queryString is not used by this default implementation.

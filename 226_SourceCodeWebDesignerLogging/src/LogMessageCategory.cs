@@ -8,6 +8,7 @@ namespace SourceCode.WebDesigner.Logging
     {
         General,
         Performance,
-        SignalR
+        SignalR,
+        UIDesigner
     }
 }

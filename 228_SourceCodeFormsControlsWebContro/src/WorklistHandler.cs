@@ -89,7 +89,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
                                     Workflow.Client.WorklistItem item = connection.OpenWorklistItem(serial);
                                     destinations = item.DelegatedUsers;
 
-                                    if (status == WorklistStatus.Success)
+                                    if (status == WorklistStatus.Available)
                                         item.Release();
                                 }
 
@@ -188,7 +188,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
             }
             catch (Exception ex)
             {
-                context.Response.Write(ExceptionHandler.BuildError(ex));
+                context.Response.Write(ExceptionHandler.BuildError(ex, null));
             }
 
 

@@ -43,7 +43,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
             }
             catch (Exception ex)
             {
-                context.Response.Write(ExceptionHandler.BuildError(ex));
+                context.Response.Write(ExceptionHandler.BuildError(ex, null));
             }
 
             // Prevent caching

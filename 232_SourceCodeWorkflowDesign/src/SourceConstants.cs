@@ -50,7 +50,19 @@ namespace SourceCode.Workflow.Design
         /// <summary>Installation Emailer - Destination User -FQN</summary>
         ActivityInstanceDestUserFQN,
         /// <summary>Installation Emailer - Destination User -Managed Users</summary>
-        ActivityInstanceDestUserManagedUsers
+        ActivityInstanceDestUserManagedUsers,
+        /// <summary>
+        /// A smart wizard's action, set by the web designer's deployment.
+        /// </summary>
+        SmartWizardAction,
+        /// <summary>
+        /// An inline function, set by the web designer's deployment.
+        /// </summary>
+        FunctionIL,
+        /// <summary>
+        /// A task's outcome, set by the web designer's deployment.
+        /// </summary>
+        Task
     }
 
     /// <summary>
@@ -114,7 +126,15 @@ namespace SourceCode.Workflow.Design
         /// <summary>
         ///	Custom
         /// </summary>
-        Custom
+        Custom,
+        /// <summary>
+        ///	Submit not allowed until the rule is met
+        /// </summary>
+        DisallowSubmit,
+        /// <summary>
+        ///	Submit not allowed until consensus is reached
+        /// </summary>
+        DisallowSubmitConsensus
     }
 
     /// <summary>
@@ -163,7 +183,15 @@ namespace SourceCode.Workflow.Design
         /// <summary>
         /// This Response
         /// </summary>
-        thisResponse
+        thisResponse,
+        /// <summary>
+        /// A count of responses
+        /// </summary>
+        Count,
+        /// <summary>
+        /// A percentage of the responses
+        /// </summary>
+        PercentageCount
     }
 
     /// <summary>
@@ -205,7 +233,19 @@ namespace SourceCode.Workflow.Design
         /// <summary>
         /// User
         /// </summary>
-        User
+        User,
+        /// <summary>
+        /// As many slots as the activity has
+        /// </summary>
+        Dynamic,
+        /// <summary>
+        /// Multiple choice
+        /// </summary>
+        MultipleChoice,
+        /// <summary>
+        /// Yes or no
+        /// </summary>
+        YesNo
     }
 
 
@@ -240,7 +280,11 @@ namespace SourceCode.Workflow.Design.EventPlatform
         /// Starts at 1, so a zero FieldType matches no named member.
         /// </summary>
         DataField = 1,
-        Folio
+        Folio,
+        /// <summary>
+        /// A value mapped by the event configuration.
+        /// </summary>
+        Configuration
     }
 
     /// <summary>

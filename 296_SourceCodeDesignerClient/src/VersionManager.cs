@@ -9,6 +9,27 @@ namespace SourceCode.Designer.Client
 		private const int CurrentVersion = 14;
 
 		/// <summary>
+		/// The model versions the upgrades step through; a step is named by its number or by what it brought.
+		/// </summary>
+		public enum Version
+		{
+			V1 = 1,
+			V4 = 4,
+			Version5 = 5,
+			Version6 = 6,
+			Seven = 7,
+			Eight = 8,
+			V8 = 8,
+			V9 = 9,
+			Version10 = 10,
+			SmartObjectEventBuilderPublishParamsUpgraded = 10,
+			Version11 = 11,
+			ViewMigrationAndImprovement = 11,
+			V13 = 13,
+			V14 = 14
+		}
+
+		/// <summary>
 		/// The version the designer saves its processes under.
 		/// </summary>
 		public static int GetCurrentVersion()

@@ -26,6 +26,12 @@ namespace SourceCode.SmartObjects.Management
         public int Version { get; internal set; }
 
         /// <summary>
+        /// The service instance the SmartObject was made from, as its meta data's "serviceinstance" service key gives it;
+        /// empty when it has none.
+        /// </summary>
+        public Guid ServiceInstanceGuid { get; internal set; }
+
+        /// <summary>
         /// The association that links this SmartObject to another in a SmartObject graph, or null.
         /// </summary>
         public AssociationInfo Association { get; internal set; }

@@ -9,6 +9,8 @@ namespace SourceCode.SmartObjects.Management
         System,
         Composite,
         InlineLookup,
-        LookupDynamic
+        LookupDynamic,
+        // Asked for by the web designer's forms framework when it lists the SmartObjects with their metadata.
+        IncludeMetadata
     }
 }

@@ -181,6 +181,7 @@ namespace SourceCode.SmartObjects.Management
             XElement display = smartObject.Elements("metadata").Elements("display").FirstOrDefault();
             info.Metadata.DisplayName = (string)display?.Element("displayname");
             info.Metadata.Description = (string)display?.Element("description");
+            info.ServiceInstanceGuid = ReadServiceInstance(smartObject);
             // A SmartObject of a SmartObject graph carries the association that links it.
             XElement association = smartObject.Element("association");
             if (association != null)
@@ -213,6 +214,12 @@ namespace SourceCode.SmartObjects.Management
             return (string)element.Attribute(name) ?? (string)element.Element(name);
         }
 
+        private static Guid ReadServiceInstance(XElement smartObject)
+        {
+            XElement key = smartObject.Elements("metadata").Elements("service").Elements("key").FirstOrDefault(k => (string)k.Attribute("name") == "serviceinstance");
+            return key == null ? Guid.Empty : new Guid(key.Value);
+        }
+
         private static SmartObjectExplorer ReadExplorer(string xml)
         {
             SmartObjectExplorer explorer = new SmartObjectExplorer();
@@ -224,6 +231,7 @@ namespace SourceCode.SmartObjects.Management
                     if (smartObject.Attribute("guid") != null)
                         info.Guid = new Guid((string)smartObject.Attribute("guid"));
                     info.Metadata.DisplayName = (string)smartObject.Elements("metadata").Elements("display").Elements("displayname").FirstOrDefault();
+                    info.ServiceInstanceGuid = ReadServiceInstance(smartObject);
                     XElement methods = smartObject.Element("methods");
                     if (methods != null)
                         info.Methods.GetMethods(methods.CreateNavigator());
@@ -352,6 +360,14 @@ namespace SourceCode.SmartObjects.Management
         public SmartObjectExplorer GetSmartObjects()
         {
             return ReadExplorer((string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetSmartObjects", String.Empty));
+        }
+
+        /// <summary>
+        /// All SmartObjects with their metadata and methods, as the web designer's forms framework asks for them.
+        /// </summary>
+        public SmartObjectExplorer GetSmartObjects(SmartObjectInfoType[] infoTypes, bool includeSystem, bool includeMethods)
+        {
+            return GetSmartObjects();
         }
 
         /// <summary>

@@ -13,7 +13,8 @@ using SourceCode.Forms.Controls.Web.Utilities;
 using SourceCode.Forms.Utilities;
 using SourceCode.Forms.Web.Controls;
 using SourceCode.Forms.Web.Controls.Input;
-using AttributeCollection = SourceCode.Forms.Controls.Web.Shared.AttributeCollection;
+using Panel = System.Web.UI.WebControls.Panel;
+using RadioButton = SourceCode.Forms.Web.Controls.Input.RadioButton;
 
 namespace SourceCode.Forms.Controls.Web
 {
@@ -509,7 +510,7 @@ namespace SourceCode.Forms.Controls.Web
 
 		protected override void CreateChildControls()
 		{
-			var textBox = new TextArea();
+			var textBox = new SourceCode.Forms.Web.Controls.Input.TextArea();
 			textBox.ID = $"{ControlID}_MultiSelectPanel";
 			textBox.IsBorderless = _isBorderless;
 			textBox.CssClass = $"{textBox.CssClass} control-group-container";

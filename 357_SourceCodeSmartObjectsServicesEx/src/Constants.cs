@@ -297,6 +297,11 @@ namespace SourceCode.SmartObjects.Services.Exchange
             internal static readonly string PropFromAddress = "FromAddress";
         }
 
+        internal static class Parameters
+        {
+            internal static readonly string OnBehalfOf = ServiceProps.PropOnBehalfOf;
+        }
+
         internal static class ServiceParams
         {
             /// <summary>

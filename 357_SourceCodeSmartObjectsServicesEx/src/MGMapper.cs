@@ -148,7 +148,7 @@ namespace SourceCode.SmartObjects.Services.Exchange
                     continue;
                 }
 
-                if (smo == null || !ServiceSDK.PropertyValueExtensions.TryGetPropertyValue(smo, inputPropName, out value) || !PropertyMap.TryGetValue(prefix + inputPropName, out propInfo))
+                if (smo == null || !ServiceSDK.Objects.PropertyValueExtensions.TryGetPropertyValue(smo, inputPropName, out value) || !PropertyMap.TryGetValue(prefix + inputPropName, out propInfo))
                 {
                     continue;
                 }

@@ -81,7 +81,7 @@ namespace SourceCode.SmartObjects.Services.Exchange
 
                 // Inputs are skipped when the object is missing, has no value for the property or
                 // has no map entry.
-                if (smo == null || !ServiceSDK.PropertyValueExtensions.TryGetPropertyValue(smo, inputPropName, out value) || !PropertyMap.TryGetValue(prefix + inputPropName, out propInfo))
+                if (smo == null || !ServiceSDK.Objects.PropertyValueExtensions.TryGetPropertyValue(smo, inputPropName, out value) || !PropertyMap.TryGetValue(prefix + inputPropName, out propInfo))
                 {
                     continue;
                 }

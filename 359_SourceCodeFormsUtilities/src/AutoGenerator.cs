@@ -97,7 +97,7 @@ namespace SourceCode.Forms.Utilities
 				var viewDef = FormsManager.GetViewDefinition(name);
 				if (viewDef == null)
 				{
-					throw new Exception(string.Format(Resources.ViewNotFound, name));
+					throw new Exception(string.Format(Properties.Resources.ViewNotFound, name));
 				}
 
 				var view = new View(viewDef);
@@ -116,7 +116,7 @@ namespace SourceCode.Forms.Utilities
 				var viewDef = FormsManager.GetViewDefinition(guid);
 				if (viewDef == null)
 				{
-					throw new Exception(string.Format(Resources.ViewNotFound, guid));
+					throw new Exception(string.Format(Properties.Resources.ViewNotFound, guid));
 				}
 
 				var view = new View(viewDef);
@@ -225,7 +225,7 @@ namespace SourceCode.Forms.Utilities
 				// The lookup by Guid failed, so the Guid is resolved to a name only to make the
 				// rethrown message readable; other exceptions pass through unchanged.
 				var soName = ConnectionClass.GetFormsHelper(_enabledFeatures).ResolveGuidToName(objectId, ItemType.Object);
-				throw new SmartObjectNotFoundException(string.Format(Resources.SmartObjectNotFound, soName));
+				throw new SmartObjectNotFoundException(string.Format(Properties.Resources.SmartObjectNotFound, soName));
 			}
 
 			return smartObject;

@@ -319,7 +319,7 @@ namespace SourceCode.Forms.Utilities
             // default.
             if (this.Form.Panels.Count > 1)
             {
-                this.Form.Layout = Authoring.FormLayout.Layout2;
+                this.Form.Layout = Authoring.FormLayout.TabControl;
             }
 
             //Wire up the events to view events 

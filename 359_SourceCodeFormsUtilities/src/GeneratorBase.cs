@@ -111,7 +111,7 @@ namespace SourceCode.Forms.Utilities
 		protected Guid GetSmartObjectID(View view)
 		{
 			// Views without a source, or with a source that is not a SmartObject, give Guid.Empty.
-			if (view.Source != null && view.Source.SourceType == ViewSourceType.SmartObject)
+			if (view.Source != null && view.Source.SourceType == Authoring.ViewSourceType.SmartObject)
 			{
 				return new Guid(view.Source.SourceID);
 			}

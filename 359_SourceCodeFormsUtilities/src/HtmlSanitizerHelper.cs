@@ -21,7 +21,6 @@ namespace SourceCode.Forms.Utilities
                 null,
                 null,
                 null,
-                null,
                 null);
         }
         /// <summary>

@@ -147,7 +147,7 @@ namespace SourceCode.Forms.Utilities
 			// AuthoringAction ".
 			if (propertyNames.Length > 0)
 			{
-				throw new InvalidOperationException(String.Format(Resources.RequiredPropertiesAreNull, propertyNames));
+				throw new InvalidOperationException(String.Format(Properties.Resources.RequiredPropertiesAreNull, propertyNames));
 			}
 		}
 
@@ -173,7 +173,7 @@ namespace SourceCode.Forms.Utilities
 			{
 				// The limit is checked before each property, so the 31st and later properties of a
 				// list view are never mapped.
-				if (SourceView.Type == ViewType.List && fieldCount == MAX_FIELDS)
+				if (SourceView.Type == SourceCode.Forms.Authoring.ViewType.List && fieldCount == MAX_FIELDS)
 				{
 					break;
 				}
@@ -226,7 +226,7 @@ namespace SourceCode.Forms.Utilities
 					// the source view, otherwise generation stops with an exception.
 					if (field == null)
 					{
-						throw new InvalidOperationException(String.Format(Resources.FieldDoesNotExistForFieldName, smartProperty.Name));
+						throw new InvalidOperationException(String.Format(Properties.Resources.FieldDoesNotExistForFieldName, smartProperty.Name));
 					}
 
 					var mapping = new Mapping
@@ -235,7 +235,7 @@ namespace SourceCode.Forms.Utilities
 							SourceID = smartProperty.Name,
 							SourceName = smartProperty.Name,
 							SourceDisplayName = smartProperty.Metadata.DisplayName,
-							TargetType = MappingTargetType.Field,
+							TargetType = MappingTargetType.ViewField,
 							TargetID = field.Guid.ToString(),
 							TargetName = field.FieldName,
 							TargetDisplayName = field.FieldDisplayName,
@@ -330,7 +330,7 @@ namespace SourceCode.Forms.Utilities
 							{
 								// Skip the smart property if this is a LIST method and the property
 								// is a key or an autonumber kind of thing.
-								bool isMethodList = Method.Type == MethodType.List;
+								bool isMethodList = Method.Type == MethodType.list;
 								// Autonumber and Guid properties are left out only for list
 								// methods; other method types still map them.
 								bool skipProperty =
@@ -347,7 +347,7 @@ namespace SourceCode.Forms.Utilities
 										SourceID = control.Guid.ToString(),
 										SourceName = control.Name,
 										SourceDisplayName = control.Name,
-										TargetType = MappingTargetType.SmartObject,
+										TargetType = MappingTargetType.ObjectProperty,
 										TargetID = smartProperty.Name,
 										TargetName = smartProperty.Name,
 										TargetDisplayName = smartProperty.Metadata.DisplayName,
@@ -374,7 +374,7 @@ namespace SourceCode.Forms.Utilities
 					int fieldCount = 0;
 					foreach (SmartProperty smartProperty in this.Method.InputProperties)
 					{
-						if (SourceView.Type == ViewType.List)
+						if (SourceView.Type == SourceCode.Forms.Authoring.ViewType.List)
 						{
 							const int MAX_FIELDS = 30;
 							if (fieldCount == MAX_FIELDS)
@@ -385,7 +385,7 @@ namespace SourceCode.Forms.Utilities
 						}
 						// Skip the smart property if this is a LIST method and the property
 						// is a key or an autonumber kind of thing.
-						bool isMethodList = Method.Type == MethodType.List;
+						bool isMethodList = Method.Type == MethodType.list;
 						bool skipProperty =
 							smartProperty.Type == PropertyType.Autonumber
 							|| smartProperty.Type == PropertyType.Guid;
@@ -397,7 +397,7 @@ namespace SourceCode.Forms.Utilities
 							Field field = this.SourceView.Source.Fields.GetItemByFieldName(smartProperty.Name);
 							if (field == null)
 							{
-								throw new InvalidOperationException(String.Format(Resources.FieldDoesNotExistForFieldName, smartProperty.Name));
+								throw new InvalidOperationException(String.Format(Properties.Resources.FieldDoesNotExistForFieldName, smartProperty.Name));
 							}
 							// Looks the field up again by the property's display name; if the
 							// display name differs from the property name, this can find another
@@ -405,11 +405,11 @@ namespace SourceCode.Forms.Utilities
 							field = SourceView.Source.Fields[smartProperty.Metadata.DisplayName];
 							var mapping = new Mapping
 							{
-								SourceType = MappingSourceType.Field,
+								SourceType = MappingSourceType.ViewField,
 								SourceID = field.Guid.ToString(),
 								SourceName = field.FieldName,
 								SourceDisplayName = field.FieldDisplayName,
-								TargetType = MappingTargetType.SmartObject,
+								TargetType = MappingTargetType.ObjectProperty,
 								TargetID = smartProperty.Name,
 								TargetName = smartProperty.Name,
 								TargetDisplayName = smartProperty.Metadata.DisplayName,
@@ -447,7 +447,7 @@ namespace SourceCode.Forms.Utilities
 				// must be set before this is called.
 				ControlTypeCategory category = this.ControlTypeExplorer.ControlTypes[control.Type].Category;
 				if (control.Field != null
-					&& (category == ControlTypeCategory.CategoryInput || category == ControlTypeCategory.CategoryOutput))
+					&& (category == ControlTypeCategory.Input || category == ControlTypeCategory.Display))
 				{
 					if (control.Field.Name == smartProperty.Metadata.DisplayName)
 					{
@@ -511,7 +511,7 @@ namespace SourceCode.Forms.Utilities
 		internal static Mapping CreateParameter_ControlField(Control control, Field field)
 		{
 			return CreateMapping(MappingSourceType.ActionParameter, control.Guid.ToString(), control.Name,
-				control.DisplayName, MappingTargetType.Field, field.Guid.ToString(), field.FieldName,
+				control.DisplayName, MappingTargetType.ViewField, field.Guid.ToString(), field.FieldName,
 				field.FieldDisplayName, false);
 		}
 

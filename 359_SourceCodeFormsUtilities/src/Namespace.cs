@@ -10,7 +10,6 @@ namespace SourceCode.Forms.Authoring.Conditions {}
 namespace SourceCode.Forms.Authoring.Controls {}
 namespace SourceCode.Forms.Authoring.Data.Schemas {}
 namespace SourceCode.Forms.Authoring.Database {}
-namespace SourceCode.Forms.Authoring.Definitions {}
 namespace SourceCode.Forms.Authoring.Design {}
 namespace SourceCode.Forms.Authoring.Eventing.Outcome {}
 namespace SourceCode.Forms.Authoring.Eventing.Results {}

@@ -1,16 +1,24 @@
 // Stand-in for the Microsoft Graph client library (see Microsoft.Graph.csproj).
+using System;
 using Newtonsoft.Json;
 
 namespace Microsoft.Graph
 {
-    /// <summary>
-    /// An attachment of a message; the service tells its kinds apart by their OData type.
-    /// </summary>
     public class Attachment
     {
         [JsonProperty("@odata.type")]
         public string ODataType { get; set; }
 
+        public string Id { get; set; }
+
         public string Name { get; set; }
+
+        public string ContentType { get; set; }
+
+        public int? Size { get; set; }
+
+        public bool? IsInline { get; set; }
+
+        public DateTimeOffset? LastModifiedDateTime { get; set; }
     }
 }

@@ -63,7 +63,7 @@ namespace Microsoft.Graph
             get { return _query.Count == 0 ? _url : _url + "?" + string.Join("&", _query); }
         }
 
-        private CollectionRequest<T> Query(string name, string value)
+        internal CollectionRequest<T> Query(string name, string value)
         {
             if (!string.IsNullOrEmpty(value))
                 _query.Add(name + "=" + Uri.EscapeDataString(value));

@@ -17,5 +17,13 @@ namespace Microsoft.Graph
         {
             return new CollectionRequest<T>(Client, RequestUrl);
         }
+
+        public CollectionRequest<T> Request(System.Collections.Generic.IEnumerable<QueryOption> options)
+        {
+            var request = new CollectionRequest<T>(Client, RequestUrl);
+            foreach (var option in options)
+                request.Query(option.Name, option.Value);
+            return request;
+        }
     }
 }

@@ -12,5 +12,7 @@ namespace Microsoft.Graph
         }
 
         public byte[] ContentBytes { get; set; }
+
+        public string ContentId { get; set; }
     }
 }

@@ -87,6 +87,25 @@ namespace Microsoft.Graph
         /// The JSON answer of one request; a status other than success throws a ServiceException
         /// with that status and the service's error message.
         /// </summary>
+        public PlacesCollectionRequestBuilder Places
+        {
+            get { return new PlacesCollectionRequestBuilder(this, BaseUrl + "/places"); }
+        }
+
+        internal async Task<byte[]> GetBytesAsync(string url)
+        {
+            using (var request = new HttpRequestMessage(HttpMethod.Get, url))
+            {
+                await AuthenticationProvider.AuthenticateRequestAsync(request).ConfigureAwait(false);
+                using (HttpResponseMessage response = await HttpClient.SendAsync(request).ConfigureAwait(false))
+                {
+                    if (!response.IsSuccessStatusCode)
+                        throw new ServiceException(response.StatusCode, response.ReasonPhrase, null);
+                    return await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                }
+            }
+        }
+
         internal async Task<JObject> SendAsync(HttpMethod method, string url, JObject body)
         {
             using (var request = new HttpRequestMessage(method, url))
@@ -120,12 +139,14 @@ namespace Microsoft.Graph
         {
             string type = item is JObject ? (string)item["@odata.type"] : null;
             Type target = typeof(T);
-            if (type == "#microsoft.graph.user")
-                target = typeof(User);
-            else if (type == "#microsoft.graph.group")
-                target = typeof(Group);
-            else if (type == "#microsoft.graph.directoryRole")
-                target = typeof(DirectoryRole);
+            if (type != null && type.StartsWith("#microsoft.graph.", StringComparison.Ordinal))
+            {
+                // The derived type the item names (#microsoft.graph.user, .fileAttachment and the like).
+                string name = type.Substring("#microsoft.graph.".Length);
+                Type derived = typeof(GraphServiceClient).Assembly.GetType("Microsoft.Graph." + char.ToUpperInvariant(name[0]) + name.Substring(1));
+                if (derived != null && target.IsAssignableFrom(derived))
+                    target = derived;
+            }
             return (T)item.ToObject(target);
         }
     }

@@ -1,7 +1,7 @@
 // Stand-in for the Microsoft Graph client library (see Microsoft.Graph.csproj).
 namespace Microsoft.Graph
 {
-    public class MessageAttachmentsCollectionPage : CollectionPage<Attachment>
+    public class MessageAttachmentsCollectionPage : CollectionPage<Attachment>, IMessageAttachmentsCollectionPage
     {
     }
 }

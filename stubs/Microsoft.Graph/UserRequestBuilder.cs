@@ -67,6 +67,50 @@ namespace Microsoft.Graph
         /// <summary>
         /// The ids of the groups the user is in, directly or through other groups.
         /// </summary>
+        public UserMailFoldersCollectionRequestBuilder MailFolders
+        {
+            get { return new UserMailFoldersCollectionRequestBuilder(Client, RequestUrl + "/mailFolders"); }
+        }
+
+        public UserEventsCollectionRequestBuilder Events
+        {
+            get { return new UserEventsCollectionRequestBuilder(Client, RequestUrl + "/events"); }
+        }
+
+        public CollectionRequestBuilder<Event> CalendarView
+        {
+            get { return new CollectionRequestBuilder<Event>(Client, RequestUrl + "/calendarView"); }
+        }
+
+        public TodoRequestBuilder Todo
+        {
+            get { return new TodoRequestBuilder(Client, RequestUrl + "/todo"); }
+        }
+
+        public OutlookUserRequestBuilder Outlook
+        {
+            get { return new OutlookUserRequestBuilder(Client, RequestUrl + "/outlook"); }
+        }
+
+        public EntityRequestBuilder<MailboxSettings> MailboxSettings
+        {
+            get { return new EntityRequestBuilder<MailboxSettings>(Client, RequestUrl + "/mailboxSettings"); }
+        }
+
+        public ActionRequestBuilder<MeetingTimeSuggestionsResult> FindMeetingTimes(IEnumerable<AttendeeBase> attendees, TimeConstraint timeConstraint, System.TimeSpan? meetingDuration, int? maxCandidates, double? minimumAttendeePercentage)
+        {
+            var parameters = new Newtonsoft.Json.Linq.JObject(
+                new Newtonsoft.Json.Linq.JProperty("attendees", Newtonsoft.Json.Linq.JArray.FromObject(attendees.Select(GraphServiceClient.ToJson))),
+                new Newtonsoft.Json.Linq.JProperty("timeConstraint", GraphServiceClient.ToJson(timeConstraint)));
+            if (meetingDuration.HasValue)
+                parameters.Add("meetingDuration", System.Xml.XmlConvert.ToString(meetingDuration.Value));
+            if (maxCandidates.HasValue)
+                parameters.Add("maxCandidates", maxCandidates.Value);
+            if (minimumAttendeePercentage.HasValue)
+                parameters.Add("minimumAttendeePercentage", minimumAttendeePercentage.Value);
+            return new ActionRequestBuilder<MeetingTimeSuggestionsResult>(Client, RequestUrl + "/findMeetingTimes", parameters);
+        }
+
         public GetMemberGroupsRequestBuilder GetMemberGroups(bool securityEnabledOnly)
         {
             return new GetMemberGroupsRequestBuilder(Client, RequestUrl + "/getMemberGroups", securityEnabledOnly);

@@ -6,6 +6,8 @@ namespace SourceCode.SharePoint.WebServices
     {
         public string InternalName { get; set; }
 
+        public string Title { get; set; }
+
         public string Type { get; set; }
 
         public string Value { get; set; }

@@ -1,5 +1,5 @@
 // Stand-in: SOAP client of the SharePoint-side files web service (_vti_bin/K2SPFiles.asmx), the
-// two calls the SharePoint functions broker makes.
+// calls the SharePoint functions broker and the InfoPath form template locations make.
 namespace SourceCode.SharePoint.WebServices
 {
     using System.Web.Services;
@@ -22,6 +22,19 @@ namespace SourceCode.SharePoint.WebServices
         public byte[] GetDocument(string libraryName, string folder, string fileName)
         {
             return (byte[])this.Invoke("GetDocument", new object[] { libraryName, folder, fileName })[0];
+        }
+
+        [SoapDocumentMethod(Ns + "GetInfoPathFormTemplate", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        [return: System.Xml.Serialization.XmlElement(DataType = "base64Binary")]
+        public byte[] GetInfoPathFormTemplate(string fileUrl)
+        {
+            return (byte[])this.Invoke("GetInfoPathFormTemplate", new object[] { fileUrl })[0];
+        }
+
+        [SoapDocumentMethod(Ns + "UploadInfoPathFormTemplate", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public void UploadInfoPathFormTemplate(string fileUrl, byte[] fileContent, bool browserEnable)
+        {
+            this.Invoke("UploadInfoPathFormTemplate", new object[] { fileUrl, fileContent, browserEnable });
         }
     }
 }

@@ -25,6 +25,11 @@ namespace SourceCode.Workflow.Functions.Design
 		public string MethodDescription { get; set; }
 
 		/// <summary>
+		/// The wizard that configured the function.
+		/// </summary>
+		public WizardDefinition WizardDefinition { get; set; }
+
+		/// <summary>
 		/// The function's type, assembly and method: "Namespace.Type, Assembly|Method".
 		/// </summary>
 		public string MethodPath { get; set; }

@@ -59,6 +59,14 @@ namespace SourceCode.BeltaTia.Tests
                 Assert.Equal("/signalR", (string)negotiation["Url"]);
                 Assert.False(string.IsNullOrEmpty((string)negotiation["ConnectionToken"]));
 
+                // The instruction hub is served beside the collaboration hub; joining it asks the
+                // host server whether the user may design.
+                (status, body) = Get(root + "signalR/hubs");
+                Assert.Contains("proxies['instructionHub']", body);
+                (status, body) = Get(root + "signalR/negotiate?clientProtocol=1.5&connectionData=%5B%7B%22name%22%3A%22instructionhub%22%7D%5D");
+                Assert.Equal(HttpStatusCode.InternalServerError, status);
+                Assert.Contains("BaseAPI", body);
+
                 // The designer's connection goes to the host server of the site's settings, which
                 // is not running.
                 (status, body) = Get(root + "api/useroptions/getuseroptions");

@@ -223,5 +223,35 @@ namespace SourceCode.Forms.Controls.Tests
             Assert.Contains("<input id='wl_OOFInput' type='button' value='' class='OOFInput worklist-btn'>", html);
             Assert.Contains("\\&quot;key\\&quot;:\\&quot;ActivityName\\&quot;,\\&quot;value\\&quot;:\\&quot;Activity Name\\&quot;", html);
         }
+
+        [Fact]
+        public void DateRangePickerWritesItsSpecificAndRelativeDateChoicesUnderThePostedId()
+        {
+            IHttpHandler handler = ReportingControlPackTests.AjaxHandler(typeof(StackedContent), "/Runtime/PickerCollectionDateRangePicker.sdk");
+            HttpContext context = ReportingControlPackTests.Post("controlId=dp1");
+
+            handler.ProcessRequest(context);
+
+            string html = context.Response.Output.ToString();
+            Assert.Contains("id=\"dp1_TextBox\"", html);
+            Assert.Contains("<option value='last_7_days'>", html);
+        }
+
+        [Fact]
+        public void WorklistHandlerReadsThePickersFilterAndStopsWhereItOpensTheWorkflowConnection()
+        {
+            IHttpHandler handler = ReportingControlPackTests.AjaxHandler(typeof(StackedContent), "/Runtime/Worklist.sdk");
+            HttpContext context = ReportingControlPackTests.Post("call=OOF");
+            context.Request.Form["filter"] = "<Criteria xmlns=\"http://schemas.k2.com/worklist/d1\"><Filters><CriteriaFilter Field=\"Folio\" Comparison=\"Like\" Logical=\"And\" ValueType=\"String\">X</CriteriaFilter>"
+                + "<CriteriaFilter Field=\"ActivityStartDate\" Comparison=\"Equal\" Logical=\"And\" ValueType=\"Date\">2024-03-01</CriteriaFilter></Filters></Criteria>";
+
+            handler.ProcessRequest(context);
+
+            // The filter is read, its date range widened and handed to the workflow client; no workflow server runs here,
+            // so the handler reports the failure where it opens its connection.
+            string response = context.Response.Output.ToString();
+            Assert.Contains("FaultException`1[SourceCode.Forms.Controls.Web.ControlPack.Service.FrameWork.Failure]", response);
+            Assert.Contains("Unable to connect to localhost:5252.", response);
+        }
     }
 }

@@ -132,5 +132,52 @@ namespace SourceCode.Forms.Controls.Tests
             Assert.Contains("<use xlink:href=\"#svg-icon-refresh\" />", html);
             Assert.Contains("id=\"svg-icon-refresh\"", html);
         }
+
+        [Fact]
+        public void RadioButtonListDrawsOneRadioOfItsGroupPerFixedListItemWhenReadOnly()
+        {
+            string html = Render(new RadioButtonList { ControlID = "RL1", State = ControlState.ReadOnly, DataSourceType = "static",
+                FixedListItems = "<Items><Item>Red</Item><Item>Blue</Item></Items>", Styles = StyleCollection.FromXml("<Styles><Style IsDefault=\"True\" /></Styles>") });
+
+            Assert.Contains("id=\"RL1_MultiSelectPanel\"", html);
+            Assert.Contains("Red", html);
+            Assert.Contains("Blue", html);
+            Assert.Equal(2, html.Split(new[] { "name=\"RL1_radioButtonGroup\"" }, System.StringSplitOptions.None).Length - 1);
+        }
+
+        [Fact]
+        public void PickerPropertyConfigurationWritesItsPagesWithTheirTextsAndHiddenPropertyBoxes()
+        {
+            string html = Render(new Web.Picker.PropertyConfiguration.PickerPropertyConfig());
+
+            Assert.Contains("id=\"pickerPropertyConfig_firstPage\"", html);
+            // The panels carry their texts as attributes (this part's resources hold no texts, so they render bare).
+            Assert.Contains("id=\"pickerPropertyConfig_TreeCont\" locSelectSmartObjectHeader locSelectSoError locSelectSoErrorNoListMethod", html);
+            Assert.Contains("<a class=\"input-control-buttons rule-configuration-button ellipsis\" href=\"javascript:void;\"><span><span>...</span></span></a>", html);
+            Assert.EndsWith("id=\"propertyConfig_propertiesXml\" style=\"display:none;\" />", html);
+        }
+
+        [Fact]
+        public void ServiceInstanceInfoHandlerAnswersFalseWhenThePdfConverterCannotBeRead()
+        {
+            System.Web.IHttpHandler handler = ReportingControlPackTests.AjaxHandler(typeof(Picker), "/Runtime/ServiceInstanceInfoHandler.handler");
+            System.Web.HttpContext context = ReportingControlPackTests.Post("");
+
+            // No host server runs here: the lookup fails and the handler still answers.
+            handler.ProcessRequest(context);
+            Assert.Equal("False", context.Response.Output.ToString());
+        }
+
+        [Fact]
+        public void SmartObjectInfoNamesTheServiceInstanceItsMetadataKeyGives()
+        {
+            var server = new SourceCode.SmartObjects.Management.SmartObjectManagementServer();
+            System.Guid instance = System.Guid.NewGuid();
+
+            var info = server.GetSmartObjectInfo("<smartobject name=\"PDFConverter\"><metadata><display><displayname>PDF</displayname></display><service><key name=\"serviceinstance\">" + instance + "</key></service></metadata></smartobject>");
+
+            Assert.Equal(instance, info.ServiceInstanceGuid);
+            Assert.Equal(System.Guid.Empty, server.GetSmartObjectInfo("<smartobject name=\"Other\" />").ServiceInstanceGuid);
+        }
     }
 }

@@ -41,6 +41,43 @@ namespace SourceCode.Forms.Site.Tests
             });
         }
 
+        /// <summary>
+        /// The page the site sends users to who may not use it: it answers, laid out for the request's
+        /// left-to-right culture.
+        /// </summary>
+        [Fact]
+        public void NotAuthorisedPageIsLaidOutForTheCulture()
+        {
+            Serve("NotAuthorised.aspx", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Contains("<html dir=\"ltr\">", body);
+            });
+        }
+
+        /// <summary>
+        /// A SmartObject request of the runtime's broker: its properties' values, cleared flags and
+        /// multiple values (a single literal or an array of literals) are read up to each object's end.
+        /// </summary>
+        [Fact]
+        public void BrokerSmartObjectRequestIsRead()
+        {
+            var json = "{\"guid\":\"0b5c2f1e-8a9d-4c3b-9e7f-1a2b3c4d5e6f\",\"resultName\":\"r1\",\"method\":{\"name\":\"List\"},"
+                + "\"properties\":{\"Name\":{\"value\":\"Ann\"},\"Note\":{\"cleared\":\"true\"},"
+                + "\"Tags\":{\"multipleValues\":[\"a\",\"b\"]},\"Code\":{\"multipleValues\":\"c\"}}}";
+            var reader = new SourceCode.Json.JsonReader(json);
+            reader.Read();
+            var smartObject = new SourceCode.Forms.Runtime.Execution.BrokerSmartObject(reader);
+
+            Assert.Equal(new Guid("0b5c2f1e-8a9d-4c3b-9e7f-1a2b3c4d5e6f"), smartObject.Guid);
+            Assert.Equal("List", smartObject.Method.Name);
+            Assert.Equal(4, smartObject.Properties.Count);
+            Assert.Equal("Ann", smartObject.Properties[0].Value);
+            Assert.True(smartObject.Properties[1].Cleared);
+            Assert.Equal("ab", smartObject.Properties[2].MultipleValues.Value);
+            Assert.Equal("c", smartObject.Properties[3].MultipleValues.Value);
+        }
+
         private static void Serve(string path, Action<HttpWebResponse, string> check)
         {
             string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../361_SourceCode/site"));

@@ -108,5 +108,20 @@ namespace SourceCode.Workflow.Wizards.Tests
             Assert.Equal(1, page.Deactivations);
             Assert.Equal(WizardStatus.Executed, wizard.Status);
         }
+
+        [Fact]
+        public void TheDesignersWizardIconHearsOnlyRealChangesOfEnabled()
+        {
+            TestWizard wizard = new TestWizard(new TestWizardDefinition());
+            int changes = 0;
+            ((IPropertyWizard)wizard).EnabledChanged += (sender, e) => changes++;
+
+            wizard.Enabled = true;
+            wizard.Enabled = false;
+            wizard.Enabled = false;
+
+            Assert.Equal(1, changes);
+            Assert.False(((IPropertyWizard)wizard).Enabled);
+        }
     }
 }

@@ -12,6 +12,10 @@ namespace SourceCode.WebDesigner.Designer.Events.CRM.Controls
     
     public partial class EntityItemControl : UserControl, IDisposable
     {
+        // The view's hover storyboards, which WPF keeps in the resources and gives no field.
+        private System.Windows.Media.Animation.Storyboard MouseEnterAnimation { get { return (System.Windows.Media.Animation.Storyboard)Resources["MouseEnterAnimation"]; } }
+        private System.Windows.Media.Animation.Storyboard MouseLeaveAnimation { get { return (System.Windows.Media.Animation.Storyboard)Resources["MouseLeaveAnimation"]; } }
+
         private StackPanel _parent;
         private bool _isSelected = false;
 
@@ -24,7 +28,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CRM.Controls
             Id = id;
             _parent = parent;
 
-            Icon.Content = new ServerWizardIcon("ico_16_" + CRMTypeCode + ".png");
+            Icon.Content = new ServerWizardIcon("ico_16_" + CRMTypeCode + ".png", Sourcecode.WebDesigner.Designer.ServerWizardIconSizes.s16);
 
             ToolTipService.SetToolTip(Description,description);
         }

@@ -264,7 +264,6 @@ namespace SourceCode.WebDesigner.Designer.Events.CRM.Service {
         }
     }
 
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
     public interface CRMWebServiceSoapChannel : SourceCode.WebDesigner.Designer.Events.CRM.Service.CRMWebServiceSoap, System.ServiceModel.IClientChannel {

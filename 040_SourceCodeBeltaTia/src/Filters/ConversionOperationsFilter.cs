@@ -146,7 +146,7 @@ namespace SourceCode.BeltaTia.Filters
                         @in = "query",
                         required = false,
                         type = "string",
-                        @enum = Enum.GetNames(typeof(Conversion.Enums.WorkflowSaveAction)).Cast<object>().ToList()
+                        @enum = Enum.GetNames(typeof(Enums.WorkflowSaveAction)).Cast<object>().ToList()
                     }
                 };
             }

@@ -28,6 +28,12 @@ namespace SourceCode.BeltaTia.ProcessBase
     public class StartUp
     {
         /// <summary>
+        /// The container Configuration builds, for what Web API creates without injection (the
+        /// Swagger document filters).
+        /// </summary>
+        public static IContainer Container { get; private set; }
+
+        /// <summary>
         /// OWIN entry point: it maps the routes, builds the Autofac container and hands it to Web
         /// API as the resolver.
         /// </summary>
@@ -49,6 +55,7 @@ namespace SourceCode.BeltaTia.ProcessBase
             RegisterLegacyTenantDependencies(builder);
 
             var autofacContainer = builder.Build();
+            Container = autofacContainer;
             httpConfig.DependencyResolver = new AutofacWebApiDependencyResolver(autofacContainer);
 
             //register route config for WebAPI

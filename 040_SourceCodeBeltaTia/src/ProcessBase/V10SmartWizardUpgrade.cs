@@ -7,7 +7,7 @@ using System.Web.Hosting;
 using Newtonsoft.Json;
 
 using SourceCode.Designer.Client;
-using SourceCode.Designer.Client.VersionManager;
+using static SourceCode.Designer.Client.VersionManager;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Converters;

@@ -3,15 +3,9 @@ using Autofac;
 using Autofac.Integration.SignalR;
 using Serilog;
 using Serilog.Events;
-using SourceCode.BeltaTia.Cache;
-using SourceCode.BeltaTia.Cache.Models;
 using SourceCode.BeltaTia.Helpers;
 using SourceCode.BeltaTia.Helpers.Constants;
-using SourceCode.BeltaTia.Repositories;
-using SourceCode.BeltaTia.Repositories.Interfaces;
-using SourceCode.BeltaTia.SignalR.Communication;
 using SourceCode.WebDesigner.Logging;
-using ProcessSource = SourceCode.BeltaTia.Repositories.ProjectRepository.ProcessSource;
 
 namespace SourceCode.BeltaTia.SignalR
 {

@@ -4,8 +4,6 @@ using Serilog;
 using Serilog.Events;
 using SourceCode.BeltaTia.Svg;
 using SourceCode.WebDesigner.Logging;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Core;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Core;
 
 namespace SourceCode.BeltaTia.SignalR
 {

@@ -136,7 +136,7 @@ namespace SourceCode.BeltaTia.SignalR
 				if (!Guid.TryParse(clientIdentifier, out var clientIndentifierGuid))
 					throw new ArgumentOutOfRangeException(nameof(clientIdentifier));
 
-				WDInterfaces.SignalR.IRootObject rootObject = null;
+				IRootObject rootObject = null;
 				OpenProject project = null;
 				var sessionId = Guid.NewGuid().ToString();
 				_repository.ExecuteTransaction(repository =>
@@ -183,7 +183,7 @@ namespace SourceCode.BeltaTia.SignalR
 			}
 		}
 
-		internal OpenProject GetOrOpenProjectInternal(string host, string solutionId, int projectId, bool includeJsonForRoot, bool asynchronousFlatten, out WDInterfaces.SignalR.IRootObject rootObject, Guid rootObjectId = default(Guid))
+		internal OpenProject GetOrOpenProjectInternal(string host, string solutionId, int projectId, bool includeJsonForRoot, bool asynchronousFlatten, out IRootObject rootObject, Guid rootObjectId = default(Guid))
 		{
 			Log(LogEventLevel.Debug, "Calling GetOrOpenProjectInternal");
 			rootObject = null;
@@ -213,7 +213,7 @@ namespace SourceCode.BeltaTia.SignalR
 			return project;
 		}
 
-		internal OpenProject LoadFromCollabDatabase(string host, string solutionId, int projectId, bool includeJsonForRoot, out WDInterfaces.SignalR.IRootObject rootObject, Guid rootObjectId = default(Guid))
+		internal OpenProject LoadFromCollabDatabase(string host, string solutionId, int projectId, bool includeJsonForRoot, out IRootObject rootObject, Guid rootObjectId = default(Guid))
 		{
 			var log = GetCurrentSession();
 			log.LoadFromCollaborationDB = true;
@@ -273,7 +273,7 @@ namespace SourceCode.BeltaTia.SignalR
 			return project;
 		}
 
-		internal OpenProject LoadFromProcessDatabase(string host, string solutionId, int projectId, bool asynchronousFlatten, out WDInterfaces.SignalR.IRootObject rootObject)
+		internal OpenProject LoadFromProcessDatabase(string host, string solutionId, int projectId, bool asynchronousFlatten, out IRootObject rootObject)
 		{
 			var log = GetCurrentSession();
 			log.LoadFromProcessDB = true;
@@ -347,7 +347,7 @@ namespace SourceCode.BeltaTia.SignalR
 		{
 			if (!string.IsNullOrWhiteSpace(host) && !string.IsNullOrWhiteSpace(solutionId) && projectId > -1)
 			{
-				WDInterfaces.SignalR.IRootObject rootObject = null;
+				IRootObject rootObject = null;
 				OpenProject project = GetOrOpenProjectInternal(host, solutionId, projectId, false, false, out rootObject);
 				return project != null;
 			}
@@ -511,7 +511,7 @@ namespace SourceCode.BeltaTia.SignalR
 			_loadProgress = new LoadProgress(complete, exception);
 		}
 
-		internal OpenProject UpgradeOnLoad(SourceCode.Designer.Client.IDesignerClient manager, string host, string solutionId, int projectId, Guid clientIdentifier, out WDInterfaces.SignalR.IRootObject rootObject, int designerVersion, string processName = "", Guid rootObjectId = default(Guid))
+		internal OpenProject UpgradeOnLoad(SourceCode.Designer.Client.IDesignerClient manager, string host, string solutionId, int projectId, Guid clientIdentifier, out IRootObject rootObject, int designerVersion, string processName = "", Guid rootObjectId = default(Guid))
 		{
 
 			Log(LogEventLevel.Information, "On load, trying to upgrade...");
@@ -522,7 +522,7 @@ namespace SourceCode.BeltaTia.SignalR
 			rootObject = null;
 			rootObject = _repository.ExecuteTransaction(_ =>
 			{
-				WDInterfaces.SignalR.IRootObject localRootObject = null;
+				IRootObject localRootObject = null;
 				// All upgraders share one context. Each one receives the project and root object
 				// produced by the one before it, so the order of _upgraders matters.
 				foreach (var upgrader in _upgraders)
@@ -603,7 +603,7 @@ namespace SourceCode.BeltaTia.SignalR
 				if (!Guid.TryParse(clientIdentifier, out var clientIdentifierValue))
 					throw new ArgumentOutOfRangeException(nameof(clientIdentifier));
 
-				WDInterfaces.SignalR.IRootObject rootObject = null;
+				IRootObject rootObject = null;
 				OpenProject project = null;
 
 				// When the client sends unsaved remains, the flatten runs synchronously so the
@@ -733,7 +733,7 @@ namespace SourceCode.BeltaTia.SignalR
 			if (!IsValidClientIdentifier(clientIdentifierValue, projectId))
 				throw BuildOwnershipChangedException();
 
-			WDInterfaces.SignalR.IRootObject rootObject = null;
+			IRootObject rootObject = null;
 			var sessionId = _repository.GetSessionIdForProject(projectId);
 
 			// With no collaboration session there is nothing pending to save, so a successful
@@ -758,7 +758,7 @@ namespace SourceCode.BeltaTia.SignalR
 			throw new HubException("The Project is not open");
 		}
 
-		internal string FlushInternal(OpenProject openProject, WDInterfaces.SignalR.IRootObject rootObject, Guid clientIdentifier, bool deploy = false, bool closeProject = false, bool shouldUpdateHistory = false)
+		internal string FlushInternal(OpenProject openProject, IRootObject rootObject, Guid clientIdentifier, bool deploy = false, bool closeProject = false, bool shouldUpdateHistory = false)
 		{
 			Log(LogEventLevel.Debug, "Saving...");
 			var success = true;
@@ -830,7 +830,7 @@ namespace SourceCode.BeltaTia.SignalR
 			if (!Guid.Empty.Equals(sessionId))
 				return sessionId;
 
-			WDInterfaces.SignalR.IRootObject rootObject = null;
+			IRootObject rootObject = null;
 			var project = LoadFromProcessDatabase(host, solutionId, projectId, false, out rootObject);
 
 			return new Guid(project.ObjectId);
@@ -1227,12 +1227,12 @@ namespace SourceCode.BeltaTia.SignalR
 				sessionInfo.UserCount);
 		}
 
-		internal WDInterfaces.SignalR.IRootObject CreateRootObject(string host, string solutionId, string categoryId, string title, string userName, string json, string rootObjectId, bool asynchronousFlatten, Action<Task> onFlattenComplete = null)
+		internal IRootObject CreateRootObject(string host, string solutionId, string categoryId, string title, string userName, string json, string rootObjectId, bool asynchronousFlatten, Action<Task> onFlattenComplete = null)
 		{
 			return CreateRootObjectInternal(host, solutionId, categoryId, title, userName, json, rootObjectId, asynchronousFlatten, onFlattenComplete);
 		}
 
-		internal WDInterfaces.SignalR.IRootObject CreateRootObjectInternal(string host, string solutionId, string categoryId, string title, string userName, string json, string rootObjectId, bool asynchronousFlatten, Action<Task> onFlattenComplete = null)
+		internal IRootObject CreateRootObjectInternal(string host, string solutionId, string categoryId, string title, string userName, string json, string rootObjectId, bool asynchronousFlatten, Action<Task> onFlattenComplete = null)
 		{
 			if (string.IsNullOrWhiteSpace(json)) throw new ArgumentNullException(nameof(json));
 			if (string.IsNullOrWhiteSpace(rootObjectId)) throw new ArgumentNullException(nameof(rootObjectId));
@@ -1323,7 +1323,7 @@ namespace SourceCode.BeltaTia.SignalR
 			}
 		}
 
-		internal WDInterfaces.SignalR.IRootObject GetRootObject(string rootObjectId, List<string> objectIds)
+		internal IRootObject GetRootObject(string rootObjectId, List<string> objectIds)
 		{
 			try
 			{

@@ -2,7 +2,6 @@ using System;
 using Microsoft.AspNet.SignalR;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SourceCode.AssemblyExtensionHost;
 
 // ReSharper disable once CheckNamespace
 namespace SourceCode.BeltaTia.SignalR

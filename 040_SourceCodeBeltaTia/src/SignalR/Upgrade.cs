@@ -105,7 +105,7 @@ namespace SourceCode.BeltaTia.signalR
             string newJson = json;
 
             Dictionary<int, string> wizardStepUrlInfo = null;
-            Client.FileInfoModel processInfo = null;
+            Client.IProcessInfo processInfo = null;
             // A null result, or a designer version other than 1, returns the input JSON unchanged.
             processInfo = _managerClient.GetProcessInfo(objectId);
 

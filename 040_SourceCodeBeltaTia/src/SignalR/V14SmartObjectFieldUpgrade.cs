@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using SourceCode.Designer.Client;
-using SourceCode.Designer.Client.VersionManager;
+using static SourceCode.Designer.Client.VersionManager;
 using SourceCode.WebDesigner.Interfaces.SignalR;
 
 using System;

@@ -12,6 +12,7 @@ namespace SourceCode.Workflow.Authoring
     Client,
     IPC,
     SubProcess,
-    UserTask
+    UserTask,
+    Event
   }
 }

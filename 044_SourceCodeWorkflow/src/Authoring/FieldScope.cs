@@ -9,6 +9,9 @@ namespace SourceCode.Workflow.Authoring
 		Process = 1,
 		Activity = 2,
 		Destination = 3,
-		Internal = 4
+		Internal = 4,
+		Data = 5,
+		Metadata = 6,
+		Local = 7
 	}
 }

@@ -222,7 +222,7 @@ namespace SourceCode.WebDesigner.Framework.Forms.SharePoint15 {
                 } else if (data.EventOccured && data.Manual) {
                     eStartType = WorkflowStartType.EventAndManual;
                 } else if (data.FormSubmitted) {
-                    eStartType = WorkflowStartType.FormSubmitted;
+                    eStartType = WorkflowStartType.Form;
                 }
             } else if (serverWorkflowData != null) {
                 // For an existing workflow, the settings id comes from the server record rather
@@ -583,7 +583,7 @@ namespace SourceCode.WebDesigner.Framework.Forms.SharePoint15 {
                         if (!addForEachMethod) {
                             var defaultMethods2 = soAssociation.AllMethods;
                             if (defaultMethods2.Count > 0) {
-                                foreach (var method in defaultMethods2.Where(x => x.Type == MethodType.List)) {
+                                foreach (var method in defaultMethods2.Where(x => x.Type == MethodType.list)) {
                                     methodProperty.Add(new XElement("Name", method.Name));
                                     methodProperty.Add(new XElement("DisplayName", method.Metadata.DisplayName.Replace("~", "_").Replace("|", "_")));
                                     methodProperty.Add(new XElement("Type", method.Type));
@@ -592,7 +592,7 @@ namespace SourceCode.WebDesigner.Framework.Forms.SharePoint15 {
                                 }
 
                                 if (!addForEachMethod) {
-                                    foreach (var method in defaultMethods2.Where(x => x.Type == MethodType.Read)) {
+                                    foreach (var method in defaultMethods2.Where(x => x.Type == MethodType.read)) {
                                         methodProperty.Add(new XElement("Name", method.Name));
                                         methodProperty.Add(new XElement("DisplayName", method.Metadata.DisplayName.Replace("~", "_").Replace("|", "_")));
                                         methodProperty.Add(new XElement("Type", method.Type));

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Text;
 using System.Xml;
+using XmlHelper = SourceCode.Xml.XmlExtensions;
 
 namespace SourceCode.QA.SmartFormsTester.Exceptions
 {

@@ -2,6 +2,9 @@ using System;
 using SourceCode.Forms.Authoring.Eventing;
 using SourceCode.Forms.Authoring;
 using SourceCode.Forms.Client;
+using ControlCollection = SourceCode.Forms.Authoring.ControlCollection;
+using FormParameterCollection = SourceCode.Forms.Authoring.FormParameterCollection;
+using ViewParameterCollection = SourceCode.Forms.Authoring.ViewParameterCollection;
  
  
 namespace SourceCode.QA.SmartFormsTester.Helpers

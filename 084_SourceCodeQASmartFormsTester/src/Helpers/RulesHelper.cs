@@ -9,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using cm = SourceCode.Forms.Controls.Web.SDK.Utilities.ConnectionClass;
+using cm = SourceCode.Forms.Controls.Web.Utilities.ConnectionClass;
 
 using Action = SourceCode.Forms.Authoring.Eventing.Action;
 using Control = SourceCode.Forms.Client.Control;

@@ -8,6 +8,14 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections
     /// </summary>
     public class VariantListCollection<T> : List<T>
     {
+        public VariantListCollection()
+        {
+        }
+
+        public VariantListCollection(IEnumerable<T> collection) : base(collection)
+        {
+        }
+
         public void Add(object item)
         {
             base.Add((T)item);

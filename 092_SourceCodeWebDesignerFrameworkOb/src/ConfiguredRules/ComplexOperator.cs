@@ -15,6 +15,16 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredRules
 		[SuppressMessage("Microsoft.Naming", "CA1709:IdentifiersShouldBeCasedCorrectly", MessageId = "And")]
 		And,
 
+		/// <summary>
+		/// No operator joins the expressions.
+		/// </summary>
+		None,
+
+		/// <summary>
+		/// The negation of the expression.
+		/// </summary>
+		Not,
+
 		// ReSharper restore InconsistentNaming
 	}
 }

@@ -16,6 +16,7 @@ using SourceCode.DebugLog;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.MessageBus.Configuration;
 using SourceCode.Net.TransientFaultRecovery;
+using Attachment = System.Net.Mail.Attachment;
 
 namespace SourceCode.MessageBus.Ews.Destination
 {

@@ -1,7 +1,7 @@
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer.MVC;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
-using Sourcecode.WebDesigner.DesignerPlugin.General;
+using SourceCode.WebDesigner.DesignerPlugin.General;
 using System.Windows.Controls;
 
 namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.AddMembersToGroup

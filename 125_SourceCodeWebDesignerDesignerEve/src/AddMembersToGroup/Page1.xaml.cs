@@ -16,13 +16,10 @@ using SourceCode.WebDesigner.Designer.Events.Controls;
 using System.Text;
 using static Sourcecode.WebDesigner.Designer.Page;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
-using SourceCode.WebDesigner.Designer.Events.ActiveDirectory.ServiceCalls;
-using SourceCode.WebDesigner.Designer.Events.ActiveDirectory.Common;
 using SourceCode.WebDesigner.Designer.Events.ActiveDirectory;
 using SourceCode.WebDesigner.DesignerPlugin.General;
 using SourceCode.WebDesigner.Designer.Events.ActiveDirectory.Service;
 using System.ServiceModel;
-using SourceCode.WebDesigner.Designer.Events.ActiveDirectory.Services;
 
 namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.AddMembersToGroup
 {
@@ -536,7 +533,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.AddMembersToGro
 
         }
 
-        private Sourcecode.WebDesigner.Designer.DragDrop.IDragDrop OnDragOverTaskGroup(object dragData, MouseEventArgs e)
+        public Sourcecode.WebDesigner.Designer.DragDrop.IDragDrop OnDragOver(object dragData, MouseEventArgs e)
         {
             return this;
         }

@@ -1,7 +1,7 @@
 using System.Windows.Controls;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.DesignerPlugin.General;
+using SourceCode.WebDesigner.DesignerPlugin.General;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 
 namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.AddUserToGroup

@@ -13,12 +13,12 @@ using Sourcecode.WebDesigner.Designer.DragDrop;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer;
 using static Sourcecode.WebDesigner.Designer.Page;
-using Sourcecode.WebDesigner.DesignerPlugin.General;
-using Sourcecode.WebDesigner.Designer.Events.ActiveDirectory;
+using SourceCode.WebDesigner.DesignerPlugin.General;
+using SourceCode.WebDesigner.Designer.Events.ActiveDirectory;
 
 namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.AddUserToGroup
 {
-    public partial class Page1 : UserControl, IEventWizardControl, IDragDrop
+    public partial class Page1 : UserControl, IWizardControl, IEventWizardControl, IDragDrop
     {
         #region Vars
 
@@ -122,7 +122,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.AddUserToGroup
 
         public string PageTitle
         {
-            get { return Resources.AddUserToGroupControlHeader; }
+            get { return ActiveDirectory.Resources.AddUserToGroupControlHeader; }
         }
 
         public string PageHeading
@@ -187,7 +187,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.AddUserToGroup
             if (_txtUserName.IsEmpty())
             {
                 txtError.Append(
-                    Resources.RequiredField.Replace("{0}", Resources.AddUserToGroupUserName.Replace(":", ""))
+                    ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.AddUserToGroupUserName.Replace(":", ""))
                     + Environment.NewLine);
             }
             var _grpResult = grpList.Validate();
@@ -198,7 +198,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.AddUserToGroup
             // An empty groups list is rejected even when the per-row validation returned no text.
             if (grpList.StackFields.Children.Count == 0)
             {
-                txtError.Append(Resources.AddAGroupMessage + Environment.NewLine);
+                txtError.Append(ActiveDirectory.Resources.AddAGroupMessage + Environment.NewLine);
             }
             if (txtError.Length > 0)
             {
@@ -297,8 +297,8 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.AddUserToGroup
         public void Initialize(Process process, Activity activity)
         {
             XDocument _xDocEvents = null;
-            lblHeader.Text = Resources.AddUserToGroupPageHeader;
-            lblUser.Text = Resources.AddUserToGroupUserName;
+            lblHeader.Text = ActiveDirectory.Resources.AddUserToGroupPageHeader;
+            lblUser.Text = ActiveDirectory.Resources.AddUserToGroupUserName;
             try
             {
                 this.activityName = activity.DisplayName;
@@ -358,11 +358,11 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.AddUserToGroup
                 // The label follows whichever input the helper left visible after SetValue.
                 if (cboUsers.Visibility == System.Windows.Visibility.Visible)
                 {
-                    lblUser.Text = Resources.UserReference; 
+                    lblUser.Text = ActiveDirectory.Resources.UserReference; 
                 }
                 else
                 {
-                    lblUser.Text = Resources.AddUserToGroupUserName; 
+                    lblUser.Text = ActiveDirectory.Resources.AddUserToGroupUserName; 
                 }
 
                 var createGroupReferences = help.GetReferrences(activity.FromLines, activity.Level, "CreateADGroup");
@@ -415,11 +415,11 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.AddUserToGroup
         {
             if (cboUsers.Visibility == System.Windows.Visibility.Visible)
             {
-                lblUser.Text = Resources.UserReference; 
+                lblUser.Text = ActiveDirectory.Resources.UserReference; 
             }
             else
             {
-                lblUser.Text = Resources.DisableUserPage1UserName; 
+                lblUser.Text = ActiveDirectory.Resources.DisableUserPage1UserName; 
             }
         }
 
@@ -470,7 +470,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.AddUserToGroup
         }
 
 
-        private IDragDrop OnDragOverTaskGroup(object dragData, MouseEventArgs e)
+        public IDragDrop OnDragOver(object dragData, MouseEventArgs e)
         {
             return this;
         }

@@ -142,7 +142,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
         {
             get
             {
-                return Resources.CreateGroupPage1Header;
+                return ActiveDirectory.Resources.CreateGroupPage1Header;
             }
         }
 
@@ -185,13 +185,13 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
             System.Text.StringBuilder _strMessage = new System.Text.StringBuilder();
             if (txtGroupName.IsEmpty())
             {
-                _strMessage.Append(Resources.RequiredField.Replace("{0}", Resources.CreateGroupPage1GroupName.Replace(":", "")) + Environment.NewLine);
+                _strMessage.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateGroupPage1GroupName.Replace(":", "")) + Environment.NewLine);
             }
             // The e-mail address is only required while the box is shown, which happens only while
             // the Distribution type is selected.
             if (txtEmail.IsEmpty() && txtEmail.Visibility == Visibility.Visible)
             {
-                _strMessage.Append(Resources.RequiredField.Replace("{0}", Resources.CreateGroupPage1Email.Replace(":", "")) + Environment.NewLine);
+                _strMessage.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateGroupPage1Email.Replace(":", "")) + Environment.NewLine);
             }
             else if (XDocument.Parse(txtEmail.GetXml()).Element("Expression").Element("ExpressionField") == null)
             {
@@ -199,7 +199,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
                 Validation val = new Validation();
                 if (XDocument.Parse(txtEmail.GetXml()).Element("Expression").Element("Text") != null)
                 {
-                    _strMessage.Append(val.validateProperties(_propertyList.Where(tmp => tmp.Element("Name").Value == "Email").Single(), txtEmail.GetXml(), Resources.InvalidEmail));
+                    _strMessage.Append(val.validateProperties(_propertyList.Where(tmp => tmp.Element("Name").Value == "Email").Single(), txtEmail.GetXml(), ActiveDirectory.Resources.InvalidEmail));
                 }
             }
             if (string.IsNullOrEmpty(_itemReferenceFieldName))
@@ -207,14 +207,14 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
                 // The reference name typed into the box must not already exist as a reference
                 // field on this activity; the check uses the box's current text, which the
                 // TextChanged handler keeps in step with _itemReferenceFieldName.
-                _strMessage.Append(Resources.RequiredField.Replace("{0}", Resources.CreateGroupPage1ReferenceFieldHeader.Replace(":", "")) + Environment.NewLine);
+                _strMessage.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateGroupPage1ReferenceFieldHeader.Replace(":", "")) + Environment.NewLine);
             }
             else
             {
                 General general = new General();
                 if (general.ReferenceFieldExist(_activityId, txtGroupReference.GetText()))
                 {
-                    _strMessage.Append(Resources.CreateGroupPage1DatafieldExists.Replace("{0}", txtGroupReference.GetText()) + Environment.NewLine);
+                    _strMessage.Append(ActiveDirectory.Resources.CreateGroupPage1DatafieldExists.Replace("{0}", txtGroupReference.GetText()) + Environment.NewLine);
                 }
             }
 
@@ -352,16 +352,16 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
             {
                 // Next stays disabled until the wizard container enables it.
                 _wizContainer.DisableNext();
-                lblDescription.Text = Resources.CreateGroupPage1Description;
-                lblEmail.Text = Resources.CreateGroupPage1Email;
-                lblGroupName.Text = Resources.CreateGroupPage1GroupName;
-                lblGroupScope.Text = Resources.CreateGroupPage1GroupScope;
-                lblGroupType.Text = Resources.CreateGroupPage1GroupType;
-                lblHeader.Text = Resources.CreateGroupPage1HelperText;
-                lblPreGroupName.Text = Resources.CreateGroupPage1GroupName;
-                lblPreGroupNameSub.Text = Resources.CreateGroupPage1GroupNamePreWin;
-                lblReferenceHeader.Text = Resources.CreateGroupPage1ReferenceFieldHelperText;
-                lblReferenceName.Text = Resources.CreateGroupPage1ReferenceFieldHeader;
+                lblDescription.Text = ActiveDirectory.Resources.CreateGroupPage1Description;
+                lblEmail.Text = ActiveDirectory.Resources.CreateGroupPage1Email;
+                lblGroupName.Text = ActiveDirectory.Resources.CreateGroupPage1GroupName;
+                lblGroupScope.Text = ActiveDirectory.Resources.CreateGroupPage1GroupScope;
+                lblGroupType.Text = ActiveDirectory.Resources.CreateGroupPage1GroupType;
+                lblHeader.Text = ActiveDirectory.Resources.CreateGroupPage1HelperText;
+                lblPreGroupName.Text = ActiveDirectory.Resources.CreateGroupPage1GroupName;
+                lblPreGroupNameSub.Text = ActiveDirectory.Resources.CreateGroupPage1GroupNamePreWin;
+                lblReferenceHeader.Text = ActiveDirectory.Resources.CreateGroupPage1ReferenceFieldHelperText;
+                lblReferenceName.Text = ActiveDirectory.Resources.CreateGroupPage1ReferenceFieldHeader;
                 txtDescription.ExpressionType = "System.String";
                 txtEmail.ExpressionType = "System.String";
                 txtGroupName.ExpressionType = "System.String";
@@ -372,11 +372,11 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
                 txtGroupName.EnableExtendedStringDragDrop();
                 txtGroupReference.EnableExtendedStringDragDrop();
                 txtPreGroupName.EnableExtendedStringDragDrop();
-                rdbDistribution.Content = Resources.CreateGroupPage1Distribution;
-                rdbDomainLocal.Content = Resources.CreateGroupPage1DomainLocal;
-                rdbGlobal.Content = Resources.CreateGroupPage1Global;
-                rdbSecurity.Content = Resources.CreateGroupPage1Security;
-                rdbUniversal.Content = Resources.CreateGroupPage1Universal;
+                rdbDistribution.Content = ActiveDirectory.Resources.CreateGroupPage1Distribution;
+                rdbDomainLocal.Content = ActiveDirectory.Resources.CreateGroupPage1DomainLocal;
+                rdbGlobal.Content = ActiveDirectory.Resources.CreateGroupPage1Global;
+                rdbSecurity.Content = ActiveDirectory.Resources.CreateGroupPage1Security;
+                rdbUniversal.Content = ActiveDirectory.Resources.CreateGroupPage1Universal;
                 // DisplayName is used for the heading. Name is the key used when checking whether
                 // a reference field already exists.
                 _activityName = activity.DisplayName;
@@ -442,11 +442,11 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
                     // when the name is empty.
                     if (string.IsNullOrEmpty(_itemReferenceFieldName))
                     {
-                        _itemReferenceFieldName = Resources.CreateGroupPage1ReferenceFieldDefaultValue;
+                        _itemReferenceFieldName = ActiveDirectory.Resources.CreateGroupPage1ReferenceFieldDefaultValue;
                         int i = 1;
                         while (_referenceFields.Contains(_itemReferenceFieldName))
                         {
-                            _itemReferenceFieldName = Resources.CreateGroupPage1ReferenceFieldDefaultValue + i;
+                            _itemReferenceFieldName = ActiveDirectory.Resources.CreateGroupPage1ReferenceFieldDefaultValue + i;
                             i++;
                         }
                     }

@@ -231,7 +231,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
 
 		public string PageTitle
 		{
-			get { return CreateGroup.Resources.CreateUserPage4WizardHeader; }
+			get { return ActiveDirectory.Resources.CreateUserPage4WizardHeader; }
 		}
 
 		public double RequiredHeight
@@ -288,12 +288,12 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
 			if (IsActive && txtDomain.IsEmpty())
 			{
 				//Add required field information to the validation builder
-				oValidationBuilder.Append(CreateGroup.Resources.RequiredField.Replace("{0}", CreateGroup.Resources.CreateUserPage4Domain.Replace(":", "")) + Environment.NewLine);
+				oValidationBuilder.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateUserPage4Domain.Replace(":", "")) + Environment.NewLine);
 			}
 			else if (!IsActive)
 			{
 				if (String.IsNullOrEmpty((from tmp in _page1._propertyList where tmp.Element("Name").Value == DOMAIN select tmp).Single().Element("Value").Value) && String.IsNullOrEmpty(_defaultDomain))
-					oValidationBuilder.Append(CreateGroup.Resources.RequiredField.Replace("{0}", CreateGroup.Resources.CreateUserPage4Domain.Replace(":", "")) + Environment.NewLine);
+					oValidationBuilder.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateUserPage4Domain.Replace(":", "")) + Environment.NewLine);
 			}
 
 			if (IsActive && txtOU.IsEmpty())
@@ -304,12 +304,12 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
 					oValidationBuilder.Append(Environment.NewLine);
 
 				//Add required field information to the validation builder
-				oValidationBuilder.Append(CreateGroup.Resources.RequiredField.Replace("{0}", CreateGroup.Resources.CreateUserPage4Location.Replace(":", "")) + Environment.NewLine);
+				oValidationBuilder.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateUserPage4Location.Replace(":", "")) + Environment.NewLine);
 			}
 			else if (!IsActive)
 			{
 				if (String.IsNullOrEmpty((from tmp in _page1._propertyList where tmp.Element("Name").Value == "Location" select tmp).Single().Element("Value").Value) && String.IsNullOrEmpty(_detaultOU))
-					oValidationBuilder.Append(CreateGroup.Resources.RequiredField.Replace("{0}", CreateGroup.Resources.CreateUserPage4Location.Replace(":", "")) + Environment.NewLine);
+					oValidationBuilder.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateUserPage4Location.Replace(":", "")) + Environment.NewLine);
 			}
 
 			// Any message means the wizard must not finish. It returns false even when the message
@@ -374,9 +374,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
 				// from refresh goes through getRootItems.
 				_soapClient.getRootADItemsCompleted += new EventHandler<getRootADItemsCompletedEventArgs>(getRootItems);
 
-				lblHeader.Text = CreateGroup.Resources.CreateUserPage4Header;
-				lblDomain.Text = CreateGroup.Resources.CreateUserPage4Domain;
-				lblLocation.Text = CreateGroup.Resources.CreateUserPage4Location;
+				lblHeader.Text = ActiveDirectory.Resources.CreateUserPage4Header;
+				lblDomain.Text = ActiveDirectory.Resources.CreateUserPage4Domain;
+				lblLocation.Text = ActiveDirectory.Resources.CreateUserPage4Location;
 
 				txtDomain.EnableSimpleExpressions();
 				txtOU.EnableSimpleExpressions();

@@ -11,17 +11,10 @@ using System.Windows.Media.Animation;
 using System.Xml.Linq;
 using System.ServiceModel;
 using Sourcecode.WebDesigner.Designer;
-using Sourcecode.WebDesigner.Designer.Constants;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.ActiveDirectoryWCF;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
-using Sourcecode.WebDesigner.Designer.ObjectModel;
 using static Sourcecode.WebDesigner.Designer.Page;
-using Sourcecode.WebDesigner.Designer.WebServiceClient;
-using Sourcecode.WebDesigner.Designer.WCF.Designer;
-using Sourcecode.WebDesigner.Designer.ViewModel;
-using Sourcecode.WebDesigner.Designer.ViewModel.ProcessActivities;
 using System.ComponentModel;
 using System.ServiceModel.Channels;
 using C1.Silverlight.RichTextBox;
@@ -184,7 +177,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
 
         public string PageTitle
         {
-            get { return Resources.CreateUserPage1WizardHeader; }
+            get { return ActiveDirectory.Resources.CreateUserPage1WizardHeader; }
         }
 
         public string PageHeading
@@ -222,7 +215,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
             StringBuilder result = new StringBuilder();
             if (string.IsNullOrEmpty(_itemReferenceFieldName))
             {
-                result.Append(Resources.RequiredField.Replace("{0}", Resources.CreateUserPage1UserReference.Replace(":", "")) + Environment.NewLine);
+                result.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateUserPage1UserReference.Replace(":", "")) + Environment.NewLine);
             }
             else
             {
@@ -232,16 +225,16 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
                 // keeps in sync with _itemReferenceFieldName.
                 if (gen.ReferenceFieldExist(_activityId, txtUserReference.GetText()))
                 {
-                    result.Append(Resources.CreateUserPage1DatafieldExists.Replace("{0}",txtUserReference.GetText())+Environment.NewLine);
+                    result.Append(ActiveDirectory.Resources.CreateUserPage1DatafieldExists.Replace("{0}",txtUserReference.GetText())+Environment.NewLine);
                 }
             }
             if (txtFullName.IsEmpty())
             {
-                result.Append(Resources.RequiredField.Replace("{0}", Resources.CreateUserPage1FullName.Replace(":", "")) + Environment.NewLine);
+                result.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateUserPage1FullName.Replace(":", "")) + Environment.NewLine);
             }
             if (txtUserLoginName.IsEmpty())
             {
-                result.Append(Resources.RequiredField.Replace("{0}", Resources.CreateUserPage1UserLogonName.Replace(":", "")) + Environment.NewLine);
+                result.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateUserPage1UserLogonName.Replace(":", "")) + Environment.NewLine);
             }
             else if (XDocument.Parse(txtUserLoginName.GetXml()).Root.Elements().Count(a => a.Name == "ExpressionField") == 0)
             {
@@ -251,7 +244,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
                 {
                     if (invalidChars.Contains(txt[i]))
                     {
-                        result.Append(Resources.InvalidUsername+ Environment.NewLine);
+                        result.Append(ActiveDirectory.Resources.InvalidUsername+ Environment.NewLine);
                         break;
                     }
 
@@ -259,7 +252,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
             }
             if (txtPassword.IsEmpty())
             {
-                result.Append(Resources.RequiredField.Replace("{0}", Resources.CreateUserPage1Password.Replace(":", "")) + Environment.NewLine);
+                result.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateUserPage1Password.Replace(":", "")) + Environment.NewLine);
             }
             // These two checks change the checkboxes while reporting. After one failed Next,
             // pressing Next again with no other change passes this rule, because the conflicting
@@ -268,7 +261,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
             {
                 if (chkCannotChangePassword.IsChecked.Value)
                 {
-                    result.Append(Resources.CreateUserPage1ErrorUserMustChangePasswrdButCant + Environment.NewLine);
+                    result.Append(ActiveDirectory.Resources.CreateUserPage1ErrorUserMustChangePasswrdButCant + Environment.NewLine);
                     chkCannotChangePassword.IsChecked = false;
                 }
             }
@@ -280,7 +273,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
             {
                 if (chkPasswordNeverExpire.IsChecked.Value)
                 {
-                    result.Append(Resources.CreateUserPage1ErrorUserWillNotBeRequiredToChange + Environment.NewLine);
+                    result.Append(ActiveDirectory.Resources.CreateUserPage1ErrorUserWillNotBeRequiredToChange + Environment.NewLine);
                     chkChangeOnLogin.IsChecked = false;
                 }
             }
@@ -416,19 +409,19 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
                 txtUserReference.EnableExtendedStringDragDrop();
 
                 // Localize UI
-                lblFirstName.Text = Resources.CreateUserPage1FirstName;
-                lblHeader.Text = Resources.CreateUserPage1Header;
-                lblLastName.Text = Resources.CreateUserPage1LastName;
-                lblLFullName.Text = Resources.CreateUserPage1FullName;
-                lblPassword.Text = Resources.CreateUserPage1Password;
-                lblUserLogonName.Text = Resources.CreateUserPage1UserLogonName;
-                lblReferenceHeader.Text = Resources.CreateUserPage1UserReferenceHelperText;
-                lblReferenceName.Text = Resources.CreateUserPage1UserReference;
+                lblFirstName.Text = ActiveDirectory.Resources.CreateUserPage1FirstName;
+                lblHeader.Text = ActiveDirectory.Resources.CreateUserPage1Header;
+                lblLastName.Text = ActiveDirectory.Resources.CreateUserPage1LastName;
+                lblLFullName.Text = ActiveDirectory.Resources.CreateUserPage1FullName;
+                lblPassword.Text = ActiveDirectory.Resources.CreateUserPage1Password;
+                lblUserLogonName.Text = ActiveDirectory.Resources.CreateUserPage1UserLogonName;
+                lblReferenceHeader.Text = ActiveDirectory.Resources.CreateUserPage1UserReferenceHelperText;
+                lblReferenceName.Text = ActiveDirectory.Resources.CreateUserPage1UserReference;
             
-                chkCannotChangePassword.Content = Resources.CreateUserPage1CannotChangePassword;
-                chkChangeOnLogin.Content = Resources.CreateUserPage1MustChangePassword;
-                chkCreateExchange.Content = Resources.CreateUserPage1ExchangeMailBox;
-                chkPasswordNeverExpire.Content = Resources.CreateUserPage1PasswordNeverExpires;
+                chkCannotChangePassword.Content = ActiveDirectory.Resources.CreateUserPage1CannotChangePassword;
+                chkChangeOnLogin.Content = ActiveDirectory.Resources.CreateUserPage1MustChangePassword;
+                chkCreateExchange.Content = ActiveDirectory.Resources.CreateUserPage1ExchangeMailBox;
+                chkPasswordNeverExpire.Content = ActiveDirectory.Resources.CreateUserPage1PasswordNeverExpires;
                 // Init
                 activityName = activity.DisplayName;
                 _activityId = activity.Name;
@@ -506,7 +499,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
                     }
                     if (string.IsNullOrEmpty(_itemReferenceFieldName))
                     {
-                        _itemReferenceFieldName = Resources.UserReferenceDefaultItem;
+                        _itemReferenceFieldName = ActiveDirectory.Resources.UserReferenceDefaultItem;
                         int ix = 1;
                         // Picks the first default reference name not already used by a process
                         // reference field. Example: if the default and default + "1" both exist,
@@ -514,7 +507,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
                         // bare default is tried before any number.
                         while (_referenceFields.Contains(_itemReferenceFieldName))
                         {
-                            _itemReferenceFieldName = Resources.UserReferenceDefaultItem + ix;
+                            _itemReferenceFieldName = ActiveDirectory.Resources.UserReferenceDefaultItem + ix;
                             ix++;
                         }
                     }
@@ -698,7 +691,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
 
         private void btnPasswordInfo_Clicked(object sender, EventArgs e)
         {
-            MainPage.ShowMessage(Resources.PasswordPolicy, false);
+            MainPage.ShowMessage(ActiveDirectory.Resources.PasswordPolicy, false);
         }
 
         private void txtUserReference_TextChanged(object sender, C1.Silverlight.RichTextBox.C1TextChangedEventArgs e)

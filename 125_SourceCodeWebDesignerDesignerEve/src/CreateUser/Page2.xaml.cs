@@ -184,7 +184,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
 		}
 		public string PageTitle
 		{
-			get { return Resources.CreateUserPage2WizardHeader; }
+			get { return ActiveDirectory.Resources.CreateUserPage2WizardHeader; }
 		}
 		public string PageHeading
 		{
@@ -233,7 +233,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
                     // Only literal text is validated: once a field reference is dragged in, the
                     // value is known only at run time and cannot be checked here.
                     if (f.Element("Expression").Element("ExpressionField") == null && f.Element("Expression").Element("Text") != null)
-                        sb.Append(validation.validateProperties(_page1._propertyList.Single(tmp => tmp.Element("Name").Value == "Email"), txtEmail.GetXml(), Resources.InvalidEmail));
+                        sb.Append(validation.validateProperties(_page1._propertyList.Single(tmp => tmp.Element("Name").Value == "Email"), txtEmail.GetXml(), ActiveDirectory.Resources.InvalidEmail));
                     #endregion
 
                     // A non-empty result from validateProperties means the address failed, so the
@@ -331,7 +331,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
 		/// Loads captions, sets up the expression fields and restores saved values; the loader
 		/// overlay is always removed at the end, even after an error.
 		/// </summary>
-		public void Initialize(Process process, Activity activity)
+		public void Initialize(SourceCode.WebDesigner.Designer.ObjectModel.Process process, Activity activity)
 		{
 			try
 			{
@@ -369,16 +369,16 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser
 
                 #region Native Language Support
 
-                lblCity.Text = Resources.CreateUserPage2City;
-                lblCountryRegion.Text = Resources.CreateUserPage2CountryRegion;
-                lblDescription.Text = Resources.CreateUserPage2Description;
-                lblEmail.Text = Resources.CreateUserPage2Email;
-                lblHeader.Text = Resources.CreateUserPage2Header;
-                lblOffice.Text = Resources.CreateUserPage2Office;
-                lblPostalCode.Text = Resources.CreateUserPage2PostalCode;
-                lblStateProvince.Text = Resources.CreateUserPage2StateProvince;
-                lblStreet.Text = Resources.CreateUserPage2Street;
-                lblTelephoneNum.Text = Resources.CreateUserPage2TelephoneNumber;
+                lblCity.Text = ActiveDirectory.Resources.CreateUserPage2City;
+                lblCountryRegion.Text = ActiveDirectory.Resources.CreateUserPage2CountryRegion;
+                lblDescription.Text = ActiveDirectory.Resources.CreateUserPage2Description;
+                lblEmail.Text = ActiveDirectory.Resources.CreateUserPage2Email;
+                lblHeader.Text = ActiveDirectory.Resources.CreateUserPage2Header;
+                lblOffice.Text = ActiveDirectory.Resources.CreateUserPage2Office;
+                lblPostalCode.Text = ActiveDirectory.Resources.CreateUserPage2PostalCode;
+                lblStateProvince.Text = ActiveDirectory.Resources.CreateUserPage2StateProvince;
+                lblStreet.Text = ActiveDirectory.Resources.CreateUserPage2Street;
+                lblTelephoneNum.Text = ActiveDirectory.Resources.CreateUserPage2TelephoneNumber;
 
                 #endregion
 

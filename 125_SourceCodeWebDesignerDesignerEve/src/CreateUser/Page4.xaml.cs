@@ -18,7 +18,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser {
     using SourceCode.WebDesigner.Designer.Events.Controls;
     using SourceCode.WebDesigner.Designer.ObjectModel;
     using static Sourcecode.WebDesigner.Designer.Page;
-    using MainApplicationControl = Sourcecode.WebDesigner.Designer.MainApplication.MainApplicationControl;
+    using static Sourcecode.WebDesigner.Designer.MainApplication;
 
     public partial class Page4 : UserControl, IWizardControl, IEventWizardControl, IDisposable, IDragDrop {
         /// <summary>
@@ -232,7 +232,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser {
         }
 
         public string PageTitle {
-            get { return Sourcecode.WebDesigner.Designer.Resources.CreateUserPage4WizardHeader; }
+            get { return ActiveDirectory.Resources.CreateUserPage4WizardHeader; }
         }
 
         public double RequiredHeight {
@@ -275,10 +275,10 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser {
             StringBuilder message = new StringBuilder();
 
             if (IsActive && txtDomain.IsEmpty()) {
-                message.Append(Sourcecode.WebDesigner.Designer.Resources.RequiredField.Replace("{0}", Sourcecode.WebDesigner.Designer.Resources.CreateUserPage4Domain.Replace(":", "")) + Environment.NewLine);
+                message.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateUserPage4Domain.Replace(":", "")) + Environment.NewLine);
             } else if (!IsActive) {
                 if (string.IsNullOrEmpty(_page1._propertyList.Single(tmp => tmp.Element("Name").Value == Page4.DOMAIN).Element("Value").Value) && string.IsNullOrEmpty(_defaultDomain)) {
-                    message.Append(Sourcecode.WebDesigner.Designer.Resources.RequiredField.Replace("{0}", Sourcecode.WebDesigner.Designer.Resources.CreateUserPage4Domain.Replace(":", "")) + Environment.NewLine);
+                    message.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateUserPage4Domain.Replace(":", "")) + Environment.NewLine);
                 }
             }
 
@@ -288,10 +288,10 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser {
                 if (message.Length > 0) {
                     message.Append(Environment.NewLine);
                 }
-                message.Append(Sourcecode.WebDesigner.Designer.Resources.RequiredField.Replace("{0}", Sourcecode.WebDesigner.Designer.Resources.CreateUserPage4Location.Replace(":", "")) + Environment.NewLine);
+                message.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateUserPage4Location.Replace(":", "")) + Environment.NewLine);
             } else if (!IsActive) {
                 if (string.IsNullOrEmpty(_page1._propertyList.Single(tmp => tmp.Element("Name").Value == "Location").Element("Value").Value) && string.IsNullOrEmpty(_detaultOU)) {
-                    message.Append(Sourcecode.WebDesigner.Designer.Resources.RequiredField.Replace("{0}", Sourcecode.WebDesigner.Designer.Resources.CreateUserPage4Location.Replace(":", "")) + Environment.NewLine);
+                    message.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateUserPage4Location.Replace(":", "")) + Environment.NewLine);
                 }
             }
 
@@ -350,9 +350,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser {
                 _soapClient = new ActiveDirectoryWebServiceSoapClient(_binding, _address);
                 _soapClient.getRootADItemsCompleted += new EventHandler<getRootADItemsCompletedEventArgs>(getRootItems);
 
-                lblHeader.Text = Sourcecode.WebDesigner.Designer.Resources.CreateUserPage4Header;
-                lblDomain.Text = Sourcecode.WebDesigner.Designer.Resources.CreateUserPage4Domain;
-                lblLocation.Text = Sourcecode.WebDesigner.Designer.Resources.CreateUserPage4Location;
+                lblHeader.Text = ActiveDirectory.Resources.CreateUserPage4Header;
+                lblDomain.Text = ActiveDirectory.Resources.CreateUserPage4Domain;
+                lblLocation.Text = ActiveDirectory.Resources.CreateUserPage4Location;
 
                 txtDomain.EnableSimpleExpressions();
                 txtOU.EnableSimpleExpressions();

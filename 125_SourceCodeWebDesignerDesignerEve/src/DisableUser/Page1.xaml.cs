@@ -7,7 +7,6 @@ using SourceCode.WebDesigner.Designer;
 using System.Xml.Linq;
 using System.Windows.Input;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using FilterOperator = SourceCode.WebDesigner.Designer.ObjectModel.FilterOperator;
 using System.Diagnostics;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.DragDrop;
@@ -124,7 +123,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.DisableUser
         {
             get
             {
-                return Resources.DisableUserPage1Header;
+                return ActiveDirectory.Resources.DisableUserPage1Header;
             }
         }
         /// <summary>
@@ -222,18 +221,18 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.DisableUser
         {
             if (_txtUserName.IsEmpty())
             {
-                string requiredFieldText = Resources.DisableUserPage1UserName;
+                string requiredFieldText = ActiveDirectory.Resources.DisableUserPage1UserName;
                 // The message names the field the user actually sees: the reference label in combo
                 // mode, otherwise the logon-name label.
                 if (cboUsers.Visibility == System.Windows.Visibility.Visible)
                 {
-                    requiredFieldText = Resources.UserReference;
+                    requiredFieldText = ActiveDirectory.Resources.UserReference;
                 }
                 if (!windowClosed)
                 {
                     // The colon is stripped from the label before it fills the "{0}" slot of the
                     // required-field text.
-                    Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.RequiredField.Replace("{0}", requiredFieldText.Replace(":", "")) + Environment.NewLine, false);
+                    Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(ActiveDirectory.Resources.RequiredField.Replace("{0}", requiredFieldText.Replace(":", "")) + Environment.NewLine, false);
                 }
                 return false;
             }
@@ -323,14 +322,14 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.DisableUser
         /// </summary>
         /// <param name="process">The process.</param>
         /// <param name="activity">The activity.</param>
-        public void Initialize(Process process, Activity activity)
+        public void Initialize(SourceCode.WebDesigner.Designer.ObjectModel.Process process, Activity activity)
         {
 
             // The schema is parsed only to find the SmartObjectServer value. Any exception in this
             // block is shown as a message instead of being thrown.
             XDocument _xDocSchema = null;
-            lblHeader.Text = Resources.DisableUserPage1ControlHeader;
-            lblUser.Text = Resources.DisableUserPage1UserName;
+            lblHeader.Text = ActiveDirectory.Resources.DisableUserPage1ControlHeader;
+            lblUser.Text = ActiveDirectory.Resources.DisableUserPage1UserName;
             try
             {
                 activityName = (activity.DisplayName);
@@ -387,11 +386,11 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.DisableUser
                 // A visible combo means reference mode, so the label is set to match.
                 if (cboUsers.Visibility == System.Windows.Visibility.Visible)
                 {
-                    lblUser.Text = Resources.UserReference;
+                    lblUser.Text = ActiveDirectory.Resources.UserReference;
                 }
                 else
                 {
-                    lblUser.Text = Resources.DisableUserPage1UserName;
+                    lblUser.Text = ActiveDirectory.Resources.DisableUserPage1UserName;
                 }
 
             }
@@ -411,10 +410,10 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.DisableUser
         {
             if (cboUsers.Visibility == System.Windows.Visibility.Visible)
             {
-                lblUser.Text = Resources.UserReference;
+                lblUser.Text = ActiveDirectory.Resources.UserReference;
                 return;
             }
-            lblUser.Text = Resources.DisableUserPage1UserName;
+            lblUser.Text = ActiveDirectory.Resources.DisableUserPage1UserName;
         }
 
         #endregion
@@ -483,6 +482,12 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.DisableUser
 
 
         #region IDragDrop Members
+
+        // The page takes the drag itself, as the other Active Directory pages do.
+        public IDragDrop OnDragOver(object dragData, MouseEventArgs e)
+        {
+            return this;
+        }
 
         public void OnDragLeave(object dragdata, MouseEventArgs e)
         {

@@ -8,7 +8,6 @@ using System.Xml.Linq;
 using System.Text;
 using System.Windows.Input;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using FilterOperator = SourceCode.WebDesigner.Designer.ObjectModel.FilterOperator;
 using System.Diagnostics;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.DragDrop;
@@ -128,7 +127,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveGroup
         {
             get
             {
-                return Resources.RemoveGroupHeader;
+                return ActiveDirectory.Resources.RemoveGroupHeader;
             }
         }
         /// <summary>
@@ -230,7 +229,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveGroup
             {
                 // The label resource contains a colon. It is stripped so that the required-field
                 // message reads as a plain field name inside the "{0}" slot.
-                sbErrors.Append(Resources.RequiredField.Replace("{0}", Resources.RemoveGroupGroupName.Replace(":", "")) + Environment.NewLine);
+                sbErrors.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.RemoveGroupGroupName.Replace(":", "")) + Environment.NewLine);
             }
  
             if (sbErrors.Length > 0)
@@ -330,15 +329,15 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveGroup
         /// </summary>
         /// <param name="process">The process.</param>
         /// <param name="activity">The activity.</param>
-        public void Initialize(Process process, Activity activity)
+        public void Initialize(SourceCode.WebDesigner.Designer.ObjectModel.Process process, Activity activity)
         {
 
             // The schema document is read only to find the SmartObjectServer property value. Any
             // failure while parsing or looking up properties is caught below and shown as a
             // message.
             XDocument _xDocSchema = null;
-            lblHeader.Text = Resources.RemoveGroupHelperText;
-            lblGroup.Text = Resources.RemoveGroupGroupName;
+            lblHeader.Text = ActiveDirectory.Resources.RemoveGroupHelperText;
+            lblGroup.Text = ActiveDirectory.Resources.RemoveGroupGroupName;
             try
             {
                 activityName = (activity.DisplayName);
@@ -404,11 +403,11 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveGroup
                 // mode.
                 if (cboGroups.Visibility == System.Windows.Visibility.Visible)
                 {
-                    lblGroup.Text = Resources.GroupReference;
+                    lblGroup.Text = ActiveDirectory.Resources.GroupReference;
                 }
                 else
                 {
-                    lblGroup.Text = Resources.GroupName;
+                    lblGroup.Text = ActiveDirectory.Resources.GroupName;
                 }
             }
             catch (Exception ex)
@@ -427,10 +426,10 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveGroup
         {
             if (cboGroups.Visibility == System.Windows.Visibility.Visible)
             {
-                lblGroup.Text = Resources.GroupReference;
+                lblGroup.Text = ActiveDirectory.Resources.GroupReference;
                 return;
             }
-            lblGroup.Text = Resources.GroupName;
+            lblGroup.Text = ActiveDirectory.Resources.GroupName;
         }
 
         #endregion
@@ -495,6 +494,12 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveGroup
 
 
         #region IDragDrop Members
+
+        // The page takes the drag itself, as the other Active Directory pages do.
+        public IDragDrop OnDragOver(object dragData, MouseEventArgs e)
+        {
+            return this;
+        }
 
         public void OnDragLeave(object dragdata, MouseEventArgs e)
         {

@@ -1,8 +1,5 @@
 using Sourcecode.WebDesigner.Designer;
-using Sourcecode.WebDesigner.Designer.Browser;
 using Sourcecode.WebDesigner.Designer.DragDrop;
-using Sourcecode.WebDesigner.Designer.Events;
-using Sourcecode.WebDesigner.Designer.EventWizardData;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
@@ -120,7 +117,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFr
 
         public string PageTitle
         {
-            get { return SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFromGroup.Resources.RemoveMembersToGroupHeader; }
+            get { return ActiveDirectory.Resources.RemoveMembersToGroupHeader; }
         }
 
         public string PageHeading
@@ -184,7 +181,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFr
             // The group check runs whichever mode is active, because the helper reports emptiness
             // for both the typed name and the reference.
             if (_txtGroupName.IsEmpty())
-                sbErrorMessage.Append(SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFromGroup.Resources.RequiredField.Replace("{0}", SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFromGroup.Resources.RemoveMembersToGroupGroupName.Replace(":", "")) + Environment.NewLine);
+                sbErrorMessage.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.RemoveMembersToGroupGroupName.Replace(":", "")) + Environment.NewLine);
             
             string val;
 
@@ -195,7 +192,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFr
 
             // An empty member list is an error even when every row that exists validates.
             if (usrList.StackFields.Children.Count == 0)
-                sbErrorMessage.Append(SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFromGroup.Resources.AddAGroupMessage + Environment.NewLine);
+                sbErrorMessage.Append(ActiveDirectory.Resources.AddAGroupMessage + Environment.NewLine);
 
             if (sbErrorMessage.Length > 0)
             {
@@ -302,8 +299,8 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFr
         {
             XDocument _params = null;
             _activity = activity;
-            lblHeader.Text = SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFromGroup.Resources.RemoveMembersToGroupHelperText;
-            lblGroup.Text = SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFromGroup.Resources.RemoveMembersToGroupGroupName;
+            lblHeader.Text = ActiveDirectory.Resources.RemoveMembersToGroupHelperText;
+            lblGroup.Text = ActiveDirectory.Resources.RemoveMembersToGroupGroupName;
 
             // The member list is prepared before any saved data is loaded into it below.
             usrList.ApplyMemberList();
@@ -362,9 +359,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFr
                 // The label follows the mode the helper chose when the value was set, which
                 // decides whether the combo is shown.
                 if (cboGroups.Visibility == Visibility.Visible)
-                    lblGroup.Text = SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFromGroup.Resources.GroupReference;
+                    lblGroup.Text = ActiveDirectory.Resources.GroupReference;
                 else
-                    lblGroup.Text = SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFromGroup.Resources.GroupName;
+                    lblGroup.Text = ActiveDirectory.Resources.GroupName;
 
                 List<string> objCreateNewADUser = gen.GetReferrences(activity.FromLines, activity.Level, "CreateNewADUser");
                 List<string> objCreateADGroups = gen.GetReferrences(activity.FromLines, activity.Level, "CreateADGroup");
@@ -417,9 +414,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFr
         private void checkGroupName(object sender, EventArgs e)
         {
             if (cboGroups.Visibility == Visibility.Visible)
-                lblGroup.Text = SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFromGroup.Resources.GroupReference;
+                lblGroup.Text = ActiveDirectory.Resources.GroupReference;
             else
-                lblGroup.Text = SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFromGroup.Resources.GroupName;
+                lblGroup.Text = ActiveDirectory.Resources.GroupName;
 
         }
         #endregion IWizardControl Members
@@ -453,7 +450,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveMembersFr
 
         public void OnDragLeave(object dragdata, MouseEventArgs e) { }
 
-        private IDragDrop OnDragOverTaskGroup(object dragData, MouseEventArgs e)
+        public IDragDrop OnDragOver(object dragData, MouseEventArgs e)
         {
             return this;
         }

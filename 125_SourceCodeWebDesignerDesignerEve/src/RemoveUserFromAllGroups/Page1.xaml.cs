@@ -96,7 +96,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveUserFromA
 
         public string PageTitle
         {
-            get { return Properties.Resources.RemoveUsersFromAllGroupControlHeader; }
+            get { return ActiveDirectory.Resources.RemoveUsersFromAllGroupControlHeader; }
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveUserFromA
             {
                 // The field label has its colon stripped before going into the required-field
                 // message, so "User Name:" becomes "User Name".
-                sb.Append(Properties.Resources.RequiredField.Replace("{0}", Properties.Resources.RemoveUsersFromGroupUserName.Replace(":", "")) + Environment.NewLine);
+                sb.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.RemoveUsersFromGroupUserName.Replace(":", "")) + Environment.NewLine);
             }
 
             if (sb.Length > 0)
@@ -256,8 +256,8 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveUserFromA
         {
             XDocument _xDocInput = null;
 
-            lblHeader.Text = Properties.Resources.RemoveUsersFromAllGroupHelperText;
-            lblUser.Text = Properties.Resources.RemoveUsersFromGroupUserName;
+            lblHeader.Text = ActiveDirectory.Resources.RemoveUsersFromAllGroupHelperText;
+            lblUser.Text = ActiveDirectory.Resources.RemoveUsersFromGroupUserName;
 
             try
             {
@@ -312,9 +312,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveUserFromA
                 // Label follows which mode the helper left the combo in after SetValue;
                 // checkUserName keeps it in step on later toggles.
                 if (cboUsers.Visibility == Visibility.Visible)
-                    lblUser.Text = Properties.Resources.UserReference;
+                    lblUser.Text = ActiveDirectory.Resources.UserReference;
                 else
-                    lblUser.Text = Properties.Resources.RemoveUsersFromGroupUserName;
+                    lblUser.Text = ActiveDirectory.Resources.RemoveUsersFromGroupUserName;
 
             }
             catch (Exception ex)
@@ -334,9 +334,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveUserFromA
         {
 
             if (cboUsers.Visibility == Visibility.Visible)
-                lblUser.Text = Properties.Resources.UserReference;
+                lblUser.Text = ActiveDirectory.Resources.UserReference;
             else
-                lblUser.Text = Properties.Resources.RemoveUsersFromGroupUserName;
+                lblUser.Text = ActiveDirectory.Resources.RemoveUsersFromGroupUserName;
 
         }
 
@@ -377,6 +377,12 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveUserFromA
         #endregion
 
         #region IDragDrop methods
+
+        // The page takes the drag itself, as the other Active Directory pages do.
+        public Sourcecode.WebDesigner.Designer.DragDrop.IDragDrop OnDragOver(object dragData, MouseEventArgs e)
+        {
+            return this;
+        }
 
         public void OnDragLeave(object dragdata, MouseEventArgs e)
         {

@@ -110,7 +110,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveUserFromG
         {
             get
             {
-                return Resources.RemoveUsersFromGroupControlHeader;
+                return ActiveDirectory.Resources.RemoveUsersFromGroupControlHeader;
             }
         }
 
@@ -174,7 +174,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveUserFromG
             // Only emptiness is checked here; whether a referenced user still exists is left to
             // the validator.
             if (_txtUserName.IsEmpty())
-                validationMessage.Append(Resources.RequiredField.Replace("{0}", Resources.AddUserToGroupUserName.Replace(":", "")) + Environment.NewLine);
+                validationMessage.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.AddUserToGroupUserName.Replace(":", "")) + Environment.NewLine);
 
 
             string errMsg = grpList.Validate();
@@ -182,7 +182,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveUserFromG
                 validationMessage.Append(errMsg + Environment.NewLine);
             // A step with no group rows fails even when grpList.Validate reports nothing.
             if (grpList.StackFields.Children.Count == 0)
-                validationMessage.Append(Resources.AddAGroupMessage + Environment.NewLine);
+                validationMessage.Append(ActiveDirectory.Resources.AddAGroupMessage + Environment.NewLine);
 
             if (validationMessage.Length > 0)
             {
@@ -264,8 +264,8 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveUserFromG
         public void Initialize(Process process, Activity activity)
         {
             XDocument eventData = null;
-            lblHeader.Text = Resources.AddUserToGroupHeaderUser;
-            lblUser.Text = Resources.RemoveUsersFromGroupUserName;
+            lblHeader.Text = ActiveDirectory.Resources.AddUserToGroupHeaderUser;
+            lblUser.Text = ActiveDirectory.Resources.RemoveUsersFromGroupUserName;
             try
             {
                 activityName = activity.DisplayName;
@@ -317,9 +317,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveUserFromG
 
                 // The label follows which input mode SetValue left visible.
                 if (this.cboUsers.Visibility == Visibility.Visible)
-                    lblUser.Text = Resources.UserReference;
+                    lblUser.Text = ActiveDirectory.Resources.UserReference;
                 else
-                    lblUser.Text = Resources.RemoveUsersFromGroupUserName;
+                    lblUser.Text = ActiveDirectory.Resources.RemoveUsersFromGroupUserName;
 
                 List<string> createdGroups = criteriaForm.GetReferrences(activity.FromLines, activity.Level, "CreateADGroup");
                 List<string> removedGroups = criteriaForm.GetReferrences(activity.FromLines, activity.Level, "RemoveADGroup");
@@ -358,9 +358,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveUserFromG
         public void checkUserName(object sender, EventArgs e)
         {
             if (this.cboUsers.Visibility == Visibility.Visible)
-                lblUser.Text = Resources.UserReference;
+                lblUser.Text = ActiveDirectory.Resources.UserReference;
             else
-                lblUser.Text = Resources.RemoveUsersFromGroupUserName;
+                lblUser.Text = ActiveDirectory.Resources.RemoveUsersFromGroupUserName;
         }
 
         /// <summary>
@@ -396,7 +396,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.RemoveUserFromG
          }
         public void OnDragLeave(object dragdata, System.Windows.Input.MouseEventArgs e) { }
 
-        private IDragDrop OnDragOverTaskGroup(object dragData, System.Windows.Input.MouseEventArgs e)
+        public IDragDrop OnDragOver(object dragData, System.Windows.Input.MouseEventArgs e)
         {
             return this;
         }

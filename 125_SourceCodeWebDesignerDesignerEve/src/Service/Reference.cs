@@ -171,16 +171,6 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.Service {
         }
     }
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [System.Runtime.Serialization.DataContractAttribute(Name="ADBrowserMode", Namespace="http://SourceCode.WebDesigner.Designer.Events.ActiveDirectory.Service/")]
-    public enum ADBrowserMode : int {
-        
-        [System.Runtime.Serialization.EnumMemberAttribute()]
-        UserSelectableDomains = 0,
-        
-        [System.Runtime.Serialization.EnumMemberAttribute()]
-        MachineDomain = 1,
-    }
     
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]

@@ -431,6 +431,12 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.UpdateGroup
 
         #region IDragDrop Members
 
+        // The page takes the drag itself, as the other Active Directory pages do.
+        public IDragDrop OnDragOver(object dragData, System.Windows.Input.MouseEventArgs e)
+        {
+            return this;
+        }
+
         public void OnDragLeave(object dragdata, System.Windows.Input.MouseEventArgs e)
         {
 

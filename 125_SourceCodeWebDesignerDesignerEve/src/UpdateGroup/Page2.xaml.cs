@@ -13,7 +13,6 @@ using Sourcecode.WebDesigner.Designer.DragDrop;
 using System.Xml.Linq;
 using System.Text;
 using Sourcecode.WebDesigner.Designer;
-using Page = Sourcecode.WebDesigner.Designer.Page;
 
 namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.UpdateGroup
 {
@@ -110,7 +109,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.UpdateGroup
         }
         public string PageTitle
         {
-            get { return Resources.UpdateGroupPage2Header; }
+            get { return ActiveDirectory.Resources.UpdateGroupPage2Header; }
         }
         public string PageHeading
         {
@@ -150,14 +149,14 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.UpdateGroup
             // The e-mail field is visible only while Distribution is checked, so an empty e-mail
             // is an error only for distribution groups.
             if (txtEmail.IsEmpty() && txtEmail.Visibility == Visibility.Visible)
-                sbr.Append(Resources.RequiredField.Replace("{0}",Resources.CreateGroupPage1Email.Replace(":","")) + Environment.NewLine);
+                sbr.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}",ActiveDirectory.Resources.CreateGroupPage1Email.Replace(":","")) + Environment.NewLine);
             else if (XDocument.Parse(this.txtEmail.GetXml()).Element("Expression").Element("ExpressionField") == null)
             {
                 Validation _validation = new Validation();
                 // Only literal text is validated; an expression with neither a field nor text adds
                 // no error.
                 if (XDocument.Parse(this.txtEmail.GetXml()).Element("Expression").Element("Text") != null)
-                    sbr.Append(_validation.validateProperties((from tmp in this._page1._propertyList where tmp.Element("Name").Value == "Email" select tmp).Single(), this.txtEmail.GetXml(), Resources.InvalidEmail));
+                    sbr.Append(_validation.validateProperties((from tmp in this._page1._propertyList where tmp.Element("Name").Value == "Email" select tmp).Single(), this.txtEmail.GetXml(), ActiveDirectory.Resources.InvalidEmail));
             }
 
             // All errors are collected first, then shown as one message, one per line.
@@ -270,19 +269,19 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.UpdateGroup
         {
             try
             {
-                lblDescription.Text = Resources.CreateGroupPage1Description;
-                lblEmail.Text = Resources.CreateGroupPage1Email;
-                lblGroupName.Text = Resources.CreateGroupPage1GroupName;
-                lblGroupScope.Text = Resources.CreateGroupPage1GroupScope;
-                lblGroupType.Text = Resources.CreateGroupPage1GroupType;
-                lblHeader.Text = Resources.UpdateGroupPage2HelperText;
-                lblPreGroupName.Text = Resources.CreateGroupPage1GroupName;
-                lblPreGroupNameSub.Text = Resources.CreateGroupPage1GroupNamePreWin;
-                rdbDistribution.Content = Resources.CreateGroupPage1Distribution;
-                rdbDomainLocal.Content = Resources.CreateGroupPage1DomainLocal;
-                rdbGlobal.Content = Resources.CreateGroupPage1Global;
-                rdbSecurity.Content = Resources.CreateGroupPage1Security;
-                rdbUniversal.Content = Resources.CreateGroupPage1Universal;
+                lblDescription.Text = ActiveDirectory.Resources.CreateGroupPage1Description;
+                lblEmail.Text = ActiveDirectory.Resources.CreateGroupPage1Email;
+                lblGroupName.Text = ActiveDirectory.Resources.CreateGroupPage1GroupName;
+                lblGroupScope.Text = ActiveDirectory.Resources.CreateGroupPage1GroupScope;
+                lblGroupType.Text = ActiveDirectory.Resources.CreateGroupPage1GroupType;
+                lblHeader.Text = ActiveDirectory.Resources.UpdateGroupPage2HelperText;
+                lblPreGroupName.Text = ActiveDirectory.Resources.CreateGroupPage1GroupName;
+                lblPreGroupNameSub.Text = ActiveDirectory.Resources.CreateGroupPage1GroupNamePreWin;
+                rdbDistribution.Content = ActiveDirectory.Resources.CreateGroupPage1Distribution;
+                rdbDomainLocal.Content = ActiveDirectory.Resources.CreateGroupPage1DomainLocal;
+                rdbGlobal.Content = ActiveDirectory.Resources.CreateGroupPage1Global;
+                rdbSecurity.Content = ActiveDirectory.Resources.CreateGroupPage1Security;
+                rdbUniversal.Content = ActiveDirectory.Resources.CreateGroupPage1Universal;
                 this.activityName = activity.DisplayName;
 
                 // The four text fields take strings and accept dragged process data.

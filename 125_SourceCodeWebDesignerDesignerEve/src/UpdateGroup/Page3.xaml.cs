@@ -126,7 +126,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.UpdateGroup
             {
                   get
                   {
-                        return global::SourceCode.WebDesigner.Designer.Events.Resources.CreateGroupPage2Header;
+                        return global::SourceCode.WebDesigner.Designer.Events.ActiveDirectory.Resources.CreateGroupPage2Header;
                   }
             }
 
@@ -393,7 +393,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.UpdateGroup
             public void Initialize(SourceCode.WebDesigner.Designer.ObjectModel.Process process, SourceCode.WebDesigner.Designer.ObjectModel.Activity activity)
             {
                   txtManageBy.EnableSimpleExpressions();
-                  this.lblHeader.Text = global::SourceCode.WebDesigner.Designer.Events.Resources.CreateGroupPage2HelperText;
+                  this.lblHeader.Text = global::SourceCode.WebDesigner.Designer.Events.ActiveDirectory.Resources.CreateGroupPage2HelperText;
                   
                   // Setup the dragging.
                   try

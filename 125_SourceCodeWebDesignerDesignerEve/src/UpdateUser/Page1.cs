@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Xml.Linq;
 using System.Text;
-using SourceCode.WebDesigner.Designer.Loaders;
+using Sourcecode.WebDesigner.Designer.Loaders;
 using SourceCode.WebDesigner.Designer.Events.ActiveDirectory.Service;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -44,7 +44,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.UpdateUser
 			 {
 			 return true;
 			 }
-		 public void ApplyToActivity(Sourcecode.WebDesigner.Designer.ObjectModel.Activity activity)
+		 public void ApplyToActivity(SourceCode.WebDesigner.Designer.ObjectModel.Activity activity)
 			 {
 			 // The user goes in as a typed logon name only when the helper holds a value and the
 			 // reference combo is hidden; otherwise the step stores the selected earlier step's
@@ -247,7 +247,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.UpdateUser
 		 /// references from earlier steps, then loads the extra directory attributes
 		 /// asynchronously.
 		 /// </summary>
-		 public void Initialize(Sourcecode.WebDesigner.Designer.ObjectModel.Process process, Sourcecode.WebDesigner.Designer.ObjectModel.Activity activity)
+		 public void Initialize(SourceCode.WebDesigner.Designer.ObjectModel.Process process, SourceCode.WebDesigner.Designer.ObjectModel.Activity activity)
 			 {
 			 EndpointAddress endPoint = null;
 			 BasicHttpBinding binding = null;
@@ -403,6 +403,12 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.UpdateUser
 			 }
 		 #endregion
 		 #region IDragDrop Members
+		 // The page takes the drag itself, as the other Active Directory pages do.
+		 public Sourcecode.WebDesigner.Designer.DragDrop.IDragDrop OnDragOver(object dragData, MouseEventArgs e)
+		 {
+		     return this;
+		 }
+
 		 public void OnDragLeave(object dragdata, MouseEventArgs e)
 			 {
 

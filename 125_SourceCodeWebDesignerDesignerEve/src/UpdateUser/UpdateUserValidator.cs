@@ -1,4 +1,4 @@
-using SourceCode.WebDesigner.Designer.Loaders;
+using Sourcecode.WebDesigner.Designer.Loaders;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer.MVC;

@@ -16,6 +16,7 @@ using Microsoft.Exchange.WebServices.Autodiscover;
 using BodyType = SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange2010.EWS.BodyType;
 using EmailAddress = SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange2010.EWS.EmailAddress;
 using SuggestionQuality = SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange2010.EWS.SuggestionQuality;
+using MeetingAttendeeType = SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange2010.EWS.MeetingAttendeeType;
 
 namespace SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange2010
 {

@@ -51,7 +51,11 @@ namespace SourceCode.SharePoint15.Utilities
         /// <summary>
         /// Service (the SharePoint process starter)
         /// </summary>
-        Service
+        Service,
+        /// <summary>
+        /// The web designer's forms framework, on behalf of the designer in the browser
+        /// </summary>
+        ClientSide
     }
 
     /// <summary>

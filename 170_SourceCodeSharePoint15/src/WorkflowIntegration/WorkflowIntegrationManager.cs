@@ -1976,6 +1976,14 @@ namespace SourceCode.SharePoint15.WorkflowIntegration
             return result;
         }
 
+        /// <summary>
+        /// The participants of a site, with no app site URL given (as the web designer's forms framework asks).
+        /// </summary>
+        public List<string> GetSolutionParticipants(string sharePointSiteUrl)
+        {
+            return GetSolutionParticipants(sharePointSiteUrl, null);
+        }
+
         public List<string> GetSolutionParticipants(string sharePointSiteUrl, string spAppUrl)
         {
             SmartObjectClient.SmartObject smartObject = null;
@@ -2028,6 +2036,14 @@ namespace SourceCode.SharePoint15.WorkflowIntegration
                 smartObject = null;
                 resultObject = null;
             }
+        }
+
+        /// <summary>
+        /// Whether the user may use the site, with no app site URL given (as the web designer's forms framework asks).
+        /// </summary>
+        public bool CheckAccess(string sharePointSiteUrl, string userLoginName)
+        {
+            return CheckAccess(sharePointSiteUrl, userLoginName, null);
         }
 
         public bool CheckAccess(string sharePointSiteUrl, string userLoginName, string spAppUrl)

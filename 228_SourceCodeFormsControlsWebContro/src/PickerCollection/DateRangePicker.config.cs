@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.UI;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;
-using SourceCode.Forms.Controls.Web.ControlPack.Worklist;
 using SourceCode.Forms.Web.Controls;
 using SourceCode.Forms.Controls.Web.ControlPack.Common.Properties;
 using SourceCode.Forms.Controls.Web.ControlPack.Properties;

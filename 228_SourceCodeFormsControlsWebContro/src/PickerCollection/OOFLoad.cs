@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Web;
-using SourceCode.Workflow.Client;
 using System.ServiceModel;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;
 using SourceCode.Forms.Controls.Web.SDK;
@@ -11,6 +10,8 @@ using SourceCode.SmartObjects.Client;
 
 namespace SourceCode.Forms.Controls.Web.ControlPack.PickerCollection
 {
+    using SourceCode.Workflow.Client;
+
 	/// <summary>
 	/// Returns either a user's display name as plain text or the first out-of-office share as a
 	/// JSON object.

@@ -8,11 +8,12 @@ using System.Xml;
 using SourceCode.EnvironmentSettings.Client;
 using SourceCode.Forms.Controls.Web.ControlPack.Service.Filter;
 using SourceCode.Forms.Controls.Web.SDK.Utilities;
-using SourceCode.Workflow.Client;
 using Action = SourceCode.Workflow.Client.Action;
 
 namespace SourceCode.Forms.Controls.Web.ControlPack.Service
 {
+    using SourceCode.Workflow.Client;
+
     /// <summary>
     /// Produces a WorklistItemCollection for a worklist
     /// </summary>
@@ -73,7 +74,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
         /// <param name="piDataField">Flag to indicate if the process data field should be loaded into the worklist</param>
         /// <param name="piXmlField">Flag to indicate if the process data xml field should be loaded into the worklist</param>
         /// <returns></returns>
-        public WorklistItemCollection OpenWorklist(bool actDataField, bool actXmlField, bool piDataField, bool piXmlField)
+        public WorklistItemCollection OpenWorklist(bool actDataField = false, bool actXmlField = false, bool piDataField = false, bool piXmlField = false)
         {
             WorklistItemCollection wl;
 
@@ -132,7 +133,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
         /// <param name="piDataField">Flag to indicate if the process data field should be loaded into the worklist</param>
         /// <param name="piXmlField">Flag to indicate if the process data xml field should be loaded into the worklist</param>
         /// <returns>worklist items for the current user</returns>
-        public WorklistItemCollection OpenWorklistFiltered(Criteria filter, bool actDataField, bool actXmlField, bool piDataField, bool piXmlField)
+        public WorklistItemCollection OpenWorklistFiltered(Criteria filter, bool actDataField = false, bool actXmlField = false, bool piDataField = false, bool piXmlField = false)
         {
             WorklistItemCollection wl;
             try
@@ -435,10 +436,10 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
                     }
 
                     // allow all the actions of the item for the delegate
-                    var dest = new Destination();
+                    var dest = new SourceCode.Workflow.Client.Destination();
                     // The delegate receives every non-null action the item currently has, so it
                     // can finish the item the same way the owner could.
-                    foreach (Action action in workItem.Actions)
+                    foreach (SourceCode.Workflow.Client.Action action in workItem.Actions)
                     {
                         if (action != null)
                         {
@@ -513,7 +514,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
             using (var conn = this.GetWorkflowClient())
             {
                 // Only the out-of-office share type is read here.
-                return conn.GetCurrentSharingSettings(ShareType.Ooo);
+                return conn.GetCurrentSharingSettings(ShareType.OOF);
             }
         }
 
@@ -537,7 +538,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
                 // set the user status only
                 using (var conn = this.GetWorkflowClient())
                 {
-                    conn.SetUserStatus(Convert.ToBoolean(status) ? UserStatuses.Ooo : UserStatuses.Available);
+                    conn.SetUserStatus(Convert.ToBoolean(status) ? UserStatuses.OOF : UserStatuses.Available);
                 }
 
                 return false;
@@ -554,7 +555,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
             using (var conn = this.GetWorkflowClient())
             {
                 var worklistShare = new WorklistShares();
-                worklistShare = conn.GetCurrentSharingSettings(ShareType.Ooo);
+                worklistShare = conn.GetCurrentSharingSettings(ShareType.OOF);
                 WorklistShare workListShare;
 
                 // When a share already exists, only the first one is edited in place, which keeps
@@ -562,7 +563,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
                 if (worklistShare.Count > 0)
                 {
                     workListShare = worklistShare[0];
-                    workListShare.ShareType = ShareType.Ooo;
+                    workListShare.ShareType = ShareType.OOF;
 
                     DateTime sd;
                     sd = new DateTime();
@@ -633,7 +634,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
                         {
                             if (!deleted)
                             {
-                                foreach (Destination destination in _workType.Destinations)
+                                foreach (SourceCode.Workflow.Client.Destination destination in _workType.Destinations)
                                 {
                                     if (destination.ID.ToString() == guid)
                                     {
@@ -646,7 +647,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
                         }
                         else
                         {
-                            destinations.Add(new Destination(name, destinationType));
+                            destinations.Add(new SourceCode.Workflow.Client.Destination(name, destinationType));
                         }
                     }
 
@@ -662,7 +663,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
                 else
                 {
                     workListShare = new WorklistShare();
-                    workListShare.ShareType = ShareType.Ooo;
+                    workListShare.ShareType = ShareType.OOF;
 
                     DateTime sd;
                     sd = new DateTime();
@@ -707,7 +708,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
                         string type = (string)oofSetting_workType["destinationType"];
                         DestinationType destinationType = (DestinationType)Enum.Parse(typeof(DestinationType), type);
                         string name = (string)oofSetting_workType["name"];
-                        destinations.Add(new Destination(name, destinationType));
+                        destinations.Add(new SourceCode.Workflow.Client.Destination(name, destinationType));
                     }
 
                     _workType.Destinations = destinations;
@@ -726,9 +727,9 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
                     conn.ShareWorkList(workListShare);
                 }
 
-                // In both paths the status follows the request flag: Ooo when it is true,
+                // In both paths the status follows the request flag: OOF when it is true,
                 // Available otherwise. The method returns false in every case.
-                conn.SetUserStatus(Convert.ToBoolean(status) ? UserStatuses.Ooo : UserStatuses.Available);
+                conn.SetUserStatus(Convert.ToBoolean(status) ? UserStatuses.OOF : UserStatuses.Available);
             }
 
             return false;
@@ -741,7 +742,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
 
             // Each stored destination is matched to the first request entry with the same id, then
             // the inner loop stops.
-            foreach (Destination destination in workType.Destinations)
+            foreach (SourceCode.Workflow.Client.Destination destination in workType.Destinations)
             {
                 foreach (Dictionary<string, object> user in users)
                 {
@@ -759,7 +760,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
                     }
                     else
                     {
-                        destinations.Add(new Destination(user["name"].ToString(), destinationType));
+                        destinations.Add(new SourceCode.Workflow.Client.Destination(user["name"].ToString(), destinationType));
                     }
                 }
             }
@@ -780,7 +781,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
                 string type = (string)user["destinationType"];
                 DestinationType destinationType = (DestinationType)Enum.Parse(typeof(DestinationType), type);
                 string name = (string)user["name"];
-                destinations.Add(new Destination(name, destinationType));
+                destinations.Add(new SourceCode.Workflow.Client.Destination(name, destinationType));
             }
 
             return destinations;
@@ -843,7 +844,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
                                         if (!(bool)oofUser["deleted"])
                                         {
                                             string id = oofUser["id"].ToString();
-                                            foreach (Destination destination in exception.Destinations)
+                                            foreach (SourceCode.Workflow.Client.Destination destination in exception.Destinations)
                                             {
                                                 if (destination.ID.ToString() == id)
                                                 {
@@ -857,7 +858,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
                                     }
                                     else
                                     {
-                                        destinations.Add(new Destination(oofUser["name"].ToString(), destinationType));
+                                        destinations.Add(new SourceCode.Workflow.Client.Destination(oofUser["name"].ToString(), destinationType));
                                     }
                                 }
 
@@ -941,8 +942,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
                     case UserStatuses.Available:
                         status = false;
                         break;
-                    case UserStatuses.OooWithOofSettings:
-                    case UserStatuses.Ooo:
+                    case UserStatuses.OOF:
                         status = true;
                         break;
                 }
@@ -953,18 +953,18 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service
                 if (!worklistUserStatus.Status)
                 {
                     var worklistShare = new WorklistShares();
-                    worklistShare = conn.GetCurrentSharingSettings(ShareType.Ooo);
+                    worklistShare = conn.GetCurrentSharingSettings(ShareType.OOF);
 
                     if (worklistShare.Count > 0)
                     {
                         var workListShare = worklistShare[0];
-                        workListShare.ShareType = ShareType.Ooo;
+                        workListShare.ShareType = ShareType.OOF;
 
                         var oofUsers = new List<OOFUser>();
 
                         // Only the first work type of the first share is read. Its destinations
                         // are reported by name and type.
-                        foreach (Destination destination in workListShare.WorkTypes[0].Destinations)
+                        foreach (SourceCode.Workflow.Client.Destination destination in workListShare.WorkTypes[0].Destinations)
                         {
                             var oofUser = new OOFUser();
                             oofUser.UserName = destination.Name;

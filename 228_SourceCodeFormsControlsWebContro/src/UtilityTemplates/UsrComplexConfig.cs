@@ -1,4 +1,3 @@
-using SourceCode.Forms.Controls.Web.ControlPack.Worklist.GlobalResources;
 using System.Web.UI;
 using SourceCode.Forms.Controls.Web;
 using SourceCode.Forms.Controls.Web.Shared;

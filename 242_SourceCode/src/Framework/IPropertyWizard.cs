@@ -16,6 +16,7 @@ namespace SourceCode.Framework
 		WizardModes WizardMode { get; }
 
 		event EventHandler WizardModeChanged;
+		event EventHandler EnabledChanged;
 
 		bool CanConfigureInstance(object parent);
 		void Initialize(WizardInitializeArgs args);
@@ -26,5 +27,7 @@ namespace SourceCode.Framework
 		bool Back(IWizardHostService host);
 		bool Finish(IWizardHostService host);
 		bool Cancel(IWizardHostService host);
+		bool Complete();
+		void WizardDroppedMustContinue(object parent, IWizardHostService host);
 	}
 }

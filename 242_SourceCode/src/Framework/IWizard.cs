@@ -6,5 +6,6 @@ namespace SourceCode.Framework
 	public interface IWizard : IPropertyWizard
 	{
 		new WizardDefinition Definition { get; set; }
+		WizardStatus Status { get; }
 	}
 }

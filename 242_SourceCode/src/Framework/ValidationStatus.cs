@@ -46,6 +46,11 @@ namespace SourceCode.Framework
         /// <summary>
         /// This item has warnings.
         /// </summary>
-        Warning = 0x0040
+        Warning = 0x0040,
+
+        /// <summary>
+        /// This item's configuration is invalid.
+        /// </summary>
+        Invalid = 0x0080
     }
 }

@@ -19,7 +19,7 @@ namespace SourceCode.Framework
     /// This is the base for design views. Commands arrive through ICommandHandler, are checked by
     /// QueryCommandStatus, and are then raised as events for subclasses or subscribers to handle.
     /// </summary>
-    public abstract class View : SourceCode.Framework.Design.NamedObject, IServiceProvider, IDeployable, ICommandHandler
+    public abstract class View : SourceCode.Framework.Design.NamedObject, IServiceProvider, IDeployable, ICommandHandler, IPersistableView
     {
         private K2Image _image;
         private string _layoutName;

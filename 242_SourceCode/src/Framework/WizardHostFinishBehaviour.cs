@@ -17,6 +17,7 @@ namespace SourceCode.Framework
         /// The names the designer's wizard host reads the behaviours by.
         /// </summary>
         CloseWizardWhenComplete = CloseWizardHost,
-        StayOpenAndChainToNextWizard = ShowNextWizard
+        StayOpenAndChainToNextWizard = ShowNextWizard,
+        Close = CloseWizardHost
     }
 }

@@ -21,6 +21,7 @@ namespace SourceCode.Framework
         Completed = Finish,
         WizardFinished = Finish,
         Cancelled = Cancel,
-        WizardCancelled = Cancel
+        WizardCancelled = Cancel,
+        OK = Finish
     }
 }

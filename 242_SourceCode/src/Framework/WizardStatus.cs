@@ -23,6 +23,26 @@ namespace SourceCode.Framework
         /// <summary>
         /// Already processed.
         /// </summary>
-        Executed
+        Executed,
+
+        /// <summary>
+        /// No status yet.
+        /// </summary>
+        None,
+
+        /// <summary>
+        /// Ran without pages to show.
+        /// </summary>
+        NoWizardPagesFound,
+
+        /// <summary>
+        /// Left as it was.
+        /// </summary>
+        Unchanged,
+
+        /// <summary>
+        /// Up to date.
+        /// </summary>
+        Current
     }
 }

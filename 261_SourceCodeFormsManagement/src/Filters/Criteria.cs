@@ -20,6 +20,15 @@ namespace SourceCode.Forms.Management.Filters
     public Criteria()
       : this(15, 0, null) { }
 
+    /// <summary>
+    /// A filter alone, without paging (a page size of 0 returns every match).
+    /// </summary>
+    public Criteria(CriteriaConversion conversion, CriteriaComparison comparison, LogicalExpression filter)
+      : this(0, 0, filter) { }
+
+    public Criteria(Speed speed, Status status, LogicalExpression filter)
+      : this(0, 0, filter) { }
+
     public Criteria(int pageSize, int pageIndex, LogicalExpression filter)
     {
       _pageSize = pageSize;

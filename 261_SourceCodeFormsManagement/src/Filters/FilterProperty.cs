@@ -312,6 +312,11 @@ namespace SourceCode.Forms.Management.Filters
         /// The <see cref="StyleProfile.CheckedOutBy"/> property.
         /// </summary>
         StyleProfileCheckedOutBy,
+        // The names the forms runtime service (part 251) gives, each with its own value.
+        Name = 60,
+        FriendlyName = 61,
+        FormPrintableVersion = 62,
+        ViewPrintableVersion = 63,
     }
 
     #endregion FilterProperty

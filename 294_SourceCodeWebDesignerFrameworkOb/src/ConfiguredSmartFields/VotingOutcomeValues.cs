@@ -3,5 +3,5 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartF
     /// <summary>
     /// Values start at 1, so a default of zero matches neither outcome and reads as unset.
     /// </summary>
-    public enum VotingOutcomeValues { allOutcomes = 1, oneOutcomeOnly = 2 }
+    public enum VotingOutcomeValues { allOutcomes = 1, oneOutcomeOnly = 2, multiplechoice = 3, yesno = 4, Approved = 5, Rejected = 6 }
 }

@@ -192,7 +192,7 @@ namespace SourceCode.SmartObjects.Services.Exchange.ServiceObjects
                     }
                 }
             }
-            catch (Exception ex) when (ExceptionHelper.IsBaseWebExceptionStatusCode(ex, HttpStatusCode.InsufficientStorage))
+            catch (Exception ex) when (ExceptionHelper.IsBaseWebExceptionStatusCode(ex, Exchange.HttpStatusCode.InsufficientStorage))
             {
                 this.ServicePackage.ServiceMessages.Add(ExceptionMessage.InsufficientAttachmentStorage, MessageSeverity.Error, ex.StackTrace);
             }

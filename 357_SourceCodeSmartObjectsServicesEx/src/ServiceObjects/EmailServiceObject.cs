@@ -10,6 +10,7 @@ using SourceCode.SmartObjects.Services.Common;
 using SourceCode.SmartObjects.Services.Common.Extensions;
 using SourceCode.SmartObjects.Services.Exchange.Resources;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
+using ServiceObject = SourceCode.SmartObjects.Services.ServiceSDK.Objects.ServiceObject;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 using ItemSchema = Microsoft.Exchange.WebServices.Data.ItemSchema;
 

@@ -5,6 +5,7 @@ using Microsoft.Exchange.WebServices.Data;
 using SourceCode.SmartObjects.Services.Exchange.Client;
 using SourceCode.SmartObjects.Services.Exchange.Resources;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
+using ServiceObject = SourceCode.SmartObjects.Services.ServiceSDK.Objects.ServiceObject;
 using SourceCode.SmartObjects.Services.Common;
 using Resources = SourceCode.SmartObjects.Services.Exchange.Resources;
 

@@ -8,6 +8,7 @@ using SourceCode.SmartObjects.Services.Common.Extensions;
 using SourceCode.SmartObjects.Services.Exchange.Client;
 using SourceCode.SmartObjects.Services.Exchange.Resources;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
+using ServiceObject = SourceCode.SmartObjects.Services.ServiceSDK.Objects.ServiceObject;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 
 namespace SourceCode.SmartObjects.Services.Exchange.ServiceObjects

@@ -4,6 +4,7 @@ using SourceCode.SmartObjects.Services.Common.Extensions;
 using SourceCode.SmartObjects.Services.Common;
 using Microsoft.Exchange.WebServices.Data;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
+using ServiceObject = SourceCode.SmartObjects.Services.ServiceSDK.Objects.ServiceObject;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 
 namespace SourceCode.SmartObjects.Services.Exchange.ServiceObjects

@@ -6,6 +6,7 @@ using Microsoft.Exchange.WebServices.Data;
 using SourceCode.SmartObjects.Services.Common;
 using SourceCode.SmartObjects.Services.Common.Extensions;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
+using ServiceObject = SourceCode.SmartObjects.Services.ServiceSDK.Objects.ServiceObject;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 using Graph = Microsoft.Graph;
 using TaskStatus = Microsoft.Exchange.WebServices.Data.TaskStatus;
@@ -314,6 +315,18 @@ namespace SourceCode.SmartObjects.Services.Exchange.ServiceObjects
                 return ha;
 
             return false;
+        }
+
+        /// <summary>
+        /// Graph returns the start date only in the additional data, as a date and time zone. A
+        /// task without one has no start date.
+        /// </summary>
+        private static object GetStartDate(Dictionary<string, object> additionalData)
+        {
+            if (additionalData.TryGetValue("startDateTime", out var start) && start is Newtonsoft.Json.Linq.JObject dateTZ)
+                return GetLocalDTFromDTTZ(dateTZ.ToObject<Graph.DateTimeTimeZone>());
+
+            return null;
         }
 
         #region Methods

@@ -1,9 +1,7 @@
 // Stand-in for the Exchange Web Services managed API (see Microsoft.Exchange.WebServices.csproj).
-using System.Collections.Generic;
-
 namespace Microsoft.Exchange.WebServices.Data
 {
-    public class AttachmentCollection : List<FileAttachment>
+    public class AttachmentCollection : ComplexPropertyCollection<Attachment>
     {
         public FileAttachment AddFileAttachment(string name, byte[] content)
         {

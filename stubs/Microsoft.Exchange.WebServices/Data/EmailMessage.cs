@@ -1,165 +1,113 @@
 // Stand-in for the Exchange Web Services managed API (see Microsoft.Exchange.WebServices.csproj).
 using System;
-using System.Linq;
-using System.Xml;
-using System.Xml.Linq;
 
 namespace Microsoft.Exchange.WebServices.Data
 {
-    /// <summary>
-    /// A mail message: Save stores it as a draft, Send sends it (the saved draft when it has one).
-    /// </summary>
-    public class EmailMessage
+    public class EmailMessage : Item
     {
-        private const string T = ExchangeService.TypesNamespace;
-        private const string M = ExchangeService.MessagesNamespace;
-
         public EmailMessage(ExchangeService service)
+            : base(service)
         {
-            Service = service;
-            ToRecipients = new EmailAddressCollection();
-            CcRecipients = new EmailAddressCollection();
-            BccRecipients = new EmailAddressCollection();
-            ReplyTo = new EmailAddressCollection();
-            Attachments = new AttachmentCollection();
         }
 
-        private Importance? _importance;
-
-        public ExchangeService Service { get; private set; }
-        public ItemId Id { get; private set; }
-        public EmailAddress From { get; set; }
-        public string Subject { get; set; }
-        public MessageBody Body { get; set; }
-        public EmailAddressCollection ToRecipients { get; private set; }
-        public EmailAddressCollection CcRecipients { get; private set; }
-        public EmailAddressCollection BccRecipients { get; private set; }
-        public EmailAddressCollection ReplyTo { get; private set; }
-        public AttachmentCollection Attachments { get; private set; }
-
-        /// <summary>Sent only once it is set; the service takes Normal otherwise.</summary>
-        public Importance Importance
+        internal override string XmlElementName
         {
-            get { return _importance ?? Importance.Normal; }
-            set { _importance = value; }
+            get { return "Message"; }
         }
 
-        public static EmailMessage Bind(ExchangeService service, ItemId id, PropertySet propertySet)
+        internal override Type Schema
         {
-            var response = service.Execute(writer =>
-            {
-                writer.WriteStartElement("GetItem", M);
-                writer.WriteStartElement("ItemShape", M);
-                writer.WriteElementString("BaseShape", T, propertySet.BasePropertySet == BasePropertySet.IdOnly ? "IdOnly" : "Default");
-                writer.WriteEndElement();
-                writer.WriteStartElement("ItemIds", M);
-                WriteItemId(writer, id);
-                writer.WriteEndElement();
-                writer.WriteEndElement();
-            });
-            return new EmailMessage(service) { Id = ReadItemId(response) ?? id };
+            get { return typeof(EmailMessageSchema); }
         }
 
-        public void Save(WellKnownFolderName parentFolderName)
+        public EmailAddress From
         {
-            var response = Service.Execute(writer => WriteCreateItem(writer, "SaveOnly", parentFolderName == WellKnownFolderName.Drafts ? "drafts" : "sentitems"));
-            Id = ReadItemId(response);
+            get { return Get<EmailAddress>(EmailMessageSchema.From); }
+            set { Set(EmailMessageSchema.From, value); }
         }
 
+        public EmailAddressCollection ToRecipients
+        {
+            get { return Get<EmailAddressCollection>(EmailMessageSchema.ToRecipients); }
+        }
+
+        public EmailAddressCollection CcRecipients
+        {
+            get { return Get<EmailAddressCollection>(EmailMessageSchema.CcRecipients); }
+        }
+
+        public EmailAddressCollection BccRecipients
+        {
+            get { return Get<EmailAddressCollection>(EmailMessageSchema.BccRecipients); }
+        }
+
+        public EmailAddressCollection ReplyTo
+        {
+            get { return Get<EmailAddressCollection>(EmailMessageSchema.ReplyTo); }
+        }
+
+        public bool IsRead
+        {
+            get { return Get<bool?>(EmailMessageSchema.IsRead) ?? false; }
+            set { Set(EmailMessageSchema.IsRead, value); }
+        }
+
+        public static new EmailMessage Bind(ExchangeService service, ItemId id)
+        {
+            return Bind<EmailMessage>(service, id, null);
+        }
+
+        public static new EmailMessage Bind(ExchangeService service, ItemId id, PropertySet propertySet)
+        {
+            return Bind<EmailMessage>(service, id, propertySet);
+        }
+
+        /// <summary>Sends a new message without keeping a copy, or sends the saved draft.</summary>
         public void Send()
         {
             if (Id == null)
-            {
-                Service.Execute(writer => WriteCreateItem(writer, "SendOnly", null));
-                return;
-            }
+                Create(null, "SendOnly", null);
+            else
+                SendSaved(null);
+        }
+
+        public void SendAndSaveCopy(FolderId destinationFolderId)
+        {
+            if (Id == null)
+                Create(destinationFolderId, "SendAndSaveCopy", null);
+            else
+                SendSaved(destinationFolderId);
+        }
+
+        private void SendSaved(FolderId destinationFolderId)
+        {
+            if (IsDirty)
+                Update(ConflictResolutionMode.AutoResolve);
             Service.Execute(writer =>
             {
                 writer.WriteStartElement("SendItem", M);
-                writer.WriteAttributeString("SaveItemToFolder", "false");
+                writer.WriteAttributeString("SaveItemToFolder", destinationFolderId == null ? "false" : "true");
                 writer.WriteStartElement("ItemIds", M);
-                WriteItemId(writer, Id);
+                Id.WriteTo(writer);
                 writer.WriteEndElement();
+                if (destinationFolderId != null)
+                {
+                    writer.WriteStartElement("SavedItemFolderId", M);
+                    destinationFolderId.WriteTo(writer);
+                    writer.WriteEndElement();
+                }
                 writer.WriteEndElement();
             });
         }
 
-        private void WriteCreateItem(XmlWriter writer, string disposition, string folder)
+        public ResponseMessage CreateReply(bool replyAll)
         {
-            writer.WriteStartElement("CreateItem", M);
-            writer.WriteAttributeString("MessageDisposition", disposition);
-            if (folder != null)
-            {
-                writer.WriteStartElement("SavedItemFolderId", M);
-                writer.WriteStartElement("DistinguishedFolderId", T);
-                writer.WriteAttributeString("Id", folder);
-                writer.WriteEndElement();
-                writer.WriteEndElement();
-            }
-            writer.WriteStartElement("Items", M);
-            writer.WriteStartElement("Message", T);
-            writer.WriteElementString("Subject", T, Subject ?? string.Empty);
-            if (Body != null)
-            {
-                writer.WriteStartElement("Body", T);
-                writer.WriteAttributeString("BodyType", Body.BodyType.ToString());
-                writer.WriteString(Body.Text ?? string.Empty);
-                writer.WriteEndElement();
-            }
-            if (Attachments.Count > 0)
-            {
-                writer.WriteStartElement("Attachments", T);
-                foreach (var attachment in Attachments)
-                {
-                    writer.WriteStartElement("FileAttachment", T);
-                    writer.WriteElementString("Name", T, attachment.Name);
-                    writer.WriteElementString("Content", T, Convert.ToBase64String(attachment.Content));
-                    writer.WriteEndElement();
-                }
-                writer.WriteEndElement();
-            }
-            if (_importance.HasValue)
-                writer.WriteElementString("Importance", T, _importance.Value.ToString());
-            WriteAddresses(writer, "ToRecipients", ToRecipients);
-            WriteAddresses(writer, "CcRecipients", CcRecipients);
-            WriteAddresses(writer, "BccRecipients", BccRecipients);
-            if (From != null)
-                WriteAddresses(writer, "From", new[] { From });
-            WriteAddresses(writer, "ReplyTo", ReplyTo);
-            writer.WriteEndElement();
-            writer.WriteEndElement();
-            writer.WriteEndElement();
+            return new ResponseMessage(this, replyAll ? "ReplyAllToItem" : "ReplyToItem");
         }
 
-        private static void WriteAddresses(XmlWriter writer, string name, System.Collections.Generic.ICollection<EmailAddress> addresses)
+        public ResponseMessage CreateForward()
         {
-            if (addresses.Count == 0)
-                return;
-            writer.WriteStartElement(name, T);
-            foreach (var address in addresses)
-            {
-                writer.WriteStartElement("Mailbox", T);
-                if (!string.IsNullOrEmpty(address.Name))
-                    writer.WriteElementString("Name", T, address.Name);
-                writer.WriteElementString("EmailAddress", T, address.Address);
-                writer.WriteEndElement();
-            }
-            writer.WriteEndElement();
-        }
-
-        private static void WriteItemId(XmlWriter writer, ItemId id)
-        {
-            writer.WriteStartElement("ItemId", T);
-            writer.WriteAttributeString("Id", id.UniqueId);
-            if (id.ChangeKey != null)
-                writer.WriteAttributeString("ChangeKey", id.ChangeKey);
-            writer.WriteEndElement();
-        }
-
-        private static ItemId ReadItemId(XElement response)
-        {
-            var element = response.Descendants(XName.Get("ItemId", T)).FirstOrDefault();
-            return element == null ? null : new ItemId((string)element.Attribute("Id"), (string)element.Attribute("ChangeKey"));
+            return new ResponseMessage(this, "ForwardItem");
         }
     }
 }

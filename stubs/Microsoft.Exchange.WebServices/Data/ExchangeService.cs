@@ -14,7 +14,7 @@ namespace Microsoft.Exchange.WebServices.Data
     /// <summary>
     /// A connection to the service at Url: each operation is one SOAP request.
     /// </summary>
-    public class ExchangeService
+    public partial class ExchangeService
     {
         internal const string SoapNamespace = "http://schemas.xmlsoap.org/soap/envelope/";
         internal const string TypesNamespace = "http://schemas.microsoft.com/exchange/services/2006/types";
@@ -25,6 +25,15 @@ namespace Microsoft.Exchange.WebServices.Data
             RequestedServerVersion = requestedServerVersion;
             HttpHeaders = new Dictionary<string, string>();
         }
+
+        public ExchangeService(ExchangeVersion requestedServerVersion, TimeZoneInfo timeZone)
+            : this(requestedServerVersion)
+        {
+            TimeZone = timeZone;
+        }
+
+        /// <summary>The time zone the service reads and writes times in, when one is given.</summary>
+        public TimeZoneInfo TimeZone { get; private set; }
 
         public ExchangeVersion RequestedServerVersion { get; private set; }
         public ExchangeCredentials Credentials { get; set; }
@@ -85,14 +94,13 @@ namespace Microsoft.Exchange.WebServices.Data
         /// <summary>
         /// Posts one operation and returns its response message; an error response code throws.
         /// </summary>
-        internal XElement Execute(Action<XmlWriter> writeOperation)
+        internal XElement Execute(Action<XmlWriter> writeOperation, bool wholeBody = false)
         {
             if (Url == null)
                 throw new InvalidOperationException("The service URL is not set.");
 
-            var request = CreateRequest(Url);
-            using (var stream = request.GetRequestStream())
-            using (var writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
+            var envelope = new MemoryStream();
+            using (var writer = XmlWriter.Create(envelope, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
             {
                 writer.WriteStartElement("soap", "Envelope", SoapNamespace);
                 writer.WriteAttributeString("xmlns", "t", null, TypesNamespace);
@@ -109,12 +117,28 @@ namespace Microsoft.Exchange.WebServices.Data
                     writer.WriteEndElement();
                     writer.WriteEndElement();
                 }
+                if (TimeZone != null)
+                {
+                    writer.WriteStartElement("TimeZoneContext", TypesNamespace);
+                    writer.WriteStartElement("TimeZoneDefinition", TypesNamespace);
+                    writer.WriteAttributeString("Id", TimeZone.Id);
+                    writer.WriteEndElement();
+                    writer.WriteEndElement();
+                }
                 writer.WriteEndElement();
                 writer.WriteStartElement("Body", SoapNamespace);
                 writeOperation(writer);
                 writer.WriteEndElement();
                 writer.WriteEndElement();
             }
+
+            // The SOAPAction names the operation, the first element of the body.
+            envelope.Position = 0;
+            var operation = XDocument.Load(envelope).Root.Element(XName.Get("Body", SoapNamespace)).Elements().First().Name.LocalName;
+            var request = CreateRequest(Url);
+            request.Headers["SOAPAction"] = "\"" + MessagesNamespace + "/" + operation.Replace("Request", string.Empty) + "\"";
+            using (var stream = request.GetRequestStream())
+                envelope.WriteTo(stream);
 
             XDocument response;
             try
@@ -140,10 +164,10 @@ namespace Microsoft.Exchange.WebServices.Data
             }
 
             ServerInfo = ExchangeServerInfo.Read(response) ?? ServerInfo;
-            var message = response.Descendants().FirstOrDefault(x => x.Name.LocalName.EndsWith("ResponseMessage", StringComparison.Ordinal));
+            var message = response.Descendants().FirstOrDefault(x => x.Attribute("ResponseClass") != null);
             var code = response.Descendants().FirstOrDefault(x => x.Name.LocalName == "ResponseCode");
-            if (message != null && (string)message.Attribute("ResponseClass") == "Success")
-                return message;
+            if (message != null && (string)message.Attribute("ResponseClass") != "Error")
+                return wholeBody ? response.Root : message;
             if (message == null && code == null)
                 throw new InvalidOperationException("The service gave no response message.");
 

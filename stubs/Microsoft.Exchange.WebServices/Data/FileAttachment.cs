@@ -1,7 +1,10 @@
 // Stand-in for the Exchange Web Services managed API (see Microsoft.Exchange.WebServices.csproj).
+using System;
+using System.Xml;
+
 namespace Microsoft.Exchange.WebServices.Data
 {
-    public class FileAttachment
+    public class FileAttachment : Attachment
     {
         internal FileAttachment(string name, byte[] content)
         {
@@ -9,7 +12,24 @@ namespace Microsoft.Exchange.WebServices.Data
             Content = content;
         }
 
-        public string Name { get; private set; }
         public byte[] Content { get; private set; }
+
+        public void Load()
+        {
+            var element = LoadElement(null);
+            var content = element == null ? null : (string)element.Element(System.Xml.Linq.XName.Get("Content", ExchangeService.TypesNamespace));
+            if (content != null)
+                Content = Convert.FromBase64String(content);
+        }
+
+        internal override string XmlElementName
+        {
+            get { return "FileAttachment"; }
+        }
+
+        internal override void WriteContent(XmlWriter writer)
+        {
+            writer.WriteElementString("Content", ExchangeService.TypesNamespace, Convert.ToBase64String(Content ?? new byte[0]));
+        }
     }
 }

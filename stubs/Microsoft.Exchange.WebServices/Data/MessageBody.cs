@@ -12,6 +12,16 @@ namespace Microsoft.Exchange.WebServices.Data
         public BodyType BodyType { get; set; }
         public string Text { get; set; }
 
+        public static implicit operator MessageBody(string text)
+        {
+            return new MessageBody(BodyType.HTML, text);
+        }
+
+        public static implicit operator string(MessageBody body)
+        {
+            return body == null ? null : body.Text;
+        }
+
         public override string ToString()
         {
             return Text ?? string.Empty;

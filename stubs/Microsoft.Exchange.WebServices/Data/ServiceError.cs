@@ -10,6 +10,8 @@ namespace Microsoft.Exchange.WebServices.Data
         ErrorNonExistentMailbox,
         ErrorSendAsDenied,
         ErrorServerBusy,
+        ErrorItemNotFound,
+        ErrorCreateAttachmentSizeLimitExceeded,
         ErrorSubmissionQuotaExceeded,
         ErrorInvalidRecipients,
         ErrorAccessDenied,

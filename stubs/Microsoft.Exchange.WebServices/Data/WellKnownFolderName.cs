@@ -6,5 +6,12 @@ namespace Microsoft.Exchange.WebServices.Data
         Drafts,
         SentItems,
         Root,
+        Inbox,
+        Calendar,
+        Tasks,
+        MsgFolderRoot,
+        DeletedItems,
+        Outbox,
+        Contacts,
     }
 }

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SourceCode.BeltaTia.Conversion.Enums;
+using SourceCode.BeltaTia.Enums;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using SourceCode.BeltaTia.Conversion.Enums;
+using SourceCode.BeltaTia.Enums;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,4 +1,4 @@
-using SourceCode.BeltaTia.Conversion.Enums;
+using SourceCode.BeltaTia.Enums;
 
 namespace SourceCode.BeltaTia.Conversion.Models
 {

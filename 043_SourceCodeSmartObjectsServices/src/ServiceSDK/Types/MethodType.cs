@@ -22,6 +22,8 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Types
 		read = Read,
 		update = Update,
 		delete = Delete,
-		list = List
+		list = List,
+		// A partial update; its own number, after the others.
+		Patch = 8
 	}
 }

@@ -41,25 +41,19 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             var pageFirst = new PanelInternal
             {
                 ControlID = "pickerPropertyConfig_firstPage",
-                Attributes =
-                {
-                    { "locDisplayItems", Properties.DropDownPropertyConfig.DisplayItems },
-                },
                 CssClass = "wrapper"
             };
+            pageFirst.Attributes.Add("locDisplayItems", Properties.DropDownPropertyConfig.DisplayItems);
 
             #region Tree View Section
             {
                 var treeViewPanel = new PanelInternal
                 {
                     ControlID = "pickerPropertyConfig_TreeCont",
-                    Attributes =
-                    {
-                        { "locSelectSmartObjectHeader", Properties.PickerPropertyConfig.SelectSmo },
-                        { "locSelectSoError", Properties.PickerPropertyConfig.SelectSoError },
-                        { "locSelectSoErrorNoListMethod", Properties.PickerPropertyConfig.locSelectSoErrorNoListMethod },
-                    },
                 };
+                treeViewPanel.Attributes.Add("locSelectSmartObjectHeader", Properties.PickerPropertyConfig.SelectSmo);
+                treeViewPanel.Attributes.Add("locSelectSoError", Properties.PickerPropertyConfig.SelectSoError);
+                treeViewPanel.Attributes.Add("locSelectSoErrorNoListMethod", Properties.PickerPropertyConfig.locSelectSoErrorNoListMethod);
                 // A Fill panel wraps the tree container so it takes the page's available space.
                 var pagePanel = new SourceCode.Forms.Web.Controls.Panel
                 {
@@ -85,12 +79,9 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
                 var DisplayTemplatePanel = new PanelInternal
                 {
                     ControlID = "pickerPropertyConfig_DisplayTemplatePanel",
-                    Attributes =
-                    {
-                         {"locDisplayTemplateHeader", Properties.PickerPropertyConfig.DisplayTemplateHeader }
-                    },
                     CssClass = "wrapper"
                 };
+                DisplayTemplatePanel.Attributes.Add("locDisplayTemplateHeader", Properties.PickerPropertyConfig.DisplayTemplateHeader);
 
                 DisplayTemplatePanel.RenderControl(writer);
             }
@@ -102,11 +93,8 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             {
                 ControlID = "pickerPropertyConfig_secondPage",
                 CssClass = "wrapper",
-                Attributes =
-                {
-                    { "locPickerSecondPageConfigHeader" , Properties.PickerPropertyConfig.PickerPropertiesConfigHeader }
-                },
             };
+            pageSecond.Attributes.Add("locPickerSecondPageConfigHeader" , Properties.PickerPropertyConfig.PickerPropertiesConfigHeader);
             #region Internal Second Page
 
             var pagePanelSecond = new SourceCode.Forms.Web.Controls.Panel
@@ -118,12 +106,9 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             var pageFirstSecond = new PanelInternal
             {
                 ControlID = "pickerPropertyConfig_secondPageInternal",
-                Attributes =
-                {
-                    { "SelectFilterPropertiesError", Properties.PickerPropertyConfig.SelectFilterPropertiesError },
-                    { "SelectSoError", Properties.PickerPropertyConfig.SelectSoError },
-                },
             };
+            pageFirstSecond.Attributes.Add("SelectFilterPropertiesError", Properties.PickerPropertyConfig.SelectFilterPropertiesError);
+            pageFirstSecond.Attributes.Add("SelectSoError", Properties.PickerPropertyConfig.SelectSoError);
 
             // Every field below is added to pageFirstSecond, which sits inside pagePanelSecond
             // through this template.
@@ -184,13 +169,10 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             var ruleButton = new HtmlGenericControlInternal
             {
                 TagName = "a",
-                Attributes =
-                {
-                    { "class", "input-control-buttons rule-configuration-button ellipsis" },
-                    { "href", "javascript:void;" },
-                },
                 InnerHtml = "<span><span>...</span></span>"
             };
+            ruleButton.Attributes.Add("class", "input-control-buttons rule-configuration-button ellipsis");
+            ruleButton.Attributes.Add("href", "javascript:void;");
 
             pickerMethodsDropDownFieldWrapper.Controls.Add(ruleButton);
             pickerMethodsDropDownField.Controls.Add(pickerMethodsDropDownFieldWrapper);
@@ -209,12 +191,9 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             var filterPropertyControlWrapper = new PanelInternal
             {
                 CssClass = "checkboxlist-filter-properties input-control-content scroll-wrapper",
-                Attributes =
-                {
-                    { "locSelectFilterPropHeader", Properties.PickerPropertyConfig.SelectFilterProperties },
-                    { "locSelectFilterPropError", Properties.PickerPropertyConfig.SelectFilterPropertiesError },
-                },
             };
+            filterPropertyControlWrapper.Attributes.Add("locSelectFilterPropHeader", Properties.PickerPropertyConfig.SelectFilterProperties);
+            filterPropertyControlWrapper.Attributes.Add("locSelectFilterPropError", Properties.PickerPropertyConfig.SelectFilterPropertiesError);
 
             pickerFilterPropertiesField.Controls.Add(filterPropertyControlWrapper);
 
@@ -223,10 +202,8 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             var pickerFilterHiddenInput = new TextBoxInternal
             {
                 ControlID = "pickerPropertyConfig_hiddenFilterPropertyTextBox",
-                Style = {
-                    {"display", "none"},
-                },
             };
+            pickerFilterHiddenInput.Style.Add("display", "none");
 
             pageFirstSecond.Controls.Add(pickerFilterHiddenInput);
 
@@ -369,10 +346,8 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             var pickerPropertiesXML = new TextBoxInternal
             {
                 ControlID = "propertyConfig_propertiesXml",
-                Style = {
-                    {"display", "none"},
-                }
             };
+            pickerPropertiesXML.Style.Add("display", "none");
             pickerPropertiesXML.RenderControl(writer);
 
         }

@@ -86,5 +86,17 @@ namespace SourceCode.Text.RegularExpressions
 		// Markings the web designer runtime service (part 136) gives, which the matching does not read.
 		Cultured = 524288,
 		ExplicitWildcard = 1048576,
+		// The names the forms runtime service (part 251) gives, and markings of its that the matching does not read.
+		Default = DefaultOptions,
+		CaseInsensitive = IgnoreCase,
+		InvariantCultureIgnoreCase = CultureInvariant | IgnoreCase,
+		MatchType = 0x200000,
+		MatchNamespace = 0x400000,
+		MatchItem = 0x800000,
+		AllowAnchors = 0x1000000,
+		IgnoreWhitespace = 0x2000000,
+		IncludeEscapeSequence = 0x4000000,
+		SimpleSyntax = 0x8000000,
+		Equals = 0x10000000,
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.UI;
 using SourceCode.Forms.AppFramework;
-using SourceCode.Forms.AppFramework.Authentication;
 
 namespace SourceCode.Forms
 {

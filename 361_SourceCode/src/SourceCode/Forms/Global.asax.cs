@@ -15,18 +15,11 @@ using Microsoft.IdentityModel.Tokens;
 using Microsoft.Web.Administration;
 using SourceCode.Caching;
 using SourceCode.Forms.AppFramework;
-using SourceCode.Forms.AppFramework.Telemetry;
-using SourceCode.Forms.AppFramework.Telemetry.Features.WelcomePanel;
 using SourceCode.Forms.Authoring;
 using SourceCode.Forms.Caching;
 using SourceCode.Forms.Client;
-using SourceCode.Forms.EnvironmentLibrary;
-using SourceCode.Forms.Local;
 using SourceCode.Forms.Logger;
 using SourceCode.Forms.Management;
-using SourceCode.Forms.Management.Modeling;
-using SourceCode.Forms.Management.Process;
-using SourceCode.Forms.Rendering.Web;
 using SourceCode.Forms.Utilities;
 using SourceCode.Forms.Web.Controls;
 using SourceCode.Hosting.Client.BaseAPI;
@@ -52,7 +45,7 @@ namespace SourceCode.Forms
         /// Application_AuthorizeRequest is skipped. It is static, so the entry is shared by every
         /// application instance.
         /// </summary>
-        private static Cache<string, DateTime> _allowedUsers = new Cache<string, DateTime>(500);
+        private static SourceCode.Caching.Cache<string, DateTime> _allowedUsers = new SourceCode.Caching.Cache<string, DateTime>(500);
 
         /// <summary>
         /// Once a page request passes the server setup checks, later requests skip them. Only page

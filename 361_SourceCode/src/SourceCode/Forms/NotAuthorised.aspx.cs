@@ -4,7 +4,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using SourceCode.Forms.AppFramework;
-using SourceCode.Forms.AppFramework.Authentication;
 
 namespace SourceCode.Forms
 {

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Web;
 using System.Web.Caching;
 using System.Web.Hosting;
-using SourceCode.Forms.Management.Runtime;
 using SourceCode.Forms.Utilities;
 
 

@@ -7,11 +7,9 @@ using System.Diagnostics;
 using SourceCode.Forms.Management;
 using SourceCode.Forms.Utilities;
 using SourceCode.Authorization.Client;
-using SourceCode.Framework.Runtime;
 using SourceCode.Hosting.Exceptions;
 using SourceCode.SmartObjects.Client;
 using SourceCode.Framework.Deployment;
-using SourceCode.Hosting.Exceptions.Runtime;
 
 namespace SourceCode.Forms.AppFramework {
     /// <summary>

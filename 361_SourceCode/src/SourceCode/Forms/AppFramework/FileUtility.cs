@@ -11,7 +11,6 @@ using System.Web;
 using System.Xml;
 using SourceCode.Forms.AppFramework.IO;
 using SourceCode.Forms.Management;
-using SourceCode.Forms.Resources;
 using SourceCode.Forms.Utilities;
 using SourceCode.Security.Cryptography;
 using FileInfo = SourceCode.Forms.Management.FileInfo;

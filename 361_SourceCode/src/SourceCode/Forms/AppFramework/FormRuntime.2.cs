@@ -20,6 +20,7 @@ using SourceCode.SmartObjects.Client;
 using SourceCode.SmartObjects.Client.Filters;
 using SourceCode.SmartObjects.Management;
 using SourceCode.Xml;
+using SettingType = SourceCode.Forms.Client.SettingType;
 
 namespace SourceCode.Forms.AppFramework
 {

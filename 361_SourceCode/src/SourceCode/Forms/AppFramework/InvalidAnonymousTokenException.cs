@@ -1,5 +1,5 @@
 using System;
-using SourceCode.Forms.Resources;
+using Resources;
 
 namespace SourceCode.Forms.AppFramework
 {

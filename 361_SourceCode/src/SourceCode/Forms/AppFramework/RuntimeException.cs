@@ -1,7 +1,6 @@
 using System;
 using SourceCode.Forms.Client;
 using SourceCode.Forms.Client.Eventing;
-using SourceCode.Forms.AppFramework.Resources;
 using SourceCode.Forms.Utilities;
 
 namespace SourceCode.Forms.AppFramework

@@ -7,14 +7,10 @@ using System.Web.UI;
 using SourceCode.Forms.Client;
 using SourceCode.Forms.Management;
 using SourceCode.Forms.Utilities;
-using SourceCode.Forms.AppFramework.Extension;
-using SourceCode.Forms.AppFramework.Resources;
-using SourceCode.Forms.RuleEngine;
 using SourceCode.Forms.Rules;
 using SourceCode.Xml;
 
 using SourceCode.SmartObjects.Client;
-using SourceCode.Workflow.Interop;
 using SourceCode.Forms.AppFramework.Runtime.Definition;
 using SourceCode.Forms.Runtime.Server;
 

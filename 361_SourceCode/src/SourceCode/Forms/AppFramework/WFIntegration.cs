@@ -9,6 +9,7 @@ using SourceCode.Forms.Runtime.Execution;
 using SourceCode.Forms.Utilities;
 using SourceCode.Workflow.Client;
 using SourceCode.Workflow.ItemReferences.SmartObjectItem;
+using EventInstance = SourceCode.Workflow.Client.EventInstance;
 
 namespace SourceCode.Forms.AppFramework
 {

@@ -2,7 +2,6 @@ using System;
 using System.Configuration;
 using System.Web;
 using System.Web.Caching;
-using SourceCode.Forms.Resources;
 
 namespace SourceCode.Forms.Caching {
     /// <summary>

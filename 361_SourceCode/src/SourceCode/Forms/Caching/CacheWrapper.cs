@@ -1,7 +1,5 @@
 using SourceCode.Forms.Management.ObjectModel;
-using SourceCode.Forms.Rendering;
 using SourceCode.Forms.Runtime;
-using ForgeShared = SourceCode.Forms.Shared;
 
 namespace SourceCode.Forms.Caching
 {

@@ -1,4 +1,5 @@
 using System;
+using Resources;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Script.Serialization;
@@ -11,7 +12,6 @@ using DataColumn = System.Data.DataColumn;
 using DataTable = System.Data.DataTable;
 using Panel = SourceCode.Forms.Authoring.Panel;
 using SourceCode.Forms.Web.Controls;
-using SourceCode.Forms.Resources;
 
 namespace SourceCode.Forms.UserControls
 {

@@ -23,6 +23,16 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
         /// <summary>
         /// The custom or unrecognizable template
         /// </summary>
-        custom = 4
+        custom = 4,
+
+        /// <summary>
+        /// Submit is not allowed until the rule is met.
+        /// </summary>
+        disallowsubmit = 5,
+
+        /// <summary>
+        /// Submit is not allowed until consensus is reached.
+        /// </summary>
+        disallowsubmitconsensus = 6
     }
 }

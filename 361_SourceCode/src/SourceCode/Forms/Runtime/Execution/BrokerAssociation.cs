@@ -117,7 +117,7 @@ namespace SourceCode.Forms.Runtime.Execution
             this.ControlDisplayTemplate = reader.ReadString();
             break;
           default:
-            throw new NotSupportedException(Forms.SR.GetString("ErrorPropertyNotSupported", (object) this.GetType().FullName, (object) name));
+            throw new NotSupportedException(SR.GetString("ErrorPropertyNotSupported", (object) this.GetType().FullName, (object) name));
         }
       }
       reader.ReadEndObject();

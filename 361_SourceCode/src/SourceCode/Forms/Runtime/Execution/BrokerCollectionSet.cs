@@ -58,7 +58,7 @@ namespace SourceCode.Forms.Runtime.Execution
             {
                 //{
                 reader.ReadStartObject();
-                while (reader.JsonType != JsonReaderTypes.EndOfJson)
+                while (reader.JsonType != JsonReaderTypes.EndObject)
                 {
                     if (reader.ReadName().Equals("collection"))
                     {

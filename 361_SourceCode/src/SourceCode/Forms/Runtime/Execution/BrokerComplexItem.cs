@@ -32,7 +32,7 @@ namespace SourceCode.Forms.Runtime.Execution
         throw new ArgumentNullException(nameof (reader));
 
       // A literal becomes Value; anything else is parsed as a mapping, replacing the default one.
-      if (reader.JsonType == JsonReaderTypes.Literal)
+      if ((reader.JsonType == JsonReaderTypes.String || reader.JsonType == JsonReaderTypes.Null))
         Value = reader.ReadString();
       else
         Mapping = new BrokerMapping(reader);

@@ -58,7 +58,7 @@ namespace SourceCode.Forms.Runtime.Execution
         throw new ArgumentNullException(nameof (reader));
 
       // Accepts either a single literal or an array of items.
-      if (reader.JsonType == JsonReaderTypes.Literal)
+      if ((reader.JsonType == JsonReaderTypes.String || reader.JsonType == JsonReaderTypes.Null))
         Value = reader.ReadString();
       else
       {

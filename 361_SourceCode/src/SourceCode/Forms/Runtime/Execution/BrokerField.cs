@@ -224,7 +224,7 @@ namespace SourceCode.Forms.Runtime.Execution
 
             reader.ReadStartObject();
 
-            while (reader.JsonType != JsonReaderTypes.EndOfJson)
+            while (reader.JsonType != JsonReaderTypes.EndObject)
             {
                 switch (reader.ReadName())
                 {

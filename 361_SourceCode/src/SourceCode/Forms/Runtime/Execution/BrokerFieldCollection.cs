@@ -83,7 +83,7 @@ namespace SourceCode.Forms.Runtime.Execution
 
             // Every key in the object becomes one BrokerField, named after that key.
             reader.ReadStartObject();
-            while (reader.JsonType != JsonReaderTypes.EndOfJson)
+            while (reader.JsonType != JsonReaderTypes.EndObject)
             {
                 var field = new BrokerField(reader);
                 Add(field);

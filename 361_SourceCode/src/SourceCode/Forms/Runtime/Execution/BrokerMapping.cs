@@ -50,7 +50,7 @@ namespace SourceCode.Forms.Runtime.Execution
 				throw new ArgumentNullException("reader");
 
 			reader.ReadStartObject();
-			while (reader.JsonType != JsonReaderTypes.EndOfObject)
+			while (reader.JsonType != JsonReaderTypes.EndObject)
 			{
 				var name = reader.ReadName();
 				switch (name.ToUpperInvariant())
@@ -211,7 +211,7 @@ namespace SourceCode.Forms.Runtime.Execution
 				throw new ArgumentNullException("reader");
 
 			reader.ReadStartArray();
-			while (reader.JsonType != JsonReaderTypes.EndOfArray)
+			while (reader.JsonType != JsonReaderTypes.EndArray)
 			{
 				BrokerMapping fp = new BrokerMapping(reader);
 				Add(fp);

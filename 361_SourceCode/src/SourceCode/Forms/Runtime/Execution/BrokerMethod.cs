@@ -56,7 +56,7 @@ namespace SourceCode.Forms.Runtime.Execution
             this.Sorters = new BrokerSorterCollection(reader);
             break;
           default:
-            throw new NotSupportedException(Forms.SR.GetString("ErrorPropertyNotSupported", (object) this.GetType().FullName, (object) name));
+            throw new NotSupportedException(SR.GetString("ErrorPropertyNotSupported", (object) this.GetType().FullName, (object) name));
         }
       }
       reader.ReadEndObject();

@@ -93,7 +93,7 @@ namespace SourceCode.Forms.Runtime.Execution
             this.Description = reader.ReadString();
             break;
           default:
-            throw new NotSupportedException(Forms.SR.GetString("ErrorPropertyNotSupported", (object) this.GetType().FullName, (object) str));
+            throw new NotSupportedException(SR.GetString("ErrorPropertyNotSupported", (object) this.GetType().FullName, (object) str));
         }
       }
     }

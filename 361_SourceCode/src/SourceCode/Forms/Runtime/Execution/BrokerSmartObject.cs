@@ -56,7 +56,7 @@ namespace SourceCode.Forms.Runtime.Execution
 				throw new ArgumentNullException("reader");
 
 			reader.ReadStartObject();
-			while (reader.JsonType != JsonReaderTypes.EndOfObject)
+			while (reader.JsonType != JsonReaderTypes.EndObject)
 			{
 				var name = reader.ReadName();
 				switch (name.ToUpperInvariant())

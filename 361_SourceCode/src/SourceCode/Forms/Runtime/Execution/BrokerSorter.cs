@@ -47,7 +47,7 @@ namespace SourceCode.Forms.Runtime.Execution
 				throw new ArgumentNullException("reader");
 
 			reader.ReadStartObject();
-			while (reader.JsonType != JsonReaderTypes.EndOfObject)
+			while (reader.JsonType != JsonReaderTypes.EndObject)
 			{
 				var name = reader.ReadName();
 				switch (name.ToUpperInvariant())
@@ -115,7 +115,7 @@ namespace SourceCode.Forms.Runtime.Execution
 				throw new ArgumentNullException("reader");
 
 			reader.ReadStartArray();
-			while (reader.JsonType != JsonReaderTypes.EndOfArray)
+			while (reader.JsonType != JsonReaderTypes.EndArray)
 			{
 				var bp = new BrokerSorter(reader);
 				Add(bp);

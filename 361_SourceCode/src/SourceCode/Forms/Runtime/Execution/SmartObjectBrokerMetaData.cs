@@ -50,7 +50,7 @@ namespace SourceCode.Forms.Runtime.Execution
 			// unknown name. The reader is then left positioned at that name's value, ready for the
 			// fallback reader.
 			ValidMetadata = true;
-			while (reader.JsonType != JsonReaderTypes.EndOfObject && ValidMetadata)
+			while (reader.JsonType != JsonReaderTypes.EndObject && ValidMetadata)
 			{
 				var name = reader.ReadName();
 				// Switching on an uppercase version of name allows us to handle old serialized components which might be in uppercase forever.

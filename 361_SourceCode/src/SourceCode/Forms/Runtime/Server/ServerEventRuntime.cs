@@ -5,7 +5,6 @@ using System.Xml.XPath;
 using SourceCode.Forms.Client.Eventing;
 using SourceCode.Forms.Runtime.Server.Execution.Actions;
 using SourceCode.Forms.Runtime.Server.Execution.Conditions;
-using SourceCode.Forms.Runtime.Server.Exceptions;
 using SourceCode.Forms.Runtime.Server.Model;
 using SourceCode.Forms.Runtime.Server.Resolvers;
 using SourceCode.Json;

@@ -38,7 +38,7 @@ namespace SourceCode.Forms.Runtime.Xlsx
 
             reader.ReadStartObject();
 
-            while (reader.JsonType != JsonReaderTypes.EndOfJson)
+            while (reader.JsonType != JsonReaderTypes.EndObject)
             {
                 var name = reader.ReadName().ToUpperInvariant();
                 switch (name)

@@ -29,7 +29,7 @@ namespace SourceCode.Forms.Runtime.Xlsx
 
             // Keys other than "cells" are not consumed here; the loop relies on the reader
             // reaching the end of the object.
-            while (reader.JsonType != JsonReaderTypes.EndOfJson)
+            while (reader.JsonType != JsonReaderTypes.EndObject)
             {
                 var name = reader.ReadName().ToUpperInvariant();
                 switch (name)

@@ -3,6 +3,7 @@ namespace SourceCode.Forms.Utilities.Design
     using System;
     using SourceCode.Forms.Authoring;
     using SourceCode.Forms.Management;
+    using IBaseNamedObject = SourceCode.Forms.Authoring.IBaseNamedObject;
 
     /// <summary>
     /// Contract for the form provider implementation.

@@ -12,7 +12,6 @@ using SourceCode.Forms.Logger;
 using SourceCode.Forms.Runtime.Server;
 using SourceCode.Forms.Utilities;
 using SourceCode.Hosting.Server.Interfaces;
-using SourceCode.Security.UserRoleManager.Client.Managers;
 
 namespace SourceCode.Forms.AppFramework.Runtime.Definition
 {

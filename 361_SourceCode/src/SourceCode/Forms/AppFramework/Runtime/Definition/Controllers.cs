@@ -5,14 +5,9 @@ using System.Xml;
 using SourceCode.Forms.Utilities;
 using SourceCode.Forms.Client;
 using SourceCode.Forms.Client.Filters;
-using SourceCode.Forms.Client.Helpers;
 using SourceCode.Forms.Client.Styling;
-using SourceCode.Forms.SmartObjects.Client;
-using SourceCode.Forms.Managers;
-using SourceCode.Forms.Security.Client;
-using SourceCode.Framework.Security;
-using SourceCode.Security.Client.Interfaces;
 using SourceCode.Xml;
+using PropertyCollection = SourceCode.Forms.Client.PropertyCollection;
 
 namespace SourceCode.Forms.AppFramework.Runtime.Definition
 {

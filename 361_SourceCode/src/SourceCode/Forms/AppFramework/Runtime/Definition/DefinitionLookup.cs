@@ -7,7 +7,6 @@ namespace SourceCode.Forms.AppFramework.Runtime.Definition
     using SourceCode.Forms.Client;
     using SourceCode.Forms.Client.Eventing;
     using SourceCode.Forms.Management;
-    using SourceCode.Forms.Resources;
     using SourceCode.Forms.Utilities;
     using SourceCode.Xml;
 

@@ -9,6 +9,8 @@ using SourceCode.Forms.Management;
 using SourceCode.Forms.Runtime.Server;
 using SourceCode.Forms.Utilities;
 using Newtonsoft.Json;
+using FormParameterCollection = SourceCode.Forms.Client.FormParameterCollection;
+using ViewParameterCollection = SourceCode.Forms.Client.ViewParameterCollection;
 
 namespace SourceCode.Forms.AppFramework.Runtime.Definition
 {

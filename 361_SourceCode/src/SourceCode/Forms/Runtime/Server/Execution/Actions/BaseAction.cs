@@ -8,7 +8,6 @@ using SourceCode.SmartObjects.Client.Filters;
 using System;
 using System.Xml.Serialization;
 using SourceCode.Forms.Runtime.Server.Execution.Engines;
-using SourceCode.SOParser;
 
 namespace SourceCode.Forms.Runtime.Server.Execution.Actions
 {

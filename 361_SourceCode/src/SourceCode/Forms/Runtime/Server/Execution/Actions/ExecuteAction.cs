@@ -12,7 +12,6 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 using SourceCode.Forms.Runtime.Server.Execution.Engines;
-using SourceCode.SOParser;
 using System.Xml.XPath;
 using SourceCode.Xml;
 

@@ -245,12 +245,12 @@ namespace SourceCode.Forms.Runtime.Server.Execution.Actions
             }
         }
 
-        private Server.MappingModel BuildExecuteActionParameter(string propertyName, string propertyValue, MappingTargetType type)
+        private Model.MappingModel BuildExecuteActionParameter(string propertyName, string propertyValue, MappingTargetType type)
         {
             var source = new Server.SourceModel(propertyValue);
-            var target = new Server.TargetModel { TargetID = propertyName, TargetType = type };
+            var target = new Model.TargetModel { TargetID = propertyName, TargetType = type };
 
-            return new Server.MappingModel { Target = target, Sources = { source } };
+            return new Model.MappingModel { Target = target, Sources = { source } };
         }
 
         private void AddPropertyFilter(XmlDocument xdoc, string propertyName, string propertyValue, XmlElement parentNode)
@@ -279,9 +279,9 @@ namespace SourceCode.Forms.Runtime.Server.Execution.Actions
         /// Returns null unless the method name is set, the target ID parses as a GUID, and a
         /// controller instance and field exist for that data source.
         /// </summary>
-        internal Server.ActionModel BuildItemReferenceExecutionAction(Server.TargetModel target, string methodName)
+        internal Model.ActionModel BuildItemReferenceExecutionAction(Model.TargetModel target, string methodName)
         {
-            Server.ActionModel res = null;
+            Model.ActionModel res = null;
             var                dataSourceGuid = Guid.Empty;
 
             if (!string.IsNullOrEmpty(methodName) && Guid.TryParse(target.TargetID, out dataSourceGuid))
@@ -294,7 +294,7 @@ namespace SourceCode.Forms.Runtime.Server.Execution.Actions
                     var field = control.Fields.FirstOrDefault(f => f.DataSourceGuid == dataSourceGuid);
                     if (field != null)
                     {
-                        res = new Server.ActionModel { ActionType = ActionType.ExecuteAction, InstanceGuid = instanceId };
+                        res = new Model.ActionModel { ActionType = ActionType.ExecuteAction, InstanceGuid = instanceId };
 
                         res.Properties.Add("ObjectID", field.ObjectGuid.ToString());
                         res.Properties.Add("ViewID",   control.Guid.ToString());
@@ -306,7 +306,7 @@ namespace SourceCode.Forms.Runtime.Server.Execution.Actions
             return res;
         }
 
-        private void ExecuteSmartObjectForItemReference(Server.ActionModel action)
+        private void ExecuteSmartObjectForItemReference(Model.ActionModel action)
         {
             var baseAction = ExecutionContext.ActionResolver.Resolve(action);
 
@@ -378,9 +378,9 @@ namespace SourceCode.Forms.Runtime.Server.Execution.Actions
             return newParentNode;
         }
 
-        internal void BuildItemReferenceMappingsForAction(Server.ActionModel action, List<ItemReferenceItemModel> items)
+        internal void BuildItemReferenceMappingsForAction(Model.ActionModel action, List<ItemReferenceItemModel> items)
         {
-            var mappings = new List<Server.MappingModel>();
+            var mappings = new List<Model.MappingModel>();
 
             // More than one item needs an Or filter. A single item maps its properties directly as
             // Property parameters.

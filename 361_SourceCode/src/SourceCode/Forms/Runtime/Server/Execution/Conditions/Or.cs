@@ -1,7 +1,6 @@
 using System;
 using SourceCode.Forms.Runtime.Server.Model;
 using SourceCode.Forms.Client.Filters;
-using SourceCode.Forms.Server.Execution.Conditions;
 using SourceCode.Forms.Runtime.Server.Execution.Engines;
 using SourceCode.Forms.Runtime.Execution;
 using SourceCode.Forms.Runtime;

@@ -1,0 +1,17 @@
+// Stand-in for the Exchange Web Services managed API (see Microsoft.Exchange.WebServices.csproj).
+namespace Microsoft.Exchange.WebServices.Data
+{
+    public enum DefaultExtendedPropertySet
+    {
+        Meeting,
+        Appointment,
+        Common,
+        PublicStrings,
+        Address,
+        InternetHeaders,
+        CalendarAssistant,
+        UnifiedMessaging,
+        Task,
+        Sharing,
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the Exchange Web Services managed API (see Microsoft.Exchange.WebServices.csproj).
+namespace Microsoft.Exchange.WebServices.Data
+{
+    public enum IdFormat
+    {
+        EwsLegacyId,
+        EwsId,
+        EntryId,
+        HexEntryId,
+        StoreId,
+        OwaId,
+    }
+}

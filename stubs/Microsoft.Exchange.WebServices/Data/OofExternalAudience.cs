@@ -1,0 +1,10 @@
+// Stand-in for the Exchange Web Services managed API (see Microsoft.Exchange.WebServices.csproj).
+namespace Microsoft.Exchange.WebServices.Data
+{
+    public enum OofExternalAudience
+    {
+        None,
+        Known,
+        All,
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the Microsoft Graph client library (see Microsoft.Graph.csproj).
+namespace Microsoft.Graph
+{
+    public enum AutomaticRepliesStatus
+    {
+        Disabled,
+        AlwaysEnabled,
+        Scheduled,
+    }
+}

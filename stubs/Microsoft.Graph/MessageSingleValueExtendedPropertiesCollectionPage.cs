@@ -1,0 +1,7 @@
+// Stand-in for the Microsoft Graph client library (see Microsoft.Graph.csproj).
+namespace Microsoft.Graph
+{
+    public class MessageSingleValueExtendedPropertiesCollectionPage : CollectionPage<SingleValueLegacyExtendedProperty>
+    {
+    }
+}

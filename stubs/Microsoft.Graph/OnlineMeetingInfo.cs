@@ -1,0 +1,8 @@
+// Stand-in for the Microsoft Graph client library (see Microsoft.Graph.csproj).
+namespace Microsoft.Graph
+{
+    public class OnlineMeetingInfo
+    {
+        public string JoinUrl { get; set; }
+    }
+}

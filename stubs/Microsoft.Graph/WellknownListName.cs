@@ -1,0 +1,11 @@
+// Stand-in for the Microsoft Graph client library (see Microsoft.Graph.csproj).
+namespace Microsoft.Graph
+{
+    public enum WellknownListName
+    {
+        None,
+        DefaultList,
+        FlaggedEmails,
+        UnknownFutureValue,
+    }
+}

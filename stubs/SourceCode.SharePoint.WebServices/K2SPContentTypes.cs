@@ -1,0 +1,31 @@
+// Stand-in: SOAP client of the SharePoint-side web service _vti_bin/K2SPContentTypes.asmx, only the calls made.
+namespace SourceCode.SharePoint.WebServices
+{
+    using System.Web.Services;
+    using System.Web.Services.Description;
+    using System.Web.Services.Protocols;
+
+    [WebServiceBinding(Name = "K2SPContentTypesSoap", Namespace = K2SPUsersGroups.SoapNamespace)]
+    public class K2SPContentTypes : SoapHttpClientProtocol
+    {
+        private const string Ns = K2SPUsersGroups.SoapNamespace;
+
+        [SoapDocumentMethod(Ns + "GetContentType", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public ContentType GetContentType(string contentTypeName, bool includeHidden, bool includeReadOnly)
+        {
+            return (ContentType)this.Invoke("GetContentType", new object[] { contentTypeName, includeHidden, includeReadOnly })[0];
+        }
+
+        [SoapDocumentMethod(Ns + "GetContentTypeFields", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPField[] GetContentTypeFields(string contentTypeName, bool includeHidden, bool includeReadOnly)
+        {
+            return (K2SPField[])this.Invoke("GetContentTypeFields", new object[] { contentTypeName, includeHidden, includeReadOnly })[0];
+        }
+
+        [SoapDocumentMethod(Ns + "AddIPContentType", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public void AddIPContentType(string formTemplateUrl, string contentTypeName)
+        {
+            this.Invoke("AddIPContentType", new object[] { formTemplateUrl, contentTypeName });
+        }
+    }
+}
