@@ -283,7 +283,7 @@ namespace SourceCode.Management.Controls
                 }
                 else
                 {
-                    options.Include(viewModelNode.UnderlyingItem, mode);
+                    options.Include((TypedItemRefBase)viewModelNode.UnderlyingItem, mode);
                 }
             }
         }

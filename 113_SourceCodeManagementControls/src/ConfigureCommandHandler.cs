@@ -238,11 +238,11 @@ namespace SourceCode.Management.Controls
                                     // analysed, because that node carries the validation result.
                                     if( clickedNode is MemberRefNode && ((MemberRefNode)clickedNode).LinkedNode != null )
                                     {
-                                        AnalyseCommandHandler.AnalyseItem( view, (ComponentModel.ITypedItem)((MemberRefNode)clickedNode).LinkedNode.UnderlyingItem, reselect );
+                                        AnalyseCommandHandler.AnalyseItem( view, (global::SourceCode.ComponentModel.ITypedItem)((MemberRefNode)clickedNode).LinkedNode.UnderlyingItem, reselect );
                                     }
                                     else
                                     {
-                                        AnalyseCommandHandler.AnalyseItem( view, (ComponentModel.ITypedItem)clickedNode.UnderlyingItem, reselect );
+                                        AnalyseCommandHandler.AnalyseItem( view, (global::SourceCode.ComponentModel.ITypedItem)clickedNode.UnderlyingItem, reselect );
                                     }
                                 }
                                 else

@@ -230,12 +230,12 @@ namespace SourceCode.Management.Controls
                   // changes what it points at.
                   if (nodeSelected is MemberRefNode && (nodeSelected as MemberRefNode).LinkedNode != null && !refactoredBase)
                   {
-                    AnalyseCommandHandler.AnalyseItem(modelview, (nodeSelected as MemberRefNode).LinkedNode.UnderlyingItem, null);
+                    AnalyseCommandHandler.AnalyseItem(modelview, (ITypedItem)(nodeSelected as MemberRefNode).LinkedNode.UnderlyingItem, null);
                     refactoredBase = true;
                   }
                   if (nodeSelected.Parent != null && !refactoredParent)
                   {
-                    AnalyseCommandHandler.AnalyseItem(modelview, nodeSelected.Parent.UnderlyingItem, null);
+                    AnalyseCommandHandler.AnalyseItem(modelview, (ITypedItem)nodeSelected.Parent.UnderlyingItem, null);
                     refactoredParent = true;
                   }
 

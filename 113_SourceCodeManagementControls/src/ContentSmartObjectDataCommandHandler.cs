@@ -40,7 +40,7 @@ namespace SourceCode.Management.Controls
         protected override void OnQueryCommand(object sender, CommandEventArgs e)
         {
             IServiceProvider provider = ServiceProvider;
-            Component container = provider.GetRequiredService<IDialogHostService>().Page;
+            Component container = (Component)provider.GetRequiredService<IDialogHostService>().Page;
             MenuCommand menuCommand = e.MenuCommand;
             IEnumerable<ViewModelNode> selectNodes = provider.GetRequiredService<ISelectionService>().GetSelectedComponents().Cast<ViewModelNode>().Where(x => x is SmartObjectNode || x is SmartObjectNodeRef);
 

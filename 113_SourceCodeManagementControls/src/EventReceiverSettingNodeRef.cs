@@ -19,7 +19,7 @@ namespace SourceCode.Management.Controls
         {
             // Visibility follows the comparison result: only a Target type shows the node. A
             // missing result compares false and hides it.
-            Visible = ComparisonResult?.Type == ComponentModel.ValidationResultType.Target;
+            Visible = ComparisonResult?.Type == global::SourceCode.ComponentModel.ValidationResultType.Target;
         }
     }
 }

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Text;
 using SourceCode.ComponentModel;
 
-namespace SourceCode.Management.Controls
+namespace SourceCode.Management.Controls.Framework
 {
     /// <summary>
     /// Turns a chain of process model references into readable text by following each reference's
@@ -29,12 +29,12 @@ namespace SourceCode.Management.Controls
                 switch (current.ItemType)
                 {
                     case ItemTypes.Method:
-                        var method = current as ComponentModel.MethodRef;
+                        var method = current as MethodRef;
                         expression.Insert(0, $".{method.Name}()");
                         current = method.Target;
                         break;
                     case ItemTypes.Property:
-                        var prop = current as ComponentModel.PropertyRef;
+                        var prop = current as PropertyRef;
                         expression.Append(".").Append(prop.Name);
                         current = prop.Target;
                         break;

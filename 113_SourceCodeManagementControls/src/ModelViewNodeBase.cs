@@ -167,6 +167,22 @@ namespace SourceCode.Management.Controls
         /// ResolveConflict runs later on the low-priority queue. If the task manager is missing or
         /// unavailable, only the local result changes.
         /// </summary>
+        /// <summary>
+        /// The text of the item type that the node's action status names.
+        /// </summary>
+        public string ActionType
+        {
+            get { return UIModelConstants.GetItemType(UnderlyingItem); }
+        }
+
+        /// <summary>
+        /// What the task queue shows while the node's conflict resolution is sent to the server.
+        /// </summary>
+        protected string GetResolveDescription()
+        {
+            return string.Format(Resources.AsyncResolvingItem, Name);
+        }
+
         public virtual void UseSource(ITypedItem refItem)
         {
             ComparisonResult result = SetUnderlyingComparisonResult(ConflictResolution.Source, refItem);

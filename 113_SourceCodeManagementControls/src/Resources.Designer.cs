@@ -168,7 +168,7 @@ namespace SourceCode.Management.Controls
 
         internal static string DeployDeploying => ResourceManager.GetString("DeployDeploying", resourceCulture);
 
-        internal static string DeployError => ResourceManager.GetString("DeployError", resourceCulture);
+        internal static global::System.Drawing.Bitmap DeployError => (global::System.Drawing.Bitmap)ResourceManager.GetObject("DeployError", resourceCulture);
 
         internal static string DeployPackage => ResourceManager.GetString("DeployPackage", resourceCulture);
 
@@ -368,7 +368,7 @@ namespace SourceCode.Management.Controls
 
         internal static global::System.Drawing.Bitmap Search16 => (global::System.Drawing.Bitmap)ResourceManager.GetObject("Search16", resourceCulture);
 
-        internal static string SearchReset => ResourceManager.GetString("SearchReset", resourceCulture);
+        internal static global::System.Drawing.Bitmap SearchReset => (global::System.Drawing.Bitmap)ResourceManager.GetObject("SearchReset", resourceCulture);
 
         internal static string SelectSPItemDisplayType => ResourceManager.GetString("SelectSPItemDisplayType", resourceCulture);
 
@@ -521,5 +521,8 @@ namespace SourceCode.Management.Controls
         internal static string lblSelectTarget => ResourceManager.GetString("lblSelectTarget", resourceCulture);
 
         internal static string sharePointAutoRemapCheckText => ResourceManager.GetString("sharePointAutoRemapCheckText", resourceCulture);
+        internal static string AsyncResolvingItem => ResourceManager.GetString("AsyncResolvingItem", resourceCulture);
+        internal static string NoAction => ResourceManager.GetString("NoAction", resourceCulture);
+        internal static string AsyncRemoving => ResourceManager.GetString("AsyncRemoving", resourceCulture);
     }
 }

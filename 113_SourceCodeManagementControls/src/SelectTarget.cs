@@ -447,7 +447,7 @@ namespace SourceCode.Management.Controls
                 // Only nodes whose namespace equals the view model's NamespaceFilter, compared
                 // case-insensitively, can be accepted. Nodes of other kinds in the tree keep OK
                 // disabled.
-                if (node != null && node.UnderlyingItem.Namespace.Equals(_viewModel.NamespaceFilter, StringComparison.OrdinalIgnoreCase))
+                if (node != null && ((ITypedItem)node.UnderlyingItem).Namespace.Equals(_viewModel.NamespaceFilter, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }

@@ -36,7 +36,7 @@ namespace SourceCode.Management.Controls
         /// <param name="context">Model query context, or <see langword="null"/> if the default should be used.</param>
         /// <param name="compareContext">Comare model query context, or <see langword="null"/> if the default should be used.</param>
         /// <param name="namespaceFilter">or <see langword="null"/> if no filter is required.</param>
-        public SelectTargetView(IServiceProvider provider, IQueryContext context, IQueryContext compareContext, string namespaceFilter) : base(provider, context, compareContext, forWorkflow: false)
+        public SelectTargetView(IServiceProvider provider, IQueryContext context, IQueryContext compareContext, string namespaceFilter) : base(provider, context, compareContext, false)
         {
             if (provider == null)
             {

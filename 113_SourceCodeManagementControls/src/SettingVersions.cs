@@ -13,6 +13,8 @@ namespace SourceCode.Management.Controls
         /// 4.6.12
         /// </summary>
         K2_4612 = 1,
+        // Auto-analyse settings stored from this version on are read back (DeploySelectPackage).
+        VersionRel2014_12_6 = K2_4612,
 
         /// <summary>
         /// The last version. The latest version

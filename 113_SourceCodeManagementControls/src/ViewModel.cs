@@ -336,6 +336,14 @@ namespace SourceCode.Management.Controls
 
         }
 
+        /// <summary>
+        /// The service of the given type; throws when the view's provider has none.
+        /// </summary>
+        protected T GetRequiredService<T>() where T : class
+        {
+            return ((IServiceProvider)this).GetRequiredService<T>();
+        }
+
         public object GetService(Type serviceType)
         {
             if (_provider != null)

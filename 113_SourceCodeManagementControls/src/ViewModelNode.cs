@@ -17,7 +17,7 @@ namespace SourceCode.Management.Controls
     /// </summary>
     public class ViewModelNode : INotifyPropertyChanged, IDisposable
     {
-        private readonly INamedItem _underlyingItem;
+        private INamedItem _underlyingItem;
         private ViewModelNodeCollection _nodes;
         private ViewModelNode _parent;
         private ViewModel _treeModel;
@@ -38,6 +38,11 @@ namespace SourceCode.Management.Controls
         private Image _image;
         private Color _statusTextColor = SystemColors.ControlText;
 
+        /// <summary>
+        /// A node with no model item, such as a header row.
+        /// </summary>
+        protected ViewModelNode() : this(null) { }
+
         public ViewModelNode(INamedItem underlyingItem)
         {
             _underlyingItem = underlyingItem;
@@ -48,10 +53,32 @@ namespace SourceCode.Management.Controls
 
         public uint Id { get; internal set; }
 
+        /// <summary>
+        /// Setting it moves the node's model events to the new item.
+        /// </summary>
         public INamedItem UnderlyingItem
         {
             get { return _underlyingItem; }
+            protected set
+            {
+                var active = EventsActived;
+                if (active)
+                    DeactivateModelEvents();
+                _underlyingItem = value;
+                if (active)
+                    ActivateModelEvents();
+            }
         }
+
+        /// <summary>
+        /// The text the tree shows when the pointer rests on the node.
+        /// </summary>
+        public string TooltipText { get; set; }
+
+        /// <summary>
+        /// True once the node is disposed.
+        /// </summary>
+        protected bool Disposed { get; private set; }
 
         public ViewModel TreeModel
         {
@@ -404,6 +431,14 @@ namespace SourceCode.Management.Controls
         {
         }
 
+        /// <summary>
+        /// Validates the node now.
+        /// </summary>
+        protected void Validate()
+        {
+            OnValidate();
+        }
+
         protected virtual void OnValidate()
         {
         }
@@ -480,6 +515,7 @@ namespace SourceCode.Management.Controls
 
         protected virtual void Dispose(bool disposing)
         {
+            Disposed = true;
             if (disposing)
             {
                 Deactivate();

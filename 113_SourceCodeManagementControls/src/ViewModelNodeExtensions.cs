@@ -4,6 +4,22 @@ using SourceCode.ComponentModel;
 namespace SourceCode.Management.Controls {
     public static class ViewModelNodeExtensions {
         /// <summary>
+        /// The text of the node's item type, as the Type column shows it.
+        /// </summary>
+        public static string GetItemType(this ViewModelNode node)
+        {
+            return UIModelConstants.GetItemType(node);
+        }
+
+        /// <summary>
+        /// The picture of the item's type.
+        /// </summary>
+        public static System.Drawing.Image GetImage(this INamedItem item, bool checkAbstract)
+        {
+            return UIModelConstants.GetImage(item, checkAbstract);
+        }
+
+        /// <summary>
         /// Decides from the kind of the underlying item, not from the node's own type.
         /// </summary>
         public static bool CanBeCategorised(this ViewModelNode node) {

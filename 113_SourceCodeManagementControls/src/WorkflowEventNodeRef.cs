@@ -19,7 +19,7 @@ namespace SourceCode.Management.Controls
         {
             // Visible only for a Target-type comparison result. With no comparison result the
             // null-conditional comparison is false and the node is hidden.
-            Visible = ComparisonResult?.Type == ComponentModel.ValidationResultType.Target;
+            Visible = ComparisonResult?.Type == global::SourceCode.ComponentModel.ValidationResultType.Target;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace SourceCode.Management.Controls
         {
             // Shown only when the comparison result's type is Target. A null result yields false
             // through the null-conditional, so the node hides.
-            Visible = ComparisonResult?.Type == ComponentModel.ValidationResultType.Target;
+            Visible = ComparisonResult?.Type == global::SourceCode.ComponentModel.ValidationResultType.Target;
         }
     }
 }

@@ -37,6 +37,17 @@ namespace SourceCode.ComponentModel
         // The names the web designer runtime service (part 136) gives its markings.
         SettableGetSet = ReadWrite,
         Abstract = 1024,
-        End = 2048
+        End = 2048,
+        // The names the management controls (part 113) use, each with its own value.
+        Default = 0x1000,
+        Get = 0x2000,
+        Literal = 0x4000,
+        Readonly = 0x8000,
+        // The names the forms runtime service (part 251) gives; Constant and DescendantsReadWriteSettable are markings of its own.
+        Out = ReadOnly,
+        Inout = ReadWrite,
+        ReadableOnly = ReadOnly,
+        Constant = 0x10000,
+        DescendantsReadWriteSettable = 0x20000,
     }
 }

@@ -12,6 +12,8 @@ namespace SourceCode.ComponentModel
         ReturnType,
         Value,
         BaseType,
-        TargetReference
+        TargetReference,
+        // The management controls (part 113): a type reference that only names its type for display.
+        Friendly
     }
 }

@@ -17,6 +17,23 @@ namespace SourceCode.ComponentModel
         /// <summary>
         /// The item is the same as the one on the target, so it need not be deployed again.
         /// </summary>
-        Unchanged = 6
+        Unchanged = 6,
+        // The names the management controls (part 113) use, each with its own value.
+        Create = 7,
+        CreatedResolved = 8,
+        Equal = 9,
+        Error = 10,
+        Exists = 11,
+        Missing = 12,
+        MissingFromSource = 13,
+        MissingFromTarget = 14,
+        MissingTarget = 15,
+        NoAction = 16,
+        NoChange = 17,
+        Reference = 18,
+        TargetLinksToTargetOnly = 19,
+        UnResolved = 20,
+        Update = 21,
+        Valid = 22,
     }
 }

@@ -125,7 +125,7 @@ namespace SourceCode.ComponentModel
                         break;
 
                     case "Flags":
-                        Flags = (ComplexTypeFlags)entry.Value;
+                        Flags = (ComplexTypeFlags)Convert.ToInt64(entry.Value);
                         break;
 
                     case "IsSystem":
@@ -334,7 +334,7 @@ namespace SourceCode.ComponentModel
             info.AddValue("Definition", _definition);
             info.AddValue("Version", _version);
             info.AddValue("HostVersion", _hostVersion);
-            info.AddValue("Flags", (Int32)_flags);
+            info.AddValue("Flags", (long)_flags);
         }
 
         #endregion

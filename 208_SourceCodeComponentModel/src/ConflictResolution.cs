@@ -23,6 +23,22 @@ namespace SourceCode.ComponentModel
         /// </summary>
         OverwriteOrSaveAsNew = UseSource,
         UseExisting = UseTarget,
-        UpdateTarget = UseTarget
+        UpdateTarget = UseTarget,
+        // The names the management controls (part 113) use, each with its own value.
+        ConflictCreateNew = 4,
+        ConflictUseExisting = 5,
+        CreateNew = 6,
+        Default = 7,
+        Deploy = 8,
+        Ignore = 9,
+        MissingInFirstModel = 10,
+        NotResolved = 11,
+        OverWriteNew = 12,
+        Overwrite = 13,
+        SameKeepNew = 14,
+        Source = 15,
+        Target = 16,
+        Unknown = 17,
+        UpgradeOrAdd = 18,
     }
 }

@@ -15,6 +15,18 @@ namespace SourceCode.ComponentModel
         /// <summary>
         /// A conflict a rule of the user's raised.
         /// </summary>
-        UserDefinedConflict
+        UserDefinedConflict,
+        // The names the management controls (part 113) use, each with its own value.
+        AddNew = 4,
+        Both = 5,
+        Conflict = 6,
+        NotFound = 7,
+        RefMissing = 8,
+        RequiredTarget = 9,
+        Source = 10,
+        UniqueConflict = 11,
+        VersionDifferent = 12,
+        // The names the forms runtime service (part 251) gives, each with its own value.
+        Soft = 13,
     }
 }

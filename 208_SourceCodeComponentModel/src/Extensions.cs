@@ -435,6 +435,28 @@ namespace SourceCode.ComponentModel
     }
 
     /// <summary>
+    /// The model's typed items in the order they depend on each other.
+    /// </summary>
+    public static IEnumerable<ITypedItem> GetGraphItems(this Model model)
+    {
+      var graph = new Dependencies.DependencyGraph<uint>();
+      foreach (var member in model.Members)
+        graph.AddItemToGraph(member);
+      return graph.GetGraphItems(model).OfType<ITypedItem>().ToList();
+    }
+
+    /// <summary>
+    /// The item extensions under the name the management controls (part 113) call them by.
+    /// </summary>
+    public static class ITypedItemExtensions
+    {
+      public static bool IsInheritedFrom(ITypedItem item, String name, String ns)
+      {
+        return Extensions.IsInheritedFrom(item, name, ns);
+      }
+    }
+
+    /// <summary>
     /// The reference to the item.
     /// </summary>
     public static TypedItemRefBase GetReference(this TypedItemBase item)

@@ -520,6 +520,14 @@ namespace SourceCode.ComponentModel
 		}
 
 		/// <summary>
+		/// The namespace one atom below <paramref name="ns"/>, as the forms runtime service (part 251) builds it.
+		/// </summary>
+		public static FormalNamespace Create(FormalNamespace ns, String nextAtom)
+		{
+			return new FormalNamespace(ns, nextAtom);
+		}
+
+		/// <summary>
 		/// Parses a properly formatted string representation of a formal namespace and creates a <see cref="FormalNamespace"/>
 		/// object.
 		/// </summary>

@@ -37,8 +37,8 @@ namespace SourceCode.ComponentModel
 			: this()
 		{
 			Item = (TypedItemRefBase) info.GetValue("Item", typeof(TypedItemRefBase));
-			// Flags are stored as an int, the same form GetObjectData writes.
-			IncludeFlags = (GetOptionFlags) info.GetInt32("Flags");
+			// Flags are stored as a long, the same form GetObjectData writes.
+			IncludeFlags = (GetOptionFlags) info.GetInt64("Flags");
             Version = (Version)info.GetValue("Version", typeof(Version));
 		}
 		#endregion
@@ -109,7 +109,7 @@ namespace SourceCode.ComponentModel
 		public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			info.AddValue("Item", Item, typeof (TypedItemRefBase));
-			info.AddValue("Flags", (int)this.IncludeFlags);
+			info.AddValue("Flags", (long)this.IncludeFlags);
             info.AddValue("Version", Version, typeof(Version));
 		}
 

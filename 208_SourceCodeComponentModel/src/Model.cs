@@ -151,10 +151,71 @@ namespace SourceCode.ComponentModel
 		}
 
 		/// <summary>
+		/// Opens a model saved by Save, with no outside services.
+		/// </summary>
+		public static Model Load(Stream stream)
+		{
+			return Load(stream, (IServiceProvider)null);
+		}
+
+		/// <summary>
+		/// Opens a model saved by Save; a model is always loaded whole, so the options only name
+		/// what the caller needs of it.
+		/// </summary>
+		public static Model Load(Stream stream, ModelLoadOptions options)
+		{
+			return Load(stream, (IServiceProvider)null);
+		}
+
+		/// <summary>
+		/// Reads the name and description stored in a saved model's properties, and whether its
+		/// source was packaged with errors (AdvancedMode "1"), without loading the model. False
+		/// when no name is stored; the stream is left where it was.
+		/// </summary>
+		public static bool GetModelProperties(Stream stream, out string name, out string description, out bool brokenSource)
+		{
+			name = null;
+			description = null;
+			brokenSource = false;
+			var position = stream.Position;
+			try
+			{
+				var copy = new MemoryStream();
+				stream.CopyTo(copy);
+				copy.Position = 0;
+				using (var package = new ServicePackage(null, copy, FileMode.Open, true))
+				{
+					var propertiesUri = new Uri(PropertiesFileName, UriKind.Relative);
+					if (!package.Contains(propertiesUri))
+						return false;
+					ModelProperties properties;
+					using (var partStream = package.GetStream(propertiesUri, FileMode.Open))
+						properties = (ModelProperties)new FastBinaryFormatter().Deserialize(partStream);
+					name = properties["Name"];
+					description = properties["Description"];
+					brokenSource = properties["AdvancedMode"] == "1";
+					return name != null;
+				}
+			}
+			finally
+			{
+				stream.Position = position;
+			}
+		}
+
+		/// <summary>
 		/// Writes the model, its properties and its changesets into the package and copies the
 		/// package to the stream.
 		/// </summary>
 		public void Save(Stream outputStream)
+		{
+			Save(outputStream, null);
+		}
+
+		/// <summary>
+		/// Saves the model as Save does, the package signed with the certificate when one is given.
+		/// </summary>
+		public void Save(Stream outputStream, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
 		{
 			if (outputStream == null)
 				throw new ArgumentNullException("outputStream");
@@ -180,7 +241,7 @@ namespace SourceCode.ComponentModel
 				}
 			}
 
-			package.Save(outputStream, null);
+			package.Save(outputStream, certificate);
 		}
 
 		#endregion
@@ -399,6 +460,61 @@ namespace SourceCode.ComponentModel
 			if (item == null || !_namedItemRefs.TryGetValue(KeyOf(item.Name, item.Namespace), out refs))
 				return Enumerable.Empty<TypedItemRefBase>();
 			return refs.Select(GetModelItem<TypedItemRefBase>).Where(x => x != null).ToList();
+		}
+
+		/// <summary>
+		/// The references in this model that have the given name and namespace.
+		/// </summary>
+		public IEnumerable<TypedItemRefBase> GetItemReferences(string name, string ns)
+		{
+			HashSet<uint> refs;
+			if (!_namedItemRefs.TryGetValue(KeyOf(name, ns), out refs))
+				return Enumerable.Empty<TypedItemRefBase>();
+			return refs.Select(GetModelItem<TypedItemRefBase>).Where(x => x != null).ToList();
+		}
+
+		/// <summary>
+		/// The ids of the references in this model that name the item with the given id.
+		/// </summary>
+		public IEnumerable<uint> GetItemReferenceIds(uint itemId)
+		{
+			var item = GetModelItem<TypedItemBase>(itemId);
+			return item == null ? Enumerable.Empty<uint>() : GetItemReferences(item.Name, item.Namespace).Select(x => x.Id).ToList();
+		}
+
+		/// <summary>
+		/// The ids of the items in this model that have the given name and namespace.
+		/// </summary>
+		public IEnumerable<uint> GetModelItemIdsByName(string name, string ns)
+		{
+			return GetModelItemsByName<TypedItemBase>(name, ns).Select(x => x.Id).ToList();
+		}
+
+		/// <summary>
+		/// The ids of the items that depend on the given items (their containers and the references
+		/// to them, and, when recursive, what depends on those), the given items included.
+		/// </summary>
+		public IEnumerable<uint> GetDependentIds(IEnumerable<ITypedItem> items, bool recursive)
+		{
+			// Every item of the model joins the graph, so a member's container depends on it.
+			var graph = new Dependencies.DependencyGraph<uint>();
+			foreach (var item in _items.Values.Where(x => x.Model == this).ToList())
+				graph.AddItemToGraph(item);
+			var ids = new HashSet<uint>();
+			foreach (var item in items)
+				foreach (var id in GetModelItemIdsByName(item.Name, item.Namespace).DefaultIfEmpty(item.Id))
+					ids.UnionWith(graph.GetDependents(id, recursive));
+			ids.Remove(Id);
+			return ids;
+		}
+
+		/// <summary>
+		/// The items that depend on the item with the given name and namespace.
+		/// </summary>
+		public IEnumerable<INamedItem> GetDependents(string name, string ns, bool recursive)
+		{
+			var items = GetModelItemsByName<TypedItemBase>(name, ns);
+			return GetDependentIds(items, recursive).Select(GetModelItem<INamedItem>).Where(x => x != null).ToList();
 		}
 
 		/// <summary>

@@ -54,6 +54,8 @@ namespace SourceCode.ComponentModel {
             K2Cloud = 3,
 
             Cloud = K2Cloud,
+            // The names the forms runtime service (part 251) gives, each with its own value.
+            Net40 = 4,
         }
         
         /// <summary>
@@ -118,6 +120,8 @@ namespace SourceCode.ComponentModel {
             ArrayElementMove = Move,
             None = 8,
             NestedItemDelete = 9,
+            // The name the forms runtime service (part 251) gives a property change.
+            PropertyChanged = PropertyChange,
         }
         
         /// <summary>
@@ -731,6 +735,25 @@ namespace SourceCode.ComponentModel {
         // The names the web designer runtime service (part 136) gives a yes/no and a 64-bit value.
         Bit = Boolean,
         Long = Int64,
+        // The names the management controls (part 113) use, each with its own value.
+        Rights = 32,
+        // The variable types the management controls' variable editor offers, and the GUID type
+        // of their SharePoint list settings, each with its own value.
+        boolean = 33,
+        datetime = 34,
+        number = 35,
+        real = 36,
+        guid = 37,
+        int32 = 38,
+        int64 = 39,
+        @string = 40,
+        xml = 41,
+        xGuid = 42,
+        // The names the forms runtime service (part 251) gives, each with its own value.
+        Money = 125,
+        Integer = 126,
+        VarChar = 127,
+        UniqueIdentifier = 128,
     }
 
     /// <summary>
@@ -753,7 +776,9 @@ namespace SourceCode.ComponentModel {
 
         Succeeded = Success,
 
-        Unknown = None
+        Unknown = None,
+        // The name the forms runtime service (part 251) gives a success.
+        Successful = Success,
     }
 
     public enum FormalNamespaceType
@@ -831,7 +856,7 @@ namespace SourceCode.ComponentModel {
     }
     
     [System.FlagsAttribute()]
-    public enum GetOptionFlags
+    public enum GetOptionFlags : long
     {
         None = 0,
         Properties = 1,
@@ -933,6 +958,55 @@ namespace SourceCode.ComponentModel {
         SingleLife = Properties,
         Completelife = References,
         IncludeAnnotations = 4,
+        // The names the management controls (part 113) use, each with its own value.
+        AllowNamespace = 0x80000000L,
+        AllowSourceDocument = 0x100000000L,
+        Dependencies = 0x200000000L,
+        DependenciesWithRefsToWorkflow = 0x400000000L,
+        HonorTruncateLimits = 0x800000000L,
+        IgnoreWarnings = 0x1000000000L,
+        IncludeChanges = 0x2000000000L,
+        LoadProperties = 0x4000000000L,
+        Recursive = 0x8000000000L,
+        SectionBodyDefaults = 0x10000000000L,
+        // The names the forms runtime service (part 251) gives these options, and its own requests, each its own bit.
+        AddReferences = 0x20000000000L,
+        BaseType = 0x40000000000L,
+        Conditions = 0x80000000000L,
+        Description = 0x100000000000L,
+        DescriptionEx = 0x200000000000L,
+        Events = 0x400000000000L,
+        FindReferences = 0x800000000000L,
+        Guids = 0x1000000000000L,
+        Handlers = 0x2000000000000L,
+        Hydrate = 0x4000000000000L,
+        IncludeActions = 0x8000000000000L,
+        IncludeCorrelationGuids = 0x10000000000000L,
+        IncludeStateMethods = 0x20000000000000L,
+        IncludeStateProperties = 0x40000000000000L,
+        IncludeVariables = 0x80000000000000L,
+        IsReferences = 0x100000000000000L,
+        ReferenceGuid = 0x200000000000000L,
+        ReferenceStringDisplayName = 0x400000000000000L,
+        ReferenceStringName = 0x800000000000000L,
+        ReferenceStringValue = 0x1000000000000000L,
+        SetValues = 0x2000000000000000L,
+        View = 0x4000000000000000L,
+        // Its names for options above.
+        AllOptions = All,
+        IncludeMembers = Members,
+        IncludeMethods = Methods,
+        IncludeReferences = References,
+        IncludeDefinition = Definition,
+        FullyPopulated = FullyPopulatedObject,
+        IncludeGuids = Guids,
+        PopulateDetails = FullyPopulatedObject,
+        BuildTypes = Build,
+        IncludeMetadata = Metadata,
+        UIMetadata = Metadata,
+        Schema = Structure,
+        Value = InstanceData,
+        IncludeReferenceInfo = References,
     }
 
     /// <summary>
@@ -962,6 +1036,33 @@ namespace SourceCode.ComponentModel {
         TypeRef = TypeReference,
         PropertyRef = PropertyReference,
         ValueRef = ValueReference,
+        // The management controls (part 113) name the kinds their references and files return.
+        MethodRef = MethodReference,
+        VariableRef = VariableReference,
+        FileItem = File,
+        // The names the management controls (part 113) use, each with its own value.
+        BPM = 17,
+        ChildRole = 18,
+        Event = 19,
+        ExtendedProperty = 20,
+        Folder = 21,
+        InputField = 22,
+        MethodGroup = 23,
+        ObjectMethod = 24,
+        PackageDependency = 25,
+        ParentModel = 26,
+        ParentRole = 27,
+        Pattern = 28,
+        Relationship = 29,
+        Root = 30,
+        Rule = 31,
+        Service = 32,
+        State = 33,
+        Type = 34,
+        Unknown = 35,
+        Value = 36,
+        // The names the forms runtime service (part 251) gives, each with its own value.
+        PersistableObject = 37,
     }
     
     public enum MemberScope {
@@ -978,6 +1079,11 @@ namespace SourceCode.ComponentModel {
         Type = 3,
         Content = 4,
         Instance = 5,
+        // The names the forms runtime service (part 251) gives, each with its own value.
+        Child = 6,
+        Local = 7,
+        Model = 8,
+        Static = 9,
     }
 
     public enum PackageItemMode
@@ -998,7 +1104,13 @@ namespace SourceCode.ComponentModel {
 
         Service = IncludeDependenciesAsReference,
 
-        Data = DoNotIncludeDependencies
+        Data = DoNotIncludeDependencies,
+        // The names the management controls (part 113) use, each with its own value.
+        Full = 4,
+        Partial = 5,
+        PartialReadOnly = 6,
+        WithDependenciesAndRef = 7,
+        WithDependenciesNoRef = 8,
     }
 
     /// <summary>
@@ -1042,7 +1154,12 @@ namespace SourceCode.ComponentModel {
         Kind = 128,
         Include = 256,
         // The web designer runtime service (part 136) looks a type up with no further options.
-        Default = None
+        Default = None,
+        // The names the management controls (part 113) use, each with its own value.
+        All = 0x200,
+        IncludeMembership = 0x400,
+        IncludeSubTypes = 0x800,
+        IncludeTypeFriendlyNames = 0x1000,
     }
 
     /// <summary>
@@ -1088,7 +1205,13 @@ namespace SourceCode.ComponentModel {
         /// </summary>
         Exists = 4,
 
-        DoesNotExist = 5
+        DoesNotExist = 5,
+        // The names the management controls (part 113) use, each with its own value.
+        Ready = 6,
+        Success = 7,
+        Target = 8,
+        // The name the forms runtime service (part 251) gives an error.
+        Failure = Error,
     }
 
     public interface IValidationManager : System.IDisposable

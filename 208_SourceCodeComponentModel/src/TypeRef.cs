@@ -184,7 +184,7 @@ namespace SourceCode.ComponentModel
                     case "BaseType": BaseType = (TypeRef)entry.Value; break;
                     case "Version": Version = (Version)entry.Value; break;
                     case "DataType": DataType = (DataType)entry.Value; break;
-                    case "Flags": Flags = (ComplexTypeFlags)entry.Value; break;
+                    case "Flags": Flags = (ComplexTypeFlags)Convert.ToInt64(entry.Value); break;
                 }
         }
 
@@ -210,7 +210,7 @@ namespace SourceCode.ComponentModel
             // DataType and Flags are written as int; the constructor above casts them back, which
             // relies on each enum's underlying type being int.
             info.AddValue("DataType", (int)_dataType);
-            info.AddValue("Flags", (int)_flags);
+            info.AddValue("Flags", (long)_flags);
         }
 
         /// <summary>

@@ -61,6 +61,14 @@ namespace SourceCode.ComponentModel
 			set { ChangeProperty("ModifierAttributes", ref _modifierAttributes, value, AssociationType.None); }
 		}
 
+		/// <summary>
+		/// The reference to the variable, as a value container takes it.
+		/// </summary>
+		public static explicit operator VariableRef(Variable variable)
+		{
+			return variable == null ? null : variable.GetReference();
+		}
+
 		public VariableRef GetReference()
 		{
 			return new VariableRef(this);

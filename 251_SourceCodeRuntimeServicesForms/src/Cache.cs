@@ -112,6 +112,20 @@ namespace SourceCode.Runtime.Services.Forms
 
         #region Methods
 
+        public void Add(string key, T value)
+        {
+            if (disposed)
+            {
+                throw new ObjectDisposedException(GetType().FullName);
+            }
+
+            // MemoryCache holds no null values: adding null drops the key.
+            if (value == null)
+                Remove(key);
+            else
+                _cache.Set(key, value, _policy);
+        }
+
         public void Remove(string key)
         {
             if (disposed)

@@ -259,7 +259,7 @@ namespace SourceCode.Runtime.Services.Forms
             }
         }
 
-        public static void LogMessageInfo(this ILogger logger, int messageID, string[] messageParameters)
+        public static void LogMessageInfo(this ILogger logger, int messageID, params string[] messageParameters)
         {
             if (logger != null)
             {
@@ -495,6 +495,14 @@ namespace SourceCode.Runtime.Services.Forms
             }
 
             return default(T);
+        }
+
+        /// <summary>
+        /// The result as the complex type that the factories build on.
+        /// </summary>
+        public static ComplexType Result(this GetItemResult itemResult)
+        {
+            return itemResult.Result<ComplexType>();
         }
 
         public static bool Contains(this FindOptionFlags flags, FindOptionFlags flag)
@@ -1173,7 +1181,7 @@ namespace SourceCode.Runtime.Services.Forms
 
         internal static string CreateChildNamespace(this ComplexType item)
         {
-            return CreateChildNamespace(item as TypeRef);
+            return new FormalNamespace(FormalNamespace.Parse(item.Namespace), item.Name).ToString();
         }
 
         internal static MemoryStream ConvertToStream(this string str)

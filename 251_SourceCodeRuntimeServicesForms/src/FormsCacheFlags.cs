@@ -70,7 +70,9 @@ namespace SourceCode.Runtime.Services.Forms
         /// <summary>
         /// Parameter
         /// </summary>
-        Parameter
+        Parameter,
+        // No artifact type: the lookups that find nothing.
+        None = 3,
     }
 
     #endregion

@@ -4,20 +4,18 @@ using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using SourceCode.ComponentModel;
+using Property = SourceCode.ComponentModel.Property;
 using SourceCode.ComponentModel.Collections;
-using SourceCode.ComponentModel.Composition;
 using SourceCode.ComponentModel.Design;
 using SourceCode.ComponentModel.Services;
-using SourceCode.ComponentModel.Validation;
 using SourceCode.Forms.Authoring;
 using SourceCode.Forms.Authoring.Eventing;
 using SourceCode.Framework;
 using SourceCode.Logging;
 using SourceCode.Text.RegularExpressions;
 using Action = SourceCode.Forms.Authoring.Eventing.Action;
-using Scene = SourceCode.Forms.Authoring.Scene;
-using Theme = SourceCode.Forms.Authoring.Theme;
 using View = SourceCode.Forms.Authoring.View;
+using DataType = SourceCode.ComponentModel.DataType;
 
 namespace SourceCode.Runtime.Services.Forms
 {
@@ -662,7 +660,7 @@ namespace SourceCode.Runtime.Services.Forms
             return null;
         }
 
-        public PropertyRef FindReferenceSmartObject(Guid smoGuid, GetItemOptions options, FindOptionFlags findoptions)
+        public PropertyRef FindReferenceSmartObject(Guid smoGuid, GetItemOptions options, FindOptionFlags findoptions = FindOptionFlags.None)
         {
             if (disposed)
             {

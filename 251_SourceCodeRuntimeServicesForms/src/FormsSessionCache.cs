@@ -32,7 +32,7 @@ namespace SourceCode.Runtime.Services.Forms
 
         private ICache<ControlTypeExplorer> _controlTypeExplorer;
 
-        private ICache<SourceCode.Tuple<Guid, FormsArtifactType>> _subItemLookup;
+        private ICache<System.Tuple<Guid, FormsArtifactType>> _subItemLookup;
 
         #endregion
 
@@ -164,7 +164,7 @@ namespace SourceCode.Runtime.Services.Forms
             }
         }
 
-        public ICache<SourceCode.Tuple<Guid, FormsArtifactType>> SubItemLookup
+        public ICache<System.Tuple<Guid, FormsArtifactType>> SubItemLookup
         {
             get
             {
@@ -176,10 +176,10 @@ namespace SourceCode.Runtime.Services.Forms
                 // removed, it is not put back on later reads.
                 if (_subItemLookup == null)
                 {
-                    _subItemLookup = new Cache<SourceCode.Tuple<Guid, FormsArtifactType>>("SubItemLookup");
+                    _subItemLookup = new Cache<System.Tuple<Guid, FormsArtifactType>>("SubItemLookup");
                     // An entry under the key "SubItemLookup" is always present from the first
                     // read, so callers can index it without checking for a missing key.
-                    _subItemLookup["SubItemLookup"] = new SourceCode.Tuple<Guid, FormsArtifactType>();
+                    _subItemLookup["SubItemLookup"] = new System.Tuple<Guid, FormsArtifactType>(Guid.Empty, default(FormsArtifactType));
                 }
                 return _subItemLookup;
             }

@@ -10,6 +10,8 @@ using SourceCode.Logging;
 using FormsManagement = SourceCode.Forms.Management;
 using Action = SourceCode.Forms.Authoring.Eventing.Action;
 using PropertyRef = SourceCode.ComponentModel.PropertyRef;
+using DataType = SourceCode.ComponentModel.DataType;
+using View = SourceCode.Forms.Authoring.View;
 
 namespace SourceCode.Runtime.Services.Forms
 {
@@ -36,7 +38,7 @@ namespace SourceCode.Runtime.Services.Forms
         TypeRef FindReferenceWebWorkflow(string processName, GetItemOptions options, FindOptionFlags findoptions);
         TypeRef FindReferenceProcess(string processName, GetItemOptions options, FindOptionFlags findoptions);
         TypeRef FindReferenceProcessActivity(string activityFullName, GetItemOptions options, FindOptionFlags findoptions);
-        PropertyRef FindReferenceSmartObject(Guid smoGuid, GetItemOptions options, FindOptionFlags findoptions);
+        PropertyRef FindReferenceSmartObject(Guid smoGuid, GetItemOptions options, FindOptionFlags findoptions = FindOptionFlags.None);
         /// <summary>
         /// propertyDisplayName is optional here, but the method input overload below requires it to
         /// be passed explicitly.

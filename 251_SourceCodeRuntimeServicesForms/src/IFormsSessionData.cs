@@ -7,8 +7,8 @@ using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.Logging;
 using FormsAuthoring = SourceCode.Forms.Authoring;
 using FormsManagement = SourceCode.Forms.Management;
-using SmartObjectInfo = SourceCode.Forms.Management.SmartObjectInfo;
 using Action = SourceCode.Forms.Authoring.Eventing.Action;
+using ValidationPattern = SourceCode.Forms.Management.ValidationPattern;
 
 namespace SourceCode.Runtime.Services.Forms
 {

@@ -7,7 +7,7 @@ using SourceCode.ComponentModel.Services;
 using SourceCode.Forms.Design.Upgrading;
 using SourceCode.Forms.Management;
 using SourceCode.Serialization;
-using Tuple = SourceCode.Tuple<string, string, string>;
+using Tuple = System.Tuple<string, string, string>;
 
 namespace SourceCode.Runtime.Services.Forms
 {

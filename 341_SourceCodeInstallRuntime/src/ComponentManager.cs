@@ -15,6 +15,7 @@ using SourceCode.Install.SQL;
 using SourceCode.Install.VariableStore;
 using SourceCode.Install.Validation;
 using SourceCode.Install.Windows;
+using ComponentCategory = SourceCode.Install.Package.Components.ComponentCategory;
 using System.Diagnostics;
 
 namespace SourceCode.Install.Runtime

@@ -1,6 +1,6 @@
 using System.IO;
 using SourceCode.Install.Common;
-using SourceCode.Install.Common.Classes.WindowsEdition;
+using static SourceCode.Install.Common.Classes.WindowsEdition;
 using SourceCode.Install.Package.Components;
 
 namespace SourceCode.Install.Runtime

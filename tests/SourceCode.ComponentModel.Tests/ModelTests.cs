@@ -153,6 +153,35 @@ namespace SourceCode.ComponentModel.Tests
 		}
 
 		[Fact]
+		public void NameQueries_FindTheReferencesToAnItemAndTheItemsThatDependOnIt()
+		{
+			var model = BuildModel();
+			var order = Order(model);
+			var customer = new ComplexType("Customer", Ns);
+			model.Members.Add(customer);
+			order.Members.Add(new Property("Buyer", Ns, new TypeRef("Customer", Ns), AssignableModifiers.ReadWrite, null, false));
+
+			var reference = model.GetItemReferences("Customer", Ns).Single();
+			Assert.Equal(new[] { reference.Id }, model.GetItemReferenceIds(customer.Id));
+			Assert.Equal(new[] { customer.Id }, model.GetModelItemIdsByName("Customer", Ns));
+			var dependents = model.GetDependents("Customer", Ns, true);
+			Assert.Contains(order, dependents);
+			Assert.DoesNotContain(model.OfType<Variable>().Single(), dependents);
+		}
+
+		[Fact]
+		public void SaveAndLoad_KeepsComplexTypeFlagsBeyondThirtyTwoBits()
+		{
+			var model = BuildModel();
+			Order(model).Flags = ComplexTypeFlags.Deployable | ComplexTypeFlags.IsForm;
+			var package = new MemoryStream();
+			model.Save(package);
+			package.Position = 0;
+
+			Assert.Equal(ComplexTypeFlags.Deployable | ComplexTypeFlags.IsForm, Order(Model.Load(package)).Flags);
+		}
+
+		[Fact]
 		public void Validation_ReportsUnresolvedReferencesAndBuildsTheExternalModel()
 		{
 			var model = BuildModel();

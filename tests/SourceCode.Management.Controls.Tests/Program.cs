@@ -23,6 +23,8 @@ namespace SourceCode.Management.Controls.Tests
                     return RunWizard(hold);
                 case "dialog":
                     return RunDialog();
+                case "additem":
+                    return AddItemViewHost.Run();
                 default:
                     return 2;
             }

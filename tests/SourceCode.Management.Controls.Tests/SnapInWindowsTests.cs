@@ -10,7 +10,7 @@ namespace SourceCode.Management.Controls.Tests
     /// </summary>
     public class SnapInWindowsTests
     {
-        private static string[] Show(string mode)
+        internal static string[] Show(string mode)
         {
             string program = typeof(Program).Assembly.Location;
             // xvfb-run -a takes the first free display from the number given: a display of a run

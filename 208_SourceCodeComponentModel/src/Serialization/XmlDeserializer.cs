@@ -515,7 +515,7 @@ namespace SourceCode.ComponentModel.Serialization
                 {
                     // The whole flags value is replaced, not OR-ed, so any Dynamic flag set
                     // earlier from "attr" is overwritten.
-                    item.Flags = (ComplexTypeFlags)Convert.ToInt32(ctFlags);
+                    item.Flags = (ComplexTypeFlags)Convert.ToInt64(ctFlags);
                 }
             }
         }
@@ -552,7 +552,7 @@ namespace SourceCode.ComponentModel.Serialization
                 var flags = reader.GetAttribute("flags");
                 if (!string.IsNullOrEmpty(flags))
                 {
-                    var flagsValue = Convert.ToInt32(flags);
+                    var flagsValue = Convert.ToInt64(flags);
                     item.Flags = (ComplexTypeFlags)flagsValue;
                 }
             }

@@ -271,14 +271,14 @@ namespace SourceCode.ComponentModel.Serialization
 			// a flags value is written as its combined number; for example 1|4 becomes "5".
 			if (item.Version != null) _writer.WriteAttributeString("version", item.Version.ToString());
 			if (item.HostVersion != null) _writer.WriteAttributeString("hostversion", item.HostVersion.ToString());
-			_writer.WriteAttributeString("flags", ((int)item.Flags).ToString());
+			_writer.WriteAttributeString("flags", ((long)item.Flags).ToString());
 		}
 		private void WriteXmlAttributes(TypeRef item)
 		{
 			this.WriteXmlAttributes((MemberRefBase)item);
 			_writer.WriteAttributeString("dataType", ((int)item.DataType).ToString());
 			if (item.Version != null) _writer.WriteAttributeString("version", item.Version.ToString());
-			_writer.WriteAttributeString("flags", ((int)item.Flags).ToString());
+			_writer.WriteAttributeString("flags", ((long)item.Flags).ToString());
 		}
 		private void WriteXmlAttributes(ListOfTypeRef item)
 		{

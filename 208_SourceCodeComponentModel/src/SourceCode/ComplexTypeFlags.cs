@@ -6,7 +6,7 @@ namespace SourceCode
     /// Flags combine, e.g. Abstract | Deployable is 5.
     /// </summary>
     [Flags]
-    public enum ComplexTypeFlags
+    public enum ComplexTypeFlags : long
     {
         None = 0,
         Abstract = 1,
@@ -89,5 +89,38 @@ namespace SourceCode
         RootTypeDefinition = Root,
         // The marking the web designer runtime service (part 136) gives the process types it weaves.
         WeavesContents = 0x40000000,
+        // The names the management controls (part 113) use, each with its own value.
+        AllowCreate = 0x80000000L,
+        AlwaysDeploy = 0x100000000L,
+        CanExclude = 0x200000000L,
+        DeployableArtifact = 0x400000000L,
+        DeployableInGraph = 0x800000000L,
+        DeployableItem = 0x1000000000L,
+        Display = 0x2000000000L,
+        Empty = 0x4000000000L,
+        Entity = 0x8000000000L,
+        IncludeByValue = 0x10000000000L,
+        IsDeployable = 0x20000000000L,
+        IsForm = 0x40000000000L,
+        IsReferenceType = 0x80000000000L,
+        LocalItem = 0x100000000000L,
+        MultipleItems = 0x200000000000L,
+        PackageByReference = 0x400000000000L,
+        ProcessDataGroup = 0x800000000000L,
+        ProvidesData = 0x1000000000000L,
+        Published = 0x2000000000000L,
+        Reference = 0x4000000000000L,
+        Referenced = 0x8000000000000L,
+        SmartObject = 0x10000000000000L,
+        Static = 0x20000000000000L,
+        // The names the forms runtime service (part 251) gives, each with its own value.
+        IsSystem = System,
+        IncludeInjectedTarget = 0x40000000000000,
+        IsCustom = 0x80000000000000,
+        KeyData = 0x100000000000000,
+        Locked = 0x200000000000000,
+        Runtime = 0x400000000000000,
+        SystemDeployable = 0x800000000000000,
+        Users = 0x1000000000000000,
     }
 }

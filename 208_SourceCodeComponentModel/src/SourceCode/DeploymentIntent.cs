@@ -14,6 +14,14 @@ namespace SourceCode
         /// <summary>
         /// The deployment only analyzes the items.
         /// </summary>
-        Analyze
+        Analyze,
+        // The names the management controls (part 113) use, each with its own value.
+        DeployAsNewOnly = 4,
+        DeployAsSelectivelyOverwriteOnly = 5,
+        DeployNewAndInvalidButMergeOthers = 6,
+        New = 7,
+        NewPackage = 8,
+        Overwrite = 9,
+        SynchronizeWithExisting = 10,
     }
 }

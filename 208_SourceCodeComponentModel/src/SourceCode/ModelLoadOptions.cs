@@ -11,6 +11,8 @@ namespace SourceCode
         Model = 1,
         Properties = 2,
         ValidationResults = 4,
-        All = Model | Properties | ValidationResults
+        All = Model | Properties | ValidationResults,
+        // The management controls (part 113) load a package to deploy with its validation results.
+        LoadWithValidation = 8
     }
 }

@@ -16,6 +16,14 @@ namespace SourceCode
         UsedByTheDefinition = ItemsUsedByCurrentItem,
         DirectlyUsedByTheDefinition = 3,
         // The web designer runtime service (part 136): one particular item or section only.
-        Explicit = 4
+        Explicit = 4,
+        // The names the management controls (part 113) use, each with its own value.
+        All = 5,
+        AllDocuments = 6,
+        ByType = 7,
+        ExactMatch = 8,
+        Include = 9,
+        // The name the forms runtime service (part 251) gives the current item.
+        This = MatchingCurrentItem,
     }
 }

@@ -10,12 +10,12 @@ namespace SourceCode.Runtime.Services.Forms.Factories
     /// MEF export; the area factory is injected by the container, so a new instance is only usable
     /// after composition.
     /// </summary>
-    [ComponentModel.Composition.Export(typeof(IAreaCollectionFactory))]
+    [System.ComponentModel.Composition.Export(typeof(IAreaCollectionFactory))]
     public class AreaCollectionFactory : BaseFactory<AreaCollection>, IAreaCollectionFactory
     {
         #region Imports
 
-        [ComponentModel.Composition.Import(typeof(IAreaFactory))]
+        [System.ComponentModel.Composition.Import(typeof(IAreaFactory))]
         IAreaFactory _areaFactory;
 
         #endregion Imports

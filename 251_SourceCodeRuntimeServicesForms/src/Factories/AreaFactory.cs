@@ -8,12 +8,12 @@ namespace SourceCode.Runtime.Services.Forms.Factories
     /// <summary>
     /// Forwards each area to its item collection; the area itself contributes no references.
     /// </summary>
-    [ComponentModel.Composition.Export(typeof(IAreaFactory))]
+    [System.ComponentModel.Composition.Export(typeof(IAreaFactory))]
     public class AreaFactory : BaseFactory<Area>, IAreaFactory
     {
         #region Imports
 
-        [ComponentModel.Composition.Import(typeof(IAreaItemCollectionFactory))]
+        [System.ComponentModel.Composition.Import(typeof(IAreaItemCollectionFactory))]
         IAreaItemCollectionFactory _areaItemsFactory;
 
         #endregion Imports

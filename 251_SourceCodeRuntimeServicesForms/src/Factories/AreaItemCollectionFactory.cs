@@ -10,12 +10,12 @@ namespace SourceCode.Runtime.Services.Forms.Factories
     /// Walks area items one at a time, so every item adds to or updates through the same shared
     /// result.
     /// </summary>
-    [ComponentModel.Composition.Export(typeof(IAreaItemCollectionFactory))]
+    [System.ComponentModel.Composition.Export(typeof(IAreaItemCollectionFactory))]
     public class AreaItemCollectionFactory : BaseFactory<AreaItemCollection>, IAreaItemCollectionFactory
     {
         #region Imports
 
-        [ComponentModel.Composition.Import(typeof(IAreaItemFactory))]
+        [System.ComponentModel.Composition.Import(typeof(IAreaItemFactory))]
         IAreaItemFactory _areaItemFactory;
 
         #endregion Imports

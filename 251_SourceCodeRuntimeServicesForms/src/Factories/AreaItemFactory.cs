@@ -5,7 +5,7 @@ using ComponentModel = System.ComponentModel;
 
 namespace SourceCode.Runtime.Services.Forms.Factories
 {
-    [ComponentModel.Composition.Export(typeof(IAreaItemFactory))]
+    [System.ComponentModel.Composition.Export(typeof(IAreaItemFactory))]
     public class AreaItemFactory : BaseFactory<AreaItem>, IAreaItemFactory
     {
         /// <summary>
@@ -16,7 +16,7 @@ namespace SourceCode.Runtime.Services.Forms.Factories
 
         #region Imports
 
-        [ComponentModel.Composition.Import(typeof(IFormsFindReference))]
+        [System.ComponentModel.Composition.Import(typeof(IFormsFindReference))]
         IFormsFindReference _findReference;
 
         #endregion Imports

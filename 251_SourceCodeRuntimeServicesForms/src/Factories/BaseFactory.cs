@@ -22,13 +22,13 @@ namespace SourceCode.Runtime.Services.Forms.Factories
         [Import(typeof(SourceCode.Logging.ILogger))]
         internal ILogger Logger;
 
-        [Import(typeof(SourceCode.Runtime.Services.Forms.Factories.IViewFactory))]
+        [Import(typeof(SourceCode.Runtime.Services.Forms.IViewFactory))]
         internal IViewFactory ViewFactory;
 
-        [Import(typeof(SourceCode.Runtime.Services.Forms.Factories.IFormFactory))]
+        [Import(typeof(SourceCode.Runtime.Services.Forms.IFormFactory))]
         internal IFormFactory FormFactory;
 
-        [Import(typeof(SourceCode.Runtime.Services.Forms.Caching.IFormsSessionCache))]
+        [Import(typeof(SourceCode.Runtime.Services.Forms.IFormsSessionCache))]
         internal IFormsSessionCache FormsSessionCache;
 
         #endregion Imports

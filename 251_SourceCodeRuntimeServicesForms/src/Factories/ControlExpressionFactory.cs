@@ -6,7 +6,6 @@ namespace SourceCode.Runtime.Services.Forms.Factories
     using SourceCode.ComponentModel;
     using SourceCode.Forms.Authoring;
     using SourceCode.Forms.Authoring.Filters;
-    using SourceCode.Forms.Serialization;
 
     /// <summary>
     /// Defines the factory used to create ControlExpression objects.

@@ -5,6 +5,7 @@ namespace SourceCode.Runtime.Services.Forms.Factories
 	using System.ComponentModel.Composition;
 	using System.Text;
 	using SourceCode.ComponentModel;
+	using Constants = SourceCode.Runtime.Services.Forms.Constants;
 	using SourceCode.Forms.Authoring;
 	using SourceCode.Runtime.Services.Forms.Properties;
 

@@ -3,6 +3,9 @@ namespace SourceCode.Runtime.Services.Forms.Factories
     using System;
     using System.ComponentModel.Composition;
     using SourceCode.ComponentModel;
+    using Constants = SourceCode.Runtime.Services.Forms.Constants;
+    using Resources = SourceCode.Runtime.Services.Forms.Properties.Resources;
+    using DataType = SourceCode.ComponentModel.DataType;
     using SourceCode.Forms.Management;
     using SourceCode.Runtime.Services.Forms.Properties;
 

@@ -8,11 +8,11 @@ namespace SourceCode.Runtime.Services.Forms.Factories
     using SourceCode.ComponentModel;
     using SourceCode.Forms.Authoring;
     using SourceCode.Forms.Management;
-    using SourceCode.Forms.Serialization;
     using SourceCode.Forms.Utilities;
     using SourceCode.Logging;
     using SourceCode.Runtime.Services.Forms.CustomControls;
     using SourceCode.Serialization;
+    using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
 
     /// <summary>
     /// Factory for CustomCustomControl.

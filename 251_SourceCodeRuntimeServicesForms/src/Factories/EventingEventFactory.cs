@@ -88,47 +88,47 @@ namespace SourceCode.Runtime.Services.Forms.Factories
 					if (options.Contains(GetOptionFlags.Guids))
 					{
 						eventRuleComplexType.AddMember(new Property(
-							memberName: "Guid",
-							parentNamespace: eventRuleComplexType.CreateChildNamespace(),
-							memberType: new TypeRef(DataType.Guid),
-							assignable: AssignableModifiers.Readable,
-							reference: new ValueRef(instance.Guid),
-							isDefault: true)
+							name: "Guid",
+							ns: eventRuleComplexType.CreateChildNamespace(),
+							returnType: new TypeRef(DataType.Guid),
+							modifierAttributes: AssignableModifiers.Readable,
+							value: new ValueRef(instance.Guid),
+							unique: true)
 						{
 							Scope = MemberScope.Private,
 						});
 
 						eventRuleComplexType.AddMember(new Property(
-							memberName: "DefinitionID",
-							parentNamespace: eventRuleComplexType.CreateChildNamespace(),
-							memberType: new TypeRef(DataType.Guid),
-							assignable: AssignableModifiers.Readable,
-							reference: new ValueRef(instance.DefinitionGuid),
-							isDefault: true)
+							name: "DefinitionID",
+							ns: eventRuleComplexType.CreateChildNamespace(),
+							returnType: new TypeRef(DataType.Guid),
+							modifierAttributes: AssignableModifiers.Readable,
+							value: new ValueRef(instance.DefinitionGuid),
+							unique: true)
 						);
 
 						eventRuleComplexType.AddMember(new Property(
-							memberName: "InstanceID",
-							parentNamespace: eventRuleComplexType.CreateChildNamespace(),
-							memberType: new TypeRef(DataType.Guid),
-							assignable: AssignableModifiers.Readable,
-							reference: new ValueRef(instance.InstanceGuid))
+							name: "InstanceID",
+							ns: eventRuleComplexType.CreateChildNamespace(),
+							returnType: new TypeRef(DataType.Guid),
+							modifierAttributes: AssignableModifiers.Readable,
+							value: new ValueRef(instance.InstanceGuid))
 						);
 
 						eventRuleComplexType.AddMember(new Property(
-							memberName: "Name",
-							parentNamespace: eventRuleComplexType.CreateChildNamespace(),
-							memberType: new TypeRef(DataType.Text),
-							assignable: AssignableModifiers.Readable,
-							reference: new ValueRef(instance.Name))
+							name: "Name",
+							ns: eventRuleComplexType.CreateChildNamespace(),
+							returnType: new TypeRef(DataType.Text),
+							modifierAttributes: AssignableModifiers.Readable,
+							value: new ValueRef(instance.Name))
 						);
 
 						eventRuleComplexType.AddMember(new Property(
-							memberName: "SourceType",
-							parentNamespace: eventRuleComplexType.CreateChildNamespace(),
-							memberType: new TypeRef(DataType.Text),
-							assignable: AssignableModifiers.Readable,
-							reference: new ValueRef(instance.SourceType.ToString()))
+							name: "SourceType",
+							ns: eventRuleComplexType.CreateChildNamespace(),
+							returnType: new TypeRef(DataType.Text),
+							modifierAttributes: AssignableModifiers.Readable,
+							value: new ValueRef(instance.SourceType.ToString()))
 						);
 
 					}
@@ -147,7 +147,7 @@ namespace SourceCode.Runtime.Services.Forms.Factories
 							// its artifact type; any other type leaves propertyRef null and no
 							// reference is added.
 							var targetSubFormArtifactTypeAndGuid = this._findReference.FindSourceArtifactTypeAndGuid(instance,
-								subFormGuid: instance.SubFormGuid, subFormInstanceGuid: instance.InstanceGuid);
+								instanceGuid: Guid.Empty, subFormGuid: instance.SubFormGuid, subFormInstanceGuid: instance.InstanceGuid);
 
 							PropertyRef propertyRef = null;
 							if (instance.SourceType == EventSourceType.Control)
@@ -161,7 +161,7 @@ namespace SourceCode.Runtime.Services.Forms.Factories
 											viewGuid: targetSubFormArtifactTypeAndGuid.Item1,
 											controlGuid: instance.SourceGuid,
 											options: options,
-											findOption: FindOptionFlags.ConstructDummyIfNotFound
+											findoptions: FindOptionFlags.ConstructDummyIfNotFound
 											, sourceName: instance.SourceName
 											, sourceDisplayName: instance.SourceDisplayName
 											);
@@ -172,7 +172,7 @@ namespace SourceCode.Runtime.Services.Forms.Factories
 										formGuid: targetSubFormArtifactTypeAndGuid.Item1,
 										controlGuid: instance.SourceGuid,
 										options: options,
-										findOption: FindOptionFlags.ConstructDummyIfNotFound
+										findoptions: FindOptionFlags.ConstructDummyIfNotFound
 										, sourceName: instance.SourceName
 										, sourceDisplayName: instance.SourceDisplayName
 										);
@@ -186,7 +186,7 @@ namespace SourceCode.Runtime.Services.Forms.Factories
 									propertyRef = this._findReference.FindReferenceViewParameter(
 										viewGuid: targetSubFormArtifactTypeAndGuid.Item1,
 										parameterGuid: instance.SourceGuid, options: options,
-										findOption: FindOptionFlags.ConstructDummyIfNotFound);
+										findoptions: FindOptionFlags.ConstructDummyIfNotFound);
 								}
 								else if (targetSubFormArtifactTypeAndGuid.Item2 == FormsArtifactType.Form)
 								{
@@ -194,7 +194,7 @@ namespace SourceCode.Runtime.Services.Forms.Factories
 										formGuid: targetSubFormArtifactTypeAndGuid.Item1,
 										parameterGuid: instance.SourceGuid,
 										options: options,
-										findOption: FindOptionFlags.ConstructDummyIfNotFound);
+										findoptions: FindOptionFlags.ConstructDummyIfNotFound);
 								}
 							}
 

@@ -101,31 +101,31 @@ namespace SourceCode.Runtime.Services.Forms.Factories
 					if (options.Contains(GetOptionFlags.Guids))
 					{
 						ctRule.AddMember(new Property(
-							memberName: "Guid",
-							parentNamespace: ctRule.CreateChildNamespace(),
-							memberType: new TypeRef(DataType.Guid),
-							assignable: AssignableModifiers.Readable,
-							reference: new ValueRef(instance.Guid),
-							isDefault: true)
+							name: "Guid",
+							ns: ctRule.CreateChildNamespace(),
+							returnType: new TypeRef(DataType.Guid),
+							modifierAttributes: AssignableModifiers.Readable,
+							value: new ValueRef(instance.Guid),
+							unique: true)
 						{
 							Scope = MemberScope.Private,
 						});
 
 						ctRule.AddMember(new Property(
-							memberName: "DefinitionID",
-							parentNamespace: ctRule.CreateChildNamespace(),
-							memberType: new TypeRef(DataType.Guid),
-							assignable: AssignableModifiers.Readable,
-							reference: new ValueRef(instance.DefinitionGuid),
-							isDefault: true)
+							name: "DefinitionID",
+							ns: ctRule.CreateChildNamespace(),
+							returnType: new TypeRef(DataType.Guid),
+							modifierAttributes: AssignableModifiers.Readable,
+							value: new ValueRef(instance.DefinitionGuid),
+							unique: true)
 						);
 
 						ctRule.AddMember(new Property(
-							memberName: "HandlerType",
-							parentNamespace: ctRule.CreateChildNamespace(),
-							memberType: new TypeRef(DataType.Text),
-							assignable: AssignableModifiers.Readable,
-							reference: new ValueRef(instance.HandlerType.ToString()))
+							name: "HandlerType",
+							ns: ctRule.CreateChildNamespace(),
+							returnType: new TypeRef(DataType.Text),
+							modifierAttributes: AssignableModifiers.Readable,
+							value: new ValueRef(instance.HandlerType.ToString()))
 						);
 
 					}

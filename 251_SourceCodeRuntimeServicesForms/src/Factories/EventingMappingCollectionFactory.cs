@@ -3,7 +3,6 @@ namespace SourceCode.Runtime.Services.Forms.Factories
 	using System;
 	using System.ComponentModel.Composition;
 	using SourceCode.ComponentModel;
-	using SourceCode.ComponentModel.Extensions;
 	using SourceCode.Forms.Authoring.Eventing;
 
 	/// <summary>Event Mapping Collection Factory.</summary>

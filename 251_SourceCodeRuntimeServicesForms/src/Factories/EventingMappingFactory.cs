@@ -6,6 +6,10 @@ using System.Xml;
 using System.Xml.Linq;
 
 using SourceCode.ComponentModel;
+using XmlHelper = SourceCode.Forms.Authoring.XmlHelper;
+using IBaseNamedObject = SourceCode.Forms.Authoring.IBaseNamedObject;
+using View = SourceCode.Forms.Authoring.View;
+using DataType = SourceCode.ComponentModel.DataType;
 using SourceCode.Forms.Authoring;
 using SourceCode.Forms.Authoring.Eventing;
 using SourceCode.Forms.Management;

@@ -3,6 +3,7 @@ namespace SourceCode.Runtime.Services.Forms.Factories
     using System;
     using System.ComponentModel.Composition;
     using SourceCode.ComponentModel;
+    using Constants = SourceCode.Runtime.Services.Forms.Constants;
     using SourceCode.Forms.Authoring.Eventing;
 
     /// <summary>

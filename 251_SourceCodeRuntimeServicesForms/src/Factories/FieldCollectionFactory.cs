@@ -3,6 +3,9 @@ namespace SourceCode.Runtime.Services.Forms.Factories
     using System;
     using System.ComponentModel.Composition;
     using SourceCode.ComponentModel;
+    using Constants = SourceCode.Runtime.Services.Forms.Constants;
+    using Property = SourceCode.ComponentModel.Property;
+    using DataType = SourceCode.ComponentModel.DataType;
     using SourceCode.Forms.Authoring;
 
     /// <summary>

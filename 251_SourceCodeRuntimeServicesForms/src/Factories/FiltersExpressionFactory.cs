@@ -482,7 +482,8 @@ namespace SourceCode.Runtime.Services.Forms.Factories
                                                                                     inputFieldGuid,
                                                                                     instance.SourceInstanceGuid,
                                                                                     instance.SourceSubFormGuid,
-                                                                                    instance.SourceSubFormInstanceGuid),
+                                                                                    instance.SourceSubFormInstanceGuid,
+                                                                                    true),
                                                      (id) => instance.SourceID = id,
                                                      (n) => instance.SourceName = n,
                                                      (dn) => instance.SourceDisplayName = dn);

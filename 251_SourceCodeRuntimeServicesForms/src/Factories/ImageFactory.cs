@@ -1,4 +1,6 @@
 using SourceCode.ComponentModel;
+using Property = SourceCode.ComponentModel.Property;
+using DataType = SourceCode.ComponentModel.DataType;
 using SourceCode.Forms.Authoring;
 using System;
 using System.ComponentModel.Composition;

@@ -50,7 +50,7 @@ namespace SourceCode.Runtime.Services.Forms.Factories
                 {
                     // The shared "Sources" container is created on first use, so every source
                     // lands under one nested type on the result root.
-                    var v = itemResult.Result<CMCT.ComplexType>().GetNestedComplexType("Sources", createIfNotFound: true, dependencyConstructionScope: CMCT.MemberScope.Local);
+                    var v = itemResult.Result<CMCT.ComplexType>().GetNestedComplexType("Sources", addIfNotFound: true, scope: CMCT.MemberScope.Local);
 
                     // The child type is named from the source, so two sources with the same name
                     // add two members with the same name to the container.

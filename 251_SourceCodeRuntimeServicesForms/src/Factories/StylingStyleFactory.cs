@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.Composition;
-using RPAT = SourceCode.Runtime.Services.Forms.RuntimePropertyAttribute;
 using SourceCode.Forms.Authoring.Styling;
 using CMCT = SourceCode.ComponentModel;
 

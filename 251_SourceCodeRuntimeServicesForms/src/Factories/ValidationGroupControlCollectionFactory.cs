@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
 
-using RPAT = SourceCode.Runtime.Services.Forms.RuntimePropertyAttribute;
 
 using SourceCode.Forms.Authoring;
 

@@ -1,4 +1,6 @@
 using SourceCode.ComponentModel;
+using Resources = SourceCode.Runtime.Services.Forms.Properties.Resources;
+using DataType = SourceCode.ComponentModel.DataType;
 using SourceCode.Forms.Management;
 using SourceCode.Runtime.Services.Forms.Properties;
 using System;

@@ -5,7 +5,12 @@ using System.Xml.Linq;
 namespace SourceCode.Runtime.Services.Forms.Services
 {
     using SourceCode.ComponentModel;
-    using SourceCode.ComponentModel.Components;
+    using IStateContainer = SourceCode.Forms.Authoring.Eventing.IStateContainer;
+    using Constants = SourceCode.Runtime.Services.Forms.Constants;
+    using Resources = SourceCode.Runtime.Services.Forms.Properties.Resources;
+    using State = SourceCode.Forms.Authoring.Eventing.State;
+    using ValidationResult = SourceCode.ComponentModel.ValidationResult;
+    using View = SourceCode.Forms.Authoring.View;
     using SourceCode.ComponentModel.Design;
     using SourceCode.ComponentModel.Services;
     using SourceCode.Forms.Authoring;
@@ -14,8 +19,6 @@ namespace SourceCode.Runtime.Services.Forms.Services
     using SourceCode.Forms.Management;
     using SourceCode.Forms.Management.Filters;
     using SourceCode.Framework;
-    using SourceCode.HostServerInterfaces;
-    using SourceCode.HostServerInterfaces.Events;
     using SourceCode.Logging;
     using SourceCode.Runtime.Services.Forms.Properties;
     using SourceCode.Text.RegularExpressions;

@@ -7,6 +7,9 @@ using System.Linq;
 using System.Runtime.Versioning;
 using System.Xml.Linq;
 using SourceCode.ComponentModel;
+using Resources = SourceCode.Runtime.Services.Forms.Properties.Resources;
+using Property = SourceCode.ComponentModel.Property;
+using DataType = SourceCode.ComponentModel.DataType;
 using SourceCode.ComponentModel.Services;
 using SourceCode.Forms.Authoring;
 using SourceCode.Forms.Management;
@@ -744,7 +747,7 @@ namespace SourceCode.Runtime.Services.Forms.Services
                   // rather than reported.
                   if (ri != null)
                   {
-                    context.Results.Add(new ValidationResult(ri, FormsValidationCodes.ReferenceInformation, msg));
+                    context.Results.Add(new ValidationResult(ri, FormsValidationCodes.ReferenceInformation, msg, ValidationResultType.Information));
                   }
                 }
               }

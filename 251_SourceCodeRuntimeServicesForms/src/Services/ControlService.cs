@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using SourceCode.Data.Exceptions;
 using SourceCode.Forms.Management;
 using SourceCode.Text.RegularExpressions;
 using System.ComponentModel.Composition;
@@ -11,7 +10,6 @@ using SourceCode.ComponentModel.Services;
 using SourceCode.ComponentModel.Support;
 using SourceCode.Runtime.Services.Extensibility;
 using SourceCode.Serialization;
-using SourceCode.SystemExtensions;
 
 namespace SourceCode.Runtime.Services.Forms.Services
 {

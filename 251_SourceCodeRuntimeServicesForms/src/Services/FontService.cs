@@ -7,7 +7,6 @@ namespace SourceCode.Runtime.Services.Forms.Services {
     using System.Runtime.CompilerServices;
 
     using SourceCode.ComponentModel;
-    using SourceCode.ComponentModel.Composition;
     using SourceCode.ComponentModel.Design;
     using SourceCode.Framework;
     using SourceCode.Logging;

@@ -1,16 +1,10 @@
-using SourceCode.Clients.Security;
 using SourceCode.ComponentModel;
 using SourceCode.ComponentModel.Services;
 using SourceCode.Data;
 using SourceCode.Framework;
-using SourceCode.Framework.BackgroundServices;
-using SourceCode.Framework.Caching;
 using SourceCode.IO;
 using SourceCode.Logging;
-using SourceCode.Logging.Diagnostics;
-using SourceCode.Runtime.Services.Composition;
 using SourceCode.Runtime.Services.Extensibility;
-using SourceCode.Runtime.Services.Models;
 using SourceCode.Security;
 using SourceCode.SmartObjects.Client;
 using SourceCode.SmartObjects.Client.Filters;
@@ -103,7 +97,7 @@ namespace SourceCode.Runtime.Services.Forms.Services
             if (this.disposed)
                 throw new ObjectDisposedException(GetType().FullName);
 
-            var typeRef = (TypeRef)options.Item ?? throw new ObjectNullException(nameof(typeRef));
+            var typeRef = (TypeRef)options.Item ?? throw new ObjectNullException("typeRef");
             // The base result is built first and then passed by reference, so the factory only
             // augments what the base service returned.
             var result = base.GetComplexType(options, includeReferenceInfo);

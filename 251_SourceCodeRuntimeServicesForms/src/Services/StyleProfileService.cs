@@ -3,16 +3,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using SourceCode.Data.Exceptions;
 using SourceCode.Forms.Authoring;
 using SourceCode.Forms.Management;
 using SourceCode.Text.RegularExpressions;
 using System.ComponentModel.Composition;
 using SourceCode.ComponentModel;
+using DataType = SourceCode.ComponentModel.DataType;
 using SourceCode.ComponentModel.Services;
 using SourceCode.Runtime.Services.Extensibility;
 using SourceCode.Serialization;
-using SourceCode.SystemExtensions;
 
 namespace SourceCode.Runtime.Services.Forms.Services
 {

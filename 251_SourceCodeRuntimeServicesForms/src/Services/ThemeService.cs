@@ -46,7 +46,7 @@ namespace SourceCode.Runtime.Services.Forms.Services
                 throw new ObjectDisposedException(GetType().FullName);
 
             // A null item throws, while a non-type item fails at the cast before this check.
-            var typeRef = (TypeRef)options.Item ?? throw new ObjectNullException(nameof(typeRef));
+            var typeRef = (TypeRef)options.Item ?? throw new ObjectNullException("typeRef");
             // The base result is built first and then passed by reference, so the factory only
             // augments what the base service returned.
             var result = base.GetComplexType(options, includeReferenceInfo);

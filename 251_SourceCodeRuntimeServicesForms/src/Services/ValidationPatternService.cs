@@ -6,12 +6,9 @@ using SourceCode.ComponentModel;
 using SourceCode.ComponentModel.Services;
 using SourceCode.Forms.Management;
 using SourceCode.Runtime.Services.Extensibility;
-using SourceCode.Runtime.Services.Authentication;
-using SourceCode.Authentication;
 using SourceCode.Logging;
 using SourceCode.Serialization;
 using SourceCode.SmartObjects.Client;
-using SourceCode.SmartObjects.Services.Client;
 using SourceCode.Text.RegularExpressions;
 using System.ComponentModel.Composition;
 

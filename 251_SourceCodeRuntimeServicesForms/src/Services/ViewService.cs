@@ -3,19 +3,15 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Web;
-using SourceCode.Authentication;
 using SourceCode.ComponentModel;
 using SourceCode.Forms.Authoring;
 using SourceCode.Forms.Management;
 using SourceCode.Framework.Serialization;
 using SourceCode.Logging;
-using SourceCode.Modelling.Extensibility.ASTransform.Optimization;
-using SourceCode.Runtime.Services.Authentication;
 using SourceCode.Runtime.Services.Extensibility;
 using SourceCode.SmartObjects.Authoring;
 using System.ComponentModel.Composition;
 using SourceCode.Serialization;
-using SourceCode.Clients.Control;
 using SourceCode.Runtime.Services.Forms.Properties;
 
 namespace SourceCode.Runtime.Services.Forms.Services
