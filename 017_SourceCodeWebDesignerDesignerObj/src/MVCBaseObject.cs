@@ -202,6 +202,7 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
                 case ValidationTypes.Moderate:
                 case ValidationTypes.SpecialCharacters:
                 case ValidationTypes.FileFolderNames:
+                case ValidationTypes.ReservedAndContentFieldProperties: case ValidationTypes.InvalidFilenameCharacters: case ValidationTypes.FieldName:
                     invalidCharacters = ModerateInvalidCharacters;
                     break;
                 case ValidationTypes.Simple:
@@ -249,6 +250,7 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
                 case ValidationTypes.Moderate:
                 case ValidationTypes.SpecialCharacters:
                 case ValidationTypes.FileFolderNames:
+                case ValidationTypes.ReservedAndContentFieldProperties: case ValidationTypes.InvalidFilenameCharacters: case ValidationTypes.FieldName:
                 case ValidationTypes.Path:
                     invalidCharacters = ModerateInvalidCharacters;
                     break;
@@ -308,6 +310,7 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
                         case ValidationTypes.Moderate:
                         case ValidationTypes.SpecialCharacters:
                         case ValidationTypes.FileFolderNames:
+                        case ValidationTypes.ReservedAndContentFieldProperties: case ValidationTypes.InvalidFilenameCharacters: case ValidationTypes.FieldName:
                             invalidCharacters = ModerateInvalidCharacters;
                             break;
                         case ValidationTypes.Simple:

@@ -46,5 +46,12 @@ public enum ValidationTypes
   NameOnly = 16384,
   Outcome = 32768,
   /// <summary>A project path: checked as file and folder names.</summary>
-  Path = 65536
+  Path = 65536,
+  /// <summary>Names of content fields the event pages create: checked as file and folder names.</summary>
+  ReservedAndContentFieldProperties = 131072,
+  InvalidFilenameCharacters = 262144,
+  FieldName = 524288,
+  /// <summary>Checked with the full (extensive) set, like ProcessName.</summary>
+  Process = 1048576,
+  WizardStep = 2097152
 }

@@ -3,7 +3,7 @@ namespace SourceCode.Workflow.Design
     /// <summary>
     /// Decorator part options.
     /// </summary>
-    public enum DecoratorPartOptions : byte
+    public enum DecoratorPartOptions
     {
         /// <summary>
         /// Simple list.
@@ -43,6 +43,23 @@ namespace SourceCode.Workflow.Design
         /// <summary>
         /// Closes a decorated run of parts.
         /// </summary>
-        EndDecorator
+        EndDecorator,
+
+        // How the SharePoint events write a picked value; combined as flags (Name | ID), each
+        // above the list options.
+        AppendValue = 0x100,
+        AppendListValue = 0x200,
+        ShowRoot = 0x400,
+        AutoRemoveInvalidParts = 0x800,
+        Name = 0x1000,
+        ID = 0x2000,
+        Property = 0x4000,
+        Direct = 0x8000,
+        Single = 0x10000,
+        List = 0x20000,
+        PreserveArtifacts = 0x40000,
+        Variable = 0x80000,
+        XMLSafe = 0x100000,
+        InvariantCulture = 0x200000
     }
 }

@@ -103,3 +103,27 @@ namespace SourceCode.Workflow.Design.Wizards
 namespace SourceCode.XmlTools
 {
 }
+
+namespace SourceCode.Framework.Design.UI
+{
+}
+
+namespace SourceCode.Framework.Design.UITypeEditors
+{
+}
+
+namespace SourceCode.Workflow.Design.Helpers
+{
+}
+
+namespace SourceCode.Workflow.Design.SharePoint.SmartObjects
+{
+}
+
+namespace SourceCode.Workflow.Design.SharePoint.SmartObjects.Common
+{
+}
+
+namespace SourceCode.Workflow.ItemReferences.SmartObjectItem.Authoring
+{
+}

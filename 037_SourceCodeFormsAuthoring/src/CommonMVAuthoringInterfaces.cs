@@ -571,6 +571,10 @@ namespace SourceCode.Forms.Authoring.Filters
         Environment = 55,
         FormDataItems = 56,
         ProcessFact = 57,
+        // Names the workflow forms wizards (part 186) give a rule condition, each with its own value.
+        HostItemProperty = 58,
+        WorkflowConstant = 59,
+        Process = 60,
     }
     public enum SortDirection
     {

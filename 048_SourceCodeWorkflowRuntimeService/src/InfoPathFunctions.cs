@@ -6,7 +6,6 @@ using SourceCode.Workflow.Client;
 using System.Collections.Generic;
 using System.Reflection;
 using SourceCode.Workflow.Common;
-using Xml = SourceCode.Workflow.Common.XmlHelper;
 using Action = SourceCode.Workflow.Client.Action;
 using System.Collections;
 using System.Runtime.InteropServices;
@@ -14,6 +13,8 @@ using System.Security.Principal;
 
 namespace SourceCode.Workflow.RuntimeServices.Functions
 {
+    using Xml = SourceCode.Workflow.Common.XmlHelper;
+
     /// <summary>
     /// Functions that can be used from within the InfoPath form to manage processes and worklist items.
     /// </summary>

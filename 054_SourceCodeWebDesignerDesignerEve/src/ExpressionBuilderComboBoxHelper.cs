@@ -8,6 +8,7 @@ using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
 
 namespace SourceCode.WebDesigner.Designer.Events.Exchange
 {
+	using Designer = Sourcecode.WebDesigner.Designer;
 	/// <summary>
 	/// Pairs a drop-down with an expression editor in the same grid cell and switches between them.
 	/// GetValue returns either the selected item's data or the editor's XML.

@@ -8,7 +8,7 @@ namespace SourceCode.WebDesigner.Designer.Events
     /// Only the client side is hooked. The dispatch, binding and validation members are empty, so
     /// this behavior changes nothing when added to a service endpoint.
     /// </summary>
-    internal class CustomHeaderBehavior : IEndpointBehavior
+    public class CustomHeaderBehavior : IEndpointBehavior
     {
         private string hostServerConnectionString = string.Empty;
 

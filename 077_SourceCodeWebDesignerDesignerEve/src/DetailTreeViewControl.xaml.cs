@@ -78,7 +78,7 @@ namespace SourceCode.WebDesigner.Designer.Events
 		public DetailTreeViewItemControl AddItem(string heading, object data, string imageName)
 		{
 			DetailTreeViewItemControl item = null;
-			item = new DetailTreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.Small), this);
+			item = new DetailTreeViewItemControl(heading, data, new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), this);
 			_items.Add(item);
 			ItemsStack.Children.Add(item);
 			return item;

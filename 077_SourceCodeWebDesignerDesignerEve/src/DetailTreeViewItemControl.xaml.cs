@@ -13,12 +13,15 @@ using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
 using Sourcecode.WebDesigner.Designer.WizardIcons;
-using ContextMenuEventArgs = Sourcecode.WebDesigner.Designer.MVC.ContextMenuEventArgs;
 
 namespace SourceCode.WebDesigner.Designer.Events
 {
     public partial class DetailTreeViewItemControl : UserControl, IDisposable, ITreeViewItem, IContextMenu, IDragDrop
     {
+        // The view's Expand and Collapse storyboards, which WPF keeps in the resources and gives no field.
+        private System.Windows.Media.Animation.Storyboard Expand { get { return (System.Windows.Media.Animation.Storyboard)Resources["Expand"]; } }
+        private System.Windows.Media.Animation.Storyboard Collapse { get { return (System.Windows.Media.Animation.Storyboard)Resources["Collapse"]; } }
+
         #region Fields
         private object _data;
         private UserControl _collapsedIcon;

@@ -119,7 +119,7 @@ namespace SourceCode.WebDesigner.Designer.Events
             {
                 if (elementto.Value.Split(splitters).Count<string>() > 1)
                 {
-                    errorMessageToDisplay.Append(Resources.MailValidFromCount + Environment.NewLine);
+                    errorMessageToDisplay.Append(Events.Resources.MailValidFromCount + Environment.NewLine);
                 }
             }
             return errorMessageToDisplay.ToString();
@@ -464,7 +464,7 @@ namespace SourceCode.WebDesigner.Designer.Events.UploadDocument
                     //Changes the binding for the service to match the url
                     BasicBinding = GetWebServiceBinding(ep.Uri.AbsoluteUri.ToLower().StartsWith("https") ? System.ServiceModel.BasicHttpSecurityMode.Transport : System.ServiceModel.BasicHttpSecurityMode.None);
 
-                    SourceCode.WebDesigner.Designer.Events.SilverlightServiceReference.SilverlightServiceSoapClient ws = new SourceCode.WebDesigner.Designer.Events.SilverlightServiceReference.SilverlightServiceSoapClient(BasicBinding, ep);
+                    SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.SilverlightServiceSoapClient ws = new SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.SilverlightServiceSoapClient(BasicBinding, ep);
 
                     //Only reads the SmartObject connection if its the first time the method has been called
                     if (string.IsNullOrEmpty(smoConnectionString))
@@ -479,7 +479,7 @@ namespace SourceCode.WebDesigner.Designer.Events.UploadDocument
                     ws.Endpoint.Behaviors.Add(new CustomHeaderBehavior(smoConnectionString));
 
 
-                    ws.getDocumentMetaDataCompleted += new EventHandler<SourceCode.WebDesigner.Designer.Events.SilverlightServiceReference.getDocumentMetaDataCompletedEventArgs>(generateControls);
+                    ws.getDocumentMetaDataCompleted += new EventHandler<SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.getDocumentMetaDataCompletedEventArgs>(generateControls);
 
 
                     // The result arrives later in generateControls, which stops the loader; an
@@ -562,7 +562,7 @@ namespace SourceCode.WebDesigner.Designer.Events.UploadDocument
             }
         }
 
-        private void generateControls(object sender, SourceCode.WebDesigner.Designer.Events.SilverlightServiceReference.getDocumentMetaDataCompletedEventArgs e)
+        private void generateControls(object sender, SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.getDocumentMetaDataCompletedEventArgs e)
         {
             // Cleared first so UserControl_Loaded may stop the animation again even when this call
             // fails.

@@ -14,12 +14,12 @@ namespace SourceCode.WebDesigner.Designer.Events.InfoPath
     {
         private static string smoConnectionString = string.Empty;
 
-        public static Sharepoint.Service.SilverlightServiceSoapClient GetSilverlightServiceSoapClient(string silverlightServiceUrl)
+        public static SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.SilverlightServiceSoapClient GetSilverlightServiceSoapClient(string silverlightServiceUrl)
         {
             var serviceAddress = new EndpointAddress(silverlightServiceUrl);
             // The scheme check is case-insensitive: an https address gets transport security, any
             // other address none.
-            var soapClient = new Sharepoint.Service.SilverlightServiceSoapClient(GetDefaultBinding
+            var soapClient = new SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.SilverlightServiceSoapClient(GetDefaultBinding
                 (serviceAddress.Uri.AbsoluteUri.ToLower().StartsWith("https")
                      ? BasicHttpSecurityMode.Transport
                      : BasicHttpSecurityMode.None), serviceAddress);

@@ -8,7 +8,7 @@ using System.ComponentModel;
 using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.DesignerPlugin.General;
 using SourceCode.WebDesigner.Designer.Events.InfoPath.Models;
-using SourceCode.WebDesigner.Designer.Events.InfoPath.Sharepoint.Service;
+using SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service;
 using SourceCode.WebDesigner.Designer.Events.InfoPath.Sharepoint;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.Windows.Input;

@@ -15,7 +15,7 @@ using static Sourcecode.WebDesigner.Designer.MainApplication;
 using SourceCode.WebDesigner.Designer.Events.InfoPath.Models;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using System.Reflection;
-using SourceCode.WebDesigner.Designer.Events.InfoPath.Sharepoint.Service;
+using SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service;
 using SourceCode.WebDesigner.Designer.Events.InfoPath.Sharepoint;
 using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.Designer.ObjectModel;

@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer.MVC;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer;
-using Sourcecode.WebDesigner.Designer.Aggregates;
 using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 
@@ -16,7 +15,7 @@ namespace SourceCode.WebDesigner.Designer.Events.InfoPath
     /// Base for the event wizard pages. It supplies defaults for every wizard member, and derived
     /// pages override the On... hooks.
     /// </summary>
-    public class WizardPage : UserControl, IDisposable, IEventWizardControl
+    public class WizardPage : UserControl, IDisposable, IWizardControl, IEventWizardControl
     {
         #region Member variables
 

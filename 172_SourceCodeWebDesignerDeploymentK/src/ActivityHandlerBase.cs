@@ -9,17 +9,16 @@ using SourceCode.Workflow.Design.Escalations.Action;
 using SourceCode.Workflow.Design.Exceptions;
 using SourceCode.Workflow.Design.Shapes;
 using SourceCode.Workflow.Design.Shapes.Rules;
-using SourceCode.WebDesigner.Deployment.K2Process.Extensions;
+using static SourceCode.WebDesigner.Deployment.K2Process.Extensions;
 
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
-using EscalationDesign = SourceCode.Workflow.Design.Escalations.Escalation;
-using StepDesign = SourceCode.Workflow.Design.Shapes.Step;
 using Activity = SourceCode.Workflow.Authoring.Activity;
 using Event = SourceCode.Workflow.Authoring.Event;
 using Outcome = SourceCode.Workflow.Authoring.Outcome;
 using Escalation = SourceCode.Workflow.Authoring.Escalation;
+using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process
 {

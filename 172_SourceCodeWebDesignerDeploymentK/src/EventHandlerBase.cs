@@ -4,7 +4,7 @@ using SourceCode.Framework;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 
-using SourceCode.WebDesigner.Deployment.K2Process.Extensions;
+using static SourceCode.WebDesigner.Deployment.K2Process.Extensions;
 
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;

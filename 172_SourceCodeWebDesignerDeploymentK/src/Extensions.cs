@@ -3,6 +3,7 @@ using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Model;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
+using Outcome = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Outcome;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process
 {
@@ -93,6 +94,14 @@ namespace SourceCode.WebDesigner.Deployment.K2Process
         /// <summary>
         /// Finds or creates the item without copying any designer data into it.
         /// </summary>
+        /// <summary>
+        /// For objects that have no internal id of their own in the designer model.
+        /// </summary>
+        public static ShapeViewItem AddShapeViewItem(this ShapesView shapesView, string displayName, PersistableObject persitableObject)
+        {
+            return AddShapeViewItem(shapesView, displayName, persitableObject, 0);
+        }
+
         public static ShapeViewItem AddShapeViewItem(this ShapesView shapesView, string displayName, PersistableObject persitableObject, int internalId)
         {
             if (shapesView != null)
@@ -245,6 +254,27 @@ namespace SourceCode.WebDesigner.Deployment.K2Process
         /// Returns null when shapesView is null, and addItem then stays false. Callers add the item
         /// to ItemData themselves only when addItem is true.
         /// </summary>
+        /// <summary>
+        /// The same lookup for other view item types: an item not yet mapped to the object is
+        /// created through T's (displayName, persistable object, internal id) constructor.
+        /// </summary>
+        private static T AddUpdateShapeViewItemInternal<T>(string displayName, ShapesView shapesView, PersistableObject persitableObject, int internalId, out bool addItem) where T : ShapeItemBase
+        {
+            addItem = false;
+            if (shapesView == null)
+            {
+                return null;
+            }
+            T item = shapesView.ItemData.GetViewItem<T>(persitableObject);
+            if (item == null)
+            {
+                item = (T)System.Activator.CreateInstance(typeof(T), displayName, persitableObject, internalId);
+                item.Name = persitableObject.Guid.ToString();
+                addItem = true;
+            }
+            return item;
+        }
+
         private static ShapeViewItem AddUpdateShapeViewItemInternal(string displayName, ShapesView shapesView, PersistableObject persitableObject, int internalId, out bool addItem)
         {
             addItem = false;

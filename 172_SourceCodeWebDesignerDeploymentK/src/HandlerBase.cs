@@ -107,7 +107,10 @@ namespace SourceCode.WebDesigner.Deployment.K2Process
             return default(T);
         }
 
-        public abstract T Deploy<T>(object modelObject);
+        public virtual T Deploy<T>(object modelObject)
+        {
+            return default(T);
+        }
 
         public virtual T Load<T>(PersistableObject persistableObject)
         {
@@ -174,6 +177,15 @@ namespace SourceCode.WebDesigner.Deployment.K2Process
             throw new Exception(string.Format(CultureInfo.InvariantCulture, Resource.type_to_load_not_registered, persistableObject.GetType()));
         }
 
+        /// <summary>
+        /// The view item that Load mapped for the object being loaded, as T; null when none was
+        /// mapped or it is not a T.
+        /// </summary>
+        internal T GetMappedViewItem<T>() where T : ShapeItemBase
+        {
+            return MappedViewItem as T;
+        }
+
         protected ShapeItemBase GetMappedShapedViewItem(PersistableObject persistableObject)
         {
             if (persistableObject == null)
@@ -191,6 +203,9 @@ namespace SourceCode.WebDesigner.Deployment.K2Process
             return null;
         }
 
-        protected abstract object Load(PersistableObject persistableObject);
+        protected virtual object Load(PersistableObject persistableObject)
+        {
+            return null;
+        }
     }
 }

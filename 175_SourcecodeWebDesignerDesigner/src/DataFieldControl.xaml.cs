@@ -170,6 +170,12 @@ namespace Sourcecode.WebDesigner.Designer
 
         #region IWizardControl Members
 
+        /// <summary>The name typed for the data field.</summary>
+        public string DataFieldName
+        {
+            get { return NameText.Text; }
+        }
+
         public bool ShowDataFieldsInContextBrowser
         {
             get { return true; }
@@ -489,7 +495,7 @@ namespace Sourcecode.WebDesigner.Designer
         /// Builds a new list item from the form. It assumes IsComplete has passed, because
         /// SelectedItemData is dereferenced without a null check.
         /// </summary>
-        internal DataFieldListItemControl GetDataFieldListItem()
+        public DataFieldListItemControl GetDataFieldListItem()
         {
             string type = string.Empty;
 

@@ -45,7 +45,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
         }
 
-        internal DataField DataField
+        public DataField DataField
         {
             get { return _dataField; }
         }

@@ -9,6 +9,7 @@ namespace Sourcecode.WebDesigner.Designer
         extension(ServerWizardIconSizes)
         {
             public static ServerWizardIconSizes Size16 => ServerWizardIconSizes.s16;
+            public static ServerWizardIconSizes Size16x16 => ServerWizardIconSizes.s16;
         }
 
         extension(SaveObjectsForLaterUseTypes)

@@ -483,6 +483,31 @@ namespace Sourcecode.WebDesigner.Designer
         /// </summary>
         private void PopupCancelButton_Click(object sender, RoutedEventArgs e)
         {
+            if (CancelRefused())
+                return;
+            ForceClose();
+        }
+
+        /// <summary>
+        /// Raised before a cancel closes the wizard; a page clears CloseWizard to keep it open
+        /// (and calls ForceClose once its own clean-up is done).
+        /// </summary>
+        public event EventHandler<CancelArgs> OnCancelling;
+
+        public class CancelArgs : EventArgs
+        {
+            public bool CloseWizard { get; set; } = true;
+        }
+
+        private bool CancelRefused()
+        {
+            var args = new CancelArgs();
+            OnCancelling?.Invoke(this, args);
+            return !args.CloseWizard;
+        }
+
+        public void ForceClose()
+        {
             _finished = false;
             CloseAll();
             if (Closed != null)
@@ -1226,11 +1251,7 @@ namespace Sourcecode.WebDesigner.Designer
 
         private void WizardCancelButton_Click(object sender, RoutedEventArgs e)
         {
-            _finished = false;
-            CloseAll();
-
-            if (Closed != null)
-                Closed(this, EventArgs.Empty);
+            PopupCancelButton_Click(sender, e);
         }
 
         #region public bool IsDivVisible

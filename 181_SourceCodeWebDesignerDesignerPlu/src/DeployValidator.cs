@@ -14,8 +14,6 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms
     using Service;
     using SourceCode.WebDesigner.Designer.ObjectModel;
     using DesignerPlugin.Forms.Helpers;
-    using SourceCode.WebDesigner.DesignerPlugin.General.PropertyEditors;
-    using ObjectModel = SourceCode.WebDesigner.Designer.ObjectModel;
 
 
     /// <summary>
@@ -24,7 +22,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms
     /// </summary>
     public class DeployValidator : PluginProcessValidatorBase
     {
-        private ObjectModel.Process _process;
+        private Process _process;
 
         List<string> result = new List<string>();
 
@@ -63,7 +61,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms
         }   
         
 
-        public override void StartAsynchronousValidation(ObjectModel.Process process, string xmlData)
+        public override void StartAsynchronousValidation(Process process, string xmlData)
         {
             // Kept for the completion handler, which runs later and reads the process from this
             // field.

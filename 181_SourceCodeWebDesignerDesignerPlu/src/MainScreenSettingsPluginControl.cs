@@ -19,7 +19,6 @@ using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using SourceCode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer;
-using Sourcecode.WebDesigner.Designer.Misc;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
 using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.FormPlugins.HelperClasses;

@@ -5,6 +5,7 @@ using SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.Forms
 {
+    using General = SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers.General;
     public class WebservicesBase
     {
         /// <summary>

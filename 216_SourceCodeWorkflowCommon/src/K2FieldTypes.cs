@@ -11,6 +11,10 @@ namespace SourceCode.Workflow.Common
         /// <summary>A node of an XML field.</summary>
         XmlField,
         /// <summary>A literal value.</summary>
-        ValueType
+        ValueType,
+        /// <summary>An XML attachment of a document.</summary>
+        Attribute,
+        /// <summary>A SharePoint list item's data.</summary>
+        DataItem
     }
 }

@@ -61,5 +61,11 @@ namespace SourceCode.Workflow.VisualDesigners {
                 return ResourceManager.GetString("ExportToRtf", resourceCulture);
             }
         }
+
+        internal static string ExecutionLayerImage {
+            get {
+                return ResourceManager.GetString("ExecutionLayerImage", resourceCulture);
+            }
+        }
     }
 }

@@ -13,7 +13,7 @@ using SourceCode.Workflow.Common.WorkflowIntegration;
 using SourceCode.Workflow.Common.InfoPath;
 using SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Client;
 using SourceCode.Workflow.Design;
-using SourceCode.Workflow.Common.Events;
+using SourceCode.Workflow.Common.SharePoint;
 using SourceCode.Workflow.Common.SharePoint.Events;
 using SourceCode.Workflow.Design.SharePoint.Events;
 using SourceCode.Workflow.Design.SharePoint.ListItems;
@@ -182,7 +182,7 @@ namespace SourceCode.Workflow.VisualDesigners
                                     destinationRule.SingleInstance = false;
                                     destinationRule.Slots = new K2Field(new ValueTypePart(1));
 
-                                    clientEvent.Activity.Type = Authoring.ActivityTypes.OneActivityInstancePerProcessInstance;
+                                    clientEvent.Activity.Type = Authoring.ActivityTypes.SingleInstance;
                                 }
                             }
                         }
@@ -269,7 +269,7 @@ namespace SourceCode.Workflow.VisualDesigners
                             destinationRule.SingleInstance = false;
                             destinationRule.Slots = new K2Field(new ValueTypePart(1));
 
-                            ipEvent.Activity.Type = Authoring.ActivityTypes.OneActivityInstancePerProcessInstance;
+                            ipEvent.Activity.Type = Authoring.ActivityTypes.SingleInstance;
                         }
                     }
 

@@ -11,8 +11,6 @@ using SourceCode.Workflow.Design.InfoPath.FormTemplate;
 using SourceCode.Workflow.Design.InfoPath.Resources;
 using SourceCode.Workflow.Design.EnvironmentSettings;
 using SourceCode.Workflow.Authoring.Design;
-using SourceCode.Workflow.Authoring.Framework.Flags;
-using SourceCode.ResolverFramework;
 
 using SourceCode.Framework;
 using SourceCode.Framework.Design;
@@ -1583,7 +1581,7 @@ namespace SourceCode.Workflow.Design.InfoPath
                 file = folder.CreateNewFile();
                 // The folder is saved before the file name is set and before the XSN is written to
                 // the folder path.
-                folder.Save();
+                ((SourceCode.ProjectSystem.ProjectFolder)folder).Save();
 
                 file.FileName = fileName;
 
@@ -1661,11 +1659,11 @@ namespace SourceCode.Workflow.Design.InfoPath
                     // only removed from the project, leaving the files on disk.
                     if (Directory.GetFiles(folder.FolderPath).Length == 0)
                     {
-                        folder.Delete();
+                        ((SourceCode.ProjectSystem.ProjectFolder)folder).Delete();
                     }
                     else
                     {
-                        folder.Remove();
+                        ((SourceCode.ProjectSystem.ProjectFolder)folder).Remove();
                     }
                 }
             }
@@ -1905,11 +1903,11 @@ namespace SourceCode.Workflow.Design.InfoPath
                 {
                     // Process fields use GlobalContext scope. The activity overload below uses
                     // ActivityInstance scope.
-                    field = this.CreateInfoPathXmlField(this.XmlFieldName, _formTemplate.GetTemplateXml(), _formTemplate.GetPreviewSchemas(), FieldScope.GlobalContext);
+                    field = this.CreateInfoPathXmlField(this.XmlFieldName, _formTemplate.GetTemplateXml(), _formTemplate.GetPreviewSchemas(), FieldScope.Process);
                 }
                 else
                 {
-                    field = this.CreateInfoPathXmlField(this.XmlFieldName, _formTemplate.GetTemplateXml(), _formTemplate.Xsn.MainDataSource.SchemaFiles, FieldScope.GlobalContext);
+                    field = this.CreateInfoPathXmlField(this.XmlFieldName, _formTemplate.GetTemplateXml(), _formTemplate.Xsn.MainDataSource.SchemaFiles, FieldScope.Process);
                 }
 
                 process.XmlFields.Add(field);
@@ -1940,11 +1938,11 @@ namespace SourceCode.Workflow.Design.InfoPath
             {
                 if (preview)
                 {
-                    field = this.CreateInfoPathXmlField(this.XmlFieldName, _formTemplate.GetTemplateXml(), _formTemplate.GetPreviewSchemas(), FieldScope.ActivityInstance);
+                    field = this.CreateInfoPathXmlField(this.XmlFieldName, _formTemplate.GetTemplateXml(), _formTemplate.GetPreviewSchemas(), FieldScope.Activity);
                 }
                 else
                 {
-                    field = this.CreateInfoPathXmlField(this.XmlFieldName, _formTemplate.GetTemplateXml(), _formTemplate.Xsn.MainDataSource.SchemaFiles, FieldScope.ActivityInstance);
+                    field = this.CreateInfoPathXmlField(this.XmlFieldName, _formTemplate.GetTemplateXml(), _formTemplate.Xsn.MainDataSource.SchemaFiles, FieldScope.Activity);
                 }
 
                 activity.XmlFields.Add(field);

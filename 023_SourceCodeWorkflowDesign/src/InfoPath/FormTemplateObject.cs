@@ -7,7 +7,6 @@ using System.Text;
 using SourceCode.Workflow.Design.InfoPath.FormTemplate;
 using SourceCode.Workflow.Common.InfoPath;
 using SourceCode.Workflow.Authoring;
-using SourceCode.Workflow.Authoring.InfoPath;
 using SourceCode.Framework;
 
 namespace SourceCode.Workflow.Design.InfoPath

@@ -67,7 +67,7 @@ namespace SourceCode.Workflow.Design.InfoPath
       {
         DataField taskFormField = new DataField();
         taskFormField.Name = InfoPathHelper.DefaultTaskFormName;
-        taskFormField.Type = DataTypes.ShortText;
+        taskFormField.Type = DataTypes.String;
         taskFormField.Audit = false;
         taskFormField.Hidden = true;
         taskFormField.Log = false;
@@ -145,7 +145,7 @@ namespace SourceCode.Workflow.Design.InfoPath
         throw new Exception("The Default Activity Wizard has not been registered in the " + Common.ConfigurationManagerFileName + " file.");
 
       activity.WizardDefinition = new DefaultWizardDefinition(definition);
-      activity.WizardDefinition.Status = WizardStatus.Deferred;
+      activity.WizardDefinition.Status = WizardStatus.Delayed;
 
       bool useDefaultDestinationRule = true;
 
@@ -191,7 +191,7 @@ namespace SourceCode.Workflow.Design.InfoPath
       }
 
       if (useDefaultDestinationRule)
-        activity.DestinationRule = new DefaultDestinationRule(ExtenderOutputType.SmartObject);
+        activity.DestinationRule = new DefaultDestinationRule(ExtenderOutputType.Code);
     }
   }
 }

@@ -76,7 +76,7 @@ namespace SourceCode.Workflow.Design.InfoPath
                         OnNotifyPropertyChanged("FormTemplate", ref _formTemplate, this.IpProcess.FormTemplates[0], true);
                         /*Check to see whether it is an external infopath form by the look of it, because 
                          * the save location is still local by default.*/
-                        if (_formTemplate.DeploymentLocation == FormTemplateLocations.Sharepoint)
+                        if (_formTemplate.DeploymentLocation == FormTemplateLocations.SharePoint)
                         {
                             this._saveFormLocation = this._formTemplate.DeploymentLocation;
                             // Clones are stored so that later edits to the template's deployment
@@ -96,10 +96,10 @@ namespace SourceCode.Workflow.Design.InfoPath
                 // Setting a SharePoint, browser-enabled template forces the form to be saved back
                 // to that template's site and form library, replacing any save location chosen
                 // earlier. Any other template leaves the save settings untouched.
-                if (value != null && value.DeploymentLocation == FormTemplateLocations.Sharepoint &&
+                if (value != null && value.DeploymentLocation == FormTemplateLocations.SharePoint &&
                     value.DeployBrowserEnable == true)
                 {
-                    this._saveFormLocation = FormTemplateLocations.Sharepoint;
+                    this._saveFormLocation = FormTemplateLocations.SharePoint;
                     this._saveFormSPSiteUrl = value.DeploymentSPSiteUrl.Clone<K2Field>();
                     this._saveFormDocumentLibraryTitle = value.DeploymentFormLibraryTitle.Clone<K2Field>();
                 }
@@ -415,7 +415,7 @@ namespace SourceCode.Workflow.Design.InfoPath
             string xmlFieldText;
             if (this.FormTemplate.InfoPathWebServiceSiteUrl == null)
                 this.Extender.Configuration["InfoPathWebServiceSiteUrl"] = new K2Field(this);
-            else if (this.FormTemplate.DeploymentLocation == FormTemplateLocations.Sharepoint || this.FormTemplate.DeploymentLocation == FormTemplateLocations.WebServer)
+            else if (this.FormTemplate.DeploymentLocation == FormTemplateLocations.SharePoint || this.FormTemplate.DeploymentLocation == FormTemplateLocations.WebServer)
             {
                 // For SharePoint or web-server deployment the web service URL is built from the
                 // deployment site URL followed by the layouts path instead of the template's own

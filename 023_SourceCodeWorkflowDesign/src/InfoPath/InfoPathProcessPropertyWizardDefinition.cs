@@ -4,7 +4,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using SourceCode.Authoring;
 using SourceCode.Data.SmartObjectsClient;
 using SourceCode.EnvironmentSettings.Client;
 using SourceCode.Framework;
@@ -532,8 +531,8 @@ namespace SourceCode.Workflow.Design.InfoPath
 			};
 			// The XML covers the form templates of the whole project, not only this process.
 			var infoPathFormTemplatesXml = FormTemplateCollection.GetFormTemplatesAsXml(Process.Project).OuterXml;
-			publishInfoPathFormTemplateTask.Resources.Add(new DeploymentTaskResource("InfoPathFormTemplates", ResourceValueTypes.Xml, infoPathFormTemplatesXml));
-			publishInfoPathFormTemplateTask.Properties.Add(new DeploymentTaskProperty("ProcessOrphanSmartObjectDataConnections", PropertyType.Boolean, "false"));
+			publishInfoPathFormTemplateTask.Resources.Add(new DeploymentTaskResource("InfoPathFormTemplates", ResourceValueTypes.Content, infoPathFormTemplatesXml));
+			publishInfoPathFormTemplateTask.Properties.Add(new DeploymentTaskProperty("ProcessOrphanSmartObjectDataConnections", PropertyType.Input, "false"));
 
 			return publishInfoPathFormTemplateTask;
 		}

@@ -1,4 +1,3 @@
-using SourceCode.Authoring;
 using SourceCode.Framework;
 using SourceCode.Framework.Serialization;
 using System;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SourceCode.Workflow.Design.InfoPath.FormTemplate.Views;
 using SourceCode.Workflow.Design.InfoPath.FormTemplate;
-using SourceCode.Workflow.Design.InfoPath.Utilities;
 
 namespace SourceCode.Workflow.Design.InfoPath
 {

@@ -182,7 +182,7 @@ namespace SourceCode.Workflow.Design.InfoPath
                         }
 
                         return networkLocation;
-                    case FormTemplateLocations.SPFromLibrary:
+                    case FormTemplateLocations.SPFormLibrary:
                         return new SPFormLibraryLocation(_ftObj.SPSiteUrl, _ftObj.FormLibraryTitle, _ftObj.ContentTypeName, _ftObj.Credentials, null);
                     case FormTemplateLocations.SPContentType:
                         return new SPContentTypeLocation(_ftObj.SPSiteUrl, _ftObj.ContentTypeName, _ftObj.Credentials);
@@ -634,7 +634,7 @@ namespace SourceCode.Workflow.Design.InfoPath
                 correctedPath = string.Format("{0}{1}.xsn", InfoPathHelper.DeploymentPathToken, InfoPathHelper.URNwithFileVersionToken);
                 return _xsn.MainDataSource.GetTemplateXml(correctedPath, versionToken);
             }
-            else if (_ftObj.DeploymentLocation == FormTemplateLocations.SPFromLibrary)
+            else if (_ftObj.DeploymentLocation == FormTemplateLocations.SPFormLibrary)
             {
                 if (_ftObj.AddAsContentType)
                 {
@@ -733,8 +733,8 @@ namespace SourceCode.Workflow.Design.InfoPath
             string serviceUrl = _ftObj.Service.ServiceUrl;
             WebServiceAdapter dcAdapter = new WebServiceAdapter(dcName, serviceUrl, soapAction, CreateGetActionsInputSourceFile());
             string adaptFieldsName = "myFields";
-            XmlDocument schemasFile = Utilities.CreateDataFormSolutionSchema("GetInfoPathTaskActions", "GetInfoPathTaskActionsResponse", _ftObj.Service.Namespace);
-            XmlSchemaSet schemaSet = _ftObj.Service.CreateSchema(_xsn.FormatVersion);
+            XmlSchema schemasFile = Utilities.CreateDataFormSolutionSchema("GetInfoPathTaskActions", "GetInfoPathTaskActionsResponse", _ftObj.Service.Namespace);
+            XmlSchema schemaSet = _ftObj.Service.CreateSchema(_xsn.FormatVersion);
             XmlSchema schema = CreateGetActionsIOParamsSchemaFile();
             DataObject dataObject = new DataObject(dcName, false, adaptFieldsName, schemasFile, schemaSet, schema, dcAdapter);
             return dataObject;
@@ -955,8 +955,8 @@ namespace SourceCode.Workflow.Design.InfoPath
             string serviceUrl = _ftObj.Service.ServiceUrl;
             WebServiceAdapter dcAdapter = new WebServiceAdapter(dcName, serviceUrl, soapAction, CreateCanISubmitInputSourceFile());
             string adaptFieldsName = "myFields";
-            XmlDocument schemasFile = Utilities.CreateDataFormSolutionSchema("CanISubmit", "CanISubmitResponse", _ftObj.Service.Namespace);
-            XmlSchemaSet schemaSet = _ftObj.Service.CreateSchema(_xsn.FormatVersion);
+            XmlSchema schemasFile = Utilities.CreateDataFormSolutionSchema("CanISubmit", "CanISubmitResponse", _ftObj.Service.Namespace);
+            XmlSchema schemaSet = _ftObj.Service.CreateSchema(_xsn.FormatVersion);
             DataObject dataObject = new DataObject(dcName, false, adaptFieldsName, schemasFile, schemaSet, dcAdapter);
             return dataObject;
         }
@@ -1100,7 +1100,7 @@ namespace SourceCode.Workflow.Design.InfoPath
         {
             switch (propertyType)
             {
-                case PropertyType.Bool:
+                case PropertyType.YesNo:
                     return typeof(Boolean);
                 case PropertyType.DateTime:
                     return typeof(DateTime);
@@ -1108,10 +1108,8 @@ namespace SourceCode.Workflow.Design.InfoPath
                     return typeof(Decimal);
                 case PropertyType.Number:
                     return typeof(Int32);
-                case PropertyType.GUID:
+                case PropertyType.Guid:
                     return typeof(Guid);
-                case PropertyType.Int:
-                    return typeof(Int32);
                 case PropertyType.Memo:
                     return typeof(String);
                 case PropertyType.Text:
@@ -1153,6 +1151,15 @@ namespace SourceCode.Workflow.Design.InfoPath
                 soMethod.IsListMethod = bool.Parse(soMethodLocalNodes[WorkflowFormTemplateEditor._soLocalsIsList].InnerText);
                 list.Dictionary.Add(soMethod.GetKey(), soMethod);
             }
+        }
+
+        /// <summary>
+        /// The editor is built from a form template object alone, with no project or environment
+        /// to search for SmartObject definitions, so none is found locally and the server is asked.
+        /// </summary>
+        private SourceCode.SmartObjects.Client.SmartObject GetLocalSOObjects(Guid smartObjectGuid)
+        {
+            return null;
         }
 
         /// <summary>
@@ -1217,8 +1224,8 @@ namespace SourceCode.Workflow.Design.InfoPath
             string serviceUrl = _ftObj.Service.ServiceUrl;
             WebServiceAdapter dcAdapter = new WebServiceAdapter(dcName, serviceUrl, soapAction, CreateExecuteSOMethodInputSourceFile(method, soMethodInputProps, soMethodReturnProps));
             string adaptFieldsName = "myFields";
-            XmlDocument schemasFile = Utilities.CreateDataFormSolutionSchema("ExecuteSmartObjectMethod", "ExecuteSmartObjectMethodResponse", _ftObj.Service.Namespace);
-            XmlSchemaSet schemaSet = _ftObj.Service.CreateSchema(_xsn.FormatVersion);
+            XmlSchema schemasFile = Utilities.CreateDataFormSolutionSchema("ExecuteSmartObjectMethod", "ExecuteSmartObjectMethodResponse", _ftObj.Service.Namespace);
+            XmlSchema schemaSet = _ftObj.Service.CreateSchema(_xsn.FormatVersion);
             XmlSchema schema = CreateExecuteSOMethodIOParamsSchemaFile(method, soMethodInputProps, soMethodReturnProps, soProperties);
             DataObject dataObject = new DataObject(dcName, false, adaptFieldsName, schemasFile, schemaSet, schema, dcAdapter);
             return dataObject;
@@ -1480,7 +1487,7 @@ namespace SourceCode.Workflow.Design.InfoPath
                 case PropertyType.File:
                     refPropType = "File";
                     break;
-                case PropertyType.Bool:
+                case PropertyType.YesNo:
                     refPropType = "boolean";
                     break;
                 case PropertyType.DateTime:
@@ -1489,7 +1496,6 @@ namespace SourceCode.Workflow.Design.InfoPath
                 case PropertyType.Decimal:
                     refPropType = "decimal";
                     break;
-                case PropertyType.Int:
                 case PropertyType.Number:
                     // Int and Number both map to xsd:integer, while getSystemTypeFromSOType maps
                     // them to Int32.

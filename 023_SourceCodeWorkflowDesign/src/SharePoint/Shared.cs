@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Web;
 using SourceCode.Configuration;
-using SourceCode.Utilities;
 using SourceCode.Workflow.Authoring;
 using Process = SourceCode.Workflow.Authoring.Process;
 using SourceCode.Workflow.Common;
@@ -193,7 +192,7 @@ namespace SourceCode.Workflow.Design.SharePoint
             if (field.DesignTimeValue.Contains("&"))
             {
                 K2Field f = new K2Field();
-                foreach (var part in field.Parts)
+                foreach (K2FieldPart part in field.Parts)
                 {
                     if (part.DesignTimeValue.Contains("&") && part is ValueTypePart)
                     {

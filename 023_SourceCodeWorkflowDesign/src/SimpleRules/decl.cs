@@ -82,7 +82,11 @@ namespace SourceCode.Workflow.Design.SimpleRules
 		/// <summary>
 		/// All
 		/// </summary>
-		And
+		And,
+		/// <summary>
+		/// Not
+		/// </summary>
+		Not
 	}
 	
 	/// <summary>

@@ -45,7 +45,7 @@ namespace SourceCode.DeploymentTasks.InfoPath {
 					}
 				}
 			} catch (Exception ex) {
-				Log.LogErrorFromException(ex);
+				Log.LogErrorFromException(ex, false);
 				Log.LogMessage(Microsoft.Build.Framework.MessageImportance.Low, "Stack Trace:");
 				Log.LogMessage(Microsoft.Build.Framework.MessageImportance.Low, ex.StackTrace);
 				return false;
@@ -340,7 +340,7 @@ namespace SourceCode.DeploymentTasks.InfoPath {
 									throw ftEditor.Xsn.PublishExceptions.Errors[0].Exception;
 								}
 								foreach (PublishException pe in ftEditor.Xsn.PublishExceptions.Warnings) {
-									if (pe.PublishAction.Equals(PublishAction.WebEnabling)) {
+									if (pe.PublishAction.Equals(PublishAction.BrowserEnableForms)) {
 										Log.LogWarning(string.Empty, string.Empty, string.Empty, string.Empty, 0, 0, 0, 0,
 															Resources.Infopath.warning_BrowserEnableFormsFailed);
 										continue;

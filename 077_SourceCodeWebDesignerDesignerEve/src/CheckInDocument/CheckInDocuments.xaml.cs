@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using Sourcecode.WebDesigner.Designer.Helpers;
 using Sourcecode.WebDesigner.Designer.MVC;
 using static Sourcecode.WebDesigner.Designer.Page;
 using System.Collections.Generic;
@@ -121,7 +120,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckInDocument
 			{
 				this._wizContainer.InvokeCancel();
 				windowClosed = true;
-				MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.DeleteListItemNoItemsToDelete, false);
+				MainPage.ShowMessage(Events.Resources.DeleteListItemNoItemsToDelete, false);
 			}
 		}
 
@@ -131,7 +130,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckInDocument
 
 		public string PageTitle
 		{
-			get { return Sourcecode.WebDesigner.Designer.Resources.WizardStepHeading; }
+			get { return Events.Resources.WizardStepHeading; }
 		}
 
 		public string PageHeading
@@ -190,7 +189,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckInDocument
 			// to write into the XML, so finishing is refused.
 			if (this.cboEvents.SelectedItemData == null)
 			{
-				MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.DeleteListItemRequireItemToDelete.ToString(), false);
+				MainPage.ShowMessage(Events.Resources.DeleteListItemRequireItemToDelete.ToString(), false);
 				return false;
 			}
 
@@ -276,8 +275,8 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckInDocument
 
 			try
 			{
-				this.frameControl.Text = Sourcecode.WebDesigner.Designer.Resources.CheckInHeading;
-				this.txtEvents.Text = Sourcecode.WebDesigner.Designer.Resources.CheckInSelectDocument;
+				this.frameControl.Text = Events.Resources.CheckInHeading;
+				this.txtEvents.Text = Events.Resources.CheckInSelectDocument;
 				activityName = activity.DisplayName;
 				xdMetaData = XDocument.Parse(activity.WizardEventXml);
 
@@ -306,7 +305,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckInDocument
 					fieldName = xdInputData.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "ListName").Parent.Element("Value").Value.Replace("{", "").Replace("}", "");
 					// WFIProcessField is the key stored for the current document; the default
 					// selection below also falls back to this key.
-					processFields.Add("WFIProcessField", Sourcecode.WebDesigner.Designer.Resources.SelectCurrentDocumentContentField.Replace("{0}", fieldName));
+					processFields.Add("WFIProcessField", Events.Resources.SelectCurrentDocumentContentField.Replace("{0}", fieldName));
 				}
 
 				// The related-content call is handed the dictionary and its result replaces it, so
@@ -345,7 +344,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckInDocument
 						{
 							this._wizContainer.InvokeCancel();
 							windowClosed = true;
-							MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.DuplicateStepNamesNotAllowed, false);
+							MainPage.ShowMessage(Events.Resources.DuplicateStepNamesNotAllowed, false);
 							// The break leaves the list half filled, but the wizard has already
 							// been cancelled, so nothing more is shown.
 							break;
@@ -360,7 +359,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckInDocument
 				{
 					this._wizContainer.InvokeCancel();
 					windowClosed = true;
-					MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.CheckInNoItems, false);
+					MainPage.ShowMessage(Events.Resources.CheckInNoItems, false);
 					return;
 				}
 

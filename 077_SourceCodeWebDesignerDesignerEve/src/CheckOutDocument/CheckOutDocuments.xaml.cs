@@ -122,7 +122,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckOutDocument
             {
                 this._wizContainer.InvokeCancel();
                 windowClosed = true;
-                MainPage.ShowMessage(Properties.Resources.DeleteListItemNoItemsToDelete, false);
+                MainPage.ShowMessage(Events.Resources.DeleteListItemNoItemsToDelete, false);
                 return;
             }
         }
@@ -135,7 +135,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckOutDocument
         {
             get
             {
-                return Properties.Resources.WizardStepHeading;
+                return Events.Resources.WizardStepHeading;
             }
         }
 
@@ -199,7 +199,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckOutDocument
         {
             if (cboEvents.SelectedItemData == null)
             {
-                MainPage.ShowMessage(Properties.Resources.DeleteListItemRequireItemToDelete.ToString(), false);
+                MainPage.ShowMessage(Events.Resources.DeleteListItemRequireItemToDelete.ToString(), false);
                 return false;
             }
 
@@ -308,8 +308,8 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckOutDocument
 
             try
             {
-                this.frameControl.Text = Properties.Resources.CheckOutHeading;
-                this.txtEvents.Text = Properties.Resources.CheckOutSelectDocument;
+                this.frameControl.Text = Events.Resources.CheckOutHeading;
+                this.txtEvents.Text = Events.Resources.CheckOutSelectDocument;
                 this.activityName = activity.DisplayName;
                 doc = XDocument.Parse(activity.WizardEventXml);
                 // A relative web service URL is made absolute against the application root; only a
@@ -336,7 +336,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckOutDocument
                               where tmp.Name == "Name" && tmp.Value == "ListName"
                               select tmp).
                                  Single().Parent.Element("Value").Value.Replace("{", "").Replace("}", "");
-                    dicFields.Add("WFIProcessField", Properties.Resources.SelectCurrentDocumentContentField.Replace("{0}", listId));
+                    dicFields.Add("WFIProcessField", Events.Resources.SelectCurrentDocumentContentField.Replace("{0}", listId));
                 }
 
                 dicFields = ge.GetRelatedContentFields(activity.FromLines, XDocument.Parse(activity.WizardEventXml), activity.Level, dicFields);
@@ -375,7 +375,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckOutDocument
                             {
                                 this._wizContainer.InvokeCancel();
                                 windowClosed = true;
-                                MainPage.ShowMessage(Properties.Resources.CheckOutNoItems, false);
+                                MainPage.ShowMessage(Events.Resources.CheckOutNoItems, false);
                                 return;
                             }
                         }
@@ -386,7 +386,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CheckOutDocument
                 if (this.cboEvents.ItemCount == 0)
                 {
                     if (!windowClosed)
-                        MainPage.ShowMessage(Properties.Resources.CheckOutNoItems, false);
+                        MainPage.ShowMessage(Events.Resources.CheckOutNoItems, false);
                     this._wizContainer.InvokeCancel();
                     return;
                 }

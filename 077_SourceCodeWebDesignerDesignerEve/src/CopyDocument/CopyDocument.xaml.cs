@@ -188,7 +188,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyDocument
         {
             get
             {
-                return Resources.WizardStepHeading;
+                return Events.Resources.WizardStepHeading;
             }
         }
 
@@ -270,7 +270,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyDocument
 
             if (txtTargetContentField.IsEmpty())
             {
-                errorMsg.Append(Resources.MessageRequiredField.Replace("{0}", Resources.DocumentItemContentField) + Environment.NewLine);
+                errorMsg.Append(Events.Resources.MessageRequiredField.Replace("{0}", Events.Resources.DocumentItemContentField) + Environment.NewLine);
             }
 
             if (!txtTargetContentField.IsEmpty())
@@ -279,13 +279,13 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyDocument
                 // The name is rejected if another process field already uses the prefixed name, or
                 // if the typed text equals the display text of the current document's content
                 // field.
-                if (DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists(expressionValue, activityId) || MainApplication.SelectSingleNode(XElement.Parse(txtTargetContentField.GetXml()), "Expression/Text").Value == Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName))
+                if (DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists(expressionValue, activityId) || MainApplication.SelectSingleNode(XElement.Parse(txtTargetContentField.GetXml()), "Expression/Text").Value == Events.Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName))
                 {
                     // Keeping the name loaded for this activity is allowed, so re-saving an
                     // unchanged step does not count as a clash with itself.
                     if (txtTargetContentField.GetText() != savedtargetContentFieldName)
                     {
-                        errorMsg.Append(Resources.CreateDocumentsContentFieldExists + Environment.NewLine);
+                        errorMsg.Append(Events.Resources.CreateDocumentsContentFieldExists + Environment.NewLine);
                     }
                 }
             }
@@ -296,12 +296,12 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyDocument
 
             if (!string.IsNullOrEmpty(invalidChars))
             {
-                errorMsg.Append(string.Format(Resources.CopyDocumentContentTypeInvalidChar, invalidChars, MVCBaseObject.ModerateInvalidCharacters) + Environment.NewLine);
+                errorMsg.Append(string.Format(Events.Resources.CopyDocumentContentTypeInvalidChar, invalidChars, MVCBaseObject.ModerateInvalidCharacters) + Environment.NewLine);
             }
 
             if (string.IsNullOrEmpty(SharePointBrowser.Library))
             {
-                MainPage.ShowMessage(Resources.CopyDocumentSelectLibraryMessage, false);
+                MainPage.ShowMessage(Events.Resources.CopyDocumentSelectLibraryMessage, false);
                 return false;
             }
             else
@@ -509,12 +509,12 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyDocument
             {
                 requiredData = XDocument.Parse(MainApplication.MainApplicationControl.InputData);
                 activityWizardDetails = XDocument.Parse(activity.WizardEventXml);
-                lblDestinationIdentifier.Text = Resources.CopyDocumentDesinationDocument;
+                lblDestinationIdentifier.Text = Events.Resources.CopyDocumentDesinationDocument;
 
-                SharePointBrowser.Heading = Resources.CopyDocumentHeading;
-                SharePointBrowser.HelperText = Resources.CopyDocumentLibrariesHeading;
-                SharePointBrowser.SharePointSiteHeading = Resources.SiteUrl;
-                SharePointBrowser.ContentFieldsHeading = Resources.CopyDocumentSourceDocument;
+                SharePointBrowser.Heading = Events.Resources.CopyDocumentHeading;
+                SharePointBrowser.HelperText = Events.Resources.CopyDocumentLibrariesHeading;
+                SharePointBrowser.SharePointSiteHeading = Events.Resources.SiteUrl;
+                SharePointBrowser.ContentFieldsHeading = Events.Resources.CopyDocumentSourceDocument;
                 SharePointBrowser.ContainContentFields = true;
                 SharePointBrowser.SharePointBrowserType = SharePointBrowser.BrowserType.Document;
                 SharePointBrowser.SavedLibrary = MainApplication.SelectSingleNode(activityWizardDetails.Root, "/Event/EventItemProperties/Property/Property[Name='TargetDocLibName']/Value").Value.ToString();
@@ -525,7 +525,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyDocument
                 txtTargetContentField.EnableSimpleExpressions();
                 txtTargetContentField.TypeOnly();
 
-                lblDestinationIdentifier.Text = Resources.CopyDocumentDesinationDocument;
+                lblDestinationIdentifier.Text = Events.Resources.CopyDocumentDesinationDocument;
 
                 // Single throws unless the input data holds exactly one ContextType property; the
                 // catch below turns that into a message.
@@ -577,7 +577,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyDocument
                                                 tmp => tmp.Name == "Name" && tmp.Value == "ListName").Parent.Element("Value").Value.Replace("{", "").Replace("}", "");
                     // This entry is added before the related fields are merged, so it can appear
                     // as a source in document context.
-                    processFieldsDictionary.Add("WFIProcessField", Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName));
+                    processFieldsDictionary.Add("WFIProcessField", Events.Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName));
                 }
                 // The dictionary is replaced by the result of this call, so the initial entry
                 // survives only if the helper keeps it.
@@ -615,7 +615,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyDocument
                             {
                                 _wizardContainer.InvokeCancel();
                                 windowClosed = true;
-                                MainPage.ShowMessage(Resources.DuplicateStepNamesNotAllowed, false);
+                                MainPage.ShowMessage(Events.Resources.DuplicateStepNamesNotAllowed, false);
                                 break;
                             }
                         }
@@ -628,7 +628,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyDocument
                 {
                     _wizardContainer.InvokeCancel();
                     windowClosed = true;
-                    MainPage.ShowMessage(Resources.CopyDocumentsNoItems, false);
+                    MainPage.ShowMessage(Events.Resources.CopyDocumentsNoItems, false);
                     return;
                 }
 
@@ -739,14 +739,14 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyDocument
             // instead.
             if (string.IsNullOrEmpty(SharePointBrowser.SavedLibrary) && SharePointBrowser.SavedLibrary != SharePointBrowser.Library && !string.IsNullOrEmpty(SharePointBrowser.Library))
             {
-                String checkProcessNameFieldNameValue = "WD_" + Resources.CopyDocumentDocument.Replace("{0}", SharePointBrowser.Library);
+                String checkProcessNameFieldNameValue = "WD_" + Events.Resources.CopyDocumentDocument.Replace("{0}", SharePointBrowser.Library);
                 // If the default name is already taken, or the current document is the source, a
                 // numbered variant is asked for that avoids the current document's field name.
                 if (DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists(checkProcessNameFieldNameValue, activityId) ||
                      SharePointBrowser.ContentFields.SelectedItemData.ToString() == "WFIProcessField")
                 {
-                    string newValue = DesignerPlugin.General.Helpers.Functions.IncrementName("WD_" + Resources.CopyDocumentDocument.Replace("{0}", SharePointBrowser.Library),
-                        "WD_" + Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName), activityId);
+                    string newValue = DesignerPlugin.General.Helpers.Functions.IncrementName("WD_" + Events.Resources.CopyDocumentDocument.Replace("{0}", SharePointBrowser.Library),
+                        "WD_" + Events.Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName), activityId);
                     // The helper's result, which still carries the "WD_" prefix, is placed in the
                     // box as it stands.
                     txtTargetContentField.SetValue(newValue);
@@ -755,7 +755,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyDocument
                 {
                     if (!string.IsNullOrEmpty(SharePointBrowser.Library))
                     {
-                        txtTargetContentField.SetValue(Resources.CopyDocumentDocument.Replace("{0}", SharePointBrowser.Library));
+                        txtTargetContentField.SetValue(Events.Resources.CopyDocumentDocument.Replace("{0}", SharePointBrowser.Library));
                     }
                 }
             }

@@ -42,7 +42,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyListItem
         /// <value>The page title.</value>
         public string PageTitle
         {
-            get { return Resources.WizardStepHeading; }
+            get { return Events.Resources.WizardStepHeading; }
         } // end: PageTitle
 
         /// <summary>
@@ -157,11 +157,11 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyListItem
                 // Check if the destination identifier is empty
                 if (string.IsNullOrEmpty(this.txtTargetContentField.GetText()))
                 {
-                    errorString.Append(Resources.MessageRequiredField.Replace("{0}", Resources.CopyListItemDestinationIdentifier) + Environment.NewLine);
+                    errorString.Append(Events.Resources.MessageRequiredField.Replace("{0}", Events.Resources.CopyListItemDestinationIdentifier) + Environment.NewLine);
                 }
-                else if ((SourceCode.WebDesigner.DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists("WD_" + this.txtTargetContentField.GetText(), this.activityId)) || (this.txtTargetContentField.GetText() == Resources.SelectCurrentListContentField.Replace("{0}", this.currentListName) && this.contextType == "list"))
+                else if ((SourceCode.WebDesigner.DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists("WD_" + this.txtTargetContentField.GetText(), this.activityId)) || (this.txtTargetContentField.GetText() == Events.Resources.SelectCurrentListContentField.Replace("{0}", this.currentListName) && this.contextType == "list"))
                 {
-                    errorString.Append(Resources.CopyListItemDestinationIdentifierExists + Environment.NewLine);
+                    errorString.Append(Events.Resources.CopyListItemDestinationIdentifierExists + Environment.NewLine);
                 }
 
                 // Characters not allowed in file names are rejected. The offending ones are listed
@@ -169,7 +169,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyListItem
                 string invalidCharacters = SourceCode.WebDesigner.Designer.ObjectModel.MVCBaseObject.GetInvalidChars(SourceCode.WebDesigner.Designer.ObjectModel.ValidationTypes.InvalidFilenameCharacters, this.txtTargetContentField.GetText());
                 if (!string.IsNullOrEmpty(invalidCharacters))
                 {
-                    errorString.Append(Resources.CreateListItemPage2ContentTypeInvalidChar.Replace("{0}", invalidCharacters) + Environment.NewLine);
+                    errorString.Append(Events.Resources.CreateListItemPage2ContentTypeInvalidChar.Replace("{0}", invalidCharacters) + Environment.NewLine);
                 }      
                
                 // A missing list ends validation at once with its own message. Any field errors
@@ -177,7 +177,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyListItem
                 if (string.IsNullOrEmpty(this.SharePointBrowser.List))
                 {
                    
-                        Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.CopyListItemSelectListMessage.ToString(), false);
+                        Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Events.Resources.CopyListItemSelectListMessage.ToString(), false);
                     return false;
                 }             
                
@@ -345,13 +345,13 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyListItem
                 wizardEventXML = XDocument.Parse(activity.WizardEventXml);
 
                 //Initialize Text
-                this.lblDestinationIdentifier.Text = Resources.CopyListItemDestinationIdentifier;
+                this.lblDestinationIdentifier.Text = Events.Resources.CopyListItemDestinationIdentifier;
 
                 //Set the Context Browser
-                this.SharePointBrowser.Heading = Resources.CreateListItemHeading.ToString();
-                this.SharePointBrowser.HelperText = Resources.CreateListItemsListHeading.ToString();
-                this.SharePointBrowser.SharePointSiteHeading = Resources.SiteUrl;
-                this.SharePointBrowser.ContentFieldsHeading = Resources.CopyListItemFieldDescription;
+                this.SharePointBrowser.Heading = Events.Resources.CreateListItemHeading.ToString();
+                this.SharePointBrowser.HelperText = Events.Resources.CreateListItemsListHeading.ToString();
+                this.SharePointBrowser.SharePointSiteHeading = Events.Resources.SiteUrl;
+                this.SharePointBrowser.ContentFieldsHeading = Events.Resources.CopyListItemFieldDescription;
                 this.SharePointBrowser.ContainContentFields = true;
                 this.SharePointBrowser.SharePointBrowserType = SourceCode.WebDesigner.DesignerPlugin.General.Controls.SharePointBrowser.BrowserType.MultipleList;
                 this.SharePointBrowser.SavedList = where.MainApplication.SelectSingleNode(wizardEventXML.Root, "/Event/EventItemProperties/Property/Property[Name='TargetListName']/Value").Value.ToString();
@@ -403,13 +403,13 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyListItem
                     // When context is "list", the current list item is offered as a source under
                     // the key CurrentListItem. If another step already has the same display text,
                     // a suffix is added so the text stays unique.
-                    if (relatedEvents.ContainsValue(Resources.SelectCurrentListContentField.Replace("{0}", currentListName)))
+                    if (relatedEvents.ContainsValue(Events.Resources.SelectCurrentListContentField.Replace("{0}", currentListName)))
                     {
-                        relatedEvents.Add("CurrentListItem", Resources.SelectCurrentListContentField.Replace("{0}", currentListName) + " " + Resources.GeneralDuplicateCurrent);
+                        relatedEvents.Add("CurrentListItem", Events.Resources.SelectCurrentListContentField.Replace("{0}", currentListName) + " " + Events.Resources.GeneralDuplicateCurrent);
                     }
                     else
                     {
-                        relatedEvents.Add("CurrentListItem", Resources.SelectCurrentListContentField.Replace("{0}", currentListName));
+                        relatedEvents.Add("CurrentListItem", Events.Resources.SelectCurrentListContentField.Replace("{0}", currentListName));
                     }
                     // The list name is read again here with braces removed. From now on
                     // currentListName has no braces, and TryFinish and
@@ -445,7 +445,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyListItem
                             //Duplicate event name found. Warn the user and cancel the event property pane.
                             if (!this.windowClosed)
                             {
-                                where.Page.MainPage.ShowMessage(Resources.DuplicateStepNamesNotAllowed, false);
+                                where.Page.MainPage.ShowMessage(Events.Resources.DuplicateStepNamesNotAllowed, false);
                             }
                             // On a duplicate display name the wizard is cancelled and the loop
                             // stops. Sources found before the duplicate stay in the browser.
@@ -464,7 +464,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyListItem
                     //There is nothing to copy. Return to the designer.
                     if (!this.windowClosed)
                     {
-                        where.Page.MainPage.ShowMessage(Resources.CopyListItemNoItemsToCopy, false);
+                        where.Page.MainPage.ShowMessage(Events.Resources.CopyListItemNoItemsToCopy, false);
                     }
                     this._wizardContainer.InvokeCancel();
                 }
@@ -1069,19 +1069,19 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyListItem
                 // A new name is made when "WD_" plus the proposed name already exists as a process
                 // field, or when the picked list is the list the process runs on. In the second
                 // case the proposal would clash with the current list's own content field.
-                if (SourceCode.WebDesigner.DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists("WD_" + Resources.ListItem.Replace("{0}", this.SharePointBrowser.List), this.activityId) || currentListName == SharePointBrowser.List)
+                if (SourceCode.WebDesigner.DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists("WD_" + Events.Resources.ListItem.Replace("{0}", this.SharePointBrowser.List), this.activityId) || currentListName == SharePointBrowser.List)
                 {
                     // This local shadows the field of the same name, so the name saved at
                     // initialization is left untouched. IncrementName gets both the proposed name
                     // and the current list's name, so the result differs from each.
-                    string targetContentFieldName = SourceCode.WebDesigner.DesignerPlugin.General.Helpers.Functions.IncrementName("WD_" + Resources.ListItem.Replace("{0}", this.SharePointBrowser.List), "WD_" + Resources.ListItem.Replace("{0}", currentListName), activityId);
+                    string targetContentFieldName = SourceCode.WebDesigner.DesignerPlugin.General.Helpers.Functions.IncrementName("WD_" + Events.Resources.ListItem.Replace("{0}", this.SharePointBrowser.List), "WD_" + Events.Resources.ListItem.Replace("{0}", currentListName), activityId);
                     // The value set here may still carry the "WD_" prefix that IncrementName was
                     // given. ApplyToActivity adds "WD_" again to whatever the text box holds.
                     this.txtTargetContentField.SetValue(targetContentFieldName);
                 }
                 else
                 {
-                    this.txtTargetContentField.SetValue(Resources.ListItem.Replace("{0}", this.SharePointBrowser.List));                    
+                    this.txtTargetContentField.SetValue(Events.Resources.ListItem.Replace("{0}", this.SharePointBrowser.List));                    
                 }
 
             }

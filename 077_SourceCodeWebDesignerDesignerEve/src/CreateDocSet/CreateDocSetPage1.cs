@@ -14,10 +14,9 @@ using System.Windows.Media.Animation;
 using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.DragDrop;
-using SourceCode.WebDesigner.Designer.Events.SilverlightServiceReference;
+using SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using SourceCode.WebDesigner.DesignerPlugin.General.Extensions;
 
 
 namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
@@ -255,7 +254,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 
 		public string PageTitle
 		{
-			get { return Properties.Resources.WizardStepHeading; }
+			get { return Events.Resources.WizardStepHeading; }
 		}
 
 		public double RequiredHeight
@@ -312,12 +311,12 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 			System.Text.StringBuilder errorList = new System.Text.StringBuilder();
 			if (txtDocSetName.IsEmpty())
 			{
-				errorList.Append(((string)Properties.Resources.CreateDocSetEmptyNameMessage) + Environment.NewLine);
+				errorList.Append(((string)Events.Resources.CreateDocSetEmptyNameMessage) + Environment.NewLine);
 			}
 
 			if (cboContentType.SelectedItemData == null)
 			{
-				errorList.Append(Properties.Resources.DocSetEnableError + Environment.NewLine);
+				errorList.Append(Events.Resources.DocSetEnableError + Environment.NewLine);
 			}
 
 			#region Check for Invalid FileNames
@@ -331,21 +330,21 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 				//check if the array of invalid chars contains this character
 				if ("~\"#%&*:<>?/\\{|}".Contains(c))
 				{
-					errorList.Append(((string)Properties.Resources.CreateDocsetInvalidCharsNameMessage).Replace("{FN}", fileName) + Environment.NewLine);
+					errorList.Append(((string)Events.Resources.CreateDocsetInvalidCharsNameMessage).Replace("{FN}", fileName) + Environment.NewLine);
 				}
 			}
 			// A leading dot, a trailing dot or two dots together are rejected as well. For
 			// example, ".x", "x." and "a..b" all fail.
 			if (fileName.StartsWith(".") || fileName.EndsWith(".") || fileName.IndexOf("..") > -1)
 			{
-				errorList.Append(((string)Properties.Resources.CreateDocsetInvalidCharsNameMessage).Replace("{FN}", fileName) + Environment.NewLine);
+				errorList.Append(((string)Events.Resources.CreateDocsetInvalidCharsNameMessage).Replace("{FN}", fileName) + Environment.NewLine);
 			}
 			#endregion
 
 
 			if (string.IsNullOrEmpty(SharePointBrowser.Library))
 			{
-				errorList.Append(((string)Properties.Resources.CreateListItemSelectListMessage) + Environment.NewLine);
+				errorList.Append(((string)Events.Resources.CreateListItemSelectListMessage) + Environment.NewLine);
 			}
 
 			if (errorList.Length > 0)
@@ -420,9 +419,9 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 				this.docWizardEventXML = XDocument.Parse(activity.WizardEventXml);
 
 				this._activity = activity;
-				this.SharePointBrowser.Heading = Properties.Resources.CreateDocSetHeading;
-				this.SharePointBrowser.HelperText = Properties.Resources.CreateDocSetListHeading;
-				this.SharePointBrowser.SharePointSiteHeading = Properties.Resources.CreateDocSetSitesHeading;
+				this.SharePointBrowser.Heading = Events.Resources.CreateDocSetHeading;
+				this.SharePointBrowser.HelperText = Events.Resources.CreateDocSetListHeading;
+				this.SharePointBrowser.SharePointSiteHeading = Events.Resources.CreateDocSetSitesHeading;
 				this.SharePointBrowser.SharePointBrowserType = SourceCode.WebDesigner.DesignerPlugin.General.Controls.SharePointBrowser.BrowserType.DocSetNew;
 				// These lookups assume the saved event XML has these property nodes. A missing
 				// node makes .Value throw, and the catch below then shows the message.
@@ -433,13 +432,13 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 				this.SharePointBrowser.ExcludeDocSets = true;
 				this.SharePointBrowser.ListRequiresDesignTimeValue = false;
 
-				lblDocSetHeader.Text = Properties.Resources.CreateDocSetDocSetHeading;
-				lblDescriptionHeader.Text = Properties.Resources.CreateDocSetDescriptionHeading;
-				lblContentType.Text = Properties.Resources.DocSetContentType;
+				lblDocSetHeader.Text = Events.Resources.CreateDocSetDocSetHeading;
+				lblDescriptionHeader.Text = Events.Resources.CreateDocSetDescriptionHeading;
+				lblContentType.Text = Events.Resources.DocSetContentType;
 
 				txtDescription.EnableMultilineExpressions(true);
 
-				cboContentType.SetDefaultText(Properties.Resources.DocSetNoConetentTypeAvailable);
+				cboContentType.SetDefaultText(Events.Resources.DocSetNoConetentTypeAvailable);
 
 				string docSetName = MainApplication.SelectSingleNode(this.docWizardEventXML.Root, "/Event/EventItemProperties/Property/Property[Name='DocSetName']/Value").Value;
 				string docSetDescription = MainApplication.SelectSingleNode(this.docWizardEventXML.Root, "/Event/EventItemProperties/Property/Property[Name='DocSetDescription']/Value").Value;
@@ -593,7 +592,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 
 					if (cboContentType.ItemCount == 0)
 					{
-						cboContentType.SetDefaultText(Properties.Resources.DocSetNoConetentTypeAvailable);
+						cboContentType.SetDefaultText(Events.Resources.DocSetNoConetentTypeAvailable);
 					}
 				}
 			}
@@ -687,7 +686,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 				}
 				else if (e.Result == "12")
 				{
-					Page.MainPage.ShowMessage(Properties.Resources.InvalidSharePointVersion, false);
+					Page.MainPage.ShowMessage(Events.Resources.InvalidSharePointVersion, false);
 				}
 				else { return; }
 			}

@@ -14,7 +14,7 @@ using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.Xml.Linq;
 using System.ServiceModel;
 using System.Text;
-using SourceCode.WebDesigner.Designer.Events.SilverlightServiceReference;
+using SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 
@@ -215,7 +215,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
         {
             get
             {
-                return Resources.WizardStepHeading;
+                return Events.Resources.WizardStepHeading;
             }
         }
 
@@ -411,11 +411,11 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 		{
 			try
 			{
-				lblNoProperties.Text = Resources.DocSetNoPropertiesAvailable;
+				lblNoProperties.Text = Events.Resources.DocSetNoPropertiesAvailable;
 				_activity = activity;
                 wizardEventName = activity.WizardEventName;
                 activityId = activity.Name;
-                txtPage2Header.Text = Resources.CreateDocSetDocSetPage2Heading;
+                txtPage2Header.Text = Events.Resources.CreateDocSetDocSetPage2Heading;
 
 
 			}

@@ -8,7 +8,6 @@ using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.Services.Contracts;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 
@@ -166,7 +165,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
             {
                 if (showMessages)
                 {
-                    Page.MainPage.ShowMessage(Resources.CreateFolderEmptyNameMessage.ToString(), false);
+                    Page.MainPage.ShowMessage(Events.Resources.CreateFolderEmptyNameMessage.ToString(), false);
                 }
                 return false;
             }
@@ -181,7 +180,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
                 {
                     if (showMessages)
                     {
-                        Page.MainPage.ShowMessage(Resources.CreateFolderInvalidCharsNameMessage.ToString().Replace("{FN}", folderName), false);
+                        Page.MainPage.ShowMessage(Events.Resources.CreateFolderInvalidCharsNameMessage.ToString().Replace("{FN}", folderName), false);
                     }
                     return false;
                 }
@@ -196,7 +195,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
             {
                 if (showMessages)
                 {
-                    Page.MainPage.ShowMessage(Resources.CreateFolderInvalidCharsNameMessage.ToString().Replace("{FN}", folderName), false);
+                    Page.MainPage.ShowMessage(Events.Resources.CreateFolderInvalidCharsNameMessage.ToString().Replace("{FN}", folderName), false);
                 }
                 return false;
             }
@@ -205,7 +204,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
             {
                 if (showMessages)
                 {
-                    Page.MainPage.ShowMessage(Resources.CreateListItemSelectListMessage.ToString(), false);
+                    Page.MainPage.ShowMessage(Events.Resources.CreateListItemSelectListMessage.ToString(), false);
                 }
                 return false;
             }
@@ -276,7 +275,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
         {
             get
             {
-                return Resources.WizardStepHeading;
+                return Events.Resources.WizardStepHeading;
             }
         }
 
@@ -364,7 +363,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
 
             try
             {
-                lblFolderHeader.Text = Resources.CreateFolderFolderHeading.ToString();
+                lblFolderHeader.Text = Events.Resources.CreateFolderFolderHeading.ToString();
 
                 _activityName = activity.DisplayName;
 
@@ -373,9 +372,9 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
 
                 doc = XDocument.Parse(activity.WizardEventXml);
 
-                SharePointBrowser.Heading = Resources.CreateFolderHeading.ToString();
-                SharePointBrowser.HelperText = Resources.CreateFolderListHeading.ToString();
-                SharePointBrowser.SharePointSiteHeading = Resources.CreateFolderSitesHeading.ToString();
+                SharePointBrowser.Heading = Events.Resources.CreateFolderHeading.ToString();
+                SharePointBrowser.HelperText = Events.Resources.CreateFolderListHeading.ToString();
+                SharePointBrowser.SharePointSiteHeading = Events.Resources.CreateFolderSitesHeading.ToString();
                 SharePointBrowser.SharePointBrowserType = SharePointBrowser.BrowserType.Lists;
                 // These reads throw if a property node is missing, and the catch then shows the
                 // exception message.

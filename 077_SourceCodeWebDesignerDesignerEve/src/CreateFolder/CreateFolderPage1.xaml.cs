@@ -11,7 +11,6 @@ using Sourcecode.WebDesigner.Designer;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using SourceCode.WebDesigner.DesignerPlugin.General;
 using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
-using Sourcecode.WebDesigner.Designer.MVC.ViewModel;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using System.Windows.Input;
 using System.Windows;
@@ -150,7 +149,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
         {
             if (this.txtFolderName.IsEmpty())
             {
-                if (showMessages) MainPage.ShowMessage(Resources.CreateFolderEmptyNameMessage.ToString(), false);
+                if (showMessages) MainPage.ShowMessage(Events.Resources.CreateFolderEmptyNameMessage.ToString(), false);
                 return false;
             }
 
@@ -166,7 +165,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
                 // message replaces {FN} with the trimmed name.
                 if ("~\"#%&*:<>?/\\{|}".Contains(TestChar))
                 {
-                    if (showMessages) MainPage.ShowMessage(Resources.CreateFolderInvalidCharsNameMessage.ToString().Replace("{FN}", vInputString), false);
+                    if (showMessages) MainPage.ShowMessage(Events.Resources.CreateFolderInvalidCharsNameMessage.ToString().Replace("{FN}", vInputString), false);
                     return false;
                 }
             }
@@ -175,7 +174,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
             // illegal-character check.
             if (vInputString.StartsWith(".") || vInputString.EndsWith(".") || vInputString.IndexOf("..") > -1)
             {
-                if (showMessages) MainPage.ShowMessage(Resources.CreateFolderInvalidCharsNameMessage.ToString().Replace("{FN}", vInputString), false);
+                if (showMessages) MainPage.ShowMessage(Events.Resources.CreateFolderInvalidCharsNameMessage.ToString().Replace("{FN}", vInputString), false);
                 return false;
             }
 
@@ -183,7 +182,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
             String listName = SharePointBrowser.Library;
             if (String.IsNullOrEmpty(listName))
             {
-                if (showMessages) MainPage.ShowMessage(Resources.CreateListItemSelectListMessage.ToString(), false);
+                if (showMessages) MainPage.ShowMessage(Events.Resources.CreateListItemSelectListMessage.ToString(), false);
                 return false;
             }
 
@@ -239,7 +238,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
 
         public string PageTitle
         {
-            get { return Resources.WizardStepHeading; }
+            get { return Events.Resources.WizardStepHeading; }
         }
 
         public double RequiredHeight
@@ -325,7 +324,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
 
             try
             {
-                this.lblFolderHeader.Text = Resources.CreateFolderFolderHeading.ToString();
+                this.lblFolderHeader.Text = Events.Resources.CreateFolderFolderHeading.ToString();
                 this._activityName = activity.DisplayName;
 
                 // Parsing the host input makes a malformed document throw into the catch, even
@@ -333,9 +332,9 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
                 MainApplicationInput = XDocument.Parse(MainApplication.MainApplicationControl.InputData);
                 activityDoc = XDocument.Parse(activity.WizardEventXml);
                  
-                SharePointBrowser.Heading = Resources.CreateFolderHeading.ToString();
-                SharePointBrowser.HelperText = Resources.CreateFolderListHeading.ToString();
-                SharePointBrowser.SharePointSiteHeading = Resources.CreateFolderSitesHeading.ToString();
+                SharePointBrowser.Heading = Events.Resources.CreateFolderHeading.ToString();
+                SharePointBrowser.HelperText = Events.Resources.CreateFolderListHeading.ToString();
+                SharePointBrowser.SharePointSiteHeading = Events.Resources.CreateFolderSitesHeading.ToString();
                 SharePointBrowser.SharePointBrowserType = SourceCode.WebDesigner.DesignerPlugin.General.Controls.SharePointBrowser.BrowserType.ListItems;
                 // These three saved values let the browser reselect the site, library and folder
                 // from a previous run; a missing node throws and leaves the page uninitialized.

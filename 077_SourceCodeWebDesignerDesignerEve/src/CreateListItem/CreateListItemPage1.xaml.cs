@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
-using System.Net.Browser;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
 using static Sourcecode.WebDesigner.Designer.Page;
@@ -110,7 +109,7 @@ public partial class CreateListItemPage1 : System.Windows.Controls.UserControl, 
 
     public string PageTitle 
     {
-        get { return SourceCode.WebDesigner.Designer.Events.CreateListItem.Resources.WizardStepHeading; } 
+        get { return Events.Resources.WizardStepHeading; } 
     } 
 
     public string PageHeading 
@@ -178,7 +177,7 @@ public partial class CreateListItemPage1 : System.Windows.Controls.UserControl, 
             // the prompt and returns false, so Next is refused.
             if (string.IsNullOrEmpty(SharePointBrowser.List))
             {
-                MainPage.ShowMessage(SourceCode.WebDesigner.Designer.Events.CreateListItem.Resources.CreateListItemSelectListMessage.ToString(), false);
+                MainPage.ShowMessage(Events.Resources.CreateListItemSelectListMessage.ToString(), false);
             }
             else
             {
@@ -253,13 +252,13 @@ public partial class CreateListItemPage1 : System.Windows.Controls.UserControl, 
                     activityName = activity.DisplayName;
  
                     //Heading
-                    SharePointBrowser.Heading = SourceCode.WebDesigner.Designer.Events.CreateListItem.Resources.CreateListItemHeading.ToString();
+                    SharePointBrowser.Heading = Events.Resources.CreateListItemHeading.ToString();
 
                     //Helper text
-                    SharePointBrowser.HelperText = SourceCode.WebDesigner.Designer.Events.CreateListItem.Resources.CreateListItemsListHeading.ToString();
+                    SharePointBrowser.HelperText = Events.Resources.CreateListItemsListHeading.ToString();
 
                     //SharePointHeading
-                    SharePointBrowser.SharePointSiteHeading = SourceCode.WebDesigner.Designer.Events.CreateListItem.Resources.SiteUrl;
+                    SharePointBrowser.SharePointSiteHeading = Events.Resources.SiteUrl;
 
                     //Set the type of browser as List Browser
                     SharePointBrowser.SharePointBrowserType = SourceCode.WebDesigner.DesignerPlugin.General.Controls.SharePointBrowser.BrowserType.List;

@@ -8,20 +8,17 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Xml.Linq;
-using SourceCode.WebDesigner.Designer.Events.SilverlightServiceReference;
-using SourceCode.WebDesigner.Designer.Loaders;
+using SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service;
+using Sourcecode.WebDesigner.Designer.Loaders;
 using System.Text;
 using System.Xml;
 using SourceCode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer;
-using Page = System.Windows.Controls.Page;
 using SourceCode.WebDesigner.DesignerPlugin.General.Helpers;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 using System.Windows.Controls.Primitives;
 using Sourcecode.WebDesigner.Designer.MVC;
 using DropDownCombo = Sourcecode.WebDesigner.Designer.DropDownCombo;
-using TreeView = Sourcecode.WebDesigner.Designer.TreeView;
-using TreeViewItem = Sourcecode.WebDesigner.Designer.TreeViewItem;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using System.ServiceModel;
@@ -31,7 +28,7 @@ using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
 
 namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
 {
-	public partial class CreateListItemPage2 : UserControl, IEventWizardControl, IDragDrop
+	public partial class CreateListItemPage2 : UserControl, IWizardControl, IEventWizardControl, IDragDrop
 	{
 		#region local variable
 		private string smoConnectionString=string.Empty;
@@ -274,9 +271,9 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
                     // If the default name is already taken, or the list is unchanged from the
                     // current one, an incremented name is used so it does not clash with an
                     // existing field.
-                    if (DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists("WD_" + Resources.ListItem.Replace("{0}", _page1.SharePointBrowser.List), activityId) || (_page1.currentListName == _page1.SharePointBrowser.List))
+                    if (DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists("WD_" + Events.Resources.ListItem.Replace("{0}", _page1.SharePointBrowser.List), activityId) || (_page1.currentListName == _page1.SharePointBrowser.List))
                     {//if the field exist already increment name
-                        string newName = DesignerPlugin.General.Helpers.Functions.IncrementName("WD_" + Resources.ListItem.Replace("{0}", _page1.SharePointBrowser.List), "WD_" + Resources.ListItem.Replace("{0}", _page1.currentListName), activityId);
+                        string newName = DesignerPlugin.General.Helpers.Functions.IncrementName("WD_" + Events.Resources.ListItem.Replace("{0}", _page1.SharePointBrowser.List), "WD_" + Events.Resources.ListItem.Replace("{0}", _page1.currentListName), activityId);
                         txtContentField.SetValue(newName);
                     }
                     else if ((!_page1.ListSelectionChanged) && (valueBeforBack != ""))
@@ -285,7 +282,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
                     }
                     else
                     {
-                        txtContentField.SetValue(Resources.ListItem.Replace("{0}", _page1.SharePointBrowser.List));
+                        txtContentField.SetValue(Events.Resources.ListItem.Replace("{0}", _page1.SharePointBrowser.List));
                     }
                 }
                 else if ((!_page1.ListSelectionChanged) && (valueBeforBack != ""))
@@ -319,7 +316,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
 
 		public string PageTitle
 		{
-			get { return Resources.WizardStepHeading; }
+			get { return Events.Resources.WizardStepHeading; }
 		}
 
 		public string PageHeading
@@ -441,16 +438,16 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
 			{
 				if (txtContentField.IsEmpty())
 				{
-					strMessage.Append(Resources.MessageRequiredField.Replace("{0}", Resources.CreateListItemContentField) + Environment.NewLine);
+					strMessage.Append(Events.Resources.MessageRequiredField.Replace("{0}", Events.Resources.CreateListItemContentField) + Environment.NewLine);
 				}
 				if (!txtContentField.IsEmpty())
 				{
 					
 					// The name is rejected if a process field with the prefixed name exists, or if
 					// it equals the default name for the current list.
-					if (DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists("WD_" + MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value, activityId) || MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value == Resources.ListItem.Replace("{0}", _page1.currentListName))
+					if (DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists("WD_" + MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value, activityId) || MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value == Events.Resources.ListItem.Replace("{0}", _page1.currentListName))
 					{
-						strMessage.Append( Resources.CreateListItemContentFieldExists+ Environment.NewLine);
+						strMessage.Append( Events.Resources.CreateListItemContentFieldExists+ Environment.NewLine);
 					}
 				}
                 string TmpRequiredFields = ObjectListBoxMetaData.ValidateFields(false);
@@ -458,14 +455,14 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
                     strMessage.Append( TmpRequiredFields + Environment.NewLine);
 				if ((cboContentType.SelectedItemData == null))
 				{
-					strMessage.Append(Resources.CreateListItemSelectContentTypeMessage + Environment.NewLine);
+					strMessage.Append(Events.Resources.CreateListItemSelectContentTypeMessage + Environment.NewLine);
 				}
 				// Invalid characters are checked on the plain text of the expression, which may
 				// differ from the XML-derived value above.
 				string invalidChars = MVCBaseObject.GetInvalidChars(ValidationTypes.WizardStep, txtContentField.GetText());
 				if ((!string.IsNullOrEmpty(invalidChars)))
 				{
-					strMessage.Append(Resources.CreateListItemPage2ContentTypeInvalidChar.Replace("{0}",invalidChars ));
+					strMessage.Append(Events.Resources.CreateListItemPage2ContentTypeInvalidChar.Replace("{0}",invalidChars ));
 				}
 
 				// All problems are gathered first, so the user sees every message at once.
@@ -592,9 +589,9 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
 				_activity = activity;
 				wizardEventName = activity.WizardEventName;
 				activityId = activity.Name;
-				txtContentType.Text = Resources.CreateListItemContentType;
-				txtPage2Header.Text = Resources.CreateListItemPage2Heading;
-				lblContentField.Text = Resources.CreateListItemContentField;
+				txtContentType.Text = Events.Resources.CreateListItemContentType;
+				txtPage2Header.Text = Events.Resources.CreateListItemPage2Heading;
+				lblContentField.Text = Events.Resources.CreateListItemContentField;
                 txtContentField.EnableSimpleExpressions();
                 txtContentField.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
                 txtContentField.Width = 325;
@@ -647,7 +644,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
                         {
                             if ((cboContentType.SelectedItemData != null))
                             {
-                                cboContentType.SelectedItemText = Resources.PleaseSelect;
+                                cboContentType.SelectedItemText = Events.Resources.PleaseSelect;
                                 cboContentType.SelectedItemData = null;
                             }
                         }

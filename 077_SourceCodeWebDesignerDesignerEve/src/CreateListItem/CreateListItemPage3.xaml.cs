@@ -10,7 +10,7 @@ using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using System.Collections.Generic;
 using static Sourcecode.WebDesigner.Designer.Page;
-using SourceCode.WebDesigner.Designer.Events.SilverlightServiceReference;
+using SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service;
 
 namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
 {

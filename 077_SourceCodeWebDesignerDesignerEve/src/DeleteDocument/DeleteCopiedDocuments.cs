@@ -11,7 +11,6 @@ using System.Xml.Linq;
 using System.Collections.Generic;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.Services.Contracts;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 
 namespace SourceCode.WebDesigner.Designer.Events.DeleteDocument
@@ -146,7 +145,7 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteDocument
             {
                 _wizContainer.InvokeCancel();
                 windowClosed = true;
-                Page.MainPage.ShowMessage(Resources.DeleteListItemNoItemsToDelete, false);
+                Page.MainPage.ShowMessage(Events.Resources.DeleteListItemNoItemsToDelete, false);
                 return;
             }
         }
@@ -162,7 +161,7 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteDocument
         {
             get
             {
-                return Resources.WizardStepHeading;
+                return Events.Resources.WizardStepHeading;
             }
         }
 
@@ -248,7 +247,7 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteDocument
         {
             if (cboEvents.SelectedItemData == null)
             {
-                Page.MainPage.ShowMessage(Resources.DeleteListItemRequireItemToDelete.ToString(), false);
+                Page.MainPage.ShowMessage(Events.Resources.DeleteListItemRequireItemToDelete.ToString(), false);
                 return false;
             }
             return true;
@@ -379,8 +378,8 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteDocument
             Dictionary<string, string> gFields = null;
             try
             {
-                frameControl.Text = Resources.DeleteDocumentHeading;
-                txtEvents.Text = Resources.DeleteDocumentSelect;
+                frameControl.Text = Events.Resources.DeleteDocumentHeading;
+                txtEvents.Text = Events.Resources.DeleteDocumentSelect;
                 activityName = activity.DisplayName;
 
                 xmlDocument = XDocument.Parse(activity.WizardEventXml);
@@ -401,7 +400,7 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteDocument
                 if (string.Equals("document", documentContext, StringComparison.OrdinalIgnoreCase))
                 {
                     contentName = doc.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "ListName").Parent.Element("Value").Value.Replace("{", "").Replace("}", "");
-                    availableFields.Add("WFIProcessField", Resources.SelectCurrentDocumentContentField.Replace("{0}", contentName));
+                    availableFields.Add("WFIProcessField", Events.Resources.SelectCurrentDocumentContentField.Replace("{0}", contentName));
                 }
 
                 // The returned dictionary replaces availableFields, so later steps see only what
@@ -445,7 +444,7 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteDocument
                             {
                                 _wizContainer.InvokeCancel();
                                 windowClosed = true;
-                                Page.MainPage.ShowMessage(Resources.DuplicateStepNamesNotAllowed, false);
+                                Page.MainPage.ShowMessage(Events.Resources.DuplicateStepNamesNotAllowed, false);
                                 break;
                             }
                         }
@@ -459,7 +458,7 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteDocument
                 {
                     _wizContainer.InvokeCancel();
                     windowClosed = true;
-                    Page.MainPage.ShowMessage(Resources.DeleteDocumentsNoItemsToDelete, false);
+                    Page.MainPage.ShowMessage(Events.Resources.DeleteDocumentsNoItemsToDelete, false);
                     return;
                 }
 

@@ -144,7 +144,7 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteListItem
             if (cboEvents.ItemCount == 0)
             {
                 if (!windowClosed)
-                    Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(SourceCode.WebDesigner.Designer.Resources.DeleteListItemNoItemsToDelete, false);
+                    Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Events.Resources.DeleteListItemNoItemsToDelete, false);
                 _wizContainer.InvokeCancel();
             }
         }
@@ -161,7 +161,7 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteListItem
         /// </summary>
         public string PageTitle
         {
-            get { return SourceCode.WebDesigner.Designer.Resources.WizardStepHeading; }
+            get { return Events.Resources.WizardStepHeading; }
         }
 
         /// <summary>
@@ -256,7 +256,7 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteListItem
         {
             if (cboEvents.SelectedItemData == null)
             {
-                Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(SourceCode.WebDesigner.Designer.Resources.DeleteListItemRequireItemToDelete.ToString(), false);
+                Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Events.Resources.DeleteListItemRequireItemToDelete.ToString(), false);
                 return false;
             }
 
@@ -391,10 +391,10 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteListItem
                 _activity = activity;
 
                 // Set the Heading Label
-                this.frameControl.Text = SourceCode.WebDesigner.Designer.Resources.DeleteListItemHeader;
+                this.frameControl.Text = Events.Resources.DeleteListItemHeader;
 
                 // Set the Labels
-                this.txtEvents.Text = SourceCode.WebDesigner.Designer.Resources.DeleteListItemFieldDescription;
+                this.txtEvents.Text = Events.Resources.DeleteListItemFieldDescription;
 
                 configurationXml = XDocument.Parse(MainApplication.MainApplicationControl.InputData);
 
@@ -420,13 +420,13 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteListItem
                 {
                     // When a created item already has the same label as the current item, a suffix
                     // is added so the duplicate check below does not cancel the wizard.
-                    if (relatedEvents.ContainsValue(SourceCode.WebDesigner.Designer.Resources.SelectCurrentListContentField.Replace("{0}", listName)))
+                    if (relatedEvents.ContainsValue(Events.Resources.SelectCurrentListContentField.Replace("{0}", listName)))
                     {
-                        relatedEvents.Add("CurrentListItem", SourceCode.WebDesigner.Designer.Resources.SelectCurrentListContentField.Replace("{0}", listName) + " " + SourceCode.WebDesigner.Designer.Resources.GeneralDuplicateCurrent);
+                        relatedEvents.Add("CurrentListItem", Events.Resources.SelectCurrentListContentField.Replace("{0}", listName) + " " + Events.Resources.GeneralDuplicateCurrent);
                     }
                     else
                     {
-                        relatedEvents.Add("CurrentListItem", SourceCode.WebDesigner.Designer.Resources.SelectCurrentListContentField.Replace("{0}", listName));
+                        relatedEvents.Add("CurrentListItem", Events.Resources.SelectCurrentListContentField.Replace("{0}", listName));
                     }
                 }
 
@@ -448,7 +448,7 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteListItem
                         else
                         {
                             if (!windowClosed)
-                                Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(SourceCode.WebDesigner.Designer.Resources.DuplicateStepNamesNotAllowed, false);
+                                Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Events.Resources.DuplicateStepNamesNotAllowed, false);
                             _wizContainer.InvokeCancel();
                             break;
                         }
@@ -465,7 +465,7 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteListItem
                 if (cboEvents.ItemCount == 0)
                 {
                     if (!windowClosed)
-                        Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(SourceCode.WebDesigner.Designer.Resources.DeleteListItemNoItemsToDelete, false);
+                        Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Events.Resources.DeleteListItemNoItemsToDelete, false);
                     _wizContainer.InvokeCancel();
                     return;
                 }

@@ -11,7 +11,7 @@ using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
 using Sourcecode.WebDesigner.Designer.DragDrop;
-using SourceCode.WebDesigner.Designer.Events.SilverlightServiceReference;
+using SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.ServiceModel;
 
@@ -254,7 +254,7 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
 
 		public string PageTitle
 		{
-			get { return Resources.WizardStepHeading; }
+			get { return Events.Resources.WizardStepHeading; }
 		}
 
 		public string PageHeading
@@ -375,7 +375,7 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
 				if (added == false)
 				{
 					//If no fields are selected then show the message
-                    Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.UpdateDocumentAtLeastOne, false);
+                    Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Events.Resources.UpdateDocumentAtLeastOne, false);
 					return false;
 				}
 
@@ -513,9 +513,9 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
 
                 contentType = MainApplication.SelectSingleNode(XDocument.Parse(activity.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='ContentType']/Value").Value.ToString();
                 _activity = activity;
-                txtPage2Header.Text = Resources.EditListItemHeading;
-                txtEvents.Text = Resources.EditListContentFieldHeading;
-                txtContentType.Text = Resources.EditListItemContentType;
+                txtPage2Header.Text = Events.Resources.EditListItemHeading;
+                txtEvents.Text = Events.Resources.EditListContentFieldHeading;
+                txtContentType.Text = Events.Resources.EditListItemContentType;
 
                 xmlNoAllow = MainApplication.SelectSingleNode(XDocument.Parse(activity.WizardEventXml).Root, "/Event/EventPageDetails/NotAllowedAfterInternalEventData");
 				activityName = activity.DisplayName;
@@ -533,14 +533,14 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
                 //If method used for Update (List) then Add in Current List Item as Content Field (Hardcoded Naming)
                 if (isLoadedFromlist == "list")
                 {
-                    if (dicCurrentListEvents.ContainsValue(Resources.SelectCurrentListContentField.Replace("{0}", currentListName)))
+                    if (dicCurrentListEvents.ContainsValue(Events.Resources.SelectCurrentListContentField.Replace("{0}", currentListName)))
                     {
-                        dicCurrentListEvents.Add("CurrentListItem", Resources.SelectCurrentListContentField.Replace("{0}", currentListName) + " " + Resources.GeneralDuplicateCurrent);
+                        dicCurrentListEvents.Add("CurrentListItem", Events.Resources.SelectCurrentListContentField.Replace("{0}", currentListName) + " " + Events.Resources.GeneralDuplicateCurrent);
 
                     }
                     else
                     {
-                        dicCurrentListEvents.Add("CurrentListItem", Resources.SelectCurrentListContentField.Replace("{0}", currentListName));
+                        dicCurrentListEvents.Add("CurrentListItem", Events.Resources.SelectCurrentListContentField.Replace("{0}", currentListName));
                     }
                 }
 
@@ -564,7 +564,7 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
 						else
 						{
 							if (!windowClosed)
-                                Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.DuplicateStepNamesNotAllowed, false);
+                                Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Events.Resources.DuplicateStepNamesNotAllowed, false);
 
 							_wizardContainer.InvokeCancel();
 							windowClosed = true;
@@ -576,7 +576,7 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
 				if (cboEvents.ItemCount == 0)
 				{
 					if (!windowClosed)
-                        Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.EditListItemNoItemsToEdit, false);
+                        Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Events.Resources.EditListItemNoItemsToEdit, false);
 
 					_wizardContainer.InvokeCancel();
 					return;
@@ -627,7 +627,7 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
 			}
 		}
 
-		private void populateContentType(object sender, SilverlightServiceReference.getSharepointContentTypeInListCompletedEventArgs e)
+		private void populateContentType(object sender, SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.getSharepointContentTypeInListCompletedEventArgs e)
 		{
 			XElement xmlError = null;
 			XDocument x = null;
@@ -930,7 +930,7 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
 			}
 		}
 
-		private void generateControls(object sender, SilverlightServiceReference.getSharepointContentTypeFieldsCompletedEventArgs e)
+		private void generateControls(object sender, SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.getSharepointContentTypeFieldsCompletedEventArgs e)
 		{
 			XElement xmlError = null;
 			try

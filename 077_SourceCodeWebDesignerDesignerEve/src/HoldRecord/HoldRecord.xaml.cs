@@ -6,7 +6,7 @@ using System.Windows.Input;
 using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
-using SourceCode.WebDesigner.Designer.Events.SilverlightServiceReference;
+using SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -96,7 +96,7 @@ namespace SourceCode.WebDesigner.Designer.Events.HoldRecord
 
         public string PageTitle
         {
-            get { return Resources.WizardStepHeading; }
+            get { return Events.Resources.WizardStepHeading; }
         }
 
         public string PageHeading
@@ -157,7 +157,7 @@ namespace SourceCode.WebDesigner.Designer.Events.HoldRecord
                 // populateHolds clears any earlier selection before refilling.
                 if (cboHolds.SelectedItemData == null)
                 {
-                    Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.HoldRecordSelectHoldMessage.ToString(), false);
+                    Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Events.Resources.HoldRecordSelectHoldMessage.ToString(), false);
                     return false;
                 }
 
@@ -278,10 +278,10 @@ namespace SourceCode.WebDesigner.Designer.Events.HoldRecord
             BasicHttpBinding binding = null;
             try
             {
-                txtHold.Text = Resources.HoldRecordFieldHolds;
-                txtHoldHeader.Text = Resources.HoldRecordHeader;
-                txtName.Text = Resources.HoldRecordFieldName;
-                txtValue.Text = Resources.HoldRecordFieldValue;
+                txtHold.Text = Events.Resources.HoldRecordFieldHolds;
+                txtHoldHeader.Text = Events.Resources.HoldRecordHeader;
+                txtName.Text = Events.Resources.HoldRecordFieldName;
+                txtValue.Text = Events.Resources.HoldRecordFieldValue;
 
                 //parse events
                 docWizardEventXML = XDocument.Parse(activity.WizardEventXml);
@@ -402,7 +402,7 @@ namespace SourceCode.WebDesigner.Designer.Events.HoldRecord
                     {
                         if (cboHolds.SelectedItemData != null)
                         {
-                            cboHolds.SelectedItemText = Resources.PleaseSelect;
+                            cboHolds.SelectedItemText = Events.Resources.PleaseSelect;
                             cboHolds.SelectedItemData = null;
                         }
                     }
@@ -440,7 +440,7 @@ namespace SourceCode.WebDesigner.Designer.Events.HoldRecord
                     {
                         if (!windowClosed)
                         {
-                            Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.DuplicateStepNamesNotAllowed, false);
+                            Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Events.Resources.DuplicateStepNamesNotAllowed, false);
                         }
                         // Both duplicate and empty lists cancel the wizard, since the user could
                         // not make an unambiguous choice.
@@ -453,7 +453,7 @@ namespace SourceCode.WebDesigner.Designer.Events.HoldRecord
                         {
                             // The {0} placeholder is filled with the record center name taken from
                             // the last URL segment.
-                            Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.HoldRecordNoHolds.Replace("{0}", recordCenter), false);
+                            Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Events.Resources.HoldRecordNoHolds.Replace("{0}", recordCenter), false);
                         }
                         _wizardContainer.InvokeCancel();
                     }

@@ -133,7 +133,7 @@ namespace SourceCode.WebDesigner.Designer.Events.IPDataEvent
 
         public string PageTitle
         {
-            get { return Resources.WizardStepHeading; }
+            get { return Events.Resources.WizardStepHeading; }
         }
 
         public string PageHeading
@@ -211,8 +211,8 @@ namespace SourceCode.WebDesigner.Designer.Events.IPDataEvent
                 Loader.StartAnimation();
                 String strUrl = string.Empty;
                 String strSiteUrl = string.Empty;
-                txtFields.Text = Resources.InfoPathDataEventFields;
-                txtIPDataMappingHeader.Text = Resources.InfoPathDataEventHeader;
+                txtFields.Text = Events.Resources.InfoPathDataEventFields;
+                txtIPDataMappingHeader.Text = Events.Resources.InfoPathDataEventHeader;
 
                 docMGMT = System.Xml.Linq.XDocument.Parse(MainApplication.MainApplicationControl.InputData);
                 docXSN = System.Xml.Linq.XDocument.Parse(activity.WizardEventXml);
@@ -240,7 +240,7 @@ namespace SourceCode.WebDesigner.Designer.Events.IPDataEvent
                 serviceRemoteAddress = new System.ServiceModel.EndpointAddress(webSerUrl);
                 // An https address needs Transport security. Any other address uses no security.
                 serviceBasicHttpBinding = IPDataEvent.GetWebServiceBinding(serviceRemoteAddress.Uri.AbsoluteUri.ToLower().StartsWith("https") ? System.ServiceModel.BasicHttpSecurityMode.Transport : System.ServiceModel.BasicHttpSecurityMode.None);
-                SilverlightServiceReference.SilverlightServiceSoapClient piWebService = new Designer.Events.SilverlightServiceReference.SilverlightServiceSoapClient(serviceBasicHttpBinding, serviceRemoteAddress);
+                SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.SilverlightServiceSoapClient piWebService = new SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.SilverlightServiceSoapClient(serviceBasicHttpBinding, serviceRemoteAddress);
                 //get the SmO connection string 
                 if (String.IsNullOrEmpty(smoConnectionString))
                 {
@@ -256,7 +256,7 @@ namespace SourceCode.WebDesigner.Designer.Events.IPDataEvent
                     // than three parts throw IndexOutOfRangeException, which the outer catch
                     // reports.
                     string itemLocation = MainApplication.MainApplicationControl.Process.ContextBrowserParameters["InfoPathFormTemplate"].Split('|')[1] + "/" + MainApplication.MainApplicationControl.Process.ContextBrowserParameters["InfoPathFormTemplate"].Split('|')[2];
-                    piWebService.getInfoPathMappingFieldsByLocationCompleted += new EventHandler<Designer.Events.SilverlightServiceReference.getInfoPathMappingFieldsByLocationCompletedEventArgs>(getInfoPathFieldsByLocation);
+                    piWebService.getInfoPathMappingFieldsByLocationCompleted += new EventHandler<SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.getInfoPathMappingFieldsByLocationCompletedEventArgs>(getInfoPathFieldsByLocation);
                     piWebService.getInfoPathMappingFieldsByLocationAsync(strSiteUrl, itemLocation);
                 }
                 else
@@ -265,12 +265,12 @@ namespace SourceCode.WebDesigner.Designer.Events.IPDataEvent
                     // content type instead. This requires exactly one FormContentTypeName
                     // property.
                     string formContentTypeName = docMGMT.Root.Elements("Property").Single(tmp => tmp.Name == "Name" && tmp.Value == "FormContentTypeName").Parent.Element("Value").Value;
-                    piWebService.getInfoPathMappingFieldsCompleted += new EventHandler<Designer.Events.SilverlightServiceReference.getInfoPathMappingFieldsCompletedEventArgs>(getInfoPathFieldsByContentType);
+                    piWebService.getInfoPathMappingFieldsCompleted += new EventHandler<SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.getInfoPathMappingFieldsCompletedEventArgs>(getInfoPathFieldsByContentType);
                     piWebService.getInfoPathMappingFieldsAsync(strSiteUrl, currentSiteListId, formContentTypeName);
                 }
 
                 // This is the template for new mapping entries, cloned in saveExpressionValue.
-                elMappingCollectionItem = System.Xml.Linq.XElement.Parse(Resources.dataFieldCollectionItem);
+                elMappingCollectionItem = System.Xml.Linq.XElement.Parse(Events.Resources.dataFieldCollectionItem);
 
                 elMappingCollection = MainApplication.SelectSingleNode(docXSN.Root, "/Event/EventItemProperties");
                 this._savedValues = new Dictionary<string, string>();
@@ -327,12 +327,12 @@ namespace SourceCode.WebDesigner.Designer.Events.IPDataEvent
             }
         }
 
-        void getInfoPathFieldsByLocation(Object sender, Designer.Events.SilverlightServiceReference.getInfoPathMappingFieldsByLocationCompletedEventArgs  e)
+        void getInfoPathFieldsByLocation(Object sender, SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.getInfoPathMappingFieldsByLocationCompletedEventArgs  e)
         {
             BuildTreeView(e.Error, e.Result);
         }
 
-        void getInfoPathFieldsByContentType(Object sender, Designer.Events.SilverlightServiceReference.getInfoPathMappingFieldsCompletedEventArgs e)
+        void getInfoPathFieldsByContentType(Object sender, SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.getInfoPathMappingFieldsCompletedEventArgs e)
         {
             BuildTreeView(e.Error, e.Result);
         }
@@ -616,7 +616,13 @@ namespace SourceCode.WebDesigner.Designer.Events.IPDataEvent
             // Elements are returned topmost first. The first hit must be a TextBlock, meaning the
             // click was on an item's text; otherwise no menu is shown. The first tree item found
             // after it is the one the menu acts on.
-            IEnumerable<UIElement> uiElements = System.Windows.Media.VisualTreeHelper.FindElementsInHostCoordinates(e.Location, SiteTree);
+            // WPF has no FindElementsInHostCoordinates: the element under the point and its
+            // ancestors up to SiteTree give the same topmost-first list.
+            List<UIElement> uiElements = new List<UIElement>();
+            PresentationSource host = PresentationSource.FromVisual(SiteTree);
+            if (host != null)
+                for (DependencyObject hit = SiteTree.InputHitTest(host.RootVisual.TransformToDescendant(SiteTree).Transform(e.Location)) as DependencyObject; hit != null && hit != SiteTree; hit = VisualTreeHelper.GetParent(hit))
+                    if (hit is UIElement) uiElements.Add((UIElement)hit);
             bool notFirst = true;
             Boolean textBlockFound = false;
             DetailTreeViewItemControl treeItem = null;

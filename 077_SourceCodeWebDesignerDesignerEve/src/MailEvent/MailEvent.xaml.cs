@@ -82,7 +82,7 @@ namespace SourceCode.WebDesigner.Designer.Events.MailEvent
                 builderProperty.Append("     <Property> ");
                 builderProperty.Append("         <Name>IsHTMLTemplate</Name> ");
                 builderProperty.Append("         <Description>");
-                builderProperty.Append(Resources.SendMailIsHtmlTemplatePropDescription);
+                builderProperty.Append(Events.Resources.SendMailIsHtmlTemplatePropDescription);
                 builderProperty.Append("         </Description> ");
                 builderProperty.Append("         <Type>System.Boolean</Type> ");
                 builderProperty.Append("         <Parts /> ");
@@ -414,7 +414,7 @@ namespace SourceCode.WebDesigner.Designer.Events.MailEvent
         {
             get
             {
-                return Resources.WizardStepHeading;
+                return Events.Resources.WizardStepHeading;
             }
         }
 
@@ -515,8 +515,8 @@ namespace SourceCode.WebDesigner.Designer.Events.MailEvent
                 // These lookups read the XML loaded by Initialize, not the edited values, so Cc
                 // and Bcc are checked only when the matching property node already existed at load
                 // time; otherwise .Parent throws a null reference.
-                sbErrors.Append(oValidations.validateProperties(MainApplication.SelectSingleNode(this._activityXML.Root, "/Event/EventItemProperties/Property[Name='From']").Parent, mailControl.From, Resources.MailRequiredFrom));
-                sbErrors.Append(oValidations.validateProperties(MainApplication.SelectSingleNode(this._activityXML.Root, "/Event/EventItemProperties/Property[Name='To']").Parent, mailControl.To, Resources.MailRequiredTo));
+                sbErrors.Append(oValidations.validateProperties(MainApplication.SelectSingleNode(this._activityXML.Root, "/Event/EventItemProperties/Property[Name='From']").Parent, mailControl.From, Events.Resources.MailRequiredFrom));
+                sbErrors.Append(oValidations.validateProperties(MainApplication.SelectSingleNode(this._activityXML.Root, "/Event/EventItemProperties/Property[Name='To']").Parent, mailControl.To, Events.Resources.MailRequiredTo));
 
                 if (mailControl.Cc != "")
                     sbErrors.Append(oValidations.validateProperties(MainApplication.SelectSingleNode(this._activityXML.Root, "/Event/EventItemProperties/Property[Name='Cc']").Parent, mailControl.Cc, ""));
@@ -671,7 +671,7 @@ namespace SourceCode.WebDesigner.Designer.Events.MailEvent
             }
         }
 
-        public void Initialize(Process process, SourceCode.WebDesigner.Designer.ObjectModel.Activity activity)
+        public void Initialize(SourceCode.WebDesigner.Designer.ObjectModel.Process process, SourceCode.WebDesigner.Designer.ObjectModel.Activity activity)
         {
             XDocument doc = null;
 
@@ -757,7 +757,7 @@ namespace SourceCode.WebDesigner.Designer.Events.MailEvent
 
             XElement expField = new XElement("ExpressionField");
             expField.Add(new XAttribute("Type", "template"));
-            expField.Add(new XElement("Text", Resources.MailDefaultFromAddress));
+            expField.Add(new XElement("Text", Events.Resources.MailDefaultFromAddress));
             expField.Add(new XElement("TemplateName", fromName));
             expField.Add(new XElement("Template", "System.String~EnvironmentFields~" + fromName + "~" + fromName + "~SourceCode.Workflow.Design.EnvironmentSettings.SMTPField|SourceCode.Workflow.Design, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d"));
             expField.Add(new XElement("ImageName", "EnvironmentField16.png"));

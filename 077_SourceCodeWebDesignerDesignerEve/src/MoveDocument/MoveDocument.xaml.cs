@@ -22,7 +22,7 @@ namespace SourceCode.WebDesigner.Designer.Events.MoveDocument
 	/// <summary>
 	/// Interaction logic for MoveDocument.xaml
 	/// </summary>
-	public partial class MoveDocument : UserControl, IEventWizardControl, IDragDrop
+	public partial class MoveDocument : UserControl, IWizardControl, IEventWizardControl, IDragDrop
 	{
 
         WizardContainer _wizContainer;

@@ -14,7 +14,7 @@ using SourceCode.WebDesigner.Designer.ObjectModel;
 using static Sourcecode.WebDesigner.Designer.Page;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 using System.ServiceModel;
-using SourceCode.WebDesigner.Designer.Events.SilverlightServiceReference;
+using SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service;
 using System.ServiceModel.Description;
 using System.Linq;
 

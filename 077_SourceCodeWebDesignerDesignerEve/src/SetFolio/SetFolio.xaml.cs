@@ -9,16 +9,13 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using SourceCode.WebDesigner.Designer.WebService;
 using System.ServiceModel;
 using System.Xml.Linq;
 using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
 using SourceCode.WebDesigner.DesignerPlugin.General;
 using System.ServiceModel.Channels;
 using System.Net.NetworkInformation;
-using SourceCode.WebDesigner.DesignerPlugin.General.SearchUser;
 using System.ComponentModel;
-using SourceCode.WebDesigner.Messages;
 
 namespace SourceCode.WebDesigner.Designer.Events.SetFolio
 {
@@ -118,7 +115,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SetFolio
 
         public string PageTitle
         {
-            get { return global::SourceCode.WebDesigner.Designer.Events.SetFolio.Resources.WizardStepHeading; }
+            get { return global::SourceCode.WebDesigner.Designer.Events.Resources.WizardStepHeading; }
         }
 
 
@@ -197,7 +194,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SetFolio
         {
             if (this.txtFolio.IsEmpty())
             {
-                Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.Designer.Events.SetFolio.Resources.MessageRequiredField.Replace("{0}", global::SourceCode.WebDesigner.Designer.Events.SetFolio.Resources.FolioFieldDescription), false);
+                Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(global::SourceCode.WebDesigner.Designer.Events.Resources.MessageRequiredField.Replace("{0}", global::SourceCode.WebDesigner.Designer.Events.Resources.FolioFieldDescription), false);
                 return false;
             }
             return true;
@@ -317,16 +314,16 @@ namespace SourceCode.WebDesigner.Designer.Events.SetFolio
                     "/Event/EventItemProperties/Property/Property[Name='Source']/Value");
 
 
-                this.lblFolio.Text = global::SourceCode.WebDesigner.Designer.Events.SetFolio.Resources.FolioFieldDescription;
+                this.lblFolio.Text = global::SourceCode.WebDesigner.Designer.Events.Resources.FolioFieldDescription;
 
                 // An empty stored value leaves the builder blank, which TryFinish then rejects.
                 if (!string.IsNullOrEmpty(folioFilter.Value))
                 {
                     txtFolio.SetValue(XElement.Parse(folioFilter.Value));
                 }
-                this.txtPage1Field.Text = global::SourceCode.WebDesigner.Designer.Events.SetFolio.Resources.FolioFieldName;
-                this.txtPage1Value.Text = global::SourceCode.WebDesigner.Designer.Events.SetFolio.Resources.FolioFieldValue;
-                this.txtPage1Header.Text = global::SourceCode.WebDesigner.Designer.Events.SetFolio.Resources.FolioFiedHeader;
+                this.txtPage1Field.Text = global::SourceCode.WebDesigner.Designer.Events.Resources.FolioFieldName;
+                this.txtPage1Value.Text = global::SourceCode.WebDesigner.Designer.Events.Resources.FolioFieldValue;
+                this.txtPage1Header.Text = global::SourceCode.WebDesigner.Designer.Events.Resources.FolioFiedHeader;
                 activityName = activity.DisplayName;
                 // The builder is set up as a string expression after any saved value is loaded.
                 txtFolio.EnableExtendedStringDragDrop();

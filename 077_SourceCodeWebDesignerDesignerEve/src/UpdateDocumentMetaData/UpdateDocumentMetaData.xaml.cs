@@ -13,13 +13,11 @@ using Sourcecode.WebDesigner.Designer;
 using static Sourcecode.WebDesigner.Designer.Page;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using SourceCode.WebDesigner.DesignerPlugin.General;
-using SourceCode.WebDesigner.DesignerPlugin.General.Enums;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
-using SourceCode.WebDesigner.DesignerPlugin.General.Repository;
 using System.ServiceModel;
 using System.Net.NetworkInformation;
 using System.Xml.Linq;
-using SourceCode.WebDesigner.Designer.Events.SilverlightServiceReference;
+using SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service;
 
 namespace SourceCode.WebDesigner.Designer.Events.UpdateDocumentMetaData
 {
@@ -163,7 +161,7 @@ namespace SourceCode.WebDesigner.Designer.Events.UpdateDocumentMetaData
 
 		public string PageTitle
 		{
-			get { return Resources.WizardStepHeading; }
+			get { return Events.Resources.WizardStepHeading; }
 		}
 
 		public string PageHeading
@@ -280,7 +278,7 @@ namespace SourceCode.WebDesigner.Designer.Events.UpdateDocumentMetaData
 			// if not field selected or not field value is provided
 			if (!added)
 			{
-				MainPage.ShowMessage(Resources.UpdateDocumentAtLeastOne, false);
+				MainPage.ShowMessage(Events.Resources.UpdateDocumentAtLeastOne, false);
 				return false;
 			}
 
@@ -432,8 +430,8 @@ namespace SourceCode.WebDesigner.Designer.Events.UpdateDocumentMetaData
 
 			try
 			{
-				txtProvideFieldValues.Text = Resources.UpdateDocumentHeading;
-				lblContentField.Text = Resources.UpdateDocumentContentField;
+				txtProvideFieldValues.Text = Events.Resources.UpdateDocumentHeading;
+				lblContentField.Text = Events.Resources.UpdateDocumentContentField;
 				activityName = activity.DisplayName;
 
 				docEventXML = XDocument.Parse(activity.WizardEventXml);
@@ -479,7 +477,7 @@ namespace SourceCode.WebDesigner.Designer.Events.UpdateDocumentMetaData
 				if (!smartObjects.Keys.Contains("WFIProcessField") && String.Equals("document", contextType, StringComparison.OrdinalIgnoreCase))
 				{
                     siteName = xmlWizard.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "ListName").Parent.Element("Value").Value.Replace("{", "").Replace("}", "");
-					smartObjects.Add("WFIProcessField", Resources.SelectCurrentDocumentContentField.Replace("{0}", siteName));
+					smartObjects.Add("WFIProcessField", Events.Resources.SelectCurrentDocumentContentField.Replace("{0}", siteName));
 				}
 				#endregion
 
@@ -541,7 +539,7 @@ namespace SourceCode.WebDesigner.Designer.Events.UpdateDocumentMetaData
 								// The label uses siteName, which is set only when the current
 								// document field was added above; otherwise the braces-stripped
 								// name stays empty.
-								cboEvents.AddItem(Resources.SelectCurrentDocumentContentField.Replace("{0}", siteName), smartObject.Key);
+								cboEvents.AddItem(Events.Resources.SelectCurrentDocumentContentField.Replace("{0}", siteName), smartObject.Key);
 								defaultProcessFieldName = smartObject.Key;
 							}
 							else
@@ -564,7 +562,7 @@ namespace SourceCode.WebDesigner.Designer.Events.UpdateDocumentMetaData
 					windowClosed = true;
 
 					// Show message that there is no fields to update.
-					MainPage.ShowMessage(Resources.UpdateDocumentnoItemsToUpdate, false);
+					MainPage.ShowMessage(Events.Resources.UpdateDocumentnoItemsToUpdate, false);
 				}
 				#endregion
 

@@ -9,8 +9,6 @@ using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
 using static Sourcecode.WebDesigner.Designer.Page;
 using System.Xml.Linq;
-using SourceCode.WebDesigner.DesignerPlugin.Model;
-using SourceCode.WebDesigner.DesignerPlugin.Model.Exceptions;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 

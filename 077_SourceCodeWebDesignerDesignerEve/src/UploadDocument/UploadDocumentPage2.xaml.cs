@@ -16,13 +16,9 @@ using System.Xml.Linq;
 using System.Text;
 using SourceCode.WebDesigner.DesignerPlugin;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using Sourcecode.WebDesigner.Designer.Communication;
-using SourceCode.WebDesigner.DesignerPlugin.ModelFactory;
 using Sourcecode.WebDesigner.Designer.Loaders;
 using System.ServiceModel;
 using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
-using SourceCode.WebDesigner.DesignerPlugin.Model;
-using SourceCode.WebDesigner.DesignerPlugin.Model.Exceptions;
 
 namespace SourceCode.WebDesigner.Designer.Events.UploadDocument
 {
@@ -503,6 +499,11 @@ namespace SourceCode.WebDesigner.Designer.Events.UploadDocument
         /// <param name="dragdata">Data being dragged</param>
         /// <param name="e">Mouse event arguments</param>
         public void OnDragLeave(object dragdata, MouseEventArgs e)
+        {
+        }
+
+        // Drops land on the field OnDragOver handed the drag to, as on the other pages.
+        public void OnDrop(object dragData, MouseEventArgs e)
         {
         }
 

@@ -60,7 +60,7 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
             get 
             {
                 // This resolves the resource set on every read. Nothing is cached between calls.
-                ISharePointResources resource = Resources.GetAvailableResources();
+                ResourceManager resource = Resources.GetAvailableResources();
                 string retval = resource.GetString("JSCancel");
                 return retval; 
             } 
@@ -70,7 +70,7 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
         {
             // Texts come from the resource set on each load, postbacks included.
             base.OnLoad(e);
-            ISharePointResources resource = Resources.GetAvailableResources();
+            ResourceManager resource = Resources.GetAvailableResources();
             btnStart.Text = resource.GetString("JSOK");
             userPicker1.CloseText = resource.GetString("JSClose");
         }

@@ -1268,7 +1268,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 		/// </summary>
 		/// <param name="Checkable">if set to <c>true</c> [checkable].</param>
 		/// <returns></returns>
-		public string ValidateFields(bool Checkable)
+		public string ValidateFields(bool Checkable = false)
 		{
 			StringBuilder messages = new StringBuilder();
             

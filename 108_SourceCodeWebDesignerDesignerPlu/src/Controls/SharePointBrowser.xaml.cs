@@ -78,7 +78,19 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             Libraries,
             FormLibraries,
             Lists,
-            Sites
+            Sites,
+            // Modes the event pages pick: those that select a library browse libraries, those that select a list browse lists.
+            Document,
+            DocumentContentOnly,
+            DocSetNew,
+            ListItems,
+            ListItem,
+            ContextBrowser,
+            OutputLocation,
+            List,
+            MultipleList,
+            ListBrowser,
+            NotDefined
         }
         public  bool ExcludeDocSets { get; set; }
         bool _containContentFields;
@@ -401,6 +413,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                                 populateSiteTree();
                             break;
                         case BrowserType.Libraries:
+                        case BrowserType.Document: case BrowserType.DocumentContentOnly: case BrowserType.DocSetNew: case BrowserType.ListItems:
+                        case BrowserType.ListItem: case BrowserType.ContextBrowser: case BrowserType.OutputLocation:
 
                                 lblNoDataFields.Text = General.Resources.NoLibrariesAvailable;
 
@@ -441,6 +455,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
                             break;
                         case BrowserType.Lists:
+                        case BrowserType.List: case BrowserType.MultipleList: case BrowserType.ListBrowser:
 
                                 lblNoDataFields.Text = General.Resources.NoListsAvailable;
                                 
@@ -1004,6 +1019,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                                 populateSiteTree();
                             break;
                         case BrowserType.Libraries:
+                        case BrowserType.Document: case BrowserType.DocumentContentOnly: case BrowserType.DocSetNew: case BrowserType.ListItems:
+                        case BrowserType.ListItem: case BrowserType.ContextBrowser: case BrowserType.OutputLocation:
                             populateLibraryTree();
                             break;
                         case BrowserType.FormLibraries:
@@ -1011,6 +1028,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                             break;
 
                         case BrowserType.Lists:
+                        case BrowserType.List: case BrowserType.MultipleList: case BrowserType.ListBrowser:
                                 populateListTree();
                             break;
 

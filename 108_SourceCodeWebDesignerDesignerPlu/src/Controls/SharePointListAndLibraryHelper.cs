@@ -39,7 +39,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
     /// Endpoint behavior whose only job is to register the header inspector on the client runtime;
     /// the other members are left empty.
     /// </summary>
-    internal class CustomHeaderBehavior : IEndpointBehavior
+    public class CustomHeaderBehavior : IEndpointBehavior
     {
         string hostServerConnectionString = string.Empty;
         public CustomHeaderBehavior(string conString)

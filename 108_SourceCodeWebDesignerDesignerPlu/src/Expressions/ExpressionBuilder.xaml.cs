@@ -2935,10 +2935,23 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions
             _trimSpaces = true;
         }
 
+        private Brush _borderBrush, _expressionBorderBrush;
+
         internal void DisableBorders()
         {
+            _borderBrush = _borderBrush ?? this.BorderBrush;
+            _expressionBorderBrush = _expressionBorderBrush ?? Expression.BorderBrush;
             this.BorderBrush = new SolidColorBrush(Colors.Transparent);
             Expression.BorderBrush = new SolidColorBrush(Colors.Transparent);
+        }
+
+        /// <summary>Puts back the borders that DisableBorders hid.</summary>
+        internal void EnableBorders()
+        {
+            if (_borderBrush == null)
+                return;
+            this.BorderBrush = _borderBrush;
+            Expression.BorderBrush = _expressionBorderBrush;
         }
 
         private void SaveForLater_Checked(object sender, RoutedEventArgs e)

@@ -223,6 +223,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions
             txtValue.DisableBorders();
         }
 
+        public void ShowBorder()
+        {
+            txtValue.EnableBorders();
+        }
+
         public IDragDrop OnDragOver(object dragData, MouseEventArgs e)
         {
             return txtValue.OnDragOver(dragData, e);

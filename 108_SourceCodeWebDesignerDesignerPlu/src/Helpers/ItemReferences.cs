@@ -21,7 +21,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Helpers
         /// <param name="primarySmoMethodName">The primary SMO method name.</param>
         /// <param name="primarySmoMethodType">The primary SMO method type.</param>
         /// <param name="secondaryItemRefs">The secondary item refs.</param>
-        public void SyncProcessItemReferences(string primarySmoName, string primarySmoType, string primarySmoDisplayName, bool isDocLib, string primarySmoMethodName, string primarySmoMethodType, XElement secondaryItemRefs,XElement oldSecondaryItemRefs,bool syncSecondaryItemReferncesOnly)
+        public void SyncProcessItemReferences(string primarySmoName, string primarySmoType, string primarySmoDisplayName, bool isDocLib, string primarySmoMethodName, string primarySmoMethodType, XElement secondaryItemRefs,XElement oldSecondaryItemRefs = null,bool syncSecondaryItemReferncesOnly = false)
         {
             bool useOldPrimaryItemReferenceName = false;
             // Despite its name, this holds the new primary name passed in. CleanUpItemReferences

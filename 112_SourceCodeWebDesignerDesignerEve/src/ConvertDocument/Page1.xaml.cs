@@ -15,11 +15,10 @@ using SourceCode.WebDesigner.DesignerPlugin.General;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.ServiceModel;
-using SourceCode.WebDesigner.Designer.Events.WDE.SilverlightServiceReference;
-using SourceCode.WebDesigner.Designer.Events.WDE.SharePointServiceReference;
+using SourceCode.WebDesigner.DesignerPlugin.General.Service;
+using SilverlightServiceReference = SourceCode.WebDesigner.DesignerPlugin.General.Service;
 using System.IO.IsolatedStorage;
 using System.ServiceModel.Channels;
-using SourceCode.WebDesigner.Designer.Events.WDE.ServiceReferenceQ2;
 using System.Text;
 
 namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertDocument

@@ -10,8 +10,6 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Xml.Linq;
-using Sourcecode.WebDesigner.Designer.FormLayoutService;
-using Page = Sourcecode.WebDesigner.Designer.Page;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer.Loaders;
 using Sourcecode.WebDesigner.Designer.MVC;
@@ -85,7 +83,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
 
         public string PageTitle
         {
-            get { return Resources.WizardHeadingInputLocation; }
+            get { return WDE.Resources.WizardHeadingInputLocation; }
         }
 
         public string PageHeading
@@ -130,16 +128,16 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
             {
                 if (string.IsNullOrEmpty(SharePointBrowser.SharePointUrl))
                 {
-                    sbErrorFields.Append(Resources.SelectSharePointSite + System.Environment.NewLine);
+                    sbErrorFields.Append(WDE.Resources.SelectSharePointSite + System.Environment.NewLine);
                 }
                 if (string.IsNullOrEmpty(SharePointBrowser.Library))
                 {
-                    sbErrorFields.Append(Resources.SelectSharePointLibrary + System.Environment.NewLine);
+                    sbErrorFields.Append(WDE.Resources.SelectSharePointLibrary + System.Environment.NewLine);
                 }
             }
             else if ((refDocRdb.IsChecked == true) && (RefDocCbo.SelectedItemData == null))
             {
-                sbErrorFields.Append(Resources.MessageRequiredField.Replace("{0}", Resources.ReferencedDocument) + System.Environment.NewLine);
+                sbErrorFields.Append(WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.ReferencedDocument) + System.Environment.NewLine);
             }
 
             if (sbErrorFields.Length > 0)
@@ -173,13 +171,13 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
                 {
                     if (string.IsNullOrEmpty(SharePointBrowser.SharePointUrl))
                     {
-                        sbErrorFields.Append(Resources.SpecifySharePointUrl + System.Environment.NewLine);
+                        sbErrorFields.Append(WDE.Resources.SpecifySharePointUrl + System.Environment.NewLine);
                     }
                 }
                 else if ((refDocRdb.IsChecked == true) && (RefDocCbo.SelectedItemData == null))
                 {
                     sbErrorFields.Append(
-                        Resources.MessageRequiredField.Replace("{0}", Resources.ReferencedDocument) + System.Environment.NewLine);
+                        WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.ReferencedDocument) + System.Environment.NewLine);
                 }
 
                 if (sbErrorFields.Length > 0)
@@ -290,16 +288,16 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
             {
                 xdoc = XDocument.Parse(Sourcecode.WebDesigner.Designer.MainApplication.MainApplicationControl.InputData);
                 formDefDoc = XDocument.Parse(activity.WizardEventXml);
-                frameControl.Text = Resources.ConvertMultipleDocumentsPage1HelperText1;
-                sharepointRdb.Content = Resources.SharePointSiteUrl;
-                refDocRdb.Content = Resources.ReferencedDocument;
+                frameControl.Text = WDE.Resources.ConvertMultipleDocumentsPage1HelperText1;
+                sharepointRdb.Content = WDE.Resources.SharePointSiteUrl;
+                refDocRdb.Content = WDE.Resources.ReferencedDocument;
                 // This is the default source until a radio button's Checked handler changes it.
                 // Setting IsChecked in the switch below raises those handlers.
                 selectedConvertDocFrom = REFERENCEDDOCUMENT;
 
-                SharePointBrowser.Heading = Resources.ConvertMultipleDocumentsPage1HelperText1;
-                SharePointBrowser.HelperText = Resources.DocumentsHeading;
-                SharePointBrowser.SharePointSiteHeading = Resources.SharePointSiteUrl;
+                SharePointBrowser.Heading = WDE.Resources.ConvertMultipleDocumentsPage1HelperText1;
+                SharePointBrowser.HelperText = WDE.Resources.DocumentsHeading;
+                SharePointBrowser.SharePointSiteHeading = WDE.Resources.SharePointSiteUrl;
                 SharePointBrowser.SharePointBrowserType = SourceCode.WebDesigner.DesignerPlugin.General.Controls.SharePointBrowser.BrowserType.NotDefined;
                 // Line 308 shows that SelectSingleNode can return null. If any of these properties
                 // is absent, the .Value dereference throws. The catch then shows the message, and
@@ -363,7 +361,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
                     currentDocName = xdoc.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "ListName").Parent.Element("Value").Value.Replace("{", "").Replace("}", "");
                     // The current-document entry is added before GetRelatedContentFields receives
                     // the dictionary, so it appears ahead of the related fields.
-                    referenceDictionary.Add("WFIProcessField", Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName));
+                    referenceDictionary.Add("WFIProcessField", WDE.Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName));
                 }
                 referenceDictionary = GT.GetRelatedContentFields(activity.FromLines, XDocument.Parse(activity.WizardEventXml), activity.Level, referenceDictionary);
 
@@ -389,7 +387,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
                             // cancellation.
                             if (!windowClosed)
                             {
-                                Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(Resources.DuplicateStepNamesNotAllowed, false);
+                                Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(WDE.Resources.DuplicateStepNamesNotAllowed, false);
                             }
                             _wizardContainer.InvokeCancel();
                             windowClosed = true;

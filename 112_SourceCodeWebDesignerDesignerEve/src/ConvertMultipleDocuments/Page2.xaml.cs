@@ -6,14 +6,13 @@ using System.Windows;
 using System.Windows.Controls;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
-using SourceCode.WebDesigner.Designer.Events.WDE.SilverlightServiceReference;
+using SourceCode.WebDesigner.DesignerPlugin.General.Service;
 using static Sourcecode.WebDesigner.Designer.Page;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using System.Text;
 using System.Collections.Generic;
-using SourceCode.WebDesigner.Designer.ObjectModel.Interfaces;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using SourceCode.WebDesigner.DesignerPlugin.General.Utilities;
+using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 using SourceCode.WebDesigner.DesignerPlugin.General.Helpers;
 
 
@@ -419,7 +418,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
 		{
 			get
 			{
-				return Resources.WizardHeadingOutputLocation;
+				return WDE.Resources.WizardHeadingOutputLocation;
 			}
 		}
 
@@ -516,9 +515,9 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
 			// this page; true lets it move on.
 			StringBuilder sbErrorMessage = new StringBuilder();
 			if (string.IsNullOrEmpty(SharePointBrowser.SharePointUrl))
-				sbErrorMessage.Append(Resources.SelectSharePointSite);
+				sbErrorMessage.Append(WDE.Resources.SelectSharePointSite);
 			if (string.IsNullOrEmpty(SharePointBrowser.Library))
-				sbErrorMessage.Append(Resources.SelectSharePointLibrary);
+				sbErrorMessage.Append(WDE.Resources.SelectSharePointLibrary);
 			if (sbErrorMessage.Length > 0)
 			{
 				MainPage.ShowMessage(sbErrorMessage.ToString(), false);
@@ -573,11 +572,11 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
 				{
 					if (IsActive)
 					{
-						sbErrorMessage.AppendLine(Resources.SelectSharePointSite.ToString());
+						sbErrorMessage.AppendLine(WDE.Resources.SelectSharePointSite.ToString());
 					}
 					else
 					{
-						sbErrorMessage.AppendLine(Resources.SelectSharePointSite + Resources.OutputLocationError);
+						sbErrorMessage.AppendLine(WDE.Resources.SelectSharePointSite + WDE.Resources.OutputLocationError);
 					}
 				}
 				// The trimmed name must contain none of InvalidChars, and the offending text
@@ -585,39 +584,39 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
 				string tem = txtDocRefName.GetText(true).Trim();
 				if (tem.IndexOfAny(InvalidChars) > -1)
 				{
-					sbErrorMessage.AppendLine(Resources.DocumentContentTypeInvalidChar.ToString().Replace("{0}", tem));
+					sbErrorMessage.AppendLine(WDE.Resources.DocumentContentTypeInvalidChar.ToString().Replace("{0}", tem));
 				}
 				if (string.IsNullOrEmpty(SharePointBrowser.Library))
 				{
 					if (IsActive)
 					{
-						sbErrorMessage.AppendLine(Resources.SelectSharePointLibrary.ToString());
+						sbErrorMessage.AppendLine(WDE.Resources.SelectSharePointLibrary.ToString());
 					}
 					else
 					{
-						sbErrorMessage.AppendLine(Resources.SelectSharePointLibrary + Resources.OutputLocationError);
+						sbErrorMessage.AppendLine(WDE.Resources.SelectSharePointLibrary + WDE.Resources.OutputLocationError);
 					}
 				}
 				if (cboType.SelectedItemData == null)
 				{
 					if (IsActive)
 					{
-						sbErrorMessage.AppendLine(Resources.MessageRequiredField.Replace("{0}", Resources.SaveAs.ToString()));
+						sbErrorMessage.AppendLine(WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.SaveAs.ToString()));
 					}
 					else
 					{
-						sbErrorMessage.AppendLine(Resources.MessageRequiredField.Replace("{0}", Resources.SaveAs.ToString()) + Resources.OutputLocationError);
+						sbErrorMessage.AppendLine(WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.SaveAs.ToString()) + WDE.Resources.OutputLocationError);
 					}
 				}
 				if (txtDocRefName.IsEmpty())
 				{
 					if (IsActive)
 					{
-						sbErrorMessage.AppendLine(Resources.MessageRequiredField.Replace("{0}", Resources.DocumentReferenceName.ToString()));
+						sbErrorMessage.AppendLine(WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.DocumentReferenceName.ToString()));
 					}
 					else
 					{
-						sbErrorMessage.AppendLine(Resources.MessageRequiredField.Replace("{0}", Resources.DocumentReferenceName.ToString()) + Resources.OutputLocationError);
+						sbErrorMessage.AppendLine(WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.DocumentReferenceName.ToString()) + WDE.Resources.OutputLocationError);
 					}
 				}
 				if (!txtDocRefName.IsEmpty())
@@ -626,15 +625,15 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
 					// The name is rejected if the process already has a field "WD_" + name for
 					// this activity, or if it equals the list item field name of the current list.
 					if (Functions.checkProcessFieldNameExists("WD_" + MainApplication.SelectSingleNode(XElement.Parse(txtDocRefName.GetXml()), "Expression/Text").Value, activityId)
-						|| MainApplication.SelectSingleNode(XElement.Parse(txtDocRefName.GetXml()), "Expression/Text").Value == Resources.ListItem.Replace("{0}", currentListName))
+						|| MainApplication.SelectSingleNode(XElement.Parse(txtDocRefName.GetXml()), "Expression/Text").Value == WDE.Resources.ListItem.Replace("{0}", currentListName))
 					{
 						if (IsActive)
 						{
-							sbErrorMessage.AppendLine(Resources.ContentFieldExists.ToString());
+							sbErrorMessage.AppendLine(WDE.Resources.ContentFieldExists.ToString());
 						}
 						else
 						{
-							sbErrorMessage.AppendLine(Resources.ContentFieldExists + Resources.OutputLocationError);
+							sbErrorMessage.AppendLine(WDE.Resources.ContentFieldExists + WDE.Resources.OutputLocationError);
 						}
 					}
 				}
@@ -787,16 +786,16 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
 				txtDocRefName.TypeOnly();
 				xdTemp = XDocument.Parse(MainApplication.MainApplicationControl.InputData);
 				xd = XDocument.Parse(activity.WizardEventXml);
-				SharePointBrowser.Heading = Resources.ConvertMultipleDocumentsPage1HelperText;
-				SharePointBrowser.HelperText = Resources.DocumentsHeading;
-				SharePointBrowser.SharePointSiteHeading = Resources.SharePointSiteUrl;
+				SharePointBrowser.Heading = WDE.Resources.ConvertMultipleDocumentsPage1HelperText;
+				SharePointBrowser.HelperText = WDE.Resources.DocumentsHeading;
+				SharePointBrowser.SharePointSiteHeading = WDE.Resources.SharePointSiteUrl;
 				SharePointBrowser.SharePointBrowserType = SourceCode.WebDesigner.DesignerPlugin.General.Controls.SharePointBrowser.BrowserType.OutputLocation;
 				SharePointBrowser.SavedLibrary = MainApplication.SelectSingleNode(xd.Root, "/Event/EventItemProperties/Property[Name='OutputLibraryName']/Value").Value.ToString();
 				SharePointBrowser.SavedSharePointSiteURL = MainApplication.SelectSingleNode(xd.Root, "/Event/EventItemProperties/Property[Name='OutputSharePointUrl']/Value").Value.ToString();
 				SharePointBrowser.SavedFolder = MainApplication.SelectSingleNode(xd.Root, "/Event/EventItemProperties/Property[Name='OutputFolder']/Value").Value.ToString();
 				SharePointBrowser.ExcludeDocSets = false;
-				lblSaveAs.Text = Resources.SaveAs;
-				lblDocRefName.Text = Resources.DocumentReferenceName;
+				lblSaveAs.Text = WDE.Resources.SaveAs;
+				lblDocRefName.Text = WDE.Resources.DocumentReferenceName;
 
 				DocRefTwisty.AssociatedControls.Add(lblDocRefName);
 				DocRefTwisty.AssociatedControls.Add(reqFieldDocRef);
@@ -832,8 +831,8 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
 				docincekeroo = new StringBuilder();
 				docincekeroo.Append(currentDocName);
 				docincekeroo.Append(" ");
-				docincekeroo.Append(Resources.Document);
-				string tempReferenceField = Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName);
+				docincekeroo.Append(WDE.Resources.Document);
+				string tempReferenceField = WDE.Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName);
 				general = new General();
 				// The reference field is enabled but has no stored name, so a default is proposed.
 				// If "WD_" + default already exists in the process, an incremented name is used
@@ -1004,14 +1003,14 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
 					String Refincrpk;
 					if (Functions.checkProcessFieldNameExists("WD_" + tempRefName, activityId))
 					{
-						Refincrpk = Functions.IncrementName("WD_" + Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName), "WD_" + Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName), activityId);
+						Refincrpk = Functions.IncrementName("WD_" + WDE.Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName), "WD_" + WDE.Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName), activityId);
 						txtDocRefName.SetValue(Refincrpk);
 					}
 					else
 					{
 						if (tempcurrentDocName == tempRefName)
 						{
-							Refincrpk = Functions.IncrementName("WD_" + Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName), "WD_" + Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName), activityId);
+							Refincrpk = Functions.IncrementName("WD_" + WDE.Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName), "WD_" + WDE.Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName), activityId);
 							txtDocRefName.SetValue(Refincrpk);
 						}
 						else
@@ -1087,8 +1086,8 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
 				StringBuilder docincekeroo = new StringBuilder();
 				docincekeroo.Append(DocumentLibraryName);
 				docincekeroo.Append(" ");
-				docincekeroo.Append(Resources.Document);
-				string tempReferenceField = Resources.SelectCurrentDocumentContentField.Replace("{0}", DocumentLibraryName);
+				docincekeroo.Append(WDE.Resources.Document);
+				string tempReferenceField = WDE.Resources.SelectCurrentDocumentContentField.Replace("{0}", DocumentLibraryName);
 				general = new General();
 				if (string.IsNullOrEmpty(referenceFieldName))
 				{

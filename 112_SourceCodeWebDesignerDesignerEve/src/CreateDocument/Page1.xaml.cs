@@ -16,7 +16,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
     using System.Windows.Input;
     using System.Windows.Media.Animation;
     using System.Xml.Linq;
-    using SourceCode.WebDesigner.Designer.Events.WDE.SilverlightServiceReference;
+    using SourceCode.WebDesigner.DesignerPlugin.General.Service;
     using Sourcecode.WebDesigner.Designer;
     using Sourcecode.WebDesigner.Designer.MVC;
     using SourceCode.WebDesigner.Designer.ObjectModel;
@@ -219,7 +219,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
         {
             get
             {
-                return Resources.WizardHeadingOutputLocation;
+                return WDE.Resources.WizardHeadingOutputLocation;
             }
         }
 
@@ -296,12 +296,12 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
             StringBuilder errorText = new StringBuilder();
 
             if (txtFileName.IsEmpty())
-                errorText.Append(Resources.MessageRequiredField.Replace("{0}", Resources.FileName) + Environment.NewLine);
+                errorText.Append(WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.FileName) + Environment.NewLine);
             if (cboContentType.SelectedItemData == null)
-                errorText.Append(Resources.MessageRequiredField.Replace("{0}", Resources.ContentTypeLabel.ToString()) + Environment.NewLine);
+                errorText.Append(WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.ContentTypeLabel.ToString()) + Environment.NewLine);
 
             if (txtDocRefName.IsEmpty())
-                errorText.Append(Resources.MessageRequiredField.Replace("{0}", Resources.DocumentReferenceName) + Environment.NewLine);
+                errorText.Append(WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.DocumentReferenceName) + Environment.NewLine);
 
             if (!txtDocRefName.IsEmpty())
             {
@@ -309,9 +309,9 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
                 var newRefFieldText = "WD_" + refFieldText;
                 // The prefixed name must not already be a process field for this activity, and the
                 // raw text must not equal the list-item label for the current list.
-                if (Functions.checkProcessFieldNameExists(newRefFieldText, activityId) || (refFieldText == Resources.ListItem.Replace("{0}", currentListName)))
+                if (Functions.checkProcessFieldNameExists(newRefFieldText, activityId) || (refFieldText == WDE.Resources.ListItem.Replace("{0}", currentListName)))
                 {
-                    errorText.Append(Resources.ContentFieldExists + Environment.NewLine);
+                    errorText.Append(WDE.Resources.ContentFieldExists + Environment.NewLine);
                 }
             }
 
@@ -319,29 +319,29 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
             string tmpFileName = txtFileName.GetText(true).Trim();
             if (tmpFileName.IndexOfAny(InvalidChars) > -1)
             {
-                errorText.Append(Resources.CreateFileInvalidCharsNameMessage.ToString().Replace("{FN}", tmpFileName) + Environment.NewLine);
+                errorText.Append(WDE.Resources.CreateFileInvalidCharsNameMessage.ToString().Replace("{FN}", tmpFileName) + Environment.NewLine);
             }
 
             string tmpRefDocumentContentType = txtDocRefName.GetText(true).Trim();
             if (tmpRefDocumentContentType.IndexOfAny(InvalidChars) > -1)
             {
-                errorText.Append(Resources.DocumentContentTypeInvalidChar.ToString().Replace("{0}", tmpRefDocumentContentType) + Environment.NewLine);
+                errorText.Append(WDE.Resources.DocumentContentTypeInvalidChar.ToString().Replace("{0}", tmpRefDocumentContentType) + Environment.NewLine);
             }
 
             // Rejects names such as ".doc", "report." or "a..b".
             if (tmpFileName.StartsWith(".") || tmpFileName.EndsWith(".") || tmpFileName.IndexOf("..") > -1)
             {
-                errorText.Append(Resources.CreateFileInvalidCharsNameMessage.ToString().Replace("{FN}", tmpFileName) + Environment.NewLine);
+                errorText.Append(WDE.Resources.CreateFileInvalidCharsNameMessage.ToString().Replace("{FN}", tmpFileName) + Environment.NewLine);
             }
 
             if (string.IsNullOrEmpty(SharePointBrowser.SharePointUrl))
             {
-                errorText.Append(Resources.SelectSharePointSite.ToString() + System.Environment.NewLine);
+                errorText.Append(WDE.Resources.SelectSharePointSite.ToString() + System.Environment.NewLine);
             }
 
             if (string.IsNullOrEmpty(SharePointBrowser.Library))
             {
-                errorText.Append(Resources.SelectSharePointLibrary.ToString() + System.Environment.NewLine);
+                errorText.Append(WDE.Resources.SelectSharePointLibrary.ToString() + System.Environment.NewLine);
             }
 
             // Every failed check adds one line, so the user sees all problems in a single message.
@@ -435,9 +435,9 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
                 xd = XDocument.Parse(activity.WizardEventXml);
 
 
-                SharePointBrowser.Heading = Resources.CreateDocumentPage1HelperText;
-                SharePointBrowser.HelperText = Resources.DocumentsHeading;
-                SharePointBrowser.SharePointSiteHeading = Resources.SitesHeading;
+                SharePointBrowser.Heading = WDE.Resources.CreateDocumentPage1HelperText;
+                SharePointBrowser.HelperText = WDE.Resources.DocumentsHeading;
+                SharePointBrowser.SharePointSiteHeading = WDE.Resources.SitesHeading;
                 SharePointBrowser.SharePointBrowserType = SharePointBrowser.BrowserType.DocumentContentOnly;
 
                 // The saved site, library and folder are handed to the browser before its
@@ -447,9 +447,9 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
                 SharePointBrowser.SavedFolder = (MainApplication.SelectSingleNode(xd.Root, "/Event/EventItemProperties/Property[Name='OutputFolder']/Value") as XElement).Value.ToString();
                 SharePointBrowser.ExcludeDocSets = false;
 
-                lblDocRefName.Text = Resources.DocumentReferenceName;
-                lblContentType.Text = Resources.ContentTypeLabel;
-                lblFileName.Text = Resources.FileName;
+                lblDocRefName.Text = WDE.Resources.DocumentReferenceName;
+                lblContentType.Text = WDE.Resources.ContentTypeLabel;
+                lblFileName.Text = WDE.Resources.FileName;
 
                 txtDocRefName.TypeOnly();
                 txtFileName.ExpressionType = "system.string";
@@ -558,7 +558,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
 
                     if (cboContentType.SelectedItemData != null && cboContentType.SelectedItemData != null)
                     {
-                        cboContentType.SelectedItemText = Resources.PleaseSelect;
+                        cboContentType.SelectedItemText = WDE.Resources.PleaseSelect;
                         cboContentType.SelectedItemData = null;
                     }
 
@@ -699,9 +699,9 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
                 StringBuilder defaultRefDocName = new StringBuilder();
                 defaultRefDocName.Append(SharePointBrowser.Library);
                 defaultRefDocName.Append(" ");
-                defaultRefDocName.Append(Resources.Document);
+                defaultRefDocName.Append(WDE.Resources.Document);
 
-                string contentFieldName = Resources.SelectCurrentDocumentContentField.Replace("{0}", SharePointBrowser.Library);
+                string contentFieldName = WDE.Resources.SelectCurrentDocumentContentField.Replace("{0}", SharePointBrowser.Library);
                 general = new General();
                 // A default reference name is proposed only when none has been saved for this
                 // event.

@@ -277,7 +277,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.UpdateDocumentContentContro
         /// </summary>
         public string PageTitle
         {
-            get { return Resources.WizardStepHeading; }
+            get { return WDE.Resources.WizardStepHeading; }
         }
         /// <summary>
         /// get heading of page content
@@ -367,7 +367,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.UpdateDocumentContentContro
                         {
                             if (TextTxt.IsEmpty())
                             {
-                                msgBuilder.Append(Resources.MessageRequiredField.Replace("{0}", Resources.Text.ToString()) + Environment.NewLine);
+                                msgBuilder.Append(WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.Text.ToString()) + Environment.NewLine);
                             }
                             break;
                         }
@@ -376,7 +376,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.UpdateDocumentContentContro
                         {
                             if (RefDocCbo.SelectedItemData == null)
                             {
-                                msgBuilder.Append(Resources.MessageRequiredField.Replace("{0}", Resources.ReferencedDocument.ToString()) + Environment.NewLine);
+                                msgBuilder.Append(WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.ReferencedDocument.ToString()) + Environment.NewLine);
                             }
                             break;
                         }
@@ -384,7 +384,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.UpdateDocumentContentContro
                         {
                             if (ListTxt.IsEmpty())
                             {
-                                msgBuilder.Append(Resources.MessageRequiredField.Replace("{0}", Resources.List.ToString()) + Environment.NewLine);
+                                msgBuilder.Append(WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.List.ToString()) + Environment.NewLine);
                             }
                             break;
                         }
@@ -392,7 +392,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.UpdateDocumentContentContro
                         {
                             if (TextTxt.IsEmpty())
                             {
-                                msgBuilder.Append(Resources.MessageRequiredField.Replace("{0}", Resources.Text.ToString()) + Environment.NewLine);
+                                msgBuilder.Append(WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.Text.ToString()) + Environment.NewLine);
                             }
                             break;
                         }
@@ -401,11 +401,11 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.UpdateDocumentContentContro
                 // can name it twice when the source is also a referenced document.
                 if (RefDocIntoCbo.SelectedItemData == null)
                 {
-                    msgBuilder.Append(Resources.MessageRequiredField.Replace("{0}", Resources.ReferencedDocument.ToString()) + Environment.NewLine);
+                    msgBuilder.Append(WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.ReferencedDocument.ToString()) + Environment.NewLine);
                 }
                 if (ContentControlNameTxt.IsEmpty())
                 {
-                    msgBuilder.Append(Resources.MessageRequiredField.Replace("{0}", Resources.ContentControlName.ToString()) + Environment.NewLine);
+                    msgBuilder.Append(WDE.Resources.MessageRequiredField.Replace("{0}", WDE.Resources.ContentControlName.ToString()) + Environment.NewLine);
                 }                      
                 if (msgBuilder.Length > 0)
                 {
@@ -533,14 +533,14 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.UpdateDocumentContentContro
                 TextTxt.ExpressionType = "system.string";
                 TextTxt.EnableExtendedStringDragDrop();
                 this.contextBrowser = "Wizards";
-                this.frameControl.Text = Resources.UpdateDocumentContentControlPage1HelperText;
-                this.FromText.Text = Resources.From;
-                this.TextRdb.Content = Resources.Text;
-                this.RefDocRdb.Content = Resources.ReferencedDocument;
-                this.ListRdb.Content = Resources.List;
-                this.IntoText.Text = Resources.Into;
-                this.RefDocIntoText.Text = Resources.ReferencedDocument;
-                this.ContentControlNameText.Text = Resources.ContentControlName;
+                this.frameControl.Text = WDE.Resources.UpdateDocumentContentControlPage1HelperText;
+                this.FromText.Text = WDE.Resources.From;
+                this.TextRdb.Content = WDE.Resources.Text;
+                this.RefDocRdb.Content = WDE.Resources.ReferencedDocument;
+                this.ListRdb.Content = WDE.Resources.List;
+                this.IntoText.Text = WDE.Resources.Into;
+                this.RefDocIntoText.Text = WDE.Resources.ReferencedDocument;
+                this.ContentControlNameText.Text = WDE.Resources.ContentControlName;
                 this.activityName = activity.DisplayName;
                 
                 inputXmlDoc = XDocument.Parse(MainApplicationControl.InputData);
@@ -548,16 +548,16 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.UpdateDocumentContentContro
                 // Single throws if the input data has no ContextType property, or has more than
                 // one.
                 contextType = inputXmlDoc.Root.Elements("Property").Elements().Where(tmp => tmp.Name == "Name" && tmp.Value == "ContextType").Single().Parent.Element("Value").Value;
-                fromText = MainApplication.MainApplication.SelectSingleNode(eventXmlDoc.Root, "/Event/EventItemProperties/Property[Name='SourceText']/Value").Value.ToString();              
-                outputContentControlName = MainApplication.MainApplication.SelectSingleNode(eventXmlDoc.Root, "/Event/EventItemProperties/Property[Name='OutputContentControlName']/Value").Value.ToString();
+                fromText = MainApplication.SelectSingleNode(eventXmlDoc.Root, "/Event/EventItemProperties/Property[Name='SourceText']/Value").Value.ToString();              
+                outputContentControlName = MainApplication.SelectSingleNode(eventXmlDoc.Root, "/Event/EventItemProperties/Property[Name='OutputContentControlName']/Value").Value.ToString();
 
-                sourceSelected = MainApplication.MainApplication.SelectSingleNode(eventXmlDoc.Root, "/Event/EventItemProperties/Property[Name='SourceLocationType']/Value").Value.ToString();
-                if (MainApplication.MainApplication.SelectSingleNode(eventXmlDoc.Root, "/Event/EventItemProperties/Property[Name='SourceItemReferenceField']/FieldName") != null)
+                sourceSelected = MainApplication.SelectSingleNode(eventXmlDoc.Root, "/Event/EventItemProperties/Property[Name='SourceLocationType']/Value").Value.ToString();
+                if (MainApplication.SelectSingleNode(eventXmlDoc.Root, "/Event/EventItemProperties/Property[Name='SourceItemReferenceField']/FieldName") != null)
                 {
-                    sourceItemReferenceFieldName = MainApplication.MainApplication.SelectSingleNode(eventXmlDoc.Root, "/Event/EventItemProperties/Property[Name='SourceItemReferenceField']/FieldName").Value.ToString();
+                    sourceItemReferenceFieldName = MainApplication.SelectSingleNode(eventXmlDoc.Root, "/Event/EventItemProperties/Property[Name='SourceItemReferenceField']/FieldName").Value.ToString();
                 }
-                outputReferenceFieldName = MainApplication.MainApplication.SelectSingleNode(eventXmlDoc.Root, "/Event/EventItemProperties/Property[Name='OutputItemReferenceField']/FieldName").Value.ToString();
-                string sourceList = MainApplication.MainApplication.SelectSingleNode(eventXmlDoc.Root, "/Event/EventItemProperties/Property[Name='SourceList']/Value").Value.ToString();
+                outputReferenceFieldName = MainApplication.SelectSingleNode(eventXmlDoc.Root, "/Event/EventItemProperties/Property[Name='OutputItemReferenceField']/FieldName").Value.ToString();
+                string sourceList = MainApplication.SelectSingleNode(eventXmlDoc.Root, "/Event/EventItemProperties/Property[Name='SourceList']/Value").Value.ToString();
                 
                 switch (sourceSelected)
                 {
@@ -616,7 +616,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.UpdateDocumentContentContro
                 if (String.Equals("document", contextType, StringComparison.OrdinalIgnoreCase))
                 {
                     currentDocName = inputXmlDoc.Root.Elements("Property").Elements().Where(tmp => tmp.Name == "Name" && tmp.Value == "ListName").Single().Parent.Element("Value").Value.Replace("{", "").Replace("}", "");
-                    eventWithXpath.Add("WFIProcessField", Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName));
+                    eventWithXpath.Add("WFIProcessField", WDE.Resources.SelectCurrentDocumentContentField.Replace("{0}", currentDocName));
                 }
                  
                 eventWithXpath = generalInstance.GetRelatedContentFields(activity.FromLines, XDocument.Parse(activity.WizardEventXml), activity.Level, eventWithXpath);
@@ -643,7 +643,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.UpdateDocumentContentContro
                             // Show a warning if we find duplicates...
                             if (!windowClosed)
                             {
-                                MainPage.ShowMessage(Resources.DuplicateStepNamesNotAllowed, false);
+                                MainPage.ShowMessage(WDE.Resources.DuplicateStepNamesNotAllowed, false);
                             }
                             _wizardContainer.InvokeCancel();
                             windowClosed = true;

@@ -14,7 +14,7 @@ using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 
 namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddDocumentReference
 {
-    public partial class Page1 : UserControl, IEventWizardControl, IDragDrop
+    public partial class Page1 : UserControl, IWizardControl, IEventWizardControl, IDragDrop
     {
         string currentSiteListId = string.Empty;
         private WizardContainer _wizardContainer = null;
@@ -50,7 +50,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddDocumentRefere
 
         public void OnDeactivated() { }
 
-        public string PageTitle { get { return Resources.WizardStepHeading; } }
+        public string PageTitle { get { return ReferenceItem.Resources.WizardStepHeading; } }
         public string PageHeading { get { return activityName; } }
         public double RequiredHeight { get { return 329; } }
         public double RequiredWidth { get { return 558; } }
@@ -76,7 +76,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddDocumentRefere
                 // saved settings loaded in Initialize.
                 if (string.IsNullOrEmpty(SharePointBrowser.Library))
                 {
-                    MainPage.ShowMessage(Resources.SelectListMessage.ToString(), false);
+                    MainPage.ShowMessage(ReferenceItem.Resources.SelectListMessage.ToString(), false);
                     return false;
                 }
                 return true;
@@ -152,9 +152,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddDocumentRefere
                 var _getListXMLNode = from _prop in _displayControlProperties.Root.Element("EventItemProperties").Elements()
                                       select _prop;
 
-                this.SharePointBrowser.Heading = Resources.GetSharePointDocumentPage1HelperText.ToString();
-                this.SharePointBrowser.HelperText = Resources.ListHeading.ToString();
-                this.SharePointBrowser.SharePointSiteHeading = Resources.CreateListItemReferenceHeading.ToString();
+                this.SharePointBrowser.Heading = ReferenceItem.Resources.GetSharePointDocumentPage1HelperText.ToString();
+                this.SharePointBrowser.HelperText = ReferenceItem.Resources.ListHeading.ToString();
+                this.SharePointBrowser.SharePointSiteHeading = ReferenceItem.Resources.CreateListItemReferenceHeading.ToString();
                 this.SharePointBrowser.SharePointBrowserType = SharePointBrowser.BrowserType.ListItem;
 
                 // Single throws unless exactly one property has each name, so a missing or
@@ -175,7 +175,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddDocumentRefere
                     currentListName = _inputDefinition.Root.Elements("Property").Elements().Single(_tmp => _tmp.Name == "Name" && _tmp.Value == "ListName").Parent.Element("Value").Value;
                 }
 
-                string _webServiceAddressUrl = _displayControlProperties.Root.SelectSingleNode("Event/EventPageDetails/WebServiceURL").Value.ToString();
+                string _webServiceAddressUrl = MainApplication.SelectSingleNode(_displayControlProperties.Root, "Event/EventPageDetails/WebServiceURL").Value.ToString();
                 // A relative address is prefixed with the application root; an address already
                 // starting with "http" in any case is not assigned to the browser here.
                 if (!_webServiceAddressUrl.ToLower().StartsWith("http"))

@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
 using SourceCode.WebDesigner.Designer.Events.ReferenceItem.SilverlightServiceReference;
+using SourceCode.WebDesigner.DesignerPlugin.General.Service;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 using SourceCode.WebDesigner.DesignerPlugin.General.Helpers;
 using Sourcecode.WebDesigner.Designer;

@@ -117,7 +117,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
 
         public string PageTitle
         {
-            get { return AddListItemReference.Resources.WizardStepHeading; }
+            get { return ReferenceItem.Resources.WizardStepHeading; }
         }
 
         public string PageHeading
@@ -184,7 +184,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
             {
                 if (String.IsNullOrEmpty(SharePointBrowser.List))
                 {
-                    Page.MainPage.ShowMessage(AddListItemReference.Resources.SelectListMessage, false);                    
+                    Page.MainPage.ShowMessage(ReferenceItem.Resources.SelectListMessage, false);                    
                     return false;
                 }
                 
@@ -258,9 +258,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
                 _activityProperties = from _prop in _wizardEventXml.Root.Element("EventItemProperties").Elements() select _prop;
                 #region 	
 
-                this.SharePointBrowser.Heading = AddListItemReference.Resources.GetSharePointListItemPage1HelperText;
-                this.SharePointBrowser.HelperText = AddListItemReference.Resources.ListHeading;
-                this.SharePointBrowser.SharePointSiteHeading = AddListItemReference.Resources.CreateListItemReferenceHeading;
+                this.SharePointBrowser.Heading = ReferenceItem.Resources.GetSharePointListItemPage1HelperText;
+                this.SharePointBrowser.HelperText = ReferenceItem.Resources.ListHeading;
+                this.SharePointBrowser.SharePointSiteHeading = ReferenceItem.Resources.CreateListItemReferenceHeading;
                 this.SharePointBrowser.SharePointBrowserType = SharePointBrowser.BrowserType.ListBrowser;
                 // Each saved property must appear exactly once in EventItemProperties, or Single
                 // throws and the browser is never initialized.

@@ -18,6 +18,7 @@ using SourceCode.WebDesigner.Designer.ObjectModel;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 using System.ServiceModel;
 using SourceCode.WebDesigner.Designer.Events.ReferenceItem.SilverlightServiceReference;
+using SourceCode.WebDesigner.DesignerPlugin.General.Service;
 
 namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemReference
 {
@@ -237,7 +238,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
                         // transport security.
                         BasicHttpBinding webServiceBinding = GetWebServiceBinding(endpoint.Uri.AbsoluteUri.ToLower().StartsWith("https") ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None);
 
-                        SourceCode.WebDesigner.Designer.Events.ReferenceItem.SilverlightServiceReference.SilverlightServiceSoapClient c = new SourceCode.WebDesigner.Designer.Events.ReferenceItem.SilverlightServiceReference.SilverlightServiceSoapClient(webServiceBinding, endpoint);
+                        SourceCode.WebDesigner.DesignerPlugin.General.Service.SilverlightServiceSoapClient c = new SourceCode.WebDesigner.DesignerPlugin.General.Service.SilverlightServiceSoapClient(webServiceBinding, endpoint);
 
                         // The server connection value is read once from the application input data
                         // and then cached in smoConnectionString for later requests.
@@ -271,15 +272,15 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
 
                     // If the default name for this list is already in use, or the list is
                     // unchanged, IncrementName derives a name that does not clash instead.
-                    if (SourceCode.WebDesigner.DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists("WD_" + Resources.ListItem.Replace("{0}", _page1.SharePointBrowser.List), this.activityId) || _page1.currentListName == _page1.SharePointBrowser.List)
+                    if (SourceCode.WebDesigner.DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists("WD_" + ReferenceItem.Resources.ListItem.Replace("{0}", _page1.SharePointBrowser.List), this.activityId) || _page1.currentListName == _page1.SharePointBrowser.List)
                     {
-                        string incrementName = SourceCode.WebDesigner.DesignerPlugin.General.Helpers.Functions.IncrementName("WD_" + Resources.ListItem.Replace("{0}", _page1.SharePointBrowser.List), ("WD_" + Resources.ListItem.Replace("{0}", _page1.currentListName)), this.activityId);
+                        string incrementName = SourceCode.WebDesigner.DesignerPlugin.General.Helpers.Functions.IncrementName("WD_" + ReferenceItem.Resources.ListItem.Replace("{0}", _page1.SharePointBrowser.List), ("WD_" + ReferenceItem.Resources.ListItem.Replace("{0}", _page1.currentListName)), this.activityId);
                         txtContentField.SetValue(incrementName);
                     }
                     else if (!_page1.ListSelectionChanged && valueBeforBack != "")
                         txtContentField.SetValue(this.valueBeforBack);
                     else
-                        txtContentField.SetValue(Resources.ListItem.Replace("{0}", _page1.SharePointBrowser.List));
+                        txtContentField.SetValue(ReferenceItem.Resources.ListItem.Replace("{0}", _page1.SharePointBrowser.List));
                 }
                 else if (!_page1.ListSelectionChanged && valueBeforBack != "")
                     txtContentField.SetValue(this.valueBeforBack);
@@ -314,7 +315,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
         {
             get
             {
-                return Resources.WizardStepHeading;
+                return ReferenceItem.Resources.WizardStepHeading;
             }
         }
 
@@ -474,12 +475,12 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
             {
                 // Content Field
                 if (txtContentField.IsEmpty())
-                    ErrList.Append(Resources.MessageRequiredField.Replace("{0}", Resources.CreateListItemReferenceContentField) + Environment.NewLine);
+                    ErrList.Append(ReferenceItem.Resources.MessageRequiredField.Replace("{0}", ReferenceItem.Resources.CreateListItemReferenceContentField) + Environment.NewLine);
 
                 if (!txtContentField.IsEmpty())
                 {
-                    if (SourceCode.WebDesigner.DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists("WD_" + MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value, this.activityId) || MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value == Resources.ListItem.Replace("{0}", _page1.currentListName))
-                        ErrList.Append(Resources.ContentFieldExists + Environment.NewLine);
+                    if (SourceCode.WebDesigner.DesignerPlugin.General.Helpers.Functions.checkProcessFieldNameExists("WD_" + MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value, this.activityId) || MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value == ReferenceItem.Resources.ListItem.Replace("{0}", _page1.currentListName))
+                        ErrList.Append(ReferenceItem.Resources.ContentFieldExists + Environment.NewLine);
                 }
 
                 // Check for error in the metadata fields on the right hand side.
@@ -488,13 +489,13 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
                     ErrList.Append(errMsg.ToString() + Environment.NewLine);
 
                 if (cboContentType.SelectedItemData == null)
-                    ErrList.Append(Resources.SelectContentTypeMessage.ToString() + Environment.NewLine);
+                    ErrList.Append(ReferenceItem.Resources.SelectContentTypeMessage.ToString() + Environment.NewLine);
 
                 string contentType = SourceCode.WebDesigner.Designer.ObjectModel.MVCBaseObject.GetInvalidChars(ValidationTypes.Process, txtContentField.GetText());
 
                 if (!string.IsNullOrEmpty(contentType))
                 {
-                    ErrList.Append(Resources.CreateListItemReferencePage2ContentTypeInvalidChar.Replace("{0}", contentType));
+                    ErrList.Append(ReferenceItem.Resources.CreateListItemReferencePage2ContentTypeInvalidChar.Replace("{0}", contentType));
                 }
 
                 // The filter element is taken from the live propertyList and emptied of its
@@ -652,7 +653,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
                 if (_elRoot.Elements("Property").Count() == 0)
                 {
                     if (!windowClosed)
-                        MainPage.ShowMessage(Resources.CreateListItemReferenceSelectFilter, false);
+                        MainPage.ShowMessage(ReferenceItem.Resources.CreateListItemReferenceSelectFilter, false);
                     return false;
                 }
 
@@ -765,14 +766,14 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
                 this._activity = activity;
                 wizardEventName = activity.WizardEventName;
                 activityId = activity.Name;
-                lblContentField.Text = Resources.CreateListItemReferenceContentField;
-                frameControl.Text = Resources.CreateListItemReferencePage2Heading;
-                lblContentField.Text = Resources.CreateListItemReferenceContentField;
-                lblContentType.Text = Resources.ContentType;
+                lblContentField.Text = ReferenceItem.Resources.CreateListItemReferenceContentField;
+                frameControl.Text = ReferenceItem.Resources.CreateListItemReferencePage2Heading;
+                lblContentField.Text = ReferenceItem.Resources.CreateListItemReferenceContentField;
+                lblContentType.Text = ReferenceItem.Resources.ContentType;
 
-                rdbAll.Content = Resources.ReturnAll;
-                rdbOnlyFirst.Content = Resources.ReturnOnlyFirst;
-                ObjectListBoxMetaData.ActionHeader = Resources.Filter;
+                rdbAll.Content = ReferenceItem.Resources.ReturnAll;
+                rdbOnlyFirst.Content = ReferenceItem.Resources.ReturnOnlyFirst;
+                ObjectListBoxMetaData.ActionHeader = ReferenceItem.Resources.Filter;
 
                 // Expression
                 txtContentField.EnableSimpleExpressions();
@@ -846,7 +847,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
 
                             if (this.cboContentType.SelectedItemData != null || this.cboContentType.SelectedItemData != null)
                             {
-                                this.cboContentType.SelectedItemText = Resources.PleaseSelect;
+                                this.cboContentType.SelectedItemText = ReferenceItem.Resources.PleaseSelect;
                                 this.cboContentType.SelectedItemData = null;
                             }
                         }
@@ -859,9 +860,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
 
                         // "All" is added first with empty data, so the combo box always holds one
                         // entry more than the number of returned content types.
-                        cboContentType.AddItem(Resources.All, string.Empty);
+                        cboContentType.AddItem(ReferenceItem.Resources.All, string.Empty);
                         cboContentType.SelectedItemData = string.Empty;
-                        cboContentType.SelectedItemText = Resources.All;
+                        cboContentType.SelectedItemText = ReferenceItem.Resources.All;
 
                         bool itemFound = false;
                         foreach (XElement node in docFields.Root.Elements())
@@ -975,7 +976,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
 
                 endpoint = new EndpointAddress(_page1.SharePointBrowser.WebServiceAddressUrl);
                 webServiceBinding = GetWebServiceBinding(endpoint.Uri.AbsoluteUri.ToLower().StartsWith("https") ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None);
-                SourceCode.WebDesigner.Designer.Events.ReferenceItem.SilverlightServiceReference.SilverlightServiceSoapClient c = new SourceCode.WebDesigner.Designer.Events.ReferenceItem.SilverlightServiceReference.SilverlightServiceSoapClient(webServiceBinding, endpoint);
+                SourceCode.WebDesigner.DesignerPlugin.General.Service.SilverlightServiceSoapClient c = new SourceCode.WebDesigner.DesignerPlugin.General.Service.SilverlightServiceSoapClient(webServiceBinding, endpoint);
 
 
                 if (string.IsNullOrEmpty(smoConnectionString))

@@ -4,6 +4,7 @@ using System.Linq;
 using SourceCode.Install.Common.Classes;
 using SourceCode.Install.SQL;
 using SourceCode.Install.Windows;
+using DBQuery = SourceCode.Install.Common.Classes.DBQuery;
 
 namespace SourceCode.SetupManager.Files
 {

@@ -1,4 +1,5 @@
 using SourceCode.Configuration.Checklist.Presentation;
+using SourceCode.Configuration.Checklist.View;
 using System;
 using System.Drawing;
 using System.Text.RegularExpressions;

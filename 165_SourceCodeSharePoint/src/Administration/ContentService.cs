@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
-using Microsoft.BusinessData.MetadataModel;
-using Microsoft.BusinessData.Runtime;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint;
-using Microsoft.Office.Server.Administration;
 using SourceCode.SharePoint.Utilities;
 
 namespace SourceCode.SharePoint.Administration

@@ -6,8 +6,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using SourceCode.SharePoint.Utilities;
 using System.Xml;
-using Microsoft.Office.Server;
-using Microsoft.Office.Server.UserProfiles;
 using System.Threading;
 using System.Data;
 

@@ -6,7 +6,6 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.BusinessData.SharedService;
 
 using Microsoft.BusinessData.MetadataModel;
-using Microsoft.BusinessData.Infrastructure.SecureStore;
 
 namespace SourceCode.SharePoint.Data
 {

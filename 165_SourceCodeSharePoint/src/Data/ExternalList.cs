@@ -4,7 +4,6 @@ using System.Reflection;
 
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.BusinessData.Runtime;
 
 using Microsoft.BusinessData.MetadataModel;
 using Microsoft.BusinessData.MetadataModel.Collections;

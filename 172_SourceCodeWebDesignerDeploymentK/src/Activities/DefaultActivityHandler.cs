@@ -452,7 +452,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
             // the succeeding rules.
             switch (modelClientEventConfiguration.actionStatementRuleType)
             {
-                case RuleTemplateTypes.FirstResponse:
+                case RuleTemplateTypes.firstResponse:
                     modelText = VotingHandler.BuildFirstResponsePart(_controller, modelClientEventConfiguration.actions, modelOutcomes);
                     break;
 
@@ -578,7 +578,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
                 // Update the shape view for this event data.
                 switch (modelClientEventConfiguration.actionStatementRuleType)
                 {
-                    case RuleTemplateTypes.FirstResponse:
+                    case RuleTemplateTypes.firstResponse:
                         shapeClientEventItem.ShapeVotingRuleItem.VotingRuleTemplateType = VotingRuleTemplateType.FirstResponse;
                         break;
 

@@ -2,7 +2,6 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Model;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
 using SourceCode.Framework;
-using SourceCode.WebDesigner.Deployment.K2Process.GlobalServices;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredRules;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields;
 using SourceCode.Workflow.Authoring;

@@ -25,6 +25,8 @@ using ConfiguredSimpleExpression = SourceCode.WebDesigner.Framework.ObjectModel.
 using ConfiguredStatement = SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredRules.ConfiguredStatement;
 using Expression = SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields.Expression;
 using SimpleRuleExpression = SourceCode.Workflow.Design.SimpleRules.Expression;
+using LogicalOperator = SourceCode.Workflow.Design.SimpleRules.LogicalOperator;
+using SourceCode.Framework;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
 {
@@ -319,17 +321,17 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
                     {
                         case LeftOperandTypeEnum.None:
                             simpleRuleExpression = BuildResponsesExpression(ListOperator.Any, ComparisonOperator.LessThan, new K2Field(new ValueTypePart(0)));
-                            BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.Of, LeftOperandType.None);
+                            BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.of, LeftOperandType.none);
                             break;
                         case LeftOperandTypeEnum.NumberOfRecipients:
                             // The count comes from the user's configured value instead of a fixed
                             // number.
                             simpleRuleExpression = BuildResponsesExpression(ListOperator.Count, ComparisonOperator.Equals, CreateAuthoringModel<K2Field>(modelExpression.leftOperandValue));
-                            BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.Of, LeftOperandType.NumberOfRecipients); 
+                            BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.of, LeftOperandType.numberOfRecipients); 
                             break;
                         case LeftOperandTypeEnum.All:
                             simpleRuleExpression = BuildResponsesExpression(ListOperator.Any, ComparisonOperator.Equals, new K2Field(new ValueTypePart(0)));
-                            BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.Of, LeftOperandType.All); 
+                            BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.of, LeftOperandType.all); 
                             break;
                         default:
 		                    // Operands that are valid enum names but apply only to this-response
@@ -342,15 +344,15 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
                     {
                         case LeftOperandTypeEnum.None:
                             simpleRuleExpression = BuildResponsesExpression(ListOperator.Any, ComparisonOperator.Equals, new K2Field(new ValueTypePart(0)));
-                			BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.DidNotRespond, LeftOperandType.None);
+                			BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.DidNotRespond, LeftOperandType.none);
                             break;
                         case LeftOperandTypeEnum.NumberOfRecipients:
                             simpleRuleExpression = BuildResponsesExpression(ListOperator.Count, ComparisonOperator.LessThan, CreateAuthoringModel<K2Field>(modelExpression.leftOperandValue));
-                			BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.DidNotRespond, LeftOperandType.NumberOfRecipients);
+                			BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.DidNotRespond, LeftOperandType.numberOfRecipients);
                             break;
                         case LeftOperandTypeEnum.All:
                             simpleRuleExpression = BuildResponsesExpression(ListOperator.Count, ComparisonOperator.LessThan, new K2Field(new ValueTypePart(1)));
-                			BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.DidNotRespond, LeftOperandType.All);
+                			BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.DidNotRespond, LeftOperandType.all);
                             break;
                         default:
 		                    throw new Exception(string.Format(Resources.VotingCustom_LeftOperandTypeError, modelExpression.leftOperandType));
@@ -381,7 +383,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
                     // the action title. Both must be non-blank or BuildMultipleResponseExpression
                     // throws.
                     simpleRuleExpression = BuildMultipleResponseExpression(ListOperator.Any, modelExpression.logicalOperator, new K2Field(new ValueTypePart(0)), modelExpression.taskActionTitle);
-                    BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.ThisResponse, LogicalOperatorType.ThisResponse, LeftOperandType.EveryResponse);
+                    BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.ThisResponse, LogicalOperatorType.ThisResponse, LeftOperandType.everyResponse);
                     break;
                 case LeftOperandTypeEnum.NumberOfResponses:
                     // This must run before the next line, which reads specialOperator. After the
@@ -391,12 +393,12 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
                     // greaterThanEqual, uses Count.
                     ListOperator listOperator = modelExpression.specialOperator.ToUpperInvariant() == @"LESSTHANEQUAL" ? ListOperator.All : ListOperator.Count;
                     simpleRuleExpression = BuildMultipleResponseExpression(listOperator, modelExpression.logicalOperator, CreateAuthoringModel<K2Field>(modelExpression.leftOperandValue), modelExpression.taskActionTitle);
-                    BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.ThisResponse, LogicalOperatorType.ThisResponse, LeftOperandType.NumberOfResponses);
+                    BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.ThisResponse, LogicalOperatorType.ThisResponse, LeftOperandType.numberOfResponses);
                     break;
                 case LeftOperandTypeEnum.NoResponse:
                     // Uses the First list operator with a fixed count of 0.
                     simpleRuleExpression = BuildMultipleResponseExpression(ListOperator.First, modelExpression.logicalOperator, new K2Field(new ValueTypePart(0)), modelExpression.taskActionTitle);
-                    BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.ThisResponse, LogicalOperatorType.ThisResponse, LeftOperandType.NoResponse);
+                    BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.ThisResponse, LogicalOperatorType.ThisResponse, LeftOperandType.noResponse);
                     break;
                 default:
 		            throw new Exception(string.Format(Resources.VotingCustom_LeftOperandTypeError, modelExpression.leftOperandType));

@@ -56,14 +56,14 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.DataFields
 
    DataField authoringModel = new SourceCode.Workflow.Authoring.DataField();
 
-   // Every scope other than Process, including unrecognised values, is deployed as Instance.
-   if (modelItem.scope == DataFieldScope.Process)
+   // Every scope other than Process, including unrecognised values, is deployed as Activity.
+   if (modelItem.scope == DataFieldScope.process)
    {
     authoringModel.Scope = FieldScope.Process;
    }
    else
    {
-    authoringModel.Scope = FieldScope.Instance;
+    authoringModel.Scope = FieldScope.Activity;
    }
 
    authoringModel.Description = modelItem.description;
@@ -278,7 +278,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.DataFields
    // Other scopes are left at the model's default scope.
    if (dataField.Scope == FieldScope.Process)
    {
-    modelDataField.scope = DataFieldScope.Process;
+    modelDataField.scope = DataFieldScope.process;
    }
 
    #region Set Type and Value for dataField ModelObject

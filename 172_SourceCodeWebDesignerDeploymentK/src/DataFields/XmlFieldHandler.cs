@@ -51,10 +51,10 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.DataFields
    if (modelItem == null)
     throw new ArgumentNullException("modelItem");
 
-   // Scope is always Instance here, whatever scope the model item holds.
+   // Scope is always Activity here, whatever scope the model item holds.
    SourceCode.Workflow.Authoring.XmlField xmlField = new SourceCode.Workflow.Authoring.XmlField
    {
-    Scope = FieldScope.Instance
+    Scope = FieldScope.Activity
    };
    xmlField.Description = modelItem.description;
    xmlField.Name = modelItem.title;

@@ -10,6 +10,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.EventPlatform
  using SourceCode.Workflow.Design.EventPlatform;
  using ClientModelComponent = WebDesigner.Framework.ObjectModel.Core.Model.Component;
  using EventPlatformSubscription = WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.EventPlatform.Subscription;
+ using FieldType = SourceCode.Workflow.Design.EventPlatform.FieldType;
 
  /// <summary>
  /// Converts an event platform configuration between the designer model and the authoring shapes
@@ -98,7 +99,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.EventPlatform
      }
     };
     shapeSubscription.Version = modelSubscription.version;
-    shapeSubscription.State = modelSubscription.state;
+    shapeSubscription.State = (SourceCode.Workflow.Design.EventPlatform.State)modelSubscription.state;
     shapeSubscription.InternalId = modelSubscription.internalId;
 
     ShapeSubscription subscription = shapeSubscription;
@@ -190,7 +191,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.EventPlatform
       creatorSystem = shapeSubscription.CreatorSystem,
       creatorObjectIdentifier = shapeSubscription.CreatorObjectIdentifier,
       version = shapeSubscription.Version,
-      state = shapeSubscription.State,
+      state = (SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.EventPlatform.State)shapeSubscription.State,
       mapping = mapping
      };
      subscription.internalId = shapeSubscription.InternalId;

@@ -94,7 +94,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Processes
 				process.Priority = (int)modelProcess.configuration.processPriority;
 
 				// Decisions
-				if (modelProcess.configuration.startRule != null && modelProcess.configuration.decisionOptionTypeStartRule == DecisionOptionTypeStartRule.Advanced)
+				if (modelProcess.configuration.startRule != null && modelProcess.configuration.decisionOptionTypeStartRule == DecisionOptionTypeStartRule.conditionalStart)
 				{
 					var startRule = new SourceCode.Workflow.Design.Shapes.Rules.ConditionalProcessStartRule();
 					var conditionField = new SourceCode.Workflow.Authoring.K2Field();
@@ -362,7 +362,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Processes
 				// Loading any start rule marks the decision option as Advanced, which mirrors the
 				// condition used in Deploy.
 				configuration.startRule = CreateModelObject<ConfiguredStartRule>(process.StartRule, ShapesView, ProcessView);
-				configuration.decisionOptionTypeStartRule = DecisionOptionTypeStartRule.Advanced;
+				configuration.decisionOptionTypeStartRule = DecisionOptionTypeStartRule.conditionalStart;
 			}
 
 			// Asign to configuration

@@ -16,6 +16,7 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Core.ExternalReferenceDefinit
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Model;
 using SourceCode.WebDesigner.ServerProvider;
 using En = SourceCode.Workflow.Design.EnvironmentSettings;
+using Model = SourceCode.WebDesigner.Framework.ObjectModel.Core.Model;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.Processes
 {

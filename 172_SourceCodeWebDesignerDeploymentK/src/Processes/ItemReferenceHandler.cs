@@ -20,6 +20,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
+using SmartObjectField = SourceCode.WebDesigner.Framework.ObjectModel.Core.ExternalReferenceDefinitions.SmartObjectField;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.Processes
 {
@@ -140,7 +141,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Processes
                         var rawXML = String.Empty;
 
                         // Call the base controller to get the reference
-                        var controlValueCollection = controller.ResolveReference<VariantDictionaryCollection<string, ControlValueCollection>>(controlReference, false);
+                        var controlValueCollection = controller.ResolveReference<VariantDictionaryCollection<string, ControlValueCollection>>(controlReference);
                                                 if (controlValueCollection != null)
                         {
                             ControlValueCollection valueControl = null;
@@ -177,7 +178,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Processes
 
                             // Quick references are stored on the canvas only for SmartObject
                             // references. Load reads them back only for that type.
-                            if (modelItemReference.type == ItemReferenceItemTypes.SmartObject)
+                            if (modelItemReference.type == ItemReferenceItemTypes.SmartObjectItem)
                             {
                                 shapeItemReferenceData.QuickReferenceCollection.Add(new ShapeItemString("smartObjectReference", modelItemReference.smartObjectReference));
                                 shapeItemReferenceData.QuickReferenceCollection.Add(new ShapeItemString("methodReference", modelItemReference.methodReference));
@@ -235,11 +236,11 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Processes
                     // on it rather than its presence.
                     itemReferenceElement.Add(items);
 
-                    if (modelItemReference.type == ItemReferenceItemTypes.SmartObject)
+                    if (modelItemReference.type == ItemReferenceItemTypes.SmartObjectItem)
                     {
                         CreateXMLReferenceTypeSmartObjectItemReference(itemReferenceElement, controller, modelItemReference);
                     }
-                    else if (modelItemReference.type == ItemReferenceItemTypes.Static)
+                    else if (modelItemReference.type == ItemReferenceItemTypes.StaticItem)
                     {
                         CreateXMLReferenceTypeStaticReference(itemReferenceElement, controller, modelItemReference);
                     }
@@ -632,7 +633,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Processes
                         // Method, smart object and definition references exist only on the canvas,
                         // not in the XML. Without matching shape data, a loaded SmartObject
                         // reference has none of them.
-                        if (modelItemReference.type == ItemReferenceItemTypes.SmartObject && this.MappedViewItem != null)
+                        if (modelItemReference.type == ItemReferenceItemTypes.SmartObjectItem && this.MappedViewItem != null)
                         {
                             SourceCode.Workflow.Design.ShapeViewItem targetViewItem = this.MappedViewItem as SourceCode.Workflow.Design.ShapeViewItem;
                             if (targetViewItem != null && targetViewItem.ShapeItemReferenceDataCollection != null && targetViewItem.ShapeItemReferenceDataCollection.Count > 0)

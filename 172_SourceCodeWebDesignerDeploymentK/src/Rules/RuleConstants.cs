@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SourceCode.WebDesigner.Deployment.K2Process;
 using SourceCode.Workflow.Design;
-using Lists = SourceCode.Workflow.Functions.Design.Lists;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
 {

@@ -4,13 +4,12 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using DataEvent.Design;
+
 using SourceCode.Framework;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.Shapes;
 using SourceCode.Workflow.Functions.Design;
-using SourceCode.Workflow.SmartWizards.Design;
 using SourceCode.WebDesigner.Deployment.K2Process.Activities.Destinations;
 using SourceCode.WebDesigner.Deployment.K2Process.Activities.Outcomes;
 using SourceCode.WebDesigner.Deployment.K2Process.Processes;
@@ -18,7 +17,6 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredRules;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Entities;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Interfaces;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Model;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredRules;
@@ -28,6 +26,7 @@ using SourceCode.WebDesigner.Framework.ObjectModel.workflow.ConfiguredRules;
 using ComparisonExpression = SourceCode.Workflow.Design.SimpleRules.ComparisonExpression;
 using ComparisonOperator = SourceCode.Workflow.Design.SimpleRules.ComparisonOperator;
 using ValueExpression = SourceCode.Workflow.Design.SimpleRules.ValueExpression;
+using ConditionalProcessStartRule = SourceCode.Workflow.Design.Shapes.Rules.ConditionalProcessStartRule;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
 {
@@ -248,10 +247,10 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             K2Field thenStatement = this.HandleStatements(modelConfiguredStatement.thenStatements.FirstOrDefault());
             K2Field elseStatement = this.HandleStatements(modelConfiguredStatement.elseStatements.FirstOrDefault());
 
-            ConditionalFieldPart conditionalFieldPart = this.Factory.CreateConditionalFieldPart(ifExpressionConditionHolder, thenStatement, elseStatement);
+            ConditionalFieldPart conditionalFieldPart = Factory.CreateConditionalFieldPart(ifExpressionConditionHolder, thenStatement, elseStatement);
             // The view item ties the authoring part back to the model internalId, which
             // BuildIfThenElseStatement reads when the rule is loaded again.
-            Extensions.AddShapeViewItem(this.ShapesView, "DestinationIfThenElseStatement", conditionalFieldPart, modelConfiguredStatement.internalId);
+            K2Process.Extensions.AddShapeViewItem(this.ShapesView, "DestinationIfThenElseStatement", conditionalFieldPart, modelConfiguredStatement.internalId);
             return conditionalFieldPart;
         }
 
@@ -273,8 +272,8 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             K2Field thenStatement = this.HandleStatements(modelConfiguredStatement.thenStatements.FirstOrDefault());
             K2Field elseStatement = this.HandleStatements(modelConfiguredStatement.elseStatements.FirstOrDefault());
 
-            ConditionalFieldPart conditionalFieldPart = this.Factory.CreateConditionalFieldPart(ifExpressionConditionHolder, thenStatement, elseStatement);
-            Extensions.AddShapeViewItem(this.ShapesView, "IfThenElseStatement", conditionalFieldPart, modelConfiguredStatement.internalId);
+            ConditionalFieldPart conditionalFieldPart = Factory.CreateConditionalFieldPart(ifExpressionConditionHolder, thenStatement, elseStatement);
+            K2Process.Extensions.AddShapeViewItem(this.ShapesView, "IfThenElseStatement", conditionalFieldPart, modelConfiguredStatement.internalId);
 
             return conditionalFieldPart;
         }
@@ -302,9 +301,9 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             // string for UpdateTypes.
             UpdateTypes(leftExpressionField, rightExpressionField, modelSimpleExpression.leftExpression.value.smartFields[0].componentId == 10004);
 
-            ComparisonExpression beforeRulesExpression = this.Factory.CreateComparisonExpression(new ValueExpression(leftExpressionField), logicalOperator, new ValueExpression(rightExpressionField));
+            ComparisonExpression beforeRulesExpression = Factory.CreateComparisonExpression(new ValueExpression(leftExpressionField), logicalOperator, new ValueExpression(rightExpressionField));
 
-            Extensions.AddShapeViewItem(this.ShapesView, "SimpleExpression", beforeRulesExpression, modelSimpleExpression.internalId);
+            K2Process.Extensions.AddShapeViewItem(this.ShapesView, "SimpleExpression", beforeRulesExpression, modelSimpleExpression.internalId);
 
             return beforeRulesExpression;
         }
@@ -375,9 +374,9 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             // ************ defaulting the operator to equals for now ************
             ValueExpression comparisonBooleanValue = new ValueExpression("True");
 
-            ComparisonExpression newComparisonExpression = this.Factory.CreateComparisonExpression(inlineFunctionExpression, operatorReference, comparisonBooleanValue);
+            ComparisonExpression newComparisonExpression = Factory.CreateComparisonExpression(inlineFunctionExpression, operatorReference, comparisonBooleanValue);
 
-            Extensions.AddShapeViewItem(this.ShapesView, "TaskExpression", newComparisonExpression, expression.internalId);
+            K2Process.Extensions.AddShapeViewItem(this.ShapesView, "TaskExpression", newComparisonExpression, expression.internalId);
 
             return newComparisonExpression;
         }
@@ -468,16 +467,16 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             System.Collections.Generic.List<FunctionInput> listOfinputs = new System.Collections.Generic.List<FunctionInput>();
 
             // Values function input
-            FunctionInput valuesParameter = this.Factory.CreateFunctionInput(ValuesParameter, functionReturnAndSourceType, values.WrapInK2Field(false));
+            FunctionInput valuesParameter = Factory.CreateFunctionInput(ValuesParameter, functionReturnAndSourceType, values.WrapInK2Field(false));
             listOfinputs.Add(valuesParameter);
 
             // Expected When Empty function input
-            FunctionInput expectedWhenEmpty = this.Factory.CreateFunctionInput("Expected When Empty", Type.GetType("System.Boolean"), new ValueTypePart(false).WrapInK2Field(false));
+            FunctionInput expectedWhenEmpty = Factory.CreateFunctionInput("Expected When Empty", Type.GetType("System.Boolean"), new ValueTypePart(false).WrapInK2Field(false));
             listOfinputs.Add(expectedWhenEmpty);
 
             // The display name, assembly path and method name together identify the function, and
             // the path must stay in step with LastMethodPath.
-            FunctionFieldPart listLastItemInlineFunction = this.Factory.CreateFunctionFieldPart("Last Item(Values,Expected When Empty)", "SourceCode.Workflow.Functions.Lists, SourceCode.Workflow.Functions, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d", LastMethodName, functionReturnAndSourceType, functionReturnAndSourceType, listOfinputs);
+            FunctionFieldPart listLastItemInlineFunction = Factory.CreateFunctionFieldPart("Last Item(Values,Expected When Empty)", "SourceCode.Workflow.Functions.Lists, SourceCode.Workflow.Functions, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d", LastMethodName, functionReturnAndSourceType, functionReturnAndSourceType, listOfinputs);
 
             return listLastItemInlineFunction;
         }
@@ -509,14 +508,14 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             List<FunctionInput> functionInputs = new List<FunctionInput>();
 
             // Values function input
-            FunctionInput valuesParameter = this.Factory.CreateFunctionInput(ValuesParameter, functionReturnType, values.WrapInK2Field(false));
+            FunctionInput valuesParameter = Factory.CreateFunctionInput(ValuesParameter, functionReturnType, values.WrapInK2Field(false));
             functionInputs.Add(valuesParameter);
 
             // ValueToLocate function input
-            FunctionInput locateParameter = this.Factory.CreateFunctionInput("Value To Locate", functionReturnType, valueToLocate.WrapInK2Field(false));
+            FunctionInput locateParameter = Factory.CreateFunctionInput("Value To Locate", functionReturnType, valueToLocate.WrapInK2Field(false));
             functionInputs.Add(locateParameter);
 
-            FunctionFieldPart listContainsInlineFunction = this.Factory.CreateFunctionFieldPart("Contains(Values,Value To Locate)", ListContainsPath, ListContainsName, functionReturnType, functionReturnType, functionInputs);
+            FunctionFieldPart listContainsInlineFunction = Factory.CreateFunctionFieldPart("Contains(Values,Value To Locate)", ListContainsPath, ListContainsName, functionReturnType, functionReturnType, functionInputs);
 
             return listContainsInlineFunction;
         }
@@ -571,7 +570,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
 
                 // Only group operators register their view item here. The other branches register
                 // inside their own handlers.
-                Extensions.AddShapeViewItem(this.ShapesView, "GroupOperator", newGroupOperatorExpression, expression.internalId);
+                K2Process.Extensions.AddShapeViewItem(this.ShapesView, "GroupOperator", newGroupOperatorExpression, expression.internalId);
 
                 return newGroupOperatorExpression;
             }
@@ -610,7 +609,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             K2Field nestedGroup = new K2Field();
             nestedGroup.Parts.Add(nestedGroupExpression);
 
-            Extensions.AddShapeViewItem(this.ShapesView, "simpleRuleK2Field", nestedGroup, groupExpression.internalId);
+            K2Process.Extensions.AddShapeViewItem(this.ShapesView, "simpleRuleK2Field", nestedGroup, groupExpression.internalId);
 
             return new ValueExpression(nestedGroup);
         }
@@ -644,7 +643,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             }
 
             K2Field ifExpressionHolder = new K2Field();
-            Extensions.AddShapeViewItem(this.ShapesView, "IfExpressions", ifExpressionHolder, ifExpression.internalId);
+            K2Process.Extensions.AddShapeViewItem(this.ShapesView, "IfExpressions", ifExpressionHolder, ifExpression.internalId);
 
             // Only a complex logical group fills the holder. Any other expression type yields an
             // empty K2Field that is still registered in the view.
@@ -717,7 +716,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
 
                         if (ShapesView != null)
                         {
-                            ShapeViewItem viewData = Extensions.AddShapeViewItem(this.ShapesView, "OutcomeRuleValueTypePart", valueTypePart, modelConfiguredOutcomeStatement.internalId);
+                            ShapeViewItem viewData = K2Process.Extensions.AddShapeViewItem(this.ShapesView, "OutcomeRuleValueTypePart", valueTypePart, modelConfiguredOutcomeStatement.internalId);
 
                             if (viewData != null)
                             {
@@ -791,7 +790,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             switch (modelLogicalOperator.ToUpperInvariant())
             {
                 case "EQUALS":
-                    return SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Equals;
+                    return SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Equal;
 
                 case "NOTEQUAL":
                     return SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.NotEqual;
@@ -800,13 +799,13 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
                     return SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.LessThan;
 
                 case "LESSTHANEQUAL":
-                    return SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.LessThanEqual;
+                    return SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.LessThanOrEqual;
 
                 case "GREATERTHAN":
                     return SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.GreaterThan;
 
                 case "GREATERTHANEQUAL":
-                    return SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.GreaterThanEqual;
+                    return SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.GreaterThanOrEqual;
 
                 case "STARTSWITH":
                     return SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.StartsWith;
@@ -818,7 +817,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
                     return SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Contains;
                 // Unknown operator names are treated as Equals and raise no error.
                 default:
-                    return SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Equals;
+                    return SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Equal;
             }
         }
 
@@ -831,17 +830,17 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
         {
             switch (comparisonOperator)
             {
-                case SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Equals:
+                case SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Equal:
                     return "equals";
                 case SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.NotEqual:
                     return "notEqual";
                 case SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.LessThan:
                     return "lessThan";
-                case SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.LessThanEqual:
+                case SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.LessThanOrEqual:
                     return "lessThanEqual";
                 case SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.GreaterThan:
                     return "greaterThan";
-                case SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.GreaterThanEqual:
+                case SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.GreaterThanOrEqual:
                     return "greaterThanEqual";
                 case SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.StartsWith:
                     return "startsWith";
@@ -861,14 +860,14 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
         /// <returns>String representation of the comparison operator.</returns>
         internal string ConvertListOperator(SourceCode.Workflow.Design.SimpleRules.ListOperator listOperator)
         {
-            // List operators are stored as inclusive comparisons: MoreThan becomes
-            // "greaterThanEqual" and LessThan becomes "lessThanEqual". Anything else becomes
+            // List operators are stored as inclusive comparisons: AtLeast becomes
+            // "greaterThanEqual" and AtMost becomes "lessThanEqual". Anything else becomes
             // "equals".
             switch (listOperator)
             {
-                case SourceCode.Workflow.Design.SimpleRules.ListOperator.MoreThan:
+                case SourceCode.Workflow.Design.SimpleRules.ListOperator.AtLeast:
                     return "greaterThanEqual";
-                case SourceCode.Workflow.Design.SimpleRules.ListOperator.LessThan:
+                case SourceCode.Workflow.Design.SimpleRules.ListOperator.AtMost:
                     return "lessThanEqual";
                 default:
                     return "equals";
@@ -1203,7 +1202,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
 
             ConfiguredSimpleExpression modelSimpleExpression = new ConfiguredSimpleExpression()
             {
-                logicalOperator = this.ConvertComparisonOperator(SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Equals),
+                logicalOperator = this.ConvertComparisonOperator(SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Equal),
                 directive = SimpleExpressionDirective,
                 internalId = 1
             };
@@ -1397,7 +1396,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
         internal bool AddDecisionRuleExpressionFromExpressionLevelPair(SourceCode.Workflow.Design.SimpleRules.Expression leftOrRightExpression, ConfiguredComplexLogicalGroupExpression modelComplexLogicalGroupExpression)
         {
             // Defaults to Equals when no operator is given.
-            return this.AddDecisionRuleExpressionFromExpressionLevelPair(leftOrRightExpression, modelComplexLogicalGroupExpression, SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Equals);
+            return this.AddDecisionRuleExpressionFromExpressionLevelPair(leftOrRightExpression, modelComplexLogicalGroupExpression, SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Equal);
         }
 
         /// <summary>
@@ -1645,7 +1644,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
                     if (shapeCustomRuleItem != null)
                     {
                         VotingExpressionType expressionType = shapeCustomRuleItem.VotingExpressionType;
-                        if (expressionType == VotingExpressionType.VotingResult)
+                        if (expressionType == VotingExpressionType.Responses)
                         {
                             // Any voting type other than VotingResult is loaded as a this-response
                             // expression.
@@ -1852,7 +1851,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
         [SuppressMessage("Microsoft.Reliability",
             "CA2000:Dispose objects before losing scope",
             Justification = "There are not any disposable objects")]
-        internal ConfiguredTaskExpression BuildModelConfiguredTaskExpressionForDecisionStep(FunctionFieldPart conditionFunctionFieldPart, SourceCode.Workflow.Design.SimpleRules.ComparisonOperator operatorExpression = SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Equals)
+        internal ConfiguredTaskExpression BuildModelConfiguredTaskExpressionForDecisionStep(FunctionFieldPart conditionFunctionFieldPart, SourceCode.Workflow.Design.SimpleRules.ComparisonOperator operatorExpression = SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Equal)
         {
             if (conditionFunctionFieldPart == null)
             {
@@ -1928,7 +1927,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
         /// <param name="operatorReference">The operator reference.</param>
         /// <returns>A configured task expression.</returns>
         [SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "2", Justification = "Is not null or empty")]
-        internal ConfiguredTaskExpression BuildModelConfiguredTaskExpression(string outcomeReference, string activityReference, int internalId, SourceCode.Workflow.Design.SimpleRules.ComparisonOperator operatorReference = SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Equals)
+        internal ConfiguredTaskExpression BuildModelConfiguredTaskExpression(string outcomeReference, string activityReference, int internalId, SourceCode.Workflow.Design.SimpleRules.ComparisonOperator operatorReference = SourceCode.Workflow.Design.SimpleRules.ComparisonOperator.Equal)
         {
             if (string.IsNullOrWhiteSpace(outcomeReference))
             {

@@ -107,7 +107,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
 			// The rule is loaded for every persistable object, and a conditional field always
 			// returns Bool.
 			modelObject.rule = new Rules.RuleHandler(Controller, ShapesView, ProcessView).Load<ConfiguredConditionalRule>(persistableObject);
-			modelObject.returnType = ConfiguredSmartFieldTypes.Bool;
+			modelObject.returnType = ConfiguredSmartFieldTypes.yesNo;
 
 			return modelObject;
 		}

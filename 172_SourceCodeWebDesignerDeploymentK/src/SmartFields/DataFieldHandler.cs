@@ -96,7 +96,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
         /// </summary>
         internal string GetScope(DataFieldScope dataFieldScope)
         {
-            if (dataFieldScope == DataFieldScope.Destination)
+            if (dataFieldScope == DataFieldScope.destination)
             {
                 return "Destination";
             }

@@ -61,7 +61,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
             // part as a date.
             var valueTypePart = new ValueTypePart(modelItem.dateTime)
             {
-                ValueType = ConfiguredSmartFieldTypesConverter.ToDotNetType(ConfiguredSmartFieldTypes.DateTime)
+                ValueType = ConfiguredSmartFieldTypesConverter.ToDotNetType(ConfiguredSmartFieldTypes.dateTime)
             };
 
             return valueTypePart;

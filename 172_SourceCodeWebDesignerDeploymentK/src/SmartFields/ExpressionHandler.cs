@@ -208,7 +208,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
             ConfiguredSmartFieldTypes modelConfiguredType = global::SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields.ConfiguredSmartFieldTypesConverter.FromDotNetType(fieldpart.ValueType);
 
             // Special handling for DateTime.
-            if (modelConfiguredType == ConfiguredSmartFieldTypes.DateTime)
+            if (modelConfiguredType == ConfiguredSmartFieldTypes.dateTime)
             {
                 // Fixed dates are stored as plain value parts, so DateTime values are tried as
                 // date fields first; a null result falls through to the generic model object.

@@ -4,7 +4,6 @@ using SourceCode.Workflow.Design;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields;
-using SourceCode.WebDesigner.ServiceBasedHandlers;
 using System;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields

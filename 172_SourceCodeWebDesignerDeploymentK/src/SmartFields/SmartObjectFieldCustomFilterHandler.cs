@@ -145,7 +145,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
         /// Builds the design filter in the same order as the designer expressions, so that group
         /// operators stay between the values they join.
         /// </summary>
-        private SourceCode.Workflow.Design.Filters.MethodFilter CreateSmartObjectFilter(Collections.VariantListCollection<ConfiguredRules.ConfiguredExpression> expressions)
+        private SourceCode.Workflow.Design.Filters.MethodFilter CreateSmartObjectFilter(SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections.VariantListCollection<ConfiguredRules.ConfiguredExpression> expressions)
         {
             var filter = new SourceCode.Workflow.Design.Filters.MethodFilter();
 
@@ -221,9 +221,9 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
         /// with an internal id, and every value item must have a "property" entry, or the lookup
         /// fails.
         /// </summary>
-        private Collections.VariantListCollection<ConfiguredRules.ConfiguredExpression> LoadFilters(SourceCode.Workflow.Design.SmartObjectFieldPart fieldPart)
+        private SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections.VariantListCollection<ConfiguredRules.ConfiguredExpression> LoadFilters(SourceCode.Workflow.Design.SmartObjectFieldPart fieldPart)
         {
-            Collections.VariantListCollection<ConfiguredRules.ConfiguredExpression> expressions = new Collections.VariantListCollection<ConfiguredRules.ConfiguredExpression>();
+            SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections.VariantListCollection<ConfiguredRules.ConfiguredExpression> expressions = new SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections.VariantListCollection<ConfiguredRules.ConfiguredExpression>();
 
             // When Filter is null the foreach throws, because the ?. only guards the property
             // access and not the enumeration.
@@ -349,12 +349,12 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
         }
 
         /// <summary>
-        /// A null or unparseable option gives All, because TryParse sets option to default on
-        /// failure and All is then returned only if it is that default.
+        /// A null or unparseable option gives None (all items), because TryParse sets option to default on
+        /// failure and None is then returned only if it is that default.
         /// </summary>
         private static SourceCode.Workflow.Design.SingleItemOption ConvertModelFilterOption(SmartObjectListOptions options)
         {
-            var option = SourceCode.Workflow.Design.SingleItemOption.All;
+            var option = SourceCode.Workflow.Design.SingleItemOption.None;
 
             if (options?.filterOption == null)
                 return option;
@@ -368,7 +368,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
         {
             // The enum name is lowercased, so for example Index becomes "index".
             var value = option.ToString().ToLowerInvariant();
-            if (option == SourceCode.Workflow.Design.SingleItemOption.All)
+            if (option == SourceCode.Workflow.Design.SingleItemOption.None)
                 value = "all";
 
             return value;
@@ -383,7 +383,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
         /// </summary>
         private static SourceCode.Workflow.Design.Filters.FilterOperation ConvertModelOperatorToFilterOperator(string modelOperator)
         {
-            var op = SourceCode.Workflow.Design.Filters.FilterOperation.Equal;
+            var op = SourceCode.Workflow.Design.Filters.FilterOperation.Equals;
 
             if (string.IsNullOrEmpty(modelOperator))
                 return op;
@@ -393,11 +393,11 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
                 switch (modelOperator.ToLowerInvariant())
                 {
                     case "equal":
-                        op = SourceCode.Workflow.Design.Filters.FilterOperation.Equal;
+                        op = SourceCode.Workflow.Design.Filters.FilterOperation.Equals;
                         break;
 
                     case "notequal":
-                        op = SourceCode.Workflow.Design.Filters.FilterOperation.NotEqual;
+                        op = SourceCode.Workflow.Design.Filters.FilterOperation.NotEquals;
                         break;
                 }
             }
@@ -407,11 +407,11 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
 
         private static string ConvertFilterOperatorToModelOperator(SourceCode.Workflow.Design.Filters.FilterOperation filterOperator)
         {
-            // "equals" is replaced on every path, so an Equal filter is saved as "equal", which
+            // "equals" is replaced on every path, so an Equals filter is saved as "equals", which
             // ConvertModelOperatorToFilterOperator accepts.
             var op = "equals";
 
-            if (filterOperator == SourceCode.Workflow.Design.Filters.FilterOperation.NotEqual)
+            if (filterOperator == SourceCode.Workflow.Design.Filters.FilterOperation.NotEquals)
             {
                 op = "notequal";
             }

@@ -10,7 +10,6 @@ using System.Xml.XPath;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.ObjectModel;
-using SourceCode.WebDesigner.DesignerPlugin.Forms.ObjectModel.FormPlugin;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.Service;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers;

@@ -10,7 +10,6 @@ using System.Xml.Linq;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using System.Xml.XPath;
-using Sourcecode.WebDesigner.Designer.ObjectModel.Route;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.ObjectModel;
 using Action = SourceCode.WebDesigner.DesignerPlugin.Forms.ObjectModel.Action;
 

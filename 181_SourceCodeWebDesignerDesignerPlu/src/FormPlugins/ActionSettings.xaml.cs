@@ -18,7 +18,6 @@ using SourceCode.WebDesigner.DesignerPlugin.Forms.Service;
 using System.Windows.Controls.Primitives;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers;
-using SourceCode.WebDesigner.DesignerPlugin.Forms.Data;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.Forms.FormPlugins
 {

@@ -5,12 +5,10 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Xml.Linq;
 using System.Windows.Browser;
-using System.Net.Browser;
 using System.Xml.XPath;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers;
 using SourceCode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.Login;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.ServiceModel;
@@ -21,6 +19,7 @@ using System.ServiceModel.Channels;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
 {
+    using General = SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers.General;
     public partial class BrowseFormsControl : UserControl, IWizardControl
     {
         /// <summary>

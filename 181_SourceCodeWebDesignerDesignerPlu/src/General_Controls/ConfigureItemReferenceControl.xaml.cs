@@ -13,6 +13,7 @@ using System.Linq;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
 {
+    using General = SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers.General;
     public partial class ConfigureItemReferenceControl : UserControl, IWizardControl
     {
         /// <summary>

@@ -14,13 +14,13 @@ using static Sourcecode.WebDesigner.Designer.MainApplication;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 using Sourcecode.WebDesigner.Designer.MVC;
-using SourceCode.WebDesigner.Designer.ObjectModel.LayoutManagement;
 using System.Diagnostics;
 using static Sourcecode.WebDesigner.Designer.Page;
 using System.Windows.Controls.Primitives;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
 {
+    using CommonButtonIcons = Sourcecode.WebDesigner.Designer.CommonButtonIcons;
     public partial class DatafieldsControl : UserControl, IDragDrop
     {
         protected XElement _datafieldsElement;

@@ -82,7 +82,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
         public DetailTreeViewItemControl AddItem(string heading, object data, string smartobject, string imageName)
         {
             DetailTreeViewItemControl item = null;
-            item = new DetailTreeViewItemControl(heading, data, smartobject, new ServerWizardIcon(imageName, ServerWizardIconSizes.Size16x16), this);
+            item = new DetailTreeViewItemControl(heading, data, smartobject, new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), this);
             _items.Add(item);
             ItemsStack.Children.Add(item);
             return item;

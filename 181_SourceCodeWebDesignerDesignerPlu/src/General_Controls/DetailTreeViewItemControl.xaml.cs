@@ -12,7 +12,6 @@ using Sourcecode.WebDesigner.Designer.CommonButtonIcons;
 using Sourcecode.WebDesigner.Designer.WizardIcons;
 using System.Windows.Browser;
 using System.Windows.Media;
-using SourceCode.WebDesigner.DesignerPlugin.General.ObjectManipulation;
 using SourceCode.WebDesigner.DesignerPlugin.General.Expressions;
 
 
@@ -144,7 +143,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                 {
                     // The collapsed icon passed to the constructor only acts as a flag here; the
                     // fixed closed-folder image is shown in its place.
-                    Icon.Content = new ServerWizardIcon("FolderClosed16flat.png", ServerWizardIconSizes.Size16x16);
+                    Icon.Content = new ServerWizardIcon("FolderClosed16flat.png", ServerWizardIconSizes.s16);
                 }
             }
         }
@@ -175,7 +174,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                         currentItem.ItemsStack.Visibility = System.Windows.Visibility.Visible;
                         if (currentItem._collapsedIcon != null)
                         {
-                            currentItem.Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.Size16x16);
+                            currentItem.Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.s16);
                         }
                     }
                 }
@@ -191,7 +190,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                 ItemsStack.Visibility = System.Windows.Visibility.Visible;
                 if (_collapsedIcon != null)
                 {                    
-                    Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.Size16x16);
+                    Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.s16);
                 }
             }
         }
@@ -205,7 +204,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                 ItemsStack.Visibility = System.Windows.Visibility.Visible;
                 if (_collapsedIcon != null)
                 {
-                    Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.Size16x16);
+                    Icon.Content = new ServerWizardIcon("FolderOpen16flat.png", ServerWizardIconSizes.s16);
                 }
             }
         }
@@ -214,7 +213,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
         {
             // Children share the root tree control, so selection and drag-and-drop all go through
             // one DetailTreeViewControl.
-            DetailTreeViewItemControl item = new DetailTreeViewItemControl(heading, data, smartobject,new ServerWizardIcon(imageName, ServerWizardIconSizes.Size16x16), _parent, new ServerWizardIcon(collapsedImageName, ServerWizardIconSizes.Size16x16));
+            DetailTreeViewItemControl item = new DetailTreeViewItemControl(heading, data, smartobject,new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), _parent, new ServerWizardIcon(collapsedImageName, ServerWizardIconSizes.s16));
             item._parentItem = this;
             _items.Add(item);
             ItemsStack.Children.Add(item);
@@ -226,7 +225,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
 
         public DetailTreeViewItemControl AddItem(string heading, object data, string smartobject, string imageName)
         {
-            DetailTreeViewItemControl item = new DetailTreeViewItemControl(heading, data, smartobject, new ServerWizardIcon(imageName, ServerWizardIconSizes.Size16x16), _parent);
+            DetailTreeViewItemControl item = new DetailTreeViewItemControl(heading, data, smartobject, new ServerWizardIcon(imageName, ServerWizardIconSizes.s16), _parent);
             item._parentItem = this;
             _items.Add(item);
             ItemsStack.Children.Add(item);
@@ -515,8 +514,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
             // marks the event handled.
             if (SelectionRectangle.Visibility == Visibility.Visible)
             {
-                Designer.RightClickControl r = new Designer.RightClickControl();
-                Designer.Page.MainPage.ShowPopup(r, null, false, e.Location);
+                Sourcecode.WebDesigner.Designer.RightClickControl r = new Sourcecode.WebDesigner.Designer.RightClickControl();
+                Sourcecode.WebDesigner.Designer.Page.MainPage.ShowPopup(r, null, false, e.Location);
                 e.Handled = true;
             }        
         }

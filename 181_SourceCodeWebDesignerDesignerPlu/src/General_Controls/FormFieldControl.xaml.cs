@@ -21,6 +21,7 @@ using Sourcecode.WebDesigner.Designer.DragDrop;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
 {
+    using General = SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers.General;
     public partial class FormFieldControl : UserControl, IDragDrop, IDisposable
     {
         XElement _elLoadForm;

@@ -686,7 +686,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                 {
                     bool isActivityCondition = false;
 
-                    if (ExecutingContext == SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins.RuleContext.Client)
+                    if (ExecutingContext == RuleContext.Client)
                     {
                         XElement foundElement = ((XElement)elHandler.Element("Actions")).Elements().FirstOrDefault(x => x.Attribute("LoadProcessAction") != null);
 
@@ -695,7 +695,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                             isActivityCondition = true;
                         }
                     }
-                    else if (ExecutingContext == SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins.RuleContext.ActionSettings)
+                    else if (ExecutingContext == RuleContext.ActionSettings)
                     {
                         XElement foundElement = ((XElement)elHandler.Element("Actions")).Elements().FirstOrDefault(x => x.Attribute("SubmitProcessAction") != null);
 
@@ -704,7 +704,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                             isActivityCondition = true;
                         }
                     }
-                    else if (ExecutingContext == SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins.RuleContext.StartSettings)
+                    else if (ExecutingContext == RuleContext.Process)
                     {
                         XElement foundElement = ((XElement)elHandler.Element("Actions")).Elements().FirstOrDefault(x => x.Attribute("StartWorkflow") != null);
 
@@ -751,7 +751,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                     // Which action attribute marks the workflow action depends on
                     // ExecutingContext: StartWorkflow for StartSettings, LoadProcessAction for
                     // Client, SubmitProcessAction for ActionSettings.
-                    if ((ExecutingContext == SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins.RuleContext.StartSettings && AttrExistTrue(startWorkflowAttribute) == true) || (ExecutingContext == SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins.RuleContext.Client && AttrExistTrue(loadProcessAttribute) == true) || (ExecutingContext == SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins.RuleContext.ActionSettings && AttrExistTrue(submitActionAttribute) == true))
+                    if ((ExecutingContext == RuleContext.Process && AttrExistTrue(startWorkflowAttribute) == true) || (ExecutingContext == RuleContext.Client && AttrExistTrue(loadProcessAttribute) == true) || (ExecutingContext == RuleContext.ActionSettings && AttrExistTrue(submitActionAttribute) == true))
                     {
                         actionItemControl = new RuleItemControl(element.Element("DisplayName").Value, _activitySystemName, _activityDisplayName, this, true, bool.Parse(element.Attribute("enabled").Value), element.Attribute("id").Value, "action", elHandler.Attribute("id").Value, RuleItemControl.Type.StartProcessAction);
                         actionItemControl.IsSelected = true;
@@ -776,17 +776,17 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                             actionExists = true;
                         }
 
-                        if (ExecutingContext == SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins.RuleContext.Client && AttrExistTrue(loadProcessAttribute) == true)
+                        if (ExecutingContext == RuleContext.Client && AttrExistTrue(loadProcessAttribute) == true)
                         {
                             actionItemControl.MethodType = RuleItemControl.ActionMethodType.LoadProcessAction;
                             actionItemControl.IsWorkflowAction = true;
                         }
-                        else if (ExecutingContext == SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins.RuleContext.ActionSettings && AttrExistTrue(submitActionAttribute) == true)
+                        else if (ExecutingContext == RuleContext.ActionSettings && AttrExistTrue(submitActionAttribute) == true)
                         {
                             actionItemControl.MethodType = RuleItemControl.ActionMethodType.SubmitProcessAction;
                             actionItemControl.IsWorkflowAction = true;
                         }
-                        else if (ExecutingContext == SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins.RuleContext.StartSettings && AttrExistTrue(startWorkflowAttribute) == true)
+                        else if (ExecutingContext == RuleContext.Process && AttrExistTrue(startWorkflowAttribute) == true)
                         {
                             actionItemControl.MethodType = RuleItemControl.ActionMethodType.StartWorkflow;
                             actionItemControl.IsWorkflowAction = true;

@@ -8,9 +8,7 @@ using Sourcecode.WebDesigner.Designer.CommonButtonIcons;
 using Sourcecode.WebDesigner.Designer.Loaders;
 using Sourcecode.WebDesigner.Designer.MVC;
 using Sourcecode.WebDesigner.Designer.WizardIcons;
-using SourceCode.WebDesigner.ObjectModel;
 using System.Xml.Linq;
-using SourceCode.WebDesigner.ObjectModel.DataObjects;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
 {

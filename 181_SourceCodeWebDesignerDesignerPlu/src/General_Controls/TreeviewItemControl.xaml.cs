@@ -6,12 +6,9 @@ using System.Windows.Media.Animation;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.CommonButtonIcons;
 using Sourcecode.WebDesigner.Designer.MVC;
-using Sourcecode.WebDesigner.Designer.PreviewControls;
 using Sourcecode.WebDesigner.Designer.WizardIcons;
-using SourceCode.WebDesigner.ObjectModel;
 using System.Collections.Generic;
 using System.Xml.Linq;
-using SourceCode.WebDesigner.ObjectModel.DataObjects;
 using Sourcecode.WebDesigner.Designer.Loaders;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
@@ -84,11 +81,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
             // collapsed.
             if (!string.IsNullOrEmpty(collapseIconName))
             {
-                 wizardIcon = new ServerWizardIcon(collapseIconName, ServerWizardIconSizes.Small);
+                 wizardIcon = new ServerWizardIcon(collapseIconName, ServerWizardIconSizes.s16);
             }
             else
             {
-                wizardIcon = new ServerWizardIcon(_openIconName, ServerWizardIconSizes.Small);
+                wizardIcon = new ServerWizardIcon(_openIconName, ServerWizardIconSizes.s16);
             }
 
             wizardIcon.HorizontalContentAlignment = HorizontalAlignment.Stretch;
@@ -131,7 +128,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
 
                     if (!string.IsNullOrEmpty(_collapsedIconName))
                     {
-                        Icon.Content = new ServerWizardIcon(_collapsedIconName, ServerWizardIconSizes.Small);
+                        Icon.Content = new ServerWizardIcon(_collapsedIconName, ServerWizardIconSizes.s16);
                     }
                 }
         }
@@ -156,7 +153,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                     parent.ItemsStack.Visibility = Visibility.Visible;
                     if(!string.IsNullOrEmpty(parent._collapsedIconName))
                     {
-                    parent.Icon.Content = new ServerWizardIcon(parent._openIconName, ServerWizardIconSizes.Small);}
+                    parent.Icon.Content = new ServerWizardIcon(parent._openIconName, ServerWizardIconSizes.s16);}
                 }
 
             }
@@ -170,7 +167,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                 _isExpanded = true;
                 ItemsStack.Visibility = Visibility.Visible;
                 if(!string.IsNullOrEmpty(_collapsedIconName)){
-                    Icon.Content = new ServerWizardIcon(_openIconName, ServerWizardIconSizes.Small);}
+                    Icon.Content = new ServerWizardIcon(_openIconName, ServerWizardIconSizes.s16);}
 
             }
         }
@@ -187,7 +184,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                 ItemsStack.Visibility = Visibility.Visible;
                 if (!string.IsNullOrEmpty(_collapsedIconName))
                 {
-                    Icon.Content = new ServerWizardIcon(_openIconName, ServerWizardIconSizes.Small);
+                    Icon.Content = new ServerWizardIcon(_openIconName, ServerWizardIconSizes.s16);
                 }
 
             }

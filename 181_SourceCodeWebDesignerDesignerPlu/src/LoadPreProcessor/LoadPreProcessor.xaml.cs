@@ -17,6 +17,7 @@ using System.Xml.XPath;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.Forms.LoadPreProcessor
 {
+    using General = SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers.General;
     public partial class LoadPreProcessor : PluginControlBase
     {
         #region Private class members
@@ -673,7 +674,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.LoadPreProcessor
                 else
                 {
                     XElement elResults = XElement.Parse(e.Result);
-                    string[] errors = General.GetValidationErrors(elResults);
+                    string[] errors = General.GetValidationErrors(elResults).ToArray();
                     foreach (string error in errors)
                     {
                         AddMessage(error, true);

@@ -13,7 +13,6 @@ using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.Windows.Controls.Primitives;
 using System.Xml.XPath;
 using SourceCode.WebDesigner.Designer;
-using SourceCode.WebDesigner.Designer.MVC;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer.MVC;
 using SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers;
@@ -24,6 +23,7 @@ using SourceCode.WebDesigner.DesignerPlugin.Forms.Service;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins
 {
+    using General = SourceCode.WebDesigner.DesignerPlugin.Forms.Helpers.General;
     public partial class Page3 : UserControl, IPluginHideOnFirstRun, IExtendedPlugin, IPlugin, IDisposable, IChanges
     {
         #region Fields

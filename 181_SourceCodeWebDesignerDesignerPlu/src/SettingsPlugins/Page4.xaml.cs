@@ -259,7 +259,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins
                 {
                     switch (change.Type)
                     {
-                        case ChangeType.AddState:
+                        case ChangeType.CreateState:
                             sbInformation.Append(String.Format(SourceCode.WebDesigner.DesignerPlugin.Forms.Resources.Summary_State_Create, change.ExtraData));
                             sbInformation.Append(Environment.NewLine);
                             sbInformation.Append(Environment.NewLine);

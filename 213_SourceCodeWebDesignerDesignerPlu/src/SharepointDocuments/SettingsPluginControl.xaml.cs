@@ -10,7 +10,6 @@ using System.Xml.Linq;
 using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.DragDrop;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
-using Sourcecode.WebDesigner.Designer.MultiLingualString;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 using System.Diagnostics;
 using Sourcecode.WebDesigner.Designer.CommonButtonIcons;

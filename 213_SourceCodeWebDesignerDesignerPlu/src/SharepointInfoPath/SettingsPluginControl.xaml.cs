@@ -13,6 +13,7 @@ using SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
 using System.Text;
 using System.ServiceModel;
+using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.SharepointInfoPath
 {

@@ -13,6 +13,7 @@ using Sourcecode.WebDesigner.Designer.Loaders;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
 using Sourcecode.WebDesigner.Designer;
 using static Sourcecode.WebDesigner.Designer.Page;
+using SourceCode.WebDesigner.DesignerPlugin.General.Controls;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.SharepointInfoPath
 {

@@ -282,7 +282,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharepointInfoPath
                 // of 3.
                 CompareValue.Padding = new Thickness(20, CompareValue.Padding.Top, CompareValue.Padding.Right, CompareValue.Padding.Bottom);
                 EditCompareValuePlugin.Visibility = Visibility.Visible;
-                UserControl icon = new ServerWizardIcon(_selectedItem.ImageName, ServerWizardIconSizes.Normal);
+                UserControl icon = new ServerWizardIcon(_selectedItem.ImageName, ServerWizardIconSizes.s16);
                 icon.Width = icon.Height = 16;
                 EditCompareValuePlugin.Content = icon;
             }

@@ -17,6 +17,15 @@ namespace SourceCode.Workflow.Common.Authentication
         }
 
         /// <summary>
+        /// Adds the process's own Windows credentials for the site to the given cache (a new cache
+        /// when none is given).
+        /// </summary>
+        public CredentialCache GetCredentials(CredentialCache currentCredentials, string siteUrl)
+        {
+            return AddCredentials(currentCredentials ?? new CredentialCache(), siteUrl, CredentialCache.DefaultNetworkCredentials);
+        }
+
+        /// <summary>
         /// The given account's credentials for the site; a DOMAIN\user name is split at the
         /// backslash.
         /// </summary>
@@ -28,8 +37,16 @@ namespace SourceCode.Workflow.Common.Authentication
 
         private static CredentialCache GetCredentials(string siteUrl, NetworkCredential credential)
         {
+            return AddCredentials(new CredentialCache(), siteUrl, credential);
+        }
+
+        private static CredentialCache AddCredentials(CredentialCache cache, string siteUrl, NetworkCredential credential)
+        {
             var uri = new Uri(siteUrl);
-            var cache = new CredentialCache();
+            if (cache.GetCredential(uri, "Negotiate") != null)
+            {
+                return cache;
+            }
             cache.Add(uri, "Negotiate", credential);
             cache.Add(uri, "NTLM", credential);
             return cache;

@@ -197,10 +197,10 @@ namespace SourceCode.Workflow.Common.Validation
             int workflowServerPort = -1;
             SplitServerName(serverName, out workflowServerAddress, out workflowServerPort);
 
-            SmartObjects oSmartObjects = null;
+            HostedServers.SmartObjects oSmartObjects = null;
             try
             {
-                oSmartObjects = new SmartObjects(workflowServerAddress, workflowServerPort);
+                oSmartObjects = new HostedServers.SmartObjects(workflowServerAddress, workflowServerPort);
 
                 // A false result is turned into an exception, so this method either returns true
                 // or throws.

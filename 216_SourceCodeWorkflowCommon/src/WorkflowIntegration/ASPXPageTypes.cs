@@ -6,6 +6,11 @@ namespace SourceCode.Workflow.Common.WorkflowIntegration
     public enum ASPXPageTypes
     {
         ASCX,
-        ASPX
+        ASPX,
+        /// <summary>
+        /// The SharePoint default page, or a K2 generated form.
+        /// </summary>
+        DefaultPage,
+        K2Form
     }
 }

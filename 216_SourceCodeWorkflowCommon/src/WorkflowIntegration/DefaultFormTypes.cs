@@ -9,6 +9,10 @@ namespace SourceCode.Workflow.Common.WorkflowIntegration
         None,
         Basic,
         Simple,
-        Advanced
+        Advanced,
+        /// <summary>
+        /// No default form chosen yet.
+        /// </summary>
+        NotSet
     }
 }

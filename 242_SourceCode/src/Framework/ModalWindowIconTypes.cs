@@ -34,6 +34,8 @@ namespace SourceCode.Framework
 
         Info = Information,
 
-        Exclamation = Warning
+        Exclamation = Warning,
+
+        Success = Information
     }
 }

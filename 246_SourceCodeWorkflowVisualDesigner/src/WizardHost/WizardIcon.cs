@@ -122,7 +122,7 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
                 case K2ImageType.None:
                     gdImg = GetBlankIcon();
                     break;
-                case K2ImageType.Bitmap:
+                case K2ImageType.Icon:
                     {
                         gdImg = new Grid();
                         Image img = new Image();
@@ -130,8 +130,7 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
                         gdImg.Children.Add(img);
                     }
                     break;
-                case K2ImageType.Xamldrawing:
-                case K2ImageType.Xamlcanvas:
+                case K2ImageType.XamlBytes:
                     {
                         gdImg = new Grid();
                         FrameworkElement el = KPREditorsContainer.GetXAMLObject(_wizard.Definition.Image.XamlBytes);

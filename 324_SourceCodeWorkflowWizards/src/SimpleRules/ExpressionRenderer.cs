@@ -154,7 +154,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
                                 case FieldListOption.All:
                                     opts = "All of ";
                                     break;
-                                case FieldListOption.AllSlots:
+                                case FieldListOption.Slots:
                                     opts = "All Slots of ";
                                     break;
                             }
@@ -174,7 +174,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
                                 case FieldListOption.All:
                                     opts = "All of ";
                                     break;
-                                case FieldListOption.AllSlots:
+                                case FieldListOption.Slots:
                                     opts = "All Slots of ";
                                     break;
                             }
@@ -238,12 +238,12 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
                     string extra = string.Empty;
                     if (leftRenderer.K2Field.Parts[0] is DataFieldPart)
                     {
-                        if ((leftRenderer.K2Field.Parts[0] as DataFieldPart).ListOption == FieldListOption.AllSlots)
+                        if ((leftRenderer.K2Field.Parts[0] as DataFieldPart).ListOption == FieldListOption.Slots)
                         {
                             extra = " Slots";
                         }
                     }
-                    else if (leftRenderer.K2Field.Parts[0] is XmlFieldPart && (leftRenderer.K2Field.Parts[0] as XmlFieldPart).ListOption == FieldListOption.AllSlots)
+                    else if (leftRenderer.K2Field.Parts[0] is XmlFieldPart && (leftRenderer.K2Field.Parts[0] as XmlFieldPart).ListOption == FieldListOption.Slots)
                     {
                         extra = " Slots";
                     }

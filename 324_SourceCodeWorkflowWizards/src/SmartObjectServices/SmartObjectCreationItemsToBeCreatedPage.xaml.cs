@@ -170,7 +170,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjectServices
                                 // flag is set, or if the client flag is set and the event is
                                 // client-side. With only the client flag set, server-side events
                                 // appear as plain items.
-                                if (ClientEventCheckBoxEnabled && serverEvent.Type == EventTypes.ClientSide ||
+                                if (ClientEventCheckBoxEnabled && serverEvent.Type == EventTypes.Client ||
                                     ServerEventCheckBoxEnabled)
                                 {
                                     tviServerEvent = new CheckableTreeItem();

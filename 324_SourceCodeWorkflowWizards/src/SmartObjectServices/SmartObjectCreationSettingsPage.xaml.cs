@@ -150,7 +150,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjectServices
                         switch (SettingType)
                         {
                             case SettingsType.Workflow:
-                                if (evnt.Type == EventTypes.ClientSide)
+                                if (evnt.Type == EventTypes.Client)
                                     hasEvents = true;
                                 break;
                             case SettingsType.WorkflowReporting:

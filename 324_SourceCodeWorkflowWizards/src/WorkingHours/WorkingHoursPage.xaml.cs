@@ -8,6 +8,7 @@ using SourceCode.Workflow.WizardFramework;
 using SourceCode.Workflow.Design.WorkingHours;
 using SourceCode.Workflow.Wizards.WorkingHours.Resources;
 using SourceCode.Workflow.VisualDesigners;
+using SourceCode.Workflow.VisualDesigners.WizardHost;
 
 namespace SourceCode.Workflow.Wizards.WorkingHours
 {

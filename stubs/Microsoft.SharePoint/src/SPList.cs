@@ -57,6 +57,11 @@ namespace Microsoft.SharePoint
 
         public SPWeb ParentWeb { get; private set; }
 
+        /// <summary>
+        /// An external list's data source; null for a list that holds its own items.
+        /// </summary>
+        public SPListDataSource DataSource { get; internal set; }
+
         public SPFieldCollection Fields { get; private set; }
 
         public SPEventReceiverDefinitionCollection EventReceivers { get; private set; }

@@ -18,6 +18,11 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate
         /// <summary>
         /// External data source lookup.
         /// </summary>
-        ExternalDataSourceLookUp
+        ExternalDataSourceLookUp,
+
+        /// <summary>
+        /// Not chosen yet.
+        /// </summary>
+        Unknown
     }
 }

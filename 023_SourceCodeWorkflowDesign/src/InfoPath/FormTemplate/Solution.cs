@@ -13,7 +13,6 @@ using SourceCode.Workflow.Design.InfoPath.FormTemplate.Resources;
 using SourceCode.Workflow.Design.InfoPath.FormTemplate.Rules;
 using SourceCode.Workflow.Design.InfoPath.FormTemplate.Validation;
 using SourceCode.Workflow.Design.InfoPath.FormTemplate.Views;
-using SourceCode.Workflow.Design.InfoPath.FormTemplate.WebSvc;
 using System.Xml;
 using File = SourceCode.Workflow.Design.InfoPath.FormTemplate.Files.File;
 
@@ -481,7 +480,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate
         {
             // Assumes every removed item is a DataAdapter; form data connections are removed by
             // name from the data objects, others from the adapters.
-            if ((e.Item as DataAdapter).Option == DataConnectionOptions.FormDataConnection)
+            if (e.Item is DataObject)
             {
                 _dataObjects.Remove((e.Item as DataObject).Name);
             }

@@ -9,6 +9,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate
         /// Toolbar follow-up actions: submit the form or close it.
         /// </summary>
         submit,
-        close
+        close,
+        None
     }
 }

@@ -7,6 +7,8 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate
     {
         restricted,
         domain,
-        fullTrust
+        fullTrust,
+        automatic,
+        unknown
     }
 }

@@ -86,7 +86,7 @@ namespace SourceCode.Workflow.Design.InfoPath.SucceedingRule
                         this.Extender.Configuration["InfoPathClientEvent_SaveFormLocation"] = new K2Field(new ValueTypePart("-1"));
                     }
                     else {
-                        this.Extender.Configuration["InfoPathClientEvent_SaveFormLocation"] = new K2Field(new ValueTypePart(Enum.GetName(typeof(Common.InfoPath.FormTemplateLocations), infoPathClientEvent.EventItem.SaveFormLocation)));
+                        this.Extender.Configuration["InfoPathClientEvent_SaveFormLocation"] = new K2Field(new ValueTypePart(Enum.GetName(typeof(SourceCode.Workflow.Common.InfoPath.FormTemplateLocations), infoPathClientEvent.EventItem.SaveFormLocation)));
                     }
                     // These two values are assigned as they are, without being wrapped in a new
                     // K2Field like the other keys.

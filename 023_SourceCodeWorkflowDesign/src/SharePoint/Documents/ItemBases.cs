@@ -3,8 +3,6 @@ using System.ComponentModel;
 using SourceCode.Framework;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
-using ErrorStrings = SourceCode.Workflow.Design.DesignStrings;
-using CommonStrings = SourceCode.Workflow.Common.Globalization.WorkflowCommonStrings;
 
 namespace SourceCode.Workflow.Design.SharePoint.Documents
 {

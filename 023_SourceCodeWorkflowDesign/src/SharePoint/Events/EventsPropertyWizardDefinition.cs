@@ -513,7 +513,7 @@ namespace SourceCode.Workflow.Design.SharePoint.Events
 			// Add the settings as a resource
 			string nodeSettings = this.GetSettingsAsXmlNode();
 			// The settings are carried as an XML resource under the name EventsSettings.
-			DeploymentTaskResource deploymentResource = new DeploymentTaskResource("EventsSettings", ResourceValueTypes.Xml, nodeSettings);
+			DeploymentTaskResource deploymentResource = new DeploymentTaskResource("EventsSettings", ResourceValueTypes.Content, nodeSettings);
 			eventsTask.Resources.Add(deploymentResource);
 
 			eventsTask.ExecutionOrder = 2;

@@ -17,7 +17,7 @@ namespace SourceCode.Workflow.Design.SharePoint.ListItems
 		public ListItemEvent()
 		{
 			EventItem = new ListItemEventItem();
-			Type = EventTypes.OnSpecifiedEvent;
+			Type = EventTypes.Server;
 			// Clears any modified state the two assignments above may have set, so a freshly built
 			// event starts unmodified.
 			SetModified(false);

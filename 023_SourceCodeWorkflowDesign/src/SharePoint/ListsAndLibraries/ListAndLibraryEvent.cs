@@ -13,7 +13,7 @@ namespace SourceCode.Workflow.Design.SharePoint.ListsAndLibraries
   {
     public ListAndLibraryEvent()
     {
-      this.Type = EventTypes.SharePoint;
+      this.Type = EventTypes.Server;
       this.EventItem = new ListAndLibraryEventItem();
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SourceCode.Workflow.Authoring;
 using System.Xml;
-using SourceCode.Workflow.Design.Panels;
 using System.Net;
 using System.Web.Services.Protocols;
 using System.IO;
@@ -11,7 +10,6 @@ using SourceCode.Framework.Serialization;
 using System.ComponentModel;
 using SourceCode.Workflow.Design.SmartObjects;
 using SourceCode.SmartObjects.Authoring;
-using SourceCode.Framework.Configuration;
 using SourceCode.HostClientAPI;
 
 namespace SourceCode.Workflow.Design.SharePoint.Publishing
@@ -721,7 +719,7 @@ namespace SourceCode.Workflow.Design.SharePoint.Publishing
         /// </summary>
         internal DataField CreateStringDataField(string Name, DataTypes Type, string Description, string FullName)
         {
-            DataField tempDF = new DataField(Name, DataTypes.Text)
+            DataField tempDF = new DataField(Name, DataTypes.String)
             {
                 Audit = false,
                 Description = Description,
@@ -969,7 +967,7 @@ namespace SourceCode.Workflow.Design.SharePoint.Publishing
                 #region K2 SharePoint Event
 
                 //Check if SharePoint Event exist
-                foreach (var Activity in Event.Activity.Process.Activities)
+                foreach (Activity Activity in Event.Activity.Process.Activities)
                 {
                     foreach (var item in Activity.Events)
                     {
@@ -1276,7 +1274,7 @@ namespace SourceCode.Workflow.Design.SharePoint.Publishing
                 if (base.Event.Activity.Process.DataFields.Contains("PublishingPageGuid") == false)
                 {
                     base.Event.Activity.Process.DataFields.Add(
-                        CreateStringDataField("PublishingPageGuid", DataTypes.Text, "PublishingPageGuid", "PublishingPageGuid"));
+                        CreateStringDataField("PublishingPageGuid", DataTypes.String, "PublishingPageGuid", "PublishingPageGuid"));
                 }
                 if (base.Event.Activity.Process.XmlFields.Contains("WorkflowIntegrationPages") == false)
                 {
@@ -1459,7 +1457,7 @@ namespace SourceCode.Workflow.Design.SharePoint.Publishing
                         return false;
                     }
                 }
-                foreach (var part in field1.Parts)
+                foreach (K2FieldPart part in field1.Parts)
                 {
                     if ((part.GetType()).Equals((field2.Parts[counter].GetType())) && (part.Text).Equals(field2.Parts[counter].Text))
                     {

@@ -26,7 +26,7 @@ namespace SourceCode.Workflow.Design.SharePoint.Search
 			/*
 			 * Set the event type; SmartObject, Mail or Custom.
 			 */
-			Type = EventTypes.SmartObject;
+			Type = EventTypes.Server;
 
 			/*
 			 * Create the SmartObject Event Item.

@@ -493,7 +493,7 @@ namespace SourceCode.Workflow.Design.SharePoint.Search
             // New items default to retrieving list items, with no base or template type selected,
             // no item limit and "Documents" as the content type. ResetValuesForActionChange
             // restores most of these defaults.
-            this._actionType = Common.SharePoint.Search.ActionType.RetrieveListItems;
+            this._actionType = SourceCode.Workflow.Common.SharePoint.Search.ActionType.RetrieveListItems;
             this._noBaseTypeSelected = true;
             this._noTmplTypeSelected = true;
             this._noLimit = true;

@@ -4,7 +4,7 @@ namespace SourceCode.Workflow.Design.SharePoint.SitesAndWorkspaces
     using SourceCode.Workflow.Authoring;
     using SourceCode.Framework.Design;
 
-    [K2Image(typeof(Client.SharePoint.SharePointSitesWizardImage))]
+    [K2Image(typeof(SharePointSitesWizardImage))]
     public class SitesEvent : Event
     {
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using SourceCode.Framework.Design.UI.WorkflowTesting;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design.Outcome.Base;
 

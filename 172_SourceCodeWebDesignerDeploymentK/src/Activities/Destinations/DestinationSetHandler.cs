@@ -84,7 +84,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.Destinations
 				//Due to the nature of the Expression this value should be currently strings such as External or ExternalRole.
                
                 if (!Enum.TryParse(destinationSetItem.type, out DestinationTypes val) && destinationSetItem.type.Equals("role",StringComparison.InvariantCultureIgnoreCase))
-                    val = DestinationTypes.ExternalRole;
+                    val = DestinationTypes.Role;
 
                 destination.Type = val;
 			}
@@ -214,9 +214,9 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.Destinations
 
 		internal DestinationTypes GetDestinationType<T>(T destination)
 		{
-			// Stays Unknown for a null destination or for a T other than the two destination types
+			// Stays None for a null destination or for a T other than the two destination types
 			// handled below.
-			DestinationTypes destinationType = DestinationTypes.Unknown;
+			DestinationTypes destinationType = DestinationTypes.None;
 			string userPartType = string.Empty;
 
 			if (destination == null) return destinationType;
@@ -248,7 +248,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.Destinations
 			if (!string.IsNullOrEmpty(userPartType))
 				if (!Enum.TryParse(userPartType, out destinationType))
 					if (userPartType.ToString().Equals("Role", StringComparison.InvariantCultureIgnoreCase))
-						destinationType = DestinationTypes.ExternalRole;
+						destinationType = DestinationTypes.Role;
 
 			return destinationType;
 		}

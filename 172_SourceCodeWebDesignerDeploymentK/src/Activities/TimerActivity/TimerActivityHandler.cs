@@ -10,6 +10,7 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Activities.TimerActivity;
 using Design = SourceCode.Workflow.Design;
 using Process = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process;
+using Activity = SourceCode.Workflow.Authoring.Activity;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.TimerActivity
 {

@@ -10,6 +10,7 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.CallSubWorkflow;
 using SourceCode.WebDesigner.Deployment.K2Process.Properties;
+using Event = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Event;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.Events.CallSubWorkflow
 {

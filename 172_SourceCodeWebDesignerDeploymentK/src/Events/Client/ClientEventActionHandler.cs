@@ -1,8 +1,6 @@
 using SourceCode.Workflow.Authoring;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.Modeling;
-using SourceCode.WebDesigner.Framework.ObjectModel.Core.DataMapping;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Client;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.Shapes;

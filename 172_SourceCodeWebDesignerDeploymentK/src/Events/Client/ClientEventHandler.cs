@@ -16,6 +16,7 @@ using ConfiguredRule = SourceCode.WebDesigner.Framework.ObjectModel.Core.Configu
 using DestinationSet = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.DestinationSet;
 using TextField = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields.TextField;
 using VotingOutcomeField = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields.VotingOutcomeField;
+using Activity = SourceCode.Workflow.Authoring.Activity;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.Events.Client
 {
@@ -49,7 +50,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.Client
 			// The user task is built in the order name, description, event item, then escalations;
 			// the session lookup below must hold this instance before the event item is created.
 			UserTaskEvent clientEvent = new UserTaskEvent();
-			clientEvent.WizardDefinition = Deployment.Factory.CreateWizardDefinition("Default Client Event Wizard", WizardStatus.Current);
+			clientEvent.WizardDefinition = Factory.CreateWizardDefinition("Default Client Event Wizard", WizardStatus.Current);
 			clientEvent.DisplayName = modelClientEvent.title;
 			clientEvent.Name = modelClientEvent.systemName;
 
@@ -80,7 +81,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.Client
 						// Deadlines whose action is donothing are skipped, so the escalation count
 						// can be lower than the deadline count; reloading yields only the
 						// deadlines that became escalations.
-						if (item.actionType != DeadlineActionType.donothing)
+						if (item.actionType != DeadlineActionType.None)
 						{
 							Escalation escalation = CreateAuthoringModel<Escalation>(item);
 							clientEvent.Escalations.Add(escalation);

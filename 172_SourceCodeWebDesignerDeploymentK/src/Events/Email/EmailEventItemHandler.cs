@@ -16,7 +16,7 @@ using SourceCode.Workflow.Design.Escalations.Action;
 using SourceCode.Workflow.Design.Mail;
 using SourceCode.Workflow.Design.Shapes;
 using SourceCode.Workflow.Functions.Design;
-using SourceCode.Workflow.Functions.Wizard;
+using EmailEscalationAction = SourceCode.Workflow.Design.Escalations.Action.EmailEscalationAction;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.Events.Email
 {

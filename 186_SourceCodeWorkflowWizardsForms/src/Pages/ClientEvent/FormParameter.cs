@@ -13,9 +13,9 @@ namespace SourceCode.Workflow.Wizards.Forms.Pages.ClientEvent
         {
             this.Name = name;
             this.Value = value;
-            // Every new parameter starts as String; the type can be changed later through the
+            // Every new parameter starts as text; the type can be changed later through the
             // setter.
-            this.Type = ParameterDataType.String;
+            this.Type = ParameterDataType.Text;
         }
 
         public K2TextBoxWrapper Name { get; private set; }

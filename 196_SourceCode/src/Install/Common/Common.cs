@@ -111,7 +111,12 @@ namespace SourceCode.Install.Common
 			MSG_WARNING,
 			MSG_ERROR,
 			MSG_EXCEPTION,
-			MSG_CANCEL
+			MSG_CANCEL,
+			// The names the setup manager (137) logs with; MSG_ID is never written out by name.
+			NONE = MSG_INFO, INFO = MSG_INFO, Info = MSG_INFO, Information = MSG_INFO, MsgInfo = MSG_INFO, COMPONENT_START = MSG_INFO,
+			WARNING = MSG_WARNING, Warning = MSG_WARNING, MsgWarning = MSG_WARNING, MINOR_EXCEPTION = MSG_WARNING,
+			ERROR = MSG_ERROR, Error = MSG_ERROR, ErrorMsg = MSG_ERROR, MsgError = MSG_ERROR,
+			CRITICAL_EXCEPTION = MSG_EXCEPTION
 		}
 
 		public static void StartLogging()

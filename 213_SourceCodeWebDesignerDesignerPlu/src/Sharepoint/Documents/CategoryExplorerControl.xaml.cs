@@ -1,4 +1,3 @@
-using System.Net.Browser;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;

@@ -2,7 +2,6 @@ using Sourcecode.WebDesigner.Designer;
 using Sourcecode.WebDesigner.Designer.CommonButtonIcons;
 using Sourcecode.WebDesigner.Designer.WizardIcons;
 using System.Linq;
-using System.Net.Browser;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
@@ -35,7 +34,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Documents
             _parent = parent;
             InitializeComponent();
             // Attribute lookups throw if Icon or Name is missing.
-            Icon.Content = new ServerWizardIcon(element.Attribute("Icon").Value, ServerWizardIconSizes.Small);
+            Icon.Content = new ServerWizardIcon(element.Attribute("Icon").Value, ServerWizardIconSizes.s16);
             DisplayText.Text = element.Attribute("Name").Value;
             SubItemsStack.Visibility = Visibility.Collapsed;
             SelectionRectangle.Visibility = Visibility.Collapsed;

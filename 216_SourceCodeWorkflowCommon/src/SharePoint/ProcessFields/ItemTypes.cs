@@ -21,6 +21,8 @@ namespace SourceCode.Workflow.Common.SharePoint.ProcessFields
         Records,
         StartDate,
         DueDate,
-        Group
+        Group,
+        RecordsManagement,
+        Custom
     }
 }

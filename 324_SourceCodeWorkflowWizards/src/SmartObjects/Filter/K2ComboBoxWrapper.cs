@@ -88,7 +88,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
         #region IsNullOperation
         private Boolean IsNullOperation(FilterOperation operation)
         {
-            return (operation == FilterOperation.IsNotNull || operation == FilterOperation.IsNull);
+            return (operation == FilterOperation.NotIsNull || operation == FilterOperation.IsNull);
         }
         #endregion
 

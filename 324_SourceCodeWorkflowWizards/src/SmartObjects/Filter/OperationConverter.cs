@@ -27,7 +27,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
                 case FilterOperation.Equals:
                     retStr = Resources.Resource.FilterEquals;
                     break;
-                case FilterOperation.DoesNotEqual:
+                case FilterOperation.NotEquals:
                     retStr = Resources.Resource.FilterNotEquals;
                     break;
                 case FilterOperation.GreaterThan:
@@ -48,7 +48,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
                 case FilterOperation.IsNull: 
                     retStr = Resources.Resource.FilterIsNull;
                     break;
-                case FilterOperation.IsNotNull:
+                case FilterOperation.NotIsNull:
                     retStr = Resources.Resource.FilterIsNotNull;
                     break;
             }
@@ -74,7 +74,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
             }
             else if (operation.Equals(Resources.Resource.FilterNotEquals))
             {
-                retFilterOp = FilterOperation.DoesNotEqual;
+                retFilterOp = FilterOperation.NotEquals;
             }
             else if (operation.Equals(Resources.Resource.FilterContains))
             {
@@ -102,7 +102,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
             }
             else if (operation.Equals(Resources.Resource.FilterIsNotNull))
             {
-                retFilterOp = FilterOperation.IsNotNull;
+                retFilterOp = FilterOperation.NotIsNull;
             }
 
             return retFilterOp;
@@ -124,7 +124,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
                 case FilterOperation.Equals:
                     retStr = Resources.Resource.FilterEquals;
                     break;
-                case FilterOperation.DoesNotEqual:
+                case FilterOperation.NotEquals:
                     retStr = Resources.Resource.FilterNotEquals;
                     break;
                 case FilterOperation.GreaterThan:
@@ -145,7 +145,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
                 case FilterOperation.IsNull:
                     retStr = Resources.Resource.FilterIsNull;
                     break;
-                case FilterOperation.IsNotNull:
+                case FilterOperation.NotIsNull:
                     retStr = Resources.Resource.FilterIsNotNull;
                     break;
             }
@@ -166,7 +166,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
             }
             else if (strOperation.Equals(Resources.Resource.FilterNotEquals))
             {
-                filterOperation = FilterOperation.DoesNotEqual;
+                filterOperation = FilterOperation.NotEquals;
             }
             else if (strOperation.Equals(Resources.Resource.FilterContains))
             {
@@ -194,7 +194,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
             }
             else if (strOperation.Equals(Resources.Resource.FilterIsNotNull))
             {
-                filterOperation = FilterOperation.IsNotNull;
+                filterOperation = FilterOperation.NotIsNull;
             }
 
             return filterOperation;

@@ -15,7 +15,7 @@ namespace Microsoft.SharePoint.Administration
 
         public System.Version BuildVersion { get; private set; }
 
-        public System.Collections.Generic.List<SPService> Services { get; private set; }
+        public SPServiceCollection Services { get; private set; }
 
         public bool CurrentUserIsAdministrator()
         {

@@ -27,6 +27,14 @@ namespace Microsoft.SharePoint.Administration
             get { return _definitions.Find(d => string.Equals(d.DisplayName, name, StringComparison.OrdinalIgnoreCase)); }
         }
 
+        /// <summary>
+        /// Uninstalls the definition; force removes it even where its receivers would object.
+        /// </summary>
+        public void Remove(Guid featureId, bool force)
+        {
+            _definitions.RemoveAll(d => d.Id == featureId);
+        }
+
         public IEnumerator GetEnumerator()
         {
             return _definitions.GetEnumerator();

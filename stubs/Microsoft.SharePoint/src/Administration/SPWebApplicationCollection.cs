@@ -8,7 +8,7 @@ namespace Microsoft.SharePoint.Administration
     /// <summary>
     /// The web applications of a web service.
     /// </summary>
-    public class SPWebApplicationCollection : IEnumerable
+    public class SPWebApplicationCollection : IEnumerable<SPWebApplication>
     {
         readonly List<SPWebApplication> _applications = new List<SPWebApplication>();
 
@@ -21,9 +21,14 @@ namespace Microsoft.SharePoint.Administration
             get { return _applications.Count; }
         }
 
-        public IEnumerator GetEnumerator()
+        public IEnumerator<SPWebApplication> GetEnumerator()
         {
             return new List<SPWebApplication>(_applications).GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
     }
 }

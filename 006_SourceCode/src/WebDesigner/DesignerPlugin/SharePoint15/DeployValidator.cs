@@ -80,11 +80,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
                         // process-level message.
                         if (dtmd.AssociatedObject.GetType() == typeof(Activity))
                         {
-                            result.Add(string.Format(Resources.NullReferenceFieldParentActivity, dtmd.FriendlyName, dtmd.FriendlyName, ((Activity)dtmd.AssociatedObject).DisplayName));
+                            result.Add(string.Format(Properties.Resources.NullReferenceFieldParentActivity, dtmd.FriendlyName, dtmd.FriendlyName, ((Activity)dtmd.AssociatedObject).DisplayName));
                         }
                         else
                         {
-                            result.Add(string.Format(Resources.NullReferenceFieldParentProcess, dtmd.FriendlyName, dtmd.FriendlyName));
+                            result.Add(string.Format(Properties.Resources.NullReferenceFieldParentProcess, dtmd.FriendlyName, dtmd.FriendlyName));
                         }
                     }
                 }
@@ -172,7 +172,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
 
                                 if (!validReferenceFound)
                                 {
-                                    result.Add(string.Format(Resources.NullConsumingReference, linksReference, activity.DisplayName, activity.DisplayName));
+                                    result.Add(string.Format(Properties.Resources.NullConsumingReference, linksReference, activity.DisplayName, activity.DisplayName));
                                 }
                             }
                         }
@@ -235,7 +235,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
                             break;
                         }
                         else
-                            result.Add(string.Format(Resources.DeployValidatorInvalidFolioFields, fieldPair.Value, fieldPair.Key));
+                            result.Add(string.Format(Properties.Resources.DeployValidatorInvalidFolioFields, fieldPair.Value, fieldPair.Key));
                     }
                 }
             }

@@ -21,7 +21,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
         public LoadPreProcessor()
         {
             this.InitializeComponent();
-            MainHeading.Text = Resources.LoadPreprocessor_Title;
+            MainHeading.Text = Properties.Resources.LoadPreprocessor_Title;
         }
 
         public override bool RequiresContextBrowser
@@ -36,7 +36,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
 
         public override string PageTitle
         {
-            get { return Resources.LoadPreprocessor_Heading; }
+            get { return Properties.Resources.LoadPreprocessor_Heading; }
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
             _wizardContainer = wizardContainer as Sourcecode.WebDesigner.Designer.WizardContainer;
             // All wizard buttons are disabled until ValidationCompleted re-enables one of them.
             _wizardContainer.OverrideButtonStates(false, false, false, false);
-            AddMessage(Resources.DeployValidation_CheckProcessProperties, false);
+            AddMessage(Properties.Resources.DeployValidation_CheckProcessProperties, false);
 
             XDocument inputDataDoc = XDocument.Parse(MainApplicationControl.InputData);
 
@@ -362,14 +362,14 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
                                                                     new XElement("ParameterValue", "0")),
                                                             new XElement("Parameter",
                                                                     new XElement("ParameterName", "SerialNo"),
-                                                                    new XElement("ParameterValue", XElement.Parse(Resources.SNElementValue))),
+                                                                    new XElement("ParameterValue", XElement.Parse(Properties.Resources.SNElementValue))),
                                                             new XElement("Parameter",
                                                                     new XElement("ParameterName", "_theme"),
-                                                                    new XElement("ParameterValue", Resources.SP2013ThemeName)),
+                                                                    new XElement("ParameterValue", Properties.Resources.SP2013ThemeName)),
                                                             new XElement("Parameter",
                                                                     new XElement("ParameterName", "_url"),
                                                                     new XElement("ParameterValue",
-                                                                        XElement.Parse(string.Format(Resources.SmartFormsIdValue,
+                                                                        XElement.Parse(string.Format(Properties.Resources.SmartFormsIdValue,
                                                                             string.Equals(selectedForm, "display", StringComparison.OrdinalIgnoreCase) ? _defaultDisplayForm : _defaultEditForm,
                                                                             _listSmartObjectGuid,
                                                                             _listSmartObjectSystemName,
@@ -395,21 +395,21 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
                 _parameters.Add(new XElement("Parameter",
                                             new XElement("ParameterName", "targetUrl"),
                                             new XElement("ParameterValue",
-                                                XElement.Parse(string.Format(Resources.TargetUrl,
+                                                XElement.Parse(string.Format(Properties.Resources.TargetUrl,
                                                     _currentEnvironmentFieldName,
                                                     _spDefaultRuntimeRelativeUrl.Replace("Workflow+Action+Form", "CALRELIO+Workflow+Action+Form"))))));
                 _parameters.Add(new XElement("Parameter",
                                             new XElement("ParameterName", "SerialNo"),
-                                            new XElement("ParameterValue", XElement.Parse(Resources.SNElementValue))
+                                            new XElement("ParameterValue", XElement.Parse(Properties.Resources.SNElementValue))
                                 )
                         );
                 _parameters.Add(new XElement("Parameter",
                                             new XElement("ParameterName", "_theme"),
-                                            new XElement("ParameterValue", Resources.SP2013ThemeName)));
+                                            new XElement("ParameterValue", Properties.Resources.SP2013ThemeName)));
                 _parameters.Add(new XElement("Parameter",
                                                 new XElement("ParameterName", "_url"),
                                                 new XElement("ParameterValue",
-                                                    XElement.Parse(string.Format(Resources.SmartFormsIdFullRights,
+                                                    XElement.Parse(string.Format(Properties.Resources.SmartFormsIdFullRights,
                                                         string.Equals(selectedForm, "display", StringComparison.OrdinalIgnoreCase) ? _defaultDisplayForm : _defaultEditForm,
                                                         _listSmartObjectGuid,
                                                         _listSmartObjectSystemName,
@@ -535,7 +535,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
                             break;
                         }
                         
-                        AddMessage(string.Format(Resources.DeployValidatorInvalidFolioFields, pair.Value, pair.Key), true);
+                        AddMessage(string.Format(Properties.Resources.DeployValidatorInvalidFolioFields, pair.Value, pair.Key), true);
                     }
                 }
 
@@ -557,7 +557,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
 
         private void ValidationCompleted()
         {
-            MainHeading.Text = Resources.LoadPreprocessor_TitleFinished;
+            MainHeading.Text = Properties.Resources.LoadPreprocessor_TitleFinished;
             _isDone = true;
             Loader.StopAnimation();
             _wizardContainer.OverrideButtonStates(false, false, true, false);
@@ -730,7 +730,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
             {
                 if (bool.Parse(actElement.Attribute("IsStart").Value))
                 {
-                    legacyItems.AppendLine(string.Format("\t{0}. {1}", number, Resources.StartEventText));
+                    legacyItems.AppendLine(string.Format("\t{0}. {1}", number, Properties.Resources.StartEventText));
 
                     // The Data element in the process settings is created or overwritten with
                     // "Legacy". The settings are then written back as a fragment without the
@@ -762,7 +762,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
 
             if (number > 1)
             {
-                string warning = Resources.UpgradeStartEventWarning;
+                string warning = Properties.Resources.UpgradeStartEventWarning;
                 warning = warning + "\n" + legacyItems.ToString();
                 MainPage.ShowMessage(warning, false);
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using SourceCode.Workflow.Design.InfoPath.FormTemplate.Files;
-using SourceCode.Workflow.Design.InfoPath.FormTemplate.Interop;
 namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataConnections 
 {
 	/// <summary>

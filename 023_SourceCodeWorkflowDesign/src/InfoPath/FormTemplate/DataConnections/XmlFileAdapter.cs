@@ -2,11 +2,9 @@ using System;
 using System.IO;
 using System.Web.Services.Description;
 using System.Xml;
-using SourceCode.Workflow.Design.InfoPath.FormTemplate.Interop;
 using SourceCode.Workflow.Design.Properties;
 using SourceCode.Workflow.Design.InfoPath;
 using SourceCode.Workflow.Design.InfoPath.FormTemplate.Files;
-using SourceCode.Workflow.Design.InfoPath.FormTemplate.DataObjects;
 namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataConnections
 {
     /// <summary>

@@ -13,6 +13,11 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataSource
   {
     #region Constructors
 
+    public DataSourceGroup(string name, string parentXpath) :
+      this(name, parentXpath, false)
+    {
+    }
+
     public DataSourceGroup(string name, string parentXpath, bool isRepeating) :
       base(name)
     {

@@ -58,5 +58,23 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Client {
                 return ResourceManager.GetString("SharepointTaskGenerationAssemblyPath", resourceCulture);
             }
         }
+        
+        internal static string errorCompileNoAssociationList {
+            get {
+                return ResourceManager.GetString("errorCompileNoAssociationList", resourceCulture);
+            }
+        }
+        
+        internal static string errorSharePointTaskNotSourceIncorrect {
+            get {
+                return ResourceManager.GetString("errorSharePointTaskNotSourceIncorrect", resourceCulture);
+            }
+        }
+        
+        internal static string lblAssociationDescription {
+            get {
+                return ResourceManager.GetString("lblAssociationDescription", resourceCulture);
+            }
+        }
     }
 }

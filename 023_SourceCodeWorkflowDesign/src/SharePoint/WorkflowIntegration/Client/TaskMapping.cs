@@ -115,7 +115,7 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Client
         {
             get
             {
-                return base.ContainedList;
+                return null;
             }
         }
 

@@ -24,6 +24,7 @@ using SourceCode.Workflow.Common.Authentication;
 using SourceCode.Workflow.Common.Encoding;
 using SourceCode.Workflow.Common.Validation;
 using SourceCode.Workflow.Common.WorkflowIntegration;
+using ContentType = SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared.ContentType;
 
 namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Process {
     [K2Image(typeof (ProcessClientEventImage))]
@@ -273,6 +274,17 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Process {
 
         public WFIntegrationPropertyWizardDefinition() {
             InitializeVariables();
+        }
+
+        /// <summary>
+        /// The process whose wizard definition holds these settings.
+        /// </summary>
+        public SourceCode.Workflow.Authoring.Process Process {
+            get {
+                if (Container != null && Container is WizardDefinition)
+                    return ((WizardDefinition)Container).Parent as SourceCode.Workflow.Authoring.Process;
+                return null;
+            }
         }
 
         public WFIntegrationPropertyWizardDefinition(PropertyWizardElement registeredPropertyWizard) :
@@ -896,7 +908,7 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Process {
             string xmlData = GetSettingsAsXmlNode();
             //Create the Resource to hold the XmlData from K2
             DeploymentTaskResource resource = new DeploymentTaskResource("WorkflowIntegrationSettings",
-                ResourceValueTypes.XmlString, xmlData);
+                ResourceValueTypes.Content, xmlData);
             task.Resources.Add(resource);
 
             // Runs with the same order number as the target it is placed in.

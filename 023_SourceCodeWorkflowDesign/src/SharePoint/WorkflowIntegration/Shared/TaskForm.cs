@@ -5,7 +5,6 @@ using System.Xml;
 
 using SourceCode.Framework;
 using SourceCode.Workflow.Authoring;
-using SourceCode.Workflow.Authoring.SerializableDependencies;
 using SourceCode.Workflow.Common.WorkflowIntegration;
 using SourceCode.Workflow.Design.InfoPath;
 

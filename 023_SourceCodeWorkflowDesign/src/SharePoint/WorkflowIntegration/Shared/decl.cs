@@ -99,6 +99,6 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
 		/// <summary>
 		/// A field taken from a SharePoint list.
 		/// </summary>
-		SPField,
+		SharePointField,
 	}
 }

@@ -1,6 +1,6 @@
 #pragma warning disable 1591
 
-namespace SourceCode.WebDesigner.DesignerPlugin {
+namespace SourceCode.WebDesigner.DesignerPlugin.Forms {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>

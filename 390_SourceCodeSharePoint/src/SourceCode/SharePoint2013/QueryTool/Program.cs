@@ -9,7 +9,6 @@ using SourceCode.Install.Common;
 using SourceCode.Install.Common.Classes;
 using SourceCode.Install.Common.SPAdministration;
 using SourceCode.Install.Common.Infrastructure;
-using Microsoft.SharePoint.Administration.Claims;
 
 namespace SourceCode.SharePoint2013.QueryTool
 {

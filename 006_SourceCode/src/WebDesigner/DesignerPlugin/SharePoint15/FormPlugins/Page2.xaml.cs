@@ -8,15 +8,9 @@ using Sourcecode.WebDesigner.Designer.MVC;
 using static Sourcecode.WebDesigner.Designer.MainApplication;
 using SourceCode.WebDesigner.DesignerPlugin;
 using SourceCode.WebDesigner.DesignerPlugin.General;
-using Sourcecode.WebDesigner.Designer.Activities.GeneralActivities;
 using System.Windows.Browser;
-using Sourcecode.WebDesigner.Designer.DataRules;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using Sourcecode.WebDesigner.Designer.Activities.GeneralActivities.Crm.Dialogs.ObjectBrowser;
-using Sourcecode.WebDesigner.Designer.Activities.GeneralActivities.Crm.Dialogs.ObjectBrowser.SharePoint2010;
-using Sourcecode.WebDesigner.Designer.Activities.GeneralActivities.Crm.Dialogs.ObjectBrowser.SharePoint2010.Methods;
-using Sourcecode.WebDesigner.Designer.Activities.GeneralActivities.Crm.Dialogs.ObjectBrowser.SharePoint2010.Views;
 
 
 namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.FormPlugins

@@ -12,7 +12,6 @@ using System.Xml.Linq;
 using System.Text;
 using System.Xml.XPath;
 using SourceCode.WebDesigner.DesignerPlugin.General.Helpers;
-using SourceCode.WebDesigner.SharePointPlugin.Forms;
 using SourceCode.WebDesigner.DesignerPlugin.SharePoint15.Helpers;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
@@ -98,8 +97,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
         public void Initialize(string xmlData, string objectData)
         {
 
-            lblFolio.Text = SharePoint15.Resources.FolioLabel;
-            folioFrame.Text = SharePoint15.Resources.FolioDescription;
+            lblFolio.Text = Properties.Resources.FolioLabel;
+            folioFrame.Text = Properties.Resources.FolioDescription;
 
             // objectData can hold several sibling elements, so it is wrapped to parse as one
             // document; an empty string gives an empty root and no folio.

@@ -10,6 +10,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
     using System.Windows.Media;
     using System.Windows.Media.Animation;
     using System.Windows.Shapes;
+    using Line = System.Windows.Shapes.Line;
     using System.Linq;
     using System.Globalization;
     using SourceCode.SharePoint15.WorkflowIntegration.Objects.ConditionalStartRules;

@@ -15,9 +15,9 @@ using SourceCode.WebDesigner.ServerProvider;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.EnvironmentSettings;
-using Resource = SourceCode.WebDesigner.Deployment.PribeTra.Resources;
+using Resource = SourceCode.WebDesigner.Deployment.K2Process.Resources;
 
-namespace SourceCode.WebDesigner.Deployment.PribeTra.SmartFields
+namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
 {
     /// <summary>
     /// Turns a model workflow context field into an authoring part on deploy, and a part back into

@@ -6,7 +6,7 @@ using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.EnvironmentSettings;
 
-namespace SourceCode.WebDesigner.Deployment.PribeTra.SmartFields
+namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
 {
     /// <summary>
     /// Handles serial number, serial number placeholder and view flow URL fields, and loads

@@ -4,9 +4,9 @@ using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 
-namespace SourceCode.WebDesigner.Deployment.PribeTra.Activities.EndActivity
+namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.EndActivity
 {
-    using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.PribeTra.Activities.EndActivity;
+    using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Activities.EndActivity;
 
     /// <summary>
     /// This handler converts the designer's end step into an authoring activity and reads one back.

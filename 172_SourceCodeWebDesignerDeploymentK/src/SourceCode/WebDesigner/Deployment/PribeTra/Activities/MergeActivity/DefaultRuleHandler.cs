@@ -6,11 +6,11 @@ using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.SimpleRules;
 using SourceCode.Workflow.Functions.Design;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.PribeTra.Activities.MergeActivity;
-using SourceCode.WebDesigner.Deployment.PribeTra.Rules;
+using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Activities.MergeActivity;
+using SourceCode.WebDesigner.Deployment.K2Process.Rules;
 using Authoring = SourceCode.Workflow.Authoring;
 
-namespace SourceCode.WebDesigner.Deployment.PribeTra.Activities.MergeActivity
+namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.MergeActivity
 {
     /// <summary>
     ///     Class that allow to define 'DefaultPreceedingRule' for an 'MergeActivity'-type authoring item.

@@ -1,0 +1,9 @@
+namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Properties
+{
+    /// <summary>
+    /// The plug-in's strings, as the pages of this namespace name them.
+    /// </summary>
+    internal class Resources : SourceCode.WebDesigner.DesignerPlugin.Resources
+    {
+    }
+}

@@ -1,0 +1,21 @@
+using System.Windows.Media.Animation;
+
+namespace SourceCode.WebDesigner.DesignerPlugin.SharepointInfoPath
+{
+    /// <summary>
+    /// Silverlight gives each named resource of this view a field; WPF keeps them in Resources only,
+    /// so these stand for those fields.
+    /// </summary>
+    public partial class WhatPluginItemControl
+    {
+        internal Storyboard MouseEnterAnimation
+        {
+            get { return (Storyboard)Resources["MouseEnterAnimation"]; }
+        }
+
+        internal Storyboard MouseLeaveAnimation
+        {
+            get { return (Storyboard)Resources["MouseLeaveAnimation"]; }
+        }
+    }
+}

@@ -1,0 +1,22 @@
+// Stand-in for SharePoint's server object model (no registry serves it; SharePoint is a host
+// program these machines lack): only the members the SharePoint parts call.
+namespace Microsoft.SharePoint
+{
+    /// <summary>
+    /// The service applications a site's web application is connected to.
+    /// </summary>
+    public class SPServiceContext
+    {
+        SPServiceContext(SPSite site)
+        {
+            Site = site;
+        }
+
+        public SPSite Site { get; private set; }
+
+        public static SPServiceContext GetContext(SPSite site)
+        {
+            return new SPServiceContext(site);
+        }
+    }
+}
