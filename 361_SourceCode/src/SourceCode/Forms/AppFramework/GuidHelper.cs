@@ -12,7 +12,7 @@ namespace SourceCode.Forms.AppFramework
         /// </summary>
         public static bool TryParse(string candidate, out Guid result)
         {
-            return Guid.TryParseExact(candidate, "D", out result) || Guid.TryParseExact(candidate, "B", out result);
+            return SourceCode.Framework.Utilities.GuidHelper.TryParse(candidate, out result);
         }
     }
 }
