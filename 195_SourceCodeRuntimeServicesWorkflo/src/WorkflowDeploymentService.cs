@@ -22,6 +22,7 @@ using SourceCode.Runtime.Services.Workflow.Extenders;
 using SourceCode.Text.RegularExpressions;
 using SourceCode.Workflow.Management;
 using NS = SourceCode.Runtime.Services.Workflow.WorkflowDeploymentService.NameInfo;
+using ValidationResult = SourceCode.ComponentModel.ValidationResult;
 
 namespace SourceCode.Runtime.Services.Workflow
 {

@@ -73,6 +73,8 @@ namespace SourceCode.ComponentModel {
             /// The item runs, but the platform warns of it.
             /// </summary>
             Warning = 2,
+
+            Failure = 3,
         }
     }
     
@@ -1007,6 +1009,11 @@ namespace SourceCode.ComponentModel {
         Schema = Structure,
         Value = InstanceData,
         IncludeReferenceInfo = References,
+        // The workflow deployment service (part 195): the process definition, the process file
+        // (the last bit free), and every option.
+        Process = Definition,
+        FileDefinition = long.MinValue,
+        AllFlags = ~0L,
     }
 
     /// <summary>

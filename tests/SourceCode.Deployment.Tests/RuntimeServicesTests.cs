@@ -1,9 +1,12 @@
 using System;
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.ReflectionModel;
 using System.Linq;
 using SourceCode.ComponentModel;
+using SourceCode.ComponentModel.Services;
 using SourceCode.Deployment.Runtime.Extensibility;
 using SourceCode.Runtime.Services.Extensibility;
+using SourceCode.Runtime.Services.Workflow;
 using SourceCode.Server.Extensibility;
 using Xunit;
 
@@ -78,6 +81,44 @@ namespace SourceCode.Deployment.Tests
                 return (ItemsRuntimeService)items;
             });
             Assert.True(service.Disposed);
+        }
+
+        [Fact]
+        public void InASessionTheWorkflowDeploymentServiceValidatesThatAProcessSitsInAFolder()
+        {
+            using (var host = new Host())
+            {
+                var composition = new CompositionServices();
+                composition.Init(host.Engine.GetServiceMarshallingContext(), host.Engine.GetServerMarshallingContext());
+                using (var container = composition.GetContainerInstance("sourceCode.runtime.primaryCatalog", null))
+                {
+                    // As the session manager composes: the session is the query context.
+                    IQueryContext session = StandardQueryContext.Default;
+                    container.ComposeExportedValue(session);
+                    var runtimeServices = new RuntimeServiceCollection();
+                    composition.ComposeWithLogging(container, runtimeServices, new CollationServiceCollection());
+
+                    var process = new ComplexType("Expenses", "urn:SourceCode/Workflows", new TypeRef("Process", "urn:SourceCode/Workflow"));
+                    var validator = runtimeServices.SupportingTypedItemRef(process.GetReference(), HandlesTypeFlags.Validate).OfType<WorkflowDeploymentService>().Single();
+                    var context = new Validation { QueryContext = session, Item = process, Results = new ValidationResults(new ExternalReferencesModel.ExternalModelContainer(null)) };
+                    validator.Validate(context);
+                    Assert.Equal(ValidationResultType.Error, Assert.Single(context.Results).Type);
+
+                    process.Name = @"Finance\Expenses";
+                    context.Results.Clear();
+                    validator.Validate(context);
+                    Assert.Empty(context.Results);
+                    runtimeServices.Dispose();
+                }
+            }
+        }
+
+        private sealed class Validation : IValidationContext
+        {
+            public IQueryContext QueryContext { get; set; }
+            public IModel Model { get { return null; } }
+            public ITypedItem Item { get; set; }
+            public IValidationResults Results { get; set; }
         }
     }
 }

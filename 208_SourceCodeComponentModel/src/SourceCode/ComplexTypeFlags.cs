@@ -122,5 +122,7 @@ namespace SourceCode
         Runtime = 0x400000000000000,
         SystemDeployable = 0x800000000000000,
         Users = 0x1000000000000000,
+        // The workflow deployment service (part 195) marks the process types that carry a definition.
+        SupportsDefinition = 0x2000000000000000,
     }
 }

@@ -98,5 +98,7 @@ namespace SourceCode.Text.RegularExpressions
 		IncludeEscapeSequence = 0x4000000,
 		SimpleSyntax = 0x8000000,
 		Equals = 0x10000000,
+		// The marking the workflow deployment service (part 195) gives, which the matching does not read.
+		MatchOver = 0x20000000,
 	}
 }
