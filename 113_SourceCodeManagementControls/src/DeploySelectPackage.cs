@@ -70,6 +70,11 @@ namespace SourceCode.Management.Controls
         int mPosition = -1;
         bool inProgress = false;
 
+        public DeploySelectPackage(string packageFile)
+            : this(packageFile, UIDeploySelectPageOptions.None)
+        {
+        }
+
         public DeploySelectPackage(string packageFile, UIDeploySelectPageOptions displayOptions)
             : this(displayOptions)
         {

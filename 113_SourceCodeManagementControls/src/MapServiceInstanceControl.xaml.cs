@@ -87,7 +87,7 @@ namespace SourceCode.Management.Controls
             }
 
             var itemsCollection = ((MapServicesInstanceControlViewModel)DataContext).ServiceInstanceMappings;
-            if (!itemsCollection.Any() || itemsCollection.Any(x => x.Status != ServiceInstanceMappingStatus.Mapped))
+            if (!itemsCollection.Any() || itemsCollection.Any(x => x.Status != ServiceInstanceMappingStatus.OK))
             {
                 valid = false;
             }

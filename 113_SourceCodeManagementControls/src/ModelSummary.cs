@@ -3,6 +3,7 @@ namespace SourceCode.Management.Controls
 {
   using System;
   using System.IO;
+  using System.Linq;
   using System.Text;
   using System.Windows.Forms;
 
@@ -95,6 +96,20 @@ namespace SourceCode.Management.Controls
     /// </summary>
     /// <param name="packageName">Name of the package.</param>
     /// <returns>Package Name</returns>
+    /// <summary>
+    /// The package's view model; a page built without one (the start page of a new package) takes the view of
+    /// the wizard's package content page.
+    /// </summary>
+    private ViewModel Model
+    {
+      get
+      {
+        if (_model == null)
+          _model = _provider?.GetService<IWizardHostService>()?.Pages.OfType<ModelTreeControl>().Select(x => x.TreeView.Model as ViewModel).FirstOrDefault(x => x != null);
+        return _model;
+      }
+    }
+
     private string GetValidPackageName(string packageName)
     {
       // Numbering starts at 1 and goes up until no file with that name plus the package extension
@@ -260,7 +275,7 @@ namespace SourceCode.Management.Controls
       {
         // Without a root node the page counts as clean. Otherwise it is dirty once the root has at
         // least one child.
-        return this._model.RootNode == null ? false : this._model.RootNode.Nodes.Count > 0;
+        return this.Model.RootNode == null ? false : this.Model.RootNode.Nodes.Count > 0;
       }
     }
 
@@ -375,7 +390,7 @@ namespace SourceCode.Management.Controls
       try
       {
 
-        var qcModel = (SourceCode.ComponentModel.Model)_model.QueryContext;
+        var qcModel = (SourceCode.ComponentModel.Model)Model.QueryContext;
         qcModel.Name = txtName.Text;
         qcModel.Description = txtDescription.Text;
 
@@ -385,9 +400,9 @@ namespace SourceCode.Management.Controls
           pkgName += DefaultFileExtension;
 
         // save default page setting
-        if (_model is ModelView)
+        if (Model is ModelView)
         {
-          var view = (ModelView)_model;
+          var view = (ModelView)Model;
           // "0" is stored when the view has no default node.
           var defVal = view.DefaultNode != null ? view.DefaultNode.UnderlyingItem.Id.ToString() : "0";
           qcModel.ModelProperties[Resources.DefaultPageSettingName] = defVal;

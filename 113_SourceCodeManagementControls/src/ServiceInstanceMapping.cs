@@ -230,7 +230,7 @@ namespace SourceCode.Management.Controls
                 {
                     checkStatus = CheckStatusEnum.Action;
                 }
-                else if (_listMappings.Any(x => x.Status != Permissions.PermissionStatus.Success))
+                else if (_listMappings.Any(x => x.Status != SharePointItemMappingStatus.OK))
                 {
                     checkStatus = CheckStatusEnum.Bad;
                 }

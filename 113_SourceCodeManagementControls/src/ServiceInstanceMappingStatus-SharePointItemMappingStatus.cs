@@ -23,7 +23,8 @@ namespace SourceCode.Management.Controls
         OK,
         ActionRequired,
         Checking,
-        Bad
+        Bad,
+        Good
     }
 
     /// <summary>

@@ -42,7 +42,7 @@ namespace SourceCode.ComponentModel
         /// Parameterless path used by XML serialization; DataType starts as Object until a value is
         /// read.
         /// </summary>
-        internal TypeRef() { _dataType = DataType.Object; }
+        public TypeRef() { _dataType = DataType.Object; }
 
         /// <summary>
         /// Creates a <see cref="TypeRef"/> object based on an Item

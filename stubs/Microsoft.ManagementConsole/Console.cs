@@ -11,5 +11,19 @@ namespace Microsoft.ManagementConsole
             return MessageBox.Show(parameters.Text, parameters.Caption, parameters.Buttons, parameters.Icon);
         }
 
+        public DialogResult ShowDialog(Form form)
+        {
+            return form.ShowDialog();
+        }
+
+        public DialogResult ShowDialog(Form form, WaitCursor waitCursor)
+        {
+            return form.ShowDialog();
+        }
+
+        public DialogResult ShowDialog(CommonDialog dialog)
+        {
+            return dialog.ShowDialog();
+        }
     }
 }

@@ -3,5 +3,6 @@ namespace Microsoft.ManagementConsole
 {
     public class FormView
     {
+        public ScopeNode ScopeNode { get; set; }
     }
 }

@@ -1,6 +1,7 @@
-// Stand-in for the console's snap-in base class: the image list and the console that the snap-in's helpers use,
-// and calls marshalled to the thread that created the snap-in. Without the console host, a snap-in is created
-// and driven by its own code.
+// Stand-in for the console's snap-in base class: the image list, the console and the root node that the snap-in
+// sets up, the calls the console makes on it (initialize, load and save its data, the first-run wizard, shut
+// down), and calls marshalled to the thread that created the snap-in. Without the console host, a snap-in is
+// created and driven by its own code.
 using System;
 using System.Threading;
 using System.Windows.Forms;
@@ -12,6 +13,7 @@ namespace Microsoft.ManagementConsole
         readonly Thread _thread = Thread.CurrentThread;
         readonly SynchronizationContext _context = SynchronizationContext.Current;
         readonly ImageList _images = new ImageList();
+        ScopeNode _rootNode;
 
         public SnapIn()
         {
@@ -21,6 +23,22 @@ namespace Microsoft.ManagementConsole
         public ImageList.ImageCollection SmallImages { get { return _images.Images; } }
 
         public Console Console { get; private set; }
+
+        /// <summary>
+        /// The node at the top of the snap-in's scope tree; it and its children belong to this snap-in.
+        /// </summary>
+        public ScopeNode RootNode
+        {
+            get { return _rootNode; }
+            set
+            {
+                _rootNode = value;
+                if (value != null)
+                    value.SnapIn = this;
+            }
+        }
+
+        public bool IsModified { get; set; }
 
         public bool InvokeRequired
         {
@@ -35,6 +53,28 @@ namespace Microsoft.ManagementConsole
             object result = null;
             _context.Send(state => result = method.DynamicInvoke(args), null);
             return result;
+        }
+
+        protected virtual void OnInitialize()
+        {
+        }
+
+        protected virtual void OnLoadCustomData(AsyncStatus status, byte[] persistenceData)
+        {
+        }
+
+        protected virtual byte[] OnSaveCustomData(SyncStatus status)
+        {
+            return null;
+        }
+
+        protected virtual bool OnShowInitializationWizard()
+        {
+            return true;
+        }
+
+        protected virtual void OnShutdown(AsyncStatus status)
+        {
         }
     }
 }

@@ -45,7 +45,7 @@ namespace SourceCode.Management.SnapIns.Common
 			return snapIn.Console.ShowDialog(messageBoxParameters);
 		}
 
-		public static DialogResult DisplayAndLogError(SnapIn snapIn, IEventLogger eventLogger, string message, Exception exception)
+		public static DialogResult DisplayAndLogError(this SnapIn snapIn, IEventLogger eventLogger, string message, Exception exception)
 		{
 			return DisplayAndLogError(snapIn, eventLogger, message, Resources.ErrorCaption, exception);
 		}

@@ -133,6 +133,11 @@ namespace SourceCode.Management.Controls.Framework
             ShowError((Exception)null, message);
         }
 
+        public virtual DialogResult ShowMessage(string message, string caption, MessageBoxIcon icon)
+        {
+            return ShowMessage(message, caption, null, icon, ExtendedMessageBoxButtons.OK, null);
+        }
+
         public virtual DialogResult ShowMessage(string message, string caption, ExtendedMessageBoxButtons buttons, IWin32Window parent)
         {
             // Yes/No and Yes/No/Cancel prompts get the question icon. Every other button set gets

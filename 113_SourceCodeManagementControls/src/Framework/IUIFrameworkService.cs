@@ -39,6 +39,7 @@ namespace SourceCode.Management.Controls.Framework
         /// </summary>
         void ShowError(Exception ex, string message, IWin32Window parent);
 
+        DialogResult ShowMessage(string message, string caption, MessageBoxIcon icon);
         DialogResult ShowMessage(string message, string caption, ExtendedMessageBoxButtons buttons, IWin32Window parent);
         DialogResult ShowMessage(string message, string caption, MessageBoxIcon icon, ExtendedMessageBoxButtons buttons, IWin32Window parent);
         /// <summary>

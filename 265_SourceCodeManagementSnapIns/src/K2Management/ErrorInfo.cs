@@ -3,14 +3,14 @@ using System.ComponentModel;
 
 namespace SourceCode.Management.SnapIns.K2Management
 {
-    public class ErrorInfo
+    public static class ErrorInfo
     {
         /// <summary>
         /// Only an inner Win32Exception is mapped, and the outer exception's own type is not
         /// checked. Enum.Parse on the numeric string gives the enum value with that number, whether
         /// or not a member is defined for it.
         /// </summary>
-        public static NativeErrorCodes GetNativeErrorCode(Exception ex)
+        public static NativeErrorCodes GetNativeErrorCode(this Exception ex)
         {
             if (ex.InnerException is Win32Exception && ex.InnerException is Win32Exception)
             {

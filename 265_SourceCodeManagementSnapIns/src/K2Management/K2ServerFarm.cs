@@ -577,13 +577,13 @@ namespace SourceCode.Management.SnapIns.K2Management
 		{
 			ModelView viewModel = new ModelView(model, model);
 
-			var packageContentPage = new ModelTreeControl(viewModel, UIDisplayOptions.AllowBundling | UIDisplayOptions.AllowAdding | UIDisplayOptions.AllowRemoving | UIDisplayOptions.AllowUnregister | UIDisplayOptions.AllowOverride);
+			var packageContentPage = new ModelTreeControl(viewModel, UIDisplayOptions.EnableAutoChildCheck | UIDisplayOptions.HideCheckboxes | UIDisplayOptions.HideActionColumn);
 			packageContentPage.SetModel(viewModel);
 			packageContentPage.TreeView.AsyncExpanding = false;
 			packageContentPage.Text = Resources.CreatePackage;
 			packageContentPage.Description = Resources.PackageContentTopDescr;
 			packageContentPage.HelpID = 70005;
-			packageContentPage.RegisterCommandHandlers(new ValidationDetailsCommandHandler().BindToEvent(CommandEventBinding.Double));
+			packageContentPage.RegisterCommandHandlers(new ValidationDetailsCommandHandler().BindToEvent(CommandEventBinding.NodeMouseDoubleClick));
 			packageContentPage.RegisterCommandHandlers(new AddItemCommandHandler());
 			packageContentPage.RegisterCommandHandlers(new RemoveCommandHandler());
 			packageContentPage.RegisterCommandHandlers(new AnalyseCommandHandler());
@@ -630,7 +630,7 @@ namespace SourceCode.Management.SnapIns.K2Management
 			};
 
 			var contentSelection = applyFilter
-				? new ModelStartPage(UIModelStartDisplayOptions.EnableFiltering)
+				? new ModelStartPage(UIModelStartDisplayOptions.EnableSigning)
 				: new ModelStartPage();
 			contentSelection.HelpID = 70005;
 
@@ -709,10 +709,10 @@ namespace SourceCode.Management.SnapIns.K2Management
 		{
 			// This defaults to 32-bit. Only a Platform property of exactly "2" on the default
 			// environment selects 64-bit.
-			PackagePlatform currentPlatform = PackagePlatform.Os32bit;
+			PackagePlatform currentPlatform = PackagePlatform.OnPremise;
 			if (session != null)
 			{
-				var instance = session.GetItem(GetItemOptions.CreateInclude(new TypeRef("Default", "urn:SourceCode/EnvironmentSettings/Environments", new TypeRef("Environment", "urn:SourceCode/EnvironmentSettings"))), GetOptionFlags.HonorTruncateLimits).Result as ComplexType;
+				var instance = session.GetItem(GetItemOptions.CreateInclude(new TypeRef("Default", "urn:SourceCode/EnvironmentSettings/Environments", new TypeRef("Environment", "urn:SourceCode/EnvironmentSettings")), GetOptionFlags.HonorTruncateLimits)).Result as ComplexType;
 				if (instance != null)
 				{
 					var platformProperty = instance.GetMember<Property>("Platform");
@@ -721,7 +721,7 @@ namespace SourceCode.Management.SnapIns.K2Management
 						var platform = platformProperty.GetValue();
 						if (!string.IsNullOrEmpty(platform) && platform.Equals("2"))
 						{
-							currentPlatform = PackagePlatform.Os64bit;
+							currentPlatform = PackagePlatform.Online;
 						}
 					}
 				}
@@ -793,7 +793,7 @@ namespace SourceCode.Management.SnapIns.K2Management
 
 		private void BeginDeploying(IWizardHostService service, string packageFile)
 		{
-			var packageContentPage = new ModelTreeControl(null, UIDisplayOptions.AllowSettingsConfiguration | UIDisplayOptions.AllowFolderConflictDetection);
+			var packageContentPage = new ModelTreeControl(null, UIDisplayOptions.HideData);
 			packageContentPage.Text = Resources.DeployPackage;
 			packageContentPage.Description = Resources.DeployPackageDescr;
 			packageContentPage.HelpID = 70007;
@@ -833,7 +833,7 @@ namespace SourceCode.Management.SnapIns.K2Management
 				return false;
 			};
 			packageContentPage.RegisterCommandHandlers(new ConfigureListSettingCommandHandler());
-			packageContentPage.RegisterCommandHandlers(new ConfigureCommandHandler().BindToEvent(CommandEventBinding.Double, UICommands.Configure));
+			packageContentPage.RegisterCommandHandlers(new ConfigureCommandHandler().BindToEvent(CommandEventBinding.NodeMouseDoubleClick, UICommands.Configure));
 			packageContentPage.RegisterCommandHandlers(new AnalyseCommandHandler(true));
 			packageContentPage.RegisterCommandHandlers(new VariablesCommandHandler(true));
 			packageContentPage.RegisterCommandHandlers(new DeploymentCheckCommandHandler());
@@ -858,7 +858,7 @@ namespace SourceCode.Management.SnapIns.K2Management
 			packageContentPage.TreeView.AsyncExpanding = false;
 
 			var selectPage = applyFilter
-				? new DeploySelectPackage(packageFile, UIDeploySelectPageOptions.EnableFiltering)
+				? new DeploySelectPackage(packageFile, UIDeploySelectPageOptions.EnableSignStatusDisplay)
 				: new DeploySelectPackage(packageFile);
 			selectPage.Text = Resources.DeploySelectPackage;
 			selectPage.HelpID = 70007;
@@ -971,13 +971,13 @@ namespace SourceCode.Management.SnapIns.K2Management
 		{
 			ModelView viewModel = new ModelView(model, model);
 
-			var packageContentPage = new ModelTreeControl(viewModel, UIDisplayOptions.AllowBundling | UIDisplayOptions.AllowAdding | UIDisplayOptions.AllowRemoving | UIDisplayOptions.AllowUnregister | UIDisplayOptions.AllowOverride);
+			var packageContentPage = new ModelTreeControl(viewModel, UIDisplayOptions.EnableAutoChildCheck | UIDisplayOptions.HideCheckboxes | UIDisplayOptions.HideActionColumn);
 			packageContentPage.SetModel(viewModel);
 			packageContentPage.TreeView.AsyncExpanding = false;
 			packageContentPage.Text = Resources.EditPackage;
 			packageContentPage.Description = Resources.PackageContentTopDescr;
 			packageContentPage.HelpID = 70014;
-			packageContentPage.RegisterCommandHandlers(new ValidationDetailsCommandHandler().BindToEvent(CommandEventBinding.Double));
+			packageContentPage.RegisterCommandHandlers(new ValidationDetailsCommandHandler().BindToEvent(CommandEventBinding.NodeMouseDoubleClick));
 			packageContentPage.RegisterCommandHandlers(new AddItemCommandHandler());
 			packageContentPage.RegisterCommandHandlers(new RemoveCommandHandler());
 			packageContentPage.RegisterCommandHandlers(new AnalyseCommandHandler());
@@ -1048,7 +1048,7 @@ namespace SourceCode.Management.SnapIns.K2Management
 				{
 					dialog.CalculateSize = true;
 					dialog.Page = new DeniedCategoriesAndData(deniedRightItemsForUser, "view");
-					dialog.DialogButtons = DialogButtons.Ok;
+					dialog.DialogButtons = DialogButtons.OK;
 					dialog.HelpDirectUrl = "https://docs.example/help/PandD/Rights/Authorization";
 					dialog.ShowDialog();
 				}
