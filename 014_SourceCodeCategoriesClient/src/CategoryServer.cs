@@ -2394,7 +2394,9 @@ namespace SourceCode.Categories.Client
             ObjectGuid,
 
             // The forms of a category, as the web designer's SharePoint forms framework asks for them (sent as Form).
-            Forms
+            Forms,
+            // A custom step's definition, as the web designer's configuration keeps it on its category.
+            XML
         }
 
         /// <summary>

@@ -13,6 +13,8 @@ namespace SourceCode.Workflow.Design
         /// <summary>
         /// Plain text.
         /// </summary>
-        PlainText
+        PlainText,
+        ResolveSmartFieldAsText,
+        None
     }
 }

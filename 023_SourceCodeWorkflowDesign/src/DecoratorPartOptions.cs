@@ -60,6 +60,12 @@ namespace SourceCode.Workflow.Design
         PreserveArtifacts = 0x40000,
         Variable = 0x80000,
         XMLSafe = 0x100000,
-        InvariantCulture = 0x200000
+        InvariantCulture = 0x200000,
+
+        FormatOptions = 0x400000,
+
+        LeftIndent = 0x800000,
+
+        None = 0x1000000
     }
 }

@@ -33,6 +33,8 @@ namespace SourceCode.Workflow.Design
         /// <summary>
         /// Min value.
         /// </summary>
-        Min
+        Min,
+        Collection,
+        FirstItemWhere
     }
 }

@@ -20,6 +20,15 @@ namespace SourceCode.Workflow.Design
 			User,
 			Role,
 			Group,
+			ResponsiblePosition,
+			ResponsibleRole,
+			// The users a process reaches through its own instance: who started it, its originator and the originator's manager, or one read at run time.
+			Initiator,
+			Originator,
+			Manager,
+			DynamicUser,
+			// A fixed name dragged as typed from the user browser's role members.
+			StaticValue
 		}
 		#endregion
 

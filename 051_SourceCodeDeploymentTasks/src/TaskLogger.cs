@@ -128,6 +128,10 @@ namespace SourceCode.DeploymentTasks
         /// </summary>
         public void LogErrorFromException(Exception exception, bool showStackTrace, bool showInnerExceptionMessage)
         {
+            LogErrorFromException(exception, showStackTrace, showInnerExceptionMessage, "");
+        }
+        public void LogErrorFromException(Exception exception, bool showStackTrace, bool showInnerExceptionMessage, string file)
+        {
             string message = exception.Message;
 
             string errorCode = "";
@@ -154,7 +158,7 @@ namespace SourceCode.DeploymentTasks
                 message = message + Environment.NewLine + exception.StackTrace + Environment.NewLine;
             }
 
-            LogError("", errorCode, exception.HelpLink, "", 0, 0, 0, 0, message);
+            LogError("", errorCode, exception.HelpLink, file, 0, 0, 0, 0, message);
         }
 
         #region Properties

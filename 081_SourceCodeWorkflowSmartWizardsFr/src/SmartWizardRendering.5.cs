@@ -775,9 +775,9 @@ namespace SourceCode.Workflow.SmartWizards.Framework
         {
             K2Grid grid = new K2Grid() { };
             grid.ColumnDefinitions.Clear();
-            grid.ColumnDefinitions.Add(new K2GridColumnDefinition() { ColumnType = K2GridColumnType.TextBlock, Heading = "Field Name", Path = "ColumnFieldFriendlyName", Width = new GridLength(150, GridUnitType.Pixel), });
-            grid.ColumnDefinitions.Add(new K2GridColumnDefinition() { ColumnType = K2GridColumnType.TextBlock, Heading = "Field Type", Path = "ColumnFieldType", Width = new GridLength(100, GridUnitType.Pixel), IsMapping = false });
-            grid.ColumnDefinitions.Add(new K2GridColumnDefinition() { ColumnType = K2GridColumnType.TextBox, Heading = "Field Value", Path = "ColumnK2FieldValue", MultiLinePath = "MultiLine", Width = new GridLength(200, GridUnitType.Pixel), IsMapping = isReturnMapper, RequiredPath = "Required" });
+            grid.ColumnDefinitions.Add(new K2GridColumnDefinition() { ColumnType = K2GridColumnType.Label, Heading = "Field Name", Path = "ColumnFieldFriendlyName", Width = new GridLength(150, GridUnitType.Pixel), });
+            grid.ColumnDefinitions.Add(new K2GridColumnDefinition() { ColumnType = K2GridColumnType.Label, Heading = "Field Type", Path = "ColumnFieldType", Width = new GridLength(100, GridUnitType.Pixel), IsMapping = false });
+            grid.ColumnDefinitions.Add(new K2GridColumnDefinition() { ColumnType = K2GridColumnType.K2TextBox, Heading = "Field Value", Path = "ColumnK2FieldValue", MultiLinePath = "MultiLine", Width = new GridLength(200, GridUnitType.Pixel), IsMapping = isReturnMapper, RequiredPath = "Required" });
             grid.AllowEmptyValues = true;
             return grid;
         }

@@ -22,6 +22,7 @@ using SourceCode.Workflow.WizardFramework.Controls;
 using SourceCode.SmartObjects.Client;
 using SourceCode.SmartObjects.Management;
 using SourceCode.Workflow.Design.Client;
+using DefaultMethod = SourceCode.SmartObjects.Client.DefaultMethod;
 
 namespace SourceCode.Workflow.SmartWizards.Framework
 {
@@ -103,9 +104,9 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                         // With the check on, AutoNumber and AutoGUID properties are left out for
                         // List and Create methods, unless this is a return mapping. Every other
                         // type is always added.
-                        if (doRequiredPropertiesCheck == false || property.Type != PropertyType.AutoNumber && property.Type != PropertyType.AutoGUID)
+                        if (doRequiredPropertiesCheck == false || property.Type != PropertyType.Autonumber && property.Type != PropertyType.AutoGuid)
                             returnobj.Add(fd);
-                        else if ((methodType != MethodType.List && methodType != MethodType.Create) || isReturnMapping)
+                        else if ((methodType != MethodType.list && methodType != MethodType.create) || isReturnMapping)
                             returnobj.Add(fd);
                     }
                 }
@@ -401,10 +402,9 @@ namespace SourceCode.Workflow.SmartWizards.Framework
             {
                 foreach (DefaultMethod dm in so.Default.DefaultMethods)
                 {
-                    if (dm.Method.Type == SourceCode.SmartObjects.Client.MethodType.Read)
+                    if (dm.Method.Type == SourceCode.SmartObjects.Client.MethodType.read)
                     {
-                        // This yields the enum name "Read". Only the last fallback below is lower
-                        // case, so compare results without regard to case.
+                        // This yields the enum name "read", as does the last fallback below.
                         defaultLoad = dm.Method.Type.ToString();
                         break;
                     }
@@ -415,7 +415,7 @@ namespace SourceCode.Workflow.SmartWizards.Framework
             {
                 foreach (SmartMethodBase sm in so.Methods)
                 {
-                    if (sm.Type == SourceCode.SmartObjects.Client.MethodType.Read)
+                    if (sm.Type == SourceCode.SmartObjects.Client.MethodType.read)
                     {
                         defaultLoad = sm.Type.ToString();
                         break;
@@ -457,7 +457,7 @@ namespace SourceCode.Workflow.SmartWizards.Framework
             {
                 foreach (DefaultMethod dm in so.Default.DefaultMethods)
                 {
-                    if (dm.Method.Type == SourceCode.SmartObjects.Client.MethodType.Read)
+                    if (dm.Method.Type == SourceCode.SmartObjects.Client.MethodType.read)
                     {
                         defaultLoad = dm.Method.Name;
                         break;
@@ -469,7 +469,7 @@ namespace SourceCode.Workflow.SmartWizards.Framework
             {
                 foreach (SmartMethodBase sm in so.Methods)
                 {
-                    if (sm.Type == SourceCode.SmartObjects.Client.MethodType.Read)
+                    if (sm.Type == SourceCode.SmartObjects.Client.MethodType.read)
                     {
                         defaultLoad = sm.Name;
                         break;

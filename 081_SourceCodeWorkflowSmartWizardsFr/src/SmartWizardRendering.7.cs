@@ -509,7 +509,7 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                                                     //Check if the grid need to be a filter grid with an executed method
                                                     if (_controls[listControl].GetType() == typeof(SourceCode.Workflow.Wizards.SmartObjects.Filter.FilterView))
                                                     {
-                                                        if (smartMethod.Type == MethodType.Read)
+                                                        if (smartMethod.Type == MethodType.read)
                                                         {
                                                             fillFilterGridControl(listControl, clientSO, clientSO.MethodToExecute, true, dispatcher);
                                                         }

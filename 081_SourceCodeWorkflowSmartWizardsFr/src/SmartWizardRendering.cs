@@ -57,6 +57,8 @@ namespace SourceCode.Workflow.SmartWizards.Framework
 		/// </summary>
 		private bool _isChangeEventDisabled;
 
+		private XmlField _itemReferencesXmlField;
+
 		#endregion
 
 		private bool _mustCompleteAllPages;

@@ -152,7 +152,12 @@ namespace SourceCode.SmartObjects.Client
         // values; appended likewise.
         String,
 
-        TimeSpan
+        TimeSpan,
+
+        // The return types of a SmartObject reference that group their parts by name (029's data browser).
+        Structure,
+
+        Serializable
     }
 
     /// <summary>

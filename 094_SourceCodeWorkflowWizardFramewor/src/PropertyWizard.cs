@@ -198,10 +198,23 @@ namespace SourceCode.Workflow.WizardFramework
 		/// </summary>
 		protected virtual bool OnFinish(IWizardHostService host)
 		{
-			if (_currentPage == null)
-				return true;
+			if (_currentPage != null && !(_currentPage.Validate() && _currentPage.Deactivate()))
+				return false;
 
-			return _currentPage.Validate() && _currentPage.Deactivate();
+			return _pages.Count == 0 || FinishPages();
+		}
+
+		/// <summary>
+		/// Every visible page finishes; a page that refuses keeps the wizard open. Kept apart so that a wizard
+		/// without pages finishes without loading the pages' window types.
+		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private bool FinishPages()
+		{
+			foreach (WizardPage page in _pages)
+				if (page.Visible && !page.Finish())
+					return false;
+			return true;
 		}
 
 		protected virtual bool OnCancel(IWizardHostService host)
@@ -232,14 +245,14 @@ namespace SourceCode.Workflow.WizardFramework
 				return;
 
 			_wizardMode = mode;
-			OnWizardModeChanged(EventArgs.Empty);
+			OnWizardModeChanged();
 		}
 
 
-		protected virtual void OnWizardModeChanged(EventArgs e)
+		protected virtual void OnWizardModeChanged()
 		{
 			if (WizardModeChanged != null)
-				WizardModeChanged(this, e);
+				WizardModeChanged(this, EventArgs.Empty);
 		}
 
 		#endregion

@@ -91,6 +91,11 @@ namespace SourceCode.Workflow.WizardFramework
 			return OnValidate();
 		}
 
+		public bool Finish()
+		{
+			return OnFinish();
+		}
+
 		public void AfterPageDisplayed()
 		{
 			OnAfterPageDisplayed();
@@ -160,6 +165,14 @@ namespace SourceCode.Workflow.WizardFramework
 		}
 
 		protected virtual bool OnValidate()
+		{
+			return true;
+		}
+
+		/// <summary>
+		/// Runs when the wizard finishes, for every visible page; a page that refuses keeps the wizard open.
+		/// </summary>
+		protected virtual bool OnFinish()
 		{
 			return true;
 		}

@@ -9,7 +9,6 @@ using SourceCode.Workflow.Plugins.UI;
 #endregion
 using SourceCode.Workflow.WizardFramework;
 using SourceCode.Workflow.Authoring;
-using SourceCode.Workflow.Authoring.Services;
 using System.Windows.Forms;
 using SourceCode.MelneLin.Environment.Project;
 using SourceCode.Framework.Design;

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using ComponentFactory.Krypton.Toolkit;
 using ComponentFactory.Krypton.Ribbon;
-using SourceCode.MelneLin.Common.Environment;
 
 using FrameworkElement = System.Windows.FrameworkElement;
 using SourceCode.MelneLin;

@@ -5,21 +5,17 @@ using SourceCode.Workflow.Client;
 using SourceCode.Framework.Deployment;
 using SourceCode.Configuration;
 using SourceCode.Framework;
+using ItemChangeEventArgs = SourceCode.Framework.ItemChangeEventArgs;
 using SourceCode.ProjectSystem;
 using SourceCode.Logging;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.EnvironmentSettings;
 using SourceCode.EnvironmentSettings.Client;
 using SourceCode.Framework.Design;
-using SourceCode.MelneLin.Environment.EventHandlers;
 using SourceCode.MelneLin.Environment.Forms;
-using SourceCode.ErrorConsole;
 using SourceCode.MelneLin.Common;
 using SourceCode.MelneLin.Environment.Project;
 using SourceCode.MelneLin.Resources;
-using SourceCode.Workflow.Common.Design;
-using SourceCode.Workflow.SharePoint.Design;
-using SourceCode.Framework.Utilities.TaskProgress;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -789,7 +785,8 @@ namespace SourceCode.MelneLin
 
 				DeploymentWizardInitializationArgs deployInitializationArgs = new DeploymentWizardInitializationArgs(newPackage);
 
-				SourceCode.Workflow.VisualDesigners.WizardHost.WizardHost.RunWizard(ApplicationManager.MainForm.Handle, (IPropertyWizard)exportWizard, deployInitializationArgs, null, ServiceProvider, new SourceCode.Workflow.VisualDesigners.WizardHost.WizardHost.WizardHostClosedDelegate(ExportWizardComplete), true, true, true, true, true, true);
+				WizardHostResults exportResult = new SourceCode.Workflow.DesignerFramework.WizardService().RunWizard(ApplicationManager.MainForm.Handle, (IPropertyWizard)exportWizard, deployInitializationArgs, ServiceProvider, false, null);
+				ExportWizardComplete(new WizardInitializeArgs[] { deployInitializationArgs }, exportResult != WizardHostResults.Finish);
 
 				// ExportWizardComplete is the only place that sets this field, and line 734 clears
 				// it first, so it stays null when the wizard was cancelled. In that case nothing

@@ -17,6 +17,7 @@ using SourceCode.ProjectSystem;
 using SourceCode.Framework.Design;
 using SourceCode.Framework;
 using SourceCode.Workflow.Authoring;
+using Process = SourceCode.Workflow.Authoring.Process;
 
 
 namespace SourceCode.MelneLin
@@ -303,7 +304,7 @@ namespace SourceCode.MelneLin
                 // Move the old files to the new folder
                 foreach (ProjectFile file in this.K2Environment.ActiveProject.Folders[OldFolderName].Files)
                 {
-                    bool value = ApplicationManager.AddExisting(this.K2Environment.ActiveProject.Folders[NewFolderName].FolderPath + "\\", file.FileName,
+                    ApplicationManager.AddExisting(this.K2Environment.ActiveProject.Folders[NewFolderName].FolderPath + "\\", file.FileName,
                                                      this.K2Environment.ActiveProject.Folders[OldFolderName].FolderPath + "\\", true, this.K2Environment.ActiveProject.Folders[NewFolderName]);
                 }
                 // Delete all the files i nthe old folder
@@ -1222,7 +1223,7 @@ namespace SourceCode.MelneLin
         #region Error Box methods
         private void ShowError(string error)
         {
-            using (SourceCode.MelneLin.Common.frmErrorMsg errorForm = new frmErrorMsg())
+            using (frmErrorMsg errorForm = new frmErrorMsg())
             {
                 errorForm.Error = error;
                 errorForm.MsgTitel = Resource2.String_Process_MelneLin;

@@ -293,8 +293,9 @@ namespace SourceCode.MelneLin
         /// <param name="component"></param>
         /// <param name="runbase"></param>
         /// <returns></returns>
-        public System.Type DesignerType(object component, bool runbase)
+        public System.Type DesignerType(object component, out bool runbase)
         {
+            runbase = false;
             return null;
         }
         #endregion

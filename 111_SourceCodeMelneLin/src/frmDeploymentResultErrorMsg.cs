@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
-using SourceCode.Workflow.Client.Deployment;
 using SourceCode.Workflow.Common;
 
 namespace SourceCode.MelneLin {

@@ -9,6 +9,7 @@ using SourceCode.Install.Common.Classes;
 using SourceCode.Install.IO;
 using SourceCode.Install.Logging;
 using SourceCode.Install.Windows;
+using Processes = SourceCode.Install.Windows.Processes;
 
 namespace SourceCode.SetupManager
 {
@@ -46,12 +47,12 @@ namespace SourceCode.SetupManager
                     return;
                 }
 
-                var assemblies = GacInfo.GetAllFileVersionsForAssembly("SourceCode.HostClientAPI.dll", false);
+                var assemblies = GacHelper.GetAllFileVersionsForAssembly("SourceCode.HostClientAPI.dll", false);
                 #region Verify if old backup files has to be restored
 
                 // First() throws if the security library is not in the GAC. The catch below then
                 // logs the error and nothing is restored.
-                var currentSecurityManagementApiVersion = GacInfo.GetAllFileVersionsForAssembly("SourceCode.SecurityManagementAPI.dll", false).First().Value;
+                var currentSecurityManagementApiVersion = GacHelper.GetAllFileVersionsForAssembly("SourceCode.SecurityManagementAPI.dll", false).First().Value;
                 Log.Write($"Current SourceCode.SecurityManagementAPI: {currentSecurityManagementApiVersion}");
 
                 var restoreCurrentVersion = false;
@@ -167,7 +168,7 @@ namespace SourceCode.SetupManager
                 var newVersion = versionInfo.FileVersion;
                 Log.Write($"This version of HostClientAPI: {newVersion}");
 
-                var assemblies = GacInfo.GetAllFileVersionsForAssembly("SourceCode.HostClientAPI.dll", false);
+                var assemblies = GacHelper.GetAllFileVersionsForAssembly("SourceCode.HostClientAPI.dll", false);
                 foreach (var kvp in assemblies)
                 {
                     var file = kvp.Key;

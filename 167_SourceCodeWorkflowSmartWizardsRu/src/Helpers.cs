@@ -277,6 +277,29 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
         }
 
         /// <summary>
+        /// Gets the value of a control: a value saved by an earlier SmartObject method of this run,
+        /// else the control's value in the event's configuration (lists are joined with ';'). A
+        /// control of the definition without a value gives defaultValue; an unknown name gives null.
+        /// </summary>
+        public string GetControlValue(string controlName, string defaultValue)
+        {
+            string savedValue;
+            if (SavedPropertyValues != null && SavedPropertyValues.TryGetValue(controlName, out savedValue))
+            {
+                return savedValue;
+            }
+
+            object value = _configuration == null ? null : ExtenderConfigurationResolver.GetConfigurationValue(_configuration, controlName);
+            if (value == null)
+            {
+                return GetControl(controlName) == null ? null : defaultValue;
+            }
+
+            string[] values = value as string[];
+            return values != null ? joinValues(values) : value.ToString();
+        }
+
+        /// <summary>
         /// Flattens semicolon lists, dropping empty entries, e.g. {"a;;b", "c;"} gives "a;b;c".
         /// </summary>
         private static string joinValues(string[] values)

@@ -517,7 +517,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
 				using (smartObjectResultList = new SmartObjectList())
 				{
 					// List methods
-					if (this._methodToExecute.Type == MethodType.List)
+					if (this._methodToExecute.Type == MethodType.list)
 					{
 						int pageNo = 0;
 						int pageSize = 0;
@@ -632,7 +632,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
 			{
 				SmartObject smartObjectResult = smartObjectResultList.SmartObjectsList[j];
 				SmartMethodBase smartObjectHarvestedMethod = null;
-				if (this._methodToExecute.Type == MethodType.List)
+				if (this._methodToExecute.Type == MethodType.list)
 				{
 					smartObjectHarvestedMethod = smartObjectResult.ListMethods[this._methodToExecute.Name];
 				}
@@ -1038,7 +1038,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
 				}
 
 				// If we haven't added a reference input parameter for a list method and the smart object has a create method
-				if (this._propertiesAdded.Count == this._numberOfPropertiesAdded && referenceMethod.Type == MethodType.List && smartObject.Default != null && smartObject.Default.DefaultMethods != null)
+				if (this._propertiesAdded.Count == this._numberOfPropertiesAdded && referenceMethod.Type == MethodType.list && smartObject.Default != null && smartObject.Default.DefaultMethods != null)
 				{
 					foreach (DefaultMethod defaultmethod in smartObject.Default.DefaultMethods)
 					{
@@ -1287,7 +1287,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
 						// If this is not the first return value we need to add a semi colon (;)
 						// so that list systemName/return values will not be stored as
 						// one concatenated string.
-						if (methodToExecute.Type == MethodType.List)
+						if (methodToExecute.Type == MethodType.list)
 						{
 							if (isFirstResult)
 							{
@@ -1455,11 +1455,11 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
 				string direction = orderByXml.Attribute("direction").Value.ToUpperInvariant();
 				if (direction == "DESCENDING")
 				{
-					smartObject.ListMethods[smartObject.MethodToExecute].OrderBy.Add(this._methodToExecute.ReturnProperties[property], OrderByDirection.Descending);
+					smartObject.ListMethods[smartObject.MethodToExecute].OrderBy.Add(this._methodToExecute.ReturnProperties[property], OrderByDirection.DESC);
 				}
 				else
 				{
-					smartObject.ListMethods[smartObject.MethodToExecute].OrderBy.Add(this._methodToExecute.ReturnProperties[property], OrderByDirection.Ascending);
+					smartObject.ListMethods[smartObject.MethodToExecute].OrderBy.Add(this._methodToExecute.ReturnProperties[property], OrderByDirection.ASC);
 				}
 			}
 			return smartObject;

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Drawing.Drawing2D;
 using SourceCode.EnvironmentSettings.Client;
 using SourceCode.Framework;
-using SourceCode.Framework.Configuration;
 using SourceCode.SmartObjects.Client;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.Forms;
-using SourceCode.Workflow.Functions.Wizard.ViewModels;
-using SourceCode.Workflow.Design.Shapes.Layout;
 using SourceCode.Workflow.Design.Shapes;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow;
@@ -70,7 +67,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process
                     // each field request fail on its own.
                     if (_environmentSettingsManager.ConnectionState == EnvironmentSettingsHelper.ConnectionState.Closed)
                     {
-                        throw new Exception(Resources.ManagerConnectionStateClosed);
+                        throw new Exception(SmartFields.Resources.ManagerConnectionStateClosed);
                     }
 
                     // The controller's environment is filled in with the server default only when

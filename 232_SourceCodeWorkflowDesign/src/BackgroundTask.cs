@@ -21,6 +21,8 @@ namespace SourceCode.Workflow.Design
     {
         On = 0,
         After,
-        Before
+        Before,
+        Deadline,
+        Time
     }
 }

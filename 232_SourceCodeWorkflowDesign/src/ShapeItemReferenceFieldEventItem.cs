@@ -45,7 +45,9 @@ namespace SourceCode.Workflow.Design
             UserEmail,
             GroupEmail,
             UserDisplayName,
-            GroupDisplayName
+            GroupDisplayName,
+            Description,
+            Label
         }
     }
 }

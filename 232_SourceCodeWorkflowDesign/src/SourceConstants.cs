@@ -62,7 +62,26 @@ namespace SourceCode.Workflow.Design
         /// <summary>
         /// A task's outcome, set by the web designer's deployment.
         /// </summary>
-        Task
+        Task,
+        KO,
+        CustomWizardField,
+        ItemReference,
+        ItemReferenceField,
+        RecipientDisplayName,
+        RecipientEmailAddress,
+        RecipientFullyQualifiedName,
+        RecipientManagedUsers,
+        RecipientName,
+        SerialNumber,
+        Text,
+        WFContextActivity,
+        WFContextDestination,
+        WFContextEvent,
+        WFContextParent,
+        WFContextProcess,
+        WFContextServiceInstance,
+        WFContextTask,
+        WorkflowContext
     }
 
     /// <summary>
@@ -89,7 +108,8 @@ namespace SourceCode.Workflow.Design
         /// <summary>
         /// Basic
         /// </summary>
-        Basic = 4
+        Basic = 4,
+        Task
     }
 
     /// <summary>
@@ -104,6 +124,7 @@ namespace SourceCode.Workflow.Design
         Email,
         /// <summary>System Name</summary>
         SystemName,
+        UserName
     }
 
     /// <summary>
@@ -134,7 +155,9 @@ namespace SourceCode.Workflow.Design
         /// <summary>
         ///	Submit not allowed until consensus is reached
         /// </summary>
-        DisallowSubmitConsensus
+        DisallowSubmitConsensus,
+        ConsensusDecision,
+        ParallelShare
     }
 
     /// <summary>
@@ -148,7 +171,11 @@ namespace SourceCode.Workflow.Design
         notStarted = 0, // Default value so this will be used if not defined in the XML
         started,
         inProgress,
-        completed
+        completed,
+        Equal,
+        NotEqual,
+        EqualOrNotTaken,
+        NotTaken
     }
 
     /// <summary>
@@ -210,7 +237,8 @@ namespace SourceCode.Workflow.Design
         /// <summary>
         /// Did Not Respond
         /// </summary>
-        DidNotRespond
+        DidNotRespond,
+        ThisResponse
     }
 
     /// <summary>
@@ -245,7 +273,8 @@ namespace SourceCode.Workflow.Design
         /// <summary>
         /// Yes or no
         /// </summary>
-        YesNo
+        YesNo,
+        Custom
     }
 
 

@@ -129,7 +129,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
             types.Rows.Add(newRow);
 
             newRow = types.NewRow();
-            newRow[0] = PropertyDefinitionType.Hyperlink.ToString();
+            newRow[0] = PropertyDefinitionType.HyperLink.ToString();
             newRow[1] = SmartObjectResources.PropTypeLink;
             types.Rows.Add(newRow);
 
@@ -144,7 +144,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
             types.Rows.Add(newRow);
 
             newRow = types.NewRow();
-            newRow[0] = PropertyDefinitionType.Multivalue.ToString();
+            newRow[0] = PropertyDefinitionType.MultiValue.ToString();
             newRow[1] = SmartObjectResources.PropTypeMultivalue;
             types.Rows.Add(newRow);
 
@@ -411,7 +411,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
             // Autonumber, Image, File, Multivalue and Memo lock the unique box. Autonumber and
             // AutoGuid force it on. Image, File, Multivalue and Memo force it off. Any other type
             // keeps whatever the user chose.
-            if (type == PropertyDefinitionType.Autonumber || type == PropertyDefinitionType.Image || type == PropertyDefinitionType.File || type == PropertyDefinitionType.Multivalue || type == PropertyDefinitionType.Memo)
+            if (type == PropertyDefinitionType.Autonumber || type == PropertyDefinitionType.Image || type == PropertyDefinitionType.File || type == PropertyDefinitionType.MultiValue || type == PropertyDefinitionType.Memo)
             {
                 UniqueProp.IsEnabled = false;
             }
@@ -424,7 +424,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
             {
                 UniqueProp.IsChecked = true;
             }
-            else if (type == PropertyDefinitionType.Image || type == PropertyDefinitionType.File || type == PropertyDefinitionType.Multivalue || type == PropertyDefinitionType.Memo)
+            else if (type == PropertyDefinitionType.Image || type == PropertyDefinitionType.File || type == PropertyDefinitionType.MultiValue || type == PropertyDefinitionType.Memo)
 			{
 				UniqueProp.IsChecked = false;
 			}
@@ -507,7 +507,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
                 {
                     rows[0]["key"] = true;
                 }
-                else if (type == PropertyDefinitionType.Image || type == PropertyDefinitionType.File || type == PropertyDefinitionType.Multivalue || type == PropertyDefinitionType.Memo)
+                else if (type == PropertyDefinitionType.Image || type == PropertyDefinitionType.File || type == PropertyDefinitionType.MultiValue || type == PropertyDefinitionType.Memo)
                 {
                     rows[0]["key"] = false;
                 }

@@ -158,12 +158,12 @@ namespace SourceCode.SmartObjects.VisualDesigners
             // Defaults are looked up by the enum name. A missing entry or an empty chain throws,
             // and that is swallowed, so the combo keeps the first-item selection that
             // SetReadMethods or SetListMethods made.
-            try { load = _soDef.Default.DefaultMethods[DefaultMethodType.Load.ToString()].Method.Metadata.DisplayName; this._loadList.SelectedValue = load; } catch { }
+            try { load = _soDef.Default.DefaultMethods[DefaultMethodType.Read.ToString()].Method.Metadata.DisplayName; this._loadList.SelectedValue = load; } catch { }
             try { list = _soDef.Default.DefaultMethods[DefaultMethodType.List.ToString()].Method.Metadata.DisplayName; this._listList.SelectedValue = list ; } catch { }
 
             // Visibility follows the saved Lookup type. IsValidValues later treats _idLookupList
             // being visible as meaning the lookup option is on.
-            if (_soDef.Types.Contains(SmartObjectDefinitionType.Lookup))
+            if (_soDef.Types.Contains(SmartObjectDefinitionType.LookUp))
             {
                 this._check.IsChecked = true;
                 this.idName.Visibility = Visibility.Visible;
@@ -264,7 +264,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
             foreach (SmartPropertyDefinition spd in this._soDef.Properties)
             {
                 // No blob properties
-                if (spd.Type != PropertyDefinitionType.Image && spd.Type != PropertyDefinitionType.BinaryFile && spd.Type != PropertyDefinitionType.Object && spd.Type != PropertyDefinitionType.AutoId)
+                if (spd.Type != PropertyDefinitionType.Image && spd.Type != PropertyDefinitionType.File)
                 {
                     DataRow row = _table.NewRow();
                     row["name"] = spd.Metadata.DisplayName;
@@ -313,7 +313,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
             foreach (SmartPropertyDefinition spd in this._soDef.Properties)
             {
                 // No blob properties
-                if (spd.Type != PropertyDefinitionType.Image && spd.Type != PropertyDefinitionType.BinaryFile && spd.Type != PropertyDefinitionType.Object && spd.Type != PropertyDefinitionType.AutoId)
+                if (spd.Type != PropertyDefinitionType.Image && spd.Type != PropertyDefinitionType.File)
                 {
                     List.Items.Add(spd.Metadata.DisplayName);
 
@@ -344,7 +344,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
         {
             foreach (MO.SmartMethodDefinition smd in this._soDef.Methods)
             {
-                if (smd.Type == MethodDefinitionType.List)
+                if (smd.Type == MethodDefinitionType.list)
                     List.Items.Add(smd.Metadata.DisplayName);
             }
             if (List.Items.Count > 0)
@@ -355,7 +355,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
         {
             foreach (MO.SmartMethodDefinition smd in this._soDef.Methods)
             {
-                if (smd.Type == MethodDefinitionType.Read)
+                if (smd.Type == MethodDefinitionType.read)
                     List.Items.Add(smd.Metadata.DisplayName);
             }
             if (List.Items.Count > 0)

@@ -128,13 +128,13 @@ namespace SourceCode.SmartObjects.VisualDesigners
         {
             switch (associationDefinition.AssociationType)
             {
-                case AssociationType.AutomaticOneMany:
+                case AssociationType.OneToMany:
                     return SmartObjectResources.AssocTypeAutoOneMany;
-                case AssociationType.ManyOne:
+                case AssociationType.ManyToOne:
                     return SmartObjectResources.AssocTypeManyOne;
-                case AssociationType.ManyMany:
+                case AssociationType.ManyToMany:
                     return SmartObjectResources.AssocTypeManyMany;
-                case AssociationType.OneOne:
+                case AssociationType.OneToOne:
                     return SmartObjectResources.AssocTypeOneOne;
                 default:
                     return SmartObjectResources.AssocTypeManual;
@@ -539,11 +539,11 @@ namespace SourceCode.SmartObjects.VisualDesigners
 
                     switch (results)
                     {
-                        case WizardHostResults.Finished:
+                        case WizardHostResults.Finish:
                             designerTransaction.Commit();
                             break;
 
-                        case WizardHostResults.Canceled:
+                        case WizardHostResults.Cancel:
                         default:
                             designerTransaction.Cancel();
                             break;
@@ -567,7 +567,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
                 {
                     if (this._SoDef != null)
                     {
-                        IEnvironmentLibraryService envLibService = this._SoDef.Project.GetService(typeof(IEnvironmentLibraryService)) as IEnvironmentLibraryService;
+                        IEnvironmentLibraryService envLibService = ((IServiceProvider)this._SoDef.Project).GetService(typeof(IEnvironmentLibraryService)) as IEnvironmentLibraryService;
                         EnvironmentSettingsManager envMan = null;
 
                         if (envLibService != null)
@@ -618,7 +618,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
                 SmartObjectDefinition compDef = this.GetDefinitioninProjectByName(_SoDef.Project, this._SoDef.Associations[listView1.SelectedIndex].CompositeObject, out closeFile);
                 // A many-to-many link cannot be edited without its composite object in the
                 // project. The user is offered to fetch it from the server and add it locally.
-                if (this._SoDef.Associations[listView1.SelectedIndex].AssociationType == AssociationType.ManyMany && compDef == null)
+                if (this._SoDef.Associations[listView1.SelectedIndex].AssociationType == AssociationType.ManyToMany && compDef == null)
                 {
                     yesOrNo = ModalWindow.ShowMessage(_window.WindowHandle,
                                   ModalWindowIconTypes.Information,
@@ -722,11 +722,11 @@ namespace SourceCode.SmartObjects.VisualDesigners
 
                             switch (results)
                             {
-                                case WizardHostResults.Finished:
+                                case WizardHostResults.Finish:
                                     transaction.Commit();
                                     break;
 
-                                case WizardHostResults.Canceled:
+                                case WizardHostResults.Cancel:
                                 default:
                                     transaction.Cancel();
                                     break;
@@ -825,7 +825,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
                             }
                         }
                         // many-many
-                        else if (this._SoDef.Associations[listView1.SelectedIndex].AssociationType == AssociationType.ManyMany)
+                        else if (this._SoDef.Associations[listView1.SelectedIndex].AssociationType == AssociationType.ManyToMany)
                         {
                             Boolean closeFile = false;
                             SmartObjectDefinition compDef = this.GetDefinitioninProjectByName(_SoDef.Project, this._SoDef.Associations[listView1.SelectedIndex].CompositeObject, out closeFile);
@@ -1083,7 +1083,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
                         }
                     }
                     // many-many
-                    else if (this._SoDef.Associations[i].AssociationType == AssociationType.ManyMany)
+                    else if (this._SoDef.Associations[i].AssociationType == AssociationType.ManyToMany)
                     {
                         Boolean closeFile = false;
                         SmartObjectDefinition compDef = this.GetDefinitioninProjectByName(_SoDef.Project, this._SoDef.Associations[i].CompositeObject, out closeFile);

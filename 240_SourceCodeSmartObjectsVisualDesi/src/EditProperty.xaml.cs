@@ -145,7 +145,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
 			table.Rows.Add( r );
 
 			r = table.NewRow( );
-			r[ 0 ] = PropertyDefinitionType.Link.ToString( );
+			r[ 0 ] = PropertyDefinitionType.HyperLink.ToString( );
 			r[ 1 ] = SmartObjectResources.PropTypeLink;
 			table.Rows.Add( r );
 
@@ -160,7 +160,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
 			table.Rows.Add( r );
 
 			r = table.NewRow( );
-			r[ 0 ] = PropertyDefinitionType.Multivalue.ToString( );
+			r[ 0 ] = PropertyDefinitionType.MultiValue.ToString( );
 			r[ 1 ] = SmartObjectResources.PropTypeMultivalue;
 			table.Rows.Add( r );
 
@@ -249,7 +249,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
 					case PropertyDefinitionType.Autonumber:
 					case PropertyDefinitionType.Image:
 					case PropertyDefinitionType.File:
-					case PropertyDefinitionType.Multivalue:
+					case PropertyDefinitionType.MultiValue:
 					case PropertyDefinitionType.Memo:
 						KeyCheck.IsEnabled = false;
 						break;
@@ -264,7 +264,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
 					KeyCheck.IsChecked = true;
 				else if( propType == PropertyDefinitionType.Image ||
 						propType == PropertyDefinitionType.File ||
-						propType == PropertyDefinitionType.Multivalue ||
+						propType == PropertyDefinitionType.MultiValue ||
 						propType == PropertyDefinitionType.Memo)
 					KeyCheck.IsChecked = false;							
 			}

@@ -43,19 +43,19 @@ namespace SourceCode.SmartObjects.VisualDesigners
         /// </summary>
         public PropertyDisplayTypeList()
         {
-            this.Add(new PropertyDisplayType(PropertyDefinitionType.AutoUniqueIdentifier, SmartObjectResources.PropTypeAutoGuid));
-            this.Add(new PropertyDisplayType(PropertyDefinitionType.AutonumberNumeric, SmartObjectResources.PropTypeAutonumber));
+            this.Add(new PropertyDisplayType(PropertyDefinitionType.AutoGuid, SmartObjectResources.PropTypeAutoGuid));
+            this.Add(new PropertyDisplayType(PropertyDefinitionType.Autonumber, SmartObjectResources.PropTypeAutonumber));
             this.Add(new PropertyDisplayType(PropertyDefinitionType.DateTime, SmartObjectResources.PropTypeDateTime));
             this.Add(new PropertyDisplayType(PropertyDefinitionType.Date, SmartObjectResources.PropTypeDate));
             this.Add(new PropertyDisplayType(PropertyDefinitionType.Time, SmartObjectResources.PropTypeTime));
-            this.Add(new PropertyDisplayType(PropertyDefinitionType.DoubleRealNumber, SmartObjectResources.PropTypeDecimal));
+            this.Add(new PropertyDisplayType(PropertyDefinitionType.Decimal, SmartObjectResources.PropTypeDecimal));
             this.Add(new PropertyDisplayType(PropertyDefinitionType.File, SmartObjectResources.PropTypeFile));
-            this.Add(new PropertyDisplayType(PropertyDefinitionType.UniqueIdentifier, SmartObjectResources.PropTypeGuid));
+            this.Add(new PropertyDisplayType(PropertyDefinitionType.Guid, SmartObjectResources.PropTypeGuid));
             this.Add(new PropertyDisplayType(PropertyDefinitionType.HyperLink, SmartObjectResources.PropTypeLink));
             this.Add(new PropertyDisplayType(PropertyDefinitionType.Image, SmartObjectResources.PropTypeImage));
             this.Add(new PropertyDisplayType(PropertyDefinitionType.Memo, SmartObjectResources.PropTypeMemo));
             this.Add(new PropertyDisplayType(PropertyDefinitionType.MultiValue, SmartObjectResources.PropTypeMultivalue));
-            this.Add(new PropertyDisplayType(PropertyDefinitionType.Numeric, SmartObjectResources.PropTypeNumber));
+            this.Add(new PropertyDisplayType(PropertyDefinitionType.Number, SmartObjectResources.PropTypeNumber));
             this.Add(new PropertyDisplayType(PropertyDefinitionType.Text, SmartObjectResources.PropTypeText));
             this.Add(new PropertyDisplayType(PropertyDefinitionType.YesNo, SmartObjectResources.PropTypeYesNo));
         }

@@ -11,6 +11,8 @@ namespace SourceCode.SmartObjects.Authoring
 		UniqueIdAuto,
 		UniqueAuto,
 		UniqueID,
-		Default
+		Default,
+
+		Dynamic
 	}
 }

@@ -20,6 +20,8 @@ namespace SourceCode.SmartObjects.Authoring
 		/// <summary>
 		/// A definition made from a service object to be created on the server
 		/// </summary>
-		Create
+		Create,
+
+		Publish
 	}
 }

@@ -40,5 +40,6 @@ namespace SourceCode.SmartObjects.Authoring
 		/// Represents the Workflow Analytics Smart Object type
 		/// </summary>
 		WorkflowAnalytics,
+		Xml,
 	}
 }

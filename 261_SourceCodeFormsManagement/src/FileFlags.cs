@@ -36,6 +36,11 @@ namespace SourceCode.Forms.Management
         /// </summary>
         IsReady = 0x0004,
 
+        // A file the forms runtime has queued for upload, and one whose content it holds.
+        Queued = 0x0008,
+
+        ContentAvailable = 0x0010,
+
         /// <summary>
         /// The file is temporary.
         /// </summary>

@@ -28,6 +28,11 @@ namespace SourceCode.Forms.Controls.Web.SDK
 		/// <summary>The control packs' names for the style sheet and script bundles</summary>
 		StyleInternal = CSS,
 		ScriptInternal = JS,
+		/// <summary>The forms site's names for a control's scripts and style sheets of the Designer and Runtime scopes</summary>
+		DesignTimeScript = Designer | JS,
+		RunTimeScript = Runtime | JS,
+		DesignTimeCSS = Designer | CSS,
+		RunTimeCSS = Runtime | CSS,
 	}
 
 	internal interface IBundleInfoCollection : IEnumerable<BundleInfo>

@@ -54,6 +54,21 @@ namespace SourceCode.Install.Windows
          }
          return flag;
       }
+      /// <summary>
+      /// Runs a command line through cmd.exe in a hidden window; the setup may exit before it ends.
+      /// </summary>
+      public static void ExecuteDelayedProcess(string command, bool waitForExit)
+      {
+         Log.Write(string.Format("Start delayed command: {0}", command));
+         var process = new Process();
+         process.StartInfo.FileName = "cmd.exe";
+         process.StartInfo.Arguments = command;
+         process.StartInfo.CreateNoWindow = true;
+         process.StartInfo.UseShellExecute = false;
+         process.Start();
+         if (waitForExit)
+            process.WaitForExit();
+      }
       public static void EnsureProcessIsStopped(string processName)
       {
          Log.Write(string.Format("Start ensure {0} is stopped.", processName));

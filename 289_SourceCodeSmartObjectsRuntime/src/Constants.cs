@@ -41,7 +41,9 @@ namespace SourceCode.SmartObjects.Runtime
     {
         Full,
         ServiceInstance,
-        ServiceObject
+        ServiceObject,
+        // The smart wizards ask for a service instance by this level for its name; it reads as Full.
+        SDOnly
     }
 
     public enum ServiceExtendRequest

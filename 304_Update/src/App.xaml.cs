@@ -129,7 +129,7 @@ namespace Update
             {
                 // Only components marked Add are run, matching the ones the window lists as
                 // updatable.
-                foreach (var componentControl in package.Components.Where(c => c.ComponentAction == ComponentAction.Add))
+                foreach (var componentControl in package.Components.Where(c => c.ComponentAction == ComponentAction.Install))
                 {
                     Log.Write(string.Format("Running component: {0}", componentControl.DisplayName));
                     componentControl.Execute(true);

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using SourceCode.Install.Logging;
 using SourceCode.Install.Package;
 using SourceCode.Install.Package.Components;
+using Component = SourceCode.Install.Package.Components.Component;
 
 namespace Update
 {
@@ -24,7 +25,7 @@ namespace Update
             Component = component;
             // Components that are not being added are shown as info with an explanatory suffix and
             // are never executed.
-            if (component.ComponentAction == ComponentAction.Add)
+            if (component.ComponentAction == ComponentAction.Install)
             {
                 Log.Write("Component detected to update: {0}", component.DisplayName);
                 ComponentStatus = Status.Flag.NotStarted;

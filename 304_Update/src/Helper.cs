@@ -22,9 +22,9 @@ namespace Update
         /// </summary>
         public static bool ServiceAccountPasswordRequired(List<InstallPackage> packages)
         {
-            // Only components with ComponentAction.Add count, so a package whose password
+            // Only components with ComponentAction.Install count, so a package whose password
             // component is skipped never triggers the prompt.
-            return packages.SelectMany(p => p.Components).Any(comp => comp.ComponentAction == ComponentAction.Add && ComponentIdsRequiringPassword.Contains(comp.ID));
+            return packages.SelectMany(p => p.Components).Any(comp => comp.ComponentAction == ComponentAction.Install && ComponentIdsRequiringPassword.Contains(comp.ID));
         }
 
         /// <summary>

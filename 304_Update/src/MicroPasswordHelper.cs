@@ -31,7 +31,7 @@ namespace Update
 			// Only components being added count; an ID in the list on a component with any other
 			// action never triggers the requirement.
 			return packages.SelectMany(p => p.Components).Any(comp =>
-				comp.ComponentAction == ComponentAction.Add && NewComponentsRequiringPassword.Contains(comp.ID));
+				comp.ComponentAction == ComponentAction.Install && NewComponentsRequiringPassword.Contains(comp.ID));
 		}
 
 		/// <summary>

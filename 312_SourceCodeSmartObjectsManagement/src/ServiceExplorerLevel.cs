@@ -20,6 +20,11 @@ namespace SourceCode.SmartObjects.Management
         /// The service instances, each with its service type and the SmartObjects built on it (the broker
         /// console's export form).
         /// </summary>
-        ServiceInstanceWithServiceTypeSmartObjects
+        ServiceInstanceWithServiceTypeSmartObjects,
+
+        /// <summary>
+        /// A service instance read for its own settings only (the smart wizards read its name).
+        /// </summary>
+        SDOnly
     }
 }

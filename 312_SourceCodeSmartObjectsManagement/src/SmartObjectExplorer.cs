@@ -24,6 +24,11 @@ namespace SourceCode.SmartObjects.Management
             }
         }
 
+        public SmartObjectInfoCollection SmartObjectList
+        {
+            get { return SmartObjects; }
+        }
+
         protected internal override IEnumerable ContainedList
         {
             get { return null; }

@@ -26,6 +26,56 @@ namespace SourceCode.SmartObjects.Management
         }
 
         /// <summary>
+        /// A registered service instance read to the given level.
+        /// </summary>
+        public string GetServiceInstance(Guid serviceInstanceGuid, ServiceExplorerLevel level)
+        {
+            return (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetServiceInstance", serviceInstanceGuid, level.ToString());
+        }
+
+        /// <summary>
+        /// A registered service instance with the extenders of its service objects (all of them
+        /// for an empty name), as ServiceInstance.Create reads it for extending.
+        /// </summary>
+        public string GetServiceInstanceForExtend(Guid serviceInstanceGuid, string serviceObjectName)
+        {
+            return (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetServiceInstanceForExtend", serviceInstanceGuid, serviceObjectName);
+        }
+
+        /// <summary>
+        /// Refreshes the given service objects (their XML) of a registered service instance.
+        /// </summary>
+        public bool RefreshServiceInstanceObject(Guid serviceInstanceGuid, string serviceObjects)
+        {
+            return (bool)RemoteSessionCall(SERVERQUALIFIEDNAME, "RefreshServiceInstanceObject", serviceInstanceGuid, serviceObjects);
+        }
+
+        /// <summary>
+        /// The definition XML of a SmartObject that an association points at, as
+        /// AssociationSmartObject.Create reads it.
+        /// </summary>
+        public string GetAssociationSmartObject(Guid guid)
+        {
+            return GetSmartObjectDefinition(guid);
+        }
+
+        /// <summary>
+        /// All service objects of a registered service instance, as XML.
+        /// </summary>
+        public string GetServiceObjectCollection(Guid serviceInstanceGuid)
+        {
+            return (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetServiceInstanceServiceObject", serviceInstanceGuid);
+        }
+
+        /// <summary>
+        /// One service object of a registered service instance with its methods, as XML.
+        /// </summary>
+        public string GetServiceInstanceServiceObject(Guid serviceInstanceGuid, string serviceObjectName)
+        {
+            return (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetServiceInstanceServiceObject", serviceInstanceGuid, serviceObjectName);
+        }
+
+        /// <summary>
         /// The service folders of a registered service instance, as XML.
         /// </summary>
         public string GetServiceFolders(Guid serviceInstanceGuid)

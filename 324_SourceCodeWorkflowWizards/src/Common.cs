@@ -8,7 +8,7 @@ using SourceCode.Workflow.Design;
 using SourceCode.Framework;
 using SourceCode.Workflow.Design.UIHints;
 
-namespace SourceCode.Workflow.Wizards
+namespace SourceCode.Workflow.Wizards.SimpleRules
 {
     /// <summary>
     /// Enable-state rules for list buttons: an action is enabled only when there is at least one

@@ -7,6 +7,7 @@ using SourceCode.Workflow.Wizards.Outcome;
 using SourceCode.Workflow.Design.SimpleRules;
 using SourceCode.Workflow.Wizards.Controls;
 using System.Net;
+using System.Collections.Generic;
 
 namespace SourceCode.Workflow.Wizards
 {

@@ -29,6 +29,20 @@ namespace SourceCode.Install.VariableStore
             Variables.Update(token, value, varType);
         }
 
+        /// <summary>
+        /// With isOverride, the value is kept over what a later Update loads for the same token.
+        /// </summary>
+        public static void SetVariable(string token, string value, VariableType varType, bool isOverride)
+        {
+            SetVariable(token, value, varType);
+            if (isOverride)
+                Overrides.Add(token);
+            else
+                Overrides.Remove(token);
+        }
+
+        private static readonly System.Collections.Generic.HashSet<string> Overrides = new System.Collections.Generic.HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
+
         public static void RemoveVariable(string token)
         {
             Variables.RemoveAll(v => string.Equals(v.Name, token, System.StringComparison.OrdinalIgnoreCase));
@@ -36,7 +50,13 @@ namespace SourceCode.Install.VariableStore
 
         public static void Update(VariableCollection collection)
         {
+            var kept = new System.Collections.Generic.List<Variable>();
+            foreach (var token in Overrides)
+                if (Variables.ContainsKey(token))
+                    kept.Add(new Variable(token, Variables[token].Value, Variables[token].Type));
             Variables.Update(collection);
+            foreach (var variable in kept)
+                Variables.Update(variable.Name, variable.Value, variable.Type);
             LoadEnvironmentVariables();
         }
 

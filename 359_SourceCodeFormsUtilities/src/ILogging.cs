@@ -80,7 +80,7 @@ namespace SourceCode.Forms.Utilities
 		/// <param name="method">The method.</param>
 		/// <param name="message">The message.</param>
 		/// <param name="logType">Type of the log.</param>
-		void WriteToLog(LoggingCategoryType category, string page, string method, string message, LogType logType);
+		void WriteToLog(LoggingCategoryType category, string page, string method, string message, LogType logType = LogType.Info);
 
 		/// <summary>
 		/// Writes to log.

@@ -35,6 +35,18 @@ namespace SourceCode.Forms.Utilities
 
 		ClientSide,
 
+		// Levels the forms site writes at, each with its own value.
+		Information,
+		Trace,
+		Redact,
+		Exception,
+		ErrorLog,
+		Basic,
+		Diagnostic,
+		Diagnostics,
+		Usage,
+		Warn,
+
 		/// <summary>
 		/// Debugging detail, written as verbose.
 		/// </summary>

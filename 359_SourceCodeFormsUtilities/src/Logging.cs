@@ -663,7 +663,7 @@ namespace SourceCode.Forms.Utilities
         /// <param name="method">The method.</param>
         /// <param name="message">The message.</param>
         /// <param name="logType">Type of the log.</param>
-        public void WriteToLog(LoggingCategoryType category, string page, string method, string message, LogType logType)
+        public void WriteToLog(LoggingCategoryType category, string page, string method, string message, LogType logType = LogType.Info)
         {
             WriteToLog(category, page, method, () => message, logType);
         }

@@ -27,5 +27,11 @@ namespace SourceCode.SharePoint.WebServices
         {
             this.Invoke("AddIPContentType", new object[] { formTemplateUrl, contentTypeName });
         }
+
+        [SoapDocumentMethod(Ns + "AddOrUpdateWorkflowTaskContentType", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public string AddOrUpdateWorkflowTaskContentType(string workflowFullName, string taskFileName, string assemblyFileName)
+        {
+            return (string)this.Invoke("AddOrUpdateWorkflowTaskContentType", new object[] { workflowFullName, taskFileName, assemblyFileName })[0];
+        }
     }
 }

@@ -33,5 +33,11 @@ namespace SourceCode.SharePoint.WebServices
         {
             return (bool)this.Invoke("HasFormsServices", new object[0])[0];
         }
+
+        [SoapDocumentMethod(Ns + "RegisterFormTemplate", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public void RegisterFormTemplate(string fileName, [System.Xml.Serialization.XmlElement(DataType = "base64Binary")] byte[] formTemplate, string formUrn, System.Guid featureId)
+        {
+            this.Invoke("RegisterFormTemplate", new object[] { fileName, formTemplate, formUrn, featureId });
+        }
     }
 }

@@ -5,6 +5,13 @@ namespace SourceCode.SharePoint.WebServices
     public enum K2SPObjectType
     {
         Item,
-        List
+        List,
+        ListItem,
+        Document,
+        DocumentLibrary,
+        ContentType,
+        Web,
+        BlogPost,
+        Content
     }
 }

@@ -15,5 +15,11 @@ namespace SourceCode.SharePoint.WebServices
         {
             return (K2SPSite)this.Invoke("GetSiteContext", new object[0])[0];
         }
+
+        [SoapDocumentMethod(Ns + "GetSharePointVersion", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public string GetSharePointVersion()
+        {
+            return (string)this.Invoke("GetSharePointVersion", new object[0])[0];
+        }
     }
 }

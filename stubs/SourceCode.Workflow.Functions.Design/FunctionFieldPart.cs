@@ -11,7 +11,7 @@ namespace SourceCode.Workflow.Functions.Design
 	public class FunctionFieldPart : K2FieldPart
 	{
 		private string _name;
-		private PersistableObjectList<FunctionInput> _inputs;
+		private FunctionInputCollection _inputs;
 
 		/// <summary>
 		/// The name of the function.
@@ -36,12 +36,12 @@ namespace SourceCode.Workflow.Functions.Design
 
 		public Type ReturnType { get; set; }
 
-		public PersistableObjectList<FunctionInput> Inputs
+		public FunctionInputCollection Inputs
 		{
 			get
 			{
 				if (_inputs == null)
-					_inputs = new PersistableObjectList<FunctionInput>(this);
+					_inputs = new FunctionInputCollection(this);
 				return _inputs;
 			}
 		}

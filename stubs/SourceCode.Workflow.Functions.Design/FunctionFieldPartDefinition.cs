@@ -6,5 +6,13 @@ namespace SourceCode.Workflow.Functions.Design
 {
 	public class FunctionFieldPartDefinition : WizardDefinition
 	{
+		public FunctionFieldPartDefinition()
+		{
+		}
+
+		public FunctionFieldPartDefinition(SourceCode.Configuration.WizardElement registeredWizard)
+			: base(registeredWizard)
+		{
+		}
 	}
 }

@@ -1,5 +1,7 @@
-// Stand-in (see the project file): the application's bundles and whether they are served
-// joined and minified.
+using System.Web.Hosting;
+
+// Stand-in (see the project file): the application's bundles, whether they are served
+// joined and minified, and the virtual path provider their files are read through.
 namespace System.Web.Optimization
 {
     public static class BundleTable
@@ -7,5 +9,7 @@ namespace System.Web.Optimization
         public static BundleCollection Bundles { get; } = new BundleCollection();
 
         public static bool EnableOptimizations { get; set; }
+
+        public static VirtualPathProvider VirtualPathProvider { get; set; }
     }
 }

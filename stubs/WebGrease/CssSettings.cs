@@ -3,5 +3,6 @@ namespace Microsoft.Ajax.Utilities
 {
     public class CssSettings
     {
+        public CssComment CommentMode { get; set; } = CssComment.Important;
     }
 }

@@ -78,9 +78,51 @@ namespace SourceCode.Forms.Site.Tests
             Assert.Equal("c", smartObject.Properties[3].MultipleValues.Value);
         }
 
-        private static void Serve(string path, Action<HttpWebResponse, string> check)
+        /// <summary>
+        /// The combined resource handler the site registers: the style sheets a combined URL names are fetched from
+        /// the site and joined, in order, in one style sheet response.
+        /// </summary>
+        [Fact]
+        public void CombinedResourceJoinsTheNamedStyleSheets()
         {
             string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../361_SourceCode/site"));
+            string first = Path.Combine(root, "combined-test-a.css"), second = Path.Combine(root, "combined-test-b.css");
+            File.WriteAllText(first, ".a { color: red; }");
+            File.WriteAllText(second, ".b { color: blue; }");
+            try
+            {
+                string url = SourceCode.Forms.AppFramework.CombinedResourceUtility.GetCombinedResourceUrl(new[] { "combined-test-a.css", "combined-test-b.css" }, "c");
+                Serve(url.TrimStart('/'), (response, body) =>
+                {
+                    Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                    Assert.Equal("text/css", response.ContentType);
+                    Assert.Matches(@"(?s)/\* Source: /combined-test-a.css \*/\s*\.a \{ color: red; \}\s*/\* Source: /combined-test-b.css \*/\s*\.b \{ color: blue; \}", body);
+                });
+            }
+            finally
+            {
+                File.Delete(first);
+                File.Delete(second);
+            }
+        }
+
+        /// <summary>
+        /// The package resolve page of the SharePoint deployment site, on the forms site's base page: it registers the
+        /// anti-XSRF settings as the script variables its requests read, then the common script bundle.
+        /// </summary>
+        [Fact]
+        public void DeploymentResolvePageRegistersTheAntiXsrfVariables()
+        {
+            Serve("DeploymentResolve.aspx", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Matches(@"(?s)var __antiXsrfEnabled = true; var __xsrfTokenName = 'XSRFToken'; var __xsrfCookieName = 'XSRFCookie';.*src=""/Bundles/Js/Common""", body);
+            }, "156_SourceCode/site");
+        }
+
+        private static void Serve(string path, Action<HttpWebResponse, string> check, string site = "361_SourceCode/site")
+        {
+            string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../..", site));
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;

@@ -2,6 +2,7 @@ using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
 using SourceCode.Install.Common.SPAdministration;
 using SourceCode.SharePoint.Administration;
 using SourceCode.SharePoint.WebControls;

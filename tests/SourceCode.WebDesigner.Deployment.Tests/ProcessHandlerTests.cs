@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using SourceCode.Workflow.Design;
 using SourceCode.Designer.Client;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
@@ -65,6 +67,32 @@ namespace SourceCode.WebDesigner.Deployment.Tests
                 Assert.Equal("Days", field.title);
                 Assert.Equal(DataFieldScope.process, field.scope);
                 Assert.Equal(DataFieldTypes.number, field.type);
+            }
+        }
+
+        [Fact]
+        public void AProcessWithAnActivityAndALineStopsAtTheLicenceWhileItsActivityDeploysThroughTheLookup()
+        {
+            using (var controller = new ComponentController())
+            {
+                var jsonProcess = controller.LoadFromJson<DesignerProcess>("{\"title\":\"Leave\",\"nodes\":[" +
+                    "{\"componentId\":40000,\"internalId\":1,\"title\":\"Start\",\"isStartActivity\":true}," +
+                    "{\"componentId\":40000,\"internalId\":2,\"title\":\"Approve\",\"systemName\":\"Approve\",\"configuration\":{\"exceptionSettings\":{\"logException\":true}}," +
+                    "\"children\":[{\"componentId\":30013,\"internalId\":4,\"title\":\"Note\",\"systemName\":\"Note\"}]}]," +
+                    "\"links\":[{\"componentId\":50002,\"internalId\":3,\"title\":\"Go\"}]}");
+
+                // The process itself is licensed, and refused here, before its nodes and lines are built.
+                var ex = Assert.ThrowsAny<Exception>(() => controller.GetExporter<IDeploy>(jsonProcess, controller).DeployWithErrorContext<Process>(jsonProcess));
+                Assert.IsType<TypeInitializationException>(ex.InnerException);
+
+                // The activity beyond the start is found by its component id and built as a step of its own.
+                var node = jsonProcess.nodes.Single(n => !n.isStartActivity);
+                var activity = controller.GetExporter<IDeploy>(node, controller, new ShapesView(), null).DeployWithErrorContext<DefaultActivity>(node);
+
+                Assert.Equal("Approve", activity.Name);
+                Assert.True(activity.Exception is SourceCode.Workflow.Design.Shapes.Rules.BasicExceptionRule);
+                // Its event is found by its own component id too: a default event is built as a data event.
+                Assert.Equal("Note", Assert.IsType<SourceCode.Workflow.Design.DataEvent.DataEvent>(Assert.Single(activity.Events)).Name);
             }
         }
     }

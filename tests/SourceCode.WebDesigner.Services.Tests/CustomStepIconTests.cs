@@ -38,5 +38,21 @@ namespace SourceCode.WebDesigner.Services.Tests
             Assert.Single(analyzer.Analyze(Bytes("<html xmlns=\"http://www.w3.org/1999/xhtml\"/>")).Errors, e => e.StartsWith("The uploaded file is not valid SVG"));
             Assert.Equal(new[] { "Unable to retrieve the file from the server." }, analyzer.Analyze(null).Errors);
         }
+
+        [Fact]
+        public void ACustomStepWithABrokenIconIsNotStored()
+        {
+            // The icon is checked before the step reaches the designer database or the categories.
+            var step = new SourceCode.Designer.Client.CustomSteps.CustomStep
+            {
+                Name = "Notify", Description = "Sends a note", ToolboxPath = @"Bank\Loans", Icon = Bytes("<svg>"),
+                ServiceType = "Mail", ServiceObject = "Note", ServiceMethod = "Send"
+            };
+
+            var result = new CustomSteps().SaveCustomStep(step);
+
+            Assert.Same(step, result.CustomStep);
+            Assert.Equal(new[] { "The uploaded file is not valid XML." }, result.SvgAnalysisResult.Errors);
+        }
     }
 }

@@ -63,7 +63,11 @@ namespace SourceCode.Workflow.Design.SimpleRules
 		/// <summary>
 		/// No list item may meet the condition.
 		/// </summary>
-		None
+		None,
+		Any,
+		Count,
+		First,
+		Set
 	}
 	
 	/// <summary>
@@ -86,7 +90,8 @@ namespace SourceCode.Workflow.Design.SimpleRules
 		/// <summary>
 		/// Not
 		/// </summary>
-		Not
+		Not,
+		Equal
 	}
 	
 	/// <summary>

@@ -363,7 +363,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
                         if (chkDFScope.IsChecked == true)
                             _dataField.Scope = FieldScope.Activity;
                         else
-                            _dataField.Scope = FieldScope.ActivityInstance;
+                            _dataField.Scope = FieldScope.Destination;
                     }
                     else
                         _dataField.Scope = FieldScope.Process;

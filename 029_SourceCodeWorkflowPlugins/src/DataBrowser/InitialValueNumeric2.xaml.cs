@@ -44,7 +44,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
 						case DataTypes.Double:
 							val = double.Parse(textBox.Text);
 							break;
-						case DataTypes.Int:
+						case DataTypes.Integer:
 							val = int.Parse(textBox.Text);
 							break;
 						case DataTypes.Long:
@@ -109,7 +109,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
 						regex.RegexText = @"^[-+]?\d+(\.\d+)?$";
 						break;
 					}
-				case DataTypes.Int:
+				case DataTypes.Integer:
 					{
 						// The integer pattern allows an optional sign and digits only; there is no
 						// range check, so text beyond int or long still matches and fails later in

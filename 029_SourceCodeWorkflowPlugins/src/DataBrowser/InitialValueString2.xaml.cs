@@ -26,7 +26,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
 			
 			// The data field is never set at this point in the constructor, so this check does not
 			// disable the box.
-			if (_dataField != null && _dataField.Type == DataTypes.Text)
+			if (_dataField != null && _dataField.Type == DataTypes.Binary)
 				textBox.IsEnabled = false;
 
 			AddChild(textBox);
@@ -54,7 +54,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
 			}
 			set
 			{
-				if (_dataField.Type == DataTypes.Text)
+				if (_dataField.Type == DataTypes.Binary)
 				{
 					// For Text fields the value goes through the system default code page, so
 					// characters that code page cannot hold are replaced.
@@ -74,7 +74,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
         {
 			// Text fields are stored as bytes in the default code page; other types keep the
 			// string as typed.
-			if (_dataField.Type == DataTypes.Text)
+			if (_dataField.Type == DataTypes.Binary)
 				_dataField.Value = Encoding.Default.GetBytes(this.Value);
 			else 
 				_dataField.Value  = this.Value;

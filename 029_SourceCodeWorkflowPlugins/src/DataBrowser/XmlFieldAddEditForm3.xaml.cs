@@ -501,7 +501,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
                     }
                     else
                     {
-                        _xmlField.Scope = FieldScope.Instance;
+                        _xmlField.Scope = FieldScope.Process;
                     }
 
                     //only happens if the field is added

@@ -6,6 +6,9 @@ using SourceCode.Workflow.Plugins.ObjectBrowser;
 
 namespace SourceCode.Workflow.Plugins.ItemReferences
 {
+    // The item reference helpers, not the SourceCode.Utilities namespace.
+    using Utilities = SourceCode.Workflow.ItemReferences.Base.Utilities;
+
     #region Item base
 
     /// <summary>

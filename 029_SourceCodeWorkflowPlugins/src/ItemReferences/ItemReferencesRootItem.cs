@@ -9,6 +9,9 @@ using SourceCode.Workflow.ItemReferences.Base;
 
 namespace SourceCode.Workflow.Plugins.ItemReferences
 {
+    // The item reference helpers, not the SourceCode.Utilities namespace.
+    using Utilities = SourceCode.Workflow.ItemReferences.Base.Utilities;
+
     /// <summary>
     /// Root node that lists every item reference stored in the process's ItemReferences XML field.
     /// </summary>

@@ -80,7 +80,7 @@ namespace SourceCode.Workflow.Plugins.ItemReferences
                 {
                     // A preset property has no type information, so it is shown as text. Its name
                     // serves as both the display name and the runtime name.
-                    Items.Add(new SmartObjectItemProperty(_process, ObjectBrowserPlugin, ItemReference, PropertyType.SString, settings.Property.Name, settings.Property.Name));                    
+                    Items.Add(new SmartObjectItemProperty(_process, ObjectBrowserPlugin, ItemReference, PropertyType.Text, settings.Property.Name, settings.Property.Name));                    
                 }
             }
             // Called after the child items are added, so the base runs with the list already
@@ -258,7 +258,7 @@ namespace SourceCode.Workflow.Plugins.ItemReferences
                 case "autoguid":
                     return PropertyType.AutoGuid;
                 case "autonumber":
-                    return PropertyType.AutoNumber;
+                    return PropertyType.Autonumber;
                 case "datetime":
                     return PropertyType.DateTime;
                 case "decimal":
@@ -280,7 +280,7 @@ namespace SourceCode.Workflow.Plugins.ItemReferences
                 case "yesno":
                     return PropertyType.YesNo;
                 default:
-                    return PropertyType.SString;
+                    return PropertyType.Text;
             }
 
         }

@@ -66,7 +66,7 @@ namespace SourceCode.Workflow.Plugins.ItemReferences
             {
                 case PropertyType.AutoGuid:
                     return ItemReferenceResources.Autoguid161;
-                case PropertyType.AutoNumber:
+                case PropertyType.Autonumber:
                     return ItemReferenceResources.Autonumber161;
                 case PropertyType.DateTime:
                     return ItemReferenceResources.Date_Time161;
@@ -86,7 +86,7 @@ namespace SourceCode.Workflow.Plugins.ItemReferences
                     return ItemReferenceResources.MultiValue161;
                 case PropertyType.Number:
                     return ItemReferenceResources.Number161;
-                case PropertyType.SString:
+                case PropertyType.Text:
                     return ItemReferenceResources.Text_Alt_161;
                 case PropertyType.YesNo:
                     return ItemReferenceResources.YesNoFF16;

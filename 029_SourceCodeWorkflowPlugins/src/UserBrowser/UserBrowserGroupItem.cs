@@ -88,7 +88,7 @@ namespace SourceCode.Workflow.Plugins.UserBrowser
             {
                 ModalWindow.ShowMessage(
                     ObjectBrowserPlugin.WindowHandle, 
-                    F.ModalWindowIconTypes.Xml,
+                    F.ModalWindowIconTypes.Error,
                     Properties.Resources.MessageBoxTitle_General,
                     ex.Message, F.ModalWindowButtonTypes.OK);
             }
@@ -135,7 +135,7 @@ namespace SourceCode.Workflow.Plugins.UserBrowser
 
             try
             {
-                UserFieldPart userDragData = new UserFieldPart(SelectedGroup, UserFieldPart.UserPartTypes.IdentityGroup);
+                UserFieldPart userDragData = new UserFieldPart(SelectedGroup, UserFieldPart.UserPartTypes.Group);
                 // The field is a list because the get-group-users method returns many rows, which
                 // matches the true flag passed to Initialize.
                 userDragData.IsList = true;
@@ -159,7 +159,7 @@ namespace SourceCode.Workflow.Plugins.UserBrowser
             {
                 ModalWindow.ShowMessage(
                     ObjectBrowserPlugin.WindowHandle, 
-                    F.ModalWindowIconTypes.Xml,
+                    F.ModalWindowIconTypes.Error,
                     Properties.Resources.MessageBoxTitle_General,
                     ex.Message, F.ModalWindowButtonTypes.OK);
             }

@@ -92,7 +92,7 @@ namespace SourceCode.Workflow.Plugins.UserBrowser
             MemoryStream memStrm = null;
             try
             {
-                D.UserFieldPart userDragData = new D.UserFieldPart(SelectedGroup, UserFieldPart.UserPartTypes.IdentityGroup);
+                D.UserFieldPart userDragData = new D.UserFieldPart(SelectedGroup, UserFieldPart.UserPartTypes.Group);
                 userDragData.IsValueType = false;
                 userDragData.SmartObjectFieldPart.Initialize(GroupSmartObject, UserBrowserHelper.cGetGroupMethod, false);
                 userDragData.SmartObjectFieldPart.Server = DesignHelper.GetDefaultFieldFromEnvironment(typeof(SourceCode.Workflow.Design.EnvironmentSettings.SmartObjectField));
@@ -114,7 +114,7 @@ namespace SourceCode.Workflow.Plugins.UserBrowser
             catch (Exception ex)
             {
                 ModalWindow.ShowMessage(
-                    ObjectBrowserPlugin.WindowHandle, F.ModalWindowIconTypes.Xml,
+                    ObjectBrowserPlugin.WindowHandle, F.ModalWindowIconTypes.Error,
                     Properties.Resources.MessageBoxTitle_General,
                     ex.Message, F.ModalWindowButtonTypes.OK);
             }

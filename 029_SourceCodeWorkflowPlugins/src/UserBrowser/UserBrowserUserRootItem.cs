@@ -45,7 +45,7 @@ namespace SourceCode.Workflow.Plugins.UserBrowser
                 if (SO != null)
                 {
                     SourceCode.SmartObjects.Client.SmartListMethod slm = smartObjectsService.GetListMethod(SO, UserBrowserHelper.cGetLabelsMethod);
-                    SourceCode.SmartObjects.Client.SmartObjectList soLabelList = smartObjectsService.ExecuteListMethod(slm);
+                    SourceCode.SmartObjects.Client.SmartObjectCollection soLabelList = smartObjectsService.ExecuteListMethod(slm);
                     foreach (SourceCode.SmartObjects.Client.SmartObject soLabel in soLabelList)
                     {
                         // The label's Name return is used both as the node text and as the label

@@ -59,7 +59,7 @@ namespace SourceCode.Workflow.Plugins.WorkflowContextBrowser
 				// When no current environment is set, GetEnvironmentWorkspaceUrlField returns
 				// null, and that null is passed into the field part as is.
 				Design.ArtifactLibraryFieldPart part1 = new Design.ArtifactLibraryFieldPart(GetEnvironmentWorkspaceUrlField());
-				Design.WorkflowContextFieldPart part2 = new Design.WorkflowContextFieldPart(Design.WorkflowContextProperty.ProcInstID);
+				Design.WorkflowContextFieldPart part2 = new Design.WorkflowContextFieldPart(Design.WorkflowContextProperty.ProcessId);
 
 				Design.ViewFlowUrlFieldPart part = new Design.ViewFlowUrlFieldPart();
 				part.WorkspaceURL = part1;
@@ -685,8 +685,8 @@ namespace SourceCode.Workflow.Plugins.WorkflowContextBrowser
 					wfProperties == WorkflowContextProperties.WorklistStandardActions || wfProperties == WorkflowContextProperties.WorklistStandardActionsWithDescriptions)
 				{
 					Design.DecoratorPart decoratorpart = new Design.DecoratorPart(part);
-					decoratorpart.DecoratorPartOption = Design.DecoratorPartOptions.RightToLeft;
-					decoratorpart.DecoratorPartFormatOption = Design.DecoratorPartFormatOptions.Bulleted;
+					decoratorpart.DecoratorPartOption = Design.DecoratorPartOptions.BulletedList;
+					decoratorpart.DecoratorPartFormatOption = Design.DecoratorPartFormatOptions.PlainText;
 					decoratorpart.DecoratorBullet = "• ";
 					return decoratorpart.CloneToStream();
 				}

@@ -2154,6 +2154,16 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 		}
 
 		/// <summary>
+		/// Obtains an authorization client connected as the current user, does NOT cache or close the connection object.
+		/// </summary>
+		public static SourceCode.Authorization.Client.AuthorizationClient GetAuthorizationClient()
+		{
+			var client = new SourceCode.Authorization.Client.AuthorizationClient();
+			Connect(client);
+			return client;
+		}
+
+		/// <summary>
 		/// Obtains a CategoryServer connection to the webserver, does NOT cache or close the connection object.
 		/// </summary>
 		/// <returns>Connection object or exception is thrown on authentication failure.</returns>
@@ -2200,7 +2210,7 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 		/// Gets a Forms Manager connection, using the AppPool Identity, does NOT cache or close the connection object.
 		/// </summary>
 		/// <returns>Forms Manager connection object.</returns>
-		internal static FormsManager GetInternalFormsManager()
+		public static FormsManager GetInternalFormsManager()
 		{
 			FormsManager client = new FormsManager();
 			Connect(client, true);
@@ -2216,6 +2226,14 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 			BaseAPI baseapi = new BaseAPI();
 			Connect(baseapi);
 			return new SourceCode.Forms.Utilities.FormsHelper(baseapi.Connection, () => { return GetWorkflowClientConnection(); }, enabledFeatures);
+		}
+
+		/// <summary>
+		/// Gets a dependency analyzer over the given connection; the caller disposes it.
+		/// </summary>
+		public static SourceCode.Forms.Utilities.Design.Analyzer GetAnalyzer(SourceCode.Hosting.Client.BaseAPI.BaseAPIConnection connection, HashSet<string> enabledFeatures)
+		{
+			return new SourceCode.Forms.Utilities.Design.Analyzer(connection, enabledFeatures);
 		}
 
 		/// <summary>

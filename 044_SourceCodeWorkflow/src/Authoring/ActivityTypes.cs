@@ -8,6 +8,8 @@ namespace SourceCode.Workflow.Authoring
     DestinationInstanceParralel,
     DestinationInstanceSerial,
     SingleInstance,
-    SlotInstanceParralel
+    SlotInstanceParralel,
+    NotSet,
+    SubProcess
   }
 }

@@ -13,6 +13,10 @@ namespace SourceCode.Workflow.Authoring
     IPC,
     SubProcess,
     UserTask,
-    Event
+    Event,
+    // Kinds of event other designers give: an outcome, a timeout, and one that runs when the item is created.
+    Outcome,
+    Timeout,
+    OnCreation
   }
 }

@@ -12,6 +12,10 @@ namespace SourceCode.Workflow.Authoring
 		Internal = 4,
 		Data = 5,
 		Metadata = 6,
-		Local = 7
+		Local = 7,
+		// The object browser's data fields shown as global, item and rule fields.
+		Global = 8,
+		Item = 9,
+		Rule = 10
 	}
 }

@@ -19,6 +19,8 @@ namespace SourceCode.Workflow.Design
     /// <summary>
     /// Only Slot options.
     /// </summary>
-    Slots
+    Slots,
+    ShowContext,
+    SingleUser
   }
 }

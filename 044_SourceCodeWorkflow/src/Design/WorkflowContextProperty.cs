@@ -516,5 +516,14 @@ namespace SourceCode.Workflow.Design
         /// A link to a forms page
         /// </summary>
         FormsPage,
+        AvailableActions,
+        ProcessOriginator,
+        RecipientDisplayName,
+        RecipientEmail,
+        RecipientFqn,
+        RecipientManagedUsers,
+        RecipientName,
+        StandardActions,
+        UserFQN
     }
 }

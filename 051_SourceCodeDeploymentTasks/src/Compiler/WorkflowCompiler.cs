@@ -77,7 +77,7 @@ namespace SourceCode.DeploymentTasks.Compiler
 
                 if (project != null)
                 {
-                    ProjectFileCollection files = project.GetAllFiles(true);
+                    System.Collections.Generic.IList<IProjectFile> files = ((ProjectSystem.ProjectItemContainer)project).GetAllFiles(true);
                     foreach (IProjectFile file in files)
                     {
                         // Excluded files and files without compilable content are skipped.
@@ -99,7 +99,7 @@ namespace SourceCode.DeploymentTasks.Compiler
                                 {
                                     bool validationErrors = false;
 
-                                    using (ValidationErrorCollection validationErrorCollection = content.Validate())
+                                    using (ValidationErrorCollection validationErrorCollection = ((IValidationContainer)content).Validate())
                                     {
                                         foreach (ValidationError validationError in validationErrorCollection)
                                         {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Microsoft.Build.Framework;
 using SourceCode.Framework.Deployment;
 using SourceCode.Hosting.Client.BaseAPI;
-using EventBus = SourceCode.EventBus.Authoring;
 using ClientAPINotification = SourceCode.EventBus.ClientAPI.Notification;
 using ServiceItem = SourceCode.Workflow.Common.DeploymentDataObjects.NotificationService.ServiceItem;
 using SourceCode.DeploymentTasks.Deployment.NotificationService;
@@ -12,6 +11,8 @@ using SourceCode.DeploymentTasks.Deployment.NotificationService;
 namespace SourceCode.DeploymentTasks.NotificationService
 
 {
+    using EventBus = SourceCode.EventBus.Authoring;
+
     /// <summary>
     /// Common
     /// </summary>

@@ -157,7 +157,7 @@ namespace SourceCode.DeploymentTasks.SharePoint
                             tempListName = innerEventItem.List;
                             // A new integration object is created per list and disposed in the
                             // finally block, even when the K2 server check throws.
-                            WorkflowIntegration workflowIntegration = new WorkflowIntegration(eventItem.SiteURL);
+                            SourceCode.Workflow.SharePoint.Common.WorkflowIntegration workflowIntegration = new SourceCode.Workflow.SharePoint.Common.WorkflowIntegration(eventItem.SiteURL);
 
                             try
                             {

@@ -9,7 +9,6 @@ namespace SourceCode.DeploymentTasks.SmartObjectServices
 
     using Microsoft.Build.Framework;
 
-    using SourceCode.Deployment.Tasks;
     using SourceCode.DeploymentTasks.Deployment.SmartObjectServices;
     using SourceCode.Hosting.Client.BaseAPI;
     using SourceCode.Workflow.Common.DeploymentDataObjects.SmartObjectServices;
@@ -169,7 +168,7 @@ namespace SourceCode.DeploymentTasks.SmartObjectServices
                 // description does not stop the others. Its error is logged and the result becomes
                 // false.
                 foreach (
-                    SourceCode.Deployment.Tasks.DeploymentResource resource in this.ResourceGroup.Resources)
+                    SourceCode.DeploymentTasks.DeploymentResource resource in this.ResourceGroup.Resources)
                 {
                     // load into data object
                     try
@@ -637,7 +636,7 @@ namespace SourceCode.DeploymentTasks.SmartObjectServices
                                                             // Only return properties of type Xml are expanded
                                                             // into fields. Other return properties are left to
                                                             // the plain property mapping.
-                                                            if (methReturProp.Type == SourceCode.SmartObjects.Authoring.PropertyDefinitionType.Xml)
+                                                            if (methReturProp.Type == SourceCode.SmartObjects.Authoring.PropertyDefinitionType.XML)
                                                             {
                                                                 SourceCode.SmartObjects.Authoring.XmlServiceObjectProperty methXmlReturProp =
                                                                     (SourceCode.SmartObjects.Authoring.XmlServiceObjectProperty)serviceObjectInstance.ServiceObjects[0].Properties[methReturProp.Name];
@@ -964,24 +963,24 @@ namespace SourceCode.DeploymentTasks.SmartObjectServices
             SourceCode.SmartObjects.Authoring.PropertyDefinitionType type;
             switch (propdatatype)
             {
-                case PropertyItem.PropertyDataType.Bool:
-                    type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.Bool;
+                case PropertyItem.PropertyDataType.Yesno:
+                    type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.YesNo;
                     break;
 
                 case PropertyItem.PropertyDataType.Datetime:
-                    type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.Datetime;
+                    type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.DateTime;
                     break;
 
-                case PropertyItem.PropertyDataType.Float:
-                    type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.Float;
+                case PropertyItem.PropertyDataType.Decimal:
+                    type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.Decimal;
                     break;
 
                 case PropertyItem.PropertyDataType.Image:
                     type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.Image;
                     break;
 
-                case PropertyItem.PropertyDataType.Integer:
-                    type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.Integer;
+                case PropertyItem.PropertyDataType.Number:
+                    type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.Number;
                     break;
 
                 case PropertyItem.PropertyDataType.Memo:
@@ -989,7 +988,7 @@ namespace SourceCode.DeploymentTasks.SmartObjectServices
                     break;
 
                 case PropertyItem.PropertyDataType.Money:
-                    type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.Money;
+                    type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.Decimal;
                     break;
 
                 case PropertyItem.PropertyDataType.Text:
@@ -997,11 +996,11 @@ namespace SourceCode.DeploymentTasks.SmartObjectServices
                     break;
 
                 case PropertyItem.PropertyDataType.TimeSpan:
-                    type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.TimeSpan;
+                    type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.Time;
                     break;
 
                 case PropertyItem.PropertyDataType.Xml:
-                    type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.Xml;
+                    type = SourceCode.SmartObjects.Authoring.PropertyDefinitionType.XML;
                     break;
 
                 // Data types with no explicit case are matched to the server enum by name. A name
@@ -1032,31 +1031,31 @@ namespace SourceCode.DeploymentTasks.SmartObjectServices
         {
             // Method types with no case fall back to Create.
             SourceCode.SmartObjects.Authoring.MethodDefinitionType type =
-                SourceCode.SmartObjects.Authoring.MethodDefinitionType.Create;
+                SourceCode.SmartObjects.Authoring.MethodDefinitionType.create;
             switch (methodtype)
             {
-                case MethodItem.MethodType.ReadMethod:
-                    type = SourceCode.SmartObjects.Authoring.MethodDefinitionType.Read;
+                case MethodItem.MethodType.Read:
+                    type = SourceCode.SmartObjects.Authoring.MethodDefinitionType.read;
                     break;
 
-                case MethodItem.MethodType.ListMethod:
-                    type = SourceCode.SmartObjects.Authoring.MethodDefinitionType.List;
+                case MethodItem.MethodType.List:
+                    type = SourceCode.SmartObjects.Authoring.MethodDefinitionType.list;
                     break;
 
-                case MethodItem.MethodType.ReportMethod:
-                    type = SourceCode.SmartObjects.Authoring.MethodDefinitionType.Report;
+                case MethodItem.MethodType.Report:
+                    type = SourceCode.SmartObjects.Authoring.MethodDefinitionType.list;
                     break;
 
-                case MethodItem.MethodType.CreateMethod:
-                    type = SourceCode.SmartObjects.Authoring.MethodDefinitionType.Create;
+                case MethodItem.MethodType.Create:
+                    type = SourceCode.SmartObjects.Authoring.MethodDefinitionType.create;
                     break;
 
-                case MethodItem.MethodType.DeleteMethod:
-                    type = SourceCode.SmartObjects.Authoring.MethodDefinitionType.Delete;
+                case MethodItem.MethodType.Delete:
+                    type = SourceCode.SmartObjects.Authoring.MethodDefinitionType.delete;
                     break;
 
-                case MethodItem.MethodType.UpdateMethod:
-                    type = SourceCode.SmartObjects.Authoring.MethodDefinitionType.Update;
+                case MethodItem.MethodType.Update:
+                    type = SourceCode.SmartObjects.Authoring.MethodDefinitionType.update;
                     break;
             }
             return type;

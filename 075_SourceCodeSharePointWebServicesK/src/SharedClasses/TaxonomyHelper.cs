@@ -257,7 +257,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions.SharedClasses
                         // that has already been stored.
                         if (sbInvalidGUIDs.Length != 0)
                         {
-                            SharedClasses.Shared.WriteWarning("SetTaxonomyValues", string.Format(TaxonomyHelperResources.warningNotAllValuesUpdated, item.Title, sbInvalidGUIDs.ToString()));
+                            Shared.WriteWarning("SetTaxonomyValues", string.Format(TaxonomyHelperResources.warningNotAllValuesUpdated, item.Title, sbInvalidGUIDs.ToString()));
                         }
 
 
@@ -429,7 +429,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions.SharedClasses
                         }
                         if (sbInvalidGUIDs.Length != 0)
                         {
-                            SharedClasses.Shared.WriteWarning("SetTaxonomyValues", string.Format(TaxonomyHelperResources.warningNotAllValuesUpdated, field.Title, sbInvalidGUIDs.ToString()));
+                            Shared.WriteWarning("SetTaxonomyValues", string.Format(TaxonomyHelperResources.warningNotAllValuesUpdated, field.Title, sbInvalidGUIDs.ToString()));
                         }
 
 
@@ -484,7 +484,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions.SharedClasses
                         }
                         if (sbInvalidGUIDs.Length != 0)
                         {
-                            SharedClasses.Shared.WriteWarning("SetTaxonomyValues", string.Format(TaxonomyHelperResources.warningNotAllValuesUpdated, field.Title, sbInvalidGUIDs.ToString()));
+                            Shared.WriteWarning("SetTaxonomyValues", string.Format(TaxonomyHelperResources.warningNotAllValuesUpdated, field.Title, sbInvalidGUIDs.ToString()));
                         }
                         return tmpField.GetValidatedString(tmpTermValues);
 

@@ -25,6 +25,8 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredRules
 		/// </summary>
 		Not,
 
+		Equals
+
 		// ReSharper restore InconsistentNaming
 	}
 }

@@ -25,6 +25,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartField
 		[SuppressMessage("Microsoft.Naming", "CA1709:IdentifiersShouldBeCasedCorrectly", MessageId = "user")]
 		userSystemName = 7,
 		[SuppressMessage("Microsoft.Naming", "CA1709:IdentifiersShouldBeCasedCorrectly", MessageId = "@decimal")]
-		@decimal = 9
+		@decimal = 9,
+		List
 	}
 }

@@ -19,6 +19,11 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 		NoConnection = PingFailed,
 		CompleteSuccess = PingSucceeded,
 		ValidConnection = PingSucceeded,
+		// The names the studio's connection test reads them under.
+		Null = NullOp,
+		InvalidConnectionString = InvalidString,
+		ConnectionTestFailed = PingFailed,
+		ConnectionTestSuccessful = PingSucceeded,
 		InvalidConnectionDetails,
 		NoDiscoveryService,
 		NoSecurityLabelName

@@ -14,6 +14,8 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 		TextBlock = 0,
 		CheckBox = 1,
 		ReadOnlyCheckBox = 2,
-		FieldPartRenderer = 3
+		FieldPartRenderer = 3,
+		Label = 4,
+		DataFieldComboBox = 5
 	}
 }

@@ -60,6 +60,6 @@ namespace SourceCode.MelneLin.Environment
         /// <summary>
         /// Resolves the designer type to use for a component in this file type.
         /// </summary>
-        Type DesignerType(object component, bool runbase);
+        Type DesignerType(object component, out bool runbase);
     }
 }

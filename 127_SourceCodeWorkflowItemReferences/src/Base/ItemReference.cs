@@ -41,6 +41,7 @@ namespace SourceCode.Workflow.ItemReferences.Base
 		public string Type
 		{
 			get { return (string)Element.Attribute(TypeAttribute); }
+			set { Element.SetAttributeValue(TypeAttribute, value); }
 		}
 
 		/// <summary>

@@ -47,11 +47,14 @@ namespace SourceCode.Workflow.ItemReferences.Base
 			return document.ToString();
 		}
 
-		public static IEnumerable<ItemReference> GetItemReferences(string itemReferencesXml, string type)
+		public static ItemReference[] GetItemReferences(string itemReferencesXml, string type)
 		{
-			return Load(itemReferencesXml).Root.Elements(ItemReferenceNode)
-				.Where(element => (string)element.Attribute(ItemReference.TypeAttribute) == type)
-				.Select(element => new ItemReference(element));
+			return GetAllItemReferences(itemReferencesXml).Where(reference => reference.Type == type).ToArray();
+		}
+
+		public static ItemReference[] GetAllItemReferences(string itemReferencesXml)
+		{
+			return Load(itemReferencesXml).Root.Elements(ItemReferenceNode).Select(element => new ItemReference(element)).ToArray();
 		}
 
 		/// <summary>

@@ -24,6 +24,11 @@ namespace SourceCode.Configuration.Checklist.Tasks
 			}
 		}
 
+		public static string FriendlyName(SecurityIdentifier account)
+		{
+			return FriendlyName(account.Value);
+		}
+
 		/// <summary>
 		/// Opens a key given by its full path ("HKEY_LOCAL_MACHINE\SOFTWARE\..." or "HKLM\SOFTWARE\...") for its
 		/// permissions to be changed.
@@ -43,6 +48,14 @@ namespace SourceCode.Configuration.Checklist.Tasks
 				default: throw new ArgumentException("Unknown registry hive: " + hive, nameof(path));
 			}
 			return root.OpenSubKey(subKey, RegistryKeyPermissionCheck.ReadWriteSubTree, System.Security.AccessControl.RegistryRights.ChangePermissions | System.Security.AccessControl.RegistryRights.ReadKey);
+		}
+
+		/// <summary>
+		/// Adds an account to a group, both given by SID, in the directory or on this machine.
+		/// </summary>
+		public static bool AddUserToGroup(SecurityIdentifier user, SecurityIdentifier group)
+		{
+			return SourceCode.Install.Security.DirectoryServices.AddUserToGroup(user, group);
 		}
 	}
 }

@@ -32,7 +32,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
         private string _errorMessage = string.Empty;
         protected string _applicationPool;
         protected bool _invalidPassword;
-        protected SourceCode.Configuration.Checklist.Presentation.IText _passwordField;
+        protected IText _passwordField;
         protected string _pipelineMode;
         protected string _currentPipeline = string.Empty;
 

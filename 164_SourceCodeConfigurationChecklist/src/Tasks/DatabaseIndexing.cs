@@ -10,6 +10,7 @@ using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.View;
 using SourceCode.Install.Common;
 using SourceCode.Install.Common.Classes;
+using Services = SourceCode.Install.Common.Helpers.Services;
 
 namespace SourceCode.Configuration.Checklist.Tasks
 {
@@ -142,9 +143,9 @@ namespace SourceCode.Configuration.Checklist.Tasks
 							if (index.MissingIndexes.Count <= 0) continue;
 
 							hasIndexes = false;
-							// A job is created only when none exists yet (status Unknown); an
+							// A job is created only when none exists yet (status NotExist); an
 							// existing job is reused, not recreated.
-							if (index.JobStatus == SqlAgent.JobStatus.Unknown)
+							if (index.JobStatus == SqlAgent.JobStatus.NotExist)
 							{
 								if (!SqlAgent.CreateJobSimple(index.JobName, index.HostName, index.GetRepairScript(), index.DbName))
 								{
@@ -225,7 +226,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
 						foreach (var index in _indexes)
 						{
 							// Skips a job that is already running, so it is not started twice.
-							if (index.MissingIndexes.Count > 0 && index.JobStatus != SqlAgent.JobStatus.Busy)
+							if (index.MissingIndexes.Count > 0 && index.JobStatus != SqlAgent.JobStatus.Running)
 							{
 								//Drop indexes that keep the rebuild database jobs from dropping and recreating database indexes.
 								var sqlExecuter = new SQLExecuter();
@@ -389,7 +390,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
 				// success is then ignored.
 				foreach (var index in ((DatabaseIndexing)Parent)._indexes)
 				{
-					if (index.JobStatus != SqlAgent.JobStatus.Busy) continue;
+					if (index.JobStatus != SqlAgent.JobStatus.Running) continue;
 
 					IsInformation = true;
 					break;

@@ -531,7 +531,7 @@ namespace SourceCode.SharePoint.Administration
 			CheckPermission();
 			ConnectionHelper connHelper = new ConnectionHelper();
 			SourceCode.SharePoint.Settings.ConnectionSettings settings = new SourceCode.SharePoint.Settings.ConnectionSettings();
-			using (SourceCode.SharePoint.Administration.K2SPContext spContext = new K2SPContext())
+			using (K2SPContext spContext = new K2SPContext())
 			{
 				spContext.InitializeElevatedContext(destinationSiteUrl);
 				settings.LoadCurrentSettings();

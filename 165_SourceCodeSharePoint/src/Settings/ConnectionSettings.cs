@@ -38,12 +38,28 @@ namespace SourceCode.SharePoint.Settings
 
         public string RuntimeServicesURL { get; set; }
 
+        public string ReportServiceURL { get; set; }
+
         public string Serialize()
         {
             using (StringWriter writer = new StringWriter())
             {
                 new XmlSerializer(typeof(ConnectionSettings)).Serialize(writer, this);
                 return writer.ToString();
+            }
+        }
+
+        /// <summary>
+        /// Stores the settings for the site (the current one when none was given).
+        /// </summary>
+        public void SaveCurrentSettings()
+        {
+            using (InternalSettings settings = _siteUrl == null ? new InternalSettings() : new InternalSettings(_siteUrl))
+            {
+                if (settings.ItemExists("General", "ConnectionSettings"))
+                    settings.UpdateSetting("General", "ConnectionSettings", Serialize());
+                else
+                    settings.AddSetting("General", "ConnectionSettings", Serialize());
             }
         }
 

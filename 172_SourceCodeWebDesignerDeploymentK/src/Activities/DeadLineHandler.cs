@@ -262,7 +262,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
 				ClientEventConfiguration clientEventConfigurationParent = reminderParent.parent as ClientEventConfiguration;
 				if (clientEventConfigurationParent != null)
 				{
-					ClientEvent clientEventParent = clientEventConfigurationParent.parent as ClientEvent;
+					SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Client.ClientEvent clientEventParent = clientEventConfigurationParent.parent as SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Client.ClientEvent;
 					if (clientEventParent != null)
 					{
 						ActivityConfiguration grandParent = ((Activity)clientEventParent.parent).configuration;
@@ -900,7 +900,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
 
 			// If the outcome reference does not resolve, no outcomes are set and nothing is
 			// raised.
-			var deadLineResolution = Helper.ResolveReference<Outcome>(controller, outcomeReference);
+			var deadLineResolution = Helper.ResolveReference<SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Outcome>(controller, outcomeReference);
 			if (deadLineResolution != null)
 			{
 				K2Field ruleValue = new K2Field();
@@ -1090,7 +1090,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
 				// The smart object and method references are required here. Their first smart
 				// field is indexed without a count check.
 				string smartObjectReferenceId = ((SmartWizardField)smoDeadlineAction.smartObjectReference.smartFields[0]).id;
-				var smoField = Helper.ResolveReference<SmartObjectField>(this.Controller, smartObjectReferenceId);
+				var smoField = Helper.ResolveReference<SourceCode.WebDesigner.Framework.ObjectModel.Core.ExternalReferenceDefinitions.SmartObjectField>(this.Controller, smartObjectReferenceId);
 				ExternalReferenceDefinitionHandler.FlagExternalReferenceDefinition(smoField);
 
 				string smoName = smoField.systemName;
@@ -1136,7 +1136,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
 
                 switch (smoDeadlineAction.returnType)
 				{
-					case SmartObjectEscalationActionReturnTypes.SingleItem:
+					case SmartObjectEscalationActionReturnTypes.DataFields:
 						foreach (string propertyName in smoDeadlineAction.returns.Keys)
 						{
 							PropertyMapperRowValueCollection rowDefinition = smoDeadlineAction.returns[propertyName];
@@ -1182,7 +1182,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
 						}
 
 						break;
-					case SmartObjectEscalationActionReturnTypes.ReferenceToTheItem:
+					case SmartObjectEscalationActionReturnTypes.Reference:
 						// With no item reference the action keeps its return type but has no
 						// reference name.
 						if (!string.IsNullOrEmpty(smoDeadlineAction.itemReference))
@@ -1459,7 +1459,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
 
 				switch (smoDeadlineAction.returnType)
 				{
-					case SmartObjectEscalationActionReturnTypes.SingleItem:
+					case SmartObjectEscalationActionReturnTypes.DataFields:
 						foreach (string propertyName in action.Returns.Keys)
 						{
 							PropertyMapperRowValueCollection rowDefinition = new PropertyMapperRowValueCollection();
@@ -1474,7 +1474,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
 						}
 
 						break;
-					case SmartObjectEscalationActionReturnTypes.ReferenceToTheItem:
+					case SmartObjectEscalationActionReturnTypes.Reference:
 						if (shapeEventItem != null && shapeEventItem.QuickReferenceCollection != null && shapeEventItem.QuickReferenceCollection.Contains("ItemReferenceQP"))
 						{
 							smoDeadlineAction.itemReference = shapeEventItem.QuickReferenceCollection["ItemReferenceQP"].Value;
@@ -2023,9 +2023,9 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
 		{
 			switch (mailPriority)
 			{
-				case EmailPriorityTypes.Normal:
+				case EmailPriorityTypes.med:
 					return EmailPriority.Normal;
-				case EmailPriorityTypes.High:
+				case EmailPriorityTypes.high:
 					return EmailPriority.High;
 			}
 

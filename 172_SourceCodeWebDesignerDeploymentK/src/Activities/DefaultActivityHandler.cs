@@ -12,7 +12,6 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Ev
 using SourceCode.Workflow.Design;
 using sfw = SourceCode.Workflow.Authoring;
 using ed = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
-using utSettings = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.UserTask.Settings;
 using SourceCode.WebDesigner.Deployment.K2Process.Events;
 using SourceCode.WebDesigner.Deployment.K2Process.Activities.Outcomes;
 using SourceCode.Workflow.Design.Shapes.View.DataItems;
@@ -515,7 +514,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
             // Only update the ShapeView if it's not null.
             if (shapeViewItem != null)
             {
-                (shapeViewItem.ShapeEventItemData as ShapeClientEventItem).VotingOutcomeValue = VotingOutcomeValues.Undefined;
+                (shapeViewItem.ShapeEventItemData as ShapeClientEventItem).VotingOutcomeValue = VotingOutcomeValues.None;
             }
 
             if (modelClientEventConfiguration.slots.smartFields.Count == 0)
@@ -527,12 +526,12 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
             var tempVotingOutcomeField = modelClientEventConfiguration.slots.smartFields[0] as SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields.VotingOutcomeField;
             // An All value records Slots = 1 and the All marker. The text check below cannot also
             // match, because the same field cannot be both types.
-            if ((tempVotingOutcomeField != null) && (tempVotingOutcomeField.value == SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields.VotingOutcomeValues.All))
+            if ((tempVotingOutcomeField != null) && (tempVotingOutcomeField.value == SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields.VotingOutcomeValues.allOutcomes))
             {
                 defaultActivity.Slots = 1;
                 if (shapeViewItem != null)
                 {
-                    (shapeViewItem.ShapeEventItemData as ShapeClientEventItem).VotingOutcomeValue = VotingOutcomeValues.All;
+                    (shapeViewItem.ShapeEventItemData as ShapeClientEventItem).VotingOutcomeValue = VotingOutcomeValues.AllOutcomes;
                 }
             }
 

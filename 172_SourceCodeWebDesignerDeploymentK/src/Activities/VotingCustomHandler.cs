@@ -12,7 +12,6 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Workflow;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredRules;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
-using SourceCode.Workflow.Authoring.Rules.Statements;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.SimpleRules;
 using SourceCode.Workflow.Functions.Design;
@@ -232,7 +231,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
                 
                 // Only the first linked outcome reference is used. The same reference is stored on
                 // the shape item so the designer can relink it.
-                Outcome linkedOutcome = Controller.ResolveReference<Outcome>(modelConfiguredOutcomeStatement.linkedOutcomeReferences[0]);
+                SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Outcome linkedOutcome = Controller.ResolveReference<SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Outcome>(modelConfiguredOutcomeStatement.linkedOutcomeReferences[0]);
 
                 ValueTypePart valueTypePart = new ValueTypePart(OutcomeHandler.GetOutcomeTitle(Controller, linkedOutcome));
                 thenElseField.Parts.Add(valueTypePart);
@@ -326,11 +325,11 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
                         case LeftOperandTypeEnum.NumberOfRecipients:
                             // The count comes from the user's configured value instead of a fixed
                             // number.
-                            simpleRuleExpression = BuildResponsesExpression(ListOperator.Count, ComparisonOperator.Equals, CreateAuthoringModel<K2Field>(modelExpression.leftOperandValue));
+                            simpleRuleExpression = BuildResponsesExpression(ListOperator.Count, ComparisonOperator.Equal, CreateAuthoringModel<K2Field>(modelExpression.leftOperandValue));
                             BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.of, LeftOperandType.numberOfRecipients); 
                             break;
                         case LeftOperandTypeEnum.All:
-                            simpleRuleExpression = BuildResponsesExpression(ListOperator.Any, ComparisonOperator.Equals, new K2Field(new ValueTypePart(0)));
+                            simpleRuleExpression = BuildResponsesExpression(ListOperator.Any, ComparisonOperator.Equal, new K2Field(new ValueTypePart(0)));
                             BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.of, LeftOperandType.all); 
                             break;
                         default:
@@ -343,7 +342,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
                     switch (leftOperandType)
                     {
                         case LeftOperandTypeEnum.None:
-                            simpleRuleExpression = BuildResponsesExpression(ListOperator.Any, ComparisonOperator.Equals, new K2Field(new ValueTypePart(0)));
+                            simpleRuleExpression = BuildResponsesExpression(ListOperator.Any, ComparisonOperator.Equal, new K2Field(new ValueTypePart(0)));
                 			BuildConditionShapeView(simpleRuleExpression, modelExpression.internalId, VotingExpressionType.Responses, LogicalOperatorType.DidNotRespond, LeftOperandType.none);
                             break;
                         case LeftOperandTypeEnum.NumberOfRecipients:
@@ -479,7 +478,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
                                                                     internalId = 1,
                                                                     parameterType = "System.String",
                                                                     title = "Text",
-                                                                    type = ConfiguredSmartFieldTypes.Text,
+                                                                    type = ConfiguredSmartFieldTypes.@string,
                                                                     value = new Expression
                                                                     {
                                                                         smartFields = new VariantListCollection<ConfiguredSmartField>()
@@ -490,7 +489,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
                                                                     internalId = 2,
                                                                     parameterType = "System.String",
                                                                     title = "Separator",
-                                                                    type = ConfiguredSmartFieldTypes.Text,
+                                                                    type = ConfiguredSmartFieldTypes.@string,
                                                                     value = new Expression
                                                                     {
                                                                          smartFields = new VariantListCollection<ConfiguredSmartField>

@@ -88,7 +88,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
                 elseField = new K2Field(BuildFirstResponseRule(actionQueue));
             }
 
-            return Design.Factory.CreateConditionalFieldPart(ifExpression, thenField, elseField);
+            return Factory.CreateConditionalFieldPart(ifExpression, thenField, elseField);
 
         }
 
@@ -153,7 +153,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
 
             var rootElse = new K2Field { IsList = true };
 
-            return Design.Factory.CreateConditionalFieldPart(ifExpression, rootThen, rootElse);
+            return Factory.CreateConditionalFieldPart(ifExpression, rootThen, rootElse);
         }
 
         /// <summary>
@@ -199,7 +199,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
                 elseField = new K2Field(new ValueTypePart(userSelectedOutcome));
             }
 
-            return Design.Factory.CreateConditionalFieldPart(ifExpression, thenField, elseField);
+            return Factory.CreateConditionalFieldPart(ifExpression, thenField, elseField);
         }
 
         internal static K2Field CreateComparisonListExpression(Framework.ObjectModel.Workflow.Process.K2Process.Events.Client.RuleTemplateTypes templateType, String actionTitle)

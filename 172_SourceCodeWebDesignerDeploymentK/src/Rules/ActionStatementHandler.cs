@@ -12,15 +12,9 @@ using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.Outcome;
 using SourceCode.Workflow.Design.SimpleRules;
 using SourceCode.Workflow.Expressions.Design;
-using SourceCode.Workflow.Expressions.SmartFunctions;
-using SourceCode.Workflow.Expressions.Wizard;
 using SourceCode.Workflow.Functions.Design;
-using SourceCode.Workflow.Outcome;
-using SourceCode.Workflow.SourceCodeFunctions;
 using k2FunctionsDesign = SourceCode.Workflow.Functions.Design;
 using K2ClientEvent  = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Client;
-using SourceCode.WebDesigner.Deployment.Exceptions;
-using SourceCode.Workflow.Design.SimpleRules.Epsilon;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
 {
@@ -55,7 +49,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             // comparison.
             switch (actionStatementGetOpions.ModelRuleTemplateTypes)
             {
-                case SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Client.RuleTemplateTypes.FirstResponse:
+                case SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Client.RuleTemplateTypes.firstResponse:
                     {
                         return GetFirstResponseActionStatementExperssion(actionStatementGetOpions.TargetOutcome);
                     }
@@ -74,8 +68,8 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             {
 
                 ListOperator = ListOperator.Set,
-                Left = new ValueExpression(GetDefaultActionResultFieldPart(FieldListOption.AllValues).WrapInK2Field(true)),
-                Operator = ComparisonOperator.Contain,
+                Left = new ValueExpression(GetDefaultActionResultFieldPart(FieldListOption.All).WrapInK2Field(true)),
+                Operator = ComparisonOperator.Contains,
                 Right = new ValueExpression("")
             };
         }
@@ -95,8 +89,8 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             {
                 ListOperator = ListOperator.Any,
                 Count = new ValueExpression(1),
-                Left = new ValueExpression(GetDefaultActionResultFieldPart(FieldListOption.AllValues).WrapInK2Field(true)),
-                Operator = ComparisonOperator.Equals,
+                Left = new ValueExpression(GetDefaultActionResultFieldPart(FieldListOption.All).WrapInK2Field(true)),
+                Operator = ComparisonOperator.Equal,
                 Right = new ValueExpression(targetOutcome),
             };
             return new List<ComparisonListExpression>() { actionStatementComparisonListExpression };
@@ -111,8 +105,8 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             {
                 ListOperator = ListOperator.Set,
                 Count = new ValueExpression(0),
-                Left = new ValueExpression(GetDefaultActionResultFieldPart(FieldListOption.AllValues).WrapInK2Field(true)),
-                Operator = ComparisonOperator.Equals,
+                Left = new ValueExpression(GetDefaultActionResultFieldPart(FieldListOption.All).WrapInK2Field(true)),
+                Operator = ComparisonOperator.Equal,
                 Right = new ValueExpression(targetOutcome),
             };
 
@@ -120,9 +114,9 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
         /// <summary>
         /// The action-result field is forced to a list so list operators can count its values.
         /// </summary>
-        internal DataFieldPart GetDefaultActionResultFieldPart(FieldListOption listOpion= FieldListOption.AllValues)
+        internal DataFieldPart GetDefaultActionResultFieldPart(FieldListOption listOpion= FieldListOption.All)
         {
-            var actionResultsDataFieldPart = Common.ActionResultDataFieldPart();
+            var actionResultsDataFieldPart = SourceCode.Workflow.Design.Outcome.Common.ActionResultDataFieldPart();
             actionResultsDataFieldPart.IsList = true;
             actionResultsDataFieldPart.ListOption = listOpion;
             return actionResultsDataFieldPart;
@@ -173,7 +167,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             if (logicalData == null)
                 return actionStatementComparisonListExpressions;
 
-            if (logicalData.Type == DataTypes.Numeric)
+            if (logicalData.Type == DataTypes.Integer)
                 return ModifyComparisonListExpressionWithDataFieldLogicalData(actionStatementComparisonListExpressions, logicalData);
 
             // A non-numeric data field cannot act as a response count, so deployment fails here.
@@ -200,7 +194,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
             var defaultActionStatemnet = new ComparisonListExpression()
             {
                 Left = new ValueExpression(GetDefaultActionResultFieldPart(default(FieldListOption)).WrapInK2Field(true)), //Need to ensure that the ActionStatement is a Data Field
-                Operator = ComparisonOperator.Equals,
+                Operator = ComparisonOperator.Equal,
                 Right = new ValueExpression(targetOutcome)
             };
             switch (comparisonOperator)
@@ -247,7 +241,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
                         var defaultExclusionTargetOutcomeExpression = new ComparisonListExpression()
                         {
                             Left = new ValueExpression(GetDefaultActionResultFieldPart(default(FieldListOption)).WrapInK2Field(true)),
-                            Operator = ComparisonOperator.Equals,
+                            Operator = ComparisonOperator.Equal,
                             Right = new ValueExpression(targetOutcome),
                             Count = new ValueExpression(logicalData + 1),
                             ListOperator = ListOperator.Any
@@ -265,7 +259,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
                         var defaultExclusionTargetOutcomeExpression = new ComparisonListExpression()
                         {
                             Left = new ValueExpression(GetDefaultActionResultFieldPart(default(FieldListOption)).WrapInK2Field(true)),
-                            Operator = ComparisonOperator.Equals,
+                            Operator = ComparisonOperator.Equal,
                             Right = new ValueExpression(targetOutcome),
                             Count = new ValueExpression(logicalData),
                             ListOperator = ListOperator.Any

@@ -12,5 +12,13 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
         {
             get { return "The view data of the {0} shape could not be loaded."; }
         }
+
+        /// <summary>
+        /// A data field that gives the number of responses of an action rule is not a whole number.
+        /// </summary>
+        internal static string Deploy_action_rule_whole_numbers_only
+        {
+            get { return "The number of responses of an action rule must be a whole number data field."; }
+        }
     }
 }

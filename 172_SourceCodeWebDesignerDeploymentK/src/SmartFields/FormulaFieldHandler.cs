@@ -7,15 +7,11 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredRules;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Framework;
-using SourceCode.Workflow.SourceCodeFunctions;
 using SourceCode.Workflow.Expressions.Design;
-using sharedEnvironment = SourceCode.WebDesigner.Framework.ObjectModel.Environment;
 using k2FunctionsDesign = SourceCode.Workflow.Functions.Design;
-using SourceCode.Framework.Serialization.SmartObjectProperties;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Client;
-using SourceCode.WebDesigner.Framework.ObjectModel.Environment;
-using SourceCode.Workflow.Expressions.Wizard;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields;
+using Expression = SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields.Expression;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
 {

@@ -2,22 +2,20 @@ using Newtonsoft.Json;
 using SourceCode.Configuration;
 using SourceCode.Framework;
 using SourceCode.Framework.Data;
-using SourceCode.WebDesigner.Deployment.K2Process.Plugins;
 using SourceCode.WebDesigner.Deployment.K2Process.Properties;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Functions.Design;
-using SourceCode.Workflow.Functions.Wizard;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields;
-using SourceCode.WebDesigner.ServiceBasedHandlers;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using ConfigurationErrorsException = System.Configuration.ConfigurationErrorsException;
+using DisplayNameAttribute = System.ComponentModel.DisplayNameAttribute;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using SourceCode.WebDesigner.Deployment.K2Process.Properties;
-using SourceCode.WebDesigner.Deployment.K2Process.SmartObjectEvents;
 using SourceCode.WebDesigner.ServerProvider;
 using SourceCode.Workflow.Authoring;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
@@ -15,11 +14,11 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Workflow;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.Events.SmartWizard;
+using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.SmartWizard;
+using SourceCode.Framework;
+using SmartObjectField = SourceCode.WebDesigner.Framework.ObjectModel.Core.ExternalReferenceDefinitions.SmartObjectField;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Functions.Design;
-using SourceCode.Workflow.Functions.Wizard;
-using SourceCode.EnvironmentSettings.Client.EnvironmentSettingsService;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
 {

@@ -201,7 +201,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
                 fieldPart.Filter.Items.Add(new FilterValue()
                 {
                     Left = new K2Field(new K2FieldPart[] { leftProperty }),
-                    Operation = Design.Filters.FilterOperation.EqualTo,
+                    Operation = Design.Filters.FilterOperation.Equals,
                     Right = rightProperty
                 });
 
@@ -349,7 +349,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
             if (smartFieldPart.ShapeSmartFieldData.QuickReferenceCollection.TryGetValue(nameof(model.propertyReference), out value)) model.propertyReference = value.Value;
             if (smartFieldPart.ShapeSmartFieldData.QuickReferenceCollection.TryGetValue($"{nameof(model.method)}.{nameof(model.method.externalReference)}", out value)) model.method.externalReference = value.Value;
 
-            foreach (var input in fieldPart.Properties.Inputs.Values)
+            foreach (SourceCode.Workflow.Design.Input input in fieldPart.Properties.Inputs.Values)
             {
                 // The key is rebuilt with the same prefix and escaping used on deploy. The
                 // inputProperties key is tried first and the parameters key second. An input with

@@ -88,11 +88,11 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
 			var smartFieldReturnTypes = default(UserSmartFieldReturnTypes);
 			switch (modelItem.returnType)
 			{
-				case Framework.ObjectModel.Core.ConfiguredSmartFields.ConfiguredSmartFieldTypes.Email:
+				case Framework.ObjectModel.Core.ConfiguredSmartFields.ConfiguredSmartFieldTypes.userEmail:
 					user.ValueTypePart.Value = modelItem.email;
 					smartFieldReturnTypes = UserSmartFieldReturnTypes.Email;
 					break;
-				case Framework.ObjectModel.Core.ConfiguredSmartFields.ConfiguredSmartFieldTypes.SystemName:
+				case Framework.ObjectModel.Core.ConfiguredSmartFields.ConfiguredSmartFieldTypes.userSystemName:
 				// Any return type other than Email, including unrecognised values, is deployed as
 				// a system name.
 				default:
@@ -187,7 +187,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
 						// The value is read back according to the return type stored on the view
 						// item, not by inspecting the value itself.
 						case UserSmartFieldReturnTypes.Email:
-							model.returnType = Framework.ObjectModel.Core.ConfiguredSmartFields.ConfiguredSmartFieldTypes.Email;
+							model.returnType = Framework.ObjectModel.Core.ConfiguredSmartFields.ConfiguredSmartFieldTypes.userEmail;
 							if (smartFieldPart.ValueTypePart != null &&
 								smartFieldPart.ValueTypePart.Value != null)
 							{
@@ -197,7 +197,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
 							break;
 						case UserSmartFieldReturnTypes.UserName:
 						default:
-							model.returnType = Framework.ObjectModel.Core.ConfiguredSmartFields.ConfiguredSmartFieldTypes.SystemName;
+							model.returnType = Framework.ObjectModel.Core.ConfiguredSmartFields.ConfiguredSmartFieldTypes.userSystemName;
 							if (smartFieldPart.ValueTypePart != null &&
 								smartFieldPart.ValueTypePart.Value != null)
 							{
@@ -219,7 +219,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
 				{
 					// A UserFieldPart with no matching view item cannot be mapped back to a
 					// designer field.
-					throw new InvalidOperationException(String.Format(CultureInfo.InvariantCulture, Resources.ViewDataNotSet, "ModelUserField"));
+					throw new InvalidOperationException(String.Format(CultureInfo.InvariantCulture, global::SourceCode.WebDesigner.Deployment.K2Process.Resources.ViewDataNotSet, "ModelUserField"));
 				}
 			}
 

@@ -7,19 +7,11 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredRules;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Client;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Server;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.SLAs;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Expressions.Design;
-using SourceCode.Workflow.Expressions.SmartFunctions;
-using SourceCode.Workflow.Expressions.Wizard;
 using SourceCode.Workflow.Functions.Design;
-using SourceCode.Workflow.Outcome;
-using SourceCode.Workflow.SourceCodeFunctions;
 using k2FunctionsDesign = SourceCode.Workflow.Functions.Design;
-using sharedEnvironment = SourceCode.WebDesigner.Framework.ObjectModel.Environment;
-using Lists = SourceCode.Workflow.Functions.Design.Lists;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
 {
@@ -113,7 +105,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
             //Update FQN Input
             UMUserGetUserDetailsMethod.Properties.Inputs[SmartInputFQN] = new Input(SmartInputFQN
                                 , "Text"
-                                , new [] { new K2Field(CreateWorkflowContextFieldPart(WorkflowContextProperty.ProcessOriginatorManagerEmail, modelWorkflowContextField.title)) });
+                                , new [] { new K2Field(CreateWorkflowContextFieldPart(WorkflowContextProperty.ProcessOriginatorManager, modelWorkflowContextField.title)) });
             //Update Email
             UMUserGetUserDetailsMethod.Properties.Returns[SmartReturnEmail] = new Return(SmartReturnEmail, SmartReturnEmail, null, "Text", true, false);
             // The return must be marked selected as well as added, so the Email value is actually

@@ -17,7 +17,17 @@ namespace SourceCode.Workflow.Common.SharePoint
 
         public void GetCertificateForSsl(HttpWebClientProtocol proxy)
         {
-            if (!new Uri(proxy.Url).Scheme.Equals(Uri.UriSchemeHttps, StringComparison.OrdinalIgnoreCase))
+            AddCertificates(new Uri(proxy.Url), proxy.ClientCertificates);
+        }
+
+        public void GetCertificateForSsl(System.Net.HttpWebRequest request)
+        {
+            AddCertificates(request.RequestUri, request.ClientCertificates);
+        }
+
+        private static void AddCertificates(Uri url, X509CertificateCollection certificates)
+        {
+            if (!url.Scheme.Equals(Uri.UriSchemeHttps, StringComparison.OrdinalIgnoreCase))
                 return;
 
             var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
@@ -27,7 +37,7 @@ namespace SourceCode.Workflow.Common.SharePoint
                 foreach (var certificate in store.Certificates)
                 {
                     if (certificate.HasPrivateKey)
-                        proxy.ClientCertificates.Add(certificate);
+                        certificates.Add(certificate);
                 }
             }
             finally

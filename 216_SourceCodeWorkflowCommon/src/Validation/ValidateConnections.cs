@@ -229,6 +229,19 @@ namespace SourceCode.Workflow.Common.Validation
         /// </summary>
         public static bool TestClientEventWebServiceConnection(string siteUrl, string connectionString)
         {
+            return TestRuntimeWebServiceConnection(siteUrl, connectionString, "RuntimeServices/ClientEventService.asmx");
+        }
+
+        /// <summary>
+        /// The same test for the InfoPath web service of the runtime services site.
+        /// </summary>
+        public static bool TestInfoPathWebServiceConnection(string siteUrl, string connectionString)
+        {
+            return TestRuntimeWebServiceConnection(siteUrl, connectionString, "RuntimeServices/InfoPathService.asmx");
+        }
+
+        private static bool TestRuntimeWebServiceConnection(string siteUrl, string connectionString, string relativeUrl)
+        {
             if (string.IsNullOrEmpty(siteUrl))
             {
                 ErrorMessage = Resources.errorInvalidUrl;
@@ -251,7 +264,7 @@ namespace SourceCode.Workflow.Common.Validation
                 CredentialCache cc = adCredentials.GetCredentials(siteUrl);
 
                 DiscoveryClientProtocol dcp = new DiscoveryClientProtocol();
-                dcp.Url = General.CombineWebPaths(siteUrl, "RuntimeServices/ClientEventService.asmx");
+                dcp.Url = General.CombineWebPaths(siteUrl, relativeUrl);
                 // The timeout is in milliseconds: 120000 ms is two minutes.
                 dcp.Timeout = 120000;
                 dcp.Credentials = cc;

@@ -21,6 +21,11 @@ namespace SourceCode.Workflow.Common.WorkflowIntegration
         K2,
         SharePoint,
         Existing,
-        GeneratedForm
+        GeneratedForm,
+        /// <summary>
+        /// The forms of a workflow deployment: taken from files, or generated.
+        /// </summary>
+        File,
+        Generate
     }
 }

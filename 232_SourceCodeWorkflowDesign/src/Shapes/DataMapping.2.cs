@@ -12,7 +12,8 @@ namespace SourceCode.Workflow.Design.Shapes
         /// <summary>Activity data field.</summary>
         ActivityDataField = 2,
         /// <summary>Activity XML field.</summary>
-        ActivityXmlField = 3
+        ActivityXmlField = 3,
+        Field
     }
 
     /// <summary>

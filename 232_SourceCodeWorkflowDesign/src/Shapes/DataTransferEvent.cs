@@ -18,7 +18,7 @@ namespace SourceCode.Workflow.Design.Shapes
         public DataTransferEvent()
         {
             // Marks this event as item-driven so the base event uses the assigned EventItem.
-            this.Type = SourceCode.Workflow.Authoring.EventTypes.EventItem;
+            this.Type = SourceCode.Workflow.Authoring.EventTypes.Event;
             this.EventItem = new DataTransferEventItem();
         }
     }

@@ -141,7 +141,7 @@ namespace SourceCode.Workflow.Design.Shapes
                 {
                     // The activity name is shown when known; the null checks let an item that is
                     // not attached to an event still validate.
-                    errors.Add(string.Format(SourceCode.Workflow.Design.Shapes.Properties.Resources.ex_InvalidDataMapping, this.Event?.Activity?.DisplayName));
+                    errors.Add(new SourceCode.Framework.ValidationError(string.Format(SourceCode.Workflow.Design.Shapes.Properties.Resources.ex_InvalidDataMapping, this.Event?.Activity?.DisplayName), this));
                     break;
                 }
             }

@@ -8,6 +8,9 @@ namespace SourceCode.Workflow.Design.Shapes
         /// <summary>Wait for all.</summary>
         All = 1,
         /// <summary>Wait for first.</summary>
-        First = 2
+        First = 2,
+        LastItemOnly,
+        MoveToNext,
+        WaitForActivityNumber
     }
 }

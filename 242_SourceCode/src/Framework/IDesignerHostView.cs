@@ -7,7 +7,7 @@ namespace SourceCode.Framework
 	/// The view of a designer a designer host shows: it offers its objects for selection, takes
 	/// the selection and the chosen toolbox item, and is parented to the host's window.
 	/// </summary>
-	public interface IDesignerHostView
+	public interface IDesignerHostView : ICommandHandler
 	{
 		object[] GetObjectsAvailableForSelection();
 		bool SelectObjects(object[] selectedObjects);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace SourceCode.Framework
 {
@@ -16,5 +17,7 @@ namespace SourceCode.Framework
 		ModalWindowButtonTypes ShowMessage(IntPtr parent, string title, string message, string additionalInfo, ModalWindowIconTypes icon, params ModalWindowButtonTypes[] buttons);
 
 		IModalWindow CreateModalWindow(IntPtr parentHandle, object content);
+
+		IModalWindow CreateMiniWizard(IntPtr parentHandle, List<IWizardPage> wizardPages, object context, IServiceProvider serviceProvider, string title, bool createTransaction, string transactionDescription);
 	}
 }

@@ -36,6 +36,10 @@ namespace SourceCode.Framework
 
         Exclamation = Warning,
 
-        Success = Information
+        Success = Information,
+
+        ErrorOK = Error,
+
+        OkNotOK = Question
     }
 }

@@ -12,6 +12,26 @@ namespace SourceCode.Framework
         /// <summary>
         /// If wizard is set to advanced mode.
         /// </summary>
-        Advanced
+        Advanced,
+        /// <summary>
+        /// The wizard steps through its pages in order.
+        /// </summary>
+        Wizard,
+        /// <summary>
+        /// The wizard shows its pages one under the other.
+        /// </summary>
+        Vertical,
+        /// <summary>
+        /// The wizard edits an item in a build editor.
+        /// </summary>
+        BuildEditor,
+        /// <summary>
+        /// The wizard cannot go on and shows its error.
+        /// </summary>
+        Error,
+        /// <summary>
+        /// The wizard shows its pages in a window of their own.
+        /// </summary>
+        Windowed
     }
 }

@@ -43,6 +43,18 @@ namespace SourceCode.Framework
         /// <summary>
         /// Up to date.
         /// </summary>
-        Current
+        Current,
+        Finished,
+        FullyComplete,
+        Overwrite,
+        Complete,
+        // Statuses of a step that other designers set: being added, copied or inserted before another, or
+        // installed by the server, Exchange or SharePoint installers.
+        Adding,
+        Copying,
+        InsertingBefore,
+        AServer_Install,
+        Exchange_Install,
+        SharePoint_Install
     }
 }

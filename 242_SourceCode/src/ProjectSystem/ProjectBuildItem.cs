@@ -43,7 +43,7 @@ namespace SourceCode.ProjectSystem
 		public ProjectItem BuildItem
 		{
 			get { return _buildItem; }
-			internal set { _buildItem = value; }
+			set { _buildItem = value; }
 		}
 
 		/// <summary>

@@ -22,6 +22,7 @@ namespace SourceCode.EventBus.Authoring
         /// </summary>
         public string Return = "";
         public List<InputMapping> InputMappings = new List<InputMapping>();
+        public string PolicyConnectionString = "";
 
         public PolicyMapping()
         {
@@ -33,6 +34,15 @@ namespace SourceCode.EventBus.Authoring
             this.AssemblyFullName = assemblyFullName;
             this.AssemblyTypeName = assemblyTypeName;
             this.MethodSignature = methodSignature;
+        }
+
+        public PolicyMapping(int id, string methodSignature, string assemblyTypeName, int executableTypeID, string policyConnectionString)
+        {
+            this.ID = id;
+            this.MethodSignature = methodSignature;
+            this.AssemblyTypeName = assemblyTypeName;
+            this.ExecutableTypeID = executableTypeID;
+            this.PolicyConnectionString = policyConnectionString;
         }
     }
 }

@@ -29,5 +29,20 @@ namespace SourceCode.EventBus.Authoring
             this.DataProvider = dataProvider;
             this.DataProviderData = dataProviderData;
         }
+
+        public SourceFieldPart(string dataType, bool isList, bool isValueType, string runtimeData)
+            : this(dataType, isList, isValueType, "", runtimeData, "")
+        {
+        }
+
+        public SourceFieldPart(string dataType, bool isList, bool isValueType, string displayName, string dataProvider, string runtimeData)
+        {
+            this.DataType = dataType;
+            this.IsList = isList;
+            this.IsValueType = isValueType;
+            this.DisplayName = displayName;
+            this.DataProvider = dataProvider;
+            this.RuntimeData = runtimeData;
+        }
     }
 }

@@ -17,5 +17,24 @@ namespace SourceCode.EventBus.Authoring
         public string Data { get; set; }
         public bool Add { get; set; }
         public PolicyMapping MailPolicyMapping { get; set; }
+
+        public WorklistItemIdentifier()
+        {
+        }
+
+        public WorklistItemIdentifier(string processServerFolderPath, string processName, string activityName, string eventName, bool add)
+        {
+            this.ProcessServerFolderPath = processServerFolderPath;
+            this.ProcessName = processName;
+            this.ActivityName = activityName;
+            this.EventName = eventName;
+            this.Add = add;
+        }
+
+        public WorklistItemIdentifier(string processServerFolderPath, string processName, string activityName, string eventName, PolicyMapping mailPolicyMapping)
+            : this(processServerFolderPath, processName, activityName, eventName, true)
+        {
+            this.MailPolicyMapping = mailPolicyMapping;
+        }
     }
 }

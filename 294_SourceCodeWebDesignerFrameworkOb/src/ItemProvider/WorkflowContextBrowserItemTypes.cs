@@ -16,5 +16,8 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ItemProvider
         identityRole = 8,
         @decimal = 9,
         xml = 10,
+        ResponsiblePosition,
+        ResponsibleRole,
+        ResponsibleUser
      }
 }

@@ -146,7 +146,7 @@ namespace SourceCode.Workflow.Wizards.AdvancedSettings
                 modal.SetTitle(RS.labelModalTitle);
                 modal.ShowObjectBrowser(_process, _process);
                 modal.ShowButton(ModalWindowButtonTypes.OK);
-                modal.ShowButton(ModalWindowButtonTypes.CANCEL);
+                modal.ShowButton(ModalWindowButtonTypes.Cancel);
                 modal.Show();
             }
             finally

@@ -139,7 +139,7 @@ namespace SourceCode.Workflow.Wizards.Associations
         private void InitializeRibbon()
         {
             assignRibbonItem = new K2RibbonItem();
-            assignRibbonItem.SetContent(Resources.Resources.lblRibbonItem_Assign, Common.GetImage(Resources.Resources.Add));
+            assignRibbonItem.SetContent(global::SourceCode.Workflow.Wizards.Associations.Resources.Resources.lblRibbonItem_Assign, Common.GetImage(global::SourceCode.Workflow.Wizards.Associations.Resources.Resources.Add));
             assignRibbonItem.Click += AssignRibbonItem_Click;
             // Assign stays disabled until the list has a selection; the SelectionChanged handler
             // turns it on.
@@ -148,14 +148,14 @@ namespace SourceCode.Workflow.Wizards.Associations
             actionRibbon.Items.Add(new K2RibbonSeperator());
 
             removeRibbonItem = new K2RibbonItem();
-            removeRibbonItem.SetContent(Resources.Resources.lblRibbonItem_Remove, Common.GetImage(Resources.Resources.Remove));
+            removeRibbonItem.SetContent(global::SourceCode.Workflow.Wizards.Associations.Resources.Resources.lblRibbonItem_Remove, Common.GetImage(global::SourceCode.Workflow.Wizards.Associations.Resources.Resources.Remove));
             removeRibbonItem.Click += RemoveRibbonItem_Click;
             removeRibbonItem.IsEnabled = false;
             actionRibbon.Items.Add(removeRibbonItem);
             actionRibbon.Items.Add(new K2RibbonSeperator());
 
             removeAllRibbonItem = new K2RibbonItem();
-            removeAllRibbonItem.SetContent(Resources.Resources.lblRibbonItem_RemoveAll, Common.GetImage(Resources.Resources.RemoveAll));
+            removeAllRibbonItem.SetContent(global::SourceCode.Workflow.Wizards.Associations.Resources.Resources.lblRibbonItem_RemoveAll, Common.GetImage(global::SourceCode.Workflow.Wizards.Associations.Resources.Resources.RemoveAll));
             removeAllRibbonItem.Click += RemoveAllRibbonItem_Click;
             // Called before the item is added to the ribbon, so it already reflects any bindings
             // that exist when the page opens.
@@ -216,9 +216,9 @@ namespace SourceCode.Workflow.Wizards.Associations
                     AssociationProperty currentSelectedProperty = lvProcessAssociations.SelectedItem as AssociationProperty;
                     // The canvas edits the selected property of the shared association directly.
                     bindingCanvas = new BindingCanvas(currentSelectedProperty, _processAssociation);
-                    using (IModalWindow window = Wizard.Host.ShowModalWindow((object)bindingCanvas, false))
+                    using (IModalWindow window = SourceCode.Workflow.VisualDesigners.WizardHost.ModalWindow.ShowModalWindow(Wizard.Host.WindowHandle, bindingCanvas, new System.Windows.Size(bindingCanvas.Width, bindingCanvas.Height), false))
                     {
-                        bindingCanvas.PopupTitleString = String.Format(Resources.Resources.lblMapTitle, currentSelectedProperty.ProcessDataField.Name);
+                        bindingCanvas.PopupTitleString = String.Format(global::SourceCode.Workflow.Wizards.Associations.Resources.Resources.lblMapTitle, currentSelectedProperty.ProcessDataField.Name);
                         bindingCanvas.CanvasModalWindow = window;
                         window.SetTitle(bindingCanvas.PopupTitleString);
                         window.CreateButtonArea(true);
@@ -311,7 +311,7 @@ namespace SourceCode.Workflow.Wizards.Associations
 
                 if (!validationMet)
                 {
-                    ShowK2Error(lvProcessAssociations, Resources.Resources.lblAtLeastOneProperty);
+                    ShowK2Error(lvProcessAssociations, global::SourceCode.Workflow.Wizards.Associations.Resources.Resources.lblAtLeastOneProperty);
                     return false;
                 }
 

@@ -60,7 +60,7 @@ namespace SourceCode.Workflow.Wizards.Associations
 
                 txtSmartObject.ContextBrowserButton = btContextSmartObject;
                 txtSmartObject.OverrideInfoMessage = true;
-                txtSmartObject.InfoMessage = Resources.Resources.txtSmartObject_InfoMessage;
+                txtSmartObject.InfoMessage = global::SourceCode.Workflow.Wizards.Associations.Resources.Resources.txtSmartObject_InfoMessage;
 
                 if (_processAssociation.BindingObject != null)
                 {
@@ -75,12 +75,12 @@ namespace SourceCode.Workflow.Wizards.Associations
 
                     // Only AndProcess maps to "one process, many objects"; every other value shows
                     // as one-to-one. OnValidate writes the same mapping back.
-                    if (_processAssociation.ProcessAssociationType == Association.AssociationTypes.AndProcess)
+                    if (_processAssociation.ProcessAssociationType == Association.AssociationTypes.OneToMany)
                         rbOneProcManySO.IsChecked = true;
                     else
                         rbOneProcOneSO.IsChecked = true;
 
-                    if (_processAssociation.SmartObjectAssociationType == Association.AssociationTypes.AndProcess)
+                    if (_processAssociation.SmartObjectAssociationType == Association.AssociationTypes.OneToMany)
                         rbOneSOManyProc.IsChecked = true;
                     else
                         rbOneSOOneProc.IsChecked = true;
@@ -120,7 +120,7 @@ namespace SourceCode.Workflow.Wizards.Associations
         {
             if (txtSmartObject.IsEmpty)
             {
-                ShowK2Error(txtSmartObject, Resources.Resources.lblErrorSmartObject);
+                ShowK2Error(txtSmartObject, global::SourceCode.Workflow.Wizards.Associations.Resources.Resources.lblErrorSmartObject);
                 return false;
             }
             else
@@ -136,14 +136,14 @@ namespace SourceCode.Workflow.Wizards.Associations
                         // The stored part is replaced only when the name differs ignoring case, so
                         // re-saving the same object keeps the existing part as it is.
                         if (!_processAssociation.BindingObject.Text.Equals(part.Text, StringComparison.InvariantCultureIgnoreCase))
-                            _processAssociation.BindingObject = part.Clone() as SmartObjectFieldPart;
+                            _processAssociation.BindingObject = part.Clone<K2FieldPart>() as SmartObjectFieldPart;
                     }
                     else
-                        _processAssociation.BindingObject = part.Clone() as SmartObjectFieldPart;
+                        _processAssociation.BindingObject = part.Clone<K2FieldPart>() as SmartObjectFieldPart;
                 }
                 else
                 {
-                    ShowK2Error(txtSmartObject, Resources.Resources.lblErrorSmartObject);
+                    ShowK2Error(txtSmartObject, global::SourceCode.Workflow.Wizards.Associations.Resources.Resources.lblErrorSmartObject);
                     return false;
                 }
             }
@@ -159,20 +159,20 @@ namespace SourceCode.Workflow.Wizards.Associations
                 // editing an existing link does not clash with itself.
                 if (!string.Equals(checkExist.Guid.ToString(), _processAssociation.Guid.ToString(), StringComparison.InvariantCultureIgnoreCase))
                 {
-                    ShowK2Error(txtAssocName, Resources.Resources.lblAssocName);
+                    ShowK2Error(txtAssocName, global::SourceCode.Workflow.Wizards.Associations.Resources.Resources.lblAssocName);
                     return false;
                 }
             }
 
             if (rbOneSOOneProc.IsChecked.Value)
-                _processAssociation.SmartObjectAssociationType = Association.AssociationTypes.OrProcess;
+                _processAssociation.SmartObjectAssociationType = Association.AssociationTypes.OneToOne;
             else
-                _processAssociation.SmartObjectAssociationType = Association.AssociationTypes.AndProcess;
+                _processAssociation.SmartObjectAssociationType = Association.AssociationTypes.OneToMany;
 
             if (rbOneProcOneSO.IsChecked.Value)
-                _processAssociation.ProcessAssociationType = Association.AssociationTypes.OrProcess;
+                _processAssociation.ProcessAssociationType = Association.AssociationTypes.OneToOne;
             else
-                _processAssociation.ProcessAssociationType = Association.AssociationTypes.AndProcess;
+                _processAssociation.ProcessAssociationType = Association.AssociationTypes.OneToMany;
 
             // The name is saved only after every check has passed.
             _processAssociation.AliasName = aliasName;

@@ -44,7 +44,7 @@ namespace SourceCode.Workflow.Wizards.Associations
 			{
 				// A failure here is reported to the user and swallowed, so initialization
 				// continues with whatever definition was found so far.
-				Common.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message);
+				Common.ShowMessage(Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message);
 			}
 		}
 

@@ -109,7 +109,7 @@ namespace SourceCode.Workflow.Wizards.Associations
 
         private void chkRunAdvancedMode_Unchecked(object sender, RoutedEventArgs e)
         {
-            SetAdvancedMode(WizardModes.Standard);
+            SetAdvancedMode(WizardModes.Normal);
         }
         #endregion
         #endregion

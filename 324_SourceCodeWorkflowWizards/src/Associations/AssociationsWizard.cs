@@ -198,7 +198,7 @@ namespace SourceCode.Workflow.Wizards.Associations
             catch (Exception ex)
             {
                 // Reports through the static host, which is only set after Execute has run.
-                Common.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message);
+                Common.ShowMessage(Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message);
             }
 		}
 

@@ -27,7 +27,7 @@ namespace SourceCode.Workflow.Wizards.DefaultClient
 		{
 			// The wizard definition is created here, before Initialize, so pages can read the
 			// definition settings.
-			base.Definition = new Client.DefaultClientPropertyWizardDefinition();
+			base.Definition = new SourceCode.Workflow.Design.DefaultClientPropertyWizardDefinition();
 		}
 		#endregion
 

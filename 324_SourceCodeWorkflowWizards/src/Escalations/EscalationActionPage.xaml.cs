@@ -267,7 +267,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
                         {
                             // To remove so I can overwrite
                             this.EscItem.Action = new SourceCode.Workflow.Design.Escalations.Action.EmailEscalationAction(2);
-                            (this.EscItem.Action as SourceCode.Workflow.Design.Escalations.Action.EmailEscalationAction).RunAdvanceMode = (base.Wizard.WizardMode == SourceCode.Framework.WizardModes.Basic);
+                            (this.EscItem.Action as SourceCode.Workflow.Design.Escalations.Action.EmailEscalationAction).RunAdvanceMode = (base.Wizard.WizardMode == SourceCode.Framework.WizardModes.Normal);
 
                             // Only when the wizard holds a page under the key "pageEscalations"
                             // that is an EscalationPropertyPage is that page told to show or hide

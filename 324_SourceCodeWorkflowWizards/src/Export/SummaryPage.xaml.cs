@@ -88,7 +88,7 @@ namespace SourceCode.Workflow.Wizards.Export
             // already exist.
             ResMngr.InitializeResources(this);
 
-            Background = new ImageBrush(CommonMethods.CreateBitmapFromSource(SourceCode.Workflow.Wizards.Export.Resources.DeploymentWizardImage, ImageFormat.Gif));
+            Background = new ImageBrush(CommonMethods.CreateBitmapFromSource(SourceCode.Workflow.Wizards.Resources.DeploymentWizardImage, ImageFormat.Gif));
         }
 
         #endregion

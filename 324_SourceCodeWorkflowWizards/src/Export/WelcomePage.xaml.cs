@@ -62,7 +62,7 @@ namespace SourceCode.Workflow.Wizards.Export
 			// Resources are applied after base initialization so the named controls from
 			// InitializeComponent exist to receive text.
 			ResMngr.InitializeResources((WizardPage)this);
-			this.Background = new ImageBrush(CommonMethods.CreateBitmapFromSource(SourceCode.Workflow.Wizards.Export.Resources.DeploymentWizardImage, System.Drawing.Imaging.ImageFormat.Gif));
+			this.Background = new ImageBrush(CommonMethods.CreateBitmapFromSource(SourceCode.Workflow.Wizards.Resources.DeploymentWizardImage, System.Drawing.Imaging.ImageFormat.Gif));
 			// Checking or unchecking switches the wizard mode at once, so the page set shown
 			// changes before the user leaves this page.
 			chkRunAdvancedMode.Checked += this.chkRunAdvancedMode_Checked;
@@ -99,7 +99,7 @@ namespace SourceCode.Workflow.Wizards.Export
 				}
 				else
 				{
-					Wizard.SetWizardMode(WizardModes.Basic);
+					Wizard.SetWizardMode(WizardModes.Normal);
 				}
 			}
 			return true;
@@ -112,7 +112,7 @@ namespace SourceCode.Workflow.Wizards.Export
 
 		private void chkRunAdvancedMode_UnChecked(object sender, System.Windows.RoutedEventArgs e)
 		{
-			this.Wizard.SetWizardMode(WizardModes.Basic);
+			this.Wizard.SetWizardMode(WizardModes.Normal);
 		}
 
 		/// <summary>

@@ -111,7 +111,7 @@ namespace SourceCode.Workflow.Wizards.FormsGeneration
         /// </summary>
         private void chkRunAdvancedMode_UnChecked(object sender, RoutedEventArgs e)
         {
-            Wizard.SetWizardMode(WizardModes.Simple);
+            Wizard.SetWizardMode(WizardModes.Normal);
         }
         #endregion
     }

@@ -825,7 +825,7 @@ namespace SourceCode.Workflow.Wizards.IPC
         {
           case Common.IPC.DataDirections.In:
             {
-              row[1] = Resources.Resource.labelCompositeValue;
+              row[1] = global::SourceCode.Workflow.Wizards.IPC.Resources.Resource.labelCompositeValue;
               break;
             }
           case Common.IPC.DataDirections.Out:
@@ -836,7 +836,7 @@ namespace SourceCode.Workflow.Wizards.IPC
             }
           default:
             {
-              row[1] = Resources.Resource.labelNoValue;
+              row[1] = global::SourceCode.Workflow.Wizards.IPC.Resources.Resource.labelNoValue;
               break;
             }
         }

@@ -395,7 +395,7 @@ namespace SourceCode.Workflow.Wizards.InfoPath
 			}
 			else
 			{
-				SetWizardMode(WizardModes.Basic);
+				SetWizardMode(WizardModes.Normal);
 			}
 			AddPages();
 			// Save-form settings are updated here only when the wizard runs on its own; under the

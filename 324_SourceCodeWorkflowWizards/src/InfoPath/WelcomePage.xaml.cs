@@ -151,7 +151,7 @@ namespace SourceCode.Workflow.Wizards.InfoPath
 
     private void chkRunAdvancedMode_Unchecked( object sender, RoutedEventArgs e )
     {
-      this.SetAdvancedMode( WizardModes.Basic );
+      this.SetAdvancedMode( WizardModes.Normal );
     }
 
     #endregion checkbox events

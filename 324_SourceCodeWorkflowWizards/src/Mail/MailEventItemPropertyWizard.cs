@@ -76,7 +76,7 @@ namespace SourceCode.Workflow.Wizards.Mail
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         private void MailEventItemPropertyWizard_WizardModeChanged(object sender, EventArgs e)
         {
-            if (WizardMode == WizardModes.AdvancedMode)
+            if (WizardMode == WizardModes.Advanced)
                 this.AdvancedSettings.Page.Visible = true;
             else
                 this.AdvancedSettings.Page.Visible = false;

@@ -13,7 +13,7 @@ namespace SourceCode.Workflow.Wizards.Mail
             : base(mailEvent)
         {
             Name = "pageWelcome";
-            Content = new TextBlock { Text = Resources.Resource.labelWizard_Heading, Margin = new System.Windows.Thickness(10) };
+            Content = new TextBlock { Text = global::SourceCode.Workflow.Wizards.Mail.Resources.Resource.labelWizard_Heading, Margin = new System.Windows.Thickness(10) };
         }
     }
 }

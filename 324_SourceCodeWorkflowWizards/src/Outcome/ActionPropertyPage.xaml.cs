@@ -22,6 +22,7 @@ using SourceCode.Workflow.Design.Outcome.Base;
 
 namespace SourceCode.Workflow.Wizards.Outcome
 {
+    using Common = SourceCode.Workflow.Design.Outcome.Common;
     /// <summary>
     /// Interaction logic for ActionPropertyPage.xaml
     /// </summary>
@@ -632,7 +633,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
 
                 // This runs after the rule is set, so the property definition matches the outcome
                 // rule type.
-                Common.EnsureThatSucceedingRulePropertyDefinitionExists(((Authoring.Event)this.DataObject).Activity, Common.SucceedingRuleTypes.Outcome);
+                Common.EnsureThatSucceedingRulePropertyDefinitionExists(((Authoring.Event)this.DataObject).Activity, Common.SucceedingRuleTypes.OutcomeSucceedingRule);
 
                 if (this.chkActionPropertyPage_AutoGenOutcomes.IsChecked.Value)
                 {

@@ -20,6 +20,7 @@ using SourceCode.Workflow.WizardFramework.Controls;
 
 namespace SourceCode.Workflow.Wizards.Outcome
 {
+    using Common = SourceCode.Workflow.Design.Outcome.Common;
 	/// <summary>
 	/// Interaction logic for OutcomePropertyPage.xaml
 	/// </summary>
@@ -62,7 +63,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
 
 			// The page only supports client events. Any other event type throws instead of
 			// loading.
-			if (((Workflow.Authoring.Event)(base.DataObject)).Type == EventTypes.ClientEvent)
+			if (((Workflow.Authoring.Event)(base.DataObject)).Type == EventTypes.Client)
 				retVal = LoadData();
 			else
 			{
@@ -154,7 +155,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
 							((Workflow.Authoring.Event)(base.DataObject)).Activity.SucceedingRule = new DefaultOutcomeSucceedingRule();
 					}
 
-					SourceCode.Workflow.Design.Outcome.Common.EnsureThatSucceedingRulePropertyDefinitionExists(((Workflow.Authoring.Event)(base.DataObject)).Activity, SourceCode.Workflow.Design.Outcome.Common.SucceedingRuleTypes.Outcome);
+					SourceCode.Workflow.Design.Outcome.Common.EnsureThatSucceedingRulePropertyDefinitionExists(((Workflow.Authoring.Event)(base.DataObject)).Activity, SourceCode.Workflow.Design.Outcome.Common.SucceedingRuleTypes.OutcomeSucceedingRule);
 
 					return (OutcomeSucceedingRule)((Workflow.Authoring.Event)(base.DataObject)).Activity.SucceedingRule;
 				}

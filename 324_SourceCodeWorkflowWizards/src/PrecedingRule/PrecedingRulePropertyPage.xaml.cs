@@ -23,7 +23,7 @@ namespace SourceCode.Workflow.Wizards.PrecedingRule
             // page is built, so the activity always has one afterwards.
             if (activity.PrecedingRule == null)
             {
-                activity.PrecedingRule = new DefaultPrecedingRule(ExtenderOutputType.ServerEvent);
+                activity.PrecedingRule = new DefaultPrecedingRule(ExtenderOutputType.Code);
             }
         }
 

@@ -83,7 +83,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
       // check for empty dest set name
       if (String.IsNullOrEmpty(setName))
       {
-        ShowError(this.txtSetName, Resources.Error_SetNameCannotBeEmpty);
+        ShowError(this.txtSetName, global::SourceCode.Workflow.Wizards.SimpleRules.Resources.Error_SetNameCannotBeEmpty);
         errorFound = true;
       }
       else if (base.DataObject != null && base.DataObject is Activity)
@@ -99,7 +99,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
           {
             if (simpleDestRule.DestinationSets[setName] != _destSet)
             {
-              ShowError(this.txtSetName, Resources.Error_SetAlreadyExist);
+              ShowError(this.txtSetName, global::SourceCode.Workflow.Wizards.SimpleRules.Resources.Error_SetAlreadyExist);
               errorFound = true;
             }
           }

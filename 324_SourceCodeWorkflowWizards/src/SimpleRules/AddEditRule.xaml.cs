@@ -1239,7 +1239,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
                 case FieldListOption.All:
                     cboLogicFunc.SelectedIndex = 0;
                     break;
-                case FieldListOption.AllSlots:
+                case FieldListOption.Slots:
                     cboLogicFunc.SelectedIndex = 1;
                     break;
                 // Any option other than All and AllSlots clears the function selection.
@@ -1386,24 +1386,24 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
                 // expressions can be loaded.
                 switch (expr.Operator)
                 {
-                    case ComparisonOperator.Equals:
+                    case ComparisonOperator.Equal:
                         // Indexes follow the cboCompOp XAML order: =, >, <, >=, <=, <>.
                         // Greater-or-equal is 3 and less-than is 2, not the enum order.
                         cboCompOp.SelectedIndex = 0;
                         break;
-                    case ComparisonOperator.GreatorThan:
+                    case ComparisonOperator.GreaterThan:
                         cboCompOp.SelectedIndex = 1;
                         break;
-                    case ComparisonOperator.GreatorThanEqualTo:
+                    case ComparisonOperator.GreaterThanOrEqual:
                         cboCompOp.SelectedIndex = 3;
                         break;
                     case ComparisonOperator.LessThan:
                         cboCompOp.SelectedIndex = 2;
                         break;
-                    case ComparisonOperator.LessThanEqualTo:
+                    case ComparisonOperator.LessThanOrEqual:
                         cboCompOp.SelectedIndex = 4;
                         break;
-                    case ComparisonOperator.NotEquals:
+                    case ComparisonOperator.NotEqual:
                         cboCompOp.SelectedIndex = 5;
                         break;
                     default:
@@ -1523,7 +1523,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
                             exprList.ListOperator = ListOperator.All;
                         break;
                     case "All Slots":
-                        UpdateFieldListOptions(expr, FieldListOption.AllSlots);
+                        UpdateFieldListOptions(expr, FieldListOption.Slots);
                         if (exprList != null)
                             exprList.ListOperator = ListOperator.All;
                         break;
@@ -1602,22 +1602,22 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
             switch(cbo.Tag.ToString())
             {
                 case "=":
-                    expr.Operator = ComparisonOperator.Equals;
+                    expr.Operator = ComparisonOperator.Equal;
                     break;
                 case "<":
                     expr.Operator = ComparisonOperator.LessThan;
                     break;
                 case ">":
-                    expr.Operator = ComparisonOperator.GreatorThan;
+                    expr.Operator = ComparisonOperator.GreaterThan;
                     break;
                 case "<=":
-                    expr.Operator = ComparisonOperator.LessThanEqualTo;
+                    expr.Operator = ComparisonOperator.LessThanOrEqual;
                     break;
                 case ">=":
-                    expr.Operator = ComparisonOperator.GreatorThanEqualTo;
+                    expr.Operator = ComparisonOperator.GreaterThanOrEqual;
                     break;
                 case "<>":
-                    expr.Operator = ComparisonOperator.NotEquals;
+                    expr.Operator = ComparisonOperator.NotEqual;
                     break;
             }
 

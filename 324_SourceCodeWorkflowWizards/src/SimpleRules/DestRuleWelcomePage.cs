@@ -101,9 +101,9 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
             if (Wizard != null)
             {
                 if(chkWelcomePageAdvancedMode.IsChecked.Value)
-                    Wizard.SetWizardMode(WizardModes.AdvancedMode);
+                    Wizard.SetWizardMode(WizardModes.Advanced);
                 else
-                    Wizard.SetWizardMode(WizardModes.NormalMode);
+                    Wizard.SetWizardMode(WizardModes.Normal);
             }
         }
 
@@ -133,7 +133,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
 
             // The final checked state comes from the wizard's current mode, and SetWizardMode then
             // writes that mode back to the wizard.
-            chkWelcomePageAdvancedMode.IsChecked = (Wizard.WizardMode == WizardModes.AdvancedMode);
+            chkWelcomePageAdvancedMode.IsChecked = (Wizard.WizardMode == WizardModes.Advanced);
             SetWizardMode();
         }
 

@@ -173,13 +173,13 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
         switch (destItem.Type.ToLowerInvariant())
         {
           case "role":
-            dest.Type = Authoring.DestinationTypes.StandardRole;
+            dest.Type = Authoring.DestinationTypes.Role;
             break;
           case "user":
             dest.Type = Authoring.DestinationTypes.User;
             break;
           case "group":
-            dest.Type = Authoring.DestinationTypes.SecurityGroup;
+            dest.Type = Authoring.DestinationTypes.Group;
             break;
           // Any type string other than role, user or group, including one differing only in case,
           // is saved as a user destination.
@@ -230,17 +230,17 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
         return;
       }
 
-      foreach (var dest in _destSet.Destinations)
+      foreach (SourceCode.Workflow.Design.SimpleRules.Destination dest in _destSet.Destinations)
       {
         // Any destination type other than group or role is shown as "User".
         var destType = "User";
 
         switch (dest.Type)
         {
-          case Authoring.DestinationTypes.SecurityGroup:
+          case Authoring.DestinationTypes.Group:
             destType = "Group";
             break;
-          case Authoring.DestinationTypes.StandardRole:
+          case Authoring.DestinationTypes.Role:
             destType = "Role";
             break;
           case Authoring.DestinationTypes.User:

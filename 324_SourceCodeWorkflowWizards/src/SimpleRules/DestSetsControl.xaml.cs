@@ -532,7 +532,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
             {
                 // Raise the event.
                 if (this.PropertyChanged != null)
-                    PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+                    PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
             }
 
             #endregion

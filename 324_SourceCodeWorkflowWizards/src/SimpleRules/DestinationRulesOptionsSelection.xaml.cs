@@ -119,18 +119,18 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
       // then fails.
       switch (this.Activity.Type)
       {
-        case ActivityTypes.DestinationInstParallel:
+        case ActivityTypes.DestinationInstanceParralel:
           // FindName returns the named items declared in the page markup; the names here must
           // match the x:Name values and the strings in UpdateModel and ToggleActivityType.
           actTypeActionItem = this.actTypeActionSelector.FindName("actionDestInstPar") as K2ActionItem;
           break;
-        case ActivityTypes.DestinationInstSerial:
+        case ActivityTypes.DestinationInstanceSerial:
           actTypeActionItem = this.actTypeActionSelector.FindName("actionDestInstSer") as K2ActionItem;
           break;
         case ActivityTypes.SingleInstance:
           actTypeActionItem = this.actTypeActionSelector.FindName("actionSingelInst") as K2ActionItem;
           break;
-        case ActivityTypes.SlotInstParallel:
+        case ActivityTypes.SlotInstanceParralel:
           actTypeActionItem = this.actTypeActionSelector.FindName("actionSlotInstPar") as K2ActionItem;
           break;
       }
@@ -190,13 +190,13 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
           Activity.Type = ActivityTypes.SingleInstance;
           break;
         case "actionDestInstPar":
-          Activity.Type = ActivityTypes.DestinationInstParallel;
+          Activity.Type = ActivityTypes.DestinationInstanceParralel;
           break;
         case "actionDestInstSer":
-          Activity.Type = ActivityTypes.DestinationInstSerial;
+          Activity.Type = ActivityTypes.DestinationInstanceSerial;
           break;
         case "actionSlotInstPar":
-          Activity.Type = ActivityTypes.SlotInstParallel;
+          Activity.Type = ActivityTypes.SlotInstanceParralel;
           break;
       }
     }

@@ -92,7 +92,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
         private Image GetImage(System.Drawing.Bitmap image)
         {
             Image imageRemoveAll = new Image();
-            imageRemoveAll.Source = image.CreateBitmapFromSource(ImageFormat.Png);
+            imageRemoveAll.Source = CommonMethods.CreateBitmapFromSource(image, ImageFormat.Png);
             return imageRemoveAll;
         }
 

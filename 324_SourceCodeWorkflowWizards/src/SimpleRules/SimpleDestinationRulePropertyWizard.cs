@@ -80,7 +80,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
                     }
                     else
                     {
-                        this.SetWizardMode(WizardModes.Simple);
+                        this.SetWizardMode(WizardModes.Normal);
                     }
 
                     // Starts on the first page after the welcome page that is visible for the

@@ -50,18 +50,18 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
 
     private void InitializeResources()
     {
-      this.TitleBarContent = Resources.StartRulePageTitleBar;
-      this.InfoBarContent = Resources.StartRulePageInfoBar;
+      this.TitleBarContent = global::SourceCode.Workflow.Wizards.SimpleRules.Resources.StartRulePageTitleBar;
+      this.InfoBarContent = global::SourceCode.Workflow.Wizards.SimpleRules.Resources.StartRulePageInfoBar;
       this.PageHelpIndex = "51000";
 
-      this.lblDate.Text = Resources.StartRulePage_lblDate;
-      this.lblDays.Text = Resources.StartRulePage_lblDays;
-      this.lblHours.Text = Resources.StartRulePage_lblHours;
-      this.lblMinutes.Text = Resources.StartRulePage_lblMinutes;
-      this.lblSeconds.Text = Resources.StartRulePage_lblSeconds;
+      this.lblDate.Text = global::SourceCode.Workflow.Wizards.SimpleRules.Resources.StartRulePage_lblDate;
+      this.lblDays.Text = global::SourceCode.Workflow.Wizards.SimpleRules.Resources.StartRulePage_lblDays;
+      this.lblHours.Text = global::SourceCode.Workflow.Wizards.SimpleRules.Resources.StartRulePage_lblHours;
+      this.lblMinutes.Text = global::SourceCode.Workflow.Wizards.SimpleRules.Resources.StartRulePage_lblMinutes;
+      this.lblSeconds.Text = global::SourceCode.Workflow.Wizards.SimpleRules.Resources.StartRulePage_lblSeconds;
 
-      this.cboStartImmediately.Content = Resources.StartRulePage_cboStartImmediately;
-      this.cboStartUsing.Content = Resources.StartRulePage_cboStartUsing;
+      this.cboStartImmediately.Content = global::SourceCode.Workflow.Wizards.SimpleRules.Resources.StartRulePage_cboStartImmediately;
+      this.cboStartUsing.Content = global::SourceCode.Workflow.Wizards.SimpleRules.Resources.StartRulePage_cboStartUsing;
 
       txtDays.PreviewTextInput += new TextCompositionEventHandler(txtDays_PreviewTextInput);
     }
@@ -137,7 +137,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
         if (txtDays.IsEmpty && txtHours.IsEmpty && txtMinutes.IsEmpty && txtSeconds.IsEmpty && txtDate.IsEmpty)
         {
           hasValidationError = true;
-          base.ShowK2Error(cboStartUsing, Resources.Error_StartRuleAtLeastOneValueRequired);
+          base.ShowK2Error(cboStartUsing, global::SourceCode.Workflow.Wizards.SimpleRules.Resources.Error_StartRuleAtLeastOneValueRequired);
         }
         else
         {
@@ -152,7 +152,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
             }
             else
             {
-              base.ShowK2Error(txtDays, Resources.Error_StartRuleInvalidDataType);
+              base.ShowK2Error(txtDays, global::SourceCode.Workflow.Wizards.SimpleRules.Resources.Error_StartRuleInvalidDataType);
               hasValidationError = true;
             }
           }
@@ -170,7 +170,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
             }
             else
             {
-              base.ShowK2Error(txtHours, Resources.Error_StartRuleInvalidDataType);
+              base.ShowK2Error(txtHours, global::SourceCode.Workflow.Wizards.SimpleRules.Resources.Error_StartRuleInvalidDataType);
               hasValidationError = true;
             }
           }
@@ -187,7 +187,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
             }
             else
             {
-              base.ShowK2Error(txtMinutes, Resources.Error_StartRuleInvalidDataType);
+              base.ShowK2Error(txtMinutes, global::SourceCode.Workflow.Wizards.SimpleRules.Resources.Error_StartRuleInvalidDataType);
               hasValidationError = true;
             }
           }
@@ -204,7 +204,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
             }
             else
             {
-              base.ShowK2Error(txtSeconds, Resources.Error_StartRuleInvalidDataType);
+              base.ShowK2Error(txtSeconds, global::SourceCode.Workflow.Wizards.SimpleRules.Resources.Error_StartRuleInvalidDataType);
               hasValidationError = true;
             }
           }

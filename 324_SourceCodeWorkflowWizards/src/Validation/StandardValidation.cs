@@ -484,7 +484,7 @@ namespace SourceCode.Workflow.Wizards.Validation
                     }
                     else if (part is DataFieldPart)
                     {
-                        if (((part as DataFieldPart).Type != SourceCode.Workflow.Authoring.DataTypes.Number))
+                        if (!IsNumericDataType((part as DataFieldPart).Type))
                         {
                             returnValue = false;
                         }
@@ -496,7 +496,7 @@ namespace SourceCode.Workflow.Wizards.Validation
                             // Enum.Parse throws when the return type name is not a PropertyType
                             // member, and that exception is not caught here.
                             SourceCode.SmartObjects.Client.PropertyType type = (SourceCode.SmartObjects.Client.PropertyType)System.Enum.Parse(typeof(SourceCode.SmartObjects.Client.PropertyType), smoArg.Type);
-                            if (type != SourceCode.SmartObjects.Client.PropertyType.Number && type != SourceCode.SmartObjects.Client.PropertyType.AutoIncrement)
+                            if (type != SourceCode.SmartObjects.Client.PropertyType.Number && type != SourceCode.SmartObjects.Client.PropertyType.Autonumber)
                             {
                                 returnValue = false;
                             }
@@ -1004,6 +1004,12 @@ namespace SourceCode.Workflow.Wizards.Validation
             return IsUrl(Input, true);
         }
 
+        static bool IsNumericDataType(SourceCode.Workflow.Authoring.DataTypes type)
+        {
+            return type == SourceCode.Workflow.Authoring.DataTypes.Integer || type == SourceCode.Workflow.Authoring.DataTypes.Long
+                || type == SourceCode.Workflow.Authoring.DataTypes.Decimal || type == SourceCode.Workflow.Authoring.DataTypes.Double;
+        }
+
         /// <summary>
         /// Accepts only absolute http or https URLs of 1 to 260 characters. The host is checked
         /// against the SharePoint site rules, and the query must avoid '*', '"', '&lt;', '&gt;',
@@ -1056,7 +1062,7 @@ namespace SourceCode.Workflow.Wizards.Validation
             List<K2Field> ov = new List<K2Field>();
             K2Field curK2 = new K2Field();
 
-            foreach (var part in field.Parts)
+            foreach (K2FieldPart part in field.Parts)
             {
                 if (part is ValueTypePart)
                 {

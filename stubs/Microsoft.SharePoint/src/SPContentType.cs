@@ -12,5 +12,7 @@ namespace Microsoft.SharePoint
         }
 
         public string Name { get; private set; }
+
+        public SPEventReceiverDefinitionCollection EventReceivers { get; } = new SPEventReceiverDefinitionCollection(System.Guid.NewGuid());
     }
 }

@@ -14,6 +14,12 @@ namespace Microsoft.SharePoint
         ItemUpdated = 10002,
         ItemDeleted = 10003,
         ItemCheckedIn = 10004,
-        ItemCheckedOut = 10005
+        ItemCheckedOut = 10005,
+        FieldAdding = 101,
+        FieldUpdating = 102,
+        FieldDeleting = 103,
+        FieldAdded = 10101,
+        FieldUpdated = 10102,
+        FieldDeleted = 10103
     }
 }

@@ -1,5 +1,7 @@
 // Stand-in for SharePoint's server object model (no registry serves it; SharePoint is a host
 // program these machines lack): only the members the SharePoint parts call.
+using Microsoft.SharePoint.Administration;
+
 namespace Microsoft.SharePoint
 {
     /// <summary>

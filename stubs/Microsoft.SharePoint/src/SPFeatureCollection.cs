@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Microsoft.SharePoint.Administration;
 
 namespace Microsoft.SharePoint
 {

@@ -1,5 +1,7 @@
 // Stand-in for SharePoint's server object model (no registry serves it; SharePoint is a host
 // program these machines lack): only the members the SharePoint parts call.
+using System;
+
 namespace Microsoft.SharePoint
 {
     /// <summary>
@@ -13,6 +15,27 @@ namespace Microsoft.SharePoint
             InternalName = title;
             Type = type;
             Required = required;
+            Id = Guid.NewGuid();
+        }
+
+        public Guid Id { get; private set; }
+
+        public string TypeAsString
+        {
+            get { return Type.ToString(); }
+        }
+
+        /// <summary>
+        /// The type of the field's values: a user value for a user field, else text.
+        /// </summary>
+        public Type FieldValueType
+        {
+            get { return Type == SPFieldType.User ? typeof(SPFieldUserValue) : typeof(string); }
+        }
+
+        public string SchemaXml
+        {
+            get { return new System.Xml.Linq.XElement("Field", new System.Xml.Linq.XAttribute("ID", Id.ToString("B")), new System.Xml.Linq.XAttribute("Name", InternalName), new System.Xml.Linq.XAttribute("DisplayName", Title), new System.Xml.Linq.XAttribute("Type", TypeAsString)).ToString(); }
         }
 
         public string Title { get; set; }

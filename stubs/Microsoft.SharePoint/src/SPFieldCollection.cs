@@ -29,6 +29,25 @@ namespace Microsoft.SharePoint
             }
         }
 
+        public SPField this[Guid id]
+        {
+            get
+            {
+                SPField field = _fields.Find(f => f.Id == id);
+                if (field == null)
+                    throw new ArgumentException("Value does not fall within the expected range: no field " + id + ".");
+                return field;
+            }
+        }
+
+        public SPField GetFieldByInternalName(string internalName)
+        {
+            SPField field = _fields.Find(f => string.Equals(f.InternalName, internalName, StringComparison.Ordinal));
+            if (field == null)
+                throw new ArgumentException("Value does not fall within the expected range: no field " + internalName + ".");
+            return field;
+        }
+
         public SPField GetField(string name)
         {
             foreach (SPField field in _fields)

@@ -16,6 +16,7 @@ namespace Microsoft.SharePoint
         Number,
         Currency,
         URL,
-        User
+        User,
+        Computed
     }
 }

@@ -49,5 +49,50 @@ namespace Microsoft.SharePoint
         public Hashtable Properties { get; private set; }
 
         internal byte[] Content { get; private set; }
+
+        /// <summary>
+        /// Whether and how the file is checked out.
+        /// </summary>
+        public enum SPCheckOutStatus
+        {
+            None,
+            Online,
+            Offline,
+            ShortTerm,
+            LongTerm
+        }
+
+        public SPCheckOutStatus CheckOutStatus
+        {
+            get { return SPCheckOutStatus.None; }
+        }
+
+        /// <summary>
+        /// The library of a file with a library item; null for other files.
+        /// </summary>
+        public SPList DocumentLibrary
+        {
+            get { return Item == null ? null : Item.ParentList; }
+        }
+
+        public SPFolder ParentFolder
+        {
+            get { return new SPFolder(Url.Substring(0, System.Math.Max(0, Url.LastIndexOf('/')))); }
+        }
+
+        public byte[] OpenBinary()
+        {
+            return Content;
+        }
+
+        /// <summary>
+        /// Deletes the file and its library item.
+        /// </summary>
+        public void Delete()
+        {
+            if (Item != null)
+                Item.Delete();
+            Exists = false;
+        }
     }
 }

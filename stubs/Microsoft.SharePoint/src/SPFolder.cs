@@ -1,5 +1,7 @@
 // Stand-in for SharePoint's server object model (no registry serves it; SharePoint is a host
 // program these machines lack): only the members the SharePoint parts call.
+using System;
+
 namespace Microsoft.SharePoint
 {
     /// <summary>
@@ -21,6 +23,21 @@ namespace Microsoft.SharePoint
         }
 
         public SPFileCollection Files { get; private set; }
+
+        /// <summary>
+        /// The list the folder stands in; empty for a folder of no list.
+        /// </summary>
+        public Guid ParentListId { get; internal set; }
+
+        /// <summary>
+        /// The item of a folder made in a list; null for a list's root folder.
+        /// </summary>
+        public SPListItem Item { get; internal set; }
+
+        /// <summary>
+        /// The content types offered for new items in the folder, in their order.
+        /// </summary>
+        public System.Collections.Generic.IList<SPContentType> ContentTypeOrder { get; } = new System.Collections.Generic.List<SPContentType>();
 
         public override string ToString()
         {

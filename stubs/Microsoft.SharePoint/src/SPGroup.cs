@@ -12,10 +12,23 @@ namespace Microsoft.SharePoint
         public SPGroup(string name)
         {
             Name = name;
+            LoginName = name;
             Users = new SPUserCollection();
         }
 
-        public string Name { get; private set; }
+        public string Description { get; set; }
+
+        public string DistributionGroupEmail { get; set; }
+
+        public bool OnlyAllowMembersViewMembership { get; set; }
+
+        public bool AllowMembersEditMembership { get; set; }
+
+        public bool AllowRequestToJoinLeave { get; set; }
+
+        public bool AutoAcceptRequestToJoinLeave { get; set; }
+
+        public string RequestToJoinLeaveEmailSetting { get; set; }
 
         public SPUserCollection Users { get; private set; }
 
@@ -33,6 +46,17 @@ namespace Microsoft.SharePoint
         public void AddUser(SPUser user)
         {
             Users.Add(user);
+            user.Groups.Add(this);
+        }
+
+        public void RemoveUser(SPUser user)
+        {
+            Users.RemoveByID(user.ID);
+            user.Groups.RemoveByID(ID);
+        }
+
+        public void Update()
+        {
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// A list of a web, holding its fields and items in memory. Every list has a Title field.
     /// </summary>
-    public class SPList
+    public class SPList : SPSecurableObject
     {
         readonly List<SPListItem> _items = new List<SPListItem>();
         int _lastId;
@@ -68,7 +68,33 @@ namespace Microsoft.SharePoint
 
         public SPFolder RootFolder
         {
-            get { return new SPFolder(ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/Lists/" + Title); }
+            get { return new SPFolder(ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/Lists/" + Title) { ParentListId = ID }; }
+        }
+
+        internal override SPSecurableObject ParentSecurable
+        {
+            get { return ParentWeb; }
+        }
+
+        public SPBaseType BaseType
+        {
+            get { return BaseTemplate == SPListTemplateType.DocumentLibrary ? SPBaseType.DocumentLibrary : SPBaseType.GenericList; }
+        }
+
+        /// <summary>
+        /// The view of all the list's fields.
+        /// </summary>
+        public SPView DefaultView
+        {
+            get { return new SPView(this); }
+        }
+
+        public SPListItem GetItemByUniqueId(Guid uniqueId)
+        {
+            foreach (SPListItem item in _items)
+                if (item.UniqueId == uniqueId)
+                    return item;
+            throw new ArgumentException("Value does not fall within the expected range: no item " + uniqueId + ".");
         }
 
         public SPListItemCollection Items

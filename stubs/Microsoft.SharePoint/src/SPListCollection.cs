@@ -46,6 +46,11 @@ namespace Microsoft.SharePoint
             }
         }
 
+        public SPList GetList(Guid id, bool fetchMetadata)
+        {
+            return this[id];
+        }
+
         public SPList TryGetList(string title)
         {
             foreach (SPList list in _lists)

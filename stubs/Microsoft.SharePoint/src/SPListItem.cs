@@ -9,7 +9,7 @@ namespace Microsoft.SharePoint
     /// An item of a list: its field values by field name. Update saves a new item into its list;
     /// Delete removes it.
     /// </summary>
-    public class SPListItem
+    public class SPListItem : SPItem
     {
         readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
@@ -17,6 +17,60 @@ namespace Microsoft.SharePoint
         {
             ParentList = list;
             Properties = new System.Collections.Hashtable();
+            UniqueId = Guid.NewGuid();
+        }
+
+        public Guid UniqueId { get; private set; }
+
+        /// <summary>
+        /// The content type of the item; null when it has none.
+        /// </summary>
+        public SPContentType ContentType { get; set; }
+
+        /// <summary>
+        /// The value of the field at the index in the list's fields.
+        /// </summary>
+        public object this[int index]
+        {
+            get
+            {
+                int i = 0;
+                foreach (SPField field in Fields)
+                    if (i++ == index)
+                        return this[field.InternalName];
+                throw new ArgumentOutOfRangeException("index");
+            }
+        }
+
+        public SPWeb Web
+        {
+            get { return ParentList.ParentWeb; }
+        }
+
+        internal override SPSecurableObject ParentSecurable
+        {
+            get { return ParentList; }
+        }
+
+        public SPFileSystemObjectType FileSystemObjectType
+        {
+            get { return SPFileSystemObjectType.File; }
+        }
+
+        /// <summary>
+        /// The file name of a document, else the title.
+        /// </summary>
+        public string Name
+        {
+            get { return File != null ? File.Name : Title; }
+        }
+
+        /// <summary>
+        /// The server-relative URL of the document, else of the item in its list's folder.
+        /// </summary>
+        public string Url
+        {
+            get { return File != null ? File.Url : ParentList.RootFolder.Url + "/" + ID + "_.000"; }
         }
 
         public SPList ParentList { get; private set; }
@@ -30,7 +84,7 @@ namespace Microsoft.SharePoint
 
         public int ID { get; internal set; }
 
-        public SPFieldCollection Fields
+        public override SPFieldCollection Fields
         {
             get { return ParentList.Fields; }
         }
@@ -40,7 +94,7 @@ namespace Microsoft.SharePoint
             get { return this["Title"] as string; }
         }
 
-        public object this[string fieldName]
+        public override object this[string fieldName]
         {
             get
             {
@@ -55,6 +109,23 @@ namespace Microsoft.SharePoint
                     throw new ArgumentException("Value does not fall within the expected range: no field " + fieldName + ".");
                 _values[fieldName] = value;
             }
+        }
+
+        /// <summary>
+        /// The value of the field with the given id.
+        /// </summary>
+        public object this[Guid fieldId]
+        {
+            get { return this[FieldById(fieldId).InternalName]; }
+            set { this[FieldById(fieldId).InternalName] = value; }
+        }
+
+        private SPField FieldById(Guid fieldId)
+        {
+            foreach (SPField field in Fields)
+                if (field.Id == fieldId)
+                    return field;
+            throw new ArgumentException("Value does not fall within the expected range: no field " + fieldId + ".");
         }
 
         public void Update()

@@ -22,6 +22,11 @@ namespace Microsoft.SharePoint
         /// <summary>
         /// A new item of the list; Update on it saves it.
         /// </summary>
+        public SPList List
+        {
+            get { return _list; }
+        }
+
         public SPListItem Add()
         {
             return _list.AddItem();

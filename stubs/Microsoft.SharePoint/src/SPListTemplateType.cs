@@ -7,6 +7,8 @@ namespace Microsoft.SharePoint
         InvalidType = -1,
         GenericList = 100,
         DocumentLibrary = 101,
-        ExtendedList = 600
+        ExtendedList = 600,
+        ExternalList = 600,
+        WebPartCatalog = 113
     }
 }

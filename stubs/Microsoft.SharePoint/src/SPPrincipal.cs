@@ -7,5 +7,10 @@ namespace Microsoft.SharePoint
     /// </summary>
     public abstract class SPPrincipal
     {
+        public int ID { get; internal set; }
+
+        public string Name { get; internal set; }
+
+        public string LoginName { get; internal set; }
     }
 }

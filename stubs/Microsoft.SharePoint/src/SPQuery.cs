@@ -8,5 +8,14 @@ namespace Microsoft.SharePoint
     public class SPQuery
     {
         public string Query { get; set; }
+
+        public string ViewFields { get; set; }
+
+        public uint RowLimit { get; set; }
+
+        /// <summary>
+        /// The folder the query reads; the whole list when null.
+        /// </summary>
+        public SPFolder Folder { get; set; }
     }
 }

@@ -13,7 +13,19 @@ namespace Microsoft.SharePoint
             RoleDefinitionBindings = new SPRoleDefinitionBindingCollection();
         }
 
+        /// <summary>
+        /// An assignment for the user with the login name.
+        /// </summary>
+        public SPRoleAssignment(string loginName, string email, string name, string notes)
+            : this(new SPUser(loginName, name) { Email = email, Notes = notes })
+        {
+        }
+
         public SPPrincipal Member { get; private set; }
+
+        public void Update()
+        {
+        }
 
         public SPRoleDefinitionBindingCollection RoleDefinitionBindings { get; private set; }
     }

@@ -1,6 +1,7 @@
 // Stand-in for SharePoint's server object model (no registry serves it; SharePoint is a host
 // program these machines lack): only the members the SharePoint parts call.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 namespace Microsoft.SharePoint
@@ -8,7 +9,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The role assignments of a web, one a principal.
     /// </summary>
-    public class SPRoleAssignmentCollection
+    public class SPRoleAssignmentCollection : IEnumerable
     {
         private readonly List<SPRoleAssignment> _assignments = new List<SPRoleAssignment>();
 
@@ -33,6 +34,31 @@ namespace Microsoft.SharePoint
             }
             foreach (SPRoleDefinition definition in roleAssignment.RoleDefinitionBindings.Definitions)
                 existing.RoleDefinitionBindings.Add(definition);
+        }
+
+        public int Count
+        {
+            get { return _assignments.Count; }
+        }
+
+        public SPRoleAssignment this[int index]
+        {
+            get { return _assignments[index]; }
+        }
+
+        public void Remove(SPPrincipal principal)
+        {
+            _assignments.RemoveAll(a => a.Member == principal);
+        }
+
+        internal void Clear()
+        {
+            _assignments.Clear();
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return new List<SPRoleAssignment>(_assignments).GetEnumerator();
         }
 
         public SPRoleAssignment GetAssignmentByPrincipal(SPPrincipal principal)

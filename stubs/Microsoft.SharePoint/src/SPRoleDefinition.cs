@@ -7,11 +7,23 @@ namespace Microsoft.SharePoint
     /// </summary>
     public class SPRoleDefinition
     {
-        internal SPRoleDefinition(SPRoleType type, SPBasePermissions basePermissions)
+        public SPRoleDefinition()
         {
+        }
+
+        internal SPRoleDefinition(int id, SPRoleType type, SPBasePermissions basePermissions)
+        {
+            Id = id;
+            Name = type.ToString();
             Type = type;
             BasePermissions = basePermissions;
         }
+
+        public int Id { get; private set; }
+
+        public string Name { get; set; }
+
+        public string Description { get; set; }
 
         public SPRoleType Type { get; private set; }
 

@@ -22,6 +22,11 @@ namespace Microsoft.SharePoint
                 _definitions.Add(roleDefinition);
         }
 
+        public void Remove(SPRoleDefinition roleDefinition)
+        {
+            _definitions.Remove(roleDefinition);
+        }
+
         public bool Contains(SPRoleDefinition roleDefinition)
         {
             return _definitions.Contains(roleDefinition);

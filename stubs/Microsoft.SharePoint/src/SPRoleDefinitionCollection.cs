@@ -1,6 +1,7 @@
 // Stand-in for SharePoint's server object model (no registry serves it; SharePoint is a host
 // program these machines lack): only the members the SharePoint parts call.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 namespace Microsoft.SharePoint
@@ -8,14 +9,24 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// The permission levels of a web, one of each kind.
     /// </summary>
-    public class SPRoleDefinitionCollection
+    public class SPRoleDefinitionCollection : IEnumerable
     {
         private readonly Dictionary<SPRoleType, SPRoleDefinition> _definitions = new Dictionary<SPRoleType, SPRoleDefinition>();
 
         internal SPRoleDefinitionCollection()
         {
-            _definitions.Add(SPRoleType.Guest, new SPRoleDefinition(SPRoleType.Guest, SPBasePermissions.EmptyMask));
-            _definitions.Add(SPRoleType.Reader, new SPRoleDefinition(SPRoleType.Reader, SPBasePermissions.ViewPages));
+            _definitions.Add(SPRoleType.Guest, new SPRoleDefinition(1073741825, SPRoleType.Guest, SPBasePermissions.EmptyMask));
+            _definitions.Add(SPRoleType.Reader, new SPRoleDefinition(1073741826, SPRoleType.Reader, SPBasePermissions.ViewPages));
+        }
+
+        public int Count
+        {
+            get { return _definitions.Count; }
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return _definitions.Values.GetEnumerator();
         }
 
         public SPRoleDefinition GetByType(SPRoleType roleType)

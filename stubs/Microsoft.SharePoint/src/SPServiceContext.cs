@@ -14,6 +14,14 @@ namespace Microsoft.SharePoint
 
         public SPSite Site { get; private set; }
 
+        /// <summary>
+        /// The context of the current request's site; null outside a request.
+        /// </summary>
+        public static SPServiceContext Current
+        {
+            get { return SPContext.Current == null ? null : GetContext(SPContext.Current.Site); }
+        }
+
         public static SPServiceContext GetContext(SPSite site)
         {
             return new SPServiceContext(site);

@@ -112,9 +112,17 @@ namespace Microsoft.SharePoint
         /// <summary>
         /// The site templates for a language: the team site and the blank site.
         /// </summary>
-        public SPWebTemplate[] GetWebTemplates(uint lcid)
+        public SPWebTemplateCollection GetWebTemplates(uint lcid)
         {
-            return new[] { new SPWebTemplate("STS#0", "Team Site"), new SPWebTemplate("STS#1", "Blank Site") };
+            return new SPWebTemplateCollection(new[] { new SPWebTemplate("STS#0", "Team Site"), new SPWebTemplate("STS#1", "Blank Site") });
+        }
+
+        /// <summary>
+        /// The site templates uploaded to the site collection's gallery: none here.
+        /// </summary>
+        public SPWebTemplate[] GetCustomWebTemplates(uint lcid)
+        {
+            return new SPWebTemplate[0];
         }
 
         public SPFeatureCollection Features
@@ -183,6 +191,10 @@ namespace Microsoft.SharePoint
         public override int GetHashCode()
         {
             return ID.GetHashCode();
+        }
+
+        public void Close()
+        {
         }
 
         public void Dispose()

@@ -13,15 +13,18 @@ namespace Microsoft.SharePoint
             Name = name;
         }
 
-        public int ID { get; internal set; }
-
         public bool IsDomainGroup { get; set; }
 
         public bool IsSiteAdmin { get; set; }
 
-        public string LoginName { get; private set; }
+        public string Email { get; set; }
 
-        public string Name { get; private set; }
+        public string Notes { get; set; }
+
+        /// <summary>
+        /// The groups that hold the user.
+        /// </summary>
+        public SPGroupCollection Groups { get; } = new SPGroupCollection();
 
         public SPUserToken UserToken { get; internal set; }
 

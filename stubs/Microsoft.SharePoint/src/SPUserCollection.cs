@@ -36,6 +36,36 @@ namespace Microsoft.SharePoint
             get { return Find(loginName); }
         }
 
+        public SPUser this[int index]
+        {
+            get { return _users[index]; }
+        }
+
+        public void Remove(string loginName)
+        {
+            _users.RemoveAll(u => string.Equals(u.LoginName, loginName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public void RemoveByID(int id)
+        {
+            _users.RemoveAll(u => u.ID == id);
+        }
+
+        /// <summary>
+        /// The users of the collection with the given login names.
+        /// </summary>
+        public SPUserCollection GetCollection(string[] loginNames)
+        {
+            SPUserCollection users = new SPUserCollection();
+            foreach (string loginName in loginNames)
+            {
+                SPUser user = Find(loginName);
+                if (user != null)
+                    users.Add(user);
+            }
+            return users;
+        }
+
         public void Add(string loginName, string email, string name, string notes)
         {
             if (Find(loginName) == null)

@@ -67,6 +67,47 @@ namespace Microsoft.SharePoint
             return web;
         }
 
+        public SPWeb this[int index]
+        {
+            get { return Webs[index]; }
+        }
+
+        /// <summary>
+        /// The sub web with the name; one that does not exist when there is none.
+        /// </summary>
+        public SPWeb this[string name]
+        {
+            get
+            {
+                SPWeb web = Webs.Find(w => string.Equals(w.Name, name, StringComparison.OrdinalIgnoreCase));
+                return web ?? new SPWeb(_parent.Site, _parent, _parent.Url.TrimEnd('/') + "/" + name, name) { Exists = false };
+            }
+        }
+
+        public SPWeb this[Guid id]
+        {
+            get
+            {
+                SPWeb web = Webs.Find(w => w.ID == id);
+                if (web == null)
+                    throw new System.IO.FileNotFoundException("There is no web with the id " + id + ".");
+                return web;
+            }
+        }
+
+        /// <summary>
+        /// A new team site at the URL under the parent web.
+        /// </summary>
+        public SPWeb Add(string strWebUrl)
+        {
+            return Add(strWebUrl, string.Empty, string.Empty, 1033, "STS", false, false);
+        }
+
+        public void Delete(string strWebUrl)
+        {
+            _webs.RemoveAll(w => string.Equals(w.Url.TrimEnd('/'), _parent.Url.TrimEnd('/') + "/" + strWebUrl.Trim('/'), StringComparison.OrdinalIgnoreCase));
+        }
+
         public IEnumerator GetEnumerator()
         {
             return new List<SPWeb>(Webs).GetEnumerator();

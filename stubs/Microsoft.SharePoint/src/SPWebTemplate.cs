@@ -16,5 +16,11 @@ namespace Microsoft.SharePoint
         public string Name { get; private set; }
 
         public string Title { get; private set; }
+
+        public int ID { get; set; }
+
+        public string Description { get; set; }
+
+        public bool IsHidden { get; set; }
     }
 }

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
+using dotless.Core.Loggers;
 
 namespace SourceCode.Web.Less
 {
@@ -15,6 +16,65 @@ namespace SourceCode.Web.Less
 		private static readonly Regex Declaration = new Regex(@"^[ \t]*@([\w-]+)[ \t]*:[ \t]*([^;{}]*);[ \t]*\r?\n?", RegexOptions.Multiline);
 		private static readonly Regex Reference = new Regex(@"@\{?([\w-]+)\}?");
 		private static readonly HashSet<string> AtRules = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "media", "import", "charset", "font-face", "keyframes", "supports", "page", "namespace" };
+
+		private readonly ILogger _logger;
+
+		public LessCompiler()
+		{
+		}
+
+		public LessCompiler(ILogger logger)
+		{
+			_logger = logger;
+		}
+
+		/// <summary>
+		/// Gives the variables (name to value) declared ahead of a sheet, from its file name and folder.
+		/// </summary>
+		public Func<string, string, Dictionary<string, string>> GetFileVariables { get; set; }
+
+		/// <summary>
+		/// Compiles each .less sheet of the folder (not those whose name matches the blacklist pattern) to a .css
+		/// file beside it, with the file variables declared ahead of it. A sheet that fails is recorded and logged.
+		/// </summary>
+		public CompileDirectoryResult CompileDirectory(string directory, string blacklistFileRegex)
+		{
+			var result = new CompileDirectoryResult(directory);
+			Regex blacklist = String.IsNullOrEmpty(blacklistFileRegex) ? null : new Regex(blacklistFileRegex, RegexOptions.IgnoreCase);
+			foreach (string file in Directory.GetFiles(directory, "*.less"))
+			{
+				string fileName = Path.GetFileName(file);
+				if (blacklist != null && blacklist.IsMatch(fileName))
+					continue;
+
+				string less = File.ReadAllText(file);
+				var variables = GetFileVariables?.Invoke(fileName, directory);
+				if (variables != null)
+				{
+					foreach (var variable in variables)
+						less = less.Replace("@{" + variable.Key + "}", variable.Value.Trim('"'));
+					string declarations = String.Empty;
+					foreach (var variable in variables)
+						declarations += "@" + variable.Key + ": " + variable.Value + ";\n";
+					less = declarations + less;
+				}
+
+				LessCompileResult compiled = LessToCss(less, directory);
+				if (compiled.IsSuccess)
+				{
+					string css = Path.ChangeExtension(file, ".css");
+					File.WriteAllText(css, compiled.Css);
+					result.CompiledFiles.Add(css);
+					_logger?.Info("Compiled " + file);
+				}
+				else
+				{
+					result.Errors[file] = compiled.Error;
+					_logger?.Error(file + ": " + compiled.Error);
+				}
+			}
+			return result;
+		}
 
 		/// <summary>
 		/// Compiles the sheet; imports are read from the directory. An undefined variable, a

@@ -7,7 +7,6 @@ using System.EnterpriseServices.Internal;
 using SourceCode.SharePoint.WebServices;
 using SourceCode.Workflow.Common.WorkflowIntegration;
 using SourceCode.Workflow.Management;
-using SourceCode.Workflow.Design.Framework.Styleable;
 using SourceCode.SmartObjects.Management;
 using Microsoft.Build.Evaluation;
 using Microsoft.Build.Utilities;

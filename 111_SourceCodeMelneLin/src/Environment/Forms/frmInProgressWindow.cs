@@ -33,12 +33,12 @@ namespace SourceCode.MelneLin.Environment.Forms
             // "lblHeading".
             switch (windowtype)
             {
-                case SourceCode.MelneLin.Environment.MelneLinInProgressWindow.Compile:
+                case MelneLinInProgressWindow.Compile:
                     this.Text = SourceCode.MelneLin.Resources.Resource2.String_InProgressWindow_TitleCompile;
                     this.pictureBox.BackgroundImage = SourceCode.MelneLin.Resources.Resource2.Image_Deploy_32x32;
                     this.lblHeading.Text = SourceCode.MelneLin.Resources.Resource2.String_InProgressWindow_HeadingCompile;
                     break;
-                case SourceCode.MelneLin.Environment.MelneLinInProgressWindow.Deploy:
+                case MelneLinInProgressWindow.Deploy:
                     this.Text = SourceCode.MelneLin.Resources.Resource2.String_InProgressWindow_TitleDeploy;
                     this.pictureBox.BackgroundImage = SourceCode.MelneLin.Resources.Resource2.Image_Deploy_32x32;
                     this.lblHeading.Text = SourceCode.MelneLin.Resources.Resource2.String_InProgressWindow_HeadingDeploy;

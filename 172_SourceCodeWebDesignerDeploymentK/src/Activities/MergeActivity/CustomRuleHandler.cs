@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using K2;
 using SourceCode.EnvironmentSettings.Client;
-using SourceCode.WebDesigner.Deployment.Activities.Merges;
-using SourceCode.WebDesigner.Deployment.Extensions;
-using SourceCode.WebDesigner.Deployment.Properties;
-using SourceCode.WebDesigner.Deployment.Rules;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredRules;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Model;
@@ -16,13 +11,13 @@ using SourceCode.WebDesigner.Framework.ObjectModel.workflow.ConfiguredRules;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Activities.MergeActivity;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.View;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.Shapes;
 using SourceCode.Workflow.Design.SimpleRules;
 using SourceCode.Workflow.Functions.Design;
 using Activity = SourceCode.Workflow.Authoring.Activity;
+using LogicalOperator = SourceCode.Workflow.Design.SimpleRules.LogicalOperator;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.MergeActivity
 {
@@ -536,7 +531,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.MergeActivity
                         rightInnerField.ValueType = typeof(bool);
 
                         ValueExpression rightInnerExpression = new ValueExpression(rightInnerField);
-                        simpleRule.Expressions.Add(new ExpressionLevelPair(Factory.CreateComparisonExpression(leftInnerExpression, ComparisonOperator.Equals, rightInnerExpression)));
+                        simpleRule.Expressions.Add(new ExpressionLevelPair(Factory.CreateComparisonExpression(leftInnerExpression, ComparisonOperator.Equal, rightInnerExpression)));
                     }
 
                     break;
@@ -552,7 +547,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.MergeActivity
 
             // The layout item for this model expression is attached to the entry just added by the
             // switch. It is the last entry because every case appends exactly one expression.
-            Expression lastExpression = simpleRule.Expressions.LastOrDefault()?.Exp;
+            Expression lastExpression = simpleRule.Expressions.LastOrDefault()?.Exp as Expression;
 
             if (lastExpression != null)
             {
@@ -766,7 +761,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.MergeActivity
             rightField.ValueType = typeof(bool);
 
             comparisonListExpression.Right = new ValueExpression(rightField);
-            comparisonListExpression.Operator = ComparisonOperator.Equals;
+            comparisonListExpression.Operator = ComparisonOperator.Equal;
             comparisonListExpression.ListOperator = ListOperator.Any;
 
             return comparisonListExpression;
@@ -789,7 +784,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.MergeActivity
             switch (value.ToLowerInvariant())
             {
                 case "equals":
-                    return ComparisonOperator.Equals;
+                    return ComparisonOperator.Equal;
                 case "notequal":
                     return ComparisonOperator.NotEqual;
                 case "lessthan":
@@ -801,7 +796,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.MergeActivity
                 case "greaterthanequal":
                     return ComparisonOperator.GreaterThanOrEqual;
                 default:
-                    return ComparisonOperator.Equals;
+                    return ComparisonOperator.Equal;
             }
         }
 

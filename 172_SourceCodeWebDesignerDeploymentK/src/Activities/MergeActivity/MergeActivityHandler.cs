@@ -105,11 +105,11 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.MergeActivity
             }
             else if (mergeConfig.checkWaitForAll)
             {
-                mergeActivityItem.RuleOption = MergeRuleOption.WaitForAll;
+                mergeActivityItem.RuleOption = MergeRuleOption.AllPaths;
             }
             else if (mergeConfig.checkWaitForFirst)
             {
-                mergeActivityItem.RuleOption = MergeRuleOption.WaitForFirst;
+                mergeActivityItem.RuleOption = MergeRuleOption.FirstPath;
             }
             viewItem.ShapeActivityItem = mergeActivityItem;
         }
@@ -280,10 +280,10 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.MergeActivity
                 case MergeRuleOption.NoLogic:
                     configuration.checkNoLogic = true;
                     break;
-                case MergeRuleOption.WaitForAll:
+                case MergeRuleOption.AllPaths:
                     configuration.checkWaitForAll = true;
                     break;
-                case MergeRuleOption.WaitForFirst:
+                case MergeRuleOption.FirstPath:
                     configuration.checkWaitForFirst = true;
                     break;
                 case MergeRuleOption.Custom:

@@ -13,6 +13,8 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Activities.SplitActivity;
 using SourceCode.WebDesigner.Deployment.K2Process.Rules;
 using Convert = System.Convert;
+using Activity = SourceCode.Workflow.Authoring.Activity;
+using Outcome = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Outcome;
 using Process = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.SplitActivity

@@ -141,7 +141,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.CallSubWorkflow
             // Function: Split
             var function = new FunctionFieldPart()
             {
-                WizardDefinition = new SourceCode.Workflow.Functions.Wizard.FunctionFieldPartDefinition(),
+                WizardDefinition = new SourceCode.Workflow.Functions.Design.FunctionFieldPartDefinition(),
                 Name = Function_Split_Name,
                 ValueType = typeof (string),
                 ReturnType = typeof (string[]),

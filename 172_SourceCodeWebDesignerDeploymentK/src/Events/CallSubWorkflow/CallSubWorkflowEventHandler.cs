@@ -112,7 +112,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.CallSubWorkflow
             // The connection always uses the default workflow server environment field, whatever
             // the model holds.
             subProcEvtItem.ConnectionString =
-                Deployment.K2Process.SmartFields.EnvironmentFieldHandler.GetDefaultEnvironmentFieldByTypeAsK2Field(
+                SmartFields.EnvironmentFieldHandler.GetDefaultEnvironmentFieldByTypeAsK2Field(
                     Controller, typeof(Workflow.Design.EnvironmentSettings.WorkflowServerField));
 
             // Mappings are added in folio, values, then return fields order. LoadProcessFields
@@ -329,7 +329,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.CallSubWorkflow
                 BindType = Workflow.Design.Shapes.BindFieldTypes.Field,
                 FieldType = KO.DataType.Text,
                 DestinationFieldName = new Workflow.Design.DataFieldPart("Process", field.Key,
-                    Workflow.Authoring.DataTypes.Text, Workflow.Design.FieldListOption.ShowContext),
+                    Workflow.Authoring.DataTypes.String, Workflow.Design.FieldListOption.ShowContext),
                 FieldValue = CreateAuthoringModel<Workflow.Authoring.K2Field>(field.Value.value)
             };
         }
@@ -359,12 +359,12 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.CallSubWorkflow
             return new Shapes.FieldMapping
             {
                 BindType = Workflow.Design.Shapes.BindFieldTypes.Field,
-                BindDirection = Workflow.Design.Shapes.DataDirections.Output,
+                BindDirection = Workflow.Design.Shapes.DataDirections.Out,
                 DestinationFieldName = new Workflow.Design.DataFieldPart("Process", field.Key,
-                    Workflow.Authoring.DataTypes.Text, Workflow.Design.FieldListOption.ShowContext),
+                    Workflow.Authoring.DataTypes.String, Workflow.Design.FieldListOption.ShowContext),
                 SourceFieldName =
                     new Workflow.Design.DataFieldPart("Process", CreateAuthoringModel<Workflow.Authoring.K2Field>(field.Value).Text,
-                        Workflow.Authoring.DataTypes.Text, Workflow.Design.FieldListOption.ShowContext)
+                        Workflow.Authoring.DataTypes.String, Workflow.Design.FieldListOption.ShowContext)
             };
         }
 

@@ -71,22 +71,22 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.Client
             {
                 // Internet URL, basic task form and SmartForm all share the URL-and-parameters
                 // writer; only the recorded integration type differs.
-                case (int)Framework.ObjectModel.Core.Util.WizardPageIds.Component30015UserTask_FormConfigurationInternetUrl:
+                case (int)Framework.ObjectModel.Core.Deployment.LookupTypes.ClientEventCustomForm:
                     SetInternetUrl(userTaskEventItem, modelClientEventConfiguration.formConfiguration as CustomForm);
-                    formIntegrationType = FormIntegrationTypes.URL;
+                    formIntegrationType = FormIntegrationTypes.Custom;
                     break;
 
                 case 30030:
                     SetInternetUrl(userTaskEventItem, modelClientEventConfiguration.formConfiguration as CustomForm);
-                    formIntegrationType = FormIntegrationTypes.BasicTaskForm;
+                    formIntegrationType = FormIntegrationTypes.Basic;
                     break;
 
-                case (int)Framework.ObjectModel.Core.Util.WizardPageIds.Component30016UserTask_FormConfigurationJalteTecForm:
+                case (int)Framework.ObjectModel.Core.Deployment.LookupTypes.ClientEventSmartForm:
                     formIntegrationType = FormIntegrationTypes.SmartForm;
                     SetInternetUrl(userTaskEventItem, modelClientEventConfiguration.formConfiguration as CustomForm);
                     break;
 
-                case (int)Framework.ObjectModel.Core.Util.WizardPageIds.Component30017UserTask_FormConfigurationSharePoint:
+                case (int)Framework.ObjectModel.Core.Deployment.LookupTypes.ClientEventSharePointForm:
                     formIntegrationType = FormIntegrationTypes.SharePoint;
                     break;
 
@@ -261,11 +261,11 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.Client
                     // SmartForms always receive the key "SerialNo"; Internet URL forms keep
                     // "SerialNo" only when the designer named the parameter that way (compared
                     // ignoring case), otherwise "SN"; every other form type gets "SN".
-                    if (formConfigurationComponentId == (int)Framework.ObjectModel.Core.Util.WizardPageIds.Component30016UserTask_FormConfigurationJalteTecForm)
+                    if (formConfigurationComponentId == (int)Framework.ObjectModel.Core.Deployment.LookupTypes.ClientEventSmartForm)
                     {
                         userTaskEventParamerterMapping.Key = serialNo;
                     }
-                    else if (formConfigurationComponentId == (int)Framework.ObjectModel.Core.Util.WizardPageIds.Component30015UserTask_FormConfigurationInternetUrl)
+                    else if (formConfigurationComponentId == (int)Framework.ObjectModel.Core.Deployment.LookupTypes.ClientEventCustomForm)
                     {
                         if (parameterNameSmartField.Text.Equals(serialNo, StringComparison.InvariantCultureIgnoreCase))
                         {
@@ -303,11 +303,11 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.Client
             {
                 if (parameterValueSmartField.Parts.Cast<K2FieldPart>().Any(x => x is SerialNoFieldPart))
                 {
-                    if (formConfigurationComponentId == (int)Framework.ObjectModel.Core.Util.WizardPageIds.Component30016UserTask_FormConfigurationJalteTecForm)
+                    if (formConfigurationComponentId == (int)Framework.ObjectModel.Core.Deployment.LookupTypes.ClientEventSmartForm)
                     {
                         userTaskEventParamerterMapping.Key = serialNo;
                     }
-                    else if (formConfigurationComponentId == (int)Framework.ObjectModel.Core.Util.WizardPageIds.Component30015UserTask_FormConfigurationInternetUrl)
+                    else if (formConfigurationComponentId == (int)Framework.ObjectModel.Core.Deployment.LookupTypes.ClientEventCustomForm)
                     {
                         if (parameterNameSmartField.Text.Equals(serialNo, StringComparison.InvariantCultureIgnoreCase))
                         {
@@ -583,7 +583,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.Client
             var userTaskEvent = userTaskEventItem.Parent as UserTaskEvent;
             if (userTaskEvent != null)
             {
-                var activity = userTaskEvent.Container as Activity;
+                var activity = userTaskEvent.Container as SourceCode.Workflow.Authoring.Activity;
                 // Only a conditional destination rule on the containing activity marks the task as
                 // going to certain recipients; everything else reads back as all recipients.
                 if (activity != null && activity.DestinationRule is ConditionalDestinationRule)
@@ -630,7 +630,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.Client
 
             var taskFormParameters = new VariantListCollection<ClientEventParameter>();
 
-            foreach (var parameterMapping in userTaskEventItem.Parameters)
+            foreach (UserTaskEventParameterMapping parameterMapping in userTaskEventItem.Parameters)
             {
                 var parameterNameModel = new ModelExpression();
                 var customTitle = string.Empty;
@@ -713,14 +713,14 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.Client
                 default:
                     return;
 
-                case (FormIntegrationTypes.BasicTaskForm):
+                case (FormIntegrationTypes.Basic):
                     BasicTaskForm basicTaskForm = new BasicTaskForm();
                     basicTaskForm.url = modelExpressionUrl;
                     basicTaskForm.parameters = parameters;
                     modelClientEventConfiguration.formConfiguration = basicTaskForm;
                     return;
 
-                case (FormIntegrationTypes.URL):
+                case (FormIntegrationTypes.Custom):
                     CustomForm customForm = new CustomForm();
                     customForm.url = modelExpressionUrl;
                     customForm.parameters = parameters;

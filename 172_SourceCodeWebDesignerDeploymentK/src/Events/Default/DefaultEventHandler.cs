@@ -193,7 +193,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.Default
                 return false;
             }
 
-            return workflowContextFieldPart.WorkflowContextProperty == SourceCode.Workflow.Design.WorkflowContextProperty.Folio;
+            return workflowContextFieldPart.WorkflowContextProperty == SourceCode.Workflow.Design.WorkflowContextProperty.ProcessFolio;
         }
 
         #endregion

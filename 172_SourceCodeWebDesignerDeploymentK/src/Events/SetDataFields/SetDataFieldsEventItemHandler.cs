@@ -161,7 +161,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SetDataFields
             }
 
             var configuredSmartFields = new SetDataFieldsConfiguration();
-            foreach (Mapping mapping in eventItem.MappingCollection)
+            foreach (DataMapping mapping in eventItem.MappingCollection)
             {
                 Expression expressionSource = this.CreateModelObject<Expression>(mapping.Source, this.ShapesView, this.ProcessView);
                 // Checked per mapping, so an item with no mappings returns an empty configuration

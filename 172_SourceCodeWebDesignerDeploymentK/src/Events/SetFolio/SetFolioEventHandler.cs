@@ -71,7 +71,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SetFolio
 
       var target = CreateAuthoringModel<K2Field>(modelSetFolioConfiguration.folioField);
 
-      var source = new K2Field(new[] { new WorkflowContextFieldPart(WorkflowContextProperty.Folio) });
+      var source = new K2Field(new[] { new WorkflowContextFieldPart(WorkflowContextProperty.ProcessFolio) });
 
       var mapping = new Dictionary<K2Field, K2Field> { { target, source } };
 

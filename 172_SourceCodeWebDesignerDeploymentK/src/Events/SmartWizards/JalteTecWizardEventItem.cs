@@ -7,7 +7,6 @@ using SourceCode.Framework;
 using SourceCode.Framework.Design;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
-using SourceCode.Workflow.Shapes.Execution.SmartWizards;
 using SourceCode.WebDesigner.Deployment.K2Process.Processes;
 using SourceCode.WebDesigner.Deployment.K2Process.Properties;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
@@ -338,6 +337,11 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards {
         public Dictionary<string, K2Field> ControlDictionary {
             get;
             set;
+        }
+
+        // Held as a property, not in a list.
+        protected override System.Collections.IEnumerable ContainedList {
+            get { return null; }
         }
     }
 }

@@ -124,7 +124,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 					// Only parts that SetFilterTextValueMetaData marked as DataField are treated
 					// as raw markup. Any other value part falls through and is replaced by its
 					// container's Guid.
-					if (shapeViewItem != null && shapeViewItem.ShapeSmartFieldData.SmartFieldType == SmartFieldTypes.DataField)
+					if (shapeViewItem != null && shapeViewItem.ShapeSmartFieldData.SmartFieldType == SmartFieldTypes.DataSmartField)
 					{
 						xmlStringBuilder.Append(valueTypePart.Text);
 						processValueTypePart = false;
@@ -296,6 +296,18 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 			return equalsPredicate;
 		}
 
+		internal Equals HandleIsNullPredicate(Filter filter)
+		{
+			if (filter == null)
+			{
+				throw new ArgumentNullException("filter");
+			}
+
+			// An is-null predicate holds the equals comparison it was built from.
+			IsNull isNullPredicate = filter as IsNull;
+			return isNullPredicate == null ? null : isNullPredicate.Filter as Equals;
+		}
+
 		internal string LoadOperator(Filter filter, Dictionary<Type, string> targetLookup)
 		{
 			if (filter == null)
@@ -368,7 +380,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 					K2Field internalField = null;
 					if (_currentFieldPartData.TryGetValue(valueExpReference, out internalField))
 					{
-						filterExpression.rightExpression = _handler.CreateModelObject<SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields.Expression>(internalField, _shapesView);
+						filterExpression.rightExpression = _handler.CreateModelObject<SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields.Expression>(internalField, _shapesView, null);
 					}
 				}
 
@@ -546,7 +558,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 			var view = shapesView.AddShapeViewItem("SmartWizardSmartObjectFilterXmlString", part);
 			if (view != null)
 			{
-				view.ShapeSmartFieldData.SmartFieldType = SmartFieldTypes.DataField;
+				view.ShapeSmartFieldData.SmartFieldType = SmartFieldTypes.DataSmartField;
 			}
 		}
 	}

@@ -4,7 +4,6 @@ using SourceCode.Framework;
 using SourceCode.Framework.Design;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
-using SourceCode.Workflow.SmartWizards.Design;
 using WF = SourceCode.WebDesigner.Framework.ObjectModel.Workflow;
 using DEP = SourceCode.WebDesigner.Framework.ObjectModel.Core;
 

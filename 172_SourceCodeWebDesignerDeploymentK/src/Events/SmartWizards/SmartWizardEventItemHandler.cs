@@ -18,7 +18,6 @@ using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Functions.Design;
 using SourceCode.Workflow.Design.Shapes;
-using SourceCode.Workflow.Functions.Wizard;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,19 +6,12 @@ using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredRules;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Client;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.Server;
-using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.SLAs;
 using SourceCode.Workflow.Authoring;
+using SourceCode.Framework;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Expressions.Design;
-using SourceCode.Workflow.Expressions.SmartFunctions;
-using SourceCode.Workflow.Expressions.Wizard;
 using SourceCode.Workflow.Functions.Design;
-using SourceCode.Workflow.Outcome;
-using SourceCode.Workflow.SourceCodeFunctions;
 using k2FunctionsDesign = SourceCode.Workflow.Functions.Design;
-using sharedEnvironment = SourceCode.WebDesigner.Framework.ObjectModel.Environment;
-using Lists = SourceCode.Workflow.Functions.Design.Lists;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields.ReferenceFields
 {

@@ -14,6 +14,10 @@ namespace SourceCode.Install.Common
         [StringValue("SP2013")]
         SP2013,
         [StringValue("k2belberaDocs")]
-        k2belberaDocs
+        k2belberaDocs,
+        [StringValue("Runtime")]
+        Runtime,
+        [StringValue("SmartForms")]
+        SmartForms
     }
 }

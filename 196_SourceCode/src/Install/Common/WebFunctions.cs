@@ -142,5 +142,55 @@ namespace SourceCode.Install.Common
         {
             return _iis7 ? IIS7WebFunctions.GetSitePorts(iSiteID) : IIS6WebFunctions.GetSitePorts(iSiteID);
         }
+
+        /// <summary>
+        /// True when the application pool exists.
+        /// </summary>
+        public bool AppPoolsExists(string appPool)
+        {
+            return _iis7 ? IIS7WebFunctions.AppPoolsExists(appPool) : IIS6WebFunctions.AppPoolsExists(appPool);
+        }
+
+        /// <summary>
+        /// The account a pool runs as, and its SID. The calls below work through ServerManager.
+        /// </summary>
+        public string GetAppPoolUser(string appPool, out string userSid)
+        {
+            return IIS7WebFunctions.GetAppPoolUser(appPool, out userSid);
+        }
+
+        public void SetAppPoolUser(string appPool, string user, string password)
+        {
+            IIS7WebFunctions.SetAppPoolUser(appPool, user, password);
+        }
+
+        /// <summary>
+        /// The id of the site with this name, as text.
+        /// </summary>
+        public string GetSiteID(string siteName)
+        {
+            return IIS7WebFunctions.GetSiteID(siteName).ToString();
+        }
+
+        /// <summary>
+        /// The name of the pool a site's virtual directory runs in.
+        /// </summary>
+        public string GetAppPoolId(int siteId, string vDir)
+        {
+            return IIS7WebFunctions.GetAppPool(siteId, vDir);
+        }
+
+        public Microsoft.Web.Administration.ManagedPipelineMode GetPipeLineMode(string appPool)
+        {
+            using (var mgr = new Microsoft.Web.Administration.ServerManager())
+            {
+                return mgr.ApplicationPools[appPool].ManagedPipelineMode;
+            }
+        }
+
+        public void SetAppPoolPipelineMode(string appPool, PipelineMode mode)
+        {
+            IIS7WebFunctions.SetAppPoolPipelineMode(appPool, mode);
+        }
     }
 }

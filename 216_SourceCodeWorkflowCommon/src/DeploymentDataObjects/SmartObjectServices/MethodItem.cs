@@ -18,7 +18,8 @@ namespace SourceCode.Workflow.Common.DeploymentDataObjects.SmartObjectServices
             Execute,
             List,
             Read,
-            Update
+            Update,
+            Report
         }
 
         #region Private Field Members

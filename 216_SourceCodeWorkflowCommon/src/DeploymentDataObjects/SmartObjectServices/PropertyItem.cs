@@ -23,7 +23,10 @@ namespace SourceCode.Workflow.Common.DeploymentDataObjects.SmartObjectServices
             Number,
             Text,
             Yesno,
-            Xml
+            Xml,
+            Money,
+            TimeSpan,
+            Container
         }
 
         #region Private Field Members

@@ -34,7 +34,10 @@ namespace SourceCode.Framework.Deployment
         /// </summary>
         Views,
         Service,
-        AdditionalResources
+        AdditionalResources,
+        WorkflowService,
+        WorkflowReportingService,
+        NotificationService
     }
 
     /// <summary>

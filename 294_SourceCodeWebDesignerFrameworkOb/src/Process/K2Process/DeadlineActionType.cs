@@ -42,6 +42,10 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
         /// <summary>
         /// SmartObject Escalation Action.
         /// </summary>
-        SmartObjectEscalationAction = 6
+        SmartObjectEscalationAction = 6,
+        InvokeSmartActivity,
+        NotifyOfDeadlineEscalationAction,
+        RedirectToRoleEscalationAction,
+        WaitForDeadlineEscalationAction
     }
 }

@@ -34,5 +34,21 @@ namespace SourceCode.Workflow.Wizards.AdvancedSettings.Resources
         {
             get { return ResourceManager.GetString("labelModalTitle", Culture); }
         }
+
+        internal static string errorDesignTimeValueEmpty { get { return ResourceManager.GetString("errorDesignTimeValueEmpty", Culture); } }
+
+        internal static string errorSmartObjectServerEmpty { get { return ResourceManager.GetString("errorSmartObjectServerEmpty", Culture); } }
+
+        internal static string errorSmtpServerEmpty { get { return ResourceManager.GetString("errorSmtpServerEmpty", Culture); } }
+
+        internal static string errorUrlCorrectSegments { get { return ResourceManager.GetString("errorUrlCorrectSegments", Culture); } }
+
+        internal static string errorWorkflowManagementServerEmpty { get { return ResourceManager.GetString("errorWorkflowManagementServerEmpty", Culture); } }
+
+        internal static string errorWorkflowServerEmpty { get { return ResourceManager.GetString("errorWorkflowServerEmpty", Culture); } }
+
+        internal static string errorWorkflowWebServicesEmpty { get { return ResourceManager.GetString("errorWorkflowWebServicesEmpty", Culture); } }
+
+        internal static string labelErrorDialogTitle { get { return ResourceManager.GetString("labelErrorDialogTitle", Culture); } }
     }
 }

@@ -296,7 +296,7 @@ namespace SourceCode.Workflow.Wizards.DesignTemplateUpgrade.Pages
 					}
 					if ( ei != null )
 					{
-						ei.PrepareCodeFiles();
+						((IExtenderConfigProvider)ei).PrepareCodeFiles();
 					}
 				}
 				if ( i.Items.Count > 0 )
@@ -337,8 +337,8 @@ namespace SourceCode.Workflow.Wizards.DesignTemplateUpgrade.Pages
 				ModalWindowButtonTypes result = VisualDesigners.WizardHost.ModalWindow.ShowMessage(
 					Wizard.Host.WindowHandle,
 					ModalWindowIconTypes.Question,
-					Resources.UpgradeTemplatesMessageHeader,
-					Resources.UpgradeTemplatesMessageBody,
+					Wizards.Resources.UpgradeTemplatesMessageHeader,
+					Wizards.Resources.UpgradeTemplatesMessageBody,
 					ModalWindowButtonTypes.OK,
 					ModalWindowButtonTypes.Cancel);
 				
@@ -351,7 +351,7 @@ namespace SourceCode.Workflow.Wizards.DesignTemplateUpgrade.Pages
 						(Wizard.Host.AvalonWindowObject as System.Windows.Window).Cursor = System.Windows.Input.Cursors.Wait;
 						trvItems.Visibility = System.Windows.Visibility.Hidden;
 						txbMessage.Visibility = System.Windows.Visibility.Visible;
-						txbMessage.Text = Resources.UpgradeTemplatesWaitMessage;
+						txbMessage.Text = Wizards.Resources.UpgradeTemplatesWaitMessage;
 						foreach ( CheckableTreeItem item in trvItems.Items )
 						{
 							ResetExecutableItems( item );
@@ -373,8 +373,8 @@ namespace SourceCode.Workflow.Wizards.DesignTemplateUpgrade.Pages
 				ModalWindowButtonTypes result = VisualDesigners.WizardHost.ModalWindow.ShowMessage(
 					Wizard.Host.WindowHandle,
 					ModalWindowIconTypes.Question,
-					Resources.UpgradeTemplatesMessageHeader,
-					Resources.UpgradeTemplatesFinishMessage,
+					Wizards.Resources.UpgradeTemplatesMessageHeader,
+					Wizards.Resources.UpgradeTemplatesFinishMessage,
 					ModalWindowButtonTypes.OK,
 					ModalWindowButtonTypes.Cancel);
 

@@ -1286,5 +1286,7 @@ namespace SourceCode.Workflow.Wizards.Escalations.Resources {
 				return ((Bitmap)(obj));
             }
         }
+
+        internal static string errEscalationEmailPage_EscalationManager_K2Error { get { return ResourceManager.GetString("errEscalationEmailPage_EscalationManager_K2Error", resourceCulture); } }
     }
 }

@@ -166,7 +166,7 @@ namespace SourceCode.Workflow.Wizards.References.Project
             catch (Exception ex)
             {
                 // Wizard.Host must already be set, otherwise this handler throws.
-                Common.ShowDetailedMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message, ex.ToString());
+                Common.ShowDetailedMessage(Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message, ex.ToString());
             }
         }
 	}

@@ -366,7 +366,7 @@ namespace SourceCode.Workflow.Wizards.References.Project
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new PropertyChangedEventArgs(info));
+                PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(info));
             }
         }
         #endregion

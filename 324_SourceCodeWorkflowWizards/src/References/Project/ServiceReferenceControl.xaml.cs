@@ -96,9 +96,9 @@ namespace SourceCode.Workflow.Wizards.References.Project
         protected override void OnInitialized(EventArgs e)
         {
             base.OnInitialized(e);
-            this.lblServiceAddress.Content = Resources.Resources.lblServiceAddress;
-            this.btDiscover.Content = Resources.Resources.btDiscover;
-            this.btAdvanced.Content = Resources.Resources.btAdvanced;            
+            this.lblServiceAddress.Content = global::SourceCode.Workflow.Wizards.References.Project.Resources.Resources.lblServiceAddress;
+            this.btDiscover.Content = global::SourceCode.Workflow.Wizards.References.Project.Resources.Resources.btDiscover;
+            this.btAdvanced.Content = global::SourceCode.Workflow.Wizards.References.Project.Resources.Resources.btAdvanced;            
             this.btDiscover.IsEnabled = false;
             this.btAdvanced.IsEnabled = false;
             this.lblServiceDiscoverySucceeded.Visibility = System.Windows.Visibility.Hidden;
@@ -132,11 +132,11 @@ namespace SourceCode.Workflow.Wizards.References.Project
                 int serviceCount = endpointProcessorHelper.Container[0].DiscoveredServiceList.Count;
                 if (serviceCount == 0)
                 {
-                    lblServiceDiscoverySucceeded.Text = Resources.Resources.lblServiceDiscoveryFailed;
+                    lblServiceDiscoverySucceeded.Text = global::SourceCode.Workflow.Wizards.References.Project.Resources.Resources.lblServiceDiscoveryFailed;
                 }
                 else
                 {
-                    lblServiceDiscoverySucceeded.Text = string.Format(Resources.Resources.lblServiceDiscoverySucceeded, serviceCount);
+                    lblServiceDiscoverySucceeded.Text = string.Format(global::SourceCode.Workflow.Wizards.References.Project.Resources.Resources.lblServiceDiscoverySucceeded, serviceCount);
                 }
                 // With more than one service, the documents are the tree roots. Otherwise the
                 // single document's services are shown directly.
@@ -266,7 +266,7 @@ namespace SourceCode.Workflow.Wizards.References.Project
             // Validate metadata address
             if (String.IsNullOrEmpty(this.txtMetadataAddress.Text.Trim()))
             {
-                ShowK2Error(txtMetadataAddress, Resources.Resources.errorUrl);
+                ShowK2Error(txtMetadataAddress, global::SourceCode.Workflow.Wizards.References.Project.Resources.Resources.errorUrl);
                 return false;
             }
             return isValid;
@@ -368,7 +368,7 @@ namespace SourceCode.Workflow.Wizards.References.Project
                                     endpointName = GetEndpointName(interfaceType.Name);
                                 }
                             }
-                            string code = Resources.Resources.CtorReplacement.Replace("$CtorName$", type.Name);
+                            string code = global::SourceCode.Workflow.Wizards.References.Project.Resources.Resources.CtorReplacement.Replace("$CtorName$", type.Name);
                             code = code.Replace("$ContractName$", contractName);
                             code = code.Replace("$EndpointName$", endpointName);
                             // This is a plain text match, so only a constructor written exactly as

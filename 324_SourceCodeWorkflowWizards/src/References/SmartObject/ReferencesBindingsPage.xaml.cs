@@ -108,7 +108,7 @@ namespace SourceCode.Workflow.Wizards.References.SmartObject
 				{
 					if (item.IsRequired && string.IsNullOrEmpty(item.BindingName))
 					{
-						base.ShowK2Error(lvReferenceBindings, Resources.Resources.lblReferenceBindingsError);
+						base.ShowK2Error(lvReferenceBindings, global::SourceCode.Workflow.Wizards.References.SmartObject.Resources.Resources.lblReferenceBindingsError);
 						return false;
 					}
 				}
@@ -133,11 +133,11 @@ namespace SourceCode.Workflow.Wizards.References.SmartObject
 			{
 				SmartObjectFieldPart fieldPart = _currentReference.Property as SmartObjectFieldPart;
 
-				this.InfoBarContent = string.Format(Resources.Resources.pageReferencesBindingsPage_InfoBarContent, fieldPart.MethodDisplayName.Text, fieldPart.DisplayName.Text);
+				this.InfoBarContent = string.Format(global::SourceCode.Workflow.Wizards.References.SmartObject.Resources.Resources.pageReferencesBindingsPage_InfoBarContent, fieldPart.MethodDisplayName.Text, fieldPart.DisplayName.Text);
 			}
 			else
 			{
-				this.InfoBarContent = string.Format(Resources.Resources.pageReferencesBindingsPage_InfoBarContent, string.Empty, string.Empty);
+				this.InfoBarContent = string.Format(global::SourceCode.Workflow.Wizards.References.SmartObject.Resources.Resources.pageReferencesBindingsPage_InfoBarContent, string.Empty, string.Empty);
 			}
 
 			InitializeListView();
@@ -491,7 +491,7 @@ namespace SourceCode.Workflow.Wizards.References.SmartObject
 					target.IsRequired = input.IsRequired;
                     if (target.IsRequired)
                     {
-                        target.IsRequiredDisplayName = Resources.Resources.lblYes;
+                        target.IsRequiredDisplayName = global::SourceCode.Workflow.Wizards.References.SmartObject.Resources.Resources.lblYes;
                     }
 
 					string bindingName = string.Empty;
@@ -504,11 +504,11 @@ namespace SourceCode.Workflow.Wizards.References.SmartObject
 
 					if (target.Input.IsParameter)
                     {
-                        target.ObjectType = Resources.Resources.lblParameter;
+                        target.ObjectType = global::SourceCode.Workflow.Wizards.References.SmartObject.Resources.Resources.lblParameter;
                     }
                     else
                     {
-                        target.ObjectType = Resources.Resources.lblProperty; 
+                        target.ObjectType = global::SourceCode.Workflow.Wizards.References.SmartObject.Resources.Resources.lblProperty; 
                     }
 
 					_bindingTargets.Add(target);
@@ -542,7 +542,7 @@ namespace SourceCode.Workflow.Wizards.References.SmartObject
 		{
 			// Assign
 			assignRibbonItem = new K2RibbonItem();
-			assignRibbonItem.SetContent(Resources.Resources.lblRibbonItem_Assign, Common.GetImage(Resources.Resources.Add));
+			assignRibbonItem.SetContent(global::SourceCode.Workflow.Wizards.References.SmartObject.Resources.Resources.lblRibbonItem_Assign, Common.GetImage(global::SourceCode.Workflow.Wizards.References.SmartObject.Resources.Resources.Add));
 			assignRibbonItem.Click += new RoutedEventHandler(assignRibbonItem_Click);
 			assignRibbonItem.IsEnabled = false;
 			actionRibbon.Items.Add(assignRibbonItem);
@@ -550,13 +550,13 @@ namespace SourceCode.Workflow.Wizards.References.SmartObject
 			// Remove
 			removeRibbonItem = new K2RibbonItem();
 			removeRibbonItem.IsEnabled = false;
-			removeRibbonItem.SetContent(Resources.Resources.lblRibbonItem_Clear, Common.GetImage(Resources.Resources.Remove));
+			removeRibbonItem.SetContent(global::SourceCode.Workflow.Wizards.References.SmartObject.Resources.Resources.lblRibbonItem_Clear, Common.GetImage(global::SourceCode.Workflow.Wizards.References.SmartObject.Resources.Resources.Remove));
 			removeRibbonItem.Click += new RoutedEventHandler(removeRibbonItem_Click);
 			actionRibbon.Items.Add(removeRibbonItem);
 			actionRibbon.Items.Add(new K2RibbonSeperator());
 			// Remove all
 			removeAllRibbonItem = new K2RibbonItem();
-			removeAllRibbonItem.SetContent(Resources.Resources.lblRibbonItem_ClearAll, Common.GetImage(Resources.Resources.RemoveAll));
+			removeAllRibbonItem.SetContent(global::SourceCode.Workflow.Wizards.References.SmartObject.Resources.Resources.lblRibbonItem_ClearAll, Common.GetImage(global::SourceCode.Workflow.Wizards.References.SmartObject.Resources.Resources.RemoveAll));
 			removeAllRibbonItem.Click += new RoutedEventHandler(removeAllRibbonItem_Click);
 			UpdateRemoveAllVisibility();
 			actionRibbon.Items.Add(removeAllRibbonItem);
@@ -592,7 +592,7 @@ namespace SourceCode.Workflow.Wizards.References.SmartObject
                     screenPoint.Y = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height - _contextWindow.Height - 30;
                 }
 
-                _contextWindow.Header = string.Format(Resources.Resources.lbBrowserTitle, "'" + selectedInput.Input.DisplayName + "'");
+                _contextWindow.Header = string.Format(global::SourceCode.Workflow.Wizards.References.SmartObject.Resources.Resources.lbBrowserTitle, "'" + selectedInput.Input.DisplayName + "'");
                 _contextWindow.Left = screenPoint.X;
                 _contextWindow.Top = screenPoint.Y;
                 _contextWindow.Visibility = Visibility.Visible;

@@ -91,7 +91,7 @@ namespace SourceCode.Workflow.Wizards.References.SmartObject
 
         private void chkRunAdvancedMode_Unchecked(object sender, System.Windows.RoutedEventArgs e)
         {
-            SetAdvancedMode(WizardModes.Basic);
+            SetAdvancedMode(WizardModes.Normal);
         }
     }
 }

@@ -209,7 +209,7 @@ namespace SourceCode.Workflow.Wizards.References.SmartObject
             }
             catch (Exception ex)
             {
-                Common.ShowMessage(((SourceCode.Workflow.WizardFramework.PropertyWizard)base.Wizard).Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message);
+                Common.ShowMessage(Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message);
             }
         }
 

@@ -22,7 +22,7 @@ using VisualDesignerAPI = SourceCode.Workflow.VisualDesigners.VisualDesignerAPI;
 
 namespace SourceCode.Workflow.Wizards.SharePoint.Common
 {
-    public class SharePointValidation : IDisposable
+    public partial class SharePointValidation : IDisposable
     {
         /// <summary>
         /// One validation problem, tagged with the field it concerns, so a caller can mark the

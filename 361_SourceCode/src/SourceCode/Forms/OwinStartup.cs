@@ -40,7 +40,7 @@ namespace SourceCode.Forms
                 Microsoft.IdentityModel.Logging.IdentityModelEventSource.ShowPII = showpii;
             }
 
-            var provider = new SourceCode.Owin.Security.Authentication.OpenIdConnectProvider(((SourceCode.Hosting.Client.BaseAPI.BaseAPI)AppFramework.ConnectionClass.GetFormsManager()).Connection);
+            var provider = new SourceCode.Owin.Security.Authentication.OpenIdConnectProvider(((SourceCode.Hosting.Client.BaseAPI.BaseAPI)ConnectionClass.GetFormsManager()).Connection);
             // OWIN runs middleware in the order it is registered, so authentication runs before
             // the apps redirect step.
             AuthenticationConfig.ConfigureAuth(app, provider);

@@ -19,5 +19,10 @@ namespace Microsoft.SharePoint.Administration
         /// The kind of database, such as "Content Database".
         /// </summary>
         public string TypeName { get; set; }
+
+        /// <summary>
+        /// Whether the database has been made on its server.
+        /// </summary>
+        public bool Exists { get; set; }
     }
 }

@@ -15,5 +15,10 @@ namespace Microsoft.SharePoint.Administration
         }
 
         public DirectoryInfo Path { get; private set; }
+
+        /// <summary>
+        /// The id of the IIS web site that serves the zone.
+        /// </summary>
+        public int PreferredInstanceId { get; set; }
     }
 }

@@ -54,6 +54,16 @@ namespace Microsoft.SharePoint.Administration
 
         public SPFeatureCollection Features { get; private set; }
 
+        /// <summary>
+        /// The records centers the web application sends files to.
+        /// </summary>
+        /// <summary>
+        /// The records center's submission service of the web application; null when none is set.
+        /// </summary>
+        public Uri OfficialFileUrl { get; set; }
+
+        public System.Collections.Generic.List<SPOfficialFileHost> OfficialFileHosts { get; } = new System.Collections.Generic.List<SPOfficialFileHost>();
+
         public SPPolicyCollection Policies { get; private set; }
 
         public bool IsAdministrationWebApplication

@@ -12,7 +12,13 @@ namespace Microsoft.SharePoint.Administration
             WebApplications = new SPWebApplicationCollection();
             Instances = new SPServiceInstanceCollection();
             ApplicationPools = new SPApplicationPoolCollection();
+            Features = new SPFeatureCollection(this);
         }
+
+        /// <summary>
+        /// The farm-scoped features.
+        /// </summary>
+        public SPFeatureCollection Features { get; private set; }
 
         public SPApplicationPoolCollection ApplicationPools { get; private set; }
 

@@ -12,6 +12,15 @@ namespace Microsoft.SharePoint.Utilities
         /// SHAREPOINT_SETUP_PATH environment variable names, else a SharePoint folder beside this
         /// program.
         /// </summary>
+        /// <summary>
+        /// The URL up to its last part.
+        /// </summary>
+        public static string GetUrlDirectory(string url)
+        {
+            int slash = url.TrimEnd('/').LastIndexOf('/');
+            return slash < 0 ? string.Empty : url.Substring(0, slash);
+        }
+
         public static string GetGenericSetupPath(string subDir)
         {
             string root = Environment.GetEnvironmentVariable("SHAREPOINT_SETUP_PATH");

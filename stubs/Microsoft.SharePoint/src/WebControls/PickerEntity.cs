@@ -17,6 +17,10 @@ namespace Microsoft.SharePoint.WebControls
 
         public bool IsResolved { get; set; }
 
+        public string EntityType { get; set; }
+
+        public Microsoft.SharePoint.Administration.Claims.SPClaim Claim { get; set; }
+
         public Hashtable EntityData { get; } = new Hashtable();
     }
 }

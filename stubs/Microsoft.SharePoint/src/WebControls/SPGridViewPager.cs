@@ -18,14 +18,14 @@ namespace Microsoft.SharePoint.WebControls
 
         public event EventHandler ClickPrevious;
 
-        protected Control GridViewControl
+        protected GridView GridViewControl
         {
-            get { return string.IsNullOrEmpty(GridViewId) || NamingContainer == null ? null : NamingContainer.FindControl(GridViewId); }
+            get { return string.IsNullOrEmpty(GridViewId) || NamingContainer == null ? null : NamingContainer.FindControl(GridViewId) as GridView; }
         }
 
         protected virtual void OnClickNext(EventArgs args)
         {
-            GridView grid = GridViewControl as GridView;
+            GridView grid = GridViewControl;
             if (grid != null)
                 grid.PageIndex++;
             if (ClickNext != null)
@@ -34,7 +34,7 @@ namespace Microsoft.SharePoint.WebControls
 
         protected virtual void OnClickPrevious(EventArgs args)
         {
-            GridView grid = GridViewControl as GridView;
+            GridView grid = GridViewControl;
             if (grid != null && grid.PageIndex > 0)
                 grid.PageIndex--;
             if (ClickPrevious != null)

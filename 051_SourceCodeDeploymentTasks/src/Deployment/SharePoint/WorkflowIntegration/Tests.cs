@@ -26,9 +26,9 @@ namespace SourceCode.DeploymentTasks.Deployment.SharePoint.WorkflowIntegration
         {
             SourceCode.DeploymentTasks.SharePoint.WorkflowIntegration.ConfigureASPX configASPX = new SourceCode.DeploymentTasks.SharePoint.WorkflowIntegration.ConfigureASPX();
             SourceCode.DeploymentTasks.SharePoint.WorkflowIntegration.ConfigureInfoPath configInfoPath = new SourceCode.DeploymentTasks.SharePoint.WorkflowIntegration.ConfigureInfoPath();
-            // Any technology other than ASP takes the InfoPath path, for the start form and for
+            // Any technology other than ASPX takes the InfoPath path, for the start form and for
             // each task form.
-            if (_integration.FormsTechnology == SWFI.FormsTechnologies.ASP)
+            if (_integration.FormsTechnology == SWFI.FormsTechnologies.ASPX)
             {
                 var start = configASPX.BuildASPXStartForms(_integration);
                 if (start == null)
@@ -43,7 +43,7 @@ namespace SourceCode.DeploymentTasks.Deployment.SharePoint.WorkflowIntegration
 
             foreach (SWFI.WorkflowFormEventItem taskForm in _integration.TaskForms)
             {
-                if (_integration.FormsTechnology == SWFI.FormsTechnologies.ASP)
+                if (_integration.FormsTechnology == SWFI.FormsTechnologies.ASPX)
                 {
                     var ptask = configASPX.BuildWorkflowASPXTaskForms(_integration, taskForm);
                     if (ptask == null)

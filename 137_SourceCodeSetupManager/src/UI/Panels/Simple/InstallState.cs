@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using SourceCode.Install.Common.Classes;
-using SourceCode.Install.Components;
 using SourceCode.Install.Package;
 using SourceCode.Install.Package.Components;
 

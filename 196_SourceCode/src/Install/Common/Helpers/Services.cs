@@ -16,6 +16,11 @@ namespace SourceCode.Install.Common.Helpers
             return SourceCode.Install.Windows.Services.StopService(Environment.MachineName, serviceName, MaxWaitSeconds);
         }
 
+        public static bool StopService(string computer, string serviceName, int maxWaitSeconds)
+        {
+            return SourceCode.Install.Windows.Services.StopService(computer, serviceName, maxWaitSeconds);
+        }
+
         public static bool StartService(string computer, string serviceName, TimeSpan timeout)
         {
             return SourceCode.Install.Windows.Services.StartService(computer, serviceName, (int)timeout.TotalSeconds);

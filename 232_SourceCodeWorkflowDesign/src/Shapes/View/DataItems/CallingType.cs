@@ -14,6 +14,8 @@ namespace SourceCode.Workflow.Design.Shapes.View.DataItems
         /// <summary>
         /// Multiple
         /// </summary>
-        Multiple
+        Multiple,
+        CallProcessSet,
+        CallSubProcess
     }
 }

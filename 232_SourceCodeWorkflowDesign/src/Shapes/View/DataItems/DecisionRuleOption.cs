@@ -16,6 +16,8 @@ namespace SourceCode.Workflow.Design.Shapes.View.DataItems
         /// <summary>
         /// User configured rule
         /// </summary>
-        Custom = 2
+        Custom = 2,
+        Expression,
+        Outcome
     }
 }

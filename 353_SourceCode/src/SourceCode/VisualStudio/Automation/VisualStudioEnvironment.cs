@@ -81,7 +81,7 @@ namespace SourceCode.VisualStudio.Automation
 			// Storing this wrapper in Globals lets AttachToRunningVSEnvironment hand back the same
 			// instance for this IDE instead of creating a second one. Turning persistence off
 			// keeps the entry for the session only, so the live object reference is never saved.
-			_dteObject.Globals.set_VariableValue(GlobalVariableName, this);
+			_dteObject.Globals[GlobalVariableName] = this;
 			_dteObject.Globals.set_VariablePersists(GlobalVariableName, false);
 			_projects = new SourceCode.ProjectSystem.ProjectCollection(this);
 		}
@@ -190,7 +190,7 @@ namespace SourceCode.VisualStudio.Automation
 
 			try {
 				// Run the wizard by its file name and add the new item
-				wizardResult res = ivsExt.RunWizardFile(wizardFilePath, 0, ref args);
+				wizardResult res = ivsExt.RunWizardFile(wizardFilePath, IntPtr.Zero, ref args);
 				// If the wizard failed we bail
 				if (res == wizardResult.wizardResultFailure)
 					return false;
@@ -239,7 +239,7 @@ namespace SourceCode.VisualStudio.Automation
 
 			try {
 				// Run the wizard by its file name and add the new project
-				wizardResult res = ivsExt.RunWizardFile(wizardFilePath, 0, ref args);
+				wizardResult res = ivsExt.RunWizardFile(wizardFilePath, IntPtr.Zero, ref args);
 				// If the wizard failed we bail
 				if (res == wizardResult.wizardResultFailure)
 					return false;
@@ -392,7 +392,7 @@ namespace SourceCode.VisualStudio.Automation
 			// Reuses the wrapper stored by the DTE constructor, so repeated attaches within the
 			// IDE share one wrapper and one project collection.
 			if (ObjInstance.Globals.get_VariableExists(GlobalVariableName))
-				return (VisualStudioEnvironment)ObjInstance.Globals.get_VariableValue(GlobalVariableName);
+				return (VisualStudioEnvironment)ObjInstance.Globals[GlobalVariableName];
 			else
 				return new VisualStudioEnvironment(ObjInstance);
 		}

@@ -2,6 +2,9 @@ using System;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Xml;
+using SourceCode.Forms.Controls.Web.Shared;
 
 namespace SourceCode.Forms.AppFramework
 {
@@ -11,6 +14,104 @@ namespace SourceCode.Forms.AppFramework
     public class BasePage : Page
     {
         private static readonly Regex _tridentVersion = new Regex(@"Trident/(\d+)", RegexOptions.Compiled);
+
+        /// <summary>
+        /// Whether pages take the bundles' static files (UseBundledFiles) rather than each file.
+        /// </summary>
+        public static bool UseBundledFiles
+        {
+            get { return BundlingUtility.UseBundledFiles; }
+        }
+
+        public static bool UseMinifiedFiles
+        {
+            get { return BundlingUtility.UseMinifiedFiles; }
+        }
+
+        /// <summary>
+        /// Registers the script bundle ~/Bundles/Js/{name}: its static file when bundled files are used and it has
+        /// one, else each of its files.
+        /// </summary>
+        public static void RegisterJSBundle(Page page, string name)
+        {
+            string path = name.StartsWith("~") ? name : "~/Bundles/Js/" + name;
+            string bundled;
+            if (UseBundledFiles && ControlUtils.Instance.ControlJsBundles.TryGetValue(path, out bundled))
+            {
+                RegisterJavaScript(page, bundled);
+                return;
+            }
+
+            string rendered = System.Web.Optimization.Scripts.RenderFormat("{0}", path).ToString();
+            foreach (string url in rendered.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                RegisterJavaScript(page, HttpUtility.HtmlDecode(url.Trim()));
+            }
+        }
+
+        /// <summary>
+        /// Links the style bundle at the path: its static file when bundled files are used and it has one, else
+        /// the bundle's URL.
+        /// </summary>
+        public static void RegisterCssBundle(Page page, string path)
+        {
+            string url;
+            if (!(UseBundledFiles && ControlUtils.Instance.ControlCssBundles.TryGetValue(path, out url)))
+            {
+                url = BundlingUtility.StylesUrl(path);
+            }
+
+            var link = new HtmlLink { Href = page.ResolveUrl(url) };
+            link.Attributes["rel"] = "stylesheet";
+            link.Attributes["type"] = "text/css";
+            page.Header?.Controls.Add(link);
+        }
+
+        public static void RegisterJavaScript(Page page, string url)
+        {
+            string resolved = url.StartsWith("/") || url.Contains("://") ? url : page.ResolveUrl(url);
+            page.ClientScript.RegisterClientScriptInclude(typeof(BasePage), resolved, resolved);
+        }
+
+        public void RegisterJavaScript(string url)
+        {
+            RegisterJavaScript(this, url);
+        }
+
+        /// <summary>
+        /// Registers a script block once per page; as a startup script (after the form) when asked.
+        /// </summary>
+        public static void RegisterJavaScriptBlock(Page page, string script, bool startup = false)
+        {
+            string key = script.GetHashCode().ToString();
+            if (startup)
+            {
+                page.ClientScript.RegisterStartupScript(typeof(BasePage), key, script, true);
+            }
+            else
+            {
+                page.ClientScript.RegisterClientScriptBlock(typeof(BasePage), key, script, true);
+            }
+        }
+
+        public void RegisterJavaScriptBlock(string script)
+        {
+            RegisterJavaScriptBlock(this, script);
+        }
+
+        /// <summary>
+        /// Registers the anti-XSRF settings as the script variables that the page's requests read (__antiXsrfEnabled,
+        /// __xsrfTokenName, __xsrfCookieName): the module's AntiXSRF.* settings with its defaults, the names HTML-encoded
+        /// as the module compares them.
+        /// </summary>
+        public static void RegisterAntiXsrfJsVariables(Page page)
+        {
+            bool enabled = XmlConvert.ToBoolean(ConfigurationHelper.GetConfigurationString("AntiXSRF.Enabled", "true").ToLowerInvariant());
+            string tokenName = HttpUtility.HtmlEncode(ConfigurationHelper.GetConfigurationString("AntiXSRF.TokenName", "XSRFToken"));
+            string cookieName = HttpUtility.HtmlEncode(ConfigurationHelper.GetConfigurationString("AntiXSRF.CookieName", "XSRFCookie"));
+            RegisterJavaScriptBlock(page, string.Format("var __antiXsrfEnabled = {0}; var __xsrfTokenName = '{1}'; var __xsrfCookieName = '{2}';",
+                enabled.ToString().ToLowerInvariant(), EscapeStringForJsVariable(tokenName), EscapeStringForJsVariable(cookieName)));
+        }
 
         /// <summary>
         /// Escapes a value for a javascript string literal, apostrophes and quotes included.

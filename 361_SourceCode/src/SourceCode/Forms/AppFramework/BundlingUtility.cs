@@ -14,6 +14,7 @@ using System.Web.Hosting;
 using System.Web.Optimization;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
+using BaseControl = SourceCode.Forms.Controls.Web.SDK.BaseControl;
 using System.Xml;
 using Microsoft.Ajax.Utilities;
 using SourceCode.Forms.AppFramework.IO;

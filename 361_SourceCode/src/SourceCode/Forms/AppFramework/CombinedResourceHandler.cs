@@ -10,6 +10,7 @@ using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Web.UI;
+using Minifier = Microsoft.Ajax.Utilities.Minifier;
 
 namespace SourceCode.Forms.AppFramework
 {

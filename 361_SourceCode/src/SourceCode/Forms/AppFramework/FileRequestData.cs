@@ -89,7 +89,7 @@ namespace SourceCode.Forms.AppFramework
         internal FileRequestData(SmartObject smartObject, Dictionary<SmartProperty, string> smartPropertyCollection)
             : this(smartObject)
         {
-            if (SmartObjectMethodType == MethodType.List)
+            if (SmartObjectMethodType == MethodType.list)
             {
                 foreach (KeyValuePair<SmartProperty, string> kvp in smartPropertyCollection)
                 {

@@ -617,7 +617,7 @@ namespace SourceCode.Forms.AppFramework
 
 					ApplySmartMethodInputs(brokerSmo, thisMethod);
 
-					if (thisMethod.Type == MethodType.List)
+					if (thisMethod.Type == MethodType.list)
 					{
 						broker = ExecuteListMethod(brokerSmo, brokerMetaData, sobj, brokerMethod, thisMethod);
 					}

@@ -65,7 +65,7 @@ namespace SourceCode.Forms.AppStudio
       // types skip straight to rendering with the analyzer flags left false.
       if (Request.QueryString["datatype"] == "view" || Request.QueryString["datatype"] == "form")
       {
-        FormsManager formsManager = AppFramework.ConnectionClass.GetFormsManager();
+        FormsManager formsManager = ConnectionClass.GetFormsManager();
         System.Guid guid;
         // An id that does not parse leaves guid as Guid.Empty, and the lookups below run with that
         // value rather than failing here.
@@ -147,7 +147,7 @@ namespace SourceCode.Forms.AppStudio
         }
 
         // The manager is cleaned up only on the success path; an exception above skips this call.
-        AppFramework.ConnectionClass.Cleanup(formsManager);
+        ConnectionClass.Cleanup(formsManager);
       }
     }
 
@@ -261,7 +261,7 @@ namespace SourceCode.Forms.AppStudio
         switch (datatype)
         {
           case "smartobject":
-            SourceCode.SmartObjects.Management.SmartObjectManagementServer soManager = AppFramework.ConnectionClass.GetSmartObjectManager();
+            SourceCode.SmartObjects.Management.SmartObjectManagementServer soManager = ConnectionClass.GetSmartObjectManager();
             // A missing SmartObject leaves the result empty instead of throwing, unlike views and
             // forms.
             info = soManager.GetSmartObjectInfo(guid);
@@ -270,11 +270,11 @@ namespace SourceCode.Forms.AppStudio
               result = info.Metadata.DisplayName;
             }
 
-            AppFramework.ConnectionClass.Cleanup(soManager);
+            ConnectionClass.Cleanup(soManager);
             break;
 
           case "view":
-            FormsManager formsManager = AppFramework.ConnectionClass.GetFormsManager();
+            FormsManager formsManager = ConnectionClass.GetFormsManager();
             datatype = Request.QueryString["datatype"];
 
             ViewInfo viewInfo = formsManager.GetView(guid);
@@ -286,11 +286,11 @@ namespace SourceCode.Forms.AppStudio
             }
 
             result = viewInfo.DisplayName;
-            AppFramework.ConnectionClass.Cleanup(formsManager);
+            ConnectionClass.Cleanup(formsManager);
             break;
 
           case "form":
-            formsManager = AppFramework.ConnectionClass.GetFormsManager();
+            formsManager = ConnectionClass.GetFormsManager();
             datatype = Request.QueryString["datatype"];
 
             FormInfo formInfo = formsManager.GetForm(guid);
@@ -300,7 +300,7 @@ namespace SourceCode.Forms.AppStudio
             }
 
             result = formInfo.DisplayName;
-            AppFramework.ConnectionClass.Cleanup(formsManager);
+            ConnectionClass.Cleanup(formsManager);
             break;
         }
       }
@@ -325,18 +325,18 @@ namespace SourceCode.Forms.AppStudio
       switch (datatype)
       {
         case "smartobject":
-          SourceCode.SmartObjects.Management.SmartObjectManagementServer soManager = AppFramework.ConnectionClass.GetSmartObjectManager();
+          SourceCode.SmartObjects.Management.SmartObjectManagementServer soManager = ConnectionClass.GetSmartObjectManager();
           info = soManager.GetSmartObjectInfo(guid);
           if (info != null)
           {
             result = info.Metadata.Description;
           }
 
-          AppFramework.ConnectionClass.Cleanup(soManager);
+          ConnectionClass.Cleanup(soManager);
           break;
 
         case "view":
-          FormsManager formsManager = AppFramework.ConnectionClass.GetFormsManager();
+          FormsManager formsManager = ConnectionClass.GetFormsManager();
           datatype = Request.QueryString["datatype"];
 
           ViewInfo viewInfo = formsManager.GetView(guid);
@@ -346,11 +346,11 @@ namespace SourceCode.Forms.AppStudio
           }
 
           result = viewInfo.Description;
-          AppFramework.ConnectionClass.Cleanup(formsManager);
+          ConnectionClass.Cleanup(formsManager);
           break;
 
         case "form":
-          formsManager = AppFramework.ConnectionClass.GetFormsManager();
+          formsManager = ConnectionClass.GetFormsManager();
           datatype = Request.QueryString["datatype"];
 
           FormInfo formInfo = formsManager.GetForm(guid);
@@ -360,7 +360,7 @@ namespace SourceCode.Forms.AppStudio
           }
 
           result = formInfo.Description;
-          AppFramework.ConnectionClass.Cleanup(formsManager);
+          ConnectionClass.Cleanup(formsManager);
           break;
       }
 
@@ -379,7 +379,7 @@ namespace SourceCode.Forms.AppStudio
       Guid guid;
       Guid.TryParse(Request.QueryString["id"], out guid);
 
-      CategoryHelper categoryHelper = AppFramework.ConnectionClass.GetCategoryHelper();
+      CategoryHelper categoryHelper = ConnectionClass.GetCategoryHelper();
       string datatype = Request.QueryString["datatype"];
       switch (datatype)
       {
@@ -419,7 +419,7 @@ namespace SourceCode.Forms.AppStudio
       int catId = this.GetObjectCategoryID();
       // The category path is looked up from the id of GetObjectCategoryID, so every case that
       // returns 0 resolves category 0.
-      return AppFramework.ConnectionClass.GetCategoryHelper().GetCategory(catId).FullPath;
+      return ConnectionClass.GetCategoryHelper().GetCategory(catId).FullPath;
     }
 
     /// <summary>
@@ -444,7 +444,7 @@ namespace SourceCode.Forms.AppStudio
     public bool DisplayCloneObjectsFormField()
     {
       bool result = false;
-      FormsManager formsManager = AppFramework.ConnectionClass.GetFormsManager();
+      FormsManager formsManager = ConnectionClass.GetFormsManager();
       System.Guid guid;
       System.Guid.TryParse(Request.QueryString["id"], out guid);
       // The views are loaded for every datatype, even though only forms use the result.

@@ -325,7 +325,7 @@ namespace SourceCode.Forms.Caching
         {
             // The checksum is compared with the last seen value in GetSmartObject to decide
             // whether the cache must be emptied.
-            return AppFramework.ConnectionClass.GetSmartObjectManager().GetCheckSum();
+            return ConnectionClass.GetSmartObjectManager().GetCheckSum();
         }
         #endregion Empty SmartObject
 
@@ -460,7 +460,7 @@ namespace SourceCode.Forms.Caching
         {
             // This asks the authorization client whether the user holds the given right on the
             // fixed design-site class id.
-            return AppFramework.ConnectionClass.GetAuthorizationClient().IsAuthorizedForObject(userFQN, IdentityType.User, _designSiteClassId, 33554432L);
+            return ConnectionClass.GetAuthorizationClient().IsAuthorizedForObject(userFQN, IdentityType.User, _designSiteClassId, 33554432L);
         }
         #endregion DesignerRights
 
@@ -597,7 +597,7 @@ namespace SourceCode.Forms.Caching
         {
             string value = null;
 
-            using (EnvironmentSettings.Client.EnvironmentSettingsManager esm = Forms.AppFramework.ConnectionClass.GetEnvironmentSettingsManagerInstance())
+            using (EnvironmentSettings.Client.EnvironmentSettingsManager esm = ConnectionClass.GetEnvironmentSettingsManagerInstance())
             {
                 EnvironmentSettings.Client.EnvironmentInstance ei = esm.CurrentEnvironment;
                 EnvironmentSettings.Client.EnvironmentField fields = null;
@@ -650,7 +650,7 @@ namespace SourceCode.Forms.Caching
         {
             List<string> urls = new List<string>();
 
-            using (EnvironmentSettings.Client.EnvironmentSettingsManager esm = Forms.AppFramework.ConnectionClass.GetEnvironmentSettingsManagerInstance())
+            using (EnvironmentSettings.Client.EnvironmentSettingsManager esm = ConnectionClass.GetEnvironmentSettingsManagerInstance())
             {
                 EnvironmentSettings.Client.EnvironmentInstance ei = esm.CurrentEnvironment;
                 if (ei != null)

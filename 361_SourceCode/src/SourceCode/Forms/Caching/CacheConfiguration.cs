@@ -199,7 +199,7 @@ namespace SourceCode.Forms.Caching {
             // is null and GetType throws before the enum check.
             var enumType = defaultEnum.GetType();
             if (!enumType.IsEnum)
-                throw new ArgumentException(ExceptionHandler.ArgumentTypeShouldBeAnEnum, "defaultValue");
+                throw new ArgumentException(global::Resources.ExceptionHandler.ArgumentTypeShouldBeAnEnum, "defaultValue");
 
             var value = defaultValue;
 

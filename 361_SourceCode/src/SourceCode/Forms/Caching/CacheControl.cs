@@ -162,7 +162,7 @@ namespace SourceCode.Forms.Caching
                 if (totalSeconds >= MINIMUM_TRANSLATION_CACHE_WAIT_SECONDS)
                 {
                     _lastTranslationCacheClear = DateTime.Now;
-                    SourceCode.Forms.AppFramework.ConnectionClass.GetFormsManager().ClearTranslationCaches(notifyPeers);
+                    ConnectionClass.GetFormsManager().ClearTranslationCaches(notifyPeers);
                 }
                 else
                 {
@@ -176,7 +176,7 @@ namespace SourceCode.Forms.Caching
         /// </summary>
         private static void ClearFeatureCache()
         {
-            Features.ClearCache(SourceCode.Forms.AppFramework.ConnectionClass.GetFormsClient());
+            Features.ClearCache(ConnectionClass.GetFormsClient());
             ManagementFeatures.EnsureFeatures(Features.EnabledFeatures);
         }
 
@@ -214,17 +214,17 @@ namespace SourceCode.Forms.Caching
                 {
                     if (Interlocked.CompareExchange(ref _isPeerRegistering, 1, 0) == 0)
                     {
-                        bool resetConnectAsAppPool = (!SourceCode.Forms.AppFramework.ConnectionClass.ConnectAsAppPool) && (context.User == null || context.User.Identity == null || !context.User.Identity.IsAuthenticated);
+                        bool resetConnectAsAppPool = (!ConnectionClass.ConnectAsAppPool) && (context.User == null || context.User.Identity == null || !context.User.Identity.IsAuthenticated);
                         try
                         {
                             if (resetConnectAsAppPool)
                             {
-                                SourceCode.Forms.AppFramework.ConnectionClass.ConnectAsAppPool = true;
+                                ConnectionClass.ConnectAsAppPool = true;
                             }
 
                             var uri = new Uri(context.Request.Url, context.Request.ApplicationPath);
                             var peer = uri.ToString();
-                            SourceCode.Forms.AppFramework.ConnectionClass.GetFormsManager().SetPeer(peer);
+                            ConnectionClass.GetFormsManager().SetPeer(peer);
                             _isPeerRegistered = true;
                         }
                         catch (Exception ex)
@@ -236,7 +236,7 @@ namespace SourceCode.Forms.Caching
                             Interlocked.Exchange(ref _isPeerRegistering, 0);
                             if (resetConnectAsAppPool)
                             {
-                                SourceCode.Forms.AppFramework.ConnectionClass.ConnectAsAppPool = false;
+                                ConnectionClass.ConnectAsAppPool = false;
                             }
                         }
                     }
@@ -266,7 +266,7 @@ namespace SourceCode.Forms.Caching
                             }
                             else
                             {
-                                _peers = SourceCode.Forms.AppFramework.ConnectionClass.GetFormsManager().GetPeers();
+                                _peers = ConnectionClass.GetFormsManager().GetPeers();
                             }
 
                             if (_peers.Count > 0)

@@ -158,7 +158,7 @@ namespace SourceCode.Forms.Categories
         {
             StringBuilder sb = new StringBuilder();
 
-            SourceCode.Categories.Client.CategoryServer categoryClient = SourceCode.Forms.AppFramework.ConnectionClass.GetCategoryClient();
+            SourceCode.Categories.Client.CategoryServer categoryClient = ConnectionClass.GetCategoryClient();
             SourceCode.Categories.Client.Category root = categoryClient.GetCategoryManager(systemId, false).RootCategory;
 
             using (XmlWriter writer = SourceCode.Forms.Utilities.XmlHelper.CreateXmlWriter(sb))
@@ -173,7 +173,7 @@ namespace SourceCode.Forms.Categories
                 writer.WriteAttributeString("icon", "category");
                 writer.WriteEndElement();
             }
-            SourceCode.Forms.AppFramework.ConnectionClass.Cleanup(categoryClient);
+            ConnectionClass.Cleanup(categoryClient);
             return sb.ToString();
         }
 
@@ -185,12 +185,12 @@ namespace SourceCode.Forms.Categories
         {
             StringBuilder sb = new StringBuilder();
 
-            SourceCode.Categories.Client.CategoryServer categoryClient = SourceCode.Forms.AppFramework.ConnectionClass.GetCategoryClient();
-            int privateSystemId = categoryClient.GetCategorySystemId(SourceCode.Forms.AppFramework.ConnectionClass.GetCurrentUser());
+            SourceCode.Categories.Client.CategoryServer categoryClient = ConnectionClass.GetCategoryClient();
+            int privateSystemId = categoryClient.GetCategorySystemId(ConnectionClass.GetCurrentUser());
 
             if (privateSystemId < 1)
             {
-                privateSystemId = categoryClient.CreateCategorySystem(SourceCode.Forms.AppFramework.ConnectionClass.GetCurrentUser(), "root", Resources.Categories.PrivateTreeRootText, "");
+                privateSystemId = categoryClient.CreateCategorySystem(ConnectionClass.GetCurrentUser(), "root", Resources.Categories.PrivateTreeRootText, "");
             }
             
             SourceCode.Categories.Client.Category root = categoryClient.GetCategoryManager(privateSystemId, false).RootCategory;
@@ -207,7 +207,7 @@ namespace SourceCode.Forms.Categories
                 writer.WriteAttributeString("icon", "user");
                 writer.WriteEndElement();
             }
-            SourceCode.Forms.AppFramework.ConnectionClass.Cleanup(categoryClient);
+            ConnectionClass.Cleanup(categoryClient);
             return sb.ToString();
         }
 
@@ -217,17 +217,17 @@ namespace SourceCode.Forms.Categories
         /// </summary>
         private int GetPrivateSystemId()
         {
-            SourceCode.Categories.Client.CategoryServer categoryClient = SourceCode.Forms.AppFramework.ConnectionClass.GetCategoryClient();
-            int privateSystemId = categoryClient.GetCategorySystemId(SourceCode.Forms.AppFramework.ConnectionClass.GetCurrentUser());
+            SourceCode.Categories.Client.CategoryServer categoryClient = ConnectionClass.GetCategoryClient();
+            int privateSystemId = categoryClient.GetCategorySystemId(ConnectionClass.GetCurrentUser());
 
-            SourceCode.Forms.AppFramework.ConnectionClass.Cleanup(categoryClient);
+            ConnectionClass.Cleanup(categoryClient);
             return privateSystemId;
         }
 
         private string GetCategoryData(int systemId, int catId, string dataType)
         {
             StringBuilder sb = new StringBuilder();
-            SourceCode.Categories.Client.CategoryServer cs = SourceCode.Forms.AppFramework.ConnectionClass.GetCategoryClient();
+            SourceCode.Categories.Client.CategoryServer cs = ConnectionClass.GetCategoryClient();
             // A catId that does not resolve leaves cat null, and the loop throws into the
             // handler's error response.
             SourceCode.Categories.Client.Category cat = cs.GetCategoryManager(systemId, true).Categories.GetCategoryById(catId);
@@ -275,7 +275,7 @@ namespace SourceCode.Forms.Categories
                 writer.WriteEndElement();
             }
             
-            SourceCode.Forms.AppFramework.ConnectionClass.Cleanup(cs);
+            ConnectionClass.Cleanup(cs);
             return sb.ToString();
         }
 
@@ -285,7 +285,7 @@ namespace SourceCode.Forms.Categories
         /// </summary>
         private List<int> GetPersistedCategories(int systemId, int catId)
         {
-            SourceCode.Categories.Client.CategoryServer categoryClient = SourceCode.Forms.AppFramework.ConnectionClass.GetCategoryClient();
+            SourceCode.Categories.Client.CategoryServer categoryClient = ConnectionClass.GetCategoryClient();
 
             SourceCode.Categories.Client.CategoryManager cm = categoryClient.GetCategoryManager(systemId, false);
             SourceCode.Categories.Client.Category cat = null;
@@ -303,7 +303,7 @@ namespace SourceCode.Forms.Categories
                 categories.Reverse();
             }
             
-            SourceCode.Forms.AppFramework.ConnectionClass.Cleanup(categoryClient);
+            ConnectionClass.Cleanup(categoryClient);
             return categories;
         }
 
@@ -313,7 +313,7 @@ namespace SourceCode.Forms.Categories
         /// </summary>
         private XmlDocument GetPersistedTreeXml(int systemId, int catId, string dataType)
         {
-            SourceCode.Categories.Client.CategoryServer categoryClient = SourceCode.Forms.AppFramework.ConnectionClass.GetCategoryClient();
+            SourceCode.Categories.Client.CategoryServer categoryClient = ConnectionClass.GetCategoryClient();
 
             SourceCode.Categories.Client.CategoryManager cm = categoryClient.GetCategoryManager(systemId, true);
             SourceCode.Categories.Client.Category cat = null;  
@@ -365,7 +365,7 @@ namespace SourceCode.Forms.Categories
                 }
             }
 
-            SourceCode.Forms.AppFramework.ConnectionClass.Cleanup(categoryClient);
+            ConnectionClass.Cleanup(categoryClient);
             return doc;
         }
 

@@ -101,7 +101,7 @@ namespace SourceCode.Forms.Categories
                 {
                     // Category lookups are fixed to category system 1, whatever systemid was sent.
                     // A catid that does not resolve leaves cat null and the next lines throw.
-                    SourceCode.Categories.Client.Category cat = SourceCode.Forms.AppFramework.ConnectionClass.GetCategoryClient().GetCategoryManager(1, false, true).Categories.GetCategoryById(catid);
+                    SourceCode.Categories.Client.Category cat = ConnectionClass.GetCategoryClient().GetCategoryManager(1, false, true).Categories.GetCategoryById(catid);
 
                     CategoryID.Value = catid.ToString();
 
@@ -109,7 +109,7 @@ namespace SourceCode.Forms.Categories
                 }
                 else if (guid != Guid.Empty)  // the user is on the rename dialog and has selected a form, view or smartobject
                 {
-                    SourceCode.Forms.Utilities.CategoryHelper cHelper = SourceCode.Forms.AppFramework.ConnectionClass.GetCategoryHelper();
+                    SourceCode.Forms.Utilities.CategoryHelper cHelper = ConnectionClass.GetCategoryHelper();
                     switch (datatype)
                     {
                         case "view":
@@ -120,7 +120,7 @@ namespace SourceCode.Forms.Categories
                             CategoryName.Value = view.DisplayName;
                             break;
                         case "form":
-                            SourceCode.Forms.Management.FormInfo form = SourceCode.Forms.AppFramework.ConnectionClass.GetFormsManager().GetForm(guid);
+                            SourceCode.Forms.Management.FormInfo form = ConnectionClass.GetFormsManager().GetForm(guid);
                             if (form == null) { throw new Exception(String.Format(Resources.ExceptionHandler.FormNotFound, guid)); }
                             ItemCategoryId.Value = cHelper.GetFormCategoryId(form.Guid).ToString();
                             CategoryID.Value = guid.ToString();
@@ -130,7 +130,7 @@ namespace SourceCode.Forms.Categories
                         // the fields empty.
                         case "smartobject":
                             SourceCode.SmartObjects.Management.SmartObjectInfo obj =
-                                SourceCode.Forms.AppFramework.ConnectionClass.GetSmartObjectManager().GetSmartObjectInfo(guid);
+                                ConnectionClass.GetSmartObjectManager().GetSmartObjectInfo(guid);
                             if (obj != null)
                             {
                                 CategoryID.Value = guid.ToString();
@@ -144,14 +144,14 @@ namespace SourceCode.Forms.Categories
                 {
                     // Workflows are keyed by an integer id, so this branch is reached only when no
                     // GUID was supplied.
-                    SourceCode.WebDesigner.Management.WebDesignerManagementServer designerClient = SourceCode.Forms.AppFramework.ConnectionClass.GetWebDesignerClient();
+                    SourceCode.WebDesigner.Management.WebDesignerManagementServer designerClient = ConnectionClass.GetWebDesignerClient();
 
                     // Indexing [0] assumes GetProcesses returns at least one entry for the id.
                     SourceCode.WebDesigner.Management.ProcessInfo process = designerClient.GetProcesses(new int[] { id })[0];
                     CategoryID.Value = id.ToString();
                     CategoryName.Value = process.Name;
 
-                    SourceCode.Forms.AppFramework.ConnectionClass.Cleanup(designerClient);
+                    ConnectionClass.Cleanup(designerClient);
                 }
             }
             else if (action == "moveto")   // the user is on the movet0 dialog
@@ -253,7 +253,7 @@ namespace SourceCode.Forms.Categories
         {
             int id = 0;
 
-            SourceCode.Forms.Utilities.CategoryHelper cHelper = SourceCode.Forms.AppFramework.ConnectionClass.GetCategoryHelper();
+            SourceCode.Forms.Utilities.CategoryHelper cHelper = ConnectionClass.GetCategoryHelper();
             switch (datatype)
             {
                 case "smartobject":
@@ -276,7 +276,7 @@ namespace SourceCode.Forms.Categories
         {
             int result = 0;
 
-            SourceCode.Forms.Utilities.CategoryHelper cHelper = SourceCode.Forms.AppFramework.ConnectionClass.GetCategoryHelper();
+            SourceCode.Forms.Utilities.CategoryHelper cHelper = ConnectionClass.GetCategoryHelper();
             switch (datatype)
             {
                 case "workflow":

@@ -248,7 +248,7 @@ namespace SourceCode.Forms.Forms
                 category = categoryHelper.GetCategoryOrDefault(categoryId);
 
                 // verify if the user has rights in the selected category to open forms within it
-                var enableSecurity = SourceCode.Forms.AppFramework.ConnectionClass.GetCategoryClient().DoesCategoryDataExist(
+                var enableSecurity = ConnectionClass.GetCategoryClient().DoesCategoryDataExist(
                     categoryType: (int)CategoryType.Allow,
                     categoryItemType: (int)dataType.userCategory,
                     guid: formId.ToString(),

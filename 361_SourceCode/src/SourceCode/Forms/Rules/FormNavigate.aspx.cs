@@ -114,7 +114,7 @@ namespace SourceCode.Forms.Rules
 
             // URL
             string urlBase = string.Empty;
-            using (var mgr = SourceCode.Forms.AppFramework.ConnectionClass.GetEnvironmentSettingsManagerInstance())
+            using (var mgr = ConnectionClass.GetEnvironmentSettingsManagerInstance())
             {
                 EnvironmentInstance envSetting = mgr.CurrentEnvironment;
                 EnvironmentField envField = null;

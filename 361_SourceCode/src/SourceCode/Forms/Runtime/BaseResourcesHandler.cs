@@ -274,7 +274,7 @@ var _runtimeTimeZones = '{2}';
 
         protected string BuildControllers(Guid id, string type, DateTime modified, string user)
         {
-            var fc = AppFramework.ConnectionClass.GetFormsClient();
+            var fc = ConnectionClass.GetFormsClient();
             Client.IClientObject obj = null;
             // Type is case-insensitive; only VIEW and FORM load an object.
             switch (type.ToUpperInvariant())
@@ -297,7 +297,7 @@ var _runtimeTimeZones = '{2}';
 
         protected string BuildEvents(Guid id, string state, string type, DateTime modified, string user)
         {
-            var fc = AppFramework.ConnectionClass.GetFormsClient();
+            var fc = ConnectionClass.GetFormsClient();
             Client.IClientObject obj = null;
             switch (type.ToUpperInvariant())
             {
@@ -338,7 +338,7 @@ var _runtimeTimeZones = '{2}';
             {
                 // Builds only when connecting as the app pool or signed in. Otherwise the same
                 // query is redirected to the per-user handler, whose cache key includes the user.
-                if (AppFramework.ConnectionClass.ConnectAsAppPool || context.User.Identity.IsAuthenticated)
+                if (ConnectionClass.ConnectAsAppPool || context.User.Identity.IsAuthenticated)
                 {
                     cultureDetails = BuildCultureDetails(cultures);
                 }
@@ -377,7 +377,7 @@ var _runtimeTimeZones = '{2}';
 
             if (string.IsNullOrEmpty(controllers))
             {
-                if (AppFramework.ConnectionClass.ConnectAsAppPool || context.User.Identity.IsAuthenticated)
+                if (ConnectionClass.ConnectAsAppPool || context.User.Identity.IsAuthenticated)
                 {
                     controllers = BuildControllers(id, type, modified, user);
                 }
@@ -403,7 +403,7 @@ var _runtimeTimeZones = '{2}';
 
             if (string.IsNullOrEmpty(events))
             {
-                if (AppFramework.ConnectionClass.ConnectAsAppPool || context.User.Identity.IsAuthenticated)
+                if (ConnectionClass.ConnectAsAppPool || context.User.Identity.IsAuthenticated)
                 {
                     events = BuildEvents(id, state, type, modified, user);
                 }

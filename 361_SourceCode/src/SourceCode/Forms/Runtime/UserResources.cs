@@ -39,7 +39,7 @@ namespace SourceCode.Forms.Runtime
         {
             // Appends the current user, or "anon", so each user's output caches separately, e.g.
             // "rtres_method=getevents_anon".
-            return base.GetCacheKey(context) + '_' + (AppFramework.ConnectionClass.GetCurrentUser() ?? "anon").ToLowerInvariant();
+            return base.GetCacheKey(context) + '_' + (ConnectionClass.GetCurrentUser() ?? "anon").ToLowerInvariant();
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace SourceCode.Forms.Runtime
         /// </summary>
         protected string BuildPersistedFilters(Guid id, string type, DateTime modified, string user)
         {
-            var fc = AppFramework.ConnectionClass.GetFormsClient();
+            var fc = ConnectionClass.GetFormsClient();
             XmlDocument xDoc = new XmlDocument();
             xDoc.PreserveWhitespace = true;
             xDoc.AppendChild(xDoc.CreateElement("Views"));
@@ -94,7 +94,7 @@ var __persistedFiltersDefinition = '{1}';
         /// </summary>
         protected string BuildPersistedParameters(Guid id, string type, DateTime modified, string user)       
         {
-            var fc = AppFramework.ConnectionClass.GetFormsClient();
+            var fc = ConnectionClass.GetFormsClient();
             XmlDocument xDoc = new XmlDocument();
             xDoc.PreserveWhitespace = true;
             xDoc.AppendChild(xDoc.CreateElement("collection"));
@@ -140,7 +140,7 @@ var __persistedParametersDefinition = '{1}';
             DateTime modified = new DateTime(long.Parse(context.Request["Modified"]), DateTimeKind.Utc);
             // The user comes from the current connection, not the request, unlike the shared
             // methods, which read "User".
-            string user = AppFramework.ConnectionClass.GetCurrentUser();
+            string user = ConnectionClass.GetCurrentUser();
 
             // Correlates the start, not-cached and done log lines of one request.
             string logId = $"{id}_{type}_{modified}_{user}";
@@ -174,7 +174,7 @@ var __persistedParametersDefinition = '{1}';
             Guid id = new Guid(context.Request["ID"]);
             string type = context.Request["Type"];
             DateTime modified = new DateTime(long.Parse(context.Request["Modified"]), DateTimeKind.Utc);
-            string user = AppFramework.ConnectionClass.GetCurrentUser();
+            string user = ConnectionClass.GetCurrentUser();
 
             string logId = $"{id}_{type}_{modified}_{user}";
 

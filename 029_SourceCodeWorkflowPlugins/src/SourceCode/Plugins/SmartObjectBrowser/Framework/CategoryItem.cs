@@ -67,7 +67,7 @@ namespace SourceCode.Plugins.SmartObjectBrowser.Framework
 
             try
             {
-                connection = Common.GetConnection(SOEnvironmentField.ConnectionString);
+                connection = SourceCode.Workflow.Common.HostedServers.Common.GetConnection(SOEnvironmentField.ConnectionString);
 
                 // The category store is opened under the name "SmartObject Categories"; other
                 // names give other category sets.

@@ -47,7 +47,7 @@ namespace SourceCode.Plugins.SmartObjectBrowser.Framework
                 if (this.ObjectBrowserPlugin.Context is IProjectFileContent &&
                     (this.ObjectBrowserPlugin.Context as IProjectFileContent).Project != null)
                 {
-                    _project = (this.ObjectBrowserPlugin.Context as IProjectFileContent).Project;
+                    _project = (this.ObjectBrowserPlugin.Context as IProjectFileContent).Project as IProject;
                 }
                 else
                 {
@@ -133,6 +133,17 @@ namespace SourceCode.Plugins.SmartObjectBrowser.Framework
             get
             {
                 return ClipBoardFormats.CF_PersistableObjectFormat;
+            }
+        }
+
+        /// <summary>
+        /// A file added to the project reloads the children, so a new SmartObject shows up.
+        /// </summary>
+        private void LocalItem_AnyItemAdded(object sender, ItemChangeEventArgs e)
+        {
+            if (e.Item is IProjectFile)
+            {
+                OnLocalItemRefresh();
             }
         }
 

@@ -217,7 +217,7 @@ namespace SourceCode.Plugins.SmartObjectBrowser.Framework
                 IProject project = null;
                 if (ObjectBrowserPlugin.Context is IProjectFileContent && (ObjectBrowserPlugin.Context as IProjectFileContent).Project != null)
                 {
-                    project = (ObjectBrowserPlugin.Context as IProjectFileContent).Project;
+                    project = (ObjectBrowserPlugin.Context as IProjectFileContent).Project as IProject;
                 }
                 else
                 {

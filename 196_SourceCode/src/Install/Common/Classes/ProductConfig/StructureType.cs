@@ -12,6 +12,8 @@ namespace SourceCode.Install.Common.Classes.ProductConfig
         LegacyV2,
         Azure,
         Empty,
-        CustomDatabase
+        CustomDatabase,
+        K2,
+        Lite
     }
 }

@@ -13,6 +13,9 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
         /// <summary>
         /// Multiple calls. This will be for repeat instances of the workflow
         /// </summary>
-        Multiple = 2
+        Multiple = 2,
+        CallProcessSet,
+        CallSubProcess,
+        SubProcess
     }
 }

@@ -15,6 +15,9 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
         /// </summary>
         All = 1,
 
-        First = 2
+        First = 2,
+        LastItemOnly,
+        MoveToNextItem,
+        WaitForTurnNumber
     }
 }

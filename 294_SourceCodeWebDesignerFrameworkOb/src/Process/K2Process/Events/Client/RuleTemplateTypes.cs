@@ -33,6 +33,11 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Proces
         /// <summary>
         /// Submit is not allowed until consensus is reached.
         /// </summary>
-        disallowsubmitconsensus = 6
+        disallowsubmitconsensus = 6,
+        ActionStatementEvaluateOutcome_Any,
+        ActionStatementEvaluateOutcome_Equal,
+        ConsensusDecision,
+        ConsensusIsSatisfied,
+        ParallelShare
     }
 }

@@ -171,7 +171,7 @@ namespace SourceCode.Forms.AppFramework.IO
             catch (Exception ex)
             {
                 exceptionList.Add(ex);
-                Forms.Utilities.Logging.Instance.LogException(ex);
+                SourceCode.Forms.Utilities.Logging.Instance.LogException(ex);
             }
             // Only reached after a failure outside the per-directory loop. More than one exception
             // is wrapped, and a single one is rethrown directly.

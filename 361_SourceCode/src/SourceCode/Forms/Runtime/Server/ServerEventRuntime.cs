@@ -236,7 +236,7 @@ namespace SourceCode.Forms.Runtime.Server
             // Releases the SmartObject connection whether or not any event ran.
             if (SmartObjectClientServer != null)
             {
-                AppFramework.ConnectionClass.Cleanup(SmartObjectClientServer);
+                ConnectionClass.Cleanup(SmartObjectClientServer);
             }
         }
 

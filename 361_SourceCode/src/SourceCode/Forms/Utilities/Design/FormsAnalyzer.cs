@@ -314,7 +314,7 @@ namespace SourceCode.Forms.Utilities.Design
                     {
                         // Created on first use from the owner's connection and the globally
                         // enabled features, then reused for later calls until Dispose.
-                        _analyzer = global::SourceCode.Forms.AppFramework.ConnectionClass.GetAnalyzer(_formsAnalyzer.Connection, global::SourceCode.Forms.Global.EnabledFeatures);
+                        _analyzer = global::ConnectionClass.GetAnalyzer(_formsAnalyzer.Connection, global::SourceCode.Forms.Global.EnabledFeatures);
                     }
 
                     return _analyzer;

@@ -9,7 +9,6 @@ using SourceCode.Forms.Utilities;
 using SourceCode.Xml;
 using Action = SourceCode.Forms.Client.Eventing.Action;
 using FilterExpression = SourceCode.Forms.Client.Filters.Expression;
-using Logging = SourceCode.Forms.Utilities.Logging;
 
 namespace SourceCode.Forms.AppFramework.Runtime.Definition
 {

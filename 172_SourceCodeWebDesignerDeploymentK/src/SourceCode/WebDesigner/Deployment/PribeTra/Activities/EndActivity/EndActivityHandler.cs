@@ -92,7 +92,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.EndActivity
             // Every other end setting returns null.
             switch (modelConfiguration.endConfig)
             {
-                case EndConfig.TerminateWorklistItems:
+                case EndConfig.terminate:
                     returnVal = new TerminatePrecedingRule
                     {
                         TerminationReason = new K2Field(new[]
@@ -119,7 +119,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.EndActivity
                 activity.configuration = configuration;
                 // The mapping back depends only on whether a rule exists. Any preceding rule,
                 // whatever its type, is read as TerminateWorklistItems.
-                configuration.endConfig = authoringActivity.PrecedingRule == null ? EndConfig.EndPath : EndConfig.TerminateWorklistItems;
+                configuration.endConfig = authoringActivity.PrecedingRule == null ? EndConfig.end : EndConfig.terminate;
                 return activity;
             }
 

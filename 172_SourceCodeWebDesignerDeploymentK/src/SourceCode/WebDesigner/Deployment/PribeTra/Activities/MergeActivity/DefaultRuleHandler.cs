@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SourceCode.Framework.PFL;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.SimpleRules;
@@ -435,7 +434,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.MergeActivity
             var multipleParts = new K2Field { IsList = true };
             multipleParts.Parts.AddRange(functionFieldPartList.ToArray());
             comparisonListExpression.Left = new ValueExpression(multipleParts);
-            comparisonListExpression.Operator = ComparisonOperator.EqualTo;
+            comparisonListExpression.Operator = ComparisonOperator.Equal;
 
             comparisonListExpression.Right = new ValueExpression(new K2Field(new[]
             {

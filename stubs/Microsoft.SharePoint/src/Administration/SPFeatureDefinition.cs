@@ -4,7 +4,7 @@ using System;
 using System.Globalization;
 using System.Xml;
 
-namespace Microsoft.SharePoint
+namespace Microsoft.SharePoint.Administration
 {
     /// <summary>
     /// A feature's definition: its id, name and scope.

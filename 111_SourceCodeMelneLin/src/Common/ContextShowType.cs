@@ -1,0 +1,11 @@
+namespace SourceCode.MelneLin.Common
+{
+    /// <summary>
+    /// Whether a ribbon provider's context is shown.
+    /// </summary>
+    public enum ContextShowType
+    {
+        Show,
+        Hide
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for the Krypton Toolkit, an outside Windows Forms UI library that no registry serves: called members only.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace ComponentFactory.Krypton.Toolkit
+{
+    public class KryptonCheckBox : CheckBox
+    {
+        public LabelStyle LabelStyle { get; set; }
+        public LabelValues Values { get; } = new LabelValues();
+        public PaletteContent StateCommon { get; } = new PaletteContent();
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for the Krypton Toolkit, an outside Windows Forms UI library that no registry serves: called members only.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace ComponentFactory.Krypton.Toolkit
+{
+    public class KryptonLabel : Label
+    {
+        public KryptonLabel() { Values = new LabelValues(); }
+        public LabelStyle LabelStyle { get; set; }
+        public PaletteMode PaletteMode { get; set; }
+        public LabelValues Values { get; private set; }
+        public PaletteContent StateCommon { get; } = new PaletteContent();
+        public PaletteContent StateNormal { get; } = new PaletteContent();
+    }
+}

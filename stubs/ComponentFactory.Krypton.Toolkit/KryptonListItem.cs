@@ -1,0 +1,18 @@
+// Stand-in for the Krypton Toolkit, an outside Windows Forms UI library that no registry serves: called members only.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace ComponentFactory.Krypton.Toolkit
+{
+    public class KryptonListItem : Component
+    {
+        public string ShortText { get; set; }
+        public string LongText { get; set; }
+        public Image Image { get; set; }
+        public object Tag { get; set; }
+        public override string ToString() { return ShortText; }
+    }
+}

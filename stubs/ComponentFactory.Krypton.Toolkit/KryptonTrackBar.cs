@@ -1,0 +1,17 @@
+// Stand-in for the Krypton Toolkit, an outside Windows Forms UI library that no registry serves: called members only.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace ComponentFactory.Krypton.Toolkit
+{
+    public class KryptonTrackBar : TrackBar
+    {
+        public PaletteTrackBarSize TrackBarSize { get; set; }
+        public PaletteMode PaletteMode { get; set; }
+        public PaletteBackStyle BackStyle { get; set; }
+        public bool DrawBackground { get; set; }
+    }
+}

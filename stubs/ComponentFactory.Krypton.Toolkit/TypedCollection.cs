@@ -1,0 +1,14 @@
+// Stand-in for the Krypton Toolkit, an outside Windows Forms UI library that no registry serves: called members only.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace ComponentFactory.Krypton.Toolkit
+{
+    /// <summary>A list of one type of item.</summary>
+    public class TypedCollection<T> : System.Collections.ObjectModel.Collection<T>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in: a site (web) as the webs web service (_vti_bin/K2SPWebs.asmx) returns it.
+namespace SourceCode.SharePoint.WebServices
+{
+    public class K2SPWeb
+    {
+        public System.Guid ID { get; set; }
+        public string Title { get; set; }
+        public string Url { get; set; }
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in: SOAP client of the SharePoint-side web service _vti_bin/K2SPWebs.asmx, only the calls made.
+namespace SourceCode.SharePoint.WebServices
+{
+    using System.Web.Services;
+    using System.Web.Services.Description;
+    using System.Web.Services.Protocols;
+
+    [WebServiceBinding(Name = "K2SPWebsSoap", Namespace = K2SPUsersGroups.SoapNamespace)]
+    public class K2SPWebs : SoapHttpClientProtocol
+    {
+        private const string Ns = K2SPUsersGroups.SoapNamespace;
+
+        [SoapDocumentMethod(Ns + "GetWeb", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPWeb GetWeb()
+        {
+            return (K2SPWeb)this.Invoke("GetWeb", new object[0])[0];
+        }
+
+        [SoapDocumentMethod(Ns + "Exists", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public bool Exists()
+        {
+            return (bool)this.Invoke("Exists", new object[0])[0];
+        }
+    }
+}

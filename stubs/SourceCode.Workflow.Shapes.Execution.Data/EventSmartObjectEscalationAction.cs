@@ -1,0 +1,8 @@
+// Stand-in for the data shape execution's SmartObject escalation action, which no part holds: the design shape
+// names this type as the runtime step the workflow server loads; the server that would run it is not here.
+namespace SourceCode.Workflow.Shapes.Execution.Data
+{
+	public class EventSmartObjectEscalationAction
+	{
+	}
+}
