@@ -191,3 +191,19 @@ namespace SourceCode.Workflow.SharePoint.Common
 namespace SourceCode.Workflow.SharePoint.Offline
 {
 }
+
+namespace SourceCode.Workflow.SharePoint.SmoWebReference
+{
+}
+
+namespace SourceCode.Workflow.Plugins.ObjectBrowser.Enums
+{
+}
+
+namespace SourceCode.Workflow.Common.Constants
+{
+}
+
+namespace SourceCode.Workflow.Serialization
+{
+}

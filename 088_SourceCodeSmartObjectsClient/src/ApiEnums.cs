@@ -157,7 +157,10 @@ namespace SourceCode.SmartObjects.Client
         // The return types of a SmartObject reference that group their parts by name (029's data browser).
         Structure,
 
-        Serializable
+        Serializable,
+
+        // What 324's SmartObject filter view gives a property whose type text names no member.
+        Unknown
     }
 
     /// <summary>

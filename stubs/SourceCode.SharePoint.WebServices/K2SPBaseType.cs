@@ -5,6 +5,7 @@ namespace SourceCode.SharePoint.WebServices
     {
         Generic,
         List,
-        DocumentLibrary
+        DocumentLibrary,
+        DiscussionBoard
     }
 }

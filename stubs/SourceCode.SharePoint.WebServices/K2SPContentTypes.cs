@@ -33,5 +33,11 @@ namespace SourceCode.SharePoint.WebServices
         {
             return (string)this.Invoke("AddOrUpdateWorkflowTaskContentType", new object[] { workflowFullName, taskFileName, assemblyFileName })[0];
         }
+
+        [SoapDocumentMethod(Ns + "GetContentTypes", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPContentType[] GetContentTypes(bool includeHidden)
+        {
+            return (K2SPContentType[])this.Invoke("GetContentTypes", new object[] { includeHidden })[0];
+        }
     }
 }

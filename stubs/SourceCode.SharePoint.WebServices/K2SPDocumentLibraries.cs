@@ -33,5 +33,11 @@ namespace SourceCode.SharePoint.WebServices
         {
             return (string)this.Invoke("GetFormLibraryUrl", new object[] { formLibraryTitle })[0];
         }
+
+        [SoapDocumentMethod(Ns + "GetDocumentLibraries", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPDocumentLibrary[] GetDocumentLibraries(bool includeHidden, bool includeObjects, bool includeCollections, K2SPListTemplateType[] templates)
+        {
+            return (K2SPDocumentLibrary[])this.Invoke("GetDocumentLibraries", new object[] { includeHidden, includeObjects, includeCollections, templates })[0];
+        }
     }
 }

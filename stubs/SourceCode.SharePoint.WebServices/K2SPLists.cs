@@ -15,5 +15,11 @@ namespace SourceCode.SharePoint.WebServices
         {
             return (K2SPField[])this.Invoke("GetListFields", new object[] { listName, includeHidden })[0];
         }
+
+        [SoapDocumentMethod(Ns + "GetLists", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPList[] GetLists(bool includeHidden, bool includeObjects, bool includeCollections, K2SPBaseType[] baseTypes)
+        {
+            return (K2SPList[])this.Invoke("GetLists", new object[] { includeHidden, includeObjects, includeCollections, baseTypes })[0];
+        }
     }
 }

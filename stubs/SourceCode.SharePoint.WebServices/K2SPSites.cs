@@ -21,5 +21,11 @@ namespace SourceCode.SharePoint.WebServices
         {
             return (string)this.Invoke("GetSharePointVersion", new object[0])[0];
         }
+
+        [SoapDocumentMethod(Ns + "IsClaimsSite", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public bool IsClaimsSite()
+        {
+            return (bool)this.Invoke("IsClaimsSite", new object[0])[0];
+        }
     }
 }

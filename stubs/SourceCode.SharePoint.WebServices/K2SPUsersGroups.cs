@@ -1,5 +1,5 @@
 // Stand-in: SOAP client of the SharePoint-side users and groups web service
-// (_vti_bin/K2SPUsersGroups.asmx), the one call the SharePoint functions broker makes.
+// (_vti_bin/K2SPUsersGroups.asmx), the calls the SharePoint functions broker and the SharePoint browser make.
 namespace SourceCode.SharePoint.WebServices
 {
     using System.Web.Services;
@@ -15,6 +15,18 @@ namespace SourceCode.SharePoint.WebServices
         public K2SPUser[] GetUsersInGroup(string groupName, bool includeObjects, bool includeCollections)
         {
             return (K2SPUser[])this.Invoke("GetUsersInGroup", new object[] { groupName, includeObjects, includeCollections })[0];
+        }
+
+        [SoapDocumentMethod(SoapNamespace + "GetPrincipals", RequestNamespace = SoapNamespace, ResponseNamespace = SoapNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPPrincipal[] GetPrincipals(K2SPPrincipalType filter, bool includeObjects, bool includeCollections)
+        {
+            return (K2SPPrincipal[])this.Invoke("GetPrincipals", new object[] { filter, includeObjects, includeCollections })[0];
+        }
+
+        [SoapDocumentMethod(SoapNamespace + "GetPrincipalsForWeb", RequestNamespace = SoapNamespace, ResponseNamespace = SoapNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPPrincipal[] GetPrincipalsForWeb(K2SPPrincipalType filter, bool includeObjects, bool includeCollections)
+        {
+            return (K2SPPrincipal[])this.Invoke("GetPrincipalsForWeb", new object[] { filter, includeObjects, includeCollections })[0];
         }
     }
 }

@@ -5,6 +5,7 @@ namespace SourceCode.SharePoint.WebServices
     {
         public System.Guid ID { get; set; }
         public string Title { get; set; }
+        public string Name { get; set; }
         public string Url { get; set; }
     }
 }

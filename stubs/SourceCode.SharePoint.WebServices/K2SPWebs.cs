@@ -21,5 +21,11 @@ namespace SourceCode.SharePoint.WebServices
         {
             return (bool)this.Invoke("Exists", new object[0])[0];
         }
+
+        [SoapDocumentMethod(Ns + "GetSubWebs", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPWeb[] GetSubWebs(bool includeObjects, bool includeCollections)
+        {
+            return (K2SPWeb[])this.Invoke("GetSubWebs", new object[] { includeObjects, includeCollections })[0];
+        }
     }
 }

@@ -79,7 +79,7 @@ namespace SourceCode.SharePoint.Tests
         /// A local SharePoint site whose K2SP* web services record each call (with the path it came
         /// to) and answer it with the result the function gives for the call's name.
         /// </summary>
-        private static SiteStandIn Site(List<XElement> calls, Func<string, string> result)
+        internal static SiteStandIn Site(List<XElement> calls, Func<string, string> result)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -106,7 +106,7 @@ namespace SourceCode.SharePoint.Tests
             return site;
         }
 
-        private sealed class SiteStandIn : IDisposable
+        internal sealed class SiteStandIn : IDisposable
         {
             public readonly HttpListener Listener = new HttpListener();
             public string Url;

@@ -187,7 +187,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
         /// <returns></returns>
         public static bool HasGroupProvider(
                                             string userBrowserServer,
-                                            Common.Browser spBrowser,
+                                            SourceCode.Workflow.SharePoint.Common.Browser spBrowser,
                                             out string label,
                                             out string groupProvider)
         {
@@ -197,13 +197,13 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
             string provider = null;
             label = null;
             groupProvider = null;
-            SecurityManagementAPI securityManagementApi = null;
+            SourceCode.Hosting.Client.SecurityManagementAPI securityManagementApi = null;
             SourceCode.Security.UserRoleManager.Client.UserRoleManagerServer userUserRoleManagerApi = null;
             try
             {
                 System.Collections.Generic.List<string> groupProviders = null;
 
-                securityManagementApi = new SecurityManagementAPI();
+                securityManagementApi = new SourceCode.Hosting.Client.SecurityManagementAPI();
                 securityManagementApi.CreateConnection();
                 // Both connections open against the same server; the finally block closes
                 // whichever of them got a connection, even if the other one failed.
@@ -213,7 +213,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
                 userUserRoleManagerApi.Connection.Open(userBrowserServer);
                 // Labels are tried in the order the server returns them, and the first label with
                 // a matching provider wins.
-                System.Collections.ObjectModel.Collection<string> browserSearchLabels = userUserRoleManagerApi.GetLabels();
+                System.Collections.ObjectModel.Collection<string> browserSearchLabels = new System.Collections.ObjectModel.Collection<string>(userUserRoleManagerApi.GetLabels());
                 foreach (var item in browserSearchLabels)
                 {
                     groupProviders = securityManagementApi.GetLabelGroupProviders(item);
@@ -262,7 +262,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
         /// <param name="label">The label.</param>
         /// <param name="providers">The providers. </param>
         /// <returns></returns>
-        private static string RegisterdProviderForSite(SecurityManagementAPI securityManagementApi, Common.Browser _spBrowser, string label, List<string> providers)
+        private static string RegisterdProviderForSite(SourceCode.Hosting.Client.SecurityManagementAPI securityManagementApi, SourceCode.Workflow.SharePoint.Common.Browser _spBrowser, string label, List<string> providers)
         {
 
             // Throws UriFormatException if the site context URL is not absolute.

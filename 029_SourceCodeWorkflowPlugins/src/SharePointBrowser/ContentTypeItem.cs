@@ -18,10 +18,10 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
     {
 
         private SharePointBrowserPlugin _sharepointPlugin = null;
-        private Common.Browser _spBrowser;
+        private SourceCode.Workflow.SharePoint.Common.Browser _spBrowser;
         private K2SPContentType _k2SPCType;
 
-        public ContentTypeItem(SharePointBrowserPlugin Plugin, Common.Browser Browser, K2SPContentType K2SPCType)
+        public ContentTypeItem(SharePointBrowserPlugin Plugin, SourceCode.Workflow.SharePoint.Common.Browser Browser, K2SPContentType K2SPCType)
             : base(Plugin)
         {
             _sharepointPlugin = Plugin;
@@ -67,7 +67,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
             get { return _k2SPCType; }
         }
 
-        internal Common.Browser BrowserInstance
+        internal SourceCode.Workflow.SharePoint.Common.Browser BrowserInstance
         {
             get { return _spBrowser; }
         }

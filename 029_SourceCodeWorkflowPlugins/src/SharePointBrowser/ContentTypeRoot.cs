@@ -12,9 +12,9 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
     public class ContentTypeRoot : ObjectBrowserItem
     {
         private SharePointBrowserPlugin _sharepointPlugin = null;
-        private Common.Browser _spBrowser;
+        private SourceCode.Workflow.SharePoint.Common.Browser _spBrowser;
 
-        public ContentTypeRoot(SharePointBrowserPlugin Plugin, Common.Browser Browser)
+        public ContentTypeRoot(SharePointBrowserPlugin Plugin, SourceCode.Workflow.SharePoint.Common.Browser Browser)
             : base(Plugin)
         {
             _sharepointPlugin = Plugin;
@@ -23,7 +23,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
             this.Image = new ObjectBrowserImage(Properties.Resources.Content_type);
         }
 
-        internal Common.Browser BrowserInstance
+        internal SourceCode.Workflow.SharePoint.Common.Browser BrowserInstance
         {
             get { return _spBrowser; }
         }

@@ -15,13 +15,13 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
     public class DiscussionItem : ObjectBrowserItem
     {
         private SharePointBrowserPlugin _sharepointPlugin = null;
-        private Common.Browser _spBrowser;
+        private SourceCode.Workflow.SharePoint.Common.Browser _spBrowser;
         private ObjectBrowserVerb _refreshMenuItem;
         private K2SPFolder _folder;
         private K2SPList _listInstance;
         private SPObjectType _nodeType;
 
-        public DiscussionItem(SharePointBrowserPlugin Plugin, Common.Browser Browser, K2SPList K2SPList)
+        public DiscussionItem(SharePointBrowserPlugin Plugin, SourceCode.Workflow.SharePoint.Common.Browser Browser, K2SPList K2SPList)
             : base(Plugin)
         {
             _sharepointPlugin = Plugin;
@@ -38,7 +38,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
         /// Folder nodes get no refresh verb and no drag data; the parent list is set through
         /// ListInstance afterwards.
         /// </summary>
-        public DiscussionItem(SharePointBrowserPlugin Plugin, Common.Browser Browser, K2SPFolder Folder)
+        public DiscussionItem(SharePointBrowserPlugin Plugin, SourceCode.Workflow.SharePoint.Common.Browser Browser, K2SPFolder Folder)
             : base(Plugin)
         {
             _sharepointPlugin = Plugin;
@@ -76,7 +76,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
                 }
             }
         }
-        internal Common.Browser BrowserInstance
+        internal SourceCode.Workflow.SharePoint.Common.Browser BrowserInstance
         {
             get { return _spBrowser; }
         }

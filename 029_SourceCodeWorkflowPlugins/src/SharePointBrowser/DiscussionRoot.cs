@@ -12,8 +12,8 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
     public class DiscussionRoot : ObjectBrowserItem
     {
         private SharePointBrowserPlugin _sharepointPlugin = null;
-        private Common.Browser _spBrowser;
-        public DiscussionRoot(SharePointBrowserPlugin Plugin, Common.Browser Browser)
+        private SourceCode.Workflow.SharePoint.Common.Browser _spBrowser;
+        public DiscussionRoot(SharePointBrowserPlugin Plugin, SourceCode.Workflow.SharePoint.Common.Browser Browser)
             : base(Plugin)
         {
             _sharepointPlugin = Plugin;
@@ -22,7 +22,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
             this.Image = new ObjectBrowserImage(Properties.Resources.Discussion_Board);
         }
 
-        internal Common.Browser BrowserInstance
+        internal SourceCode.Workflow.SharePoint.Common.Browser BrowserInstance
         {
             get { return _spBrowser; }
         }

@@ -15,13 +15,13 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
     public class DocumentLibraryItem : ObjectBrowserItem
     {
         private SharePointBrowserPlugin _sharepointPlugin = null;
-        private Common.Browser _spBrowser;
+        private SourceCode.Workflow.SharePoint.Common.Browser _spBrowser;
         private ObjectBrowserVerb _refreshMenuItem;
         private K2SPFolder _folder;
         private K2SPDocumentLibrary _documentLibraryInstance;
         private SPObjectType _nodeType;
 
-        public DocumentLibraryItem(SharePointBrowserPlugin Plugin, Common.Browser Browser, K2SPDocumentLibrary DocumentLibraryInstance)
+        public DocumentLibraryItem(SharePointBrowserPlugin Plugin, SourceCode.Workflow.SharePoint.Common.Browser Browser, K2SPDocumentLibrary DocumentLibraryInstance)
             : base(Plugin)
         {
             _sharepointPlugin = Plugin;
@@ -38,7 +38,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
         /// Folder nodes have no refresh verb; OnLoadItems sets DocumentLibraryInstance on each one
         /// after building it.
         /// </summary>
-        public DocumentLibraryItem(SharePointBrowserPlugin Plugin, Common.Browser Browser, K2SPFolder Folder)
+        public DocumentLibraryItem(SharePointBrowserPlugin Plugin, SourceCode.Workflow.SharePoint.Common.Browser Browser, K2SPFolder Folder)
             : base(Plugin)
         {
             _sharepointPlugin = Plugin;
@@ -76,7 +76,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
             }
         }
 
-        internal Common.Browser BrowserInstance
+        internal SourceCode.Workflow.SharePoint.Common.Browser BrowserInstance
         {
             get { return _spBrowser; }
         }

@@ -13,9 +13,9 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
     public class DocumentLibraryRoot : ObjectBrowserItem
     {
         private SharePointBrowserPlugin _sharepointPlugin = null;
-        private Common.Browser _spBrowser;
+        private SourceCode.Workflow.SharePoint.Common.Browser _spBrowser;
         private ObjectBrowserVerb _refreshMenuItem;
-        public DocumentLibraryRoot(SharePointBrowserPlugin Plugin, Common.Browser Browser)
+        public DocumentLibraryRoot(SharePointBrowserPlugin Plugin, SourceCode.Workflow.SharePoint.Common.Browser Browser)
             : base(Plugin)
         {
             _sharepointPlugin = Plugin;
@@ -25,7 +25,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
             this.Image = new ObjectBrowserImage(Properties.Resources.Document_library);
         }
 
-        internal Common.Browser BrowserInstance
+        internal SourceCode.Workflow.SharePoint.Common.Browser BrowserInstance
         {
             get { return _spBrowser; }
         }

@@ -128,7 +128,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
 
             groupFieldPart.SmartObjectFieldPart.Initialize(this._groupUserSmartObject, UserBrowserHelper.cGetGroupUsersMethod, true);
             //Request that the Default Smartobject server to be assigned so that we can get a reference return from the SmartObjectPart
-            groupFieldPart.SmartObjectFieldPart.Server = DesignHelper.GetDefaultFieldFromEnvironment(typeof(SmartObjectField)) as SmartObjectField;
+            groupFieldPart.SmartObjectFieldPart.Server = DesignHelper.GetDefaultFieldFromEnvironment(typeof(SmartObjectField));
 
             // Copies the SmartObject's current input values into the part. Without this, the
             // run-time call would go out with empty inputs.
@@ -157,7 +157,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
 
             groupUserFieldPart.SmartObjectFieldPart.Initialize(this._groupUserSmartObject, UserBrowserHelper.cGetGroupUsersMethod, true);
             //Request that the Default Smartobject server to be assigned so that we can get a reference return from the SmartObjectPart
-            groupUserFieldPart.SmartObjectFieldPart.Server = DesignHelper.GetDefaultFieldFromEnvironment(typeof(SmartObjectField)) as SmartObjectField;
+            groupUserFieldPart.SmartObjectFieldPart.Server = DesignHelper.GetDefaultFieldFromEnvironment(typeof(SmartObjectField));
 
             foreach (SmartProperty property in this._groupUserSmartObject.ListMethods[UserBrowserHelper.cGetGroupUsersMethod].InputProperties)
             {
@@ -177,7 +177,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
         }
         catch (Exception err)
         {
-          WizardHost.ModalWindow.ShowMessage(ObjectBrowserPlugin.WindowHandle, ModalWindowIconTypes.Error, Properties.Resources.MessageBoxTitle_General, err.Message, new ModalWindowButtonTypes[] { ModalWindowButtonTypes.OK });
+          ModalWindow.ShowMessage(ObjectBrowserPlugin.WindowHandle, ModalWindowIconTypes.Error, Properties.Resources.MessageBoxTitle_General, err.Message, new ModalWindowButtonTypes[] { ModalWindowButtonTypes.OK });
         }
         // Anything that matches no branch, such as roots, gives no drag data.
         return null;  
@@ -212,9 +212,9 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
         part.SmartObjectFieldPart.Initialize(this._groupUserSmartObject, UserBrowserHelper.cGetUserMethod, false);
 
         //Request that the Default Smartobject server to be assigned so that we can get a reference to connection
-        part.SmartObjectFieldPart.Server = DesignHelper.GetDefaultFieldFromEnvironment(typeof(SmartObjectField)) as SmartObjectField;
+        part.SmartObjectFieldPart.Server = DesignHelper.GetDefaultFieldFromEnvironment(typeof(SmartObjectField));
 
-        foreach (var prop in this._groupUserSmartObject.Methods[UserBrowserHelper.cGetUserMethod].InputProperties)
+        foreach (SmartProperty prop in this._groupUserSmartObject.Methods[UserBrowserHelper.cGetUserMethod].InputProperties)
         {
           part.SmartObjectFieldPart.Properties.Inputs[prop.Name].Values[0] = new K2Field(new ValueTypePart(prop.Value));
         }
@@ -224,7 +224,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
       }
       catch (Exception err)
       {
-        WizardHost.ModalWindow.ShowMessage(ObjectBrowserPlugin.WindowHandle, ModalWindowIconTypes.Error, Properties.Resources.MessageBoxTitle_General, err.Message, new ModalWindowButtonTypes[] { ModalWindowButtonTypes.OK });
+        ModalWindow.ShowMessage(ObjectBrowserPlugin.WindowHandle, ModalWindowIconTypes.Error, Properties.Resources.MessageBoxTitle_General, err.Message, new ModalWindowButtonTypes[] { ModalWindowButtonTypes.OK });
         return null;
       }
     }

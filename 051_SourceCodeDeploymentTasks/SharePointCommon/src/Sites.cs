@@ -32,6 +32,28 @@ namespace SourceCode.Workflow.SharePoint.Common
         }
 
         /// <summary>
+        /// The check of IsValid, telling besides whether the site refused the credentials given.
+        /// </summary>
+        public bool IsValid(CredentialCache credentials, bool askCredentials, out bool isAccessDenied)
+        {
+            isAccessDenied = false;
+            try
+            {
+                return GetService<K2SPSites>(credentials).GetSiteContext() != null;
+            }
+            catch (WebException ex)
+            {
+                HttpWebResponse response = ex.Response as HttpWebResponse;
+                isAccessDenied = response != null && (response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == HttpStatusCode.Forbidden);
+                return false;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
         /// The check of IsValid, for callers that would have the user asked for other credentials
         /// when these are refused; the library shows no prompt, so the answer is the same.
         /// </summary>

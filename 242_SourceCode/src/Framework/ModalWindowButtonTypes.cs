@@ -22,6 +22,7 @@ namespace SourceCode.Framework
 		Continue,
 		Save,
 		Help,
-		Info
+		Info,
+		MWB_OK = OK
 	}
 }

@@ -40,6 +40,8 @@ namespace SourceCode.Framework
 
         ErrorOK = Error,
 
-        OkNotOK = Question
+        OkNotOK = Question,
+
+        MSG_ERROR = Error
     }
 }

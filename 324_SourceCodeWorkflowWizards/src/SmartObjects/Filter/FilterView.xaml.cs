@@ -412,7 +412,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
                                     item.Operation = OperationConverter.ConvertStringToOperation((string)cbo.SelectedItem);
                                     // IsNull and IsNotNull take no right value, so any earlier
                                     // right value is swapped for an empty field.
-                                    if (item.Operation == FilterOperation.IsNull || item.Operation == FilterOperation.IsNotNull)
+                                    if (item.Operation == FilterOperation.IsNull || item.Operation == FilterOperation.NotIsNull)
                                     {
                                         item.Right = new K2Field();
                                     }
@@ -652,7 +652,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
                 //Fill the properties collection
                 if (_properties.Count == 0)
                 {
-                    foreach (var key in SmartFormat.Properties.Returns.Keys)
+                    foreach (string key in SmartFormat.Properties.Returns.Keys)
                     {
                         Return ret = SmartFormat.Properties.Returns[key];
                         
@@ -664,7 +664,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
                         _properties.Add(prop);
                     }
 
-                    foreach (var key in SmartFormat.Properties.Inputs.Keys)
+                    foreach (string key in SmartFormat.Properties.Inputs.Keys)
                     {
                         Input input = SmartFormat.Properties.Inputs[key];
 
@@ -829,7 +829,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
 
                 if (item.Left != null)
                 {
-                    if (item.Operation == FilterOperation.IsNull || item.Operation == FilterOperation.IsNotNull)
+                    if (item.Operation == FilterOperation.IsNull || item.Operation == FilterOperation.NotIsNull)
                     {
                         // For a null check, the left side has to be exactly one property part,
                         // because GetRightSideFilter writes it as a property expression.
@@ -861,7 +861,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
 
                 if (item.Right != null)
                 {
-                    if (item.Operation == FilterOperation.IsNull || item.Operation == FilterOperation.IsNotNull)
+                    if (item.Operation == FilterOperation.IsNull || item.Operation == FilterOperation.NotIsNull)
                     {
                         //This should be an unusual scenario, but setting the right thing to null as this is not needed.
                         item.Right = null;
@@ -877,7 +877,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
                 }
                 else
                 {
-                    if (item.Operation != FilterOperation.IsNull && item.Operation != FilterOperation.IsNotNull)
+                    if (item.Operation != FilterOperation.IsNull && item.Operation != FilterOperation.NotIsNull)
                     {
                         //error
                         errors.Add(string.Format(SourceCode.Workflow.Wizards.SmartObjects.Resources.Resource.FilterViewSupplyRightValue, check.ToString()));

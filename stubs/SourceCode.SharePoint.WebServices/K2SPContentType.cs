@@ -1,0 +1,9 @@
+// Stand-in: a content type of a site, as the content types web service
+// (_vti_bin/K2SPContentTypes.asmx) lists it.
+namespace SourceCode.SharePoint.WebServices
+{
+    public class K2SPContentType
+    {
+        public string Name { get; set; }
+    }
+}
