@@ -82,7 +82,7 @@ namespace SourceCode.Workflow.ReferenceEvent
             {
                 if (participants[index++])
                 {
-                    CallEditor.FixedWidthColumn fixedColumn = column as CallEditor.FixedWidthColumn;
+                    Pages.CallEditor.FixedWidthColumn fixedColumn = column as Pages.CallEditor.FixedWidthColumn;
                     if (fixedColumn != null)
                     {
                         // For a fixed-width column both FixedWidth and Width are set, and only
@@ -273,11 +273,11 @@ namespace SourceCode.Workflow.ReferenceEvent
         /// Returns the result step of the previous page. The first page, or an unset index of 0 or
         /// less, returns null. The previous page must implement IHasResultStep or the cast throws.
         /// </summary>
-        public static ReferenceEventStep GetLastPageResultStep<T>(this T page) where T : WizardPage, CallEditor.IHasResultStep, IPageAwareWizardPage
+        public static ReferenceEventStep GetLastPageResultStep<T>(this T page) where T : WizardPage, Pages.CallEditor.IHasResultStep, IPageAwareWizardPage
         {
             int index = page.Index;
             if (index <= 0) return null;
-            return ((CallEditor.IHasResultStep)page.WizardPages[index - 1]).ResultStep;
+            return ((Pages.CallEditor.IHasResultStep)page.WizardPages[index - 1]).ResultStep;
         }
 
         public static void Dispatch(this DispatcherObject dispatcherObject, Action function)

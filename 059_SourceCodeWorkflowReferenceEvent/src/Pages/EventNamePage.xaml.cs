@@ -42,7 +42,7 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages
 
 			if (nameTextBox.IsEmpty)
 			{
-				ShowK2Error(nameTextBox, Resources.EventNameRequiredError);
+				ShowK2Error(nameTextBox, Properties.Resources.EventNameRequiredError);
 				return false;
 			}
 

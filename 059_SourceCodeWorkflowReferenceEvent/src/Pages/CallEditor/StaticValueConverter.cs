@@ -22,7 +22,7 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages.CallEditor
     {
       if (value is bool)
       {
-        return (bool)value ? Resources.Static : Resources.InstanceNC;
+        return (bool)value ? Properties.Resources.Static : Properties.Resources.InstanceNC;
       }
       return null;
     }
