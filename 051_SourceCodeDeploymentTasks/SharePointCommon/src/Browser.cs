@@ -103,10 +103,7 @@ namespace SourceCode.Workflow.SharePoint.Common
         /// <summary>A proxy of the named service of the site, with the browser's credentials, or the caller's own when none are set.</summary>
         private T GetService<T>() where T : HttpWebClientProtocol, new()
         {
-            T service = new T();
-            new SourceCode.Workflow.Common.Authentication.WebServices().SetProperties(service, SiteURL, "_vti_bin/" + typeof(T).Name + ".asmx",
-                CredCache, CredCache == null, null);
-            return service;
+            return SharePointService.CreateService<T>(SiteURL, CredCache, null);
         }
     }
 }

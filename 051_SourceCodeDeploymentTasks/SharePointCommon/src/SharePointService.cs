@@ -29,10 +29,20 @@ namespace SourceCode.Workflow.SharePoint.Common
         /// </summary>
         protected T GetService<T>(CredentialCache credentials) where T : HttpWebClientProtocol, new()
         {
-            T service = new T();
-            new SourceCode.Workflow.Common.Authentication.WebServices().SetProperties(service, SiteURL, "_vti_bin/" + typeof(T).Name + ".asmx",
-                credentials, credentials == null, SmartObjectServerConnectionString);
+            T service = CreateService<T>(SiteURL, credentials, SmartObjectServerConnectionString);
             _proxies.Add(service);
+            return service;
+        }
+
+        /// <summary>
+        /// A proxy of the named service of the given site, with the given credentials, or the
+        /// caller's own when none are given; the caller disposes it.
+        /// </summary>
+        internal static T CreateService<T>(string siteURL, CredentialCache credentials, string smartObjectServerConnectionString) where T : HttpWebClientProtocol, new()
+        {
+            T service = new T();
+            new SourceCode.Workflow.Common.Authentication.WebServices().SetProperties(service, siteURL, "_vti_bin/" + typeof(T).Name + ".asmx",
+                credentials, credentials == null, smartObjectServerConnectionString);
             return service;
         }
 

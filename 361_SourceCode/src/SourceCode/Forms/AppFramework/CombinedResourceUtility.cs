@@ -64,17 +64,15 @@ namespace SourceCode.Forms.AppFramework
         internal static string GetCombinedResourceUrl(IEnumerable<string> references, string type)
         {
             string joined = String.Join("\n", references.Select(GetCompactedReference));
-            string key = Convert.ToBase64String(Encoding.UTF8.GetBytes(joined)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            string key = HttpServerUtility.UrlTokenEncode(Encoding.UTF8.GetBytes(joined));
             string root = (HttpRuntime.AppDomainAppVirtualPath ?? "/").TrimEnd('/') + "/";
             return root + HandlerPath + "?c=" + type + "&d=" + key;
         }
 
         internal static string[] GetIndividualResourceUrls(string key)
         {
-            string base64 = key.Replace('-', '+').Replace('_', '/');
-            base64 = base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '=');
             string root = (HttpRuntime.AppDomainAppVirtualPath ?? "/").TrimEnd('/') + "/";
-            return Encoding.UTF8.GetString(Convert.FromBase64String(base64))
+            return Encoding.UTF8.GetString(HttpServerUtility.UrlTokenDecode(key))
                 .Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(reference => reference.Contains("://") || reference.StartsWith("/") ? reference : root + reference)
                 .ToArray();
