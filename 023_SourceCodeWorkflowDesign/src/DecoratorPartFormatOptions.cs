@@ -15,6 +15,12 @@ namespace SourceCode.Workflow.Design
         /// </summary>
         PlainText,
         ResolveSmartFieldAsText,
-        None
+        None,
+        // How the web designer's dynamic events lay out a decorated value: for an e-mail body or
+        // subject, as an unordered list or separated by spaces.
+        FormatForEmailContent,
+        FormatForEmailSubject,
+        UnorderedList,
+        Space
     }
 }

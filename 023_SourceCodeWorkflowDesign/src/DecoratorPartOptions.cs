@@ -66,6 +66,10 @@ namespace SourceCode.Workflow.Design
 
         LeftIndent = 0x800000,
 
-        None = 0x1000000
+        None = 0x1000000,
+        // The web designer's dynamic events decorate formatted text, images and context properties.
+        Format = 0x2000000,
+        Image = 0x4000000,
+        ContextProperty = 0x8000000
     }
 }

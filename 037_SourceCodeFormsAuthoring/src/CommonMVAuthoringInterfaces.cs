@@ -116,7 +116,9 @@ namespace SourceCode.Forms.Authoring
         Association,
         External,
         None,
-        PrimaryKeyProfile
+        PrimaryKeyProfile,
+        // A source bound by the analyzer (part 359), with its own value.
+        Binding = 5,
     }
     public enum ViewSourceType
     {
@@ -169,7 +171,10 @@ namespace SourceCode.Forms.Authoring.Eventing
         Checked,
         Unchecked,
         Custom,
-        Unselected
+        Unselected,
+        // States the forms utilities' dependency analyzer (part 359) names, each with its own value.
+        Enabled = 11,
+        Under = 12,
     }
     public enum ActionType
     {
@@ -235,6 +240,20 @@ namespace SourceCode.Forms.Authoring.Eventing
         OprF = 54,
         Srv = 55,
         UpdateSmartObject = 56,
+        // Names the forms utilities' dependency analyzer (part 359) gives, each with its own value.
+        ReturnWithMessage = 57,
+        CloseForm = 58,
+        ConnectSubForm = 59,
+        OpenViewInstance = 60,
+        ExecuteControlMethod = 61,
+        Global = 62,
+        GlobalExecutor = 63,
+        // Sets the item parameters of a form (274's generated list forms), with its own value.
+        SetParameters = 64,
+        // Names the forms utilities' event stub helper (part 359) gives, each with its own value.
+        CallSubForm = 65,
+        CallSubmit = 66,
+        IfThenElse = 67,
     }
     /// <summary>
     /// Numbering starts at 1, so a default EventSourceType of 0 matches no member.
@@ -253,6 +272,8 @@ namespace SourceCode.Forms.Authoring.Eventing
         // Names the forms runtime service (part 251) gives, each with its own value.
         InputParameter = 10,
         OutputParameter = 11,
+        // A rule's event as the source of another event (part 359), with its own value.
+        Event = 12,
     }
     public enum EventType
     {
@@ -270,6 +291,8 @@ namespace SourceCode.Forms.Authoring.Eventing
         Form,
         // Names the forms runtime service (part 251) gives, each with its own value.
         Control = 12,
+        // A rule, as the forms utilities' dependency analyzer (part 359) tells it apart, with its own value.
+        Rule = 13,
     }
     public enum HandlerType
     {
@@ -383,6 +406,9 @@ namespace SourceCode.Forms.Authoring.Eventing
         Str = 73,
         XO = 74,
         XOP = 75,
+        // Names the forms utilities' dependency analyzer (part 359) gives, each with its own value.
+        SourceValue = 76,
+        Variable = 77,
     }
     /// <summary>
     /// Shares numbering with MappingSourceType, but MailProperty, MessageProperty and
@@ -441,6 +467,10 @@ namespace SourceCode.Forms.Authoring.Eventing
         Prop = 56,
         PropertyType = 57,
         XOP = 58,
+        // A SmartObject property as the target of an action's parameter mapping (274, 287, 122).
+        Property = 59,
+        // A target the analyzer (part 359) leaves to the runtime, with its own value.
+        Dynamic = 60,
     }
     public enum RenderMode
     {
@@ -575,6 +605,9 @@ namespace SourceCode.Forms.Authoring.Filters
         HostItemProperty = 58,
         WorkflowConstant = 59,
         Process = 60,
+        // Names the forms utilities' dependency analyzer (part 359) gives, each with its own value.
+        ViewInstance = 61,
+        SubmitButtonParameters = 62,
     }
     public enum SortDirection
     {

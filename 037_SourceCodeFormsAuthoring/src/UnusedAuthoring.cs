@@ -471,7 +471,12 @@ namespace SourceCode.Forms.Authoring
     /// <summary>
     /// Control.
     /// </summary>
-    Control = 2
+    Control = 2,
+
+    /// <summary>
+    /// Layout (a grid layout in a section, 274's generated views).
+    /// </summary>
+    Layout = 3
   }
 
   /// <summary>

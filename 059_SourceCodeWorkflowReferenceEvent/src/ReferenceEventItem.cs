@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Authoring;
 
@@ -9,14 +8,15 @@ namespace SourceCode.Workflow.ReferenceEvent
     /// </summary>
     public class ReferenceEventItem : EventItem
     {
-        private readonly List<ReferenceEventStep> _steps = new List<ReferenceEventStep>();
+        private readonly ReferenceEventStepCollection _steps;
 
         public ReferenceEventItem()
         {
             this.Extender = new WindowsWorkflowExtender();
+            _steps = new ReferenceEventStepCollection(this);
         }
 
-        public List<ReferenceEventStep> Steps
+        public ReferenceEventStepCollection Steps
         {
             get { return _steps; }
         }

@@ -31,6 +31,14 @@ namespace SourceCode.Workflow.ReferenceEvent
             _assemblyName = assemblyName;
         }
 
+        /// <summary>
+        /// Lets a member's declared type stand where its type information is asked for.
+        /// </summary>
+        public static implicit operator RuntimeTypeInformation(Type type)
+        {
+            return type == null ? null : new RuntimeTypeInformation(type);
+        }
+
         public string TypeName
         {
             get { return _typeName; }

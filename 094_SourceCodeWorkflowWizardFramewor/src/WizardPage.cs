@@ -143,6 +143,11 @@ namespace SourceCode.Workflow.WizardFramework
 			error.Show();
 		}
 
+		public bool HasK2Error(object applyToControl)
+		{
+			return _errors.Exists(e => e.PlacementControl == applyToControl);
+		}
+
 		public void HideK2Error(object applyToControl)
 		{
 			K2Error error = _errors.Find(e => e.PlacementControl == applyToControl);

@@ -27,6 +27,17 @@ namespace SourceCode.Workflow.WizardFramework
 			set { List[index] = value; }
 		}
 
+		public WizardPage this[string name]
+		{
+			get
+			{
+				foreach (WizardPage page in List)
+					if (page.Name == name)
+						return page;
+				return null;
+			}
+		}
+
 		public int Add(WizardPage page)
 		{
 			return List.Add(page);

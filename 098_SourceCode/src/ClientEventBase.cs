@@ -24,6 +24,7 @@ using SourceCode.SmartObjects.Client;
 using SourceCode.Configuration;
 using SourceCode.Expressions;
 using SourceCode.WebDesigner;
+using SourceCode.WebDesigner.DynamicEvents;
 
 /// <summary>
 /// Base for client-event builders: turns the event's XML into designer objects (notification,
@@ -553,7 +554,7 @@ public abstract class ClientEventBase
 
         FunctionFieldPart ffp = new FunctionFieldPart();
         WizardElement wizardElement = ConfigurationManager.Wizards["Function FieldPart Wizard"];
-        ffp.WizardDefinition = new SourceCode.Workflow.Functions.Wizard.FunctionFieldPartDefinition(wizardElement);
+        ffp.WizardDefinition = new SourceCode.Workflow.Functions.Design.FunctionFieldPartDefinition(wizardElement);
 
         ffp.Name = name;
         if (instance != name)
@@ -1078,6 +1079,6 @@ public abstract class ClientEventBase
         newLine.LineRule = simpleLineRule;
 
         // The wizard is marked completed so the line is treated as fully configured.
-        newLine.WizardDefinition.Status = WizardStatus.Completed;
+        newLine.WizardDefinition.Status = WizardStatus.Complete;
     }
 }

@@ -6,6 +6,8 @@ using SourceCode.Workflow.Authoring.Response;
 using SourceCode.Workflow.Authoring.Service;
 using SourceCode.Workflow.Authoring.ServiceSettings;
 using SourceCode.Workflow.Management;
+using Process = SourceCode.Workflow.Authoring.Process;
+using Activity = SourceCode.Workflow.Authoring.Activity;
 using SourceCode.Workflow.Management.Criteria;
 using SourceCode.Workflow.Common;
 using SourceCode.Hosting.Server.Interfaces;
@@ -22,6 +24,7 @@ using SourceCode.Workflow.Design.Properties;
 using SourceCode.Expressions;
 #endregion
 
+namespace SourceCode.WebDesigner.DynamicEvents;
 public partial class DynamicEvents : IDisposable
 {
     /// <summary>

@@ -7,6 +7,7 @@ using System.Diagnostics;
 
 using SourceCode.Framework;
 using SourceCode.Workflow.Authoring;
+using Process = SourceCode.Workflow.Authoring.Process;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Functions.Design;
 using SourceCode.SmartObjects.Client;
@@ -17,6 +18,7 @@ using SourceCode.Expressions;
 
 
 
+namespace SourceCode.WebDesigner.DynamicEvents;
     public partial class DynamicEvents : IDisposable
     {
         public K2Field GetValue(string Data, Process newProcess, Activity newActivity, K2Field SmartObjectServer, string ContextType, bool Html, string CurrentEnvironment, string style, string fontFamily, string fontSize, string fontStyle, string fontWeight, string fontUnderline)

@@ -6,6 +6,7 @@ using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Functions.Design;
 
+namespace SourceCode.WebDesigner.DynamicEvents;
 public partial class DynamicEvents : IDisposable
 {
 
@@ -195,7 +196,7 @@ public partial class DynamicEvents : IDisposable
           case "USER":
           case "USERNAME":
               // When resolution is off, the dropped item is appended unchanged.
-              if (ResolveUsersAndGroup == true)
+              if (ResolveUserGroup == true)
               {
                   // The resolving SmartObject is named from the root web URL, so each site gets
                   // its own management object.
@@ -265,7 +266,7 @@ public partial class DynamicEvents : IDisposable
                   {
                       // add join function
                       FunctionFieldPart ff = new FunctionFieldPart();
-                      ff.WizardDefinition = new SourceCode.Workflow.Functions.Wizard.FunctionFieldPartDefinition(wizard);
+                      ff.WizardDefinition = new SourceCode.Workflow.Functions.Design.FunctionFieldPartDefinition(wizard);
                       ff.Name = "Join";
                       // "Seperator" must keep this spelling because it is the input name of the
                       // Join function's signature.
@@ -314,7 +315,7 @@ public partial class DynamicEvents : IDisposable
           case "GROUP":
           case "GROUPNAME":
               // Mirrors the user branch, using the group method and a GroupIds input.
-              if (ResolveUsersAndGroup == true)
+              if (ResolveUserGroup == true)
               {
                   string name = SourceCode.SmartObjects.Services.SharePoint15.Common.ServiceInstanceArtifactNaming.GenerateSmartObjectSystemName(SOSite, "Management K2Application");
                   SmartObjectFieldPart sopartgetk2fqnsharepointgroups = new SmartObjectFieldPart();
@@ -371,7 +372,7 @@ public partial class DynamicEvents : IDisposable
                   {
                       // add join function
                       FunctionFieldPart ff = new FunctionFieldPart();
-                      ff.WizardDefinition = new SourceCode.Workflow.Functions.Wizard.FunctionFieldPartDefinition(wizard);
+                      ff.WizardDefinition = new SourceCode.Workflow.Functions.Design.FunctionFieldPartDefinition(wizard);
                       ff.Name = "Join";
                       ff.MethodDescription = "Join(Values, Seperator)";
                       ff.ValueType = typeof(string);
@@ -444,7 +445,7 @@ public partial class DynamicEvents : IDisposable
                   if (string.Compare(SmartObjectMethodType, "list", StringComparison.OrdinalIgnoreCase) == 0)
                   {
                       FunctionFieldPart ff = new FunctionFieldPart();
-                      ff.WizardDefinition = new SourceCode.Workflow.Functions.Wizard.FunctionFieldPartDefinition(wizard);
+                      ff.WizardDefinition = new SourceCode.Workflow.Functions.Design.FunctionFieldPartDefinition(wizard);
                       ff.Name = "Join";
                       ff.MethodDescription = "Join(Values, Seperator)";
                       ff.ValueType = typeof(string);
@@ -493,7 +494,7 @@ public partial class DynamicEvents : IDisposable
                   // The returned mail addresses are joined with ";" into one recipient value, for
                   // example "a@x;b@x".
                   FunctionFieldPart ff1 = new FunctionFieldPart();
-                  ff1.WizardDefinition = new SourceCode.Workflow.Functions.Wizard.FunctionFieldPartDefinition(wizard);
+                  ff1.WizardDefinition = new SourceCode.Workflow.Functions.Design.FunctionFieldPartDefinition(wizard);
                   ff1.Name = "Join";
                   ff1.MethodDescription = "Join(Values, Seperator)";
                   ff1.ValueType = typeof(string);
@@ -545,7 +546,7 @@ public partial class DynamicEvents : IDisposable
                   if (string.Compare(SmartObjectMethodType, "list", StringComparison.OrdinalIgnoreCase) == 0)
                   {
                       FunctionFieldPart ff = new FunctionFieldPart();
-                      ff.WizardDefinition = new SourceCode.Workflow.Functions.Wizard.FunctionFieldPartDefinition(wizard);
+                      ff.WizardDefinition = new SourceCode.Workflow.Functions.Design.FunctionFieldPartDefinition(wizard);
                       ff.Name = "Join";
                       ff.MethodDescription = "Join(Values, Seperator)";
                       ff.ValueType = typeof(string);
@@ -592,7 +593,7 @@ public partial class DynamicEvents : IDisposable
                   sopart.ValueType = Type.GetType(eventDropData[0], false, true);
 
                   FunctionFieldPart ff1 = new FunctionFieldPart();
-                  ff1.WizardDefinition = new SourceCode.Workflow.Functions.Wizard.FunctionFieldPartDefinition(wizard);
+                  ff1.WizardDefinition = new SourceCode.Workflow.Functions.Design.FunctionFieldPartDefinition(wizard);
                   ff1.Name = "Join";
                   ff1.MethodDescription = "Join(Values, Seperator)";
                   ff1.ValueType = typeof(string);

@@ -5,6 +5,7 @@ using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Common;
 using SourceCode.Hosting.Server.Interfaces;
 
+namespace SourceCode.WebDesigner.DynamicEvents;
 public partial class DynamicEvents : IDisposable
 {
     /// <summary>

@@ -15,6 +15,7 @@ using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Functions.Design;
 using SourceCode.Workflow.Functions.Wizard;
 
+namespace SourceCode.WebDesigner.DynamicEvents;
 /// <summary>
 /// Summary description for DynamicEvents
 /// </summary>

@@ -9,12 +9,14 @@ using SourceCode.SmartObjects.Client.Filters;
 using SourceCode.Configuration;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.IPC;
+using IPCEventItem = SourceCode.Workflow.Design.IPC.IPCEventItem;
 using SourceCode.Workflow.Functions.Design.GenericFields.Metadata;
 using SourceCode.Workflow.Functions.Design.GenericFields.MetaObjects;
 using API = SourceCode.HostClientAPI;
 using SourceCode.Framework;
 using SourceCode.Workflow.Functions.Design.GenericFields;
 
+namespace SourceCode.WebDesigner.DynamicEvents;
     public partial class DynamicEvents:IDisposable
     {
         /// <summary>

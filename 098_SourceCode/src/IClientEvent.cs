@@ -1,5 +1,6 @@
 using SourceCode.Workflow.Authoring;
 using System.Xml;
+using SourceCode.WebDesigner.DynamicEvents;
 
 public interface IClientEvent
 {

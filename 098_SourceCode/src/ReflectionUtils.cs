@@ -3,6 +3,7 @@ using SourceCode.Workflow.Authoring;
 using System.Reflection;
 using System.IO;
 
+namespace SourceCode.WebDesigner.DynamicEvents;
 public partial class DynamicEvents
 {
     public partial class ReflectionUtils

@@ -1,5 +1,6 @@
 using System; using System.Reflection; using SourceCode.Workflow.Authoring; using System.Collections; using SourceCode.Workflow.Design; using System.Drawing; using SourceCode.Framework; using SourceCode.Workflow.Functions.Design; using SourceCode.EnvironmentSettings.Client; using SourceCode.HostClientAPI; using System.Xml; using SourceCode.Workflow.Common; using SourceCode.Workflow.Functions.Wizard; using System.IO; using SourceCode.ResolverFramework; using SourceCode.SmartObjects.Client;
 
+namespace SourceCode.WebDesigner.DynamicEvents;
 public partial class DynamicEvents : IDisposable
 {
 	#region " IDisposable "

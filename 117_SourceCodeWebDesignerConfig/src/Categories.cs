@@ -12,6 +12,7 @@ using SourceCode.Workflow.Management;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ProcessInfo = SourceCode.WebDesigner.Management.ProcessInfo;
 
 namespace SourceCode.WebDesigner.Config {
     public partial class Categories {
@@ -55,7 +56,7 @@ namespace SourceCode.WebDesigner.Config {
                 // When the text is not a positive integer, the id stays 0 and the text is matched
                 // against category names instead. An empty or whitespace value selects the root.
                 Int32.TryParse(category, out category_id);
-                var categories = server.GetCategoryManager(systemId, dataLookup: true);
+                var categories = server.GetCategoryManager(systemId, getCategoryData: true);
                 var targetCategory = default(Category);
                 if (category_id > 0) {
                     // The first matching category is used. A missing id gives null and the
@@ -110,7 +111,7 @@ namespace SourceCode.WebDesigner.Config {
                 var category_id = 0;
                 Int32.TryParse(CategoryId, out category_id);
                 var rootAssetItem = new List<AssetItem>();
-                var categories = server.GetCategoryManager(systemId, dataLookup: true);
+                var categories = server.GetCategoryManager(systemId, getCategoryData: true);
                 var cat = categories.RootCategory;
                 // Unlike ById, First() throws when no category matches the id or name, so no error
                 // JSON is returned.
@@ -121,7 +122,7 @@ namespace SourceCode.WebDesigner.Config {
                 else
                     cat = categories.RootCategory;
 
-                rootAssetItem.Add(CreateAsset(cat.Name, cat.Name, cat.Id.ToString(), AssetItemTypes.Category));
+                rootAssetItem.Add(CreateAsset(cat.Name, cat.Name, cat.Id.ToString(), AssetItemTypes.category));
 
                 // Walks up parent links, prepending each ancestor, so the list reads from the top
                 // down. The loop stops at the first category whose parent id is 1, which means
@@ -129,7 +130,7 @@ namespace SourceCode.WebDesigner.Config {
                 // the loaded set.
                 while (cat.ParentCatId != 1) {
                     cat = categories.Categories.Where(x => x.Id.Equals(cat.ParentCatId)).First();
-                    rootAssetItem.Insert(0, CreateAsset(cat.Name, cat.Name, cat.Id.ToString(), AssetItemTypes.Category));
+                    rootAssetItem.Insert(0, CreateAsset(cat.Name, cat.Name, cat.Id.ToString(), AssetItemTypes.category));
                 }
 
                 return JsonConvert.SerializeObject(rootAssetItem);
@@ -137,7 +138,7 @@ namespace SourceCode.WebDesigner.Config {
         }
         private AssetItem CreateAsset(string name, string displayName, string id, AssetItemTypes type, string metaData = "", string spriteClass = "icon icon-set-assetbrowser icon-size16 ic-categoryserver") {
             // Only categories allow drill-down; workflow items are leaves.
-            var allowDrillDown = type == AssetItemTypes.Category ? true : false;
+            var allowDrillDown = type == AssetItemTypes.category ? true : false;
             return new AssetItem {
                 name = name,
                 key = id.ToString(),
@@ -242,7 +243,7 @@ namespace SourceCode.WebDesigner.Config {
             using (server.Connection) {
                 // Only category items can be browsed. Any other item type returns an empty
                 // AssetItem, and the null and default-value settings then drop its unset fields.
-                if (currentCategory == null || currentCategory.type == AssetItemTypes.Category) {
+                if (currentCategory == null || currentCategory.type == AssetItemTypes.category) {
                     // A missing or empty source item browses the root. A non-numeric key throws a
                     // FormatException.
                     newCategory = GetCategoryContent(server, currentCategory == null ? 0 : int.Parse(currentCategory.key));
@@ -259,14 +260,14 @@ namespace SourceCode.WebDesigner.Config {
         /// </summary>
         public AssetItem GetCategoryContent(CategoryServer categoryServer, int CategoryId = 0) {
 
-            var categories = categoryServer.GetCategoryManager(1, dataLookup: true);
+            var categories = categoryServer.GetCategoryManager(1, getCategoryData: true);
 
             var CatId = CategoryId < 1 ? categories.RootCategory.Id : CategoryId;
 
             var category = categories.Categories.GetCategoryById(CatId);
 
             // Category 1 shows "*" as its title instead of its display name.
-            var rootAsset = CreateAsset(category.Name, category.Id == 1 ? "*" : category.Metadata.DisplayName, category.Id.ToString(), AssetItemTypes.Category);
+            var rootAsset = CreateAsset(category.Name, category.Id == 1 ? "*" : category.Metadata.DisplayName, category.Id.ToString(), AssetItemTypes.category);
 
             GetRootAssetPath(category, rootAsset);
 
@@ -282,7 +283,7 @@ namespace SourceCode.WebDesigner.Config {
             // each at the front so the path ends with the category itself. The category whose
             // parent id is not positive is left out.
             if (category.ParentCatId > 0) {
-                var asset = CreateAsset(category.Name, category.Metadata.DisplayName, category.Id.ToString(), AssetItemTypes.Category);
+                var asset = CreateAsset(category.Name, category.Metadata.DisplayName, category.Id.ToString(), AssetItemTypes.category);
                 rootAsset.path.Insert(0, asset);
                 GetRootAssetPath(category.ParentCategory, rootAsset);
             }
@@ -292,7 +293,7 @@ namespace SourceCode.WebDesigner.Config {
             var categories = category.GetChildCategories();
             if (category.GetChildCategories().Any()) {
                 foreach (var cat in categories) {
-                    rootAsset.items.Add(CreateAsset(cat.Name, cat.Metadata.DisplayName, cat.Id.ToString(), AssetItemTypes.Category));
+                    rootAsset.items.Add(CreateAsset(cat.Name, cat.Metadata.DisplayName, cat.Id.ToString(), AssetItemTypes.category));
                 }
             }
         }
@@ -327,9 +328,9 @@ namespace SourceCode.WebDesigner.Config {
 
                 // These three queries run lazily, so int.Parse runs each time they are enumerated.
                 // A non-numeric data value throws at the Any() or ToArray() call, not here.
-                var processIDs = category.DataList.Where(d => d.DataType == CategoryServer.dataType.ProcessSetID).Select(d => int.Parse(d.Data));
-                var h5ProcessIDs = category.DataList.Where(d => d.DataType == CategoryServer.dataType.SmartformID).Select(d => int.Parse(d.Data));
-                var subWorkflows = category.DataList.Where(d => d.DataType == CategoryServer.dataType.WorkflowID).Select(d => d.Data);
+                var processIDs = category.DataList.Where(d => d.DataType == CategoryServer.dataType.Workflow).Select(d => int.Parse(d.Data));
+                var h5ProcessIDs = category.DataList.Where(d => d.DataType == CategoryServer.dataType.HTML5Process).Select(d => int.Parse(d.Data));
+                var subWorkflows = category.DataList.Where(d => d.DataType == CategoryServer.dataType.Process).Select(d => d.Data);
                 var processSetItems = new List<ProcessField>();
 
                 if (processIDs.Any()) {
@@ -360,7 +361,7 @@ namespace SourceCode.WebDesigner.Config {
                     // filed in a subfolder from also showing up at the top.
                     if (category.Id == 1)
                     {
-                        var subworkflows = explorer.Categories.SelectMany(x => x.DataList.Where(y => y.DataType == SourceCode.Categories.Client.CategoryServer.dataType.ProcessSetID
+                        var subworkflows = explorer.Categories.SelectMany(x => x.DataList.Where(y => y.DataType == SourceCode.Categories.Client.CategoryServer.dataType.Workflow
                                     && y.Name == workflowFqn));
                         if (subworkflows.Count() == 0)
                         {
@@ -426,7 +427,7 @@ namespace SourceCode.WebDesigner.Config {
                 for (int i = 0; i < sortedProcessSetItems.Count(); i++) {
                     // The workflow item key is the process id, and its name is the full system
                     // name.
-                    rootAsset.items.Add(CreateAsset(sortedProcessSetItems[i].processSystemName, sortedProcessSetItems[i].processDisplayName, sortedProcessSetItems[i].processIdentifier.ToString(), AssetItemTypes.Workflow, "", "icon icon-size16 icon-set-steps ic-callsubworkflow"));
+                    rootAsset.items.Add(CreateAsset(sortedProcessSetItems[i].processSystemName, sortedProcessSetItems[i].processDisplayName, sortedProcessSetItems[i].processIdentifier.ToString(), AssetItemTypes.deployedWorkflow, "", "icon icon-size16 icon-set-steps ic-callsubworkflow"));
                 }
             }
             return rootAsset;

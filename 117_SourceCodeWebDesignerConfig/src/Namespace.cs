@@ -3,3 +3,12 @@
 namespace SourceCode.HostClientAPI
 {
 }
+
+// Categories.cs and Wizards.Wizards.cs import these too, and use none of their types.
+namespace SourceCode.Designer.Client.Models
+{
+}
+
+namespace SourceCode.WebDesigner.Config.Ocs
+{
+}

@@ -31,7 +31,7 @@ namespace SourceCode.WebDesigner.Config
                 {
                     // Index 0 is the root group added just above, so every shape from the database
                     // is nested under that single group.
-                    var elements = result.update.items.ItemAt(0).items;
+                    var elements = result.update.items[0].items;
                     // Id, Name, TitleToken and TemplateName are cast directly, so these columns
                     // must be non-null in every row; only the sprite columns tolerate DBNull.
                     var layoutStageItem = new ToolboxWorkflowLogicalShapeItem()

@@ -59,7 +59,7 @@ namespace SourceCode.WebDesigner.Config
                     // serialised instead.
                     if (rdr.Read())
                     {
-                        userPreferences.canvasSelectionInverted = Convert.ToByte(rdr["CanvasSelectionInverted"]);
+                        userPreferences.canvasSelectionInverted = Convert.ToBoolean(rdr["CanvasSelectionInverted"]);
                     }
                 }
             }
@@ -108,12 +108,12 @@ namespace SourceCode.WebDesigner.Config
                         tip.tipType = (UserOptionsTipTypes)rdr["TipType"];
                         if (rdr["Value"] == DBNull.Value)
                         {
-                            tip.tipValue = Convert.ToByte(rdr["DefaultValue"]);
+                            tip.tipValue = Convert.ToBoolean(rdr["DefaultValue"]);
                             missingUserData = true;
                         }
                         else
                         {
-                            tip.tipValue = Convert.ToByte(rdr["Value"]);
+                            tip.tipValue = Convert.ToBoolean(rdr["Value"]);
                         }
                         tips.Add(tip);
                     }

@@ -152,7 +152,7 @@ namespace SourceCode.Install.Powershell
             //Remove all flaggings
             foreach (var comp in Runtime.ComponentManager.InstallPackageComponents)
             {
-                comp.ComponentAction = Package.Components.ComponentAction.Idle;
+                comp.ComponentAction = Package.Components.ComponentAction.None;
             }
 
             if (components == null)

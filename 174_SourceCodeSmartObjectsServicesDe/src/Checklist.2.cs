@@ -4,12 +4,16 @@ using System.Data;
 using System.Linq;
 using System.Security.AccessControl;
 using SourceCode.ComponentModel;
+using SourceCode.ComponentModel.Design;
 using SourceCode.Deployment.Management;
 using SourceCode.Deployment.Model;
 using SourceCode.Deployment.Services;
 using SourceCode.SmartObjects.Services.ServiceSDK;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
+using ModelComplexType = SourceCode.ComponentModel.ComplexType;
+using ModelProperty = SourceCode.ComponentModel.Property;
+using Packager = SourceCode.Deployment.Management;
 namespace SourceCode.SmartObjects.Services.Deployment
 {
     internal partial class Checklist
@@ -27,7 +31,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 			string inputSessionName = broker.Service.ServiceObjects[Name].Properties["SessionName"].Value.ToString();
 			using (PackageDeploymentManager deploymentManager = broker.GetManagerInstance())
 			{
-				ClientSession session = deploymentManager.OpenSession(inputSessionName, OpenSessionOptions.Transactional);
+				ClientSession session = deploymentManager.OpenSession(inputSessionName, OpenSessionOptions.All);
 				if (null == session)
 					throw new InvalidOperationException(Resources.SessionDoesNotExistError);
 				using (session)
@@ -41,7 +45,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 					// row empty instead of throwing.
 					if (UInt32.TryParse(defaultid, out defaultidvalue))
 					{
-						var ct = session.Model.GetModelItem<ComplexType>(defaultidvalue);
+						var ct = session.Model.GetModelItem<ModelComplexType>(defaultidvalue);
 						if (ct != null)
 						{
 							outputTable.Rows[0]["DefaultFormName"] = EscapeSmartFormName(ct.Name);
@@ -79,7 +83,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 			
 			using (PackageDeploymentManager deploymentmanager = broker.GetManagerInstance())
 			{
-				ClientSession clientSession = deploymentmanager.OpenSession(InputSessionName, OpenSessionOptions.Transactional);
+				ClientSession clientSession = deploymentmanager.OpenSession(InputSessionName, OpenSessionOptions.All);
 				if (null == clientSession)
 					throw new InvalidOperationException(Resources.SessionDoesNotExistError);
 				else
@@ -158,10 +162,10 @@ namespace SourceCode.SmartObjects.Services.Deployment
 						{
 							if(recompareIds.Add(item))
 							{ 
-								var itemToRecompare = clientSession.Model.GetModelItem<ComplexType>(item);
+								var itemToRecompare = clientSession.Model.GetModelItem<ModelComplexType>(item);
 								if (null != itemToRecompare)
 								{
-									var root = itemToRecompare.GetRootParentOfType<ComplexType>();
+									var root = itemToRecompare.GetRootParentOfType<ModelComplexType>();
 									// Items under a temporary service instance root are never
 									// compared. Items with no root are still compared.
 									if (null == root || (null != root && !root.Flags.Contains(ComplexTypeFlags.TemporaryServiceInstance)))
@@ -197,7 +201,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 			CreateDataTableColumns(new DataTable());
 			using (PackageDeploymentManager deploymentmanager = broker.GetManagerInstance())
 			{
-				ClientSession clientSession = deploymentmanager.OpenSession(InputSessionName, OpenSessionOptions.Transactional);
+				ClientSession clientSession = deploymentmanager.OpenSession(InputSessionName, OpenSessionOptions.All);
 				if (null == clientSession)
 					throw new InvalidOperationException(Resources.SessionDoesNotExistError);
 				else
@@ -224,14 +228,14 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
 			DataTable outputTable = new DataTable();
 			outputTable.Columns.Add("ComplexTypeId",typeof(UInt32));
-			ComplexType source = null;
+			ModelComplexType source = null;
 			// A non-zero id is used directly; zero falls back to a name lookup that takes the
 			// first match.
 			if (inputComplexTypeId != 0)
-				source = clientSession.Model.GetModelItem<ComplexType>(inputComplexTypeId);
+				source = clientSession.Model.GetModelItem<ModelComplexType>(inputComplexTypeId);
 			else
 			{
-				source = clientSession.Model.GetModelItemsByName<ComplexType>(inputSourceItemName,inputSourceItemNamespace).FirstOrDefault();
+				source = clientSession.Model.GetModelItemsByName<ModelComplexType>(inputSourceItemName,inputSourceItemNamespace).FirstOrDefault();
 				if (null == source)
 					throw new InvalidOperationException(Resources.UnableToFindItemError);
 			}
@@ -284,7 +288,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 			if (null == inputType)
 				throw new ArgumentException(string.Format(Resources.ItemNotFound, itemId));
 
-			var target = (ComplexType)clientSession.GetItem(GetItemOptions.Create(new TypeRef(inputExistingItemName, inputExistingItemNamespace))).Result;
+			var target = (ModelComplexType)clientSession.GetItem(GetItemOptions.Create(new TypeRef(inputExistingItemName, inputExistingItemNamespace))).Result;
 			if (null == target)
 				throw new InvalidOperationException(string.Format(Resources.UnableToResolveTarget, inputExistingItemName, inputExistingItemNamespace));
 
@@ -296,7 +300,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 			if (inputType.IsInheritedFrom("List", "urn:SourceCode/SharePoint"))
 			{
 				var listNamespace = new FormalNamespace(inputType.Namespace, inputType.Name);
-				var currentList = clientSession.Model.GetModelItemsByName<ComplexType>("ListSetting", listNamespace.ToString()).FirstOrDefault();
+				var currentList = clientSession.Model.GetModelItemsByName<ModelComplexType>("ListSetting", listNamespace.ToString()).FirstOrDefault();
 				UseExistingList(clientSession, inputType, target, csManager, reverseTarget, inputExistingItemName, inputExistingItemNamespace, currentList);
 			}
 			else if (inputType.IsInheritedFrom("Field", "urn:SourceCode/SharePoint"))
@@ -308,14 +312,14 @@ namespace SourceCode.SmartObjects.Services.Deployment
 				UseExistingServiceObject(clientSession, inputType, target, csManager, reverseTarget, inputExistingItemName, inputExistingItemNamespace);
 			}
 			else if (inputType.IsInheritedFrom("SmartObject", "urn:SourceCode/SmartObjects") &&
-				isSPSmoType(inputType) && inputType as ComplexType != null &&
-				!((inputType as ComplexType).Flags.Contains(ComplexTypeFlags.TemporaryServiceInstance)))
+				isSPSmoType(inputType) && inputType as ModelComplexType != null &&
+				!((inputType as ModelComplexType).Flags.Contains(ComplexTypeFlags.TemporaryServiceInstance)))
 			{
 				using (var changeset = csManager.Create(string.Format("UseExisting for {0}", inputType.Name)))
 				{
 					// Items in App scope keep their comparison result unchanged, but their list
 					// dependencies are still refactored after the commit.
-					if (null != target && inputType is ComplexType && (inputType as ComplexType).Scope != MemberScope.App)
+					if (null != target && inputType is ModelComplexType && (inputType as ModelComplexType).Scope != MemberScope.App)
 					{
 						var resultT = (clientSession).ComparisonResults[inputType.Id];
 						if (null != resultT)
@@ -344,19 +348,19 @@ namespace SourceCode.SmartObjects.Services.Deployment
 				var originalName = inputType.Name;
 				using (var changeset = csManager.Create(string.Format("UseExisting for {0}", inputType.Name)))
 				{
-					if (inputType is ComplexType && inputType.IsInheritedFrom("Workflow", "urn:SourceCode/Workflow"))
+					if (inputType is ModelComplexType && inputType.IsInheritedFrom("Workflow", "urn:SourceCode/Workflow"))
 					{
 						// Looks for the workflow's self-reference of the same name. Its dependent
 						// workflow is rebound to the existing workflow of the same name, and its
 						// id is reported for recompare.
-						var sourceReference = ((ComplexType)inputType).References.OfType<TypeRef>().Where(x => x.IsInheritedFrom("urn:SourceCode/Workflows") && x.Name.Equals(inputType.Name, StringComparison.Ordinal)).FirstOrDefault();
+						var sourceReference = ((ModelComplexType)inputType).References.OfType<TypeRef>().Where(x => x.IsInheritedFrom("urn:SourceCode/Workflows") && x.Name.Equals(inputType.Name, StringComparison.Ordinal)).FirstOrDefault();
 						if (null != sourceReference)
 						{
-							var dependentWorkflow = ((Model)((Session)clientSession).Model).GetItem(GetItemOptions.Create(sourceReference)).Result;
+							var dependentWorkflow = ((Model)((Packager.Session)clientSession).Model).GetItem(GetItemOptions.Create(sourceReference)).Result;
 							if (null != dependentWorkflow)
 							{
-								var wflowResults = ((Session)clientSession).ComparisonResults[dependentWorkflow.Id];
-								var targetType = (ComplexType)clientSession.GetItem(GetItemOptions.Create(new TypeRef(inputExistingItemName, "urn:SourceCode/Workflows"))).Result;
+								var wflowResults = ((Packager.Session)clientSession).ComparisonResults[dependentWorkflow.Id];
+								var targetType = (ModelComplexType)clientSession.GetItem(GetItemOptions.Create(new TypeRef(inputExistingItemName, "urn:SourceCode/Workflows"))).Result;
 								if (null != targetType && null != wflowResults)
 								{
 									ResolveResultToUseTarget(clientSession, wflowResults, targetType);
@@ -370,11 +374,11 @@ namespace SourceCode.SmartObjects.Services.Deployment
 						RefactorSystemArtifactsToPrefixServiceInstanceName(clientSession, (Model)clientSession.Model, originalName, target.Name);
 						if (inputType is TypeRef)
 						{
-							var serviceObject = ComplexType.GetComplexTypeFromTypeRef(((Session)clientSession).Model, (inputType as TypeRef));
+							var serviceObject = ComplexType.GetComplexTypeFromTypeRef(((Packager.Session)clientSession).Model, (inputType as TypeRef));
 
 							if (null != serviceObject)
 							{
-								var resultSO = ((Session)clientSession).ComparisonResults[serviceObject.Id];
+								var resultSO = ((Packager.Session)clientSession).ComparisonResults[serviceObject.Id];
 								if (null != resultSO)
 								{
 									ResolveResultToUseTarget(clientSession, resultSO, target);
@@ -389,14 +393,14 @@ namespace SourceCode.SmartObjects.Services.Deployment
 					
 					if (inputType.IsInheritedFrom("SmartObject", "urn:SourceCode/SmartObjects"))
 					{
-						ComplexType newSmartObjectType = inputType as ComplexType;
+						ModelComplexType newSmartObjectType = inputType as ModelComplexType;
 						if (newSmartObjectType != null && IsSmartBoxSmartObject(newSmartObjectType))
 						{
 							// rename the datasource in smartboxobjects
 							TypeRef dataSourceRef = newSmartObjectType.References.OfType<TypeRef>().Where(x => x.IsInheritedFrom("SmartObjectData", "urn:SourceCode/SmartObjects")).FirstOrDefault();
 							if (dataSourceRef != null)
 							{
-								var dataSource = clientSession.Model.GetModelItemsByName<ComplexType>(dataSourceRef.Name, dataSourceRef.Namespace).FirstOrDefault();
+								var dataSource = clientSession.Model.GetModelItemsByName<ModelComplexType>(dataSourceRef.Name, dataSourceRef.Namespace).FirstOrDefault();
 								if (dataSource != null)
 								{
 									// The data source is renamed to follow the target, for example
@@ -431,7 +435,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 						{
 							var pRef = (PropertyRef)memberRef.ParentItem;
 							// get property from item using pRef.
-							var prop = ((Session)clientSession).GetItem(GetItemOptions.CreateInclude(pRef, GetOptionFlags.IgnoreAttributes)).Result as Property;
+							var prop = ((Packager.Session)clientSession).GetItem(GetItemOptions.CreateInclude(pRef, GetOptionFlags.None)).Result as ModelProperty;
 							if (null != prop)
 							{
 								if(null != prop.Value)
@@ -444,18 +448,18 @@ namespace SourceCode.SmartObjects.Services.Deployment
 							}
 						}
 					}
-					else if (inputType is ComplexType)
+					else if (inputType is ModelComplexType)
 					{
 						// For complex types, every reference to the target that is a PropertyRef's
 						// own target is updated. Values that are not ValueRefs are left unchanged.
-						var propertyRefs = ((Model)((Session)clientSession).Model).GetItemReferences(target);
+						var propertyRefs = ((Model)((Packager.Session)clientSession).Model).GetItemReferences(target);
 						foreach (var pRef in propertyRefs)
 						{
 							if (pRef.ParentItem is PropertyRef && ((PropertyRef)pRef.ParentItem).Target.Equals(pRef))
 							{
 								var pRefT = (PropertyRef)pRef.ParentItem;
 								// get property from item using pRef.
-								var prop = ((Session)clientSession).GetItem(GetItemOptions.CreateInclude(pRefT, GetOptionFlags.IgnoreAttributes)).Result as Property;
+								var prop = ((Packager.Session)clientSession).GetItem(GetItemOptions.CreateInclude(pRefT, GetOptionFlags.None)).Result as ModelProperty;
 								if (null != prop)
 								{
 									if (null != prop.Value)

@@ -11,6 +11,8 @@ using SourceCode.SharePoint15.Utilities;
 using SourceCode.SmartObjects.Services.Deployment.Common.SM;
 using SourceCode.SmartObjects.Services.Deployment.Common.Modeler;
 using SourceCode.SmartObjects.Services.Deployment.Data;
+using ModelComplexType = SourceCode.ComponentModel.ComplexType;
+using ModelProperty = SourceCode.ComponentModel.Property;
 
 namespace SourceCode.SmartObjects.Services.Deployment
 {
@@ -27,11 +29,11 @@ namespace SourceCode.SmartObjects.Services.Deployment
         /// <param name="target">The new name of the List.</param>
         /// <param name="changeService">The changeset manager service.</param>
         /// <param name="oldRootWebUrl">The old root web url.</param>
-        private static void RefactorSmartObjectListDependencies(ClientSession clientSession, ITypedItem item, ComplexType target, IChangesetManagerService changeService, string oldRootWebUrl, ref HashSet<Tuple<string, string>> listsRefactored)
+        private static void RefactorSmartObjectListDependencies(ClientSession clientSession, ITypedItem item, ModelComplexType target, IChangesetManagerService changeService, string oldRootWebUrl, ref HashSet<Tuple<string, string>> listsRefactored)
         {
             // Looks the SmartObject up by name and namespace in the loaded model. When none is
             // found, only the general refactor at the end runs.
-            var originalSmartObject = clientSession.Model.GetModelItemsByName<ComplexType>(item.Name, item.Namespace).FirstOrDefault();
+            var originalSmartObject = clientSession.Model.GetModelItemsByName<ModelComplexType>(item.Name, item.Namespace).FirstOrDefault();
             if (originalSmartObject != null)
             {
                 var allReferences = originalSmartObject.References.OfType<TypeRef>();
@@ -40,7 +42,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 {
                     // Resolves the referenced SharePoint List service object, so its own
                     // references can be searched for the SharePoint service.
-                    var soTRef = clientSession.Model.GetModelItemsByName<ComplexType>(@ref.Name, @ref.Namespace).FirstOrDefault();
+                    var soTRef = clientSession.Model.GetModelItemsByName<ModelComplexType>(@ref.Name, @ref.Namespace).FirstOrDefault();
                     if (soTRef != null)
                     {
                         // find all references to Sharepoint service (we expect only one reference normally)
@@ -55,18 +57,18 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                 // object's namespace and name, so that pair is used to find the
                                 // ListSetting item.
                                 var oldRootNamespace = new FormalNamespace(soTRefTRefsOfSpServiceObject.Namespace, soTRefTRefsOfSpServiceObject.Name);
-                                var listToRefactor = clientSession.Model.GetModelItemsByName<ComplexType>("ListSetting", oldRootNamespace.ToString()).FirstOrDefault();
+                                var listToRefactor = clientSession.Model.GetModelItemsByName<ModelComplexType>("ListSetting", oldRootNamespace.ToString()).FirstOrDefault();
 
                                 // The target side is reached through its SharePoint service
                                 // reference, then through that item's List reference.
                                 var targetTRef = target.References.OfType<TypeRef>().FirstOrDefault(x => x.IsInheritedFrom(SharePointUtilities.SharePointServiceType));
                                 if (targetTRef != null)
                                 {
-                                    var targetItem = (ComplexType)clientSession.GetItem(GetItemOptions.Create(targetTRef)).Result;
+                                    var targetItem = (ModelComplexType)clientSession.GetItem(GetItemOptions.Create(targetTRef)).Result;
                                     if (targetItem != null)
                                     {
                                         var targetListTRef = targetItem.References.OfType<TypeRef>().FirstOrDefault(x => x.IsInheritedFrom("List", "urn:SourceCode/SharePoint"));
-                                        var targetList = (ComplexType)((IQueryContext)clientSession).GetItem(GetItemOptions.Create(targetListTRef)).Result;
+                                        var targetList = (ModelComplexType)((IQueryContext)clientSession).GetItem(GetItemOptions.Create(targetListTRef)).Result;
 
                                         if (listToRefactor != null && targetList != null)
                                         {
@@ -83,21 +85,21 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                                 // queued. The final AutoResolve then carries them
                                                 // along with the renamed list.
                                                 AddToList(oldWebTypeRef);
-                                                var oldWeb = clientSession.Model.GetItem(GetItemOptions.Create(oldWebTypeRef)).Result as ComplexType;
+                                                var oldWeb = clientSession.Model.GetItem(GetItemOptions.Create(oldWebTypeRef)).Result as ModelComplexType;
                                                 if (oldWeb != null)
                                                 {
                                                     AddToList(oldWeb);
                                                 }
                                                 foreach (var webReferenceTypeRef in oldWeb.References.OfType<TypeRef>().Where(x => x.IsInheritedFrom(SharePointUtilities.SharePointOperationServiceType) || x.IsInheritedFrom(SharePointUtilities.SharePointServiceType) || x.IsInheritedFrom(SharePointUtilities.DocumentLibraryServiceType)))
                                                 {
-                                                    var subWebReferenceItem = clientSession.Model.GetItem(GetItemOptions.Create(webReferenceTypeRef)).Result as ComplexType;
+                                                    var subWebReferenceItem = clientSession.Model.GetItem(GetItemOptions.Create(webReferenceTypeRef)).Result as ModelComplexType;
                                                     if (subWebReferenceItem != null)
                                                     {
                                                         AddToList(subWebReferenceItem);
                                                     }
                                                     foreach (var insideSubWebReferenceTypeRef in subWebReferenceItem.References.OfType<TypeRef>().Where(x => x.IsInheritedFrom(SharePointUtilities.DocumentLibraryServiceType)))
                                                     {
-                                                        var insideSubWebReferenceItem = clientSession.Model.GetItem(GetItemOptions.Create(insideSubWebReferenceTypeRef)).Result as ComplexType;
+                                                        var insideSubWebReferenceItem = clientSession.Model.GetItem(GetItemOptions.Create(insideSubWebReferenceTypeRef)).Result as ModelComplexType;
                                                         if (insideSubWebReferenceItem != null)
                                                         {
                                                             AddToList(insideSubWebReferenceItem);
@@ -150,7 +152,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                                 // case-sensitive. Every property with the old
                                                 // internal name is renamed inside the one changeset,
                                                 // so they commit together.
-                                                foreach (var item2 in originalSmartObject.FindItems<Property>(x => x.Name.Equals(oldInternalName)))
+                                                foreach (var item2 in originalSmartObject.FindItems<ModelProperty>(x => x.Name.Equals(oldInternalName)))
                                                 {
                                                     item2.Name = newInternalName;
                                                 }
@@ -169,10 +171,10 @@ namespace SourceCode.SmartObjects.Services.Deployment
             AddToList(item);
             // The item is always queued, even when no SmartObject was found, so the standard
             // resolution runs for every call.
-            AutoResolve(clientSession, clientSession.Model);
+            AutoResolve(clientSession, (Model)clientSession.Model);
         }
 
-        private static void RefactorSmartObjecNames(ClientSession session, IChangesetManagerService changeService, ComplexType so, string newSoSystemName,
+        private static void RefactorSmartObjecNames(ClientSession session, IChangesetManagerService changeService, ModelComplexType so, string newSoSystemName,
                                                      bool hasSameSystemName, string rootWebUrl, string oldRootWebUrl, string oldListName, TypeRef listToRefactor,
             ref Dictionary<Tuple<string, string>, TypeRef> allChangedSmartObjectNames, ref HashSet<uint> refactoredIds, ref Dictionary<uint, ITypedItem> refactoredItems)
         {
@@ -194,7 +196,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     {
                         // Only the first deployable SmartObject that references this object is
                         // used to find the old system name.
-                        var deployableSmo = session.Model.Members.OfType<ComplexType>().Where(x =>
+                        var deployableSmo = session.Model.Members.OfType<ModelComplexType>().Where(x =>
                             x.Flags.Contains(ComplexTypeFlags.Deployable) && x.IsInheritedFrom("SmartObject", "urn:SourceCode/SmartObjects") &&
                             x.References.Contains(so.GetReference())).FirstOrDefault();
 
@@ -269,7 +271,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
             using (var manager = broker.GetManagerInstance())
             {
                 //Open session
-                var clientSession = manager.OpenSession(sessionNameStr, OpenSessionOptions.Existing);
+                var clientSession = manager.OpenSession(sessionNameStr, OpenSessionOptions.All);
 
                 if (clientSession == null)
                 {
@@ -322,12 +324,12 @@ namespace SourceCode.SmartObjects.Services.Deployment
         /// <param name="oldRootWebUrl">The old root web url.</param>
         /// <param name="inputExistingItemName">The SSO name of the target to bind to.</param>
         /// <param name="inputExistingItemNamespace">The namespace of the target to bind to.</param>
-        private static void UseExistingServiceObject(ClientSession session, ITypedItem item, ComplexType target, IChangesetManagerService changeService, string oldRootWebUrl, string inputExistingItemName, string inputExistingItemNamespace)
+        private static void UseExistingServiceObject(ClientSession session, ITypedItem item, ModelComplexType target, IChangesetManagerService changeService, string oldRootWebUrl, string inputExistingItemName, string inputExistingItemNamespace)
         {
             // Both branches below rely on the target, so a null target is rejected before any
             // lookup.
             if (target == null) throw new ArgumentNullException("target");
-            var originalSmartObject = session.Model.GetModelItemsByName<ComplexType>(item.Name, item.Namespace).FirstOrDefault();
+            var originalSmartObject = session.Model.GetModelItemsByName<ModelComplexType>(item.Name, item.Namespace).FirstOrDefault();
 
             #region Refactor Sharepoint List SmartObject
             // SmartObjects that reference a SharePoint List are rebound through their list
@@ -343,12 +345,12 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     // Same ListSetting namespace rule as the list refactor: the old list's
                     // namespace combined with its name.
                     var oldRootNamespace = new FormalNamespace(oldListRef.Namespace, oldListRef.Name);
-                    var listToRefactor = session.Model.GetModelItemsByName<ComplexType>("ListSetting", oldRootNamespace.ToString()).FirstOrDefault();
+                    var listToRefactor = session.Model.GetModelItemsByName<ModelComplexType>("ListSetting", oldRootNamespace.ToString()).FirstOrDefault();
                     var targetTRef = target.References.OfType<TypeRef>().FirstOrDefault(x => x.IsInheritedFrom("List", "urn:SourceCode/SharePoint"));
 
                     if (targetTRef != null)
                     {
-                        var targetItem = (ComplexType)session.GetItem(GetItemOptions.Create(targetTRef)).Result;
+                        var targetItem = (ModelComplexType)session.GetItem(GetItemOptions.Create(targetTRef)).Result;
 
                         if (listToRefactor != null && targetItem != null)
                         {
@@ -408,7 +410,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 {
                     // Service objects are matched by the object name inside their namespace,
                     // compared case-insensitively against the old instance name.
-                    foreach (var so in session.Model.OfType<ComplexType>().Where(x => x.IsInheritedFrom("ServiceObject", "urn:SourceCode/SmartObjects")).Select(so => new { so = so, fns = FormalNamespace.Parse(so.Namespace) }).
+                    foreach (var so in session.Model.OfType<ModelComplexType>().Where(x => x.IsInheritedFrom("ServiceObject", "urn:SourceCode/SmartObjects")).Select(so => new { so = so, fns = FormalNamespace.Parse(so.Namespace) }).
                         Where(so => so.fns.ObjectName != null && so.fns.ObjectName.Equals(oldServiceInstanceName, StringComparison.OrdinalIgnoreCase)))
                     {
 

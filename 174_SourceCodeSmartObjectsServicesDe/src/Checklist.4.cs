@@ -7,6 +7,8 @@ using SourceCode.ComponentModel.Services;
 using SourceCode.ComponentModel.Validation;
 using SourceCode.Deployment.Management;
 using SourceCode.Hosting.Client.BaseAPI;
+using ModelComplexType = SourceCode.ComponentModel.ComplexType;
+using ModelProperty = SourceCode.ComponentModel.Property;
 using SourceCode.SharePoint15.Utilities;
 
 namespace SourceCode.SmartObjects.Services.Deployment
@@ -18,7 +20,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
         /// renames the dependent SmartObjects, their fields and associations to match. Throws
         /// InvalidOperationException when the existing list cannot be resolved.
         /// </summary>
-        private static void UseExistingList(ClientSession session, ITypedItem item, ComplexType target, IChangesetManagerService changeService, string oldRootWebUrl, string inputExistingItemName, string inputExistingItemNamespace, ComplexType listSettingCT)
+        private static void UseExistingList(ClientSession session, ITypedItem item, ModelComplexType target, IChangesetManagerService changeService, string oldRootWebUrl, string inputExistingItemName, string inputExistingItemNamespace, ModelComplexType listSettingCT)
         {
             // The whole rebind runs under the shared mutex, so concurrent deployments do not
             // interleave changesets or shared state.
@@ -28,7 +30,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 // When no target is supplied, it is looked up by the given name and namespace as a
                 // SharePoint List type.
                 if (target == null)
-                    target = (ComplexType)session.GetItem(GetItemOptions.Create(new TypeRef(inputExistingItemName, inputExistingItemNamespace, new TypeRef("List", "urn:SourceCode/SharePoint")))).Result;
+                    target = (ModelComplexType)session.GetItem(GetItemOptions.Create(new TypeRef(inputExistingItemName, inputExistingItemNamespace, new TypeRef("List", "urn:SourceCode/SharePoint")))).Result;
                 if (target == null)
                     throw new InvalidOperationException(string.Format(Resources.UnableToResolveTarget, inputExistingItemName, inputExistingItemNamespace));
 
@@ -40,8 +42,8 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 // configuration references, is repointed.
                 if (listSettingCT == null)
                 {
-                    listSettingCT = session.Model.Members.OfType<ComplexType>().Where(x => x.IsInheritedFrom("Source Code SharePoint 2010 and 2013 ListSetting Settings_SharePoint", SharePointConstants.Namespace)).FirstOrDefault();
-                    var listSiteUrlProperty = listSettingCT.GetMember<Property>("ListSiteRootwebUrl");
+                    listSettingCT = session.Model.Members.OfType<ModelComplexType>().Where(x => x.IsInheritedFrom("Source Code SharePoint 2010 and 2013 ListSetting Settings_SharePoint", SharePointConstants.Namespace)).FirstOrDefault();
+                    var listSiteUrlProperty = listSettingCT.GetMember<ModelProperty>("ListSiteRootwebUrl");
                     oldRootWebUrl = listSiteUrlProperty.GetValue();
                     // The old instance name comes from the old root web URL and is paired with the
                     // new one when the service instance is refactored below.
@@ -57,7 +59,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                             //update the site url of list setting
                             if (listSiteUrlProperty != null)
                             {
-                                var targetSiteUrl = target.GetMember<Property>("ListSiteRootwebUrl");
+                                var targetSiteUrl = target.GetMember<ModelProperty>("ListSiteRootwebUrl");
                                 if (targetSiteUrl != null)
                                 {
                                     listSiteUrlProperty.Value = targetSiteUrl.Value;
@@ -74,12 +76,12 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 {
                     // Records the supplied list setting among the changed items.
                     AddToList(listSettingCT);
-                    var listSiteUrlProperty = listSettingCT.GetMember<Property>("ListSiteRootwebUrl");
+                    var listSiteUrlProperty = listSettingCT.GetMember<ModelProperty>("ListSiteRootwebUrl");
                     oldRootWebUrl = listSiteUrlProperty.GetValue();
                     oldInstanceName = ServiceInstanceArtifactNaming.GetNameFromDisplay(ServiceInstanceArtifactNaming.GenerateInstanceDisplayName(oldRootWebUrl));
-                    var oldlistSetting = listSettingCT.References.OfType<TypeRef>().Where(x => x.Type.Name.Equals("List Allowable Configuration", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
-                    var siteRef = listSettingCT.References.OfType<TypeRef>().Where(x => x.Type.Name.Equals("List Site", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
-                    var listPackageReference = listSettingCT.References.OfType<TypeRef>().Where(y => y.Type.Name.Equals("List", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+                    var oldlistSetting = listSettingCT.References.OfType<TypeRef>().Where(x => x.BaseType.Name.Equals("List Allowable Configuration", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+                    var siteRef = listSettingCT.References.OfType<TypeRef>().Where(x => x.BaseType.Name.Equals("List Site", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+                    var listPackageReference = listSettingCT.References.OfType<TypeRef>().Where(y => y.BaseType.Name.Equals("List", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
                     if (listPackageReference != null)
                         using (var changeset = changeService.Create("ApplyConfigureListSetting"))
                         {
@@ -88,14 +90,14 @@ namespace SourceCode.SmartObjects.Services.Deployment
                             listPackageReference.Namespace = inputExistingItemNamespace;
 
                             //update list allowable configuration reference in List setting
-                            var targetlistSetting = target.References.OfType<TypeRef>().Where(x => x.Type.Name.Equals("List Allowable Configuration", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+                            var targetlistSetting = target.References.OfType<TypeRef>().Where(x => x.BaseType.Name.Equals("List Allowable Configuration", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
                             if (targetlistSetting != null)
                                 if (!targetlistSetting.Name.Equals(oldlistSetting.Name, StringComparison.OrdinalIgnoreCase) && !targetlistSetting.Namespace.Equals(oldlistSetting.Namespace, StringComparison.OrdinalIgnoreCase))
                                 {
                                     oldlistSetting.Name = targetlistSetting.Name;
                                     oldlistSetting.Namespace = targetlistSetting.Namespace;
                                 }
-                            var targetSiteRef = target.References.OfType<TypeRef>().Where(x => x.Type.Name.Equals("List Site", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+                            var targetSiteRef = target.References.OfType<TypeRef>().Where(x => x.BaseType.Name.Equals("List Site", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
                             // Only the name is compared here, but the namespace is copied as well.
                             if ((targetSiteRef != null) && !targetSiteRef.Name.Equals(siteRef.Name, StringComparison.OrdinalIgnoreCase))
                             {
@@ -106,7 +108,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                             //update the site url of list setting
                             if (listSiteUrlProperty != null)
                             {
-                                var targetSiteUrl = target.GetMember<Property>("ListSiteRootwebUrl");
+                                var targetSiteUrl = target.GetMember<ModelProperty>("ListSiteRootwebUrl");
                                 if (targetSiteUrl != null)
                                 {
                                     listSiteUrlProperty.Value = targetSiteUrl.Value;
@@ -122,7 +124,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 // URL.
                 RefactorServiceObjectServiceInstance(newInstanceName, oldInstanceName, changeService, session);
                 if (target == null)
-                    target = (ComplexType)((IQueryContext)session).GetItem(GetItemOptions.Create(new TypeRef(inputExistingItemName, inputExistingItemNamespace, new TypeRef("List", "urn:SourceCode/SharePoint")))).Result;
+                    target = (ModelComplexType)((IQueryContext)session).GetItem(GetItemOptions.Create(new TypeRef(inputExistingItemName, inputExistingItemNamespace, new TypeRef("List", "urn:SourceCode/SharePoint")))).Result;
                 if (target == null)
                     throw new InvalidOperationException(string.Format(Resources.UnableToResolveTarget, inputExistingItemName, inputExistingItemNamespace));
 
@@ -133,12 +135,12 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
                 //Change Values for renaming 
                 var newTargetListName = target.Name;
-                var newSPWebUrl = target.GetMember<Property>("ListSiteRootwebUrl").GetValue();
-                var newListEntityTypeName = target.GetMember<Property>("ListEntityTypeName").GetValue();
-                var newListRelativeUrl = target.GetMember<Property>("ListRelativeUrl").GetValue();
+                var newSPWebUrl = target.GetMember<ModelProperty>("ListSiteRootwebUrl").GetValue();
+                var newListEntityTypeName = target.GetMember<ModelProperty>("ListEntityTypeName").GetValue();
+                var newListRelativeUrl = target.GetMember<ModelProperty>("ListRelativeUrl").GetValue();
                 var newInstanceNameForProcessing = ServiceInstanceArtifactNaming.GetNameFromDisplay(ServiceInstanceArtifactNaming.GenerateInstanceDisplayName(newSPWebUrl));
                 // Helper SmartObjects are recognised only by this exact description.
-                var newComplexTypesList = session.Model.Members.OfType<ComplexType>().Where(x => ((ModelItemBase)x).Description == "Source Code HelperSmartObjects");
+                var newComplexTypesList = session.Model.Members.OfType<ModelComplexType>().Where(x => ((TypedItemBase)x).Description == "Source Code HelperSmartObjects");
                 var allChangedSmartObjectNames = new Dictionary<Tuple<string, string>, TypeRef>();
                 var listFieldIdList = new Dictionary<uint, ITypedItem>();
                 var listFieldIdUsed = new HashSet<uint>();
@@ -198,7 +200,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                         var soReference = so.GetReference();
                         // The list method is the first type that references this SmartObject. It
                         // may be null, in which case only the field references are updated.
-                        ComplexType listMethod = so.Model.Members.OfType<ComplexType>().Where(x => x.References.OfType<TypeRef>().Any(y => y.Id == soReference.Id)).FirstOrDefault();
+                        ModelComplexType listMethod = so.Model.Members.OfType<ModelComplexType>().Where(x => x.References.OfType<TypeRef>().Any(y => y.Id == soReference.Id)).FirstOrDefault();
 
                         foreach (var id in listReferenceIds)
                         {
@@ -207,7 +209,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                             // continue leaves the using block without a commit.
                             using (var changeset = changeService.Create("RefactorPackageForFieldRefNames: " + so.Id))
                             {
-                                var fieldProperty = ((IQueryContext)session).GetItem(GetItemOptions.Create(id)).Result as Property;
+                                var fieldProperty = ((IQueryContext)session).GetItem(GetItemOptions.Create(id)).Result as ModelProperty;
                                 if (fieldProperty == null)
                                     continue;
 
@@ -225,7 +227,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                         // field name to the new one so they stay aligned.
                                         id.Value = fieldProperty.Value;
                                         if (listMethod != null)
-                                            listMethod.FindItems<Property>(x => x.Name.Equals(oldValue)).ToList().ForEach(x => x.Name = newValue);
+                                            listMethod.FindItems<ModelProperty>(x => x.Name.Equals(oldValue)).ToList().ForEach(x => x.Name = newValue);
                                     }
                                 }
                                 else
@@ -236,7 +238,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                     {
                                         id.Value = fieldProperty.Value;
                                         if (listMethod != null)
-                                            listMethod.FindItems<Property>(x => x.Name.Equals(oldValue)).ToList().ForEach(x => x.Name = newValue);
+                                            listMethod.FindItems<ModelProperty>(x => x.Name.Equals(oldValue)).ToList().ForEach(x => x.Name = newValue);
                                     }
                                 }
 
@@ -261,14 +263,14 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
                 // Synchronising before AutoResolve lets resolution see all committed renames.
                 session.Synchronize();
-                AutoResolve(session, session.Model);
+                AutoResolve(session, (Model)session.Model);
             }
         }
 
         private static void RefactorAssociationSystemNames(ClientSession session, Dictionary<string, string> allChangedServiceObjectNames, Dictionary<Tuple<string, string>, TypeRef> allChangedSmartObjectNames)
         {
             // Only association types inheriting the SmartObject Association base are renamed.
-            foreach (var association in session.Model.Members.OfType<ComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.IsAType) && x.IsInheritedFrom("SmartObject Association", "urn:SourceCode/SmartObjects")))
+            foreach (var association in session.Model.Members.OfType<ModelComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.Type) && x.IsInheritedFrom("SmartObject Association", "urn:SourceCode/SmartObjects")))
             {
                 var renamedItem = association.Name;
                 foreach (var changedItem in allChangedServiceObjectNames.Where(x => renamedItem.StartsWith(x.Key)))

@@ -6,6 +6,8 @@ using System.Xml.Linq;
 using SourceCode.ComponentModel;
 using SourceCode.ComponentModel.Design;
 using SourceCode.Deployment.Management;
+using ModelComplexType = SourceCode.ComponentModel.ComplexType;
+using ModelProperty = SourceCode.ComponentModel.Property;
 
 namespace SourceCode.SmartObjects.Services.Deployment
 {
@@ -26,13 +28,13 @@ namespace SourceCode.SmartObjects.Services.Deployment
             var primLists = new HashSet<TypeRef>();
             oocLists = new HashSet<TypeRef>();
             lookupLists = new HashSet<TypeRef>();
-            ComplexType primListSo = null;
+            ModelComplexType primListSo = null;
 
             // Only root service objects are searched, so list references held by nested types are
             // not sorted.
-            var typeRefs = ((IModelItemContainer)model).Members.OfType<ComplexType>()
+            var typeRefs = ((IModelItemContainer)model).Members.OfType<ModelComplexType>()
                 .Where(x => x.IsInheritedFrom("ServiceObject", "urn:SourceCode/SmartObjects")
-                && x.Flags.Contains(ComplexTypeFlags.IsRoot));
+                && x.Flags.Contains(ComplexTypeFlags.Root));
 
 
             foreach (var soItem in typeRefs)
@@ -91,7 +93,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
         /// service objects, the service object and smart object names, and the property values that
         /// were built from the old field value. Input that is not a TypeRef is ignored.
         /// </summary>
-        private static void UseExistingField(ClientSession clientSession, ITypedItem inputType, ComplexType target, IChangesetManagerService changeService, string inputExistingItemName, string inputExistingItemNamespace)
+        private static void UseExistingField(ClientSession clientSession, ITypedItem inputType, ModelComplexType target, IChangesetManagerService changeService, string inputExistingItemName, string inputExistingItemNamespace)
         {
             if (inputType is TypeRef)
             {
@@ -100,7 +102,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 {
                     // With no target given, the existing field is looked up on the server by the
                     // given name and namespace as a SharePoint Field.
-                    target = (ComplexType)clientSession.GetItem(GetItemOptions.Create(new TypeRef(inputExistingItemName, inputExistingItemNamespace, new TypeRef("Field", "urn:SourceCode/SharePoint")))).Result;
+                    target = (ModelComplexType)clientSession.GetItem(GetItemOptions.Create(new TypeRef(inputExistingItemName, inputExistingItemNamespace, new TypeRef("Field", "urn:SourceCode/SharePoint")))).Result;
                 }
 
                 if (target == null)
@@ -138,14 +140,14 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     if (parentProp is PropertyRef)
                     {
                         var propRef = (PropertyRef)parentProp;
-                        var fieldData = clientSession.GetItem(GetItemOptions.Create(propRef as TypedItemRefBase)).Result as Property;
+                        var fieldData = clientSession.GetItem(GetItemOptions.Create(propRef as TypedItemRefBase)).Result as ModelProperty;
                         if (fieldData != null && propRef.Value != null && fieldData.Value != null && propRef.GetValueRefFromReference().Value != null)
                         {
                             var strValue = propRef.GetValueRefFromReference().Value.ToString();
                             // Additional-field service objects are named with a "_" + field value
                             // suffix, so the suffix selects the objects built from the old field
                             // value.
-                            foreach (var oldAdditionalFieldSo in ((IModelItemContainer)clientSession.Model).Members.OfType<ComplexType>().Where(soItem => soItem.Name.EndsWith("_" + strValue)))
+                            foreach (var oldAdditionalFieldSo in ((IModelItemContainer)clientSession.Model).Members.OfType<ModelComplexType>().Where(soItem => soItem.Name.EndsWith("_" + strValue)))
                             {
                                 // Only objects tied to a primary list are renamed. An object whose
                                 // name already ends in the new value is skipped, so a second run
@@ -161,7 +163,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
                                     if (!newAdditionalFieldName.Equals(oldAdditionalFieldSo.Name, StringComparison.OrdinalIgnoreCase))
                                     {
-                                        ComplexType soToRefactor;
+                                        ModelComplexType soToRefactor;
 
                                         using (var changeset = changeService.Create(string.Format("Refactor Additional Field SO's for {0}", oldAdditionalFieldSo.Name)))
                                         {
@@ -169,7 +171,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                             // lookup finds the object under its new name, and the
                                             // comparison is resolved to that target.
                                             oldAdditionalFieldSo.Name = newAdditionalFieldName;
-                                            var newstatusSoRef = clientSession.GetItem(GetItemOptions.Create((TypeRef)oldAdditionalFieldSo)).Result as ComplexType;
+                                            var newstatusSoRef = clientSession.GetItem(GetItemOptions.Create((TypeRef)oldAdditionalFieldSo)).Result as ModelComplexType;
                                             if (newstatusSoRef != null)
                                             {
                                                 var result = clientSession.ComparisonResults[oldAdditionalFieldSo.Id];
@@ -185,7 +187,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                         clientSession.Synchronize();
                                         var soReference = oldAdditionalFieldSo.GetReference();
 
-                                        soToRefactor = ((IModelItemContainer)clientSession.Model).Members.OfType<ComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.IsRoot)
+                                        soToRefactor = ((IModelItemContainer)clientSession.Model).Members.OfType<ModelComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.Root)
                                                        && x.IsInheritedFrom("ServiceObject", "urn:SourceCode/SmartObjects")).FirstOrDefault(x => x.GetReference().Equals(soReference));
 
                                         // The service object name is changed only when it holds
@@ -231,7 +233,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                     // on references of the same object.
                                     foreach (var field in oldAdditionalFieldSo.References.OfType<PropertyRef>().Where(x => x.IsInheritedFrom("Field", "urn:SourceCode/SharePoint")).ToList())
                                     {
-                                        var primListField = clientSession.GetItem(GetItemOptions.Create(field as TypedItemRefBase)).Result as Property;
+                                        var primListField = clientSession.GetItem(GetItemOptions.Create(field as TypedItemRefBase)).Result as ModelProperty;
                                         if (primListField != null && !field.Value.Equals(primListField.Value))
                                         {
                                             // Every reference to the same field in the model gets
@@ -267,12 +269,12 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                 // Each root smart object is checked for a SharePoint Field type
                                 // with the same reference. Properties named after the old value,
                                 // or holding it, are then renamed to the new value.
-                                foreach (var so in ((IModelItemContainer)clientSession.Model).Members.OfType<ComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.IsRoot) && x.IsInheritedFrom("SmartObject", "urn:SourceCode/SmartObjects")))
+                                foreach (var so in ((IModelItemContainer)clientSession.Model).Members.OfType<ModelComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.Root) && x.IsInheritedFrom("SmartObject", "urn:SourceCode/SmartObjects")))
                                 {
                                     var soReference = so.GetReference();
-                                    var soToRefactor = so.Model.Members.OfType<ComplexType>().Where(x => x.IsInheritedFrom("Field", "urn:SourceCode/SharePoint")).
+                                    var soToRefactor = so.Model.Members.OfType<ModelComplexType>().Where(x => x.IsInheritedFrom("Field", "urn:SourceCode/SharePoint")).
                                         FirstOrDefault(x => x.GetReference().Equals(soReference));
-                                    var primListField = clientSession.GetItem(GetItemOptions.Create(propRef as TypedItemRefBase)).Result as Property;
+                                    var primListField = clientSession.GetItem(GetItemOptions.Create(propRef as TypedItemRefBase)).Result as ModelProperty;
                                     if (primListField != null)
                                     {
                                         // When the property itself was renamed, the old value is
@@ -294,7 +296,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                                 propRef.Value = primListField.Value;
                                                 if (soToRefactor != null)
                                                 {
-                                                    var items = soToRefactor.FindItems<Property>(property => property.Name.Equals(oldValue, StringComparison.OrdinalIgnoreCase) || property.GetValue().Equals(oldValue, StringComparison.OrdinalIgnoreCase));
+                                                    var items = soToRefactor.FindItems<ModelProperty>(property => property.Name.Equals(oldValue, StringComparison.OrdinalIgnoreCase) || property.GetValue().Equals(oldValue, StringComparison.OrdinalIgnoreCase));
                                                     foreach (var item in items)
                                                     {
                                                         item.Name = newValueRef;
@@ -312,7 +314,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                                 propRef.Value = primListField.Value;
                                                 if (soToRefactor != null)
                                                 {
-                                                    var items = soToRefactor.FindItems<Property>(property => property.Name.Equals(oldValue, StringComparison.OrdinalIgnoreCase) || property.GetValue().Equals(oldValue, StringComparison.OrdinalIgnoreCase));
+                                                    var items = soToRefactor.FindItems<ModelProperty>(property => property.Name.Equals(oldValue, StringComparison.OrdinalIgnoreCase) || property.GetValue().Equals(oldValue, StringComparison.OrdinalIgnoreCase));
                                                     foreach (var item in items)
                                                     {
                                                         item.Name = newValue;
@@ -346,7 +348,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
         private static Dictionary<string, string> RefactorSoSystemNames(ClientSession session, string oldSoName, string newSoName)
         {
             var refSoAndSystemNames = new Dictionary<string, string>();
-            foreach (var targetSo in ((IModelItemContainer)session.Model).Members.OfType<ComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.IsRoot) && x.IsInheritedFrom("ServiceObject", "urn:SourceCode/SmartObjects")))
+            foreach (var targetSo in ((IModelItemContainer)session.Model).Members.OfType<ModelComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.Root) && x.IsInheritedFrom("ServiceObject", "urn:SourceCode/SmartObjects")))
             {
                 var systemName = targetSo.Name;
                 // The prefix test is case-sensitive, but the equality test ignores case.
@@ -427,10 +429,10 @@ namespace SourceCode.SmartObjects.Services.Deployment
         /// visited is added to refactoredItems. After that, the workflow names are re-prefixed for
         /// the first SharePoint list of the given object.
         /// </summary>
-        private static void RefactorAllObjectsToSmoName(ClientSession session, string oldSmoSystemName, string newSmoSystemName, ComplexType so, string oldListName, ref HashSet<uint> refactoredIds, ref Dictionary<uint, ITypedItem> refactoredItems)
+        private static void RefactorAllObjectsToSmoName(ClientSession session, string oldSmoSystemName, string newSmoSystemName, ModelComplexType so, string oldListName, ref HashSet<uint> refactoredIds, ref Dictionary<uint, ITypedItem> refactoredItems)
         {
-            var children = ((Model)session.Model).Members.OfType<ComplexType>()
-                .Where(x => x.Flags.Contains(ComplexTypeFlags.IsRoot)
+            var children = ((Model)session.Model).Members.OfType<ModelComplexType>()
+                .Where(x => x.Flags.Contains(ComplexTypeFlags.Root)
                 && (x.IsInheritedFrom("SmartObject", "urn:SourceCode/SmartObjects")
                 || x.IsInheritedFrom("Form", "urn:SourceCode/SmartForms") || x.IsInheritedFrom("View", "urn:SourceCode/SmartForms")));
 
@@ -455,7 +457,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     }
                     // Every matched child is passed to AddToList, even when its name already had
                     // the new form.
-                    AddToList(child as ComplexType);
+                    AddToList(child as ModelComplexType);
                 }
                 if (matchFound)
                 {
@@ -473,7 +475,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
             var primlist = so.References.OfType<TypeRef>().FirstOrDefault(x => x.IsInheritedFrom("List", "urn:SourceCode/SharePoint"));
             if (primlist != null)
             {
-                var primListSo = (ComplexType)session.GetItem(GetItemOptions.Create(primlist)).Result;
+                var primListSo = (ModelComplexType)session.GetItem(GetItemOptions.Create(primlist)).Result;
                 var siteName = primlist.Name;
                 var listName = GetSiteName(session, primListSo);
                 RefactorWorkflowNameToPrefixListName(session, (Model)session.Model, oldListName, siteName, listName);

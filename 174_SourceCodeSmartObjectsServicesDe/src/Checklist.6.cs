@@ -10,6 +10,7 @@ using SourceCode.SmartObjects.Management;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.Projects.SmartObjects.Designers.DeploymentPackage.Resources;
 using SourceCode.Projects.SmartObjects.Designers.DeploymentPackage.Service.Objects;
+using ModelComplexType = SourceCode.ComponentModel.ComplexType;
 
 namespace SourceCode.SmartObjects.Services.Deployment
 {
@@ -28,7 +29,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
 			using (var packageDeploymentManager = broker.GetManagerInstance())
 			{
-				var session = packageDeploymentManager.OpenSession(inputSessionName, OpenSessionOptions.DoNotCreate);
+				var session = packageDeploymentManager.OpenSession(inputSessionName, OpenSessionOptions.All);
 
 				if (session == null)
 					throw new InvalidOperationException(Resources.SessionDoesNotExistError);
@@ -56,7 +57,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 			}
 			else
 			{
-				item = clientSession.Model.GetModelItemsByName<ComplexType>(inputSourceItemName, inputSourceItemNamespace).FirstOrDefault();
+				item = clientSession.Model.GetModelItemsByName<ModelComplexType>(inputSourceItemName, inputSourceItemNamespace).FirstOrDefault();
 				if (item == null)
 				{
 					throw new InvalidOperationException(Resources.UnableToFindItemError);
@@ -113,7 +114,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
 			using (var packageDeploymentManager = broker.GetManagerInstance())
 			{
-				var session = packageDeploymentManager.OpenSession(inputSessionName, OpenSessionOptions.DoNotCreate);
+				var session = packageDeploymentManager.OpenSession(inputSessionName, OpenSessionOptions.All);
 
 				if (session == null)
 					throw new InvalidOperationException(Resources.SessionDoesNotExistError);
@@ -149,7 +150,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
 			using (var packageDeploymentManager = broker.GetManagerInstance())
 			{
-				var session = packageDeploymentManager.OpenSession(inputSessionName, OpenSessionOptions.DoNotCreate);
+				var session = packageDeploymentManager.OpenSession(inputSessionName, OpenSessionOptions.All);
 
 				if (session == null)
 					throw new InvalidOperationException(Resources.SessionDoesNotExistError);
@@ -158,7 +159,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 				{
 					session.DisconnectOnClose = true;
 
-					var dependents = session.Model.FindItems(QueryItemOptions.Create(new TypeRef(inputItemName, inputItemNamespace, new TypeRef(inputItemBaseTypeName, inputItemBaseTypeNamespace)), QueryItemSelectionMode.Select))
+					var dependents = session.Model.FindItems(QueryItemOptions.Create(new TypeRef(inputItemName, inputItemNamespace, new TypeRef(inputItemBaseTypeName, inputItemBaseTypeNamespace)), QueryItemSelectionMode.ItemsUsingCurrentItem))
 						.Result.OfType<TypeRef>().Distinct();
 
 					foreach (var item in dependents)
@@ -169,7 +170,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 							var itemRef = (ComparisonResult)session.ComparisonResults[tRef.Id];
 							if (itemRef != null)
 							{
-								var item2 = itemRef.Source as ComplexType;
+								var item2 = itemRef.Source as ModelComplexType;
 								ExtractSourceInformation(session, itemRef.Source, out var displayName, out var source, out var sourcename, out var sourceBaseTypeName, out var sourceBaseTypeNamespace, out var sourceNamespace, out var packageSource, out var packageSourceEqualsTarget);
 								ExtractTargetInformation(session, itemRef.Target, out string target, out string targetname, out string targetNamespace, out bool targetRootParent, out string packageTargetDisplayName);
 								
@@ -191,7 +192,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 								itemsResolved.Clear();
 								GetItemResolved(session, itemRef, itemRef, out message, ref resolved, ref state);
 
-								string messageSource = ImagePath.GetMessageTypePath(resolved ? ValidationResultType.OK : ValidationResultType.Unresolved);
+								string messageSource = ImagePath.GetMessageTypePath(resolved ? ValidationResultType.Ready : ValidationResultType.Unresolved);
 
 								returnTable.Rows.Add(new object[]
 								{
@@ -248,7 +249,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
 			using (var packageDeploymentManager = broker.GetManagerInstance())
 			{
-				var session = packageDeploymentManager.OpenSession(inputSessionName, OpenSessionOptions.DoNotCreate);
+				var session = packageDeploymentManager.OpenSession(inputSessionName, OpenSessionOptions.All);
 
 				if (session == null)
 					throw new InvalidOperationException(Resources.SessionDoesNotExistError);
@@ -258,7 +259,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 					session.DisconnectOnClose = true;
 
 					var dependency = session.Model.GetModelItemsByName<MemberRefBase>(inputItemName, inputItemNamespace)
-						.Select(x => x.GetRootParentOfType<ComplexType>());
+						.Select(x => x.GetRootParentOfType<ModelComplexType>());
 
 					foreach (var item in dependency)
 					{
@@ -270,7 +271,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
 							if (sbObjectRef != null)
 							{
-								var sbObject = session.Model.GetModelItemsByName<ComplexType>(sbObjectRef.Name, sbObjectRef.Namespace).FirstOrDefault();
+								var sbObject = session.Model.GetModelItemsByName<ModelComplexType>(sbObjectRef.Name, sbObjectRef.Namespace).FirstOrDefault();
 
 								if (sbObject != null)
 									BuildFindItemsUsingTable(session, sbObject, "SmartObjectData", "urn:SourceCode/SmartObjects", ref returnTable);
@@ -288,7 +289,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 			broker.ServicePackage.ResultTable = returnTable;
 		}
 
-		private static void BuildFindItemsUsingTable(ClientSession clientSession, ComplexType complexType, string filterBaseTypeName, string filterBaseTypeNamespace, ref DataTable returnTable)
+		private static void BuildFindItemsUsingTable(ClientSession clientSession, ModelComplexType complexType, string filterBaseTypeName, string filterBaseTypeNamespace, ref DataTable returnTable)
 		{
 			var check = false;
 
@@ -309,7 +310,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 				return;
 
 			// With a filter set, internal types are left out unless they are user controls.
-			if (check && complexType.Scope == MemberScope.Internal && !complexType.Flags.Contains(ComplexTypeFlags.IsUserControl))
+			if (check && complexType.Scope == MemberScope.Internal && !complexType.Flags.Contains(ComplexTypeFlags.IsCustom))
 				return;
 
 			ExtractSourceInformation(clientSession, comparisonResult.Source, out var displayName, out var source, out var sourcename, out var sourceBaseTypeName, out var sourceBaseTypeNamespace, out var sourceNamespace, out var packageSource, out var packageSourceEqualsTarget);
@@ -329,7 +330,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 			itemsResolved.Clear();
 			GetItemResolved(clientSession, comparisonResult, comparisonResult, out message, ref resolved, ref state);
 
-			string messageSource = ImagePath.GetMessageTypePath(resolved ? ValidationResultType.OK : ValidationResultType.Unresolved);
+			string messageSource = ImagePath.GetMessageTypePath(resolved ? ValidationResultType.Ready : ValidationResultType.Unresolved);
 
 			returnTable.Rows.Add(new object[]
 			{
@@ -368,7 +369,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 			allowUseSource = true;
 			allowUseTarget = true;
 
-			ComplexType sourceAsComplexType = null;
+			ModelComplexType sourceAsComplexType = null;
 
 
 			// A type reference is first looked up in the model, so the flag and scope checks below
@@ -380,16 +381,16 @@ namespace SourceCode.SmartObjects.Services.Deployment
 				);
 
 				sourceAsComplexType = result.Result
-					as ComplexType;
+					as ModelComplexType;
 			}
 			else
 			{
 				sourceAsComplexType = sourceAsTypedItem
-					as ComplexType;
+					as ModelComplexType;
 			}
 
 			// Application and package forms
-			if (sourceAsComplexType != null && sourceAsComplexType.Flags.Contains(ComplexTypeFlags.IsUserControl))
+			if (sourceAsComplexType != null && sourceAsComplexType.Flags.Contains(ComplexTypeFlags.IsCustom))
 			{
 				allowUseSource = false;
 				allowUseTarget = true;
@@ -436,21 +437,21 @@ namespace SourceCode.SmartObjects.Services.Deployment
 				// In the filtered query, a complex type is listed only when it is neither excluded
 				// nor already resolved to the package version. Non-builtin type references are
 				// always listed. By C# precedence, the && conditions bind tighter than ||.
-				query = query.Where(x => x.Source is TypeRef && ((TypeRef)x.Source).Association != AssociationType.Builtin || x.Source is ComplexType && x.Status != ComparisonResultStatus.Excluded && x.Resolution != ConflictResolution.Source);
+				query = query.Where(x => x.Source is TypeRef && ((TypeRef)x.Source).Association != AssociationType.Builtin || x.Source is ModelComplexType && x.Status != ComparisonResultStatus.Excluded && x.Resolution != ConflictResolution.Source);
 				query = query.Where(x => !x.Source.IsInheritedFrom("Category", "urn:SourceCode/Category"));
 				// User-control types are added back after the filters above, so application and
 				// package forms always appear whatever the base-type filter is.
-				query = query.Union(clientSession.ComparisonResults.Where(x => x.Source is ComplexType && ((ComplexType)x.Source).Flags.Contains(ComplexTypeFlags.IsUserControl)));
+				query = query.Union(clientSession.ComparisonResults.Where(x => x.Source is ModelComplexType && ((ModelComplexType)x.Source).Flags.Contains(ComplexTypeFlags.IsCustom)));
 				// When a workflow exists under both workflow namespaces, only one entry is kept.
 				// The WebWorkflows entry is kept if a type with that name exists there; otherwise
 				// the Workflows entry is kept.
 				query = query.Except(query.Where(x =>
 				{
-					if (x.Source is ComplexType)
+					if (x.Source is ModelComplexType)
 					{
 						if (x.Source.IsInheritedFrom("urn:SourceCode/Workflows") || x.Source.IsInheritedFrom("urn:SourceCode/WebWorkflows"))
 						{
-							if (!clientSession.Model.GetModelItemsByName<ComplexType>(x.Source.Name, "urn:SourceCode/WebWorkflows").Any())
+							if (!clientSession.Model.GetModelItemsByName<ModelComplexType>(x.Source.Name, "urn:SourceCode/WebWorkflows").Any())
 								return !x.Source.IsInheritedFrom("urn:SourceCode/Workflows");
 							else
 								return !x.Source.IsInheritedFrom("urn:SourceCode/WebWorkflows");
@@ -461,7 +462,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 			}
 			else
 			{
-				query = clientSession.ComparisonResults.Where(x => (x.Source is TypeRef && ((TypeRef)x.Source).Association != AssociationType.Builtin || x.Source is ComplexType && x.Status != ComparisonResultStatus.Excluded) && !x.Source.IsInheritedFrom("Category", "urn:SourceCode/Category"));
+				query = clientSession.ComparisonResults.Where(x => (x.Source is TypeRef && ((TypeRef)x.Source).Association != AssociationType.Builtin || x.Source is ModelComplexType && x.Status != ComparisonResultStatus.Excluded) && !x.Source.IsInheritedFrom("Category", "urn:SourceCode/Category"));
 			}
 
 			foreach (var itemRef in query)
@@ -492,7 +493,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 					if (!includeResolvedItems && resolved)
 						continue;
 
-					string _messageSource = ImagePath.GetMessageTypePath(resolved ? ValidationResultType.OK : ValidationResultType.Unresolved);
+					string _messageSource = ImagePath.GetMessageTypePath(resolved ? ValidationResultType.Ready : ValidationResultType.Unresolved);
 
 					ExtractTargetInformation(clientSession, itemRef.Target, out string target, out string targetname, out string targetNamespace, out bool targetRootParent, out string packageTargetDisplayName);
 					var configureUrl = string.Empty;
@@ -539,7 +540,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 		/// </summary>
 		/// <param name="smoComplexType">A ComplexType for the smartObject being evaluated.</param>
 		/// <returns>True when an SmartObject has a reference to the SmartBox Service Instance; false otherwise.</returns>
-		private static bool IsSmartBoxSmartObject(ComplexType smoComplexType)
+		private static bool IsSmartBoxSmartObject(ModelComplexType smoComplexType)
 		{
 			if (smoComplexType == null)
 			{
@@ -580,11 +581,11 @@ namespace SourceCode.SmartObjects.Services.Deployment
 			// itemsResolved. This set is what ends the walk through the related graph when items
 			// refer to each other in cycles.
 			if (clientSession.ComparisonResults.Errors
-				.Where(x => x.Status != ComparisonResultStatus.OK && x.Status != ComparisonResultStatus.Ignore)
+				.Where(x => x.Status != ComparisonResultStatus.OK && x.Status != ComparisonResultStatus.Ignored)
 				.Any() && resolved && currentItem != null && itemsResolved.Add(currentItem.SourceId))
 			{
 				var newQuery = clientSession.ComparisonResults.Errors
-					.Where(x => x.Status != ComparisonResultStatus.OK && x.Status != ComparisonResultStatus.Ignore && allowUseSource);
+					.Where(x => x.Status != ComparisonResultStatus.OK && x.Status != ComparisonResultStatus.Ignored && allowUseSource);
 
 				var items = clientSession.ComparisonResults.GetRelated(currentItem.SourceId).ToList();
 
@@ -619,7 +620,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 					if (sourceAsTypedItem is MemberRefBase && state != ValidationSection.Indirect)
 					{
 						var complexTypes = clientSession.Model.GetModelItemsByName<MemberRefBase>(sourceAsTypedItem.Name, sourceAsTypedItem.Namespace)
-							.Select(x => x.GetRootParentOfType<ComplexType>());
+							.Select(x => x.GetRootParentOfType<ModelComplexType>());
 
 						foreach (var complexType in complexTypes)
 						{

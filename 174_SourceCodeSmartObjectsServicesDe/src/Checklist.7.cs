@@ -9,6 +9,8 @@ using SourceCode.ComponentModel;
 using SourceCode.ComponentModel.Design;
 using SourceCode.ComponentModel.Services;
 using SourceCode.Deployment.Management;
+using ModelComplexType = SourceCode.ComponentModel.ComplexType;
+using ModelProperty = SourceCode.ComponentModel.Property;
 
 namespace SourceCode.SmartObjects.Services.Deployment
 {
@@ -26,16 +28,16 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 throw new ArgumentNullException(nameof(smoTypedItem));
             }
 
-            ComplexType complexType = null;
-            if (smoTypedItem is ComplexType)
+            ModelComplexType complexType = null;
+            if (smoTypedItem is ModelComplexType)
             {
-                complexType = (ComplexType)smoTypedItem;
+                complexType = (ModelComplexType)smoTypedItem;
             }
             else if (smoTypedItem.Model != null)
             {
                 // A non-complex item is looked up in its model by name and namespace. If several
                 // match, the first is used.
-                complexType = smoTypedItem.Model.GetModelItemsByName<ComplexType>(smoTypedItem.Name, smoTypedItem.Namespace).FirstOrDefault();
+                complexType = smoTypedItem.Model.GetModelItemsByName<ModelComplexType>(smoTypedItem.Name, smoTypedItem.Namespace).FirstOrDefault();
             }
 
             if (complexType == null)
@@ -45,7 +47,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
             foreach (var typeref in complexType.References.OfType<TypeRef>().Where(r => r.IsInheritedFrom("ServiceObject", "urn:SourceCode/SmartObjects")))
             {
-                var ct = complexType.Model.GetModelItemsByName<ComplexType>(typeref.Name, typeref.Namespace).FirstOrDefault();
+                var ct = complexType.Model.GetModelItemsByName<ModelComplexType>(typeref.Name, typeref.Namespace).FirstOrDefault();
 
                 if (ct != null)
                 {
@@ -71,10 +73,10 @@ namespace SourceCode.SmartObjects.Services.Deployment
             if (result.ConflictType == ConflictType.Missing)
             {
                 string objectBaseTypeName = ComplexTypeResources.ObjectBaseTypeName;
-                if (result.Source is ComplexType)
+                if (result.Source is ModelComplexType)
                 {
 
-                    ComplexType ct = result.Source as ComplexType;
+                    ModelComplexType ct = result.Source as ModelComplexType;
                     objectBaseTypeName = (ct.BaseType != null ? ct.BaseType.DisplayName : objectBaseTypeName);
                 }
                 else if (result.Source is TypeRef)
@@ -144,7 +146,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
             }
             else if (source.ItemType == ItemTypes.ComplexType)
             {
-                var complexType = (ComplexType)source;
+                var complexType = (ModelComplexType)source;
                 sourceBaseTypeRef = complexType.BaseType;
                 sourceFlags = complexType.Flags;
             }
@@ -172,7 +174,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
             // A local reference has " Reference" appended to its base display name, even when that
             // name is empty.
-            if (sourceFlags.Contains(ComplexTypeFlags.LocalReference))
+            if (sourceFlags.Contains(ComplexTypeFlags.PackageByReference))
             {
                 sourceBaseDisplayName = sourceBaseDisplayName + " Reference";
             }
@@ -186,10 +188,10 @@ namespace SourceCode.SmartObjects.Services.Deployment
             isSystem = false;
             imagePath = ImagePath.GetImagePath(item);
 
-            var complexType = item as ComplexType;
+            var complexType = item as ModelComplexType;
             var propertyRef = item as PropertyRef;
             var methodRef = item as MethodRef;
-            Property property = null;
+            ModelProperty property = null;
             Method method = null;
 
             // Property and method references are resolved through the context to read their real
@@ -198,7 +200,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
             switch (item.ItemType)
             {
                 case ItemTypes.PropertyReference:
-                    property = resolvingContext.GetItem(GetItemOptions.CreateInclude(propertyRef)).Result as Property;
+                    property = resolvingContext.GetItem(GetItemOptions.CreateInclude(propertyRef)).Result as ModelProperty;
                     if (property != null)
                     {
                         name = property.Name;
@@ -222,7 +224,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     name = typeref.Name;
                     displayName = typeref.DisplayName;
                     ns = typeref.Namespace;
-                    isSystem = typeref.Flags.Contains(ComplexTypeFlags.Core);
+                    isSystem = typeref.Flags.Contains(ComplexTypeFlags.System);
                     // When the type reference resolves to a complex type, every output is replaced
                     // by that type's details, including the image path and isSystem.
                     complexType = ComplexType.GetComplexTypeFromTypeRef(resolvingContext, typeref);
@@ -265,7 +267,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 var compareResult = session.Compare(item);
                 // Only complex types with a source side are auto-resolved. Their edits go into one
                 // changeset, which is committed after resolution.
-                if (compareResult != null && item is ComplexType)
+                if (compareResult != null && item is ModelComplexType)
                 {
                     if (compareResult.Source != null)
                     {
@@ -316,16 +318,16 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     // Same with simple things we just merge the guids
                     if (result.Target != null && result.Target.Name.Equals(item.Name, StringComparison.OrdinalIgnoreCase))
                     {
-                        UpdateSourcePropertyValueUsingTargetValue(session, result, (ComplexType)item, "Guid");
+                        UpdateSourcePropertyValueUsingTargetValue(session, result, (ModelComplexType)item, "Guid");
                     }
                     else
                     {
-                        RefactorItemIdentifiers(session, (ComplexType)item, "Guid");
+                        RefactorItemIdentifiers(session, (ModelComplexType)item, "Guid");
                     }
 
                     // Local references are not switched to the source; only their Guid is
                     // adjusted.
-                    if (item is ComplexType && !((ComplexType)item).Flags.Contains(ComplexTypeFlags.LocalReference))
+                    if (item is ModelComplexType && !((ModelComplexType)item).Flags.Contains(ComplexTypeFlags.PackageByReference))
                     {
                         ResolveResultToUseSource(session, result, item);
                     }
@@ -335,7 +337,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 else if (item.IsInheritedFrom("Service Instance", "urn:SourceCode/SmartObjects"))
                 {
                     // The first reference that derives from a Service type is taken.
-                    var serviceTypeRef = ((ComplexType)item).References.OfType<TypeRef>().Where(x => x.IsInheritedFrom("Service", "urn:SourceCode/SmartObjects")).FirstOrDefault();
+                    var serviceTypeRef = ((ModelComplexType)item).References.OfType<TypeRef>().Where(x => x.IsInheritedFrom("Service", "urn:SourceCode/SmartObjects")).FirstOrDefault();
                     string serviceName = serviceTypeRef.Name;
                     bool usingDefault = false;
 
@@ -356,16 +358,16 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     var targetAllowUseStates = true;
                     DetermineAllowUseStates(item, out sourceAllowUseStates, out targetAllowUseStates);
                     
-                    var so = (ComplexType)item;
+                    var so = (ModelComplexType)item;
 
                     // Assume the target SmartObject is the right one and update its service instance reference.
-                    if (so.Flags.Contains(ComplexTypeFlags.LocalReference)
+                    if (so.Flags.Contains(ComplexTypeFlags.PackageByReference)
                         && result.Status != ComparisonResultStatus.Missing
                         && result.Target != null )
                     {
                         ResolveResultToUseTarget(session, result, result.Target);
                     }
-                    else if (!so.Flags.Contains(ComplexTypeFlags.LocalReference) && result.Status == ComparisonResultStatus.Missing
+                    else if (!so.Flags.Contains(ComplexTypeFlags.PackageByReference) && result.Status == ComparisonResultStatus.Missing
                         && sourceAllowUseStates)
                     {
                         ResolveResultToUseSource(session, result, item);
@@ -375,11 +377,11 @@ namespace SourceCode.SmartObjects.Services.Deployment
                         // Only Service Instance references are collected from the source. The
                         // target is kept only when it shares one of these by exact, case-sensitive
                         // name.
-                        var prevSIRefs = ((ComplexType)result.Source).References.Where(x => x is TypeRef && ((TypeRef)x).IsInheritedFrom("Service Instance", "urn:SourceCode/SmartObjects")).ToArray();
+                        var prevSIRefs = ((ModelComplexType)result.Source).References.Where(x => x is TypeRef && ((TypeRef)x).IsInheritedFrom("Service Instance", "urn:SourceCode/SmartObjects")).ToArray();
                         if (result.Target is TypeRef)
                         {
                             // Is the target SmartObject the right one and has the ServiceInstance already been updated stop #62458
-                            var target = session.GetItem(GetItemOptions.Create((TypeRef)result.Target)).Result as ComplexType;
+                            var target = session.GetItem(GetItemOptions.Create((TypeRef)result.Target)).Result as ModelComplexType;
                             if (target != null)
                             {
                                 bool foundSI = false;
@@ -407,12 +409,12 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     if (result.Target != null
                         && result.Target.Name.Equals(item.Name, StringComparison.OrdinalIgnoreCase))
                     {
-                        UpdateSourcePropertyValueUsingTargetValue(session, result, (ComplexType)item, "Guid");
+                        UpdateSourcePropertyValueUsingTargetValue(session, result, (ModelComplexType)item, "Guid");
                         done2 = true;
                     }
                     else
                     {
-                        RefactorItemIdentifiers(session, (ComplexType)item, "Guid");
+                        RefactorItemIdentifiers(session, (ModelComplexType)item, "Guid");
                         done2 = true;
                     }
 
@@ -446,7 +448,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 }
                 else if (item.IsInheritedFrom("ServiceObject", "urn:SourceCode/SmartObjects")) // Treat SharePoint SmartObjects differently
                 {
-                    bool hasListBase = ((ComplexType)item).References.OfType<TypeRef>().Any(x => x.IsInheritedFrom("List", "urn:SourceCode/SharePoint"));
+                    bool hasListBase = ((ModelComplexType)item).References.OfType<TypeRef>().Any(x => x.IsInheritedFrom("List", "urn:SourceCode/SharePoint"));
                     string serviceInstanceName = String.Empty;
 
                     if (hasListBase)
@@ -454,7 +456,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                         // For a SharePoint-list ServiceObject, each Service Instance reference is
                         // resolved to the target instance of the same name. The name of the last
                         // match found is remembered and used to build the lookup namespace below.
-                        foreach (TypeRef tf in ((ComplexType)item).References.OfType<TypeRef>().Where(x => x.IsInheritedFrom("Service Instance", "urn:SourceCode/SmartObjects")))
+                        foreach (TypeRef tf in ((ModelComplexType)item).References.OfType<TypeRef>().Where(x => x.IsInheritedFrom("Service Instance", "urn:SourceCode/SmartObjects")))
                         {
                             var si_result = session.Compare(tf);
                             // The lookup is by name under the fixed Service Instance namespace, so
@@ -489,7 +491,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                         {
                             // With no target Service Instance found, the item's own reference is
                             // used for the search.
-                            spItemRef = ((ComplexType)item).GetReference();
+                            spItemRef = ((ModelComplexType)item).GetReference();
                         }
 
                         // See if we can find a match of the same name and namespace on the target.
@@ -514,7 +516,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     // decided.
                     if (result.Status == ComparisonResultStatus.Missing)
                     {
-                        if (item is ComplexType && !((ComplexType)item).Flags.Contains(ComplexTypeFlags.LocalReference))
+                        if (item is ModelComplexType && !((ModelComplexType)item).Flags.Contains(ComplexTypeFlags.PackageByReference))
                         {
                             ResolveResultToUseSource(session, result, item);
                         }
@@ -540,11 +542,11 @@ namespace SourceCode.SmartObjects.Services.Deployment
                         // A name and namespace match means the source takes the target's Id, so
                         // the two stay the same item. Otherwise the SharePoint identifiers are
                         // renewed.
-                        UpdateSourcePropertyValueUsingTargetValue(session, result, (ComplexType)item, "Id");
+                        UpdateSourcePropertyValueUsingTargetValue(session, result, (ModelComplexType)item, "Id");
                     }
                     else
                     {
-                        RefactorSharePointItemIdentifiers(session, (ComplexType)item);
+                        RefactorSharePointItemIdentifiers(session, (ModelComplexType)item);
                     }
 
                     // Only items missing from the target are resolved to the source. Existing ones
@@ -562,7 +564,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
                 // This step runs for every item kind once its branch has adjusted the result.
                 // Results left at Exists or ImmutableConflict are neither excluded nor resolved.
-                if (result.Status == ComparisonResultStatus.Exclude)
+                if (result.Status == ComparisonResultStatus.Excluded)
                 {
                     // Exclude any results that have not been resolved.
                     session.ExcludeConflict(result);
@@ -581,23 +583,23 @@ namespace SourceCode.SmartObjects.Services.Deployment
             }
         }
 
-        private static void UpdateSourcePropertyValueUsingTargetValueForFields(ClientSession session, ComparisonResult result, ComplexType sourceItem, string propertyName)
+        private static void UpdateSourcePropertyValueUsingTargetValueForFields(ClientSession session, ComparisonResult result, ModelComplexType sourceItem, string propertyName)
         {
             try
             {
                 // The source item is read back with its members, so the stored property value can
                 // be copied over the in-memory one.
-                var sourceCt = (ComplexType)session.GetItem(SourceCode.ComponentModel.GetItemOptions.CreateInclude(sourceItem.GetReference(), SourceCode.ComponentModel.GetOptionFlags.Members)).Result;
+                var sourceCt = (ModelComplexType)session.GetItem(SourceCode.ComponentModel.GetItemOptions.CreateInclude(sourceItem.GetReference(), SourceCode.ComponentModel.GetOptionFlags.Members)).Result;
                 if (sourceCt != null)
                 {
                     // Only changed or unchanged conflicts are updated. The value comes from the
                     // first unique property whose name matches case-insensitively.
                     if (result.ConflictType == ConflictType.Changed || result.ConflictType == ConflictType.Unchanged)
                     {
-                        var sourceProperty = sourceItem.GetMember<Property>(propertyName);
+                        var sourceProperty = sourceItem.GetMember<ModelProperty>(propertyName);
                         if (sourceProperty != null)
                         {
-                            var sourcePropertyByManual = sourceCt.Members.OfType<Property>().Where(x => x.Unique
+                            var sourcePropertyByManual = sourceCt.Members.OfType<ModelProperty>().Where(x => x.Unique
                                 && x.Name.Equals(propertyName, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
 
                             sourceProperty.Value = sourcePropertyByManual.Value;

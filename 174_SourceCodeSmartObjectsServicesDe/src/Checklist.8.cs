@@ -7,6 +7,8 @@ using SourceCode.ComponentModel;
 using SourceCode.ComponentModel.Services;
 using System.IO;
 using SourceCodeNames = SourceCode.Deployment.Management.Components.Names.SourceCode;
+using ModelComplexType = SourceCode.ComponentModel.ComplexType;
+using ModelProperty = SourceCode.ComponentModel.Property;
 
 namespace SourceCode.SmartObjects.Services.Deployment
 {
@@ -16,20 +18,20 @@ namespace SourceCode.SmartObjects.Services.Deployment
         private static object mutex = new object();
         private static HashSet<uint> itemsResolved = new HashSet<uint>();
 
-        private static void UpdateSourcePropertyValueUsingTargetValue(ClientSession session, ComparisonResult result, ComplexType sourceItem, String propertyName)
+        private static void UpdateSourcePropertyValueUsingTargetValue(ClientSession session, ComparisonResult result, ModelComplexType sourceItem, String propertyName)
         {
             try
             {
-                var targetMember = (ComplexType)session.GetItem(GetItemOptions.CreateInclude(sourceItem.GetReference())).Result;
+                var targetMember = (ModelComplexType)session.GetItem(GetItemOptions.CreateInclude(sourceItem.GetReference())).Result;
 
                 // Only conflicting changes take the target value; other conflict types keep the
                 // source value.
                 if (targetMember != null && result.ConflictType == ConflictType.ConflictingChange)
                 {
-                    Property prop = sourceItem.GetMember<Property>(propertyName);
+                    ModelProperty prop = sourceItem.GetMember<ModelProperty>(propertyName);
                     if (prop != null)
                     {
-                        Property targetProperty = targetMember.Members.OfType<Property>().Where(x => x.Unique && x.Name.Equals(propertyName, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+                        ModelProperty targetProperty = targetMember.Members.OfType<ModelProperty>().Where(x => x.Unique && x.Name.Equals(propertyName, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
                         prop.Value = targetProperty.Value;
                     }
                 }
@@ -39,7 +41,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 throw;
             }
         }
-        private static void RefactorItemIdentifiers(ClientSession session, ComplexType item, String propertyName)
+        private static void RefactorItemIdentifiers(ClientSession session, ModelComplexType item, String propertyName)
         {
             // Locks on the item so concurrent callers do not interleave writes to its identifier
             // properties.
@@ -47,14 +49,14 @@ namespace SourceCode.SmartObjects.Services.Deployment
             {
                 try
                 {
-                    ComplexType targetItem = (ComplexType)session.GetItem(GetItemOptions.CreateInclude(item.GetReference())).Result;
+                    ModelComplexType targetItem = (ModelComplexType)session.GetItem(GetItemOptions.CreateInclude(item.GetReference())).Result;
 
                     //If the item isn't in the target, it does not exist. For example, during a version upgrade, we will need to generate a new GUID
                     if (targetItem == null)
                     {
                         // Every unique Guid property gets a new value, because there is no target
                         // value to carry over.
-                        foreach (Property oProperty in item.Members.OfType<Property>().Where(x => x.Unique && x.ReturnType.DataType == ComponentModel.DataType.Guid))
+                        foreach (ModelProperty oProperty in item.Members.OfType<ModelProperty>().Where(x => x.Unique && x.ReturnType.DataType == ComponentModel.DataType.Guid))
                             oProperty.Value = new ValueRef(Guid.NewGuid());
                         return;
                     }
@@ -63,18 +65,18 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
                     if (propertyName != null)
                     {
-                        Property prop = item.GetMember<Property>(propertyName);
+                        ModelProperty prop = item.GetMember<ModelProperty>(propertyName);
                         if (prop != null)
                         {
-                            Property targetProperty = targetItem.Members.OfType<Property>().Where(x => x.Unique && x.Name.Equals(propertyName, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+                            ModelProperty targetProperty = targetItem.Members.OfType<ModelProperty>().Where(x => x.Unique && x.Name.Equals(propertyName, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
                             prop.Value = targetProperty.Value;
                         }
                         else
                         {
-                            prop = item.GetMember<Property>("Id");
+                            prop = item.GetMember<ModelProperty>("Id");
                             if (prop != null)
                             {
-                                Property targetProperty = targetItem.Members.OfType<Property>().Where(x => x.Unique && x.Name.Equals("Id", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+                                ModelProperty targetProperty = targetItem.Members.OfType<ModelProperty>().Where(x => x.Unique && x.Name.Equals("Id", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
                                 prop.Value = targetProperty.Value;
                             }
                         }
@@ -86,16 +88,16 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 }
             }
         }
-        private static void RefactorSharePointItemIdentifiers(ClientSession session, ComplexType item)
+        private static void RefactorSharePointItemIdentifiers(ClientSession session, ModelComplexType item)
         {
-            ComplexType targetItem = (ComplexType)session.GetItem(GetItemOptions.CreateInclude(item.GetReference())).Result;
+            ModelComplexType targetItem = (ModelComplexType)session.GetItem(GetItemOptions.CreateInclude(item.GetReference())).Result;
 
             //If the item isn't in the target, it does not exist. For example, during a version upgrade, we will need to generate a new GUID
             if (targetItem == null)
             {
                 // Unlike RefactorItemIdentifiers, only the unique Guid property named "Id" is
                 // regenerated, and nothing is copied when the target exists.
-                foreach (Property oProperty in item.Members.OfType<Property>().Where(x => x.Unique && x.ReturnType.DataType == ComponentModel.DataType.Guid && x.Name.Equals("Id", StringComparison.OrdinalIgnoreCase)))
+                foreach (ModelProperty oProperty in item.Members.OfType<ModelProperty>().Where(x => x.Unique && x.ReturnType.DataType == ComponentModel.DataType.Guid && x.Name.Equals("Id", StringComparison.OrdinalIgnoreCase)))
                     oProperty.Value = new ValueRef(Guid.NewGuid());
             }
         }
@@ -119,25 +121,25 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 //Do the form guid thing, if you are a view or form.
                 if (target.IsInheritedFrom("View", XmlNamespace.SmartForms) || target.IsInheritedFrom("Form", XmlNamespace.SmartForms))
                 {
-                    ComplexType targetItem = (ComplexType)session.GetItem(GetItemOptions.CreateInclude((TypeRef)target)).Result;
+                    ModelComplexType targetItem = (ModelComplexType)session.GetItem(GetItemOptions.CreateInclude((TypeRef)target)).Result;
                     if (targetItem != null)
                     {
                         //Form Guids are exceptional, as they relate to complete items, no properties.
-                        Property guidProperty = ((ComplexType)result.Source).GetMember<Property>("Guid");
+                        ModelProperty guidProperty = ((ModelComplexType)result.Source).GetMember<ModelProperty>("Guid");
                         if (guidProperty != null)
                         {
-                            var p = targetItem.Members.OfType<Property>().Where(x => x.Unique && x.Name.Equals("Guid", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+                            var p = targetItem.Members.OfType<ModelProperty>().Where(x => x.Unique && x.Name.Equals("Guid", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
                             guidProperty.Value = p.Value;
                         }
 
                         //Get the children, can be just controls
-                        IEnumerable<Property> sourceGuids = (((ComplexType)result.Source)).FindItems<Property>(x => x.Name.Equals("Guid", StringComparison.OrdinalIgnoreCase) && x.DeclaringParent.IsInheritedFrom("Control", XmlNamespace.SmartForms));
-                        IEnumerable<Property> targetGuids = targetItem.FindItems<Property>(x => x.Name.Equals("Guid", StringComparison.OrdinalIgnoreCase) && x.DeclaringParent.IsInheritedFrom("Control", XmlNamespace.SmartForms));
+                        IEnumerable<ModelProperty> sourceGuids = (((ModelComplexType)result.Source)).FindItems<ModelProperty>(x => x.Name.Equals("Guid", StringComparison.OrdinalIgnoreCase) && x.DeclaringParent.IsInheritedFrom("Control", XmlNamespace.SmartForms));
+                        IEnumerable<ModelProperty> targetGuids = targetItem.FindItems<ModelProperty>(x => x.Name.Equals("Guid", StringComparison.OrdinalIgnoreCase) && x.DeclaringParent.IsInheritedFrom("Control", XmlNamespace.SmartForms));
 
                         //Now work your magic
-                        foreach (Property s in sourceGuids)
+                        foreach (ModelProperty s in sourceGuids)
                         {
-                            foreach (Property t in targetGuids)
+                            foreach (ModelProperty t in targetGuids)
                             {
                                 // Control Guids are paired by name and namespace; when several
                                 // target controls match, the last one wins.
@@ -158,7 +160,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     if (refer.ParentItem is PropertyRef && ((PropertyRef)refer.ParentItem).Target.Equals(refer))
                     {
                         PropertyRef property = (PropertyRef)refer.ParentItem;
-                        Property parent = session.GetItem(GetItemOptions.CreateInclude(property)).Result as Property;
+                        ModelProperty parent = session.GetItem(GetItemOptions.CreateInclude(property)).Result as ModelProperty;
                         if (parent != null && parent.Value != null && parent.Value is ValueRef)
                         {
                             property.Value = parent.Value;
@@ -170,7 +172,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 session.ResolveConflict(result);
 
                 //Remove the related conflicts that are already resolved.
-                if (result.Source is ComplexType)
+                if (result.Source is ModelComplexType)
                 {
                     // Holding ComparisonSync keeps other threads from changing the result list
                     // while related resolved conflicts are removed.
@@ -200,8 +202,8 @@ namespace SourceCode.SmartObjects.Services.Deployment
             {
                 // Only system complex types derived from the workflow process, workflow or
                 // SharePoint workflow setting bases are candidates.
-                IEnumerable<ComplexType> complextTypes = model.Members
-                 .OfType<ComplexType>()
+                IEnumerable<ModelComplexType> complextTypes = model.Members
+                 .OfType<ModelComplexType>()
                  .Where(x =>
                      x.Flags.Contains(ComplexTypeFlags.System)
                      && (x.IsInheritedFrom("Process", XmlNamespace.Workflow)
@@ -220,7 +222,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 string temp2 = RemoveSpecialCharacters(oldListName, true);
                 string temp1 = RemoveSpecialCharacters(listName, true);
 
-                foreach (ComplexType x in matchedComplexTypes)
+                foreach (ModelComplexType x in matchedComplexTypes)
                 {
                     string temp3 = string.Empty;
 
@@ -307,19 +309,19 @@ namespace SourceCode.SmartObjects.Services.Deployment
             }
         }
 
-        static void RefactorSpSmoGuid(ClientSession session, ComplexType complexType)
+        static void RefactorSpSmoGuid(ClientSession session, ModelComplexType complexType)
         {
-            Property sourceProperty = (Property)complexType.Members.Where(x => x.Name.Equals("Guid", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            ModelProperty sourceProperty = (ModelProperty)complexType.Members.Where(x => x.Name.Equals("Guid", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
             // The comparison result for this item is expected to exist; the indexer is used
             // without a check.
             var targetItem = session.ComparisonResults[complexType.Id].Target;
 
             if (targetItem != null)
             {
-                ComplexType targetComplexType = null;
-                if (targetItem is ComplexType)
+                ModelComplexType targetComplexType = null;
+                if (targetItem is ModelComplexType)
                 {
-                    targetComplexType = (ComplexType)targetItem;
+                    targetComplexType = (ModelComplexType)targetItem;
                 }
                 else if (targetItem is TypeRef)
                 {
@@ -328,7 +330,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
                 if (targetComplexType != null)
                 {
-                    Property targetProperty = (Property)targetComplexType.Members.Where(x => x.Name.Equals("Guid", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+                    ModelProperty targetProperty = (ModelProperty)targetComplexType.Members.Where(x => x.Name.Equals("Guid", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
                     if (sourceProperty.ReturnType.DataType == DataType.Guid && targetProperty.ReturnType.DataType == DataType.Guid)
                     {
                         // Both values are parsed so that differences in Guid formatting are not
@@ -517,17 +519,17 @@ namespace SourceCode.SmartObjects.Services.Deployment
             }
         }
 
-        private static String GetSiteName(ClientSession clientSession, ComplexType targetSmartObjectServiceObjectComplexType)
+        private static String GetSiteName(ClientSession clientSession, ModelComplexType targetSmartObjectServiceObjectComplexType)
         {
             var refer = targetSmartObjectServiceObjectComplexType.References.OfType<TypeRef>().Where(x => x.IsInheritedFrom("Site", XmlNamespace.SharePoint)).FirstOrDefault();
             if (refer != null)
             {
-                ComplexType complexType = (ComplexType)clientSession.GetItem(GetItemOptions.Create(refer)).Result;
+                ModelComplexType complexType = (ModelComplexType)clientSession.GetItem(GetItemOptions.Create(refer)).Result;
                 if (complexType != null)
                 {
                     //We should not rely upon the order of this enumerator, but the site object does not have a baseitem to overwrite the title value, so it is safe for now.
                     string nameSpace = complexType.Members[0].Namespace;
-                    return complexType.GetMember<Property>("Title", nameSpace).Value.GetValueRefFromReference().Value.ToString();
+                    return complexType.GetMember<ModelProperty>("Title", nameSpace).Value.GetValueRefFromReference().Value.ToString();
                 }
             }
             // Null means the object has no SharePoint site reference or the site item was not

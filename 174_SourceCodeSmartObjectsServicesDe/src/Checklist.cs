@@ -10,6 +10,7 @@ using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.ComponentModel.Design;
 using SourceCode.SmartObjects.Services.Deployment.Helpers;
 using SourceCode.Deployment.Management;
+using AssociationType = SourceCode.ComponentModel.AssociationType;
 
 namespace SourceCode.SmartObjects.Services.Deployment
 {
@@ -17,6 +18,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
     {
         #region Fields
         public const string Name = "Checklist";
+        public const string SmartObjectType = Name;
         private const string SmartBoxServiceType = "SourceCode.SmartObjects.Services.SmartBox.SBService";
         private const string SharePointServiceType = "SourceCode.SmartObjects.Services.SharePoint.SharePointService";
         private const string SharePointInternalNamePropertyName = "InternalName";
@@ -75,7 +77,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 .WithInput(true, "SessionName")
                 .WithReturn("DefaultFormName", "DefaultFormDisplayName")
                 .EndMethod()
-                .WithMethodBuilder(ChecklistMethods.UseExisting)
+                .WithMethodBuilder(ChecklistMethods.UseExisting, MethodType.Execute)
                 .WithInput(true, "SessionName")
                 .WithInput(false, "ComplexTypeId")
                 .WithInput(true, "SourceItemName")
@@ -84,18 +86,18 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 .WithInput(true, "ExistingItemNamespace")
                 .WithReturn("ComplexTypeId")
                 .EndMethod()
-                .WithMethodBuilder(ChecklistMethods.Exclude)
+                .WithMethodBuilder(ChecklistMethods.Exclude, MethodType.Execute)
                 .WithInput(true, "SessionName")
                 .WithInput(false, "ComplexTypeId")
                 .WithInput(true, "SourceItemName")
                 .WithInput(true, "SourceItemNamespace")
                 .WithReturn("ComplexTypeId")
                 .EndMethod()
-                .WithMethodBuilder(ChecklistMethods.ResolveMultiple)
+                .WithMethodBuilder(ChecklistMethods.ResolveMultiple, MethodType.Execute)
                 .WithInput(true, "SessionName")
                 .WithInput(true, "Inputs")
                 .EndMethod()
-                .WithMethodBuilder(ChecklistMethods.UseSource)
+                .WithMethodBuilder(ChecklistMethods.UseSource, MethodType.Execute)
                 .WithInput(true, "SessionName")
                 .WithInput(true, "ComplexTypeId")
                 .WithInput(true, "SourceItemName")
@@ -196,7 +198,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
             Checklist.CreateDataTableColumns(dataTable);
 
             using (var packageDeploymentManager = broker.GetManagerInstance())
-            using (var clientSession = packageDeploymentManager.OpenSession(sessionName, OpenSessionOptions.ExistingModel))
+            using (var clientSession = packageDeploymentManager.OpenSession(sessionName, OpenSessionOptions.All))
             {
                 if (clientSession == null)
                 {
@@ -240,7 +242,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
             // Each abstract type is paired with its first comparison result whose source equals
             // it. If no result matches, the result is null and the next line throws a null
             // reference exception, so every abstract member must have a comparison result.
-            foreach (var comparisonResult in clientSession.Model.Members.OfType<SourceCode.ComponentModel.ComplexType>().Where(t => t.IsAbstract).Select(t => clientSession.ComparisonResults.FirstOrDefault(r => r.Source.Equals(t))))
+            foreach (var comparisonResult in clientSession.Model.Members.OfType<SourceCode.ComponentModel.ComplexType>().Where(t => t.Flags.Contains(ComplexTypeFlags.Abstract)).Select(t => clientSession.ComparisonResults.FirstOrDefault(r => r.Source.Equals(t))))
             {
                 // Items are de-duplicated by name and namespace. When several comparison results
                 // share both, only the first one yields a row.
@@ -290,7 +292,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     message = comparisonResult.Message;
                 }
 
-                var messageTypeImagePath = ImagePath.GetMessageTypePath(resolved ? ValidationResultType.OK : ValidationResultType.Error);
+                var messageTypeImagePath = ImagePath.GetMessageTypePath(resolved ? ValidationResultType.Ready : ValidationResultType.Error);
 
                 string targetItemName;
                 string targetItemNamespace;
@@ -339,12 +341,12 @@ namespace SourceCode.SmartObjects.Services.Deployment
         private static void GetDeployableItemsResults(ClientSession clientSession, bool packageInError, DataTable dataTable)
         {
             var processedItems = new HashSet<Tuple<string, string>>();
-            // Abstract and system types are left out, as are results whose source status is
-            // Irrelevant. The filter reads the status of the source, not of the result. As above,
+            // Abstract and system types are left out, as are results whose status is
+            // Irrelevant. As above,
             // every member must have a matching comparison result or this throws.
-            foreach (var comparisonResult in clientSession.Model.Members.OfType<SourceCode.ComponentModel.ComplexType>().Where(t => t.IsAbstract == false && t.IsSystem == false)
+            foreach (var comparisonResult in clientSession.Model.Members.OfType<SourceCode.ComponentModel.ComplexType>().Where(t => !t.Flags.Contains(ComplexTypeFlags.Abstract) && !t.Flags.Contains(ComplexTypeFlags.System))
                                                    .Select(t => clientSession.ComparisonResults.FirstOrDefault(r => r.Source.Equals(t)))
-                                                   .Where(x => x.Source.Status != ComparisonResultStatus.Irrelevant ))
+                                                   .Where(x => x.Status != ComparisonResultStatus.Irrelevant ))
             {
                 if (!processedItems.Add(new Tuple<string, string>(comparisonResult.Source.Name, comparisonResult.Source.Namespace)))
                 {
@@ -380,7 +382,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 if (resolved == false)
                 {
                     // Here resolved is always false, so this always picks the error image.
-                    var messageTypeImagePath = ImagePath.GetMessageTypePath(resolved ? ValidationResultType.OK : ValidationResultType.Error);
+                    var messageTypeImagePath = ImagePath.GetMessageTypePath(resolved ? ValidationResultType.Ready : ValidationResultType.Error);
 
                     string targetItemName;
                     string targetItemNamespace;
@@ -473,7 +475,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     }
                 }
 
-                var messageTypeImagePath = ImagePath.GetMessageTypePath(resolved ? ValidationResultType.OK : ValidationResultType.Error);
+                var messageTypeImagePath = ImagePath.GetMessageTypePath(resolved ? ValidationResultType.Ready : ValidationResultType.Error);
 
                 string targetItemName;
                 string targetItemNamespace;
@@ -532,7 +534,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 return;
             }
 
-            var smartObjectReferences = clientSession.Model.GetItemReferences(comparisonResult.Source.Name, comparisonResult.Source.Namespace);
+            var smartObjectReferences = ((Model)clientSession.Model).GetItemReferences(comparisonResult.Source.Name, comparisonResult.Source.Namespace);
             // Every reference to the instance is walked up to its root ComplexType. Only
             // SmartObject or ServiceObject owners are kept, so a failing owner makes the instance
             // unresolved too.
@@ -574,10 +576,10 @@ namespace SourceCode.SmartObjects.Services.Deployment
             }
             else
             {
-                // The rule is applied to both sides: an unassociated ReferenceRef directly under
+                // The rule is applied to both sides: an unassociated TypeRef directly under
                 // this item, on either the target side or the source side. In this condition &&
                 // binds tighter than ||, so each side is checked on its own.
-                foreach (var comparisonResultMissingReference in clientSession.ComparisonResults.Where(r => r.Target is ReferenceRef && ((ReferenceRef)r.Target).Association == AssociationType.Unassociated && r.Target.Parent == comparisonResult.Source || r.Source is ReferenceRef && ((ReferenceRef)r.Source).Association == AssociationType.Unassociated && r.Source.Parent == comparisonResult.Source))
+                foreach (var comparisonResultMissingReference in clientSession.ComparisonResults.Where(r => r.Target is TypeRef && ((TypeRef)r.Target).Association == AssociationType.Unassociated && r.Target.ParentItem == comparisonResult.Source || r.Source is TypeRef && ((TypeRef)r.Source).Association == AssociationType.Unassociated && r.Source.ParentItem == comparisonResult.Source))
                 {
                     if (comparisonResultMissingReference.Status == ComparisonResultStatus.Invalid && comparisonResultMissingReference.Resolution == ConflictResolution.Error)
                     {
@@ -613,7 +615,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
             Checklist.CreateDataTableColumns(dataTable);
 
             using (var packageDeploymentManager = broker.GetManagerInstance())
-            using (var clientSession = packageDeploymentManager.OpenSession(sessionName, OpenSessionOptions.ExistingModel))
+            using (var clientSession = packageDeploymentManager.OpenSession(sessionName, OpenSessionOptions.All))
             {
                 if (clientSession == null)
                 {
@@ -678,7 +680,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     // GetItemResolved overwrites message through its out parameter. The comparison
                     // message copied above is therefore always replaced.
                     GetItemResolved(clientSession, comparisonResult, comparisonResult, out message, ref resolved, ref valSecLabel);
-                    var messageTypeImagePath = ImagePath.GetMessageTypePath(resolved ? ValidationResultType.OK : ValidationResultType.Error);
+                    var messageTypeImagePath = ImagePath.GetMessageTypePath(resolved ? ValidationResultType.Ready : ValidationResultType.Error);
 
                     // Add record
                     dataTable.Rows.Add(

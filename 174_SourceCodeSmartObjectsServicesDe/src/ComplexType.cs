@@ -13,6 +13,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using ModelComplexType = SourceCode.ComponentModel.ComplexType;
+using ModelValidationResult = SourceCode.ComponentModel.ValidationResult;
 
 namespace SourceCode.SmartObjects.Services.Deployment
 {
@@ -95,6 +96,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
         /// Service Object Name
         /// </summary>
         public const string Name = "ComplexType";
+        public const string SmartObjectType = Name;
 
         /// <summary>
         /// Describes the ComplexType service object schema
@@ -455,7 +457,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 }
             }
 
-            var options = SourceCode.ComponentModel.QueryItemOptions.Create(actualItem.GetReference(), QueryItemSelectionMode.ReverseReferences);
+            var options = SourceCode.ComponentModel.QueryItemOptions.Create(actualItem.GetReference(), QueryItemSelectionMode.ItemsUsingCurrentItem);
             // Only the first category that refers to the item is used.
             var category = clientSession.Model.FindItems(options).Result.Where(x => x.IsInheritedFrom("Category", "urn:SourceCode/Category")).FirstOrDefault();
             if (category != null)
@@ -475,7 +477,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
             if (category != null)
             {
                 path.Add(GetMemberDisplayName(category));
-                var options = SourceCode.ComponentModel.QueryItemOptions.Create(category.GetReference(), QueryItemSelectionMode.ReverseReferences);
+                var options = SourceCode.ComponentModel.QueryItemOptions.Create(category.GetReference(), QueryItemSelectionMode.ItemsUsingCurrentItem);
                 var parent = clientSession.Model.FindItems(options).Result.Where(x => x.IsInheritedFrom("Category", "urn:SourceCode/Category")).FirstOrDefault();
                 if (parent != null)
                 {
@@ -486,7 +488,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
         internal static string GetCategoryPath(ClientSession clientSession, ModelComplexType item)
         {
             var pathlist = new List<string>();
-            var options = SourceCode.ComponentModel.QueryItemOptions.Create(item.GetReference(), QueryItemSelectionMode.ReverseReferences);
+            var options = SourceCode.ComponentModel.QueryItemOptions.Create(item.GetReference(), QueryItemSelectionMode.ItemsUsingCurrentItem);
             var category = clientSession.Model.FindItems(options).Result.Where(x => x.IsInheritedFrom("Category", "urn:SourceCode/Category")).FirstOrDefault();
             if (category != null)
             {
@@ -551,7 +553,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     var po = PackageItemOptions.Create();
                     // The dependencies parameter picks between all dependents and only required
                     // dependents.
-                    po.Include(typeRef, paramFindItemsReturnDependencies ? PackageItemMode.DefinitionAndAllDependent : PackageItemMode.DefinitionAndRequiredDependent);
+                    po.Include(typeRef, paramFindItemsReturnDependencies ? PackageItemMode.IncludeDependencies : PackageItemMode.IncludeDependenciesAsReference);
                     IEnumerable<ModelComplexType> discoveredItemsIncludeCategories = null;
 
 
@@ -623,7 +625,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 // -> package item
                 var po = PackageItemOptions.Create();
                 po.IncludeParentCategories = includeCategories;
-                po.PackageItemMode = includeDependencies ? PackageItemMode.DefinitionAndAllDependent : PackageItemMode.DefinitionAndRequiredDependent;
+                po.PackageItemMode = includeDependencies ? PackageItemMode.IncludeDependencies : PackageItemMode.IncludeDependenciesAsReference;
                 po.Include(new TypeRef(name, nameSpace, new TypeRef(baseTypeName, baseTypeNamespace)));
                 clientSession.PackageItems(po);
 
@@ -693,7 +695,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
 
             using (var clientManager = broker.GetManagerInstance())
-            using (var clientSession = clientManager.OpenSession(sessionName, OpenSessionOptions.ExistingOnly))
+            using (var clientSession = clientManager.OpenSession(sessionName, OpenSessionOptions.All))
             {
                 if (clientSession == null) throw new InvalidOperationException(Resources.SessionDoesNotExistError);
                 clientSession.DisconnectOnClose = true;
@@ -701,9 +703,9 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 var complexTypeCollection = new HashSet<ModelComplexType>();
                 //Also add categories only the once that are complex types and are not
                 //references this is basically the same behaviour as the ItemsToPackageView.ascx control
-                foreach (var item in clientSession.Model.Members.OfType<ModelComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.PackageData) && (includeCategories || !x.IsInheritedFrom("Category", "urn:SourceCode/Category"))))
+                foreach (var item in clientSession.Model.Members.OfType<ModelComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.DeployableItem) && (includeCategories || !x.IsInheritedFrom("Category", "urn:SourceCode/Category"))))
                 {
-                    // Packaged types are always listed. Other PackageData types are listed only
+                    // Packaged types are always listed. Other DeployableItem types are listed only
                     // when supporting items are requested.
                     if (IsPackagedItem(item) || includeAdditional)
                     {
@@ -753,7 +755,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 clientSession.DisconnectOnClose = true;
 
                 // The wildcard context must stay open while the patterns are created and matched.
-                using (var wildcardContext = Wildcard.OpenContext(WildcardOptions.CompileTimeRegex | WildcardOptions.IgnoreCase | WildcardOptions.ExpandList | WildcardOptions.SplitLine))
+                using (var wildcardContext = Wildcard.OpenContext(WildcardOptions.PreCompile | WildcardOptions.IgnoreCase | WildcardOptions.ContainerExpansion | WildcardOptions.Multiline))
                 {
                     var nameWildcard = Wildcard.Create(name);
                     var namespaceWildcard = Wildcard.Create(nameSpace);
@@ -839,7 +841,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 using (clientSession)
                 {
                     clientSession.DisconnectOnClose = true;
-                    var options = QueryItemOptions.Create(new TypeRef(name, nameSpace, new TypeRef(baseTypeName, baseTypeNamespace)), QueryItemSelectionMode.ReverseReferences);
+                    var options = QueryItemOptions.Create(new TypeRef(name, nameSpace, new TypeRef(baseTypeName, baseTypeNamespace)), QueryItemSelectionMode.ItemsUsingCurrentItem);
                     broker.ServicePackage.ResultTable = FindItemsInternal(clientSession, options, paramFindItemsFilterBaseTypeName, paramFindItemsFilterBaseTypeNamespace);
                 }
             }
@@ -869,7 +871,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 using (clientSession)
                 {
                     clientSession.DisconnectOnClose = true;
-                    var options = QueryItemOptions.Create(new TypeRef(name, nameSpace, new TypeRef(baseTypeName, baseTypeNamespace)), QueryItemSelectionMode.References);
+                    var options = QueryItemOptions.Create(new TypeRef(name, nameSpace, new TypeRef(baseTypeName, baseTypeNamespace)), QueryItemSelectionMode.ItemsUsedByCurrentItem);
                     broker.ServicePackage.ResultTable = FindItemsInternal(clientSession, options, paramFindItemsFilterBaseTypeName, paramFindItemsFilterBaseTypeNamespace);
                 }
             }
@@ -894,8 +896,8 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 if (!useFilter || typeRef.IsInheritedFrom(filterBaseTypeName, filterBaseTypeNamespace))
                 {
                     // typeRef.BaseType is read without a null check. IsSystem reports the
-                    // ImplicitlyPackaged flag.
-                    returnTable.Rows.Add(typeRef.Name, typeRef.Namespace, typeRef.DisplayName, typeRef.BaseType.Name, typeRef.BaseType.Namespace, typeRef.Flags.Contains(ComplexTypeFlags.ImplicitlyPackaged));
+                    // SystemDeployable flag.
+                    returnTable.Rows.Add(typeRef.Name, typeRef.Namespace, typeRef.DisplayName, typeRef.BaseType.Name, typeRef.BaseType.Namespace, typeRef.Flags.Contains(ComplexTypeFlags.SystemDeployable));
                 }
             }
 
@@ -946,9 +948,9 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 var complexTypeCollection = new HashSet<ModelComplexType>();
                 //Also add categories only the once that are complex types and are not
                 //references this is basically the same behaviour as the ItemsToPackageView.ascx control
-                foreach (var item in clientSession.Model.Members.OfType<ModelComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.PackageData)))
+                foreach (var item in clientSession.Model.Members.OfType<ModelComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.DeployableItem)))
                 {
-                    // PackageData types that are not packaged items are listed here when
+                    // DeployableItem types that are not packaged items are listed here when
                     // IsAdditionalItem accepts them.
                     if (IsAdditionalItem(item, showSystemItems))
                     {
@@ -1008,7 +1010,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 // If the item has no category, the call fails.
                 if (includeCategory)
                 {
-                    var options = QueryItemOptions.Create(itemToBeIncluded.GetReference(), QueryItemSelectionMode.ReverseReferences);
+                    var options = QueryItemOptions.Create(itemToBeIncluded.GetReference(), QueryItemSelectionMode.ItemsUsingCurrentItem);
                     var category = clientSession.FindItems(options).Result.Where(x => x.IsInheritedFrom("Category", "urn:SourceCode/Category")).FirstOrDefault();
                     if (category != null)
                     {
@@ -1018,11 +1020,11 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     {
                         throw new InvalidOperationException(string.Format(Resources.TargetDoesNotExist, name + "'s Category", nameSpace));
                     }
-                    packagingOptions.Include((TypeRef)existingCategory, PackageItemMode.DefinitionAndAllDependent);
+                    packagingOptions.Include((TypeRef)existingCategory, PackageItemMode.IncludeDependencies);
                 }
                 else
                 {
-                    packagingOptions.Include((TypeRef)itemToBeIncluded, PackageItemMode.DefinitionAndAllDependent);
+                    packagingOptions.Include((TypeRef)itemToBeIncluded, PackageItemMode.IncludeDependencies);
                 }
 
                 // PackageItemMode is parsed with Enum.Parse and is case-sensitive. An empty or
@@ -1110,7 +1112,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
                 if (excludedItem != null)
                 {
-                    var options = SourceCode.ComponentModel.QueryItemOptions.Create(excludedItem.GetReference(), QueryItemSelectionMode.ReverseReferences);
+                    var options = SourceCode.ComponentModel.QueryItemOptions.Create(excludedItem.GetReference(), QueryItemSelectionMode.ItemsUsingCurrentItem);
                     // The category is looked up before the changeset, so RemoveUnusedDependencies
                     // can protect it and clean its references.
                     var category = clientSession.Model.FindItems(options).Result.Where(x => x.IsInheritedFrom("Category", "urn:SourceCode/Category")).FirstOrDefault();
@@ -1164,12 +1166,12 @@ namespace SourceCode.SmartObjects.Services.Deployment
                         if (typeRef.BaseType == null || !typeRef.BaseType.Namespace.Equals("urn:SourceCode/SmartForms") || !typeRef.BaseType.Name.Equals("Rule", StringComparison.OrdinalIgnoreCase) && !typeRef.BaseType.Name.Equals("State", StringComparison.OrdinalIgnoreCase) && !typeRef.BaseType.Name.Equals("Action", StringComparison.OrdinalIgnoreCase) && !typeRef.BaseType.Name.Equals("Handler", StringComparison.OrdinalIgnoreCase))
                         {
                             var foundType = model.GetItem(GetItemOptions.Create(typeRef)).Result as ModelComplexType;
-                            // Only types carrying PackageData are candidates, so types outside the
+                            // Only types carrying DeployableItem are candidates, so types outside the
                             // package are left alone.
-                            if (foundType != null && foundType.Flags.HasFlag(ComplexTypeFlags.PackageData))
+                            if (foundType != null && foundType.Flags.HasFlag(ComplexTypeFlags.DeployableItem))
                             {
                                 // Go Through all items that references the found type, if they all are excluded or are the same as the current item - remove the reference and the type recursivly
-                                var referencesOfFoundType = model.FindItems(QueryItemOptions.Create(typeRef, QueryItemSelectionMode.ReverseReferences)).Result.Select((TypedItemRefBase x) => model.GetModelItemsByName<ModelComplexType>(x.Name, x.Namespace).FirstOrDefault());
+                                var referencesOfFoundType = model.FindItems(QueryItemOptions.Create(typeRef, QueryItemSelectionMode.ItemsUsingCurrentItem)).Result.Select((TypedItemRefBase x) => model.GetModelItemsByName<ModelComplexType>(x.Name, x.Namespace).FirstOrDefault());
 
                                 var allExcluded = true;
 
@@ -1215,7 +1217,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
             uint warningCount = 0;
             uint errorCount = 0;
 
-            var relatedResults = clientSession.ValidationResults.Where((ValidationResult x) => x.Source.Id == complexType.Id);
+            var relatedResults = clientSession.ValidationResults.Where((ModelValidationResult x) => x.Source.Id == complexType.Id);
 
             // A type with no validation results is ready. Any error shows the error icon,
             // otherwise any warning shows the warning icon. Other result types leave it ready.
@@ -1249,7 +1251,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
         {
             // If there is no warning, the default package status text is returned; errors are
             // never used as status text.
-            var firstResult = clientSession.ValidationResults.Where((ValidationResult x) => (x.Source.Id == complexType.Id) && (x.Type == ValidationResultType.Warning)).FirstOrDefault();
+            var firstResult = clientSession.ValidationResults.Where((ModelValidationResult x) => (x.Source.Id == complexType.Id) && (x.Type == ValidationResultType.Warning)).FirstOrDefault();
             if (firstResult != null)
             {
                 return firstResult.Message;
@@ -1293,7 +1295,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
             // Only packaged forms, views, workflows, processes, SmartObjects and service instances
             // can be excluded.
-            if (complexType.Flags.Contains(ComplexTypeFlags.PackageData))
+            if (complexType.Flags.Contains(ComplexTypeFlags.DeployableItem))
             {
                 if (complexType.IsInheritedFrom("View", "urn:SourceCode/SmartForms") || complexType.IsInheritedFrom("Form", "urn:SourceCode/SmartForms") || complexType.IsInheritedFrom("Workflow", "urn:SourceCode/Workflow") || complexType.IsInheritedFrom("Process", "urn:SourceCode/Workflow") || complexType.IsInheritedFrom("SmartObject", "urn:SourceCode/SmartObjects") || complexType.IsInheritedFrom("Service Instance", "urn:SourceCode/SmartObjects"))
                 {
@@ -1322,7 +1324,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     // flags, or is packaged and not a reference.
                     isSmartBoxSMOIncludeData = session.Model.GetModelItemsByName<ModelComplexType>(smartObjectDataTypeRef.Name, smartObjectDataTypeRef.Namespace)
                         .Where(x => x.Flags.Equals(ComplexTypeFlags.None) ||
-                                    (x.Flags.Contains(ComplexTypeFlags.PackageData) && !x.Flags.Contains(ComplexTypeFlags.Reference)))
+                                    (x.Flags.Contains(ComplexTypeFlags.DeployableItem) && !x.Flags.Contains(ComplexTypeFlags.Reference)))
                         .Any();
                 }
                 else
@@ -1515,7 +1517,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     if (complexType == null) continue;
 
                     // remove all the references recursivly (RecurseAndRemoveItems)
-                    var options = QueryItemOptions.Create(complexType.GetReference(), QueryItemSelectionMode.ReverseReferences);
+                    var options = QueryItemOptions.Create(complexType.GetReference(), QueryItemSelectionMode.ItemsUsingCurrentItem);
                     // The category is found before removal, because afterwards the item has no
                     // reverse references left to query.
                     var category = model.FindItems(options).Result.Where(x => x.IsInheritedFrom("Category", "urn:SourceCode/Category")).FirstOrDefault();
@@ -1631,7 +1633,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
             if (remove)
             {
                 //Figure out if there are any more parent directories and remove them
-                var options = QueryItemOptions.Create(categoryDefinition.GetReference(), QueryItemSelectionMode.ReverseReferences);
+                var options = QueryItemOptions.Create(categoryDefinition.GetReference(), QueryItemSelectionMode.ItemsUsingCurrentItem);
                 // The parent is found before the category is removed, because afterwards the
                 // reverse reference query would find nothing.
                 categoryRef = model.FindItems(options).Result.Where(x => x.IsInheritedFrom("Category", "urn:SourceCode/Category")).FirstOrDefault();
@@ -1698,7 +1700,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
             private bool TheItemIsReferenced()
             {
                 // True when some required reference other than a category points at the item.
-                return Model.FindItems((QueryItemOptions.Create(Item.GetReference(), QueryItemSelectionMode.ReverseReferences)))
+                return Model.FindItems((QueryItemOptions.Create(Item.GetReference(), QueryItemSelectionMode.ItemsUsingCurrentItem)))
                      .Result.OfType<TypeRef>()
                      .Where(typeRef => typeRef.Required)
                      .Where(typeRef => !typeRef.IsInheritedFrom("Category", "urn:SourceCode/Category"))
@@ -1707,7 +1709,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
             private bool TheItemNotJustReferencedInTheManySideOfA1toManyAssociation()
             {
-                return Model.FindItems((QueryItemOptions.Create(Item.GetReference(), QueryItemSelectionMode.ReverseReferences)))
+                return Model.FindItems((QueryItemOptions.Create(Item.GetReference(), QueryItemSelectionMode.ItemsUsingCurrentItem)))
                      .Result.OfType<TypeRef>()
                      .Where(typeRef => typeRef.Required)
                      .Where(typeRef => !typeRef.IsInheritedFrom("Category", "urn:SourceCode/Category"))
@@ -1761,7 +1763,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 // An association counts as one-to-many only when it has a property named
                 // AssociationType whose value is "OneToMany", compared without case. The cast to
                 // ValueRef and then to string throws if that property holds anything else.
-                return ((ModelComplexType)Model.GetItem(GetItemOptions.Create(associationRef)).Result).Members.OfType<Property>()
+                return ((ModelComplexType)Model.GetItem(GetItemOptions.Create(associationRef)).Result).Members.OfType<SourceCode.ComponentModel.Property>()
                          .Where(property => property.Name.Equals("AssociationType", StringComparison.OrdinalIgnoreCase))
                          .Where(property => ((string)(((ValueRef)property.Value).Value)).Equals("OneToMany", StringComparison.OrdinalIgnoreCase)).Any();
             }

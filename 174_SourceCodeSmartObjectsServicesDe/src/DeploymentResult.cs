@@ -11,6 +11,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 	using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 	using SourceCode.SmartObjects.Services.ServiceSDK.Service;
 	using SourceCode.SmartObjects.Services.ServiceSDK.Types;
+	using ModelComplexType = SourceCode.ComponentModel.ComplexType;
 
 	/// <summary>
 	/// Class used to describe the DeploymentResult Service Object
@@ -21,6 +22,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 		/// The name of service object DeploymentResult
 		/// </summary>
 		public const string Name = "DeploymentResult";
+		public const string SmartObjectType = Name;
 
 		/// <summary>
 		/// Property names to use within the <see cref="DeploymentResult"/> service object
@@ -115,7 +117,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
 			// Method names are matched case-sensitively here, while FileHandler ignores case. An
 			// unknown name throws NotImplementedException instead of returning an empty table.
-			if (!Enum.TryParse<DeploymentResultMethods>(method, out requestedMethod)) { throw new NotImplementedException(string.Format(Properties.Resources.MethodNotSupportedError, Name, method)); }
+			if (!Enum.TryParse<DeploymentResultMethods>(method, out requestedMethod)) { throw new NotImplementedException(string.Format(Resources.MethodNotSupportedError, Name, method)); }
 			switch (requestedMethod)
 			{
 				case DeploymentResultMethods.GetResults:
@@ -191,7 +193,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 					{
 						// This is null when the source is not a ComplexType, and later lines
 						// dereference it, so each result's source is expected to be a ComplexType.
-						var complexType = deploymentResult.Source as ComplexType;
+						var complexType = deploymentResult.Source as ModelComplexType;
 						// The ready icon is the default, and only the Failed status switches to
 						// the error icon. Any other status keeps the ready icon.
 						var itemImagePath = ImagePath.GetReadyStatusImagePath();
@@ -259,7 +261,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 				{
 					// Fill the data table
 					tb.Rows.Add(
-						clientSession.DeploymentResults.Count(x => x.Result == DeploymentResultStatus.Deployed),
+						clientSession.DeploymentResults.Count(x => x.Result == DeploymentResultStatus.Success),
 						clientSession.DeploymentResults.Count(x => x.Result == DeploymentResultStatus.Failed),
 						FileHandler.GetDeploymentLogDownloadUrl(clientSession.Name, FileHandler.DeploymentLogFileExtensionTxt));
 				}

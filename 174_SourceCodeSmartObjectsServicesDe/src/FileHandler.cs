@@ -12,6 +12,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 	using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 	using SourceCode.SmartObjects.Services.ServiceSDK.Service;
 	using SourceCode.SmartObjects.Services.ServiceSDK.Types;
+	using ModelComplexType = SourceCode.ComponentModel.ComplexType;
 
 	/// <summary>
 	/// Class used to describe the FileHanlder Service Object
@@ -22,6 +23,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 		/// The name of service object FileHandler
 		/// </summary>
 		public const string Name = "FileHandler";
+		public const string SmartObjectType = Name;
 		/// <summary>
 		/// The Smart Object GUID
 		/// </summary>
@@ -103,7 +105,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
 			// Method names are parsed case-insensitively, so "download" and "Download" both work.
 			// An unknown name throws NotImplementedException.
-			if (!Enum.TryParse<FileHandlerMethods>(method, true, out requestedMethod)) { throw new NotImplementedException(string.Format(Properties.Resources.MethodNotSupportedError, Name, method)); }
+			if (!Enum.TryParse<FileHandlerMethods>(method, true, out requestedMethod)) { throw new NotImplementedException(string.Format(Resources.MethodNotSupportedError, Name, method)); }
 			switch (requestedMethod)
 			{
 				case FileHandlerMethods.Download:
@@ -216,7 +218,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
 			using (var manager = broker.GetManagerInstance())
 			{
-				using (var clientSession = Session.OpenSession(manager, OpenSessionOptions.Manifest, sessionName))
+				using (var clientSession = Session.OpenSession(manager, OpenSessionOptions.Model, sessionName))
 				{
 
 					// Remove BAPI instances and SmartObject Association complex types
@@ -224,7 +226,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 					var bapiTypes = new List<ITypedItem>();
 					// Matches are collected first and removed afterwards, because removing from
 					// Members while enumerating it would break the enumeration.
-					foreach (var member in clientSession.Model.Members.OfType<ComplexType>().Where(item => item.IsInheritedFrom("SmartObjectData", "urn:SourceCode/SmartObjects") && item.Exclude))
+					foreach (var member in clientSession.Model.Members.OfType<ModelComplexType>().Where(item => item.IsInheritedFrom("SmartObjectData", "urn:SourceCode/SmartObjects") && item.Exclude))
 					{
 						bapiTypes.Add(member);
 					}
@@ -233,12 +235,12 @@ namespace SourceCode.SmartObjects.Services.Deployment
 						clientSession.Model.Members.Remove(type);
 					}
 
-					var excludeTypes = new List<ComplexType>();
+					var excludeTypes = new List<ModelComplexType>();
 					// An association is kept only when at least one typed property reference
 					// points to a complex type in this model that is not flagged SystemTypes.
 					// Associations without such a reference, including ones with no references at
 					// all, are removed.
-					foreach (var member in clientSession.Model.Members.OfType<ComplexType>().Where(item => item.IsInheritedFrom("SmartObject Association", "urn:SourceCode/SmartObjects")))
+					foreach (var member in clientSession.Model.Members.OfType<ModelComplexType>().Where(item => item.IsInheritedFrom("SmartObject Association", "urn:SourceCode/SmartObjects")))
 					{
 						bool removeType = true;
 						// Iterate through smart object associations, check if they reference a complex type not part of the manifest
@@ -249,7 +251,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 							if (refTarget != null)
 							{
 								var model = clientSession.Model;
-								var models = model.Members.OfType<ComplexType>();
+								var models = model.Members.OfType<ModelComplexType>();
 								// The match uses both Name and Namespace, so a type with the same
 								// name in another namespace does not count.
 								var where = models.Where(item => (item.Name == refTarget.Name && item.Namespace == refTarget.Namespace));
@@ -257,7 +259,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 								if (complexType != null)
 								{
 									// it is a reference to a type that is being deployed from this manifest so it should stay 
-									if (!complexType.Flags.Contains(ComplexTypeFlags.SystemTypes))
+									if (!complexType.Flags.Contains(ComplexTypeFlags.System))
 									{
 										removeType = false;
 										break;

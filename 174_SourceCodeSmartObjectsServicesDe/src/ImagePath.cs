@@ -1,5 +1,7 @@
 using System;
 using SourceCode.ComponentModel;
+using ModelComplexType = SourceCode.ComponentModel.ComplexType;
+using ModelProperty = SourceCode.ComponentModel.Property;
 
 namespace SourceCode.SmartObjects.Services.Deployment
 {
@@ -164,7 +166,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     break;
 
                 case ItemTypes.Property:
-                    imagePath = ((Property)item).Value is VariableRef
+                    imagePath = ((ModelProperty)item).Value is VariableRef
                         ? VariableImagePath
                         : PropertiesImagePath;
                     break;
@@ -190,7 +192,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 case ItemTypes.ComplexType:
                     // Complex types are resolved through their type reference so they share the
                     // namespace and base-type rules below.
-                    imagePath = GetTypeRefImagePathRecursive(((ComplexType)item).GetReference());
+                    imagePath = GetTypeRefImagePathRecursive(((ModelComplexType)item).GetReference());
                     break;
 
                 case ItemTypes.Package:
@@ -220,7 +222,6 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 case DataType.Int16:
                 case DataType.Int32:
                 case DataType.Int64:
-                case DataType.Long:
                 case DataType.Short:
                 case DataType.UInt16:
                     return NumberIconPath;
@@ -302,7 +303,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     case "urn:SourceCode/SmartObjects/SmartObject":
                         // The Ref flag and the BaseType checks are read from the original item,
                         // never from the base type currently being examined.
-                        return item.Flags.Contains(ComplexTypeFlags.Ref) ? SmartObjectRefNamespacePath : SmartObjectNamespacePath;
+                        return item.Flags.Contains(ComplexTypeFlags.Reference) ? SmartObjectRefNamespacePath : SmartObjectNamespacePath;
                     case "urn:SourceCode/SmartObjects/SmartObjectData":
                         return SmartObjectDataNamespacePath;
                     case "urn:SourceCode/SmartObjects/ServiceInstance":
@@ -327,7 +328,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                         {
                             return RuleNamespacePath;
                         }
-                        return item.Flags.Contains(ComplexTypeFlags.Ref) ? ViewRefNamespacePath : ViewNamespacePath;
+                        return item.Flags.Contains(ComplexTypeFlags.Reference) ? ViewRefNamespacePath : ViewNamespacePath;
                     case "urn:SourceCode/SmartForms/Form":
                         if (item.BaseType != null && item.BaseType.Name.Equals("Rule"))
                         {
@@ -341,14 +342,14 @@ namespace SourceCode.SmartObjects.Services.Deployment
                         {
                             return ControlNamespacePath;
                         }
-                        return item.Flags.Contains(ComplexTypeFlags.Ref) ? FormRefNamespacePath : FormNamespacePath;
+                        return item.Flags.Contains(ComplexTypeFlags.Reference) ? FormRefNamespacePath : FormNamespacePath;
                     case "urn:SourceCode/Workflow":
-                        return item.Flags.Contains(ComplexTypeFlags.Ref) ? ProcessRefNamespacePath : WorkflowNamespacePath;
+                        return item.Flags.Contains(ComplexTypeFlags.Reference) ? ProcessRefNamespacePath : WorkflowNamespacePath;
                     case "urn:SourceCode/WebWorkflows":
-                        return item.Flags.Contains(ComplexTypeFlags.Ref) ? WebWorkflowRefNamespacePath : WebWorkflowNamespacePath;
+                        return item.Flags.Contains(ComplexTypeFlags.Reference) ? WebWorkflowRefNamespacePath : WebWorkflowNamespacePath;
                     // Both workflow namespaces share the same process icons.
                     case "urn:SourceCode/Workflows":
-                        return item.Flags.Contains(ComplexTypeFlags.Ref) ? ProcessRefNamespacePath : WorkflowNamespacePath;
+                        return item.Flags.Contains(ComplexTypeFlags.Reference) ? ProcessRefNamespacePath : WorkflowNamespacePath;
                     case "urn:SourceCode/Identities/Users":
                         return UserNamespacePath;
                     case "urn:SourceCode/Identities/Groups":

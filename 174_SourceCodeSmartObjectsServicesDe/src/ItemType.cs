@@ -3,6 +3,7 @@
 using System;
 using SourceCode.ComponentModel;
 using SourceCode.SmartObjects.Management;
+using ModelComplexType = SourceCode.ComponentModel.ComplexType;
 
 #endregion Using Directives
 
@@ -182,12 +183,30 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 displayName = ((MemberRefBase)typedItem).DisplayName;
             }
             // check the if typedItem is ComplexType
-            else if (typedItem is ComplexType)
+            else if (typedItem is ModelComplexType)
             {
-                displayName = ((ComplexType)typedItem).DisplayName;
+                displayName = ((ModelComplexType)typedItem).DisplayName;
             }
 
             return displayName;
+        }
+
+        /// <summary>
+        /// Gets the model navigator's node type of a model item: type references and complex types
+        /// by their type, other items by their item kind.
+        /// </summary>
+        public static string GetItemType(ITypedItem typedItem)
+        {
+            if (typedItem == null)
+                return string.Empty;
+
+            if (typedItem is TypeRef)
+                return GetTypeRefName((TypeRef)typedItem);
+
+            if (typedItem is ModelComplexType)
+                return GetTypeRefName(((ModelComplexType)typedItem).GetReference());
+
+            return typedItem.ItemType.ToString();
         }
     }
 }

@@ -14,6 +14,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 		#region Service Type metadata
 
 		public const string Name = "Progress";
+		public const string SmartObjectType = Name;
 
 		public static void DescribeSchema(ServiceInstance serviceInstance, ServiceFolders serviceFolders)
 		{

@@ -22,6 +22,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
     {
         // The service property name.
         public const string Name = "Property";
+        public const string SmartObjectType = Name;
 
         #region Meta definition
 
@@ -219,7 +220,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
             // Acquire package deployment manager.
             using (PackageDeploymentManager deploymentManager = broker.GetManagerInstance())
-            using (ClientSession session = Session.OpenSession(deploymentManager, sessionName, synchronize: true))
+            using (ClientSession session = Session.OpenSession(deploymentManager, sessionName, true))
             {
                 // Convert.ToUInt32 turns a null string into 0. It throws FormatException for
                 // non-numeric text and OverflowException for negative or too-large values.
@@ -268,7 +269,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     resultTable.Rows.Add(
                         property.Id,
                         ImagePath.GetTypeRefImagePathRecursive(property.ReturnType),
-                        ((property.ModifierAttributes & ModifierAttribute.ReadWrite) != 0) && !isVariableRef, // IsPromotable
+                        ((property.ModifierAttributes & AssignableModifiers.ReadWrite) != 0) && !isVariableRef, // IsPromotable
                         property.Name,
                         property.Namespace,
                         ComplexType.GetReturnTypeDisplayName(session, property.ReturnType),
@@ -318,11 +319,11 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
             // Acquire package deployment manager.
             using (PackageDeploymentManager deploymentManager = broker.GetManagerInstance())
-            using (ClientSession session = Session.OpenSession(deploymentManager, sessionName, synchronize: true))
+            using (ClientSession session = Session.OpenSession(deploymentManager, sessionName, true))
             {
                 // Only complex types flagged as view roots are walked. Their properties are listed
                 // without any scope filter.
-                foreach (ModelComplexType complexType in session.Model.Members.OfType<ModelComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.ViewRoot)))
+                foreach (ModelComplexType complexType in session.Model.Members.OfType<ModelComplexType>().Where(x => x.Flags.Contains(ComplexTypeFlags.Root)))
                 {
                     // Only the direct property members of each view root are listed.
                     foreach (ModelProperty property in complexType.Members.OfType<ModelProperty>())
@@ -351,7 +352,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                         resultTable.Rows.Add(
                             property.Id,
                             ImagePath.GetTypeRefImagePathRecursive(property.ReturnType),
-                            ((property.ModifierAttributes & ModifierAttribute.ReadWrite) != 0) && !isVariableRef, // IsPromotable
+                            ((property.ModifierAttributes & AssignableModifiers.ReadWrite) != 0) && !isVariableRef, // IsPromotable
                             property.Name,
                             property.Namespace,
                             ComplexType.GetReturnTypeDisplayName(session, property.ReturnType),
@@ -410,7 +411,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
             // Acquire package deployment manager.
             using (PackageDeploymentManager deploymentManager = broker.GetManagerInstance())
-            using (ClientSession session = Session.OpenSession(deploymentManager, sessionName, synchronize: true))
+            using (ClientSession session = Session.OpenSession(deploymentManager, sessionName, true))
             {
                 uint propertyId = Convert.ToUInt32(id);
                 // The property is looked up by its numeric id within the opened session model.
@@ -441,7 +442,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     resultTable.Rows.Add(
                         property.Id,
                         ImagePath.GetTypeRefImagePathRecursive(property.ReturnType),
-                        ((property.ModifierAttributes & ModifierAttribute.ReadWrite) != 0) && !isVariableRef, // IsPromotable
+                        ((property.ModifierAttributes & AssignableModifiers.ReadWrite) != 0) && !isVariableRef, // IsPromotable
                         property.Name,
                         property.Namespace,
                         ComplexType.GetReturnTypeDisplayName(session, property.ReturnType),
@@ -501,7 +502,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
             // Acquire package deployment manager.
             using (PackageDeploymentManager deploymentManager = broker.GetManagerInstance())
-            using (ClientSession session = Session.OpenSession(deploymentManager, sessionName, synchronize: true))
+            using (ClientSession session = Session.OpenSession(deploymentManager, sessionName, true))
             {
                 uint propertyId = Convert.ToUInt32(id);
                 ModelProperty property = session.Model.GetModelItem<ModelProperty>(propertyId);
@@ -514,7 +515,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 }
 
                 // Do not allow read-only properties to be promoted (because we can not edit/revert their value).
-                if ((property.ModifierAttributes & ModifierAttribute.ReadWrite) == 0)
+                if ((property.ModifierAttributes & AssignableModifiers.ReadWrite) == 0)
                 {
                     throw new InvalidOperationException(string.Format(PropertyResources.CannotPromotePropertyReadOnly, property.DisplayName));
                 }
@@ -598,7 +599,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
             // Acquire package deployment manager.
             using (PackageDeploymentManager deploymentManager = broker.GetManagerInstance())
-            using (ClientSession session = Session.OpenSession(deploymentManager, sessionName, synchronize: true))
+            using (ClientSession session = Session.OpenSession(deploymentManager, sessionName, true))
             {
                 uint propertyId = Convert.ToUInt32(id);
                 ModelProperty property = session.Model.GetModelItem<ModelProperty>(propertyId);
@@ -697,7 +698,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
             // Acquire package deployment manager.
             using (PackageDeploymentManager deploymentManager = broker.GetManagerInstance())
-            using (ClientSession session = Session.OpenSession(deploymentManager, sessionName, synchronize: true))
+            using (ClientSession session = Session.OpenSession(deploymentManager, sessionName, true))
             {
                 // The variable is checked before the property, so a bad variable id is reported
                 // even when the property id is also invalid.
@@ -712,7 +713,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 {
                     // The same read-only rule as promotion applies. An existing binding is not
                     // rejected, so assigning replaces the current variable reference.
-                    if ((property.ModifierAttributes & ModifierAttribute.ReadWrite) == 0)
+                    if ((property.ModifierAttributes & AssignableModifiers.ReadWrite) == 0)
                     {
                         throw new InvalidOperationException(string.Format(PropertyResources.CannotPromotePropertyReadOnly, property.DisplayName));
                     }

@@ -16,6 +16,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 		/// The name of the Session service object
 		/// </summary>
 		public const string Name = "Session";
+		public const string SmartObjectType = Name;
 
 		/// <summary>
 		/// Defines the methods available
@@ -55,38 +56,38 @@ namespace SourceCode.SmartObjects.Services.Deployment
 				   .WithProperty(PropertyNames.DownloadUrl, SoType.Text)
 
 				   .WithMethodBuilder(SessionMethods.Open, MethodType.Read)
-						.WithInput(required: true, propertyName: inputList)
+						.WithInput(required: true, properties: inputList)
 						.WithReturn(returnList)
 						.EndMethod()
 
                    .WithMethodBuilder(SessionMethods.RefreshCache, MethodType.Execute)
-						.WithInput(required: true, propertyName: inputList)
+						.WithInput(required: true, properties: inputList)
 						.EndMethod()
 
                    .WithMethodBuilder(SessionMethods.Create, MethodType.Create)
-						.WithInput(required: true, propertyName: inputList)
+						.WithInput(required: true, properties: inputList)
 						.WithReturn(returnList)
 						.EndMethod()
 
                    .WithMethodBuilder(SessionMethods.Validate, MethodType.Execute)
-						.WithInput(required: true, propertyName: inputList)
+						.WithInput(required: true, properties: inputList)
 						.EndMethod()
 
 					.WithMethodBuilder(SessionMethods.Compare, MethodType.Execute)
-						.WithInput(required: true, propertyName: inputList)
+						.WithInput(required: true, properties: inputList)
 						.EndMethod()
 
 					.WithMethodBuilder(SessionMethods.Close, MethodType.Delete)
-						.WithInput(required: true, propertyName: inputList)
+						.WithInput(required: true, properties: inputList)
 						.EndMethod()
 
 					.WithMethodBuilder(SessionMethods.GetDownloadUrl, MethodType.Read)
-						.WithInput(required: true, propertyName: inputList)
+						.WithInput(required: true, properties: inputList)
 						.WithReturn(PropertyNames.DownloadUrl)
 						.EndMethod()
 
                 .WithMethodBuilder(SessionMethods.Deploy, MethodType.Execute)
-					.WithInput(required: true, propertyName: inputList)
+					.WithInput(required: true, properties: inputList)
 					.EndMethod();
 
 			// The version is left empty so the registered service object carries no version value.
@@ -202,12 +203,12 @@ namespace SourceCode.SmartObjects.Services.Deployment
 		/// <param name="throwError">Whether an exception should be thrown if <paramref name="sessionName"/> was not found.</param>
 		/// <returns>The deployment client session.</returns>
 		/// <exception cref="System.InvalidOperationException">Is thrown when the session does not exist an <paramref name="throwError"/> is set to <see langword="True" />.</exception>
-		public static ClientSession OpenSession(PackageDeploymentManager manager, string sessionName, bool throwError)
+		public static ClientSession OpenSession(PackageDeploymentManager manager, string sessionName, bool throwError = true)
 		{
 			// Loads the model, validation results and dependencies together; callers such as
 			// Validate and Compare read the model, and the validation result methods read
 			// session.ValidationResults.
-			return OpenSession(manager, OpenSessionOptions.LoadModel | OpenSessionOptions.LoadValidationResults | OpenSessionOptions.LoadDependencies, sessionName, throwError);
+			return OpenSession(manager, OpenSessionOptions.Model | OpenSessionOptions.ValidationResults, sessionName, throwError);
 		}
 
 		/// <summary>
@@ -219,7 +220,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 		/// <param name="throwError">Whether an exception should be thrown if <paramref name="sessionName"/> was not found.</param>
 		/// <returns>The deployment client session.</returns>
 		/// <exception cref="System.InvalidOperationException">Is thrown when the session does not exist an <paramref name="throwError"/> is set to <see langword="True" />.</exception>
-		public static ClientSession OpenSession(PackageDeploymentManager manager, OpenSessionOptions options, string sessionName, bool throwError)
+		public static ClientSession OpenSession(PackageDeploymentManager manager, OpenSessionOptions options, string sessionName, bool throwError = true)
 		{
 			// The manager returns null for an unknown name, so both the throwing and the
 			// non-throwing paths below rely on that null check.
@@ -278,7 +279,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 			{
 				// Only model members that are complex types carrying the Package flag are
 				// validated; a session with no such members completes without doing anything.
-				foreach ( var package in session.Model.Members.OfType<SourceCode.ComponentModel.ComplexType>().Where(x => EnumExtensions.Contains(x.Flags, ComplexTypeFlags.Package)) )
+				foreach ( var package in session.Model.Members.OfType<SourceCode.ComponentModel.ComplexType>().Where(x => EnumExtensions.Contains(x.Flags, ComplexTypeFlags.ProcessPackage)) )
 				{
 					session.Validate(package);
 				}
@@ -301,7 +302,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 			{
 				// Uses the same package filter as Validate, so both methods act on the same set of
 				// members.
-				foreach ( var package in session.Model.Members.OfType<SourceCode.ComponentModel.ComplexType>().Where(x => EnumExtensions.Contains(x.Flags, ComplexTypeFlags.Package)) )
+				foreach ( var package in session.Model.Members.OfType<SourceCode.ComponentModel.ComplexType>().Where(x => EnumExtensions.Contains(x.Flags, ComplexTypeFlags.ProcessPackage)) )
 				{
 					session.Compare(package);
 				}

@@ -17,6 +17,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 		/// The name of the ValidationResult service object
 		/// </summary>
 		public const string Name = "ValidationResult";
+		public const string SmartObjectType = Name;
 		
 		/// <summary>
 		/// Defines the methods available
@@ -73,13 +74,13 @@ namespace SourceCode.SmartObjects.Services.Deployment
 				.WithProperty(PropertyNames.ValidationDetailMessage, SoType.Text)
 				.WithProperty(PropertyNames.ValidationDetailImageURL, SoType.Text)
 				.WithMethodBuilder(ValidationResultMethods.GetList, MethodType.List)
-					.WithInput(required: true, propertyName: inputList)
+					.WithInput(required: true, properties: inputList)
 					.WithReturn(listReturnList)
 					.EndMethod()
 				.WithMethodBuilder(ValidationResultMethods.LoadValidationResultDetails, MethodType.List)
-					.WithInput(required: true, propertyName: new[] { PropertyNames.SessionName })
-					.WithInput(required: true, propertyName: new[] { PropertyNames.SourceId })
-					.WithInput(required: true, propertyName: new[] { PropertyNames.Type })
+					.WithInput(required: true, properties: new[] { PropertyNames.SessionName })
+					.WithInput(required: true, properties: new[] { PropertyNames.SourceId })
+					.WithInput(required: true, properties: new[] { PropertyNames.Type })
 					.WithReturn(loadValidationResultDetailsReturnList)
 					.EndMethod();
 

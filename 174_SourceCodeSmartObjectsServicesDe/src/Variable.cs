@@ -21,6 +21,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
     internal static class Variable
     {
         public const string Name = "Variable";
+        public const string SmartObjectType = Name;
 
         private static class ParameterNames
         {
@@ -689,7 +690,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                     refBase = new ValueRef(Convert.ToByte(newValueString));
                                 }
                                 break;
-                            case DataType.SignedByte:
+                            case DataType.SByte:
                                 if (newValueIsSet)
                                 {
                                     refBase = new ValueRef(Convert.ToSByte(newValueString));
@@ -707,13 +708,13 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                     refBase = new ValueRef(Convert.ToInt32(newValueString));
                                 }
                                 break;
-                            case DataType.UnsignedInt16:
+                            case DataType.UInt16:
                                 if (newValueIsSet)
                                 {
                                     refBase = new ValueRef(Convert.ToUInt16(newValueString));
                                 }
                                 break;
-                            case DataType.UnsignedInt32:
+                            case DataType.UInt32:
                                 if (newValueIsSet)
                                 {
                                     refBase = new ValueRef(Convert.ToUInt32(newValueString));
@@ -725,7 +726,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                     refBase = new ValueRef(Convert.ToInt64(newValueString));
                                 }
                                 break;
-                            case DataType.UnsignedInt64:
+                            case DataType.UInt64:
                                 if (newValueIsSet)
                                 {
                                     refBase = new ValueRef(Convert.ToUInt64(newValueString));
@@ -904,7 +905,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                             refBase = new ValueRef(Convert.ToByte(newValueAsString));
                                         }
                                         break;
-                                    case DataType.SignedByte:
+                                    case DataType.SByte:
                                         if (newValueIsSet)
                                         {
                                             refBase = new ValueRef(Convert.ToSByte(newValueAsString));
@@ -922,13 +923,13 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                             refBase = new ValueRef(Convert.ToInt32(newValueAsString));
                                         }
                                         break;
-                                    case DataType.UnsignedInt16:
+                                    case DataType.UInt16:
                                         if (newValueIsSet)
                                         {
                                             refBase = new ValueRef(Convert.ToUInt16(newValueAsString));
                                         }
                                         break;
-                                    case DataType.UnsignedInt32:
+                                    case DataType.UInt32:
                                         if (newValueIsSet)
                                         {
                                             refBase = new ValueRef(Convert.ToUInt32(newValueAsString));
@@ -940,7 +941,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                             refBase = new ValueRef(Convert.ToInt64(newValueAsString));
                                         }
                                         break;
-                                    case DataType.UnsignedInt64:
+                                    case DataType.UInt64:
                                         if (newValueIsSet)
                                         {
                                             refBase = new ValueRef(Convert.ToUInt64(newValueAsString));

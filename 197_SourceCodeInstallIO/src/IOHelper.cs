@@ -594,6 +594,10 @@ namespace SourceCode.Install.IO
         /// <summary>
         /// Copy everything, including all secondary files.
         /// </summary>
-        All
+        All,
+        /// <summary>
+        /// Copy only what the update itself must keep.
+        /// </summary>
+        Mandatory
     }
 }

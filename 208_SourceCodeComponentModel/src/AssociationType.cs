@@ -14,6 +14,9 @@ namespace SourceCode.ComponentModel
         BaseType,
         TargetReference,
         // The management controls (part 113): a type reference that only names its type for display.
-        Friendly
+        Friendly,
+        // The names the deployment service (part 174) uses, each with its own value.
+        Builtin,
+        Unassociated
     }
 }

@@ -35,5 +35,10 @@ namespace SourceCode.ComponentModel
         UnResolved = 20,
         Update = 21,
         Valid = 22,
+        // The names the deployment service (part 174) uses, each with its own value.
+        Invalid = 23,
+        OK = 24,
+        Irrelevant = 25,
+        ImmutableConflict = 26,
     }
 }

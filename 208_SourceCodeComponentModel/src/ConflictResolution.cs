@@ -40,5 +40,7 @@ namespace SourceCode.ComponentModel
         Target = 16,
         Unknown = 17,
         UpgradeOrAdd = 18,
+        // The names the deployment service (part 174) uses, each with its own value.
+        Error = 19,
     }
 }

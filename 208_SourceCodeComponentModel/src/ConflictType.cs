@@ -28,5 +28,11 @@ namespace SourceCode.ComponentModel
         VersionDifferent = 12,
         // The names the forms runtime service (part 251) gives, each with its own value.
         Soft = 13,
+        // The names the deployment service (part 174) uses, each with its own value.
+        Changed = 14,
+        Unchanged = 15,
+        Missing = 16,
+        NameMismatch = 17,
+        ConflictingChange = 18,
     }
 }

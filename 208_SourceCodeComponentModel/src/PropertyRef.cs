@@ -41,6 +41,14 @@ namespace SourceCode.ComponentModel
         }
 
         #endregion // Private Methods
+
+        /// <summary>
+        /// The description of the property this reference was made from; the deployment service
+        /// (part 174) finds the SharePoint list field references by it.
+        /// </summary>
+        [XmlIgnore]
+        public string Description { get; set; }
+
         #region Construction / Copy
 
         internal PropertyRef() { }
@@ -54,6 +62,7 @@ namespace SourceCode.ComponentModel
             Scope = property.Scope;
             ModifierAttributes = property.ModifierAttributes;
             Value = property.Value;
+            Description = property.Description;
             // The display name is set only when it differs from the name, so a matching one is
             // left to the base default.
             if (!property.Name.Equals(property.DisplayName))

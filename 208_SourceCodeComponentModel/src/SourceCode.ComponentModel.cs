@@ -756,6 +756,12 @@ namespace SourceCode.ComponentModel {
         Integer = 126,
         VarChar = 127,
         UniqueIdentifier = 128,
+        // The names the deployment service (part 174) uses, each with its own value.
+        InDecisive = 129,
+        InDeterminant = 130,
+        Short = 131,
+        File = 132,
+        Image = 133,
     }
 
     /// <summary>
@@ -1070,6 +1076,11 @@ namespace SourceCode.ComponentModel {
         Value = 36,
         // The names the forms runtime service (part 251) gives, each with its own value.
         PersistableObject = 37,
+        // The names the deployment service (part 174) uses, each with its own value.
+        ServiceObjectMethod = 38,
+        SODerivedType = 39,
+        FormParameter = 40,
+        Package = 41,
     }
     
     public enum MemberScope {
@@ -1091,6 +1102,10 @@ namespace SourceCode.ComponentModel {
         Local = 7,
         Model = 8,
         Static = 9,
+        // The names the deployment service (part 174) uses, each with its own value.
+        App = 10,
+        External = 11,
+        Argument = 12,
     }
 
     public enum PackageItemMode
@@ -1219,6 +1234,9 @@ namespace SourceCode.ComponentModel {
         Target = 8,
         // The name the forms runtime service (part 251) gives an error.
         Failure = Error,
+        // The names the deployment service (part 174) uses, each with its own value.
+        Unresolved = 9,
+        Unknown = 10,
     }
 
     public interface IValidationManager : System.IDisposable

@@ -9,6 +9,8 @@ namespace SourceCode.SmartObjects.Authoring
 	{
 		Read,
 		List,
-		Report
+		Report,
+		UpdateRow,
+		Load
 	}
 }

@@ -13,6 +13,9 @@ namespace SourceCode.SmartObjects.Authoring
 		UniqueID,
 		Default,
 
-		Dynamic
+		Dynamic,
+		// The two keys an association's extended object is built from.
+		GetAlternativeKey,
+		GetLookupAndAssociationForSelection
 	}
 }

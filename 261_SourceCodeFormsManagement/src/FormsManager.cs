@@ -3574,6 +3574,10 @@ namespace SourceCode.Forms.Management
       CheckOut,
       UndoCheckOut,
       Save,
+      // Translation changes, which the forms site's cache control clears its translations on.
+      TranslationAdd,
+      TranslationChange,
+      TranslationDelete,
     }
 
     public enum ObjectType

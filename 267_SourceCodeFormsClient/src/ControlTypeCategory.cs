@@ -45,5 +45,8 @@ namespace SourceCode.Forms.Client
 		/// </summary>
 		Execution = 7,
 		EditableTable = 8,
+		// The forms site's runtime controllers read these (a Windows or web form control); each has its own value.
+		Windows = 9,
+		Web = 10,
 	}
 }

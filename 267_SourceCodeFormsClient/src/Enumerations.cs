@@ -65,6 +65,8 @@ namespace SourceCode.Forms.Client
 		Footer = 2,
 		ToolBar = 3,
 		Edit = 4,
+		// Members the forms site's runtime definitions and server execution read; each has its own value.
+		Template = 5,
 	}
 	#endregion
 
@@ -110,6 +112,8 @@ namespace SourceCode.Forms.Client
 		List = 1,
 		Content = 2,
 		CaptureList = 3,
+		// Members the forms site's runtime definitions and server execution read; each has its own value.
+		Canvas = 4,
 	}
 	#endregion
 
@@ -230,6 +234,8 @@ namespace SourceCode.Forms.Client.Eventing
 	{
 		System = 0,
 		User = 1,
+		// Members the forms site's runtime definitions and server execution read; each has its own value.
+		Subform = 2,
 	}
 	#endregion
 
@@ -278,6 +284,16 @@ namespace SourceCode.Forms.Client.Eventing
 		Exit = 22,
 		Handler = 23,
 		PopulateControl = 24,
+		// Members the forms site's runtime definitions and server execution read; each has its own value.
+		OpenForm = 25,
+		OpenView = 26,
+		LaunchForm = 27,
+		LoadProcess = 28,
+		ExecuteMethod = 29,
+		LoadWorklist = 30,
+		ExecuteAction = 31,
+		SetProcess = 32,
+		Declarative = 33,
 	}
 	#endregion
 
@@ -343,6 +359,15 @@ namespace SourceCode.Forms.Client.Eventing
 		EnvironmentField = 36,
 		ControlField = 37,
 		WorkflowActivity = 41,
+		// Members the forms site's runtime definitions and server execution read; each has its own value.
+		View = 42,
+		Field = 43,
+		Property = 44,
+		RateTitlePath = 45,
+		Xfn = 46,
+		Method = 47,
+		DataValue = 48,
+		SpecialValue = 49,
 	}
 	#endregion
 
@@ -379,6 +404,14 @@ namespace SourceCode.Forms.Client.Eventing
 		ControlMethodParameter = 32,
 		ViewParameter = 34,
 		EnvironmentField = 36,
+		// Members the forms site's runtime definitions and server execution read; each has its own value.
+		View = 42,
+		Field = 43,
+		Property = 44,
+		ServiceObject = 45,
+		RuleParameter = 46,
+		Request = 47,
+		Process = 48,
 	}
 	#endregion
 
@@ -389,6 +422,9 @@ namespace SourceCode.Forms.Client.Eventing
 		Else = 1,
 		Error = 2,
 		ForEach = 3,
+		// Members the forms site's runtime definitions and server execution read; each has its own value.
+		Then = 4,
+		ElseIf = 5,
 	}
 	#endregion
 
@@ -663,6 +699,8 @@ namespace SourceCode.Forms.Client.Filters
 		Time = 128,
 		File = 256,
 		Any = -63,
+		// An expression as the value (the repeater's grid conditions send it); its own bit.
+		Expression = 512,
 	}
 	#endregion
 }

@@ -23,7 +23,7 @@ namespace SourceCode.Forms.Client
 		/// <summary>
 		/// The names of the enabled features, compared without regard to case.
 		/// </summary>
-		private static HashSet<string> EnabledFeatures { get; } = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
+		public static HashSet<string> EnabledFeatures { get; } = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
 
 		public static bool Initialized()
 		{
@@ -52,6 +52,20 @@ namespace SourceCode.Forms.Client
 						EnabledFeatures.Add(ax.GetString());
 				}
 			}
+		}
+
+		/// <summary>
+		/// Forgets the loaded features and asks the server again (the forms site calls this when the features change).
+		/// </summary>
+		public static void ClearCache(FormsClient client)
+		{
+			lock (_syncFeatures)
+			{
+				EnabledFeatures.Clear();
+				_featuresLoaded = false;
+			}
+
+			EnsureFeatures(client);
 		}
 
 		public static bool FeatureEnabled(string feature)

@@ -262,7 +262,7 @@ namespace SourceCode.Forms.Client
         /// <summary>
         /// Gets the specified property as a int.
         /// </summary>
-        public int GetInt32(string name, int defaultValue)
+        public int GetInt32(string name, int defaultValue = 0)
         {
             int value;
             // A missing or unparsable value returns the default, for example "abc" gives
@@ -275,7 +275,7 @@ namespace SourceCode.Forms.Client
         /// <summary>
         /// Gets the specified property as a short.
         /// </summary>
-        public short GetInt16(string name, short defaultValue)
+        public short GetInt16(string name, short defaultValue = 0)
         {
             short value;
             // Values outside the short range, such as "40000", fail to parse and return the

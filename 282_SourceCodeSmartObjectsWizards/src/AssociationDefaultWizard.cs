@@ -477,7 +477,7 @@ namespace SourceCode.SmartObjects.Wizards
                                 prop.Type = _SoDef.Properties[_AssociationEventEvent.CurrentObjectKey].Type;
 
                                 if (prop.Type == SmartObjects.Authoring.PropertyDefinitionType.AutoGuid)
-                                    prop.Type = Authoring.PropertyDefinitionType.GUID;
+                                    prop.Type = Authoring.PropertyDefinitionType.Guid;
 
                                 if (prop.Type == SmartObjects.Authoring.PropertyDefinitionType.Autonumber)
                                     prop.Type = Authoring.PropertyDefinitionType.Number;
@@ -487,7 +487,7 @@ namespace SourceCode.SmartObjects.Wizards
                                 CreateUniquePropDispName(prop, _SoDef);
                                 CreateUniquePropName(prop, _SoDef);
 
-                                _SoDef.AddSmartObjectProperties(prop);
+                                _SoDef.AddSmartObjectProperties(new SmartPropertyDefinition[] { prop });
                             }
                             string formattedName = FormatSmartObject.FormatSystemName(_AssociationEventEvent.AssocAliasName);
                             Display display = new Display(_AssociationEventEvent.AssocAliasDisplayName);
@@ -1210,12 +1210,12 @@ namespace SourceCode.SmartObjects.Wizards
             tableNew.Rows.Add(newRow);
 
             newRow = tableNew.NewRow();
-            newRow[0] = SmartObjects.Authoring.PropertyDefinitionType.GUID.ToString();
+            newRow[0] = SmartObjects.Authoring.PropertyDefinitionType.Guid.ToString();
             newRow[1] = Resource.PropTypeGuid;
             tableNew.Rows.Add(newRow);
 
             newRow = tableNew.NewRow();
-            newRow[0] = SmartObjects.Authoring.PropertyDefinitionType.Link.ToString();
+            newRow[0] = SmartObjects.Authoring.PropertyDefinitionType.HyperLink.ToString();
             newRow[1] = Resource.PropTypeLink;
             tableNew.Rows.Add(newRow);
 
@@ -1230,7 +1230,7 @@ namespace SourceCode.SmartObjects.Wizards
             tableNew.Rows.Add(newRow);
 
             newRow = tableNew.NewRow();
-            newRow[0] = SmartObjects.Authoring.PropertyDefinitionType.Multivalue.ToString();
+            newRow[0] = SmartObjects.Authoring.PropertyDefinitionType.MultiValue.ToString();
             newRow[1] = Resource.PropTypeMultivalue;
             tableNew.Rows.Add(newRow);
 
@@ -1344,7 +1344,7 @@ namespace SourceCode.SmartObjects.Wizards
                         prop.Type = Authoring.PropertyDefinitionType.Number;
 
                     if (prop.Type == Authoring.PropertyDefinitionType.AutoGuid)
-                        prop.Type = Authoring.PropertyDefinitionType.GUID;
+                        prop.Type = Authoring.PropertyDefinitionType.Guid;
 
                     if (_AssociationEventEvent.CompositeProperties.Rows[i]["key"].ToString().ToLower() == "true")
                         prop.IsUnique = true;
@@ -1701,7 +1701,7 @@ namespace SourceCode.SmartObjects.Wizards
                 newProperty.Metadata.DisplayName = _AssociationEventEvent.AssocNewProperty;
                 newProperty.Type = assocSoProp.Type;
                 if (newProperty.Type == SmartObjects.Authoring.PropertyDefinitionType.AutoGuid)
-                    newProperty.Type = Authoring.PropertyDefinitionType.GUID;
+                    newProperty.Type = Authoring.PropertyDefinitionType.Guid;
 
                 if (newProperty.Type == SmartObjects.Authoring.PropertyDefinitionType.Autonumber)
                     newProperty.Type = Authoring.PropertyDefinitionType.Number;
@@ -1710,7 +1710,7 @@ namespace SourceCode.SmartObjects.Wizards
                 CreateUniquePropDispName(newProperty, soDef);
                 CreateUniquePropName(newProperty, soDef);
 
-                soDef.AddSmartObjectProperties(newProperty);
+                soDef.AddSmartObjectProperties(new SmartPropertyDefinition[] { newProperty });
 
                 // For OneToOne, the new property is marked unique on the extending object.
                 if (type == AssociationType.OneToOne)
@@ -1743,7 +1743,7 @@ namespace SourceCode.SmartObjects.Wizards
                 extendobjectProperties[0].Type = Authoring.PropertyDefinitionType.Number;
 
             if (extendobjectProperties[0].Type == SmartObjects.Authoring.PropertyDefinitionType.AutoGuid)
-                extendobjectProperties[0].Type = Authoring.PropertyDefinitionType.GUID;
+                extendobjectProperties[0].Type = Authoring.PropertyDefinitionType.Guid;
 
             extendobjectProperties[0].Metadata.DisplayName = soDef.Metadata.DisplayName + " " + soProp.Metadata.DisplayName;
             extendobjectProperties[0].Metadata.Description = soProp.Metadata.Description;
@@ -1767,7 +1767,7 @@ namespace SourceCode.SmartObjects.Wizards
                 extendobjectProperties[1].Type = Authoring.PropertyDefinitionType.Number;
 
             if (extendobjectProperties[1].Type == SmartObjects.Authoring.PropertyDefinitionType.AutoGuid)
-                extendobjectProperties[1].Type = Authoring.PropertyDefinitionType.GUID;
+                extendobjectProperties[1].Type = Authoring.PropertyDefinitionType.Guid;
 
             extendobjectProperties[1].Metadata.Description = assocSoProp.Metadata.Description;
             extendobjectProperties[1].ExtendType = SmartObjects.Authoring.ExtendPropertyType.GetLookupAndAssociationForSelection;
@@ -1777,7 +1777,7 @@ namespace SourceCode.SmartObjects.Wizards
             newProp.Metadata.DisplayName = _AssociationEventEvent.AssocNewProperty;
             newProp.Type = assocSoProp.Type;
             if (newProp.Type == SmartObjects.Authoring.PropertyDefinitionType.AutoGuid)
-                newProp.Type = Authoring.PropertyDefinitionType.GUID;
+                newProp.Type = Authoring.PropertyDefinitionType.Guid;
 
             if (newProp.Type == SmartObjects.Authoring.PropertyDefinitionType.Autonumber)
                 newProp.Type = Authoring.PropertyDefinitionType.Number;
@@ -1819,7 +1819,7 @@ namespace SourceCode.SmartObjects.Wizards
 
                     // For list methods with several blocks, the block that already feeds soProp
                     // through a method mapping is joined to the new block on column 0.
-                    if (methodName.Type == MethodDefinitionType.List && methodName.ExecutionBlocks.Count > 1)
+                    if (methodName.Type == MethodDefinitionType.list && methodName.ExecutionBlocks.Count > 1)
                     {
                         ServiceObjectProperty foundProp = null;
                         string sblockname = "";
@@ -1834,7 +1834,7 @@ namespace SourceCode.SmartObjects.Wizards
                             }
                             for (int input = 0; input < svcObj.Properties.Count; input++)
                             {
-                                if (null != svcObj.Properties[input].Map && svcObj.Properties[input].Map.MappingType == PropertyMappingType.Method)
+                                if (null != svcObj.Properties[input].Map && svcObj.Properties[input].Map.MappingType == PropertyMappingType.Parameter)
                                 {
                                     if (svcObj.Properties[input].Map.Name == soProp.Name)
                                     {

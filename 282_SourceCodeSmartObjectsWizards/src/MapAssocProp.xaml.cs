@@ -95,31 +95,23 @@ namespace SourceCode.SmartObjects.Wizards
             currenttype = this._soDef.Properties[((DataRowView)this.propertyList.SelectedItem).Row.ItemArray[0].ToString()].Type;
             // System-filled types on the other side are string-like; this side's pick must then
             // not be one of the types CheckIncompatibleWithString rejects.
-            if(this._currentproptype == PropertyDefinitionType.createdBy || 
-                this._currentproptype == PropertyDefinitionType.modifiedBy ||
-                this._currentproptype == PropertyDefinitionType.createdDate ||
-                this._currentproptype == PropertyDefinitionType.modifiedDate ||
-                this._currentproptype == PropertyDefinitionType.guid || 
-                this._currentproptype == PropertyDefinitionType.autoNumber)
+            if(this._currentproptype == PropertyDefinitionType.Guid || 
+                this._currentproptype == PropertyDefinitionType.Autonumber)
             {
                 if (!CheckIncompatibleWithString(currenttype, this._currentproptype))
                     return false;
             }
             // The same check in the other direction: a system-filled pick here needs a compatible
             // type on the other side.
-            if(currenttype == PropertyDefinitionType.createdBy ||
-                currenttype == PropertyDefinitionType.modifiedBy ||
-                currenttype == PropertyDefinitionType.createdDate ||
-                currenttype == PropertyDefinitionType.modifiedDate ||
-                currenttype == PropertyDefinitionType.guid ||
-                currenttype == PropertyDefinitionType.autoNumber)
+            if(currenttype == PropertyDefinitionType.Guid ||
+                currenttype == PropertyDefinitionType.Autonumber)
             {
                 if (!CheckIncompatibleWithString(_currentproptype, currenttype))
                     return false;
             }
             
             // Two numeric keys only warn; choosing Cancel rejects the pair and Yes accepts it.
-            if (currenttype == PropertyDefinitionType.numeric && _currentproptype == PropertyDefinitionType.numeric)
+            if (currenttype == PropertyDefinitionType.Number && _currentproptype == PropertyDefinitionType.Number)
             {
                 ModalWindowButtonTypes[] _temp = new ModalWindowButtonTypes[2];
                     _temp[0]=ModalWindowButtonTypes.Yes;
@@ -132,7 +124,7 @@ namespace SourceCode.SmartObjects.Wizards
                 }
             }
             // Two auto GUID keys also only warn, with the same Yes and Cancel meaning.
-            if (currenttype == PropertyDefinitionType.autoGuid && _currentproptype == PropertyDefinitionType.autoGuid)
+            if (currenttype == PropertyDefinitionType.AutoGuid && _currentproptype == PropertyDefinitionType.AutoGuid)
             {
                 ModalWindowButtonTypes[] _temp = new ModalWindowButtonTypes[2];
                 _temp[0] = ModalWindowButtonTypes.Yes;
@@ -185,35 +177,35 @@ namespace SourceCode.SmartObjects.Wizards
             _buttons[0] = ModalWindowButtonTypes.Yes;
             String _message = "";
 
-            if (type == PropertyDefinitionType.autoGuid || type == PropertyDefinitionType.xml)
+            if (type == PropertyDefinitionType.AutoGuid || type == PropertyDefinitionType.XML)
             {
                  _message = String.Format(Associations.Resources.Resource.InvalidType, type, othertype);
                 ModalWindow.ShowMessage(_window.WindowHandle, ModalWindowIconTypes.Error, Associations.Resources.Resource.ErrorHead,
                     _message, _buttons);
                 return false;
             }
-            if (type == PropertyDefinitionType.numeric || type == PropertyDefinitionType.datetime)
+            if (type == PropertyDefinitionType.Number || type == PropertyDefinitionType.DateTime)
             {
                 _message = String.Format(Associations.Resources.Resource.InvalidType, type, othertype);
                 ModalWindow.ShowMessage(_window.WindowHandle, ModalWindowIconTypes.Error, Associations.Resources.Resource.ErrorHead,
                     _message, _buttons);
                 return false;
             }
-            if (type == PropertyDefinitionType.binary)
+            if (type == PropertyDefinitionType.File)
             {
                 _message = String.Format(Associations.Resources.Resource.InvalidType, type, othertype);
                 ModalWindow.ShowMessage(_window.WindowHandle, ModalWindowIconTypes.Error, Associations.Resources.Resource.ErrorHead,
                     _message, _buttons);
                 return false;
             }
-            if (type == PropertyDefinitionType.memo)
+            if (type == PropertyDefinitionType.Memo)
             {
                 _message = String.Format(Associations.Resources.Resource.InvalidType, type, othertype);
                 ModalWindow.ShowMessage(_window.WindowHandle, ModalWindowIconTypes.Error, Associations.Resources.Resource.ErrorHead,
                     _message, _buttons);
                 return false;
             }
-            if (type == PropertyDefinitionType.@decimal)
+            if (type == PropertyDefinitionType.Decimal)
             {
                 _message = String.Format(Associations.Resources.Resource.InvalidType, type, othertype);
                 ModalWindow.ShowMessage(_window.WindowHandle, ModalWindowIconTypes.Error, Associations.Resources.Resource.ErrorHead,

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using System.Data.SqlClient;
-using SourceCode.SmartObjects.Services.ServiceSDK.Helper;
 using System.Collections.Generic;
 using System.Data;
 using SourceCode.Data.DacClient;

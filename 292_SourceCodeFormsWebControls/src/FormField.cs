@@ -36,7 +36,11 @@ namespace SourceCode.Forms.Web.Controls
         {
 			NoLabel = 0,
             Narrow = 1,
-            Normal = 2
+            Normal = 2,
+            // The label widths the smart forms tester's configuration popups ask for, each its own class.
+            Thin = 3,
+            Standard = 4,
+            Large = 5
         }
 
 		public FormField() { }
@@ -205,9 +209,10 @@ namespace SourceCode.Forms.Web.Controls
 				styles.Add(Display == DisplayStyle.Stacked ? "stacked" : string.Empty);
 
 				var labelWidth = string.Empty;
-				// Normal adds no class; NoLabel gives "no-label" and Narrow gives "narrow-label".
+				// Normal adds no class; NoLabel gives "no-label", Narrow "narrow-label", and the others their name
+				// ("thin-label", "standard-label", "large-label").
 				if (LabelWidth != LabelWidths.Normal)
-					labelWidth = LabelWidth == LabelWidths.NoLabel ? "no-label" : "narrow-label";
+					labelWidth = LabelWidth == LabelWidths.NoLabel ? "no-label" : LabelWidth.ToString().ToLowerInvariant() + "-label";
 
 				styles.Add(labelWidth);
 				styles.Add(BoldLabel ? "bold-label" : string.Empty);

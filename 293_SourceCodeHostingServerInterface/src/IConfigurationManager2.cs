@@ -6,5 +6,7 @@ namespace SourceCode.Hosting.Server.Interfaces
     /// </summary>
     public interface IConfigurationManager2 : IConfigurationManager
     {
+        /// <summary>The configured service type of that id, or null.</summary>
+        ServiceType GetServiceType(string serviceTypeId);
     }
 }

@@ -572,7 +572,7 @@ namespace SourceCode.Deployment.Management
 		/// <summary>
 		/// Drops a comparison result from the session's results.
 		/// </summary>
-		internal void RemoveConflict(ComparisonResult result)
+		public void RemoveConflict(ComparisonResult result)
 		{
 			lock (ComparisonSync)
 			{

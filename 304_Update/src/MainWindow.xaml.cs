@@ -30,6 +30,7 @@ namespace Update {
   using SourceCode.Install.Windows.InstallChecking;
 
   using Component = SourceCode.Install.Package.Components.Component;
+  using VariableHelper = SourceCode.Install.Package.VariableHelper;
 
   /// <summary>
   /// Interaction logic for MainWindow.xaml
@@ -349,13 +350,13 @@ namespace Update {
         Store.Update(variables);
 
 
-        Store.SetVariable("[PRODUCTVERSION]", VersionData.ThisRelease.DisplayVersion, persist:false);
+        Store.SetVariable("[PRODUCTVERSION]", VersionData.ThisRelease.DisplayVersion);
         VariableHelper.UpdateVariableInHostServerDb("[PRODUCTVERSION]", VersionData.ThisRelease.DisplayVersion, connectionString);
 
-        Store.SetVariable("[BP_DB_VERSION]", VersionData.ThisRelease.DatabaseVersion, persist:false);
+        Store.SetVariable("[BP_DB_VERSION]", VersionData.ThisRelease.DatabaseVersion);
         VariableHelper.UpdateVariableInHostServerDb("[BP_DB_VERSION]", VersionData.ThisRelease.DatabaseVersion, connectionString);
 
-        Store.SetVariable("[SF_DB_VERSION]", VersionData.ThisRelease.DatabaseVersion, persist:false);
+        Store.SetVariable("[SF_DB_VERSION]", VersionData.ThisRelease.DatabaseVersion);
         VariableHelper.UpdateVariableInHostServerDb("[SF_DB_VERSION]", VersionData.ThisRelease.DatabaseVersion, connectionString);
 
         VariableHelper.SetK2Setting("VERSION", VersionData.ThisRelease.DatabaseVersion, connectionString);
@@ -363,11 +364,11 @@ namespace Update {
       }
 
       if (!string.IsNullOrEmpty(DefaultFolderPaths.InstallDir)) {
-        Store.SetVariable("[INSTALLDIR]", DefaultFolderPaths.InstallDir, persist:false);
+        Store.SetVariable("[INSTALLDIR]", DefaultFolderPaths.InstallDir);
       }
 
-      Store.SetVariable("[EXECUTION_TYPE]", "Update", VariableType.Immutable, persist:false);
-      Store.SetVariable("[PRODUCTVERSION]", VersionData.ThisRelease.DisplayVersion, persist:false);
+      Store.SetVariable("[EXECUTION_TYPE]", "Update", VariableType.Immutable);
+      Store.SetVariable("[PRODUCTVERSION]", VersionData.ThisRelease.DisplayVersion);
       VariableHelper.UpdateVariableInHostServerDb("[PRODUCTVERSION]", VersionData.ThisRelease.DisplayVersion, connectionString);
     }
 
@@ -525,7 +526,7 @@ namespace Update {
 
       if (InstalledCache[name]) {
         Log.Write($"Component '{name}' is installed, flagging");
-        component.ComponentAction = ComponentAction.Update;
+        component.ComponentAction = ComponentAction.Install;
         if (!RequiredVariables.TryGetValue(component.ID, out HashSet<string> variables)) {
           variables = new HashSet<string>();
           RequiredVariables.Add(component.ID, variables);

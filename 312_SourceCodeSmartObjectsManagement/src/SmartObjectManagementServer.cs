@@ -43,6 +43,14 @@ namespace SourceCode.SmartObjects.Management
         }
 
         /// <summary>
+        /// Whether the service instance holds a service object of that name.
+        /// </summary>
+        public bool CheckServiceInstanceForServiceObject(Guid serviceInstanceGuid, string serviceObjectName)
+        {
+            return (bool)RemoteSessionCall(SERVERQUALIFIEDNAME, "CheckServiceObject", serviceInstanceGuid, serviceObjectName);
+        }
+
+        /// <summary>
         /// Refreshes the given service objects (their XML) of a registered service instance.
         /// </summary>
         public bool RefreshServiceInstanceObject(Guid serviceInstanceGuid, string serviceObjects)

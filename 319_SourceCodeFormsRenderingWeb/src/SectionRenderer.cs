@@ -3,6 +3,7 @@ using System.Web.UI.WebControls;
 using SourceCode.Forms.Client;
 using SourceCode.Forms.Controls.Web.Shared;
 using Control = System.Web.UI.Control;
+using Panel = System.Web.UI.WebControls.Panel;
 
 namespace SourceCode.Forms.Rendering.Web
 {

@@ -84,6 +84,34 @@ namespace SourceCode.Install.Package
 			return true;
 		}
 
+		/// <summary>
+		/// After a run, the Add/Remove programs entries named as the package take its version.
+		/// </summary>
+		public void DoPostConfiguration()
+		{
+			if (string.IsNullOrEmpty(Version))
+			{
+				return;
+			}
+			foreach (var area in new[] { @"Software\Microsoft\Windows\CurrentVersion\Uninstall", @"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall" })
+			{
+				using (var root = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(area, false))
+				{
+					foreach (var name in root?.GetSubKeyNames() ?? new string[0])
+					{
+						using (var key = root.OpenSubKey(name, true))
+						{
+							if (FriendlyName.Equals(key?.GetValue("DisplayName") as string, System.StringComparison.OrdinalIgnoreCase))
+							{
+								Log.Write("Update program entry {0}: {1}", FriendlyName, Version);
+								key.SetValue("DisplayVersion", Version);
+							}
+						}
+					}
+				}
+			}
+		}
+
 		public void Save(string fileName)
 		{
 			var doc = new XmlDocument();

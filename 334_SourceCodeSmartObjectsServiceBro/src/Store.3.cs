@@ -12,6 +12,7 @@ using SourceCode.SmartObjects.ServiceBrokerStore.Extensions;
 using SourceCode.SmartObjects.ServiceBrokerStore.Model;
 using SourceCode.SmartObjects.ServiceBrokerStore.Tools;
 using SourceCode.Text.RegularExpressions;
+using ServiceType = SourceCode.SmartObjects.ServiceBrokerStore.Model.ServiceType;
 
 namespace SourceCode.SmartObjects.ServiceBrokerStore {
   public partial class Store : IHostableType, ISmartObjectProvider {

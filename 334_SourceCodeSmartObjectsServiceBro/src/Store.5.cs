@@ -18,6 +18,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
     using System.Xml.Linq;
     using System.Xml.XPath;
     using SourceCode.Clients;
+    using ServiceType = SourceCode.SmartObjects.ServiceBrokerStore.Model.ServiceType;
     using SourceCode.Clients.Management;
     using SourceCode.SmartObjects.Configuration;
 

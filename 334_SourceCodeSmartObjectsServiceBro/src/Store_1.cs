@@ -21,6 +21,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
     using SourceCode.Hosting.Server.Interfaces;
     using SourceCode.HostClientAPI;
     using SourceCode.SmartObjects.ServiceBrokerStore.Model;    
+    using ServiceType = SourceCode.SmartObjects.ServiceBrokerStore.Model.ServiceType;
     using SourceCode.Hosting;
     using SourceCode.Authorization.Interfaces;
     using SourceCode.Framework.Cryptography;

@@ -41,6 +41,15 @@ namespace SourceCode.Install.VariableStore
                 Overrides.Remove(token);
         }
 
+        /// <summary>
+        /// Sets the variable only where it holds no value yet.
+        /// </summary>
+        public static void SetVariableIfEmtpy(string token, string value, VariableType varType = VariableType.Normal)
+        {
+            if (!VariableExists(token))
+                SetVariable(token, value, varType);
+        }
+
         private static readonly System.Collections.Generic.HashSet<string> Overrides = new System.Collections.Generic.HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
 
         public static void RemoveVariable(string token)
@@ -58,6 +67,24 @@ namespace SourceCode.Install.VariableStore
             foreach (var variable in kept)
                 Variables.Update(variable.Name, variable.Value, variable.Type);
             LoadEnvironmentVariables();
+        }
+
+        /// <summary>
+        /// Encrypts the values of the variables whose names mark them sensitive (passwords,
+        /// connection strings), so a saved state holds no plain secret.
+        /// </summary>
+        public static void EncryptSensitiveVariables()
+        {
+            foreach (var variable in Variables)
+                if (RedactionHelper.IsEncryptedVariable(variable.Name) && !string.IsNullOrEmpty(variable.Value) && !Encryption.IsEncrypted(variable.Value))
+                    variable.Value = Encryption.Encrypt(variable.Value);
+        }
+
+        public static void DecryptSensitiveVariables()
+        {
+            foreach (var variable in Variables)
+                if (RedactionHelper.IsEncryptedVariable(variable.Name) && !string.IsNullOrEmpty(variable.Value) && Encryption.IsEncrypted(variable.Value))
+                    variable.Value = Encryption.Decrypt(variable.Value);
         }
 
         public static void LoadEnvironmentVariables()

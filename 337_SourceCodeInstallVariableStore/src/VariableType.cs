@@ -21,6 +21,14 @@ namespace SourceCode.Install.VariableStore
         HostServerManaged,
         Global,
         Generic,
-        System
+        System,
+        /// <summary>
+        /// The setup's own state (e.g. [EXECUTION_TYPE]), kept for the run.
+        /// </summary>
+        Private,
+        /// <summary>
+        /// Set by the program for the run (e.g. the update's [EXECUTION_TYPE]).
+        /// </summary>
+        Immutable
     }
 }

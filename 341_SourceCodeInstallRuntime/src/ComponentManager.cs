@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using SourceCode.Install.Common;
 using SourceCode.Install.Logging;
 using SourceCode.Install.Package;
+using SourceCode.Install.Package.Actions;
 using SourceCode.Install.Package.Actions.Xml;
 using SourceCode.Install.Package.Components;
 using SourceCode.Install.Package.Factories;
@@ -16,6 +17,7 @@ using SourceCode.Install.VariableStore;
 using SourceCode.Install.Validation;
 using SourceCode.Install.Windows;
 using ComponentCategory = SourceCode.Install.Package.Components.ComponentCategory;
+using SetupTypes = SourceCode.Install.Common.SetupTypes;
 using System.Diagnostics;
 
 namespace SourceCode.Install.Runtime
@@ -60,6 +62,15 @@ namespace SourceCode.Install.Runtime
             // Returns a NullComponent rather than null, so callers can read members without a null
             // check.
             return comp ?? new NullComponent();
+        }
+
+        /// <summary>
+        /// The mod the next load applies to its packages.
+        /// </summary>
+        public static InstallMod Mod
+        {
+            get => _currentMod;
+            set => _currentMod = value;
         }
 
         public static void ApplyMod(InstallMod mod)
@@ -224,7 +235,7 @@ namespace SourceCode.Install.Runtime
                         if (parent == null)
                         {
                             // Parent is not in this package; try the next one.
-                            if (installPackage.Components[component.Parent] == null)
+                            if (installPackage.Components.Find(c => c.ID == component.Parent) == null)
                                 continue;
 
                             parent = PackageFactory.LinkComponent(component, installPackage);
@@ -538,7 +549,7 @@ namespace SourceCode.Install.Runtime
                     {
                         new Target($"Enable Installation of '{component}'", new[]
                         {
-                            new KeyValuePair<string,string>("Action", XmlUpdate.XmlAction.Set.ToString()),
+                            new KeyValuePair<string,string>("Action", XmlUpdate.XmlAction.Update.ToString()),
                             new KeyValuePair<string,string>("Xpath", $"/Package/Components/Component[@name='{component}']/@upgradeOnlyComponent"),
                             new KeyValuePair<string,string>("Value", false.ToString()),
                             new KeyValuePair<string,string>("MaxRetries", "1")

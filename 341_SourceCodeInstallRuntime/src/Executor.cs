@@ -2,6 +2,7 @@ using SourceCode.Install.Common.Classes;
 using SourceCode.Install.IO;
 using SourceCode.Install.Logging;
 using SourceCode.Install.Package;
+using SourceCode.Install.Package.Actions;
 using SourceCode.Install.Package.Actions.IIS;
 using SourceCode.Install.Package.Actions.Windows;
 using SourceCode.Install.Package.Components;
@@ -19,6 +20,9 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml;
+using DBQuery = SourceCode.Install.SQL.DBQuery;
+using DBQueryResultRow = SourceCode.Install.SQL.DBQueryResultRow;
+using ZipString = SourceCode.Install.IO.ZipString;
 
 namespace SourceCode.Install.Runtime
 {
@@ -41,7 +45,7 @@ namespace SourceCode.Install.Runtime
         /// </summary>
         public static List<Type> SkippedReconfigureTypes = new List<Type>()
         {
-            typeof(Package.Actions.IO.InstallFile),
+            typeof(Package.Actions.InstallFile),
             typeof(Package.Actions.IO.InstallFolder)
         };
 
@@ -122,7 +126,7 @@ namespace SourceCode.Install.Runtime
 
                 // Components are prepared and executed one at a time, in package order. Components
                 // with action None are skipped here, as they are in validation.
-                foreach (Component component in ComponentManager.InstallPackageComponents.Where(c => c.ComponentAction != InstallAction.None))
+                foreach (Component component in ComponentManager.InstallPackageComponents.Where(c => c.ComponentAction != ComponentAction.None))
                 {
                     PrepareComponent(component);
                     ExecuteComponent(component);
@@ -267,7 +271,7 @@ namespace SourceCode.Install.Runtime
             if (DefaultFolderPaths.CurrentAssemblyDirectory.Equals(kspxDirectory, StringComparison.InvariantCultureIgnoreCase))
             {
                 // Only operate on copy file targets 
-                var copyTargets = component.Targets.Where(t => t.Action.GetType() == typeof(Package.Actions.IO.InstallFile));
+                var copyTargets = component.Targets.Where(t => t.Action.GetType() == typeof(Package.Actions.InstallFile));
                 foreach (var target in copyTargets)
                 {
                     if (target.Attribute != TargetAttribute.Source) // Moving source would remove the deployment kspx
@@ -611,7 +615,7 @@ namespace SourceCode.Install.Runtime
             bool prereqsMet = true;
             // Components with action None are never validated. The validators of a component run
             // even when its dependencies have already failed.
-            foreach (var component in ComponentManager.InstallPackageComponents.Where(c => c.ComponentAction != InstallAction.None))
+            foreach (var component in ComponentManager.InstallPackageComponents.Where(c => c.ComponentAction != ComponentAction.None))
             {
                 Log.Write($"Check prereqs for: {component.DisplayName} ({component.ID})");
                 if (!component.DependenciesMet)

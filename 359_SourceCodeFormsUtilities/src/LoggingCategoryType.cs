@@ -65,6 +65,18 @@ namespace SourceCode.Forms.Utilities
         WebServerDebug = 50,
         WebServerSite = 51,
         Web_Form_Render = 52,
+        // Categories the forms site's application class, exception handler, runtime and designers write to.
+        App = 53,
+        AppFx = 54,
+        Connections = 55,
+        Exceptions = 56,
+        LastCall = 57,
+        LinkManagement = 58,
+        Schema = 59,
+        SmartObjectActions = 60,
+        Startup = 61,
+        View = 62,
+        Wizard = 63,
         // Messages of the form controls about what they show (the hyperlink's rejected addresses).
         UserInterface = 64
     }

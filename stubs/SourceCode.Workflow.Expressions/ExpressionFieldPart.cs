@@ -35,6 +35,14 @@ namespace SourceCode.Workflow.Expressions.Design
 		/// </summary>
 		public WizardDefinition WizardDefinition { get; set; }
 
+		/// <summary>
+		/// Compiles the expression once its parts are in place. No expression compiler is here: the operands
+		/// go to run time as they are (OnGetGetRuntimeData).
+		/// </summary>
+		public void Compile()
+		{
+		}
+
 		public override string Description
 		{
 			get { return _expression == null ? string.Empty : _expression.Description; }

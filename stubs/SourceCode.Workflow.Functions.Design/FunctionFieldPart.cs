@@ -25,6 +25,11 @@ namespace SourceCode.Workflow.Functions.Design
 		public string MethodDescription { get; set; }
 
 		/// <summary>
+		/// The name shown for the function in place of its own.
+		/// </summary>
+		public string CustomName { get; set; }
+
+		/// <summary>
 		/// The wizard that configured the function.
 		/// </summary>
 		public WizardDefinition WizardDefinition { get; set; }

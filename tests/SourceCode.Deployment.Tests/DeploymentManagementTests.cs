@@ -15,7 +15,7 @@ namespace SourceCode.Deployment.Tests
     /// </summary>
     public class DeploymentManagementTests
     {
-        private class Node : ILoadBalancedServer
+        internal class Node : ILoadBalancedServer
         {
             public bool IsRunning { get { return true; } }
             public DateTime LastUpdate { get { return DateTime.Now; } }

@@ -14,6 +14,7 @@ namespace SourceCode.Forms.Controls.Tests
     /// register through a ScriptManager whose scripts are in no part, so the extenders are checked for what they carry
     /// and the markup is rendered without them.
     /// </summary>
+    [Collection("BundleOrdering")]
     public class CoreControlsTests
     {
         private static string Render(Control control)

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Web;
 using Xunit;
 
 namespace SourceCode.Forms.Site.Tests
@@ -120,7 +121,56 @@ namespace SourceCode.Forms.Site.Tests
             }, "156_SourceCode/site");
         }
 
-        private static void Serve(string path, Action<HttpWebResponse, string> check, string site = "361_SourceCode/site")
+        /// <summary>
+        /// The site's file handler asked for a list as a workbook (a posted list): it answers the workbook as a
+        /// download named as asked, with the spreadsheet type its content types give the extension.
+        /// </summary>
+        [Fact]
+        public void FileHandlerAnswersAListAsAWorkbook()
+        {
+            string list = Uri.EscapeDataString("{\"rows\":[{\"cells\":[{\"display\":\"Ann\",\"datatype\":\"Text\"}]}]}");
+            Serve("Runtime/Files.ashx", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Equal("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", response.ContentType);
+                Assert.StartsWith("attachment; filename=\"list.xlsx\"", response.Headers["Content-Disposition"]);
+                Assert.StartsWith("PK", body);
+            }, form: "_xlsxFileName=list.xlsx&_listXlsxData=" + list);
+        }
+
+        /// <summary>
+        /// The anti-forgery check of the site's XSRF module on a handler that validates the token: refused without
+        /// the cookie, without the token, or with a token that is not the cookie's; passed when they match.
+        /// </summary>
+        [Fact]
+        public void AntiForgeryCheckNeedsTheTokenOfItsCookie()
+        {
+            var handler = new TokenValidatingHandler();
+            Func<string, HttpCookie, SourceCode.Forms.AppFramework.AntiXsrfCheckResult> check = (query, cookie) =>
+            {
+                var context = new HttpContext(new HttpRequest("AJAXCall.ashx", "http://localhost/AJAXCall.ashx", query), new HttpResponse(TextWriter.Null));
+                var cookies = new HttpCookieCollection();
+                if (cookie != null) cookies.Add(cookie);
+                return SourceCode.Forms.AppFramework.XSRFModule.CheckForValidXSRFToken(context, cookies, handler);
+            };
+
+            Assert.Equal(SourceCode.Forms.AppFramework.AntiXsrfCheckResult.COOKIE_NOT_SUPPLIED, check("XSRFToken=abc", null));
+            Assert.Equal(SourceCode.Forms.AppFramework.AntiXsrfCheckResult.TOKEN_NOT_SUPPLIED, check("", new HttpCookie("XSRFCookie", "abc")));
+            Assert.Equal(SourceCode.Forms.AppFramework.AntiXsrfCheckResult.COOKIE_TOKEN_MISMATCH, check("XSRFToken=xyz", new HttpCookie("XSRFCookie", "abc")));
+            Assert.Equal(SourceCode.Forms.AppFramework.AntiXsrfCheckResult.PASSED, check("XSRFToken=abc", new HttpCookie("XSRFCookie", "abc")));
+        }
+
+        [SourceCode.Forms.Controls.Web.SDK.Attributes.ValidateAntiXSRFToken]
+        private class TokenValidatingHandler : IHttpHandler
+        {
+            public bool IsReusable => false;
+
+            public void ProcessRequest(HttpContext context)
+            {
+            }
+        }
+
+        private static void Serve(string path, Action<HttpWebResponse, string> check, string site = "361_SourceCode/site", string form = null)
         {
             string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../..", site));
             var free = new TcpListener(IPAddress.Loopback, 0);
@@ -137,6 +187,15 @@ namespace SourceCode.Forms.Site.Tests
                 Assert.StartsWith("Listening on", server.StandardOutput.ReadLine());
                 var request = (HttpWebRequest)WebRequest.Create($"http://127.0.0.1:{port}/{path}");
                 request.Proxy = null;
+                if (form != null)
+                {
+                    request.Method = "POST";
+                    request.ContentType = "application/x-www-form-urlencoded";
+                    using (var writer = new StreamWriter(request.GetRequestStream()))
+                    {
+                        writer.Write(form);
+                    }
+                }
                 using (var response = (HttpWebResponse)request.GetResponse())
                 using (var reader = new StreamReader(response.GetResponseStream()))
                 {

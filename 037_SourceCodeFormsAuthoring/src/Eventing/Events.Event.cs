@@ -1193,6 +1193,16 @@ namespace SourceCode.Forms.Authoring.Eventing
       return item;
     }
 
+    /// <summary>
+    /// Puts the new event in the place of the old one.
+    /// </summary>
+    public void Replace(Event oldEvent, Event newEvent)
+    {
+      int index = IndexOf(oldEvent);
+      RemoveAt(index);
+      Insert(index, newEvent);
+    }
+
     #endregion Public
 
     #region Internal

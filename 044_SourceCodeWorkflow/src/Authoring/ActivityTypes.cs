@@ -10,6 +10,8 @@ namespace SourceCode.Workflow.Authoring
     SingleInstance,
     SlotInstanceParralel,
     NotSet,
-    SubProcess
+    SubProcess,
+    Interop,
+    Tool
   }
 }

@@ -32,5 +32,7 @@ namespace SourceCode.Workflow.Authoring
 		Binary,
 		[DescriptionAttribute("SourceCode.Workflow.Properties.Resources", "DataTypes_Memo", typeof(DataTypes))]
 		Memo,
+		// A data field that holds a file path, wrapped as a mail attachment like a binary one.
+		Path,
 	}
 }

@@ -21,6 +21,7 @@ namespace SourceCode.Workflow.Design
     /// </summary>
     Slots,
     ShowContext,
-    SingleUser
+    SingleUser,
+    CommaDelimitedList
   }
 }

@@ -524,6 +524,19 @@ namespace SourceCode.Workflow.Design
         RecipientManagedUsers,
         RecipientName,
         StandardActions,
-        UserFQN
+        UserFQN,
+        // Read by the web designer's dynamic events: the user and manager in Active Directory, the
+        // workflow's URL and each property of all recipients at once.
+        ADUserName,
+        ADManagerName,
+        WorkflowURL,
+        RecipientsDisplayNames,
+        RecipientsFullNames,
+        RecipientsEmailAddresses,
+        RecipientsEmailAddressesWithCN,
+        RecipientsMobileNumbers,
+        // The address that opens the worklist item (the task) of the destination in context, which the
+        // notification and client event pages put in their messages.
+        WorklistItemUrl
     }
 }

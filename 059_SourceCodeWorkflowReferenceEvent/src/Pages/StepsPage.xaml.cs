@@ -50,9 +50,9 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages
         private void CreateContextMenu()
         {
             _addContextMenu = new K2ContextMenu();
-            K2MenuItem constructorMenuItem = new K2MenuItem(Resources.ConstructorMenuItem);
-            K2MenuItem staticMethodMenuItem = new K2MenuItem(Resources.StaticMethodMenuItem);
-            _addCallMenuItem = new K2MenuItem(Resources.InstanceMenuItem);
+            K2MenuItem constructorMenuItem = new K2MenuItem(Properties.Resources.ConstructorMenuItem);
+            K2MenuItem staticMethodMenuItem = new K2MenuItem(Properties.Resources.StaticMethodMenuItem);
+            _addCallMenuItem = new K2MenuItem(Properties.Resources.InstanceMenuItem);
             _addContextMenu.Items.Add(constructorMenuItem);
             _addContextMenu.Items.Add(staticMethodMenuItem);
             _addContextMenu.Items.Add(_addCallMenuItem);
@@ -93,7 +93,7 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages
             // An event with no steps cannot pass validation.
             if(AllSteps.Count == 0)
             {
-                ShowK2Error(stepsListBox, Resources.Error_NoSteps);
+                ShowK2Error(stepsListBox, Properties.Resources.Error_NoSteps);
                 return false;
             }
             HideK2Error(stepsListBox);
@@ -102,27 +102,27 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages
 
         void AddStaticMethod(bool ctor)
         {
-            FinishPage finishPage = null;
+            CallEditor.FinishPage finishPage = null;
             DialogResult result = DialogResult.Cancel;
 
             if(ctor)
             {
-                result = Helpers.RunMiniWizard(Wizard.Host, Resources.ConstructorMenuItem, _event, true, false, new StaticMethodSelectionPage(_event, ctor),
+                result = Helpers.RunMiniWizard(Wizard.Host, Properties.Resources.ConstructorMenuItem, _event, true, false, new StaticMethodSelectionPage(_event, ctor),
                     new PropertyMappingPage(_event, x => x.BeforeProperties, true),
                     new ParameterMappingPage(_event),
                     new PropertyMappingPage(_event, x => x.AfterProperties, false),
                     new DescriptionPage(_event),
-                    finishPage = new FinishPage(_event));
+                    finishPage = new CallEditor.FinishPage(_event));
 
             }
             else
             {
-                result = Helpers.RunMiniWizard(Wizard.Host, Resources.StaticMethodMenuItem, _event, true, false, new StaticMethodSelectionPage(_event, ctor),
+                result = Helpers.RunMiniWizard(Wizard.Host, Properties.Resources.StaticMethodMenuItem, _event, true, false, new StaticMethodSelectionPage(_event, ctor),
                     new PropertyMappingPage(_event, x => x.BeforeProperties, true),
                     new ParameterMappingPage(_event),
                     new PropertyMappingPage(_event, x => x.AfterProperties, false),
                     new DescriptionPage(_event),
-                    finishPage = new FinishPage(_event));
+                    finishPage = new CallEditor.FinishPage(_event));
             }
             // On cancel the finish page's result step is dropped and neither list changes.
             if(result == DialogResult.OK)
@@ -136,13 +136,13 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages
 
         void AddInstanceMethod()
         {
-            FinishPage finishPage = null;
-            if (Helpers.RunMiniWizard(Wizard.Host, Resources.InstanceMenuItem, _event, true, false,  new InstanceMethodSelectionPage(_event),
+            CallEditor.FinishPage finishPage = null;
+            if (Helpers.RunMiniWizard(Wizard.Host, Properties.Resources.InstanceMenuItem, _event, true, false,  new InstanceMethodSelectionPage(_event),
                 new PropertyMappingPage(_event, x => x.BeforeProperties, true),
                 new ParameterMappingPage(_event),
                 new PropertyMappingPage(_event, x => x.AfterProperties, false),
                 new DescriptionPage(_event),
-                finishPage = new FinishPage(_event)) == DialogResult.OK)
+                finishPage = new CallEditor.FinishPage(_event)) == DialogResult.OK)
             {
                 _event.EventItem.Steps.Add(finishPage.ResultStep);
                 AllSteps.Add(finishPage.ResultStep);
@@ -209,7 +209,7 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages
                 ReferenceEventStep baseStep = (ReferenceEventStep) stepsListBox.SelectedItem;
                 // The wizard edits a clone so that cancelling leaves the original step untouched.
                 ReferenceEventStep editStep = baseStep.Clone<ReferenceEventStep>();
-                if (Helpers.RunMiniWizard(Wizard.Host, Resources.EditCall, _event, true, false,  new PropertyMappingPage(_event, x => x.BeforeProperties, editStep, true),
+                if (Helpers.RunMiniWizard(Wizard.Host, Properties.Resources.EditCall, _event, true, false,  new PropertyMappingPage(_event, x => x.BeforeProperties, editStep, true),
                     new ParameterMappingPage(_event),
                     new PropertyMappingPage(_event, x => x.AfterProperties, false),
                     new DescriptionPage(_event)) == DialogResult.OK)
@@ -237,7 +237,7 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages
         {
             if(AllSteps.Count > 0)
             {
-                if(WizardHost.ModalWindow.ShowMessage(ModalWindowIconTypes.Question, Resources.DeleteAllSteps, Resources.DeleteAllStepsMessage, ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No) == ModalWindowButtonTypes.Yes)
+                if(VisualDesigners.WizardHost.ModalWindow.ShowMessage(ModalWindowIconTypes.Question, Properties.Resources.DeleteAllSteps, Properties.Resources.DeleteAllStepsMessage, ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No) == ModalWindowButtonTypes.Yes)
                 {
                     AllSteps.Clear();
                     _event.EventItem.Steps.Clear();
@@ -255,11 +255,11 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages
             var stepDependants = new System.Text.StringBuilder();
             if(dependants.Count == 0)
             {
-                stepDependants.Append(Resources.NoDependantStepsMessage);
+                stepDependants.Append(Properties.Resources.NoDependantStepsMessage);
             }
             else
             {
-                stepDependants.AppendLine(Resources.DependantSteps);
+                stepDependants.AppendLine(Properties.Resources.DependantSteps);
                 foreach (ReferenceEventStep cStep in dependants.Values)
                 {
                     stepDependants.Append(" ");
@@ -268,7 +268,7 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages
                 }
             }
 
-            if(WizardHost.ModalWindow.ShowMessage(ModalWindowIconTypes.Question, Resources.DeleteStep, Resources.DeleteStepMessage, stepDependants.ToString(), ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No) == ModalWindowButtonTypes.Yes)
+            if(VisualDesigners.WizardHost.ModalWindow.ShowMessage(ModalWindowIconTypes.Question, Properties.Resources.DeleteStep, Properties.Resources.DeleteStepMessage, stepDependants.ToString(), ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No) == ModalWindowButtonTypes.Yes)
             {
                 // The step and each dependant are removed from both lists so the mirror stays in
                 // step.
@@ -300,7 +300,7 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages
                 int newIndex = index - 1;
                 if(dependacies.ContainsValue(_event.EventItem.Steps[newIndex]))
                 {
-                    ShowK2Error(stepsListBox, Resources.MoveUpError);
+                    ShowK2Error(stepsListBox, Properties.Resources.MoveUpError);
                     return;
                 }
                 HideK2Error(stepsListBox);
@@ -334,7 +334,7 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages
                 int newIndex = index + 1;
                 if(newIndex != _event.EventItem.Steps.Count && dependants.ContainsValue(_event.EventItem.Steps[newIndex]))
                 {
-                    ShowK2Error(stepsListBox, Resources.MoveDownError);
+                    ShowK2Error(stepsListBox, Properties.Resources.MoveDownError);
                     return;
                 }
                 HideK2Error(stepsListBox);

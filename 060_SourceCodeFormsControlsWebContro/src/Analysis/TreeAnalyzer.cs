@@ -184,7 +184,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Analysis
           {
             // Only non-string Data carries its own ValidationMessages. Fixed text stays a plain
             // string and is left alone.
-            template.Data.ValidationMessages.Clear();
+            ((TreeDataSourceTemplateData)template.Data).ValidationMessages.Clear();
           }
         }
 
@@ -378,7 +378,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Analysis
           //Check for the dynamic bound properties and add respective references of properties that doesn't exist in integration
           if (template.Data.GetType() != typeof(string) &&
             (template.Data != null &&
-            string.Equals(template.Data.SourceType, "ObjectProperty", StringComparison.OrdinalIgnoreCase)))
+            string.Equals((template.Data as TreeDataSourceTemplateData)?.SourceType, "ObjectProperty", StringComparison.OrdinalIgnoreCase)))
           {
             dynamic data = template.Data;
             Item templateDataItem = null;

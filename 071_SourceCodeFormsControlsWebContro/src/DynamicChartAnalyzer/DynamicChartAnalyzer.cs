@@ -4,6 +4,9 @@ using SourceCode.Forms.Authoring;
 using SourceCode.Forms.Utilities.Design;
 namespace SourceCode.Forms.Controls.Web.ControlPack.DynamicChartAnalyzer
 {
+	// The control pack holds an Item of its own.
+	using Item = SourceCode.Forms.Utilities.Design.Item;
+
 	/// <summary>Analyzer for the Chart control</summary>
 	public class DynamicChartAnalyzer : ControlAnalyzer, IAnalyzer
 	{

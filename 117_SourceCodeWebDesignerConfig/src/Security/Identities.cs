@@ -230,12 +230,12 @@ namespace SourceCode.WebDesigner.Config.Security
             switch (item.Type)
             {
                 case IdentityType.Group:
-                    return WorkflowContextBrowserItemTypes.Group;
+                    return WorkflowContextBrowserItemTypes.identityGroup;
                 case IdentityType.Role:
-                    return WorkflowContextBrowserItemTypes.Role;
+                    return WorkflowContextBrowserItemTypes.identityRole;
                 case IdentityType.User:
                 default:
-                    return WorkflowContextBrowserItemTypes.User;
+                    return WorkflowContextBrowserItemTypes.identityUser;
             }
         }
 

@@ -1,4 +1,4 @@
-namespace SourceCode.WebDesigner.Config.Shapes {
+namespace SourceCode.WebDesigner.Config {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace SourceCode.SmartObjects.Services.Deployment.Resources
+namespace SourceCode.SmartObjects.Services.Deployment
 {
     using System;
 

@@ -124,5 +124,7 @@ namespace SourceCode
         Users = 0x1000000000000000,
         // The workflow deployment service (part 195) marks the process types that carry a definition.
         SupportsDefinition = 0x2000000000000000,
+        // The deployment service (part 174): a service instance made for a session only.
+        TemporaryServiceInstance = 0x4000000000000000,
     }
 }

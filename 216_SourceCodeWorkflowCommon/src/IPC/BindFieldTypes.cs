@@ -9,6 +9,8 @@ namespace SourceCode.Workflow.Common.IPC
         ProcInstId,
         XmlProcInstId,
         DestinationField,
-        DestinationXmlField
+        DestinationXmlField,
+        Data,
+        Xml
     }
 }

@@ -32,6 +32,19 @@ namespace SourceCode.Framework
         /// <summary>
         /// The wizard shows its pages in a window of their own.
         /// </summary>
-        Windowed
+        Windowed,
+        /// <summary>
+        /// The wizard edits an escalation's e-mail in the escalation management editor.
+        /// </summary>
+        EscalationManagementEditor,
+        // Modes the SmartObject association and method wizards step through.
+        New,
+        NewPath,
+        EditingPath,
+        Default,
+        AddServiceBranch,
+        AdvanceMethodMode,
+        // The wizard shows all of its pages, so that an invalid one can be reached.
+        All
     }
 }

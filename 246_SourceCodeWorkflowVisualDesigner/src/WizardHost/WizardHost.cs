@@ -152,6 +152,63 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
                 _window.ShowDialog();
         }
 
+        /// <summary>
+        /// Runs one wizard in a host window of its own, owned by the given window, against the parent
+        /// object. When mustCanConfigureInstance is set and the wizard cannot configure the parent, nothing
+        /// is shown; the changes are grouped in one designer transaction when createTransaction is set
+        /// and the service provider has a designer host, kept when the wizard is finished.
+        /// </summary>
+        public static WizardHostResults RunWizard(IntPtr parentHandle, IPropertyWizard wizard, WizardInitializeArgs args, IServiceProvider serviceProvider, object parent, string transactionMessage,
+            bool createTransaction, bool mustCanConfigureInstance, bool initialize, bool showObjectBrowser, bool showWizardArea, bool showPageArea)
+        {
+            if (mustCanConfigureInstance && !wizard.CanConfigureInstance(args.Parent))
+                return WizardHostResults.Cancelled;
+
+            System.ComponentModel.Design.IDesignerHost designerHost = serviceProvider == null ? null
+                : serviceProvider.GetService(typeof(System.ComponentModel.Design.IDesignerHost)) as System.ComponentModel.Design.IDesignerHost;
+            System.ComponentModel.Design.DesignerTransaction transaction = createTransaction && designerHost != null
+                ? designerHost.CreateTransaction(string.IsNullOrEmpty(transactionMessage) ? "Run Wizard" : transactionMessage) : null;
+
+            Window window = new Window();
+            window.WindowStyle = WindowStyle.None;
+            window.AllowsTransparency = true;
+            window.Background = System.Windows.Media.Brushes.Transparent;
+            window.ShowInTaskbar = false;
+            new WindowInteropHelper(window).Owner = parentHandle;
+            WizardHostResults result = WizardHostResults.Cancelled;
+            try
+            {
+                using (WizardHost host = new WizardHost(window))
+                {
+                    host._serviceProvider = serviceProvider;
+                    host.Initialize(parent);
+                    window.Width = host.Width;
+                    window.Height = host.Height;
+                    if (initialize)
+                        wizard.Initialize(args);
+                    wizard.Execute(host);
+                    host.AddWizard(wizard, parent);
+                    if (showObjectBrowser)
+                        host.ShowObjectBrowser();
+                    host._wizardArea.Visibility = showWizardArea ? Visibility.Visible : Visibility.Collapsed;
+                    host._pageArea.Visibility = showPageArea ? Visibility.Visible : Visibility.Collapsed;
+                    host.Run();
+                    result = host.Result;
+                }
+            }
+            finally
+            {
+                if (transaction != null)
+                {
+                    if (result == WizardHostResults.Finish)
+                        transaction.Commit();
+                    else
+                        transaction.Cancel();
+                }
+            }
+            return result;
+        }
+
         internal bool IsOKToClose()
         {
             return ModalWindow.ShowMessage(_window, WizardHostResources.Message_Warning, WizardHostResources.Message_CloseWizard,

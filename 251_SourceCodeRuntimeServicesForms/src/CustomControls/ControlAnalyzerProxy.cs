@@ -6,6 +6,10 @@ using SourceCode.Forms.Authoring;
 using SourceCode.Forms.Management;
 using SourceCode.Forms.Utilities;
 using SourceCode.Forms.Utilities.Design;
+using Item = SourceCode.Forms.Utilities.Design.Item;
+using Property = SourceCode.Forms.Authoring.Property;
+using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
+using XmlHelper = SourceCode.Forms.Authoring.XmlHelper;
 
 namespace SourceCode.Runtime.Services.Forms.CustomControls
 {
@@ -51,7 +55,7 @@ namespace SourceCode.Runtime.Services.Forms.CustomControls
                     }
 
                     _sfAnalyzer = new SmartFormsAnalyzerResolver();
-                    _sfAnalyzer.Mode = SmartFormsAnalyzerResolver.VisitorMode.DesignTime; //always used at design time
+                    _sfAnalyzer.Mode = VisitorMode.DesignTime; //always used at design time
                     // The provider takes effect only if Initialize ran before the first SfAnalyzer
                     // access. A provider set later is never handed to the already built resolver.
                     if (_controlAnalyzerProvider != null)

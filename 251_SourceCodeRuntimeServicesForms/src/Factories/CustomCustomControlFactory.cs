@@ -13,6 +13,10 @@ namespace SourceCode.Runtime.Services.Forms.Factories
     using SourceCode.Runtime.Services.Forms.CustomControls;
     using SourceCode.Serialization;
     using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
+    using ApiVersion = SourceCode.Forms.Management.ApiVersion;
+    using Design = SourceCode.Forms.Utilities.Design;
+    using FileInfo = System.IO.FileInfo;
+    using XmlHelper = SourceCode.Forms.Authoring.XmlHelper;
 
     /// <summary>
     /// Factory for CustomCustomControl.
@@ -374,7 +378,7 @@ namespace SourceCode.Runtime.Services.Forms.Factories
                                 }
                                 else if (childRef.ReferenceType == Design.ReferenceType.ObjectProperty)
                                 {
-                                    var propertyReferenceRef = _findReference.FindReferenceSmartObjectProperty(smoTypeRef, childRef.Name, options: options, findFlags: FindOptionFlags.ConstructDummyIfNotFound);
+                                    var propertyReferenceRef = _findReference.FindReferenceSmartObjectProperty(smoTypeRef, childRef.Name, null, options, FindOptionFlags.ConstructDummyIfNotFound);
                                     if (propertyReferenceRef != null)
                                     {
                                         itemResult.AddReference(propertyReferenceRef);
@@ -430,7 +434,7 @@ namespace SourceCode.Runtime.Services.Forms.Factories
                     // Only property children are rewritten; method children keep their old values.
                     if (childRef.ReferenceType == Design.ReferenceType.ObjectProperty)
                     {
-                        PropertyRef childReferenceRef = _findReference.FindReferenceSmartObjectPropertyByValue(rootComplexType.References, childRef.Name, smoReferenceGuid: smoReference.Guid);
+                        PropertyRef childReferenceRef = _findReference.FindReferenceSmartObjectPropertyByValue(rootComplexType.References, childRef.Name, null, smoReference.Guid);
                         if (childReferenceRef != null)
                         {
                             childRef.Guid = (Guid)childReferenceRef.GetValue<Guid>();

@@ -1,3 +1,4 @@
+using System;
 using SourceCode.Forms.Client.Filters;
 using SourceCode.Serialization;
 
@@ -11,6 +12,16 @@ namespace SourceCode.Forms.Client.Eventing
 		internal HandlerFunction()
 		{
 		}
+
+		/// <summary>
+		/// The function definition, its instance and the sub form it runs in, as the forms site's runtime
+		/// definitions write them; empty unless set.
+		/// </summary>
+		public Guid Guid { get; set; }
+
+		public Guid InstanceGuid { get; set; }
+
+		public Guid SubFormGuid { get; set; }
 
 		internal override void Load(ArchiveX ax)
 		{

@@ -30,7 +30,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Extensions
 			var row = table.NewRow();
 			row["SettingID"] = setting.SettingID;
 			row["SiteUrl"] = setting.SiteUrl;
-			row["Key"] = setting.SiteUrl;
+			row["Key"] = setting.Key;
 			row["Value"] = setting.Value;
 			row["Type"] = setting.Type;
 
@@ -57,7 +57,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Extensions
 				var row = table.NewRow();
 				row["SettingID"] = item.SettingID;
 				row["SiteUrl"] = item.SiteUrl;
-				row["Key"] = item.SiteUrl;
+				row["Key"] = item.Key;
 				row["Value"] = item.Value;
 				row["Type"] = item.Type;
 

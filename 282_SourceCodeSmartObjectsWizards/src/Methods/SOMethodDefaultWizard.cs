@@ -113,7 +113,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods
             this.Pages.Add(new ParametersPage(method));
             this.Pages.Add(new ServiceMethodMapping(_soDef, method));
             this.Pages.Add(new SvcMethodsPage(_soDef, method));
-            this.Pages.Add(new SvcJoinsPage(_soDef, method));
+            this.Pages.Add(new EditSvcJoin(method));
             this.Pages.Add(new FinishPage());
 
             // Pages are named by position, so these indices must follow the order of the Add calls
@@ -175,14 +175,9 @@ namespace SourceCode.SmartObjects.Wizards.Methods
             foreach (SmartPropertyDefinition prop in mapping.TempProperties)
             {
                 // Temporary properties are added only when the definition lacks that name, so a
-                // second mapping pass never duplicates one. Options-list types are stored as
-                // Number and multi-value options lists as Text.
+                // second mapping pass never duplicates one.
                 if (!_soDef.Properties.Contains(prop.Name))
                 {
-                    if (prop.Type == PropertyDefinitionType.OptionsList)
-                        prop.Type = PropertyDefinitionType.Number;
-                    if (prop.Type == PropertyDefinitionType.MultiValueOptionsList)
-                        prop.Type = PropertyDefinitionType.Text;
                     _soDef.Properties.Add(prop);
                 }
             }
@@ -308,9 +303,9 @@ namespace SourceCode.SmartObjects.Wizards.Methods
                         var xPath = xmlDataTable.Rows[i]["propsystemname"].ToString();
                         var soPropName = xmlDataTable.Rows[i]["propboundtosystemname"].ToString();
 
-                        // Root is kept when the row's xml mapping type is empty or not a member
+                        // Text is kept when the row's xml mapping type is empty or not a member
                         // name; the parse ignores case.
-                        XmlMappingType type = XmlMappingType.Root;
+                        XmlMappingType type = XmlMappingType.Text;
                         try { type = (XmlMappingType)Enum.Parse(typeof(XmlMappingType), xmlDataTable.Rows[i]["xmlmappingtype"].ToString(), true); }
                         catch { }
 
@@ -353,9 +348,9 @@ namespace SourceCode.SmartObjects.Wizards.Methods
         }
 
         /// <summary>
-        /// Maps one row by its bound-to kind. ServiceObjectBased targets a definition property,
-        /// MethodBased a method parameter, SystemBased a SystemType value parsed from the row, and
-        /// ContextBased the raw bound-to string. isProperty chooses between a service object
+        /// Maps one row by its bound-to kind. Property targets a definition property,
+        /// Parameter a method parameter, System a SystemType value parsed from the row, and
+        /// Value the raw bound-to string. isProperty chooses between a service object
         /// property and a service method parameter as the source. Any other mapping type does
         /// nothing.
         /// </summary>
@@ -363,7 +358,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods
         {
             var svcObject = svcMethod.ServiceObject;
 
-            if (mapType == PropertyMappingType.ServiceObjectBased)
+            if (mapType == PropertyMappingType.Property)
             {
                 //Own Prop
                 var objectProperty = _soDef.Properties[dataRow["propboundtosystemname"].ToString()];
@@ -381,7 +376,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods
                     _soDef.MapParameter(objectProperty, svcProtoParam, executionName, _soMethod.Name);
                 }
             }
-            else if (mapType == PropertyMappingType.MethodBased)
+            else if (mapType == PropertyMappingType.Parameter)
             {
                 // Method Parameter
                 var methodParameter = _soMethod.Parameters[dataRow["propboundtosystemname"].ToString()];
@@ -399,7 +394,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods
                     _soMethod.MapParameter(svcProtoParam, methodParameter, executionName);
                 }
             }
-            else if (mapType == PropertyMappingType.SystemBased)
+            else if (mapType == PropertyMappingType.System)
             {
                 // The bound-to name must be a SystemType member name, or Enum.Parse throws.
                 var systemProperty = (SystemType)Enum.Parse(typeof(SystemType), dataRow["propboundtosystemname"].ToString());
@@ -416,7 +411,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods
                     _soDef.MapParameter(systemProperty, svcProtoParam, executionName, _soMethod.Name);
                 }
             }
-            else if (mapType == PropertyMappingType.ContextBased)
+            else if (mapType == PropertyMappingType.Value)
             {
                 var contextProperty = dataRow["propboundtosystemname"].ToString();
 

@@ -330,7 +330,7 @@ namespace SourceCode.SmartObjects.Wizards.Pages
                             // Autoguid and Autonumber are stored as Guid and Number. The Add and
                             // Edit type lists also leave out the auto types, so no row in this
                             // table ever carries one.
-                            if (tmpSo.Properties[i].Type == PropertyDefinitionType.Autoguid)
+                            if (tmpSo.Properties[i].Type == PropertyDefinitionType.AutoGuid)
                             {
                                 newRow[5] = PropertyDefinitionType.Guid;
                                 newRow[2] = GetDisplayType(PropertyDefinitionType.Guid);
@@ -435,7 +435,7 @@ namespace SourceCode.SmartObjects.Wizards.Pages
                         newRowCur[2] = GetDisplayType(PropertyDefinitionType.Number);
                         newRowCur[5] = PropertyDefinitionType.Number;
                     }
-                    else if (this._currentDef.Properties[this._assocItem.CurrentObjectKey].Type == PropertyDefinitionType.Autoguid)
+                    else if (this._currentDef.Properties[this._assocItem.CurrentObjectKey].Type == PropertyDefinitionType.AutoGuid)
                     {
                         newRowCur[2] = GetDisplayType(PropertyDefinitionType.Guid);
                         newRowCur[5] = PropertyDefinitionType.Guid;
@@ -459,7 +459,7 @@ namespace SourceCode.SmartObjects.Wizards.Pages
                         newRowAss[2] = GetDisplayType(PropertyDefinitionType.Number);
                         newRowAss[5] = PropertyDefinitionType.Number;
                     }
-                    else if (this._associatedDef.Properties[this._assocItem.AssociatedObjectKey].Type == PropertyDefinitionType.Autoguid)
+                    else if (this._associatedDef.Properties[this._assocItem.AssociatedObjectKey].Type == PropertyDefinitionType.AutoGuid)
                     {
                         newRowAss[2] = GetDisplayType(PropertyDefinitionType.Guid);
                         newRowAss[5] = PropertyDefinitionType.Guid;
@@ -921,7 +921,7 @@ namespace SourceCode.SmartObjects.Wizards.Pages
 				CompositeDefinition = smartPart.Data as SmartObjectDefinition;
 				// Indexes 0 and 1 throw when the definition has fewer than two properties. That
 				// exception is caught and shown below.
-				CompositeDefinition.Mode = SmartObjectDefinitionMode.Express;
+				CompositeDefinition.Mode = SmartObjectDefinitionMode.Simple;
 				SmartPropertyDefinition firstKeyProperty = CompositeDefinition.Properties[0];
 				SmartPropertyDefinition secondKeyProperty = CompositeDefinition.Properties[1];
 
@@ -962,7 +962,7 @@ namespace SourceCode.SmartObjects.Wizards.Pages
 					newRow[1] = CompositeDefinition.Properties[i].Metadata.Description;
 					newRow[3] = CompositeDefinition.Properties[i].IsUnique;
 					newRow[4] = CompositeDefinition.Properties[i].Name;
-	                if (CompositeDefinition.Properties[i].Type == PropertyDefinitionType.Autoguid)
+	                if (CompositeDefinition.Properties[i].Type == PropertyDefinitionType.AutoGuid)
 	                {
 	                    newRow[5] = PropertyDefinitionType.Guid;
 	                    newRow[2] = GetDisplayType(PropertyDefinitionType.Guid);

@@ -196,8 +196,8 @@ namespace SourceCode.SmartObjects.Wizards.Pages
         {
             // Writes the edited names back to the association item so Activate can restore them
             // and later pages can read them.
-            _assocItem.CompositeObjectDisplayName = SourceCode.SmartObjects.Wizards.Associations.Common.ConcatFieldParts(LinkSvcName.K2Field);
-            _assocItem.AssocNewProperty = SourceCode.SmartObjects.Wizards.Associations.Common.ConcatFieldParts(AssocPropName.K2Field);
+            _assocItem.CompositeObjectDisplayName = Common.ConcatFieldParts(LinkSvcName.K2Field);
+            _assocItem.AssocNewProperty = Common.ConcatFieldParts(AssocPropName.K2Field);
             // An unchecked box means only the property is extended, which needs no method mapping,
             // so the mapping page is hidden.
             _assocItem.IsPropertyJustExtended = IsExtendibleExtend.IsChecked == false;

@@ -20,12 +20,12 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Workflow
     /// </summary>
     public class ProcessConfig
     {
-        public Generation.Base.ApplicationType AppType;
+        public ApplicationType AppType;
         public string ProcessDisplayName;
         public string ProcessSystemName;
         public string ApplicationName;
         public string ApplicationSystemName;
-        public Generation.ProcessTemplate TemplateToUse;
+        public ProcessTemplate TemplateToUse;
         public Guid OverviewFormID;
         public Guid ReviewFormGUID;
         public Guid MainSmartObjectGUID;

@@ -636,10 +636,10 @@ namespace SourceCode.Workflow.Wizards.Escalations
             pages.Add(new MailEventItemHeaderPropertyPage(esc));
             (pages[pages.Count - 1] as MailEventItemHeaderPropertyPage).baseWizard = base.Wizard;
             (pages[pages.Count - 1] as MailEventItemHeaderPropertyPage).WizardHost = base.Wizard.Host;
-            pages[pages.Count - 1].PageHelpIndex = "38014";
+            ((WizardPage)pages[pages.Count - 1]).PageHelpIndex = "38014";
             pages.Add(new MailEventItemBodyPropertyPage(esc));
             (pages[pages.Count - 1] as MailEventItemBodyPropertyPage).baseWizard = base.Wizard;
-            pages[pages.Count - 1].PageHelpIndex = "38015";
+            ((WizardPage)pages[pages.Count - 1]).PageHelpIndex = "38015";
             pages.Add(new MailEventItemAttachmentPropertyPage(esc));
             (pages[pages.Count - 1] as MailEventItemAttachmentPropertyPage).BaseWizard = base.Wizard;
             // This dictionary is filled but never read. The advanced settings page gets its
@@ -655,7 +655,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 this._manageAdvancedSettings.Page.LoadData();
             }
             pages.Add(this._manageAdvancedSettings.Page);
-            pages[pages.Count - 1].PageHelpIndex = "38016";
+            ((WizardPage)pages[pages.Count - 1]).PageHelpIndex = "38016";
             if (this.DataObject is Activity)
             {
                 pages.Add(new EscalationActionRedirectPage(esc));

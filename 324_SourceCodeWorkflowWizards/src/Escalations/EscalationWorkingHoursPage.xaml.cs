@@ -180,10 +180,10 @@ namespace SourceCode.Workflow.Wizards.Escalations
             // unchecked.
             switch (this.Properties.DefaultZoneMode)
             {
-                case EscalationWorkingHoursZoneDefaultModes.ServerZone:
+                case EscalationWorkingHoursZoneDefaultModes.UseServerDefault:
                     this.radEscalationWorkingHoursPage_UseServerDefaultZone.IsChecked = true;
                     break;
-                case EscalationWorkingHoursZoneDefaultModes.UserZone:
+                case EscalationWorkingHoursZoneDefaultModes.UseUserDefault:
                     this.radEscalationWorkingHoursPage_UseUserDefaultZone.IsChecked = true;
                     break;
                 default:
@@ -219,12 +219,12 @@ namespace SourceCode.Workflow.Wizards.Escalations
             // If neither radio is checked, the mode stored before is left unchanged.
             if (this.radEscalationWorkingHoursPage_UseServerDefaultZone.IsChecked.Value)
             {
-                this.Properties.DefaultZoneMode = EscalationWorkingHoursZoneDefaultModes.ServerZone;
+                this.Properties.DefaultZoneMode = EscalationWorkingHoursZoneDefaultModes.UseServerDefault;
             }
 
             if (this.radEscalationWorkingHoursPage_UseUserDefaultZone.IsChecked.Value)
             {
-                this.Properties.DefaultZoneMode = EscalationWorkingHoursZoneDefaultModes.UserZone;
+                this.Properties.DefaultZoneMode = EscalationWorkingHoursZoneDefaultModes.UseUserDefault;
             }
         }
 

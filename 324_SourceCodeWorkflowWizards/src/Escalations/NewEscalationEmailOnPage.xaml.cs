@@ -242,7 +242,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
             if (part is DataFieldPart)
             {
                 // Numeric fields are accepted alongside DateTime.
-                if ((part as DataFieldPart).Type != DataTypes.DateTime && (part as DataFieldPart).Type != DataTypes.Numeric)
+                if ((part as DataFieldPart).Type != DataTypes.Date && (part as DataFieldPart).Type != DataTypes.Integer)
                     return false;
             }
             if (part is SmartObjectFieldPart)
@@ -250,12 +250,12 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 foreach (Return returnValue in (part as SmartObjectFieldPart).GetSelectedReturn)
                 {
                     // Enum.Parse throws if a return's Type string is not a PropertyType name.
-                    SmartObjects.Client.PropertyType propertyType = (SmartObjects.Client.PropertyType)Enum.Parse(typeof(SmartObjects.Client.PropertyType), returnValue.Type);
+                    SourceCode.SmartObjects.Client.PropertyType propertyType = (SourceCode.SmartObjects.Client.PropertyType)Enum.Parse(typeof(SourceCode.SmartObjects.Client.PropertyType), returnValue.Type);
                     // Every selected return must be a date or number type; one mismatch rejects
                     // the whole part.
-                    if (propertyType != SmartObjects.Client.PropertyType.DateTime
-                        && propertyType != SmartObjects.Client.PropertyType.Number
-                        && propertyType != SmartObjects.Client.PropertyType.Decimal)
+                    if (propertyType != SourceCode.SmartObjects.Client.PropertyType.DateTime
+                        && propertyType != SourceCode.SmartObjects.Client.PropertyType.Number
+                        && propertyType != SourceCode.SmartObjects.Client.PropertyType.Decimal)
                         return false;
                 }
             }

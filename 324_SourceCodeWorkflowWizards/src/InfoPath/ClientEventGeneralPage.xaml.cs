@@ -10,6 +10,7 @@ using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Authoring.Design;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.InfoPath;
+using SourceCode.Workflow.Management.InfoPath;
 using SourceCode.Workflow.WizardFramework;
 using InfoPathWizardResource = SourceCode.Workflow.Wizards.InfoPath.Resources.Resource;
 using Modalwindowicons = SourceCode.Framework.ModalWindowIconTypes;

@@ -7,8 +7,6 @@ using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.InfoPath;
 using SourceCode.Workflow.Design.EnvironmentSettings;
 using SourceCode.Workflow.Authoring;
-using SourceCode.Workflow.Design.Rules;
-using SourceCode.Workflow.Design.Rules.ScriptEvaluation;
 using SourceCode.Workflow.Common.InfoPath;
 using SourceCode.Workflow.WizardFramework;
 using SourceCode.Workflow.WizardFramework.Authentication;

@@ -19,7 +19,6 @@ using SourceCode.SmartObjects.Management;
 using SourceCode.Workflow.Plugins;
 using SourceCode.Workflow.Wizards.SharePoint;
 using System.Windows;
-using SourceCode.Framework.Options;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Framework.Design;
 using DataField = SourceCode.Workflow.Design.DataFieldPart;

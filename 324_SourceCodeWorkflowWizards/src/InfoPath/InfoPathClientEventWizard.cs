@@ -31,7 +31,7 @@ namespace SourceCode.Workflow.Wizards.InfoPath
 		bool _formTemplateChanged;
 		bool _hasIpProcessSettings;
 		InfoPathProcessPropertyWizardDefinition _ipProcessSettings;
-		DefaultActivity _newActivity;
+		Design.DefaultActivity _newActivity;
 		InfoPathClientEvent _ipClientEvent;
 		InfoPathProcessWizard _ipProcessWizard;
 		WelcomePage _welcomePage;
@@ -461,7 +461,7 @@ namespace SourceCode.Workflow.Wizards.InfoPath
 		{
 			if (e.Parent is K2.Process)
 			{
-				_newActivity = new DefaultActivity();
+				_newActivity = new Design.DefaultActivity();
 				_process.Activities.Add(_newActivity);
 				InfoPathClientEvent.AddDefaultActivityWizardDefinition(_newActivity);
 				_ipClientEvent = new InfoPathClientEvent();
@@ -488,7 +488,7 @@ namespace SourceCode.Workflow.Wizards.InfoPath
 		{
 			if (e.Parent is K2.Process)
 			{
-				_newActivity = new DefaultActivity();
+				_newActivity = new Design.DefaultActivity();
 				_process.Activities.Add(_newActivity);
 				InfoPathClientEvent.AddDefaultActivityWizardDefinition(_newActivity);
 				_ipClientEvent = new InfoPathClientEvent();

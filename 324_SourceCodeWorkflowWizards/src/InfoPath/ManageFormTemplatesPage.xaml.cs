@@ -16,6 +16,7 @@ using SourceCode.Workflow.Common;
 using SourceCode.Workflow.Common.InfoPath;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Design.InfoPath;
+using SourceCode.Workflow.Management.InfoPath;
 using SourceCode.Workflow.WizardFramework;
 using SourceCode.Workflow.WizardFramework.Controls;
 using SourceCode.Workflow.Wizards.InfoPath.Resources;

@@ -6,14 +6,7 @@ using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Wizards;
 using SourceCode.Workflow.Wizards.InfoPath.Resources;
-using SourceCode.Workflow.Wizards.Windows.WizardFramework;
-using CommonResource = SourceCode.Workflow.Wizards.Resources.Resource;
 using SourceCode.Workflow.WizardFramework;
-using SmartObjectFilter = SourceCode.SmartObjects.Client.Filter;
-using SourceCode.Workflow.Wizards.Common;
-using SourceCode.Workflow.Wizards.Common.Controls;
-using SourceCode.Workflow.Wizards.InfoPath.Library;
-using SourceCode.Workflow.VisualDesigners.WPF.Designer.Canvas;
 using System.Drawing.Imaging;
 using WizC = SourceCode.Workflow.WizardFramework.Controls;
 

@@ -21,6 +21,7 @@ using SourceCode.Workflow.Plugins.WorkflowContextBrowser;
 using System.Xml;
 using SourceCode.Workflow.WizardFramework;
 using SourceCode.Configuration;
+using SourceCode.Framework;
 
 
 namespace SourceCode.Workflow.Wizards.Mail
@@ -65,7 +66,7 @@ namespace SourceCode.Workflow.Wizards.Mail
         {
             if ((fieldPart as WorkflowContextFieldPart) != null)
             {
-                return ((WorkflowContextFieldPart)fieldPart).WorkflowContextProperty == WorkflowContextProperty.Attachments;
+                return ((WorkflowContextFieldPart)fieldPart).WorkflowContextProperty == WorkflowContextProperty.ProcessAttachments;
             }
             return false;
         }
@@ -77,7 +78,7 @@ namespace SourceCode.Workflow.Wizards.Mail
         {
             if ((fieldPart as WorkflowContextFieldPart) != null)
             {
-                return ((WorkflowContextFieldPart)fieldPart).WorkflowContextProperty == WorkflowContextProperty.Comments;
+                return ((WorkflowContextFieldPart)fieldPart).WorkflowContextProperty == WorkflowContextProperty.ProcessComments;
             }
             return false;
         }
@@ -398,11 +399,11 @@ namespace SourceCode.Workflow.Wizards.Mail
                     // Switching to the filtered property changes which value type applies, so
                     // ValueType is derived again from the new WfProps. Parsing it back through
                     // Enum.Parse keeps both in step.
-                    contextFieldPart2.WfProps = WorkflowContextProperties.FilteredAttachments.ToString();
+                    contextFieldPart2.WfProps = WorkflowContextProperties.ProcessAttachmentsFunction.ToString();
                     contextFieldPart2.ValueType = WorkflowContextBrowserPlugin.GetWorkflowContextValueType((WorkflowContextProperties)Enum.Parse(typeof(WorkflowContextProperties), contextFieldPart2.WfProps));
                     // The display text stays as plain Attachments, so the user sees the same label
                     // after the swap to the filtered property.
-                    contextFieldPart2.DisplayText = WorkflowContextProperties.Attachments.ToString();
+                    contextFieldPart2.DisplayText = WorkflowContextProperties.ProcessAttachments.ToString();
 
                     //convert the field part
                     FunctionFieldPart function = new FunctionFieldPart();
@@ -417,7 +418,7 @@ namespace SourceCode.Workflow.Wizards.Mail
                     function.ValueType = typeof(string);
                     // The custom name shows Attachments on the function, matching the inner part's
                     // display text.
-                    function.CustomName = WorkflowContextProperties.Attachments.ToString();
+                    function.CustomName = WorkflowContextProperties.ProcessAttachments.ToString();
 
                     //Add the function to the short box
                     var parts2 = new List<K2FieldPart>(k2TextBox.FieldParts);
@@ -453,9 +454,9 @@ namespace SourceCode.Workflow.Wizards.Mail
                 k2TextBox.K2Field = new K2Field(parts.ToArray());
 
                 WorkflowContextFieldPart contextFieldPart2 = contextFieldPart.Clone<WorkflowContextFieldPart>();
-                contextFieldPart2.WfProps = WorkflowContextProperties.FilteredAttachments.ToString();
+                contextFieldPart2.WfProps = WorkflowContextProperties.ProcessAttachmentsFunction.ToString();
                 contextFieldPart2.ValueType = WorkflowContextBrowserPlugin.GetWorkflowContextValueType((WorkflowContextProperties)Enum.Parse(typeof(WorkflowContextProperties), contextFieldPart2.WfProps));
-                contextFieldPart2.DisplayText = WorkflowContextProperties.Attachments.ToString();
+                contextFieldPart2.DisplayText = WorkflowContextProperties.ProcessAttachments.ToString();
 
                 var p = new List<K2FieldPart>(k2TextBox.FieldParts);
                 p.Add(contextFieldPart2);
@@ -493,15 +494,15 @@ namespace SourceCode.Workflow.Wizards.Mail
                 parts.Remove(contextFieldPart);
 
                 WorkflowContextFieldPart contextFieldPart2 = contextFieldPart.Clone<WorkflowContextFieldPart>();
-                contextFieldPart2.WfProps = WorkflowContextProperties.FilteredComments.ToString();
+                contextFieldPart2.WfProps = WorkflowContextProperties.ProcessCommentsFormatted.ToString();
                 contextFieldPart2.ValueType = WorkflowContextBrowserPlugin.GetWorkflowContextValueType((WorkflowContextProperties)Enum.Parse(typeof(WorkflowContextProperties), contextFieldPart2.WfProps));
-                contextFieldPart2.DisplayText = WorkflowContextProperties.Comments.ToString();
+                contextFieldPart2.DisplayText = WorkflowContextProperties.ProcessComments.ToString();
 
                 DecoratorPart decoratorPart = new DecoratorPart(contextFieldPart2);
-                decoratorPart.DecoratorPartOption = DecoratorPartOptions.Normal;
+                decoratorPart.DecoratorPartOption = DecoratorPartOptions.SimpleList;
                 // If formatting is off in the text box, the decorator strips formatting, so the
                 // comment text keeps the box's plain-text mode.
-                decoratorPart.DecoratorPartFormatOption = k2TextBox.EnableFormatting ? DecoratorPartFormatOptions.Normal : DecoratorPartFormatOptions.Strip;
+                decoratorPart.DecoratorPartFormatOption = k2TextBox.EnableFormatting ? DecoratorPartFormatOptions.Html : DecoratorPartFormatOptions.PlainText;
 
                 parts.Insert(index, decoratorPart);
                 k2TextBox.HTML = new K2Field(parts.ToArray());

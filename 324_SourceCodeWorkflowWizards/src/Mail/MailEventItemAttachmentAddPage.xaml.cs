@@ -289,7 +289,7 @@ namespace SourceCode.Workflow.Wizards.Mail
         /// </summary>
         bool k2txtContent_AddingFieldPart(object sender, K2FieldPart part)
         {
-            if (part is DataFieldPart && ((DataFieldPart)part).Type != DataTypes.Text && ((DataFieldPart)part).Type != DataTypes.Memo)
+            if (part is DataFieldPart && ((DataFieldPart)part).Type != DataTypes.String && ((DataFieldPart)part).Type != DataTypes.Memo)
                 return false;
             else if (part is SmartObjectFieldPart)
                 return true;
@@ -364,7 +364,7 @@ namespace SourceCode.Workflow.Wizards.Mail
             {
                 // Only Text content may be declared Base64, and Memo disables the option. IsString
                 // is set for Text only.
-                if (((DataFieldPart)part).Type == DataTypes.Text)
+                if (((DataFieldPart)part).Type == DataTypes.String)
                 {
                     this.checkboxMailEventItemAttachmentAddPage_EncodingText.IsEnabled = true;
                     this.IsString = true;
@@ -428,7 +428,7 @@ namespace SourceCode.Workflow.Wizards.Mail
                     // leaves the checkbox disabled.
                     if ((this.DataObject as MailAttachmentItem).Content.Parts.Count > 0 && (this.DataObject as MailAttachmentItem).Content.Parts[0] is DataFieldPart)
                     {
-                        if (((DataFieldPart)(this.DataObject as MailAttachmentItem).Content.Parts[0]).Type == DataTypes.Text)
+                        if (((DataFieldPart)(this.DataObject as MailAttachmentItem).Content.Parts[0]).Type == DataTypes.String)
                         {
                             this.checkboxMailEventItemAttachmentAddPage_EncodingText.IsEnabled = true;
                             // The checkbox is only ever set to true here and is never cleared. An

@@ -234,7 +234,7 @@ namespace SourceCode.Workflow.Wizards.Mail
                     // IsChecked is a nullable bool, so it is compared with true. An unset state
                     // counts as plain text.
                     if (radMailEventItemBodyPropertyPage_Html.IsChecked == true)
-                        ((DecoratorPart)part).DecoratorPartFormatOption = DecoratorPartFormatOptions.HTML;
+                        ((DecoratorPart)part).DecoratorPartFormatOption = DecoratorPartFormatOptions.Html;
                     else
                         ((DecoratorPart)part).DecoratorPartFormatOption = DecoratorPartFormatOptions.PlainText;
                 }
@@ -245,7 +245,7 @@ namespace SourceCode.Workflow.Wizards.Mail
                 if (part is DecoratorPart)
                 {
                     if (radMailEventItemBodyPropertyPage_Html.IsChecked == true)
-                        ((DecoratorPart)part).DecoratorPartFormatOption = DecoratorPartFormatOptions.HTML;
+                        ((DecoratorPart)part).DecoratorPartFormatOption = DecoratorPartFormatOptions.Html;
                     else
                         ((DecoratorPart)part).DecoratorPartFormatOption = DecoratorPartFormatOptions.PlainText;
                 }

@@ -513,7 +513,7 @@ namespace SourceCode.Workflow.Wizards.Mail
 			// drop, so the drop is not cleared.
 			_fieldPartDropped = true;
 			// Only text data fields are allowed on the From line.
-			if (part is DataFieldPart && ((DataFieldPart)part).Type != Authoring.DataTypes.Text)
+			if (part is DataFieldPart && ((DataFieldPart)part).Type != Authoring.DataTypes.String)
 				return false;
 			return true;
 
@@ -551,7 +551,7 @@ namespace SourceCode.Workflow.Wizards.Mail
 			if (this.k2txtFrom.IsEmpty)
 			{
 				// An empty From falls back to the environment's SMTP from-address field.
-				this.k2txtFrom.K2Field = Design.DesignHelper.GetFieldFromEnvironment(typeof(EnvironmentSettings.SMTPField), _resourceManager.GetString("Environment_From_Address"));
+				this.k2txtFrom.K2Field = Design.DesignHelper.GetFieldFromEnvironment(typeof(Design.EnvironmentSettings.SMTPField), _resourceManager.GetString("Environment_From_Address"));
 			}
 
 			this.k2txtTo.K2Field = properties.To;
@@ -945,7 +945,7 @@ namespace SourceCode.Workflow.Wizards.Mail
 
 			if (activity != null)
 			{
-				SimpleRules.SimpleDestinationRule Rule = null;
+				Design.SimpleRules.SimpleDestinationRule Rule = null;
 				InteropDestinationRule destRule = null;
 
 				// If its interop, and has events, enable it.
@@ -965,7 +965,7 @@ namespace SourceCode.Workflow.Wizards.Mail
 				{
 					if (activity.Type != ActivityTypes.Interop)
 					{
-						Rule = ((SimpleRules.SimpleDestinationRule)activity.DestinationRule);
+						Rule = ((Design.SimpleRules.SimpleDestinationRule)activity.DestinationRule);
 					}
 
 					if (Rule != null && Rule.DestinationSets.Count > 0)
@@ -1121,7 +1121,7 @@ namespace SourceCode.Workflow.Wizards.Mail
 				return false;
 			}
 			else
-				if (part is DataFieldPart && ((DataFieldPart)part).Type != Authoring.DataTypes.Text)
+				if (part is DataFieldPart && ((DataFieldPart)part).Type != Authoring.DataTypes.String)
 				return false;
 			else
 				return true;
@@ -1229,7 +1229,7 @@ namespace SourceCode.Workflow.Wizards.Mail
 		private SmartObjectFieldPart CreateSmartObjectFieldPartFromSmartObject(SmartObject smartObject)
 		{
 			SmartObjectFieldPart part = new SmartObjectFieldPart(smartObject);
-			part.Server = Design.DesignHelper.GetDefaultFieldFromEnvironment(typeof(EnvironmentSettings.SmartObjectField));
+			part.Server = Design.DesignHelper.GetDefaultFieldFromEnvironment(typeof(Design.EnvironmentSettings.SmartObjectField));
 
 			return part;
 		}
@@ -1249,7 +1249,7 @@ namespace SourceCode.Workflow.Wizards.Mail
 				// group uses its own address when E-mail is selected, or the addresses of its
 				// members when FQN is selected. A role always becomes a lookup of its members'
 				// addresses.
-				if (userFieldPart.UserPartType == UserFieldPart.UserPartTypes.Employee)
+				if (userFieldPart.UserPartType == UserFieldPart.UserPartTypes.User)
 				{
 					if (IsEmailPropertySelected(userFieldPart) || IsRootSelected(userFieldPart))
 					{

@@ -686,7 +686,7 @@ namespace SourceCode.Workflow.Wizards.Notification
 
             // From accepts only text-typed data fields. The flag set above lets the TextChanged
             // handler tell a drop apart from typed text.
-            if ((part is DataFieldPart) && ((DataFieldPart)part).Type != DataTypes.Text)
+            if ((part is DataFieldPart) && ((DataFieldPart)part).Type != DataTypes.String)
             {
                     return false;
             }
@@ -924,7 +924,7 @@ namespace SourceCode.Workflow.Wizards.Notification
             {
                 if (part.IsList)
                 {
-                    addressField.Parts.Add(new DecoratorPart(part, DecoratorPartOptions.BeforeText, ";"));
+                    addressField.Parts.Add(new DecoratorPart(part, DecoratorPartOptions.FlattenList, ";"));
                 }
                 else
                 {
@@ -932,7 +932,8 @@ namespace SourceCode.Workflow.Wizards.Notification
                 }
             }
 
-            return addressField.EnsureForType<string>();
+            addressField.ValueType = typeof(string);
+            return addressField;
         }
 
         /// <summary>
@@ -1068,7 +1069,7 @@ namespace SourceCode.Workflow.Wizards.Notification
                 return false;
             }
 
-            if ((part is DataFieldPart) && ((DataFieldPart)part).Type != DataTypes.Text)
+            if ((part is DataFieldPart) && ((DataFieldPart)part).Type != DataTypes.String)
             {
                 return false;
             }
@@ -1381,15 +1382,15 @@ namespace SourceCode.Workflow.Wizards.Notification
                 }
 
                 Dictionary<string, SourceCode.Workflow.Authoring.K2FieldPart> serial_parts = new Dictionary<string, SourceCode.Workflow.Authoring.K2FieldPart>();
-                serial_parts.Add(ParticpantName, new SourceCode.Workflow.Authoring.K2Field(new SourceCode.Workflow.Design.WorkflowContextFieldPart(SourceCode.Workflow.Design.WorkflowContextProperty.DestinationUser)) { FormattingOptions = "<font:Verdana><size:10>", VirtualizingFieldPart = new SourceCode.Workflow.Design.ValueTypePart("{Recipient DisplayName}") });
-                serial_parts.Add(TaskItemURL, new SourceCode.Workflow.Design.WorkflowContextFieldPart(SourceCode.Workflow.Design.WorkflowContextProperty.ProcessInstanceWorkListURL) { FormattingOptions = "<font:Verdana><size:10>" });
+                serial_parts.Add(ParticpantName, new SourceCode.Workflow.Authoring.K2Field(new SourceCode.Workflow.Design.WorkflowContextFieldPart(SourceCode.Workflow.Design.WorkflowContextProperty.ActivityInstanceDestUserDisplayName)) { FormattingOptions = "<font:Verdana><size:10>", VirtualizingFieldPart = new SourceCode.Workflow.Design.ValueTypePart("{Recipient DisplayName}") });
+                serial_parts.Add(TaskItemURL, new SourceCode.Workflow.Design.WorkflowContextFieldPart(SourceCode.Workflow.Design.WorkflowContextProperty.WorklistItemUrl) { FormattingOptions = "<font:Verdana><size:10>" });
 
                 // [CONFIGUREDACTIONS] and [STANDARDACTIONS] are rendered as lists whose cell format depends on the message type.
 
-                SourceCode.Workflow.Design.DecoratorPartFormatOptions formatOption = type.ToUpper() == "HTML" ? SourceCode.Workflow.Design.DecoratorPartFormatOptions.HTMLCell : SourceCode.Workflow.Design.DecoratorPartFormatOptions.TextCell;
+                SourceCode.Workflow.Design.DecoratorPartFormatOptions formatOption = type.ToUpper() == "HTML" ? SourceCode.Workflow.Design.DecoratorPartFormatOptions.Html : SourceCode.Workflow.Design.DecoratorPartFormatOptions.PlainText;
                 // The ConfiguredActions and StandardActions parts are wrapped as bulleted list
                 // decorators. The cell format (HTML or text) follows the requested message type.
-                using (SourceCode.Workflow.Design.WorkflowContextFieldPart wcfpConfiguredActions = new SourceCode.Workflow.Design.WorkflowContextFieldPart(SourceCode.Workflow.Design.WorkflowContextProperty.ConfiguredActions))
+                using (SourceCode.Workflow.Design.WorkflowContextFieldPart wcfpConfiguredActions = new SourceCode.Workflow.Design.WorkflowContextFieldPart(SourceCode.Workflow.Design.WorkflowContextProperty.WorklistConfiguredActions))
                 {
                     wcfpConfiguredActions.FormattingOptions = "<font:Verdana><size:10>";
                     serial_parts.Add(ConfiguredActions, new SourceCode.Workflow.Design.DecoratorPart(wcfpConfiguredActions)
@@ -1411,7 +1412,7 @@ namespace SourceCode.Workflow.Wizards.Notification
                     });
                 }
 
-                serial_parts.Add(SerialNumber, new SourceCode.Workflow.Design.WorkflowContextFieldPart(SourceCode.Workflow.Design.WorkflowContextProperty.SerialNumber) { FormattingOptions = "<font:Verdana><size:10>" });
+                serial_parts.Add(SerialNumber, new SourceCode.Workflow.Design.WorkflowContextFieldPart(SourceCode.Workflow.Design.WorkflowContextProperty.WorklistItemSerialNumber) { FormattingOptions = "<font:Verdana><size:10>" });
 
                 int previousPosition = 0;
                 int position = 0;

@@ -86,7 +86,7 @@ namespace SourceCode.Workflow.Wizards.Notification
                     // The flag is set before the query runs, so a query that throws is not retried
                     // on later reads.
                     _isSmartActionsEnabledSet = true;
-                    var client = new Client();
+                    var client = new SourceCode.EventBus.ClientAPI.Client();
                     client.CreateConnection();
                     using (var connection = client.Connection)
                     {
@@ -123,7 +123,7 @@ namespace SourceCode.Workflow.Wizards.Notification
             }
             catch (Exception ex)
             {
-                InfoPath.Common.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message);
+                Associations.Common.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message);
                 return false;
             }
         }
@@ -143,7 +143,7 @@ namespace SourceCode.Workflow.Wizards.Notification
             }
             catch (Exception ex)
             {
-                InfoPath.Common.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message);
+                Associations.Common.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message);
                 return false;
             }
         }
@@ -158,7 +158,7 @@ namespace SourceCode.Workflow.Wizards.Notification
             }
             catch (Exception ex)
             {
-                InfoPath.Common.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message);
+                Associations.Common.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message);
                 return false;
             }
         }
@@ -195,7 +195,7 @@ namespace SourceCode.Workflow.Wizards.Notification
             }
             catch (Exception ex)
             {
-                InfoPath.Common.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message);
+                Associations.Common.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, ex.Message);
             }
         }
 
@@ -693,39 +693,39 @@ namespace SourceCode.Workflow.Wizards.Notification
                 Dictionary<string, K2FieldPart> wfContextParts = new Dictionary<string, K2FieldPart>();
                 wfContextParts.Add("[PARTICIPANTNAME]",
                 new K2Field(
-                    new WorkflowContextFieldPart(WorkflowContextProperty.TaskDestinationRecipientDisplayName))
+                    new WorkflowContextFieldPart(WorkflowContextProperty.ActivityInstanceDestUserDisplayName))
                 { FormattingOptions = "<font:Verdana><size:10>", VirtualizingFieldPart = new ValueTypePart("{Recipient DisplayName}") });
 
                 wfContextParts.Add("[TASKITEMURL]",
-                    new WorkflowContextFieldPart(WorkflowContextProperty.TaskWorklistItemUrl)
+                    new WorkflowContextFieldPart(WorkflowContextProperty.WorklistItemUrl)
                     { FormattingOptions = "<font:Verdana><size:10>" });
 
                 // The action lists render as bullets. The format option must match the body
                 // format, and SetDecoratorPartsFormatting re-applies it on finish.
-                DecoratorPartFormatOptions option = type.ToUpper() == "HTML" ? DecoratorPartFormatOptions.Html : DecoratorPartFormatOptions.Text;
-                using (WorkflowContextFieldPart wFCFP = new WorkflowContextFieldPart(WorkflowContextProperty.TaskActions))
+                DecoratorPartFormatOptions option = type.ToUpper() == "HTML" ? DecoratorPartFormatOptions.Html : DecoratorPartFormatOptions.PlainText;
+                using (WorkflowContextFieldPart wFCFP = new WorkflowContextFieldPart(WorkflowContextProperty.WorklistConfiguredActions))
                 {
                     wFCFP.FormattingOptions = "<font:Verdana><size:10>";
                     wfContextParts.Add("[CONFIGUREDACTIONS]", new DecoratorPart(wFCFP)
                     {
-                        DecoratorPartOption = DecoratorPartOptions.Normal,
+                        DecoratorPartOption = DecoratorPartOptions.BulletedList,
                         DecoratorPartFormatOption = option,
                         DecoratorBullet = "• "
                     });
                 }
-                using (WorkflowContextFieldPart wFCFP = new WorkflowContextFieldPart(WorkflowContextProperty.TaskStandardActions))
+                using (WorkflowContextFieldPart wFCFP = new WorkflowContextFieldPart(WorkflowContextProperty.WorklistStandardActions))
                 {
                     wFCFP.FormattingOptions = "<font:Verdana><size:10>";
                     wfContextParts.Add("[STANDARDACTIONS]", new DecoratorPart(wFCFP)
                     {
-                        DecoratorPartOption = DecoratorPartOptions.Normal,
+                        DecoratorPartOption = DecoratorPartOptions.BulletedList,
                         DecoratorPartFormatOption = option,
                         DecoratorBullet = "• "
                     });
                 }
 
                 wfContextParts.Add("[WORKLISTITEM_SERIALNUMBER]",
-                   new WorkflowContextFieldPart(WorkflowContextProperty.TaskSerialNumber)
+                   new WorkflowContextFieldPart(WorkflowContextProperty.WorklistItemSerialNumber)
                    { FormattingOptions = "<font:Verdana><size:10>" });
 
                 int startIndex = 0;
@@ -787,7 +787,7 @@ namespace SourceCode.Workflow.Wizards.Notification
                     if (this.radEventNotificationPage_Html.IsChecked.HasValue && radEventNotificationPage_Html.IsChecked.Value)
                         ((DecoratorPart)part).DecoratorPartFormatOption = DecoratorPartFormatOptions.Html;
                     else
-                        ((DecoratorPart)part).DecoratorPartFormatOption = DecoratorPartFormatOptions.Text;
+                        ((DecoratorPart)part).DecoratorPartFormatOption = DecoratorPartFormatOptions.PlainText;
                 }
             }
             foreach (K2FieldPart part in k2txtBody.HTML.Parts)
@@ -797,7 +797,7 @@ namespace SourceCode.Workflow.Wizards.Notification
                     if (this.radEventNotificationPage_Html.IsChecked.HasValue && radEventNotificationPage_Html.IsChecked.Value)
                         ((DecoratorPart)part).DecoratorPartFormatOption = DecoratorPartFormatOptions.Html;
                     else
-                        ((DecoratorPart)part).DecoratorPartFormatOption = DecoratorPartFormatOptions.Text;
+                        ((DecoratorPart)part).DecoratorPartFormatOption = DecoratorPartFormatOptions.PlainText;
                 }
             }
         }
@@ -809,28 +809,28 @@ namespace SourceCode.Workflow.Wizards.Notification
             if (part == null) return fieldPart;
             switch (part.WorkflowContextProperty)
             {
-                case WorkflowContextProperty.TaskDestinationRecipientEmail:
+                case WorkflowContextProperty.ActivityInstanceDestUserEmail:
                     fieldPart = new K2Field(fieldPart) { VirtualizingFieldPart = new ValueTypePart("{Recipient Email}") };
                     break;
-                case WorkflowContextProperty.TaskDestinationRecipientFqn:
+                case WorkflowContextProperty.ActivityInstanceDestUserFQN:
                     fieldPart = new K2Field(fieldPart) { VirtualizingFieldPart = new ValueTypePart("{Recipient Fqn}") };
                     break;
-                case WorkflowContextProperty.TaskDestinationRecipientFqnLabel:
+                case WorkflowContextProperty.ActivityInstanceDestUserLabel:
                     fieldPart = new K2Field(fieldPart) { VirtualizingFieldPart = new ValueTypePart("{Recipient Label}") };
                     break;
-                case WorkflowContextProperty.TaskDestinationRecipientManagedUsers:
+                case WorkflowContextProperty.ActivityInstanceDestUserManagedUsers:
                     fieldPart = new K2Field(fieldPart) { VirtualizingFieldPart = new ValueTypePart("{Recipient ManagedUsers}") };
                     break;
-                case WorkflowContextProperty.TaskDestinationRecipientManager:
+                case WorkflowContextProperty.ActivityInstanceDestUserManager:
                     fieldPart = new K2Field(fieldPart) { VirtualizingFieldPart = new ValueTypePart("{Recipient Manager}") };
                     break;
-                case WorkflowContextProperty.TaskDestinationRecipientName:
+                case WorkflowContextProperty.ActivityInstanceDestUserName:
                     fieldPart = new K2Field(fieldPart) { VirtualizingFieldPart = new ValueTypePart("{Recipient Name}") };
                     break;
-                case WorkflowContextProperty.TaskDestinationRecipientDisplayName:
+                case WorkflowContextProperty.ActivityInstanceDestUserDisplayName:
                     fieldPart = new K2Field(fieldPart) { VirtualizingFieldPart = new ValueTypePart("{Recipient DisplayName}") };
                     break;
-                case WorkflowContextProperty.TaskDestinationRecipientDescription:
+                case WorkflowContextProperty.ActivityInstanceDestUserDescription:
                     fieldPart = new K2Field(fieldPart) { VirtualizingFieldPart = new ValueTypePart("{Recipient Description}") };
                     break;
             }

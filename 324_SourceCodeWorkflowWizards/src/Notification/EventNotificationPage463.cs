@@ -24,7 +24,7 @@ using SourceCode.Workflow.Wizards.Worklist.Taskpages;
 using SourceCode.Workflow.Wizards.Notification.Resources;
 using CommonMethods = SourceCode.Workflow.WizardFramework.Controls.CommonMethods;
 using Common = SourceCode.Workflow.Wizards.Mail.Common;
-using InfoPathCommon = SourceCode.Workflow.Wizards.InfoPath.Common;
+using InfoPathCommon = SourceCode.Workflow.Wizards.Associations.Common;
 using Resource = SourceCode.Workflow.Wizards.Mail.Resources.Resource;
 using Windows = System.Windows;
 using SourceCode.Framework;
@@ -400,12 +400,12 @@ namespace SourceCode.Workflow.Wizards.Notification
 				}
 
 				var replacementPairs = new Dictionary<string, K2FieldPart>();
-				replacementPairs.Add(recipientTag, new K2Field(new WorkflowContextFieldPart(WorkflowContextProperty.TaskItemRecipientDisplayName))
+				replacementPairs.Add(recipientTag, new K2Field(new WorkflowContextFieldPart(WorkflowContextProperty.ActivityInstanceDestUserDisplayName))
 				{
 					FormattingOptions = "<font:Verdana><size:10>",
 					VirtualizingFieldPart = new ValueTypePart("{Recipient DisplayName}")
 				});
-				replacementPairs.Add(taskItemUrlTag, new WorkflowContextFieldPart(WorkflowContextProperty.TaskItemUrl)
+				replacementPairs.Add(taskItemUrlTag, new WorkflowContextFieldPart(WorkflowContextProperty.WorklistItemUrl)
 				{
 					FormattingOptions = "<font:Verdana><size:10>"
 				});
@@ -416,16 +416,16 @@ namespace SourceCode.Workflow.Wizards.Notification
 
 				// The context part is disposed when this block ends, even though the decorator
 				// that wraps it stays in the dictionary.
-				using (WorkflowContextFieldPart contextFieldPart_configured = new WorkflowContextFieldPart(WorkflowContextProperty.TaskItemConfiguredActions))
+				using (WorkflowContextFieldPart contextFieldPart_configured = new WorkflowContextFieldPart(WorkflowContextProperty.WorklistConfiguredActions))
 				{
 					contextFieldPart_configured.FormattingOptions = "<font:Verdana><size:10>";
-					replacementPairs.Add(configuredActionsTag, new DecoratorPart(contextFieldPart_configured) { DecoratorPartOption = DecoratorPartOptions.AddWhenMultiValues, DecoratorPartFormatOption = decoratorPartFormatOption, DecoratorBullet = "• " });
+					replacementPairs.Add(configuredActionsTag, new DecoratorPart(contextFieldPart_configured) { DecoratorPartOption = DecoratorPartOptions.BulletedList, DecoratorPartFormatOption = decoratorPartFormatOption, DecoratorBullet = "• " });
 				}
 
-				using (WorkflowContextFieldPart contextFieldPart_standard = new WorkflowContextFieldPart(WorkflowContextProperty.TaskItemStandardActions))
+				using (WorkflowContextFieldPart contextFieldPart_standard = new WorkflowContextFieldPart(WorkflowContextProperty.WorklistStandardActions))
 				{
 					contextFieldPart_standard.FormattingOptions = "<font:Verdana><size:10>";
-					replacementPairs.Add(standardActionsTag, new DecoratorPart(contextFieldPart_standard) { DecoratorPartOption = DecoratorPartOptions.AddWhenMultiValues, DecoratorPartFormatOption = decoratorPartFormatOption, DecoratorBullet = "• " });
+					replacementPairs.Add(standardActionsTag, new DecoratorPart(contextFieldPart_standard) { DecoratorPartOption = DecoratorPartOptions.BulletedList, DecoratorPartFormatOption = decoratorPartFormatOption, DecoratorBullet = "• " });
 				}
 
 				replacementPairs.Add(worklistserialnumberTag, new WorkflowContextFieldPart(WorkflowContextProperty.WorklistItemSerialNumber)
@@ -692,7 +692,7 @@ namespace SourceCode.Workflow.Wizards.Notification
 		/// <param name="e"></param>
 		private void k2txtBody_FieldPartAdded(object sender, Authoring.K2FieldPart part)
 		{
-			if (Common.CanWrapWorkflowContextFieldPartAsComment(part))
+			if (Mail.Common.CanWrapWorkflowContextFieldPartAsComment(part))
 			{
 				WrapWorkflowComments(part, ref this.k2txtBody);
 			}
@@ -709,7 +709,7 @@ namespace SourceCode.Workflow.Wizards.Notification
 		/// <param name="k2txtBody">The k2txt body.</param>
 		private void WrapWorkflowComments(Authoring.K2FieldPart part, ref K2TextBox k2txtBody)
 		{
-			Common.WrapWorkflowComments(part, ref k2txtBody);
+			Mail.Common.WrapWorkflowComments(part, ref k2txtBody);
 			// Formatting is cleared only in plain-text mode. In HTML mode the wrapped comment
 			// keeps the editor's formatting.
 			if (!k2txtBody.EnableFormatting)
@@ -926,49 +926,49 @@ namespace SourceCode.Workflow.Wizards.Notification
 
 			switch (workflowContext.WorkflowContextProperty)
 			{
-				case WorkflowContextProperty.TaskItemDestinationUserEmail:
+				case WorkflowContextProperty.ActivityInstanceDestUserEmail:
 					fieldPart = new K2Field(fieldPart)
 					{
 						VirtualizingFieldPart = new ValueTypePart("{Recipient Email}")
 					};
 					break;
-				case WorkflowContextProperty.TaskItemDestinationUserFqn:
+				case WorkflowContextProperty.ActivityInstanceDestUserFQN:
 					fieldPart = new K2Field(fieldPart)
 					{
 						VirtualizingFieldPart = new ValueTypePart("{Recipient Fqn}")
 					};
 					break;
-				case WorkflowContextProperty.TaskItemDestinationUserIdentityLabel:
+				case WorkflowContextProperty.ActivityInstanceDestUserLabel:
 					fieldPart = new K2Field(fieldPart)
 					{
 						VirtualizingFieldPart = new ValueTypePart("{Recipient Label}")
 					};
 					break;
-				case WorkflowContextProperty.TaskItemDestinationUserManagedUsers:
+				case WorkflowContextProperty.ActivityInstanceDestUserManagedUsers:
 					fieldPart = new K2Field(fieldPart)
 					{
 						VirtualizingFieldPart = new ValueTypePart("{Recipient ManagedUsers}")
 					};
 					break;
-				case WorkflowContextProperty.TaskItemDestinationUserManager:
+				case WorkflowContextProperty.ActivityInstanceDestUserManager:
 					fieldPart = new K2Field(fieldPart)
 					{
 						VirtualizingFieldPart = new ValueTypePart("{Recipient Manager}")
 					};
 					break;
-				case WorkflowContextProperty.TaskItemDestinationUserName:
+				case WorkflowContextProperty.ActivityInstanceDestUserName:
 					fieldPart = new K2Field(fieldPart)
 					{
 						VirtualizingFieldPart = new ValueTypePart("{Recipient Name}")
 					};
 					break;
-				case WorkflowContextProperty.TaskItemRecipientDisplayName:
+				case WorkflowContextProperty.ActivityInstanceDestUserDisplayName:
 					fieldPart = new K2Field(fieldPart)
 					{
 						VirtualizingFieldPart = new ValueTypePart("{Recipient DisplayName}")
 					};
 					break;
-				case WorkflowContextProperty.TaskItemDestinationUserUserDescription:
+				case WorkflowContextProperty.ActivityInstanceDestUserDescription:
 					fieldPart = new K2Field(fieldPart)
 					{
 						VirtualizingFieldPart = new ValueTypePart("{Recipient Description}")

@@ -35,21 +35,21 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 
         static SmartObjectEventHelper()
 		{
-			_validCompareTypes[PropertyType.Boolean] = new List<Type> { typeof(bool) };
+			_validCompareTypes[PropertyType.YesNo] = new List<Type> { typeof(bool) };
 			_validCompareTypes[PropertyType.DateTime] = new List<Type> { typeof(DateTime) };
 			_validCompareTypes[PropertyType.Date] = new List<Type> { typeof(DateTime) };
 			_validCompareTypes[PropertyType.Decimal] = new List<Type> { typeof(decimal), typeof(double) };
 			_validCompareTypes[PropertyType.File] = new List<Type> { typeof(string) };
-			_validCompareTypes[PropertyType.GUID] = new List<Type> { typeof(Guid), typeof(string) };
-			_validCompareTypes[PropertyType.ReferenceID] = new List<Type> { typeof(Guid), typeof(string) };
+			_validCompareTypes[PropertyType.Guid] = new List<Type> { typeof(Guid), typeof(string) };
+			_validCompareTypes[PropertyType.AutoGuid] = new List<Type> { typeof(Guid), typeof(string) };
 			_validCompareTypes[PropertyType.Image] = new List<Type> { typeof(byte[]) };
-			_validCompareTypes[PropertyType.List] = new List<Type> { typeof(string) };
+			_validCompareTypes[PropertyType.MultiValue] = new List<Type> { typeof(string) };
 			_validCompareTypes[PropertyType.Memo] = new List<Type> { typeof(string) };
 			_validCompareTypes[PropertyType.Number] = new List<Type> { typeof(short), typeof(int), typeof(long) };
-			_validCompareTypes[PropertyType.ShortNumber] = new List<Type> { typeof(short), typeof(int), typeof(long) };
-			_validCompareTypes[PropertyType.ShortText] = new List<Type> { typeof(string) };
+			_validCompareTypes[PropertyType.Autonumber] = new List<Type> { typeof(short), typeof(int), typeof(long) };
+			_validCompareTypes[PropertyType.Text] = new List<Type> { typeof(string) };
 			_validCompareTypes[PropertyType.TimeSpan] = new List<Type> { typeof(TimeSpan), typeof(DateTime) };
-			_validCompareTypes[PropertyType.XML] = new List<Type> { typeof(Guid), typeof(string), typeof(short), typeof(int), typeof(long), typeof(bool), typeof(DateTime), typeof(byte[]) };
+			_validCompareTypes[PropertyType.Xml] = new List<Type> { typeof(Guid), typeof(string), typeof(short), typeof(int), typeof(long), typeof(bool), typeof(DateTime), typeof(byte[]) };
 		}
 
 		/// <summary>
@@ -67,7 +67,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 				switch (propType)
 				{
 					case PropertyType.Number:
-					case PropertyType.ShortNumber:
+					case PropertyType.Autonumber:
 						// The literal is accepted if its design-time value converts to a 64-bit
 						// integer. A value such as "12.7" passes, since Convert rounds it to 13,
 						// but "abc" throws and is rejected.
@@ -86,25 +86,25 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 				switch (propType)
 				{
 					case PropertyType.Number:
-					case PropertyType.ShortNumber:
-						if ((part as DataFieldPart).Type != DataTypes.Number && (part as DataFieldPart).Type != DataTypes.LongNumber)
+					case PropertyType.Autonumber:
+						if ((part as DataFieldPart).Type != DataTypes.Integer && (part as DataFieldPart).Type != DataTypes.Long)
 							isValid = false;
 						break;
 					case PropertyType.Decimal:
-						if ((part as DataFieldPart).Type != DataTypes.Decimal && (part as DataFieldPart).Type != DataTypes.LongDecimal)
+						if ((part as DataFieldPart).Type != DataTypes.Decimal && (part as DataFieldPart).Type != DataTypes.Double)
 							isValid = false;
 						break;
-					case PropertyType.Boolean:
+					case PropertyType.YesNo:
 						if ((part as DataFieldPart).Type != DataTypes.Boolean)
 							isValid = false;
 						break;
 					case PropertyType.DateTime:
-						if ((part as DataFieldPart).Type != DataTypes.DateTime)
+						if ((part as DataFieldPart).Type != DataTypes.Date)
 							isValid = false;
 						break;
 					case PropertyType.TimeSpan:
-						if ((part as DataFieldPart).Type != DataTypes.TimeSpan)
-							isValid = false;
+						// No data field type holds a time span.
+						isValid = false;
 						break;
 				}
 			}
@@ -114,7 +114,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 				switch (propType)
 				{
 					case PropertyType.Number:
-					case PropertyType.ShortNumber:
+					case PropertyType.Autonumber:
 						// The comparison uses the full type name of ValueType, e.g.
 						// "System.Int32", because ValidSystemType matches against Type.ToString()
 						// strings.
@@ -126,7 +126,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 					case PropertyType.DateTime:
 						isValid = ValidSystemType(ValidTypesToTestAgainst.DateTime, part.ValueType.ToString());
 						break;
-					case PropertyType.Boolean:
+					case PropertyType.YesNo:
 						isValid = ValidSystemType(ValidTypesToTestAgainst.Boolean, part.ValueType.ToString());
 						break;
 				}
@@ -138,7 +138,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 				{
 					case PropertyType.Number:
 					case PropertyType.Decimal:
-					case PropertyType.ShortNumber:
+					case PropertyType.Autonumber:
 						// User fields are checked by the design-time text alone, so number and
 						// decimal properties share the same rule.
 						if (!StandardValidation.IsNumber(part.DesignTimeValue))
@@ -155,18 +155,18 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 				isLiteralOrField = true;
 				switch (propType)
 				{
-					case PropertyType.ShortText:
+					case PropertyType.Text:
 					case PropertyType.Memo:
 						break;
 					case PropertyType.Number:
-					case PropertyType.ShortNumber:
+					case PropertyType.Autonumber:
 						//check if the target is a number type
-                        if(propType == PropertyType.ShortNumber || propType == PropertyType.Number)
+                        if(propType == PropertyType.Autonumber || propType == PropertyType.Number)
                             isValid = true;
 						break;
-					case PropertyType.GUID:
-					case PropertyType.ReferenceID:
-						if (propType == PropertyType.ReferenceID || propType == PropertyType.GUID)
+					case PropertyType.Guid:
+					case PropertyType.AutoGuid:
+						if (propType == PropertyType.AutoGuid || propType == PropertyType.Guid)
 							isValid = true;
 						break;
 					default:
@@ -213,27 +213,27 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 			// Unlisted property types map to string.
 			switch (type)
 			{
-				case PropertyType.GUID:
-				case PropertyType.ReferenceID:
+				case PropertyType.Guid:
+				case PropertyType.AutoGuid:
 					return typeof(Guid);
-				case PropertyType.ShortNumber:
+				case PropertyType.Autonumber:
 					return typeof(int);
 				case PropertyType.DateTime:
 					return typeof(DateTime);
 				case PropertyType.Decimal:
 					return typeof(decimal);
-				case PropertyType.XML:
+				case PropertyType.Xml:
 				case PropertyType.Image:
 					return typeof(byte[]);
 				case PropertyType.Memo:
 				case PropertyType.File:
-				case PropertyType.ShortText:
+				case PropertyType.Text:
 					return typeof(string);
 				case PropertyType.Number:
 					return typeof(long);
-				case PropertyType.List:
+				case PropertyType.MultiValue:
 					return typeof(object);
-				case PropertyType.Boolean:
+				case PropertyType.YesNo:
 					return typeof(bool);
 				default:
 					return typeof(string);

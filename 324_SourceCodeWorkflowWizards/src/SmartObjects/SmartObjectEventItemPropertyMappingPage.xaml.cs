@@ -421,7 +421,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 
 				if (obj is Authoring.K2FieldPart)
 				{
-					PropertyType propType = PropertyType.SmartObject_Property_Type_Unknown;
+					PropertyType propType = PropertyType.Unknown;
 					object oPropItem = GetPropertyItemFromDataRow(((DataRowView)((ListViewItem)sender).Content).Row);
 					if (oPropItem is Design.Input)
 					{
@@ -862,25 +862,24 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 					Authoring.DataField field = new Authoring.DataField();
 					field.Name = name;
 					field.Scope = Authoring.FieldScope.Local;
-					// Integer and Number both map to a number field; any type not listed here gets
+					// A number maps to an integer field; any type not listed here gets
 					// a text field.
 					switch (propType)
 					{
-						case PropertyType.SmartObject_Property_Type_Integer:
-						case PropertyType.SmartObject_Property_Type_Number:
-							field.Type = Authoring.DataTypes._Number;
+						case PropertyType.Number:
+							field.Type = Authoring.DataTypes.Integer;
 							break;
-						case PropertyType.SmartObject_Property_Type_DateTime:
-							field.Type = Authoring.DataTypes._DateTime;
+						case PropertyType.DateTime:
+							field.Type = Authoring.DataTypes.Date;
 							break;
-						case PropertyType.SmartObject_Property_Type_Bool:
-							field.Type = Authoring.DataTypes._True_False;
+						case PropertyType.YesNo:
+							field.Type = Authoring.DataTypes.Boolean;
 							break;
-						case PropertyType.SmartObject_Property_Type_Memo:
-							field.Type = Authoring.DataTypes._Memo;
+						case PropertyType.Memo:
+							field.Type = Authoring.DataTypes.Memo;
 							break;
 						default:
-							field.Type = Authoring.DataTypes._Text;
+							field.Type = Authoring.DataTypes.String;
 							break;
 					}
 					EventObject.Activity.DataFields.Add(field);
@@ -930,7 +929,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 
 			if (!string.IsNullOrEmpty(mismatchFields))
 			{
-				VisualDesigners.WizardHost.ModalWindow.ShowMessage(Framework.ModalWindowIconTypes.Message,
+				VisualDesigners.WizardHost.ModalWindow.ShowMessage(Framework.ModalWindowIconTypes.Information,
 								Wizards.Resources.MessageBoxTitle_General,
 								string.Format(Wizards.SmartObjects.Resources.Resource.infoSmartObjectEventItemPropertyMappingPage_AutoMap, mismatchFields),
 								Framework.ModalWindowButtonTypes.OK);

@@ -151,8 +151,8 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 							// Insert the event where it was dropped...
 							WizardHelper.GetEventActivity(e.Parent).Events.Insert(e.InsertIndex, soEvent);
 							break;
-						case WizardStatus.Existing:
-						case WizardStatus.ExistingDelayed:
+						case WizardStatus.Executed:
+						case WizardStatus.Delayed:
 							soEvent = e.Parent as SmartObjectEvent;
 							break;
 					}

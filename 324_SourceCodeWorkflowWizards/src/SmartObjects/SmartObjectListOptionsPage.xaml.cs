@@ -78,11 +78,11 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
                 {
                     chkOrder.IsEnabled = true;
                     chkOrder.IsChecked = true;
-                    if (singleItemFieldPart.OrderBy.Value == OrderByDirection.Ascending)
+                    if (singleItemFieldPart.OrderBy.Value == OrderByDirection.ASC)
                     {
                         radAscending.IsChecked = true;
                     }
-                    else if (singleItemFieldPart.OrderBy.Value == OrderByDirection.Descending)
+                    else if (singleItemFieldPart.OrderBy.Value == OrderByDirection.DESC)
                     {
                         radDescending.IsChecked = true;
                     }
@@ -102,7 +102,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
                 //
                 // ListOptions
                 //
-                if (singleItemFieldPart.IsListOptionsSet == false || singleItemFieldPart.SingleItemOption != SingleItemOption.ReturnAll)
+                if (singleItemFieldPart.IsListOptionsSet == false || singleItemFieldPart.SingleItemOption != SingleItemOption.Collection)
                 {
                     //
                     // Set up Single item option
@@ -234,11 +234,11 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
             {
                 if (radAscending.IsChecked == true)
                 {
-                    singleItemFieldPart.OrderBy = OrderByDirection.Ascending;
+                    singleItemFieldPart.OrderBy = OrderByDirection.ASC;
                 }
                 else if (radDescending.IsChecked == true)
                 {
-                    singleItemFieldPart.OrderBy = OrderByDirection.Descending;
+                    singleItemFieldPart.OrderBy = OrderByDirection.DESC;
                 }
                 if (cboProperty.SelectedIndex > -1)
                 {
@@ -279,7 +279,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
             {
                 singleItemFieldPart.IsList = true;
 
-                singleItemFieldPart.SingleItemOption = SingleItemOption.ReturnAll;
+                singleItemFieldPart.SingleItemOption = SingleItemOption.Collection;
                 singleItemFieldPart.SingleItemIndex = null;
                 singleItemFieldPart.IsListOptionsSet = true;
             }
@@ -323,7 +323,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
             if (text == Resource.SingleItemLastOption) return SingleItemOption.Last;
             if (text == Resource.SingleItemMax) return SingleItemOption.Max;
             if (text == Resource.SingleItemMin) return SingleItemOption.Min;
-            return SingleItemOption.ReturnAll;
+            return SingleItemOption.Collection;
         }
 
         /// <summary>
@@ -388,7 +388,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
                 }
             }
 
-            return PropertyType.Undefined;
+            return PropertyType.Unknown;
         }
 
         /// <summary>
@@ -404,17 +404,16 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
                 case PropertyType.Number:
                 case PropertyType.Time:
                     return true;
-                case PropertyType.List:
                 case PropertyType.Memo:
                 case PropertyType.File:
                 case PropertyType.YesNo:
                 case PropertyType.Image:
                 case PropertyType.Guid:
-                case PropertyType.MemoHyperlink:
+                case PropertyType.HyperLink:
                 case PropertyType.Hyperlink:
                 case PropertyType.MultiValue:
-                case PropertyType.ChildObject:
-                case PropertyType.Undefined:
+                case PropertyType.Structure:
+                case PropertyType.Unknown:
                 default:
                     return false;
             }

@@ -163,7 +163,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects
 			}
 			else
 			{
-				SourceCode.SmartObjects.Client.PropertyType targetK2Property = SourceCode.SmartObjects.Client.PropertyType.Undefined;
+				SourceCode.SmartObjects.Client.PropertyType targetK2Property = SourceCode.SmartObjects.Client.PropertyType.Unknown;
 				if (Property is Input)
 				{
 					Input input = (Input)Property;

@@ -653,7 +653,7 @@ namespace SourceCode.Workflow.Wizards.Validation
         /// for a field referenced by a one-step XPath. An empty Type matches any requested item
         /// type. Parse errors and missing fields return false.
         /// </summary>
-        public static bool IsValidSPIntegrationField(SourceCode.Workflow.Authoring.Process process, SourceCode.Workflow.Design.XmlFieldPart xmlFieldPart, ItemTypes[] itemTypes)
+        public static bool IsValidSPIntegrationField(SourceCode.Workflow.Authoring.Process process, SourceCode.Workflow.Design.XmlFieldPart xmlFieldPart, params ItemTypes[] itemTypes)
         {
             try
             {

@@ -27,6 +27,9 @@ namespace SourceCode.Install.Package.Components
 			ID = node.Attributes["id"].Value;
 			Name = node.Attributes["name"]?.Value ?? ID;
 			DisplayName = node.Attributes["displayName"]?.Value ?? Name;
+			Parent = node.Attributes["parent"]?.Value;
+			ComponentType = node.Attributes["type"]?.Value;
+			UpgradeOnlyComponent = bool.TryParse(node.Attributes["upgradeOnlyComponent"]?.Value, out var upgradeOnly) && upgradeOnly;
 			if (node.Attributes["category"] != null)
 			{
 				ComponentCategory = (ComponentCategory)Enum.Parse(typeof(ComponentCategory), node.Attributes["category"].Value, true);
@@ -72,6 +75,51 @@ namespace SourceCode.Install.Package.Components
 		public virtual bool DependenciesMet => Dependencies.All(d => d.Met());
 
 		/// <summary>
+		/// The setup's choices: whether the user selected the component and whether it is present
+		/// in the loaded packages; an upgrade-only component is offered only to update an install.
+		/// </summary>
+		public bool ComponentSelected { get; set; }
+
+		public bool ComponentPresent { get; set; } = true;
+
+		public bool UpgradeOnlyComponent { get; set; }
+
+		/// <summary>
+		/// The id of the parent component, whose action its children follow.
+		/// </summary>
+		public string Parent { get; set; }
+
+		public bool HasParent => !string.IsNullOrEmpty(Parent);
+
+		public List<Component> ChildComponents { get; set; } = new List<Component>();
+
+		/// <summary>
+		/// The product.config component type whose dialogs the component shows.
+		/// </summary>
+		public string ComponentType { get; set; }
+
+		public SourceCode.Install.Common.SetupTypes SetupType { get; set; }
+
+		/// <summary>
+		/// The dialogs of the component: the panel type and its levels, as product.config writes them.
+		/// </summary>
+		public Dictionary<string, string> Dialogs { get; set; } = new Dictionary<string, string>();
+
+		public List<SourceCode.Install.Validation.IValidator> Validators { get; set; } = new List<SourceCode.Install.Validation.IValidator>();
+
+		public bool ComponentInstalled => Installed;
+
+		public List<Component> GetDescendantsNotMeetingDependecies()
+		{
+			return ChildComponents.SelectMany(c => (c.DependenciesMet ? new List<Component>() : new List<Component> { c }).Concat(c.GetDescendantsNotMeetingDependecies())).ToList();
+		}
+
+		public List<ComponentDependency> GetDescendantDependencies(bool unmetOnly)
+		{
+			return Dependencies.Where(d => !unmetOnly || !d.Met()).Concat(ChildComponents.SelectMany(c => c.GetDescendantDependencies(unmetOnly))).ToList();
+		}
+
+		/// <summary>
 		/// Installed when each of its targets is.
 		/// </summary>
 		public bool Installed => Targets.Count > 0 && Targets.All(t => t.Installed());
@@ -89,7 +137,7 @@ namespace SourceCode.Install.Package.Components
 			var success = true;
 			try
 			{
-				if (ComponentAction == ComponentAction.Install)
+				if (ComponentAction == ComponentAction.Install || ComponentAction == ComponentAction.Upgrade)
 				{
 					foreach (var target in Targets)
 					{
@@ -122,7 +170,7 @@ namespace SourceCode.Install.Package.Components
 						}
 					}
 				}
-				else if (ComponentAction == ComponentAction.Uninstall)
+				else if (ComponentAction == ComponentAction.Uninstall || ComponentAction == ComponentAction.Remove)
 				{
 					foreach (var target in Targets.AsEnumerable().Reverse())
 					{

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 
@@ -13,7 +14,13 @@ namespace SourceCode.Install.Package.Components
 		{
 			Name = node.Attributes["component"].Value;
 			Package = package;
+			foreach (XmlNode subDependency in node.SelectNodes("Dependency"))
+			{
+				SubDependencies.Add(new ComponentDependency(subDependency, package));
+			}
 		}
+
+		public List<ComponentDependency> SubDependencies { get; set; } = new List<ComponentDependency>();
 
 		/// <summary>
 		/// The id of the component depended on.
@@ -25,7 +32,7 @@ namespace SourceCode.Install.Package.Components
 		public bool Met()
 		{
 			var component = Package.Components.FirstOrDefault(c => c.ID == Name);
-			return component != null && (component.ComponentAction == ComponentAction.Install || component.Installed);
+			return component != null && (component.ComponentAction == ComponentAction.Install || component.ComponentAction == ComponentAction.Upgrade || component.Installed);
 		}
 
 		public XmlNode Save()

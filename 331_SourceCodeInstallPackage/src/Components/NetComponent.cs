@@ -20,6 +20,7 @@ namespace SourceCode.Install.Package.Components
         Web = 2,
         Client = 4,
         Unknown = 8,
+        Shared = 16,
     }
 
     /// <summary>
@@ -53,5 +54,13 @@ namespace SourceCode.Install.Package.Components
         /// Used internally to start detecting. To be ignored in UI.
         /// </summary>
         Unknown = 3,
+        /// <summary>
+        /// Runs the targets again over an installed component.
+        /// </summary>
+        Upgrade = 4,
+        /// <summary>
+        /// Takes an installed component back, as the setup's modify and remove routes choose it.
+        /// </summary>
+        Remove = 5,
     }
 }

@@ -105,6 +105,20 @@ namespace SourceCode.Install.Package.Factories
 			return action;
 		}
 
+		/// <summary>
+		/// Joins a component to its parent in the package, as one of the parent's children;
+		/// null when the package holds no such parent.
+		/// </summary>
+		public static Component LinkComponent(Component component, InstallPackage package)
+		{
+			var parent = package.Components.FirstOrDefault(c => c.ID == component.Parent);
+			if (parent != null && !parent.ChildComponents.Contains(component))
+			{
+				parent.ChildComponents.Add(component);
+			}
+			return parent;
+		}
+
 		public static string GetActionElementName(Type type)
 		{
 			return type.FullName.StartsWith(ActionNamespace) ? type.FullName.Substring(ActionNamespace.Length) : type.FullName;

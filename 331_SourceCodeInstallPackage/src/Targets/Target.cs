@@ -188,6 +188,7 @@ namespace SourceCode.Install.Package.Targets
 		{
 			var result = true;
 			Log.Write("Process target: {0}", ID);
+			ProgressCounter.CurrentTarget = this;
 			ProgressCounter.EntryStarted(ID);
 			if (string.IsNullOrEmpty(Condition) || PackageHelper.ConditionValid(Condition))
 			{
@@ -208,7 +209,7 @@ namespace SourceCode.Install.Package.Targets
 		/// </summary>
 		public void Complete(bool result)
 		{
-			ProgressCounter.InstalledTargets.Add(this);
+			ProgressCounter.EntryCompleted(this);
 			ExecutionComplete?.Invoke(this, new TargetCompletedEventArgs(this, result));
 		}
 

@@ -38,5 +38,10 @@ namespace SourceCode.Install.Package.Targets
         /// The target is left out: its file is not packed and it does not run.
         /// </summary>
         Exclude = 8,
+        /// <summary>
+        /// The target installs the setup's own source (the deployment package): a reconfigure
+        /// leaves it where it is.
+        /// </summary>
+        Source = 9,
     }
 }

@@ -38,6 +38,7 @@ namespace SourceCode.Forms.Utilities.Design
 			Register(new SmartObjectResolver());
 			Register(new EnvironmentLibraryResolver());
 			Register(new StyleProfileResolver());
+			Register(new SmartFormsAnalyzerResolver());
 		}
 
 		public BaseAPIConnection Connection { get; private set; }
@@ -110,6 +111,86 @@ namespace SourceCode.Forms.Utilities.Design
 			var item = resolver.Resolve(reference);
 			reference.ReferenceStatus = item != null ? ReferenceStatus.Resolved : ReferenceStatus.Missing;
 			return item;
+		}
+
+		/// <summary>
+		/// Collects the references the form or view makes, finds what they point at (unless told
+		/// not to), and marks the parts of the definition whose references are not found (unless
+		/// the marks are bypassed).
+		/// </summary>
+		public ReferenceCollection Analyze(Authoring.BaseObject definition, bool resolveReferences = true, IControlAnalyzerProvider controlAnalyzerProvider = null, ControlTypeExplorer controlTypeExplorer = null, bool bypassMarks = false)
+		{
+			if (definition == null)
+				throw new ArgumentNullException(nameof(definition));
+
+			Reset();
+			using (var resolver = new SmartFormsAnalyzerResolver())
+			{
+				resolver.Initialize(this);
+				if (controlAnalyzerProvider != null)
+					resolver.ControlAnalyzerProvider = controlAnalyzerProvider;
+				if (controlTypeExplorer != null)
+					resolver.ControlTypeExplorer = controlTypeExplorer;
+
+				ReferenceCollection references = resolver.Analyze(definition);
+				var all = new List<Reference>();
+				Flatten(references, all, new HashSet<Reference>());
+
+				if (resolveReferences)
+				{
+					foreach (var reference in all.Where(r => r.ReferenceStatus == ReferenceStatus.Unresolved))
+						Resolve(reference);
+				}
+
+				if (!bypassMarks)
+				{
+					foreach (var reference in all.Where(IsBroken))
+					{
+						foreach (var referenceItem in reference.Items.Where(i => i.Item?.Target != null).ToList())
+							resolver.GetAnnotator(referenceItem.Item.Target.GetType())?.Annotate(reference, referenceItem);
+					}
+					((IAnalyzer)resolver).FinalizeReferences(references);
+				}
+
+				return references;
+			}
+		}
+
+		/// <summary>
+		/// Whether the view holds an error of its own or a reference that is not found.
+		/// </summary>
+		public bool ContainsErrors(Authoring.View view)
+		{
+			var all = new List<Reference>();
+			Flatten(Analyze(view), all, new HashSet<Reference>());
+			return view.Validation.Status.HasFlag(SourceCode.Framework.ValidationStatus.Error)
+				|| all.Any(IsBroken);
+		}
+
+		private static bool IsBroken(Reference reference)
+		{
+			switch (reference.ReferenceStatus)
+			{
+				case ReferenceStatus.Missing:
+				case ReferenceStatus.NotFound:
+				case ReferenceStatus.Invalid:
+				case ReferenceStatus.Broken:
+				case ReferenceStatus.Error:
+					return true;
+				default:
+					return false;
+			}
+		}
+
+		private static void Flatten(ReferenceCollection references, List<Reference> all, HashSet<Reference> seen)
+		{
+			foreach (var reference in references)
+			{
+				if (!seen.Add(reference))
+					continue;
+				all.Add(reference);
+				Flatten(reference.Children, all, seen);
+			}
 		}
 
 		/// <summary>

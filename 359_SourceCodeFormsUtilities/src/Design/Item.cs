@@ -12,6 +12,20 @@ namespace SourceCode.Forms.Utilities.Design
 		private ItemCollection _children;
 		private ItemPropertyCollection _properties;
 
+		public Item()
+		{
+		}
+
+		public Item(ReferenceTypeBase @as, Guid guid, string name, string displayName = null, object target = null, object dataType = null)
+		{
+			ReferenceType = @as;
+			Guid = guid;
+			Name = name;
+			DisplayName = displayName;
+			Target = target;
+			SubType = dataType;
+		}
+
 		public ReferenceTypeBase ReferenceType { get; set; }
 
 		public Guid Guid { get; set; }
@@ -31,6 +45,12 @@ namespace SourceCode.Forms.Utilities.Design
 		/// The reference built for this item, when references are being collected.
 		/// </summary>
 		public Reference Reference { get; set; }
+
+		/// <summary>
+		/// What the analysis read out of the target's value (a mapping collection, a control's
+		/// definition), written back into it by the resolver's SetItemContent.
+		/// </summary>
+		public ItemContent Content { get; set; }
 
 		internal ItemCollection Collection { get; set; }
 

@@ -70,6 +70,14 @@ namespace SourceCode.Forms.Utilities.Design
             get;
             private set;
         }
+
+        /// <summary>
+        /// The value without its namespace.
+        /// </summary>
+        public string Value
+        {
+            get { return __Value; }
+        }
         #endregion Internal Properties
 
         #region Public Methods

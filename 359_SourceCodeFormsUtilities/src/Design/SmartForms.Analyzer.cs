@@ -20,6 +20,9 @@ using View = SourceCode.Forms.Authoring.View;
 
 namespace SourceCode.Forms.Utilities.Design
 {
+	using Property = SourceCode.Forms.Authoring.Property;
+	using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
+
 	public partial class SmartFormsAnalyzerResolver : IResolver, IAnalyzer, IDisposable
 	{
 		/// <summary>

@@ -1,5 +1,8 @@
 namespace SourceCode.Forms.Utilities.Design
 {
+    using Property = SourceCode.Forms.Authoring.Property;
+    using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
+
   #region using ...
   using System;
   using SourceCode.Forms.Authoring;

@@ -6,6 +6,9 @@ using fw = SourceCode.Framework;
 
 namespace SourceCode.Forms.Utilities.Design
 {
+	using Property = SourceCode.Forms.Authoring.Property;
+	using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
+
 	public partial class SmartFormsAnalyzerResolver : IAnalyzer, IDisposable, IResolver
 	{
 		#region Visitor
@@ -264,8 +267,8 @@ namespace SourceCode.Forms.Utilities.Design
 					{
 						itemReference.SubTypeReference = new Accessor<object>(() => instance.ExpressionType.ToString(), value =>
 						{
-							var expressionType = ExpressionType.Value;
-							// A null or unparseable subtype resets the expression to Value instead
+							var expressionType = ExpressionType.Unknown;
+							// A null or unparseable subtype resets the expression to Unknown instead
 							// of keeping the old type.
 							if (value != null && EnumParser<ExpressionType>.TryParse(value.ToString(), true, out expressionType))
 							{
@@ -273,7 +276,7 @@ namespace SourceCode.Forms.Utilities.Design
 							}
 							else
 							{
-								instance.ExpressionType = ExpressionType.Value;
+								instance.ExpressionType = ExpressionType.Unknown;
 							}
 						});
 					}
@@ -319,7 +322,7 @@ namespace SourceCode.Forms.Utilities.Design
 							ExpressionType expressionType;
 							if (!EnumParser<ExpressionType>.TryParse(to.SubType.ToString(), true, out expressionType))
 							{
-								expressionType = ExpressionType.Value;
+								expressionType = ExpressionType.Unknown;
 							}
 
 							instance.ExpressionType = expressionType;
@@ -336,7 +339,7 @@ namespace SourceCode.Forms.Utilities.Design
 						instance.SourcePathDisplayName = null;
 						instance.SourceName = null;
 						instance.SourceDisplayName = null;
-						instance.ExpressionType = ExpressionType.Value;
+						instance.ExpressionType = ExpressionType.Unknown;
 					};
 				}
 			}
@@ -552,7 +555,7 @@ namespace SourceCode.Forms.Utilities.Design
 			// StateCollection visit, or the lookup throws. A second event with the same definition
 			// and GlobalRule key replaces the first.
 			_stateEvents[instance.State.Guid][tplKey] = instance;
-			PropertyCollection properties = new PropertyCollection();
+			PropertyCollection properties = new PropertyCollection(instance);
 
 			// Only the runtime and its dependents require a rule name
 			// Do not attempt to process to GetReferences mode for this property unless defined
@@ -560,12 +563,12 @@ namespace SourceCode.Forms.Utilities.Design
 			{
 				if (string.Equals(authProp.Name, RULE_NAME_PROPERTY_NAME, StringComparison.OrdinalIgnoreCase))
 				{
-					properties.Add(authProp.Name, authProp.DisplayValue, authProp.Value);
+					properties.Add(authProp.Name, authProp.Value, authProp.NameValue, authProp.DisplayValue);
 				}
 
 				if (string.Equals(authProp.Name, RULE_FRIENDLY_NAME_PROPERTY_NAME, StringComparison.OrdinalIgnoreCase))
 				{
-					properties.Add(authProp.Name, authProp.DisplayValue, authProp.Value);
+					properties.Add(authProp.Name, authProp.Value, authProp.NameValue, authProp.DisplayValue);
 				}
 			});
 

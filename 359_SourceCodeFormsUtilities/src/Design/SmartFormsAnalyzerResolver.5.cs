@@ -8,6 +8,9 @@ using SourceCode.SmartObjects.Management;
 
 namespace SourceCode.Forms.Utilities.Design
 {
+    using Property = SourceCode.Forms.Authoring.Property;
+    using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
+
     /// <summary>
     /// Provides critical services of for resolve references on a smartform definition.
     /// </summary>
@@ -53,14 +56,14 @@ namespace SourceCode.Forms.Utilities.Design
             // SourceID may be empty only for Variable sources. TargetID is always required.
             if (String.IsNullOrEmpty(instance.SourceID) && instance.SourceType != MappingSourceType.Variable)
             {
-                string messageFormat = this.BuildValidationErrorMessage("SourceID", VALIDATION_REQUIRED_TOKEN);
+                string messageFormat = BuildValidationErrorMessage("SourceID", VALIDATION_REQUIRED_TOKEN);
                 instance.Validation.AddState(ValidationStatus.Error);
                 instance.Validation.AddMessage(messageFormat);
             }
 
             if (String.IsNullOrEmpty(instance.TargetID))
             {
-                string messageFormat = this.BuildValidationErrorMessage("TargetID", VALIDATION_REQUIRED_TOKEN);
+                string messageFormat = BuildValidationErrorMessage("TargetID", VALIDATION_REQUIRED_TOKEN);
                 instance.Validation.AddState(ValidationStatus.Error);
                 instance.Validation.AddMessage(messageFormat);
             }
@@ -205,7 +208,7 @@ namespace SourceCode.Forms.Utilities.Design
 
             if (String.IsNullOrEmpty(instance.SourceID))
             {
-                string messageFormat = this.BuildValidationErrorMessage("SourceID", VALIDATION_REQUIRED_TOKEN);
+                string messageFormat = BuildValidationErrorMessage("SourceID", VALIDATION_REQUIRED_TOKEN);
                 instance.Validation.AddState(ValidationStatus.Error);
                 instance.Validation.AddMessage(messageFormat);
             }
@@ -353,7 +356,9 @@ namespace SourceCode.Forms.Utilities.Design
         }
 
         /// <summary>
-        /// Ensures the control.
+        /// Ensures the control: a form, view, panel, area or area item is backed by a control of
+        /// its own guid among the controls of its form or view, made (named after it, of the
+        /// kind's control type) when the definition has none.
         /// </summary>
         /// <param name="instance">The instance.</param>
         private void EnsureControlForInstance(BaseControlObject instance)
@@ -363,7 +368,15 @@ namespace SourceCode.Forms.Utilities.Design
                 throw new ArgumentNullException("instance");
             }
 
-            int count = instance.Properties.Count;
+            ControlCollection controls = (instance as Form)?.Controls ?? (instance as Authoring.View)?.Controls ?? (instance as Panel)?.Form?.Controls
+                ?? (instance as Area)?.Panel?.Form?.Controls ?? (instance as AreaItem)?.Area?.Panel?.Form?.Controls;
+            if (controls == null || controls[instance.Guid] != null)
+            {
+                return;
+            }
+
+            string name = (instance as Form)?.Name ?? (instance as Authoring.View)?.Name ?? (instance as Panel)?.Name ?? (instance as AreaItem)?.Name ?? instance.GetType().Name;
+            controls.Add(name, instance.GetType().Name).SetGuid(instance.Guid);
         }
 
         /// <summary>
@@ -950,7 +963,7 @@ namespace SourceCode.Forms.Utilities.Design
 
                 // For other types the global rule reference's target, which may be null, is used
                 // as the scope and as the fallback parent.
-                ReferenceItem globalRuleReferenceItem = this.EnsureGlobalRuleReference(referenceAs, item, currentGlobalRule);
+                GlobalRuleRefInfo globalRuleReferenceItem = this.EnsureGlobalRuleReference(referenceAs, item, currentGlobalRule);
                 globalReference = globalRuleReferenceItem?.Target;
             }
 

@@ -8,6 +8,9 @@ using SourceCode.Forms.Authoring.Extensions;
 
 namespace SourceCode.Forms.Utilities.Design
 {
+    using Property = SourceCode.Forms.Authoring.Property;
+    using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
+
     public partial class SmartFormsAnalyzerResolver : IAnalyzer, IDisposable, IResolver
     {
         #region Methods
@@ -128,7 +131,7 @@ namespace SourceCode.Forms.Utilities.Design
                             // A referencing action whose parent event belongs to a subform is
                             // treated as a shared global rule. It has to be linked to the action
                             // that owns that subform.
-                            Guid sourceSubFormGuid = action.GetParentEvent().SubFormGuid;
+                            Guid sourceSubFormGuid = SourceCode.Forms.Authoring.Eventing.SubFormExtensions.GetParentEvent(action).SubFormGuid;
                             if (action.IsReference && sourceSubFormGuid != Guid.Empty)
                             {
                                 //shared global rule
@@ -296,7 +299,7 @@ namespace SourceCode.Forms.Utilities.Design
             if (referenceAs != null && item != null)
             {
                 // The usage kind combines the caller's role with the reference type.
-                ReferenceAs viewInstanceRefAs = new SFReferenceAs(referenceAs + reference.ReferenceType);
+                ReferenceAsBase viewInstanceRefAs = new SFReferenceAs(referenceAs + reference.ReferenceType);
                 viewInstanceRefItem = new ReferenceItem(viewInstanceRefAs, item, null, null, null, null, null, null);
                 reference.Items.Add(viewInstanceRefItem);
             }
@@ -416,7 +419,7 @@ namespace SourceCode.Forms.Utilities.Design
 
             if (targetReference != null && referenceAs != null && item != null)
             {
-                ReferenceAs refRefAs = new SFReferenceAs(referenceAs + targetReference.ReferenceType);
+                ReferenceAsBase refRefAs = new SFReferenceAs(referenceAs + targetReference.ReferenceType);
                 ReferenceItem globalRuleRefItem = new ReferenceItem(refRefAs, item, null, null, null, null, null, null);
 
                 // The usage item is stored in the slot for the deepest level the rule names,

@@ -21,6 +21,12 @@ using View = SourceCode.Forms.Authoring.View;
 
 namespace SourceCode.Forms.Utilities.Design
 {
+    using Property = SourceCode.Forms.Authoring.Property;
+    using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
+    using IBaseNamedObject = SourceCode.Forms.Authoring.IBaseNamedObject;
+    using ValidationPattern = SourceCode.Forms.Management.ValidationPattern;
+    using ViewSourceType = SourceCode.Forms.Authoring.ViewSourceType;
+
     /// <summary>
     /// Provides accessor methods for obtaining specific item information.
     /// </summary>
@@ -523,7 +529,7 @@ namespace SourceCode.Forms.Utilities.Design
                     {
                         // Methods that return nothing have no result item, so a result reference
                         // to them stays unresolved.
-                        if (method.Name.Equals(methodName, StringComparison.OrdinalIgnoreCase) && method.ReturnType != ControlTypeMethodReturnType.None)
+                        if (method.Name.Equals(methodName, StringComparison.OrdinalIgnoreCase) && method.ReturnType != MethodReturnType.None)
                         {
                             // The result item uses the method's GUID with the fixed result name,
                             // matching the result children built in BuildControlTypeItems.
@@ -862,7 +868,7 @@ namespace SourceCode.Forms.Utilities.Design
                     viewReference.ReferenceType == ReferenceType.ViewInstance)
                 {
                     // System view methods take priority over source methods with the same name.
-                    Utilities.Item viewMethod = FormsHelper.GetViewSystemItem(reference.Name);
+                    Utilities.Item viewMethod = new FormsHelper(this.Analyzer.Connection).GetViewSystemItem(reference.Name);
 
                     if (viewMethod != null)
                     {
@@ -1073,7 +1079,7 @@ namespace SourceCode.Forms.Utilities.Design
             // Clears earlier validation so analysis starts from a not-validated state with no
             // messages.
             if (instance == null) throw new ArgumentNullException(nameof(instance));
-            instance.Validation.Status = ValidationStatus.NotValidated;
+            instance.Validation.Status = ValidationStatus.None;
             instance.Validation.Messages.Clear();
         }
 
@@ -1156,7 +1162,7 @@ namespace SourceCode.Forms.Utilities.Design
 
                     // A result child is added only for methods that return a value, sharing the
                     // method's GUID.
-                    if (method.ReturnType != ControlTypeMethodReturnType.None)
+                    if (method.ReturnType != MethodReturnType.None)
                     {
                         itemSub.Children.Add(new Item(
                             ReferenceType.ControlTypeMethodResult,

@@ -5,10 +5,14 @@ using SourceCode.Forms.Authoring.Filters;
 
 using Action = SourceCode.Forms.Authoring.Eventing.Action;
 using Property = SourceCode.Forms.Authoring.Property;
+using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
 
 
 namespace SourceCode.Forms.Utilities.Design
 {
+    using Property = SourceCode.Forms.Authoring.Property;
+    using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
+
   public partial class SmartFormsAnalyzerResolver
   {
     /// <summary>
@@ -385,8 +389,7 @@ namespace SourceCode.Forms.Utilities.Design
             SplitActivityFullName(
             instance.Properties.Get(ACTIVITY_FULL_NAME_PROPERTY_NAME)?.Value,
             out string procName, out string _);
-            // The activity part is taken from c.Value, not c.Name.
-            instance.Properties.Set(ACTIVITY_FULL_NAME_PROPERTY_NAME, $@"{procName}\{c.Value}");
+            instance.Properties.Set(ACTIVITY_FULL_NAME_PROPERTY_NAME, $@"{procName}\{c.Name}");
           };
           activityRef.Unbind = () =>
           {
@@ -498,8 +501,8 @@ namespace SourceCode.Forms.Utilities.Design
             };
             groupReference.Unbind = () =>
             {
-              instance.Properties.Set(GROUP_ID_PROPERTY_NAME, default);
-              instance.Properties.Set(GROUP_ID_PROPERTY_NAME, default);
+              instance.Properties.Set(GROUP_ID_PROPERTY_NAME, default(string));
+              instance.Properties.Set(GROUP_ID_PROPERTY_NAME, default(string));
             };
           }
         }

@@ -1,5 +1,8 @@
 namespace SourceCode.Forms.Utilities.Design
 {
+    using Property = SourceCode.Forms.Authoring.Property;
+    using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
+
   using System;
   using System.IO.Compression;
   using System.Linq;
@@ -60,12 +63,12 @@ namespace SourceCode.Forms.Utilities.Design
       {
         // Only Control references are redirected to the view. Every other type gets no parent from
         // here.
-        return referenceType is ReferenceType.Control && viewGuid != Guid.Empty ? this.Analyzer.ReferenceContext.Get(ReferenceType.View, viewGuid) : null;
+        return referenceType == ReferenceType.Control && viewGuid != Guid.Empty ? this.Analyzer.ReferenceContext.Get(ReferenceType.View, viewGuid) : null;
       }, (expression, expressionItem, expressionReference) =>
       {
         if (this.Mode is VisitorMode.GetReferences)
         {
-          if (expressionItem.ReferenceType is ReferenceType.HandlerFunction)
+          if (expressionItem.ReferenceType == ReferenceType.HandlerFunction)
           {
             if (instance.SubFormGuid != Guid.Empty || instance.InstanceGuid != Guid.Empty)
             {
@@ -163,7 +166,7 @@ namespace SourceCode.Forms.Utilities.Design
       {
         this.Visit(expression, currentItem, currentReference, (type, guid, name, subFormGuid, instanceGuid) =>
         {
-          if (isWfIntegrated && type is ReferenceType.WorkflowProcessActivity)
+          if (isWfIntegrated && type == ReferenceType.WorkflowProcessActivity)
           {
             // Activities are looked up by process name only. The activity part of the split is not
             // needed to find the parent.

@@ -1,5 +1,8 @@
 namespace SourceCode.Forms.Utilities.Design
 {
+    using Property = SourceCode.Forms.Authoring.Property;
+    using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
+
     using System;
     using SourceCode.Forms.Authoring;
     using SourceCode.Forms.Authoring.Eventing;
@@ -134,7 +137,7 @@ namespace SourceCode.Forms.Utilities.Design
             // invalid.
             if (string.IsNullOrEmpty(instance.Name))
             {
-                string message = this.BuildValidationErrorMessage(
+                string message = BuildValidationErrorMessage(
                     NAME,
                     VALIDATION_REQUIRED_TOKEN);
 
@@ -214,7 +217,7 @@ namespace SourceCode.Forms.Utilities.Design
             // error here, and the null check below then adds no control reference.
             if (instance.ControlGuid.Equals(Guid.Empty))
             {
-                string message = this.BuildValidationErrorMessage(
+                string message = BuildValidationErrorMessage(
                     @"ControlGuid",
                     VALIDATION_REQUIRED_TOKEN);
 
@@ -346,7 +349,7 @@ namespace SourceCode.Forms.Utilities.Design
             // itself.
             if (string.IsNullOrEmpty(instance.Name))
             {
-                string message = this.BuildValidationErrorMessage(
+                string message = BuildValidationErrorMessage(
                     NAME,
                     VALIDATION_REQUIRED_TOKEN);
 
@@ -506,7 +509,7 @@ namespace SourceCode.Forms.Utilities.Design
             // A sort order must name its source. Null and empty both fail.
             if (string.IsNullOrEmpty(instance.SourceID))
             {
-                string message = this.BuildValidationErrorMessage(
+                string message = BuildValidationErrorMessage(
                     @"SourceID",
                     VALIDATION_REQUIRED_TOKEN);
 

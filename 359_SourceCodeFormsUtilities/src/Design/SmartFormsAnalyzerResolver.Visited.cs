@@ -8,6 +8,9 @@ using Filters = SourceCode.Forms.Authoring.Filters;
 
 namespace SourceCode.Forms.Utilities.Design
 {
+    using Property = SourceCode.Forms.Authoring.Property;
+    using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
+
     public partial class SmartFormsAnalyzerResolver : IAnalyzer, IDisposable, IResolver
     {
         /// <summary>
@@ -57,8 +60,8 @@ namespace SourceCode.Forms.Utilities.Design
             if (instanceReference != null && instance.SourceInstanceGuid != Guid.Empty)
             {
                 instanceReference.GuidReference = new Accessor<Guid>(
-                    getValue: () => instance.SourceInstanceGuid,
-                    setValue: (value) => instance.SourceInstanceGuid = value
+                    getter: () => instance.SourceInstanceGuid,
+                    setter: (value) => instance.SourceInstanceGuid = value
                 );
                 instanceReference.Rebind = to => { instance.SourceInstanceGuid = to.Guid; };
                 instanceReference.Unbind = () => { instance.SourceInstanceGuid = Guid.Empty; };
@@ -67,8 +70,8 @@ namespace SourceCode.Forms.Utilities.Design
             if (subFormReference != null && instance.SourceSubFormGuid != Guid.Empty)
             {
                 subFormReference.GuidReference = new Accessor<Guid>(
-                    getValue: () => instance.SourceSubFormGuid,
-                    setValue: (value) => instance.SourceSubFormGuid = value
+                    getter: () => instance.SourceSubFormGuid,
+                    setter: (value) => instance.SourceSubFormGuid = value
                 );
                 subFormReference.Rebind = to => { instance.SourceSubFormGuid = to.Guid; };
                 subFormReference.Unbind = () => { instance.SourceSubFormGuid = Guid.Empty; };
@@ -77,8 +80,8 @@ namespace SourceCode.Forms.Utilities.Design
             if (subFormInstanceReference != null && instance.SourceSubFormInstanceGuid != Guid.Empty)
             {
                 subFormInstanceReference.GuidReference = new Accessor<Guid>(
-                    getValue: () => instance.SourceSubFormInstanceGuid,
-                    setValue: (value) => instance.SourceSubFormInstanceGuid = value
+                    getter: () => instance.SourceSubFormInstanceGuid,
+                    setter: (value) => instance.SourceSubFormInstanceGuid = value
                 );
                 subFormInstanceReference.Rebind = to => { instance.SourceSubFormInstanceGuid = to.Guid; };
                 subFormInstanceReference.Unbind = () => { instance.SourceSubFormInstanceGuid = Guid.Empty; };
@@ -95,8 +98,8 @@ namespace SourceCode.Forms.Utilities.Design
                     ? EnsureReference(out controlReference, sourceReferenceAs, item, globalRule, ReferenceType.Control, path, instance.SourcePathName, instance.SourcePathDisplayName)
                     : EnsureReference(out controlReference, sourceReferenceAs, item, globalRule.SubFormGuid, globalRule.InstanceGuid, ReferenceType.Control, path, instance.SourcePathName, instance.SourcePathDisplayName);
                 controlRefItem.GuidReference = new Accessor<Guid>(
-                   getValue: () => GuidHelper.TryParse(instance.SourcePath, out Guid guid) ? guid : Guid.Empty,
-                   setValue: (value) =>
+                   getter: () => GuidHelper.TryParse(instance.SourcePath, out Guid guid) ? guid : Guid.Empty,
+                   setter: (value) =>
                    {
                        // The new GUID is written to SourcePath only while the path still holds a
                        // GUID; a non-GUID path is left as it is.
@@ -107,12 +110,12 @@ namespace SourceCode.Forms.Utilities.Design
                    }
                 );
                 controlRefItem.NameReference = new Accessor<string>(
-                    getValue: () => instance.SourcePathName,
-                    setValue: (to) => instance.SourcePathName = to
+                    getter: () => instance.SourcePathName,
+                    setter: (to) => instance.SourcePathName = to
                 );
                 controlRefItem.DisplayNameReference = new Accessor<string>(
-                    getValue: () => instance.SourcePathDisplayName,
-                    setValue: (value) => instance.SourcePathDisplayName = value
+                    getter: () => instance.SourcePathDisplayName,
+                    setter: (value) => instance.SourcePathDisplayName = value
                 );
             }
 
@@ -122,8 +125,8 @@ namespace SourceCode.Forms.Utilities.Design
                    instance.SourceID, instance.SourceName, instance.SourceDisplayName,
                    globalRule, objectReference, methodReference, formReference, viewReference, controlReference, processReference,
                 new Accessor<Guid>(
-                   getValue: () => GuidHelper.TryParse(instance.SourceID, out Guid guid) ? guid : Guid.Empty,
-                   setValue: (to) =>
+                   getter: () => GuidHelper.TryParse(instance.SourceID, out Guid guid) ? guid : Guid.Empty,
+                   setter: (to) =>
                    {
                        // The GUID is written only when SourceID already parses as a GUID, so a
                        // name-based ID is never overwritten with a GUID string.
@@ -133,8 +136,8 @@ namespace SourceCode.Forms.Utilities.Design
                        }
                    }),
                 new Accessor<string>(
-                   getValue: () => instance.SourceName,
-                   setValue: (to) =>
+                   getter: () => instance.SourceName,
+                   setter: (to) =>
                    {
                        instance.SourceName = to;
                        // When SourceID is not a GUID, the ID is the name itself, so renaming must
@@ -145,8 +148,8 @@ namespace SourceCode.Forms.Utilities.Design
                        }
                    }),
                 new Accessor<string>(
-                   getValue: () => instance.SourceDisplayName,
-                   setValue: (to) => instance.SourceDisplayName = to),
+                   getter: () => instance.SourceDisplayName,
+                   setter: (to) => instance.SourceDisplayName = to),
                 (to) =>
                 {
                     // Re-pointing keeps the ID's existing form: a GUID ID gets the target's GUID,
@@ -181,26 +184,26 @@ namespace SourceCode.Forms.Utilities.Design
                    instance.SourcePathDisplayName = null;
                    instance.SourceName = null;
                    instance.SourceDisplayName = null;
-                   // Clearing a filter expression also resets its expression type to None, so no
+                   // Clearing a filter expression also resets its expression type to Unknown, so no
                    // typed expression is left with empty operands.
                    Filters.Expression expression = instance as Filters.Expression;
                    if (expression != null)
                    {
-                       expression.ExpressionType = Filters.ExpressionType.None;
+                       expression.ExpressionType = Filters.ExpressionType.Unknown;
                    }
                }, (pathReference, refItem) =>
                {
                    refItem.GuidReference = new Accessor<Guid>(
-                       getValue: () => new Guid(instance.SourcePath),
-                       setValue: value => instance.SourcePath = value.ToString()
+                       getter: () => new Guid(instance.SourcePath),
+                       setter: value => instance.SourcePath = value.ToString()
                    );
                    refItem.NameReference = new Accessor<string>(
-                       getValue: () => instance.SourcePathName,
-                       setValue: value => instance.SourcePathName = value
+                       getter: () => instance.SourcePathName,
+                       setter: value => instance.SourcePathName = value
                    );
                    refItem.DisplayNameReference = new Accessor<string>(
-                       getValue: () => instance.SourcePathDisplayName,
-                       setValue: value => instance.SourcePathDisplayName = value
+                       getter: () => instance.SourcePathDisplayName,
+                       setter: value => instance.SourcePathDisplayName = value
                    );
 
                    refItem.Rebind = to =>
@@ -251,8 +254,8 @@ namespace SourceCode.Forms.Utilities.Design
             if (instanceReference != null && instance.TargetInstanceGuid != Guid.Empty)
             {
                 instanceReference.GuidReference = new Accessor<Guid>(
-                    getValue: () => instance.TargetInstanceGuid,
-                    setValue: (value) => instance.TargetInstanceGuid = value
+                    getter: () => instance.TargetInstanceGuid,
+                    setter: (value) => instance.TargetInstanceGuid = value
                 );
                 instanceReference.Rebind = to => { instance.TargetInstanceGuid = to.Guid; };
                 instanceReference.Unbind = () => { instance.TargetInstanceGuid = Guid.Empty; };
@@ -262,8 +265,8 @@ namespace SourceCode.Forms.Utilities.Design
             if (subFormReference != null && instance.TargetSubFormGuid != Guid.Empty)
             {
                 subFormReference.GuidReference = new Accessor<Guid>(
-                    getValue: () => instance.TargetSubFormGuid,
-                    setValue: (value) => instance.TargetSubFormGuid = value
+                    getter: () => instance.TargetSubFormGuid,
+                    setter: (value) => instance.TargetSubFormGuid = value
                 );
                 subFormReference.Rebind = to => { instance.TargetSubFormGuid = to.Guid; };
                 subFormReference.Unbind = () => { instance.TargetSubFormGuid = Guid.Empty; };
@@ -272,8 +275,8 @@ namespace SourceCode.Forms.Utilities.Design
             if (subFormInstanceReference != null && instance.TargetSubFormInstanceGuid != Guid.Empty)
             {
                 subFormInstanceReference.GuidReference = new Accessor<Guid>(
-                    getValue: () => instance.TargetSubFormInstanceGuid,
-                    setValue: (value) => instance.TargetSubFormInstanceGuid = value
+                    getter: () => instance.TargetSubFormInstanceGuid,
+                    setter: (value) => instance.TargetSubFormInstanceGuid = value
                 );
                 subFormInstanceReference.Rebind = to => { instance.TargetSubFormInstanceGuid = to.Guid; };
                 subFormInstanceReference.Unbind = () => { instance.TargetSubFormInstanceGuid = Guid.Empty; };
@@ -284,8 +287,8 @@ namespace SourceCode.Forms.Utilities.Design
                    instance.TargetID, instance.TargetName, instance.TargetDisplayName,
                    globalRule, objectReference, methodReference, formReference, viewReference, controlReference, processReference,
                 new Accessor<Guid>(
-                   getValue: () => GuidHelper.TryParse(instance.TargetID, out Guid guid) ? guid : Guid.Empty,
-                   setValue: (to) =>
+                   getter: () => GuidHelper.TryParse(instance.TargetID, out Guid guid) ? guid : Guid.Empty,
+                   setter: (to) =>
                    {
                        // As on the source side, only a GUID-formatted TargetID is replaced with a
                        // GUID, and a name ID is kept.
@@ -295,8 +298,8 @@ namespace SourceCode.Forms.Utilities.Design
                        }
                    }),
                 new Accessor<string>(
-                   getValue: () => instance.TargetName,
-                   setValue: (to) =>
+                   getter: () => instance.TargetName,
+                   setter: (to) =>
                    {
                        instance.TargetName = to;
                        // A non-GUID TargetID is the name itself, so it is kept equal to
@@ -307,8 +310,8 @@ namespace SourceCode.Forms.Utilities.Design
                        }
                    }),
                 new Accessor<string>(
-                   getValue: () => instance.TargetDisplayName,
-                   setValue: (to) => instance.TargetDisplayName = to),
+                   getter: () => instance.TargetDisplayName,
+                   setter: (to) => instance.TargetDisplayName = to),
                 (to) =>
                 {
                     // The ID form is chosen from the current TargetID: a GUID stays a GUID and a
@@ -342,20 +345,20 @@ namespace SourceCode.Forms.Utilities.Design
                }, (pathReference, refItem) =>
                {
                    refItem.GuidReference = new Accessor<Guid>(
-                       getValue: () => new Guid(instance.TargetPath),
-                       setValue: value => instance.TargetPath = value.ToString()
+                       getter: () => new Guid(instance.TargetPath),
+                       setter: value => instance.TargetPath = value.ToString()
                    );
                    refItem.NameReference = new Accessor<string>(
-                       getValue: () => instance.TargetPathName,
-                       setValue: value => instance.TargetPathName = value
+                       getter: () => instance.TargetPathName,
+                       setter: value => instance.TargetPathName = value
                    );
                    refItem.DisplayNameReference = new Accessor<string>(
-                       getValue: () => instance.TargetPathDisplayName,
-                       setValue: value => instance.TargetPathDisplayName = value
+                       getter: () => instance.TargetPathDisplayName,
+                       setter: value => instance.TargetPathDisplayName = value
                    );
                    refItem.SubTypeReference = new Accessor<object>(
-                       getValue: () => instance.TargetPathType,
-                       setValue: value => instance.TargetPathType = value?.ToString()
+                       getter: () => instance.TargetPathType,
+                       setter: value => instance.TargetPathType = value?.ToString()
                    );
 
                    refItem.Rebind = to =>
@@ -411,14 +414,14 @@ namespace SourceCode.Forms.Utilities.Design
                 if (hasGuid)
                 {
                     refItem.GuidReference = new Accessor<Guid>(
-                        getValue: () => container.Properties.GetGuid(property.Name, Guid.Empty),
-                        setValue: value => container.Properties.Set(property.Name, value)
+                        getter: () => container.Properties.GetGuid(property.Name, Guid.Empty),
+                        setter: value => container.Properties.Set(property.Name, value)
                     );
                 }
 
                 refItem.NameReference = new Accessor<string>(
-                    getValue: () => container.Properties.GetNameValue(property.Name),
-                    setValue: value =>
+                    getter: () => container.Properties.GetNameValue(property.Name),
+                    setter: value =>
                     {
                         container.Properties.SetNameValue(property.Name, value);
                         // When the value is a name rather than a GUID, the property value must
@@ -428,8 +431,8 @@ namespace SourceCode.Forms.Utilities.Design
                     }
                 );
                 refItem.DisplayNameReference = new Accessor<string>(
-                    getValue: () => container.Properties.GetDisplayValue(property.Name),
-                    setValue: value => container.Properties.SetDisplayValue(property.Name, value)
+                    getter: () => container.Properties.GetDisplayValue(property.Name),
+                    setter: value => container.Properties.SetDisplayValue(property.Name, value)
                 );
                 // Rebind writes the GUID or the name to match the value's current form, and also
                 // sets the name and display values.
@@ -510,7 +513,7 @@ namespace SourceCode.Forms.Utilities.Design
 
         /// <summary>
         /// Maps a mapping source type to a reference type. Ignored type and ID pairs (ID compared
-        /// without case) and the workflow activity, service object and process types give Unknown;
+        /// without case) and the workflow process, activity and event property types give Unknown;
         /// an unlisted type throws.
         /// </summary>
         internal ReferenceType GetReferenceType(Eventing.MappingSourceType type, string sourceID = null)
@@ -525,31 +528,27 @@ namespace SourceCode.Forms.Utilities.Design
             }
             switch (type)
             {
-                case Eventing.MappingSourceType.SourceField:
+                case Eventing.MappingSourceType.ViewField:
                     result = ReferenceType.SourceField;
                     break;
 
-                case Eventing.MappingSourceType.SmartObjectProperty:
+                case Eventing.MappingSourceType.ObjectProperty:
                     result = ReferenceType.ObjectProperty;
                     break;
 
-                case Eventing.MappingSourceType.SmartObjectMethodParameter:
+                case Eventing.MappingSourceType.MethodParameter:
                     result = ReferenceType.ObjectMethodParameter;
                     break;
 
-                case Eventing.MappingSourceType.ControlType:
+                case Eventing.MappingSourceType.Control:
                     result = ReferenceType.Control;
-                    break;
-
-                case Eventing.MappingSourceType.ControlTypeProperty:
-                    result = ReferenceType.ControlTypeProperty;
                     break;
 
                 case Eventing.MappingSourceType.ControlField:
                     result = ReferenceType.ControlField;
                     break;
 
-                case Eventing.MappingSourceType.ControlResult:
+                case Eventing.MappingSourceType.ControlProperty:
                     result = ReferenceType.ControlProperty;
                     break;
 
@@ -565,31 +564,19 @@ namespace SourceCode.Forms.Utilities.Design
                     result = ReferenceType.WorkflowProcessXmlField;
                     break;
 
-                case Eventing.MappingSourceType.WorkflowActivity:
+                case Eventing.MappingSourceType.WorkflowProcessProperty:
+                case Eventing.MappingSourceType.WorkflowActivityProperty:
+                case Eventing.MappingSourceType.WorkflowActivityDataField:
+                case Eventing.MappingSourceType.WorkflowActivityXmlField:
+                case Eventing.MappingSourceType.WorkflowEventProperty:
                     result = ReferenceType.Unknown;
-                    break;
-
-                case Eventing.MappingSourceType.WorkflowServiceObject:
-                    result = ReferenceType.Unknown;
-                    break;
-
-                case Eventing.MappingSourceType.WorkflowProcess:
-                    result = ReferenceType.Unknown;
-                    break;
-
-                case Eventing.MappingSourceType.ControlClientEventParameter:
-                    result = ReferenceType.ControlProperty;
-                    break;
-
-                case Eventing.MappingSourceType.ControlClientMethodParameter:
-                    result = ReferenceType.ControlProperty;
                     break;
 
                 case Eventing.MappingSourceType.FormParameter:
                     result = ReferenceType.FormParameter;
                     break;
 
-                case Eventing.MappingSourceType.UIEvent:
+                case Eventing.MappingSourceType.Expression:
                     result = ReferenceType.ControlExpression;
                     break;
 
@@ -597,16 +584,12 @@ namespace SourceCode.Forms.Utilities.Design
                     result = ReferenceType.SourceValue;
                     break;
 
-                case Eventing.MappingSourceType.Object:
-                    result = ReferenceType.Object;
-                    break;
-
-                case Eventing.MappingSourceType.WorkflowProcessItemReference:
+                case Eventing.MappingSourceType.ProcessItemReference:
                     // This case returns at once instead of breaking; the result is the same as the
                     // other cases.
                     return ReferenceType.WorkflowProcessItemReference;
 
-                case Eventing.MappingSourceType.DataSource:
+                case Eventing.MappingSourceType.ViewSource:
                     result = ReferenceType.Source;
                     break;
 

@@ -11,7 +11,7 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages.CallEditor
     /// <summary>
     /// Interaction logic for DescriptionPage.xaml
     /// </summary>
-    public partial class DescriptionPage : WizardPage, IHasResultStep
+    public partial class DescriptionPage : WizardPage, IHasResultStep, IPageAwareWizardPage
     {
         private readonly ReferenceEvent _referenceEvent;
         private bool _settingDefault;

@@ -6,7 +6,7 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages.CallEditor
     /// <summary>
     /// Interaction logic for FinishPage.xaml
     /// </summary>
-    public partial class FinishPage : WizardPage, IHasResultStep
+    public partial class FinishPage : WizardPage, IHasResultStep, IPageAwareWizardPage
     {
         #region IHasResultStep Members
 

@@ -82,27 +82,27 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages.CallEditor
         retrieveInstanceRadioButton.IsChecked = true;
       }
 
-      TitleBarContent = string.Format(Resources.MappingEditor_TitleBar, _storage.Name, _storage.DeclarationType.Name);
+      TitleBarContent = string.Format(Properties.Resources.MappingEditor_TitleBar, _storage.Name, _storage.DeclarationType.Name);
 
       // The wizard's context service is used when it is present. Otherwise the host service is
       // used, for example when the page is shown on its own as a dialog.
       if (Wizard != null)
       {
-        this.storeFieldTextBox.AddContextService(Wizard);
+        Shared.AddContextService(this.storeFieldTextBox, Wizard);
       }
       else
       {
-        this.storeFieldTextBox.AddContextService(this.WizardHost);
+        Shared.AddContextService(this.storeFieldTextBox, this.WizardHost);
       }
       this.storeFieldTextBox.ContextBrowserButton = this.storeFieldTextBoxContextButton;
 
       if (Wizard != null)
       {
-        this.retrieveFieldTextBox.AddContextService(Wizard);
+        Shared.AddContextService(this.retrieveFieldTextBox, Wizard);
       }
       else
       {
-        this.retrieveFieldTextBox.AddContextService(this.WizardHost);
+        Shared.AddContextService(this.retrieveFieldTextBox, this.WizardHost);
       }
       this.retrieveFieldTextBox.ContextBrowserButton = this.retrieveFieldTextBoxContextButton;
 
@@ -172,7 +172,7 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages.CallEditor
 
         // Check if the instance has been removed
         if (string.IsNullOrEmpty(instance)) {
-          ShowK2Error(this.storeInstanceComboBox, Resources.Error_CanNotRemoveInstance);
+          ShowK2Error(this.storeInstanceComboBox, Properties.Resources.Error_CanNotRemoveInstance);
           return false;
         }
 

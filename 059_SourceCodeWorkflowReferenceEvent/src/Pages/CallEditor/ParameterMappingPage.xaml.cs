@@ -111,7 +111,7 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages.CallEditor
                 // OK swaps the clone into the same position.
                 var newParameter = parameter.Clone<ReferenceEventParameter>();
                 if (Helpers.RunMiniWizard(this.WizardHost, Properties.Resources.EditMapping, _event, false, true,
-                                          new MappingEditorDialogWindow(_event, newParameter, ResultStep)) == WizardResult.OK)
+                                          new MappingEditorDialogWindow(_event, newParameter, ResultStep)) == DialogResult.OK)
                 {
                     _parameters[_parameters.IndexOf(parameter)] = newParameter;
                     parameterMappingsListView.SelectedItem = newParameter;

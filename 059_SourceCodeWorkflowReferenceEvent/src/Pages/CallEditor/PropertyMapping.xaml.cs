@@ -131,7 +131,7 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages.CallEditor
                 // untouched; on OK the clone replaces it at the same index and stays selected.
                 var newProperty = property.Clone<ReferenceEventProperty>();
                 if (Helpers.RunMiniWizard(this.WizardHost, Properties.Resources.EditMapping, _event, false, true,
-                                          new MappingEditorDialogWindow(_event, newProperty, ResultStep)) == WizardResult.OK)
+                                          new MappingEditorDialogWindow(_event, newProperty, ResultStep)) == DialogResult.OK)
                 {
                     AllProperties[AllProperties.IndexOf(property)] = newProperty;
                     parameterMappingsListView.SelectedItem = newProperty;

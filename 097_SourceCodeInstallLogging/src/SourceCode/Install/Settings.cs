@@ -70,5 +70,10 @@ namespace SourceCode.Install
     public static bool BreakOnCritical { get; set; } = true;
 
     public static bool ForceLoadDialogs { get; set; }
+
+    /// <summary>
+    /// Components load without their dependencies.
+    /// </summary>
+    public static bool NoDependency { get; set; }
   }
 }

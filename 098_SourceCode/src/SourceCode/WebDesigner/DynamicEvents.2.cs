@@ -35,7 +35,7 @@ using SourceCode.Workflow.Functions.Wizard.Common;
 using SourceCode.Workflow.Functions.Wizard;
 
 
-namespace SourceCode.WebDesigner
+namespace SourceCode.WebDesigner.DynamicEvents
 {
     public partial class DynamicEvents: IDisposable
     {

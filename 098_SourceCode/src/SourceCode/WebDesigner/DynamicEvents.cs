@@ -16,7 +16,7 @@ using SourceCode.EnvironmentSettings.Client;
 
 #endregion 
 
-namespace SourceCode.WebDesigner 
+namespace SourceCode.WebDesigner.DynamicEvents
 {
     /// <summary>
     /// Dynamic Events

@@ -109,6 +109,23 @@ namespace SourceCode.Install.Common
             }
         }
 
+        /// <summary>
+        /// Adds a loaded component's dialogs (panel type and levels) to its type's list, merged as
+        /// setPanelInfo merges them.
+        /// </summary>
+        public void AddComponentDialogs(string componentType, Dictionary<string, string> dialogs)
+        {
+            if (!ComponentDialogList.TryGetValue(componentType, out SC_DialogList dList))
+            {
+                dList = new SC_DialogList();
+                ComponentDialogList.Add(componentType, dList);
+            }
+            foreach (KeyValuePair<string, string> dialog in dialogs)
+            {
+                setPanelInfo(dList, dialog.Key, dialog.Value);
+            }
+        }
+
         public static SC_Dialog getPanelInfo(string sPanel, string sFlags)
         {
             UILEVEL[] ul = new UILEVEL[sFlags.Length];

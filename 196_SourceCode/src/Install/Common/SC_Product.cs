@@ -556,6 +556,14 @@ namespace SourceCode.Install.Common
 	        }
         }
 
+        /// <summary>
+        /// Update runs write their logs under the install root's Setup\Update\Log.
+        /// </summary>
+        public string GetLogDirectory(bool isUpdate)
+        {
+            return isUpdate ? System.IO.Path.Combine(InstallDir, @"Setup\Update\Log") : LogDirectory;
+        }
+
         public string AllUsers => _allUsers;
         public string ConfigApp => _configApp;
         public string ConfigDirectory => _configDirectory;

@@ -23,6 +23,9 @@ namespace SourceCode.Workflow.Common.SharePoint.ProcessFields
         DueDate,
         Group,
         RecordsManagement,
-        Custom
+        Custom,
+        Attachments,
+        List,
+        Version
     }
 }

@@ -40,7 +40,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
 			_set.Tables.Add(table);
 
 			TypeCombo.DataContext = _set;
-			InfoBarContent = Resources.Resource.paramEditInfo;
+			InfoBarContent = Methods.Resources.Resource.paramEditInfo;
 		}
 
 		public EditParameter()
@@ -55,7 +55,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
 			_set.Tables.Add(table);
 
 			TypeCombo.DataContext = _set;
-			InfoBarContent = Resources.Resource.paramEditInfo;
+			InfoBarContent = Methods.Resources.Resource.paramEditInfo;
 		}
 
 		private DataTable CreatePropertyTypes()
@@ -65,52 +65,52 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
 			table.Columns.Add("displayname");
 			DataRow row = table.NewRow();
 			row[0] = PropertyDefinitionType.DateTime.ToString();
-			row[1] = Resources.Resource.PropTypeDateTime;
+			row[1] = Methods.Resources.Resource.PropTypeDateTime;
 			table.Rows.Add(row);
 			row = table.NewRow();
 			row[0] = PropertyDefinitionType.Decimal.ToString();
-			row[1] = Resources.Resource.PropTypeDecimal;
+			row[1] = Methods.Resources.Resource.PropTypeDecimal;
 			table.Rows.Add(row);
 			row = table.NewRow();
 			row[0] = PropertyDefinitionType.Guid.ToString();
-			row[1] = Resources.Resource.PropTypeGuid;
+			row[1] = Methods.Resources.Resource.PropTypeGuid;
 			table.Rows.Add(row);
 			row = table.NewRow();
 			row[0] = PropertyDefinitionType.Memo.ToString();
-			row[1] = Resources.Resource.PropTypeMemo;
+			row[1] = Methods.Resources.Resource.PropTypeMemo;
 			table.Rows.Add(row);
 			row = table.NewRow();
-			row[0] = PropertyDefinitionType.Multivalue.ToString();
-			row[1] = Resources.Resource.PropTypeMultivalue;
+			row[0] = PropertyDefinitionType.MultiValue.ToString();
+			row[1] = Methods.Resources.Resource.PropTypeMultivalue;
 			table.Rows.Add(row);
 			row = table.NewRow();
 			row[0] = PropertyDefinitionType.Number.ToString();
-			row[1] = Resources.Resource.PropTypeNumber;
+			row[1] = Methods.Resources.Resource.PropTypeNumber;
 			table.Rows.Add(row);
 			row = table.NewRow();
 			row[0] = PropertyDefinitionType.Text.ToString();
-			row[1] = Resources.Resource.PropTypeText;
+			row[1] = Methods.Resources.Resource.PropTypeText;
 			table.Rows.Add(row);
 			row = table.NewRow();
 			row[0] = PropertyDefinitionType.YesNo.ToString();
-			row[1] = Resources.Resource.PropTypeYesNo;
+			row[1] = Methods.Resources.Resource.PropTypeYesNo;
 			table.Rows.Add(row);
 			row = table.NewRow();
 			row[0] = PropertyDefinitionType.Date.ToString();
-			row[1] = Resources.Resource.PropTypeDate;
+			row[1] = Methods.Resources.Resource.PropTypeDate;
 			table.Rows.Add(row);
 			row = table.NewRow();
 			row[0] = PropertyDefinitionType.Time.ToString();
-			row[1] = Resources.Resource.PropTypeTime;
+			row[1] = Methods.Resources.Resource.PropTypeTime;
 			table.Rows.Add(row);
 			return table;
 		}
 
 		private void InitializeResources()
 		{
-			PropNameText.Text = Resources.Resource.PropNameHead;
-			PropDescText.Text = Resources.Resource.PropDescHead;
-			PropTypeText.Text = Resources.Resource.PropTypeHead;
+			PropNameText.Text = Methods.Resources.Resource.PropNameHead;
+			PropDescText.Text = Methods.Resources.Resource.PropDescHead;
+			PropTypeText.Text = Methods.Resources.Resource.PropTypeHead;
 			NameText.InfoMessage = String.Empty;
 		}
 
@@ -148,7 +148,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
 			// Only emptiness is checked here; uniqueness of the name is not tested on this page.
 			if (NameText.IsEmpty)
 			{
-				ShowK2Error(NameText, Resources.Resource.ReqError);
+				ShowK2Error(NameText, Methods.Resources.Resource.ReqError);
 				return false;
 			}
 			return true;

@@ -388,7 +388,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
 
         // The prompt names the current right-hand property of the selected row so the user sees
         // what will be cleared.
-        ModalWindowButtonTypes source = ModalWindow.ShowMessage(this._window.WindowHandle, ModalWindowIconTypes.Questionmark, Resource.WarningHead, string.Format(Resource.ClearMappingMessage, this._set.Tables["linkproperties"].Rows[this.listView1.SelectedIndex]["svcprop2"].ToString()), btnTypes);
+        ModalWindowButtonTypes source = ModalWindow.ShowMessage(this._window.WindowHandle, ModalWindowIconTypes.Question, Resource.WarningHead, string.Format(Resource.ClearMappingMessage, this._set.Tables["linkproperties"].Rows[this.listView1.SelectedIndex]["svcprop2"].ToString()), btnTypes);
 
         if (source == ModalWindowButtonTypes.Ok)
         {
@@ -423,7 +423,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
       btnTypes[0] = ModalWindowButtonTypes.Ok;
       btnTypes[1] = ModalWindowButtonTypes.Cancel;
 
-      ModalWindowButtonTypes source = ModalWindow.ShowMessage(this._window.WindowHandle, ModalWindowIconTypes.Questionmark, Resource.WarningHead, Resource.ClearAllMappingsMessage, btnTypes);
+      ModalWindowButtonTypes source = ModalWindow.ShowMessage(this._window.WindowHandle, ModalWindowIconTypes.Question, Resource.WarningHead, Resource.ClearAllMappingsMessage, btnTypes);
 
       if (source == ModalWindowButtonTypes.Ok)
       {

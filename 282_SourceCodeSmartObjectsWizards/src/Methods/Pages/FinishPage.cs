@@ -16,10 +16,10 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
 
             PageHelpIndex = "42008";
             
-            CompletedWizardTxt.Text = Resources.Resource.CompletedMethodWizard;
+            CompletedWizardTxt.Text = Methods.Resources.Resource.CompletedMethodWizard;
 
-            TitleBarContent = Resources.Resource.FinishTitle;
-            InfoBarContent = Resources.Resource.FinishInfo;
+            TitleBarContent = Methods.Resources.Resource.FinishTitle;
+            InfoBarContent = Methods.Resources.Resource.FinishInfo;
             Background = new ImageBrush(Workflow.WizardFramework.Controls.CommonMethods.CreateBitmapFromSource(WizardSmartObjectResources.SmartObjectMethodWizardImage, ImageFormat.Gif));
         }
 

@@ -162,14 +162,14 @@
          /// </summary>
          private void Initialize()
          {
-             SOMethodName.Text = Resources.Resource.SOMethodName;
-             MappingTypeName.Text = Resources.Resource.MappingTypeName;
-             SOParameterName.Text = Resources.Resource.SOParameterName;
-             SOPropertyName.Text = Resources.Resource.SOPropertyName;
-             ValueName.Text = Resources.Resource.ValueName;
-             SystemName.Text = Resources.Resource.SystemName;
+             SOMethodName.Text = Methods.Resources.Resource.SOMethodName;
+             MappingTypeName.Text = Methods.Resources.Resource.MappingTypeName;
+             SOParameterName.Text = Methods.Resources.Resource.SOParameterName;
+             SOPropertyName.Text = Methods.Resources.Resource.SOPropertyName;
+             ValueName.Text = Methods.Resources.Resource.ValueName;
+             SystemName.Text = Methods.Resources.Resource.SystemName;
  
-             _createButton = new WizardButtonCanvas(Resources.Resource.CreateButton, 60, WizardButtonStyles.Small);
+             _createButton = new WizardButtonCanvas(Methods.Resources.Resource.CreateButton, 60, WizardButtonStyles.AllRounds);
              _createButton.Click += createButton_Click;
              _createButton.IsEnabled = false;
              BottomGrid.Children.Add(_createButton);
@@ -177,13 +177,13 @@
              _createButton.HorizontalAlignment = HorizontalAlignment.Left;
              Grid.SetColumn(_createButton, 0);
  
-             _okButton = new WizardButtonCanvas(Resources.Resource.OkButton, 60, WizardButtonStyles.Normal);
+             _okButton = new WizardButtonCanvas(Methods.Resources.Resource.OkButton, 60, WizardButtonStyles.AllRounds);
              _okButton.Click += okButton_Click;
              _okButton.HorizontalAlignment = HorizontalAlignment.Right;
              BottomGrid.Children.Add(_okButton);
              Grid.SetColumn(_okButton, 1);
  
-             _cancelButton = new WizardButtonCanvas(Resources.Resource.CancelButton, 60, WizardButtonStyles.Back);
+             _cancelButton = new WizardButtonCanvas(Methods.Resources.Resource.CancelButton, 60, WizardButtonStyles.AllRounds);
              _cancelButton.Click += cancelButton_Click;
              _cancelButton.HorizontalAlignment = HorizontalAlignment.Right;
              BottomGrid.Children.Add(_cancelButton);
@@ -303,19 +303,19 @@
              row = tableSystem.NewRow();
              // The enum names are stored as strings because SelectedValue is later compared as a
              // string by the caller.
-             row["systemValue"] = SystemType.SmartObjectName.ToString();
+             row["systemValue"] = SystemType.ThisSmartObjectName.ToString();
              row["displayname"] = Resource.SystemSODisplayName;
              tableSystem.Rows.Add(row);
              row = tableSystem.NewRow();
-             row["systemValue"] = SystemType.SmartObjectGUID.ToString();
+             row["systemValue"] = SystemType.ThisSmartObjectGuid.ToString();
              row["displayname"] = Resource.SystemSOGuid;
              tableSystem.Rows.Add(row);
              row = tableSystem.NewRow();
-             row["systemValue"] =SystemType.SmartObjectMetaDataName.ToString();
+             row["systemValue"] =SystemType.ThisSmartObjectDisplayName.ToString();
              row["displayname"] = Resource.SystemSOName;
              tableSystem.Rows.Add(row);
              row = tableSystem.NewRow();
-             row["systemValue"] = SystemType.ConnectedUser.ToString();
+             row["systemValue"] = SystemType.ConnectedUserFQN.ToString();
              row["displayname"] = Resource.SystemSOConnectedUser;
              tableSystem.Rows.Add(row);
              row = tableSystem.NewRow();
@@ -385,7 +385,7 @@
              // rejected without an error message.
              if (MappingTypeCombo.SelectedValue == null)
              {
-                 Window.ShowK2Error(MappingTypeCombo, Resources.Resource.Err_MappingTypeEmpty);
+                 Window.ShowK2Error(MappingTypeCombo, Methods.Resources.Resource.Err_MappingTypeEmpty);
                  return false;
              }
              switch (MappingTypeCombo.SelectedValue.ToString())
@@ -393,28 +393,28 @@
                  case "Parameter":
                      if (SOParameterCombo.SelectedValue == null)
                      {
-                         Window.ShowK2Error(SOParameterCombo, Resources.Resource.Err_ParameterEmpty);
+                         Window.ShowK2Error(SOParameterCombo, Methods.Resources.Resource.Err_ParameterEmpty);
                          return false;
                      }
                      break;
                  case  "Property":
                      if (SOPropertyCombo.SelectedValue == null)
                      {
-                         Window.ShowK2Error(SOPropertyCombo, Resources.Resource.Err_PropertyEmpty);
+                         Window.ShowK2Error(SOPropertyCombo, Methods.Resources.Resource.Err_PropertyEmpty);
                          return false;
                      }
                      break;
                  case "System":
                      if (SystemCombo.SelectedValue == null)
                      {
-                         Window.ShowK2Error(SystemCombo, Resources.Resource.Err_SystemEmpty);
+                         Window.ShowK2Error(SystemCombo, Methods.Resources.Resource.Err_SystemEmpty);
                          return false;
                      }
                      break;
                  case "Value":
                      if (ValueText.IsEmpty)
                      {
-                         Window.ShowK2Error(ValueText, Resources.Resource.Err_ValueEmpty);
+                         Window.ShowK2Error(ValueText, Methods.Resources.Resource.Err_ValueEmpty);
                          return false;
                      }
                      break;
@@ -507,7 +507,7 @@
              _createItem.Window = _createWindow;
              _createWindow.CreateButtonArea(true);
              _createWindow.OKClicked += createWindow_OKClicked;
-             _createWindow.SetTitle(string.Format(Resources.Resource.MapProperty, this._currentObjectName));
+             _createWindow.SetTitle(string.Format(Methods.Resources.Resource.MapProperty, this._currentObjectName));
              _createWindow.ShowButton(ModalWindowButtonTypes.OK);
              _createWindow.ShowButton(ModalWindowButtonTypes.Cancel);
              // Show blocks until the modal dialog closes. Only after that are the handler detached
@@ -553,13 +553,9 @@
                          SmartMethodParameterDefinition parameter = new SmartMethodParameterDefinition();
                          parameter.Metadata.DisplayName = _createItem.CreatedValue.Text;
                          parameter.Name = FormatSmartObject.FormatSystemName(_createItem.CreatedValue.Text);
-                         // Parameters map BittedList to List and Decimal to Memo. Every other
-                         // property type is copied unchanged.
-                         if(this._propType == PropertyDefinitionType.BittedList)
-                         {
-                             parameter.Type = PropertyDefinitionType.List;
-                         }
-                         else if (this._propType == PropertyDefinitionType.Decimal)
+                         // Parameters map Decimal to Memo. Every other property type is copied
+                         // unchanged.
+                         if (this._propType == PropertyDefinitionType.Decimal)
                          {
                              parameter.Type = PropertyDefinitionType.Memo;
                          }
@@ -587,7 +583,7 @@
              {
                  // The typed name is inserted into the message with string.Format, so
                  // InvalidNameMessage needs a {0} placeholder.
-                 ModalWindow.ShowMessage(Window.WindowHandle, ModalWindowIconTypes.Warning, Resources.Resource.ErrorHead, string.Format(Resources.Resource.InvalidNameMessage, _createItem.CreatedValue.Text), ModalWindowButtonTypes.OK);
+                 ModalWindow.ShowMessage(Window.WindowHandle, ModalWindowIconTypes.Warning, Methods.Resources.Resource.ErrorHead, string.Format(Methods.Resources.Resource.InvalidNameMessage, _createItem.CreatedValue.Text), ModalWindowButtonTypes.OK);
              }
          }
 

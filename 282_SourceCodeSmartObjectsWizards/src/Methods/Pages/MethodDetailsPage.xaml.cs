@@ -281,27 +281,27 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             DataRow newRow = data.NewRow();
             // Each "name" value is the enum's ToString text, so Enum.Parse in OnDeactivate turns
             // the selection straight back into the enum.
-            newRow["name"] = MethodDefinitionType.Create.ToString();
+            newRow["name"] = MethodDefinitionType.create.ToString();
             newRow["displayname"] = Resource.MethodTypeCreate;
             data.Rows.Add(newRow);
             newRow = data.NewRow();
-            newRow["name"] = MethodDefinitionType.Update.ToString();
+            newRow["name"] = MethodDefinitionType.update.ToString();
             newRow["displayname"] = Resource.MethodTypeUpdate;
             data.Rows.Add(newRow);
             newRow = data.NewRow();
-            newRow["name"] = MethodDefinitionType.Read.ToString();
+            newRow["name"] = MethodDefinitionType.read.ToString();
             newRow["displayname"] = Resource.MethodTypeRead;
             data.Rows.Add(newRow);
             newRow = data.NewRow();
-            newRow["name"] = MethodDefinitionType.List.ToString();
+            newRow["name"] = MethodDefinitionType.list.ToString();
             newRow["displayname"] = Resource.MethodTypeList;
             data.Rows.Add(newRow);
             newRow = data.NewRow();
-            newRow["name"] = MethodDefinitionType.Execute.ToString();
+            newRow["name"] = MethodDefinitionType.execute.ToString();
             newRow["displayname"] = Resource.MethodTypeExecute;
             data.Rows.Add(newRow);
             newRow = data.NewRow();
-            newRow["name"] = MethodDefinitionType.Delete.ToString();
+            newRow["name"] = MethodDefinitionType.delete.ToString();
             newRow["displayname"] = Resource.MethodTypeDelete;
             data.Rows.Add(newRow);
 

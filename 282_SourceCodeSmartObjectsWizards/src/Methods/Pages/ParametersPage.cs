@@ -131,7 +131,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages {
 			
 			this._editParameter.TitleBarContent = Resource.ParameterAddHeading;
 			
-			this._propertyAddWindow = ModalWindow.ShowModalWindow(this.Wizard.Host.WindowHandle, this._editParameter, new Size(this._editParameter.Width, this._editParameter.Height), false);
+			this._propertyAddWindow = (ModalWindow)ModalWindow.ShowModalWindow(this.Wizard.Host.WindowHandle, this._editParameter, new Size(this._editParameter.Width, this._editParameter.Height), false);
 			
 			this._propertyAddWindow.CreateButtonArea(true);
 			
@@ -273,7 +273,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages {
 					// cleared. Both the item's own mapping and the block's record of it are
 					// removed.
 					if ((property.Map != null) && (property.Map.Name != null)
-						&& (property.Map.MappingType == PropertyMappingType.ListIndex)
+						&& (property.Map.MappingType == PropertyMappingType.Parameter)
 						&& (parameterName == property.Map.Name)
 						) {
 						property.ClearMapping();
@@ -287,7 +287,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages {
 					ServiceObjectMethodParameter parameter = serviceObject.Methods[0].Parameters[count];
 
 					if ((parameter.Map != null) && (parameter.Map.Name != null)
-						&& (parameter.Map.MappingType == PropertyMappingType.ListIndex)
+						&& (parameter.Map.MappingType == PropertyMappingType.Parameter)
 						&& (parameterName == parameter.Map.Name)
 						) {
 						parameter.ClearMapping();
@@ -444,7 +444,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages {
 
 				this._editParameter.TitleBarContent = Resource.ParameterEditHeading;
 				
-				this._propertyWindow = ModalWindow.ShowModalWindow(this.Wizard.Host.WindowHandle, this._editParameter, new Size(this._editParameter.Width, this._editParameter.Height), false);
+				this._propertyWindow = (ModalWindow)ModalWindow.ShowModalWindow(this.Wizard.Host.WindowHandle, this._editParameter, new Size(this._editParameter.Width, this._editParameter.Height), false);
 				
 				this._propertyWindow.CreateButtonArea(true);
 				

@@ -48,11 +48,11 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
         List<SmartMethodParameterDefinition> _TempParameters;
         
         ListView _lastListViewClicked;
-        MethodDefaultWizard.Mapping _mapping;
+        Mapping _mapping;
         bool _canChangeProps;
         SourceCode.Workflow.WizardFramework.Wizard _wizard;
         bool _hasDeletedMappings = false;
-        MethodDefaultWizard.XmlPropertyMappings _xmlMapping;
+        XmlPropertyMappings _xmlMapping;
         DataSet _xmlSet;
         //Boolean to know if the creation of a smartmethod is in a editable state
         bool _editable;
@@ -169,7 +169,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             objectBrowserService.Context = soDef;
             this.ServiceMethodName.PluginContext = soDef;
             this.ServiceMethodName.OverrideInfoMessage = true;
-            this.ServiceMethodName.InfoMessage = Resources.Resource.SvcMethodDrop;
+            this.ServiceMethodName.InfoMessage = Methods.Resources.Resource.SvcMethodDrop;
             _canChangeProps = true;
             this.ServiceMethodName.FieldPartAdded += new FieldPartAddedHandler(ServiceMethodName_FieldPartAdded);
             this.ServiceMethodName.FieldPartFilter = new Type[] { typeof(ServiceMethodFieldPart), typeof(WorkflowServiceFields.WorkflowServiceField) };
@@ -231,7 +231,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                     objectBrowserService.Context = soDef;
                     this.ServiceMethodName.PluginContext = soDef;
                     this.ServiceMethodName.OverrideInfoMessage = true;
-                    this.ServiceMethodName.InfoMessage = Resources.Resource.SvcMethodDrop;
+                    this.ServiceMethodName.InfoMessage = Methods.Resources.Resource.SvcMethodDrop;
                     _canChangeProps = true;
                     this.ServiceMethodName.FieldPartAdded += new FieldPartAddedHandler(ServiceMethodNameChangeMethod_FieldPartAdded);
                     this.ServiceMethodName.FieldPartFilter = new Type[] { typeof(ServiceMethodFieldPart), typeof(WorkflowServiceFields.WorkflowServiceField) };
@@ -248,9 +248,9 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             // runs, and Initialize then assumes advanced mode.
             _isAdvancedMethodMode = (Wizard.WizardMode == F.WizardModes.AdvanceMethodMode);
 
-            _method = (base.Wizard as C.SOMethodDefaultWizard).SoMethod;
+            _method = (base.Wizard as C.Methods.SOMethodDefaultWizard).SoMethod;
             this.ServiceMethodName.OverrideInfoMessage = true;
-            this.ServiceMethodName.InfoMessage = Resources.Resource.SvcMethodDrop;
+            this.ServiceMethodName.InfoMessage = Methods.Resources.Resource.SvcMethodDrop;
 
             // With no method there is nothing to map, so the wizard is sent to its second page.
             if (_method == null)
@@ -316,9 +316,9 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                 if (base.Wizard != null && _method.ExecutionBlocks.Count > 0)
                 {
                     this.contextdots.Visibility = System.Windows.Visibility.Visible;
-                    IObjectBrowserService objectBrowserService = ((base.Wizard as C.SOMethodDefaultWizard).SoDef.Site.GetService(typeof(IObjectBrowserService)) as IObjectBrowserService);
-                    objectBrowserService.Context = (base.Wizard as C.SOMethodDefaultWizard).SoDef;
-                    this.ServiceMethodName.PluginContext = (base.Wizard as C.SOMethodDefaultWizard).SoDef;
+                    IObjectBrowserService objectBrowserService = ((base.Wizard as C.Methods.SOMethodDefaultWizard).SoDef.Site.GetService(typeof(IObjectBrowserService)) as IObjectBrowserService);
+                    objectBrowserService.Context = (base.Wizard as C.Methods.SOMethodDefaultWizard).SoDef;
+                    this.ServiceMethodName.PluginContext = (base.Wizard as C.Methods.SOMethodDefaultWizard).SoDef;
                     this.ServiceMethodName.FieldPartFilter = new Type[] { typeof(ServiceMethodFieldPart), typeof(WorkflowServiceFields.WorkflowServiceField) };
                     _currentExecBlock = _method.ExecutionBlocks[0];
                 }
@@ -330,9 +330,9 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             else
             {
                 this.contextdots.Visibility = System.Windows.Visibility.Visible;
-                IObjectBrowserService objectBrowserService = ((base.Wizard as C.SOMethodDefaultWizard).SoDef.Site.GetService(typeof(IObjectBrowserService)) as IObjectBrowserService);
-                objectBrowserService.Context = (base.Wizard as C.SOMethodDefaultWizard).SoDef;
-                this.ServiceMethodName.PluginContext = (base.Wizard as C.SOMethodDefaultWizard).SoDef;
+                IObjectBrowserService objectBrowserService = ((base.Wizard as C.Methods.SOMethodDefaultWizard).SoDef.Site.GetService(typeof(IObjectBrowserService)) as IObjectBrowserService);
+                objectBrowserService.Context = (base.Wizard as C.Methods.SOMethodDefaultWizard).SoDef;
+                this.ServiceMethodName.PluginContext = (base.Wizard as C.Methods.SOMethodDefaultWizard).SoDef;
                 this.ServiceMethodName.FieldPartFilter = new Type[] { typeof(ServiceMethodFieldPart), typeof(WorkflowServiceFields.WorkflowServiceField) };
             }
             return true;
@@ -347,7 +347,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                         // The index that Map returns selects the execution block just created for
                         // the chosen service method.
                         _currentExecBlock = _method.ExecutionBlocks[_method.Map(_svcMethod)];
-                        (base.Wizard as C.SOMethodDefaultWizard).MapServiceMethod(this, _currentExecBlock.Name);
+                        (base.Wizard as C.Methods.SOMethodDefaultWizard).MapServiceMethod(this, _currentExecBlock.Name);
                     }
                     else
                     {
@@ -361,7 +361,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                             // page.
                             _method.Remap(_currentExecBlock, _svcMethod.ServiceObject.Version);
                             _currentExecBlock.ClearMappings();
-                            (base.Wizard as C.SOMethodDefaultWizard).MapServiceMethod(this, _currentExecBlock.Name);
+                            (base.Wizard as C.Methods.SOMethodDefaultWizard).MapServiceMethod(this, _currentExecBlock.Name);
                         }
                     }
                     // This runs after the mappings are written, so IsMapped reflects what this
@@ -423,7 +423,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
 
                 if (_mapping != null)
                 {
-                    _mapping.OKClicked -= new MethodDefaultWizard.Mapping.OnOKClicked(_mapping_OKClicked);
+                    _mapping.OKClicked -= new Mapping.OnOKClicked(_mapping_OKClicked);
                     _mapping.Dispose();
                 }
 
@@ -559,9 +559,9 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             this.AutoMapImage.Source = Workflow.WizardFramework.Controls.CommonMethods.CreateBitmapFromSource(SourceCode.SmartObjects.Wizards.Properties.WizardSmartObjectResources.AutomapDim, ImageFormat.Gif);
             AutoMapButton.IsEnabled = false;
 
-            this.ServiceMethod.Text = Resources.Resource.ServiceMethod;
-            base.TitleBarContent = Resources.Resource.addSvcMethodTitle;
-            base.InfoBarContent = Resources.Resource.ServiceMethodMappingInfo;
+            this.ServiceMethod.Text = Methods.Resources.Resource.ServiceMethod;
+            base.TitleBarContent = Methods.Resources.Resource.addSvcMethodTitle;
+            base.InfoBarContent = Methods.Resources.Resource.ServiceMethodMappingInfo;
 
             GridView view = this.InputPropertyList.View as GridView;
             view.Columns[0].Header = Resource.PropInputHeading;
@@ -588,7 +588,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             this.ServiceMethodName.AllowDrop = true;
             this.ServiceMethodName.AllowUserInput = false;
             this.ServiceMethodName.SingleField = true;
-            this.ServiceMethodName.InfoMessage = Resources.Resource.SvcMethodDrop;
+            this.ServiceMethodName.InfoMessage = Methods.Resources.Resource.SvcMethodDrop;
 
             // At construction the wizard is often not yet attached, so advanced mode is the
             // default until OnActivate sets it.
@@ -1152,7 +1152,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                     }
             }
         }
-        private void WriteXmlMapping(Mapping mapping, DataRow row)
+        private void WriteXmlMapping(SourceCode.SmartObjects.Authoring.Mapping mapping, DataRow row)
         {
             row["propsystemname"] = mapping.XPath;
             string name = mapping.XPath;
@@ -1454,15 +1454,9 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             newParam.Name = CreateUniquePropName(name);
             newParam.Metadata.DisplayName = CreateUniquePropDispName(displayname);
             newParam.Metadata.Description = description;
-            // The parameter type is narrowed for two property types, MemoNullable to Memo and
-            // Numeric to Number. Every other type is copied unchanged. Properties created in
+            // The parameter type is copied unchanged. Properties created in
             // CreateProperty keep the source type as is.
-            if (type == PropertyDefinitionType.MemoNullable)
-                newParam.Type = PropertyDefinitionType.Memo;
-            else if (type == PropertyDefinitionType.Numeric)
-                newParam.Type = PropertyDefinitionType.Number;
-            else
-                newParam.Type = type;
+            newParam.Type = type;
             // New parameters are only collected here. CheckForUnmappedStuff later offers to remove
             // the ones left unmapped from the method.
             _TempParameters.Add(newParam);
@@ -1683,11 +1677,11 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                     }
 
 
-                    _mapping = new MethodDefaultWizard.Mapping(_method, _TempProperties, _TempParameters, createInputWithSameName);
+                    _mapping = new Mapping(_method, _TempProperties, _TempParameters, createInputWithSameName);
                     F.IModalWindow modalWindow = ModalWindow.ShowModalWindow(hwnd, _mapping, new Size(_mapping.Width, _mapping.Height), false);
 
                     _mapping.Window = modalWindow;
-                    _mapping.OKClicked += new MethodDefaultWizard.Mapping.OnOKClicked(_mapping_OKClicked);
+                    _mapping.OKClicked += new Mapping.OnOKClicked(_mapping_OKClicked);
                     if (_lastListViewClicked.Equals(this.ParameterList))
                     {
                         modalWindow.SetTitle(String.Format(Resource.MapParameter, view.Row["propname"].ToString()));
@@ -1706,7 +1700,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                     modalWindow.Show();
                     modalWindow.Dispose();
                     modalWindow = null;
-                    _mapping.OKClicked -= new MethodDefaultWizard.Mapping.OnOKClicked(_mapping_OKClicked);
+                    _mapping.OKClicked -= new Mapping.OnOKClicked(_mapping_OKClicked);
                     _mapping.Dispose();
                     _mapping = null;
                 }
@@ -1738,7 +1732,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                         // parameters. The property branch below looks it up in the service
                         // object's properties instead.
                         SMO.Authoring.XmlServiceObjectMethodParameter svcParam = (SMO.Authoring.XmlServiceObjectMethodParameter)_svcMethod.Parameters[view.Row["propsystemname"].ToString()];
-                        _xmlMapping = new MethodDefaultWizard.XmlPropertyMappings(xmlTable, svcParam, _TempProperties, _TempParameters, _method);
+                        _xmlMapping = new XmlPropertyMappings(xmlTable, svcParam, _TempProperties, _TempParameters, _method);
                         _propertyWindow = (ModalWindow)ModalWindow.ShowModalWindow(hwnd, _xmlMapping, new Size(_xmlMapping.Width, _xmlMapping.Height), false);
                         _xmlMapping.Window = _propertyWindow;
                         _propertyWindow.SetTitle(String.Format(Resource.XmlPropMapHead, _svcMethod.Parameters[view.Row["propsystemname"].ToString()].Metadata.DisplayName));
@@ -1777,7 +1771,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                         SMO.Authoring.XmlServiceObjectProperty svcProp = (SMO.Authoring.XmlServiceObjectProperty)_svcMethod.ServiceObject.Properties[view.Row["propsystemname"].ToString()];
                         // Only the property form of the XML mapping control is given the
                         // advanced-mode flag.
-                        _xmlMapping = new MethodDefaultWizard.XmlPropertyMappings(xmlTable, svcProp, _TempProperties, _TempParameters, _method, _isAdvancedMethodMode);
+                        _xmlMapping = new XmlPropertyMappings(xmlTable, svcProp, _TempProperties, _TempParameters, _method, _isAdvancedMethodMode);
                         _propertyWindow = (ModalWindow)ModalWindow.ShowModalWindow(hwnd, _xmlMapping, new Size(_xmlMapping.Width, _xmlMapping.Height), false);
                         _xmlMapping.Window = _propertyWindow;
                         _propertyWindow.SetTitle(String.Format(Resource.XmlPropMapHead, _svcMethod.ServiceObject.Properties[view.Row["propsystemname"].ToString()].Metadata.DisplayName));
@@ -1933,7 +1927,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
         {
             // When this page was built without a method, the wizard's method is used.
             if (_method == null)
-                _method = (base.Wizard as C.SOMethodDefaultWizard).SoMethod;
+                _method = (base.Wizard as C.Methods.SOMethodDefaultWizard).SoMethod;
 
             if (base.Wizard != null && _currentExecBlock != null)
             {
@@ -1965,7 +1959,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             {
                 if (_method.ExecutionBlocks.Count > 1)
                 {
-                    _method.Type = MethodDefinitionType.RPC;
+                    _method.Type = MethodDefinitionType.execute;
                 }
                 //only changeable on methods with one execution block
                 else
@@ -1977,7 +1971,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             // An Update method needs UpdateRow and Load defaults. When the lookup throws, or the
             // Load default points at a method the object no longer has, both defaults are set to
             // this method.
-            if (_method.Type == MethodDefinitionType.Update)
+            if (_method.Type == MethodDefinitionType.update)
             {
                 try
                 {

@@ -91,7 +91,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                 oldName = this.Exec.ServiceInstance.ServiceObjects[0].Properties[MappedValue.SelectedValue.ToString()].Metadata.DisplayName;
 
                 //Check if exposed property type is incompatible with string value
-                if (this.CurrentProp.Type == PropertyDefinitionType.LongText || this.CurrentProp.Type == PropertyDefinitionType.MultiValue || this.CurrentProp.Type == PropertyDefinitionType.DateTime ||
+                if (this.CurrentProp.Type == PropertyDefinitionType.Memo || this.CurrentProp.Type == PropertyDefinitionType.MultiValue || this.CurrentProp.Type == PropertyDefinitionType.DateTime ||
                this.CurrentProp.Type == PropertyDefinitionType.Number || this.CurrentProp.Type == PropertyDefinitionType.YesNo || this.CurrentProp.Type == PropertyDefinitionType.Text)
                 {
                     //Check whether conversion will be possible
@@ -104,7 +104,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
 
 
                 //Check would-be property type for incompatibility with string value
-                if (oldType == PropertyDefinitionType.LongText || oldType == PropertyDefinitionType.MultiValue ||
+                if (oldType == PropertyDefinitionType.Memo || oldType == PropertyDefinitionType.MultiValue ||
                 oldType == PropertyDefinitionType.DateTime || oldType == PropertyDefinitionType.Number ||
                 oldType == PropertyDefinitionType.YesNo || oldType == PropertyDefinitionType.Text)
                 {
@@ -116,7 +116,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                     }
                 }
                 //Check if warning should be given to exposure of Autonumber types
-                if ((oldType == PropertyDefinitionType.AutoNumber && this.CurrentProp.Type == PropertyDefinitionType.AutoNumber) 
+                if ((oldType == PropertyDefinitionType.Autonumber && this.CurrentProp.Type == PropertyDefinitionType.Autonumber) 
                     || (oldType == PropertyDefinitionType.AutoGuid && this.CurrentProp.Type == PropertyDefinitionType.AutoGuid))
                 {
 
@@ -206,7 +206,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                 return false;
             }
 
-            else if (type == PropertyDefinitionType.AutoNumber || type == PropertyDefinitionType.Decimal)
+            else if (type == PropertyDefinitionType.Autonumber || type == PropertyDefinitionType.Decimal)
             {
                 ModalWindow.ShowMessage(_window.WindowHandle,
                                         ModalWindowIconTypes.Error,

@@ -143,10 +143,10 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
 			{
 				if (_soMethod != null)
 				{
-					// The joins page is shown only for a Join method with two or more blocks; a
+					// The joins page is shown only for a list method with two or more blocks; a
 					// single block has nothing to join, so the page is hidden again after a
 					// delete.
-					if (_soMethod.Type == MethodDefinitionType.Join && _soMethod.ExecutionBlocks.Count > 1)
+					if (_soMethod.Type == MethodDefinitionType.list && _soMethod.ExecutionBlocks.Count > 1)
 					{
 						((SOMethodDefaultWizard)Wizard).Pages["SvcJoins"].Visible = true;
 					}
@@ -687,15 +687,15 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
 				}
 				else
 				{
-					exec.SmartMethodDefinition.Type = MethodDefinitionType.NA;
+					exec.SmartMethodDefinition.Type = MethodDefinitionType.execute;
 				}
 			}
 
-			// A Join method becomes the default Save method only when the object has no default
-			// Save yet.
-			if (exec.SmartMethodDefinition.Type == MethodDefinitionType.Join && !_soDef.Default.DefaultMethods.ContainsType(DefaultMethodType.Save))
+			// A list method of several blocks (a join) becomes the default List method only when the
+			// object has no default List yet.
+			if (exec.SmartMethodDefinition.Type == MethodDefinitionType.list && !_soDef.Default.DefaultMethods.ContainsType(DefaultMethodType.List))
 			{
-				_soDef.Default.AddDefaultMethod(DefaultMethodType.Save, exec.SmartMethodDefinition);
+				_soDef.Default.AddDefaultMethod(DefaultMethodType.List, exec.SmartMethodDefinition);
 			}
 		}
 

@@ -78,7 +78,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             if (_method != null && this.Wizard.WizardMode == WizardModes.Advanced)
             {
                 // Only service-type methods show the "SvcJoins" step.
-                if (_method.Type == MethodDefinitionType.SmartObjectService)
+                if (_method.Type == MethodDefinitionType.list)
                 {
                     ((SOMethodDefaultWizard)this.Wizard).Pages["SvcJoins"].Visible = true;
                 }
@@ -124,7 +124,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
         }
         private void chkAdvanced_UnChecked(object sender, RoutedEventArgs e)
         {
-            SetAdvancedMode(WizardModes.Simple);
+            SetAdvancedMode(WizardModes.Normal);
         }
         #endregion Event Handlers
     }

@@ -318,20 +318,20 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
 
             // _createButton is kept as a field because the mapping type handlers turn it on for
             // Property and Parameter, and Dispose releases it.
-            _createButton = new WizardButtonCanvas(Resource.CreateButton, 60, WizardButtonStyles.Secondary);
+            _createButton = new WizardButtonCanvas(Resource.CreateButton, 60, WizardButtonStyles.AllRounds);
             _createButton.Click += new RoutedEventHandler(createButton_Click);
             BottomGrid.Children.Add(_createButton);
             _createButton.HorizontalAlignment = HorizontalAlignment.Left;
             _createButton.Margin = new Thickness(4, 0, 0, 0);
             Grid.SetColumn(_createButton, 0);
 
-            WizardButtonCanvas okButton = new WizardButtonCanvas(Resource.OkButton, 60, WizardButtonStyles.Primary);
+            WizardButtonCanvas okButton = new WizardButtonCanvas(Resource.OkButton, 60, WizardButtonStyles.AllRounds);
             okButton.Click += new RoutedEventHandler(okButton_Click);
             okButton.HorizontalAlignment = HorizontalAlignment.Right;
             BottomGrid.Children.Add(okButton);
             Grid.SetColumn(okButton, 1);
 
-            WizardButtonCanvas cancelButton = new WizardButtonCanvas(Resource.CancelButton, 60, WizardButtonStyles.Link);
+            WizardButtonCanvas cancelButton = new WizardButtonCanvas(Resource.CancelButton, 60, WizardButtonStyles.AllRounds);
             cancelButton.Click += new RoutedEventHandler(cancelButton_Click);
             cancelButton.HorizontalAlignment = HorizontalAlignment.Right;
             BottomGrid.Children.Add(cancelButton);
@@ -870,35 +870,35 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             systemValues.Columns.Add("displayname");
             _set.Tables.Add(systemValues);
             row = systemValues.NewRow();
-			row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.DisplayName.ToString();
+			row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.ThisSmartObjectDisplayName.ToString();
             row["displayname"] = Resource.SystemSODisplayName;
             systemValues.Rows.Add(row);
             row = systemValues.NewRow();
-            row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.Id.ToString();
+            row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.ThisSmartObjectGuid.ToString();
             row["displayname"] = Resource.SystemSOGuid;
             systemValues.Rows.Add(row);
             row = systemValues.NewRow();
-            row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.Name.ToString();
+            row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.ThisSmartObjectName.ToString();
             row["displayname"] = Resource.SystemSOName;
             systemValues.Rows.Add(row);
             row = systemValues.NewRow();
-            row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.UserID.ToString();
+            row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.ConnectedUserFQN.ToString();
             row["displayname"] = Resource.SystemSOConnectedUser;
             systemValues.Rows.Add(row);
             row = systemValues.NewRow();
-            row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.UserEmail.ToString();
+            row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.ConnectedUserEmail.ToString();
             row["displayname"] = Resource.SystemSOConnectedUserEmail;
             systemValues.Rows.Add(row);
             row = systemValues.NewRow();
-            row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.UserName.ToString();
+            row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.ConnectedUserName.ToString();
             row["displayname"] = Resource.SystemSOConnectedUserName;
             systemValues.Rows.Add(row);
             row = systemValues.NewRow();
-            row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.UserDisplayName.ToString();
+            row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.ConnectedUserDisplayName.ToString();
             row["displayname"] = Resource.SystemSOConnectedUserDisplayName;
             systemValues.Rows.Add(row);
             row = systemValues.NewRow();
-            row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.UserManager.ToString();
+            row["systemValue"] = SourceCode.SmartObjects.Authoring.SystemType.ConnectedUserManager.ToString();
             row["displayname"] = Resource.SystemSOConnectedUserManager;
             systemValues.Rows.Add(row);
             row = systemValues.NewRow();
@@ -925,7 +925,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             row["displayname"] = "Text";
             xmlMappingType.Rows.Add(row);
             row = xmlMappingType.NewRow();
-            row["name"] = SourceCode.SmartObjects.Authoring.XmlMappingType.Xml.ToString();
+            row["name"] = SourceCode.SmartObjects.Authoring.XmlMappingType.XML.ToString();
             row["displayname"] = "Xml";
             xmlMappingType.Rows.Add(row);
             _set.Tables.Add(xmlMappingType);

@@ -313,7 +313,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
         /// Shows an XmlMapping to the ListView
         /// </summary>
         /// <param name="mapping"></param>
-        private void ShowMapping(Mapping mapping, DataRow row)
+        private void ShowMapping(SourceCode.SmartObjects.Authoring.Mapping mapping, DataRow row)
         {
             // "propsystemname" holds the raw XPath and "propname" holds its dotted display form.
             // Lookups elsewhere match on the raw XPath.

@@ -2,7 +2,6 @@
 
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design.InfoPath;
-using SourceCode.Workflow.Design.InfoPath.Plugins.Wizards;
 using SourceCode.Workflow.Wizards.InfoPath.Resources;
 using System.Windows.Controls;
 

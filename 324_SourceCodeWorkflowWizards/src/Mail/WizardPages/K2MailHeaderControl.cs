@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Controls;
 using SourceCode.Framework;
+using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Design.Mail;
 using SourceCode.Workflow.WizardFramework;
 using SourceCode.Workflow.WizardFramework.Controls;
@@ -26,6 +27,17 @@ namespace SourceCode.Workflow.Wizards.Mail.WizardPages
             row.Children.Add(K2TextBox);
             Content = row;
         }
+
+        /// <summary>
+        /// A row that shows the given address and its kind.
+        /// </summary>
+        public K2MailHeaderControl(K2Field field, MailEventItem.eAddressType addressType) : this()
+        {
+            K2TextBox.K2Field = field;
+            ComboBox.SelectedItem = addressType.ToString();
+        }
+
+        public AddressItem AddressItem { get; set; }
 
         public ComboBox ComboBox { get; private set; }
 

@@ -1,3 +1,5 @@
+using System;
+
 namespace SourceCode.Workflow.Wizards.References.Project
 {
     /// <summary>
@@ -6,7 +8,15 @@ namespace SourceCode.Workflow.Wizards.References.Project
     /// </summary>
     internal interface IReferenceControl
     {
-        object SelectedItem { get; }
+        event EventHandler<DoubleClickEventArgs> OnDoubleClicked;
+
+        event EventHandler<EventArgs> OnSelectionChanged;
+
+        object SelectedItem { get; set; }
+
+        bool AllowBrowseButton { get; }
+
+        void EnableFocusVisual();
 
         void OnKeysPressed(string inputSequence);
 

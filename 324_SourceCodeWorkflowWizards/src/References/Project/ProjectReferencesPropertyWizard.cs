@@ -87,7 +87,7 @@ namespace SourceCode.Workflow.Wizards.References.Project
 
 			// _projectFileContent is null when Parent is not a PersistableObject or has no such
 			// container, and this line then throws.
-			_projectReferencesPage = new ProjectReferencesPage(_referencesPropertyDefinition, _referenceContainer, _projectFileContent.Project);
+			_projectReferencesPage = new ProjectReferencesPage(_referencesPropertyDefinition, _referenceContainer, _projectFileContent.Project as IProject);
 			Pages.Add(_projectReferencesPage);
 		}
 

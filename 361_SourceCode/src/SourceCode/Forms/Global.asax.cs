@@ -688,7 +688,7 @@ namespace SourceCode.Forms
             {
                 if (string.Equals(dataType, "form", StringComparison.OrdinalIgnoreCase))
                 {
-                    id = ConnectionClass.GetFormsHelper(EnabledFeatures).ResolveNameToGuid(name, ItemType.Forms);
+                    id = ConnectionClass.GetFormsHelper(EnabledFeatures).ResolveNameToGuid(name, ItemType.Form);
                 }
                 else if (string.Equals(dataType, "view", StringComparison.OrdinalIgnoreCase))
                 {
@@ -697,7 +697,7 @@ namespace SourceCode.Forms
             }
             else
             {
-                GuidHelper.TryParse(context.Request["_ID"], out id);
+                AppFramework.GuidHelper.TryParse(context.Request["_ID"], out id);
             }
 
             if (!id.Equals(Guid.Empty) && !string.IsNullOrEmpty(user))

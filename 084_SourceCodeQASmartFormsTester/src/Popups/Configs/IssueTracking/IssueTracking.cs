@@ -1,6 +1,7 @@
 using SourceCode.Forms.Controls.Web;
 using SourceCode.Forms.Controls.Web.Shared;
 using SourceCode.Forms.Web.Controls;
+using DropDownListInternal = SourceCode.Forms.Web.Controls.DropDownListInternal;
 using SourceCode.QA.SmartFormsTester.Helpers;
 using System.Web.UI;
 using System.Web.UI.WebControls;

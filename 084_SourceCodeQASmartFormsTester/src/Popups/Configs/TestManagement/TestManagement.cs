@@ -2,6 +2,7 @@ using SourceCode.Forms.Controls.Web;
 using SourceCode.Forms.Controls.Web.Shared;
 using SourceCode.Forms.Controls.Web.SDK;
 using SourceCode.Forms.Web.Controls;
+using DropDownListInternal = SourceCode.Forms.Web.Controls.DropDownListInternal;
 using SourceCode.Forms.Web.Controls.Input;
 using System.Web.UI;
 using System.Web.UI.WebControls;

@@ -3,6 +3,7 @@ using System.Web.UI.WebControls;
 using SourceCode.Forms.Controls.Web.SDK;
 using SourceCode.Forms.Controls.Web.Shared;
 using SourceCode.Forms.Web.Controls;
+using DropDownListInternal = SourceCode.Forms.Web.Controls.DropDownListInternal;
 using SourceCode.Forms;
 using SourceCode.Forms.Client;
 using SourceCode.EnvironmentSettings.Client;

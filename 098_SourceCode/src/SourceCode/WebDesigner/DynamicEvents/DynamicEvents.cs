@@ -5,6 +5,8 @@ using SourceCode.Framework.Wizard.Design;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Management;
+using Process = SourceCode.Workflow.Authoring.Process;
+using Activity = SourceCode.Workflow.Authoring.Activity;
 using SourceCode.Workflow.Management.Criteria;
 using SourceCode.Workflow.Security;
 using SourceCode.Framework.Configuration;
@@ -15,7 +17,6 @@ using SourceCode.Data.SmartObjectsClient;
 using SourceCode.Data.SmartObjects.Client;
 using SourceCode.Data.SmartObjects.Client.Metadata;
 using SourceCode.Data.SmartObjects.Client.MessageParts;
-using DesignGlobals = SourceCode.Workflow.Design.Globals;
 using SourceCode.Environments.Client;
 
 namespace SourceCode.WebDesigner.DynamicEvents

@@ -2,7 +2,6 @@ namespace SourceCode.Forms.Authoring
 {
     using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definitions.Parameters;
     using System;
-    using Eventing = SourceCode.Forms.Authoring.Eventing;
 
     public static class ActionExtensions
     {

@@ -662,7 +662,7 @@ namespace SourceCode.Forms.AppFramework
             // Use app pool credentials
             ValueExpression valueExpression = new ValueExpression(true);
             // The filter requests only forms marked anonymous.
-            Equals filter = new Equals(new PropertyExpression(FilterProperty.IsAnonymous), valueExpression);
+            Equals filter = new Equals(new PropertyExpression(FilterProperty.FormIsAnonymous), valueExpression);
 
             // With signed-in use allowed, the filter is dropped and every form is listed.
             if (_allowNonAnonymous)
@@ -670,7 +670,7 @@ namespace SourceCode.Forms.AppFramework
                 filter = null;
             }
 
-            var criteria = new Criteria(FilterDepth.ExcludeEvents, PropertySet.Identity, filter);
+            var criteria = new Criteria(0, 0, filter);
             FormExplorer formExplorer = ConnectionClass.GetFormsManager().GetForms(criteria);
 
             if (formExplorer != null)
@@ -742,7 +742,7 @@ namespace SourceCode.Forms.AppFramework
                 filter = null;
             }
 
-            var criteria = new Criteria(FilterDepth.ExcludeEvents, PropertySet.Identity, filter);
+            var criteria = new Criteria(0, 0, filter);
             ViewExplorer viewExplorer = ConnectionClass.GetFormsManager().GetViews(criteria);
 
             if (viewExplorer != null)

@@ -139,6 +139,57 @@ namespace SourceCode.Forms.AppFramework
         }
 
         /// <summary>
+        /// The script that hands the current environment's fields to the page (__environmentFields, name to value),
+        /// with only the field types that the runtime may show (sensitive ones are left out).
+        /// </summary>
+        public static string EnvironmentSettingsJS
+        {
+            get
+            {
+                var fields = new System.Collections.Generic.Dictionary<string, string>();
+                var environmentFields = new Runtime.EnvField.ValueProvider().GetEnvironmentFields();
+                if (environmentFields != null)
+                {
+                    foreach (SourceCode.EnvironmentSettings.Client.EnvironmentField envField in environmentFields)
+                    {
+                        if (SourceCode.Forms.Utilities.EnvironmentFieldHelper.EnvironmentFieldTypeAllowed(envField))
+                        {
+                            fields[envField.FieldName] = envField.Value;
+                        }
+                    }
+                }
+
+                return "var __environmentFields = " + Newtonsoft.Json.JsonConvert.SerializeObject(fields) + ";";
+            }
+        }
+
+        /// <summary>
+        /// The script that hands the signed-in user's settings to the page (__userSettings, name to value).
+        /// </summary>
+        public static string GetUserSettingsJs(HttpContext context)
+        {
+            var settings = new System.Collections.Generic.Dictionary<string, string>();
+            if (context.User != null && context.User.Identity.IsAuthenticated)
+            {
+                foreach (SourceCode.Forms.Client.Setting setting in ConnectionClass.GetFormsClient().GetUserSettings(SourceCode.Forms.Client.SettingType.User, Guid.Empty))
+                {
+                    settings[setting.Name] = setting.Value;
+                }
+            }
+
+            return "var __userSettings = " + Newtonsoft.Json.JsonConvert.SerializeObject(settings) + ";";
+        }
+
+        /// <summary>
+        /// The signed-in user's session details as JSON (Name, FQN, DisplayName, Email), as the forms server knows them.
+        /// </summary>
+        public static string GetSessionDetails(HttpContext context)
+        {
+            SourceCode.Forms.Client.User user = ConnectionClass.GetFormsClient().User;
+            return Newtonsoft.Json.JsonConvert.SerializeObject(new { user.Name, user.FQN, user.DisplayName, user.Email });
+        }
+
+        /// <summary>
         /// Internet Explorer in compatibility view reports an older version than it is; its Trident token gives the
         /// real one (Trident/4 is IE 8, each later Trident one version more).
         /// </summary>

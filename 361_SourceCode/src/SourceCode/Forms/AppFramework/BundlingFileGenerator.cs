@@ -18,7 +18,7 @@ namespace SourceCode.Forms.AppFramework
     /// {name}.bdl file that holds the version info (one CSV line per assembly or file) the bundle was made from.
     /// A bundle is made again when its .bdl is missing or its version info differs from the current one.
     /// </summary>
-    public class BundlingFileGenerator
+    public class BundlingFileGenerator : IBundlingFileGenerator
     {
         private static BundlingFileGenerator _instance;
 

@@ -138,9 +138,9 @@ namespace SourceCode.Forms.AppFramework {
                     // default values filled in. So it formats the details rather than recursing
                     // into the public overload.
                     string displayMessage = StringUtilities.ExtractMessageDisplayMessage(ExceptionHandler.BuildError(exception));
-                    Logging.Instance.LogException(exception, displayMessage, logException: false, correlationId: correlationId);
+                    Logging.Instance.LogException(exception, displayMessage, correlationId: correlationId);
                 } catch {
-                    Logging.Instance.LogException(exception, null, logException: false, correlationId: correlationId);
+                    Logging.Instance.LogException(exception, null, correlationId: correlationId);
                 }
 
                 // The correlation id in this message is the same one written to the log, so
@@ -181,7 +181,7 @@ namespace SourceCode.Forms.AppFramework {
                 // description is built for the log only and never returned to the caller.
                 string fullDisplayMessage = StringUtilities.ExtractMessageDisplayMessage(ExceptionHandler.BuildError(exception, displayMessage));
 
-                Logging.Instance.LogException(exception, fullDisplayMessage, logException: false, correlationId: correlationId);
+                Logging.Instance.LogException(exception, fullDisplayMessage, correlationId: correlationId);
                 
                 // Only the correlation-id message leaves this method; type, stack trace and item
                 // names stay in the log.

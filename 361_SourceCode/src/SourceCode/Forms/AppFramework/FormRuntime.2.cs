@@ -357,7 +357,7 @@ namespace SourceCode.Forms.AppFramework
 			catch (Exception ex)
 			{
 				Logging.Instance.WriteToLog(LoggingCategoryType.Application, nameof(FormRuntime), nameof(FormRuntime), "Error decrypting smartObjMethodText: " + ex.Message.ToString(System.Globalization.CultureInfo.InvariantCulture), LogType.Error);
-				throw new SmartFormUnauthorizedAccessException(Forms.AppFramework.Resources.RuntimeMessages.UnauthorisedSMOAccess);
+				throw new SmartFormUnauthorizedAccessException(RuntimeMessages.UnauthorisedSMOAccess);
 			}
 
 			return smartObjMethodText;
@@ -396,7 +396,7 @@ namespace SourceCode.Forms.AppFramework
 			catch (Exception ex)
 			{
 				Logging.Instance.WriteToLog(LoggingCategoryType.Application, nameof(FormRuntime), nameof(FormRuntime), "Error decrypting processText: " + ex.Message.ToString(System.Globalization.CultureInfo.InvariantCulture), LogType.Error);
-				throw new SmartFormUnauthorizedAccessException(Forms.AppFramework.Resources.RuntimeMessages.UnauthorisedProcessAccess);
+				throw new SmartFormUnauthorizedAccessException(RuntimeMessages.UnauthorisedProcessAccess);
 			}
 
 			return processText;
@@ -521,7 +521,7 @@ namespace SourceCode.Forms.AppFramework
 			SmartObjectClientServer server = ConnectionClass.GetSmartObjectClient();
 			server.UseSmartObjectCaching = false;
 
-			SecondaryAuthenticationCredentials secondaryCredentials = GetHttpRequestSecondaryAuthCredentials();
+			Controls.Web.Utilities.SecondaryAuthenticationCredentials secondaryCredentials = GetHttpRequestSecondaryAuthCredentials();
 			if (secondaryCredentials != null)
 			{
 				ConnectionClass.AuthenticateSecondary(server.Connection, secondaryCredentials);
@@ -530,9 +530,9 @@ namespace SourceCode.Forms.AppFramework
 			return server;
 		}
 
-		internal SecondaryAuthenticationCredentials GetHttpRequestSecondaryAuthCredentials()
+		internal Controls.Web.Utilities.SecondaryAuthenticationCredentials GetHttpRequestSecondaryAuthCredentials()
 		{
-			SecondaryAuthenticationCredentials secondaryCredentials = null;
+			Controls.Web.Utilities.SecondaryAuthenticationCredentials secondaryCredentials = null;
 
 			if (HttpContext.Current != null)
 			{
@@ -544,7 +544,7 @@ namespace SourceCode.Forms.AppFramework
 					{
 						if (reader.Read())
 						{
-							secondaryCredentials = new SecondaryAuthenticationCredentials();
+							secondaryCredentials = new Controls.Web.Utilities.SecondaryAuthenticationCredentials();
 							reader.ReadStartObject(); // Start of object
 							// Unknown JSON fields are skipped. Names are matched without regard to
 							// case.
@@ -684,7 +684,7 @@ namespace SourceCode.Forms.AppFramework
 				return true;
 			}
 
-			if (methodType != MethodType.Create)
+			if (methodType != MethodType.create)
 			{
 				return associations.FirstOrDefault(association => !string.IsNullOrEmpty(association.ParentControlID)) != null;
 			}
@@ -935,12 +935,12 @@ namespace SourceCode.Forms.AppFramework
 						continue;
 					}
 
-					var direction = OrderByDirection.Ascending;
+					var direction = OrderByDirection.ASC;
 					if (!string.IsNullOrEmpty(orderByDirection))
 					{
 						if (orderByDirection.StartsWith("D", StringComparison.OrdinalIgnoreCase))
 						{
-							direction = OrderByDirection.Descending;
+							direction = OrderByDirection.DESC;
 						}
 					}
 
@@ -1001,24 +1001,24 @@ namespace SourceCode.Forms.AppFramework
 					// different from clearing the property.
 					if (cleared)
 					{
-						thisProperty.ValueBehaviour = ValueBehaviour.ForceClear;
+						thisProperty.ValueBehaviour = ValueBehaviour.Clear;
 					}
 					else if (value == null)
 					{
-						thisProperty.ValueBehaviour = ValueBehaviour.NoValue;
+						thisProperty.ValueBehaviour = ValueBehaviour.None;
 					}
 					else
 					{
 						switch (thisProperty.Type)
 						{
-							case PropertyType.File: // SourceCode.SmartObjects.Client.PropertyType.File = 7
-							case PropertyType.SingleFile: // SourceCode.SmartObjects.Client.PropertyType.SingleFile = 8
+							case PropertyType.Image: // SourceCode.SmartObjects.Client.PropertyType.Image = 7
+							case PropertyType.File: // SourceCode.SmartObjects.Client.PropertyType.File = 8
 								if (!excludeFileImage)
 								{
 									SetFileImageProperty(thisProperty, value);
 								}
 								break;
-							case PropertyType.Link: // SourceCode.SmartObjects.Client.PropertyType.Link = 12
+							case PropertyType.HyperLink: // SourceCode.SmartObjects.Client.PropertyType.HyperLink = 12
 								SetHyperlinkProperty(thisProperty, value);
 								break;
 							case PropertyType.YesNo: // SourceCode.SmartObjects.Client.PropertyType.YesNo = 5
@@ -1089,12 +1089,12 @@ namespace SourceCode.Forms.AppFramework
 				}
 				else
 				{
-					thisProperty.ValueBehaviour = ValueBehaviour.ForceClear;
+					thisProperty.ValueBehaviour = ValueBehaviour.Clear;
 				}
 			}
 			else
 			{
-				thisProperty.ValueBehaviour = ValueBehaviour.ForceClear;
+				thisProperty.ValueBehaviour = ValueBehaviour.Clear;
 			}
 		}
 
@@ -1181,14 +1181,14 @@ namespace SourceCode.Forms.AppFramework
 					{
 						switch (thisProperty.Type)
 						{
-							case PropertyType.File:
+							case PropertyType.Image:
 								SmartImageProperty thisImageProperty = (SmartImageProperty)thisProperty;
 								thisImageProperty.FileName = fileName;
 								thisImageProperty.Content = fileData;
 								forceClear = false;
 								break;
 
-							case PropertyType.SingleFile:
+							case PropertyType.File:
 								SmartFileProperty thisFileProperty = (SmartFileProperty)thisProperty;
 								thisFileProperty.FileName = fileName;
 								thisFileProperty.Content = fileData;
@@ -1201,7 +1201,7 @@ namespace SourceCode.Forms.AppFramework
 
 			if (forceClear)
 			{
-				thisProperty.ValueBehaviour = ValueBehaviour.ForceClear;
+				thisProperty.ValueBehaviour = ValueBehaviour.Clear;
 			}
 		}
 
@@ -1266,7 +1266,7 @@ namespace SourceCode.Forms.AppFramework
 				{
 					SmartProperty fromProp = fromSO.Properties[fromProperty];
 					SmartProperty toProp = toSO.Properties[toProperty];
-					var join = new Join { From = fromSO, To = toSO, Type = JoinType.InnerJoin };
+					var join = new Join { From = fromSO, To = toSO, Type = JoinType.inner };
 					join.From.MethodToExecute = fromMethodToExecute;
 					join.To.MethodToExecute = toMethodToExecute;
 
@@ -1766,7 +1766,7 @@ namespace SourceCode.Forms.AppFramework
 						{
 							if (isList && excludeComplexTypesFromFilter)
 							{
-								if (prop.Type != PropertyType.SingleFile && prop.Type != PropertyType.File)
+								if (prop.Type != PropertyType.File && prop.Type != PropertyType.Image)
 								{
 									properties.Add(prop.Name);
 								}
@@ -1851,7 +1851,7 @@ namespace SourceCode.Forms.AppFramework
 				var folder = new DirectoryInfo(filesFolder);
 				var cutOff = DateTime.Now.Subtract(_deleteFilesAge);
 
-				foreach (FileInfo file in folder.GetFiles())
+				foreach (System.IO.FileInfo file in folder.GetFiles())
 				{
 					// NotEmpty.txt is an ID file that we don't want to remove.
 					if (file.Name.Equals("NotEmpty.txt", StringComparison.OrdinalIgnoreCase))

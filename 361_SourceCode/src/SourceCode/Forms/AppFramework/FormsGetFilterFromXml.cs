@@ -5,8 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Xml.XPath;
 
-using SourceCode.Forms.AppFramework.FormRuntimeService;
-using SourceCode.Forms.AppFramework.Resources;
 using SourceCode.Forms.Utilities;
 using SourceCode.SmartObjects.Client;
 using SourceCode.SmartObjects.Client.BaseClasses;
@@ -203,7 +201,7 @@ namespace SourceCode.Forms.AppFramework
 
         default:
           // equals, startswith, contains etc..
-          var propType = PropertyType.Undefined;
+          var propType = PropertyType.Unknown;
           FilterWrapper leftSideFilter;
           leftSideFilter = ConstructFilter(child1, propType);
           // An unresolvable property makes the whole comparison null, and the enclosing AND/OR
@@ -298,7 +296,7 @@ namespace SourceCode.Forms.AppFramework
             {
               try
               {
-                var objectSource = CommonPhrases.UnknownText;
+                var objectSource = Resources.CommonPhrases.UnknownText;
                 var splitObjectSource = objectName.Split('_');
                 if (splitObjectSource.Length > 1)
                 {

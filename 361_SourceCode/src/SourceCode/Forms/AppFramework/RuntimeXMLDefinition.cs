@@ -13,6 +13,8 @@ using SourceCode.Xml;
 using SourceCode.SmartObjects.Client;
 using SourceCode.Forms.AppFramework.Runtime.Definition;
 using SourceCode.Forms.Runtime.Server;
+using Setting = SourceCode.Forms.Client.Setting;
+using SettingType = SourceCode.Forms.Client.SettingType;
 
 namespace SourceCode.Forms.AppFramework
 {
@@ -165,7 +167,7 @@ namespace SourceCode.Forms.AppFramework
 
       if (clientObject != null)
       {
-        var viewFilterXml = XmlExtensions.CreateXmlDocument(ViewFilters, throwOnly: true);
+        var viewFilterXml = XmlExtensions.CreateXmlDocument(ViewFilters);
         var form = clientObject as Form;
         if (form != null)
         {
@@ -196,7 +198,7 @@ namespace SourceCode.Forms.AppFramework
 
       if (clientObject != null)
       {
-        var paramXML = XmlExtensions.CreateXmlDocument(SOParameters, throwOnly: true);
+        var paramXML = XmlExtensions.CreateXmlDocument(SOParameters);
         var form = clientObject as Form;
         if (form != null)
         {
@@ -247,7 +249,7 @@ namespace SourceCode.Forms.AppFramework
               var filterSettingValue = filterSetting.Value;
               if (filterSettingValue != null && filterSettingValue.Length > 0)
               {
-                var filterDoc = XmlExtensions.CreateXmlDocument(filterSettingValue, throwOnly: true);
+                var filterDoc = XmlExtensions.CreateXmlDocument(filterSettingValue);
                 var filterCriteria = filterDoc.SelectSingleNode("ViewFilterCriteria");
                 if (filterCriteria != null)
                 {
@@ -296,7 +298,7 @@ namespace SourceCode.Forms.AppFramework
             var paramSettingValue = paramSetting.Value;
             if (paramSettingValue != null && paramSettingValue.Length > 0)
             {
-              var paramSettingDoc = XmlExtensions.CreateXmlDocument(paramSettingValue, throwOnly: true);
+              var paramSettingDoc = XmlExtensions.CreateXmlDocument(paramSettingValue);
               XmlNode collection = parameterDoc.FirstChild;
               XmlNodeList objects = paramSettingDoc.SelectNodes("collection/object");
               foreach (XmlNode objectNode in objects)

@@ -10,6 +10,7 @@ using SourceCode.Forms.Utilities;
 using SourceCode.Workflow.Client;
 using SourceCode.Workflow.ItemReferences.SmartObjectItem;
 using EventInstance = SourceCode.Workflow.Client.EventInstance;
+using DataType = SourceCode.Workflow.Client.DataType;
 
 namespace SourceCode.Forms.AppFramework
 {
@@ -655,7 +656,7 @@ namespace SourceCode.Forms.AppFramework
 
                     case DataType.TypeDate:
                         {
-                            DateTime fieldValue = FormRuntime.ReturnDate(value);
+                            string fieldValue = FormRuntime.ReturnDate(value);
                             thisField.Value = fieldValue;
                             break;
                         }

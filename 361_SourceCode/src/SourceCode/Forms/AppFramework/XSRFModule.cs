@@ -7,7 +7,6 @@ using System.Web.Security;
 using System.Xml;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;
 using SourceCode.Forms.Utilities;
-using SourceCode.Forms.AppFramework.Resources;
 using System.IdentityModel.Services;
 using System.Security.Claims;
 
@@ -152,7 +151,7 @@ namespace SourceCode.Forms.AppFramework
                     response.TrySkipIisCustomErrors = true;
                     response.ContentType = "text/xml";
                     response.Cache.SetCacheability(HttpCacheability.NoCache);
-                    response.Write(ExceptionHandler.BuildError(exception, null, LoggingCategoryType.Forms, false, LogType.SEVERE));
+                    response.Write(ExceptionHandler.BuildError(exception, null, LoggingCategoryType.Forms, false, LogType.Error));
                     // Response.End stops the pipeline, so the handler never runs for a rejected
                     // request.
                     response.End();

@@ -361,7 +361,7 @@ namespace SourceCode.Forms.Caching
                 if (ManagementFeatures.UserTranslationEnabled())
                 {
                     if (changeType is FormsManager.ChangeType.TranslationAdd or
-                        FormsManager.ChangeType.Deleted or
+                        FormsManager.ChangeType.Delete or
                         FormsManager.ChangeType.TranslationChange or
                         FormsManager.ChangeType.TranslationDelete)
                     {
@@ -423,7 +423,7 @@ namespace SourceCode.Forms.Caching
                 try
                 {
                     // only unload appdomain if application was started longer than n seconds ago
-                    double appTime = (DateTime.UtcNow - Global.ApplicationStarted).TotalMilliseconds;
+                    double appTime = (DateTime.UtcNow - global::SourceCode.Forms.Global.ApplicationStarted).TotalMilliseconds;
                     if (_unloadAppDomainEnabled && appTime >= GetAppDomainUnloadWaitTime())
                     {
                         using (WindowsIdentity.Impersonate(IntPtr.Zero))
@@ -590,7 +590,7 @@ namespace SourceCode.Forms.Caching
         /// <param name="e">The Forms Manager user version changed event arguments.</param>
         public static void OnFormsManagerUserVersionChanged(object sender, FormsManager.UserVersionChangedEventArgs e)
         {
-            OnUserVersionChanged(false, e.ChangeType == FormsManager.ChangeType.Deleted, e.ChangeType);
+            OnUserVersionChanged(false, e.ChangeType == FormsManager.ChangeType.Delete, e.ChangeType);
         }
 
         /// <summary>

@@ -104,7 +104,7 @@ namespace SourceCode.Forms.Categories
         {
             StringBuilder sb = new StringBuilder();
             
-            using (XmlWriter writer = SourceCode.Forms.Utilities.XmlHelper.CreateXmlWriter(sb))
+            using (XmlWriter writer = XmlHelper.CreateXmlWriter(sb))
             {
                 writer.WriteStartElement("nodes");
                     writer.WriteStartElement("node");
@@ -161,7 +161,7 @@ namespace SourceCode.Forms.Categories
             SourceCode.Categories.Client.CategoryServer categoryClient = ConnectionClass.GetCategoryClient();
             SourceCode.Categories.Client.Category root = categoryClient.GetCategoryManager(systemId, false).RootCategory;
 
-            using (XmlWriter writer = SourceCode.Forms.Utilities.XmlHelper.CreateXmlWriter(sb))
+            using (XmlWriter writer = XmlHelper.CreateXmlWriter(sb))
             {
                 writer.WriteStartElement("node");
                 writer.WriteAttributeString("catid", root.Id.ToString());
@@ -195,7 +195,7 @@ namespace SourceCode.Forms.Categories
             
             SourceCode.Categories.Client.Category root = categoryClient.GetCategoryManager(privateSystemId, false).RootCategory;
 
-            using (XmlWriter writer = SourceCode.Forms.Utilities.XmlHelper.CreateXmlWriter(sb))
+            using (XmlWriter writer = XmlHelper.CreateXmlWriter(sb))
             {
                 writer.WriteStartElement("node");
                 writer.WriteAttributeString("catid", root.Id.ToString());
@@ -232,7 +232,7 @@ namespace SourceCode.Forms.Categories
             // handler's error response.
             SourceCode.Categories.Client.Category cat = cs.GetCategoryManager(systemId, true).Categories.GetCategoryById(catId);
 
-            using (XmlWriter writer = SourceCode.Forms.Utilities.XmlHelper.CreateXmlWriter(sb))
+            using (XmlWriter writer = XmlHelper.CreateXmlWriter(sb))
             {
                 writer.WriteStartElement("nodes");
 
@@ -373,7 +373,7 @@ namespace SourceCode.Forms.Categories
         {
             // Unwraps the transformed result, so the caller can write its children straight into
             // the "nodes" element.
-            return SourceCode.Forms.Utilities.XmlHelper.CreateXmlDocument(this.TransformCategoriesXML(doc, systemId)).DocumentElement.InnerXml;
+            return XmlHelper.CreateXmlDocument(this.TransformCategoriesXML(doc, systemId)).DocumentElement.InnerXml;
         }
 
         #region TransformCategoriesXML()
@@ -388,7 +388,7 @@ namespace SourceCode.Forms.Categories
 
             // The stylesheet path is resolved against the current request, so this needs a live
             // HttpContext.
-            return SourceCode.Forms.Utilities.XmlHelper.TransformToString(xml, HttpContext.Current.Server.MapPath("XSLT/CategoriesTree.xslt"));
+            return XmlHelper.TransformToString(xml, HttpContext.Current.Server.MapPath("XSLT/CategoriesTree.xslt"));
         }
 
         private string TransformCategoriesXML(XmlDocument doc, int systemId)

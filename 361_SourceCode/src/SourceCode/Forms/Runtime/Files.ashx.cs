@@ -157,7 +157,7 @@ namespace SourceCode.Forms.Runtime
 
                 switch (fileRequestData.SmartObjectMethodType)
                 {
-                    case MethodType.Read:
+                    case MethodType.read:
                         SmartMethod oMethod = so.Methods[fileRequestData.MethodName];
 
                         foreach (var item in fileRequestData.InputProperties)
@@ -172,7 +172,7 @@ namespace SourceCode.Forms.Runtime
 
                         retProp = soServer.ExecuteScalar(so).Properties[fileRequestData.TargetSmartProperty];
                         break;
-                    case MethodType.List:
+                    case MethodType.list:
                         SourceCode.SmartObjects.Client.SmartListMethod oListMethod = so.ListMethods[fileRequestData.MethodName];
                         Dictionary<string, string> filterProperties = null;
                         if (fileRequestData.UniquePropertyFilters.Count > 0)
@@ -351,13 +351,13 @@ namespace SourceCode.Forms.Runtime
                 }
                 catch (Exception ex)
                 {
-                    throw new RuntimeException(string.Format(RuntimeMessages.SmartObjectNotFound, ConnectionClass.GetFormsHelper(Global.EnabledFeatures).ResolveGuidToName(new Guid(_SOID))), ex);
+                    throw new RuntimeException(string.Format(RuntimeMessages.SmartObjectNotFound, ConnectionClass.GetFormsHelper(Global.EnabledFeatures).ResolveGuidToName(new Guid(_SOID), ItemType.Object)), ex);
                 }
 
 
                 foreach (SmartMethod method in thisSO.Methods)
                 {
-                    if ((method.Type == MethodType.Read) && (method.ReturnProperties.Contains(_ReturnProperty)))
+                    if ((method.Type == MethodType.read) && (method.ReturnProperties.Contains(_ReturnProperty)))
                     {
                         thisSO.MethodToExecute = method.Name;
                         so_Method = method;

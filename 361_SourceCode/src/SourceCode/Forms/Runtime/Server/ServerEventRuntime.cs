@@ -229,7 +229,7 @@ namespace SourceCode.Forms.Runtime.Server
                 {
                     // Raises the detail of the last recorded error. This relies on Execute having
                     // recorded an Error result whenever it returns one.
-                    throw new Exception((this.Errors.LastOrDefault(r => r.ResultType == ResultType.Error) as Error).ExceptionDetail);
+                    throw new Exception((this.Errors.LastOrDefault(r => r.ResultType == ResultType.Error) as Execution.Results.Error).ExceptionDetail);
                 }
             }
 

@@ -112,7 +112,7 @@ namespace SourceCode.Forms.AppFramework.Runtime.Definition
         {
             // Session details are fetched only when a user object exists. Otherwise the value is
             // empty.
-            string strJSON = this._context.User != null ? AJAXCall.GetSessionDetails(this._context) : string.Empty;
+            string strJSON = this._context.User != null ? BasePage.GetSessionDetails(this._context) : string.Empty;
             string strWhoAmI = string.Empty;
             // With no user or identity, the page is marked anonymous and WhoAmI stays empty.
             string strIsAnonymous = "true";

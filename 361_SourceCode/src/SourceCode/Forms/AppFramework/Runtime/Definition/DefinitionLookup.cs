@@ -640,9 +640,9 @@ namespace SourceCode.Forms.AppFramework.Runtime.Definition
                     {
                         // Guid resolution service so we can show something to the user
                         // FormInfo was not found, so there may be a configuration issue with servers.component. This warning should help
-                        Logging.Instance.WriteToLog(LoggingCategoryType.Runtime, string.Format(ExceptionHandler.FormNotFound, guid.ToString()), LogType.Warning);
+                        Logging.Instance.WriteToLog(LoggingCategoryType.Runtime, string.Format(global::Resources.ExceptionHandler.FormNotFound, guid.ToString()), LogType.Warning);
                         // The resolved name is used for both the name and the display name.
-                        displayName = name = ConnectionClass.GetFormsHelper(Global.EnabledFeatures).ResolveGuidToName(guid, ItemType.Form);
+                        displayName = name = ConnectionClass.GetFormsHelper(global::SourceCode.Forms.Global.EnabledFeatures).ResolveGuidToName(guid, ItemType.Form);
                     }
                 }
                 info = new Tuple<string, string, Guid>(name, displayName, Guid.Empty);
@@ -718,8 +718,8 @@ namespace SourceCode.Forms.AppFramework.Runtime.Definition
                     {
                         // Guid resolution service so we can show something to the user
                         // ViewInfo was not found, so there may be a configuration issue with servers.component. This warning should help
-                        Logging.Instance.WriteToLog(LoggingCategoryType.Runtime, string.Format(ExceptionHandler.ViewNotFound, guid.ToString()), LogType.Warning);
-                        displayName = name = ConnectionClass.GetFormsHelper(Global.EnabledFeatures).ResolveGuidToName(guid, ItemType.View);
+                        Logging.Instance.WriteToLog(LoggingCategoryType.Runtime, string.Format(global::Resources.ExceptionHandler.ViewNotFound, guid.ToString()), LogType.Warning);
+                        displayName = name = ConnectionClass.GetFormsHelper(global::SourceCode.Forms.Global.EnabledFeatures).ResolveGuidToName(guid, ItemType.View);
                     }
                 }
                 info = new Tuple<string, string, Guid>(name, displayName, sourceObjectId);
@@ -848,7 +848,7 @@ namespace SourceCode.Forms.AppFramework.Runtime.Definition
             return field;
         }
 
-        internal string FixComplexTypeAttributes(string originalXml, View view, Form form, Event evt, string instanceID, string itemType, string subformID, string subformInstanceID)
+        internal string FixComplexTypeAttributes(string originalXml, View view, Form form, Event evt, string instanceID, string itemType, string subformID = null, string subformInstanceID = null)
         {
             Guid subformGuid = Guid.Empty;
             // A real subform replaces the instance id for every mapping rewritten below.

@@ -417,7 +417,7 @@ namespace SourceCode.Forms.AppFramework.Runtime.Definition
                         // they shouldn't be XmlEncoded if they're expressions or they'll get ruined. Both other values
                         // can still be encoded because they're not dependent on display rendering
                         if (!propertyValue.StartsWith("<Source"))
-                            propertyValue = Utilities.XmlHelper.XmlEncode(propertyValue);
+                            propertyValue = XmlHelper.XmlEncode(propertyValue);
                         propertyValue = DetermineFixedActionPropertyValue(evt, form, view, actionInstanceId, actionSubFormInstanceId, propertyValue, "Source");
                         break;
                     case "EventID":
@@ -444,7 +444,7 @@ namespace SourceCode.Forms.AppFramework.Runtime.Definition
         private string FixDefaultActionPropertyValue(Event evt, Form form, View view, string propertyValue)
         {
             if (!propertyValue.StartsWith("<Source"))
-                propertyValue = Utilities.XmlHelper.XmlEncode(propertyValue);
+                propertyValue = XmlHelper.XmlEncode(propertyValue);
             propertyValue = _definitionLookup.FixComplexTypeAttributes(propertyValue, view, form, evt, null, "Source", null, null);
             return propertyValue;
         }

@@ -11,6 +11,9 @@ using SourceCode.Forms.Utilities;
 using Newtonsoft.Json;
 using FormParameterCollection = SourceCode.Forms.Client.FormParameterCollection;
 using ViewParameterCollection = SourceCode.Forms.Client.ViewParameterCollection;
+using ParameterDataType = SourceCode.Forms.Client.ParameterDataType;
+using FormParameter = SourceCode.Forms.Client.FormParameter;
+using ViewParameter = SourceCode.Forms.Client.ViewParameter;
 
 namespace SourceCode.Forms.AppFramework.Runtime.Definition
 {

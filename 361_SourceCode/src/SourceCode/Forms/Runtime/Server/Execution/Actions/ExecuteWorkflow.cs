@@ -247,7 +247,7 @@ namespace SourceCode.Forms.Runtime.Server.Execution.Actions
 
         private Model.MappingModel BuildExecuteActionParameter(string propertyName, string propertyValue, MappingTargetType type)
         {
-            var source = new Server.SourceModel(propertyValue);
+            var source = new Model.SourceModel(propertyValue);
             var target = new Model.TargetModel { TargetID = propertyName, TargetType = type };
 
             return new Model.MappingModel { Target = target, Sources = { source } };

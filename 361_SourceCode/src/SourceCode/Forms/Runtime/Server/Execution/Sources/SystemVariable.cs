@@ -70,7 +70,7 @@ namespace SourceCode.Forms.Runtime.Server.Execution.Sources
 
             if (this.ExecutionContext.Errors.Count > 0)
             {
-                var error = this.ExecutionContext.Errors.LastOrDefault(r => r.ResultType == ResultType.Error) as Error;
+                var error = this.ExecutionContext.Errors.LastOrDefault(r => r.ResultType == ResultType.Error) as Results.Error;
 
                 if (error != null)
                 {
@@ -97,7 +97,7 @@ namespace SourceCode.Forms.Runtime.Server.Execution.Sources
             string value = string.Empty;
             // During condition evaluation the workflow is found through the condition's serial
             // number instead of the broker process.
-            if (this.ExecutionContext.ExecutionState == SourceCode.Forms.Runtime.Server.Model.ExecutionState.Condition)
+            if (this.ExecutionContext.ExecutionState == SourceCode.Forms.Runtime.Server.ExecutionState.Condition)
             {
                 value = this.GetWorkflowValueFromConditionalProcess(key);
             }
