@@ -14,6 +14,8 @@ using SourceCode.Workflow.Management;
 using SourceCode.Workflow.Common;
 using SOClient = SourceCode.SmartObjects.Client;
 using SharePointAuthoring;
+using Process = SourceCode.Workflow.Authoring.Process;
+using Activity = SourceCode.Workflow.Authoring.Activity;
 
 namespace SourceCode.WebDesigner.Authoring.SharePoint
 {

@@ -5,6 +5,7 @@ using System.Data;
 using System.Linq;
 using System.Diagnostics;
 using SourceCode.Workflow.Authoring;
+using Process = SourceCode.Workflow.Authoring.Process;
 using SourceCode.EnvironmentSettings.Client;
 using SourceCode.SmartObjects.Client;
 using SourceCode.WebDesigner.Utils;

@@ -22,6 +22,7 @@ using SourceCode.WebDesigner.Utils;
 
 namespace SourceCode.WebDesigner.Authoring.SharePoint
 {
+    using DynamicEvents = SourceCode.WebDesigner.DynamicEvents.DynamicEvents;
     public partial class GenerateProcess
     {
         private XmlDocument xmlProcess;

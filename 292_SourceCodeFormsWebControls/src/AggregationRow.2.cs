@@ -5,8 +5,7 @@ namespace SourceCode.Forms.Web.Controls
     //////////////////////////////////////////////////////////////////////////////	
     // Aggregation Row
     //
-    [ToolboxData("<{0}:AggregationRow runat=server></{0}:AggregationRow>")]
-    public class AggregationRow
+    public partial class AggregationRow
     {
         /// <summary>
         /// Defaults to None, the first enum member.
@@ -25,21 +24,6 @@ namespace SourceCode.Forms.Web.Controls
             Avg,
             Min,
             Max
-        }
-
-        public AggregationTypes DoAggregation
-        {
-            get { return _aggregationOption; }
-            set { _aggregationOption = value; }
-        }
-
-        public AggregationRow()
-        {
-        }
-
-        public AggregationRow(AggregationTypes doAggregation)
-        {
-            DoAggregation = doAggregation;
         }
     }
 }

@@ -59,7 +59,6 @@ namespace SourceCode.Forms.Web.Controls
         /// <param name="value">The value.</param>
         public void Remove(AggregationRow value)
         {
-            // A row that is not in the list is ignored without error.
             List.Remove(value);
         }
 

@@ -6,7 +6,7 @@ namespace SourceCode.Forms.Web.Controls
 {
     /// <summary>
     /// Typed wrapper over CollectionBase for the columns of a grid. Order of insertion is column
-    /// order, and duplicates and nulls are not rejected.
+    /// order. Duplicates are kept; Add and Insert go through List, whose validation rejects nulls.
     /// </summary>
     public class GridColumnsCollection : CollectionBase
     {

@@ -8,7 +8,7 @@ namespace SourceCode.Forms.Web.Controls
     /// <summary>
     /// Provides a collection of key-value pairs for HTML styles
     /// </summary>
-    public class GridStyle
+    public partial class GridStyle
     {
         /// <summary>
         /// All three dictionaries start empty, so the populate methods clear and fill the target
@@ -39,35 +39,6 @@ namespace SourceCode.Forms.Web.Controls
         /// </summary>
         /// <value>The edit cell.</value>
         public Dictionary<object, string> EditCell { get; set; }
-
-        /// <summary>
-        /// Populates the display cell.
-        /// </summary>
-        /// <param name="collectionToPopulate">The collection to populate.</param>
-        public void populateDisplayCell(CssStyleCollection collectionToPopulate)
-        {
-            // When DisplayCell is null the target is left untouched, not cleared.
-            if (DisplayCell != null)
-            {
-                collectionToPopulate.Clear();
-                foreach (KeyValuePair<object, string> element in DisplayCell)
-                {
-                    // Keys must be HtmlTextWriterStyle or string. Any other key type throws
-                    // InvalidCastException at the string cast below, after the target has already
-                    // been cleared.
-                    if (element.Key is HtmlTextWriterStyle)
-                    {
-                        HtmlTextWriterStyle htwKey = (HtmlTextWriterStyle)element.Key;
-                        collectionToPopulate[htwKey] = DisplayCell[element.Key];
-                    }
-                    else
-                    {
-                        string strKey = (string)element.Key;
-                        collectionToPopulate[strKey] = DisplayCell[element.Key];
-                    }
-                }
-            }
-        }
 
         /// <summary>
         /// Populates the edit cell.

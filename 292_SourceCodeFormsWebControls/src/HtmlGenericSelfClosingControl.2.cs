@@ -8,7 +8,7 @@ namespace SourceCode.Forms.Web.Controls
     /// <summary>
     /// A HtmlGenericControl that renders as self-closing.
     /// </summary>
-    public class HtmlGenericSelfClosingControl : HtmlGenericControl
+    public partial class HtmlGenericSelfClosingControl : HtmlGenericControl
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="T:System.Web.UI.HtmlControls.HtmlGenericControl"/> class.
@@ -39,21 +39,6 @@ namespace SourceCode.Forms.Web.Controls
             writer.Write("<" + TagName);
             Attributes.Render(writer);
             writer.Write(" />");
-        }
-
-        /// <summary>
-        /// Always reads as empty. Any attempt to set content throws NotSupportedException.
-        /// </summary>
-        public override string InnerHtml
-        {
-            get { return string.Empty; }
-            set { throw new NotSupportedException(Resources.HtmlGenericSelfClosingControlShouldNotHaveContent); }
-        }
-
-        public override string InnerText
-        {
-            get { return string.Empty; }
-            set { throw new NotSupportedException(Resources.HtmlGenericSelfClosingControlShouldNotHaveContent); }
         }
     }
 }

@@ -3,15 +3,13 @@ using System.Web.UI;
 namespace SourceCode.Forms.Web.Controls
 {
     [ToolboxData("<{0}:ItemColumn runat=server></{0}:ItemColumn>")]
-    public class ItemColumn
+    public partial class ItemColumn
     {
         /// <summary>
-        /// Align defaults to none and DataType to text, the first enum members. These enums are
+        /// DataType defaults to text, the first enum member. These enums are
         /// separate types from GridColumn's enums of the same name and cannot be assigned to them
         /// directly.
         /// </summary>
-        private Alignment _alignment;
-
         private DataTypes _dataType;
 
         private ITemplate _contentTemplate;

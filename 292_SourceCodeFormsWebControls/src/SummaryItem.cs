@@ -2,7 +2,7 @@ using System.Web.UI;
 
 namespace SourceCode.Forms.Web.Controls
 {
-    public class SummaryItem
+    public partial class SummaryItem
     {
         /// <summary>
         /// Created up front so markup can add columns to it without a null check.

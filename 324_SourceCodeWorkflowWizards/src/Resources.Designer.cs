@@ -458,6 +458,46 @@ namespace SourceCode.Workflow.Wizards
             }
         }
 
+        internal static string labelMessageTitleError
+        {
+            get
+            {
+                return ResourceManager.GetString("labelMessageTitleError", resourceCulture);
+            }
+        }
+
+        internal static string labelMessageTitleInformation
+        {
+            get
+            {
+                return ResourceManager.GetString("labelMessageTitleInformation", resourceCulture);
+            }
+        }
+
+        internal static string labelMessageTitleNone
+        {
+            get
+            {
+                return ResourceManager.GetString("labelMessageTitleNone", resourceCulture);
+            }
+        }
+
+        internal static string labelMessageTitleQuestion
+        {
+            get
+            {
+                return ResourceManager.GetString("labelMessageTitleQuestion", resourceCulture);
+            }
+        }
+
+        internal static string labelMessageTitleWarning
+        {
+            get
+            {
+                return ResourceManager.GetString("labelMessageTitleWarning", resourceCulture);
+            }
+        }
+
         internal static string labelPreviewMessage
         {
             get

@@ -151,13 +151,13 @@ namespace SourceCode.Forms.Controls.Web
 				_webStyleBuilder.SetStyles(this.Styles, link);
 			}
 
-            Label l = new Label();
+            System.Web.UI.WebControls.Label l = new System.Web.UI.WebControls.Label();
             l.CssClass = "button-l";
 
-            Label c = new Label();
+            System.Web.UI.WebControls.Label c = new System.Web.UI.WebControls.Label();
             c.CssClass = "button-c";
 
-            Label i  = new Label();
+            System.Web.UI.WebControls.Label i  = new System.Web.UI.WebControls.Label();
             i.CssClass = "button-icon";
 			
 			if (_source != "")
@@ -167,11 +167,11 @@ namespace SourceCode.Forms.Controls.Web
 
             c.Controls.Add(i);
 
-            Label t = new Label();
+            System.Web.UI.WebControls.Label t = new System.Web.UI.WebControls.Label();
             t.CssClass = "button-text";
             t.Text = _text;
 
-            Label r = new Label();
+            System.Web.UI.WebControls.Label r = new System.Web.UI.WebControls.Label();
             r.CssClass = "button-r";
             
 			c.Controls.Add(t);
@@ -243,16 +243,16 @@ namespace SourceCode.Forms.Controls.Web
 					{
 						_webStyleBuilder.SetStyles(this.Styles, link);
 					}
-					Label l = new Label();
+					System.Web.UI.WebControls.Label l = new System.Web.UI.WebControls.Label();
 					l.CssClass = "button-l";
 					
 					LabelInternal c = new LabelInternal();
 					c.CssClass = "button-c";
 
-					Label r = new Label();
+					System.Web.UI.WebControls.Label r = new System.Web.UI.WebControls.Label();
 					r.CssClass = "button-r";
 
-					Label i  = new Label();
+					System.Web.UI.WebControls.Label i  = new System.Web.UI.WebControls.Label();
 					i.CssClass = "button-icon";
 					if (_source != "")
 					{

@@ -80,7 +80,7 @@ namespace SourceCode.Forms.Controls.Web
             parentContainer.Controls.Add(svgSpriteSheet);
 
             // create the left hand of the filter control
-            var filterSelected = new Label();
+            var filterSelected = new System.Web.UI.WebControls.Label();
             parentContainer.Controls.Add(filterSelected);
             filterSelected.CssClass = "filterChosen filter";
 
@@ -88,7 +88,7 @@ namespace SourceCode.Forms.Controls.Web
             parentContainer.CssClass = "filterContainer";
 
             // filter prefix label
-            var filterLabel = new Label
+            var filterLabel = new System.Web.UI.WebControls.Label
             {
                 Text = FilterResources.SelectedFilter,
                 CssClass = "filterLabel"
@@ -105,7 +105,7 @@ namespace SourceCode.Forms.Controls.Web
             filterSelected.Controls.Add(filterLabel);
 
             // create the dropdown list
-            var filterDropdown = new Label();
+            var filterDropdown = new System.Web.UI.WebControls.Label();
             filterSelected.Controls.Add(filterDropdown);
             filterDropdown.CssClass = "searchDdl";
 
@@ -156,7 +156,7 @@ namespace SourceCode.Forms.Controls.Web
             quickSearch.Attributes.Add("class", "quickSearch filter");
 
             // filter prefix label
-            var quickSearchLabel = new Label
+            var quickSearchLabel = new System.Web.UI.WebControls.Label
             {
                 Text = FilterResources.QuickSearch,
                 CssClass = "filterLabel"
@@ -174,7 +174,7 @@ namespace SourceCode.Forms.Controls.Web
             quickSearch.Controls.Add(spaceControl);
 
             // create the quick search dropdown
-            var quickSearchDdl = new Label();
+            var quickSearchDdl = new System.Web.UI.WebControls.Label();
             quickSearch.Controls.Add(quickSearchDdl);
             quickSearchDdl.CssClass = "searchDdl";
 

@@ -585,42 +585,42 @@ namespace SourceCode.Forms.Controls.Web
 
                     Panel sumPanel = new Panel();
                     sumPanel.CssClass = "sum";
-                    Label sumHeader = new Label();
+                    System.Web.UI.WebControls.Label sumHeader = new System.Web.UI.WebControls.Label();
                     sumHeader.Text = ListTableResources.SumHead;
                     sumPanel.Controls.Add(sumHeader);
                     aggregationRow2.Controls[0].Controls.Add(sumPanel);
 
                     Panel averagePanel = new Panel();
                     averagePanel.CssClass = "average";
-                    Label averageHeader = new Label();
+                    System.Web.UI.WebControls.Label averageHeader = new System.Web.UI.WebControls.Label();
                     averageHeader.Text = ListTableResources.AverageHead;
                     averagePanel.Controls.Add(averageHeader);
                     aggregationRow2.Controls[0].Controls.Add(averagePanel);
 
                     Panel countPanel = new Panel();
                     countPanel.CssClass = "count";
-                    Label countHeader = new Label();
+                    System.Web.UI.WebControls.Label countHeader = new System.Web.UI.WebControls.Label();
                     countHeader.Text = ListTableResources.CountHead;
                     countPanel.Controls.Add(countHeader);
                     aggregationRow2.Controls[0].Controls.Add(countPanel);
 
                     Panel minPanel = new Panel();
                     minPanel.CssClass = "min aggregation-item";
-                    Label minHeader = new Label();
+                    System.Web.UI.WebControls.Label minHeader = new System.Web.UI.WebControls.Label();
                     minHeader.Text = ListTableResources.MinimumHead;
                     minPanel.Controls.Add(minHeader);
                     aggregationRow2.Controls[0].Controls.Add(minPanel);
 
                     Panel maxPanel = new Panel();
                     maxPanel.CssClass = "max";
-                    Label maxHeader = new Label();
+                    System.Web.UI.WebControls.Label maxHeader = new System.Web.UI.WebControls.Label();
                     maxHeader.Text = ListTableResources.MaximumHead;
                     maxPanel.Controls.Add(maxHeader);
                     aggregationRow2.Controls[0].Controls.Add(maxPanel);
 
                     Panel productPanel = new Panel();
                     productPanel.CssClass = "product";
-                    Label productHeader = new Label();
+                    System.Web.UI.WebControls.Label productHeader = new System.Web.UI.WebControls.Label();
                     productHeader.Text = ListTableResources.ProductHead;
                     productPanel.Controls.Add(productHeader);
                     aggregationRow2.Controls[0].Controls.Add(productPanel);
@@ -694,12 +694,12 @@ namespace SourceCode.Forms.Controls.Web
             backPage.CssClass = "back-page paging-item";
             centerPanel.Controls.Add(backPage);
 
-            Label pageTextLabel = new Label();
+            System.Web.UI.WebControls.Label pageTextLabel = new System.Web.UI.WebControls.Label();
             pageTextLabel.Text = ListTableResources.PageText;
             pageTextLabel.CssClass = "paging-item";
             centerPanel.Controls.Add(pageTextLabel);
 
-            Label pageNumberPanel = new Label();
+            System.Web.UI.WebControls.Label pageNumberPanel = new System.Web.UI.WebControls.Label();
             centerPanel.Controls.Add(pageNumberPanel);
 
             SourceCode.Forms.Web.Controls.Input.Textbox pageNumberTextbox = new SourceCode.Forms.Web.Controls.Input.Textbox();
@@ -707,7 +707,7 @@ namespace SourceCode.Forms.Controls.Web
             pageNumberPanel.CssClass = "page-number";
             pageNumberPanel.Controls.Add(pageNumberTextbox);
 
-            Label pageOfLabel = new Label();
+            System.Web.UI.WebControls.Label pageOfLabel = new System.Web.UI.WebControls.Label();
             pageOfLabel.Text = ListTableResources.PageOfText;
             pageOfLabel.CssClass = "paging-item";
             centerPanel.Controls.Add(pageOfLabel);

@@ -121,19 +121,19 @@ namespace SourceCode.Forms.Controls.Web
 
             _webStyleBuilder.SetStyles(this.Styles, button);
 
-            Label leftButton = new Label();
+            System.Web.UI.WebControls.Label leftButton = new System.Web.UI.WebControls.Label();
             leftButton.CssClass = "button-l";
 
-            Label centerButton = new Label();
+            System.Web.UI.WebControls.Label centerButton = new System.Web.UI.WebControls.Label();
             centerButton.CssClass = "button-c";
             
-            Label rightButton = new Label();
+            System.Web.UI.WebControls.Label rightButton = new System.Web.UI.WebControls.Label();
             rightButton.CssClass = "button-r";
             
 
             if (_imageClass != "none")
             {
-                Label icon1 = new Label();
+                System.Web.UI.WebControls.Label icon1 = new System.Web.UI.WebControls.Label();
                 icon1.CssClass = "button-icon";
                 centerButton.Controls.Add(icon1);
 
@@ -154,7 +154,7 @@ namespace SourceCode.Forms.Controls.Web
                     button.CssClass += " style-aware";
                 }
             }
-            Label text1 = new Label();
+            System.Web.UI.WebControls.Label text1 = new System.Web.UI.WebControls.Label();
             text1.CssClass = "button-text";
             text1.Text = _text;
 
@@ -210,19 +210,19 @@ namespace SourceCode.Forms.Controls.Web
                 button.NavigateUrl = "javascript:;";
                 
 
-                Label leftButton = new Label();
+                System.Web.UI.WebControls.Label leftButton = new System.Web.UI.WebControls.Label();
                 leftButton.CssClass = "button-l";
 
-                Label centerButton = new LabelInternal();
+                System.Web.UI.WebControls.Label centerButton = new LabelInternal();
                 centerButton.CssClass = "button-c";
 
 
-                Label rightButton = new Label();
+                System.Web.UI.WebControls.Label rightButton = new System.Web.UI.WebControls.Label();
                 rightButton.CssClass = "button-r";
                     
                 if (_imageClass != "none")
                 {
-                    Label icon1 = new Label();
+                    System.Web.UI.WebControls.Label icon1 = new System.Web.UI.WebControls.Label();
                     icon1.CssClass = "button-icon";
                     centerButton.Controls.Add(icon1);
                     
@@ -238,7 +238,7 @@ namespace SourceCode.Forms.Controls.Web
                     }
                 }
 
-                Label text1 = new LabelInternal();
+                System.Web.UI.WebControls.Label text1 = new LabelInternal();
                 text1.CssClass = "button-text";
                 text1.Text = _text;
 

@@ -17,7 +17,7 @@ namespace SourceCode.Forms.Controls.Tests
     [Collection("BundleOrdering")]
     public class ControlPackAssembliesTests
     {
-        private static string Render(Type type, ControlState state, Dictionary<string, string> properties = null)
+        internal static string Render(Type type, ControlState state, Dictionary<string, string> properties = null)
         {
             // The resource handler reads its settings outside a request (see ControlsSdkTests).
             Assert.NotNull(ControlResourceHandler.Instance);

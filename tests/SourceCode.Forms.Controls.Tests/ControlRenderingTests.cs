@@ -8,6 +8,7 @@ using SourceCode.Forms.Controls.Web;
 using SourceCode.Forms.Controls.Web.Shared.Base.Common;
 using Xunit;
 using StyleCollection = SourceCode.Forms.Client.Styling.StyleCollection;
+using Label = System.Web.UI.WebControls.Label;
 
 namespace SourceCode.Forms.Controls.Tests
 {

@@ -90,6 +90,176 @@ namespace SourceCode.Forms.Controls.Tests
             Assert.Equal("filledRatingStar", extender.FilledStarCssClass);
         }
 
+        private static string RenderLabel(ControlState state, string text, string literal = "true", string name = null, System.Type type = null)
+        {
+            var properties = new System.Collections.Generic.Dictionary<string, string> { { "Text", text }, { "LiteralVal", literal } };
+            if (name != null)
+            {
+                properties["Name"] = name;
+            }
+            return ControlPackAssembliesTests.Render(type ?? typeof(Label), state, properties);
+        }
+
+        // What the label writes inside its element (its options go out as JSON, with markup escaped, on the start tag).
+        private static string Contents(string html)
+        {
+            return html.Substring(html.IndexOf('>') + 1);
+        }
+
+        [Fact]
+        public void LabelWritesSanitizedMarkupWithAPlainTextTitle()
+        {
+            string html = RenderLabel(ControlState.Runtime, "<b>Hi</b><style>p{}</style><img src=\"x\" onerror=\"alert(1)\">");
+
+            Assert.StartsWith("<b>Hi</b>", Contents(html));
+            Assert.DoesNotContain("onerror", Contents(html));
+            Assert.DoesNotContain("<style", Contents(html));
+            Assert.Contains("title=\"Hi\"", html);
+        }
+
+        [Fact]
+        public void LabelKeepsScriptOutOfItsTextAndEncodesNonLiteralText()
+        {
+            // Outside the designer text holding a script is replaced by the label's token (its resource holds no text).
+            string runtime = RenderLabel(ControlState.Runtime, "Hi<script>x()</script>");
+            Assert.DoesNotContain("Hi", Contents(runtime));
+            Assert.DoesNotContain("x()", Contents(runtime));
+            // In the designer the text is sanitized instead, so the script alone goes.
+            string designer = RenderLabel(ControlState.Designer, "Hi<script>x()</script>");
+            Assert.StartsWith("Hi<", Contents(designer));
+            Assert.DoesNotContain("script", Contents(designer));
+
+            Assert.Contains("&lt;b&gt;Hi&lt;/b&gt;", RenderLabel(ControlState.Runtime, "<b>Hi</b>", "false"));
+        }
+
+        [Fact]
+        public void EmptyLabelShowsItsNameOrTypeOutsideTheDesigner()
+        {
+            Assert.Contains(">[Total]<", RenderLabel(ControlState.Runtime, "", name: "Total"));
+            Assert.Contains(">DataLabel<", RenderLabel(ControlState.Runtime, "", type: typeof(DataLabel)));
+            Assert.DoesNotContain("[Total]", RenderLabel(ControlState.Designer, "", name: "Total"));
+        }
+
+        // The text box reads its application setting in its type initializer. The site runs that outside a request, but the
+        // render helper builds controls inside one, so it runs here first.
+        public CoreControlsTests()
+        {
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TextBox).TypeHandle);
+        }
+
+        [Fact]
+        public void TextBoxWritesItsTextAsValueAtRuntimeAndAsEncodedContentInTheDesigner()
+        {
+            var values = new System.Collections.Generic.Dictionary<string, string> { { "Text", "a<b" }, { "MaxLength", "5" } };
+            string runtime = ControlPackAssembliesTests.Render(typeof(TextBox), ControlState.Runtime, values);
+            Assert.StartsWith("<input", runtime);
+            Assert.Contains("value=\"a&lt;b\"", runtime);
+            Assert.Contains("maxlength=\"5\"", runtime);
+            Assert.Contains(" SFE", runtime);
+
+            string designer = ControlPackAssembliesTests.Render(typeof(TextBox), ControlState.Designtime, values);
+            Assert.StartsWith("<span", designer);
+            Assert.EndsWith(">a&lt;b</span>", designer);
+        }
+
+        [Fact]
+        public void TextBoxShowsItsWatermarkOnlyWhenEditable()
+        {
+            string editable = ControlPackAssembliesTests.Render(typeof(TextBox), ControlState.Runtime,
+                new System.Collections.Generic.Dictionary<string, string> { { "WaterMarkText", "Type here" } });
+            Assert.Contains("value=\"Type here\"", editable);
+            Assert.Contains("watermark", editable);
+            Assert.DoesNotContain("maxlength", editable);
+
+            string readOnly = ControlPackAssembliesTests.Render(typeof(TextBox), ControlState.Runtime,
+                new System.Collections.Generic.Dictionary<string, string> { { "WaterMarkText", "Type here" }, { "IsReadOnly", "true" } });
+            Assert.DoesNotContain("value=", readOnly);
+            Assert.Contains("readonly=\"readonly\"", readOnly);
+            Assert.DoesNotContain(" SFE", readOnly);
+        }
+
+        [Fact]
+        public void ButtonTakesTheClassOfItsStyleAndLinksOnlyAtRuntime()
+        {
+            var values = new System.Collections.Generic.Dictionary<string, string> { { "ButtonStyle", "mainaction" }, { "Text", "Save & close" }, { "TabIndex", "3" } };
+            string runtime = ControlPackAssembliesTests.Render(typeof(Button), ControlState.Runtime, values);
+            Assert.StartsWith("<a", runtime);
+            Assert.Contains("button-primary", runtime);
+            Assert.Contains("href=\"#\"", runtime);
+            Assert.Contains("tabindex=\"3\"", runtime);
+            Assert.EndsWith(">Save &amp; close</a>", runtime);
+
+            string designer = ControlPackAssembliesTests.Render(typeof(Button), ControlState.Designtime, values);
+            Assert.Contains("href=\"javascript:\"", designer);
+            Assert.DoesNotContain("tabindex", designer);
+        }
+
+        [Fact]
+        public void TreeDrawsItsDisabledPlaceholderOnlyInTheDesigner()
+        {
+            Tree designer = Built(new Tree { ControlID = "T1", State = ControlState.DesignTime, IsBorderless = true,
+                Styles = StyleCollection.FromXml("<Styles><Style IsDefault=\"True\" /></Styles>") });
+            TreeExtender extender = designer.Controls.OfType<TreeExtender>().Single();
+            Assert.Equal("T1_Tree", extender.TargetControlID);
+            Assert.True(extender.IsBorderless);
+
+            designer.Controls.Remove(extender);
+            string html = Render(designer);
+            Assert.Contains("id=\"T1_panel\"", html);
+            Assert.Contains("tree-outer-panel image borderless disabled", html);
+            Assert.Contains("height:100px", html);
+
+            Tree runtime = Built(new Tree { ControlID = "T1", State = ControlState.Runtime,
+                Styles = StyleCollection.FromXml("<Styles><Style IsDefault=\"True\" /></Styles>") });
+            runtime.Controls.Remove(runtime.Controls.OfType<TreeExtender>().Single());
+            Assert.DoesNotContain("T1_panel", Render(runtime));
+        }
+
+        private static string RenderMultiSelect(string dataSourceType, string fixedListItems)
+        {
+            MultiSelectCheckBox control = Built(new MultiSelectCheckBox { ControlID = "M1", State = ControlState.DesignTime, DataSourceType = dataSourceType,
+                FixedListItems = fixedListItems, Styles = StyleCollection.FromXml("<Styles><Style IsDefault=\"True\" /></Styles>") });
+            control.Controls.Remove(control.Controls.OfType<MultiSelectCheckBoxExtender>().Single());
+            return Render(control);
+        }
+
+        [Fact]
+        public void MultiSelectCheckBoxListsItsStaticItemsFromJsonOrXmlAndSamplesForOtherSources()
+        {
+            string json = RenderMultiSelect("Static", "[{\"Display\":\"Red\",\"Value\":\"r\"},{\"Display\":\"Blue\",\"Value\":\"b\"}]");
+            Assert.Contains("id=\"M1_MultiSelectPanel\"", json);
+            Assert.Contains("Red", json);
+            Assert.Contains("Blue", json);
+
+            string xml = RenderMultiSelect("static", "<Items><Item>Green</Item></Items>");
+            Assert.Contains("Green", xml);
+            Assert.Single(xml.Split(new[] { "_checkBoxItem\"" }, System.StringSplitOptions.None).Skip(1));
+
+            string samples = RenderMultiSelect("smartobject", "<Items><Item>Green</Item></Items>");
+            Assert.DoesNotContain("Green", samples);
+            Assert.Contains("id=\"option3_checkBoxItem\"", samples);
+        }
+
+        [Fact]
+        public void DropDownHidesItsSelectAndHandsItsSourceAndStateToItsExtender()
+        {
+            DropDown dropDown = Built(new DropDown { ControlID = "D1", State = ControlState.Runtime, IsVisible = false, AllowEmptySelection = true,
+                Width = System.Web.UI.WebControls.Unit.Percentage(50), DataSourceType = "static", FixedListItems = "<Items><Item>Red</Item></Items>",
+                Styles = StyleCollection.FromXml("<Styles><Style IsDefault=\"True\" /></Styles>") });
+
+            string html = Render(dropDown.Controls[0]);
+            Assert.Contains("id=\"D1_DropDown\"", html);
+            Assert.Contains("input-control runtime", html);
+            Assert.Contains("data-isvisible=\"false\"", html);
+            Assert.Contains("data-allowemptyselection=\"allowemptyselection\"", html);
+            Assert.Contains("width:50%", html);
+            DropDownExtender extender = dropDown.Controls.OfType<DropDownExtender>().Single();
+            Assert.Equal("static", extender.DataSourceType);
+            Assert.Equal("<Items><Item>Red</Item></Items>", extender.FixedListItems);
+            Assert.Equal("50%", extender.Width);
+            Assert.False(extender.IsVisible);
+        }
+
         [Fact]
         public void HyperlinkKeepsAnAllowedAddressAndLeavesARejectedOneOffTheAnchor()
         {

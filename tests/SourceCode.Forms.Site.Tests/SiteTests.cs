@@ -160,6 +160,36 @@ namespace SourceCode.Forms.Site.Tests
             Assert.Equal(SourceCode.Forms.AppFramework.AntiXsrfCheckResult.PASSED, check("XSRFToken=abc", new HttpCookie("XSRFCookie", "abc")));
         }
 
+        /// <summary>
+        /// The date picker's calendar handler: a month is drawn from the configured first day of the week on or
+        /// before the month's first day, seven rows of day numbers in the format culture's names.
+        /// </summary>
+        [Fact]
+        public void CalendarIsDrawnFromTheConfiguredFirstDayOfWeek()
+        {
+            Serve("Runtime/CalendarAJAXCall.ashx?method=getCalendar&value=2024-05-17&configuredFirstDayOfWeek=1&dataType=date&formatCultureName=en-US&cultureName=en-US", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.StartsWith("({heading:'May 2024',", body);
+                var dayNames = System.Globalization.CultureInfo.GetCultureInfo("en-US").DateTimeFormat.ShortestDayNames;
+                Assert.Contains($"drawingDate:'2024-04-29',days:['{dayNames[1]}','{dayNames[2]}',", body);
+                Assert.Contains($"'{dayNames[0]}',parseInt('29', 10),", body);
+                Assert.Contains("parseInt('30', 10),parseInt('01', 10)", body);
+            });
+        }
+
+        /// <summary>
+        /// A month that starts on the configured first day of the week is drawn with the whole week before it.
+        /// </summary>
+        [Fact]
+        public void CalendarMonthStartingOnTheFirstDayShowsThePreviousWeek()
+        {
+            Serve("Runtime/CalendarAJAXCall.ashx?method=getCalendar&value=2024-09-10&configuredFirstDayOfWeek=0&dataType=date", (response, body) =>
+            {
+                Assert.Contains("drawingDate:'2024-08-25',", body);
+            });
+        }
+
         [SourceCode.Forms.Controls.Web.SDK.Attributes.ValidateAntiXSRFToken]
         private class TokenValidatingHandler : IHttpHandler
         {

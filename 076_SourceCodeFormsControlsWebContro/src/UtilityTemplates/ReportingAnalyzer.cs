@@ -7,6 +7,9 @@ using System.Linq;
 
 namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.UtilityTemplates
 {
+    // The project takes Control as the web control; the analyzer reads the authoring one.
+    using Control = SourceCode.Forms.Authoring.Control;
+
     /// <summary>
     /// Records the workflow processes and activities a reporting control's properties point to, so
     /// broken links can be flagged on the control.

@@ -10,14 +10,17 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Comparers
     public class ServiceObjectComparer
     {
         /// <summary>
-        /// The reasons a comparison found.
+        /// The reasons a comparison found, with the values of the executor's Change flags, which its
+        /// callers cast this to.
         /// </summary>
         [Flags]
         public enum Change
         {
-            None = 0,
-            UnspecifiedChange = 1,
-            ListHashAdded = 2
+            None = 0x0,
+            NoChange = 0x1,
+            UnspecifiedChange = 0x2,
+            ListTitleChange = 0x4,
+            ListHashAdded = 0x8
         }
 
         private Change _reason = Change.None;

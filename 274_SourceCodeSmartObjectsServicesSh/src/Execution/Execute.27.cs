@@ -21,7 +21,7 @@ using SourceCode.Forms.Authoring.Eventing;
 
 namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
 {
-    public class Execute
+    public partial class Execute
     {
         #region Private Methods
 

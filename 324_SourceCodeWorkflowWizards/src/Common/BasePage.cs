@@ -5,7 +5,6 @@ namespace SourceCode.Workflow.Wizards.Common
 	using System.Windows;
 	using System.Windows.Controls;
 	using System.Collections.Generic;
-    using SourceCode.Framework.Diagnostics;
     using SourceCode.Workflow.Authoring;
 	using SourceCode.Workflow.Design;
 	using SourceCode.Workflow.Functions.Design;
@@ -13,7 +12,6 @@ namespace SourceCode.Workflow.Wizards.Common
 	using SourceCode.Workflow.WizardFramework.Controls;
 	using SourceCode.Workflow.WizardFramework.Localization;
 	using SourceCode.Workflow.Wizards.Validation;
-	using SourceCode.Workflow.WizardFramework.Notification;
     using SourceCode.Workflow.Wizards.Common.Controls;
 	using SourceCode.Workflow.Wizards.Common.Extensions;
 	using SourceCode.Framework;
@@ -155,9 +153,9 @@ namespace SourceCode.Workflow.Wizards.Common
 
         protected bool IsValidDatePart(K2FieldPart part)
         {
-            // A workflow data field passes only as DateTime or String; strings are allowed because
+            // A workflow data field passes only as Date or String; strings are allowed because
             // their runtime content may still be a date.
-            if (part is DataFieldPart && ((part as DataFieldPart).Type != DataTypes.DateTime && (part as DataFieldPart).Type != DataTypes.String))
+            if (part is DataFieldPart && ((part as DataFieldPart).Type != DataTypes.Date && (part as DataFieldPart).Type != DataTypes.String))
                 return false;
 
             // Every selected return property must fit; a single unsuitable one rejects the part.

@@ -299,7 +299,7 @@ namespace SourceCode.Workflow.Wizards.Controls
         {
             try
             {
-                if (Common.Validation.ValidateConnections.TestWorkflowServerConnection(_serverURI))
+                if (Workflow.Common.Validation.ValidateConnections.TestWorkflowServerConnection(_serverURI))
                     TestSucceeded();
                 else
                     TestFailed("Unable to connect to the specified Workflow Server");
@@ -311,7 +311,7 @@ namespace SourceCode.Workflow.Wizards.Controls
         {
             try
             {
-                if (Common.Validation.ValidateConnections.TestSmartObjectServerConnection(_serverURI))
+                if (Workflow.Common.Validation.ValidateConnections.TestSmartObjectServerConnection(_serverURI))
                     TestSucceeded();
                 else
                     TestFailed("Unable to connect to the specified SmartObject Server");
@@ -326,10 +326,10 @@ namespace SourceCode.Workflow.Wizards.Controls
             {
                 // The runtime web services test also needs the SmartObject server connection
                 // string, which is read from the design helper on this thread.
-                if (Common.Validation.ValidateConnections.TestInfoPathWebServiceConnection(_serverURI, SourceCode.Workflow.Design.DesignHelper.GetSmartObjectServerConnectionString()))
+                if (Workflow.Common.Validation.ValidateConnections.TestInfoPathWebServiceConnection(_serverURI, SourceCode.Workflow.Design.DesignHelper.GetSmartObjectServerConnectionString()))
                     TestSucceeded();
                 else
-                    TestFailed(Common.Validation.ValidateConnections.ErrorMessage);
+                    TestFailed(Workflow.Common.Validation.ValidateConnections.ErrorMessage);
             }
             catch (Exception ex) { TestFailed(ex.Message); }
         }
@@ -338,7 +338,7 @@ namespace SourceCode.Workflow.Wizards.Controls
         {
             try
             {
-                if (Common.Validation.ValidateConnections.TestWorkflowManagementServerConnection(_serverURI))
+                if (Workflow.Common.Validation.ValidateConnections.TestWorkflowManagementServerConnection(_serverURI))
                     TestSucceeded();
                 else
                     TestFailed("Unable to connect to the specified Workflow Server");

@@ -7,6 +7,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.SFGeneration.M
     using Framework;
     using Properties;
     using SourceCode.SmartObjects.Services.SharePoint15.Common.Helpers;
+    using View = SourceCode.Forms.Authoring.View;
 
     /// <summary>
     /// Class for the generation of dynamic columns inside the view form of a site

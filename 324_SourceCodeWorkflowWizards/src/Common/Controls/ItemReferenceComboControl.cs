@@ -143,7 +143,7 @@ namespace SourceCode.Workflow.Wizards.Common.Controls
             // An empty field fails validation and stops before the character check.
             if (K2Field.Parts.Count == 0)
             {
-                page.ShowK2Error(this, Resources.errorEmptyValue);
+                page.ShowK2Error(this, Wizards.Resources.errorEmptyValue);
                 page.IsValid = false;
                 return;
             }
@@ -158,7 +158,7 @@ namespace SourceCode.Workflow.Wizards.Common.Controls
                     // The first illegal character found reports a single error and stops.
                     if (K2Field.DesignTimeValue.Contains(c))
                     {
-                        page.ShowK2Error(this, Resources.errorValueCannotContainIllegalChars);
+                        page.ShowK2Error(this, Wizards.Resources.errorValueCannotContainIllegalChars);
                         page.IsValid = false;
                         return;
                     }

@@ -258,7 +258,7 @@ else
         /// different FullName, so it falls through to the generic formatter. displayMessage is used
         /// only by that generic path; the typed formatters use exception.Message instead.
         /// </summary>
-        private static string BuildError(Exception exception, string displayMessage = null) {
+        internal static string BuildError(Exception exception, string displayMessage = null) {
             if (exception == null)
                 throw new ArgumentNullException("exception");
 

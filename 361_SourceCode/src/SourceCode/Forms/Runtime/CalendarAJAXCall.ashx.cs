@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Text;
 using System.Web;
 using SourceCode.Forms.AppFramework;
-using SourceCode.Forms.RuntimeEngine;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;
 using SourceCode.Workflow.Client;
 using SourceCode.Forms.Utilities;

@@ -1,16 +1,14 @@
 using System;
 using System.Linq;
-using SourceCode.ComponentModel;
 using SourceCode.ComponentModel.Services;
-using ModelVariable = SourceCode.ComponentModel.Variable;
 
-namespace SourceCode.SmartObjects.Services.Deployment
+namespace SourceCode.ComponentModel
 {
     /// <summary>
-    /// Deletes a variable from the session's model: every value that refers to it is cleared,
-    /// then the variable is removed.
+    /// Deletes a variable from the model it belongs to (or else the model of the query context): every
+    /// value that refers to it is cleared, then the variable is removed.
     /// </summary>
-    internal class VariableDeleteVisitor
+    public class VariableDeleteVisitor : IDisposable
     {
         private readonly IQueryContext _context;
 
@@ -21,9 +19,14 @@ namespace SourceCode.SmartObjects.Services.Deployment
             _context = context;
         }
 
-        public void DeleteVariable(ModelVariable variable)
+        /// <summary>
+        /// True once a delete has changed the model.
+        /// </summary>
+        public bool ModelChanged { get; private set; }
+
+        public void DeleteVariable(Variable variable)
         {
-            var model = (variable.Model ?? (_context as IModelContainer)?.Model) as Model;
+            var model = variable.Model ?? (_context as Model) ?? ((_context as IModelContainer)?.Model as Model);
             if (model == null)
                 return;
             foreach (var reference in model.GetItemReferences(variable).OfType<VariableRef>())
@@ -32,7 +35,12 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 if (container != null && ReferenceEquals(container.Value, reference))
                     container.Value = null;
             }
-            model.Members.Remove(variable);
+            if (model.Members.Remove(variable))
+                ModelChanged = true;
+        }
+
+        public void Dispose()
+        {
         }
     }
 }
