@@ -234,11 +234,11 @@ namespace SourceCode.Install.Runtime
                         var parent = GetParentForComponent(component);
                         if (parent == null)
                         {
-                            // Parent is not in this package; try the next one.
-                            if (installPackage.Components.Find(c => c.ID == component.Parent) == null)
-                                continue;
-
+                            // LinkComponent gives null when the parent is not in this package;
+                            // try the next one.
                             parent = PackageFactory.LinkComponent(component, installPackage);
+                            if (parent == null)
+                                continue;
                         }
 
                         // A child missing beneath an installed parent is forced to Upgrade so it

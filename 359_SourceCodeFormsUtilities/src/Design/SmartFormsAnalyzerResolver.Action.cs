@@ -5,7 +5,6 @@ using SourceCode.Forms.Authoring.Filters;
 
 using Action = SourceCode.Forms.Authoring.Eventing.Action;
 using Property = SourceCode.Forms.Authoring.Property;
-using PropertyCollection = SourceCode.Forms.Authoring.PropertyCollection;
 
 
 namespace SourceCode.Forms.Utilities.Design
