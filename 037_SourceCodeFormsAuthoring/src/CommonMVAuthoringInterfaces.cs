@@ -175,6 +175,9 @@ namespace SourceCode.Forms.Authoring.Eventing
         // States the forms utilities' dependency analyzer (part 359) names, each with its own value.
         Enabled = 11,
         Under = 12,
+        // States the forms utilities' rule helper (part 359) reads, each with its own value.
+        Row = 13,
+        AllRows = 14,
     }
     public enum ActionType
     {
@@ -254,6 +257,27 @@ namespace SourceCode.Forms.Authoring.Eventing
         CallSubForm = 65,
         CallSubmit = 66,
         IfThenElse = 67,
+        // Names the forms utilities' rule helper (part 359) reads, each with its own value.
+        Code = 68,
+        RuleExit = 69,
+        RuleContinue = 70,
+        PopulateDataControl = 71,
+        SubViewOpen = 72,
+        SubViewClose = 73,
+        MessageBoxQuestion = 74,
+        MessageBox = 75,
+        FormOpen = 76,
+        DisableForm = 77,
+        EnableForm = 78,
+        ProcessAction = 79,
+        ValidateCondition = 80,
+        EditableList = 81,
+        Email = 82,
+        Document = 83,
+        ControlMethodExecute = 84,
+        HandlerAction = 85,
+        CONTROL_HANDLER = 86,
+        ActionExecute = 87,
     }
     /// <summary>
     /// Numbering starts at 1, so a default EventSourceType of 0 matches no member.
@@ -302,7 +326,9 @@ namespace SourceCode.Forms.Authoring.Eventing
         Error,
         ForEach,
         When,
-        Client
+        Client,
+        // A handler that loops over an action's items, as the forms utilities' rule helper (part 359) names it.
+        Action,
     }
     public interface IEventSource
     {
@@ -608,6 +634,15 @@ namespace SourceCode.Forms.Authoring.Filters
         // Names the forms utilities' dependency analyzer (part 359) gives, each with its own value.
         ViewInstance = 61,
         SubmitButtonParameters = 62,
+        // Names the forms utilities' rule helper (part 359) reads, each with its own value.
+        State = 63,
+        ControlToManipulateId = 64,
+        ViewDesigner = 65,
+        FormParameterId = 66,
+        ViewParameterId = 67,
+        ConfigureActivityIdentifierActivityId = 68,
+        Rule = 69,
+        UrlParameter = 70,
     }
     public enum SortDirection
     {

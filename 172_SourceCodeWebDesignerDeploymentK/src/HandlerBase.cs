@@ -167,7 +167,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process
             throw new Exception(string.Format(CultureInfo.InvariantCulture, Resource.type_to_deploy_not_registered, component.GetType()));
         }
 
-        public T CreateModelObject<T>(PersistableObject persistableObject, ShapesView view, ProcessView processView)
+        public T CreateModelObject<T>(PersistableObject persistableObject, ShapesView view, ProcessView processView = null)
         {
             var ILoad = Controller.GetImporter<ILoad>(persistableObject, new object[] { Controller, view, processView });
             if (ILoad != null)

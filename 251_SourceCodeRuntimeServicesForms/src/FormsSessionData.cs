@@ -11,6 +11,7 @@ using SourceCode.Data.Sql;
 using SourceCode.Forms.Authoring;
 using SourceCode.Forms.Authoring.Eventing;
 using SourceCode.Forms.Design;
+using SourceCode.Forms.Design.Upgrading;
 using SourceCode.Forms.Management;
 using SourceCode.Forms.Management.Filters;
 using SourceCode.Forms.Utilities;
@@ -1676,7 +1677,7 @@ namespace SourceCode.Runtime.Services.Forms
             // ConstructDummyIfNotFound lets a missing SmartObject produce a placeholder reference
             // rather than null. The method lookup below then decides whether any display name
             // exists.
-            var smartObjectType = _findReference.FindReferenceSmartObject(smartObjectGuid, GetItemOptions.Default, FindOptionFlags.ConstructDummyIfNotFound);
+            var smartObjectType = _findReference.FindReferenceSmartObject(smartObjectGuid, GetItemOptions.CreateInclude(null, GetItemOptions.Default), FindOptionFlags.ConstructDummyIfNotFound);
 
             if (smartObjectType != null)
             {
@@ -1696,7 +1697,8 @@ namespace SourceCode.Runtime.Services.Forms
                     if (methodResult != null && methodResult.Result != null)
                     {
                         // An empty DisplayName falls back to the method's Name.
-                        displayName = !string.IsNullOrEmpty(methodResult.Result.DisplayName) ? methodResult.Result.DisplayName : methodResult.Result.Name;
+                        var method = (MemberItemBase)methodResult.Result;
+                        displayName = !string.IsNullOrEmpty(method.DisplayName) ? method.DisplayName : method.Name;
                     }
                 }
             }
@@ -1709,7 +1711,7 @@ namespace SourceCode.Runtime.Services.Forms
         public bool TryGetSmartObjectDisplayName(Guid smartObjectGuid, out string displayName)
         {
             displayName = null;
-            PropertyRef smartObjectType = _findReference.FindReferenceSmartObject(smartObjectGuid, GetItemOptions.Default, FindOptionFlags.ConstructDummyIfNotFound);
+            PropertyRef smartObjectType = _findReference.FindReferenceSmartObject(smartObjectGuid, GetItemOptions.CreateInclude(null, GetItemOptions.Default), FindOptionFlags.ConstructDummyIfNotFound);
 
             if (smartObjectType != null)
             {
@@ -1740,7 +1742,7 @@ namespace SourceCode.Runtime.Services.Forms
             // The activity is addressed as the process full name and the activity name joined by a
             // backslash. FindOptionFlags.None means no placeholder is built, so an unknown
             // activity returns false.
-            var authoringActivity = _findReference.FindReferenceProcessActivity(string.Format("{0}\\{1}", processFullName, activityName), GetItemOptions.Default, FindOptionFlags.None);
+            var authoringActivity = _findReference.FindReferenceProcessActivity(string.Format("{0}\\{1}", processFullName, activityName), GetItemOptions.CreateInclude(null, GetItemOptions.Default), FindOptionFlags.None);
 
             if (authoringActivity != null)
             {

@@ -215,6 +215,15 @@ namespace SourceCode.SmartObjects.Management
         }
 
         /// <summary>
+        /// Marks a SmartObject as a system SmartObject or clears the mark; false when the server holds no
+        /// SmartObject of that guid.
+        /// </summary>
+        public bool UpdateSmartObjectIsSystem(Guid guid, bool isSystem)
+        {
+            return (bool)RemoteSessionCall(SERVERQUALIFIEDNAME, "UpdateSmartObjectIsSystem", guid, isSystem);
+        }
+
+        /// <summary>
         /// Publishes one SmartObject definition under the given deployment guid and category.
         /// </summary>
         public string PublishSmartObject(string smartObjectDefinitionXml, Guid guid, string categoryData)

@@ -14,7 +14,7 @@ namespace SourceCode.Forms.Controls.Web
   /// </summary>
   [ClientScript("SourceCode.Forms.Controls.Web.RadioButton.Behavior.js")]
   [ClientResources("SourceCode.Forms.Controls.Web.Properties.RadioButton")]
-  public class RadioButton : BaseControl
+  public class RadioButton : SDK.BaseControl
   {
     private static WebStyleBuilder _outerStyleBuilder;
 

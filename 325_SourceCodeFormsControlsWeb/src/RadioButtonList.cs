@@ -14,7 +14,8 @@ using SourceCode.Forms.Utilities;
 using SourceCode.Forms.Web.Controls;
 using SourceCode.Forms.Web.Controls.Input;
 using Panel = System.Web.UI.WebControls.Panel;
-using RadioButton = SourceCode.Forms.Web.Controls.Input.RadioButton;
+// The input radio button under its own name: this namespace holds the form's RadioButton control.
+using InputRadioButton = SourceCode.Forms.Web.Controls.Input.RadioButton;
 
 namespace SourceCode.Forms.Controls.Web
 {
@@ -61,7 +62,7 @@ namespace SourceCode.Forms.Controls.Web
 		/// Built on first access and cached for the control's lifetime. Each build creates new
 		/// GUID-based IDs, so the cache keeps the IDs stable between layout and render.
 		/// </summary>
-		public IList<RadioButton> RadioButtons
+		public IList<InputRadioButton> RadioButtons
 		{
 			get
 			{
@@ -321,10 +322,10 @@ namespace SourceCode.Forms.Controls.Web
 			// items i, i+cap, i+2cap and so on. With 7 items and a capacity of 3 the stacks are
 			// {0,3,6}, {1,4} and {2,5}. Slots past the end come back as null from
 			// ElementAtOrDefault and are filtered out.
-			Func<IEnumerable<IEnumerable<RadioButton>>> layout1 = () => Enumerable.Range(0, StackCapacity).Select(index => Enumerable.Range(0, totalSets).Select(set => RadioButtons.ElementAtOrDefault(set * StackCapacity + index)).Where(item => item != null));
+			Func<IEnumerable<IEnumerable<InputRadioButton>>> layout1 = () => Enumerable.Range(0, StackCapacity).Select(index => Enumerable.Range(0, totalSets).Select(set => RadioButtons.ElementAtOrDefault(set * StackCapacity + index)).Where(item => item != null));
 			// This is the horizontal layout. It produces totalSets stacks of consecutive items.
 			// With 7 items and a capacity of 3 the stacks are {0,1,2}, {3,4,5} and {6}.
-			Func<IEnumerable<IEnumerable<RadioButton>>> layout2 = () => Enumerable.Range(0, totalSets).Select(set => RadioButtons.Skip(set * StackCapacity).Take(StackCapacity));
+			Func<IEnumerable<IEnumerable<InputRadioButton>>> layout2 = () => Enumerable.Range(0, totalSets).Select(set => RadioButtons.Skip(set * StackCapacity).Take(StackCapacity));
 			(IsHorizontal ? layout2.Invoke() : layout1.Invoke()).Select(set =>
 			{
 				var stack = new Panel { CssClass = "stack" };
@@ -342,7 +343,7 @@ namespace SourceCode.Forms.Controls.Web
 			panel.Controls.Add(container);
 		}
 
-		private RadioButton CreateRadioButton(string name, string displayName, bool isChecked = false)
+		private InputRadioButton CreateRadioButton(string name, string displayName, bool isChecked = false)
 		{
 			// The SVG resource is read again for every button. All buttons render from the same
 			// template.
@@ -350,7 +351,7 @@ namespace SourceCode.Forms.Controls.Web
 
 			// The shared Name puts every option in one radio group, so only one option can be
 			// checked at a time.
-			var rd = new RadioButton()
+			var rd = new InputRadioButton()
 			{
 				ID = $"{name}_radioButtonItem",
 				Name = $"{ControlID}_radioButtonGroup",
@@ -363,9 +364,9 @@ namespace SourceCode.Forms.Controls.Web
 			return rd;
 		}
 
-		private IList<RadioButton> GetRadioButtons()
+		private IList<InputRadioButton> GetRadioButtons()
 		{
-			var list = new List<RadioButton>();
+			var list = new List<InputRadioButton>();
 			// DataSourceType must not be null here, or this call throws. It defaults to an empty
 			// string. Any value other than "static" gets the three preview options.
 			if (DataSourceType.Equals("static", StringComparison.InvariantCultureIgnoreCase))
@@ -599,7 +600,7 @@ namespace SourceCode.Forms.Controls.Web
 
 		private bool _isVisible = true;
 
-		private IList<RadioButton> _radioButtons;
+		private IList<InputRadioButton> _radioButtons;
 
 		private string _toolTip = "";
 

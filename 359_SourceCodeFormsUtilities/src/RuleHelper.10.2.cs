@@ -31,10 +31,10 @@ namespace SourceCode.Forms.Utilities
         {
             // An event with no form is looked up among the view rule definitions, and otherwise
             // among the form rule definitions.
-            ContextType contextTypes = context.Event.Form is null ? ContextType.View : ContextType.Form;
+            ContextType contextTypes = context.Event.Form is null ? ContextType.VIEW : ContextType.FORM;
             // The handler name is encoded as an XPath literal, so quotes in the name cannot break
             // the query. If no matching Handler node exists, the reads below fail on null.
-            XmlNode ruleDefinitionNode = this.GetRuleDefinition(contextTypes).SelectSingleNode($"SourceCode.Forms/RuleDefinitions/Handlers/Handler[@Name={XmlHelper.XPathParameterEncode(context.RuleHandlerName)}]");
+            XmlNode ruleDefinitionNode = this.GetRuleDefinition(contextTypes).SelectSingleNode($"SourceCode.Forms/RuleDefinitions/Handlers/Handler[@Name={SourceCode.Forms.Authoring.XmlHelper.XPathParameterEncode(context.RuleHandlerName)}]");
             XmlNodeList partsList = ruleDefinitionNode.SelectNodes("Parts/Part");
             // The Message node is read only for its side effect. A definition without a Message
             // element throws here.
@@ -146,8 +146,8 @@ namespace SourceCode.Forms.Utilities
         /// </summary>
         private void ResolveCondition(Context context)
         {
-            ContextType contextTypes = this.GetEvent(context.Condition).Form is null ? ContextType.View : ContextType.Form;
-            XmlNode ruleDefinitionNode = this.GetRuleDefinition(contextTypes).SelectSingleNode($"SourceCode.Forms/RuleDefinitions/Conditions/Condition[@Name={XmlHelper.XPathParameterEncode(context.RuleConditionName)}]");
+            ContextType contextTypes = this.GetEvent(context.Condition).Form is null ? ContextType.VIEW : ContextType.FORM;
+            XmlNode ruleDefinitionNode = this.GetRuleDefinition(contextTypes).SelectSingleNode($"SourceCode.Forms/RuleDefinitions/Conditions/Condition[@Name={SourceCode.Forms.Authoring.XmlHelper.XPathParameterEncode(context.RuleConditionName)}]");
             XmlNodeList partsList = ruleDefinitionNode.SelectNodes("Parts/Part");
             string conditionMessage = ruleDefinitionNode.SelectSingleNode("Message").InnerText;
 
@@ -201,7 +201,7 @@ namespace SourceCode.Forms.Utilities
                         // For a Form part, the form reference is found on the subform action tied
                         // to the condition's SubFormGuid, through that action's FormID property.
                         SourceCode.Forms.Authoring.Eventing.Action formAction = this.GetSubFormAction(null, context.Condition.SubFormGuid, context.Event);
-                        Property prop = this.GetPropertyByName(formAction.Properties, "FormID");
+                        Authoring.Property prop = this.GetPropertyByName(formAction.Properties, "FormID");
 
                         parts = this.GetValidationMessageParts(
                         validation: prop.Validation,
@@ -337,7 +337,7 @@ namespace SourceCode.Forms.Utilities
                                 }
                                 else
                                 {
-                                    XmlDocument doc = XmlHelper.CreateXmlDocument(id);
+                                    XmlDocument doc = SourceCode.Forms.Authoring.XmlHelper.CreateXmlDocument(id);
                                     // The SerialNumber property holds XML. Any element whose
                                     // ValidationStatus attribute contains Error or Missing marks
                                     // the Configure part invalid, however deeply it is nested.
@@ -365,9 +365,9 @@ namespace SourceCode.Forms.Utilities
         /// </summary>
         private void ResolveEvent(Context context)
         {
-            ContextType contextTypes = context.Event.Form is null ? ContextType.View : ContextType.Form;
+            ContextType contextTypes = context.Event.Form is null ? ContextType.VIEW : ContextType.FORM;
             // The event name is encoded as an XPath literal in the same way as handler names.
-            XmlNode ruleDefinitionNode = this.GetRuleDefinition(contextTypes).SelectSingleNode("SourceCode.Forms/RuleDefinitions/Events/Event" + "[@Name=" + XmlHelper.XPathParameterEncode(context.RuleEventName) + "]");
+            XmlNode ruleDefinitionNode = this.GetRuleDefinition(contextTypes).SelectSingleNode("SourceCode.Forms/RuleDefinitions/Events/Event" + "[@Name=" + SourceCode.Forms.Authoring.XmlHelper.XPathParameterEncode(context.RuleEventName) + "]");
             XmlNodeList partsList = ruleDefinitionNode.SelectNodes("Parts/Part");
             string eventMessage = ruleDefinitionNode.SelectSingleNode("Message").InnerText;
 
@@ -397,7 +397,7 @@ namespace SourceCode.Forms.Utilities
                             break;
                         }
 
-                        Property viewProp = this.GetPropertyByName(context.Event.Properties, "ViewID");
+                        Authoring.Property viewProp = this.GetPropertyByName(context.Event.Properties, "ViewID");
                         if (viewProp is not null)
                         {
                             // The ViewID property overrides the definition's defaults only with

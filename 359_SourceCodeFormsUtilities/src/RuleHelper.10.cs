@@ -19,6 +19,7 @@ using SourceCode.Workflow.Management.CategoryChangeHelper;
 using Action = SourceCode.Forms.Authoring.Eventing.Action;
 using Event = SourceCode.Forms.Authoring.Eventing.Event;
 
+using SR = SourceCode.Forms.Management.SR;
 namespace SourceCode.Forms.Utilities {
     /// <summary>
     /// Class for helping the process of translating rules to natural language. 
@@ -37,7 +38,7 @@ namespace SourceCode.Forms.Utilities {
             // An event that belongs to a form uses the form rule definitions, and any other event
             // uses the view definitions. This decides which document the action name is looked up
             // in.
-            ContextType contextType = GetEvent(context.Action).Form != null ? ContextType.RuleForForm : ContextType.RuleForView;
+            ContextType contextType = GetEvent(context.Action).Form != null ? ContextType.FORM : ContextType.VIEW;
             XmlNode ruleDefinitions = GetRuleDefinition(contextType);
 
             XmlNode ruleTypeNode = ruleDefinitions.SelectSingleNode("SourceCode.Forms/RuleDefinitions/Actions/Action[@Name=" + XmlHelper.XPathParameterEncode(context.RuleActionName) + "]");
@@ -345,10 +346,10 @@ namespace SourceCode.Forms.Utilities {
         /// <param name="properties">The properties.</param>
         /// <param name="name">Name of the property.</param>
         /// <returns></returns>
-        private Property GetPropertyByName(PropertyCollection properties, string name) {
+        private Authoring.Property GetPropertyByName(Authoring.PropertyCollection properties, string name) {
             // Names are compared case-insensitively using the invariant culture. The first match
             // is returned, and null when there is none.
-            Property prop = null;
+            Authoring.Property prop = null;
             for (int i = 0; i < properties.Count && prop == null; i++) {
                 if (properties[i].Name.Equals(name, StringComparison.InvariantCultureIgnoreCase)) {
                     prop = properties[i];

@@ -13,6 +13,7 @@ using Action = SourceCode.Forms.Authoring.Eventing.Action;
 using Management = SourceCode.Forms.Management;
 using Authoring = SourceCode.Forms.Authoring;
 
+using Log = SourceCode.Forms.Controls.Web.Shared.Log;
 namespace SourceCode.Forms.Utilities
 {
 	public partial class RuleHelper: IDisposable

@@ -19,7 +19,7 @@ namespace SourceCode.Forms.Utilities
    Event event1 = this.GetEvent((BaseObject) handler);
    context.Event = event1;
    context.EventGuid = ((SourceCode.Framework.PersistableObject) event1).Guid;
-   foreach (Property property in (System.Collections.CollectionBase) handler.Properties)
+   foreach (Authoring.Property property in (System.Collections.CollectionBase) handler.Properties)
    {
     string name = property.Name;
     if (name == "Location")

@@ -6,6 +6,7 @@ using SourceCode.Forms.Authoring.Filters;
 using System;
 using System.Xml;
 
+using Log = SourceCode.Forms.Controls.Web.Shared.Log;
 namespace SourceCode.Forms.Utilities
 {
     public partial class RuleHelper : IDisposable

@@ -24,7 +24,7 @@ namespace SourceCode.Forms.Utilities
       // Status is tested as a bit flag, so a status that carries Warning together with other bits
       // is still annotated. Annotation runs before the kind is checked, so even a node that ends
       // up failed keeps it.
-      if ((condition.Validation.Status & SourceCode.Forms.Authoring.ValidationStatus.Warning) == SourceCode.Forms.Authoring.ValidationStatus.Warning)
+      if ((condition.Validation.Status & SourceCode.Framework.ValidationStatus.Warning) == SourceCode.Framework.ValidationStatus.Warning)
       {
         AnnotateNodeAndRule(conditionNode, ruleCtx, condition.Validation);
       }

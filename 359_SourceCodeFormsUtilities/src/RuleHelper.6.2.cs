@@ -198,7 +198,7 @@ namespace SourceCode.Forms.Utilities
                         viewControlName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewControl']/Display").InnerText;
                         // Control comparisons are always built as String expressions, whatever the
                         // control's data type. The Display text is kept only as the display name.
-                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.String, viewControl, string.Empty, viewControlName);
+                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.Text, viewControl, string.Empty, viewControlName);
                         v = new ValueExpression(value);
                         eq = new Equals(p, v);
                         condition.Expressions.Add(eq);
@@ -224,7 +224,7 @@ namespace SourceCode.Forms.Utilities
                         viewControl = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='FormControl']/Value").InnerText;
                         value = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ValueInput']/Value").InnerText;
                         viewControlName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='FormControl']/Display").InnerText;
-                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.String, viewControl, string.Empty, viewControlName);
+                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.Text, viewControl, string.Empty, viewControlName);
                         v = new ValueExpression(value);
                         eq = new Equals(p, v);
                         condition.Expressions.Add(eq);
@@ -242,7 +242,7 @@ namespace SourceCode.Forms.Utilities
                         case "SimpleNotBlankControlCondition":
                         viewControl = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewControl']/Value").InnerText;
                         viewControlName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewControl']/Display").InnerText;
-                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.String, viewControl, string.Empty, viewControlName);
+                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.Text, viewControl, string.Empty, viewControlName);
                         isnb = new IsNotBlank(p);
                         condition.Expressions.Add(isnb);
                         if (subFormGuid != Guid.Empty)
@@ -262,7 +262,7 @@ namespace SourceCode.Forms.Utilities
                         case "SimpleNotBlankFormControlCondition":
                         viewControl = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='FormControl']/Value").InnerText;
                         viewControlName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='FormControl']/Display").InnerText;
-                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.String, viewControl, string.Empty, viewControlName);
+                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.Text, viewControl, string.Empty, viewControlName);
                         isnb = new IsNotBlank(p);
                         condition.Expressions.Add(isnb);
                         if (subFormGuid != Guid.Empty)
@@ -279,7 +279,7 @@ namespace SourceCode.Forms.Utilities
                         viewControl = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewControl']/Value").InnerText;
                         value = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ValueInput']/Value").InnerText;
                         viewControlName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewControl']/Display").InnerText;
-                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.String, viewControl, string.Empty, viewControlName);
+                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.Text, viewControl, string.Empty, viewControlName);
                         v = new ValueExpression(value);
                         ne = new NotEquals(p, v);
                         condition.Expressions.Add(ne);
@@ -300,7 +300,7 @@ namespace SourceCode.Forms.Utilities
                         viewControl = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='FormControl']/Value").InnerText;
                         value = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ValueInput']/Value").InnerText;
                         viewControlName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='FormControl']/Display").InnerText;
-                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.String, viewControl, string.Empty, viewControlName);
+                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.Text, viewControl, string.Empty, viewControlName);
                         v = new ValueExpression(value);
                         ne = new NotEquals(p, v);
                         condition.Expressions.Add(ne);
@@ -318,7 +318,7 @@ namespace SourceCode.Forms.Utilities
                         case "SimpleBlankControlCondition":
                         viewControl = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewControl']/Value").InnerText;
                         viewControlName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewControl']/Display").InnerText;
-                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.String, viewControl, string.Empty, viewControlName);
+                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.Text, viewControl, string.Empty, viewControlName);
                         ib = new IsBlank(p);
                         condition.Expressions.Add(ib);
                         if (subFormGuid != Guid.Empty)
@@ -337,7 +337,7 @@ namespace SourceCode.Forms.Utilities
                         case "SimpleBlankFormControlCondition":
                         viewControl = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='FormControl']/Value").InnerText;
                         viewControlName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='FormControl']/Display").InnerText;
-                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.String, viewControl, string.Empty, viewControlName);
+                        p = new PropertyExpression(PropertyExpressionSourceType.Control, ExpressionType.Text, viewControl, string.Empty, viewControlName);
                         ib = new IsBlank(p);
                         condition.Expressions.Add(ib);
                         if (subFormGuid != Guid.Empty)
@@ -355,7 +355,7 @@ namespace SourceCode.Forms.Utilities
                         case "SubViewSimpleBlankViewParameterCondition":
                         viewControl = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewParameter']/Value").InnerText;
                         viewControlName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewParameter']/Display").InnerText;
-                        p = new PropertyExpression(PropertyExpressionSourceType.ViewParameter, ExpressionType.String, viewControl, string.Empty, viewControlName);
+                        p = new PropertyExpression(PropertyExpressionSourceType.ViewParameter, ExpressionType.Text, viewControl, string.Empty, viewControlName);
                         ib = new IsBlank(p);
                         condition.Expressions.Add(ib);
                         if (subFormGuid != Guid.Empty)
@@ -374,7 +374,7 @@ namespace SourceCode.Forms.Utilities
                         case "SubViewSimpleNotBlankViewParameterCondition":
                         viewControl = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewParameter']/Value").InnerText;
                         viewControlName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewParameter']/Display").InnerText;
-                        p = new PropertyExpression(PropertyExpressionSourceType.ViewParameter, ExpressionType.String, viewControl, string.Empty, viewControlName);
+                        p = new PropertyExpression(PropertyExpressionSourceType.ViewParameter, ExpressionType.Text, viewControl, string.Empty, viewControlName);
                         isnb = new IsNotBlank(p);
                         condition.Expressions.Add(isnb);
                         if (subFormGuid != Guid.Empty)
@@ -445,7 +445,7 @@ namespace SourceCode.Forms.Utilities
                         case "SubFormSimpleBlankFormParameterCondition":
                         formParameter = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='FormParameter']/Value").InnerText;
                         viewControlName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='FormParameter']/Display").InnerText;
-                        p = new PropertyExpression(PropertyExpressionSourceType.FormParameter, ExpressionType.String, formParameter, string.Empty, viewControlName);
+                        p = new PropertyExpression(PropertyExpressionSourceType.FormParameter, ExpressionType.Text, formParameter, string.Empty, viewControlName);
                         ib = new IsBlank(p);
                         condition.Expressions.Add(ib);
                         if (subFormGuid != Guid.Empty)
@@ -460,7 +460,7 @@ namespace SourceCode.Forms.Utilities
                         case "SubFormSimpleNotBlankFormParameterCondition":
                         formParameter = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='FormParameter']/Value").InnerText;
                         viewControlName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='FormParameter']/Display").InnerText;
-                        p = new PropertyExpression(PropertyExpressionSourceType.FormParameter, ExpressionType.String, formParameter, string.Empty, viewControlName);
+                        p = new PropertyExpression(PropertyExpressionSourceType.FormParameter, ExpressionType.Text, formParameter, string.Empty, viewControlName);
                         isnb = new IsNotBlank(p);
                         condition.Expressions.Add(isnb);
                         if (subFormGuid != Guid.Empty)
@@ -512,7 +512,7 @@ namespace SourceCode.Forms.Utilities
                         case "SubFormViewSimpleBlankViewParameterCondition":
                         viewControl = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewParameter']/Value").InnerText;
                         viewControlName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewParameter']/Display").InnerText;
-                        p = new PropertyExpression(PropertyExpressionSourceType.ViewParameter, ExpressionType.String, viewControl, string.Empty, viewControlName);
+                        p = new PropertyExpression(PropertyExpressionSourceType.ViewParameter, ExpressionType.Text, viewControl, string.Empty, viewControlName);
                         ib = new IsBlank(p);
                         condition.Expressions.Add(ib);
                         if (subFormGuid != Guid.Empty)
@@ -530,7 +530,7 @@ namespace SourceCode.Forms.Utilities
                         case "SubFormViewSimpleNotBlankViewParameterCondition":
                         viewControl = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewParameter']/Value").InnerText;
                         viewControlName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='ViewParameter']/Display").InnerText;
-                        p = new PropertyExpression(PropertyExpressionSourceType.ViewParameter, ExpressionType.String, viewControl, string.Empty, viewControlName);
+                        p = new PropertyExpression(PropertyExpressionSourceType.ViewParameter, ExpressionType.Text, viewControl, string.Empty, viewControlName);
                         isnb = new IsNotBlank(p);
                         condition.Expressions.Add(isnb);
                         if (subFormGuid != Guid.Empty)
@@ -735,7 +735,7 @@ namespace SourceCode.Forms.Utilities
                     case "ServerFormIsCurrentActivityContextCondition":
                         // The left side reads the CurrentWorkflowActivityName URL parameter as a
                         // string.
-                        p = new PropertyExpression(PropertyExpressionSourceType.UrlParameter, "CurrentWorkflowActivityName", ExpressionType.String);
+                        p = new PropertyExpression(PropertyExpressionSourceType.UrlParameter, "CurrentWorkflowActivityName", ExpressionType.Text);
                         if (subFormGuid != Guid.Empty)
                         {
                             condition.SubFormGuid = subFormGuid;
@@ -752,7 +752,7 @@ namespace SourceCode.Forms.Utilities
                         // The right side is a Rule-sourced property named by the Activity value.
                         // The same value is used as both its name and its source name, with the
                         // Display text as the shown name.
-                        p2 = new PropertyExpression(PropertyExpressionSourceType.Rule, viewControl, ExpressionType.String)
+                        p2 = new PropertyExpression(PropertyExpressionSourceType.Rule, viewControl, ExpressionType.Text)
                             {
                                 SourceName = viewControl,
                                 SourceDisplayName = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='Activity']/Display").InnerText
@@ -779,7 +779,7 @@ namespace SourceCode.Forms.Utilities
                         // The saved render mode text is compared as a string with the RenderMode
                         // URL parameter.
                         viewControl = ruleConditionNode.SelectSingleNode("Parts/Part[@Name='RenderMode']/Value").InnerText;
-                        p = new PropertyExpression(PropertyExpressionSourceType.UrlParameter, "RenderMode", ExpressionType.String);
+                        p = new PropertyExpression(PropertyExpressionSourceType.UrlParameter, "RenderMode", ExpressionType.Text);
                         eq = new Equals(p, new ValueExpression(viewControl));
                         condition.Expressions.Add(eq);
                         if (subFormGuid != Guid.Empty)

@@ -8,7 +8,7 @@ using SourceCode.Forms.Client;
 using SourceCode.Forms.Management;
 using SourceCode.Forms.Management.Logging;
 using SourceCode.Forms.Authoring;
-using SourceCode.Forms.Authoring.Definitions;
+using Definitions = SourceCode.Forms.Authoring.Definitions;
 using SourceCode.Forms.Authoring.Eventing;
 using SourceCode.Security.Web;
 using Controls = SourceCode.Forms.Management.Controls;
@@ -19,6 +19,8 @@ using SourceCode.SmartObjects.Management;
 using SQL = SourceCode.SmartObjects.Management.SQL;
 using SourceCode.Forms.Utilities.Resources;
 using View = SourceCode.Forms.Authoring.View;
+using ValidationGroup = SourceCode.Forms.Authoring.ValidationGroup;
+using ValidationGroupControl = SourceCode.Forms.Authoring.ValidationGroupControl;
 
 namespace SourceCode.Forms.Utilities
 {
@@ -662,7 +664,7 @@ namespace SourceCode.Forms.Utilities
           validationControlNode.Attributes.Append(instanceIdAttribute);
 
           // add the validation conditions for the control within the current handler
-          if ((control.Validation.Status & ObjectStatus.Valid) == ObjectStatus.Valid)
+          if ((control.Validation.Status & ValidationStatus.Resolved) == ValidationStatus.Resolved)
             this.AnnotateNodeAndRule(validationControlNode, context, control.Validation);
 
           validationGroupNode.AppendChild(validationControlNode);
@@ -693,8 +695,8 @@ namespace SourceCode.Forms.Utilities
 
       //  If the user deletes controls from a validation group, or removes all controls
       //  Check the conditions flow to see if this action can no longer be configured and the action and target is no longer valid.
-      bool invalidAction = (context.Action.Validation.Status & ObjectStatus.ValidationItemRemoved) == ObjectStatus.ValidationItemRemoved;
-      bool invalidComponent = group != null && (group.Validation.Status & ObjectStatus.ValidationItemRemoved) == ObjectStatus.ValidationItemRemoved;
+      bool invalidAction = (context.Action.Validation.Status & ValidationStatus.Missing) == ValidationStatus.Missing;
+      bool invalidComponent = group != null && (group.Validation.Status & ValidationStatus.Missing) == ValidationStatus.Missing;
       // The condition is flagged invalid in three cases: the action is marked as having lost
       // validation items, no group could be resolved for an action that is not a reference, or the
       // group itself is marked as having lost items. A reference action with no group is left

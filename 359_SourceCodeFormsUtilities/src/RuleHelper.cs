@@ -250,7 +250,7 @@ namespace SourceCode.Forms.Utilities
 
                     foreach (SourceCode.Forms.Authoring.Eventing.Event authoringRuleEvent in view.Events)
                     {
-                        if (authoringRuleEvent.EventType == EventType.RULE)
+                        if (authoringRuleEvent.EventType == EventType.Rule)
                         {
                             if (transformAll || eventID.Equals(authoringRuleEvent.Guid))
                             {
@@ -380,7 +380,7 @@ namespace SourceCode.Forms.Utilities
                         }
                         foreach (SourceCode.Forms.Authoring.Eventing.Event authoringRuleEvent in state.Events)
                         {
-                            if (authoringRuleEvent.EventType == EventType.RULE)
+                            if (authoringRuleEvent.EventType == EventType.Rule)
                             {
                                 if (transformAll || eventID.Equals(authoringRuleEvent.Guid))
                                 {
@@ -593,7 +593,7 @@ namespace SourceCode.Forms.Utilities
             ruleEvent.IsExtended = SourceCode.Forms.Authoring.Eventing.Helper.IsExtended(ruleEvent);
 
             // On a form, each state whose ParentGuid is the rule's state is merged with that
-            // state. Name conflicts are merged and unreferenced events are kept. A view always
+            // state. A view always
             // uses its first state, so View.States must not be empty.
             if (ruleEvent.Form != null)
             {
@@ -607,9 +607,7 @@ namespace SourceCode.Forms.Utilities
                             ruleEvent.State,
                             state,
                             Guid.Empty,
-                            Guid.Empty,
-                            mergeNameOnInheritanceConflict: true,
-                            removeUnreferencedEvents: false);
+                            Guid.Empty);
                     }
                 }
             }

@@ -6,6 +6,11 @@ namespace SourceCode.SharePoint.WebServices
         Generic,
         List,
         DocumentLibrary,
-        DiscussionBoard
+        DiscussionBoard,
+        GenericList,
+        Unused,
+        Survey,
+        Issue,
+        UNSPECIFIED
     }
 }

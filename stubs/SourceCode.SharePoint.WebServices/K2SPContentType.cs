@@ -5,5 +5,13 @@ namespace SourceCode.SharePoint.WebServices
     public class K2SPContentType
     {
         public string Name { get; set; }
+
+        public string ID { get; set; }
+
+        public string Group { get; set; }
+
+        public string ParentName { get; set; }
+
+        public string ParentWebTitle { get; set; }
     }
 }

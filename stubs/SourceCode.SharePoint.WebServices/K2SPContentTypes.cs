@@ -39,5 +39,29 @@ namespace SourceCode.SharePoint.WebServices
         {
             return (K2SPContentType[])this.Invoke("GetContentTypes", new object[] { includeHidden })[0];
         }
+
+        [SoapDocumentMethod(Ns + "GetAllContentTypesForWeb", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPContentType[] GetAllContentTypesForWeb(bool includeRootWebContentTypes, bool includeHidden, bool includeObjects, bool includeCollections)
+        {
+            return (K2SPContentType[])this.Invoke("GetAllContentTypesForWeb", new object[] { includeRootWebContentTypes, includeHidden, includeObjects, includeCollections })[0];
+        }
+
+        [SoapDocumentMethod(Ns + "GetDocumentSetContentTypesForList", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPContentType[] GetDocumentSetContentTypesForList(string listName, bool includeObjects, bool includeCollections)
+        {
+            return (K2SPContentType[])this.Invoke("GetDocumentSetContentTypesForList", new object[] { listName, includeObjects, includeCollections })[0];
+        }
+
+        [SoapDocumentMethod(Ns + "ContentTypeExist", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public bool ContentTypeExist(string contentTypeName)
+        {
+            return (bool)this.Invoke("ContentTypeExist", new object[] { contentTypeName })[0];
+        }
+
+        [SoapDocumentMethod(Ns + "DeleteContentType", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public void DeleteContentType(string contentTypeName)
+        {
+            this.Invoke("DeleteContentType", new object[] { contentTypeName });
+        }
     }
 }

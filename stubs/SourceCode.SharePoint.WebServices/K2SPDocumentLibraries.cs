@@ -39,5 +39,11 @@ namespace SourceCode.SharePoint.WebServices
         {
             return (K2SPDocumentLibrary[])this.Invoke("GetDocumentLibraries", new object[] { includeHidden, includeObjects, includeCollections, templates })[0];
         }
+
+        [SoapDocumentMethod(Ns + "GetDocTemplates", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPDocTemplate[] GetDocTemplates(bool includeHidden)
+        {
+            return (K2SPDocTemplate[])this.Invoke("GetDocTemplates", new object[] { includeHidden })[0];
+        }
     }
 }

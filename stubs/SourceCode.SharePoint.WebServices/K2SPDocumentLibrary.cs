@@ -1,11 +1,8 @@
 // Stand-in: a document library of a site, with its folders, as the document libraries web service
-// (_vti_bin/K2SPDocumentLibraries.asmx) returns it.
+// (_vti_bin/K2SPDocumentLibraries.asmx) returns it: a list of the document library base type.
 namespace SourceCode.SharePoint.WebServices
 {
-    public class K2SPDocumentLibrary
+    public class K2SPDocumentLibrary : K2SPList
     {
-        public string Title { get; set; }
-
-        public K2SPFolder[] Folders { get; set; }
     }
 }

@@ -7,5 +7,11 @@ namespace SourceCode.SharePoint.WebServices
         public string Name { get; set; }
 
         public K2SPFolder[] Folders { get; set; }
+
+        public string Url { get; set; }
+
+        public string ParentListTitle { get; set; }
+
+        public int SubFolderCount { get; set; }
     }
 }

@@ -39,5 +39,17 @@ namespace SourceCode.SharePoint.WebServices
         {
             this.Invoke("RegisterFormTemplate", new object[] { fileName, formTemplate, formUrn, featureId });
         }
+
+        [SoapDocumentMethod(Ns + "GetFormTemplates", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPFormTemplate[] GetFormTemplates()
+        {
+            return (K2SPFormTemplate[])this.Invoke("GetFormTemplates", new object[0])[0];
+        }
+
+        [SoapDocumentMethod(Ns + "DeleteFormTemplate", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public void DeleteFormTemplate(string formTemplateName)
+        {
+            this.Invoke("DeleteFormTemplate", new object[] { formTemplateName });
+        }
     }
 }

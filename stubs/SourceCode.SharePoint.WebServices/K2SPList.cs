@@ -9,5 +9,25 @@ namespace SourceCode.SharePoint.WebServices
         public K2SPListTemplateType BaseTemplate { get; set; }
 
         public K2SPFolder[] Folders { get; set; }
+
+        public System.Guid ID { get; set; }
+
+        public string Description { get; set; }
+
+        public K2SPBaseType BaseType { get; set; }
+
+        public string RootFolderURL { get; set; }
+
+        public string ParentWebUrl { get; set; }
+
+        public int SubFolderCount { get; set; }
+
+        public bool EnableFolderCreation { get; set; }
+
+        public bool ContentTypesEnabled { get; set; }
+
+        public bool HasContentTypes { get; set; }
+
+        public K2SPContentType[] ContentTypes { get; set; }
     }
 }

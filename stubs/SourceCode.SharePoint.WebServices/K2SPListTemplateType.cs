@@ -4,6 +4,14 @@ namespace SourceCode.SharePoint.WebServices
     public enum K2SPListTemplateType
     {
         GenericList,
-        DocumentLibrary
+        DocumentLibrary,
+        Unknown,
+        Unspecified,
+        Discussion,
+        FormLibrary,
+        Pages,
+        ExternalCatalog,
+        ListTemplateCatalog,
+        WebTemplateCatalog
     }
 }

@@ -13,5 +13,10 @@ namespace SourceCode.SharePoint.WebServices
 
         /// <summary>The claim of a claims user or group; null for a Windows account.</summary>
         public K2SPClaimInfo ClaimInfo { get; set; }
+
+        public string Description { get; set; }
+
+        /// <summary>The e-mail address of a user or group (K2SPUser keeps it too, through this).</summary>
+        public string Email { get; set; }
     }
 }

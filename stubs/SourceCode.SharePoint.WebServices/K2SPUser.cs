@@ -4,8 +4,6 @@ namespace SourceCode.SharePoint.WebServices
 {
     public class K2SPUser : K2SPPrincipal
     {
-        public string Email { get; set; }
-
         public bool IsDomainGroup { get; set; }
     }
 }

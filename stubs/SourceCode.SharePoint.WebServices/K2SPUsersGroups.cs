@@ -28,5 +28,17 @@ namespace SourceCode.SharePoint.WebServices
         {
             return (K2SPPrincipal[])this.Invoke("GetPrincipalsForWeb", new object[] { filter, includeObjects, includeCollections })[0];
         }
+
+        [SoapDocumentMethod(SoapNamespace + "GetGroups", RequestNamespace = SoapNamespace, ResponseNamespace = SoapNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPPrincipal[] GetGroups(bool includeObjects, bool includeCollections)
+        {
+            return (K2SPPrincipal[])this.Invoke("GetGroups", new object[] { includeObjects, includeCollections })[0];
+        }
+
+        [SoapDocumentMethod(SoapNamespace + "DeletePrincipal", RequestNamespace = SoapNamespace, ResponseNamespace = SoapNamespace, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public void DeletePrincipal(string loginName)
+        {
+            this.Invoke("DeletePrincipal", new object[] { loginName });
+        }
     }
 }

@@ -7,5 +7,11 @@ namespace SourceCode.SharePoint.WebServices
         public string Title { get; set; }
         public string Name { get; set; }
         public string Url { get; set; }
+
+        public System.Guid ParentWebId { get; set; }
+
+        public string WebTemplate { get; set; }
+
+        public K2SPContentType[] ContentTypes { get; set; }
     }
 }

@@ -27,5 +27,17 @@ namespace SourceCode.SharePoint.WebServices
         {
             return (K2SPWeb[])this.Invoke("GetSubWebs", new object[] { includeObjects, includeCollections })[0];
         }
+
+        [SoapDocumentMethod(Ns + "GetWebTemplates", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPWebTemplate[] GetWebTemplates()
+        {
+            return (K2SPWebTemplate[])this.Invoke("GetWebTemplates", new object[0])[0];
+        }
+
+        [SoapDocumentMethod(Ns + "GetWebPartCatalog", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public K2SPListItem[] GetWebPartCatalog()
+        {
+            return (K2SPListItem[])this.Invoke("GetWebPartCatalog", new object[0])[0];
+        }
     }
 }

@@ -56,8 +56,23 @@ namespace SourceCode.Forms.Controls.Tests
             string html = Render(slider);
 
             Assert.StartsWith("<div id=\"s1\" name=\"Slider\" class=\"SFC SourceCode-Forms-Controls-Web-Slider designtime\"", html);
-            Assert.Contains("data-options=\"{&quot;minValue&quot;:5,&quot;maxValue&quot;:50}\"", html);
+            Assert.Contains("data-options=\"{&quot;minValue&quot;:5,&quot;maxValue&quot;:50,&quot;style&quot;:", html);
             Assert.Contains("<input class=\"ajax__slider_textbox \" id=\"s1_Slider\" type=\"text\" size=\"0\" tabindex=\"-1\" value=\"5\"", html);
+            Assert.Contains("<div id=\"s1_AccessibilityLabel\" style=\"display:none\">Slider</div>", html);
+            Assert.Contains("role=\"slider\" aria-valuemin=\"5\" aria-valuemax=\"50\" aria-valuenow=\"5\" aria-labelledby=\"s1_AccessibilityLabel\"", html);
+        }
+
+        [Fact]
+        public void RadioButtonRendersItsInputRadioInTheGroupOfItsControl()
+        {
+            RadioButton radio = Create(() => new RadioButton { ID = "0f8fad5b-d9cb-469f-a165-70867728950e", Text = "Yes", Group = "g", Value = "y" });
+            ((IControl)radio).Styles = StyleCollection.FromXml("<Styles><Style IsDefault=\"True\" /></Styles>");
+
+            string html = Render(radio);
+
+            Assert.Contains("name=\"0f8fad5b-d9cb-469f-a165-70867728950e_g_control\"", html);
+            Assert.Contains("<input type=\"radio\" id=\"0f8fad5b-d9cb-469f-a165-70867728950e_radio\" class=\"input-control sc rbs\" name=\"0f8fad5b-d9cb-469f-a165-70867728950e_g\" value=\"y\" />", html);
+            Assert.Contains("<span class=\"input-control-text\">Yes</span>", html);
         }
 
         [Fact]

@@ -190,6 +190,65 @@ namespace SourceCode.Forms.Site.Tests
             });
         }
 
+        /// <summary>
+        /// A request the date picker's calendar handler cannot read: the exception handler answers it as the error
+        /// XML, titled and described with the texts of the site's global resources.
+        /// </summary>
+        [Fact]
+        public void CalendarAnswersAnUnreadableDateWithTheErrorXml()
+        {
+            Serve("Runtime/CalendarAJAXCall.ashx?method=getCalendar&value=notadate&dataType=date", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.StartsWith("<Exception ExtendedDetail=\"F\" Title=\"Error\" Description=\"An error has occurred.\"><Type Name=\"Type\">System.FormatException</Type>", body);
+            });
+        }
+
+        /// <summary>
+        /// The expression builder's functions asked of the site's expressions handler: it runs up to the forms server
+        /// (none here) and answers the failure as the error XML with status 500.
+        /// </summary>
+        [Fact]
+        public void ExpressionFunctionsWithoutTheFormsServerAnswerTheErrorXml()
+        {
+            Serve("Expressions/AJAXCall.ashx?action=getfunctions", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                Assert.Equal("text/xml", response.ContentType);
+                Assert.StartsWith("<Exception ", body);
+                Assert.Contains("<Type Name=\"Type\">System.Net.Sockets.SocketException</Type>", body);
+            });
+        }
+
+        /// <summary>
+        /// The site's framework call handler asked for its Ping without a body: the method is found for the XML answer,
+        /// handed the request and the writer, and its document is answered.
+        /// </summary>
+        [Fact]
+        public void FrameworkCallAnswersPing()
+        {
+            Serve("Utilities/FrameworkCall.ashx?__targetType=" + Uri.EscapeDataString("SourceCode.Forms.Utilities.FrameworkCall, SourceCode.Forms") + "&__targetMethod=Ping", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Equal("text/xml", response.ContentType);
+                Assert.Equal("<pong />", body.TrimStart('\uFEFF'));
+            });
+        }
+
+        /// <summary>
+        /// A method the framework call's target does not hold: the answer is the error XML naming the method, with the
+        /// refusal in the status description.
+        /// </summary>
+        [Fact]
+        public void FrameworkCallAnswersAnUnknownMethodWithTheErrorXml()
+        {
+            Serve("Utilities/FrameworkCall.ashx?__targetType=" + Uri.EscapeDataString("SourceCode.Forms.Utilities.FrameworkCall, SourceCode.Forms") + "&__targetMethod=Pong", (response, body) =>
+            {
+                Assert.Equal("NotImplemented", response.StatusDescription);
+                Assert.Contains("<Message Name=\"Message\">The method 'Pong' was not found.</Message>", body);
+            });
+        }
+
         [SourceCode.Forms.Controls.Web.SDK.Attributes.ValidateAntiXSRFToken]
         private class TokenValidatingHandler : IHttpHandler
         {
@@ -226,7 +285,16 @@ namespace SourceCode.Forms.Site.Tests
                         writer.Write(form);
                     }
                 }
-                using (var response = (HttpWebResponse)request.GetResponse())
+                HttpWebResponse answer;
+                try
+                {
+                    answer = (HttpWebResponse)request.GetResponse();
+                }
+                catch (WebException e) when (e.Response != null)
+                {
+                    answer = (HttpWebResponse)e.Response;
+                }
+                using (var response = answer)
                 using (var reader = new StreamReader(response.GetResponseStream()))
                 {
                     check(response, reader.ReadToEnd());

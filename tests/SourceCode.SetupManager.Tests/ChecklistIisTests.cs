@@ -54,6 +54,24 @@ namespace SourceCode.SetupManager.Tests
                 Assert.Equal(ManagedPipelineMode.Classic, mgr.ApplicationPools["Checklist Pool"].ManagedPipelineMode);
         }
 
+        [Fact]
+        public void AnAuthenticationEntryOfASiteIisDoesNotHoldFailsAndStaysFailedAfterRepair()
+        {
+            File.WriteAllText(Path.Combine(_folder, TaskLoader.DefaultTaskFile),
+                "<tasks xmlns=\"SourceCode.Configuration.Checklist.Tasks, SourceCode.Configuration.Checklist\">"
+                + "<directory-entry-value id=\"forms\" entry=\"No Such Site\" virtualdirectory=\"Runtime\" property=\"formsauthentication\" showwarning=\"false\" /></tasks>");
+
+            var done = new ManualResetEvent(false);
+            var execution = new Execution(new DoneView(done)) { ExecuteAction = t => t.ValidateAndRepair(true) };
+            var task = new TaskLoader().Load().Single();
+            execution.Add(task);
+            execution.Execute();
+
+            Assert.True(done.WaitOne(30000));
+            Assert.False(task.Result.IsSuccess);
+            Assert.True(task.Result.CanRepairAll);
+        }
+
         private class DoneView : ITaskView
         {
             private readonly ManualResetEvent _done;

@@ -4,6 +4,7 @@ using SourceCode.Designer.Client;
 using SourceCode.Hosting.Exceptions;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Security.UserRoleManager.Tests;
+using SourceCode.WebDesigner.Framework.SmartForms.Providers;
 using SourceCode.WebDesigner.ServerProvider;
 using Xunit;
 
@@ -25,6 +26,14 @@ namespace SourceCode.WebDesigner.Services.Tests
             // identity: the host server answers with the error it meets reading the identity the
             // client sends (its type name first, where the socket service reads the object).
             Assert.Throws<SerializationException>(() => new WorkflowManagementClient());
+        }
+
+        [Fact]
+        public void TheFormsServiceProviderTakesItsConnectionFromTheHostServer()
+        {
+            // The provider builds its forms manager first, through the connection class, on the
+            // host server's socket: the host answers as it does for the other clients.
+            Assert.Throws<SerializationException>(() => new FormsServiceProvider());
         }
 
         [Fact]

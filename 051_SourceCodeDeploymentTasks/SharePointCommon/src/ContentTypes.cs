@@ -23,5 +23,11 @@ namespace SourceCode.Workflow.SharePoint.Common
         {
             return GetService<K2SPContentTypes>(credentials).AddOrUpdateWorkflowTaskContentType(workflowFullName, Path.GetFileName(pagePath), Path.GetFileName(assemblyPath));
         }
+
+        /// <summary>Whether the site has a content type of the given name.</summary>
+        public bool Exists(string contentTypeName, CredentialCache credentials)
+        {
+            return GetService<K2SPContentTypes>(credentials).ContentTypeExist(contentTypeName);
+        }
     }
 }

@@ -16,6 +16,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 		ReadOnlyCheckBox = 2,
 		FieldPartRenderer = 3,
 		Label = 4,
-		DataFieldComboBox = 5
+		DataFieldComboBox = 5,
+		Text = TextBlock
 	}
 }

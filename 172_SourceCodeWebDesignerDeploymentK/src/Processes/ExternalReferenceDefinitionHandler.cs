@@ -1038,5 +1038,26 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Processes
                 return sb.ToString();
             }
         }
+
+        /// <summary>
+        /// Gives the controller's process these external reference definitions, so that references
+        /// of the form "externalReferenceDefinitions[...]" resolve through the controller. A
+        /// controller with no process gets a new, empty one.
+        /// </summary>
+        public void ResolveExternalReferences(ComponentController controller, VariantListCollection<Model.ExternalReferenceDefinition> externalReferenceDefinitions)
+        {
+            if (controller == null)
+            {
+                throw new ArgumentNullException(nameof(controller));
+            }
+
+            var process = controller.ComponentObject as Framework.ObjectModel.Workflow.Process.K2Process.K2Process;
+            if (process == null)
+            {
+                process = new Framework.ObjectModel.Workflow.Process.K2Process.K2Process();
+                controller.ComponentObject = process;
+            }
+            process.externalReferenceDefinitions = externalReferenceDefinitions ?? new VariantListCollection<Model.ExternalReferenceDefinition>();
+        }
     }
 }

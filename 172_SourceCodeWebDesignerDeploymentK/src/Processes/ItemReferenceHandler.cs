@@ -669,5 +669,30 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Processes
 
             return itemReferenceList;
         }
+
+        /// <summary>
+        /// Gives the controller's process these item references, so that references of the form
+        /// "configuration.itemReferences[...]" resolve through the controller. A controller with no
+        /// process gets a new, empty one.
+        /// </summary>
+        public void ResolveItemReferences(ComponentController controller, VariantListCollection<ItemReference> itemReferences)
+        {
+            if (controller == null)
+            {
+                throw new ArgumentNullException(nameof(controller));
+            }
+
+            var process = controller.ComponentObject as Framework.ObjectModel.Workflow.Process.K2Process.K2Process;
+            if (process == null)
+            {
+                process = new Framework.ObjectModel.Workflow.Process.K2Process.K2Process();
+                controller.ComponentObject = process;
+            }
+            if (process.configuration == null)
+            {
+                process.configuration = new K2ProcessConfiguration();
+            }
+            process.configuration.itemReferences = itemReferences ?? new VariantListCollection<ItemReference>();
+        }
     }
 }

@@ -53,7 +53,7 @@ namespace SourceCode.Workflow.Wizards.Forms.Controls
 					{
 						// A configured step whose new name differs from the current state: the
 						// user must confirm, since Yes clears the existing state configuration.
-						var answer = WizardHost.ModalWindow.ShowMessage(FormsWizard.Host.WindowHandle, ModalWindowIconTypes.Question, Strings.strWarning, Strings.wrnChangeSelectedState, ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No);
+						var answer = VisualDesigners.WizardHost.ModalWindow.ShowMessage(FormsWizard.Host.WindowHandle, ModalWindowIconTypes.Question, Strings.strWarning, Strings.wrnChangeSelectedState, ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No);
 
 						if (answer == ModalWindowButtonTypes.No)
 						{
@@ -88,7 +88,7 @@ namespace SourceCode.Workflow.Wizards.Forms.Controls
 						// ignores case.
 						if (IsConfigured && selectedState.Name != FormsWizard.StateName)
 						{
-							var answer = WizardHost.ModalWindow.ShowMessage(FormsWizard.Host.WindowHandle, ModalWindowIconTypes.Question, Strings.strWarning, Strings.wrnChangeSelectedState, ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No);
+							var answer = VisualDesigners.WizardHost.ModalWindow.ShowMessage(FormsWizard.Host.WindowHandle, ModalWindowIconTypes.Question, Strings.strWarning, Strings.wrnChangeSelectedState, ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No);
 							if (answer == ModalWindowButtonTypes.No)
 							{
 								LoadData();

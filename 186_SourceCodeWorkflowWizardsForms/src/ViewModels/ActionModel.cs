@@ -5,6 +5,7 @@ namespace SourceCode.Workflow.Wizards.Forms.ViewModels
     using SourceCode.Forms.Authoring;
     using SourceCode.Forms.Authoring.Eventing;
     using SourceCode.Forms.Utilities;
+    using Property = SourceCode.Forms.Authoring.Property;
 
     /// <summary>
     /// Action Model
@@ -199,14 +200,14 @@ namespace SourceCode.Workflow.Wizards.Forms.ViewModels
             {
                 int indent = 0;
                 // Adds one level when the handler is not the default type or has any conditions.
-                if (this._innerItem.Handler.HandlerType != HandlerType.Default || this._innerItem.Handler.Conditions.Count != 0)
+                if (this._innerItem.Handler.HandlerType != HandlerType.conditional || this._innerItem.Handler.Conditions.Count != 0)
                 {
                     ++indent;
                 }
 
                 // Adds a second level only when both hold: a non-default handler and at least one
                 // condition. For example, a non-default handler with two conditions gives 2.
-                if (this._innerItem.Handler.HandlerType != HandlerType.Default && this._innerItem.Handler.Conditions.Count > 0)
+                if (this._innerItem.Handler.HandlerType != HandlerType.conditional && this._innerItem.Handler.Conditions.Count > 0)
                 {
                     ++indent;
                 }
@@ -219,7 +220,7 @@ namespace SourceCode.Workflow.Wizards.Forms.ViewModels
                 {
                     action = action.Handler.Action;
                     ++indent;
-                    if (action.Handler.HandlerType != HandlerType.Default && action.Handler.Conditions.Count > 0)
+                    if (action.Handler.HandlerType != HandlerType.conditional && action.Handler.Conditions.Count > 0)
                     {
                         ++indent;
                     }

@@ -31,5 +31,6 @@ namespace SourceCode.Framework
 		void UpdateObjectBrowserContext(object newContext);
 		IModalWindow ShowModalWindow(IWizardPage[] pages, Size size, bool showWindow);
 		void ShowK2Error(object applyToControl, string errorMessage);
+		void HideK2Error(object applyToControl);
 	}
 }

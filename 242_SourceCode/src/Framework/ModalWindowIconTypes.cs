@@ -42,6 +42,8 @@ namespace SourceCode.Framework
 
         OkNotOK = Question,
 
-        MSG_ERROR = Error
+        MSG_ERROR = Error,
+
+        Hint = Question
     }
 }

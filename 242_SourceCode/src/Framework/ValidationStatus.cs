@@ -51,6 +51,11 @@ namespace SourceCode.Framework
         /// <summary>
         /// This item's configuration is invalid.
         /// </summary>
-        Invalid = 0x0080
+        Invalid = 0x0080,
+
+        // Flags the forms utilities' rule helper (part 359) tests on a rule part's validation.
+        RequiresUpdate = 0x0100,
+
+        Unresolvable = 0x0200
     }
 }

@@ -359,5 +359,232 @@ namespace SourceCode.Workflow.Wizards.SharePoint {
                 return ResourceManager.GetString("errorXSDFileNameInvalid", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap (no part holds the image).
+        /// </summary>
+        internal static System.Drawing.Bitmap LevelUp {
+            get {
+                object obj = ResourceManager.GetObject("LevelUp", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap (no part holds the image).
+        /// </summary>
+        internal static System.Drawing.Bitmap Refresh {
+            get {
+                object obj = ResourceManager.GetObject("Refresh", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Specify the URL of a SharePoint site.
+        /// </summary>
+        internal static string errorEmptySiteURL {
+            get {
+                return ResourceManager.GetString("errorEmptySiteURL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The content type was not found on the SharePoint site or list.
+        /// </summary>
+        internal static string errorInvalidContentType {
+            get {
+                return ResourceManager.GetString("errorInvalidContentType", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Specify a content type.
+        /// </summary>
+        internal static string errorEmptyContentType {
+            get {
+                return ResourceManager.GetString("errorEmptyContentType", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The list or library was not found on the SharePoint site.
+        /// </summary>
+        internal static string errorInvalidList {
+            get {
+                return ResourceManager.GetString("errorInvalidList", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Specify a list or library.
+        /// </summary>
+        internal static string errorEmptyList {
+            get {
+                return ResourceManager.GetString("errorEmptyList", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Access to the SharePoint site was denied. Check your credentials and permissions on the site.
+        /// </summary>
+        internal static string errorUnauthorisedException {
+            get {
+                return ResourceManager.GetString("errorUnauthorisedException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No SharePoint site was found at the URL given.
+        /// </summary>
+        internal static string errorNoSharePointServer {
+            get {
+                return ResourceManager.GetString("errorNoSharePointServer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Specify a list item.
+        /// </summary>
+        internal static string errorEmptyListItem {
+            get {
+                return ResourceManager.GetString("errorEmptyListItem", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The SharePoint site does not answer through the K2 web services: check that they are installed and activated on the site.
+        /// </summary>
+        internal static string errorK2Services {
+            get {
+                return ResourceManager.GetString("errorK2Services", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Content types
+        /// </summary>
+        internal static string Invalid_ContentType_Environment_Error_Header {
+            get {
+                return ResourceManager.GetString("Invalid_ContentType_Environment_Error_Header", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The folder was not found in the list or library.
+        /// </summary>
+        internal static string errorInvalidFolder {
+            get {
+                return ResourceManager.GetString("errorInvalidFolder", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Specify a folder.
+        /// </summary>
+        internal static string errorEmptyFolder {
+            get {
+                return ResourceManager.GetString("errorEmptyFolder", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Content types are not enabled on this list. Enable the management of content types in the list's advanced settings.
+        /// </summary>
+        internal static string warningCTNotEnabledList {
+            get {
+                return ResourceManager.GetString("warningCTNotEnabledList", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Content types are not enabled on this document library. Enable the management of content types in the library's advanced settings.
+        /// </summary>
+        internal static string warningCTNotEnabledDocLib {
+            get {
+                return ResourceManager.GetString("warningCTNotEnabledDocLib", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The SharePoint site has no content types available.
+        /// </summary>
+        internal static string warningCTNoAvailCTs {
+            get {
+                return ResourceManager.GetString("warningCTNoAvailCTs", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The SharePoint site is not of the site template required.
+        /// </summary>
+        internal static string errorSiteTemplateMismatch {
+            get {
+                return ResourceManager.GetString("errorSiteTemplateMismatch", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The SharePoint site could not be reached.
+        /// </summary>
+        internal static string errorSharePointSiteException {
+            get {
+                return ResourceManager.GetString("errorSharePointSiteException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Specify a SharePoint group.
+        /// </summary>
+        internal static string errorEmptyGroup {
+            get {
+                return ResourceManager.GetString("errorEmptyGroup", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to (No items found)
+        /// </summary>
+        internal static string labelNoResults {
+            get {
+                return ResourceManager.GetString("labelNoResults", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to (No document sets found)
+        /// </summary>
+        internal static string labelNoDocSets {
+            get {
+                return ResourceManager.GetString("labelNoDocSets", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The SharePoint site is not the top-level site of its site collection.
+        /// </summary>
+        internal static string errorInvalidTopLevelSite {
+            get {
+                return ResourceManager.GetString("errorInvalidTopLevelSite", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The list item name holds characters SharePoint does not allow in a file name.
+        /// </summary>
+        internal static string errorInvalidListItemName {
+            get {
+                return ResourceManager.GetString("errorInvalidListItemName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The group name holds characters that are not allowed.
+        /// </summary>
+        internal static string errorInvalidGroup {
+            get {
+                return ResourceManager.GetString("errorInvalidGroup", resourceCulture);
+            }
+        }
     }
 }

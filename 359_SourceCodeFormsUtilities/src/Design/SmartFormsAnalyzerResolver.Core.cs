@@ -85,8 +85,7 @@ namespace SourceCode.Forms.Utilities.Design
 		public IControlAnalyzerProvider ControlAnalyzerProvider { get; set; }
 
 		/// <summary>
-		/// Names rules anew when the analysis asks for it; none is set while the rule helper is not
-		/// in this build, and the friendly name read from the rule stays.
+		/// Names rules anew when the analysis asks for it: the rule helper on the analyzer's connection.
 		/// </summary>
 		internal IRuleNamer RuleHelper { get; set; }
 
@@ -112,6 +111,7 @@ namespace SourceCode.Forms.Utilities.Design
 		public void Initialize(Analyzer analyzer)
 		{
 			this.Analyzer = analyzer ?? throw new ArgumentNullException(nameof(analyzer));
+			this.RuleHelper = new Utilities.RuleHelper(analyzer.Connection, analyzer.EnabledFeatures);
 		}
 
 		public void Reset()

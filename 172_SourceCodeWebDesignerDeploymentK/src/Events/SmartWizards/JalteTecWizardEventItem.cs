@@ -17,6 +17,7 @@ using System.Globalization;
 
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core.Model;
+using SmartWizardEventItem = SourceCode.Workflow.SmartWizards.Runtime.Resolver.SmartWizardEventItem;
 
 namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards {
     /// <summary>
@@ -111,7 +112,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards {
                 base.PrepareConfigurationForBuild();
 
                 if (Fields != null) {
-                    foreach (var key in Fields.Keys) {
+                    foreach (string key in Fields.Keys) {
                         Extender.Configuration[key] = Fields[key];
                     }
                 }
@@ -122,7 +123,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards {
                     // If it is null or empty, the deserializer yields null and the item references
                     // list is null.
                     var list = new JalteTecWizardEventItem.ExternalDefinitionsList(externalReferenceDefinitionList, JsonConvert.DeserializeObject<VariantListCollection<ItemReference>>(this.ItemReferencesConfigurationJson));
-                    foreach (var key in Grid.Keys) {
+                    foreach (string key in Grid.Keys) {
                         if (!string.IsNullOrEmpty(key)) {
                             // A grid key is split on underscores: only the text after the last
                             // underscore is resolved, and only the text before the first

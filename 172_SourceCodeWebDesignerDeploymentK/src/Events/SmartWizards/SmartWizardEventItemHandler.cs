@@ -417,7 +417,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 
 				//map the control values
 
-				foreach (var control in smartWizardEventItem.Fields)
+				foreach (PersistableObjectDictionaryEntry control in smartWizardEventItem.Fields)
 				{					
 					// WrappedFields is read with no null check, so Load expects the shape data to
 					// be present whenever Fields holds entries.
@@ -426,18 +426,18 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 
 				// Item references and external reference definitions must be resolved into the new
 				// controller before the grid expressions that point to them are built.
-				var itemReferencesToDeploy = JsonConvert.DeserializeObject<VariantListCollection<ItemReference>>(((ExecutableItem)smartWizardEventItem).Extender.Configuration["ItemReferencesJson"].Text);
+				var itemReferencesToDeploy = JsonConvert.DeserializeObject<VariantListCollection<ItemReference>>(((ExecutableItem)smartWizardEventItem).Extender.Configuration["ItemReferencesConfigurationJson"].Text);
 				var itemReferenceHandler = new ItemReferenceHandler(null, ShapesView, ProcessView);
 				itemReferenceHandler.ResolveItemReferences(componentController, itemReferencesToDeploy);
 
 				//Add ExternalReferences needed to the Configuration.
-				var externalReferenceHandler = new ExternalReferenceHandler(null, ShapesView, ProcessView);
+				var externalReferenceHandler = new ExternalReferenceDefinitionHandler(null, ShapesView, ProcessView);
 				var externalReferenceDefinitionsToDeploy = JsonConvert.DeserializeObject<VariantListCollection<ExternalReferenceDefinition>>(((ExecutableItem)smartWizardEventItem).Extender.Configuration["ExternalReferenceDefinitionJson"].Text);
 				externalReferenceHandler.ResolveExternalReferences(componentController, externalReferenceDefinitionsToDeploy);
 
 
 				//load the actual grid
-				foreach (var modelWizardControl in smartWizardEventItem.Grid)
+				foreach (PersistableObjectDictionaryEntry modelWizardControl in smartWizardEventItem.Grid)
 				{
 					ControlValueCollection controlCollection = new ControlValueCollection();
 
@@ -557,7 +557,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 
 				if(shapeSmartWizardEventItem != null)
 				{
-					foreach(var item in shapeSmartWizardEventItem.ItemReferences)
+					foreach(ShapeItemString item in shapeSmartWizardEventItem.ItemReferences)
 					{
 						if (item != null)
 						{
@@ -565,7 +565,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 						}
 					}
 
-					foreach(var item in shapeSmartWizardEventItem.DataFields)
+					foreach(ShapeItemString item in shapeSmartWizardEventItem.DataFields)
 					{
 						if (item != null)
 						{

@@ -43,7 +43,9 @@ namespace SourceCode.Install.Common
             None = 0,
             Windows = 1,
             Forms = 2,
-            Passport = 3
+            Passport = 3,
+            // No ASP.NET authentication: the site is open to anonymous users.
+            Anonymous = None
         }
 
 		[Description("Returns a list of websites on a seperate computer (requires the user to have the correct security rights)")]

@@ -46,7 +46,13 @@ namespace SourceCode.Install.Common
             MD_AUTH_ANONYMOUS = 0x01,
             MD_AUTH_BASIC = 0x02,
             MD_AUTH_NT = 0x04,
-            MD_AUTH_MD5 = 0x10
+            MD_AUTH_MD5 = 0x10,
+            Anonymous = MD_AUTH_ANONYMOUS,
+            NT = MD_AUTH_NT,
+            /// <summary>
+            /// Not a metabase bit: asks SetAuth for forms authentication (the site's web.config).
+            /// </summary>
+            Forms = 0x100
         }
 
         /// <summary>
@@ -191,6 +197,116 @@ namespace SourceCode.Install.Common
         public void SetAppPoolPipelineMode(string appPool, PipelineMode mode)
         {
             IIS7WebFunctions.SetAppPoolPipelineMode(appPool, mode);
+        }
+
+        /// <summary>
+        /// True when the calls go through ServerManager (IIS 7 and later).
+        /// </summary>
+        public bool IIS7
+        {
+            get { return _iis7; }
+        }
+
+        public bool GetAuthKernelMode(int siteId, string vDir)
+        {
+            return IIS7WebFunctions.GetAuthKernelMode(siteId, vDir);
+        }
+
+        public bool GetUseAppPoolCredentials(int siteId, string vDir)
+        {
+            return IIS7WebFunctions.GetUseAppPoolCredentials(siteId, vDir);
+        }
+
+        public bool GetAuthNTLM(int siteId, string vDir)
+        {
+            return _iis7 ? IIS7WebFunctions.GetWinAuth(siteId, vDir) : IIS6WebFunctions.GetAuthNTLM(siteId, vDir);
+        }
+
+        public bool GetAuthAnonymous(int siteId, string vDir)
+        {
+            return _iis7 ? IIS7WebFunctions.GetAuthAnonomous(siteId, vDir) : IIS6WebFunctions.GetAuthAnonymous(siteId, vDir);
+        }
+
+        public bool GetAuthForms(int siteId, string vDir)
+        {
+            return _iis7 ? IIS7WebFunctions.GetAuthForms(siteId, vDir) : IIS6WebFunctions.GetAuth(siteId, vDir) == IIS6WebFunctions.AuthMode.Forms;
+        }
+
+        /// <summary>
+        /// Basic authentication as the metabase flags hold it; the ServerManager functions do not set it.
+        /// </summary>
+        public bool GetAuthBasic(int siteId, string vDir)
+        {
+            return !_iis7 && IIS6WebFunctions.GetAuthBasic(siteId, vDir);
+        }
+
+        /// <summary>
+        /// Passport authentication exists only up to IIS 6.
+        /// </summary>
+        public bool GetAuthPassport(int siteId, string vDir)
+        {
+            return !_iis7 && IIS6WebFunctions.GetAuthPassport(siteId, vDir);
+        }
+
+        /// <summary>
+        /// The Windows authentication providers of a site's virtual directory, comma separated; under the
+        /// metabase, the named property.
+        /// </summary>
+        public string GetAuthenticationProvider(string siteName, string vDir, string prop)
+        {
+            return _iis7 ? IIS7WebFunctions.GetAuthenticationProvider(siteName, vDir) : IIS6WebFunctions.GetAuthenticationProvider(siteName, vDir, prop);
+        }
+
+        /// <summary>
+        /// Replaces the Windows authentication providers with the comma separated list, in its order.
+        /// Unless ignoreAuth is set, ServerManager first switches the application to Windows authentication.
+        /// </summary>
+        public void SetAuthenticationProvider(int siteId, string vDir, string prop, string value, bool spnFound, bool ignoreAuth)
+        {
+            if (!_iis7)
+            {
+                IIS6WebFunctions.SetAuthenticationProvider(siteId, vDir, prop, value);
+                return;
+            }
+            IIS7WebFunctions.ClearWindowsAuthProviders(siteId, vDir);
+            foreach (string provider in value.Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries))
+            {
+                IIS7WebFunctions.AddWindowsAuthenticationProvider(siteId, vDir, provider.Trim(), spnFound, ignoreAuth);
+            }
+        }
+
+        /// <summary>
+        /// Sets the ASP.NET authentication mode of the site's web.config.
+        /// </summary>
+        public void SetAuthenticationProvider(int siteId, string vDir, string prop, IIS6WebFunctions.AuthMode mode)
+        {
+            IIS6WebFunctions.SetAuthMode(siteId, vDir, mode);
+        }
+
+        /// <summary>
+        /// Turns on the given authentication: Forms means anonymous plus forms, anonymous with NT means
+        /// anonymous plus Windows (with the pool's credentials when asked), NT alone Windows only.
+        /// </summary>
+        public void SetAuth(int siteId, string vDir, MD_AUTH auth, bool useAppPoolCredentials = false)
+        {
+            bool forms = (auth & MD_AUTH.Forms) == MD_AUTH.Forms;
+            if (!_iis7)
+            {
+                IIS6WebFunctions.SetAuth(siteId, vDir, auth & ~MD_AUTH.Forms);
+                if (forms)
+                    IIS6WebFunctions.SetAuthMode(siteId, vDir, IIS6WebFunctions.AuthMode.Forms);
+                return;
+            }
+            bool anonymous = (auth & MD_AUTH.Anonymous) == MD_AUTH.Anonymous;
+            bool nt = (auth & MD_AUTH.NT) == MD_AUTH.NT;
+            if (forms)
+                IIS7WebFunctions.SetAuth(siteId, vDir, true);
+            else if (anonymous && nt)
+                IIS7WebFunctions.SetAnonAndNTAuth(siteId, vDir, useAppPoolCredentials);
+            else if (anonymous)
+                IIS7WebFunctions.SetAnonAuth(siteId, vDir, true);
+            else if (nt)
+                IIS7WebFunctions.SetAuth(siteId, vDir, false);
         }
     }
 }

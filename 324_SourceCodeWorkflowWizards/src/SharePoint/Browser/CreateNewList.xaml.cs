@@ -8,6 +8,8 @@ using SourceCode.Workflow.Wizards.SharePoint.Common;
 
 namespace SourceCode.Workflow.Wizards.SharePoint.Browser
 {
+    using Shared = SourceCode.Workflow.Wizards.SharePoint.Common.Shared;
+
     #region Browser.CreatePages.CreateNewList
 
     /// <summary>

@@ -29,6 +29,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Browser
     using SourceCode.Workflow.WizardFramework.Localization;
     using SourceCode.Workflow.WizardFramework;
     using SourceCode.Workflow.WizardFramework.Controls;
+    using Process = System.Diagnostics.Process;
 
     /// <summary>
     /// Interaction logic for Dialog.xaml

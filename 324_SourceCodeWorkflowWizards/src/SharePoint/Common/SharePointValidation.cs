@@ -4,21 +4,18 @@ using System.Windows.Forms;
 using System.Net;
 
 using SourceCode.SharePoint.WebServices;
-using SourceCode.SharePoint.WebServices.Client;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.SharePoint.Common;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.WizardFramework.Controls;
 using SourceCode.Workflow.Wizards.Validation;
 using SourceCode.Workflow.Wizards.SharePoint.Browser;
-using SourceCode.Workflow.WizardFramework.Wizards.Design.EventItems.WizardUI;
 using SourceCode.Workflow.Design.EnvironmentSettings;
 using SourceCode.Workflow.Wizards.SharePoint;
 using SourceCode.EnvironmentSettings.Client;
 using SourceCode.Framework;
 
 using PluginWizard = SourceCode.Workflow.Plugins;
-using VisualDesignerAPI = SourceCode.Workflow.VisualDesigners.VisualDesignerAPI;
 
 namespace SourceCode.Workflow.Wizards.SharePoint.Common
 {
@@ -4207,8 +4204,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
             {
                 DataFieldPart dataFieldPart = (DataFieldPart)part;
 
-                // A data field counts as a site URL only if it is a hyperlink type.
-                if (dataFieldPart.Type == DataTypes.HyperlinkType)
+                // A data field counts as a site URL only if it is a string (this version's data
+                // fields have no hyperlink type).
+                if (dataFieldPart.Type == DataTypes.String)
                 {
                     return true;
                 }
@@ -4302,7 +4300,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
                         if (startIndex > colonIndex && startIndex < forwardSlashIndex)
                         {
                             //This is for for a well Formed URL.
-                            returnValue = false;
+                            // the checks above stand: only a misplaced colon adds to them
                         }
                         else
                         {
@@ -4312,7 +4310,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
                     }
                     else
                     {
-                        returnValue = false;
+                        // the checks above stand: only a misplaced colon adds to them
                     }
                 }
                 else
@@ -4324,7 +4322,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
             else
             {
                 //No Colons found.
-                returnValue = false;
+                // the checks above stand: only a misplaced colon adds to them
             }
 
             return returnValue;

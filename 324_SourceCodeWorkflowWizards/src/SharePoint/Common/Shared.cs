@@ -25,19 +25,15 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
     using SourceCode.Workflow.Common;
     using Design = SourceCode.Workflow.Design;
     using SourceCode.Workflow.Authoring;
-    using SourceCode.Workflow.VisualDesigners.VisualTools;
     using SourceCode.Workflow.WizardFramework;
     using SourceCode.Workflow.WizardFramework.Controls;
-    using SourceCode.Workflow.WizardFramework.Controls.ExpressionFramework;
-    using SourceCode.Workflow.WizardFramework.Services;
-    using SourceCode.Workflow.WizardFramework.Services.ServicesBroker;
     using SourceCode.Workflow.Wizards.Validation;
     using SourceCode.SmartObjects.Client;
     using SourceCode.SmartObjects.Management;
     using SourceCode.EnvironmentSettings.Client;
-    using SourceCode.Workflow.WizardFramework.Controls.MethodBrowser;
     using SourceCode.Framework;
     using SourceCode.SharePoint.WebServices;
+    using XMLSchemaHelper = SourceCode.Workflow.Design.XMLSchemaHelper;
 
     /// <summary>
     /// Since there is wizard is build to account for many customers we have to

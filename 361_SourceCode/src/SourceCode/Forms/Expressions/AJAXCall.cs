@@ -18,8 +18,6 @@ using SourceCode.SmartObjects.Client;
 using SourceCode.SmartObjects.Services.Management;
 using SourceCode.Workflow.Management.Criteria;
 using SourceCode.WebDesigner.Management;
-using SourceCode.WebDesigner.Management.Entities;
-using FormsDataProviderConfiguration = SourceCode.Forms.Management.FormsDataProviderConfiguration;
 
 namespace SourceCode.Forms.Expressions
 {

@@ -343,6 +343,12 @@ namespace SourceCode.Forms.Utilities
 			incomingIndex = -1;
 			switch (incomingCt)
 			{
+				case ContentType.None:
+					// A request without a body hands the method the request itself
+					incomingType = typeof(HttpRequest);
+					totalParameters++;
+					incomingIndex = 0;
+					break;
 				case ContentType.UrlEncoded:
 					incomingType = null;
 					break;
@@ -365,6 +371,11 @@ namespace SourceCode.Forms.Utilities
 					totalParameters++;
 					break;
 				case ContentType.Xml:
+					// Xml is written to the XmlWriter the call hands the method
+					outgoingType = typeof(XmlWriter);
+					outgoingIndex = incomingIndex + 1;
+					totalParameters++;
+					break;
 				case ContentType.Json:
 					outgoingType = typeof(object); // Any (void or something specific)
 					break;
@@ -423,6 +434,9 @@ namespace SourceCode.Forms.Utilities
 					// Parse the input request stream
 					switch (incomingCt)
 					{
+						case ContentType.None:
+							requestObject = ctx.Request;
+							break;
 						case ContentType.Xml:
 							using (var requestStream = ctx.Request.InputStream)
 							{
@@ -521,6 +535,9 @@ namespace SourceCode.Forms.Utilities
 					{
 						switch (incomingCt)
 						{
+							case ContentType.None:
+								requestObject = ctx.Request;
+								break;
 							case ContentType.Xml:
 								using (var requestStream = ctx.Request.InputStream)
 								{
@@ -542,8 +559,10 @@ namespace SourceCode.Forms.Utilities
 						if (outgoingCt == ContentType.Xml)
 						{
 							ctx.Response.ContentType = "text/xml";
-							XmlHelper.DefaultWriterSettings.CloseOutput = true;
-							writerObject = XmlHelper.CreateXmlWriter(tw);
+							// The methods write an XML document (the settings are a copy, so they are set before the writer takes them)
+							var settings = XmlHelper.DocumentWriterSettings;
+							settings.CloseOutput = true;
+							writerObject = XmlHelper.CreateXmlWriter(tw, settings);
 						}
 						else
 						{
@@ -552,6 +571,8 @@ namespace SourceCode.Forms.Utilities
 						}
 
 						delegateMethod(requestObject, writerObject);
+						// The document is closed here, so the writer has nothing left to write when it is disposed
+						(writerObject as XmlWriter)?.Close();
 
 						using (var respStream = new StreamWriter(ctx.Response.OutputStream, ctx.Response.ContentEncoding))
 						{

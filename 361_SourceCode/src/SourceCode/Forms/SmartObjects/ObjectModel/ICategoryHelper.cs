@@ -13,7 +13,7 @@ namespace SourceCode.Forms.SmartObjects.ObjectModel
         /// </summary>
         /// <param name="catId">The id of the category to retrieve.</param>
         /// <returns>A SourceCode.Forms.Utilities.CategoryHelper.Category instance for the category specified.</returns>
-        CategoryHelper.Category GetCategory(int catId);
+        Utilities.CategoryHelper.Category GetCategory(int catId);
 
         /// <summary>
         /// Verifies whether an object identified bu it's Guid exists in any category, including system categories.
