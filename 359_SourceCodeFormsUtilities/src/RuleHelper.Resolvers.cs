@@ -54,19 +54,18 @@ namespace SourceCode.Forms.Utilities
 
         private Form GetCachedForm(Guid guid)
         {
-            if (guid == Guid.Empty)
-                return null;
-
-            IBaseNamedObject item;
-            if (!_formAndViewCache.TryGetValue(guid, out item))
-            {
-                item = InfoProvider.GetForm(guid);
-                _formAndViewCache[guid] = item;
-            }
-            return item as Form;
+            return GetCached(guid, g => InfoProvider.GetForm(g)) as Form;
         }
 
         private View GetCachedView(Guid guid)
+        {
+            return GetCached(guid, g => InfoProvider.GetView(g)) as View;
+        }
+
+        /// <summary>
+        /// A form or view from the cache, asked of the info provider (and kept) the first time.
+        /// </summary>
+        private IBaseNamedObject GetCached(Guid guid, Func<Guid, IBaseNamedObject> get)
         {
             if (guid == Guid.Empty)
                 return null;
@@ -74,10 +73,10 @@ namespace SourceCode.Forms.Utilities
             IBaseNamedObject item;
             if (!_formAndViewCache.TryGetValue(guid, out item))
             {
-                item = InfoProvider.GetView(guid);
+                item = get(guid);
                 _formAndViewCache[guid] = item;
             }
-            return item as View;
+            return item;
         }
 
         #endregion
