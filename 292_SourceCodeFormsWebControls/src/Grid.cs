@@ -36,6 +36,10 @@ namespace SourceCode.Forms.Web.Controls
 
         #endregion
 
+        // The grid's sections and cells are plain div panels (ASP.NET's Panel, which renders the children added to it),
+        // not this namespace's forms Panel, which builds its body from its templates and drops added children.
+        private class Panel : System.Web.UI.WebControls.Panel { }
+
         #region Properties
 
         [Category("Layout"), DefaultValue(typeof(Unit), "")]

@@ -34,11 +34,13 @@ public class Default : System.Web.UI.Page
     protected System.Web.UI.HtmlControls.HtmlForm frmWebDesigner;
     protected System.Web.UI.HtmlControls.HtmlInputHidden IsUserSearch;
     protected System.Web.UI.HtmlControls.HtmlGenericControl WizardDiv;
-    protected System.Web.UI.HtmlControls.HtmlIframe WizardDivFrame;
+    // The frames are typed by HtmlIframe's base: Mono's System.Web has no HtmlIframe (its iframes are
+    // HtmlGenericControl), and a field of a type it lacks stops the page class from loading.
+    protected System.Web.UI.HtmlControls.HtmlContainerControl WizardDivFrame;
     protected System.Web.UI.HtmlControls.HtmlGenericControl WizardContextDiv;
-    protected System.Web.UI.HtmlControls.HtmlIframe WizardContextDivFrame;
+    protected System.Web.UI.HtmlControls.HtmlContainerControl WizardContextDivFrame;
     protected System.Web.UI.HtmlControls.HtmlGenericControl GuideDiv;
-    protected System.Web.UI.HtmlControls.HtmlIframe GuideDivFrame;
+    protected System.Web.UI.HtmlControls.HtmlContainerControl GuideDivFrame;
     protected System.Web.UI.HtmlControls.HtmlInputHidden EventData;
     protected System.Web.UI.HtmlControls.HtmlInputHidden MetaData;
     protected System.Web.UI.HtmlControls.HtmlInputHidden MailData;

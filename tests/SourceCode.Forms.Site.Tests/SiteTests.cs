@@ -249,6 +249,109 @@ namespace SourceCode.Forms.Site.Tests
             });
         }
 
+        /// <summary>
+        /// A call of the web designer's web service (352_WebForms/site): the service loads the web designer framework its
+        /// Web.config names, which opens the host server (none here), and answers the refusal as the error XML.
+        /// </summary>
+        [Fact]
+        public void WebDesignerServiceAnswersTheHostServerRefusal()
+        {
+            Serve("FrameworkInterop.asmx/GetUsers", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Contains("<string xmlns=\"http://tempuri.org/\">&lt;Error&gt;The host server could not be reached.&lt;/Error&gt;</string>", body);
+            }, "352_WebForms/site", "searchValue=ann&searchType=User&label=People&extraData=&QueryString=");
+        }
+
+        /// <summary>
+        /// The web designer's start page without the host server: it sends the user, with the framework's error in the
+        /// session, to the error page, which shows it.
+        /// </summary>
+        [Fact]
+        public void WebDesignerStartPageShowsTheHostServerErrorOnTheErrorPage()
+        {
+            Serve("WebDesigner.aspx", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.StartsWith("/ErrorPage.aspx?Source=", response.ResponseUri.PathAndQuery);
+                Assert.Contains("<div id=\"ErrorMessageNew\">The host server could not be reached.</div>", body);
+            }, "352_WebForms/site");
+        }
+
+        /// <summary>
+        /// The add properties dialog for a simple (not composite) SmartObject: its grid's new property row has the
+        /// SmartBox check box checked, and the column shown only for composite objects stays hidden.
+        /// </summary>
+        [Fact]
+        public void AddPropertiesDialogDefaultsANewPropertyToSmartBox()
+        {
+            Serve("SmartObjects/AddPropertiesDialog.aspx", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Contains("<input type=\"checkbox\" id=\"NewSOPropertySmartBox\" class=\"input-control\" checked=\"checked\"", body);
+                Assert.Contains("<td class=\"hidden\">", body);
+            });
+        }
+
+        /// <summary>
+        /// The categories AJAX handler asked with a system id that is not a number: it answers the failure as the
+        /// error XML, after cleaning up clients it never opened.
+        /// </summary>
+        [Fact]
+        public void CategoriesHandlerAnswersAMalformedSystemIdWithTheErrorXml()
+        {
+            Serve("Categories/CategoriesAjax.ashx?systemid=x&action=load", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Equal("text/xml", response.ContentType);
+                Assert.StartsWith("<Exception ExtendedDetail=\"F\" Title=\"Error\" Description=\"An error has occurred.\"><Type Name=\"Type\">System.FormatException</Type>", body);
+            });
+        }
+
+        /// <summary>
+        /// The error page given an error by its caller: the title and message are shown HTML-encoded, the message's
+        /// line breaks as breaks, and without extended error detail the detail block stays out.
+        /// </summary>
+        [Fact]
+        public void ErrorPageShowsThePostedErrorEncoded()
+        {
+            Serve("Error.aspx", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Contains(">Save failed</h1>", body);
+                Assert.Contains("<p>Line one<br/>Line two &amp; three</p>", body);
+                Assert.DoesNotContain("at Save()", body);
+            }, form: "errTitle=Save+failed&errDetail=at+Save()&errMessage=" + Uri.EscapeDataString("Line one" + Environment.NewLine + "Line two & three"));
+        }
+
+        /// <summary>
+        /// The host page asked for a site class: the class goes on the body of the outer master page, two masters up.
+        /// </summary>
+        [Fact]
+        public void HostPagePutsTheSiteClassOnTheOuterMastersBody()
+        {
+            Serve("Host.aspx?siteclass=wide", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Contains("<body id=\"ctl00_ctl00_PageBody\" class=\"wide\">", body);
+            });
+        }
+
+        /// <summary>
+        /// The resource scripts that pages and controls name as ~/JsonResources.axd: the named global resources are
+        /// answered as a script object of their texts.
+        /// </summary>
+        [Fact]
+        public void ResourceScriptHandlerAnswersTheNamedGlobalResources()
+        {
+            Serve("JsonResources.axd?resources=CommonActions", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Equal("text/javascript", response.ContentType);
+                Assert.Matches(@"Resources\.CommonActions =\s*\{\s*ErrorText: ""Error""\s*\}", body);
+            });
+        }
+
         [SourceCode.Forms.Controls.Web.SDK.Attributes.ValidateAntiXSRFToken]
         private class TokenValidatingHandler : IHttpHandler
         {
@@ -276,6 +379,8 @@ namespace SourceCode.Forms.Site.Tests
                 Assert.StartsWith("Listening on", server.StandardOutput.ReadLine());
                 var request = (HttpWebRequest)WebRequest.Create($"http://127.0.0.1:{port}/{path}");
                 request.Proxy = null;
+                // Keeps the session cookie across a redirect (the web designer's start page hands its error to the error page in the session).
+                request.CookieContainer = new CookieContainer();
                 if (form != null)
                 {
                     request.Method = "POST";

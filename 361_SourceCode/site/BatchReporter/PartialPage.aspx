@@ -1,0 +1,2 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="SourceCode.Forms.BatchReporter.PartialPage" %>
+<%: Text %>

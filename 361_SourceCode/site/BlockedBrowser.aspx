@@ -1,0 +1,9 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="SourceCode.Forms.BlockedBrowser" %>
+<!DOCTYPE html>
+<html dir="<%= HtmlDirectionality() %>">
+<head><title></title></head>
+<body>
+    <form id="form1" runat="server">
+    </form>
+</body>
+</html>
