@@ -30,7 +30,7 @@ namespace SourceCode.Forms.Controls.Web.SDK
             {
                 // AppendHeader throws once headers are sent, so this branch does nothing at that
                 // point.
-                if (httpResponse.HeadersWritten)
+                if (HeadersWritten(httpResponse))
                 {
                     return;
                 }
@@ -39,6 +39,16 @@ namespace SourceCode.Forms.Controls.Web.SDK
                 httpResponse.AppendHeader("Pragma", "no-cache");
                 httpResponse.AppendHeader("Expires", "-1");
             }
+        }
+
+        /// <summary>
+        /// Read in a method of its own: Mono's System.Web has no HttpResponse.HeadersWritten, and Mono refuses a whole
+        /// method that names a member it lacks, so there only the custom Cache-Control branch fails.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static bool HeadersWritten(HttpResponse httpResponse)
+        {
+            return httpResponse.HeadersWritten;
         }
     }
 }

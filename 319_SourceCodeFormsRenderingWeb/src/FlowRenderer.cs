@@ -52,7 +52,7 @@ namespace SourceCode.Forms.Rendering.Web
                 {
                     switch(item.ItemType)
                     {
-                        case FlowItemType.LineBreak:
+                        case FlowItemType.Break:
                             // Run output uses clearFloatFix for float clearing. Design output
                             // instead tags the element with layouttype so the item can be
                             // identified in the designer.
@@ -62,7 +62,7 @@ namespace SourceCode.Forms.Rendering.Web
                             }.RenderControl(writer);
 
                             break;
-                        case FlowItemType.NonBreakingSpace:
+                        case FlowItemType.Space:
                             // Spaces follow the same split: a bare span at run time, a tagged span
                             // in design.
                             new System.Web.UI.WebControls.Literal()
@@ -100,7 +100,7 @@ namespace SourceCode.Forms.Rendering.Web
                                         (flowControl as IGridLayoutControl).GridLayout = item.Layout as GridLayout;
                                     }
                                     break;
-                                    case LayoutType.ViewSectionLayout:
+                                    case LayoutType.Section:
                                     {
                                         //set the section layout
                                         (flowControl as ISectionLayoutControl).SectionLayout = item.Layout as SectionLayout;
@@ -265,12 +265,12 @@ namespace SourceCode.Forms.Rendering.Web
             {
                 switch(item.ItemType)
                 {
-                    case FlowItemType.LineBreak:
+                    case FlowItemType.Break:
                         literalControl = new WebContr.Literal();
                         literalControl.Text = "<div class='line-break clearFloatFix'>&nbsp;</div>";
                         Controls.Add(literalControl);
                         break;
-                    case FlowItemType.NonBreakingSpace:
+                    case FlowItemType.Space:
                         literalControl = new WebContr.Literal();
                         literalControl.Text = "<span>&nbsp;</span>";
                         Controls.Add(literalControl);
@@ -322,7 +322,7 @@ namespace SourceCode.Forms.Rendering.Web
                                     flowControl.ControlID = string.Format("{0}_{1}", viewId.ToString(), item.Control.Guid.ToString());
                                 }
                                 break;
-                                case LayoutType.ViewSectionLayout:
+                                case LayoutType.Section:
                                 {
                                     //set the section layout
                                     (flowControl as ISectionLayoutControl).SectionLayout = item.Layout as SectionLayout;

@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using System.Globalization;
 using System.Web;
 using Client = SourceCode.Forms.Client;
-using Controls = SourceCode.Forms.Controls.Web.Shared;
 using GenericControls = SourceCode.Forms.Web.Controls;
 using System.Linq;
 using SourceCode.Forms.Controls.Web;
@@ -20,6 +19,9 @@ using SourceCode.Forms.Theming;
 
 namespace SourceCode.Forms.Rendering.Web
 {
+    // Inside the namespace, so that Controls. names this alias and not the SourceCode.Forms.Controls namespace.
+    using Controls = SourceCode.Forms.Controls.Web.Shared;
+
     /// <summary>Renders a SmartForms specific layout based on a view</summary>
     public class Renderer : Control, INamingContainer
     {
@@ -489,7 +491,7 @@ namespace SourceCode.Forms.Rendering.Web
                 control.Style.Add("margin", Margin.ToString() + "px");
             }
 
-            bool tab_layout = form.Layout == Client.FormLayout.Tab;
+            bool tab_layout = form.Layout == Client.FormLayout.TabControl;
 
 
             string formID = formPanelID;
@@ -567,7 +569,7 @@ namespace SourceCode.Forms.Rendering.Web
                 var panel_div = new Panel() { CssClass = "form" };
                 GenericControls.Tab tabControl = null;
 
-                bool isThisGridLayout = panel.Layout == Client.PanelLayout.Grid;
+                bool isThisGridLayout = panel.Layout == Client.PanelLayout.Columns;
 
                 if (tab_layout)
                 {
@@ -1371,7 +1373,7 @@ namespace SourceCode.Forms.Rendering.Web
 
             WebControl viewControl = null;
 
-            if (view.Type == Client.ViewType.Default || view.Type == Client.ViewType.Static)
+            if (view.Type == Client.ViewType.Capture || view.Type == Client.ViewType.Content)
             {
                 GenericControls.Panel panel = new GenericControls.Panel()
                 {
@@ -1516,7 +1518,7 @@ namespace SourceCode.Forms.Rendering.Web
                 viewControl = grid;
             }
 
-            // Only View.Default, Static and List types produce a control; any other type returns
+            // Only Capture, Content and List views produce a control; any other type returns
             // null, and the caller's cast to WebControl then gives null.
             var isDynamicTheme = DynamicThemeHelper.IsDynamicTheme(_currentTheme);
 
@@ -1749,9 +1751,9 @@ namespace SourceCode.Forms.Rendering.Web
                                             {
                                                 textDecoration = control.Styles.DefaultStyle.TextDecoration;
 
-                                                // Strikethrough combined with Underline is written
-                                                // as line-through only.
-                                                if (textDecoration == (Client.Styling.TextDecoration.Strikethrough | Client.Styling.TextDecoration.Underline))
+                                                // LineThrough is written with its CSS name,
+                                                // line-through.
+                                                if (textDecoration == Client.Styling.TextDecoration.LineThrough)
                                                 {
                                                     grid.GridStyles[i].HeadingCell.Add("text-decoration", "line-through");
                                                 }
@@ -1877,7 +1879,7 @@ namespace SourceCode.Forms.Rendering.Web
                                                     // PageSize.
                                                     bool hasPaging = !String.IsNullOrEmpty(view.Properties["PageSize"]);
 
-                                                    gridCol.DataType = GetColumnDataType(hasField ? displayControl.Field.DataType : Client.DataType.Auto, displayControl.Properties["DataType"], hasField, hasDisplayTemplate);
+                                                    gridCol.DataType = GetColumnDataType(hasField ? displayControl.Field.DataType : default(Client.DataType), displayControl.Properties["DataType"], hasField, hasDisplayTemplate);
                                                     gridCol.Sortable = GetColumnSortable(gridCol.Sortable, hasField, hasPaging, hasExpression);
                                                 }
                                             }
@@ -1986,16 +1988,15 @@ namespace SourceCode.Forms.Rendering.Web
                     switch (fieldDataType)
                     {
                         // Booleans, and field types not listed, keep the default data type.
-                        case Client.DataType.Boolean:
+                        case Client.DataType.YesNo:
                             break;
-                        case Client.DataType.Numeric:
-                        case Client.DataType.Float:
-                        case Client.DataType.Currency:
-                            gridDataType = GenericControls.GridColumn.DataTypes.Numeric;
+                        case Client.DataType.Number:
+                        case Client.DataType.Decimal:
+                            gridDataType = GenericControls.GridColumn.DataTypes.number;
                             break;
                         case Client.DataType.Text:
                         case Client.DataType.Memo:
-                            gridDataType = GenericControls.GridColumn.DataTypes.Text;
+                            gridDataType = GenericControls.GridColumn.DataTypes.text;
                             break;
                     }
                 }
@@ -2005,7 +2006,7 @@ namespace SourceCode.Forms.Rendering.Web
                     // or "Number"; otherwise the default applies.
                     if (controlDataTypeProperty == "Decimal" || controlDataTypeProperty == "Number")
                     {
-                        gridDataType = GenericControls.GridColumn.DataTypes.Numeric;
+                        gridDataType = GenericControls.GridColumn.DataTypes.number;
                     }
                 }
             }

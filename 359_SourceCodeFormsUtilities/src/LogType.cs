@@ -46,6 +46,8 @@ namespace SourceCode.Forms.Utilities
 		Diagnostics,
 		Usage,
 		Warn,
+		Critical,
+		Unknown,
 
 		/// <summary>
 		/// Debugging detail, written as verbose.

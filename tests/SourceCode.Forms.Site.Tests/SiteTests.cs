@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Web;
@@ -349,6 +350,55 @@ namespace SourceCode.Forms.Site.Tests
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 Assert.Equal("text/javascript", response.ContentType);
                 Assert.Matches(@"Resources\.CommonActions =\s*\{\s*ErrorText: ""Error""\s*\}", body);
+            });
+        }
+
+        /// <summary>
+        /// The runtime AJAX handler asked for the number and currency formatting of two cultures: each culture answers
+        /// with those parts only, as its CultureInfo gives them.
+        /// </summary>
+        [Fact]
+        public void RuntimeAjaxHandlerGivesTheAskedFormattingOfEachCulture()
+        {
+            Serve("Runtime/AJAXCall.ashx?method=getCultures&styleResultTypes=Number,%20Currency&filterIdentifiers=en-US,fr-FR", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Equal("application/xml", response.ContentType);
+                var cultures = System.Xml.Linq.XElement.Parse(body).Elements("Culture").ToList();
+                Assert.Equal(new[] { "en-US", "fr-FR" }, cultures.Select(c => (string)c.Attribute("Name")));
+                var french = System.Globalization.CultureInfo.GetCultureInfo("fr-FR").NumberFormat;
+                Assert.Equal(french.CurrencySymbol, (string)cultures[1].Element("Currency").Attribute("Symbol"));
+                Assert.Equal(french.NumberDecimalSeparator, (string)cultures[1].Element("Number").Attribute("DecimalSeparator"));
+                Assert.Equal(new[] { "Number", "Currency" }, cultures[0].Elements().Select(e => e.Name.LocalName));
+            });
+        }
+
+        /// <summary>
+        /// The runtime AJAX handler asked for one time zone by its id in other case: only that zone answers, with its
+        /// base offset in minutes.
+        /// </summary>
+        [Fact]
+        public void RuntimeAjaxHandlerGivesTheTimeZoneOfTheId()
+        {
+            Serve("Runtime/AJAXCall.ashx?method=getTimeZones&id=europe/paris", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                var zone = Assert.Single(System.Xml.Linq.XElement.Parse(body).Elements("TimeZone"));
+                Assert.Equal("Europe/Paris", (string)zone.Element("Id"));
+                Assert.Equal(TimeZoneInfo.FindSystemTimeZoneById("Europe/Paris").BaseUtcOffset.TotalMinutes, (double)zone.Element("BaseUtcOffset"));
+            });
+        }
+
+        /// <summary>
+        /// The shared resources handler asked for culture details by an anonymous user who does not connect as the app
+        /// pool: it builds nothing and sends the same query to the per-user handler.
+        /// </summary>
+        [Fact]
+        public void SharedResourcesSendAnAnonymousUserToThePerUserHandler()
+        {
+            Serve("Runtime/SharedResources.ashx?method=getCultureDetails&cultures=en-US", (response, body) =>
+            {
+                Assert.Equal("/Runtime/UserResources.ashx?method=getCultureDetails&cultures=en-US", response.ResponseUri.PathAndQuery);
             });
         }
 

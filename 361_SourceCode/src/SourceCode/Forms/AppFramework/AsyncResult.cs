@@ -96,6 +96,14 @@ namespace SourceCode.Forms.AppFramework
         }
 
         /// <summary>
+        /// Sets the status as completed asynchronously, without an error.
+        /// </summary>
+        public void Complete()
+        {
+            this.Complete(false, null);
+        }
+
+        /// <summary>
         /// Used to wait for the asynchronous request to complete if needed. It also ensures the <see cref="AsyncWaitHandle" /> Handle is properly closed.
         /// </summary>
         public void EndRequest()

@@ -12,7 +12,6 @@ namespace SourceCode.Forms.Runtime
     using SourceCode.Forms.Controls.Web.SDK;
     using SourceCode.Forms.Controls.Web.SDK.Attributes;
     using SourceCode.Forms.Utilities;
-    using SourceCode.Forms.Utilities.Logging;
 
     [ValidateAntiXSRFToken]
     public class AJAXCall : IHttpHandler

@@ -13,7 +13,7 @@ namespace SourceCode.Forms.Runtime
   /// Serve resources, such as CSS and JavaScript, to the runtime site when
   /// the user isn't authenticated.
   /// </summary>
-  public class AnonymousResources : SourceCode.Forms.AppFramework.BaseResourcesHandler
+  public class AnonymousResources : BaseResourcesHandler
   {
     protected override string ProcessAdditionalMethods(string method, HttpContext context, HandlerCacheEntry entry)
     {
