@@ -48,6 +48,7 @@ namespace SourceCode.Forms.Utilities
 		Warn,
 		Critical,
 		Unknown,
+		Event,
 
 		/// <summary>
 		/// Debugging detail, written as verbose.

@@ -222,6 +222,22 @@ namespace SourceCode.Forms.Site.Tests
         }
 
         /// <summary>
+        /// The rule designer saving a view's rule through the rules handler: the posted rule (URL-encoded once more, as
+        /// the handler decodes it) is read, and the save runs up to the forms server (none here), answered as the error XML.
+        /// </summary>
+        [Fact]
+        public void RuleSaveWithoutTheFormsServerAnswersTheErrorXml()
+        {
+            Serve("Rules/AJAXCall.ashx", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Equal("application/xml", response.ContentType);
+                Assert.StartsWith("<Exception ", body);
+                Assert.Contains("<Type Name=\"Type\">System.Net.Sockets.SocketException</Type>", body);
+            }, form: "method=SaveRule&context=View&ruleDef=" + Uri.EscapeDataString(Uri.EscapeDataString("<Rules><Rule/></Rules>")));
+        }
+
+        /// <summary>
         /// The site's framework call handler asked for its Ping without a body: the method is found for the XML answer,
         /// handed the request and the writer, and its document is answered.
         /// </summary>

@@ -2229,6 +2229,28 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 		}
 
 		/// <summary>
+		/// Gets a RuleHelper object connected using the current users identity, does NOT cache the connection object.
+		/// </summary>
+		/// <returns>RuleHelper object.</returns>
+		public static SourceCode.Forms.Utilities.RuleHelper GetRuleHelper(HashSet<string> enabledFeatures = null)
+		{
+			BaseAPI baseapi = new BaseAPI();
+			Connect(baseapi);
+			return new SourceCode.Forms.Utilities.RuleHelper(baseapi.Connection, enabledFeatures);
+		}
+
+		/// <summary>
+		/// Gets an ExpressionHelper object connected using the current users identity, does NOT cache the connection object.
+		/// </summary>
+		/// <returns>ExpressionHelper object.</returns>
+		public static SourceCode.Forms.Utilities.ExpressionHelper GetExpressionHelper()
+		{
+			BaseAPI baseapi = new BaseAPI();
+			Connect(baseapi);
+			return new SourceCode.Forms.Utilities.ExpressionHelper(baseapi.Connection);
+		}
+
+		/// <summary>
 		/// Gets a dependency analyzer over the given connection; the caller disposes it.
 		/// </summary>
 		public static SourceCode.Forms.Utilities.Design.Analyzer GetAnalyzer(SourceCode.Hosting.Client.BaseAPI.BaseAPIConnection connection, HashSet<string> enabledFeatures)

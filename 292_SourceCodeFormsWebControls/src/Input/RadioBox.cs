@@ -28,7 +28,9 @@ namespace SourceCode.Forms.Web.Controls.Input
         public enum ButtonSizes
         {
             small,
-            regular
+            regular,
+            // The rule designer's toolbox names the small size so; the same value.
+            Small = small
         }
 
         public RadioBox()

@@ -13,6 +13,7 @@ using SourceCode.Forms.Authoring.Eventing;
 using SourceCode.Forms.Management;
 using SourceCode.EnvironmentSettings.Client;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;
+using State = SourceCode.Forms.Authoring.Eventing.State;
 
 namespace SourceCode.Forms.Rules
 {
@@ -142,11 +143,11 @@ namespace SourceCode.Forms.Rules
                         null,
                         ruleGuid);
 
-                    // Friendly names and locations are rebuilt for every action-expression event,
+                    // Friendly names and locations are rebuilt for every rule event,
                     // not just the saved one.
                     foreach (Event @event in views.Events)
                     {
-                        if (@event.EventType == EventType.ActionExpression)
+                        if (@event.EventType == EventType.Rule)
                         {
                             RuleHelper.Context ruleContext = ruleHelper.BuildContext(@event);
                             @event.Properties["RuleFriendlyName"] = ruleContext.RuleFriendlyName;
@@ -193,7 +194,7 @@ namespace SourceCode.Forms.Rules
                     {
                         foreach (Event @event in state.Events)
                         {
-                            if (@event.EventType == EventType.ActionExpression)
+                            if (@event.EventType == EventType.Rule)
                             {
                                 RuleHelper.Context ruleContext = ruleHelper.BuildContext(@event);
                                 @event.Properties["RuleFriendlyName"] = ruleContext.RuleFriendlyName;

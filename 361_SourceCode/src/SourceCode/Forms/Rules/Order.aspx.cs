@@ -2,7 +2,6 @@ using System;
 using System.Web.UI;
 
 using SourceCode.Forms.Management;
-using SourceCode.Forms.UI.Controls;
 using SourceCode.Forms.Web.Controls;
 using SourceCode.Forms.AppFramework;
 using SourceCode.Forms.Utilities;

@@ -3,7 +3,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using SourceCode.Forms.Management;
-using SourceCode.Forms.UI.Controls;
 using SourceCode.Forms.Web.Controls;
 using SourceCode.Forms.AppFramework;
 using SourceCode.Forms.Utilities;

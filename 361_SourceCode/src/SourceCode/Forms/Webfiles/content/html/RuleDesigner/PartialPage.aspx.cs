@@ -102,7 +102,7 @@ namespace SourceCode.Forms.Webfiles.content.html.RuleDesigner
                 if (instance != null)
                     throw instance;
 
-                Response.Write(ExceptionHandler.BuildError(ex: ex, customMessage: null, loggingCategory: LoggingCategoryType.PageView, fromWeb: false, logType: LogType.Error));
+                Response.Write(ExceptionHandler.BuildError(ex, null, LoggingCategoryType.PageView, false, LogType.Error));
                 // Response.End stops the page so no further markup follows the error output.
                 Response.End();
             }

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="SourceCode.Forms.Rules.AJAXCall" %>
