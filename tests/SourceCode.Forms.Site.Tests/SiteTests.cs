@@ -418,6 +418,23 @@ namespace SourceCode.Forms.Site.Tests
             });
         }
 
+        /// <summary>
+        /// The runtime's message page given a message definition (encoded once more, as it decodes it): its heading and
+        /// body are shown, the body's line breaks as breaks, and its title names the page.
+        /// </summary>
+        [Fact]
+        public void MessagePageShowsTheMessageDefinition()
+        {
+            string message = Uri.EscapeDataString(Uri.EscapeDataString("<message><title>Saved</title><heading>Request saved</heading><body>Line one\nLine two</body></message>"));
+            Serve("Runtime/Message.aspx?message=" + message, (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Matches(@"<title>\s*Saved\s*</title>", body);
+                Assert.Contains("<h1 id=\"MessageHeading\">Request saved</h1>", body);
+                Assert.Contains("<div id=\"MessageBody\">Line one<br/>Line two</div>", body);
+            });
+        }
+
         [SourceCode.Forms.Controls.Web.SDK.Attributes.ValidateAntiXSRFToken]
         private class TokenValidatingHandler : IHttpHandler
         {

@@ -29,6 +29,14 @@ namespace SourceCode.Forms.AppFramework
         }
 
         /// <summary>
+        /// The theme the page links its style bundles for: the "Style" app setting, as the master pages read it.
+        /// </summary>
+        public string Style
+        {
+            get { return System.Configuration.ConfigurationManager.AppSettings["Style"]; }
+        }
+
+        /// <summary>
         /// Registers the script bundle ~/Bundles/Js/{name}: its static file when bundled files are used and it has
         /// one, else each of its files.
         /// </summary>

@@ -27,7 +27,7 @@ namespace SourceCode.Forms.Runtime
             this.setRequestVariables(this.Request.Form);
 
             RegisterCssBundle(this, "~/Bundles/Css/core");
-            global::MasterPagesGeneric.EnsureClientResources(this, this.Style);
+            MasterPages.MasterPagesGeneric.EnsureClientResources(this, this.Style);
 
             if (!AppFramework.BundlingUtility.LegacyBrowserSupport)
             {
