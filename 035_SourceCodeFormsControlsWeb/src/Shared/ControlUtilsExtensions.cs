@@ -1,7 +1,6 @@
 using System;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
-using ConnectionClass = SourceCode.Forms.Controls.Web.Utilities.ConnectionClass;
 
 namespace SourceCode.Forms.Controls.Web.Shared
 {
@@ -23,21 +22,9 @@ namespace SourceCode.Forms.Controls.Web.Shared
                 return utils.RegisterStyleSheet(page, path, cacheable, false);
             }
 
-            var rootedUrl = page.ResolveUrl(path);
-            rootedUrl = cacheable ? string.Format(rootedUrl.IndexOf('?') > 0 ? "{0}&_v={1}" : "{0}?_v={1}", rootedUrl, ConnectionClass.GetCurrentFileVersion()) : rootedUrl;
-
-            if (utils.HasStyleSheet(page, rootedUrl))
-            {
-                return false;
-            }
-
-            if (page.Header == null)
-            {
-                page.Controls.Add(new HtmlHead());
-            }
-
-            var index = page.Header.Controls.Count;
-            for (var i = 0; i < page.Header.Controls.Count; i++)
+            // Registered as a link, which goes at the end of the html head, then moved before the head's first style sheet.
+            var index = page.Header == null ? 0 : page.Header.Controls.Count;
+            for (var i = 0; i < index; i++)
             {
                 var ctrl = page.Header.Controls[i];
                 if (ctrl is HtmlLink || (ctrl is HtmlGenericControl style && string.Equals(style.TagName, "style", StringComparison.OrdinalIgnoreCase)))
@@ -47,13 +34,14 @@ namespace SourceCode.Forms.Controls.Web.Shared
                 }
             }
 
-            var link = new HtmlLink();
-            link.Attributes.Add("type", "text/css");
-            link.Attributes.Add("rel", "stylesheet");
-            link.Href = rootedUrl;
+            if (!utils.RegisterStyleSheet(page, path, cacheable, false, false, true))
+            {
+                return false;
+            }
 
+            var link = page.Header.Controls[page.Header.Controls.Count - 1];
+            page.Header.Controls.Remove(link);
             page.Header.Controls.AddAt(index, link);
-
             return true;
         }
     }
