@@ -1,10 +1,17 @@
 namespace SourceCode.Forms.Management
 {
     /// <summary>
-    /// An object that depends on a control type. No caller in these parts reads or fills its
-    /// members.
+    /// A view or form that uses a control type: its ID, its kind ("View" or "Form") as Usage,
+    /// its name and display name.
     /// </summary>
     public sealed class ControlTypeDependency
     {
+        public string ID { get; set; }
+
+        public string Usage { get; set; }
+
+        public string Name { get; set; }
+
+        public string DisplayName { get; set; }
     }
 }

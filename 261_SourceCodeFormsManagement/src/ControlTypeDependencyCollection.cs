@@ -17,6 +17,11 @@ namespace SourceCode.Forms.Management
             get { return _items.Count; }
         }
 
+        public void Add(ControlTypeDependency dependency)
+        {
+            _items.Add(dependency);
+        }
+
         public IEnumerator<ControlTypeDependency> GetEnumerator()
         {
             return _items.GetEnumerator();

@@ -259,8 +259,7 @@ namespace SourceCode.SmartObjects.Management
                 propertyInfo.Metadata.DisplayName = (string)property.Elements("metadata").Elements("display").Elements("displayname").FirstOrDefault() ?? propertyInfo.Name;
                 info.Properties.Add(propertyInfo);
             }
-            SmartObjectInfoType type;
-            info.Types = smartObject.Elements("types").Elements("type").Where(t => Enum.TryParse(t.Value, true, out type)).Select(t => (SmartObjectInfoType)Enum.Parse(typeof(SmartObjectInfoType), t.Value, true)).ToArray();
+            info.Types = ReadTypes(smartObject);
             XElement methods = smartObject.Element("methods");
             if (methods != null)
                 info.Methods.GetMethods(methods.CreateNavigator());
@@ -281,6 +280,22 @@ namespace SourceCode.SmartObjects.Management
             return (string)element.Attribute(name) ?? (string)element.Element(name);
         }
 
+        /// <summary>
+        /// The types the server writes as &lt;types&gt;&lt;type name="system" /&gt;&lt;/types&gt;; names
+        /// that are no SmartObjectInfoType are left out.
+        /// </summary>
+        private static SmartObjectInfoType[] ReadTypes(XElement smartObject)
+        {
+            var types = new List<SmartObjectInfoType>();
+            foreach (XElement type in smartObject.Elements("types").Elements("type"))
+            {
+                SmartObjectInfoType infoType;
+                if (Enum.TryParse((string)type.Attribute("name") ?? type.Value, true, out infoType))
+                    types.Add(infoType);
+            }
+            return types.ToArray();
+        }
+
         private static Guid ReadServiceInstance(XElement smartObject)
         {
             XElement key = smartObject.Elements("metadata").Elements("service").Elements("key").FirstOrDefault(k => (string)k.Attribute("name") == "serviceinstance");
@@ -289,18 +304,31 @@ namespace SourceCode.SmartObjects.Management
 
         private static SmartObjectExplorer ReadExplorer(string xml)
         {
+            return ReadExplorer(xml, null, true, true, true);
+        }
+
+        /// <summary>
+        /// The SmartObjects of the server's list; with types given, only those of one of them,
+        /// without system objects unless asked, and with metadata and methods only if asked.
+        /// </summary>
+        private static SmartObjectExplorer ReadExplorer(string xml, SmartObjectInfoType[] types, bool includeSystem, bool includeMetadata, bool includeMethods)
+        {
             SmartObjectExplorer explorer = new SmartObjectExplorer();
             if (!String.IsNullOrEmpty(xml))
             {
                 foreach (XElement smartObject in XElement.Parse(xml).Elements("smartobject"))
                 {
                     SmartObjectInfo info = new SmartObjectInfo { Name = (string)smartObject.Attribute("name") };
+                    info.Types = ReadTypes(smartObject);
+                    if ((!includeSystem && info.Types.Contains(SmartObjectInfoType.System)) || (types != null && types.Length > 0 && !info.Types.Intersect(types).Any()))
+                        continue;
                     if (smartObject.Attribute("guid") != null)
                         info.Guid = new Guid((string)smartObject.Attribute("guid"));
-                    info.Metadata.DisplayName = (string)smartObject.Elements("metadata").Elements("display").Elements("displayname").FirstOrDefault();
+                    if (includeMetadata)
+                        info.Metadata.DisplayName = (string)smartObject.Elements("metadata").Elements("display").Elements("displayname").FirstOrDefault();
                     info.ServiceInstanceGuid = ReadServiceInstance(smartObject);
                     XElement methods = smartObject.Element("methods");
-                    if (methods != null)
+                    if (methods != null && includeMethods)
                         info.Methods.GetMethods(methods.CreateNavigator());
                     explorer.SmartObjects.Add(info);
                 }
@@ -430,11 +458,14 @@ namespace SourceCode.SmartObjects.Management
         }
 
         /// <summary>
-        /// All SmartObjects with their metadata and methods, as the web designer's forms framework asks for them.
+        /// The SmartObjects of the types given in infoTypes (all when it names none), with their
+        /// metadata when it holds IncludeMetadata, system objects and methods only if asked.
         /// </summary>
         public SmartObjectExplorer GetSmartObjects(SmartObjectInfoType[] infoTypes, bool includeSystem, bool includeMethods)
         {
-            return GetSmartObjects();
+            infoTypes = infoTypes ?? new SmartObjectInfoType[0];
+            return ReadExplorer((string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetSmartObjects", String.Empty),
+                infoTypes.Where(t => t != SmartObjectInfoType.IncludeMetadata).ToArray(), includeSystem, infoTypes.Contains(SmartObjectInfoType.IncludeMetadata), includeMethods);
         }
 
         /// <summary>

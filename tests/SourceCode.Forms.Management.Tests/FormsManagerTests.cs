@@ -14,7 +14,7 @@ namespace SourceCode.Forms.Management.Tests
             "<Or><Equals><Item SourceType=\"FormMember\" SourceID=\"Name\" DataType=\"Text\" /><Item SourceType=\"Value\" DataType=\"Text\"><SourceValue>Leave</SourceValue></Item></Equals>" +
             "<Contains><Item SourceType=\"FormMember\" SourceID=\"CategoryPath\" DataType=\"Text\" /><Item SourceType=\"Value\" DataType=\"Text\"><SourceValue>HR</SourceValue></Item></Contains></Or>";
 
-        private static DataTable FormRows()
+        internal static DataTable FormRows()
         {
             var table = new DataTable();
             foreach (var column in new[] { "ID:Guid", "TypeID:Int32", "ThemeID:Guid", "Name", "DisplayName", "Description", "CategoryPath", "Parameters", "CreatedBy",

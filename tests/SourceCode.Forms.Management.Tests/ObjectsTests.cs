@@ -14,7 +14,7 @@ namespace SourceCode.Forms.Management.Tests
     /// </summary>
     public class ObjectsTests
     {
-        private static DataTable ViewRows()
+        internal static DataTable ViewRows()
         {
             var table = new DataTable();
             foreach (var column in new[] { "ID:Guid", "TypeID:Int32", "Name", "DisplayName", "Description", "CategoryPath", "CreatedBy", "CreatedDate:DateTime", "ModifiedBy",

@@ -12,6 +12,27 @@ namespace SourceCode.SharePoint.Server.Tests
 {
     public class SharePointAdministrationTests
     {
+        [Theory]
+        [InlineData("ADMINSITE")]
+        [InlineData("DEACTIVATEALLFEATURES")]
+        public void TheQueryToolWritesItsTraceAndReachesTheFarm(string query)
+        {
+            var tool = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SourceCode.SharePoint2013.QueryTool.exe");
+            var start = new System.Diagnostics.ProcessStartInfo(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName, "\"" + tool + "\" " + query)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            using (var run = System.Diagnostics.Process.Start(start))
+            {
+                string output = run.StandardOutput.ReadToEnd();
+                run.WaitForExit();
+
+                Assert.Equal(254, run.ExitCode);
+                Assert.Contains("not joined to a SharePoint farm", output);
+            }
+        }
+
         [Fact]
         public void TheInstallersFeatureCleanUpRunsUpToTheFarmsContentService()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
@@ -27,6 +28,27 @@ namespace SourceCode.SmartObjects.Authoring.Tests
 
         private static string Password(string xml) =>
             new XPathDocument(new System.IO.StringReader(xml)).CreateNavigator().SelectSingleNode("//serviceauthentication/password").Value;
+
+        [Fact]
+        public void TheSmartObjectListLeavesOutSystemObjectsAndReadsTypesAsAsked()
+        {
+            const string list = "<smartobjects>" +
+                "<smartobject name=\"Employee\" guid=\"8a0c6a52-8d2b-4a4e-9c1e-6a0d5b7e2f31\">" + "<metadata><display><displayname>Employee</displayname></display></metadata>" +
+                "<types><type name=\"user\" /></types><methods><method name=\"Load\" type=\"read\" /></methods></smartobject>" +
+                "<smartobject name=\"UMUser\" guid=\"9b0c6a52-8d2b-4a4e-9c1e-6a0d5b7e2f31\"><types><type name=\"system\" /></types></smartobject></smartobjects>";
+            var smartObjects = FakeHostServer.Connect<SmartObjectManagementServer>((m, a) => m == "GetSmartObjects" ? list : null, out _);
+
+            SmartObjectExplorer all = smartObjects.GetSmartObjects();
+            Assert.Equal(new[] { SmartObjectInfoType.System }, all.SmartObjects[1].Types);
+
+            SmartObjectExplorer withoutSystem = smartObjects.GetSmartObjects(new[] { SmartObjectInfoType.IncludeMetadata }, false, false);
+            SmartObjectInfo employee = Assert.Single(withoutSystem.SmartObjects.Cast<SmartObjectInfo>());
+            Assert.Equal("Employee", employee.Metadata.DisplayName);
+            Assert.Equal(new[] { SmartObjectInfoType.User }, employee.Types);
+            Assert.Equal(0, employee.Methods.Count);
+
+            Assert.Equal("UMUser", Assert.Single(smartObjects.GetSmartObjects(new[] { SmartObjectInfoType.System }, true, true).SmartObjects.Cast<SmartObjectInfo>()).Name);
+        }
 
         [Fact]
         public void InstancePasswordTravelsEncryptedWithTheServersKey()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using SourceCode.Forms.Controls.Web.Utilities;
 using SourceCode.Forms.Management;
 
@@ -54,11 +55,36 @@ namespace SourceCode.Forms.Controls.Web.SDK.CustomControls
 		}
 
 		/// <summary>
-		/// The forms manager of this version offers no lookup of the objects that use a control type.
+		/// The views and forms whose definitions hold a control of the control type.
 		/// </summary>
 		public ControlTypeDependencyCollection GetControlTypeDependencies(Guid controlTypeGuid)
 		{
-			throw new NotSupportedException("The forms manager offers no control type dependency lookup.");
+			var dependencies = new ControlTypeDependencyCollection();
+			ControlTypeInfo controlType = GetControlTypeById(controlTypeGuid);
+			var manager = GetFormsManager() as FormsManager;
+			if (controlType == null || manager == null)
+			{
+				return dependencies;
+			}
+			foreach (ViewInfo view in manager.GetViews().Views)
+			{
+				AddIfUsed(dependencies, controlType.Name, "View", view.Guid, view.Name, view.DisplayName, manager.GetViewDefinition(view.Guid));
+			}
+			foreach (FormInfo form in manager.GetForms().Forms)
+			{
+				AddIfUsed(dependencies, controlType.Name, "Form", form.Guid, form.Name, form.DisplayName, manager.GetFormDefinition(form.Guid));
+			}
+			return dependencies;
+		}
+
+		private static void AddIfUsed(ControlTypeDependencyCollection dependencies, string controlTypeName, string usage, Guid guid, string name, string displayName, string definition)
+		{
+			if (string.IsNullOrEmpty(definition)
+				|| !XDocument.Parse(definition).Descendants("Control").Any(c => string.Equals((string)c.Attribute("Type"), controlTypeName, StringComparison.OrdinalIgnoreCase)))
+			{
+				return;
+			}
+			dependencies.Add(new ControlTypeDependency { ID = guid.ToString(), Usage = usage, Name = name, DisplayName = displayName });
 		}
 	}
 }

@@ -185,7 +185,8 @@ namespace SourceCode.Install.Common.Classes
 				Instantiated = true;
 
 				// create new instance of the logging class
-				SourceCode.Install.Logging.Log.Instantiate(new SourceCode.Install.Logging.InstallTrace(TraceFile, "", true));
+				// The logging class writes its own file in the same folder, as the listener holds TraceFile.
+				SourceCode.Install.Logging.Log.Instantiate(new SourceCode.Install.Logging.InstallTrace(pathName, "", true));
 			}
 			else
 			{
