@@ -17,6 +17,7 @@ namespace SourceCode.Sync.Runtime
     /// and run history as the sync store holds them, and the runs, which the local sync client
     /// starts. The store is the SyncEngine schema of the host server database.
     /// </summary>
+    [ServiceInterfaceType(typeof(ISyncService))]
     public class SyncService : IHostableService, ISyncService
     {
         internal static readonly string LoggerMessageSource = typeof(SyncService).FullName;

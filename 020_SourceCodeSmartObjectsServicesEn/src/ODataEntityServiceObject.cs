@@ -319,7 +319,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
         {
             var method = new Method { Type = MethodType.Create, Name = @"Create" };
             method.MetaData.DisplayName = Resources.Create_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.Default);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
 
             // Inputs are the scalar serializable properties. Navigation entities and files are
@@ -338,7 +338,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
         {
             var method = new Method { Type = MethodType.Delete, Name = @"Delete" };
             method.MetaData.DisplayName = Resources.Delete_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.Default);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
 
             // Delete takes only the key inputs, and they are marked required.
@@ -349,7 +349,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
         {
             var method = new Method { Type = MethodType.Execute, Name = @"CreateLink" };
             method.MetaData.DisplayName = Resources.Create_Link_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.Default);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
 
             AddRequiredProperties(method);
@@ -368,7 +368,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
         {
             var method = new Method { Type = MethodType.Execute, Name = @"DeleteLink" };
             method.MetaData.DisplayName = Resources.Delete_Link_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.Default);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
 
             AddRequiredProperties(method);
@@ -395,7 +395,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
         {
             var method = new Method { Type = MethodType.List, Name = methodName };
             method.MetaData.DisplayName = methodDisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.Default);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
 
             // To get more data we have to call the Generic method with type
@@ -457,7 +457,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
         {
             var method = new Method { Type = MethodType.Read, Name = @"Load" };
             method.MetaData.DisplayName = Resources.Load_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.Default);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
 
             // Keys are the required inputs. Scalar, non-collection properties are the outputs,
@@ -474,7 +474,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
             // content.
             var method = new Method { Type = MethodType.Read, Name = @"LoadWithoutContent" };
             method.MetaData.DisplayName = Resources.Load_Without_Content_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.Default);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
 
             AddRequiredProperties(method);
@@ -504,7 +504,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
         {
             var method = new Method { Type = MethodType.Update, Name = @"Update" };
             method.MetaData.DisplayName = Resources.Update_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.Default);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
 
             // Keys identify the record, and the remaining scalar properties are the values to

@@ -352,7 +352,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
             method.Type = MethodType.Execute;
             method.Name = "Execute";
             method.MetaData.DisplayName = Resources.Execute_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.Default);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
 
             // Add the method to the service object.
             _serviceObject.Methods.Insert(0, method);
@@ -385,7 +385,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
             method.Type = MethodType.List;
             method.Name = methodName;
             method.MetaData.DisplayName = displayName;
-            method.AddEndpointMethodType(EndpointMethodType.Default);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
 
             // Determine where to put the method based on the type of list being performed.
             if (!isToSerializedItem)
@@ -423,7 +423,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
             method.Type = MethodType.Read;
             method.Name = "Load";
             method.MetaData.DisplayName = Resources.Load_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.Default);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
 
             // Add the method to the service object.
             _serviceObject.Methods.Insert(0, method);

@@ -39,7 +39,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
 			{
 				return;
 			}
-			foreach (var method in _odataServiceBroker.Service.ServiceObjects.SelectMany(i => i.Methods, (i, m) => new { i, m }).Where(e => e.m.GetEndpointMethodType() == EndpointMethodType.ODataResource && e.m.IsListMethod()).Select(e => e.m))
+			foreach (var method in _odataServiceBroker.Service.ServiceObjects.SelectMany(i => i.Methods, (i, m) => new { i, m }).Where(e => e.m.GetEndpointMethodType() == EndpointMethodType.Method && e.m.IsListMethod()).Select(e => e.m))
 			{
 				var queryOptionsProperty = CustomPropertyTypeHelper.AddQueryOptionsProperty(method.Parent.Parent);
 				method.InputProperties.Add(queryOptionsProperty);
@@ -114,14 +114,14 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
 
 			switch (method.GetEndpointMethodType())
 			{
-				case EndpointMethodType.ODataResource:
+				case EndpointMethodType.Method:
 					ExecuteODataServiceObject(method, serviceObject);
 					// Response headers are copied only after the OData call returns, so they
 					// reflect that request.
 					_odataServiceBroker.SetHttpHeaderResponsePropertyValue(_odataServiceBroker.EndpointFormatter, _odataServiceBroker.ODataConnector.HttpResponseHeaders);
 					break;
 
-				case EndpointMethodType.CustomSerialization:
+				case EndpointMethodType.Serialization:
 					var serializationObject = new SerializationServiceObject(_odataServiceBroker.EndpointFormatter);
 					serializationObject.Execute(method);
 					break;

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Principal;
@@ -22,6 +23,7 @@ namespace SourceCode.SocketService
         IServerMarshaling _serverMarshalling;
         ISessionManager _sessionManager;
         AsyncSocketManager _manager;
+        AsyncSocketManager _workflowManager;
         readonly ManualResetEvent _serverRunningEvent = new ManualResetEvent(false);
         ILoadBalancedServerManager _loadBalancedServerManager;
         uint _cookie;
@@ -75,17 +77,23 @@ namespace SourceCode.SocketService
 
                     int port = _serviceMarshalling.GetConfigurationManagerContext().Port;
 
-                    // DualMode with IPv6Any lets one socket accept both IPv4 and IPv6 clients on
-                    // the port.
-                    var socket = new Socket(SocketType.Stream, ProtocolType.Tcp) { UseOnlyOverlappedIO = true, Blocking = false, DualMode  = true};
-                    socket.Bind(new IPEndPoint(IPAddress.IPv6Any, port));
-                    socket.Listen(1024);
-
-                    _manager = new AsyncSocketManager(_logger, new NativeSocket(socket), _serverRunningEvent);
+                    _manager = new AsyncSocketManager(_logger, new NativeSocket(Listen(port)), _serverRunningEvent);
                     _manager.Register(new Legacy.LegacyConnectionTraits(_logger, _serviceMarshalling, _serverMarshalling));
                     // Workflow clients frame by target and length; their frames go to the workflow
                     // server's front end (WorkflowCommunication), once the workflow server starts it.
-                    _manager.Register(new Workflow.WorkflowConnectionTraits(_logger));
+                    // They connect to the workflow server's port where the configuration names one.
+                    int workflowPort;
+                    if (int.TryParse(ConfigurationManager.AppSettings["workflowServerPort"], out workflowPort) && workflowPort != port)
+                    {
+                        _workflowManager = new AsyncSocketManager(_logger, new NativeSocket(Listen(workflowPort)), _serverRunningEvent);
+                        _workflowManager.Register(new Workflow.WorkflowConnectionTraits(_logger));
+                        _workflowManager.Start();
+                        _logger.Log(Source, nameof(Init), LogMessage.StartedSocketService, workflowPort);
+                    }
+                    else
+                    {
+                        _manager.Register(new Workflow.WorkflowConnectionTraits(_logger));
+                    }
                     // Start is async void and returns at its first await, so the loop keeps
                     // running after this call.
                     _manager.Start();
@@ -99,6 +107,17 @@ namespace SourceCode.SocketService
                 // Rethrown after logging so the host sees the startup failure.
                 throw;
             }
+        }
+
+        /// <summary>
+        /// DualMode with IPv6Any lets one socket accept both IPv4 and IPv6 clients on the port.
+        /// </summary>
+        static Socket Listen(int port)
+        {
+            var socket = new Socket(SocketType.Stream, ProtocolType.Tcp) { UseOnlyOverlappedIO = true, Blocking = false, DualMode  = true};
+            socket.Bind(new IPEndPoint(IPAddress.IPv6Any, port));
+            socket.Listen(1024);
+            return socket;
         }
 
         /// <summary>
@@ -117,6 +136,12 @@ namespace SourceCode.SocketService
                 // Disposing the manager stops its accept loop.
                 _manager.Dispose();
                 _manager = null;
+            }
+
+            if (_workflowManager != null)
+            {
+                _workflowManager.Dispose();
+                _workflowManager = null;
             }
         }
 

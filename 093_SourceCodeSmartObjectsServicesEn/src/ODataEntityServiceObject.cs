@@ -297,7 +297,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
             method.Type = MethodType.Create;
             method.Name = "Create";
             method.MetaData.DisplayName = Properties.Resources.Create_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.ObjectMethod);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             // Methods are inserted at the running index, so they stay in creation order and come
             // before any methods the service object already held.
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
@@ -315,7 +315,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
             method.Type = MethodType.Delete;
             method.Name = "Delete";
             method.MetaData.DisplayName = Properties.Resources.Delete_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.ObjectMethod);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
             AddRequiredProperties(method);
         }
@@ -325,7 +325,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
             method.Type = MethodType.Execute;
             method.Name = "CreateLink";
             method.MetaData.DisplayName = Properties.Resources.Create_Link_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.ObjectMethod);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
             AddRequiredProperties(method);
             PropertyInfo[] properties = _serializableType.GetEntityCollectionProperties(_odataServiceBroker.ODataConnector).ToArray();
@@ -344,7 +344,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
             method.Type = MethodType.Execute;
             method.Name = "DeleteLink";
             method.MetaData.DisplayName = Properties.Resources.Delete_Link_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.ObjectMethod);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
             AddRequiredProperties(method);
             PropertyInfo[] properties = _serializableType.GetEntityCollectionProperties(_odataServiceBroker.ODataConnector).ToArray();
@@ -365,7 +365,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
             method.Type = MethodType.List;
             method.Name = methodName;
             method.MetaData.DisplayName = methodDisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.ObjectMethod);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
             if (!isToSerializedItem)
             {
@@ -415,7 +415,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
             method.Type = MethodType.Read;
             method.Name = "Load";
             method.MetaData.DisplayName = Properties.Resources.Load_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.ObjectMethod);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
             AddRequiredProperties(method);
             AddReturnProperties(method);
@@ -428,7 +428,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
             method.Type = MethodType.Read;
             method.Name = "LoadWithoutContent";
             method.MetaData.DisplayName = Properties.Resources.Load_Without_Content_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.ObjectMethod);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
             AddRequiredProperties(method);
             AddReturnProperties(method);
@@ -454,7 +454,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
             method.Type = MethodType.Update;
             method.Name = "Update";
             method.MetaData.DisplayName = Properties.Resources.Update_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.ObjectMethod);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(_methodInsertCount++, method);
             AddRequiredProperties(method);
             IEnumerable<PropertyInfo> properties = _serializableType.GetComplexType()

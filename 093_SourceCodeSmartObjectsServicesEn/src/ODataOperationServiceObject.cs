@@ -226,7 +226,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
             method.Type = MethodType.Execute;
             method.Name = "Execute";
             method.MetaData.DisplayName = Resources.Execute_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.Generic);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
             _serviceObject.Methods.Insert(0, method);
             AddInputAndRequiredProperties(method);
         }
@@ -250,7 +250,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
             method.Type = MethodType.List;
             method.Name = methodName;
             method.MetaData.DisplayName = methodDisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.Generic);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
 
             if (!isToSerializedItem)
             {
@@ -278,7 +278,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
             method.Type = MethodType.Read;
             method.Name = "Load";
             method.MetaData.DisplayName = Resources.Load_Method_DisplayName;
-            method.AddEndpointMethodType(EndpointMethodType.Generic);
+            method.AddEndpointMethodType(EndpointMethodType.Method);
 
             _serviceObject.Methods.Insert(0, method);
             AddInputAndRequiredProperties(method);

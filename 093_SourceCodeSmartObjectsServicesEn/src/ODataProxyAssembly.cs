@@ -224,6 +224,12 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
                 CompilerOptions = "/optimize"
             };
 
+            // Mono keeps the facades named above (System.Runtime, System.Xml.ReaderWriter) in its
+            // Facades folder, where its compiler does not look by itself.
+            var facades = Path.Combine(System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory(), "Facades");
+            if (Directory.Exists(facades))
+                paramaters.CompilerOptions += " -lib:\"" + facades + "\"";
+
             // The output is placed in the compiler's temp directory under the assembly name so it
             // can be removed afterwards.
             paramaters.OutputAssembly =

@@ -39,7 +39,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
         internal void AddQueryOptionsPropertyToMethods()
         {
             if (!_odataServiceBroker.ODataConnector.ODataConnectorSettings.AddQueryOptions) return;
-            var methods = _odataServiceBroker.Service.ServiceObjects.SelectMany(i => i.Methods, (i, m) => new { i, m }).Where(a => a.m.GetEndpointMethodType() == EndpointMethodType.Execute && a.m.IsListMethod()).Select(a => a.m);
+            var methods = _odataServiceBroker.Service.ServiceObjects.SelectMany(i => i.Methods, (i, m) => new { i, m }).Where(a => a.m.GetEndpointMethodType() == EndpointMethodType.Method && a.m.IsListMethod()).Select(a => a.m);
             foreach (var method in methods)
             {
                 Property property = CustomPropertyTypeHelper.AddQueryOptionsProperty(method.Parent.Parent);
@@ -164,13 +164,13 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
             if (so == null) return;
             switch (method.GetEndpointMethodType())
             {
-                case EndpointMethodType.Execute:
+                case EndpointMethodType.Method:
                     ExecuteODataServiceObject(method, so);
                     // Response headers are copied back only after the request has run, so they
                     // reflect this call.
                     _odataServiceBroker.SetHttpHeaderResponsePropertyValue(_odataServiceBroker.EndpointFormatter, _odataServiceBroker.ODataConnector.HttpResponseHeaders);
                     break;
-                case EndpointMethodType.Metadata:
+                case EndpointMethodType.Serialization:
                     var serializationServiceObject = new SerializationServiceObject(_odataServiceBroker.EndpointFormatter);
                     serializationServiceObject.Execute(method);
                     break;

@@ -13,6 +13,16 @@ namespace SourceCode.Security.Claims.Web
     /// </summary>
     internal class ConfiguredClaimProvider : IConfiguredClaimProvider
     {
+        /// <summary>
+        /// This site's realm as it trusts the named issuer, which the login page lists; not
+        /// initialized.
+        /// </summary>
+        public ConfiguredClaims GetConfiguredClaims(string issuerName)
+        {
+            var realm = ConnectionClass.GetClaimsManagement(true).GetRealm(FederatedAuthentication.WSFederationAuthenticationModule.Realm, issuerName);
+            return new ConfiguredClaims(realm, false);
+        }
+
         public ConfiguredClaims GetConfiguredClaims(string trust, string upn, string metadataLocation, string microsoftOnlineFederationUrn, string windowsIdentityIssuerUrn)
         {
             var realm = FederatedAuthentication.WSFederationAuthenticationModule.Realm;

@@ -15,12 +15,21 @@ namespace SourceCode.Security.Claims
 {
     public class SecurityClaims : ISecurityClaims
     {
-        private static SamlSecurityTokenRequirement _tokenRequirement = new SamlSecurityTokenRequirement();
+        private const string Saml2Namespace = "urn:oasis:names:tc:SAML:2.0:assertion";
 
-        private static SamlSecurityTokenHandler _tokenHandler =
-            new SamlSecurityTokenHandler(_tokenRequirement);
+        /// <summary>
+        /// The SAML token handlers, in a class of their own: a runtime without them (Mono) still
+        /// loads SecurityClaims and runs the members that do not write or validate a token.
+        /// </summary>
+        private static class Handlers
+        {
+            internal static SamlSecurityTokenRequirement _tokenRequirement = new SamlSecurityTokenRequirement();
 
-        private static Saml2SecurityTokenHandler _token2Handler = new Saml2SecurityTokenHandler();
+            internal static SamlSecurityTokenHandler _tokenHandler =
+                new SamlSecurityTokenHandler(_tokenRequirement);
+
+            internal static Saml2SecurityTokenHandler _token2Handler = new Saml2SecurityTokenHandler();
+        }
 
 
         /// <summary>
@@ -32,26 +41,30 @@ namespace SourceCode.Security.Claims
             var bootstrapContext = (identity as ClaimsIdentity)?.BootstrapContext as BootstrapContext;
             string token = bootstrapContext?.Token;
             if (String.IsNullOrEmpty(token) && bootstrapContext?.SecurityToken != null)
-            {
-                var handler = bootstrapContext.SecurityToken is Saml2SecurityToken ? (SecurityTokenHandler)_token2Handler : _tokenHandler;
-                var builder = new StringBuilder();
-                using (var writer = XmlWriter.Create(builder, new XmlWriterSettings { OmitXmlDeclaration = true }))
-                {
-                    handler.WriteToken(writer, bootstrapContext.SecurityToken);
-                }
-                token = builder.ToString();
-            }
+                token = WriteToken(bootstrapContext.SecurityToken);
             if (String.IsNullOrEmpty(token))
                 token = tokenXml;
             if (String.IsNullOrEmpty(token))
                 return null;
 
+            // A SAML 2.0 assertion is what the SAML2 handler reads; anything else is taken as SAML 1.1.
             using (var reader = XmlReader.Create(new StringReader(token)))
             {
                 reader.MoveToContent();
-                tokenType = _token2Handler.CanReadToken(reader) ? ClaimsTokenType.SAML2 : ClaimsTokenType.SAML11;
+                tokenType = reader.NamespaceURI == Saml2Namespace ? ClaimsTokenType.SAML2 : ClaimsTokenType.SAML11;
             }
             return token;
+        }
+
+        private static string WriteToken(SecurityToken securityToken)
+        {
+            var handler = securityToken is Saml2SecurityToken ? (SecurityTokenHandler)Handlers._token2Handler : Handlers._tokenHandler;
+            var builder = new StringBuilder();
+            using (var writer = XmlWriter.Create(builder, new XmlWriterSettings { OmitXmlDeclaration = true }))
+            {
+                handler.WriteToken(writer, securityToken);
+            }
+            return builder.ToString();
         }
 
         public object ValidateSamlToken(ClaimsTokenType tokenType, string tokenXml, object issuers)

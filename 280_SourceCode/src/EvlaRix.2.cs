@@ -1,5 +1,8 @@
 using System;
+using System.Security.Claims;
+using System.Security.Principal;
 using System.Threading;
+using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.KO;
 using SourceCode.Threading;
 using SourceCode.Workflow.Runtime;
@@ -19,13 +22,62 @@ internal partial class EvlaRix
     }
 
     /// <summary>
-    /// Sign-on with a claims identity needs the claims sign-in of the host server, which this
-    /// host server does not offer; the client is told so.
+    /// Sign-on with the client's claims identity (a System.Security.Claims identity comes as its
+    /// claims XML), as the host server's own session signs one on: the security claims give the
+    /// token the identity was issued with (else the one cached for its user), and the host's
+    /// security manager resolves the token's user; the client gets the user as with AuthConStr.
     /// </summary>
     public static void AuthenticateIIdentity(object ocon, ArchiveX ar)
     {
         ClientConnection ocon0 = (ClientConnection)ocon;
-        ocon0.SendError("Claims sign-in (" + ar.GetString() + ") is not available on this host server.");
+        ArchiveX arOutMy = null;
+        try
+        {
+            ISecurityManager securityManager = K2Server.m_SecurityManager;
+            string identityType = ar.GetString();
+            IIdentity identity = string.Equals(identityType, typeof(ClaimsIdentity).FullName, StringComparison.OrdinalIgnoreCase) ?
+                GetNewClaimsIdentity(ar.GetString()) : (IIdentity)ar.GetObject();
+            ClaimsVersion claimsVersion = identity is ClaimsIdentity ? ClaimsVersion.v43 : ClaimsVersion.v22;
+            ISecurityClaims securityClaims = securityManager.GetSecurityClaimsContext(claimsVersion);
+
+            string tokenXml = null;
+            try
+            {
+                string credentialId = securityManager.GetCredentialID(securityClaims.ResolveClaimsToUserFullyQualifiedName(identity, securityManager.ClaimTypeMappings));
+                Guid credentialGuid;
+                if (Guid.TryParse(credentialId, out credentialGuid))
+                    tokenXml = securityManager.GetClaimsTokenXml(credentialGuid).TokenXml;
+            }
+            catch
+            {
+                // No user is mapped or cached for the identity: only its own token can sign it on.
+            }
+
+            ClaimsTokenType tokenType = ClaimsTokenType.None;
+            string token = securityClaims.AuthenticateIIdentity(identity, ref tokenType, tokenXml);
+            if (string.IsNullOrEmpty(token))
+                throw new ArgumentException("The claims identity carries no token.");
+
+            ocon0.m_User = CreateUser(securityManager.GetClaimsUserName(token, tokenType, claimsVersion));
+            ocon0.m_AuthState = AuthState.Ok;
+            K2Server.GetLogger().LogMessage("EvlaRix.AuthenticateIIdentity", 28054, new string[] { ocon0.m_User.FQN });
+
+            arOutMy = new ArchiveX();
+            arOutMy.AddVersion(ocon0.m_Version);
+            ocon0.m_User.Save(arOutMy);
+            arOutMy.Update();
+            ocon0.Send(arOutMy);
+        }
+        catch (Exception ex)
+        {
+            ocon0.SendError(Module1.GetErrorMessage(ex));
+            K2Server.RaiseException("EvlaRix.AuthenticateIIdentity", ex);
+        }
+        finally
+        {
+            if (arOutMy != null)
+                arOutMy.Dispose();
+        }
     }
 
     /// <summary>

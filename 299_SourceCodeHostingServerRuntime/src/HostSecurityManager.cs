@@ -3,29 +3,55 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.IdentityModel.Tokens;
+using System.Security.Claims;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using SourceCode.Hosting.Client.BaseAPI;
 using SourceCode.Hosting.Exceptions;
 using SourceCode.Hosting.Server.Interfaces;
+using SourceCode.Security.Claims;
+using SourceCode.Security.Cryptography;
 using ClaimsTokenType = SourceCode.Hosting.Server.Interfaces.ClaimsTokenType;
 
 namespace SourceCode.Hosting.Server.Runtime
 {
 	/// <summary>
 	/// Security labels and their providers, the authentication of sessions against the label's
-	/// authentication provider, the credentials that sessions own, and the server's key pair that
-	/// clients encrypt credentials with. Labels, providers and cached credentials live in the host
-	/// server database; the provider registry lives in the framework.
+	/// authentication provider or, with a claims token, through the security claims, the credentials
+	/// that sessions own, and the server's key pair that clients encrypt credentials with. Labels,
+	/// providers, cached credentials, the claims configuration and the keys of the host server
+	/// encryption live in the host server database; the provider registry lives in the framework.
 	/// </summary>
 	internal class HostSecurityManager : HostBase, ISecurityManager
 	{
 		private const string NotAvailable = " is not available on this host server.";
+		private const int SaltSize = 16;
+		private const string SaltedItemHeader = "Version1";
+		private const ushort ClaimsAuthType = 3;
 
 		private SqlConnection m_SQLCon;
 		private RSACryptoServiceProvider m_RSA;
 		private string m_DefaultServerSession;
 		private readonly Dictionary<string, CredentialSet> m_CredentialSets = new Dictionary<string, CredentialSet>(StringComparer.OrdinalIgnoreCase);
+
+		// The claims configuration, read from the database when first needed and by LoadClaimsConfigFromDB;
+		// the mappings are set last.
+		private volatile List<ClaimTypeMapping> m_ClaimTypeMappings;
+		private List<Issuer> m_Issuers;
+		private List<ClaimTypeInfo> m_ClaimTypeInfo;
+		private Dictionary<string, string> m_OriginalIssuerToLabel;
+		private Dictionary<string, string> m_NameIdentityIssuerToLabel;
+		private Dictionary<string, string> m_LabelToGroupSPStsRstr;
+		private Dictionary<string, string> m_LabelToUserSPStsRstr;
+
+		// The keys of the host server encryption, one for each encryption context, read once.
+		private volatile Dictionary<Guid, SymmetricProtector> m_Protectors;
+
+		// Connection security contexts and delegation tickets handed out by this server.
+		private readonly Dictionary<string, KeyValuePair<DateTime, ICredentialSet>> m_SecurityContexts = new Dictionary<string, KeyValuePair<DateTime, ICredentialSet>>(StringComparer.Ordinal);
+		private readonly Dictionary<string, DelegationTicket> m_DelegationTickets = new Dictionary<string, DelegationTicket>(StringComparer.Ordinal);
 
 		public HostSecurityManager(IFramework FrameWorkContext) : base(FrameWorkContext)
 		{
@@ -81,9 +107,16 @@ namespace SourceCode.Hosting.Server.Runtime
 
 		#region Providers
 
+		/// <summary>
+		/// The claim type mappings of the claims configuration, as the security claims resolve them.
+		/// </summary>
 		public virtual object ClaimTypeMappings
 		{
-			get { return null; }
+			get
+			{
+				EnsureClaimsConfig();
+				return m_ClaimTypeMappings;
+			}
 		}
 
 		/// <summary>
@@ -209,11 +242,19 @@ namespace SourceCode.Hosting.Server.Runtime
 		}
 
 		/// <summary>
-		/// No identity sync runtime is hosted by this host server, so there is no sync
-		/// configuration to update.
+		/// Hands the label's provider and its init data to the hosted identity sync runtime (its
+		/// security label connector); an empty provider name stands for the label's role provider,
+		/// reset disables the label there. Without a connector hosted there is nothing to update.
 		/// </summary>
 		public virtual void UpdateSyncRuntimeConfig(string securityLabelName, string providerName, string initData, bool reset)
 		{
+			ISecurityLabelConnector connector = m_FrameWorkContext.GetHostedService(typeof(ISecurityLabelConnector)) as ISecurityLabelConnector;
+			if (connector == null)
+				return;
+			string providerClassName = string.IsNullOrEmpty(providerName) ?
+				GetSecProviderName(GetRoleProviderID(securityLabelName)) :
+				AsString(GetGroupProviderItem(securityLabelName, providerName, "ProviderClassName"));
+			connector.ApplySecurityLabelChanges(securityLabelName, providerClassName, providerName, initData, reset);
 		}
 
 		public virtual string GetAuthenticationProviderID(string securityLabelName)
@@ -320,14 +361,18 @@ namespace SourceCode.Hosting.Server.Runtime
 			return AuthenticateWindowsSession(sessionCookie, (string)null, AuthReqSource);
 		}
 
+		/// <summary>
+		/// Authenticates the session with a claims token: the security claims validate it against the
+		/// trusted issuers and resolve its user through the claim type mappings.
+		/// </summary>
 		public virtual AuthResult AuthenticateIIdentitySession(string sessionCookie, string tokenXml, ClaimsTokenType tokenType, string connectionString, string authReqSource, ClaimsVersion claimsVersion)
 		{
-			throw new AuthenticationException(GetType().ToString() + ".AuthenticateIIdentitySession", "Claims authentication" + NotAvailable, AuthExceptionCode.ProviderNotHosted, "Claims");
+			return AuthenticateClaims(sessionCookie, tokenXml, tokenType, new SCConnectionStringBuilder(connectionString ?? string.Empty).IsPrimaryLogin, authReqSource, connectionString, claimsVersion);
 		}
 
 		public virtual AuthResult AuthenticateIIdentitySession(string sessionCookie, string tokenXml, ClaimsTokenType tokenType, bool isPrimaryLogin, string authReqSource, ClaimsVersion claimsVersion)
 		{
-			return AuthenticateIIdentitySession(sessionCookie, tokenXml, tokenType, (string)null, authReqSource, claimsVersion);
+			return AuthenticateClaims(sessionCookie, tokenXml, tokenType, isPrimaryLogin, authReqSource, null, claimsVersion);
 		}
 
 		public virtual bool IsSessionAuthenticatedByAny(string SessionCookie)
@@ -385,28 +430,72 @@ namespace SourceCode.Hosting.Server.Runtime
 			return session != null && session.RevertImpersonationContext();
 		}
 
+		/// <summary>
+		/// Keeps the owner of the authenticated session under the client's token, for a session
+		/// timeout, so that another connection can take it on with SetConnectionSecurityContext.
+		/// </summary>
 		public virtual string GetConnectionSecurityContext(string sessionCookie, string credentialToken)
 		{
-			throw new NotSupportedException("Connection security contexts" + NotAvailable);
+			IHostSession session = m_FrameWorkContext.GetSessionManagerContext().GetActiveSession(sessionCookie);
+			if (session == null || !session.Authenticated)
+				throw new AuthenticationException(GetType().ToString() + ".GetConnectionSecurityContext", "The session is not authenticated.", AuthExceptionCode.AuthenticationRequired, null);
+			lock (m_SecurityContexts)
+			{
+				m_SecurityContexts[credentialToken] = new KeyValuePair<DateTime, ICredentialSet>(DateTime.UtcNow.AddMinutes(m_FrameWorkContext.GetSessionTimeout()), session.Owner);
+			}
+			return credentialToken;
 		}
 
+		/// <summary>
+		/// The session is owned by the credentials kept under the token; false for a token that is
+		/// not known or has expired.
+		/// </summary>
 		public virtual bool SetConnectionSecurityContext(string sessionCookie, string credentialToken)
 		{
-			throw new NotSupportedException("Connection security contexts" + NotAvailable);
+			HostSessionData session = m_FrameWorkContext.GetSessionManagerContext().GetActiveSession(sessionCookie) as HostSessionData;
+			KeyValuePair<DateTime, ICredentialSet> context;
+			lock (m_SecurityContexts)
+			{
+				if (session == null || credentialToken == null || !m_SecurityContexts.TryGetValue(credentialToken, out context))
+					return false;
+				if (context.Key < DateTime.UtcNow)
+				{
+					m_SecurityContexts.Remove(credentialToken);
+					return false;
+				}
+			}
+			session.ChangeOwnership(context.Value);
+			return session.Authenticated;
 		}
 
 		#endregion
 
 		#region Credentials
 
+		/// <summary>
+		/// The fully qualified name of the token's user, as the security claims resolve it.
+		/// </summary>
 		public virtual string GetClaimsUserName(string tokenXml, ClaimsTokenType tokenType, ClaimsVersion claimsVersion)
 		{
-			throw new NotSupportedException("Claims" + NotAvailable);
+			EnsureClaimsConfig();
+			return GetSecurityClaimsContext(claimsVersion).ResolveClaimsToUserFullyQualifiedName(tokenType, tokenXml, m_Issuers, m_ClaimTypeMappings);
 		}
 
+		/// <summary>
+		/// The claims token last cached for the credential (decrypted when the host server encrypts),
+		/// with its type; null when none is cached.
+		/// </summary>
 		public virtual ClaimTokenXmlAndType GetClaimsTokenXml(Guid credentialID)
 		{
-			throw new NotSupportedException("Claims" + NotAvailable);
+			string tokenXml = AsString(ExecuteScalar("SELECT [ClaimsTokenXml] FROM [SecurityCredentialCache] WHERE [CredentialID] = @ID", "@ID", credentialID));
+			if (string.IsNullOrEmpty(tokenXml))
+				return null;
+			if (UseHostServerEncryption())
+				tokenXml = DecryptToString(tokenXml, EncryptionContextType.SingleSignOn);
+			// Without an identity the security claims take the token given and tell its type.
+			ClaimsTokenType tokenType = ClaimsTokenType.None;
+			GetSecurityClaimsContext(ClaimsVersion.V2).AuthenticateIIdentity(null, ref tokenType, tokenXml);
+			return new ClaimTokenXmlAndType(tokenType, tokenXml);
 		}
 
 		public virtual string GetCustomUserID(Guid credentialID)
@@ -441,29 +530,90 @@ namespace SourceCode.Hosting.Server.Runtime
 			return (id == null) ? Guid.Empty : new Guid(id.ToString());
 		}
 
+		/// <summary>
+		/// A ticket for the session's credential of the label (of the named user, when one is given),
+		/// which GetEncryptedCredentials redeems until the expiry (UTC) or the uses run out.
+		/// </summary>
 		public virtual string GetDelegationTicket(string sessionCookie, EncryptedCredentials authCredentials, DateTime expiry, int uses)
 		{
-			throw new NotSupportedException("Delegation tickets" + NotAvailable);
+			IHostSession session = m_FrameWorkContext.GetSessionManagerContext().GetActiveSession(sessionCookie);
+			if (session == null || !session.Authenticated)
+				throw new AuthenticationException(GetType().ToString() + ".GetDelegationTicket", "The session is not authenticated.", AuthExceptionCode.AuthenticationRequired, authCredentials.SecurityLabelName);
+			string label = string.IsNullOrEmpty(authCredentials.SecurityLabelName) ? session.Owner.PrimaryCredential.FullyQualifiedName.Label : authCredentials.SecurityLabelName;
+			ICredential credential = FindCredential(session.Owner, label, authCredentials.EncryptedUserName);
+			string ticket = Guid.NewGuid().ToString();
+			lock (m_DelegationTickets)
+			{
+				m_DelegationTickets[ticket] = new DelegationTicket(credential, expiry, uses);
+			}
+			return ticket;
 		}
 
+		/// <summary>
+		/// The cached credential's label, user and password, in clear for the server's own callers;
+		/// null when it is not cached.
+		/// </summary>
 		public virtual EncryptedCredentials GetEncryptedCredentials(Guid CredentialUID)
 		{
-			throw new NotSupportedException("Credential export" + NotAvailable);
+			EncryptedCredentials credentials = null;
+			ExecuteReader("SELECT sl.[SecurityLabelName], scc.[UserName], scc.[Password] FROM [SecurityCredentialCache] AS scc INNER JOIN [SecurityLabels] AS sl ON scc.[SecurityLabelID] = sl.[SecurityLabelID] WHERE scc.[CredentialID] = @ID",
+				delegate(SqlDataReader reader)
+				{
+					credentials = new EncryptedCredentials { SecurityLabelName = AsString(reader[0]), EncryptedUserName = AsString(reader[1]), EncryptedPassword = AsString(reader[2]) };
+				},
+				"@ID", CredentialUID);
+			// A password of "0" marks a credential kept for OAuth only, which is not encrypted.
+			if (credentials != null && !string.IsNullOrEmpty(credentials.EncryptedPassword) && credentials.EncryptedPassword != "0" && UseHostServerEncryption())
+				credentials.EncryptedPassword = DecryptToString(credentials.EncryptedPassword, EncryptionContextType.SingleSignOn);
+			return credentials;
 		}
 
+		/// <summary>
+		/// The session's credential of the label (the security provider's label), encrypted for the
+		/// hosted server whose registered key pair has this hash.
+		/// </summary>
 		public virtual EncryptedCredentials GetEncryptedCredentials(string sessionCookie, string securityProvider, string RSAKeyHash)
 		{
-			throw new NotSupportedException("Credential export" + NotAvailable);
+			IHostSession session = m_FrameWorkContext.GetSessionManagerContext().GetActiveSession(sessionCookie);
+			if (session == null || session.Owner == null)
+				throw new AuthenticationException(GetType().ToString() + ".GetEncryptedCredentials", "The session is not authenticated.", AuthExceptionCode.AuthenticationRequired, securityProvider);
+			using (RSACryptoServiceProvider rsa = GetRegisteredKey(RSAKeyHash))
+			{
+				return GetEncryptedSecondaryCredential(session.Owner, securityProvider, rsa);
+			}
 		}
 
+		/// <summary>
+		/// Redeems a delegation ticket: its credential, encrypted for the hosted server whose
+		/// registered key pair has this hash.
+		/// </summary>
 		public virtual EncryptedCredentials GetEncryptedCredentials(string delegationTicket, string RSAKeyHash)
 		{
-			throw new NotSupportedException("Credential export" + NotAvailable);
+			DelegationTicket ticket;
+			lock (m_DelegationTickets)
+			{
+				if (delegationTicket == null || !m_DelegationTickets.TryGetValue(delegationTicket, out ticket) || ticket.Expiry < DateTime.UtcNow || ticket.Uses < 1)
+				{
+					if (delegationTicket != null)
+						m_DelegationTickets.Remove(delegationTicket);
+					throw new AuthenticationException(GetType().ToString() + ".GetEncryptedCredentials", "The delegation ticket is not valid.", AuthExceptionCode.AccessDenied, null);
+				}
+				if (--ticket.Uses < 1)
+					m_DelegationTickets.Remove(delegationTicket);
+			}
+			using (RSACryptoServiceProvider rsa = GetRegisteredKey(RSAKeyHash))
+			{
+				return EncryptCredential(ticket.Credential, rsa);
+			}
 		}
 
+		/// <summary>
+		/// The owner's credential of the label, its user name and password encrypted with the given
+		/// key (PKCS #1 v1.5, base64), as the hosted servers decrypt them.
+		/// </summary>
 		public virtual EncryptedCredentials GetEncryptedSecondaryCredential(ICredentialSet sessionOwner, string securityLabelName, RSACryptoServiceProvider cryptoProvider)
 		{
-			throw new NotSupportedException("Credential export" + NotAvailable);
+			return EncryptCredential(FindCredential(sessionOwner, securityLabelName, null), cryptoProvider);
 		}
 
 		public virtual ICredential CreateCredential(bool isPrimary)
@@ -476,7 +626,7 @@ namespace SourceCode.Hosting.Server.Runtime
 		/// </summary>
 		public virtual void RegisterCredential(ICredential credential)
 		{
-			GetCredentialSet(credential.FullyQualifiedName.FullName).UpdateCredential(credential);
+			GetCredentialSet(credential.FullyQualifiedName.FQN).UpdateCredential(credential);
 		}
 
 		public virtual Guid FindCredentialUID(string userName, string securityLabel, string password)
@@ -581,7 +731,7 @@ namespace SourceCode.Hosting.Server.Runtime
 
 		internal ICredentialSet CreateCredentialSetForUserInternal(string sessionCookie, ICredential credential)
 		{
-			CredentialSet credentialSet = GetCredentialSet(credential.FullyQualifiedName.FullName);
+			CredentialSet credentialSet = GetCredentialSet(credential.FullyQualifiedName.FQN);
 			credentialSet.UpdateCredential(credential);
 			return credentialSet;
 		}
@@ -658,22 +808,61 @@ namespace SourceCode.Hosting.Server.Runtime
 			return fqn;
 		}
 
-		public virtual Dictionary<string, string> OriginalIssuerToSecurityLabelMap() { return new Dictionary<string, string>(); }
-		public virtual Dictionary<string, string> NameIdentityIssuerToSecurityLabelMap() { return new Dictionary<string, string>(); }
-		public virtual Dictionary<string, string> LabelToGroupSPStsRstrMap() { return new Dictionary<string, string>(); }
-		public virtual Dictionary<string, string> LabelToUserSPStsRstrMap() { return new Dictionary<string, string>(); }
-
-		public virtual void LoadClaimsConfigFromDB()
+		/// <summary>
+		/// The original issuer of each mapping's identity claim, to the mapping's label; null when no
+		/// claim type mapping is configured (no token service signs users in).
+		/// </summary>
+		public virtual Dictionary<string, string> OriginalIssuerToSecurityLabelMap()
 		{
+			EnsureClaimsConfig();
+			return m_ClaimTypeMappings.Count == 0 ? null : m_OriginalIssuerToLabel;
 		}
 
-		public virtual List<ClaimTypeInfo> GetClaimTypeInformation(string value, ClaimInfo claimInfo) { return new List<ClaimTypeInfo>(); }
-		public virtual List<ClaimTypeInfo> GetClaimTypeInformation() { return new List<ClaimTypeInfo>(); }
-		public virtual ClaimTypeInfo GetClaimTypeInformation(string value, ClaimInfo claimInfo, ClaimMappingType claimMapType) { return null; }
+		public virtual Dictionary<string, string> NameIdentityIssuerToSecurityLabelMap() { EnsureClaimsConfig(); return m_NameIdentityIssuerToLabel; }
+		public virtual Dictionary<string, string> LabelToGroupSPStsRstrMap() { EnsureClaimsConfig(); return m_LabelToGroupSPStsRstr; }
+		public virtual Dictionary<string, string> LabelToUserSPStsRstrMap() { EnsureClaimsConfig(); return m_LabelToUserSPStsRstr; }
 
+		/// <summary>
+		/// Reads the claim type mappings, their issuers and claim maps from the database.
+		/// </summary>
+		public virtual void LoadClaimsConfigFromDB()
+		{
+			ExecuteProcedure("[Identity].[GetClaimTypeMappings]", LoadClaimsConfig);
+		}
+
+		/// <summary>
+		/// The claim types of the mappings that give claim type information, for a security label or
+		/// an original issuer.
+		/// </summary>
+		public virtual List<ClaimTypeInfo> GetClaimTypeInformation(string value, ClaimInfo claimInfo)
+		{
+			return GetClaimTypeInformation().FindAll(delegate(ClaimTypeInfo info)
+			{
+				return string.Equals(claimInfo == ClaimInfo.SecurityLabel ? info.SecurityLabel : info.OriginalIssuer, value, StringComparison.OrdinalIgnoreCase);
+			});
+		}
+
+		public virtual List<ClaimTypeInfo> GetClaimTypeInformation()
+		{
+			EnsureClaimsConfig();
+			return new List<ClaimTypeInfo>(m_ClaimTypeInfo);
+		}
+
+		/// <summary>
+		/// The first claim type of the value that maps to the mapping type; null when there is none.
+		/// </summary>
+		public virtual ClaimTypeInfo GetClaimTypeInformation(string value, ClaimInfo claimInfo, ClaimMappingType claimMapType)
+		{
+			return GetClaimTypeInformation(value, claimInfo).Find(delegate(ClaimTypeInfo info) { return info.ClaimTypeMap == claimMapType; });
+		}
+
+		/// <summary>
+		/// The security claims of System.Security.Claims (those of Windows Identity Foundation, V1,
+		/// are not part of this build): both versions get them.
+		/// </summary>
 		public virtual ISecurityClaims GetSecurityClaimsContext(ClaimsVersion claimsVersion)
 		{
-			throw new NotSupportedException("Claims" + NotAvailable);
+			return new SecurityClaims();
 		}
 
 		public virtual object GetOAuthExtension(string extensionName)
@@ -691,8 +880,7 @@ namespace SourceCode.Hosting.Server.Runtime
 
 		/// <summary>
 		/// Writes a value of the host server's [Configuration] table, adding the row when it is not there.
-		/// Host server encryption is not available here (UseHostServerEncryption), so the value is stored
-		/// as given, the form GetHostServerConfigurationValue reads.
+		/// The value is stored as given, the form GetHostServerConfigurationValue reads.
 		/// </summary>
 		public virtual void SetHostServerConfigurationValue(string variableToken, string variableValue, bool encrypted)
 		{
@@ -714,13 +902,57 @@ namespace SourceCode.Hosting.Server.Runtime
 			return versions;
 		}
 
-		public virtual bool UseHostServerEncryption() { return false; }
-		public virtual object EncryptToSaltedItem(byte[] data, Guid encryptionContextType) { throw new NotSupportedException("Host server encryption" + NotAvailable); }
-		public virtual object EncryptToSaltedItem(string data, Guid encryptionContextType) { throw new NotSupportedException("Host server encryption" + NotAvailable); }
-		public virtual string DecryptToString(object saltedItem, Guid encryptionContextType) { throw new NotSupportedException("Host server encryption" + NotAvailable); }
-		public virtual byte[] DecryptToByteArray(object saltedItem, Guid encryptionContextType) { throw new NotSupportedException("Host server encryption" + NotAvailable); }
-		public virtual byte[] GetHMAC(Guid encryptionContextType, byte[] data, byte[] auth) { throw new NotSupportedException("Host server encryption" + NotAvailable); }
-		public virtual byte[] GetHMAC(Guid encryptionContextType, byte[] data) { throw new NotSupportedException("Host server encryption" + NotAvailable); }
+		/// <summary>
+		/// True when the database holds the keys of the host server encryption.
+		/// </summary>
+		public virtual bool UseHostServerEncryption()
+		{
+			return GetProtectors().Count > 0;
+		}
+
+		/// <summary>
+		/// The data encrypted with the context's key (AES, then HMAC) under a new random salt, as the
+		/// installer encrypts the database's values.
+		/// </summary>
+		public virtual object EncryptToSaltedItem(byte[] data, Guid encryptionContextType)
+		{
+			byte[] salt = CryptoRandom.Default.NextBytes(SaltSize);
+			return new SaltedItem(SaltedItemHeader, GetProtector(encryptionContextType).EncryptThenMac(data, salt), salt);
+		}
+
+		public virtual object EncryptToSaltedItem(string data, Guid encryptionContextType)
+		{
+			return EncryptToSaltedItem(CryptoFactory.SerializeToRaw(data), encryptionContextType);
+		}
+
+		/// <summary>
+		/// Takes a SaltedItem, or its base64 form as the database holds it; null when the item does not
+		/// verify under the context's key.
+		/// </summary>
+		public virtual string DecryptToString(object saltedItem, Guid encryptionContextType)
+		{
+			char[] chars = CryptoFactory.DeserializeCharsFromRaw(DecryptToByteArray(saltedItem, encryptionContextType));
+			return (chars == null) ? null : new string(chars);
+		}
+
+		public virtual byte[] DecryptToByteArray(object saltedItem, Guid encryptionContextType)
+		{
+			SaltedItem item = (saltedItem as SaltedItem) ?? SaltedItem.FromBase64((string)saltedItem);
+			return GetProtector(encryptionContextType).DecryptThenMac(item.Data, item.Salt);
+		}
+
+		/// <summary>
+		/// The 512-bit HMAC of the data with the context's key; with auth, keyed by the HMAC of auth.
+		/// </summary>
+		public virtual byte[] GetHMAC(Guid encryptionContextType, byte[] data, byte[] auth)
+		{
+			return GetProtector(encryptionContextType).GetHMAC(data, auth);
+		}
+
+		public virtual byte[] GetHMAC(Guid encryptionContextType, byte[] data)
+		{
+			return GetProtector(encryptionContextType).GetHMAC(data);
+		}
 
 		#endregion
 
@@ -736,9 +968,7 @@ namespace SourceCode.Hosting.Server.Runtime
 			if (provider == null)
 				throw new AuthenticationException(GetType().ToString() + ".AuthenticateSession", "No authentication provider is hosted for the security label " + label, AuthExceptionCode.ProviderNotHosted, label);
 
-			HostSessionData session = m_FrameWorkContext.GetSessionManagerContext().GetActiveSession(sessionCookie) as HostSessionData;
-			if (session == null)
-				throw new ArgumentException("Session " + sessionCookie + " is not active.", "sessionCookie");
+			HostSessionData session = GetSessionData(sessionCookie);
 
 			if (!provider.AuthenticateUser(userName, password, extraData))
 			{
@@ -748,34 +978,243 @@ namespace SourceCode.Hosting.Server.Runtime
 			}
 
 			// A secondary login adds a credential for another label to the session's owner.
-			bool isPrimary = isPrimaryLogin || session.Owner == null;
-			AuthenticatedCredential credential = new AuthenticatedCredential(m_FrameWorkContext.GetSessionTimeout(), isPrimary);
-			credential.FullyQualifiedName = GetFullyQualifiedName(label, userName);
-			credential.AuthenticationRequestSource = authReqSource;
-			credential.AuthenticationTime = DateTime.Now;
-			credential.ConnectionString = connectionString;
+			AuthenticatedCredential credential = NewCredential(session, GetFullyQualifiedName(label, userName), isPrimaryLogin, authReqSource, connectionString);
 			credential.AuthData = extraData;
 			if (password != null)
 				credential.Password = password;
-			credential.AuthState = AuthResult.Authenticated;
 			if (m_SQLCon != null)
 				credential.ID = GetCredentialIDInternal(sessionCookie, credential, true);
-			credential.UpdateLastAccessDate();
+			return SignIn(sessionCookie, session, credential);
+		}
 
-			if (isPrimary)
+		/// <summary>
+		/// The security claims validate the token against the trusted issuers and resolve its user;
+		/// the credential keeps the token until it expires, and the database caches it for the user.
+		/// </summary>
+		private AuthResult AuthenticateClaims(string sessionCookie, string tokenXml, ClaimsTokenType tokenType, bool isPrimaryLogin, string authReqSource, string connectionString, ClaimsVersion claimsVersion)
+		{
+			HostSessionData session = GetSessionData(sessionCookie);
+			ISecurityClaims securityClaims = GetSecurityClaimsContext(claimsVersion);
+			EnsureClaimsConfig();
+			IList<ClaimsIdentity> identities = (IList<ClaimsIdentity>)securityClaims.ValidateSamlToken(tokenType, tokenXml, m_Issuers);
+			string fqn = securityClaims.ResolveClaimsToUserFullyQualifiedName(tokenType, tokenXml, m_Issuers, m_ClaimTypeMappings);
+
+			AuthenticatedCredential credential = NewCredential(session, GetFullyQualifiedName(fqn), isPrimaryLogin, authReqSource, connectionString);
+			credential.AuthType = ClaimsAuthType;
+			credential.TokenXml = tokenXml;
+			credential.TokenType = tokenType;
+			credential.TokenExpiration = ((BootstrapContext)identities[0].BootstrapContext).SecurityToken.ValidTo;
+			credential.m_ClaimsVersion = claimsVersion;
+			credential.ID = GetCredentialIDInternal(sessionCookie, credential, true);
+			ExecuteNonQuery("UPDATE [SecurityCredentialCache] SET [ClaimsTokenXml] = @Token WHERE [CredentialID] = @ID",
+				"@Token", UseHostServerEncryption() ? ((SaltedItem)EncryptToSaltedItem(tokenXml, EncryptionContextType.SingleSignOn)).ToBase64() : tokenXml, "@ID", credential.ID);
+			return SignIn(sessionCookie, session, credential);
+		}
+
+		private HostSessionData GetSessionData(string sessionCookie)
+		{
+			HostSessionData session = m_FrameWorkContext.GetSessionManagerContext().GetActiveSession(sessionCookie) as HostSessionData;
+			if (session == null)
+				throw new ArgumentException("Session " + sessionCookie + " is not active.", "sessionCookie");
+			return session;
+		}
+
+		/// <summary>
+		/// An authenticated credential of the user; primary when asked for or when the session has no owner yet.
+		/// </summary>
+		private AuthenticatedCredential NewCredential(HostSessionData session, FQName fqn, bool isPrimaryLogin, string authReqSource, string connectionString)
+		{
+			AuthenticatedCredential credential = new AuthenticatedCredential(m_FrameWorkContext.GetSessionTimeout(), isPrimaryLogin || session.Owner == null);
+			credential.FullyQualifiedName = fqn;
+			credential.AuthenticationRequestSource = authReqSource;
+			credential.AuthenticationTime = DateTime.Now;
+			credential.ConnectionString = connectionString;
+			credential.AuthState = AuthResult.Authenticated;
+			return credential;
+		}
+
+		/// <summary>
+		/// A primary credential makes its user's credential set the session's owner; another one joins the owner's set.
+		/// </summary>
+		private AuthResult SignIn(string sessionCookie, HostSessionData session, AuthenticatedCredential credential)
+		{
+			credential.UpdateLastAccessDate();
+			if (credential.IsPrimary)
 				session.ChangeOwnership(CreateCredentialSetForUserInternal(sessionCookie, credential));
 			else
 				((CredentialSet)session.Owner).UpdateCredential(credential);
 			return AuthResult.Authenticated;
 		}
 
-		private CredentialSet GetCredentialSet(string fullName)
+		/// <summary>
+		/// The credential of the label in the set, of the named user when a name is given.
+		/// </summary>
+		private ICredential FindCredential(ICredentialSet credentialSet, string securityLabelName, string userName)
+		{
+			foreach (ICredential credential in credentialSet.GetCredentials(securityLabelName))
+			{
+				if (string.IsNullOrEmpty(userName) || string.Equals(credential.FullyQualifiedName.Name, userName, StringComparison.OrdinalIgnoreCase))
+					return credential;
+			}
+			throw new AuthenticationException(GetType().ToString() + ".FindCredential", "The session holds no credential of the security label " + securityLabelName + ".", AuthExceptionCode.SSOCredentialsNotFound, securityLabelName);
+		}
+
+		private static EncryptedCredentials EncryptCredential(ICredential credential, RSACryptoServiceProvider rsa)
+		{
+			return new EncryptedCredentials
+			{
+				SecurityLabelName = credential.FullyQualifiedName.Label,
+				EncryptedUserName = Convert.ToBase64String(rsa.Encrypt(Encoding.UTF8.GetBytes(credential.FullyQualifiedName.Name), false)),
+				EncryptedPassword = Convert.ToBase64String(rsa.Encrypt(Encoding.UTF8.GetBytes(credential.Password ?? string.Empty), false)),
+			};
+		}
+
+		/// <summary>
+		/// The public key of the hosted server registered with this key hash (HostableServerRegistration).
+		/// </summary>
+		private RSACryptoServiceProvider GetRegisteredKey(string rsaKeyHash)
+		{
+			string publicKey = AsString(ExecuteScalar("SELECT [RSAPublicKey] FROM [HostableServerRegistration] WHERE [RSAKeyHash] = @Hash", "@Hash", rsaKeyHash));
+			if (publicKey == null)
+				throw new ArgumentException("No hosted server is registered with the key " + rsaKeyHash + ".", "RSAKeyHash");
+			RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
+			rsa.FromXmlString(publicKey);
+			return rsa;
+		}
+
+		private void EnsureClaimsConfig()
+		{
+			if (m_ClaimTypeMappings == null)
+				LoadClaimsConfigFromDB();
+		}
+
+		/// <summary>
+		/// Takes the rows of [Identity].[GetClaimTypeMappings]: one a claim map (or a mapping without
+		/// maps), with its mapping and the mapping's issuer.
+		/// </summary>
+		internal void LoadClaimsConfig(IDataReader reader)
+		{
+			Dictionary<int, Issuer> issuers = new Dictionary<int, Issuer>();
+			Dictionary<int, ClaimTypeMapping> mappingsByID = new Dictionary<int, ClaimTypeMapping>();
+			List<ClaimTypeMapping> mappings = new List<ClaimTypeMapping>();
+			while (reader.Read())
+			{
+				if (reader["ClaimTypeMappingID"] == DBNull.Value)
+					continue;
+				Issuer issuer;
+				int issuerID = Convert.ToInt32(reader["IssuerID"]);
+				if (!issuers.TryGetValue(issuerID, out issuer))
+					issuers[issuerID] = issuer = new Issuer { ID = issuerID, Name = AsString(reader["Name"]), IssuerName = AsString(reader["Issuer"]), Thumbprint = AsString(reader["Thumbprint"]) };
+				ClaimTypeMapping mapping;
+				int mappingID = Convert.ToInt32(reader["ClaimTypeMappingID"]);
+				if (!mappingsByID.TryGetValue(mappingID, out mapping))
+				{
+					mapping = new ClaimTypeMapping(mappingID, AsString(reader["SecurityLabel"]), Convert.ToBoolean(reader["ClaimTypeInfo"]), issuer);
+					mapping.NameIdentityIssuer = AsString(reader["NameIdentityIssuer"]);
+					mapping.GroupSPStsRstr = AsString(reader["GroupSPSTSRSTR"]);
+					mapping.UserSPStsRstr = AsString(reader["UserSPSTSRSTR"]);
+					mappingsByID[mappingID] = mapping;
+					mappings.Add(mapping);
+					issuer.ClaimTypeMappings.Add(mapping);
+				}
+				if (reader["ClaimTypeMapID"] != DBNull.Value)
+				{
+					ClaimTypeMap map = new ClaimTypeMap(mapping, AsString(reader["OriginalIssuer"]), AsString(reader["ClaimType"]), AsString(reader["ClaimValue"]));
+					map.ID = Convert.ToInt32(reader["ClaimTypeMapID"]);
+					map.ClaimMappingType = AsString(reader["ClaimMappingType"]) ?? string.Empty;
+					mapping.AddOrUpdateClaimTypeMap(map);
+				}
+			}
+
+			Dictionary<string, string> originalIssuers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			Dictionary<string, string> nameIdentityIssuers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			Dictionary<string, string> groupSPStsRstr = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			Dictionary<string, string> userSPStsRstr = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			List<ClaimTypeInfo> claimTypeInfo = new List<ClaimTypeInfo>();
+			foreach (ClaimTypeMapping mapping in mappings)
+			{
+				ClaimTypeMap identityClaim = mapping.GetClaimTypeMap(ClaimTypeMapping.IDENTITY_CLAIM);
+				AddFirst(originalIssuers, identityClaim == null ? null : identityClaim.OriginalIssuer, mapping.SecurityLabel);
+				AddFirst(nameIdentityIssuers, mapping.NameIdentityIssuer, mapping.SecurityLabel);
+				AddFirst(groupSPStsRstr, mapping.SecurityLabel, mapping.GroupSPStsRstr);
+				AddFirst(userSPStsRstr, mapping.SecurityLabel, mapping.UserSPStsRstr);
+				if (!mapping.ClaimTypeInfo)
+					continue;
+				foreach (ClaimTypeMap map in mapping.ClaimTypeMaps)
+				{
+					ClaimMappingType mappingType;
+					if (Enum.TryParse(map.ClaimMappingType, true, out mappingType) && Enum.IsDefined(typeof(ClaimMappingType), mappingType))
+						claimTypeInfo.Add(new ClaimTypeInfo { ClaimType = map.ClaimType, ClaimTypeMap = mappingType, OriginalIssuer = map.OriginalIssuer, SecurityLabel = mapping.SecurityLabel });
+				}
+			}
+
+			m_Issuers = new List<Issuer>(issuers.Values);
+			m_ClaimTypeInfo = claimTypeInfo;
+			m_OriginalIssuerToLabel = originalIssuers;
+			m_NameIdentityIssuerToLabel = nameIdentityIssuers;
+			m_LabelToGroupSPStsRstr = groupSPStsRstr;
+			m_LabelToUserSPStsRstr = userSPStsRstr;
+			m_ClaimTypeMappings = mappings;
+		}
+
+		private static void AddFirst(Dictionary<string, string> map, string key, string value)
+		{
+			if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(value) && !map.ContainsKey(key))
+				map.Add(key, value);
+		}
+
+		private Dictionary<Guid, SymmetricProtector> GetProtectors()
+		{
+			if (m_Protectors == null)
+				ExecuteProcedure("[HostServer].[GetEncryptionInfo]", LoadEncryptionInfo);
+			return m_Protectors;
+		}
+
+		private SymmetricProtector GetProtector(Guid encryptionContextType)
+		{
+			SymmetricProtector protector;
+			if (!GetProtectors().TryGetValue(encryptionContextType, out protector))
+				throw new CryptographicException("The host server database holds no encryption key for the context " + encryptionContextType + ".");
+			return protector;
+		}
+
+		/// <summary>
+		/// Takes the two results of [HostServer].[GetEncryptionInfo]: the thumbprint of the machine's
+		/// certificate with the master key (IKM) encrypted for it, then each context with its salt.
+		/// Each context's key is derived from the master key, the context and its salt.
+		/// </summary>
+		internal void LoadEncryptionInfo(IDataReader reader)
+		{
+			Dictionary<Guid, SymmetricProtector> protectors = new Dictionary<Guid, SymmetricProtector>();
+			if (reader.Read() && reader["Thumbprint"] != DBNull.Value && reader["IKM"] != DBNull.Value)
+			{
+				string thumbprint = (string)reader["Thumbprint"];
+				byte[] ikm = (byte[])reader["IKM"];
+				if (reader.NextResult())
+				{
+					using (IAsymmetricDecryptor decryptor = AsymmetricProtector.CreateDecryptor(thumbprint, StoreName.My, StoreLocation.LocalMachine))
+					{
+						while (reader.Read())
+						{
+							if (reader["Context"] != DBNull.Value && reader["Salt"] != DBNull.Value)
+							{
+								Guid context = (Guid)reader["Context"];
+								protectors[context] = SymmetricProtector.Derive(ikm, decryptor, context.ToByteArray(), (byte[])reader["Salt"]);
+							}
+						}
+					}
+				}
+			}
+			m_Protectors = protectors;
+		}
+
+		private CredentialSet GetCredentialSet(string fqn)
 		{
 			lock (m_CredentialSets)
 			{
 				CredentialSet credentialSet;
-				if (!m_CredentialSets.TryGetValue(fullName, out credentialSet))
-					m_CredentialSets[fullName] = credentialSet = new CredentialSet();
+				if (!m_CredentialSets.TryGetValue(fqn, out credentialSet))
+					m_CredentialSets[fqn] = credentialSet = new CredentialSet();
 				return credentialSet;
 			}
 		}
@@ -815,6 +1254,19 @@ namespace SourceCode.Hosting.Server.Runtime
 			}
 		}
 
+		private void ExecuteProcedure(string procedure, Action<IDataReader> read)
+		{
+			lock (m_SQLCon ?? (object)this)
+			{
+				using (SqlCommand cmd = CreateCommand(procedure, new object[0]))
+				{
+					cmd.CommandType = CommandType.StoredProcedure;
+					using (SqlDataReader reader = cmd.ExecuteReader())
+						read(reader);
+				}
+			}
+		}
+
 		private int ExecuteNonQuery(string sql, params object[] parameters)
 		{
 			lock (m_SQLCon ?? (object)this)
@@ -847,5 +1299,22 @@ namespace SourceCode.Hosting.Server.Runtime
 		}
 
 		#endregion
+
+		/// <summary>
+		/// A delegated credential, redeemable until its expiry (UTC) while uses remain.
+		/// </summary>
+		private sealed class DelegationTicket
+		{
+			internal readonly ICredential Credential;
+			internal readonly DateTime Expiry;
+			internal int Uses;
+
+			internal DelegationTicket(ICredential credential, DateTime expiry, int uses)
+			{
+				Credential = credential;
+				Expiry = expiry;
+				Uses = uses;
+			}
+		}
 	}
 }

@@ -18,9 +18,10 @@ namespace SourceCode.Hosting.Server.Runtime
 {
     /// <summary>
     /// The start and stop of the engine and the IFramework members that enroll hostable types.
-    /// The hosted services start first, so the port is open while the database is still being
-    /// reached; the security, session, licence and load balanced contexts and the licensed hosted
-    /// servers follow once the host server database connection opens.
+    /// The host server database is opened first, so the security, session, licence and load
+    /// balanced contexts are set before the hosted services, security providers and licensed hosted
+    /// servers read them; without it the services start all the same (the port opens), and what
+    /// could not start follows once the connection opens.
     /// </summary>
     public partial class HostServerEngine
     {
@@ -74,14 +75,17 @@ namespace SourceCode.Hosting.Server.Runtime
             NetworkChange.NetworkAddressChanged += m_networkChangedHandler;
 
             this.LoadHostedTypes();
-            m_SCTypeLoader.InitAndEnrollHostableTypes(typeof(IHostableService).FullName);
-            // The OAuth extensions follow the services: they look up the OAuth service as they start.
-            m_SCTypeLoader.InitAndEnrollHostableTypes(typeof(IOAuthExtension).FullName);
 
-            // The worker opens the connection on its first wake-up and keeps reopening it; the
-            // contexts that need the database are initialized once it is open.
+            // One try before the services start: once open, InitDBContexts sets the contexts and
+            // hosts them. The worker keeps reopening the connection.
             m_SQLCon = new SqlConnection(m_ConnString);
             m_SQLCon.StateChange += new StateChangeEventHandler(OnConnectionStateChange);
+            this.ReopenConnection(0);
+            if (!m_DBContextsReady)
+            {
+                m_SCTypeLoader.InitAndEnrollHostableTypes(typeof(IHostableService).FullName);
+                m_SCTypeLoader.InitAndEnrollHostableTypes(typeof(IOAuthExtension).FullName);
+            }
             dbConnectionThread = new Thread(new ThreadStart(DBConnectionWorker));
             dbConnectionThread.IsBackground = true;
             dbConnectionThread.Name = "HostServer DB connection";
@@ -408,10 +412,11 @@ namespace SourceCode.Hosting.Server.Runtime
         }
 
         /// <summary>
-        /// Opens the shared connection, trying again after the configured delay; once it is open
-        /// the first time, the contexts that need the database are initialized.
+        /// Opens the shared connection, trying again after the configured delay up to the given
+        /// number of times; once it is open the first time, the contexts that need the database
+        /// are initialized.
         /// </summary>
-        private void ReopenConnection()
+        private void ReopenConnection(int retries)
         {
             for (int attempt = 0; ; attempt++)
             {
@@ -434,7 +439,7 @@ namespace SourceCode.Hosting.Server.Runtime
                 catch (Exception ex)
                 {
                     m_SCLogger.LogErrorMessage(this.GetType().ToString() + ".ReopenConnection", "Could not connect to the host server database: " + ex.Message);
-                    if (attempt >= dbConnectionRetries || runningState == RunningState.Stopping)
+                    if (attempt >= retries || runningState == RunningState.Stopping)
                     {
                         return;
                     }
@@ -450,8 +455,9 @@ namespace SourceCode.Hosting.Server.Runtime
 
         /// <summary>
         /// Runs once the database is open: the managers take the connection, the licences are
-        /// loaded and checked, then the security providers and the licensed hosted servers are
-        /// hosted and this server is announced as running.
+        /// loaded and checked, then the services and OAuth extensions not hosted yet, the security
+        /// providers and the licensed hosted servers are hosted and this server is announced as
+        /// running.
         /// </summary>
         private void InitDBContexts()
         {
@@ -463,6 +469,9 @@ namespace SourceCode.Hosting.Server.Runtime
                 m_SCLoadBalancedServerManager.Init(m_SQLCon);
                 m_DBContextsReady = true;
 
+                m_SCTypeLoader.InitAndEnrollHostableTypes(typeof(IHostableService).FullName);
+                // The OAuth extensions follow the services: they look up the OAuth service as they start.
+                m_SCTypeLoader.InitAndEnrollHostableTypes(typeof(IOAuthExtension).FullName);
                 m_SCTypeLoader.InitAndEnrollHostableTypes(typeof(IHostableSecurityProvider).FullName);
                 m_SCSecurityManager.LoadSecurityLabels();
 

@@ -872,7 +872,7 @@ namespace SourceCode.Hosting.Server.Runtime
                 // left alone so a connection that is still in use is not disturbed.
                 if (m_SQLCon.State == ConnectionState.Closed || m_SQLCon.State == ConnectionState.Broken)
                 {
-                    this.ReopenConnection();
+                    this.ReopenConnection(dbConnectionRetries);
                 }
                 // The poll runs on every wake-up, whether or not the connection was reopened, so
                 // it is tied to the same one-minute cadence.

@@ -11,6 +11,9 @@ namespace SourceCode.Hosting.Server
     {
         private static void Main()
         {
+            // Relative paths of the configuration, such as the service broker path (Bin), are
+            // the exe folder's, whatever folder the start is run from.
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             using (HostServerEngine engine = new HostServerEngine())
             using (ManualResetEvent stop = new ManualResetEvent(false))
             {

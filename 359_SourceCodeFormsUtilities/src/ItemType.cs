@@ -55,6 +55,9 @@ namespace SourceCode.Forms.Utilities
         ViewParameter,
         ViewParameterEvent,
         // A SmartObject among the items a server (source) holds, as the process publisher reads them.
-        SmartObject
+        SmartObject,
+        // A view's source, and a SmartObject method an element of a form stands on, as the web designer reads them.
+        Source,
+        SmartObjectMethodReference
     }
 }

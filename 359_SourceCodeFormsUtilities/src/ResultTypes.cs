@@ -4,7 +4,7 @@ namespace SourceCode.Forms.Utilities
 {
     /// <summary>
     /// The kinds of items FormsHelper lists for a target; several kinds are combined as flags, and
-    /// there are more kinds than an int holds.
+    /// there are more kinds than an int holds. Names its callers give a kind already listed share its value.
     /// </summary>
     [Flags]
     public enum ResultTypes : long
@@ -75,6 +75,34 @@ namespace SourceCode.Forms.Utilities
         // the local ones.
         Overrides = 1L << 61,
         Separated = 1L << 62,
-        Local = 1L << 63
+        Local = 1L << 63,
+        // The names the web designer's framework, context plug-ins and forms web service ask by, for the same results.
+        // A form's views, which carry their ids, instances and types, and which are the items the form references:
+        ViewList = FormViews,
+        ViewId = FormViews,
+        Items = FormViews,
+        InstanceGuid = FormViews,
+        ResultType = FormViews,
+        Reference = FormViews,
+        // a form's controls and parameters:
+        ControlList = FormControls,
+        ParameterList = FormParameters,
+        // a view's controls, their fields and properties, with their types:
+        ViewControl = ViewControls,
+        ViewControlField = ViewFields,
+        ViewControlFieldType = ViewFields,
+        ViewControlProperty = ControlProperties,
+        ViewControlPropertyType = ControlProperties,
+        // the SmartObjects a view stands on, its own and those its controls are bound to, and one item's own:
+        Source = Objects | ControlObjects,
+        Sources = Source,
+        ViewSources = Source,
+        ControlSources = ControlObjects,
+        One = Local,
+        // a view's actions and their mappings: its methods, events and parameters.
+        ActionList = ViewMethods,
+        ActionMappings = ViewMethods,
+        ViewActionMappings = ViewEvents,
+        ParameterMappings = ViewParameters
     }
 }

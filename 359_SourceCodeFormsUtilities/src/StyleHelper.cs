@@ -65,6 +65,26 @@ namespace SourceCode.Forms.Utilities
         }
 
         /// <summary>
+        /// Adds to the cultures the ones that the controls' formats name (in their styles and their conditional styles)
+        /// and that the list does not hold yet, so that the page can ask for the formatting of each.
+        /// </summary>
+        public void GetControlCultureIdentifiers(SourceCode.Forms.Client.ControlCollection controls, List<string> cultures)
+        {
+            foreach (var control in controls)
+            {
+                var styles = control.Styles.Concat(control.ConditionalStyles.SelectMany(conditional => conditional.Styles));
+                foreach (var style in styles)
+                {
+                    var culture = style.Format == null ? null : style.Format.Culture;
+                    if (!String.IsNullOrEmpty(culture) && !cultures.Contains(culture, StringComparer.OrdinalIgnoreCase))
+                    {
+                        cultures.Add(culture);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Gives a Cultures element with one Culture element per name, each with the parts of its formatting that
         /// resultTypes asks for; a name that is no culture throws CultureNotFoundException.
         /// </summary>

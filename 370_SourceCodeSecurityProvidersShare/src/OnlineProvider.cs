@@ -1,5 +1,5 @@
 using SourceCode.Hosting.Server.Interfaces;
-using SourceCode.SharePoint.Client.Authentication;
+using SourceCode.SharePoint15.Client.Authentication;
 using System;
 using System.Collections;
 using System.Collections.Generic;

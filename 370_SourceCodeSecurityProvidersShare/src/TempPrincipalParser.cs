@@ -258,8 +258,8 @@ namespace SourceCode.Security.Providers.SharePoint
       var oAuthResource = GetSPUPOAuthResource(_context.ClientContext.Web.Url);
       if (null != oAuthResource)
       {
-        var oAuthToken = GroupProvider.OAuthService.GetOAuthTokenBySession(GroupProvider.securityManager.GetDefaultServerSession(), oAuthResource.ResourceID, spuHost);
-        _context = new Context(spuHost, oAuthToken.AccessToken);
+        var oAuthToken = GroupProvider.OAuthService.GetOAuthTokenBySession(GroupProvider.securityManager.GetDefaultServerSession(), oAuthResource.ResourceID, spuHost, false);
+        _context = new Context(spuHost, oAuthToken.AccessToken, _context.ServiceTimeOut);
       }
 
       var peopleManager = new PeopleManager(_context.ClientContext);

@@ -20,5 +20,10 @@ namespace ComponentFactory.Krypton.Navigator
             }
         }
         public void AddRange(KryptonPage[] pages) { foreach (KryptonPage page in pages) Add(page); }
+        internal event EventHandler Changed;
+        protected override void InsertItem(int index, KryptonPage item) { base.InsertItem(index, item); OnChanged(); }
+        protected override void RemoveItem(int index) { base.RemoveItem(index); OnChanged(); }
+        protected override void ClearItems() { base.ClearItems(); OnChanged(); }
+        private void OnChanged() { if (Changed != null) Changed(this, EventArgs.Empty); }
     }
 }

@@ -7,7 +7,9 @@ using System.Windows.Forms;
 
 namespace ComponentFactory.Krypton.Toolkit
 {
-    public class KryptonComboBox : ComboBox
+    public class KryptonComboBox : ComboBox, ISupportInitialize
     {
+        public void BeginInit() { }
+        public void EndInit() { }
     }
 }

@@ -3,6 +3,7 @@
 namespace SourceCode.SharePoint.WebServices
 {
     [System.Xml.Serialization.XmlInclude(typeof(K2SPUser))]
+    [System.Xml.Serialization.XmlInclude(typeof(K2SPGroup))]
     public class K2SPPrincipal
     {
         public string LoginName { get; set; }

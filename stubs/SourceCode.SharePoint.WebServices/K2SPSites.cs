@@ -27,5 +27,11 @@ namespace SourceCode.SharePoint.WebServices
         {
             return (bool)this.Invoke("IsClaimsSite", new object[0])[0];
         }
+
+        [SoapDocumentMethod(Ns + "GetSPVersion", RequestNamespace = Ns, ResponseNamespace = Ns, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public string GetSPVersion()
+        {
+            return (string)this.Invoke("GetSPVersion", new object[0])[0];
+        }
     }
 }

@@ -2,6 +2,7 @@
 // HttpListener and hands it to System.Web's runtime.
 using System;
 using System.Net;
+using System.Text;
 using System.Web;
 
 namespace Xsp4
@@ -30,7 +31,20 @@ namespace Xsp4
             catch (ObjectDisposedException) { return; }
             catch (HttpListenerException) { return; }
             listener.BeginGetContext(OnContext, null);
-            HttpRuntime.ProcessRequest(new WorkerRequest(context));
+            try
+            {
+                HttpRuntime.ProcessRequest(new WorkerRequest(context));
+            }
+            catch (Exception e)
+            {
+                // What System.Web throws before its own error handling runs (Mono takes no path holding ':' for a
+                // virtual path) is answered as its error would be: its status and message.
+                context.Response.StatusCode = (e as HttpException)?.GetHttpCode() ?? 500;
+                context.Response.ContentType = "text/plain; charset=utf-8";
+                byte[] message = Encoding.UTF8.GetBytes(e.Message);
+                context.Response.OutputStream.Write(message, 0, message.Length);
+                context.Response.Close();
+            }
         }
     }
 }

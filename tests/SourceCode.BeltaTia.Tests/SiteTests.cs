@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
@@ -31,24 +32,31 @@ namespace SourceCode.BeltaTia.Tests
             }
         }
 
-        [Fact]
-        public void TheSiteAnswersFromItsControllersAndHubAndStopsAtTheHostServer()
+        private static readonly string Folder = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(SiteTests).Assembly.Location), "../../../../../040_SourceCodeBeltaTia/site"));
+
+        /// <summary>The site under xsp4 on a free port; root is its address.</summary>
+        private static Process Serve(out string root)
         {
-            string site = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(SiteTests).Assembly.Location), "../../../../../040_SourceCodeBeltaTia/site"));
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            var server = Process.Start(new ProcessStartInfo("mono", $"\"{typeof(Xsp4.Program).Assembly.Location}\" --root \"{site}\" --port {port}")
+            var server = Process.Start(new ProcessStartInfo("mono", $"\"{typeof(Xsp4.Program).Assembly.Location}\" --root \"{Folder}\" --port {port}")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             });
+            Assert.StartsWith("Listening on", server.StandardOutput.ReadLine());
+            root = $"http://127.0.0.1:{port}/";
+            return server;
+        }
+
+        [Fact]
+        public void TheSiteAnswersFromItsControllersAndHubAndStopsAtTheHostServer()
+        {
+            var server = Serve(out string root);
             try
             {
-                Assert.StartsWith("Listening on", server.StandardOutput.ReadLine());
-                string root = $"http://127.0.0.1:{port}/";
-
                 var (status, body) = Get(root + "api/core/getappsettings");
                 Assert.Equal(HttpStatusCode.OK, status);
                 Assert.Equal("standalone", (string)JObject.Parse((string)JToken.Parse(body))["InstallType"]);
@@ -79,6 +87,41 @@ namespace SourceCode.BeltaTia.Tests
             finally
             {
                 server.Kill();
+            }
+        }
+
+        [Fact]
+        public void TheSitesHandlersServeItsStyleSheetsScriptPackagesAndSearchStream()
+        {
+            string name = "handlers-test-" + Guid.NewGuid().ToString("N");
+            File.WriteAllText(Path.Combine(Folder, name + ".css"), ".a { background: url(img/a.png); }");
+            File.WriteAllText(Path.Combine(Folder, name + ".json"), "[\"" + name + ".css\"]");
+            var server = Serve(out string root);
+            try
+            {
+                // A style sheet's url()s are versioned with the site's file version.
+                var (status, body) = Get(root + name + ".css");
+                Assert.Equal(HttpStatusCode.OK, status);
+                Assert.Matches(@"^\.a \{ background: url\(img/a\.png\?_v=[0-9.]+\); \}$", body);
+
+                // A package list is answered with the scripts it names; a name that climbs out of the site is refused.
+                (status, body) = Get(root + "Package.ashx?list=" + name + ".json");
+                Assert.Equal(HttpStatusCode.OK, status);
+                Assert.Equal(".a { background: url(img/a.png); }\r\n", (string)JArray.Parse(body)[0]);
+                Assert.Equal(HttpStatusCode.BadRequest, Get(root + "Package.ashx?list=../" + name + ".json").Status);
+
+                // The search stream sends its first items before it ends.
+                var request = (HttpWebRequest)WebRequest.Create(root + "Search.ashx");
+                request.Proxy = null;
+                using (var response = request.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    Assert.Equal("{ 'item0': 'item 0' }", new string(Enumerable.Range(0, 21).Select(i => (char)reader.Read()).ToArray()));
+            }
+            finally
+            {
+                server.Kill();
+                File.Delete(Path.Combine(Folder, name + ".css"));
+                File.Delete(Path.Combine(Folder, name + ".json"));
             }
         }
     }

@@ -123,6 +123,19 @@ namespace SourceCode.Forms.Site.Tests
         }
 
         /// <summary>
+        /// The SharePoint deployment site's error page, on the site's master page.
+        /// </summary>
+        [Fact]
+        public void DeploymentErrorPageIsServedOnTheSiteMasterPage()
+        {
+            Serve("ErrorPage.aspx", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Matches(@"(?s)<title>\s*Deployment\s*</title>.*<form method=""post"" action=""ErrorPage.aspx"" id=""ctl00_form1"">.*<h1>Error</h1>", body);
+            }, "156_SourceCode/site");
+        }
+
+        /// <summary>
         /// The site's file handler asked for a list as a workbook (a posted list): it answers the workbook as a
         /// download named as asked, with the spreadsheet type its content types give the extension.
         /// </summary>
@@ -432,6 +445,103 @@ namespace SourceCode.Forms.Site.Tests
                 Assert.Matches(@"<title>\s*Saved\s*</title>", body);
                 Assert.Contains("<h1 id=\"MessageHeading\">Request saved</h1>", body);
                 Assert.Contains("<div id=\"MessageBody\">Line one<br/>Line two</div>", body);
+            });
+        }
+
+        /// <summary>
+        /// The view page asked for a view whose id the anonymous check cannot read (it leaves the request to the page): the
+        /// page registers its scripts, then runs its render path up to the forms server (none here), whose user design
+        /// versions it checks the view against first; the failure is the request's error.
+        /// </summary>
+        [Fact]
+        public void ViewPageRunsUpToTheFormsServer()
+        {
+            Serve("Runtime/View.aspx?_ID=orders", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                Assert.Contains("Connection refused", body);
+                Assert.Matches(@"UserVersionCache\.GetVersion[^\n]*\n\s*at SourceCode\.Forms\.Web\.Runtime\.View\.DoLoad", HttpUtility.HtmlDecode(body));
+            });
+        }
+
+        /// <summary>
+        /// A view asked by name goes first through the site's anonymous authorization module, which looks the view up as
+        /// the app pool: here it stops at the app pool's Windows identity, which Mono does not give.
+        /// </summary>
+        [Fact]
+        public void ViewByNameGoesThroughTheAnonymousCheck()
+        {
+            Serve("Runtime/View.aspx?_Name=Orders", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                Assert.Contains("AnonymousAuthorizationModule.IsAnonymousView", body);
+            });
+        }
+
+        /// <summary>
+        /// The sign-in page shows its form (user name, password and remember-me), with the common resources as script
+        /// variables and objects of the resource script handler.
+        /// </summary>
+        [Fact]
+        public void LoginPageShowsItsSignInForm()
+        {
+            Serve("Login.aspx", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Contains("name=\"UserName\"", body);
+                Assert.Contains("<input type=\"password\" id=\"Password\" class=\"input-control\" name=\"Password\" />", body);
+                Assert.Contains("name=\"RememberMe\" value=\"true\"", body);
+                Assert.Contains("/JsonResources.axd?culture=&resources=CommonActions--JSVAR,CommonPhrases--JSVAR,", body);
+                Assert.Contains("/JsonResources.axd?culture=&resources=CommonActions,CommonPhrases,CommonLabels,MessageBox,WizardButtons\"", body);
+            });
+        }
+
+        /// <summary>
+        /// The warm-up page, which the anonymous module lets through: it writes each step to the page as to the log, and a
+        /// step that fails (here the app pool's Windows identity, which Mono does not give) ends the warm-up, logged.
+        /// </summary>
+        [Fact]
+        public void WarmupPageWritesItsSteps()
+        {
+            Serve("Warmup.aspx", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Matches(@"Information: Startup: Warmup.Page_Load: Start<br/>\s*Verbose: Startup: Warmup.Page_Load: Get AppPool IdentityName...<br/>\s*Error: Startup: Warmup.Page_Load: Exception: System.NotImplementedException", body);
+            });
+        }
+
+        /// <summary>
+        /// The designer's artifact page (371, as AppDesigner.aspx): a category id is required and read as a number, then
+        /// the category is read from the host server (none here).
+        /// </summary>
+        [Fact]
+        public void ArtifactPageReadsItsCategoryFromTheHostServer()
+        {
+            Serve("AppDesigner.aspx?categoryid=5", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                Assert.Contains("Connection refused", body);
+                Assert.Contains("ConnectionClass.GetCategoryHelper", body);
+            });
+            Serve("AppDesigner.aspx?categoryid=five", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                Assert.Contains("The SmartForms Category ID could not be parsed.", body);
+            });
+        }
+
+        /// <summary>
+        /// The app studio's run-with-parameters page for a form: it reads the form's category from the host server (none
+        /// here) before anything else.
+        /// </summary>
+        [Fact]
+        public void RunWithParametersReadsTheCategoryFromTheHostServer()
+        {
+            Serve("AppStudio/RunWithParameters.aspx?guid=0b5c2f1e-8a9d-4c3b-9e7f-1a2b3c4d5e6f&Type=form&dataType=form", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                Assert.Contains("Connection refused", body);
+                Assert.Contains("ConnectionClass.GetCategoryHelper", body);
             });
         }
 

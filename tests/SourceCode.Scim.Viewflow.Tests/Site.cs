@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace SourceCode.Scim.Viewflow.Tests
@@ -15,6 +16,7 @@ namespace SourceCode.Scim.Viewflow.Tests
     internal sealed class Site : IDisposable
     {
         private readonly Process _server;
+        private readonly StringBuilder _output = new StringBuilder();
 
         public Site(string folder)
         {
@@ -28,17 +30,29 @@ namespace SourceCode.Scim.Viewflow.Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             });
-            Assert.StartsWith("Listening on", _server.StandardOutput.ReadLine());
+            _server.OutputDataReceived += (sender, line) => { lock (_output) _output.AppendLine(line.Data); };
+            _server.BeginOutputReadLine();
+            Assert.True(Traced("Listening on"));
             Url = $"http://127.0.0.1:{port}/";
         }
 
         public string Url { get; }
 
-        /// <summary>The status, redirect and body of a request; a body is sent as JSON.</summary>
-        public (HttpStatusCode Status, Uri Location, string Body) Send(string method, string path, string json = null)
+        /// <summary>Whether the server's output (the site's trace) shows the text within half a minute.</summary>
+        public bool Traced(string text)
+        {
+            return SpinWait.SpinUntil(() => { lock (_output) return _output.ToString().Contains(text); }, 30000);
+        }
+
+        /// <summary>The status, redirect and body of a request; a body is sent as JSON, credentials ("user:password") as Basic.</summary>
+        public (HttpStatusCode Status, Uri Location, string Body) Send(string method, string path, string json = null, string credentials = null)
         {
             var request = (HttpWebRequest)WebRequest.Create(Url + path);
             request.Proxy = null;
+            // The browser's language, which the viewer's page and texts script take their culture from.
+            request.Headers[HttpRequestHeader.AcceptLanguage] = "en-US";
+            if (credentials != null)
+                request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials));
             request.Method = method;
             request.AllowAutoRedirect = false;
             if (json != null)

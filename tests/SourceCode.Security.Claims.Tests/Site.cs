@@ -1,32 +1,80 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
-using System.Web;
-using System.Web.Hosting;
+using Xunit;
 
 namespace SourceCode.Security.Claims.Tests
 {
     /// <summary>
-    /// The token service site (101_SourceCode/site) in an ASP.NET application domain of its own,
-    /// which takes requests as a web server hands them to ASP.NET: its Web.config, Global.asax,
-    /// modules and handlers run as they do under xsp4. The domain loads this assembly from the
-    /// site's bin. It is made from a domain of its own: starting ASP.NET hosting turns the
-    /// configuration of the domain that starts it to the web's, which the host server tests read.
+    /// The token service site (101_SourceCode/site) served by the xsp4 stand-in on a free port, as its
+    /// README command serves it: its Web.config, Global.asax, modules and handlers run as they do there.
     /// </summary>
-    public sealed class Site : MarshalByRefObject
+    internal sealed class Site : IDisposable
     {
-        public static Site Start()
+        private readonly Process _server;
+        private readonly string _url;
+
+        public Site()
         {
             string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../101_SourceCode/site"));
-            string assembly = typeof(Site).Assembly.Location;
-            File.Copy(assembly, Path.Combine(root, "bin", Path.GetFileName(assembly)), true);
-            AppDomain launcher = AppDomain.CreateDomain("Site", null, AppDomain.CurrentDomain.SetupInformation);
-            return ((Site)launcher.CreateInstanceAndUnwrap(typeof(Site).Assembly.FullName, typeof(Site).FullName)).Host(root);
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            _server = Process.Start(new ProcessStartInfo("mono", $"\"{typeof(Xsp4.Program).Assembly.Location}\" --root \"{root}\" --port {port}")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            Assert.StartsWith("Listening on", _server.StandardOutput.ReadLine());
+            _url = $"http://127.0.0.1:{port}/";
         }
 
-        public Site Host(string root)
+        /// <summary>The status line, the headers and the body of the response to a GET.</summary>
+        public string Request(string path, string query)
         {
-            return (Site)ApplicationHost.CreateApplicationHost(typeof(Site), "/", root);
+            var request = (HttpWebRequest)WebRequest.Create(_url + path + "?" + query);
+            request.Proxy = null;
+            request.AllowAutoRedirect = false;
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException e) when (e.Response != null)
+            {
+                response = (HttpWebResponse)e.Response;
+            }
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                var text = new StringBuilder().Append((int)response.StatusCode + " " + response.StatusDescription + "\n");
+                foreach (string name in response.Headers)
+                    text.Append(name + ": " + response.Headers[name] + "\n");
+                return text.Append("\n").Append(reader.ReadToEnd()).ToString();
+            }
+        }
+
+        public void Dispose()
+        {
+            _server.Kill();
+        }
+    }
+
+    /// <summary>
+    /// The token service's protected errors (StsError) in an application domain of their own: MachineKey
+    /// reads System.Web's configuration, which takes over the configuration of the domain it runs in, and
+    /// the host server tests read theirs.
+    /// </summary>
+    public sealed class ErrorProtection : MarshalByRefObject
+    {
+        public static ErrorProtection Start()
+        {
+            AppDomain domain = AppDomain.CreateDomain("ErrorProtection", null, AppDomain.CurrentDomain.SetupInformation);
+            return (ErrorProtection)domain.CreateInstanceAndUnwrap(typeof(ErrorProtection).Assembly.FullName, typeof(ErrorProtection).FullName);
         }
 
         public override object InitializeLifetimeService()
@@ -34,61 +82,17 @@ namespace SourceCode.Security.Claims.Tests
             return null;
         }
 
-        /// <summary>The error's protected form, made with the site's machine key.</summary>
+        /// <summary>The error's protected form.</summary>
         public string ProtectError(string message, string detail)
         {
             return new SourceCode.Security.Claims.Sts.StsError(message, detail).GetEncryptedError();
         }
 
-        /// <summary>The message and detail the site reads from a protected error.</summary>
+        /// <summary>The message and detail read from a protected error.</summary>
         public string[] ReadError(string value)
         {
             var error = SourceCode.Security.Claims.Sts.StsError.DecryptError(value);
             return new[] { error.Message, error.Detail };
         }
-
-        /// <summary>The status line, the headers and the body of the response.</summary>
-        public string Request(string path, string query, string form = null)
-        {
-            var body = new StringWriter();
-            var request = new Request(path, query, form, body);
-            HttpRuntime.ProcessRequest(request);
-            request.EndOfRequest();
-            return request.Headers + "\n" + body;
-        }
-    }
-
-    internal sealed class Request : SimpleWorkerRequest
-    {
-        private readonly string _path;
-        private readonly byte[] _form;
-        public readonly StringBuilder Headers = new StringBuilder();
-
-        public Request(string path, string query, string form, TextWriter output)
-            : base(path, query, output)
-        {
-            _path = "/" + path;
-            _form = form == null ? null : Encoding.UTF8.GetBytes(form);
-        }
-
-        public override string GetUriPath() { return _path; }
-        public override string GetFilePath() { return _path; }
-        public override string GetPathInfo() { return ""; }
-        public override string GetFilePathTranslated() { return Path.Combine(HttpRuntime.AppDomainAppPath, _path.Substring(1)); }
-        public override string GetHttpVerbName() { return _form == null ? "GET" : "POST"; }
-        public override byte[] GetPreloadedEntityBody() { return _form; }
-
-        public override string GetKnownRequestHeader(int index)
-        {
-            if (_form != null && index == HeaderContentType)
-                return "application/x-www-form-urlencoded";
-            if (_form != null && index == HeaderContentLength)
-                return _form.Length.ToString();
-            return base.GetKnownRequestHeader(index);
-        }
-
-        public override void SendStatus(int statusCode, string statusDescription) { Headers.Append(statusCode + " " + statusDescription + "\n"); }
-        public override void SendKnownResponseHeader(int index, string value) { Headers.Append(GetKnownResponseHeaderName(index) + ": " + value + "\n"); }
-        public override void SendUnknownResponseHeader(string name, string value) { Headers.Append(name + ": " + value + "\n"); }
     }
 }

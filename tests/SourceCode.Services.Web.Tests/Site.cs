@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using Xunit;
 
 namespace SourceCode.Services.Web.Tests
@@ -32,11 +33,13 @@ namespace SourceCode.Services.Web.Tests
             _url = $"http://127.0.0.1:{port}/";
         }
 
-        /// <summary>The status and body of a GET.</summary>
-        public (HttpStatusCode Status, string Body) Get(string path)
+        /// <summary>The status and body of a GET, signed in with Basic "user:password" credentials if given.</summary>
+        public (HttpStatusCode Status, string Body) Get(string path, string credentials = null)
         {
             var request = (HttpWebRequest)WebRequest.Create(_url + path);
             request.Proxy = null;
+            if (credentials != null)
+                request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials));
             request.Accept = "application/json";
             request.Timeout = 120000;
             HttpWebResponse response;

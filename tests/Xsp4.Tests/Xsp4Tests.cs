@@ -12,7 +12,7 @@ namespace Xsp4.Tests
     public class Xsp4Tests
     {
         [Fact]
-        public void ServesAPageToAGetAndAFormPost()
+        public void ServesAPageToAGetAndAFormPostAndAnswersAPathItCannotServe()
         {
             string root = Path.Combine(Path.GetTempPath(), "xsp4-site-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(root);
@@ -34,6 +34,12 @@ namespace Xsp4.Tests
                 string url = $"http://127.0.0.1:{port}/Default.aspx";
                 Assert.Equal("GET a", client.DownloadString(url + "?name=a"));
                 Assert.Equal("POST b", Encoding.UTF8.GetString(client.UploadValues(url, new NameValueCollection { { "name", "b" } })));
+
+                // Mono takes no path holding ':' for a virtual path: System.Web throws before its error
+                // handling, and the server answers with the error.
+                var refused = Assert.Throws<WebException>(() => client.DownloadString($"http://127.0.0.1:{port}/Users(K2:alice)"));
+                Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse)refused.Response).StatusCode);
+                Assert.Contains("is not a valid virtual path", new StreamReader(refused.Response.GetResponseStream()).ReadToEnd());
             }
             finally
             {

@@ -86,6 +86,21 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData.Extensions
 		}
 
 		/// <summary>
+		/// Reads back what AddEnumServiceElement stored: the entry of the enum type's lower-case
+		/// name, parsed without regard to case; null when there is none.
+		/// </summary>
+		internal static TEnum? GetEnumServiceElement<TEnum>(this Entities.MetaData metadata) where TEnum : struct
+		{
+			string name = typeof(TEnum).Name.ToLowerInvariant();
+			TEnum value;
+			if (metadata == null || !metadata.ServiceProperties.Contains(name) || !Enum.TryParse(metadata.ServiceProperties[name] as string, true, out value))
+			{
+				return null;
+			}
+			return value;
+		}
+
+		/// <summary>
 		/// Unlike GetKeyName, this indexes directly with no Contains check or null guard, so it
 		/// relies on the entry having been added.
 		/// </summary>

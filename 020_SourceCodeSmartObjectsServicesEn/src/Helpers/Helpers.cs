@@ -419,7 +419,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData.Helpers
             endpointPropertyType = property.GetEndpointPropertyType();
             if (endpointPropertyType != null)
             {
-                if (endpointPropertyType == Common.EndpointPropertyType.Http_Header)
+                if (endpointPropertyType == Common.EndpointPropertyType.HttpHeaders)
                 {
                     return CustomPropertyType.HttpHeader;
                 }

@@ -268,6 +268,19 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 		}
 
 		/// <summary>
+		/// Gets the sign-in persistence the AuthenticationPersistence app setting fixes (the sign-in page then hides its
+		/// remember-me choice), or no value when it is not set.
+		/// </summary>
+		public static bool? AuthenticationPersistence
+		{
+			get
+			{
+				string setting = ConfigurationManager.AppSettings["AuthenticationPersistence"];
+				return setting == null ? (bool?)null : XmlConvert.ToBoolean(setting.ToLowerInvariant());
+			}
+		}
+
+		/// <summary>
 		/// Gets whether the site is using Claims.
 		/// </summary>
 		/// <value>
@@ -384,7 +397,7 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 		/// Get's the AppPool identity as an identifier.
 		/// </summary>
 		/// <returns>The AppPool identity as an identifier that be used as a cache key.</returns>
-		internal static string GetAppPoolIdentityIdentifier()
+		public static string GetAppPoolIdentityIdentifier()
 		{
 			// The value is computed once and cached for the lifetime of the process. An identity
 			// without a SID is cached as empty, which turns off per-user pooling and token caching
@@ -2226,6 +2239,17 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 			BaseAPI baseapi = new BaseAPI();
 			Connect(baseapi);
 			return new SourceCode.Forms.Utilities.FormsHelper(baseapi.Connection, () => { return GetWorkflowClientConnection(); }, enabledFeatures);
+		}
+
+		/// <summary>
+		/// Gets a CategoryHelper object connected using the current users identity, does NOT cache the connection object.
+		/// </summary>
+		/// <returns>CategoryHelper object.</returns>
+		public static SourceCode.Forms.Utilities.CategoryHelper GetCategoryHelper()
+		{
+			BaseAPI baseapi = new BaseAPI();
+			Connect(baseapi);
+			return new SourceCode.Forms.Utilities.CategoryHelper(baseapi.Connection);
 		}
 
 		/// <summary>

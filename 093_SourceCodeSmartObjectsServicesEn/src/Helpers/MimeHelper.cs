@@ -19,7 +19,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4.Helpers
         #endregion
 
         #region Internal Methods
-        internal static DataServiceRequestArgs GetDataServiceRequestArgs(FileProperty fileProperty, Property mimeTypeProperty, Property pathProperty)
+        internal static DataServiceRequestArgs GetDataServiceRequestArgs(this FileProperty fileProperty, Property mimeTypeProperty, Property pathProperty)
         {
 
             DataServiceRequestArgs dataServiceRequestArguments = new DataServiceRequestArgs();
@@ -53,7 +53,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4.Helpers
             return dataServiceRequestArguments;
         }
 
-        internal static string GetExtensionFromMime(string mimeType)
+        internal static string GetExtensionFromMime(this string mimeType)
         {
             if (string.IsNullOrWhiteSpace(mimeType))
             {

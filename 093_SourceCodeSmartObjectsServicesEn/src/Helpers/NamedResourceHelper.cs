@@ -53,6 +53,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4.Helpers
                 {
                     case MethodType.Create:
                     case MethodType.Update:
+                    {
                         Property namedResourceStreamProperty = serviceObject.AddNamedMediaResourceProperty(endpointFormatter, StreamPropertyType.Stream, propertyInfo);
                         Property namedResourceMimeTypeProperty = serviceObject.AddNamedMediaResourceProperty(endpointFormatter, StreamPropertyType.MimeType, propertyInfo);
                         Property namedResourcePathProperty = serviceObject.AddNamedMediaResourceProperty(endpointFormatter, StreamPropertyType.Path, propertyInfo);
@@ -61,6 +62,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4.Helpers
                         method.InputProperties.Add(namedResourceStreamProperty);
                         method.InputProperties.Add(namedResourceMimeTypeProperty);
                         break;
+                    }
                     case MethodType.Read:
                     case MethodType.List:
                         if (withContent)

@@ -47,6 +47,12 @@ namespace SourceCode.Workflow.Common.Authentication
             {
                 return cache;
             }
+            // Mono has no Windows integrated sign-in: its cache refuses the process's own
+            // credentials, so the request goes without them.
+            if (ReferenceEquals(credential, CredentialCache.DefaultNetworkCredentials) && Type.GetType("Mono.Runtime") != null)
+            {
+                return cache;
+            }
             cache.Add(uri, "Negotiate", credential);
             cache.Add(uri, "NTLM", credential);
             return cache;

@@ -8,6 +8,7 @@ using System.Security.Principal;
 using System.IO;
 using System.Xml;
 using System.Text;
+using IdentityReference = SourceCode.Hosting.Server.Interfaces.IdentityReference;
 
 namespace SourceCode.Security.Providers.SharePoint.Shared
 {

@@ -65,7 +65,7 @@ namespace SourceCode.Hosting.Tests.Server
 
                     Assert.True(sessions.DisconnectSession(cookie));
                     Assert.True(sessions.GetActiveSession(cookie).Disconnected);
-                    string resumable = "tcp://localhost:5252/" + cookie;
+                    string resumable = "tcp://localhost:5555/" + cookie;
                     sessions.ResumeSession(resumable);
                     Assert.False(sessions.GetActiveSession(resumable).Disconnected);
                     Assert.False(sessions.IsSessionActive(cookie));

@@ -1,12 +1,14 @@
 using System;
+using System.Collections.Generic;
 using SourceCode.Hosting.Client.BaseAPI;
+using SourceCode.Workspace.Management.Features;
 
 namespace SourceCode.Workspace.Management
 {
     /// <summary>
     /// The client of the workspace management server hosted by the host server: the environment's
-    /// settings, its id and whether push notifications are licensed. Each call goes over the open
-    /// connection.
+    /// settings, its id, its features and whether push notifications are licensed. Each call goes
+    /// over the open connection.
     /// </summary>
     public class WorkspaceManagement : BaseAPI
     {
@@ -20,6 +22,11 @@ namespace SourceCode.Workspace.Management
         public Guid GetEnvironmentId()
         {
             return new Guid((string)RemoteSessionCall(SERVER_TYPE_NAME, "GetEnvironmentId"));
+        }
+
+        public IEnumerable<IFeature> GetFeatures()
+        {
+            return (Feature[])RemoteSessionCall(SERVER_TYPE_NAME, "GetFeatures");
         }
 
         public bool CheckPushFeatureStatus()

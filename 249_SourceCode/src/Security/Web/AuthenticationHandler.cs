@@ -14,6 +14,15 @@ namespace SourceCode.Security.Web
     {
         public const string TokenPurpose = "SourceCode.Security.Web.AuthenticationHeader";
 
+        /// <summary>
+        /// Gives the authentication header of the credentials: the password protected with the site's machine key, the
+        /// token BuildCredentials reads back.
+        /// </summary>
+        public static AuthenticationHeader BuildToken(string userName, string password)
+        {
+            return new AuthenticationHeader { UserName = userName, Token = Convert.ToBase64String(MachineKey.Protect(Encoding.UTF8.GetBytes(password), TokenPurpose)) };
+        }
+
         public static AuthenticationCredentials BuildCredentials(AuthenticationHeader header)
         {
             if (header == null)

@@ -147,7 +147,7 @@ namespace SourceCode.Forms
                         {
                             // When the return URL points to another host, the cookie has already
                             // been added, so the user is signed in even though an error is shown.
-                            throw new ArgumentException(ExceptionHandler.InvalidReturnUrl);
+                            throw new ArgumentException(Resources.ExceptionHandler.InvalidReturnUrl);
                         }
                     }
                     else

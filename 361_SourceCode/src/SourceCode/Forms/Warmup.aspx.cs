@@ -20,7 +20,6 @@ using SourceCode.Forms.Controls.Web.Shared;
 using SourceCode.Forms.Management;
 using SourceCode.Forms.Utilities;
 using SourceCode.Forms.Views;
-using SourceCode.Forms.AppFramework.Utilities;
 
 using System.Threading.Tasks;
 

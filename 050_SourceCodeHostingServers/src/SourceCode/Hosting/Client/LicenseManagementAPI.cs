@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 
 namespace SourceCode.Hosting.Client
 {
@@ -7,6 +9,44 @@ namespace SourceCode.Hosting.Client
 	/// </summary>
 	public class LicenseManagementAPI : BaseAPI.BaseAPI
 	{
+		private const string SERVERQUALIFIEDNAME = "SourceCode.Hosting.Servers.LicenseManagement";
+
+		/// <summary>
+		/// Adds a licence key for the host server; the server checks it and answers its machine code.
+		/// </summary>
+		public string AddLicenseKey(string licenseText, string licenseData, string licenseKey, string hostName, int hostPort, string machineCode)
+		{
+			return (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "AddLicenseKey", licenseText, licenseData, licenseKey, hostName, hostPort, machineCode);
+		}
+
+		public void RemoveLicenseKey(string licenseID)
+		{
+			RemoteSessionCall(SERVERQUALIFIEDNAME, "RemoveLicenseKey", licenseID);
+		}
+
+		/// <summary>
+		/// The licence keys with what each licenses, as the server validates them.
+		/// </summary>
+		public DataTable GetLicenseKeysTable()
+		{
+			return (DataTable)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetLicenseKeysTable");
+		}
+
+		public Dictionary<string, string> GetLicenseProductsWithServerKeys()
+		{
+			return (Dictionary<string, string>)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetLicenseProductsWithServerKeys");
+		}
+
+		public string GetServerKey()
+		{
+			return (string)RemoteSessionCall(SERVERQUALIFIEDNAME, "GetServerKey");
+		}
+
+		public void ResetValidationCount(string licenseKey)
+		{
+			RemoteSessionCall(SERVERQUALIFIEDNAME, "ResetValidationCount", licenseKey);
+		}
+
 		#region Private/Internal Methods
 
 		/// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Web;
 
 namespace SourceCode.Forms.AppFramework
 {
@@ -80,18 +81,28 @@ namespace SourceCode.Forms.AppFramework
                 this._exception = exception;
             }
 
+            // The callback runs on the completing thread before the handle is set; it may call
+            // EndRequest without blocking, as the status has already left Pending. Mono's page runs
+            // its end handler here and does not take the handler's exception (which would end the
+            // process): it becomes the request's error, as .NET's page makes it, before a page waiting
+            // on the handle goes on.
+            if (this._callback != null)
+            {
+                try
+                {
+                    this._callback(this);
+                }
+                catch (Exception callbackException) when (HttpContext.Current != null)
+                {
+                    HttpContext.Current.AddError(callbackException);
+                }
+            }
+
             // A handle created before completion started unsignalled and must be set here; one
             // created afterwards starts signalled because IsCompleted is already true.
             if (this._asyncWaitHandle != null)
             {
                 this._asyncWaitHandle.Set();
-            }
-
-            // The callback runs on the completing thread after the handle is set, so it may call
-            // EndRequest without blocking.
-            if (this._callback != null)
-            {
-                this._callback(this);
             }
         }
 

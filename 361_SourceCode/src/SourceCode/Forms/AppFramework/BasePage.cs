@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
@@ -105,6 +107,111 @@ namespace SourceCode.Forms.AppFramework
         public void RegisterJavaScriptBlock(string script)
         {
             RegisterJavaScriptBlock(this, script);
+        }
+
+        /// <summary>
+        /// Registers the resource script handler (~/JsonResources.axd) for the named global resources in the current UI
+        /// culture: each becomes the script object Resources.{name}, or with --JSVAR and --LOC after its name, variables of
+        /// its texts.
+        /// </summary>
+        public void RegisterResourceJson(string[] resources)
+        {
+            RegisterJavaScript(string.Format("~/JsonResources.axd?culture={0}&resources={1}", System.Threading.Thread.CurrentThread.CurrentUICulture.Name, string.Join(",", resources)));
+        }
+
+        /// <summary>
+        /// Registers the texts of the named global resources as script variables: {name}_{key} when prefixed with the
+        /// resource's name, else loc{key}.
+        /// </summary>
+        public void TransformResourceToJSVar(string[] resources, bool prefixWithResourceName)
+        {
+            RegisterResourceJson(resources.Select(resource => resource + (prefixWithResourceName ? "--JSVAR" : "--LOC")).ToArray());
+        }
+
+        /// <summary>
+        /// Registers the runtime style sheets, scripts and resource scripts of the SDK controls built in this request (the
+        /// control types they record as they are made), with their files of the page's theme (the SFTheme item).
+        /// </summary>
+        public void EnsureSDKControlResources()
+        {
+            var controlTypes = Context.Items["SDKEnsuredControlTypes"] as Dictionary<Type, SourceCode.Forms.Controls.Web.SDK.BaseControl>;
+            if (controlTypes == null)
+            {
+                return;
+            }
+
+            var theme = Context.Items["SFTheme"] as string;
+            var scripts = new List<string>();
+            var styleSheets = new List<string>();
+            foreach (var control in controlTypes.Values.Distinct())
+            {
+                control.ProcessBundles();
+                List<string> themeResources = null;
+                if (theme != null && control.ThemeResources != null)
+                {
+                    control.ThemeResources.TryGetValue(theme, out themeResources);
+                }
+
+                SourceCode.Forms.Controls.Web.SDK.Utilities.BundlingHelper.EnsureControlResources(control.Bundles, this, true, scripts, styleSheets, theme, themeResources);
+                SourceCode.Forms.Controls.Web.SDK.Utilities.BundlingHelper.EnsureControlJsonResources(control.Bundles, this, true);
+            }
+        }
+
+        /// <summary>
+        /// Shows the exception on the site's error page (which shows the request's last error) in place of this page.
+        /// </summary>
+        public void TransferExceptionToErrorPage(Exception ex)
+        {
+            Context.AddError(ex);
+            try
+            {
+                Server.Transfer("~/Error.aspx");
+            }
+            finally
+            {
+                // The error page has shown it: the request ends without an error of its own.
+                Context.ClearError();
+            }
+        }
+
+        /// <summary>
+        /// Links a style sheet of the site with the current file version.
+        /// </summary>
+        public void RegisterStyleSheet(string path)
+        {
+            ControlUtils.Instance.RegisterStyleSheet(this, path, true, false);
+        }
+
+        /// <summary>
+        /// Links a style sheet at its own address (a style profile's file), as given.
+        /// </summary>
+        public void RegisterExternalStyleSheet(string url)
+        {
+            ControlUtils.Instance.RegisterStyleSheet(this, url, false, false, false, false);
+        }
+
+        /// <summary>
+        /// Adds a script at its own address (a style profile's file), as given.
+        /// </summary>
+        public void RegisterExternalScript(string url)
+        {
+            ControlUtils.Instance.RegisterJavaScript(this, url, false, false, false);
+        }
+
+        /// <summary>
+        /// Adds a style block to the html head after the style sheets registered so far, so that it overrides them; with
+        /// its id when one is given.
+        /// </summary>
+        public void RegisterOrderedStyleSheetBlock(string css, string id)
+        {
+            var style = new HtmlGenericControl("style") { InnerHtml = css };
+            style.Attributes["type"] = "text/css";
+            if (!string.IsNullOrEmpty(id))
+            {
+                style.ID = id;
+            }
+
+            Header.Controls.Add(style);
         }
 
         /// <summary>

@@ -12,7 +12,11 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// <summary>
         /// Uses the claim's original issuer.
         /// </summary>
-        OriginalIssuer = 1
+        OriginalIssuer = 1,
+        /// <summary>
+        /// Uses both: the value is a security label or an original issuer.
+        /// </summary>
+        All = 2
     }
 
     /// <summary>
@@ -27,6 +31,14 @@ namespace SourceCode.Hosting.Server.Interfaces
         /// <summary>
         /// The claim maps to a role.
         /// </summary>
-        RoleClaim = 1
+        RoleClaim = 1,
+        /// <summary>
+        /// The claim maps both ways.
+        /// </summary>
+        Both = 2,
+        /// <summary>
+        /// The claim maps back, from the claim to the identity.
+        /// </summary>
+        Reverse = 3
     }
 }

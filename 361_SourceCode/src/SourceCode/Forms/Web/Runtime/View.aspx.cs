@@ -64,7 +64,7 @@ namespace SourceCode.Forms.Web.Runtime
 		private Guid? styleProfileId;
 		protected bool _hasServerEvents = false;
 
-		private IDynamicThemeHelper dynamicThemeHelper;
+		private IDynamicThemeHelper dynamicThemeHelper = SourceCode.Forms.Theming.DynamicThemeHelper.HelperInstance;
 		#endregion
 
 		#region Control Declarations
@@ -390,7 +390,7 @@ namespace SourceCode.Forms.Web.Runtime
 					}
 
 					//Renderer render Html
-					renderer.State = ControlState.Display;
+					renderer.State = ControlState.Runtime;
 					renderer.FilePath = Server.MapPath("../Files");
 					theme = renderer.AddTheme(Page, client, theme, Logging.Instance, null);
 					this.Context.Items["SFTheme"] = theme;
@@ -727,14 +727,14 @@ namespace SourceCode.Forms.Web.Runtime
 				}
 				if (styleProfile != null)
 				{
-					foreach (var customFile in styleProfile.Files.Where(f => f.IsDisabled.Equals(false) && f.Type.Equals(CustomFileType.StyleSheet)))
+					foreach (var customFile in styleProfile.Files.Where(f => f.IsDisabled.Equals(false) && f.Type.Equals(CustomFileType.Css)))
 					{
 						// External CSS Files
 						RegisterExternalStyleSheet(HttpUtility.UrlDecode(customFile.Url));
 
 					}
 
-					foreach (var customFile in styleProfile.Files.Where(f => f.IsDisabled.Equals(false) && f.Type.Equals(CustomFileType.JavaScript)))
+					foreach (var customFile in styleProfile.Files.Where(f => f.IsDisabled.Equals(false) && f.Type.Equals(CustomFileType.Js)))
 					{
 						// External JavaScript Files
 						RegisterExternalScript(HttpUtility.UrlDecode(customFile.Url));

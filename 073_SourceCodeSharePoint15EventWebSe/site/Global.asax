@@ -1,0 +1,1 @@
+<%@ Application Language="C#" Inherits="SourceCode.SharePoint15.Event.WebService.Global" %>

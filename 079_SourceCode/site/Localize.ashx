@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="SourceCode.Viewflow.HTML5Viewer.Web.Localize" %>

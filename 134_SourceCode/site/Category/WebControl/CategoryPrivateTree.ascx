@@ -1,0 +1,1 @@
+<%@ Control Language="C#" Inherits="Category_WebControl_CategoryPrivateTree" %>

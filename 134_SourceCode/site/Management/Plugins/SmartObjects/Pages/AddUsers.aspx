@@ -1,0 +1,11 @@
+<%@ Page Language="C#" Inherits="Management_Plugins_SmartObjects_Pages_AddUsers" %>
+<%@ Register Src="~/Management/Controls/Users.ascx" TagPrefix="uc" TagName="Users" %>
+<html>
+<head id="Head1" runat="server">
+</head>
+<body>
+<form id="form1" runat="server">
+<uc:Users ID="Users1" runat="server" />
+</form>
+</body>
+</html>

@@ -1,0 +1,1 @@
+<%@ Control Language="C#" Inherits="PageDesigner_CategoryTree" %>

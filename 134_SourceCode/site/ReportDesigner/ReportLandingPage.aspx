@@ -1,0 +1,11 @@
+<%@ Page Language="C#" Inherits="ReportDesigner_ReportLandingPage" %>
+<%@ Register TagPrefix="wc" Namespace="wizardControls" Assembly="SourceCode.WorkSpace.Web" %>
+<html>
+<head runat="server">
+</head>
+<body>
+<form id="form1" runat="server">
+<wc:wizardButton ID="cmdImportReports" runat="server" />
+</form>
+</body>
+</html>

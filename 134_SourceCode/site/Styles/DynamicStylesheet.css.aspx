@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="Styles_DynamicStylesheet" ContentType="text/css" %>
