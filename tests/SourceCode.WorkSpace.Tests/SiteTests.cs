@@ -151,6 +151,37 @@ namespace SourceCode.WorkSpace.Tests
             Assert.Contains("SourceCode.Hosting.Client.BaseAPI", answer);
         }
 
+        [Fact]
+        public void TheServiceTypePageReadsItsTreeNodeAndAsksTheHostServerForAnExistingType()
+        {
+            string page = url + "Management/Plugins/SmartObjects/Pages/ServiceTypeMgmnt.aspx?Name=t&xdata=";
+
+            // A new service type: the node names only its host server.
+            string answer = Client().DownloadString(page + "HostServerName!host1*HostServerPort!5555*");
+            Assert.Contains("id=\"HostServerName\" value=\"host1\"", answer);
+            Assert.Contains("id=\"Update\" value=\"False\"", answer);
+
+            // An existing one (the node's data in Base64) is read from the host server it names.
+            string data = Convert.ToBase64String(Encoding.UTF8.GetBytes("HostServerName!127.0.0.1*HostServerPort!" + SiteFixture.FreePort() + "*ServiceTypeGuid!" + Guid.NewGuid() + "*"));
+            answer = Answer(url + "Management/Plugins/SmartObjects/Pages/ServiceTypeMgmnt.aspx?Name=t&Data=" + Uri.EscapeDataString(data));
+            Assert.Contains("SocketException", answer);
+            Assert.Contains("ServicesTypesItem.GetServiceTypeData", answer);
+        }
+
+        [Fact]
+        public void TheSmartObjectsHandlerOpensTheHostServerItIsGiven()
+        {
+            string answer = Post("Management/Plugins/SmartObjects/Pages/PageAJAX.aspx", new NameValueCollection
+            {
+                { "svcRequest", "DeleteServiceType" },
+                { "HostServerName", "127.0.0.1" },
+                { "HostServerPort", SiteFixture.FreePort().ToString() },
+                { "ServiceTypeGuid", Guid.NewGuid().ToString() },
+            });
+
+            Assert.StartsWith("The socket is not connected", answer);
+        }
+
         private static WebClient Client()
         {
             return new WebClient { Proxy = null };

@@ -1,0 +1,17 @@
+<%@ Page Language="C#" Inherits="Management_Plugins_SmartObjects_Pages_ServiceTypeMgmnt" %>
+<html>
+<head runat="server">
+</head>
+<body>
+<form id="form1" runat="server">
+<input type="hidden" id="HostServerName" value="<%= HttpUtility.HtmlAttributeEncode(HostServerName) %>" />
+<input type="hidden" id="HostServerPort" value="<%= HttpUtility.HtmlAttributeEncode(HostServerPort) %>" />
+<input type="hidden" id="ServiceTypeGuid" value="<%= HttpUtility.HtmlAttributeEncode(ServiceTypeGuid) %>" />
+<input type="hidden" id="Update" value="<%= Update %>" />
+<input type="text" id="SystemName" value="<%= HttpUtility.HtmlAttributeEncode(SystemName) %>" />
+<input type="text" id="DisplayName" value="<%= HttpUtility.HtmlAttributeEncode(DisplayName) %>" />
+<input type="text" id="Description" value="<%= HttpUtility.HtmlAttributeEncode(Description) %>" />
+<input type="text" id="Path" value="<%= HttpUtility.HtmlAttributeEncode(Path) %>" />
+</form>
+</body>
+</html>
