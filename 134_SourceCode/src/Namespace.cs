@@ -1,5 +1,13 @@
 // Files of this part import these namespaces but use none of their types, and no assembly of the
 // build declares them; these declarations give those using directives their namespaces.
+namespace com.sourcecode.environment.impl
+{
+}
+
+namespace com.sourcecode.environmentsdk
+{
+}
+
 namespace Microsoft.XmlDiffPatch
 {
 }
@@ -16,7 +24,15 @@ namespace SourceCode.Hosting.Client.WebService
 {
 }
 
+namespace SourceCode.HostClientAPI
+{
+}
+
 namespace SourceCode.Management.Plugins.K2Server
+{
+}
+
+namespace SourceCode.Security.UserRoleManager.Management.Criteria
 {
 }
 
@@ -25,10 +41,6 @@ namespace SourceCode.SecurityQuery.Services
 }
 
 namespace SourceCode.Workspace.AccessProviders
-{
-}
-
-namespace SourceCode.Workspace.OOBReports
 {
 }
 

@@ -10,6 +10,7 @@ using System.Configuration;
 using SourceCode.Security.UserRoleManager.Management;
 using SourceCode.Security.UserRoleManager.Management.Criteria;
 using SourceCode.Workspace.OOBReports;
+using SourceCode.WorkSpace.Web.BOL;
 
     public class OOBReports_ReportFilter : BaseForm
     {

@@ -2,7 +2,7 @@ using System;
 using System.Web;
 using System.Web.Caching;
 
-namespace SourceCode.WorkSpace.Web.Utilities
+namespace SourceCode.WorkSpace.Web.BOL
 {
     /// <summary>
     /// Values shared by every request of the site, kept in the application's cache.

@@ -1,0 +1,1 @@
+<%@ Control Language="C#" Inherits="Management_Plugins_SmartObjects_Pages_ServerMgmnt_Control" %>
