@@ -93,6 +93,17 @@ namespace SourceCode.WorkSpace.Tests
         }
 
         [Fact]
+        public void TheReportLandingPageOffersNoImportWithoutAReportServer()
+        {
+            // Without a session user the permission check fails and is logged; the page goes on
+            // and, as the site's settings name no report server, disables the import.
+            string answer = Answer(url + "ReportDesigner/ReportLandingPage.aspx");
+
+            Assert.Contains("buttonName=\"Import Reports\"", answer);
+            Assert.Contains("buttonStatus=\"disabled\"", answer);
+        }
+
+        [Fact]
         public void TheGenericErrorPageShowsTheDecodedMessageEncoded()
         {
             string message = Convert.ToBase64String(Encoding.UTF8.GetBytes(@"Error: <b>C:\temp</b>"));

@@ -5,7 +5,7 @@
 </head>
 <body>
 <form id="form1" runat="server">
-<wc:wizardButton ID="cmdImportReports" runat="server" />
+<wc:wizardButton ID="cmdImportReports" runat="server" buttonType="normal" buttonWidth="120px" buttonName="Import Reports" onclick="" />
 </form>
 </body>
 </html>
