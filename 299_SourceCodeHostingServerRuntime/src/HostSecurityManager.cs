@@ -69,19 +69,23 @@ namespace SourceCode.Hosting.Server.Runtime
 
 		/// <summary>
 		/// Gives every security label of the database its authentication and role provider, each
-		/// initialized with the label's init data.
+		/// initialized with the label's init data, and then its group providers.
 		/// </summary>
 		internal void LoadSecurityLabels()
 		{
-			List<string[]> labels = new List<string[]>();
-			ExecuteReader("SELECT sl.[SecurityLabelName], ap.[ProviderClassName], sl.[AuthInit], rp.[ProviderClassName], sl.[RoleInit] FROM [SecurityLabels] AS sl " +
+			LoadSecurityLabels(ExecuteRows("SELECT sl.[SecurityLabelName], ap.[ProviderClassName], sl.[AuthInit], rp.[ProviderClassName], sl.[RoleInit] FROM [SecurityLabels] AS sl " +
 				"LEFT JOIN [SecurityProviders] AS ap ON sl.[AuthSecurityProviderID] = ap.[SecurityProviderID] " +
-				"LEFT JOIN [SecurityProviders] AS rp ON sl.[RoleSecurityProviderID] = rp.[SecurityProviderID]",
-				delegate(SqlDataReader reader)
-				{
-					labels.Add(new string[] { AsString(reader[0]), AsString(reader[1]), AsString(reader[2]), AsString(reader[3]), AsString(reader[4]) });
-				});
+				"LEFT JOIN [SecurityProviders] AS rp ON sl.[RoleSecurityProviderID] = rp.[SecurityProviderID]", 5),
+				ExecuteRows("SELECT sl.[SecurityLabelName], gp.[Name], gp.[ProviderClassName], gp.[Init] FROM [GroupProviders] AS gp " +
+				"INNER JOIN [SecurityLabels] AS sl ON gp.[SecurityLabelID] = sl.[SecurityLabelID]", 4));
+		}
 
+		/// <summary>
+		/// Takes the rows of the labels (name, authentication provider, its init data, role provider,
+		/// its init data) and of their group providers (label, name, provider, init data).
+		/// </summary>
+		internal void LoadSecurityLabels(List<string[]> labels, List<string[]> groupProviders)
+		{
 			foreach (string[] label in labels)
 			{
 				try
@@ -101,6 +105,24 @@ namespace SourceCode.Hosting.Server.Runtime
 				{
 					if (m_SCLogger != null)
 						m_SCLogger.LogErrorMessage(GetType().ToString() + ".LoadSecurityLabels", label[0] + ": " + ex.Message);
+				}
+			}
+
+			// As ReloadGroupProvider does: each is given its label's role provider.
+			foreach (string[] provider in groupProviders)
+			{
+				try
+				{
+					if (provider[2] != null && m_FrameWorkContext.IsTypeHosted(provider[2]))
+					{
+						m_FrameWorkContext.EnrollGroupProvider(provider[0], provider[1], provider[2]);
+						GetGroupProviderContext(provider[0], provider[1]).Init(provider[3], GetRoleProviderContext(provider[0]), provider[1]);
+					}
+				}
+				catch (Exception ex)
+				{
+					if (m_SCLogger != null)
+						m_SCLogger.LogErrorMessage(GetType().ToString() + ".LoadSecurityLabels", provider[0] + "\\" + provider[1] + ": " + ex.Message);
 				}
 			}
 		}
@@ -831,14 +853,15 @@ namespace SourceCode.Hosting.Server.Runtime
 		}
 
 		/// <summary>
-		/// The claim types of the mappings that give claim type information, for a security label or
-		/// an original issuer.
+		/// The claim types of the mappings that give claim type information, for a security label, an
+		/// original issuer, or (All) either.
 		/// </summary>
 		public virtual List<ClaimTypeInfo> GetClaimTypeInformation(string value, ClaimInfo claimInfo)
 		{
 			return GetClaimTypeInformation().FindAll(delegate(ClaimTypeInfo info)
 			{
-				return string.Equals(claimInfo == ClaimInfo.SecurityLabel ? info.SecurityLabel : info.OriginalIssuer, value, StringComparison.OrdinalIgnoreCase);
+				return (claimInfo != ClaimInfo.OriginalIssuer && string.Equals(info.SecurityLabel, value, StringComparison.OrdinalIgnoreCase))
+					|| (claimInfo != ClaimInfo.SecurityLabel && string.Equals(info.OriginalIssuer, value, StringComparison.OrdinalIgnoreCase));
 			});
 		}
 
@@ -849,11 +872,13 @@ namespace SourceCode.Hosting.Server.Runtime
 		}
 
 		/// <summary>
-		/// The first claim type of the value that maps to the mapping type; null when there is none.
+		/// The first claim type of the value that maps to the mapping type (Both: either way; Reverse:
+		/// from the claim to the identity); null when there is none.
 		/// </summary>
 		public virtual ClaimTypeInfo GetClaimTypeInformation(string value, ClaimInfo claimInfo, ClaimMappingType claimMapType)
 		{
-			return GetClaimTypeInformation(value, claimInfo).Find(delegate(ClaimTypeInfo info) { return info.ClaimTypeMap == claimMapType; });
+			ClaimMappingType mapType = claimMapType == ClaimMappingType.Reverse ? ClaimMappingType.IdentityClaim : claimMapType;
+			return GetClaimTypeInformation(value, claimInfo).Find(delegate(ClaimTypeInfo info) { return mapType == ClaimMappingType.Both || info.ClaimTypeMap == mapType; });
 		}
 
 		/// <summary>
@@ -1296,6 +1321,19 @@ namespace SourceCode.Hosting.Server.Runtime
 			List<string> list = new List<string>();
 			ExecuteReader(sql, delegate(SqlDataReader reader) { list.Add(AsString(reader[0])); }, parameters);
 			return list;
+		}
+
+		private List<string[]> ExecuteRows(string sql, int columns)
+		{
+			List<string[]> rows = new List<string[]>();
+			ExecuteReader(sql, delegate(SqlDataReader reader)
+			{
+				string[] row = new string[columns];
+				for (int i = 0; i < columns; i++)
+					row[i] = AsString(reader[i]);
+				rows.Add(row);
+			});
+			return rows;
 		}
 
 		#endregion

@@ -189,6 +189,60 @@ namespace SourceCode.Hosting.Tests.Server
         }
 
         [Fact]
+        public void ClaimTypeLookupsTakeALabelOrAnIssuerForAllAndEitherMappingForBoth()
+        {
+            WithManager((engine, manager) =>
+            {
+                manager.LoadClaimsConfig(ClaimTypeMappingRows().CreateDataReader());
+
+                Assert.Equal(2, manager.GetClaimTypeInformation("SP", ClaimInfo.All).Count);
+                Assert.Equal(2, manager.GetClaimTypeInformation("TrustedProvider:ADFS", ClaimInfo.All).Count);
+                Assert.Equal(ClaimMappingType.IdentityClaim, manager.GetClaimTypeInformation("SP", ClaimInfo.All, ClaimMappingType.Both).ClaimTypeMap);
+                // Reverse maps from the claim to the identity: the identity claim answers.
+                Assert.Equal(ClaimTypes.Upn, manager.GetClaimTypeInformation("SP", ClaimInfo.All, ClaimMappingType.Reverse).ClaimType);
+                Assert.Null(manager.GetClaimTypeInformation("K2", ClaimInfo.All, ClaimMappingType.Both));
+            });
+        }
+
+        /// <summary>
+        /// A group provider as the host creates one by its type name; it keeps what its Init was given.
+        /// </summary>
+        public sealed class RecordingGroupProvider : IGroupProvider
+        {
+            public object[] InitArgs;
+            public void Init(IServiceMarshalling serviceMarshalling, IServerMarshaling serverMarshaling) { }
+            public void Unload() { }
+            public void Init(string initializationData, IRoleProvider roleProviderContext, string name) { InitArgs = new object[] { initializationData, roleProviderContext, name }; }
+            public IGroup GetGroup(string groupName) { return null; }
+            public IDictionary<string, IdentityType> GetGroupMembers(string groupName) { return null; }
+            public IDictionary<string, IdentityType> GetGroupContainers(string groupName) { return null; }
+            public IGroupCollection GetGroups(string userName) { return null; }
+            public IGroupCollection GetGroups(IDictionary<string, object> properties) { return null; }
+            public IDictionary<string, object> QueryGroupProperties() { return null; }
+        }
+
+        [Fact]
+        public void LoadedLabelsEnrollTheirStoredGroupProvidersWithTheLabelsRoleProvider()
+        {
+            WithManager((engine, manager) =>
+            {
+                IRoleProvider role = Fake<IRoleProvider>.Create();
+                engine.AddRoleProvider("SP", role);
+                engine.EnrollHostableType(typeof(RecordingGroupProvider));
+
+                manager.LoadSecurityLabels(new List<string[]> { new string[] { "SP", null, null, null, null } }, new List<string[]>
+                {
+                    new[] { "SP", "SPGroups", typeof(RecordingGroupProvider).FullName, "<init />" },
+                    new[] { "SP", "Gone", "SourceCode.Missing.GroupProvider", "<init />" },
+                });
+
+                var provider = Assert.IsType<RecordingGroupProvider>(manager.GetGroupProviderContext("SP", "SPGroups"));
+                Assert.Equal(new object[] { "<init />", role, "SPGroups" }, provider.InitArgs);
+                Assert.Null(manager.GetGroupProviderContext("SP", "Gone"));
+            });
+        }
+
+        [Fact]
         public void ClaimsIdentityTokenIsHandedToTheSecurityClaimsContext()
         {
             const string saml2 = "<saml2:Assertion xmlns:saml2=\"urn:oasis:names:tc:SAML:2.0:assertion\" ID=\"_a1\" Version=\"2.0\"/>";
