@@ -38,12 +38,15 @@ namespace Xsp4
             catch (Exception e)
             {
                 // What System.Web throws before its own error handling runs (Mono takes no path holding ':' for a
-                // virtual path) is answered as its error would be: its status and message.
+                // virtual path) is answered as its error would be: its status and message. System.Web leaves the
+                // request's context on this pool thread then, where System.ServiceModel's listener would later read
+                // its settings for that path: it is cleared.
                 context.Response.StatusCode = (e as HttpException)?.GetHttpCode() ?? 500;
                 context.Response.ContentType = "text/plain; charset=utf-8";
                 byte[] message = Encoding.UTF8.GetBytes(e.Message);
                 context.Response.OutputStream.Write(message, 0, message.Length);
                 context.Response.Close();
+                HttpContext.Current = null;
             }
         }
     }

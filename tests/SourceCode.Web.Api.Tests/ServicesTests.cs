@@ -1,3 +1,5 @@
+using System.Net;
+using System.Threading.Tasks;
 using SourceCode.Services;
 using SourceCode.Services.DataContracts;
 using Xunit;
@@ -16,6 +18,28 @@ namespace SourceCode.Web.Api.Tests
                 var answer = site.Get("Runtime.svc/Core/WhoAmI");
                 Assert.StartsWith("<?xml", answer.Body);
                 Assert.Contains("<Failure ", answer.Body);
+            }
+        }
+
+        [Fact]
+        public void TheRestServiceStillAnswersAfterPathsHoldingAColon()
+        {
+            using (var site = new Site("214_SourceCodeServices/site"))
+            {
+                // Mono takes no path holding ':' for a virtual path: each such call fails in the site's
+                // start and the stand-in answers System.Web's error, four at a time on several of its
+                // threads. The service's calls between them, on any of those threads, are still answered.
+                ServicePointManager.DefaultConnectionLimit = 4;
+                for (int round = 0; round < 5; round++)
+                {
+                    Parallel.For(0, 8, new ParallelOptions { MaxDegreeOfParallelism = 4 }, i =>
+                    {
+                        var refused = site.Get(i % 2 == 0 ? "Runtime.svc/Identity/Users(Label:alice)" : "Runtime.svc/Worklist/Items(77_3:open)");
+                        Assert.Equal(HttpStatusCode.InternalServerError, refused.Status);
+                        Assert.Contains("is not a valid virtual path", refused.Body);
+                    });
+                    Assert.Contains("<Failure ", site.Get("Runtime.svc/Core/WhoAmI").Body);
+                }
             }
         }
 
