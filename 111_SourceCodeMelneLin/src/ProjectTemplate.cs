@@ -41,7 +41,7 @@ namespace SourceCode.MelneLin
         /// </summary>
         public bool Create(string ItemName, string ItemLocation, ProjectFolder PrjFolder)
         {
-            return _handler.Create(ItemName, ItemLocation.TrimEnd('\\') + "\\" + ItemName + "\\" + ItemName, PrjFolder);
+            return _handler.Create(ItemName, ItemLocation.TrimEnd('\\') + "\\" + ItemName + "\\" + ItemName + _handler.ProjectItemExtension, PrjFolder);
         }
     }
 }

@@ -7,9 +7,10 @@ using System.Windows.Forms;
 
 namespace ComponentFactory.Krypton.Toolkit
 {
+    /// <summary>A label sized to its text.</summary>
     public class KryptonLabel : Label
     {
-        public KryptonLabel() { Values = new LabelValues(); }
+        public KryptonLabel() { Values = new LabelValues(); AutoSize = true; }
         public LabelStyle LabelStyle { get; set; }
         public PaletteMode PaletteMode { get; set; }
         public LabelValues Values { get; private set; }

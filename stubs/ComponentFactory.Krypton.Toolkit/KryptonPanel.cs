@@ -16,5 +16,15 @@ namespace ComponentFactory.Krypton.Toolkit
         public void EndInit() { }
         public PaletteMode PaletteMode { get; set; }
         public PaletteBackStyle PanelBackStyle { get; set; }
+
+        /// <summary>Scales the user controls it holds with itself: when a form's font scales the panel, Mono moves such a
+        /// control but keeps its size, although the control has already scaled its own controls.</summary>
+        protected override void ScaleControl(SizeF factor, BoundsSpecified specified)
+        {
+            base.ScaleControl(factor, specified);
+            foreach (Control control in Controls)
+                if (control is ContainerControl && ((ContainerControl)control).AutoScaleMode != AutoScaleMode.Inherit)
+                    control.Size = new Size((int)Math.Round(control.Width * factor.Width), (int)Math.Round(control.Height * factor.Height));
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Drawing.Design;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using ComponentFactory.Krypton.Navigator;
 using ComponentFactory.Krypton.Ribbon;
@@ -13,7 +14,8 @@ namespace SourceCode.MelneLin.Tests
 {
     /// <summary>
     /// Starts the studio through its start for ShellWindowsTests, under the display it is given, with the studio's own
-    /// configuration file, and writes what it sees.
+    /// configuration file, and writes what it sees; "new" and "open" click the ribbon's New and Open as a user does,
+    /// through the display.
     /// </summary>
     public static class Program
     {
@@ -23,8 +25,10 @@ namespace SourceCode.MelneLin.Tests
             switch (args.Length > 0 ? args[0] : string.Empty)
             {
                 case "studio":
+                case "new":
+                case "open":
                     var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MelneLin.exe.config") };
-                    AppDomain.CreateDomain("MelneLin", null, setup).DoCallBack(ShowStudio);
+                    AppDomain.CreateDomain("MelneLin", null, setup).DoCallBack(args[0] == "new" ? ClickNew : args[0] == "open" ? ClickOpen : (CrossAppDomainDelegate)ShowStudio);
                     return 0;
                 default:
                     return 1;
@@ -56,11 +60,111 @@ namespace SourceCode.MelneLin.Tests
                 var navigator = ((IToolBoxContainer)manager.GetService(typeof(IToolBoxContainer))).KryptonNavigator;
                 Console.WriteLine("pages " + string.Join(", ", navigator.Pages.Cast<KryptonPage>().Select(p => p.Text)));
 
+                Control zoom = form.Controls.Find("ctlTrackBar1", true)[0];
+                Console.WriteLine("zoom " + zoom.Controls["btnZoom"].Text + ", + inside " + (zoom.Controls["btnIncrease"].Right <= zoom.Width));
+
                 manager.Message = "Project saved";
                 Console.WriteLine("status " + form.Controls.Find("lblStatus", true)[0].Text);
                 manager.Theme = 3;
                 Console.WriteLine("theme " + form.Theme);
             }
         }
+
+        /// <summary>
+        /// Clicks New, the Home tab's first button, and writes the new item dialog that the click opens, then closes it.
+        /// </summary>
+        private static void ClickNew()
+        {
+            ClickHome(0, () =>
+            {
+                frmNew dialog = Application.OpenForms.OfType<frmNew>().FirstOrDefault();
+                if (dialog == null) return false;
+                Console.WriteLine("new item dialog " + dialog.Text + ": " + (dialog.SelectedTemplate == null ? "none" : dialog.SelectedTemplate.Name));
+                dialog.Close();
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// Clicks Open, the Home tab's second button, picks the studio's configuration file (no project file) in the
+        /// open-file dialog as a user does, by its file name box and Open button, and writes the message that follows.
+        /// </summary>
+        private static void ClickOpen()
+        {
+            bool picked = false;
+            ClickHome(1, () =>
+            {
+                frmErrorMsg message = Application.OpenForms.OfType<frmErrorMsg>().FirstOrDefault();
+                if (message != null)
+                {
+                    Console.WriteLine("message " + message.MsgTitel + ": " + message.Error);
+                    message.Close();
+                    return true;
+                }
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Open" && f.Visible);
+                if (dialog != null && !picked)
+                {
+                    picked = true;
+                    Console.WriteLine("open-file dialog");
+                    // Its file name box is the upper of its two plain combo boxes (the folder box above them is a kind of its own).
+                    dialog.Controls.OfType<ComboBox>().Where(c => c.GetType() == typeof(ComboBox)).OrderBy(c => c.Top).First().Text = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MelneLin.exe.config");
+                    dialog.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                }
+                return false;
+            });
+        }
+
+        /// <summary>
+        /// Clicks the Home tab's button of the given row, drawn on the ribbon from its third line on (below the quick
+        /// access buttons and the tabs), by a left button press and release sent to the ribbon's window on the display,
+        /// then lets the studio run, watching its windows, until the watch reports that it has seen what it waits for.
+        /// </summary>
+        private static void ClickHome(int row, Func<bool> watch)
+        {
+            using (var form = new frmStudioBaseForm())
+            {
+                K2ApplicationManager manager = SourceCode.MelneLin.Program.Start(form);
+                form.Show();
+                Application.DoEvents();
+                KryptonRibbon ribbon = ((K2Ribbon)manager.GetService(typeof(IRibbon))).KryptonRibbon;
+                int line = ribbon.Font.Height + 2;
+                bool seen = false;
+                var timer = new Timer { Interval = 100 };
+                timer.Tick += (sender, e) => seen = seen || watch();
+                timer.Start();
+                IntPtr display = XOpenDisplay(IntPtr.Zero);
+                foreach (int type in new[] { 4, 5 })
+                {
+                    // ButtonPress (4), then ButtonRelease (5), of the left button.
+                    var click = new XButtonEvent { type = type, display = display, window = ribbon.Handle, x = 8, y = 2 + (2 + row) * line + line / 2, button = 1, same_screen = 1 };
+                    XSendEvent(display, ribbon.Handle, false, (IntPtr)(type == 4 ? 1 << 2 : 1 << 3), ref click);
+                }
+                XCloseDisplay(display);
+                for (DateTime end = DateTime.Now.AddSeconds(30); !seen && DateTime.Now < end; System.Threading.Thread.Sleep(20))
+                    Application.DoEvents();
+                timer.Stop();
+            }
+        }
+
+        [StructLayout(LayoutKind.Sequential, Size = 192)]
+        private struct XButtonEvent
+        {
+            public int type;
+            public IntPtr serial;
+            public int send_event;
+            public IntPtr display, window, root, subwindow, time;
+            public int x, y, x_root, y_root;
+            public uint state, button;
+            public int same_screen;
+        }
+
+        [DllImport("libX11.so.6")]
+        private static extern IntPtr XOpenDisplay(IntPtr name);
+
+        [DllImport("libX11.so.6")]
+        private static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr eventMask, ref XButtonEvent e);
+
+        [DllImport("libX11.so.6")]
+        private static extern int XCloseDisplay(IntPtr display);
     }
 }

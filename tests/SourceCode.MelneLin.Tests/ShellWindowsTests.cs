@@ -29,6 +29,8 @@ namespace SourceCode.MelneLin.Tests
             };
             start.EnvironmentVariables["HOME"] = home;
             start.EnvironmentVariables["XDG_DATA_HOME"] = home;
+            // As the README starts it: Windows paths with backslashes stay as they are.
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
             try
             {
                 using (Process process = Process.Start(start))
@@ -45,12 +47,7 @@ namespace SourceCode.MelneLin.Tests
             }
             finally
             {
-                // Its folders are named with backslashes, which are no separators here: they stand beside the home folder.
-                foreach (string entry in Directory.GetFileSystemEntries(Path.GetTempPath()).Where(e => Path.GetFileName(e).StartsWith(Path.GetFileName(home))))
-                {
-                    if (Directory.Exists(entry)) Directory.Delete(entry, true);
-                    else File.Delete(entry);
-                }
+                Directory.Delete(home, true);
             }
         }
 
@@ -79,9 +76,22 @@ namespace SourceCode.MelneLin.Tests
                 "home New True, Cut False",
                 "References clicked by its ribbon button True",
                 "pages K2 Solution Explorer Titel",
+                "zoom 50%, + inside True",
                 "status Project saved",
                 "theme 3"
             }, Show("studio"));
+        }
+
+        [Fact]
+        public void AClickOnTheRibbonsNewOpensTheNewItemDialog()
+        {
+            Assert.Equal(new[] { "new item dialog New: Enviroment K2 Prj" }, Show("new"));
+        }
+
+        [Fact]
+        public void AClickOnTheRibbonsOpenGivesTheStudiosMessageForAFileThatIsNoProject()
+        {
+            Assert.Equal(new[] { "open-file dialog", "message App Mngr Main Form Text: Appmngr Msg Incorrect Prj File" }, Show("open"));
         }
     }
 }
