@@ -88,7 +88,8 @@ namespace SourceCode.MelneLin
         }
 
         /// <summary>
-        /// Creates the item from the selected template; the page completes only when the template reports success.
+        /// Creates the item from the selected template; the page completes only when the template reports success, and
+        /// then, shown as a dialog, ends with OK.
         /// </summary>
         public bool Create()
         {
@@ -97,6 +98,7 @@ namespace SourceCode.MelneLin
             K2SolutionExplorer explorer = _applicationManager.SolutionExplorer;
             if (!template.Create(ItemName, ItemLocation, explorer == null ? null : explorer.SelectedFolder)) return false;
             if (OnFormCompleted != null) OnFormCompleted(this, EventArgs.Empty);
+            if (Modal) DialogResult = DialogResult.OK;
             return true;
         }
 

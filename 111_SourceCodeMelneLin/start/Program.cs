@@ -62,11 +62,12 @@ namespace SourceCode.MelneLin
             new ObjectBrowserService().Site = manager.ServiceProvider;
             manager.AddService(typeof(IEnvironmentLibraryService), new EnvironmentLibraryService { Site = manager.ServiceProvider });
             manager.AddService(typeof(IGuidePanel), new K2GuidePanel(manager, host.MainSplitter2));
-            // Without the menu, its panel, which the menu hides until it is opened, is hidden here.
+            // The menu lists the plug-ins' file types each time it is hidden, as it is here until it is opened.
+            manager.Plugins = new IPlugin[] { new ApplicationRibbon() };
+            // Without the menu, its panel is hidden here.
             if (!Run(exceptionManager, () => AddApplicationMenu(manager)))
                 host.KryptonApplicationMenu.Visible = false;
 
-            manager.Plugins = new IPlugin[] { new ApplicationRibbon() };
             foreach (IPlugin plugin in manager.Plugins)
             {
                 plugin.Load(manager);

@@ -12,5 +12,14 @@ namespace ComponentFactory.Krypton.Toolkit
         public PaletteMode PaletteMode { get; set; }
         public PaletteTriple StateCommon { get; } = new PaletteTriple();
         public PaletteTriple StateNormal { get; } = new PaletteTriple();
+
+        /// <summary>
+        /// A width of 0, which the Windows Forms container refuses, leaves the narrowest splitter it takes.
+        /// </summary>
+        public new int SplitterWidth
+        {
+            get { return base.SplitterWidth; }
+            set { base.SplitterWidth = Math.Max(1, value); }
+        }
     }
 }

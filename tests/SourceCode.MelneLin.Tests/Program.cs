@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using ComponentFactory.Krypton.Navigator;
 using ComponentFactory.Krypton.Ribbon;
+using ComponentFactory.Krypton.Toolkit;
 using SourceCode.MelneLin.Common;
 using SourceCode.Workflow.Design;
 using SourceCode.Workflow.Plugins;
@@ -14,11 +15,13 @@ namespace SourceCode.MelneLin.Tests
 {
     /// <summary>
     /// Starts the studio through its start for ShellWindowsTests, under the display it is given, with the studio's own
-    /// configuration file, and writes what it sees; "new" and "open" click the ribbon's New and Open as a user does,
-    /// through the display.
+    /// configuration file, and writes what it sees; "new" (with a project folder) and "open" click the ribbon's New and
+    /// Open as a user does, through the display.
     /// </summary>
     public static class Program
     {
+        private static K2ApplicationManager _manager;
+
         [STAThread]
         public static int Main(string[] args)
         {
@@ -28,7 +31,9 @@ namespace SourceCode.MelneLin.Tests
                 case "new":
                 case "open":
                     var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MelneLin.exe.config") };
-                    AppDomain.CreateDomain("MelneLin", null, setup).DoCallBack(args[0] == "new" ? ClickNew : args[0] == "open" ? ClickOpen : (CrossAppDomainDelegate)ShowStudio);
+                    AppDomain studio = AppDomain.CreateDomain("MelneLin", null, setup);
+                    studio.SetData("folder", args.Length > 1 ? args[1] : null);
+                    studio.DoCallBack(args[0] == "new" ? ClickNew : args[0] == "open" ? ClickOpen : (CrossAppDomainDelegate)ShowStudio);
                     return 0;
                 default:
                     return 1;
@@ -71,16 +76,29 @@ namespace SourceCode.MelneLin.Tests
         }
 
         /// <summary>
-        /// Clicks New, the Home tab's first button, and writes the new item dialog that the click opens, then closes it.
+        /// Clicks New, the Home tab's first button, and writes the new item dialog that the click opens; makes a project
+        /// there, named Invoices, in the folder the test names on drive C, and writes what the solution explorer then
+        /// shows.
         /// </summary>
         private static void ClickNew()
         {
+            string location = @"C:\" + AppDomain.CurrentDomain.GetData("folder");
+            bool created = false;
             ClickHome(0, () =>
             {
                 frmNew dialog = Application.OpenForms.OfType<frmNew>().FirstOrDefault();
-                if (dialog == null) return false;
-                Console.WriteLine("new item dialog " + dialog.Text + ": " + (dialog.SelectedTemplate == null ? "none" : dialog.SelectedTemplate.Name));
-                dialog.Close();
+                if (dialog != null && !created)
+                {
+                    created = true;
+                    Console.WriteLine("new item dialog " + dialog.Text + ": " + (dialog.SelectedTemplate == null ? "none" : dialog.SelectedTemplate.Name));
+                    dialog.ItemName = "Invoices";
+                    dialog.ItemLocation = location;
+                    dialog.Controls.OfType<KryptonButton>().Single(b => b.Text == "Create").PerformClick();
+                }
+                TreeView tree = ((K2SolutionExplorer)_manager.GetService(typeof(ISolutionExplorer))).TreeView1;
+                // Seen once the dialog has ended and the main window takes clicks again.
+                if (tree.Nodes.Count == 0 || !tree.FindForm().Enabled) return false;
+                Console.WriteLine("solution explorer " + string.Join(", ", tree.Nodes.Cast<TreeNode>().Select(n => n.Text)));
                 return true;
             });
         }
@@ -123,7 +141,7 @@ namespace SourceCode.MelneLin.Tests
         {
             using (var form = new frmStudioBaseForm())
             {
-                K2ApplicationManager manager = SourceCode.MelneLin.Program.Start(form);
+                K2ApplicationManager manager = _manager = SourceCode.MelneLin.Program.Start(form);
                 form.Show();
                 Application.DoEvents();
                 KryptonRibbon ribbon = ((K2Ribbon)manager.GetService(typeof(IRibbon))).KryptonRibbon;

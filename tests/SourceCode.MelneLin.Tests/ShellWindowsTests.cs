@@ -31,6 +31,8 @@ namespace SourceCode.MelneLin.Tests
             start.EnvironmentVariables["XDG_DATA_HOME"] = home;
             // As the README starts it: Windows paths with backslashes stay as they are.
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(start.WorkingDirectory, "registry");
+            start.EnvironmentVariables["MSBuildExtensionsPath"] = Path.Combine(start.WorkingDirectory, "MSBuild");
             try
             {
                 using (Process process = Process.Start(start))
@@ -67,9 +69,8 @@ namespace SourceCode.MelneLin.Tests
                 "IObjectBrowserService ObjectBrowserService",
                 "IEnvironmentLibraryService EnvironmentLibraryService",
                 "IGuidePanel K2GuidePanel",
-                // Under Mono: the options page of the application menu reads the installed frameworks from the Windows
-                // registry, and the object browser's tree is a WPF control.
-                "IAppicationFileMenu none",
+                "IAppicationFileMenu K2ApplicationMenu",
+                // Under Mono the object browser's tree is a WPF control.
                 "IObjectBrowser none",
                 "tab Home: Project, Clipboard, Help",
                 "quick access Enviroment Save Text, Enviroment Deploy Text, Enviroment Undo Text, Enviroment Redo Text",
@@ -83,9 +84,22 @@ namespace SourceCode.MelneLin.Tests
         }
 
         [Fact]
-        public void AClickOnTheRibbonsNewOpensTheNewItemDialog()
+        public void AClickOnTheRibbonsNewOpensTheNewItemDialogWhoseProjectShowsInTheSolutionExplorer()
         {
-            Assert.Equal(new[] { "new item dialog New: Enviroment K2 Prj" }, Show("new"));
+            // The studio takes a Windows location only; under Mono one on a drive stands in the studio's folder.
+            string folder = Guid.NewGuid().ToString("N");
+            string studio = Path.GetDirectoryName(typeof(Program).Assembly.Location);
+            try
+            {
+                Assert.Equal(new[] { "new item dialog New: Enviroment K2 Prj", "solution explorer Invoices" }, Show("new " + folder));
+                Assert.Contains("<TargetFrameworkVersion>v4.0</TargetFrameworkVersion>", File.ReadAllText(Path.Combine(studio, "C:", folder, "Invoices", "Invoices.k2proj")));
+            }
+            finally
+            {
+                // Mono also leaves folders named after each step of the path, backslashes and all.
+                foreach (string made in Directory.GetDirectories(studio, "C:*"))
+                    Directory.Delete(made, true);
+            }
         }
 
         [Fact]
