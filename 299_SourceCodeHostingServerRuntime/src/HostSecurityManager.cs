@@ -75,9 +75,9 @@ namespace SourceCode.Hosting.Server.Runtime
 		{
 			LoadSecurityLabels(ExecuteRows("SELECT sl.[SecurityLabelName], ap.[ProviderClassName], sl.[AuthInit], rp.[ProviderClassName], sl.[RoleInit] FROM [SecurityLabels] AS sl " +
 				"LEFT JOIN [SecurityProviders] AS ap ON sl.[AuthSecurityProviderID] = ap.[SecurityProviderID] " +
-				"LEFT JOIN [SecurityProviders] AS rp ON sl.[RoleSecurityProviderID] = rp.[SecurityProviderID]", 5),
+				"LEFT JOIN [SecurityProviders] AS rp ON sl.[RoleSecurityProviderID] = rp.[SecurityProviderID]"),
 				ExecuteRows("SELECT sl.[SecurityLabelName], gp.[Name], gp.[ProviderClassName], gp.[Init] FROM [GroupProviders] AS gp " +
-				"INNER JOIN [SecurityLabels] AS sl ON gp.[SecurityLabelID] = sl.[SecurityLabelID]", 4));
+				"INNER JOIN [SecurityLabels] AS sl ON gp.[SecurityLabelID] = sl.[SecurityLabelID]"));
 		}
 
 		/// <summary>
@@ -1323,13 +1323,13 @@ namespace SourceCode.Hosting.Server.Runtime
 			return list;
 		}
 
-		private List<string[]> ExecuteRows(string sql, int columns)
+		private List<string[]> ExecuteRows(string sql)
 		{
 			List<string[]> rows = new List<string[]>();
 			ExecuteReader(sql, delegate(SqlDataReader reader)
 			{
-				string[] row = new string[columns];
-				for (int i = 0; i < columns; i++)
+				string[] row = new string[reader.FieldCount];
+				for (int i = 0; i < row.Length; i++)
 					row[i] = AsString(reader[i]);
 				rows.Add(row);
 			});

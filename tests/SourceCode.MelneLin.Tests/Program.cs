@@ -141,10 +141,10 @@ namespace SourceCode.MelneLin.Tests
         {
             using (var form = new frmStudioBaseForm())
             {
-                K2ApplicationManager manager = _manager = SourceCode.MelneLin.Program.Start(form);
+                _manager = SourceCode.MelneLin.Program.Start(form);
                 form.Show();
                 Application.DoEvents();
-                KryptonRibbon ribbon = ((K2Ribbon)manager.GetService(typeof(IRibbon))).KryptonRibbon;
+                KryptonRibbon ribbon = ((K2Ribbon)_manager.GetService(typeof(IRibbon))).KryptonRibbon;
                 int line = ribbon.Font.Height + 2;
                 bool seen = false;
                 var timer = new Timer { Interval = 100 };
