@@ -16,7 +16,7 @@ namespace SourceCode.MelneLin.Tests
     /// <summary>
     /// Starts the studio through its start for ShellWindowsTests, under the display it is given, with the studio's own
     /// configuration file, and writes what it sees; "new" (with a project folder) and "open" click the ribbon's New and
-    /// Open as a user does, through the display.
+    /// Open, and "menu" its application button, as a user does, through the display.
     /// </summary>
     public static class Program
     {
@@ -30,10 +30,11 @@ namespace SourceCode.MelneLin.Tests
                 case "studio":
                 case "new":
                 case "open":
+                case "menu":
                     var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MelneLin.exe.config") };
                     AppDomain studio = AppDomain.CreateDomain("MelneLin", null, setup);
                     studio.SetData("folder", args.Length > 1 ? args[1] : null);
-                    studio.DoCallBack(args[0] == "new" ? ClickNew : args[0] == "open" ? ClickOpen : (CrossAppDomainDelegate)ShowStudio);
+                    studio.DoCallBack(args[0] == "new" ? ClickNew : args[0] == "open" ? ClickOpen : args[0] == "menu" ? ClickApplicationButton : (CrossAppDomainDelegate)ShowStudio);
                     return 0;
                 default:
                     return 1;
@@ -133,11 +134,50 @@ namespace SourceCode.MelneLin.Tests
         }
 
         /// <summary>
+        /// Clicks the application button, left of the tabs on the ribbon's second line, and writes the page the menu opens
+        /// with; clicks the menu's Options and writes the framework its page shows; then clicks the Home tab and writes
+        /// that the menu has closed.
+        /// </summary>
+        private static void ClickApplicationButton()
+        {
+            int step = 0;
+            Click(line => new System.Drawing.Point(4 + line / 2, 2 + line + line / 2), () =>
+            {
+                var menu = (K2ApplicationMenu)_manager.GetService(typeof(IAppicationFileMenu));
+                if (step == 0 && menu.Visable)
+                {
+                    step = 1;
+                    Control page = menu.ApplicationMenuControl.Controls.Find("pnlParentMenuRight", true)[0].Controls.Cast<Control>().Single(c => c.Visible);
+                    Console.WriteLine("application menu " + page.GetType().Name);
+                    ((KryptonCheckButton)menu.ApplicationMenuControl.Controls.Find("btnOptions", true)[0]).PerformClick();
+                    Application.DoEvents();
+                    Console.WriteLine("options " + menu.ApplicationMenuControl.Controls.Find("cboTargetFrameworks", true)[0].Text);
+                    KryptonRibbon ribbon = ((K2Ribbon)_manager.GetService(typeof(IRibbon))).KryptonRibbon;
+                    int line = ribbon.Font.Height + 2;
+                    // The Home tab, the first after the application button and a space.
+                    SendClick(ribbon, 4 + line + TextRenderer.MeasureText("   ", ribbon.Font).Width + 4, 2 + line + line / 2);
+                }
+                if (step != 1 || menu.Visable) return false;
+                Console.WriteLine("application menu closed, the ribbon shows " + ((K2Ribbon)_manager.GetService(typeof(IRibbon))).KryptonRibbon.SelectedTab.Text);
+                return true;
+            });
+        }
+
+        /// <summary>
         /// Clicks the Home tab's button of the given row, drawn on the ribbon from its third line on (below the quick
         /// access buttons and the tabs), by a left button press and release sent to the ribbon's window on the display,
         /// then lets the studio run, watching its windows, until the watch reports that it has seen what it waits for.
         /// </summary>
         private static void ClickHome(int row, Func<bool> watch)
+        {
+            Click(line => new System.Drawing.Point(8, 2 + (2 + row) * line + line / 2), watch);
+        }
+
+        /// <summary>
+        /// Starts the studio, clicks the ribbon where the given function of its line height says, and lets the studio run
+        /// until the watch reports that it has seen what it waits for.
+        /// </summary>
+        private static void Click(Func<int, System.Drawing.Point> at, Func<bool> watch)
         {
             using (var form = new frmStudioBaseForm())
             {
@@ -150,18 +190,27 @@ namespace SourceCode.MelneLin.Tests
                 var timer = new Timer { Interval = 100 };
                 timer.Tick += (sender, e) => seen = seen || watch();
                 timer.Start();
-                IntPtr display = XOpenDisplay(IntPtr.Zero);
-                foreach (int type in new[] { 4, 5 })
-                {
-                    // ButtonPress (4), then ButtonRelease (5), of the left button.
-                    var click = new XButtonEvent { type = type, display = display, window = ribbon.Handle, x = 8, y = 2 + (2 + row) * line + line / 2, button = 1, same_screen = 1 };
-                    XSendEvent(display, ribbon.Handle, false, (IntPtr)(type == 4 ? 1 << 2 : 1 << 3), ref click);
-                }
-                XCloseDisplay(display);
+                System.Drawing.Point point = at(line);
+                SendClick(ribbon, point.X, point.Y);
                 for (DateTime end = DateTime.Now.AddSeconds(30); !seen && DateTime.Now < end; System.Threading.Thread.Sleep(20))
                     Application.DoEvents();
                 timer.Stop();
             }
+        }
+
+        /// <summary>
+        /// Sends a left button press and release at the given point to the ribbon's window on the display.
+        /// </summary>
+        private static void SendClick(KryptonRibbon ribbon, int x, int y)
+        {
+            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            foreach (int type in new[] { 4, 5 })
+            {
+                // ButtonPress (4), then ButtonRelease (5), of the left button.
+                var click = new XButtonEvent { type = type, display = display, window = ribbon.Handle, x = x, y = y, button = 1, same_screen = 1 };
+                XSendEvent(display, ribbon.Handle, false, (IntPtr)(type == 4 ? 1 << 2 : 1 << 3), ref click);
+            }
+            XCloseDisplay(display);
         }
 
         [StructLayout(LayoutKind.Sequential, Size = 192)]

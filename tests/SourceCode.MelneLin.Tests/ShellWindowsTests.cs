@@ -107,5 +107,11 @@ namespace SourceCode.MelneLin.Tests
         {
             Assert.Equal(new[] { "open-file dialog", "message App Mngr Main Form Text: Appmngr Msg Incorrect Prj File" }, Show("open"));
         }
+
+        [Fact]
+        public void AClickOnTheApplicationButtonOpensTheMenuWhoseOptionsShowTheFrameworkAndTheHomeTabClosesIt()
+        {
+            Assert.Equal(new[] { "application menu ctlRecentItems", "options .NETFramework 4.0", "application menu closed, the ribbon shows Home" }, Show("menu"));
+        }
     }
 }
