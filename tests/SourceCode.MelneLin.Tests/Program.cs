@@ -144,6 +144,7 @@ namespace SourceCode.MelneLin.Tests
             Click(line => new System.Drawing.Point(4 + line / 2, 2 + line + line / 2), () =>
             {
                 var menu = (K2ApplicationMenu)_manager.GetService(typeof(IAppicationFileMenu));
+                KryptonRibbon ribbon = ((K2Ribbon)_manager.GetService(typeof(IRibbon))).KryptonRibbon;
                 if (step == 0 && menu.Visable)
                 {
                     step = 1;
@@ -152,13 +153,12 @@ namespace SourceCode.MelneLin.Tests
                     ((KryptonCheckButton)menu.ApplicationMenuControl.Controls.Find("btnOptions", true)[0]).PerformClick();
                     Application.DoEvents();
                     Console.WriteLine("options " + menu.ApplicationMenuControl.Controls.Find("cboTargetFrameworks", true)[0].Text);
-                    KryptonRibbon ribbon = ((K2Ribbon)_manager.GetService(typeof(IRibbon))).KryptonRibbon;
                     int line = ribbon.Font.Height + 2;
                     // The Home tab, the first after the application button and a space.
                     SendClick(ribbon, 4 + line + TextRenderer.MeasureText("   ", ribbon.Font).Width + 4, 2 + line + line / 2);
                 }
                 if (step != 1 || menu.Visable) return false;
-                Console.WriteLine("application menu closed, the ribbon shows " + ((K2Ribbon)_manager.GetService(typeof(IRibbon))).KryptonRibbon.SelectedTab.Text);
+                Console.WriteLine("application menu closed, the ribbon shows " + ribbon.SelectedTab.Text);
                 return true;
             });
         }
