@@ -339,7 +339,10 @@ namespace C1.Silverlight.RichTextBox
 					// If the mapped line start moved past the edit, it no longer holds; reflow the
 					// whole block instead.
 					if (start > args.Range.Start)
+					{
 						start = Element.ContentStart;
+						startLine = 0;
+					}
 					else
 					{
 						List<C1TextElement> parents = start.Element.GetParents();
@@ -812,7 +815,7 @@ namespace C1.Silverlight.RichTextBox
 				return;
 			// Spreads the leftover width evenly over the interior gaps. Example: available 300,
 			// line width 270 and 3 gaps give each gap 10 more.
-			float extraWhitespace = (AvailableSize.Width - line.Width) / lineExtent.Count;
+			float extraWhitespace = (AvailableSize.Width - line.RelativeLeft - line.Width) / lineExtent.Count;
 			lineExtent.ForEach(f =>
 			{
 				f.TotalWidth += extraWhitespace;
