@@ -44,8 +44,8 @@ namespace SourceCode.Security.OAuth
         {
             _sessionCookie = string.Empty;
 
-			// The logger is optional at this point, but it is dereferenced unconditionally just
-			// below. Init therefore throws NullReferenceException if no logger is hosted.
+			// The logger is optional at this point, so the message below is logged only when
+			// a logger is hosted.
 			if (serviceMarshalling.IsServiceHosted(typeof(ILogger).ToString()))
 				_logger = (ILogger)serviceMarshalling.GetHostedService(typeof(ILogger));
 
@@ -55,7 +55,8 @@ namespace SourceCode.Security.OAuth
             if (serviceMarshalling.IsServiceHosted("SourceCode.Security.OAuth.Service.OAuthService"))
                 _oAuthService = (IOAuthService)serviceMarshalling.GetHostedService(typeof(IOAuthService));
 
-            _logger.LogMessage(this.GetType().ToString() + "[Init]",
+            if (_logger != null)
+                _logger.LogMessage(this.GetType().ToString() + "[Init]",
                 (long)OAuthServiceError.InstanceInitialized,
                 new string[] { this.GetType().ToString() });
             // The security manager is taken once at Init. Every later configuration read and admin
@@ -1603,14 +1604,13 @@ namespace SourceCode.Security.OAuth
             if (string.IsNullOrEmpty(resourceAudience))
             {
                 // This throws NullReferenceException when resourceID matches no row, because
-                // GetOAuthResource returns null. Note also that GetOAuthResource does not fill
-                // AuthorizationValues, so the lookup depends on whatever the OAuthResource type
-                // initializes that collection to.
+                // GetOAuthResource returns null. The "resource" value is read from the stored
+                // resource values, since GetOAuthResource does not fill AuthorizationValues.
                 OAuthResource resource = GetOAuthResource(resourceID);
-                OAuthResourceValue resourceValue = null;
-                if (resource.AuthorizationValues.TryGetValue("resource", out resourceValue))
+                OAuthResourceValueEx resourceValue = GetOAuthResourceValue(resource.ResourceName, "resource");
+                if (resourceValue != null)
                 {
-                    audience = resourceValue.Value;
+                    audience = resourceValue.AuthorizationValue;
                 }
                 else
                     audience = string.Empty;
@@ -1735,7 +1735,8 @@ namespace SourceCode.Security.OAuth
                 // credential, is logged and swallowed here. IsAdminUser then stays false, so the
                 // method still ends in UnauthorizedAccessException rather than letting the error
                 // pass through as a grant.
-                _logger.LogMessage(GetType().FullName, 
+                if (_logger != null)
+                    _logger.LogMessage(GetType().FullName, 
                 (long)OAuthServiceError.AdminWindowError, 
                 new string[] { exc.Message }
                 );
@@ -1748,7 +1749,8 @@ namespace SourceCode.Security.OAuth
                 // Resources.ErrorAdminRight is used as a format string, with the user name as
                 // argument 0.
                 string errMessage = string.Format(Resources.ErrorAdminRight, userName);
-                _logger.LogMessage(
+                if (_logger != null)
+                    _logger.LogMessage(
                     GetType().FullName,
                     (long)OAuthServiceError.AdminWindowError,
                     new string[] { errMessage }
