@@ -40,7 +40,6 @@ namespace SourceCode.SmartObjects.Services.AzureActiveDirectory.Extensions
             switch (property.SoType)
             {
                 case SoType.Guid:
-                case SoType.Memo:
                     return Guid.Empty;
                 case SoType.Number:
                 case SoType.Decimal:
@@ -51,6 +50,7 @@ namespace SourceCode.SmartObjects.Services.AzureActiveDirectory.Extensions
                 case SoType.YesNo:
                     return false;
                 case SoType.Text:
+                case SoType.Memo:
                 case SoType.Image:
                 case SoType.File:
                 default:
