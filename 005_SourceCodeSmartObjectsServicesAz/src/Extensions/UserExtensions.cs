@@ -9,12 +9,12 @@ namespace SourceCode.SmartObjects.Services.AzureActiveDirectory.Extensions
     public static class UserExtensions
     {
         /// <summary>
-        /// Replaces the user's DirectReports with every page of direct reports, keeping only
-        /// entries that are Group objects.
+        /// Replaces the user's DirectReports with every page of direct reports, keeping
+        /// entries of every object type.
         /// </summary>
         public static void AddDirectReports(this User user, GraphServiceClient graphConnection)
         {
-            IEnumerable<Group> directReports;
+            IEnumerable<DirectoryObject> directReports;
             try
             {
                 directReports = AsyncHelper.RunSync(async () =>
@@ -31,9 +31,9 @@ namespace SourceCode.SmartObjects.Services.AzureActiveDirectory.Extensions
                      });
 
                     await pageIterator.IterateAsync();
-                    // OfType filters by runtime type, so user entries among the reports are
-                    // dropped.
-                    return results.OfType<Group>();
+                    // Every entry is kept, so user entries among the reports are
+                    // included.
+                    return results;
                  });
             }
             catch (AggregateException ex)
