@@ -8,9 +8,9 @@ using System.Reflection;
 namespace SourceCode.SmartObjects.Services.AzureActiveDirectory
 {
     /// <summary>
-    /// Builds directory filter text by appending clauses left to right. No parentheses are ever
-    /// added, so a mixed chain such as "a eq 'x' And b eq 'y' Or c eq 'z'" is grouped by the
-    /// service's own and/or precedence.
+    /// Builds directory filter text by appending clauses left to right. Only a nested right-side
+    /// group is put in parentheses, so a mixed chain such as "a eq 'x' And b eq 'y' Or c eq 'z'"
+    /// is grouped by the service's own and/or precedence.
     /// </summary>
     public static class FilterGenerator
     {
@@ -251,7 +251,12 @@ namespace SourceCode.SmartObjects.Services.AzureActiveDirectory
                         if ((rightElem.Element("and") != null) || (rightElem.Element("or") != null))
                         {
                             //if its nested go recursive
-                            filterGenerator = ParseFilterXML<T>(filterGenerator, rightElem);
+                            string nestedFilter = ParseFilterXML<T>(string.Empty, rightElem);
+                            ExpressionType nestedJoin = TrimmedElementName.Equals("and", StringComparison.InvariantCultureIgnoreCase) ? ExpressionType.And : ExpressionType.Or;
+                            if (string.IsNullOrEmpty(filterGenerator))
+                                filterGenerator = nestedFilter;
+                            else if (!string.IsNullOrEmpty(nestedFilter))
+                                filterGenerator = string.Format("{0} {1} ({2})", filterGenerator, nestedJoin.ToString(), nestedFilter);
 
                         }
                         else
@@ -301,8 +306,9 @@ namespace SourceCode.SmartObjects.Services.AzureActiveDirectory
                     // name adds no clause and raises no error.
                     PropertyInfo clsPropertyInfo = typeof(T).GetProperty(propertyExpName);
 
-                    // Only string-typed properties produce a clause. All others are skipped.
-                    if (clsPropertyInfo != null && clsPropertyInfo.PropertyType == typeof(string))
+                    // A property of T with a simple (convertible) type produces a clause, converted
+                    // to that type. Others, such as collections, are skipped.
+                    if (clsPropertyInfo != null && typeof(IConvertible).IsAssignableFrom(Nullable.GetUnderlyingType(clsPropertyInfo.PropertyType) ?? clsPropertyInfo.PropertyType))
                     {
                         //So we get the custom class type
                         //This take care of property types that are Nullable
