@@ -284,7 +284,16 @@ namespace SourceCode.SmartObjects.Services.AzureActiveDirectory
                         //Check for any grouping in right expression
                         if (rightExpression.Element("and") != null || rightExpression.Element("or") != null)
                         {
-                            ParseFilterXML<T>(filterGenerator, rightExpression);
+                            // A nested right-side group is built on its own and then joined as one
+                            // unit using this element's name.
+                            var nested = ParseFilterXML<T>(new FilterGenerator(), rightExpression);
+                            if (nested.QueryFilter != null)
+                            {
+                                filterGenerator.QueryFilter = filterGenerator.QueryFilter == null
+                                    ? nested.QueryFilter
+                                    : ExpressionHelper.JoinExpressions(filterGenerator.QueryFilter, nested.QueryFilter,
+                                        join.Equals("and", StringComparison.InvariantCultureIgnoreCase) ? ExpressionType.And : ExpressionType.Or);
+                            }
                         }
                         else
                         {
