@@ -83,7 +83,7 @@ namespace SourceCode.SmartObjects.Services.AzureActiveDirectory.ServiceObjects
                 return;
             }
 
-            user.UserPrincipalName = (user.UserPrincipalName.ToLowerInvariant().Contains("#ext#")) ? user.UserPrincipalName.Substring(0, user.UserPrincipalName.IndexOf("#")).Replace('_', '@') : user.UserPrincipalName;
+            user.UserPrincipalName = (user.UserPrincipalName.ToLowerInvariant().Contains("#ext#")) ? ExternalPrefixToMail(user.UserPrincipalName.Substring(0, user.UserPrincipalName.IndexOf("#"))) : user.UserPrincipalName;
             // The UPN is always lowercased, external or not, so callers get one casing. This also
             // changes the User object that was passed in, not only the row.
             user.UserPrincipalName = user.UserPrincipalName.ToLowerInvariant();
@@ -124,6 +124,12 @@ namespace SourceCode.SmartObjects.Services.AzureActiveDirectory.ServiceObjects
             row.SetValue(_userPrincipalName, user.UserPrincipalName);
 
             dataTable.Rows.Add(row);
+        }
+
+        private static string ExternalPrefixToMail(string prefix)
+        {
+            int index = prefix.LastIndexOf('_');
+            return index < 0 ? prefix : prefix.Substring(0, index) + "@" + prefix.Substring(index + 1);
         }
 
         /// <summary>
