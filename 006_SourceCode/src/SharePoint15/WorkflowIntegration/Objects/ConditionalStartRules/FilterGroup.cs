@@ -51,7 +51,7 @@ namespace SourceCode.SharePoint15.WorkflowIntegration.Objects.ConditionalStartRu
             if(element.Attribute("Resolved") != null)
                 rule.Resolved = bool.Parse(element.Attribute("Resolved").Value);
             if(element.Attribute("ResolvedValue") != null)
-                rule.ResolvedValue = bool.Parse(element.Element("ResolvedValue").Value);
+                rule.ResolvedValue = bool.Parse(element.Attribute("ResolvedValue").Value);
             // The operator name is matched ignoring case.
             rule.LogicalOperator = (LogicalOperator)Enum.Parse(typeof(LogicalOperator), element.Attribute("LogicalOperator").Value.ToString(), true);
             return rule;
