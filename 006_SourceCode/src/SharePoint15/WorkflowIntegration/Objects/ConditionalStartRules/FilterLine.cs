@@ -56,7 +56,7 @@ namespace SourceCode.SharePoint15.WorkflowIntegration.Objects.ConditionalStartRu
                     string spPropertyTitle = GetTitle(Right.Source as SharePointField, beforePropertyText);
                     builder.Append(spPropertyTitle);
                 }
-                else if (Left != null && Left.Source is SharePointField && (Left.Source as SharePointField).FieldSmartObjectPropertyType.Equals("System.DateTime", StringComparison.OrdinalIgnoreCase))
+                else if (Left != null && Left.Source is SharePointField && (Left.Source as SharePointField).FieldSmartObjectPropertyType.Equals("System.DateTime", StringComparison.OrdinalIgnoreCase) && !String.IsNullOrEmpty(Convert.ToString(Right.Value)))
                 {
                     builder.Append(DateTime.Parse(Right.Value.ToString(), System.Globalization.DateTimeFormatInfo.InvariantInfo).ToString());
                 }
