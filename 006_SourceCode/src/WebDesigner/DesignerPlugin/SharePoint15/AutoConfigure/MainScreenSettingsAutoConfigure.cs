@@ -145,12 +145,12 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.AutoConfigure
 
             catch
             {
-                // Raised before _successful is cleared, so a handler that reads Succesful at once
-                // still sees true.
+                // Raised after _successful is cleared, so a handler that reads Succesful at once
+                // sees false.
+                _successful = false;
+
                 if (CallsCompleted != null)
                     CallsCompleted(null, EventArgs.Empty);
-
-                _successful = false;
             }
 
         }
@@ -166,23 +166,35 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.AutoConfigure
                 _soapClient.GetSettingsEventsCompleted += GetEventsCompleted;
                 _soapClient.GetSettingsEventsAsync(_hostServerConnectionString, _settingsId.ToString());
             }
+            else if (CallsCompleted != null)
+            {
+                CallsCompleted(null, EventArgs.Empty);
+            }
         }
 
         private void GetEventsCompleted(object sender, SharePoint15Service.GetSettingsEventsCompletedEventArgs e)
         {
-            // Error results and "<Error>" replies return before CallsCompleted is raised. A null
+            // Error results and "<Error>" replies raise CallsCompleted and return. A null
             // Result without an Error throws here.
             if (e.Error != null || e.Result.StartsWith("<Error>"))
             {
                 _successful = false;
+                if (CallsCompleted != null)
+                    CallsCompleted(sender, e);
                 return;
             }
 
             if (e.Result != null)
             {
                 string eventsXml = e.Result;
-                // An empty reply also returns without raising CallsCompleted.
-                if (eventsXml != string.Empty)
+                // An empty reply marks the run unsuccessful and raises CallsCompleted.
+                if (eventsXml == string.Empty)
+                {
+                    _successful = false;
+                    if (CallsCompleted != null)
+                        CallsCompleted(sender, e);
+                }
+                else
                 {
                     try
                     {
