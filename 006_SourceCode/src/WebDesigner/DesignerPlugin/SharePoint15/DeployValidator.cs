@@ -276,10 +276,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
                         if (templateString != null && templateString.Length > 4)
                         {
                             string[] associatedActivity = templateString[4].Split('|');
-                            // Only two parts are required here, yet associatedActivity[2] is read
-                            // further down. A value with exactly two parts throws, and the catch
-                            // turns that into the error entry.
-                            if (associatedActivity != null && associatedActivity.Length > 1)
+                            // At least three parts are required, since associatedActivity[2] is
+                            // read further down.
+                            if (associatedActivity != null && associatedActivity.Length > 2)
                                 if (templateString != null && templateString.Length > 2 && templateString[1].Equals("SmartObjectItemDynamic", StringComparison.InvariantCultureIgnoreCase))
                                 {
                                     // This is reset for each field so that an earlier match does
