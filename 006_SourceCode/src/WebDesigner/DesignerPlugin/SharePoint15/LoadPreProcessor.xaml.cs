@@ -164,9 +164,10 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
             // GroupBy keeps the first reference for each Name, in the original order. For names A,
             // B, A, the kept list is A (first) and B, and the second A ends up in the duplicate
             // list.
-            List<SourceCode.WebDesigner.Designer.ObjectModel.ReferenceField> nonDuplicatedItemReferenceList = MainApplicationControl.Process.ReferenceFields.GroupBy(o => o.Name)
+            IEnumerable<SourceCode.WebDesigner.Designer.ObjectModel.ReferenceField> referenceFields = (IEnumerable<SourceCode.WebDesigner.Designer.ObjectModel.ReferenceField>)MainApplicationControl.Process.ReferenceFields ?? Enumerable.Empty<SourceCode.WebDesigner.Designer.ObjectModel.ReferenceField>();
+            List<SourceCode.WebDesigner.Designer.ObjectModel.ReferenceField> nonDuplicatedItemReferenceList = referenceFields.GroupBy(o => o.Name)
                     .Select(group => group.First()).ToList();
-            List<SourceCode.WebDesigner.Designer.ObjectModel.ReferenceField> duplicatedItemReferenceList = MainApplicationControl.Process.ReferenceFields.Except(nonDuplicatedItemReferenceList).ToList();
+            List<SourceCode.WebDesigner.Designer.ObjectModel.ReferenceField> duplicatedItemReferenceList = referenceFields.Except(nonDuplicatedItemReferenceList).ToList();
 
             if (duplicatedItemReferenceList.Any())
             {
@@ -476,9 +477,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15
         {
             if (activity == null) throw new ArgumentNullException("activity");
 
-            // This parses FormPluginData without a wrapper root, so the data must hold a single
-            // root element at this point.
-            XElement xel_FormPluginData = XElement.Parse(activity.FormPluginData);
+            // FormPluginData may hold several sibling elements, so it is wrapped in a Settings
+            // root before parsing.
+            XElement xel_FormPluginData = XElement.Parse("<Settings>" + activity.FormPluginData + "</Settings>");
             XElement xelExistingUrlItemReference = xel_FormPluginData.XPathSelectElement("/Parameters/Parameter[ParameterName='_url']/ParameterValue/Expression/ExpressionField/Template");
 
             // The template value is split on '|'. The item reference name is the last part when
