@@ -283,7 +283,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
             Point point = e.GetPosition(txtFolio);
             // Only SmartObjectItem drags, compared ignoring case, that fall inside these bounds
             // reach the folio box; any other drag returns null.
-            if (((point.X > 0) && (point.X < ActualWidth)) && (((point.Y > 0) && (point.Y <= ActualHeight)) && String.Equals((dragData as ContextRuleTemplate).ContextType, ItemReferenceType, StringComparison.OrdinalIgnoreCase)))
+            if (((point.X > 0) && (point.X < ActualWidth)) && (((point.Y > 0) && (point.Y <= ActualHeight)) && (dragData is ContextRuleTemplate) && String.Equals(((ContextRuleTemplate)dragData).ContextType, ItemReferenceType, StringComparison.OrdinalIgnoreCase)))
             {
                 item = txtFolio.OnDragOver(dragData, e);
             }
