@@ -201,14 +201,14 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
             else
             {
                 // Saved dates are ISO strings in UTC. They are parsed with invariant rules and
-                // AssumeUniversal, then shown in the current culture, so the user sees local time.
+                // AssumeUniversal, then shown as local time with invariant formatting.
                 // If the text does not parse, the box stays empty.
                 if (filterLine.Left.Source != null && filterLine.Left.Source is SharePointField && (filterLine.Left.Source as SharePointField).FieldSmartObjectPropertyType.Equals("System.DateTime", StringComparison.OrdinalIgnoreCase))
                 {
                     DateTime dt;
                     if (DateTime.TryParse(filterLine.Right.Value.ToString(), DateTimeFormatInfo.InvariantInfo, DateTimeStyles.AssumeUniversal, out dt))
                     {
-                        RightCombo.SelectedItemText = dt.ToString();
+                        RightCombo.SelectedItemText = dt.ToString(DateTimeFormatInfo.InvariantInfo);
                     }
                 }
                 else
@@ -590,7 +590,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
 
             var fieldValue = (left.Source as SharePointField).Title + " ";
 
-            _filterLineTitle += fieldValue;
+            _filterLineTitle = fieldValue;
             filterLine.Left = left;
 
             var selectedOprText = OperatorCombo.SelectedItemText;
@@ -634,7 +634,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
             // For a literal date the name part is parsed back from the value text. That includes
             // the trailing space, which DateTime.Parse ignores.
             if ((type.IsDateTime()) &&
-                    !(right.Source is SharePointField))
+                    !(right.Source is SharePointField) && !string.IsNullOrEmpty(right.Value as string))
             {
                 _filterLineTitle += DateTime.Parse(fieldValue, DateTimeFormatInfo.InvariantInfo);
             }
