@@ -178,7 +178,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
             // bounds are looked up while the rows are still in ItemsStack.
             foreach (ConditionalStartFilterLine filterItem in collection)
             {
-                foreach (UIGroup g in _uiGroupings)
+                foreach (UIGroup g in _uiGroupings.ToList())
                 {
                     if (g.Start == filterItem || g.Stop == filterItem)
                     {
@@ -189,10 +189,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
                             ((ConditionalStartFilterLine)ItemsStack.Children[i]).RemoveGroup(g);
                         }
 
-                        // The break is required as well as useful: _uiGroupings was just modified,
-                        // so continuing the foreach would throw.
+                        // The loop runs over a copy because _uiGroupings is modified here, so every
+                        // group bounded by this row is dissolved.
                         _uiGroupings.Remove(g);
-                        break;
                     }
                 }
                 filterItem.Dispose();
@@ -202,6 +201,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
                 ItemsStack.Children.Remove(item);
             }
             collection.Clear();
+            UpdateGroupIndexes();
 
             CheckButtons();
             RenderGroupings();
@@ -259,12 +259,23 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
                     }
                 }
 
+                UpdateGroupIndexes();
+
                 // Layout is updated so the new row is measured before groupings are drawn.
                 UpdateLayout();
                 RenderGroupings();
             }
 
             CheckButtons();
+        }
+
+        private void UpdateGroupIndexes()
+        {
+            foreach (UIGroup g in _uiGroupings)
+            {
+                g.FilterGroup.StartIndex = ItemsStack.Children.IndexOf(g.Start) + 1;
+                g.FilterGroup.StopIndex = ItemsStack.Children.IndexOf(g.Stop) + 1;
+            }
         }
 
         private void GroupButton_Click(object sender, RoutedEventArgs e)
@@ -584,6 +595,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
                 // Child and parent lists must be filled before Level is read for maxLevel below.
                 foreach (var group in _uiGroupings)
                 {
+                    group.childGroups.Clear();
+                    group.parentGroups.Clear();
                     GetChildGroupCount(_uiGroupings, group);
                     GetParentGroupCount(_uiGroupings, group);
                 }
@@ -773,6 +786,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
             ConditionalStartRule = null;
 
             UpdateLayout();
+            RenderGroupings();
             MainScroller.ScrollToVerticalOffset(MainScroller.ScrollableHeight);
 
             CheckButtons();
