@@ -449,6 +449,12 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
 
         private void GetEventsFromDBWorkflowComplete(object sender, SharePoint15Service.GetWorkflowEventsCompletedEventArgs e)
         {
+            if (e.Error != null || e.Result.StartsWith("<Error>"))
+            {
+                MainPage.ShowMessage(e.Error != null ? e.Error.Message : XElement.Parse(e.Result).Value, false);
+                mssLoader.StopAnimation();
+                return;
+            }
             XElement eventElements = XElement.Parse(e.Result);
 
             // Must run before _objectData is parsed below, because it can rewrite _objectData with
