@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 namespace SourceCode.Sync.Providers.Legacy {
 	/// <summary>
 	/// Turns identities into controller instructions; write failures are logged and counted as not
-	/// written, and only cancellation escapes.
+	/// written, and only cancellation escapes the Task-returning write.
 	/// </summary>
 	internal sealed class SyncInstructionWriter : ISyncInstructionWriter {
 		#region Members
@@ -61,7 +61,10 @@ namespace SourceCode.Sync.Providers.Legacy {
 		/// after it returns.
 		/// </summary>
 		public async void WriteUserSyncInstruction(ISyncIdentity user) {
-			await this.WriteIdentityInstruction(user, IdentityType.User);
+			try {
+				await this.WriteIdentityInstruction(user, IdentityType.User);
+			} catch (OperationCanceledException) when (this._cancellationToken.IsCancellationRequested) {
+			}
 		}
 
 		public async void WriteGroupSyncInstruction(ISyncIdentity group) {
@@ -154,7 +157,7 @@ namespace SourceCode.Sync.Providers.Legacy {
 				// Counts one per group written, not one per member.
 				this._linkCount++;
 			} catch (OperationCanceledException) when (this._cancellationToken.IsCancellationRequested) {
-				throw;
+				return;
 			} catch (Exception ex) {
 				this.LogErrorMessage("WriteGroupMemberSyncInstruction", string.Format(Resource.logFailSyncInstruction, "Group", group?.ID ?? string.Empty, ex.ToString()));
 			}
