@@ -43,7 +43,7 @@ namespace SourceCode.Viewflow.Controls
 
             // A reply that is null, empty or lacks the root name leaves the cached list untouched.
             // The check below then decides HasData from whatever the list already holds.
-            if (!string.IsNullOrEmpty(e.Result) && e.Result.Contains("ActivityInstanceData"))
+            if (e.Error == null && !string.IsNullOrEmpty(e.Result) && e.Result.Contains("ActivityInstanceData"))
             {
                 // Clearing first lets a repeated reply replace the list rather than append
                 // duplicate rows.
