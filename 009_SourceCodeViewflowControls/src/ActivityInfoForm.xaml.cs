@@ -135,8 +135,8 @@ namespace SourceCode.Viewflow.Controls
 
             if (_activity.ActInstances != null && _activity.ActInstances.Count > 1)
             {
-                // Multiple instances set the scroller row to zero height.
-                rowInstanceScroller.Height = new GridLength(0, GridUnitType.Pixel);
+                // Multiple instances show the scroller row at its natural height.
+                rowInstanceScroller.Height = GridLength.Auto;
                 foreach (Event evt in _activity.Events)
                 {
                     if (evt.Type == "ClientEvent")
@@ -426,7 +426,7 @@ namespace SourceCode.Viewflow.Controls
             brdLoaderHost.Visibility = Visibility.Collapsed;
 
             // Any reply without "ProcessDetails" is treated as no subprocess.
-            if (!string.IsNullOrEmpty(e.Result) && e.Result.Contains("ProcessDetails"))
+            if (e.Error == null && !e.Cancelled && !string.IsNullOrEmpty(e.Result) && e.Result.Contains("ProcessDetails"))
             {
                 XElement xml = XElement.Parse(e.Result);
 
