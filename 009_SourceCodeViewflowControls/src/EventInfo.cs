@@ -253,9 +253,10 @@ namespace SourceCode.Viewflow.Controls
             // scheme gets an unsecured binding.
             binding = GetWebServiceBinding(address.Uri.Scheme.ToLower() == "https" ? System.ServiceModel.BasicHttpSecurityMode.Transport : System.ServiceModel.BasicHttpSecurityMode.None);
 
+            if (_webServiceSoapClient != null)
+                _webServiceSoapClient.GetIPCDestinationProcInfoCompleted -= _webServiceSoapClient_GetIPCDestinationProcInfoCompleted;
             _webServiceSoapClient = new WSViewFlowSoapClient(binding, address);
-            // The completed handler is added once here; the finally block in the handler removes
-            // it after the first reply.
+            // The completed handler is added once here and stays subscribed for every later reply.
             _webServiceSoapClient.GetIPCDestinationProcInfoCompleted += _webServiceSoapClient_GetIPCDestinationProcInfoCompleted;
             
             if (!string.IsNullOrEmpty(Event.Template))
@@ -383,8 +384,6 @@ namespace SourceCode.Viewflow.Controls
                 else if (Event.EventInsts[currentInstance].IPC == null)
                 {
                     // The shown instance has no cached data yet, so another call is made for it.
-                    // The handler was already removed in finally, so this reply will not be
-                    // handled.
                     _webServiceSoapClient.GetIPCDestinationProcInfoAsync(_procInstID, Event.EventInsts[currentInstance].ID, "ProcessView", _server);
                 }
                 else
@@ -396,12 +395,6 @@ namespace SourceCode.Viewflow.Controls
 			{
 			    // Rethrowing this way resets the stack trace to this line.
 			    throw ex;
-			}
-			finally
-			{
-                // Removed after every reply, so only the first lookup started in OnApplyTemplate
-                // is processed.
-                _webServiceSoapClient.GetIPCDestinationProcInfoCompleted -= _webServiceSoapClient_GetIPCDestinationProcInfoCompleted;
 			}
 		}
         #region GUI Code
