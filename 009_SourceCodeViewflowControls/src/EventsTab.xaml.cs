@@ -18,8 +18,8 @@ namespace SourceCode.Viewflow.Controls
     public partial class EventsTab : TabItem
     {
         /// <summary>
-        /// Index into _events for the next row the grid loads; rows are assumed to load in the same
-        /// order as _events.
+        /// Counts the rows the grid loads. Rows take their EventInfo from their DataContext, as a
+        /// virtualized grid loads them out of order.
         /// </summary>
         private int _loadingIndex;
         private int _instanceIndex;
@@ -100,7 +100,10 @@ namespace SourceCode.Viewflow.Controls
             {
                 // Scrolls once to the event set through HighlightEventInstance, then clears it so
                 // later Loaded events do not scroll again.
-                this.dgEvents.ScrollIntoView(_highlightEvent, this.dgEvents.Columns[0]);
+                EventInfo highlightInfo = _events.FirstOrDefault(x => x.Event == _highlightEvent);
+
+                if (highlightInfo != null)
+                    this.dgEvents.ScrollIntoView(highlightInfo, this.dgEvents.Columns[0]);
                 _highlightEvent = null;
             }
         }
@@ -114,7 +117,7 @@ namespace SourceCode.Viewflow.Controls
                 _loadingIndex = 0;
             }
 
-            e.Row.Tag = _events[_loadingIndex];
+            e.Row.Tag = e.Row.DataContext;
 
             // Guards against attaching the click handler twice when the grid recycles a row it has
             // already seen.
@@ -201,7 +204,7 @@ namespace SourceCode.Viewflow.Controls
         {
             // Replies that do not mention ProcessDetails are ignored, so rows keep their loading
             // state.
-            if (!string.IsNullOrEmpty(e.Result) && e.Result.Contains("ProcessDetails"))
+            if (e.Error == null && !string.IsNullOrEmpty(e.Result) && e.Result.Contains("ProcessDetails"))
             {
                 XElement xml = XElement.Parse(e.Result);
 
@@ -232,6 +235,7 @@ namespace SourceCode.Viewflow.Controls
                             {
                                 info.Subprocess = newIPC;
                                 info.SubProcessLink.IsEnabled = true;
+                                info.SubProcessLink.Click -= new RoutedEventHandler(SubProcessLink_Click);
                                 info.SubProcessLink.Click += new RoutedEventHandler(SubProcessLink_Click);
 
                                 string content = "<No Name>";
@@ -263,7 +267,7 @@ namespace SourceCode.Viewflow.Controls
                     // Subprocess here.
                     if (info.Event.Template == "SourceCode.Workflow.Design.IPC.IPCEvent")
                     {
-                        if (info.Subprocess.IsLoading)
+                        if (info.Subprocess != null && info.Subprocess.IsLoading)
                         {
                             info.SubProcessLink.IsEnabled = false;
                             info.SubProcessLink.Content = Resource.SubProcessNotAvailable;
@@ -338,6 +342,7 @@ namespace SourceCode.Viewflow.Controls
 
             if (this.dgEvents.Columns.Contains(_columnSubProcess))
             {
+                _webServiceClient.GetIPCDestinationProcInfoCompleted -= WebServiceClient_GetIPCDestinationProcInfoCompleted;
                 _webServiceClient.GetIPCDestinationProcInfoCompleted += WebServiceClient_GetIPCDestinationProcInfoCompleted;
                 _webServiceClient.GetIPCDestinationProcInfoAsync(_activity.Proc.ID, _activity.ActInstances[_instanceIndex].ID, _viewType, _activity.Proc.K2Server);
             }
@@ -385,6 +390,7 @@ namespace SourceCode.Viewflow.Controls
 
                 BitmapImage imageSource = new BitmapImage();
 
+                _viewIconStream.Position = 0;
                 imageSource.SetSource(_viewIconStream);
 
                 _icon = new Image();
