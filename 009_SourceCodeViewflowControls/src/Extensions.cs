@@ -94,6 +94,11 @@ namespace SourceCode.Viewflow.Controls
             @this.Y = @this.Y - height;
 
             // Added twice, once for each side.
+            if ((@this.Width + width + width < 0) || (@this.Height + height + height < 0))
+            {
+                return Rect.Empty;
+            }
+
             @this.Width = @this.Width + width;
             @this.Width = @this.Width + width;
 
