@@ -17,8 +17,8 @@ namespace SourceCode.Viewflow.Controls
         /// </summary>
         private const int TooltipTrimTextLength = 20;
         /// <summary>
-        /// Assumed to follow the order in which rows load. It wraps to 0 once past the end of
-        /// _data.
+        /// Counts the rows loaded; rows take their item from their DataContext. It wraps to 0 once
+        /// past the end of _data.
         /// </summary>
         private int _loadingIndex;
         private bool _reorderColumnHeaders;
@@ -58,17 +58,18 @@ namespace SourceCode.Viewflow.Controls
             if (_loadingIndex > _data.Count - 1)
                 _loadingIndex = 0;
 
-            Data _currentData = _data[_loadingIndex];
+            Data _currentData = e.Row.DataContext as Data;
 
-            // A row that already has a Tag keeps its tooltip. The counter still advances to stay
-            // in step with row order.
-            if (e.Row.Tag != null)
+            // A row already tagged with its current item keeps its tooltip. The counter still
+            // advances to stay in step with row order.
+            if (e.Row.Tag == _currentData)
             {
                 _loadingIndex++;
                 return;
             }
 
             e.Row.Tag = _currentData;
+            ToolTipService.SetToolTip(e.Row, null);
 
             if (!String.IsNullOrEmpty(_currentData.Value))
             {
