@@ -51,11 +51,12 @@ namespace SourceCode.Viewflow.Controls
         }
 
         /// <summary>
-        /// Collapsing hides the control even if the start was still queued, but the queued flag
-        /// stays set and Loaded will start it again.
+        /// Collapsing hides the control even if the start was still queued, and the queued flag
+        /// is cleared so Loaded will not start it again.
         /// </summary>
         internal void StopAnimation()
         {
+            this._mustAnimate = false;
             this.Visibility = Visibility.Collapsed;
             this.Spin.Stop();
         }
