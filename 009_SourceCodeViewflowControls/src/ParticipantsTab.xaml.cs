@@ -43,7 +43,7 @@ namespace SourceCode.Viewflow.Controls
             IsEnabled = true;
             Header = Resource.Participants;
 
-            if (!string.IsNullOrEmpty(e.Result) && e.Result.Contains("Participants"))
+            if (e.Error == null && !e.Cancelled && !string.IsNullOrEmpty(e.Result) && e.Result.Contains("Participants"))
             {
                 _activityInstance.Participants.Clear();
 
