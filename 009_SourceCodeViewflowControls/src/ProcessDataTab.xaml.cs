@@ -38,7 +38,7 @@ namespace SourceCode.Viewflow.Controls
             // The result must be non-empty and mention ProcessInstanceData before parsing; any
             // other reply leaves the existing Data untouched, and the check below only clears
             // HasData if the list was already empty.
-            if (!string.IsNullOrEmpty(e.Result) && e.Result.Contains("ProcessInstanceData"))
+            if (e.Error == null && !e.Cancelled && !string.IsNullOrEmpty(e.Result) && e.Result.Contains("ProcessInstanceData"))
             {
                 // Clearing before parsing means a parse exception after this point leaves the
                 // process with a partial list.
