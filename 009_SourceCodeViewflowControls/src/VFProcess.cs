@@ -27,6 +27,8 @@ namespace SourceCode.Viewflow.Controls
         {
             this._lines = new List<VFLine>();
             this._activities = new List<VFActivity>();
+            this.Lines = this._lines;
+            this.Activities = this._activities;
 
             this.LayoutUpdated += new EventHandler(VFProcess_LayoutUpdated);
         }
