@@ -112,6 +112,11 @@ namespace SourceCode.Viewflow.Controls
             {
                 lock (_updateLock)
                 {
+                    if (e.Error != null || e.Cancelled)
+                    {
+                        return;
+                    }
+
                     // The checksum of the raw result is compared with the last one rendered, so a
                     // poll that returns identical data leaves the panel untouched. The stored
                     // value starts at -1 to mean nothing has been rendered yet.
