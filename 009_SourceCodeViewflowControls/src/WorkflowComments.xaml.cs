@@ -81,6 +81,11 @@ namespace SourceCode.Viewflow.Controls
             {
                 lock (_updateLock)
                 {
+                    if (e.Error != null)
+                    {
+                        return;
+                    }
+
                     // An unchanged reply yields the same checksum and is skipped, so periodic
                     // Update() calls do not rebuild the text box or lose its scroll position.
                     crc32 = Crc32.GetCrc32(e.Result);
