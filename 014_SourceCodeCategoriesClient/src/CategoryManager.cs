@@ -95,8 +95,8 @@ namespace SourceCode.Categories.Client {
 
             foreach (KeyValuePair<Category, CategoryDataCollection> catData in categoryDataCollection)
             {
-                // Consecutive entries with the same category id reuse the lookup, but each one
-                // still replaces DataList, so the last collection wins.
+                // Consecutive entries with the same category id reuse the lookup; data from every
+                // entry for a category is added to its DataList.
                 if (preCat != null && preCat.Id == catData.Key.Id)
                 {
                     //in case different categorydata belongs to the same category, it's added to the existing category
@@ -111,7 +111,11 @@ namespace SourceCode.Categories.Client {
                 // Entries whose id matches no category in Categories are ignored.
                 if (cat1 != null)
                 {
-                    cat1.DataList = catData.Value;
+                    if (cat1.DataList.Count == 0)
+                        cat1.DataList = catData.Value;
+                    else
+                        foreach (var data in catData.Value)
+                            cat1.DataList.Add(data);
                 }
             }
         }
