@@ -1323,10 +1323,8 @@ namespace SourceCode.Categories.Client
         /// <param name="data">The data value to remove.</param>
         public void DeleteCategoryData(String systemName, String data)
         {
-            // A null type name makes Enum.IsDefined throw ArgumentNullException, which is itself
-            // an ArgumentException, so this overload always throws the invalid-data-type
-            // exception.
-            DeleteCategoryData(systemName, data, null);
+            // Without a type given, the server removes the data value whatever its type.
+            RemoteSessionCall(CategoryServerRuntime, "DeleteObjectCategory", systemName, data);
         }
 
 
