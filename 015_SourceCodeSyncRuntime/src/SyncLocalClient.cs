@@ -771,7 +771,16 @@ namespace SourceCode.Sync.Runtime
                     {
                         // Start is recorded before the try block, so a throw from SyncStart itself
                         // is not passed to SyncFailed.
-                        syncJobProgress.SyncStart(providerInstance);
+                        try
+                        {
+                            syncJobProgress.SyncStart(providerInstance);
+                        }
+                        catch
+                        {
+                            // remove the lock on the provider instance
+                            _syncRepository.UpdateProviderInstanceActiveServerId(providerInstance.Id, null);
+                            throw;
+                        }
 
                         // Current principal may not necessarily be the HostServer
                         // Needs to save this principal and then we can restore it when this gets hit again
