@@ -101,20 +101,30 @@ namespace SourceCode.SmartObjects.Services.Translation.Parser
             using (SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Open(new MemoryStream(raw), false))
             {
                 WorkbookPart workbookPart = spreadsheetDocument.WorkbookPart;
-                // When a shared string table exists, every cell value is treated as an index into
-                // it, including numeric cells.
+                // When a shared string table exists, cells typed as shared strings are looked up
+                // in it by index.
                 SharedStringTablePart sharedStringTable = workbookPart.GetPartsOfType<SharedStringTablePart>().FirstOrDefault();
                 foreach (WorksheetPart worksheetPart in workbookPart.WorksheetParts)
                 {
                     foreach (Row row in worksheetPart.Worksheet.Descendants<Row>())
                     {
                         var list = new List<string>();
-                        // Empty cells may be absent from the row, so later values can shift into
-                        // earlier columns.
+                        // Empty cells may be absent from the row, so the cell reference is used to
+                        // keep later values in their columns.
                         foreach (Cell cell in row.Elements<Cell>())
                         {
+                            int columnIndex = GetColumnIndex(cell.CellReference);
+                            while (columnIndex > list.Count)
+                            {
+                                list.Add(string.Empty);
+                            }
+
                             string text;
-                            if (sharedStringTable != null)
+                            if (cell.CellValue == null)
+                            {
+                                text = string.Empty;
+                            }
+                            else if (sharedStringTable != null && cell.DataType != null && cell.DataType.Value == CellValues.SharedString)
                             {
                                 int sharedStringItemIndex = int.Parse(cell.CellValue.Text);
                                 text = sharedStringTable.SharedStringTable.ChildElements[sharedStringItemIndex].InnerText;
@@ -132,6 +142,27 @@ namespace SourceCode.SmartObjects.Services.Translation.Parser
                 }
             }
             return document;
+        }
+
+        private static int GetColumnIndex(StringValue cellReference)
+        {
+            if (cellReference == null || cellReference.Value == null)
+            {
+                return -1;
+            }
+
+            int index = 0;
+            foreach (char c in cellReference.Value)
+            {
+                if (!char.IsLetter(c))
+                {
+                    break;
+                }
+
+                index = index * 26 + (char.ToUpperInvariant(c) - 'A' + 1);
+            }
+
+            return index - 1;
         }
 
         /// <summary>
