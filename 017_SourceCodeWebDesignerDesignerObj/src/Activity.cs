@@ -1474,6 +1474,15 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
                     }
                 } while (lineRelinked);
 
+                foreach (Line line in linesToBeDeleted)
+                {
+                    EnsureLinkedLines(line);
+                    line.From.Lines.Remove(line);
+                    activity.FromLines.Remove(line);
+                    process.Lines.Remove(line);
+                }
+                linesToBeDeleted.Clear();
+
                 process.Activities.Remove(activity);
             }
 
@@ -1717,13 +1726,20 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
         /// </summary>
         internal bool IsInHierarchy(Activity rootNodeActivity)
         {
+            return IsInHierarchy(rootNodeActivity, new HashSet<Activity>());
+        }
+
+        private bool IsInHierarchy(Activity rootNodeActivity, HashSet<Activity> visited)
+        {
             if (rootNodeActivity == this)
                 return true;
+            if (!visited.Add(this))
+                return false;
             foreach (Line line in this.FromLines)
             {
                 if (line.From == rootNodeActivity)
                     return true;
-                else if (line.From.IsInHierarchy(rootNodeActivity))
+                else if (line.From.IsInHierarchy(rootNodeActivity, visited))
                     return true;
             }
             return false;
