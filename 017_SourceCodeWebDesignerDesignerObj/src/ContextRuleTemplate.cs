@@ -323,7 +323,9 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
       {
          // Title and Type are copied after the rebuild because their setters can leave them
          // different from the stored XML.
-         var newTempl = new ContextRuleTemplate(_resolver, _imageName, _xml);
+         var newTempl = string.IsNullOrEmpty(_xml)
+            ? new ContextRuleTemplate(_name, _title, _displayType, _destinationType, _type, _contextType, _imageName, _extraData, _resolver)
+            : new ContextRuleTemplate(_resolver, _imageName, _xml);
          newTempl.Title = this.Title;
          newTempl.Type = this.Type;
 
