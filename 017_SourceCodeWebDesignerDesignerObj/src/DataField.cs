@@ -1,5 +1,6 @@
 using System.Xml.Linq;
 using System.Text;
+using System.Security;
 
 namespace SourceCode.WebDesigner.Designer.ObjectModel
 {
@@ -136,9 +137,9 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
         public string GetXmlForContextBrowser()
         {
             StringBuilder strBuilder = new StringBuilder();
-            // Type, DefaultValue and DisplayType are written without CDATA or escaping, unlike
-            // Name.
-            strBuilder.Append("<Field drag=\"true\"><Name><![CDATA[" + Name + "]]></Name><Title><![CDATA[" + Name + "]]></Title><Type>" + Type + "</Type><ExtraData/><DesignTime>" + DefaultValue + "</DesignTime><DisplayType>" + DisplayType + "</DisplayType></Field>");
+            // Type and DisplayType are written without CDATA or escaping, unlike Name; DefaultValue
+            // is escaped.
+            strBuilder.Append("<Field drag=\"true\"><Name><![CDATA[" + Name + "]]></Name><Title><![CDATA[" + Name + "]]></Title><Type>" + Type + "</Type><ExtraData/><DesignTime>" + SecurityElement.Escape(DefaultValue) + "</DesignTime><DisplayType>" + DisplayType + "</DisplayType></Field>");
 
             return strBuilder.ToString();
         }
