@@ -128,8 +128,8 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
 			// Removing one item at a time sends each through Remove, so every item gets its own
 			// events and undo unit. The Clearing and Cleared events are raised even when events
 			// are disabled.
-			while (_list.Count > 0)
-				Remove(_list[0]);
+			foreach (T item in _list.ToArray())
+				Remove(item);
 
 			if (null != Cleared)
 				Cleared(this, args);
@@ -157,13 +157,12 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
 
 			if (!args.Cancelled)
 			{
-				// The index is taken before removal; it is -1 when the value is absent, and Undo
-				// then re-adds at the end.
+				// The index is taken before removal; it is -1 when the value is absent.
 				int index = _list.IndexOf(value);
 				bool removed = _list.Remove(value);
 
-				// The undo unit is recorded even when nothing was removed.
-				if (Parent != null && UndoManager != null && UndoManager.IsEnabled)
+				// The undo unit is recorded only when an item was removed.
+				if (removed && Parent != null && UndoManager != null && UndoManager.IsEnabled)
 					UndoManager.AddUndoUnit("Undo object added.", Parent, this._propertyName, null, value, index, UndoUnitActions.ListObjectWasRemoved);
 
 				if (!_eventsDisabled && removed && null != ItemRemoved)
