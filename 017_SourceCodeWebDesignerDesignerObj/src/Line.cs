@@ -22,8 +22,7 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
             SetProperty("From", from);
             from.Lines.Add(this);
             SetProperty("To", to);
-            // The validated overload registers its key in a dictionary with Add. Calling it twice
-            // for the same property on one object would throw.
+            if (to != null && !to.FromLines.Contains(this)) to.FromLines.Add(this);
             SetProperty("DisplayName", string.Empty, ValidationTypes.Extensive);
             // The default Name is the line's own Guid in braces format, so it matches Key until it
             // is renamed.
