@@ -118,15 +118,14 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
         {
             if (_raisePropertyChangeEvents)
             {
-                // OnAnyPropertyChanged bubbles to the parents only when this object has a
-                // PropertyChanged subscriber, so an object nobody listens to does not notify its
-                // ancestors.
+                // OnAnyPropertyChanged bubbles to the parents whether or not this object has a
+                // PropertyChanged subscriber.
                 if (PropertyChanged != null)
                 {
                     PropertyChanged(this, new PropertyChangedEventArgs(this, propertyName, newValue, oldValue));
-
-                    this.OnAnyPropertyChanged(this, propertyName, oldValue, newValue);
                 }
+
+                this.OnAnyPropertyChanged(this, propertyName, oldValue, newValue);
             }
         }
 
@@ -154,10 +153,10 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
 
         virtual public void SetProperty(string propertyName, string value, ValidationTypes validationType)
         {
+            // Registers validation before the store, so every value is checked against the rule.
+            // Registering the same name again replaces the rule.
+            _validatedProperties[propertyName] = validationType;
             SetProperty(propertyName, (object)value);
-            // Registers validation after the first store. Because of that, only later changes are
-            // checked against the rule, and registering the same name again throws.
-            _validatedProperties.Add(propertyName, validationType);
         }
 
         virtual public void SetProperty(string propertyName, long value)
@@ -586,6 +585,12 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
 
                                 _data.Add(key, eventedDictionaryAsObject);
 
+                                // The parent is set before loading, so the loaded entries take it too.
+                                if (eventedDictionaryAsObject is IParentedObject)
+                                {
+                                    (eventedDictionaryAsObject as IParentedObject).Parent = this;
+                                }
+
                                 ( eventedDictionaryAsObject as ISerializableEventedDictionary).LoadFromXML(reader);
                                 break;
                             case "list":
@@ -605,6 +610,11 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
 
                                 _data.Add(key, eventedListAsObject);
 
+                                if (eventedListAsObject is IParentedObject)
+                                {
+                                    (eventedListAsObject as IParentedObject).Parent = this;
+                                }
+
                                 (eventedListAsObject as ISerializableEventedList).LoadFromXML(reader);
                                 break;
                             case "persistableContainerObject":
@@ -616,6 +626,7 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
                                 _data.Add(key, containerObjectAsObject);
 
                                 ( containerObjectAsObject as MVCBaseObject).LoadFromXML(reader);
+                                (containerObjectAsObject as MVCBaseObject).Parent = this;
 
                                 break;
                             case "datetime":
