@@ -74,7 +74,7 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
 
         /// <summary>
         /// Visited line names for ValidateClientActivity. This is instance state, cleared per
-        /// activity before a check.
+        /// activity and server event before a check.
         /// </summary>
         List<string> listNames = new List<string>();
         string _categoryName = string.Empty;
@@ -514,9 +514,9 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
             // {xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx}.
             xmlStr.Append("<Guid>" + this._guid.ToString("B") + "</Guid>"); //Needs to Brackets for back compatibility ( "{"+... ,... +"}")
             xmlStr.Append("<Project>" + Project + "</Project>");
-            xmlStr.Append("<Name>" + Name + "</Name>");
+            xmlStr.Append("<Name>" + System.Windows.Browser.HttpUtility.HtmlEncode(Name) + "</Name>");
             xmlStr.Append("<ContextType>" + this._contextType + "</ContextType>");
-            xmlStr.Append("<Description>" + Description + "</Description>");
+            xmlStr.Append("<Description>" + System.Windows.Browser.HttpUtility.HtmlEncode(Description) + "</Description>");
             xmlStr.Append("<Settings>" + SettingsData + "</Settings>");
             xmlStr.Append("<CategoryName>" + System.Windows.Browser.HttpUtility.HtmlEncode(this._categoryName) + "</CategoryName>");
             xmlStr.Append("<CategoryDisplayName>" + System.Windows.Browser.HttpUtility.HtmlEncode(this._categoryDisplayName) + "</CategoryDisplayName>");
@@ -686,10 +686,10 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
             {
                 if (string.IsNullOrEmpty(act.WizardEventXml))
                 {
-                    listNames.Clear();
                     bool okSoFar = true;
                     foreach (string eventa in list)
                     {
+                        listNames.Clear();
                         // Once one event fails, && short-circuits, so the remaining events are not
                         // checked for that activity.
                         okSoFar = okSoFar && ValidateClientActivity(ref result, act, act.FromLines, eventa);
@@ -1984,7 +1984,7 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
                             ctxRule.ValuePluginData = this.ProcessDroppedTemplateValueChangeForXml(ctxRule.ValuePluginData, context, fieldName, newValue);
                             if (ctxRule.ValueTemplate != null)
                             {
-                                ctxRule.ValueTemplate.ReplaceXml(ctxRule.ValueTemplate.ResolverClass, ctxRule.ValueTemplate.ImageName, this.ProcessDroppedTemplateValueChangeForFieldTemplate(ctxRule.FieldTemplate.ResolverClass, context, ctxRule.ValueTemplate.Xml, fieldName, newValue));
+                                ctxRule.ValueTemplate.ReplaceXml(ctxRule.ValueTemplate.ResolverClass, ctxRule.ValueTemplate.ImageName, this.ProcessDroppedTemplateValueChangeForFieldTemplate(ctxRule.ValueTemplate.ResolverClass, context, ctxRule.ValueTemplate.Xml, fieldName, newValue));
                             }
                         }
                     }
@@ -2018,7 +2018,7 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
                         ctxRule.ValuePluginData = ProcessDroppedTemplateValueChangeForXml(ctxRule.ValuePluginData, context, fieldName, newValue);
                         if (ctxRule.ValueTemplate != null)
                         {
-                            ctxRule.ValueTemplate.ReplaceXml(ctxRule.ValueTemplate.ResolverClass, ctxRule.ValueTemplate.ImageName, this.ProcessDroppedTemplateValueChangeForFieldTemplate(ctxRule.FieldTemplate.ResolverClass, context, ctxRule.ValueTemplate.Xml, fieldName, newValue));
+                            ctxRule.ValueTemplate.ReplaceXml(ctxRule.ValueTemplate.ResolverClass, ctxRule.ValueTemplate.ImageName, this.ProcessDroppedTemplateValueChangeForFieldTemplate(ctxRule.ValueTemplate.ResolverClass, context, ctxRule.ValueTemplate.Xml, fieldName, newValue));
                         }
                     }
                 }
@@ -2274,7 +2274,7 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
                             ctxRule.ValuePluginData = this.ProcessDataFieldNameReferenceChangeForXml(ctxRule.ValuePluginData, originalName, newName);
                             if (ctxRule.ValueTemplate != null)
                             {
-                                ctxRule.ValueTemplate.ReplaceXml(ctxRule.ValueTemplate.ResolverClass, ctxRule.ValueTemplate.ImageName, this.ProcessDataFieldNameReferenceChangeForFieldTemplate(ctxRule.FieldTemplate.ResolverClass, ctxRule.ValueTemplate.Xml, originalName, newName));
+                                ctxRule.ValueTemplate.ReplaceXml(ctxRule.ValueTemplate.ResolverClass, ctxRule.ValueTemplate.ImageName, this.ProcessDataFieldNameReferenceChangeForFieldTemplate(ctxRule.ValueTemplate.ResolverClass, ctxRule.ValueTemplate.Xml, originalName, newName));
                             }
                         }
                     }
@@ -2306,7 +2306,7 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
                         ctxRule.ValuePluginData = ProcessDataFieldNameReferenceChangeForXml(ctxRule.ValuePluginData, originalName, newName);
                         if (ctxRule.ValueTemplate != null)
                         {
-                            ctxRule.ValueTemplate.ReplaceXml(ctxRule.ValueTemplate.ResolverClass, ctxRule.ValueTemplate.ImageName, this.ProcessDataFieldNameReferenceChangeForFieldTemplate(ctxRule.FieldTemplate.ResolverClass, ctxRule.ValueTemplate.Xml, originalName, newName));
+                            ctxRule.ValueTemplate.ReplaceXml(ctxRule.ValueTemplate.ResolverClass, ctxRule.ValueTemplate.ImageName, this.ProcessDataFieldNameReferenceChangeForFieldTemplate(ctxRule.ValueTemplate.ResolverClass, ctxRule.ValueTemplate.Xml, originalName, newName));
                         }
                     }
                 }
