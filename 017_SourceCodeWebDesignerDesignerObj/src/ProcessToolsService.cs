@@ -215,7 +215,7 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
 
 
                 //correct everything to start at level 0
-                long minLevel = process.StartActivity.Lines[0].To.Level - 1;
+                long minLevel = process.StartActivity.Lines[0].To != null ? process.StartActivity.Lines[0].To.Level - 1 : 0;
                 foreach (Activity act in process.Activities)
                 {
                     // we don't touch the start activity here.
