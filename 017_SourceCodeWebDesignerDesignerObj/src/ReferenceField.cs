@@ -250,8 +250,8 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
             {
                 foreach (XElement elem in EnumSettings)
                 {
-                    // Elements are concatenated as strings; with more than one root, the
-                    // XElement.Parse below throws.
+                    // Elements are concatenated as strings and wrapped in a single root before
+                    // the XElement.Parse below.
                     settings += elem.ToString();
                 }
             }
@@ -282,14 +282,14 @@ namespace SourceCode.WebDesigner.Designer.ObjectModel
             element.Add(new XElement("ContextName", Name));
             element.Add(new XElement("ContextType", Type));
             XElement contextData = new XElement("ContextData");
-            // settings must parse as a single XML element; an empty string throws here.
-            XElement settingsNode = new XElement("settings", XElement.Parse(settings));
+            // settings is wrapped in a single root before parsing, so several elements or none are accepted.
+            XElement settingsNode = new XElement("settings", XElement.Parse("<settings>" + settings + "</settings>").Nodes());
             contextData.Add(settingsNode);
 
             // Definition is optional, unlike settings.
             if (!string.IsNullOrEmpty(definition))
             {
-                XElement definitionNode = new XElement("definition", XElement.Parse(definition));
+                XElement definitionNode = new XElement("definition", XElement.Parse("<definition>" + definition + "</definition>").Nodes());
                 contextData.Add(definitionNode);
             }
 
