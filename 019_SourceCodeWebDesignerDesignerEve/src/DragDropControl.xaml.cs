@@ -52,12 +52,12 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
             switch (TypeOfControl)
             {
                 case ControlType.DropDown:
-                    // The created combo is not added to mainControlPlaceHolder, so the only
-                    // reference to it is through its Selected handler.
+                    // The created combo is placed in mainControlPlaceHolder.
                     DropDownCombo ddControl = new DropDownCombo();
                     ddControl.VerticalAlignment = VerticalAlignment.Center;
                     ddControl.Visibility = Visibility.Visible;
                     ddControl.Selected += new EventHandler(this.ValueChanged);
+                    this.mainControlPlaceHolder.Content = ddControl;
                     break;
                 case ControlType.DateTime:
                    break;
