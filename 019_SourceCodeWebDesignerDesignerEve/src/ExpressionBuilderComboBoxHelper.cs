@@ -119,7 +119,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
                 _toggleButton.ShowExpression = false;
                    
             }
-            else if (ExpressionBuilderTextBox.Visibility == Visibility.Collapsed && CollapseOndragLeave)
+            else if (ExpressionBuilderTextBox.Visibility == Visibility.Collapsed && CollapseOndragLeave && !ExpressionBuilderTextBox.IsEmpty())
             {
                
                 ExpressionBuilderTextBox.Visibility = Visibility.Visible;
