@@ -290,10 +290,6 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
 
                 }
 
-                // Runs before the value is loaded; CollapseOndragLeave is already false here, so
-                // it cannot swap back to the list and only reports against the new oldValue.
-                TryEnableComboBox();
-
                 if (valueToSet != null)
                 {
                     ComboVisible = false;
@@ -302,6 +298,12 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
                     else
                         ExpressionBuilderTextBox.SetValue(valueToSet);
                 }
+
+                // Runs after the value is loaded, with oldValue taken from the loaded content;
+                // CollapseOndragLeave is already false here, so it neither swaps back to the list
+                // nor reports a change.
+                oldValue = GetValue();
+                TryEnableComboBox();
 
 
             }
