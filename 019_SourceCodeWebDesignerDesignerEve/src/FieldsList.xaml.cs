@@ -398,7 +398,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
                         {
                             field.Visibility = System.Windows.Visibility.Collapsed;
                         }
-                        else if (showRequired == false)
+                        else if (showRequired == false || field.Selected.IsChecked.Value)
                         {
                             field.Visibility = System.Windows.Visibility.Visible;
                         }
