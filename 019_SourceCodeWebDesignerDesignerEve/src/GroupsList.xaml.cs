@@ -126,9 +126,8 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
             {
                 AlreadySelected.Add(ExcludeGroup);
             }
-            // A row's own choice is in AlreadySelected too, so it is removed from its own list
-            // below and is kept only if it reappears; a name chosen in one row disappears from all
-            // the others.
+            // A row's own choice is in AlreadySelected too, but it is kept in its own list below;
+            // a name chosen in one row disappears from all the others.
             foreach (Group child in this.stackFields.Children)
             {
                 AlreadySelected.Add(child.cboGroupName.SelectedItemText);
@@ -142,10 +141,11 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
                 {
                     SelectedItemData = child.cboGroupName.SelectedItemData.ToString();
                 }
+                string OwnSelectedText = child.cboGroupName.SelectedItemText;
                 child.cboGroupName.ClearItems();
                 foreach (var item in CreatedUsersOrGroups)
                 {
-                    if (!AlreadySelected.Contains(item.Key))
+                    if (!AlreadySelected.Contains(item.Key) || (item.Key == OwnSelectedText && item.Key != ExcludeGroup))
                     {
                         string tempValue = string.Empty;
                         if (item.Value == "ADUser")
