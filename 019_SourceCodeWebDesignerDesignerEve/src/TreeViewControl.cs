@@ -231,6 +231,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
             }
 
             this.ItemsStack.Children.Clear();
+            _items.Clear();
         }
 
         public bool ShowBorder
