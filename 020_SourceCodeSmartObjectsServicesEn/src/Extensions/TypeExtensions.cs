@@ -175,11 +175,11 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData.Extensions
         {
             if ((type.BaseType != null) && (type.BaseType != typeof(object)) && (!type.BaseType.IsAbstract) && (!type.BaseType.IsInterface))
             {
-                var baseType = type.BaseType.GetEntityBaseType(odataConnector);
+                var baseType = type.BaseType.GetEntityBaseTypeHelper(odataConnector);
 
-                // Returns this type only when nothing higher is an entity and this type is one;
-                // otherwise null.
-                return (baseType == null) && (odataConnector.IsODataEntity(type)) ? type : null;
+                // Returns the topmost entity found higher up; failing that, this type when it is
+                // one; otherwise null.
+                return baseType ?? ((odataConnector.IsODataEntity(type)) ? type : null);
             }
 
             if (odataConnector.IsODataEntity(type))
