@@ -14,6 +14,9 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData.Extensions
         internal static UriBuilder SetQueryParameter(this UriBuilder uri, string key, string value)
         {
             var queryParameters = HttpUtility.ParseQueryString(uri.Query);
+            // The values already in the query come back decoded, so the new value, given ready for
+            // a URL, is decoded too; all of them are encoded once when joined below.
+            value = HttpUtility.UrlDecode(value);
 
             if (key.Equals("$filter") && queryParameters.AllKeys.Contains(key))
             {
@@ -50,7 +53,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData.Extensions
 
             // ParseQueryString gives a null key to bare segments with no "=", so those are written
             // back as their value alone; a null value becomes "key=".
-            var queryParameterList = queryParameters.AllKeys.Select(k => new { k, v = queryParameters.Get(k) }).Select(e => e.k == null ? e.v : e.k + "=" + (e.v ?? string.Empty));
+            var queryParameterList = queryParameters.AllKeys.Select(k => new { k, v = queryParameters.Get(k) }).Select(e => e.k == null ? e.v : e.k + "=" + Uri.EscapeDataString(e.v ?? string.Empty));
             uri.Query = string.Join("&", queryParameterList.ToArray());
             return uri;
         }
