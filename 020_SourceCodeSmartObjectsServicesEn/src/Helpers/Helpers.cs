@@ -334,9 +334,9 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData.Helpers
                 }
                 string value = mimeTypeProperty.GetStringValue();
                 string content = odataConnector.GetBase64EncodedNamedResourceContent(entity, propertyInfoName, value);
-                // Only the exact wildcard is replaced here. An empty MIME value is kept and the
-                // ".txt" fallback below applies.
-                if (value == "*/*")
+                // A missing or wildcard MIME type is replaced by the Content-Type of the response,
+                // and the ".txt" fallback below applies if no extension is found.
+                if (string.IsNullOrEmpty(value) || value == "*/*")
                 {
                     value = odataConnector.HttpResponseHeaders.GetHeaderByKey("Content-Type");
                 }
@@ -409,10 +409,10 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData.Helpers
                 return serviceOperationPropertyType;
             }
 
-            // An endpoint property is reported as Endpoint before any HTTP-header check, so a
-            // property only becomes HttpHeader through its own CustomPropertyType tag.
+            // An endpoint property of the HTTP-header kind is reported as HttpHeader, and any
+            // other endpoint property as Endpoint.
             Common.EndpointPropertyType? endpointPropertyType = property.GetEndpointPropertyType();
-            if (endpointPropertyType != null)
+            if (endpointPropertyType != null && endpointPropertyType != Common.EndpointPropertyType.HttpHeaders)
             {
                 return CustomPropertyType.Endpoint;
             }
