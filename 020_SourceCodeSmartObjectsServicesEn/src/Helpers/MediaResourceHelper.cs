@@ -207,9 +207,9 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData.Helpers
                 return;
             string stringValue = mimeTypeProperty.GetStringValue();
             string resourceContent = odataConnector.GetBase64EncodedMediaResourceContent(entity, stringValue);
-            // The wildcard MIME type says nothing about the file type, so the response's
+            // An empty or wildcard MIME type says nothing about the file type, so the response's
             // Content-Type header is used for the extension.
-            if (stringValue == "*/*")
+            if (string.IsNullOrEmpty(stringValue) || stringValue == "*/*")
                 stringValue = odataConnector.HttpResponseHeaders.GetHeaderByKey("Content-Type");
             string extensionFromMime = MimeHelper.GetExtensionFromMime(stringValue);
             if (string.IsNullOrEmpty(extensionFromMime))
