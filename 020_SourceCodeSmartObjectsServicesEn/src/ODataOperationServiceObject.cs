@@ -161,7 +161,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
             if (_serializableType.IsValidArrayOrEnumerable())
             {
                 // The order List, ListToSerializedItem, ReadToSerializedItem matters because each
-                // later method is inserted at a fixed index that assumes the earlier ones exist.
+                // later method is inserted after whichever earlier ones remain.
                 AddMethodList(false);
                 AddMethodList(true);
                 AddMethodReadToSerializedItem();
@@ -400,9 +400,9 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
             }
             else
             {
-                // Index 1 holds only because the plain List method was inserted at 0 just before;
+                // Placed after the plain List method when that method was kept;
                 // AddMethodList(false) must run before AddMethodList(true).
-                _serviceObject.Methods.Insert(1, method);
+                _serviceObject.Methods.Insert(Math.Min(1, _serviceObject.Methods.Count), method);
 
                 // Add input and required properties.
                 AddInputAndRequiredProperties(method);
@@ -447,7 +447,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData
             method.MetaData.DisplayName = Endpoints.Common.Properties.Resources.ReadToSerializedItem_Method_DisplayName;
 
             // Add the method to the service object.
-            _serviceObject.Methods.Insert(2, method);
+            _serviceObject.Methods.Insert(Math.Min(2, _serviceObject.Methods.Count), method);
 
             // Add input and required properties.
             AddInputAndRequiredProperties(method);
