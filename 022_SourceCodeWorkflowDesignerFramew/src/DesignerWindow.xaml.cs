@@ -361,7 +361,7 @@ namespace SourceCode.Workflow.DesignerFramework
 						EnableWizardModeButtons();
 					}
 				}
-				if (_currentPage == null)
+				if (_currentPage == null && _pages.Count > 0)
 				{
 					CurrentPage = _pages[0];
 				}
@@ -1684,6 +1684,10 @@ namespace SourceCode.Workflow.DesignerFramework
 				this.IsObjectBrowserAreaVisible = true;
 				if (this.IsLoaded)
 				{
+					if (_context == null)
+					{
+						this._context = context;
+					}
 					if (_context != null)
 					{
                         System.IServiceProvider provider = WizardHost.FindServiceProvider(_context);
