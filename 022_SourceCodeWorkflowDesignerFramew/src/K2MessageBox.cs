@@ -73,9 +73,10 @@ namespace SourceCode.Workflow.DesignerFramework
 
         private static ModalWindowButtonTypes ConfigureWindowAndShow(ModalWindow window, string title, string message, string additionalInfo, ModalWindowIconTypes icon, params ModalWindowButtonTypes[] buttons)
         {
-            // Copies the requested buttons before the null check below, so a null buttons array
-            // would throw here.
-            Buttons = new List<ModalWindowButtonTypes>(buttons);
+            // Copies the requested buttons, or the default OK and Cancel when the array is null.
+            Buttons = buttons != null
+                ? new List<ModalWindowButtonTypes>(buttons)
+                : new List<ModalWindowButtonTypes> { ModalWindowButtonTypes.OK, ModalWindowButtonTypes.Cancel };
             var content = new K2MessageBoxContent();
 
             // The details link is shown and wired only when there is text to show, so empty or
