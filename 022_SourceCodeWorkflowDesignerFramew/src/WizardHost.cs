@@ -2101,8 +2101,13 @@ namespace SourceCode.Workflow.DesignerFramework
 
             try
             {
-                wizard.CurrentPage = page;
                 this.CurrentWizard = wizard;
+                if (page != null)
+                {
+                    wizard.CurrentPage = page;
+                    page.Activate();
+                    ShowPage(page);
+                }
             }
             catch
             {
@@ -2197,8 +2202,8 @@ namespace SourceCode.Workflow.DesignerFramework
                     contextBrowserService.Context = parent;
                 }
                 // The browser is created once; later calls only update the service's context. This
-                // needs the browser service, since it is not checked for null on this line.
-                if (_objectBrowserTreeView == null)
+                // needs the browser service, so nothing is created without one.
+                if (_objectBrowserTreeView == null && contextBrowserService != null)
                 {
                     _objectBrowserTreeView = contextBrowserService.CreateContextBrowser(_context, _serviceProvider);
                     _objectBrowserTreeView.UseVisualStudioMenu = false;
@@ -2542,7 +2547,10 @@ namespace SourceCode.Workflow.DesignerFramework
             if (serviceProvider == null && _context.GetType() == typeof(Object[]) && (_context as Object[]).Length > 0)
                 serviceProvider = WizardService.FindServiceProvider((_context as Object[])[0]);
 
-            // This dereference needs a provider; a context that yields none throws here.
+            // This dereference needs a provider; a context that yields none creates no browser.
+            if (serviceProvider == null)
+                return;
+
             IContextBrowserService browserService = serviceProvider.GetService(typeof(IContextBrowserService)) as IContextBrowserService;
             if (browserService == null)
                 return;
