@@ -11,7 +11,7 @@ namespace SourceCode.Workflow.DesignerFramework
         /// <summary>
         /// The Corner Radius Property
         /// </summary>
-        public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(WizardHostToggleButton), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(WizardHostToggleButton), new UIPropertyMetadata(default(CornerRadius)));
 
         /// <summary>
         /// Initializes the <see cref="WizardHostToggleButton"/> class.
