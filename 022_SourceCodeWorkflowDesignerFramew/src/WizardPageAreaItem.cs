@@ -16,7 +16,7 @@ namespace SourceCode.Workflow.DesignerFramework
         IWizardPage _page = null;
 
         #region DP Fields
-        internal static readonly DependencyProperty ToolTipVisibilityProperty = DependencyProperty.Register("ToolTipVisibility", typeof(Visibility), typeof(WizardPageAreaItem), new UIPropertyMetadata(null));
+        internal static readonly DependencyProperty ToolTipVisibilityProperty = DependencyProperty.Register("ToolTipVisibility", typeof(Visibility), typeof(WizardPageAreaItem), new UIPropertyMetadata(Visibility.Visible));
         /// <summary>
         /// Is Selected
         /// </summary>
