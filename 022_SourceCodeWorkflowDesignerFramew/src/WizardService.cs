@@ -196,6 +196,10 @@ namespace SourceCode.Workflow.DesignerFramework
 						{
 							host.Initialize(arg.Parent);
 
+							wizard.Initialize(arg);
+
+							wizard.Execute(host);
+
 							IWizardPage[] pages = wizard.Pages;
 
 							if (pages != null && pages.Length > 0)
@@ -218,8 +222,8 @@ namespace SourceCode.Workflow.DesignerFramework
 							}
 
 							pages = null;
-							// Commit is set whenever a host is used, whatever host.Result was.
-							commit = true;
+							// Commit is set only when the host finished.
+							commit = (host.Result == WizardHostResults.WizardFinished ? true : false);
 							// Result holds the last host that ran; if no wizard could configure
 							// its parent it stays WizardCancelled.
 							result = host.Result;
