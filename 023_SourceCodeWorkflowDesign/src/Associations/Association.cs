@@ -207,7 +207,17 @@ namespace SourceCode.Workflow.Design.Associations
         {
             var association = base.Clone<Association>();
             association.BindingObject = _bindingObject != null ? _bindingObject.Clone<SmartObjectFieldPart>() : null;
-            association.AssociationProperties = _associationProperties;
+            var properties = _associationProperties != null ? new PersistableObjectList<AssociationProperty>() : null;
+            if (properties != null)
+            {
+                foreach (var property in _associationProperties)
+                {
+                    var copy = property.Clone<AssociationProperty>();
+                    copy.Parent = association;
+                    properties.Add(copy);
+                }
+            }
+            association.AssociationProperties = properties;
             association._aliasName = _aliasName;
             association._smartObjectAssociationType = _smartObjectAssociationType;
             association._processAssociationType = _processAssociationType;
