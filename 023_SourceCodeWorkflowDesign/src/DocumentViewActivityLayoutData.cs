@@ -156,6 +156,9 @@ namespace SourceCode.Workflow.Design
 			if (content.HasProperty("EventsLayoutData"))
 				content.GetListProperty("EventsLayoutData", EventsLayoutData);
 
+			if (content.HasProperty("Name"))
+				Name = content.GetPropertyAsString("Name");
+
 			#region EventsAreaHeading
 
 			// OnSave omits empty or null strings, so an absent property means empty or default.
