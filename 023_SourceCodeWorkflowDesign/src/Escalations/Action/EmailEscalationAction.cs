@@ -841,22 +841,20 @@ namespace SourceCode.Workflow.Design.Escalations.Action
             else
                 _toOriginator = false;
 
-            // Reading stops at the first missing "AttachmentN" key. New attachments are added to
-            // the existing ones, not put in their place.
-            if (items.Contains("Attachment"))
+            // Reading stops at the first missing "FileNameN" key. The values are written back to
+            // the existing attachments in the order they were numbered.
+            if (items.Contains("FileName1"))
             {
                 int i = 0;
-                while (true)
+                foreach (MailAttachmentItem attachment in Attachments)
                 {
                     i++;
 
-                    if (!items.Contains("Attachment" + i.ToString()))
+                    if (!items.Contains("FileName" + i.ToString()))
                         break;
 
-                    MailAttachmentItem attachment = new MailAttachmentItem();
                     attachment.FileName = items["FileName" + i.ToString()].Value as K2Field;
                     attachment.Location = items["Location" + i.ToString()].Value as K2Field;
-                    Attachments.Add(attachment);
                 }
             }
         }
