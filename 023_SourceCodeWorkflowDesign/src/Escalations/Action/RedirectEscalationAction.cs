@@ -21,7 +21,7 @@ namespace SourceCode.Workflow.Design.Escalations.Action
 		public RedirectEscalationAction()
 		{
 			base.Extender = new WindowsWorkflowExtender();
-			// Defaults to true, and OnSave writes FirstTrue only when it is true, so a loaded
+			// Defaults to true, and OnSave writes FirstTrue only when it is false, so a loaded
 			// action that never stored it keeps this default.
 			_firstTrue = true;
 		}
@@ -61,7 +61,7 @@ namespace SourceCode.Workflow.Design.Escalations.Action
 			{
 				content.SetListProperty("DestinationSets", _destinationSets);
 			}
-			if (_firstTrue)
+			if (!_firstTrue)
 			{
 				content.SetProperty("FirstTrue", _firstTrue);
 			}
