@@ -189,14 +189,13 @@ namespace SourceCode.Workflow.Design.Escalations.Rule
                 // Every date part setter rebuilds the whole field from the other five getters, so
                 // setting one part throws away any non-value parts and replaces them with a single
                 // ValueTypePart. If the field is empty, the other parts take the current clock
-                // values. Setting Month to 2 while Day reads 30 throws ArgumentOutOfRangeException
-                // from the DateTime constructor.
+                // values. The day is kept within the number of days in the resulting month.
                 _escalateDateTime = new K2Field(
                     new ValueTypePart(
                         new DateTime(
                             value,
                             EscalateDateMonth,
-                            EscalateDateDay,
+                            Math.Min(EscalateDateDay, DateTime.DaysInMonth(value, EscalateDateMonth)),
                             EscalateTimeHour,
                             EscalateTimeMin,
                             EscalateTimeSec)));
@@ -229,7 +228,7 @@ namespace SourceCode.Workflow.Design.Escalations.Rule
                         new DateTime(
                             EscalateDateYear,
                             value,
-                            EscalateDateDay,
+                            Math.Min(EscalateDateDay, DateTime.DaysInMonth(EscalateDateYear, value)),
                             EscalateTimeHour,
                             EscalateTimeMin,
                             EscalateTimeSec)));
@@ -262,7 +261,7 @@ namespace SourceCode.Workflow.Design.Escalations.Rule
                         new DateTime(
                             EscalateDateYear,
                             EscalateDateMonth,
-                            value,
+                            Math.Min(value, DateTime.DaysInMonth(EscalateDateYear, EscalateDateMonth)),
                             EscalateTimeHour,
                             EscalateTimeMin,
                             EscalateTimeSec)));
