@@ -83,6 +83,7 @@ namespace SourceCode.Workflow.Design.Exceptions
             else
             {
                 bool blank = false;
+                Extender = new WindowsWorkflowExtender();
                 Extender.Configuration["IsServerLog"] = ConfigSettingFactory.CreateField(blank);
                 Extender.Configuration["IsErrorLog"] = ConfigSettingFactory.CreateField(blank);
             }
