@@ -65,8 +65,12 @@ namespace SourceCode.Workflow.Design.Export
                 Name = content.GetPropertyAsString("Name");
             if (content.HasProperty("ExportFolder"))
                 ExportFolder = content.GetPropertyAsString("ExportFolder");
-            if(content.HasProperty("ExportProcessStringTableCollection"))
+            if(content.HasProperty("StringTable"))
+            {
+                if (_exportProcessStringTableCollection == null)
+                    ExportProcessStringTableCollection = new ExportProcessStringTableCollection(this);
                 content.GetListProperty("StringTable", ExportProcessStringTableCollection);
+            }
         }
 
         protected override void OnSave(ISerializationInfo content)
