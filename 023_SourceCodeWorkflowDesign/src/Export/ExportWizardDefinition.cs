@@ -133,9 +133,13 @@ namespace SourceCode.Workflow.Design.Export
 			if (content.HasProperty("ServerConnectionString"))
 				ServerConnectionString = content.GetPropertyAsString("ServerConnectionString");
 
-			// Fills the existing Process list, which is null unless set before loading.
+			// Fills the Process list, creating it first if none was set before loading.
 			if (content.HasProperty("Process"))
+			{
+				if (_processes == null)
+					Process = new ExportProcessCollection(this);
 				content.GetListProperty("Process", Process);
+			}
 		}
 
 		/// <summary>
