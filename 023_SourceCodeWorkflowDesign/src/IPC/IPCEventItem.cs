@@ -342,6 +342,7 @@ namespace SourceCode.Workflow.Design.IPC
             }
             // Booleans and the security package are always written, so a loaded item restores
             // their exact values instead of falling back to defaults.
+            content.SetProperty("CallSingleProcess", _bCallSingleProcess);
             content.SetProperty("Synchronous", _bSynchronous);
             if (_fieldMappings != null)
             {
