@@ -244,6 +244,8 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataConnections
                 // The source prefix is removed from the file path. When the source ends in '/', a
                 // '/' is left behind. For example, a path "/lib/a.udcx" with a source "/lib/"
                 // gives "/a.udcx".
+                if (string.IsNullOrEmpty(_dataConnectionSource))
+                    return _dataConnectionFilePath;
                 if (_dataConnectionSource.LastIndexOf('/') == (_dataConnectionSource.Length - 1))
                     return _dataConnectionFilePath.Replace(_dataConnectionSource, "/");
                 else
