@@ -132,7 +132,8 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataConnections
         {
             // The file is loaded on first use, and a clone is returned so callers can edit the
             // document without touching the stored file content.
-            if (_inputSource == null) return null;
+            if (_inputSource == null)
+                return _inputSourceContent == null ? null : _inputSourceContent.Clone() as XmlDocument;
 			if (_inputSource.Content == null) 
 				_inputSource.Load();
 			if (_inputSource.Content == null)
