@@ -64,7 +64,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataConnections
             get { return _fileUrl; }
             set
             {
-                if (_fileUrl.CompareTo(value) == 0) return;
+                if (string.Compare(_fileUrl, value) == 0) return;
                 ValidateArgument(Design.InfoPath.FormTemplate.Validation.ValidateThat.IsNotNull, "FileUrl", value);
                 PropertyEventArgs e = new PropertyEventArgs("FileUrl", _fileUrl, value);
                 OnPropertyChanging(e);
@@ -79,7 +79,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataConnections
             get { return _file; }
             set
             {
-                if (_file.Equals(value)) return;
+                if (object.Equals(_file, value)) return;
                 ValidateArgument(Design.InfoPath.FormTemplate.Validation.ValidateThat.IsNotNull, "File", value);
                 ValidateArgument("FileIsValid", "File", value);
                 PropertyEventArgs e = new PropertyEventArgs("File", _file, value);
