@@ -95,7 +95,9 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataSource
             if (e.PropertyName.CompareTo("InputSourceContent") == 0)
             {
                 XmlElement node = GetDataConnectionElement((sender as XmlFileAdapter).Parent as DataObject);
-                UpdateDataAdapterChild(node, sender as XmlFileAdapter);
+                foreach (XmlNode child in node.ChildNodes)
+                    child.CreateNavigator().DeleteSelf();
+                node.AppendChild(CreateXmlFileAdapterChild((XmlDocument)e.NewValue));
             }
         }
         #endregion
@@ -222,8 +224,13 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataSource
 
         private XmlElement CreateXmlFileAdapterChild(XmlFileAdapter adapter)
         {
+            return CreateXmlFileAdapterChild(adapter.InputSourceContent);
+        }
+
+        private XmlElement CreateXmlFileAdapterChild(XmlDocument content)
+        {
             // add a copy of the Xml File's root as a child to dataConnection
-            XmlElement copy = _xml.ImportNode(adapter.InputSourceContent.DocumentElement, true) as XmlElement;
+            XmlElement copy = _xml.ImportNode(content.DocumentElement, true) as XmlElement;
             Utilities.AddNamespaceToElement(copy, null, Utilities.InfoPath2003Namespace);
             
             XmlElement schemaInfo = copy.AppendChild(_xml.CreateElement(Utilities.InfoPath2003Namespace.Name, "SchemaInfo", Utilities.InfoPath2003Namespace.Namespace)) as XmlElement;
