@@ -644,11 +644,14 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataSource
 
 			// clear the group element
 			var groupParticleItems = GetParticleItems(groupElement);
-			// The loop variable is typed DataSourceElement, so a nested DataSourceGroup item
-			// throws InvalidCastException.
-			foreach (DataSourceElement item in groupField.Items)
+			// A nested DataSourceGroup item has its own items cleared before it is removed.
+			foreach (IDataSourceElement item in groupField.Items)
 			{
 				var name = new XmlQualifiedName(item.Name, _manifest.EditableNamespace.Namespace);
+				if (item is DataSourceGroup)
+				{
+					RemoveElements(item as DataSourceGroup, mainDataSource, true);
+				}
 
 				RemoveElement(name);
 				RemoveReferenceElement(groupParticleItems, name);
