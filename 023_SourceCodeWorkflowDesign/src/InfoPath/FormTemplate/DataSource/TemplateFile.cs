@@ -371,26 +371,24 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataSource
 			// add the required child elements
 			foreach (IDataSourceElement field in element.Items)
 			{
-				// A child group is handled by both this branch and the HasChildren branch, so its
-				// children are visited twice, into the same groupElement.
-				if (field is DataSourceGroup)
-				{
-					// add a group so that child elements will be added to it via recursion
-					AddChildElements(field as DataSourceGroup, nsm, editableNamespace, groupElement);
-				}
-
-				if (field.HasChildren)
-				{
-					// add the grandchild elements
-					AddChildElements(field, nsm, editableNamespace, groupElement);
-				}
-
 				// find the field element
 				XmlElement field1 = Utilities.GetXmlElement(groupElement, nsm, editableNamespace, field.Name);
 				if (field1 == null)
 				{
 					field1 = groupElement.OwnerDocument.CreateElement(editableNamespace.Name, field.Name, editableNamespace.Namespace);
 					groupElement.AppendChild(field1);
+				}
+
+				// A child group is handled by one of these branches only, into its own element.
+				if (field is DataSourceGroup)
+				{
+					// add a group so that child elements will be added to it via recursion
+					AddChildElements(field as DataSourceGroup, nsm, editableNamespace, field1);
+				}
+				else if (field.HasChildren)
+				{
+					// add the grandchild elements
+					AddChildElements(field, nsm, editableNamespace, field1);
 				}
 
 				if (field is DataSourceElement)
