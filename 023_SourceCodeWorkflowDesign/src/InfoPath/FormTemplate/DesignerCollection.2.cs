@@ -210,6 +210,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate
         {
             ValidateArgument("IsNotNull", "item", item);
             ValidateArgument("ItemExists", "item", item);
+            item = this[item];
             // CanRemove checks that editing is supported and that there are no dependencies.
             // Either failure throws before anything changes.
             ValidateArgument("CanRemove", "item", item);
