@@ -73,7 +73,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate
             base.Add(item);
         }
 
-        protected void Insert(int index, T item) 
+        public void Insert(int index, T item) 
 		{
             ValidateArgument(ValidateThat.IsNotNull, "item", item);
             ValidateArgument(ValidateThat.ValidIndex, "index", index);
@@ -88,7 +88,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate
 			base.Insert(index, item);
 		}
 
-		protected void Remove(T item) 
+		public void Remove(T item) 
 		{
             ValidateArgument(ValidateThat.IsNotNull, "item", item);
             ValidateArgument(ValidateThat.ItemExists, "item", item);
