@@ -4046,9 +4046,31 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.Manifest
 		/// <returns></returns>
 		private XmlElement GetElement(string ruleCaption, _Rules.RuleSet parent)
 		{
-			string xpath = string.Format("{0}:ruleSet[@name='{1}']/{0}:rule[@caption='{2}']", _xsfNamespace.Name, parent.Name, ruleCaption);
+			string xpath = string.Format("{0}:ruleSet[@name='{1}']/{0}:rule[@caption={2}]", _xsfNamespace.Name, parent.Name, ToXPathLiteral(ruleCaption));
 
 			return _ruleSetsElement.SelectSingleNode(xpath, _namespaces) as XmlElement;
+		}
+
+		/// <summary>
+		/// Builds an XPath string literal for the given text.
+		/// </summary>
+		/// <param name="value">The text.</param>
+		/// <returns>The XPath literal expression.</returns>
+		private static string ToXPathLiteral(string value)
+		{
+			if (value == null)
+			{
+				value = string.Empty;
+			}
+			if (!value.Contains("'"))
+			{
+				return "'" + value + "'";
+			}
+			if (!value.Contains("\""))
+			{
+				return "\"" + value + "\"";
+			}
+			return "concat('" + value.Replace("'", "',\"'\",'") + "')";
 		}
 
 		/// <summary>
