@@ -51,20 +51,20 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.Rules {
 				return _adapter;
 			}
 			set {
-				// Compared before the null check, so a null new value reaches Equals and an action
-				// built without an adapter has nothing to call Equals on.
-				if(_adapter.Equals(value))
+				// Compared before the null check; the static Equals also handles an action
+				// built without an adapter.
+				if(object.Equals(_adapter, value))
 					return;
 
 				ValidateArgument(ValidateThat.IsNotNull, "Adapter", value);
-				// Passes value.Parent, not the adapter itself, to the parent check, unlike
-				// SubmitAction which passes the adapter.
-				ValidateArgument("AdapterNoParent", "Adapter", value.Parent);
+				// Passes the adapter itself to the parent check, like SubmitAction.
+				ValidateArgument("AdapterNoParent", "Adapter", value);
 
 				PropertyEventArgs e = new PropertyEventArgs("Adapter", _adapter, value);
 				OnPropertyChanging(e);
 
 				_adapter = value;
+				_dependantDataConnectionIsMissing = false;
 			}
 		}
 
