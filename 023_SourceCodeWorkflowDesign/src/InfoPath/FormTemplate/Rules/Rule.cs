@@ -21,7 +21,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.Rules {
 		public Rule(string name, string condition, bool isEnabled)
 			: base(name) {
 
-			// The condition may be null here; the Condition setter then fails on CompareTo.
+			// The condition may be null here.
 			_condition = condition;
 			_isEnabled = isEnabled;
 
@@ -41,7 +41,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.Rules {
 			}
 			set {
 				// An unchanged value returns early so no change event is raised.
-				if(_condition.CompareTo(value) == 0)
+				if(string.Compare(_condition, value) == 0)
 					return;
 
 				PropertyEventArgs e = new PropertyEventArgs("Condition", _condition, value);
