@@ -983,7 +983,14 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate
         public void SaveAs(string path, string publishLocation, string formName, bool createUniqueUrn, bool removePublishedLocations)
         {
             _publishLocation = publishLocation;
-            SaveAs(path, formName, createUniqueUrn, removePublishedLocations);
+            try
+            {
+                SaveAs(path, formName, createUniqueUrn, removePublishedLocations);
+            }
+            finally
+            {
+                _publishLocation = String.Empty;
+            }
         }
 
         /// <summary>
