@@ -261,7 +261,8 @@ namespace SourceCode.Workflow.Design.InfoPath
             //
             // InfoPath 
             //
-            this._formTemplateKey = FormTemplateItem.GetKey(this._formTemplate);
+            if (this._formTemplate != null)
+                this._formTemplateKey = FormTemplateItem.GetKey(this._formTemplate);
             if (!string.IsNullOrEmpty(this._formTemplateKey))
                 content.SetProperty("FormTemplateKey", this._formTemplateKey);
             if (!string.IsNullOrEmpty(this._formTemplateView))
@@ -328,7 +329,7 @@ namespace SourceCode.Workflow.Design.InfoPath
             //
             // InfoPath
             //
-            c.FormTemplateKey = this._formTemplateKey;
+            c.FormTemplateKey = (this._formTemplate != null) ? FormTemplateItem.GetKey(this._formTemplate) : this._formTemplateKey;
             c.FormTemplateView = this._formTemplateView;
             c.UseCurrentTaskPaneOptions = this._useCurrentTaskPaneOptions;
             c.ShowViewProcessFlowLink = this._showViewProcessFlowLink;
