@@ -553,7 +553,7 @@ namespace SourceCode.Workflow.Design.InfoPath
 			var templateCollections = new List<FormTemplateCollection>();
 			foreach (var process in allProcesses)
 			{
-				if (process != this.Process)
+				if (process != this.Process && process.WizardDefinition != null && process.WizardDefinition.PropertyWizardDefinitions != null)
 				{
 					foreach (PropertyWizardDefinition wizardDefinition in process.WizardDefinition.PropertyWizardDefinitions)
 					{
