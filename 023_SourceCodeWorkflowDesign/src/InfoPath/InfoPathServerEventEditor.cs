@@ -180,7 +180,7 @@ namespace SourceCode.Workflow.Design.InfoPath
 
             // Only an element match counts. A path that selects an attribute or a text node also
             // yields an empty string.
-            XmlElement elem = doc.SelectSingleNode(extendedPath) as XmlElement;
+            XmlElement elem = doc.SelectSingleNode(extendedPath, ns) as XmlElement;
             if (elem == null) return string.Empty;
 
             return Utilities.BuildXPath(elem);
@@ -199,7 +199,7 @@ namespace SourceCode.Workflow.Design.InfoPath
 
             XmlElement bindingParent = _view.XSL.SelectSingleNode(xpath, _nss) as XmlElement;
 
-            if (bindingParent == null && (!bindingPath.Contains(@"/")))
+            if (bindingParent == null && (bindingPath.Contains(@"/")))
             {
                 _bindingPath = bindingPath.Split('/')[bindingPath.Split('/').GetUpperBound(0)];
                 xpath = string.Format(CultureInfo.InvariantCulture, @"//*[@{0}:binding='{1}']", _xdNs.Name, _bindingPath);
@@ -409,7 +409,7 @@ namespace SourceCode.Workflow.Design.InfoPath
 
         private void RemoveOptionElements(XmlElement bindingElement)
         {
-            foreach (XmlNode node in bindingElement.SelectNodes("option"))
+            foreach (XmlNode node in bindingElement.SelectNodes("option").Cast<XmlNode>().ToList())
             {
                 node.CreateNavigator().DeleteSelf();
             }
@@ -482,7 +482,7 @@ namespace SourceCode.Workflow.Design.InfoPath
             // When the stored value is not empty and is not among the connection's entries, it is
             // emitted as a selected option. This keeps the current value visible instead of
             // silently showing another choice.
-            xslIf.Attributes["test"].Value = string.Format(CultureInfo.InvariantCulture, "not(xdXDocument:GetDOM(\"{0}\")/{1}[name=$val] or $val='')", dcName, repeatingPath);
+            xslIf.Attributes["test"].Value = string.Format(CultureInfo.InvariantCulture, "not(xdXDocument:GetDOM(\"{0}\")/{1}[{2}=$val] or $val='')", dcName, repeatingPath, fieldName);
 
             XmlElement op = (xslIf.AppendChild(_view.XSL.CreateElement("option")) as XmlElement);
             op.Attributes.Append(_view.XSL.CreateAttribute("selected"));
