@@ -64,7 +64,7 @@ namespace SourceCode.Workflow.Design.InfoPath
     /// <summary>
     /// What is the Xsn Form Template Editor
     /// </summary>
-    public WorkflowFormTemplateEditor FtEditor { get { return _ftEditor; } set { _ftEditor = value; if (this.Count > 0) { _hasInfoPathViews = this.Views != null; _hasK2DataDefaults = false; _hasK2DataDefaults = this.AddK2DataDefaultValues(); } } }
+    public WorkflowFormTemplateEditor FtEditor { get { return _ftEditor; } set { _ftEditor = value; if (this.Count > 0) { _hasInfoPathViews = this.AddInfoPathViews(); _hasK2DataDefaults = false; _hasK2DataDefaults = this.AddK2DataDefaultValues(); } } }
     /// <summary>
     /// A list of the available views in the currently selected InfoPath Xsn
     /// </summary>
@@ -210,9 +210,9 @@ namespace SourceCode.Workflow.Design.InfoPath
         return false; // if it doesn't have the key, there is nothing to set
 
       bool hasDefaultView = this.DefaultView != null;
-      // Views is indexed without a null check. Only a non-empty selected name reaches the indexer,
+      // Views is indexed only when it is available. Only a non-empty selected name reaches the indexer,
       // and it must name an existing view to count.
-      bool hasSelectedDefaultView = !string.IsNullOrEmpty(this._ftEditor.FtObj.DefaultView) && this.Views[this._ftEditor.FtObj.DefaultView] != null;
+      bool hasSelectedDefaultView = !string.IsNullOrEmpty(this._ftEditor.FtObj.DefaultView) && this.Views != null && this.Views[this._ftEditor.FtObj.DefaultView] != null;
 
       // Returning false here also stops the rest of the AddK2DataDefaultValues chain.
       if (!hasDefaultView && !hasSelectedDefaultView)
