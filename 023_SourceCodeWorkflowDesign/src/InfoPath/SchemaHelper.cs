@@ -88,7 +88,7 @@ namespace SourceCode.Workflow.Design.InfoPath
 
                 // A type that has not been compiled yet reads as null here, so an element whose
                 // type is only named is handled like a simple one.
-                if (element.ElementSchemaType == null)
+                if (element.ElementSchemaType == null && !(element.SchemaType is XmlSchemaComplexType))
                 {
                     XmlSchemaComplexType typeComplextType = new XmlSchemaComplexType();
                     XmlSchemaSimpleContent simpleContent = new XmlSchemaSimpleContent();
@@ -123,7 +123,7 @@ namespace SourceCode.Workflow.Design.InfoPath
                     // An existing complex type takes the attribute on its simple-content extension
                     // if it has one, otherwise on the type itself; any other type gets no
                     // attribute.
-                    XmlSchemaComplexType typeComplextType = element.ElementSchemaType as XmlSchemaComplexType;
+                    XmlSchemaComplexType typeComplextType = (element.ElementSchemaType ?? element.SchemaType) as XmlSchemaComplexType;
 
                     if (typeComplextType != null)
                     {
@@ -169,6 +169,10 @@ namespace SourceCode.Workflow.Design.InfoPath
             if (required && !isRootElement)
             {
                 element.MinOccurs = 1;
+            }
+            else if (!isRootElement)
+            {
+                element.MinOccurs = 0;
             }
 
             XmlSchemaComplexType type = new XmlSchemaComplexType();
