@@ -644,8 +644,14 @@ namespace SourceCode.Workflow.Design.InfoPath
                 else
                 {
                     // A form library publish without a content type places the template at
-                    // Forms/template_<version token>.xsn under the deployment path.
-                    correctedPath = Utilities.CombineWebPaths(InfoPathHelper.DeploymentPathToken, "Forms/template_" + InfoPathHelper.URNwithFileVersionToken + ".xsn");
+                    // Forms/<file name><version token>.xsn under the deployment path, with the
+                    // file name trimmed as in DeployToSPFormLibrary.
+                    string fileName = _xsn.FileName;
+                    if (fileName.EndsWith(".xsn", StringComparison.OrdinalIgnoreCase))
+                        fileName = fileName.Substring(0, fileName.Length - 4);
+                    if (fileName.ToLower().Contains("-myxsd"))
+                        fileName = fileName.Substring(0, fileName.IndexOf("-myXSD", StringComparison.OrdinalIgnoreCase));
+                    correctedPath = Utilities.CombineWebPaths(InfoPathHelper.DeploymentPathToken, "Forms/" + fileName + InfoPathHelper.URNwithFileVersionToken + ".xsn");
                 }
                 return _xsn.MainDataSource.GetTemplateXml(correctedPath, versionToken);
             }
@@ -1232,9 +1238,8 @@ namespace SourceCode.Workflow.Design.InfoPath
         }
 
         /// <summary>
-        /// Input properties of type File or Image get name and content children, but only Image
-        /// return properties do. A File return property becomes a plain element here, while the
-        /// schema below gives it a group.
+        /// Input and return properties of type File or Image get name and content children,
+        /// matching the groups in the schema below.
         /// </summary>
         private XmlDocument CreateExecuteSOMethodInputSourceFile(InfoPathSOMethod method, PropertyReferenceCollection soMethodInputProps, PropertyReferenceCollection soMethodReturnProps)
         {
@@ -1283,7 +1288,7 @@ namespace SourceCode.Workflow.Design.InfoPath
             XmlElement nodeReturnProperties = nodeSmartObjectReturn.AppendChild(inputSourceDoc.CreateElement("ReturnProperties")) as XmlElement;
             foreach (SmartProperty prop in soMethodReturnProps)
             {
-                if (prop.Type == PropertyType.Image)
+                if (prop.Type == PropertyType.File || prop.Type == PropertyType.Image)
                 {
                     XmlElement nodeFile = inputSourceDoc.CreateElement(prop.Name);
 
