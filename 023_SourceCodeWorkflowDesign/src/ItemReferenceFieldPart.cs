@@ -71,10 +71,11 @@ namespace SourceCode.Workflow.Design
 		/// settings are not well-formed. A methodType of "list" in any case sets both list flags,
 		/// e.g.
 		/// &lt;settings&gt;&lt;method&gt;&lt;methodType&gt;List&lt;/methodType&gt;&lt;/method&gt;&lt;/settings&gt;.
-		/// This method sets the flags but never clears them.
+		/// Otherwise both flags are cleared.
 		/// </summary>
 		private void SetListTypeFromSettings()
 		{
+			bool isList = false;
 			if (!string.IsNullOrEmpty(_itemReferenceSettings))
 			{
 				XmlDocument doc = new XmlDocument();
@@ -82,10 +83,11 @@ namespace SourceCode.Workflow.Design
 				XmlNode methodType = doc.SelectSingleNode("settings/method/methodType");
 				if (methodType != null && !string.IsNullOrEmpty(methodType.InnerText) && methodType.InnerText.Equals("list", StringComparison.InvariantCultureIgnoreCase))
 				{
-					IsList = true;
-					this.IsListMethod = true;
+					isList = true;
 				}
 			}
+			IsList = isList;
+			this.IsListMethod = isList;
 		}
 
 		#endregion
