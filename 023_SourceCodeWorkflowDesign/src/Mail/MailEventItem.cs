@@ -1169,17 +1169,17 @@ namespace SourceCode.Workflow.Design.Mail
                         // These six xmlfile* elements are filled only when the file name and
                         // content are both XML fields, the file is not on disk, and both XPaths
                         // select at least one node. Otherwise each element is written empty. The
-                        // check indexes Content.Parts[0] without a count check, so an empty
-                        // Content throws here once FileName starts with an XML field.
-                        if (item.FileName.Parts.Count > 0 && !item.IsFileOnDisk && (item.FileName.Parts)[0] is XmlFieldPart && (item.Content.Parts)[0] is XmlFieldPart && IsXmlFileCollection(item))
+                        // check confirms that both file name and content have parts before
+                        // indexing them.
+                        if (item.FileName.Parts.Count > 0 && item.Content.Parts.Count > 0 && !item.IsFileOnDisk && (item.FileName.Parts)[0] is XmlFieldPart && (item.Content.Parts)[0] is XmlFieldPart && IsXmlFileCollection(item))
                             value.Parts.Add(new ValueTypePart((item.FileName.Parts[0] as XmlFieldPart).XmlFieldName));
                         value.Parts.Add(new ValueTypePart("</xmlfilenamefield>"));
                         value.Parts.Add(new ValueTypePart("<xmlfilenamexpath>"));
-                        if (item.FileName.Parts.Count > 0 && !item.IsFileOnDisk && (item.FileName.Parts)[0] is XmlFieldPart && (item.Content.Parts)[0] is XmlFieldPart && IsXmlFileCollection(item))
+                        if (item.FileName.Parts.Count > 0 && item.Content.Parts.Count > 0 && !item.IsFileOnDisk && (item.FileName.Parts)[0] is XmlFieldPart && (item.Content.Parts)[0] is XmlFieldPart && IsXmlFileCollection(item))
                             value.Parts.Add(new ValueTypePart((item.FileName.Parts[0] as XmlFieldPart).ExtendedXPath));
                         value.Parts.Add(new ValueTypePart("</xmlfilenamexpath>"));
                         value.Parts.Add(new ValueTypePart("<xmlfilenamefieldscope>"));
-                        if (item.FileName.Parts.Count > 0 && !item.IsFileOnDisk && (item.FileName.Parts)[0] is XmlFieldPart && (item.Content.Parts)[0] is XmlFieldPart && IsXmlFileCollection(item))
+                        if (item.FileName.Parts.Count > 0 && item.Content.Parts.Count > 0 && !item.IsFileOnDisk && (item.FileName.Parts)[0] is XmlFieldPart && (item.Content.Parts)[0] is XmlFieldPart && IsXmlFileCollection(item))
                             value.Parts.Add(new ValueTypePart((item.FileName.Parts[0] as XmlFieldPart).Scope));
                         value.Parts.Add(new ValueTypePart("</xmlfilenamefieldscope>"));
                         value.Parts.Add(new ValueTypePart("<xmlfilecontentfield>"));
@@ -1322,7 +1322,7 @@ namespace SourceCode.Workflow.Design.Mail
         }
 
         /// <summary>
-        /// Loads both referenced XML fields from process scope only, whatever their declared scope,
+        /// Loads both referenced XML fields from their declared activity or process scope,
         /// and returns true when both XPaths select at least one node. Malformed field XML makes
         /// LoadXml throw.
         /// </summary>
@@ -1334,14 +1334,21 @@ namespace SourceCode.Workflow.Design.Mail
             // the design-time XML is parsed.
             fileNameDoc.XmlResolver = null;
             contentDoc.XmlResolver = null;
-            fileNameDoc.LoadXml(this.Event.Activity.Process.XmlFields[(item.FileName.Parts[0] as XmlFieldPart).XmlFieldName].Value);
-            contentDoc.LoadXml(this.Event.Activity.Process.XmlFields[(item.Content.Parts[0] as XmlFieldPart).XmlFieldName].Value);
+            fileNameDoc.LoadXml(GetScopedXmlField(item.FileName.Parts[0] as XmlFieldPart).Value);
+            contentDoc.LoadXml(GetScopedXmlField(item.Content.Parts[0] as XmlFieldPart).Value);
             XmlNodeList fileNameList = fileNameDoc.SelectNodes((item.FileName.Parts[0] as XmlFieldPart).ExtendedXPath);
             XmlNodeList contentList = contentDoc.SelectNodes((item.Content.Parts[0] as XmlFieldPart).ExtendedXPath);
             if (fileNameList.Count > 0 && contentList.Count > 0)
                 return true;
             else
                 return false;
+        }
+
+        private XmlField GetScopedXmlField(XmlFieldPart part)
+        {
+            if (part.Scope.ToUpper() == "ACTIVITY")
+                return this.Event.Activity.XmlFields[part.XmlFieldName];
+            return this.Event.Activity.Process.XmlFields[part.XmlFieldName];
         }
 
         #endregion
