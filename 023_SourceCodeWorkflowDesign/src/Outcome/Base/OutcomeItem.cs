@@ -136,7 +136,7 @@ namespace SourceCode.Workflow.Design.Outcome.Base
 				// The rule is cloned so the copy and the original can be edited on their own.
 				r.Rule = _rule.Clone<SimpleRule>();
 			}
-			if (!_itemLocked)
+			if (_itemLocked)
 			{
 				r.ItemLocked = _itemLocked;
 			}
