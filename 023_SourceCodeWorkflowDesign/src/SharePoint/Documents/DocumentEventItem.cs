@@ -1277,13 +1277,14 @@ namespace SourceCode.Workflow.Design.SharePoint.Documents
             XmlPartWriter _xmlPartWriter = new XmlPartWriter();
             // Only the collection that matches the selected action is turned into XML. An action
             // name not listed here writes nothing and leaves every document field as it was. A
-            // null _selectedAction throws here, so PrepareConfigurationForBuild is expected to run
-            // after SelectedAction has been set or loaded.
+            // null _selectedAction does the same.
+            if (_selectedAction == null)
+                return;
             switch (_selectedAction.DesignTimeValue)
             {
                 case "Upload":
                     // In the Upload case the three upload collections are written one after
-                    // another with the same writer. Each result is taken from _xmlPartWriter.Parts
+                    // another, each with a fresh writer. Each result is taken from _xmlPartWriter.Parts
                     // at the moment that block ends.
                     if (_uploadFileSystemColl != null)
                     {
@@ -1365,6 +1366,7 @@ namespace SourceCode.Workflow.Design.SharePoint.Documents
                             }
                             _xmlPartWriter.WriteEndElement();
                             _uploadFileSystemDocuments = new K2Field(_xmlPartWriter.Parts);
+                            _xmlPartWriter = new XmlPartWriter();
                         }
                     }
                     if (_uploadK2FieldColl != null)
@@ -1446,7 +1448,7 @@ namespace SourceCode.Workflow.Design.SharePoint.Documents
                                         _xmlPartWriter.WriteEndElement();
                                     }
                                 }
-                                else if (_item.UploadField.Parts[0].GetType().Equals(typeof(XmlFieldPart)))
+                                else if (!_item.UploadField.Parts.Count.Equals(0) && _item.UploadField.Parts[0].GetType().Equals(typeof(XmlFieldPart)))
                                 {
                                     XmlFieldPart _xmlFieldPart = _item.UploadField.Parts[0] as XmlFieldPart;
 
@@ -1518,6 +1520,7 @@ namespace SourceCode.Workflow.Design.SharePoint.Documents
                             }
                             _xmlPartWriter.WriteEndElement();
                             _uploadK2FieldDocuments = new K2Field(_xmlPartWriter.Parts);
+                            _xmlPartWriter = new XmlPartWriter();
                         }
                     }
                     if (_uploadXmlAttColl != null)
@@ -1714,6 +1717,7 @@ namespace SourceCode.Workflow.Design.SharePoint.Documents
                             }
                             _xmlPartWriter.WriteEndElement();
                             _downloadFileSystemDocuments = new K2Field(_xmlPartWriter.Parts);
+                            _xmlPartWriter = new XmlPartWriter();
                         }
                     }
                     if (_downloadK2FieldColl != null)
@@ -1794,6 +1798,7 @@ namespace SourceCode.Workflow.Design.SharePoint.Documents
                             }
                             _xmlPartWriter.WriteEndElement();
                             _downloadK2FieldDocuments = new K2Field(_xmlPartWriter.Parts);
+                            _xmlPartWriter = new XmlPartWriter();
                         }
                     }
                     if (_downloadXmlAttColl != null)
