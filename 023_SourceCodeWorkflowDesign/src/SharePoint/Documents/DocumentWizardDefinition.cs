@@ -411,6 +411,7 @@ namespace SourceCode.Workflow.Design.SharePoint.Documents
             }
             cloned.SelectedAction = _selectedAction;
             cloned.SubActionType = _subActionType;
+            cloned.SelectedMetaDataItem = _selectedMetaDataItem;
             // A value of -1 is skipped, so in that case the clone keeps whatever SelectedItemID
             // the base clone gave it.
             if (_selectedItemID != -1)
