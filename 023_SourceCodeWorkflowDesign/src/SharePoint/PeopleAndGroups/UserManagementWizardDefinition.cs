@@ -258,13 +258,14 @@ namespace SourceCode.Workflow.Design.SharePoint.PeopleAndGroups
     }
 
     /// <summary>
-    /// WizardMode is not copied here, so the clone keeps whatever the base Clone produced; empty
-    /// fields are likewise not cloned.
+    /// WizardMode is copied along with the other settings; empty
+    /// fields are not cloned.
     /// </summary>
     public override T Clone<T>()
     {
       UserManagementWizardDefinition result = base.Clone<UserManagementWizardDefinition>();
       result.IsWizardConfigured = this._bIsWizardConfigured;
+      result.WizardMode = this._wizardMode;
       result.CreateUserOrGroupIntegration = this._bCreateUserOrGroupIntegration;
       result.CreatePermissionIntegration = this._bCreatePermissionIntegration;
       if (!K2Field.IsNullOrEmpty(this._sharePointSite))
