@@ -286,6 +286,9 @@ namespace SourceCode.Workflow.Design.SharePoint.RecordsManagement
 			if (!K2Field.IsNullOrEmpty(_url))
 				copy.URL = URL.Clone<K2Field>();
 
+			if (!K2Field.IsNullOrEmpty(_path))
+				copy.Path = Path.Clone<K2Field>();
+
 			if (!K2Field.IsNullOrEmpty(_aliases))
 				copy.Aliases = Aliases.Clone<K2Field>();
 
