@@ -184,8 +184,11 @@ namespace SourceCode.Workflow.Design.SharePoint.RecordsManagement
         {
             base.OnLoad(content);
 
-            // RecordReturnResult is neither loaded here nor saved in OnSave, so it does not
-            // survive a save and load round trip.
+            if (content.HasProperty("RecordReturnResult"))
+            {
+                RecordReturnResult = content.GetPropertyAsPersistableObject("RecordReturnResult") as K2Field;
+            }
+
             if (content.HasProperty("UseDefaultRecordsCenter"))
             {
                 UseDefaultRecordsCenter = content.GetPropertyAsBoolean("UseDefaultRecordsCenter");
@@ -246,6 +249,11 @@ namespace SourceCode.Workflow.Design.SharePoint.RecordsManagement
             if (!K2Field.IsNullOrEmpty(_processField))
             {
                 content.SetProperty("ProcessField", this._processField);
+            }
+
+            if (!K2Field.IsNullOrEmpty(_recordReturnResult))
+            {
+                content.SetProperty("RecordReturnResult", this._recordReturnResult);
             }
         }
 
