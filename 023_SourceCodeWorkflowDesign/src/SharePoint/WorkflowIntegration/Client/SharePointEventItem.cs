@@ -359,6 +359,12 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Client
             if (content.HasProperty("ActionSelected"))
                 this.ActionSelected = content.GetPropertyAsInteger("ActionSelected");
 
+            if (content.HasProperty("FeatureId"))
+                this.FeatureId = (K2Field)content.GetPropertyAsPersistableObject("FeatureId");
+
+            if (content.HasProperty("SiteId"))
+                this.SiteId = new Guid(content.GetPropertyAsString("SiteId"));
+
             if (content.HasProperty("K2WorkflowListId"))
                 this.K2WorkflowListId = (K2Field)content.GetPropertyAsPersistableObject("K2WorkflowListId");
 
@@ -578,6 +584,16 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Client
             if (!K2Field.IsNullOrEmpty(_participantsPermission))
                 eventClone.ParticipantsPermission = this.ParticipantsPermission.Clone<K2Field>();
             eventClone.SetOriginatorPermission = this.SetOriginatorPermission;
+            eventClone.SetParticipantsPermission = this.SetParticipantsPermission;
+            eventClone.RunInAdvancedMode = this.RunInAdvancedMode;
+            eventClone.WorkflowAssociationId = this.WorkflowAssociationId;
+            if (_taskMappingCollection != null)
+            {
+                foreach (TaskMapping mapping in _taskMappingCollection)
+                {
+                    eventClone.TaskMappingCollection.Add(mapping.Clone<TaskMapping>());
+                }
+            }
             if (this.LayoutPage != null)
                 eventClone.LayoutPage = this.LayoutPage.Clone<K2Field>();
             // The getter used here creates the properties object if it is missing, so this line
