@@ -255,7 +255,7 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
         public static string BuildControlFile(ASPNETSinglePageGenerationProperties PageGenerationProperties, ASPNETLayout Layout, string TemplateControl_ascx, ASPNETPageTypes PageType)
         {
             string pageCode = GeneratePageCode(PageGenerationProperties, TemplateControl_ascx);
-            pageCode = pageCode.Replace("$safeitemcode$", pageCode);
+            pageCode = pageCode.Replace("$safeitemcode$", string.Empty);
             return pageCode;
         }
 
@@ -322,6 +322,16 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
             // "First Name-2" becomes "FirstName2".
             value1 = value1.Replace(".", "").Replace("-", "").Replace("/", "").Replace(" ", "");
             return value1;
+        }
+
+        private static string GetFormControlType(ASPNETSmartObjectSource smartObject, ASPNETProperty property)
+        {
+            // Matches the control type chosen in AddTemplate for the same property.
+            if (smartObject.IsFieldsReadOnly && property.PropertyType != "MultiValue")
+            {
+                return "Label";
+            }
+            return "TextBox";
         }
 
         private static string ExtractParameterSection(ASPNETSmartObjectSource smartobject, string datasourceForm)
@@ -764,7 +774,7 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
                     // replaced with MethodName and $SOID$ with Id, so the FormView reference
                     // resolves to the same sourceKey as the markup.
                     string assignmentTemplate = " ((%saftypecontrol%)FormView_" + smartObject.SmartObjectName + "_$methodtype$_$SOID$.FindControl(\"$safecontrolname$\")).Text =  $safevalue$ ;\n";
-                    string controlTemplate = assignmentTemplate.Replace("%saftypecontrol%", "TextBox");
+                    string controlTemplate = assignmentTemplate;
                     string insertedContent = "";
                     string selectedContent = "";
                     string deletedContent = "";
@@ -789,8 +799,9 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
                                 if (property.DefaultValue.Parts.Count > 0)
                                 {
                                     controlAssignments += controlTemplate
+                                        .Replace("%saftypecontrol%", GetFormControlType(smartObject, property))
                                         .Replace("$safevalue$", GetPropertyBasedDataFieldValue(property, _instancePrefix))
-                                        .Replace("$safecontrolname$", property.PropertyName + "_TextBox")
+                                        .Replace("$safecontrolname$", CleanValue(GetGridPropertyName(property.PropertyName, property.SmartObjType)) + "_" + GetFormControlType(smartObject, property))
                                         .Replace("$methodtype$", smartObject.MethodName)
                                         .Replace("$SOID$", smartObject.Id);
                                 }
@@ -819,8 +830,9 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
                                 if (property.DefaultValue.Parts.Count > 0)
                                 {
                                     controlAssignments += controlTemplate
+                                        .Replace("%saftypecontrol%", GetFormControlType(smartObject, property))
                                         .Replace("$safevalue$", GetPropertyBasedDataFieldValue(property, _instancePrefix))
-                                        .Replace("$safecontrolname$", property.PropertyName + "_TextBox")
+                                        .Replace("$safecontrolname$", CleanValue(GetGridPropertyName(property.PropertyName, property.SmartObjType)) + "_" + GetFormControlType(smartObject, property))
                                         .Replace("$methodtype$", smartObject.MethodName)
                                         .Replace("$SOID$", smartObject.Id);
                                 }
@@ -844,8 +856,9 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
                                 if (property.DefaultValue.Parts.Count > 0)
                                 {
                                     controlAssignments += controlTemplate
+                                        .Replace("%saftypecontrol%", GetFormControlType(smartObject, property))
                                         .Replace("$safevalue$", GetPropertyBasedDataFieldValue(property, _instancePrefix))
-                                        .Replace("$safecontrolname$", property.PropertyName + "_TextBox")
+                                        .Replace("$safecontrolname$", CleanValue(GetGridPropertyName(property.PropertyName, property.SmartObjType)) + "_" + GetFormControlType(smartObject, property))
                                         .Replace("$methodtype$", smartObject.MethodName)
                                         .Replace("$SOID$", smartObject.Id);
                                 }
@@ -1179,9 +1192,8 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
                 string designTimeValue = ((K2FieldPart)property.DefaultValue).DesignTimeValue;
                 index++;
                 // AND is placed only between conditions. The first property never gets one, and a
-                // property with an empty design-time value does not start one. A property that
-                // resolves only at run time still relies on an earlier condition being present.
-                if (index >= 1 && designTimeValue != string.Empty && whereClause != " WHERE ")
+                // property with neither a run-time nor a design-time value does not start one.
+                if (index >= 1 && (value != string.Empty || designTimeValue != string.Empty) && whereClause != " WHERE ")
                 {
                     whereClause += " AND ";
                 }
@@ -1194,6 +1206,11 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
                         // Only quoted (non-numeric) types get quote doubling, because numeric
                         // values are spliced in without delimiters.
                         value = "(" + value + ").Replace(\"'\", \"''\")";
+                    }
+                    else
+                    {
+                        // Unquoted values are kept only when they form a plain number or boolean.
+                        value = "System.Text.RegularExpressions.Regex.Match(" + value + ", @\"^[-+]?[0-9]+([.,][0-9]+)?\\z|^(?i:true|false)\\z\").Value";
                     }
                     // The run-time value is concatenated into the generated C# string. For a text
                     // property Name this yields [Name] = '"+(value).Replace("'", "''")+"'.
@@ -1600,9 +1617,8 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
             // Standard pages always bind through the worklist item's process instance.
             string classCode = GenerateCodeBehindCode(ASPNETPageGenerationProperties, layout, layout.AssociationCodeBehind, "k2Worklist.ProcessInstance");
             SourceCode.Workflow.Common.IO.Files.WriteStringToFile(pageCode, Path.Combine(websiteFolder, pageFileName));
-            // The code-behind uses the raw page name with ".aspx.cs" appended, so it matches the
-            // page file only when the name needed no cleanup.
-            SourceCode.Workflow.Common.IO.Files.WriteStringToFile(classCode, Path.Combine(websiteFolder, ((K2FieldPart)ASPNETPageGenerationProperties.PageName).DesignTimeValue + ".aspx.cs"));
+            // The code-behind is named after the page file with ".cs" appended, so the two match.
+            SourceCode.Workflow.Common.IO.Files.WriteStringToFile(classCode, Path.Combine(websiteFolder, pageFileName + ".cs"));
 
             foreach (string projectTemplate in Directory.GetFiles(Path.Combine(SourceCode.Configuration.ConfigurationManager.ConfigurationFolder, "Layouts\\ClientEvent\\CSharp\\1033")))
             {
