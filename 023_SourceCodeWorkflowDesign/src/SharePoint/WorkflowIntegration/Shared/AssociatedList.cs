@@ -122,7 +122,7 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
 			// saves as "00000000-0000-0000-0000-000000000000".
 			if (!string.IsNullOrEmpty(_id.ToString())) content.SetProperty("AssociatedListID", _id.ToString());
 			if (!string.IsNullOrEmpty(_description)) content.SetProperty("AssociatedListDescription", _description);
-			if (!_createNew) content.SetProperty("AssociatedListCreateNew", _createNew);
+			if (_createNew) content.SetProperty("AssociatedListCreateNew", _createNew);
 		}
 
 		public override T Clone<T>()
@@ -135,7 +135,7 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
 			o.ID = _id;
 			if (!string.IsNullOrEmpty(_description))
 				o.Description = _description;
-			if (!_createNew)
+			if (_createNew)
 				o.CreateNew = _createNew;
             o.Type = _type;
 			return o as T;
