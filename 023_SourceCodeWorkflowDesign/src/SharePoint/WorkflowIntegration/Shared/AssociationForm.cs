@@ -279,7 +279,7 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
 
             clone.PageType = this.PageType;
 
-            if (string.IsNullOrEmpty(this._url))
+            if (!string.IsNullOrEmpty(this._url))
                 clone.URL = this.URL;
 
             return clone as T;
@@ -331,17 +331,17 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
             // LoadXml throws XmlException on malformed input before any property is set.
             xmlDocument.LoadXml(xml);
 
-            form.FormsSource = (FormsSources)Enum.Parse(typeof(FormsSources), xmlDocument.SelectSingleNode("FormsSource").InnerText);
-            form.PageType = (ASPXPageTypes)Enum.Parse(typeof(ASPXPageTypes), xmlDocument.SelectSingleNode("PageType").InnerText);
+            form.FormsSource = (FormsSources)Enum.Parse(typeof(FormsSources), xmlDocument.DocumentElement.SelectSingleNode("FormsSource").InnerText);
+            form.PageType = (ASPXPageTypes)Enum.Parse(typeof(ASPXPageTypes), xmlDocument.DocumentElement.SelectSingleNode("PageType").InnerText);
             // Each text value is wrapped in a single ValueTypePart, so the resulting field holds a
             // literal design-time value.
-            form.Name = new K2Field(new ValueTypePart(xmlDocument.SelectSingleNode("Name").InnerText));
-            form.PagePath = new K2Field(new ValueTypePart(xmlDocument.SelectSingleNode("PagePath").InnerText));
-            form.URL = xmlDocument.SelectSingleNode("URL").InnerText;
-            form.AssemblyPath = new K2Field(new ValueTypePart(xmlDocument.SelectSingleNode("AssemblyPath").InnerText));
+            form.Name = new K2Field(new ValueTypePart(xmlDocument.DocumentElement.SelectSingleNode("Name").InnerText));
+            form.PagePath = new K2Field(new ValueTypePart(xmlDocument.DocumentElement.SelectSingleNode("PagePath").InnerText));
+            form.URL = xmlDocument.DocumentElement.SelectSingleNode("URL").InnerText;
+            form.AssemblyPath = new K2Field(new ValueTypePart(xmlDocument.DocumentElement.SelectSingleNode("AssemblyPath").InnerText));
             // Values are parsed by enum member name. A name such as "NotSet" parses, while unknown
             // text throws ArgumentException.
-            form.DefaultFormType = (DefaultFormTypes)Enum.Parse(typeof(DefaultFormTypes), xmlDocument.SelectSingleNode("DefaultPageSelection").InnerText);
+            form.DefaultFormType = (DefaultFormTypes)Enum.Parse(typeof(DefaultFormTypes), xmlDocument.DocumentElement.SelectSingleNode("DefaultFormType").InnerText);
 
             return form;
         }
