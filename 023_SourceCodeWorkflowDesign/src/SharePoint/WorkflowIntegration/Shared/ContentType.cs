@@ -152,7 +152,7 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
             base.OnSave(content);
             if (!K2Field.IsNullOrEmpty(this._name))
                 content.SetProperty("ContentTypeName", (PersistableObject)this._name);
-            if (!string.IsNullOrEmpty(this._id.ToString()))
+            if (!string.IsNullOrEmpty(this._id))
                 content.SetProperty("ContentTypeID", this._id.ToString());
             if (!string.IsNullOrEmpty(this._description))
                 content.SetProperty("ContentTypeDescription", this._description);
@@ -172,7 +172,7 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
             // this object.
             if (!K2Field.IsNullOrEmpty(this._name))
                 clone.Name = this._name.Clone<K2Field>();
-            if (!string.IsNullOrEmpty(this._id.ToString()))
+            if (!string.IsNullOrEmpty(this._id))
                 clone.ID = this._id;
             if (!string.IsNullOrEmpty(this._description))
                 clone.Description = this._description;
