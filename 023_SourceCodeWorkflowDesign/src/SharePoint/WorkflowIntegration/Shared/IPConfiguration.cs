@@ -111,9 +111,9 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
         private void AddDataObjectFromResourceFile(Solution solution, string fileName, string fileContent, string resourceName, string schema1, string schema2)
         {
             XmlDocument contextXml = new XmlDocument();
-            // Only the main data source's root local name is used; it becomes the root element
+            // Only the resource file's root local name is used; it becomes the root element
             // name of the new DataObject.
-            contextXml.LoadXml(solution.MainDataSource.GetTemplateXml());
+            contextXml.LoadXml(fileContent);
             byte[] xmlFileContent = System.Text.Encoding.UTF8.GetBytes(fileContent);
             ResourceFile file = new ResourceFile(fileName, xmlFileContent);
             solution.ResourceFiles.Add(file);
@@ -210,7 +210,7 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
             solution.MainDataSource.Add(commentsRoot);
 
             // The third argument marks Comment as repeating, so one form can hold many comments.
-            DataSourceGroup comments = new DataSourceGroup("Comment", GetNodeXPath(templateXml) + "/my:_k2/my:comments", true);
+            DataSourceGroup comments = new DataSourceGroup("Comment", GetNodeXPath(templateXml) + "/my:_k2/my:K2Comments", true);
             comments.Items.Add(new DataSourceElement("DateTime", typeof(string)));
             comments.Items.Add(new DataSourceElement("UserName", typeof(string)));
             comments.Items.Add(new DataSourceElement("Body", typeof(string)));
@@ -337,9 +337,9 @@ XmlElement).InnerText = string.Empty;
 			doc.LoadXml(xml);
 
 			string value = doc.DocumentElement.Name;
-			// Adds the prefix a second time only if Name did not already include it.
+			// Builds prefix:localName when the root element has a prefix.
 			if(doc.DocumentElement.Prefix != string.Empty)
-				value = doc.DocumentElement.Prefix + ":" + value;
+				value = doc.DocumentElement.Prefix + ":" + doc.DocumentElement.LocalName;
 
 			return value;
 		}
