@@ -199,6 +199,9 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
             if (content.HasProperty("InstantiationFormPagePath"))
                 PagePath = (K2Field)content.GetPropertyAsPersistableObject("InstantiationFormPagePath");
 
+            if (content.HasProperty("InstantiationFormTemplate"))
+                FormTemplate = (d.FormTemplateItem)content.GetPropertyAsPersistableObject("InstantiationFormTemplate");
+
             if (content.HasProperty("InstantiationFormURL"))
                 URL = content.GetPropertyAsString("InstantiationFormURL");
 
@@ -258,7 +261,7 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
 
             clone.PageType = this.PageType;
 
-            if (string.IsNullOrEmpty(this._url))
+            if (!string.IsNullOrEmpty(this._url))
                 clone.URL = this.URL;
 
             return clone as T;
@@ -304,13 +307,13 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
             // access throw NullReferenceException.
             xmlDocument.LoadXml(xml);
 
-            form.PageType = (ASPXPageTypes)Enum.Parse(typeof(ASPXPageTypes), xmlDocument.SelectSingleNode("PageType").InnerText);
-            form.FormsSource = (FormsSources)Enum.Parse(typeof(FormsSources), xmlDocument.SelectSingleNode("FormsSource").InnerText);
-            form.Name = new K2Field(new ValueTypePart(xmlDocument.SelectSingleNode("Name").InnerText));
-            // The page path is read from an element named "FilePath".
-            form.PagePath = new K2Field(new ValueTypePart(xmlDocument.SelectSingleNode("FilePath").InnerText));
-            form.URL = xmlDocument.SelectSingleNode("URL").InnerText;
-            form.AssemblyPath = new K2Field(new ValueTypePart(xmlDocument.SelectSingleNode("AssemblyPath").InnerText));
+            form.PageType = (ASPXPageTypes)Enum.Parse(typeof(ASPXPageTypes), xmlDocument.DocumentElement.SelectSingleNode("PageType").InnerText);
+            form.FormsSource = (FormsSources)Enum.Parse(typeof(FormsSources), xmlDocument.DocumentElement.SelectSingleNode("FormsSource").InnerText);
+            form.Name = new K2Field(new ValueTypePart(xmlDocument.DocumentElement.SelectSingleNode("Name").InnerText));
+            // The page path is read from the PagePath element that GetXML writes.
+            form.PagePath = new K2Field(new ValueTypePart(xmlDocument.DocumentElement.SelectSingleNode("PagePath").InnerText));
+            form.URL = xmlDocument.DocumentElement.SelectSingleNode("URL").InnerText;
+            form.AssemblyPath = new K2Field(new ValueTypePart(xmlDocument.DocumentElement.SelectSingleNode("AssemblyPath").InnerText));
 
             return form;
         }
