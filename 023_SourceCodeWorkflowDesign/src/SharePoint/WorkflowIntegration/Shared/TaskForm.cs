@@ -214,10 +214,11 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
 			if (content.HasProperty("TaskFormAssemblyPath")) AssemblyPath = (K2Field)content.GetPropertyAsPersistableObject("TaskFormAssemblyPath");
             if (content.HasProperty("TaskFormDefaultFormType")) DefaultFormType = (DefaultFormTypes)content.GetPropertyAsEnum("TaskFormDefaultFormType", typeof(DefaultFormTypes));
 			if (content.HasProperty("ContentTypeID")) ContentTypeID = (K2Field)content.GetPropertyAsPersistableObject("ContentTypeID");
+			if (content.HasProperty("TaskType")) TaskType = int.Parse(content.GetPropertyAsString("TaskType"));
 		}
 
 		/// <summary>
-		/// Technology, source and default form type are always written. The other values are
+		/// Technology, source, page type, task type and default form type are always written. The other values are
 		/// skipped when null or empty, so loading leaves them at their defaults.
 		/// </summary>
 		protected override void OnSave(ISerializationInfo content)
@@ -225,6 +226,8 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
 			base.OnSave(content);
 			content.SetProperty("TaskFormFormsTechnology", _formsTechnology);
 			content.SetProperty("TaskFormFormsSource", _formsSource);
+			content.SetProperty("TaskFormPageType", _pageType);
+			content.SetProperty("TaskType", _taskType.ToString());
 			if (_contentTypeName != null) content.SetProperty("ContentTypeName", _contentTypeName);
 			if (!K2Field.IsNullOrEmpty(this._name)) content.SetProperty("TaskFormName1", _name);
 			if (!K2Field.IsNullOrEmpty(_filePath)) content.SetProperty("TaskFormFilePath", _filePath);
@@ -259,6 +262,7 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
 				o.AssemblyPath = AssemblyPath.Clone<K2Field>();
 			o.DefaultFormType = DefaultFormType;
 			o.PageType = PageType;
+			o.TaskType = TaskType;
 			if (!string.IsNullOrEmpty(_url))
 				o.URL = URL;
 			return o as T;
@@ -333,15 +337,18 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
 			// The XML must be parsed before any node lookups below.
 			document.LoadXml(xml);
 
-			taskForm.FormsSource = (FormsSources)Enum.Parse(typeof(FormsSources), document.SelectSingleNode("FormsSource").InnerText);
-			taskForm.PageType = (ASPXPageTypes)Enum.Parse(typeof(ASPXPageTypes), document.SelectSingleNode("PageType").InnerText);
-			taskForm.Name = new K2Field(new ValueTypePart(document.SelectSingleNode("Name").InnerText));
-			taskForm.FilePath = new K2Field(new ValueTypePart(document.SelectSingleNode("FilePath").InnerText));
+			taskForm.FormsSource = (FormsSources)Enum.Parse(typeof(FormsSources), document.DocumentElement.SelectSingleNode("FormsSource").InnerText);
+			taskForm.FormsTechnology = (FormsTechnologies)Enum.Parse(typeof(FormsTechnologies), document.DocumentElement.SelectSingleNode("FormTechnology").InnerText);
+			taskForm.PageType = (ASPXPageTypes)Enum.Parse(typeof(ASPXPageTypes), document.DocumentElement.SelectSingleNode("PageType").InnerText);
+			taskForm.Name = new K2Field(new ValueTypePart(document.DocumentElement.SelectSingleNode("Name").InnerText));
+			taskForm.FilePath = new K2Field(new ValueTypePart(document.DocumentElement.SelectSingleNode("PagePath").InnerText));
 			taskForm.FormTemplate = new FormTemplateItem().Clone<FormTemplateItem>();
-			taskForm.URL = document.SelectSingleNode("URL").InnerText;
-			taskForm.AssemblyPath = new K2Field(new ValueTypePart(document.SelectSingleNode("AssemblyPath").InnerText));
+			taskForm.URL = document.DocumentElement.SelectSingleNode("URL").InnerText;
+			taskForm.AssemblyPath = new K2Field(new ValueTypePart(document.DocumentElement.SelectSingleNode("AssemblyPath").InnerText));
 			// TaskType must be an integer string, for example "-2147483648" for an unset type.
-			taskForm.TaskType = int.Parse(document.SelectSingleNode("TaskType").InnerText);
+			taskForm.TaskType = int.Parse(document.DocumentElement.SelectSingleNode("TaskType").InnerText);
+			taskForm.DefaultFormType = (DefaultFormTypes)Enum.Parse(typeof(DefaultFormTypes), document.DocumentElement.SelectSingleNode("DefaultFormType").InnerText);
+			taskForm.ContentTypeID = new K2Field(new ValueTypePart(document.DocumentElement.SelectSingleNode("ContentTypeID").InnerText));
 
 			return taskForm;
 		}
