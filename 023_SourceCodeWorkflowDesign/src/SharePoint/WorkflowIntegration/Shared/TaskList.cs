@@ -110,7 +110,7 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
 			// Guid.Empty.
 			if (!string.IsNullOrEmpty(_id.ToString())) content.SetProperty("TaskListID", _id.ToString());
 			if (!string.IsNullOrEmpty(_description)) content.SetProperty("TaskListDescription", _description);
-			if (!_createNew) content.SetProperty("TaskListCreateNew", _createNew);
+			if (_createNew) content.SetProperty("TaskListCreateNew", _createNew);
 		}
 
 		public override T Clone<T>()
@@ -124,7 +124,7 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Shared
 				o.ID = _id;
 			if (!string.IsNullOrEmpty(_description))
 				o.Description = _description;
-			if (!_createNew)
+			if (_createNew)
 				o.CreateNew = _createNew;
 			return o as T;
 		}
