@@ -23,8 +23,8 @@ namespace SourceCode.Workflow.Design
         /// </summary>
         private const string _resolverId = "1213E0EE-6A9B-492e-944B-4DC0E7EC59EE";
         /// <summary>
-        /// Built from the rule the first time it is needed and cached; replacing Rule afterwards
-        /// does not rebuild it.
+        /// Built from the rule the first time it is needed and cached; replacing Rule clears it
+        /// so that it is built again from the new rule.
         /// </summary>
         private Expression _expressionTree;
         private SimpleRule _rule;
@@ -65,8 +65,8 @@ namespace SourceCode.Workflow.Design
             }
             set
             {
-                // The setter does not clear the cached expression tree, so runtime data can still
-                // reflect the earlier rule.
+                // The setter clears the cached expression tree, so runtime data reflects the new rule.
+                _expressionTree = null;
                 this.OnNotifyPropertyChanged<SimpleRule>("Rule", ref _rule, value);
             }
         }
