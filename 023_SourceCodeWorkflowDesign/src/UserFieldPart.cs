@@ -241,7 +241,7 @@ namespace SourceCode.Workflow.Design
 					if (!string.IsNullOrEmpty(_displayName))
 						txt = _displayName;
 					else
-						txt = _valueTypePart.Text;
+						return SmartObjectFieldPart.Text;
 
 					// Appends the chosen SmartObject returns, e.g. "Employee.Manager & Email"; the
 					// first is joined with a dot and the rest with " & ".
