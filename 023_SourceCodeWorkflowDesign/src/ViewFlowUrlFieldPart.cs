@@ -133,9 +133,9 @@ namespace SourceCode.Workflow.Design
 		public override T Clone<T>()
 		{
 			ViewFlowUrlFieldPart part = base.Clone<ViewFlowUrlFieldPart>();
-			// Both parts are cloned, so each must be set before Clone is called.
-			part.WorkspaceURL = this.WorkspaceURL.Clone<K2FieldPart>();
-			part.ProcInstID = this.ProcInstID.Clone<K2FieldPart>();
+			// Each part that is set is cloned; an unset part stays null on the copy.
+			part.WorkspaceURL = this.WorkspaceURL != null ? this.WorkspaceURL.Clone<K2FieldPart>() : null;
+			part.ProcInstID = this.ProcInstID != null ? this.ProcInstID.Clone<K2FieldPart>() : null;
 
 			return part as T;
 		}
