@@ -52,7 +52,7 @@ namespace SourceCode.PowerShell.Net4
                             // The third argument carries the expected state after a colon, e.g.
                             // "State:Enabled" gives "Enabled"; without a colon, index 1 throws and
                             // Main returns 1.
-                            baseExpectedResult = args.Length > 2 ? args[2].Split(':')[1] : "True";
+                            baseExpectedResult = args.Length > 2 && !(args.Length > 4 && string.Compare(args[2], "Import-Module", true) == 0) ? args[2].Split(':')[1] : "True";
                             break;
                         case "Add-WindowsFeature":
                             //FeatureInstaller Add-WindowsFeature IIS-BasicAuthentication
@@ -176,11 +176,11 @@ namespace SourceCode.PowerShell.Net4
                     }
                     else
                     {
-                        // Lines with neither "=" nor ":" are treated as a checkbox table row such
-                        // as "[X] Web Server": both the name and an "X" between the brackets are
-                        // required. A line with no brackets makes index 1 throw, which ends the
-                        // loop and returns false.
-                        if (value.Contains(expectedResult) && (value.Split('[', ']')[1] == "X"))
+                        // Lines with neither "=" nor ":" that hold a bracket are treated as a checkbox
+                        // table row such as "[X] Web Server": both the name and an "X" between the
+                        // brackets are required. A line with no brackets matches only when it equals
+                        // a non-empty expected result.
+                        if (value.Contains(expectedResult) && (value.Contains('[') ? value.Split('[', ']')[1] == "X" : value == expectedResult && value.Length > 0))
                         {
                             returnResult = true;
                             break;
