@@ -17,7 +17,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.AssemblyService.Extensions
             // ICredentials property is skipped silently.
             var property = type.GetProperty("Credentials");
             
-            if (property == null || !property.CanWrite || !typeof(ICredentials).IsAssignableFrom(property.PropertyType))
+            if (property == null || !property.CanWrite || !property.GetSetMethod(true).IsStatic || !typeof(ICredentials).IsAssignableFrom(property.PropertyType))
             {
                 return;
             }
