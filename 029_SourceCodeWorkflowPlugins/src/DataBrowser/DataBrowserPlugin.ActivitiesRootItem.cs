@@ -29,10 +29,11 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
       _process = process ?? DataBrowserPlugin.FindContainer<A.Process>(((DataBrowserPlugin)plugin).TopMostParent);
       if (_process != null)
       {
-        // Under a line, the item neither tracks the process nor sets the collection type, so it
-        // stays at its default value; a line leaving a start activity also turns querying off.
+        // Under a line, the item does not track the process; a line leaving a start activity also
+        // turns querying off.
         if (((DataBrowserPlugin)plugin).TopMostParent is A.Line)
         {
+          _type = type;
           A.Activity activity = DataBrowserPlugin.FindContainer<A.Activity>(((DataBrowserPlugin)plugin).TopMostParent);
           if (activity is A.StartActivity)
             AllowQuery = false;
