@@ -80,12 +80,13 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
         {
             get
             {
-                // A step context resolves to its owning process; any other context type gives
-                // null, which makes InitializeDefinition do nothing.
+                // A step context resolves to its owning process; other contexts resolve through
+                // their containers, and a context with no owning process gives null, which makes
+                // InitializeDefinition do nothing.
                 if (this.Context == null) return null;
                 if (this.Context is Activity) return (this.Context as Activity).Process;
                 else if (this.Context is Process) return this.Context as Process;
-                return null;
+                return FindContainer<Process>(this.Context);
             }
         }
 
@@ -886,7 +887,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
             element.Name = name;
             XmlSchemaSimpleContent ssc = new XmlSchemaSimpleContent();
             XmlSchemaSimpleContentExtension sce = new XmlSchemaSimpleContentExtension();
-            sce.BaseTypeName = new XmlQualifiedName(type.ToLower(), "http://www.w3.org/2001/XMLSchema");
+            sce.BaseTypeName = new XmlQualifiedName(type, "http://www.w3.org/2001/XMLSchema");
             ssc.Content = sce;
             XmlSchemaComplexType sct = new XmlSchemaComplexType();
             sct.ContentModel = ssc;
@@ -1150,12 +1151,12 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
             if (parent is XmlSchemaElement)
             {
                 XmlSchemaElement parentElement = parent as XmlSchemaElement;
-                // When the compiled type is null, the parent element is taken to be a simple
-                // element not yet compiled. Its named type becomes the base of a simple-content
+                // When the compiled type is null and there is no inline complex type, the parent
+                // element is taken to be a simple element not yet compiled. Its named type becomes the base of a simple-content
                 // extension so it can carry the attribute. The name is copied before
                 // SchemaTypeName is cleared, because the element may not have both a type name and
                 // an inline type.
-                if (parentElement.ElementSchemaType == null)
+                if (parentElement.ElementSchemaType == null && !(parentElement.SchemaType is XmlSchemaComplexType))
                 {
                     // This element is simple, but now we need to add an attribute 
                     // to it, so we need to make it complex ...
@@ -1195,9 +1196,9 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
                 }
                 else
                 {
-                    // A parent whose compiled type is neither simple nor complex gets no
-                    // attribute, though the attribute is still returned.
-                    XmlSchemaComplexType complextype = parentElement.ElementSchemaType as XmlSchemaComplexType;
+                    // A parent whose compiled type, or inline type when not yet compiled, is not
+                    // complex gets no attribute, though the attribute is still returned.
+                    XmlSchemaComplexType complextype = (parentElement.ElementSchemaType ?? parentElement.SchemaType) as XmlSchemaComplexType;
                     if (complextype != null)
                     {
                         XmlSchemaSimpleContent simpleContent = complextype.ContentModel as XmlSchemaSimpleContent;
