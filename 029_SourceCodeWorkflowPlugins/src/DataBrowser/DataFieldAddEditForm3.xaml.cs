@@ -349,9 +349,8 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
                     _dataField.Description = k2txtDesc.DesignTimeValue;
                     _dataField.Hidden = (bool)chkDFHidden.IsChecked;
                     _dataField.Log = (bool)chkDFKeepLog.IsChecked;
-                    // Audit is saved only when logging is also on; for example Log off with Audit
-                    // checked stores Audit as false.
-                    _dataField.Audit = _dataField.Log && (bool)chkDFKeepAudit.IsChecked;
+                    // Audit is saved as checked; logging depends on Audit, not the other way round.
+                    _dataField.Audit = (bool)chkDFKeepAudit.IsChecked;
                     _dataField.OnDemand = (bool)chkDFOnDemand.IsChecked;
                     _dataField.Category = cboCategory.SelectedItem.ToString();
 
@@ -403,12 +402,13 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
                 ModalWindow.ShowMessage(thisWindows.WindowHandle, ModalWindowIconTypes.Error, Properties.Resources.MessageBoxTitle_General, ex.Message, ModalWindowButtonTypes.OK);
                 _renameSuccessfull = false;
                 e.Cancelled = true;
+                return;
             }
 
             #endregion
            
-            // Only reached after success or the general catch; validation failures and duplicate
-            // names return early and keep the handlers attached so OK can be tried again.
+            // Only reached after success; validation failures, duplicate names and other errors
+            // return early and keep the handlers attached so OK can be tried again.
             UnsubscribeControlEvents();
         }
 
