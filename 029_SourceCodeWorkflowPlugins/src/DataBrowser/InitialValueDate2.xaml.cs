@@ -91,7 +91,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
 		}
 		private void datePicker_ValueChanged(object sender, RoutedPropertyChangedEventArgs<DateTime?> e)
 		{
-			_dateValue = (DateTime)e.NewValue;
+			_dateValue = e.NewValue ?? DateTime.MinValue;
 		}
 
 		
