@@ -101,12 +101,12 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
 			{
 				case DataTypes.Decimal:
 					{
-						regex.RegexText = @"^[-+]?\d+(\.\d+)?$";
+						regex.RegexText = @"^[-+]?\d+(" + System.Text.RegularExpressions.Regex.Escape(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) + @"\d+)?$";
 						break;
 					}
 				case DataTypes.Double:
 					{
-						regex.RegexText = @"^[-+]?\d+(\.\d+)?$";
+						regex.RegexText = @"^[-+]?\d+(" + System.Text.RegularExpressions.Regex.Escape(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) + @"\d+)?$";
 						break;
 					}
 				case DataTypes.Integer:
