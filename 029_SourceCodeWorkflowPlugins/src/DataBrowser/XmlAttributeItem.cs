@@ -169,10 +169,12 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
                     if (myAddWindow.DialogResult != null && myAddWindow.DialogResult is System.Windows.Forms.DialogResult && (System.Windows.Forms.DialogResult)myAddWindow.DialogResult == System.Windows.Forms.DialogResult.OK)
                     {
                         commit = true;
-                        // The schema object is renamed and saved, but the cached path strings here
-                        // are not rebuilt.
+                        // The schema object is renamed and saved, and the cached path strings here
+                        // are rebuilt with the new name.
                         DataBrowserPlugin.ChangeXmlSchemaObjectName(_attribute, form.FieldName);
                         Text = form.FieldName;
+                        _xpath = string.Format(_xPathFormat, form.FieldName);
+                        _extendedXPath = string.IsNullOrEmpty(_attribute.QualifiedName.Namespace) ? _xpath : string.Format(_extendedXPathFormat, form.FieldName, _attribute.QualifiedName.Namespace);
                         DataBrowserPlugin.SaveSchema(_xmlFieldItem.XmlField, _xmlFieldItem.XmlSchemaObject as XmlSchema);
                     }
 
