@@ -284,9 +284,9 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
               _xmlFieldItem.SaveSchema();
 
               // insert into subtree
-              if (form.ItemType == XmlItemType.FieldElement || form.ItemType == XmlItemType.None)
+              if (form.ItemType == XmlItemType.FieldElement || form.ItemType == XmlItemType.Group || form.ItemType == XmlItemType.None)
               {
-                // An ItemType of FieldElement or None is shown as an element node.
+                // An ItemType of FieldElement, Group or None is shown as an element node.
                 XmlElementItem newElementItem = new XmlElementItem(ObjectBrowserPlugin, form.XmlSchemaObject as XmlSchemaElement, _xmlFieldItem);
                 this.Items.Add(newElementItem);
               }
