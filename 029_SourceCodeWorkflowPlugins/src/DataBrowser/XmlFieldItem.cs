@@ -386,6 +386,9 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
             _xmlSchemaObject = xmlSchema;
 
             if (xmlSchema != null)
+                _namespaces = xmlSchema.Namespaces.ToArray();
+
+            if (xmlSchema != null)
                 this.TraverseSchema(xmlSchema, this);
         }
 
@@ -492,15 +495,15 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
 
         /// <summary>
         /// An element counts as imported when its namespace matches the namespace of any include.
-        /// Each include is cast to XmlSchemaImport, so an xs:include or xs:redefine entry throws
-        /// here.
+        /// Only XmlSchemaImport entries are considered; xs:include and xs:redefine entries are
+        /// skipped.
         /// </summary>
         private static bool IsImportedSchema(XmlSchemaElement element, XmlSchema xmlSchema)
         {
             foreach (XmlSchemaObject imported in xmlSchema.Includes)
             {
-                XmlSchemaImport importSchema = (XmlSchemaImport)imported;
-                if (element.QualifiedName.Namespace == importSchema.Namespace)
+                XmlSchemaImport importSchema = imported as XmlSchemaImport;
+                if (importSchema != null && element.QualifiedName.Namespace == importSchema.Namespace)
                     return true;
             }
             return false;
