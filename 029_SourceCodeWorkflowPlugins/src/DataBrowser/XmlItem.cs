@@ -169,7 +169,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
                 AllowQuery = false;
                 Text = xse.Name;
 
-                if ((_xmlSchemaObject as XmlSchemaAttribute).QualifiedName != null)
+                if ((_xmlSchemaObject as XmlSchemaAttribute).QualifiedName != null && !String.IsNullOrEmpty(xse.QualifiedName.Name))
                 {
                     if (!String.IsNullOrEmpty(xse.QualifiedName.Name))
                     {
@@ -242,7 +242,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
             else if (_xmlSchemaObject is XmlSchemaAttribute)
             {
                 XmlSchemaAttribute xse = _xmlSchemaObject as XmlSchemaAttribute;
-                if ((_xmlSchemaObject as XmlSchemaAttribute).QualifiedName != null)
+                if ((_xmlSchemaObject as XmlSchemaAttribute).QualifiedName != null && !String.IsNullOrEmpty(xse.QualifiedName.Name))
                 {
                     _extendedXPath = string.Format("/@{0}", xse.QualifiedName.Name);
                     _xpath = string.Format("/@{0}", xse.QualifiedName.Name);
