@@ -242,6 +242,7 @@ namespace SourceCode.Workflow.Plugins.EnvironmentSettings
             {
                   // Thrown rather than returned so the catch below keeps the window open and shows
                   // the message.
+                  _environmentPlugin.EnvironmentSettingsManager.Disconnect();
                   throw new System.Exception(Properties.Resources.errorDuplicateField);
             }
 
@@ -343,9 +344,20 @@ namespace SourceCode.Workflow.Plugins.EnvironmentSettings
     {
       if (this.EnvironmentPlugin != null && this.EnvironmentPlugin.EnvironmentSettingsManager != null)
       {
-        this.EnvironmentPlugin.EnvironmentSettingsManager.ConnectToServer();
-        this.EnvironmentFieldInstance.SetAsDefaultField();
-        this.EnvironmentPlugin.EnvironmentSettingsManager.Disconnect();
+        try
+        {
+          this.EnvironmentPlugin.EnvironmentSettingsManager.ConnectToServer();
+          this.EnvironmentFieldInstance.SetAsDefaultField();
+        }
+        catch (System.Exception ex)
+        {
+          EnvironmentPluginHelper.ShowEnvironmentError(_environmentPlugin.WindowHandle, Resx.lblError, ex);
+          return;
+        }
+        finally
+        {
+          this.EnvironmentPlugin.EnvironmentSettingsManager.Disconnect();
+        }
       }
       // Runs even when the guard above was false, and it dereferences EnvironmentPlugin and the
       // field without a check.
