@@ -471,8 +471,11 @@ namespace SourceCode.Workflow.Plugins.EnvironmentSettings
 				// appears after item loading returns.
 				Dispatcher.CurrentDispatcher.BeginInvoke(new Action<IntPtr, Exception>(UserBrowserHelper.ShowErrorMessage), this.ObjectBrowserPlugin.WindowHandle, ex);
 			}
-			catch
+			catch (Exception ex)
 			{
+				System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
+				this.Text = ex.Message;
+				Dispatcher.CurrentDispatcher.BeginInvoke(new Action<IntPtr, Exception>(UserBrowserHelper.ShowErrorMessage), this.ObjectBrowserPlugin.WindowHandle, ex);
 			}
 		}
 	}
