@@ -120,7 +120,7 @@ namespace SourceCode.Workflow.Plugins.EnvironmentSettings
             CreateFieldTypeContent();
             // _currentField here is the field after CreateFieldTypeContent, whose combo selection
             // may have replaced it with a new instance and set IsDefaultField.
-            if (_currentField.IsDefaultField)
+            if (_currentField != null && _currentField.IsDefaultField)
             {
                 cbFieldDefault.IsChecked = true;
             }
@@ -160,7 +160,7 @@ namespace SourceCode.Workflow.Plugins.EnvironmentSettings
             // new field does not. With defaultCount 2 when editing, an edit where the type count
             // is 1 means this is the only field of its type.
             int defaultCount = 2;
-            if (_originalField == null)
+            if (_originalField == null || _originalField.GetType() != fieldType.FieldInstance.GetType())
             {
                 defaultCount = 1;
             }
@@ -410,6 +410,11 @@ namespace SourceCode.Workflow.Plugins.EnvironmentSettings
                         stackPanel.Height += grd.Height;
                     }
                 }
+            }
+            StackPanel oldPanel = CustomContentContainer.Child as StackPanel;
+            if (oldPanel != null && oldPanel.Name == "ContentPanel")
+            {
+                AllContentContainer.Height -= oldPanel.Height;
             }
             CustomContentContainer.Child = stackPanel;
             CustomContentContainer.Height = stackPanel.Height;
