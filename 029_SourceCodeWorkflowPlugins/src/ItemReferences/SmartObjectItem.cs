@@ -190,6 +190,10 @@ namespace SourceCode.Workflow.Plugins.ItemReferences
             {
                 //Exceptions are ignored
             }
+            finally
+            {
+                soConn.Connection.Close();
+            }
 
             // On any failure this holds only the properties gathered before it, possibly none.
             return props;
