@@ -215,6 +215,7 @@ namespace SourceCode.Workflow.Plugins.ObjectBrowser
                         asyncOperation = AsyncOperationManager.CreateOperation(null);
 
                         if (loadItemsStart == null) loadItemsStart = new StartLoadItemsDelegate(StartAsyncOperation);
+                        this._itemsLoading = true;
                         // StartAsyncOperation runs on a thread-pool thread. The callback and state
                         // are null, so nothing is notified through the delegate itself.
                         loadItemsStart.BeginInvoke(null, null);
@@ -275,7 +276,15 @@ namespace SourceCode.Workflow.Plugins.ObjectBrowser
         {
             this._itemsLoading = true;
             this._itemsLoaded = false;
-            OnLoadItems();
+            try
+            {
+                OnLoadItems();
+            }
+            catch
+            {
+                this._itemsLoading = false;
+                throw;
+            }
         }
 
         /// <summary>
