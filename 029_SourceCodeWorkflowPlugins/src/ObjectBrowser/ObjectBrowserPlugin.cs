@@ -443,6 +443,8 @@ namespace SourceCode.Workflow.Plugins.ObjectBrowser
                     IsVisible = false;
                     return;
                 }
+
+                if (IsVisible == false) IsVisible = true;
             }
 
             RootItem.SetFilter(args.Filter);
