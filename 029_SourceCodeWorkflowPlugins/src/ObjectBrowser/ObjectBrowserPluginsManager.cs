@@ -101,9 +101,9 @@ namespace SourceCode.Workflow.Plugins.ObjectBrowser
 
         public void Search(string searchString, ObjectBrowserItemCollection searchResults, bool quickSearch)
         {
-            // The foreach casts each entry to ObjectBrowserPlugin. A plugin that only implements
-            // the interface throws InvalidCastException here.
-            foreach (ObjectBrowserPlugin plugin in ObjectBrowserPlugins)
+            // Every entry is searched through the plugin interface, so one that only implements
+            // it takes part too.
+            foreach (IObjectBrowserPlugin plugin in ObjectBrowserPlugins)
             {
                 plugin.Search(searchString, searchResults, quickSearch);
             }
@@ -113,7 +113,7 @@ namespace SourceCode.Workflow.Plugins.ObjectBrowser
 
         private void InitializeMetaData()
         {
-            foreach (ObjectBrowserPlugin plugin in ObjectBrowserPlugins)
+            foreach (IObjectBrowserPlugin plugin in ObjectBrowserPlugins)
             {
                 foreach (Type type in plugin.GetType().Assembly.GetTypes())
                 {
