@@ -198,10 +198,10 @@ namespace SourceCode.Workflow.Plugins
                 {
                     // The field is assigned before Context is set because the Context setter reads
                     // this property again; reversing the order would recurse. Setting Context to
-                    // null pushes a null context into the new plugins.
+                    // the current context pushes it into the new plugins.
                     _objectBrowserPluginsManager = new ObjectBrowser.ObjectBrowserPluginsManager(this.Site);
                     _objectBrowserPluginsManager.Site = this.Site;
-                    this.Context = null;
+                    this.Context = _context;
                 }
 
                 return _objectBrowserPluginsManager;
