@@ -25,8 +25,8 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
     {
 
         /// <summary>
-        /// Set as a side effect of RegisterdProviderForSite and never reset, so a label found on
-        /// one call is still returned by later HasGroupProvider calls.
+        /// Set as a side effect of RegisterdProviderForSite, which clears it before examining
+        /// each provider, so it only holds the label of the provider last examined.
         /// </summary>
         private static string _securityLabel = string.Empty;
 
@@ -275,6 +275,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
                     xmlDocument = new XmlDocument();
                     xmlDocument.XmlResolver = null;
                     XmlNode node = null;
+                    _securityLabel = string.Empty;
                     // The XmlResolver is cleared before loading so the provider's init XML cannot
                     // pull in external entities.
                     xmlDocument.LoadXml(securityManagementApi.GetGroupProviderInit(label, item));
