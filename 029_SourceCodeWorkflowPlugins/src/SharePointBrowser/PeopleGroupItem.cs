@@ -167,7 +167,13 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
             groupUserFieldPart.Properties.Inputs[UserBrowserHelper.cGroupLabelNameProperty].Values[0] = new K2Field(new ValueTypePart(this._label));
 
             // Set the group name
-            groupUserFieldPart.Properties.Inputs[UserBrowserHelper.cGroupNameProperty].Values[0] = new K2Field(new ValueTypePart(this.Text));
+            string groupName = this.Text;
+            string issuerTag;
+            if (BrowserInstance.IsClaimsSite && this._spUser.ClaimInfo != null && this.OriginalIssuerToPrincipalDesc.TryGetValue(this._spUser.ClaimInfo.OriginalIssuer, out issuerTag) && groupName.EndsWith(" " + issuerTag))
+            {
+              groupName = groupName.Substring(0, groupName.Length - issuerTag.Length - 1);
+            }
+            groupUserFieldPart.Properties.Inputs[UserBrowserHelper.cGroupNameProperty].Values[0] = new K2Field(new ValueTypePart(groupName));
 
             groupUserFieldPart.SmartObjectFieldPart.Properties.Returns[UserBrowserHelper.cFqnProperty].IsSelected = true;
 
