@@ -56,8 +56,11 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
             {
                 string serializedObject = string.Empty;
 
-                // OpenOrCreate creates a zero-length file on first use. Parsing that empty file
-                // throws, and the exception reaches the caller.
+                // A missing or zero-length file holds no keys.
+                if (!File.Exists(CacheFilePath) || new FileInfo(CacheFilePath).Length == 0)
+                {
+                    return serializedObject;
+                }
                 using (FileStream file = new FileStream(CacheFilePath, FileMode.OpenOrCreate, FileAccess.Read))
                 {
                     using (XmlReader xmlreader = XmlReader.Create(file))
@@ -67,9 +70,9 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
 
                         foreach (XPathNavigator singleNode in nodeList)
                         {
-                            if (SerializedObjectKey.Equals(singleNode.SelectSingleNode("StreamKey").InnerXml))
+                            if (SerializedObjectKey.Equals(singleNode.SelectSingleNode("StreamKey").Value))
                             {
-                                serializedObject = singleNode.SelectSingleNode("StreamValue").InnerXml;
+                                serializedObject = singleNode.SelectSingleNode("StreamValue").Value;
                             }
                         }
                     }
@@ -91,39 +94,50 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
             try
             {
 				Boolean isSaved = false;
-				// Append mode places the write position at the end of the file.
-				using (FileStream file = new FileStream(CacheFilePath, FileMode.Append, FileAccess.ReadWrite))
+				// The file is read whole, changed in memory and written back from the start.
+				using (FileStream file = new FileStream(CacheFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
                 {
-                    using (XmlWriter xmlwriter = XmlWriter.Create(file))
+                    XmlDocument doc = new XmlDocument();
+                    if (file.Length > 0)
                     {
                         using (XmlReader xmlreader = XmlReader.Create(file))
                         {
-                            XPathDocument doc = new XPathDocument(xmlreader);
-                            XPathNodeIterator nodeList = doc.CreateNavigator().Select("SharePointObjects/Stream");
-
-                            foreach (XPathNavigator singleNode in nodeList)
-                            {
-                                if (SerializedObjectKey.Equals(singleNode.SelectSingleNode("StreamKey").InnerXml))
-                                {
-                                    singleNode.SelectSingleNode("StreamValue").SetValue(SerializedObject);
-                                    isSaved = true;
-                                }                            
-                            }
-                            // Reached only when no existing element had the key.
-                            if (!isSaved)
-                            { 
-								// Write a new node.
-                                xmlwriter.WriteStartElement("Stream");
-                                xmlwriter.WriteStartElement("StreamKey");
-                                xmlwriter.WriteString(SerializedObjectKey);
-                                xmlwriter.WriteEndElement();
-                                xmlwriter.WriteStartElement("StreamValue");
-                                xmlwriter.WriteString(SerializedObject);								
-                                xmlwriter.WriteEndElement();
-                                isSaved = true;
-                             }
+                            doc.Load(xmlreader);
                         }
                     }
+                    if (doc.DocumentElement == null)
+                    {
+                        doc.AppendChild(doc.CreateElement("SharePointObjects"));
+                    }
+                    XPathNodeIterator nodeList = doc.CreateNavigator().Select("SharePointObjects/Stream");
+
+                    foreach (XPathNavigator singleNode in nodeList)
+                    {
+                        if (SerializedObjectKey.Equals(singleNode.SelectSingleNode("StreamKey").Value))
+                        {
+                            singleNode.SelectSingleNode("StreamValue").SetValue(SerializedObject);
+                            isSaved = true;
+                        }                            
+                    }
+                    // Reached only when no existing element had the key.
+                    if (!isSaved)
+                    { 
+                        // Write a new node.
+                        using (XmlWriter xmlwriter = doc.CreateNavigator().SelectSingleNode("SharePointObjects").AppendChild())
+                        {
+                            xmlwriter.WriteStartElement("Stream");
+                            xmlwriter.WriteStartElement("StreamKey");
+                            xmlwriter.WriteString(SerializedObjectKey);
+                            xmlwriter.WriteEndElement();
+                            xmlwriter.WriteStartElement("StreamValue");
+                            xmlwriter.WriteString(SerializedObject);
+                            xmlwriter.WriteEndElement();
+                            xmlwriter.WriteEndElement();
+                        }
+                        isSaved = true;
+                    }
+                    file.SetLength(0);
+                    doc.Save(file);
                 }
 
 				return isSaved;
