@@ -52,7 +52,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
         }
 
         /// <summary>
-        /// There is no count guard, so each load appends a fresh set of subsite nodes.
+        /// Each load replaces the existing subsite nodes with a fresh set.
         /// </summary>
         protected override void OnLoadItems()
         {
@@ -60,6 +60,7 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
             {
                 // The sort is by Name, not Url, although each node's text is its Url.
                 SourceCode.SharePoint.WebServices.K2SPWeb[] webs = _spBrowser.GetSubWebs().OrderBy(x => x.Name).ToArray();
+                Items.Clear();
                 foreach (SourceCode.SharePoint.WebServices.K2SPWeb spweb in webs)
                 {
                     Items.Add(new SiteCollectionRoot(_SharePointPlugin, spweb.Url, SPObjectType.SiteWorkspace));
