@@ -154,6 +154,9 @@ namespace SourceCode.Workflow.Plugins.SharePointBrowser
             }
             catch (Exception ex)
             {
+                _validURL = false;
+                _spBrowser = null;
+                this.AllowQuery = false;
                 BrowserHelper.ShowSharePointError(_sharepointPlugin.WindowHandle, _sharepointPlugin.Resources.GetString("infoError"), ex.Message.ToString());			
             }
         }
