@@ -284,14 +284,14 @@ namespace SourceCode.Workflow.Plugins.SmartObjectBrowser.PreviousVersion
 
                     if (project != null)
                     {
-                        // The match is by Guid. A match returns at once, so InitializeItem and
-                        // Refresh below run only when no match is found.
+                        // The match is by Guid. The search stops at the first match, and
+                        // InitializeItem and Refresh below run in either case.
                         foreach (SmartObjectDefinition sod in project.FindFilesOfType<SmartObjectDefinition>(true))
                         {
                             if (sod.Guid == soDefinition.Guid)
                             {
                                 soDefinition = sod;
-                                return;
+                                break;
                             }
                         }
                     }
