@@ -210,6 +210,7 @@ namespace SourceCode.Plugins.SmartObjectBrowser.Framework
                     // The parent is refreshed so the deleted category disappears from its listing.
                     if (Parent != null)
                     {
+                        Parent.Items.Clear();
                         Parent.Refresh();
                     }
                 }
