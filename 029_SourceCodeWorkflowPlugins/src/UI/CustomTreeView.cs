@@ -84,13 +84,10 @@ namespace SourceCode.Workflow.Plugins.UI
             {
                 ObjectBrowserTreeViewItem selectedItem = (ObjectBrowserTreeViewItem)SelectedItem;
                 Point pointTree = e.GetPosition(this);
-                Point topLeftTree = PointToScreen(new Point(0, 0));
-                Point topLeftBrowserTreeViewItem = selectedItem.PointToScreen(new Point(0, 0));
-                // The selected item's offset from the tree's top-left corner, in screen units.
-                // With the tree at (100,200) and the item at (120,260), the rect starts at (20,60)
-                // in tree coordinates.
-                Point relativePoint = new Point((topLeftTree.X - topLeftBrowserTreeViewItem.X), (topLeftTree.Y - topLeftBrowserTreeViewItem.Y));
-                Rect rect = new Rect(Math.Abs(relativePoint.X), Math.Abs(relativePoint.Y), selectedItem.ActualWidth, selectedItem.ActualHeight);
+                // The selected item's offset from the tree's top-left corner, in tree coordinates,
+                // so it compares with the click position at any display scaling.
+                Point relativePoint = selectedItem.TranslatePoint(new Point(0, 0), this);
+                Rect rect = new Rect(relativePoint.X, relativePoint.Y, selectedItem.ActualWidth, selectedItem.ActualHeight);
                 // Only double-clicks that land inside the selected item's bounds are forwarded;
                 // clicks elsewhere in the tree are not.
                 if (rect.Contains(pointTree.X, pointTree.Y))
