@@ -93,6 +93,14 @@ namespace SourceCode.Workflow.Plugins.UI
                 }
             }
         }
+        protected override void OnPreviewKeyDown(KeyEventArgs e)
+        {
+            base.OnPreviewKeyDown(e);
+            if (e.Key == Key.Tab)
+            {
+                e.Handled = true;
+            }
+        }
         /// <summary>
         /// Leaving the box commits the edit the same way Return does.
         /// </summary>
