@@ -362,9 +362,8 @@ namespace SourceCode.Workflow.Plugins.UI
             // right-button-up behaviour does not run here.
             base.OnMouseLeftButtonUp(e);
 
-            // A menu query or menu is already in progress for this item. The flag is reset only in
-            // the finally block of ShowContextMenu, so the early returns there leave it set and
-            // block later menus on this item.
+            // A menu query or menu is already in progress for this item. The flag is reset once
+            // the query and any menu have finished.
             if (_showingContextMenu)
                 return;
           
@@ -391,6 +390,8 @@ namespace SourceCode.Workflow.Plugins.UI
                     this.ShowContextMenu(queryMenuEventArgs, ptMousePosition);
                     e.Handled = true;
                 }
+
+                _showingContextMenu = false;
             }
 
         }
