@@ -255,6 +255,8 @@ namespace SourceCode.Viewflow.Controls
             // The binding's security follows the endpoint scheme: transport security for https,
             // none otherwise.
             binding = GetWebServiceBinding(address.Uri.Scheme.ToLower() == "https" ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None);
+            if (_webServiceSoapClient != null)
+                _webServiceSoapClient.GetIPCDestinationProcInfoCompleted -= _webServiceSoapClient_GetIPCDestinationProcInfoCompleted;
             _webServiceSoapClient = new WSViewFlowSoapClient(binding, address);
             // Subscribed once per template application. LoadIPCData below depends on this handler
             // being attached before its first asynchronous call.
@@ -379,12 +381,6 @@ namespace SourceCode.Viewflow.Controls
             catch (Exception ex)
             {
                 throw ex;
-            }
-            finally
-            {
-                // The handler detaches itself after the first reply, whether that reply parsed
-                // cleanly or threw.
-                _webServiceSoapClient.GetIPCDestinationProcInfoCompleted -= _webServiceSoapClient_GetIPCDestinationProcInfoCompleted;
             }
         }
 
