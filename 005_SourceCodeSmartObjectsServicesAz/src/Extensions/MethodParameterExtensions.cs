@@ -35,12 +35,10 @@ namespace SourceCode.SmartObjects.Services.AzureActiveDirectory.Extensions
         /// <returns>The empty value.</returns>
         public static object GetEmptyValue(this MethodParameter parameter)
         {
-            // Guid and Memo both get Guid.Empty as their empty value; DateTime has no empty value
-            // and returns null.
+            // DateTime has no empty value and returns null.
             switch (parameter.SoType)
             {
                 case SoType.Guid:
-                case SoType.Memo:
                     return Guid.Empty;
                 case SoType.Number:
                 case SoType.Decimal:
@@ -51,6 +49,7 @@ namespace SourceCode.SmartObjects.Services.AzureActiveDirectory.Extensions
                 case SoType.YesNo:
                     return false;
                 case SoType.Text:
+                case SoType.Memo:
                 case SoType.Image:
                 case SoType.File:
                 default:
