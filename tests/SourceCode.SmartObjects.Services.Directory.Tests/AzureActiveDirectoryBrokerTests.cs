@@ -3,6 +3,8 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using SourceCode.SmartObjects.Services.AzureActiveDirectory;
+using SourceCode.SmartObjects.Services.AzureActiveDirectory.Extensions;
+using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.Tests;
 using Xunit;
 
@@ -51,6 +53,38 @@ namespace SourceCode.SmartObjects.Services.Directory.Tests
             }
         }
     
+        [Fact]
+        public void UserGet_TurnsAGuestsPrincipalNameBackIntoItsMail_AtTheLastUnderscore()
+        {
+            using (var graph = new GraphStandIn())
+            {
+                graph.Answer("GET /v1.0/users/" + UserId + Select, "{\"id\":\"" + UserId + "\",\"userPrincipalName\":\"ann_lee_partner.example#EXT#@contoso.example\",\"accountEnabled\":true}");
+                graph.Answer("GET /v1.0/users/" + UserId + "/manager", "{\"@odata.type\":\"#microsoft.graph.user\",\"id\":\"m-7\"}");
+                graph.Answer("GET /v1.0/users/m-7" + Select, "{\"id\":\"m-7\",\"accountEnabled\":true}");
+                var instance = Describe(graph);
+
+                var doc = new XmlDocument();
+                var result = BrokerHost.Execute(typeof(AadServiceBroker), instance, "User", "Get", doc, new Dictionary<string, string> { ["Account"] = UserId });
+
+                Assert.True(result.Status, BrokerHost.Messages(doc) + string.Join("\n", graph.Requests));
+                Assert.Equal("ann_lee@partner.example", Assert.Single(BrokerHost.Rows(result))["UserPrincipalName"]);
+            }
+        }
+
+        [Fact]
+        public void ListFilter_KeepsBooleanClauses_AndANestedOrGroupUnderItsAnd()
+        {
+            string equals(string property, string value) => "<equals><left><propertyexp name=\"" + property + "\" /></left><right><valueexp>" + value + "</valueexp></right></equals>";
+            var serviceObject = new ServiceObject("User");
+            serviceObject.Methods.Add(new Method("GetList")
+            {
+                Filter = "<filterexp><and><left>" + equals("AccountEnabled", "true") + "</left><right><or><left>" + equals("Department", "Sales") + "</left><right>"
+                    + equals("City", "Oslo") + "</right></or></right></and></filterexp>"
+            });
+
+            Assert.Equal("AccountEnabled eq true And (Department eq 'Sales' Or City eq 'Oslo')", serviceObject.BuildFilterGeneratorFromFilter<Microsoft.Graph.User>(string.Empty));
+        }
+
         [Fact]
         public void AllocateLicense_AssignsTheFirstEnabledSkuWithThePlan_ThatHasFreeSeats()
         {
