@@ -324,9 +324,12 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
             commitTrans = true;
             // edit the object name in the parent xml field
             DataBrowserPlugin.ChangeXmlSchemaObjectName(_schemaObject, form.FieldName);
-            // The schema name is changed before the tree text, and the whole schema of the field
-            // is saved afterwards.
+            // The schema name is changed before the tree text and the cached path steps, and the
+            // whole schema of the field is saved afterwards.
             this.Text = form.FieldName;
+            string ns = (_schemaObject as XmlSchemaElement).QualifiedName.Namespace;
+            _xpath = string.Format("/{0}", form.FieldName);
+            _extendedXPath = string.IsNullOrEmpty(ns) ? string.Format("/*[local-name()='{0}']", form.FieldName) : string.Format("/*[local-name()='{0}' and namespace-uri()='{1}']", form.FieldName, ns);
             DataBrowserPlugin.SaveSchema(_xmlFieldItem.XmlField, _xmlFieldItem.XmlSchemaObject as XmlSchema);
           }
         }
