@@ -108,7 +108,11 @@ namespace SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Client
 
         public override T Clone<T>()
         {
-            return base.Clone<T>();
+            TaskMapping mapping = base.Clone<TaskMapping>();
+            mapping.Name = _name;
+            if (!Authoring.K2Field.IsNullOrEmpty(_k2Field))
+                mapping.K2Field = _k2Field.Clone<Authoring.K2Field>();
+            return mapping as T;
         }
 
         protected override IEnumerable ContainedList
