@@ -103,7 +103,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
         public void HideExpressionBuilderTextBoxControlLostFocus(object sender, RoutedEventArgs e)
         {
             // An empty editor goes back to the combo, selecting the first item if nothing is
-            // chosen; a collapsed editor is shown instead.
+            // chosen; a collapsed editor that holds an expression is shown instead.
             if (ExpressionBuilderTextBox.Visibility == Visibility.Visible && ExpressionBuilderTextBox.IsEmpty() && CollapseOndragLeave)
             {
                 ExpressionBuilderTextBox.Visibility = Visibility.Collapsed;
@@ -116,7 +116,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
                 _toggleButton.ShowExpression = false;
             }
-            else if (ExpressionBuilderTextBox.Visibility == Visibility.Collapsed && CollapseOndragLeave)
+            else if (ExpressionBuilderTextBox.Visibility == Visibility.Collapsed && CollapseOndragLeave && !ExpressionBuilderTextBox.IsEmpty())
             {
                 ExpressionBuilderTextBox.Visibility = Visibility.Visible;
                 DropDownComboBox.Visibility = Visibility.Collapsed;
