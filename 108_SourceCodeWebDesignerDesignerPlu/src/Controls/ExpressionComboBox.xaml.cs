@@ -408,8 +408,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
         public void SetValue(string valueToSet)
         {
-            // oldValue is set first so the TryEnableComboBox call below does not report the value
-            // being loaded as a user change.
+            // oldValue is set first, and again from the loaded content below, so the
+            // TryEnableComboBox call does not report the value being loaded as a user change.
             oldValue = valueToSet;
             // A string holding a simple expression element is parsed as XML below; any other
             // non-null string is passed as plain text.
@@ -427,7 +427,6 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                     this.DropDownComboBox.Visibility = Visibility.Collapsed;
                     this.ExpressionBuilderTextBox.Visibility = Visibility.Visible;
                 }
-                TryEnableComboBox();
                 if (valueToSet != null)
                 {
                     ComboVisible = false;
@@ -440,6 +439,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                         ExpressionBuilderTextBox.SetValue(valueToSet);
                     }
                 }
+                oldValue = this.GetValue();
+                TryEnableComboBox();
             }
             else
             {
