@@ -205,8 +205,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 		}
 
 		/// <summary>
-		/// Unlike Dispose, this also clears each item before disposing it. _items is still not
-		/// emptied.
+		/// Unlike Dispose, this also clears each item before disposing it, and empties _items.
 		/// </summary>
 		internal void Clear()
 		{
@@ -216,6 +215,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 				control.Dispose();
 			}
 			ItemsStack.Children.Clear();
+			_items.Clear();
 		}
 		#endregion
 
