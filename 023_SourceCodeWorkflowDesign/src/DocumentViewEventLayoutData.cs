@@ -68,7 +68,7 @@ namespace SourceCode.Workflow.Design
 
             //set properties if they exist.
             if (content.HasProperty("ActionsAreaHeading")) _actionsAreaHeading = content.GetPropertyAsString("ActionsAreaHeading");
-            // Name is not read back here; only the heading and description texts are restored.
+            if (content.HasProperty("Name")) _name = content.GetPropertyAsString("Name");
             if (content.HasProperty("ActionsAreaDescription")) _actionsAreaDescription = content.GetPropertyAsString("ActionsAreaDescription");
             if (content.HasProperty("WizardAreaHeading")) _wizardAreaHeading = content.GetPropertyAsString("WizardAreaHeading");
             if (content.HasProperty("WizardAreaDescription")) _wizardAreaDescription = content.GetPropertyAsString("WizardAreaDescription");

@@ -70,8 +70,10 @@ namespace SourceCode.Workflow.Design
         {
             base.OnLoad(content);
 
-            // Name is saved but never read back here; after loading, _name keeps its default
-            // unless the base class or a collection sets it.
+            if (content.HasProperty("Name"))
+            {
+                _name = content.GetPropertyAsString("Name");
+            }
             if (content.HasProperty("StartActivityAreaHeading"))
             {
                 _startActivityAreaHeading = content.GetPropertyAsString("StartActivityAreaHeading");
