@@ -1021,23 +1021,20 @@ namespace SourceCode.Workflow.Design.Mail
                 _toOriginator = false;
             }
 
-            // Attachments are read only when a placeholder named "Attachment" exists, and then
-            // only while "Attachment1", "Attachment2"… exist. Each one adds to the existing
-            // collection.
-            if (items.Contains("Attachment"))
+            // Attachments are read while "FileName1", "FileName2"… exist, and the values are
+            // written back to the existing attachments in the order they were numbered.
+            if (items.Contains("FileName1"))
             {
                 int i = 0;
-                while (true)
+                foreach (MailAttachmentItem attach in Attachments)
                 {
                     i += 1;
 
-                    if (items.Contains("Attachment" + i.ToString()) == false)
+                    if (items.Contains("FileName" + i.ToString()) == false)
                         break;
 
-                    MailAttachmentItem attach = new MailAttachmentItem();
                     attach.FileName = items["FileName" + i.ToString()].Value as K2Field;
                     attach.Location = items["Location" + i.ToString()].Value as K2Field;
-                    Attachments.Add(attach);
                 }
             }
         }
