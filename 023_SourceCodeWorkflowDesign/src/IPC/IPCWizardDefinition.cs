@@ -238,6 +238,7 @@ namespace SourceCode.Workflow.Design.IPC
 
                         if (process != null)
                         {
+                            if (process.WizardDefinition != null)
                             foreach (PropertyWizardDefinition propertyWizardDefinition in process.WizardDefinition.PropertyWizardDefinitions)
                             {
                                 // Matched by name: the SharePoint workflow integration definitions are not in this build.
