@@ -42,5 +42,14 @@ namespace SourceCode.Workflow.Design.Tests
             Assert.Equal(RuntimeFieldType.SharePointField, loaded.RuntimeFields["Title"].RuntimeFieldType);
             Assert.True(loaded.HasRequiredFields());
         }
+
+        [Fact]
+        public void ALoadedItemSavedAgainKeepsItsChosenTemplate()
+        {
+            var template = new FormTemplateItem { Location = FormTemplateLocations.FileSystem, Path = new K2Field(new ValueTypePart(@"c:\forms\expense.xsn")) };
+            var loaded = Kprx.Load<InfoPathClientEventItem>(Kprx.Save(new InfoPathClientEventItem { FormTemplate = template }));
+
+            Assert.Contains(@"FileSystem|c:\forms\expense.xsn", Kprx.Save(loaded));
+        }
     }
 }

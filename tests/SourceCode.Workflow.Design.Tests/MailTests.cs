@@ -38,5 +38,32 @@ namespace SourceCode.Workflow.Design.Tests
             Assert.Contains("<DecoratorPartOption>FlattenList</DecoratorPartOption><DecoratorPartFormatOption>PlainText</DecoratorPartFormatOption><AdditionalData>;</AdditionalData>", cc.OnGetGetRuntimeData());
             Assert.Equal("false", loaded.Extender.Configuration["ToOriginator"].Text);
         }
+
+        private static string Attachments(MailEventItem item)
+        {
+            ((IExtenderConfigProvider)item).PrepareConfigurationForBuild();
+            return string.Concat(item.Extender.Configuration["Attachments"].Parts.Cast<K2FieldPart>().Select(p => p.Text));
+        }
+
+        [Fact]
+        public void AnAttachmentNamedFromAnXmlFieldIsBuiltWithNoContentAndFromTheStepsOwnField()
+        {
+            var item = new MailEventItem { Version = 2 };
+            item.Attachments.Add(new MailAttachmentItem { FileName = new K2Field(new XmlFieldPart("Process", "Files", "/files/f/n", "/files/f/n")) });
+            Assert.Contains("<xmlfilenamefield></xmlfilenamefield>", Attachments(item));
+
+            // Both XML fields of a file collection are read from the activity when they belong to it.
+            var activity = new DefaultActivity { Name = "Send" };
+            activity.XmlFields.Add(new XmlField("Files") { Value = "<files><f><n>a.txt</n><c>QQ==</c></f></files>" });
+            var mail = new MailEvent();
+            activity.Events.Add(mail);
+            mail.EventItem.Version = 2;
+            mail.EventItem.Attachments.Add(new MailAttachmentItem
+            {
+                FileName = new K2Field(new XmlFieldPart("Activity", "Files", "/files/f/n", "/files/f/n")),
+                Content = new K2Field(new XmlFieldPart("Activity", "Files", "/files/f/c", "/files/f/c")),
+            });
+            Assert.Contains("<xmlfilenamefield>Files</xmlfilenamefield><xmlfilenamexpath>/files/f/n</xmlfilenamexpath><xmlfilenamefieldscope>Activity</xmlfilenamefieldscope>", Attachments(mail.EventItem));
+        }
     }
 }

@@ -1,4 +1,5 @@
 using SourceCode.Workflow.Authoring;
+using SourceCode.Workflow.Design.Outcome.Base;
 using Outcomes = SourceCode.Workflow.Design.Outcome.Common;
 using Xunit;
 
@@ -28,6 +29,12 @@ namespace SourceCode.Workflow.Design.Tests
             // The action result is read as a list in a succeeding rule and as one value elsewhere.
             Assert.True(Outcomes.ActionResultDataFieldPart(new DefaultSucceedingRule()).IsList);
             Assert.False(Outcomes.ActionResultDataFieldPart(activity).IsList);
+        }
+
+        [Fact]
+        public void ALockedOutcomeStaysLockedWhenCloned()
+        {
+            Assert.True(new OutcomeItem { Name = "Approve", ItemLocked = true }.Clone<OutcomeItem>().ItemLocked);
         }
     }
 }

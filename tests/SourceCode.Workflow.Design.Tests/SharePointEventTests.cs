@@ -1,8 +1,10 @@
+using System;
 using System.Linq;
 using SourceCode.Workflow.Authoring;
 using SourceCode.Workflow.Common.SharePoint.SitesWorkspaces;
 using SourceCode.Workflow.Design.SharePoint.Documents;
 using SourceCode.Workflow.Design.SharePoint.SitesAndWorkspaces;
+using SourceCode.Workflow.Design.SharePoint.WorkflowIntegration.Client;
 using Xunit;
 
 namespace SourceCode.Workflow.Design.Tests
@@ -46,6 +48,27 @@ namespace SourceCode.Workflow.Design.Tests
             Assert.Equal("Sites", loaded.Extender.Configuration["ProcessFieldName"].Text);
             Assert.Equal(string.Empty, loaded.Extender.Configuration["ProcessFieldXPath"].Text);
             Assert.Equal("Process", loaded.Extender.Configuration["FieldScope"].Text);
+        }
+
+        [Fact]
+        public void AnIntegrationStepKeepsItsSiteAndSettingsWhenSavedLoadedAndCloned()
+        {
+            Guid site = Guid.NewGuid(), association = Guid.NewGuid();
+            var item = new SharePointEventItem { SiteId = site, FeatureId = new K2Field(new ValueTypePart("feature-1")),
+                SetParticipantsPermission = true, RunInAdvancedMode = true, WorkflowAssociationId = association };
+            item.TaskMappingCollection.Add(new TaskMapping { Name = "Approve", K2Field = new K2Field(new ValueTypePart("Outcome")) });
+
+            var loaded = Kprx.Load<SharePointEventItem>(Kprx.Save(item));
+            Assert.Equal(site, loaded.SiteId);
+            Assert.Equal("feature-1", loaded.FeatureId.DesignTimeValue);
+
+            var copy = item.Clone<SharePointEventItem>();
+            Assert.True(copy.SetParticipantsPermission);
+            Assert.True(copy.RunInAdvancedMode);
+            Assert.Equal(association, copy.WorkflowAssociationId);
+            TaskMapping mapping = Assert.Single(copy.TaskMappingCollection);
+            Assert.Equal("Approve", mapping.Name);
+            Assert.Equal("Outcome", mapping.K2Field.DesignTimeValue);
         }
     }
 }
