@@ -951,7 +951,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePoint15.MainScreenSettings
             // Only drags of the SmartObjectItem context type, in any letter case and inside the
             // bounds, are handed to the folio builder; all others return null. The point is taken
             // relative to txtFolio but compared with this control's size.
-            if (p.X > 0 && p.X < ActualWidth && p.Y > 0 && p.Y <= ActualHeight && string.Equals((dragData as ContextRuleTemplate).ContextType, ItemReferenceType, StringComparison.OrdinalIgnoreCase))
+            if (p.X > 0 && p.X < ActualWidth && p.Y > 0 && p.Y <= ActualHeight && dragData is ContextRuleTemplate && string.Equals(((ContextRuleTemplate)dragData).ContextType, ItemReferenceType, StringComparison.OrdinalIgnoreCase))
             {
                 dragging = txtFolio.OnDragOver(dragData, e);
             }
