@@ -68,7 +68,10 @@ namespace SourceCode.Sync.Providers.Legacy {
 		}
 
 		public async void WriteGroupSyncInstruction(ISyncIdentity group) {
-			await this.WriteIdentityInstruction(group, IdentityType.Group);
+			try {
+				await this.WriteIdentityInstruction(group, IdentityType.Group);
+			} catch (OperationCanceledException) when (this._cancellationToken.IsCancellationRequested) {
+			}
 		}
 
 		internal async Task WriteIdentityInstruction(ISyncIdentity identity, IdentityType identityType) {
