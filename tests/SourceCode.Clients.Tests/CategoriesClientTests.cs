@@ -231,5 +231,16 @@ namespace SourceCode.Clients.Tests
             Assert.Equal(new object[] { 9, 5, 2L, true }, server.Last.Args);
             Assert.Equal(("Leave", guid, "K2:jdoe", Hosting.Server.Interfaces.IdentityType.Group), (denied.Name, denied.Guid, denied.IdentityFQN, denied.IdentityType));
         }
+
+        [Fact]
+        public void DeleteCategoryDataWithoutATypeAsksTheServerToDeleteTheValue()
+        {
+            CategoryServer client = Connect((m, a) => 1, out FakeHostServer server);
+
+            client.DeleteCategoryData("Forms", "1234");
+
+            Assert.Equal("DeleteObjectCategory", server.Last.Method);
+            Assert.Equal(new object[] { "Forms", "1234" }, server.Last.Args);
+        }
     }
 }
