@@ -134,13 +134,14 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4.Extensions
             if (type.BaseType != null && type.BaseType != typeof(object)
                                       && !type.BaseType.IsAbstract && !type.BaseType.IsInterface)
             {
-                // Returns the type only when its base has no entity base above it.
-                if (type.BaseType.GetEntityBaseType(odataConnector) == null && odataConnector.IsODataEntity(type))
+                // Returns the topmost entity found higher up; failing that, this type when it is one.
+                var baseType = type.BaseType.GetEntityBaseTypeHelper(odataConnector);
+                if (baseType == null && odataConnector.IsODataEntity(type))
                 {
                     return type;
                 }
                 else
-                    return null;
+                    return baseType;
             }
             //type was Entity base type (top most in the hierarchy)
             else if (odataConnector.IsODataEntity(type))
