@@ -17,6 +17,9 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4.Extensions
         internal static UriBuilder SetQueryParameter(this UriBuilder uri, string key, string value)
         {
             var queryKeyValuePair = HttpUtility.ParseQueryString(uri.Query);
+            // The values already in the query come back decoded, so the new value, given ready for
+            // a URL, is decoded too; all of them are encoded once when joined below.
+            value = HttpUtility.UrlDecode(value);
 
             //"$filter" and "$orderby" parameters can be added multiple times:
             if (key.Equals("$filter") && queryKeyValuePair.AllKeys.Contains(key))
@@ -48,11 +51,11 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4.Extensions
             IEnumerable<string> query = from k in queryKeyValuePair.AllKeys
                                         let a = new { k = k, v = queryKeyValuePair.Get(k) }
                                         select a.k != null
-                                                ? a.k + "=" + (a.v ?? string.Empty)
+                                                ? a.k + "=" + Uri.EscapeDataString(a.v ?? string.Empty)
                                                 : a.v;
 
 
-            // Values are joined without URL-encoding.
+            // Values are URL-encoded again, as ParseQueryString decoded them.
             uri.Query = string.Join("&", query.ToArray());
             return uri;
         }
