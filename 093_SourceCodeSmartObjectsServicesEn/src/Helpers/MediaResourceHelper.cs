@@ -227,7 +227,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4.Helpers
             string contentType = mimeTypeProperty.GetStringValue();
             string base64EncodedContent = odataConnector.GetBase64EncodedMediaResourceContent(entity, contentType);
 
-            if (contentType == MimeHelper.DefaultMimeType)
+            if (string.IsNullOrEmpty(contentType) || contentType == MimeHelper.DefaultMimeType)
             {
                 contentType = odataConnector.HttpResponseHeaders.GetHeaderByKey("Content-Type");
             }

@@ -431,9 +431,9 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4.Helpers
                         var mimeType = streamMimeTypeProperty.GetStringValue();
                         var content = odataConnector.GetBase64EncodedNamedResourceContent(entity, propertyInfoName, mimeType);
 
-                        // Unlike the single-entity path, an empty MIME type is not replaced here,
-                        // only the wildcard.
-                        if (mimeType == "*/*")
+                        // As on the single-entity path, an empty or wildcard MIME type is replaced
+                        // by the response's Content-Type.
+                        if (string.IsNullOrEmpty(mimeType) || mimeType == "*/*")
                         {
                             mimeType = odataConnector.HttpResponseHeaders.GetHeaderByKey("Content-Type");
                         }
