@@ -264,9 +264,8 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
             {
                 // The insert positions 0, 1 and 2 depend on the order of the calls in
                 // AddODataOperation: List first, then ListToSerializedItem, then
-                // ReadToSerializedItem. If that order changes, Insert(1) or Insert(2) can fall
-                // past the end of the list.
-                _serviceObject.Methods.Insert(1, method);
+                // ReadToSerializedItem. Each is placed after whichever earlier ones remain.
+                _serviceObject.Methods.Insert(Math.Min(1, _serviceObject.Methods.Count), method);
                 AddInputAndRequiredProperties(method);
                 method.AddReturnProperty(_endpointFormatter, _serializableType.GetComplexType());
             }
@@ -294,7 +293,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
             method.Name = "ReadToSerializedItem";
             method.MetaData.DisplayName = Common.Properties.Resources.ReadToSerializedItem_Method_DisplayName;
 
-            _serviceObject.Methods.Insert(2, method);
+            _serviceObject.Methods.Insert(Math.Min(2, _serviceObject.Methods.Count), method);
             AddInputAndRequiredProperties(method);
 
             Type returnType = _serializableType.GetComplexType().GetArrayType();
