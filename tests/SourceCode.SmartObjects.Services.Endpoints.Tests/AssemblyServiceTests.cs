@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Xml;
 using SourceCode.SmartObjects.Services.Endpoints.AssemblyService;
 using SourceCode.SmartObjects.Services.Tests;
@@ -45,6 +46,21 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Tests
             var names = instance.Element("serviceobject").Element("objects").Elements("object").Select(o => (string)o.Attribute("name"));
             Assert.Equal(objects, names.Where(n => n.StartsWith("Add")).OrderBy(n => n));
         }
+
+        /// <summary>
+        /// Only a static Credentials property takes the service's credentials; a type whose
+        /// Credentials belong to its instances is called without them.
+        /// </summary>
+        [Fact]
+        public void AStaticMethodOfATypeWithInstanceCredentials_IsExecuted()
+        {
+            var instance = BrokerHost.Describe(typeof(AssemblyServiceBroker), Keys());
+            var doc = new XmlDocument();
+            var result = BrokerHost.Execute(typeof(AssemblyServiceBroker), instance, "Twice", "Read", doc, new Dictionary<string, string>(),
+                new Dictionary<string, string> { ["count"] = "21" });
+            Assert.True(result.Status, BrokerHost.Messages(doc));
+            Assert.Equal(42, Convert.ToInt32(Assert.Single(BrokerHost.Rows(result)).Values.Single()));
+        }
     }
 
     /// <summary>
@@ -61,5 +77,15 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Tests
     public static class Fees
     {
         public static int Add(int count) => count * 2;
+    }
+
+    /// <summary>
+    /// A library type with credentials of its own instances.
+    /// </summary>
+    public class Mailer
+    {
+        public ICredentials Credentials { get; set; }
+
+        public static int Twice(int count) => count * 2;
     }
 }
