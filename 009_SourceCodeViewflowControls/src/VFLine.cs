@@ -498,10 +498,9 @@ namespace SourceCode.Viewflow.Controls
                     if (ArrowRotation == "Top" && this.Line.EndActivityType == "ClientSide")
                     {
                         leftUpPoint.X = points.ElementAt(i).X - _startPoint.X + 0.5;
-                        // For an upward line into a ClientSide activity, the point's own Y cancels
-                        // out, so the end is pinned at EndActivityPoint.Y + 74. UpdateArrow pins
-                        // the arrow the same way using 75.
-                        leftUpPoint.Y = points.ElementAt(i).Y - _startPoint.Y + 0.5 - (points.ElementAt(i).Y - (this.Line.EndActivityPoint.Y + 74));
+                        // For an upward line into a ClientSide activity, the end is pinned at
+                        // EndActivityPoint.Y + 74. UpdateArrow pins the arrow the same way using 75.
+                        leftUpPoint.Y = this.Line.EndActivityPoint.Y + 74 - _startPoint.Y + 0.5;
                     }
                     else
                     {
@@ -568,7 +567,7 @@ namespace SourceCode.Viewflow.Controls
                     if (this.Line.EndActivityType == "ClientSide")
                     {
                         arrow.SetValue(Canvas.LeftProperty, Convert.ToDouble(this.Line.EndX - _startPoint.X - 4));
-                        arrow.SetValue(Canvas.TopProperty, Convert.ToDouble(this.Line.EndY - _startPoint.Y - (this.Line.EndY - (this.Line.EndActivityPoint.Y + 75))));
+                        arrow.SetValue(Canvas.TopProperty, Convert.ToDouble(this.Line.EndActivityPoint.Y + 75 - _startPoint.Y));
                     }
                     else
                     {

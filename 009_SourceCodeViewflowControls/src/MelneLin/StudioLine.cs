@@ -624,12 +624,12 @@ namespace SourceCode.Viewflow.Controls.MelneLin
 
                 if (i == points.Count - 1)
                 {
-                    // In this branch only the last point changes. Its own Y is cancelled out, so
-                    // it ends at EndActivityPoint.Y + 74, relative to startPoint.
+                    // In this branch only the last point changes: it ends at EndActivityPoint.Y + 74,
+                    // relative to startPoint.
                     if (ArrowRotation == "Top" && EndActivityType == "ClientSide")
                     {
                         newPoint.X = (double)points.ElementAt(i).X - (double)startPoint.X + 0.5;
-                        newPoint.Y = (double)points.ElementAt(i).Y - (double)startPoint.Y + 0.5 - ((double)points.ElementAt(i).Y - ((double)EndActivityPoint.Y + 74));
+                        newPoint.Y = (double)EndActivityPoint.Y + 74 - (double)startPoint.Y + 0.5;
                     }
                     else
                     {
