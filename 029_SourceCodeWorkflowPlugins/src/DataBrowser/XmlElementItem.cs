@@ -40,17 +40,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
       XmlSchemaElement element = schemaObject as XmlSchemaElement;
       if (element != null)
       {
-        if (string.IsNullOrEmpty(element.QualifiedName.Namespace))
-        {
-          _extendedXPath = string.Format("/*[local-name()='{0}']", element.Name);
-          _xpath = string.Format("/{0}", element.Name);
-        }
-        else
-        {
-          _extendedXPath = string.Format("/*[local-name()='{0}' and namespace-uri()='{1}']", element.QualifiedName.Name,
-            element.QualifiedName.Namespace);
-          _xpath = string.Format("/{0}", element.QualifiedName.Name);
-        }
+        SetXPaths(string.IsNullOrEmpty(element.QualifiedName.Namespace) ? element.Name : element.QualifiedName.Name, element.QualifiedName.Namespace);
 
         // text
         this.Text = element.QualifiedName.Name;
@@ -327,9 +317,7 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
             // The schema name is changed before the tree text and the cached path steps, and the
             // whole schema of the field is saved afterwards.
             this.Text = form.FieldName;
-            string ns = (_schemaObject as XmlSchemaElement).QualifiedName.Namespace;
-            _xpath = string.Format("/{0}", form.FieldName);
-            _extendedXPath = string.IsNullOrEmpty(ns) ? string.Format("/*[local-name()='{0}']", form.FieldName) : string.Format("/*[local-name()='{0}' and namespace-uri()='{1}']", form.FieldName, ns);
+            SetXPaths(form.FieldName, (_schemaObject as XmlSchemaElement).QualifiedName.Namespace);
             DataBrowserPlugin.SaveSchema(_xmlFieldItem.XmlField, _xmlFieldItem.XmlSchemaObject as XmlSchema);
           }
         }
@@ -393,6 +381,19 @@ namespace SourceCode.Workflow.Plugins.DataBrowser
 
     private string _extendedXPath;
     private string _xpath;
+
+    /// <summary>
+    /// This element's own path steps: its name, and a local-name step that names its namespace
+    /// when it has one.
+    /// </summary>
+    private void SetXPaths(string name, string ns)
+    {
+      _xpath = string.Format("/{0}", name);
+      _extendedXPath = string.IsNullOrEmpty(ns)
+        ? string.Format("/*[local-name()='{0}']", name)
+        : string.Format("/*[local-name()='{0}' and namespace-uri()='{1}']", name, ns);
+    }
+
     /// <summary>
     /// Steps are joined from the root element down. Order &gt; (Sequence) &gt; Line gives
     /// "/Order/Line", because the sequence's unset step concatenates as empty. A node outside a
