@@ -122,6 +122,7 @@ namespace SourceCode.EventBus.Mapping
                                             {
                                                 if (i.Name.Equals("attachments"))
                                                 {
+                                                    resolvedValue = string.Empty;
                                                     var ctx = context as WorklistItemInstanceContext;
                                                     if (ctx != null)
                                                         LogErrorMessage("ResolveEventPolicy", String.Format("ProcInstID '{0}' ProcessFullName '{1}' ActivityName '{2}' EventName '{3}' Error : {4} : Mail Attachment not found",
@@ -345,7 +346,7 @@ namespace SourceCode.EventBus.Mapping
                         }
                         foreach (IUser user in mappedUsers)
                         {
-                            users.Add(user.UserID, user);
+                            users[user.UserID] = user;
                         }
                     }
                 }
