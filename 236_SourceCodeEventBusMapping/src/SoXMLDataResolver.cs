@@ -56,7 +56,8 @@ namespace SourceCode.EventBus.Mapping
         public override void OnSetValue(String data, Object value)
         {
             EnsureXmlDocument();
-            _xmldoc.SelectSingleNode(data).InnerText = value.ToString();
+            XmlNode dataNode = _xmldoc.DocumentElement.SelectSingleNode(String.Format("brokerpackage/smartobject/property[@name='{0}']", data)) ?? _xmldoc.SelectSingleNode(data);
+            dataNode.InnerText = value.ToString();
         }
         #endregion
 
