@@ -89,9 +89,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
                 {
                     asset.RegisterAssets(this.Page, Shared.ControlUtils.Instance.UseBundledFiles);
                 }
-                // Pins the resource lookups below to the request's UI culture so the labels come
-                // out localized.
-                Properties.AssetDelivery.Culture = CultureInfo.CurrentUICulture;
 
                 var cssVariables = new StringBuilder("");
                 cssVariables.AppendLine(":root {");
