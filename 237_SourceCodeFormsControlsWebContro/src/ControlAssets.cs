@@ -163,8 +163,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
         }
 
         /// <summary>
-        /// Lazily yields one entry per type. Types with no custom attributes produce an empty entry
-        /// and then a second one, because the first yield does not end that iteration.
+        /// Lazily yields one entry per type. Types with no custom attributes produce an empty entry.
         /// </summary>
         public static IEnumerable<ControlAssets> GetEnumerable(IEnumerable<Type> types)
         {
@@ -179,6 +178,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
                 if (attributes == null || attributes.Length == 0)
                 {
                     yield return new ControlAssets(type);
+                    continue;
                 }
 
                 yield return new ControlAssets(type)
