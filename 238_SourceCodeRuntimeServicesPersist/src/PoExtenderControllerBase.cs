@@ -58,9 +58,9 @@ namespace SourceCode.Runtime.Services.PersistableObjects
 
             using (var ctx = new PoAlterContext(this))
             {
-                // Depth is measured on Reference, which is still unset here for fresh items, so
-                // the ordering only separates items that already carry a reference.
-                foreach (var item in AssociateChanges(modelItem, document, filter.ForcedChanges, ctx).OrderByDescending(x => GetDepth(x.Reference)))
+                // Depth is measured on the deepest document object the item maps to, since
+                // Reference is still unset here for fresh items.
+                foreach (var item in AssociateChanges(modelItem, document, filter.ForcedChanges, ctx).OrderByDescending(x => GetObject(document, x.AssociatedParent).Select(o => GetDepth(o)).DefaultIfEmpty().Max()))
                 {
                     var ct = item.AssociatedParent;
                     foreach (var obj in GetObject(document, ct))
