@@ -149,9 +149,9 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 
             }
             // Accounts for the blank entry at index 0. For example, with a blank entry a default
-            // at item 2 becomes SelectedIndex 3, and with no default the blank shifts the
-            // selection to the first real item at index 1.
-            if(Choice.SelectEmptyValue)
+            // at item 2 becomes SelectedIndex 3, and with no default the blank entry at index 0
+            // stays selected.
+            if(Choice.SelectEmptyValue && hasDefaultItem)
             {
                 DefaultItemIndex++;
             }
