@@ -328,7 +328,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
         {
             // The first click only reveals the entry row. Later clicks commit the typed row, but
             // only if a name was entered.
-            if (NewProp.Visibility == Visibility.Collapsed)
+            if (NewProp.Visibility != Visibility.Visible)
             {
                 NewProp.Visibility = Visibility.Visible;
                 NameProp.Focus();
