@@ -205,7 +205,9 @@ namespace SourceCode.SmartObjects.VisualDesigners
                     // Single quotes are doubled so that a name containing ' still forms a valid
                     // DataTable filter literal. Matching is by display name, and the first
                     // matching row is used.
-                    _table.Select("name='" + spd.Metadata.DisplayName.Replace("'", "''") + "'")[0]["checked"] = true;
+                    DataRow[] rows = _table.Select("name='" + spd.Metadata.DisplayName.Replace("'", "''") + "'");
+                    if (rows.Length > 0)
+                        rows[0]["checked"] = true;
                 }
             }
 
@@ -286,10 +288,8 @@ namespace SourceCode.SmartObjects.VisualDesigners
                 }
             }
 
-            // The table is attached only when no DataContext exists yet, so a later call builds a
-            // new _table that the ListView does not show.
-            if (List.DataContext == null)
-                List.DataContext = _table;
+            // The table is attached on every call, so the ListView always shows the latest _table.
+            List.DataContext = _table;
 
             if (selected != null)
             {
