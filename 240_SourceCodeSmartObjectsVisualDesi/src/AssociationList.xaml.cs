@@ -1001,12 +1001,12 @@ namespace SourceCode.SmartObjects.VisualDesigners
                     AssociationDefinition assoc = assocSoDef.Associations[assocSoDef.Associations.FindItemIndexByName(associationName)];
                     if (assoc.AssociationServiceObject != null)
                     {
-                        // The message text uses the selected row of this list, so this method
-                        // expects a selection to still exist.
+                        // The message text uses the selected row of this list when one still
+                        // exists, and otherwise the association's display name.
                         if (ModalWindow.ShowMessage(_window.WindowHandle,
                                                     ModalWindowIconTypes.Question,
                                                     SmartObjectResources.QuestionHead,
-                                                    string.Format(SmartObjectResources.DeleteAssocesMethodsMessage, _set.Tables[0].Rows[listView1.SelectedIndex]["soDisplayname"]),
+                                                    string.Format(SmartObjectResources.DeleteAssocesMethodsMessage, (listView1.SelectedIndex > -1 && listView1.SelectedIndex < _set.Tables[0].Rows.Count) ? _set.Tables[0].Rows[listView1.SelectedIndex]["soDisplayname"] : assoc.Metadata.DisplayName),
                                                     ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No) == ModalWindowButtonTypes.Yes)
                         {
                             assocSoDef.RemoveAssociation(assoc, true, true);
