@@ -437,14 +437,15 @@ namespace SourceCode.SmartObjects.VisualDesigners
 
         internal void DeleteItem(object item)
         {
-            // Selection moves to the child that follows the currently selected row, not the one
-            // after the deleted item. If the selected row is last, the selection is cleared.
-            if (_selectedRow != null)
+            // When the selected row holds the item, selection moves to the child that follows it.
+            // If no data row follows, the selection is cleared.
+            if (_selectedRow != null && ((_selectedRow as Grid).Children[1] as Border).Tag != null
+                && ((_selectedRow as Grid).Children[1] as Border).Tag.Equals(item))
             {
                 int position = this.Children.IndexOf(_selectedRow);
                 if (position > -1)
                 {
-                    if (position + 1 < this.Children.Count)
+                    if (position + 1 < this.Children.Count && this.Children[position + 1] is Grid)
                     {
                         _selectedRow = this.Children[position + 1];
                         ((_selectedRow as Grid).Children[1] as Border).Background = _selectedBackground;
@@ -459,12 +460,12 @@ namespace SourceCode.SmartObjects.VisualDesigners
             }
 
             // The loop uses Equals on Tag and removes only the first match. The break is needed
-            // because removing during foreach would otherwise invalidate the enumerator. Every
-            // child is cast to Grid, so the heading or a footer Border in Children makes this cast
-            // throw.
-            foreach (Grid grid in this.Children)
+            // because removing during foreach would otherwise invalidate the enumerator. Children
+            // that are not row Grids, such as the heading or footer Borders, are skipped.
+            foreach (UIElement child in this.Children)
             {
-                if ((grid.Children[1] as Border).Tag != null)
+                Grid grid = child as Grid;
+                if (grid != null && (grid.Children[1] as Border).Tag != null)
                 {
                     if ((grid.Children[1] as Border).Tag.Equals(item))
                     {
