@@ -194,6 +194,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
             {
                 _nameEdit.Text = displayname.Trim().Substring(0, 37) + "...";
             }
+            _timer.Stop();
         }
         internal void SetDescription(string description)
         {
