@@ -591,7 +591,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
 						return QueryCommandResult.Supported;
 					}
 				case "8":
-					if (HasSelectedProperty() && (PropertiesListView.SelectedValue as DataRowView)["smartbox"].ToString().ToLower() == "true")
+					if (HasSelectedProperty() && GetSelectedProperty().IsSmartBoxProperty)
 					{
 						return QueryCommandResult.SupportedAndEnabled;
 					}
@@ -1315,9 +1315,12 @@ namespace SourceCode.SmartObjects.VisualDesigners
 						RemoveAllButton.IsEnabled = true;
 					}
 				}
-				catch
+				catch (Exception ex)
 				{
 					tran.Cancel();
+					ModalWindow.ShowMessage(getHandle(), ModalWindowIconTypes.Error, SmartObjectResources.ErrorHead, ex.Message, ModalWindowButtonTypes.OK);
+					e.Cancelled = true;
+					return;
 				}
 				tran.Commit();
 			}
