@@ -633,7 +633,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
         internal void UpdateProjectAssociations(AsyncWindow window)
         {
             // Nothing to rename when there is no old name or the name did not change.
-            if (_oldNameValue == String.Empty || _oldNameValue.Equals(_newNameValue))
+            if (String.IsNullOrEmpty(_oldNameValue) || _oldNameValue.Equals(_newNameValue))
             {
                 return;
             }
