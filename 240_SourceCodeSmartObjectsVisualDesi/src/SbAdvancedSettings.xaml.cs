@@ -243,7 +243,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
                 case "guid":
                     ShowDefualt();
                     break;
-                case "mulitvalue":
+                case "multivalue":
                     ShowNone();
                     break;
                 case "hyperlink":
