@@ -370,6 +370,9 @@ namespace SourceCode.SmartObjects.VisualDesigners
             if (newStyle == SmartObjectButtonStyles.Info && _style != SmartObjectButtonStyles.Info)
                 throw new Exception("Can not change the style of a button to WizardButtonStyles.Info");
 
+            if (_style == SmartObjectButtonStyles.Info && newStyle != SmartObjectButtonStyles.Info)
+                throw new Exception("Can not change the style of a WizardButtonStyles.Info button");
+
             if (newStyle == _style)
                 return false;
 
