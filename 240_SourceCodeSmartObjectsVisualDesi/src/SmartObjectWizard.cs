@@ -61,9 +61,9 @@ namespace SourceCode.SmartObjects.VisualDesigners
 
 			foreach (SmartPropertyDefinition prop in _soDef.Properties)
 			{
-				// Properties that are not auto-assigned, or are hidden, are listed as declared.
-				// Visible auto-assigned ones go to the hidden list, by name only.
-				if (prop.IsAutoAssigned == false || prop.IsHidden)
+				// Properties that are not hidden are listed as declared.
+				// Hidden ones go to the hidden list, by name only.
+				if (prop.IsHidden == false)
 				{
 					_SmartObjectPageUI.DeclaredPropertiesItems.Add(prop);
 				}
