@@ -470,15 +470,19 @@ namespace SourceCode.Framework.Deployment
         {
             // The file is expected at folderPath\packageName.msbuild. Its .resources file and its
             // Bin folder are located relative to the same place.
-            Project deploymentProj = new Project(Path.Combine(folderPath, packageName + ".msbuild"));
+            Project deploymentProj = new Project(Path.Combine(folderPath, packageName + ".msbuild"), null, null, new ProjectCollection());
             _existOnDisk = true;
 
             // If the TestOnly property is missing or unparsable, TryParse leaves _testOnly false.
             bool.TryParse(deploymentProj.GetPropertyValue("TestOnly"), out _testOnly);
             // Save writes each environment's fields as XML in an EnvironmentFields property
-            // conditioned on $(Environment). ConditionedProperties returns every conditional
-            // value, one XML string per environment.
-            List<string> environments = deploymentProj.ConditionedProperties["EnvironmentFields"];
+            // conditioned on $(Environment). Every such property is read from the project XML,
+            // one XML string per environment.
+            List<string> environments = new List<string>();
+            foreach (ProjectPropertyGroupElement propertyGroup in deploymentProj.Xml.PropertyGroups)
+                foreach (ProjectPropertyElement property in propertyGroup.Properties)
+                    if (property.Name == "EnvironmentFields")
+                        environments.Add(ProjectCollection.Unescape(property.Value));
             Environments.Clear();
 
             foreach (string environment in environments)
@@ -527,13 +531,14 @@ namespace SourceCode.Framework.Deployment
             // gives null, and int.Parse or bool.Parse on null throws.
             ResourceSet res = new ResourceSet(Path.ChangeExtension(deploymentProj.FullPath, ".resources"));
             Targets.Clear();
-            // Every target in the evaluated project is enumerated, including Deploy and any
-            // imported targets. Each one must have matching resource entries, or the parsing below
-            // fails.
+            // Only the targets written by Save are read. Deploy and any imported targets are
+            // skipped, as they have no resource entries.
             foreach (KeyValuePair<string, ProjectTargetInstance> target in deploymentProj.Targets)
             {
+                if (!string.Equals(target.Value.FullPath, deploymentProj.FullPath, StringComparison.OrdinalIgnoreCase) || string.Equals(target.Key, "Deploy", StringComparison.OrdinalIgnoreCase))
+                    continue;
                 DeploymentTarget targetDeploy = new DeploymentTarget(null);
-                string targetText = target.Key;
+                string targetText = GenerateValidPropertyNameFromText(target.Key);
 
                 targetDeploy.Text = res.GetString(targetText + "_Text");
                 targetDeploy.Description = res.GetString(targetText + "_Desc");
@@ -546,7 +551,7 @@ namespace SourceCode.Framework.Deployment
                     // task to its resource entries.
                     string taskID = task.Parameters["TaskGuid"];
                     DeploymentTask taskDeploy = new DeploymentTask();
-                    taskDeploy.AssemblyFile = task.Parameters["AssemblyFile"];
+                    taskDeploy.AssemblyFile = FindUsingTaskAssemblyFile(deploymentProj, task.Name, binTempFolderPath);
                     taskDeploy.Text = res.GetString(taskID + "_Text");
                     taskDeploy.Description = res.GetString(taskID + "_Desc");
                     taskDeploy.MetaData = res.GetString(taskID + "_MetaData");
@@ -556,6 +561,7 @@ namespace SourceCode.Framework.Deployment
 
                 Targets.Add(targetDeploy);
             }
+            res.Close();
 
             // Load dependencies
             if (!Directory.Exists(binTempFolderPath))
@@ -567,14 +573,24 @@ namespace SourceCode.Framework.Deployment
             foreach (string packageDependency in packageDependencies)
             {
                 // Dependencies are copied from Bin into BinTemp, so that the next Save can delete
-                // and recreate Bin and still copy from BinTemp. File.Copy without overwrite throws
-                // if BinTemp already holds a file of that name.
+                // and recreate Bin and still copy from BinTemp. A file of that name already in
+                // BinTemp is overwritten.
                 string destFile = Path.Combine(binTempFolderPath, Path.GetFileName(packageDependency));
                 // Directory.GetFiles already returns full paths, so Path.Combine yields
                 // packageDependency unchanged.
-                File.Copy(Path.Combine(binFolderPath, packageDependency), destFile);
+                CopyFile(Path.Combine(binFolderPath, packageDependency), destFile, true);
                 Dependencies.Add(new DeploymentPackageDependency(destFile));
             }
+        }
+
+        private static string FindUsingTaskAssemblyFile(Project project, string taskName, string binTempFolderPath)
+        {
+            foreach (ProjectUsingTaskElement usingTask in project.Xml.UsingTasks)
+            {
+                if (string.Equals(usingTask.TaskName.Trim(), taskName, StringComparison.OrdinalIgnoreCase))
+                    return Path.Combine(binTempFolderPath, Path.GetFileName(usingTask.AssemblyFile));
+            }
+            return null;
         }
 
         /// <summary>
@@ -871,10 +887,14 @@ namespace SourceCode.Framework.Deployment
 
                             //Delete temporary files
                             {
-                                // BinTemp is the staging copy made by Load. It is no longer needed
-                                // once Bin has been repopulated.
+                                // BinTemp is the staging copy made by Load. It is removed once no
+                                // dependency refers to it any longer.
                                 string tmpFile = Path.Combine(folderPath, "BinTemp");
-                                if (Directory.Exists(tmpFile))
+                                bool tmpInUse = false;
+                                foreach (DeploymentPackageDependency dependency in Dependencies)
+                                    if (string.Equals(Path.GetDirectoryName(Path.GetFullPath(dependency.DependencyFile)), Path.GetFullPath(tmpFile), StringComparison.OrdinalIgnoreCase))
+                                        tmpInUse = true;
+                                if (!tmpInUse && Directory.Exists(tmpFile))
                                     Directory.Delete(tmpFile, true);
                             }
                         }
