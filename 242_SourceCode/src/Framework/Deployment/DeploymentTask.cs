@@ -162,12 +162,6 @@ namespace SourceCode.Framework.Deployment
 				}
 				_properties.Clear();
 			}
-			// Disposing a task also disposes the target that owns it, which clears that target's
-			// task list and drops its parent.
-			if (_deploymentTarget != null)
-			{
-				_deploymentTarget.Dispose();
-			}
 			_properties = null;
 			_text = null;
 			_description = null;
