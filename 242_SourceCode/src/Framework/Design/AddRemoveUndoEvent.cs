@@ -33,8 +33,8 @@ namespace SourceCode.Framework.Design
 			_isRemove = !isAdding;
 			_engine = engine;
 			_item = item;
-			// Without a reference service the container name stays null, and Undo will then fail
-			// when it builds a Guid from it.
+			// Without a reference service the container name stays null, and Undo will then work
+			// on the root component.
 			if (engine.ReferenceService != null)
 			{
 				_itemContainer = item.Container;
@@ -156,7 +156,7 @@ namespace SourceCode.Framework.Design
 			}
 
 			PersistableContainerObject root = host.RootComponent as PersistableContainerObject;
-			if (root != null)
+			if (root != null && _containerName != null)
 			{
 				// The container name must be a GUID string; the container is searched for by that
 				// GUID under the root.
