@@ -95,7 +95,7 @@ namespace SourceCode.Framework.Design
         [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
         int Reset();
         [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
-        int Clone([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0, ArraySubType = UnmanagedType.Interface)] out IEnumOleUndoUnits ppEnum);
+        int Clone([MarshalAs(UnmanagedType.Interface)] out IEnumOleUndoUnits ppEnum);
     }
     /// <summary>
     /// A parent undo unit groups child units; its first four methods repeat IOleUndoUnit's slots in
@@ -126,21 +126,21 @@ namespace SourceCode.Framework.Design
         int GetParentState([MarshalAs(UnmanagedType.U4)] out uint pdwState);
     }
     /// <summary>
-    /// Unlike the interfaces above, these methods lack PreserveSig, so a failing HRESULT is thrown
-    /// as an exception and the int return takes the place of an extra out slot.
+    /// Like the interfaces above, these methods use PreserveSig, so each returns the raw HRESULT
+    /// and callers must check the returned int themselves.
     /// </summary>
     [global::System.Runtime.InteropServices.ComImportAttribute()]
     [global::System.Runtime.InteropServices.InterfaceTypeAttribute(global::System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
     [global::System.Runtime.InteropServices.GuidAttribute("894AD3B0-EF97-11CE-9BC9-00AA00608E01")]
     public interface IOleUndoUnit
     {
-        [MethodImpl(MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
         int Do([InAttribute(), MarshalAs(UnmanagedType.Interface)] IOleUndoManager pUndoManager);
-        [MethodImpl(MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
         int GetDescription([MarshalAs(UnmanagedType.BStr)] out string pBstr);
-        [MethodImpl(MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
         int GetUnitType(out Guid pClsid, out int plID);
-        [MethodImpl(MethodImplOptions.InternalCall)]
+        [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
         int OnNextAdd();
     }
 }
