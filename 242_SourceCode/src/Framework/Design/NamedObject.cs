@@ -266,7 +266,10 @@ namespace SourceCode.Framework.Design
             clone.MetaData = _metaData;
             // DisplayName goes through validation against the clone's ContainedList, so a
             // duplicate there makes the clone throw.
-            clone.DisplayName = _displayName;
+            if (!string.IsNullOrEmpty(_displayName))
+            {
+                clone.DisplayName = _displayName;
+            }
 
             return clone as T;
         }
