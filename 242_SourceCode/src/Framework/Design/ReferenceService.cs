@@ -86,12 +86,12 @@ namespace SourceCode.Framework.Design
             if (string.IsNullOrEmpty(guid))
                 return null;
 
-            // Text that is not a valid Guid is ignored, so the search runs with Guid.Empty.
+            // Text that is not a valid Guid is resolved by the wrapped service.
             try
             {
                 _guid = new Guid(guid);
             }
-            catch { }
+            catch { return this._service.GetReference(guid); }
 
             IDesignerHost host = _provider.GetService(typeof(IDesignerHost)) as IDesignerHost;
 
@@ -101,9 +101,8 @@ namespace SourceCode.Framework.Design
             {
                 PersistableObject result = null;
 
-                // The foreach casts every component to PersistableObject, so a component of any
-                // other type in the host container throws InvalidCastException.
-                foreach (PersistableObject item in host.Container.Components)
+                // The foreach visits every component in the host container, of any type.
+                foreach (IComponent item in host.Container.Components)
                 {
                     // Only persistable containers are searched; the deep search stops at the first
                     // match.
