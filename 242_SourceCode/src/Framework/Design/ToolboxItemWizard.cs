@@ -53,10 +53,6 @@ namespace SourceCode.Framework.Design
 				_targetDesigner = information.GetString("TargetDesigner");
 			}
 
-			// These reads happen outside the try, so a stream without Name or Category throws here
-			// before the guarded reads below are reached.
-			_name = information.GetString("Name");
-			_category = information.GetString("Category");
 			string wizardSettingsXml = string.Empty;
 
 			try
