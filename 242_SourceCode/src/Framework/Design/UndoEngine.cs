@@ -65,7 +65,10 @@ namespace SourceCode.Framework.Design
 			UndoUnit unit = _units.Pop();
 			// A committed transaction closes with fCommit 1 and a cancelled one with 0. The
 			// manager decides what to keep.
-			UndoManager.Close(unit, e.TransactionCommitted ? 1 : 0);
+			if (UndoManager != null)
+			{
+				UndoManager.Close(unit, e.TransactionCommitted ? 1 : 0);
+			}
 		}
 
 		#endregion
