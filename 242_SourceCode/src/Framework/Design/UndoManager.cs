@@ -230,11 +230,9 @@ namespace SourceCode.Framework.Design
 			if (findedUndoUnit != null)
 			{
 				int start = _undoUnits.IndexOf(findedUndoUnit);
-				// Deletes from index Count-2-start down to start, so how many units go depends on
-				// the list length and the topmost unit is never removed here. With five units and
-				// start 1 it removes indexes 2 and 1; with start 0 and one unit nothing is
-				// removed.
-				for (int y = _undoUnits.Count - 1 - start - 1; y >= start; y--)
+				// Deletes from index start down to 0, so the found unit and all older units are
+				// disposed and removed.
+				for (int y = start; y >= 0; y--)
 				{
 					if (_undoUnits[y] is IDisposable)
 						((IDisposable)_undoUnits[y]).Dispose();
@@ -253,9 +251,9 @@ namespace SourceCode.Framework.Design
 			if (findedUndoUnit != null)
 			{
 				int start = _redoUnits.IndexOf(findedUndoUnit);
-				// Uses the same bounds as the undo list: indexes from Count-2-start down to start
-				// are disposed and removed, and the last redo unit stays.
-				for (int y = _redoUnits.Count - 1 - start - 1; y >= start; y--)
+				// Uses the same bounds as the undo list: indexes from start down to 0 are
+				// disposed and removed.
+				for (int y = start; y >= 0; y--)
 				{
 					if (_redoUnits[y] is IDisposable)
                         ((IDisposable)_redoUnits[y]).Dispose();
