@@ -671,7 +671,7 @@ using System;
 				finally
 				{
 				//  update guid references if not a reference
-                    if (raiseEnd && !isReference && !Object.Equals(value, previousValue) && !(previousValue is IProjectFileContent))
+                    if (raiseEnd && !isReference && !Object.Equals(localmember, previousValue) && !(previousValue is IProjectFileContent))
                     {
 							var previousPOGuid = previousValue as PersistableObject;
 							if (previousPOGuid != null)
