@@ -79,6 +79,11 @@ namespace SourceCode.Framework
             PersistableObjectDictionaryEntry entry = new PersistableObjectDictionaryEntry(key, value);
             using(ItemChangeEventArgs args = new ItemChangeEventArgs(entry, Parent))
             {
+                if(Dictionary.Contains(key))
+                {
+                    throw new ArgumentException("An item with the same key has already been added.", "key");
+                }
+
                 // The entry's container is set before the value's check, so on the throw below the
                 // entry is already attached but never added.
                 entry.Container = Parent;
@@ -94,7 +99,7 @@ namespace SourceCode.Framework
                 }
 
                 OnItemAdding(args);
-                // Dictionary.Add throws on a duplicate key after Adding has already been raised.
+                // Duplicate keys are rejected above, before any container is set or Adding is raised.
                 Dictionary.Add(key, entry);
 
                 OnItemAdded(args);
@@ -165,10 +170,21 @@ namespace SourceCode.Framework
             }
             set
             {
-                // Assignment removes then re-adds, so a null value throws after the old value has
-                // already been removed.
+                // Assignment removes then re-adds; if the add throws, the old value is put back.
+                T oldValue = this[key];
                 this.Remove(key);
-                this.Add(key, value);
+                try
+                {
+                    this.Add(key, value);
+                }
+                catch
+                {
+                    if(oldValue != null)
+                    {
+                        this.Add(key, oldValue);
+                    }
+                    throw;
+                }
             }
         }
 
@@ -483,10 +499,10 @@ namespace SourceCode.Framework
                     for(int i = keys.Length - 1; i >= 0; --i)
                     {
                         T item = this[keys[i]];
+                        // Ownership is checked before Remove clears the item's container.
+                        bool owned = item != null && item.Container == _parent;
                         Remove(keys[i]);
-                        // Remove has already cleared the item's container, so for a non-null
-                        // parent this check fails and items are not disposed here.
-                        if(item != null && item.Container == _parent)
+                        if(owned)
                         {
                             item.Dispose();
                         }
