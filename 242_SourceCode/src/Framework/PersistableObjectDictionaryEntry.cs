@@ -131,8 +131,8 @@ namespace SourceCode.Framework
             PersistableObjectDictionaryEntry clone = base.Clone<PersistableObjectDictionaryEntry>();
 
             clone.Key = this.Key;
-            // Value is cloned rather than shared, so a clone with a null Value will throw here.
-            clone.Value = this.Value.Clone<PersistableObject>();
+            // Value is cloned rather than shared, and a null Value stays null in the clone.
+            clone.Value = this.Value != null ? this.Value.Clone<PersistableObject>() : null;
 
             return clone as T;
         }
