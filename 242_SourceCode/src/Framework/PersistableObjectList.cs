@@ -293,9 +293,10 @@ namespace SourceCode.Framework
         bool ICollection<T>.Remove(T item)
         {
             // Any exception from Remove is swallowed and reported as false; removing an absent
-            // item still returns true.
+            // item returns false.
             try
             {
+                if(!Contains(item)) return false;
                 Remove(item);
                 return true;
             }
@@ -490,11 +491,11 @@ namespace SourceCode.Framework
                 for(int i = Count - 1; i >= 0; i--)
                 {
                     T item = this[i];
+                    bool owned = item != null && item.Container == _parent;
                     Remove(item);
 
-                    // Remove has already set the container to null, so for a non-null parent this
-                    // check fails and items are not disposed here.
-                    if(item != null && item.Container == _parent)
+                    // Ownership is read before Remove clears the container.
+                    if(owned)
                     {
                         item.Dispose();
                     }
