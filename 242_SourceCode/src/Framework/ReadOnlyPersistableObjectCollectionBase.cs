@@ -383,13 +383,13 @@ namespace SourceCode.Framework
                 for( int i = this.Count - 1; i >= 0; i-- )
                 {
                     TItem item = this [i];
-                    // Remove sets the item's Container to null, so after it the check below
-                    // compares null with the parent.
+                    // Remove sets the item's Container to null, so ownership is checked
+                    // before it.
+                    bool ownedByParent = item != null && item.Container == this._parent;
                     this.Remove( item );
 
-                    // This dispose only runs when that comparison holds, which with a non-null
-                    // parent it does not after Remove.
-                    if (item != null && item.Container == this._parent)
+                    // This dispose only runs when the item belonged to the parent before Remove.
+                    if (ownedByParent)
                         item.Dispose();
                 }
                 InnerList.Clear();
