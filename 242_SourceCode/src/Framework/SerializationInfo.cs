@@ -247,8 +247,8 @@ namespace SourceCode.Framework
 			XmlNode existingNode = _currentNode;
 			PersistableObject existingInstance = _instance;
 
-			ContainerStack.Push(_instance);
 			if (value == null) return;
+			ContainerStack.Push(_instance);
 			try
 			{
 				if (isReference)
@@ -932,6 +932,7 @@ namespace SourceCode.Framework
 							}
                             catch (Exception e)
                             {
+                                _instance = null;
                                 _serializationInfoProvider._exceptions.Add(new ObjectLoadException(CurrentContainer, e.Message, "GetListProperty(string,ipersistablelist)", listPropertyName, e));
                             }
 
