@@ -157,7 +157,7 @@ namespace SourceCode.Framework
 
 		public void SetProperty(string name, double value)
 		{
-			SetProperty(name, value.ToString());
+			SetProperty(name, value.ToString("R"));
 		}
 
 		public void SetProperty(string name, Enum value)
