@@ -498,9 +498,12 @@ namespace SourceCode.Framework
                 SourceCode.Framework.Design.IEnumOleUndoUnits enumUndoableUnits;
                 IOleUndoUnit[] undoableUnits = new IOleUndoUnit[1];
                 // UndoManager comes from the container's service provider and is null when the
-                // container is missing or doesn't provide IOleUndoManager. In that case this call
-                // throws instead of reporting the command unavailable.
-                UndoManager.EnumUndoable(out enumUndoableUnits);
+                // container is missing or doesn't provide IOleUndoManager. In that case the
+                // command is reported unavailable.
+                SourceCode.Framework.Design.IOleUndoManager undoManager = UndoManager;
+                if (undoManager == null)
+                    return QueryCommandResult.NotSupported;
+                undoManager.EnumUndoable(out enumUndoableUnits);
                 if (enumUndoableUnits != null)
                 {
                     uint nbUnitsFetched;
@@ -524,7 +527,10 @@ namespace SourceCode.Framework
                 IOleUndoUnit[] undoableUnits = new IOleUndoUnit[1];
                 // This mirrors the Undo branch against the redo stack, with the same dependency on
                 // UndoManager being present.
-                UndoManager.EnumRedoable(out enumUndoableUnits);
+                SourceCode.Framework.Design.IOleUndoManager undoManager = UndoManager;
+                if (undoManager == null)
+                    return QueryCommandResult.NotSupported;
+                undoManager.EnumRedoable(out enumUndoableUnits);
                 if (enumUndoableUnits != null)
                 {
                     uint nbUnitsFetched;
