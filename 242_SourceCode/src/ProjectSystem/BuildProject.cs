@@ -957,7 +957,7 @@ namespace SourceCode.ProjectSystem
                 // before the change, and is not updated while loading.
                 if (_msBuildProject != null && IsOwnerOfMSBuildProject)
                 {
-                    if (!IsLoading && string.Compare(MSBuildProject.GetPropertyValue("AssemblyName"), Name, StringComparison.CurrentCultureIgnoreCase) != 0)
+                    if (!IsLoading && string.Compare(MSBuildProject.GetPropertyValue("AssemblyName"), Name, StringComparison.CurrentCultureIgnoreCase) == 0)
                         MSBuildProject.SetProperty("AssemblyName", value);
 
                     string oldFullFileName = FullFileName;
