@@ -577,7 +577,7 @@ namespace SourceCode.ProjectSystem
 			// The clone's name is copied first so that an empty ItemInclude can take that name.
 			if (String.IsNullOrEmpty(this.ItemInclude))
 			{
-				this.ItemInclude = retval._name;
+				retval.ItemInclude = retval._name;
 			}
 			retval._installedFilePath = this._installedFilePath;
 			retval._lcid = this._lcid;
@@ -812,8 +812,12 @@ namespace SourceCode.ProjectSystem
 			{
 				this._minorVersionNumber = content.GetPropertyAsInteger("MinorVersionNumber");
 			}
-			// Isolated is saved but never read back here, so a loaded reference keeps its earlier
+			// Isolated is read back only when present, so a missing entry keeps the earlier
 			// isolated value.
+			if (content.HasProperty(COMReference.MSBuildMetadataIsolated))
+			{
+				this._isolated = content.GetPropertyAsBoolean(COMReference.MSBuildMetadataIsolated);
+			}
 			if (content.HasProperty(COMReference.MSBuildMetadataWrapperTool))
 			{
 				this._wrapperTool = (WrapperToolAttributeValue)content.GetPropertyAsEnum(COMReference.MSBuildMetadataWrapperTool, typeof(WrapperToolAttributeValue));
