@@ -189,7 +189,7 @@ namespace SourceCode.ProjectSystem
 			{
 				// A missing or "C#" Language value (case-insensitive) means C#; any other value
 				// reads as Visual Basic.
-				if (null == this.MSBuildProject.GetPropertyValue("Language") || String.Compare(this.MSBuildProject.GetPropertyValue("Language"), "C#", StringComparison.OrdinalIgnoreCase) == 0)
+				if (String.IsNullOrEmpty(this.MSBuildProject.GetPropertyValue("Language")) || String.Compare(this.MSBuildProject.GetPropertyValue("Language"), "C#", StringComparison.OrdinalIgnoreCase) == 0)
 					return SupportedLanguages.CSharp;
 
 				return SupportedLanguages.VisualBasic;
