@@ -25,17 +25,18 @@ namespace SourceCode.ProjectSystem
 
 			if (_provider != null)
 			{
-				// The service type is looked up by treating guidService as a COM CLSID; riid is
-				// not consulted. A null provider or an unknown service falls through to
-				// E_NOINTERFACE.
+				// The service type is looked up by treating guidService as a COM CLSID; riid
+				// selects the interface returned. A null provider or an unknown service falls
+				// through to E_NOINTERFACE.
 				object service = _provider.GetService(Type.GetTypeFromCLSID(guidService));
 				if (service != null)
 				{
-					// The pointer is released right after it is obtained, so the caller receives
-					// it without an added reference count.
-					ppvObject = Marshal.GetIUnknownForObject(service);
-					Marshal.Release(ppvObject);
-					return 0;
+					// The requested interface is obtained from the IUnknown pointer; the caller
+					// owns the reference returned in ppvObject.
+					IntPtr unknown = Marshal.GetIUnknownForObject(service);
+					int hr = Marshal.QueryInterface(unknown, ref riid, out ppvObject);
+					Marshal.Release(unknown);
+					return hr;
 				}
 			}
 
