@@ -147,8 +147,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePointClientEvent
             // SmartForms layout is produced.
             if (!_fullRights)
             {
-                // The format arguments are inserted into the resource text unescaped before
-                // XElement.Parse. A value containing '<' or '&' would make Parse throw.
+                // The format arguments are XML-escaped before being inserted into the resource
+                // text and passed to XElement.Parse.
                 result = new XElement("TaskItem",
                              new XElement("URL", this.GetSmartFormsWorklistURL()),
                              new XElement("Parameters",
@@ -163,7 +163,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePointClientEvent
                                      new XElement("ParameterValue", Resource.SP2013ThemeName)),
                                 new XElement("Parameter",
                                      new XElement("ParameterName", "_url"),
-                                     new XElement("ParameterValue", XElement.Parse(String.Format(Resource.SmartFormsIdValue, rdbDisplayForm.IsChecked.Value ? _defaultDisplayForm : _defaultEditForm, _listSmartObjectGuid, _listSmartObjectSystemName, _listSmartObjectDisplayName, _SPDefaultRuntimeRelativeUrl.Replace("Workflow+Action+Form", "CALRELIO+User+Task") + "?URL=", _currentEnvironmentFieldName, Uri.EscapeDataString(_source)))))));
+                                     new XElement("ParameterValue", XElement.Parse(String.Format(Resource.SmartFormsIdValue, EscapeXml(rdbDisplayForm.IsChecked.Value ? _defaultDisplayForm : _defaultEditForm), EscapeXml(_listSmartObjectGuid), EscapeXml(_listSmartObjectSystemName), EscapeXml(_listSmartObjectDisplayName), EscapeXml(_SPDefaultRuntimeRelativeUrl.Replace("Workflow+Action+Form", "CALRELIO+User+Task") + "?URL="), EscapeXml(_currentEnvironmentFieldName), Uri.EscapeDataString(_source)))))));
             }
             else
             {
@@ -184,7 +184,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePointClientEvent
                                      new XElement("ParameterValue", Resource.SP2013ThemeName)),
                                 new XElement("Parameter",
                                      new XElement("ParameterName", "_url"),
-                                     new XElement("ParameterValue", XElement.Parse(String.Format(Resource.SmartFormsIdFullRights, rdbDisplayForm.IsChecked.Value ? _defaultDisplayForm : _defaultEditForm, _listSmartObjectGuid, _listSmartObjectSystemName, _listSmartObjectDisplayName, Uri.EscapeDataString(_source)))))));
+                                     new XElement("ParameterValue", XElement.Parse(String.Format(Resource.SmartFormsIdFullRights, EscapeXml(rdbDisplayForm.IsChecked.Value ? _defaultDisplayForm : _defaultEditForm), EscapeXml(_listSmartObjectGuid), EscapeXml(_listSmartObjectSystemName), EscapeXml(_listSmartObjectDisplayName), Uri.EscapeDataString(_source)))))));
             }
 
             // SelectedForm is appended after Parameters. Initialize reads it back through
@@ -192,6 +192,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePointClientEvent
             result.Add(new XElement("SelectedForm", rdbDisplayForm.IsChecked.Value ? "Display" : "Edit"));
 
             return result.ToString();
+        }
+
+        private static string EscapeXml(string value)
+        {
+            return value.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;");
         }
 
         public int HelpId
