@@ -45,8 +45,8 @@ namespace SourceCode.SmartObjects.Authoring
 			if (!_allAssociations.Contains(item))
 			{
 				// New entries go one place before the last, not at the end; with an empty list
-				// this index is -1 and the insert throws.
-				_allAssociations.Insert(_allAssociations.Count - 1, item);
+				// they go first.
+				_allAssociations.Insert(Math.Max(0, _allAssociations.Count - 1), item);
 			}
 		}
 
