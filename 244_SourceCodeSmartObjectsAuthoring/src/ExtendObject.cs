@@ -296,11 +296,11 @@ namespace SourceCode.SmartObjects.Authoring
                 return Container;
             }
 
-            // The incoming value is ignored: any assignment detaches the object from its
-            // container, leaving ServiceExtender and SmartObjectDefinition null.
+            // The incoming value becomes the container, which ServiceExtender and
+            // SmartObjectDefinition then return through their casts.
             set
             {
-                Container = null;
+                Container = (PersistableContainerObject)value;
             }
         }
 
@@ -749,8 +749,8 @@ namespace SourceCode.SmartObjects.Authoring
         /// </summary>
         protected override void OnLoad(ISerializationInfo content)
         {
-            // The load order matters. Methods and extendible methods load before Properties, so
-            // SetReferences runs while Properties still holds its earlier contents.
+            // The load order matters. Methods, extendible methods and Properties load before
+            // SetReferences runs, so indicators bind to the loaded properties.
             base.OnLoad(content);
 
             // Metadata
@@ -783,14 +783,14 @@ namespace SourceCode.SmartObjects.Authoring
                 content.GetListProperty("ExtendibleMethods", ExtendibleMethods);
             }
 
-            // Set references to the object properties for each method
-            SetReferences();
-
             // Properties
             if (content.HasProperty("Properties"))
             {
                 content.GetListProperty("Properties", Properties);
             }
+
+            // Set references to the object properties for each method
+            SetReferences();
 
             // Service instance guid
             if (content.HasProperty("ServiceInstanceGuid"))
