@@ -26,10 +26,20 @@ namespace SourceCode.SmartObjects.Authoring.Extensions
                     }
                 }
             }
-            else if (value != null && Enum.IsDefined(typeof(T), Convert.ChangeType(value,Enum.GetUnderlyingType(typeof(T)))))
+            else if (value != null)
             {
-                result = (T)Enum.Parse(typeof(T), value.ToString());
-                return true;
+                try
+                {
+                    if (Enum.IsDefined(typeof(T), Convert.ChangeType(value,Enum.GetUnderlyingType(typeof(T)))))
+                    {
+                        result = (T)Enum.Parse(typeof(T), value.ToString());
+                        return true;
+                    }
+                }
+                catch (InvalidCastException) { }
+                catch (FormatException) { }
+                catch (OverflowException) { }
+                catch (ArgumentException) { }
             }
 
             return false;
