@@ -229,9 +229,9 @@ namespace SourceCode.SmartObjects.Authoring
             {
                 content.SetProperty("Metadata", this._metadata);
             }
-            // Saving requires ObjectNames to be non-empty, but the XML is built from
-            // ServiceObjects; a folder whose names were never recorded saves no references.
-            if(this._objectNames != null && this._objectNames.Count > 0)
+            // The XML is built from ServiceObjects; recorded ObjectNames alone also cause the
+            // property to be written.
+            if((this._objectNames != null && this._objectNames.Count > 0) || (this._serviceObjects != null && this._serviceObjects.Count > 0))
                 content.SetProperty("ObjectNames", this.GetReferencetNames("ObjectNames"));
             if(this._folders != null && this._folders.Count > 0)
                 content.SetListProperty("Folders", this._folders);
@@ -356,7 +356,7 @@ namespace SourceCode.SmartObjects.Authoring
                         else
                             reader.Skip();
                     }
-                    // Objects are expected before folders here, but WriteXml writes folders first,
+                    // Objects are expected before folders here, matching the order WriteXml uses,
                     // so the order of the two blocks matters on read.
                     if(reader.IsStartElement("folders"))
                     {
@@ -381,8 +381,6 @@ namespace SourceCode.SmartObjects.Authoring
 
             // Empty collections are left out entirely; ReadXml also accepts them as missing or
             // empty elements.
-            if(this.Folders.Count > 0)
-                this.Folders.WriteXml(writer);
             if(ServiceObjects.Count > 0)
             {
                 writer.WriteStartElement("objects");
@@ -392,6 +390,8 @@ namespace SourceCode.SmartObjects.Authoring
                 }
                 writer.WriteEndElement();
             }
+            if(this.Folders.Count > 0)
+                this.Folders.WriteXml(writer);
 
             writer.WriteEndElement();
         }
@@ -415,12 +415,8 @@ namespace SourceCode.SmartObjects.Authoring
                     this._folders.Dispose();
                 if(this._serviceObjects != null)
                 {
-                    // Disposes the service objects listed here, even though they were taken from
-                    // ServiceInstance.ServiceObjects, which still holds them.
-                    foreach(ServiceObject item in this._serviceObjects)
-                    {
-                        item.Dispose();
-                    }
+                    // Only the references are released; the service objects stay owned by
+                    // ServiceInstance.ServiceObjects, which disposes them.
                     this._serviceObjects.Clear();
                 }
                 if(this._objectNames != null)
