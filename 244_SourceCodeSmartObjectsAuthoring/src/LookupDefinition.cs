@@ -292,6 +292,7 @@ namespace SourceCode.SmartObjects.Authoring
                         reader.ReadStartElement("display");
                         if(reader.IsStartElement("properties"))
                         {
+                            bool emptyDisplayProperties = reader.IsEmptyElement;
                             reader.ReadStartElement("properties");
                             while(reader.IsStartElement("property"))
                             {
@@ -300,7 +301,8 @@ namespace SourceCode.SmartObjects.Authoring
                                 this.LookupDisplayProperties.Add(pd);
                                 reader.Skip();
                             }
-                            reader.ReadEndElement();
+                            if(!emptyDisplayProperties)
+                                reader.ReadEndElement();
                         }
                         reader.ReadEndElement();
                     }
