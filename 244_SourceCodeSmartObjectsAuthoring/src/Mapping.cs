@@ -178,16 +178,16 @@ namespace SourceCode.SmartObjects.Authoring
                     else if(reader.IsStartElement("value"))
                     {
                         // ReadElementString consumes the whole element. The reader is already on
-                        // the next node, and it is skipped only when that node is not the closing
-                        // mapping tag.
+                        // the next node, and it is skipped only when that node is neither the
+                        // closing mapping tag nor the xpath element.
                         this.Name = reader.ReadElementString();
-                        if(reader.Name != "mapping")
+                        if(reader.Name != "mapping" && reader.Name != "xpath")
                             reader.Skip();
                     }
                     else if(reader.IsStartElement("system"))
                     {
                         this.Name = reader.ReadElementString();
-                        if(reader.Name != "mapping")
+                        if(reader.Name != "mapping" && reader.Name != "xpath")
                             reader.Skip();
                     }
                     if(reader.IsStartElement("xpath"))
