@@ -218,7 +218,8 @@ namespace SourceCode.SmartObjects.Authoring
 					{
 						if (service.ChildNodes.Count > 0)
 						{
-							// Each child of service becomes an element named by its tag, with its
+							// Each child of service becomes an element named by its name attribute,
+							// or by its tag when it has none, with its
 							// text as value. An ArgumentException from Add is rethrown naming that
 							// element.
 							foreach (XmlNode serviceelement in service.ChildNodes)
@@ -226,7 +227,8 @@ namespace SourceCode.SmartObjects.Authoring
 								try
 								{
 									ServiceElementDefinition def = new ServiceElementDefinition();
-									def.Name = serviceelement.LocalName;
+									XmlAttribute nameAttribute = serviceelement.Attributes == null ? null : serviceelement.Attributes["name"];
+									def.Name = nameAttribute != null ? nameAttribute.Value : serviceelement.LocalName;
 									def.Value = serviceelement.InnerText;
 									ServiceElements.Add(def);
 								}
@@ -308,8 +310,8 @@ namespace SourceCode.SmartObjects.Authoring
 		{
 			if (metaData != null)
 			{
-				this.DisplayName = metaData.SelectSingleNode("display/displayname").InnerXml;
-				this.Description = metaData.SelectSingleNode("display/description").InnerXml;
+				this.DisplayName = metaData.SelectSingleNode("display/displayname").Value;
+				this.Description = metaData.SelectSingleNode("display/description").Value;
 
 				XPathNavigator service = metaData.SelectSingleNode("service");
 				if (service != null)
@@ -352,8 +354,8 @@ namespace SourceCode.SmartObjects.Authoring
         {
             if (metaData != null)
             {
-                this.DisplayName = metaData.SelectSingleNode("display/displayname").InnerXml;
-                this.Description = metaData.SelectSingleNode("display/description").InnerXml;
+                this.DisplayName = metaData.SelectSingleNode("display/displayname").Value;
+                this.Description = metaData.SelectSingleNode("display/description").Value;
 
                 XPathNavigator service = metaData.SelectSingleNode("service");
                 if (service != null)
