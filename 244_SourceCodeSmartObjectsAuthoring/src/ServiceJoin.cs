@@ -382,15 +382,15 @@ namespace SourceCode.SmartObjects.Authoring
 								// After reading, the conditions hold placeholder properties that
 								// carry only names. These are swapped for the real properties of
 								// the resolved objects, and names that do not match keep their
-								// placeholders. This step needs both To and From to be set.
+								// placeholders. An end that is not set also keeps its placeholders.
 								string toPropertyName = condition.To.Name;
 								string fromPropertyName = condition.From.Name;
 
-								int propertyIndex = this.To.Properties.GetIndexByName(toPropertyName);
+								int propertyIndex = this.To != null ? this.To.Properties.GetIndexByName(toPropertyName) : -1;
 								if (propertyIndex != -1)
 									condition.To = this.To.Properties[propertyIndex];
 
-								propertyIndex = this.From.Properties.GetIndexByName(fromPropertyName);
+								propertyIndex = this.From != null ? this.From.Properties.GetIndexByName(fromPropertyName) : -1;
 								if (propertyIndex != -1)
 									condition.From = this.From.Properties[propertyIndex];
 							}
