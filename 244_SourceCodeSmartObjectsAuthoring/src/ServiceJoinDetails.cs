@@ -938,8 +938,8 @@ namespace SourceCode.SmartObjects.Authoring
 
         /// <summary>
         /// Fails if the names differ; each property of this object must match some server property
-        /// on both name and type, and the first server method must match this method by name and
-        /// pass its own least-fit check.
+        /// on both name and type, and this object's first method must match a server method by name
+        /// and pass its own least-fit check.
         /// </summary>
         internal bool CompareLeastFit(ServiceObject serviceObject, ImportExceptionData exceptionData)
         {
@@ -957,13 +957,13 @@ namespace SourceCode.SmartObjects.Authoring
             #region check Service Object properties
             foreach (ServiceObjectProperty xmlProperty in this.Properties)
             {
-                // The result for one property is only acted on at the start of the next pass, so a
-                // mismatch on the last property is never turned into a false return.
+                // A property with no matching server property ends the check with false.
                 if (!isValid)	// if valid is not true. return false..
                 {
                     return false;
                 }
 
+                isValid = false;
                 foreach (ServiceObjectProperty serverProperty in serviceObject.Properties)
                 {
                     if (xmlProperty.Name == serverProperty.Name && xmlProperty.Type == serverProperty.Type)
@@ -980,16 +980,24 @@ namespace SourceCode.SmartObjects.Authoring
                         isValid = false;
                     }
                 }
+
+                if (!isValid)
+                {
+                    exceptionData.Item = global::SourceCode.SmartObjects.Authoring.Properties.Resources.InfoServiceObjectProperty;
+                    exceptionData.Description = global::SourceCode.SmartObjects.Authoring.Properties.Resources.descMatchNotFound;
+                    exceptionData.Reason = string.Format(global::SourceCode.SmartObjects.Authoring.Properties.Resources.ErrorSvcObjPropNameNoMatch, xmlProperty.Name);
+
+                    return false;
+                }
             }
             #endregion
-            // Always compares the first method of the first object in this object's service
-            // instance, not this object's own methods; this throws if there is no instance or the
-            // lists are empty.
-            ServiceObjectMethod xmlMethod = this.ServiceInstance.ServiceObjects[0].Methods[0];
+            // Compares the first method of this object; with no methods there is nothing to check.
+            ServiceObjectMethod xmlMethod = this.Methods.Count > 0 ? this.Methods[0] : null;
+            bool methodFound = (xmlMethod == null);
             //check methods
             foreach (ServiceObjectMethod serverMethod in serviceObject.Methods)
             {
-                if (xmlMethod.Name == serverMethod.Name)
+                if (xmlMethod != null && xmlMethod.Name == serverMethod.Name)
                 {
                     if (!xmlMethod.CompareLeastFit(serverMethod, exceptionData))
                     {
@@ -997,17 +1005,17 @@ namespace SourceCode.SmartObjects.Authoring
                     }
                     else
                     {
+                        methodFound = true;
                         break;
                     }
                 }
                 else
                 {
-                    // Any server method whose name differs from the one being compared ends the
-                    // check with false, so a match must be first in the server's list.
-                    return false;
+                    // Server methods with other names are passed over while searching for a match.
+                    continue;
                 }
             }
-            return true;
+            return methodFound;
         }
 
         /// <summary>
