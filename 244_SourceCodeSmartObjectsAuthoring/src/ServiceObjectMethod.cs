@@ -498,26 +498,28 @@ namespace SourceCode.SmartObjects.Authoring
                 }
             }
 
-            // Here only the first input property of paramMethod is compared: the inner loop either
-            // breaks on a name match or fails at once. A name that appears later in paramMethod's
-            // list is still reported as a mismatch.
+            // Each input property of this method must appear by name somewhere in paramMethod's
+            // input properties.
             if (InputProperties.Count > 0)
             {
                 foreach (ServiceObjectProperty inputProp in InputProperties)
                 {
+                    bool found = false;
                     foreach (ServiceObjectProperty paramProp in paramMethod.InputProperties)
                     {
                         if (inputProp.Name == paramProp.Name)
                         {
+                            found = true;
                             break;
                         }
-                        else
-                        {
-                            exceptionData.Item = Resources.InfoServiceObjectMethod;
-                            exceptionData.Description = Resources.descMatchNotFound;
-                            exceptionData.Reason = string.Format(Resources.errorSvcObjMethodInputMissMatch, inputProp.Name, Name);
-                            return false;
-                        }
+                    }
+
+                    if (!found)
+                    {
+                        exceptionData.Item = Resources.InfoServiceObjectMethod;
+                        exceptionData.Description = Resources.descMatchNotFound;
+                        exceptionData.Reason = string.Format(Resources.errorSvcObjMethodInputMissMatch, inputProp.Name, Name);
+                        return false;
                     }
                 }
             }
@@ -550,25 +552,28 @@ namespace SourceCode.SmartObjects.Authoring
                 }
             }
 
-            // Same first-item comparison as the input properties: only the first return property
-            // of paramMethod is checked.
+            // Same comparison as the input properties: each return property must appear by name
+            // somewhere in paramMethod's return properties.
             if (ReturnProperties.Count > 0)
             {
                 foreach (ServiceObjectProperty returnProp in ReturnProperties)
                 {
+                    bool found = false;
                     foreach (ServiceObjectProperty paramProp in paramMethod.ReturnProperties)
                     {
                         if (returnProp.Name == paramProp.Name)
                         {
+                            found = true;
                             break;
                         }
-                        else
-                        {
-                            exceptionData.Item = Resources.InfoServiceObjectMethod;
-                            exceptionData.Description = Resources.descMatchNotFound;
-                            exceptionData.Reason = string.Format(Resources.errorSvcObjMethodReturnMissMatch, returnProp.Name, Name);
-                            return false;
-                        }
+                    }
+
+                    if (!found)
+                    {
+                        exceptionData.Item = Resources.InfoServiceObjectMethod;
+                        exceptionData.Description = Resources.descMatchNotFound;
+                        exceptionData.Reason = string.Format(Resources.errorSvcObjMethodReturnMissMatch, returnProp.Name, Name);
+                        return false;
                     }
                 }
 
