@@ -629,9 +629,9 @@ namespace SourceCode.SmartObjects.Authoring
                 associationDef = Associations[existAssociateIndex];
                 int index = associationDef.AssociatedProperties.GetIndexByMapToName(thisSmartProperty.Name);
                 int associateindex = associationDef.AssociatedProperties.GetIndexByName(associatedSmartProperty.Name);
-                // If either name is already used in the association, a new associated property is
-                // appended instead of overwriting the existing one.
-                if ( associateindex != -1 || index != -1)
+                // Unless one associated property already pairs both names, a new associated
+                // property is appended instead of overwriting an existing one.
+                if ( associateindex == -1 || index != associateindex)
                 {
                     // Use New associated property
                     property = new AssociatedProperty();
@@ -879,7 +879,7 @@ namespace SourceCode.SmartObjects.Authoring
                 associationDef = Associations[existAssociateIndex];
                 int index = associationDef.AssociatedProperties.GetIndexByMapToName(thisSmartProperty.Name);
                 int associateindex = associationDef.AssociatedProperties.GetIndexByName(associatedSmartProperty.Name);
-                if (associateindex != -1 || index != -1)
+                if (associateindex == -1 || index != associateindex)
                 {
                     // We found the associated smartproperty, but it is used for another property - so lets add a new one
                     property = new AssociatedProperty();
@@ -1918,17 +1918,17 @@ namespace SourceCode.SmartObjects.Authoring
             
             ServiceObject curOb = CompareServiceObjects(xmlServiceObjectProperty, methodName, executionBlockName);
             XmlServiceObjectProperty newXmlProperty;
-            int it = curOb.Properties.GetIndexByName(curOb.Name);
+            int it = curOb.Properties.GetIndexByName(xmlServiceObjectProperty.Name);
             if (it != -1)
                 newXmlProperty = (XmlServiceObjectProperty)curOb.Properties[it];
             else
                 newXmlProperty = (XmlServiceObjectProperty)xmlServiceObjectProperty.Clone();
-            // A value mapping carries the literal in Name. Unlike the smart-property overload,
-            // XPath is not set on the new mapping.
+            // A value mapping carries the literal in Name.
             Mapping map = new Mapping();
             map.Name = value;
             map.MappingType = PropertyMappingType.Value;
             map.XmlMappingType = xmlMappingType;
+            map.XPath = xpath;
             List<Mapping> eliminateMaps = new List<Mapping>();
             foreach (Mapping currentMap in newXmlProperty.Mappings)
             {
