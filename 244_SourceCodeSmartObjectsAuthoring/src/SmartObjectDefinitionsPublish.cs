@@ -115,7 +115,7 @@ namespace SourceCode.SmartObjects.Authoring
 				}
 			}
 
-			if (reader.IsStartElement("smartobjectdefinitions"))
+			else if (reader.IsStartElement("smartobjectdefinitions"))
 			{
 				if (!reader.IsEmptyElement)
 				{
