@@ -74,8 +74,8 @@ namespace SourceCode.SmartObjects.Authoring
 								foreach (Mapping map in c.Mappings.ToArray())
 								{
 									// The whole Xml property is removed as soon as any one of its
-									// mappings points to a missing property.
-									if (GetIndexByName(map.Name) == -1)
+									// property mappings points to a missing property.
+									if (map.MappingType == PropertyMappingType.Property && GetIndexByName(map.Name) == -1)
 									{
 										c.Mappings.Remove(map);
 										serviceObject.Properties.Remove(c);
@@ -85,7 +85,7 @@ namespace SourceCode.SmartObjects.Authoring
 							}
 							
 							// need additioinal check since they are of different types
-							if (p.Map != null && GetIndexByName(p.Map.Name) == -1)
+							if (p.Map != null && p.Map.MappingType == PropertyMappingType.Property && GetIndexByName(p.Map.Name) == -1)
 							{
 								serviceObject.Properties.Remove(p);
 								serviceObject.Methods.RemoveServiceObjectProperty(p);
