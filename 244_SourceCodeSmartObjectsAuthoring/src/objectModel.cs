@@ -656,9 +656,8 @@ namespace SourceCode.SmartObjects.Authoring
 					this.Guid = new Guid(guidStr);
 				}
 
-				// A missing version attribute gives 0, not -1, because Convert.ToInt32 maps a null
-				// string to 0.
-				this.Version = Convert.ToInt32(reader.GetAttribute("version"));
+				// A missing version attribute gives -1, the "no version" marker that WriteXml omits.
+				this.Version = reader.GetAttribute("version") != null ? Convert.ToInt32(reader.GetAttribute("version")) : -1;
 				
 				if(reader.GetAttribute("associationtype") != null)
 					AssociationType = (AssociationType)(Enum.Parse(typeof(AssociationType),reader.GetAttribute("associationtype"),true));
