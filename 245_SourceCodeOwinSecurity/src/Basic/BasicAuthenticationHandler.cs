@@ -65,7 +65,7 @@ namespace SourceCode.Owin.Security.Basic
 			// With OAuth2 on, the bearer middleware's challenge is used instead.
 			if (!Options.UseOAuth2Authentication)
 			{
-				if (Options.UseBasicChallenge.Value && !isPostredirect)
+				if (Options.UseBasicChallenge.GetValueOrDefault() && !isPostredirect)
 				{
 					if (Response.StatusCode == 401)
 					{
