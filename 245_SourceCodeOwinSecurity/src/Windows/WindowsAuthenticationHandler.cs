@@ -22,8 +22,8 @@ namespace SourceCode.Owin.Security.Windows
 		{
 			if (Response.StatusCode == 401)
 			{
-				// .Value needs UseBasicChallenge to be set; the core extension always sets it.
-				if (!Options.UseBasicChallenge.Value)
+				// An unset UseBasicChallenge is treated as false.
+				if (!Options.UseBasicChallenge.GetValueOrDefault())
 				{
 					Response.Headers.Append(Constants.WwwAuthenticateHeader, Constants.NtlmHeader);
 				}
