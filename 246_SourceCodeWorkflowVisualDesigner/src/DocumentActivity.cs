@@ -189,9 +189,10 @@ namespace SourceCode.Workflow.VisualDesigners
 
         void DocumentDesigner_WizardObjectAdded(object sender, ObjectAddedEventArgs e)
         {
-            // WizardDefinition is read again at the time of the event. This assumes it is still
-            // non-null, which holds only while the wizard area has content.
-            _parentDesigner.ProcessObjectAdded("ROOT,WIZARD_" + _activity.WizardDefinition.Guid.ToString("B"), e);
+            // WizardDefinition is read again at the time of the event. Without a definition there
+            // is no wizard key, so nothing is recorded.
+            if (_activity.WizardDefinition != null)
+                _parentDesigner.ProcessObjectAdded("ROOT,WIZARD_" + _activity.WizardDefinition.Guid.ToString("B"), e);
         }
 
         void DocumentDesigner_InheritObjectAdded(object sender, ObjectAddedEventArgs e)
@@ -471,7 +472,7 @@ namespace SourceCode.Workflow.VisualDesigners
 
         void icgs_ComponentAdded(object sender, ComponentEventArgs e)
         {
-            if (e.Component is Event)
+            if (e.Component is Event && (e.Component as Event).Activity != null && _activity != null)
             {
                 if ((e.Component as Event).Activity.Guid.ToString("B") == _activity.Guid.ToString("B"))
                 {
@@ -643,12 +644,11 @@ namespace SourceCode.Workflow.VisualDesigners
 
                 if (_activity != null)
                 {
-                    // The change service is looked up through the activity's site, not through the
-                    // root process used at subscription time. If the activity is no longer sited,
-                    // the component handlers stay attached.
-                    if (_activity.Site != null)
+                    // The change service is looked up through the root process used at subscription
+                    // time, so the handlers are removed even if the activity is no longer sited.
+                    if (_parentDesigner != null)
                     {
-                        IComponentChangeService icgs = (IComponentChangeService)_activity.Site.GetService(typeof(IComponentChangeService));
+                        IComponentChangeService icgs = (IComponentChangeService)_parentDesigner.KPRContainer.RootEditor.Process.GetService(typeof(IComponentChangeService));
 
                         if (icgs != null)
                         {
