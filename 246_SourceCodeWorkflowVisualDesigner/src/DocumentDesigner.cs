@@ -547,7 +547,7 @@ namespace SourceCode.Workflow.VisualDesigners
       this.Children.Clear();
 
       this.View.CreateData();
-      CreateDocumentDesigner(false, false);
+      CreateDocumentDesigner(true, false);
     }
 
     public void DisableDocument()
