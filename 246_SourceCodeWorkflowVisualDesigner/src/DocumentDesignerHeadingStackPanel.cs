@@ -308,6 +308,7 @@ namespace SourceCode.Workflow.VisualDesigners
             tl.ChangeFont(new FontFamily("Arial"), 12, false, false);
             tl.DisableLocationChange();
             tl.TextChanged += new EventHandler(tl_TextChanged);
+            tl.FontChanged += tl_FontChanged;
             _textLabels.Add(tl);
             Canvas cnv = new Canvas();
             cnv.Children.Add(tl);
@@ -370,8 +371,8 @@ namespace SourceCode.Workflow.VisualDesigners
                     bool italic = fontInfo[3].ToUpper() == "ITALIC";
                     tl.ChangeFont(ff, size, bold, italic);
                 }
-                // Only the text is tracked for changes afterwards; tl_TextChanged copies it into
-                // this layout data.
+                // The text and font are tracked for changes afterwards; tl_TextChanged and
+                // tl_FontChanged copy them into this layout data.
                 tl.Tag = layoutData;
             }
             if (!keyWasDifferent)
