@@ -196,6 +196,10 @@ namespace SourceCode.Workflow.VisualDesigners
                 // The preview is scaled evenly to 100 units wide. For example, an image 400 wide
                 // gets a scale of 0.25 on both axes.
                 image.LayoutTransform = new ScaleTransform(100 / image.Width, 100 / image.Width);
+                if (_insertIndicator.ToolTip is ToolTip)
+                {
+                    (_insertIndicator.ToolTip as ToolTip).IsOpen = false;
+                }
                 ToolTip tt = new ToolTip();
                 tt.StaysOpen = true;
                 tt.Content = image;
