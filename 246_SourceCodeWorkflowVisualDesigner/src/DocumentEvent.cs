@@ -144,7 +144,10 @@ namespace SourceCode.Workflow.VisualDesigners
         /// </summary>
         private void DocumentDesigner_WizardObjectAdded(object sender, ObjectAddedEventArgs e)
         {
-            _parentDesigner.ProcessObjectAdded("ROOT,WIZARD_" + _event.WizardDefinition.Guid.ToString("B"), e);
+            if (_event.WizardDefinition != null)
+            {
+                _parentDesigner.ProcessObjectAdded("ROOT,WIZARD_" + _event.WizardDefinition.Guid.ToString("B"), e);
+            }
         }
 
         private void DocumentDesigner_ActionsObjectAdded(object sender, ObjectAddedEventArgs e)
