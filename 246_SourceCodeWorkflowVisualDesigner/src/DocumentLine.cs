@@ -548,10 +548,10 @@ namespace SourceCode.Workflow.VisualDesigners
         /// </summary>
         internal void RefreshExecutableItems(ExecutableItem removingExecutableItem)
         {
-            while (_inheritanceArea.Items.Count > 1)
+            for (int i = _inheritanceArea.Items.Count - 1; i >= 1; i--)
             {
-                if ((_inheritanceArea.Items[1] as DocumentExecutable).ExecutionLayer.Guid.ToString("B") != _parentDesigner.View.Process.DefaultExecutionLayer.Guid.ToString("B"))
-                    _inheritanceArea.Items.Remove(_inheritanceArea.Items[1]);
+                if ((_inheritanceArea.Items[i] as DocumentExecutable).ExecutionLayer.Guid.ToString("B") != _parentDesigner.View.Process.DefaultExecutionLayer.Guid.ToString("B"))
+                    _inheritanceArea.Items.RemoveAt(i);
             }
 
             // Every executable item whose parent is this line, compared by Guid in "B" format,
