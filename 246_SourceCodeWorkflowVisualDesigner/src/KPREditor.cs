@@ -720,15 +720,16 @@ namespace SourceCode.Workflow.VisualDesigners
         protected override void OnPreviewKeyDown(KeyEventArgs e)
         {
             base.OnPreviewKeyDown(e);
-            // Key events are forwarded to the active view's designer. This needs a designer to
-            // have been chosen first.
-            _currentViewDesigner.ForwardedPreviewKeyDown(e);
+            // Key events are forwarded to the active view's designer, once one has been chosen.
+            if (_currentViewDesigner != null)
+                _currentViewDesigner.ForwardedPreviewKeyDown(e);
         }
 
         protected override void OnPreviewKeyUp(KeyEventArgs e)
         {
             base.OnPreviewKeyUp(e);
-            _currentViewDesigner.ForwardedPreviewKeyUp(e);
+            if (_currentViewDesigner != null)
+                _currentViewDesigner.ForwardedPreviewKeyUp(e);
         }
 
         #region Public Properties
@@ -879,8 +880,8 @@ namespace SourceCode.Workflow.VisualDesigners
                 }
 
                 // The rename runs inside a designer transaction so it can be undone. If the name
-                // setter throws, the transaction is cancelled and the exception is swallowed
-                // there, so the outer catch only sees failures such as a missing IDesignerHost.
+                // setter throws, the transaction is cancelled and the exception is passed on to
+                // the outer catch.
                 using (DesignerTransaction dt = dh.CreateTransaction(
                     string.Format(SourceCode.Workflow.VisualDesigners.Resources.UndoMessage_Rename, currentName, _processCaption.Text)))
                 {
@@ -892,6 +893,7 @@ namespace SourceCode.Workflow.VisualDesigners
                     catch
                     {
                         dt.Cancel();
+                        throw;
                     }
                 }
             }
@@ -1118,7 +1120,7 @@ namespace SourceCode.Workflow.VisualDesigners
                         PropertiesToolBar.Items.Clear();
 
                         K2RibbonItem item = new K2RibbonItem();
-                        item.Tag = ed;
+                        item.Tag = _designers.Find(delegate(BaseDesigner d) { return d is DocumentDesigner && d.View.Guid.ToString("B") == _process.CurrentView.Guid.ToString("B"); });
                         item.Header = DocumentDesignerResources.ExportToRtf;
                         item.Click += new RoutedEventHandler(documentViewItem_Click);
                         PropertiesToolBar.Items.Add(item);
