@@ -103,8 +103,11 @@ namespace SourceCode.Workflow.VisualDesigners
                         _icon = new Grid();
 
                         FrameworkElement fel = KPREditorsContainer.GetXAMLObject( _eventAction.Image.XamlBytes );
-                        // XAML art is scaled to 24 units from its declared size.
-                        fel.LayoutTransform = new ScaleTransform( 24 / fel.Width, 24 / fel.Height );
+                        // XAML art is scaled to 24 units from its declared size; art with no explicit
+                        // size is treated as 24 units.
+                        double xamlWidth = double.IsNaN( fel.Width ) ? 24 : fel.Width;
+                        double xamlHeight = double.IsNaN( fel.Height ) ? 24 : fel.Height;
+                        fel.LayoutTransform = new ScaleTransform( 24 / xamlWidth, 24 / xamlHeight );
                         _icon.Children.Add( fel );
                         break;
 
