@@ -242,12 +242,12 @@ namespace SourceCode.Workflow.VisualDesigners
                             }
                         case "UserSize":
                             {
-                                // The stored UserSize height excludes the events strip, so this
-                                // height is only the main area's part when the events strip is
-                                // open.
+                                // The stored UserSize height excludes the events strip, so the
+                                // events height is added back here; while loading, the
+                                // constructor adds it afterwards.
                                 System.Windows.Size size = ((sdsize)e.NewValue).ConvertToSystemWindowsSize();
                                 SetWidth(size.Width);
-                                SetHeight(size.Height);
+                                SetHeight(size.Height + (_isLoading ? 0 : GetEventsHeight()));
                                 break;
                             }
                         case "MainColor":
@@ -1447,7 +1447,7 @@ namespace SourceCode.Workflow.VisualDesigners
             }
             else
             {
-                bool? someNotVisible = true;
+                bool? someNotVisible = null;
                 TextLabel lastTextLabelInEnumeration = null;
                 foreach (TextLabel textLabel in notes)
                 {
