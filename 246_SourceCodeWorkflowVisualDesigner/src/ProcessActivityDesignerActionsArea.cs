@@ -153,9 +153,8 @@ namespace SourceCode.Workflow.VisualDesigners
             // Are we adding action for actionsarea's event?
             if (_clientEvent != null && e.Item is EventAction)
             {
-                // Event is dereferenced here without a null check, so an action added with no
-                // event would throw.
-                if ((e.Item as EventAction).Event.Guid.ToString("B") == _clientEvent.Guid.ToString("B"))
+                // An action added with no event yet is not one of this event's actions.
+                if ((e.Item as EventAction).Event != null && (e.Item as EventAction).Event.Guid.ToString("B") == _clientEvent.Guid.ToString("B"))
                 {
                     RefreshLayout();
                 }
@@ -171,6 +170,10 @@ namespace SourceCode.Workflow.VisualDesigners
         {
             if (_clientEvent == null)
                 return;
+
+            foreach (ProcessActionDesigner oldActionDesigner in _actionDesigners)
+                oldActionDesigner.Dispose();
+            _actionDesigners.Clear();
 
             // Horizontal layout puts actions side by side in one row clipped to the strip;
             // vertical layout stacks them and changes the strip's height.
@@ -188,8 +191,8 @@ namespace SourceCode.Workflow.VisualDesigners
                     SetTop(newActionDesigner, 1);
 
                     _actionDesignersContainer.Children.Add(newActionDesigner);
-                    // _actionDesigners is not cleared here, so every refresh adds designers to it;
-                    // SetWidth and Dispose walk the whole list.
+                    // _actionDesigners is cleared at the start of each refresh, so it holds only
+                    // the designers shown; SetWidth and Dispose walk the whole list.
                     _actionDesigners.Add(newActionDesigner);
 
                     xPos += newActionDesigner.Width;
@@ -237,10 +240,11 @@ namespace SourceCode.Workflow.VisualDesigners
                     // height over 150 ms and holds the end value until the completion handler
                     // takes over.
                     DoubleAnimation newHeightAnimation = new DoubleAnimation(yPos, new Duration(TimeSpan.FromMilliseconds(150)), FillBehavior.HoldEnd);
+                    DoubleAnimation borderHeightAnimation = new DoubleAnimation(yPos, new Duration(TimeSpan.FromMilliseconds(150)), FillBehavior.HoldEnd);
                     newHeightAnimation.Completed += new EventHandler(OnRefreshLayoutHeightChanged);
                     this.BeginAnimation(FrameworkElement.HeightProperty, newHeightAnimation);
-                    _iconsInnerBorder.BeginAnimation(FrameworkElement.HeightProperty, newHeightAnimation);
-                    _iconsOuterBorder.BeginAnimation(FrameworkElement.HeightProperty, newHeightAnimation);
+                    _iconsInnerBorder.BeginAnimation(FrameworkElement.HeightProperty, borderHeightAnimation);
+                    _iconsOuterBorder.BeginAnimation(FrameworkElement.HeightProperty, borderHeightAnimation);
                 }
                 else
                 {
@@ -471,6 +475,7 @@ namespace SourceCode.Workflow.VisualDesigners
                 }
                 _scrollRightButton = GetScrollRightButton(buttonColor);
                 _scrollRightButton.Cursor = Cursors.Hand;
+                SetLeft(_scrollRightButton, Width - 6);
                 SetTop(_scrollRightButton, 3);
                 Children.Add(_scrollRightButton);
             }
