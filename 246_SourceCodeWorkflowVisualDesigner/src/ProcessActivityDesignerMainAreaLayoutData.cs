@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
 using System.Xml;
@@ -91,16 +92,15 @@ namespace SourceCode.Workflow.VisualDesigners
         {
             // Dimensions
             XmlNode nameNode = node.SelectSingleNode("name");
-            // double.Parse uses the current thread culture. For example, "1.5" parses as 1.5 where
-            // the decimal separator is a point. Where it is a comma, the same text gives another
-            // value or throws FormatException, so the XML numbers must match the culture that runs
-            // the designer.
-            _nameXOffset = double.Parse(nameNode.Attributes.GetNamedItem("xOffset").InnerText);
-            _nameYOffset = double.Parse(nameNode.Attributes.GetNamedItem("yOffset").InnerText);
+            // double.Parse uses the invariant culture here. For example, "1.5" parses as 1.5
+            // whatever the decimal separator of the culture that runs the designer, so the XML
+            // numbers must use a point as the decimal separator.
+            _nameXOffset = double.Parse(nameNode.Attributes.GetNamedItem("xOffset").InnerText, CultureInfo.InvariantCulture);
+            _nameYOffset = double.Parse(nameNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
             // Font names are taken as written and are not checked here. An empty attribute gives
             // an empty name.
             _nameFontName = nameNode.Attributes.GetNamedItem("fontName").InnerText;
-            _nameFontSize = double.Parse(nameNode.Attributes.GetNamedItem("fontSize").InnerText);
+            _nameFontSize = double.Parse(nameNode.Attributes.GetNamedItem("fontSize").InnerText, CultureInfo.InvariantCulture);
             // FromOpenTypeWeight accepts 1 to 999 and throws ArgumentOutOfRangeException outside
             // that range. For example, 400 is the normal weight and 700 is bold. int.Parse rejects
             // fractional text such as "400.5".
@@ -112,85 +112,85 @@ namespace SourceCode.Workflow.VisualDesigners
             // Description uses the same six attributes, with the same parsing rules, as the name
             // element.
             XmlNode descriptionNode = node.SelectSingleNode("description");
-            _descriptionXOffset = double.Parse(descriptionNode.Attributes.GetNamedItem("xOffset").InnerText);
-            _descriptionYOffset = double.Parse(descriptionNode.Attributes.GetNamedItem("yOffset").InnerText);
+            _descriptionXOffset = double.Parse(descriptionNode.Attributes.GetNamedItem("xOffset").InnerText, CultureInfo.InvariantCulture);
+            _descriptionYOffset = double.Parse(descriptionNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
             _descriptionFontName = descriptionNode.Attributes.GetNamedItem("fontName").InnerText;
-            _descriptionFontSize = double.Parse(descriptionNode.Attributes.GetNamedItem("fontSize").InnerText);
+            _descriptionFontSize = double.Parse(descriptionNode.Attributes.GetNamedItem("fontSize").InnerText, CultureInfo.InvariantCulture);
             _descriptionFontWeight = FontWeight.FromOpenTypeWeight(int.Parse(descriptionNode.Attributes.GetNamedItem("fontWeight").InnerText));
             _descriptionFontColor = ProcessDesigner.GetColor(descriptionNode.Attributes.GetNamedItem("fontColor").InnerText);
 
             // SelectSingleNode takes the first matching child. A duplicate "border" element, or a
             // duplicate of any part below, is ignored.
             XmlNode borderNode = node.SelectSingleNode("border");
-            _borderThickness = double.Parse(borderNode.Attributes.GetNamedItem("thickness").InnerText);
-            _borderRoundedCornerRadius = double.Parse(borderNode.Attributes.GetNamedItem("roundedCornerRadius").InnerText);
+            _borderThickness = double.Parse(borderNode.Attributes.GetNamedItem("thickness").InnerText, CultureInfo.InvariantCulture);
+            _borderRoundedCornerRadius = double.Parse(borderNode.Attributes.GetNamedItem("roundedCornerRadius").InnerText, CultureInfo.InvariantCulture);
 
             XmlNode buttonNode = node.SelectSingleNode("buttons");
             // This offset is measured from the right edge of the box, not the left. For example,
             // with a box 200 wide and a value of 30, the buttons start at x = 170 if the drawing
             // code subtracts it from the width.
-            _buttonsXOffsetFromRight = double.Parse(buttonNode.Attributes.GetNamedItem("xOffsetFromRight").InnerText);
-            _buttonsWidth = double.Parse(buttonNode.Attributes.GetNamedItem("width").InnerText);
-            _buttonsHeight = double.Parse(buttonNode.Attributes.GetNamedItem("height").InnerText);
-            _buttonsRadius = double.Parse(buttonNode.Attributes.GetNamedItem("radius").InnerText);
-            _buttonsYOffset = double.Parse(buttonNode.Attributes.GetNamedItem("yOffset").InnerText);
+            _buttonsXOffsetFromRight = double.Parse(buttonNode.Attributes.GetNamedItem("xOffsetFromRight").InnerText, CultureInfo.InvariantCulture);
+            _buttonsWidth = double.Parse(buttonNode.Attributes.GetNamedItem("width").InnerText, CultureInfo.InvariantCulture);
+            _buttonsHeight = double.Parse(buttonNode.Attributes.GetNamedItem("height").InnerText, CultureInfo.InvariantCulture);
+            _buttonsRadius = double.Parse(buttonNode.Attributes.GetNamedItem("radius").InnerText, CultureInfo.InvariantCulture);
+            _buttonsYOffset = double.Parse(buttonNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
 
             XmlNode iconNode = node.SelectSingleNode("icon");
-            _iconXOffset = double.Parse(iconNode.Attributes.GetNamedItem("xOffset").InnerText);
-            _iconYOffset = double.Parse(iconNode.Attributes.GetNamedItem("yOffset").InnerText);
-            _iconRotateAngle = double.Parse(iconNode.Attributes.GetNamedItem("rotateAngle").InnerText);
-            _iconWidth = double.Parse(iconNode.Attributes.GetNamedItem("width").InnerText);
-            _iconHeight = double.Parse(iconNode.Attributes.GetNamedItem("height").InnerText);
-            _iconBorderThickness = double.Parse(iconNode.Attributes.GetNamedItem("borderThickness").InnerText);
-            _iconBorderRadius = double.Parse(iconNode.Attributes.GetNamedItem("borderRadius").InnerText);
+            _iconXOffset = double.Parse(iconNode.Attributes.GetNamedItem("xOffset").InnerText, CultureInfo.InvariantCulture);
+            _iconYOffset = double.Parse(iconNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
+            _iconRotateAngle = double.Parse(iconNode.Attributes.GetNamedItem("rotateAngle").InnerText, CultureInfo.InvariantCulture);
+            _iconWidth = double.Parse(iconNode.Attributes.GetNamedItem("width").InnerText, CultureInfo.InvariantCulture);
+            _iconHeight = double.Parse(iconNode.Attributes.GetNamedItem("height").InnerText, CultureInfo.InvariantCulture);
+            _iconBorderThickness = double.Parse(iconNode.Attributes.GetNamedItem("borderThickness").InnerText, CultureInfo.InvariantCulture);
+            _iconBorderRadius = double.Parse(iconNode.Attributes.GetNamedItem("borderRadius").InnerText, CultureInfo.InvariantCulture);
 
             XmlNode resizeAreasNode = node.SelectSingleNode("resizeAreas");
             // The attribute names differ from the field names: cornerRectangleSize, leftRightSize
             // and topBottomSize. Renaming either side means changing the XML schema as well.
-            _resizeAreaCornerSize = double.Parse(resizeAreasNode.Attributes.GetNamedItem("cornerRectangleSize").InnerText);
-            _resizeAreaLeftAndRightSize = double.Parse(resizeAreasNode.Attributes.GetNamedItem("leftRightSize").InnerText);
-            _resizeAreaTopAndBottomSize = double.Parse(resizeAreasNode.Attributes.GetNamedItem("topBottomSize").InnerText);
+            _resizeAreaCornerSize = double.Parse(resizeAreasNode.Attributes.GetNamedItem("cornerRectangleSize").InnerText, CultureInfo.InvariantCulture);
+            _resizeAreaLeftAndRightSize = double.Parse(resizeAreasNode.Attributes.GetNamedItem("leftRightSize").InnerText, CultureInfo.InvariantCulture);
+            _resizeAreaTopAndBottomSize = double.Parse(resizeAreasNode.Attributes.GetNamedItem("topBottomSize").InnerText, CultureInfo.InvariantCulture);
 
             XmlNode dragRectangleNode = node.SelectSingleNode("dragRectangle");
-            _dragRectangleXOffset = double.Parse(dragRectangleNode.Attributes.GetNamedItem("xOffset").InnerText);
-            _dragRectangleYOffset = double.Parse(dragRectangleNode.Attributes.GetNamedItem("yOffset").InnerText);
+            _dragRectangleXOffset = double.Parse(dragRectangleNode.Attributes.GetNamedItem("xOffset").InnerText, CultureInfo.InvariantCulture);
+            _dragRectangleYOffset = double.Parse(dragRectangleNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
 
             XmlNode lineRectangleNode = node.SelectSingleNode("lineRectangle");
-            _lineRectangleXOffset = double.Parse(lineRectangleNode.Attributes.GetNamedItem("xOffset").InnerText);
-            _lineRectangleYOffset = double.Parse(lineRectangleNode.Attributes.GetNamedItem("yOffset").InnerText);
+            _lineRectangleXOffset = double.Parse(lineRectangleNode.Attributes.GetNamedItem("xOffset").InnerText, CultureInfo.InvariantCulture);
+            _lineRectangleYOffset = double.Parse(lineRectangleNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
 
             XmlNode activityStripNode = node.SelectSingleNode("activityStrip");
-            _activityStripHeight = double.Parse(activityStripNode.Attributes.GetNamedItem("height").InnerText);
-            _activityStripRadius = double.Parse(activityStripNode.Attributes.GetNamedItem("radius").InnerText);
+            _activityStripHeight = double.Parse(activityStripNode.Attributes.GetNamedItem("height").InnerText, CultureInfo.InvariantCulture);
+            _activityStripRadius = double.Parse(activityStripNode.Attributes.GetNamedItem("radius").InnerText, CultureInfo.InvariantCulture);
 
             // Only a radius is read for the events strip. Unlike the activity and actions strips,
             // there is no height attribute.
             XmlNode eventsStripNode = node.SelectSingleNode("eventsStrip");
-            _eventsStripRadius = double.Parse(eventsStripNode.Attributes.GetNamedItem("radius").InnerText);
+            _eventsStripRadius = double.Parse(eventsStripNode.Attributes.GetNamedItem("radius").InnerText, CultureInfo.InvariantCulture);
 
             XmlNode actionsStripNode = node.SelectSingleNode("actionsStrip");
-            _actionsStripHeight = double.Parse(actionsStripNode.Attributes.GetNamedItem("height").InnerText);
-            _actionsStripRadius = double.Parse(actionsStripNode.Attributes.GetNamedItem("radius").InnerText);
+            _actionsStripHeight = double.Parse(actionsStripNode.Attributes.GetNamedItem("height").InnerText, CultureInfo.InvariantCulture);
+            _actionsStripRadius = double.Parse(actionsStripNode.Attributes.GetNamedItem("radius").InnerText, CultureInfo.InvariantCulture);
 
             XmlNode rotateButtonNode = node.SelectSingleNode("rotateButton");
-            _rotateButtonXOffset = double.Parse(rotateButtonNode.Attributes.GetNamedItem("xOffset").InnerText);
-            _rotateButtonYOffset = double.Parse(rotateButtonNode.Attributes.GetNamedItem("yOffset").InnerText);
+            _rotateButtonXOffset = double.Parse(rotateButtonNode.Attributes.GetNamedItem("xOffset").InnerText, CultureInfo.InvariantCulture);
+            _rotateButtonYOffset = double.Parse(rotateButtonNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
 
             XmlNode showToolbarButtonNode = node.SelectSingleNode("showToolbarButton");
-            _showToolbarButtonXOffset = double.Parse(showToolbarButtonNode.Attributes.GetNamedItem("xOffset").InnerText);
-            _showToolbarButtonYOffset = double.Parse(showToolbarButtonNode.Attributes.GetNamedItem("yOffset").InnerText);
+            _showToolbarButtonXOffset = double.Parse(showToolbarButtonNode.Attributes.GetNamedItem("xOffset").InnerText, CultureInfo.InvariantCulture);
+            _showToolbarButtonYOffset = double.Parse(showToolbarButtonNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
 
             XmlNode showActionsButtonNode = node.SelectSingleNode("showActionsButton");
-            _showActionsButtonXOffset = double.Parse(showActionsButtonNode.Attributes.GetNamedItem("xOffset").InnerText);
-            _showActionsButtonYOffset = double.Parse(showActionsButtonNode.Attributes.GetNamedItem("yOffset").InnerText);
+            _showActionsButtonXOffset = double.Parse(showActionsButtonNode.Attributes.GetNamedItem("xOffset").InnerText, CultureInfo.InvariantCulture);
+            _showActionsButtonYOffset = double.Parse(showActionsButtonNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
 
             XmlNode showEventsButtonNode = node.SelectSingleNode("showEventsButton");
-            _showEventsButtonXOffset = double.Parse(showEventsButtonNode.Attributes.GetNamedItem("xOffset").InnerText);
-            _showEventsButtonYOffset = double.Parse(showEventsButtonNode.Attributes.GetNamedItem("yOffset").InnerText);
+            _showEventsButtonXOffset = double.Parse(showEventsButtonNode.Attributes.GetNamedItem("xOffset").InnerText, CultureInfo.InvariantCulture);
+            _showEventsButtonYOffset = double.Parse(showEventsButtonNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
 
             XmlNode showExpandedButtonNode = node.SelectSingleNode("showExpandedButton");
-            _showExpandedButtonXOffset = double.Parse(showExpandedButtonNode.Attributes.GetNamedItem("xOffset").InnerText);
-            _showExpandedButtonYOffset = double.Parse(showExpandedButtonNode.Attributes.GetNamedItem("yOffset").InnerText);
+            _showExpandedButtonXOffset = double.Parse(showExpandedButtonNode.Attributes.GetNamedItem("xOffset").InnerText, CultureInfo.InvariantCulture);
+            _showExpandedButtonYOffset = double.Parse(showExpandedButtonNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
