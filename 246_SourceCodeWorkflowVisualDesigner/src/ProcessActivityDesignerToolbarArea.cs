@@ -139,7 +139,10 @@ namespace SourceCode.Workflow.VisualDesigners
                         icon = new Grid();
                         FrameworkElement fe = KPREditorsContainer.GetXAMLObject(propWiz.Image.XamlBytes);
 
-                        fe.LayoutTransform = new ScaleTransform(((double)16 / fe.Width), ((double)16 / fe.Height));
+                        // XAML with no explicit size is treated as 16 by 16.
+                        double xamlWidth = double.IsNaN(fe.Width) ? 16 : fe.Width;
+                        double xamlHeight = double.IsNaN(fe.Height) ? 16 : fe.Height;
+                        fe.LayoutTransform = new ScaleTransform(((double)16 / xamlWidth), ((double)16 / xamlHeight));
                         icon.Children.Add(fe);
                         break;
                     case K2ImageType.Png:
@@ -206,15 +209,15 @@ namespace SourceCode.Workflow.VisualDesigners
         }
 
         /// <summary>
-        /// Measures against the whole toolbar's Width and Height, not the icon's, so any point from
-        /// the icon's top left up to the toolbar size counts as over it.
+        /// Measures against the icon's own rendered Width and Height, so only points inside the
+        /// icon count as over it.
         /// </summary>
-        internal bool IsMouseOverOnDrag(Image i, DragEventArgs e)
+        internal bool IsMouseOverOnDrag(Grid i, DragEventArgs e)
         {
             System.Windows.Point p = e.GetPosition(i);
 
-            if (p.X >= 0 && p.X <= this.Width
-                && p.Y >= 0 && p.Y <= this.Height)
+            if (p.X >= 0 && p.X <= i.ActualWidth
+                && p.Y >= 0 && p.Y <= i.ActualHeight)
             {
                 return true;
             }
@@ -225,9 +228,9 @@ namespace SourceCode.Workflow.VisualDesigners
         {
             if (_insideContainer != null)
             {
-                // Casts every child to Image, but RefreshActivityStripItems fills the container
-                // with Grid, so a non-empty strip throws here.
-                foreach (Image i in _insideContainer.Children)
+                // RefreshActivityStripItems fills the container with Grid icons, so each child is
+                // read as a Grid.
+                foreach (Grid i in _insideContainer.Children)
                 {
                     if (IsMouseOverOnDrag(i, e))
                     {
@@ -248,7 +251,7 @@ namespace SourceCode.Workflow.VisualDesigners
         {
             if (_insideContainer != null)
             {
-                foreach (Image i in _insideContainer.Children)
+                foreach (Grid i in _insideContainer.Children)
                 {
                     if (IsMouseOverOnDrag(i, e))
                     {
@@ -554,6 +557,7 @@ namespace SourceCode.Workflow.VisualDesigners
                 Children.Remove(_scrollRightButton);
 
             _scrollRightButton = GetScrollRightButton();
+            Canvas.SetLeft(_scrollRightButton, Width - 6);
             Canvas.SetTop(_scrollRightButton, 6);
             Children.Add(_scrollRightButton);
         }
