@@ -203,12 +203,19 @@ namespace SourceCode.Workflow.VisualDesigners
                             iPNG.BeginInit();
                             iPNG.StreamSource = pwd.Image.PngStream;
                             iPNG.EndInit();
+                            System.Windows.Controls.Image pngImage = new System.Windows.Controls.Image();
+                            pngImage.Source = iPNG;
+                            pngImage.Width = 16;
+                            pngImage.Height = 16;
+                            toolStripItem.Header = pngImage;
 							toolBar.Items.Add(toolStripItem);
 							break;
 						case K2ImageType.Xaml:
 						case K2ImageType.XamlBytes:
 							FrameworkElement gdiPlusImage = KPREditorsContainer.GetXAMLObject(pwd.Image.XamlBytes);
-							gdiPlusImage.LayoutTransform = new ScaleTransform(16d / gdiPlusImage.Width, 16d / gdiPlusImage.Height);
+							double xamlWidth = double.IsNaN(gdiPlusImage.Width) ? 16d : gdiPlusImage.Width;
+							double xamlHeight = double.IsNaN(gdiPlusImage.Height) ? 16d : gdiPlusImage.Height;
+							gdiPlusImage.LayoutTransform = new ScaleTransform(16d / xamlWidth, 16d / xamlHeight);
 							toolStripItem.Header = gdiPlusImage;
 							toolBar.Items.Add(toolStripItem);
 							break;
