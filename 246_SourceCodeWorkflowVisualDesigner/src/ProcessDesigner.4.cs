@@ -911,8 +911,9 @@ namespace SourceCode.Workflow.VisualDesigners
 					}
 					else
 					{
-						//Only definded the new objects, no showing wizardscrren, so assume success
-						isTransactionSuccess = true;
+						//Only definded the new objects, no showing wizardscrren, so assume success unless a delayed run's wizard did not complete
+						if (delayedRun == false)
+							isTransactionSuccess = true;
 					}
 				}
 				catch (Exception ex)
