@@ -716,6 +716,7 @@ namespace SourceCode.Workflow.VisualDesigners
                             this.ProcessView.ApplyLayoutData(ld.Line, this._backupLineLayoutData);
                         }
                     }
+                    this._isStopDraggingLine = false;
                     throw;
                 }
                 finally
