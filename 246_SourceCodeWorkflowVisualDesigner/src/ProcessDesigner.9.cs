@@ -423,6 +423,7 @@ namespace SourceCode.Workflow.VisualDesigners
                                     // halve it within 0.125 to 4, e.g. 0.5, 1, 2, 4.
                                     double zoomLevel = .5;
                                     found = true;
+                                    ClosePreviewPopup();
                                     _currentPreviewProcessDesigner = new ProcessDesigner();
                                     // The nested designer is created read-only, so its own input
                                     // handlers ignore keys, wheel and clicks.
