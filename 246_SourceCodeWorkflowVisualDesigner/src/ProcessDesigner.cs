@@ -340,7 +340,7 @@ namespace SourceCode.Workflow.VisualDesigners
         /// </summary>
         private void Process_PropertyChanged(object sender, SourceCode.Framework.PropertyChangedEventArgs e)
         {
-            if (e.Item == Component && e.PropertyName == "WizardDefinition")
+            if (e.Item == View.Process && e.PropertyName == "WizardDefinition")
             {
                 if (e.OldValue is SourceCode.Framework.PropertyWizardDefinition)
                 {
