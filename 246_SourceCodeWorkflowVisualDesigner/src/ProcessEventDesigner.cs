@@ -94,9 +94,10 @@ namespace SourceCode.Workflow.VisualDesigners
             case K2ImageType.XamlBytes:
             _icon = new Grid();
             FrameworkElement xamlImage = KPREditorsContainer.GetXAMLObject(_event.Image.XamlBytes);
-            // Assumes the XAML root has an explicit size. A NaN width or height would make the
-            // scale NaN.
-            xamlImage.LayoutTransform = new ScaleTransform(16 / xamlImage.Width, 16 / xamlImage.Height); // TFS Bug #436428
+            // A XAML root with no explicit size counts as 16 units.
+            double xamlWidth = Double.IsNaN(xamlImage.Width) ? 16 : xamlImage.Width;
+            double xamlHeight = Double.IsNaN(xamlImage.Height) ? 16 : xamlImage.Height;
+            xamlImage.LayoutTransform = new ScaleTransform(16 / xamlWidth, 16 / xamlHeight); // TFS Bug #436428
             _icon.Children.Add(xamlImage);
             break;
           case K2ImageType.Png:
@@ -741,7 +742,7 @@ namespace SourceCode.Workflow.VisualDesigners
               if ((_parentActivityDesigner.ParentDesigner as ProcessDesigner).IsShiftCurrentlyPressed)
               {
                 // Handle Shift+Click for IPC events
-                if (_event is WD.IPCEvent) //TFS Bug #477536 IPC Events inside split lines now can be connected
+                if (_event is WDIPC.IPCEvent) //TFS Bug #477536 IPC Events inside split lines now can be connected
                   (_parentActivityDesigner.ParentDesigner as ProcessDesigner).CreateProcessPreview(this, (_event as WDIPC.IPCEvent).EventItem.Process);
               }
               else
@@ -1133,7 +1134,7 @@ namespace SourceCode.Workflow.VisualDesigners
       }
       else
       {
-        Nullable<Boolean> newVisible = true;
+        Nullable<Boolean> newVisible = null;
         foreach (TextLabel note in notes)
         {
           ProcessViewNoteLayoutData layoutData = note.Tag as ProcessViewNoteLayoutData;
