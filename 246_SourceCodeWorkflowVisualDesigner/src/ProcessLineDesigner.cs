@@ -447,6 +447,8 @@ namespace SourceCode.Workflow.VisualDesigners
           {
             if (!(bool)e.NewValue)
               _nameEditor.UnlockFromParent();
+            else
+              _nameEditor.LockToParent();
           }
           else if (e.PropertyName == "LabelLocation")
           {
@@ -2672,9 +2674,6 @@ namespace SourceCode.Workflow.VisualDesigners
       {
         #region Get rid of visual children
 
-        ClearPanelElements(_toActivity);
-        ClearPanelElements(_fromActivity);
-        ClearPanelElements(_previousToActivity);
         ClearPanelElements(_lineArrow);
         ClearPanelElements(_lineConnector);
         ClearPanelElements(_overriddenIcon);
