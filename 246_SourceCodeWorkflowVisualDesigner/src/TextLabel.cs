@@ -45,6 +45,7 @@ namespace SourceCode.Workflow.VisualDesigners
         private bool _canEditFont;
         private static System.Windows.Controls.Primitives.Popup _fontEditorPopup;
         private static TextLabelFontEditor _fontEditor;
+        private static int _liveLabelCount;
         private Rectangle _border;
         private System.ComponentModel.Design.DesignerTransaction _currentTransaction;
         private bool _isSingleLineWithBorder;
@@ -113,7 +114,7 @@ namespace SourceCode.Workflow.VisualDesigners
             SetTop(_descriptionEditor, -3);
             Children.Add(_descriptionEditor);
 
-            // The popup and font editor are static and created once per process. Each later label
+            // The popup and font editor are static and created when none exists. Each later label
             // reuses them and only adds its own FontChangedEvent handler.
             if (_fontEditorPopup==null)
             {
@@ -135,6 +136,7 @@ namespace SourceCode.Workflow.VisualDesigners
             // This subscribes on every construction, so the shared editor holds a reference to
             // every live label until that label's Dispose unsubscribes it.
             _fontEditor.FontChangedEvent += new EventHandler(_fontEditor_FontChangedEvent);
+            _liveLabelCount++;
 
             if (_parentView != null)
             {
@@ -1261,9 +1263,9 @@ namespace SourceCode.Workflow.VisualDesigners
             }
         }
         /// <summary>
-        /// Two labels created in a row share one font editor and one popup, both static. Disposing
-        /// either label disposes that shared editor and nulls the static field. After that,
-        /// UpdateNameAndDescription returns early for every label, so no label can commit an edit.
+        /// Two labels created in a row share one font editor and one popup, both static. The shared
+        /// editor is disposed and its static field nulled only when the last live label is
+        /// disposed, so the remaining labels can still commit edits.
         /// </summary>
         ~TextLabel()
         {
@@ -1313,7 +1315,12 @@ namespace SourceCode.Workflow.VisualDesigners
             if (_fontEditor != null)
             {
               _fontEditor.FontChangedEvent -= new EventHandler(_fontEditor_FontChangedEvent);
+            }
+            _liveLabelCount--;
+            if (_fontEditor != null && _liveLabelCount <= 0)
+            {
               _fontEditor.Dispose();
+              _fontEditor = null;
             }
             if (_buttonClose != null)
             {
@@ -1322,7 +1329,6 @@ namespace SourceCode.Workflow.VisualDesigners
             _description = null;
             _descriptionEditor = null;
             _parentView = null;
-            _fontEditor = null;
             _checkBox = null;
             _border = null;
             _buttonClose = null;
