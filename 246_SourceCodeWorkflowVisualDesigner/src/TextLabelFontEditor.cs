@@ -96,9 +96,9 @@ namespace SourceCode.Workflow.VisualDesigners
             // Tag so SelectedFontFamily can read it back.
             foreach (FontFamily fontFamily in Fonts.SystemFontFamilies)
             {
-                // Only families for which IsSymbolFont returns true are added; every other system
-                // font is left out of the list.
-                if (IsSymbolFont(fontFamily))
+                // Families for which IsSymbolFont returns true are left out; every other system
+                // font is added to the list.
+                if (!IsSymbolFont(fontFamily))
                 {
                     TextBlock block = new TextBlock();
                     // Uses whichever family name the enumeration yields first and stops, so the
@@ -332,10 +332,12 @@ namespace SourceCode.Workflow.VisualDesigners
                 }
                 // A size not in the list is added and selected, so a label keeps an unusual size
                 // such as 13 instead of showing a blank box.
-                if (_fontSizesCombo.SelectedItem == null)
+                if (_fontSizesCombo.Items.Contains(value.ToString()) == false)
                 {
                     _fontSizesCombo.Items.Add(value.ToString());
+                    _skipFontChangeEvent = true;
                     _fontSizesCombo.SelectedItem = value.ToString();
+                    _skipFontChangeEvent = false;
                 }
 
             }
