@@ -79,9 +79,9 @@ namespace SourceCode.Workflow.VisualDesigners
         /// </returns>
         public static Drawing.Image GetImageFromUIElement(FrameworkElement element)
         {
-            // The stream is disposed when this block exits, but GDI+ Image.FromStream expects its
-            // stream to stay open for the image's lifetime.
-            using (var ms = new MemoryStream())
+            // The stream is left open because GDI+ Image.FromStream expects its stream to stay
+            // open for the image's lifetime.
+            var ms = new MemoryStream();
             {
                 RenderTargetBitmap rtb;
                 // ActualHeight is zero before the element has been laid out, so the declared Width
@@ -164,14 +164,16 @@ namespace SourceCode.Workflow.VisualDesigners
             // These bounds checks read the incoming Width and Height, not the clamped ones.
             // Example: element width 300, x 250 and region width 80 gives 80+250 >= 299, so width
             // becomes 300-250-1 = 49.
-            if (regionInsideElement.Width + x >= element.Width - 1)
+            double elementWidth = element.ActualHeight > 0 ? element.ActualWidth : element.Width;
+            double elementHeight = element.ActualHeight > 0 ? element.ActualHeight : element.Height;
+            if (regionInsideElement.Width + x >= elementWidth - 1)
             {
-                width = (int)element.Width - x - 1;
+                width = (int)elementWidth - x - 1;
             }
 
-            if (regionInsideElement.Height + y >= element.Height - 1)
+            if (regionInsideElement.Height + y >= elementHeight - 1)
             {
-                height = (int)element.Height - y - 1;
+                height = (int)elementHeight - y - 1;
             }
 
             regionInsideElement = new Int32Rect(x, y, width, height);
@@ -387,11 +389,11 @@ namespace SourceCode.Workflow.VisualDesigners
                 }
                 else if (element is System.Windows.Controls.TreeView)
                 {
-                    // The foreach casts each item to FrameworkElement, so a tree bound to plain
-                    // data items throws InvalidCastException here.
-                    foreach (FrameworkElement fchild in (element as System.Windows.Controls.TreeView).Items)
+                    // Items that are not FrameworkElements, such as plain bound data items, are
+                    // skipped.
+                    foreach (object fchild in (element as System.Windows.Controls.TreeView).Items)
                     {
-                        var focussedElement = GetFocussedElement(fchild);
+                        var focussedElement = GetFocussedElement(fchild as FrameworkElement);
                         if (focussedElement != null)
                         {
                             return focussedElement;
@@ -407,9 +409,9 @@ namespace SourceCode.Workflow.VisualDesigners
                         return focussedElement;
                     }
 
-                    foreach (FrameworkElement fchild in (element as System.Windows.Controls.TreeViewItem).Items)
+                    foreach (object fchild in (element as System.Windows.Controls.TreeViewItem).Items)
                     {
-                        var focussedElement2 = GetFocussedElement(fchild);
+                        var focussedElement2 = GetFocussedElement(fchild as FrameworkElement);
                         if (focussedElement2 != null)
                         {
                             return focussedElement2;
