@@ -202,9 +202,13 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
             this._host = new ModalWindowCanvas(this);
         }
 
-        internal ModalWindow(Window parentWindow, IntPtr parentWindowHandle, IWizardPage[] pages, Size size, bool showWindow, SourceCode.Framework.IHelpService helpservice) : this(parentWindow, parentWindowHandle, pages, size, showWindow)
+        internal ModalWindow(Window parentWindow, IntPtr parentWindowHandle, IWizardPage[] pages, Size size, bool showWindow, SourceCode.Framework.IHelpService helpservice) : this(parentWindow, parentWindowHandle, pages, size, false)
         {
             this._helpservice = helpservice;
+            if (showWindow)
+            {
+                this.Show();
+            }
         }
 
         internal ModalWindow(Window parentWindow, IntPtr parentWindowHandle, IWizardPage[] pages, Size size, bool showWindow)
@@ -1562,6 +1566,7 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
                                 break;
                             }
                         }
+                        break;
                     }
                 }
                 this.UpdateStandardWizardButtons();
