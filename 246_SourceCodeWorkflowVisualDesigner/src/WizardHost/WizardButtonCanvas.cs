@@ -357,10 +357,12 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
         /// <returns>true if style was changed, false if no changes were made</returns>
         public bool ChangeStyle(WizardButtonStyles newStyle)
         {
-            // Info cannot be entered later because the constructor alone decides between the text
+            // Info cannot be entered or left later because the constructor alone decides between the text
             // button and the info image.
             if (newStyle == WizardButtonStyles.Info && _style != WizardButtonStyles.Info)
                 throw new System.Exception("Can not change the style of a button to WizardButtonStyles.Info");
+            if (_style == WizardButtonStyles.Info && newStyle != WizardButtonStyles.Info)
+                throw new System.Exception("Can not change the style of a WizardButtonStyles.Info button");
 
             if (newStyle == _style)
                 return false;    //no change made
