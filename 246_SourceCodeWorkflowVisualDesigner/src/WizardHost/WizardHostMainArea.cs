@@ -333,6 +333,7 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
                 // The wait cursor is set through Mouse.OverrideCursor and cleared here on every
                 // path.
                 Mouse.OverrideCursor = null;
+                Mouse.Capture(null);
             }
         }
 
