@@ -152,10 +152,10 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
                 this._objectBrowser.Height = this._objectBrowser.Height - this._parentWizardHost.PageArea.Height - 2;
             }
 
-            // The height is reduced a second time from the already shrunk container, and a hidden
+            // The clip takes the already shrunk container height, and a hidden
             // browser gets a zero-width clip.
             System.Windows.Rect rect = new System.Windows.Rect(0, 0, this._parentWizardHost.IsObjectBrowserVisible ? this.Width : 0
-                                            , this._objectBrowserContainer.Height - this._parentWizardHost.PageArea.Height - 2);
+                                            , this._objectBrowserContainer.Height);
             this._objectBrowserContainer.Clip = new RectangleGeometry(rect, 4, 4);
             this.Clip = new RectangleGeometry(rect, 4, 4);
         }
