@@ -164,6 +164,7 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
             this.Height = this.Height - _parentWizardHost.PageArea.Height - 2;
             Canvas.SetTop(_scrollDownButton, Canvas.GetTop(_scrollDownButton) - _parentWizardHost.PageArea.Height - 2);
             _border.Height = _border.Height - _parentWizardHost.PageArea.Height - 2;
+            _scroller.Height = _scroller.Height - _parentWizardHost.PageArea.Height - 2;
         }
 
         /// <summary>
@@ -183,6 +184,9 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
                             duration, FillBehavior.HoldEnd);
             // HeightProperty is FrameworkElement's, so the same property animates the Rectangle.
             _border.BeginAnimation(WizardHostWizardArea.HeightProperty, da);
+            da = new DoubleAnimation(_scroller.Height - _parentWizardHost.PageArea.Height - 2,
+                            duration, FillBehavior.HoldEnd);
+            _scroller.BeginAnimation(WizardHostWizardArea.HeightProperty, da);
         }
 
         internal void OnPageAreaOpening(Duration duration)
@@ -196,6 +200,9 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
             da = new DoubleAnimation(_border.Height + _parentWizardHost.PageArea.Height + 2,
                             duration, FillBehavior.HoldEnd);
             _border.BeginAnimation(WizardHostWizardArea.HeightProperty, da);
+            da = new DoubleAnimation(_scroller.Height + _parentWizardHost.PageArea.Height + 2,
+                            duration, FillBehavior.HoldEnd);
+            _scroller.BeginAnimation(WizardHostWizardArea.HeightProperty, da);
         }
 
         /// <summary>
