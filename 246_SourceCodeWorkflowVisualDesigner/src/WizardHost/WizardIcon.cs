@@ -68,9 +68,10 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
                 else
                     _image = GetImage();
             }
-            this.Children.Add(_image);
+            if (_image != null)
+                this.Children.Add(_image);
             this.Cursor = _wizard.Enabled ? Cursors.Hand : Cursors.Arrow;
-            if (_wizard.Definition.RegisteredItem != null)
+            if (_wizard.Definition != null && _wizard.Definition.RegisteredItem != null)
                 this.ToolTip = KPREditorsContainer.CreateSimpleTooltip(_wizard.Definition.RegisteredItem.Text);
         }
 
@@ -134,7 +135,8 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
                     {
                         gdImg = new Grid();
                         FrameworkElement el = KPREditorsContainer.GetXAMLObject(_wizard.Definition.Image.XamlBytes);
-                        el.LayoutTransform = new ScaleTransform(32 / el.Width, 32 / el.Height);
+                        if (el.Width > 0 && el.Height > 0)
+                            el.LayoutTransform = new ScaleTransform(32 / el.Width, 32 / el.Height);
                         gdImg.Children.Add(el);
                     }
                     break;
