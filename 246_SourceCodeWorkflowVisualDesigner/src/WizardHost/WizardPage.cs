@@ -399,8 +399,6 @@ namespace SourceCode.Workflow.VisualDesigners.WizardHost
         internal bool IsMouseOverOnDrag(DragEventArgs e)
         {
             Point p = e.GetPosition(this);
-            p.X = Math.Abs(p.X);
-            p.Y = Math.Abs(p.Y);
             if (p.X >= 0 && p.X <= this.Width && p.Y >= 0 && p.Y <= this.Height)              
                 return true;
             return false;
