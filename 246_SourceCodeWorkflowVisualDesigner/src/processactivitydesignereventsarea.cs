@@ -210,7 +210,7 @@ namespace SourceCode.Workflow.VisualDesigners
 						// later additions resize here.
 						if( _parentActivityDesigner.MainArea.IsEventsVisible && _eventDesigners.Count > 1 )
 						{
-							_parentActivityDesigner.SetHeight( _parentActivityDesigner.Height );
+							_parentActivityDesigner.SetHeight( _parentActivityDesigner.Height + difference );
 						}
 
 						// When this event is the one the activity was waiting to insert, the
@@ -548,12 +548,19 @@ namespace SourceCode.Workflow.VisualDesigners
 			{
 				// See if we turned on any events.
 				if( _parentActivityDesigner != null &&
-					_parentActivityDesigner.Activity != null &&
-					_parentActivityDesigner.Activity.Site != null )
+					_parentActivityDesigner.Activity != null )
 				{
-					// The service is fetched from the site here, while the constructor fetched it
-					// from the process. Detaching only happens when the site is present.
-					IComponentChangeService componentChangeService = _parentActivityDesigner.Activity.Site.GetService( typeof( IComponentChangeService ) ) as IComponentChangeService;
+					// The service is fetched from the site when present, else from the process as
+					// the constructor did.
+					IComponentChangeService componentChangeService = null;
+					if( _parentActivityDesigner.Activity.Site != null )
+					{
+						componentChangeService = _parentActivityDesigner.Activity.Site.GetService( typeof( IComponentChangeService ) ) as IComponentChangeService;
+					}
+					else if( _parentActivityDesigner.Activity.Process != null )
+					{
+						componentChangeService = _parentActivityDesigner.Activity.Process.GetService( typeof( IComponentChangeService ) ) as IComponentChangeService;
+					}
 
 					if( componentChangeService != null )
 					{
