@@ -208,7 +208,8 @@ namespace SourceCode.ServiceObjectModel.ERP.Connect
                     ConnStr = ConnStr.Remove(_i1, ConnStr.IndexOf(" ", _i1, ConnStr.Length - _i1) - _i1);
 
                     int _i2 = ConnStr.IndexOf("PASSWD=", StringComparison.OrdinalIgnoreCase);
-                    ConnStr = ConnStr.Remove(_i2, ConnStr.IndexOf(" ", _i2, ConnStr.Length - _i2) - _i2);
+                    if (_i2 >= 0)
+                        ConnStr = ConnStr.Remove(_i2, ConnStr.IndexOf(" ", _i2, ConnStr.Length - _i2) - _i2);
                 }
                 return ConnStr;
             }
@@ -969,7 +970,7 @@ namespace SourceCode.ServiceObjectModel.ERP.Connect
                         if (_TargetParameter != null)
                         {
                             // A structure that is passed in is filled in place. Here the SAP
-                            // fields are looked up by property name, not by the attribute's Name.
+                            // fields are looked up by the attribute's Name.
                             if (_soOutMpam.Type == ServiceObjectModelTypes.Structure)
                             {
                                 RFCStructure _str = _fnc.Imports[_soOutMpam.Name].ToStructure();
@@ -981,7 +982,7 @@ namespace SourceCode.ServiceObjectModel.ERP.Connect
                                     object[] _PropertyAttributeList = _ObjectProperty.GetCustomAttributes(typeof(ServiceObjectModelProperty), false);
                                     if (_PropertyAttributeList != null && _PropertyAttributeList.Length > 0)
                                     {
-                                        _param.GetType().GetProperty(_ObjectProperty.Name).SetValue(_param, TrimStringValue(ConvertParameter_Get(_ObjectProperty.PropertyType, _str[_ObjectProperty.Name])), null);
+                                        _param.GetType().GetProperty(_ObjectProperty.Name).SetValue(_param, TrimStringValue(ConvertParameter_Get(_ObjectProperty.PropertyType, _str[((ServiceObjectModelProperty)_PropertyAttributeList[0]).Name])), null);
                                     }
                                 }
                             }
@@ -1066,8 +1067,8 @@ namespace SourceCode.ServiceObjectModel.ERP.Connect
 
             /// <summary>
             /// Sends BAPI_TRANSACTION_COMMIT. Any failure is retried recursively, while retrycount,
-            /// which is shared with Rollback for the life of this instance, stays below 3. True is
-            /// returned even when every attempt fails.
+            /// which is shared with Rollback, stays below 3. The counter is reset when the commit
+            /// succeeds or finally fails, and the last error is thrown when every attempt fails.
             /// </summary>
             public override bool CommitWork(BackendConnectionInformation _connectionInformation)
             {
@@ -1081,6 +1082,7 @@ namespace SourceCode.ServiceObjectModel.ERP.Connect
                     RFCFunction _fnc = _con.CreateFunction("BAPI_TRANSACTION_COMMIT");
 
                     _fnc.Execute();
+                    retrycount = 0;
                 }
                 catch (Exception)
                 {
@@ -1089,15 +1091,17 @@ namespace SourceCode.ServiceObjectModel.ERP.Connect
                     if (retrycount < 3)
                     {
                         retrycount++;
-                        this.CommitWork(_connectionInformation);
+                        return this.CommitWork(_connectionInformation);
                     }
+                    retrycount = 0;
+                    throw;
                 }
                 return true;
             }
 
             /// <summary>
-            /// Sends BAPI_TRANSACTION_ROLLBACK, with the same retry and always-true behaviour as
-            /// CommitWork.
+            /// Sends BAPI_TRANSACTION_ROLLBACK, with the same retry as CommitWork; true is returned
+            /// even when every attempt fails.
             /// </summary>
             public override bool Rollback(BackendConnectionInformation _connectionInformation)
             {
@@ -1121,6 +1125,7 @@ namespace SourceCode.ServiceObjectModel.ERP.Connect
                         this.Rollback(_connectionInformation);
                     }
                 }
+                retrycount = 0;
                 return true;
             }
 
