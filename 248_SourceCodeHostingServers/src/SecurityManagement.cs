@@ -122,7 +122,7 @@ namespace SourceCode.Hosting.Servers
 
 		public bool RemoveCredentialPassword(FQName fqn, IEnumerable<string> labels)
 		{
-			if ((object)m_SecMgr.GetSessionPrimaryCredentials(m_SessionCookie).FullyQualifiedName != (object)fqn)
+			if (!m_SecMgr.GetSessionPrimaryCredentials(m_SessionCookie).FullyQualifiedName.Equals(fqn))
 			{
 				object[] varObj = new object[] { fqn.FQN };
 				// Access to the method is denied. Only Administrators can perform this operation.
