@@ -105,8 +105,8 @@ namespace SourceCode.Runtime.Services.Forms.CustomControls
             }
 
             ReferenceCollection references;
-            // Results are cached per control Guid, so a later call with different view XML for the
-            // same Guid returns the first analysis, not a fresh one.
+            // Results are cached per control Guid. Loading new view XML for a Guid drops its
+            // cached entry first, so the next call analyzes the new view.
             if (!_controlReferences.TryGetValue(control.Guid, out references))
             {
                 references = SfAnalyzer.Analyze(control.View);
@@ -133,25 +133,26 @@ namespace SourceCode.Runtime.Services.Forms.CustomControls
         /// </summary>
         /// <param name="references"></param>
         /// <param name="collection"></param>
-        /// <param name="tracked"></param>
-        private void ToRefs(ReferenceCollection references, ref List<Ref> collection, HashSet<Reference> tracked = null)
+        /// <param name="ancestors"></param>
+        private void ToRefs(ReferenceCollection references, ref List<Ref> collection, HashSet<Reference> ancestors = null)
         {
             if (collection == null)
             {
                 collection = new List<Ref>();
             }
 
-            if (tracked == null)
+            if (ancestors == null)
             {
-                tracked = new HashSet<Reference>();
+                ancestors = new HashSet<Reference>();
             }
+            var tracked = new HashSet<Reference>();
 
-            // Tracking only prevents the same Reference from being listed twice at one level.
-            // Recursion into children starts a fresh set, so a Reference can appear again under
-            // different parents.
+            // Tracking only prevents the same Reference from being listed twice at one level, so a
+            // Reference can appear again under different parents. A Reference found among its own
+            // ancestors is skipped, so cycles end.
             foreach (var reference in references)
             {
-                if (tracked.Contains(reference))
+                if (tracked.Contains(reference) || ancestors.Contains(reference))
                 {
                     continue;
                 }
@@ -165,7 +166,9 @@ namespace SourceCode.Runtime.Services.Forms.CustomControls
                 collection.Add(item);
 
                 var children = item.Children;
-                ToRefs(reference.Children, ref children);
+                ancestors.Add(reference);
+                ToRefs(reference.Children, ref children, ancestors);
+                ancestors.Remove(reference);
                 item.Children = children;
             }
         }
@@ -480,6 +483,12 @@ namespace SourceCode.Runtime.Services.Forms.CustomControls
             // The parsed control is kept so that ApplyChanges can work on the same object model.
             // This replaces any earlier entry for that Guid.
             _controls[control.Guid] = control;
+            ReferenceCollection cached;
+            if (_controlReferences.TryGetValue(control.Guid, out cached))
+            {
+                _controlReferences.Remove(control.Guid);
+                cached?.Dispose();
+            }
             var references = GetReferences(control);
 
             return ToRefs(references);
