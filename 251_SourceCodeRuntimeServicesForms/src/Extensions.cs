@@ -1300,10 +1300,9 @@ namespace SourceCode.Runtime.Services.Forms
                 return default(T);
             }
 
-            // This tests whether T converts to the value's runtime type, not the reverse. For
-            // example, a string value with T = object fails this check and falls through to the
-            // conversions below.
-            if (value.GetType().IsAssignableFrom(typeof(T)))
+            // A value whose runtime type is T, or derives from or implements T, is cast directly.
+            // Other values fall through to the conversions below.
+            if (typeof(T).IsAssignableFrom(value.GetType()))
             {
                 return (T)value;
             }
