@@ -337,14 +337,14 @@ namespace SourceCode.Runtime.Services.Forms.Factories
 				}
 				else Logger.LogWarningInfo("ControlFactory", "ApplyChanges()", String.Format(Resources.LoggingControlNotFoundInComplexType, instance.Name, instance.Type, instance.Guid));
 
-				// A present but empty or invalid ValidationPattern throws in Guid.Parse here, with
-				// no TryParse guard as in Generate.
+				// An empty ValidationPattern is skipped as in Generate; an invalid one throws in
+				// Guid.Parse here.
 				var validationPatternProperty = instance.Properties.Get("ValidationPattern");
-				if (validationPatternProperty != null)
+				if (validationPatternProperty != null && !string.IsNullOrEmpty(validationPatternProperty.Value))
 					_findReference.FindReferenceValidationPatternByValue(rootComplexType.References, Guid.Parse(validationPatternProperty.Value)).TryUpdate(validationPatternProperty);
 
 				var associationSOProperty = instance.Properties.Get("AssociationSO");
-				if (associationSOProperty != null)
+				if (associationSOProperty != null && Guid.TryParse(associationSOProperty.Value, out var associationSO) && associationSO != Guid.Empty)
 				{
 					// SmartObject SOID
 					_findReference.FindReferenceSmartObjectByValue(rootComplexType.References, Guid.Parse(associationSOProperty.Value)).TryUpdate(associationSOProperty);
@@ -363,7 +363,7 @@ namespace SourceCode.Runtime.Services.Forms.Factories
 				}
 
 				var displaySOProperty = instance.Properties.Get("DisplaySO");
-				if (displaySOProperty != null)
+				if (displaySOProperty != null && Guid.TryParse(displaySOProperty.Value, out var displaySO) && displaySO != Guid.Empty)
 				{
 					// SmartObject SOID
 					_findReference.FindReferenceSmartObjectByValue(rootComplexType.References, Guid.Parse(displaySOProperty.Value)).TryUpdate(displaySOProperty);
