@@ -174,7 +174,7 @@ namespace SourceCode.Runtime.Services.Forms.Factories
             if (instance == null) { return; }
 
             //Fix up Reference
-            var isSubEvent = instance.FindContainerOfType<System.Action>() == null && instance.FindContainerOfType<Mapping>() == null ? false : true;
+            var isSubEvent = instance.FindContainerOfType<global::SourceCode.Forms.Authoring.Eventing.Action>() == null && instance.FindContainerOfType<Mapping>() == null ? false : true;
             if (instance.SourceType == MappingSourceType.Environment)
             {
                 // Each TryUpdate callback writes one renamed part, identifier, name or display
