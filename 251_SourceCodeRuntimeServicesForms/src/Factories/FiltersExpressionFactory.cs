@@ -140,9 +140,8 @@ namespace SourceCode.Runtime.Services.Forms.Factories
             // branch below reads them.
             if (instance != null)
             {
-                // When both a compared FullName value and a process fact SourceID exist, the
-                // process fact lookup runs second and its reference replaces the first, so only
-                // one activity reference is added.
+                // When both a compared FullName value and a process fact SourceID exist, an
+                // activity reference is added for each of them.
                 if ((options.Contains(GetOptionFlags.IsReferences)) && (instance.IsWorkflowActivityExpression()))
                 {
                     Core.TypeRef typeRef = null;
@@ -150,7 +149,11 @@ namespace SourceCode.Runtime.Services.Forms.Factories
                     Fa.Filters.ValueExpression valueExpression = GetWorkflowActivityValueExpression(instance);
                     if (valueExpression != null && valueExpression.Value != null)
                     {
-                        typeRef = this._findReference.FindReferenceProcessActivity(valueExpression.Value.TryConvert<string>(), options, FindOptionFlags.ConstructDummyIfNotFound);
+                        Core.TypeRef valueTypeRef = this._findReference.FindReferenceProcessActivity(valueExpression.Value.TryConvert<string>(), options, FindOptionFlags.ConstructDummyIfNotFound);
+                        if (valueTypeRef != null)
+                        {
+                            itemResult.AddReference(valueTypeRef);
+                        }
                     }
 
                     Fa.Filters.PropertyExpression propertyExpression = GetWorkflowActivityPropertyExpression(instance);
