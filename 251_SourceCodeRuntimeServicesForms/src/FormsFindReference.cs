@@ -2486,7 +2486,7 @@ namespace SourceCode.Runtime.Services.Forms
                                     // Strings are compared case-insensitively only when the return
                                     // type is String. GUIDs and other values must match exactly
                                     // through Equals.
-                                    if (matchValue.Equals(oldValue) || (returnType == DataType.String && matchValue.ToString().Equals(oldValue.ToString(), StringComparison.OrdinalIgnoreCase)))
+                                    if (matchValue.Equals(oldValue) || (returnType == DataType.String && oldValue != null && matchValue.ToString().Equals(oldValue.ToString(), StringComparison.OrdinalIgnoreCase)))
                                     {
                                         // The new value is converted to T so that the next Equals
                                         // compares like with like. A ValueRef was already
