@@ -1568,10 +1568,9 @@ namespace SourceCode.Runtime.Services.Forms
 
             if (FormsManager.CheckViewExists(view.Guid))
             {
-                // Unlike forms, view info is read through GetViewInfo, which may return a cached
-                // ViewInfo. Its IsCheckedOut and CheckedOutBy values can be as old as that cache
-                // entry.
-                ViewInfo viewInfo = GetViewInfo(view.Guid);
+                // As for forms, view info is read from the server, so IsCheckedOut and
+                // CheckedOutBy reflect the current check-out state.
+                ViewInfo viewInfo = FormsManager.GetView(view.Guid);
 
                 if (viewInfo != null)
                 {
