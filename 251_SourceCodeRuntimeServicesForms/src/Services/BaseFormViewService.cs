@@ -359,6 +359,7 @@ namespace SourceCode.Runtime.Services.Forms.Services
                     //NOTE: This Deploy method should be synchronized at the moment since it interacts with the Authoring object directly (the object is a common resource across Merge() and Deploy()).
                     bool isSystem = context.Model.GetService<IDeployOptions>()?.DeployAsSystem ?? false;
 
+                    lock (Cache.DisposeLockObject)
                     try
                     {
                         // Merge turns the incoming definition into an authoring object. The "as"
