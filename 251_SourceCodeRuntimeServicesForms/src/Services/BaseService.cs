@@ -361,6 +361,7 @@ namespace SourceCode.Runtime.Services.Forms.Services
       }
 
       MethodRef itemRef = (MethodRef)options.Item;
+      List<TypedItemRefBase> results = new List<TypedItemRefBase>();
       using (Wildcard.OpenContext(WildcardOptions.Default))
       {
         FormalNamespace parentDef = FormalNamespace.Parse(itemRef.Namespace);
@@ -374,20 +375,18 @@ namespace SourceCode.Runtime.Services.Forms.Services
             throw new ObjectNullException("complexItem");
           }
 
-          // This returns from inside the loop, so only the first complex type matched by the
-          // namespace search is used for method lookups, and later matches are never searched. The
-          // filter dereferences itemRef.ReturnType whenever either side has a return type, so a
-          // query with no return type against a method that has one throws rather than skipping
-          // it.
-          return complexItem.FindMembers<Method>(itemRef.Name, itemRef.Namespace)
+          // Methods from every complex type matched by the namespace search are collected. A
+          // method is skipped when only one of the query and the method has a return type.
+          results.AddRange(complexItem.FindMembers<Method>(itemRef.Name, itemRef.Namespace)
             .Where(m => (m.ReturnType == null && itemRef.ReturnType == null) ||
-                        (Wildcard.Create(itemRef.ReturnType.Name).IsMatch(m.ReturnType.Name) &&
+                        (m.ReturnType != null && itemRef.ReturnType != null &&
+                         Wildcard.Create(itemRef.ReturnType.Name).IsMatch(m.ReturnType.Name) &&
                          Wildcard.Create(itemRef.ReturnType.Namespace).IsMatch(m.ReturnType.Namespace)))
-            .Cast<TypedItemRefBase>();
+            .Select(m => (TypedItemRefBase)m.GetReference()));
         }
       }
 
-      return Enumerable.Empty<TypedItemRefBase>();
+      return results;
     }
 
     /// <summary>
