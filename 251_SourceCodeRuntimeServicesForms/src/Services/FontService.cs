@@ -143,12 +143,12 @@ namespace SourceCode.Runtime.Services.Forms.Services {
                                 // before deployment is kept for comparison.
                                 Guid id = newFont.Guid;
                                 _formsSessionData.DeployFont(newFont);
-                                // When the Guid changed, the model's Guid property is set back to
-                                // the Guid from before deployment inside a committed changeset.
+                                // When the Guid changed, the model's Guid property is set to the
+                                // deployed font's Guid inside a committed changeset.
                                 if (newFont.Guid != id) {
                                     using (IModelChangeset changeset = font.Model.GetService<IChangesetManagerService>().Create(String.Format(_Properties.Resources.ChangeServiceChangeFontID, newFont.Guid, id))) {
                                         Property guidProperty = font.GetMember<Property>("Guid", font.CreateChildNamespace());
-                                        if (guidProperty != null) guidProperty.Value = new ValueRef(id);
+                                        if (guidProperty != null) guidProperty.Value = new ValueRef(newFont.Guid);
 
                                         changeset.Commit();
                                     }
