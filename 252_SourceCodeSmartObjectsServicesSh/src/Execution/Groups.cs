@@ -19,13 +19,18 @@ namespace SourceCode.SmartObjects.Services.SharePointFunctions.Execution
     {
         /// <summary>
         /// Static and reassigned by every Execute method before use, so the private helpers read
-        /// whatever the most recent call stored; concurrent calls on different threads share these
-        /// fields.
+        /// whatever the most recent call on the same thread stored; each thread keeps its own copy
+        /// of these fields.
         /// </summary>
+        [ThreadStatic]
         internal static Hosting.Server.Interfaces.IIdentityService IdentityService;
         private Configuration _config;
 
+        [ThreadStatic]
         internal static Hosting.Server.Interfaces.ISecurityManager SecurityManager;
+
+        [ThreadStatic]
+        private static HashSet<string> _visitedRoles;
 
         internal Groups(Configuration config)
         {
@@ -38,6 +43,7 @@ namespace SourceCode.SmartObjects.Services.SharePointFunctions.Execution
         /// </summary>
         internal DataTable ExecuteGetUsersInGroup(ServiceObject serviceObject, Hosting.Server.Interfaces.IIdentityService IdentitySrvc, Hosting.Server.Interfaces.ISecurityManager SecurityMgr)
         {
+            _visitedRoles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             SecurityManager = SecurityMgr;
             IdentityService = IdentitySrvc;
 
@@ -103,6 +109,7 @@ namespace SourceCode.SmartObjects.Services.SharePointFunctions.Execution
         //Update the FQDN field to include the label
         internal DataTable ExecuteGetUsersInGroupWithLabel(ServiceObject serviceObject, Hosting.Server.Interfaces.IIdentityService IdentitySrvc, Hosting.Server.Interfaces.ISecurityManager SecurityMgr)
         {
+            _visitedRoles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             SecurityManager = SecurityMgr;
             IdentityService = IdentitySrvc;
 
@@ -192,6 +199,7 @@ namespace SourceCode.SmartObjects.Services.SharePointFunctions.Execution
         /// </summary>
         internal DataTable ExecuteGetUsersInGroups(ServiceObject serviceObject, Hosting.Server.Interfaces.IIdentityService IdentitySrvc, Hosting.Server.Interfaces.ISecurityManager SecurityMgr)
         {
+            _visitedRoles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             SecurityManager = SecurityMgr;
             IdentityService = IdentitySrvc;
 
@@ -269,6 +277,7 @@ namespace SourceCode.SmartObjects.Services.SharePointFunctions.Execution
         //update the FQDN field to include the label
         internal DataTable ExecuteGetUsersInGroupsWithLabel(ServiceObject serviceObject, Hosting.Server.Interfaces.IIdentityService IdentitySrvc, Hosting.Server.Interfaces.ISecurityManager SecurityMgr)
         {
+            _visitedRoles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             SecurityManager = SecurityMgr;
             IdentityService = IdentitySrvc;
 
@@ -364,8 +373,10 @@ namespace SourceCode.SmartObjects.Services.SharePointFunctions.Execution
         {
             Dictionary<string, string> OriginalIssuserToLabelMap = SecurityManager.OriginalIssuerToSecurityLabelMap();
             // An unknown issuer throws before the loop; a role not found by the identity service
-            // leaves metaRole null and throws on .ID.
+            // adds no members.
             ICachedIdentity metaRole = IdentityService.GetIdentityFromName(new FQName(OriginalIssuserToLabelMap[originalIssuer.ToUpper()] + ":" + userName), IdentityType.Role, "");
+            if (metaRole == null)
+                return;
 
             ICollection<ICachedIdentity> memberColl = IdentityService.GetIdentityMembers(metaRole.ID, IdentitySearchOptions.IncludeNestedMembers | IdentitySearchOptions.IncludeUsers | IdentitySearchOptions.IncludeGroups);
             if (memberColl != null)
@@ -401,6 +412,8 @@ namespace SourceCode.SmartObjects.Services.SharePointFunctions.Execution
         {
             Dictionary<string, string> OriginalIssuserToLabelMap = SecurityManager.OriginalIssuerToSecurityLabelMap();
             ICachedIdentity metaRole = IdentityService.GetIdentityFromName(new FQName(SecurityManager.GetDefaultSecurityLabel() + ":" + userName), IdentityType.Role, "");
+            if (metaRole == null)
+                return;
 
             ICollection<ICachedIdentity> memberColl = IdentityService.GetIdentityMembers(metaRole.ID, IdentitySearchOptions.IncludeNestedMembers | IdentitySearchOptions.IncludeUsers | IdentitySearchOptions.IncludeGroups);
             if (memberColl != null)
@@ -411,10 +424,10 @@ namespace SourceCode.SmartObjects.Services.SharePointFunctions.Execution
                     {
                         if (member.Type == IdentityType.Role)
                         {
-                            // No visited set is kept, so roles that contain each other recurse
-                            // until the stack overflows, and a StackOverflowException is not
-                            // caught by the catch below.
-                            GetUsersInGroup(member.FullyQualifiedName.FullName, ref table, serviceObject, usersGroupsWS, appendLabel);
+                            // Roles already visited in this call are skipped, so roles that
+                            // contain each other do not recurse endlessly.
+                            if (_visitedRoles == null || _visitedRoles.Add(member.FullyQualifiedName.FullName))
+                                GetUsersInGroup(member.FullyQualifiedName.FullName, ref table, serviceObject, usersGroupsWS, appendLabel);
                         }
                         else
                         {
