@@ -63,9 +63,8 @@ namespace SourceCode.SmartObjects.Services.SharePointFunctions.ServiceObjects
 						? string.Empty
 						: user.Properties["DisplayName"].ToString();
 					Email = user.Properties["Email"] == null ? string.Empty : user.Properties["Email"].ToString();
-					// Description is checked by key, not by null value, so a key that is present
-					// with a null value would throw on ToString.
-					Description = user.Properties.Keys.Contains("Description")
+					// Description is checked by key and by null value.
+					Description = user.Properties.Keys.Contains("Description") && user.Properties["Description"] != null
 						? user.Properties["Description"].ToString()
 						: "";
 					Manager = user.Properties["Manager"] == null ? string.Empty : user.Properties["Manager"].ToString();
