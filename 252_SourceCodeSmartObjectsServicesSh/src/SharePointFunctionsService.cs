@@ -110,7 +110,7 @@ namespace SourceCode.SmartObjects.Services.SharePointFunctions
 					serviceName = "SharePointMetaDataService";
 					break;
 				case "Users":
-					Service.Name = "SharePointUserFunctionsService";
+					serviceName = "SharePointUserFunctionsService";
 					Service.MetaData.DisplayName = "SharePoint User Functions Service";
 					Service.ServiceObjects.Add(new ServiceObject(typeof(SPUserFunctionsSvcObj)));
 					break;
