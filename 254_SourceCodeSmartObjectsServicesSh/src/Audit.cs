@@ -199,7 +199,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Accelerators
                     ArtifactName = modelItem.Name,
                     DeploymentResult = deploymentResult.Result == DeploymentResultStatus.Success ? true : false,
                     DeploymentError = deploymentResult.Result == DeploymentResultStatus.Failed ? deploymentResult.Exception.Message : null,
-                    DeploymentTime = deploymentResult.Duration.Milliseconds
+                    DeploymentTime = (int)deploymentResult.Duration.TotalMilliseconds
                   });
                 }
               }
