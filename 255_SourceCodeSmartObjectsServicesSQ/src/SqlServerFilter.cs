@@ -223,7 +223,6 @@ namespace SourceCode.SmartObjects.Services.SQL
             FileFormat = tmpFileFormat;
             ImageFormat = tmpImageFormat;
             HyperLinkFormat = tmpHyperLinkFormat;
-            EqualFormat = tmpEqualFormat;
 
             return result;
         }
@@ -311,7 +310,6 @@ namespace SourceCode.SmartObjects.Services.SQL
             this.FileFormat = tmpFileFormat;
             this.ImageFormat = tmpImageFormat;
             this.HyperLinkFormat = tmpHyperLinkFormat;
-            this.EndsWithFormat = tmpEndsWithFormat;
             // Write the escaped text back only when escaping gave a result for a ValueExp on the
             // right.
             if (tmpFileName != null && val != null)
@@ -371,7 +369,6 @@ namespace SourceCode.SmartObjects.Services.SQL
             this.FileFormat = tmpFileFormat;
             this.ImageFormat = tmpImageFormat;
             this.HyperLinkFormat = tmpHyperLinkFormat;
-            this.StartsWithFormat = tmpStartsWithFormat;
             if (tmpFileName != null && val != null)
             {
                 val.Value = tmpFileName;
