@@ -100,9 +100,8 @@ namespace SourceCode.Client.AssignedTo
             foreach (var procInstId in searchCriteria)
             {
                 var node = new AssignedToCollection();
-                // Both the process instance id and the destination Id are compared with the
-                // criterion's ProcessInstanceId.
-                var instDest = activityInstanceDestinations.Where(c => c.ProcessInstanceId == procInstId.ProcessInstanceId && c.Id == procInstId.ProcessInstanceId);
+                // The process instance id is compared with the criterion's ProcessInstanceId.
+                var instDest = activityInstanceDestinations.Where(c => c.ProcessInstanceId == procInstId.ProcessInstanceId);
                
                 foreach (var activityInstanceDestination in instDest)
                 {
@@ -312,8 +311,8 @@ namespace SourceCode.Client.AssignedTo
 
         private bool IsUser(IUser user)
         { 
-            // Throws if the server returned no user for this name.
-            return user.Fqn.Equals(this.CurrentUserName, StringComparison.CurrentCultureIgnoreCase);
+            // A name the server cannot resolve gives no user, which is not the current user.
+            return user != null && user.Fqn.Equals(this.CurrentUserName, StringComparison.CurrentCultureIgnoreCase);
         }
 
         private string CurrentUserName
