@@ -22,7 +22,7 @@ namespace SourceCode.Client.Identities
 
         /// <summary>
         /// Used for roles: the name serves as both name and id, and the properties are empty, so
-        /// IsValid throws for lack of a "Name" key.
+        /// IsValid returns false for lack of a "Name" key.
         /// </summary>
         public GroupProxy(string roleName, IEnumerable<IUser> users)
         {
@@ -51,14 +51,15 @@ namespace SourceCode.Client.Identities
         public IEnumerable<IUser> Users { get; private set; }
 
         /// <summary>
-        /// A group counts as valid only when its "Name" property is non-empty. A missing key throws
-        /// instead of returning false.
+        /// A group counts as valid only when its "Name" property is non-empty. A missing key returns
+        /// false.
         /// </summary>
         public bool IsValid
         {
             get
             {
-                return !string.IsNullOrEmpty(this.Properties["Name"].ToString());
+                object name;
+                return this.Properties.TryGetValue("Name", out name) && !string.IsNullOrEmpty(name.ToString());
             }
         }
     }
