@@ -255,7 +255,7 @@ namespace SourceCode.Client.Identities
                 // Looks through a method call to its target, so x.Email.ToLower() still maps to
                 // Email.
                 if (expression.NodeType == ExpressionType.Call)
-                    return GetTaskAccessor(((MethodCallExpression)expression).Object, out field);
+                    return ((MethodCallExpression)expression).Object != null && GetTaskAccessor(((MethodCallExpression)expression).Object, out field);
                 var memberAccess = expression as MemberExpression;
                 if (memberAccess != null)
                 {
