@@ -62,6 +62,7 @@ namespace SourceCode.Client.Identities
         public IUser GetUser(string fqn, string extraData)
         {
             var user = _server.GetUser(fqn, extraData);
+            if (user == null) return null;
             var userProxy = new User();
             userProxy.Refresh(user);
             return userProxy;
