@@ -60,6 +60,8 @@ namespace SourceCode.Client.SmartObjects
 
             foreach (var searchCrit in searchCriteria)
             {
+                parameters.Clear();
+
                 // Each property is cloned from the definition so values set here do not change the
                 // shared SmartObject.
                 var pidProp = new SmartPropertyProxy(((IWrap<SmartObject>)sobj).WrappedObject.Properties["ProcessInstanceID"].Clone());
@@ -71,16 +73,14 @@ namespace SourceCode.Client.SmartObjects
                 aidProp.Name = "ActivityInstanceID";
                 aidProp.Value = searchCrit.ActivityInstanceId.ToString();
                 parameters.Add(aidProp);
-            }
 
-            // Repeated names are grouped into IN clauses joined by AND, so two criteria give
-            // ProcessInstanceID IN (a,b) AND ActivityInstanceID IN (c,d), which can match cross
-            // pairs such as (a,d).
-            var getList = _server.ExecuteList(sobj, parameters);
+                // Each pair is queried on its own, so only rows for that exact pair are matched.
+                var getList = _server.ExecuteList(sobj, parameters);
 
-            foreach (var item in getList.SmartObjectsList)
-            {
-                yield return new ActivityInstanceAuditSmartObject(item);
+                foreach (var item in getList.SmartObjectsList)
+                {
+                    yield return new ActivityInstanceAuditSmartObject(item);
+                }
             }
         }
 
