@@ -102,9 +102,9 @@ namespace SourceCode.Client.SmartObjects
             List<SOParameter> soParams = inClauses.SelectMany(p => p.Parameters).ToList();
             string whereClause = string.Join(" AND ", inClauses.Select(p => p.SqlInClause));
 
-            // Object name and method become "[object].[method]". Empty parameters leave the WHERE
-            // clause with nothing after it.
-            var selectStatementWithoutFilter = string.Format("SELECT {0} FROM {1}.{2} WHERE {3}", columnStr, SanatiseName(smartObject.Name), SanatiseName(smartObject.MethodToExecute), whereClause);
+            // Object name and method become "[object].[method]". Empty parameters leave out the WHERE
+            // clause.
+            var selectStatementWithoutFilter = string.Format("SELECT {0} FROM {1}.{2}{3}", columnStr, SanatiseName(smartObject.Name), SanatiseName(smartObject.MethodToExecute), string.IsNullOrEmpty(whereClause) ? string.Empty : " WHERE " + whereClause);
             var selectStatement = selectStatementWithoutFilter;
             if (filterKeyValues?.Count > 0)
             {
@@ -115,7 +115,7 @@ namespace SourceCode.Client.SmartObjects
                     FilterClause = string.Format("{0} {1} @FilterColumnParam{2}", SanatiseName(p.Column), p.ComparisonCharacter(), index),
                     Parameter = new SOParameter(string.Format("FilterColumnParam{0}", index), p.Value)
                 });
-                selectStatement += " AND " + string.Join(" AND ", filterParams.Select(p => p.FilterClause));
+                selectStatement += (string.IsNullOrEmpty(whereClause) ? " WHERE " : " AND ") + string.Join(" AND ", filterParams.Select(p => p.FilterClause));
                 soParams.AddRange(filterParams.Select(p => p.Parameter));
             }
 
