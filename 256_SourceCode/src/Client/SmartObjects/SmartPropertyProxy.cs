@@ -44,18 +44,20 @@ namespace SourceCode.Client.SmartObjects
         /// <inheritdoc />
         public SmartProperty WrappedObject { get; private set; }
 
+        private string _name;
+
         public string Name
         {
-            get { return WrappedObject.Name; }
-            // The setter writes Value, not Name, so setting Name overwrites the property's value;
-            // callers set Name before Value so the value wins.
-            set { WrappedObject.Value = value; }
+            // The client's SmartProperty.Name cannot be set from here, so a name set on the proxy
+            // is kept by the proxy and read in place of the wrapped property's.
+            get { return _name ?? WrappedObject.Name; }
+            set { _name = value; }
         }
 
         public object Clone()
         {
             // The clone wraps a client clone, so changes to it do not reach the original property.
-            return new SmartPropertyProxy(WrappedObject.Clone());
+            return new SmartPropertyProxy(WrappedObject.Clone()) { _name = _name };
         }
     }
 }
