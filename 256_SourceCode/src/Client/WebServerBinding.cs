@@ -67,17 +67,25 @@ public class WebServerBinding : IServerBinding, IDisposable
         // clears the field so a later call opens a new one.
         if (_connection is null)
         {
-            _connection = new Connection();
-            Impersonate(WorkflowConnectionString, (connectionString, impersonated) =>
+            var connection = new Connection();
+            try
             {
-                _connection.Open(new ConnectionSetup() { ConnectionString = connectionString });
-                // Explicit user impersonation is used only when no identity reached the connection
-                // string, that is, when Impersonate passed false.
-                if (!impersonated)
-                    _connection.ImpersonateUser(UserInfo.Username);
+                Impersonate(WorkflowConnectionString, (connectionString, impersonated) =>
+                {
+                    connection.Open(new ConnectionSetup() { ConnectionString = connectionString });
+                    // Explicit user impersonation is used only when no identity reached the
+                    // connection string, that is, when Impersonate passed false.
+                    if (!impersonated)
+                        connection.ImpersonateUser(UserInfo.Username);
+                }
+                );
             }
-            );
-
+            catch
+            {
+                connection.Dispose();
+                throw;
+            }
+            _connection = connection;
         }
         return _connection;
     }
