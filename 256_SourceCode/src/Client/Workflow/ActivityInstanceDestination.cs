@@ -53,7 +53,7 @@ class ActivityInstanceDestination : IActivityInstanceDestination
             _expectedDuration ??= TimeSpan.FromSeconds(_task.WorklistItem.ActivityInstanceDestination.ExpectedDuration);
             // The duration is sent as whole seconds; (int)TotalSeconds drops any fraction, so 90.7
             // seconds is stored as 90.
-            _task.Change<TimeSpan?>(x => ExpectedDuration,
+            _task.Change<TimeSpan?>(x => x.ActivityInstanceDestination.ExpectedDuration,
                                     x => x.WorklistItem.ActivityInstanceDestination.ExpectedDuration = (int)value.TotalSeconds,
                                     ref _expectedDuration, value, 20);
         }
@@ -124,21 +124,21 @@ class ActivityInstanceDestination : IActivityInstanceDestination
                         (wli2, n, v) => wli2.ActivityInstanceDestination.DataFields[n].Value = v));
             ((DataField)df).Refresh(task, dataField);
         }
-        // The XML fields are keyed by the destination's field names, but their getter and setter
-        // point at the process instance's XmlFields.
+        // The XML fields are keyed by the destination's field names, and their getter and setter
+        // point at the destination's XmlFields.
         foreach (SourceCode.Workflow.Client.XmlField xmlField in task.WorklistItem.ActivityInstanceDestination.XmlFields)
         {
             if (!_xmlFields.TryGetValue(xmlField.Name, out var xf))
                 _xmlFields.Add(
                     xmlField.Name,
                     xf = new XmlField(
-                        (Expression<Func<IWorkflowTask, IDictionary<string, IXmlField>>>)(x => x.ProcessInstance.XmlFields),
+                        (Expression<Func<IWorkflowTask, IDictionary<string, IXmlField>>>)(x => x.ActivityInstanceDestination.XmlFields),
                         (wli2, n, v) =>
                         {
                             // The reader is disposed before Update is called, and Update writes
                             // the process instance after each field set.
                             using (var reader = v())
-                                wli2.ProcessInstance.XmlFields[n].Value = reader.ReadOuterXml();
+                                wli2.ActivityInstanceDestination.XmlFields[n].Value = reader.ReadOuterXml();
                             wli2.ProcessInstance.Update();
                         }));
             ((XmlField)xf).Refresh(task, xmlField);
