@@ -220,6 +220,10 @@ namespace SourceCode.Client.Workflow
 							}
 							WCField field;
 							string subfield;
+							// The object and arguments are visited before the pending filter is
+							// set, because member and constant visits reset it while inside Where.
+							var visitedObject = SafeVisit(node.Object);
+							var visitedArguments = VisitMany(node.Arguments).ToList();
 							if (GetTaskAccessor(node.Object, out field, out subfield))
 							{
 								// Under an odd number of Not nodes the match becomes NotLike.
@@ -229,10 +233,7 @@ namespace SourceCode.Client.Workflow
 							{
 								_pendingFilter = null;
 							}
-							// Visiting the object and arguments again can clear the pending filter
-							// just set, because member and constant visits reset it while inside
-							// Where.
-							return node.Update(SafeVisit(node.Object), VisitMany(node.Arguments));
+							return node.Update(visitedObject, visitedArguments);
 						}
 					}
 				}
@@ -377,6 +378,17 @@ namespace SourceCode.Client.Workflow
 				return base.VisitNewArray(node);
 			}
 
+			protected override Expression VisitLambda<T>(Expression<T> node)
+			{
+				// The body sets the pending filter; visiting the parameters afterwards must not
+				// clear it.
+				var body = Visit(node.Body);
+				var pending = _pendingFilter;
+				var parameters = VisitAndConvert(node.Parameters, "VisitLambda");
+				_pendingFilter = pending;
+				return node.Update(body, parameters);
+			}
+
 			protected override Expression VisitParameter(ParameterExpression node)
 			{
 				if (_inWhere) _pendingFilter = null;
@@ -458,18 +470,20 @@ namespace SourceCode.Client.Workflow
 					{
 						WCField field;
 						string subfield;
+						var visitedLeft = SafeVisit(node.Left);
+						var visitedConversion = SafeVisit(node.Conversion) as LambdaExpression;
+						var visitedRight = SafeVisit(node.Right);
 						if (GetTaskAccessor(node.Left, out field, out subfield))
 						{
-							// The comparison is stored before visiting the children below, so the
-							// member and constant visits that follow run with this node already
-							// built.
+							// The comparison is stored after visiting the children above, so the
+							// member and constant visits do not clear this node.
 							_pendingFilter = new FilterInfo(compare.Value, field, subfield, PrepareValue(((ConstantExpression)node.Right).Value));
 						}
 						else
 						{
 							_pendingFilter = null;
 						}
-						return node.Update(SafeVisit(node.Left), SafeVisit(node.Conversion) as LambdaExpression, SafeVisit(node.Right));
+						return node.Update(visitedLeft, visitedConversion, visitedRight);
 					}
 				}
 				// we don't know what this is...
