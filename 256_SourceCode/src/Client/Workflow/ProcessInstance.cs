@@ -303,6 +303,11 @@ namespace SourceCode.Client.Workflow
 				_status = task.WorklistItem.ProcessInstance.Status1;
 			}
 
+			if (_folio != null)
+			{
+				_folio = task.WorklistItem.ProcessInstance.Folio;
+			}
+
 			if (_dataFields != null)
 			{
 				_dataFields = GetDataFields();
