@@ -50,9 +50,9 @@ namespace SourceCode.Client.Workflow
 
 		public void SaveChanges()
 		{
-			// This throws if Tasks has never been read, because _tasks is still null at that
+			// Nothing is saved if Tasks has never been read, because _tasks is still null at that
 			// point.
-			_tasks.SaveChanges();
+			_tasks?.SaveChanges();
 		}
 
 		public void Dispose()
