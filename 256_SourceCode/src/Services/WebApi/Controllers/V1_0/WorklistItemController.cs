@@ -210,7 +210,7 @@ namespace SourceCode.Services.WebApi.Controllers.V1_0
           }
           catch (HttpException ex)
           {
-            return request.CreateResponse((HttpStatusCode)ex.WebEventCode, ex);
+            return request.CreateResponse((HttpStatusCode)ex.GetHttpCode(), ex);
           }
           catch (Exception ex)
           {
@@ -228,7 +228,7 @@ namespace SourceCode.Services.WebApi.Controllers.V1_0
         }
         catch (HttpException ex)
         {
-          return request.CreateResponse((HttpStatusCode)ex.WebEventCode, ex);
+          return request.CreateResponse((HttpStatusCode)ex.GetHttpCode(), ex);
         }
         catch (Exception ex)
         {
