@@ -115,12 +115,19 @@ namespace SourceCode.Services.WebApi.Controllers.V1_1
                     Thread.CurrentPrincipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
 
                     BaseAPIConnection connection = new BaseAPI().CreateConnection();
-                    connection.Open(ConfigurationManager.ConnectionStrings["CALRELIO.HostServer"].ConnectionString);
-                    FormsManager fm = new FormsManager();
-                    fm.Connection = connection;
+                    try
+                    {
+                        connection.Open(ConfigurationManager.ConnectionStrings["CALRELIO.HostServer"].ConnectionString);
+                        FormsManager fm = new FormsManager();
+                        fm.Connection = connection;
 
 
-                    return function(fm);
+                        return function(fm);
+                    }
+                    finally
+                    {
+                        connection.Close();
+                    }
                 }
             }
             catch (Exception)
