@@ -151,14 +151,15 @@ namespace SourceCode.Services.WebApi.Controllers.V1_2
             // The extracted content is expected to be Base64; other text throws FormatException.
             var imageContent = System.Convert.FromBase64String(rawImageData);
             using (var ms = new MemoryStream(imageContent, 0, imageContent.Length))
+            using (var output = new MemoryStream())
             {
                 System.Drawing.Image image = System.Drawing.Image.FromStream(ms, true);
-                image.Save(ms, image.RawFormat);
+                image.Save(output, image.RawFormat);
 
                 var result = new HttpResponseMessage(HttpStatusCode.OK);
-                result.Content = new ByteArrayContent(ms.ToArray());
+                result.Content = new ByteArrayContent(output.ToArray());
                 result.Content.Headers.ContentType = new MediaTypeHeaderValue(ExtractMediaType(image));
-                result.Content.Headers.ContentLength = ms.Length;
+                result.Content.Headers.ContentLength = output.Length;
                 return result;
             }
         }
