@@ -133,7 +133,7 @@ namespace SourceCode.Services.WebApi.Models
                     Add(action2);
                 }
                 // Batchable is overwritten on every match, not combined with earlier values.
-                action2.Batchable = action.RequiresRuntimeForm;
+                action2.Batchable = !action.RequiresRuntimeForm;
             }
         }
     }
