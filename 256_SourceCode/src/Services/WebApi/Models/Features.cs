@@ -57,7 +57,7 @@ namespace SourceCode.Services.WebApi.Models
 	/// <summary>
 	///  Represents a collection of Features
 	/// </summary>
-	[XmlRoot(ElementName = "FeatureCollection", Namespace = Namespaces.Features), DataContract(Name = "FeatureCollection", Namespace = Namespaces.Features)]
+	[XmlRoot(ElementName = "FeatureCollection", Namespace = Namespaces.Features), CollectionDataContract(Name = "FeatureCollection", Namespace = Namespaces.Features)]
 	public class FeatureCollection : Collection<Feature>
 	{
 	}
@@ -65,7 +65,7 @@ namespace SourceCode.Services.WebApi.Models
 	/// <summary>
 	/// Represents a collection of Workflow server settings.
 	/// </summary>
-	[XmlRoot(ElementName = "SettingCollection", Namespace = Namespaces.Setting), DataContract(Name = "SettingCollection", Namespace = Namespaces.Setting)]
+	[XmlRoot(ElementName = "SettingCollection", Namespace = Namespaces.Setting), CollectionDataContract(Name = "SettingCollection", Namespace = Namespaces.Setting)]
 	public class SettingCollection : Collection<Setting>
 	{
 	}
