@@ -56,9 +56,10 @@ namespace SourceCode.Services.WebApi.Models
         public bool HasProcesses { get; set; }
 
         /// <summary>
-        /// SubForms is an interface type, which XmlSerializer cannot serialize; serializing Form to
-        /// XML fails unless this member is excluded.
+        /// SubForms is an interface type, which XmlSerializer cannot serialize, so XML leaves it
+        /// out.
         /// </summary>
+        [XmlIgnore]
         [XmlElement(ElementName = "SubForms", Namespace = "http://schemas.k2.com/2013/web/rest/form.xsd")]
         [DataMember(Name = "SubForms")]
         public IEnumerable<string> SubForms { get; set; }
