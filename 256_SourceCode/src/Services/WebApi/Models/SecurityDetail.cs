@@ -21,6 +21,10 @@ namespace SourceCode.Services.WebApi.Models
         [DataMember(Name = "DefaultLabel")]
         public string DefaultLabel { get; set; }
 
+        public SecurityDetail()
+        {
+        }
+
         public SecurityDetail(List<string> availableLabels, string defaultLabel)
         {
             // The caller's list is stored by reference and neither argument is checked, so null
