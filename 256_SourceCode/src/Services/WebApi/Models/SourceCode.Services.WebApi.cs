@@ -339,7 +339,7 @@ namespace SourceCode.Services.WebApi.Models
 
 			// Only a non-empty FQN after trimming counts as a redirect. The trimmed value is also
 			// what gets sent, so surrounding spaces never reach the redirect action.
-			if (this.RedirectTo != null && !string.IsNullOrEmpty(this.RedirectTo.Fqn.Trim()))
+			if (this.RedirectTo != null && this.RedirectTo.Fqn != null && !string.IsNullOrEmpty(this.RedirectTo.Fqn.Trim()))
 			{
 				target.ActionToExecute = new SourceCode.Client.Tasks.RedirectAction {FullyQualifiedName = this.RedirectTo.Fqn.Trim()};
 				return;
