@@ -219,6 +219,7 @@ namespace SourceCode.PdfConverter.Api.Converter
                 Task.Factory.StartNew(() =>
                 {
                     var browser = new ChromiumWebBrowser(string.Empty, settings, requestContext, false);
+                    tcs.Task.ContinueWith(_ => browser.Dispose(), TaskContinuationOptions.OnlyOnCanceled);
                     browser.ConsoleMessage += _consoleMessageHandler;
 
                     EventHandler browserInitialized = null;
@@ -378,8 +379,11 @@ namespace SourceCode.PdfConverter.Api.Converter
                 //** SMELL - due to subscription, not guaranteed to return
                 loadErrorHandler = (s, e) =>
                 {
-                    browser.LoadError -= loadErrorHandler;
-                    browser.LoadingStateChanged -= loadHandler;
+                    if (e.Frame.IsMain)
+                    {
+                        browser.LoadError -= loadErrorHandler;
+                        browser.LoadingStateChanged -= loadHandler;
+                    }
 
                     var errorCode = e.ErrorCode;
                     // Values are copied before leaving the handler because the event args are read
@@ -391,10 +395,9 @@ namespace SourceCode.PdfConverter.Api.Converter
                     {
 
                         // A failure in a sub-frame does not fail the conversion: the load
-                        // completes as false and only logs.
+                        // wait continues and it only logs.
                         if (!isMainFrame)
                         {
-                            tcs.TrySetResult(false);
                             Log.Error(
                                 "Load error occured for host: {host}. Error code:{errorCode} with error text:{errorText}",
                                 e.FailedUrl.GetHostFromUrl(), e.ErrorCode, e.ErrorText);
@@ -437,7 +440,7 @@ namespace SourceCode.PdfConverter.Api.Converter
                         loadAction.Invoke(browser, urlOrHtml, baseUrl);
                     }, cts.Token, TaskCreationOptions.RunContinuationsAsynchronously, TaskScheduler.Default);
 
-                    // Returns false for sub-frame errors, throws for main-frame errors, and
+                    // Returns true once loaded, throws for main-frame errors, and
                     // cancels on the load timeout.
                     var loaded = await tcs.Task;
                     if (loaded)
