@@ -185,6 +185,10 @@ namespace SourceCode.PdfConverter.Api.Services
 
             if (isValidUrl)
             {
+                if (!_networkSecurityFilterProvider.IsRequestUrlAllowed(url).IsSuccess)
+                {
+                    return false;
+                }
                 try
                 {
                     var cookieContainer = new System.Net.CookieContainer();
