@@ -718,8 +718,13 @@ namespace SourceCode.Categories.Runtime
                     var system = new CategorySystem { Id = systemId };
                     var category = new Category { Id = categoryId, CategorySystem = system };
 
-                    // A categoryId below 1 means the target is resolved from the path instead.
-                    if (categoryId < 1)
+                    // A categoryId below 1 means the target is resolved from the path instead,
+                    // or is the system's root category when there is no path.
+                    if (categoryId < 1 && string.IsNullOrEmpty(dataPath))
+                    {
+                        category.Id = c.GetRootCategory(system, StoreBehaviors.None).Id;
+                    }
+                    else if (categoryId < 1)
                     {
                         string[] path = dataPath.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
                         c.EvaluateCategoryPath(category, path, CategoryPathEvaluationOptions.CreateIfNotFound, StoreBehaviors.None);
