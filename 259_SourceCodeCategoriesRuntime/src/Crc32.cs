@@ -30,11 +30,11 @@ namespace SourceCode.Categories.Runtime
 			}
 		}
 		/// <summary>
-		/// Throws on a null buffer. An empty buffer returns ~0, which is -1.
+		/// Throws on a null buffer. An empty buffer returns 0.
 		/// </summary>
 		public static int GetCrc32(byte[] buffer)
 		{
-			uint crc32Result = 0;
+			uint crc32Result = 0xFFFFFFFF;
 			int iterator = 0;
 			while (iterator != buffer.Length)
 			{
