@@ -186,29 +186,29 @@ namespace SourceCode.Categories.Runtime.Store
         /// nothing runs until the caller enumerates, and the connection stays open until
         /// enumeration ends or the enumerator is disposed. The result is not cached, so each
         /// enumeration runs the procedure again. The setup list holds alternating name/value pairs;
-        /// ReturnValue and UserId are appended to the caller's list, so one list must not be passed
-        /// in twice.
+        /// ReturnValue and UserId are appended to a copy of the caller's list.
         /// </summary>
         private IEnumerable<T> ExecuteSprocList<T>(string sproc, List<object> setupCommand, Action<int> checkResult, Func<IDataReader, T> readData)
         {
             DbRefValue<int> result = DbRefValue.CreateReturn();
-            setupCommand.Add("ReturnValue");
-            setupCommand.Add(result);
-            setupCommand.Add("UserId");
-            setupCommand.Add(((CategoriesStore)Store).Identity.ID);
+            List<object> command = new List<object>(setupCommand);
+            command.Add("ReturnValue");
+            command.Add(result);
+            command.Add("UserId");
+            command.Add(((CategoriesStore)Store).Identity.ID);
             using (Dac dac = CreateDac())
             {
-                using (IDataReader r = dac.ExecuteReader(sproc, setupCommand))
+                using (IDataReader r = dac.ExecuteReader(sproc, command))
                 {
-                    // The return code is checked before any row is read, so a failing code throws
-                    // on the first MoveNext and no rows are yielded.
-                    checkResult?.Invoke(result.Result);
-
                     while (r.Read())
                     {
                         yield return readData(r);
                     }
                 }
+
+                // The return code is only filled in once the reader has been closed, so it is
+                // checked after the rows have been read.
+                checkResult?.Invoke(result.Result);
             }
         }
 
@@ -229,8 +229,6 @@ namespace SourceCode.Categories.Runtime.Store
             {
                 using (IDataReader r = dac.ExecuteReader(sproc, setupCommand))
                 {
-                    checkResult?.Invoke(result.Result);
-
                     while (r.Read())
                     {
                         string serverName = r[0] as string;
@@ -255,6 +253,8 @@ namespace SourceCode.Categories.Runtime.Store
                         count++;
                     }
                 }
+
+                checkResult?.Invoke(result.Result);
             }
 
             return count;
