@@ -324,8 +324,8 @@ namespace SourceCode.Runtime.Services.SharePoint.Cache
 
         /// <summary>
         /// Each field is assigned again here, which replaces the instances created by the field
-        /// initializers. ManagementSmartObjectCache is rebuilt with the name-only constructor, so
-        /// the instance kept has the one-minute default window and eviction disposal turned on.
+        /// initializers. ManagementSmartObjectCache is rebuilt with the same three-minute window
+        /// and eviction disposal turned off, as in its field initializer.
         /// </summary>
         public CacheManagement()
         {
@@ -346,7 +346,7 @@ namespace SourceCode.Runtime.Services.SharePoint.Cache
             this.WorkflowSettingCache = new Cache<ISPWorkflowSetting>("WorkflowSettingCache");
             this.RootWebURLCache = new Cache<string>("RootWebURLCache");
             this.ListFormURLCache = new Cache<IListFormURLs>("ListFormURLCache");
-            this.ManagementSmartObjectCache = new Cache<SmartObject>("ManagementSmartObjectCache");
+            this.ManagementSmartObjectCache = new Cache<SmartObject>("ManagementSmartObjectCache", (60 * 3), false);
             this.NormalizedGeneralSettingsCache = new Cache<INormalizedGeneralSettings>("NormalizedGeneralSettingsCache");
         }
 
