@@ -128,7 +128,7 @@ namespace SourceCode.Runtime.Services.SharePoint.ConditionalStartRule
 
       // The type name is always the CSR constant, so each event namespace holds at most one rule
       // type.
-      TypeRef typeRef = new TypeRef(Helper.SmartObjectNames.CSR, formalNamespace.ToString(), Helper.BaseTypes.WorkflowEventSettingItemTypeBase);
+      TypeRef typeRef = new TypeRef(Helper.SmartObjectNames.CSR, formalNamespace.ToString(), Helper.BaseTypes.ConditionalStartRuleItemTypeBase);
 
       return typeRef;
     }
