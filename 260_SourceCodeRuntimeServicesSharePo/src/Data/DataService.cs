@@ -425,7 +425,7 @@ namespace SourceCode.Runtime.Services.SharePoint.Data
                     {
                         siteUrl = string.Format(CultureInfo.InvariantCulture, "{0}{1}", siteUrl, siteRelativeItem.Value.SiteRelativeUrl);
                     }
-                    siteRelativeItem.Value.RootSiteURL = rootSiteUrls[siteRelativeItem.Value.SiteURL];
+                    siteRelativeItem.Value.RootSiteURL = rootSiteUrls[siteRelativeItem.Value.Key];
                     _cacheManagement.NormalizedGeneralSettingsCache.Add(siteUrl, siteRelativeItem.Value);
                 }
             }
@@ -2547,7 +2547,7 @@ namespace SourceCode.Runtime.Services.SharePoint.Data
                         string serverURL = hashTable["ServerURL"] == null ? string.Empty : hashTable["ServerURL"];
                         string siteURL = hashTable["SiteURL"] == null ? string.Empty : hashTable["SiteURL"];
                         string listTitle = hashTable["ListTitle"] == null ? string.Empty : hashTable["ListTitle"];
-                        if (!(string.IsNullOrWhiteSpace(serverURL)) && string.IsNullOrWhiteSpace(siteURL) && (string.IsNullOrWhiteSpace(listTitle)))
+                        if (!(string.IsNullOrWhiteSpace(serverURL)) && !string.IsNullOrWhiteSpace(siteURL) && !(string.IsNullOrWhiteSpace(listTitle)))
                         {
                             proposedFKey = Helper.GenerateServerSiteListFieldKey(serverURL, siteURL, listTitle, item.Name, false).ToUpperInvariant();
                             if (!proposedFKey.Equals("notFound".ToUpperInvariant()))
@@ -2570,13 +2570,14 @@ namespace SourceCode.Runtime.Services.SharePoint.Data
                         _cacheManagement.ListFindAllCache.Clear();
                         _cacheManagement.ListFormURLCache.Clear();
                         _cacheManagement.DocumentLibNullCache.Clear();
+                        _cacheManagement.DocumentLibCache.Clear();
                         _cacheManagement.DocumentLibFindAllCache.Clear();
                     }
                     else
                     {
                         string serverURL = hashTable["ServerURL"] == null ? string.Empty : hashTable["ServerURL"];
                         string siteURL = hashTable["SiteURL"] == null ? string.Empty : hashTable["SiteURL"];
-                        if (!(string.IsNullOrWhiteSpace(serverURL)) && string.IsNullOrWhiteSpace(siteURL))
+                        if (!(string.IsNullOrWhiteSpace(serverURL)) && !string.IsNullOrWhiteSpace(siteURL))
                         {
                             proposedLKey = Helper.GenerateServerSiteListKey(serverURL, siteURL, item.Name, false).ToUpperInvariant();
                             if (!proposedLKey.Equals("notFound".ToUpperInvariant()))
@@ -2586,6 +2587,7 @@ namespace SourceCode.Runtime.Services.SharePoint.Data
                                 _cacheManagement.ListFindAllCache.Remove(proposedLKey);
                                 _cacheManagement.ListFormURLCache.Remove(proposedLKey);
                                 _cacheManagement.DocumentLibNullCache.Remove(proposedLKey);
+                                _cacheManagement.DocumentLibCache.Remove(proposedLKey);
                                 _cacheManagement.DocumentLibFindAllCache.Remove(proposedLKey);
                             }
                         }
