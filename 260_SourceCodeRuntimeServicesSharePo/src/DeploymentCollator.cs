@@ -97,8 +97,8 @@ namespace SourceCode.Runtime.Services.SharePoint
                                     // was deployed to.
                                     var newListSmartObjectSystemName = GetListSmartObjectSystemName(plan, newListSetting, out associatedSmos);
                                     // isDoclib and isDocumentLibrary are declared outside the
-                                    // association loop, so a value set for one associated
-                                    // SmartObject is still set for the next.
+                                    // association loop and reset for each associated
+                                    // SmartObject.
                                     bool isDoclib = false;
                                     if (categoryToMoveTo != null)
                                     {
@@ -117,6 +117,8 @@ namespace SourceCode.Runtime.Services.SharePoint
 
                                         foreach (var item1 in associatedSmos)
                                         {
+                                            isDoclib = false;
+                                            isDocumentLibrary = true;
                                             var deployedToCategoryAssoc = categoryManager.Categories.GetCategoryById(item1.Value);
                                             if (deployedToCategoryAssoc != null)
                                             {
@@ -149,6 +151,7 @@ namespace SourceCode.Runtime.Services.SharePoint
 
                                                             if (listsettingupdate != null)
                                                             {
+                                                                smoListSetting = ListSettingsRuntimeService.ToObject(listsettingupdate, plan.QueryContext) as ISPListSetting;
                                                                 var updatedPropertyListSetting = listsettingupdate.GetMember<Property>("IsDocumentLibrary");
                                                                 // The list setting's IsDocumentLibrary property
                                                                 // decides the category flavour when it parses as a
@@ -156,7 +159,6 @@ namespace SourceCode.Runtime.Services.SharePoint
                                                                 if (updatedPropertyListSetting != null && bool.TryParse(updatedPropertyListSetting.GetValue(), out isDocumentLibrary))
                                                                 {
                                                                     isDoclib = true;
-                                                                    smoListSetting = ListSettingsRuntimeService.ToObject(listsettingupdate, plan.QueryContext) as ISPListSetting;
                                                                 }
                                                             }
                                                         }
@@ -176,7 +178,7 @@ namespace SourceCode.Runtime.Services.SharePoint
                                                         }
                                                     }
 
-                                                    if (isDoclib)
+                                                    if (isDoclib && smoListSetting != null)
                                                     {
                                                         // Each associated SmartObject goes under the
                                                         // category path of its own list, built from its own
@@ -199,6 +201,8 @@ namespace SourceCode.Runtime.Services.SharePoint
                                     // Stores the new category id and the renamed list SmartObject
                                     // name before workflow settings are updated with the same
                                     // name.
+                                    // Without a SharePoint root category nothing was moved, so the deployed category is kept.
+                                    categoryToMoveTo = categoryToMoveTo ?? deployedToCategory;
                                     UpdateListSetting(newListSetting.Id, categoryToMoveTo.Id, newListSmartObjectSystemName, newListSetting.SiteURL);
                                     var depWorkflowsInfolder = GetWorkflowsInCategory(categoryServer, categoryManager, categoryToMoveTo);
                                     UpdateWorkflowSettings(newListSmartObjectSystemName, newListSetting, plan, itemNs);
@@ -993,7 +997,7 @@ namespace SourceCode.Runtime.Services.SharePoint
                 {
                     if (childCateory.ChildCategoryIds.Count > 0)
                     {
-                        hasData = HasData(childCateory);
+                        hasData = hasData || HasData(childCateory);
 
                         if (hasData)
                         {
