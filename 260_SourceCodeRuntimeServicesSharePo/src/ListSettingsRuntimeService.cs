@@ -336,10 +336,10 @@ namespace SourceCode.Runtime.Services.SharePoint
             ComplexType listSettingComplexType = new ComplexType("ListSetting", srcNamespace.ToString(), Helper.BaseTypes.ListSettingItemTypeBase);
 
             ListFormUrls listformURLs = null;
-            // Form URLs are read back from SharePoint only when the edit URL is the sole one
-            // stored on the setting; in every other case the stored URLs are used as they are,
+            // Form URLs are read back from SharePoint when neither a start nor a display form URL
+            // is stored on the setting; in every other case the stored URLs are used as they are,
             // even if some are empty.
-            if (string.IsNullOrEmpty(listSetting.StartFormURL) && string.IsNullOrEmpty(listSetting.DisplayFormURL) && !string.IsNullOrEmpty(listSetting.EditFormURL))
+            if (string.IsNullOrEmpty(listSetting.StartFormURL) && string.IsNullOrEmpty(listSetting.DisplayFormURL))
             {
                 listformURLs = (ListFormUrls)SPDataService.GetSharePointListFormURLs(listSetting.List.Site.URL, listSetting.List.Id, string.Empty);
             }
