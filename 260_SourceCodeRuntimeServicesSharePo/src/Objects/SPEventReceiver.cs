@@ -33,12 +33,12 @@ namespace SourceCode.Runtime.Services.SharePoint.Objects
             bool condition1 = Id.Equals(eventReceiver.Id);
             bool condition2 = HostId.Equals(eventReceiver.HostId);
             bool condition3 = SiteId.Equals(eventReceiver.SiteId);
-            bool condition4 = Name.Equals(eventReceiver.Name);
-            bool condition5 = EventReceiverURL.Equals(eventReceiver.EventReceiverURL);
-            bool condition6 = Synchronization.Equals(eventReceiver.Synchronization);
+            bool condition4 = string.Equals(Name, eventReceiver.Name);
+            bool condition5 = string.Equals(EventReceiverURL, eventReceiver.EventReceiverURL);
+            bool condition6 = string.Equals(Synchronization, eventReceiver.Synchronization);
             bool condition7 = SequenceNumber.Equals(eventReceiver.SequenceNumber);
             bool condition8 = EventType.Equals(eventReceiver.EventType);
-            bool condition9 = List.Equals(eventReceiver.List);
+            bool condition9 = object.Equals(List, eventReceiver.List);
 
             return condition1 && condition2 && condition3 && condition4 && condition5 && condition6 && condition7 && condition8 && condition9;
         }
@@ -62,12 +62,12 @@ namespace SourceCode.Runtime.Services.SharePoint.Objects
             return Id.GetHashCode() ^
                 HostId.GetHashCode() ^
                 SiteId.GetHashCode() ^
-                Name.GetHashCode() ^
-                EventReceiverURL.GetHashCode() ^
-                Synchronization.GetHashCode() ^
+                (Name == null ? 0 : Name.GetHashCode()) ^
+                (EventReceiverURL == null ? 0 : EventReceiverURL.GetHashCode()) ^
+                (Synchronization == null ? 0 : Synchronization.GetHashCode()) ^
                 SequenceNumber.GetHashCode() ^
                 EventType.GetHashCode() ^
-                List.GetHashCode();
+                (List == null ? 0 : List.GetHashCode());
         }
     }
 }
