@@ -99,12 +99,12 @@ namespace SourceCode.Runtime.Services.SharePoint.Objects
                     {
                         if (splitList[0] == string.Empty)
                         {
-                            parts.Add(string.Format("{0}{1}", '%', splitList[1]));
+                            parts.Add(string.Format(splitList.Length > 2 ? "{0}{1}{0}" : "{0}{1}", '%', splitList[1]));
                             i++;
                         }
                         else
                         {
-                            parts.Add(string.Format(splitList[0] + "{0}", '%'));
+                            parts.Add(string.Format("{0}{1}", splitList[0], '%'));
                         }
                     }
                     else
