@@ -59,7 +59,7 @@ namespace SourceCode.Runtime.Services.SharePoint.Objects
                 return false;
             }
 
-            bool condition1 = Name.Equals(workflowEventSetting.Name);
+            bool condition1 = string.Equals(Name, workflowEventSetting.Name);
             bool condition2 = EventType.Equals(workflowEventSetting.EventType);
             bool condition3 = ListSettingId.Equals(workflowEventSetting.ListSettingId);
             bool condition4 = WorkflowSettingId.Equals(workflowEventSetting.WorkflowSettingId);
@@ -80,7 +80,7 @@ namespace SourceCode.Runtime.Services.SharePoint.Objects
 
         public override int GetHashCode()
         {
-            return Name.GetHashCode() ^
+            return (Name?.GetHashCode() ?? 0) ^
                 EventType.GetHashCode() ^
                 ListSettingId.GetHashCode() ^
                 WorkflowSettingId.GetHashCode() ^
