@@ -118,6 +118,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                         reader.ReadStartElement("display");
                         if (reader.IsStartElement("properties"))
                         {
+                            bool emptyDisplayProperties = reader.IsEmptyElement;
                             reader.ReadStartElement("properties");
                             while (reader.IsStartElement("property"))
                             {
@@ -126,7 +127,10 @@ namespace SourceCode.Runtime.Services.SmartObjects
                                 LookupDisplayProperties.Add(property);
                                 reader.Skip();
                             }
-                            reader.ReadEndElement();
+                            if (!emptyDisplayProperties)
+                            {
+                                reader.ReadEndElement();
+                            }
                         }
                         reader.ReadEndElement();
                     }

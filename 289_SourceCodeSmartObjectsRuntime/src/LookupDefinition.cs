@@ -61,13 +61,17 @@ namespace SourceCode.SmartObjects.Runtime
                         reader.ReadStartElement("display");
                         if (reader.IsStartElement("properties"))
                         {
+                            bool emptyDisplayProperties = reader.IsEmptyElement;
                             reader.ReadStartElement("properties");
                             while (reader.IsStartElement("property"))
                             {
                                 this.LookupDisplayProperties.Add(reader.GetAttribute("name"));
                                 reader.Skip();
                             }
-                            reader.ReadEndElement();
+                            if (!emptyDisplayProperties)
+                            {
+                                reader.ReadEndElement();
+                            }
                         }
                         reader.ReadEndElement();
                     }
