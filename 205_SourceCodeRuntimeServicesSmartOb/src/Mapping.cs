@@ -84,9 +84,9 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     {
                         // ReadElementString leaves the reader past the element; the Skip that
                         // follows is avoided when the reader already sits on the closing
-                        // "mapping".
+                        // "mapping" or on "xpath".
                         Name = reader.ReadElementString();
-                        if (reader.Name != "mapping")
+                        if (reader.Name != "mapping" && reader.Name != "xpath")
                         {
                             reader.Skip();
                         }
@@ -96,7 +96,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                         // WriteXml writes System mappings under "value", so on read-back this
                         // branch sees no "system" element and the "value" branch fills Name.
                         Name = reader.ReadElementString();
-                        if (reader.Name != "mapping")
+                        if (reader.Name != "mapping" && reader.Name != "xpath")
                         {
                             reader.Skip();
                         }

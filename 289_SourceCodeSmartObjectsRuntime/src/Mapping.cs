@@ -68,7 +68,7 @@ namespace SourceCode.SmartObjects.Runtime
                         // sibling from the older layout is skipped so the end tag can follow.
                         this.Name = reader.ReadElementString();
                         // handle old design.
-                        if (reader.Name != "mapping")
+                        if (reader.Name != "mapping" && reader.Name != "xpath")
                         {
                             reader.Skip();
                         }
@@ -77,7 +77,7 @@ namespace SourceCode.SmartObjects.Runtime
                     {
                         this.Name = reader.ReadElementString();
                         // handle old design.
-                        if (reader.Name != "mapping")
+                        if (reader.Name != "mapping" && reader.Name != "xpath")
                         {
                             reader.Skip();
                         }
