@@ -168,15 +168,8 @@ namespace SourceCode.Runtime.Services.SmartObjects
             writer.WriteAttributeString("name", Name);
             Metadata.WriteXml(writer);
 
-            // Child folders are written before "objects", but ReadXml expects "objects" before
-            // "folders"; changing one order without the other loses data on round trip.
-            if (Folders.Count > 0)
-            {
-                Folders.WriteXml(writer);
-            }
-
             // Written only when ServiceObjects is non-empty; names kept only in ObjectNames are
-            // not written back.
+            // not written back. "objects" comes before child folders, as ReadXml expects.
             if (ServiceObjects.Count > 0)
             {
                 writer.WriteStartElement("objects");
@@ -185,6 +178,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
                    item.WriteXml(writer);
                 }
                 writer.WriteEndElement();
+            }
+
+            if (Folders.Count > 0)
+            {
+                Folders.WriteXml(writer);
             }
             writer.WriteEndElement();
         }
