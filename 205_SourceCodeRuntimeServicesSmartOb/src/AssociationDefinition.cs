@@ -211,10 +211,10 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     return;
                 }
 
-                // guid and version are required here: a missing guid throws, and a missing version
-                // converts to 0, not -1.
+                // guid is required here: a missing guid throws. A missing version gives -1, the
+                // "no version" marker that WriteXml omits.
                 Guid = new Guid(reader.GetAttribute("guid"));
-                Version = Convert.ToInt32(reader.GetAttribute("version"));
+                Version = reader.GetAttribute("version") != null ? Convert.ToInt32(reader.GetAttribute("version")) : -1;
                 string delete = reader.GetAttribute("delete");
 
                 // A missing delete attribute turns DeleteAllAssociations on for the whole owning
