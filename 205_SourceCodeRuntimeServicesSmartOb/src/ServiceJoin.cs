@@ -194,11 +194,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
 							// matching name exists, otherwise the copy is kept.
 							foreach (ServiceJoinCondition joinCondition in Conditions)
 							{
-								if (To.Properties[joinCondition.To.Name] != null)
+								if (To != null && To.Properties[joinCondition.To.Name] != null)
 								{
 									joinCondition.To = To.Properties[joinCondition.To.Name];
 								}
-								if (From.Properties[joinCondition.From.Name] != null)
+								if (From != null && From.Properties[joinCondition.From.Name] != null)
 								{
 									joinCondition.From = From.Properties[joinCondition.From.Name];
 								}
