@@ -89,8 +89,10 @@ namespace SourceCode.Workflow.VisualDesigners
 
                     // Scales the XAML element to 16 device-independent units whatever its own
                     // size. For example, a 32x48 element is scaled by 0.5 and 1/3. An element with
-                    // no explicit Width or Height gives NaN factors here.
-                    element.LayoutTransform = new ScaleTransform(16d / element.Width, 16d / element.Height);
+                    // no explicit Width or Height counts as 16.
+                    double xamlWidth = double.IsNaN(element.Width) ? 16d : element.Width;
+                    double xamlHeight = double.IsNaN(element.Height) ? 16d : element.Height;
+                    element.LayoutTransform = new ScaleTransform(16d / xamlWidth, 16d / xamlHeight);
                     grid.Children.Add(element);
                     break;
                 case K2ImageType.Png:

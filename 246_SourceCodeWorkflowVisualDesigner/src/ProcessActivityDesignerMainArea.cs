@@ -328,8 +328,11 @@ namespace SourceCode.Workflow.VisualDesigners
                         {
                             _icon = new Grid();
                             FrameworkElement xamlIconFromActivity = KPREditorsContainer.GetXAMLObject(_parentActivityDesigner.Activity.Image.XamlBytes) as FrameworkElement;
-                            // Scaled to 32x32 from the element's declared width and height.
-                            xamlIconFromActivity.LayoutTransform = new ScaleTransform(32 / xamlIconFromActivity.Width, 32 / xamlIconFromActivity.Height);
+                            // Scaled to 32x32 from the element's declared width and height; a
+                            // missing size counts as 32.
+                            double xamlIconWidth = Double.IsNaN(xamlIconFromActivity.Width) ? 32 : xamlIconFromActivity.Width;
+                            double xamlIconHeight = Double.IsNaN(xamlIconFromActivity.Height) ? 32 : xamlIconFromActivity.Height;
+                            xamlIconFromActivity.LayoutTransform = new ScaleTransform(32 / xamlIconWidth, 32 / xamlIconHeight);
 
                             _icon.Children.Add(xamlIconFromActivity);
 
