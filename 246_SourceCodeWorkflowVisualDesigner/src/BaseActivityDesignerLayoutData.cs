@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Windows;
 using System.Windows.Media;
@@ -39,15 +40,15 @@ namespace SourceCode.Workflow.VisualDesigners
 		/// </summary>
 		internal ProcessActivityDesignerEventLayoutData(XmlNode node)
 		{
-			_height = Double.Parse(node.Attributes.GetNamedItem("height").InnerText);
-			_xOffset = Double.Parse(node.Attributes.GetNamedItem("xOffset").InnerText);
-			_yOffset = Double.Parse(node.Attributes.GetNamedItem("yOffset").InnerText);
+			_height = Double.Parse(node.Attributes.GetNamedItem("height").InnerText, CultureInfo.InvariantCulture);
+			_xOffset = Double.Parse(node.Attributes.GetNamedItem("xOffset").InnerText, CultureInfo.InvariantCulture);
+			_yOffset = Double.Parse(node.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
 
 			XmlNode nameNode = node.SelectSingleNode("name");
-			_nameXOffset = Double.Parse(nameNode.Attributes.GetNamedItem("xOffset").InnerText);
-			_nameYOffset = Double.Parse(nameNode.Attributes.GetNamedItem("yOffset").InnerText);
+			_nameXOffset = Double.Parse(nameNode.Attributes.GetNamedItem("xOffset").InnerText, CultureInfo.InvariantCulture);
+			_nameYOffset = Double.Parse(nameNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
 			_nameFontName = nameNode.Attributes.GetNamedItem("fontName").InnerText;
-			_nameFontSize = Double.Parse(nameNode.Attributes.GetNamedItem("fontSize").InnerText);
+			_nameFontSize = Double.Parse(nameNode.Attributes.GetNamedItem("fontSize").InnerText, CultureInfo.InvariantCulture);
 			// WPF accepts OpenType weights only from 1 to 999, for example 400 for normal and 700
 			// for bold. A value outside that range makes FromOpenTypeWeight throw.
 			_nameFontWeight = FontWeight.FromOpenTypeWeight(Int32.Parse(nameNode.Attributes.GetNamedItem("fontWeight").InnerText));
@@ -58,17 +59,17 @@ namespace SourceCode.Workflow.VisualDesigners
 			XmlNode runWizardNode = node.SelectSingleNode("runWizardButton");
 			// This offset is measured from the right edge, so the button stays anchored to the
 			// right as the shape widens.
-			_runWizardButtonXOffsetFromRight = Double.Parse(runWizardNode.Attributes.GetNamedItem("xOffsetFromRight").InnerText);
-			_runWizardButtonYOffset = Double.Parse(runWizardNode.Attributes.GetNamedItem("yOffset").InnerText);
+			_runWizardButtonXOffsetFromRight = Double.Parse(runWizardNode.Attributes.GetNamedItem("xOffsetFromRight").InnerText, CultureInfo.InvariantCulture);
+			_runWizardButtonYOffset = Double.Parse(runWizardNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
 
 			XmlNode selectionIndicatorNode = node.SelectSingleNode("selectionIndicator");
-			_selectionIndicatorThickness = Double.Parse(selectionIndicatorNode.Attributes.GetNamedItem("thickness").InnerText);
-			_selectionHeight = Double.Parse(selectionIndicatorNode.Attributes.GetNamedItem("height").InnerText);
-			_selectionYOffset = Double.Parse(selectionIndicatorNode.Attributes.GetNamedItem("yOffset").InnerText);
+			_selectionIndicatorThickness = Double.Parse(selectionIndicatorNode.Attributes.GetNamedItem("thickness").InnerText, CultureInfo.InvariantCulture);
+			_selectionHeight = Double.Parse(selectionIndicatorNode.Attributes.GetNamedItem("height").InnerText, CultureInfo.InvariantCulture);
+			_selectionYOffset = Double.Parse(selectionIndicatorNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
 			_selectionColor = ProcessDesigner.GetColor(selectionIndicatorNode.Attributes.GetNamedItem("color").InnerText);
 
 			XmlNode prettyDividerNode = node.SelectSingleNode("prettyDivider");
-			_prettyDividerYOffset = Double.Parse(prettyDividerNode.Attributes.GetNamedItem("yOffset").InnerText);
+			_prettyDividerYOffset = Double.Parse(prettyDividerNode.Attributes.GetNamedItem("yOffset").InnerText, CultureInfo.InvariantCulture);
 		}
 
 		#region properties
@@ -198,12 +199,12 @@ namespace SourceCode.Workflow.VisualDesigners
 			xmlDoc.LoadXml(ProcessDesignerResources.ProcessDesignerActivityLayoutData);
 
 			XmlNode xmlNode = xmlDoc.DocumentElement;
-			_defaultWidth = Double.Parse(xmlNode.Attributes.GetNamedItem("defaultWidth").InnerText);
-			_defaultHeight = Double.Parse(xmlNode.Attributes.GetNamedItem("defaultHeight").InnerText);
-			_minimumHeight = Double.Parse(xmlNode.Attributes.GetNamedItem("minimumHeight").InnerText);
-			_minimumWidth = Double.Parse(xmlNode.Attributes.GetNamedItem("minimumWidth").InnerText);
-			_mainAreaXOffset = Double.Parse(xmlNode.Attributes.GetNamedItem("mainAreaXOffset").InnerText);
-			_mainAreaYOffset = Double.Parse(xmlNode.Attributes.GetNamedItem("mainAreaYOffset").InnerText);
+			_defaultWidth = Double.Parse(xmlNode.Attributes.GetNamedItem("defaultWidth").InnerText, CultureInfo.InvariantCulture);
+			_defaultHeight = Double.Parse(xmlNode.Attributes.GetNamedItem("defaultHeight").InnerText, CultureInfo.InvariantCulture);
+			_minimumHeight = Double.Parse(xmlNode.Attributes.GetNamedItem("minimumHeight").InnerText, CultureInfo.InvariantCulture);
+			_minimumWidth = Double.Parse(xmlNode.Attributes.GetNamedItem("minimumWidth").InnerText, CultureInfo.InvariantCulture);
+			_mainAreaXOffset = Double.Parse(xmlNode.Attributes.GetNamedItem("mainAreaXOffset").InnerText, CultureInfo.InvariantCulture);
+			_mainAreaYOffset = Double.Parse(xmlNode.Attributes.GetNamedItem("mainAreaYOffset").InnerText, CultureInfo.InvariantCulture);
 			// The main area and event sections are parsed by their own constructors. If either of
 			// those throws, this constructor fails too and no partially filled instance is
 			// returned.
