@@ -61,6 +61,7 @@ namespace SourceCode.Client.Identities
                     //URM only returns single user for the call to GetUser(string userFqn, string securityLabelName) of for the given Fqn
                     //there is no need to query GetLabels and use FindUsers for each label
                     SI.IUser userInfo = _urmServer.GetUser(fqn, null);
+                    if (userInfo == null) yield break;
                     User user = new User();
                     user.Refresh(userInfo);
                     yield return user;
