@@ -104,9 +104,8 @@ namespace SourceCode.Services.WebApi.Translation
 			foreach (ITaskAction item in diction.Values)
 			{
 				var action = new Action();
-				// Batchable is copied from RequiresRuntimeForm as it stands; the two flags are not
-				// inverted.
-				action.Batchable = item.RequiresRuntimeForm;
+				// An action that needs the runtime form cannot be done in batch.
+				action.Batchable = !item.RequiresRuntimeForm;
 				action.Name = item.Name;
 				action.Order = i;
 
