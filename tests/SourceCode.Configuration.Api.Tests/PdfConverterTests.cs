@@ -44,6 +44,22 @@ public class PdfConverterTests
     }
 
     [Fact]
+    public async Task Content_of_unknown_type_is_not_fetched_from_an_address_the_filter_blocks()
+    {
+        await using var api = new PdfConverterApi();
+        using var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var accept = listener.AcceptTcpClientAsync();
+        // A fetch gets a plain 404, so a server that fetches carries on at once.
+        _ = accept.ContinueWith(t => { using var client = t.Result; client.GetStream().Write("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"u8); }, TaskContinuationOptions.OnlyOnRanToCompletion);
+
+        var url = $"http://127.0.0.1:{((System.Net.IPEndPoint)listener.LocalEndpoint).Port}/report";
+        await api.Server.SendAsync("POST", Convert, Request(url, "Unknown"), Requests.EnvironmentOwner);
+
+        Assert.False(accept.IsCompleted);
+    }
+
+    [Fact]
     public void Print_settings_size_the_page_in_microns_and_floor_margins_to_whole_inches()
     {
         var landscape = new PrintSettings(new ConvertRequest { PageSize = "a4", PageOrientation = "landscape", LeftMargin = 100, RightMargin = 71 });
