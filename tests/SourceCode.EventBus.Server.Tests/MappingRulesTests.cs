@@ -98,6 +98,12 @@ namespace SourceCode.EventBus.Server.Tests
         }
 
         [Fact]
+        public void AnAttachmentThatCannotBeResolvedIsLeftEmpty()
+        {
+            Assert.Equal("", Resolve("Order 5", Input("attachments", "System.String", "", new RuntimeDataBuilder("00000000-0000-0000-0000-000000000001", "x").ToString())).Value);
+        }
+
+        [Fact]
         public void DestinationsBecomeTheMailAddressesOfTheirUsersGroupsAndRoles()
         {
             Resolver.Init(new Users(), false);
