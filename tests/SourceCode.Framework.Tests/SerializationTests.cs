@@ -68,5 +68,15 @@ namespace SourceCode.Framework.Tests
 
             Assert.Throws<InvalidOperationException>(() => second.Parts.Add(first.Parts[0]));
         }
+
+        [Fact]
+        public void RemovingAnItemOfAnotherListLeavesItInPlace()
+        {
+            Shape first = NewShape();
+            Shape second = NewShape();
+
+            Assert.False(((System.Collections.Generic.ICollection<Part>)second.Parts).Remove(first.Parts[0]));
+            Assert.Same(first, first.Parts[0].Container);
+        }
     }
 }
