@@ -7,6 +7,7 @@ using Microsoft.Owin;
 using Microsoft.Owin.Security;
 using Owin;
 using SourceCode.Owin.Security;
+using SourceCode.Owin.Security.Windows;
 using Xunit;
 
 namespace SourceCode.Security.Claims.Tests
@@ -91,6 +92,15 @@ namespace SourceCode.Security.Claims.Tests
                 IOwinContext context = pipeline.Run(c => { c.Response.StatusCode = 401; return Task.FromResult(0); }, "Basic dTpw");
                 Assert.Equal(challenge, context.Response.Headers.GetValues("WWW-Authenticate")?.FirstOrDefault(v => v.StartsWith("Basic")));
             }
+        }
+
+        [Fact]
+        public void TheWindowsSchemeRegisteredOnItsOwnChallengesWithNtlm()
+        {
+            var pipeline = new Pipeline();
+            pipeline.UseWindowsAuthentication(new WindowsAuthenticationOptions { OnValidateWindows = () => Ticket(null) });
+            IOwinContext context = pipeline.Run(c => { c.Response.StatusCode = 401; return Task.FromResult(0); });
+            Assert.Equal("NTLM", context.Response.Headers.Get("WWW-Authenticate"));
         }
     }
 }
