@@ -107,5 +107,21 @@ namespace SourceCode.ServiceObjectModel.Tests
             Assert.NotNull(ex);
             Assert.Contains("No SAP system can be reached", ex.Message);
         }
+
+        [Fact]
+        public void ErpCommitThatNeverReachesSapFails()
+        {
+            ERP.Connect.CommunicationInterface connector = new ERP.Connect.CommunicationInterface();
+            ProxyParameterList settings = connector.GetDefinedConnectionParameters();
+            settings.Add(new DestinationProxyparam("DESTINATIONNAME", "string", "ERP"));
+            settings[ERP.Connect.CommunicationInterface.CONNECTIONSTRING].Value = "ASHOST=127.0.0.1 SYSNR=00 CLIENT=800 USER=u PASSWD=p";
+            BackendConnectionInformation connection = new BackendConnectionInformation();
+            connection.SetRemotingConnection(settings, new SourceCode.ServiceObjectModel.Server.Repository.Information.RemotingConnection(), null, "Orders");
+
+            Exception ex = Record.Exception(() => connector.GetServiceObjectModelServerInstance().CommitWork(connection));
+
+            Assert.NotNull(ex);
+            Assert.Contains("No SAP system can be reached", ex.Message);
+        }
     }
 }
