@@ -50,5 +50,17 @@ namespace SourceCode.SmartObjects.Authoring.Tests
             // A definition read from XML counts as published rather than made locally.
             Assert.Equal(xml.Replace("createdfromlocal=\"true\"", "createdfromlocal=\"false\""), read.ToXml());
         }
+
+        [Fact]
+        public void ALookupWithoutDisplayPropertiesReadsBack()
+        {
+            SmartObjectDefinition definition = Employee();
+            definition.Lookup.Method = definition.Methods["GetList"];
+
+            SmartObjectDefinition read = SmartObjectDefinition.Create(definition.ToXml());
+
+            Assert.Equal("GetList", read.Lookup.Method.Name);
+            Assert.Equal(new[] { "Load", "GetList" }, read.Methods.Cast<SmartMethodDefinition>().Select(m => m.Name));
+        }
     }
 }
