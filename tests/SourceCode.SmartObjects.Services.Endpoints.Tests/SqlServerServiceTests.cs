@@ -58,5 +58,18 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Tests
 
             Assert.Matches(@"^\(Name = @filterParamValue1\w+ or Name like N'%' \+ @filterParamValue2\w+ \+ '%'\)$", where);
         }
+
+        /// <summary>
+        /// An image comparison matches with LIKE; the text comparison after it stays an equality.
+        /// </summary>
+        [Fact]
+        public void AnImageEquality_LeavesTheNextEqualityAnEquality()
+        {
+            string Compare(string type, string value) =>
+                "<equals><left><propertyexp name=\"Name\" /></left><right><valueexp sotype=\"" + type + "\">" + value + "</valueexp></right></equals>";
+            var where = new SqlServerFilter("<filterexp><and><left>" + Compare("image", "logo.png") + "</left><right>" + Compare("text", "Sales") + "</right></and></filterexp>").ToString();
+
+            Assert.Matches(@"^\(Name LIKE @filterParamValue1\w+ and Name = @filterParamValue2\w+\)$", where);
+        }
     }
 }
