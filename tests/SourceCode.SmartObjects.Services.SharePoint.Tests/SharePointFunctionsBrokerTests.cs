@@ -89,6 +89,27 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Tests
         }
 
         [Fact]
+        public void TheGroupsFunctions_ListTheUsersBesideADomainGroupTheIdentityServiceDoesNotKnow()
+        {
+            var requests = new List<string>();
+            using (var site = Site(requests, "<K2SPUser><LoginName>corp\\sales</LoginName><Name>Sales</Name><Email></Email><IsDomainGroup>true</IsDomainGroup></K2SPUser>"
+                + "<K2SPUser><LoginName>corp\\jane</LoginName><Name>Jane</Name><Email>jane@corp</Email><IsDomainGroup>false</IsDomainGroup></K2SPUser>"))
+            {
+                var identity = Fake<IIdentityService>.Create((name, args) => null);
+                var security = Fake<ISecurityManager>.Create((name, args) => name == "GetDefaultSecurityLabel" ? "K2" : name == "OriginalIssuerToSecurityLabelMap" ? new Dictionary<string, string>() : null);
+                new SharePointFunctionsService().Init(Fake<IServiceMarshalling>.Create((name, args) => args[0] is Type ? identity : null), Fake<IServerMarshaling>.Create((name, args) => name == "GetSecurityManagerContext" ? security : null));
+                var instance = Describe("Groups");
+
+                var doc = new XmlDocument();
+                var result = BrokerHost.Execute(typeof(SharePointFunctionsService), instance, "SharePoint Groups", "GetUsersInGroup", doc,
+                    new Dictionary<string, string>(), new Dictionary<string, string> { ["SharePointSiteURL"] = site.Url + "sites/team", ["GroupName"] = "Owners" });
+
+                Assert.True(result.Status, BrokerHost.Messages(doc));
+                Assert.Equal("corp\\jane", BrokerHost.Rows(result).Single()["FQDN"]);
+            }
+        }
+
+        [Fact]
         public void TheUsersFunctions_ResolveAClaimsLoginThroughTheSharePointRoleProvider()
         {
             // As the host server hosts the type: its security manager, whose SharePoint role
