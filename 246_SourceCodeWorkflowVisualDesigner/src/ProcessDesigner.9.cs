@@ -312,10 +312,8 @@ namespace SourceCode.Workflow.VisualDesigners
             }
             else
             {
-                // show starts as true and is never set to null, so the HasValue branch never runs
-                // and every note of the process is made visible; notes are only shown here, never
-                // toggled off.
-                bool? show = true;
+                // The first note's state decides: all notes are shown if it is hidden, else hidden.
+                bool? show = null;
                 foreach (TextLabel note in notes)
                 {
                     ProcessViewNoteLayoutData noteData = note.Tag as ProcessViewNoteLayoutData;
