@@ -421,6 +421,8 @@ namespace SourceCode.Workflow.VisualDesigners
                                     // halve it within 0.125 to 4, e.g. 0.5, 1, 2, 4.
                                     double zoomLevel = .5;
                                     found = true;
+                                    // Any open preview is closed and its designer disposed before
+                                    // the new designer and popup replace them.
                                     ClosePreviewPopup();
                                     _currentPreviewProcessDesigner = new ProcessDesigner();
                                     // The nested designer is created read-only, so its own input
@@ -551,9 +553,6 @@ namespace SourceCode.Workflow.VisualDesigners
                                     outerShadow.RadiusX = 5;
                                     outerShadow.RadiusY = 5;
                                     outerCanvas.Children.Add(outerShadow);
-                                    // Any open preview is closed and its designer disposed before
-                                    // the new popup replaces it.
-                                    ClosePreviewPopup();
                                     _currentPreviewProcess = new Popup();
                                     _currentPreviewProcess.AllowsTransparency = true;
                                     _currentPreviewProcess.Child = outerCanvas;
