@@ -175,7 +175,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharePointClientEvent
                                      new XElement("ParameterValue", "0")),
                                  new XElement("Parameter",
                                      new XElement("ParameterName", "targetUrl"),
-                                     new XElement("ParameterValue", XElement.Parse(String.Format(Resource.TargetUrl, _currentEnvironmentFieldName, _SPDefaultRuntimeRelativeUrl.Replace("Workflow+Action+Form", "CALRELIO+Workflow+Action+Form"))))),
+                                     new XElement("ParameterValue", XElement.Parse(String.Format(Resource.TargetUrl, EscapeXml(_currentEnvironmentFieldName), EscapeXml(_SPDefaultRuntimeRelativeUrl.Replace("Workflow+Action+Form", "CALRELIO+Workflow+Action+Form")))))),
                                  new XElement("Parameter",
                                      new XElement("ParameterName", "SerialNo"),
                                      new XElement("ParameterValue", XElement.Parse(Resource.SNElementValue))),
