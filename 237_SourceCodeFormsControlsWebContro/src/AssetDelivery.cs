@@ -2,7 +2,6 @@ using System;
 using System.Web.UI;
 using System.Reflection;
 using System.Text;
-using System.Globalization;
 using System.Text.RegularExpressions;
 using SourceCode.Forms.Controls.Web.SDK;
 using SourceCode.Forms.Controls.Web.SDK.Attributes;

@@ -362,8 +362,8 @@ namespace SourceCode.SmartObjects.VisualDesigners
 
         /// <summary>
         /// Returns false when the style is unchanged, and true after the style has been applied.
-        /// Switching a non-Info button to Info throws, because the text and the inner button cannot
-        /// be turned into the info image.
+        /// Switching a button to or from Info throws, because the text and the inner button cannot
+        /// be turned into the info image, nor the info image into them.
         /// </summary>
         public bool ChangeStyle(SmartObjectButtonStyles newStyle)
         {

@@ -219,9 +219,8 @@ namespace SourceCode.SmartObjects.Authoring
 						if (service.ChildNodes.Count > 0)
 						{
 							// Each child of service becomes an element named by its name attribute,
-							// or by its tag when it has none, with its
-							// text as value. An ArgumentException from Add is rethrown naming that
-							// element.
+							// or by its tag when it has none, with its text as value. An
+							// ArgumentException from Add is rethrown naming that element.
 							foreach (XmlNode serviceelement in service.ChildNodes)
 							{
 								try

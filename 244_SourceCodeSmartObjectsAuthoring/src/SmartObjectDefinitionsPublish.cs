@@ -114,7 +114,6 @@ namespace SourceCode.SmartObjects.Authoring
 					reader.Skip();
 				}
 			}
-
 			else if (reader.IsStartElement("smartobjectdefinitions"))
 			{
 				if (!reader.IsEmptyElement)

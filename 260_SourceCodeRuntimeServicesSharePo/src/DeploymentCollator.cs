@@ -198,11 +198,12 @@ namespace SourceCode.Runtime.Services.SharePoint
                                         deployedToCategories.Add(deployedToCategory);
                                     }
 
+                                    // Without a SharePoint root category nothing was moved, so the
+                                    // deployed category is kept.
+                                    categoryToMoveTo = categoryToMoveTo ?? deployedToCategory;
                                     // Stores the new category id and the renamed list SmartObject
                                     // name before workflow settings are updated with the same
                                     // name.
-                                    // Without a SharePoint root category nothing was moved, so the deployed category is kept.
-                                    categoryToMoveTo = categoryToMoveTo ?? deployedToCategory;
                                     UpdateListSetting(newListSetting.Id, categoryToMoveTo.Id, newListSmartObjectSystemName, newListSetting.SiteURL);
                                     var depWorkflowsInfolder = GetWorkflowsInCategory(categoryServer, categoryManager, categoryToMoveTo);
                                     UpdateWorkflowSettings(newListSmartObjectSystemName, newListSetting, plan, itemNs);

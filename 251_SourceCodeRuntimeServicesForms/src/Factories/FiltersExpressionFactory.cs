@@ -122,8 +122,9 @@ namespace SourceCode.Runtime.Services.Forms.Factories
 
         /// <summary>
         /// References are collected only when options contain IsReferences. Each source type below
-        /// adds at most one reference, except a workflow activity expression, which may also match
-        /// one of the later source types.
+        /// adds at most one reference, except a workflow activity expression, which adds one for
+        /// its compared value and one for its process fact, and may also match one of the later
+        /// source types.
         /// </summary>
         public void Generate(Fa.Filters.PropertyExpression instance, Core.GetItemOptions options, ref Core.GetItemResult itemResult, SourceCode.Framework.PersistableObject container)
         {

@@ -426,7 +426,7 @@ namespace SourceCode.SmartObjects.Services.SharePointFunctions.Execution
                         {
                             // Roles already visited in this call are skipped, so roles that
                             // contain each other do not recurse endlessly.
-                            if (_visitedRoles == null || _visitedRoles.Add(member.FullyQualifiedName.FullName))
+                            if (_visitedRoles.Add(member.FullyQualifiedName.FullName))
                                 GetUsersInGroup(member.FullyQualifiedName.FullName, ref table, serviceObject, usersGroupsWS, appendLabel);
                         }
                         else
