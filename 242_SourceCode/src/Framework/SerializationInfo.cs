@@ -340,7 +340,7 @@ namespace SourceCode.Framework
 		/// <param name="value"></param>
 		public void SetProperty(string name, double value)
 		{
-			this.SetProperty(name, value.ToString());
+			this.SetProperty(name, value.ToString("R"));
 		}
 
 		/// <summary>
