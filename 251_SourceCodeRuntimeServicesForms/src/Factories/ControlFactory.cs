@@ -347,31 +347,31 @@ namespace SourceCode.Runtime.Services.Forms.Factories
 				if (associationSOProperty != null && Guid.TryParse(associationSOProperty.Value, out var associationSO) && associationSO != Guid.Empty)
 				{
 					// SmartObject SOID
-					_findReference.FindReferenceSmartObjectByValue(rootComplexType.References, Guid.Parse(associationSOProperty.Value)).TryUpdate(associationSOProperty);
+					_findReference.FindReferenceSmartObjectByValue(rootComplexType.References, associationSO).TryUpdate(associationSOProperty);
 
 					// SmartObject Property Reference
 					var associatedJoinPropertyProperty = instance.Properties.Get("AssociatedJoinProperty");
 					// Join and value properties are matched within the AssociationSO's Guid, so
 					// the same property name on another SmartObject is not picked up.
 					if (associatedJoinPropertyProperty != null)
-						_findReference.FindReferenceSmartObjectPropertyByValue(rootComplexType.References, associatedJoinPropertyProperty.Value, null, Guid.Parse(associationSOProperty.Value)).TryUpdate(associatedJoinPropertyProperty, true);
+						_findReference.FindReferenceSmartObjectPropertyByValue(rootComplexType.References, associatedJoinPropertyProperty.Value, null, associationSO).TryUpdate(associatedJoinPropertyProperty, true);
 
 					// SmartObject valueProperty
 					var valuePropertyProperty = instance.Properties.Get("ValueProperty");
 					if (valuePropertyProperty != null)
-						_findReference.FindReferenceSmartObjectPropertyByValue(rootComplexType.References, valuePropertyProperty.Value, null, Guid.Parse(associationSOProperty.Value)).TryUpdate(valuePropertyProperty, true);
+						_findReference.FindReferenceSmartObjectPropertyByValue(rootComplexType.References, valuePropertyProperty.Value, null, associationSO).TryUpdate(valuePropertyProperty, true);
 				}
 
 				var displaySOProperty = instance.Properties.Get("DisplaySO");
 				if (displaySOProperty != null && Guid.TryParse(displaySOProperty.Value, out var displaySO) && displaySO != Guid.Empty)
 				{
 					// SmartObject SOID
-					_findReference.FindReferenceSmartObjectByValue(rootComplexType.References, Guid.Parse(displaySOProperty.Value)).TryUpdate(displaySOProperty);
+					_findReference.FindReferenceSmartObjectByValue(rootComplexType.References, displaySO).TryUpdate(displaySOProperty);
 
 					// SmartObject Property Reference
 					var displayJoinPropertyProperty = instance.Properties.Get("DisplayJoinProperty");
 					if (displayJoinPropertyProperty != null)
-						_findReference.FindReferenceSmartObjectPropertyByValue(rootComplexType.References, displayJoinPropertyProperty.Value, null, Guid.Parse(displaySOProperty.Value)).TryUpdate(displayJoinPropertyProperty, true);
+						_findReference.FindReferenceSmartObjectPropertyByValue(rootComplexType.References, displayJoinPropertyProperty.Value, null, displaySO).TryUpdate(displayJoinPropertyProperty, true);
 				}
 
 				// OriginalProperty
