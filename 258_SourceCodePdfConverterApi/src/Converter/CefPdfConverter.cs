@@ -440,25 +440,14 @@ namespace SourceCode.PdfConverter.Api.Converter
                         loadAction.Invoke(browser, urlOrHtml, baseUrl);
                     }, cts.Token, TaskCreationOptions.RunContinuationsAsynchronously, TaskScheduler.Default);
 
-                    // Returns true once loaded, throws for main-frame errors, and
+                    // Completes once loaded, throws for main-frame errors, and
                     // cancels on the load timeout.
-                    var loaded = await tcs.Task;
-                    if (loaded)
-                    {
-                        Log.Information("CefBrowser LoadingStateChanged to true indicating the browser is loaded");
-                    }
+                    await tcs.Task;
+                    Log.Information("CefBrowser LoadingStateChanged to true indicating the browser is loaded");
 
                     if (missingDocument)
                     {
                         Log.Warning("The browser didn't load any document and exceeded the _browserLoadHasDocumentTimeout");
-                    }
-
-                    if (!loaded)
-                    {
-                        Log.Error("CefBrowser LoadPage failed for [{host} with baseUrl={baseUrl}]", safeUrlOrHtml.GetHostFromUrl() ?? "HTML",
-                            safebaseUrl);
-                        Log.Debug("CefBrowser LoadPage failed for {urlOrHtml} with baseUrl={baseUrl}]", safeUrlOrHtml,
-                            safebaseUrl);
                     }
                 }
                 catch (TaskCanceledException ex)
