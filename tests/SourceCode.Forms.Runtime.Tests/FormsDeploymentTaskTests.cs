@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Resources;
 using Microsoft.Build.Framework;
 using SourceCode.Forms.Deployment;
@@ -68,6 +69,8 @@ namespace SourceCode.Forms.Runtime.Tests
             // No host server listens on the port: the publish stops at the server connection, and the task reports it.
             Assert.False(task.Execute());
             Assert.Equal("Connection refused", Assert.Single(engine.Errors));
+            // The task keeps the package's resource file open: it is closed here, as Mono's finalizers can close it twice when the test domain unloads.
+            ((ResourceManager)typeof(SourceCode.DeploymentTasks.Task).GetProperty("TaskResources", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(task)).ReleaseAllResources();
         }
     }
 }
