@@ -38,18 +38,18 @@ namespace SourceCode.Runtime.Services.SharePoint.Objects
             }
 
             bool condition1 = Id.Equals(workflowSetting.Id);
-            bool condition2 = Name.Equals(workflowSetting.Name);
+            bool condition2 = object.Equals(Name, workflowSetting.Name);
             bool condition3 = ListSettingId.Equals(workflowSetting.ListSettingId);
-            bool condition4 = List.Equals(workflowSetting.List);
-            bool condition5 = WorkflowName.Equals(workflowSetting.WorkflowName);
+            bool condition4 = object.Equals(List, workflowSetting.List);
+            bool condition5 = object.Equals(WorkflowName, workflowSetting.WorkflowName);
             bool condition6 = Status.Equals(workflowSetting.Status);
             bool condition7 = StartType.Equals(workflowSetting.StartType);
-            bool condition8 = SiteURL.Equals(workflowSetting.SiteURL);
+            bool condition8 = object.Equals(SiteURL, workflowSetting.SiteURL);
             bool condition9 = ListID.Equals(workflowSetting.ListID);
-            bool condition10 = SmartObjectName.Equals(workflowSetting.SmartObjectName);
+            bool condition10 = object.Equals(SmartObjectName, workflowSetting.SmartObjectName);
             bool condition11 = IsDocumentLibrary.Equals(workflowSetting.IsDocumentLibrary);
-            bool condition12 = EditFormURL.Equals(workflowSetting.EditFormURL);
-            bool condition13 = Folio.Equals(workflowSetting.Folio);
+            bool condition12 = object.Equals(EditFormURL, workflowSetting.EditFormURL);
+            bool condition13 = object.Equals(Folio, workflowSetting.Folio);
 
             return condition1 && condition2 && condition3 && condition4 && condition5 && 
                 condition6 && condition7 && condition8 && condition9 && condition10 &&
@@ -73,18 +73,18 @@ namespace SourceCode.Runtime.Services.SharePoint.Objects
         public override int GetHashCode()
         {
             return Id.GetHashCode() ^
-                Name.GetHashCode() ^
+                (Name == null ? 0 : Name.GetHashCode()) ^
                 ListSettingId.GetHashCode() ^
-                List.GetHashCode() ^
-                WorkflowName.GetHashCode() ^
+                (List == null ? 0 : List.GetHashCode()) ^
+                (WorkflowName == null ? 0 : WorkflowName.GetHashCode()) ^
                 Status.GetHashCode() ^
                 StartType.GetHashCode() ^
-                SiteURL.GetHashCode() ^
+                (SiteURL == null ? 0 : SiteURL.GetHashCode()) ^
                 ListID.GetHashCode() ^
-                SmartObjectName.GetHashCode() ^
+                (SmartObjectName == null ? 0 : SmartObjectName.GetHashCode()) ^
                 IsDocumentLibrary.GetHashCode() ^
-                EditFormURL.GetHashCode() ^
-                Folio.GetHashCode();
+                (EditFormURL == null ? 0 : EditFormURL.GetHashCode()) ^
+                (Folio == null ? 0 : Folio.GetHashCode());
         }
     }
 }
