@@ -292,6 +292,8 @@ namespace SourceCode.Runtime.Services.SharePoint
             try
             {
                 var webhookSubscription = ToObject(wsct, QueryContext, context);
+                if (webhookSubscription == null)
+                    return;
 
                 var eventProcessor = (IEventProcessor)_serviceMarshalling.GetHostedService("SourceCode.Hosting.Server.Services.EventProcessor");
 
