@@ -66,13 +66,14 @@ namespace SourceCode.Runtime.Services.SharePoint
                 Dictionary<string, string> dictionary = Helper.ExtractObjects(typeRef, out baseType);
                 string rootNamespace = dictionary["RootNamespace"];
                 bool flag = true;
+                bool nameMatch = true;
                 if (baseType != null)
                 {
-                    Wildcard.Create(baseType.Name).IsMatch("WorkflowEvent");
+                    nameMatch = Wildcard.Create(baseType.Name).IsMatch("WorkflowEvent");
                     flag = Wildcard.Create(baseType.Namespace).IsMatch("urn:SourceCode/SharePoint");
                 }
 
-                if (Wildcard.Create(rootNamespace).IsMatch("urn:SourceCode/SharePoint/Items") && flag && flag)
+                if (Wildcard.Create(rootNamespace).IsMatch("urn:SourceCode/SharePoint/Items") && nameMatch && flag)
                 {
                     string targetName = dictionary["TargetName"];
                     string workflowSettingName = dictionary["WorkflowSettingName"];
@@ -248,7 +249,7 @@ namespace SourceCode.Runtime.Services.SharePoint
                 new ValueRef(workflowEventSetting.EventType), true);
             workflowEventSettingComplexType.Members.Add(eventType);
 
-            if (workflowEventSetting.IsWebhookEvent && serverURL.Contains("sharepoint.com"))
+            if (workflowEventSetting.IsWebhookEvent && (serverURL.Contains("sharepoint.com") || serverURL.Contains("sharepoint.us")))
             {
                 Property isWebhookEvent = new Property("IsWebhookEvent", $"{propertyNamespace}",
                     new TypeRef(DataType.TrueFalse), AssignableModifiers.ReadOnly,
@@ -402,7 +403,7 @@ namespace SourceCode.Runtime.Services.SharePoint
                 workflowEventSetting.ListSettingId = workflowSetting.ListSettingId;
 
 
-                string conditionalStartRule = workflowEventSettingComplexType.GetMember<Property>("ConditionalStartRule", propertyNamespace).GetValue();
+                string conditionalStartRule = workflowEventSettingComplexType.GetMember<Property>("ConditionalStartRule", propertyNamespace)?.GetValue();
                 if (!string.IsNullOrWhiteSpace(conditionalStartRule))
                 {
                     XElement csr = XElement.Parse(conditionalStartRule);
