@@ -51,15 +51,16 @@ namespace SourceCode.Runtime.Services.SharePoint
 
         var rootNS = dict["RootNamespace"];
         var nsMatch = true;
+        var sameName = true;
         if (containerWFRef != null)
         {
-          var sameName = Wildcard.Create(containerWFRef.Name).IsMatch("WorkflowSetting");
+          sameName = Wildcard.Create(containerWFRef.Name).IsMatch("WorkflowSetting");
           nsMatch = Wildcard.Create(containerWFRef.Namespace).IsMatch("urn:SourceCode/SharePoint");
         }
 
         // Settings are listed only under the SharePoint items root namespace and only when the
         // list title, site and server are all given; otherwise an empty list is returned.
-        if (Wildcard.Create(rootNS).IsMatch("urn:SourceCode/SharePoint/Items") && nsMatch && nsMatch)
+        if (Wildcard.Create(rootNS).IsMatch("urn:SourceCode/SharePoint/Items") && sameName && nsMatch)
         {
           var targetListName = dict["TargetName"];
           var listTitle = dict["ListTitle"];
