@@ -295,6 +295,8 @@ namespace SourceCode.Forms.Management.Caching
 
                 lock (_sync)
                 {
+                    if (_disposed)
+                        return;
                     foreach (var item in KeyLookup)
                     {
                         if (item.Value.IsExpired)
@@ -305,7 +307,12 @@ namespace SourceCode.Forms.Management.Caching
                 while (expiredKeys.Count > 0)
                 {
                     TKey key = expiredKeys.Dequeue();
-                    Remove(key);
+                    lock (_sync)
+                    {
+                        if (_disposed)
+                            return;
+                        Remove(key);
+                    }
                 }
             }
             finally
@@ -342,9 +349,13 @@ namespace SourceCode.Forms.Management.Caching
                     if (Timer != null)
                         Timer.Dispose();
 
-                    if (KeyLookup != null)
+                    lock (_sync)
                     {
-                        KeyLookup.Clear();
+                        _disposed = true;
+                        if (KeyLookup != null)
+                        {
+                            KeyLookup.Clear();
+                        }
                     }
                 }
 
