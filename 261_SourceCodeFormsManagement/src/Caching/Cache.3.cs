@@ -310,8 +310,14 @@ namespace SourceCode.Forms.Management.Caching
             }
 
             CacheEntry<TKey, TAlternateKey, TValue> entry;
+            bool found;
+            lock (_sync)
+            {
+                found = KeyLookup.TryGetValue(key, out entry);
+            }
+
             // Remove(entry) takes the lock itself.
-            if (KeyLookup.TryGetValue(key, out entry))
+            if (found)
             {
                 return Remove(entry);
             }
@@ -332,7 +338,13 @@ namespace SourceCode.Forms.Management.Caching
             }
 
             CacheEntry<TKey, TAlternateKey, TValue> entry;
-            if (AlternateLookup.TryGetValue(key, out entry))
+            bool found;
+            lock (_sync)
+            {
+                found = AlternateLookup.TryGetValue(key, out entry);
+            }
+
+            if (found)
             {
                 return Remove(entry);
             }
@@ -454,6 +466,11 @@ namespace SourceCode.Forms.Management.Caching
                 Queue<CacheEntry<TKey, TAlternateKey, TValue>> expired = new Queue<CacheEntry<TKey, TAlternateKey, TValue>>();
                 lock (_sync)
                 {
+                    if (_disposed)
+                    {
+                        return;
+                    }
+
                     foreach (var kvp in KeyLookup)
                     {
                         if (kvp.Value.IsExpired)
@@ -466,7 +483,15 @@ namespace SourceCode.Forms.Management.Caching
                 while (expired.Count > 0)
                 {
                     CacheEntry<TKey, TAlternateKey, TValue> entry = expired.Dequeue();
-                    Remove(entry);
+                    lock (_sync)
+                    {
+                        if (_disposed)
+                        {
+                            return;
+                        }
+
+                        Remove(entry);
+                    }
                 }
             }
             finally
@@ -508,22 +533,27 @@ namespace SourceCode.Forms.Management.Caching
             {
                 if (disposing)
                 {
-                    // Dispose managed resources.
-                    if (Timer != null)
+                    lock (_sync)
                     {
-                        // Disposing the timer stops further ticks from being scheduled.
-                        Timer.Dispose();
-                    }
+                        _disposed = true;
 
-                    // remove items from the cache 
-                    if (KeyLookup != null)
-                    {
-                        KeyLookup.Clear();
-                    }
+                        // Dispose managed resources.
+                        if (Timer != null)
+                        {
+                            // Disposing the timer stops further ticks from being scheduled.
+                            Timer.Dispose();
+                        }
 
-                    if (AlternateLookup != null)
-                    {
-                        AlternateLookup.Clear();
+                        // remove items from the cache 
+                        if (KeyLookup != null)
+                        {
+                            KeyLookup.Clear();
+                        }
+
+                        if (AlternateLookup != null)
+                        {
+                            AlternateLookup.Clear();
+                        }
                     }
                 }
 
