@@ -389,10 +389,9 @@ namespace SourceCode.Forms.Management.Caching
                 entries = args.Entries;
             }
 
-            var cache = _userVersions;
-            // Locks on the provider object rather than _sync, so this purge does not block
-            // GetInstance's creation lock.
-            lock (cache)
+            // Locks on _sync, the same object GetInstance holds while creating instances, so the
+            // purge and instance creation do not modify the collection at the same time.
+            lock (_sync)
             {
                 var ts = DateTime.MinValue;
                 // A full clear happens when there are no entries, no empty-key entry, or the
