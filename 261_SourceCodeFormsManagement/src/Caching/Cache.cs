@@ -90,14 +90,17 @@ namespace SourceCode.Forms.Management.Caching
         {
             get
             {
-                if (_entry != null)
+                lock (_sync)
                 {
-                    DateTime slidingExpiration = Configuration.SlidingExpiration;
-                    if (slidingExpiration > _entry.Expires)
-                        _entry.Expires = slidingExpiration;
+                    if (_entry != null)
+                    {
+                        DateTime slidingExpiration = Configuration.SlidingExpiration;
+                        if (slidingExpiration > _entry.Expires)
+                            _entry.Expires = slidingExpiration;
 
-                    if (!_entry.IsExpired)
-                        return _entry.Item;
+                        if (!_entry.IsExpired)
+                            return _entry.Item;
+                    }
                 }
                 return default(TValue);
             }
@@ -119,8 +122,11 @@ namespace SourceCode.Forms.Management.Caching
                     }
                 }
 
-                if (_entry != null)
-                    _entry.Expires = Configuration.AbsoluteExpiration;
+                lock (_sync)
+                {
+                    if (_entry != null)
+                        _entry.Expires = Configuration.AbsoluteExpiration;
+                }
             }
         }
 
