@@ -92,6 +92,12 @@ namespace SourceCode.Forms.Management
             {
                 _primaryLookup = new Dictionary<PK, T>(_items.Capacity, primaryComparer);
             }
+
+            foreach (T item in _items)
+            {
+                _primaryLookup.Add(this.GetPrimaryKeyForItem(item), item);
+                _secondaryLookup.Add(this.GetSecondaryKeyForItem(item), item);
+            }
         }
 
         #endregion
@@ -172,8 +178,6 @@ namespace SourceCode.Forms.Management
         {
             ThrowHelper.CheckNull(nameof(item), item);
 
-            _items.Add(item);
-
             // A null or duplicate key makes Dictionary.Add throw. HandleException turns that into
             // a message naming the item type and key.
             try
@@ -194,9 +198,12 @@ namespace SourceCode.Forms.Management
             }
             catch (ArgumentException aex)
             {
+                _primaryLookup.Remove(this.GetPrimaryKeyForItem(item));
                 HandleException(item, aex, false);
                 throw;
             }
+
+            _items.Add(item);
         }
 
         /// <summary>
