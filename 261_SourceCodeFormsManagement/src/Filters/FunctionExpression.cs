@@ -113,11 +113,13 @@ namespace SourceCode.Forms.Management.Filters
             ax.AddInt32((int)this.ExpressionType);
             ax.AddString(_name);
 
-            // The count includes null entries but those entries are not written, so a list holding
-            // a null would save a count larger than the items that follow.
+            // Null entries are neither counted nor written, so the count matches the items that
+            // follow.
             if (_parameters != null && _parameters.Count > 0)
             {
-                ax.AddInt32(_parameters.Count);
+                int count = 0;
+                foreach (var p in _parameters) { if (p != null) { count++; } }
+                ax.AddInt32(count);
                 foreach (var p in _parameters)
                 {
                     if (p != null) { p.Save(ax); }
