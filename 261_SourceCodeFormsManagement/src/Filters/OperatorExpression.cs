@@ -339,9 +339,9 @@ namespace SourceCode.Forms.Management.Filters
             // Write Value
             if (_operands != null && _operands.Count > 0)
             {
-                // The count includes null operands, but only non-null ones are written, so any
-                // null slot makes the stream unreadable by Load.
-                ax.AddInt32(_operands.Count);
+                // Only non-null operands are counted and written, so the count matches the
+                // operands Load reads.
+                ax.AddInt32(_operands.FindAll(o => o != null).Count);
 
                 foreach (var op in _operands)
                 {
