@@ -444,6 +444,7 @@ namespace SourceCode.Forms.Management.Filters
                 case FilterProperty.FormModifiedDate:
                 case FilterProperty.ViewCreatedDate:
                 case FilterProperty.ViewModifiedDate:
+                case FilterProperty.StyleProfileCreatedDate:
                 case FilterProperty.StyleProfileModifiedDate:
                     return ExpressionType.DateTime;
 
