@@ -80,11 +80,11 @@ namespace SourceCode.Forms.Management.Filters
                     return _value;
                 }
             }
-            // Clears the items but leaves the items flag set, so the getter still returns the item
-            // XML rather than the new value.
+            // Clears the items and the items flag, so the getter returns the new value.
             set
             {
                 _value = value;
+                _hasItems = false;
                 if (_items != null) { _items.Clear(); }
             }
         }
