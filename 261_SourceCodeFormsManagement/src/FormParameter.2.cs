@@ -141,7 +141,7 @@ namespace SourceCode.Forms.Management
                 return;
             }
 
-            do
+            while (reader.NodeType != XmlNodeType.EndElement || reader.Name != elementName)
             {
                 switch (reader.Name)
                 {
@@ -158,7 +158,6 @@ namespace SourceCode.Forms.Management
                         break;
                 }
             }
-            while (reader.NodeType != XmlNodeType.EndElement || reader.Name != elementName);
 
             reader.ReadEndElement();
         }
