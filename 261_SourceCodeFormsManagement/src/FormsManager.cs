@@ -74,9 +74,8 @@ namespace SourceCode.Forms.Management
 
       #endregion
 
-      // This setting is not lowercased, so "True" fails to parse and makes the type initializer
-      // throw.
-      _includeSessionUserContainers = XmlConvert.ToBoolean(System.Configuration.ConfigurationManager.AppSettings["Forms.Management.User.IncludeSessionUserContainers"] ?? "false");
+      // This setting is lowercased like the ones above, so "True" parses as well.
+      _includeSessionUserContainers = XmlConvert.ToBoolean((System.Configuration.ConfigurationManager.AppSettings["Forms.Management.User.IncludeSessionUserContainers"] ?? "false").ToLowerInvariant());
     }
 
     public FormsManager()
@@ -3294,14 +3293,13 @@ namespace SourceCode.Forms.Management
 
     private void OnUserVersionChanged(UserVersionChangedEventArgs args)
     {
-      // When a known cache handler is subscribed, the event is raised and the local cache clearing
-      // below is skipped; the handler is then responsible for expiring caches.
-      if (IsKnownCacheHandlerSubscribed()
-          && FormsManager.UserVersionChanged != null)
-      {
+      // The event is raised for any subscribers. When a known cache handler is subscribed, the
+      // local cache clearing below is skipped; the handler is then responsible for expiring caches.
+      if (FormsManager.UserVersionChanged != null)
         FormsManager.UserVersionChanged(this, args);
+
+      if (IsKnownCacheHandlerSubscribed())
         return;
-      }
 
       // With no known handler, caches are cleared here even if other handlers exist. Form, State
       // and View changes expire user-version caches; ControlType changes clear the control type
