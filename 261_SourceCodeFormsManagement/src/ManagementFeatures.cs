@@ -50,10 +50,10 @@ namespace SourceCode.Forms.Management
         #region Privates
         static readonly object _syncFeatures = new object();
         /// <summary>
-        /// Set before the server call, so a failed or null call is never retried and leaves the set
-        /// empty.
+        /// Set once the server call ends, even when it fails, so a failed or null call is never
+        /// retried and leaves the set empty.
         /// </summary>
-        static bool _featuresloaded = false;
+        static volatile bool _featuresloaded = false;
         #endregion
 
         #region Properties
@@ -79,16 +79,24 @@ namespace SourceCode.Forms.Management
                 {
                     if (!_featuresloaded)
                     {
-                        _featuresloaded = true;
-                        // The payload is an Int32 count followed by that many strings; a null
-                        // result means no features are enabled.
-                        var result = (byte[])client.DoSessionCall("GetFeaturesAx");
-                        if (result != null)
+                        try
                         {
-                            var serializer = new ArchiveX(result);
-                            var featureCount = serializer.GetInt32();
-                            for (var i = 0; i < featureCount; i++)
-                                EnabledFeatures.Add(serializer.GetString());
+                            // The payload is an Int32 count followed by that many strings; a null
+                            // result means no features are enabled.
+                            var result = (byte[])client.DoSessionCall("GetFeaturesAx");
+                            if (result != null)
+                            {
+                                var loaded = new HashSet<string>(EnabledFeatures, EnabledFeatures.Comparer);
+                                var serializer = new ArchiveX(result);
+                                var featureCount = serializer.GetInt32();
+                                for (var i = 0; i < featureCount; i++)
+                                    loaded.Add(serializer.GetString());
+                                EnabledFeatures = loaded;
+                            }
+                        }
+                        finally
+                        {
+                            _featuresloaded = true;
                         }
                     }
                 }
