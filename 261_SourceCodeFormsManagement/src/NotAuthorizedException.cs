@@ -71,7 +71,7 @@ namespace SourceCode.Forms.Management
     {
       info.AddValue("Action", Action);
       info.AddValue("Username", UserFQN);
-      info.AddValue("ObjectName", ObjectName);
+      info.AddValue("ObjectName", _objectName);
       info.AddValue("RequiredRights", RequiredRights);
       base.GetObjectData(info, context);
     }
