@@ -143,7 +143,9 @@ namespace SourceCode.Forms.Management
 				{
 					if (theme != null)
 					{
+						writer.WriteStartElement("Theme");
 						theme.WriteXml(writer);
+						writer.WriteEndElement();
 					}
 				}
 			}
