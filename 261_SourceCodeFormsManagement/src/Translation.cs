@@ -154,7 +154,6 @@ namespace SourceCode.Forms.Management
                             _templateDescription = reader.Value;
                             break;
                         default:
-                            reader.Skip();
                             break;
                     }
                 }

@@ -1478,8 +1478,8 @@ namespace SourceCode.SmartObjects.Services.AD
                     {
                         // This second check removes the user itself by exact, case-insensitive
                         // name. That covers a differently cased name that the substring test above
-                        // let through. In this branch user.OU must be non-null.
-                        if (string.Equals(user.OU.ToLower(), ou.ToLower(), StringComparison.InvariantCultureIgnoreCase) && !String.Equals(user.Name, s_primaryGroup, StringComparison.InvariantCultureIgnoreCase))
+                        // let through. Users without an OU are skipped.
+                        if (string.Equals(user.OU, ou, StringComparison.InvariantCultureIgnoreCase) && !String.Equals(user.Name, s_primaryGroup, StringComparison.InvariantCultureIgnoreCase))
                         {
                             DataRow row = MergeUserWithDataRow(user, dataTable);
                             dataTable.Rows.Add(row);
