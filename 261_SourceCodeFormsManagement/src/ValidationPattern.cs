@@ -29,9 +29,9 @@ namespace SourceCode.Forms.Management
             Pattern = ax.GetString();
             Message = ax.GetString();
             Example = ax.GetString();
-            // Flags is read only when the archive holds more than six entries, so older archives
+            // Flags is read only when the archive holds six or more entries, so older archives
             // without the value load with Flags left at zero.
-            if (ax.Count > 6) { Flags = ax.GetInt32(); }
+            if (ax.Count > 5) { Flags = ax.GetInt32(); }
         }
 
         internal void Save(ArchiveX ax)
