@@ -116,7 +116,7 @@ namespace SourceCode.Forms.Management
 		}
 		public bool AllowStandalone {
 			get {
-				return (this.Flags & ViewFlags.AllowStandalone) != ViewFlags.AllowStandalone;
+				return (this.Flags & ViewFlags.AllowStandalone) == ViewFlags.AllowStandalone;
 			}
 		}
 		public bool IsOffline {
