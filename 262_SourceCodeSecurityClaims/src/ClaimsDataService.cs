@@ -543,10 +543,10 @@ namespace SourceCode.Security.Claims
                     );
             }
 
-            // This passes the realm ID, not the audience ID, as the ID argument of UpdateAudience.
+            // This passes the audience ID as the ID argument of UpdateAudience.
             foreach (Audience audience in realm.Audiences)
             {
-                UpdateAudienceUri(realm.ID, audience.AudienceUri);
+                UpdateAudienceUri(audience.ID, audience.AudienceUri);
             }
 
             // The realm issuers could be different to what is currently in the database.
