@@ -714,7 +714,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.CustomControls
                                 switch (propType.ToLower())
                                 {
                                     case "bool":
-                                        propValueNew = (pair.Value?.ToLower() == "true").ToString();
+                                        propValueNew = (pair.Value?.ToLower() == "true") ? "true" : "false";
                                         break;
 
                                     case "json":
@@ -722,7 +722,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.CustomControls
                                         break;
 
                                     default:
-                                        propValueNew = "'$" + HttpUtility.JavaScriptStringEncode(pair.Value) + "'";
+                                        propValueNew = "'" + HttpUtility.JavaScriptStringEncode(pair.Value) + "'";
                                         break;
                                 }
 
@@ -810,11 +810,6 @@ namespace SourceCode.Forms.Controls.Web.SDK.CustomControls
 
         private void RenderAttributes(HtmlTextWriter writer)
         {
-            if (this.PropertiesValues is null || this.PropertiesValues.Count == 0)
-            {
-                return;
-            }
-
             if (!string.IsNullOrEmpty(this.ID))
             {
                 writer.WriteAttribute("id", HttpUtility.HtmlAttributeEncode(this.ID));
@@ -826,7 +821,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.CustomControls
             }
 
             // Get the basic form attributes that are mapped from the controls properties.
-            foreach (var pair in this.PropertiesValues)
+            foreach (var pair in this.PropertiesValues ?? new Dictionary<string, string>())
             {
                 if (this.ControlProperties.ContainsKey(pair.Key))
                 {
@@ -838,14 +833,15 @@ namespace SourceCode.Forms.Controls.Web.SDK.CustomControls
                         if (!p.AttributeBehavior.HasValue)
                         {
                             // Regular attribute behavior if none are defined.
-                            writer.WriteAttribute(attributeName, HttpUtility.HtmlAttributeEncode(pair.Value), true);
+                            writer.WriteAttribute(attributeName, HttpUtility.HtmlAttributeEncode(pair.Value), false);
                             continue;
                         }
 
                         if (p.AttributeBehavior.Value.HasFlag(BehaviorTypeFlags.Empty))
                         {
-                            if (p.AttributeBehavior.Value.HasFlag(BehaviorTypeFlags.Inverted) && Convert.ToBoolean(pair.Value) == false
-                                || (!p.AttributeBehavior.Value.HasFlag(BehaviorTypeFlags.Inverted) && Convert.ToBoolean(pair.Value) == true))
+                            bool boolValue = !string.IsNullOrEmpty(pair.Value) && Convert.ToBoolean(pair.Value);
+                            if (p.AttributeBehavior.Value.HasFlag(BehaviorTypeFlags.Inverted) && boolValue == false
+                                || (!p.AttributeBehavior.Value.HasFlag(BehaviorTypeFlags.Inverted) && boolValue == true))
                             {
                                 // Empty attribute behavior with boolean value.
                                 writer.WriteAttribute(attributeName, string.Empty);
@@ -856,7 +852,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.CustomControls
                         // Inverted vehavior only, add the attribute with the value inverted.
                         if (p.AttributeBehavior.Value.HasFlag(BehaviorTypeFlags.Inverted))
                         {
-                            writer.WriteAttribute(attributeName, Convert.ToBoolean(pair.Value) == false ? bool.TrueString : bool.FalseString);
+                            writer.WriteAttribute(attributeName, (!string.IsNullOrEmpty(pair.Value) && Convert.ToBoolean(pair.Value)) == false ? bool.TrueString : bool.FalseString);
                         }
                     }
                 }
@@ -866,7 +862,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.CustomControls
             foreach (string key in this.Attributes.Keys)
             {
                 string value = this.Attributes[key];
-                writer.WriteAttribute(HttpUtility.HtmlAttributeEncode(key), HttpUtility.HtmlAttributeEncode(Convert.ToString(value)), true);
+                writer.WriteAttribute(HttpUtility.HtmlAttributeEncode(key), HttpUtility.HtmlAttributeEncode(Convert.ToString(value)), false);
             }
         }
 
