@@ -38,10 +38,10 @@ namespace SourceCode.Forms.Controls.Web.SDK.CustomControls.Descriptors
 		public string Visibility { get; set; }
 
 		/// <summary>
-		/// A List cannot be written as an XML attribute, so XmlSerializer rejects this type when it
-		/// is constructed. Changing this member changes whether the type can be serialized at all.
+		/// A List cannot be written as an XML attribute, so it is written as a child array element.
+		/// Changing this member changes whether the type can be serialized at all.
 		/// </summary>
-		[XmlAttribute("listparts")]
+		[XmlArray("listparts")]
 		public List<Property> ListParts { get; set; }
 
 		/// <summary>
