@@ -145,7 +145,10 @@ namespace SourceCode.Forms.Controls.Web.SDK
                         var fi = new FileInfo(file);
                         // Moved files go straight into the time-stamped folder with no subfolder,
                         // so two stale files with the same name clash and the second move throws.
-                        File.Move(file, Path.Combine(timeStampedFolderPath, fi.Name));
+                        if (fi.Exists)
+                        {
+                            File.Move(file, Path.Combine(timeStampedFolderPath, fi.Name));
+                        }
                         files.RemoveAt(i);
                         // Removing the entry shifts the next one down into index i, so stepping
                         // back keeps it from being skipped.
@@ -179,7 +182,7 @@ namespace SourceCode.Forms.Controls.Web.SDK
             catch (Exception ex)
             {
                 // A failure partway leaves the tracker unchanged, so files already moved stay
-                // listed and their next move attempt fails once the tracker is read again.
+                // listed and are skipped as missing once the tracker is read again.
                 ControlResourceHandler.Log("Error trying to move legacy files to backup location, reason: " + ex.Message, EventLogEntryType.Error);
                 return;
             }
