@@ -118,7 +118,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
 
         internal static void LoadOrdering(List<object> customAttributes)
         {
-            _orderedList = new List<string>();
+            var orderedList = new List<string>();
             var fields = new List<Field>();
 
             // Every item must be a BundleOrderAttribute. Any other object makes this cast throw.
@@ -134,13 +134,14 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
 
             // Forms Platform control bundle is not currently attributed, it is
             // core to the platform so will not have a native equalivent.
-            _orderedList.Add("SourceCode.Forms.Controls.Web");
+            orderedList.Add("SourceCode.Forms.Controls.Web");
             // Read from the last entry to the first. Each entry is an index into fields, matching
             // the vertex numbers assigned in getTopologicalSortOrder.
             for (int counter = order.Length - 1; counter > -1; counter--)
             {
-                _orderedList.Add(fields[order[counter]].Name);
+                orderedList.Add(fields[order[counter]].Name);
             }
+            _orderedList = orderedList;
         }
 
 
