@@ -98,7 +98,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
 
     internal static void LoadOrdering(List<object> customAttributes)
     {
-      _orderedList = new List<string>();
+      var orderedList = new List<string>();
       var fields = new List<Field>();
       // Every item must be a BundleOrderAttribute, or the cast in the foreach throws.
       foreach (BundleOrderAttribute att in customAttributes)
@@ -112,12 +112,14 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
 
       // The core web bundle always takes position 0, so it loads before every attributed bundle.
       // With fields [A, B] and sortOrder [0, 1], the list becomes core, B, A.
-      _orderedList.Add("SourceCode.Forms.Controls.Web");
+      orderedList.Add("SourceCode.Forms.Controls.Web");
 
       for (int i = sortOrder.Length - 1; i > -1; i--)
       {
-        _orderedList.Add(fields[sortOrder[i]].Name);
+        orderedList.Add(fields[sortOrder[i]].Name);
       }
+
+      _orderedList = orderedList;
     }
 
     /// <summary>
