@@ -76,7 +76,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
                 case "System.ComponentModel.DecimalConverter":
                 case "System.ComponentModel.BooleanConverter":
                 case "System.ComponentModel.DateTimeConverter":
-                case "System.Web.UI.HtmlControls.UnitConverter":
+                case "System.Web.UI.WebControls.UnitConverter":
 
                     //To ensure conversion reliability, set the culture to a well known culture, as some cultures may have uncommon string-based representations. (this is slower though)
                     CultureInfo previousCulture = CultureInfo.CurrentCulture;
