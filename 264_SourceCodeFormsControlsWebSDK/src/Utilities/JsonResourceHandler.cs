@@ -146,7 +146,10 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
 
 					if (CacheEnabled)
 					{
-						cache[key] = cacheEntry;
+						cache.Insert(key, cacheEntry, null,
+							CacheInitialDuration > 0 ? cacheEntry.Expires : Cache.NoAbsoluteExpiration,
+							CacheInitialDuration <= 0 && CacheSlidingDuration > 0 ? TimeSpan.FromSeconds(CacheSlidingDuration) : Cache.NoSlidingExpiration,
+							CachePriority, null);
 					}
 				}
 
@@ -176,7 +179,8 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
 					if (cacheEntry.Expires != DateTime.MinValue)
 					{
 						response.Cache.SetExpires(cacheEntry.Expires);
-						response.Cache.SetMaxAge(cacheEntry.Expires.Subtract(DateTime.UtcNow));
+						TimeSpan maxAge = cacheEntry.Expires.Subtract(DateTime.UtcNow);
+						response.Cache.SetMaxAge(maxAge > TimeSpan.Zero ? maxAge : TimeSpan.Zero);
 						response.Cache.SetValidUntilExpires(true);
 					}
 
@@ -204,7 +208,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
 				context.Response.Cache.SetCacheability(HttpCacheability.NoCache);
 				context.Response.Cache.SetOmitVaryStar(true);
 				context.Response.ContentType = "text/plain";
-				context.Response.Write(err.ToString());
+				context.Response.Write("An error occurred while generating the resources.");
 			}
 		}
 
