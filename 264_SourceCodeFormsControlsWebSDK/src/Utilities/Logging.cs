@@ -20,7 +20,9 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
 			ErrorLoggingEnabled = true;
 
 			Boolean.TryParse(System.Configuration.ConfigurationManager.AppSettings["Forms.Global.Logging.Enabled"], out LoggingEnabled);
-			Boolean.TryParse(System.Configuration.ConfigurationManager.AppSettings["Forms.Global.ErrorLogging.Enabled"], out ErrorLoggingEnabled);
+			bool errorLoggingSetting;
+			if (Boolean.TryParse(System.Configuration.ConfigurationManager.AppSettings["Forms.Global.ErrorLogging.Enabled"], out errorLoggingSetting))
+				ErrorLoggingEnabled = errorLoggingSetting;
 		}
 
 		public Logging(string strLogFilePrefix)
@@ -70,7 +72,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
                     {
                         using (StreamWriter sw = new StreamWriter(filePath, true))
                         {
-                            sw.WriteLine(String.Format("{0}\t{1}\t{2}", prefix, DateTime.Now.ToString("hh:MM:ss:ff"), strText));
+                            sw.WriteLine(String.Format("{0}\t{1}\t{2}", prefix, DateTime.Now.ToString("HH:mm:ss:ff"), strText));
                         }
                     }
                 }
