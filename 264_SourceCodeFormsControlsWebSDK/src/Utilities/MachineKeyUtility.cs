@@ -13,8 +13,8 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
   internal sealed class MachineKeyUtility
   {
     /// <summary>
-    /// Keyed by the input string alone. The purposes, encoding and compression flag are not part of
-    /// the key, and entries are never removed.
+    /// Keyed by the input string together with the purposes, encoding, token and compression flags,
+    /// and entries are never removed.
     /// </summary>
     private static Dictionary<string, string> _decryptedCache = new Dictionary<string, string>();
     private static object _decryptedSync = new object();
@@ -34,6 +34,22 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
       set;
     }
 
+    private static string GetCacheKey(string value, Encoding encoding, bool urlToken, bool useCompression, string[] purposes)
+    {
+      StringBuilder sb = new StringBuilder();
+      sb.Append(encoding.WebName).Append('|').Append(urlToken).Append('|').Append(useCompression).Append('|');
+      if (purposes != null)
+      {
+        foreach (string p in purposes)
+        {
+          string s = p ?? string.Empty;
+          sb.Append(s.Length).Append(':').Append(s);
+        }
+      }
+      sb.Append('|').Append(value);
+      return sb.ToString();
+    }
+
     internal static string Decrypt(string value, bool useCache, params string[] purposes)
     {
       return Decrypt(value, DefaultEncoding, true, useCache, false, purposes);
@@ -48,13 +64,14 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
     {
       string result = null;
       bool found = false;
+      string cacheKey = useCache ? GetCacheKey(value, encoding, urlTokenDecode, useCompression, purposes) : null;
       if (useCache)
       {
         lock (_decryptedSync)
         {
           // The lock covers only the dictionary access. Two threads that miss at the same moment
           // both do the work, and the later write to the cache wins.
-          found = _decryptedCache.TryGetValue(value, out result);
+          found = _decryptedCache.TryGetValue(cacheKey, out result);
         }
       }
 
@@ -73,7 +90,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
         {
           lock (_decryptedSync)
           {
-            _decryptedCache[value] = result;
+            _decryptedCache[cacheKey] = result;
           }
         }
       }
@@ -94,11 +111,12 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
     {
       string result = null;
       bool found = false;
+      string cacheKey = useCache ? GetCacheKey(value, encoding, urlTokenEncode, useCompression, purposes) : null;
       if (useCache)
       {
         lock (_encryptedSync)
         {
-          found = _encryptedCache.TryGetValue(value, out result);
+          found = _encryptedCache.TryGetValue(cacheKey, out result);
         }
       }
 
@@ -117,7 +135,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
         {
           lock (_encryptedSync)
           {
-            _encryptedCache[value] = result;
+            _encryptedCache[cacheKey] = result;
           }
         }
       }
