@@ -24,8 +24,9 @@ namespace SourceCode.Management.SnapIns.CalraRia
 
         public object GetValue(object key)
         {
-            // Throws KeyNotFoundException for an unknown key instead of returning null.
-            return _services[key];
+            // Returns null for an unknown key.
+            object value;
+            return _services.TryGetValue(key, out value) ? value : null;
         }
 
         public void SetValue(object key, object value)
