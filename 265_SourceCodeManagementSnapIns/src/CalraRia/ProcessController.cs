@@ -140,8 +140,8 @@ namespace SourceCode.Management.SnapIns.CalraRia
         {
             if (this.IsRemoteHost)
             {
-                // Unlike Start, failures here are not caught, and a null result from the query
-                // would throw when Terminate is invoked.
+                // Unlike Start, failures here are not caught; a null result from the query
+                // means no process is running, so Terminate is skipped.
                 using (ManagementObject managementObject = new WMIHelper(@"root\cimv2",
                     _host, String.Format(@"{0}\{1}", UserManager.Username, UserManager.Domain))
                     .ExecuteQuerySingle(ProcessQueryHostServer))
@@ -150,7 +150,8 @@ namespace SourceCode.Management.SnapIns.CalraRia
                     // null element.
                     object[] parameters = new object[1];
 
-                    managementObject.InvokeMethod("Terminate", parameters);
+                    if (managementObject != null)
+                        managementObject.InvokeMethod("Terminate", parameters);
 
                     _isRunning = false;
                 }
@@ -162,7 +163,8 @@ namespace SourceCode.Management.SnapIns.CalraRia
                 {
                     object[] parameters = new object[1];
 
-                    managementObject.InvokeMethod("Terminate", parameters);
+                    if (managementObject != null)
+                        managementObject.InvokeMethod("Terminate", parameters);
 
                     _isRunning = false;
                 }
