@@ -252,10 +252,10 @@ namespace SourceCode.Management.SnapIns.CalraRia
         {
             get
             {
-                // The host match is case-sensitive for the machine name but not for "localhost";
+                // The host match ignores case for both the machine name and "localhost";
                 // "." counts as remote here.
                 if (_connectionBuilder.Host.Equals("localhost", StringComparison.OrdinalIgnoreCase)
-                    || _connectionBuilder.Host == Environment.MachineName)
+                    || _connectionBuilder.Host.Equals(Environment.MachineName, StringComparison.OrdinalIgnoreCase))
                     return false;
                 else
                     return true;
