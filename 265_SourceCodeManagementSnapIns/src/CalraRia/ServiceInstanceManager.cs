@@ -39,7 +39,8 @@ namespace SourceCode.Management.SnapIns.CalraRia
         {
             get
             {
-                // Reads the controller's status; it is not refreshed here.
+                // Refreshes the controller, then reads its status.
+                _controller.Refresh();
                 return _controller.Status;
             }
         }
