@@ -136,8 +136,10 @@ namespace SourceCode.Management.SnapIns.CalraRia
 
             string valueString = DataStore.GetAppSetting(key.ToString());
 
-            // A stored null marker is not checked for here, so it goes to base64 decoding or type
-            // conversion like any other value.
+            // A stored null marker is returned as null before base64 decoding or type conversion.
+            if (valueString == nullString)
+                return null;
+
             if (keyTypeMapping.IsComplexType)
             {
                 byte[] serializedValue = Convert.FromBase64String(valueString);
@@ -153,11 +155,11 @@ namespace SourceCode.Management.SnapIns.CalraRia
         /// </summary>
         /// <param name="key">The key to test.</param>
         /// <param name="value">Not used.</param>
-        /// <returns><see langword="true"/> if no setting is saved for the key; otherwise <see langword="false"/>.</returns>
+        /// <returns><see langword="true"/> if a setting is saved for the key; otherwise <see langword="false"/>.</returns>
         bool IDataStoreService.HasValue(object key, object value)
         {
-            // Returns true when no setting exists, the opposite of what the name suggests.
-            return DataStore.GetAppSetting(key.ToString()) == null;
+            // Returns true when a setting exists.
+            return DataStore.GetAppSetting(key.ToString()) != null;
         }
 
         #endregion
@@ -229,16 +231,21 @@ namespace SourceCode.Management.SnapIns.CalraRia
 
             private GeneralSerializableAdapter(SerializationInfo info, StreamingContext context)
             {
-                // The class is created from this assembly only and needs a public parameterless
-                // constructor.
-                obj = Assembly.GetExecutingAssembly().CreateInstance(info.GetString("class"));
+                // The class is looked up in this assembly first, then in the loaded assemblies,
+                // and needs a public parameterless constructor.
+                string className = info.GetString("class");
+                obj = Assembly.GetExecutingAssembly().CreateInstance(className);
+                if (obj == null)
+                    foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+                        if ((obj = assembly.CreateInstance(className)) != null)
+                            break;
 
                 foreach (PropertyInfo pi in obj.GetType().GetProperties())
                 {
-                    // Only property types with a matching SerializationInfo Get<TypeName> method,
+                    // Only writable properties with a matching SerializationInfo Get<TypeName> method,
                     // such as GetInt32 or GetString, are restored; others keep their defaults.
                     MethodInfo mi = typeof(SerializationInfo).GetMethod(String.Format("Get{0}", pi.PropertyType.Name));
-                    if (mi != null)
+                    if (mi != null && pi.CanWrite)
                         pi.SetValue(obj, mi.Invoke(info, new object[] { pi.Name }), null);
                 }
             }
@@ -317,8 +324,7 @@ namespace SourceCode.Management.SnapIns.CalraRia
 
                 bool saveMapping = false;
 
-                // An existing mapping is never replaced, so a later value of another type is
-                // serialized against the first type.
+                // An existing mapping is replaced when a later value of another type is stored.
                 if (!base.ContainsKey(key))
                 {
                     base.Add(key, new KeyTypeMapping(key, valueType));
@@ -327,7 +333,7 @@ namespace SourceCode.Management.SnapIns.CalraRia
                 }
                 else
                 {
-                    if (this[key] == null)
+                    if (this[key] == null || (valueType != null && this[key].ValueType != valueType))
                     {
                         this[key] = new KeyTypeMapping(key, valueType);
 
