@@ -214,7 +214,7 @@ namespace SourceCode.Management.SnapIns.K2Management.Dialogs
 
 				// The setting is written only when it differs from the loaded value. ChangeType
 				// turns the text into _dataType; for example, "30" with typeof(int) gives 30.
-				if (value != _originalValue.ToString())
+				if (value != Convert.ToString(_originalValue))
 				{
 					management[_settingName] = Convert.ChangeType(value, _dataType);
 				}
@@ -224,7 +224,7 @@ namespace SourceCode.Management.SnapIns.K2Management.Dialogs
 				var cbo = (ComboBox)_control;
 				string value = !String.IsNullOrEmpty(cbo.Text) ? SetValue(cbo.Text).ToString() : String.Empty;
 
-				if (value.ToString() != _originalValue.ToString())
+				if (value.ToString() != Convert.ToString(_originalValue))
 				{
 					management[_settingName] = Convert.ChangeType(value, _dataType);
 				}
