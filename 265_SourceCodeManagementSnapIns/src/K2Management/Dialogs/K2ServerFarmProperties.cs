@@ -53,7 +53,7 @@ namespace SourceCode.Management.SnapIns.K2Management.Dialogs
         /// </summary>
         ~K2ServerFarmProperties()
         {
-            var f = Parent.Parent as Form;
+            var f = Parent != null ? Parent.Parent as Form : null;
             if (f != null)
                 f.FormClosing -= OnDialogHostClosing;
         }
