@@ -69,7 +69,7 @@ namespace SourceCode.Management.SnapIns.K2Management.Dialogs
 			Int32 iport;
 			// ConnectionString and SettingChanged convert the port with Convert.ToUInt32. Read
 			// them only after this validation has passed.
-			if (!Int32.TryParse(this.txtServerPort.Text, out iport))
+			if (!Int32.TryParse(this.txtServerPort.Text, out iport) || iport < 0 || iport > 65535)
 				errors.Add(new ValidationContentError(this.txtServerPort, "Please enter a valid port number"));
 		}
 
