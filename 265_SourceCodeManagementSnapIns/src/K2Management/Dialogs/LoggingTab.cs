@@ -53,6 +53,7 @@ namespace SourceCode.Management.SnapIns.K2Management.Dialogs
         #endregion
 
         bool _settingsChanged = false;
+        bool _loadFailed = false;
         List<ConfigBinder> _binders;
 
         #region Construction
@@ -103,10 +104,11 @@ namespace SourceCode.Management.SnapIns.K2Management.Dialogs
         protected override void OnLoadData()
         {
             // Load data from the first server.
+            _loadFailed = false;
             try
             {
-                // Throws if the farm has no servers. The empty catch below then leaves the
-                // controls at their defaults.
+                // Throws if the farm has no servers. The catch below then reports the error and
+                // stops the defaults from being saved.
                 WMIHelper wmihelper = new WMIHelper(@"root\K2", this._serverManager.Servers[0].Host, UserManager.Username);
 
 
@@ -119,21 +121,27 @@ namespace SourceCode.Management.SnapIns.K2Management.Dialogs
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _loadFailed = true;
+                MessageBox.Show(this, ex.Message, "Logging", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
         /// <summary>
-        /// Writes the same control values to every server. A failure on one server stops the loop,
-        /// so servers later in the list are left unchanged.
+        /// Writes the same control values to every server. A failure on one server is reported and
+        /// the loop goes on with the next server.
         /// </summary>
         protected override void OnSaveData()
         {
             // Save data for all servers.
-            try
+            if (_loadFailed)
             {
-                foreach (Server s in _serverManager.Servers)
+                return;
+            }
+            foreach (Server s in _serverManager.Servers)
+            {
+                try
                 {
                     WMIHelper wmihelper = new WMIHelper(@"root\K2", s.Host, UserManager.Username);
 
@@ -153,16 +161,16 @@ namespace SourceCode.Management.SnapIns.K2Management.Dialogs
                                 this.Tag = "changed";
                             }
                         }
-                        // Put commits this server's object. A failure on one server is swallowed
-                        // without being reported.
+                        // Put commits this server's object. A failure on one server is reported
+                        // below.
                         mo.Put();
                     }
 
                 }
-            }
-            catch (Exception)
-            {
-
+                catch (Exception ex)
+                {
+                    MessageBox.Show(this, s.Host + ": " + ex.Message, "Logging", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
             }
 
         }
