@@ -54,7 +54,16 @@ namespace SourceCode.Management.SnapIns.K2Management
 			// Runs on the worker thread, so the result replaces the list only if the search
 			// finishes without being aborted.
 			_servers = SourceCode.Hosting.Client.BaseAPI.DiscoverHost.Seek(49499, 5000);
-			Close();
+			try
+			{
+				BeginInvoke(new System.Windows.Forms.MethodInvoker(Close));
+			}
+			catch(System.ObjectDisposedException)
+			{
+			}
+			catch(System.InvalidOperationException)
+			{
+			}
 		}
 
 		protected override void OnPreviewKeyDown(System.Windows.Forms.PreviewKeyDownEventArgs e)
