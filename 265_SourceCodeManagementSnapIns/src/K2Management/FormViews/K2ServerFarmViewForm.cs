@@ -173,6 +173,7 @@ namespace SourceCode.Management.SnapIns.K2Management.FormViews
                 }
                 else
                 {
+                    ShowStatus("Servers found. Retrieving connection information...");
                     _workerInitializeServers.RunWorkerAsync();
                 }
             }
