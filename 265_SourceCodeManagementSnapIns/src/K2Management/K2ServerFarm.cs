@@ -819,7 +819,7 @@ namespace SourceCode.Management.SnapIns.K2Management
 							return !modelView.HasErrors && packageInfo.ActiveItemCount > 0 && modelView.RequireAnalysis == false;
 					}
 					
-					if (session.NoAnalyze == true && modelView.HasErrors)
+					if (session.NoAnalyze == true && modelView != null && modelView.HasErrors)
 					{
 						return false;
 					}
