@@ -66,7 +66,10 @@ namespace SourceCode.Management.SnapIns.K2Management
 			{
 				if (serviceProvider == null)
 				{
-					serviceProvider = serviceProvider.GetRequiredService<IDataStoreService>();
+					// Without a provider there is no store to recall from or save to.
+					((Form)sender).Layout -= LoadFormLayout;
+					sizeRecallFinished = true;
+					return;
 				}
 
 				Form form = (Form)sender;
