@@ -85,8 +85,7 @@ namespace SourceCode.Web.Api.Scim.Controllers
       if (scimError != null)
       {
         _audit.Error(provInstId, Request, "", scimError, "GetUsers", startedAtUtc, durationMs);
-        // This is the only action that answers with the status code carried by the error. The
-        // other actions always answer 400 on a data-layer error.
+        // Every action answers a data-layer error with the status code carried by the error.
         return Content(scimError.StatusCode, scimError);
       }
       _audit.Response(provInstId, Request, "", usersScim, "GetUsers", startedAtUtc, durationMs);
@@ -133,7 +132,7 @@ namespace SourceCode.Web.Api.Scim.Controllers
       if (scimError != null)
       {
         _audit.Error(provInstId, Request, userId, scimError, "GetUser", startedAtUtc, durationMs);
-        return Content(HttpStatusCode.BadRequest, scimError);
+        return Content(scimError.StatusCode, scimError);
       }
       else if (userScim == null || userScim.Id == null)
       {
@@ -199,7 +198,7 @@ namespace SourceCode.Web.Api.Scim.Controllers
       if (scimError != null)
       {
         _audit.Error(provInstId, Request, "", scimError, "CreateUser", startedAtUtc, durationMs);
-        return Content(HttpStatusCode.BadRequest, scimError);
+        return Content(scimError.StatusCode, scimError);
       }
       // The Id comes from the created user, because POST has no userId in the route.
       _audit.Response(provInstId, Request, userScim.Id, userScim, "CreateUser", startedAtUtc, durationMs);
@@ -264,7 +263,7 @@ namespace SourceCode.Web.Api.Scim.Controllers
       if (scimError != null)
       {
         _audit.Error(provInstId, Request, userId, scimError, "ReplaceUser", startedAtUtc, durationMs);
-        return Content(HttpStatusCode.BadRequest, scimError);
+        return Content(scimError.StatusCode, scimError);
       }
       _audit.Response(provInstId, Request, userScim.Id, userScim, "ReplaceUser", startedAtUtc, durationMs);
       return Ok(userScim);
@@ -323,7 +322,7 @@ namespace SourceCode.Web.Api.Scim.Controllers
       if (scimError != null)
       {
         _audit.Error(provInstId, Request, userId, scimError, "UpdateUser", startedAtUtc, durationMs);
-        return Content(HttpStatusCode.BadRequest, scimError);
+        return Content(scimError.StatusCode, scimError);
       }
       _audit.Response(provInstId, Request, userScim.Id, userScim, "UpdateUser", startedAtUtc, durationMs);
       return Ok(userScim);
@@ -370,7 +369,7 @@ namespace SourceCode.Web.Api.Scim.Controllers
       if (scimError != null)
       {
         _audit.Error(provInstId, Request, userId, scimError, "DeleteUser", startedAtUtc, durationMs);
-        return Content(HttpStatusCode.BadRequest, scimError);
+        return Content(scimError.StatusCode, scimError);
       }
       _audit.Response(provInstId, Request, userId, "NoContent", "DeleteUser", startedAtUtc, durationMs);
       return this.StatusCode(HttpStatusCode.NoContent);
