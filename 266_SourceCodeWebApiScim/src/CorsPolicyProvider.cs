@@ -50,20 +50,25 @@ namespace SourceCode.Web.Api.Scim
       DevLog.WarnIfNull(origins, "List of allowed origins is null.");
       DevLog.Debug($"Retrieved {origins?.Count} origins from cache. Clearing {_policy?.Origins?.Count} origins from active policy.");
       DevLog.WarnIfNull(_policy, "Existing CORS policy is null.");
-      // Cleared and refilled on each call so removed origins stop being allowed; with no
+      // Built fresh from the base policy on each call so removed origins stop being allowed; with no
       // configured origins the policy allows none.
-      _policy?.Origins?.Clear();
+      var policy = new CorsPolicy()
+      {
+        AllowAnyHeader = _policy.AllowAnyHeader,
+        AllowAnyMethod = _policy.AllowAnyMethod,
+        SupportsCredentials = _policy.SupportsCredentials,
+      };
       if (origins != null && origins.Any())
       {
         foreach (var url in origins)
         {
           DevLog.Debug("Adding '{0}' to active policy.", url);
-          _policy?.Origins?.Add(url);
+          policy.Origins.Add(url);
         }
       }
-      DevLog.Debug($"New active CORS policy:\n {_policy}");
-      // The same policy instance is returned on every call.
-      return Task.FromResult<CorsPolicy>(_policy);
+      DevLog.Debug($"New active CORS policy:\n {policy}");
+      // A separate policy instance is returned on every call.
+      return Task.FromResult<CorsPolicy>(policy);
     }
 
     private readonly CorsPolicy _policy;
