@@ -41,7 +41,7 @@ namespace SourceCode.Web.Api.Scim.Handlers
 
         #region Overrides
 
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             Requires.NotNull(request, nameof(request));
 
@@ -51,25 +51,25 @@ namespace SourceCode.Web.Api.Scim.Handlers
             using (var requestId = Logger.ExecuteRequestStart<LoggingMessageHandler>(request.RequestUri?.ToString(), request.Method?.ToString(), nameof(SendAsync)))
             {
                 toReturn = base.SendAsync(request, cancellationToken);
-                // Result blocks until the rest of the pipeline has produced a response, so the
-                // whole request is logged synchronously here.
-                var response = toReturn?.Result;
+                // Awaits the rest of the pipeline producing a response, so the whole request is
+                // logged here.
+                var response = toReturn == null ? null : await toReturn.ConfigureAwait(false);
                 if (response == null)
                 {
-                    // A missing response is logged as 500, but the original task is still returned
+                    // A missing response is logged as 500, but the original result is still returned
                     // unchanged.
                     Logger.ExecuteRequestStop(requestId, HttpStatusCode.InternalServerError, "<NULL response>");
-                    return toReturn;
+                    return response;
                 }
 
                 // The response body is read in full as a string for the log. Without content, null
                 // is logged.
-                var responseContent = response.Content?.ReadAsStringAsync()?.GetAwaiter().GetResult();
+                var responseContent = response.Content == null ? null : await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
                 Logger.ExecuteRequestStop(requestId, response.StatusCode, responseContent);
             }
 
-            return toReturn;
+            return await toReturn.ConfigureAwait(false);
         }
 
         #endregion
