@@ -160,7 +160,7 @@ namespace SourceCode.Web.Api.Scim.Logging
             }
 
             [Event(EventIds.RequestStop, Channel = EventChannel.None, Level = EventLevel.Informational, Opcode = EventOpcode.Stop, Task = Tasks.ExecuteRequest)]
-            private void ExecuteRequestStop(Guid EnvironmentID, HttpStatusCode ResponseCode) => WriteEvent(EventIds.RequestStop, EnvironmentID, $"{ResponseCode:D} - {ResponseCode:G}");
+            private void ExecuteRequestStop(Guid EnvironmentID, HttpStatusCode ResponseCode) => WriteEvent(EventIds.RequestStop, EnvironmentID, ResponseCode);
 
             [NonEvent]
             internal void ExecuteRequestStop(Guid environmentId, HttpStatusCode responseCode, Guid activityId)
