@@ -23,6 +23,6 @@ namespace SourceCode.Web.Api.Scim.Models
         /// <value>
         /// The collection of individual results, from which we derived the overall <see cref="Status"/>.
         /// </value>
-        public Dictionary<string, IHealthCheckResult> Results { get; }
+        public Dictionary<string, IHealthCheckResult> Results { get; } = new Dictionary<string, IHealthCheckResult>();
     }
 }
