@@ -137,9 +137,9 @@ namespace SourceCode.Forms.Client.Caching
 			if (args != null)
 				version = args.Entries;
 
-			// Locks on the version cache object itself, so this evicting code runs one thread at a
-			// time.
-			lock (_userVersions)
+			// Locks on the same object that instance creation uses, so eviction and creation do not
+			// change the instances at the same time.
+			lock (_sync)
 			{
 				DateTime nonSpecificVersion = DateTime.MinValue;
 				if ((version == null) || (!version.TryGetValue(string.Empty, out nonSpecificVersion)) || (nonSpecificVersion != _userVersionNonSpecific))
