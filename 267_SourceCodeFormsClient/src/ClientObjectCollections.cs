@@ -218,11 +218,11 @@ namespace SourceCode.Forms.Client
 		{
 			get
 			{
-				if (_nameLookup != null)
+				if (_nameLookup != null && !String.IsNullOrEmpty(name))
 				{
 					T result = default(T);
-					// Once the dictionary exists, the name is looked up with the dictionary's
-					// default string comparer.
+					// Once the dictionary exists, a non-empty name is looked up with the
+					// dictionary's comparer, which follows _stringComparison.
 					_nameLookup.TryGetValue(name, out result);
 					return result;
 				}
@@ -236,11 +236,11 @@ namespace SourceCode.Forms.Client
 		{
 			if (item == null) throw new ArgumentNullException("item");
 			_items.Add(item);
-			if (_nameLookup != null) _nameLookup.Add(item.Name, item);
+			if (_nameLookup != null && !String.IsNullOrEmpty(item.Name) && !_nameLookup.ContainsKey(item.Name)) _nameLookup.Add(item.Name, item);
 			if (_items.Count >= _threshold && _nameLookup == null)
 			{
-				_nameLookup = new Dictionary<string, T>(_items.Capacity);
-				foreach (T outObj in _items) { _nameLookup.Add(outObj.Name, outObj); }
+				_nameLookup = new Dictionary<string, T>(_items.Capacity, _stringComparison == StringComparison.OrdinalIgnoreCase ? StringComparer.OrdinalIgnoreCase : StringComparer.CurrentCulture);
+				foreach (T outObj in _items) { if (!String.IsNullOrEmpty(outObj.Name) && !_nameLookup.ContainsKey(outObj.Name)) _nameLookup.Add(outObj.Name, outObj); }
 			}
 		}
 
@@ -263,7 +263,7 @@ namespace SourceCode.Forms.Client
 
 		public bool Contains(string name)
 		{
-			if (_nameLookup != null) return _nameLookup.ContainsKey(name);
+			if (_nameLookup != null && !String.IsNullOrEmpty(name)) return _nameLookup.ContainsKey(name);
 			return GetItemIndex(name) != -1;
 		}
 
@@ -274,14 +274,19 @@ namespace SourceCode.Forms.Client
 
 		public bool Remove(T item)
 		{
-			if (_nameLookup != null) _nameLookup.Remove(item.Name);
-			return _items.Remove(item);
+			bool removed = _items.Remove(item);
+			if (_nameLookup != null && !String.IsNullOrEmpty(item.Name) && _nameLookup.Remove(item.Name))
+			{
+				int index = GetItemIndex(item.Name);
+				if (index != -1) _nameLookup.Add(item.Name, _items[index]);
+			}
+			return removed;
 		}
 
 		public bool Remove(string name)
 		{
 			T outObj = default(T);
-			if (_nameLookup != null)
+			if (_nameLookup != null && !String.IsNullOrEmpty(name))
 			{
 				if (!_nameLookup.TryGetValue(name, out outObj)) return false;
 			}
