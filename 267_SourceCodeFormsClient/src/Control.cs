@@ -147,9 +147,14 @@ namespace SourceCode.Forms.Client
                         _styles = new StyleCollection();
                     }
 
-                    // Type can be null when no platform is known, in which case this throws rather
-                    // than returning an empty collection.
-                    _mergedStyles = GetMergedStyles(this.Type.Styles, _styles);
+                    // Type can be null when no platform is known, in which case an empty collection
+                    // is returned without caching it.
+                    ControlType controlType = this.Type;
+                    if (controlType == null)
+                    {
+                        return new StyleCollection();
+                    }
+                    _mergedStyles = GetMergedStyles(controlType.Styles, _styles);
                 }
                 // Guards against the merge helper returning null so callers never receive null.
                 if (_mergedStyles == null)
@@ -172,8 +177,13 @@ namespace SourceCode.Forms.Client
                     }
 
                     // Conditional styles are merged against the type's plain Styles, the same
-                    // defaults used above.
-                    _mergedConditionalStyles = GetMergedConditionalStyles(this.Type.Styles, _conditionalStyles);
+                    // defaults used above; without a type an empty collection is returned uncached.
+                    ControlType controlType = this.Type;
+                    if (controlType == null)
+                    {
+                        return new ConditionalStyleCollection();
+                    }
+                    _mergedConditionalStyles = GetMergedConditionalStyles(controlType.Styles, _conditionalStyles);
                 }
                 if (_mergedConditionalStyles == null)
                 {
