@@ -12,7 +12,7 @@ namespace SourceCode.Forms.Client
     public sealed class ControlType : IClientObject, IClientObjectWithGuid, IClientObjectWithName
     {
         /// <summary>
-        /// Only the cache write is locked; reads in Get happen without the lock.
+        /// Every read and write of the cache takes this lock.
         /// </summary>
         private static object _sync = new object();
         private static Dictionary<string, ControlTypeCollection> _cache = new Dictionary<string, ControlTypeCollection>();
@@ -215,7 +215,10 @@ namespace SourceCode.Forms.Client
             }
 
             ControlTypeCollection local = null;
-            _cache.TryGetValue(client.Platform, out local);
+            lock (_sync)
+            {
+                _cache.TryGetValue(client.Platform, out local);
+            }
             // Reference comparison avoids rewriting the entry when the same collection instance is
             // already stored; a null result leaves the existing entry untouched.
             if (types != null && (object)local != (object)types)
@@ -239,7 +242,10 @@ namespace SourceCode.Forms.Client
             ThrowHelper.CheckNullOrEmpty("platform", platform);
 
             ControlTypeCollection items = null;
-            if (_cache != null) _cache.TryGetValue(platform, out items);
+            lock (_sync)
+            {
+                if (_cache != null) _cache.TryGetValue(platform, out items);
+            }
 
             if (items == null)
             {
@@ -264,7 +270,10 @@ namespace SourceCode.Forms.Client
             ThrowHelper.CheckNullOrEmpty("platform", platform);
 
             ControlTypeCollection items = null;
-            if (_cache != null) _cache.TryGetValue(platform, out items);
+            lock (_sync)
+            {
+                if (_cache != null) _cache.TryGetValue(platform, out items);
+            }
 
             if (items == null)
             {
