@@ -30,6 +30,7 @@ namespace SourceCode.Forms.Client
         /// </summary>
         internal FieldCollection()
         {
+            _items = new ClientObjectWithGuidCollection<Field>();
         }
 
         /// <summary>
@@ -38,8 +39,8 @@ namespace SourceCode.Forms.Client
         internal FieldCollection(Source source)
         {
             _source = source;
-            // Only the constructor that takes a source creates the list; with the parameterless
-            // one, Count, the indexers and enumeration fail on a null list.
+            // Both constructors create the list, so Count, the indexers and enumeration
+            // always have a list to work on.
             _items = new ClientObjectWithGuidCollection<Field>();
         }
 
