@@ -489,9 +489,7 @@ namespace SourceCode.Forms.Client.Filters
 		}
 
 		/// <summary>
-		/// Anything not listed is Text. StyleProfileCreatedDate and StyleProfileVersion are not
-		/// listed here, so they fall to Text, as do the StyleProfile IsCheckedOut and the process
-		/// and CreatedBy-style properties.
+		/// Anything not listed is Text, as are the process and CreatedBy-style properties.
 		/// </summary>
 		static ExpressionType GetExpressionType(FilterProperty property)
 		{
@@ -507,6 +505,7 @@ namespace SourceCode.Forms.Client.Filters
 				case FilterProperty.FormModifiedDate:
 				case FilterProperty.ViewCreatedDate:
 				case FilterProperty.ViewModifiedDate:
+				case FilterProperty.StyleProfileCreatedDate:
 				case FilterProperty.StyleProfileModifiedDate:
 					return ExpressionType.DateTime;
 
@@ -515,6 +514,7 @@ namespace SourceCode.Forms.Client.Filters
 				case FilterProperty.ViewFlags:
 				case FilterProperty.ViewVersion:
 				case FilterProperty.StyleProfileFlags:
+				case FilterProperty.StyleProfileVersion:
 					return ExpressionType.Number;
 
 				case FilterProperty.FormIsSystem:
@@ -534,6 +534,7 @@ namespace SourceCode.Forms.Client.Filters
 				case FilterProperty.ViewIsCheckedOut:
 				case FilterProperty.StyleProfileIsSystem:
 				case FilterProperty.StyleProfileIsInternal:
+				case FilterProperty.StyleProfileIsCheckedOut:
 					return ExpressionType.Boolean;
 
 				default:
