@@ -134,6 +134,7 @@ namespace SourceCode.Forms.Client.Filters
             {
                 // Assigning a value also empties any nested items.
                 _value = value;
+                _hasItems = false;
 
                 if(_items != null)
                 {
