@@ -267,8 +267,8 @@ namespace SourceCode.Forms.Client
         public SettingCollection Settings
         {
             // Returns a new collection on every call that has not been loaded, and it uses the
-            // View setting type with the form guid, not the Form type that Load uses.
-            get { return new SettingCollection(SettingType.View, Guid); }
+            // Form setting type with the form guid, as Load does.
+            get { return new SettingCollection(SettingType.Form, Guid); }
         }
 
         /// <summary>
