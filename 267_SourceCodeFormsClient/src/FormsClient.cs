@@ -35,11 +35,11 @@ namespace SourceCode.Forms.Client
 		{
 			TraceCategory = typeof(FormsClient).FullName;
 			// The setting is lower-cased before parsing because XmlConvert accepts only
-			// "true"/"false"/"1"/"0"; the user-containers setting below is not lower-cased, so
-			// "True" makes it throw.
+			// "true"/"false"/"1"/"0"; the user-containers setting below is lower-cased the
+			// same way.
 			TraceEnabled = XmlConvert.ToBoolean((ConfigurationManager.AppSettings["Forms.Client.TraceEnabled"] ?? "false").ToLowerInvariant());
 
-			_includeSessionUserContainers = XmlConvert.ToBoolean(ConfigurationManager.AppSettings["Forms.Client.User.IncludeSessionUserContainers"] ?? "false");
+			_includeSessionUserContainers = XmlConvert.ToBoolean((ConfigurationManager.AppSettings["Forms.Client.User.IncludeSessionUserContainers"] ?? "false").ToLowerInvariant());
 			// Any change to a cache's Enabled flag re-runs the forms manager hookup, so enabling a
 			// cache later still wires it up.
 			Caching.Cache.UserVersionCacheConfiguration.OnEnabledChanged += (sender, args) => { EnsureFormsManager(); };
