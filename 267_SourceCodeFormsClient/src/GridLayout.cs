@@ -43,7 +43,7 @@ namespace SourceCode.Forms.Client
 		#region Public Properties
 
 		/// <summary>The style settings of the grid layout.</summary>
-		public Styling.Style Style { get { return Control.Styles.DefaultStyle; } }
+		public Styling.Style Style { get { return Control != null ? Control.Styles.DefaultStyle : null; } }
 
 		/// <summary>The control linked to this item.</summary>
 		public Control Control
