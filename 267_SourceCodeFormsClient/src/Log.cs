@@ -33,7 +33,7 @@ namespace SourceCode.Forms.Client
             var converted = ConvertToStrings(parameters);
             // Parameters are converted to strings first, so a null argument prints as "null"
             // rather than as blank.
-            var text = string.Format(message, converted);
+            var text = string.Format(message, converted ?? new string[0]);
             var stackTrace = string.Empty;
 
             if (_includeStackTrace)
@@ -47,7 +47,7 @@ namespace SourceCode.Forms.Client
         public static void Message(Level level, bool includeStackTrace, string category, string message, params object[] parameters)
         {
             var converted = ConvertToStrings(parameters);
-            var text = string.Format(message, converted);
+            var text = string.Format(message, converted ?? new string[0]);
             var stackTrace = string.Empty;
 
             if (includeStackTrace)
@@ -60,8 +60,8 @@ namespace SourceCode.Forms.Client
 
         public static string[] ConvertToStrings(object[] arguments)
         {
-            // A null array passes through as null, and string.Format then treats it as having no
-            // arguments.
+            // A null array passes through as null, and the Message overloads then format it as
+            // having no arguments.
             if (arguments == null)
                 return null;
 
