@@ -57,8 +57,9 @@ namespace SourceCode.Forms.Client.Styling
 					try
 					{
 						Unit[] units = new Unit[8];
+						FromString(value);
 					}
-					finally
+					catch
 					{
 						this.All = null;
 					}
@@ -73,7 +74,7 @@ namespace SourceCode.Forms.Client.Styling
 		{
 			get
 			{
-				if (Top == Bottom && Left == Right && Top == Left)
+				if (Top != null && Top == Bottom && Left == Right && Top == Left)
 					return this.TopLeftHorizontal;
 
 				return null;
@@ -150,7 +151,7 @@ namespace SourceCode.Forms.Client.Styling
 		{
 			get
 			{
-				if (TopLeftHorizontal.Equals(TopLeftVertical))
+				if (Object.Equals(TopLeftHorizontal, TopLeftVertical))
 					return this.TopLeftVertical;
 				return null;
 			}
@@ -186,7 +187,7 @@ namespace SourceCode.Forms.Client.Styling
 		{
 			get
 			{
-				if (TopRightHorizontal.Equals(TopRightVertical))
+				if (Object.Equals(TopRightHorizontal, TopRightVertical))
 					return this.TopRightVertical;
 				return null;
 			}
@@ -240,7 +241,7 @@ namespace SourceCode.Forms.Client.Styling
 		{
 			get
 			{
-				if (BottomLeftHorizontal.Equals(BottomLeftVertical))
+				if (Object.Equals(BottomLeftHorizontal, BottomLeftVertical))
 					return this.BottomLeftVertical;
 				return null;
 			}
@@ -276,7 +277,7 @@ namespace SourceCode.Forms.Client.Styling
 		{
 			get
 			{
-				if (BottomRightHorizontal.Equals(BottomRightVertical))
+				if (Object.Equals(BottomRightHorizontal, BottomRightVertical))
 					return this.BottomRightVertical;
 				return null;
 			}
@@ -465,7 +466,7 @@ namespace SourceCode.Forms.Client.Styling
 			{
 				writer.WriteAttributeString("All", All.ToString());
 			}
-			else if (Top == null)
+			else
 			{
 				if (TopLeft != null)
 				{
@@ -598,7 +599,7 @@ namespace SourceCode.Forms.Client.Styling
 			if (this.All != null)
 				result = this.All.ToString();
 
-			if (String.IsNullOrEmpty(result) && this.TopLeft != null)
+			if (String.IsNullOrEmpty(result) && this.TopLeft != null && this.TopRight != null && this.BottomRight != null && this.BottomLeft != null)
 			{
 				result = this.TopLeft.ToString();
 				if (this.TopRight != null)
@@ -680,6 +681,12 @@ namespace SourceCode.Forms.Client.Styling
 					this.BottomRightHorizontal = new Unit(values[2]);
 				if (values.Length >= 4)
 					this.BottomLeftHorizontal = new Unit(values[3]);
+				if (values.Length < 2)
+					this.TopRightHorizontal = this.TopLeftHorizontal;
+				if (values.Length < 3)
+					this.BottomRightHorizontal = this.TopLeftHorizontal;
+				if (values.Length < 4)
+					this.BottomLeftHorizontal = this.TopRightHorizontal;
 			}
 
 			if (split.Length >= 2)
@@ -693,6 +700,12 @@ namespace SourceCode.Forms.Client.Styling
 					this.BottomRightVertical = new Unit(values[2]);
 				if (values.Length >= 4)
 					this.BottomLeftVertical = new Unit(values[3]);
+				if (values.Length < 2)
+					this.TopRightVertical = this.TopLeftVertical;
+				if (values.Length < 3)
+					this.BottomRightVertical = this.TopLeftVertical;
+				if (values.Length < 4)
+					this.BottomLeftVertical = this.TopRightVertical;
 			}
 			else
 			{
