@@ -401,7 +401,7 @@ namespace SourceCode.Forms.Client
 			}
 
 			// The parameters block is read only while bytes remain, so shorter streams without it
-			// still load. However, the translations flag after it is read unconditionally.
+			// still load. The translations block after it is guarded the same way.
 			if (ax.Position < ax.Size)
 			{
 				if (ax.GetBool())
@@ -415,14 +415,17 @@ namespace SourceCode.Forms.Client
 				}
 			}
 
-			if (ax.GetBool())
+			if (ax.Position < ax.Size)
 			{
-				_translations = new TranslationCollection();
-				_translations.Load(ax);
-			}
-			else
-			{
-				_translations = null;
+				if (ax.GetBool())
+				{
+					_translations = new TranslationCollection();
+					_translations.Load(ax);
+				}
+				else
+				{
+					_translations = null;
+				}
 			}
 
 			// This must run after both the canvas and the controls are loaded, because it stamps
