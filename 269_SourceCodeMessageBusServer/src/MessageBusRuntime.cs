@@ -5,6 +5,7 @@ using System.ComponentModel.Composition.Hosting;
 using System.ComponentModel.Composition.Primitives;
 using System.Configuration;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using SourceCode.ComponentModel.Composition.Extension;
 using SourceCode.Configuration;
@@ -32,7 +33,10 @@ namespace SourceCode.MessageBus.Server
 				return -1;
 			if (y == null)
 				return 1;
-			return x.Priority.CompareTo(y.Priority);
+			int result = x.Priority.CompareTo(y.Priority);
+			if (result == 0 && !ReferenceEquals(x, y))
+				result = RuntimeHelpers.GetHashCode(x).CompareTo(RuntimeHelpers.GetHashCode(y));
+			return (result == 0 && !ReferenceEquals(x, y)) ? 1 : result;
 		}
 	}
 
@@ -43,8 +47,7 @@ namespace SourceCode.MessageBus.Server
 		private const int ServiceNotStarted = 1061;
 		/// <summary>
 		/// Kept sorted by listener priority, so messages go to listeners from the lowest Priority
-		/// value up. The comparer treats two listeners with equal Priority as the same key, so
-		/// adding a second one throws.
+		/// value up. The comparer keeps two distinct listeners with equal Priority as separate keys.
 		/// </summary>
 		SortedList<IMessageListenerMetadata, IMessageListener> _listeners = new SortedList<IMessageListenerMetadata, IMessageListener>(IMessageListenerMetadataComparer.Instance);
 		Dictionary<string, string[]> _allProperties = new Dictionary<string, string[]>();
