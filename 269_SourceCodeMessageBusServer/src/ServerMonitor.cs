@@ -107,7 +107,7 @@ namespace SourceCode.MessageBus.Server
                 if (newServer == null || !newServer.IsRunning || serverId == _myId)
                     TryAllocate(serverId);
                 // Any other running holder means this server must give the role up locally.
-                if (serverId != _myId)
+                else if (serverId != _myId)
                     Deallocate();
             }
         }
@@ -202,6 +202,13 @@ namespace SourceCode.MessageBus.Server
             var manager = Interlocked.Exchange(ref _serverManager, null);
             if (manager != null && _cookie != 0)
                 manager.UnregisterFromLoadBalancedEvents(_cookie);
+            lock (_syncLock)
+            {
+                var timer = _checkTimer;
+                _checkTimer = null;
+                if (timer != null)
+                    timer.Dispose();
+            }
         }
         #endregion
 
