@@ -511,7 +511,7 @@ namespace SourceCode.Workflow.Shapes.Execution.Mail
 			}
 			//Do special validation for self-signed certs
 
-			if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateChainErrors) != 0)
+			if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors)
 			{
 				if (chain != null && chain.ChainStatus != null)
 				{
