@@ -971,7 +971,7 @@ namespace SourceCode.Workflow.Shapes.Execution.Mail
 
                 if (connectionStringSetting != null)
                 {
-                    DebugLogger.Instance.WriteToLog(FILTER_NAME, "LocateEWSConnectionStringBuilder", $"connectionStringSetting == null, using fallback connectionString = {connectionStringSetting.ConnectionString}.", LogTypeEnum.Warning, false);
+                    DebugLogger.Instance.WriteToLog(FILTER_NAME, "LocateEWSConnectionStringBuilder", $"connectionStringSetting == null, using fallback connectionString = {connectionStringSetting.ConnectionString}.", LogTypeEnum.Warning, true);
                 }
             }
 
@@ -1121,6 +1121,10 @@ namespace SourceCode.Workflow.Shapes.Execution.Mail
                 foreach (System.Net.Mail.Attachment att in attList)
                 {
                     MemoryStream memStream = new MemoryStream();
+                    if (att.ContentStream.CanSeek)
+                    {
+                        att.ContentStream.Seek(0, System.IO.SeekOrigin.Begin);
+                    }
                     att.ContentStream.CopyTo(memStream);
 
                     var fileAttachment = new Microsoft.Graph.FileAttachment
