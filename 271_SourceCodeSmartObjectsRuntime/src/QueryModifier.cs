@@ -473,8 +473,7 @@ namespace SourceCode.SmartObjects.Runtime
                 if ( _selectParserSQL.AutoAlias )
                 {
                     // With AutoAlias, column aliases are "<alias or SmartObject name>_<property>".
-                    // ORDER BY aliases below use the qualifier name instead, and the two can
-                    // differ when only a result name is set.
+                    // ORDER BY aliases below use the same name.
                     tmpAlias = string.Format( "{0}_{1}", alias, item.Name );
                 }
                 else
@@ -489,7 +488,7 @@ namespace SourceCode.SmartObjects.Runtime
                 {
                     if ( prop.SQLStringType == SQLStringType.OrderExpression && string.Compare( prop.PropertyName, item.Name, StringComparison.OrdinalIgnoreCase ) == 0 )
                     {
-                        prop.Alias = string.Format( "{0}_{1}", smartObjectName, item.Name );
+                        prop.Alias = tmpAlias;
                     }
                 }
             }
