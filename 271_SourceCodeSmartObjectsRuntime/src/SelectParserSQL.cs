@@ -888,17 +888,9 @@ namespace SourceCode.SmartObjects.Runtime
 						{
 							break;
 						}
-						if (parameter.Value is IDbDataParameter dbDataParameter)
+						if (parameter.Value is DateTime)
 						{
-							var dbType = dbDataParameter.DbType;
-							if (dbType == DbType.Date || dbType == DbType.DateTime || dbType == DbType.DateTime2)
-							{
-								valueToSet = string.Format("{0:s}", dbDataParameter.Value);
-							}
-							else
-							{
-								valueToSet = dbDataParameter.Value.ToString();
-							}
+							valueToSet = string.Format("{0:s}", parameter.Value);
 						}
 						else
 						{
@@ -927,7 +919,7 @@ namespace SourceCode.SmartObjects.Runtime
 					{
 						combinedProperty = string.Format("{0}.{1}", combinedSmartObject, combinedProperty).ToLowerInvariant();
 					}
-					if (combinedProperty == prefixedPropertyName)
+					if (string.Equals(combinedProperty, prefixedPropertyName, StringComparison.OrdinalIgnoreCase))
 					{
 						property.PropertyValue = valueToSet;
 						updateProperty = true;
