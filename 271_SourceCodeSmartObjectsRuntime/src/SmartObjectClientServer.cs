@@ -768,6 +768,15 @@ namespace SourceCode.SmartObjects.Runtime
                         catch (Exception e)
                         {
                             LogException(e, methodName);
+                            if (returnException == null)
+                                returnException = e;
+                            try
+                            {
+                                ((EventWaitHandle)stateInfo).Set();
+                            }
+                            catch (ObjectDisposedException)
+                            {
+                            }
                         }
                     }, events);
                     // WaitOne blocks until the worker has written the first page or has failed.
@@ -923,6 +932,15 @@ namespace SourceCode.SmartObjects.Runtime
                         catch (Exception e)
                         {
                             LogException(e, "ExecuteSQLQuery(string query, ExecuteSQLQueryReaderOptions options,List<SmartObjectSQLParameter> parameters)");
+                            if (returnException == null)
+                                returnException = e;
+                            try
+                            {
+                                ((EventWaitHandle)stateInfo).Set();
+                            }
+                            catch (ObjectDisposedException)
+                            {
+                            }
                         }
                     }, events);
                     events.WaitOne();
