@@ -14,6 +14,7 @@ namespace SourceCode.Deployment.Runtime
     {
         private Func<ICommand, int> _action;
         Queue<ICommand> _queue = new Queue<ICommand>();
+        private readonly object _sync = new object();
 
         internal AsyncCommandQueue(IDataAccessProvider dacProvider, string targetDatabase, ILogger logger)
         {
@@ -41,11 +42,14 @@ namespace SourceCode.Deployment.Runtime
 
         /// <summary>
         /// Enqueues, then starts draining unless a drain is already running; the queue and the flag
-        /// have no lock.
+        /// are guarded by one lock.
         /// </summary>
         public void QueueCommand(ICommand command)
         {
-            _queue.Enqueue(command);
+            lock (_sync)
+            {
+                _queue.Enqueue(command);
+            }
 
             ExecuteQueue();
         }
@@ -77,21 +81,36 @@ namespace SourceCode.Deployment.Runtime
         /// </summary>
         private async void ExecuteQueue()
         {
-            if (QueueIsExecuting)
-                return;
-
-            QueueIsExecuting = true;
-
-            while (_queue.Count > 0)
+            lock (_sync)
             {
-                var command = _queue.Dequeue(); // Removes item from Queue as well
+                if (QueueIsExecuting)
+                    return;
 
+                QueueIsExecuting = true;
+            }
+
+            while (TryDequeue(out var command))
+            {
                 // Awaiting each command keeps them in order, one at a time; commands queued during
                 // the await are picked up by the same loop.
                 await Task.Run(() => _action.Invoke(command));
             }
+        }
 
-            QueueIsExecuting = false;
+        private bool TryDequeue(out ICommand command)
+        {
+            lock (_sync)
+            {
+                if (_queue.Count > 0)
+                {
+                    command = _queue.Dequeue(); // Removes item from Queue as well
+                    return true;
+                }
+
+                command = null;
+                QueueIsExecuting = false;
+                return false;
+            }
         }
     }
 }
