@@ -47,6 +47,7 @@ namespace SourceCode.Deployment.Runtime
         /// per instance.
         /// </summary>
         private Dictionary<string, IDeploymentServer> _serverAPIs = new Dictionary<string, IDeploymentServer>();
+        private readonly object _serverAPIsLock = new object();
 
         /// <summary>
         /// Static and shared by every instance.
@@ -106,8 +107,7 @@ namespace SourceCode.Deployment.Runtime
             FQName currentUser = _serverMarshaling.GetSessionManagerContext().CurrentSessionOwner;
             IIdentityReference identity = _authorizationService.GetIdentity(currentUser.FQN, IdentityType.User);
 
-            // ThrowLogMessage throws only when a logger exists; with no logger a null identity
-            // goes on to fail with NullReferenceException.
+            // ThrowLogMessage always throws, so a null or disabled identity stops here.
             if (identity == null || !identity.Enabled)
                 ThrowLogMessage("ValidateUserRights()", LogMessages.eDeploymentError, new[] { Resources.ErrorIdentityIDNotFound });
 
@@ -753,8 +753,8 @@ namespace SourceCode.Deployment.Runtime
         }
 
         /// <summary>
-        /// Logs, then throws an SCException with the formatted message. With no logger it neither
-        /// logs nor throws, and callers carry on.
+        /// Logs, then throws an SCException with the formatted message. With no logger it does not
+        /// log but still throws.
         /// </summary>
         internal static void ThrowLogMessage(string methodName, LogMessages message, params string[] parameters)
         {
@@ -770,6 +770,8 @@ namespace SourceCode.Deployment.Runtime
                 MessageObject obj = _logger.GetMessageAndParseObjFromID((long)message, parameters);
                 throw new SCException(logSource, obj.MessageString);
             }
+
+            throw new SCException(string.Format("{0}.{1}", _errorSource, methodName), message.ToString());
         }
 
         internal static void LogErrorMessage(string methodName, Exception ex)
@@ -875,29 +877,31 @@ namespace SourceCode.Deployment.Runtime
         {
             IDeploymentServer serverApi = null;
 
-            // A cached entry is used even if the session has since moved; entries go only on
-            // Unload.
-            if (_serverAPIs.TryGetValue(sessionName, out serverApi))
-                return serverApi;
-
-            if (_caterForNlb)
+            lock (_serverAPIsLock)
             {
-                SessionInfo info = _dataService.OpenSession(sessionName);
+                // A cached entry is used even if the session has since moved; entries go only on
+                // Unload.
+                if (_serverAPIs.TryGetValue(sessionName, out serverApi))
+                    return serverApi;
 
-                // A session is sent to another server only when its record names a different
-                // server id.
-                if (info.Exists && info.ServerId != _serverId)
-                    serverApi = new DeploymentServerRemote(info.ServerId, _logger);
+                if (_caterForNlb)
+                {
+                    SessionInfo info = _dataService.OpenSession(sessionName);
+
+                    // A session is sent to another server only when its record names a different
+                    // server id.
+                    if (info.Exists && info.ServerId != _serverId)
+                        serverApi = new DeploymentServerRemote(info.ServerId, _logger);
+                }
+
+                if (serverApi == null)
+                    serverApi = _localAPI;
+
+                // Added under the lock, so concurrent first calls for the same name cannot clash.
+                _serverAPIs.Add(sessionName, serverApi);
+
+                return serverApi;
             }
-
-            if (serverApi == null)
-                serverApi = _localAPI;
-
-            // Add, not an indexer, so a concurrent first call for the same name throws a
-            // duplicate-key error.
-            _serverAPIs.Add(sessionName, serverApi);
-
-            return serverApi;
         }
         #endregion
 
