@@ -39,13 +39,13 @@ namespace SourceCode.Deployment.Runtime
             var i = 0;
             foreach (var item in enumerable)
             {
-                retVal[i++] = item;
-                if (i == hint)
+                if (i == retVal.Length)
                 {
-                    return retVal;
+                    Array.Resize(ref retVal, retVal.Length * 2);
                 }
+                retVal[i++] = item;
             }
-            if (i != hint)
+            if (i != retVal.Length)
             {
                 Array.Resize(ref retVal, i);
             }
