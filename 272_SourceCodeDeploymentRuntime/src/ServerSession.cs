@@ -1645,8 +1645,7 @@ namespace SourceCode.Deployment.Runtime
 
         /// <summary>
         /// Lazily yields the category references of a category and their subcategories. A reference
-        /// that does not resolve to a ComplexType yields null, and the References access on it then
-        /// throws.
+        /// that does not resolve to a ComplexType is skipped.
         /// </summary>
         public IEnumerable<ComplexType> GetSubCategories(ComplexType categoryCT, PackageItemOptions options)
         {
@@ -1655,6 +1654,10 @@ namespace SourceCode.Deployment.Runtime
                 if (reference.IsInheritedFrom("Category", "urn:SourceCode/Category"))
                 {
                     var catReferenceComplexType = this.PackageItemInternal(options, GetItemOptions.Create(reference)).Result as ComplexType;
+                    if (catReferenceComplexType == null)
+                    {
+                        continue;
+                    }
 
                     yield return catReferenceComplexType;
 
