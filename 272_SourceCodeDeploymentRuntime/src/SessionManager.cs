@@ -396,7 +396,7 @@ namespace SourceCode.Deployment.Runtime
 
         /// <summary>
         /// Explicit removals are skipped because RemoveSessionFromCache already cleans those up.
-        /// Expiry and eviction go through the full removal here.
+        /// Expiry and eviction close the session and its data store record here.
         /// </summary>
         private void CacheItemRemovedCallback(CacheEntryRemovedArguments arguments)
         {
@@ -409,7 +409,10 @@ namespace SourceCode.Deployment.Runtime
             if (session != null)
             {
                 this.LogMessage(session.Name, new CodeLocation("SessionManager.cs", "private void CacheItemRemovedCallback(CacheEntryRemovedArguments arguments)", 0), "Close session by timeout");
-                RemoveSessionFromCache(session.Name);
+                // The entry is already gone from the cache, so close the session object directly
+                session.OptionChangedEvent -= SessionOptionChangedCallback;
+                session.Close();
+                _dataService.CloseSession(session.Name);
             }
         }
 
