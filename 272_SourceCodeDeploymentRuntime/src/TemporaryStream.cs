@@ -15,7 +15,7 @@ namespace SourceCode.Deployment.Runtime
 
         private static Stream CreateStream()
         {
-            return new FileStream(Path.GetTempFileName(), FileMode.Create, FileAccess.ReadWrite, FileShare.None);
+            return new FileStream(Path.GetTempFileName(), FileMode.Create, FileAccess.ReadWrite, FileShare.None, 4096, FileOptions.DeleteOnClose);
         }
     }
 }
