@@ -576,7 +576,7 @@ namespace SourceCode.Install.Windows
                     break;
 
                 case DotNetVersion.Net45:
-                    version = "v4.5.50709";
+                    version = "v4.0.30319";
                     break;
 
                 // This is reached only for values cast from integers outside the enum. Callers get
@@ -712,9 +712,9 @@ namespace SourceCode.Install.Windows
             String returnvalue = String.Empty;
             try
             {
-                // SpecialFolder.System resolves to the system32 folder, so the result ends in
-                // "System32\Temp".
-                returnvalue = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "Temp");
+                // SpecialFolder.Windows resolves to the Windows folder, so the result ends in
+                // "Windows\Temp".
+                returnvalue = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Temp");
             }
             catch
             {
