@@ -44,8 +44,8 @@ namespace SourceCode.Install.Windows
       string runtimeDir = RuntimeEnvironment.GetRuntimeDirectory();
       string installUtilPath = Path.Combine(runtimeDir, @"installutil.exe");
 
-      // RegisterService and UnregisterService fall through the switch below with this default,
-      // which is "-i" with no assembly path.
+      // Every action sets its own arguments in the switch below; this default is "-i" with no
+      // assembly path.
       string installUtilArgs = "-i";
       // 6000 ms, which is six seconds, passed to ProcessWrapper as its Timeout.
       int timeout = 6000;
@@ -55,11 +55,13 @@ namespace SourceCode.Install.Windows
       switch (action)
       {
         case Action.Install:
+        case Action.RegisterService:
           // The path is quoted so that paths containing spaces reach installutil as a single
           // argument.
           installUtilArgs = string.Format("-i \"{0}\"", assemblyPath);
           break;
         case Action.Uninstall:
+        case Action.UnregisterService:
           installUtilArgs = string.Format("-u \"{0}\"", assemblyPath);
           break;
       }
