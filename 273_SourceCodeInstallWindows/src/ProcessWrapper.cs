@@ -79,8 +79,8 @@ namespace SourceCode.Install.Windows {
 					// second run on the same instance returns from the wait at once.
 					WaitForExitOrTimeout(Timeout);
 					//Write out the output
-					Output = proc.StandardOutput.ReadToEnd();
-					var errorOutput = proc.StandardError.ReadToEnd();
+					Output = UseShellExecute ? string.Empty : proc.StandardOutput.ReadToEnd();
+					var errorOutput = UseShellExecute ? string.Empty : proc.StandardError.ReadToEnd();
 					
 					if (LogOutput) {
 						Log.Write($"Process Output: {Output}");
@@ -144,22 +144,25 @@ namespace SourceCode.Install.Windows {
 					// With DoNotBlock the call returns true as soon as the process starts; Output,
 					// ErrorOutput and ExitCode stay unset.
 					if (!DoNotBlock) {
+						// Both streams are read while the wait runs, so a child with much output does
+						// not stall on a full pipe; a kill on timeout closes them.
+						var output = UseShellExecute ? null : proc.StandardOutput.ReadToEndAsync();
+						var errorOutput = UseShellExecute ? null : proc.StandardError.ReadToEndAsync();
 						WaitForExitOrTimeout(Timeout);
+						if (!proc.HasExited && KillIfNotExited) {
+							proc.Kill();
+							proc.WaitForExit();
+							Log.Write("Timeout occurred whilst executing the process. Process killed.");
+						}
 						//Write out the output
-						Output = proc.StandardOutput.ReadToEnd();
-						ErrorOutput = proc.StandardError.ReadToEnd();
+						Output = output?.Result ?? string.Empty;
+						ErrorOutput = errorOutput?.Result ?? string.Empty;
 						if (LogOutput) {
 							Log.Write($"Process Output: {Output}");
 						}
 
 						if (!string.IsNullOrEmpty(ErrorOutput)) {
 							Log.Write($"Process Error: {ErrorOutput}");
-						}
-						// Kill is only attempted after the output reads return, since ReadToEnd
-						// waits for the streams to close.
-						if (!proc.HasExited && KillIfNotExited) {
-							proc.Kill();
-							Log.Write("Timeout occurred whilst executing the process. Process killed.");
 						}
 						//Check the output and also the exit code
 						if (proc.ExitCode == 0 && !Output.StartsWith("ERROR")) {
