@@ -994,7 +994,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
         private string SaveCheckoutStatus(Guid statusID, Guid settingID, Guid listID, int itemID, string checkoutUserName, string checkoutUserEmail, string version)
         {
             var status = string.Empty;
-            var openedConnection = GetOpenConnection();
+            using (var openedConnection = GetOpenConnection())
             using (var cmd = new SqlCommand("[Integration].[SaveCheckoutStatus]", openedConnection))
             {
                 cmd.CommandType = CommandType.StoredProcedure;
@@ -1006,7 +1006,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                 cmd.Parameters.AddWithValue("@CheckoutUserName", checkoutUserName);
                 cmd.Parameters.AddWithValue("@CheckoutUserEmail", checkoutUserEmail);
                 cmd.Parameters.AddWithValue("@Version", version);
-                var reader = cmd.ExecuteReader();
+                using (var reader = cmd.ExecuteReader())
                 // NewCheckout is returned only when the procedure yields at least one row.
                 // Otherwise the result is empty.
                 if (reader.Read())
@@ -1019,7 +1019,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
         }
         private void DeleteCheckoutStatus(Guid statusID)
         {
-            var openedConnection = GetOpenConnection();
+            using (var openedConnection = GetOpenConnection())
             using (var cmd = new SqlCommand("[Integration].[DeleteCheckoutStatusById]", openedConnection))
             {
                 cmd.CommandType = CommandType.StoredProcedure;
@@ -1430,7 +1430,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
             DataTable dt;
             SqlCommand sqlCmd = null;
             SqlDataReader reader = null;
-            con = GetOpenConnection();
+            using (con = GetOpenConnection())
             using (sqlCmd = new SqlCommand("[Integration].[GetSharePointList]", con))
             {
                 sqlCmd.CommandType = CommandType.StoredProcedure;
@@ -1481,6 +1481,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                     }
                     dt.Rows.Add(workflowDataRow);
                 }
+                reader.Close();
             }
             return dt;
         }
@@ -1652,8 +1653,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                     {
                         // Each row overwrites the values before it, so the last workflow row for
                         // the list wins.
-                        subscriptionId = reader["SubscriptionId"] == null ? Guid.Empty : Guid.Parse(reader["SubscriptionId"].ToString());
-                        serviceinstanceID = reader["ServiceInstance"] == null ? Guid.Empty : Guid.Parse(reader["ServiceInstance"].ToString());
+                        subscriptionId = reader["SubscriptionId"] == null || reader["SubscriptionId"] is DBNull ? Guid.Empty : Guid.Parse(reader["SubscriptionId"].ToString());
+                        serviceinstanceID = reader["ServiceInstance"] == null || reader["ServiceInstance"] is DBNull ? Guid.Empty : Guid.Parse(reader["ServiceInstance"].ToString());
                     }
                 }
                 workflowDataRow["subscriptionId"] = subscriptionId;
@@ -1709,7 +1710,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                     {
                         // The subscriptionId parameter is overwritten here, so the value passed in
                         // does not affect the result.
-                        subscriptionId = reader["SubscriptionId"] == null ? Guid.Empty : Guid.Parse(reader["SubscriptionId"].ToString());
+                        subscriptionId = reader["SubscriptionId"] == null || reader["SubscriptionId"] is DBNull ? Guid.Empty : Guid.Parse(reader["SubscriptionId"].ToString());
                         subIds.Add(subscriptionId);
                     }
                 }
@@ -1836,7 +1837,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
         {
             SqlConnection con;
             SqlCommand sqlCmd;
-            con = GetOpenConnection();
+            using (con = GetOpenConnection())
             using (sqlCmd = new SqlCommand("[Integration].[ProcessDeleteSharePointWorkflow]", con))
             {
                 sqlCmd.CommandType = CommandType.StoredProcedure;
@@ -1963,7 +1964,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
 
         public void ClearCheckoutStatusForList(Guid listId)
         {
-            var openedConnection = GetOpenConnection();
+            using (var openedConnection = GetOpenConnection())
             using (var cmd = new SqlCommand("[Integration].[DeleteCheckoutStatusByListID]", openedConnection))
             {
                 cmd.CommandType = CommandType.StoredProcedure;
