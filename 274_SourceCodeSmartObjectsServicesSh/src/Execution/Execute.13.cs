@@ -127,6 +127,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
 
                 var task3 = Task.Factory.StartNew(() =>
                 {
+                    // Wait for the settings lookup so that its row values are set before this task uses the row.
+                    task2.Wait();
                     SmartPropertyCollection properties;
                     // Impersonating a zero token reverts the thread to the process identity, so
                     // the read method runs as the service account rather than the calling user;
@@ -190,9 +192,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                     string neededRightsCategoryName = string.Empty;
                     long categoryRights = 0L;
                     // The category rights check runs only when no integration setting supplied a
-                    // category id; this reads the row that task2 fills, and the three tasks run in
-                    // parallel with no ordering between them, so when the check runs the column
-                    // may still be empty.
+                    // category id; this reads the row that task2 fills, and this task waits for
+                    // task2 first, so the column is already set when the check runs.
                     bool userHasCategoryRights = string.IsNullOrWhiteSpace(row["K2_Int_CategoryId"].ToString())
                         ? IsAuthorizedForSP2013InstanceSubCategory(siteUrlManager, listId, isDocumentLibrary ? "Libraries" : "Lists", out neededRightsCategoryName, out categoryRights)
                         : true;
