@@ -407,7 +407,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
 
         PSCredential psCredentials = new PSCredential(userName, securePassword);
 
-        iss.ImportPSModule(new string[] { "Microsoft.Online.SharePoint.PowerShell -DisableNameChecking" });
+        iss.ImportPSModule(new string[] { "Microsoft.Online.SharePoint.PowerShell" });
 
         // Create a new Runspace, passing the InitialSessionState as an argument
         using (Runspace runspace = RunspaceFactory.CreateRunspace(iss))
@@ -724,17 +724,19 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
           client = GetOpenConnection();
 
           // Retrieve GroupProvideName
+          using (client)
           using (command = new SqlCommand("[HostServer].[GetSPGroupProviderName]", client))
           {
             command.CommandType = CommandType.StoredProcedure;
             command.Parameters.Clear();
             command.Parameters.AddWithValue("@SiteUrl", siteCollUrl);
 
-            dataReader = command.ExecuteReader();
-
-            if (dataReader.Read())
+            using (dataReader = command.ExecuteReader())
             {
-              spSiteProviderInstanceName = dataReader["Name"].ToString();
+              if (dataReader.Read())
+              {
+                spSiteProviderInstanceName = dataReader["Name"].ToString();
+              }
             }
           }
 
