@@ -88,6 +88,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                     SqlCommand adoCommand = null;
                     SqlDataReader dataReader = null;
                     adoConnection = this.GetOpenConnection();
+                    using (adoConnection)
                     using (adoCommand = new SqlCommand("[HostServer].[GetSPGroupProviderName]", adoConnection))
                     {
                         adoCommand.CommandType = CommandType.StoredProcedure;
@@ -164,7 +165,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                     // pipe-separated input.
                     if (Service.ServiceObjects[0].Properties["SiteCollURLList"].Value == null)
                     {
-                        if (Service.ServiceObjects[0].Properties["k2_Int_K2_App_Settings_Site_URL"].Value != null)
+                        if (Service.ServiceObjects[0].Properties["k2_Int_K2_App_Site_URL"].Value != null)
                         {
                             var serviceObject = GetGeneralSetting(Service.ServiceObjects[0].Properties["k2_Int_K2_App_Site_URL"].Value.ToString(), string.Empty, "AppCatSiteUrl");
                             string appCatSiteUrl = serviceObject.Value;
@@ -501,6 +502,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
             int createdCategoryId = 0;
             int taxonomyCategoryId = 0;
             int managementCategoryId = 0;
+            IPrincipal originalPrincipal = Thread.CurrentPrincipal;
             try
             {
                 using (WindowsImpersonationContext impersonationContext = WindowsIdentity.Impersonate(IntPtr.Zero))
@@ -611,6 +613,12 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                 if (smoManagement.Connection != null)
                 {
                     smoManagement.Connection.Close();
+                }
+
+                if (originalPrincipal != null)
+                {
+                    Thread.CurrentPrincipal = originalPrincipal;
+                    originalPrincipal = null;
                 }
             }
         }
