@@ -309,18 +309,29 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
         }
       }
       //replace ServiceType in STCache in HostServer
-      using (WindowsIdentity.Impersonate(IntPtr.Zero))
+      var currentIdentity = Thread.CurrentPrincipal;
+      try
       {
-        // The cache refresh runs as the process identity on a new connection to the host server.
-        Thread.CurrentPrincipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-        //Create instance of the HostServer API
-        var serviceManagementApi = new ServiceManagementServer();
-        using (serviceManagementApi.CreateConnection())
+        using (WindowsIdentity.Impersonate(IntPtr.Zero))
         {
-          serviceManagementApi.Connection.Open(this.ConnectionString);
-          // serviceTypeGuid must parse as a Guid, or this throws after the database update has
-          // already been committed.
-          serviceManagementApi.ReplaceServiceTypeToCache(Guid.Parse(serviceTypeGuid));
+          // The cache refresh runs as the process identity on a new connection to the host server.
+          Thread.CurrentPrincipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+          //Create instance of the HostServer API
+          var serviceManagementApi = new ServiceManagementServer();
+          using (serviceManagementApi.CreateConnection())
+          {
+            serviceManagementApi.Connection.Open(this.ConnectionString);
+            // serviceTypeGuid must parse as a Guid, or this throws after the database update has
+            // already been committed.
+            serviceManagementApi.ReplaceServiceTypeToCache(Guid.Parse(serviceTypeGuid));
+          }
+        }
+      }
+      finally
+      {
+        if (currentIdentity != null)
+        {
+          Thread.CurrentPrincipal = currentIdentity;
         }
       }
     }
