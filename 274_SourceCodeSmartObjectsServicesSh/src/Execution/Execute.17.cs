@@ -623,12 +623,11 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
 						helper = null;
 					}
 				}
-				// Not-updated count is the sites matched to this tenant, minus the sites queued
-				// for deletion, minus the sites that finished updating. Example: 10 matched, 2 to
-				// delete and 7 updated gives 1. Sites queued for deletion never enter
-				// sitesToUpdate, so the subtraction can go below zero. The count is meaningful
-				// only when both parallel loops have run to completion.
-				resultRow["SitesNotUpdatedCount"] = sitesToUpdate.Count - siteCollToDelete.Count - sitesUpdatedCount;
+				// Not-updated count is the sites matched to this tenant, minus the sites that
+				// finished updating. Example: 10 matched and 9 updated gives 1. Sites queued for
+				// deletion never enter sitesToUpdate, so they are not subtracted. The count is
+				// meaningful only when both parallel loops have run to completion.
+				resultRow["SitesNotUpdatedCount"] = sitesToUpdate.Count - sitesUpdatedCount;
 			}
 			else
 			{
