@@ -192,9 +192,12 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
         {
             Guid oAuthResourceId;
             string cloudApiVersion = GetAppSetting("MSOnlineApiVersion", false);
+            IPrincipal callerPrincipal = Thread.CurrentPrincipal;
 
             // Resource management runs as the process identity, with the thread principal set to
             // match, like the workflow permission check.
+            try
+            {
             using (WindowsIdentity.Impersonate(IntPtr.Zero))
             {
                 Thread.CurrentPrincipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
@@ -224,6 +227,11 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                     ManageOAuthResourceValue(oauthManagement, resourceName, oAuthResourceId, resourceType, "api_version", cloudApiVersion, cloudApiVersion, cloudApiVersion);
                     ManageOAuthResourceValue(oauthManagement, resourceName, oAuthResourceId, resourceType, "entity_id", string.Empty, realm, string.Empty);
                 }
+            }
+            }
+            finally
+            {
+                Thread.CurrentPrincipal = callerPrincipal;
             }
 
             return oAuthResourceId;
@@ -377,7 +385,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
 
                 var realSmartObject = smartObjectClientServer.GetSmartObject(name).DeepClone() as SmartObject;
                 _smartObjectCommonCache.Add(name, realSmartObject);
-                return realSmartObject;
+                return realSmartObject.DeepClone() as SmartObject;
             }
 
             smartObjectClientServer.UseSmartObjectCaching = true;
@@ -386,8 +394,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
 
         /// <summary>
         /// Disposes caches whose setting is off and creates missing ones when it is on. A disposed
-        /// cache field is not set to null, so turning caching off and back on leaves the disposed
-        /// instance in place.
+        /// cache field is set to null, so turning caching off and back on creates a new
+        /// instance.
         /// </summary>
         private void SetupCaching()
         {
@@ -428,14 +436,17 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                 case "SMARTOBJECTCOMMONCACHE":
                     if (_smartObjectCommonCache != null)
                         _smartObjectCommonCache.Dispose();
+                    _smartObjectCommonCache = null;
                     break;
                 case "ISLISTSUPPORTEDCACHE":
                     if (_isListSupportedCache != null)
                         _isListSupportedCache.Dispose();
+                    _isListSupportedCache = null;
                     break;
                 case "LISTUNSUPPORTEDFIELDSCACHE":
                     if (_listUnsupportedFieldsCache != null)
                         _listUnsupportedFieldsCache.Dispose();
+                    _listUnsupportedFieldsCache = null;
                     break;
             }
         }
