@@ -501,27 +501,27 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
             switch (type)
             {
                 case EnvironmentFieldType.SmartFormsDesignerUrl:
-                    value = GetAutoDiscoverField("SmartForms Designer URL").Value;
+                    value = GetAutoDiscoverField("SmartForms Designer URL")?.Value;
                     break;
 
                 case EnvironmentFieldType.SmartFormsRuntimeUrl:
-                    value = GetAutoDiscoverField("SmartForms Runtime URL").Value;
+                    value = GetAutoDiscoverField("SmartForms Runtime URL")?.Value;
                     break;
 
                 case EnvironmentFieldType.SmartFormsDesignerUrlName:
-                    value = GetAutoDiscoverField("SmartForms Designer URL").Name;
+                    value = GetAutoDiscoverField("SmartForms Designer URL")?.Name;
                     break;
 
                 case EnvironmentFieldType.SmartFormsRuntimeUrlName:
-                    value = GetAutoDiscoverField("SmartForms Runtime URL").Name;
+                    value = GetAutoDiscoverField("SmartForms Runtime URL")?.Name;
                     break;
 
                 case EnvironmentFieldType.WebServiceUrl:
-                    value = GetAutoDiscoverField("Web Service URL").Value;
+                    value = GetAutoDiscoverField("Web Service URL")?.Value;
                     break;
 
                 case EnvironmentFieldType.WebServiceUrlName:
-                    value = GetAutoDiscoverField("Web Service URL").Name;
+                    value = GetAutoDiscoverField("Web Service URL")?.Name;
                     break;
 
                 default:
