@@ -862,10 +862,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                                                     FlowItem loopFlowItem = null;
                                                     foreach (GridRow row in mainTable.Rows)
                                                     {
-                                                        if (row.Cells[1].Items != null)
+                                                        if (row.Cells[1].Items != null && row.Cells[1].Items.Count > 0)
                                                         {
-                                                            // Items[0] is read without a count check. An empty
-                                                            // item list in cell 1 makes this indexing throw.
+                                                            // Items[0] is read only when cell 1 holds at least
+                                                            // one item.
                                                             loopFlowItem = row.Cells[1].Items[0];
                                                             if (loopFlowItem != null)
                                                             {
