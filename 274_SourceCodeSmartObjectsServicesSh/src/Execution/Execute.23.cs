@@ -47,7 +47,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
             {
                 // Set Edit ID after it has been created
                 GenerationProperties.EditFormId = sfForm.ViewFormType.Equals(ViewFormType.Edit) ? sfForm.Form.Guid : GenerationProperties.EditFormId;
-                GenerationProperties.EditForm = sfForm.Form;
+                GenerationProperties.EditForm = sfForm.ViewFormType.Equals(ViewFormType.Edit) ? sfForm.Form : GenerationProperties.EditForm;
 
                 // Set header form and page properties
                 // Default form depends on user config
