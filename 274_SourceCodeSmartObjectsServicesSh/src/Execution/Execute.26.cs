@@ -338,9 +338,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                 mapping.SourceID = "Sources";
                 mapping.TargetType = MappingTargetType.Property;
                 mapping.TargetID = "BaseURL";
-                // The URL is concatenated into XML without escaping, so characters such as
-                // ampersands or angle brackets change the produced markup.
-                mapping.SourceValue = "<Source SourceType=\"Value\">" + sourceUrl + "</Source>";
+                // The URL is escaped before being placed into XML, so characters such as
+                // ampersands or angle brackets keep the produced markup intact.
+                mapping.SourceValue = "<Source SourceType=\"Value\">" + System.Security.SecurityElement.Escape(sourceUrl) + "</Source>";
 
                 action.Parameters.Add(mapping);
 
