@@ -159,7 +159,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                 event1 = CreateEvent(
                    SourceCode.Forms.Authoring.Eventing.EventType.General,
                    calendarRecurrenceViewGuid,
-                   EventSourceType.Form,
+                   EventSourceType.View,
                    parameterGuid,
                    "Closed",
                    new List<Property> { 
