@@ -111,15 +111,22 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
 				OAuthManagement oauthManagement = new OAuthManagement();
 				oauthManagement.CreateConnection();
 				oauthManagement.Connection.Open(Execute._hostServerConnectionString);
-				OAuthSessionState oauthSessionState = oauthManagement.GetOAuthSessionState(stateId);
-				// The stored session state gets the caller's return address and is written back
-				// under its own session id, so the flow comes back to the caller after login.
-				oauthSessionState.OAuthState.ReturnUri = authRequiredReturnUri;
-				oauthManagement.AddOAuthSessionState(oauthSessionState, oauthSessionState.SessionId);
-				row["k2_Int_OAuth_AuthRequired"] = uri.AbsoluteUri.Split(new char[]
+				try
 				{
-					'?'
-				})[0] + "?" + HttpUtility.ParseQueryString(uri.Query).ToString();
+					OAuthSessionState oauthSessionState = oauthManagement.GetOAuthSessionState(stateId);
+					// The stored session state gets the caller's return address and is written back
+					// under its own session id, so the flow comes back to the caller after login.
+					oauthSessionState.OAuthState.ReturnUri = authRequiredReturnUri;
+					oauthManagement.AddOAuthSessionState(oauthSessionState, oauthSessionState.SessionId);
+					row["k2_Int_OAuth_AuthRequired"] = uri.AbsoluteUri.Split(new char[]
+					{
+						'?'
+					})[0] + "?" + HttpUtility.ParseQueryString(uri.Query).ToString();
+				}
+				finally
+				{
+					oauthManagement.Connection.Close();
+				}
 				return;
 			}
 			else if (authEx.ExceptionCode == AuthExceptionCode.AuthException)
@@ -156,6 +163,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
 			{
 				guid = existingResource.ResourceID;
 				Execute.RemoveOAuthResource(oauthManagement, existingResource);
+				existingResource = null;
 			}
 			// existingResource may be null here, either because nothing was found or because it
 			// was removed above.
