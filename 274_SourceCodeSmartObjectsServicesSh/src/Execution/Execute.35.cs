@@ -160,7 +160,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                                         smartObjectDef = lookupsSmartObjectDefs.Key;
                                     }
                                     var assocName = serviceObject.Name + "_" + serviceObjectProperty.Name + "_" + serviceObjectChoice.Name; //old implementation
-                                    var assocName1 = serviceObject.Name + "_" + serviceObjectProperty.Name + "_" + smartObjectDefChoice.Name;//new implementation
+                                    var assocName1 = serviceObject.Name + "_" + serviceObjectProperty.Name + "_" + listsSmartObjDef[lookupListGuid].Name;//new implementation
                                     // Passes both name forms so any association under the old form
                                     // is removed first and only the new form is tested.
                                     if (!AssociationExists(smartObjectDef, assocName, assocName1))
