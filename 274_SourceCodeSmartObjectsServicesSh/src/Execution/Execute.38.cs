@@ -240,6 +240,14 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                 wfServer = null;
                 processFolder = null;
                 processSet = null;
+                if (reader != null)
+                {
+                    reader.Dispose();
+                }
+                if (sqlConnection != null)
+                {
+                    sqlConnection.Dispose();
+                }
                 sqlConnection = null;
                 selectCommand = null;
                 reader = null;
