@@ -213,7 +213,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                         // fetched lists.
                         DataRow[] listDataRow = listsTable.Select("ID = '" + kvp.Value + "'");
 
-                        if (listDataRow == null)
+                        if (listDataRow == null || listDataRow.Length == 0)
                         {
                             LinkOrUnlinkSmartOject(siteUrlManager.OriginalSiteUrl, kvp.Value, kvp.Key.Guid.ToString(), false);
                             continue;
