@@ -32,7 +32,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                 uMInputParameters = new Dictionary<string, string>
                 {
                     { "labelName", k2UserFqn.Split(':')[0] },
-                    { "userName", k2UserFqn.Split(':')[1] }
+                    { "userName", k2UserFqn.Split(new char[] { ':' }, 2)[1] }
                 };
                 dt = this.ExecuteSmartObjectListMethod(uMSystemName, uMMethodName, uMInputParameters, false, null);
                 foreach (DataRow dr in dt.Rows)
