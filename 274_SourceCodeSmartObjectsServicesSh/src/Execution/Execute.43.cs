@@ -63,7 +63,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
             // Only siteUrl and siteTitle are escaped; appSiteUrl is inserted as it is, and the
             // Source value is not escaped as a nested query, so its own "?" and "&" join the outer
             // query string.
-            return string.Format(CultureInfo.InvariantCulture, "{0}/Pages/Application.aspx?formUrl=/Runtime/Form/CALRELIO+for+SharePoint+Uninstall?SPSiteURL={1}&SiteTitle={2}&Source={0}/Pages/Settings.aspx?SPSiteURL={1}", appSiteUrl, Uri.EscapeUriString(siteUrl), Uri.EscapeUriString(siteTitle));
+            return string.Format(CultureInfo.InvariantCulture, "{0}/Pages/Application.aspx?formUrl=/Runtime/Form/CALRELIO+for+SharePoint+Uninstall?SPSiteURL={1}&SiteTitle={2}&Source={0}/Pages/Settings.aspx?SPSiteURL={1}", appSiteUrl, Uri.EscapeUriString(siteUrl), Uri.EscapeDataString(siteTitle));
         }
 
         private void ResetSiteURLs(string siteUrl)
@@ -434,26 +434,30 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
             {
                 // Only on-premises sites get their token under the process identity; online sites
                 // use the app-only resource and run under the caller's identity. The principal is
-                // restored outside any finally block, so an exception from the token call leaves
-                // the substituted principal in place.
+                // restored in a finally block, even when the token call throws.
                 IPrincipal originalThreadContext = Thread.CurrentPrincipal;
 
-                using (WindowsIdentity.Impersonate(IntPtr.Zero))
+                try
                 {
-                    Thread.CurrentPrincipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+                    using (WindowsIdentity.Impersonate(IntPtr.Zero))
+                    {
+                        Thread.CurrentPrincipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
 
-                    // IMPORTANT: The oAuthResourceAudience must be the Root Site Collection Url
-                    token = GetOAuthTokenBySession(
-                        sessionCookie,
-                        ConfigHelper.GenerateOAuthResourceNameWithRealmGuid(siteInfo.RealmGuid),
-                        GetResourceAudience(siteUrl),
-                        true).AccessToken;
+                        // IMPORTANT: The oAuthResourceAudience must be the Root Site Collection Url
+                        token = GetOAuthTokenBySession(
+                            sessionCookie,
+                            ConfigHelper.GenerateOAuthResourceNameWithRealmGuid(siteInfo.RealmGuid),
+                            GetResourceAudience(siteUrl),
+                            true).AccessToken;
+                    }
                 }
-
-                if (originalThreadContext != null)
+                finally
                 {
-                    Thread.CurrentPrincipal = originalThreadContext;
-                    originalThreadContext = null;
+                    if (originalThreadContext != null)
+                    {
+                        Thread.CurrentPrincipal = originalThreadContext;
+                        originalThreadContext = null;
+                    }
                 }
 
             }
@@ -748,16 +752,21 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
             {
                 IPrincipal originalThreadContext = Thread.CurrentPrincipal;
 
-                using (WindowsIdentity.Impersonate(IntPtr.Zero))
+                try
                 {
-                    Thread.CurrentPrincipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-                    appSettings = new K24SPAppSettings(spAppUrl, this, siteURL, spVersion, doVersionCheck, settingsListExist);
+                    using (WindowsIdentity.Impersonate(IntPtr.Zero))
+                    {
+                        Thread.CurrentPrincipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+                        appSettings = new K24SPAppSettings(spAppUrl, this, siteURL, spVersion, doVersionCheck, settingsListExist);
+                    }
                 }
-
-                if (originalThreadContext != null)
+                finally
                 {
-                    Thread.CurrentPrincipal = originalThreadContext;
-                    originalThreadContext = null;
+                    if (originalThreadContext != null)
+                    {
+                        Thread.CurrentPrincipal = originalThreadContext;
+                        originalThreadContext = null;
+                    }
                 }
 
                 return true;
