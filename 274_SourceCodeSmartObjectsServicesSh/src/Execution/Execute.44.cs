@@ -103,13 +103,13 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
 						}
 					}
 
-					if (!primaryListTypeRef.Name.Equals(loadStateData.ListName, StringComparison.OrdinalIgnoreCase))
+					if (primaryListTypeRef != null && !primaryListTypeRef.Name.Equals(loadStateData.ListName, StringComparison.OrdinalIgnoreCase))
 					{
 						primaryListTypeRef.Name = loadStateData.ListName;
 						hasDifferences = true;
 					}
 
-					if (!primaryListTypeRef.Namespace.Equals(newListNamespace, StringComparison.OrdinalIgnoreCase))
+					if (primaryListTypeRef != null && !primaryListTypeRef.Namespace.Equals(newListNamespace, StringComparison.OrdinalIgnoreCase))
 					{
 						primaryListTypeRef.Namespace = newListNamespace;
 						hasDifferences = true;
@@ -207,7 +207,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
 
 											if (listSettingFields != null)
 											{
-												IEnumerable<Property> fieldProperties = listSettingFields.FindItems<Property>(fp => fp.Name.StartsWith(oldValue, StringComparison.OrdinalIgnoreCase));
+												IEnumerable<Property> fieldProperties = listSettingFields.FindItems<Property>(fp => fp.Name.Equals(oldValue, StringComparison.OrdinalIgnoreCase));
 
 												foreach (Property fieldProperty in fieldProperties)
 													fieldProperty.Name = currentValue;
