@@ -270,11 +270,11 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                     GetOptionFlags.Description | GetOptionFlags.Property | GetOptionFlags.Method |
                     GetOptionFlags.Parameter))
                     .Result;
-            IEnumerable<Signature> missingProperties = null;
-            IEnumerable<Signature> missingMethods = null;
+            IEnumerable<Signature> missingProperties = sourceCT != null ? GetSignatures(sourceCT.Members.OfType<Property>()) : new List<Signature>();
+            IEnumerable<Signature> missingMethods = sourceCT != null ? GetSignatures(sourceCT.Members.OfType<Method>()) : new List<Signature>();
 
-            // If either the source or the target type cannot be found, both missing lists stay
-            // null and the loops below throw NullReferenceException.
+            // If either the source or the target type cannot be found, the missing lists keep
+            // their initial values: every source member, or nothing when the source is absent.
             if (targetCT != null && sourceCT != null)
             {
                 var sourcePropertyCTs = sourceCT.Members
