@@ -224,8 +224,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                 }
                 else
                 {
-                    // Only the local flag changes here; compareListResult.ListWarning has already
-                    // been written above.
+                    // Only the local flag changes here; compareListResult.ListWarning is written
+                    // again once the target service object has been checked.
                     listWarning = true;
                 }
 
@@ -247,6 +247,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                 {
                     listWarning = true;
                 }
+
+                compareListResult.ListWarning = listWarning.ToString();
 
                 var missing = missing1;
                 foreach (var missingRef in missing1)
@@ -306,7 +308,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
 
                     // The loop stops at the first such service object whose service instance ref
                     // has a non-empty name.
-                    if (!string.IsNullOrEmpty(serviceInstanceRef.Name))
+                    if (!string.IsNullOrEmpty(serviceInstanceRef?.Name))
                     {
                         break;
                     }
