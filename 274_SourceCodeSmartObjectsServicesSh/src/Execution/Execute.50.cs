@@ -198,7 +198,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                         //We split on "\" is we are referring to a URN for targetted worklows, if we are not targetted then the "\" will not exist so the the array will have 1 element
                         string[] bits = item.Name.Split('\\');
                         //Build up the OldName
-                        var oldName = bits[0].Substring(0, bits[0].LastIndexOf(GetCleanName(oldListName)) - 1);
+                        var oldNameIndex = bits[0].LastIndexOf(GetCleanName(oldListName), StringComparison.OrdinalIgnoreCase);
+                        var oldName = oldNameIndex > 0 ? bits[0].Substring(0, oldNameIndex - 1) : String.Empty;
                         //Built up NewName
                         string newName = GetCleanName(siteName);
                         // One changeset per item, so every item is committed on its own.
@@ -210,9 +211,11 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                             {
                                 // The list name may appear either in its combined form or in its clean form
                                 if (bits[0].Contains(combinedOldListName))
-                                    bits[0] = bits[0].Replace(combinedOldListName, newItemName).Replace(oldName, newName);
+                                    bits[0] = bits[0].Replace(combinedOldListName, newItemName);
                                 else
-                                    bits[0] = bits[0].Replace(oldItemName, newItemName).Replace(oldName, newName);
+                                    bits[0] = bits[0].Replace(oldItemName, newItemName);
+                                if (oldName.Length > 0)
+                                    bits[0] = bits[0].Replace(oldName, newName);
 
                                 //Because bits is separated by a \, we need to remove any spaces otherwise it wont be valid
                                 if (bits[1].Contains(oldItemName))
@@ -226,7 +229,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                             // Cater for no "\" i.e not targetted
                             item.DisplayName = item.DisplayName.Replace(oldItemName, combinedListName);
                             item.DisplayName = item.DisplayName.Replace(combinedOldListName, combinedListName);
-                            item.DisplayName = item.DisplayName.Replace(oldName, newName);
+                            if (oldName.Length > 0)
+                                item.DisplayName = item.DisplayName.Replace(oldName, newName);
                             changeset.Commit();
                         }
                     }
