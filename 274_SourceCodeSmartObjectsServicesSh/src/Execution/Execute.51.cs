@@ -249,29 +249,36 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                                     continue;
                                 }
 
-                                // Both branches take the first Edit form found and stop the scan.
-                                // The SPDefaultForm value is read into isDefault but does not
-                                // change which form is chosen, so the result depends on the order
-                                // of the objects in the category data.
+                                // An Edit form marked by SPDefaultForm is chosen and stops the
+                                // scan; otherwise the first Edit form found is kept while the
+                                // scan continues looking for a default one.
                                 if (form.Properties.Contains("SPDefaultForm"))
                                 {
                                     bool isDefault = StringComparer.OrdinalIgnoreCase.Equals(form.Properties["SPDefaultForm"], "true");
 
-                                    formGuid = form.Guid.ToString();
-                                    // The delimiter characters are replaced, not escaped: a
-                                    // display name "A~B|C" becomes "A_B_C", and the original name
-                                    // cannot be recovered from it.
-                                    formName = form.DisplayName.Replace("~", "_").Replace("|", "_"); // escape characters used in delimiters
+                                    if (isDefault || string.IsNullOrEmpty(formGuid))
+                                    {
+                                        formGuid = form.Guid.ToString();
+                                        // The delimiter characters are replaced, not escaped: a
+                                        // display name "A~B|C" becomes "A_B_C", and the original name
+                                        // cannot be recovered from it.
+                                        formName = form.DisplayName.Replace("~", "_").Replace("|", "_"); // escape characters used in delimiters
+                                    }
 
                                     isK2Defined = true;
-                                    break;
+                                    if (isDefault)
+                                    {
+                                        break;
+                                    }
                                 }
                                 else
                                 {
-                                    formGuid = form.Guid.ToString();
-                                    formName = form.DisplayName.Replace("~", "_").Replace("|", "_"); // escape characters used in delimiters
+                                    if (string.IsNullOrEmpty(formGuid))
+                                    {
+                                        formGuid = form.Guid.ToString();
+                                        formName = form.DisplayName.Replace("~", "_").Replace("|", "_"); // escape characters used in delimiters
+                                    }
                                     isK2Defined = true;
-                                    break;
                                 }
                             }
                         }
