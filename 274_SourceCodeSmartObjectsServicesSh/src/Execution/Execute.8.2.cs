@@ -69,7 +69,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                     var parsedAssociatedAuthInit = XElement.Parse(associatedAuthInit.ToString());
 
                     // Ensures that the AuthInit value is set during 4.2 installation
-                    if (!associatedAuthInit.Equals(authInit, StringComparison.InvariantCultureIgnoreCase) && parsedAssociatedAuthInit.Element("OAuthResourceAudience").Value.Equals("https://graph.windows.net", StringComparison.InvariantCultureIgnoreCase))
+                    if (!associatedAuthInit.Equals(authInit, StringComparison.InvariantCultureIgnoreCase) && string.Equals((string)parsedAssociatedAuthInit.Element("OAuthResourceAudience"), "https://graph.windows.net", StringComparison.InvariantCultureIgnoreCase))
                     {
                         securityManagementAPI.SetSecurityLabelItem(securityLabelName, "AuthInit", authInit);
                         securityManagementAPI.ReloadRoleProvider(securityLabelName);
