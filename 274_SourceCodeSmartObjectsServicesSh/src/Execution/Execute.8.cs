@@ -212,9 +212,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                 {
 
 
-                    // Unlike defCType, this has no fallback to the first content type, so a null
-                    // default throws on the next line.
-                    var specialContentType = K2List.GetDefaultContentType(list);
+                    // Like defCType, this falls back to the first content type when the list
+                    // reports no default.
+                    var specialContentType = K2List.GetDefaultContentType(list) ?? list.ContentTypes.First();
 
                     string defaultContentTypeId = specialContentType.GetProperty<string>(Constants.SharePointContentType.Id);
 
@@ -337,9 +337,11 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
 
                 if (setFormsURL)
                 {
-                    // Unlike GetSharePointListDetails, the restore is not in a finally block, so
-                    // if the write below throws, the thread keeps the process principal.
+                    // As in GetSharePointListDetails, the restore is in a finally block, so the
+                    // caller's principal is put back even if the write below throws.
                     System.Security.Principal.IPrincipal originalPrincipal = Thread.CurrentPrincipal;
+                    try
+                    {
                     using (System.Security.Principal.WindowsIdentity.Impersonate(IntPtr.Zero))
                     {
                         System.Security.Principal.WindowsIdentity currentIdentity;
@@ -350,10 +352,14 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                         // otherwise, after the forms have already been generated.
                         SetSharePointListFormsUrlFromXml(service.ServiceObjects[0].Properties["K2_Int_SiteUrl"].Value.ToString(), new Guid(service.ServiceObjects[0].Properties["K2_Int_ListId"].Value.ToString()), formsXmlString);
                     }
+                    }
+                    finally
+                    {
                     if (originalPrincipal != null)
                     {
                         Thread.CurrentPrincipal = originalPrincipal;
                         originalPrincipal = null;
+                    }
                     }
 
                 }
