@@ -137,7 +137,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                         var filterExp = FormsFilter.SystemFormExpression() as LogicalExpression;
                         criteria = new Criteria(pageSize, (pageNumber - 1), filterExp);
                     }
-                    else if (outputFilter.Contains("<or>") || outputFilter.Contains(@"name = ""CatFullPath"""))
+                    else if (outputFilter.Contains("<or>") || outputFilter.Contains(@"name=""CatFullPath"""))
                     {
                         if (outputFilter.Contains("name=\"FormDisplayName\""))
                         {
@@ -577,10 +577,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                             doGroupLookup = true;
                         }
 
-                        // Groups are checked only when both lists are non-empty, so the inner
-                        // empty checks are always true. The approve permission check runs only if
+                        // Groups are checked when either list is non-empty, and each list is set
+                        // only when it is non-empty. The approve permission check runs only if
                         // the caller supplied new groups.
-                        if ((solDes != string.Empty) && (solPart != string.Empty))
+                        if ((solDes != string.Empty) || (solPart != string.Empty))
                         {
                             if (doGroupLookup)
                             {
