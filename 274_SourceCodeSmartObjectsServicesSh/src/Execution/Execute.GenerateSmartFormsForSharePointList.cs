@@ -181,6 +181,13 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                                 {
                                     GenerationProperties.List.UpdateMethodNames(updateMethod.Name);
 
+                                    // The display name is reduced to the content type name by
+                                    // removing the leading update label and the trailing
+                                    // document or list item label. For example, "Update
+                                    // Invoice List Item" becomes "Invoice" when the labels
+                                    // read "Update" and "List Item".
+                                    string contentTypeName = updateMethod.Metadata.DisplayName.Replace(string.Format("{0} ", Resources.label_MethodNamingUpdate), string.Empty).Replace($" {(GenerationProperties.List.IsDocLib ? Resources.labe_MethodNamingDocument : Resources.label_MethodNamingListItem)}", string.Empty);
+
                                     DataTable contentTypesById = this.ExecuteSmartObjectListMethod(
                                         smartObjectSystemName: ConfigHelper.GenerateManagmentSmartObjectSystemName(GenerationProperties.SiteUrlManager.InstanceSiteUrl, ManagmentSmartObjectType.SPList),
                                         methodName: "GetContentTypesByListId",
@@ -188,7 +195,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                                         {
                                             { "K2_Int_SubSiteRelativeUrl", GenerationProperties.SiteUrlManager.SubSiteRelativeUrl },
                                             { "Id", GenerationProperties.List.Id },
-                                            { "ContentTypeName", defaultSFContentType.Name }
+                                            { "ContentTypeName", contentTypeName }
                                         },
                                         true,
                                         null);
@@ -196,15 +203,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                                     // Some content types not belonging to the list may be returned from the API
                                     if (contentTypesById.Rows.Count > 0)
                                     {
-                                        // The display name is reduced to the content type name by
-                                        // removing the leading update label and the trailing
-                                        // document or list item label. For example, "Update
-                                        // Invoice List Item" becomes "Invoice" when the labels
-                                        // read "Update" and "List Item".
                                         defaultSFContentType = new SFContentType(
                                             contentTypesById.Rows[0]["Content Type ID"].ToString(),
-                                            updateMethod.Metadata.DisplayName.Replace(string.Format("{0} ", Resources.label_MethodNamingUpdate), string.Empty).Replace($" {(GenerationProperties.List.IsDocLib ? Resources.labe_MethodNamingDocument : Resources.label_MethodNamingListItem)}", string.Empty),
-                                            defaultSFContentType.Name.Equals(GenerationProperties.List.DefaultOrFirstSupportedContentType, StringComparison.InvariantCultureIgnoreCase));
+                                            contentTypeName,
+                                            contentTypeName.Equals(GenerationProperties.List.DefaultOrFirstSupportedContentType, StringComparison.InvariantCultureIgnoreCase));
                                     }
 
                                     this.InitializeNewEditDisplayForms(defaultSFContentType);
