@@ -745,7 +745,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
             dtResult.Columns.Add("k2_Int_Static_Claim_Upn", typeof(string));
 
             SourceCode.SharePoint15.Client.CSOMFunctions.UserFunctions userFunctions = null;
-            using (SourceCode.SharePoint15.Client.Context oContext = new SourceCode.SharePoint15.Client.Context(appCatSiteProperty.Value.ToString(), 30000)) { userFunctions = new SourceCode.SharePoint15.Client.CSOMFunctions.UserFunctions(oContext); };
+            SourceCode.SharePoint15.Client.Context oContext = new SourceCode.SharePoint15.Client.Context(appCatSiteProperty.Value.ToString(), 30000); userFunctions = new SourceCode.SharePoint15.Client.CSOMFunctions.UserFunctions(oContext);
 
             // The service account name can carry a prefix before a colon. Only the text after the
             // first colon is searched, for example "abc:xyz" becomes "xyz".
@@ -759,7 +759,15 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                 userToSearch = userToSearch.Substring(indexOfSlash + 1, userToSearch.Length - indexOfSlash - 1);
             }
 
-            List<Microsoft.SharePoint.Client.User> users = userFunctions.GetUser(userToSearch);
+            List<Microsoft.SharePoint.Client.User> users;
+            try
+            {
+                users = userFunctions.GetUser(userToSearch);
+            }
+            finally
+            {
+                oContext.Dispose();
+            }
 
             // Exactly one match is required. No match and several matches both throw the
             // user-not-found error.
@@ -845,7 +853,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                         string appSiteUrl = appSiteUrlProperty.Value.ToString();
                         // These calls only change the in-memory XML. Nothing is saved until
                         // UpdateServiceInstance receives serviceConfigElement.
-                        CreateOrUpdateSettings(settingsElement, "AppCatSiteUrl", appSiteUrl);
+                        CreateOrUpdateSettings(settingsElement, "AppCatSiteUrl", appCatSiteUrlProperty.Value.ToString());
                         CreateOrUpdateSettings(settingsElement, "SmartForms_Runtime_URL", runtimeUrlValue);
                         CreateOrUpdateSettings(settingsElement, "SmartForms_Runtime", runtimeFieldName);
                         CreateOrUpdateSettings(settingsElement, "SmartForms_Designer", designerFieldName);
