@@ -397,6 +397,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                 }
                 if (closeSmoConn == true)
                 {
+                    if (clientServer.Connection != null)
+                    {
+                        clientServer.Connection.Dispose();
+                    }
                     clientServer = null;
                 }
             }
