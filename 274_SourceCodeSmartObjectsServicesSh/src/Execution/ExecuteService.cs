@@ -178,9 +178,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
             // Check if the provider on the security label is the Azure Active Directory security provider
             if (SecurityLabel.GetType().FullName.Equals("SourceCode.Security.Providers.AzureActiveDirectory.SecurityProvider") && !userName.Contains("@"))
             {
-                var siteUrl = Service.ServiceObjects[0].Properties["SiteUrl"].Value.ToString() == null ? String.Empty : Service.ServiceObjects[0].Properties["SiteUrl"].Value.ToString();
-                var appType = Service.ServiceObjects[0].Properties["AppType"].Value.ToString() == null ? String.Empty : Service.ServiceObjects[0].Properties["AppType"].Value.ToString();
-                var isOnlineSiteStr = Service.ServiceObjects[0].Properties["IsOnlineSite"].Value.ToString() == null ? String.Empty : Service.ServiceObjects[0].Properties["IsOnlineSite"].Value.ToString();
+                var siteUrl = Service.ServiceObjects[0].Properties["SiteUrl"].Value == null ? String.Empty : Service.ServiceObjects[0].Properties["SiteUrl"].Value.ToString();
+                var appType = Service.ServiceObjects[0].Properties["AppType"].Value == null ? String.Empty : Service.ServiceObjects[0].Properties["AppType"].Value.ToString();
+                var isOnlineSiteStr = Service.ServiceObjects[0].Properties["IsOnlineSite"].Value == null ? String.Empty : Service.ServiceObjects[0].Properties["IsOnlineSite"].Value.ToString();
                 if (!String.IsNullOrEmpty(siteUrl) && !String.IsNullOrEmpty(appType) && !String.IsNullOrEmpty(isOnlineSiteStr))
                 {
 
