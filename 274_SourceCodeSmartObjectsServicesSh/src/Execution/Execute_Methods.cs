@@ -270,14 +270,16 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                                 #region Generate Forms
                                 // Get New views 
                                 //507180 - Rename list action will have duplicate forms existing
-                                var newViews = GetViewsForCategory(catClient, fManager, Int32.Parse(existingCatID)).Except(viewLstFin);
+                                var newViews = GetViewsForCategory(catClient, fManager, Int32.Parse(existingCatID)).Where(v => !viewLstFin.Any(x => x.Guid.Equals(v.Guid))).ToList();
                                 var newForms = new List<FormInfo>();
+                                var matchedNewViews = new List<ViewInfo>();
                                 //Only for new View and forms
                                 foreach (var newView in newViews)
                                 {
                                     var vFrom = new View(fManager.GetViewDefinition(newView.Guid));
                                     if (viewReplacementString.Contains(vFrom.Name) && newView.DisplayName.Contains(existingListTitle))
                                     {
+                                        matchedNewViews.Add(newView);
                                         foreach (var form in fManager.GetFormsForView(vFrom.Guid).Forms)
                                         {
                                             if (formReplacementString.Contains(form.Name))
@@ -290,7 +292,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                                 // The newly found views are appended after their forms have been
                                 // gathered, so the check-out, rename and deploy loop below handles
                                 // old and new views alike.
-                                viewLstFin.AddRange(newViews);
+                                viewLstFin.AddRange(matchedNewViews);
                                 //Dealing with old views
                                 List<Guid> vguids = new List<Guid>();
                                 foreach (var view in viewLstFin)
