@@ -34,6 +34,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
             var mainCategory = 0;
             var taxonomyCategory = 0;
             var mgmtCategory = 0;
+            var previousPrincipal = System.Threading.Thread.CurrentPrincipal;
 
             try
             {
@@ -131,6 +132,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
             }
             finally
             {
+                System.Threading.Thread.CurrentPrincipal = previousPrincipal;
+
                 // All three servers share one connection, so Close may be called on the same
                 // connection more than once.
                 if (smartObjectManagementServer.Connection != null)
