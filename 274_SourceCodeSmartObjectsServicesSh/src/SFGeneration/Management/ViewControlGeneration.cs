@@ -233,11 +233,11 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.SFGeneration.M
             // one.
             if (multiChoiceControlDataLabel.Properties.Contains("ControlExpression"))
             {
-                multiChoiceControlDataLabel.Properties.Set("ControlExpression", multiChoiceControlDataLabel.Guid);
+                multiChoiceControlDataLabel.Properties.Set("ControlExpression", controlMultiChoiceDelimiterExp.Guid);
             }
             else
             {
-                multiChoiceControlDataLabel.Properties.Add("ControlExpression", multiChoiceControlDataLabel.Guid);
+                multiChoiceControlDataLabel.Properties.Add("ControlExpression", controlMultiChoiceDelimiterExp.Guid);
             }
         }
 
