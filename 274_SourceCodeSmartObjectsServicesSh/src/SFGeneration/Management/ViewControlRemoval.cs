@@ -141,6 +141,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.SFGeneration.M
 								}
 							}
 
+							int mappingCount = action.Parameters.Count + action.Results.Count;
 							for (int l = 0; l < action.Parameters.Count; l++)
 							{
 								GenerationTypes.Eventing.Mapping mapping = action.Parameters[l];
@@ -164,9 +165,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.SFGeneration.M
 							}
 
 							// An action is removed only when its last mappings were removed for
-							// this control; one that had none to start with is kept. Note that
-							// changed stays set for later actions in the same handler.
-							if (action.Parameters.Count == 0 && action.Results.Count == 0 && changed)
+							// this control; one that had none to start with is kept.
+							if (action.Parameters.Count == 0 && action.Results.Count == 0 && mappingCount > 0)
 							{
 								handler.Actions.Remove(action);
 								k--;
