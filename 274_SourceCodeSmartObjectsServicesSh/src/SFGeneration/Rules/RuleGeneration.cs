@@ -297,7 +297,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.SFGeneration.R
 				initEventAction.Parameters.Add(Execute.CreateMapping(Guid.Empty, "Sources", 
 					MappingSourceType.Value, Guid.Empty, string.Empty, 
 					Guid.Empty, "FormType", MappingTargetType.ViewParameter, 
-					Guid.Empty, string.Empty, false, formType));
+					attachmentListViewGuid, string.Empty, false, formType));
 
 				initEventHandler.Actions.Add(initEventAction);
 
