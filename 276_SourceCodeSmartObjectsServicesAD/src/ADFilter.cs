@@ -183,8 +183,8 @@ namespace SourceCode.SmartObjects.Services.AD
             {
                 if (visitortype == Common.eVisitorType.Equals && string.Equals(this.Domains[i], value, StringComparison.OrdinalIgnoreCase))
                     found = true;
-                // Unlike the other three match kinds, this check is case-sensitive.
-                if (visitortype == Common.eVisitorType.Contains && this.Domains[i].Contains(value))
+                // Like the other three match kinds, this check ignores case.
+                if (visitortype == Common.eVisitorType.Contains && this.Domains[i].IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0)
                     found = true;
                 if (visitortype == Common.eVisitorType.StartsWith && this.Domains[i].StartsWith(value, StringComparison.OrdinalIgnoreCase))
                     found = true;
@@ -564,7 +564,7 @@ namespace SourceCode.SmartObjects.Services.AD
 					property.Name = "streetAddress";
 					break;
 				case "CITY":
-					property.Name = "c";
+					property.Name = "l";
 					break;
 				case "COUNTRY":
 					property.Name = "countryCode";
