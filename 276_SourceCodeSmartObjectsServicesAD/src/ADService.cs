@@ -81,7 +81,12 @@ namespace SourceCode.SmartObjects.Services.AD
             try
             {
                 // Get config data
+                this.ServicePackage.IsSuccessful = true;
                 this.GetConfigData();
+                if (!this.ServicePackage.IsSuccessful)
+                {
+                    return;
+                }
 
                //Run methods.
                 foreach (ServiceObject so in this.Service.ServiceObjects)
