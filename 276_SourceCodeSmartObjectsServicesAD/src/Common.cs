@@ -194,7 +194,7 @@ namespace SourceCode.SmartObjects.Services.AD
                         retVal.Add("streetAddress", EscapeFilterChars(sValue, false));
                         break;
                     case "City":
-                        retVal.Add("c", EscapeFilterChars(sValue, false));
+                        retVal.Add("l", EscapeFilterChars(sValue, false));
                         break;
                     case "Country":
                         retVal.Add("countryCode", EscapeFilterChars(sValue, false));
@@ -250,13 +250,13 @@ namespace SourceCode.SmartObjects.Services.AD
             {
                 int iStart = name.IndexOf('@');
                 int iEnd = name.LastIndexOf('.');
-                retVal = name.Substring(iStart, iEnd);
+                retVal = name.Substring(iStart + 1, iEnd - iStart - 1);
             }
 
             else if (name.Contains("\\"))
             {
                 int iEnd = name.IndexOf('\\');
-                retVal = name.Substring(iEnd);
+                retVal = name.Substring(0, iEnd);
             }
 
             return retVal;
