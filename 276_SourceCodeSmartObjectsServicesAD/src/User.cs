@@ -524,12 +524,12 @@ namespace SourceCode.SmartObjects.Services.AD
             {
                 foreach (ADUM.K2UserManager2.K2User user in users)
                 {
-                    // When an OU is given, matching users are compared without case, and their
-                    // user.OU must be non-null. Users are included unfiltered only when no OU was
+                    // When an OU is given, matching users are compared without case, and users
+                    // without an OU are skipped. Users are included unfiltered only when no OU was
                     // given.
                     if (!string.IsNullOrEmpty(ou))
                     {
-                        if (string.Equals(user.OU.ToLower(), ou.ToLower(), StringComparison.InvariantCultureIgnoreCase))
+                        if (string.Equals(user.OU, ou, StringComparison.InvariantCultureIgnoreCase))
                         {
                             DataRow row = dataTable.NewRow();
                             row["Name"] = user.Name;
@@ -1038,7 +1038,7 @@ namespace SourceCode.SmartObjects.Services.AD
                         // With an OU given, this keeps only peers in that OU, compared without
                         // case. It also drops the user itself by exact, case-insensitive name,
                         // which catches differently cased names the substring test missed.
-                        if (string.Equals(user.OU.ToLower(), ou.ToLower(), StringComparison.InvariantCultureIgnoreCase) && !String.Equals(user.Name, s_primaryGroup, StringComparison.InvariantCultureIgnoreCase))
+                        if (string.Equals(user.OU, ou, StringComparison.InvariantCultureIgnoreCase) && !String.Equals(user.Name, s_primaryGroup, StringComparison.InvariantCultureIgnoreCase))
                         {
                             DataRow row = dataTable.NewRow();
                             row["Name"] = user.Name;
@@ -1586,7 +1586,7 @@ namespace SourceCode.SmartObjects.Services.AD
 
         /// <summary>
         /// An empty ou returns every user. Otherwise, only users whose OU equals it, ignoring case,
-        /// are added, and user.OU must then be non-null. The same table that was passed in is
+        /// are added, and users with no OU are skipped. The same table that was passed in is
         /// filled and returned.
         /// </summary>
         private DataTable MergeUsersWithDataTable(IK2Users users, DataTable datatable, string ou = "")
@@ -1595,7 +1595,7 @@ namespace SourceCode.SmartObjects.Services.AD
             {
                 if (!string.IsNullOrEmpty(ou))
                 {
-                    if (string.Equals(user.OU.ToLower(), ou.ToLower(), StringComparison.InvariantCultureIgnoreCase))
+                    if (string.Equals(user.OU, ou, StringComparison.InvariantCultureIgnoreCase))
                     {
                         DataRow row = MergeUserWithDataRow(user, datatable);
                         datatable.Rows.Add(row);
