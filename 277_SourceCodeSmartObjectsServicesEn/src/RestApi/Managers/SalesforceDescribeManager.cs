@@ -72,8 +72,8 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.RestApi.Managers
         }
 
         /// <summary>
-        /// Builds the cache once, on first call; later calls return the same dictionary even if the
-        /// first build failed part way.
+        /// Builds the cache once, on first call; later calls return the same dictionary, and a build
+        /// that failed part way is discarded so the next call builds it again.
         /// </summary>
         internal ConcurrentDictionary<SObject, string> GetListOfObjects()
         {
@@ -111,12 +111,14 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.RestApi.Managers
                 try
                 {
                     // Starts one describe request per object and blocks until all finish; a failed
-                    // describe leaves that object out of the cache.
+                    // describe discards the cache and the error is passed to the caller.
                     Task.WaitAll(uris.ToArray());
                 }
                 catch (Exception e)
                 {
                     ex.Add(e);
+                    _sObjectsCache = null;
+                    throw;
                 }
             }
             return _sObjectsCache;
