@@ -138,7 +138,9 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.C
                 {
                     // Parsing uses the invariant culture so the server's regional settings do not
                     // change how the returned text is read.
-                    result = Convert.ToDateTime(jValue.Value, CultureInfo.InvariantCulture).TimeOfDay;
+                    result = jValue.Value == null
+                        ? null
+                        : (object)Convert.ToDateTime(jValue.Value, CultureInfo.InvariantCulture).TimeOfDay;
                 }
                 else
                 {
