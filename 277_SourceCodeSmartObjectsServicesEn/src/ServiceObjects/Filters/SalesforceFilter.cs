@@ -83,7 +83,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.F
                     case SoType.Image:
                         throw new Exception(Resources.ImageFilterUnsupported);
                     case SoType.Memo:
-                        return Memo(value);
+                        return Text(value);
                     case SoType.MultiValue:
                         return Multi(value);
                     case SoType.Number:
@@ -165,6 +165,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.F
             // If the base visit throws, TextFormat stays unquoted for this instance.
             var f = base.visit(contains);
             this.TextFormat = _textFormat;
+            this.TextFormatProvider = new SalesforceTextFormatProvider();
             return f;
         }
 
@@ -174,6 +175,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.F
             this.TextFormat = _emptyFormat;
             var f = base.visit(startsWith);
             this.TextFormat = _textFormat;
+            this.TextFormatProvider = new SalesforceTextFormatProvider();
             return f;
         }
 
@@ -183,6 +185,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.F
             this.TextFormat = _emptyFormat;
             var f = base.visit(endsWith);
             this.TextFormat = _textFormat;
+            this.TextFormatProvider = new SalesforceTextFormatProvider();
             return f;
         }
 
@@ -208,7 +211,10 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.F
                 var ve = (ValueExp)exp;
                 if (ve.Value != null)
                 {
-                    FormatLikeExpression(ve.Value.ToString());
+                    // Quotes and backslashes are escaped first, so the wildcard escapes added
+                    // after them reach the query as they are; the provider is off until restored.
+                    ve.Value = FormatLikeExpression(string.Format(this.TextFormatProvider, _emptyFormat, ve.Value));
+                    this.TextFormatProvider = null;
                 }
             }
         }
@@ -230,8 +236,8 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.F
             this.OrFilterCollectionSuffix = ")";
             this.OrFilterCollectionOperator = " OR ";
             this.NotFormat = "(NOT {0})";
-            // A pairwise AND has no parentheses and relies on AND binding tighter than OR.
-            this.AndFormat = "{0} AND {1}";
+            // A pairwise AND is parenthesised so that it can be nested inside an OR.
+            this.AndFormat = "({0} AND {1})";
             this.AndFilterCollectionFilterFormat = _emptyFormat;
             this.AndFilterCollectionPrefix = "(";
             this.AndFilterCollectionSuffix = ")";
