@@ -175,9 +175,9 @@ namespace SourceCode.SmartObjects.Services.Helpers.Execute
                 throw new ArgumentNullException("inputProperty");
             object value = null;
             // On failure value holds the type's default, so a failed conversion is not reported;
-            // for DateTime that default is null, which makes the cast throw for a non-nullable T.
+            // for DateTime that default is null, so default(T) is returned in its place.
             TryConvert(typeof(T), inputProperty.Value, out value);
-            return (T)value;
+            return value == null ? default(T) : (T)value;
         }
 
         public virtual bool TryConvert(ReturnProperty returnProperty, object value, out object result)
