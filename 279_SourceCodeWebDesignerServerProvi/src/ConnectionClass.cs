@@ -464,8 +464,10 @@ namespace SourceCode.WebDesigner.ServerProvider
       {
         var identityName = GetAppPoolIdentityName();
         var principal = Thread.CurrentPrincipal;
+        var connectAsAppPool = HttpContext.Current != null && HttpContext.Current.Items.Contains(ConnectAsAppPoolKey);
         try
         {
+          ConnectAsAppPool = true;
           using (WindowsIdentity.Impersonate(IntPtr.Zero))
           {
             // Temporarily reset thread identity to app pool identity
@@ -478,6 +480,7 @@ namespace SourceCode.WebDesigner.ServerProvider
         finally
         {
           // Restore to HTTP request user identity
+          ConnectAsAppPool = connectAsAppPool;
           Thread.CurrentPrincipal = principal;
         }
       }
@@ -1623,15 +1626,21 @@ namespace SourceCode.WebDesigner.ServerProvider
       if (asAppPool)
       {
         var principal = Thread.CurrentPrincipal;
-        using (WindowsIdentity.Impersonate(IntPtr.Zero))
+        try
         {
-          using (var currentIdentity = WindowsIdentity.GetCurrent())
+          using (WindowsIdentity.Impersonate(IntPtr.Zero))
           {
-            Thread.CurrentPrincipal = new WindowsPrincipal(currentIdentity);
-            action.Invoke();
+            using (var currentIdentity = WindowsIdentity.GetCurrent())
+            {
+              Thread.CurrentPrincipal = new WindowsPrincipal(currentIdentity);
+              action.Invoke();
+            }
           }
         }
-        Thread.CurrentPrincipal = principal;
+        finally
+        {
+          Thread.CurrentPrincipal = principal;
+        }
       }
       else
       {
@@ -1704,14 +1713,18 @@ namespace SourceCode.WebDesigner.ServerProvider
                     }
                   }
                 }
-                catch
+                catch (Exception exception)
                 {
+                  Trace.WriteLine(exception.ToString(), ConnectionClass.TraceCategory);
                 }
               }
 
-              lock (_userPrincipalName)
+              if (!String.IsNullOrEmpty(upn))
               {
-                _userPrincipalName[name] = upn;
+                lock (_userPrincipalName)
+                {
+                  _userPrincipalName[name] = upn;
+                }
               }
             }
 
@@ -1973,9 +1986,9 @@ namespace SourceCode.WebDesigner.ServerProvider
 
       if (!string.IsNullOrEmpty(fqn))
       {
-        if (_userDisplayName.ContainsKey(fqn))
+        lock (_userDisplayName)
         {
-          displayName = _userDisplayName[fqn];
+          _userDisplayName.TryGetValue(fqn, out displayName);
         }
 
         if (string.IsNullOrEmpty(displayName))
