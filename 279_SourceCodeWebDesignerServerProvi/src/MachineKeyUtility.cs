@@ -187,10 +187,11 @@ namespace SourceCode.WebDesigner.ServerProvider
     /// </returns>
     internal static string Decrypt(string value, Encoding encoding, bool urlTokenDecode, bool useCache, bool useCompression, params string[] purposes)
     {
-      // The cache is keyed by the encrypted text only, so purposes and flags are not part of the
-      // key. A value cached under one purpose is returned for any other purpose.
+      // The cache is keyed by the encrypted text together with the encoding, flags and purposes,
+      // so a value cached under one purpose is not returned for any other purpose.
       string result = null;
       bool hasValue = false;
+      string cacheKey = useCache ? GetCacheKey(value, encoding, urlTokenDecode, useCompression, purposes) : null;
       if (useCache)
       {
         // The dictionary is not thread-safe, so each read and write takes the lock. The lock is
@@ -198,7 +199,7 @@ namespace SourceCode.WebDesigner.ServerProvider
         // write wins with the same result.
         lock (_decryptedSync)
         {
-          hasValue = _decryptedCache.TryGetValue(value, out result);
+          hasValue = _decryptedCache.TryGetValue(cacheKey, out result);
         }
       }
 
@@ -223,7 +224,7 @@ namespace SourceCode.WebDesigner.ServerProvider
         {
           lock (_decryptedSync)
           {
-            _decryptedCache[value] = result;
+            _decryptedCache[cacheKey] = result;
           }
         }
       }
@@ -280,15 +281,16 @@ namespace SourceCode.WebDesigner.ServerProvider
     /// </returns>
     internal static string Encrypt(string value, Encoding encoding, bool urlTokenEncode, bool useCache, bool useCompression, params string[] purposes)
     {
-      // The encrypted cache maps plain text to cipher text, keyed only by value, so a cached
-      // result ignores the purposes and flags of later calls.
+      // The encrypted cache maps plain text to cipher text, keyed by value together with the
+      // encoding, flags and purposes, so a cached result matches the settings of the call.
       string result = null;
       bool hasValue = false;
+      string cacheKey = useCache ? GetCacheKey(value, encoding, urlTokenEncode, useCompression, purposes) : null;
       if (useCache)
       {
         lock (_encryptedSync)
         {
-          hasValue = _encryptedCache.TryGetValue(value, out result);
+          hasValue = _encryptedCache.TryGetValue(cacheKey, out result);
         }
       }
 
@@ -311,12 +313,24 @@ namespace SourceCode.WebDesigner.ServerProvider
         {
           lock (_encryptedSync)
           {
-            _encryptedCache[value] = result;
+            _encryptedCache[cacheKey] = result;
           }
         }
       }
 
       return result;
+    }
+
+    private static string GetCacheKey(string value, Encoding encoding, bool urlToken, bool useCompression, string[] purposes)
+    {
+      var key = new StringBuilder();
+      key.Append(encoding == null ? string.Empty : encoding.WebName).Append('|').Append(urlToken).Append('|').Append(useCompression).Append('|');
+      foreach (string purpose in purposes ?? new string[0])
+      {
+        key.Append(purpose == null ? -1 : purpose.Length).Append(':').Append(purpose);
+      }
+
+      return key.Append('|').Append(value == null ? -1 : value.Length).Append(':').Append(value).ToString();
     }
     #endregion
   }
