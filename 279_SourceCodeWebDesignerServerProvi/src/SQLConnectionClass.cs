@@ -73,6 +73,7 @@ namespace SourceCode.WebDesigner.ServerProvider
         /// </summary>
         private void SetupSqlCommand(string cmdText, List<SqlParameter> parameters)
         {
+            Dispose();
             _sqlCon = new System.Data.SqlClient.SqlConnection(_connectionString);
             _sqlCon.Open();
             _comm = new SqlCommand(cmdText, _sqlCon);
