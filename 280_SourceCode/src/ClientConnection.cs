@@ -219,7 +219,7 @@ internal partial class K2ErrorFile
 	public static void Add(string location, Exception e)
 	{
 		// Reads e.TargetSite, which is null for some exceptions.
-		Add(location, e.TargetSite.Name + "\n" + e.Message);
+		Add(location, (e.TargetSite != null ? e.TargetSite.Name : string.Empty) + "\n" + e.Message);
 	}
 
 }
