@@ -33,8 +33,8 @@ internal class K2ClusterServer
             Exception ex = null;
 
             // Up to three connection attempts, with a random back-off between them. On the third
-            // failure the error is sent to the client if there is one and then rethrown to the
-            // outer handler. With no client, the loop just stops.
+            // failure the error is sent to the client if there is one and the method returns.
+            // With no client, the loop just stops.
             while(true)
             {
                 try
@@ -59,7 +59,7 @@ internal class K2ClusterServer
                         if(con != null)
                         {
                             con.SendError(K2PermanentError.GetArchive(ex));                                                                                                                                                            
-                            throw;
+                            return;
                         }
                         else
                             break;
