@@ -727,7 +727,7 @@ internal partial class EvlaRix
 
             string[] anAND = new string[1];
             anAND[0] = Module1.GetErrorMessage(ex);
-            K2Server.GetLogger().ThrowLogMessage("EvlaRix.GetProcess", 1, anAND);
+            K2Server.GetLogger().LogMessage("EvlaRix.GetProcess", 1, anAND);
         }
         finally
         {
@@ -3410,7 +3410,7 @@ internal partial class EvlaRix
 
             string[] anAND = new string[1];
             anAND[0] = Module1.GetErrorMessage(e);
-            K2Server.GetLogger().ThrowLogMessage("EvlaRix.ViewProcessInstance", 1, anAND);
+            K2Server.GetLogger().LogMessage("EvlaRix.ViewProcessInstance", 1, anAND);
         }
         finally
         {
@@ -3470,7 +3470,7 @@ internal partial class EvlaRix
 
             string[] anAND = new string[1];
             anAND[0] = Module1.GetErrorMessage(e);
-            K2Server.GetLogger().ThrowLogMessage("EvlaRix.ViewProcessDefinition", 1, anAND);
+            K2Server.GetLogger().LogMessage("EvlaRix.ViewProcessDefinition", 1, anAND);
         }
         finally
         {
@@ -3523,7 +3523,7 @@ internal partial class EvlaRix
 
             string[] anAND = new string[1];
             anAND[0] = Module1.GetErrorMessage(e);
-            K2Server.GetLogger().ThrowLogMessage("EvlaRix.GetProcessDefinitionViews", 1, anAND);
+            K2Server.GetLogger().LogMessage("EvlaRix.GetProcessDefinitionViews", 1, anAND);
         }
         finally
         {
@@ -3576,7 +3576,7 @@ internal partial class EvlaRix
 
             string[] anAND = new string[1];
             anAND[0] = Module1.GetErrorMessage(e);
-            K2Server.GetLogger().ThrowLogMessage("EvlaRix.GetProcessInstanceViews", 1, anAND);
+            K2Server.GetLogger().LogMessage("EvlaRix.GetProcessInstanceViews", 1, anAND);
         }
         finally
         {
@@ -3621,7 +3621,7 @@ internal partial class EvlaRix
 
             string[] anAND = new string[1];
             anAND[0] = Module1.GetErrorMessage(e);
-            K2Server.GetLogger().ThrowLogMessage("EvlaRix.GetProcesses", 1, anAND);
+            K2Server.GetLogger().LogMessage("EvlaRix.GetProcesses", 1, anAND);
         }
         finally
         {
@@ -3943,6 +3943,14 @@ internal partial class EvlaRix
 
         try
         {
+            if ((VerifyAdminUser(ocon0.m_User) == false))
+            {
+                string[] anAND = new string[2];
+                anAND[0] = ocon0.m_User.FQN;
+                anAND[1] = "SaveAnonymous";
+                K2Server.GetLogger().ThrowLogMessage("EvlaRix.SaveAnonymous", 28088, anAND);
+            }
+
             K2Server.m_Anonymous = ar.GetBool();
             ocon0.Send();
         }
@@ -5521,6 +5529,14 @@ internal partial class EvlaRix
 
         try
         {
+            if ((VerifyAdminUser(ocon0.m_User) == false))
+            {
+                string[] anAND = new string[2];
+                anAND[0] = ocon0.m_User.FQN;
+                anAND[1] = "SaveServerUsers";
+                K2Server.GetLogger().ThrowLogMessage("EvlaRix.SaveServerUsers", 28088, anAND);
+            }
+
             svrList = new ServerRightsList();
 
             while ((ar.Position < ar.Size))
@@ -5730,6 +5746,14 @@ internal partial class EvlaRix
 
         try
         {
+            if ((VerifyAdminUser(ocon0.m_User) == false))
+            {
+                string[] anAND = new string[2];
+                anAND[0] = ocon0.m_User.FQN;
+                anAND[1] = "SaveServerInfo";
+                K2Server.GetLogger().ThrowLogMessage("EvlaRix.SaveServerInfo", 28088, anAND);
+            }
+
             port = ar.GetInt32();
             string connection = ar.GetString();
             config = 0;
