@@ -16,6 +16,8 @@ internal class K2Assembly
 	{
 		LocalDataStoreSlot joinslot = Thread.GetNamedDataSlot("Assemblies");
 		System.Collections.Hashtable aslist = (System.Collections.Hashtable)Thread.GetData(joinslot);
+		if (aslist == null)
+			return null;
 		Assembly assembly = (Assembly)aslist[args.Name];
 		return assembly;
 	}
