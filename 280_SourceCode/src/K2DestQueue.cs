@@ -88,7 +88,10 @@ internal class K2DestQueue
 
 		string lookup = root + "," + name;
 		// Indexing through IDictionary returns null for a missing key instead of throwing.
-		dq = (DestQueue)((IDictionary)m_DestQueueLookup)[lookup];
+		lock (m_DestQueues)
+		{
+			dq = (DestQueue)((IDictionary)m_DestQueueLookup)[lookup];
+		}
 		if (dq == null)
 		{
 			dq = K2Sql.GetDestQueue(root, name);
@@ -105,7 +108,11 @@ internal class K2DestQueue
 
 	public static DestQueue GetDestQueue(int id)
 	{
-		DestQueue dq = (DestQueue)((IDictionary)m_DestQueues)[id];
+		DestQueue dq;
+		lock (m_DestQueues)
+		{
+			dq = (DestQueue)((IDictionary)m_DestQueues)[id];
+		}
 		if (dq == null)
 		{
 			dq = K2Sql.GetDestQueue(id);
