@@ -116,6 +116,11 @@ internal class K2ExportConverter
 					}
 				}
 				xr.MoveToElement();
+				if (xr.IsEmptyElement && prevdep == xr.Depth)
+				{
+					xw.WriteEndElement();
+					break;
+				}
 			}
 			else if (xr.NodeType == XmlNodeType.EndElement)
 			{
@@ -305,7 +310,7 @@ internal class K2ExportConverter
 												// Close LayerEntry
 												xweRules.WriteEndElement();
 											}
-											else
+											else if (!(attrname == "Type" && string.Compare(nodename, "Activity", true) == 0))
 											{
 												newxr.WriteAttributeString(attrname, xr.Value);
 											}
@@ -372,10 +377,16 @@ internal class K2ExportConverter
 									// Endtag default LayerEntries
 									xweRules.WriteEndElement();
 
-									xwReferences.Flush();
-									xwImports.Flush();
-									xweRules.WriteRaw(swReferences.ToString());
-									xweRules.WriteRaw(swImports.ToString());
+									if (xwReferences != null)
+									{
+										xwReferences.Flush();
+										xweRules.WriteRaw(swReferences.ToString());
+									}
+									if (xwImports != null)
+									{
+										xwImports.Flush();
+										xweRules.WriteRaw(swImports.ToString());
+									}
 
 									// Endtag default layer
 									xweRules.WriteEndElement();
