@@ -601,6 +601,7 @@ class K2IPC
 						}
 
 						async.m_DstUser = K2SqlShared.GetOriginator(async.m_SrcProcInstID);
+						user = async.m_DstUser;
 
 						if (K2Server.m_IPCAudit == true)
 						{
