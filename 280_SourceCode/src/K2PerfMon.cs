@@ -68,6 +68,15 @@ internal class K2PerfMon : IDisposable
     // dispose this object's used resources (this can be called more than once)
     private void Dispose_DoWork()
     {
+        // stop the worker thread before the monitor it publishes to
+        m_Running = false;
+        if (m_PerfMonWorkerThread != null)
+        {
+            m_Event.Set();
+            m_PerfMonWorkerThread.Join();
+            m_PerfMonWorkerThread = null;
+        }
+
         // dispose our performance counters
         if (m_PerfMon != null)
         {
@@ -99,12 +108,20 @@ internal class K2PerfMon : IDisposable
 		
 		// The lock object is only created here, so calling an Increment method before Init passes
 		// a null to Monitor.Enter and throws.
-		m_Event = new AutoResetEvent(false);
-		m_Sync = new object();
+		if (null == m_Sync)
+		{
+			m_Event = new AutoResetEvent(false);
+			m_Sync = new object();
+		}
 		
-		// Each call to Init starts another worker thread over the same shared fields.
-		m_PerfMonWorkerThread = new Thread(new ThreadStart(K2PerfMon.PerfMonWorkerThread));
-		m_PerfMonWorkerThread.Start();
+		// Only one worker thread runs over the shared fields; later calls to Init reuse it.
+		if (!m_Running)
+		{
+			m_Running = true;
+			m_PerfMonWorkerThread = new Thread(new ThreadStart(K2PerfMon.PerfMonWorkerThread));
+			m_PerfMonWorkerThread.IsBackground = true;
+			m_PerfMonWorkerThread.Start();
+		}
 	}
 	
 	public static bool UpdateEnabled
@@ -255,8 +272,6 @@ internal class K2PerfMon : IDisposable
 	{
 		Exception exp = null;
 
-        m_Running = true;
-
 		while (m_Running)
 		{
             // ensure we only let 1 thread process this section
@@ -311,9 +326,9 @@ internal class K2PerfMon : IDisposable
 			{
 				Monitor.Exit(m_Sync);
 			}
-			// The sleep happens outside the lock, so the Increment methods are only held up while
+			// The wait happens outside the lock, so the Increment methods are only held up while
 			// a pass is publishing.
-			Thread.Sleep(m_UpdateInterval);
+			m_Event.WaitOne(m_UpdateInterval);
 		}
 	}
 	
