@@ -177,18 +177,19 @@ internal class K2LockCollection
             }
             else
               lockObj.m_Cache = item;
-            // The reference is counted only when the entry is created here; an existing entry
-            // keeps its count unchanged.
-            if (@lock)
-            {
-              //PI Ref
-              lockObj.AddRef();
-            }
           }
           finally
           {
             m_rwLocks[type].DowngradeFromWriterLock(ref lQ);
           }
+        }
+        else
+          lockObj.m_Cache = item;
+        // The reference is counted whether the entry is created here or already present.
+        if (@lock)
+        {
+          //PI Ref
+          lockObj.AddRef();
         }
       }
       finally
@@ -229,14 +230,14 @@ internal class K2LockCollection
               lockObj = new K2LockObj(item);
               m_Locks[type].Add(id, lockObj);
             }
-            //PI Ref
-            lockObj.AddRef();
           }
           finally
           {
             m_rwLocks[type].DowngradeFromWriterLock(ref lQ);
           }
         }
+        //PI Ref
+        lockObj.AddRef();
       }
       finally
       {
