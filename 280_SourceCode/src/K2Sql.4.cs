@@ -571,6 +571,7 @@ internal partial class K2Sql : K2SqlShared
         }
         // Runs only after all four sets were read without error. A retry reads the sets again and
         // processes them from the start.
+        reader.Close();
         cd = K2SqlShared.CreateCommand("[Server].[uXMulti]", cn);
         cd.ExecuteNonQuery();
         break;
