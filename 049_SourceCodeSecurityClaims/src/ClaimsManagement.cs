@@ -616,7 +616,7 @@ namespace SourceCode.Security.Claims
                     // block.
                     foreach (var s in realm.Audiences)
                     {
-                        UpdateAudienceUri(realm.ID, s.AudienceUri);
+                        UpdateAudienceUri(s.ID, s.AudienceUri);
                     }
                     foreach (Issuer issuer in realm.Issuers)
                     {
