@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace SourceCode.MessageBus
 {
@@ -17,7 +18,10 @@ namespace SourceCode.MessageBus
                 return -1;
             if (y == null)
                 return 1;
-            return x.Priority.CompareTo(y.Priority);
+            int result = x.Priority.CompareTo(y.Priority);
+            if (result == 0 && !ReferenceEquals(x, y))
+                result = RuntimeHelpers.GetHashCode(x).CompareTo(RuntimeHelpers.GetHashCode(y));
+            return (result == 0 && !ReferenceEquals(x, y)) ? 1 : result;
         }
     }
 }
