@@ -474,7 +474,7 @@ namespace SourceCode.MessageBus.Ews.Destination
 			}
 
 			// If there are errors in the certificate chain, look at the each error to determine the cause
-			if ((sslPolicyErrors & System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors) != 0)
+			if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors)
 			{
 				if (chain != null && chain.ChainStatus != null)
 				{
