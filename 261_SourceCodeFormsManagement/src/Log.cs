@@ -32,7 +32,7 @@ namespace SourceCode.Forms.Management
             var parms = ConvertToStrings(parameters);
             // The message is a format string, so literal braces in it must be doubled or Format
             // throws.
-            string msg = string.Format(message, parms);
+            string msg = string.Format(message, parms ?? new string[0]);
             string stack = string.Empty;
 
             if (_includeStackTrace)
@@ -48,7 +48,7 @@ namespace SourceCode.Forms.Management
         public static void Message(Level level, bool includeStackTrace, string category, string message, params object[] parameters)
         {
             var parms = ConvertToStrings(parameters);
-            string msg = string.Format(message, parms);
+            string msg = string.Format(message, parms ?? new string[0]);
             string stack = string.Empty;
 
             if (includeStackTrace)
@@ -61,7 +61,8 @@ namespace SourceCode.Forms.Management
         }
 
         /// <summary>
-        /// Null arguments become the text "null". A null array returns null, which Format rejects.
+        /// Null arguments become the text "null". A null array returns null, which Message formats
+        /// as no arguments.
         /// </summary>
         public static string[] ConvertToStrings(object[] arguments)
         {

@@ -71,7 +71,7 @@ namespace SourceCode.Forms.Controls.Web.SDK
 			var parms = ConvertToStrings(parameters);
 
 			//Format the message.
-			string formattedMessage = String.Format(message, parms);
+			string formattedMessage = String.Format(message, parms ?? new string[0]);
 
 			// Left empty when traces are off, so the fifth CSV field is still written and every
 			// line keeps five columns.
@@ -98,7 +98,7 @@ namespace SourceCode.Forms.Controls.Web.SDK
 			var parms = ConvertToStrings(parameters);
 
 			//Format the message.
-			string formattedMessage = String.Format(message, parms);
+			string formattedMessage = String.Format(message, parms ?? new string[0]);
 
 			string stackTrace = String.Empty;
 
@@ -124,8 +124,7 @@ namespace SourceCode.Forms.Controls.Web.SDK
 			// If the argument list is null return null.
 			if (arguments == null)
 			{
-				// A null array reaches String.Format as no arguments, so a message with
-				// placeholders would throw there.
+				// The callers format a null array as no arguments.
 				return null;
 			}
 

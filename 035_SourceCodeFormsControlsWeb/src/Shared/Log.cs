@@ -36,14 +36,13 @@ namespace SourceCode.Forms.Controls.Web.Shared
 
         /// <summary>
         /// Arguments are turned into strings first, so numeric or date format specifiers in message
-        /// don't apply to them. A null parameters array reaches string.Format as null, which
-        /// throws.
+        /// don't apply to them. A null parameters array is formatted as no arguments.
         /// </summary>
         public static void Message(Level level, string category, string message, params object[] parameters)
         {
             string[] paramString = ConvertToStrings(parameters);
 
-            string messageToPrint = string.Format(message, paramString);
+            string messageToPrint = string.Format(message, paramString ?? new string[0]);
 
             string stackTrace = string.Empty;
             if (_includeStackTrace)
@@ -64,7 +63,7 @@ namespace SourceCode.Forms.Controls.Web.Shared
         {
             string[] paramString = ConvertToStrings(parameters);
 
-            string messageToPrint = string.Format(message, paramString);
+            string messageToPrint = string.Format(message, paramString ?? new string[0]);
 
             string stackTrace = string.Empty;
             if (includeStackTrace)

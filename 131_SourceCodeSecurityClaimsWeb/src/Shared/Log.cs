@@ -76,7 +76,7 @@ namespace SourceCode.Security.Claims.Web.Shared
     public static void Message(Level level, string category, string message, params object[] parameters)
     {
       string[] data = ConvertToStrings(parameters);
-      string log = String.Format(message, data);
+      string log = String.Format(message, data ?? new string[0]);
       string stack = string.Empty;
       if (_includeStackTrace)
       {
@@ -109,7 +109,7 @@ namespace SourceCode.Security.Claims.Web.Shared
     public static void Message(string source, Level level, bool includeStackTrace, string category, string message, params object[] parameters)
     {
       string[] data = ConvertToStrings(parameters);
-      string log = String.Format(message, data);
+      string log = String.Format(message, data ?? new string[0]);
       string stack = string.Empty;
       if (includeStackTrace)
       {
