@@ -44,6 +44,22 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 		/// </summary>
 		public static Encoding DefaultEncoding { get; set; }
 
+		private static string GetCacheKey(string value, Encoding encoding, bool urlToken, bool useCompression, string[] purposes)
+		{
+			StringBuilder sb = new StringBuilder();
+			sb.Append(encoding.WebName).Append('|').Append(urlToken).Append('|').Append(useCompression).Append('|');
+			if (purposes != null)
+			{
+				foreach (string p in purposes)
+				{
+					string s = p ?? string.Empty;
+					sb.Append(s.Length).Append(':').Append(s);
+				}
+			}
+			sb.Append('|').Append(value);
+			return sb.ToString();
+		}
+
 		/// <summary>
 		/// These overloads use DefaultEncoding and URL-token input, and the first one never
 		/// decompresses.
@@ -60,13 +76,14 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 		{
 			string result = null;
 			bool hit = false;
+			string cacheKey = useCache ? GetCacheKey(value, encoding, urlTokenDecode, useCompression, purposes) : null;
 			// The lock covers only the dictionary. Two threads may both decrypt the same value,
 			// and both store the same result.
 			if (useCache)
 			{
 				// Look for the decrypted value in the cache
 				lock (_decryptedSync)
-					hit = _decryptedCache.TryGetValue(value, out result);
+					hit = _decryptedCache.TryGetValue(cacheKey, out result);
 			}
 
 			// If Unprotect throws on altered or wrong-purpose input, nothing is cached.
@@ -83,7 +100,7 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 				{
 					// Add the decrypted value to the cache
 					lock (_decryptedSync)
-						_decryptedCache[value] = result;
+						_decryptedCache[cacheKey] = result;
 				}
 			}
 
@@ -106,11 +123,12 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 		{
 			string result = null;
 			bool hit = false;
+			string cacheKey = useCache ? GetCacheKey(value, encoding, urlTokenEncode, useCompression, purposes) : null;
 			if (useCache)
 			{
 				// Look for the encrypted value in the cache
 				lock (_encryptedSync)
-					hit = _encryptedCache.TryGetValue(value, out result);
+					hit = _encryptedCache.TryGetValue(cacheKey, out result);
 			}
 
 			if (!hit)
@@ -126,7 +144,7 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 				{
 					// Add the encrypted value to the cache
 					lock (_encryptedSync)
-						_encryptedCache[value] = result;
+						_encryptedCache[cacheKey] = result;
 				}
 			}
 

@@ -9,7 +9,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
 {
     /// <summary>
     /// Protects and unprotects text with the server's machine key and the given purposes. Optional
-    /// GZip and per-process result caches keyed by the input string.
+    /// GZip and per-process result caches keyed by the input string, purposes, encoding and flags.
     /// </summary>
     internal sealed class MachineKeyUtility
     {
@@ -35,6 +35,21 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
             get;
             set;
         }
+        private static string GetCacheKey(string value, Encoding encoding, bool urlToken, bool useCompression, string[] purposes)
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append(encoding.WebName).Append('|').Append(urlToken).Append('|').Append(useCompression).Append('|');
+            if (purposes != null)
+            {
+                foreach (string p in purposes)
+                {
+                    string s = p ?? string.Empty;
+                    sb.Append(s.Length).Append(':').Append(s);
+                }
+            }
+            sb.Append('|').Append(value);
+            return sb.ToString();
+        }
         internal static string Decrypt(string value, bool useCache, params string[] purposes)
         {
             // Shorter overloads use DefaultEncoding and URL-token text. This one never
@@ -49,13 +64,14 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
         {
             string result = null;
             bool found = false;
+            string cacheKey = useCache ? GetCacheKey(value, encoding, urlTokenDecode, useCompression, purposes) : null;
             if (useCache)
             {
                 lock (MachineKeyUtility._decryptedSync)
                 {
                     // Only the lookup holds the lock. Two threads missing at once both do the
                     // work, and the later write wins.
-                    found = MachineKeyUtility._decryptedCache.TryGetValue(value, out result);
+                    found = MachineKeyUtility._decryptedCache.TryGetValue(cacheKey, out result);
                 }
             }
             if (!found)
@@ -74,7 +90,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
                 {
                     lock (MachineKeyUtility._decryptedSync)
                     {
-                        MachineKeyUtility._decryptedCache[value] = result;
+                        MachineKeyUtility._decryptedCache[cacheKey] = result;
                     }
                 }
             }
@@ -93,11 +109,12 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
         {
             string result = null;
             bool found = false;
+            string cacheKey = useCache ? GetCacheKey(value, encoding, urlTokenEncode, useCompression, purposes) : null;
             if (useCache)
             {
                 lock (MachineKeyUtility._encryptedSync)
                 {
-                    found = MachineKeyUtility._encryptedCache.TryGetValue(value, out result);
+                    found = MachineKeyUtility._encryptedCache.TryGetValue(cacheKey, out result);
                 }
             }
             if (!found)
@@ -117,7 +134,7 @@ namespace SourceCode.Forms.Controls.Web.SDK.Utilities
                 {
                     lock (MachineKeyUtility._encryptedSync)
                     {
-                        MachineKeyUtility._encryptedCache[value] = result;
+                        MachineKeyUtility._encryptedCache[cacheKey] = result;
                     }
                 }
             }
