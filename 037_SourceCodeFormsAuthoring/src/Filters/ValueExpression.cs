@@ -149,11 +149,11 @@ namespace SourceCode.Forms.Authoring.Filters
                     return _value;
                 }
             }
-            // Clears the items but leaves HasItems unchanged, so the getter can still return the
-            // now empty item XML.
+            // Clears the items and HasItems, so the getter returns the new value.
             set
             {
                 OnNotifyPropertyChanged<object>("Value", ref _value, value);
+                HasItems = false;
                 if (_items != null)
                 {
                     _items.Clear();
