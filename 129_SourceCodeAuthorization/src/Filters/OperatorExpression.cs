@@ -277,7 +277,7 @@ namespace SourceCode.Authorization.Filters
             // A null or empty operand list writes a count of 0.
             if (_operands != null && _operands.Count > 0)
             {
-                ax.AddInt32(_operands.Count);
+                ax.AddInt32(_operands.FindAll(o => o != null).Count);
                 foreach (Expression item in _operands)
                 {
                     if (item != null)

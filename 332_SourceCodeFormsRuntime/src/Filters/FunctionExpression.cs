@@ -86,7 +86,11 @@ namespace SourceCode.Forms.Runtime.Filters
 
 			if (_parameters != null && _parameters.Count > 0)
 			{
-				ax.AddInt32(_parameters.Count);
+				int count = 0;
+				foreach (Expression parameter in _parameters)
+					if (parameter != null)
+						count++;
+				ax.AddInt32(count);
 				foreach (Expression parameter in _parameters)
 				{
 					if (parameter == null)

@@ -325,7 +325,7 @@ namespace SourceCode.Forms.Runtime.Filters
 
 			if (_operands != null && _operands.Count > 0)
 			{
-				ax.AddInt32(_operands.Count);
+				ax.AddInt32(_operands.FindAll(o => o != null).Count);
 				foreach (Expression operand in _operands)
 				{
 					if (operand == null)

@@ -111,9 +111,12 @@ namespace SourceCode.WebDesigner.Management.Filters
       ax.AddString(_name);
       if (_parameters != null && _parameters.Count > 0)
       {
-        // Null parameters are counted but skipped, so the count written can exceed the entries
-        // that follow.
-        ax.AddInt32(_parameters.Count);
+        // Null parameters are neither counted nor written.
+        int count = 0;
+        foreach (Expression expression in _parameters)
+          if (expression != null)
+            count++;
+        ax.AddInt32(count);
         foreach (Expression expression in _parameters)
         {
           if (expression != null)

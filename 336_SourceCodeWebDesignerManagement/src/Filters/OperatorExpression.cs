@@ -279,9 +279,8 @@ namespace SourceCode.WebDesigner.Management.Filters
 
       if (_operands != null && _operands.Count > 0)
       {
-        // The count includes null operands but nulls are not written, so a list holding nulls
-        // saves a count larger than the entries that follow.
-        ax.AddInt32(_operands.Count);
+        // Only non-null operands are counted and written.
+        ax.AddInt32(_operands.FindAll(o => o != null).Count);
         foreach (Expression expression in _operands)
         {
           if (expression != null)
