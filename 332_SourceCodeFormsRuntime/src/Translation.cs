@@ -83,7 +83,6 @@ namespace SourceCode.Forms.Runtime
 							TemplateDescription = reader.Value;
 							break;
 						default:
-							reader.Skip();
 							break;
 					}
 				}

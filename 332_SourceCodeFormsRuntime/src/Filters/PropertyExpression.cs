@@ -500,6 +500,7 @@ namespace SourceCode.Forms.Runtime.Filters {
                     return ExpressionType.Guid;
                 case FilterProperty.FormCreatedDate:
                 case FilterProperty.FormModifiedDate:
+                case FilterProperty.StyleProfileCreatedDate:
                 case FilterProperty.StyleProfileModifiedDate:
                 case FilterProperty.ViewCreatedDate:
                 case FilterProperty.ViewModifiedDate:
