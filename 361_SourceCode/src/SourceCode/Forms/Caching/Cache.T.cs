@@ -94,19 +94,22 @@ namespace SourceCode.Forms.Caching
         {
             get
             {
-                if (_entry != null)
+                lock (_sync)
                 {
-                    // Reading the item pushes its expiry out to the sliding limit and never pulls
-                    // it in.
-                    var now = Configuration.SlidingExpiration;
-                    if (now > _entry.Expires)
+                    if (_entry != null)
                     {
-                        _entry.Expires = now;
-                    }
+                        // Reading the item pushes its expiry out to the sliding limit and never pulls
+                        // it in.
+                        var now = Configuration.SlidingExpiration;
+                        if (now > _entry.Expires)
+                        {
+                            _entry.Expires = now;
+                        }
 
-                    if (!_entry.IsExpired)
-                    {
-                        return _entry.Item;
+                        if (!_entry.IsExpired)
+                        {
+                            return _entry.Item;
+                        }
                     }
                 }
 
@@ -133,9 +136,12 @@ namespace SourceCode.Forms.Caching
                     }
                 }
 
-                if (_entry != null)
+                lock (_sync)
                 {
-                    _entry.Expires = Configuration.AbsoluteExpiration;
+                    if (_entry != null)
+                    {
+                        _entry.Expires = Configuration.AbsoluteExpiration;
+                    }
                 }
             }
         }

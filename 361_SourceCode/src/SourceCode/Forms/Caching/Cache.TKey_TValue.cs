@@ -329,6 +329,11 @@ namespace SourceCode.Forms.Caching
                 var keys = new Queue<TKey>();
                 lock (_sync)
                 {
+                    if (_disposed)
+                    {
+                        return;
+                    }
+
                     foreach (var pair in KeyLookup)
                     {
                         if (pair.Value.IsExpired)
@@ -340,7 +345,15 @@ namespace SourceCode.Forms.Caching
 
                 while (keys.Count > 0)
                 {
-                    Remove(keys.Dequeue());
+                    lock (_sync)
+                    {
+                        if (_disposed)
+                        {
+                            return;
+                        }
+
+                        Remove(keys.Dequeue());
+                    }
                 }
             }
             finally
@@ -366,6 +379,11 @@ namespace SourceCode.Forms.Caching
             {
                 if (disposing)
                 {
+                    lock (_sync)
+                    {
+                        _disposed = true;
+                    }
+
                     if (Timer != null)
                     {
                         Timer.Dispose();

@@ -156,16 +156,22 @@ namespace SourceCode.Forms.Caching {
             if (Configuration.TraceEnabled)
                 Logging.Instance.WriteToLog(LoggingCategoryType.Cache, string.Format(TraceCategory + ".Remove,{0}", key), LogType.Verbose);
             CacheEntry<TKey, TAlternateKey, TValue> entry;
-            // The lookup here runs outside _sync. Remove(entry) then takes the lock for the actual
+            // The lookup runs under _sync. Remove(entry) then takes the lock again for the actual
             // removal.
-            return KeyLookup.TryGetValue(key, out entry) && Remove(entry);
+            bool found;
+            lock (_sync)
+                found = KeyLookup.TryGetValue(key, out entry);
+            return found && Remove(entry);
         }
 
         public bool Remove(TAlternateKey key) {
             if (Configuration.TraceEnabled)
                 Logging.Instance.WriteToLog(LoggingCategoryType.Cache, string.Format(TraceCategory + ".Remove,{0}", key), LogType.Verbose);
             CacheEntry<TKey, TAlternateKey, TValue> entry;
-            return AlternateLookup.TryGetValue(key, out entry) && Remove(entry);
+            bool found;
+            lock (_sync)
+                found = AlternateLookup.TryGetValue(key, out entry);
+            return found && Remove(entry);
         }
 
         private bool Remove(CacheEntry<TKey, TAlternateKey, TValue> entry) {
@@ -243,6 +249,8 @@ namespace SourceCode.Forms.Caching {
                 // Expired entries are only collected under the lock. Removing them while
                 // enumerating would invalidate the enumerator.
                 lock (_sync) {
+                    if (_disposed)
+                        return;
                     foreach (KeyValuePair<TKey, CacheEntry<TKey, TAlternateKey, TValue>> keyValuePair in KeyLookup)
                         if (keyValuePair.Value.IsExpired)
                             removexItems.Enqueue(keyValuePair.Value);
@@ -250,7 +258,11 @@ namespace SourceCode.Forms.Caching {
 
                 while (removexItems.Count > 0) {
                     CacheEntry<TKey, TAlternateKey, TValue> item = removexItems.Dequeue();
-                    Remove(item);
+                    lock (_sync) {
+                        if (_disposed)
+                            return;
+                        Remove(item);
+                    }
                 }
             }
             finally {
@@ -275,6 +287,8 @@ namespace SourceCode.Forms.Caching {
                 // The timer and dictionaries are managed objects and are touched only on an
                 // explicit Dispose. From the finalizer they may already be collected.
                 if (disposing) {
+                    lock (_sync)
+                        _disposed = true;
                     // dispose managed resources
                     if (Timer != null)
                         Timer.Dispose();
