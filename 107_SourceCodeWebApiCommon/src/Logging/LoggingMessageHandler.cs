@@ -26,7 +26,7 @@ namespace SourceCode.Web.Api.Common.Logging
 		/// We could "improve" (log more) the performance of this handler by leveraging <seealso cref="System.Web.Http.Tracing.ITraceWriter"/>
 		///		but haven't settled on a solution at this time.
 		/// </remarks>
-		protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+		protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
 		{
 			Requires.NotNull(request, nameof(request));
 
@@ -42,16 +42,14 @@ namespace SourceCode.Web.Api.Common.Logging
 			var task = base.SendAsync(request, cancellationToken);
 			using (new WebMetrics($"{nameof(LoggingMessageHandler)}.{nameof(SendAsync)}.InterceptResponseForPayloadSizeLogging"))
 			{
-				// Blocks on the response and reads its whole body as a string just to measure it;
+				// Awaits the response and reads its whole body as a string just to measure it;
 				// the timing block records how long that takes.
-				var content = task?.Result?.Content?.ReadAsStringAsync();
-				var response = content?.GetAwaiter().GetResult();
+				var result = task == null ? null : await task.ConfigureAwait(false);
+				var response = result?.Content == null ? null : await result.Content.ReadAsStringAsync().ConfigureAwait(false);
 				// A null body is counted as the byte length of "<NULL>", which is 6.
 				logger.ExecuteRequestStop(scope, System.Text.Encoding.UTF8.GetByteCount(response ?? "<NULL>"));
+				return result;
 			}
-
-			// The original task is returned; its result is already complete at this point.
-			return task;
 		}
 	}
 }

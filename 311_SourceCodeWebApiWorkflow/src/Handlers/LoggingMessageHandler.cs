@@ -26,31 +26,31 @@ namespace SourceCode.Web.Api.Workflow.Handlers
         }
 
 
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             Requires.NotNull(request, nameof(request));
 
             using (WorkflowApiLoggingScope scope = Logger.ExecuteRequestStart<LoggingMessageHandler>(request.RequestUri?.ToString(), request.Method?.ToString()))
             {
-                // The rest of the pipeline is awaited synchronously, so the stop event is written
-                // inside the scope before the activity ID is restored.
+                // The rest of the pipeline is awaited, so the stop event is written inside the scope
+                // before the activity ID is restored.
                 Task<HttpResponseMessage> result = base.SendAsync(request, cancellationToken);
-                HttpResponseMessage response = result?.Result;
+                HttpResponseMessage response = result == null ? null : await result.ConfigureAwait(false);
 
                 if (response is null)
                 {
-                    // A null response is logged as 500, and the original task is still returned.
+                    // A null response is logged as 500, and the original result is still returned.
                     Logger.ExecuteRequestStop(scope, HttpStatusCode.InternalServerError, "<NULL response>");
-                    return result;
+                    return response;
                 }
 
                 string content;
                 // The whole response content is read as a string for the debug event. A null
                 // Content gives a null body, which the ETW layer replaces.
-                content = response.Content?.ReadAsStringAsync().GetAwaiter().GetResult();
+                content = response.Content == null ? null : await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 Logger.ExecuteRequestStop(scope, response.StatusCode, content);
 
-                return result;
+                return response;
             }
         }
     }

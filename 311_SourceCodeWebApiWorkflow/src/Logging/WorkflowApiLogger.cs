@@ -87,7 +87,7 @@ namespace SourceCode.Web.Api.Workflow.Logging
 
             [Event(EventIds.RequestStop, Task = Tasks.ExecuteRequest, Opcode = EventOpcode.Stop, Level = EventLevel.Informational, Channel = EventChannel.None)]
             // ReSharper disable once UnusedMember.Local
-            private void ExecuteRequestStop(Guid EnvironmentID, HttpStatusCode ResponseCode) => WriteEvent(EventIds.RequestStop, EnvironmentID, $"{ResponseCode:D} - {ResponseCode:G}");
+            private void ExecuteRequestStop(Guid EnvironmentID, HttpStatusCode ResponseCode) => WriteEvent(EventIds.RequestStop, EnvironmentID, ResponseCode);
             [NonEvent]
             internal void ExecuteRequestStop(Guid environmentId, HttpStatusCode responseCode, Guid activityId)
             {
