@@ -61,7 +61,7 @@ namespace SourceCode.SmartObjects.Services
             /// <summary>
             /// Gets or sets the format under which filters are grouped with the or operator
             /// </summary>
-            this.OrFormat = @"{0} or {1}";
+            this.OrFormat = @"({0} or {1})";
 
             /// <summary>
             /// Gets or sets the format of a filter in OrFilterCollection
@@ -86,7 +86,7 @@ namespace SourceCode.SmartObjects.Services
             /// <summary>
             /// Gets or sets the format under which filters are grouped with the and operator
             /// </summary>
-            this.AndFormat = @"{0} and {1}";
+            this.AndFormat = @"({0} and {1})";
 
             /// <summary>
             /// Gets or sets the format of a filter in AndFilterCollection
