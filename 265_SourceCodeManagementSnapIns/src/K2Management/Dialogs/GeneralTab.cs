@@ -104,14 +104,13 @@ namespace SourceCode.Management.SnapIns.K2Management.Dialogs
 
 		/// <summary>
 		/// Writes the same bound values to every server, not only the one they were read from. A
-		/// failure stops the loop silently, so servers already written keep the new values and the
-		/// rest keep the old ones.
+		/// failure on one server is reported and the loop goes on with the next server.
 		/// </summary>
 		protected override void OnSaveData()
 		{
-			try
+			foreach (Server server in this._serverManager.Servers)
 			{
-				foreach (Server server in this._serverManager.Servers)
+				try
 				{
 					WMIHelper helper = new WMIHelper(
 					  "root\\CALRELIO",
@@ -128,8 +127,11 @@ namespace SourceCode.Management.SnapIns.K2Management.Dialogs
 						mo.Put();
 					}
 				}
+				catch (Exception ex)
+				{
+					MessageBox.Show(this, server.Host + ": " + ex.Message, "General", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
 			}
-			catch (Exception) { }
 		}
 
 		protected override void OnDeactivate()
