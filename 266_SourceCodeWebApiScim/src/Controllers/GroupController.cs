@@ -78,9 +78,8 @@ namespace SourceCode.Web.Api.Scim.Controllers
       if (scimErrors != null)
       {
         _audit.Error(provInstId, Request, string.Empty, scimErrors, nameof(GetGroups), startTime, watchElapsedTime);
-        // Data-context failures of any kind are reported as 400, including those the Swagger
-        // attributes list as 404 or 409.
-        return Content(HttpStatusCode.BadRequest, scimErrors);
+        // Data-context failures answer with the status code the error carries, such as 404 or 409.
+        return Content(scimErrors.StatusCode, scimErrors);
       }
       _audit.Response(provInstId, Request, string.Empty, groupsScimPagedResponse, nameof(GetGroups), startTime, watchElapsedTime);
       return Ok(groupsScimPagedResponse);
@@ -114,7 +113,7 @@ namespace SourceCode.Web.Api.Scim.Controllers
       if (scimErrors != null)
       {
         _audit.Error(provInstId, Request, groupId, scimErrors, nameof(GetGroup), startTime, watchElapsedTime);
-        return Content(HttpStatusCode.BadRequest, scimErrors);
+        return Content(scimErrors.StatusCode, scimErrors);
       }
       // A missing group, or one without an Id, becomes 404 without an audit response entry, so
       // such requests only have their request entry.
@@ -168,7 +167,7 @@ namespace SourceCode.Web.Api.Scim.Controllers
       if (scimErrors != null)
       {
         _audit.Error(provInstId, Request, string.Empty, scimErrors, nameof(CreateGroup), startTime, watchElapsedTime);
-        return Content(HttpStatusCode.BadRequest, scimErrors);
+        return Content(scimErrors.StatusCode, scimErrors);
       }
       
       // With no error reported, the code relies on the callback having supplied a group; its Id is
@@ -221,7 +220,7 @@ namespace SourceCode.Web.Api.Scim.Controllers
       if (scimErrors != null)
       {
         _audit.Error(provInstId, Request, groupId, scimErrors, nameof(ReplaceGroup), startTime, watchElapsedTime);
-        return Content(HttpStatusCode.BadRequest, scimErrors);
+        return Content(scimErrors.StatusCode, scimErrors);
       }
 
       _audit.Response(provInstId, Request, groupScim.Id, groupScim, nameof(ReplaceGroup), startTime, watchElapsedTime);
@@ -267,7 +266,7 @@ namespace SourceCode.Web.Api.Scim.Controllers
       if (scimErrors != null)
       {
         _audit.Error(provInstId, Request, groupId, scimErrors, nameof(UpdateGroup), startTime, watchElapsedTime);
-        return Content(HttpStatusCode.BadRequest, scimErrors);
+        return Content(scimErrors.StatusCode, scimErrors);
       }
 
       _audit.Response(provInstId, Request, groupScim.Id, groupScim, nameof(UpdateGroup), startTime, watchElapsedTime);
@@ -303,7 +302,7 @@ namespace SourceCode.Web.Api.Scim.Controllers
       if (scimErrors != null)
       {
         _audit.Error(provInstId, Request, groupId, scimErrors, nameof(DeleteGroup), startTime, watchElapsedTime);
-        return Content(HttpStatusCode.BadRequest, scimErrors);
+        return Content(scimErrors.StatusCode, scimErrors);
       }
 
       _audit.Response(provInstId, Request, groupId, HttpStatusCode.NoContent.ToString(), nameof(DeleteGroup), startTime, watchElapsedTime);
