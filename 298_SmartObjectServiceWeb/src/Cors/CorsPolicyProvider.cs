@@ -20,8 +20,8 @@ namespace SmartObjectService.Web.Cors
         {
             DevLog.Debug("Instantiating CorsPolicyProvider.");
 
-            // A single instance is shared across requests, and only Origins changes per request;
-            // headers, methods and credentials are always allowed.
+            // The base of the policy built for each request; headers, methods and credentials
+            // are always allowed.
             _policy = new CorsPolicy
                 {
                     AllowAnyHeader = true,
@@ -51,23 +51,27 @@ namespace SmartObjectService.Web.Cors
                          _policy?.Origins?.Count);
 
             DevLog.WarnIfNull(_policy, "Existing CORS policy is null.");
-            // Origins are rebuilt from the settings on every request, so changes take effect
-            // without a restart. Because the policy is shared, concurrent requests may see each
-            // other's partial list.
-            _policy?.Origins?.Clear();
+            // A new policy is built from the settings on every request, so changes take effect
+            // without a restart and concurrent requests do not share one list.
+            var policy = new CorsPolicy
+                {
+                    AllowAnyHeader = _policy.AllowAnyHeader,
+                    AllowAnyMethod = _policy.AllowAnyMethod,
+                    SupportsCredentials = _policy.SupportsCredentials
+                };
             // With no configured origins the policy allows no origins.
             if (newCollection != null && newCollection.Any())
             {
                 foreach (var s in newCollection)
                 {
                     DevLog.Debug("Adding '{0}' to active policy.", s);
-                    _policy?.Origins?.Add(s);
+                    policy.Origins.Add(s);
                 }
             }
 
-            DevLog.Debug("New active CORS policy:\n {0}", _policy?.ToString());
+            DevLog.Debug("New active CORS policy:\n {0}", policy.ToString());
 
-            return Task.FromResult(_policy);
+            return Task.FromResult(policy);
         }
     }
 }
