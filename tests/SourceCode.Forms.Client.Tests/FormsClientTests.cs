@@ -264,6 +264,32 @@ namespace SourceCode.Forms.Client.Tests
         }
 
         [Fact]
+        public void GetViewLoadsAnArchiveThatEndsBeforeItsParametersAndTranslations()
+        {
+            Guid guid = Guid.NewGuid();
+            FormsClient client = Connect((method, args) => FakeHostServer.Answer(ax =>
+            {
+                ax.AddGuid(guid);
+                ax.AddString("Leave Item");
+                ax.AddString("Leave Item");
+                ax.AddString("");
+                ax.AddInt32((int)ViewType.Capture);
+                ax.AddString("Admin");
+                ax.AddDateTime(DateTime.UtcNow);
+                ax.AddString("Admin");
+                ax.AddDateTime(DateTime.UtcNow);
+                ax.AddInt32(0);
+                ax.AddInt32(2);
+                ax.AddBool(false);
+                ax.AddInt32(1);
+                for (int i = 0; i < 7; i++)
+                    ax.AddBool(false);
+            }), out _);
+
+            Assert.Equal("Leave Item", client.GetView(guid).Name);
+        }
+
+        [Fact]
         public void FiltersKeepTheirOperatorsValuesAndFunctionsThroughXmlAndTheArchive()
         {
             const string xml = "<And>" + Rule + "<Bracket><Item SourceType=\"Value\" DataType=\"Number\"><SourceValue>7</SourceValue></Item></Bracket>"
@@ -325,6 +351,19 @@ namespace SourceCode.Forms.Client.Tests
                 styles.ToXml());
 
             Assert.Throws<ArgumentOutOfRangeException>(() => StyleCollection.FromXml("<Styles><Style><Padding><Default>3vw</Default></Padding></Style></Styles>"));
+        }
+
+        [Fact]
+        public void TenStylesWithTheDefaultOneAndShorthandRadiiRead()
+        {
+            // From ten styles on, names are looked up through an index, which must take the unnamed
+            // default style and still ignore case.
+            StyleCollection styles = StyleCollection.FromXml("<Styles><Style />"
+                + string.Concat(Enumerable.Range(1, 9).Select(i => "<Style><Name>S" + i + "</Name></Style>")) + "</Styles>");
+            Assert.Equal("S9", styles["s9"].Name);
+
+            // Two values give the top-left and bottom-right, then the top-right and bottom-left corners.
+            Assert.Equal("5px 10px 5px 10px", BorderRadius.Parse("5px 10px").ToString());
         }
     }
 }
