@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Web;
 using System.Web.UI;
 using SourceCode.Forms.Client.Styling;
@@ -84,6 +86,24 @@ namespace SourceCode.Forms.Controls.Tests
             Assert.Equal("<iframe id=\"sim1\" name=\"&lt;Sim>\" class=\"SFC SourceCode-Forms-Controls-Web-MobileSimulator designtime\">&lt;Sim&gt;</iframe>", Render(designed));
             Assert.EndsWith("></iframe>", Render(running));
             Assert.DoesNotContain("Sim&gt;", Render(running));
+        }
+
+        [Fact]
+        public void UnitPropertyIsReadTheSameWhateverTheRequestCulture()
+        {
+            Button button = Create(() => new Button());
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                ((IControl)button).PropertiesValues = new Dictionary<string, string> { { "Width", "1.5em" } };
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            Assert.Equal(System.Web.UI.WebControls.Unit.Parse("1.5em", CultureInfo.InvariantCulture), button.Width);
         }
 
         [Fact]
