@@ -99,6 +99,37 @@ namespace SourceCode.Forms.Management.Tests
         }
 
         [Fact]
+        public void ValidationPatternFlagsReachTheServer()
+        {
+            var received = new ValidationPattern();
+            var manager = FakeHostServer.Connect<FormsManager>((method, args) =>
+            {
+                received.Load(new ArchiveX((byte[])args[0]));
+                return FakeHostServer.Answer(received.Save);
+            }, out FakeHostServer host);
+
+            manager.SetValidationPattern(new ValidationPattern { Name = "Code", Pattern = "^[0-9]{4}$", Message = "Four digits", Flags = 1 });
+
+            Assert.Equal("SetValidationPatternAx", host.Last.Method);
+            Assert.Equal(1, received.Flags);
+        }
+
+        [Fact]
+        public void ThemesWriteOneElementEach()
+        {
+            var rows = new DataTable();
+            rows.Columns.Add("ID", typeof(Guid));
+            rows.Columns.Add("Name");
+            rows.Columns.Add("Flags", typeof(int));
+            rows.Rows.Add(Guid.NewGuid(), "Lithium", 1);
+            rows.Rows.Add(Guid.NewGuid(), "Platinum", 0);
+            var xml = new System.Xml.XmlDocument();
+            xml.LoadXml(Theme.Read(rows.CreateDataReader()).ToXml());
+
+            Assert.Equal(new[] { "Lithium", "Platinum" }, xml.SelectNodes("/Themes/Theme/Name").Cast<System.Xml.XmlNode>().Select(n => n.InnerText));
+        }
+
+        [Fact]
         public void LargeFilesAreReadInChunksFromTheServer()
         {
             byte[] file = Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray();
