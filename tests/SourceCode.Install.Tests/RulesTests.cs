@@ -1,5 +1,6 @@
 using System;
 using SourceCode.Install.Reflection;
+using SourceCode.Install.Windows;
 using SourceCode.Install.Windows.InstallChecking;
 using Xunit;
 
@@ -45,6 +46,21 @@ namespace SourceCode.Install.Tests
                 Assert.False(checker.DependencyMet(AllowedDependencyType.DotNetCore, "runtime", "3.0.0", MatchType.GreaterThanOrEqualTo, false, OSArchitecture._64Bit));
                 Assert.False(checker.DependencyMet(AllowedDependencyType.DotNetCore, "sdk", "1.0.0", MatchType.GreaterThanOrEqualTo, false, OSArchitecture._64Bit));
                 Assert.False(checker.DependencyMet(AllowedDependencyType.DotNetFramework, "", "4.8", MatchType.GreaterThanOrEqualTo, false, OSArchitecture._64Bit));
+            }
+        }
+
+        [Fact]
+        public void AProcessPastItsTimeoutIsKilledAndOneWithMuchOutputIsReadWhole()
+        {
+            using (new Scratch())
+            {
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                Assert.False(new ProcessWrapper { ProcessFilename = "sleep", Arguments = "60", Timeout = 1000 }.Execute());
+                Assert.InRange(watch.Elapsed.TotalSeconds, 0, 30);
+
+                var lines = new ProcessWrapper { ProcessFilename = "seq", Arguments = "100000", Timeout = 5000, LogOutput = false };
+                Assert.True(lines.Execute());
+                Assert.EndsWith("\n100000", lines.Output.TrimEnd());
             }
         }
     }
