@@ -56,6 +56,18 @@ namespace SourceCode.Management.SnapIns.Tests
         }
 
         [Fact]
+        public void StoredNullAndRetypedValuesAreReadBack()
+        {
+            IDataStoreService store = new UserAppSettingsDataStoreService(null);
+            string key = "retyped-" + Guid.NewGuid();
+            store.SetValue(key, 7);
+            store.SetValue(key, null);
+            Assert.Null(store.GetValue(key));
+            store.SetValue(key, "text");
+            Assert.Equal("text", store.GetValue(key));
+        }
+
+        [Fact]
         public void IconNameKeepsItsFirstSlot()
         {
             var snapIn = new SnapIn();
