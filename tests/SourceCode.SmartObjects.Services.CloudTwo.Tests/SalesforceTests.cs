@@ -5,6 +5,9 @@ using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Security.OAuth;
 using SourceCode.Security.UserRoleManager.Tests;
 using SourceCode.SmartObjects.Services.Endpoints.Salesforce;
+using SourceCode.SmartObjects.Services.Endpoints.Salesforce.ServiceObjects.Filters;
+using SourceCode.SmartObjects.Services.Service.Filters;
+using SourceCode.SmartObjects.Services.ServiceSDK.Types;
 using SourceCode.SmartObjects.Services.Management.Tests;
 using Xunit;
 
@@ -84,6 +87,16 @@ namespace SourceCode.SmartObjects.Services.CloudTwo.Tests
                 Assert.Equal("The requested resource does not exist", host.Messages);
                 Assert.Equal("GET /services/data/v45.0/sobjects/Account/001B", api.Requests.Last());
             }
+        }
+
+        [Fact]
+        public void AFilter_MatchesWildcardsAndQuotesInLikeTextLiterally()
+        {
+            var value = (ValueExp)Activator.CreateInstance(typeof(ValueExp), true);
+            value.Value = "50%_O'Brien";
+            value.SoType = SoType.Text;
+
+            Assert.Equal("Name LIKE '%50\\%\\_O\\'Brien%'", new SalesforceFilter(new Contains(new PropertyExp("Name"), value)).ToString());
         }
     }
 }
