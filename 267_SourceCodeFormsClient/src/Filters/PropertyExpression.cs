@@ -515,8 +515,7 @@ namespace SourceCode.Forms.Client.Filters
 
         /// <summary>
         /// Data type of the property's value. Anything not listed falls to Text. This includes
-        /// names, paths, users, FormType, ViewType, LinkUrl, LinkVersion, StyleProfileVersion and
-        /// StyleProfileIsCheckedOut.
+        /// names, paths, users, FormType, ViewType, LinkUrl and LinkVersion.
         /// </summary>
         private static ExpressionType GetExpressionType(FilterProperty property)
         {
@@ -542,6 +541,7 @@ namespace SourceCode.Forms.Client.Filters
                 case FilterProperty.ViewFlags:
                 case FilterProperty.ViewVersion:
                 case FilterProperty.StyleProfileFlags:
+                case FilterProperty.StyleProfileVersion:
                     return ExpressionType.Number;
                 case FilterProperty.FormIsSystem:
                 case FilterProperty.FormIsInternal:
@@ -560,6 +560,7 @@ namespace SourceCode.Forms.Client.Filters
                 case FilterProperty.ViewIsCheckedOut:
                 case FilterProperty.StyleProfileIsSystem:
                 case FilterProperty.StyleProfileIsInternal:
+                case FilterProperty.StyleProfileIsCheckedOut:
                     return ExpressionType.Boolean;
                 default:
                     return ExpressionType.Text;
