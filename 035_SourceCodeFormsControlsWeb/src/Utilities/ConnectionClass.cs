@@ -427,8 +427,10 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 			{
 				string identityIdentifier = GetAppPoolIdentityIdentifier();
 				var oldPrincipal = Thread.CurrentPrincipal;
+				bool connectAsAppPool = HttpContext.Current != null && HttpContext.Current.Items.Contains(ConnectAsAppPoolKey);
 				try
 				{
+					ConnectAsAppPool = true;
 					// Revert to self so we can get the AppPool Account
 					using (WindowsImpersonationContext context = WindowsIdentity.Impersonate(IntPtr.Zero))
 					{
@@ -441,6 +443,7 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 				}
 				finally
 				{
+					ConnectAsAppPool = connectAsAppPool;
 					Thread.CurrentPrincipal = oldPrincipal;
 				}
 			}
@@ -1455,18 +1458,21 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 		{
 			if (asAppPool)
 			{
-				// The original principal is restored after the impersonation context is disposed.
-				// The restore is not in a finally block, so an exception from the action leaves
-				// Thread.CurrentPrincipal as the app-pool principal.
 				var oldPrincipal = Thread.CurrentPrincipal;
-				// Revert to self so we can get the AppPool Account
-				using (WindowsImpersonationContext context = WindowsIdentity.Impersonate(IntPtr.Zero))
-				using (WindowsIdentity currentIdentity = WindowsIdentity.GetCurrent())
+				try
 				{
-					Thread.CurrentPrincipal = new WindowsPrincipal(currentIdentity);
-					action();
+					// Revert to self so we can get the AppPool Account
+					using (WindowsImpersonationContext context = WindowsIdentity.Impersonate(IntPtr.Zero))
+					using (WindowsIdentity currentIdentity = WindowsIdentity.GetCurrent())
+					{
+						Thread.CurrentPrincipal = new WindowsPrincipal(currentIdentity);
+						action();
+					}
 				}
-				Thread.CurrentPrincipal = oldPrincipal;
+				finally
+				{
+					Thread.CurrentPrincipal = oldPrincipal;
+				}
 			}
 			else
 			{
@@ -1490,9 +1496,6 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 						{
 							haveUpn = _userPrincipalName.TryGetValue(userName, out userPrincipalName);
 						}
-						// A failed lookup is cached too, as a null value, so a user with no UPN
-						// does not hit the directory again. After that first failure, every call
-						// throws the exception below.
 						if (!haveUpn)
 						{
 							if (String.IsNullOrEmpty(userPrincipalName))
@@ -1515,14 +1518,17 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 										userPrincipalName = principal.UserPrincipalName;
 									}
 								}
-								catch
+								catch (Exception ex)
 								{
-									// ignored
+									Trace.WriteLine(ex.ToString(), TraceCategory);
 								}
 							}
-							lock (_userPrincipalName)
+							if (!String.IsNullOrEmpty(userPrincipalName))
 							{
-								_userPrincipalName[userName] = userPrincipalName;
+								lock (_userPrincipalName)
+								{
+									_userPrincipalName[userName] = userPrincipalName;
+								}
 							}
 						}
 						if (!string.IsNullOrEmpty(userPrincipalName))
@@ -2015,12 +2021,11 @@ namespace SourceCode.Forms.Controls.Web.Utilities
 			string result = null;
 			if (!string.IsNullOrEmpty(fqn))
 			{
-				// This read is not locked, unlike the writes to _userDisplayName. A cached empty
-				// value, or no entry, triggers a server lookup. When no display name is found, the
-				// result is the fqn itself and it is not cached.
-				if (_userDisplayName.ContainsKey(fqn))
+				// A cached empty value, or no entry, triggers a server lookup. When no display name
+				// is found, the result is the fqn itself and it is not cached.
+				lock (_userDisplayName)
 				{
-					result = _userDisplayName[fqn];
+					_userDisplayName.TryGetValue(fqn, out result);
 				}
 				if (string.IsNullOrEmpty(result))
 				{

@@ -286,8 +286,10 @@ namespace SourceCode.Security.Identity.WebServices.Common
 			{
 				string appPoolIdentifier = GetAppPoolIdentityIdentifier();
 				IPrincipal originalPrincipal = Thread.CurrentPrincipal;
+				bool connectAsAppPool = HttpContext.Current != null && HttpContext.Current.Items.Contains(ConnectAsAppPoolKey);
 				try
 				{
+					ConnectAsAppPool = true;
 					using (WindowsIdentity.Impersonate(IntPtr.Zero))
 					{
 						// While the FQN is looked up, the thread principal is set to the process
@@ -299,6 +301,7 @@ namespace SourceCode.Security.Identity.WebServices.Common
 				}
 				finally
 				{
+					ConnectAsAppPool = connectAsAppPool;
 					Thread.CurrentPrincipal = originalPrincipal;
 				}
 			}
@@ -989,17 +992,20 @@ namespace SourceCode.Security.Identity.WebServices.Common
 			if (asAppPool)
 			{
 				IPrincipal originalPrincipal = Thread.CurrentPrincipal;
-				using (WindowsIdentity.Impersonate(IntPtr.Zero))
-				using (WindowsIdentity windowsIdentity = WindowsIdentity.GetCurrent())
+				try
 				{
-					Thread.CurrentPrincipal = new WindowsPrincipal(windowsIdentity);
+					using (WindowsIdentity.Impersonate(IntPtr.Zero))
+					using (WindowsIdentity windowsIdentity = WindowsIdentity.GetCurrent())
+					{
+						Thread.CurrentPrincipal = new WindowsPrincipal(windowsIdentity);
 
-					action.Invoke();
+						action.Invoke();
+					}
 				}
-
-				// This restore is not in a finally block, so an exception from the action leaves
-				// the process principal on the thread.
-				Thread.CurrentPrincipal = originalPrincipal;
+				finally
+				{
+					Thread.CurrentPrincipal = originalPrincipal;
+				}
 			}
 			else
 			{
@@ -1026,9 +1032,6 @@ namespace SourceCode.Security.Identity.WebServices.Common
 
 						lock (_userPrincipalName)
 						{
-							// Failed lookups are also cached, as null. Later calls for that
-							// account therefore skip the directory and go straight to the
-							// InvalidOperationException.
 							success = _userPrincipalName.TryGetValue(windowsIdentityName, out upn);
 						}
 
@@ -1056,15 +1059,19 @@ namespace SourceCode.Security.Identity.WebServices.Common
 										upn = userPrincipal.UserPrincipalName;
 									}
 								}
-								catch
+								catch (Exception ex)
 								{
 									//Sometimes we don't have permissions to other domain groups!
+									Trace.WriteLine(ex.ToString(), TraceCategory);
 								}
 							}
 
-							lock (_userPrincipalName)
+							if (!string.IsNullOrEmpty(upn))
 							{
-								_userPrincipalName[windowsIdentityName] = upn;
+								lock (_userPrincipalName)
+								{
+									_userPrincipalName[windowsIdentityName] = upn;
+								}
 							}
 						}
 
@@ -1575,9 +1582,9 @@ namespace SourceCode.Security.Identity.WebServices.Common
 			if (!string.IsNullOrEmpty(fqn))
 			{
 				// Performance optimization: cache names that have already been retrieved
-				if (_userDisplayName.ContainsKey(fqn))
+				lock (_userDisplayName)
 				{
-					displayName = _userDisplayName[fqn];
+					_userDisplayName.TryGetValue(fqn, out displayName);
 				}
 
 				// A display name that was not found falls back to the FQN. That fallback is not
