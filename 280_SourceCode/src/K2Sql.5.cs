@@ -280,6 +280,7 @@ internal partial class K2Sql : K2SqlShared
 				dr = cm.ExecuteReader();
 
 				// Reads only the first column of each row, which must be an int.
+				piids.Clear();
 				while (dr.Read())
 				{
 					piids.Add(dr.GetInt32(0));

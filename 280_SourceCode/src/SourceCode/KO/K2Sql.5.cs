@@ -548,6 +548,7 @@ using SourceCode.KO;
                         cmd.Parameters.AddWithValue("@ServerID", K2Server.m_ServerID);
                         dr = cmd.ExecuteReader();
 
+                        hash.Clear();
                         while (dr.Read())
                         {
                             ks = new K2ClusterServer();
