@@ -320,11 +320,11 @@ internal partial class K2Sql : K2SqlShared
                         cm.Parameters.AddWithValue("@LogData", SqlDbType.Image).Value = log.GetBytes();
                         cm.Parameters.AddWithValue("@StackTrace", pi._ErrorLog.m_StackTrace ?? string.Empty);
                         K2SqlShared.ExecuteScalar(cm);
-                        // The in-memory error log is reset before the commit. If the commit then
-                        // fails, the retry path depends on CheckErrorProcInst and not on the error
-                        // log.
-                        pi._ErrorLog.Reset();
+                        // The in-memory error log is reset only after the commit. If the commit
+                        // fails, the error log still holds the context that CheckErrorProcInst
+                        // reads and that the retry writes.
                         K2SqlShared.CommitTransaction(st);
+                        pi._ErrorLog.Reset();
                     }
                     break;
                 }
@@ -341,7 +341,10 @@ internal partial class K2Sql : K2SqlShared
                     // write is treated as done and is not sent again. This keeps a retry from
                     // creating a second error row.
                     if (CheckErrorProcInst(pi))
+                    {
+                        pi._ErrorLog.Reset();
                         break;
+                    }
                     else
                     {
                         count++;
