@@ -741,10 +741,120 @@ internal partial class K2Sql : K2SqlShared
 				trans = null;
 				cm = null;
 				bCommitTrans = true;
+				// The archive is read once, before the retry loop: a retry works from the same list
+				// and does not read on from where the failed try stopped.
+				// From archive version 19 on, the payload starts with an entry count and
+				// each entry carries its own type byte ("head list"). Older archives hold
+				// one list of a single type that runs to the end of the archive.
+				if (ar.Version >= 19)
+				{
+					iCount = ar.GetInt32();
+				}
+				else
+				{
+					iCount = 1;
+				}
+				
+				// Both branches below read fields in the exact order the writer put them
+				// in. Reordering any Get call shifts every later value.
+				bHeadList = ar.Version < 19 ? false : true;
+				
+				iProcSet = 0;
+				sUserGroup = string.Empty;
+				
+				switch (type)
+				{
+					case 0:
+						iProcSet = ar.GetInt32();
+						grp = GroupBy.ByProcSet;
+						idType = IdentityPermissionType.User;
+						break;
+					case 1:
+						iProcSet = ar.GetInt32();
+						grp = GroupBy.ByProcSet;
+						idType = IdentityPermissionType.Group;
+						break;
+					case 2:
+						fqn = K2Server.m_SecurityManager.GetFullyQualifiedName(ar.GetString());
+						sUserGroup = fqn.FQN;
+						grp = GroupBy.ByUser;
+						idType = IdentityPermissionType.User;
+						break;
+					case 3:
+						sFqn = ar.GetString();
+						// "Everyone" is kept as the literal name and is not passed to the
+						// security manager. The comparison ignores case, so "EVERYONE"
+						// also becomes "Everyone".
+						if (string.Equals(sFqn , "Everyone", StringComparison.OrdinalIgnoreCase))
+						{
+							sUserGroup = "Everyone";
+						}
+						else
+						{
+							fqn = K2Server.m_SecurityManager.GetFullyQualifiedName(sFqn);
+							sUserGroup = fqn.FQN;
+						}
+						grp = GroupBy.ByUser;
+						idType = IdentityPermissionType.Group;
+						break;
+				}
+				
+				allrl = new RightsList();
+				
+				if (bHeadList == true)
+				{
+					i = 0;
+					while (i < iCount)
+					{
+						if (grp == GroupBy.ByProcSet)
+						{
+							sUserGroup = ar.GetString();
+							if (string.Equals(sUserGroup , "Everyone", StringComparison.OrdinalIgnoreCase))
+							{
+								sUserGroup = "Everyone";
+							}
+							else
+							{
+								fqnUser = K2Server.m_SecurityManager.GetFullyQualifiedName(sUserGroup);
+								sUserGroup = fqnUser.FQN;
+							}
+							
+							// Arguments are evaluated left to right, so the five bools and
+							// the trailing type byte are read in archive order. AddMerge
+							// is used because a head list can name the same key once as a
+							// user and once as a group.
+							allrl.AddMerge(sUserGroup, ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetByte());
+						}
+						else if (grp == GroupBy.ByUser)
+						{
+							allrl.AddMerge(ar.GetInt32(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetByte());
+						}
+						
+						i = i + 1;
+					}
+				}
+				else
+				{
+					// Legacy layout: entries are read until Position reaches Size. The
+					// archive therefore must hold nothing after the rights list.
+					while (ar.Position < ar.Size)
+					{
+						if (grp == GroupBy.ByProcSet)
+						{
+							fqnUser = K2Server.m_SecurityManager.GetFullyQualifiedName(ar.GetString());
+							allrl.Add(fqnUser.FQN, ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool());
+						}
+						else if (grp == GroupBy.ByUser)
+						{
+							allrl.Add(ar.GetInt32(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool());
+						}
+					}
+				}
+				
 				while (true)
 				{
 					iTry = iTry + 1;
-					bCommitTrans = true;
+					bCommitTrans = false;
 					try
 					{
 						CloseConnection(cn);
@@ -767,114 +877,6 @@ internal partial class K2Sql : K2SqlShared
 						cn = OpenConnection();
 						
 						trans = BeginTransaction(cn);
-						
-						// From archive version 19 on, the payload starts with an entry count and
-						// each entry carries its own type byte ("head list"). Older archives hold
-						// one list of a single type that runs to the end of the archive.
-						if (ar.Version >= 19)
-						{
-							iCount = ar.GetInt32();
-						}
-						else
-						{
-							iCount = 1;
-						}
-						
-						// Both branches below read fields in the exact order the writer put them
-						// in. Reordering any Get call shifts every later value.
-						bHeadList = ar.Version < 19 ? false : true;
-						
-						iProcSet = 0;
-						sUserGroup = string.Empty;
-						
-						switch (type)
-						{
-							case 0:
-								iProcSet = ar.GetInt32();
-								grp = GroupBy.ByProcSet;
-								idType = IdentityPermissionType.User;
-								break;
-							case 1:
-								iProcSet = ar.GetInt32();
-								grp = GroupBy.ByProcSet;
-								idType = IdentityPermissionType.Group;
-								break;
-							case 2:
-								fqn = K2Server.m_SecurityManager.GetFullyQualifiedName(ar.GetString());
-								sUserGroup = fqn.FQN;
-								grp = GroupBy.ByUser;
-								idType = IdentityPermissionType.User;
-								break;
-							case 3:
-								sFqn = ar.GetString();
-								// "Everyone" is kept as the literal name and is not passed to the
-								// security manager. The comparison ignores case, so "EVERYONE"
-								// also becomes "Everyone".
-								if (string.Equals(sFqn , "Everyone", StringComparison.OrdinalIgnoreCase))
-								{
-									sUserGroup = "Everyone";
-								}
-								else
-								{
-									fqn = K2Server.m_SecurityManager.GetFullyQualifiedName(sFqn);
-									sUserGroup = fqn.FQN;
-								}
-								grp = GroupBy.ByUser;
-								idType = IdentityPermissionType.Group;
-								break;
-						}
-						
-						allrl = new RightsList();
-						
-						if (bHeadList == true)
-						{
-							i = 0;
-							while (i < iCount)
-							{
-								if (grp == GroupBy.ByProcSet)
-								{
-									sUserGroup = ar.GetString();
-									if (string.Equals(sUserGroup , "Everyone", StringComparison.OrdinalIgnoreCase))
-									{
-										sUserGroup = "Everyone";
-									}
-									else
-									{
-										fqnUser = K2Server.m_SecurityManager.GetFullyQualifiedName(sUserGroup);
-										sUserGroup = fqnUser.FQN;
-									}
-									
-									// Arguments are evaluated left to right, so the five bools and
-									// the trailing type byte are read in archive order. AddMerge
-									// is used because a head list can name the same key once as a
-									// user and once as a group.
-									allrl.AddMerge(sUserGroup, ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetByte());
-								}
-								else if (grp == GroupBy.ByUser)
-								{
-									allrl.AddMerge(ar.GetInt32(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetByte());
-								}
-								
-								i = i + 1;
-							}
-						}
-						else
-						{
-							// Legacy layout: entries are read until Position reaches Size. The
-							// archive therefore must hold nothing after the rights list.
-							while (ar.Position < ar.Size)
-							{
-								if (grp == GroupBy.ByProcSet)
-								{
-									fqnUser = K2Server.m_SecurityManager.GetFullyQualifiedName(ar.GetString());
-									allrl.Add(fqnUser.FQN, ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool());
-								}
-								else if (grp == GroupBy.ByUser)
-								{
-									allrl.Add(ar.GetInt32(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool(), ar.GetBool());
-								}
-							}
-						}
 						
 						rl = null;
 						
@@ -1028,7 +1030,7 @@ internal partial class K2Sql : K2SqlShared
 									userOrGroup = sUserGroup.ToUpperInvariant();
 									if (cache.Contains(userOrGroup) == false)
 									{
-										cache.Remove(userOrGroup);
+										cache.Add(userOrGroup, null);
 									}
 								}
 							}
@@ -1050,6 +1052,7 @@ internal partial class K2Sql : K2SqlShared
 								SaveAsyncProcRights(procset, cn, trans);
 							}
 						}
+						bCommitTrans = true;
 						break;
 					}
 					catch (System.Data.SqlClient.SqlException ex1)
@@ -1085,7 +1088,7 @@ internal partial class K2Sql : K2SqlShared
 					finally
 					{
 						// The commit happens in finally, so a successful break commits. A non-SQL
-						// exception also reaches this point with bCommitTrans still true.
+						// exception reaches this point with bCommitTrans false, so nothing is committed.
 						if (bCommitTrans)
 						{
 							CommitTransaction(trans);
