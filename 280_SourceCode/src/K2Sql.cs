@@ -67,9 +67,8 @@ internal partial class K2Sql : K2SqlShared
 			IEnumerator processesxk = null;
 			XmlNode processesp = xmldoc.DocumentElement.SelectSingleNode("Processes");
 			// flage is true when there is no Processes node, meaning a single Proc element sits
-			// directly under the root. The loop then runs only once: the break when no Escalations
-			// node exists, and the break at the end of the body, both stop it after the first
-			// pass.
+			// directly under the root. The loop then runs only once: the break at the end of the
+			// body stops it after the first pass.
 			bool flage = true;
 			if (processesp != null)
 			{
@@ -225,12 +224,12 @@ internal partial class K2Sql : K2SqlShared
 					int traw = ExportAct(constrg, traxrg, procBdsfgcd, tgeowNamxn, displayName, ftpfDescr, NTFYsDoc, tgeowPriority, trywrsxExpDuration, Tsddgype, activityHot, syrsurSlots, trrsUseTsrran, PrecRussslfsg, Startxlfsdgg, coothgfggd, SucdRulfdsse, expPssoInAcstg, FinishArthRulg, starrtgt);
 					ExportLogAct(constrg, traxrg, traw, procBdsfgcd, tgeowNamxn, displayName, ftpfDescr, NTFYsDoc, tgeowPriority, trywrsxExpDuration, Tsddgype, syrsurSlots, trrsUseTsrran, Module1.GetAttribute(activity, "Rect"), Convert.ToBoolean(Module1.GetAttribute(activity, "Maximized", "False")), starrtgt);
 					XmlNode exxcve = activity.SelectSingleNode("Events");
-					// An activity with no Events node skips its escalations, data fields, XML
-					// fields and outcomes too, because continue jumps to the next activity. The
-					// same holds at the Escalations check below for the parts after it.
-					if (exxcve == null)
-						continue;
-					IEnumerator eventseg = exxcve.GetEnumerator();
+					// An activity with no Events node gets an empty enumerator, so its
+					// escalations, data fields, XML fields and outcomes are still written. The
+					// Escalations check below works the same way.
+					IEnumerator eventseg = new ArrayList().GetEnumerator();
+					if (exxcve != null)
+						eventseg = exxcve.GetEnumerator();
 					// Event order comes from document order. The first event is numbered 1 and
 					// each following one adds 1.
 					int seqNum = 1;
@@ -299,9 +298,9 @@ internal partial class K2Sql : K2SqlShared
 						}
 					}
 					XmlNode aceaxvcsxsr = activity.SelectSingleNode("Escalations");
-					if (aceaxvcsxsr == null)
-						continue;
-					IEnumerator escsefaActue = aceaxvcsxsr.GetEnumerator();
+					IEnumerator escsefaActue = new ArrayList().GetEnumerator();
+					if (aceaxvcsxsr != null)
+						escsefaActue = aceaxvcsxsr.GetEnumerator();
 					while (escsefaActue.MoveNext())
 					{
 						XmlNode escalxvssrdf = (XmlNode)escsefaActue.Current;
@@ -454,16 +453,11 @@ internal partial class K2Sql : K2SqlShared
 						, Module1.GetAttribute(xmldata, "Category"));
 				}
 				XmlNode ecavsscaladtssdsssfsx = proc.SelectSingleNode("Escalations");
-				// A process with no Escalations node stops its own iteration here. That skips
-				// ExportProcWork and the update-mode RemoveProcess for this process, and in
-				// single-Proc mode it ends the loop.
-				if (ecavsscaladtssdsssfsx == null)
-				{
-					if (flage)
-						break;
-					continue;
-				}
-				IEnumerator evEsdscEsacalatioefdfdsn = ecavsscaladtssdsssfsx.GetEnumerator();
+				// A process with no Escalations node gets an empty enumerator, so ExportProcWork
+				// and the update-mode RemoveProcess still run for this process.
+				IEnumerator evEsdscEsacalatioefdfdsn = new ArrayList().GetEnumerator();
+				if (ecavsscaladtssdsssfsx != null)
+					evEsdscEsacalatioefdfdsn = ecavsscaladtssdsssfsx.GetEnumerator();
 				while (evEsdscEsacalatioefdfdsn.MoveNext())
 				{
 					XmlNode evEscalatioefdfdsn = (XmlNode)evEsdscEsacalatioefdfdsn.Current;
@@ -596,9 +590,9 @@ internal partial class K2Sql : K2SqlShared
 			}
 			if (K2Cluster.m_Cluster)
 			{
-				// processesp is null in single-Proc mode. This loop runs only when a Processes
-				// node exists.
-				foreach (XmlNode proc in processesp)
+				// processesp is null in single-Proc mode, so the single Proc element is used
+				// instead.
+				foreach (XmlNode proc in (processesp != null ? (IEnumerable)processesp : new XmlNode[] { xmldoc.DocumentElement.SelectSingleNode("Proc") }))
 				{
 					string procNam = Module1.GetAttribute(proc, "Folder") + @"\" + Module1.GetAttribute(proc, "Name");
 
