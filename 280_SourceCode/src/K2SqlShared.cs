@@ -167,9 +167,8 @@ public class K2SqlShared
 
                 SqlParameter sqlParameter_Pid = cd.Parameters.AddWithValue("@ProcInstID", pid);
 
-                // A hard cast, so a DBNull result throws InvalidCastException, which this catch
-                // does not handle; no row gives null.
-                string Originator = (string)cd.ExecuteScalar();
+                // A DBNull result or no row gives null.
+                string Originator = cd.ExecuteScalar() as string;
 
                 return Originator;
             }
@@ -655,9 +654,8 @@ public class K2SqlShared
     {
         object o = cd.ExecuteScalar();
 
-        // A DBNull result is not null, so Convert.ToInt32 would throw on it; only a missing row
-        // gives 0.
-        if (o != null)
+        // A DBNull result or a missing row gives 0.
+        if (o != null && o != DBNull.Value)
         {
             return Convert.ToInt32(o);
         }
