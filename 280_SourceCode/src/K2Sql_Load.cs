@@ -493,7 +493,8 @@ partial class K2Sql : K2SqlShared
                 }
                 else
                 {
-                  gacLocation = Assembly.LoadWithPartialName(assemblyName).Location;
+                  Assembly partialAssembly = Assembly.LoadWithPartialName(assemblyName);
+                  gacLocation = partialAssembly != null ? partialAssembly.Location : null;
                 }
               }
               catch (FileNotFoundException) { }
