@@ -174,12 +174,11 @@ internal partial class K2Sql : K2SqlShared
                     archiveX.AddVersion(31);
                     LogProcInstSave(pi, archiveX);
                     // The revision entry is logged once per change of executing process. The flag
-                    // is cleared at once, so a retry after a failure does not log it a second
-                    // time.
+                    // is cleared only once the save is stored, so a retry logs it again in its
+                    // fresh buffer.
                     if (pi.m_ProcIDUpdated)
                     {
                         LogProcInstRevision(pi.m_ExecutingProcID, archiveX);
-                        pi.m_ProcIDUpdated = false;
                     }
                     LogPIDSave(pi, archiveX);
                     LogPIXSave(pi, archiveX);
@@ -478,6 +477,7 @@ internal partial class K2Sql : K2SqlShared
                     {
                         K2SqlShared.CommitTransaction(sqlTransaction);
                     }
+                    pi.m_ProcIDUpdated = false;
                     // The loop ends only by a commit, by a check showing the save already applied,
                     // or by the final rethrow.
                     break;
@@ -499,11 +499,13 @@ internal partial class K2Sql : K2SqlShared
                     {
                         if (CheckProcInstVersion(pi))
                         {
+                            pi.m_ProcIDUpdated = false;
                             break;
                         }
                     }
                     else if (CheckProcInstFinish(pi))
                     {
+                        pi.m_ProcIDUpdated = false;
                         break;
                     }
                     num2++;
