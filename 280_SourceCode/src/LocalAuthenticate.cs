@@ -170,6 +170,7 @@ internal partial class LocalAuthenticate
                     }
                 }
 
+                sValue = fqName.FQN;
                 ap = null;
 
             }
