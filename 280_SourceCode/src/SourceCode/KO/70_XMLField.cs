@@ -86,11 +86,12 @@ namespace SourceCode.KO
           if (xfls != null &&
               xfls.m_Items.TryGetValue(m_Name, out xfl) == true)
           {
-            if (m_Value.Equals(xfl.m_Value) == false)
+            if (xfl.m_Loaded == false || m_Value.Equals(xfl.m_Value) == false)
             {
               // The linked field's backing value is written directly, not through the property, so
               // its own links are not followed and it is not loaded on demand first.
               xfl.m_Value = m_Value;
+              xfl.m_Loaded = true;
               xfl.AddAudit();
               xfl.SetModified();
             }
