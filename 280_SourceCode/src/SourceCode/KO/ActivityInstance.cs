@@ -869,7 +869,7 @@ namespace SourceCode.KO
                             switch (L_ActEscInst.m_EscRuleResult)
                             {
                                 case EscRuleResult.Completed:
-                                    m_ProcInst._AsyncItems.Add(new K2AsyncItem(m_ID, L_ActEscInst.m_ID, SourceCode.Workflow.Client.AsyncType.Escalation, L_ActEscInst.m_ExecDate));
+                                    m_ProcInst._AsyncItems.Add(new K2AsyncItem(m_ProcInst.m_ID, L_ActEscInst.m_ID, SourceCode.Workflow.Client.AsyncType.Escalation, L_ActEscInst.m_ExecDate));
                                     L_ActEscInst.m_Status = EscalationInstanceStatus.Active;
                                     break;
                                 // The first failing escalation puts the process into its error
