@@ -12,11 +12,13 @@ namespace SourceCode.KO.AvailabilityZones
 		//instance of persistance layer
 		internal IAvailabilityPersistance m_persistance;
 		/// <summary>
-		/// Shared by every instance and every call. The Calculate helpers read and update these two
+		/// Shared by every instance and every call on the same thread. The Calculate helpers read and update these two
 		/// fields as the running total of time consumed and the target, so a calculation's result
 		/// depends on no other calculation touching them while it runs.
 		/// </summary>
+		[ThreadStatic]
 		internal static TimeSpan _durationObtained = new TimeSpan();
+		[ThreadStatic]
 		internal static TimeSpan _durationReqeusted = new TimeSpan();
 
 		/// <summary>
@@ -709,7 +711,7 @@ namespace SourceCode.KO.AvailabilityZones
 		}
 		/// <summary>
 		/// The fallback is a Sunday window starting at 23:59:59 with zero duration. Otherwise the
-		/// first entry in list order for this weekday that starts before the current time is
+		/// entry for this weekday with the latest start before the current time is
 		/// returned.
 		/// </summary>
 		internal AvailabilityHours GetCurrentAvailibilityHourBackward(DateTime CurrentDate, List<AvailabilityHours> WorkingHours)
@@ -719,6 +721,7 @@ namespace SourceCode.KO.AvailabilityZones
 			TimeSpan mintTime = new TimeSpan(23, 59, 59);
 
 			availabilityHour = new AvailabilityHours(DayOfWeek.Sunday, mintTime, maxTime);
+			bool found = false;
 
 			foreach (AvailabilityHours workingHour in WorkingHours)
 			{
@@ -726,10 +729,10 @@ namespace SourceCode.KO.AvailabilityZones
 				{
 					TimeSpan currentZoneTime = CurrentDate.TimeOfDay;
 
-					if (workingHour.TimeOfDay < currentZoneTime)
+					if (workingHour.TimeOfDay < currentZoneTime && (!found || workingHour.TimeOfDay > availabilityHour.TimeOfDay))
 					{
 						availabilityHour = workingHour;
-						break;
+						found = true;
 					}
 				}
 			}
@@ -808,8 +811,8 @@ namespace SourceCode.KO.AvailabilityZones
 		}
 
 		/// <summary>
-		/// The fallback entry starts at 23:59:59. Entries are tried in start-time order, and the
-		/// first one that starts at or before the current time is returned.
+		/// The fallback entry starts at 23:59:59. Entries are tried in reverse start-time order, so the
+		/// latest one that starts at or before the current time is returned.
 		/// </summary>
 		internal AvailabilityDate GetCurrentAvailibilityDateBackward(DateTime CurrentDate, List<AvailabilityDate> WorkingDates)
 		{
@@ -854,6 +857,7 @@ namespace SourceCode.KO.AvailabilityZones
 				sorted.Add(tempDate[value]);
 			}
 
+			sorted.Reverse();
 			foreach (AvailabilityDate Date in sorted)
 			{
 				TimeSpan actualTime = CurrentDate.TimeOfDay;
