@@ -340,9 +340,17 @@ namespace SourceCode.KO.AvailabilityZones
 					m_Command.Parameters.AddWithValue("@ZoneID", _ZoneID);
 
 					_Reader = m_Command.ExecuteReader();
-					while (_Reader.Read())
+					try
 					{
-						_Result.Add(_Reader["UserName"].ToString());
+						while (_Reader.Read())
+						{
+							_Result.Add(_Reader["UserName"].ToString());
+						}
+					}
+					finally
+					{
+						if (_Reader != null)
+							_Reader.Close();
 					}
 				}
 			}
@@ -404,6 +412,7 @@ namespace SourceCode.KO.AvailabilityZones
 			{
 				ConnectionCheck();
 				m_Command.CommandText = "[Server].[kZoneDeleteUser]";
+				m_Command.CommandType = CommandType.StoredProcedure;
 				m_Command.Parameters.Clear();
 				m_Command.Parameters.AddWithValue("@UserName", username);
 				m_Command.ExecuteNonQuery();
@@ -448,7 +457,7 @@ namespace SourceCode.KO.AvailabilityZones
 		{
 			try
 			{
-				if ((m_Connection == null) || (m_Connection.State != ConnectionState.Closed) || (m_Connection.State != ConnectionState.Broken))
+				if ((m_Connection == null) || (m_Connection.State == ConnectionState.Closed) || (m_Connection.State == ConnectionState.Broken))
 				{
 					ConnectionClose();
 
@@ -470,7 +479,7 @@ namespace SourceCode.KO.AvailabilityZones
 		{
 			try
 			{
-				if ((m_Connection != null) && (m_Connection.State != ConnectionState.Open))
+				if (m_Connection != null)
 				{
 					m_Connection.Close();
 					m_Connection = null;
