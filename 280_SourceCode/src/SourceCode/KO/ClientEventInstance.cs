@@ -53,16 +53,18 @@ namespace SourceCode.KO
 						    || (ei.m_Status == SourceCode.KO.EscalationInstanceStatus.Error))
 						{
 							// Only Active or Error instances get their rule run again. Any other
-							// status keeps the result it already has.
+							// status is left as it is and is not queued again.
 							ei.ExecEventEscRule();
 						}
+						else
+							continue;
 						
 						switch (ei.m_EscRuleResult)
 						{
 							case EscRuleResult.Completed:
 								// The escalation is queued for its computed date and its status is
 								// set back to Active, which clears an earlier Error.
-								this.m_ProcInst._AsyncItems.Add(new K2AsyncItem(this.m_ID, ei.m_ID, AsyncType.Escalation, ei.m_ExecDate));
+								this.m_ProcInst._AsyncItems.Add(new K2AsyncItem(this.m_ProcInst.m_ID, ei.m_ID, AsyncType.Escalation, ei.m_ExecDate));
 								ei.m_Status = EscalationInstanceStatus.Active;
 								break;
 
