@@ -164,13 +164,14 @@ namespace SourceCode.KO
 
 					DataFields link = df.m_LinkedFields;
 					// The linked field of the same name is updated only when its type matches and
-					// its value differs. The Equals call needs this field's value to be non-null.
+					// its value differs.
 					if((link != null) &&
 					   (link.m_Items.TryGetValue(this.m_Name, out dfLink)) &&
 					   (this.m_Type == dfLink.m_Type) &&
-					   (!this.m_Value.Equals(dfLink.m_Value)))
+					   (!dfLink.m_Loaded || !object.Equals(this.m_Value, dfLink.m_Value)))
 					{
 						dfLink.m_Value = this.m_Value;
+						dfLink.m_Loaded = true;
 						dfLink.AddAudit();
 						dfLink.SetModified();
 					}
@@ -595,9 +596,10 @@ namespace SourceCode.KO
 				if((link != null) &&
 				   (link.m_Items.TryGetValue(this.m_Name, out dfLink)) &&
 				   (this.m_Type == dfLink.m_Type) &&
-				   (!this.m_Value.Equals(dfLink.m_Value)))
+				   (!dfLink.m_Loaded || !object.Equals(this.m_Value, dfLink.m_Value)))
 				{
 					dfLink.m_Value = this.m_Value;
+					dfLink.m_Loaded = true;
 					dfLink.SetModified();
 				}
 			}
