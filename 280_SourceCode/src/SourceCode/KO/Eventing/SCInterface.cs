@@ -461,8 +461,8 @@ internal class K2Async
     }
 
     /// <summary>
-    /// A read failure is logged and leaves m_Item unchanged, so the loop can act on the previous
-    /// item again.
+    /// A read failure is logged and clears m_Item, so the loop does not act on the previous item
+    /// again.
     /// </summary>
     public static void GetNext()
     {
@@ -474,6 +474,7 @@ internal class K2Async
         catch (Exception ie2)
         {
             ie = ie2;
+            m_Item = null;
             K2Server.GetLogger().LogExceptionMsg("K2Async.GetNext", 1L, new string[] { ie.Message }, ie);
         }
     }
