@@ -1014,10 +1014,9 @@ namespace SourceCode.KO
 
         /// <summary>
         /// Copies the whole stream into a byte array of length _file.Length and returns null when
-        /// there is no stream. Reading starts at the stream's current position, so a stream already
-        /// read to the end fails once the reader runs out of data. Disposing the BinaryReader also
-        /// closes _file. A second call, such as a later Save, will therefore fail on the closed
-        /// stream.
+        /// there is no stream. Reading starts at the beginning of the stream, and the stream is
+        /// rewound again afterwards. The BinaryReader leaves _file open, so a second call, such as
+        /// a later Save, still works.
         /// </summary>
         internal Byte[] ReadBytesFromStream()
         {
@@ -1029,9 +1028,11 @@ namespace SourceCode.KO
                     // The stream must support Length (seekable). The array size is limited by that
                     // length, and the content is read one byte at a time.
                     fileBytes = new Byte[this._file.Length];
-                    reader = new BinaryReader(this._file);
+                    this._file.Position = 0;
+                    reader = new BinaryReader(this._file, System.Text.Encoding.UTF8, true);
                     for (int i = 0; i < this._file.Length; i++)
                         fileBytes[i] = reader.ReadByte();
+                    this._file.Position = 0;
                     return fileBytes;
                 }
                 finally
