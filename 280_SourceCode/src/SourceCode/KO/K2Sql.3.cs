@@ -172,6 +172,7 @@ using MESSAGE = SourceCode.Workflow.Client.MESSAGE;
                         }
                         cnn = K2SqlShared.OpenConnection();
                         trans = K2SqlShared.BeginTransaction(cnn);
+                        commit = true;
 
                         // @Execute 0 together with a null @Actions is the call shape this
                         // procedure is given here to withdraw rights rather than grant actions.
