@@ -256,6 +256,7 @@ using SourceCode.KO;
                     }
                     connection = OpenConnection();
                     transaction = K2SqlShared.BeginTransaction(connection);
+                    commitRollback = true;
                     // The item is taken inside a transaction so that whatever the procedure
                     // changes to claim the row is committed or rolled back as one unit. The server
                     // ID and the current time are passed so the database can tell which server
@@ -292,9 +293,9 @@ using SourceCode.KO;
                     {
                         reader.Close();
                     }
-                    // Once any attempt fails, this flag stays false for the rest of the call. The
-                    // finally block then only closes and disposes, and never commits, for every
-                    // later attempt as well.
+                    // Once an attempt fails, this flag is false until the next attempt begins. The
+                    // finally block then only closes and disposes, and does not commit, for that
+                    // failed attempt.
                     commitRollback = false;
                     K2SqlShared.RollbackTransaction(transaction);
                     K2Server.GetLogger().LogExceptionMsg(procName, 1L, new string[] { exception.Message.ToString() }, exception);
@@ -384,6 +385,7 @@ using SourceCode.KO;
                     }
                     connection = OpenConnection();
                     transaction = K2SqlShared.BeginTransaction(connection);
+                    commitRollback = true;
                     // The removal runs inside a transaction so the procedure's changes are
                     // committed or rolled back together.
                     command = K2SqlShared.CreateCommand("[Server].[kDestQueueRemove]", connection, transaction);
@@ -593,8 +595,9 @@ using SourceCode.KO;
                     command = K2SqlShared.CreateCommand("[Server].[kDestQueues]", connection);
                     command.Parameters.AddWithValue("@Dynamic", Dynamic);
                     reader = command.ExecuteReader();
-                    // Rows are added as they are read. A failure partway through leaves those IDs
-                    // in the list, and the retry then adds its rows after them.
+                    // Rows are added as they are read. A retry starts from an empty list, so IDs
+                    // read before a failure are not added twice.
+                    list.Clear();
                     while (reader.Read())
                     {
                         list.Add(reader.GetInt32(0));
