@@ -120,6 +120,7 @@ using SourceCode.KO;
                         conn = OpenConnection();
                         trans = BeginTransaction(conn);
                         cmd = CreateCommand("[Server].[kCluster]", conn, trans);
+                        list.Clear();
                         cmd.Parameters.AddWithValue("@ServerID", K2Server.m_ServerID);
                         // SequentialAccess requires columns to be read strictly in order within a
                         // row. GetImage on column 0 of each row meets that.
@@ -161,6 +162,11 @@ using SourceCode.KO;
                     }
                 }
 
+            }
+            catch
+            {
+                isCommit = false;
+                throw;
             }
             finally
             {
