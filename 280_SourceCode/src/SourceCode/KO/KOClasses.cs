@@ -870,8 +870,8 @@ namespace SourceCode.KO
         }
         /// <summary>
         /// The activity and the action dictionary are only dereferenced, and neither is disposed
-        /// here. The escalations collection clears its list on disposal, but the escalation objects
-        /// in it are not disposed by this call.
+        /// here. The escalations collection clears its list on disposal, so the escalation objects
+        /// in it are disposed first.
         /// </summary>
         void OnDispose()
         {
@@ -881,6 +881,13 @@ namespace SourceCode.KO
                 m_Actions = null;
             if (m_Escalations != null)
             {
+                for (Int32 I = 0; I < m_Escalations.Count; ++I)
+                {
+                    IDisposable item = m_Escalations[I] as IDisposable;
+                    if (item != null)
+                        item.Dispose();
+                }
+
                 ((IDisposable)m_Escalations).Dispose();
                 m_Escalations = null;
             }
