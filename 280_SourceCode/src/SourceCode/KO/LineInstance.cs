@@ -226,14 +226,16 @@ namespace SourceCode.KO
 			ar.AddByte((byte)m_Result);
 
 			// The field order must match Load exactly. The MustSave flag is written only for
-			// version 15 or later, while Archived is written unconditionally; Load reads Archived
-			// only for version 31 or later.
+			// version 15 or later, and Archived only for version 31 or later, as Load reads them.
 			if (ar.Version >= 15)
 			{
 				ar.AddBool(m_MustSave);
 			}
 
-			ar.AddBool(m_Archived);
+			if (ar.Version >= 31)
+			{
+				ar.AddBool(m_Archived);
+			}
 		}
 		internal void Load(ArchiveX ar)
 		{
