@@ -193,7 +193,7 @@ namespace SourceCode.KO
 		{
 			// Lookup is by key, so an unknown ID returns null; after disposal m_Items is null,
 			// which also gives null.
-			return (LineInstance)m_Items?[id];
+			return (LineInstance)m_Items?[(object)id];
 		}
 
 		#endregion
