@@ -244,7 +244,8 @@ namespace SourceCode.KO
 		{
 			m_ID = ar.GetInt32();
 			m_FieldID = ar.GetInt32();
-			m_User = new User(ar.GetString());
+			string slotUser = ar.GetString();
+			m_User = string.IsNullOrEmpty(slotUser) ? null : new User(slotUser);
 			m_FinalAction = ar.GetString();
 			// Version 11 addtion
 			// Load Additional status
