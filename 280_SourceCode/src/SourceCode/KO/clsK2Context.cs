@@ -1226,6 +1226,7 @@ namespace SourceCode.KO
                     while (enumerator.MoveNext());
                 }
                 this.m_Items.Clear();
+                this.m_NamedItems.Clear();
             }
             // Reads exactly the stored count of entries, so every entry body is consumed even when
             // one is dropped. A count of zero or less reads nothing more.
@@ -1250,13 +1251,14 @@ namespace SourceCode.KO
 
         /// <summary>
         /// Rebuilds the item dictionary keeping only entries with MustKeepState. The name index is
-        /// not pruned, so it can still hold ids that were dropped.
+        /// rebuilt with it, so it holds no ids that were dropped.
         /// </summary>
         internal void CheckState()
         {
             ActivityInstance current;
             Dictionary<int, ActivityInstance> dictionary = this.m_Items;
             this.m_Items = new Dictionary<int, ActivityInstance>();
+            this.m_NamedItems.Clear();
             Dictionary<int, ActivityInstance>.ValueCollection.Enumerator enumerator = dictionary.Values.GetEnumerator();
             if (enumerator.MoveNext())
             {
