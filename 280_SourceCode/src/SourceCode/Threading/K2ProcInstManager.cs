@@ -35,9 +35,10 @@ namespace SourceCode.Threading
       {
         do
         {
-          // The enumerator yields ProcessInstance values here but lock items in GetCachedProcInst,
+          // The enumerator yields lock items here as in GetCachedProcInst,
           // so both depend on what the base enumerator returns.
-          procInst = (ProcessInstance)enm.Current;
+          ProcInstLockItem procInstLockItem = (ProcInstLockItem)enm.Current;
+          procInst = procInstLockItem != null ? procInstLockItem.Item : null;
           if (procInst != null)
           {
             Process process = procInst.m_Process;
