@@ -1367,7 +1367,7 @@ namespace SourceCode.Install.Release
                         $"K2 Client for SharePoint 2013", "152B5AC5-0000-AAAA-0004-CCCCCCCCCCC5"));
                     k2Sp.AddComponent(new InstallComponent(ComponentType.SP15_SETUP,
                         $"K2 Setup Manager for SharePoint 2013", "152B5AC5-0000-AAAA-0004-CCCCCCCCCCC6"));
-                    _k2_468 = new ReleaseSet(ReleaseId.K2_4610, "4.6.8", "4.6.8", InstallStateCheck.GuidOnly,
+                    _k2_468 = new ReleaseSet(ReleaseId.K2_468, "4.6.8", "4.6.8", InstallStateCheck.GuidOnly,
                         "");
                     _k2_468.AddProduct(v);
                     _k2_468.AddProduct(k2Sf);
@@ -1388,7 +1388,7 @@ namespace SourceCode.Install.Release
             {
                 if (_k2_467 == null)
                 {
-                    var v = new Product(ProductType.BelbeRa, "4.6.7", "4.12060.1600.0",
+                    var v = new Product(ProductType.BelbeRa, "4.6.7", "4.12060.1590.0",
                         $"K2 belbera 4.6.7 ({"4.12060.1590.0"})");
                     // Identifiers in this set share a group used nowhere else in the catalogue.
                     v.AddComponent(new InstallComponent(ComponentType.CORE, "K2 Core", "052B5AC5-7EA7-0904-1575-4B060109AFFF"));
@@ -1440,7 +1440,7 @@ namespace SourceCode.Install.Release
                         $"K2 Client for SharePoint 2013", "152B5AC5-0000-AAAA-0003-CCCCCCCCCCC5"));
                     k2Sp.AddComponent(new InstallComponent(ComponentType.SP15_SETUP,
                         $"K2 Setup Manager for SharePoint 2013", "152B5AC5-0000-AAAA-0003-CCCCCCCCCCC6"));
-                    _k2_467 = new ReleaseSet(ReleaseId.K2_4610, "4.6.8", "4.6.8", InstallStateCheck.GuidOnly,
+                    _k2_467 = new ReleaseSet(ReleaseId.K2_467, "4.6.7", "4.6.7", InstallStateCheck.GuidOnly,
                         "");
                     _k2_467.AddProduct(v);
                     _k2_467.AddProduct(k2Sf);
@@ -1515,7 +1515,7 @@ namespace SourceCode.Install.Release
                         $"K2 Setup Manager for SharePoint 2013", "152B5AC5-0000-AAAA-0006-CCCCCCCCCCC6"));
                     // Built with GuidOnly. See the note on the property about identifiers it
                     // shares with later sets.
-                    _k2_469 = new ReleaseSet(ReleaseId.K2_4610, "4.6.9", "4.6.9", InstallStateCheck.GuidOnly, "");
+                    _k2_469 = new ReleaseSet(ReleaseId.K2_469, "4.6.9", "4.6.9", InstallStateCheck.GuidOnly, "");
                     _k2_469.AddProduct(v);
                     _k2_469.AddProduct(k2Sf);
                     _k2_469.AddProduct(k2Cp);
