@@ -417,7 +417,8 @@ namespace SourceCode.SmartObjects.Wizards
                     //at this point we are creating new non manual associations
                     if (_AssociationEventEvent.IsAssociatedObjectManyAssociation == true && _AssociationEventEvent.IsCurrentObjectManyAssociation == true)
                     {
-                        success = CreateManyMany(host);
+                        if (_AssociationEventEvent.EditPosition == -1)
+                            success = CreateManyMany(host);
                     }
                     else
                     {
@@ -518,7 +519,8 @@ namespace SourceCode.SmartObjects.Wizards
                 {
                     if (_AssociationEventEvent.IsAssociatedObjectManyAssociation == true && _AssociationEventEvent.IsCurrentObjectManyAssociation == true)
                     {
-                        success = CreateManyMany(host);
+                        if (_AssociationEventEvent.EditPosition == -1)
+                            success = CreateManyMany(host);
                     }
                     else
                     {
@@ -812,14 +814,14 @@ namespace SourceCode.SmartObjects.Wizards
                                 }
                             }
                         }
-                        // The subfolder search runs inside the file loop, and its closeFile result
-                        // overwrites the caller's value.
-                        if (folders[i].Folders.Count != 0)
-                        {
-                            SmartObjectDefinition tempSO = GetFolderFileByName(folders[i].Folders, name, out closeFile);
-                            if (tempSO != null)
-                                return tempSO;
-                        }
+                    }
+                    // The subfolder search runs after the file loop, and its closeFile result
+                    // overwrites the caller's value.
+                    if (folders[i].Folders.Count != 0)
+                    {
+                        SmartObjectDefinition tempSO = GetFolderFileByName(folders[i].Folders, name, out closeFile);
+                        if (tempSO != null)
+                            return tempSO;
                     }
 
                 }
@@ -1368,7 +1370,7 @@ namespace SourceCode.SmartObjects.Wizards
                 // definition keeps the same identity.
                 if (_AssociationEventEvent.EditPosition == -1)
                 {
-                    CreateUniqueSOName(suggestedName, server);
+                    suggestedName = CreateUniqueSOName(suggestedName, server);
                 }
                 else
                 {
