@@ -158,11 +158,12 @@ namespace SourceCode.SmartObjects.Wizards
 				{
 					if (this._set != null)
 					{
-						// Rows are cleared before the set is disposed. The table may also be held
+						// Rows are cleared before the set is disposed, except in the table held
 						// by the association item as its mapped methods.
 						for (int i = 0; i < this._set.Tables.Count; i++)
 						{
-							this._set.Tables[i].Rows.Clear();
+							if (this._set.Tables[i] != this._assocItem.MappedMethods)
+								this._set.Tables[i].Rows.Clear();
 						}
 						this._set.Dispose();
 					}
@@ -246,7 +247,7 @@ namespace SourceCode.SmartObjects.Wizards
 					// When editing an existing association, the stored mapped table is added to
 					// the set. If a fresh table was added just above, the set would hold two
 					// tables, and index 0 stays the first one added.
-					if ((this._assocItem.EditPosition > -1) && (this._assocItem.MappedMethods != null))
+					if ((this._assocItem.EditPosition > -1) && (this._assocItem.MappedMethods != null) && (this._assocItem.MappedMethods.DataSet != this._set))
 					{
 						this._set.Tables.Add(this._assocItem.MappedMethods);
 					}
@@ -259,7 +260,7 @@ namespace SourceCode.SmartObjects.Wizards
 						DataTable dt = ((AssociationDefaultWizard)Wizard).CreateMappedMethodsTable(this._associatedDef);
 						this._set.Tables.Add(dt);
 					}
-					if (this._assocItem.EditPosition > -1)
+					if ((this._assocItem.EditPosition > -1) && (this._assocItem.MappedMethods != null) && (this._assocItem.MappedMethods.DataSet != this._set))
 					{
 						this._set.Tables.Add(this._assocItem.MappedMethods);
 					}
@@ -352,7 +353,7 @@ namespace SourceCode.SmartObjects.Wizards
 					// The selected list index is also used as the row index into "methodlist".
 					// This relies on the list showing the table's rows in their own order, with no
 					// sorting or filtering.
-					this._mappMethodEdit = new MapAssocMethod(this.listView1.SelectedIndex, this._currentDef.Methods[this._set.Tables["methodlist"].Rows[this.listView1.SelectedIndex]["name"].ToString()], this._set.Tables["methodlist"].Rows[this.listView1.SelectedIndex]["mappedname"].ToString());
+					this._mappMethodEdit = new MapAssocMethod(this.listView1.SelectedIndex, (this._assocItem.IsAssocOnCurrent ? this._currentDef : this._associatedDef).Methods[this._set.Tables["methodlist"].Rows[this.listView1.SelectedIndex]["name"].ToString()], this._set.Tables["methodlist"].Rows[this.listView1.SelectedIndex]["mappedname"].ToString());
 
 					this._mappMethodEdit.SetDefault(this._set.Tables["methodlist"].Rows[this.listView1.SelectedIndex]["type"].ToString());
 					// Show blocks until the window closes, and the OK and Cancel handlers run
