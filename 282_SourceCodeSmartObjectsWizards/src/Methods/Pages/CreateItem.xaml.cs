@@ -97,7 +97,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
 				// The number is read from the text between the last '(' and the last ')'; anything
 				// else there, such as "a(b)", falls to appending "(1)". Text after the last ')' is
 				// dropped when the suffix is rebuilt.
-				if (startIndex > -1 && endIndex > -1 && name.Length >= 2 && 
+				if (startIndex > -1 && endIndex > startIndex && name.Length >= 2 && 
 					Int32.TryParse(name.Substring(startIndex + 1, endIndex - startIndex - 1), out i))
 				{
 					i++;
@@ -117,7 +117,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
 				int startIndex = name.LastIndexOf('(');
 				int endIndex = name.LastIndexOf(')');
 
-				if (startIndex > -1 && endIndex > -1 && name.Length >= 2 &&
+				if (startIndex > -1 && endIndex > startIndex && name.Length >= 2 &&
 					Int32.TryParse(name.Substring(startIndex + 1, endIndex - startIndex - 1), out i))
 				{
 					i++;
@@ -142,7 +142,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
 					int startIndex = name.LastIndexOf('(');
 					int endIndex = name.LastIndexOf(')');
 
-					if (startIndex > -1 && endIndex > -1 && name.Length >= 2 &&
+					if (startIndex > -1 && endIndex > startIndex && name.Length >= 2 &&
 						Int32.TryParse(name.Substring(startIndex + 1, endIndex - startIndex - 1), out i))
 					{
 						i++;
