@@ -522,9 +522,9 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
         {
           this.RemoveAllImage.Source = CommonMethods.CreateBitmapFromSource(WizardSmartObjectResources.RemoveAll, System.Drawing.Imaging.ImageFormat.Gif);
           this.RemoveAllButton.IsEnabled = true;
-          // The loop stops one short of the array length, so the last pair in _svcprops1 and
-          // _svcprops2 is not reapplied; with arrays of 3, only indices 0 and 1 are mapped.
-          for (int i = 0; i < this._svcprops1.Length - 1; i++)
+          // The loop runs over the whole array length, so every pair in _svcprops1 and
+          // _svcprops2 is reapplied; with arrays of 3, indices 0, 1 and 2 are mapped.
+          for (int i = 0; i < this._svcprops1.Length; i++)
           {
             // The two arrays are read in parallel: _svcprops1[i] names the first-side property and
             // _svcprops2[i] its partner on the second side, so _svcprops2 must be at least as
