@@ -140,6 +140,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                 if (!this.methodName.IsEmpty)
                 {
                     string old = this._method.Name;
+                    bool removed = false;
                     // When Position is -1 and the system name would change, the method is taken
                     // out of the list first. Otherwise the uniqueness checks below would find the
                     // method itself and keep adding suffixes. It is added back at the end of this
@@ -148,6 +149,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                     {
                         // Remove method from the method list of the definition
                         this._soDef.Methods.Remove(this._method);
+                        removed = true;
                     }
 
                     // The system name is only rewritten when Position is -1. Otherwise only the
@@ -184,9 +186,9 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                         this._method.Transaction = (TransactionType)Enum.Parse(typeof(TransactionType), this.Transactions.SelectedValue.ToString());
                     }
 
-                    // The condition matches the one above, so a method removed or newly created in
-                    // this pass is always added back exactly once.
-                    if (isFirstRun || (((SOMethodDefaultWizard)this.Wizard).Position == -1 && old != this._method.Name))
+                    // A method removed above or newly created in this pass is always added back
+                    // exactly once, even when the unique name equals the old one.
+                    if (isFirstRun || removed)
                     {
                         this._soDef.Methods.Add(this._method);
                     }
