@@ -172,8 +172,6 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages {
 					table_row["type"] = this._editParameter.TypeCombo.SelectedValue;
 					table_row["systemname"] = this.CreateUniqueParamName(SourceCode.Common.FormatSmartObject.FormatSystemName(Common.ConcatFieldParts(this._editParameter.NameText.K2Field)));
 					
-					this._table.Rows.Add(table_row);
-					
 					SmartMethodParameterDefinition newParam = new SmartMethodParameterDefinition();
 					
 					newParam.Metadata.DisplayName = table_row["name"].ToString();
@@ -185,6 +183,8 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages {
 					
 					this._method.Parameters.Add(newParam);
 					
+					this._table.Rows.Add(table_row);
+					
 					// Adding a row always leaves at least one parameter, so Remove All is enabled
 					// here.
 					this.RemoveAllImage.Source = CommonMethods.CreateBitmapFromSource(WizardSmartObjectResources.RemoveAll, System.Drawing.Imaging.ImageFormat.Gif);
@@ -194,7 +194,10 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages {
 					e.Cancelled = true;
 				}
 			}
-			catch (Exception) {
+			catch (Exception ex) {
+				e.Cancelled = true;
+				ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, ModalWindowIconTypes.Exclamation, Resource.WarningHead,
+					ex.Message, new ModalWindowButtonTypes[1] { ModalWindowButtonTypes.OK });
 			}
 		}
 
