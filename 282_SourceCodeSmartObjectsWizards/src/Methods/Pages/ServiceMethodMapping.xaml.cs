@@ -953,15 +953,14 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                 for (int i = 0; i < _svcMethod.Parameters.Count; ++i)
                 {
                     DataRow row = _set.Tables["inputParams"].NewRow();
-                    // This loop runs once per method parameter but reads the service object's
-                    // properties at the same positions.
-                    row["propsystemname"] = _svcMethod.ServiceObject.Properties[i].Name;
+                    // This loop runs once per method parameter and reads that parameter.
+                    row["propsystemname"] = _svcMethod.Parameters[i].Name;
                     row["star"] = " ";
-                    row["propname"] = _svcMethod.ServiceObject.Properties[i].Metadata.DisplayName;
+                    row["propname"] = _svcMethod.Parameters[i].Metadata.DisplayName;
                     row["isrequiredP"] = true;
-                    row["proptype"] = _svcMethod.ServiceObject.Properties[i].Type.ToString();
+                    row["proptype"] = _svcMethod.Parameters[i].Type.ToString();
                     row["isdeleted"] = true;
-                    ShowMapping(row, _svcMethod.ServiceObject.Properties[i]);
+                    ShowMapping(row, _svcMethod.Parameters[i]);
                     _set.Tables["inputParams"].Rows.Add(row);
                     _hasDeletedMappings = true;
                     doneSomeMapping = true;
