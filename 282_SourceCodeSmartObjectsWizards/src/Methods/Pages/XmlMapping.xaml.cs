@@ -226,7 +226,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             else 
             {
                 int currentPos = ((TreeViewItem)item.Parent).Items.IndexOf(item);
-                if (((TreeViewItem)item.Parent).Items.Count - 1 >= currentPos)
+                if (((TreeViewItem)item.Parent).Items.Count - 1 > currentPos)
                 {
                     TreeViewItem found = FindItem((TreeViewItem)((TreeViewItem)item.Parent).Items[currentPos+1], path);
                     if (found != null)
@@ -283,16 +283,16 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                     this.SystemName.Visibility = Visibility.Visible;
                     break;
                 case "Value":
+                    HideAllOptions();
+                    this.ValueText.Visibility = Visibility.Visible;
+                    this.ValueName.Visibility = Visibility.Visible;
+                    MappingTypeCombo.SelectedValue = "Value";
                     // The value field is a part list. It is replaced with a single part holding
                     // name.
                     K2Field fld = this.ValueText.K2Field;
                     fld.Parts.Clear();
                     fld.Parts.Add(name);
                     this.ValueText.K2Field = fld;
-                    HideAllOptions();
-                    this.ValueText.Visibility = Visibility.Visible;
-                    this.ValueName.Visibility = Visibility.Visible;
-                    MappingTypeCombo.SelectedValue = "Value";
                     break;
 
             }
@@ -634,7 +634,10 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                 }
                 else
                 {
-                    xpath = xpath + "/@" + attribute.Name;
+                    if (attribute.Name != null)
+                    {
+                        xpath = xpath + "/@" + attribute.Name;
+                    }
                     attrName = attribute.Name;
                 }
             }
