@@ -286,8 +286,8 @@ namespace SourceCode.SmartObjects.Wizards.Methods
         /// Maps every row of the xml table named after the service field. Each row goes to a
         /// definition property when its bound-to label contains the definition's display name
         /// followed by a colon, to a method parameter when it contains the method's, and otherwise
-        /// by name alone. Any exception is swallowed, so a missing table or field leaves the
-        /// remaining rows unmapped without notice.
+        /// by name alone. Any exception, such as a missing table or field, stops the mapping of
+        /// the remaining rows and is shown to the user as a warning.
         /// </summary>
         private void MapXml(DataRow dataRow, String executionName, ServiceObjectMethod svcMethod, ServiceMethodMapping mapping, Boolean isParam)
         {
@@ -342,8 +342,10 @@ namespace SourceCode.SmartObjects.Wizards.Methods
                     }
                 }
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                WizardHost.ModalWindow.ShowMessage(Host.WindowHandle, ModalWindowIconTypes.Warning, Resource.WarningHead, ex.Message, ModalWindowButtonTypes.OK);
+            }
 
         }
 
