@@ -905,8 +905,8 @@ namespace SourceCode.SmartObjects.Wizards.Pages
         }
 
         /// <summary>
-        /// Returning false rejects the part. After any exception the message is shown and true is
-        /// still returned, so the part is accepted.
+        /// Returning false rejects the part. After any exception the message is shown and false is
+        /// returned, so the part is rejected.
         /// </summary>
         private bool CompositeName_AddingFieldPart(object sender, K2FieldPart part)
 		{
@@ -1002,6 +1002,7 @@ namespace SourceCode.SmartObjects.Wizards.Pages
 			catch (Exception ex)
 			{
 				Workflow.VisualDesigners.WizardHost.ModalWindow.ShowMessage(Wizard.Host.WindowHandle, ModalWindowIconTypes.Error, SourceCode.SmartObjects.Wizards.Associations.Resources.Resource.WarningHead, ex.Message, new ModalWindowButtonTypes[] { ModalWindowButtonTypes.OK });
+				return false;
 			}
 			
 			return true;
