@@ -229,6 +229,7 @@ namespace SourceCode.SmartObjects.Wizards.Pages
       // Make sure other pages should be visible
       base.Wizard.Pages["ChoiceManualAuto"].Visible = true;
       base.Wizard.Pages["ManualMapping"].Visible = true;
+      base.Wizard.Pages["MapMethods"].Visible = true;
       base.Wizard.Pages["ExtraProperties"].Visible = true;
       base.Wizard.Pages["AdvancedFinish"].Visible = true;
       base.Wizard.Pages["AutoSettings"].Visible = true;
