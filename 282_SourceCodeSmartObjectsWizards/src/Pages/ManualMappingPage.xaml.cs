@@ -115,10 +115,12 @@ namespace SourceCode.SmartObjects.Wizards.Pages
             }
             else if (!set.Tables.Contains("tableName"))
             {
-                // The table is added to the set without being removed from any other data set; the
+                // The table is first removed from any other data set it belongs to; the
                 // table is expected to be named "tableName", because the list view binds to that
                 // path and the handlers index the table by that name.
                 DataTable dt = _assocItem.MappedProperties;
+                if (dt.DataSet != null && dt.DataSet != set)
+                    dt.DataSet.Tables.Remove(dt);
                 set.Tables.Add(dt);
             }
 
