@@ -238,8 +238,8 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
         {
             PageControl node = null;
             FrameworkElement control = null;
-            // A cached node whose FrameWorkControl is null is searched for again. A fresh find is
-            // then added to the cache with Add, which throws if the key is already there.
+            // A cached node whose FrameWorkControl is null is searched for again. A fresh find then
+            // replaces any existing cache entry for that name.
             if (cache && _frameWorkElementCache != null && _frameWorkElementCache.Count > 0 && _frameWorkElementCache.ContainsKey(targetControl))
             {
                 node = _frameWorkElementCache[targetControl];
@@ -266,7 +266,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                             node = new PageControl(wizardPage, control);
                             if (cache)
                             {
-                                _frameWorkElementCache.Add(targetControl, node);
+                                _frameWorkElementCache[targetControl] = node;
                             }
                             break;
                         }
