@@ -317,7 +317,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                             // Only when the check is requested, a ResultType of exactly
                             // "ServiceInstance" sets _resultTypeIsServiceInstance. Nothing here
                             // sets it back to false.
-                            if (xml.Attribute("ResultType") != null && xml.Attribute("ResultType").Value.Equals("ServiceInstance"))
+                            if (xml != null && xml.Attribute("ResultType") != null && xml.Attribute("ResultType").Value.Equals("ServiceInstance"))
                                 _resultTypeIsServiceInstance = true;
                         }
 
@@ -327,7 +327,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                         _controlFound = true;
                         if (e is TextBlock)
                         {
-                            if (xml.Attribute("Enabled") != null)
+                            if (xml != null && xml.Attribute("Enabled") != null)
                             {
                                 // The pattern captures everything between the first "{" and the
                                 // last "}". For example, "{!chkB}" yields "!chkB", which is
@@ -365,7 +365,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                             // flattened into a display string. Set to false, the control is
                             // skipped. Without the attribute, the builder's design-time value is
                             // returned.
-                            if (xml.Attribute("ReturnDroppedFieldTitle") != null)
+                            if (xml != null && xml.Attribute("ReturnDroppedFieldTitle") != null)
                             {
                                 if (!bool.Parse(xml.Attribute("ReturnDroppedFieldTitle").Value))
                                     continue;
@@ -531,7 +531,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                             }
                             else
                             {
-                                if ((e as TreeViewControl).SelectedItem.Data == null)
+                                if ((e as TreeViewControl).SelectedItem == null || (e as TreeViewControl).SelectedItem.Data == null)
                                     continue;
 
                                 return StringFunc.ToTrimmedString((e as TreeViewControl).SelectedItem.Data);
@@ -580,7 +580,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
 
                             // Same flattening as for WatermarkExpressionBuilder, applied to the
                             // dialog's embedded expression builder.
-                            if (xml.Attribute("ReturnDroppedFieldTitle") != null)
+                            if (xml != null && xml.Attribute("ReturnDroppedFieldTitle") != null)
                             {
                                 if (!bool.Parse(xml.Attribute("ReturnDroppedFieldTitle").Value))
                                     continue;
