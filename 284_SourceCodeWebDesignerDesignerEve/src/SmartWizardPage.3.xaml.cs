@@ -760,13 +760,12 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                         if (_myFieldsXml != null)
                         {
                             var myField = _myFieldsXml.XPathSelectElement("Property[Name='" + _modalDialog.Name + "']");
-                            // These lookups assume the dialog's saved properties exist. A missing
-                            // "<name>", "<name>_breadCrumb" or "<name>_breadCrumbData" property
-                            // throws.
-                            var myField1 = _myFieldsXml.XPathSelectElement("Property[Name='" + _modalDialog.Name + "']").Element("Value");
-                            var myField2 = _myFieldsXml.XPathSelectElement("Property[Name='" + _modalDialog.Name + "_breadCrumb']").Element("Value");
+                            // A missing "<name>", "<name>_breadCrumb" or "<name>_breadCrumbData"
+                            // property gives a null value here.
+                            var myField1 = myField == null ? null : myField.Element("Value");
+                            var myField2 = _myFieldsXml.XPathSelectElement("Property[Name='" + _modalDialog.Name + "_breadCrumb']") == null ? null : _myFieldsXml.XPathSelectElement("Property[Name='" + _modalDialog.Name + "_breadCrumb']").Element("Value");
                             XElement breadCrumbData = null;
-                            var BreadCrumbExpression = _myFieldsXml.XPathSelectElement("Property[Name='" + _modalDialog.Name + "_breadCrumbData']").Element("Value");
+                            var BreadCrumbExpression = _myFieldsXml.XPathSelectElement("Property[Name='" + _modalDialog.Name + "_breadCrumbData']") == null ? null : _myFieldsXml.XPathSelectElement("Property[Name='" + _modalDialog.Name + "_breadCrumbData']").Element("Value");
                             if (BreadCrumbExpression != null)
                             {
                                 // The saved value's content is parsed as XML to rebuild the
@@ -892,8 +891,8 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                         if (_myFieldsXml != null)
                         {
                             // The saved selection comes from "<name>_breadCrumb". A missing
-                            // property throws before the null check below.
-                            var myField = _myFieldsXml.XPathSelectElement("Property[Name='" + _modalDialog.Name + "_breadCrumb']").Element("Value");
+                            // property gives null and no selection.
+                            var myField = _myFieldsXml.XPathSelectElement("Property[Name='" + _modalDialog.Name + "_breadCrumb']") == null ? null : _myFieldsXml.XPathSelectElement("Property[Name='" + _modalDialog.Name + "_breadCrumb']").Element("Value");
                             if (myField != null)
                             {
                                 var fieldValue = myField.Value;//This value is not stored in DB, since this value is hard coded, we cannont show teh breadcrum button here
