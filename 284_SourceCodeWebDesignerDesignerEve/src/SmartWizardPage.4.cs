@@ -133,7 +133,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
 					string webUrl = Sourcecode.WebDesigner.Designer.MainApplication.SelectSingleNode(_wizardEventXml, "Event/EventPageDetails/WebServiceURL").Value.ToTrimmedString();
 					// Single throws if the input data holds no matching property, or more than
 					// one.
-					string filter = ((XElement)XDocument.Parse(MainApplicationControl.InputData).Root.Elements("Property").Single(tmp => tmp.Name == "Name" && tmp.Value == "SmartObjectServer")).Parent.Element("Value").Value;
+					string filter = ((XElement)XDocument.Parse(MainApplicationControl.InputData).Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "SmartObjectServer")).Parent.Element("Value").Value;
 					EndpointAddress address = null;
 					string fullUrl = webUrl;
 					if (!webUrl.ToLower().StartsWith("http")) fullUrl = MainApplicationControl.RootURL + webUrl;
@@ -219,7 +219,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
 							// Prevents duplicate property names in _referenceProperties.
 							if (!this._referenceProperties.Contains(propFileName))
 							{
-								this._referenceProperties.Add(prop.Attribute("Name").Value);
+								this._referenceProperties.Add(propFileName);
 							}
 						}
 					}
@@ -343,7 +343,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
 						if (ctrlName.StartsWith("!"))
 						{
 							isInverted = true;
-							ctrlName = ctrl.Remove(0, 1);
+							ctrlName = ctrlName.Remove(0, 1);
 						}
 						FrameworkElement swizzyControl = formWizardPage.FindName(ctrlName) as FrameworkElement;
 						if (swizzyControl != null)
@@ -446,11 +446,12 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
 							else if (swizzyControl is RadioButton)
 							{
 								RadioButton radioButton = (swizzyControl as RadioButton);
+								bool radioChecked = isChecked;
 								if (isInverted)
 								{
-									// For radio buttons the inversion is applied to isChecked
-									// itself rather than to IsEnabled.
-									isChecked = !isChecked;
+									// For radio buttons the inversion is applied to the check
+									// value itself rather than to IsEnabled.
+									radioChecked = !isChecked;
 								}
 								if (theTag.Attribute("IsEnabled") != null)
 								{
@@ -465,7 +466,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
 									// is absent.
 									if (controlName.Equals(enableCtrl))
 									{
-										radioButton.IsEnabled = isChecked;
+										radioButton.IsEnabled = radioChecked;
 										var setChked = (theTag.Attribute("Checked") != null && Boolean.Parse(theTag.Attribute("Checked").Value.ToTrimmedString()));
 										radioButton.IsChecked = setChked;
 									}
@@ -479,9 +480,9 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
 									}
 									if (controlName.Equals(requiredCtrl))
 									{
-										radioButton.IsChecked = isChecked;
+										radioButton.IsChecked = radioChecked;
 										this._controlNameMatched = false;
-										radioButton.IsChecked = isChecked;
+										radioButton.IsChecked = radioChecked;
 									}
 								}
 								// IsChecked is read as non-null here.
