@@ -421,9 +421,9 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                         if (!valueIsSet && !string.IsNullOrEmpty(returnValue.Value))
                         {
                             // For example, a method returning only a Value "Title" sends Key
-                            // "Title" as well. The key element is still not added to the return,
-                            // since only Key properties add it.
+                            // "Title" as well, so the key element is added to the return here.
                             returnKey.Value = returnValue.Value;
+                            methodReturn.Add(returnKey);
                         }
 
                         switch (methodType)
