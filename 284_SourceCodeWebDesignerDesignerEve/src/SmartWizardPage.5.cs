@@ -41,7 +41,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                                  let nameMatch = xElement.Attribute("Event").Value
                                  let target = _wizardEventXml.XPathSelectElement("EventItemProperties/Property/Value/SmartWizard/Events/Event[@Name='" + nameMatch + "']") == null ? null : _wizardEventXml.XPathSelectElement("EventItemProperties/Property/Value/SmartWizard/Events/Event[@Name='" + nameMatch + "']").Attribute("Target").Value
                                  select _wizardEventXml.XPathSelectElement("EventItemProperties/Property/Value/SmartWizard/SmartObjectMappings/SmartObjectMapping[@Name='" + target + "']")
-                                   into smartObjectMapping where smartObjectMapping.Element("Method").Attribute("SaveReference") != null select smartObjectMapping)
+                                   into smartObjectMapping where smartObjectMapping != null && smartObjectMapping.Element("Method").Attribute("SaveReference") != null select smartObjectMapping)
         {
           // The outer checks are repeated for every qualifying mapping. The method returns false
           // at the first mapping that hits a conflict.
