@@ -520,7 +520,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                         List<string> checkList = methodToExecute.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).ToList();
                         foreach (string clExec in checkList)
                         {
-                            executeOutcome = CheckIfMethodMustExecute(methodToExecute, executeOutcome);
+                            executeOutcome = CheckIfMethodMustExecute(clExec, executeOutcome);
                             if (!executeOutcome)
                             {
                                 break;
