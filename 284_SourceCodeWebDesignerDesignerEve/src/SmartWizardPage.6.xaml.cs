@@ -348,10 +348,9 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                 {
                     _toLoadReference = (_methodXml.Attribute("LoadReference") == null) ? "" : _methodXml.Attribute("LoadReference").Value;
                     bool _useForLoad = false;
-                    // The presence check reads UseReference from the first Method element of the
-                    // mapping, but the value is then read from the current method, so both
-                    // elements must carry the attribute for this branch to work.
-                    if (soMappingXml.Element("Method").Attribute("UseReference") != null)
+                    // The presence check and the value both read UseReference from the current
+                    // method.
+                    if (_methodXml.Attribute("UseReference") != null)
                     {
                         string _controlValue = string.Empty;
                         _match = Regex.Match(_methodXml.Attribute("UseReference").Value, _pattern);
@@ -384,13 +383,13 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                   else
                   {
                     // When the name does not start with "{", the prefix is everything before the
-                    // brace minus one more character; for "ab_{x}" IndexOf("{") is 3, so the
-                    // prefix is "ab" and the character before the brace is dropped from it.
-                    string _prependStr = _smartObjectName.StartsWith("{") ? "" : _smartObjectName.Substring(0, _smartObjectName.IndexOf("{") - 1);
+                    // brace; for "ab_{x}" IndexOf("{") is 3, so the prefix is "ab_". A name
+                    // without "{" has no prefix.
+                    string _prependStr = _smartObjectName.IndexOf("{") <= 0 ? "" : _smartObjectName.Substring(0, _smartObjectName.IndexOf("{"));
                     string _appendStr = _smartObjectName.EndsWith("}") ? "" : _smartObjectName.Substring(_smartObjectName.IndexOf("}") + 1);
                     if (!string.IsNullOrEmpty(_prependStr))
                     {
-                        _smartObjectName = _smartObjectName.Remove(_smartObjectName.IndexOf(_prependStr));
+                        _smartObjectName = _smartObjectName.Remove(_smartObjectName.IndexOf(_prependStr), _prependStr.Length);
                     }
 
                     if (!string.IsNullOrEmpty(_appendStr))
