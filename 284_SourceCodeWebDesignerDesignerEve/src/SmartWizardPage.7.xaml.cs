@@ -421,7 +421,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
 			List<CheckBox> checkboxes = new List<CheckBox>();
 			foreach (FrameworkElement item in Controls.Children)
 			{
-				if (item is CheckBox)
+				if (item is CheckBox && item.Tag != null)
 				{
 					XElement itemXml = XElement.Parse(item.Tag.ToString());
 					string gName = (itemXml.Attribute("CheckBoxGroup") == null) ? "" : itemXml.Attribute("CheckBoxGroup").Value;
