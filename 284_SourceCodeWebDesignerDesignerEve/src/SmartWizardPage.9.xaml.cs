@@ -347,6 +347,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                                                     XElement newEl = new XElement("Type");
                                                     newEl.Add(new XAttribute("smartObjectName", string.Empty));
                                                     dvr.Add(newEl);
+                                                    typeFound = false;
                                                 }
                                             }
                                         }
