@@ -177,7 +177,11 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                 // page and complete. The method then returns without resetting the button states.
                 if (_wizContainer.Pages.Count == 1 || count == 1)
                 {
-                    existingPage.IsComplete(false, true);
+                    if (existingPage != null)
+                    {
+                        existingPage.IsComplete(false, true);
+                    }
+
                     return;
                 }
                 else
@@ -186,7 +190,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                     // this page stays incomplete until it is activated again.
                     if (_wizContainer.CurrentPage != null)
                     {
-                        if (existingPage.Equals(_wizContainer.CurrentPage))
+                        if (existingPage != null && existingPage.Equals(_wizContainer.CurrentPage))
                         {
                             existingPage.IsComplete(false, true);
                         }
