@@ -683,9 +683,9 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                             {
                                 uiElement.Attribute("Checked").Value = controlIsChecked.ToString();
                             }
-                            // Unchecked is subscribed here and again below, so
-                            // GenericControlUnchecked runs twice for each uncheck of a radio
-                            // button.
+                            // Unchecked is subscribed here; the lines below remove it before
+                            // adding it, so GenericControlUnchecked runs once for each uncheck of
+                            // a radio button.
                             radButton.Unchecked += GenericControlUnchecked;
 
                             // disable wizard control if the list is disabled
@@ -776,6 +776,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                             }
 
                             radButton.Checked += GenericControlChecked;
+                            radButton.Unchecked -= GenericControlUnchecked;
                             radButton.Unchecked += GenericControlUnchecked;
                             // Radio buttons and check boxes always get the SmartObject marker and
                             // a Loaded handler, even without a Load attribute.
@@ -952,8 +953,8 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                                 }
                             }
 
-                            // This condition appears twice, so GenericRefreshClicked is subscribed
-                            // twice and runs twice for each refresh click.
+                            // This condition appears twice; the second block removes the handler
+                            // before adding it, so GenericRefreshClicked runs once per refresh click.
                             if (uiElement.Attribute("RefreshClick") != null && !string.IsNullOrEmpty(uiElement.Attribute("RefreshClick").Value))
                             {
                                 listBox.RefreshClicked += GenericRefreshClicked;
@@ -961,6 +962,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
 
                             if (uiElement.Attribute("RefreshClick") != null && !string.IsNullOrEmpty(uiElement.Attribute("RefreshClick").Value))
                             {
+                                listBox.RefreshClicked -= GenericRefreshClicked;
                                 listBox.RefreshClicked += GenericRefreshClicked;
                             }  
 
@@ -1442,8 +1444,8 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                             if (smdFolder)
                             {
                                 dropDown.breadCrumbControl.IsPlainBreadCrumbControl = true;
-                                // In folder mode GenericItemDrillDown is subscribed here and again
-                                // a few lines below, so it fires twice per link click.
+                                // In folder mode GenericItemDrillDown is subscribed here; the lines
+                                // below remove it before adding it, so it fires once per link click.
                                 dropDown.LinkButtonClicked += GenericItemDrillDown;
                                 if (controlDoubleClick.Length > 0)
                                 {
@@ -1451,6 +1453,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SmartWizard
                                 }
                             }
 
+                            dropDown.LinkButtonClicked -= GenericItemDrillDown;
                             dropDown.LinkButtonClicked += GenericItemDrillDown;
                             dropDown.SelectedItemChanged += GenericItemClicked;
 
