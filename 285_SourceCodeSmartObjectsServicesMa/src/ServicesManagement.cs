@@ -989,10 +989,9 @@ namespace SourceCode.SmartObjects.Services.Management
             Boolean.TryParse(nav.GetAttribute("isprotectedfield", string.Empty), out _isProtectedField);
             Boolean.TryParse(nav.GetAttribute("hasprotectedvalue", string.Empty), out _hasProtectedValue);
 
-            // Value is the concatenated text of all descendants, so text content is used first.
-            // InnerXml is only reached when there is no text, for example when the key holds only
-            // empty elements.
-            if (!string.IsNullOrEmpty(nav.Value))
+            // Text content is used when the key has no child elements. InnerXml is used when the
+            // key holds child elements, so their markup is kept.
+            if (!string.IsNullOrEmpty(nav.Value) && nav.SelectSingleNode("*") == null)
             {
                 _value = nav.Value;
                 return;
