@@ -179,8 +179,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Common
             string errorBuild = BuildError(exception, displayMessage, category, logException, logType);
 
             StringBuilder script = new StringBuilder();
-            // Arguments are inserted into single-quoted JavaScript strings without escaping, so a
-            // quote or newline in the message or XML ends the string literal. Braces are doubled
+            // Arguments are JavaScript-string encoded before being inserted into single-quoted
+            // JavaScript strings. Braces are doubled
             // because of string.Format.
             script.AppendLine(
                 string.Format(
@@ -209,9 +209,9 @@ else
 	alert('{2}\n{0}');
 }}
 ",
-IsCurrentContextAnonymous && _anonymousErrorsEnabled ? Resources.ExceptionTitle : exception.ToString(),
-errorBuild,
-IsCurrentContextAnonymous && _anonymousErrorsEnabled ? string.Empty : displayMessage)
+HttpUtility.JavaScriptStringEncode(IsCurrentContextAnonymous && _anonymousErrorsEnabled ? Resources.ExceptionTitle : exception.ToString()),
+HttpUtility.JavaScriptStringEncode(errorBuild),
+HttpUtility.JavaScriptStringEncode(IsCurrentContextAnonymous && _anonymousErrorsEnabled ? string.Empty : displayMessage))
             );
 
             return script.ToString();
