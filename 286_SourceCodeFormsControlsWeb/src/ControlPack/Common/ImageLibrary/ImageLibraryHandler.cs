@@ -49,11 +49,11 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Common.ImageLibrary
 		#region Public Property
 
 		/// <summary>
-		/// HttpHandler Base property, always return true for reusable
+		/// HttpHandler Base property, returns false so each request gets its own instance
 		/// </summary>
 		public bool IsReusable
 		{
-			get { return true; }
+			get { return false; }
 		}
 
 		#endregion Public Property
@@ -449,7 +449,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Common.ImageLibrary
 			smo.MethodToExecute = smartObjectMethod;
 			// OUT A SMO SO WE DON'T HAVE TO REGET THE SMO FOR Guid LATER ON
 			currentSMO = smo;
-			dtSMObject = ConnMgmtClient.ExecuteSQLQueryDataTable(String.Format("Select [ID], [IconID], [Name], [Resolution], [ClassName], [State] FROM [com_K2_System_Workspace_SmartObject_ImageLibrary]"));
+			dtSMObject = ConnMgmtClient.ExecuteListDataTable(smo);
 			return dtSMObject;
 		}
 
