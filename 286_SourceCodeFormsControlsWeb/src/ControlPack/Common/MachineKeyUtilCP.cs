@@ -19,8 +19,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Common
         private static MethodInfo _machineKeySection_encryptOrDecryptData;
 
         /// <summary>
-        /// The caches are unbounded and never cleared, and they are keyed by input text alone, not
-        /// by purpose or encoding.
+        /// The caches are unbounded and never cleared, and they are keyed by input text and
+        /// purposes, not by encoding.
         /// </summary>
         private static Dictionary<string, string> _decryptedCache = new Dictionary<string, string>();
         private static object _decryptedSync = new object();
@@ -51,13 +51,14 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Common
         internal static string Decrypt(string value, System.Text.Encoding encoding, bool urlTokenDecode, bool useCache, params string[] purposes)
         {
             string result = null;
+            string cacheKey = useCache ? GetCacheKey(value, purposes) : null;
             if (useCache)
             {
                 lock (_decryptedSync)
                 {
-                    // Cached entries are found by value alone, so a hit can return a result
-                    // produced under different purposes.
-                    _decryptedCache.TryGetValue(value, out result);
+                    // Cached entries are found by value and purposes, so a hit only returns a
+                    // result produced under the same purposes.
+                    _decryptedCache.TryGetValue(cacheKey, out result);
                 }
             }
 
@@ -76,7 +77,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Common
                 {
                     lock (_decryptedSync)
                     {
-                        _decryptedCache[value] = result;
+                        _decryptedCache[cacheKey] = result;
                     }
                 }
             }
@@ -92,11 +93,12 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Common
         internal static string Encrypt(string value, System.Text.Encoding encoding, bool urlTokenEncode, bool useCache, params string[] purposes)
         {
             string result = null;
+            string cacheKey = useCache ? GetCacheKey(value, purposes) : null;
             if (useCache)
             {
                 lock (_encryptedSync)
                 {
-                    _encryptedCache.TryGetValue(value, out result);
+                    _encryptedCache.TryGetValue(cacheKey, out result);
                 }
             }
 
@@ -116,12 +118,26 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Common
                 {
                     lock (_encryptedSync)
                     {
-                        _encryptedCache[value] = result;
+                        _encryptedCache[cacheKey] = result;
                     }
                 }
             }
 
             return result;
+        }
+
+        private static string GetCacheKey(string value, string[] purposes)
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            if (purposes != null)
+            {
+                foreach (string purpose in purposes)
+                {
+                    sb.Append(purpose == null ? -1 : purpose.Length).Append(':').Append(purpose);
+                }
+            }
+            sb.Append('|').Append(value);
+            return sb.ToString();
         }
     }
 }
