@@ -53,9 +53,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Common
 
         public bool IsReusable
         {
-            // Reusable while holding per-request connection state in fields, so concurrent
-            // requests can share and clean up the same connection.
-            get { return true; }
+            // Not reusable, as per-request connection state is held in fields.
+            get { return false; }
         }
 
         public void ProcessRequest(HttpContext context)
