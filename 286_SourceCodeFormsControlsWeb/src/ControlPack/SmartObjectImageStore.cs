@@ -170,13 +170,15 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
                 var token = HttpUtility.UrlEncode( context.Request.Headers["X-CALRELIO-Token"] );
                 if( GetGeneratedImage( cachedRequest, imageItem ) == null )
                 {
-                    // Dictionary.Add throws if idProperty or nameProperty is null, equals the
-                    // other, or equals one of the fixed keys.
+                    // A null idProperty or nameProperty is left out. Dictionary.Add throws if
+                    // idProperty or nameProperty equals the other or one of the fixed keys.
                     Dictionary<string, string> queryParams = new Dictionary<string, string>();
                     queryParams.Add( "_SOID", imageItem.SmartObjectId );
                     queryParams.Add( "_RETURNPROPERTY", request.imageProperty );
-                    queryParams.Add( request.idProperty, imageItem.Id );
-                    queryParams.Add( request.nameProperty, imageItem.Name );
+                    if( request.idProperty != null )
+                        queryParams.Add( request.idProperty, imageItem.Id );
+                    if( request.nameProperty != null )
+                        queryParams.Add( request.nameProperty, imageItem.Name );
                     queryParams.Add( "X-CALRELIO-Token", token );
 
                     var imageResult = new SmartObjectImageResult
