@@ -81,7 +81,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
             //Set the method to execute on the SO
             smartObject.MethodToExecute = methodName;
 
-            if (request.smartObjectParams != null)
             {
                 // Set method parameters
                 var isList = smartObject.ListMethods.Contains(methodName);
@@ -94,6 +93,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
                     methodToExecute = smartObject.Methods[methodName];
                 }
 
+                if (request.smartObjectParams != null)
                 foreach (var parameter in request.smartObjectParams)
                 {
                     if (methodToExecute.InputProperties.Contains(parameter.Key))
@@ -104,7 +104,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 
 
                 //Exclude entries with an empty type
-                if (request.idProperty.Equals("Type"))
+                if (isList && request.idProperty == "Type")
                 {
                     //Negate an equal condition
                     LogicalFilter equalTypeFilter = new Equals(new PropertyExpression("Type", PropertyType.Text), new ValueExpression(string.Empty, PropertyType.Text));
@@ -128,7 +128,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
                             //Create the MD5 Hash for the file contents to see if it changed
                             using (MD5 md5Hash = MD5.Create())
                             {
-                                item.ContentsHash = System.BitConverter.ToString(md5Hash.ComputeHash(item.FileContents));
+                                item.ContentsHash = item.FileContents == null ? null : System.BitConverter.ToString(md5Hash.ComputeHash(item.FileContents));
                             }
                             imageItems.Add(item);
                         }
@@ -144,7 +144,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
                         //Create the MD5 Hash for the file contents to see if it changed
                         using (MD5 md5Hash = MD5.Create())
                         {
-                            item.ContentsHash = System.BitConverter.ToString(md5Hash.ComputeHash(item.FileContents));
+                            item.ContentsHash = item.FileContents == null ? null : System.BitConverter.ToString(md5Hash.ComputeHash(item.FileContents));
                         }
 
                         imageItems.Add(item);
