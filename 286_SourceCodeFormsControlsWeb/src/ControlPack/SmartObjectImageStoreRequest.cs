@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 
@@ -69,8 +70,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 
         public override string ToString()
         {
-            return string.Format("{0}_{1}_{2}_{3}_{4}_{5}_{6}_{7}_{8}", smartObjectId, smartObjectMethod, imageProperty, nameProperty, idProperty, desiredWidth ?? 0, desiredHeight ?? 0, smartObjectParams.Select(pair => string.Format("{0}:{1}", pair.Key, pair.Value))
-                                                                                .Aggregate((s1, s2) => s1 + "_" + s2));
+            return string.Format("{0}_{1}_{2}_{3}_{4}_{5}_{6}_{7}", smartObjectId, smartObjectMethod, imageProperty, nameProperty, idProperty, desiredWidth ?? 0, desiredHeight ?? 0, string.Join("_", smartObjectParams.Select(pair => string.Format("{0}:{1}", pair.Key, pair.Value))
+                                                                                ));
         }
 
         /// <param name="collection"></param>
@@ -81,10 +82,12 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
             foreach (string paramName in collection)
             {
                 var property = _myProperties.SingleOrDefault(p => p.Name.ToUpperInvariant() == paramName.ToUpperInvariant());
-                if (property != null)
-                    property.SetValue(this, collection[paramName]);
-                else
+                if (property == null)
                     smartObjectParams[paramName] = collection[paramName];
+                else if (property.PropertyType == typeof(decimal?))
+                    property.SetValue(this, string.IsNullOrEmpty(collection[paramName]) ? (decimal?)null : decimal.Parse(collection[paramName], CultureInfo.InvariantCulture));
+                else if (property.PropertyType == typeof(string))
+                    property.SetValue(this, collection[paramName]);
             }
         }
     }
