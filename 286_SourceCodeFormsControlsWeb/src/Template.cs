@@ -27,6 +27,7 @@ namespace SourceCode.Forms.Controls.Web
             //will not render if this template is found
             Name = "Failed";
             _content = string.Format("<div>[Could not load template]</div>", name);
+            _tokens = new List<string>();
         }
 
         /// <summary>
@@ -57,8 +58,8 @@ namespace SourceCode.Forms.Controls.Web
         /// <returns>True if token is found, false if not</returns>
         public bool HasToken(string tokenName)
         {
-            tokenName = tokenName.ToUpper();
-            return _tokens.Contains(tokenName);
+            tokenName = tokenName.ToUpperInvariant();
+            return _tokens.Exists(t => string.Equals(t, tokenName, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
