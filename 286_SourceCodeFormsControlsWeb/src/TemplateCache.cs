@@ -41,11 +41,14 @@ namespace SourceCode.Forms.Controls.Web
         /// </summary>
         private Template FindTemplate(string name, TemplateBehaviour behaviour, List<Template> templates)
         {
-            foreach (Template item in templates)
+            lock (templates)
             {
-                if (item.Name.ToUpper() == name && item.Type == behaviour)
+                foreach (Template item in templates)
                 {
-                    return item;
+                    if (item.Name.ToUpper() == name && item.Type == behaviour)
+                    {
+                        return item;
+                    }
                 }
             }
             return null;
@@ -121,16 +124,20 @@ namespace SourceCode.Forms.Controls.Web
                     if (file.Exists && file.LastWriteTimeUtc != dbfoundTempate.Modifed)
                     {
                         System.Threading.Interlocked.Increment(ref _updatingTemplate);
-
-                        Logger.Log("TemplateCache", string.Format("{0} Template '{1}' file contents changed, LastWriteTimeUTC: {2}, Template Modified: {3}", method, dbfoundTempate.File, file.LastWriteTimeUtc, dbfoundTempate.Modifed));
-                        using (FileStream stream = file.OpenRead())
-                        using (var reader = new StreamReader(stream))
+                        try
                         {
-                            dbfoundTempate.Content = reader.ReadToEnd();
-                            dbfoundTempate.Modifed = file.LastWriteTimeUtc;
+                            Logger.Log("TemplateCache", string.Format("{0} Template '{1}' file contents changed, LastWriteTimeUTC: {2}, Template Modified: {3}", method, dbfoundTempate.File, file.LastWriteTimeUtc, dbfoundTempate.Modifed));
+                            using (FileStream stream = file.OpenRead())
+                            using (var reader = new StreamReader(stream))
+                            {
+                                dbfoundTempate.Content = reader.ReadToEnd();
+                                dbfoundTempate.Modifed = file.LastWriteTimeUtc;
+                            }
                         }
-
-                        System.Threading.Interlocked.Decrement(ref _updatingTemplate);
+                        finally
+                        {
+                            System.Threading.Interlocked.Decrement(ref _updatingTemplate);
+                        }
                     }
                 }
 
@@ -167,18 +174,21 @@ namespace SourceCode.Forms.Controls.Web
             {
                 bool find = false;
                 var list = _templates[key];
-                for (int index = 0; index < list.Count; index++)
+                lock (list)
                 {
-                    if (list[index].Equals(template))
+                    for (int index = 0; index < list.Count; index++)
                     {
-                        find = true;
-                        break;
+                        if (list[index].Equals(template))
+                        {
+                            find = true;
+                            break;
+                        }
                     }
-                }
 
-                if (!find)
-                {
-                    list.Add(template);
+                    if (!find)
+                    {
+                        list.Add(template);
+                    }
                 }
                
             }
