@@ -258,6 +258,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard
         /// <summary>
         /// The App's abbreviation.
         /// </summary>
+        [SourceCode.SmartObjects.Services.ServiceSDK.Attributes.PropertyAttribute("AppAbbreviation", (SourceCode.SmartObjects.Services.ServiceSDK.Types.SoType)0, "App Abbreviation", "The app's abbreviation.")]
         public string AppAbbreviation
         {
             get { return _appAbbreviation; }
