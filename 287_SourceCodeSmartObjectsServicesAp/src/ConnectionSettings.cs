@@ -25,12 +25,13 @@ namespace SourceCode.SmartObjects.Services.AppWizard
             {
                 if (_smartObjectClientServer == null)
                 {
-                    _smartObjectClientServer = new Client.SmartObjectClientServer();
-                    _smartObjectClientServer.UseSmartObjectCaching = false;
-                    _smartObjectClientServer.CreateConnection();
+                    var client = new Client.SmartObjectClientServer();
+                    client.UseSmartObjectCaching = false;
+                    client.CreateConnection();
                     // Reading HostServerConnection here throws when the host server entry is
                     // missing or empty in the configuration file.
-                    _smartObjectClientServer.Connection.Open(HostServerConnection.ConnectionString);
+                    client.Connection.Open(HostServerConnection.ConnectionString);
+                    _smartObjectClientServer = client;
                 }
                 return _smartObjectClientServer;
             }
@@ -42,9 +43,10 @@ namespace SourceCode.SmartObjects.Services.AppWizard
             {
                 if (_smartObjectManagementServer == null)
                 {
-                    _smartObjectManagementServer = new SmartObjects.Management.SmartObjectManagementServer();
-                    _smartObjectManagementServer.CreateConnection();
-                    _smartObjectManagementServer.Connection.Open(HostServerConnection.ConnectionString);
+                    var server = new SmartObjects.Management.SmartObjectManagementServer();
+                    server.CreateConnection();
+                    server.Connection.Open(HostServerConnection.ConnectionString);
+                    _smartObjectManagementServer = server;
                 }
                 return _smartObjectManagementServer;
             }
@@ -56,9 +58,10 @@ namespace SourceCode.SmartObjects.Services.AppWizard
             {
                 if (_serviceManagementServer == null)
                 {
-                    _serviceManagementServer = new Services.Management.ServiceManagementServer();
-                    _serviceManagementServer.CreateConnection();
-                    _serviceManagementServer.Connection.Open(HostServerConnection.ConnectionString);
+                    var server = new Services.Management.ServiceManagementServer();
+                    server.CreateConnection();
+                    server.Connection.Open(HostServerConnection.ConnectionString);
+                    _serviceManagementServer = server;
                 }
                 return _serviceManagementServer;
             }
@@ -70,9 +73,10 @@ namespace SourceCode.SmartObjects.Services.AppWizard
             {
                 if (_categoryServer == null)
                 {
-                    _categoryServer = new Categories.Client.CategoryServer();
-                    _categoryServer.CreateConnection();
-                    _categoryServer.Connection.Open(HostServerConnection.ConnectionString);
+                    var server = new Categories.Client.CategoryServer();
+                    server.CreateConnection();
+                    server.Connection.Open(HostServerConnection.ConnectionString);
+                    _categoryServer = server;
                 }
                 return _categoryServer;
             }
@@ -91,9 +95,10 @@ namespace SourceCode.SmartObjects.Services.AppWizard
             {
                 if (_formsManager == null)
                 {
-                    _formsManager = new Forms.Management.FormsManager();
-                    _formsManager.CreateConnection();
-                    _formsManager.Connection.Open(HostServerConnection.ConnectionString);
+                    var server = new Forms.Management.FormsManager();
+                    server.CreateConnection();
+                    server.Connection.Open(HostServerConnection.ConnectionString);
+                    _formsManager = server;
                 }
                 return _formsManager;
             }
