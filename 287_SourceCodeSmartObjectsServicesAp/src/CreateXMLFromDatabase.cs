@@ -100,6 +100,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard
 
             if (dsApplicationDetails.Tables[Constants.AppHeaderTable].Rows.Count > 0)
             {
+                _reusedLookupFields.Clear();
                 InitializeAppDetail();
 
                 // The app type detail is always added by InitializeAppDetail, so this lookup is
@@ -337,7 +338,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard
 
             // On a clash a numeric suffix is added. "Total" becomes "Total_1", and "Total_"
             // becomes "Total_1" with no second underscore.
-            if (ObjectType == "SmO" ? arrApplicationSmartObjects.Contains(cleanName) : arrSmartObjectProperties.Contains(cleanName))
+            while (ObjectType == "SmO" ? arrApplicationSmartObjects.Contains(cleanName) : arrSmartObjectProperties.Contains(cleanName))
             {
                 // When the clashing name already ends in "_n" or "_", the suffix is one more than
                 // the highest "_n" found anywhere in the same list. For example, if "Amount_1"
@@ -682,9 +683,9 @@ namespace SourceCode.SmartObjects.Services.AppWizard
                         else
                         {
                             // A reused lookup is resolved later, once the source lookup object
-                            // exists. Two fields that reuse the same source make Add throw on the
-                            // duplicate key.
-                            _reusedLookupFields.Add(drField["ReusedDataSourceFieldID"].ToString(), DataSourceField);
+                            // exists. The key joins the source ID and this field's ID, so several
+                            // fields can reuse the same source.
+                            _reusedLookupFields.Add(drField["ReusedDataSourceFieldID"].ToString() + "|" + drField["DataSourceFieldID"].ToString(), DataSourceField);
                         }
                         // A lookup field stores the Guid key of the chosen lookup item. For
                         // example, "Status" becomes "StatusID" with type Guid.
@@ -744,9 +745,9 @@ namespace SourceCode.SmartObjects.Services.AppWizard
                 MainApp.smartObjects.Add(AppDataSource);
                 // Any field that reuses this list is now given the system name of the new lookup
                 // object.
-                if (_reusedLookupFields.ContainsKey(field["DataSourceFieldID"].ToString()))
+                foreach (var reusedField in _reusedLookupFields.Where(r => r.Key.StartsWith(field["DataSourceFieldID"].ToString() + "|")))
                 {
-                    _reusedLookupFields[field["DataSourceFieldID"].ToString()].relatedLookup = AppDataSourceDetail.systemName;
+                    reusedField.Value.relatedLookup = AppDataSourceDetail.systemName;
                 }
             }
         }
