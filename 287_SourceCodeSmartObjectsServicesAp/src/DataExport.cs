@@ -29,10 +29,10 @@ namespace SourceCode.SmartObjects.Services.AppWizard
         private static readonly string _getDataTablesForApp = @"DECLARE @Sql NVARCHAR(MAX); SELECT @Sql = 'SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME LIKE @NameSpace + ''_SmartObject_%'' AND TABLE_NAME NOT LIKE ''%Reviewer'' ORDER BY TABLE_NAME;' EXEC sp_executesql @Sql, N'@NameSpace NVARCHAR(MAX)', @NameSpace = @NameSpace;";
         private static readonly int _commandTimeout = 30;
         private static readonly string[] _systemTables = new string[] { "AppSetting", "Administrator", "AppReference", "Attachment" };
-        private static readonly string _getTableDataWithFilter = @"DECLARE @Sql NVARCHAR(MAX); SELECT @Sql = 'SELECT * FROM [SmartBoxData].' + QUOTENAME(@TableName) + ' WHERE [{PrimaryObjectKey}] IN (SELECT [{PrimaryObjectKey}] FROM ' + QUOTENAME(@TableName) + ' WHERE [{StartDate}][{EndDate}][{FQN}]);' EXEC sp_executesql @Sql, N'@UserFQN NVARCHAR(MAX)', @UserFQN = @UserFQN;";
+        private static readonly string _getTableDataWithFilter = @"DECLARE @Sql NVARCHAR(MAX); SELECT @Sql = 'SELECT * FROM [SmartBoxData].' + QUOTENAME(@TableName) + ' WHERE [{PrimaryObjectKey}] IN (SELECT [{PrimaryObjectKey}] FROM [SmartBoxData].' + QUOTENAME(@TableName) + ' WHERE [{StartDate}][{EndDate}][{FQN}]);' EXEC sp_executesql @Sql, N'@UserFQN NVARCHAR(MAX)', @UserFQN = @UserFQN;";
         private static readonly string _getMainDataSourceTableDataWithFilter = @"DECLARE @Sql NVARCHAR(MAX); SELECT @Sql = 'SELECT * FROM [SmartBoxData].' + QUOTENAME(@TableName) + ' WHERE [{StartDate}][{EndDate}][{FQN}]; ' EXEC sp_executesql @Sql, N'@UserFQN NVARCHAR(MAX)', @UserFQN = @UserFQN;";
         private static readonly string _getTableDataNoFilter = @"DECLARE @Sql NVARCHAR(MAX); SELECT @Sql = 'SELECT * FROM [SmartBoxData].' + QUOTENAME(@TableName) + '; ' EXEC sp_executesql @Sql;";
-        private static readonly string _getTestCreatedOnColumn = @"IF EXISTS(SELECT 1 FROM sys.columns WHERE Name = N'CreatedOn' AND OBJECT_ID = OBJECT_ID(N'[[{TableName}]]')) BEGIN SELECT 1; END ELSE BEGIN SELECT 0; END";
+        private static readonly string _getTestCreatedOnColumn = @"IF EXISTS(SELECT 1 FROM sys.columns WHERE Name = N'CreatedOn' AND OBJECT_ID = OBJECT_ID(N'[SmartBoxData].[[{TableName}]]')) BEGIN SELECT 1; END ELSE BEGIN SELECT 0; END";
         private static readonly string _getAuthorizationTableData = @"DECLARE @Sql NVARCHAR(MAX); SELECT @Sql = 'SELECT * FROM [SmartBoxData].' + QUOTENAME(@TableName) + ';' EXEC sp_executesql @Sql;";
         private static readonly string _getSurveyTableData = @"DECLARE @Sql NVARCHAR(MAX); SELECT @Sql = 'SELECT * FROM [SmartBoxData].' + QUOTENAME(@TableName) + ';' EXEC sp_executesql @Sql;";
         private static readonly string _getSurveyDetailsByInstanceNoAttachments = @"DECLARE @Sql NVARCHAR(MAX); SELECT @Sql = 'SELECT  [ResponseID], [QuestionID], [ParticipantID], [HeaderID], [QuestionResponse], [AdditionalDetail] FROM [SmartBoxData].' + QUOTENAME(@TableName) + ' WHERE HeaderID = @PrimaryKeyID;' EXEC sp_executesql @Sql, N'@PrimaryKeyID NVARCHAR(MAX)', @PrimaryKeyID = @PrimaryKeyID;";
@@ -173,7 +173,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard
                 }
                 else
                 {
-                    Query = Query.Replace("[{EndDate}]", "[CreatedOn] <= (CAST(''' + @EndDate + ''' AS DATE))");
+                    Query = Query.Replace("[{EndDate}]", "[CreatedOn] < DATEADD(DAY, 1, CAST(''' + @EndDate + ''' AS DATE))");
                 }
             }
             else
@@ -237,7 +237,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard
             }
 
             string Query;
-            if ((StartDate > DateTime.MinValue) || (EndDate > DateTime.MinValue) || (UserFQN != null))
+            if ((StartDate > DateTime.MinValue) || (EndDate > DateTime.MinValue) || !string.IsNullOrEmpty(UserFQN))
             {
                 if (isMainDataSource)
                 {
@@ -283,6 +283,21 @@ namespace SourceCode.SmartObjects.Services.AppWizard
             return str;
         }
 
+        private static string EscapeLikeValue(string value)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (char c in value)
+            {
+                if (c == '*' || c == '%' || c == '[' || c == ']')
+                    sb.Append('[').Append(c).Append(']');
+                else if (c == '\'')
+                    sb.Append("''");
+                else
+                    sb.Append(c);
+            }
+            return sb.ToString();
+        }
+
         private static void AddValueToFile(string value, StringBuilder stringBuilder, bool isLastLine)
         {
             stringBuilder.Append(StringToCSVCell(value));
@@ -317,12 +332,12 @@ namespace SourceCode.SmartObjects.Services.AppWizard
             }
 
             //Next we filter in the table data with values separated by comma
-            //NOte: we first need to replace any comma in the values with a space otherwise the resulting file can be seen as corrupted 
+            //NOte: we first need to quote values containing commas, quotes or line breaks otherwise the resulting file can be seen as corrupted 
             foreach (DataRow row in table.Rows)
             {
                 for (int i = 0; i < table.Columns.Count; i++)
                 {
-                    _sb.Append(row[i].ToString().Replace(',', ' '));
+                    _sb.Append(StringToCSVCell(row[i].ToString()));
 
                     if (i < table.Columns.Count - 1)
                     {
@@ -370,7 +385,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard
 
                 DataRow[] ParticipantsThatResponded =
                     _dsQuestionData.Tables[3].Select("QuestionResponse LIKE '%<value>" +
-                                                     QuestionOptions["Title"].ToString() + "</value>%'");
+                                                     EscapeLikeValue(QuestionOptions["Title"].ToString()) + "</value>%'");
                 foreach (DataRow Participant in ParticipantsThatResponded)
                 {
                     _sbSurveyBreakdownData.Append(",,");
@@ -379,7 +394,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard
 
                 int OptionResponseCount =
                     _dsQuestionData.Tables[0].Select("QuestionResponse LIKE '%<value>" +
-                                                     QuestionOptions["Title"].ToString() + "</value>%'").Count();
+                                                     EscapeLikeValue(QuestionOptions["Title"].ToString()) + "</value>%'").Count();
                 AddValueToFile(QuestionOptions["Title"].ToString(), _sbSurveySummaryData, false);
                 AddValueToFile((TotalParticipants > 0 ? (((OptionResponseCount * 100) / TotalParticipants)).ToString() : "0"),
                                _sbSurveySummaryData, false);
@@ -423,14 +438,14 @@ namespace SourceCode.SmartObjects.Services.AppWizard
                 _sbSurveyBreakdownData.Append(",");
                 AddValueToFile(QuestionOptions["Title"].ToString(), _sbSurveyBreakdownData, true);
 
-                DataRow[] ParticipantsThatResponded = _dsQuestionData.Tables[2].Select("QuestionResponse = '" + QuestionOptions["Title"].ToString() + "'");
+                DataRow[] ParticipantsThatResponded = _dsQuestionData.Tables[2].Select("QuestionResponse = '" + QuestionOptions["Title"].ToString().Replace("'", "''") + "'");
                 foreach (DataRow Participant in ParticipantsThatResponded)
                 {
                     _sbSurveyBreakdownData.Append(",,");
                     AddValueToFile(Participant["DisplayName"].ToString(), _sbSurveyBreakdownData, true);
                 }
 
-                int OptionResponseCount = _dsQuestionData.Tables[0].Select("QuestionResponse = '" + QuestionOptions["Title"].ToString() + "'").Count();
+                int OptionResponseCount = _dsQuestionData.Tables[0].Select("QuestionResponse = '" + QuestionOptions["Title"].ToString().Replace("'", "''") + "'").Count();
                 AddValueToFile(QuestionOptions["Title"].ToString(), _sbSurveySummaryData, false);
                 AddValueToFile((TotalAnswered > 0 ? (((OptionResponseCount * 100) / TotalAnswered)).ToString() : "0"), _sbSurveySummaryData, false);
                 AddValueToFile(OptionResponseCount.ToString(), _sbSurveySummaryData, true);
@@ -652,6 +667,10 @@ namespace SourceCode.SmartObjects.Services.AppWizard
                         }
                         else
                         {
+                            if (Data.Tables.Contains(dt.TableName))
+                            {
+                                dt.TableName = dt.TableName + " " + Instance["HeaderID"].ToString();
+                            }
                             Data.Tables.Add(dt);
                         }
                     }
