@@ -6,6 +6,7 @@ using SourceCode.SmartObjects.Services.AppWizard.Generation.Base;
 using SourceCode.SmartObjects.Services.ServiceSDK.ServiceBroker;
 using System;
 using System.Data.SqlClient;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace SourceCode.SmartObjects.Services.AppWizard.Generation;
@@ -37,15 +38,25 @@ public static class AppOverseer
       XmlAppObject oApp = dbAppCreator.GenerateAppObject(Guid.Parse(appHeaderId));
 
       string[] res = new string[0];
+      Exception threadError = null;
       Thread newThread = new Thread(() =>
       {
-        res = appCreator.AppCreationWrapper(oApp);
+        try
+        {
+          res = appCreator.AppCreationWrapper(oApp);
+        }
+        catch (Exception ex)
+        {
+          threadError = ex;
+        }
       });
       ThreadCount++;
       newThread.Start();
       newThread.Join();
 
       ThreadCount--;
+      if (threadError != null)
+        ExceptionDispatchInfo.Capture(threadError).Throw();
       return res;
 
     }
@@ -78,9 +89,17 @@ public static class AppOverseer
       throw new Exception("User " + broker.ServiceConfiguration.ServiceAuthentication.UserName + " is not authorized to perform this action, you need to be an App Wizard Administrator.");
 
     string[] res = new string[0];
+    Exception threadError = null;
     Thread newThread = new Thread(() =>
     {
-      res = appCreator.AppCreationWrapper(SchemaParser.DeserializeString(definition));
+      try
+      {
+        res = appCreator.AppCreationWrapper(SchemaParser.DeserializeString(definition));
+      }
+      catch (Exception ex)
+      {
+        threadError = ex;
+      }
     });
     ThreadCount++;
 
@@ -88,6 +107,8 @@ public static class AppOverseer
     newThread.Join();
 
     ThreadCount--;
+    if (threadError != null)
+      ExceptionDispatchInfo.Capture(threadError).Throw();
     return res;
 
   }
@@ -106,9 +127,17 @@ public static class AppOverseer
     SetupDebugging(mode, appCreator);
 
     string[] res = new string[0];
+    Exception threadError = null;
     Thread newThread = new Thread(() =>
     {
-      res = appCreator.DevCreateApp(xml, nameSystem);
+      try
+      {
+        res = appCreator.DevCreateApp(xml, nameSystem);
+      }
+      catch (Exception ex)
+      {
+        threadError = ex;
+      }
     });
     ThreadCount++;
 
@@ -117,6 +146,8 @@ public static class AppOverseer
 
     appCreator.Dispose();
     ThreadCount--;
+    if (threadError != null)
+      ExceptionDispatchInfo.Capture(threadError).Throw();
     return res;
   }
 
