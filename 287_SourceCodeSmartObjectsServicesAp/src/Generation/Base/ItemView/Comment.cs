@@ -81,7 +81,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.Base.ItemView
 
 			loadMethodRule.Handlers[ifIndex].Actions.Add(RuleHelper.ExecuteInternalMethod(RuleType.View, commentSmo.Methods[CRUDL.Read], ViewDefinition.Guid,
 																						  new List<Mapping>() { 
-																							RuleHelper.CreateBasicMapping(MappingTargetType.SpecificFieldValue, commentSmo.IDColumn, MappingSourceType.FormParameter, commentSmo.IDColumn)
+																							RuleHelper.CreateBasicMapping(MappingTargetType.SpecificFieldValue, commentSmo.IDColumn, MappingSourceType.ViewParameter, commentSmo.IDColumn)
 																						  },
 																						  new List<Mapping>()));
 
