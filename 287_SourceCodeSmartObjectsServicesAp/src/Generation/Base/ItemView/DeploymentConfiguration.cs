@@ -374,11 +374,10 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.Base.ItemView
         /// </summary>
         protected void AppSettingWorkflowStepDefaults(Forms.Authoring.View publishedDeployConfig, Handler createHandler)
         {
-            // Read before the Workflow null check, so a missing AppWorkflow component fails here
-            // whether or not there is a workflow.
-            var appSettingSmartObjects = hn.GetAppComponent(AppComponentType.AppWorkflow).IntermediateSmartObjects;
-            if (hn.Workflow != null && hn.Workflow.Steps != null)
+            // Read only when there is a workflow and an AppWorkflow component.
+            if (hn.Workflow != null && hn.Workflow.Steps != null && hn.AppComponents.Any(iac => iac.AppComponentType == AppComponentType.AppWorkflow))
             {
+                var appSettingSmartObjects = hn.GetAppComponent(AppComponentType.AppWorkflow).IntermediateSmartObjects;
                 var workflowSteps = hn.Workflow.Steps.Where(s => s.Type == WorkflowStepType.DesignTime);
                 List<IntermediateSmartObject> iSmartObjects = new List<IntermediateSmartObject>();
                 foreach (IntermediateWorkflowStep iWorkflowStep in workflowSteps)
