@@ -75,7 +75,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.Base.ItemView
                 commentSmo.Methods[CRUDL.Read],
                 ViewDefinition.Guid,
                 new System.Collections.Generic.List<Mapping> {
-                            RuleHelper.CreateBasicMapping(MappingTargetType.Parameter, commentSmo.IDColumn, MappingSourceType.Form, commentSmo.IDColumn)
+                            RuleHelper.CreateBasicMapping(MappingTargetType.Parameter, commentSmo.IDColumn, MappingSourceType.ViewParameter, commentSmo.IDColumn)
                         },
                 new System.Collections.Generic.List<Mapping>()));
 
