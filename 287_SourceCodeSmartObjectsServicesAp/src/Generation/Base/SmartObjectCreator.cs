@@ -855,9 +855,10 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.Base
 
                     foreach (IntermediateAssociation iAssociation in intermediateSmartObject.Associations)
                     {
-                        // Both association names are rewritten to match the rewritten object and
+                        // All association names are rewritten to match the rewritten object and
                         // property names. Otherwise the dictionary lookup in PublishAssociations
                         // and the Properties indexers there would not find them.
+                        iAssociation.PropertyName = Constants.RegexNonAlphaNumericUnderscore.Replace(iAssociation.PropertyName, "_");
                         iAssociation.AssociatedPropertySystemName = Constants.RegexNonAlphaNumericUnderscore.Replace(iAssociation.AssociatedPropertySystemName, "_");
                         iAssociation.AssociatedSmartObjectSystemName = Constants.RegexNonAlphaNumericUnderscore.Replace(iAssociation.AssociatedSmartObjectSystemName, "_");
                     }
