@@ -85,7 +85,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.Collaboration.Ap
             ActionCollection onLoadActions = loadHandler.Actions;
             // Loads the primary SmartObject by the InstanceID form property and copies its
             // ApprovalStatus into the hidden label that drives the message.
-            onLoadActions.Add(RuleHelper.ExecuteSmartObjectMethod(RuleType.Form, "Load", so.Guid,
+            onLoadActions.Insert(onLoadActions.Count - 1, RuleHelper.ExecuteSmartObjectMethod(RuleType.Form, "Load", so.Guid,
             new List<Mapping>
             {
                 RuleHelper.CreateBasicMapping(MappingTargetType.Parameter, so.IDColumn, MappingSourceType.Property, "InstanceID", Guid.Empty),
