@@ -99,7 +99,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.Collaboration.Li
             // rows created by the current user whose IsSubmitted value is "No"; the unfiltered
             // default GetList was removed from Init earlier so it does not also run.
             actionsOnLoad.Add(RuleHelper.ExecuteInternalMethod(RuleType.View, "GetList", ViewDefinition.Guid, new List<Mapping>{
-                RuleHelper.CreateBasicMapping(MappingTargetType.WhereClause,"CreatedByUniqueName",MappingSourceType.Function,SystemVariable.CurrentUserFQN.ToString()),
+                RuleHelper.CreateBasicMapping(MappingTargetType.WhereClause,"CreatedByUniqueName",MappingSourceType.SystemVariable,SystemVariable.CurrentUserFQN.ToString()),
                 RuleHelper.CreateValueMapping(MappingTargetType.WhereClause, "IsSubmitted", "No")},
                 new List<Mapping>()));
 
