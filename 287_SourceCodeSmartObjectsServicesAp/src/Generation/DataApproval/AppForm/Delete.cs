@@ -176,14 +176,14 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.DataApproval.App
       bulkDeleteRulesEvent.Handlers[h3index].Actions.Add(RuleHelper.TransferData(RuleType.Form, FormDefinition.Guid, new List<Mapping>()
       {
         RuleHelper.CreateValueMapping(
-          MappingTargetType.InfoPathField,
-          shiF.ControlDefinitionIds["Content Heading Data Label"].ToString(),
+          MappingTargetType.Data,
+          "ContentHeading",
           AreaItemGuid,
           "Delete Complete"
         ),
         RuleHelper.CreateValueMapping(
-          MappingTargetType.InfoPathField,
-          shiF.ControlDefinitionIds["Content Detail Data Label"].ToString(),
+          MappingTargetType.Data,
+          "ContentDetail",
           AreaItemGuid,
           "All records deleted successfully."
         ),
