@@ -35,9 +35,9 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.DataApproval.App
 
         public override void Create()
         {
-            // Indexing Steps[0] throws on an empty workflow before the Count check below is
-            // reached, so at least one step must exist.
-            IntermediateWorkflowStep step1 = hm.Workflow.Steps[0];
+            // The first step, or null when the workflow has no steps; it is read only after the
+            // Count check below.
+            IntermediateWorkflowStep step1 = hm.Workflow.Steps.Count > 0 ? hm.Workflow.Steps[0] : null;
             IntermediateView primaryView = hm.GetView(ViewSubType.ItemPrimary, hm.FamilyTree.Name);
             IntermediateObject viewActionBar = hm.GetFrameworkObject(FrameworkType.ActionBarReview);
             IntermediateObject viewStatusBar = hm.GetFrameworkObject(FrameworkType.StatusBar);
