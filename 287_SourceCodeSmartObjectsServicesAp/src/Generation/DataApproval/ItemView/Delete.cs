@@ -117,10 +117,10 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.DataApproval.Ite
                 propertyMappings.Add(RuleHelper.CreateBasicMapping(MappingTargetType.Property, "ModifiedByDisplayName", MappingSourceType.SystemVariable, SystemVariable.CurrentUserDisplayName.ToString()));
                 propertyMappings.Add(RuleHelper.CreateBasicMapping(MappingTargetType.Property, "ModifiedOn", MappingSourceType.SystemVariable, SystemVariable.CurrentDate.ToString()));
 
-                // Every DateTime field on the source is mapped to null in the Save.
-                foreach (Field field in viewDefinitionSource.Fields.Cast<Field>().Where(f => f.DataType == DataType.DateTime))
+                // Every DateTime field on the source other than ModifiedOn keeps its loaded value in the Save.
+                foreach (Field field in viewDefinitionSource.Fields.Cast<Field>().Where(f => f.DataType == DataType.DateTime && f.FieldName != "ModifiedOn"))
                 {
-                    propertyMappings.Add(RuleHelper.CreateValueMapping(MappingTargetType.Property, field.FieldName, null));
+                    propertyMappings.Add(RuleHelper.CreateBasicMapping(MappingTargetType.Property, field.FieldName, MappingSourceType.Value, field.Guid.ToString()));
                 }
 
                 // This test is always true inside the else branch.
