@@ -110,9 +110,9 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation
                                         || (SmartObjectDataType)Enum.Parse(typeof(SmartObjectDataType), xmlSmo.properties.FirstOrDefault(prop => prop.systemName == "IsDeleted").k2Type) != SmartObjectDataType.YesNo)
                                     { throw new Exception(string.Format("Expected at least one 'IsDeleted' YesNo property on AppLookup SmartObject '{0}'", xmlSmo.detail.systemName)); }
                                 }
-                                // Exact, case-sensitive string comparison: "False" skips this rule
-                                // even though Convert.ToBoolean above accepted it.
-                                if (details["isDeletePhysical"] == "false")
+                                // Parsed the same way as the check above, so any casing of
+                                // "false" applies this rule.
+                                if (!Convert.ToBoolean(details["isDeletePhysical"]))
                                 {
                                     if (!xmlSmo.properties.Any(prop => prop.systemName == "IsDeleted"))
                                     {
