@@ -172,7 +172,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.Survey.AppForm
                         participantSO.Guid,
                         new List<Mapping>() {
                                 RuleHelper.CreateBasicMapping(MappingTargetType.Property, "HeaderID", MappingSourceType.CurrentParameter, "InstanceID"),
-                                RuleHelper.CreateBasicMapping(MappingTargetType.Property, "UniqueName", MappingSourceType.SystemVariable, SystemVariable.CurrentUserFQN.ToString())
+                                RuleHelper.CreateBasicMapping(MappingTargetType.Property, "ParticipantID", MappingSourceType.CurrentParameter, "ParticipantID")
                         },
                         new List<Mapping>() {
                             RuleHelper.CreateBasicMapping(MappingTargetType.CurrentParameter, "LastPageNum", MappingSourceType.Property, "LastFormSaved"),
