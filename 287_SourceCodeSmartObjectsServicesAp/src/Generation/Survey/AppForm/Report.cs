@@ -399,7 +399,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.Survey.AppForm
             // The Pending list is enabled only when accessed exceeds completed. For example, 10
             // accessed and 7 completed leaves 3 pending, so it is enabled; 7 and 7 leaves it
             // disabled.
-            ifCondition.Add(RuleHelper.IfAdvancedCondition(RuleType.Form, new GreaterThan(new PropertyExpression(PropertyExpressionSourceType.View, participantAccessedCount.Guid.ToString(), ExpressionType.String), new PropertyExpression(PropertyExpressionSourceType.View, participantCompleteCount.Guid.ToString(), ExpressionType.String))));
+            ifCondition.Add(RuleHelper.IfAdvancedCondition(RuleType.Form, new GreaterThan(new PropertyExpression(PropertyExpressionSourceType.View, participantAccessedCount.Guid.ToString(), ExpressionType.Number), new PropertyExpression(PropertyExpressionSourceType.View, participantCompleteCount.Guid.ToString(), ExpressionType.Number))));
             ifActions = whenInstancePickerChanged2.Handlers[ifIndex].Actions;
             ifActions.Add(RuleHelper.SetFormViewProperties(participantTabPending, new List<Mapping>() { RuleHelper.CreateValuePathMapping(MappingTargetType.ControlProperty, "IsEnabled", "AreaItem", participantTabPending.ToString(), "true") }));
             ifActions.Add(RuleHelper.ExecuteAnotherRule(RuleType.Form, viewParticipant.EventDefinitionIds["viewrule Load"], participantTabPending));
