@@ -78,8 +78,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.Survey.ItemView
             ViewDefinition.Controls.Add(surveyInF);
             ControlCreator.AddControlToGrid(0, 0, surveyInF, bodyGrid);
 
-            // No load mapping below writes to this label, so the comparison that reads it in the
-            // closed check depends on whatever value the label holds.
+            // No load mapping below writes to this label.
             Control surveyL = ControlCreator.CreateDataLabel("hidden CloseOnFuture Data Label", false);
             ViewDefinition.Controls.Add(surveyL);
             ControlCreator.AddControlToGrid(0, 0, surveyL, bodyGrid);
@@ -155,13 +154,13 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.Survey.ItemView
             ifHandler2.Conditions.Add(RuleHelper.IfAdvancedCondition(RuleType.View, new LessThan(new PropertyExpression(PropertyExpressionSourceType.Property, "CurrentDate", ExpressionType.DateTimeValue), new PropertyExpression(PropertyExpressionSourceType.DataLabel, householdF.Guid.ToString(), ExpressionType.ObjectValue))));
             // The detail value is a SourceValue XML fragment that mixes literal text with a data
             // label reference; xml:space="preserve" keeps the space between them.
-            ifHandler2.Actions.Add(RuleHelper.TransferData(RuleType.View, ViewDefinition.Guid, new List<Mapping>() { RuleHelper.CreateValueMapping(MappingTargetType.IntermediateParameter, "Valid", "No"), RuleHelper.CreateValueMapping(MappingTargetType.Data, Assignments1.Guid.ToString(), "The Survey Is Not Active Yet"), RuleHelper.CreateValueMapping(MappingTargetType.Data, Assignments2.Guid.ToString(), string.Concat("<SourceValue xml:space=\"preserve\">", RuleHelper.SourceMappingToXml("The Customer Satisfaction survey will be active from:"), RuleHelper.SourceMappingToXml(RuleHelper.CreateBasicSourceMapping(MappingSourceType.DataLabel, householdF.Guid.ToString(), Guid.Empty)), "</SourceValue>)")) }));
+            ifHandler2.Actions.Add(RuleHelper.TransferData(RuleType.View, ViewDefinition.Guid, new List<Mapping>() { RuleHelper.CreateValueMapping(MappingTargetType.IntermediateParameter, "Valid", "No"), RuleHelper.CreateValueMapping(MappingTargetType.Data, Assignments1.Guid.ToString(), "The Survey Is Not Active Yet"), RuleHelper.CreateValueMapping(MappingTargetType.Data, Assignments2.Guid.ToString(), string.Concat("<SourceValue xml:space=\"preserve\">", RuleHelper.SourceMappingToXml("The Customer Satisfaction survey will be active from:"), RuleHelper.SourceMappingToXml(RuleHelper.CreateBasicSourceMapping(MappingSourceType.DataLabel, householdF.Guid.ToString(), Guid.Empty)), "</SourceValue>")) }));
             #endregion
             Handler ifHandler3 = RuleHelper.NewIfHandler(RuleType.View);
             viewOnLoadRule.Handlers.Add(ifHandler3);
             #region Not HH Still open
             // This is closed only when all three hold: the current date is past ActiveFrom, it is
-            // past the CloseOnFuture label, and Extended equals the string "false".
+            // past the CloseOn label, and Extended equals the string "false".
             LogicalExpression advancedExpression = new And(
                 new Expression[]
                 {
@@ -169,7 +168,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.Survey.ItemView
                         new Expression[]
                         {
                             new GreaterThan(new PropertyExpression(PropertyExpressionSourceType.Property, "CurrentDate", ExpressionType.DateTimeValue), new PropertyExpression(PropertyExpressionSourceType.DataLabel, householdF.Guid.ToString(), ExpressionType.ObjectValue)),
-                            new GreaterThan(new PropertyExpression(PropertyExpressionSourceType.Property, "CurrentDate", ExpressionType.DateTimeValue), new PropertyExpression(PropertyExpressionSourceType.DataLabel, surveyL.Guid.ToString(), ExpressionType.ObjectValue))
+                            new GreaterThan(new PropertyExpression(PropertyExpressionSourceType.Property, "CurrentDate", ExpressionType.DateTimeValue), new PropertyExpression(PropertyExpressionSourceType.DataLabel, phoneNumberF.Guid.ToString(), ExpressionType.ObjectValue))
                         }),
                     new Equals(new PropertyExpression(PropertyExpressionSourceType.DataLabel, surveyF.Guid.ToString(), ExpressionType.ObjectValue), RuleHelper.StringValueExpression("false"))
                 });
