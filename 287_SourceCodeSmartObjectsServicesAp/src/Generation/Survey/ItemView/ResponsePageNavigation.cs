@@ -148,14 +148,14 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.Survey.ItemView
             FunctionExpression setPageNumFuncLessThan = new FunctionExpression("LessThan");
             setPageNumFuncIf.Parameters.Add(setPageNumFuncLessThan);
             setPageNumFuncLessThan.Parameters.Add(new PropertyExpression(PropertyExpressionSourceType.Control,
-                hiddenLastSavedDataLabel.Guid.ToString(), ExpressionType.String));
+                hiddenLastSavedDataLabel.Guid.ToString(), ExpressionType.Number));
             setPageNumFuncLessThan.Parameters.Add(new PropertyExpression(PropertyExpressionSourceType.Control,
-                hiddenMaxPageNumberDataLabel.Guid.ToString(), ExpressionType.String));
+                hiddenMaxPageNumberDataLabel.Guid.ToString(), ExpressionType.Number));
             FunctionExpression setPageNumFuncPlus = new FunctionExpression("Plus");
             setPageNumFuncIf.Parameters.Add(setPageNumFuncPlus);
 
             setPageNumFuncPlus.Parameters.Add(new PropertyExpression(PropertyExpressionSourceType.Control,
-                hiddenLastSavedDataLabel.Guid.ToString(), ExpressionType.String));
+                hiddenLastSavedDataLabel.Guid.ToString(), ExpressionType.Number));
             setPageNumFuncPlus.Parameters.Add(RuleHelper.StringValueExpression("1"));
             setPageNumFuncIf.Parameters.Add(new PropertyExpression(PropertyExpressionSourceType.Control,
                 hiddenMaxPageNumberDataLabel.Guid.ToString(), ExpressionType.String));
@@ -254,8 +254,8 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.Survey.ItemView
             // Save only when the next page is not before the last saved page and a participant ID was provided.
             saveViewIf.Conditions.Add(RuleHelper.IfAdvancedCondition(RuleType.View, new And(
                 new GreaterThanEquals(new PropertyExpression(PropertyExpressionSourceType.Control, hiddenNextPageDataLabel.Guid.ToString(),
-                     ExpressionType.String), new PropertyExpression(PropertyExpressionSourceType.Control, hiddenLastSavedDataLabel.Guid.ToString(),
-                     ExpressionType.String)),
+                     ExpressionType.Number), new PropertyExpression(PropertyExpressionSourceType.Control, hiddenLastSavedDataLabel.Guid.ToString(),
+                     ExpressionType.Number)),
                 new IsNotBlank(new PropertyExpression(PropertyExpressionSourceType.Filter, "ParticipantID", ExpressionType.String)))));
 
             // The computed next page is stored as LastFormSaved. The next load therefore reads it
