@@ -162,6 +162,7 @@ using SourceCode.SmartObjects.Services.AppWizard.ProcessDefinitions;
                 break;
                 case "[{PROCESSORIGINATOR}]":
                     WorkflowContextField procOriginatorField = ModelFactory.CreateObject<WorkflowContextField>(ModelFactory.ModelObjects.Originator);
+                    procOriginatorField.internalId = CollectionToAddTo.Count + 1;
                     CollectionToAddTo.Add(procOriginatorField);
                 break;
                 case "[{MainSmOReference-ApprovalStatus}]":
@@ -242,10 +243,12 @@ using SourceCode.SmartObjects.Services.AppWizard.ProcessDefinitions;
                         {
                                 case "Folio":
                             inputValue = ModelFactory.CreateObject<WorkflowContextField>(ModelFactory.ModelObjects.ProcessFolio);
+                            inputValue.internalId = 1;
                             break;
                                 case "ID":
                                 case "ProcessId":
                             inputValue = ModelFactory.CreateObject<WorkflowContextField>(ModelFactory.ModelObjects.ProcessInstanceID);
+                            inputValue.internalId = 1;
                             break;
                     }
                         break;
