@@ -105,7 +105,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Workflow
                     // The class, method and line values are fixed labels passed to the log, not
                     // taken from the call site.
                     debugOutput.WriteStringToDebugLog(Debugging.ArtifactType.ProcessXML,
-                        new JavaScriptSerializer().Serialize(exception),
+                        exception.ToString(),
                         "SaveWorkflow", //ClassName
                         "DeploymentResults.Exception", //Method
                         1136, //LineNumber
