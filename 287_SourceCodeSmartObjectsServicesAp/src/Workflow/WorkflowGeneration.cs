@@ -166,7 +166,7 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Workflow
                         AddOriginatorAsDestination(WorkingEvent, EventDefinition);
                         break;
                     case "Reference":
-                        AddReferenceAsDestination(WorkingEvent, EventDefinition, MainProcess);
+                        AddReferenceAsDestination(WorkingEvent, EventDefinition, Dest, MainProcess);
                         break;
                     case "Static":
                         break;
@@ -184,13 +184,12 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Workflow
             WorkingEvent.configuration.destinationSets[0].destinationItems.Add(NewExp);
         }
 
-        private void AddReferenceAsDestination(WDO.Workflow.Process.K2Process.Events.Client.ClientEvent WorkingEvent, ProcessDefinitions.Event EventDefinition, ProcessDefinitions.Process MainProcess)
+        private void AddReferenceAsDestination(WDO.Workflow.Process.K2Process.Events.Client.ClientEvent WorkingEvent, ProcessDefinitions.Event EventDefinition, ProcessDefinitions.Destination Dest, ProcessDefinitions.Process MainProcess)
         {
             var NewExp = new WDO.Core.ConfiguredSmartFields.Expression() { internalId = 1, type = "User", isDynamic = true };
-            // Only the first destination's ReferenceEvent is used, even when this is called while
-            // looping over several destinations. First throws if no event in the process carries
-            // that name.
-            var SourceEvent = MainProcess.activities.SelectMany(a => a.events).First(e => e.Name == EventDefinition.destinations[0].ReferenceEvent);
+            // The given destination's ReferenceEvent is used. First throws if no event in the
+            // process carries that name.
+            var SourceEvent = MainProcess.activities.SelectMany(a => a.events).First(e => e.Name == Dest.ReferenceEvent);
             WDO.Workflow.ConfiguredSmartFields.ItemReferenceField ItemReference = ModelFactory.CreateObject<WDO.Workflow.ConfiguredSmartFields.ItemReferenceField>(ModelFactory.ModelObjects.ItemReferenceSmartField);
 
             var refSmartObject = GetSmartObject(SourceEvent.SmODetails.GUID);
