@@ -79,8 +79,8 @@ namespace SourceCode.SmartObjects.Runtime
 		/// <returns></returns>
 		public override void WriteXml(XmlTextWriter writer)
 		{
-			// Name, guid and version are written as attributes of "smartobject", while ReadXml
-			// reads them as child elements.
+			// Name, guid and version are written as attributes of "smartobject"; ReadXml
+			// accepts them either as attributes or as child elements.
 			writer.WriteStartElement("smartobject");
 
 			writer.WriteAttributeString("name", this.Name);
@@ -104,13 +104,17 @@ namespace SourceCode.SmartObjects.Runtime
 			// its defaults.
 			if (reader.IsStartElement("smartobject"))
 			{
+				if (reader.GetAttribute("name") != null) Name = reader.GetAttribute("name");
+				if (reader.GetAttribute("guid") != null) Guid = new Guid(reader.GetAttribute("guid"));
+				if (reader.GetAttribute("version") != null) Version = int.Parse(reader.GetAttribute("version"));
+
 				if (!reader.IsEmptyElement)
 				{
 					reader.ReadStartElement("smartobject");
 
-					// The loop ends only at the closing "smartobject" tag; an element other than
-					// the five listed is never consumed, so the loop keeps spinning on it.
-					while (reader.Name != "smartobject")
+					// The loop ends at the closing "smartobject" tag or at the end of input; an
+					// element other than the five listed is skipped.
+					while (reader.Name != "smartobject" && !reader.EOF)
 					{
 						if (reader.IsStartElement("name"))
 						{
@@ -118,13 +122,13 @@ namespace SourceCode.SmartObjects.Runtime
 							reader.ReadEndElement();
 						}
 
-						if (reader.IsStartElement("guid"))
+						else if (reader.IsStartElement("guid"))
 						{
 							Guid = new Guid(reader.ReadString());
 							reader.ReadEndElement();
 						}
 
-						if (reader.IsStartElement("version"))
+						else if (reader.IsStartElement("version"))
 						{
 							// The value is parsed as Int16, so a version above 32767 throws
 							// OverflowException even though the property is an int.
@@ -132,14 +136,18 @@ namespace SourceCode.SmartObjects.Runtime
 							reader.ReadEndElement();
 						}
 
-						if (reader.IsStartElement("metadata"))
+						else if (reader.IsStartElement("metadata"))
 						{
 							Metadata.ReadXml(reader);
 						}
 
-						if (reader.IsStartElement("properties"))
+						else if (reader.IsStartElement("properties"))
 						{
 							Properties.ReadXml(reader);
+						}
+						else if (reader.Name != "smartobject")
+						{
+							reader.Skip();
 						}
 
 
