@@ -78,6 +78,8 @@ namespace SourceCode.SmartObjects.Runtime
                     // fixed order.
                     while (reader.Name != "property")
                     {
+                        int iPos = reader.LinePosition;
+                        int iLn = reader.LineNumber;
                         this.Mappings.ReadXml(reader);
 
                         bool isSchemaWrapped = false;
@@ -125,6 +127,9 @@ namespace SourceCode.SmartObjects.Runtime
 
                         if (reader.IsStartElement("value"))
                             reader.Skip();
+
+                        if (iPos == reader.LinePosition && iLn == reader.LineNumber)
+                            throw new Exception(string.Format("Error internal loop: {0}", this.GetType().ToString()));
                     }
 
                     reader.ReadEndElement(); //'property'
