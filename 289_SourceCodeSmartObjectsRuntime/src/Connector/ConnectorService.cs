@@ -64,7 +64,7 @@ namespace SourceCode.SmartObjects.Runtime.Connector
 
                         var configurationManager = serviceMarshalling.GetConfigurationManager2Context();
 
-                        s_GenericAppsClient = new GenericAppsClient(
+                        var genericAppsClient = new GenericAppsClient(
                             HttpHelpers.GetClient(configurationManager.GetClientCertificate()), policy);
 
                         var clientCertificate = configurationManager.GetClientCertificate();
@@ -72,6 +72,7 @@ namespace SourceCode.SmartObjects.Runtime.Connector
                         var endpoint = new Uri(configurationManager.GetServiceType(ServiceTypeId).Endpoint);
 
                         s_JsspClient = new JsspClient(HttpHelpers.GetClient(clientCertificate, endpoint), environmentId, policy);
+                        s_GenericAppsClient = genericAppsClient;
                     }
                 }
             }
