@@ -19,13 +19,36 @@ namespace SourceCode.SmartObjects.Runtime.Connector.Extensions
         {
             if (policy != null)
             {
+                var content = request.Content == null ? null : await request.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+
                 return await policy.ExecuteAsync(() =>
                 {
-                    return client.SendAsync(request, cancellationToken);
+                    return client.SendAsync(CloneRequest(request, content), cancellationToken);
                 }).ConfigureAwait(false);
             }
 
             return await client.SendAsync(request, cancellationToken).ConfigureAwait(false);
+        }
+
+        private static HttpRequestMessage CloneRequest(HttpRequestMessage request, byte[] content)
+        {
+            var clone = new HttpRequestMessage(request.Method, request.RequestUri) { Version = request.Version };
+
+            foreach (var header in request.Headers)
+                clone.Headers.TryAddWithoutValidation(header.Key, header.Value);
+
+            foreach (var property in request.Properties)
+                clone.Properties.Add(property);
+
+            if (content != null)
+            {
+                clone.Content = new ByteArrayContent(content);
+
+                foreach (var header in request.Content.Headers)
+                    clone.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+
+            return clone;
         }
 
         internal static async Task<T> HandleAsync<T>
