@@ -32,6 +32,7 @@ namespace SourceCode.SmartObjects.Runtime
                 reader.ReadStartElement("display");
                 // After entering display, this checks the displayname child; an empty displayname
                 // is skipped so DisplayName stays at its previous value.
+                reader.MoveToContent();
                 if (!reader.IsEmptyElement)
                 {
                     reader.ReadStartElement("displayname");
