@@ -38,11 +38,15 @@ namespace SourceCode.SmartObjects.Runtime
             }
 
             //For Data coming from Service Executionblock
-            if (reader.IsStartElement("services"))
+            else if (reader.IsStartElement("services"))
             {
                 if (reader.IsEmptyElement == false)
                 {
                     this.Services.ReadXml(reader);
+                }
+                else
+                {
+                    reader.Skip();
                 }
             }
             else
