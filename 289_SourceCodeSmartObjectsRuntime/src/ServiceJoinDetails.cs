@@ -49,8 +49,9 @@ namespace SourceCode.SmartObjects.Runtime
         {
             if (reader.IsStartElement("servicejoindetails"))
             {
+                bool isEmptyDetails = reader.IsEmptyElement;
                 reader.ReadStartElement("servicejoindetails");
-                if (reader.IsStartElement("from"))
+                if (!isEmptyDetails && reader.IsStartElement("from"))
                 {
                     if (reader.IsEmptyElement == false)
                     {
@@ -92,8 +93,14 @@ namespace SourceCode.SmartObjects.Runtime
                     {
                         reader.Skip();
                     }
-                    // Closes "servicejoindetails". When "from" is missing, the outer element is
-                    // opened but never closed.
+                }
+                // Closes "servicejoindetails", passing over any content other than "from".
+                if (!isEmptyDetails)
+                {
+                    while (!reader.EOF && reader.MoveToContent() != XmlNodeType.EndElement)
+                    {
+                        reader.Skip();
+                    }
                     reader.ReadEndElement();
                 }
             }
