@@ -66,6 +66,7 @@ namespace SourceCode.SmartObjects.Runtime
                     // unknown child ends the read with an exception.
                     while (reader.Name != "method")
                     {
+                        int readerLine = reader.LineNumber;
                         int readerPosition = reader.LinePosition; //To avoid Infinite loop 
 
                         if (reader.IsStartElement("validation"))
@@ -108,7 +109,7 @@ namespace SourceCode.SmartObjects.Runtime
                             this.GetReferenceObjectsXML(reader, ReturnProperties);
                         }
 
-                        if (readerPosition == reader.LinePosition)  //Reader does not move then Break.
+                        if (readerPosition == reader.LinePosition && readerLine == reader.LineNumber)  //Reader does not move then Break.
                         {
                             throw new Exception(string.Format("Error intenal loop", this.GetType()) ); ;
                         }
