@@ -271,7 +271,7 @@ namespace SourceCode.SmartObjects.Runtime.SmartBox.DataAccess
 			{
 				PolicyGuid = policy.PolicyGuid,
 				Moniker = policy.Moniker,
-				SmartBoxSmartObjectGuid = policy.SmartObjectGuid,
+				SmartBoxSmartObjectGuid = smartBoxInfo.SmartBoxObjectGuid,
 				SecuredObject = smartBoxObject
 			};
 			// The store is called only when the flag actually changes, so repeated calls do
@@ -2038,12 +2038,15 @@ namespace SourceCode.SmartObjects.Runtime.SmartBox.DataAccess
 
 			foreach (PolicyObject child in children)
 			{
-				// The search returns from the first child either way, so only the first branch at
-				// each level is searched.
+				// The search descends into each branch in turn until a match is found.
 				if (child.SmartObjectGuid == childGuid)
 					return child;
 				else
-					return GetSecuredObjectChild(childGuid, child.ImmediateChildren);
+				{
+					var match = GetSecuredObjectChild(childGuid, child.ImmediateChildren);
+					if (match != null)
+						return match;
+				}
 			}
 
 			return null;
