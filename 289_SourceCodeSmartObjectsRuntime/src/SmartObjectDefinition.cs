@@ -381,7 +381,7 @@ namespace SourceCode.SmartObjects.Runtime
                 if (IsExtendible)
                 {
                     var serviceElement = Metadata.ServiceElements["serviceobject"];
-                    if (serviceElement != null)
+                    if (serviceElement != null && serviceElement.Value == oldName)
                     {
                         serviceElement.Value = systemName;
                     }
