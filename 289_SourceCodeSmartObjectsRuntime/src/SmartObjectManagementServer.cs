@@ -1041,8 +1041,6 @@ namespace SourceCode.SmartObjects.Runtime
         {
           dac.ExecuteInTransaction(AmbientTransactionOption.Default, (Action<IReliableDbTransaction>) (t =>
           {
-            this.GetServiceBrokerStore().DeleteSmartObject(smartObject.Guid, version);
-            this.DeleteBaseServiceObject(smartObject, version == -1L);
             if (ignoreDependacyException)
             {
               this.RemoveDependencies(dependentObject);
@@ -1056,12 +1054,15 @@ namespace SourceCode.SmartObjects.Runtime
               }
               this.RemoveDependencies(dependentObject);
             }
+            this.GetServiceBrokerStore().DeleteSmartObject(smartObject.Guid, version);
+            this.DeleteBaseServiceObject(smartObject, version == -1L);
             this.CheckForCategoryServer();
             this._serverMarshalling.SessionMarshal(SmartObjectManagementServer.CATSERVER_TYPE, "DeleteObjectCategoryData", new object[2] { (object) smartObject.Guid.ToString(), (object) "SmartObject" }, this.SessionID);
             t.Commit();
           }));
         }
-        this.RaiseEvent(HostedServerEvent.DeleteSmartObject, (object) smartObject.Guid);
+        if (string.IsNullOrEmpty(returnString))
+          this.RaiseEvent(HostedServerEvent.DeleteSmartObject, (object) smartObject.Guid);
         return returnString;
       }
       catch (Exception ex)
@@ -2917,7 +2918,6 @@ namespace SourceCode.SmartObjects.Runtime
             foreach (AssemblyName referencedAssembly in this.GetType().Assembly.GetReferencedAssemblies())
               Assembly.Load(referencedAssembly);
           }
-          SmartObjectManagementServer._gotConfiguration = true;
           SmartObjectManagementServer._soDependancyClassID = ConfigurationManager.SmartObjectsRuntimeConfiguration.SmartObjectDependencyClassId;
           SmartObjectManagementServer._soServicesDependancyClassID = ConfigurationManager.SmartObjectsRuntimeConfiguration.SmartObjectServicesDependencyClassId;
           SmartObjectManagementServer._soServicesTypeDependancyClassID = ConfigurationManager.SmartObjectsRuntimeConfiguration.SmartObjectServicesTypeDependencyClassId;
@@ -2950,6 +2950,7 @@ namespace SourceCode.SmartObjects.Runtime
           if (SmartObjectManagementServer._dependancyService == null)
             throw new Exception(Resources.ErrorDependancyServiceNotExist);
           SmartObjectManagementServer.LogMessage(string.Empty, methodName, 10505L, new string[0]);
+          SmartObjectManagementServer._gotConfiguration = true;
         }
       }
       catch
