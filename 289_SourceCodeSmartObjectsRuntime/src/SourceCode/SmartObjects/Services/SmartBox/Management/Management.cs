@@ -1195,15 +1195,15 @@ namespace SourceCode.SmartObjects.Services.SmartBox.Management
                 };
                 var doc = new System.Xml.XPath.XPathDocument(XmlReader.Create(sr, readerSettings));
                 System.Xml.XPath.XPathNavigator dsmEle = doc.CreateNavigator().SelectSingleNode("dsm");
-                _user = dsmEle.SelectSingleNode("user").InnerXml;
-                _role = dsmEle.SelectSingleNode("role").InnerXml;
-                _systemObjectName = dsmEle.SelectSingleNode("systemobjectname").InnerXml;
-                _propertyName = dsmEle.SelectSingleNode("propertyname").InnerXml;
+                _user = dsmEle.SelectSingleNode("user").Value;
+                _role = dsmEle.SelectSingleNode("role").Value;
+                _systemObjectName = dsmEle.SelectSingleNode("systemobjectname").Value;
+                _propertyName = dsmEle.SelectSingleNode("propertyname").Value;
 
                 // Each ids/id element adds one entry in document order. Duplicates are kept.
                 foreach (System.Xml.XPath.XPathNavigator ele in dsmEle.Select("ids/id"))
                 {
-                    _securityIds.Add(ele.InnerXml);
+                    _securityIds.Add(ele.Value);
                 }
 
             }
