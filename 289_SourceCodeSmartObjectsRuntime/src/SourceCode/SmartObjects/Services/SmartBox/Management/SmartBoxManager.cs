@@ -353,14 +353,14 @@ namespace SourceCode.SmartObjects.Services.SmartBox.Management
                 cmd.Parameters.AddWithValue("@PropertyName", dataSecurityMapping.PropertyName);
 
                 // Builds the form GetSecurityIDS reads back. For example, ids "a" and "b" become
-                // <ids><id>a</id><id>b</id></ids>. Ids are appended without escaping, and an empty
+                // <ids><id>a</id><id>b</id></ids>. Ids are appended with XML escaping, and an empty
                 // list gives <ids></ids>.
                 StringBuilder xml = new StringBuilder();
                 xml.Append("<ids>");
                 foreach (string id in dataSecurityMapping.SecurityIds)
                 {
                     xml.Append("<id>");
-                    xml.Append(id);
+                    xml.Append(System.Security.SecurityElement.Escape(id));
                     xml.Append("</id>");
                 }
                 xml.Append("</ids>");
@@ -450,7 +450,7 @@ namespace SourceCode.SmartObjects.Services.SmartBox.Management
         #region Private Methods
         /// <summary>
         /// Appends rather than replaces, so calling this repeatedly on one mapping accumulates ids.
-        /// InnerXml keeps any markup inside each &lt;id&gt; element as text.
+        /// Each id is the unescaped text of its &lt;id&gt; element.
         /// </summary>
         private void GetSecurityIDS(DataSecurityMapping dataSecurityMapping, string xml)
         {
@@ -461,7 +461,7 @@ namespace SourceCode.SmartObjects.Services.SmartBox.Management
             System.Xml.XPath.XPathNodeIterator xNodes = xpNavigatior.Select("ids/id");
             foreach (System.Xml.XPath.XPathNavigator node in xNodes)
             {
-                dataSecurityMapping.SecurityIds.Add(node.InnerXml);
+                dataSecurityMapping.SecurityIds.Add(node.Value);
             }
         }
         #endregion //Private Methods
