@@ -67,6 +67,11 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Exceptions
                 AppendToMessage("{0} (HTTP {1} - {2})", message, httpResponse.StatusCode, httpResponse.Message);
                 return;
             }
+            if (exception == null)
+            {
+                AppendToMessage("{0}", message);
+                return;
+            }
             // Any other inner exception is reported as "message (Inner: inner message)".
             AppendToMessage(exception, message);
         }
