@@ -14,7 +14,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Execution
         {
             // The given serializer is used when there is one, so its settings and other converters
             // still apply on write.
-            var jo = serializer != null ? JToken.FromObject(value, serializer) : JToken.FromObject(value);
+            var jo = value is string text ? new JValue(text) : serializer != null ? JToken.FromObject(value, serializer) : JToken.FromObject(value);
             jo.WriteTo(writer);
         }
 
