@@ -115,7 +115,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Extensions
 
     public static byte[] ToBase64ByteArray(this string value)
     {
-      var bytes = Encoding.ASCII.GetBytes(value);
+      var bytes = Encoding.UTF8.GetBytes(value);
       var base64String = Convert.ToBase64String(bytes);
       return Convert.FromBase64String(base64String);
     }
