@@ -73,16 +73,20 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                 using (codeDomProvider)
                 {
                     var results = CompileAssembly(compilerParameters, codeDomProvider);
-                    if (results.Errors.Count > 0)
+                    if (results.Errors.HasErrors)
                     {
                         var error = new StringBuilder();
                         foreach (CompilerError err in results.Errors)
                         {
+                            if (err.IsWarning)
+                            {
+                                continue;
+                            }
                             // When this is the only error, the specific too-long message is thrown
                             // on its own. Otherwise it is listed with the other errors.
                             if (err.ErrorText.Contains("is too long or invalid"))
                             {
-                                if (results.Errors.Count == 1)
+                                if (results.Errors.Cast<CompilerError>().Count(e => !e.IsWarning) == 1)
                                 {
                                     throw new RestBrokerException(String.Format(CultureInfo.CurrentCulture, Resources.Error_FeatureNameTooLong));
                                 }
