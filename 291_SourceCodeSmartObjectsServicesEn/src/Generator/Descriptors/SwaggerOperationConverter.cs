@@ -101,9 +101,8 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator.Descriptors
             obj.SetFromProperty("description", JTokenType.String, p => parameter.Description = System.Web.Security.AntiXss.AntiXssEncoder.XmlAttributeEncode(p.Value<string>()));
             obj.SetFromProperty("required", JTokenType.Boolean, p => parameter.Required = p.Value<bool>());
 
-            // If "in" is absent, In stays null and this call throws, which ReadJson turns into a
-            // null operation.
-            if (parameter.In.Equals("body", StringComparison.OrdinalIgnoreCase))
+            // If "in" is absent, In stays null and the parameter is read as a non-body parameter.
+            if (string.Equals(parameter.In, "body", StringComparison.OrdinalIgnoreCase))
             {
                 obj.SetFromProperty("schema", JTokenType.Object, p => parameter.Schema = this.ReadSchema(p as JObject, string.Empty));
             }
