@@ -29,9 +29,8 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
         ServiceConfiguration _serviceConfig;
 
         /// <summary>
-        /// Static and set by IsSwaggerDescriptor, so that call must run before construction, and
-        /// its value is shared by every instance. When it is unset, the description is treated as
-        /// 2.0.
+        /// Static and set by IsSwaggerDescriptor, and its value is shared by every instance. The
+        /// constructors read the version from their own description, treating it as 2.0 when unset.
         /// </summary>
         private static string _swaggerVersion;
 
@@ -41,9 +40,10 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
         {
             _serviceConfig = null;
             var swaggerVersion = new Version("2.0");
-            if (_swaggerVersion != null)
+            var documentVersion = ReadSwaggerVersion(descriptorJson);
+            if (documentVersion != null)
             {
-                swaggerVersion = new Version(_swaggerVersion);
+                swaggerVersion = new Version(documentVersion);
             }
             // Only exactly 2.0, or 3.0 and above, produce a descriptor. Any other version, such as
             // 2.1, leaves the descriptor and the name map null.
@@ -65,9 +65,10 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
         {
             _serviceConfig = serviceConfig;
             var swaggerVersion = new Version("2.0");
-            if (_swaggerVersion != null)
+            var documentVersion = ReadSwaggerVersion(descriptorJson);
+            if (documentVersion != null)
             {
-                swaggerVersion = new Version(_swaggerVersion);
+                swaggerVersion = new Version(documentVersion);
             }
             if (swaggerVersion >= targetVersion)
             {
@@ -183,6 +184,22 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                 throw new ServiceDescriptorException(Resources.Error_ServiceDescriptor_UnableToParse, ex);
             }
 
+        }
+
+        private static string ReadSwaggerVersion(string json)
+        {
+            try
+            {
+                var root = JObject.Parse(json);
+                if (root.TryGetValue("openapi", StringComparison.OrdinalIgnoreCase, out JToken token)
+                    || root.TryGetValue("swagger", StringComparison.OrdinalIgnoreCase, out token))
+                    return token.Value<string>();
+            }
+            catch (Exception)
+            {
+                // do nothing
+            }
+            return null;
         }
 
         public static bool IsSwaggerDescriptor(string json)
