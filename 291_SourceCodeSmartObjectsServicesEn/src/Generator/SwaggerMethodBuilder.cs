@@ -218,8 +218,11 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                                     {
                                         schema.Items = prop.Value.Items;
                                         schema.Type = prop.Value.Type;
-                                        successResponse.Content.JsonSchema.Items = prop.Value.Items;
-                                        successResponse.Content.JsonSchema.Type = prop.Value.Type;
+                                        if (successResponse?.Content?.JsonSchema != null)
+                                        {
+                                            successResponse.Content.JsonSchema.Items = prop.Value.Items;
+                                            successResponse.Content.JsonSchema.Type = prop.Value.Type;
+                                        }
                                         method.OriginalType = "Object";
                                         break;
                                     }
@@ -246,7 +249,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
 
                             // An array needs both type "array" and Items. An array type without
                             // Items is treated as a single referenced type.
-                            var isArray = schema.Type.Equals("array", StringComparison.OrdinalIgnoreCase) && schema.Items != null;
+                            var isArray = "array".Equals(schema.Type, StringComparison.OrdinalIgnoreCase) && schema.Items != null;
                             responseFacade.DataType = isArray ? schema.AsList(s => _nameMap.GetReferencedTypeName(s)) : _nameMap.GetReferencedTypeName(schema);
 
                             // only the json success response is taken to a method execute type
@@ -529,10 +532,10 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                 if (operationV3.Parameters != null)
                 {
                     // Path parameter.
-                    if (operationV3.Parameters.Any(p => p.In.Equals("path", StringComparison.OrdinalIgnoreCase)))
+                    if (operationV3.Parameters.Any(p => "path".Equals(p.In, StringComparison.OrdinalIgnoreCase)))
                     {
                         parameterInfos.AddRange(operationV3.Parameters
-                            .Where(p => p.In.Equals("path", StringComparison.OrdinalIgnoreCase))
+                            .Where(p => "path".Equals(p.In, StringComparison.OrdinalIgnoreCase))
                             .Select(p => new ParameterFacade
                             {
                                 Name = p.Name,
@@ -543,7 +546,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                     }
 
                     // Query parameter.
-                    if (operationV3.Parameters.Any(p => p.In.Equals("query", StringComparison.OrdinalIgnoreCase)))
+                    if (operationV3.Parameters.Any(p => "query".Equals(p.In, StringComparison.OrdinalIgnoreCase)))
                     {
                         var parameterType = ParameterType.QueryString;
                         // When this setting is on, every query parameter of the method is sent
@@ -554,7 +557,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                         // In V3 query array detection reads the parameter's Schema.Type, while
                         // formData and V2 parameters read p.Type directly.
                         parameterInfos.AddRange(operationV3.Parameters
-                            .Where(p => p.In.Equals("query", StringComparison.OrdinalIgnoreCase))
+                            .Where(p => "query".Equals(p.In, StringComparison.OrdinalIgnoreCase))
                             .Select(p => new ParameterFacade
                             {
                                 Name = p.Name,
@@ -567,10 +570,10 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                     }
 
                     // Form data parameter.
-                    if (operationV3.Parameters.Any(p => p.In.Equals("formData", StringComparison.OrdinalIgnoreCase)))
+                    if (operationV3.Parameters.Any(p => "formData".Equals(p.In, StringComparison.OrdinalIgnoreCase)))
                     {
                         parameterInfos.AddRange(operationV3.Parameters
-                            .Where(p => p.In.Equals("formData", StringComparison.OrdinalIgnoreCase))
+                            .Where(p => "formData".Equals(p.In, StringComparison.OrdinalIgnoreCase))
                             .Select(p => new ParameterFacade
                             {
                                 Name = p.Name,
@@ -590,7 +593,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                     // Only the first "in: body" parameter is taken, and it keeps its declared
                     // name. A body without a schema is rejected, because its type cannot be
                     // derived.
-                    var body = operation.Parameters.FirstOrDefault(p => p.In.Equals("body", StringComparison.OrdinalIgnoreCase));
+                    var body = operation.Parameters.FirstOrDefault(p => "body".Equals(p.In, StringComparison.OrdinalIgnoreCase));
                     if (body is not null)
                     {
                         if (body.Schema is null)
@@ -617,10 +620,10 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                 if (operation.Parameters != null)
                 {
                     // Path parameter.
-                    if (operation.Parameters.Any(p => p.In.Equals("path", StringComparison.OrdinalIgnoreCase)))
+                    if (operation.Parameters.Any(p => "path".Equals(p.In, StringComparison.OrdinalIgnoreCase)))
                     {
                         parameterInfos.AddRange(operation.Parameters
-                            .Where(p => p.In.Equals("path", StringComparison.OrdinalIgnoreCase))
+                            .Where(p => "path".Equals(p.In, StringComparison.OrdinalIgnoreCase))
                             .Select(p => new ParameterFacade
                             {
                                 Name = p.Name,
@@ -631,14 +634,14 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                     }
 
                     // Query parameter.
-                    if (operation.Parameters.Any(p => p.In.Equals("query", StringComparison.OrdinalIgnoreCase)))
+                    if (operation.Parameters.Any(p => "query".Equals(p.In, StringComparison.OrdinalIgnoreCase)))
                     {
                         var parameterType = ParameterType.QueryString;
                         if (UseQueryStringParameterWithoutEncode)
                             parameterType = ParameterType.QueryStringWithoutEncode;
 
                         parameterInfos.AddRange(operation.Parameters
-                            .Where(p => p.In.Equals("query", StringComparison.OrdinalIgnoreCase))
+                            .Where(p => "query".Equals(p.In, StringComparison.OrdinalIgnoreCase))
                             .Select(p => new ParameterFacade
                             {
                                 Name = p.Name,
@@ -651,10 +654,10 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                     }
 
                     // Form data parameter.
-                    if (operation.Parameters.Any(p => p.In.Equals("formData", StringComparison.OrdinalIgnoreCase)))
+                    if (operation.Parameters.Any(p => "formData".Equals(p.In, StringComparison.OrdinalIgnoreCase)))
                     {
                         parameterInfos.AddRange(operation.Parameters
-                            .Where(p => p.In.Equals("formData", StringComparison.OrdinalIgnoreCase))
+                            .Where(p => "formData".Equals(p.In, StringComparison.OrdinalIgnoreCase))
                             .Select(p => new ParameterFacade
                             {
                                 Name = p.Name,
