@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -27,6 +28,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
         private readonly IList<string> _protectedHeaders = new List<string> { "Transfer-Encoding", "Proxy-Connection", "Expect", "Connection" };
         private readonly Assembly _assembly;
         private readonly RestBrokerJsonSerialization _serializationHandler = new RestBrokerJsonSerialization();
+        private static readonly ConcurrentDictionary<string, Type> _nullableTypeCache = new ConcurrentDictionary<string, Type>();
         private HttpResponseFacade _httpResponse;
         private Func<HttpBasicAuthenticator> _getHttpBasicAuthenticator;
 
@@ -122,6 +124,9 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
                     case HttpStatusCode.SeeOther:
                     case HttpStatusCode.UseProxy:
                     case HttpStatusCode.TemporaryRedirect:
+                        SafetyNet.AssertNoMoreThan(
+                            5,
+                            new RestServiceException(Resources.Error_ProblemCallingRestService));
                         var newRequest = RePostRequestToNewLocation(request, response);
                         return ExecuteWithRedirects(newRequest);
                     case HttpStatusCode.Unauthorized:
@@ -159,6 +164,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
             finally
             {
                 FollowRedirects = originalFollowRedirects;
+                SafetyNet.Reset();
             }
         }
 
@@ -175,8 +181,8 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
                 throw new RestServiceException(Resources.Exception_RedirectMissingLocation);
             }
 
-            var newLocation = new Uri(locationHeader.Value.ToString());
-            var newRequest = new RestRequest(newLocation.PathAndQuery, originalRequest.Method)
+            var newLocation = new Uri(BuildUri(originalRequest), locationHeader.Value.ToString());
+            var newRequest = new RestRequest(newLocation.PathAndQuery, response.StatusCode == HttpStatusCode.SeeOther ? Method.GET : originalRequest.Method)
             {
                 RequestFormat = originalRequest.RequestFormat,
             };
@@ -299,6 +305,11 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
                 return true;
             }
 
+            if (_nullableTypeCache.TryGetValue(friendlyName, out resultType))
+            {
+                return true;
+            }
+
             // check all assemblies that have been loaded
             var referencedAssemblies = AppDomain.CurrentDomain.GetAssemblies()
                 .SelectMany(a => a.GetModules().Select(m => m.FullyQualifiedName).Where(n => !n.Contains("<"))).ToArray();
@@ -331,7 +342,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
             }
 
             // if an error occurs, there is no type to find. return false.
-            if (cr.Errors.Count > 0)
+            if (cr.Errors.HasErrors)
             {
                 return false;
             }
@@ -347,6 +358,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
                     null,
                     null,
                     null) as Type;
+                _nullableTypeCache[friendlyName] = resultType;
                 return true;
             }
             finally
@@ -702,7 +714,8 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
         private class SafetyNet
         {
             private static readonly SafetyNet _self = new SafetyNet();
-            private int _count;
+            [ThreadStatic]
+            private static int _count;
             private SafetyNet()
             {
                 _count = 0;
@@ -710,7 +723,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
 
             public static bool AssertNoMoreThan(int maxCount, Exception exceptionToThrow)
             {
-                if (_self._count++ > maxCount)
+                if (_count++ > maxCount)
                 {
                     throw exceptionToThrow;
                 }
@@ -720,7 +733,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
 
             public static void Reset()
             {
-                _self._count = 0;
+                _count = 0;
             }
         }
     }
