@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -30,6 +31,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
         private readonly Assembly _assembly;
         private HttpResponseFacade _httpResponse;
         private Func<HttpBasicAuthenticator> _getHttpBasicAuthenticator;
+        private static readonly ConcurrentDictionary<string, Type> _nullableTypeCache = new ConcurrentDictionary<string, Type>();
 
         /// <summary>
         /// Configure certificate validation behavior for this client instance.
@@ -163,6 +165,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
                     case HttpStatusCode.SeeOther:
                     case HttpStatusCode.UseProxy:
                     case HttpStatusCode.TemporaryRedirect:                 
+                        SafetyNet.AssertNoMoreThan(5, new RestServiceException(Resources.Error_ProblemCallingRestService));
                         var redirectRequest = RePostRequestToNewLocation(request, response);
                         return ExecuteWithRedirects(redirectRequest);
                
@@ -193,6 +196,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
             finally
             {
                 FollowRedirects = originalRedirectSetting;
+                SafetyNet.Reset();
             }
         }
 
@@ -208,10 +212,10 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
             {
                 throw new RestServiceException(Resources.Exception_RedirectMissingLocation);
             }
-            var uri = new Uri(locationHeader.Value.ToString());
+            var uri = new Uri(response.ResponseUri ?? BaseUrl, locationHeader.Value.ToString());
 
             // Setup new location
-            var restRequest = new RestRequest(uri.PathAndQuery, originalRequest.Method) { RequestFormat = originalRequest.RequestFormat };
+            var restRequest = new RestRequest(uri.PathAndQuery, response.StatusCode == HttpStatusCode.SeeOther ? Method.GET : originalRequest.Method) { RequestFormat = originalRequest.RequestFormat };
 
             foreach (var parameter in originalRequest.Parameters)
             {
@@ -312,6 +316,11 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
                 return true;
             }
 
+            if (_nullableTypeCache.TryGetValue(friendlyName, out resultType))
+            {
+                return true;
+            }
+
             var domains = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetModules().Select(m => m.FullyQualifiedName).Where(n => !n.Contains("<"))).ToArray();
             var assemblyName = $"temp{Guid.NewGuid().ToString().Replace("-", "")}";
             var regex = new Regex("[“)(;\r\n]");
@@ -334,7 +343,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
                 }}";
                 results = codeProvider.CompileAssemblyFromSource(parameters, source);
             }
-            if (results.Errors.Count > 0)
+            if (results.Errors.HasErrors)
             {
                 return false;
             }
@@ -344,6 +353,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
             {
                 var assembly = remote.Load(results.CompiledAssembly.GetName());
                 resultType = assembly.DefinedTypes.First().GetMethod("GetEmbeddedType").Invoke(null, BindingFlags.Static, null, null, null) as Type;
+                _nullableTypeCache[friendlyName] = resultType;
                 return true;
             }
             finally
@@ -698,7 +708,8 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
         
         private class SafetyNet
         {
-            private int _count;
+            [ThreadStatic]
+            private static int _count;
 
             private SafetyNet()
             {
@@ -707,7 +718,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
 
             public static bool AssertNoMoreThan(int maxCount, Exception exceptionToThrow)
             {
-                if (_self._count++ > maxCount)
+                if (_count++ > maxCount)
                 {
                     throw exceptionToThrow;
                 }
@@ -717,7 +728,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
 
             public static void Reset()
             {
-                _self._count = 0;
+                _count = 0;
             }
 
             private static readonly SafetyNet _self = new SafetyNet();
