@@ -76,6 +76,12 @@ namespace SourceCode.Forms.Web.Controls
     /// <param name="writer"></param>
     public override void RenderControl(HtmlTextWriter writer)
     {
+      // Unstyled, the list renders itself with its options.
+      if (!_showStyledDropDown)
+      {
+        base.RenderControl(writer);
+        return;
+      }
 
       using (Literal lControl = new Literal())
       {
