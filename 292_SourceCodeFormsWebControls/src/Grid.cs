@@ -629,10 +629,12 @@ namespace SourceCode.Forms.Web.Controls
 
                 if (UseBucketWidth)
                 {
-                    // In bucket mode every column's width, including the row-numbering "66px",
-                    // must parse as a number once the culture's percent symbol is removed. An
-                    // empty or unit-suffixed width makes Double.Parse throw here.
-                    double temp = Double.Parse(this.Columns[x].Width.Replace(CultureInfo.CurrentCulture.NumberFormat.PercentSymbol, ""));
+                    // In bucket mode every column's width is read as a number once the culture's
+                    // percent symbol is removed. An empty or unit-suffixed width, such as the
+                    // row-numbering "66px", counts as 0 and gets only the bucket share.
+                    double temp;
+                    if (!Double.TryParse(this.Columns[x].Width.Replace(CultureInfo.CurrentCulture.NumberFormat.PercentSymbol, ""), out temp))
+                        temp = 0;
                     temp = temp + bucketSize;
 
                     if (delta > 0)
