@@ -117,7 +117,7 @@ namespace SourceCode.Forms.Web.Controls.Input
             if (Selected)
                 writer.Write(" selected=\"selected\"");
             // The label attribute is written only when Label is not empty.
-            if (Label != "")
+            if (!string.IsNullOrEmpty(Label))
                 writer.Write(" label=\"" + HttpUtility.HtmlAttributeEncode(Label) + "\"");
             // The value attribute is always written, so an option with an empty Value posts an
             // empty string, not its text.
@@ -125,7 +125,7 @@ namespace SourceCode.Forms.Web.Controls.Input
             writer.Write(">");
             // When Label is empty the shown text falls back to Value. Example: Label "" with Value
             // "us" gives <option value="us">us</option>.
-            writer.Write(HttpUtility.HtmlEncode(Label != "" ? Label : Value));
+            writer.Write(HttpUtility.HtmlEncode(!string.IsNullOrEmpty(Label) ? Label : Value));
             writer.Write("</option>");
         }
 
