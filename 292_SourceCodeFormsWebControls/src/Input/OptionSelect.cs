@@ -158,8 +158,8 @@ namespace SourceCode.Forms.Web.Controls.Input
         }
 
         /// <summary>
-        /// Writes raw HTML directly rather than building child controls, so Disabled is never
-        /// rendered and has no effect on the output.
+        /// Writes raw HTML directly rather than building child controls; Disabled is rendered
+        /// as the input's disabled attribute.
         /// </summary>
         protected override void Render(HtmlTextWriter writer)
         {
@@ -213,6 +213,10 @@ namespace SourceCode.Forms.Web.Controls.Input
                     if (this.Checked)
                     {
                         writer.Write(" checked=\"checked\"");
+                    }
+                    if (this.Disabled)
+                    {
+                        writer.Write(" disabled=\"disabled\"");
                     }
                     // Encode potentially user-provided input
                     if (!string.IsNullOrEmpty(this.Value))
