@@ -21,6 +21,7 @@ namespace SourceCode.Forms.Web.Controls.Input
             OverrideUniqueID = true;
             Disabled = false;
             Checked = false;
+            HideInput = true;
         }
         
         [Bindable(true)]
