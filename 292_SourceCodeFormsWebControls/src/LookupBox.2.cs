@@ -366,7 +366,6 @@ namespace SourceCode.Forms.Web.Controls
             // Closes the outer wrapper and then the root div.
             writer.RenderEndTag();
             writer.RenderEndTag();
-            writer.RenderEndTag();
         }
     }
 
