@@ -208,7 +208,7 @@ namespace SourceCode.Forms.Web.Controls
 				if (Views.Count > 0 && Views.Active != null) {
 					Panel headerTitle = new Panel() {
 						CssClass = "navigation-panel-header-text",
-						Controls = { new LiteralControl(Views.Active.DisplayName != "" ? Views.Active.DisplayName : Views.Active.Name), },
+						Controls = { new LiteralControl(Context.Server.HtmlEncode(Views.Active.DisplayName != "" ? Views.Active.DisplayName : Views.Active.Name)), },
 					};
 					// Index path: header's centre panel, then its wrapper; it depends on the order
 					// of the initializer above.
@@ -315,7 +315,7 @@ namespace SourceCode.Forms.Web.Controls
 				// footer as a mini button.
 				if (nv.Hidden) {
 					HtmlGenericControl li = new HtmlGenericControl("li");
-					li.InnerHtml = "<a href=\"javascript:;\" class=\"" + nv.Icon + (nv.Active ? " active" : "") + "\" title=\"" + (string.IsNullOrEmpty(nv.Description) ? nv.Name : nv.Description) + "\"><span class=\"a\"><span class=\"b\"><span class=\"c\">" + nv.Name + "</span></span></span></a>";
+					li.InnerHtml = "<a href=\"javascript:;\" class=\"" + nv.Icon + (nv.Active ? " active" : "") + "\" title=\"" + Context.Server.HtmlEncode(string.IsNullOrEmpty(nv.Description) ? nv.Name : nv.Description) + "\"><span class=\"a\"><span class=\"b\"><span class=\"c\">" + Context.Server.HtmlEncode(nv.Name) + "</span></span></span></a>";
 					footerButtons.Controls.Add(li);
 				}
 			}
