@@ -137,7 +137,7 @@ namespace SourceCode.Forms.Web.Controls
                 {
                     // Example: Width "" and Height "" keeps it true. Width "200px" sets it false.
                     // Width null and Height "" also sets it false, because null != "".
-                    isFil = !(p.Width == p.Height) || !String.IsNullOrEmpty(p.Width);
+                    isFil = (p.Width == p.Height) && String.IsNullOrEmpty(p.Width);
                 }
 
                 // A divider goes only between panes, never before the first one. Hidden panes get
