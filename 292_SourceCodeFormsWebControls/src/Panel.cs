@@ -238,6 +238,7 @@ namespace SourceCode.Forms.Web.Controls {
         private ITemplate _footer;
         private Control _footerControl;
         private Control _footerContainerControl;
+        private string _renderCssClass;
 
         /// <summary>
         /// This is static, so every Panel in the AppDomain shares one accessor. It is settable
@@ -300,6 +301,7 @@ namespace SourceCode.Forms.Web.Controls {
                 ID = "panel-" + Guid.NewGuid().ToString();
             }
 
+            string baseCssClass = this.CssClass;
             // A separating space is added only when CssClass already has a value, so the result
             // never starts with a space.
             this.CssClass = (!String.IsNullOrEmpty(this.CssClass) ? this.CssClass + " " : "") + "panel";
@@ -489,6 +491,8 @@ namespace SourceCode.Forms.Web.Controls {
                 _footerControl.Controls.Add(_footerContainerControl);
                 this.Controls.Add(_footerControl);
             }
+            _renderCssClass = this.CssClass;
+            this.CssClass = baseCssClass;
         }
 
         public override void RenderControl(HtmlTextWriter writer)
@@ -509,7 +513,10 @@ namespace SourceCode.Forms.Web.Controls {
                 this.RegisterInsideAreaItem();
             }
 
+            string baseCssClass = this.CssClass;
+            this.CssClass = _renderCssClass ?? baseCssClass;
             base.RenderControl(writer);
+            this.CssClass = baseCssClass;
 
             if (IsAreaItem)
             {
