@@ -56,8 +56,7 @@ namespace SourceCode.Forms.Web.Controls
       }
       writer.Write(@""">");
 
-      // renderIndex counts every child, not just visible toolbars, so any other child or hidden
-      // toolbar before the last one changes which toolbar gets bottom-aligned.
+      // renderIndex counts only visible toolbars, so the last visible toolbar gets bottom-aligned.
       var renderIndex = 1;
       // Children that are not toolbars are never rendered by the group.
       foreach (Control control in Controls)
@@ -67,14 +66,14 @@ namespace SourceCode.Forms.Web.Controls
           var toolbar = (Toolbar)control;
           // Bottom alignment applies only with three or more visible toolbars; the toolbar's
           // Alignment property is changed in the process.
-          if (toolbarsCount > 2 && toolbarsCount == renderIndex)
+          if (toolbarsCount > 2 && toolbarsCount == renderIndex && !toolbar.Hidden)
           {
             toolbar.Alignment = Toolbar.Alignments.BottomAligned;
           }
           toolbar.RenderControl(writer);
+          if (!toolbar.Hidden)
+            renderIndex++;
         }
-
-        renderIndex++;
       }
 
       writer.Write(@"</div>");
