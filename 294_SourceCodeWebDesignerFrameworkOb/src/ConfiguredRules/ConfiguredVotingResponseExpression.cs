@@ -28,9 +28,9 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredRules
             {
                 // A missing key falls back to the property's default, which is null for these
                 // string properties; the cast then yields null rather than throwing.
-                spetialOperator = (string)((jsonObject.GetValue("spetialOperator") != null) ? jsonObject.GetValue("spetialOperator") : GetDefaultValue("spetialOperator"));
-                leftOperandType = (string)((jsonObject.GetValue("leftOperandType") != null) ? jsonObject.GetValue("leftOperandType") : GetDefaultValue("leftOperandType"));
-                logicalOperator = (string)((jsonObject.GetValue("logicalOperator") != null) ? jsonObject.GetValue("logicalOperator") : GetDefaultValue("logicalOperator"));
+                spetialOperator = (jsonObject.GetValue("spetialOperator") != null) ? (string)jsonObject.GetValue("spetialOperator") : (string)GetDefaultValue("spetialOperator");
+                leftOperandType = (jsonObject.GetValue("leftOperandType") != null) ? (string)jsonObject.GetValue("leftOperandType") : (string)GetDefaultValue("leftOperandType");
+                logicalOperator = (jsonObject.GetValue("logicalOperator") != null) ? (string)jsonObject.GetValue("logicalOperator") : (string)GetDefaultValue("logicalOperator");
                 // A positive index means a left operand is already registered with the controller,
                 // so that instance is reused instead of building a second copy; zero or less
                 // builds a new Expression owned by this rule.
