@@ -35,7 +35,8 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartF
             {
                 // A missing "url" key falls back to the property type's default; for a string that
                 // is null, so absent and empty-null look the same.
-                url = (string)(jsonObject.GetValue("url") ?? GetDefaultValue("url"));
+                JToken urlToken = jsonObject.GetValue("url");
+                url = urlToken != null ? (string)urlToken : (string)GetDefaultValue("url");
 
                 var componentAttribute = GetType().GetCustomAttribute<ComponentAttribute>();
                 if (componentAttribute != null)
