@@ -31,7 +31,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartF
             {
                 // Absent "reference" yields null via GetDefaultValue; a non-string token such as
                 // an object makes the cast throw.
-                reference =(string) (jsonObject.GetValue("reference") ?? GetDefaultValue("reference"));
+                reference =(string) (jsonObject.GetValue("reference")?.ToObject<string>() ?? GetDefaultValue("reference"));
                 var componentAttribute = GetType().GetCustomAttribute<ComponentAttribute>();
                 if (componentAttribute != null)
                     this.componentId = componentAttribute.ComponentId;
