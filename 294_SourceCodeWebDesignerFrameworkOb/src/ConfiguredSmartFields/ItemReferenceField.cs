@@ -40,14 +40,14 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartF
             {
                 // A key absent from the JSON falls back to the property's default instead of
                 // failing, so older or partial saved data still loads.
-                this.itemReferenceDefinitionReference = (string)(jsonObject["itemReferenceDefinitionReference"] != null ? jsonObject["itemReferenceDefinitionReference"] : GetDefaultValue("itemReferenceDefinitionReference"));
-                this.smartObjectPropertyReference = (string)(jsonObject["smartObjectPropertyReference"] != null ? jsonObject["smartObjectPropertyReference"] : GetDefaultValue("smartObjectPropertyReference"));
-                this.smartObjectReference = (string)(jsonObject["smartObjectReference"] != null ? jsonObject["smartObjectReference"] : GetDefaultValue("smartObjectReference"));
-                this.customItemReferenceTitle = (string)(jsonObject["customItemReferenceTitle"] != null ? jsonObject["customItemReferenceTitle"] : GetDefaultValue("customItemReferenceTitle"));
-                this.smartObjectName = (string)(jsonObject["smartObjectName"] != null ? jsonObject["smartObjectName"] : GetDefaultValue("smartObjectName"));
-                this.smartObjectMethodName = (string)(jsonObject["smartObjectMethodName"] != null ? jsonObject["smartObjectMethodName"] : GetDefaultValue("smartObjectMethodName"));
-                this.smartObjectPropertyName = (string)(jsonObject["smartObjectPropertyName"] != null ? jsonObject["smartObjectPropertyName"] : GetDefaultValue("smartObjectPropertyName"));
-                this.externalReferencePropertyReference = (string)(jsonObject["externalReferencePropertyReference"] != null ? jsonObject["externalReferencePropertyReference"] : GetDefaultValue("externalReferencePropertyReference"));
+                this.itemReferenceDefinitionReference = jsonObject["itemReferenceDefinitionReference"] != null ? (string)jsonObject["itemReferenceDefinitionReference"] : (string)GetDefaultValue("itemReferenceDefinitionReference");
+                this.smartObjectPropertyReference = jsonObject["smartObjectPropertyReference"] != null ? (string)jsonObject["smartObjectPropertyReference"] : (string)GetDefaultValue("smartObjectPropertyReference");
+                this.smartObjectReference = jsonObject["smartObjectReference"] != null ? (string)jsonObject["smartObjectReference"] : (string)GetDefaultValue("smartObjectReference");
+                this.customItemReferenceTitle = jsonObject["customItemReferenceTitle"] != null ? (string)jsonObject["customItemReferenceTitle"] : (string)GetDefaultValue("customItemReferenceTitle");
+                this.smartObjectName = jsonObject["smartObjectName"] != null ? (string)jsonObject["smartObjectName"] : (string)GetDefaultValue("smartObjectName");
+                this.smartObjectMethodName = jsonObject["smartObjectMethodName"] != null ? (string)jsonObject["smartObjectMethodName"] : (string)GetDefaultValue("smartObjectMethodName");
+                this.smartObjectPropertyName = jsonObject["smartObjectPropertyName"] != null ? (string)jsonObject["smartObjectPropertyName"] : (string)GetDefaultValue("smartObjectPropertyName");
+                this.externalReferencePropertyReference = jsonObject["externalReferencePropertyReference"] != null ? (string)jsonObject["externalReferencePropertyReference"] : (string)GetDefaultValue("externalReferencePropertyReference");
                 // The JSON branch does not call InitializeComponent, so the component number is
                 // copied here as well; removing this would leave componentId unset for
                 // deserialized fields.
