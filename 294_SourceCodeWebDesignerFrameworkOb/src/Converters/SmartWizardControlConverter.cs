@@ -38,6 +38,9 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Converters
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null)
+                return null;
+
             JObject jsonObject = JObject.Load(reader);
 
             return ConvertSmartWizardControl(jsonObject);
