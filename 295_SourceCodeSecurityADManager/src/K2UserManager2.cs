@@ -22,7 +22,7 @@ namespace SourceCode.Security.ADManager
 		/// using the constants, so a change here must be repeated there.
 		/// </summary>
 		internal const string FILTER_GROUP = "(&(objectCategory=group)(groupType:1.2.840.113556.1.4.804:=14))";
-		internal const string FILTER_SECURITY_GROUP = "(&(objectcategory=group)(grouptype:1.2.840.113556.1.4.803:=-2147483646))";
+		internal const string FILTER_SECURITY_GROUP = "(&(objectcategory=group)(grouptype:1.2.840.113556.1.4.803:=-2147483648))";
         #endregion
 
         /// <summary>
@@ -280,7 +280,12 @@ namespace SourceCode.Security.ADManager
                     {
                         foreach (string item in results)
                         {
-                            using (DirectoryEntry containerEntry = new DirectoryEntry(GetPath(item)))
+                            string itemPath = GetPath(item);
+                            if (string.IsNullOrEmpty(itemPath))
+                            {
+                                continue;
+                            }
+                            using (DirectoryEntry containerEntry = new DirectoryEntry(itemPath))
                             {
                                 // The provider name is empty when no configured domain path ends
                                 // with the entry's domain components.
@@ -413,7 +418,7 @@ namespace SourceCode.Security.ADManager
                 string password = null;
                 ADHelper.GetLDAPConnectionDataFromLDAP(ldapPath, this.DomainHolder, out username, out password);
 
-                using (DirectoryEntry item = new DirectoryEntry(REF_PREF + ipAddress + EscapeFilterChars(dn), username, password, AuthenticationTypes.ReadonlyServer))
+                using (DirectoryEntry item = new DirectoryEntry(REF_PREF + ipAddress + EscapeFilterChars(dn), username, password, AuthenticationTypes.ReadonlyServer | AuthenticationTypes.Secure))
                 {
                     if ((LoggingLevel & LogLevel.Debug) == LogLevel.Debug)
                     {
@@ -586,7 +591,7 @@ namespace SourceCode.Security.ADManager
                 {
                     if (OnlyUseSecurityGroups)
                     {
-                        searcher.Filter = "(&(&(objectcategory=group)(grouptype:1.2.840.113556.1.4.803:=-2147483646))(distinguishedName=" + EscapeSearchFilter(dn) + "))";
+                        searcher.Filter = "(&(&(objectcategory=group)(grouptype:1.2.840.113556.1.4.803:=-2147483648))(distinguishedName=" + EscapeSearchFilter(dn) + "))";
                     }
                     else
                     {
@@ -656,7 +661,7 @@ namespace SourceCode.Security.ADManager
                                 {
                                     // Each other domain is searched with its own path and
                                     // credentials.
-                                    using (DirectoryEntry domainEntry = new DirectoryEntry(domain.Path, domain.UserName, domain.Password, AuthenticationTypes.ReadonlyServer))
+                                    using (DirectoryEntry domainEntry = new DirectoryEntry(domain.Path, domain.UserName, domain.Password, AuthenticationTypes.ReadonlyServer | AuthenticationTypes.Secure))
                                     {
                                         using (DirectorySearcher memberSearcher = new DirectorySearcher(domainEntry))
                                         {
@@ -771,7 +776,7 @@ namespace SourceCode.Security.ADManager
                                                 // It uses the credentials of the domain currently
                                                 // being visited, so the same object is read once for
                                                 // each other configured domain.
-                                                using (DirectoryEntry domainEntry = new DirectoryEntry(REF_PREF + ipAddress + dn, domain.UserName, domain.Password, AuthenticationTypes.ReadonlyServer))
+                                                using (DirectoryEntry domainEntry = new DirectoryEntry(REF_PREF + ipAddress + dn, domain.UserName, domain.Password, AuthenticationTypes.ReadonlyServer | AuthenticationTypes.Secure))
                                                 {
                                                     using (DirectorySearcher memberSearcher = new DirectorySearcher(domainEntry))
                                                     {
@@ -893,7 +898,7 @@ namespace SourceCode.Security.ADManager
                                                     // attribute holds the principal's DN.
                                                     try
                                                     {
-                                                        using (DirectoryEntry domainEntry = new DirectoryEntry(domain.Path, domain.UserName, domain.Password, AuthenticationTypes.ReadonlyServer))
+                                                        using (DirectoryEntry domainEntry = new DirectoryEntry(domain.Path, domain.UserName, domain.Password, AuthenticationTypes.ReadonlyServer | AuthenticationTypes.Secure))
                                                         {
                                                             using (DirectorySearcher memberSearcher = new DirectorySearcher(domainEntry))
                                                             {
@@ -1053,7 +1058,7 @@ namespace SourceCode.Security.ADManager
                 string password = null;
                 ADHelper.GetLDAPConnectionDataFromDomain(dn, this.DomainHolder, out username, out password);
 
-                using (DirectoryEntry entry = new DirectoryEntry(REF_PREF + name, username, password, AuthenticationTypes.ReadonlyServer))
+                using (DirectoryEntry entry = new DirectoryEntry(REF_PREF + name, username, password, AuthenticationTypes.ReadonlyServer | AuthenticationTypes.Secure))
                 {
                     using (DirectorySearcher searcher = new DirectorySearcher(entry))
                     {
@@ -1095,7 +1100,7 @@ namespace SourceCode.Security.ADManager
             string password = null;
             ADHelper.GetLDAPConnectionDataFromLDAP(path, this.DomainHolder, out username, out password);
 
-            System.DirectoryServices.DirectoryEntry item = new System.DirectoryServices.DirectoryEntry(path, username, password, AuthenticationTypes.ReadonlyServer);
+            System.DirectoryServices.DirectoryEntry item = new System.DirectoryServices.DirectoryEntry(path, username, password, AuthenticationTypes.ReadonlyServer | AuthenticationTypes.Secure);
             // RefreshCache forces the bind, so a bad path or bad credentials fail here instead of
             // at first use.
             item.RefreshCache();
@@ -1576,9 +1581,9 @@ namespace SourceCode.Security.ADManager
                 {
                     dnFinal = dnFinal.Replace(")", "\\29");
                 }
-                if (dnFinal.Contains("NUL"))
+                if (dnFinal.Contains("\0"))
                 {
-                    dnFinal = dnFinal.Replace("NUL", "\\00");
+                    dnFinal = dnFinal.Replace("\0", "\\00");
                 }
                 if (dnFinal.Contains("/"))
                 {
@@ -1628,7 +1633,7 @@ namespace SourceCode.Security.ADManager
                 string password = null;
                 ADHelper.GetLDAPConnectionDataFromDomain(dn, this.DomainHolder, out username, out password);
 
-                using (DirectoryEntry item = new DirectoryEntry(REF_PREF + dn, username, password, AuthenticationTypes.ReadonlyServer))
+                using (DirectoryEntry item = new DirectoryEntry(REF_PREF + dn, username, password, AuthenticationTypes.ReadonlyServer | AuthenticationTypes.Secure))
                 {
                     using (DirectorySearcher searcher = new DirectorySearcher(item))
                     {
