@@ -84,6 +84,11 @@ namespace SourceCode.Security.ADManager
           retvalue = value.Substring(0, pos);
           value = value.Replace(retvalue+"/", string.Empty);
         }
+        else if (!string.IsNullOrEmpty(this.Protocol) && !value.StartsWith("<SID=", StringComparison.OrdinalIgnoreCase))
+        {
+          retvalue = value;
+          value = string.Empty;
+        }
       }
 
       outvalue = value;
