@@ -33,9 +33,11 @@ namespace SourceCode.Security.ADManager
       foreach (Domain d in DomainHolder)
       {
         string retvalue = this.GetPath(value, d.Name, d.Path);
-        // The result is rebuilt from segments and so is rarely empty; in practice the first domain
-        // usually decides.
-        if (retvalue.Length > 0)
+        // The result is rebuilt from segments and so is rarely empty; only the domain whose DC
+        // parts match decides.
+        if (retvalue.Length > 0 &&
+          new LDAPPath(value).Segments.Where(s => s.StartsWith("DC=", StringComparison.OrdinalIgnoreCase))
+            .SequenceEqual(new LDAPPath(d.Path).Segments.Where(s => s.StartsWith("DC=", StringComparison.OrdinalIgnoreCase))))
         {
           return retvalue;
         }
