@@ -185,7 +185,7 @@ namespace SourceCode.Security.ADManager
         ADHelper.GetLDAPConnectionDataFromLDAP(ldapPath, domaincollection, out username, out password);
         // Credentials come from the matching domain entry; null values bind as the current
         // identity.
-        using (DirectoryEntry de = new DirectoryEntry(ldapPath, username, password, AuthenticationTypes.ReadonlyServer))
+        using (DirectoryEntry de = new DirectoryEntry(ldapPath, username, password, AuthenticationTypes.ReadonlyServer | AuthenticationTypes.Secure))
         {
           using (DirectorySearcher ds = new DirectorySearcher(de))
           {
@@ -253,7 +253,7 @@ namespace SourceCode.Security.ADManager
         string username = null;
         string password = null;
         ADHelper.GetLDAPConnectionDataFromLDAP(ldapPath, domaincollection, out username, out password);
-        using (DirectoryEntry de = new DirectoryEntry(ldapPath, username, password, AuthenticationTypes.ReadonlyServer))
+        using (DirectoryEntry de = new DirectoryEntry(ldapPath, username, password, AuthenticationTypes.ReadonlyServer | AuthenticationTypes.Secure))
         {
           using (DirectorySearcher ds = new DirectorySearcher(de))
           {
@@ -292,9 +292,8 @@ namespace SourceCode.Security.ADManager
       if(value.Contains("*")) { value = value.Replace("*", "\\2A"); }
       if(value.Contains("(")) { value = value.Replace("(", "\\28"); }
       if(value.Contains(")")) { value = value.Replace(")", "\\29"); }
-      // Replaces the three letters NUL, not a null character, so names containing those letters
-      // are changed.
-      if(value.Contains("NUL")) { value = value.Replace("NUL", "\\00"); }
+      // Escapes the null character.
+      if(value.Contains("\0")) { value = value.Replace("\0", "\\00"); }
       // Only one leading and one trailing space are escaped.
       if(value.StartsWith(" ")) { value = "\\20"+value.Substring(1); }
       if (value.EndsWith(" ")) { value = value.Substring(0, value.Length - 1) + "\\20"; }
