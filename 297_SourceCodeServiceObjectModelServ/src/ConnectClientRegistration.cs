@@ -104,7 +104,7 @@ namespace SourceCode.ServiceObjectModel.Server.Runtime.Service
                 generator = null;
             }
 
-            return false;
+            return true;
         }
 
         private bool RegisterClientInterfaces(ComponentTemplateCollection compColl, ComponentTemplate tb)
