@@ -424,9 +424,10 @@ namespace SmartObjectService.Web.DataContexts
                 var cs = GetClientServer();
                 cs.UseSmartObjectCaching = false;
 
-                // This disposes the client connection when the block ends. The Where is deferred,
-                // but it runs only over objects already returned.
-                using (cs.Connection)
+                // This disposes a per-call client connection when the block ends; an injected
+                // server keeps its connection for later calls. The Where is deferred, but it runs
+                // only over objects already returned.
+                using (cs == _smartObjectClientServer ? null : cs.Connection)
                 {
                     return
                         cs.GetSmartObjects(list.Select(s => s.Guid).ToArray())
