@@ -22,7 +22,7 @@ namespace SmartObjectService.Web.Extensions
                 // MaxRecords is set only when a row cap or a page size is positive. For example,
                 // maxRows 100 and PageSize 50 give 50.
                 sqlOptions.MaxRecords = maxRows > 0
-                    ? Math.Min(maxRows, listOptions.PageSize)
+                    ? (listOptions.PageSize > 0 ? Math.Min(maxRows, listOptions.PageSize) : maxRows)
                     : listOptions.PageSize;
             }
             return sqlOptions;
