@@ -104,7 +104,7 @@ namespace SmartObjectService.Web.Extensions
             var count = 0;
             foreach (var item in queryParams)
             {
-                query.Append(item.Key).Append('=').Append(item.Value);
+                query.Append(item.Key).Append('=').Append(Uri.EscapeDataString(item.Value ?? string.Empty));
                 if (count < queryParams.Count - 1)
                 {
                     query.Append('&');
