@@ -7,10 +7,9 @@ namespace SmartObjectService.Web.Extensions
     public static class StringExtensions
     {
         /// <summary>
-        /// The service is created once for the culture that is current when the class is first
-        /// used.
+        /// The service is created once for English, the only culture it supports.
         /// </summary>
-        private static readonly PluralizationService _pluralizationService = PluralizationService.CreateService(CultureInfo.CurrentCulture);
+        private static readonly PluralizationService _pluralizationService = PluralizationService.CreateService(CultureInfo.GetCultureInfo("en-US"));
 
         /// <summary>
         /// Gets the plural form of the specified word
