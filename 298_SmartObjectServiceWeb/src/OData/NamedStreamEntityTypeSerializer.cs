@@ -106,9 +106,10 @@ namespace SmartObjectService.Web.OData
         {
             ODataProperty returnValue = new ODataProperty();
             returnValue.Name = streamProperty.Name;
+            string link = GenerateLink(entityContext, streamProperty.Name);
             returnValue.Value = new ODataStreamReferenceValue
             {
-                ReadLink = new Uri(GenerateLink(entityContext, streamProperty.Name))
+                ReadLink = link == null ? null : new Uri(link)
             };
             return returnValue;
         }
