@@ -160,9 +160,7 @@ namespace SmartObjectService.Web.OData
             try
             {
                 // Get the result
-                SmartObject result = ((GlobalConfiguration.Configuration.DependencyResolver.GetService(typeof(ISmartObjectServerContext)) as ISmartObjectServerContext) ??
-                                     System.Web.Mvc.DependencyResolverExtensions.GetService<ISmartObjectServerContext>(System.Web.Mvc.DependencyResolver.Current))
-                                   .ExecuteScalar(smartObject);
+                SmartObject result = _server.ExecuteScalar(smartObject);
 
                 // An empty result means no record matched the key, so the request is answered as
                 // not found.
