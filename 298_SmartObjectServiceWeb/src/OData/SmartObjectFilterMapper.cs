@@ -139,9 +139,9 @@ namespace SmartObjectService.Web.OData
                     return new EndsWith(GetFilter(parameters[0]), GetFilter(parameters[1]));
                 case "CONTAINS":
                     AssertSyntax(parameters.Count == 2, Resources.Error_SubstringOfParameterRequirements);
-                    // OData contains(haystack, needle) is mapped with its arguments reversed. For
-                    // example, contains(Name,'ab') becomes Contains('ab', Name).
-                    return new Contains(GetFilter(parameters[1]), GetFilter(parameters[0]));
+                    // OData contains(haystack, needle) is mapped with its arguments in order. For
+                    // example, contains(Name,'ab') becomes Contains(Name, 'ab').
+                    return new Contains(GetFilter(parameters[0]), GetFilter(parameters[1]));
                 default:
                     throw new QueryFilterNotSupportedException(QueryNodeType.Function, singleValueFunctionCallNode.Name);
             }
