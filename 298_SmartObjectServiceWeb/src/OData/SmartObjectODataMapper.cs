@@ -69,9 +69,9 @@ namespace SmartObjectService.Web.OData
             }
             // Collects every object whose plural form collides with another one's, e.g. if "Box"
             // and "Boxes" both pluralize to "Boxes", both names land here and both keep their
-            // singular name as the entity set name. A null entry in the list would throw on a.Name
-            // here, before the null check in the loop below.
-            var entitiesWithDuplicatePluralNames = new HashSet<string>(smos.Select(a => new { Name = a.Name, PluralName = a.Name.Pluralize() })
+            // singular name as the entity set name. Null entries in the list are skipped here, as
+            // they are in the loop below.
+            var entitiesWithDuplicatePluralNames = new HashSet<string>(smos.Where(a => a != null).Select(a => new { Name = a.Name, PluralName = a.Name.Pluralize() })
                 .GroupBy(a => a.PluralName)
                 .Where(a => a.Count() > 1)
                 .SelectMany(a => a.Select(b => b.Name)));
