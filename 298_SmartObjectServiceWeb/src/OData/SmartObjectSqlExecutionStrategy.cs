@@ -63,10 +63,9 @@ namespace SmartObjectService.Web.OData
             var filter = SmartObjectSqlQueryMapper.Create(_options, smartObject, entityType);
             try
             {
-                // _options is read without a null check, so an instance made without query options
-                // throws NullReferenceException here. This differs from the association methods,
-                // which use ?. on _options.
-                return _options.Top != null
+                // _options is null for an instance made without query options, so it is read
+                // with ?. here, as in the association methods.
+                return _options?.Top != null
                     ? _server.ExecuteSqlQuery(smartObject, filter, _options.Top.Value)
                     : _server.ExecuteSqlQuery(smartObject, filter);
             }

@@ -154,7 +154,7 @@ namespace SmartObjectService.Web.OData
             // The default order by primary key applies only when there is no filter. With a
             // filter, primaryKeyExists stays false and the result is unordered unless orderby is
             // given.
-            if (queryOptions.Filter == null)
+            if (queryOptions?.Filter == null)
             {
                 // Check whether the primary key exists.
                 foreach (SmartProperty property in smartObject.Properties)
