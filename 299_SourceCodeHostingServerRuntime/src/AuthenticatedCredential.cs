@@ -390,9 +390,9 @@ namespace SourceCode.Hosting.Server.Runtime
 			{
 				ar.AddString(m_CustomUserID);
 			}
-			// The password is written as plain text through the Password getter, whatever
-			// SavePassword holds.
-			ar.AddString(Password);
+			// The password is written as plain text through the Password getter only when
+			// SavePassword is set; otherwise an empty string keeps the layout.
+			ar.AddString(m_SavePassword ? Password : string.Empty);
 			ar.AddString(m_AuthData);
 			ar.AddBool(m_SavePassword);
 			ar.AddInt16((Int16)m_AuthType);
