@@ -26,13 +26,13 @@ namespace SourceCode.Hosting.Server.Runtime
 		}
 
 		/// <summary>
-		/// FQN.GetHashCode is case-sensitive, so two credentials that Equals treats as equal but
-		/// that differ only in FQN case can hash differently.
+		/// The FQN is hashed ignoring case, so two credentials that Equals treats as equal
+		/// hash the same.
 		/// </summary>
 		public int GetHashCode(ICredential credential)
 		{
 			Guid id = credential.ID;
-			return credential.FullyQualifiedName.FQN.GetHashCode() ^ id.GetHashCode();
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(credential.FullyQualifiedName.FQN) ^ id.GetHashCode();
 		}
 
 		/// <summary>
