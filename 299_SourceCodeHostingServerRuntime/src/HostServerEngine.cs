@@ -43,7 +43,7 @@ namespace SourceCode.Hosting.Server.Runtime
             {
                 runningAsService = false;
 
-                _getHostLock = new object();
+                _getHostLock = _getHostLock ?? new object();
 
                 success = true;
             }
@@ -930,11 +930,11 @@ namespace SourceCode.Hosting.Server.Runtime
         }
 
         /// <summary>
-        /// Static lock and caches are shared by all engines; the lock is assigned in the instance
-        /// constructor, so calling the static GetHostAddress or GetHostName before any engine is
-        /// built passes a null to Monitor.Enter, which throws.
+        /// Static lock and caches are shared by all engines; the lock is created once with the
+        /// type, so the static GetHostAddress or GetHostName can be called before any engine is
+        /// built.
         /// </summary>
-        private static object _getHostLock;
+        private static object _getHostLock = new object();
         internal static string m_hostName;
         internal static string m_hostAddress;
 
