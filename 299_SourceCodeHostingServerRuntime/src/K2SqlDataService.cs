@@ -99,10 +99,12 @@ namespace SourceCode.Hosting.Server.Runtime {
             SqlParameter applicationParameter = new SqlParameter("@application", application);
             SqlParameter domainParameter = new SqlParameter("@domain", domain);
             SqlParameter[] contextParameters = new SqlParameter[] { userNameParameter, applicationParameter, domainParameter };
-            // Runs through SqlHelper without taking the connection lock, unlike the methods that
+            // Runs through SqlHelper under the connection lock, like the methods that
             // build their own SqlCommand.
-            return (SqlHelper.ExecuteDataset(m_Connection, CommandType.StoredProcedure, "SelectApplicationMappings_Auth",
-                                             contextParameters));
+            lock (m_Connection) {
+                return (SqlHelper.ExecuteDataset(m_Connection, CommandType.StoredProcedure, "SelectApplicationMappings_Auth",
+                                                 contextParameters));
+            }
         }
 
         /// <summary>
@@ -120,8 +122,10 @@ namespace SourceCode.Hosting.Server.Runtime {
             SqlParameter domainParameter = new SqlParameter("@domain", domain);
             SqlParameter[] contextParameters = new SqlParameter[] { userNameParameter, objectUidParameter, applicationParameter, domainParameter };
 
-            return (SqlHelper.ExecuteDataset(m_Connection, CommandType.StoredProcedure, "SelectObjectMappings_Auth",
-                                             contextParameters));
+            lock (m_Connection) {
+                return (SqlHelper.ExecuteDataset(m_Connection, CommandType.StoredProcedure, "SelectObjectMappings_Auth",
+                                                 contextParameters));
+            }
         }
 
 
