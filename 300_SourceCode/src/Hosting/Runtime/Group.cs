@@ -39,7 +39,12 @@ namespace SourceCode.Hosting.Runtime
         {
             get { return FullyQualifiedName.FullName; }
             // Only the name part of the existing FQN is changed; the FQN object itself is kept.
-            set { FullyQualifiedName.Name = new FQName(value).FullName; }
+            set
+            {
+                FullyQualifiedName.Name = new FQName(value).FullName;
+
+                Properties["Name"] = FullyQualifiedName.FullName;
+            }
         }
 
         /// <summary>
