@@ -417,6 +417,9 @@ namespace SourceCode.Hosting.Runtime
             bool includeMembers = (options & IdentityResolveOptions.Members) == IdentityResolveOptions.Members;
             bool includeContainers = (options & IdentityResolveOptions.Containers) == IdentityResolveOptions.Containers;
 
+            if (identity == null)
+                return false;
+
             // Resolve identity ID
             if ((options & IdentityResolveOptions.Id) == IdentityResolveOptions.Id)
             {
@@ -437,7 +440,7 @@ namespace SourceCode.Hosting.Runtime
                 {
                     ResolverManager.ResolveIdentityRequest(new IdentityResolveRequest(identity, IdentitySection.Groups, synOpt, true));
                     if (sync)
-                        resolved |= identity.ContainersResolved;
+                        resolved &= identity.ContainersResolved;
                 }
             }
 
@@ -448,7 +451,7 @@ namespace SourceCode.Hosting.Runtime
                 {
                     ResolverManager.ResolveIdentityRequest(new IdentityResolveRequest(identity, IdentitySection.Users, synOpt, true));
                     if (sync)
-                        resolved |= identity.MembersResolved;
+                        resolved &= identity.MembersResolved;
                 }
             }
 
@@ -651,6 +654,8 @@ namespace SourceCode.Hosting.Runtime
                             }
                         }
                     }
+                    if (rowCountDefined && items.Count > 0 && items.Count == rowCount)
+                        break;
                 }
                 catch (Exception _ex)
                 {
@@ -763,6 +768,8 @@ namespace SourceCode.Hosting.Runtime
                     {
                         err = _ex;
                     }
+                    if (rowCountDefined && items.Count > 0 && items.Count == rowCount)
+                        break;
                 }
             }
             finally
@@ -837,9 +844,9 @@ namespace SourceCode.Hosting.Runtime
                     RemotingServices.Disconnect(this);
                     _disconnected = true;
                 }
-            }
 
-            ResolverManager = null;
+                ResolverManager = null;
+            }
         }
 
         ~IdentityService()

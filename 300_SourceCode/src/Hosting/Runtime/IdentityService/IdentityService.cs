@@ -655,8 +655,9 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 		/// <returns><c>True</c> if the resolve was succesful</returns>
 		public bool ResolveIdentity(KSI.ICachedIdentity identity, KSI.IdentityResolveOptions options)
 		{
-			// When resolving is disabled, nothing is resolved and the caller always gets false.
-			if (!this._resolvingEnabled)
+			// When resolving is disabled or there is no identity, nothing is resolved and the
+			// caller gets false.
+			if (!this._resolvingEnabled || identity == null)
 			{
 				return false;
 			}
@@ -686,8 +687,8 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 						{
 							ResolverManager.ResolveIdentityRequest(identityExpandOptions);
 							// This assignment sets the baseline from the identity itself. The
-							// later sections OR into it, so the result is true if any awaited
-							// section resolved.
+							// later sections AND into it, so the result is true only if every
+							// awaited section resolved.
 							result = identity.Resolved;
 						}
 						else
@@ -705,7 +706,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 						if (await)
 						{
 							ResolverManager.ResolveIdentityRequest(identityExpandOptions);
-							result |= identity.ContainersResolved;
+							result &= identity.ContainersResolved;
 						}
 						else
 						{
@@ -722,7 +723,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 						if (await)
 						{
 							ResolverManager.ResolveIdentityRequest(identityExpandOptions);
-							result |= identity.MembersResolved;
+							result &= identity.MembersResolved;
 						}
 						else
 						{
