@@ -227,8 +227,8 @@ namespace SourceCode.Hosting.Runtime.IdentityService
         {
             try
             {
-                //clear out all of the settings
-                _settings.Clear();
+                //start from the current settings and let the stored rows override them
+                var settings = new Dictionary<string, TimeSpan>(_settings, StringComparer.OrdinalIgnoreCase);
 
                 using (var dac = CreateDac())
                 using (var reader = dac.ExecuteReader("[Identity].[LoadCacheConfiguration]"))
@@ -314,21 +314,22 @@ namespace SourceCode.Hosting.Runtime.IdentityService
                                 }
 
                                 // set it
-                                _settings[key] = ts;
+                                settings[key] = ts;
                             }
                             else if (TimeSpan.TryParse(days, out ts))
                             {
                                 // handle a generic time span in the form 'x.x:x:x.x' that can get interpreted as days 'x' , hours 'x', minutes 'x', seconds 'x', milliseconds 'x'
-                                _settings[key] = ts;
+                                settings[key] = ts;
                             }
                         }
                     }
                 }
+
+                _settings = settings;
             }
             catch (Exception ex)
             {
-                // Any failure is only logged, so settings read before it remain and the rest stay
-                // cleared.
+                // Any failure is only logged, and the lifetimes in use before Load are kept.
                 IdentityService.Default.LogErrorMessage("CacheConfiguration.Load", ex);
             }
         }
