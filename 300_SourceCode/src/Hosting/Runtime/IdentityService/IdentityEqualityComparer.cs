@@ -19,7 +19,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
         public bool Equals(ICachedIdentity x, ICachedIdentity y)
         {
             // Both arguments are dereferenced with no null check, so a null argument throws.
-            if (StringComparer.OrdinalIgnoreCase.Compare(x.FullyQualifiedName.FQN, y.FullyQualifiedName.FQN) == 0 && x.Type == y.Type)
+            if (StringComparer.OrdinalIgnoreCase.Compare(x.FullyQualifiedName?.FQN, y.FullyQualifiedName?.FQN) == 0 && x.Type == y.Type)
             {
                 return true;
             }
@@ -33,7 +33,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
             {
                 // The FQN is lowercased so that names equal except for case give the same hash
                 // code, as Equals requires.
-                return AdvancedMath.CalculateHashCode(item.Type, item.FullyQualifiedName.FQN.ToLower());
+                return AdvancedMath.CalculateHashCode(item.Type, item.FullyQualifiedName?.FQN?.ToLower());
             }
 
             return 0;

@@ -108,7 +108,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService.Filters
                 sb.AppendLine();
                 foreach (var item in result)
                 {
-                    sb.AppendLine($"FQN: {item.FullyQualifiedName.FQN}, Type: {item.Type.ToString()}, Email: {item.Email}");
+                    sb.AppendLine($"FQN: {item.FullyQualifiedName?.FQN}, Type: {item.Type.ToString()}, Email: {item.Email}");
                 }
                 Logger.LogDebugMessage("IdentDEBUG_ApplyFilter(Collection)", sb.ToString());
 
@@ -121,7 +121,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService.Filters
                 sb.AppendLine();
                 foreach (var item in filteredResult)
                 {
-                    sb.AppendLine($"FQN: {item.FullyQualifiedName.FQN}, Type: {item.Type.ToString()}, Email: {item.Email}");
+                    sb.AppendLine($"FQN: {item.FullyQualifiedName?.FQN}, Type: {item.Type.ToString()}, Email: {item.Email}");
                 }
                 Logger.LogDebugMessage("IdentDEBUG_ApplyFilter(Collection)", "<--- " + sb.ToString());
 
@@ -129,8 +129,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService.Filters
             }
             catch (Exception ex)
             {
-                // Any failure, including the FQN lookup in the logging loop when an identity has
-                // no FullyQualifiedName, yields null for the whole collection rather than a
+                // Any failure yields null for the whole collection rather than a
                 // partial result.
                 Logger.LogErrorMessage("ApplyFilter for identity collection exception", ex.ToString());
 
