@@ -43,7 +43,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
         /// <param name="section">The section.</param>
         /// <param name="syncOption">The sync option.</param>
         public IdentityResolveRequest(ICachedIdentity identity, IdentitySection section, OperationSyncOption syncOption)
-            : this(identity, section, OperationSyncOption.Block, false)
+            : this(identity, section, syncOption, false)
         {
         }
 
