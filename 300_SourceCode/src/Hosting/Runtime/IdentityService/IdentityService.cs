@@ -996,6 +996,11 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 						// last error is kept, and it is logged only when nothing at all was found.
 						lastError = ex;
 					}
+
+					if (limitRows && rowCount > 0 && items.Count == rowCount)
+					{
+						break;
+					}
 				}
 
 				if (items.Count == 0 && lastError != null)
@@ -1116,6 +1121,11 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 						{
 							lastError = ex;
 						}
+
+						if (limitRows && items.Count == rowCount)
+						{
+							break;
+						}
 					}
 				}
 				finally
@@ -1207,10 +1217,10 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 					System.Runtime.Remoting.RemotingServices.Disconnect(this);
 					this._disconnected = true;
 				}
-			}
 
-			// The static ResolverManager is cleared on both the explicit and the finalizer path.
-			IdentityService.ResolverManager = null;
+				// The static ResolverManager is cleared only on the explicit path.
+				IdentityService.ResolverManager = null;
+			}
 		}
 
 		~IdentityService()
