@@ -213,9 +213,8 @@ public class K2SqlWorklist
     {
         object result = cd.ExecuteScalar();
 
-        // A null result, meaning no rows, maps to 0; DBNull is not null here and makes
-        // Convert.ToInt32 throw.
-        if (result != null)
+        // A null result, meaning no rows, or a DBNull result maps to 0.
+        if (result != null && result != DBNull.Value)
         {
             return System.Convert.ToInt32(result);
         }
@@ -543,9 +542,8 @@ public class K2SqlWorklist
                 cd = CreateCommand("SELECT Originator FROM [ServerLog].[ProcInst] WITH (NOLOCK) WHERE ID = @ProcInstID", cn);
                 cd.CommandType = CommandType.Text;
                 cd.Parameters.AddWithValue("@ProcInstID", pid);
-                // A DBNull result makes this cast throw InvalidCastException, which is not caught
-                // or retried here; a missing row returns null.
-                return (string) cd.ExecuteScalar();
+                // A DBNull result or a missing row returns null.
+                return cd.ExecuteScalar() as string;
             }
             catch(SqlException sqle)
             {

@@ -257,7 +257,7 @@ public class K2SqlShared
     {
         object o = cd.ExecuteScalar();
 
-        if ((o != null))
+        if ((o != null) && o != DBNull.Value)
         {
             return (int)Convert.ToInt32(o);
         }
@@ -604,9 +604,8 @@ public class K2SqlShared
                 cd.CommandType = CommandType.Text;
                 cd.Parameters.AddWithValue("@ProcInstID", (object)pid);
 
-                // The direct cast throws InvalidCastException if the column holds a database null,
-                // and that exception is not caught by the SqlException handler.
-                string retvalue = (string)cd.ExecuteScalar();
+                // A database null or a missing row gives null.
+                string retvalue = cd.ExecuteScalar() as string;
 
                 return retvalue;
             }
