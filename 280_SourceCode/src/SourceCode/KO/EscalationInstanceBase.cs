@@ -661,9 +661,9 @@ namespace SourceCode.KO
                       m_ExecDate = K2Server.m_AVZones.ZoneCalculateEvent(m_ZoneName, now1, timeout);
                     }
                     int id = m_ID;
-                    // The item and its owner both use this instance's ID, which is the same ID
-                    // that Expire uses to remove it.
-                    m_ProcInst._AsyncItems.Add(new K2AsyncItem(id, id, AsyncType.Escalation, m_ExecDate));
+                    // The item carries the process instance ID and this instance's ID, the same
+                    // pair that Expire uses to remove it.
+                    m_ProcInst._AsyncItems.Add(new K2AsyncItem(m_ProcInst.m_ID, id, AsyncType.Escalation, m_ExecDate));
                     SetStatus(EscalationInstanceStatus.Active);
                     ActivityEscalationRuleEvents.ActivityEscalationInstanceActiveEvent(this);
                   }

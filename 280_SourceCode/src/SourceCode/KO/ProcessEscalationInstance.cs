@@ -104,7 +104,7 @@ namespace SourceCode.KO
 					}
 
 					int iProcID = m_ID;
-					m_ProcInst._AsyncItems.Add(new K2AsyncItem(iProcID, iProcID, AsyncType.ProcessEscalation, this.m_ExecDate));
+					m_ProcInst._AsyncItems.Add(new K2AsyncItem(m_ProcInst.m_ID, iProcID, AsyncType.ProcessEscalation, this.m_ExecDate));
 
 					// Set Status to active, so that it can be executed again.
 					SetStatus(EscalationInstanceStatus.Active);
