@@ -200,6 +200,7 @@ using Eventing = SourceCode.KO.Eventing;
 
           reader = cmd.ExecuteReader(CommandBehavior.SequentialAccess);
 
+          ids.Clear();
           while (reader.Read())
             ids.Add(reader.GetInt32(0));
 
@@ -692,6 +693,7 @@ using Eventing = SourceCode.KO.Eventing;
 
           reader = cmd.ExecuteReader();
           // Columns are read by position 0 to 4; GetString throws on a database NULL.
+          p.Clear();
           while (reader.Read())
           {
             SourceCode.Workflow.Client.Process proc = new SourceCode.Workflow.Client.Process(reader.GetInt32(0), reader.GetInt32(1), reader.GetString(2), reader.GetString(3), reader.GetString(4));

@@ -669,6 +669,7 @@ using SourceCode.Logging;
             }
             sqlCommand.Parameters.AddWithValue("@IsAttachment", false);
             sqlDataReader = sqlCommand.ExecuteReader();
+            workflowComments.m_Items.Clear();
             while (sqlDataReader.Read())
             {
               WorkflowComment workflowComment = new WorkflowComment();
@@ -768,6 +769,7 @@ using SourceCode.Logging;
             // as files.
             sqlCommand.Parameters.AddWithValue("@includeFile", includeFile);
             sqlDataReader = sqlCommand.ExecuteReader();
+            workflowAttachments.m_Items.Clear();
             while (sqlDataReader.Read())
             {
               WorkflowAttachment workflowAttachment = new WorkflowAttachment();
