@@ -220,8 +220,8 @@ namespace SourceCode.WebDesigner.Designer.Events.IPDataEvent
                 this.activityName = activity.DisplayName;
                 // Single requires exactly one matching SiteUrl property. Zero or several throw,
                 // and the outer catch shows the message.
-                strSiteUrl = docMGMT.Root.Elements("Property").Single(tmp => tmp.Name == "Name" && tmp.Value == "SiteUrl").Parent.Element("Value").Value;
-                currentSiteListId = docMGMT.Root.Elements("Property").Single(tmp => tmp.Name == "Name" && tmp.Value == "ListId").Parent.Element("Value").Value;
+                strSiteUrl = docMGMT.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "SiteUrl").Parent.Element("Value").Value;
+                currentSiteListId = docMGMT.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "ListId").Parent.Element("Value").Value;
                 // The check is case-insensitive. Any URL not starting with "http" is taken as
                 // relative to the application's root URL.
                 if (!strUrl.ToLower().StartsWith("http"))
@@ -245,7 +245,7 @@ namespace SourceCode.WebDesigner.Designer.Events.IPDataEvent
                 if (String.IsNullOrEmpty(smoConnectionString))
                 {
                     XDocument docMGMT1 = XDocument.Parse(MainApplication.MainApplicationControl.InputData);
-                    smoConnectionString = docMGMT1.Root.Elements("Property").Single(tmp => tmp.Name == "Name" && tmp.Value == "SmartObjectServer").Parent.Element("Value").Value;
+                    smoConnectionString = docMGMT1.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "SmartObjectServer").Parent.Element("Value").Value;
                 }
                 // The behavior is added before the async call so that the request carries the
                 // SmartObject server header.
@@ -264,7 +264,7 @@ namespace SourceCode.WebDesigner.Designer.Events.IPDataEvent
                     // When no form template parameter exists, the fields are looked up by list and
                     // content type instead. This requires exactly one FormContentTypeName
                     // property.
-                    string formContentTypeName = docMGMT.Root.Elements("Property").Single(tmp => tmp.Name == "Name" && tmp.Value == "FormContentTypeName").Parent.Element("Value").Value;
+                    string formContentTypeName = docMGMT.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "FormContentTypeName").Parent.Element("Value").Value;
                     piWebService.getInfoPathMappingFieldsCompleted += new EventHandler<SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.getInfoPathMappingFieldsCompletedEventArgs>(getInfoPathFieldsByContentType);
                     piWebService.getInfoPathMappingFieldsAsync(strSiteUrl, currentSiteListId, formContentTypeName);
                 }
