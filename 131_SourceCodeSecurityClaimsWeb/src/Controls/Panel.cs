@@ -46,6 +46,7 @@ namespace SourceCode.Security.Claims.Web.Controls {
 		private ITemplate _footer;
 		private Control _footerControl;
 		private Control _footerContainerControl;
+		private string _renderCssClass;
 		private bool _overrideUniqueID = true;
 
 		[
@@ -202,8 +203,8 @@ namespace SourceCode.Security.Claims.Web.Controls {
 		}
 
 		/// <summary>
-		/// Every call appends to CssClass, so this should run once per instance. RenderControl only
-		/// calls it when no children exist yet.
+		/// The classes built here are kept for rendering and CssClass is set back, so they are not
+		/// appended again on the next round trip. RenderControl only calls it when no children exist yet.
 		/// </summary>
 		protected override void CreateChildControls() {
 			Controls.Clear();
@@ -215,6 +216,7 @@ namespace SourceCode.Security.Claims.Web.Controls {
 			}
 
 			// panel styling
+			string baseCssClass = CssClass;
 			CssClass += (!string.IsNullOrEmpty(CssClass) ? " " : "") + "panel";
 			CssClass += (Behavior == Behaviors.FullSize ? " full" : "");
 			CssClass += (Scrolling ? " scroll-contents" : "");
@@ -373,6 +375,8 @@ namespace SourceCode.Security.Claims.Web.Controls {
 				_footerControl.Controls.Add(_footerContainerControl);
 				Controls.Add(_footerControl);
 			}
+			_renderCssClass = CssClass;
+			CssClass = baseCssClass;
 		}
 
 		public override void RenderControl(HtmlTextWriter writer) {
@@ -382,7 +386,10 @@ namespace SourceCode.Security.Claims.Web.Controls {
 			if(Controls.Count == 0) {
 				CreateChildControls();
 			}
+			string baseCssClass = CssClass;
+			CssClass = _renderCssClass ?? baseCssClass;
 			base.RenderControl(writer);
+			CssClass = baseCssClass;
 		}
 
 		protected override HtmlTextWriterTag TagKey {

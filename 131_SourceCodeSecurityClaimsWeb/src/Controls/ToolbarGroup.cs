@@ -61,14 +61,14 @@ namespace SourceCode.Security.Claims.Web.Controls
                 if (control is Toolbar)
                 {
                     Toolbar toolbar = (Toolbar)control;
-                    // With three or more visible toolbars, the child whose position equals the
-                    // count is bottom-aligned; hidden toolbars still take part in this match and
-                    // still have RenderControl called.
-                    if (toolbarsCount > 2 && toolbarsCount == cnt)
+                    // With three or more visible toolbars, the last visible one is bottom-aligned;
+                    // cnt counts only visible toolbars.
+                    if (toolbarsCount > 2 && toolbarsCount == cnt && !toolbar.Hidden)
                         toolbar.Alignment = Toolbar.Alignments.BottomAligned;
                     toolbar.RenderControl(writer);
+                    if (!toolbar.Hidden)
+                        cnt++;
                 }
-                cnt++;
             }
             writer.Write("</div>");
         }
