@@ -501,8 +501,8 @@ namespace SourceCode.SmartObjects.Services.AppWizard.Generation.DataApproval
 			formruleValidateSecondaryRequired.Handlers.Add(customizableRequiredCheck);
 
 			// The comparison is between the hidden row-count label and the SmartObject's
-			// RowsRequired value, both used as string expressions.
-			customizableRequiredCheck.Conditions.Add(RuleHelper.IfAdvancedCondition(RuleType.Form, new LessThan(RuleHelper.FormViewPropertyExpression(new PropertyExpression(PropertyExpressionSourceType.Control, iView.ControlDefinitionIds["hidden RowCount Data Label"].ToString(), ExpressionType.String), GetAreaItem(areas, iView.Guid).Guid), RuleHelper.StringValueExpression(iView.ISmartObject.RowsRequired.ToString()))));
+			// RowsRequired value, compared as numbers.
+			customizableRequiredCheck.Conditions.Add(RuleHelper.IfAdvancedCondition(RuleType.Form, new LessThan(RuleHelper.FormViewPropertyExpression(new PropertyExpression(PropertyExpressionSourceType.Control, iView.ControlDefinitionIds["hidden RowCount Data Label"].ToString(), ExpressionType.Number), GetAreaItem(areas, iView.Guid).Guid), RuleHelper.StringValueExpression(iView.ISmartObject.RowsRequired.ToString()))));
 
 			SourceMapping errorMessageMapping = RuleHelper.CreateValueSourceMapping(string.Format("<b>Minimum Record Count For {1}</b><br><i>{1} Items - </i>This view requires at least one {1} item.<br><br>", formFooterAreaGuid, iView.ISmartObject.FriendlyName));
 			customizableRequiredCheck.Actions.Add(RuleHelper.TransferData(RuleType.Form, formId, CreateValidationMapping(formFooterAreaGuid, errorMessageMapping)));
