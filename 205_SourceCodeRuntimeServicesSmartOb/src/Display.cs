@@ -44,6 +44,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
             if (reader.IsStartElement("display"))
             {
                 reader.ReadStartElement("display");
+                reader.MoveToContent();
                 if (!reader.IsEmptyElement)
                 {
                     reader.ReadStartElement("displayname");

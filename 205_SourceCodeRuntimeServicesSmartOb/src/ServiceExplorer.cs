@@ -22,9 +22,8 @@ namespace SourceCode.Runtime.Services.SmartObjects
         }
 
         /// <summary>
-        /// Accepts either a serviceexplorer wrapper or a bare services element. After the wrapper
-        /// is handled, the reader is checked again for a services element. When none is found, the
-        /// current node is skipped.
+        /// Accepts either a serviceexplorer wrapper or a bare services element. When neither is
+        /// found, the current node is skipped.
         /// </summary>
         public override void ReadXml(XmlTextReader reader)
         {
@@ -41,11 +40,15 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     reader.Skip();
                 }
             }
-            if (reader.IsStartElement("services"))
+            else if (reader.IsStartElement("services"))
             {
                 if (!reader.IsEmptyElement)
                 {
                     this.Services.ReadXml(reader);
+                }
+                else
+                {
+                    reader.Skip();
                 }
             }
             else

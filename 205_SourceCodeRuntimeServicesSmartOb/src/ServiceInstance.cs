@@ -67,10 +67,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
                         // section and stops at the serviceinstance end tag.
                         while (reader.Name != "serviceinstance")
                         {
-                            // If a pass leaves the line position unchanged, it is treated as
+                            // If a pass leaves the line and position unchanged, it is treated as
                             // having consumed nothing. Throwing here stops an unknown child from
                             // looping forever.
                             int linePosition = reader.LinePosition;
+                            int lineNumber = reader.LineNumber;
                             this.Metadata.ReadXml(reader);
 
                             if (reader.IsStartElement("serviceobject"))
@@ -162,7 +163,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                                 this._serviceConfiguration.ReadXml(reader);
                             }
 
-                            if (linePosition == reader.LinePosition)
+                            if (linePosition == reader.LinePosition && lineNumber == reader.LineNumber)
                             {
                                 throw new Exception(string.Format("Error intenal loop", Name));
                             }

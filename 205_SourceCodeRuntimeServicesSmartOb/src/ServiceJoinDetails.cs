@@ -72,8 +72,9 @@ namespace SourceCode.Runtime.Services.SmartObjects
 		{
 			if (reader.IsStartElement("servicejoindetails"))
 			{
+				bool isEmptyDetails = reader.IsEmptyElement;
 				reader.ReadStartElement("servicejoindetails");
-				if (reader.IsStartElement("from"))
+				if (!isEmptyDetails && reader.IsStartElement("from"))
 				{
 					if (!reader.IsEmptyElement)
 					{
@@ -113,6 +114,14 @@ namespace SourceCode.Runtime.Services.SmartObjects
 						}
 					}
 					else
+					{
+						reader.Skip();
+					}
+				}
+				// Closes "servicejoindetails", passing over any content other than "from".
+				if (!isEmptyDetails)
+				{
+					while (!reader.EOF && reader.MoveToContent() != System.Xml.XmlNodeType.EndElement)
 					{
 						reader.Skip();
 					}

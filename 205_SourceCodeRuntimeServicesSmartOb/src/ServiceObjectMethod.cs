@@ -156,6 +156,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 					while (reader.Name != "method")
 					{
 						int lPos = reader.LinePosition;
+						int lNum = reader.LineNumber;
 						if (reader.IsStartElement("validation"))
 						{
 							Validation.ReadXml(reader);
@@ -180,7 +181,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 						}
 						// If a pass consumed nothing, the reader sits on unexpected content and
 						// the loop would never end, so it stops with an exception.
-						if (lPos == reader.LinePosition)
+						if (lPos == reader.LinePosition && lNum == reader.LineNumber)
 						{
 							throw new Exception(String.Format("Error intenal loop", GetType()));
 						}

@@ -590,13 +590,13 @@ namespace SourceCode.Runtime.Services.SmartObjects
                 {
                     var currentSystemName = Name;
                     Name = systemName;
-                    // For extendible objects, the base service object element, the matching
-                    // service objects and the extending object take the new name as well.
+                    // For extendible objects, the base service object element, the service
+                    // objects and the extending object that match the old name take the new name.
                     // ExtendingObject must be non-null here.
                     if (IsExtendible)
                     {
                         var sElement = Metadata.ServiceElements["serviceobject"];
-                        if (sElement != null)
+                        if (sElement != null && sElement.Value == currentSystemName)
                             sElement.Value = systemName;
 
                         //We update all ServiceObject names that match the current name

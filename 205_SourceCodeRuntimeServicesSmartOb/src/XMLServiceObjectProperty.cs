@@ -103,10 +103,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     #region mapping
                     // The loop runs until the reader reaches the property end tag. Each pass
                     // consumes the optional mappings, schema, document, xpaths and value elements
-                    // in that order. A child not in that list is never consumed, so the loop would
-                    // not end.
+                    // in that order. A pass that consumes nothing throws instead of looping.
                     while (reader.Name != "property")
                     {
+                        int startPosition = reader.LinePosition;
+                        int startNumber = reader.LineNumber;
                         Mappings.ReadXml(reader);
                         #region schema
                         bool isNamedSchema = false;
@@ -160,6 +161,11 @@ namespace SourceCode.Runtime.Services.SmartObjects
                         if (reader.IsStartElement("value"))
                         {
                             reader.Skip();
+                        }
+
+                        if (startPosition == reader.LinePosition && startNumber == reader.LineNumber)
+                        {
+                            throw new Exception(string.Format("Error intenal loop: {0}", GetType().ToString()));
                         }
                     }
 

@@ -167,6 +167,7 @@ namespace SourceCode.SmartObjects.Authoring
                 // An empty displayname element is skipped with Skip, and DisplayName keeps its
                 // previous value. The displayname element itself is required and is not checked
                 // with IsStartElement.
+                reader.MoveToContent();
                 if (!reader.IsEmptyElement)
                 {
                     reader.ReadStartElement("displayname");

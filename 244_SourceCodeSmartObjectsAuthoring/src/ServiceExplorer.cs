@@ -164,12 +164,14 @@ namespace SourceCode.SmartObjects.Authoring
 			// Here we should be able to catch the "services" element if
 			// they wrapped the XML file with a services element, and we should read
 			// the value like we would a regular collection.
-			if (reader.IsStartElement("services"))
+			else if (reader.IsStartElement("services"))
 			{
 				if (!reader.IsEmptyElement)
 				{
 					Services.ReadXml(reader); // The tag element "services"
 				}
+				else
+					reader.Skip();
 			}
 			else
 				reader.Skip();

@@ -170,8 +170,9 @@ namespace SourceCode.SmartObjects.Authoring
         {
             if (reader.IsStartElement("servicejoindetails"))
             {
+                bool isEmptyDetails = reader.IsEmptyElement;
                 reader.ReadStartElement("servicejoindetails");
-                if (reader.IsStartElement("from"))
+                if (!isEmptyDetails && reader.IsStartElement("from"))
                 {
                     if (!reader.IsEmptyElement)
                     {
@@ -219,8 +220,15 @@ namespace SourceCode.SmartObjects.Authoring
                         // empty element!
                         reader.Skip();
                     }
+                }
 
-                    // read the </from> or <from> (of the next one)
+                // Closes "servicejoindetails", passing over any content other than "from".
+                if (!isEmptyDetails)
+                {
+                    while (!reader.EOF && reader.MoveToContent() != XmlNodeType.EndElement)
+                    {
+                        reader.Skip();
+                    }
                     reader.ReadEndElement();
                 }
             }

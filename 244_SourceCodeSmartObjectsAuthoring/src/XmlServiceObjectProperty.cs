@@ -306,6 +306,7 @@ public MappingCollection Mappings
 					// The loop runs until the reader reaches the closing property element; each
 					// pass consumes the optional sections in this fixed order.
 					while (reader.Name != "property") {
+						int pos = reader.LinePosition, num = reader.LineNumber;
 						Mappings.ReadXml(reader);
 						if (Mappings.Count > 0) {
 							HasMapping = true;
@@ -352,6 +353,9 @@ public MappingCollection Mappings
 						if (reader.IsStartElement("value")) {
 							// Skip this section, unused.
 							reader.Skip();
+						}
+						if (pos == reader.LinePosition && num == reader.LineNumber) {
+							throw new Exception("Error internal loop: XmlServiceObjectProperty");
 						}
 					}
 					reader.ReadEndElement(); // end property

@@ -109,6 +109,7 @@ namespace SourceCode.SmartObjects.Runtime
 					if (reader.IsStartElement("display"))
 					{
 						reader.ReadStartElement("display");
+						reader.MoveToContent();
 						if (!reader.IsEmptyElement)
 						{
 							reader.ReadStartElement("displayname");

@@ -108,6 +108,7 @@ namespace SourceCode.SmartObjects.Runtime
                         // If a pass consumes nothing, the line position stays the same and the
                         // loop throws instead of spinning. An unknown child element therefore ends
                         // the read with an exception.
+                        int readerLine = reader.LineNumber;
                         int readerPosition = reader.LinePosition; //To avoid Infinite loop 
                         //problem    due to not moving to next element when "serviceObject" ,"folder" and "extend" is not read. 
 
@@ -197,7 +198,7 @@ namespace SourceCode.SmartObjects.Runtime
                             reader.Skip();
                         }
 
-                        if(readerPosition== reader.LinePosition)  //NOTE:Reader does not move then Break.
+                        if(readerPosition== reader.LinePosition && readerLine == reader.LineNumber)  //NOTE:Reader does not move then Break.
                         {
                             throw new Exception(string.Format("Error intenal loop",Name)); ;
                         }
