@@ -167,7 +167,7 @@ namespace SourceCode.SmartObjects.Services.SmartBox
                                                 row[SmartBoxResources.DataSecurityPropName] = tempSmartboxProperty;
                                                 // Ids are lowercased so callers can compare them
                                                 // without regard to case.
-                                                row[SmartBoxResources.DataSecurityPropNameValue] = input.InnerXml.ToLower();
+                                                row[SmartBoxResources.DataSecurityPropNameValue] = input.Value.ToLower();
                                                 resultTable.Rows.Add(row);
                                             }
                                         }

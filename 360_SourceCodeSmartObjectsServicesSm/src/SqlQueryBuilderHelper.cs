@@ -1166,7 +1166,7 @@ namespace SourceCode.SmartObjects.Services.SmartBox
                     whereClause.Append(QuoteName(column, false));
                     // Parameter numbering restarts at 0 for every reader row.
                     whereClause.AppendLine(" = @secdata" + counter);
-                    command.Parameters.AddWithValue("@secdata" + counter, element.InnerXml);
+                    command.Parameters.AddWithValue("@secdata" + counter, element.Value);
                     counter++;
                 }
             }

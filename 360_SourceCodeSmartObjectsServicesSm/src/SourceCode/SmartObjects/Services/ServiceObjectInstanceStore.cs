@@ -147,7 +147,7 @@ namespace SourceCode.SmartObjects.Services
 													// messages.
 													foreach (XPathNavigator id in xPathNav.Select("/ids/id"))
 													{
-														if (dataTableLocal.Rows[0][name].ToString().ToLower().Equals(id.InnerXml.ToLower()))
+														if (dataTableLocal.Rows[0][name].ToString().ToLower().Equals(id.Value.ToLower()))
 														{
 															notAllowed = true;
 															break;
@@ -494,7 +494,7 @@ namespace SourceCode.SmartObjects.Services
 												bool exists = false;
 												foreach (XPathNavigator id in xPathNav.Select("/ids/id"))
 												{
-													if (originalResult.Rows[0][name].ToString().ToLower().Equals(id.InnerXml.ToLower()))
+													if (originalResult.Rows[0][name].ToString().ToLower().Equals(id.Value.ToLower()))
 													{
 														exists = true;
 													}
@@ -773,7 +773,7 @@ namespace SourceCode.SmartObjects.Services
 							if (property.Name == name)
 							{
 								propertyTmp = property;
-								if (property.Value.ToString().ToLower().Equals(id.InnerXml.ToLower()))
+								if (property.Value.ToString().ToLower().Equals(id.Value.ToLower()))
 								{
 									notAllowed = false;
 								}
