@@ -108,9 +108,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                     if (compileerrors != string.Empty)
                         throw new Exception(compileerrors);
 
-                    // Returns false even on success; callers can only learn of failure from the
-                    // exception.
-                    return false;
+                    return true;
 
                 }
                 catch (Exception ex)
