@@ -179,8 +179,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.CloudStorage.Extensions
         /// <returns></returns>
         public static byte[] ToBase64ByteArray(this string value)
         {
-            // Bytes are the ASCII form of the string; characters outside ASCII become '?'.
-            return Convert.FromBase64String(Convert.ToBase64String(Encoding.ASCII.GetBytes(value)));
+            return Convert.FromBase64String(Convert.ToBase64String(Encoding.UTF8.GetBytes(value)));
         }
     }
 }

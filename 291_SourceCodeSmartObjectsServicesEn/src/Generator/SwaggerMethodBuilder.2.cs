@@ -269,7 +269,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                 throw new ServiceDescriptorException(Resources.Error_ParameterMustHaveName, operation.MethodName, null);
 
             // Only the first body parameter is used, and it is always marked required.
-            SwaggerParameter body = operation.Parameters.FirstOrDefault(p => p.In.Equals("body", StringComparison.OrdinalIgnoreCase));
+            SwaggerParameter body = operation.Parameters.FirstOrDefault(p => "body".Equals(p.In, StringComparison.OrdinalIgnoreCase));
             if (body != null)
             {
                 if (body.Schema == null)
@@ -286,8 +286,8 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                 };
             }
 
-            if (operation.Parameters.Any(p => p.In.Equals("path", StringComparison.OrdinalIgnoreCase)))
-                parameters.AddRange(operation.Parameters.Where(p => p.In.Equals("path", StringComparison.OrdinalIgnoreCase)).Select(p => new ParameterFacade
+            if (operation.Parameters.Any(p => "path".Equals(p.In, StringComparison.OrdinalIgnoreCase)))
+                parameters.AddRange(operation.Parameters.Where(p => "path".Equals(p.In, StringComparison.OrdinalIgnoreCase)).Select(p => new ParameterFacade
                 {
                     Name = p.Name,
                     IsRequired = p.Required,
@@ -295,14 +295,14 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                     ParameterType = ParameterType.UrlSegment
                 }));
 
-            if (operation.Parameters.Any(p => p.In.Equals("query", StringComparison.OrdinalIgnoreCase)))
+            if (operation.Parameters.Any(p => "query".Equals(p.In, StringComparison.OrdinalIgnoreCase)))
             {
                 // One encoding mode applies to every query parameter of the operation.
                 ParameterType queryStringParameterType = ParameterType.QueryString;
                 if (UseQueryStringParameterWithoutEncode) {
                     queryStringParameterType = ParameterType.QueryStringWithoutEncode;
                 }
-                parameters.AddRange(operation.Parameters.Where(p => p.In.Equals("query", StringComparison.OrdinalIgnoreCase)).Select(p => new ParameterFacade
+                parameters.AddRange(operation.Parameters.Where(p => "query".Equals(p.In, StringComparison.OrdinalIgnoreCase)).Select(p => new ParameterFacade
                 {
                     Name = p.Name,
                     IsRequired = p.Required,
@@ -313,8 +313,8 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
                 }));
             }
 
-            if (operation.Parameters.Any(p => p.In.Equals("formData", StringComparison.OrdinalIgnoreCase)))
-                parameters.AddRange(operation.Parameters.Where(p => p.In.Equals("formData", StringComparison.OrdinalIgnoreCase)).Select(p => new ParameterFacade
+            if (operation.Parameters.Any(p => "formData".Equals(p.In, StringComparison.OrdinalIgnoreCase)))
+                parameters.AddRange(operation.Parameters.Where(p => "formData".Equals(p.In, StringComparison.OrdinalIgnoreCase)).Select(p => new ParameterFacade
                 {
                     Name = p.Name,
                     IsRequired = p.Required,
