@@ -49,10 +49,10 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredRules
                 // A missing key falls back to GetDefaultValue, which is null for these string
                 // properties; a present JSON null token is not caught here and goes straight to
                 // the string cast.
-                property = (string)(jsonObject["property"] != null ? jsonObject["property"] : GetDefaultValue("property"));
-                propertyType = (string)(jsonObject["propertyType"] != null ? jsonObject["propertyType"] : GetDefaultValue("propertyType"));
-                configuredOperator = (string)(jsonObject["configuredOperator"] != null ? jsonObject["configuredOperator"] : GetDefaultValue("configuredOperator"));
-                operatorIcon = (string)(jsonObject["operatorIcon"] != null ? jsonObject["operatorIcon"] : GetDefaultValue("operatorIcon"));
+                property = jsonObject["property"] != null ? (string)jsonObject["property"] : (string)GetDefaultValue("property");
+                propertyType = jsonObject["propertyType"] != null ? (string)jsonObject["propertyType"] : (string)GetDefaultValue("propertyType");
+                configuredOperator = jsonObject["configuredOperator"] != null ? (string)jsonObject["configuredOperator"] : (string)GetDefaultValue("configuredOperator");
+                operatorIcon = jsonObject["operatorIcon"] != null ? (string)jsonObject["operatorIcon"] : (string)GetDefaultValue("operatorIcon");
                 // The component id read from the rightExpression token picks the concrete type; a
                 // result of zero or less means the token names no registered type, so a plain
                 // Expression is built from it instead.
