@@ -213,7 +213,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
                 int number;
                 int indexOfLeftParenthesis = name.LastIndexOf('(');
                 int indexOfRightParenthesis = name.LastIndexOf(')');
-                if (indexOfLeftParenthesis > -1 && indexOfRightParenthesis > -1 && name.Length >= 2 && int.TryParse(name.Substring(indexOfLeftParenthesis + 1, (indexOfRightParenthesis - indexOfLeftParenthesis - 1)), out number))
+                if (indexOfLeftParenthesis > -1 && indexOfRightParenthesis > indexOfLeftParenthesis && name.Length >= 2 && int.TryParse(name.Substring(indexOfLeftParenthesis + 1, (indexOfRightParenthesis - indexOfLeftParenthesis - 1)), out number))
                 {
                     number++;
                     name = name.Substring(0, indexOfLeftParenthesis) + "(" + number + ")";
@@ -239,7 +239,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
                     int number;
                     int indexOfLeftParenthesis = name.LastIndexOf('(');
                     int indexOfRightParenthesis = name.LastIndexOf(')');
-                    if (indexOfLeftParenthesis > -1 && indexOfRightParenthesis > -1 && name.Length >= 2 && int.TryParse(name.Substring(indexOfLeftParenthesis + 1, (indexOfRightParenthesis - indexOfLeftParenthesis - 1)), out number))
+                    if (indexOfLeftParenthesis > -1 && indexOfRightParenthesis > indexOfLeftParenthesis && name.Length >= 2 && int.TryParse(name.Substring(indexOfLeftParenthesis + 1, (indexOfRightParenthesis - indexOfLeftParenthesis - 1)), out number))
                     {
                         number++;
                         name = name.Substring(0, indexOfLeftParenthesis) + "(" + number + ")";

@@ -1094,7 +1094,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
 					// increased. "Amount(2)" becomes "Amount(3)", while "Amount" becomes
 					// "Amount(1)". The method then recurses until no grid property or parameter
 					// uses the name, ignoring case.
-					if (lastIndexOfStart > -1 && lastIndexOfEnd > -1 && property.Metadata.DisplayName.Length >= 2 && Int32.TryParse(property.Metadata.DisplayName.Substring(lastIndexOfStart + 1, lastIndexOfEnd - lastIndexOfStart - 1), out intValue))
+					if (lastIndexOfStart > -1 && lastIndexOfEnd > lastIndexOfStart && property.Metadata.DisplayName.Length >= 2 && Int32.TryParse(property.Metadata.DisplayName.Substring(lastIndexOfStart + 1, lastIndexOfEnd - lastIndexOfStart - 1), out intValue))
 					{
 						intValue = intValue + 1;
 						property.Metadata.DisplayName = property.Metadata.DisplayName.Substring(0, lastIndexOfStart) + "(" + intValue + ")";
@@ -1167,7 +1167,7 @@ namespace SourceCode.SmartObjects.VisualDesigners
 				int lastIndexOfStart = name.LastIndexOf('(');
 				int lastIndexOfEnd = name.LastIndexOf(')');
 				int intValue = 0;
-				if (lastIndexOfStart > -1 && lastIndexOfEnd > -1 && name.Length >= 2 && Int32.TryParse(name.Substring(lastIndexOfStart + 1, lastIndexOfEnd - lastIndexOfStart - 1), out intValue))
+				if (lastIndexOfStart > -1 && lastIndexOfEnd > lastIndexOfStart && name.Length >= 2 && Int32.TryParse(name.Substring(lastIndexOfStart + 1, lastIndexOfEnd - lastIndexOfStart - 1), out intValue))
 				{
 					intValue = intValue + 1;
 					name = name.Substring(0, lastIndexOfStart) + "(" + intValue + ")";

@@ -1022,7 +1022,7 @@ namespace SourceCode.SmartObjects.Wizards
                     int i;
                     // Only a number between the last parentheses is incremented. "Total (Net)"
                     // fails TryParse and becomes "Total (Net)(1)".
-                    if (indexopen > -1 && indexclose > -1 && property.Metadata.DisplayName.Length >= 2 && int.TryParse(property.Metadata.DisplayName.Substring(indexopen + 1, indexclose - indexopen - 1), out i)) // number found.
+                    if (indexopen > -1 && indexclose > indexopen && property.Metadata.DisplayName.Length >= 2 && int.TryParse(property.Metadata.DisplayName.Substring(indexopen + 1, indexclose - indexopen - 1), out i)) // number found.
                     {
                         i++;
                         property.Metadata.DisplayName = property.Metadata.DisplayName.Substring(0, indexopen) + "(" + i + ")";
@@ -1579,7 +1579,7 @@ namespace SourceCode.SmartObjects.Wizards
             int indexopen = displayname.LastIndexOf('(');
             int indexclose = displayname.LastIndexOf(')');
             int i;
-            if (indexopen > -1 && indexclose > -1 && displayname.Length >= 2 && int.TryParse(displayname.Substring(indexopen + 1, indexclose - indexopen - 1), out i)) // number found.
+            if (indexopen > -1 && indexclose > indexopen && displayname.Length >= 2 && int.TryParse(displayname.Substring(indexopen + 1, indexclose - indexopen - 1), out i)) // number found.
             {
                 i++;
                 displayname = displayname.Substring(0, indexopen) + "(" + i + ")";
@@ -1612,7 +1612,7 @@ namespace SourceCode.SmartObjects.Wizards
                         int indexopen = displayname.LastIndexOf('(');
                         int indexclose = displayname.LastIndexOf(')');
 
-                        if (indexopen > -1 && indexclose > -1 && displayname.Length >= 2 && int.TryParse(displayname.Substring(indexopen + 1, indexclose - indexopen - 1), out numb)) // number found.
+                        if (indexopen > -1 && indexclose > indexopen && displayname.Length >= 2 && int.TryParse(displayname.Substring(indexopen + 1, indexclose - indexopen - 1), out numb)) // number found.
                         {
                             numb++;
                             displayname = displayname.Substring(0, indexopen) + "(" + numb + ")";
@@ -1632,7 +1632,7 @@ namespace SourceCode.SmartObjects.Wizards
             int number;
             int index = displayname.LastIndexOf('(');
             int close = displayname.LastIndexOf(')');
-            if (index > -1 && close > -1 && displayname.Length >= 2 && int.TryParse(displayname.Substring(index + 1, close - index - 1), out number)) // number found.
+            if (index > -1 && close > index && displayname.Length >= 2 && int.TryParse(displayname.Substring(index + 1, close - index - 1), out number)) // number found.
             {
                 number++;
                 displayname = displayname.Substring(0, index) + "(" + number + ")";

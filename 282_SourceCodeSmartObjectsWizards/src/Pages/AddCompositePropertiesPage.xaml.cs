@@ -851,7 +851,7 @@ namespace SourceCode.SmartObjects.Wizards.Pages
                         int endOrderIndex = dispname.LastIndexOf(')');
                         // The number must sit between the last "(" and ")". Text after the ")" is
                         // dropped when the number is bumped.
-                        if (startOrderIndex > -1 && endOrderIndex > -1 && dispname.Length >= 2 && int.TryParse(dispname.Substring(startOrderIndex + 1, endOrderIndex - startOrderIndex - 1), out cur))
+                        if (startOrderIndex > -1 && endOrderIndex > startOrderIndex && dispname.Length >= 2 && int.TryParse(dispname.Substring(startOrderIndex + 1, endOrderIndex - startOrderIndex - 1), out cur))
                         {
                             cur++;
                             dispname = dispname.Substring(0, startOrderIndex) + "(" + cur + ")";

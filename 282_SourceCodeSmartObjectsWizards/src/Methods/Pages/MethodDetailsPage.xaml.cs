@@ -349,7 +349,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                     int postfix_pos = method.Metadata.DisplayName.LastIndexOf('(');
                     int postfix_pos2 = method.Metadata.DisplayName.LastIndexOf(')');
 
-                    if (postfix_pos > -1 && postfix_pos2 > -1 && method.Metadata.DisplayName.Length >= 2)
+                    if (postfix_pos > -1 && postfix_pos2 > postfix_pos && method.Metadata.DisplayName.Length >= 2)
                     {
                         if (int.TryParse(method.Metadata.DisplayName.Substring(postfix_pos + 1, postfix_pos2 - postfix_pos - 1), out postfix))
                         {

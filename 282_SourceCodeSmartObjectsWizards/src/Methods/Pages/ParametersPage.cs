@@ -215,7 +215,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages {
 				
 				// A trailing "(n)" is incremented, so "Amount(1)" becomes "Amount(2)". Any other
 				// name, including "Amount(x)", gets "(1)" appended, which gives "Amount(x)(1)".
-				if ((fIndex > -1) && (lIndex > -1) && (name.Length >= 2) && (int.TryParse(name.Substring(fIndex + 1, lIndex - fIndex - 1), out current))) {
+				if ((fIndex > -1) && (lIndex > fIndex) && (name.Length >= 2) && (int.TryParse(name.Substring(fIndex + 1, lIndex - fIndex - 1), out current))) {
 					current++;
 					
 					name = name.Substring(0, fIndex) + "(" + current + ")";

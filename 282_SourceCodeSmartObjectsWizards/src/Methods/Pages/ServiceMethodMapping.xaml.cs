@@ -1488,7 +1488,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                 // A name that already ends in a parenthesised number has that number raised by
                 // one, so "Name(2)" becomes "Name(3)"; any other name gets "(1)" added. The result
                 // is checked again by recursion until it is free.
-                if (firstIndexOfParanthesesFound > -1 && lastIndexOfParanthesesFound > -1 && name.Length >= 2 && int.TryParse(name.Substring(firstIndexOfParanthesesFound + 1, lastIndexOfParanthesesFound - firstIndexOfParanthesesFound - 1), out index))
+                if (firstIndexOfParanthesesFound > -1 && lastIndexOfParanthesesFound > firstIndexOfParanthesesFound && name.Length >= 2 && int.TryParse(name.Substring(firstIndexOfParanthesesFound + 1, lastIndexOfParanthesesFound - firstIndexOfParanthesesFound - 1), out index))
                 {
                     index += 1;
                     // Everything from the last open parenthesis onward is replaced, so "Total(1)"
@@ -1515,7 +1515,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                     int index;
                     int firstIndexOfParanthesesFound = name.LastIndexOf('(');
                     int lastIndexOfParanthesesFound = name.LastIndexOf(')');
-                    if (firstIndexOfParanthesesFound > -1 && lastIndexOfParanthesesFound > -1 && name.Length >= 2 && int.TryParse(name.Substring(firstIndexOfParanthesesFound + 1, lastIndexOfParanthesesFound - firstIndexOfParanthesesFound - 1), out index))
+                    if (firstIndexOfParanthesesFound > -1 && lastIndexOfParanthesesFound > firstIndexOfParanthesesFound && name.Length >= 2 && int.TryParse(name.Substring(firstIndexOfParanthesesFound + 1, lastIndexOfParanthesesFound - firstIndexOfParanthesesFound - 1), out index))
                     {
                         index += 1;
                         name = name.Substring(0, firstIndexOfParanthesesFound) + "(" + index + ")";
@@ -1539,7 +1539,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                     int index;
                     int firstIndexOfParanthesesFound = name.LastIndexOf('(');
                     int lastIndexOfParanthesesFound = name.LastIndexOf(')');
-                    if (firstIndexOfParanthesesFound > -1 && lastIndexOfParanthesesFound > -1 && name.Length >= 2 && int.TryParse(name.Substring(firstIndexOfParanthesesFound + 1, lastIndexOfParanthesesFound - firstIndexOfParanthesesFound - 1), out index))
+                    if (firstIndexOfParanthesesFound > -1 && lastIndexOfParanthesesFound > firstIndexOfParanthesesFound && name.Length >= 2 && int.TryParse(name.Substring(firstIndexOfParanthesesFound + 1, lastIndexOfParanthesesFound - firstIndexOfParanthesesFound - 1), out index))
                     {
                         index += 1;
                         name = name.Substring(0, firstIndexOfParanthesesFound) + "(" + index + ")";

@@ -429,7 +429,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                 int closeParan = name.LastIndexOf(')');
                 // The number inside the last pair of brackets must parse as an int. Otherwise, as
                 // with "Name(x)", "(1)" is appended to the whole name, giving "Name(x)(1)".
-                if (openParan > -1 && closeParan > -1 && name.Length >= 2 && int.TryParse(name.Substring(openParan + 1, closeParan - openParan - 1), out val))
+                if (openParan > -1 && closeParan > openParan && name.Length >= 2 && int.TryParse(name.Substring(openParan + 1, closeParan - openParan - 1), out val))
                 {
                     val = val + 1;
                     // The text after the closing bracket is dropped when the suffix is rebuilt.
@@ -449,7 +449,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                     int val;
                     int openParan = name.LastIndexOf('(');
                     int closeParan = name.LastIndexOf(')');
-                    if (openParan > -1 && closeParan > -1 && name.Length >= 2 && int.TryParse(name.Substring(openParan + 1, closeParan - openParan - 1), out val))
+                    if (openParan > -1 && closeParan > openParan && name.Length >= 2 && int.TryParse(name.Substring(openParan + 1, closeParan - openParan - 1), out val))
                     {
                         val = val + 1;
                         name = name.Substring(0, openParan) + "(" + val + ")";
@@ -1041,7 +1041,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                 int val;
                 int openParan = name.LastIndexOf('(');
                 int closeParan = name.LastIndexOf(')');
-                if (openParan > -1 && closeParan > -1 && name.Length >= 2 && int.TryParse(name.Substring(openParan + 1, closeParan - openParan - 1), out val))
+                if (openParan > -1 && closeParan > openParan && name.Length >= 2 && int.TryParse(name.Substring(openParan + 1, closeParan - openParan - 1), out val))
                 {
                     val = val + 1;
                     name = name.Substring(0, openParan) + "(" + val + ")";
@@ -1060,7 +1060,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                     int val;
                     int openParan = name.LastIndexOf('(');
                     int closeParan = name.LastIndexOf(')');
-                    if (openParan > -1 && closeParan > -1 && name.Length >= 2 && int.TryParse(name.Substring(openParan + 1, closeParan - openParan - 1), out val))
+                    if (openParan > -1 && closeParan > openParan && name.Length >= 2 && int.TryParse(name.Substring(openParan + 1, closeParan - openParan - 1), out val))
                     {
                         val = val + 1;
                         name = name.Substring(0, openParan) + "(" + val + ")";
@@ -1080,7 +1080,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
                     int val;
                     int openParan = name.LastIndexOf('(');
                     int closeParan = name.LastIndexOf(')');
-                    if (openParan > -1 && closeParan > -1 && name.Length >= 2 && int.TryParse(name.Substring(openParan + 1, closeParan - openParan - 1), out val))
+                    if (openParan > -1 && closeParan > openParan && name.Length >= 2 && int.TryParse(name.Substring(openParan + 1, closeParan - openParan - 1), out val))
                     {
                         val = val + 1;
                         name = name.Substring(0, openParan) + "(" + val + ")";
