@@ -354,7 +354,10 @@ public class SmartObjectXsdConverter
             }
             else
             {
-                xpath = xpath + "/@" + attribute.Name;
+                if (attribute.Name != null)
+                {
+                    xpath = xpath + "/@" + attribute.Name;
+                }
                 name = attribute.Name;
             }
         }

@@ -323,7 +323,10 @@ namespace SourceCode.Common
                 }
                 else
                 {
-                    xpath = String.Format("{0}/@{1}", xpath, attribute.Name);
+                    if (attribute.Name != null)
+                    {
+                        xpath = String.Format("{0}/@{1}", xpath, attribute.Name);
+                    }
                     propName = attribute.Name;
                 }
             }
