@@ -169,9 +169,9 @@ namespace SourceCode.Hosting.Runtime
         {
             try
             {
-                // Clearing removes the built-in defaults. Any key the database omits then throws
-                // KeyNotFoundException from the lookups above.
-                _settings.Clear();
+                // Stored rows override the current settings, so a key the database omits keeps
+                // its built-in default.
+                var settings = new Dictionary<string, TimeSpan>(_settings, StringComparer.OrdinalIgnoreCase);
                 using (var dac = CreateDac())
                 {
                     using (var reader = dac.ExecuteReader("[Identity].[LoadCacheConfiguration]"))
@@ -231,7 +231,7 @@ namespace SourceCode.Hosting.Runtime
                                 else if (v1.EndsWith("s", StringComparison.OrdinalIgnoreCase) && int.TryParse(v1.Substring(0, v1.Length-1), out span))
                                     result = new TimeSpan(0, 0, span);
 
-                                _settings[key] = result;
+                                settings[key] = result;
                                 continue;
                             }
                             
@@ -239,17 +239,19 @@ namespace SourceCode.Hosting.Runtime
                             // A value that fails both parses is skipped.
                             if (TimeSpan.TryParse(v1, out result))
                             {
-                                _settings[key] = result;
+                                settings[key] = result;
                                 continue;
                             }
                         }
                     }
                 }
+
+                _settings = settings;
             }
             catch (Exception ex)
             {
-                // A failed load is logged rather than rethrown, so the settings may be left empty
-                // or partly filled.
+                // A failed load is logged rather than rethrown, and the settings in use before
+                // Load are kept.
                 IdentityService.Default.LogErrorMessage("CacheConfiguration.Load", ex);
             }
         }

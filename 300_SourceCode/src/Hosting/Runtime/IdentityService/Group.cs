@@ -37,9 +37,13 @@ namespace SourceCode.Hosting.Runtime.IdentityService
         public string GroupName
         {
             get { return FullyQualifiedName.FullName; }
-            // Only the Name part of the current FQName changes, and the Name property set by
-            // GroupID is not updated.
-            set { FullyQualifiedName.Name = new FQName(value).FullName; }
+            // Only the Name part of the current FQName changes; the Name property follows it, as
+            // in GroupID.
+            set
+            {
+                FullyQualifiedName.Name = new FQName(value).FullName;
+                Properties["Name"] = FullyQualifiedName.FullName;
+            }
         }
 
         protected override Identity OnCreateInstance()
