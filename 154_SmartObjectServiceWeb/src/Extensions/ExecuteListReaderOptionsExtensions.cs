@@ -19,8 +19,8 @@ namespace SmartObjectService.Web.Extensions
 
       if (maxRows > 0 || listOptions.PageSize > 0)
       {
-        // With maxRows 100 and PageSize 0 this gives Min(100, 0) = 0, so MaxRecords becomes 0.
-        queryOptions.MaxRecords = maxRows > 0 ? Math.Min(maxRows, listOptions.PageSize) : listOptions.PageSize;
+        // With maxRows 100 and PageSize 0 this gives 100; a positive page size caps it.
+        queryOptions.MaxRecords = maxRows > 0 ? (listOptions.PageSize > 0 ? Math.Min(maxRows, listOptions.PageSize) : maxRows) : listOptions.PageSize;
       }
 
       return queryOptions;

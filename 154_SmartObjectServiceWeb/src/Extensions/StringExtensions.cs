@@ -7,10 +7,9 @@ namespace SmartObjectService.Web.Extensions
     public static class StringExtensions
     {
         /// <summary>
-        /// The service is built once with the culture current when the class first loads. A later
-        /// change of culture does not affect it.
+        /// The service is built once for English, the only culture it supports.
         /// </summary>
-        private static readonly PluralizationService _pluralizationService = PluralizationService.CreateService(CultureInfo.CurrentCulture);
+        private static readonly PluralizationService _pluralizationService = PluralizationService.CreateService(CultureInfo.GetCultureInfo("en-US"));
         /// <summary>
         /// Blank input gives an empty string. A word already seen as plural is returned unchanged,
         /// so "Orders" does not become "Orderses".

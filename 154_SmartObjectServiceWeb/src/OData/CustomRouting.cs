@@ -299,17 +299,18 @@ namespace SmartObjectService.Web.OData
 
         private static ODataProperty ToNamedStreamProperty(EntityInstanceContext entityContext, IEdmStructuralProperty streamProperty)
         {
+            var link = GenerateLink(entityContext, streamProperty.Name);
             return new ODataProperty
             {
                 Name = streamProperty.Name,
-                Value = new ODataStreamReferenceValue { ReadLink = new Uri(GenerateLink(entityContext, streamProperty.Name)) }
+                Value = new ODataStreamReferenceValue { ReadLink = link == null ? null : new Uri(link) }
             };
         }
 
         private static string GenerateLink(EntityInstanceContext entityContext, string propertyName)
         {
             // The link uses the first key property only. When its value cannot be read, the method
-            // returns null, and new Uri(null) in ToNamedStreamProperty then throws.
+            // returns null, and ToNamedStreamProperty then writes no read link.
             IEdmStructuralProperty keyProperty = entityContext.EntityType.Key().FirstOrDefault<IEdmStructuralProperty>();
 
             object keyValue;

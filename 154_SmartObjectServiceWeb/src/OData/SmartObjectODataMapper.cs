@@ -82,7 +82,7 @@ namespace SmartObjectService.Web.OData
             }
 
             // now find any name duplications and disable the collection suffix
-            var smoDisablePluralSuffix = new HashSet<string>(so.Select(a => new { Name = a.Name, PluralName = a.Name.Pluralize() }).GroupBy(a => a.PluralName).Where(a => a.Count() > 1).SelectMany(a => a.Select(b => b.Name)));
+            var smoDisablePluralSuffix = new HashSet<string>(so.Where(a => a != null).Select(a => new { Name = a.Name, PluralName = a.Name.Pluralize() }).GroupBy(a => a.PluralName).Where(a => a.Count() > 1).SelectMany(a => a.Select(b => b.Name)));
             // The navigation mapper gets the same set of names as the entity sets, so links
             // resolve to the singular set names used for colliding objects.
             _navigationMapper = new ODataNavigationMapper(smoDisablePluralSuffix);

@@ -35,8 +35,8 @@ namespace SmartObjectService.Web.OData
         public SmartObjectSqlExecutionStrategy(ODataQueryOptions options)
             : this()
         {
-            // Options may stay null here; ExecuteList reads _options.Top without a null check,
-            // unlike the association methods.
+            // Options may stay null here; ExecuteList reads _options.Top with ?., as the
+            // association methods do.
             _options = options;
         }
 
@@ -59,7 +59,7 @@ namespace SmartObjectService.Web.OData
             try
             {
                 // Dynamically assigning 'top' (max) records we should fetch from static mapping to ensure some performance.
-                return _options.Top != null ? _server.ExecuteSqlQuery(smartObject, filter, _options.Top.Value) : _server.ExecuteSqlQuery(smartObject, filter);
+                return _options?.Top != null ? _server.ExecuteSqlQuery(smartObject, filter, _options.Top.Value) : _server.ExecuteSqlQuery(smartObject, filter);
 
 
             }

@@ -163,7 +163,7 @@ namespace SmartObjectService.Web.OData
 
             // A default ORDER BY on the entity key is set only when there is no $filter and the
             // key names a property of the object. Otherwise DefaultOrderBy is empty.
-            if (queryOptions.Filter == null)
+            if (queryOptions?.Filter == null)
             {
                 foreach (SmartProperty prop in smartObject.Properties)
                 {
