@@ -28,12 +28,6 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
 
         ServiceConfiguration _serviceConfig;
 
-        /// <summary>
-        /// Static and set by IsSwaggerDescriptor, and its value is shared by every instance. The
-        /// constructors read the version from their own description, treating it as 2.0 when unset.
-        /// </summary>
-        private static string _swaggerVersion;
-
         private readonly Version targetVersion = new Version("3.0");
 
         public SwaggerAssemblyBuilder(string descriptorJson, string assemblyName) : base(assemblyName)
@@ -186,6 +180,10 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
 
         }
 
+        /// <summary>
+        /// The document's "openapi" value, else its "swagger" value, both keys matched
+        /// case-insensitively; null when the JSON has neither.
+        /// </summary>
         private static string ReadSwaggerVersion(string json)
         {
             try
@@ -204,28 +202,9 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest.Generator
 
         public static bool IsSwaggerDescriptor(string json)
         {
-            try
-            {
-                var root = JObject.Parse(json);
-
-                // "openapi" is checked before "swagger", both case-insensitively. The value found
-                // is stored even when the version check below fails.
-                if (root.TryGetValue("openapi", StringComparison.OrdinalIgnoreCase, out JToken token))
-                    _swaggerVersion = token.Value<string>();
-                else if (root.TryGetValue("swagger", StringComparison.OrdinalIgnoreCase, out token))
-                    _swaggerVersion = token.Value<string>();
-                else
-                    return false;
-                return Version.TryParse(token.Value<string>(), out var parsed) && parsed >= Constants.RequiredDescriptorVersion;
-
-            }
-            catch (Exception)
-            {
-                // do nothing
-            }
-
-            // Invalid JSON, or a root that is not an object, ends up here as false.
-            return false;
+            // Invalid JSON, a root that is not an object, or a root with neither version key
+            // gives no version, and so false.
+            return Version.TryParse(ReadSwaggerVersion(json), out var parsed) && parsed >= Constants.RequiredDescriptorVersion;
         }
 
     }
