@@ -711,15 +711,10 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
             }
         }
 
-        private class SafetyNet
+        private static class SafetyNet
         {
-            private static readonly SafetyNet _self = new SafetyNet();
             [ThreadStatic]
             private static int _count;
-            private SafetyNet()
-            {
-                _count = 0;
-            }
 
             public static bool AssertNoMoreThan(int maxCount, Exception exceptionToThrow)
             {

@@ -706,15 +706,10 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
             return new RestServiceException(Resources.Error_ProblemCallingRestService, exception);
         }
         
-        private class SafetyNet
+        private static class SafetyNet
         {
             [ThreadStatic]
             private static int _count;
-
-            private SafetyNet()
-            {
-                _count = 0;
-            }
 
             public static bool AssertNoMoreThan(int maxCount, Exception exceptionToThrow)
             {
@@ -730,8 +725,6 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Rest
             {
                 _count = 0;
             }
-
-            private static readonly SafetyNet _self = new SafetyNet();
         }
 
         private static void SetRequestBodyName(IRestRequest request, string contentTypeHeader)
