@@ -16,8 +16,7 @@ namespace SourceCode.Security.ADManager
       LDAPPath path = new LDAPPath(value);
       LDAPPath dpath = new LDAPPath(domainpath);
       if (
-        path.Segments.Where(s => s.StartsWith("DC=", StringComparison.OrdinalIgnoreCase))
-          .SequenceEqual(dpath.Segments.Where(s => s.StartsWith("DC=", StringComparison.OrdinalIgnoreCase)))
+        SameDomainComponents(path, dpath)
           &&
         path.Protocol != dpath.Protocol
         )
@@ -28,16 +27,24 @@ namespace SourceCode.Security.ADManager
       return path.GetPath();
     }
 
+    /// <summary>
+    /// True when both paths hold the same DC parts in the same order.
+    /// </summary>
+    private static bool SameDomainComponents(LDAPPath path, LDAPPath dpath)
+    {
+      return path.Segments.Where(s => s.StartsWith("DC=", StringComparison.OrdinalIgnoreCase))
+        .SequenceEqual(dpath.Segments.Where(s => s.StartsWith("DC=", StringComparison.OrdinalIgnoreCase)));
+    }
+
     public string GetPath(string value, List<Domain> DomainHolder)
     {
+      LDAPPath path = new LDAPPath(value);
       foreach (Domain d in DomainHolder)
       {
         string retvalue = this.GetPath(value, d.Name, d.Path);
         // The result is rebuilt from segments and so is rarely empty; only the domain whose DC
         // parts match decides.
-        if (retvalue.Length > 0 &&
-          new LDAPPath(value).Segments.Where(s => s.StartsWith("DC=", StringComparison.OrdinalIgnoreCase))
-            .SequenceEqual(new LDAPPath(d.Path).Segments.Where(s => s.StartsWith("DC=", StringComparison.OrdinalIgnoreCase))))
+        if (retvalue.Length > 0 && SameDomainComponents(path, new LDAPPath(d.Path)))
         {
           return retvalue;
         }
