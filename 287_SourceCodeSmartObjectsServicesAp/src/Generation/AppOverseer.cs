@@ -37,27 +37,7 @@ public static class AppOverseer
       var dbAppCreator = new CreateXMLFromDatabase();
       XmlAppObject oApp = dbAppCreator.GenerateAppObject(Guid.Parse(appHeaderId));
 
-      string[] res = new string[0];
-      Exception threadError = null;
-      Thread newThread = new Thread(() =>
-      {
-        try
-        {
-          res = appCreator.AppCreationWrapper(oApp);
-        }
-        catch (Exception ex)
-        {
-          threadError = ex;
-        }
-      });
-      ThreadCount++;
-      newThread.Start();
-      newThread.Join();
-
-      ThreadCount--;
-      if (threadError != null)
-        ExceptionDispatchInfo.Capture(threadError).Throw();
-      return res;
+      return RunOnThread(() => appCreator.AppCreationWrapper(oApp));
 
     }
     catch (Exception ex)
@@ -88,28 +68,7 @@ public static class AppOverseer
     if (CheckAccessK2ServiceOrAdmin(broker) == false)
       throw new Exception("User " + broker.ServiceConfiguration.ServiceAuthentication.UserName + " is not authorized to perform this action, you need to be an App Wizard Administrator.");
 
-    string[] res = new string[0];
-    Exception threadError = null;
-    Thread newThread = new Thread(() =>
-    {
-      try
-      {
-        res = appCreator.AppCreationWrapper(SchemaParser.DeserializeString(definition));
-      }
-      catch (Exception ex)
-      {
-        threadError = ex;
-      }
-    });
-    ThreadCount++;
-
-    newThread.Start();
-    newThread.Join();
-
-    ThreadCount--;
-    if (threadError != null)
-      ExceptionDispatchInfo.Capture(threadError).Throw();
-    return res;
+    return RunOnThread(() => appCreator.AppCreationWrapper(SchemaParser.DeserializeString(definition)));
 
   }
 
@@ -126,13 +85,29 @@ public static class AppOverseer
     appCreator = new AppCreator();
     SetupDebugging(mode, appCreator);
 
+    try
+    {
+      return RunOnThread(() => appCreator.DevCreateApp(xml, nameSystem));
+    }
+    finally
+    {
+      appCreator.Dispose();
+    }
+  }
+
+  /// <summary>
+  /// Runs the work on a thread of its own and waits for it. An exception on that thread is
+  /// rethrown here, on the calling thread.
+  /// </summary>
+  private static string[] RunOnThread(Func<string[]> work)
+  {
     string[] res = new string[0];
     Exception threadError = null;
     Thread newThread = new Thread(() =>
     {
       try
       {
-        res = appCreator.DevCreateApp(xml, nameSystem);
+        res = work();
       }
       catch (Exception ex)
       {
@@ -144,7 +119,6 @@ public static class AppOverseer
     newThread.Start();
     newThread.Join();
 
-    appCreator.Dispose();
     ThreadCount--;
     if (threadError != null)
       ExceptionDispatchInfo.Capture(threadError).Throw();
