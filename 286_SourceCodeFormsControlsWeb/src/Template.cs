@@ -58,7 +58,6 @@ namespace SourceCode.Forms.Controls.Web
         /// <returns>True if token is found, false if not</returns>
         public bool HasToken(string tokenName)
         {
-            tokenName = tokenName.ToUpperInvariant();
             return _tokens.Exists(t => string.Equals(t, tokenName, StringComparison.OrdinalIgnoreCase));
         }
 

@@ -70,8 +70,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 
         public override string ToString()
         {
-            return string.Format("{0}_{1}_{2}_{3}_{4}_{5}_{6}_{7}", smartObjectId, smartObjectMethod, imageProperty, nameProperty, idProperty, desiredWidth ?? 0, desiredHeight ?? 0, string.Join("_", smartObjectParams.Select(pair => string.Format("{0}:{1}", pair.Key, pair.Value))
-                                                                                ));
+            return string.Format("{0}_{1}_{2}_{3}_{4}_{5}_{6}_{7}", smartObjectId, smartObjectMethod, imageProperty, nameProperty, idProperty, desiredWidth ?? 0, desiredHeight ?? 0, string.Join("_", smartObjectParams.Select(pair => string.Format("{0}:{1}", pair.Key, pair.Value))));
         }
 
         /// <param name="collection"></param>
