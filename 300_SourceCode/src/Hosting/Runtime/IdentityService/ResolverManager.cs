@@ -35,6 +35,8 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 		IdentityLockManager _lockManager = null;
 		internal bool _resolvingEnabled = false;
 		internal int _batchSize = 150;
+		[ThreadStatic]
+		static HashSet<ICachedIdentity> _rolesInResolve;
 
 		/// <summary>
 		/// batchSize must be at least 1. A zero or negative value throws before any state is set.
@@ -1041,8 +1043,8 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 
 		/// <summary>
 		/// Expands role items into identities. An attached role recurses through
-		/// ProviderCacheRoleSection, which will not stop if roles refer to each other in a cycle.
-		/// Any exception is logged and only the identities gathered so far are returned.
+		/// ProviderCacheRoleSection, and a role already being expanded on this thread is skipped.
+		/// An exception in one item is logged and the remaining items are still expanded.
 		/// </summary>
 		private IEnumerable<ICachedIdentity> ResolveRoleItem(IEnumerable<IRoleItem> items)
 		{
@@ -1054,13 +1056,26 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 				{
 					IRoleItem roleItem = asyncResults[i];
 					ICachedIdentity item = SqlCacheManager.CreateIdentity(roleItem.FullyQualifiedName, roleItem.Type);
+					try
+					{
 					switch (roleItem.Type)
 					{
 						case RoleItemType.AttachedRole:
-							foreach (ICachedIdentity identity in ProviderCacheRoleSection(item, OperationSyncOption.Synchronous, IdentitySection.Members))
+							if (_rolesInResolve == null)
+								_rolesInResolve = new HashSet<ICachedIdentity>(IdentityEqualityComparer.Default);
+							if (!_rolesInResolve.Add(item))
+								break;
+							try
 							{
-								if (!identities.Contains(identity))
-									identities.Add(identity);
+								foreach (ICachedIdentity identity in ProviderCacheRoleSection(item, OperationSyncOption.Synchronous, IdentitySection.Members))
+								{
+									if (!identities.Contains(identity))
+										identities.Add(identity);
+								}
+							}
+							finally
+							{
+								_rolesInResolve.Remove(item);
 							}
 							break;
 						case RoleItemType.Member:
@@ -1093,6 +1108,11 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 								}
 							}
 							break;
+					}
+					}
+					catch (Exception ex)
+					{
+						_identityService.LogErrorMessage("RoleManager.ResolveRoleItem", ex);
 					}
 
 				}
