@@ -407,7 +407,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 
 			using (var dac = CreateDac())
 			using (var reader = dac.ExecuteReader(CommandType.Text,
-				GetIdentityQuery("[Identity].[GetIdentityContainers](@ForIdentityID, @Recursive)",
+				GetIdentityQuery("[Identity].[GetIdentityContainers](@ForIdentityID, @Recursive) AS [I] ",
 					properties, /*includeUsers*/false, searchGroups, searchRoles, queryParameters,_resolvingEnabled),
 				queryParameters))
 			while (reader.Read())
@@ -496,6 +496,10 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 			if (!((options & IdentitySearchOptions.IncludeDisabledIdentities) == IdentitySearchOptions.IncludeDisabledIdentities)
 				&& !properties.ContainsKey("Enabled"))
 				properties["Enabled"] = "true";
+			// With disabled identities included, an empty Enabled entry adds no filter and keeps
+			// the default enabled-only condition out.
+			else if (!properties.ContainsKey("Enabled"))
+				properties["Enabled"] = null;
 			
 			var searchUsers = ((options & IdentitySearchOptions.IncludeUsers) == IdentitySearchOptions.IncludeUsers);
 			var searchGroups = ((options & IdentitySearchOptions.IncludeGroups) == IdentitySearchOptions.IncludeGroups);
@@ -544,7 +548,7 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 
 			using (var dac = CreateDac())
 			using (var reader = dac.ExecuteReader(CommandType.Text,
-				GetIdentityQuery("[Identity].[GetIdentityMembers](@ForIdentityID, @Recursive)", properties, searchUsers, searchGroups, searchRoles, queryParameters, _resolvingEnabled),
+				GetIdentityQuery("[Identity].[GetIdentityMembers](@ForIdentityID, @Recursive) AS [I] ", properties, searchUsers, searchGroups, searchRoles, queryParameters, _resolvingEnabled),
 				queryParameters))
 			while (reader.Read())
 			{
@@ -611,7 +615,6 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 			}
 
 			bool firstWhere = true;
-			bool propertyJoined = false;
 			int customPropertyIndex = 0;
 
 			int rowCount = 0, pageNumber = 0;
@@ -768,20 +771,18 @@ namespace SourceCode.Hosting.Runtime.IdentityService
 
 					/* Stand-alone property and value where-clauses */
 					default:
-						// Any other key is matched against the custom property XML. The CROSS
-						// APPLY is added once, before the WHERE is appended, so it stays in the
-						// FROM clause. It yields one row per property item, so an identity may
-						// appear more than once; callers remove duplicates with a HashSet.
-						if (!propertyJoined)
-						{
-							identityQuery.Append("CROSS APPLY I.Properties.nodes('/n:properties/n:item') AS Props(Prop) ");
-							propertyJoined = true;
-						}
+						// Any other key is matched against the custom property XML. Each such key
+						// gets its own CROSS APPLY (Props(Prop), then Prop1s(Prop1) and so on),
+						// added before the WHERE is appended, so it stays in the FROM clause. It
+						// yields one row per property item, so an identity may appear more than
+						// once; callers remove duplicates with a HashSet.
+						var prop = customPropertyIndex == 0 ? "Prop" : "Prop" + customPropertyIndex;
+						identityQuery.AppendFormat("CROSS APPLY I.Properties.nodes('/n:properties/n:item') AS {0}s({0}) ", prop);
 						// The property name is inlined inside quotes, so single quotes are
 						// doubled. The value itself goes in as a parameter.
 						var escpropName = property.Key.Replace("'", "''");
 						var paramName = "CustomProperty" + customPropertyIndex++;
-						where = String.Format("((Prop.value('@name','NVARCHAR(512)') = '{0}') AND (Prop.value('@value','NVARCHAR(512)') LIKE {1}))", escpropName, "@" + paramName);
+						where = String.Format("(({2}.value('@name','NVARCHAR(512)') = '{0}') AND ({2}.value('@value','NVARCHAR(512)') LIKE {1}))", escpropName, "@" + paramName, prop);
 						extendedWhereClauses += " AND " + where;
 
 						parameters.Add(paramName);
