@@ -396,7 +396,7 @@ namespace SourceCode.Hosting.Runtime
 
             using (Dac dac = CreateDac())
             {
-                using (IDataReader reader = dac.ExecuteReader(CommandType.Text, GetIdentityQuery("[Identity].[GetIdentityContainers](@ForIdentityID, @Recursive)", properties, false, includeGroups, includeRoles, parameters), parameters))
+                using (IDataReader reader = dac.ExecuteReader(CommandType.Text, GetIdentityQuery("[Identity].[GetIdentityContainers](@ForIdentityID, @Recursive) AS [I] ", properties, false, includeGroups, includeRoles, parameters), parameters))
                 {
                     while (reader.Read())
                     {
@@ -464,6 +464,11 @@ namespace SourceCode.Hosting.Runtime
             {
                 properties["Enabled"] = "true";
             }
+            else if (!properties.ContainsKey("Enabled"))
+            {
+                // An empty Enabled entry adds no filter and keeps the default enabled-only condition out.
+                properties["Enabled"] = null;
+            }
             bool includeUsers = (options & IdentitySearchOptions.IncludeUsers) == IdentitySearchOptions.IncludeUsers;
             bool includeGroups = (options & IdentitySearchOptions.IncludeGroups) == IdentitySearchOptions.IncludeGroups;
             bool includeRoles = (options & IdentitySearchOptions.IncludeRoles) == IdentitySearchOptions.IncludeRoles;
@@ -512,7 +517,7 @@ namespace SourceCode.Hosting.Runtime
 
             using (Dac dac = CreateDac())
             {
-                using (IDataReader reader = dac.ExecuteReader(CommandType.Text, GetIdentityQuery("[Identity].[GetIdentityMembers](@ForIdentityID, @Recursive)", properties, includeUsers, includeGroups, includeRoles, parameters), parameters))
+                using (IDataReader reader = dac.ExecuteReader(CommandType.Text, GetIdentityQuery("[Identity].[GetIdentityMembers](@ForIdentityID, @Recursive) AS [I] ", properties, includeUsers, includeGroups, includeRoles, parameters), parameters))
                 {
                     while (reader.Read())
                     {
@@ -581,7 +586,6 @@ namespace SourceCode.Hosting.Runtime
 
 
             bool first = true;
-            bool propsXmlScanned = false;
             int rowCount = 0;
             int pageNumber = 0;
 
@@ -629,22 +633,17 @@ namespace SourceCode.Hosting.Runtime
                     case "PageNumber": int.TryParse(value, out pageNumber); break;
 
                     // Any unrecognised key is treated as a custom property and matched inside the
-                    // Properties XML. CROSS APPLY is appended only once, on the first such key.
+                    // Properties XML. Each such key gets its own CROSS APPLY alias.
                     default:
                         {
-                            if (!propsXmlScanned)
-                            {
-                                // The alias Props(Prop) and the namespace prefix n rely on the
-                                // WITH XMLNAMESPACES header and on the [I] alias, which only the
-                                // FindIdentities source provides.
-                                query.Append("CROSS APPLY I.Properties.nodes('/n:properties/n:item') AS Props(Prop) ");
-                                propsXmlScanned = true;
-                            }
                             // Parameter names are made unique from the current list size. For
                             // example, with 4 entries already present the names are @Prop4Name and
                             // @Prop4Value, so two custom keys never clash.
                             var prop = "Prop" + parameters.Count;
-                            condition = string.Format("((Prop.value('@name','NVARCHAR(512)') = {0}) AND (Prop.value('@value','NVARCHAR(512)') LIKE {1}))", "@" + prop + "Name", "@" + prop + "Value");
+                            // The alias and the namespace prefix n rely on the WITH XMLNAMESPACES
+                            // header and on the [I] alias, which every source passed in provides.
+                            query.Append(string.Format("CROSS APPLY I.Properties.nodes('/n:properties/n:item') AS {0}s({0}) ", prop));
+                            condition = string.Format("(({2}.value('@name','NVARCHAR(512)') = {0}) AND ({2}.value('@value','NVARCHAR(512)') LIKE {1}))", "@" + prop + "Name", "@" + prop + "Value", prop);
                             parameters.Add(prop + "Name");
                             parameters.Add(entry.Key);
                             parameters.Add(prop + "Value");
