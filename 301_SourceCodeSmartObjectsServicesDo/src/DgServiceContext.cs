@@ -30,11 +30,15 @@ namespace SourceCode.SmartObjects.Services.DocGen
             RootUrl = rootUrl + V2ServicePath;
             // Throws UriFormatException if the root plus path is not an absolute URI.
             RootUri = new Uri(RootUrl);
+            ApiKey = apiKey;
+            Username = apiUserId;
+            Password = apiPassword;
+            AuthenticationMode = AuthenticationMode.Static;
         }
 
         /// <summary>
-        /// Never assigned in the shown code, so it keeps the enum default; the Username, Password,
-        /// ApiKey and OAuthToken properties are likewise left unset by the constructor.
+        /// Set to Static (the configured username and password) by the constructor; the OAuthToken
+        /// property is left unset by the constructor.
         /// </summary>
         public AuthenticationMode AuthenticationMode { get; private set; }
 
