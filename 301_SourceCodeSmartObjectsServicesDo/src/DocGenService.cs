@@ -101,7 +101,7 @@ namespace SourceCode.SmartObjects.Services.DocGen
         {
             if (Service.ServiceConfiguration.ServiceAuthentication.AuthenticationMode != AuthenticationMode.Static)
             {
-                // Throws, so the remaining steps run only for UsernamePassword.
+                // Throws, so the remaining steps run only for Static.
                 ThrowHelper.ThrowServiceAuthenticationModeNotSupported(Service.ServiceConfiguration.ServiceAuthentication.AuthenticationMode.ToString());
             }
 
@@ -118,7 +118,7 @@ namespace SourceCode.SmartObjects.Services.DocGen
             Verify.ValidWebAddress(PropDocGenUrlKey, rootUrl);
             Uri rootUri = new Uri(rootUrl);
 
-            Service.ServiceConfiguration[PropDocGenUrlKey] = rootUri.Scheme + Uri.SchemeDelimiter + rootUri.Host;
+            Service.ServiceConfiguration[PropDocGenUrlKey] = rootUri.GetLeftPart(UriPartial.Authority);
 
             //Require Username & Password Service Authentication
             if (string.IsNullOrEmpty(Service.ServiceConfiguration.ServiceAuthentication.UserName)
