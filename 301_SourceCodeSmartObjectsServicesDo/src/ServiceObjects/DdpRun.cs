@@ -222,8 +222,8 @@ namespace SourceCode.SmartObjects.Services.DocGen.ServiceObjects
             switch (methodName)
             {
                 case "Create":                    
-                    // Create declares no return properties, so no run Id or link is returned from
-                    // it in this schema.
+                    // Create returns the run Id so the run can be read or resumed later.
+                    returnProperties.Add(svcObject.Properties[PropId]);
                     break;
                 case "Read":
                 case "Resume":
