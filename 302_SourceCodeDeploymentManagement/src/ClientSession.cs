@@ -228,7 +228,6 @@ namespace SourceCode.Deployment.Management
           // Mimics ComparisonResultCollection.Add
           existing.Include();
           existing.Union(result);
-          return;
         }
         else
           ((APIComparisonResults)ComparisonResults).AddDirect(result);
