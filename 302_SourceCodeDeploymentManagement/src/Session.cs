@@ -881,8 +881,8 @@ namespace SourceCode.Deployment.Management
 		/// Runs on the background send thread and executes queued requests one at a time, in order.
 		/// A request's exception is stored on the request and the loop keeps going, so one failing
 		/// request does not stop the thread; the caller sees the error when it rethrows it in
-		/// EndInstruction. The loop ends once _active is false, or when a cancel is under way and
-		/// the queue is empty.
+		/// EndInstruction. The loop ends once _active is false; while a cancel is under way it keeps
+		/// waiting, so a checkpoint queued during the cancel is still processed.
 		/// </summary>
 		private void ProcessOutgoingQueue()
 		{
@@ -917,7 +917,8 @@ namespace SourceCode.Deployment.Management
 					}
 					else if (this._cancelling == true)
 					{
-						break;
+						// Keep waiting so a checkpoint queued by the cancelling thread is still run.
+						this._sendWaitHandle.WaitOne(heartBeatPeriod);
 					}
 				}
 				catch (Exception e)
