@@ -28,6 +28,8 @@ namespace SourceCode.SmartObjects.Services.UserRoleManagerService
         private string _name = String.Empty;
         private string _description = String.Empty;
         private string _groupName = String.Empty;
+        private string _savedName = String.Empty;
+        private string _savedDescription = String.Empty;
 
         #endregion
 
@@ -174,8 +176,7 @@ namespace SourceCode.SmartObjects.Services.UserRoleManagerService
             // Each filter dictionary runs its own search, and the hits are combined.
             foreach (Dictionary<string, string> filter in gFilter.GetFilterCollection().Values)
             {
-                // A key absent from this filter keeps the value set by an earlier pass or by the
-                // caller.
+                // A key absent from this filter keeps the value passed in by the caller.
                 ResetProperties();
                 foreach (KeyValuePair<string, string> pair in filter)
                 {
@@ -343,8 +344,8 @@ namespace SourceCode.SmartObjects.Services.UserRoleManagerService
         {
             FQN = _fqn;
             GroupName = _groupName;
-            Name = _name;
-            Description = _description;
+            Name = _savedName;
+            Description = _savedDescription;
             Email = Email;
         }
 
@@ -358,6 +359,8 @@ namespace SourceCode.SmartObjects.Services.UserRoleManagerService
             _groupName = GroupName;
             _name = Name;
             _description = Description;
+            _savedName = Name;
+            _savedDescription = Description;
             Email = Email;
         }
         #endregion
