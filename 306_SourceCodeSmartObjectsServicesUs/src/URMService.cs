@@ -80,10 +80,9 @@ namespace SourceCode.SmartObjects.Services.UserRoleManagerService
             string filterConfig = Service.ServiceConfiguration["FindUsersDefaultFilter"].ToString();
             if (!string.IsNullOrEmpty(filterConfig))
             {
-                // Only the second ';'-separated entry is read as the size, so
-                // "groupname=...;size=..." order is required; a filter with "size" but fewer than
-                // two entries, or no '=' in the second, throws IndexOutOfRangeException.
-                if (filterConfig.Contains("size") && filterConfig.Split(';')[1].Split('=')[1].Contains("-"))
+                // Any ';'-separated entry whose key is "size" is checked for a negative value,
+                // whatever its position in the filter.
+                if (Array.Exists(filterConfig.Split(';'), e => e.Split('=')[0].Trim() == "size" && e.Contains("-")))
                 {
                     ServicePackage.ServiceMessages.Add(new ServiceMessage(Resources.warnInvalidDefFilterValue, MessageSeverity.Warning));
                     // A negative size is replaced with size 0 and a warning is added, but the
@@ -169,7 +168,7 @@ namespace SourceCode.SmartObjects.Services.UserRoleManagerService
         {
             if (svcConfig.Contains("size"))
             {
-                // Same positional rule as CheckServiceConfig: the size must be the second entry.
+                // Positional rule: the size must be the second entry.
                 // For "groupname=null;size=100" this gives ["size", "100"] and returns 100.
                 string[] keyValue = svcConfig.Split(';')[1].Split('=');
                 if (!string.IsNullOrEmpty(keyValue[1]))
