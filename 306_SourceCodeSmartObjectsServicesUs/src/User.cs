@@ -557,7 +557,7 @@ namespace SourceCode.SmartObjects.Services.UserRoleManagerService
                             {
                                 // An FQN listed more than once gives one row. Unlike GetUsers, the
                                 // order follows insertion, not the key.
-                                if(!dictUsers.ContainsKey(user.FQN))
+                                if(user.FQN != null && !dictUsers.ContainsKey(user.FQN))
                                     dictUsers.Add(user.FQN, user);
                             }
                         }
@@ -738,24 +738,25 @@ namespace SourceCode.SmartObjects.Services.UserRoleManagerService
 
                 // The role name is passed through as the FQName without a label.
                 ICachedIdentity idRole = URMService.IdentityService.GetIdentityFromName(new FQName(roleName), IdentityType.Role, null);
-                // Recursive members of the role. Unlike GetUsers, no filter on identity type is
-                // applied, so every member becomes a row.
+                // Recursive members of the role. As in GetUsers, only users become rows.
                 ICollection<ICachedIdentity> Identities = URMService.IdentityService.GetIdentityMembers(idRole, IdentitySearchOptions.RecursiveMembers);
 
                 if (Identities != null)
                 {
                     foreach (ICachedIdentity id in Identities)
                     {
+                        if (id.Type != IdentityType.User)
+                            continue;
                         User user = new User();
                         user.FQN = id.FullyQualifiedName.FQN;
                         user.UserName = id.FullyQualifiedName.FullName;
                         // Unlike the inline copies elsewhere, a property that is present but null
                         // becomes an empty string here.
                         GetUserProperties(user, id.Properties);
-                        // Keyed by Name, not FQN: two members with the same Name give one row, the
+                        // Keyed by FQN: a member met more than once gives one row, the
                         // first one met.
-                        if (!dictUsers.ContainsKey(user.Name))
-                            dictUsers.Add(user.Name, user);
+                        if (!dictUsers.ContainsKey(user.FQN))
+                            dictUsers.Add(user.FQN, user);
                     }
                 }
             }
@@ -873,10 +874,10 @@ namespace SourceCode.SmartObjects.Services.UserRoleManagerService
                             User[] users = GetRoleUsers(nav.InnerXml);
                             for (int j = 0; j < users.Length; j++)
                             {
-                                // Keyed by Name, so users from different roles that share a Name
-                                // collapse into one row, the first one seen.
-                                if (!dictUsers.ContainsKey(users[j].Name))
-                                    dictUsers.Add(users[j].Name, users[j]);
+                                // Keyed by FQN, so a user found in several roles
+                                // gives one row, the first one seen.
+                                if (!dictUsers.ContainsKey(users[j].FQN))
+                                    dictUsers.Add(users[j].FQN, users[j]);
                             }
                         }
                     }
