@@ -265,6 +265,7 @@ namespace ServiceObjectModelObjectExplorer
                                 childnode.ImageIndex = childnode.SelectedImageIndex = 23;
                                 childnode.Tag = GetAppMethodFromService(function.FriendlyName, AppService);
                             }
+                            if (module.CustomFunctions != null)
                             foreach (CustomFunction customfunction in module.CustomFunctions)
                             {
                                 System.Windows.Forms.TreeNode folder = AppServiceNode.Nodes.Add(customfunction.FriendlyName);
@@ -592,6 +593,7 @@ namespace ServiceObjectModelObjectExplorer
 
                     string overridepath = "";
 
+                    if (otmpModelInformation != null)
                     foreach (Connector oConnector in otmpModelInformation.Connectors)
                     {
                         // A connector whose proxy file has this name and exists on disk supplies
