@@ -178,7 +178,7 @@ namespace ServiceObjectModelObjectExplorer
         {
             int res = 0;
             // Leaves here are loaded through addBusinessObjectProperties, which currently clears
-            // the node and fetches data without adding any child nodes.
+            // only a lone dummy from the node and fetches data without adding any child nodes.
             DestinationDetails dd = getUserCredentials(node);
 
             if (isLoginComplete(dd))
@@ -302,7 +302,7 @@ namespace ServiceObjectModelObjectExplorer
                 rc.isLocalRunning = true;
                 rc.tmpDestinationId = dd.SqlId;
 
-                node.Nodes.Clear();
+                if (node.Nodes.Count == 1 && node.Nodes[0].Text == DUMMY_TAG) node.Nodes.Clear();
 
                 Reflector reflector = new Reflector(rc, dd.GetConnectionString());
                 BORObjectInformation objInfo = reflector.GetBORObjecttype(leafnode.objectID, "E");
@@ -727,9 +727,8 @@ namespace ServiceObjectModelObjectExplorer
                 return;
             }
 
-            // Format on the registry value only passes it through; the check fails for a null or
-            // empty connection string.
-            if (string.IsNullOrEmpty(string.Format(Registry.GetSqlConnectionString())))
+            // The check fails for a null or empty connection string.
+            if (string.IsNullOrEmpty(Registry.GetSqlConnectionString()))
             {
                 MessageBox.Show("Connectionstring not set or access to registry is denied", MessageBoxHeader, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
@@ -771,7 +770,7 @@ namespace ServiceObjectModelObjectExplorer
         {
             IsComponentDragging = false;
 
-            TreeNode t = this.objectTree.SelectedNode;
+            TreeNode t = e.Item as TreeNode;
 
             // Several drag branches below can start in turn; DoDragDrop blocks until the drop
             // ends, so one gesture may start more than one drag if the tag matches more than one
