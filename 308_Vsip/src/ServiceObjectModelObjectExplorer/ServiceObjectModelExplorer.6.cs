@@ -83,6 +83,7 @@ namespace ServiceObjectModelObjectExplorer
                     if (tag.Filtertype == 3 || tag.Filtertype == 4)
                     {
                         frmWebServiceFilter frmWebServiceFilter = new frmWebServiceFilter();
+                        frmWebServiceFilter.DestinationDetails = destinationInformation;
                         frmWebServiceFilter.FunctionFilter = (this.objectTree.SelectedNode.Tag as FunctionFilter);
                         if (frmWebServiceFilter.ShowDialog() == DialogResult.OK)
                         {
