@@ -304,7 +304,7 @@ namespace ServiceObjectModelObjectExplorer
                 if (ServiceHelper.isCoordinatorSet())
                 {
                     //Check if a DB connection string is set
-                    String sqlConnString = string.Format(Registry.GetSqlConnectionString());
+                    String sqlConnString = Registry.GetSqlConnectionString();
                     if ( string.IsNullOrEmpty(sqlConnString) )
                     {
                         MessageBox.Show("Connectionstring not set or access to registry is denied",
@@ -428,9 +428,8 @@ namespace ServiceObjectModelObjectExplorer
             TreeNode overingNode = null;
             TreeNode selectedNode = this.objectTree.SelectedNode;
 
-            // This reads SelectedNode without a null check, so dragging starts from a node that is
-            // selected.
-            if (selectedNode.Tag != null)
+            // With no selected node, the default highlight target below is used.
+            if (selectedNode != null && selectedNode.Tag != null)
             {
                 if (selectedNode.Tag is ComponentTemplate || selectedNode.Tag is ApplicationInstance)
                 {
