@@ -781,9 +781,11 @@ namespace ServiceObjectModelObjectExplorer
             // including Count.
             if (applicationObject.Solution.Count > 0 && applicationObject.Solution.Projects.Count>0)
             {
-               // ActiveDocument can be null when no document is open. In that case doc.FullName in
-               // the inner loop would throw.
+               // ActiveDocument can be null when no document is open. In that case no project is
+               // matched and null is returned.
                doc = applicationObject.ActiveDocument;
+               if (doc == null)
+                  return null;
 
                for (int x = 1; x <= applicationObject.Solution.Projects.Count; x++)
                {
