@@ -429,10 +429,11 @@ namespace Vsip.ServiceObjectModelComposer.Editor.BusinessLayerUI
             string code = syntaxEdit1.Text;
             string method = CodeSnippetGenerator.CreateMethodStub(ParentComponent.Editor.GetBusinessComponent(), ParentModule, SelectedFunction, 1);
 
-            // The signature is rebuilt from the current model and must match the editor text
-            // exactly. If the user has altered that line, nothing is extracted and an empty string
-            // is returned.
+            // The signature is rebuilt from the current model and is looked for in the editor
+            // text. If the user has altered that line, the body is taken from the first "{" in the
+            // whole text instead.
             int index = code.IndexOf(method);
+            if (index < 0) { index = 0; method = string.Empty; }
             if (index > -1)
             {
                 Result = code.Substring(index + method.Length);
@@ -445,7 +446,7 @@ namespace Vsip.ServiceObjectModelComposer.Editor.BusinessLayerUI
                 Result = Result.Substring(index + "{".Length);
 
                 index = Result.LastIndexOf("}");
-                Result = Result.Substring(0, index);
+                if (index > -1) Result = Result.Substring(0, index);
             }
 
             // Only trailing "\n" characters are trimmed; any "\r" is left in place.
