@@ -227,20 +227,24 @@ namespace Vsip.ServiceObjectModelComposer.Editor.BusinessLayerUI
 
             string sig = MethodStub;
             var index = method.IndexOf(sig);
+            if (index < 0) { index = 0; sig = string.Empty; }
             if (index > -1)
             {
                 // Only the text after the stub is kept, then everything between the first "{" and
                 // the last "}". For example, stub + "\n{x = y;\n}\n" gives "x = y;\n", and the
-                // trim below leaves "x = y;". If the stub no longer appears in the editor text, an
-                // empty string is returned.
+                // trim below leaves "x = y;". If the stub no longer appears in the editor text, the
+                // body is taken from the first "{" in the whole text.
                 Result = method.Substring(index + sig.Length);
                 index = Result.IndexOf("{");
                 Result = Result.Substring(index + "{".Length);
 
 				// LastIndexOf keeps braces that sit inside the body. With no closing brace, index
-				// is -1 and Substring throws.
+				// is -1 and the rest of the text is kept.
 				index = Result.LastIndexOf("}");
-				Result = Result.Substring(0, index);
+				if (index > -1)
+				{
+					Result = Result.Substring(0, index);
+				}
             }
             return Result.TrimEnd(new[] { '\n', '\r' });
         }
