@@ -703,6 +703,7 @@ namespace Vsip.ServiceObjectModelComposer.Editor
                     else if (result == (uint)tagVSQuerySaveResult.QSR_NoSave_UserCanceled)
                     {
                         // The user cancelled the querysave dialog, nothing is saved.
+                        pfSaveCanceled = ~0;
                     }
                     else if (result == (uint)tagVSQuerySaveResult.QSR_SaveOK)
                     {
@@ -1219,7 +1220,7 @@ namespace Vsip.ServiceObjectModelComposer.Editor
                         }
 
                         //2. try to upload to Repository
-                        if (this.isDirty == true)
+                        if (this.isDirty == true || incrementVersion)
                         {
                             //Stop listen file changed (otherwise it will prompt user to 
                             //restart the file designer because CreateVersion will change the file content)
