@@ -39,8 +39,8 @@ namespace SourceCode.SmartObjects.Services.Sync.ServiceObjects
                 throw new InvalidOperationException(nameof(svcObjMethod));
             }
 
-            // Validation or RequiredProperties being null here ends in a NullReferenceException
-            // from foreach, not an empty loop.
+            // Validation or RequiredProperties being null means no property is required.
+            if (svcObjMethod.Validation?.RequiredProperties != null)
             foreach (var propName in svcObjMethod.Validation?.RequiredProperties)
             {
                 Validate(propName, GetPropertyValue<string>(propName));
@@ -235,7 +235,7 @@ namespace SourceCode.SmartObjects.Services.Sync.ServiceObjects
                             return ChangeType<T>(new Guid(strValue), cultureInfo);
 
                         //Handling empty TimeOut string value exception
-                        if (conversionType == typeof(TimeSpan))
+                        if (conversionType == typeof(TimeSpan) && !string.IsNullOrEmpty(strValue))
                             return ChangeType<T>(TimeSpan.Parse(strValue), cultureInfo);
 
                         // Handle converting from empty strings to non-string nullable type; convert to null instead
