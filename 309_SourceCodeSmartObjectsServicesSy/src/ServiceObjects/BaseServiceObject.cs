@@ -50,6 +50,7 @@ namespace SourceCode.SmartObjects.Services.Sync.ServiceObjects
             }
 
             // Check for absence of required properties
+            if (m.Validation?.RequiredProperties != null)
             foreach (var requiredProperty in m.Validation?.RequiredProperties)
             {
                 Validate(requiredProperty, this.GetPropertyValue<string>(requiredProperty));
@@ -231,21 +232,21 @@ namespace SourceCode.SmartObjects.Services.Sync.ServiceObjects
                             }
                         default:
                             {
-                                // The Guid constructor and TimeSpan.Parse throw on malformed text,
-                                // including empty text for TimeSpan. GetPropertyValue turns these
-                                // into ArgumentException.
+                                // The Guid constructor and TimeSpan.Parse throw on malformed text;
+                                // GetPropertyValue turns these into ArgumentException. Empty text
+                                // falls through to default(T).
                                 if (conversionType == typeof(Guid) && !String.IsNullOrEmpty(str))
                                 {
                                     return (T)ChangeType<T>(new Guid(str), cultureInfo);
                                 }
                                 else
-                                if (conversionType == typeof(TimeSpan))
+                                if (conversionType == typeof(TimeSpan) && !String.IsNullOrEmpty(str))
                                 {
                                     return (T)ChangeType<T>(TimeSpan.Parse(str), cultureInfo);
                                 }
 
                                 // Empty text for other targets in this branch, such as bool or
-                                // decimal, and empty Guid text give default(T).
+                                // decimal, and empty Guid or TimeSpan text give default(T).
                                 if (str == String.Empty && conversionType != typeof(string))
                                 {
                                     return (T)ChangeType<T>(null, cultureInfo);
