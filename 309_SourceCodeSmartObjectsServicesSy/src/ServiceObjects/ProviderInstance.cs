@@ -319,7 +319,7 @@ namespace SourceCode.SmartObjects.Services.Sync.ServiceObjects
 					providerInstance.ActiveServerId, 
 					providerInstance.Enabled, 
 					providerInstance.SyncIntervalMinutes, 
-					providerInstance.LastSyncDateOffset.HasValue ? providerInstance.LastSyncDateOffset.Value.Date.ToLongTimeString() : String.Empty);
+					providerInstance.LastSyncDateOffset.HasValue ? providerInstance.LastSyncDateOffset.Value.DateTime.ToString() : String.Empty);
 
 			}, 
 			PropertyNames.ProviderInstanceId,
