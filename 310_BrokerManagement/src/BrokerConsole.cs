@@ -216,7 +216,7 @@ namespace BrokerManagement
                 // "services" still offers registration.
                 if (xmlData.InnerXml == "")
                 {
-                    treeView2.Nodes.Add("Services");
+                    treeView2.Nodes.Add("services");
                 }
                 else
                 {
@@ -296,6 +296,10 @@ namespace BrokerManagement
 
         private void SetNode(TreeNodeCollection nodes, TreeNode selected)
         {
+            if (selected == null)
+            {
+                return;
+            }
             for (int i = 0; i < nodes.Count; i++)
             {
                 if (nodes[i].Nodes.Count > 0)
