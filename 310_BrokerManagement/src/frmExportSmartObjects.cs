@@ -89,7 +89,14 @@ namespace BrokerManagement
 
         private void tsmRefresh_Click(object sender, EventArgs e)
         {
-            RefreshServiceExplorer();
+            try
+            {
+                RefreshServiceExplorer();
+            }
+            catch (Exception ex)
+            {
+                DisplayError(ex);
+            }
         }
 
         private void tsbRefresh_Click(object sender, EventArgs e)
@@ -120,8 +127,8 @@ namespace BrokerManagement
         }
 
         /// <summary>
-        /// Adds items without clearing the list first. The list is cleared only when the service
-        /// type changes or the explorer is refreshed.
+        /// Clears the list before adding the objects of the chosen instance. The list is also
+        /// cleared when the service type changes or the explorer is refreshed.
         /// </summary>
         private void cboServiceInstance_SelectedIndexChanged(object sender, EventArgs e)
         {
@@ -131,12 +138,21 @@ namespace BrokerManagement
                 DisplayServiceInstance displayService =
                     cboServiceInstance.SelectedItem as DisplayServiceInstance;
 
-                SmartObjectDefinition[] smartObjects = GetSmartObjectsForServiceInstance(displayService.ServiceInstance);
+                chklSmartObjects.Items.Clear();
 
-                foreach (SmartObjectDefinition so in smartObjects)
+                try
                 {
-                    DisplaySmartObject displaySmartObject = new DisplaySmartObject(so);
-                    chklSmartObjects.Items.Add(displaySmartObject);
+                    SmartObjectDefinition[] smartObjects = GetSmartObjectsForServiceInstance(displayService.ServiceInstance);
+
+                    foreach (SmartObjectDefinition so in smartObjects)
+                    {
+                        DisplaySmartObject displaySmartObject = new DisplaySmartObject(so);
+                        chklSmartObjects.Items.Add(displaySmartObject);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    DisplayError(ex);
                 }
             }
         }
@@ -256,8 +272,15 @@ namespace BrokerManagement
 
             if (dr == DialogResult.OK)
             {
-                ProgressStop(true);
-                RefreshServiceExplorer();
+                try
+                {
+                    ProgressStop(true);
+                    RefreshServiceExplorer();
+                }
+                catch (Exception ex)
+                {
+                    DisplayError(ex);
+                }
             }
             else
             {
@@ -441,13 +464,10 @@ namespace BrokerManagement
                     if (cd.DataType == CategoryServer.dataType.SmartObject &&
                         GuidTryParse(cd.Data, out result) && result.Equals(guid))
                     {
-                        // A name already added to the path for a category with children is
-                        // appended a second time here. Example: a root category "Sales" that has
-                        // children and holds the object gives "Sales\Sales".
-                        if (!string.IsNullOrEmpty(currentCategory))
-                            currentCategory += "\\";
-
-                        string retCat = currentCategory + category.Metadata.DisplayName;
+                        // The path already ends with this category's name, so it is returned
+                        // as it is. Example: a root category "Sales" that has children and holds
+                        // the object gives "Sales".
+                        string retCat = currentCategory;
                         //check to see if smo is in category
                         return retCat;
                     }
@@ -456,7 +476,9 @@ namespace BrokerManagement
                 //no smo in this cat so go to next cat
                 foreach (Category childCategory in childCategories)
                 {
-                    return GetSmartObjectCategory(childCategory, guid, currentCategory);
+                    string childCat = GetSmartObjectCategory(childCategory, guid, currentCategory);
+                    if (!string.IsNullOrEmpty(childCat))
+                        return childCat;
                 }
             }
             else
@@ -565,15 +587,14 @@ namespace BrokerManagement
                         foreach (ExecutionBlock executionBlock in smartMethodDefinition.ExecutionBlocks.ToArray())
                         {
                             // This block does not belong to the chosen instance. The mappings and
-                            // joins tied to its first service object are removed so that only the
+                            // joins tied to its service objects are removed so that only the
                             // chosen instance's parts stay in the method.
                             if (!executionBlock.ServiceInstance.Guid.Equals(serviceInstance.Guid))
                             {
-                                // Only service object 0 of the other instance is examined. An
-                                // instance with no service objects would throw here.
-                                foreach (ServiceObjectMethod som in executionBlock.ServiceInstance.ServiceObjects[0].Methods.ToArray())
+                                // Every service object of the other instance is examined.
+                                foreach (var so in executionBlock.ServiceInstance.ServiceObjects.ToArray())
+                                foreach (ServiceObjectMethod som in so.Methods.ToArray())
                                 {
-                                    var so = executionBlock.ServiceInstance.ServiceObjects[0];
 
                                     // Any join that touches the other instance's service object
                                     // clears all join details for the whole method, not just that
