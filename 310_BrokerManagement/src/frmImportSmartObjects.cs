@@ -73,7 +73,14 @@ namespace BrokerManagement
 
         private void tsmRefresh_Click(object sender, EventArgs e)
         {
-            RefreshServiceExplorer();
+            try
+            {
+                RefreshServiceExplorer();
+            }
+            catch (Exception ex)
+            {
+                DisplayError(ex);
+            }
         }
 
         private void tsbRefresh_Click(object sender, EventArgs e)
@@ -298,8 +305,15 @@ namespace BrokerManagement
             var frm = new frmServerProps(this);
             if (frm.ShowDialog() == DialogResult.OK)
             {
-                ProgressStop(true);
-                RefreshServiceExplorer();
+                try
+                {
+                    ProgressStop(true);
+                    RefreshServiceExplorer();
+                }
+                catch (Exception ex)
+                {
+                    DisplayError(ex);
+                }
             }
         }
 
