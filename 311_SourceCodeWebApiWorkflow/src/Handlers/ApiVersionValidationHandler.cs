@@ -20,9 +20,10 @@ namespace SourceCode.Web.Api.Workflow.Handlers
             {
                 // The version is the first path segment after the virtual root. For example, root
                 // "/api" and path "/api/v2/tasks" give "V2", which is looked up as "v2".
-                string version = request.RequestUri.AbsolutePath
-                                        .ToUpper()
-                                        .Replace(virtualPath.ToUpper(), string.Empty)
+                string path = request.RequestUri.AbsolutePath.ToUpper();
+                string version = (virtualPath.Trim('/').Length == 0
+                                        ? path
+                                        : path.Replace(virtualPath.ToUpper(), string.Empty))
                                         .Trim('/')
                                         .Split('/')
                                         .FirstOrDefault();
