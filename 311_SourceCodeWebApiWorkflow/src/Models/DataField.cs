@@ -42,7 +42,7 @@ namespace SourceCode.Web.Api.Workflow.Models
         /// The property is keyed by Name, so two fields with the same name make Properties.Add
         /// throw.
         /// </summary>
-        internal async void AppendSchema(JsonSchema4 datafieldsSchema)
+        internal void AppendSchema(JsonSchema4 datafieldsSchema)
         {
             var jField = new JsonProperty();
 
@@ -55,8 +55,9 @@ namespace SourceCode.Web.Api.Workflow.Models
             }
             else
             {
-                var schema = await new JsonSchemaGenerator(new JsonSchemaGeneratorSettings() { GenerateKnownTypes = true })
-                    .GenerateAsync(this.DefaultValue.GetType());
+                var defaultType = this.DefaultValue.GetType();
+                var schema = System.Threading.Tasks.Task.Run(() => new JsonSchemaGenerator(new JsonSchemaGeneratorSettings() { GenerateKnownTypes = true })
+                    .GenerateAsync(defaultType)).GetAwaiter().GetResult();
 
                 jField.Type = schema.Type;
                 jField.Format = schema.Format;
