@@ -55,9 +55,8 @@ namespace SourceCode.Web.Api.Workflow.Models
             // Priority, expected duration and XML fields are marked Advanced in the connector.
             schema.Properties.Add("priority", FlowExtensions.BuildProperty(JsonObjectType.Number, VisibilityType.Advanced));
             schema.Properties.Add("expectedDuration", FlowExtensions.BuildProperty(JsonObjectType.Number, VisibilityType.Advanced));
-            // XML fields are described as a single string here, though the request model binds
-            // them as a list.
-            schema.Properties.Add("xmlFields", FlowExtensions.BuildProperty(JsonObjectType.String, VisibilityType.Advanced));
+            // XML fields are described as a list of name/value objects, as the request model binds them.
+            schema.Properties.Add("xmlFields", BuildXmlFieldsProperty());
             // Without data fields the "dataFields" property is left out altogether.
             if (DataFields != null)
             {
@@ -67,6 +66,23 @@ namespace SourceCode.Web.Api.Workflow.Models
             schema.Properties.Add("itemReferences", ItemReferences.BuildItemReferencesProperty());
 
             return schema;
+        }
+
+        /// <summary>
+        /// Builds one Advanced array property whose items are name/value objects.
+        /// </summary>
+        private static JsonProperty BuildXmlFieldsProperty()
+        {
+            var itemSchema = new JsonSchema4
+            {
+                Type = JsonObjectType.Object
+            };
+            itemSchema.Properties.Add("name", FlowExtensions.BuildProperty(JsonObjectType.String));
+            itemSchema.Properties.Add("value", FlowExtensions.BuildProperty(JsonObjectType.String));
+
+            var xmlFieldsProp = FlowExtensions.BuildProperty(JsonObjectType.Array, VisibilityType.Advanced);
+            xmlFieldsProp.Item = itemSchema;
+            return xmlFieldsProp;
         }
 
         /// <summary>
