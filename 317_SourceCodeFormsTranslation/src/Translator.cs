@@ -257,7 +257,7 @@ namespace SourceCode.Forms.Translation
                             {
                                 // Filling in the column name does not set isChanged. The config is
                                 // re-serialized only if a translation alters some column's text.
-                                column.DisplayName.Value = column.ColumnName.Value;
+                                column.DisplayName = new JValue((string)column.ColumnName.Value);
                             }
                         }
 
