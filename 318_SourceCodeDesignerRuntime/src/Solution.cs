@@ -385,7 +385,7 @@ namespace SourceCode.Designer.Runtime
                     // were.
                     if (itemPair.Value != null)
                     {
-                        using (Stream stream = streamProvider.OpenStream(itemPair.Key, FileMode.OpenOrCreate))
+                        using (Stream stream = streamProvider.CreateStream(itemPair.Key))
                         {
                             _provider.GetRequiredService<ISerializer>().Serialize(itemPair.Value, stream);
                         }
