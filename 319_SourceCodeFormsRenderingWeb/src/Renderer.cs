@@ -1242,7 +1242,7 @@ namespace SourceCode.Forms.Rendering.Web
 
             Control child = new Control();
 
-            child = RenderView(view, viewInstanceGuid, viewHeading, "", viewIcon, collapsible);
+            child = RenderView(view, viewInstanceGuid, viewHeading, "", viewIcon, collapsible, collapsed, true, true, 0);
 
             control.Controls.Add(child);
 
