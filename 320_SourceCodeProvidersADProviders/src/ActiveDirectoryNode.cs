@@ -205,9 +205,8 @@ namespace SourceCode.Providers.ADProviders
                 try
                 {
                     // Username comes from the property cache; reading it when absent adds a null
-                    // entry, so a missing name is never equal to string.Empty and this branch is
-                    // taken.
-                    if (Username != string.Empty)
+                    // entry, so a missing or empty name falls back to the thread principal.
+                    if (!string.IsNullOrEmpty(Username))
                     {
                         // Built once per instance and reused on later reads.
                         _principal = _principal != null ? _principal : new WindowsPrincipal(new WindowsIdentity(Username));
@@ -361,7 +360,8 @@ namespace SourceCode.Providers.ADProviders
 
                 distinguishedNameSearcher.SearchScope = SearchScope.Subtree;
                 distinguishedNameSearcher.PropertiesToLoad.Add("distinguishedName");
-                foreach (SearchResult result in distinguishedNameSearcher.FindAll())
+                using (SearchResultCollection found = distinguishedNameSearcher.FindAll())
+                foreach (SearchResult result in found)
                 {
                     // Only distinguishedName is loaded, and each hit is read at index 0, its
                     // single value.
@@ -394,7 +394,8 @@ namespace SourceCode.Providers.ADProviders
 
                 distinguishedNameSearcher.SearchScope = scope;
                 distinguishedNameSearcher.PropertiesToLoad.Add("distinguishedName");
-                foreach (SearchResult myresult in distinguishedNameSearcher.FindAll())
+                using (SearchResultCollection found = distinguishedNameSearcher.FindAll())
+                foreach (SearchResult myresult in found)
                 {
                     ActiveDirectoryNode entry = new ActiveDirectoryNode();
                     entry.ServiceConfiguration = this.ServiceConfiguration;
@@ -430,7 +431,7 @@ namespace SourceCode.Providers.ADProviders
                 else
                 {
                     // An empty or null value finds entries that lack the attribute altogether.
-                    searcher.Filter = "(!" + name + "=*)";
+                    searcher.Filter = "(!(" + name + "=*))";
                 }
 
                 searcher.SearchScope = SearchScope.Subtree;
