@@ -4,7 +4,7 @@ namespace SourceCode.Providers.ADProviders.Filters.LDAP_Syntax
     {
         protected string _type;
         
-        public FilterType(): this(@"=")
+        public FilterType(): this(@"equal")
         {
         }
 
