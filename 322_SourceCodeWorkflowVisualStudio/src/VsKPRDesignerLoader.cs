@@ -127,12 +127,19 @@ namespace SourceCode.Workflow.VisualStudio
                                 }
 
                                 // Non-primary files are linked through DependsOn to the entry
-                                // looked up by their own file name.
+                                // of the extender's primary file.
                                 if (!codeFile1.Primary)
                                 {
-                                    ProjectFile dependsOn = nestedProject.Files[codeFile1.FileName];
-                                    if (dependsOn != null)
-                                        projectFile.DependsOn = dependsOn;
+                                    foreach (CodeFile primaryFile in codeFile.Extender.CodeFiles)
+                                    {
+                                        if (primaryFile.Primary && nestedProject.Files.Contains(primaryFile.FileName))
+                                        {
+                                            ProjectFile dependsOn = nestedProject.Files[primaryFile.FileName];
+                                            if (dependsOn != null)
+                                                projectFile.DependsOn = dependsOn;
+                                            break;
+                                        }
+                                    }
                                 }
                             }
                         }
