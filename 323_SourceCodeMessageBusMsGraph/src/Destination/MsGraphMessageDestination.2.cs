@@ -156,9 +156,8 @@ namespace SourceCode.MessageBus.MsGraph.Destination
         }
 
         /// <summary>
-        /// Returns true once SendMessage returns. SendMessage only logs failures that remain after
-        /// its retries and does not rethrow them, so true means the send was attempted, not that it
-        /// was confirmed.
+        /// Returns true once SendMessage returns. SendMessage logs and rethrows failures that remain
+        /// after its retries, so true means no error was reported for the send.
         /// </summary>
         public bool Send(string title, MessageExtendedInformation extended, IEnumerable<Attachment> attachments, params MessageBodyReader[] messageBodies)
         {
@@ -509,7 +508,7 @@ namespace SourceCode.MessageBus.MsGraph.Destination
         }
         
         /// <summary>
-        /// Sends one message and retries on failure. Errors are logged and never rethrown. With
+        /// Sends one message and retries on failure. Errors left after the retries are logged and rethrown. With
         /// SaveEmail set, a draft is created in the sender's mailbox and then sent, which keeps a
         /// saved copy. Otherwise SendMail is called with saving turned off.
         /// </summary>
@@ -749,6 +748,7 @@ namespace SourceCode.MessageBus.MsGraph.Destination
                 {
                     _logger.Log<MsGraphMessageDestination>(LogSeverity.Error,
                         string.Format("SourceCode.MessageBus.MsGraphDestination: Email Send Falied, Error: {0}", ex.ToString()));
+                    throw;
                 }
             }
         }
