@@ -737,6 +737,7 @@ namespace SourceCode.MessageBus.MsGraph.Destination
                 if (!isSent)
                 {
                     _logger.Log<MsGraphMessageDestination> (LoggingLevel.Error, String.Format ("SourceCode.MessageBus.MsGraphDestination: Email Send Falied, Error: {0}", ex.ToString ()));
+                    throw;
                 }
             }
         }
