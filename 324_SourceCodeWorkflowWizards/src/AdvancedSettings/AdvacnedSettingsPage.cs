@@ -212,7 +212,7 @@ namespace SourceCode.Workflow.Wizards.AdvancedSettings
                 isSettingVerify = false;
             }
 
-            if (!ValidateInfoPathWebServiceField())
+            if (!ValidateWorkflowServerField())
             {
                 isSettingVerify = false;
             }
