@@ -331,8 +331,9 @@ namespace SourceCode.Workflow.Wizards.AdvancedSettings
         /// </summary>
         private void SetField(K2Field settingField, K2TextBox k2Textbox)
         {
+            var sourceParts = k2Textbox.K2Field.Parts.ToArray();
             settingField.Parts.Clear();
-            settingField.Parts.AddRange(k2Textbox.K2Field.Parts.ToArray());
+            settingField.Parts.AddRange(sourceParts);
         }
 
         #endregion
