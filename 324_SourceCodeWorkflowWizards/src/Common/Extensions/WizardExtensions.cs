@@ -22,8 +22,8 @@ namespace SourceCode.Workflow.Wizards.Common.Extensions
     
             public static IEnumerable<T> GetPages<T>(this WizardPageCollection pages) where T : WizardPage
             {
-                // Only strict subclasses match; a page whose type is exactly T is excluded.
-                return pages.Cast<WizardPage>().Where(p => p.GetType().IsSubclassOf(typeof(T))).Cast<T>();
+                // Matches T or any subclass, in page order.
+                return pages.Cast<WizardPage>().Where(p => p.GetType() == typeof(T) || p.GetType().IsSubclassOf(typeof(T))).Cast<T>();
             }
     
             public static WizardPage GetPage(this WizardPageCollection pages, Type pageType)
