@@ -145,9 +145,9 @@ namespace SourceCode.Workflow.Wizards.Common
                          where addPageTypes.Contains(init.Body.Type)
                          let p = init.Compile().Invoke()
                          select p;
-            // If the same page type comes from two rules, IndexOf gives both the same key and
-            // ToDictionary throws.
-            return result.ToDictionary(p => allPageTypes.ToList().IndexOf(p.GetType()), p => p);
+            // If the same page type comes from two rules, IndexOf would give both the same key, so
+            // only the first page of each type is kept.
+            return result.GroupBy(p => p.GetType()).Select(g => g.First()).ToDictionary(p => allPageTypes.ToList().IndexOf(p.GetType()), p => p);
         }
 
         /// <summary>
