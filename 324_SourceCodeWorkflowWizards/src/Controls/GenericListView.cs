@@ -129,9 +129,16 @@ namespace SourceCode.Workflow.Wizards.Controls
         {
             if (this._dataSet.Tables[0].Columns.Contains(name))
             {
-                // Only the table column is removed; a GridView column with the same header
-                // remains.
+                // The table column and the first GridView column with the same header are
+                // removed.
                 this._dataSet.Tables[0].Columns.Remove(name);
+
+                GridView view = this.View as GridView;
+                GridViewColumn column = view.Columns.FirstOrDefault(c => object.Equals(c.Header, name));
+                if (column != null)
+                {
+                    view.Columns.Remove(column);
+                }
             }
         }
 
@@ -140,8 +147,9 @@ namespace SourceCode.Workflow.Wizards.Controls
         /// </summary>
         public void RemoveAllColumns()
         {
-            // Clears the table columns only; GridView columns are left in place.
+            // Clears the table columns and the GridView columns.
             this._dataSet.Tables[0].Columns.Clear();
+            (this.View as GridView).Columns.Clear();
         }
 
         /// <summary>
