@@ -304,8 +304,10 @@ namespace SourceCode.Workflow.Wizards.Controls
         {
             DataTemplate template = new DataTemplate();
             FrameworkElementFactory factory = new FrameworkElementFactory(typeof(K2ColumnHeader));
+            factory.SetValue(K2ColumnHeader.HeaderProperty, title);
             factory.SetValue(K2ColumnHeader.DataFieldProperty, dataField);
-            // Handlers are attached each time a header element loads, not once per column.
+            // Header_Loaded runs each time a header element loads; it detaches its handlers before
+            // attaching them, so each is attached once.
             factory.AddHandler(FrameworkElement.LoadedEvent, new RoutedEventHandler(Header_Loaded));
             template.VisualTree = factory;
             return template;
@@ -333,6 +335,9 @@ namespace SourceCode.Workflow.Wizards.Controls
         private void Header_Loaded(object sender, RoutedEventArgs e)
         {
             K2ColumnHeader header = (K2ColumnHeader)sender;
+            header.OnSearching -= new SearchEventHandler(header_OnSearching);
+            header.OnSorting -= new SortEventHandler(header_OnSorting);
+            header.Click -= new RoutedEventHandler(header_Click);
             header.OnSearching += new SearchEventHandler(header_OnSearching);
             header.OnSorting += new SortEventHandler(header_OnSorting);
             header.Click += new RoutedEventHandler(header_Click);          
