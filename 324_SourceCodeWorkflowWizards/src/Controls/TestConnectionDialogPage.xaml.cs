@@ -227,8 +227,8 @@ namespace SourceCode.Workflow.Wizards.Controls
 
                 txbConnecting.Text = Duality.labelTestConnectionFailed;
                 txbConnectingResult.Text = errorMessage;
-                // Handlers of TestCompleted read ErrorMessage and State; only State is updated
-                // here, so ErrorMessage keeps its initial empty value.
+                // Handlers of TestCompleted read ErrorMessage and State; both are updated here.
+                _errorMessage = errorMessage;
                 _state = ConnectionState.Failed;
 
                 if (TestCompleted != null)
@@ -245,8 +245,8 @@ namespace SourceCode.Workflow.Wizards.Controls
         /// </summary>
         private void TestSelectedConnection()
         {
-            // Runs on the background thread, so every branch except the two throwing ones catches
-            // its own exceptions and reports them through TestFailed.
+            // Runs on the background thread, so every branch catches its own exceptions or
+            // reports its failure through TestFailed.
             switch (_connectionType)
             {
                 case ConnectionType.SharePointServer:
@@ -288,10 +288,11 @@ namespace SourceCode.Workflow.Wizards.Controls
                         catch (Exception ex) { TestFailed(ex.Message); }
                     }
                     else
-                        throw new InvalidOperationException("When specifying a Custom ConnectionType, make sure that a test method was specified as well");
+                        TestFailed("When specifying a Custom ConnectionType, make sure that a test method was specified as well");
                     break;
                 case ConnectionType.Unspecified:
-                    throw new Exception(Duality.errorConnectionTypeNotSpcified);
+                    TestFailed(Duality.errorConnectionTypeNotSpcified);
+                    break;
             }
         }
 
