@@ -80,6 +80,13 @@ namespace SourceCode.Workflow.Wizards.Controls
                     // Process all queued messages
                     System.Windows.Forms.Application.DoEvents();
 
+					// On the busy page's own dispatcher thread the window is closed directly
+					if (_dispatcherOperation.Dispatcher.CheckAccess())
+					{
+						CloseWindow();
+					}
+					else
+					{
 					// Call the CloseWindow() method on the dispatcher thread of the busy page
 					new System.Threading.Thread(delegate ()
 					{
@@ -88,9 +95,9 @@ namespace SourceCode.Workflow.Wizards.Controls
 						_wizardIsBusyPage.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ShowWindowDelegate(CloseWindow));
 					}).Start();
 					// Blocks until the busy page's dispatcher thread exits, so this returns only
-					// after that thread has finished; if it is the calling thread, this never
-					// returns.
+					// after that thread has finished; it is reached only from another thread.
 					_dispatcherOperation.Dispatcher.Thread.Join();
+					}
                     // Process all queued messages
                     System.Windows.Forms.Application.DoEvents();
 				}
