@@ -15,6 +15,7 @@ namespace SourceCode.Workflow.Wizards.DDataFields
 		/// </summary>
 		public DataFieldsPropertyPage()
 		{
+			InitializeComponent();
 		}
 
 		#endregion
