@@ -204,6 +204,7 @@ namespace SourceCode.Workflow.Wizards.DesignTemplateUpgrade.Pages
 					{
 						CheckableTreeItem startItem = new CheckableTreeItem();
 						startItem.Header = process.StartRule.PropertyName;
+						startItem.Tag = process.StartRule;
 						proc.Items.Insert( 0, startItem );
 						refList.Remove( process.StartRule.Guid );
 					}
@@ -221,6 +222,7 @@ namespace SourceCode.Workflow.Wizards.DesignTemplateUpgrade.Pages
 					{
 						CheckableTreeItem exceptionItem = new CheckableTreeItem();
 						exceptionItem.Header = process.Exception.PropertyName;
+						exceptionItem.Tag = process.Exception;
 						proc.Items.Insert( 0, exceptionItem );
 						refList.Remove( process.Exception.Guid );
 					}
@@ -329,9 +331,9 @@ namespace SourceCode.Workflow.Wizards.DesignTemplateUpgrade.Pages
 		protected override bool OnDeactivate()
 		{
 		  bool isChecked = false;
-  		// Assumes the tree already holds the process node; Items[0] throws if the timer has not
-  		// yet run or the host was not a Process.
-  		ItemHasBeenSelected(trvItems.Items[0] as CheckableTreeItem, ref isChecked);
+  		// The tree is empty if the timer has not yet run or the host was not a Process.
+  		if (trvItems.Items.Count > 0)
+  			ItemHasBeenSelected(trvItems.Items[0] as CheckableTreeItem, ref isChecked);
 			if( isChecked )
 			{
 				ModalWindowButtonTypes result = VisualDesigners.WizardHost.ModalWindow.ShowMessage(
@@ -361,6 +363,7 @@ namespace SourceCode.Workflow.Wizards.DesignTemplateUpgrade.Pages
 					{
 						trvItems.Visibility = System.Windows.Visibility.Visible;
 						txbMessage.Visibility = System.Windows.Visibility.Hidden;
+						return false;
 					}
 					finally
 					{
