@@ -70,9 +70,11 @@ namespace SourceCode.Workflow.Wizards.Escalations
 
                 //Constuct the local user controls for setting the destination set
                 // clear only the accepted user types that we will support
+                if (_destSetUsersControl != null)
+                    this.gridMain.Children.Remove(_destSetUsersControl);
                 _destSetUsersControl = new DestSetUsersControl(parentActivity, _destSet, new List<UserFieldPart.UserPartTypes>() { UserFieldPart.UserPartTypes.DynamicUser, UserFieldPart.UserPartTypes.User }); ;
                 // A new control is added each time the page activates with a redirect action, and
-                // earlier controls are not removed from the grid.
+                // the earlier control is removed from the grid first.
                 this.gridMain.Children.Add(_destSetUsersControl);
             }
             return activate;
@@ -101,16 +103,13 @@ namespace SourceCode.Workflow.Wizards.Escalations
         }
 
         /// <summary>
-        /// The destination set is disposed even though it belongs to the escalation's action, and
+        /// The destination set belongs to the escalation's action and is not disposed here, and
         /// the user control is only dropped, not disposed.
         /// </summary>
-        protected virtual void Dispose( bool disposing )
+        protected override void Dispose( bool disposing )
         {
             if ( disposing )
             {
-                if (_destSet != null)
-                    _destSet.Dispose();
-
                 if (  this._destSetUsersControl != null )
                 {
                     _destSetUsersControl = null;
