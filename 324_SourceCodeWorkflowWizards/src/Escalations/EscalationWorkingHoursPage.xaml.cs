@@ -83,8 +83,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
 
         /// <summary>
         /// The context is reset on every activation, so the value set in the constructor holds only
-        /// until the page is first shown. Here an event parent is used as is rather than its
-        /// activity.
+        /// until the page is first shown. For an event parent, the event's activity is used.
         /// </summary>
         protected override bool OnActivate()
         {
@@ -92,7 +91,14 @@ namespace SourceCode.Workflow.Wizards.Escalations
 
             if (escalation != null)
             {
-                this.k2txtZone.PluginContext = escalation.Parent;
+                if (escalation.Parent is Authoring.Event)
+                {
+                    this.k2txtZone.PluginContext = (escalation.Parent as Authoring.Event).Activity;
+                }
+                else
+                {
+                    this.k2txtZone.PluginContext = escalation.Parent;
+                }
             }
             else
             {
@@ -120,7 +126,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
         /// Disposes the zone text box and clears the field; the event handlers null-check it for
         /// this reason.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing && (this.k2txtZone != null))
             {
