@@ -94,7 +94,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
         /// Releases unmanaged and - optionally - managed resources
         /// </summary>
         /// <param name="disposing"><c>true</c> to release both managed and unmanaged resources; <c>false</c> to release only unmanaged resources.</param>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -368,10 +368,10 @@ namespace SourceCode.Workflow.Wizards.Escalations
                 {
                     EscalateOnRule eRule = (EscalateOnRule)EscItem.Rule;
 
-                    if (radEscalationRuleOnPage_Specific.IsChecked.Value)
+                    if (radEscalationRuleOnPage_Specific.IsChecked.Value && datePicker.Value.HasValue)
                     {
-                        // Assumes the picker holds a date; ValidateData checks this, though
-                        // SaveData itself does not.
+                        // Skipped when the picker holds no date; ValidateData reports that
+                        // case.
                         DateTime dt = datePicker.Value.Value;
                         // The padded combo text, e.g. "07", is converted to its number before
                         // building the DateTime.
