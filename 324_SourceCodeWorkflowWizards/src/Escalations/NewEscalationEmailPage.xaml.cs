@@ -352,8 +352,8 @@ namespace SourceCode.Workflow.Wizards.Escalations
             bool blnResult = true;
             if (chkEscalationEMailPage_ToBeEscalated.IsChecked.Value)
             {
-                // The manager field must pass IsNumberTypeField or the page cannot be left.
-                if (Wizards.Validation.StandardValidation.IsNumberTypeField(cbEscEscalationManager.K2Field))
+                // The manager field must not be empty or the page cannot be left.
+                if (!K2Field.IsNullOrEmpty(cbEscEscalationManager.K2Field))
                 {
                     HideK2Error(cbEscEscalationManager);
                 }
