@@ -105,7 +105,7 @@ namespace SourceCode.Workflow.Wizards.Exceptions
         /// <summary>
         /// Releases unmanaged and - optionally - managed resources.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             //Unsubscribe to Events
             if (disposing && chkException != null)
@@ -161,6 +161,7 @@ namespace SourceCode.Workflow.Wizards.Exceptions
                 
                 // The check box state is written before the host closes, so edits made before
                 // opening the code are kept.
+                chkException.IsChecked = true;
                 SaveData();
                 this.Wizard.Host.Close(true);
             }
