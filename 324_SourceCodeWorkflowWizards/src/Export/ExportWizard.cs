@@ -197,8 +197,8 @@ namespace SourceCode.Workflow.Wizards.Export
 
         protected override bool OnFinish(IWizardHostService host)
         {
-            // Any unexpected exception still reports success, so Finish completes even when the
-            // package is only partly filled in.
+            // Any unexpected exception is shown to the user and Finish is refused, so a partly
+            // filled package is not reported as complete.
             try
             {
                 // Without a connected environment there are no servers to take values from, so
@@ -268,10 +268,11 @@ namespace SourceCode.Workflow.Wizards.Export
 
                 return true;
             }
-            // This is meant to catch any exceptions we have missed or have overlooked but should not stop the process from finishing.
-            catch
+            // This is meant to catch any exceptions we have missed or have overlooked; the wizard stays open so the user can retry.
+            catch (System.Exception ex)
             {
-                return true;
+                ShowMessage(this.GetResString("errorDialogTitle"), ex.Message);
+                return false;
             }
         }
 
