@@ -197,10 +197,11 @@ namespace SourceCode.Workflow.Wizards.Export
                                 lblItem.Tag = matchingFields[i].Value;
                                 cboWorkflowManagementServer.Items.Add(lblItem);
                             }
-                            // Shows the environment's default server field by name; unlike the
-                            // SmartObject default below, a missing default throws out of the
-                            // handler.
-                            cboWorkflowManagementServer.Text = envInstance.GetDefaultField(typeof(WorkflowManagementServerField)).FieldName;
+                            // Shows the environment's default server field by name; like the
+                            // SmartObject default below, a missing default leaves the combo with
+                            // no text.
+                            try { cboWorkflowManagementServer.Text = envInstance.GetDefaultField(typeof(WorkflowManagementServerField)).FieldName; }
+                            catch (NullReferenceException) { }
 
                             matchingFields = envInstance.FindMatchingFields(typeof(SmartObjectField));
                             cboSmartObjectServer.Items.Clear();
@@ -718,17 +719,16 @@ namespace SourceCode.Workflow.Wizards.Export
                 {
                     this.txtVersionDescription.Text = this._exportWizard.WizardData.HistoryLabelDescription.Replace("$Field=", "");
                 }
-                // These checks only assign index 0 when index 0 is already selected, so they
-                // change nothing.
-                if (cboEnvironment.SelectedIndex == 0 && cboEnvironment.Items.Count >= 1)
+                // When nothing is selected and items exist, the first item is selected by default.
+                if (cboEnvironment.SelectedIndex == -1 && cboEnvironment.Items.Count >= 1)
                 {
                     cboEnvironment.SelectedIndex = 0;
                 }
-                if (cboWorkflowManagementServer.SelectedIndex == 0 && cboWorkflowManagementServer.Items.Count >= 1)
+                if (cboWorkflowManagementServer.SelectedIndex == -1 && cboWorkflowManagementServer.Items.Count >= 1)
                 {
                     cboWorkflowManagementServer.SelectedIndex = 0;
                 }
-                if (cboSmartObjectServer.SelectedIndex == 0 && cboSmartObjectServer.Items.Count >= 1)
+                if (cboSmartObjectServer.SelectedIndex == -1 && cboSmartObjectServer.Items.Count >= 1)
                 {
                     cboSmartObjectServer.SelectedIndex = 0;
                 }
