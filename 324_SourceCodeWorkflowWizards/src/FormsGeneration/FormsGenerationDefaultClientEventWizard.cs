@@ -332,9 +332,10 @@ namespace SourceCode.Workflow.Wizards.FormsGeneration
                 }
                
             }
-            catch
+            catch (Exception ex)
             {
-                return true;
+                ShowMessage("Error", ex.Message);
+                return false;
             }
         }
 
