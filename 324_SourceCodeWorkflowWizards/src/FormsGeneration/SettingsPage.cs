@@ -286,8 +286,7 @@ namespace SourceCode.Workflow.Wizards.FormsGeneration
 
         /// <summary>
         /// The page name is normalised and then collapsed into one literal part. The URL is rebuilt
-        /// from scratch, so edits made only to the URL are lost. The page name must be non-empty,
-        /// because Substring(0, 1) throws otherwise.
+        /// from scratch, so edits made only to the URL are lost.
         /// </summary>
         private void SaveData()
         {
@@ -299,7 +298,7 @@ namespace SourceCode.Workflow.Wizards.FormsGeneration
             PageName = PageName.Replace("&", "_");
             // A leading digit gets an underscore prefix. Example: "2nd order-form" becomes
             // "_2nd_order_form".
-            if (StandardValidation.IsInteger(PageName.Substring(0, 1)))
+            if (PageName.Length > 0 && StandardValidation.IsInteger(PageName.Substring(0, 1)))
             {
                 PageName = "_" + PageName;
             }
@@ -315,9 +314,15 @@ namespace SourceCode.Workflow.Wizards.FormsGeneration
                 k2fURI = _FormsGenerationDefaultClientEventWizard.GetService.Clone<K2Field>();
 
             }
-            else
+            else if (txtInternetURL.K2Field.Parts.Count > 0)
             {
-                k2fURI.Parts.Add(txtInternetURL.K2Field.Parts[0]);
+                // A first part that already holds the workspace path (the whole URL, as the page
+                // name handler writes it) gives only the text before that path as the base.
+                int pathIndex = txtInternetURL.K2Field.Parts[0].DesignTimeValue.IndexOf("/Workspace/ClientEventPages/");
+                if (pathIndex < 0)
+                    k2fURI.Parts.Add(txtInternetURL.K2Field.Parts[0]);
+                else if (pathIndex > 0)
+                    k2fURI.Parts.Add(new ValueTypePart(txtInternetURL.K2Field.Parts[0].DesignTimeValue.Substring(0, pathIndex)));
             }
             k2fURI.Parts.Add("/Workspace/ClientEventPages/");
             k2fURI.Parts.Add(GetProjectName(_clientItem.Event.Activity.Process) + "/");
