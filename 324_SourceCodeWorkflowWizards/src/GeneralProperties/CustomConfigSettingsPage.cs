@@ -111,6 +111,7 @@ namespace SourceCode.Workflow.Wizards.GeneralProperties
 			dataTemplate1.DataType = typeof(K2TextBox);
 
 			rootFrameworkElementFactory1 = new FrameworkElementFactory(typeof(Grid));
+			rootFrameworkElementFactory1.Name = "valueRoot";
 			FrameworkElementFactory orangeRectFactory = new FrameworkElementFactory(typeof(K2TextBox));
 			rootFrameworkElementFactory1.AppendChild(orangeRectFactory);
 
@@ -155,7 +156,7 @@ namespace SourceCode.Workflow.Wizards.GeneralProperties
 					var cp = ((ContentPresenter)VisualTreeHelper.GetChild(p, 1));
 
 					var dt = cp.ContentTemplate;
-					// The visual tree root has no name, so this looks up an unnamed element within
+					// The visual tree root is named, so this finds the root Grid within
 					// the template.
 					var o = dt.FindName(dt.VisualTree.Name, cp);
 					if(o is Grid)
