@@ -36,9 +36,8 @@ namespace SourceCode.Workflow.Wizards.GeneralProperties
 				var textRange = new TextRange(txtDescription.Document.ContentStart, txtDescription.Document.ContentEnd);
 				var memoryStream = new MemoryStream();
 				textRange.Save(memoryStream, DataFormats.Text);
-				// The bytes are decoded with the system ANSI code page; a mismatch with the save
-				// encoding would garble characters outside that code page.
-				return Encoding.Default.GetString(memoryStream.ToArray());
+				// The bytes are decoded as UTF-8, matching the encoding used by the plain-text save.
+				return Encoding.UTF8.GetString(memoryStream.ToArray());
 			}
 			set
 			{
