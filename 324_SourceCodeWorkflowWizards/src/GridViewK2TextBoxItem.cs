@@ -41,6 +41,8 @@ namespace SourceCode.Workflow.Wizards
         private DependencyPropertyDescriptor _dpdWindowHandle;
 
         private bool _isDisposed;
+
+        private K2TextBoxItem _subscribedK2TextBoxItem;
         #endregion
 
         #region Constructors
@@ -86,9 +88,9 @@ namespace SourceCode.Workflow.Wizards
         }
 
         /// <summary>
-        /// Assumes the new item and its K2Field are non-null. Each new assignment adds another
-        /// RequestK2FieldUpdate subscription; only the current item's subscription is removed in
-        /// Dispose.
+        /// Assumes the new item and its K2Field are non-null. Each new assignment moves the
+        /// RequestK2FieldUpdate subscription from the previous item to the new one; the current
+        /// item's subscription is removed in Dispose.
         /// </summary>
         private void K2TextBoxItem_ValueChanged(object sender, EventArgs e)
         {
@@ -98,8 +100,12 @@ namespace SourceCode.Workflow.Wizards
             //by the Validate function in the page or wizard.
             K2TextBoxItem.K2TextBox = _k2TextBox;
 
+            if (_subscribedK2TextBoxItem != null)
+                _subscribedK2TextBoxItem.RequestK2FieldUpdate -= new EventHandler<RequestK2FieldUpdateEventArgs>(K2TextBoxItem_RequestK2FieldUpdate);
+
             //Listens to changes to the field in the item field so that these changes may be applied back to the control
             K2TextBoxItem.RequestK2FieldUpdate += new EventHandler<RequestK2FieldUpdateEventArgs>(K2TextBoxItem_RequestK2FieldUpdate);
+            _subscribedK2TextBoxItem = K2TextBoxItem;
         }
 
         /// <summary>
