@@ -205,6 +205,19 @@ namespace SourceCode.Workflow.Wizards.IPC
 		/// </returns>
 		protected override bool OnCancel(IWizardHostService host)
 		{
+			// Restore the directions swapped in Initialize.
+			foreach (IPCFieldMapping fieldMapping in _ipcEvent.EventItem.FieldMappings)
+			{
+				if (fieldMapping.DataDirection == DataDirections.OutputToClient)
+				{
+					fieldMapping.DataDirection = DataDirections.OutputToServer;
+				}
+				else if (fieldMapping.DataDirection == DataDirections.OutputToServer)
+				{
+					fieldMapping.DataDirection = DataDirections.OutputToClient;
+				}
+			}
+
 			// Cancel releases a process file loaded by the wizard in the same way as OnFinish.
 			if ((_ipcEvent.WizardDefinition as IPCWizardDefinition).ProcessIsOpen == false
 			&& (_ipcEvent.WizardDefinition as IPCWizardDefinition).Process != null)
@@ -240,7 +253,7 @@ namespace SourceCode.Workflow.Wizards.IPC
 		/// it detects that its parent container is no longer around.
 		/// </summary>
 		/// <param name="disposing"></param>
-		protected virtual void Dispose(bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 				{
