@@ -26,6 +26,7 @@ namespace SourceCode.Workflow.Wizards.IPC
         private IPCEvent _ipcEvent;
         private AdvancedSettingsPage _advPage;
         private IPCInternal _IPCInternal;
+        private bool _mappingsFlipped;
 
 
         public IPCDefaultWizard()
@@ -73,9 +74,17 @@ namespace SourceCode.Workflow.Wizards.IPC
         public override void InitializeForDelayedExecution(WizardInitializeArgs e)
         {
             base.InitializeForDelayedExecution(e);
-            // On delayed execution the stored mappings are not flipped, unlike re-execution, yet
-            // OnFinish still flips every mapping when it saves.
+            // On delayed execution the stored mappings are flipped on entry, as on re-execution,
+            // because OnFinish flips every mapping when it saves.
             _ipcEvent = e.Parent as IPCEvent;
+            _mappingsFlipped = true;
+            foreach (IPCFieldMapping fm in _ipcEvent.EventItem.FieldMappings)
+            {
+                if (fm.DataDirection.Equals(DataDirections.FromClient))
+                    fm.DataDirection = DataDirections.ToClient;
+                else if (fm.DataDirection.Equals(DataDirections.ToClient))
+                    fm.DataDirection = DataDirections.FromClient;
+            }
             _IPCInternal.Event = _ipcEvent;
             _IPCInternal.EventItem = _ipcEvent.EventItem;
             _IPCInternal.EventItem.IPCInternal = _IPCInternal;
@@ -86,6 +95,7 @@ namespace SourceCode.Workflow.Wizards.IPC
         {
             base.InitializeForReExecution(e);
             _ipcEvent = e.Parent as IPCEvent;
+            _mappingsFlipped = true;
             foreach (IPCFieldMapping fm in _ipcEvent.EventItem.FieldMappings)
             {
                 // Stored mappings are flipped on entry so the pages edit them in their working
@@ -129,6 +139,19 @@ namespace SourceCode.Workflow.Wizards.IPC
                     throw new Exception(SourceCode.Workflow.Wizards.InfoPath.Resources.Resource.errorWizardPagesContainErrors);
                 }
 
+                if ((_ipcEvent.WizardDefinition as IPCWizardDefinition).Process != null && (_ipcEvent.WizardDefinition as IPCWizardDefinition).Process.Modified)
+                {
+                    try
+                    {
+                        (_ipcEvent.WizardDefinition as IPCWizardDefinition).Process.Save();
+                    }
+                    catch
+                    {
+                        throw;
+                    }
+
+                }
+
                 foreach (IPCFieldMapping fm in _IPCInternal.EventItem.FieldMappings)
                 {
                     // The same swap as on re-execution turns the edited mappings back into their
@@ -142,18 +165,6 @@ namespace SourceCode.Workflow.Wizards.IPC
                 // The event receives a clone of the edited item, so the event does not share its
                 // item with the working object held by the pages.
                 _ipcEvent.EventItem = _IPCInternal.EventItem.Clone<IPCEventItem>();
-
-                if ((_ipcEvent.WizardDefinition as IPCWizardDefinition).Process != null && (_ipcEvent.WizardDefinition as IPCWizardDefinition).Process.Modified)
-                {
-                    try
-                    {
-                        (_ipcEvent.WizardDefinition as IPCWizardDefinition).Process.Save();
-                    }
-                    catch
-                    {
-                    }
-
-                }
 
 				// The process file is closed only when ProcessIsOpen is false, so a process that
 				// is already open stays open after the wizard ends. Content is cleared before
@@ -177,6 +188,18 @@ namespace SourceCode.Workflow.Wizards.IPC
 
 		protected override bool OnCancel(IWizardHostService host)
 		{
+			// The mappings flipped on entry are flipped back, so the event keeps its stored directions.
+			if (_mappingsFlipped)
+			{
+				foreach (IPCFieldMapping fm in _ipcEvent.EventItem.FieldMappings)
+				{
+					if (fm.DataDirection.Equals(DataDirections.FromClient))
+						fm.DataDirection = DataDirections.ToClient;
+					else if (fm.DataDirection.Equals(DataDirections.ToClient))
+						fm.DataDirection = DataDirections.FromClient;
+				}
+			}
+
 			// Cancelling releases the process file under the same rule as finishing, but nothing
 			// is saved first.
 			if ( !(_ipcEvent.WizardDefinition as IPCWizardDefinition).ProcessIsOpen && 
@@ -215,7 +238,7 @@ namespace SourceCode.Workflow.Wizards.IPC
             return newClone as T;
         }
 
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
