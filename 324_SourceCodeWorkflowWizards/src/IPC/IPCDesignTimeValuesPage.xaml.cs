@@ -254,9 +254,19 @@ namespace SourceCode.Workflow.Wizards.IPC
 		/// </summary>
 		private void RunLongRunningProcess(object e)
 		{
-			WizardDefinition.Process = WizardDefinition.LoadProcess(Event, processField.DesignTimeValue);
-			Thread.Sleep(1000);
-			wizardHelper.CloseWizardIsBusy();
+			try
+			{
+				var process = WizardDefinition.LoadProcess(Event, processField.DesignTimeValue);
+				Dispatcher.Invoke(new Action(() => WizardDefinition.Process = process));
+			}
+			catch (Exception)
+			{
+			}
+			finally
+			{
+				Thread.Sleep(1000);
+				wizardHelper.CloseWizardIsBusy();
+			}
 		}
 
 		/// <summary>
