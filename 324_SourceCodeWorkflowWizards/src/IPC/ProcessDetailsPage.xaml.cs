@@ -149,7 +149,7 @@ namespace SourceCode.Workflow.Wizards.IPC
                     _designTimeValues = null;
                 }
 
-                if (processField != null)
+                if (processField != null && !object.ReferenceEquals(processField, EventItem.ProcessRunTime))
                 {
                     processField.Dispose();
                 }
@@ -223,15 +223,24 @@ namespace SourceCode.Workflow.Wizards.IPC
             // Runs off the UI thread and writes WizardDefinition.Process, which
             // ValidateDesignTimeValues and IsValid later read, so validating before this finishes
             // can see the previous process or null.
-            WizardDefinition.Process = WizardDefinition.LoadProcess(Event, processField.DesignTimeValue);
+            try
+            {
+                WizardDefinition.Process = WizardDefinition.LoadProcess(Event, processField.DesignTimeValue);
+            }
+            catch (Exception)
+            {
+                // A failed load leaves the process unloaded; page validation reports it later.
+            }
+            finally
+            {
+                //Sleep for 1 second - makes this process look slower and less "Process Loaded: RandomProcess"
+                //message confusion.
+                Thread.Sleep(1000);
 
-            //Sleep for 1 second - makes this process look slower and less "Process Loaded: RandomProcess"
-            //message confusion.
-            Thread.Sleep(1000);
-
-            // Closing the busy indicator is the only signal that loading finished; if LoadProcess
-            // throws, this line is skipped and the exception escapes on a pool thread.
-            wizardHelper.CloseWizardIsBusy();            
+                // Closing the busy indicator is the only signal that loading finished, and it runs
+                // whether or not LoadProcess succeeds.
+                wizardHelper.CloseWizardIsBusy();
+            }
         }
 
         /// <summary>
