@@ -502,7 +502,7 @@ namespace SourceCode.Workflow.Wizards.IPC
 
             if (disposing)
             {
-                if (processField != null)
+                if (processField != null && !object.ReferenceEquals(processField, this.EventItem.ProcessRunTime))
                     processField.Dispose();
 
                 if (_resourceManager != null)
@@ -747,11 +747,11 @@ namespace SourceCode.Workflow.Wizards.IPC
                         }
                     }
                 }
-                // A mapping already marked "NotInParent" that also fails IsValid would be added
-                // again with the same key. Dictionary.Add throws on a duplicate key.
+                // A mapping already marked "NotInParent" keeps that mark and is not added again
+                // with the same key.
                 if (item.DataDirection == DataDirections.In)
                 {
-                    if (!this.IsValid(item))
+                    if (!invalidFieldMappings.ContainsKey(item) && !this.IsValid(item))
                         invalidFieldMappings.Add(item, "InvalidDataTypes");
                 }
             }
@@ -959,7 +959,14 @@ namespace SourceCode.Workflow.Wizards.IPC
         {
             // Runs on a thread-pool thread. Only the loaded process is assigned here, and every UI
             // change is handed back to the dispatcher below.
-            this.WizardDefinition.Process = this.WizardDefinition.LoadProcess(this.Event, processField.DesignTimeValue);
+            try
+            {
+                this.WizardDefinition.Process = this.WizardDefinition.LoadProcess(this.Event, processField.DesignTimeValue);
+            }
+            catch (Exception)
+            {
+                // A failed load leaves the process unloaded, as when it is not found.
+            }
 
             System.Threading.Thread.Sleep(1000);
             //call UI thread when process is finished
@@ -972,7 +979,7 @@ namespace SourceCode.Workflow.Wizards.IPC
             ItemAction action = (ItemAction)e;
             // Only RefreshDataGrid is acted on after the load. An AutoMap request reloads the
             // process but does not run the auto-mapping.
-            if (action == ItemAction.RefreshDataGrid)
+            if (action == ItemAction.RefreshDataGrid && this.WizardDefinition.Process != null)
                 RefreshDataGrid(true);
         }
 
@@ -1081,9 +1088,9 @@ namespace SourceCode.Workflow.Wizards.IPC
                             if (mapping != null)
                                 break;
 
-                            // The mapping's destination is the calling-process field. Its value
-                            // and source are a reference to the same-named target field.
-                            mapping = this.CreateMapping(dataField, new K2Field(new DataFieldPart(field)), new DataFieldPart(field));
+                            // The mapping's destination is the target field. Its value is a
+                            // reference to the same-named calling-process field.
+                            mapping = this.CreateMapping(field, new K2Field(new DataFieldPart(dataField)), new ValueTypePart(field.Name));
 
                             this.EventItem.FieldMappings.Add(mapping);
 
@@ -1105,7 +1112,7 @@ namespace SourceCode.Workflow.Wizards.IPC
                             if( mapping != null )
                                 break;
 
-                            mapping = this.CreateMapping(xmlField, new K2Field(new XmlFieldPart(field)), new XmlFieldPart(field));
+                            mapping = this.CreateMapping(field, new K2Field(new XmlFieldPart(xmlField)), new ValueTypePart(field.Name));
 
                             this.EventItem.FieldMappings.Add(mapping);
 
