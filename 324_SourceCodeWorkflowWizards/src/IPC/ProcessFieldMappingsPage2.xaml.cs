@@ -169,7 +169,7 @@ namespace SourceCode.Workflow.Wizards.IPC
                   // An activity-level data field is looked up on that activity inside the loaded
                   // child process; a process-level one is looked up on the process itself.
                   var act = WizardDefinition.Process.FindChild(new Guid(activity), true) as Activity;
-                  dataField = act.DataFields[fieldName];
+                  dataField = act != null ? act.DataFields[fieldName] : null;
 
                 }
                 else
@@ -716,7 +716,7 @@ namespace SourceCode.Workflow.Wizards.IPC
       _isDisposed = true;
       if (disposing)
       {
-        if (processField != null)
+        if (processField != null && !object.ReferenceEquals(processField, EventItem.ProcessRunTime))
         {
           processField.Dispose();
         }
@@ -976,7 +976,9 @@ namespace SourceCode.Workflow.Wizards.IPC
         {
           foreach (KeyValuePair<IPCFieldMapping, string> error in invalidMappings)
           {
-            ShowK2Error(_k2TextBoxAssociations[error.Key], (error.Value == "NotInChild") ? Resource.errorInvalidFieldMappingNotInChild : Resource.errorInvalidFieldMappingSpecific);
+            K2TextBox errorTextBox;
+            if (_k2TextBoxAssociations.TryGetValue(error.Key, out errorTextBox))
+              ShowK2Error(errorTextBox, (error.Value == "NotInChild") ? Resource.errorInvalidFieldMappingNotInChild : Resource.errorInvalidFieldMappingSpecific);
           }
         }
         // Forces the grid to be read again on the next attempt after the user corrects it.
@@ -1108,7 +1110,14 @@ namespace SourceCode.Workflow.Wizards.IPC
     void RunLongRunningProcess(object e)
     {
       // This runs off the UI thread; anything that touches the UI goes through the Dispatcher.
-      WizardDefinition.Process = WizardDefinition.LoadProcess(Event, processField.DesignTimeValue);
+      try
+      {
+        WizardDefinition.Process = WizardDefinition.LoadProcess(Event, processField.DesignTimeValue);
+      }
+      catch (Exception)
+      {
+        // A failed load leaves the process unloaded, as when it is not found.
+      }
       if (WizardDefinition.Process != null)
       {
         this.Dispatcher.Invoke(new Action(UpdateContextBrowserAfterProcessLoad));
@@ -1128,8 +1137,8 @@ namespace SourceCode.Workflow.Wizards.IPC
     void EndLongRunningProcess(object e)
     {
       ItemAction action = (ItemAction)e;
-      // Only RefreshDataGrid has a follow-up here.
-      if (action == ItemAction.RefreshDataGrid)
+      // Only RefreshDataGrid has a follow-up here, and only once a process is loaded.
+      if (action == ItemAction.RefreshDataGrid && WizardDefinition.Process != null)
       {
         RefreshDataGrid(true);
       }
@@ -1221,8 +1230,8 @@ namespace SourceCode.Workflow.Wizards.IPC
               {
                 break;
               }                                                                  
-              // Child data field as source, and the same-named caller field as the row field.
-              var newMapping = CreateMapping(customDataField, new K2Field(new K2FieldPart[] { new DataFieldPart(df) }), new DataFieldPart(df));
+              // Caller data field as source, and the same-named child field as the destination.
+              var newMapping = CreateMapping(customDataField, new K2Field(new K2FieldPart[] { new DataFieldPart(df) }), new DataFieldPart(customDataField));
               EventItem.FieldMappings.Add(newMapping);
               break;
             }
@@ -1242,7 +1251,7 @@ namespace SourceCode.Workflow.Wizards.IPC
               {
                 break;
               }
-              var newMapping = CreateMapping(xmlField, new K2Field(new K2FieldPart[] { new XmlFieldPart(customXmlField) }), new XmlFieldPart(customXmlField));
+              var newMapping = CreateMapping(xmlField, new K2Field(new K2FieldPart[] { new XmlFieldPart(xmlField) }), new XmlFieldPart(customXmlField));
               EventItem.FieldMappings.Add(newMapping);
               break;
             }
