@@ -537,7 +537,7 @@ namespace SourceCode.Workflow.Wizards.InfoPath
 						}
 					}
 
-					if (_taskActionControl != null || !txtTaskActionFieldPath.IsEmpty)
+					if (_taskActionControl != null && !txtTaskActionFieldPath.IsEmpty)
 					{
 						// Adds the control only when none exists yet for its view. It is cut loose
 						// from any earlier parent first and takes the update choice made in
@@ -595,7 +595,7 @@ namespace SourceCode.Workflow.Wizards.InfoPath
 
 			// With no field path there is nothing to bind, so the task action control is left
 			// unchanged.
-			if (this.txtTaskActionFieldPath.IsEmpty)
+			if (this.txtTaskActionFieldPath.IsEmpty || _taskActionControl == null)
 			{
 				_updateTaskActionControl = false;
 				return;
@@ -776,8 +776,8 @@ namespace SourceCode.Workflow.Wizards.InfoPath
 			}
 
 			// The path is checked against the main data source only while the XSN is open;
-			// otherwise the check is skipped.
-			if (_taskActionControl.Parent.HasOpenXsn)
+			// otherwise, or without a task action control, the check is skipped.
+			if (_taskActionControl != null && _taskActionControl.Parent.HasOpenXsn)
 			{
 				if (!_taskActionControl.Parent.Xsn.MainDataSource.IsValidPath(TaskActionControl.GetDataSourceXpath(this.txtTaskActionFieldPath.K2Field)))
 				{
