@@ -1026,7 +1026,7 @@ namespace SourceCode.Workflow.Wizards.InfoPath
                 // A location page is included only for templates whose location is not the
                 // project.
                 if (item.Location != FormTemplateLocations.Project)
-                { pages.Add(new FormTemplateLocationPage(item, baseWizard)); }
+                { pages.Add(locationPage); }
 
                 pages.Add(new FormTemplateDeploymentPage(item, baseWizard));
 
