@@ -500,7 +500,7 @@ namespace SourceCode.Workflow.Wizards.InfoPath
                 ShowK2Error(txtPath, Resource.errorDesignTimeValueEmpty);
                 return false;
             }
-            if (!txtPath.DesignTimeValue.StartsWith("http://") && !Directory.Exists(Path.GetDirectoryName(txtPath.DesignTimeValue)))
+            if (!txtPath.DesignTimeValue.StartsWith("http://") && !txtPath.DesignTimeValue.StartsWith("https://") && !Directory.Exists(Path.GetDirectoryName(txtPath.DesignTimeValue)))
             {
                 ShowK2Error(txtPath, Resource.errorDirectoryDoesNotExist);
                 return false;
@@ -553,6 +553,7 @@ namespace SourceCode.Workflow.Wizards.InfoPath
                 default:
                     CollapseNetworkLocationControls();
                     MakeVisibleSPLocationControls();
+                    ToggleOpenFormOptions();
                     txtSPSiteUrl.Focus();
                     return;
             }
