@@ -654,6 +654,7 @@ namespace SourceCode.Workflow.Wizards.InfoPath
             }
 
             if (!this.txtPath.DesignTimeValue.StartsWith("http://")
+                && !this.txtPath.DesignTimeValue.StartsWith("https://")
                 && !System.IO.File.Exists(this.txtPath.DesignTimeValue))
             {
                 this.ShowK2Error(this.txtPath, Resource.errorFileDoesNotExist);
