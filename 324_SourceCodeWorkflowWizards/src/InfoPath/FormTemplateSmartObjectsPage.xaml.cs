@@ -398,6 +398,8 @@ namespace SourceCode.Workflow.Wizards.InfoPath
                     // Setting Cancelled refuses the OK when the method is already listed, and
                     // nothing is added.
                     e.Cancelled = true;
+                    if (sender is IModalWindow)
+                        (sender as IModalWindow).OKClicked += new EventHandler<ModalWindowButtonClickEventArgs>(itemModal_OKClicked);
                     return;
                 }
 
@@ -451,7 +453,7 @@ namespace SourceCode.Workflow.Wizards.InfoPath
 
             if (e.OriginalSource is GridViewColumnHeader)
             {
-                if ((e.OriginalSource as GridViewColumnHeader).Column != null)
+                if ((e.OriginalSource as GridViewColumnHeader).Column == null)
                     return;
             }
             else
