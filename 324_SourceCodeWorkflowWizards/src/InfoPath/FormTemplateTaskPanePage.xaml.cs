@@ -197,6 +197,9 @@ namespace SourceCode.Workflow.Wizards.InfoPath
 
 		private void LoadData()
 		{
+			if (FormTemplate == null)
+				return;
+
 			ToggleTaskPaneNames(FormTemplate.UseTaskPane);
 			chkShowViewProcessFlowLink.IsChecked = FormTemplate.ShowViewProcessFlowLink;
 			ToggleViewFlowOptions();
@@ -292,13 +295,18 @@ namespace SourceCode.Workflow.Wizards.InfoPath
 			radCachedFlow.IsEnabled = false;
 			radRealTimeFlow.IsEnabled = false;
 
-			bool usingTaskPane;
+			bool usingTaskPane = UseTaskPane;
 
 			if (sender is ComboBox)
 			{
 				var item = (sender as ComboBox).SelectedItem as ComboBoxItem;
 				usingTaskPane = (item.Name.CompareTo(cbiK2TaskPane.Name) == 0);
 			}
+
+			chkShowViewProcessFlowLink.IsEnabled = usingTaskPane;
+			radCachedFlow.IsEnabled = usingTaskPane && chkShowViewProcessFlowLink.IsChecked == true;
+			radRealTimeFlow.IsEnabled = radCachedFlow.IsEnabled;
+
 			// Any radio button not named as the real-time one is treated as the cached one.
 			// Setting both flags keeps exactly one checked.
 			if (sender != null && sender is RadioButton)
