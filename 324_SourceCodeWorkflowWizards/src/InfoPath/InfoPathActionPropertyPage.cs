@@ -89,8 +89,7 @@ namespace SourceCode.Workflow.Wizards.InfoPath
                 if (ValidatePage())
                 {
                     SaveData();
-                    base.OnValidate();
-                    return true;
+                    return base.OnValidate();
                 }
                 else
                 {
