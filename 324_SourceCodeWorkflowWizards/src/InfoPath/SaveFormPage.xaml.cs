@@ -324,9 +324,9 @@ namespace SourceCode.Workflow.Wizards.InfoPath
 
 				case FormTemplateLocations.SPDocumentLibrary:
 					cbiDoNotSave.IsSelected = false;
-					// Once a library is chosen, the "do not save" item is disabled, so this page
-					// cannot switch back to it.
-					cbiDoNotSave.IsEnabled = false;
+					// Once a library is chosen, the "do not save" item stays enabled, so this page
+					// can switch back to it.
+					cbiDoNotSave.IsEnabled = true;
 					cbiNetworkLocation.IsSelected = false;
 					cbiSPDocumentLibrary.IsSelected = true;
 					break;
