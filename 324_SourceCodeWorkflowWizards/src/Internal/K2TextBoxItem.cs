@@ -64,12 +64,13 @@ namespace SourceCode.Workflow.Wizards.Internal
 			}
 			set
 			{
-				// Handlers are attached only when going from no box to a box, and only
-				// AddingFieldPart is removed on clearing; assigning one box over another keeps the
+				// Handlers are attached only when going from no box to a box, and both are
+				// removed on clearing; assigning one box over another keeps the
 				// first box's handlers.
 				if (value == null && _k2TextBox != null)
 				{
 					_k2TextBox.AddingFieldPart -= value_AddingFieldPart;
+					_k2TextBox.PreviewKeyDown -= value_PreviewKeyDown;
 				}
 				else if (_k2TextBox == null && value != null)
 				{
