@@ -81,8 +81,8 @@ namespace SourceCode.Workflow.Wizards.Mail
             this.PageHelpIndex = "10004";
             this.InitializeComponent();
             // _eventItem is only set for a MailEvent. For an escalation it stays null, which makes
-            // the version check in addRibbonItem_Click pass by default and means code that reads
-            // _eventItem.Event will fail.
+            // the version check in addRibbonItem_Click pass by default, and code that reads
+            // _eventItem.Event must check it first.
             if (mailObject is Design.Mail.MailEvent)
             {
                 var _mailEventItem = mailObject as Design.Mail.MailEvent;
@@ -412,7 +412,7 @@ namespace SourceCode.Workflow.Wizards.Mail
             modalWindow.Show();
         }
 
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -777,7 +777,7 @@ namespace SourceCode.Workflow.Wizards.Mail
                 }
                 else
                 {
-                    Common.WrapFieldPart(_process, _eventItem.Event.Activity, part, ref k2Textbox);
+                    Common.WrapFieldPart(_process, _eventItem != null ? _eventItem.Event.Activity : null, part, ref k2Textbox);
                 }
             }
         }
