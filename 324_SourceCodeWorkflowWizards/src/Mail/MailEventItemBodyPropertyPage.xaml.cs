@@ -129,6 +129,15 @@ namespace SourceCode.Workflow.Wizards.Mail
             k2txtBody.AcceptsReturn = true;
             k2txtBody.AcceptsTab = true;
 
+            if (_toolBar != null)
+            {
+                _toolBar.SelectHtmlTemplateClick -= SelectHtmlTemplateClick;
+                _toolBar.ClearHtmlTemplateClick -= ClearHtmlTemplateClick;
+                _toolBar.PreviewHtmlClick -= PreviewHtmlClick;
+                grdToolBar.Children.Remove(_toolBar);
+                _toolBar.Dispose();
+            }
+
             _toolBar = new FormattingToolbar(k2txtBody);
             _toolBar.SelectHtmlTemplateClick += SelectHtmlTemplateClick;
             _toolBar.ClearHtmlTemplateClick += ClearHtmlTemplateClick;
@@ -426,7 +435,7 @@ namespace SourceCode.Workflow.Wizards.Mail
                     this.SetBodyFormatting(true);
                 }
 
-                k2txtBody.EnableFormatting = true;
+                k2txtBody.EnableFormatting = !_hasTemplateLoaded;
 
                 this.labelPreview.Visibility = _hasTemplateLoaded ? System.Windows.Visibility.Visible : System.Windows.Visibility.Hidden;
             }
@@ -481,7 +490,7 @@ namespace SourceCode.Workflow.Wizards.Mail
             _mailEventItemBodyPropertyPage._toolBar = new FormattingToolbar(_mailEventItemBodyPropertyPage.k2txtBody);
             // In the expanded page, both control sets follow this page's template flag, not the
             // format choice.
-            _mailEventItemBodyPropertyPage._toolBar.SetFormattingControlsState(_hasTemplateLoaded);
+            _mailEventItemBodyPropertyPage._toolBar.SetFormattingControlsState(!_hasTemplateLoaded);
             _mailEventItemBodyPropertyPage._toolBar.SetHtmlTemplateControlsState(_hasTemplateLoaded);
             _mailEventItemBodyPropertyPage._toolBar.Margin = new Thickness(6, 0, 30, 0);
 
@@ -580,7 +589,7 @@ namespace SourceCode.Workflow.Wizards.Mail
         /// Event handlers are detached so the page is not kept alive by the controls or the modal
         /// window. The expanded copy is disposed along with this page.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
