@@ -244,7 +244,7 @@ namespace SourceCode.Workflow.Wizards.Notification
         /// Detaches the handlers attached by the constructor and ConfigureK2TextBoxes, then
         /// disposes the text boxes and the resource manager.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -1183,10 +1183,10 @@ namespace SourceCode.Workflow.Wizards.Notification
                                             count++;
                                         }
                                         // A ";" is appended before the moved addresses only when
-                                        // the field still has more than one part and its last part
+                                        // the field still has at least one part and its last part
                                         // is not already ";".
                                         int lastIndex = k2Field.Parts.Count - 1;
-                                        if (lastIndex > 0)
+                                        if (lastIndex >= 0)
                                         {
                                             if (k2Field.Parts[lastIndex].Text.ToString() != ";")
                                             {
@@ -1380,6 +1380,8 @@ namespace SourceCode.Workflow.Wizards.Notification
                         }
                     }
                 }
+
+                found_order.Sort((a, b) => sTemplate.IndexOf(a).CompareTo(sTemplate.IndexOf(b)));
 
                 Dictionary<string, SourceCode.Workflow.Authoring.K2FieldPart> serial_parts = new Dictionary<string, SourceCode.Workflow.Authoring.K2FieldPart>();
                 serial_parts.Add(ParticpantName, new SourceCode.Workflow.Authoring.K2Field(new SourceCode.Workflow.Design.WorkflowContextFieldPart(SourceCode.Workflow.Design.WorkflowContextProperty.ActivityInstanceDestUserDisplayName)) { FormattingOptions = "<font:Verdana><size:10>", VirtualizingFieldPart = new SourceCode.Workflow.Design.ValueTypePart("{Recipient DisplayName}") });
