@@ -130,6 +130,8 @@ namespace SourceCode.Workflow.Wizards.Notification
 
         protected override bool OnDeactivate()
         {
+            // Activation reloads the controls from the data object, so leaving the page saves them.
+            SetDataObjectFromControls();
             return true;
         }
         
@@ -166,7 +168,7 @@ namespace SourceCode.Workflow.Wizards.Notification
         /// <summary>
         /// Unhooks the field-part handler so the body text box no longer calls back into this page.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -421,8 +423,8 @@ namespace SourceCode.Workflow.Wizards.Notification
         }
 
         /// <summary>
-        /// This runs on both Loaded and OnActivate. Each call creates a new toolbar and adds it to
-        /// grdToolBar, and _toolBar always refers to the latest one.
+        /// This runs on both Loaded and OnActivate. Each call replaces the toolbar in grdToolBar
+        /// with a new one, and _toolBar always refers to the latest one.
         /// </summary>
         private void InitializeK2Resources()
         {
@@ -433,6 +435,11 @@ namespace SourceCode.Workflow.Wizards.Notification
 
             this.k2txtSubject.ContextBrowserButton = this.cmdK2txtSubject;
 
+            if (this._toolBar != null)
+            {
+                this.grdToolBar.Children.Remove(this._toolBar);
+                this._toolBar.Dispose();
+            }
             this._toolBar = new FormattingToolbar(this.k2txtBody);
             this._toolBar.SelectHtmlTemplateClick += new EventHandler<RoutedEventArgs>(this.SelectHtmlTemplateClick);
             this._toolBar.ClearHtmlTemplateClick += new EventHandler<RoutedEventArgs>(this.ClearHtmlTemplateClick);
@@ -476,6 +483,7 @@ namespace SourceCode.Workflow.Wizards.Notification
             }
 
             this.chkCustomNotification.IsChecked = Event.EventItem.UseCustomNotification;
+            _hasTemplateLoaded = Event.EventItem.NotificationMessage.IsHTMLTemplate;
             if (Event.EventItem.NotificationMessage.HTMLEmail == true)
                 this.radEventNotificationPage_Html.IsChecked = true;
             else
@@ -686,6 +694,9 @@ namespace SourceCode.Workflow.Wizards.Notification
                         }
                     }
                 }
+
+                // The pass above compares neighbours only, so the list is sorted by position.
+                sortedList.Sort((a, b) => messageTemplate.IndexOf(a).CompareTo(messageTemplate.IndexOf(b)));
 
                 // Each placeholder maps to the live field part it becomes. The recipient name is
                 // wrapped so the designer can show "{Recipient DisplayName}" in place of the
