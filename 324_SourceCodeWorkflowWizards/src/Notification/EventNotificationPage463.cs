@@ -216,13 +216,14 @@ namespace SourceCode.Workflow.Wizards.Notification
 		protected override bool OnDeactivate()
 		{
 			// if any validation is done, or data saved when moving back and forth this is the place to act on it.
+			SetDataObjectFromControls();
 			return true;
 		}
 
 		/// <summary>
 		/// Releases the toolbar, the expanded message window and the text box event handlers.
 		/// </summary>
-		protected virtual void Dispose(bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
@@ -398,6 +399,8 @@ namespace SourceCode.Workflow.Wizards.Notification
 						}
 					}
 				}
+
+				ExpectedTagOrder.Sort((a, b) => template.IndexOf(a).CompareTo(template.IndexOf(b)));
 
 				var replacementPairs = new Dictionary<string, K2FieldPart>();
 				replacementPairs.Add(recipientTag, new K2Field(new WorkflowContextFieldPart(WorkflowContextProperty.ActivityInstanceDestUserDisplayName))
@@ -752,16 +755,19 @@ namespace SourceCode.Workflow.Wizards.Notification
 			this.k2txtBody.AcceptsReturn = true;
 			this.k2txtBody.AcceptsTab = true;
 
-			// A new toolbar is created and added on every call. Both OnActivate and Loaded call
+			// The toolbar is created and added only on the first call. Both OnActivate and Loaded call
 			// this method, so it can run more than once.
-			_toolBar = new FormattingToolbar(this.k2txtBody);
-			_toolBar.SelectHtmlTemplateClick += new EventHandler<RoutedEventArgs>(SelectHtmlTemplateClick);
-			_toolBar.ClearHtmlTemplateClick += new EventHandler<RoutedEventArgs>(ClearHtmlTemplateClick);
-			_toolBar.PreviewHtmlClick += new EventHandler<RoutedEventArgs>(PreviewHtmlClick);
-			_toolBar.Margin = new Thickness(0, 0, 0, -1);
-			_toolBar.SelectionControlsHeight = 20;
+			if (_toolBar == null)
+			{
+				_toolBar = new FormattingToolbar(this.k2txtBody);
+				_toolBar.SelectHtmlTemplateClick += new EventHandler<RoutedEventArgs>(SelectHtmlTemplateClick);
+				_toolBar.ClearHtmlTemplateClick += new EventHandler<RoutedEventArgs>(ClearHtmlTemplateClick);
+				_toolBar.PreviewHtmlClick += new EventHandler<RoutedEventArgs>(PreviewHtmlClick);
+				_toolBar.Margin = new Thickness(0, 0, 0, -1);
+				_toolBar.SelectionControlsHeight = 20;
 
-			grdToolBar.Children.Add(_toolBar);
+				grdToolBar.Children.Add(_toolBar);
+			}
 
 			//Fill labelPreview textblock
 			txbPreviewMessage.Text = SourceCode.Workflow.Wizards.Notification.Resources.Resource.txbPreviewMessage;
