@@ -201,7 +201,7 @@ namespace SourceCode.Workflow.Wizards.Notification
         /// Dispose of resources including resource manager
         /// </summary>
 
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -356,18 +356,24 @@ namespace SourceCode.Workflow.Wizards.Notification
             // Formatting starts off here; SetBodyFormatting below sets it from the template state.
             this.K2TxTBody.EnableFormatting = false;
 
-            _HTMLToolbar = new FormattingToolbar(this.K2TxTBody);
-            _HTMLToolbar.Margin = new Thickness(8, 0, 0, 0);
-            _HTMLToolbar.SelectHtmlTemplateClick += new EventHandler<RoutedEventArgs>(SelectHtmlTemplateClick);
-            _HTMLToolbar.PreviewHtmlClick += new EventHandler<RoutedEventArgs>(PreviewHtmlClick);
-            _HTMLToolbar.ClearHtmlTemplateClick += new EventHandler<RoutedEventArgs>(ClearHtmlClick);
+            if (_HTMLToolbar == null)
+            {
+                _HTMLToolbar = new FormattingToolbar(this.K2TxTBody);
+                _HTMLToolbar.Margin = new Thickness(8, 0, 0, 0);
+                _HTMLToolbar.SelectHtmlTemplateClick += new EventHandler<RoutedEventArgs>(SelectHtmlTemplateClick);
+                _HTMLToolbar.PreviewHtmlClick += new EventHandler<RoutedEventArgs>(PreviewHtmlClick);
+                _HTMLToolbar.ClearHtmlTemplateClick += new EventHandler<RoutedEventArgs>(ClearHtmlClick);
+            }
 
             // Template state is read from the stored message, so a saved template keeps the
             // formatting controls off when the page opens again.
             _hasTemplateLoaded = EventItem.NotificationMessage.IsHTMLTemplate;
             SetBodyFormatting(true);
 
-            this.gridHTMLToolbar.Children.Add(_HTMLToolbar);
+            if (!this.gridHTMLToolbar.Children.Contains(_HTMLToolbar))
+            {
+                this.gridHTMLToolbar.Children.Add(_HTMLToolbar);
+            }
         }
 
         /// <summary>
