@@ -412,8 +412,8 @@ namespace SourceCode.Workflow.Wizards.Outcome
             col.DataType = System.Type.GetType("System.Object");
             tblActions.Columns.Add(col);
 
-            // Create a default view to sort by name
-            tblActions.DefaultView.Sort = "colName";
+            // Create a default view to sort by ID, which follows the order of the Actions collection
+            tblActions.DefaultView.Sort = "colID";
 
             return ds;
         }
@@ -768,6 +768,9 @@ namespace SourceCode.Workflow.Wizards.Outcome
                 ((Authoring.Event)this.DataObject).AnyItemPropertyChanging -= new EventHandler<SourceCode.Framework.PropertyChangedEventArgs>(Event_AnyItemPropertyChanging);
 
                 dialog = null;
+                // A transaction the dialog neither committed nor cancelled is cancelled here.
+                if (_miniWizardTransaction != null && !_miniWizardTransaction.Committed && !_miniWizardTransaction.Canceled)
+                    _miniWizardTransaction.Cancel();
                 _miniWizardTransaction = null;
 
                 this.RefreshDataSet();
