@@ -106,7 +106,7 @@ namespace SourceCode.Workflow.Wizards.Outcome
 
 		public void LoadData()
 		{            
-			if (!_newitem)
+			if (!_newitem || _hasInitialized)
             {
                 this.k2txtName.K2Field = new Authoring.K2Field(new Design.ValueTypePart(((SourceCode.Framework.Design.NamedObject)_outcomeitem).Name));
             }
