@@ -446,6 +446,11 @@ namespace SourceCode.Workflow.Wizards.Outcome
 				if (this.OutcomeSucRule != null)
 					this.OutcomeSucRule.AnyItemPropertyChanging -= new EventHandler<PropertyChangedEventArgs>(OutcomeSucceedingRule_AnyItemPropertyChanging);
 
+				// A transaction that was neither committed nor cancelled by the dialog is cancelled
+				// here, so it is never left open.
+				if (_miniWizardTransaction != null && !_miniWizardTransaction.Committed && !_miniWizardTransaction.Canceled)
+					_miniWizardTransaction.Cancel();
+
 				// Cleared so that no later button event can commit or cancel a transaction that
 				// has already ended.
 				_miniWizardTransaction = null;
