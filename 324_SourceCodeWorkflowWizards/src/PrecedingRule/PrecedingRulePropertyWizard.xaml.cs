@@ -102,12 +102,12 @@ namespace SourceCode.Workflow.Wizards.PrecedingRule
         /// <summary>
         /// Determines if this wizard can configure instance of the specified parent.
         /// </summary>
-        /// <returns>True if the parent is a process, otherwise false.</returns>
+        /// <returns>True if the parent is an activity, otherwise false.</returns>
         protected override bool OnCanConfigureInstance(object parent)
         {
-            // Only a Process parent lets this wizard appear among those that can configure an
+            // Only an Activity parent lets this wizard appear among those that can configure an
             // instance.
-            if (parent is Process)
+            if (parent is Activity)
             {
                 return true;
             }
