@@ -54,8 +54,10 @@ namespace SourceCode.Workflow.Wizards.References.Project
         /// <returns></returns>
         public bool Contains(String fullName)
         {
-            // This searches the container's references, not this list's items. CompareTo is
+            // When a container is set this searches the container's references, not this list's items. CompareTo is
             // culture-sensitive and case-sensitive, so "System" and "system" do not match.
+            if (_referenceContainer == null)
+                return this.Any(item => item.Name.CompareTo(fullName) == 0);
             foreach (Reference item in _referenceContainer.References)
             {
                 if (item.Name.CompareTo(fullName) == 0)
