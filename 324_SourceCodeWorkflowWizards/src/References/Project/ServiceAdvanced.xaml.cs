@@ -252,7 +252,7 @@ namespace SourceCode.Workflow.Wizards.References.Project
                 _paramsBuilder = new SvcUtilParamsBuilder();
             }
 
-            // When reuse is unchecked, the builder's ReuseAssemblyList is left as it was.
+            // When reuse is unchecked, the builder's ReuseAssemblyList is emptied.
             if (cbReuseTypes.IsChecked.GetValueOrDefault())
             {
                 _paramsBuilder.ReuseAssemblyList = new List<string>();
@@ -277,6 +277,10 @@ namespace SourceCode.Workflow.Wizards.References.Project
                     }
                 }
 
+            }
+            else if (_paramsBuilder.ReuseAssemblyList != null)
+            {
+                _paramsBuilder.ReuseAssemblyList.Clear();
             }
             // An unchecked or indeterminate box counts as false.
             _paramsBuilder.AsyncOperations = cbAsynchronousOperations.IsChecked.GetValueOrDefault();
