@@ -796,11 +796,14 @@ namespace SourceCode.Workflow.Wizards.References.Project
                 if (string.IsNullOrEmpty(result))
                 {
                     AssemblyName assemblyName = CompileProxy(objFolderPath, tempPath, configFileName, outputFileName);
+                    if (assemblyName == null)
+                    {
+                        return null;
+                    }
                     List<ReferenceItem> referenceItems;
                     try
                     {
-                        // The proxy item is always added, even when compilation returned no name;
-                        // it then has no location.
+                        // The proxy item is added only when compilation returned a name.
                         _serviceReferenceItem = new ReferenceItem();
                         if (assemblyName != null)
                         {
