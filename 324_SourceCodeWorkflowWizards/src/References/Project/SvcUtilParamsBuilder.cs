@@ -123,6 +123,7 @@ namespace SourceCode.Workflow.Wizards.References.Project
             if (_asyncOperations == true) builder.Append("/async ");
             if (_messageContractAlways == true) builder.Append("/messageContract ");
             if (!string.IsNullOrEmpty(_collectionType)) builder.AppendFormat("/collectionType:{0} ", _collectionType);
+            if (!string.IsNullOrEmpty(_dictionaryCollectionType)) builder.AppendFormat("/collectionType:{0} ", _dictionaryCollectionType);
             // One /reference switch is added per path, in list order. A null list adds none.
             if (_reuseAssemblyList != null)
             {
