@@ -74,6 +74,13 @@ namespace SourceCode.Workflow.Wizards.References.Project
             // and the name is reset.
             txtReferenceName.Clear();
             lblDiscoverySucceeded.Visibility = Visibility.Collapsed;
+            if ( _protocol != null )
+            {
+                _protocol.Dispose();
+                _protocol = null;
+                // The placeholder selection made after discovery goes too, so Select waits for a new discovery.
+                SelectedItem = null;
+            }
 
             // The URL must be absolute and not a file URI; the host name becomes the default
             // reference name, e.g. the host part of the entered service address.
