@@ -113,6 +113,8 @@ namespace SourceCode.Workflow.Wizards.References.Project
             // The handler is added to a process-wide static list, so every caller's SSL validation
             // runs through it until it is removed below.
             ServicePointManager.ServerCertificateValidationCallback += WizardHelper.ValidateServerCertificate;
+            try
+            {
 		    
             // Proxy and request credentials are both set so discovery works behind an
             // authenticating proxy and against a secured service.
@@ -130,10 +132,13 @@ namespace SourceCode.Workflow.Wizards.References.Project
 
 		    var uri = new Uri(url);
 			name = uri.Host;
-            // Any exception thrown above skips this line, which leaves the handler attached.
-            ServicePointManager.ServerCertificateValidationCallback -= WizardHelper.ValidateServerCertificate;
-
 			return protocol;
+            }
+            finally
+            {
+                // The handler is removed on every exit path, including when discovery throws.
+                ServicePointManager.ServerCertificateValidationCallback -= WizardHelper.ValidateServerCertificate;
+            }
 		}
 
 		/// <summary>
