@@ -149,7 +149,12 @@ namespace SourceCode.Workflow.Wizards.References.SmartObject
                 InitializeCurrentReference();
                 AddPages();
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                // Initialization runs before Execute hands over a host, so the message is shown
+                // over the designer's own window.
+                Common.ShowMessage(IntPtr.Zero, ModalWindowIconTypes.Error, ex.Message);
+            }
         }
 
         private void InitializeCurrentReference()
