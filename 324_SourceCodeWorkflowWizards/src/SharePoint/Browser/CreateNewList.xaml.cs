@@ -187,7 +187,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Browser
             TitleBarContent = BrowserResources.pageCreateNewList_TitleBarContent.Replace("{0}", _createType);
             InfoBarContent = BrowserResources.pageCreateNewList_InfoBarContent.Replace("{0}", _createType);
 
-            radYes.IsChecked = true;
+            if (ListTemplateType != SourceCode.SharePoint.WebServices.K2SPListTemplateType.Discussion)
+                radYes.IsChecked = true;
         }
 
         private void InitializeK2Controls(bool isRequired)
