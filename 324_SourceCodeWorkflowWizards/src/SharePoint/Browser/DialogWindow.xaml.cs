@@ -1501,14 +1501,14 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Browser
         }
 
         /// <summary>
-        /// The list view position is used as the index into _contentTypes. Failures are shown and
+        /// The content type is found by the ID of the selected row. Failures are shown and
         /// swallowed, so the caller still refreshes.
         /// </summary>
         private void DeleteContentType(int index)
         {
             try
             {
-                _selectedContentType = _contentTypes.GetValue(index) as K2SPContentType;
+                _selectedContentType = GetContentType(_selectedRow["colID"].ToString());
                 if (_selectedListTitle.Equals(string.Empty))
                     _browser.DeleteContentType(_selectedContentType.Name);
                 else
@@ -1669,7 +1669,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Browser
             {
                 foreach (K2SPDocumentConverter dconverter in _docConverters)
                 {
-                    if (dconverter.Name == PrimaryReturnValue)
+                    if (dconverter.Name == SecondaryReturnValue)
                     {
                         _selectedDocumentConverter = dconverter;
                         break;
@@ -1863,14 +1863,14 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Browser
             PrimaryReturnValue = _selectedRow["colRelativeURL"].ToString();
             SecondaryReturnValue = _selectedRow["colRootFolderURL"].ToString();
             if (ReturnSelectedObject)
-                _selectedFolder = GetFolder(index);
+                _selectedFolder = Array.Find(_folders, f => f.Url == _selectedRow["colRootFolderURL"].ToString());
         }
 
         private void DeleteFolder(int index)
         {
             try
             {
-                _selectedFolder = GetFolder(index);
+                _selectedFolder = Array.Find(_folders, f => f.Url == _selectedRow["colRootFolderURL"].ToString());
                 _browser.DeleteListFolder(_selectedFolder.Url);
             }
             catch (Exception exp)
@@ -1997,7 +1997,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Browser
         {
             foreach (K2SPFormTemplate ftemplate in _formTemplates)
             {
-                if (ftemplate.Name == PrimaryReturnValue)
+                if (Convert.ToString(ftemplate.FormId) == _selectedRow["colURN"].ToString())
                     return ftemplate;
             }
             return null;
@@ -2098,7 +2098,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Browser
         {
             foreach (K2SPListItem hold in _holds)
             {
-                if (hold.Name == PrimaryReturnValue)
+                if (hold.ID.ToString() == PrimaryReturnValue)
                     return hold;
             }
             return null;
@@ -2523,8 +2523,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Browser
         }
 
         /// <summary>
-        /// The principal is read from _usersGroups by list view position. When built-in users are
-        /// shown, they occupy the first two positions.
+        /// The principal is looked up in _usersGroups by the login name of the selected row.
         /// </summary>
         public void DeletePrincipal(int index)
         {
@@ -2532,7 +2531,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Browser
             {
                 using (UsersGroups ug = new UsersGroups(SiteURL.DesignTimeValue))
                 {
-                    _selectedPrincipal = _usersGroups.GetValue(index) as K2SPPrincipal;
+                    _selectedPrincipal = GetPrinicpal(_selectedRow["colLoginName"].ToString());
                     ug.DeletePrincipal(_selectedPrincipal.LoginName, CredentialCache);
                 }
             }
