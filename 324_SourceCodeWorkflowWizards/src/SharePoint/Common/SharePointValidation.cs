@@ -3280,6 +3280,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
 
                 if (returnValue == ModalWindowButtonTypes.OK)
                 {
+                    evalResult = true;
                     if (EvaluateSharePointSiteExpression(sharePointSite.Parts[0].DesignTimeValue))
                     {
                         evalResult = false;
@@ -3297,9 +3298,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
                         evalResult = false;
                     }
 
-                    // When a content type is required, the result of this block replaces any site
-                    // or list failure found just above.
-                    if (isContentTypeRequired)
+                    // When a content type is required and the site and list passed, the result of
+                    // this block decides.
+                    if (evalResult && isContentTypeRequired)
                     {
                         if (EvaluateSharePointContentTypeExpression(sharePointContentType.Parts[0].DesignTimeValue))
                         {
@@ -3316,7 +3317,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
                     }
                     else
                     {
-                        evalResult = true;
+                        // without a required content type the site and list results above stand
                     }
                 }
 
@@ -3366,6 +3367,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
 
                 if (returnValue == ModalWindowButtonTypes.OK)
                 {
+                    evalResult = true;
                     if (EvaluateSharePointSiteExpression(sharePointSite.Parts[0].DesignTimeValue))
                     {
                         evalResult = false;
@@ -3383,9 +3385,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
                         evalResult = false;
                     }
 
-                    // The content type check runs after the site and list checks and replaces
-                    // their result.
-                    if (isContentTypeRequired)
+                    // The content type check runs only once the site and list checks passed.
+                    if (evalResult && isContentTypeRequired)
                     {
                         // A list with no content types, or with content types switched off,
                         // accepts the selection without naming one.
@@ -3412,7 +3413,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
                     }
                     else
                     {
-                        evalResult = true;
+                        // without a required content type the site and list results above stand
                     }
                 }
 
