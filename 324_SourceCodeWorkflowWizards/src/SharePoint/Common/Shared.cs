@@ -182,10 +182,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
             {
                 sb.Append(_TAB, 3);
                 // Each row becomes one empty child element named by column 4, with column 0 as its
-                // Title. No escaping is applied, so a column 4 value that is not a valid XML name,
-                // or a column 0 value holding a quote or an angle bracket, makes the text
-                // malformed and InferXml throws on it.
-                sb.Append("<" + r[4].ToString() + " Title=\"" + r[0].ToString() + "\" Name=\"" + r[4].ToString() + "\">" + "</" + r[4].ToString() + ">");
+                // Title. Attribute values are escaped; the element name goes in as is, so it must
+                // already be XML-legal.
+                sb.Append("<" + r[4].ToString() + " Title=\"" + SecurityElement.Escape(r[0].ToString()) + "\" Name=\"" + SecurityElement.Escape(r[4].ToString()) + "\">" + "</" + r[4].ToString() + ">");
                 sb.Append(Environment.NewLine);
             }
             sb.Append(_TAB, 2);
@@ -253,9 +252,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
             foreach (DataRowView r in listView.Items)
             {
                 sb.Append(_TAB, 3);
-                // As with documents, names and titles go in unescaped, so they must already be
-                // XML-legal.
-                sb.Append("<" + r.Row[4].ToString() + " Title=\"" + r.Row[0].ToString() + "\" Name=\"" + r.Row[4].ToString() + "\"></" + r.Row[4].ToString() + ">");
+                // Attribute values are escaped; the element name goes in as is, so it must already
+                // be XML-legal.
+                sb.Append("<" + r.Row[4].ToString() + " Title=\"" + SecurityElement.Escape(r.Row[0].ToString()) + "\" Name=\"" + SecurityElement.Escape(r.Row[4].ToString()) + "\"></" + r.Row[4].ToString() + ">");
                 sb.Append(Environment.NewLine);
             }
             sb.Append(_TAB, 2);
