@@ -1593,9 +1593,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Controls
                 for (int i = 0; i < _listview.Items.Count; i++)
                 {
                     tmpLvItem = (ListViewItem)_listview.ItemContainerGenerator.ContainerFromItem(_listview.Items[i]);
-                    // This loop and the two below cast the container without checking it for null,
-                    // unlike the required-field loop above.
-                    if (tmpLvItem.Visibility.Equals(Visibility.Visible))
+                    // This loop and the two below skip rows whose container has not been generated,
+                    // like the required-field loop above.
+                    if (tmpLvItem != null && tmpLvItem.Visibility.Equals(Visibility.Visible))
                     {
                         DataRowView row = (DataRowView)_listview.Items[i];
                         if (row[3].ToString().ToUpper().Equals("YES"))
@@ -1606,7 +1606,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Controls
                                 {
                                     _parentWizardPage.ShowK2Error(_listview, SPSharedResources.errorSupplyFields);
                                     hasError = true;
-                                    continue;
+                                    break;
                                 }
                             }
                             _parentWizardPage.HideK2Error(_listview);
@@ -1630,7 +1630,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Controls
                         {
                             DataRowView row = (DataRowView)_listview.Items[i];
                             tmpLvItem = (ListViewItem)_listview.ItemContainerGenerator.ContainerFromItem(_listview.Items[i]);
-                            if (tmpLvItem.Visibility.Equals(Visibility.Visible))
+                            if (tmpLvItem != null && tmpLvItem.Visibility.Equals(Visibility.Visible))
                             {
                                 visibleItems++;
                                 if (row[4] is K2Field)
@@ -1650,7 +1650,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Controls
                         {
                             DataRowView row = (DataRowView)_listview.Items[i];
                             tmpLvItem = (ListViewItem)_listview.ItemContainerGenerator.ContainerFromItem(_listview.Items[i]);
-                            if (tmpLvItem.Visibility.Equals(Visibility.Visible))
+                            if (tmpLvItem != null && tmpLvItem.Visibility.Equals(Visibility.Visible))
                             {
                                 visibleItems++;
                                 if ((bool)row[0])
