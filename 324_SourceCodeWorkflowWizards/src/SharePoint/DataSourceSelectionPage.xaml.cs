@@ -412,7 +412,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint
 
         private void DataFieldsSelectionPage_Loaded(object sender, RoutedEventArgs e)
         {
-            BuildContextMenu();
+            if (dropMenu == null)
+                BuildContextMenu();
 
             MenuCleanUp();
         }
@@ -717,6 +718,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint
         private void Modal_OKClicked(object sender, ModalWindowButtonClickEventArgs e)
         {
             _modalField = _singleTextBoxPage.ReturnValue;
+            _modalCanceled = false;
 
             // An empty field (no parts) is let through here. _modal_WindowClosed also skips the
             // collection update for it, so nothing gets added.
@@ -791,12 +793,28 @@ namespace SourceCode.Workflow.Wizards.SharePoint
                             // Setting the resolver to null keeps LoadXml from fetching external
                             // DTDs or entities referenced by the stored XML value.
                             xdoc.XmlResolver = null;
-                            xdoc.LoadXml(xmlField.Value);
-                            
-                            // SelectSingleNode returns null when the XPath matches nothing, and
-                            // then the node is accepted. An XPath the parser cannot read throws
-                            // XPathException instead.
-                            XmlNode selectedNode = xdoc.SelectSingleNode(_newPart.XPath);
+                            XmlNode selectedNode;
+                            try
+                            {
+                                xdoc.LoadXml(xmlField.Value);
+
+                                // SelectSingleNode returns null when the XPath matches nothing, and
+                                // then the node is accepted. An XPath the parser cannot read throws
+                                // XPathException, which is shown as an error.
+                                selectedNode = xdoc.SelectSingleNode(_newPart.XPath);
+                            }
+                            catch (XmlException ex)
+                            {
+                                ShowK2Error(_singleTextBoxPage.K2TextBox, ex.Message);
+                                e.Cancelled = _modalCanceled = true;
+                                return;
+                            }
+                            catch (System.Xml.XPath.XPathException ex)
+                            {
+                                ShowK2Error(_singleTextBoxPage.K2TextBox, ex.Message);
+                                e.Cancelled = _modalCanceled = true;
+                                return;
+                            }
 
                             if (selectedNode != null && selectedNode.HasChildNodes && selectedNode.ChildNodes.Count > 0)
                             {
@@ -883,8 +901,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint
         #region Context Menu
 
         /// <summary>
-        /// Each call adds a new ribbon to PageFieldRibbon and replaces the four ribbon item fields.
-        /// Calling this both here and on Loaded means a second ribbon is stacked in the grid.
+        /// Each call adds a new ribbon to PageFieldRibbon and replaces the four ribbon item fields,
+        /// so Loaded calls this only when no menu was built yet.
         /// </summary>
         private void BuildContextMenu()
         {
