@@ -333,13 +333,13 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Documents
                     _metaDataListView = null;
                 }
 
-                if (_tmpDesignSiteURL != null)
+                if (_tmpDesignSiteURL != null && !object.ReferenceEquals(_tmpDesignSiteURL, _documentWizardDefinition.DesignTimeSiteURL))
                     _tmpDesignSiteURL.Dispose();
 
-                if (_tmpDesignDocLib != null)
+                if (_tmpDesignDocLib != null && !object.ReferenceEquals(_tmpDesignDocLib, _documentWizardDefinition.DesignTimeDocLib))
                     _tmpDesignDocLib.Dispose();
 
-                if (_tmpDesignCType != null)
+                if (_tmpDesignCType != null && !object.ReferenceEquals(_tmpDesignCType, _documentWizardDefinition.DesignTimeContentType))
                     _tmpDesignCType.Dispose();
 
                 if (_sharePointValidation != null)
