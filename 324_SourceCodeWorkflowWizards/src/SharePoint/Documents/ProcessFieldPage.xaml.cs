@@ -378,7 +378,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Documents
 									this.ShowK2Error(this._k2TxtProcessField, SPSharedResources.errorDuplicateItem);
 									b = false;
 								}
-								else
+								else if (b)
 								{
 									this.HideK2Error(this._k2TxtProcessField);
 								}
@@ -608,9 +608,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Documents
 					if (this._currentUpdateMetaDataItem != null)
 					{
 						this._k2TxtProcessField.K2Field = this._currentUpdateMetaDataItem.ProcessField;
+						this._chkPreserveMetadata.IsChecked = this._currentUpdateMetaDataItem.PreserveMetadata;
 					}
-
-					this._chkPreserveMetadata.IsChecked = this._currentUpdateMetaDataItem.PreserveMetadata;
 
 					break;
 				case ActionTypes.CheckInDocument:
