@@ -299,7 +299,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Documents
                     _currentUploadXmlAttItem.IsPictureAttachment = false;
                     // Attachment inline functions carry no filename node, so any earlier filename
                     // list is cleared.
-                    _currentUploadXmlAttItem.NameListField = null;
+                    _currentUploadXmlAttItem.NameListField = new K2Field(this.EventItem);
                 }
                     // Validate CALRELIO Field is not XML Sample root node
                 else if (Validation.StandardValidation.IsXmlRootNode(_k2txtK2Field.K2Field.Parts[0] as XmlFieldPart))
@@ -633,6 +633,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Documents
             }
             else if (droppedPart.GetType().Equals(typeof(Design.SmartObjectFieldPart)) || droppedPart.GetType().Equals(typeof(Design.ComplexTypeReferenceFieldPart)))
             {
+                this.DisableControls();
+
                 return true;
             }
             else
