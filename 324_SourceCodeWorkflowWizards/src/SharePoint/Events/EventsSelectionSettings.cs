@@ -431,11 +431,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Events
             }
             else
             {
-                // Edits replace the entry at the grid's selected index, so this assumes grid row
-                // order equals TempEvents order. After a header sort the grid is a sorted view of
-                // the DataTable, and the selected index can then point at a different TempEvents
-                // entry than the row the user picked.
-                TempEvents[lvwEvents.SelectedIndex] = PropertyWizardDefinition.CurrentItem.Clone();
+                // Edits replace the entry whose DataTable row is selected in the grid. Table rows
+                // are built in TempEvents order, so the row's table index is the TempEvents index
+                // even after a header sort.
+                TempEvents[GetSelectedEventIndex()] = PropertyWizardDefinition.CurrentItem.Clone();
             }
             ShowEvents();
         }
@@ -445,13 +444,13 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Events
             if (!lvwEvents.SelectedIndex.Equals(-1))
             {
                 // The row is read back through the view, so its column 4 always matches the
-                // visible row. TempEvents, however, is read below by the same index, which can
-                // differ from this row once the grid is sorted.
+                // visible row. TempEvents is read below by the row's table index, which matches
+                // the TempEvents order.
                 DataRow dr = ((DataRowView)lvwEvents.Items[lvwEvents.SelectedIndex]).Row;
                 // Using the PropertyWizardDefinition which is the parent of the loaded events.
                 // This way the reference in the loaded event can be used to change the loaded event settings.
                 // This is needed in cases where the loaded events change settings in the property wizard page lvwEvents_MouseDoubleClick.
-                PropertyWizardDefinition.CurrentItem = TempEvents[lvwEvents.SelectedIndex].Clone();
+                PropertyWizardDefinition.CurrentItem = TempEvents[_eventsDT.Rows.IndexOf(dr)].Clone();
 
                 // If the event type is a list item then use the action type of 
                 // List Item, otherwise use the action type of List.
@@ -466,6 +465,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Events
                 K2SPObjectType eventSourceType = (K2SPObjectType)Enum.Parse(typeof(K2SPObjectType), dr[4].ToString());
                 RunMiniWizard(eventSourceType);
             }
+        }
+        private int GetSelectedEventIndex()
+        {
+            DataRow dr = ((DataRowView)lvwEvents.Items[lvwEvents.SelectedIndex]).Row;
+            return _eventsDT.Rows.IndexOf(dr);
         }
         private object GetSelectedEventsDisplayNames(string events)
         {
@@ -612,11 +616,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Events
             if (WizardHost.ModalWindow.ShowMessage(PropertyWizard.Host.WindowHandle, EventsResources.confirmationTitle, EventsResources.labelConfirmDeleteItem,
                 new[] { ModalWindowButtonTypes.Yes, ModalWindowButtonTypes.No }) == ModalWindowButtonTypes.Yes)
             {
-                // Removes by the grid's selected index, which equals the TempEvents position only
-                // while the grid is unsorted. With no selection the index is -1 and the indexer is
-                // reached with it; the Remove button is normally disabled then by
-                // SetRibbonButtons.
-                TempEvents.Remove(TempEvents[lvwEvents.SelectedIndex]);
+                // Removes the entry whose DataTable row is selected in the grid, which matches
+                // the TempEvents position even when sorted. With no selection the index is -1 and
+                // the grid's indexer is reached with it; the Remove button is normally disabled
+                // then by SetRibbonButtons.
+                TempEvents.Remove(TempEvents[GetSelectedEventIndex()]);
                 PropertyWizardDefinition.CurrentItem = null;
                 ShowEvents();
                 SetRibbonButtons();
