@@ -239,9 +239,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Events.MiniWizardPages
         private void InitializePageContent()
         {
             this.InitializeResources();
-            // A new ribbon is appended to EventsRibbon on every activation, and the earlier
-            // ribbons are left in place.
-            this.SetupRibbon();
+            // The ribbon is added to EventsRibbon once and reused on later activations.
+            if (this._k2Ribbon == null)
+            {
+                this.SetupRibbon();
+            }
             this.FillPanelWithEvents();
             this.LoadData();
         }
