@@ -279,8 +279,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Events.MiniWizardPages
                     this._k2SPFields = this.GetSPObjectFields(false);
                 }
 
-                // This adds a second metadata view to ContentGrid after InitializeResources has
-                // already added one; the earlier view stays in the grid and only the newest is
+                // This replaces the metadata view that InitializeResources added; the earlier
+                // view is removed from ContentGrid and disposed, and only the newest is
                 // referenced.
                 InitializeMetaDataControl();
 
@@ -389,6 +389,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Events.MiniWizardPages
 
         void InitializeMetaDataControl()
         {
+            if (_metaDataListView != null)
+            {
+                this.ContentGrid.Children.Remove(_metaDataListView);
+                _metaDataListView.Dispose();
+            }
             _metaDataListView = new SharePointMetaDataView(this.PropertyWizard, this.PropertyWizard.Host, this, WizardData.CurrentProcess);
             _metaDataListView.IsLoadAction = true;
             _metaDataListView.ShowDefaultValues = true;
