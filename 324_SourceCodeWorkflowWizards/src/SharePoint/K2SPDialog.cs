@@ -147,10 +147,12 @@ namespace SourceCode.Workflow.Wizards.SharePoint
     }
 
     /// <summary>
-    /// Uses whatever read-only state earlier calls left behind; the type argument is not passed on.
+    /// Uses whatever read-only state earlier calls left behind; the type argument sets the browser type.
     /// </summary>
     public ModalWindowButtonTypes Show(ref K2Field sharePointSite, ref K2Field sharePointList, ref K2Field sharePointContentType, BrowserType type)
     {
+      _browserType = type;
+
       ModalWindowButtonTypes modalWindowButtonTypes;
 
       if (_wizardHost == null)
@@ -179,9 +181,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint
         }
         else
         {
-          // Without read-only settings the page always browses lists and gets no web template or
-          // content-type browser type.
-          kpgLinkToSharePoint = new K2SPDialogPage(_wizardHost, ref sharePointSite, ref sharePointList, ref sharePointContentType, _requireContentType, BrowserType.Lists, _credentialCache);
+          // Without read-only settings the page uses the current browser type and gets no web
+          // template or content-type browser type.
+          kpgLinkToSharePoint = new K2SPDialogPage(_wizardHost, ref sharePointSite, ref sharePointList, ref sharePointContentType, _requireContentType, _browserType, _credentialCache);
         }
 
         m_IModalWindow = _wizardHost.ShowModalWindow(new IWizardPage[] { kpgLinkToSharePoint }, new System.Drawing.Size(560, 170), false);
