@@ -26,12 +26,12 @@ namespace SourceCode.Workflow.Wizards.SharePoint
         private string _webTemplate = "None";
         private IWizardHostService _wizardHost;
         /// <summary>
-        /// These three are static, so every instance of this page shares them. Constructors
-        /// overwrite them, and Dispose sets them to null for all instances.
+        /// These three belong to each instance of this page. Constructors set them, and
+        /// Dispose sets them to null.
         /// </summary>
-        private static SourceCode.Workflow.Authoring.K2Field _SharePointSite;
-        private static SourceCode.Workflow.Authoring.K2Field _SharePointList;
-        private static SourceCode.Workflow.Authoring.K2Field _SharePointContentType;
+        private SourceCode.Workflow.Authoring.K2Field _SharePointSite;
+        private SourceCode.Workflow.Authoring.K2Field _SharePointList;
+        private SourceCode.Workflow.Authoring.K2Field _SharePointContentType;
         private bool _ImplementSharePointSite;
         private bool _ImplementSharePointList;
         private bool _ImplementSharePointContentType;
@@ -183,7 +183,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint
         }
 
         /// <summary>
-        /// Null unless the page was activated with a non-null site field. The value is the static
+        /// Null unless the page was activated with a non-null site field. The value is the stored
         /// field, updated on deactivate or browse.
         /// </summary>
         public SourceCode.Workflow.Authoring.K2Field NewSite
@@ -256,7 +256,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint
         }
 
         /// <summary>
-        /// Writes the edited box fields back to the static fields on leaving the page. Read-only
+        /// Writes the edited box fields back to the stored fields on leaving the page. Read-only
         /// fields are skipped, because their boxes hold a plain value copy made by
         /// ImplementReadOnlyField, not the caller's field.
         /// </summary>
@@ -368,7 +368,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint
         /// <summary>
         /// Checks the site before opening the list browser. Any exception from the checks or the
         /// browser is swallowed, so a failure leaves the page as it was. The box's field is copied
-        /// into the static site field even when validation then fails.
+        /// into the site field even when validation then fails.
         /// </summary>
         private void CMDGetList_MouseDown(object sender, RoutedEventArgs e)
         {
@@ -402,7 +402,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint
 
         /// <summary>
         /// Validates site, then list, before opening the content type browser. The first failure
-        /// returns early. Both static fields are overwritten from the boxes first.
+        /// returns early. Both site and list fields are overwritten from the boxes first.
         /// </summary>
         private void CMDGetContentType_MouseDown(object sender, RoutedEventArgs e)
         {
@@ -548,13 +548,13 @@ namespace SourceCode.Workflow.Wizards.SharePoint
                     this.CMDGetList.Visibility = System.Windows.Visibility.Visible;
                     this.CMDGetList.IsEnabled = false;
                     // For a read-only list, content type browsing is evaluated if content types
-                    // are installed or enabled on it. Both calls reach the server and pass
-                    // _SharePointSite, which is null when no site field was given.
-                    if (_readOnlyList && IsContentTypesInstalled(_SharePointSite, _SharePointList))
+                    // are installed or enabled on it. Both calls reach the server and are
+                    // skipped when no site field was given.
+                    if (_readOnlyList && _SharePointSite != null && IsContentTypesInstalled(_SharePointSite, _SharePointList))
                     {
                         this._EvaluateSharePointContentType = true;
                     }
-                    else if (_readOnlyList && IsContentTypesEnabled(_SharePointSite, _SharePointList))
+                    else if (_readOnlyList && _SharePointSite != null && IsContentTypesEnabled(_SharePointSite, _SharePointList))
                     {
                         this._EvaluateSharePointContentType = true;
                     }
@@ -830,8 +830,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint
 
         /// <summary>
         /// Detaches every possible dialog handler, since only some were attached. The field
-        /// references are cleared even when not disposing, and clearing the statics affects all
-        /// instances.
+        /// references are cleared even when not disposing.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -865,9 +864,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint
             this._wizardHost = null;
             this._credentialCache = null;
             this._sharePointValidation = null;
-             K2SPDialogPage._SharePointSite = null;
-             K2SPDialogPage._SharePointList = null;
-             K2SPDialogPage._SharePointContentType = null;
+             this._SharePointSite = null;
+             this._SharePointList = null;
+             this._SharePointContentType = null;
 
             base.Dispose(disposing);
         }
