@@ -525,7 +525,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListItems
 
         private void GridViewColumnHeader_Click(object sender, RoutedEventArgs e)
         {
-            if (e.OriginalSource == null || !(e.OriginalSource is GridViewColumnHeader)) { return; }
+            if (e.OriginalSource == null || !(e.OriginalSource is GridViewColumnHeader) || (e.OriginalSource as GridViewColumnHeader).Column == null) { return; }
 
             // The header text is used as the sort property name. Sorting therefore only works when
             // the header text matches the data column name.
