@@ -1976,7 +1976,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListItems
                         {
                             _tmpK2Field.Parts.Clear();
                             _tmpK2Field.Parts.Add(new ValueTypePart(xCT.Name));
-                            _k2TxtContentType.K2Field = _tmpK2Field;
+                            _k2TxtContentType.K2Field = _tmpK2Field.Clone();
                         }
 
                         foundSpecType = true;
