@@ -228,12 +228,13 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListItems
                 {
                     lblSetupDesignTimeValues.MouseDown -= new MouseButtonEventHandler(lblSetupDesignTimeValues_MouseDown);
                 }
-                if (_tmpDesignSiteURL != null)
+                // The temporary fields may be the definition's own fields, which stay in use.
+                if (_tmpDesignSiteURL != null && !object.ReferenceEquals(_tmpDesignSiteURL, _listItemWizardDefinition.DesignTimeSiteURL))
                 {
                     _tmpDesignSiteURL.Dispose();
                     _tmpDesignSiteURL = null;
                 }
-                if (_tmpDesignDocLib != null)
+                if (_tmpDesignDocLib != null && !object.ReferenceEquals(_tmpDesignDocLib, _listItemWizardDefinition.DesignTimeListName))
                 {
                     _tmpDesignDocLib.Dispose();
                     _tmpDesignDocLib = null;
@@ -243,7 +244,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListItems
                     _metaDataListView.Dispose();
                     _metaDataListView = null;
                 }
-                if (_tmpDesignCType != null)
+                if (_tmpDesignCType != null && !object.ReferenceEquals(_tmpDesignCType, _listItemWizardDefinition.DesignTimeContentType))
                 {
                     _tmpDesignCType.Dispose();
                     _tmpDesignCType = null;
@@ -502,6 +503,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListItems
             // stays null, and deactivating or validating would throw.
             if (PropertyWizard.Host != null)
             {
+                if (_metaDataListView != null)
+                {
+                    grdMain.Children.Remove(_metaDataListView);
+                    _metaDataListView.Dispose();
+                }
                 _metaDataListView = new SharePointMetaDataView(this.EventItem, PropertyWizard.Host, this, _wizardData.CurrentActivity);
                 if(grdMain.Children.Contains(_metaDataListView)) {grdMain.Children.Remove(_metaDataListView);}
                 grdMain.Children.Add(_metaDataListView);
