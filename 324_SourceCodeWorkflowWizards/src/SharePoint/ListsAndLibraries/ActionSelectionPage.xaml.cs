@@ -149,7 +149,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListsAndLibraries
             // chosen for the previous action.
             this.StoreSelectedAction();
             _listAndLibraryWizardDefintion.EventName = _k2TxtEventName.K2Field;
-            if (!_actionState.Equals(_actionSelector.SelectedItem as K2ActionItem))
+            if (_actionState != null && !_actionState.Equals(_actionSelector.SelectedItem as K2ActionItem))
             {
                 _listAndLibraryWizardDefintion.DesignTimeSiteURL = new K2Field();
                 _listAndLibraryWizardDefintion.DesignTimeListName = new K2Field();
@@ -529,14 +529,17 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListsAndLibraries
             _actionSelector.Items.Clear();
 
             _createAction = new K2ActionItem();
+            _createAction.DoubleClick += new System.Windows.Input.MouseButtonEventHandler(createAction_DoubleClick);
             _createAction.Text = Resource.actionCreate;
             _actionSelector.Items.Add(_createAction);
             
             _updateAction = new K2ActionItem();
+            _updateAction.DoubleClick += new System.Windows.Input.MouseButtonEventHandler(updateAction_DoubleClick);
             _updateAction.Text = Resource.actionUpdate;
             _actionSelector.Items.Add(_updateAction);
 
             _deleteAction = new K2ActionItem();
+            _deleteAction.DoubleClick += new System.Windows.Input.MouseButtonEventHandler(deleteAction_DoubleClick);
             _deleteAction.Text = Resource.actionDelete;
             _actionSelector.Items.Add(_deleteAction);
 
