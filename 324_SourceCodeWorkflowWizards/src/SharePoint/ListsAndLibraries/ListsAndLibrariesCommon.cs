@@ -254,7 +254,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListsAndLibraries
                 // value must name a K2SPListTemplateType member, or Enum.Parse throws.
                 if (_event.EventItem.SPListTemplateType.DesignTimeValue != String.Empty)
                 {
-                    if ((K2SPListTemplateType)Enum.Parse(typeof(K2SPListTemplateType), _event.EventItem.SPListTemplateType.DesignTimeValue).Equals(K2SPListTemplateType.DocumentLibrary))
+                    if (((K2SPListTemplateType)Enum.Parse(typeof(K2SPListTemplateType), _event.EventItem.SPListTemplateType.DesignTimeValue)).Equals(K2SPListTemplateType.DocumentLibrary))
                     {
                         _advDetailsPage.Enabled = true;
                         _advDetailsPage.Visible = true;
