@@ -196,9 +196,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListsAndLibraries
 
             if (_browserDialog != null && _browserDialog.SelectedList != null)
             {
-                // Uses the design-time value of the site field just saved, so it looks up the same
-                // site the user browsed.
-                using (Lists lists = new Lists(this.EventItem.SPSiteURL.DesignTimeValue))
+                // Resolves the site the same way the browse dialog was given it, so it looks up
+                // the same site the user browsed.
+                using (Lists lists = new Lists(SharePointValidation.GetSharePointSite(_k2TxtSPSiteURL, _listAndLibraryWizardDefintion.DesignTimeSiteURL).DesignTimeValue))
                 {
                     _listAndLibraryWizardDefintion.SelectedListName = lists.GetListTemplateFromBaseTemplate(_browserDialog.SelectedList.BaseTemplate.ToString(), false, this.WizardData.GlobalCredentialCache).Name;
                 }
@@ -367,7 +367,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListsAndLibraries
                 finally
                 {
                     SetDesignTimeEditValue();
-                    _browserDialog.Dispose();
+                    if (_browserDialog != null)
+                    {
+                        _browserDialog.Dispose();
+                    }
                 }
             }
         }
