@@ -50,6 +50,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListsAndLibraries
     private bool _isSPValidationHostNull = true;
     private ZenlaNix.SharePoint.ListsAndLibraries.ListAndLibraryWizardDefinition _listAndLibraryWizardDefintion;
     private K2WizardSPBrowser.DialogWindow _browserDialog;
+    private string _browsedListType;
     private ListsAndLibrariesCommon _listsAndLibrariesCommon;
 
     private K2Wizard.Controls.K2TextBox _k2TxtExternalCT = new K2Wizard.Controls.K2TextBox();
@@ -300,7 +301,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListsAndLibraries
 
           // No need to do validation on list template types if user picks from the SP browser 
           // since they are always valid.
-          if (_browserDialog != null && _browserDialog.SelectedListTemplate != null)
+          if (_browserDialog != null && _browserDialog.SelectedListTemplate != null &&
+              _k2TxtSPListType.DesignTimeValue.Equals(_browsedListType))
           {
             EventItem.SPListTemplateType.Parts.Clear();
             EventItem.SPListTemplateType.Parts.Add(new ZenlaNix.ValueTypePart(_browserDialog.SelectedListTemplate.Type.ToString()));
@@ -503,6 +505,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListsAndLibraries
           _browserDialog.ViewHidden = false;
           _browserDialog.ReturnSelectedObject = true;
           _browserDialog.ShowDialog();
+          _browsedListType = _k2TxtSPListType.DesignTimeValue;
         }
         catch (Exception ex)
         {
