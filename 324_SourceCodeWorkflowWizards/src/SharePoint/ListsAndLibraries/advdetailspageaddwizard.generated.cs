@@ -239,9 +239,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListsAndLibraries {
                 this.EventItem.EnableTemplateVersioning.Parts.Add(new SourceCode.Workflow.Design.ValueTypePart("true"));
             } else {
                 if (this.radUseThis.IsChecked.Value) {
-                    // The text box's field object itself is assigned, not copied into the existing
-                    // parts, so the event item shares the field with the control.
-                    this.EventItem.EnableVersioning = this._k2TxtEnableVerUseThis.K2Field;
+                    // A copy of the text box's field is assigned, so the event item does not share
+                    // the field with the control.
+                    this.EventItem.EnableVersioning = this._k2TxtEnableVerUseThis.K2Field.Clone<SourceCode.Workflow.Authoring.K2Field>();
                 } else {
                     // Yes stores "True" and No stores "False"; bool.ToString gives this casing,
                     // and PopulatePage reads it back with Boolean.Parse.
@@ -581,7 +581,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListsAndLibraries {
             this.radNo.IsChecked = false;
             this.radIgnoreVersion.IsChecked = false;
             this.radUseTemplate.IsChecked = false;
-            this._k2TxtEnableVerUseThis.K2Field = this.EventItem.EnableVersioning;
+            this._k2TxtEnableVerUseThis.K2Field = this.EventItem.EnableVersioning.Clone<SourceCode.Workflow.Authoring.K2Field>();
             
             // An empty versioning field means a new item, so Yes is the default.
             if (this.EventItem.EnableVersioning.Parts.Count.Equals(0)) {
