@@ -218,11 +218,19 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
                         // the sub-item's result decides the break. An expanded parent with no
                         // selected sub-item does not end the loop, and a later item may still
                         // match.
+                        var previousAction = EventItem.Action;
+                        var previousConfigured = WizardDefinition.IsWizardConfigured;
+                        var previousUpdated = (EventItem.Event.WizardDefinition as UserManagementWizardDefinition).IsWizardSelectionUpdated;
+
                         isActionSelected = UpdateWizardItem(Index);
                         isActionSelected = UpdateWizardItemOption(Index);
 
                         if (isActionSelected)
                             break;
+
+                        EventItem.Action = previousAction;
+                        WizardDefinition.IsWizardConfigured = previousConfigured;
+                        (EventItem.Event.WizardDefinition as UserManagementWizardDefinition).IsWizardSelectionUpdated = previousUpdated;
                     }
                 }
 
@@ -291,7 +299,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         /// Releases owned controls and unhooks handlers when disposing. The field references are
         /// cleared in both cases, so the page must not be used after disposal.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
