@@ -320,8 +320,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
                 {
                   if (IsContextualFieldMatch(k2SharePointItem.K2Field, k2SharePointItemInner.K2Field))
                   {
-                    _bError = GetContextualK2UserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
-                    _bError = GetContextualUserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
+                    _bError |= GetContextualK2UserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
+                    _bError |= GetContextualUserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
                   }
                 }
               }
@@ -333,8 +333,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
                   IsContextualFieldMatch(sharePointPeopleAndGroupsItem.SharePointList, this.SharePointPeopleAndGroupsItem.SharePointList) &&
                   IsContextualFieldMatch(sharePointPeopleAndGroupsItem.SharePointFolder, this.SharePointPeopleAndGroupsItem.SharePointFolder))
               {
-                _bError = GetContextualK2UserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
-                _bError = GetContextualUserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
+                _bError |= GetContextualK2UserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
+                _bError |= GetContextualUserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
               }
 
               break;
@@ -343,8 +343,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
               if (IsContextualFieldMatch(sharePointPeopleAndGroupsItem.SharePointSite, this.SharePointPeopleAndGroupsItem.SharePointSite) &&
                   IsContextualFieldMatch(sharePointPeopleAndGroupsItem.SharePointGroup.Name, this.SharePointPeopleAndGroupsItem.SharePointGroup.Name))
               {
-                _bError = GetContextualK2UserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
-                _bError = GetContextualUserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
+                _bError |= GetContextualK2UserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
+                _bError |= GetContextualUserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
               }
 
               break;
@@ -353,8 +353,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
               if (IsContextualFieldMatch(sharePointPeopleAndGroupsItem.SharePointSite, this.SharePointPeopleAndGroupsItem.SharePointSite) &&
                   IsContextualFieldMatch(sharePointPeopleAndGroupsItem.SharePointList, this.SharePointPeopleAndGroupsItem.SharePointList))
               {
-                _bError = GetContextualK2UserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
-                _bError = GetContextualUserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
+                _bError |= GetContextualK2UserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
+                _bError |= GetContextualUserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
               }
 
               break;
@@ -364,8 +364,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
                   IsContextualFieldMatch(sharePointPeopleAndGroupsItem.SharePointList, this.SharePointPeopleAndGroupsItem.SharePointList) &&
                   IsContextualFieldMatch(sharePointPeopleAndGroupsItem.SharePointListItem, this.SharePointPeopleAndGroupsItem.SharePointListItem))
               {
-                _bError = GetContextualK2UserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
-                _bError = GetContextualUserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
+                _bError |= GetContextualK2UserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
+                _bError |= GetContextualUserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
               }
 
               break;
@@ -373,8 +373,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
 
               if (IsContextualFieldMatch(sharePointPeopleAndGroupsItem.SharePointSite, this.SharePointPeopleAndGroupsItem.SharePointSite))
               {
-                _bError = GetContextualK2UserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
-                _bError = GetContextualUserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
+                _bError |= GetContextualK2UserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
+                _bError |= GetContextualUserOrGroupItemAndRaiseError(sharePointPeopleAndGroupsItem);
               }
 
               break;
@@ -426,7 +426,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
     /// Unhooks the modal-window handlers before disposing the window, so no callback reaches this
     /// page afterwards. Every row is disposed before the list is cleared.
     /// </summary>
-    protected virtual void Dispose(bool disposing)
+    protected override void Dispose(bool disposing)
     {
       if (disposing)
       {
@@ -517,6 +517,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
 
     void PermissionDestination_Loaded(object sender, RoutedEventArgs e)
     {
+      //Ribbon already built on an earlier load
+      if (k2RibbonItem != null)
+        return;
+
       SourceCode.Workflow.WizardFramework.Controls.K2Ribbon myRibbon = new SourceCode.Workflow.WizardFramework.Controls.K2Ribbon();
       System.Windows.Controls.Image image = new System.Windows.Controls.Image();
       image.Source = SourceCode.Workflow.WizardFramework.Controls.CommonMethods.CreateBitmapFromSource(SPSharedResources.Add, System.Drawing.Imaging.ImageFormat.Png);
@@ -1049,7 +1053,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
           if (this.SharePointPeopleAndGroupsItem.SharePointItemType == Design.SharePoint.PeopleAndGroups.SharePointPeopleAndGroupsItem.eSharePointItemType.Group)
           {
             EvaluateUserOrGroupItemCollectionForGroup(k2Item.Tag as UserOrGroup);
-            if (_groupMatchCount > 1)
+            if (_groupMatchCount > 0)
             {
               k2Item.K2TextBox.Foreground = Brushes.Red;
               this.ShowK2Error(k2Item.K2TextBox, ResourceManager.GetString("errorGroupInGroupNotAllowed"));
@@ -1077,7 +1081,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
     /// <summary>
     /// For each non-empty user or group row, this adds one when the entry passed in has type Group,
     /// and adds nothing when it does not. The count is therefore either zero or the number of such
-    /// rows. With a Group entry and two or more rows, the caller raises the group-in-group error.
+    /// rows. With a Group entry, the caller raises the group-in-group error.
     /// </summary>
     private void EvaluateUserOrGroupItemCollectionForGroup(UserOrGroup userOrGroup)
     {
