@@ -291,10 +291,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
 						break;
 					case SharePointPeopleAndGroupsItem.eSharePointItemType.Folder:
 						bisValidSite = EvaluateSharePointSite();
-						// This overwrites the site result, so in the Folder and ListItem cases
-						// only the list result is checked later. A site error stays on screen, but
-						// it does not stop validation.
-						bisValidSite = EvaluateSharePointList();
+						// The site result is combined with the list result, so in the Folder and
+						// ListItem cases a failure of any field stops validation.
+						bisValidSite = EvaluateSharePointList() && bisValidSite;
 						if (!EvaluateSharePointFolder() || !bisValidSite)
 						{
 							return false;
@@ -302,11 +301,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
 						break;
 					case SharePointPeopleAndGroupsItem.eSharePointItemType.ListItem:
 						bisValidSite = EvaluateSharePointSite();
-						bisValidSite = EvaluateSharePointList();
+						bisValidSite = EvaluateSharePointList() && bisValidSite;
 						// The folder is optional for a list item: it is validated only when
 						// something was entered.
 						if (!K2TxTSharePointFolder.IsEmpty)
-							bisValidSite = EvaluateSharePointFolder();
+							bisValidSite = EvaluateSharePointFolder() && bisValidSite;
 
 						if (!EvaluateSharePointListItem() || !bisValidSite)
 						{
@@ -341,11 +340,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
 		}
 
 
-		/// <summary>
-		/// Not an override: it runs only when something calls it directly, or through a base method
-		/// that reaches it.
-		/// </summary>
-		protected virtual void Dispose(bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
