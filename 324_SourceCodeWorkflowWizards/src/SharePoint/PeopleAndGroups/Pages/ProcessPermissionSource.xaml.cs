@@ -228,7 +228,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         /// Disposes owned helpers, the list entries and the ribbon button, then clears the list and
         /// detaches handlers. The fields are set to null whether or not disposing is true.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -291,6 +291,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         /// </summary>
         private void ProcessPermissionSource_Loaded(object sender, RoutedEventArgs e)
         {
+            //Ribbon already built on an earlier load
+            if (k2RibbonItem != null)
+                return;
+
             //Create ribbon
             K2Ribbon MyK2Ribbon = new K2Ribbon();
 
