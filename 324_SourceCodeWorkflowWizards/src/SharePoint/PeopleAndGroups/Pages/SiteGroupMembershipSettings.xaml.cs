@@ -244,7 +244,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         /// The handler removals rebuild new delegates, which still match the ones attached in the
         /// constructor because they wrap the same instance methods.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -435,17 +435,17 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
             else if (part != null && part is WorkflowContextFieldPart)
             {
                 var pagePart = (WorkflowContextFieldPart)part;
-                // Both checks run one after the other, so the part kept is rebuilt as the
-                // ActivityInstanceDestinationOriginator Email string part unless the dropped part
-                // already names that property.
-                if (!pagePart.WfProps.Equals(WorkflowContextProperties.ProcessOriginator.ToString()))
+                // A ProcessOriginator part is rebuilt as the ProcessOriginator Email string part;
+                // any other part is rebuilt as the ActivityInstanceDestinationOriginator Email
+                // string part.
+                if (pagePart.WfProps.Equals(WorkflowContextProperties.ProcessOriginator.ToString()))
                 {
                     pagePart = new WorkflowContextFieldPart();
                     pagePart.WfProps = WorkflowContextProperties.ProcessOriginator.ToString();
                     pagePart.DisplayText = "Email";
                     pagePart.ValueType = typeof(string);
                 }
-                if (!pagePart.WfProps.Equals(WorkflowContextProperties.ActivityInstanceDestinationOriginator.ToString()))
+                else
                 {
                     pagePart = new WorkflowContextFieldPart();
                     pagePart.WfProps = WorkflowContextProperties.ActivityInstanceDestinationOriginator.ToString();
