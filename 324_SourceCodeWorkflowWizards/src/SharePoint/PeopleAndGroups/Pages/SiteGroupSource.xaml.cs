@@ -269,7 +269,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         /// Cancel handlers are detached first so the disposed window raises nothing back into the
         /// page.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -625,9 +625,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
                     this.CMDSharePointGroupBrowse.Visibility = Visibility.Visible;
                     this.CMDSharePointGroupBrowse.IsEnabled = true;
                     this.CMDK2CTXSharePointGroup.IsEnabled = true;
-                    // Delete starts with the remove-members option checked. This runs after Bind,
-                    // so a stored false from the item is overwritten here on each load.
-                    this.CHKRemoveUsersAndGroupsInGroup.IsChecked = true;                                     
+                    // A new Delete, with no group named yet, starts with the remove-members option
+                    // checked; otherwise the value stored on the item is shown, so the author's
+                    // choice is kept on each load.
+                    this.CHKRemoveUsersAndGroupsInGroup.IsChecked = this.SharePointPeopleAndGroupsItem.SharePointGroup.RemoveUsersAndGroupsInGroup || this.SharePointPeopleAndGroupsItem.SharePointGroup.Name.Parts.Count == 0;
 
                 }
                 else if (EventItem.Action == UserManagementEventItem.ePeopleAndGroupsAction.AddUsersAndGroupsToSharePointGroup ||
