@@ -177,7 +177,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         /// Unhooks handlers before releasing references so the page and ribbon do not keep each
         /// other alive.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -214,11 +214,15 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         #region Ribbon Methods
 
         /// <summary>
-        /// Each Loaded event builds a new ribbon and adds it to MyRibbon. k2RibbonItem ends up
+        /// The first Loaded event builds the ribbon and adds it to MyRibbon. k2RibbonItem ends up
         /// holding only the last button, so Dispose unhooks and disposes just that one.
         /// </summary>
         private void SitePermissions_Loaded(object sender, RoutedEventArgs e)
         {
+            //Ribbon already built on an earlier load
+            if (k2RibbonItem != null)
+                return;
+
             ///
             /// This method can be used to load up extra elements into our page, like the ribbon
             ///
@@ -504,10 +508,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
                         //  CHECK WITHIN A K2SPUser or K2SPGroup
                         foreach (K2UserOrGroup MyK2UserOrGroup in SharePointPeopleAndGroupsItem.K2UserOrGroupCollection)
                         {
-                            // Unlike the UserOrGroup loop this does not test the K2UserOrGroup's
-                            // own lock flag, so with a lock count of 1 any K2UserOrGroup's stored
-                            // permissions can tick boxes.
-                            if (MyLockCount == 1)
+                            // As in the UserOrGroup loop, only the single locked K2UserOrGroup's
+                            // stored permissions can tick boxes.
+                            if (MyK2UserOrGroup.IsLockedForEdit == true && MyLockCount == 1)
                             {
                                 if (MyK2UserOrGroup.SharePointPermissionCollection.Count == 0)
                                 {
