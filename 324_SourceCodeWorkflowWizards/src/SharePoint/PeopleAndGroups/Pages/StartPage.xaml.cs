@@ -174,7 +174,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
 		/// This can be considered as the destructor
 		/// </summary>
 		/// <param name="disposing"> bool</param>
-		protected virtual void Dispose(bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
@@ -273,6 +273,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
 			{
 				//during Default mode, allow switching only if multiple items have not been configured
 				this.CHKWizardMode.IsEnabled = true;
+			}
+			else
+			{
+				this.CHKWizardMode.IsEnabled = false;
 			}
 		}
 
