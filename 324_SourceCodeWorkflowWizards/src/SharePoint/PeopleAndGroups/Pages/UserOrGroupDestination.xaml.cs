@@ -244,7 +244,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
                         break;
                     case SharePointPeopleAndGroupsItem.eSharePointItemType.Folders:
                         bIsValidListItem = EvaluateSharePointSite();
-                        bIsValidListItem = EvaluateSharePointList();
+                        bIsValidListItem = EvaluateSharePointList() && bIsValidListItem;
                         if (EvaluateSharePointFolder() == false || bIsValidListItem == false)
                         {
                             return false;
@@ -252,12 +252,12 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
                         break;
                     case SharePointPeopleAndGroupsItem.eSharePointItemType.ListItems:
                         bIsValidListItem = EvaluateSharePointSite();
-                        bIsValidListItem = EvaluateSharePointList();
+                        bIsValidListItem = EvaluateSharePointList() && bIsValidListItem;
                         // For list items the folder is optional and is checked only when the user
                         // entered one.
                         if (!K2TxTSharePointFolder.IsEmpty)
                         {
-                            bIsValidListItem = EvaluateSharePointFolder();
+                            bIsValidListItem = EvaluateSharePointFolder() && bIsValidListItem;
                         }
                         if (EvaluateSharePointListItem() == false || bIsValidListItem == false)
                         {
@@ -290,7 +290,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         /// Disposes the owned helpers and the browser dialog, and detaches the Loaded handler, when
         /// disposing. The fields are nulled in either case before the base dispose.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
