@@ -259,7 +259,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         /// Supports freeing unmanaged and managed resources materials in subclasses.
         /// </summary>
         /// <param name="disposing">Determines whether to free managed and unmanaged materials or only unmanaged materials.</param>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -353,12 +353,16 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         #region Control Events
 
         /// <summary>
-        /// Builds the ribbon each time the page loads. Item positions are 0 Assign, 1 separator, 2
+        /// Builds the ribbon the first time the page loads. Item positions are 0 Assign, 1 separator, 2
         /// Edit, 3 separator, 4 Remove, 5 separator, 6 Remove All. The enable and disable code
         /// below addresses buttons by these indices, so any insertion must keep them in step.
         /// </summary>
         private void UserOrGroupListing_Loaded(object sender, RoutedEventArgs e)
         {
+            //Ribbon already built on an earlier load
+            if (_k2Ribbon != null)
+                return;
+
             _k2Ribbon = new K2Ribbon();
 
             Image mi = null;
@@ -466,9 +470,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
             // when Finish is pressed.
             _bIsNewItem = true;
 
-            // A fresh item is created only in Add mode. In any other mode the current
-            // SharePointPeopleAndGroupsItem is passed on as it is.
-            if (Wizard.WizardMode == WizardModes.Add)
+            // A fresh item is created for every run, in any wizard mode.
             {
                 SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
                 SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.Group;
@@ -485,7 +487,6 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         {
             _bIsNewItem = true;
 
-            if (Wizard.WizardMode == WizardModes.Add)
             {
                 SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
                 SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.Site;
@@ -501,7 +502,6 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         private void RunSharePointListMiniWizard_Click(object sender, RoutedEventArgs e)
         {
             _bIsNewItem = true;
-            if (Wizard.WizardMode == WizardModes.Add)
             {
                 SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
                 SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.List;
@@ -517,7 +517,6 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         private void RunSharePointFolderMiniWizard_Click(object sender, RoutedEventArgs e)
         {
             _bIsNewItem = true;
-            if (Wizard.WizardMode == WizardModes.Add)
             {
                 SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
                 SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.Folder;
@@ -533,7 +532,6 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         private void RunSharePointListItemMiniWizard_Click(object sender, RoutedEventArgs e)
         {
             _bIsNewItem = true;
-            if (Wizard.WizardMode == WizardModes.Add)
             {
                 SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
                 SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.ListItem;
@@ -549,7 +547,6 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         private void RunK2FieldMiniWizard_Click(object sender, RoutedEventArgs e)
         {
             _bIsNewItem = true;
-            if (Wizard.WizardMode == WizardModes.Add)
             {
                 SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
                 SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.K2Process;
@@ -667,6 +664,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
             {
                 dataRow = tmpObject as DataRowView;
                 SharePointPeopleAndGroupsItem = GetSharePointPeopleAndGroupsItem(dataRow);
+                if (SharePointPeopleAndGroupsItem == null) continue;
 
                 if (SharePointPeopleAndGroupsItem.SharePointItemType != SharePointPeopleAndGroupsItem.eSharePointItemType.Group)
                 {
@@ -877,8 +875,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
                 dataColumn = new DataColumn("InternalID");
                 _peopleAndGroupsTable.Columns.Add(dataColumn);
             }
-            // Rows are produced only in Add mode. In any other mode the table stays empty.
-            if (Wizard.WizardMode == WizardModes.Add)
+            // Rows are produced for every item in the collection, in any wizard mode.
             {
                 foreach (SharePointPeopleAndGroupsItem spItem in SharePointPeopleAndGroupsItemCollection)
                 {
@@ -1312,7 +1309,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         {
 
             // ignore clicks on the Drag Vis and not on the header
-            if (e.OriginalSource == null || !(e.OriginalSource is GridViewColumnHeader))
+            if (e.OriginalSource == null || !(e.OriginalSource is GridViewColumnHeader) || (e.OriginalSource as GridViewColumnHeader).Column == null)
             {
                 return;
             }
