@@ -244,7 +244,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups
         // If disposing equals false, the method has been called by the
         // runtime from inside the finalizer and you should not reference
         // other objects. Only unmanaged resources can be disposed.
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -808,7 +808,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups
                     // With no design-time site value the body is skipped without throwing. The
                     // loop then ends after one pass and MyK2SPWeb keeps whatever value it had
                     // before.
-                    if (!string.IsNullOrEmpty(((UserManagementWizardDefinition)_PeopleAndGroupsEvent.WizardDefinition).SharePointSite.DesignTimeValue))
+                    if (this.SharePointValidation != null && !string.IsNullOrEmpty(((UserManagementWizardDefinition)_PeopleAndGroupsEvent.WizardDefinition).SharePointSite.DesignTimeValue))
                     {
                         // The site comes from the current item's site or the definition's site,
                         // resolved by the validation helper. It is wrapped in K2Uri so it can be
