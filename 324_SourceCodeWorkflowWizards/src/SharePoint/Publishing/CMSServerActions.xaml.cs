@@ -195,7 +195,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing
     {
       (EventItem.Event.WizardDefinition as PublishingServerEventWizardDefinition).IsWizardSelectionUpdated = false;
  
-      Save();
+      if (!Save())
+      {
+        return false;
+      }
 
       return base.OnValidate();
     }
@@ -230,7 +233,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing
     /// Releases unmanaged and - optionally - managed resources
     /// </summary>
     /// <param name="disposing"><c>true</c> to release both managed and unmanaged resources; <c>false</c> to release only unmanaged resources.</param>
-    protected virtual void Dispose(bool disposing)
+    protected override void Dispose(bool disposing)
     {
       if (disposing)
       {
@@ -336,10 +339,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing
 
     void MyK2ActionItem_DoubleClick(object sender, System.Windows.RoutedEventArgs e)
     {
-      // A double-click saves through OnValidate and advances without checking the result, so the
-      // next page is shown even when the name fails validation.
-      OnValidate();
-      this.Wizard.Host.ShowNextPage();
+      // A double-click saves through OnValidate and advances only when validation succeeds.
+      if (OnValidate())
+      {
+        this.Wizard.Host.ShowNextPage();
+      }
     }
 
     /// <summary>
