@@ -173,7 +173,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing
 		/// <param name="disposing">If set to true, releases all (disposes) unmanaged and managed resources.  If false then
 		/// releases only resources that are not being finalized by the garbage collector.
 		/// </param>
-		protected virtual void Dispose(Boolean disposing)
+		protected override void Dispose(Boolean disposing)
 		{
 			if (disposing)
 			{
