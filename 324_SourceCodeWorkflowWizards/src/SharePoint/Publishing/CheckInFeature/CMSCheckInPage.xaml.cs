@@ -207,7 +207,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CheckInFeature
     #region Dispose(Boolean disposing)
 
     /// <param name="disposing"></param>
-    protected virtual void Dispose(bool disposing)
+    protected override void Dispose(bool disposing)
     {
       if (disposing)
       {
@@ -323,11 +323,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CheckInFeature
                 K2TxTCMSCheckInComment.IsEnabled = true;        
             }
 
-            // This runs last among the list checks and touches only the Major option. When minor
-            // versions are off, Major is disabled even if versioning enabled it just above.
+            // This runs last among the list checks. When minor versions are off, Minor is disabled
+            // even if versioning enabled it just above. Otherwise Major is enabled.
             if (!_k2SPList.EnableMinorVersions)
             {
-                radCMSCheckInPage_Major.IsEnabled = false;
+                radCMSCheckInPage_Minor.IsEnabled = false;
              }
             else
             {              
