@@ -267,7 +267,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CopyPageContentFeatu
             InitializePage();
         }
 
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -406,6 +406,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CopyPageContentFeatu
                     catch (Exception ex)
                     {
                         dialogResult = EventAssist.GetCorrectCredentials(service.Url, EventItem.CredentialCache, ex.Message, false);
+                        if (dialogResult != System.Windows.Forms.DialogResult.OK)
+                        {
+                            ShowK2Error(K2TxTSharePointPageLayout, SPSharedResources.errorInvalidSite);
+                            return false;
+                        }
                     }
                 } while (dialogResult == System.Windows.Forms.DialogResult.OK);
             }
@@ -476,6 +481,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CopyPageContentFeatu
                     // The bitmap reads straight from the response stream between BeginInit and
                     // EndInit.
                     bmImg.BeginInit();
+                    bmImg.CacheOption = BitmapCacheOption.OnLoad;
                     bmImg.StreamSource = response.GetResponseStream();
                     bmImg.EndInit();
                     pImage.Source = bmImg;
@@ -496,6 +502,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CopyPageContentFeatu
                 {
                     ServicePointManager.ServerCertificateValidationCallback -= WizardHelper.ValidateServerCertificate;
                     request = null;
+                    if (response != null)
+                        response.Close();
                     response = null;
                     pImage = null;
                     bmImg = null;
