@@ -176,7 +176,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CreatePageFromConver
             this.InitializePage();
         }
 
-        protected virtual void Dispose(bool disposing) {
+        protected override void Dispose(bool disposing) {
             if (disposing) {
                 if (this._resourceManager != null)
                     this._resourceManager.Dispose();
@@ -387,12 +387,14 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CreatePageFromConver
                 K2TxTSharePointConverter.K2Field = EventItem.PublishingPageConverter.DisplayName;
 
                 // Store default values
-                this._k2SPDocumentConverter = converters[0];
-                K2Field fieldConverter = new K2Field();
-                fieldConverter.Parts.Add(new ValueTypePart(this._k2SPDocumentConverter.DisplayName));
-                // This replaces the binding made a few lines above, so the textbox shows the
-                // default converter's display name.
-                K2TxTSharePointConverter.K2Field = fieldConverter;
+                if (converters != null && converters.Length > 0) {
+                    this._k2SPDocumentConverter = converters[0];
+                    K2Field fieldConverter = new K2Field();
+                    fieldConverter.Parts.Add(new ValueTypePart(this._k2SPDocumentConverter.DisplayName));
+                    // This replaces the binding made a few lines above, so the textbox shows the
+                    // default converter's display name.
+                    K2TxTSharePointConverter.K2Field = fieldConverter;
+                }
             }
         }
         #endregion
@@ -405,9 +407,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CreatePageFromConver
                 EventItem.PublishingPageConverter.Name = _sharePointBrowserWindow.SelectedDocumentConverter.Name;
             }
 
-            // In Create mode with a default converter loaded, this block runs after the browser
-            // selection. The default's id and name are the ones that remain.
-            if (this.Wizard.WizardMode == WizardModes.Create && _k2SPDocumentConverter != null) {
+            // In Create mode with a default converter loaded, this block runs only when there is
+            // no browser selection. The default's id and name are then stored.
+            else if (this.Wizard.WizardMode == WizardModes.Create && _k2SPDocumentConverter != null) {
                 EventItem.PublishingPageConverter.ConverterId = _k2SPDocumentConverter.ConverterId;
                 EventItem.PublishingPageConverter.Name = _k2SPDocumentConverter.Name;
             }
