@@ -717,8 +717,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
 
 						bitMapImgObject.BeginInit();
 						// The bitmap decodes straight from the HTTP response stream.
+						bitMapImgObject.CacheOption = BitmapCacheOption.OnLoad;
 						bitMapImgObject.StreamSource = theResponse.GetResponseStream();
 						bitMapImgObject.EndInit();
+						theResponse.Close();
 						// The key "IMg_<i>" matches img.Name, so a name found on an image maps
 						// back to its file name. For example, the third file is stored as "IMg_2".
 						this._imageCollection.Add("IMg_" + i.ToString(), File.Name);
@@ -781,8 +783,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
 					this._k2IMg.AddItem(theViewImageItem2);
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				this.ShowK2Error(this._k2IMg, ex.Message);
 			}
 		}
 		#endregion
