@@ -611,6 +611,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
             // K2TxTPageFieldProperties is null until the first activation. OnValidate, the click
             // handlers and MyModalImageOK all index into it.
             K2TxTPageFieldProperties = new List<K2TextBox>();
+            this.PageFieldProperties.Children.Clear();
             LoadData();
             InitializeK2( K2TxTPageFieldProperties );
             InitializeResources();
