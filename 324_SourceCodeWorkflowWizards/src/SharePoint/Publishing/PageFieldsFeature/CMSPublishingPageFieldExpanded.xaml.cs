@@ -252,8 +252,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
 
             if (part is XmlFieldPart)
             {
-                // A part that fails the page field schema is rejected and the drop does not go
-                // through.
+                // A part whose field matches the page field schema is rejected and the drop does
+                // not go through, as in the page field boxes this editor expands.
                 schemaReturn = !StandardValidation.EvaluateXmlFieldPartWithSchema(EventItem.Event.Activity.Process, part as XmlFieldPart, "SourceCode.Workflow.Design.SharePoint.Publishing.Resources.PageField.xsd");
                 if (!schemaReturn)
                 {
@@ -322,6 +322,14 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
 			//So that the Control accepts return and tab keys
 			K2TxTPublishingPageFieldContentExpanded.AcceptsReturn = true;
 			K2TxTPublishingPageFieldContentExpanded.AcceptsTab = true;
+			// The toolbar is created once; later activations keep the one already in the grid.
+			foreach (UIElement child in gridHTMLToolbar.Children)
+			{
+				if (child is FormattingToolbar)
+				{
+					return;
+				}
+			}
 			// Formatting is turned off while the toolbar attaches to the box and turned on again
 			// right after.
 			K2TxTPublishingPageFieldContentExpanded.EnableFormatting = false;
