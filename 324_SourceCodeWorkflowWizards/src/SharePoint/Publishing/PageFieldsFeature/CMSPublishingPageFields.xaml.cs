@@ -601,7 +601,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
                     // mappings are stored under Name.
                     foreach (PublishingPageFieldContentMapping pfm in ((PublishingPageContentBase)(((PublishingServerEvent)(base.DataObject)).EventItem.PublishingPage)).Mappings)
                     {
-                        if (pfm.Name == _publishingPageField.Name)
+                        if (_publishingPageField != null && pfm.Name == _publishingPageField.Name)
                         {
                             _publishingPageFieldMapping = pfm;
                             break;
