@@ -47,6 +47,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
         private string _sharePointSite = string.Empty;
         private string _sortColumnName = "name";
         private ListSortDirection _sortDirection = ListSortDirection.Ascending;
+        private bool _isNewWebPart = false;
         #endregion
 
         #region Constructors
@@ -652,12 +653,18 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
         /// </summary>
         public void MyOK(object sender, ModalWindowButtonClickEventArgs e)
         {
+            _isNewWebPart = false;
             // Load the data into the data collections and the Listview
             this.LoadData();
         }
 
         public void MyCancel(object sender, ModalWindowButtonClickEventArgs e)
         {
+            if (_isNewWebPart)
+            {
+                PublishingPageWebPartZone.PublishingPageWebParts.Remove(_publishingPageWebPart);
+                _isNewWebPart = false;
+            }
         }
 
         /// <summary>
@@ -675,10 +682,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
 
         public void CreatePageWebPartZoneItem_Click(object sender, RoutedEventArgs e)
         {
-            // The new web part joins the zone's collection before the dialog opens, so it stays in
-            // the zone even when the dialog is cancelled, since MyCancel does nothing.
+            // The new web part joins the zone's collection before the dialog opens; MyCancel
+            // removes it again when the dialog is cancelled.
             _publishingPageWebPart = new PublishingPageWebPart((PersistableContainerObject)PublishingPageWebPartZone);
             PublishingPageWebPartZone.PublishingPageWebParts.Add((PersistableContainerObject)_publishingPageWebPart);
+            _isNewWebPart = true;
             this.RunPageWebPart(PublishingPageWebPartZone, ref _publishingPageWebPart);
         }
 
@@ -689,6 +697,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
                 // The selected index is taken from Items, which is the sorted view, so the row
                 // matches the selection even after a column header sort.
                 _publishingPageWebPartZoneRow = (LvPublishingPageWebPartZone.Items[LvPublishingPageWebPartZone.SelectedIndex] as DataRowView).Row;
+                _isNewWebPart = false;
 
                 // Web parts are matched by design-time title only. When two parts share a title,
                 // the first one in the collection is chosen. When none matches,
