@@ -337,8 +337,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
         PublishingPageWebPart.ListItemUniqueId = _webPart.UniqueID;  // The reference to uniqueid of the detailsview webpart element node object
         PublishingPageWebPart.TypeAsString = spwebpart.TypeAsString;
         PublishingPageWebPart.Url = _webPart.Url;
-        // Properties are only added, never cleared, so choosing a web part again appends its
-        // properties after those already held.
+        // Properties held for a previously chosen web part are replaced by those of the new one.
+        PublishingPageWebPart.PublishingPageWebPartProperties.Clear();
         foreach (SourceCode.SharePoint.WebServices.K2SPWebPartProperty prop in spwebpart.Properties)
         {
           SPShared.PublishingPageWebPartProperty wpp = new SPShared.PublishingPageWebPartProperty(PublishingPageWebPart);
@@ -532,8 +532,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
       {
         this.HideK2Error(this.K2TxTWebPartZoneIndex);
       }
-      // A web part must have been picked in this page's browse dialog during the current session;
-      // a web part stored earlier does not satisfy this check.
+      // A web part must have been picked in this page's browse dialog during the current session,
+      // or, when the dialog was not opened, a web part must already be stored.
       if (_sharePointBrowserWindow != null)
       {
         if (_sharePointBrowserWindow.SelectedWebPart != null)
@@ -550,7 +550,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
           return false;
         }
       }
-      else
+      else if (K2TxTWebPart.IsEmpty)
       {
 				this.ShowK2Error(this.K2TxTWebPart, this.ResourceManager.GetString("errorWebPartConfigurationInvalid"));
         return false;
