@@ -440,6 +440,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
 			// A new list is created on each activation, so boxes from an earlier pass are not
 			// validated again.
 			K2TxTWebPartProperties = new List<K2TextBox>();
+			WebPartProperties.Children.Clear();
 			LoadData();
 			InitializeK2(K2TxTWebPartProperties);
 			InitializeResources();
