@@ -315,7 +315,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.UpdatePageContentFea
         /// Unhooks browser events before disposing it so the window keeps no reference to this
         /// page.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -484,7 +484,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.UpdatePageContentFea
                 System.Windows.Forms.DialogResult res = System.Windows.Forms.DialogResult.Cancel;
                 WebServices ws = new WebServices();
                 // Retries while the user supplies new credentials and confirms with OK; any other
-                // dialog result leaves the loop and the method still returns true.
+                // dialog result shows the error and returns false.
                 do
                 {
                     try
@@ -515,6 +515,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.UpdatePageContentFea
                     catch (Exception ex)
                     {
                         res = SourceCode.Workflow.WizardFramework.Authentication.EventAssist.GetCorrectCredentials(pubService.Url, this.EventItem.CredentialCache, ex.Message, false);
+                        if (res != System.Windows.Forms.DialogResult.OK)
+                        {
+                            ShowK2Error(this.K2TxTSharePointPageLayout, SPSharedResources.errorInvalidSite);
+                            return false;
+                        }
                     }
                 } while (res == System.Windows.Forms.DialogResult.OK);
             }
@@ -595,6 +600,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.UpdatePageContentFea
                     // BeginInit/EndInit must bracket StreamSource; EndInit loads the image from
                     // the open response stream.
                     bi.BeginInit();
+                    bi.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
                     bi.StreamSource = resp.GetResponseStream();
                     bi.EndInit();
 
@@ -616,6 +622,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.UpdatePageContentFea
                 {
                     System.Net.ServicePointManager.ServerCertificateValidationCallback -= (new System.Net.Security.RemoteCertificateValidationCallback(WizardHelper.ValidateServerCertificate));
                     req = null;
+                    if (resp != null)
+                    {
+                        resp.Close();
+                    }
                     resp = null;
                     img = null;
                     bi = null;
