@@ -396,7 +396,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
 				RecordsManagementWizard.EventProperties.Action = ActionTypes.ReleaseHold;
 			}
 
-			if (_k2ActionSelector.SelectedItem == _k2ActionItemDeleteHold)
+			if (_k2ActionItemDeleteHold != null && _k2ActionSelector.SelectedItem == _k2ActionItemDeleteHold)
 			{
 				RecordsManagementWizard.EventProperties.Action = ActionTypes.DeleteHold;
 			}
@@ -561,9 +561,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
 				return;
 			}
 
-			// _k2ActionItemDeleteHold is never assigned on this page, so it stays null. This
-			// branch matches only when nothing is selected.
-			if (_k2ActionSelector.SelectedItem == _k2ActionItemDeleteHold)
+			// _k2ActionItemDeleteHold is never assigned on this page, so it stays null, and a null
+			// item must not match an empty selection.
+			if (_k2ActionItemDeleteHold != null && _k2ActionSelector.SelectedItem == _k2ActionItemDeleteHold)
 			{
 				this.Wizard.Host.ShowNextPage();
 				return;
