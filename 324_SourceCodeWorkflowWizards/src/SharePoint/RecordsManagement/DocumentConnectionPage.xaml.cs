@@ -953,9 +953,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
             {
                 if (oValidator.EvaluateDesignTimeSharePointList(this.k2txtSiteURL, ref this.DesignTimeSiteURL, this.k2txtSiteLibrary, ref this.DesignTimeSiteList, isRequired, BrowserType.AllLists) == ModalWindowButtonTypes.Cancel)
                 {
-                    // On Cancel, errors are shown only from _evalErrorArray, and the list returns
-                    // false only when that array has entries; an empty array lets validation pass
-                    // even though the dialog was cancelled.
+                    // On Cancel, errors are shown from _evalErrorArray when it has entries;
+                    // otherwise the validator's message is shown on the library box. Either way
+                    // the list is invalid.
                     if (!this._evalErrorArray.Count.Equals(0))
                     {
 
@@ -976,6 +976,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
                         }
                         return false;
                     }
+                    this.ShowK2Error(this.k2txtSiteLibrary, oValidator.ErrorMessage);
+                    return false;
                 }
                 else
                 {
@@ -1116,15 +1118,19 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
 
         private SourceCode.Workflow.Authoring.K2Field GetSiteUrl()
         {
+            SourceCode.Workflow.Authoring.K2Field siteUrl;
             using (SourceCode.Workflow.Wizards.SharePoint.Common.SharePointValidation DesignTest = new SourceCode.Workflow.Wizards.SharePoint.Common.SharePointValidation(mHost, mRecordsManagementEvent.EventItem, mCredentialCache))
             {
                 bool valid;
                 // Resolving the site also saves the result into the definition's design-time URL,
-                // so browsing changes the stored design-time value as a side effect.
-                RecordsManagementWizardDefinition.DesignTimeSiteURL = DesignTest.GetSharePointSite(k2txtSiteURL.K2Field, DesignTimeSiteURL, out valid).Clone<SourceCode.Workflow.Authoring.K2Field>();
+                // when there is a definition, so browsing changes the stored design-time value as
+                // a side effect.
+                siteUrl = DesignTest.GetSharePointSite(k2txtSiteURL.K2Field, DesignTimeSiteURL, out valid).Clone<SourceCode.Workflow.Authoring.K2Field>();
+                if (RecordsManagementWizardDefinition != null)
+                    RecordsManagementWizardDefinition.DesignTimeSiteURL = siteUrl;
 
             }
-            return RecordsManagementWizardDefinition.DesignTimeSiteURL;
+            return siteUrl;
         }
 
 
