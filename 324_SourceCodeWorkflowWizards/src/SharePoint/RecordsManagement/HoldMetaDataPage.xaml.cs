@@ -51,6 +51,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
         private K2Field _designTimeSiteURL;
         private K2Field _list;
         private bool _getFieldsForList;
+        private bool _loadFailed;
 
         #endregion
 
@@ -239,7 +240,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
         /// </summary>
         protected override bool OnValidate()
         {
-            // If LoadData never created the view, neither check runs and the page is accepted.
+            if (_loadFailed)
+            {
+                return false;
+            }
+            // If LoadData never ran, neither check runs and the page is accepted.
             if (_metaDataListView != null && !_metaDataListView.ControlValid)
             {
                 ShowK2Error(_metaDataListView, Resource.errorNoFieldValueSupplied);
@@ -300,6 +305,13 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
         {
             try
             {
+                _loadFailed = false;
+                if (_metaDataListView != null)
+                {
+                    ContentGrid.Children.Remove(_metaDataListView);
+                    _metaDataListView.Dispose();
+                    _metaDataListView = null;
+                }
                 // DataObject is expected to be one of two wizard types. Each block runs only when
                 // the cast to its type succeeds.
                 if (RecordsManagementWizard != null)
@@ -319,8 +331,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
                     _designTimeRecordsURL = new K2Field(RecordsManagementPropertyWizard);
                     _designTimeRecordsList = new K2Field(RecordsManagementPropertyWizard);                    
                 }
-                // A failure anywhere in this method is caught by the empty catch below. The page
-                // then stays without an editor, and OnValidate accepts it.
+                // A failure anywhere in this method is caught below. The user is told, and
+                // OnValidate rejects the page.
                 K2Field _tempSiteURL = null;
 
                 using (SharePointValidation sharePointValidation = new SharePointValidation(mHost, mRecordsManagementEvent.EventItem, mCredentialCache))
@@ -372,7 +384,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
                 Grid.SetRow(_metaDataListView, 0);
                 ContentGrid.Children.Add(_metaDataListView);
             }
-            catch{}
+            catch (System.Exception ex)
+            {
+                _loadFailed = true;
+                MessageBox.Show(ex.Message);
+            }
         }
 
         /// <summary>
