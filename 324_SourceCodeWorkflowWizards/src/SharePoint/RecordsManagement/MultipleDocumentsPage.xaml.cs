@@ -287,9 +287,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
             if (lstDocuments.SelectedIndex != -1)
             {
                 Design.SPOfficialFilesCollection documentCollection = this.mGetCollectionToUse;
-                // The list index is used as a collection index. This only matches while every
-                // collection entry produced a row in PopulateDocumentTable.
-                documentCollection.RemoveAt(lstDocuments.SelectedIndex);
+                // The list index is mapped to the collection index, skipping entries that
+                // produced no row in PopulateDocumentTable.
+                documentCollection.RemoveAt(this.GetCollectionIndex(lstDocuments.SelectedIndex));
                 this.PopulateDocumentTable();
             }
             if (lstDocuments.Items.Count == 0)
@@ -686,6 +686,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
 
                 if (selectedDocument != -1)
                 {
+                    selectedDocument = this.GetCollectionIndex(selectedDocument);
                     // Replaces the fresh default object, so the PartOfProcess flag set above
                     // applies only to new entries.
                     _tempOfficialFile = documentCollection[selectedDocument].Clone<Design.SPOfficialFiles>();
@@ -739,17 +740,17 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
 
                 if (!_modalCanceled)
                 {
-                    // Row count and collection count differ when some entries were skipped as
-                    // rows. In that case the whole collection is cleared before the write below.
-                    if (lstDocuments.Items.Count != documentCollection.Count)
+                    // With no rows listed, the collection holds only entries that produce no row,
+                    // such as the blank default entry the wizard starts each collection with. They
+                    // are cleared before the first entry is added.
+                    if (lstDocuments.Items.Count == 0)
                     {
                         documentCollection.Clear();
                     }
 
                     if (selectedDocument != -1)
                     {
-                        // After the clear above, this index can be out of range for the emptied
-                        // collection.
+                        // The index was mapped from the list row to the collection entry above.
                         documentCollection[selectedDocument] = _tempOfficialFile;
                     }
                     //Add new mappings
@@ -812,6 +813,24 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
                 }
             }
             return false;
+        }
+
+        private int GetCollectionIndex(int rowIndex)
+        {
+            Design.SPOfficialFilesCollection documentCollection = this.mGetCollectionToUse;
+            for (int i = 0; i < documentCollection.Count; i++)
+            {
+                if (documentCollection[i].Document.Name.Parts.Count > 0 ||
+                    documentCollection[i].Document.PartOfProcessField.Parts.Count > 0)
+                {
+                    if (rowIndex == 0)
+                    {
+                        return i;
+                    }
+                    rowIndex--;
+                }
+            }
+            return -1;
         }
 
         private bool IsFieldsEqual(Authoring.K2Field field1, Authoring.K2Field field2)
