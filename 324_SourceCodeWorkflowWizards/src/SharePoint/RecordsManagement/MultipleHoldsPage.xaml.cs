@@ -39,6 +39,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
 
         private bool _modalCanceled = false;
 
+        private List<int> _rowHoldIndex = new List<int>();
+
         private ResManager _resourceManager;
 
         private K2RibbonItem _addFile;
@@ -260,9 +262,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
             HideErrors();
             if (this.lstRecords.SelectedIndex != -1)
             {
-                // The list index is used directly as the Holds index. This relies on rows and
-                // holds lining up one to one.
-                _OfficialFile.Holds.RemoveAt(this.lstRecords.SelectedIndex);
+                // The list index is mapped to the Holds index of the hold that produced the row.
+                _OfficialFile.Holds.RemoveAt(_rowHoldIndex[this.lstRecords.SelectedIndex]);
                 PopulateHoldsTable();
             }
 
@@ -469,6 +470,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
             try
             {
                 bool populated = false;
+                _rowHoldIndex.Clear();
                 // Add rows to the new column 
                 if (_OfficialFile.Holds.Count != 0)
                 {
@@ -548,6 +550,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
                         if (populated)
                         {
                             _RecordTable.Rows.Add(r1);
+                            _rowHoldIndex.Add(tempCounter);
                         }
                     }
                 }
@@ -578,7 +581,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
 
         /// <summary>
         /// Opens the popup for one hold. Passing -1 creates a new hold; any other value must be a
-        /// valid index into Holds, and that hold object is edited in place.
+        /// row of the list, and the hold behind that row is edited in place.
         /// </summary>
         private void ShowMiniWizard(int selectedHold)
         {
@@ -596,6 +599,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
 
                 if (selectedHold != -1)
                 {
+                    // The list row is mapped to the Holds index of the hold that produced it.
+                    selectedHold = _rowHoldIndex[selectedHold];
                     // This is the same object stored in the collection, not a copy, so changes the
                     // popup makes to it are already in the collection.
                     holdToUseinMiniWiz = this._OfficialFile.Holds[selectedHold];
