@@ -1631,8 +1631,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
         #endregion
         #region List
         /// <summary>
-        /// An empty library fails before any server call. If the server check cancels with no
-        /// recorded errors, or throws, the method still returns true.
+        /// An empty library fails before any server call. If the server check throws, the method
+        /// still returns true.
         /// </summary>
         private bool IsValidList(bool isRequired)
         {
@@ -1668,8 +1668,12 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
                                         }
                                 }
                             }
-                            return false;
                         }
+                        else
+                        {
+                            ShowK2Error(k2txtRecordsCenterLibrary, Validation.ErrorMessage);
+                        }
+                        return false;
                     }
                     else
                     {
@@ -1790,14 +1794,17 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
         }
 
         /// <summary>
-        /// Resolves the site and stores a clone in the wizard definition. It needs
-        /// RecordsManagementWizard, because the definition is null otherwise.
+        /// Resolves the site and stores a clone in the wizard definition. Without
+        /// RecordsManagementWizard the definition is null, so the site is only returned.
         /// </summary>
         private K2Field GetSiteUrl()
         {
             using (SourceCode.Workflow.Wizards.SharePoint.Common.SharePointValidation Validation = new SourceCode.Workflow.Wizards.SharePoint.Common.SharePointValidation(mHost, this.mRecordsManagementEvent.EventItem, this.mCredentialCache))
             {
-                RecordsManagementWizardDefinition.DesignTimeRecordsURL = Validation.GetSharePointSite(k2txtRecordsCenterURL.K2Field, DesignTimeRecordsURL).Clone();
+                K2Field site = Validation.GetSharePointSite(k2txtRecordsCenterURL.K2Field, DesignTimeRecordsURL).Clone();
+                if (RecordsManagementWizardDefinition == null)
+                    return site;
+                RecordsManagementWizardDefinition.DesignTimeRecordsURL = site;
             }
             return RecordsManagementWizardDefinition.DesignTimeRecordsURL;
         }
