@@ -4,8 +4,8 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-// Stand-in (see the project file): a JSON schema with its type, format, properties and extension
-// entries ("x-..."), written out as JSON by ToJson.
+// Stand-in (see the project file): a JSON schema with its type, format, properties, array item
+// schema and extension entries ("x-..."), written out as JSON by ToJson.
 namespace NJsonSchema
 {
     public class JsonSchema4
@@ -17,6 +17,8 @@ namespace NJsonSchema
         public string Format { get; set; }
 
         public IDictionary<string, JsonProperty> Properties { get; } = new Dictionary<string, JsonProperty>();
+
+        public JsonSchema4 Item { get; set; }
 
         public IDictionary<string, object> ExtensionData { get; set; }
 
@@ -42,6 +44,8 @@ namespace NJsonSchema
                 json["format"] = Format;
             if (Properties.Count > 0)
                 json["properties"] = new JObject(Properties.Select(p => new JProperty(p.Key, p.Value.ToJObject())));
+            if (Item != null)
+                json["items"] = Item.ToJObject();
             if (ExtensionData != null)
             {
                 foreach (var entry in ExtensionData)

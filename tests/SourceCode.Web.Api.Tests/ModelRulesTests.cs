@@ -36,6 +36,9 @@ namespace SourceCode.Web.Api.Tests
             Assert.Equal("advanced", (string)schema["properties"]["priority"]["x-ms-visibility"]);
             Assert.Null(schema["properties"]["folio"]["x-ms-visibility"]);
             Assert.Equal("internal", (string)schema["properties"]["itemReferences"]["x-ms-visibility"]);
+            // XML fields are sent as the list of name/value objects that the start request binds.
+            Assert.Equal("array", (string)schema["properties"]["xmlFields"]["type"]);
+            Assert.Equal("string", (string)schema["properties"]["xmlFields"]["items"]["properties"]["value"]["type"]);
             var fields = schema["properties"]["dataFields"]["properties"];
             Assert.Equal("integer", (string)fields["Amount"]["type"]);
             Assert.Equal("number", (string)fields["Price"]["type"]);

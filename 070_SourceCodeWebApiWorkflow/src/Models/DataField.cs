@@ -38,7 +38,7 @@ namespace SourceCode.Web.Api.Workflow.Models
         /// Adds this field to the schema as a property keyed by Name. A second field with the same
         /// Name fails on Add.
         /// </summary>
-        internal async void AppendSchema(JsonSchema4 datafieldsSchema)
+        internal void AppendSchema(JsonSchema4 datafieldsSchema)
         {
             var jField = new JsonProperty();
 
@@ -51,7 +51,7 @@ namespace SourceCode.Web.Api.Workflow.Models
             {
                 // Type and format come from the runtime type of the default value. For example, a
                 // DateTime default becomes string with date-time format.
-                var schema = await new JsonSchemaGenerator(new JsonSchemaGeneratorSettings { GenerateKnownTypes = true }).GenerateAsync(DefaultValue.GetType());
+                var schema = System.Threading.Tasks.Task.Run(() => new JsonSchemaGenerator(new JsonSchemaGeneratorSettings { GenerateKnownTypes = true }).GenerateAsync(DefaultValue.GetType())).GetAwaiter().GetResult();
                 jField.Type = schema.Type;
                 jField.Format = schema.Format;
             }

@@ -50,7 +50,8 @@ namespace SourceCode.Web.Api.Workflow.Models
             schema.Properties.Add("folio", FlowExtensions.BuildProperty(JsonObjectType.String));                   
             schema.Properties.Add("priority", FlowExtensions.BuildProperty(JsonObjectType.Number, TRex.Metadata.VisibilityType.Advanced));                 
             schema.Properties.Add("expectedDuration", FlowExtensions.BuildProperty(JsonObjectType.Number, TRex.Metadata.VisibilityType.Advanced));                 
-            schema.Properties.Add("xmlFields", FlowExtensions.BuildProperty(JsonObjectType.String, TRex.Metadata.VisibilityType.Advanced));
+            // XML fields are a list of name/value objects, as the request model binds them.
+            schema.Properties.Add("xmlFields", BuildXmlFieldsProperty());
 
             // dataFields is added only when DataFields is not null. An empty list still adds an
             // empty object property.
@@ -63,6 +64,19 @@ namespace SourceCode.Web.Api.Workflow.Models
             schema.Properties.Add("itemReferences", ItemReferencesExtensions.BuildItemReferencesProperty(ItemReferences));
 
             return schema;
+        }
+
+        /// <summary>
+        /// One Advanced array property whose items are name/value objects.
+        /// </summary>
+        private static JsonProperty BuildXmlFieldsProperty()
+        {
+            var item = new JsonSchema4 { Type = JsonObjectType.Object };
+            item.Properties.Add("name", FlowExtensions.BuildProperty(JsonObjectType.String));
+            item.Properties.Add("value", FlowExtensions.BuildProperty(JsonObjectType.String));
+            var xmlFields = FlowExtensions.BuildProperty(JsonObjectType.Array, TRex.Metadata.VisibilityType.Advanced);
+            xmlFields.Item = item;
+            return xmlFields;
         }
 
         /// <summary>
