@@ -65,7 +65,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage
 		/// </summary>
 		public void Open()
 		{
-			this._internalConn = new System.Data.SqlClient.SqlConnection(string.Format(Registry.GetSqlConnectionString()));
+			this._internalConn = new System.Data.SqlClient.SqlConnection(Registry.GetSqlConnectionString());
 			this._internalConn.Open();
 		}
 

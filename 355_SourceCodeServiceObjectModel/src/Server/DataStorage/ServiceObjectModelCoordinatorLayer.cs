@@ -88,7 +88,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage
 		public void Open(){
 			// Open must run before any integrator list is loaded, because each list copies the
 			// connection as it is at that moment.
-			_internalConn=new SqlConnection(String.Format(Registry.GetSqlConnectionString()));
+			_internalConn=new SqlConnection(Registry.GetSqlConnectionString());
 			_internalConn.Open();
 		}
 		public void Close(){
