@@ -70,6 +70,8 @@ namespace SourceCode.Forms.Client.Tests
             // Visible columns only; a column without a display name is shown by its column name.
             Assert.Equal("[{\"Visible\":true,\"DisplayName\":\"Tage\",\"ColumnName\":\"Days\"},{\"Visible\":false,\"DisplayName\":\"Yes\"}]",
                 translator.TranslateSerializationGridColumns("[{\"Visible\":true,\"DisplayName\":\"\",\"ColumnName\":\"Days\"},{\"Visible\":false,\"DisplayName\":\"Yes\"}]", false, "de-DE"));
+            Assert.Equal("[{\"Visible\":true,\"ColumnName\":\"Days\",\"DisplayName\":\"Tage\"}]",
+                translator.TranslateSerializationGridColumns("[{\"Visible\":true,\"ColumnName\":\"Days\"}]", false, "de-DE"));
 
             Assert.Equal("{\"Property1\":{\"Template\":{\"Default\":{\"Template\":\"Ja\"}}}}",
                 translator.TranslateGenericListItem("{\"Property1\":{\"Template\":{\"Default\":{\"Template\":\"Yes\"}}}}", false, "de-DE"));
