@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using SourceCode.Data.Sql;
 using SourceCode.Hosting.Runtime.IdentityService;
 using SourceCode.Hosting.Runtime.IdentityService.Threading;
@@ -37,6 +40,23 @@ namespace SourceCode.Hosting.Tests.Identity
 
             user.ExpireOn = DateTime.Now.AddMinutes(-1);
             Assert.Equal(IdentityCacheStatus.Expired, user.CacheStatus);
+        }
+
+        [Fact]
+        public void WhenOneRoleItemFailsTheRolesOtherItemsAreStillExpanded()
+        {
+            IdentityService service = IdentityTestService.Create();
+            // Its query goes to the SmartObject server, which this machine lacks.
+            var query = new SmartObjectRoleItem { SmartObjectName = "Approvers", MethodName = "List", IsListMethod = true, PropertyName = "UserName" };
+            var items = new IRoleItem[] { new RoleItem(new FQName("K2:Approvers"), query), new RoleItem(new FQName(@"K2:CORP\ann"), RoleItemType.SimpleIdentity) };
+
+            using (var resolver = new ResolverManager(service, 0, 150, resolvingEnabled: false))
+            {
+                var expand = typeof(ResolverManager).GetMethod("ResolveRoleItem", BindingFlags.NonPublic | BindingFlags.Instance);
+                var members = (IEnumerable<ICachedIdentity>)expand.Invoke(resolver, new object[] { items });
+
+                Assert.Equal(new[] { @"K2:CORP\ann" }, members.Select(m => m.FullyQualifiedName.FQN));
+            }
         }
 
         [Fact]
