@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Security.UserRoleManager.Tests;
@@ -50,6 +51,17 @@ namespace SourceCode.SmartObjects.Services.Directory.Tests
             Assert.Equal("7", row["ProviderId"].ToString());
             Assert.Equal("2", row["ProviderTypeId"].ToString());
             Assert.Equal(new[] { "GetProvider:AzureAD" }, asked);
+        }
+
+        [Fact]
+        public void UpdateProviderInstanceStatus_ReturnsTheDateAndTimeOfTheLastSync()
+        {
+            var when = new DateTimeOffset(2020, 5, 17, 14, 30, 0, TimeSpan.Zero);
+            var instance = Fake<IProviderInstance>.Create((name, args) => name == "get_LastSyncDateOffset" ? (object)when : null);
+            var engine = Fake<ISyncService>.Create((name, args) => name == "UpdateProviderInstanceStatus" ? instance : null);
+            var rows = Host(true, engine).Execute("com_K2_System_Sync_ProviderInstance", "UpdateProviderInstanceStatus", new Dictionary<string, string> { ["ProviderName"] = "AzureAD", ["Enabled"] = "true" }, "LastSync");
+
+            Assert.Equal(when.DateTime, DateTime.Parse(Assert.Single(rows)["LastSync"].ToString()));
         }
 
         [Fact]
