@@ -84,6 +84,13 @@ namespace SourceCode.SmartObjects.Services.Management.Tests
                 property.Mappings.Add(new Mapping { Type = MappingType.property, Name = name });
                 block.Properties.Add(property);
             }
+            // An input is also the value of the method parameter of its name, if the method has one.
+            foreach (var name in inputs.Keys)
+            {
+                var parameter = new ExecutionBlockParameter(name, "System.String", PropertyType.Text);
+                parameter.Mappings.Add(new Mapping { Type = MappingType.property, Name = name });
+                block.Parameters.Add(parameter);
+            }
             var package = new BrokerPackage(_broker)
             {
                 Name = objectName,

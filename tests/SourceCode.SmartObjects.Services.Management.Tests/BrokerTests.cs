@@ -47,7 +47,8 @@ namespace SourceCode.SmartObjects.Services.Management.Tests
         }
     
         /// <summary>
-        /// The host's identity service, holding one group.
+        /// The host's identity service, holding one group. Every role holds two users named alike
+        /// and the group.
         /// </summary>
         static IServiceMarshalling Identities()
         {
@@ -61,7 +62,10 @@ namespace SourceCode.SmartObjects.Services.Management.Tests
                 }
                 return null;
             });
-            var identities = Fake<IIdentityService>.Create((name, args) =>
+            ICachedIdentity User(string fqn) => Fake<ICachedIdentity>.Create((name, args) =>
+                name == "get_FullyQualifiedName" ? new FQName(fqn) : name == "get_Type" ? (object)IdentityType.User : name == "get_Properties" ? new Dictionary<string, object> { { "Name", "Ann" } } : null);
+            var roleMembers = new[] { User("K2:CORP\\ann"), User("K2:EU\\ann"), group };
+            var identities = Fake<IIdentityService>.Create((name, args) => name == "GetIdentityMembers" ? roleMembers :
                 name == "GetIdentityFromName" && ((FQName)args[0]).FQN == "K2:DOMAIN\\Sales" && (IdentityType)args[1] == IdentityType.Group ? group : null);
             return Fake<IServiceMarshalling>.Create((name, args) => name == "GetHostedService" && (Type)args[0] == typeof(IIdentityService) ? identities : null);
         }
@@ -83,6 +87,19 @@ namespace SourceCode.SmartObjects.Services.Management.Tests
             Assert.Equal("Sales team", row["Description"]);
             // A blank address is left out rather than copied.
             Assert.Equal(DBNull.Value, row["Email"]);
+        }
+
+        [Fact]
+        public void UserRoleManager_ListsTheUsersOfARoleByFqn_SoUsersSharingANameAreAllListedAndGroupsAreNot()
+        {
+            var security = Fake<ISecurityManager>.Create((name, args) => name == "GetFullyQualifiedName" ? new FQName((string)args[0]) : null);
+            var host = new BrokerHost(typeof(URMService), Identities(), Fake<IServerMarshaling>.Create((name, args) => name == "GetSecurityManagerContext" ? security : null));
+            host.Describe(new Dictionary<string, string>());
+
+            var rows = host.Execute("User", "GetRoleUserNames", new Dictionary<string, string> { { "roleName", "Approvers" } }, "UserNameList");
+
+            Assert.True(rows != null, host.Messages);
+            Assert.Equal("<values><value>K2:CORP\\ann</value><value>K2:EU\\ann</value></values>", rows.Single()["UserNameList"]);
         }
     
         [Fact]
