@@ -97,7 +97,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
         /// The selector is released and the field nulled so a repeated call skips it instead of
         /// disposing it twice.
         /// </summary>
-        protected virtual void Dispose( bool disposing )
+        protected override void Dispose( bool disposing )
         {
             if ( disposing )
             {

@@ -34,7 +34,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
             this.Pages.Add(new EscalationPropertyPage(e.Parent as PersistableContainerObject));
         }
 
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
         }

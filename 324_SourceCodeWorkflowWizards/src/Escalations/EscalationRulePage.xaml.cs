@@ -88,7 +88,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
         /// <summary>
         /// Drops the selector reference after disposing so a second call does not dispose it again.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing && actionSelector != null)
             {

@@ -41,7 +41,7 @@ namespace SourceCode.Workflow.Wizards.Exceptions
         /// <summary>
         /// Releases unmanaged and - optionally - managed resources.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             // Only forwards to the base; the wizard holds nothing of its own to release.
             base.Dispose(disposing);

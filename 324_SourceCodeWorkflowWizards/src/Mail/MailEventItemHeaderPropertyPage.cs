@@ -256,7 +256,7 @@ namespace SourceCode.Workflow.Wizards.Mail
 		/// <summary>
 		/// Dispose
 		/// </summary>
-		protected virtual void Dispose(bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

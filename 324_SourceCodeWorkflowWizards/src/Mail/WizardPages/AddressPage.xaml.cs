@@ -214,7 +214,7 @@ namespace SourceCode.Workflow.Wizards.Mail.WizardPages
         /// Handlers are removed before the references are cleared, so the page no longer reacts to
         /// clicks or loads once disposed.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {

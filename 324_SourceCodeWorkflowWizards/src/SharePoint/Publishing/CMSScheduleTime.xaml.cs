@@ -237,7 +237,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing
 			this.InitializePage();
 		}
 
-		protected virtual void Dispose(bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

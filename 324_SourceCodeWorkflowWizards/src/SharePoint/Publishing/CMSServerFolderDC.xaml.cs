@@ -200,7 +200,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing
 			InitializePage();
 		}
 
-		protected virtual void Dispose(bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

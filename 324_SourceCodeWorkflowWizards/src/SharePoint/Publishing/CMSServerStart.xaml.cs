@@ -192,7 +192,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing
         /// 
         /// </summary>
         /// <param name="disposing"></param>
-        virtual protected void Dispose(bool disposing)
+        override protected void Dispose(bool disposing)
         {
             if (disposing)
             {

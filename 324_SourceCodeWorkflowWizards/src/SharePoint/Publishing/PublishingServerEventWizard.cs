@@ -335,7 +335,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing
         /// and host references are cleared in both cases, so nothing else in this class can be used
         /// after this runs.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {

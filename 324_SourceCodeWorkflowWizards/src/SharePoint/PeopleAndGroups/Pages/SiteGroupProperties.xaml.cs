@@ -249,7 +249,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         ///                 <param name="disposing">
         ///                     Whether disposing of all resources.
         ///                 </param>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             // Managed members are released only when disposing; the field resets below run in both
             // cases.

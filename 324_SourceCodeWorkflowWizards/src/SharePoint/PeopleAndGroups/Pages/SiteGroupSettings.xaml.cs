@@ -215,7 +215,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
 		/// This can be considered as the destructor
 		/// </summary>
 		/// <param name="disposing"> bool</param>
-		protected virtual void Dispose(bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

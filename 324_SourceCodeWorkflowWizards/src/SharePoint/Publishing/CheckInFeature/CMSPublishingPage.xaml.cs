@@ -214,7 +214,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CheckInFeature
 		/// Unsubscribes from the browser window before disposing it and nulls the text boxes so
 		/// later calls fail fast instead of reaching disposed controls.
 		/// </summary>
-		protected virtual void Dispose(bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

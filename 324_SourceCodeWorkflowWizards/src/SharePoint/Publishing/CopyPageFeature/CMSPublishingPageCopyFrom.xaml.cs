@@ -216,7 +216,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CopyPageFeature
 			InitializePage();
 		}
 
-		protected virtual void Dispose(bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

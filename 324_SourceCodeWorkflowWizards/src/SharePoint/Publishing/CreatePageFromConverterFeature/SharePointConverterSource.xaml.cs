@@ -232,7 +232,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CreatePageFromConver
         /// Cleans up any resources being held.
         /// </summary>
         /// <param name="disposing">Flags whether method is managed to unmanaged code call.</param>
-        protected virtual void Dispose(Boolean disposing)
+        protected override void Dispose(Boolean disposing)
         {
             if (disposing)
             {

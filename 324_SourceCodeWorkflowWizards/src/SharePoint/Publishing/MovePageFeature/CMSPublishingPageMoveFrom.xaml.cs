@@ -206,7 +206,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.MovePageFeature
 		}
 
 
-    protected virtual void Dispose(bool disposing)
+    protected override void Dispose(bool disposing)
     {
       if (disposing)
       {

@@ -229,7 +229,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.MovePageFeature
 		///     away from this page onto another wizard page, this page will be disposed.
 		///     Do any clean-up here. 
 		/// </summary>
-		protected virtual void Dispose(bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

@@ -245,7 +245,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.PageFieldsFeature
         /// Disposes necessary ingredients.
         /// </summary>
         /// <param name="disposing">Determines if class is disposed.</param>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {

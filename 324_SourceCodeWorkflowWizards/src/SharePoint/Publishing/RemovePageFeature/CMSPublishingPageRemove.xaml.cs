@@ -281,7 +281,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.RemovePageFeature
         /// box still calls back into this page. Fields are then set to null, so a second call skips
         /// them.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
