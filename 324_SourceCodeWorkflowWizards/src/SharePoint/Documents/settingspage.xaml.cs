@@ -689,7 +689,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Documents
                         ShowK2Error(_k2TxtLibraryFolder, SPSharedResources.errorDuplicateItem);
                         this._validFileName = false;
                       }
-                      else
+                      else if (this._validFileName)
                         HideK2Error(_k2TxtLibraryFolder);
                     }
                     else if (IsValidPage())
@@ -744,7 +744,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Documents
                         ShowK2Error(_k2TxtLibraryFolder, SPSharedResources.errorDuplicateItem);
                         this._validFileName = false;
                       }
-                      else
+                      else if (this._validFileName)
                         HideK2Error(_k2TxtLibraryFolder);
                     }
                     else if (IsValidPage())
