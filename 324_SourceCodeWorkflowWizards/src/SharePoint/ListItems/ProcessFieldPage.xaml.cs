@@ -446,10 +446,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.ListItems
                     if (_currentUpdateItem != null)
                     {
                         _k2TxtProcessField.K2Field = _currentUpdateItem.ProcessField;
+                        _chkPreserveMetadata.IsChecked = _currentUpdateItem.PreserveMetadata;
                     }
-                    // This runs even when _currentUpdateItem is null, which would throw. Only the
-                    // text box assignment is guarded.
-                    _chkPreserveMetadata.IsChecked = _currentUpdateItem.PreserveMetadata;
                     break;
                 case Workflow.Common.SharePoint.ListItem.ActionTypes.Copy:
                     _currentCopyItem = _listItemWizardDefinition.CurrentItem as CopyItem;
