@@ -225,7 +225,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         /// Releases the ribbon, the modal window, the data objects and the last set of sub-wizard
         /// pages. Handlers are detached only from the objects still held in the fields.
         /// </summary>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -304,13 +304,17 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         #region Private Methods
 
         /// <summary>
-        /// Builds the ribbon when the page loads: Assign with a type drop-down, Edit, Remove and
+        /// Builds the ribbon the first time the page loads: Assign with a type drop-down, Edit, Remove and
         /// Remove All, with separators between them. Edit, Remove and Remove All sit at positions
         /// 2, 4 and 6, and those positions are used to enable and disable them, so inserting an
         /// item or a separator shifts them.
         /// </summary>
         private void PermissionsListing_Loaded(object sender, RoutedEventArgs e)
         {
+            //Ribbon already built on an earlier load
+            if (this._k2Ribbon != null)
+                return;
+
             this._k2Ribbon = new K2Ribbon();
 
             // Assign
@@ -1374,7 +1378,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         /// </summary>
         private void GridViewColumnHeader_Click(object sender, RoutedEventArgs e)
         {
-            if (e.OriginalSource == null || !(e.OriginalSource is GridViewColumnHeader))
+            if (e.OriginalSource == null || !(e.OriginalSource is GridViewColumnHeader) || (e.OriginalSource as GridViewColumnHeader).Column == null)
             {
                 return;
             }

@@ -204,7 +204,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
 		/// Releases the ribbon, menu, mini wizard pages and data objects and unhooks their
 		/// handlers. Fields are cleared even when disposing is false.
 		/// </summary>
-		protected virtual void Dispose(bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
@@ -306,6 +306,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
 
 		private void ResetInheritanceListing_Loaded(object sender, RoutedEventArgs e)
 		{
+			//Ribbon already built on an earlier load
+			if (_k2Ribbon != null)
+				return;
+
 			// Create the ribbon
 			_k2Ribbon = new K2Ribbon();
 
@@ -938,7 +942,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
 		/// </summary>
 		private void GridViewColumnHeader_Click(object sender, RoutedEventArgs e)
 		{
-			if (e.OriginalSource == null || !(e.OriginalSource is GridViewColumnHeader))
+			if (e.OriginalSource == null || !(e.OriginalSource is GridViewColumnHeader) || ((GridViewColumnHeader)e.OriginalSource).Column == null)
 			{
 				return;
 			}

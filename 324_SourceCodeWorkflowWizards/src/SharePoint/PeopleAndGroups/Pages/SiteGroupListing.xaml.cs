@@ -163,7 +163,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
       InitializePage();
     }
 
-    protected virtual void Dispose(bool disposing)
+    protected override void Dispose(bool disposing)
     {
       if (disposing)
       {
@@ -229,6 +229,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
     #region Events
     private void SiteGroupListing_Loaded(object sender, RoutedEventArgs e)
     {
+      //Ribbon already built on an earlier load
+      if (_k2Ribbon != null)
+        return;
 
       #region Toolbar Initialization
 
@@ -724,7 +727,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
     private void GridViewColumnHeader_Click(object sender, RoutedEventArgs e)
     {
       if (e.OriginalSource == null ||
-        !(e.OriginalSource is GridViewColumnHeader))
+        !(e.OriginalSource is GridViewColumnHeader) || (e.OriginalSource as GridViewColumnHeader).Column == null)
         return;
 
       string sortColumnName = (e.OriginalSource as GridViewColumnHeader).Column.Header.ToString();
