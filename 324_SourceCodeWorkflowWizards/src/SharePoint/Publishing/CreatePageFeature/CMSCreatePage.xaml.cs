@@ -280,7 +280,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CreatePageFeature
         /// Releases unmanaged and - optionally - managed resources
         /// </summary>
         /// <param name="disposing">Boolean. True releases both managed and unmanaged resources; False releases only unmanaged resources.</param>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -463,8 +463,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CreatePageFeature
                 DialogResult userInput = DialogResult.Cancel;
                 WebServices authenticationManager = new WebServices();
                 // The call is retried for as long as the credentials prompt returns OK. A Cancel
-                // ends the loop and still reaches "return true" below, so a cancelled prompt
-                // counts as success for the caller.
+                // shows the error and returns false.
                 do
                 {
                     try
@@ -492,6 +491,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CreatePageFeature
                     {
                         //prompt if we need credentials
                         userInput = EventAssist.GetCorrectCredentials(service.Url, EventItem.CredentialCache, ex.Message, false);
+                        if (userInput != DialogResult.OK)
+                        {
+                            ShowK2Error(K2TxTSharePointPageLayout, SPSharedResources.errorInvalidSite);
+                            return false;
+                        }
                     }
                 } while (userInput == DialogResult.OK);
             }
@@ -563,10 +567,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CreatePageFeature
                     objectRender = new BitmapImage();
                     mgPreviewImage = new Image();
 
-                    // The validation callback is added here and removed only at the end of this
-                    // try block; if the request, certificate setup or image decode throws, the
-                    // catch swallows the error and the callback stays registered process-wide,
-                    // adding another copy on each later call.
+                    // The validation callback is added here and removed in the finally block, so it
+                    // does not stay on the process-wide ServicePointManager when the request throws.
                     ServicePointManager.ServerCertificateValidationCallback += WizardHelper.ValidateServerCertificate;
 
                     // The preview image is fetched with its own request rather than through the
@@ -584,9 +586,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CreatePageFeature
                     
                     response = (HttpWebResponse)request.GetResponse();
 
-                    // StreamSource must be set between BeginInit and EndInit. The response stream
-                    // is handed to the bitmap and is neither closed nor disposed here.
+                    // StreamSource must be set between BeginInit and EndInit. The bitmap reads the
+                    // whole response stream at EndInit, so the response is closed below.
                     objectRender.BeginInit();
+                    objectRender.CacheOption = BitmapCacheOption.OnLoad;
                     objectRender.StreamSource = response.GetResponseStream();
                     objectRender.EndInit();
 
@@ -602,15 +605,16 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Publishing.CreatePageFeature
                     // Only the decoded source is copied onto the page's IMgPreview; the layout
                     // settings on the temporary Image never reach the visible control.
                     IMgPreview.Source = mgPreviewImage.Source;
-
-                    ServicePointManager.ServerCertificateValidationCallback -= WizardHelper.ValidateServerCertificate;
                 }
                 catch (Exception)
                 {
                 }
                 finally
                 {
+                    ServicePointManager.ServerCertificateValidationCallback -= WizardHelper.ValidateServerCertificate;
                     request = null;
+                    if (response != null)
+                        response.Close();
                     response = null;
                     mgPreviewImage = null;
                     objectRender = null;
