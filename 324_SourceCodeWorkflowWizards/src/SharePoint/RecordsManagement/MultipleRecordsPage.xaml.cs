@@ -322,7 +322,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
 			if (!this.lstRecords.SelectedIndex.Equals(-1))
 			{
 				SPOfficialFilesCollection collectionToUse = mGetCollectionToUse;
-				collectionToUse.RemoveAt(this.lstRecords.SelectedIndex);
+				collectionToUse.RemoveAt(this.GetCollectionIndex(this.lstRecords.SelectedIndex));
 				this.PopulateRecordTable();
 			}
 
@@ -599,6 +599,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
 				SPOfficialFilesCollection collectionToUse = mGetCollectionToUse;
 				if (selectedRecord != -1)
 				{
+					selectedRecord = this.GetCollectionIndex(selectedRecord);
 					_tempOfficialFile = collectionToUse[selectedRecord].Clone();
 					if (_tempOfficialFile.Holds.Count == 0 && (this.Wizard.WizardMode == SourceCode.Framework.WizardModes.New))
 						_tempOfficialFile.Holds.Add(new SPRecordHold());
@@ -668,8 +669,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
 
 				if (!_modalCanceled)
 				{
-					//empty collection
-					if (this.lstRecords.Items.Count != collectionToUse.Count)
+					//empty collection of entries that give no row, such as the blank default entry
+					if (this.lstRecords.Items.Count == 0)
 						collectionToUse.Clear();
 
 					if (selectedRecord != -1)
@@ -702,6 +703,23 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
 		{
 			this.HideK2Error(lstRecords);
 			this.HideK2Error(_listRibbon);
+		}
+
+		// Rows are listed only for records with a name or taken from a process field, so a list
+		// row is mapped to the collection index of the record behind it.
+		private int GetCollectionIndex(int rowIndex)
+		{
+			SPOfficialFilesCollection collectionToUse = mGetCollectionToUse;
+			for (int i = 0; i < collectionToUse.Count; i++)
+			{
+				if (collectionToUse[i].Record.PartOfProcess || collectionToUse[i].Record.Name.Parts.Count > 0)
+				{
+					if (rowIndex == 0)
+						return i;
+					rowIndex--;
+				}
+			}
+			return -1;
 		}
 
 		private string BrokenString(string mString)
