@@ -1863,14 +1863,14 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Browser
             PrimaryReturnValue = _selectedRow["colRelativeURL"].ToString();
             SecondaryReturnValue = _selectedRow["colRootFolderURL"].ToString();
             if (ReturnSelectedObject)
-                _selectedFolder = Array.Find(_folders, f => f.Url == _selectedRow["colRootFolderURL"].ToString());
+                _selectedFolder = GetFolder(_selectedRow["colRootFolderURL"].ToString());
         }
 
         private void DeleteFolder(int index)
         {
             try
             {
-                _selectedFolder = Array.Find(_folders, f => f.Url == _selectedRow["colRootFolderURL"].ToString());
+                _selectedFolder = GetFolder(_selectedRow["colRootFolderURL"].ToString());
                 _browser.DeleteListFolder(_selectedFolder.Url);
             }
             catch (Exception exp)
@@ -1886,13 +1886,11 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Browser
         }
 
         /// <summary>
-        /// Out-of-range positions, including -1 for no selection, return null.
+        /// The folder with this URL, or null when none has it.
         /// </summary>
-        private K2SPFolder GetFolder(int index)
+        private K2SPFolder GetFolder(string url)
         {
-            if (index >= 0 && index < _folders.Length)
-                return _folders[index];
-            return null;
+            return Array.Find(_folders, f => f.Url == url);
         }
 
         /// <summary>
