@@ -83,19 +83,7 @@ namespace SourceCode.Workflow.Wizards.IPC
 
 			// Input and output directions of the mappings are swapped while the wizard is open.
 			// OnFinish swaps them back before the item is saved.
-			foreach (IPCFieldMapping fieldMapping in _ipcEvent.EventItem.FieldMappings)
-			{
-				// Only the two output directions are exchanged; any other direction is left as it
-				// is.
-				if (fieldMapping.DataDirection == DataDirections.OutputToClient)
-				{
-					fieldMapping.DataDirection = DataDirections.OutputToServer;
-				}
-				else if (fieldMapping.DataDirection == DataDirections.OutputToServer)
-				{
-					fieldMapping.DataDirection = DataDirections.OutputToClient;
-				}
-			}
+			SwapDirections(_ipcEvent.EventItem.FieldMappings);
 
 			// The pages work on this internal object, which shares the event's own EventItem
 			// instance.
@@ -162,17 +150,7 @@ namespace SourceCode.Workflow.Wizards.IPC
 
 				// This restores the directions swapped in Initialize, and it must run before the
 				// item is cloned so the stored copy has the original directions.
-				foreach (IPCFieldMapping fieldMapping in _ipcEvent.EventItem.FieldMappings)
-				{
-					if (fieldMapping.DataDirection == DataDirections.OutputToClient)
-					{
-						fieldMapping.DataDirection = DataDirections.OutputToServer;
-					}
-					else if (fieldMapping.DataDirection == DataDirections.OutputToServer)
-					{
-						fieldMapping.DataDirection = DataDirections.OutputToClient;
-					}
-				}
+				SwapDirections(_ipcEvent.EventItem.FieldMappings);
 				_ipcEvent.EventItem = this._IPCInternal.EventItem.Clone<IPCEventItem>() as IPCEventItem;
 
 				// The process file is closed only when it was loaded by this wizard (ProcessIsOpen
@@ -206,17 +184,7 @@ namespace SourceCode.Workflow.Wizards.IPC
 		protected override bool OnCancel(IWizardHostService host)
 		{
 			// Restore the directions swapped in Initialize.
-			foreach (IPCFieldMapping fieldMapping in _ipcEvent.EventItem.FieldMappings)
-			{
-				if (fieldMapping.DataDirection == DataDirections.OutputToClient)
-				{
-					fieldMapping.DataDirection = DataDirections.OutputToServer;
-				}
-				else if (fieldMapping.DataDirection == DataDirections.OutputToServer)
-				{
-					fieldMapping.DataDirection = DataDirections.OutputToClient;
-				}
-			}
+			SwapDirections(_ipcEvent.EventItem.FieldMappings);
 
 			// Cancel releases a process file loaded by the wizard in the same way as OnFinish.
 			if ((_ipcEvent.WizardDefinition as IPCWizardDefinition).ProcessIsOpen == false
@@ -268,6 +236,23 @@ namespace SourceCode.Workflow.Wizards.IPC
 		#endregion Protected Methods
 
 		#region Private Methods
+		/// <summary>
+		/// Only the two output directions are exchanged; any other direction is left as it is.
+		/// </summary>
+		private static void SwapDirections(IPCFieldMappingCollection fieldMappings)
+		{
+			foreach (IPCFieldMapping fieldMapping in fieldMappings)
+			{
+				if (fieldMapping.DataDirection == DataDirections.OutputToClient)
+				{
+					fieldMapping.DataDirection = DataDirections.OutputToServer;
+				}
+				else if (fieldMapping.DataDirection == DataDirections.OutputToServer)
+				{
+					fieldMapping.DataDirection = DataDirections.OutputToClient;
+				}
+			}
+		}
 
 		/// <summary>
 		/// Handles the WizardModeChanged event of the Wizard control.

@@ -78,13 +78,7 @@ namespace SourceCode.Workflow.Wizards.IPC
             // because OnFinish flips every mapping when it saves.
             _ipcEvent = e.Parent as IPCEvent;
             _mappingsFlipped = true;
-            foreach (IPCFieldMapping fm in _ipcEvent.EventItem.FieldMappings)
-            {
-                if (fm.DataDirection.Equals(DataDirections.FromClient))
-                    fm.DataDirection = DataDirections.ToClient;
-                else if (fm.DataDirection.Equals(DataDirections.ToClient))
-                    fm.DataDirection = DataDirections.FromClient;
-            }
+            SwapDirections(_ipcEvent.EventItem.FieldMappings);
             _IPCInternal.Event = _ipcEvent;
             _IPCInternal.EventItem = _ipcEvent.EventItem;
             _IPCInternal.EventItem.IPCInternal = _IPCInternal;
@@ -96,22 +90,29 @@ namespace SourceCode.Workflow.Wizards.IPC
             base.InitializeForReExecution(e);
             _ipcEvent = e.Parent as IPCEvent;
             _mappingsFlipped = true;
-            foreach (IPCFieldMapping fm in _ipcEvent.EventItem.FieldMappings)
-            {
-                // Stored mappings are flipped on entry so the pages edit them in their working
-                // direction; FromClient and ToClient swap, and any other direction is left as it
-                // is.
-                if (fm.DataDirection.Equals(DataDirections.FromClient))
-                    fm.DataDirection = DataDirections.ToClient;
-                else if (fm.DataDirection.Equals(DataDirections.ToClient))
-                    fm.DataDirection = DataDirections.FromClient;
-            }
+            // Stored mappings are flipped on entry so the pages edit them in their working
+            // direction.
+            SwapDirections(_ipcEvent.EventItem.FieldMappings);
             _IPCInternal.Event = _ipcEvent;
             _IPCInternal.EventItem = _ipcEvent.EventItem;
             _IPCInternal.EventItem.IPCInternal = _IPCInternal;
             addPagesAndEventHandlers();
         }
 
+
+        /// <summary>
+        /// FromClient and ToClient swap, and any other direction is left as it is.
+        /// </summary>
+        private static void SwapDirections(IPCFieldMappingCollection fieldMappings)
+        {
+            foreach (IPCFieldMapping fm in fieldMappings)
+            {
+                if (fm.DataDirection.Equals(DataDirections.FromClient))
+                    fm.DataDirection = DataDirections.ToClient;
+                else if (fm.DataDirection.Equals(DataDirections.ToClient))
+                    fm.DataDirection = DataDirections.FromClient;
+            }
+        }
 
         protected override bool OnCanConfigureInstance(object parent)
         {
@@ -141,27 +142,13 @@ namespace SourceCode.Workflow.Wizards.IPC
 
                 if ((_ipcEvent.WizardDefinition as IPCWizardDefinition).Process != null && (_ipcEvent.WizardDefinition as IPCWizardDefinition).Process.Modified)
                 {
-                    try
-                    {
-                        (_ipcEvent.WizardDefinition as IPCWizardDefinition).Process.Save();
-                    }
-                    catch
-                    {
-                        throw;
-                    }
-
+                    (_ipcEvent.WizardDefinition as IPCWizardDefinition).Process.Save();
                 }
 
-                foreach (IPCFieldMapping fm in _IPCInternal.EventItem.FieldMappings)
-                {
-                    // The same swap as on re-execution turns the edited mappings back into their
-                    // stored direction before they are copied to the event. A mapping swapped
-                    // twice ends where it started.
-                    if (fm.DataDirection.Equals(DataDirections.FromClient))
-                        fm.DataDirection = DataDirections.ToClient;
-                    else if (fm.DataDirection.Equals(DataDirections.ToClient))
-                        fm.DataDirection = DataDirections.FromClient;
-                }
+                // The same swap as on re-execution turns the edited mappings back into their
+                // stored direction before they are copied to the event. A mapping swapped
+                // twice ends where it started.
+                SwapDirections(_IPCInternal.EventItem.FieldMappings);
                 // The event receives a clone of the edited item, so the event does not share its
                 // item with the working object held by the pages.
                 _ipcEvent.EventItem = _IPCInternal.EventItem.Clone<IPCEventItem>();
@@ -190,15 +177,7 @@ namespace SourceCode.Workflow.Wizards.IPC
 		{
 			// The mappings flipped on entry are flipped back, so the event keeps its stored directions.
 			if (_mappingsFlipped)
-			{
-				foreach (IPCFieldMapping fm in _ipcEvent.EventItem.FieldMappings)
-				{
-					if (fm.DataDirection.Equals(DataDirections.FromClient))
-						fm.DataDirection = DataDirections.ToClient;
-					else if (fm.DataDirection.Equals(DataDirections.ToClient))
-						fm.DataDirection = DataDirections.FromClient;
-				}
-			}
+				SwapDirections(_ipcEvent.EventItem.FieldMappings);
 
 			// Cancelling releases the process file under the same rule as finishing, but nothing
 			// is saved first.
