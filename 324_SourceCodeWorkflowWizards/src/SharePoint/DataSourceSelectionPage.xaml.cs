@@ -803,13 +803,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint
                                 // XPathException, which is shown as an error.
                                 selectedNode = xdoc.SelectSingleNode(_newPart.XPath);
                             }
-                            catch (XmlException ex)
-                            {
-                                ShowK2Error(_singleTextBoxPage.K2TextBox, ex.Message);
-                                e.Cancelled = _modalCanceled = true;
-                                return;
-                            }
-                            catch (System.Xml.XPath.XPathException ex)
+                            catch (Exception ex) when (ex is XmlException || ex is System.Xml.XPath.XPathException)
                             {
                                 ShowK2Error(_singleTextBoxPage.K2TextBox, ex.Message);
                                 e.Cancelled = _modalCanceled = true;
