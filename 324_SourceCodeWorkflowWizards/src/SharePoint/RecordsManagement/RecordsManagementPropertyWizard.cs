@@ -257,8 +257,12 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
       {
         case ActionTypes.CreateHold:
           {
-            // Hold pages are bound to the first file of the action's collection. That file must
-            // already exist when the wizard opens.
+            // Hold pages are bound to the first file of the action's collection. That file and its
+            // first hold are created here when missing.
+            if (EventProperties.HoldsToBeCreated.Count == 0 || EventProperties.HoldsToBeCreated[0].Holds.Count == 0)
+            {
+              ReInitPropBag();
+            }
             _MultipleHoldsPage = new MultipleHoldsPage(this, EventProperties.HoldsToBeCreated[0]);
             Pages.Add(_MultipleHoldsPage);
             _MultipleHoldsPage.ConfigurePageView();
@@ -274,6 +278,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
           }
         case ActionTypes.ReleaseHold:
           {
+            if (EventProperties.HoldsToBeReleased.Count == 0 || EventProperties.HoldsToBeReleased[0].Holds.Count == 0)
+            {
+              ReInitPropBag();
+            }
             _MultipleHoldsPage = new MultipleHoldsPage(this, EventProperties.HoldsToBeReleased[0]);
             Pages.Add(_MultipleHoldsPage);
             _MultipleHoldsPage.ConfigurePageView();
@@ -289,6 +297,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
             Pages.Add(_MultipleDocumentsPage);
             _MultipleDocumentsPage.ConfigurePageView();
 
+            if (EventProperties.DocumentsToSendFromSharePoint.Count == 0)
+            {
+              ReInitPropBag();
+            }
             _DocumentConnectionPage = new DocumentConnectionPage(this, EventProperties.DocumentsToSendFromSharePoint[0]);
             Pages.Add(_DocumentConnectionPage);
             _DocumentConnectionPage.ConfigurePageView();
@@ -307,11 +319,15 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
             Pages.Add(_MultipleRecordsPage);
             _MultipleRecordsPage.ConfigurePageView();
 
+            if (EventProperties.RecordsToDelete.Count == 0)
+            {
+              ReInitPropBag();
+            }
             _RecordsConnectionPage = new RecordsConnectionPage(this, EventProperties.RecordsToDelete[0]);
             Pages.Add(_RecordsConnectionPage);
             _RecordsConnectionPage.ConfigurePageView();
 
-            IsProcessField = (EventProperties.DocumentsToSendFromSharePoint[0].Record.PartOfProcessField.Parts.Count != 0);
+            IsProcessField = (EventProperties.RecordsToDelete[0].Record.PartOfProcessField.Parts.Count != 0);
             break;
           }
         case ActionTypes.MakeRecordOfficial:
@@ -320,6 +336,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
             Pages.Add(_MultipleRecordsPage);
             _MultipleRecordsPage.ConfigurePageView();
 
+            if (EventProperties.RecordsToPlaceOnHold.Count == 0 || EventProperties.RecordsToRemoveFromHold.Count == 0)
+            {
+              ReInitPropBag();
+            }
             _RecordsConnectionPage = new RecordsConnectionPage(this, EventProperties.RecordsToRemoveFromHold[0]);
             Pages.Add(_RecordsConnectionPage);
             _RecordsConnectionPage.ConfigurePageView();
@@ -328,7 +348,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
             Pages.Add(_MultipleHoldsPage);
             _MultipleHoldsPage.ConfigurePageView();
 
-            IsProcessField = (EventProperties.DocumentsToSendFromSharePoint[0].Record.PartOfProcessField.Parts.Count != 0);
+            IsProcessField = (EventProperties.RecordsToPlaceOnHold[0].Record.PartOfProcessField.Parts.Count != 0);
             break;
           }
         case ActionTypes.RemoveRecordFromHold:
@@ -337,6 +357,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
             Pages.Add(_MultipleRecordsPage);
             _MultipleRecordsPage.ConfigurePageView();
 
+            if (EventProperties.RecordsToRemoveFromHold.Count == 0)
+            {
+              ReInitPropBag();
+            }
             _RecordsConnectionPage = new RecordsConnectionPage(this, EventProperties.RecordsToRemoveFromHold[0]);
             Pages.Add(_RecordsConnectionPage);
             _RecordsConnectionPage.ConfigurePageView();
@@ -345,7 +369,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
             Pages.Add(_MultipleHoldsPage);
             _MultipleHoldsPage.ConfigurePageView();
 
-            IsProcessField = (EventProperties.DocumentsToSendFromSharePoint[0].Record.PartOfProcessField.Parts.Count != 0);
+            IsProcessField = (EventProperties.RecordsToRemoveFromHold[0].Record.PartOfProcessField.Parts.Count != 0);
             break;
           }
         default:
