@@ -91,8 +91,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
         /// </returns>
         protected override bool OnActivate()
         {
-            // The checkbox state is reset on every entry to the page. For a new wizard this clears
-            // any earlier choice unless modes are locked.
+            // The checkbox state is set on every entry to the page. For a new wizard this restores
+            // the choice made when the page was last left, unless modes are locked.
             CheckForCanWizardChangeModes();
             return true;
         }
@@ -174,8 +174,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.RecordsManagement
                 if (RecordsManagementWizard.CanWizardChangeModes())
                 {
                     chkRunAdvancedMode.IsEnabled = true;
-                    // A new wizard that can switch modes always starts in simple mode.
-                    chkRunAdvancedMode.IsChecked = false;
+                    // A new wizard that can switch modes starts in simple mode and keeps the choice
+                    // made when the page was left.
+                    chkRunAdvancedMode.IsChecked = IsAdvance;
                 }
                 else
                 {
