@@ -129,6 +129,12 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Search.Pages
 				this.ShowK2Error(txtEventName, errorMessage);
 				isValid = false;
 			}
+			else if (_actionSelector.SelectedItem == null)
+			{
+				this.HideK2Error(txtEventName);
+				SourceCode.Workflow.VisualDesigners.WizardHost.ModalWindow.ShowMessage(this.Wizard.Host.WindowHandle, Common.Resources.Resources.errorWindowTitle, "Select an action to continue.", string.Empty, SourceCode.Framework.ModalWindowButtonTypes.OK);
+				isValid = false;
+			}
 			else
 			{
 				this.HideK2Error(txtEventName);
@@ -285,9 +291,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Search.Pages
 				// If nothing matches a known tag, the action falls back to SearchListNames and
 				// index stays -1.
 				var actionType = SourceCode.Workflow.Common.SharePoint.Search.ActionType.SearchListNames;
-				// This cast gives null when no item is selected, and the null check on Tag then
-				// throws. That lands in the NullReferenceException handler, which closes the
-				// wizard.
+				// This cast gives null when no item is selected, so OnValidate asks for a
+				// selection before SaveData runs.
 				var item = _actionSelector.SelectedItem as WizardFramework.Controls.K2ActionItem;
 
 				if (item.Tag != null)
