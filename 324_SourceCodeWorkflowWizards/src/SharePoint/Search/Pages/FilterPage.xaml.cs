@@ -472,6 +472,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Search.Pages
 				this.grdContext.Visibility = System.Windows.Visibility.Visible;
 				// Restricts context fields that can be dropped into the value to date and number
 				// types while a date column is chosen; the other branches detach the handler.
+				this.txtValue.AddingFieldPart -= new AddingPartHandler(txtValueDate_AddingFieldPart);
 				this.txtValue.AddingFieldPart += new AddingPartHandler(txtValueDate_AddingFieldPart);
 				PopulateComboSorted(cmbOperator, typeof(DateTypeOperators), ResMngr, "labelOperator");
 			}
@@ -521,6 +522,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Search.Pages
 						this.txtValue.Visibility = System.Windows.Visibility.Visible;
 						this.btnCtxValue.Visibility = System.Windows.Visibility.Visible;
 						this.grdContext.Visibility = System.Windows.Visibility.Visible;
+						this.txtValue.AddingFieldPart -= new AddingPartHandler(txtValueDate_AddingFieldPart);
 						this.txtValue.AddingFieldPart += new AddingPartHandler(txtValueDate_AddingFieldPart);
 						PopulateComboSorted(cmbOperator, typeof(DateTypeOperators), ResMngr, "labelOperator");
 						break;
