@@ -86,13 +86,14 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Shared.ControlContent {
 			}
 			// Parts are cleared before the new value is written, so old parts never stay alongside
 			// the new ones.
+			var fieldParts = cboItems.K2Field.Parts.ToArray();
 			_singleValue.Parts.Clear();
 			// With no field parts the selected item's text is stored as a plain value; otherwise
 			// the field parts are copied.
-			if (cboItems.K2Field.Parts.Count.Equals(0)) {
+			if (fieldParts.Length.Equals(0)) {
 				_singleValue.Parts.Add(new SourceCode.Workflow.Design.ValueTypePart(cboItems.SelectedItem.ToString()));
 			} else {
-				_singleValue.Parts.AddRange(cboItems.K2Field.Parts.ToArray());
+				_singleValue.Parts.AddRange(fieldParts);
 			}
 			HideK2Error(cboItems);
 			return true;
