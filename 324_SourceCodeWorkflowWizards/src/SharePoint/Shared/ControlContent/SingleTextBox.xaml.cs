@@ -547,7 +547,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Shared.ControlContent
                 {
                     Grid.SetColumn(_btnSingleValue, 2);
                     Grid.SetRow(_btnSingleValue, 2);
-                    grdMain.Children.Add(_btnSingleValue);
+                    if (!grdMain.Children.Contains(_btnSingleValue))
+                    {
+                        grdMain.Children.Add(_btnSingleValue);
+                    }
 
                     // FindResource throws if K2ContextBrowserButtonStyle cannot be found in the
                     // resource lookup chain when the page loads.
