@@ -220,10 +220,10 @@ namespace SourceCode.Workflow.Wizards.SharePoint.SitesAndWorkspaces.Pages
             {
                 bool showAdvancedPages = this.chkRunAdvancedMode.IsChecked.Value;
 
-                // Checked maps to the code-editor mode that exposes the advanced pages; unchecked
+                // Checked maps to the advanced mode that exposes the advanced pages; unchecked
                 // restricts the wizard to designer-only pages.
                 if (showAdvancedPages)
-                    this.Wizard.SetWizardMode(SourceCode.Framework.WizardModes.CodeEditor);
+                    this.Wizard.SetWizardMode(SourceCode.Framework.WizardModes.Advanced);
                 else
                     this.Wizard.SetWizardMode(SourceCode.Framework.WizardModes.DesignerOnly);
             }
