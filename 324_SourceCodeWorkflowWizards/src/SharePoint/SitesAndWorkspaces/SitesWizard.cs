@@ -348,8 +348,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.SitesAndWorkspaces
                 return true;
             }
 
-            // CheckExistingEvents reads WizardData.CurrentActivity, not the parent passed in here.
-            if (parent is Activity && CheckExistingEvents() == 0)
+            // The sites events are counted on the parent passed in here.
+            if (parent is Activity && CheckExistingEvents(parent as Activity) == 0)
             {
                 return true;
             }
@@ -428,16 +428,16 @@ namespace SourceCode.Workflow.Wizards.SharePoint.SitesAndWorkspaces
         }
 
         /// <summary>
-        /// Counts the existing SitesEvent instances in the current Activity.
+        /// Counts the existing SitesEvent instances in the given Activity.
         /// </summary>
-        private int CheckExistingEvents()
+        private int CheckExistingEvents(Activity activity)
         {
-            // Returns 0 when no current activity is set.
+            // Returns 0 when no activity is given.
             int existingEventCount = 0;
 
-            if (WizardData.CurrentActivity != null)
+            if (activity != null)
             {
-                foreach (Authoring.Event currentEvent in WizardData.CurrentActivity.Events)
+                foreach (Authoring.Event currentEvent in activity.Events)
                 {
                     if (currentEvent is SitesEvent)
                     {
