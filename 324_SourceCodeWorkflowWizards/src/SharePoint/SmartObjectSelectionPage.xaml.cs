@@ -96,7 +96,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint
 
             // List methods skip page 2 by hiding it. This check runs after the guards above, so
             // the part is known to hold a method.
-            if (((SmartObjectFieldPart)txtSmartObject.K2Field.Parts[0]).IsListMethod)
+            if (((SmartObjectFieldPart)txtSmartObject.K2Field.Parts[0]).IsListMethod && WizardPages.Length > 2)
             {
                 WizardPages[2].Visible = false;
             }
