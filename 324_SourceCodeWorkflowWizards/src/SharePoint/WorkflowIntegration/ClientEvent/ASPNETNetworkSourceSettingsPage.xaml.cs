@@ -161,9 +161,9 @@ namespace SourceCode.Workflow.Wizards.SharePoint.WorkflowIntegration.ClientEvent
                 Errors = true;
             }
 
-            // Case-insensitive substring test: a path like "x.aspx.bak" passes, while an empty
-            // value is flagged a second time.
-            if (!_k2Field1.DesignTimeValue.ToLower().Contains(".aspx"))
+            // Case-insensitive extension test: ".aspx" and ".ascx" pass, matching the page types
+            // SaveData maps, while an empty value is flagged a second time.
+            if (!_k2Field1.DesignTimeValue.ToLower().EndsWith(".aspx") && !_k2Field1.DesignTimeValue.ToLower().EndsWith(".ascx"))
             {
                 this.ShowK2Error((FrameworkElement)this._k2Field1, Resource.errorSupplyValue);
                 Errors = true;
@@ -251,12 +251,13 @@ namespace SourceCode.Workflow.Wizards.SharePoint.WorkflowIntegration.ClientEvent
 
                 if (ClientItem.TaskForm.FormsSource == SourceCode.Workflow.Common.WorkflowIntegration.FormsSources.File_On_Network)
                 {
-                    // The three parts lists are cleared before they are filled again. Assigning
+                    // FilePath and AssemblyPath get new empty fields and the Name parts list is
+                    // cleared before they are filled again. Assigning
                     // FilePath and AssemblyPath below replaces those fields with the text box
                     // fields, so from then on they refer to the same objects the text boxes hold.
-                    ClientItem.TaskForm.FilePath.Parts.Clear();
+                    ClientItem.TaskForm.FilePath = new K2Field();
                     ClientItem.TaskForm.Name.Parts.Clear();
-                    ClientItem.TaskForm.AssemblyPath.Parts.Clear();
+                    ClientItem.TaskForm.AssemblyPath = new K2Field();
 
                     // The extension decides the page type, with case ignored: ".ascx" is a user
                     // control and ".aspx" is a page. Any other extension leaves FilePath and Name
