@@ -218,14 +218,17 @@ namespace SourceCode.Workflow.Wizards.SharePoint.WorkflowIntegration.ClientEvent
         /// </summary>
         private void SaveData()
         {
-            // Items are shown as "Name - Description", so the name is recovered by cutting at the
-            // first '-'. A name that itself contains '-' is cut short, e.g. "Re-Work - Send back"
-            // is saved as "Re".
+            // Items are shown as "Name - Description", so the name is taken from the action at the
+            // selected index, which keeps names that themselves contain '-'.
             if (this.lstActions.SelectedIndex >= 0)
             {
                 string ActionName = this.lstActions.SelectedItem.ToString();
 
-                if (ActionName.Contains("-"))
+                if (this.lstActions.SelectedIndex < this.ClientItem.Event.Actions.Count)
+                {
+                    ActionName = this.ClientItem.Event.Actions[this.lstActions.SelectedIndex].Name;
+                }
+                else if (ActionName.Contains("-"))
                 {
                     ActionName = ActionName.Split('-')[0];
                 }
