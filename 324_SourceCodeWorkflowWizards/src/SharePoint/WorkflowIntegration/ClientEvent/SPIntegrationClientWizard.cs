@@ -289,7 +289,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.WorkflowIntegration.ClientEvent
 
             else if (parent is Activity)
             {
-                Process process = (parent as Process);
+                Process process = (parent as Activity).Process;
                 return CanConfig(process);
             }
 
