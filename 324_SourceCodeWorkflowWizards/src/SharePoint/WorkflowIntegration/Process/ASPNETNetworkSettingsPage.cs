@@ -170,20 +170,20 @@ namespace SourceCode.Workflow.Wizards.SharePoint.WorkflowIntegration.Process
                 return false;
             }
 
-            // This is a substring test, not an extension test: "C:\aspxfiles\a.txt" passes, and
-            // ".ascx" pages fail here even though SaveData maps them to UserControl.
-            if (!this.txtAssociationName.DesignTimeValue.ToLower().Contains("aspx"))
+            // Page boxes are checked by extension: ".aspx" and ".ascx" are accepted, matching the
+            // page types SaveData maps.
+            if (!Files.GetFileExtension(this.txtAssociationName.DesignTimeValue).ToLower().Equals(@".aspx") && !Files.GetFileExtension(this.txtAssociationName.DesignTimeValue).ToLower().Equals(@".ascx"))
             {
                 this.ShowK2Error(this.txtAssociationName, Resource.errorInvalidFieldType);
                 isCompleteWithErrors = true;
             }
-            // Also a substring test, so any path containing "dll" anywhere is accepted.
+            // A substring test, so any path containing "dll" anywhere is accepted.
             if (!this.txtAssociationAssembly.DesignTimeValue.ToLower().Contains("dll"))
             {
                 this.ShowK2Error(this.txtAssociationAssembly, Resource.errorInvalidFieldType);
                 isCompleteWithErrors = true;
             }
-            if (!this.txtInstantiationName.DesignTimeValue.ToLower().Contains("aspx"))
+            if (!Files.GetFileExtension(this.txtInstantiationName.DesignTimeValue).ToLower().Equals(@".aspx") && !Files.GetFileExtension(this.txtInstantiationName.DesignTimeValue).ToLower().Equals(@".ascx"))
             {
                 this.ShowK2Error(this.txtInstantiationName, Resource.errorInvalidFieldType);
                 isCompleteWithErrors = true;
