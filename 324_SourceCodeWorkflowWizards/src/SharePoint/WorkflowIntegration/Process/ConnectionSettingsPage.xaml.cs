@@ -909,7 +909,13 @@ namespace SourceCode.Workflow.Wizards.SharePoint.WorkflowIntegration.Process
             {
                 if (this.IsValidSite(false))
                 {
+                    if (this._browserDialog != null)
+                    {
+                        this._browserDialog.OKClicked -= new System.EventHandler(_browserDialog_OKClicked);
+                        this._browserDialog.Dispose();
+                    }
                     this._browserDialog = new DialogWindow(Wizard.Host);
+                    this._browserDialog.OKClicked += new System.EventHandler(_browserDialog_OKClicked);
                     this._browserDialog.Type = type;
 
                     using (SharePointValidation sv = new SharePointValidation(Wizard.Host, this.PropertyWizardDefinition, this.WizardData.GlobalCredentialCache))
@@ -1070,7 +1076,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.WorkflowIntegration.Process
         /// <summary>
         /// Three steps in order: the content type exists on the resolved site, its parent ID is not
         /// the rejected one, and the design-time values can be resolved. Errors are shown on
-        /// txtList.
+        /// txtContentType.
         /// </summary>
         private bool IsValidContentType()
         {
@@ -1080,7 +1086,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.WorkflowIntegration.Process
 
                 if (!sv.IsContentType(sharePointSite, this.txtContentType.K2Field))
                 {
-                    base.ShowK2Error(this.txtList, sv.ErrorMessage);
+                    base.ShowK2Error(this.txtContentType, sv.ErrorMessage);
                     return false;
                 }
             }
@@ -1099,7 +1105,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.WorkflowIntegration.Process
                 // This assumes GetContentType returned a content type and that it has a parent.
                 if (contentType.Parent.ID == "0x010801")
                 {
-                    base.ShowK2Error(this.txtList, "The content type entered cannot be used in this context. Please select a different content type.");
+                    base.ShowK2Error(this.txtContentType, "The content type entered cannot be used in this context. Please select a different content type.");
                     return false;
                 }
             }
@@ -1110,7 +1116,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.WorkflowIntegration.Process
                 {
                     if (sv.EvaluateDesignTimeSharePointContentType(this.PropertyWizardDefinition.SiteURL, ref this.DesignTimeSiteURL, this.txtContentType.K2Field, ref this.DesignTimeContentType, false, BrowserType.ContentTypes) == ModalWindowButtonTypes.Cancel)
                     {
-                        base.ShowK2Error(this.txtList, sv.ErrorMessage);
+                        base.ShowK2Error(this.txtContentType, sv.ErrorMessage);
                         return false;
                     }
                 }
