@@ -511,8 +511,12 @@ namespace SourceCode.Workflow.Wizards.SharePoint.WorkflowIntegration.Process
 					_aspnetNetworkSettingsPage.Enabled = true;
 					_aspnetNetworkSettingsPage.Visible = true;
 					break;
-				// These sources leave every forms page hidden and disabled after the reset above.
+				// An ASP site source needs the server settings page.
 				case WorkflowIntegrationCommon.FormsSources.ASPSite:
+					_aspnetServerSettingsPage.Enabled = true;
+					_aspnetServerSettingsPage.Visible = true;
+					break;
+				// This source leaves every forms page hidden and disabled after the reset above.
 				case WorkflowIntegrationCommon.FormsSources.InfoPathProject:
 					break;
 				// A database source needs both the data selection page and the layout page.
