@@ -498,7 +498,7 @@ namespace SourceCode.Workflow.Wizards.SharePoint.WorkflowIntegration
             {
                 _type = field.FieldValueType;
             }
-            if (_type == String.Empty)
+            if (String.IsNullOrEmpty(_type))
             {
                 _type = "System.String";
             }
