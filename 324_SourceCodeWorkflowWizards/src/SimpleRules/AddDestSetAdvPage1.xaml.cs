@@ -181,8 +181,8 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
 
     protected override bool OnActivate()
     {
-      // Initializes the users control once, with the handle from the internal Initialize overload;
-      // it stays IntPtr.Zero if only the Window overload was used.
+      // Initializes the users control once, with the handle from the internal Initialize overload,
+      // unless the host window's Loaded handler has already given it the real handle.
       if (!this._initialized)
       {
         this._initialized = true;
@@ -195,6 +195,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
     {
       IntPtr handle = new System.Windows.Interop.WindowInteropHelper(_hostWindow).Handle;
       _destSetUsersCtl.Initialize(handle);
+      this._initialized = true;
       _destSetUsersCtl.UpdateWindowHandles();
       // Unsubscribing with a new delegate works because delegates with the same target and method
       // compare equal.
