@@ -142,9 +142,8 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
       }
       else
       {
-        // Validate only checks for empty text, so an overly large number, such as "99999999999",
-        // makes int.Parse throw an OverflowException. "0" is saved as 0, which reads back as one
-        // slot per destination.
+        // Validate rejects empty text and text that is not a number in the int range. "0" is
+        // saved as 0, which reads back as one slot per destination.
         Activity.Slots = int.Parse(this.txtSlots.Text);
       }
       // When neither role option is checked the flag keeps its previous value, though Validate
@@ -167,6 +166,7 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
     private bool Validate()
     {
       bool isError = false;
+      int slots;
 
       // Each group raises its error on both buttons, so the message appears next to every choice
       // in the group.
@@ -191,7 +191,8 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
       if (this.radSpecifySlotsToCreate.IsChecked.Value
         &&
           (this.txtSlots.Text == null
-          || this.txtSlots.Text == string.Empty)
+          || this.txtSlots.Text == string.Empty
+          || !int.TryParse(this.txtSlots.Text, out slots))
         )
       {
         isError = true;
