@@ -11,10 +11,11 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
   public partial class MergeRulePage : WizFramework.WizardPage
   {
     /// <summary>
-    /// Nothing is set up here; the page's only element is the lbActivities list box.
+    /// Loads the page's XAML content; the page's only element is the lbActivities list box.
     /// </summary>
     public MergeRulePage()
     {
+      InitializeComponent();
     }
   }
 }
