@@ -29,13 +29,16 @@ namespace SourceCode.Workflow.Wizards.SimpleRules
       cboStartUsing.Checked += new RoutedEventHandler(cboStartUsing_Checked);
       cboStartImmediately.Checked += new RoutedEventHandler(cboStartImmediately_Checked);
 
-      this.txtDate.PluginContext = StartRule.Parent;
-      this.txtDays.PluginContext = StartRule.Parent;
-      this.txtHours.PluginContext = StartRule.Parent;
-      this.txtMinutes.PluginContext = StartRule.Parent;
-      this.txtSeconds.PluginContext = StartRule.Parent;
+      if (StartRule != null)
+      {
+        this.txtDate.PluginContext = StartRule.Parent;
+        this.txtDays.PluginContext = StartRule.Parent;
+        this.txtHours.PluginContext = StartRule.Parent;
+        this.txtMinutes.PluginContext = StartRule.Parent;
+        this.txtSeconds.PluginContext = StartRule.Parent;
 
-      UpdateUI();
+        UpdateUI();
+      }
     }
 
     void cboStartImmediately_Checked(object sender, RoutedEventArgs e)
