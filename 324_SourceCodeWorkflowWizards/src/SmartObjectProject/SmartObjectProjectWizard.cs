@@ -39,11 +39,15 @@ namespace SourceCode.Workflow.Wizards.SmartObjectProject
             {
                 case WizardStatus.New:
                 case WizardStatus.Executed: 
-                    // The file name is fixed, so running the wizard again in the same project
-                    // writes to the same path and overwrites the file there.
+                    // The file name starts at SmartObject1 and is numbered upwards until it does
+                    // not clash with a file already in the project folder.
                     var smartobjectName = "SmartObject1.sodx";
                     // A parent that is not an IProject makes this null and the next line throws.
                     _defaultProject = e.Parent as IProject;
+                    for (int i = 2; File.Exists(Path.Combine(_defaultProject.FolderPath, smartobjectName)); i++)
+                    {
+                        smartobjectName = "SmartObject" + i + ".sodx";
+                    }
                     var projFile = _defaultProject.CreateNewFile();
                     projFile.FileName = smartobjectName;
                     projFile.Content = new SmartObjectDefinition();
