@@ -141,7 +141,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjectServices
         private bool HasEvents()
         {
             var hasEvents = false;
-            if (HasActivities(false))
+            if (Process != null && HasActivities(false))
             {
                 foreach (Activity activity in Process.Activities)
                 {
