@@ -169,7 +169,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
             else if (newIndex > firstIndex)
                 this._filters.Insert(newIndex - firstIndex, item);
             else
-                this._filters.Insert(firstIndex - newIndex, item);
+                this._filters.Insert(0, item);
         }
 
         public Int32 Start { get; set; }
