@@ -260,7 +260,7 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
         }
 
         /// <summary>
-        /// Only the last child's result survives the loop. At a leaf it is true when the leaf holds
+        /// Every child must pass. At a leaf it is true when the leaf holds
         /// the whole selection, none of it, or all of its own rows.
         /// </summary>
         public Boolean GetInnerFullGroup(Group parent, List<FilterItem> selectedFilters)
@@ -272,6 +272,8 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
                 foreach (var item in parent.Groups)
                 {
                     alreadyGrouped = this.GetInnerFullGroup(item, selectedFilters);
+                    if (!alreadyGrouped)
+                        break;
                 }
             }
             else if (parent.Groups.Count == 0)
@@ -364,6 +366,8 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
                         for (int i = 0; i < children.Count; i++)
                         {
                             Group item = children[i];
+                            if (children.Contains(item.Parent))
+                                continue;
                             Group parent = item.Parent;
                             if (item.Parent != null)
                                 parent.Groups.Remove(item);
@@ -521,9 +525,9 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
         }
 
         /// <summary>
-        /// Drops one child left with at most one row and one child with the same row count as this
-        /// group, which would mark the same rows twice. The fields are reset on each call, so a
-        /// nested call clears what the parent gathered.
+        /// Drops every child left with at most one row and any child with the same row count as this
+        /// group, which would mark the same rows twice. The fields are reset on each call, so each
+        /// child's marks are gathered before the next nested call.
         /// </summary>
         public void RemoveFilterGroupFromGroup(Group containerGroup)
         {
@@ -531,14 +535,23 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
             this._remove = null;
             if (containerGroup.Groups.Count > 0)
             {
+                List<Group> marked = new List<Group>();
                 foreach (var subGroup in containerGroup.Groups)
                 {
                     RemoveFilterGroupFromGroup(subGroup);
+                    if (this._remove == subGroup)
+                        marked.Add(subGroup);
 
                     if (subGroup.FilterCount == containerGroup.FilterCount)
                     {
                         this._removeEqualGroup = subGroup;
+                        marked.Add(subGroup);
                     }
+                }
+
+                foreach (var subGroup in marked)
+                {
+                    containerGroup.Groups.Remove(subGroup);
                 }
 
                 if (this._remove != null)
