@@ -58,13 +58,14 @@ namespace SourceCode.Workflow.Wizards.Validation
                         
                         WebRequest request = WebRequest.Create(uri);
                         request.Credentials = credCache;
-                        // Errors from GetResponse are swallowed, so a reachable-or-not ping still
-                        // returns true; only a bad Uri or an error before the request gives false.
+                        // Errors from GetResponse make the ping return false, as does a bad Uri
+                        // or an error before the request.
                         try {
                             
                             System.Net.WebResponse response = request.GetResponse();
                         }
                         catch {
+                            return false;
                         }
                     }
                     catch (System.Net.WebException wex)
