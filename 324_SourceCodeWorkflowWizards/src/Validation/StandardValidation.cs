@@ -258,7 +258,8 @@ namespace SourceCode.Workflow.Wizards.Validation
 
         public static bool IsSMTPServer(K2Field Input, bool ping)
         {
-            IsValuePartTypeField(Input);
+            if (!IsValuePartTypeField(Input))
+                return true;
             return IsSMTPServer(Input.DesignTimeValue, ping);
         }
 
@@ -417,13 +418,13 @@ namespace SourceCode.Workflow.Wizards.Validation
         public static bool IsAlpha(string Input)
         {
             Regex nonAlphaExpression = new Regex(@"[^a-zA-Z]");
-            return nonAlphaExpression.IsMatch(Input);
+            return !nonAlphaExpression.IsMatch(Input);
         }
 
         public static bool IsAlphaNumeric(string Input)
         {
             Regex nonAlphaNumericExpression = new Regex(@"[^a-zA-Z0-9]");
-            return nonAlphaNumericExpression.IsMatch(Input);
+            return !nonAlphaNumericExpression.IsMatch(Input);
         }
 
         public static bool IsValidSmartObjectPropertyType(SourceCode.Workflow.Design.SmartObjectFieldPart part)
@@ -1551,8 +1552,11 @@ namespace SourceCode.Workflow.Wizards.Validation
                 valreader.Close();
                 return _XMLXSDErrorCount;
             }
-            catch
+            catch (Exception ex)
             {
+                _XMLXSDErrorMessage.Append(ex.Message);
+                _XMLXSDErrorMessage.Append("\r\n");
+                _XMLXSDErrorCount++;
             }
             return _XMLXSDErrorCount;
         }
@@ -1630,8 +1634,8 @@ namespace SourceCode.Workflow.Wizards.Validation
                     returnUri.Parts.Add(new ValueTypePart(testInput.ToString()));
                 }
             }
-            // Validation runs on the field as passed in, not on the rewritten copy.
-            if (!IsUrl(sharePointSite))
+            // Validation runs on the rewritten copy, not on the field as passed in.
+            if (!IsUrl(returnUri))
             {
                 error = SPSharedResources.errorInvalidURL;
             }
