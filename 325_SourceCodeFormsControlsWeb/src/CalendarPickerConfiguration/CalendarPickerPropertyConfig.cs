@@ -1,5 +1,6 @@
 namespace SourceCode.Forms.Controls.Web.CalendarPickerConfiguration
 {
+	using System.Globalization;
 	using System.Threading;
 	using System.Web.UI;
 	using System.Web.UI.WebControls;
@@ -17,13 +18,15 @@ namespace SourceCode.Forms.Controls.Web.CalendarPickerConfiguration
 	[ClientResources("SourceCode.Forms.Controls.Web.Properties.CalendarPickerConfigResources")]
 	public class CalendarPickerPropertyConfig : PropertyConfigurationBase
 	{
+		private CultureInfo resourceCulture;
+
 		public CalendarPickerPropertyConfig()
         {
 			this.HandleExtraPaths(new string[] { "CalendarPickerConfig:SourceCode.Forms.Controls.Web.CalendarPickerConfiguration.JS.CalendarPickerPropertyConfig.js" }, new string[] { "CalendarPickerConfig:SourceCode.Forms.Controls.Web.CalendarPickerConfiguration.CSS.CalendarPickerPropertyConfig.css" });
 			this.Name = "Calendar Picker";
 			// Every resource lookup below resolves against the culture of the thread that built
 			// this control.
-			Properties.CalendarPickerConfigResources.Culture = Thread.CurrentThread.CurrentCulture;
+			this.resourceCulture = Thread.CurrentThread.CurrentCulture;
 		}
 
 		public override void RenderControl(HtmlTextWriter writer)
@@ -34,7 +37,7 @@ namespace SourceCode.Forms.Controls.Web.CalendarPickerConfiguration
 			{
 				// The popup header text travels as an attribute on the wrapper, not as rendered
 				// text.
-				mainPanel.Attributes.Add("locPopupHeader_CalendarPicker", Properties.CalendarPickerConfigResources.HeaderTitle);
+				mainPanel.Attributes.Add("locPopupHeader_CalendarPicker", this.GetResourceString("HeaderTitle"));
 
 				#region Main Layout
 
@@ -54,7 +57,7 @@ namespace SourceCode.Forms.Controls.Web.CalendarPickerConfiguration
 				
 
 				var previewPanelHeader = new GenericTemplateImplementation();
-				previewPanelHeader.InstantiateControls.Add(new LiteralControl(Properties.CalendarPickerConfigResources.PreviewTitle));
+				previewPanelHeader.InstantiateControls.Add(new LiteralControl(this.GetResourceString("PreviewTitle")));
 				previewPanel.Header = previewPanelHeader;
 
 				var previewPanelContent = new GenericTemplateImplementation();
@@ -72,7 +75,7 @@ namespace SourceCode.Forms.Controls.Web.CalendarPickerConfiguration
 
 
 				var settingsPanelHeader = new GenericTemplateImplementation();
-				settingsPanelHeader.InstantiateControls.Add(new LiteralControl(Properties.CalendarPickerConfigResources.SettingsTitle));
+				settingsPanelHeader.InstantiateControls.Add(new LiteralControl(this.GetResourceString("SettingsTitle")));
 				settingsPanel.Header = settingsPanelHeader;
 
 				var tabBodyContent = new GenericTemplateImplementation();
@@ -95,13 +98,13 @@ namespace SourceCode.Forms.Controls.Web.CalendarPickerConfiguration
 
 				// The order of the adds to calendarPickerForm sets the on-screen order: date,
 				// first day, time, format, minutes, seconds.
-				Checkbox showDateCheckBox = new Checkbox() { ID = "dateCheckBox", Label = Properties.CalendarPickerConfigResources.DateTitle };
+				Checkbox showDateCheckBox = new Checkbox() { ID = "dateCheckBox", Label = this.GetResourceString("DateTitle") };
 				dateCheckBoxArea.Controls.Add(showDateCheckBox);
 				calendarPickerForm.Controls.Add(dateCheckBoxArea);
 
 				DropDownListInternal firstDayList = new DropDownListInternal() { ControlID = "firstDayControl" };
 
-				LiteralControl firstDayTitle = new LiteralControl(Properties.CalendarPickerConfigResources.FirstDayTitle);
+				LiteralControl firstDayTitle = new LiteralControl(this.GetResourceString("FirstDayTitle"));
 				firstDayTitle.ID = "firstDayControlLabel";
 
 				firstDayAreaLabelArea.Controls.Add(firstDayTitle);
@@ -112,13 +115,13 @@ namespace SourceCode.Forms.Controls.Web.CalendarPickerConfiguration
 
 				calendarPickerForm.Controls.Add(firstDayArea);
 
-				Checkbox showTimeCheckBox = new Checkbox() { ID = "timeCheckBox", Label = Properties.CalendarPickerConfigResources.TimeTitle };
+				Checkbox showTimeCheckBox = new Checkbox() { ID = "timeCheckBox", Label = this.GetResourceString("TimeTitle") };
 				timeCheckBoxArea.Controls.Add(showTimeCheckBox);
 				calendarPickerForm.Controls.Add(timeCheckBoxArea);
 
 				DropDownListInternal formatTimeControlsList = new DropDownListInternal() { ControlID = "formatTimeControl" };
 
-				LiteralControl formatTimeControlsTitle = new LiteralControl(Properties.CalendarPickerConfigResources.FormatTitle);
+				LiteralControl formatTimeControlsTitle = new LiteralControl(this.GetResourceString("FormatTitle"));
 				formatTimeControlsTitle.ID = "formatTimeControlLabel";
 
 				formatTimeControlLabelArea.Controls.Add(formatTimeControlsTitle);
@@ -130,14 +133,14 @@ namespace SourceCode.Forms.Controls.Web.CalendarPickerConfiguration
 
 				// Only a label is added here. The minute and second areas hold no input control
 				// when rendered.
-				LiteralControl minTitle = new LiteralControl(Properties.CalendarPickerConfigResources.MinuteTitle);
+				LiteralControl minTitle = new LiteralControl(this.GetResourceString("MinuteTitle"));
 				minTitle.ID = "minIntervalTextBoxLabel";
 				minIntervalLabelArea.Controls.Add(minTitle);
 				minIntervalArea.Controls.Add(minIntervalLabelArea);
 
 				calendarPickerForm.Controls.Add(minIntervalArea);
 
-				LiteralControl secTitle = new LiteralControl(Properties.CalendarPickerConfigResources.SecondTitle);
+				LiteralControl secTitle = new LiteralControl(this.GetResourceString("SecondTitle"));
 				secTitle.ID = "secIntervalTextBoxLabel";
 				secIntervalLabelArea.Controls.Add(secTitle);
 				secIntervalArea.Controls.Add(secIntervalLabelArea);
@@ -166,6 +169,11 @@ namespace SourceCode.Forms.Controls.Web.CalendarPickerConfiguration
 				propertiesTextArea.Style.Add("display", "none");
 				propertiesTextArea.RenderControl(writer);
 			}
+		}
+
+		private string GetResourceString(string name)
+		{
+			return Properties.CalendarPickerConfigResources.ResourceManager.GetString(name, this.resourceCulture);
 		}
 	}
 }
