@@ -34,7 +34,7 @@ namespace SourceCode.Forms.Controls.Web
             // Registers the client behaviour script under the name CustomToolbarButtonBehaviour so
             // it loads with the button.
             ControlHelper.HandleExtraPaths(this, null,
-                new[] { "CustomToolbarButtonBehaviour:SourceCode.Forms.Controls.Web.CustomToolbarButton.JS.CustomToolbarButtonBehaviour.js.js" }, null, null);
+                new[] { "CustomToolbarButtonBehaviour:SourceCode.Forms.Controls.Web.CustomToolbarButton.JS.CustomToolbarButtonBehaviour.js" }, null, null);
 		
 			_text = "Label";
             
