@@ -107,11 +107,11 @@ namespace SourceCode.Forms.Controls.Web
         }
 
         /// <summary>
-        /// Each resource text is HTML-encoded before it is placed between the single quotes.
+        /// Each resource text is JavaScript-string-encoded before it is placed between the single quotes.
         /// </summary>
         private string EscJSResVal(string val)
         {
-            return HttpUtility.HtmlEncode(val);
+            return HttpUtility.JavaScriptStringEncode(val);
         }
 
     }
