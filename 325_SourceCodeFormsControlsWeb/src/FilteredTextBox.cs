@@ -28,7 +28,7 @@ namespace SourceCode.Forms.Controls.Web
         /// <summary>
         /// No filtering will be done for the particular key pressed.
         /// </summary>
-        None = 22,
+        None = 16,
     }
 
     /// <summary>
