@@ -456,7 +456,8 @@ namespace SourceCode.Forms.Controls.Web
         public override void RenderControl(HtmlTextWriter writer)
         {
             // Renders the live child controls first. In PreviewSave and Popup states a plain
-            // static anchor is then written after them as the preview.
+            // static anchor is then written after them as the preview. Its ID ends in
+            // "_HyperlinkPreview", so it does not clash with the live anchor.
             base.RenderControl(writer);
 
             if (State == ControlState.PreviewSave || State == ControlState.Popup)
@@ -465,7 +466,7 @@ namespace SourceCode.Forms.Controls.Web
 
                 hyperlink.NavigateUrl = "javascript:void(0)";
 
-                hyperlink.ControlID = this.ControlID + "_Hyperlink";
+                hyperlink.ControlID = this.ControlID + "_HyperlinkPreview";
 
                 hyperlink.Attributes.Add("name", HttpUtility.HtmlAttributeEncode(ControlName));
 
