@@ -544,11 +544,10 @@ namespace SourceCode.Forms.Controls.Web
                             TableCellInternal lastCell = tableRow.Cells[tableRow.Cells.Count - 1] as TableCellInternal;                            
                             cellAggregation.CssClass += " left";
 
-                            // Assumes every row's first cell has a class attribute, because
-                            // Contains on a null value would throw. The left border class moves
-                            // from the old first cell onto the new aggregation cell, so the border
-                            // stays at the outer edge.
-                            if (tableRow.Cells[0].Attributes["class"].Contains("row-border-left"))
+                            // A first cell without a class attribute has no border class to move.
+                            // The left border class moves from the old first cell onto the new
+                            // aggregation cell, so the border stays at the outer edge.
+                            if (tableRow.Cells[0].Attributes["class"] != null && tableRow.Cells[0].Attributes["class"].Contains("row-border-left"))
                             {
                                 tableRow.Cells[0].Attributes["class"] = tableRow.Cells[0].Attributes["class"].Replace("row-border-left", "");
                                 cellAggregation.CssClass += " row-border-left ";                           
