@@ -24,9 +24,9 @@ namespace SourceCode.Forms.Controls.Web
         {
             get
             {
-                // The fallback is true while the DefaultValue attribute says false, so an unset
-                // value reads as horizontal even though the designer treats false as the default.
-                return this.GetPropertyValue("IsHorizontal", true);
+                // The fallback is false, matching the DefaultValue attribute, so an unset
+                // value reads as vertical just as the designer treats false as the default.
+                return this.GetPropertyValue("IsHorizontal", false);
             }
 
             set
