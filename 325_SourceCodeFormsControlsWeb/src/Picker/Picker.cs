@@ -299,7 +299,7 @@ namespace SourceCode.Forms.Controls.Web.Picker
 			ClientProperties.Identifier = _valueProperty;
 			ClientProperties.SmartObject = _associationSO;
 			ClientProperties.SmartObjectMethod = _associationMethod;
-			ClientProperties.Delimiter = _delimiter;
+			ClientProperties.Delimiter = Delimiter;
 			ClientProperties.SaveXML = _saveXml;
 			ClientProperties.AllowMultipleSelections = _allowMultipleSelections;
 			ClientProperties.IsEnabled = IsEnabled;
@@ -310,11 +310,11 @@ namespace SourceCode.Forms.Controls.Web.Picker
 			ClientProperties.IsReadOnly = IsReadOnly;
 			ClientProperties.Width = Width.IsEmpty ? "100%" : Width.ToString();
 			ClientProperties.Tooltip = _toolTip;
-			// Fields are passed raw, so the clamping done by the MaxRows, SearchLimit and PageSize
-			// getters is not applied here.
-			ClientProperties.MaxRows = _maxRows;
-			ClientProperties.SearchLimit = _searchLimit;
-			ClientProperties.PageSize = _pageSize;
+			// Values are read through the MaxRows, SearchLimit and PageSize getters, so their
+			// clamping is applied here.
+			ClientProperties.MaxRows = MaxRows;
+			ClientProperties.SearchLimit = SearchLimit;
+			ClientProperties.PageSize = PageSize;
 			ClientProperties.TabIndex = TabIndex;
 			ClientProperties.SetValueUseContains = SetValueUseContains;
 			ClientProperties.ChangeOnEditCompleted = ChangeOnEditCompleted;
