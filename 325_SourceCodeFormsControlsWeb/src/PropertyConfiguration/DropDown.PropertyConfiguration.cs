@@ -1,5 +1,6 @@
 namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
 {
+    using System.Globalization;
     using System.Threading;
     using System.Web.UI;
 
@@ -12,6 +13,8 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
     /// </summary>
     public class AssociationPropertyConfig : PropertyConfigurationBase
     {
+        private CultureInfo resourceCulture;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="AssociationPropertyConfig"/> class.
         /// </summary>
@@ -21,11 +24,10 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             this.FormattingPaths.Add("DropDownConfig", "SourceCode.Forms.Controls.Web.DropDown.PropertyConfiguration.CSS.PropertyConfig.css");
             this.Name = "DropDown";
 
-            // Resource lookups from both string tables follow the current thread's culture, so
-            // every text rendered below comes out in the requesting user's language.
-            Properties.DropDownPropertyConfig.Culture = Thread.CurrentThread.CurrentCulture;
-            // The picker table is set as well because the first page reads one message from it.
-            Properties.PickerPropertyConfig.Culture = Thread.CurrentThread.CurrentCulture;
+            // Resource lookups from both string tables follow the culture of the thread that built
+            // this control, so every text rendered below comes out in the requesting user's language.
+            // The picker table is read with it as well because the first page reads one message from it.
+            this.resourceCulture = Thread.CurrentThread.CurrentCulture;
         }
 
         /// <summary>
@@ -39,12 +41,12 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             PanelInternal firstPage = new PanelInternal();
             // The "loc" attributes carry localized messages that the script reads at run time, so
             // renaming one breaks the client side.
-            firstPage.Attributes.Add("locDropDownConfigHeader", Properties.DropDownPropertyConfig.DropDownConfigHeader);
-            firstPage.Attributes.Add("locDisplayItems", Properties.DropDownPropertyConfig.DisplayItems);
-            firstPage.Attributes.Add("locDisplayTemplateHeader", Properties.DropDownPropertyConfig.DisplayTemplateHeader);
-            firstPage.Attributes.Add("locItemsRequired", Properties.DropDownPropertyConfig.ItemsRequired);
-            firstPage.Attributes.Add("locSelectSoErrorNoListMethod", Properties.PickerPropertyConfig.locSelectSoErrorNoListMethod);
-            firstPage.Attributes.Add("locOptionNone", Properties.DropDownPropertyConfig.OptionNone);
+            firstPage.Attributes.Add("locDropDownConfigHeader", this.GetResourceString("DropDownConfigHeader"));
+            firstPage.Attributes.Add("locDisplayItems", this.GetResourceString("DisplayItems"));
+            firstPage.Attributes.Add("locDisplayTemplateHeader", this.GetResourceString("DisplayTemplateHeader"));
+            firstPage.Attributes.Add("locItemsRequired", this.GetResourceString("ItemsRequired"));
+            firstPage.Attributes.Add("locSelectSoErrorNoListMethod", Properties.PickerPropertyConfig.ResourceManager.GetString("locSelectSoErrorNoListMethod", this.resourceCulture));
+            firstPage.Attributes.Add("locOptionNone", this.GetResourceString("OptionNone"));
             firstPage.ControlID = "propertyConfig_firstPage";
             firstPage.CssClass = "wrapper";
 
@@ -57,8 +59,8 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
 
             PanelInternal parentPanel1 = new PanelInternal();
             parentPanel1.ControlID = "propertyConfig_TreeCont";
-            parentPanel1.Attributes.Add("locSelectSmartObjectHeader", Properties.DropDownPropertyConfig.SelectSOHeader);
-            parentPanel1.Attributes.Add("locSelectSOError", Properties.DropDownPropertyConfig.SelectSoError);
+            parentPanel1.Attributes.Add("locSelectSmartObjectHeader", this.GetResourceString("SelectSOHeader"));
+            parentPanel1.Attributes.Add("locSelectSOError", this.GetResourceString("SelectSoError"));
             // The drawer takes its content through a template, so the inner panel is wrapped
             // instead of being added as a child control.
             GenericTemplateImplementation template = new GenericTemplateImplementation();
@@ -75,10 +77,10 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
 
             PanelInternal parentPanel2 = new PanelInternal();
             parentPanel2.ControlID = "propertyConfig_AssocCont";
-            parentPanel2.Attributes.Add("locNodeAssociatedSmartObjects", Properties.DropDownPropertyConfig.nodeAssociatedSmartObjects);
-            parentPanel2.Attributes.Add("locNodeCompositeSmartObjects", Properties.DropDownPropertyConfig.nodeCompositeSmartObjects);
-            parentPanel2.Attributes.Add("locSelectLookupSmartObjectHeader", Properties.DropDownPropertyConfig.SelectLookupSOHeader);
-            parentPanel2.Attributes.Add("locSelectLookupSOError", Properties.DropDownPropertyConfig.SelectLookupSoError);
+            parentPanel2.Attributes.Add("locNodeAssociatedSmartObjects", this.GetResourceString("nodeAssociatedSmartObjects"));
+            parentPanel2.Attributes.Add("locNodeCompositeSmartObjects", this.GetResourceString("nodeCompositeSmartObjects"));
+            parentPanel2.Attributes.Add("locSelectLookupSmartObjectHeader", this.GetResourceString("SelectLookupSOHeader"));
+            parentPanel2.Attributes.Add("locSelectLookupSOError", this.GetResourceString("SelectLookupSoError"));
             // This is a new drawer for the association page; the first page has already rendered
             // and keeps its own drawer.
             drawerPanel = new Panel();
@@ -110,10 +112,10 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             secondPage.Controls.Add(drawerPanel);
 
             PanelInternal parentPanel3 = new PanelInternal();
-            parentPanel3.Attributes.Add("locEmptyFixedListValidation", Properties.DropDownPropertyConfig.EmptyFixedListValidation);
-            parentPanel3.Attributes.Add("locFixedListDialogTitle", Properties.DropDownPropertyConfig.FixedListDialogTitle);
-            parentPanel3.Attributes.Add("locFixedListItemsLabel", Properties.DropDownPropertyConfig.FixedListItemsLabel);
-            parentPanel3.Attributes.Add("locFixedListItemsWatermark", Properties.DropDownPropertyConfig.FixedListItemsWatermark);
+            parentPanel3.Attributes.Add("locEmptyFixedListValidation", this.GetResourceString("EmptyFixedListValidation"));
+            parentPanel3.Attributes.Add("locFixedListDialogTitle", this.GetResourceString("FixedListDialogTitle"));
+            parentPanel3.Attributes.Add("locFixedListItemsLabel", this.GetResourceString("FixedListItemsLabel"));
+            parentPanel3.Attributes.Add("locFixedListItemsWatermark", this.GetResourceString("FixedListItemsWatermark"));
             parentPanel3.ControlID = "propertyConfig_secondPageInternal";
             parentPanel3.CssClass = "wrapper association-property-config";
             template = new GenericTemplateImplementation();
@@ -128,7 +130,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             Input.RadioButton Input5 = new Input.RadioButton()
             {
                 ID = "propertyConfig_fixedListRadioButton",
-                Label = Properties.DropDownPropertyConfig.UseFixedListAsDataSource,
+                Label = this.GetResourceString("UseFixedListAsDataSource"),
                 Name = "propertyConfig_toggleDataSource"
             };
             panel6.Controls.Add(Input5);
@@ -139,7 +141,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             {
                 ID = "propertyConfig_fixedListFormField",
                 Disabled = true,
-                Text = Properties.DropDownPropertyConfig.FixedListLabel
+                Text = this.GetResourceString("FixedListLabel")
             };
             parentPanel3.Controls.Add(FormField8);
 
@@ -157,7 +159,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             {
                 ID = "propertyConfig_smartObjectRadioButton",
                 Checked = true,
-                Label = Properties.DropDownPropertyConfig.UseSmartObjectAsDataSource,
+                Label = this.GetResourceString("UseSmartObjectAsDataSource"),
                 Name = "propertyConfig_toggleDataSource"
             };
             parentPanel3.Controls.Add(Input4);
@@ -166,7 +168,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             Input.Checkbox IsCompositeCheckBox = new Input.Checkbox()
             {
                 ID = "propertyConfig_IsCompositeCheckBox",
-                Label = Properties.DropDownPropertyConfig.UseCompositeSO
+                Label = this.GetResourceString("UseCompositeSO")
             };
             panel5.Controls.Add(IsCompositeCheckBox);
 
@@ -181,7 +183,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             FormField FormField9 = new FormField()
             {
                 ID = "propertyConfig_ffCompositeSO",
-                Text = Properties.DropDownPropertyConfig.CompositeSOName
+                Text = this.GetResourceString("CompositeSOName")
             };
             LookupBox CompositeSOTextBox = new LookupBox()
             {
@@ -196,7 +198,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             FormField FormField0 = new FormField()
             {
                 ID = "propertyConfig_ffAssociationSO",
-                Text = Properties.DropDownPropertyConfig.labelSmartObject,
+                Text = this.GetResourceString("labelSmartObject"),
                 AlternateCssClass = "property-AssociationSO"
             };
             LookupBox AssociationSOTextBox = new LookupBox()
@@ -213,7 +215,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             FormField FormField3 = new FormField()
             {
                 ID = "propertyConfig_ffAssociationSOMethod",
-                Text = Properties.DropDownPropertyConfig.labelMethod,
+                Text = this.GetResourceString("labelMethod"),
                 AlternateCssClass = "property-AssociationMethod"
             };
             DropDownListInternal ddListAssociationSOMethod = new DropDownListInternal()
@@ -227,7 +229,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             FormField FormField2 = new FormField()
             {
                 ID = "propertyConfig_ffValueProperty",
-                Text = Properties.DropDownPropertyConfig.labelValue,
+                Text = this.GetResourceString("labelValue"),
                 AlternateCssClass = "property-ValueProperty"
             };
             DropDownListInternal ddListValueProperty = new DropDownListInternal()
@@ -243,8 +245,8 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             {
                 ID = "propertyConfig_ffPreloadData",
                 Name = "propertyConfig_ffPreloadData",
-                Label = Properties.DropDownPropertyConfig.PreloadDataCheck,
-                Description = Properties.DropDownPropertyConfig.PreloadDataCheckTooltip
+                Label = this.GetResourceString("PreloadDataCheck"),
+                Description = this.GetResourceString("PreloadDataCheckTooltip")
             };
             panel4.Controls.Add(ffPreloadData);
             parentPanel3.Controls.Add(panel4);
@@ -252,8 +254,8 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             FormField FormField6 = new FormField()
             {
                 ID = "propertyConfig_ffDefaultProperty",
-                Text = Properties.DropDownPropertyConfig.LabelDefault,
-                Title = Properties.DropDownPropertyConfig.LabelDefault_Tooltip,
+                Text = this.GetResourceString("LabelDefault"),
+                Title = this.GetResourceString("LabelDefault_Tooltip"),
                 AlternateCssClass = "property-DefaultSOProperty"
             };
             DropDownListInternal ddListDefaultProperty = new DropDownListInternal()
@@ -275,7 +277,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             {
                 ID = "propertyConfig_WithoutDisplaySORadioButton",
                 Name = "propertyConfig_ToggleDisplaySORadioButtonGroup",
-                Label = Properties.DropDownPropertyConfig.withoutDisplaySo
+                Label = this.GetResourceString("withoutDisplaySo")
             };
             panel4.Controls.Add(WithoutDisplaySORadioButton);
             parentPanel3.Controls.Add(panel4);
@@ -283,7 +285,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             FormField FormField5 = new FormField()
             {
                 ID = "propertyConfig_ffAssociationSODisplayTemplate",
-                Text = Properties.DropDownPropertyConfig.labelDisplay,
+                Text = this.GetResourceString("labelDisplay"),
                 AlternateCssClass = "property-DisplayTemplate"
             };
             LookupBox AssociationSODisplayTemplateTextBox = new LookupBox()
@@ -306,7 +308,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             {
                 ID = "propertyConfig_WithDisplaySORadioButton",
                 Name = "propertyConfig_ToggleDisplaySORadioButtonGroup",
-                Label = Properties.DropDownPropertyConfig.withDisplaySo
+                Label = this.GetResourceString("withDisplaySo")
             };
             panel4.Controls.Add(WithDisplaySORadioButton);
 
@@ -315,7 +317,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             FormField FormField7 = new FormField()
             {
                 ID = "propertyConfig_ffDisplaySO",
-                Text = Properties.DropDownPropertyConfig.labelLookupSmartObject,
+                Text = this.GetResourceString("labelLookupSmartObject"),
                 AlternateCssClass = "property-DisplaySO"
             };
             LookupBox DisplaySOTextBox = new LookupBox()
@@ -332,7 +334,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             FormField FormField11 = new FormField()
             {
                 ID = "propertyConfig_ffDisplaySOMethod",
-                Text = Properties.DropDownPropertyConfig.labelLookupMethod,
+                Text = this.GetResourceString("labelLookupMethod"),
                 AlternateCssClass = "property-DisplayMethod"
             };
             DropDownListInternal ddListDisplaySOMethod = new DropDownListInternal()
@@ -346,7 +348,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             FormField FormField13 = new FormField()
             {
                 ID = "propertyConfig_ffAssociatedJoinProperty",
-                Text = Properties.DropDownPropertyConfig.labelSourceJoinProperty,
+                Text = this.GetResourceString("labelSourceJoinProperty"),
                 AlternateCssClass = "property-AssociatedJoinProperty"
             };
             // The join properties render as read-only panels instead of inputs, and the client
@@ -358,7 +360,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             FormField FormField14 = new FormField()
             {
                 ID = "propertyConfig_ffDisplayJoinProperty",
-                Text = Properties.DropDownPropertyConfig.labelLookupJoinProperty,
+                Text = this.GetResourceString("labelLookupJoinProperty"),
                 AlternateCssClass = "property-DisplayJoinProperty"
             };
             PanelInternal DisplayJoinProperty = new PanelInternal() { ControlID = "propertyConfig_DisplayJoinProperty", CssClass = "complexPopupReadOnlyWrapper property-DisplayJoinProperty" };
@@ -368,7 +370,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             FormField FormField15 = new FormField()
             {
                 ID = "propertyConfig_ffDisplaySODisplayTemplate",
-                Text = Properties.DropDownPropertyConfig.labelDisplay,
+                Text = this.GetResourceString("labelDisplay"),
                 AlternateCssClass = "property-DisplayTemplateForDisplaySO"
             };
             LookupBox DisplaySODisplayTemplateTextBox = new LookupBox()
@@ -386,7 +388,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             {
                 ID = "propertyConfig_FilterFromControl",
                 Name = "propertyConfig_ToggleFilterFromControl",
-                Label = Properties.DropDownPropertyConfig.FilterFromControl
+                Label = this.GetResourceString("FilterFromControl")
             };
             panel4.Controls.Add(FilterFromControlCheckbox);
             smartObjectPanel.Controls.Add(panel4);
@@ -394,7 +396,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             FormField FormField17 = new FormField()
             {
                 ID = "propertyConfig_ffParentControl",
-                Text = Properties.DropDownPropertyConfig.ParentControl,
+                Text = this.GetResourceString("ParentControl"),
                 AlternateCssClass = "property-ParentControl"
             };
             // The parent-control list starts empty; the script fills it with controls on the form
@@ -410,7 +412,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             FormField FormField18 = new FormField()
             {
                 ID = "propertyConfig_ffParentJoinProperty",
-                Text = Properties.DropDownPropertyConfig.ParentJoinProperty,
+                Text = this.GetResourceString("ParentJoinProperty"),
                 AlternateCssClass = "property-ParentJoinProperty"
             };
             PanelInternal ParentJoinProperty = new PanelInternal() { ControlID = "propertyConfig_ParentJoinProperty", CssClass = "complexPopupReadOnlyWrapper" };
@@ -420,7 +422,7 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             FormField FormField19 = new FormField()
             {
                 ID = "propertyConfig_ffChildJoinProperty",
-                Text = Properties.DropDownPropertyConfig.ChildJoinProperty,
+                Text = this.GetResourceString("ChildJoinProperty"),
                 AlternateCssClass = "property-ChildJoinProperty"
             };
             DropDownListInternal ddChildJoinProperty = new DropDownListInternal()
@@ -439,6 +441,11 @@ namespace SourceCode.Forms.Controls.Web.PropertyConfiguration
             TextBoxInternal Control = new TextBoxInternal() { ControlID = "propertyConfig_propertiesXml" };
             Control.Style.Add("display", "none");
             Control.RenderControl(writer);
+        }
+
+        private string GetResourceString(string name)
+        {
+            return Properties.DropDownPropertyConfig.ResourceManager.GetString(name, this.resourceCulture);
         }
     }
 }
