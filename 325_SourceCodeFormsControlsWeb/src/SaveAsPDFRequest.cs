@@ -149,14 +149,14 @@ namespace SourceCode.Forms.Controls.Web
 
         /// <summary>
         /// Finds the first src=" link ending at /runtime/file.ashx whose prefix is a relative URI,
-        /// and points every copy of that prefix at UrlBase. Null or empty HTML is left as it is;
-        /// otherwise UrlBase must be non-empty, since its last character is read.
+        /// and points every copy of that prefix at UrlBase. Null or empty HTML, or a null or empty
+        /// UrlBase, leaves HTML as it is.
         /// </summary>
         public static void FixSMOImageMappingOnBaseURL(SaveAsPDFRequest request)
         {
             bool fixMappingNeeded = false;
 
-            if (request.HTML != null && request.HTML.Length > 0)
+            if (request.HTML != null && request.HTML.Length > 0 && !string.IsNullOrEmpty(request.UrlBase))
             {
                 string sourceStringFound = "";
                 string sourceStringToReplace = "";
