@@ -91,7 +91,7 @@ namespace SourceCode.Forms.Controls.Web
         {
             // Unlike the other properties, the client name here has no leading underscore.
             get => GetPropertyValue(nameof(ActiveTag), "");
-            set => SetPropertyValue(nameof(ActiveTag), "");
+            set => SetPropertyValue(nameof(ActiveTag), value);
         }
     }
 }
