@@ -87,7 +87,7 @@ namespace SourceCode.Forms.Controls.Web
         [DefaultValue(false)]
         public bool IsResponsive
         {
-            get { return GetPropertyValue("IsResponsive", true); }
+            get { return GetPropertyValue("IsResponsive", false); }
             set { SetPropertyValue("IsResponsive", value); }
         }
 
