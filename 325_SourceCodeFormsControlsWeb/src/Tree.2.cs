@@ -151,7 +151,22 @@ namespace SourceCode.Forms.Controls.Web
 			_treeExtender.ControlID = ControlID;
 			_treeExtender.TargetControlID = ControlID + "_Tree";
 			// The first level is loaded up front, and deeper levels arrive through callbacks.
-			_treeExtender.StartNodes = GetLevelXml("1");
+			if (!String.IsNullOrEmpty(_rootSO))
+			{
+				server = ConnectionClass.GetSmartObjectClient();
+				try
+				{
+					_treeExtender.StartNodes = GetLevelXml("1");
+				}
+				finally
+				{
+					ConnectionClass.Cleanup(server);
+				}
+			}
+			else
+			{
+				_treeExtender.StartNodes = GetLevelXml("1");
+			}
 			_treeExtender.ValueProperty = _valueProperty;
 			_treeExtender.DisplayTemplate = _displayTemplate;
 			_treeExtender.IsEnabled = IsEnabled;
@@ -416,7 +431,7 @@ namespace SourceCode.Forms.Controls.Web
 					SmartObject so = server.GetSmartObject(new Guid(cNode.Attributes["Guid"].Value));
 					j.To = so;
 					j.To.ResultName = so.Guid.ToString();
-					j.To.MethodToExecute = currentSo.Default.DefaultMethods["list"].Method.Name;
+					j.To.MethodToExecute = so.Default.DefaultMethods["list"].Method.Name;
 					so.ResultName = so.Guid.ToString();
 					// Only the deepest level is filtered by the requested value. The upper levels
 					// follow through the joins.
@@ -437,6 +452,11 @@ namespace SourceCode.Forms.Controls.Web
 				SmartObjectList soList = server.ExecuteList(jo, "");
 
 				xml.Append("<nodes>");
+				if (soList.SmartObjectsList.Count == 0)
+				{
+					xml.Append("</nodes>");
+					return xml.ToString();
+				}
 				// Only the first result row is used to rebuild the path.
 				SmartObject joSo = soList.SmartObjectsList[0];
 
@@ -494,10 +514,12 @@ namespace SourceCode.Forms.Controls.Web
             }
 
             // The callback argument has the form "value_level;currentValue". The first part comes
-            // from a node id written as "{value}_{level}".
-            _selectedNodeValue = args.Split(';')[0].Split('_')[0];
+            // from a node id written as "{value}_{level}", so it is split at its last '_'.
+            string nodePart = args.Split(';')[0];
+            int levelSeparator = nodePart.LastIndexOf('_');
+            _selectedNodeValue = levelSeparator >= 0 ? nodePart.Substring(0, levelSeparator) : nodePart;
 			// SelectedLevel stays null when the first part has no underscore.
-			if (args.Split(';')[0].Contains("_")) _selectedLevel = args.Split(';')[0].Split('_')[1];
+			if (levelSeparator >= 0) _selectedLevel = nodePart.Substring(levelSeparator + 1);
             _currentValue = args.Split(';')[1];
         }
         #endregion Public Constructors
