@@ -141,7 +141,22 @@ namespace SourceCode.Forms.Controls.Web
             _treeExtender.ControlID = ControlID;
             // Must equal the text area ID set above, or the extender has no element to attach to.
             _treeExtender.TargetControlID = ControlID + "_Tree";
-            _treeExtender.StartNodes = GetLevelXml("1");
+            if (!string.IsNullOrEmpty(_rootSO))
+            {
+                server = ConnectionClass.GetSmartObjectClient();
+                try
+                {
+                    _treeExtender.StartNodes = GetLevelXml("1");
+                }
+                finally
+                {
+                    ConnectionClass.Cleanup(server);
+                }
+            }
+            else
+            {
+                _treeExtender.StartNodes = GetLevelXml("1");
+            }
             _treeExtender.ValueProperty = _valueProperty;
             _treeExtender.DisplayTemplate = _displayTemplate;
             _treeExtender.IsEnabled = IsEnabled;
@@ -439,7 +454,7 @@ namespace SourceCode.Forms.Controls.Web
                     SmartObject soj = server.GetSmartObject(new Guid(pNode.Attributes["Guid"].Value));
                     j.To = soj;
                     j.To.ResultName = soj.Guid.ToString();
-                    j.To.MethodToExecute = so.Default.DefaultMethods["list"].Method.Name;
+                    j.To.MethodToExecute = soj.Default.DefaultMethods["list"].Method.Name;
                     soj.ResultName = soj.Guid.ToString();
 
                     // Only the deepest level is filtered, by the saved value. The joins then
@@ -465,6 +480,10 @@ namespace SourceCode.Forms.Controls.Web
                 nodeXml.Append("<nodes>");
 
                 // Only the first joined row is read; the whole path is taken from it.
+                if (col.SmartObjectsList.Count == 0)
+                {
+                    return "<nodes></nodes>";
+                }
                 SmartObject soLevel = col.SmartObjectsList[0];
 
                 // For each level i below the deepest, the property named by level i+1's
@@ -506,12 +525,14 @@ namespace SourceCode.Forms.Controls.Web
             }
 
             // The argument has the form "value_level;currentValue". Text before the first ';' is
-            // split on '_': the first piece is the node value and the second, if present, is the
-            // level. A value that contains '_' keeps only its part before the first '_'.
-            _selectedNodeValue = args.Split(new char[] { ';' })[0].Split(new char[] { '_' })[0];
+            // split at the last '_': the text before it is the node value and the text after it,
+            // if present, is the level.
+            string nodePart = args.Split(new char[] { ';' })[0];
+            int levelSeparator = nodePart.LastIndexOf('_');
+            _selectedNodeValue = levelSeparator >= 0 ? nodePart.Substring(0, levelSeparator) : nodePart;
 
-            if(args.Split(new char[] { ';' })[0].Contains("_"))
-            _selectedLevel = args.Split(new char[] { ';' })[0].Split(new char[] { '_' })[1];
+            if (levelSeparator >= 0)
+            _selectedLevel = nodePart.Substring(levelSeparator + 1);
 
             // The argument must contain a ';', or indexing [1] throws IndexOutOfRangeException. An
             // empty current value selects the load-children branch in RaiseCallbackEvent.
