@@ -41,7 +41,8 @@ namespace SourceCode.Authorization.Service
 						// a 32-byte hash.
 						var bytes = Encoding.Unicode.GetBytes(x.Item1.ToLowerInvariant());
 						// Buffer the computed hash
-						values[0] = (object) NameIdCollection._sha.ComputeHash(bytes);
+						lock (NameIdCollection._sha)
+							values[0] = (object) NameIdCollection._sha.ComputeHash(bytes);
 						values[1] = x.Item2;
 						return values;
 					}).GetEnumerator();
