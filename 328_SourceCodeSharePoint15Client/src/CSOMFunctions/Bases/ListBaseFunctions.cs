@@ -14,6 +14,9 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
 	{
 		#region Fields
 		private Context _context;
+
+		private static readonly ParameterExpression ListParameter =
+			Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
 		#endregion
 
 		#region Properties
@@ -194,9 +197,9 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
             }
             // An ExceptionHandlingScope with an empty catch swallows a server-side "folder not
             // found" error, so a missing folder comes back with Name never loaded. This check
-            // turns that case into null. It is only reliable after ExecuteQuery has run, so with a
-            // non-terminal plan the result is null here even when the folder exists.
-            if (!folder.IsPropertyAvailable("Name"))
+            // turns that case into null. It is only reliable after ExecuteQuery has run, so it is
+            // applied only for a terminal plan.
+            if (clientExecutionPlanContext.IsTerminal && !folder.IsPropertyAvailable("Name"))
             {
                 folder = null;
             }
@@ -518,10 +521,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
                 //Only apply filter on OData call if an expression was created
                 if (filterExpression != null)
                 {
-                    // The Where lambda gets a fresh parameter, different from the parameters used
-                    // inside filterExpression. The CSOM provider must accept that mismatch;
-                    // compiling the expression locally would fail.
-                    var pe = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                    // The Where lambda takes the same parameter that filterExpression uses.
+                    var pe = ListParameter;
                     var callWhere = Expression.Call(typeof(System.Linq.Queryable), "Where", new Type[] { returnValue.ElementType }, returnValue.Expression, Expression.Lambda<Func<Microsoft.SharePoint.Client.List, bool>>(filterExpression, new ParameterExpression[] { pe }));
                     returnValue = returnValue.Provider.CreateQuery<Microsoft.SharePoint.Client.List>(callWhere);
                 }
@@ -547,23 +548,23 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
                 switch (propertyName)
                 {
                     case "Id":
-                        var pe = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var pe = ListParameter;
                         memberExpression = Expression.Property(pe, "Id");
                         // The value must parse as a Guid, or FormatException is thrown.
                         valueExpression = Expression.Constant(Guid.Parse(queryField.PropertyValue.ToString()));
                         break;
                     case "Title":
-                        var peTitle = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var peTitle = ListParameter;
                         memberExpression = Expression.Property(peTitle, "Title");
                         valueExpression = Expression.Constant(queryField.PropertyValue.ToString());
                         break;
                     case "Description":
-                        var peDescription = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var peDescription = ListParameter;
                         memberExpression = Expression.Property(peDescription, "Description");
                         valueExpression = Expression.Constant(queryField.PropertyValue.ToString());
                         break;
                     case "Name":
-                        var peName = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var peName = ListParameter;
                         var nameProp = typeof(Microsoft.SharePoint.Client.List).GetProperty("RootFolder").PropertyType.GetProperty("Name");
                         memberExpression = Expression.Property(peName, typeof(Microsoft.SharePoint.Client.List).GetProperty("RootFolder"));
                         memberExpression = Expression.Property(memberExpression, nameProp);
@@ -575,7 +576,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
                         // are then reused.
                         if (queryField.PropertyValue is BaseType)
                         {
-                            var peBaseType = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                            var peBaseType = ListParameter;
                             // Both sides are compared as int, so the query carries the enum's
                             // numeric value.
                             var expression = Expression.Convert(Expression.Property(peBaseType, "BaseType"), typeof(int));
@@ -585,7 +586,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
                         }
                         break;
                     case "ListTemplateId":
-                        var listTemplatePe = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var listTemplatePe = ListParameter;
                         // The value must be an integer in invariant culture; this compares it
                         // against BaseTemplate.
                         var baseTemplateValue = int.Parse(queryField.PropertyValue.ToString(), CultureInfo.InvariantCulture);
@@ -593,7 +594,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
                         valueExpression = Expression.Constant(baseTemplateValue);
                         break;
                     case "AllowContentTypes":
-                        var allowContentTypesPe = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var allowContentTypesPe = ListParameter;
                         // bool.Parse accepts only "True" or "False" in any casing; anything else
                         // throws FormatException. The same rule holds for every flag below.
                         var allowContentTypesValue = bool.Parse(queryField.PropertyValue.ToString());
@@ -601,61 +602,61 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
                         valueExpression = Expression.Constant(allowContentTypesValue);
                         break;
                     case "ContentTypesEnabled":
-                        var contentTypesEnabledPe = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var contentTypesEnabledPe = ListParameter;
                         var contentTypesEnabledValue = bool.Parse(queryField.PropertyValue.ToString());
                         memberExpression = Expression.Property(contentTypesEnabledPe, "ContentTypesEnabled");
                         valueExpression = Expression.Constant(contentTypesEnabledValue);
                         break;
                     case "EnableAttachments":
-                        var enableAttachmentsPe = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var enableAttachmentsPe = ListParameter;
                         var enableAttachmentsValue = bool.Parse(queryField.PropertyValue.ToString());
                         memberExpression = Expression.Property(enableAttachmentsPe, "EnableAttachments");
                         valueExpression = Expression.Constant(enableAttachmentsValue);
                         break;
                     case "EnableFolderCreation":
-                        var enableFolderCreationPe = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var enableFolderCreationPe = ListParameter;
                         var enableFolderCreationValue = bool.Parse(queryField.PropertyValue.ToString());
                         memberExpression = Expression.Property(enableFolderCreationPe, "EnableFolderCreation");
                         valueExpression = Expression.Constant(enableFolderCreationValue);
                         break;
                     case "EnableMinorVersions":
-                        var enableMinorVersionsPe = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var enableMinorVersionsPe = ListParameter;
                         var enableMinorVersionsValue = bool.Parse(queryField.PropertyValue.ToString());
                         memberExpression = Expression.Property(enableMinorVersionsPe, "EnableMinorVersions");
                         valueExpression = Expression.Constant(enableMinorVersionsValue);
                         break;
                     case "EnableModeration":
-                        var enableModerationPe = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var enableModerationPe = ListParameter;
                         var enableModerationValue = bool.Parse(queryField.PropertyValue.ToString());
                         memberExpression = Expression.Property(enableModerationPe, "EnableModeration");
                         valueExpression = Expression.Constant(enableModerationValue);
                         break;
                     case "EnableVersioning":
-                        var enableVersioningPe = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var enableVersioningPe = ListParameter;
                         var enableVersioningValue = bool.Parse(queryField.PropertyValue.ToString());
                         memberExpression = Expression.Property(enableVersioningPe, "EnableVersioning");
                         valueExpression = Expression.Constant(enableVersioningValue);
                         break;
                     case "ForceCheckout":
-                        var forceCheckoutPe = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var forceCheckoutPe = ListParameter;
                         var forceCheckoutValue = bool.Parse(queryField.PropertyValue.ToString());
                         memberExpression = Expression.Property(forceCheckoutPe, "ForceCheckout");
                         valueExpression = Expression.Constant(forceCheckoutValue);
                         break;
                     case "Hidden":
-                        var hiddenPe = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var hiddenPe = ListParameter;
                         var hiddenValue = bool.Parse(queryField.PropertyValue.ToString());
                         memberExpression = Expression.Property(hiddenPe, "Hidden");
                         valueExpression = Expression.Constant(hiddenValue);
                         break;
                     case "OnQuickLaunch":
-                        var onQuickLaunchPe = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var onQuickLaunchPe = ListParameter;
                         var onQuickLaunchValue = bool.Parse(queryField.PropertyValue.ToString());
                         memberExpression = Expression.Property(onQuickLaunchPe, "OnQuickLaunch");
                         valueExpression = Expression.Constant(onQuickLaunchValue);
                         break;
                     case "IsPrivate":
-                        var isPrivatePe = Expression.Parameter(typeof(Microsoft.SharePoint.Client.List), "Parameter Expression");
+                        var isPrivatePe = ListParameter;
                         var isPrivateValue = bool.Parse(queryField.PropertyValue.ToString());
                         memberExpression = Expression.Property(isPrivatePe, "IsPrivate");
                         valueExpression = Expression.Constant(isPrivateValue);
