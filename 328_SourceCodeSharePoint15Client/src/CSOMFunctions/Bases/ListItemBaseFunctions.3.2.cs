@@ -109,14 +109,13 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
                 );
             if (includeFile)
             {
-                // Concat returns a new query that is discarded here, so this Include never reaches
-                // the loaded query; the File property is not requested through this line.
-                allItems.Concat(allItems.Include(li => li.File));
+                // The File property is requested through this Include on the loaded query.
+                allItems = allItems.Include(li => li.File);
             }
             foreach (var field in List.Fields)
             {
-                // As with the File include above, the result of Concat is discarded, so per-field
-                // includes do not change what LoadQuery fetches.
+                // The result of Concat is discarded, so per-field includes do not change what
+                // LoadQuery fetches; the default properties already carry the field values.
                 allItems.Concat(allItems.Include(li => li[field.Title]));
             }
             IList<ListItem> allItemsList = Context.ClientContext.LoadQuery(allItems).ToList();
@@ -140,9 +139,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
 
             if (includeFile)
             {
-                // The Concat result is discarded, so the File include does not reach
-                // filterOnlyQuery.
-                filterOnlyQuery.Concat(filterOnlyQuery.Include(li => li.File));
+                // The File include is added to filterOnlyQuery.
+                filterOnlyQuery = filterOnlyQuery.Include(li => li.File);
             }
             foreach (var field in List.Fields)
             {
