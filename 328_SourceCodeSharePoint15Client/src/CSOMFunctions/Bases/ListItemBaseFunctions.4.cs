@@ -108,7 +108,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
 
 			if (includeFile)
 			{
-				fieldsToIncludeIQueryableBase.Concat(fieldsToIncludeIQueryableBase.Include(li => li.File));
+				fieldsToIncludeIQueryableBase = fieldsToIncludeIQueryableBase.Include(li => li.File);
 			}
 
 			//Collection(Microsoft.SharePoint.Client.Field)) . Each (Microsoft.SharePoint.Client.Field) is turned into a method that uses the title of the field.
@@ -156,7 +156,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
 
 			if (includeFile)
 			{
-				fieldsToIncludeIQueryableBase.Concat(fieldsToIncludeIQueryableBase.Include(li => li.File));
+				fieldsToIncludeIQueryableBase = fieldsToIncludeIQueryableBase.Include(li => li.File);
 			}
 
 			//Collection(Microsoft.SharePoint.Client.Field)) . Each (Microsoft.SharePoint.Client.Field) is turned into a method that uses the title of the field. 
