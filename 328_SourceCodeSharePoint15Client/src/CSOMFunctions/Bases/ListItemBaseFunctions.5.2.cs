@@ -30,7 +30,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
             var rule = XElement.Parse(recurrenceData);
             var ends = rule.Descendants("windowEnd").FirstOrDefault();
             if (ends != null)
-                ends.Value = endDate.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss") + "Z";
+                ends.Value = endDate.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) + "Z";
             return rule.ToString();
         }
 
@@ -508,22 +508,22 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
         }
 
         /// <summary>
-        /// Expects "identity;#value". Splitting on both ';' and '#' turns "42;#Name" into ["42",
-        /// "", "Name"], so index 0 is the identity and index 2 is the display value.
+        /// Expects "identity;#value". Splitting once on ";#" turns "42;#Name" into ["42",
+        /// "Name"], so index 0 is the identity and index 1 is the display value.
         /// </summary>
         private static void AssignBusinessDataValue(ListItem listItem, RuntimeField inputField)
         {
             var inputSource = inputField.Value.ToString();
-            // A value without ";#" is rejected before the split, so the index 2 read below cannot
+            // A value without ";#" is rejected before the split, so the index 1 read below cannot
             // fail for input of that form.
             if (!inputSource.Contains(";#"))
                 throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, Properties.Resources.error_InvalidCommaHashDataValue, XmlConvert.EncodeName("<BdcIdentity>"), XmlConvert.EncodeName("<Value>")));
 
-            var inputList = inputSource.Split(';', '#');
+            var inputList = inputSource.Split(new[] { ";#" }, 2, StringSplitOptions.None);
             // The identity goes into the field named by inputField.Data, and the display value
             // goes into the field itself.
             listItem[inputField.Data] = inputList.GetValue(0).ToString();
-            listItem[inputField.InternalName] = inputList.GetValue(2).ToString();
+            listItem[inputField.InternalName] = inputList.GetValue(1).ToString();
         }
 
         private static void AssignLookupFieldType(ListItem listItem, RuntimeField inputField)
