@@ -31,7 +31,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
 
             // Taxonomy fields are cleared first. One that is later given no value stays null
             // rather than keeping its old term.
-            foreach (var item in metadataFields.Where(item => item.TypeAsString != null && (item.TypeAsString.Equals("TaxonomyFieldType") || item.TypeAsString.Equals("TaxonomyFieldTypeMulti"))))
+            foreach (var item in (metadataFields ?? Enumerable.Empty<RuntimeField>()).Where(item => item.TypeAsString != null && (item.TypeAsString.Equals("TaxonomyFieldType") || item.TypeAsString.Equals("TaxonomyFieldTypeMulti"))))
             {
                 listItem[item.InternalName] = null;
             }
@@ -316,7 +316,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
                     break;
                 case "Recurrence":
                     // An empty value turns recurrence off.
-                    if (!string.IsNullOrEmpty(inputField.Value.ToString()))
+                    if (!string.IsNullOrEmpty(inputField.Value?.ToString()))
                     {
                         bool value = inputField.Value.ToString().CastToBool();
                         listItem["fRecurrence"] = value;
