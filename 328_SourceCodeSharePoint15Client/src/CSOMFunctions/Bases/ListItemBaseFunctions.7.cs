@@ -155,7 +155,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
             Dictionary<string, object> fieldValues = new Dictionary<string, object>();
             // ContentType is read from the second load, so it is only populated when the plan's
             // retrievals include it. The key is skipped when the name is empty.
-            if (!string.IsNullOrEmpty(loadedItem.ContentType.Name))
+            if (loadedItem.ContentType.IsPropertyAvailable("Name") && !string.IsNullOrEmpty(loadedItem.ContentType.Name))
             {
                 fieldValues.Add("ContentType", loadedItem.ContentType.Name);
             }
