@@ -206,10 +206,10 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             {
                 throw new ArgumentNullException("contentType");
             }
-            // Fields is reloaded only when the property already reports as instantiated, and is
-            // left as it stands otherwise, so a caller that has not loaded Fields gets the
+            // Fields is loaded only when the property does not yet report as instantiated, and is
+            // left as it stands otherwise, so a caller that has already loaded Fields gets the
             // collection without a round trip here.
-            if (contentType.IsObjectPropertyInstantiated("Fields"))
+            if (!contentType.IsObjectPropertyInstantiated("Fields"))
             {
                 _context.ClientContext.Load(contentType, ct => ct.Fields);
                 _context.ClientContext.ExecuteQuery();
