@@ -33,6 +33,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 			Guid listId = planContext.ListId;
 			List settingsList =
 				clientExecutionPlanContext.Context.ClientContext.Web.Lists.GetById(listId);
+			clientExecutionPlanContext.Context.ClientContext.Load(settingsList.RootFolder);
+			clientExecutionPlanContext.Context.ClientContext.ExecuteQuery();
 			ListItemCollection listItems = planContext.ListItems;
 
 			string redirectedFormFolder;
@@ -204,6 +206,10 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 			contentType.ReadOnly = false;
 			UpdateContentType(clientExecutionPlanContext);
 			clientExecutionPlanContext.IsTerminal = isChain;
+			if (isChain)
+			{
+				clientExecutionPlanContext.Context.ClientContext.ExecuteQuery();
+			}
 
 			bool storeOriginalFormUrl = planContext.StoreContentTypeOriginalFormUrl;
 			// FormUrlData is always set, even when nothing is stored, so later plan steps can see
