@@ -220,6 +220,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                     {
                         contentType.ReadOnly = false;
                         contentTypesToResetReadOnlyOn.Add(contentType);
+                        contentType.Update(false);
+                        _context.ClientContext.ExecuteQuery();
                     }
 
                     // Update is called after each property so that each form address is queued as
@@ -274,12 +276,12 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             {
                 // Each mobile form address gets IsDlg=1&mobile=0& inserted, URL-encoded, just
                 // before the first "targetUrl", plus an encoded Source that points back to the
-                // list's default view with mobile=1. IndexOf returns -1 when "targetUrl" is
-                // absent, and Insert then throws, so every mobile address passed here with
-                // resetUrls false must contain that text.
-                headerBody.Append("{\"__metadata\":{\"type\":\"SP.ContentType\"}, \"MobileNewFormUrl\":" + "\"" + newContentTypeNewMobileFormUrl.Insert(newContentTypeNewMobileFormUrl.IndexOf("targetUrl", StringComparison.Ordinal),HttpUtility.UrlEncode("IsDlg=1&mobile=0&")) + HttpUtility.UrlEncode("&Source=" + UrlFunctions.Combine(siteUrl, list.DefaultViewUrl) + "?mobile=1") + "\",");
-                headerBody.Append("\"MobileEditFormUrl\":" + "\"" + newContentTypeEditMobileFormUrl.Insert(newContentTypeEditMobileFormUrl.IndexOf("targetUrl", StringComparison.Ordinal),HttpUtility.UrlEncode("IsDlg=1&mobile=0&")) + HttpUtility.UrlEncode("&Source=" + UrlFunctions.Combine(siteUrl,list.DefaultViewUrl) + "?mobile=1") + "\",");
-                headerBody.Append("\"MobileDisplayFormUrl\":" + "\"" + newContentTypeDisplayMobileFormUrl.Insert(newContentTypeDisplayMobileFormUrl.IndexOf("targetUrl", StringComparison.Ordinal), HttpUtility.UrlEncode("IsDlg=1&mobile=0&")) + HttpUtility.UrlEncode("&Source=" + UrlFunctions.Combine(siteUrl, list.DefaultViewUrl) + "?mobile=1") + "\"}");
+                // list's default view with mobile=1. An empty address is sent as empty. IndexOf
+                // returns -1 when "targetUrl" is absent, and Insert then throws, so every other
+                // mobile address passed here with resetUrls false must contain that text.
+                headerBody.Append("{\"__metadata\":{\"type\":\"SP.ContentType\"}, \"MobileNewFormUrl\":" + "\"" + BuildMobileFormUrl(newContentTypeNewMobileFormUrl, siteUrl, list) + "\",");
+                headerBody.Append("\"MobileEditFormUrl\":" + "\"" + BuildMobileFormUrl(newContentTypeEditMobileFormUrl, siteUrl, list) + "\",");
+                headerBody.Append("\"MobileDisplayFormUrl\":" + "\"" + BuildMobileFormUrl(newContentTypeDisplayMobileFormUrl, siteUrl, list) + "\"}");
             }
             else
             {
@@ -292,6 +294,16 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             }
             var odataOperation = new SourceCode.SharePoint15.Client.Shared.REST.ODataOperations(Context.ServiceTimeOut, Context.SiteUrl);
             odataOperation.ExecuteRESTQuery(endpointUrl, SourceCode.SharePoint15.Client.Shared.REST.HTTPMethodType.POST,Context.OAuthToken, headerBody.ToString());
+        }
+
+        private static string BuildMobileFormUrl(string formUrl, string siteUrl, List list)
+        {
+            if (string.IsNullOrEmpty(formUrl))
+            {
+                return string.Empty;
+            }
+
+            return formUrl.Insert(formUrl.IndexOf("targetUrl", StringComparison.Ordinal), HttpUtility.UrlEncode("IsDlg=1&mobile=0&")) + HttpUtility.UrlEncode("&Source=" + UrlFunctions.Combine(siteUrl, list.DefaultViewUrl) + "?mobile=1");
         }
 
         /// <summary>
@@ -321,7 +333,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                     // mobile=0 and the UI version are appended before encoding, for example
                     // "?mobile=0&UIV=15".
                     var newContentTypeNewMobileFormUrl = string.IsNullOrEmpty(contentTypeNewFormUrl) ? string.Empty : k2NewFormString + HttpUtility.UrlEncode(contentTypeNewFormUrl + "?mobile=0" + "&UIV=" + uiVersion);
-                    if (!mobileFormUrls["MobileNewFormUrl"].ToString().Equals(newContentTypeNewMobileFormUrl))
+                    if (!mobileFormUrls["MobileNewFormUrl"].ToString().Equals(BuildMobileFormUrl(newContentTypeNewMobileFormUrl, siteUrl, list)))
                     {
                         hiddenListFormUrlData.Add(GeneratehiddenListItemTitleForFormUrlData(list.RootFolder.ServerRelativeUrl, contentType.Name, PageType.NewForm, true),
                             mobileFormUrls["MobileNewFormUrl"].ToString());
@@ -329,7 +341,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 
                     //EditForm URL
                     var newContentTypeEditMobileFormUrl = string.IsNullOrEmpty(contentTypeEditFormUrl) ? string.Empty : k2EditFormString + HttpUtility.UrlEncode(contentTypeEditFormUrl + "?mobile=0" + "&UIV=" + uiVersion);
-                    if (!mobileFormUrls["MobileEditFormUrl"].ToString().Equals(newContentTypeEditMobileFormUrl))
+                    if (!mobileFormUrls["MobileEditFormUrl"].ToString().Equals(BuildMobileFormUrl(newContentTypeEditMobileFormUrl, siteUrl, list)))
                     {
                         hiddenListFormUrlData.Add(GeneratehiddenListItemTitleForFormUrlData(list.RootFolder.ServerRelativeUrl, contentType.Name, PageType.EditForm, true),
                             mobileFormUrls["MobileEditFormUrl"].ToString());
@@ -337,7 +349,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 
                     //DispForm URL
                     var newContentTypeDisplayMobileFormUrl = string.IsNullOrEmpty(contentTypeDispFormUrl) ? string.Empty : k2DispFormString + HttpUtility.UrlEncode(contentTypeDispFormUrl + "?mobile=0" + "&UIV=" + uiVersion);
-                    if (!mobileFormUrls["MobileDisplayFormUrl"].ToString().Equals(newContentTypeDisplayMobileFormUrl))
+                    if (!mobileFormUrls["MobileDisplayFormUrl"].ToString().Equals(BuildMobileFormUrl(newContentTypeDisplayMobileFormUrl, siteUrl, list)))
                     {
                         hiddenListFormUrlData.Add(GeneratehiddenListItemTitleForFormUrlData(list.RootFolder.ServerRelativeUrl, contentType.Name, PageType.DisplayForm, true),
                             mobileFormUrls["MobileDisplayFormUrl"].ToString());
