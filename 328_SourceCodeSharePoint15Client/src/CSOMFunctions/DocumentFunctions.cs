@@ -144,7 +144,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             else
             {
                 using (FileInformation fileInfo = File.OpenBinaryDirect(Context.ClientContext, file.ServerRelativeUrl))
-                    contents = fileInfo.Stream;
+                    return new FileInfoStruct(file, FileFunctions.GetFileContents(fileInfo.Stream), file.ListItemAllFields);
             }
 
             return new FileInfoStruct(file, FileFunctions.GetFileContents(contents), file.ListItemAllFields);
@@ -1279,9 +1279,10 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             }
             finally
             {
-                // The destination context is disposed even when it is the current Context, which
-                // happens when both site URLs are equal.
-                destinationContext?.Dispose();
+                // The destination context is disposed only when it is not the current Context,
+                // which it is when both site URLs are equal.
+                if (!ReferenceEquals(destinationContext, Context))
+                    destinationContext?.Dispose();
             }
         }
 
@@ -1390,7 +1391,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             }
             finally
             {
-                sourceContext?.Dispose();
+                if (!ReferenceEquals(sourceContext, Context))
+                    sourceContext?.Dispose();
             }
         }
 
@@ -1454,7 +1456,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             }
             finally
             {
-                sourceContext?.Dispose();
+                if (!ReferenceEquals(sourceContext, Context))
+                    sourceContext?.Dispose();
             }
         }
         #endregion
@@ -1664,7 +1667,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
         {
             // Here the library is matched by root folder name rather than by title.
             if (list.RootFolder.Name.Equals("K2Pages") ||
-                list.RootFolder.Name.Equals("Site Pages"))
+                list.RootFolder.Name.Equals("Site Pages") ||
+                list.RootFolder.Name.Equals("SitePages"))
             {
                 foreach (KeyValuePair<string, string> file in fileCollection)
                 {
