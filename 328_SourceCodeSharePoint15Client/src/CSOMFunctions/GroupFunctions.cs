@@ -16,6 +16,9 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
     {
         private readonly Context _context;
 
+        private static readonly ParameterExpression GroupParameter =
+            Expression.Parameter(typeof(Microsoft.SharePoint.Client.Group), "Parameter Expression");
+
         public Context Context
         {
             get { return _context; }
@@ -275,7 +278,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                     // The Where filter is built by hand through Queryable.Where so the CSOM LINQ
                     // provider can translate it into the request and filter on the server; the
                     // query is still only a description until LoadQuery and ExecuteQuery run it.
-                    var param = Expression.Parameter(typeof(Microsoft.SharePoint.Client.Group), "Parameter Expression");
+                    var param = GroupParameter;
                     var filterExpr =
                         Expression.Call(typeof(Queryable), "Where", new[] { query.ElementType },
                             new[] {query.Expression, Expression.Lambda<Func<Microsoft.SharePoint.Client.Group, bool>>(expr, new[] {param})});
@@ -383,7 +386,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             if (!queryFields.Any()) { return null; }
 
             //group param
-            var param = Expression.Parameter(typeof(Microsoft.SharePoint.Client.Group), "Parameter Expression");
+            var param = GroupParameter;
 
             Expression expr = null;
             BinaryExpression be = null;
