@@ -151,6 +151,10 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                 if (clientExecutionPlanContext.IsTerminal)
                 {
                     clientExecutionPlanContext.Context.ClientContext.ExecuteQuery();
+                    if (excHandling.HasException)
+                    {
+                        throw new InvalidOperationException(excHandling.ErrorMessage);
+                    }
                 }
             }
         }
