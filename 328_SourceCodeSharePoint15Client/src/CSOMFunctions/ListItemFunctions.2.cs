@@ -145,7 +145,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                 bool isDefault;
                 // A missing or unparsable value leaves isDefault false, so the item is treated as
                 // not default and nothing is changed.
-                bool.TryParse(listItem["Default"].ToString(), out isDefault);
+                object defaultValue;
+                bool.TryParse(listItem.FieldValues.TryGetValue("Default", out defaultValue) ? Convert.ToString(defaultValue, CultureInfo.InvariantCulture) : null, out isDefault);
 
                 if (!isDefault)
                 {
