@@ -94,11 +94,10 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                             fieldValue.Append(item[identifyingField].ToString());
                         }
 
-                        // An item with any identifying field empty ends the search for this
-                        // record, so items after it in the collection are never compared and the
-                        // record may be queued for creation.
+                        // An item with any identifying field empty is skipped, and the search
+                        // moves on to the next item in the collection.
                         if (allEmpty)
-                            break;
+                            continue;
 
                         if (String.Equals(fieldValue.ToString(), createOrUpdateField.Key, StringComparison.OrdinalIgnoreCase))
                         {
