@@ -36,10 +36,9 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                                                           );
 
 
-      // With files requested, the same items are queried a second time with File included and
-      // appended, so an item can appear twice in the result.
+      // With files requested, File is included on the same items.
       if (includeFile)
-        query = query.Concat(query.Include(li => li.File));
+        query = query.Include(li => li.File);
 
       IList<ListItem> listItems = this.Context.ClientContext.LoadQuery(query).ToList();
 
