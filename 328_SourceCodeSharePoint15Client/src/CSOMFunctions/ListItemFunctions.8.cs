@@ -35,8 +35,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             // With no folder URL the site-relative URL is the path; otherwise the folder name is
             // cut out of the folder URL and the trailing slash trimmed, e.g. "/sites/a/Docs/Sub"
             // with folder "Sub" gives "/sites/a/Docs". If folderServerRelativeUrl is set while
-            // folder is null, Replace throws.
-            string folderSelectPath = string.IsNullOrEmpty(folderServerRelativeUrl) ? relativeSiteUrl : folderServerRelativeUrl.Replace(folder, "").TrimEnd('/');
+            // folder is null, the lookup throws.
+            string folderSelectPath = string.IsNullOrEmpty(folderServerRelativeUrl) ? relativeSiteUrl : RemoveLastFolderOccurrence(folderServerRelativeUrl, folder).TrimEnd('/');
             // The single filter carries the field's type name, which the REST query uses together
             // with the value to build the condition.
             var filterBySingleField = new RuntimeField(fieldName, fieldValue);
@@ -80,6 +80,12 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                 }
             }
             return items;
+        }
+
+        private static string RemoveLastFolderOccurrence(string source, string folder)
+        {
+            int index = source.LastIndexOf(folder, StringComparison.Ordinal);
+            return index < 0 ? source : source.Remove(index, folder.Length);
         }
         #endregion
     }
