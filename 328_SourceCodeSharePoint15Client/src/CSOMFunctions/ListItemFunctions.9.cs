@@ -91,7 +91,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             }
             finally
             {
-                destinationContext?.Dispose();
+                if (!ReferenceEquals(destinationContext, this.Context))
+                    destinationContext?.Dispose();
             }
         }
 
@@ -238,7 +239,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             }
             finally
             {
-                destinationContext?.Dispose();
+                if (!ReferenceEquals(destinationContext, this.Context))
+                    destinationContext?.Dispose();
             }
         }
 
