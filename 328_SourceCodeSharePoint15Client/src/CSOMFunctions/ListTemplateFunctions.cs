@@ -360,7 +360,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             Func<ListTemplate, bool> dynamicIncludedTemplates = null;
             // In C# 5 and later, each foreach iteration gets a fresh type variable. Each lambda
             // therefore captures its own id, not the last one.
-            foreach (int type in includedListTemplateIds)
+            foreach (int type in includedListTemplateIds ?? Enumerable.Empty<int>())
             {
                 if (dynamicIncludedTemplates == null)
                 {
@@ -372,7 +372,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                     dynamicIncludedTemplates = OrElse(dynamicIncludedTemplates, listTemplate => listTemplate.ListTemplateTypeKind == type);
                 }
             }
-            dynamicFilter = AndAlso(dynamicFilter, dynamicIncludedTemplates);
+            dynamicFilter = AndAlso(dynamicFilter, dynamicIncludedTemplates ?? (listTemplate => false));
             return dynamicFilter;
         }
 
@@ -389,7 +389,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                                                                         || listTemplate.IsCustomTemplate);
 
             Func<ListTemplate, bool> dynamicIncludedTemplates = null;
-            foreach (int type in includedListTemplateIds)
+            foreach (int type in includedListTemplateIds ?? Enumerable.Empty<int>())
             {
                 if (dynamicIncludedTemplates == null)
                 {
@@ -402,7 +402,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                     dynamicIncludedTemplates = AndAlso(dynamicIncludedTemplates, listTemplate => !(listTemplate.ListTemplateTypeKind == type));
                 }
             }
-            dynamicFilter = OrElse(dynamicFilter, dynamicIncludedTemplates);
+            dynamicFilter = OrElse(dynamicFilter, dynamicIncludedTemplates ?? (listTemplate => true));
             return dynamicFilter;
         }
         /// <summary>
