@@ -23,6 +23,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 
         // ReSharper disable once MemberCanBePrivate.Local
         private const string ClassName = "SourceCode.SharePoint15.Client.RecycleBinFunctions";
+        private static readonly ParameterExpression RecycleBinItemParameter = Expression.Parameter(typeof(RecycleBinItem), "Parameter Expression");
         private readonly Context _conText;
 
         public RecycleBinFunctions()
@@ -114,9 +115,9 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                 return recycleBinList;
             }
 
-            data.RecycleBinItems = query;
+            data.RecycleBinItems = itemsQuery;
 
-            return query;
+            return itemsQuery;
         }
 
         public void DeleteRecycleBinItems(IClientExecutionPlanContext clientExecutionPlanContext)
@@ -513,9 +514,9 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                 ? _conText.ClientContext.Web.RecycleBin.IncludeWithDefaultProperties(rbi => rbi.Author, rbi => rbi.DeletedBy)
                 : _conText.ClientContext.Site.RecycleBin.IncludeWithDefaultProperties(rbi => rbi.Author, rbi => rbi.DeletedBy);
 
-            // The lambda is built over this parameter, while the filter body comes from a
-            // different ParameterExpression created inside BuildRecycleBinExpression.
-            var param = Expression.Parameter(typeof(RecycleBinItem), "Parameter Expression");
+            // The lambda is built over the same ParameterExpression that
+            // BuildRecycleBinExpression uses for the filter body.
+            var param = RecycleBinItemParameter;
             var whereExpression = BuildRecycleBinExpression(searchFields);
 
             if (whereExpression != null)
@@ -552,7 +553,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 
                 if (whereExpression != null)
                 {
-                    var param = Expression.Parameter(typeof(RecycleBinItem), "Parameter Expression");
+                    var param = RecycleBinItemParameter;
 
                     MethodCallExpression whereCallExpression = Expression.Call(
                         typeof(Queryable),
@@ -573,7 +574,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             dynamic data = clientExecutionPlanContext.PlanData;
             IEnumerable<QueryField> queryFields = (IEnumerable<QueryField>)data.QueryFields;
 
-            var param = Expression.Parameter(typeof(RecycleBinItem), "Parameter Expression");
+            var param = RecycleBinItemParameter;
             Expression filter = null, combinedFilter = null;
             // value is declared outside the loop, so a field whose name matches no case can reuse
             // the constant from the previous field.
@@ -635,14 +636,13 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 
         private Expression BuildRecycleBinExpression(Dictionary<string, string> searchFields)
         {
-            var param = Expression.Parameter(typeof(RecycleBinItem), "Parameter Expression");
+            var param = RecycleBinItemParameter;
             Expression filter = null, combinedFilter = null;
-            // value is declared outside the loop, so a key outside the switch is compared with the
-            // constant left from the previous key; on the first key it stays null and no filter is
-            // added.
-            Expression value = null;
             foreach (var searchField in searchFields)
             {
+                // value is reset for each key, so a key outside the switch adds no filter of its
+                // own.
+                Expression value = null;
                 // GetProperty returns null for a key that is not a RecycleBinItem property, and
                 // Expression.Property then throws.
                 Expression property = Expression.Property(param, typeof(RecycleBinItem).GetProperty(searchField.Key));
@@ -651,6 +651,9 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                 {
                     case "Id":
                         value = Expression.Constant(new Guid(valueString));
+                        break;
+                    case "Title":
+                        value = Expression.Constant(valueString);
                         break;
                     case "DeletedBy":
                         // EnsureUser returns a client object that is not yet loaded, and it is
