@@ -13,6 +13,9 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 	{
 		private readonly Context _context;
 
+		private static readonly ParameterExpression RoleParameter =
+			Expression.Parameter(typeof(RoleDefinition), "Parameter Expression");
+
 		/// <summary>
 		/// This constructor is needed for GetRoleByName(string) and LoadRole, which read _context;
 		/// the plan-based methods take their context from the plan instead.
@@ -311,8 +314,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 
 				if (whereExpression != null)
 				{
-					ParameterExpression parameterExpression =
-						Expression.Parameter(typeof(RoleDefinition), "Parameter Expression");
+					ParameterExpression parameterExpression = RoleParameter;
 
 					MethodCallExpression whereMethod =
 						Expression.Call(
@@ -338,8 +340,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 				return null;
 			}
 
-			ParameterExpression parameterExpression =
-				Expression.Parameter(typeof(RoleDefinition), "Parameter Expression");
+			ParameterExpression parameterExpression = RoleParameter;
 
 			Expression existingExpression = null;
 			BinaryExpression equalsExpression = null;
@@ -352,6 +353,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 				Expression left = Expression.Property(parameterExpression,
 					typeof(RoleDefinition).GetProperty(queryField.PropertyName));
 				string filterType = queryField.PropertyName;
+				right = null;
 				if (filterType == "Order")
 				{
 					right = Expression.Constant(int.Parse(queryField.PropertyValue.ToString(), CultureInfo.InvariantCulture));
@@ -361,15 +363,15 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 				{
 					equalsExpression =
 						Expression.Equal(left, right);
-				}
 
-				if (existingExpression != null)
-				{
-					equalsExpression =
-						Expression.AndAlso(existingExpression, equalsExpression);
-				}
+					if (existingExpression != null)
+					{
+						equalsExpression =
+							Expression.AndAlso(existingExpression, equalsExpression);
+					}
 
-				existingExpression = equalsExpression;
+					existingExpression = equalsExpression;
+				}
 			}
 
 			return equalsExpression;
