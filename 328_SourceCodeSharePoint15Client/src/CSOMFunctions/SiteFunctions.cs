@@ -218,18 +218,21 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             BasePermissions managePermissions = new BasePermissions();
             managePermissions.Set(PermissionKind.ManageLists);
 
-            // Removal covers the root web and then, recursively, every manageable subsite that is
-            // not an app web.
+            // Removal covers the site collection's item-menu action, the root web and then,
+            // recursively, every manageable subsite that is not an app web.
+            UserCustomActionCollection siteUCA = clientExecutionPlanContext.Context.ClientContext.Site.UserCustomActions;
             UserCustomActionCollection collUCA = clientExecutionPlanContext.Context.ClientContext.Web.UserCustomActions;
             IEnumerable<Microsoft.SharePoint.Client.Web> subSites =
                 clientExecutionPlanContext.Context.ClientContext.LoadQuery<Microsoft.SharePoint.Client.Web>(
                     clientExecutionPlanContext.Context.ClientContext.Web.Webs.Where(w => w.DoesUserHavePermissions(managePermissions).Value)
                 );
 
+            clientExecutionPlanContext.Context.ClientContext.Load(siteUCA);
             clientExecutionPlanContext.Context.ClientContext.Load(collUCA);
             
             clientExecutionPlanContext.Context.ClientContext.ExecuteQuery();
 
+            this.RemoveActions(siteUCA, clientExecutionPlanContext);
             this.RemoveActions(collUCA, clientExecutionPlanContext);
             if (subSites.Any())
             {
@@ -380,6 +383,11 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             dynamic data = clientExecutionPlanContext.PlanData;
             string k2AppSiteURL = data.K2AppSiteURL;
 
+            UserCustomActionCollection siteUCA = clientExecutionPlanContext.Context.ClientContext.Site.UserCustomActions;
+            clientExecutionPlanContext.Context.ClientContext.Load(siteUCA);
+            clientExecutionPlanContext.Context.ClientContext.ExecuteQuery();
+            this.RemoveActions(siteUCA, clientExecutionPlanContext);
+
             // The ribbon action goes into the collection passed in, which may be a web's or the
             // site collection's. The item-menu action below always goes into the site collection's
             // collection, whatever web is being processed.
@@ -399,8 +407,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             ribbonUserCustomAction.CommandUIExtension = ribbonXML;
             ribbonUserCustomAction.Update();
 
-            // Each call adds another item-menu action to the site collection. Repeat runs rely on
-            // RemoveActions having removed the earlier one by title.
+            // Each call adds an item-menu action to the site collection. The earlier one was
+            // removed by title from the site collection above, so only one remains.
             UserCustomAction k2CustomAction = clientExecutionPlanContext.Context.ClientContext.Site.UserCustomActions.Add();
             k2CustomAction.Title = Properties.Resources.K2AppCustomActionTitle;
             k2CustomAction.Location = "EditControlBlock";
