@@ -28,6 +28,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
         /// </summary>
         private readonly Context _context;
 
+        private static readonly ParameterExpression UserParameter = Expression.Parameter(typeof(User), "Parameter Expression");
+
         /// <summary>
         /// Constructor for UserFunctions
         /// </summary>
@@ -596,7 +598,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 
                 if (ex != null)
                 {
-                    var param = Expression.Parameter(typeof(User), "Parameter Expression");
+                    var param = UserParameter;
 
                     // Appends a Queryable.Where call to the existing expression tree, so the
                     // filter travels with the query. Nothing runs until LoadQuery and
@@ -732,7 +734,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             dynamic planData = clientExecutionPlanContext.PlanData;
             IEnumerable<QueryField> queryFields = planData.QueryFields;
 
-            var paramExpression = Expression.Parameter(typeof(User), "Parameter Expression");
+            var paramExpression = UserParameter;
 
             Expression expression = null;
             Expression result = null;
