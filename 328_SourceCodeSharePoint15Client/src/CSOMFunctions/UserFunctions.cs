@@ -14,6 +14,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
     {
         private readonly Context _context;
 
+        private static readonly ParameterExpression UserParameter = Expression.Parameter(typeof(User), "Parameter Expression");
 
         /// <summary>
         /// This leaves _context null, so only the plan-context methods can be used. The login-name
@@ -476,7 +477,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 
                 if (expression != null)
                 {
-                    ParameterExpression pe = Expression.Parameter(typeof(User), "Parameter Expression");
+                    ParameterExpression pe = UserParameter;
 
                     // The existing query is wrapped in Queryable.Where so that the filter becomes
                     // part of the provider's query rather than being applied in memory.
@@ -569,7 +570,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             IEnumerable<QueryField> queryFields = planData.QueryFields;
 
             // Construct the Lambda Parameter
-            ParameterExpression pe = Expression.Parameter(typeof(User), "Parameter Expression");
+            ParameterExpression pe = UserParameter;
 
             // Define an expression that will store an Expression<Func<TEntity, bool>> in it
             Expression finalExpression = null;
