@@ -308,7 +308,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                         break;
 
                     case "Owner":
-                        finalQuery = finalQuery.Where(g => (g).Owner.ToString() == searchFieldValue);
+                        finalQuery = finalQuery.Where(g => (g).Owner.LoginName == searchFieldValue);
                         queryAdded = true;
                         break;
 
