@@ -23,6 +23,8 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
         /// constructor, and those overloads then fail on first access.
         /// </summary>
         private Context _context;
+
+        private static readonly ParameterExpression _webQueryParameter = Expression.Parameter(typeof(Web), "Parameter Expression");
         public Authentication.Authenticate Auth = new Authentication.Authenticate();
 
         public WebFunctions() { }
@@ -62,7 +64,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             if (webs.Any()) return webs.First();
 
             // Try again with subweb collection as well, due to API not doing full url
-            var webCollection = GetSubWebs(new[] { new RuntimeField("RelativeUrl", webRelativeUrl) }, incldudeDefaultProperties, retrievals);
+            var webCollection = GetSubWebs(new[] { new RuntimeField("K2_Int_SubSiteRelativeUrl", webRelativeUrl) }, incldudeDefaultProperties, retrievals);
             // The fallback costs one more round trip and returns the first web left after
             // GetSubWebs filters.
             if (webCollection.Any()) return webCollection.First();
@@ -141,7 +143,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                     if (displayOnParentQuickLaunch.Value || displayOnParentTopLinkBar.Value)
                     {
                         var webNavNode = new NavigationNodeCreationInformation();
-                        webNavNode.Title = newWeb.Title;
+                        webNavNode.Title = title;
                         webNavNode.Url =
                             UrlFunctions.GetFormattedRelativeUrl(clientExecutionPlanContext.Context.ClientContext.Url, false, true) +
                             UrlFunctions.GetFormattedRelativeUrl(creationInformation.Url, false);
@@ -289,7 +291,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             clientExecutionPlanContext.Context.ClientContext.ExecuteQuery();
             foreach (var app in appInstanceCollection)
             {
-                if (app.Status != AppInstanceStatus.Installed)
+                if (app.Status == AppInstanceStatus.Installed)
                 {
                     app.Uninstall();
                 }
@@ -420,7 +422,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             {
                 if (queryFields.Any())
                 {
-                    var conditionParameter = Expression.Parameter(typeof(Web), "Parameter Expression");
+                    var conditionParameter = _webQueryParameter;
                     var binaryPredicateExpression = BuildWebBinaryExpressionForQueryFields(clientExecutionPlanContext);
                     if (binaryPredicateExpression != null)
                     {
@@ -461,18 +463,18 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
                 switch (queryField.PropertyName.ToUpperInvariant())
                 {
                     case "ID":
-                        propertyExp = Expression.Property(Expression.Parameter(typeof(Web), "Parameter Expression"), "Id");
+                        propertyExp = Expression.Property(_webQueryParameter, "Id");
                         // The ID value must parse as a Guid, or the Guid constructor throws
                         // FormatException.
                         constantExp = Expression.Constant(new Guid(queryField.PropertyValue.ToString()));
                         break;
                     case "RELATIVEURL":
                         string decodedRelativeUrl = UrlFunctions.UnescapeUrl(UrlFunctions.GetFormattedRelativeUrl(queryField.PropertyValue.ToString()));
-                        propertyExp = Expression.Property(Expression.Parameter(typeof(Web), "Parameter Expression"), "ServerRelativeUrl");
+                        propertyExp = Expression.Property(_webQueryParameter, "ServerRelativeUrl");
                         constantExp = Expression.Constant(decodedRelativeUrl);
                         break;
                     case "TITLE":
-                        propertyExp = Expression.Property(Expression.Parameter(typeof(Web), "Parameter Expression"), "Title");
+                        propertyExp = Expression.Property(_webQueryParameter, "Title");
                         constantExp = Expression.Constant(queryField.PropertyValue.ToString());
                         break;
                 }
