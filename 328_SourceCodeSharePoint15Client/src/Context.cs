@@ -43,7 +43,7 @@ namespace SourceCode.SharePoint15.Client
 
             /// <summary>
             /// The password is not part of the key. A live entry for the same site, user, flag and
-            /// token is reused whatever password is passed.
+            /// token is reused by Acquire only when the same password is passed.
             /// </summary>
             public bool Equals(PooledContextKey other)
             {
@@ -80,6 +80,7 @@ namespace SourceCode.SharePoint15.Client
             public string OAuthToken;
             public int SharePointTimeZoneId { get; set; }
             public bool IsDisposed;
+            public int Users;
 
             public PooledContext(string siteUrl, string username, SecureString password, bool office365, string oAuthToken, int serviceTimeOut)
             {
@@ -190,19 +191,23 @@ namespace SourceCode.SharePoint15.Client
 
                 var poolKey = new PooledContextKey(siteUrl, username, office365, oAuthToken);
 
-                // A pooled entry is reused only if it is still alive, was last used less than
-                // PoolLifetime ms ago by Environment.TickCount, is not disposed and is not in an
-                // error state. For example, a last request at tick 1,000,000 allows reuse until
-                // tick 1,119,999. Otherwise a new connection is built and signed in.
+                // A pooled entry is reused only if it is still alive, was signed in with the same
+                // password, was last used less than PoolLifetime ms ago by Environment.TickCount,
+                // is not disposed and is not in an error state. For example, a last request at
+                // tick 1,000,000 allows reuse until tick 1,119,999. Otherwise a new connection is
+                // built and signed in.
                 if (_currentThreadPool.TryGetValue(poolKey, out var weakRef) && weakRef.TryGetTarget(out result) &&
+                    SourceCode.Web.Utilities.K2SecureString.Equals(result.Password, password) &&
                     result.ClientContext.LastRequest + PoolLifetime > Environment.TickCount &&
                     !result.IsDisposed &&
                     !result.ClientContext.IsInErrorState)
                 {
+                    Interlocked.Increment(ref result.Users);
                     return authoritative;
                 }
 
                 result = new PooledContext(siteUrl, username, password, office365, oAuthToken, serviceTimeOut);
+                Interlocked.Increment(ref result.Users);
                 // The pool holds weak references, so an entry lives only while some Context
                 // references it. An entry replaced here is not disposed by the pool and is left to
                 // its finalizer.
@@ -222,13 +227,13 @@ namespace SourceCode.SharePoint15.Client
                 // InvalidOperationException.
                 foreach (var pooledContextKey in releasedThreadPool.Keys.ToList())
                 {
-                    if (!releasedThreadPool[pooledContextKey].TryGetTarget(out var _))
+                    if (!releasedThreadPool[pooledContextKey].TryGetTarget(out var pooled) || Volatile.Read(ref pooled.Users) > 0)
                     {
                         releasedThreadPool.Remove(pooledContextKey);
                     }
                 }
 
-                // Dictionaries with no live entries are dropped rather than pushed back.
+                // Dictionaries with no unused live entries are dropped rather than pushed back.
                 if (releasedThreadPool.Count == 0) return;
 
                 _threadPools.Push(releasedThreadPool);
@@ -249,7 +254,7 @@ namespace SourceCode.SharePoint15.Client
                         continue;
                     }
 
-                    if (!releasedThreadPool[pooledContextKey].TryGetTarget(out var _))
+                    if (!releasedThreadPool[pooledContextKey].TryGetTarget(out var pooled) || Volatile.Read(ref pooled.Users) > 0)
                     {
                         releasedThreadPool.Remove(pooledContextKey);
                     }
@@ -290,6 +295,7 @@ namespace SourceCode.SharePoint15.Client
         private readonly SecureString _password;
         private readonly int _serviceTimeOut;
         private bool _authoritative;
+        private int _acquired;
         public string SiteUrl => _siteUrl;
         public bool Office365 => _office365;
         public string Username => _username;
@@ -431,6 +437,7 @@ namespace SourceCode.SharePoint15.Client
             // This may return a connection created for an earlier Context with the same key on
             // this thread.
             _authoritative = PooledContextPool.Acquire(_siteUrl, _username, _password, _office365, _oAuthToken, _serviceTimeOut, out _pooledContext);
+            _acquired = 1;
 
             SharePointTimeZoneInfo = new SharePointTimeZoneInfo(_pooledContext.SharePointTimeZoneId);
         }
@@ -467,6 +474,9 @@ namespace SourceCode.SharePoint15.Client
             {
                 GC.SuppressFinalize(this);
             }
+
+            if (_pooledContext != null && Interlocked.Exchange(ref _acquired, 0) == 1)
+                Interlocked.Decrement(ref _pooledContext.Users);
 
             // Only the Context that took the thread's dictionary releases it. Release works on the
             // calling thread's field and does not dispose the pooled connections.
