@@ -16,6 +16,7 @@ namespace SourceCode.SharePoint15.Client.Extensions.SharePoint
     {
       ExceptionHandlingScope exceptionHandlingScope = new ExceptionHandlingScope(web.Context);
       Principal principal;
+      Principal user;
 
       using (exceptionHandlingScope.StartScope())
       {
@@ -26,11 +27,16 @@ namespace SourceCode.SharePoint15.Client.Extensions.SharePoint
 
         using (exceptionHandlingScope.StartCatch())
         {
-          principal = web.EnsureUser(name);
+          user = web.EnsureUser(name);
         }
       }
 
       web.Context.ExecuteQuery();
+
+      if (exceptionHandlingScope.HasException)
+      {
+        principal = user;
+      }
 
       return principal;
     }
