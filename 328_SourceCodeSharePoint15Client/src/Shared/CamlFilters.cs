@@ -396,9 +396,10 @@ namespace SourceCode.SharePoint15.Client.Shared
                 case "NOT":
                     var notfilterObject = (Not)filterObject;
                     // CAML has no Not element, so Not is folded into its predicate by flipping the
-                    // operator: Eq becomes Neq, Lt becomes Gt, Gt becomes Lt and IsNull becomes
+                    // operator: Eq becomes Neq, Lt becomes Geq, Gt becomes Leq and IsNull becomes
                     // IsNotNull.
-                    GetCamlLogicalOperators(notfilterObject.Predicate, true, out returnValue);                    
+                    if (!GetCamlLogicalOperators(notfilterObject.Predicate, true, out returnValue))
+                        returnValue = "NotSupported";
                     return true;
                 default:
                     // Returning false with the element name ("And", "Or" or empty) tells
@@ -432,12 +433,12 @@ namespace SourceCode.SharePoint15.Client.Shared
                     return "Contains";
                 case "LESSTHAN":
                     if (isNot)
-                        return "Gt";
+                        return "Geq";
 
                     return "Lt";
                 case "GREATERTHAN":
                     if (isNot)
-                        return "Lt";
+                        return "Leq";
 
                     return "Gt";
                 case "ISNULL":
