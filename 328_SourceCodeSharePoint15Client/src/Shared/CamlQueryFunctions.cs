@@ -146,14 +146,12 @@ namespace SourceCode.SharePoint15.Client.Shared
                 viewXml.Append("</ViewFields>");
             }
 
+            viewXml.Append("<Query>");
             if (clientExecutionPlanContext.PropertyExistsInPlanData("ViewQuery") && !string.IsNullOrEmpty(planData.ViewQuery))
             {
-                viewXml.Append("<Query>");
                 viewXml.Append(planData.ViewQuery);
-                viewXml.Append("</Query>");
             }
 
-            viewXml.Append("<Query>");
             if (clientExecutionPlanContext.PropertyExistsInPlanData("QueryFields"))
             {
                 string comparison = string.Empty;
@@ -190,7 +188,7 @@ namespace SourceCode.SharePoint15.Client.Shared
 
                         if (queryFields != null)
                         {
-                            queryFields.ToList().Add(new RuntimeField("ContentTypeId", "ContentTypeId", false, false, contentType.Id));
+                            queryFields = new List<RuntimeField>(queryFields) { new RuntimeField("ContentTypeId", "ContentTypeId", false, false, contentType.Id) };
                         }
                     }
 
@@ -413,7 +411,7 @@ namespace SourceCode.SharePoint15.Client.Shared
             {
                 if (contentType != null && queryFields != null)
                 {
-                    queryFields.ToList().Add(new RuntimeField("ContentTypeId", "ContentTypeId", false, false, contentType.Id));
+                    queryFields = new List<RuntimeField>(queryFields) { new RuntimeField("ContentTypeId", "ContentTypeId", false, false, contentType.Id) };
                 }
                 BuildQuery(queryFields, comparison, viewXml, filter);
             }
@@ -474,12 +472,13 @@ namespace SourceCode.SharePoint15.Client.Shared
         }
 
         /// <summary>
-        /// Writes the Where element. Fields whose internal name starts with "k2_int" in any casing
-        /// are dropped. A filter text of "NotSupported" counts as no filter.
+        /// Writes the Where element. Fields without a value, and fields whose internal name starts
+        /// with "k2_int" in any casing, are dropped. A filter text of "NotSupported" counts as no
+        /// filter.
         /// </summary>
         private static void BuildQuery(IList<RuntimeField> queryFields, string comparison, StringBuilder sb, CAMLLogicalFilter camlLogicalFilter, ClientExecutionPlanContext clientExecutionPlanContext = null, string filterCombination = CamlQueryFunctions.AND)
         {
-            IList<RuntimeField> fields = (queryFields ?? new List<RuntimeField>()).Where(runtimeField => !runtimeField.InternalName.ToLowerInvariant().StartsWith("k2_int")).ToList();
+            IList<RuntimeField> fields = (queryFields ?? new List<RuntimeField>()).Where(runtimeField => runtimeField.Value != null && !runtimeField.InternalName.ToLowerInvariant().StartsWith("k2_int")).ToList();
             int getLoopCount = 1;
             CamlFilters camlFilters = new CamlFilters(camlLogicalFilter, clientExecutionPlanContext);
             string filter = camlFilters.GetCamlQueryFilter();
@@ -525,9 +524,9 @@ namespace SourceCode.SharePoint15.Client.Shared
                         string typeAsString = field.TypeAsString;
                         // The comparison is chosen per field from its type and value, for example
                         // "abc*" becomes BeginsWith with the value "abc".
-                        comparison = GetComparison(comparison, typeAsString, fieldValue, out fieldValue);
+                        string fieldComparison = GetComparison(comparison, typeAsString, fieldValue, out fieldValue);
                         sb.Append("<");
-                        sb.Append(comparison);
+                        sb.Append(fieldComparison);
                         sb.Append(">");
                         sb.Append("<FieldRef Name=\"");
                         sb.Append(field.InternalName);
@@ -538,7 +537,7 @@ namespace SourceCode.SharePoint15.Client.Shared
                             // is trimmed to the bare ID.
                             if (typeAsString.Equals("UserMulti") || typeAsString.Equals("User"))
                             {
-                                sb.Append("LookupId=\"true\"");
+                                sb.Append(" LookupId=\"true\"");
                                 fieldValue = fieldValue.Trim();
                             }
                         }
@@ -558,7 +557,7 @@ namespace SourceCode.SharePoint15.Client.Shared
                         sb.Append(fieldValue);
                         sb.Append("</Value>");
                         sb.Append("</"); // close comparison element
-                        sb.Append(comparison);
+                        sb.Append(fieldComparison);
                         sb.Append(">");
 
                         // This closes the inner combination after the second and later conditions,
@@ -709,19 +708,21 @@ namespace SourceCode.SharePoint15.Client.Shared
             {
                 if (contentType != null && queryFields != null)
                 {
-                    queryFields.ToList().Add(new RuntimeField("ContentTypeId", "ContentTypeId", false, false, contentType.Id));
+                    queryFields = new List<RuntimeField>(queryFields) { new RuntimeField("ContentTypeId", "ContentTypeId", false, false, contentType.Id) };
                 }
                 BuildQuery(queryFields, comparison, viewXml, filter);
             }
 
             if (orderByFieldsAreNotNullOrEmpty)
             {
-                // Each sort key gets its own OrderBy element. A value of "DESC" in any casing
-                // sorts descending.
+                // Each sort key gets its own FieldRef in a single OrderBy element. A value of
+                // "DESC" in any casing sorts descending.
+                viewXml.Append("<OrderBy>");
                 foreach (var keyValuePair in orderByFields)
                 {
-                    viewXml.Append(string.Format(CultureInfo.InvariantCulture, "<OrderBy><FieldRef Name=\"{0}\" {1}/></OrderBy>", keyValuePair.Key, keyValuePair.Value.Equals("DESC", StringComparison.OrdinalIgnoreCase) ? "Ascending='FALSE' " : string.Empty));
+                    viewXml.Append(string.Format(CultureInfo.InvariantCulture, "<FieldRef Name=\"{0}\" {1}/>", keyValuePair.Key, keyValuePair.Value.Equals("DESC", StringComparison.OrdinalIgnoreCase) ? "Ascending='FALSE' " : string.Empty));
                 }
+                viewXml.Append("</OrderBy>");
             }
             else
             {
