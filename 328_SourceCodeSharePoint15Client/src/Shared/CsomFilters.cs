@@ -626,10 +626,11 @@ namespace SourceCode.SharePoint15.Client.Shared
                         // "07" does not.
                         users = users.Where(user => user.Id.ToString(CultureInfo.InvariantCulture).Equals(queryFieldValue, StringComparison.OrdinalIgnoreCase));
                         break;
-                    // The supplied value is not read. This key always narrows the result to site
-                    // administrators, whatever value accompanies it.
+                    // A value of false keeps users who are not site administrators. Any other
+                    // value narrows the result to site administrators.
                     case "ISSITEADMIN":
-                        users = users.Where(user => user.IsSiteAdmin);
+                        bool isSiteAdmin;
+                        users = bool.TryParse(queryFieldValue, out isSiteAdmin) && !isSiteAdmin ? users.Where(user => !user.IsSiteAdmin) : users.Where(user => user.IsSiteAdmin);
                         break;
                 }
             }
