@@ -144,9 +144,9 @@ namespace SourceCode.SharePoint15.Client.Shared.Paging
                 return;
             }
 
-            // Starting exactly on the last item, or on a position not in the index, counts as past
-            // the end unless the list holds a single item.
-            var isLastPosition = itemCount == pagingPositionStart || pagingIndex.ItemPositionIndex.ContainsKey(pagingPositionStart) == false;
+            // Starting on a position not in the index counts as past the end unless the list
+            // holds a single item.
+            var isLastPosition = pagingIndex.ItemPositionIndex.ContainsKey(pagingPositionStart) == false;
             if (isLastPosition && itemCount != 1)
             {
                 pagingIndex.PagingStartingVector.PagingIdStartingPosition = uint.MaxValue;
@@ -158,12 +158,9 @@ namespace SourceCode.SharePoint15.Client.Shared.Paging
             }
             else
             {
-                // Key 1 must exist here or the indexer throws KeyNotFoundException; e.g. page size
-                // 10 and ID 7 gives 6.
-                if (pageItemCount > id || pagingIndex.ItemPositionIndex[1] == id)
-                {
-                    id--;
-                }
+                // The ID before the item is stored, so the page starts just after it; e.g. ID 7
+                // gives 6.
+                id--;
 
                 pagingIndex.PagingStartingVector.PagingIdStartingPosition = id;
             }
