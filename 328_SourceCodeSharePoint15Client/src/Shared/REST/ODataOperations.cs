@@ -217,7 +217,7 @@ namespace SourceCode.SharePoint15.Client.Shared.REST
             StringBuilder sbPathFilterQueryOption = new StringBuilder();
             // Single quotes are doubled before escaping, because OData string literals escape a
             // quote by doubling it.
-            string folderPath = Uri.EscapeDataString(folderName.Replace("'", "''"));
+            string folderPath = string.IsNullOrEmpty(folderName) ? string.Empty : Uri.EscapeDataString(folderName.Replace("'", "''"));
             sbPathFilterQueryOption.Append(AppendQueryStringParameterType(queryStringParameterType));
             // The separator has been written once, so the non-recursive branch passes Ignore to
             // keep AddFilterQueryOption from adding another.
@@ -388,9 +388,9 @@ namespace SourceCode.SharePoint15.Client.Shared.REST
                     }
                 }
 
-                // When a method filter is present this appends a second $filter option after the
-                // one already written; it only stands alone when there is no method filter.
-                if (hasInputPropertyFilters)
+                // Without a method filter the input property filters open the $filter option
+                // themselves.
+                if (hasInputPropertyFilters && string.IsNullOrEmpty(methodFilter))
                 {
                     endpointQuery.Append(AddFilterQueryOption(inputPropertyFilterFields, QueryStringParameterType.ANDType, false, true, false));
                 }
@@ -667,14 +667,16 @@ namespace SourceCode.SharePoint15.Client.Shared.REST
                     return ODataOperator.IsNull;
                 case "not-isnull":
                     return ODataOperator.IsNotNull;
-                // A negated comparison maps to the strict opposite. For example, not-lessthan
-                // becomes gt, so a value equal to the bound is excluded.
+                // A negated comparison maps to the inclusive opposite. For example, not-lessthan
+                // becomes ge, so a value equal to the bound is included.
                 case "greaterthan":
-                case "not-lessthan":
                     return ODataOperator.GreaterThan;
+                case "not-lessthan":
+                    return ODataOperator.GreaterOrEqual;
                 case "lessthan":
-                case "not-greaterthan":
                     return ODataOperator.LessThan;
+                case "not-greaterthan":
+                    return ODataOperator.LessThanOrEqual;
                 case "startswith":
                     return ODataOperator.StartsWith;
                 case "endswith":
