@@ -52,21 +52,7 @@ namespace SourceCode.SharePoint15.Client.Shared.RecurrenceDates
             // occurrence; with zero or negative occurrences StartDate minus one day is returned.
             for (int i = 0; i < NumberOfOccurrences; i++)
             {
-                if (i == 0)
-                {
-                    // Only the first occurrence passes firstInterval, which allows the interval
-                    // jump inside the Saturday and Sunday cases on that call alone.
-                    currentEventDate = GetNextDay(currentEventDate, true, false, lastDayOfWeek);
-                }
-                else if (i == NumberOfOccurrences - 1)
-                {
-                    currentEventDate = GetNextDay(currentEventDate, false, true, lastDayOfWeek);
-                }
-                else
-                {
-                    currentEventDate = GetNextDay(currentEventDate, false, false, lastDayOfWeek);
-                }
-
+                currentEventDate = GetNextDay(currentEventDate, lastDayOfWeek);
             }
 
             return currentEventDate;
@@ -77,17 +63,15 @@ namespace SourceCode.SharePoint15.Client.Shared.RecurrenceDates
         /// 1) * 7 days at the culture's last day of week; if no weekday is chosen the loop never
         /// ends.
         /// </summary>
-        private DateTime GetNextDay(DateTime input, bool firstInterval, bool lastInterval, string lastDayOfWeek)
+        private DateTime GetNextDay(DateTime input, string lastDayOfWeek)
         {
             DateTime? output = null;
-            int lastDayOfWeekCounatbleNumbers = 0;
             while (output == null)
             {
-                // Hack the Saturday hack
-                if (input.DayOfWeek.ToString().Equals(lastDayOfWeek) && lastDayOfWeekCounatbleNumbers > 0)
+                // Leaving a counted week (StartDate's week or a later one) skips the weeks of the
+                // interval; the day before StartDate belongs to no counted week.
+                if (input.DayOfWeek.ToString().Equals(lastDayOfWeek) && input >= StartDate.Date)
                 {
-                    // The counter only rises when a match falls on the last day of week, so this
-                    // skip applies once the walk passes that day again within the same call.
                     input = input.AddDays((RecurrenceInterval - 1) * 7);
                 }
 
@@ -99,18 +83,6 @@ namespace SourceCode.SharePoint15.Client.Shared.RecurrenceDates
                         if (ChosenDayOfWeekValues.Sunday)
                         {
                             output = input;
-
-                            if (lastDayOfWeek.Equals("Saturday", StringComparison.OrdinalIgnoreCase))
-                            {
-                                lastDayOfWeekCounatbleNumbers++;
-                            }
-
-                            // With an interval of 2 and a Sunday week end, a first Sunday match is
-                            // moved 7 days on, to the Sunday of the next counted week.
-                            if( (RecurrenceInterval > 1 && !lastInterval && lastDayOfWeek.Equals("Sunday", StringComparison.OrdinalIgnoreCase)) && firstInterval)
-                            {
-                                output = input.AddDays((RecurrenceInterval - 1) * 7);
-                            }
                         }
                         break;
 
@@ -153,20 +125,6 @@ namespace SourceCode.SharePoint15.Client.Shared.RecurrenceDates
                         if (ChosenDayOfWeekValues.Saturday)
                         {
                             output = input;
-
-                            if( lastDayOfWeek.Equals("Saturday", StringComparison.OrdinalIgnoreCase))
-                            { 
-                                lastDayOfWeekCounatbleNumbers++;
-                            }
-                            if ((RecurrenceInterval > 1 && !lastInterval && lastDayOfWeek.Equals("Saturday", System.StringComparison.OrdinalIgnoreCase)) && firstInterval)
-                            {
-                                output = input.AddDays((RecurrenceInterval - 1) * 7);
-                            }
-                        }
-                        //Hack the Saturday hack, then skip the weeks of the interval
-                        else if (RecurrenceInterval > 1)
-                        {
-                            input = input.AddDays((RecurrenceInterval - 1) * 7);
                         }
                         break;
                 }
@@ -177,8 +135,8 @@ namespace SourceCode.SharePoint15.Client.Shared.RecurrenceDates
         }
 
         /// <summary>
-        /// Returns null for any culture whose week starts on neither Sunday nor Monday, and the
-        /// Equals calls in GetNextDay then throw NullReferenceException.
+        /// Returns the day before the culture's first day of week for any culture whose week
+        /// starts on neither Sunday nor Monday.
         /// </summary>
         private string GetLastDayOfWeek()
         {
@@ -191,7 +149,8 @@ namespace SourceCode.SharePoint15.Client.Shared.RecurrenceDates
                 return "Sunday";
             }
 
-            return null;
+            DayOfWeek firstDayOfWeek = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
+            return ((DayOfWeek)(((int)firstDayOfWeek + 6) % 7)).ToString();
         }
     }
 }
