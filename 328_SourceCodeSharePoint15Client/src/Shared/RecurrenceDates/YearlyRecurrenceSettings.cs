@@ -124,6 +124,7 @@ namespace SourceCode.SharePoint15.Client.Shared.RecurrenceDates
             }
 
             DateTime workingDate = new DateTime(output.Year, SpecificMonthOfYear, dayOfMonth);
+            int occurrences = NumberOfOccurrences;
      
             // Only dates are compared, so a start time later in the day still counts the same day
             // as the first occurrence.
@@ -131,19 +132,19 @@ namespace SourceCode.SharePoint15.Client.Shared.RecurrenceDates
             {
                 //if the SpecificDate is earlier than start value the event will recur initiate next year
                 output = workingDate.AddYears(1);
+                occurrences -= 1;
             }
             else
             {
                 // set the startdate to the specific day of year we've found
                 output = workingDate;
                 // The first occurrence falls in the start year, so one fewer interval jump
-                // remains; this changes the property itself, so a second call gives an earlier
-                // date.
-                NumberOfOccurrences -= 1;
+                // remains.
+                occurrences -= 1;
             }
 
             // calculate all interval jumps years
-            for (int i = 0; i < NumberOfOccurrences; i++)
+            for (int i = 0; i < occurrences; i++)
             {
                 // AddYears moves 29 February to 28 February in a non-leap year; GetCorrectedDate
                 // then brings the day back up where the month allows it.
@@ -218,18 +219,17 @@ namespace SourceCode.SharePoint15.Client.Shared.RecurrenceDates
 
             for (int i = 0; i < NumberOfOccurrences; i++)
             {
-                // Each pass recomputes from the year alone, so RecurrenceInterval is not used on
-                // this path.
+                // Each pass recomputes from the year alone.
                 output = GetCustomDate(year);
 
                 // if nr 1 iteration is before the start date, we must run the custom "calculation" a second time
-                if (output < StartDate)
+                if (output < StartDate.Date)
                 {
                     year++;
                     output = GetCustomDate(year);
                 }
 
-                year++;
+                year += RecurrenceInterval;
             }
 
             return output;
