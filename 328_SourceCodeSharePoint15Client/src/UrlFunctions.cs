@@ -163,7 +163,7 @@ namespace SourceCode.SharePoint15.Client
 
             if (originalUrl.StartsWith(parentListServerRelativeUrl, StringComparison.InvariantCultureIgnoreCase))
             {
-                return originalUrl.Replace(parentListServerRelativeUrl, string.Empty);
+                return originalUrl.Substring(parentListServerRelativeUrl.Length);
             }
             else
             {
@@ -248,10 +248,10 @@ namespace SourceCode.SharePoint15.Client
                     if (substring1.Equals(substring2, System.StringComparison.InvariantCultureIgnoreCase))
                     {
                         string sharedUrlPart = substring1;
-                        // Replace removes every occurrence of the shared text, not only the
-                        // overlap, so a repeated segment elsewhere in either part is also dropped.
-                        beforPart2 = part1.Replace(sharedUrlPart, string.Empty);
-                        afterPart2 = part2.Replace(sharedUrlPart, string.Empty);
+                        // Only the overlapping text is removed from the end of part1 and the start
+                        // of part2.
+                        beforPart2 = part1.Substring(0, startIndex);
+                        afterPart2 = part2.Substring(i);
                         combinedPart = beforPart2 + sharedUrlPart + afterPart2;
                     }
                 }
@@ -269,8 +269,8 @@ namespace SourceCode.SharePoint15.Client
                 trimmedParts[0] = combinedUrl;
             }
 
-            // A single part never enters the loop, so the result is empty rather than that part.
-            return combinedUrl;
+            // A single part never enters the loop, so that part is returned as it is.
+            return trimmedParts.Count > 0 ? trimmedParts[0] : combinedUrl;
         }
     }
 }
