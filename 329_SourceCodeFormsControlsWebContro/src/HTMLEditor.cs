@@ -548,10 +548,13 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
         /// <param name="e"></param>
         protected override void OnPreRender(EventArgs e)
         {
-            // This relies on _editor having been assigned, which happens only in the run-time
-            // branch of CreateChildControls. Textarea mode is switched off again here, just before
+            // _editor is assigned only in the run-time branch of CreateChildControls, so it is
+            // null in designer and preview. Textarea mode is switched off again here, just before
             // rendering, after the toolbar construction and any later page code have run.
-            _editor.EnableTextareaMode = false;
+            if (_editor != null)
+            {
+                _editor.EnableTextareaMode = false;
+            }
             base.OnPreRender(e);
         }
 
