@@ -25,7 +25,7 @@ namespace SourceCode.Install.Package.Actions.Authorization.K2UserManagement
 			new TargetParameter("Action", true)
 			{
 				Required = true,
-				DefaultValue = ServerUserAction.Recreate,
+				DefaultValue = ServerUserAction.Create,
 			},
 			new TargetParameter("HasAdminRights", true)
 			{
