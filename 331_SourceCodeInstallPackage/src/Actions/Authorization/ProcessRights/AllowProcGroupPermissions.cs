@@ -138,12 +138,6 @@ namespace SourceCode.Install.Package.Actions.Authorization.ProcessRights
 
 					groups.Add(permissionGroup);
 				}
-				else
-				{
-					// The matched entry came from groups, so it is added to the collection a
-					// second time; the update below receives that collection.
-					groups.Add(permissionGroup);
-				}
 
 				Log.Write("Update process with required group permissions.");
 				// The whole collection is written back, so groups the action did not touch are
