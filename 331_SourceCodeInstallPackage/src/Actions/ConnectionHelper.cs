@@ -17,7 +17,7 @@ namespace SourceCode.Install.Package.Actions
 		{
 			// Create the object
 			T server = new T();
-			Log.Write($"Create '{server.GetType().Name}' instance using '{connectionString}'");
+			Log.Write($"Create '{server.GetType().Name}' instance using connection string");
 
 			// Create a new connection
 		    server.CreateConnection();
