@@ -240,6 +240,8 @@ namespace SourceCode.Install.Package.Actions
 
                     if (p.WaitForExit(Settings.LongProcessTimeOutInMilliseconds))
                     {
+                        // The parameterless wait returns once the async readers have reached end of stream.
+                        p.WaitForExit();
                         int exitCode = p.ExitCode;
                         Log.Write("Exit code: {0}", exitCode);
                         success = exitCode == 0;
