@@ -37,28 +37,29 @@ namespace SourceCode.Install.Package.Actions.Database
 
         private const string CCreate =
             "DECLARE @sql NVARCHAR(4000); \n" +
+            "DECLARE @file NVARCHAR(MAX); SET @file = REPLACE(@path + @dbname, N'''', N''''''); \n" +
             "SET @sql = N' \n" +
             "USE [master]; \n" +
             "CREATE DATABASE ' + QUOTENAME(@dbname) + N' \n" +
             "ON PRIMARY \n" +
-            "(NAME = [Primary_1], FILENAME = N''' + @path + @dbname + N'_Primary_1.ndf'', FILEGROWTH = 10%) \n";
+            "(NAME = [Primary_1], FILENAME = N''' + @file + N'_Primary_1.ndf'', FILEGROWTH = 10%) \n";
 
         /// <summary>
         /// Opens with a comma because it continues the ON PRIMARY file list. It also supplies the
         /// LOG ON clause, so without file groups the default log placement applies.
         /// </summary>
         private const string DFileGroup =
-            ",FILEGROUP [FG_Server] (NAME = [FG_Server_1], FILENAME = N''' + @path + @dbname +" +
+            ",FILEGROUP [FG_Server] (NAME = [FG_Server_1], FILENAME = N''' + @file +" +
             " N'_FG_Server_1.ndf'', FILEGROWTH = 10%), \n" +
             "FILEGROUP [FG_HostServer] (NAME = [FG_HostServer_1], " +
-            "FILENAME = N''' + @path + @dbname + N'_FG_HostServer_1.ndf'', FILEGROWTH = 10%), \n" +
+            "FILENAME = N''' + @file + N'_FG_HostServer_1.ndf'', FILEGROWTH = 10%), \n" +
             "FILEGROUP [FG_Identity] (NAME = [FG_Identity_1], " +
-            "FILENAME = N''' + @path + @dbname + N'_FG_Identity_1.ndf'', FILEGROWTH = 10%), \n" +
+            "FILENAME = N''' + @file + N'_FG_Identity_1.ndf'', FILEGROWTH = 10%), \n" +
             "FILEGROUP [FG_SmartBroker] (NAME = [FG_SmartBroker_1], " +
-            "FILENAME = N''' + @path + @dbname + N'_FG_SmartBroker_1.ndf'', FILEGROWTH = 10%), \n" +
+            "FILENAME = N''' + @file + N'_FG_SmartBroker_1.ndf'', FILEGROWTH = 10%), \n" +
             "FILEGROUP [FG_ServerLog] (NAME = [FG_ServerLog_1], " +
-            "FILENAME = N''' + @path + @dbname + N'_FG_ServerLog_1.ndf'', FILEGROWTH = 10%) \n" +
-            "LOG ON (NAME = [FG_log_1], FILENAME = N''' + @path + @dbname + " +
+            "FILENAME = N''' + @file + N'_FG_ServerLog_1.ndf'', FILEGROWTH = 10%) \n" +
+            "LOG ON (NAME = [FG_log_1], FILENAME = N''' + @file + " +
             "N'_log_1.ldf'', SIZE = 200MB, FILEGROWTH = 10%) \n";
 
         private const string ECollate = "COLLATE {0};' \n";
