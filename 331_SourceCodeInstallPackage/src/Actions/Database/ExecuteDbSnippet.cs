@@ -46,7 +46,9 @@ namespace SourceCode.Install.Package.Actions.Database
                     // The comma-separated parameters are resolved as smart variables and fill the
                     // snippet's {n} placeholders in order. The values are pasted into the SQL
                     // text, not bound as parameters.
-                    var parameters = InputTokens.Parameters.Split(',').Select(SmartVariables.GetSmartVariable).ToArray();
+                    var parameters = InputTokens.Parameters == null
+                        ? new object[0]
+                        : InputTokens.Parameters.Split(',').Select(SmartVariables.GetSmartVariable).ToArray();
 
                     snippetString = string.Format(snippetString, parameters);
                 }
