@@ -164,13 +164,27 @@ namespace SourceCode.Install.Package.Actions.Database
 
             // Existing data is encrypted only after the new key has been stored, because Encrypt
             // loads the key from the database.
-            RunEncryptionAction(_connectionString, EncryptionAction.Encrypt);
+            EncryptExistingData();
+        }
+
+        private void EncryptExistingData()
+        {
+            using (SqlConnection connection = new SqlConnection(_connectionString))
+            {
+                connection.Open();
+
+                using (SqlTransaction sqlTxn = connection.BeginTransaction(IsolationLevel.Serializable))
+                {
+                    Encrypt(sqlTxn, new DatabaseEncryption());
+                    sqlTxn.Commit();
+                }
+            }
         }
 
         private void InstallCertificate(string thumbprint)
         {
             var certificateFile = _certFile;
-            var password = Encryption.SaltedDecrypt(_password, _salt);
+            var password = _password;
 
             if (!string.IsNullOrEmpty(certificateFile))
             {
@@ -182,7 +196,7 @@ namespace SourceCode.Install.Package.Actions.Database
                     Log.Write($"Cert does not exist, installing certificate: {certificateFile}");
 
                     // CDS certificates generated from Azure blob store has no password 
-                    var newcert = string.IsNullOrEmpty(password) ? new X509Certificate2(certificateFile) : new X509Certificate2(certificateFile, password);
+                    var newcert = string.IsNullOrEmpty(password) ? new X509Certificate2(certificateFile, (string)null, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet) : new X509Certificate2(certificateFile, password, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
                     // The same certificate is added to both the personal and the trusted root
                     // stores of the local machine.
                     Certificates.InstallCert(newcert, StoreName.My, StoreLocation.LocalMachine);
