@@ -34,9 +34,9 @@ namespace SourceCode.Install.Package.Actions.IIS
                     throw new ArgumentException("Invalid IIS setting argument.");
                 }
 
-                var processInfo = new ProcessStartInfo("appcmd.exe");
+                var processInfo = new ProcessStartInfo(Path.Combine(Environment.GetEnvironmentVariable("windir"), @"system32\inetsrv\appcmd.exe"));
                 processInfo.WorkingDirectory = Path.Combine(Environment.GetEnvironmentVariable("windir"), @"system32\inetsrv");
-                processInfo.Arguments = $"set config '{sitePath}' /section:{section} /{attribute}:{attributeValue}";
+                processInfo.Arguments = $"set config '{sitePath}' /section:{section} /{attribute}:\"{attributeValue}\"";
                 processInfo.UseShellExecute = false;
                 processInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 processInfo.ErrorDialog = false;
