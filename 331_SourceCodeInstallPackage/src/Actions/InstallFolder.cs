@@ -112,8 +112,8 @@ namespace SourceCode.Install.Package.Actions
     }
 
     /// <summary>
-    /// Any exception, including a missing "name" attribute or an unknown architecture, is swallowed
-    /// and leaves the action partly loaded, possibly with FileStreams or Targets still null.
+    /// Any exception, including a missing "name" attribute or an unknown architecture, is logged
+    /// and passed on to the caller.
     /// </summary>
     public override void Load(XmlNode node)
     {
@@ -141,8 +141,10 @@ namespace SourceCode.Install.Package.Actions
         }
 
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+        Log.Write("Failed to load action: {0}", ex.Message);
+        throw;
       }
     }
 
