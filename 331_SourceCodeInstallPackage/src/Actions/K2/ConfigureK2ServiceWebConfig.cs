@@ -203,16 +203,17 @@ namespace SourceCode.Install.Package.Actions.K2
                 }
 
                 // The "+HTTPS" suffix also ends in "S", not "+HTTP", so this block touches only
-                // the plain +HTTP bindings. Their mode is Transport whenever HTTPS exists, even if
-                // HTTP is also bound.
+                // the plain +HTTP bindings. Their mode is Transport only when HTTPS exists and
+                // HTTP is not bound.
                 if ((changeNode.NodeType != XmlNodeType.Comment) && changeNode.Attributes["name"].Value.EndsWith("+HTTP"))
                 {
                     var clientCredentialType = changeNode.ChildNodes[0].Attributes["mode"];
-                    if (foundHttp && !foundHttps)
+                    if (foundHttp)
                     {
                         clientCredentialType.Value = "TransportCredentialOnly";
+                        changeNode.ChildNodes[0].SelectSingleNode("transport").Attributes["clientCredentialType"].Value = "Windows";
                     }
-                    if (foundHttps)
+                    if (foundHttps && !foundHttp)
                     {
                         clientCredentialType.Value = "Transport";
                     }
@@ -232,9 +233,8 @@ namespace SourceCode.Install.Package.Actions.K2
         }
 
         /// <summary>
-        /// The default rule is the reverse of what the names suggest: +HTTPS bindings get
-        /// TransportCredentialOnly and all others get Transport. An HTTPS binding becomes Transport
-        /// only when the site is HTTPS only.
+        /// The default rule follows the names: +HTTPS bindings get Transport and all others get
+        /// TransportCredentialOnly. An HTTPS binding is also Transport when the site is HTTPS only.
         /// </summary>
         private static XmlNode UpdateSecurity(XmlNode securityNode, bool httpsOnly)
         {
@@ -244,8 +244,8 @@ namespace SourceCode.Install.Package.Actions.K2
             var httpsNode = secNode.ParentNode.Attributes["name"].Value.EndsWith("+HTTPS");
             Log.Write("Updating HTTPS node: {0}", httpsNode);
             secNode.Attributes["mode"].Value = httpsNode
-                                                   ? "TransportCredentialOnly"
-                                                   : "Transport";
+                                                   ? "Transport"
+                                                   : "TransportCredentialOnly";
             if (httpsOnly & httpsNode)
             {
                 secNode.Attributes["mode"].Value = "Transport";
