@@ -126,7 +126,8 @@ namespace SourceCode.Install.Package.Actions.K2
             Log.Write(string.Format("Start Create Data Source: {0}", ReportDataSource));
             // Check if reporting data source already exists
            
-            if (reportService.ListChildren(parent, true).Any(c => c.Name == dataSourceLocation))
+            CatalogItem[] children = reportService.ListChildren(parent, true);
+            if (children.Any(c => c.Path == "/" + dataSourceLocation + "/" + ReportDataSource))
             {
                 Log.Write("Data source already exists. Skipping...");
                 return;
@@ -137,8 +138,11 @@ namespace SourceCode.Install.Package.Actions.K2
             {
                 // The parent argument is passed through unchanged; the paths below add "/" only
                 // because the parent here is always "/".
-                reportService.CreateFolder(dataSourceLocation, string.Format("{0}", parent), null);
-                Log.Write(string.Format("Report service folder created: {0} : {1}", parent, dataSourceLocation));
+                if (!children.Any(c => c.TypeName == "Folder" && c.Path == "/" + dataSourceLocation))
+                {
+                    reportService.CreateFolder(dataSourceLocation, string.Format("{0}", parent), null);
+                    Log.Write(string.Format("Report service folder created: {0} : {1}", parent, dataSourceLocation));
+                }
                 //Create datasource in the Reporting folder
                 reportService.CreateDataSource(ReportDataSource, "/" + dataSourceLocation, true,
                     ReportCreateDSDefinition(connectionString), null);
@@ -223,6 +227,7 @@ namespace SourceCode.Install.Package.Actions.K2
         {
             Log.Write("Start deploy report");
             bool success = false;
+            bool reportFailed = false;
             bool reportFolderCreated = false;
             int timeOut = Settings.LongProcessTimeOutInMilliseconds;
 
@@ -241,6 +246,8 @@ namespace SourceCode.Install.Package.Actions.K2
                 // loop over each report
                 foreach (string resourceName in (List<string>)getReportResourceNames.Invoke(null, new object[] { }))
                 {
+                    try
+                    {
                     string[] srcResourcePath = (string[])getReportPath.Invoke(null, new object[] { resourceName });
                     string destReportFolder = @"/";
                     // dest folder
@@ -253,7 +260,7 @@ namespace SourceCode.Install.Package.Actions.K2
                         {
                             paths[i] = srcResourcePath[i];
                             if (i > 0)
-                                parentPath = @"/" + srcResourcePath[i - 1];
+                                parentPath = @"/" + string.Join("/", srcResourcePath, 0, i);
                             else
                                 parentPath = @"/";
                             reportFolderCreated = CreateFolder(srcResourcePath[i], parentPath);
@@ -274,11 +281,17 @@ namespace SourceCode.Install.Package.Actions.K2
                                     "Administrator", wsconn);
                                 // after deploying report, check the data source reference for corresponding local report data source
                                 SetReportReference(destReportFolder, destReport);
-                                // Turns true once any single report is published; reports that
-                                // fail after that do not clear it.
+                                // Turns true once any single report is published; a failed
+                                // report makes the returned result false.
                                 success = true;
                             }
                         }
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.WriteError($"Could not deploy report {resourceName}: {ex}");
+                        reportFailed = true;
                     }
                 }
             }
@@ -288,7 +301,7 @@ namespace SourceCode.Install.Package.Actions.K2
             }
 
             Log.Write("End deploy report");
-            return success;
+            return success && !reportFailed;
         }
 
         private byte[] ReadStream(Stream input)
