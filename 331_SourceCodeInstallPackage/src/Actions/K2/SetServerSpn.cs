@@ -83,7 +83,7 @@ namespace SourceCode.Install.Package.Actions.K2
                     // like having the fqdn added onto the host name at the end for the server spn's. But obviously
                     // we want http spn's added to the server, so for no http spn creation and concatenate the full
                     // host name and domain.
-                    if (Store.GetVariable("[HOSTSERVERNAME]").ToLower().Contains(fqdn.ToLower()))
+                    if (Store.GetVariable("[HOSTSERVERNAME]").ToLower().EndsWith("." + fqdn.ToLower()))
                     {
                         fqdnLocalName = Store.GetVariable("[HOSTSERVERNAME]");
                         localSpn = Store.GetVariable("[HOSTSERVERNAME]").Substring(0,
@@ -97,7 +97,7 @@ namespace SourceCode.Install.Package.Actions.K2
 
                     // The load-balanced name goes through the same split as the host name. An
                     // unset LBHOSTSERVERNAME still takes the else branch and becomes ".<fqdn>".
-                    if (Store.GetVariable("[LBHOSTSERVERNAME]").ToLower().Contains(fqdn.ToLower()))
+                    if (Store.GetVariable("[LBHOSTSERVERNAME]").ToLower().EndsWith("." + fqdn.ToLower()))
                     {
                         fqdnHostName = Store.GetVariable("[LBHOSTSERVERNAME]");
                         hostSpn = Store.GetVariable("[LBHOSTSERVERNAME]").Substring(0,
