@@ -37,9 +37,11 @@ namespace SourceCode.Install.Package.Actions
                 p.StartInfo = ps;
                 p.Start();
                 Log.WriteUnindent("Started Process SourceCode.Install.ServiceRegister.exe");
+                var errorRead = p.StandardError.ReadToEndAsync();
+                string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
-                Log.Write(p.StandardOutput.ReadToEnd());
-                string Error = p.StandardError.ReadToEnd();
+                Log.Write(output);
+                string Error = errorRead.Result;
                 if (!string.IsNullOrEmpty(Error))
                 {
                     throw new Exception(Error);
