@@ -90,16 +90,20 @@ namespace SourceCode.Install.Package.Actions.Security
                         if (!string.IsNullOrEmpty(certificateToken) && Store.VariableExists(certificateToken))
                         {
                             X509Certificate2 cert = Certificates.ImportFromByteData(Store.GetVariable(certificateToken), password);
-                            // Restoring from the store only happens when a Destination is given;
-                            // it writes the file and returns early, skipping the thumbprint and
+                            // Restoring from the store writes the file when a Destination is given;
+                            // it returns early, skipping the thumbprint and
                             // certificate saves below.
-                            if (cert != null && !string.IsNullOrEmpty(filePath))
+                            if (cert != null)
                             {
                                 Log.Write("The specified cert cannot be found on the machine, but it does exist in the DB.");
 
-                                /* Make sure the cert path exists and export it to the local file system */
-                                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
-                                Certificates.ExportCertToFile(cert, password, filePath);
+                                if (!string.IsNullOrEmpty(filePath))
+                                {
+                                    /* Make sure the cert path exists and export it to the local file system */
+                                    Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+                                    Certificates.ExportCertToFile(cert, password, filePath);
+                                }
+
                                 Log.Write("End EnsureCertificate.");
                                 return true;
                             }
