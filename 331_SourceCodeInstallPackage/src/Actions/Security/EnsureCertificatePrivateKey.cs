@@ -57,10 +57,11 @@ namespace SourceCode.Install.Package.Actions.Security
 
                     // The stored copy lacks a key, so the same thumbprint is looked up in
                     // LocalMachine\My, which may hold the key.
-                    certificate = Certificates.FindCertificate(certificate.Thumbprint, StoreName.My, StoreLocation.LocalMachine);
+                    var localCertificate = Certificates.FindCertificate(certificate.Thumbprint, StoreName.My, StoreLocation.LocalMachine);
 
-                    if (certificate != null)
+                    if (localCertificate != null)
                     {
+                        certificate = localCertificate;
                         if (certificate.PrivateKey != null)
                         {
                             Log.Write("Re-export certificate to database");
@@ -77,8 +78,8 @@ namespace SourceCode.Install.Package.Actions.Security
 
                 if (install)
                 {
-                    // After a failed lookup certificate is null here, so the install call runs on
-                    // null.
+                    // After a failed lookup certificate is still the stored copy, so that copy is
+                    // installed.
                     InstallCerts(certificate);
                 }
             }
