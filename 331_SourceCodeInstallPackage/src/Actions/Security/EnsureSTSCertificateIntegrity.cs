@@ -96,9 +96,10 @@ namespace SourceCode.Install.Package.Actions.Security
                 if (certificate.PrivateKey == null)
                 {
                     // Called without install, so InstallCerts runs only once, below. Only an
-                    // exception inside gives false; a certificate missing from the local store
-                    // leaves it true and skips the rebuild.
-                    if (EnsureCertificatePrivateKey.EnsureCertificate(certificate, certificateToken, password) == false)
+                    // exception inside gives false; a stored certificate still without a private
+                    // key afterwards also leads to the rebuild.
+                    if (EnsureCertificatePrivateKey.EnsureCertificate(certificate, certificateToken, password) == false
+                        || Certificates.ImportFromByteData(Store.GetVariable(certificateToken), password).PrivateKey == null)
                     {
                         Log.Write("Unable to re-export the certificate from the local machine, recreate certificate");
                         // The stored certificate is cleared first so the inner EnsureCertificate
