@@ -18,7 +18,7 @@ namespace SourceCode.Install.Package.Actions.Windows
 		/// This method is responsible for performing the install action.
 		/// </summary>
 		/// <returns></returns>
-		public override bool Execute(ITarget target)
+		public override bool Execute(Target target)
 		{
 			Log.WriteIndent("Start CreateDirectory");
 
