@@ -23,8 +23,8 @@ namespace SourceCode.Install.Package.Actions.Windows
         };
 
         /// <summary>
-        /// This is a field, and GetProcessName sets it only for .msi files. Any value set stays on
-        /// this instance across later calls.
+        /// This is a field, and GetProcessName sets it only for .msi files. Each call to
+        /// GetProcessName clears it first.
         /// </summary>
         private string additionalArguments = string.Empty;
 
@@ -77,6 +77,7 @@ namespace SourceCode.Install.Package.Actions.Windows
         private string GetProcessName(string fileName)
         {
             var processName = string.Empty;
+            additionalArguments = string.Empty;
             // The extension match is case-sensitive, so ".MSI" is treated like an unknown type.
             switch (Path.GetExtension(fileName))
             {
