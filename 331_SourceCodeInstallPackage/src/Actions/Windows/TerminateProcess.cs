@@ -42,9 +42,8 @@ namespace SourceCode.Install.Package.Actions.Windows
                 }
             }
 
-            // Killing stops after the first process that succeeds, so with several matching
-            // instances only one is ended. A process that throws is skipped and the next one is
-            // tried.
+            // Every matching instance is killed. A process that throws is skipped and the next one
+            // is tried.
             foreach (Process process in Process.GetProcessesByName(InputTokens.ProcessName))
             {
                 try
@@ -58,8 +57,6 @@ namespace SourceCode.Install.Package.Actions.Windows
                     Log.WriteWarning(ex.Message);
                     continue;
                 }
-
-                break;
             }
 
             Log.WriteUnindent("End Terminate Process");
