@@ -272,6 +272,11 @@ namespace SourceCode.Install.Package.Actions
             {
                 _zipFile = zipFile;
             }
+            if (Targets.All(t => t.Attribute == TargetAttribute.AlwaysRemove))
+            {
+                Log.Write("All targets flagged to only remove, skip extraction.");
+                return;
+            }
             GetCachedZipData();
         }
 
@@ -321,12 +326,6 @@ namespace SourceCode.Install.Package.Actions
         {
             if (_zipFile == null)
             {
-                return;
-            }
-
-            if (Targets.All(t => t.Attribute == TargetAttribute.AlwaysRemove))
-            {
-                Log.Write("All targets flagged to only remove, skip extraction.");
                 return;
             }
 
@@ -462,7 +461,7 @@ namespace SourceCode.Install.Package.Actions
         }
 
         /// <summary>
-        /// Only a leading prefix is expanded, but Replace swaps every copy of it in the path.
+        /// Only a leading prefix is expanded, whatever its case.
         /// "program files\" and "Common\" map to the 32-bit Program Files folder, "Common64\" to
         /// the native one. Any path still without a root is made relative to the current directory.
         /// </summary>
@@ -470,29 +469,29 @@ namespace SourceCode.Install.Package.Actions
         {
             if (tempPath.StartsWith(@"program files\", StringComparison.OrdinalIgnoreCase))
             {
-                tempPath = tempPath.Replace(@"program files\", Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\");
+                tempPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\" + tempPath.Substring(@"program files\".Length);
             }
 
             if (tempPath.StartsWith(@"Common\", StringComparison.OrdinalIgnoreCase))
             {
-                tempPath = tempPath.Replace(@"Common\", Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\Common Files\");
+                tempPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\Common Files\" + tempPath.Substring(@"Common\".Length);
             }
 
             if (tempPath.StartsWith(@"Common64\", StringComparison.OrdinalIgnoreCase))
             {
-                tempPath = tempPath.Replace(@"Common64\", Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\Common Files\");
+                tempPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\Common Files\" + tempPath.Substring(@"Common64\".Length);
             }
 
             if (tempPath.StartsWith(@"StartMenu\", StringComparison.OrdinalIgnoreCase))
             {
-                // The second part starts with a backslash, so Path.Combine returns it as is and
-                // the result has no drive or data folder.
-                tempPath = tempPath.Replace(@"StartMenu\", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"\Microsoft\Windows\Start Menu\Programs\"));
+                // The second part has no leading backslash, so Path.Combine keeps the data
+                // folder in front of it.
+                tempPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Microsoft\Windows\Start Menu\Programs\") + tempPath.Substring(@"StartMenu\".Length);
             }
 
             if (tempPath.StartsWith(@"[INSTALLDIR]", StringComparison.OrdinalIgnoreCase))
             {
-                tempPath = tempPath.Replace(@"[INSTALLDIR]", DefaultFolderPaths.InstallDir);
+                tempPath = DefaultFolderPaths.InstallDir + tempPath.Substring(@"[INSTALLDIR]".Length);
             }
 
             if (string.IsNullOrEmpty(Path.GetPathRoot(tempPath)))
