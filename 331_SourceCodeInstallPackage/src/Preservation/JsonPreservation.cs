@@ -147,6 +147,7 @@ public class JsonPreservation : PreservationBase
                 else
                 {
                     currentObj.Add(jsonPathPart, preservedToken);
+                    return;
                 }
             }
             // Throws if an existing segment holds a non-object value; bracket or filter syntax in
