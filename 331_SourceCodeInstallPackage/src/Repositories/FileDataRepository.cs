@@ -74,7 +74,7 @@ namespace SourceCode.Install.Package.Repositories
 		public MemoryStream LoadStream(string fullPath)
 		{
 			// The first load reads the whole file; later calls hand back the same cached stream
-			// object, so its position is shared among callers.
+			// object, rewound to its start.
 			if (!_cache.ContainsKey(fullPath))
 			{
 				var ms = new MemoryStream();
@@ -88,6 +88,7 @@ namespace SourceCode.Install.Package.Repositories
 				_cache.Add(fullPath, ms);
 			}
 
+			_cache[fullPath].Position = 0;
 			return _cache[fullPath];
 		}
 	}
