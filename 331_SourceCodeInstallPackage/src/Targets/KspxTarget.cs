@@ -18,7 +18,7 @@ namespace SourceCode.Install.Package.Targets
       // Both attributes are required; a missing one throws a NullReferenceException.
       ConnectionString = node.Attributes["connectionString"].Value;
       FileDestination = node.Attributes["fileDestination"].Value;
-      Log.Write("ConnectionString: {0}", ConnectionString);
+      Log.Write("ConnectionString: {0}", string.IsNullOrEmpty(ConnectionString) ? "(not set)" : "(set)");
       Log.Write("FileDestination: {0}", FileDestination);
     }
 
@@ -31,7 +31,7 @@ namespace SourceCode.Install.Package.Targets
       ConnectionString = connectionString;
       FileDestination = fileDestination;
       Log.Write("ID: {0}", ID);
-      Log.Write("ConnectionString: {0}", ConnectionString);
+      Log.Write("ConnectionString: {0}", string.IsNullOrEmpty(ConnectionString) ? "(not set)" : "(set)");
       Log.Write("FileDestination: {0}", FileDestination);
     }
 
