@@ -279,7 +279,9 @@ namespace SourceCode.Install.Package
                 if (isEncrypted)
                 {
                     Log.Write(string.Format("Replacing {0} variable xml value with encrypted value", token));
-                    vars[token] = var;
+                    string encryptedValue = DBQuery.RunQuery(string.Format(GetVarFromDB, EscapeSqlValue(token)), connectionString).FirstResult ?? string.Empty;
+                    RedactionHelper.CheckVariableForRedaction(token, encryptedValue);
+                    vars[token] = new Variable(token, encryptedValue);
                     continue;
                 }
 
@@ -434,7 +436,9 @@ namespace SourceCode.Install.Package
                 output = System.Xml.Linq.XDocument.Load(filename).Root
                       .Element("VARIABLES")
                       .Elements("add")
-                      .FirstOrDefault(add => add.Attribute("key").Value == "[HOSTSERVERCONNECTIONSTRING]")?.Value ??
+                      .Where(add => add.Attribute("key").Value == "[HOSTSERVERCONNECTIONSTRING]")
+                      .Select(add => string.IsNullOrEmpty((string)add.Attribute("value")) ? add.Value : (string)add.Attribute("value"))
+                      .FirstOrDefault() ??
                       string.Empty;
             }
             catch (Exception ex)
