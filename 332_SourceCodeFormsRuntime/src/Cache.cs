@@ -148,13 +148,14 @@ namespace SourceCode.Forms.Runtime
 					// entries until the swap.
 					lock(_syncObject)
 					{
-						// reinit the lookup
-						InitKeyLookup();
+						// build a new lookup and swap it in
+						var keyLookup = new Dictionary<TKey, CacheEntry<TItem>>(this.KeyLookup.Comparer);
 						// Entries with duplicate keys keep the last item seen.
 						foreach(var value in values)
 						{
-							Add(value.Key, value.Item);
+							keyLookup[value.Key] = new CacheEntry<TItem> { Item = value.Item };
 						}
+						this.KeyLookup = keyLookup;
 						// For example, with a sixty minute timeout, a refresh at 10:00 keeps reads
 						// valid until 11:00.
 						this.Expires = DateTime.Now.Add(this.Timeout);
@@ -300,14 +301,17 @@ namespace SourceCode.Forms.Runtime
 				{
 					lock(_syncObject)
 					{
-						// reinit the lookup
-						InitKeyLookup();
+						// build new lookups and swap them in
+						var keyLookup = new Dictionary<TKey, CacheEntry<TItem>>(this.KeyLookup.Comparer);
 						// Both lookups are rebuilt together so ids and names stay in step.
-						InitAlternateLookup();
+						var alternateLookup = new Dictionary<TAlternateKey, CacheEntry<TItem>>(this.AlternateLookup.Comparer);
 						foreach(var cacheEntry in cacheEntries)
 						{
-							Add(cacheEntry.Key, cacheEntry.AlternateKey, cacheEntry.Item);
+							keyLookup[cacheEntry.Key] = new CacheEntry<TItem> { Item = cacheEntry.Item };
+							alternateLookup[cacheEntry.AlternateKey] = new CacheEntry<TItem> { Item = cacheEntry.Item };
 						}
+						this.KeyLookup = keyLookup;
+						this.AlternateLookup = alternateLookup;
 						this.Expires = DateTime.Now.Add(this.Timeout);
 					}
 				}
