@@ -240,7 +240,7 @@ namespace SourceCode.Forms.Runtime
 		{
 			get
 			{
-				return this.Items[name];
+				return this.Items.Contains(name) ? this.Items[name] : null;
 			}
 		}
 
