@@ -68,6 +68,11 @@ namespace SourceCode.Forms.Runtime
                     data = data.Replace(@"""""", @"""");
                     fields.Add(data);
 
+                    if (endIdx + 1 < record.Length && (record[endIdx + 1] == '\r' || record[endIdx + 1] == '\n'))
+                    {
+                        break;
+                    }
+
                     // Skips the closing quote and the separator that follows it.
                     startIdx = endIdx + 2;
                     
@@ -90,7 +95,7 @@ namespace SourceCode.Forms.Runtime
                 nextEscapedValueIdx = record.IndexOfAny(new char[]{'\r', '\n'}, startIdx);
                 // A line break that comes before the next comma ends this field. The check is > 0,
                 // so a line break at index 0 does not count.
-                if (nextEscapedValueIdx > 0 && nextEscapedValueIdx < endIdx)
+                if (nextEscapedValueIdx > 0 && (endIdx == -1 || nextEscapedValueIdx < endIdx))
                     endIdx = nextEscapedValueIdx;
 
                 if (endIdx == -1)
