@@ -398,6 +398,7 @@ namespace SourceCode.Forms.Runtime.Eventing
 
 			// IsEmptyElement must be read before ReadStartElement moves past the element; for an
 			// empty element there is no end tag to read.
+			reader.MoveToElement();
 			Boolean isEmpty = reader.IsEmptyElement;
 			reader.ReadStartElement();
 			if (isEmpty)
