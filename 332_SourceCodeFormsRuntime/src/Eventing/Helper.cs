@@ -75,8 +75,7 @@ namespace SourceCode.Forms.Runtime.Eventing
             foreach (State targetState in target.States)
             {
                 // The View-to-View overload passes mergeSystemEvents in the mergeSystemEvents
-                // slot. The Form overloads below pass it as mergeRecursive and always merge system
-                // events.
+                // slot. The Form overloads below do the same.
                 helper.MergeState(sourceState, targetState, Guid.Empty, subFormGuid, true, mergeSystemEvents);
             }
         }
@@ -99,7 +98,7 @@ namespace SourceCode.Forms.Runtime.Eventing
             Helper helper = new Helper();
             foreach (State targetState in target.States)
             {
-                helper.MergeState(sourceState, targetState, Guid.Empty, subFormGuid, mergeSystemEvents, true);
+                helper.MergeState(sourceState, targetState, Guid.Empty, subFormGuid, true, mergeSystemEvents);
             }
         }
 
@@ -121,7 +120,7 @@ namespace SourceCode.Forms.Runtime.Eventing
             Helper helper = new Helper();
             foreach (State targetState in target.States)
             {
-                helper.MergeState(sourceState, targetState, Guid.Empty, subFormGuid, mergeSystemEvents, true);
+                helper.MergeState(sourceState, targetState, Guid.Empty, subFormGuid, true, mergeSystemEvents);
             }
         }
 
