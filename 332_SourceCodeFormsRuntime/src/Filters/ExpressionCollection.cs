@@ -54,7 +54,20 @@ namespace SourceCode.Forms.Runtime.Filters
 				{
 					if (xmlReader.Read())
 					{
-						properties.ReadXml(xmlReader);
+						while (!xmlReader.EOF)
+						{
+							if (xmlReader.NodeType != XmlNodeType.Element)
+							{
+								xmlReader.Read();
+								continue;
+							}
+
+							Expression expression = Expression.FromXml(xmlReader);
+							if (expression != null)
+							{
+								properties.Add(expression);
+							}
+						}
 					}
 				}
 			}
