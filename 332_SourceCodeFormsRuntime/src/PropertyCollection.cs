@@ -100,14 +100,13 @@ namespace SourceCode.Forms.Runtime
 
         public String GetDisplayValue(String name)
         {
-            // The name is found without regard to case, but base[name] uses the default comparer,
-            // so a name differing only in case can throw.
-            return GetItemIndexByName(name) != -1 ? base[name].DisplayValue : null;
+            // The name is found without regard to case.
+            return GetItemIndexByName(name) != -1 ? Get(name).DisplayValue : null;
         }
 
         public String GetNameValue(String name)
         {
-            return GetItemIndexByName(name) != -1 ? base[name].NameValue : null;
+            return GetItemIndexByName(name) != -1 ? Get(name).NameValue : null;
         }
 
         #endregion
@@ -140,7 +139,7 @@ namespace SourceCode.Forms.Runtime
             {
                 if (GetItemIndexByName(name) != -1)
                 {
-                    base[name].DisplayValue = displayValue;
+                    Get(name).DisplayValue = displayValue;
                 }
                 else
                 {
@@ -155,7 +154,7 @@ namespace SourceCode.Forms.Runtime
             {
                 if (GetItemIndexByName(name) != -1)
                 {
-                    base[name].NameValue = nameValue;
+                    Get(name).NameValue = nameValue;
                 }
                 else
                 {
@@ -175,7 +174,7 @@ namespace SourceCode.Forms.Runtime
             {
                 if (index != -1)
                 {
-                    Property prop = base[name];
+                    Property prop = base[index];
                     prop.Value = value;
                     prop.NameValue = nameValue;
                     prop.DisplayValue = displayValue;
