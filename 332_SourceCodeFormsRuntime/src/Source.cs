@@ -319,7 +319,7 @@ namespace SourceCode.Forms.Runtime
          int xSourceType = reader.GetOrdinal("SourceTypeID");
          int xSourceID = reader.GetOrdinal("SourceID");
          int xSourceName = reader.GetOrdinal("SourceName");
-         int xSourceDisplayName = reader.GetOrdinal("SourceDiplayName");
+         int xSourceDisplayName = reader.GetOrdinal("SourceDisplayName");
          int xSourceVersion = reader.GetOrdinal("SourceVersion");
          int xContextType = reader.GetOrdinal("ContextTypeID");
          int xContextID = reader.GetOrdinal("ContextID");
