@@ -488,6 +488,16 @@ namespace SourceCode.Forms.Runtime
               }
               reader.ReadEndArray();
               break;
+            case "FILES":
+              reader.ReadStartArray();
+              while (reader.JsonType != JsonReaderTypes.ArrayEnd)
+              {
+                CustomFile file = new CustomFile(this);
+                file.ReadJson(reader);
+                this.Files.Add(file);
+              }
+              reader.ReadEndArray();
+              break;
             default:
               reader.Skip();
               break;
