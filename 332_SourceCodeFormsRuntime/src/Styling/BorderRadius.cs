@@ -48,7 +48,7 @@ namespace SourceCode.Forms.Runtime.Styling
                 if (string.IsNullOrEmpty(value))
                     All = null;
                 else
-                    All = null;
+                    FromString(value);
             }
         }
 
@@ -61,9 +61,9 @@ namespace SourceCode.Forms.Runtime.Styling
         {
             get
             {
-                // Each side getter is already null unless its two corners agree. A null side
-                // therefore makes this comparison fail unless the other sides are null too.
-                if (Top == Bottom && Left == Right && Top == Left)
+                // Each side getter is already null unless its two corners agree, so a null Top
+                // means the corners differ or are unset.
+                if (Top != null && Top == Bottom && Left == Right && Top == Left)
                     return TopLeftHorizontal;
                 return null;
             }
@@ -436,7 +436,7 @@ namespace SourceCode.Forms.Runtime.Styling
 
             if (All != null)
                 writer.WriteAttributeString("All", All.ToString());
-            else if (Top == null)
+            else
             {
                 if (TopLeft != null)
                     writer.WriteAttributeString("TopLeft", TopLeft.ToString());
@@ -555,7 +555,10 @@ namespace SourceCode.Forms.Runtime.Styling
 
             // The per-corner form is used only when every present corner has equal horizontal and
             // vertical radii.
-            if (string.IsNullOrEmpty(value) && TopLeft != null)
+            if (string.IsNullOrEmpty(value) && TopLeft != null
+                && object.Equals(TopRightHorizontal, TopRightVertical)
+                && object.Equals(BottomRightHorizontal, BottomRightVertical)
+                && object.Equals(BottomLeftHorizontal, BottomLeftVertical))
             {
                 value = TopLeft.ToString();
 
