@@ -297,7 +297,7 @@ namespace SourceCode.Forms.Runtime.Styling
                 _default = new Border();
                 _default.MergeStyles(defaultBorders.Default, customBorders.Default);
             }
-            else if (customBorders != null && customBorders.Default != null)
+            else if (customBorders != null && !Border.IsNullOrEmpty(customBorders.Default))
             {
                 _default = new Border();
                 _default.MergeStyles(customBorders.Default, null);
