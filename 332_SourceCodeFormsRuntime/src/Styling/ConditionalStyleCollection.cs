@@ -98,7 +98,7 @@ namespace SourceCode.Forms.Runtime.Styling
                             // without calling Skip, which would lose the next sibling.
                             continue;
                         }
-                        reader.Skip();
+                        reader.Read();
                     }
                 }
             }
