@@ -53,6 +53,7 @@ namespace SourceCode.Forms.Runtime
 			if (writeCollectionNode)
 				xw.WriteEndElement();
 
+			xw.Flush();
 			return sb.ToString();
 		}
 
