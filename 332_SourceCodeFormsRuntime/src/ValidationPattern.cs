@@ -102,6 +102,7 @@ namespace SourceCode.Forms.Runtime {
                     }
                 }
                 while (reader.MoveToNextAttribute());
+                reader.MoveToElement();
             }
 
             bool isEmptyElement = reader.IsEmptyElement;
