@@ -370,6 +370,7 @@ namespace SourceCode.Forms.Runtime
 
 			xw.WriteEndElement();
 
+			xw.Flush();
 			return sb.ToString();
 		}
 
