@@ -73,6 +73,7 @@ namespace SourceCode.Forms.Runtime
 			xw.WriteEndElement();
 
 			xw.WriteEndElement();
+			xw.Flush();
 
 			return sb.ToString();
 		}
