@@ -49,11 +49,12 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
         }
 
         /// <summary>
-        /// Reference identity hash, unlike the value comparison in Equals.
+        /// Value hash over display name and description, consistent with the comparison in Equals.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return 17.Hash(DisplayName)
+                   .Hash(Description);
         }
 
         public void ReadXml(XmlReader reader)
