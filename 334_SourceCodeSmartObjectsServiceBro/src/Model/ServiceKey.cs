@@ -94,7 +94,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
                 reader.MoveToContent();
                 // Text content is read as it stands. A child element is kept as its full outer
                 // XML, so Value may hold markup.
-                if (reader.NodeType == XmlNodeType.Text)
+                if (reader.NodeType == XmlNodeType.Text || reader.NodeType == XmlNodeType.CDATA || reader.NodeType == XmlNodeType.EntityReference)
                     Value = reader.ReadContentAsString();
                 else if (reader.NodeType == XmlNodeType.Element)
                     Value = reader.ReadOuterXml();
