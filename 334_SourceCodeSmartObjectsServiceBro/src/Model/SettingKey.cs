@@ -73,11 +73,11 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
         }
 
         /// <summary>
-        /// Keeps reference-based hashing even though Equals compares values.
+        /// Hashes the same fields that Equals compares.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return GetCheckSum();
         }
 
         #endregion
@@ -128,7 +128,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
                     // The value is plain text or nested XML; when it is an element, the whole
                     // markup is stored as the string.
                     reader.MoveToContent();
-                    if (reader.NodeType == XmlNodeType.Text)
+                    if (reader.NodeType == XmlNodeType.Text || reader.NodeType == XmlNodeType.CDATA)
                     {
                         // If the content holds several parts, the last one read wins.
                         Value = reader.ReadContentAsString();
