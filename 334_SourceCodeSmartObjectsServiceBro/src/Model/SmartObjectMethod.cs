@@ -30,7 +30,15 @@ public class DirectListMethod : ICloneable
 
     private bool _updated;
 
-    public object Clone() => MemberwiseClone();
+    public object Clone()
+    {
+        var clone = new DirectListMethod { Name = this.Name, _updated = this._updated };
+        foreach (var parameter in this.Parameters)
+            clone.Parameters.Add((DirectSmartProperty)parameter.Clone());
+        if (this._returnProperties != null)
+            clone._returnProperties = (DirectSmartPropertyCollection)this._returnProperties.Clone();
+        return clone;
+    }
 
     public void Load(SmartObjectMethod smartObjectMethod)
     {
