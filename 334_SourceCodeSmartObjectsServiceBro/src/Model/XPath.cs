@@ -33,7 +33,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
         /// </summary>
         public int GetCheckSum() => 17.Hash(Path).Hash(Data);
 
-        public override int GetHashCode() => base.GetHashCode();
+        public override int GetHashCode() => GetCheckSum();
 
         public void ReadXml(XmlReader reader)
         {
