@@ -259,9 +259,9 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
                 {
                     if (_serviceTypeDictionary == null)
                     {
-                        // The field is assigned before the reader runs. If the query throws, later
-                        // callers get the empty or partly filled dictionary rather than a retry.
-                        _serviceTypeDictionary = new Dictionary<Guid, IServiceType>();
+                        // The field is assigned only after the reader completes. If the query
+                        // throws, the field stays null and the next caller retries the load.
+                        var serviceTypeDictionary = new Dictionary<Guid, IServiceType>();
 
                         using (DacCommand cmd = DacSettings.CreateCommand("[SmartBroker].[GetServiceTypes]", CommandType.StoredProcedure))
                         {
@@ -273,10 +273,12 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
                                     serviceType.Parse(reader);
                                     // The indexer is used instead of Add, so a duplicate GUID
                                     // keeps the last row instead of throwing.
-                                    _serviceTypeDictionary[serviceType.Guid] = serviceType;
+                                    serviceTypeDictionary[serviceType.Guid] = serviceType;
                                 }
                             }
                         }
+
+                        _serviceTypeDictionary = serviceTypeDictionary;
                     }
                 }
 
@@ -292,9 +294,9 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
                 {
                     if (_serviceInstanceDictionary == null)
                     {
-                        // Same rule as the type cache: the field is set before loading, so a
-                        // failed load leaves a partial dictionary in place.
-                        _serviceInstanceDictionary = new Dictionary<Guid, IServiceInstance>();
+                        // Same rule as the type cache: the field is set only after loading, so
+                        // a failed load leaves it null and the next caller retries.
+                        var serviceInstanceDictionary = new Dictionary<Guid, IServiceInstance>();
 
                         using (DacCommand cmd = DacSettings.CreateCommand("[SmartBroker].[GetServiceInstances]", CommandType.StoredProcedure))
                         {
@@ -305,10 +307,12 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore
                                     // ParseServiceInstance must return a Model.ServiceInstance.
                                     // Any other type becomes null here and throws on .Guid.
                                     Model.ServiceInstance instance = (ParseServiceInstance(reader) as Model.ServiceInstance);
-                                    _serviceInstanceDictionary[instance.Guid] = instance;
+                                    serviceInstanceDictionary[instance.Guid] = instance;
                                 }
                             }
                         }
+
+                        _serviceInstanceDictionary = serviceInstanceDictionary;
                     }
                 }
 
