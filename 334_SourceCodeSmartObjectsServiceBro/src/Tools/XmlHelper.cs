@@ -123,9 +123,8 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Tools
             using (XmlReader newreader = SourceCode.Xml.XmlExtensions.CreateXmlReader(xmlString, true))
             {
                 XmlNode node = document.ReadNode(newreader);
-                // The node goes under the document's first child, so a document starting with a
-                // declaration or comment would receive it there instead of under the root.
-                document.FirstChild.AppendChild(node);
+                // The node goes under the document's root element.
+                document.DocumentElement.AppendChild(node);
             }
         }
 
