@@ -552,7 +552,12 @@ namespace SourceCode.SmartObjects.Services.Apps.Catalog
                 {
                     string simpleName;
                     var nameSpace = ComponentModel.FormalNamespace.GetRootNamespace(openItem, out simpleName);
-                    openItemId = session.Model.FindItems(ComponentModel.QueryItemOptions.Create(new ComponentModel.TypeRef(simpleName, nameSpace))).Result.FirstOrDefault().Id;
+                    var foundItem = session.Model.FindItems(ComponentModel.QueryItemOptions.Create(new ComponentModel.TypeRef(simpleName, nameSpace))).Result.FirstOrDefault();
+                    if (foundItem == null)
+                    {
+                        return null;
+                    }
+                    openItemId = foundItem.Id;
                 }
                 // The result is null when the id does not resolve to a ComplexType item.
                 name = session.Model.GetModelItem<ComponentModel.ComplexType>(openItemId)?.Name;
