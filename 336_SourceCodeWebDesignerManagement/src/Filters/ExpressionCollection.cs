@@ -80,7 +80,9 @@ namespace SourceCode.WebDesigner.Management.Filters
       settings.NewLineHandling = NewLineHandling.Entitize;
       using (XmlWriter writer = XmlWriter.Create(sb, settings))
       {
+        writer.WriteStartElement("Expressions");
         WriteXml(writer);
+        writer.WriteEndElement();
       }
 
       return sb.ToString();
