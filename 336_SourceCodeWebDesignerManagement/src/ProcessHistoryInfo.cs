@@ -60,7 +60,6 @@ namespace SourceCode.WebDesigner.Management
 					Type = GetReaderColumnValue<string>(reader, "Type").Parse<ProcessInfoType>(),
 					MajorNo = GetReaderColumnValue<Int32>(reader, "MajorNo"),
 					MinorNo = GetReaderColumnValue<Int32>(reader, "MinorNo"),
-					Version = GetReaderColumnValue<string>(reader, "Version"),
 					IsLocked = GetReaderColumnValue<bool>(reader, "IsLocked"),
 					LockedBy = GetReaderColumnValue<string>(reader, "LockedBy"),
 					ShareType = GetReaderColumnValue<ShareType>(reader, "ShareType"),
@@ -69,6 +68,12 @@ namespace SourceCode.WebDesigner.Management
 					Legacy = false,
 					Comment = GetReaderColumnValue<string>(reader, "Comment"),
 				};
+
+				string version = GetReaderColumnValue<string>(reader, "Version");
+				if (version != null)
+				{
+					info.Version = version;
+				}
 
 				returnListInfo.Add(info);
 			}
