@@ -198,7 +198,7 @@ namespace SourceCode.Install.VariableStore
 			for (int j = 0; j < decryptedText.Length; j++)
 			{
 				char ch2 = decryptedText[j];
-				stringBuilder.Append(chArray[num][ch2]);
+				stringBuilder.Append(ch2 < chArray[num].Length ? chArray[num][ch2] : ch2);
 				num++;
 				if (num == sLockWord.Length)
 				{
@@ -232,6 +232,7 @@ namespace SourceCode.Install.VariableStore
 			for (int j = 0; j < encryptedText.Length; j++)
 			{
 				char ch2 = encryptedText[j];
+				if (ch2 >= maxAsciiChar) stringBuilder.Append(ch2);
 				for (int k = 0; k < maxAsciiChar; k++)
 				{
 					if (chArray[num][k] == ch2)
