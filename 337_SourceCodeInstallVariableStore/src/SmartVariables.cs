@@ -65,12 +65,12 @@ namespace SourceCode.Install.VariableStore
 						{
 							if (pInfo.IsDefined(typeof(CommonAttribute), false))
 							{
-								AccessiblePropertyVars.Add(pInfo.Name, pInfo);
+								if (!AccessiblePropertyVars.ContainsKey(pInfo.Name)) AccessiblePropertyVars.Add(pInfo.Name, pInfo);
 								Log.Write(string.Format("Loaded property type: {0}", pInfo.Name));
 								// Add aliases:
 								foreach (string ali in ((CommonAttribute[])pInfo.GetCustomAttributes(typeof(CommonAttribute), false)).Last().Alliases)
 								{
-									AccessiblePropertyVars.Add(ali, pInfo);
+									if (!AccessiblePropertyVars.ContainsKey(ali)) AccessiblePropertyVars.Add(ali, pInfo);
 								}
 							}
 						}
@@ -156,7 +156,7 @@ namespace SourceCode.Install.VariableStore
 							if (methodToInvoke.Name != "If")
 							{
 								//split the parameter string into separate parameters on ";;"
-								if (!parameterString.StartsWith("[") || !parameterString.EndsWith("]"))
+								if (parameters.Length > 1 || !parameterString.StartsWith("[") || !parameterString.EndsWith("]"))
 								{
 									methodParameterValuesObjects = parameterString.Split(new[] {";;"}, StringSplitOptions.None).Select(value => (object) value).ToArray();
 								}
