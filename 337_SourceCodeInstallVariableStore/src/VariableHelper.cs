@@ -452,16 +452,15 @@ namespace SourceCode.Install.VariableStore
                         {
                             if (prop.IsDefined(typeof(AvailableAsVariable), false))
                             {
-                                // Add throws on a duplicate property name or alias, unlike the
-                                // method branch, which checks for keys first. A clash here ends
-                                // loading through the outer catch.
-                                AccessiblePropertyVars.Add(prop.Name, prop);
+                                // As in the method branch, a name or alias already taken keeps its
+                                // first entry.
+                                if (!AccessiblePropertyVars.ContainsKey(prop.Name)) AccessiblePropertyVars.Add(prop.Name, prop);
                                 Log.Write($"Loaded property type: {prop.Name}");
                                 // If a member carries more than one AvailableAsVariable attribute,
                                 // only the last one's aliases are used.
                                 foreach (var alliase in ((AvailableAsVariable[])prop.GetCustomAttributes(typeof(AvailableAsVariable), false)).Last().Alliases)
                                 {
-                                    AccessiblePropertyVars.Add(alliase, prop);
+                                    if (!AccessiblePropertyVars.ContainsKey(alliase)) AccessiblePropertyVars.Add(alliase, prop);
                                 }
                             }
                         }
@@ -640,12 +639,12 @@ namespace SourceCode.Install.VariableStore
                             // closing parenthesis too.
                             var tokenParamsValues = tokenParams.Last().Trim(')');
                             var parameters = new object[] { tokenParamsValues };
-                            // If passes its whole argument text as one parameter, and so does any
-                            // method whose argument text is a single bracketed token. Every other
+                            // If passes its whole argument text as one parameter, and so does a
+                            // one-parameter method whose argument text is bracketed. Every other
                             // method splits its arguments on ";;".
                             if (accessibleMethodVar.Name != "If")
                             {
-                                if (!tokenParamsValues.StartsWith("[") || !tokenParamsValues.EndsWith("]"))
+                                if (accessibleMethodVarParameters.Length > 1 || !tokenParamsValues.StartsWith("[") || !tokenParamsValues.EndsWith("]"))
                                 {
                                     // Exempt [If(1==1;;[Resolve1];;[Resolve2])] from split. [Resolve1] can contain "..;;.."
                                     parameters = tokenParamsValues.Split(new[] { ";;" }, StringSplitOptions.None).ToArray<object>();
@@ -747,7 +746,7 @@ namespace SourceCode.Install.VariableStore
                     new Variable("[Common]", Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), environment),
                     new Variable("[Common64]", Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles).Replace("Program Files (x86)", "Program Files"), environment),
                     new Variable("[Program_Files]", Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), environment),
-                    new Variable("[Program_Files_64]", Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), environment),
+                    new Variable("[Program_Files_64]", Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).Replace("Program Files (x86)", "Program Files"), environment),
                     new Variable("[StartMenu]", Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), environment),
                     new Variable("[VS10DIR]", vs10Path, environment),
                     new Variable("[VS11DIR]", vs11Path, environment),
@@ -759,7 +758,7 @@ namespace SourceCode.Install.VariableStore
                     new Variable("[SYSTEMDRIVE]", $"{Environment.GetEnvironmentVariable("SystemDrive")}\\", environment),
                     new Variable("[PROGRAMDATA]", $"{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}\\", environment),
                     new Variable("[ProgramFilesFolder]", Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), environment),
-                    new Variable("[COMMONAPPDATA]", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), environment),
+                    new Variable("[COMMONAPPDATA]", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), environment),
                     new Variable("[SOURCECODECOMMONAPPDATA]", Path.Combine(DefaultFolderPaths.InstallDir, @"Configuration\"), environment),
                     new Variable("[NETBIOSNAME]", Environment.UserDomainName == "User Manager" ? Environment.MachineName : Environment.UserDomainName, environment),
                     new Variable("[HOST]", Environment.MachineName, environment),
