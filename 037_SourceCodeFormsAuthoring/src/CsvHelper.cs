@@ -83,6 +83,13 @@ namespace SourceCode.Forms.Authoring
 					// a"b.
 					field = record.Substring(startIndex + 1, separator - startIndex - 1).Replace("\"\"", "\"");
 					results.Add(field);
+
+					// A line break right after the closing quote ends the record.
+					if (separator + 1 < record.Length && (record[separator + 1] == '\r' || record[separator + 1] == '\n'))
+					{
+						break;
+					}
+
 					// Skips both the closing quote and the character after it, which is assumed to
 					// be the field separator.
 					startIndex = separator + 2; // discard last escaper character and the field separator
@@ -107,7 +114,7 @@ namespace SourceCode.Forms.Authoring
 					newLineIndex = record.IndexOfAny(new char[] { '\r', '\n' }, startIndex);
 					// The check newLineIndex > 0 means a line break at position 0 never ends the
 					// field.
-					if (newLineIndex > 0 && newLineIndex < separator)
+					if (newLineIndex > 0 && (separator == -1 || newLineIndex < separator))
 					{
 						separator = newLineIndex;
 					}

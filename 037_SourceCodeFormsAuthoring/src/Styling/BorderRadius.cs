@@ -65,7 +65,7 @@ namespace SourceCode.Forms.Authoring.Styling
             {
                 // Non-null only when all four sides agree. Top and Left both resolve to
                 // TopLeftVertical, so the top-left radius stands for the whole set.
-                if (Top == Bottom && Left == Right && Top == Left) return TopLeftHorizontal;
+                if (Top != null && Top == Bottom && Left == Right && Top == Left) return TopLeftHorizontal;
                 return null;
             }
             set
@@ -342,7 +342,7 @@ namespace SourceCode.Forms.Authoring.Styling
                 // A single All attribute stands for all eight radii.
                 writer.WriteAttributeString("All", All.ToString());
             }
-            else if (Top == null)
+            else
             {
                 // Headers
                 if (TopLeft != null) writer.WriteAttributeString("TopLeft", TopLeft.ToString());
@@ -506,11 +506,13 @@ namespace SourceCode.Forms.Authoring.Styling
             if (string.IsNullOrEmpty(result))
             {
                 // Headers
-                if (TopLeft != null)
+                if (TopLeft != null && object.Equals(TopRightHorizontal, TopRightVertical)
+                    && object.Equals(BottomRightHorizontal, BottomRightVertical)
+                    && object.Equals(BottomLeftHorizontal, BottomLeftVertical))
                 {
                     // Corners are listed clockwise from top-left: TopLeft, TopRight, BottomRight,
-                    // BottomLeft. The chain stops at the first corner that is not uniform. For
-                    // example, four uniform corners a, b, c, d give "a b c d".
+                    // BottomLeft. Used only when every set corner is uniform; the chain stops at the
+                    // first unset corner. For example, four uniform corners a, b, c, d give "a b c d".
                     result = TopLeft.ToString();
 
                     if (TopRight != null)
