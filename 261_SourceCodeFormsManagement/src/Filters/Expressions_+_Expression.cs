@@ -413,7 +413,21 @@ namespace SourceCode.Forms.Management.Filters
       {
         if (reader.Read())
         {
-          output.ReadXml(reader);
+          // ToXml writes the expressions as siblings with no wrapper, so each element is one.
+          while (!reader.EOF)
+          {
+            if (reader.NodeType != XmlNodeType.Element)
+            {
+              reader.Read();
+              continue;
+            }
+
+            var exp = Expression.FromXml(reader);
+            if (exp != null)
+            {
+              output.Add(exp);
+            }
+          }
         }
       }
       return output;
