@@ -71,6 +71,21 @@ namespace SourceCode.Forms.Runtime.Styling
         }
 
         /// <summary>
+        /// Units are equal when their type and value are.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var unit = obj as Unit;
+            return unit != null && unit._type == _type && unit._value == _value;
+        }
+
+        public override int GetHashCode()
+        {
+            int key = _type.GetHashCode();
+            return ((key << 5) + key) ^ _value.GetHashCode();
+        }
+
+        /// <summary>
         /// The css text: an empty unit writes nothing, pixels are written without decimals.
         /// </summary>
         public override string ToString()
