@@ -83,7 +83,9 @@ namespace SourceCode.Authorization.Filters
             settings.NewLineHandling = NewLineHandling.Entitize;
             using (XmlWriter writer = XmlWriter.Create(sb, settings))
             {
+                writer.WriteStartElement("Expressions");
                 this.WriteXml(writer);
+                writer.WriteEndElement();
             }
             return sb.ToString();
         }
