@@ -154,7 +154,7 @@ namespace SourceCode.Install.Security
 
             for (int i = 0; i < sText.Length; i++)
             {
-                sbTempStringBuilder.Append(charArray[intMapIndex][sText[i]]);
+                sbTempStringBuilder.Append(sText[i] < 127 ? charArray[intMapIndex][sText[i]] : sText[i]);
                 intMapIndex++;
                 if (intMapIndex == sLockKey.Length)
                 {
@@ -183,6 +183,7 @@ namespace SourceCode.Install.Security
 
             for (int i = 0; i < sEncryptedText.Length; i++)
             {
+                if (sEncryptedText[i] >= 127) sbTempStringBuilder.Append(sEncryptedText[i]);
                 for (int c = 0; c < 127; c++)
                 {
                     if (charArray[intMapIndex][c] == sEncryptedText[i])

@@ -134,7 +134,7 @@ namespace SourceCode.Install.Common
 
 			for (int i = 0; i < sDecryptedText.Length; i++)
 			{
-				sbResult.Append(cAsciiModMap[iLockIndex][(int)sDecryptedText[i]]);
+				sbResult.Append(sDecryptedText[i] < 127 ? cAsciiModMap[iLockIndex][(int)sDecryptedText[i]] : sDecryptedText[i]);
 				iLockIndex++;
 				if (iLockIndex == sLockKey.Length)
 					iLockIndex = 0;
@@ -157,6 +157,7 @@ namespace SourceCode.Install.Common
 
 			for (int i = 0; i < sEncryptedText.Length; i++)
 			{
+				if (sEncryptedText[i] >= 127) sbResult.Append(sEncryptedText[i]);
 				for (int j = 0; j < 127; j++)
 				{
 					if (cAsciiModMap[iLockIndex][j] == sEncryptedText[i])
