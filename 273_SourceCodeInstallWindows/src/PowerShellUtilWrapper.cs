@@ -44,13 +44,11 @@ namespace SourceCode.Install.Windows
                     StartInfo = info
                 };
 
-                // Waiting for exit before reading redirected stdout can hang if the child fills
-                // the pipe buffer, since the child then blocks on write while this side waits for
-                // it to exit.
                 proc.Start();
+                var output = proc.StandardOutput.ReadToEnd();
                 proc.WaitForExit();
 
-                Log.Write(proc.StandardOutput.ReadToEnd());
+                Log.Write(output);
                 Log.Write("Exit Code: {0}", proc.ExitCode);
 
                 success = proc.ExitCode == 0;

@@ -59,6 +59,7 @@ namespace SourceCode.Install.Package.Repositories
             EnsureCacheForPath(path);
             // When the path is not in the archive, nothing is cached and this indexer throws
             // KeyNotFoundException.
+            Cache[path].Position = 0;
             return Cache[path];
         }
 
@@ -84,8 +85,7 @@ namespace SourceCode.Install.Package.Repositories
                 Log.WriteDebug($"Zip entry filename: {entry.FileName}");
                 var stream = new MemoryStream();
                 entry.Extract(stream);
-                // The stream is left at its end position after extraction; readers must rewind it
-                // before use.
+                // The stream is left at its end position after extraction; GetStream rewinds it.
                 Cache.Add(path, stream);
             }
         }

@@ -85,7 +85,7 @@ namespace SourceCode.Install.Package.Actions.Security
 					Log.Write("Could not find cert in store using the thumbprint. Retrieving the cert from the specified file.");
 					if (string.IsNullOrEmpty(tokenizedPassword))
 					{
-						cert = new X509Certificate2(fileVariable);
+						cert = new X509Certificate2(fileVariable, (string)null, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
 					}
 					else
 					{
