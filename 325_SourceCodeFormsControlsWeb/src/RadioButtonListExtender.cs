@@ -293,9 +293,8 @@ namespace SourceCode.Forms.Controls.Web
 		{
 			get
 			{
-				// Returns true when unset, even though the attribute declares false. The server
-				// control always sets this value explicitly.
-				return GetPropertyValue("IsBorderless", true);
+				// Returns false when unset, matching the DefaultValue attribute.
+				return GetPropertyValue("IsBorderless", false);
 			}
 
 			set
@@ -312,9 +311,8 @@ namespace SourceCode.Forms.Controls.Web
 		{
 			get
 			{
-				// Returns true when unset, even though the attribute declares false. The server
-				// control always sets this value explicitly.
-				return GetPropertyValue("IsHorizontal", true);
+				// Returns false when unset, matching the DefaultValue attribute.
+				return GetPropertyValue("IsHorizontal", false);
 			}
 
 			set

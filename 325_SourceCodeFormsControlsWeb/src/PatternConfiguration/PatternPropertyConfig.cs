@@ -1,5 +1,6 @@
 namespace SourceCode.Forms.Controls.Web.PatternConfiguration
 {
+	using System.Globalization;
 	using System.Web;
 	using System.Web.UI;
 	using System.Web.UI.WebControls;
@@ -13,11 +14,13 @@ namespace SourceCode.Forms.Controls.Web.PatternConfiguration
 
     public class PatternPropertyConfig : PropertyConfigurationBase
 	{
+		private CultureInfo resourceCulture;
+
 		public PatternPropertyConfig()
         {
 			this.HandleExtraPaths(new string[] {"PatternConfig:SourceCode.Forms.Controls.Web.PatternConfiguration.JS.PatternPropertyConfig.js" }, new string[] {"PatternConfig:SourceCode.Forms.Controls.Web.PatternConfiguration.CSS.PatternPropertyConfig.css" });
 			this.Name = "Pattern";
-			Properties.PatternConfigResources.Culture = Thread.CurrentThread.CurrentCulture;
+			this.resourceCulture = Thread.CurrentThread.CurrentCulture;
 		}
 
 		public override void RenderControl(HtmlTextWriter writer)
@@ -27,14 +30,14 @@ namespace SourceCode.Forms.Controls.Web.PatternConfiguration
 			var mainPanel = new PanelInternal { ControlID = "patternPropertyConfigWrapper" };
 			// Localized messages reach the page as wrapper attributes. Their names are matched as
 			// exact strings, so keep them as written.
-			mainPanel.Attributes.Add("locDeleteConfimation", Properties.PatternConfigResources.PatternDeleteConfirmation);
-			mainPanel.Attributes.Add("locNameValidation", Properties.PatternConfigResources.NameValidation);
-			mainPanel.Attributes.Add("locPatternValidation", Properties.PatternConfigResources.PatternValidation);
-			mainPanel.Attributes.Add("locMessageValidation", Properties.PatternConfigResources.MessageValidation);
-			mainPanel.Attributes.Add("locPatternExistsValidation", Properties.PatternConfigResources.PatternExistsValidation);
-			mainPanel.Attributes.Add("locPopupHeader_Patterns", Properties.PatternConfigResources.PopupHeader_Patterns);
-			mainPanel.Attributes.Add("locPopupHeader_AddPattern", Properties.PatternConfigResources.PopupHeader_AddPattern);
-			mainPanel.Attributes.Add("locPopupHeader_EditPattern", Properties.PatternConfigResources.PopupHeader_EditPattern);
+			mainPanel.Attributes.Add("locDeleteConfimation", this.GetResourceString("PatternDeleteConfirmation"));
+			mainPanel.Attributes.Add("locNameValidation", this.GetResourceString("NameValidation"));
+			mainPanel.Attributes.Add("locPatternValidation", this.GetResourceString("PatternValidation"));
+			mainPanel.Attributes.Add("locMessageValidation", this.GetResourceString("MessageValidation"));
+			mainPanel.Attributes.Add("locPatternExistsValidation", this.GetResourceString("PatternExistsValidation"));
+			mainPanel.Attributes.Add("locPopupHeader_Patterns", this.GetResourceString("PopupHeader_Patterns"));
+			mainPanel.Attributes.Add("locPopupHeader_AddPattern", this.GetResourceString("PopupHeader_AddPattern"));
+			mainPanel.Attributes.Add("locPopupHeader_EditPattern", this.GetResourceString("PopupHeader_EditPattern"));
 
 
 			// The grid is read-only, so changes go through the toolbar buttons and the edit pane.
@@ -42,22 +45,22 @@ namespace SourceCode.Forms.Controls.Web.PatternConfiguration
 
 			GridColumn nameColumn = new GridColumn();
 			nameColumn.Name = "nameHead";
-			nameColumn.DisplayText = Properties.PatternConfigResources.NameHead;
+			nameColumn.DisplayText = this.GetResourceString("NameHead");
 			nameColumn.Width = "200px";
 			nameColumn.Sortable = false;
 			GridColumn exampleColumn = new GridColumn();
 			exampleColumn.Name = "exampleHead";
-			exampleColumn.DisplayText = Properties.PatternConfigResources.ExampleHead;
+			exampleColumn.DisplayText = this.GetResourceString("ExampleHead");
 			exampleColumn.Width = "220px";
 			exampleColumn.Sortable = false;
 			GridColumn patternColumn = new GridColumn();
 			patternColumn.Name = "patternHead";
-			patternColumn.DisplayText = Properties.PatternConfigResources.PatternHead;
+			patternColumn.DisplayText = this.GetResourceString("PatternHead");
 			patternColumn.Width = "300px";
 			patternColumn.Hidden = true;
 			GridColumn messageColumn = new GridColumn();
 			messageColumn.Name = "messageHead";
-			messageColumn.DisplayText = Properties.PatternConfigResources.MessageHead;
+			messageColumn.DisplayText = this.GetResourceString("MessageHead");
 			messageColumn.Width = "0px";
 			// The message column is given no fixed width and relies on the Modulus setting.
 			messageColumn.Modulus = true;
@@ -85,15 +88,15 @@ namespace SourceCode.Forms.Controls.Web.PatternConfiguration
 			toolbarGroup.Controls.Add(toolbar_1);
 
 			// The add button differs from edit and remove only in its final argument.
-			var addButton = new ToolbarButton("addPattern", Properties.PatternConfigResources.AddPattern, "add", Properties.PatternConfigResources.AddPatternDesc, false);
+			var addButton = new ToolbarButton("addPattern", this.GetResourceString("AddPattern"), "add", this.GetResourceString("AddPatternDesc"), false);
 			toolbar_1.Controls.Add(addButton);
 			toolbar_1.Controls.Add(new ToolbarDivider());
 
-			var editButton = new ToolbarButton("editPattern", Properties.PatternConfigResources.EditPattern, "edit", Properties.PatternConfigResources.EditPatternDesc, true);
+			var editButton = new ToolbarButton("editPattern", this.GetResourceString("EditPattern"), "edit", this.GetResourceString("EditPatternDesc"), true);
 			toolbar_1.Controls.Add(editButton);
 			toolbar_1.Controls.Add(new ToolbarDivider());
 
-			var removeButton = new ToolbarButton("removePattern", Properties.PatternConfigResources.RemovePattern, "delete", Properties.PatternConfigResources.RemovePatternDesc, true);
+			var removeButton = new ToolbarButton("removePattern", this.GetResourceString("RemovePattern"), "delete", this.GetResourceString("RemovePatternDesc"), true);
             toolbar_1.Controls.Add(removeButton);
 
 			mainPanel.Controls.Add(grid);
@@ -109,7 +112,7 @@ namespace SourceCode.Forms.Controls.Web.PatternConfiguration
 
 			var warningPanel = new Panel();
 			warningPanel.CssClass = "custom-pattern";
-            var warningLit = new LiteralControl(Properties.PatternConfigResources.PatternValidationEditWarning);
+            var warningLit = new LiteralControl(this.GetResourceString("PatternValidationEditWarning"));
             warningPanel.Controls.Add(warningLit);
             editPanel.Controls.Add(warningPanel);
 
@@ -122,23 +125,23 @@ namespace SourceCode.Forms.Controls.Web.PatternConfiguration
 
 			// Required is set on both the form field and its input. Keep the two in step when
 			// changing a field.
-			var ffName = new FormField { Text = Properties.PatternConfigResources.NameLabel, ID = "ffName", Required = true };
+			var ffName = new FormField { Text = this.GetResourceString("NameLabel"), ID = "ffName", Required = true };
 			var txtName = new Textbox {Required = true, ID = "txtName", MaxLength = 200};
 			ffName.Controls.Add(txtName);
 			editPatternPanelContent.InstantiateControls.Add(ffName);
 
 			// Example is the only optional field.
-			var ffExample = new FormField { Text = Properties.PatternConfigResources.ExampleLabel, ID = "ffExample", Required = false };
+			var ffExample = new FormField { Text = this.GetResourceString("ExampleLabel"), ID = "ffExample", Required = false };
 			var txtExample = new Textbox{ Required = false, ID = "txtExample", MaxLength = 200};
 			ffExample.Controls.Add(txtExample);
 			editPatternPanelContent.InstantiateControls.Add(ffExample);
 
-			var ffPattern = new FormField {Text = Properties.PatternConfigResources.PatternLabel, ID = "ffPattern", Required = true};
+			var ffPattern = new FormField {Text = this.GetResourceString("PatternLabel"), ID = "ffPattern", Required = true};
 			var txtPattern = new Textbox {Required = true, ID = "txtPattern", MaxLength = 200};
 			ffPattern.Controls.Add(txtPattern);
 			editPatternPanelContent.InstantiateControls.Add(ffPattern);
 
-			var ffMessage = new FormField {Text = Properties.PatternConfigResources.MessageLabel, ID = "ffMessage", Required = true};
+			var ffMessage = new FormField {Text = this.GetResourceString("MessageLabel"), ID = "ffMessage", Required = true};
 			// The message uses a multi-line area but keeps the same 200 character limit as the
 			// other inputs.
 			var txtMessage = new TextArea {Required = true, ID = "txtMessage", MaxLength = 200};
@@ -155,6 +158,11 @@ namespace SourceCode.Forms.Controls.Web.PatternConfiguration
 				propertiesTextArea.Style.Add("display", "none");
 				propertiesTextArea.RenderControl(writer);
 			}
+		}
+
+		private string GetResourceString(string name)
+		{
+			return Properties.PatternConfigResources.ResourceManager.GetString(name, this.resourceCulture);
 		}
 	}
 }

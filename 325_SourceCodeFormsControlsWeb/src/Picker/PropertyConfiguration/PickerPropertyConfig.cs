@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Threading;
 using System.Web.UI;
 using SourceCode.Forms.Controls.Web.Properties;
@@ -14,20 +15,21 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
     /// </summary>
     public class PickerPropertyConfig : PropertyConfigurationBase
     {
+        private CultureInfo resourceCulture;
+
         /// <summary>
         /// Registers the picker's script and stylesheet under the "PickerConfig" key. It also
-        /// points both resource sets at the current thread's culture so the localized strings match
-        /// the request.
+        /// keeps the current thread's culture, which both resource sets are read with, so the
+        /// localized strings match the request.
         /// </summary>
         public PickerPropertyConfig()
         {
             CodePaths.Add("PickerConfig", "SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration.JS.PropertyConfig.js");
             FormattingPaths.Add("PickerConfig", "SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration.CSS.PropertyConfig.css");
             Name = "Picker";
-            // Both resource classes are set because this panel reads strings from
+            // Both resource classes are read with it because this panel reads strings from
             // DropDownPropertyConfig as well as PickerPropertyConfig.
-            Properties.PickerPropertyConfig.Culture = Thread.CurrentThread.CurrentCulture;
-            Properties.DropDownPropertyConfig.Culture = Thread.CurrentThread.CurrentCulture;
+            resourceCulture = Thread.CurrentThread.CurrentCulture;
         }
 
         /// <summary>
@@ -43,7 +45,7 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
                 ControlID = "pickerPropertyConfig_firstPage",
                 CssClass = "wrapper"
             };
-            pageFirst.Attributes.Add("locDisplayItems", Properties.DropDownPropertyConfig.DisplayItems);
+            pageFirst.Attributes.Add("locDisplayItems", Properties.DropDownPropertyConfig.ResourceManager.GetString("DisplayItems", resourceCulture));
 
             #region Tree View Section
             {
@@ -51,9 +53,9 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
                 {
                     ControlID = "pickerPropertyConfig_TreeCont",
                 };
-                treeViewPanel.Attributes.Add("locSelectSmartObjectHeader", Properties.PickerPropertyConfig.SelectSmo);
-                treeViewPanel.Attributes.Add("locSelectSoError", Properties.PickerPropertyConfig.SelectSoError);
-                treeViewPanel.Attributes.Add("locSelectSoErrorNoListMethod", Properties.PickerPropertyConfig.locSelectSoErrorNoListMethod);
+                treeViewPanel.Attributes.Add("locSelectSmartObjectHeader", GetResourceString("SelectSmo"));
+                treeViewPanel.Attributes.Add("locSelectSoError", GetResourceString("SelectSoError"));
+                treeViewPanel.Attributes.Add("locSelectSoErrorNoListMethod", GetResourceString("locSelectSoErrorNoListMethod"));
                 // A Fill panel wraps the tree container so it takes the page's available space.
                 var pagePanel = new SourceCode.Forms.Web.Controls.Panel
                 {
@@ -81,7 +83,7 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
                     ControlID = "pickerPropertyConfig_DisplayTemplatePanel",
                     CssClass = "wrapper"
                 };
-                DisplayTemplatePanel.Attributes.Add("locDisplayTemplateHeader", Properties.PickerPropertyConfig.DisplayTemplateHeader);
+                DisplayTemplatePanel.Attributes.Add("locDisplayTemplateHeader", GetResourceString("DisplayTemplateHeader"));
 
                 DisplayTemplatePanel.RenderControl(writer);
             }
@@ -94,7 +96,7 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
                 ControlID = "pickerPropertyConfig_secondPage",
                 CssClass = "wrapper",
             };
-            pageSecond.Attributes.Add("locPickerSecondPageConfigHeader" , Properties.PickerPropertyConfig.PickerPropertiesConfigHeader);
+            pageSecond.Attributes.Add("locPickerSecondPageConfigHeader" , GetResourceString("PickerPropertiesConfigHeader"));
             #region Internal Second Page
 
             var pagePanelSecond = new SourceCode.Forms.Web.Controls.Panel
@@ -107,8 +109,8 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             {
                 ControlID = "pickerPropertyConfig_secondPageInternal",
             };
-            pageFirstSecond.Attributes.Add("SelectFilterPropertiesError", Properties.PickerPropertyConfig.SelectFilterPropertiesError);
-            pageFirstSecond.Attributes.Add("SelectSoError", Properties.PickerPropertyConfig.SelectSoError);
+            pageFirstSecond.Attributes.Add("SelectFilterPropertiesError", GetResourceString("SelectFilterPropertiesError"));
+            pageFirstSecond.Attributes.Add("SelectSoError", GetResourceString("SelectSoError"));
 
             // Every field below is added to pageFirstSecond, which sits inside pagePanelSecond
             // through this template.
@@ -121,7 +123,7 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             var pickerSmartObjectLookupField = new FormField
             {
                 ID = "pickerPropertyConfig_ffSmartObject",
-                Text = Properties.PickerPropertyConfig.SmartObjectFieldLabel,
+                Text = GetResourceString("SmartObjectFieldLabel"),
                 AlternateCssClass = "property-AssociationSO"
             };
 
@@ -143,7 +145,7 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             var pickerMethodsDropDownField = new FormField
             {
                 ID = "pickerPropertyConfig_ffSOMethod",
-                Text = Properties.PickerPropertyConfig.SmartObjectMethodLabel,
+                Text = GetResourceString("SmartObjectMethodLabel"),
                 AlternateCssClass = "property-AssociationMethod",
             };
 
@@ -183,7 +185,7 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             #region Picker Filter Properties
             var pickerFilterPropertiesField = new FormField
             {
-                Text = Properties.PickerPropertyConfig.SmartObjectFilterPropertiesLabel,
+                Text = GetResourceString("SmartObjectFilterPropertiesLabel"),
             };
 
             // This wrapper holds the filter property checklist and has no child controls here. The
@@ -192,8 +194,8 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             {
                 CssClass = "checkboxlist-filter-properties input-control-content scroll-wrapper",
             };
-            filterPropertyControlWrapper.Attributes.Add("locSelectFilterPropHeader", Properties.PickerPropertyConfig.SelectFilterProperties);
-            filterPropertyControlWrapper.Attributes.Add("locSelectFilterPropError", Properties.PickerPropertyConfig.SelectFilterPropertiesError);
+            filterPropertyControlWrapper.Attributes.Add("locSelectFilterPropHeader", GetResourceString("SelectFilterProperties"));
+            filterPropertyControlWrapper.Attributes.Add("locSelectFilterPropError", GetResourceString("SelectFilterPropertiesError"));
 
             pickerFilterPropertiesField.Controls.Add(filterPropertyControlWrapper);
 
@@ -214,7 +216,7 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             var pickerValuePropertyField = new FormField
             {
                 ID = "pickerPropertyConfig_ffValueProperty",
-                Text = Properties.PickerPropertyConfig.SmartObjectIdentifierLabel,
+                Text = GetResourceString("SmartObjectIdentifierLabel"),
                 AlternateCssClass = "property-ValueProperty"
             };
 
@@ -232,7 +234,7 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             var pickerValueDisplayTemplate = new FormField
             {
                 ID = "pickerPropertyConfig_ffDisplayValue",
-                Text = Properties.PickerPropertyConfig.SmartObjectDisplayTemplateLabel,
+                Text = GetResourceString("SmartObjectDisplayTemplateLabel"),
                 AlternateCssClass = "property-DisplayTemplate"
             };
 
@@ -259,7 +261,7 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             {
                 ID = "propertyConfig_CacheControl",
                 Name = "propertyConfig_ToggleCacheControl",
-                Label = Properties.PickerPropertyConfig.PreloadDataCheck,
+                Label = GetResourceString("PreloadDataCheck"),
             };
             propertyConfigCacheCheckboxContainer.Controls.Add(cacheCheckbox);
 
@@ -276,7 +278,7 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             {
                 ID = "propertyConfig_FilterFromControl",
                 Name = "propertyConfig_ToggleFilterFromControl",
-                Label = Properties.PickerPropertyConfig.FilterFromControl,
+                Label = GetResourceString("FilterFromControl"),
             };
             propertyConfigFilterCheckboxContainer.Controls.Add(filterCheckbox);
 
@@ -287,7 +289,7 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             var parentControlFormfield = new FormField
             {
                 ID = "propertyConfig_ffParentControl",
-                Text = Properties.PickerPropertyConfig.ParentControl,
+                Text = GetResourceString("ParentControl"),
                 AlternateCssClass = "picker-parent-filter property-ParentControl"
             };
 
@@ -305,7 +307,7 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             var parentJoinPropertyFormfield = new FormField
             {
                 ID = "propertyConfig_ffParentJoinProperty",
-                Text = Properties.PickerPropertyConfig.ParentJoinProperty,
+                Text = GetResourceString("ParentJoinProperty"),
                 AlternateCssClass = "picker-parent-filter property-ParentJoinProperty"
             };
 
@@ -325,7 +327,7 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             var childJoinPropertyFormfield = new FormField
             {
                 ID = "propertyConfig_ffChildJoinProperty",
-                Text = Properties.PickerPropertyConfig.ChildJoinProperty,
+                Text = GetResourceString("ChildJoinProperty"),
                 AlternateCssClass = "picker-parent-filter property-ChildJoinProperty"
             };
 
@@ -350,6 +352,11 @@ namespace SourceCode.Forms.Controls.Web.Picker.PropertyConfiguration
             pickerPropertiesXML.Style.Add("display", "none");
             pickerPropertiesXML.RenderControl(writer);
 
+        }
+
+        private string GetResourceString(string name)
+        {
+            return Properties.PickerPropertyConfig.ResourceManager.GetString(name, resourceCulture);
         }
     }
 }
