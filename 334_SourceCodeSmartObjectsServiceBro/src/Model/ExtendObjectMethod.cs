@@ -119,7 +119,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
 
         /// <inheritdoc/>
         public override int GetHashCode()
-         => base.GetHashCode();
+         => GetCheckSum();
 
         #endregion
 

@@ -58,11 +58,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
 			.HashEnumerable(Objects)
 			.CheckSumEnumerable(Folders);
 
-		/// <summary>
-		/// Hash code stays reference based even though Equals compares values, so equal folders can
-		/// land in different hash buckets.
-		/// </summary>
-		public override int GetHashCode() => base.GetHashCode();
+		public override int GetHashCode() => GetCheckSum();
 
 		public void ReadXml(XmlReader reader)
 		{

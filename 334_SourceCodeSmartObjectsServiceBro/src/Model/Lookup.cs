@@ -48,11 +48,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
 						.HashEnumerable(DisplayProperties)
 						.HashEnumerable(KeyProperties);
 
-		/// <summary>
-		/// Hash code stays reference based, so value-equal lookups are not treated as equal keys in
-		/// a hash set.
-		/// </summary>
-		public override int GetHashCode() => base.GetHashCode();
+		public override int GetHashCode() => GetCheckSum();
 
 		public void ReadXml(XmlReader reader)
 		{

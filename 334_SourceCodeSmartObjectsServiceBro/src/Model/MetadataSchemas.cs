@@ -90,7 +90,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
         ///</summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return GetCheckSum();
         }
 
         /// <summary>

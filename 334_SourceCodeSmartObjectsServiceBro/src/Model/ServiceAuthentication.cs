@@ -178,7 +178,11 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
 			.Hash(IsRequired)
 			.Hash(HasPassword);
 
-		public override int GetHashCode() => base.GetHashCode();
+		/// <summary>
+		/// Hashes fields that Equals compares; the checksum also counts HasPassword, which Equals
+		/// leaves out.
+		/// </summary>
+		public override int GetHashCode() => 17.Hash(SecurityProvider).Hash(UserName);
 
 		#endregion
 

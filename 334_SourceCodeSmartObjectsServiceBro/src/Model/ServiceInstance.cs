@@ -268,12 +268,13 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
 		}
 
 		/// <summary>
-		/// Uses reference identity while Equals compares by value, so two equal instances can hash
-		/// differently. GetCheckSum provides the value-based code.
+		/// Hashes Guid, which Equals also compares, so equal instances share a hash code. The
+		/// checksum is not used, as its authentication part counts HasPassword, which Equals leaves
+		/// out.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return 17.Hash(Guid);
 		}
 
 		/// <summary>

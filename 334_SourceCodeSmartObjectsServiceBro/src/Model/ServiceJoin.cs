@@ -69,10 +69,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
 			.Hash(Type)
 			.CheckSum(Table);
 
-		/// <summary>
-		/// Hash code stays reference based, not consistent with value Equals.
-		/// </summary>
-		public override int GetHashCode() => base.GetHashCode();
+		public override int GetHashCode() => GetCheckSum();
 
 		public void ReadXml(XmlReader reader)
 		{

@@ -50,10 +50,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
 			.Hash(On)
 			.Hash(PropertyName);
 
-		/// <summary>
-		/// Hash code stays reference based, so it is not consistent with value Equals.
-		/// </summary>
-		public override int GetHashCode() => base.GetHashCode();
+		public override int GetHashCode() => GetCheckSum();
 
 		public void ReadXml(XmlReader reader)
 		{

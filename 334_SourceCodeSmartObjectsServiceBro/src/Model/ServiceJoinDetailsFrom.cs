@@ -61,10 +61,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
 			.Hash(ServiceObject)
 			.CheckSumEnumerable(Joins);
 
-		/// <summary>
-		/// Hash code stays reference based, not consistent with value Equals.
-		/// </summary>
-		public override int GetHashCode() => base.GetHashCode();
+		public override int GetHashCode() => GetCheckSum();
 
 		public void ReadXml(XmlReader reader)
 		{

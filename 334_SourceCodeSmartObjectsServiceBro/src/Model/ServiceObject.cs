@@ -66,7 +66,7 @@ public class ServiceObject : IBaseXmlSerializable, IEquatable<ServiceObject>, IC
     /// </summary>
     public int GetCheckSum() => CheckSumCode.CheckSumEnumerable(CheckSumCode.CheckSumEnumerable(CheckSumCode.CheckSumEnumerable(HashCode.Hash(HashCode.Hash(CheckSumCode.CheckSum(HashCode.Hash(HashCode.Hash(HashCode.Hash(17, ServiceInstanceGuid), Name), Version), Metadata), Active), Type), Properties), Methods), Associations);
 
-    public override int GetHashCode() => base.GetHashCode();
+    public override int GetHashCode() => GetCheckSum();
 
     public void ReadXml(XmlReader reader)
     {

@@ -99,7 +99,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return GetCheckSum();
         }
 
         /// <summary>

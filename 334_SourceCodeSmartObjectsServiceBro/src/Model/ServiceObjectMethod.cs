@@ -63,11 +63,11 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
         }
 
         /// <summary>
-        /// Uses reference identity, so two equal instances can hash differently when used as keys.
+        /// Hashes the same fields that Equals compares.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return GetCheckSum();
         }
 
         public void ReadXml(XmlReader reader)

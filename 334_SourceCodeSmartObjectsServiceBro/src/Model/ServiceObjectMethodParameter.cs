@@ -116,7 +116,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return GetCheckSum();
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
             .Hash(XmlDocument)
             .Hash(ExtendType);
 
-        public override int GetHashCode() => base.GetHashCode();
+        public override int GetHashCode() => GetCheckSum();
 
         /// <summary>
         /// Reads attributes first, then child elements up to the element's own end tag. Unknown

@@ -87,12 +87,13 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
         }
 
         /// <summary>
-        /// Keeps reference-based hashing even though Equals compares values, so equal instances may
-        /// hash differently in dictionaries or sets.
+        /// Hashes Guid, which Equals also compares, so equal instances share a hash code. The
+        /// checksum is not used, as its default authentications count HasPassword, which Equals
+        /// leaves out.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return HashCode.Hash(17, Guid);
         }
 
         #endregion
