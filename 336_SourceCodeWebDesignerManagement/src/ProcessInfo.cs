@@ -81,7 +81,6 @@ namespace SourceCode.WebDesigner.Management
 					Type = GetReaderColumnValue<string>(reader, "Type").Parse<ProcessInfoType>(),
 					MajorNo = GetReaderColumnValue<Int32>(reader, "MajorNo"),
 					MinorNo = GetReaderColumnValue<Int32>(reader, "MinorNo"),
-					Version = GetReaderColumnValue<string>(reader, "Version"),
 					IsLocked = GetReaderColumnValue<bool>(reader, "IsLocked"),
 					LockedBy = GetReaderColumnValue<string>(reader, "LockedBy"),
 					ShareType = GetReaderColumnValue<ShareType>(reader, "ShareType"),
@@ -89,6 +88,12 @@ namespace SourceCode.WebDesigner.Management
 					Status = GetReaderColumnValue<string>(reader, "Status"),
 					Legacy = false,
 				};
+
+				string version = GetReaderColumnValue<string>(reader, "Version");
+				if (version != null)
+				{
+					info.Version = version;
+				}
 
 				returnListInfo.Add(info);
 			}
