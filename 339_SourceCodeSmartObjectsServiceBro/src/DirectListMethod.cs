@@ -128,9 +128,12 @@ namespace SourceCode.SmartObjects.ServiceBroker
 
 		public object Clone()
 		{
-			// Shallow copy: the copy shares the parameter and return collections, and the updated
-			// flag, with the original.
+			// The parameter and return collections are copied, so values set on the copy do not
+			// reach the original; the updated flag is kept.
 			DirectListMethod listMethodCopy = (DirectListMethod)this.MemberwiseClone();
+			listMethodCopy._parameters = (DirectSmartPropertyCollection)_parameters.Clone();
+			if (_returnProperties != null)
+				listMethodCopy._returnProperties = (DirectSmartPropertyCollection)_returnProperties.Clone();
 			return listMethodCopy;
 		}
 
