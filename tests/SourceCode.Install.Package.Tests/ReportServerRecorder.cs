@@ -9,15 +9,18 @@ namespace SourceCode.Install.Package.Tests
 {
     /// <summary>
     /// A report server management endpoint on a free local port: records each SOAP call and its body,
-    /// lists the folder "Reporting" as the only child and answers every other call empty.
+    /// lists the given catalog items (by default the folder "Reporting") as the only children and
+    /// answers every other call empty.
     /// </summary>
     public sealed class ReportServerRecorder : IDisposable
     {
         private const string Ns = "http://schemas.microsoft.com/sqlserver/reporting/2010/03/01/ReportServer";
         private readonly HttpListener _listener = new HttpListener();
+        private readonly string _children;
 
-        public ReportServerRecorder()
+        public ReportServerRecorder(string children = "<CatalogItem><Name>Reporting</Name><TypeName>Folder</TypeName></CatalogItem>")
         {
+            _children = children;
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}";
@@ -47,7 +50,7 @@ namespace SourceCode.Install.Package.Tests
                     Calls.Add(call);
                     Bodies.Add(new StreamReader(context.Request.InputStream).ReadToEnd());
                 }
-                var result = call == "ListChildren" ? "<CatalogItems><CatalogItem><Name>Reporting</Name><TypeName>Folder</TypeName></CatalogItem></CatalogItems>" : "";
+                var result = call == "ListChildren" ? $"<CatalogItems>{_children}</CatalogItems>" : "";
                 var reply = System.Text.Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
                     + $"<{call}Response xmlns=\"{Ns}\">{result}</{call}Response></soap:Body></soap:Envelope>");
                 context.Response.ContentType = "text/xml; charset=utf-8";

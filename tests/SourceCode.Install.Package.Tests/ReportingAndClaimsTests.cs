@@ -41,6 +41,22 @@ namespace SourceCode.Install.Package.Tests
         }
 
         [Fact]
+        public void ReportingServiceCreatesTheSharedDataSourceInAnExistingDataSourcesFolder()
+        {
+            using (var scratch = new Scratch())
+            using (var server = new ReportServerRecorder("<CatalogItem><Name>Data Sources</Name><Path>/Data Sources</Path><TypeName>Folder</TypeName></CatalogItem>"))
+            {
+                var component = LoadComponent(scratch, $@"<K2.ReportingService name='Reports'>
+      <Targets><Target id='reports' components='COR' HostService='k2host' Port='5555' ReportVirtualDirectory='ReportServer' ReportSiteUrl='{server.Url}'
+        K2SiteUrl='https://k2' Extension='SOURCECODE' ParentPath='/' DataSource='K2 Data' AutoAlias='true' WorkspaceConnString='Data Source=127.0.0.1,1;Connect Timeout=1' /></Targets>
+    </K2.ReportingService>");
+
+                Assert.False(component.Execute());
+                Assert.Equal(new[] { "ListChildren", "CreateDataSource", "SetDataSourceContents", "ListChildren", "CreateFolder" }, server.Calls);
+            }
+        }
+
+        [Fact]
         public void ClaimsConfigurationSetsTheIdentityUrlsAndStopsAtTheHostServerDatabase()
         {
             using (var scratch = new Scratch())
