@@ -37,7 +37,7 @@ namespace SourceCode.Forms.Controls.Tests
             new JavaScriptSerializer();
         }
 
-        private static string Render(Type type, ControlState state, Dictionary<string, string> properties = null)
+        private static string Render(Type type, ControlState state, Dictionary<string, string> properties = null, bool preRender = false)
         {
             Assert.NotNull(ControlResourceHandler.Instance);
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
@@ -56,6 +56,12 @@ namespace SourceCode.Forms.Controls.Tests
             Page page = ((Control)control).Page;
             typeof(Page).GetField("_context", BindingFlags.NonPublic | BindingFlags.Instance)
                 .SetValue(page, new HttpContext(new SimpleWorkerRequest("/", Site, "Form.aspx", "", new StringWriter())));
+            if (preRender)
+            {
+                // The page builds a control's children, then raises its pre-render, before it renders it.
+                ((Control)control).FindControl("_");
+                typeof(Control).GetMethod("OnPreRender", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+            }
             using (StringWriter text = new StringWriter())
             using (HtmlTextWriter writer = new HtmlTextWriter(text))
             {
@@ -209,6 +215,14 @@ namespace SourceCode.Forms.Controls.Tests
             Assert.Contains("<li title=\"Print\">Print</li>", html);
             Assert.DoesNotContain("ImageUploader", html);
             Assert.Contains("&lt;p&gt;Hi&lt;/p&gt;</textarea>", html);
+        }
+
+        [Fact]
+        public void HtmlEditorGetsThroughPreRenderInTheDesigner()
+        {
+            string html = Render(typeof(HTMLEditor), ControlState.Designer, preRender: true);
+
+            Assert.Contains("data-widget=\"SFCHtmlEditor\"", html);
         }
 
         [Fact]

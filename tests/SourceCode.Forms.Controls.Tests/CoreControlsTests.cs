@@ -274,6 +274,36 @@ namespace SourceCode.Forms.Controls.Tests
         }
 
         [Fact]
+        public void HyperlinkPreviewInAPopupDoesNotRepeatTheLiveAnchorsId()
+        {
+            Hyperlink hyperlink = Built(new Hyperlink { ControlID = "H1", State = ControlState.Popup, URL = "http://example.org/a", Text = "Docs" });
+            hyperlink.Controls.Remove(hyperlink.Controls.OfType<HyperlinkExtender>().Single());
+
+            string html = Render(hyperlink);
+            Assert.Single(html.Split(new[] { "id=\"H1_Hyperlink\"" }, System.StringSplitOptions.None).Skip(1));
+            Assert.Equal(2, html.Split(new[] { ">Docs</a>" }, System.StringSplitOptions.None).Length - 1);
+        }
+
+        [Fact]
+        public void ModalPickerSendsItsClampedPagingAndDelimiterToTheClient()
+        {
+            PickerProperties client = Built(new Picker(true) { ControlID = "P1", State = ControlState.Runtime }).Controls.OfType<PickerProperties>().Single();
+
+            Assert.Equal(1, client.PageSize);
+            Assert.Equal(1, client.MaxRows);
+            Assert.Equal(";", client.Delimiter);
+        }
+
+        [Fact]
+        public void SaveAsPdfLeavesTheHtmlAsItIsWhenNoBaseUrlIsKnown()
+        {
+            var request = new SaveAsPDFRequest { HTML = "<img src=\"/Runtime/File.ashx?id=1\" />", UrlBase = "" };
+
+            SaveAsPDFRequest.FixSMOImageMappingOnBaseURL(request);
+            Assert.Equal("<img src=\"/Runtime/File.ashx?id=1\" />", request.HTML);
+        }
+
+        [Fact]
         public void TextAreaRendersItsTextAreaWithItsAccessibilityText()
         {
             TextArea textArea = Built(new TextArea { ControlID = "T1", State = ControlState.Runtime, AccessibilityText = "Notes" });
