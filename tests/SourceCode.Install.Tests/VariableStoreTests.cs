@@ -20,6 +20,24 @@ namespace SourceCode.Install.Tests
         }
 
         [Fact]
+        public void AMethodTakesTwoBracketedArgumentsAsTwoParameters()
+        {
+            using (new Scratch())
+            {
+                Assert.Equal("True", VariableHelper.GetSmartVariable("[Contains([Not(false)];;[Not(False)])]"));
+                Assert.Equal("True", SmartVariables.GetSmartVariable("[Contains([Not(false)];;[Not(False)])]"));
+            }
+        }
+
+        [Fact]
+        public void TextWithCharactersBeyondAsciiIsEncryptedAndDecryptedAgain()
+        {
+            var encryption = new Encryption();
+
+            Assert.Equal("Café \u007f", encryption.GetDecryptText(encryption.GetEncryptText("Café \u007f")));
+        }
+
+        [Fact]
         public void SettingAVariableAgainReplacesItWhateverTheCase()
         {
             using (new Scratch())

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml;
 using SourceCode.SmartObjects.ServiceBrokerStore.Extensions;
 using SourceCode.SmartObjects.ServiceBrokerStore.Model;
@@ -88,6 +89,28 @@ namespace SourceCode.SmartObjects.ServiceBrokerStore.Tests
             var impersonate = serviceType("<serviceauthentication impersonate=\"true\"/>");
             Assert.Equal(impersonate.GetCheckSum(), serviceType("<serviceauthentication impersonate=\"true\"/>").GetCheckSum());
             Assert.NotEqual(impersonate.GetCheckSum(), serviceType("<serviceauthentication impersonate=\"false\"/>").GetCheckSum());
+        }
+
+        [Fact]
+        public void ServiceKeysAndSettingsReadAValueGivenAsCData()
+        {
+            var read = Task.Run(() => new[] { Read<ServiceKey>("<key name=\"k\"><![CDATA[a<b]]></key>").Value, Read<SettingKey>("<setting name=\"s\"><![CDATA[c&d]]></setting>").Value });
+
+            Assert.True(read.Wait(TimeSpan.FromSeconds(10)), "reading a CDATA value does not end");
+            Assert.Equal(new[] { "a<b", "c&d" }, read.Result);
+        }
+
+        [Fact]
+        public void AValueSetOnACloneOfADirectSmartObjectLeavesTheOriginalAlone()
+        {
+            var original = new DirectSmartObject();
+            original.Load(Read<SmartObject>("<smartobject name=\"Orders\"><methods><method name=\"List\" type=\"list\"><parameters><parameter name=\"Status\" type=\"text\"/></parameters></method></methods></smartobject>"));
+
+            var copy = (DirectSmartObject)original.Clone();
+            copy.ListMethods["List"].Parameters["Status"].Value = "Open";
+
+            Assert.Equal("Open", copy.ListMethods["List"].Parameters["Status"].Value);
+            Assert.Null(original.ListMethods["List"].Parameters["Status"].Value);
         }
     }
 }

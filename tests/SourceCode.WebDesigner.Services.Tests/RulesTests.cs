@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
+using System.Linq;
 using System.ComponentModel.Design;
 using SourceCode.Designer.Client;
 using SourceCode.Designer.ComponentModel;
@@ -47,6 +49,29 @@ namespace SourceCode.WebDesigner.Services.Tests
             info.Version = "7";
             Assert.Equal("7.0", info.Version);
             Assert.Throws<ArgumentException>(() => { info.Version = "2."; });
+        }
+
+        [Fact]
+        public void ProcessRowsWithoutAVersionKeepTheirMajorAndMinorNumbers()
+        {
+            var rows = new DataTable();
+            rows.Columns.Add("Name");
+            rows.Columns.Add("MajorNo", typeof(int));
+            rows.Columns.Add("MinorNo", typeof(int));
+            rows.Rows.Add("Leave", 2, 5);
+
+            Assert.Equal("2.5", Management.ProcessInfo.PopulateVersionList(rows.CreateDataReader()).Single().Version);
+            Assert.Equal("2.5", Management.ProcessHistoryInfo.Create(rows.CreateDataReader()).Single().Version);
+        }
+
+        [Fact]
+        public void AFilterListOfTwoExpressionsReadsBackFromItsXml()
+        {
+            var filters = new ExpressionCollection { new ValueExpression("Open"), new ValueExpression(5) };
+
+            var read = ExpressionCollection.FromXml(filters.ToXml());
+
+            Assert.Equal(new object[] { "Open", "5" }, read.Cast<ValueExpression>().Select(i => i.Value));
         }
 
         [Fact]
