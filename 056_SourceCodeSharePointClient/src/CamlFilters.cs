@@ -333,9 +333,9 @@ namespace SourceCode.SharePoint.Client
                 case "NOT":
                     var notFilter = (Not)filterObject;
                     // A Not is handled by recursing with isNot set, which flips the operator (Eq
-                    // to Neq, Lt to Gt); the inner result, including "NotSupported", is returned
-                    // as finished.
-                    GetCamlLogicalOperators(notFilter.Predicate, true, out returnValue);
+                    // to Neq, Lt to Geq); a negated And or Or is returned as "NotSupported".
+                    if (!GetCamlLogicalOperators(notFilter.Predicate, true, out returnValue))
+                        returnValue = "NotSupported";
                     return true;
 
                 // And/Or and unknown nodes return their tag name, or an empty string, for
@@ -370,18 +370,17 @@ namespace SourceCode.SharePoint.Client
                     return "Contains";
                 case "CONTAINS":
                     return "Contains";
-                // Negated less-than becomes Gt, not Geq, so values equal to the bound are left out
-                // either way.
+                // A negated comparison keeps the bound: not less-than becomes Geq.
                 case "LESSTHAN":
                     if (isNot)
                     {
-                        return "Gt";
+                        return "Geq";
                     }
                     return "Lt";
                 case "GREATERTHAN":
                     if (isNot)
                     {
-                        return "Lt";
+                        return "Leq";
                     }
                     return "Gt";
                 case "ISNULL":

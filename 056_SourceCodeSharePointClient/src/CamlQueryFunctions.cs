@@ -109,11 +109,9 @@ namespace SourceCode.SharePoint.Client
 
             if ((queryFields != null && queryFields.Length > 0) || filter != null)
 			{
-                // ToList makes a copy, so the ContentTypeId condition is never added to
-                // queryFields and does not reach the query.
                 if (contentType != null && queryFields != null)
                 {
-                    queryFields.ToList().Add(new RuntimeField("ContentTypeId", "ContentTypeId", false, false, contentType.Id));
+                    queryFields = queryFields.Concat(new[] { new RuntimeField("ContentTypeId", "ContentTypeId", false, false, contentType.Id) }).ToArray();
                 }
                 buildQuery(queryFields, comparison, viewBuilder, filter);
 			}
@@ -271,7 +269,7 @@ namespace SourceCode.SharePoint.Client
 		{
 		    // A missing field array acts like an empty one, so a filter alone can still make a
 		    // Where clause.
-		    queryFields = queryFields ?? new RuntimeField[0];
+		    queryFields = (queryFields ?? new RuntimeField[0]).Where(field => field.Value != null).ToArray();
 		    var andNumber = queryFields.Count();
 		    var fieldValue = string.Empty;
 		    var typeAsString = string.Empty;
@@ -307,8 +305,6 @@ namespace SourceCode.SharePoint.Client
             }
 		    foreach( var field in queryFields)
 			{
-                // Null-valued fields write nothing and do not move andCounter, while the Ands were
-                // already counted, so the markup comes out unbalanced.
                 if (field.Value != null)
                 {
                     fieldValue = field.Value.ToString();
