@@ -275,7 +275,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Integration.Execution
                             // The custom format has no offset, so the appended "Z" marks the
                             // already-converted UTC time. With no end date supplied, MinValue is
                             // converted instead.
-                            var windowEndXML = new XElement("windowEnd", dateRangeEndDate.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss") + "Z");
+                            var windowEndXML = new XElement("windowEnd", dateRangeEndDate.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) + "Z");
                             ruleXML.Add(windowEndXML);
                             break;
                     }

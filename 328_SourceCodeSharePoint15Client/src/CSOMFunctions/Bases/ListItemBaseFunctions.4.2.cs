@@ -31,7 +31,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
 			var clientExecutionPlan = (ClientExecutionPlanContext) clientExecutionPlanContext;
 
 			// Reset the taxonomy field values, SharePoint will give us the default value in the new version
-			foreach (var taxonomyField in metadataFields)
+			foreach (var taxonomyField in metadataFields ?? Enumerable.Empty<RuntimeField>())
 			{
 				if (taxonomyField.TypeAsString != null &&
 				    (taxonomyField.TypeAsString.Equals("TaxonomyFieldType") ||
@@ -391,7 +391,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
 					break;
 				case "Recurrence":
 					// An empty value turns recurrence off.
-					if (!string.IsNullOrEmpty(inputField.Value.ToString()))
+					if (!string.IsNullOrEmpty(inputField.Value?.ToString()))
 						listItem["fRecurrence"] = inputField.Value.ToString().CastToBool();
 					else
 						listItem["fRecurrence"] = false;

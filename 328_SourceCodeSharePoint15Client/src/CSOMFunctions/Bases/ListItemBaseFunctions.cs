@@ -146,10 +146,10 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions.Bases
             var result = new Dictionary<string, object>();
 
             // ContentType is read only after the second load, and only if
-            // planData.ListItemRetrievals requests it; otherwise CSOM treats the property as not
-            // loaded. The key is added before the loop, so a field value keyed "ContentType" would
-            // be a duplicate and make Add throw.
-            if (!string.IsNullOrEmpty(listItem.ContentType.Name))
+            // planData.ListItemRetrievals requests it; otherwise the key is skipped. The key is
+            // added before the loop, so a field value keyed "ContentType" would be a duplicate and
+            // make Add throw.
+            if (listItem.ContentType.IsPropertyAvailable("Name") && !string.IsNullOrEmpty(listItem.ContentType.Name))
             {
                 result.Add("ContentType", listItem.ContentType.Name);
             }

@@ -87,7 +87,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App.Plans
                 // entry keep its stored Default value.
                 if (listItem != null && string.IsNullOrEmpty(defaultServer))
                 {
-                    bool.TryParse(listItem["Default"].ToString(), out ensuredDefaultValue);
+                    bool.TryParse(Convert.ToString(listItem["Default"], CultureInfo.InvariantCulture), out ensuredDefaultValue);
                 }
 
                 planData.EnsuredDefaultServer = ensuredDefaultValue;
