@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Xml.Linq;
 using Microsoft.SharePoint.Client;
 using SourceCode.SharePoint15.Client;
 using SourceCode.SharePoint15.Client.CSOMFunctions;
+using SourceCode.SharePoint15.Client.Objects;
 using Xunit;
 
 namespace SourceCode.SharePoint.Tests
@@ -53,6 +55,48 @@ namespace SourceCode.SharePoint.Tests
                 Assert.Equal("System.ArgumentException", exception.ServerErrorTypeName);
                 Assert.Equal("List 'Tasks' does not exist.", exception.Message);
                 Assert.Equal("7f2e0c9e-1111-4c22-9d33-000000000001", exception.Data["SPRequestGuid"]);
+            }
+        }
+
+        [Fact]
+        public void AnItemWithAnEmptyDefaultIsNotMadeTheDefault()
+        {
+            const string item = "{\"_ObjectType_\":\"SP.ListItem\",\"Id\":1,\"Default\":null}";
+            using (var site = new ProcessQueryStandIn(new Dictionary<string, string> { { "Web", Web }, { "GetItemById", item } }))
+            using (var context = new Context(site.Url + "sites/team", 10000))
+            {
+                var tracking = context.ClientContext.Web.Lists.GetById(new Guid("22222222-0000-4000-8000-000000000002"));
+                var listItem = tracking.GetItemById(1);
+                context.ClientContext.Load(listItem);
+                context.ClientContext.ExecuteQuery();
+                var plan = new ClientExecutionPlanContext(context, null);
+                plan.PlanData.List = tracking;
+                plan.PlanData.HasSetNewDefaultListItem = false;
+                plan.PlanData.ListItem = listItem;
+
+                new ListItemFunctions().UpdateDefaultListItem(plan);
+
+                Assert.Single(site.Requests);
+            }
+        }
+
+        [Fact]
+        public void NoTemplateIsCreatableWhenThePlanNamesNoTemplateIds()
+        {
+            const string templates = "{\"_ObjectType_\":\"SP.ListTemplateCollection\",\"_Child_Items_\":["
+                + "{\"_ObjectType_\":\"SP.ListTemplate\",\"Name\":\"Tasks\",\"Hidden\":false,\"Unique\":false,\"IsCustomTemplate\":false,\"ListTemplateTypeKind\":107}]}";
+            using (var site = new ProcessQueryStandIn(new Dictionary<string, string> { { "Web", Web }, { "ListTemplates", templates }, { "GetCustomListTemplates", templates.Replace("Tasks", "Saved") } }))
+            using (var context = new Context(site.Url + "sites/team", 10000))
+            {
+                foreach (var ids in new[] { null, new List<int>() })
+                {
+                    var plan = new ClientExecutionPlanContext(context, null);
+                    plan.PlanData.ListTemplateRetrievals = new Expression<Func<ListTemplate, object>>[] { t => t.Name, t => t.Hidden, t => t.Unique, t => t.IsCustomTemplate, t => t.ListTemplateTypeKind };
+                    plan.PlanData.QueryFields = new List<QueryField> { new QueryField("Creatable", true) };
+                    plan.PlanData.IncludedListTemplateIds = ids;
+
+                    Assert.Empty(new ListTemplateFunctions().GetListTemplates(plan));
+                }
             }
         }
     }
