@@ -883,7 +883,7 @@ namespace SourceCode.KO
             {
                 for (Int32 I = 0; I < m_Escalations.Count; ++I)
                 {
-                    IDisposable item = m_Escalations[I] as IDisposable;
+                    IDisposable item = m_Escalations[I];
                     if (item != null)
                         item.Dispose();
                 }

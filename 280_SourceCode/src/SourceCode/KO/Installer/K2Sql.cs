@@ -669,7 +669,7 @@ using SourceCode.Logging;
             }
             sqlCommand.Parameters.AddWithValue("@IsAttachment", false);
             sqlDataReader = sqlCommand.ExecuteReader();
-            workflowComments.m_Items.Clear();
+            workflowComments.Clear();
             while (sqlDataReader.Read())
             {
               WorkflowComment workflowComment = new WorkflowComment();
@@ -769,7 +769,7 @@ using SourceCode.Logging;
             // as files.
             sqlCommand.Parameters.AddWithValue("@includeFile", includeFile);
             sqlDataReader = sqlCommand.ExecuteReader();
-            workflowAttachments.m_Items.Clear();
+            workflowAttachments.Clear();
             while (sqlDataReader.Read())
             {
               WorkflowAttachment workflowAttachment = new WorkflowAttachment();
