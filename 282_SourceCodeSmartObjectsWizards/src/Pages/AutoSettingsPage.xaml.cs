@@ -83,8 +83,7 @@ namespace SourceCode.SmartObjects.Wizards.Pages
 		{
 			if (_assocItem.AssociatedObjectKey != null)
 			{
-				if (this._associatedDef != ((AssociationDefaultWizard)this.Wizard).AssocDef)
-					this._associatedDef = ((AssociationDefaultWizard)this.Wizard).AssocDef;
+				this._associatedDef = ((AssociationDefaultWizard)this.Wizard).AssocDef;
 				// With no associated definition loaded the page cannot build its defaults, so the
 				// wizard jumps back to the second page instead.
 				if (_associatedDef == null)
