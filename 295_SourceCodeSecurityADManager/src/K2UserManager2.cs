@@ -18,8 +18,8 @@ namespace SourceCode.Security.ADManager
 		/// </summary>
 		internal const string FILTER_USER = "(&(objectClass=user)(objectCategory=person)(objectSid=*)(!samAccountType:1.2.840.113556.1.4.804:=3)(!userAccountControl:1.2.840.113556.1.4.804:=2))";
 		/// <summary>
-		/// ResolveNestedGroups writes these group filters inline with the same text instead of
-		/// using the constants, so a change here must be repeated there.
+		/// ResolveNestedGroups writes the FILTER_GROUP text inline instead of using the constant,
+		/// so a change to it must be repeated there.
 		/// </summary>
 		internal const string FILTER_GROUP = "(&(objectCategory=group)(groupType:1.2.840.113556.1.4.804:=14))";
 		internal const string FILTER_SECURITY_GROUP = "(&(objectcategory=group)(grouptype:1.2.840.113556.1.4.803:=-2147483648))";
@@ -591,7 +591,7 @@ namespace SourceCode.Security.ADManager
                 {
                     if (OnlyUseSecurityGroups)
                     {
-                        searcher.Filter = "(&(&(objectcategory=group)(grouptype:1.2.840.113556.1.4.803:=-2147483648))(distinguishedName=" + EscapeSearchFilter(dn) + "))";
+                        searcher.Filter = "(&" + FILTER_SECURITY_GROUP + "(distinguishedName=" + EscapeSearchFilter(dn) + "))";
                     }
                     else
                     {
