@@ -43,8 +43,6 @@ namespace SourceCode.Hosting.Server.Runtime
             {
                 runningAsService = false;
 
-                _getHostLock = _getHostLock ?? new object();
-
                 success = true;
             }
             finally
