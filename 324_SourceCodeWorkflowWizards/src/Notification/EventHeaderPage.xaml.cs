@@ -1347,40 +1347,11 @@ namespace SourceCode.Workflow.Wizards.Notification
                 ordered_list.Add(StandardActions);
                 ordered_list.Add(SerialNumber);
 
-                // Rebuilt the list of tokens in the found order only.
-                List<string> found_order = new List<string>();
-                // Orders the tokens by where they appear in the template, starting from the
-                // canonical order. Each token is compared only with the one before it in the
-                // canonical list. If that token should come earlier, it is inserted just before
-                // its predecessor; otherwise it is appended. A token absent from the template has
-                // IndexOf -1 and so lands before its predecessor. Example: with [TASKITEMURL] at
-                // 50 and [PARTICIPANTNAME] at 120, the result starts [TASKITEMURL],
-                // [PARTICIPANTNAME].
-                for (int i = 0; i < ordered_list.Count; i++)
-                {
-                    if (i == 0)
-                        found_order.Add(ordered_list[i]);
-                    else
-                    {
-                        if (!found_order.Contains(ordered_list[i]))
-                        {
-                            int previousSerialPosition = sTemplate.IndexOf(ordered_list[i - 1]);
-                            int thisSerialPosition = sTemplate.IndexOf(ordered_list[i]);
-
-                            if (thisSerialPosition < previousSerialPosition)
-                            {
-                                // It needs to go before the previous one.
-                                found_order.Insert(found_order.IndexOf(ordered_list[i - 1]), ordered_list[i]);
-                            }
-                            else
-                            {
-                                //It is found in the template AFTER the previous one.
-                                found_order.Add(ordered_list[i]);
-                            }
-                        }
-                    }
-                }
-
+                // Rebuilt the list of tokens in the found order: sorted by where they appear in the
+                // template. A token absent from the template has IndexOf -1 and so comes first,
+                // where the split below skips it. Example: with [TASKITEMURL] at 50 and
+                // [PARTICIPANTNAME] at 120, [TASKITEMURL] comes before [PARTICIPANTNAME].
+                List<string> found_order = new List<string>(ordered_list);
                 found_order.Sort((a, b) => sTemplate.IndexOf(a).CompareTo(sTemplate.IndexOf(b)));
 
                 Dictionary<string, SourceCode.Workflow.Authoring.K2FieldPart> serial_parts = new Dictionary<string, SourceCode.Workflow.Authoring.K2FieldPart>();

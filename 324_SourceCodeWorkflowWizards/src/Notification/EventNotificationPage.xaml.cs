@@ -659,43 +659,12 @@ namespace SourceCode.Workflow.Wizards.Notification
                         };
 
                 // Sort the wf context parts based on the sequence in the message template.
-                List<string> sortedList = new List<string>();
-
-                // Orders the five placeholders by where they first appear in the template, so that
-                // the split below walks the template from left to right. Each placeholder is
-                // compared only with the one just before it in the array, and it is inserted ahead
-                // of that one when it appears earlier. For example, if "[STANDARDACTIONS]" is at
-                // 40 and "[CONFIGUREDACTIONS]" is at 90, STANDARDACTIONS is inserted before
-                // CONFIGUREDACTIONS.
-                for (int i = 0; i < array.Length; i++)
-                {
-                    if (i == 0)
-                    {
-                        sortedList.Add(array[i]);
-                    }
-                    else
-                    {
-                        if (!sortedList.Contains(array[i]))
-                        {
-                            int itemBeforeIdx = messageTemplate.IndexOf(array[i - 1]);
-                            // IndexOf returns -1 for a placeholder that is absent. An absent
-                            // placeholder therefore compares as coming before its predecessor and
-                            // is inserted ahead of it.
-                            int itemAfterIdx = messageTemplate.IndexOf(array[i]);
-
-                            if (itemAfterIdx < itemBeforeIdx)
-                            {
-                                sortedList.Insert(sortedList.IndexOf(array[i - 1]), array[i]);
-                            }
-                            else
-                            {
-                                sortedList.Add(array[i]);
-                            }
-                        }
-                    }
-                }
-
-                // The pass above compares neighbours only, so the list is sorted by position.
+                // The five placeholders are ordered by where they first appear in the template, so
+                // that the split below walks the template from left to right. A placeholder that is
+                // absent has IndexOf -1 and comes first; the split skips it. For example, if
+                // "[STANDARDACTIONS]" is at 40 and "[CONFIGUREDACTIONS]" is at 90, STANDARDACTIONS
+                // comes before CONFIGUREDACTIONS.
+                List<string> sortedList = new List<string>(array);
                 sortedList.Sort((a, b) => messageTemplate.IndexOf(a).CompareTo(messageTemplate.IndexOf(b)));
 
                 // Each placeholder maps to the live field part it becomes. The recipient name is

@@ -372,34 +372,11 @@ namespace SourceCode.Workflow.Wizards.Notification
 				tagsInSequence.Add(configuredActionsTag);
 				tagsInSequence.Add(standardActionsTag);
 				tagsInSequence.Add(worklistserialnumberTag);
-				List<string> ExpectedTagOrder = new List<string>();
-				for (int i = 0; i < tagsInSequence.Count; i++)
-				{
-					if (i == 0)
-						ExpectedTagOrder.Add(tagsInSequence[i]);
-					else if (!ExpectedTagOrder.Contains(tagsInSequence[i]))
-					{
-						// A tag's place in the order depends on where it sits in the template text
-						// relative to the tag listed just before it. If it comes earlier, it goes
-						// in front of that tag. Example: template "[TASKITEMURL] ...
-						// [PARTICIPANTNAME]" gives the order URL, PARTICIPANTNAME. This holds
-						// because the substring loop below only walks forward.
-						int indexLast = template.IndexOf(tagsInSequence[i - 1]);
-						int indexHere = template.IndexOf(tagsInSequence[i]);
-						// A tag missing from the template gets IndexOf -1, which counts as
-						// "earlier". It is still placed in the order, and the substitution loop
-						// skips it when it is not found.
-						if (indexHere < indexLast)
-						{
-							ExpectedTagOrder.Insert(ExpectedTagOrder.IndexOf(tagsInSequence[i - 1]), tagsInSequence[i]);
-						}
-						else
-						{
-							ExpectedTagOrder.Add(tagsInSequence[i]);
-						}
-					}
-				}
-
+				// Tags are ordered by where they sit in the template text, because the substring loop
+				// below only walks forward. Example: template "[TASKITEMURL] ... [PARTICIPANTNAME]"
+				// gives the order URL, PARTICIPANTNAME. A tag missing from the template gets IndexOf
+				// -1 and comes first; the substitution loop skips it when it is not found.
+				List<string> ExpectedTagOrder = new List<string>(tagsInSequence);
 				ExpectedTagOrder.Sort((a, b) => template.IndexOf(a).CompareTo(template.IndexOf(b)));
 
 				var replacementPairs = new Dictionary<string, K2FieldPart>();
