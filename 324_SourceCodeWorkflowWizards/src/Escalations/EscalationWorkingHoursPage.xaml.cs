@@ -91,14 +91,7 @@ namespace SourceCode.Workflow.Wizards.Escalations
 
             if (escalation != null)
             {
-                if (escalation.Parent is Authoring.Event)
-                {
-                    this.k2txtZone.PluginContext = (escalation.Parent as Authoring.Event).Activity;
-                }
-                else
-                {
-                    this.k2txtZone.PluginContext = escalation.Parent;
-                }
+                this.InitializeK2TextBoxes();
             }
             else
             {

@@ -3315,10 +3315,6 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
                             evalResult = true;
                         }
                     }
-                    else
-                    {
-                        // without a required content type the site and list results above stand
-                    }
                 }
 
                 if (returnValue == ModalWindowButtonTypes.Cancel)
@@ -3410,10 +3406,6 @@ namespace SourceCode.Workflow.Wizards.SharePoint.Common
                         {
                             evalResult = true;
                         }
-                    }
-                    else
-                    {
-                        // without a required content type the site and list results above stand
                     }
                 }
 

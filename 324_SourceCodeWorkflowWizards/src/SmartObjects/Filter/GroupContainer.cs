@@ -12,7 +12,6 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
     internal class GroupContainer
     {
         private Group _group;
-        private Group _removeEqualGroup;
         private Group _remove;
 
         public GroupContainer()
@@ -526,12 +525,11 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
 
         /// <summary>
         /// Drops every child left with at most one row and any child with the same row count as this
-        /// group, which would mark the same rows twice. The fields are reset on each call, so each
-        /// child's marks are gathered before the next nested call.
+        /// group, which would mark the same rows twice. The field is reset on each call, so each
+        /// child's mark is read right after its own nested call.
         /// </summary>
         public void RemoveFilterGroupFromGroup(Group containerGroup)
         {
-            this._removeEqualGroup = null;
             this._remove = null;
             if (containerGroup.Groups.Count > 0)
             {
@@ -539,12 +537,9 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
                 foreach (var subGroup in containerGroup.Groups)
                 {
                     RemoveFilterGroupFromGroup(subGroup);
-                    if (this._remove == subGroup)
-                        marked.Add(subGroup);
 
-                    if (subGroup.FilterCount == containerGroup.FilterCount)
+                    if (this._remove == subGroup || subGroup.FilterCount == containerGroup.FilterCount)
                     {
-                        this._removeEqualGroup = subGroup;
                         marked.Add(subGroup);
                     }
                 }
@@ -552,16 +547,6 @@ namespace SourceCode.Workflow.Wizards.SmartObjects.Filter
                 foreach (var subGroup in marked)
                 {
                     containerGroup.Groups.Remove(subGroup);
-                }
-
-                if (this._remove != null)
-                {
-                    containerGroup.Groups.Remove(this._remove);
-                }
-
-                if (this._removeEqualGroup != null)
-                {
-                    containerGroup.Groups.Remove(this._removeEqualGroup);
                 }
             }
             else if (containerGroup.Groups.Count == 0 && containerGroup.FilterCount <= 1)
