@@ -84,12 +84,6 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             dynamic data = clientExecutionPlanContext.PlanData;
 
             IList<QueryField> queryFields = (IList<QueryField>)data.QueryFields;
-            Expression<Func<RecycleBinItem, object>>[] includeProperties = (Expression<Func<RecycleBinItem, object>>[])data.RecycleBinItemRetrievals;
-
-            var recycleBin = clientExecutionPlanContext.Context.ClientContext.Web.RecycleBin;
-            // Both queries are queued on the same client context, so one ExecuteQuery fills them
-            // together.
-            var query = clientExecutionPlanContext.Context.ClientContext.LoadQuery(recycleBin.IncludeWithDefaultProperties(includeProperties));
 
             IQueryable<RecycleBinItem> recycleBinItemsQuery = (IQueryable<RecycleBinItem>)data.RecycleBinItemsQuery;
             var itemsQuery = clientExecutionPlanContext.Context.ClientContext.LoadQuery(recycleBinItemsQuery);

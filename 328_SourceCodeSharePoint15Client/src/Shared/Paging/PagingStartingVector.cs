@@ -144,14 +144,7 @@ namespace SourceCode.SharePoint15.Client.Shared.Paging
                 return;
             }
 
-            // Starting on a position not in the index counts as past the end unless the list
-            // holds a single item.
-            var isLastPosition = pagingIndex.ItemPositionIndex.ContainsKey(pagingPositionStart) == false;
-            if (isLastPosition && itemCount != 1)
-            {
-                pagingIndex.PagingStartingVector.PagingIdStartingPosition = uint.MaxValue;
-                return;
-            }
+            // Starting on a position not in the index counts as past the end.
             if (pagingIndex.ItemPositionIndex.TryGetValue(pagingPositionStart, out uint id) == false)
             {
                 pagingIndex.PagingStartingVector.PagingIdStartingPosition = uint.MaxValue;

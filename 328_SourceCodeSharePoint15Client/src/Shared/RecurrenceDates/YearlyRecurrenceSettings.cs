@@ -124,7 +124,8 @@ namespace SourceCode.SharePoint15.Client.Shared.RecurrenceDates
             }
 
             DateTime workingDate = new DateTime(output.Year, SpecificMonthOfYear, dayOfMonth);
-            int occurrences = NumberOfOccurrences;
+            // The first occurrence is found below, so one fewer interval jump remains.
+            int occurrences = NumberOfOccurrences - 1;
      
             // Only dates are compared, so a start time later in the day still counts the same day
             // as the first occurrence.
@@ -132,15 +133,11 @@ namespace SourceCode.SharePoint15.Client.Shared.RecurrenceDates
             {
                 //if the SpecificDate is earlier than start value the event will recur initiate next year
                 output = workingDate.AddYears(1);
-                occurrences -= 1;
             }
             else
             {
                 // set the startdate to the specific day of year we've found
                 output = workingDate;
-                // The first occurrence falls in the start year, so one fewer interval jump
-                // remains.
-                occurrences -= 1;
             }
 
             // calculate all interval jumps years
