@@ -101,12 +101,14 @@ namespace SourceCode.Forms.Runtime
         public String GetDisplayValue(String name)
         {
             // The name is found without regard to case.
-            return GetItemIndexByName(name) != -1 ? Get(name).DisplayValue : null;
+            Int32 index = GetItemIndexByName(name);
+            return index != -1 ? base[index].DisplayValue : null;
         }
 
         public String GetNameValue(String name)
         {
-            return GetItemIndexByName(name) != -1 ? Get(name).NameValue : null;
+            Int32 index = GetItemIndexByName(name);
+            return index != -1 ? base[index].NameValue : null;
         }
 
         #endregion
@@ -137,9 +139,10 @@ namespace SourceCode.Forms.Runtime
             // Null is ignored while an empty display value is stored; SetNameValue ignores both.
             if (displayValue != null)
             {
-                if (GetItemIndexByName(name) != -1)
+                Int32 index = GetItemIndexByName(name);
+                if (index != -1)
                 {
-                    Get(name).DisplayValue = displayValue;
+                    base[index].DisplayValue = displayValue;
                 }
                 else
                 {
@@ -152,9 +155,10 @@ namespace SourceCode.Forms.Runtime
         {
             if (!String.IsNullOrEmpty(nameValue))
             {
-                if (GetItemIndexByName(name) != -1)
+                Int32 index = GetItemIndexByName(name);
+                if (index != -1)
                 {
-                    Get(name).NameValue = nameValue;
+                    base[index].NameValue = nameValue;
                 }
                 else
                 {
