@@ -33,8 +33,7 @@ public class DirectListMethod : ICloneable
     public object Clone()
     {
         var clone = new DirectListMethod { Name = this.Name, _updated = this._updated };
-        foreach (var parameter in this.Parameters)
-            clone.Parameters.Add((DirectSmartProperty)parameter.Clone());
+        clone.Parameters.AddRange((DirectSmartPropertyCollection)this.Parameters.Clone());
         if (this._returnProperties != null)
             clone._returnProperties = (DirectSmartPropertyCollection)this._returnProperties.Clone();
         return clone;
