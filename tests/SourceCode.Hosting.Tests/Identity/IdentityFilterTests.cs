@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SourceCode.Hosting.Runtime.IdentityService;
 using SourceCode.Hosting.Runtime.IdentityService.Filters;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Hosting.Tests.Client;
@@ -53,6 +54,18 @@ namespace SourceCode.Hosting.Tests.Identity
             Assert.NotNull(notEquals.ApplyFilter(IdentityTestService.User(@"K2:CORP\bob", "Department", "Sales")));
             Assert.Null(notEquals.ApplyFilter(IdentityTestService.User(@"K2:CORP\ann", "Department", "Finance")));
             Assert.Null(Filter("Equal", "true").ApplyFilter(IdentityTestService.User(@"K2:CORP\ann", "Department", "Finance")));
+        }
+
+        [Fact]
+        public void AnIdentityWithoutANameIsKeptWithTheRestOfTheCollection()
+        {
+            IdentityTestService.Create();
+            ICachedIdentity unnamed = IdentityTestService.User(@"K2:CORP\dan");
+            ((IdentityData)unnamed).FullyQualifiedName = null;
+
+            ICollection<ICachedIdentity> kept = Filter("Equals", "true").ApplyFilter(new[] { IdentityTestService.User(@"K2:CORP\ann", "Department", "Finance"), unnamed });
+
+            Assert.Equal(2, kept.Count);
         }
     }
 }
