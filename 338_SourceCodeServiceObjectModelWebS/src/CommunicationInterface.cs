@@ -278,6 +278,11 @@ namespace SourceCode.ServiceObjectModel.WebServices
           Destination = Activator.CreateInstance(DestinationType);
         }
 
+        if (Source == null)
+        {
+          return Destination;
+        }
+
         foreach(PropertyInfo info in Destination.GetType().GetProperties()) 
         {
           object[] AttributeArray  = info.GetCustomAttributes(typeof(SourceCode.ServiceObjectModel.Server.Runtime.Attributes.ServiceObjectModelProperty) , false) ;
@@ -307,7 +312,7 @@ namespace SourceCode.ServiceObjectModel.WebServices
           Destination = Activator.CreateInstance(DestinationType);
         }
 
-        foreach(object obj in Source)
+        foreach(object obj in Source ?? new object[0])
         {
           object Destination_Item = this.SetStructureParameter(obj, null, ((SourceCode.ServiceObjectModel.Server.Runtime.Classes.ServiceObjectModelCollection)Destination).GetElementType());
           ((SourceCode.ServiceObjectModel.Server.Runtime.Classes.ServiceObjectModelCollection)Destination).Add(Destination_Item);
