@@ -150,8 +150,8 @@ namespace SourceCode.SmartObjects.ServiceBroker
 			if (string.IsNullOrEmpty(Method.Filter)) {
 				return Method.Filter;
 			}
-			// Maps each named mapping source to the service property it feeds. ToDictionary throws
-			// if two properties map from the same name.
+			// Maps each named mapping source to the service property it feeds. When several
+			// properties map from the same name, the first one is used.
 			Dictionary<string, string> dictionary = (from e in ExecutionBlocks.SelectMany(e => e.Properties, (e, p) => new
 			{
 				e,
@@ -166,7 +166,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
 			{
 				SmartProperty = e.m.Name,
 				ServiceProperty = e.e.p.Name
-			}).ToDictionary(i => i.SmartProperty, i => i.ServiceProperty);
+			}).GroupBy(i => i.SmartProperty).ToDictionary(g => g.Key, g => g.First().ServiceProperty);
 			XDocument document = XDocument.Parse(Method.Filter);
 			// Rewrites every propertyexp name that has a mapping; names without one are left as
 			// they are. For example, a filter on "CustomerId" mapped to service property "custid"
@@ -410,8 +410,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
 		}
 
 		/// <summary>
-		/// Copies blocks and their property mappings into the target package. Parameters are not
-		/// copied here.
+		/// Copies blocks and their property and parameter mappings into the target package.
 		/// </summary>
 		private void GetExecutionBlocks(BrokerPackage package)
 		{
@@ -445,6 +444,12 @@ namespace SourceCode.SmartObjects.ServiceBroker
 						newprop.Mappings.Add(newmapping);
 					}
 					newblock.Properties.Add(newprop);
+				}
+				foreach (ExecutionBlockParameter execparm in execblock.Parameters)
+				{
+					ExecutionBlockParameter newparm = new ExecutionBlockParameter(execparm.Name, execparm.SystemType, execparm.Type);
+					newparm.Mappings = execparm.Mappings.DeepClone();
+					newblock.Parameters.Add(newparm);
 				}
 				package.ExecutionBlocks.Add(newblock);
 			}
@@ -496,7 +501,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
 			if (_cacheVersion != index)
 			{
 				// Double-checked so only one thread replaces the cache for each checksum change.
-				lock (_cache)
+				lock (_cacheLock)
 				{
 					if (_cacheVersion != index)
 					{
@@ -510,7 +515,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
 			BrokerPackage cached = null;
 			bool found;
 			// Lookups and inserts happen under the lock because Dictionary is not thread-safe.
-			lock (_cache)
+			lock (_cacheLock)
 			{
 				found = _cache.TryGetValue(sp, out cached);
 			}
@@ -531,7 +536,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
 			var n = new BrokerPackage(null);
 			n._executesmartobject = _executesmartobject.DeepClone();
 			n._executionblocks = _executionblocks.DeepClone(null);
-			lock (_cache)
+			lock (_cacheLock)
 			{
 				_cache[sp] = n;
 			}
@@ -543,5 +548,6 @@ namespace SourceCode.SmartObjects.ServiceBroker
 		/// </summary>
 		private static Dictionary<SPName, BrokerPackage> _cache = new Dictionary<SPName, BrokerPackage>();
 		private static int _cacheVersion = 0;
+		private static readonly object _cacheLock = new object();
 	}
 }
