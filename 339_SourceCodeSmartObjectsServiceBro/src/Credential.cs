@@ -91,8 +91,8 @@ namespace SourceCode.SmartObjects.ServiceBroker
 		/// <returns></returns>
 		public String ToXml()
 		{
-			// Values are joined without escaping, so a value holding < or & yields malformed XML.
-			return "<username>" + this.User + "</username><password>" + this.Password + "</password><extra>" + this.Extra + "</extra>";
+			// Values are escaped so that markup characters in them stay as text.
+			return "<username>" + System.Security.SecurityElement.Escape(this.User) + "</username><password>" + System.Security.SecurityElement.Escape(this.Password) + "</password><extra>" + System.Security.SecurityElement.Escape(this.Extra) + "</extra>";
 		}
 		#endregion
 
