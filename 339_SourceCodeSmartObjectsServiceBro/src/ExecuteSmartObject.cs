@@ -285,9 +285,6 @@ namespace SourceCode.SmartObjects.ServiceBroker
 				reader.MoveToElement();
 			}
 
-			// Move past the start of the smartobject node
-			reader.ReadStartElement();
-
 			//check if this is an empty object?
 			if (reader.IsEmptyElement)
 			{
@@ -295,6 +292,9 @@ namespace SourceCode.SmartObjects.ServiceBroker
 				reader.ReadStartElement();
 				return;
 			}
+
+			// Move past the start of the smartobject node
+			reader.ReadStartElement();
 
 			string nodeName;
 			// Each branch must advance the reader, else this loop never ends; unknown elements are
@@ -423,6 +423,8 @@ namespace SourceCode.SmartObjects.ServiceBroker
 											}
 										} while (reader.MoveToNextAttribute());
 									}
+									reader.MoveToElement();
+									reader.Skip();
 								}
 								else
 								{
