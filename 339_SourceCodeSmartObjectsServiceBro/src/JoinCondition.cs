@@ -230,14 +230,15 @@ namespace SourceCode.SmartObjects.ServiceBroker
         }
 
         /// <summary>
-        /// Names are bracketed by the lookup's comparison, so plain result names will not match; a
+        /// Result names are bracketed before the lookup, which compares bracketed table names; a
         /// miss gives -1 and the list indexer throws.
         /// </summary>
         public JoinCondition this[string FromResultName, string ToResultName, string FromProperty, string ToProperty]
         {
             get
             {
-                int itemindex = GetItemIndexByName(FromResultName, ToResultName, FromProperty, ToProperty);
+                int itemindex = GetItemIndexByName(ServiceListsHelper.InsertBrackets(FromResultName),
+                    ServiceListsHelper.InsertBrackets(ToResultName), FromProperty, ToProperty);
                 JoinCondition joincondition = _joinconditions[itemindex];
                 return joincondition;
             }
