@@ -10,21 +10,32 @@ namespace ServiceBroker
 
         public IDisposable Acquire(T item)
         {
-            object monitor;
-            lock (_lockedObjects)
+            while (true)
             {
-                if (!_lockedObjects.TryGetValue(item, out monitor))
+                object monitor;
+                lock (_lockedObjects)
                 {
-                    _lockedObjects.Add(item, monitor = new object());
-                    Monitor.Enter(monitor);
-                    return new LatchUnlocker(item, this, monitor);
+                    if (!_lockedObjects.TryGetValue(item, out monitor))
+                    {
+                        _lockedObjects.Add(item, monitor = new object());
+                        Monitor.Enter(monitor);
+                        return new LatchUnlocker(item, this, monitor);
+                    }
                 }
-            }
 
-            // Waits outside the dictionary lock, so a thread blocked on one key never stalls
-            // Acquire or Unlock for other keys.
-            Monitor.Enter(monitor);
-            return new LatchUnlocker(item, this, monitor);
+                // Waits outside the dictionary lock, so a thread blocked on one key never stalls
+                // Acquire or Unlock for other keys.
+                Monitor.Enter(monitor);
+                lock (_lockedObjects)
+                {
+                    object current;
+                    if (_lockedObjects.TryGetValue(item, out current) && current == monitor)
+                    {
+                        return new LatchUnlocker(item, this, monitor);
+                    }
+                }
+                Monitor.Exit(monitor);
+            }
         }
 
         private void Unlock(T item, object actualMonitor)
