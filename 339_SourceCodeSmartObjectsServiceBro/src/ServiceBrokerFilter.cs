@@ -231,10 +231,10 @@ namespace SourceCode.SmartObjects.ServiceBroker
     /// <returns>The string to replace into the where clause</returns>
     public override string visit(SourceCode.SmartObjects.Services.Service.Filters.PropertyExp property)
     {
-      // A name that already holds a bracket is taken as quoted and left as it is, for example
+      // A name made only of bracket-quoted parts is taken as quoted and left as it is, for example
       // [t].[Name]. A bare Name becomes [Name].
       string result = base.visit(property);
-      if (Regex.IsMatch(result, @"\[|\]"))
+      if (Regex.IsMatch(result, @"^\[(?:[^\]]|\]\])*\](?:\.\[(?:[^\]]|\]\])*\])*$"))
         return result;
       else
         return string.Format("[{0}]", result.Replace("]", "]]"));
