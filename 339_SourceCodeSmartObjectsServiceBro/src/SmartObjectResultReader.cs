@@ -670,11 +670,11 @@ namespace SourceCode.SmartObjects.ServiceBroker
         /// <returns></returns>
         string GetPropertyXmlNamespaces()
         {
+            string prefix = string.Empty;
+            StringBuilder result = new StringBuilder();
+            List<string> list = new List<string>();
             foreach (SmartObjectResult soResult in _results)
             {
-                string prefix = string.Empty;
-                StringBuilder result = new StringBuilder();
-                List<string> list = new List<string>();
                 foreach (SmartObjectServiceResult serviceResult in soResult.SmartObjectServiceResults)
                 {
                     if (serviceResult.ServiceObject != null)
@@ -709,9 +709,8 @@ namespace SourceCode.SmartObjects.ServiceBroker
                         }
                     }
                 }
-                return result.ToString();
             }
-            return string.Empty;
+            return result.ToString();
         }
 
         /// <summary>
@@ -1046,8 +1045,17 @@ namespace SourceCode.SmartObjects.ServiceBroker
                 AppendLine(string.Format("SELECT COUNT(1) AS [{0}]", TotalRecordsColumnName), totalRecordsCommand);
             }
             AppendLine(string.Format("FROM {0}", "[__TempTable02__]"), selectCommand, totalRecordsCommand);
-            // Page 3 with size 20 selects rows 41 to 60. Page and size come from integers only.
-            AppendLine(string.Format("WHERE RowNum BETWEEN ({0} - 1) * {1} + 1 AND {0} * {1}", _pageNumber, _pageSize), selectCommand);
+            if (_startRecord >= 0 && _maxRecords >= 0 && (_startRecord != 0 || _maxRecords != 0))
+            {
+                AppendLine(string.Format("WHERE RowNum > {0}", _startRecord), selectCommand);
+                if (_maxRecords > 0)
+                    AppendLine(string.Format("AND RowNum <= {0}", _startRecord + _maxRecords), selectCommand);
+            }
+            else
+            {
+                // Page 3 with size 20 selects rows 41 to 60. Page and size come from integers only.
+                AppendLine(string.Format("WHERE RowNum BETWEEN ({0} - 1) * {1} + 1 AND {0} * {1}", _pageNumber, _pageSize), selectCommand);
+            }
         }
 
         /// <summary>
