@@ -156,10 +156,14 @@ namespace SourceCode.PersistableObjects.Dom
                 throw new ArgumentOutOfRangeException("node", Resources.NodeNotContained);
             }
 
-            // The replacement's own Parent is not checked, unlike in Append, so a node that
-            // already belongs to another container is taken over here and its old container keeps
-            // its entry. The old node is detached first so it can be appended elsewhere
-            // afterwards.
+            // As in Append, the replacement must be detached before it can be placed here, unless
+            // it is the node being replaced. The old node is detached first so it can be appended
+            // elsewhere afterwards.
+            if (replacement.Parent != null && !ReferenceEquals(replacement, node))
+            {
+                throw new InvalidOperationException(Resources.NodeAlreadyParented);
+            }
+
             node.Parent = null;
             replacement.Parent = this;
             _values[nodeIndex] = replacement;
