@@ -55,7 +55,7 @@ namespace SourceCode.PersistableObjects.Dom
 				{
 					// Parsed as local time; the text carries no offset, so
 					// 2020-01-02T03:04:05.0000000 reads as that local clock time.
-					return DateTime.ParseExact(val, ISO8601DateFormat, null, System.Globalization.DateTimeStyles.AssumeLocal);
+					return DateTime.ParseExact(val, ISO8601DateFormat, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal);
 				}
 			}
 			else if(targetType == typeof(DateTime?) && value is string)
@@ -71,7 +71,7 @@ namespace SourceCode.PersistableObjects.Dom
 				}
 				else
 				{
-					return DateTime.ParseExact((string)value, ISO8601DateFormat, null, System.Globalization.DateTimeStyles.AssumeLocal);
+					return DateTime.ParseExact((string)value, ISO8601DateFormat, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal);
 				}
 			}
 			else if(targetType == typeof(bool) && value is string)
@@ -111,7 +111,7 @@ namespace SourceCode.PersistableObjects.Dom
 					}
 					else
 					{
-						return date.ToString(ISO8601DateFormat);
+						return date.ToString(ISO8601DateFormat, System.Globalization.CultureInfo.InvariantCulture);
 					}
 				}
 				else if(value is DateTime?)
@@ -131,7 +131,7 @@ namespace SourceCode.PersistableObjects.Dom
 					}
 					else
 					{
-						return date.Value.ToString(ISO8601DateFormat);
+						return date.Value.ToString(ISO8601DateFormat, System.Globalization.CultureInfo.InvariantCulture);
 					}
 				}
 				else if(value is bool)
