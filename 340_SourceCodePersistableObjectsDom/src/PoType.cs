@@ -64,9 +64,8 @@ namespace SourceCode.PersistableObjects.Dom
 			int ind = assemblyQualifiedName.IndexOf(',');
 			if(ind == -1)
 			{
-				// A name with no comma has no assembly part and is refused rather than read as
-				// type-only.
-				throw new FormatException();
+				// A name with no comma has no assembly part and is read as type-only.
+				return GetType((PoAssembly)null, assemblyQualifiedName);
 			}
 
 			string typeName = assemblyQualifiedName.Substring(0, ind).Trim();
