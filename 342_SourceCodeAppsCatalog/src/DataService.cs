@@ -5,6 +5,7 @@ namespace SourceCode.Apps.Catalog
 	using System.Diagnostics;
 	using System.IO;
 	using System.Linq;
+	using System.Net;
 	using System.Net.Http;
 	using System.Net.Http.Headers;
 	using System.Net.Security;
@@ -147,20 +148,19 @@ namespace SourceCode.Apps.Catalog
 				throw new ArgumentNullException(nameof(client), Resources.ArgClientNotNull);
 			}
 
-			// Values go into the query string unencoded. A value holding '&', '#' or '=' changes
-			// the query the server receives. The leading '/' makes the path root-relative to
-			// BaseUri, so any path segment in BaseUri is replaced.
-			StringBuilder requestUri = new StringBuilder(string.Format("/{0}/{1}?platform={2}&platformVersion={3}&platformType={4}&platformTypeKey={5}&accesskey={6}&identifier={7}&tenantId={8}", "api/apps", "getapps", platform, platformVersion, platformType, platformTypeKey, accessKey, identifier, tenantId), 1024);
+			// Values are URL-encoded before they go into the query string. The leading '/' makes
+			// the path root-relative to BaseUri, so any path segment in BaseUri is replaced.
+			StringBuilder requestUri = new StringBuilder(string.Format("/{0}/{1}?platform={2}&platformVersion={3}&platformType={4}&platformTypeKey={5}&accesskey={6}&identifier={7}&tenantId={8}", "api/apps", "getapps", WebUtility.UrlEncode(platform), WebUtility.UrlEncode(platformVersion), platformType, platformTypeKey, accessKey, WebUtility.UrlEncode(identifier), WebUtility.UrlEncode(tenantId)), 1024);
 			// owner and info are appended only when they hold non-whitespace text, so empty values
 			// are left out of the query and never sent as "&owner=".
 			if (!string.IsNullOrWhiteSpace(owner))
 			{
-				requestUri.Append(string.Format("&owner={0}", owner));
+				requestUri.Append(string.Format("&owner={0}", WebUtility.UrlEncode(owner)));
 			}
 
 			if (!string.IsNullOrWhiteSpace(info))
 			{
-				requestUri.Append(string.Format("&info={0}", info));
+				requestUri.Append(string.Format("&info={0}", WebUtility.UrlEncode(info)));
 			}
 
 			//Log something for GetApps
@@ -188,7 +188,7 @@ namespace SourceCode.Apps.Catalog
 				throw new ArgumentNullException(nameof(client), Resources.ArgClientNotNull);
 			}
 
-			StringBuilder requestUri = new StringBuilder(string.Format("/{0}/{1}?appDetailId={2}&accessKey={3}&identifier={4}&tenantId={5}", "api/apps", "getappdetails", appDetailId, accessKey, identifier, tenantId), 1024);
+			StringBuilder requestUri = new StringBuilder(string.Format("/{0}/{1}?appDetailId={2}&accessKey={3}&identifier={4}&tenantId={5}", "api/apps", "getappdetails", appDetailId, accessKey, WebUtility.UrlEncode(identifier), WebUtility.UrlEncode(tenantId)), 1024);
 
 			return await this.GetAsync<App>(client, requestUri.ToString()).ConfigureAwait(false);
 		}
@@ -224,7 +224,7 @@ namespace SourceCode.Apps.Catalog
 				throw new ArgumentNullException(nameof(versionInfo), Resources.ArgClientNotNull);
 			}
 
-			StringBuilder requestUri = new StringBuilder(string.Format("/{0}/{1}?registeredAppId={2}&platformInfo={3}&versionInfo={4}&accessKey={5}&identifier={6}&tenantId={7}", "api/apps", "getappidfromregisteredappid", registeredAppId, platformInfo, versionInfo, accessKey, identifier, tenantId), 1024);
+			StringBuilder requestUri = new StringBuilder(string.Format("/{0}/{1}?registeredAppId={2}&platformInfo={3}&versionInfo={4}&accessKey={5}&identifier={6}&tenantId={7}", "api/apps", "getappidfromregisteredappid", registeredAppId, WebUtility.UrlEncode(platformInfo), WebUtility.UrlEncode(versionInfo), accessKey, WebUtility.UrlEncode(identifier), WebUtility.UrlEncode(tenantId)), 1024);
 
 			return await this.GetAsync<Guid>(client, requestUri.ToString()).ConfigureAwait(false);
 		}
@@ -319,7 +319,7 @@ namespace SourceCode.Apps.Catalog
 				throw new ArgumentNullException(nameof(client), Resources.ArgClientNotNull);
 			}
 
-			StringBuilder requestUri = new StringBuilder(string.Format("/{0}/{1}?appid={2}&accessKey={3}&identifier={4}&tenantId={5}", "api/apps", "getappimages", appDetailId, accessKey, identifier, tenantId), 1024);
+			StringBuilder requestUri = new StringBuilder(string.Format("/{0}/{1}?appid={2}&accessKey={3}&identifier={4}&tenantId={5}", "api/apps", "getappimages", appDetailId, accessKey, WebUtility.UrlEncode(identifier), WebUtility.UrlEncode(tenantId)), 1024);
 
 			return await this.GetAsync<List<AppImage>>(client, requestUri.ToString()).ConfigureAwait(false);
 		}
@@ -340,7 +340,7 @@ namespace SourceCode.Apps.Catalog
 				throw new ArgumentNullException(nameof(client), Resources.ArgClientNotNull);
 			}
 
-			StringBuilder requestUri = new StringBuilder(string.Format("/{0}/{1}?appDetailId={2}&accessKey={3}&identifier={4}&tenantId={5}", "api/apps", "downloadapp", appDetailId, accessKey, identifier, tenantId), 1024);
+			StringBuilder requestUri = new StringBuilder(string.Format("/{0}/{1}?appDetailId={2}&accessKey={3}&identifier={4}&tenantId={5}", "api/apps", "downloadapp", appDetailId, accessKey, WebUtility.UrlEncode(identifier), WebUtility.UrlEncode(tenantId)), 1024);
 			// GetStreamAsync throws HttpRequestException on a non-success status, so
 			// HandleResponseData is not used here. The stream is never disposed.
 			Stream contentStream = await client.GetStreamAsync(new Uri(BaseUri, requestUri.ToString())).ConfigureAwait(false);
@@ -376,7 +376,7 @@ namespace SourceCode.Apps.Catalog
 				throw new ArgumentNullException(nameof(client), Resources.ArgClientNotNull);
 			}
 
-			StringBuilder requestUri = new StringBuilder(string.Format("/{0}/{1}?appDetailId={2}&accessKey={3}&identifier={4}&tenantId={5}", "api/apps", "downloadadditionalcontent", appDetailId, accessKey, identifier, tenantId), 1024);
+			StringBuilder requestUri = new StringBuilder(string.Format("/{0}/{1}?appDetailId={2}&accessKey={3}&identifier={4}&tenantId={5}", "api/apps", "downloadadditionalcontent", appDetailId, accessKey, WebUtility.UrlEncode(identifier), WebUtility.UrlEncode(tenantId)), 1024);
 			// Same flow as DownloadAsync, including the synchronous copy and the empty-body check.
 			Stream contentStream = await client.GetStreamAsync(new Uri(BaseUri, requestUri.ToString())).ConfigureAwait(false);
 			using (MemoryStream content = new MemoryStream())
@@ -409,7 +409,7 @@ namespace SourceCode.Apps.Catalog
 				throw new ArgumentNullException(nameof(client), Resources.ArgClientNotNull);
 			}
 
-			StringBuilder requestUri = new StringBuilder(string.Format("/{0}/{1}?appDetailId={2}&accessKey={3}&identifier={4}&tenantId={5}", "api/apps", "getadditionalcontentdetails", appDetailId, accessKey, identifier, tenantId), 1024);
+			StringBuilder requestUri = new StringBuilder(string.Format("/{0}/{1}?appDetailId={2}&accessKey={3}&identifier={4}&tenantId={5}", "api/apps", "getadditionalcontentdetails", appDetailId, accessKey, WebUtility.UrlEncode(identifier), WebUtility.UrlEncode(tenantId)), 1024);
 
 			return await this.GetAsync<App>(client, requestUri.ToString()).ConfigureAwait(false);
 		}
