@@ -64,23 +64,33 @@ namespace SourceCode.ServiceObjectModel.WebServer
 		{
 			// After Stop the pending receive still completes through this callback; returning here
 			// avoids calling EndGetContext on a closed listener.
-			if (!_ServiceObjectModelListener.IsListening)
+			HttpListener listener = _ServiceObjectModelListener;
+			if (listener == null || !listener.IsListening)
 				return;
 			HttpListenerContext httpContext;
 			try
 			{
-				httpContext = _ServiceObjectModelListener.EndGetContext(asyncResult);
+				httpContext = listener.EndGetContext(asyncResult);
 			}
 			catch (Exception ex)
 			{
 				EventLog.WriteEvent(ex.Message);
+				try
+				{
+					if (listener.IsListening)
+						listener.BeginGetContext(ContextReceivedCallback, null);
+				}
+				catch (Exception beginEx)
+				{
+					EventLog.WriteEvent(beginEx.Message);
+				}
 				return;
 			}
 			try
 			{
 				// The next receive is queued before this request is handled, so a slow or failing
 				// request does not stop the listener from accepting new ones.
-				_ServiceObjectModelListener.BeginGetContext(ContextReceivedCallback, null);
+				listener.BeginGetContext(ContextReceivedCallback, null);
 				RequestInfo info = RequestInfo.PrepareRequestInfo(httpContext, _ServiceObjectModelConfiguration.Vdir);
 				ProcessRequest(httpContext, info);
 			}
