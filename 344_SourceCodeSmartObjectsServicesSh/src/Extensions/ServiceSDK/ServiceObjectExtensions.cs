@@ -73,11 +73,12 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.Servic
                 // The first display-name clash check ignores case. For example, "title" clashes
                 // with an existing "Title".
                 var existingDisplayName = serviceObject.Properties.Where(f => f.MetaData.DisplayName.Equals(uniqueName, StringComparison.OrdinalIgnoreCase));
+                var attempt = 0;
                 while (existingDisplayName.Any())
                 {
                     // On a clash, the internal name is appended to make the display name distinct.
                     // For example, Title with name Title0 becomes "Title (Title0)".
-                    uniqueName = property.MetaData.DisplayName + " (" + property.Name + ")";
+                    uniqueName = property.MetaData.DisplayName + " (" + property.Name + ")" + (attempt++ > 0 ? " " + attempt.ToString(CultureInfo.InvariantCulture) : string.Empty);
                     // The recheck compares case-sensitively, unlike the first check.
                     existingDisplayName = serviceObject.Properties.Where(f => f.MetaData.DisplayName.Equals(uniqueName));
                 }
