@@ -38,10 +38,11 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Extensions.System
             // A missing Folder property produces "", which passes the check and is returned as "".
             folder = folder.Trim();
 
-            // Folder values that contain "..", or are exactly ".", are rejected, in both literal
-            // and percent-encoded form. The check runs before unescaping, so an encoded "%2e%2e"
-            // cannot become ".." afterwards.
-            if (folder.Contains("..") || folder.ToLowerInvariant().Contains("%2e%2e") || folder.Equals(".") || folder.ToLowerInvariant().Equals("%2e"))
+            // Folder values that contain "..", or are exactly ".", are rejected, with each dot in
+            // literal or percent-encoded form. The check runs before unescaping, so an encoded
+            // "%2e%2e" or ".%2e" cannot become ".." afterwards.
+            var dotted = folder.ToLowerInvariant().Replace("%2e", ".");
+            if (dotted.Contains("..") || dotted.Equals("."))
             {
                 throw new ArgumentException(Resources.error_InvalidFolder);
             }
