@@ -255,14 +255,14 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
                     if (predicate.Element("or") != null)
                     {
                         // Rewrites not(or(x,y)) as and(not(x),not(y)), which is De Morgan's law.
-                        // The halves go through CreateExpressions, not CreateLogicalFilter, so an
-                        // and/or nested inside either half is not rebuilt as a logical filter.
+                        // The halves go through CreateLogicalFilter, so an and/or nested inside
+                        // either half is rebuilt as a logical filter.
                         var xmlLeft = predicate.Element("or").Element("left");
                         XElement left = xmlLeft.Elements().First();
-                        LogicalFilter leftExpression = new Not(CreateExpressions(left, encodeInputs));
+                        LogicalFilter leftExpression = new Not(CreateLogicalFilter(left, encodeInputs));
                         var xmlRight = predicate.Element("or").Element("right");
                         XElement right = xmlRight.Elements().First();
-                        LogicalFilter rightExpression = new Not(CreateExpressions(right, encodeInputs));
+                        LogicalFilter rightExpression = new Not(CreateLogicalFilter(right, encodeInputs));
                         And and = new And(leftExpression, rightExpression);
                         return and;
                     }
@@ -270,7 +270,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
                     // A predicate without an "or" child negates only its first element. A NOT with
                     // no predicate element falls through and returns null.
                     XElement predicateChild = predicate.Elements().First();
-                    return new Not(CreateExpressions(predicateChild, encodeInputs));
+                    return new Not(CreateLogicalFilter(predicateChild, encodeInputs));
                 }
             }
             else if (element.Equals("ISNULL", StringComparison.OrdinalIgnoreCase))
@@ -333,9 +333,15 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
                 {
                     name = name.Replace("_Value", string.Empty);
                     // The list is static and only ever added to, so names from every call
-                    // accumulate, including duplicates. Callers share it for the whole process
+                    // accumulate, each name once. Callers share it for the whole process
                     // lifetime.
-                    LookupAlphaNumericFields.Add(name);
+                    lock (LookupAlphaNumericFields)
+                    {
+                        if (!LookupAlphaNumericFields.Contains(name))
+                        {
+                            LookupAlphaNumericFields.Add(name);
+                        }
+                    }
                 }
 
                 var xmlRight = expressionElement.Element("right");
