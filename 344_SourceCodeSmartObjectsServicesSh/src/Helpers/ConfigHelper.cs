@@ -363,7 +363,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Helpers {
         /// </summary>
         public static string GetServiceObjectNameFromSmartObjectSystemName(string smartObjectSystemName, string serviceInstanceName)
         {
-            var possiblePrefix = String.Empty;
+            var possiblePrefix = serviceInstanceName;
             if (!serviceInstanceName.EndsWith("_", StringComparison.OrdinalIgnoreCase))
             {
                 possiblePrefix = serviceInstanceName + "_";
@@ -467,9 +467,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Helpers {
         public static SmartObjectExplorer GetSmartObjects(string[] names,string connectionString)
         {
             SmartObjectManagementServer server = new SmartObjectManagementServer();
+            server.CreateConnection();
             using(server.Connection)
             {
-                server.CreateConnection();
                 server.Connection.Open(connectionString);
                 return server.GetSmartObjects(names);
             }
@@ -478,9 +478,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Helpers {
         public static SmartObjectExplorer GetSmartObjects(Guid[] guids, string connectionString)
         {
             SmartObjectManagementServer server = new SmartObjectManagementServer();
+            server.CreateConnection();
             using (server.Connection)
             {
-                server.CreateConnection();
                 server.Connection.Open(connectionString);
                 return server.GetSmartObjects(guids);
             }
