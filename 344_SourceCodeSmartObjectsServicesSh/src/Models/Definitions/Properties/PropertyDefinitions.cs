@@ -534,10 +534,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definition
         /// </summary>
         public static readonly IPropertyDefinition RecycleBinGuid = PropertyDefinition.GetInstance("K2_Int_RecycleBinGuid", SP15CommonRes.label_RecycleBinGuid, SoType.Guid);
         /// <summary>
-        /// The SharePoint "_UIVersionString" field is declared Decimal, so a version such as "1.0"
-        /// is carried as a number.
+        /// The SharePoint "_UIVersionString" field is declared Text, so a version such as "1.10"
+        /// is carried as written.
         /// </summary>
-        public static readonly IPropertyDefinition Version = PropertyDefinition.GetInstance("_UIVersionString", SP15CommonRes.label_Version, SoType.Decimal);
+        public static readonly IPropertyDefinition Version = PropertyDefinition.GetInstance("_UIVersionString", SP15CommonRes.label_Version, SoType.Text);
         public static readonly IPropertyDefinition SiteId = PropertyDefinition.GetInstance("SiteId", SP15CommonRes.label_SiteID, SoType.Guid);
         public static readonly IPropertyDefinition WebTemplate = PropertyDefinition.GetInstance("WebTemplate", SP15CommonRes.label_WebTemplate);
         public static readonly IPropertyDefinition InheritPermissions = PropertyDefinition.GetInstance("InheritPermissions", SP15CommonRes.label_InheritPermissions, SoType.YesNo);
