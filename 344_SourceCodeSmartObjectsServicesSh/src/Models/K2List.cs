@@ -56,12 +56,12 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Models
 
                     // A value that is not a JSON object reaches the factory as null here.
                     case "ContentTypes":
-                        foreach (var ct in K2ContentType.CreateK2ContentTypes(pair.Value as JObject))
+                        foreach (var ct in K2ContentType.CreateK2ContentTypes(pair.Value as JObject) ?? Enumerable.Empty<K2ContentType>())
                             list.ContentTypes.Add(ct);
                         break;
 
                     case "Fields":
-                        foreach (var field in K2Field.CreateK2FieldsFromJson(pair.Value as JObject))
+                        foreach (var field in K2Field.CreateK2FieldsFromJson(pair.Value as JObject) ?? Enumerable.Empty<K2Field>())
                             list.Fields.Add(field);
                         break;
 
@@ -93,11 +93,11 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Models
                         list.RootFolder = K2RootFolder.CreateNew(pair.Value as JObject);
                         break;
                     case "ContentTypes":
-                        foreach (var ct in K2ContentType.CreateK2ContentTypes(pair.Value as JObject))
+                        foreach (var ct in K2ContentType.CreateK2ContentTypes(pair.Value as JObject) ?? Enumerable.Empty<K2ContentType>())
                             list.ContentTypes.Add(ct);
                         break;
                     case "Fields":
-                        foreach (var field in K2Field.CreateK2FieldsFromJson(pair.Value as JObject))
+                        foreach (var field in K2Field.CreateK2FieldsFromJson(pair.Value as JObject) ?? Enumerable.Empty<K2Field>())
                             list.Fields.Add(field);
                         break;
                     default:
@@ -221,9 +221,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Models
                         .Where(@t => @t.t.t.hidden == false && @t.t.readOnly == false && @t.internalName.Equals("Attachments") == false && @t.internalName.Equals("ContentType") == false)
                         .Select(@t => @t.t.t.k2Field).ToList().Any() == false)
                 {
-                    // The content type name is used as a property key on the same content type,
-                    // and the value found there is what gets reported.
-                    var nameFieldInternalName = contentType.GetProperty<string>(contentType.GetProperty<string>(SharePointContentType.Name));    
+                    // The content type name is what gets reported.
+                    var nameFieldInternalName = contentType.GetProperty<string>(SharePointContentType.Name);    
                     listOfNameFieldsCount.Add(nameFieldInternalName);
                 }
             }
