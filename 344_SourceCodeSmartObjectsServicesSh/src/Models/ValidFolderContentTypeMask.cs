@@ -94,7 +94,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Models
                 k2List.ContentTypes
                     .Select(listContentType => new { listContentType, contentTypeId = listContentType.GetProperty<string>("Id") })
                     .Where(f =>
-                        !f.contentTypeId.StartsWith(FolderContentTypeId) ||
+                        !f.contentTypeId.StartsWith(FolderContentTypeId) &&
                         !f.contentTypeId.StartsWith(DocumentSetContentTypeId) ||
                         f.contentTypeId.StartsWith(DiscussionContentTypeId) || 
                         f.contentTypeId.StartsWith(SummaryTaskContentTypeId))
@@ -110,8 +110,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Models
                 k2List.ContentTypes
                     .Select(listContentType => new { listContentType, contentTypeId = listContentType.GetProperty<string>("Id") })
                     .Where(f =>
-                        !f.contentTypeId.StartsWith(FolderContentTypeId) ||
-                        !f.contentTypeId.StartsWith(DocumentSetContentTypeId) ||
+                        !f.contentTypeId.StartsWith(FolderContentTypeId) &&
+                        !f.contentTypeId.StartsWith(DocumentSetContentTypeId) &&
                         !f.contentTypeId.StartsWith(SummaryTaskContentTypeId) ||
                         f.contentTypeId.StartsWith(DiscussionContentTypeId) ||
                         f.contentTypeId.StartsWith(VideoContentTypeId))
