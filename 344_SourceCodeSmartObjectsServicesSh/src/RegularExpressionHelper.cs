@@ -202,7 +202,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
                     }
                 }
 
-                regexString.Append(string.Format(CultureInfo.InvariantCulture, @"{0}+(\d+)*{1}", minDecimalsValidationString, string.Format(CultureInfo.InvariantCulture, @"$|^{0}([.|,]({1})){2}", (int)doubleMinValue == 0 ? doubleMinValue < 0 ? string.Format(CultureInfo.InvariantCulture, @"-0") : string.Format(CultureInfo.InvariantCulture, @"0") : ((int)doubleMinValue).ToString(CultureInfo.InvariantCulture), maxDecimalsValidationString, string.IsNullOrEmpty(minValue) ? string.Format(CultureInfo.InvariantCulture, @"?") : string.Empty)));
+                regexString.Append(string.Format(CultureInfo.InvariantCulture, @"{0}{1}", string.IsNullOrEmpty(minDecimalsValidationString) ? string.Empty : minDecimalsValidationString + @"\d*", string.Format(CultureInfo.InvariantCulture, @"$|^{0}([.|,]({1})){2}", (int)doubleMinValue == 0 ? doubleMinValue < 0 ? string.Format(CultureInfo.InvariantCulture, @"-0") : string.Format(CultureInfo.InvariantCulture, @"0") : ((int)doubleMinValue).ToString(CultureInfo.InvariantCulture), maxDecimalsValidationString, string.IsNullOrEmpty(minValue) ? string.Format(CultureInfo.InvariantCulture, @"?") : string.Empty)));
 
                 return regexString.ToString();
             }
