@@ -274,10 +274,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
             authSettings.Add("Password", serviceAuth.Password);
             authSettings.Add("EnforceImpersonation", serviceAuth.EnforceImpersonation.ToString());
             authSettings.Add("OAuthResourceId", serviceAuth.OAuthResourceId);
-            // The overload taking a ServiceAuthentication always creates the instance with
-            // RetainPassword false, whatever the source object holds, and never passes
-            // OAuthResourceAudience. If that object is in OAuthTrustedApp mode, the settings
-            // update throws.
+            authSettings.Add("OAuthResourceAudience", serviceAuth.OAuthResourceAudience);
+            // The overload taking a ServiceAuthentication copies OAuthResourceAudience from the
+            // source object. That object carries no retain flag, and a new instance has no stored
+            // password to retain, so RetainPassword is false.
             authSettings.Add("RetainPassword", "false");
             return CreateServiceInstance(systemName, displayName, description, configSettings, authSettings);
         }
@@ -307,9 +307,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
 
         public void UpdateServiceInstance(Guid instanceGuid, string systemName, string displayName, string description, Dictionary<string, string> configSettings, Dictionary<string, string> authSettings)
         {
-            // The service type defaults are looked up with the instance Guid, not this.Id, and
-            // supply only the Version value copied below.
-            var serviceConfigDefault = _smoMngtServers.GetServiceTypeConfigInfo(instanceGuid);
+            // The service type defaults are looked up with this.Id and supply only the Version
+            // value copied below.
+            var serviceConfigDefault = _smoMngtServers.GetServiceTypeConfigInfo(this.Id);
             var serviceConfig = _smoMngtServers.GetExistingServiceInstanceConfigInfo(instanceGuid);
             UpdateServiceSettings(configSettings, authSettings, serviceConfig);
             //Ensure the smart object is aware of the version
