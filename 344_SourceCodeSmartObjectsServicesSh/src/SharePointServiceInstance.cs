@@ -113,9 +113,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
             var smoList = new List<SmartObjectInfo>();
             foreach (var smo in _smoMngtServers.GetSmartObjects(Id))
             {
-                // Listing also prunes: a smart object whose definition cannot be loaded for any
-                // reason is deleted from the server. Only those that load are returned, so calling
-                // this changes server state.
+                // Listing also prunes: a smart object whose definition cannot be read is deleted
+                // from the server, while errors from the server call are thrown. Only those that
+                // load are returned, so calling this changes server state.
                 if (GetSmartObjectDefinition(smo.Guid) == null)
                 {
                     _smoMngtServers.DeleteSmartObject(smo.Guid, true);
@@ -135,14 +135,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
 
         internal SmartObjectDefinition GetSmartObjectDefinition(Guid smoGuid)
         {
-            try
-            {
-                return _smoMngtServers.GetSmartObjectDefinition(smoGuid);
-            }
-            catch
-            {
-                return null;
-            }
+            return _smoMngtServers.GetSmartObjectDefinition(smoGuid);
         }
 
         internal void DeleteSmartObjects(Guid[] smartObjectIds)
@@ -295,6 +288,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
                     AddOneToManyAssociation(smo1, smo, serviceObject.ParentId.ToString(), serviceObject.Id.ToString(),
                         AssociationType.OneToMany, serviceObject.ParentName + "_" + serviceObject.Name);
                     parentNew.SmartObjects.Add(smo1);
+                    smo1 = null;
                 }
                 _smoMngtServers.PublishSmartObjects(parentNew.ToPublishXml());
             }
