@@ -26,6 +26,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
         bool _disposed;
         ServiceInstance _serviceInstance;
         XmlDocument _serviceTypeXml;
+        XmlDocument _serviceInstanceXml;
         Guid _serviceInstanceGuid;
         Guid _serviceTypeGuid;
         string _connectionString = string.Empty;
@@ -72,9 +73,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
             if (serviceInstanceGuid != Guid.Empty && !string.IsNullOrEmpty(serviceInstanceXml))
                 {
                 _serviceInstanceGuid = serviceInstanceGuid;
-                // The document returned here is discarded. The call only parses the XML, so
+                // The document returned here is kept for config lookups. Parsing it first means
                 // malformed instance XML fails before ServiceInstance.Create runs.
-                serviceInstanceXml.CreateXmlDocument(false);
+                _serviceInstanceXml = serviceInstanceXml.CreateXmlDocument(false);
                 _serviceInstance = ServiceInstance.Create(serviceInstanceXml);
                 }
 
@@ -130,6 +131,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
             _serviceInstanceGuid = Guid.Empty;
             _serviceTypeGuid = Guid.Empty;
             _serviceTypeXml = null;
+            _serviceInstanceXml = null;
             _serviceInstance = null;
             }
 
@@ -151,8 +153,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
             }
 
         /// <summary>
-        /// When the id matches the cached instance GUID, this reads from the cached type XML, not
-        /// the instance XML. If there is no serviceinstance/serviceconfig node, it falls through to
+        /// When the id matches the cached instance GUID, this reads from the cached instance XML.
+        /// If there is no serviceinstance/serviceconfig node, it falls through to
         /// the server.
         /// </summary>
         internal ServiceConfigInfo GetExistingServiceInstanceConfigInfo(Guid svcInstanceId)
@@ -160,10 +162,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
             string serviceConfigXml = null;
 
             // If the constructor left nothing cached, the cached GUID is Guid.Empty. Passing
-            // Guid.Empty then reaches _serviceTypeXml while it is null.
+            // Guid.Empty then reaches _serviceInstanceXml while it is null.
             if (svcInstanceId == _serviceInstanceGuid)
                 {
-                XmlNode serviceConfigNode = _serviceTypeXml.SelectSingleNode("serviceinstance/serviceconfig");
+                XmlNode serviceConfigNode = _serviceInstanceXml.SelectSingleNode("serviceinstance/serviceconfig");
 
                 if (serviceConfigNode != null)
                     serviceConfigXml = serviceConfigNode.OuterXml;
@@ -349,14 +351,15 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
             }
 
         /// <summary>
-        /// Every failure, including connection errors, comes back as null. Callers cannot tell
-        /// "missing" apart from "unreachable".
+        /// A definition that cannot be parsed comes back as null. Errors from the server call,
+        /// including connection errors, are thrown to the caller.
         /// </summary>
         internal SmartObjectDefinition GetSmartObjectDefinition(Guid smoGuid)
             {
+            string smoDefinitionXml = this.SmoManagementServer.GetSmartObjectDefinition(smoGuid);
             try
                 {
-                return SmartObjectDefinition.Create(this.SmoManagementServer.GetSmartObjectDefinition(smoGuid));
+                return SmartObjectDefinition.Create(smoDefinitionXml);
                 }
             catch
                 {
