@@ -89,7 +89,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Common.Extensions
                 var parameterObject = type.GetDeserializedItem(endpointFormatter, parameterValue);
 
                 // Only out value types get a default here; a null in value for any other parameter
-                // reaches EncodeParameterString, which calls ToString on it.
+                // reaches EncodeParameterString, which encodes it as an empty value.
                 if (parameter.IsOut && type.IsValueType)
                     parameterObject = Activator.CreateInstance(type);
 
@@ -110,7 +110,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Common.Extensions
         /// <param name="parameterName">The parameter name.</param>
         /// <param name="parameterValue">The parameter value.</param>
         /// <returns>The string encoded parameter name-value pair.</returns>
-        public static string EncodeParameterString(string parameterName, object parameterValue) => HttpUtility.UrlEncode(parameterName) + "=" + HttpUtility.UrlEncode(parameterValue.ToString());
+        public static string EncodeParameterString(string parameterName, object parameterValue) => HttpUtility.UrlEncode(parameterName) + "=" + HttpUtility.UrlEncode(parameterValue?.ToString() ?? string.Empty);
 
         /// <summary>
         /// Returns all complex types for a given <see cref="MethodInfo"/>.
