@@ -29,7 +29,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Common.Extensions
 
         /// <summary>
         /// Treats an empty string and the literal "scnull" (any case) as null. A non-string value
-        /// such as a boxed number also takes this branch, because the "as string" cast gives null.
+        /// such as a boxed number is compared by its string form.
         /// </summary>
         public static object GetFormattedValue(this MethodParameter methodParameter)
         {
@@ -39,7 +39,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Common.Extensions
             }
 
             object originalValue = methodParameter.Value;
-            var originalValueString = originalValue as string;
+            var originalValueString = originalValue?.ToString();
             if (String.IsNullOrEmpty(originalValueString) ||
                 originalValueString.Equals("scnull", StringComparison.InvariantCultureIgnoreCase))
             {
