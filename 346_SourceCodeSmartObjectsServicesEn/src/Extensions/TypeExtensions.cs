@@ -57,7 +57,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Common.Extensions
             if (objectType.IsSimpleType())
             {
                 if (objectType != typeof(Uri))
-                    deserialisedValue = Convert.ChangeType(propertyValue, objectType);
+                    deserialisedValue = Convert.ChangeType(propertyValue, objectType.GetUnderlyingType());
                 else
                     deserialisedValue = new Uri(propertyValue.ToString(),
                                                 UriKind.RelativeOrAbsolute);
