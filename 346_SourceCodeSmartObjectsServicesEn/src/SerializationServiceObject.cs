@@ -509,9 +509,9 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Common
             foreach (var enumValue in Enum.GetValues(enumType))
             {
                 enumNameProperty.Value = Enum.GetName(enumType, enumValue);
-                // The cast to int fails for enums whose underlying type is not int, for example
-                // long or byte, because unboxing has to match the exact type.
-                enumValueProperty.Value = (int)enumValue;
+                // The value is converted to int, so enums whose underlying type is not int, for
+                // example long or byte, are listed as well when their values fit in an int.
+                enumValueProperty.Value = Convert.ToInt32(enumValue);
                 serializedItemProperty.Value = enumType.GetSerializedItem(EndpointFormatter, enumValue);
 
                 ServiceObject.Properties.BindPropertiesToResultTable();
@@ -560,9 +560,9 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Common
                 var deserializedItem = defaultArrayInstance.GetType().GetDeserializedItem(EndpointFormatter, serializedArrayValue);
                 // The stored text has to deserialize to exactly the resolved element's array type;
                 // an array of any other element type raises instead of being merged.
-                if (defaultArrayInstance.GetType() != deserializedItem.GetType())
+                if (deserializedItem != null && defaultArrayInstance.GetType() != deserializedItem.GetType())
                     deserializedItem.GetType().RaiseDeserializeException(defaultArrayInstance.GetType());
-                newArrayInstance = deserializedItem as Array;
+                newArrayInstance = deserializedItem as Array ?? defaultArrayInstance;
             }
             else
                 newArrayInstance = defaultArrayInstance;
