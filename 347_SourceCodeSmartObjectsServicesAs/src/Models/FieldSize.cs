@@ -3,13 +3,13 @@ using Newtonsoft.Json;
 namespace SourceCode.SmartObjects.Services.AssureSign.Models
 {
     /// <summary>
-    /// The two members have different types, so they serialize as a number and a boolean.
+    /// Both members are numeric, so they serialize as numbers.
     /// </summary>
     public class FieldSize
     {
         [JsonProperty("height")]
         public float Height {get;set;}
         [JsonProperty("width")]
-        public bool Width {get;set;}
+        public float Width {get;set;}
     }
 }
