@@ -287,6 +287,8 @@ namespace SourceCode.SmartObjects.Services.AssureSign.ServiceObjects
                 // throws on text it cannot read.
                 if (!string.IsNullOrEmpty(item.CancelledDate))
                     dataRow[PropCancelledDate] = DateTime.Parse(item.CancelledDate);
+                if (!string.IsNullOrEmpty(item.CompletionDate))
+                    dataRow[PropCompletionDate] = DateTime.Parse(item.CompletionDate);
                 // The enum values are stored as their names, matching the Memo type these
                 // properties are declared with.
                 dataRow[PropDeclineBehavior] = item.DeclineBehavior.ToString();
