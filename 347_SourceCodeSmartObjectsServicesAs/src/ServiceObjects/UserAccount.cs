@@ -85,7 +85,7 @@ namespace SourceCode.SmartObjects.Services.AssureSign.ServiceObjects
                         DisplayName = Resources.UserAccountMethodGetUserAccountsLabel,
                         Description = Resources.UserAccountMethodGetUserAccountsDescription
                     },
-                Type = MethodType.Read,
+                Type = MethodType.List,
                 MethodParameters = GetMethodParameters(MethodGetUserAccounts),
                 ReturnProperties = GetReturnProperties(svcObj, MethodGetUserAccounts)
             };
