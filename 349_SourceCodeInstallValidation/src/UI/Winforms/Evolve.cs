@@ -152,7 +152,7 @@ namespace SourceCode.Install.Validation.UI.Winforms
 			InitializeComponent();
 		}
 
-		public DirectoryValidator(IValidator validator)
+		public DirectoryValidator(IValidator validator) : this()
 		{
 			LoadValidator(validator);
 		}
@@ -326,7 +326,7 @@ namespace SourceCode.Install.Validation.UI.Winforms
 			InitializeComponent();
 		}
 
-		public MessageValidator(IValidator validator)
+		public MessageValidator(IValidator validator) : this()
 		{
 			LoadValidator(validator);
 		}
