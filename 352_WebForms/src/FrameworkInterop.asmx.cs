@@ -712,7 +712,7 @@ public class FrameworkInterop : WebService
             MethodInfo mi = ReflectionUtils.GetMethodByType(WDFramework.GetType(), "SaveProcessSharing");
             object[] parameters = null;
             parameters = new object[4];
-            parameters[0] = Convert.ChangeType(userName, typeof(System.String));
+            parameters[0] = Convert.ChangeType(Common.GetLoggedInUserName(HttpContext.Current.User.Identity, QueryString, WDFramework), typeof(System.String));
             parameters[1] = Convert.ChangeType(processId, typeof(System.Int32));
             parameters[2] = Convert.ChangeType(xml, typeof(System.String));
             parameters[3] = Convert.ChangeType(shareContext, typeof(System.String));
@@ -1154,7 +1154,7 @@ public class FrameworkInterop : WebService
             object[] parameters = null;
             parameters = new object[3];
 
-            parameters[0] = Convert.ChangeType(userName, typeof(System.String));
+            parameters[0] = Convert.ChangeType(Common.GetLoggedInUserName(HttpContext.Current.User.Identity, queryString, WDFramework), typeof(System.String));
             parameters[1] = Convert.ChangeType(processID, typeof(System.Int32));
             parameters[2] = Convert.ChangeType(status, typeof(System.String));
 
