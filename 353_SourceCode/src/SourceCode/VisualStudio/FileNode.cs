@@ -683,9 +683,10 @@ namespace SourceCode.VisualStudio
                 newFile.ProjectFile = ProjectFile;
                 // The Excluded state is written into the new item's metadata, because the
                 // ProjectFile setter reads it back from there.
-                newFile.ItemNode.SetMetadata("Excluded", newFile.ProjectFile.Excluded.ToString());
-                // Events stay off on the new node; it does not handle its project file's changes
-                // after the rename.
+                if (newFile.ProjectFile != null)
+                    newFile.ItemNode.SetMetadata("Excluded", newFile.ProjectFile.Excluded.ToString());
+                // Events stay off on the new node while its project file takes the new name, and
+                // are turned on again afterwards.
                 newFile.DisableEvents();
                 ProjectFile = null;
 
@@ -698,6 +699,7 @@ namespace SourceCode.VisualStudio
                     else
                         newFile.ProjectFile.FileName = Path.GetFileName(newFileName);
                 }
+                newFile.EnableEvents();
                 ResetUrl(newFileName);
             }
             catch
@@ -1017,7 +1019,7 @@ namespace SourceCode.VisualStudio
             ProjectNode projectMgr = ProjectMgr as ProjectNode;
             // A nested node already present for this sub-project means it is loaded, so nothing is
             // added twice.
-            var childProject = FindChild(subProject.FullFileName) as NestedProjectNode;
+            var childProject = FindChild(GetFileNameFromSubProject(subProject)) as NestedProjectNode;
             if (childProject == null)
             {
                 var prjRef = new ProjectElement((ProjectNode)projectMgr, null, true);
@@ -1356,15 +1358,14 @@ namespace SourceCode.VisualStudio
             if (!_isNonMember)
                 return VSConstants.S_OK;
 
-            // The flag is cleared before checkout; if checkout is refused it stays cleared though
-            // the item was not added.
-            this._isNonMember = false;
-
             // Check out the project file
             if (!ProjectMgr.QueryEditProjectFile(false))
             {
                 throw Marshal.GetExceptionForHR(OleConstants.OLE_E_PROMPTSAVECANCELLED);
             }
+
+            // The flag is cleared only once checkout has succeeded.
+            this._isNonMember = false;
 
             //Update the project file and project tracker
             string path = this.GetMkDocument();
