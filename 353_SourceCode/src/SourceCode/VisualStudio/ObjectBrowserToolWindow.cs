@@ -113,7 +113,7 @@ namespace SourceCode.VisualStudio
                     IDesignerHost hostContext = (IDesignerHost)selectedDocumentProvider.GetService(typeof(IDesignerHost));
                     if (hostContext != null && _objectBrowserService.Context != hostContext.RootComponent)
                         _objectBrowserService.Context = hostContext.RootComponent;
-                    else
+                    else if (hostContext == null)
                         _objectBrowserService.Context = null;
                 }
             }
