@@ -117,9 +117,9 @@ namespace SourceCode.VisualStudio
     /// </summary>
     private void SetErrorInWindow(Exception ex)
     {
-      _procManagement.SetStatusMessage(SR.GetString("PMIError", ex.Message));
-
       SetButtonState(UIButtonState.Ready);
+
+      _procManagement.SetStatusMessage(SR.GetString("PMIError", ex.Message));
     }
 
     /// <summary>
@@ -627,6 +627,10 @@ namespace SourceCode.VisualStudio
             }
           }
         }
+        else
+        {
+          SetButtonState(UIButtonState.Busy);
+        }
       }
       catch (Exception ex)
       {
@@ -706,8 +710,6 @@ namespace SourceCode.VisualStudio
       {
         // Get the error in the window
         SetErrorInWindow(ex);
-
-        SetButtonState(UIButtonState.Ready);
       }
     }
 
