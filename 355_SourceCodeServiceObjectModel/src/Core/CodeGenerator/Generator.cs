@@ -773,7 +773,7 @@ namespace SourceCode.ServiceObjectModel.Core.CodeGenerator
 
 					// The parameter array is filled in two passes, first a count and then a fill,
 					// because its size must match the number of selected parameters that are not
-					// Out. InOut parameters are sent here, and their returned values are not read
+					// Out. InOut parameters are sent here, and their returned values are also read
 					// back below.
 					int iCount = 0;
 					foreach (Metadata.ReflectedParameter Parameter in Function.Parameters)
@@ -811,19 +811,28 @@ namespace SourceCode.ServiceObjectModel.Core.CodeGenerator
 					System.CodeDom.CodeVariableDeclarationStatement varDeclaration = new System.CodeDom.CodeVariableDeclarationStatement(new System.CodeDom.CodeTypeReference(new System.CodeDom.CodeTypeReference(typeof(System.Object)), 1), "data", handlerInvokation);
 					cMethod.Statements.Add(varDeclaration);
 
-					// Only the pure Out parameters are read back from "data", numbered from 0. For
-					// example, with parameters In a, Out b and Out c, b reads data[0] and c reads
-					// data[1].
+					// The pure Out parameters are read back from "data", numbered from 0, and the InOut
+					// parameters follow them, as the backend returns them. For example, with parameters
+					// InOut a, Out b and Out c, b reads data[0], c reads data[1] and a reads data[2]. An
+					// InOut parameter keeps its value when the backend returns only the Out parameters.
+					int iInOutCount = 0;
+					foreach (Metadata.ReflectedParameter Parameter in Function.Parameters)
+					{
+						if (Parameter.IsSelected && Parameter.Direction == Metadata.Direction.Out)
+						{
+							iInOutCount++;
+						}
+					}
 					iCount = 0;
 					foreach (Metadata.ReflectedParameter Parameter in Function.Parameters)
 					{
 						if (Parameter.IsSelected)
 						{
 							
-							if (Parameter.Direction == Metadata.Direction.Out)
+							if (Parameter.Direction == Metadata.Direction.Out || Parameter.Direction == Metadata.Direction.InOut)
 							{
-								System.CodeDom.CodeArrayIndexerExpression dataParameter = new CodeArrayIndexerExpression(new CodeVariableReferenceExpression("data"), new CodePrimitiveExpression(iCount));
-								iCount++;
+								int iIndex = (Parameter.Direction == Metadata.Direction.Out) ? iCount++ : iInOutCount++;
+								System.CodeDom.CodeArrayIndexerExpression dataParameter = new CodeArrayIndexerExpression(new CodeVariableReferenceExpression("data"), new CodePrimitiveExpression(iIndex));
 								CodeCastExpression castExpression = null;
 								switch (Parameter.TypeDeclarer)
 								{
@@ -839,7 +848,10 @@ namespace SourceCode.ServiceObjectModel.Core.CodeGenerator
 										break;
 								}
 								System.CodeDom.CodeAssignStatement assignStatement = new CodeAssignStatement(new CodeVariableReferenceExpression(Parameter.FriendlyName), castExpression);
-								cMethod.Statements.Add(assignStatement);
+								if (Parameter.Direction == Metadata.Direction.InOut)
+									cMethod.Statements.Add(new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression("data"), "Length"), CodeBinaryOperatorType.GreaterThan, new CodePrimitiveExpression(iIndex)), assignStatement));
+								else
+									cMethod.Statements.Add(assignStatement);
 							}
 						}
 					}
@@ -1004,10 +1016,13 @@ namespace SourceCode.ServiceObjectModel.Core.CodeGenerator
 		{	
 			System.CodeDom.CodeTypeDeclaration cClass = new System.CodeDom.CodeTypeDeclaration("Async");
 
-			foreach (Metadata.ReflectedFunction Function in Module.ReflectedFunctions)
+			if (Module.ReflectedFunctions != null)
 			{
-				GenerateAsyncBeginMethod(cClass, Module, Function);
-				GenerateAsyncEndMethod(cClass, Module, Function);
+				foreach (Metadata.ReflectedFunction Function in Module.ReflectedFunctions)
+				{
+					GenerateAsyncBeginMethod(cClass, Module, Function);
+					GenerateAsyncEndMethod(cClass, Module, Function);
+				}
 			}
 			ModuleClass.Members.Add(cClass);
 		}
