@@ -49,7 +49,7 @@ namespace SourceCode.ServiceObjectModel.Core.CodeGenerator
                     System.Type t1 = (System.Type)(SourceCode.ServiceObjectModel.Core.Runtime.Converter.ToServiceObjectModelType(Parameter.Datatype, Parameter.Length, Parameter.NumericScale).Datatype);
                     // By-reference types print with a trailing "&" (for example System.Int32&),
                     // which is not valid in a declaration, so it is stripped to give System.Int32.
-                    return new DataTypeDeclarer(t1.ToString().Replace("&", ""), t1.IsValueType);
+                    return new DataTypeDeclarer(t1.ToString().Replace("&", ""), (t1.IsByRef ? t1.GetElementType() : t1).IsValueType);
             }
         }
 
@@ -287,12 +287,12 @@ namespace SourceCode.ServiceObjectModel.Core.CodeGenerator
                         if (param.Direction == Direction.Out)
                         {
                             CodeSnippetGenerator.DataTypeDeclarer info = GetDataTypeDeclarer(Component, Module, param);
-                            ParameterCode += String.Format("ByVal {0} As {1}", param.FriendlyName, info.Name);
+                            ParameterCode += String.Format("ByRef {0} As {1}", param.FriendlyName, info.Name);
                         }
                         if (param.Direction == Direction.InOut)
                         {
                             CodeSnippetGenerator.DataTypeDeclarer info = GetDataTypeDeclarer(Component, Module, param);
-                            ParameterCode += String.Format("ByVal {0} As {1}", param.FriendlyName, info.Name);
+                            ParameterCode += String.Format("ByRef {0} As {1}", param.FriendlyName, info.Name);
                         }
 
                         Selected++;
@@ -378,9 +378,9 @@ namespace SourceCode.ServiceObjectModel.Core.CodeGenerator
                     if (param.Direction == Direction.Out)
                     {
                         CodeSnippetGenerator.DataTypeDeclarer info = GetDataTypeDeclarer(Component, Module, param);
-                        // Out parameters are declared without an initializer, because the call
-                        // must assign them.
-                        Declarations += string.Format("\t\t{0} {1}{2};\n", info.Name, param.FriendlyName, "");
+                        // Primitive out parameters are declared without an initializer, because the call
+                        // must assign them; structures are created so mappings can copy into them.
+                        Declarations += string.Format("\t\t{0} {1}{2};\n", info.Name, param.FriendlyName, param.TypeDeclarer != Types.Flat ? " = new " + info.Name + "()" : "");
                         if (map != null)
                             if (map.ToFunction.FieldName == null)
                             {
@@ -512,7 +512,7 @@ namespace SourceCode.ServiceObjectModel.Core.CodeGenerator
                         if (param.Direction == Direction.InOut)
                         {
                             CodeSnippetGenerator.DataTypeDeclarer info = GetDataTypeDeclarer(Component, Module, param);
-                            Declarations += String.Format("Dim {0} As {1} = new {1}() 'add related information?\n", param.FriendlyName, info.Name);
+                            Declarations += String.Format("Dim {0} As {1}{2} 'add related information?\n", param.FriendlyName, info.Name, info.ValueType ? " = new " + info.Name + "()" : " = Nothing");
                             Parameters += param.FriendlyName;
                         }
                     
