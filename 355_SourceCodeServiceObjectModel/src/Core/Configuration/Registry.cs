@@ -487,10 +487,10 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
         {
           string ret;
           string s = (string)o;
-          // A value containing the lowercase text "host" (ordinal, case-sensitive) is treated as
+          // A value containing the text "host" or "Host" (ordinal) is treated as
           // plain text, stored back encrypted and returned unchanged; any other value is
           // decrypted.
-          if (s.Contains("host"))
+          if (s.Contains("host") || s.Contains("Host"))
           {
             key.SetValue("HostServerConnectionString", enc.Encrypt(s, "ENCRYPTION_PASSPHRASE"));
             ret = s;
