@@ -129,7 +129,7 @@ namespace SourceCode.ServiceObjectModel.Core.Configuration
 			object entry;
 
             entry = I2Key.GetValue("AdminUsername");
-			Username = ((string)entry).ToString();
+			Username = entry == null ? "" : ((string)entry).ToString();
 
 			Password = null;
             entry = I2Key.GetValue("AdminPassword");
