@@ -302,9 +302,8 @@ namespace SourceCode.ServiceObjectModel.Core.ConsistencyCheck
 				{
 					foreach (CustomFunction cfunction in Service.CustomFunctions)
 					{
-						// Assumes oldService.CustomFunctions is non-null whenever the new service
-						// has custom functions.
-						CustomFunction oldFunction = oldService.CustomFunctions.GetByFriendlyName(cfunction.FriendlyName) as CustomFunction;
+						// A stored service without custom functions yields no match.
+						CustomFunction oldFunction = (oldService.CustomFunctions != null ? oldService.CustomFunctions.GetByFriendlyName(cfunction.FriendlyName) as CustomFunction : null);
 
 						if (oldFunction != null)
 						{
@@ -524,8 +523,7 @@ namespace SourceCode.ServiceObjectModel.Core.ConsistencyCheck
 			if (InfoType != InformationType.Information)
 				this._IsError = true;
 
-			// Text is inserted without XML escaping.
-			this.AppendResultLineXml(Builder, "<Result><Status>" + InfoType.ToString() + "</Status><Information>" + Text + "</Information></Result>");
+			this.AppendResultLineXml(Builder, "<Result><Status>" + InfoType.ToString() + "</Status><Information>" + System.Security.SecurityElement.Escape(Text) + "</Information></Result>");
 
 			if (this.OnGiveFeedbackRecognizer != null)
 				this.OnGiveFeedbackRecognizer.GiveFeedback(Text);
