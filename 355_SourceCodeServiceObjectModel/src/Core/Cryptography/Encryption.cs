@@ -143,7 +143,7 @@ namespace SourceCode.ServiceObjectModel.Core.Cryptography
 
 
 		/// <summary>
-		/// This method encrypts the source string using ASCII as the encoding
+		/// This method encrypts the source string using UTF8 as the encoding
 		/// and Returns the encryptio in Base64 as an ASCII string.
 		/// </summary>
 		/// <param name="Source">the string to be encrypted</param>
@@ -158,7 +158,7 @@ namespace SourceCode.ServiceObjectModel.Core.Cryptography
 				return "";
   
 			// changes the source to Byte Array
-			Byte[] bytIn = System.Text.Encoding.ASCII.GetBytes(Source);
+			Byte[] bytIn = System.Text.Encoding.UTF8.GetBytes(Source);
 
 			// Initialize a memory steam
 			MemoryStream ms = new MemoryStream();
@@ -195,7 +195,7 @@ namespace SourceCode.ServiceObjectModel.Core.Cryptography
 		
 		/// <summary>
 		/// This method decrypts the source string assuming that the string was encrypted using this
-		/// class, with ASCII encoding, and Base64.
+		/// class, with UTF8 encoding, and Base64.
 		/// </summary>
 		/// <param name="Source">The string to be decrypted </param>
 		/// <returns>string .. returns the decrypted string</returns>
@@ -223,7 +223,7 @@ namespace SourceCode.ServiceObjectModel.Core.Cryptography
 			CryptoStream encStream = new CryptoStream(ms, mobjCryptoService.CreateDecryptor(), CryptoStreamMode.Read);
     
 			// Return the decrypted string
-			// Am assuming that the source string was endcoded using ASCII
+			// Am assuming that the source string was endcoded using UTF8
 			return new StreamReader (encStream).ReadToEnd();
 		} 
 
