@@ -185,11 +185,11 @@ namespace SourceCode.ServiceObjectModel.Core.Metadata
 								_Delete = Parent.Structures[_FromParameter.StructureIdentifier].Fields.GetByFriendlyName(_Mapping.FromFunction.FieldName) == null;
 						}
 
-						if (_Mapping.ToFunction.FieldName != null)
+						if (!_Delete && _Mapping.ToFunction.FieldName != null)
 						{
-							// Starts from true again, so the From-field result is overwritten. The
-							// mapping survives only if the To-field check passes whenever a To
-							// field is set.
+							// Only checked when the From side passed, so a missing From field still
+							// removes the mapping. The mapping survives only if the To-field check
+							// passes whenever a To field is set.
 							_Delete = true;
 
 							//	custom functions do not have structures
