@@ -45,10 +45,10 @@ namespace SourceCode.ServiceObjectModel.Core.Runtime
 		public static TimeSpan FormatTimeSpan(string Time, string @FormatOfProvidedTime)
 		{
 			// Passing null uses the current culture. Only hours and minutes survive, because
-			// seconds are dropped by ToShortTimeString. For example "134559" with "HHmmss" becomes
+			// seconds are dropped. For example "134559" with "HHmmss" becomes
 			// 13:45:00.
 			DateTime _Date = DateTime.ParseExact(Time, @FormatOfProvidedTime, null);
-            return TimeSpan.Parse(_Date.ToShortTimeString());
+            return new TimeSpan(_Date.Hour, _Date.Minute, 0);
 		}
 
 		/// <summary>
