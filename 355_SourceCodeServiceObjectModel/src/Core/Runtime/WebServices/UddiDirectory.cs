@@ -43,19 +43,13 @@ namespace SourceCode.ServiceObjectModel.Core.Runtime.WebServices
 			{
 				foreach (BindingTemplate _BindingTemplate in _BusinessService.BindingTemplates)
 				{
-					foreach (Description _UddiDescription in _BindingTemplate.Descriptions)
+					String _Url = _BindingTemplate.AccessPoint.Text.ToString();
+                    
+                    //	Is it really an Url?
+					Regex _RegEx = new Regex(@"^(http|https|ftp)://");
+					if (_RegEx.Matches(_Url).Count > 0)
 					{
-						// Each description on a binding adds the access point again, so one
-						// binding with two descriptions gives two identical URLs. A binding
-						// without descriptions adds none.
-						String _Url = _BindingTemplate.AccessPoint.Text.ToString();
-                        
-                        //	Is it really an Url?
-						Regex _RegEx = new Regex(@"^(http|ftp)://");
-						if (_RegEx.Matches(_Url).Count > 0)
-						{
-							descriptions.Add(_Url);
-						}
+						descriptions.Add(_Url);
 					}
 				}
 			}
