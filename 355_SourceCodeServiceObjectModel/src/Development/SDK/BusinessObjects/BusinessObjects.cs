@@ -114,9 +114,8 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects
          
         #region method.RPY_BOR_TREE_INIT
         /// <summary>
-        /// Every table is declared InOut and passed by ref, but the returned array is never read
-        /// back, so the caller keeps the same references; any change shows only if the invoke fills
-        /// those collections in place.
+        /// Every table is declared InOut and passed by ref; the returned array is read back in
+        /// declaration order, so slots 0 to 2 replace the three tables the caller passed in.
         /// </summary>
         [ServiceObjectModelMethod("RPY_BOR_TREE_INIT")]
         public virtual void getBORTree(
@@ -158,7 +157,7 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects
             ref Types.collectionRPYLBBI ObjectTypeIdSet
         )
         {
-            // The result is assigned but not used; the method returns nothing of its own.
+            // The result is mapped back onto the ref tables; the method returns nothing of its own.
             Object[] objServiceOjbectModelReturnParameters = null;;
 
             // The argument order must match the declared parameter order, three filters and then
@@ -175,6 +174,10 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects
                     ErrorSet,
                     ObjectTypeIdSet
                 });
+
+            BorTree = (Types.collectionRPYLBBT)objServiceOjbectModelReturnParameters[0];
+            ErrorSet = (Types.collectionRPYGSER)objServiceOjbectModelReturnParameters[1];
+            ObjectTypeIdSet = (Types.collectionRPYLBBI)objServiceOjbectModelReturnParameters[2];
         }
         #endregion
         #region method.RPY_OBJECTTYPE_READ
@@ -342,9 +345,19 @@ namespace SourceCode.ServiceObjectModel.Development.SDK.BusinessObjects
                     Methods,
                     SapScriptDocumentation
                 });
-			// Only slot 0 is read back; the ref tables are not reassigned from the result, so they
-			// keep the references the caller passed in.
+			// Slot 0 holds the out structure; slots 1 to 10 hold the ref tables in declaration
+			// order and replace the references the caller passed in.
 			ObjectTypeInfo = (Types.ObjectTypeInfo)objServiceOjbectModelReturnParameters[0];
+			Attributes = (Types.collectionAttributes)objServiceOjbectModelReturnParameters[1];
+			EventParameters = (Types.collectionEventParameters)objServiceOjbectModelReturnParameters[2];
+			Events = (Types.collectionEvents)objServiceOjbectModelReturnParameters[3];
+			FormattedDocumentation = (Types.collectionFormattedDocumentation)objServiceOjbectModelReturnParameters[4];
+			Interfaces = (Types.collectionInterfaces)objServiceOjbectModelReturnParameters[5];
+			KeyFields = (Types.collectionKeyFields)objServiceOjbectModelReturnParameters[6];
+			MethodExceptions = (Types.collectionMethodExceptions)objServiceOjbectModelReturnParameters[7];
+			MethodParameters = (Types.collectionMethodParameters)objServiceOjbectModelReturnParameters[8];
+			Methods = (Types.collectionMethods)objServiceOjbectModelReturnParameters[9];
+			SapScriptDocumentation = (Types.collectionSapScriptDocumentation)objServiceOjbectModelReturnParameters[10];
         }
         #endregion
     }
