@@ -35,8 +35,8 @@ namespace SourceCode.ServiceObjectModel.Selections.Query
 		public virtual System.String Query
 		{
 			// Trims on read only; the stored value keeps any padding. Reading it when nothing was
-			// set throws NullReferenceException, unlike the other getters here.
-			get {return _Query.Trim();}
+			// set returns null, like the other getters here.
+			get {return _Query == null ? null : _Query.Trim();}
 			set {_Query = value;}
 		}
 		
