@@ -105,6 +105,7 @@ namespace SourceCode.ServiceObjectModel.Server.DataStorage.SqlAccess
         connection,
         transaction,
         "CodebaseComponentsSetMetadata",
+       new SqlParameter("@ID", iD),
        new SqlParameter("@Metadata", Metadata));
     }
 
