@@ -41,10 +41,10 @@ namespace SourceCode.ServiceObjectModel.Server.Repository
 			// Timeout in seconds, read from configuration on each call.
 			double timeout = Core.Configuration.Registry.ServiceTimeout();
 			ServiceController sc;
-			// With a null machine name this targets a fixed local service name rather than
-			// Information.ServiceName.
+			// With a null machine name this targets Information.ServiceName on the local
+			// machine.
 			if(MachineName==null)
-				sc=new ServiceController ("CALRELIO connect Server");
+				sc=new ServiceController (Runtime.Service.Information.ServiceName);
 			else
 				sc=new ServiceController (Runtime.Service.Information.ServiceName, MachineName);
 			// Stop only from Running or StartPending; any other state leaves the service
