@@ -332,9 +332,9 @@ namespace SourceCode.ServiceObjectModel.Server.Runtime.Backend
 					string rMethodName = ((ServiceObjectModelMethod)mMethodInfo.GetCustomAttributes(typeof(ServiceObjectModelMethod), false)[0]).Name;
 
 					ParameterInfo[] paramInfo = mMethodInfo.GetParameters();
-					// The method name string is passed as mClass here, so the ServiceItem check
+					// The runtime class is passed as mClass here, so the ServiceItem check
 					// inside RemoveExcludes decides whether anything is removed.
-					RemoveExcludes(MethodName,ref paramInfo,ref ParameterList);
+					RemoveExcludes(ServiceRuntimeClass,ref paramInfo,ref ParameterList);
     				ReturnValues = this.ProceedRequest(_connectionInformation,rMethodName, paramInfo, ref ParameterList);
 				}
 			
