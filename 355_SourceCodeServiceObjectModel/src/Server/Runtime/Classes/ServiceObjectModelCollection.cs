@@ -77,7 +77,7 @@ namespace SourceCode.ServiceObjectModel.Server.Runtime.Classes
 					// Each element is read through its own runtime type, so an element of another
 					// type than GetElementType can fail if it lacks a property.
 					object value = elementToGetValuesFrom.GetType().InvokeMember(properties[curProp].Name, BindingFlags.GetProperty, null, elementToGetValuesFrom, new object[]{});
-					aRow[curProp] = value;
+					aRow[curProp] = value ?? DBNull.Value;
 				}
 				aDataTable.Rows.Add(aRow);
 			}
