@@ -146,6 +146,7 @@ namespace SourceCode.Caching
         }
 
         _items = new Dictionary<TKey, CacheEntry>(_comparer);
+        _isExpiredFunction = isExpiredFunction;
 
         if (configuration.CheckExpiredInterval > TimeSpan.Zero && isExpiredFunction != null)
         {
@@ -156,8 +157,6 @@ namespace SourceCode.Caching
 
           // The timer first fires after one interval and then repeats at that interval.
           _checkExpiredTimer = new Timer(OnCheckExpiredTimer, null, configuration.CheckExpiredInterval, configuration.CheckExpiredInterval);
-
-          _isExpiredFunction = isExpiredFunction;
         }
       }
     }
