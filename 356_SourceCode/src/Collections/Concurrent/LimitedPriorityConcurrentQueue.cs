@@ -160,6 +160,24 @@ namespace SourceCode.Collections.Concurrent
 
       _waiters.Enqueue(waiter);
 
+      // An item may have been queued after the check above but before this waiter was visible.
+      if (this.Count > 0)
+      {
+        Waiter pending;
+
+        if (_waiters.TryDequeue(out pending) == true)
+        {
+          if (this.TryDequeue(out value, out priority) == true)
+          {
+            pending.Complete(value, priority);
+          }
+          else
+          {
+            _waiters.Enqueue(pending);
+          }
+        }
+      }
+
       return waiter;
     }
 
