@@ -158,6 +158,21 @@ namespace SourceCode.Collections.Concurrent
 
       _waiters.Enqueue(waiter);
 
+      // An item added before the waiter was queued would otherwise go unnoticed.
+      if (this.TryTake(out value) == true)
+      {
+        Waiter pending;
+
+        if (_waiters.TryDequeue(out pending) == true)
+        {
+          pending.Complete(value);
+        }
+        else
+        {
+          this.TryAdd(value);
+        }
+      }
+
       return waiter;
     }
 
