@@ -131,6 +131,7 @@ namespace SourceCode.Collections.Generic
         // Each target in the set was one association, so Count falls by the size of the set.
         _count -= targets.Count;
         _sourceMappings.Remove(source);
+        return true;
       }
       return false;
     }
@@ -157,6 +158,7 @@ namespace SourceCode.Collections.Generic
         }
         _count -= sources.Count;
         _targetMappings.Remove(target);
+        return true;
       }
       return false;
     }
