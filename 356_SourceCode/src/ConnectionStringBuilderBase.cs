@@ -202,7 +202,9 @@ namespace SourceCode
 
 				if (keyword == null) throw new ArgumentOutOfRangeException("keyword");
 
-				return base[keyword];
+				object value;
+				base.TryGetValue(keyword, out value);
+				return value;
 			}
 			set
 			{
