@@ -187,7 +187,7 @@ namespace SourceCode
 						switch (f.ToUpperInvariant())
 						{
 							case "CURRENCY": f = "c"; break;
-							case "DECIMAL": f = "d"; break;
+							case "DECIMAL": f = (value is float || value is double || value is decimal) ? "g" : "d"; break;
 							case "EXPOTENTIAL":
 							case "SCIENTIFIC": f = "e"; break;
 							case "FIXEDPOINT": f = "f"; break;
