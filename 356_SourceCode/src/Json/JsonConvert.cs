@@ -28,7 +28,9 @@ namespace SourceCode.Json
 
         public static string ToString(char value)
         {
-            return char.ToString(value);
+            if (value < ' ' || value == '"' || value == '\\')
+                return "\"\\u" + ((int)value).ToString("x4", CultureInfo.InvariantCulture) + "\"";
+            return "\"" + char.ToString(value) + "\"";
         }
 
         public static string ToString(Enum value)
