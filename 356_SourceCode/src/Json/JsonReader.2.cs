@@ -437,7 +437,16 @@ namespace SourceCode.Json
                 }
                 if (char.IsHighSurrogate((char)last))
                 {
-                    char low = (char)_reader.Read();
+                    int lowCode = _reader.Read();
+                    if (lowCode == '\\' && _reader.Peek() == 'u')
+                    {
+                        // The low half may itself be written as a unicode escape.
+                        _reader.Read();
+                        char[] digits = new char[4];
+                        _reader.Read(digits, 0, 4);
+                        lowCode = Convert.ToInt32(new string(digits), 16);
+                    }
+                    char low = (char)lowCode;
                     if (!char.IsLowSurrogate(low))
                         last = low;
                     else
