@@ -239,7 +239,10 @@ namespace SourceCode.Json
         {
             EnsureState(JsonWriterStates.Value | JsonWriterStates.Array);
             EnsureSeperator();
-            WriteEscaptedString(value);
+            if (value == null)
+                _writer.Write(_null);
+            else
+                WriteEscaptedString(value);
             
             // After a member's value or a root value the previous context is restored. Inside an
             // array the state stays Array and no pop happens.
