@@ -11,6 +11,7 @@ namespace SourceCode.Net
         Encoder _encoder;
         Encoder _boundaryHelperEncoder;
         Decoder _decoder;
+        Int32 _pendingByteCount;
         object _criticalSection = new object();
         Stream _dataStream;
 
@@ -39,6 +40,7 @@ namespace SourceCode.Net
                 _encoder = encoding.GetEncoder();
                 _boundaryHelperEncoder = encoding.GetEncoder();
                 _decoder = encoding.GetDecoder();
+                _pendingByteCount = 0;
             }
         }
 
@@ -75,17 +77,17 @@ namespace SourceCode.Net
                     }
                     // Get buffer required for decoding and decode
                     var charCount = _decoder.GetCharCount(buffer, offset, count, false);
-                    if (charCount == 0)
-                        return;
 
                     var chars = new Char[charCount];
                     _decoder.GetChars(buffer, offset, count, chars, 0, false);
+                    var carriedByteCount = _pendingByteCount;
+                    _pendingByteCount = carriedByteCount + count - _boundaryHelperEncoder.GetByteCount(chars, 0, chars.Length, true);
 
                     // Now search for our delimeter in each and every char...
                     for (var i = 0; i < chars.Length; i++)
                     {
                         // Get the byte bykte by byte length
-                        var byteCount = _boundaryHelperEncoder.GetByteCount(chars, i, 1, true);
+                        var byteCount = _boundaryHelperEncoder.GetByteCount(chars, i, 1, true) - (i == 0 ? carriedByteCount : 0);
                         // Start of the next parameter after this one
                         offset += byteCount;
                         count -= byteCount;
@@ -102,10 +104,15 @@ namespace SourceCode.Net
                             {
                                 // Start reading stream, IMPORTANT!!! start by feeding the stream whatever is
                                 // left in the buffers!
+                                _decoder.Reset();
+                                _pendingByteCount = 0;
                                 break;
                             }
                         }
                     }
+                    // All remaining bytes are now held by the decoder
+                    if (this.ExpectedData == 0)
+                        return;
                 }
             }
         }
