@@ -535,9 +535,18 @@ namespace SourceCode.Net
       }
 
       // A read already waiting on the old stream is ignored by EndRead once this switch happens,
-      // because its state no longer matches the active stream.
+      // because its state no longer matches the active stream, so reading restarts on the new one.
       ChangeActiveStream(r._ssl);
       IsEncrypted = true;
+
+      try
+      {
+        BeginRead();
+      }
+      catch(Exception ex)
+      {
+        r._ex = new SocketConnectionException(SocketConnectionExceptionReason.TlsFailed, ex);
+      }
       r.Complete();
     }
 
@@ -584,9 +593,14 @@ namespace SourceCode.Net
       {
         try
         {
-          // A count of zero, which the stream returns when the peer closes, is still passed to
-          // OnDataReceived and another read is started.
+          // A count of zero, which the stream returns when the peer closes, is reported as a
+          // disconnection and no further read is started.
           int count = _activeStream.EndRead(result);
+          if(count == 0)
+          {
+            PrivateDisconnected(new EndOfStreamException());
+            return;
+          }
           try
           {
             OnDataReceived(_buffer, 0, count);
