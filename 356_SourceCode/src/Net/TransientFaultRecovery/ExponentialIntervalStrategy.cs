@@ -192,7 +192,7 @@ namespace SourceCode.Net.TransientFaultRecovery
           var random = new Random();
           // Grows as 2^n - 1 times a random value between 80% and 120% of Delta; for Delta 10 s,
           // retry 1 waits 8-12 s and retry 2 waits 24-36 s.
-          var interval = (int)((Math.Pow(2, currentRetryCount) - 1) * random.Next((int)(this.Delta.TotalMilliseconds * 0.8), (int)(this.Delta.TotalMilliseconds * 1.2)));
+          var interval = (Math.Pow(2, currentRetryCount) - 1) * random.Next((int)(this.Delta.TotalMilliseconds * 0.8), (int)(this.Delta.TotalMilliseconds * 1.2));
           // Minimum is added to the interval and the total is capped at Maximum; with defaults, 1
           // s + 10 s = 11 s, and from retry 2 the wait is 30 s.
           var timeToWait = (int)Math.Min((this.Minimum.TotalMilliseconds + interval), this.Maximum.TotalMilliseconds);
