@@ -130,15 +130,16 @@ namespace SourceCode.Reflection
                         try
                         {
                             AssemblyName fileAssemblyName = AssemblyStore.GetAssemblyName(filePath);
-                            // Name comparison ignores case. Major and minor versions must be
-                            // equal; build and revision decide between an exact match and a
+                            // Name comparison ignores case. A request without a version takes the
+                            // first file of that name; otherwise major and minor versions must be
+                            // equal, and build and revision decide between an exact match and a
                             // fallback.
-                            if (assemblyName.Name.Equals(fileAssemblyName.Name, StringComparison.OrdinalIgnoreCase) && assemblyName.Version.Major == fileAssemblyName.Version.Major && assemblyName.Version.Minor == fileAssemblyName.Version.Minor)
+                            if (assemblyName.Name.Equals(fileAssemblyName.Name, StringComparison.OrdinalIgnoreCase) && (assemblyName.Version == null || (assemblyName.Version.Major == fileAssemblyName.Version.Major && assemblyName.Version.Minor == fileAssemblyName.Version.Minor)))
                             {
                                 // Recorded before the build and revision check, so it holds the
                                 // last major.minor match found when no exact match exists.
                                 safeMatch = filePath;
-                                if (assemblyName.Version.Build != fileAssemblyName.Version.Build || assemblyName.Version.Revision != fileAssemblyName.Version.Revision)
+                                if (assemblyName.Version != null && (assemblyName.Version.Build != fileAssemblyName.Version.Build || assemblyName.Version.Revision != fileAssemblyName.Version.Revision))
                                     continue;
                                 return AssemblyStore.GetAssembly(filePath);
                             }
