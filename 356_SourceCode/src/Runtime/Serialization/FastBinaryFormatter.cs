@@ -283,10 +283,19 @@ namespace SourceCode.Runtime.Serialization
 			if (t.IsGenericType && !t.IsGenericTypeDefinition)
 			{
 				// Write type and then arguments
-				WriteFullType(stream, t.GetGenericTypeDefinition(), ref tables);
+				WriteTypePart(stream, t.GetGenericTypeDefinition(), ref tables);
 				foreach (var genericArg in t.GetGenericArguments())
 					WriteFullType(stream, genericArg, ref tables);
 				return TypeCode.Object;
+			}
+
+			if (t.IsGenericTypeDefinition)
+			{
+				// Write definition and then empty arguments
+				var definitionCode = this.WriteTypePart(stream, t, ref tables);
+				foreach (var genericArg in t.GetGenericArguments())
+					WriteFullType(stream, null, ref tables);
+				return definitionCode;
 			}
 
 			if (t.IsArray)
@@ -866,7 +875,9 @@ namespace SourceCode.Runtime.Serialization
 					var genericArgs = t.GetGenericArguments();
 					for (var i = 0; i < genericArgs.Length; i++)
 						genericArgs[i] = this.ReadFullType(stream, ref tables);
-					t = t.MakeGenericType(genericArgs);
+					// An open definition was written with empty arguments and stays open.
+					if (Array.IndexOf(genericArgs, null) < 0)
+						t = t.MakeGenericType(genericArgs);
 				}
 				return t;
 			}
