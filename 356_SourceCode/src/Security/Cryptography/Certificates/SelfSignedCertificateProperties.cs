@@ -20,9 +20,8 @@ namespace SourceCode.Security.Cryptography.Certificates
 
         public SelfSignedCertificateProperties(string name, DateTime from, DateTime expiry, ushort keyBitLength, bool exportable)
         {
-            // The prefix check is case-sensitive, so a name starting with "CN=" still gets "cn="
-            // added in front.
-            Name = name.StartsWith("cn=") ? new X500DistinguishedName(name) : new X500DistinguishedName("cn=" + name);
+            // The prefix check ignores case, so a name starting with "CN=" is used as given.
+            Name = name.StartsWith("cn=", StringComparison.OrdinalIgnoreCase) ? new X500DistinguishedName(name) : new X500DistinguishedName("cn=" + name);
             ValidFrom = from;
             ValidTo = expiry;
             KeyBitLength = keyBitLength;
