@@ -353,10 +353,9 @@ namespace SourceCode.Security.Cryptography
 		private static readonly CryptoRandom _rng = new CryptoRandom();
 
 		/// <summary>
-		/// Static fields start in text order, so the FIPS switches above still read this flag as
-		/// false. It only sets up the model instances below.
+		/// A constant, so every FIPS switch in this class reads it whatever its text order.
 		/// </summary>
-		private static readonly bool _enforceFIPS = true;
+		private const bool _enforceFIPS = true;
 
 		private static readonly Func<System.Security.Cryptography.Aes> _managedAes = () => new AesManaged();
 		private static readonly Func<System.Security.Cryptography.Aes> _fipsAes = () => new AesCryptoServiceProvider();
