@@ -59,7 +59,7 @@ namespace SourceCode.Security.Cryptography
 
 			using (var stream = new MemoryStream(binXml))
 			using (var reader = XmlDictionaryReader.CreateBinaryReader(
-				stream, new XmlDictionaryReaderQuotas()))
+				stream, XmlDictionaryReaderQuotas.Max))
 			{
 				// verifyObjectName rejects a root element other than SaltedItem.
 				return (SaltedItem)_serializer.ReadObject(reader, verifyObjectName: true);
