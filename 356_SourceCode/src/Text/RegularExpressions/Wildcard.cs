@@ -237,6 +237,9 @@ namespace SourceCode.Text.RegularExpressions
                     // literal run after it is then matched from s1.
                     for (int s1 = s; s1 < valueChars.Length; s1++)
                     {
+                        if (s1 > s && !_isAny(valueChars[s1 - 1]))
+                            break;
+
                         int s2 = s1;
                         int p2 = p + 1;
 
