@@ -165,7 +165,8 @@ namespace SourceCode.Threading
             if (_disposing || _disposed)
             {
                 Interlocked.Decrement(ref _waitingLockCount);
-                Unlock(false, session);
+                Interlocked.Decrement(ref _lockCount);
+                Interlocked.CompareExchange(ref _ownerSession, null, session);
                 return false;
             }
 
@@ -214,7 +215,8 @@ namespace SourceCode.Threading
                 throw new InvalidOperationException(Resources.SessionNotTheOwnerOfTheLock);
 
             // Decrement the number of locks this object has references to
-            Interlocked.Decrement(ref _lockCount);
+            if (Interlocked.Decrement(ref _lockCount) > 0)
+                return _lockCount;
 
             // Ensure the manager is still around
             if (_manager != null)
