@@ -51,7 +51,7 @@ namespace SourceCode.Threading
             try
             {
                 _lock.EnterReadLock();
-                return _lockItems.Values.GetEnumerator();
+                return new Dictionary<TKey, LockItem<TKey, TValue>>(_lockItems).Values.GetEnumerator();
             }
             finally
             {
@@ -291,7 +291,8 @@ namespace SourceCode.Threading
                     // The item was created
                     // NOTE: Items that are disposable are created to be locked and are locked elsewhere,
                     // so it's ok to be outside of the session
-                    lockItem.SetItem(_onCreate(id));
+                    if (lockItem.Item == null)
+                        lockItem.SetItem(_onCreate(id));
                 }
             }
         }
