@@ -81,7 +81,11 @@ namespace SourceCode
         /// </summary>
         public int Compare(Version x, Version y)
         {
-            // Neither version is checked for null here, so both must be non-null.
+            // A null version sorts before any non-null version.
+            if (x == null && y == null) { return 0; }
+            if (x == null) { return -1; }
+            if (y == null) { return 1; }
+
             int test = _comparer.Compare(x.Major, y.Major);
             if (test != 0) { return test; }
 
