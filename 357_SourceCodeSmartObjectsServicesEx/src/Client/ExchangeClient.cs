@@ -944,7 +944,7 @@ namespace SourceCode.SmartObjects.Services.Exchange.Client {
             var task = Task.Bind(GetExchangeService(null, tz), taskId,
                 new PropertySet(ItemSchema.Subject, ItemSchema.Body, ItemSchema.Preview, TaskSchema.StartDate, TaskSchema.DueDate, ItemSchema.ReminderDueBy, TaskSchema.CompleteDate, TaskSchema.Contacts, ItemSchema.ConversationId,
                     ItemSchema.DateTimeCreated, ItemSchema.DateTimeReceived, ItemSchema.DateTimeSent, ItemSchema.DisplayTo, ItemSchema.DisplayCc, ItemSchema.HasAttachments, ItemSchema.IsFromMe, TaskSchema.IsComplete,
-                    TaskSchema.IsRecurring, TaskSchema.IsTeamTask)
+                    TaskSchema.IsRecurring, TaskSchema.IsTeamTask, TaskSchema.Status, TaskSchema.Companies)
             );
 
             if (!string.IsNullOrEmpty(subject)) {
@@ -1201,8 +1201,8 @@ namespace SourceCode.SmartObjects.Services.Exchange.Client {
                 meeting.LegacyFreeBusyStatus = ParseOrDefaultBusyStatus(data.BusyStatus);
             }
 
-            // GetTimeZone rejects a blank id, so data.TimeZone must always be supplied here.
-            var timeZone = GetTimeZone(data.TimeZone);
+            // GetTimeZone rejects a blank id, so it is only called when data.TimeZone is supplied.
+            var timeZone = string.IsNullOrWhiteSpace(data.TimeZone) ? null : GetTimeZone(data.TimeZone);
             if (timeZone != null) {
                 meeting.StartTimeZone = timeZone;
                 meeting.EndTimeZone = timeZone;
