@@ -47,13 +47,16 @@ namespace SourceCode.SmartObjects.Services.Exchange
                 var culture = string.IsNullOrWhiteSpace(cultureName) ? Thread.CurrentThread.CurrentCulture : new CultureInfo(cultureName);
                 var key = new Tuple<string, string>(resourceName, culture.Name);
                 string result = null;
-                if (_resourceValues?.TryGetValue(key, out result) != true)
+                lock (_resourceValues)
                 {
-                    // Whatever the resource manager returns, including null, is cached and
-                    // returned for this name and culture.
-                    result = _resourceManager.GetString(resourceName, culture);
-                    _resourceValues.Add(key, result);
-                    return result;
+                    if (_resourceValues?.TryGetValue(key, out result) != true)
+                    {
+                        // Whatever the resource manager returns, including null, is cached and
+                        // returned for this name and culture.
+                        result = _resourceManager.GetString(resourceName, culture);
+                        _resourceValues.Add(key, result);
+                        return result;
+                    }
                 }
 
                 return result;
