@@ -20,13 +20,13 @@ namespace SourceCode.SmartObjects.Services.Exchange.Extensions
             if (string.IsNullOrWhiteSpace(attendeeAddresses))
                 return;
 
-            // Empty pieces from ";;" or a trailing ";" are dropped before trimming, but a piece of
-            // only spaces survives the split and is added as an empty address after Trim.
+            // Empty pieces from ";;" or a trailing ";" are dropped before trimming, and a piece of
+            // only spaces is skipped once it is empty after Trim.
             var emails = attendeeAddresses.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var email in emails)
             {
                 var address = email.Trim();
-                if (!Contains(collection, address))
+                if (address.Length > 0 && !Contains(collection, address))
                     collection.Add(address);
             }
         }
