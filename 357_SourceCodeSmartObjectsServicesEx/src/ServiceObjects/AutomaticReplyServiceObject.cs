@@ -279,6 +279,7 @@ namespace SourceCode.SmartObjects.Services.Exchange.ServiceObjects
         if (startDate.HasValue || endDate.HasValue)
         {
           oofSettings.State = Microsoft.Exchange.WebServices.Data.OofState.Scheduled; //If they set dates, most likely they did not set enabled as well.
+          oofSettings.Duration = oofSettings.Duration ?? new Microsoft.Exchange.WebServices.Data.TimeWindow(startDate ?? endDate.Value, endDate ?? startDate.Value);
           // A missing date keeps the mailbox's existing start or end, so one date can be moved
           // alone.
           oofSettings.Duration.StartTime = (DateTime)(startDate ?? oofSettings.Duration.StartTime);
