@@ -181,8 +181,9 @@ namespace SourceCode.SmartObjects.Services.Exchange.ServiceObjects
             {
                 case "not":
                     // "not" wraps its operand in a "predicate" element. The first child of that
-                    // element is evaluated with negation switched on.
-                    return AddExpression(node["predicate"].FirstChild, true);
+                    // element is evaluated with negation flipped, so a "not" inside a negated
+                    // and/or turns back into the plain comparison.
+                    return AddExpression(node["predicate"].FirstChild, !not);
 
                 case "left":
                 case "right":
@@ -191,10 +192,10 @@ namespace SourceCode.SmartObjects.Services.Exchange.ServiceObjects
                     return AddExpression(node.FirstChild, not);
 
                 case "and":
-                    return AddExpression(node["left"]).And(AddExpression(node["right"], not));
+                    return not ? AddExpression(node["left"], true).Or(AddExpression(node["right"], true)) : AddExpression(node["left"]).And(AddExpression(node["right"]));
 
                 case "or":
-                    return AddExpression(node["left"]).Or(AddExpression(node["right"], not));
+                    return not ? AddExpression(node["left"], true).And(AddExpression(node["right"], true)) : AddExpression(node["left"]).Or(AddExpression(node["right"]));
 
                 case "startswith":
                     var startswithPropertyname = GetPropertyFromExpressionNode(node["left"]);
