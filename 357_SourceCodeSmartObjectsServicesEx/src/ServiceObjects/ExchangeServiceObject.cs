@@ -195,8 +195,8 @@ namespace SourceCode.SmartObjects.Services.Exchange.ServiceObjects
                     PropertyMapInfo pmi;
                     if (this._mapper.PropertyMap.TryGetValue(prefix + input, out pmi))
                     {
-                        SearchFilter newfilter = pmi.GetFilter(this.ExecutingServiceObject.Properties[input].Value);
-                        // A map entry whose GetFilter returns null contributes nothing. A property
+                        SearchFilter newfilter = filterBuilder(input);
+                        // An input for which the filter builder returns null contributes nothing. A property
                         // can therefore be mapped for returns yet ignored as a filter.
                         if (newfilter != null)
                         {
