@@ -58,7 +58,7 @@ namespace SourceCode.Logging.Extension {
 		//----------------------------------------------------------------------
 		public string HashAlgorithm {
 			get { return hashAlgorithm; }
-			set { hashAlgorithm = value; }
+			set { hashAlgorithm = value; fileHash = !string.IsNullOrEmpty(value); }
 		}
 
 		//----------------------------------------------------------------------
