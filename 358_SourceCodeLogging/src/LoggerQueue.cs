@@ -60,10 +60,7 @@ namespace SourceCode.Logging
             s.Enqueue(tail, ref s, value);
             // The tail segment only moves forward, so a slower producer writing into an earlier
             // segment never pulls it back.
-            if (s.StartIndex > _tailSegment.StartIndex)
-            {
-                _tailSegment = s;
-            }
+            MoveForward(ref _tailSegment, s);
             // The count rises only after the value is stored, so a consumer never sees a count for
             // a slot that is not yet written.
             IncrementCount();
@@ -94,9 +91,8 @@ namespace SourceCode.Logging
                     throw new TimeoutException();
                 }
                 // Once the head segment moves on, earlier segments may be unlinked.
-                if (s.StartIndex > _headSegment.StartIndex)
+                if (MoveForward(ref _headSegment, s))
                 {
-                    _headSegment = s;
                     Trim();
                 }
                 return true;
@@ -106,6 +102,25 @@ namespace SourceCode.Logging
                 return false;
             }
             
+        }
+
+        /// <summary>
+        /// Atomically moves the segment field on to s when s starts later; false when it already
+        /// stands at s or beyond.
+        /// </summary>
+        private static bool MoveForward(ref Segment segment, Segment s)
+        {
+            Segment current = segment;
+            while (s.StartIndex > current.StartIndex)
+            {
+                Segment seen = Interlocked.CompareExchange(ref segment, s, current);
+                if (seen == current)
+                {
+                    return true;
+                }
+                current = seen;
+            }
+            return false;
         }
 
         private void Trim()
@@ -157,6 +172,12 @@ namespace SourceCode.Logging
             if (_waitHandleSignaled == 1 && newCount <= 0 && Interlocked.CompareExchange(ref _waitHandleSignaled, 0, 1) == 1)
             {
                 _waitHandle.Reset();
+                // An item added while the flag was still set must not be left behind an unsignaled event.
+                if (Interlocked.Read(ref _count) > 0)
+                {
+                    Interlocked.Exchange(ref _waitHandleSignaled, 1);
+                    _waitHandle.Set();
+                }
             }
 
             if (newCount < 0)
