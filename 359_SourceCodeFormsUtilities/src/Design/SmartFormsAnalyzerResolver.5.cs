@@ -953,6 +953,7 @@ namespace SourceCode.Forms.Utilities.Design
             if (isGlobalReferenceType)
             {
                 parentGlobalRuleReference = null;
+                parentReference = null;
                 globalReference = null;
                 currentGlobalRule = GlobalRule.None;
             }
