@@ -501,7 +501,7 @@ namespace SourceCode.Forms.Utilities.Design
 
 					if ((referenceAs == SFReferenceAs.ParameterMappingTarget || referenceAs == SFReferenceAs.ResultMappingTarget)
 						&& parentEvent != null
-						&& (parentEvent.ActionType == ActionType.HostEvent || parentEvent.ActionType == ActionType.SubmitView))
+						&& (parentEvent.ActionType == ActionType.HostEvent || parentEvent.ActionType == ActionType.SubmitForm))
 					{
 						targetParentReference = formReference;
 					}
