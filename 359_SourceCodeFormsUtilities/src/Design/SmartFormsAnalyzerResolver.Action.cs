@@ -496,7 +496,7 @@ namespace SourceCode.Forms.Utilities.Design
             groupReference.Rebind = v =>
             {
               instance.Properties.Set(GROUP_ID_PROPERTY_NAME, v.Guid.ToString());
-              instance.Properties.Set(GROUP_ID_PROPERTY_NAME, v.Name);
+              instance.Properties.Get(GROUP_ID_PROPERTY_NAME).NameValue = v.Name;
             };
             groupReference.Unbind = () =>
             {
