@@ -594,7 +594,7 @@ namespace SourceCode.Forms.Utilities.Design
                 else
                 {
                     sourceReference.NameReference = new Accessor<string>(
-                        () => instance.SourceName,
+                        () => instance.SourceID,
                         value =>
                         {
                             instance.SourceID = value;
