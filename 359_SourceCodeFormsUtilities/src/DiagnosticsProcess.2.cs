@@ -39,6 +39,9 @@ namespace SourceCode.Forms.Utilities
 
 				_process = StartProcess(startInfo);
 
+				// Drain the error stream so the child never blocks on a full pipe.
+				_process.BeginErrorReadLine();
+
 				// UTF-8 without a byte-order mark, so the child never sees a stray BOM before the
 				// first request.
 				_stdin = new StreamWriter(_process.StandardInput.BaseStream, new UTF8Encoding(false))
