@@ -30,11 +30,12 @@ namespace SourceCode.Forms.Utilities
             {
                 var name = names[i];
                 var val = values[i];
-                // Two names differing only in case, or two names for one value, make Add throw
-                // here.
+                // Two names differing only in case make Add throw here. Two names for one value
+                // keep the first name for that value.
                 _caseInsensitive.Add(name, val);
                 _caseSensitive.Add(name, val);
-                _valueNames.Add(val, name);
+                if (!_valueNames.ContainsKey(val))
+                    _valueNames.Add(val, name);
             }
         }
 
