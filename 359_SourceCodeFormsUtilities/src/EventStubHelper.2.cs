@@ -191,7 +191,11 @@ namespace SourceCode.Forms.Utilities
         /// </summary>
         public void DeStub(Form stubbedDefinition)
         {
-            string origSourceCode = ConnectionClass.GetFormsManager().GetFormDefinition(stubbedDefinition.Guid);
+            string origSourceCode;
+            using (var formMgr = ConnectionClass.GetFormsManager())
+            {
+                origSourceCode = formMgr.GetFormDefinition(stubbedDefinition.Guid);
+            }
             if (!string.IsNullOrEmpty(origSourceCode))
             {
                 Form foundPrevDefinition = new Form(origSourceCode);
