@@ -169,7 +169,11 @@ namespace SourceCode.Forms.Utilities
         {
             // When no definition is saved, nothing is restored. With tracking, the destub still
             // counts as run, so a later Stub is allowed.
-            string previousDefinitionString = ConnectionClass.GetFormsManager().GetFormDefinition(stubbedDefinition.Guid);
+            string previousDefinitionString;
+            using (SourceCode.Forms.Management.FormsManager _formsManager = ConnectionClass.GetFormsManager())
+            {
+                previousDefinitionString = _formsManager.GetFormDefinition(stubbedDefinition.Guid);
+            }
             if (!string.IsNullOrEmpty(previousDefinitionString))
             {
                 Form previousDefinition = new Form(previousDefinitionString);
