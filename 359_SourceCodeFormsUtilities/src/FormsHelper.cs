@@ -1159,6 +1159,7 @@ namespace SourceCode.Forms.Utilities
                     foreach (ViewInstance viewInstance in formDetail.ViewInstances)
                     {
                         View v = viewInstance.View;
+                        if (v == null) continue;
                         // A view that is placed more than once on the form gets the title or
                         // control name of its area added to its display name, so that the
                         // instances can be told apart. For example, a view used twice becomes
@@ -1174,7 +1175,7 @@ namespace SourceCode.Forms.Utilities
 
                         // The area title takes priority over the area control name when a suffix
                         // is needed.
-                        if ((!string.IsNullOrEmpty(viewInstance.AreaItem.Properties["Title"])) & includeViewInstanceAreaTitle)
+                        if (viewInstance.AreaItem != null && (!string.IsNullOrEmpty(viewInstance.AreaItem.Properties["Title"])) & includeViewInstanceAreaTitle)
                         {
                             viewItem.DisplayName = String.Format(Resources.FormsHelper.ViewInstanceDisplayFormat, v.DisplayName, viewInstance.AreaItem.Properties["Title"]);
                         }
@@ -1277,7 +1278,7 @@ namespace SourceCode.Forms.Utilities
 
             ViewCollection viewDetails = null;
 
-            if ((resultTypes & (ResultTypes.Objects | ResultTypes.ControlObjects | ResultTypes.ViewFields | ResultTypes.ViewControls | ResultTypes.ViewMethods | ResultTypes.ViewEvents | ResultTypes.SubViews | ResultTypes.SubForms | ResultTypes.ViewListingControls)) != 0)
+            if ((resultTypes & (ResultTypes.Objects | ResultTypes.ControlObjects | ResultTypes.ViewFields | ResultTypes.ViewControls | ResultTypes.ViewMethods | ResultTypes.ViewEvents | ResultTypes.SubViews | ResultTypes.SubForms | ResultTypes.ViewListingControls | ResultTypes.ViewExpressions)) != 0)
             {
                 // Details are fetched for every listed view when the caller asked for all views.
                 if (targetGuids == null)
@@ -2542,12 +2543,13 @@ namespace SourceCode.Forms.Utilities
                         // "A\B" with 2 segments is compared and "A\B\C\D" is not.
                         if (!displayFolder && folderNames.Length <= targetNames.Length)
                         {
-                            // Each pass overwrites displayFolder, so the result depends only on
-                            // whether the last segment of the folder path matches the target
-                            // segment at the same position.
+                            // Each pass compares one segment of the folder path with the target
+                            // segment at the same position, and the loop stops at the first
+                            // mismatch.
                             for (int x = 0; x < folderNames.Length; x++)
                             {
                                 displayFolder = string.Equals(targetNames[x], folderNames[x], StringComparison.InvariantCultureIgnoreCase);
+                                if (!displayFolder) break;
                             }
                         }
 
@@ -3046,7 +3048,7 @@ namespace SourceCode.Forms.Utilities
                                 // The held-back root folder is added to the collection it was
                                 // found missing from, but only if some process set inside it was
                                 // shown. Folders with nothing to show never appear in the result.
-                                if (displayProcessSet)
+                                if (displayProcessSet && folderItem != null)
                                 {
                                     folderItems.Add(folderItem);
                                 }
