@@ -331,10 +331,12 @@ namespace SourceCode.Forms.Utilities
 
             if (_items != null)
             {
-                // The grouping dictionary is kept on the item, so a second WriteJson call adds the
-                // same children again and each group then lists them twice.
+                // The grouping dictionary is kept on the item and emptied on each WriteJson call,
+                // so each group lists its children once.
                 if (_itemsList == null)
                     _itemsList = new Dictionary<ItemType, ItemCollection>();
+                else
+                    _itemsList.Clear();
                 foreach (Item item in _items)
                 {
                     ItemCollection items = null;
