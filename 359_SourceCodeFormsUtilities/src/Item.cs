@@ -316,6 +316,8 @@ namespace SourceCode.Forms.Utilities
             {
                 if (_itemsList == null)
                     _itemsList = new Dictionary<ItemType, ItemCollection>();
+                else
+                    _itemsList.Clear();
 
                 foreach (Item item in _items)
                 {
