@@ -348,7 +348,7 @@ namespace SourceCode.Forms.Utilities
                     }
 
                     // Request details go into every report made during a request, including form
-                    // values. Only Cookie headers (unless LogCookieInfo is set) and Authorization
+                    // field names. Only Cookie headers (unless LogCookieInfo is set) and Authorization
                     // headers are left out.
                     this.AppendHttpLogDetails(log, System.Web.HttpContext.Current);
                     log.AppendLine();
@@ -490,10 +490,10 @@ namespace SourceCode.Forms.Utilities
                     builder.AppendLine(string.Format("\t{0}:{1}", request.QueryString.Keys[i], request.QueryString[i]));
                 }
                 builder.AppendLine("Form:");
-                // Form fields are written with their values exactly as posted.
+                // Form fields are written by name only, with their values masked.
                 for (int i = 0; i < request.Form.Count; i++)
                 {
-                    builder.AppendLine(string.Format("\t{0}:{1}", request.Form.Keys[i], request.Form[i]));
+                    builder.AppendLine(string.Format("\t{0}:***", request.Form.Keys[i]));
                 }
             }
         }
