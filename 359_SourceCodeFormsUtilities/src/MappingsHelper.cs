@@ -392,17 +392,13 @@ namespace SourceCode.Forms.Utilities
 
 						if (!(smartProperty is SmartParameter) && !(skipProperty & isMethodList))
 						{
-							// This lookup by field name only checks that the field exists; the
-							// mapping uses the lookup by display name on the next line.
+							// The mapping uses the field found by the property's name; a missing
+							// field throws.
 							Field field = this.SourceView.Source.Fields.GetItemByFieldName(smartProperty.Name);
 							if (field == null)
 							{
 								throw new InvalidOperationException(String.Format(Properties.Resources.FieldDoesNotExistForFieldName, smartProperty.Name));
 							}
-							// Looks the field up again by the property's display name; if the
-							// display name differs from the property name, this can find another
-							// field or none.
-							field = SourceView.Source.Fields[smartProperty.Metadata.DisplayName];
 							var mapping = new Mapping
 							{
 								SourceType = MappingSourceType.ViewField,
