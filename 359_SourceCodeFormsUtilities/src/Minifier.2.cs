@@ -3,7 +3,7 @@ using System;
 namespace SourceCode.Forms.Utilities
 {
 	/// <summary>
-	/// The default constructor uses the shared process and disposes it with this instance. A
+	/// The default constructor uses the shared process, which this instance does not dispose. A
 	/// process passed in is left for its owner to dispose.
 	/// </summary>
 	public class Minifier : IMinifier, IDisposable
@@ -16,7 +16,7 @@ namespace SourceCode.Forms.Utilities
 		{
 			// Lazy, so the Node.js runtime is only unpacked and started on the first minify call.
 			_nodeJsProcess = new Lazy<INodeJsProcess>(() => NodeJsProcess.Instance);
-			_ownsNodeJsProcess = true;
+			_ownsNodeJsProcess = false;
 		}
 
 		internal Minifier(INodeJsProcess nodeJsProcess)
