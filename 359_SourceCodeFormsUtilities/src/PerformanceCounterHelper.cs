@@ -301,23 +301,19 @@ namespace SourceCode.Forms.Utilities
         }
       }
       PerformanceCounterHelper performanceCounterHelper;
-      // The first read is unlocked and may race a locked Add; the second check under the lock
-      // keeps keys unique so Add never throws for a duplicate.
-      if (!PerformanceCounterHelper.Cache.TryGetValue(key, out performanceCounterHelper))
+      // The lookup and the Add share one lock, so a read never overlaps an Add and keys stay unique.
+      Monitor.Enter(PerformanceCounterHelper.SyncObject);
+      try
       {
-        Monitor.Enter(PerformanceCounterHelper.SyncObject);
-        try
+        if (!PerformanceCounterHelper.Cache.TryGetValue(key, out performanceCounterHelper))
         {
-          if (!PerformanceCounterHelper.Cache.TryGetValue(key, out performanceCounterHelper))
-          {
-            performanceCounterHelper = new PerformanceCounterHelper(category, string.Empty, operation, instance);
-            PerformanceCounterHelper.Cache.Add(key, performanceCounterHelper);
-          }
+          performanceCounterHelper = new PerformanceCounterHelper(category, string.Empty, operation, instance);
+          PerformanceCounterHelper.Cache.Add(key, performanceCounterHelper);
         }
-        finally
-        {
-          Monitor.Exit(PerformanceCounterHelper.SyncObject);
-        }
+      }
+      finally
+      {
+        Monitor.Exit(PerformanceCounterHelper.SyncObject);
       }
       return performanceCounterHelper;
     }
