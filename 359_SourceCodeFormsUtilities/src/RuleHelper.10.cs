@@ -77,7 +77,7 @@ namespace SourceCode.Forms.Utilities {
                                     context.viewGuid = viewGuid;
                                 }
                             }
-                            valMessageParts = GetValidationMessageParts(viewIDProp.Validation, refTypes, partDisplayValue);
+                            valMessageParts = GetValidationMessageParts(viewIDProp != null ? viewIDProp.Validation : null, refTypes, partDisplayValue);
                             context.viewMviName = valMessageParts.RefDisplayName;
                             context.viewName = valMessageParts.RefDisplayName;
                             context.viewSystemName = valMessageParts.RefName;
@@ -107,7 +107,7 @@ namespace SourceCode.Forms.Utilities {
                             if (formIDProp != null && !string.IsNullOrEmpty(formIDProp.DisplayValue)) {
                                 partDisplayValue = formIDProp.DisplayValue;
                             }
-                            valMessageParts = GetValidationMessageParts(formIDProp.Validation, refTypes, partDisplayValue);
+                            valMessageParts = GetValidationMessageParts(formIDProp != null ? formIDProp.Validation : null, refTypes, partDisplayValue);
                             context.formName = valMessageParts.RefDisplayName;
                             context.formSystemName = valMessageParts.RefName;
                             context.formGuid = valMessageParts.RefGuid;
@@ -128,7 +128,7 @@ namespace SourceCode.Forms.Utilities {
                             if (con != null && !string.IsNullOrEmpty(con.DisplayValue)) {
                                 partDisplayValue = con.DisplayValue;
                             }
-                            valMessageParts = GetValidationMessageParts(con.Validation, ReferenceType.Control, partDisplayValue);
+                            valMessageParts = GetValidationMessageParts(con != null ? con.Validation : null, ReferenceType.Control, partDisplayValue);
                             context.controlName = valMessageParts.RefDisplayName;
                             context.controlSystemName = valMessageParts.RefName;
 
@@ -154,7 +154,7 @@ namespace SourceCode.Forms.Utilities {
                             if (con != null && !string.IsNullOrEmpty(con.DisplayValue)) {
                                 partDisplayValue = con.DisplayValue;
                             }
-                            valMessageParts = GetValidationMessageParts(con.Validation, ReferenceType.Control, partDisplayValue);
+                            valMessageParts = GetValidationMessageParts(con != null ? con.Validation : null, ReferenceType.Control, partDisplayValue);
                             context.controlName = valMessageParts.RefDisplayName;
                             context.controlSystemName = valMessageParts.RefName;
                             context.controlGuid = valMessageParts.RefGuid;
@@ -175,7 +175,7 @@ namespace SourceCode.Forms.Utilities {
                             if (con != null && !string.IsNullOrEmpty(con.DisplayValue)) {
                                 partDisplayValue = con.DisplayValue;
                             }
-                            valMessageParts = GetValidationMessageParts(con.Validation, ReferenceType.Panel, partDisplayValue);
+                            valMessageParts = GetValidationMessageParts(con != null ? con.Validation : null, ReferenceType.Panel, partDisplayValue);
                             context.panelName = valMessageParts.RefDisplayName;
                             context.panelSystemName = valMessageParts.RefName;
                             context.panelGuid = valMessageParts.RefGuid;
@@ -196,11 +196,11 @@ namespace SourceCode.Forms.Utilities {
                     //ViewMethod
                     case "ViewMethod":
                         var meth = GetPropertyByName(context.Action.Properties, "Method");
-                        context.methodDisplayName = meth.DisplayValue ?? meth.Value;
+                        context.methodDisplayName = meth != null ? (meth.DisplayValue ?? meth.Value) : null;
                         // The name is always taken from the property. The part is looked up in the
                         // validation details and recorded as invalid only when the status has the
                         // RequiresUpdate or Unresolvable flag, which are tested as bit flags.
-                        if ((meth.Validation.Status & ValidationStatus.RequiresUpdate) == ValidationStatus.RequiresUpdate || (meth.Validation.Status & ValidationStatus.Unresolvable) == ValidationStatus.Unresolvable) {
+                        if (meth != null && ((meth.Validation.Status & ValidationStatus.RequiresUpdate) == ValidationStatus.RequiresUpdate || (meth.Validation.Status & ValidationStatus.Unresolvable) == ValidationStatus.Unresolvable)) {
                             refTypes = new ReferenceType[] { ReferenceType.ObjectMethod, ReferenceType.ViewMethod };
                             if (meth != null && !string.IsNullOrEmpty(meth.DisplayValue)) {
                                 partDisplayValue = meth.DisplayValue;
@@ -220,7 +220,7 @@ namespace SourceCode.Forms.Utilities {
                             if (con != null && !string.IsNullOrEmpty(con.DisplayValue)) {
                                 partDisplayValue = con.DisplayValue;
                             }
-                            valMessageParts = GetValidationMessageParts(con.Validation, ReferenceType.Object, partDisplayValue);
+                            valMessageParts = GetValidationMessageParts(con != null ? con.Validation : null, ReferenceType.Object, partDisplayValue);
                             context.ObjectName = valMessageParts.RefDisplayName;
                             context.ObjectSystemName = valMessageParts.RefName;
                             context.ObjectGuid = valMessageParts.RefGuid;
@@ -231,8 +231,8 @@ namespace SourceCode.Forms.Utilities {
                     //ObjectMethod
                     case "ObjectMethod":
                         var meth1 = GetPropertyByName(context.Action.Properties, "Method");
-                        context.methodDisplayName = meth1.DisplayValue;
-                        if ((meth1.Validation.Status & ValidationStatus.RequiresUpdate) == ValidationStatus.RequiresUpdate || (meth1.Validation.Status & ValidationStatus.Unresolvable) == ValidationStatus.Unresolvable) {
+                        context.methodDisplayName = meth1 != null ? meth1.DisplayValue : null;
+                        if (meth1 != null && ((meth1.Validation.Status & ValidationStatus.RequiresUpdate) == ValidationStatus.RequiresUpdate || (meth1.Validation.Status & ValidationStatus.Unresolvable) == ValidationStatus.Unresolvable)) {
                             if (meth1 != null && !string.IsNullOrEmpty(meth1.DisplayValue)) {
                                 partDisplayValue = meth1.DisplayValue;
                             }
@@ -260,7 +260,7 @@ namespace SourceCode.Forms.Utilities {
                             if (con != null && !string.IsNullOrEmpty(con.DisplayValue)) {
                                 partDisplayValue = con.DisplayValue;
                             }
-                            valMessageParts = GetValidationMessageParts(con.Validation, ReferenceType.Event, partDisplayValue);
+                            valMessageParts = GetValidationMessageParts(con != null ? con.Validation : null, ReferenceType.Event, partDisplayValue);
                             // Both TrimStart and TrimEnd remove every repeated quote at each end,
                             // so "\"On Click\"" becomes On Click while quotes inside the name are
                             // kept.
@@ -278,7 +278,7 @@ namespace SourceCode.Forms.Utilities {
                             if (prop != null && !string.IsNullOrEmpty(prop.DisplayValue)) {
                                 partDisplayValue = prop.DisplayValue;
                             }
-                            valMessageParts = GetValidationMessageParts(prop.Validation, ReferenceType.WorkflowProcessProperty, partDisplayValue);
+                            valMessageParts = GetValidationMessageParts(prop != null ? prop.Validation : null, ReferenceType.WorkflowProcessProperty, partDisplayValue);
                             context.processFullName = valMessageParts.RefDisplayName;
                             context.InvalidPartsDictionary.Add(partName, new InvalidPart(context.processFullName, valMessageParts.SourceError));
                         }
@@ -292,7 +292,7 @@ namespace SourceCode.Forms.Utilities {
                             if (prop != null && !string.IsNullOrEmpty(prop.DisplayValue)) {
                                 partDisplayValue = prop.DisplayValue;
                             }
-                            valMessageParts = GetValidationMessageParts(prop.Validation, ReferenceType.WorkflowActivityProperty, partDisplayValue);
+                            valMessageParts = GetValidationMessageParts(prop != null ? prop.Validation : null, ReferenceType.WorkflowActivityProperty, partDisplayValue);
                             context.activityName = valMessageParts.RefDisplayName;
                             context.InvalidPartsDictionary.Add(partName, new InvalidPart(context.activityName, valMessageParts.SourceError));
                         }
@@ -300,9 +300,9 @@ namespace SourceCode.Forms.Utilities {
                     //ControlMethod
                     case "ControlMethod":
                         var meth2 = GetPropertyByName(context.Action.Properties, "Method");
-                        context.methodDisplayName = meth2.DisplayValue;
-                        if ((meth2.Validation.Status & ValidationStatus.RequiresUpdate) == ValidationStatus.RequiresUpdate ||
-                            (meth2.Validation.Status & ValidationStatus.Unresolvable) == ValidationStatus.Unresolvable) {
+                        context.methodDisplayName = meth2 != null ? meth2.DisplayValue : null;
+                        if (meth2 != null && ((meth2.Validation.Status & ValidationStatus.RequiresUpdate) == ValidationStatus.RequiresUpdate ||
+                            (meth2.Validation.Status & ValidationStatus.Unresolvable) == ValidationStatus.Unresolvable)) {
                             refTypes = new ReferenceType[] { ReferenceType.ControlMethod };
                             if (meth2 != null && !string.IsNullOrEmpty(meth2.DisplayValue)) {
                                 partDisplayValue = meth2.DisplayValue;
