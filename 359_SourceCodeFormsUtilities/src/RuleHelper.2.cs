@@ -126,6 +126,7 @@ namespace SourceCode.Forms.Utilities
 							{
 								ctx.RuleHandlerName = "SubFormViewForEachListControlItemHandler";
 								ResolveExternalForm(ctx, null);
+								ctx.InstanceGuid = fun.InstanceGuid;
 								ResolveFormView(ctx, fun);
 							}
 						}
