@@ -106,6 +106,7 @@ namespace SourceCode.Forms.Utilities
       {
        context.RuleHandlerName = "SubFormViewForEachListControlItemHandler";
        this.ResolveExternalForm(context, (SourceCode.Forms.Authoring.Eventing.Action) null);
+       context.InstanceGuid = function.InstanceGuid;
        this.ResolveFormView(context, function);
       }
      }
