@@ -642,7 +642,7 @@ namespace SourceCode.Forms.Utilities
                                 ruleContext.RuleConditionName = "SubViewSimpleNotBlankViewParameterCondition";
                                 ResolveExternalView(ruleContext, null);
                                 ResolveViewParameter(ruleContext, formParamGuid);
-                                ruleContext.ConditionFriendlyName = FormatConditionName(Resources.RuleHelper.ConditionViewSubViewNameBlank,
+                                ruleContext.ConditionFriendlyName = FormatConditionName(Resources.RuleHelper.ConditionViewSubViewNameNotBlank,
                                     ruleContext.viewName,
                                     ruleContext.parameterName,
                                     ruleContext.OperatorValue,

@@ -733,6 +733,12 @@ namespace SourceCode.Forms.Utilities.Resources {
             }
         }
         
+        internal static string ConditionViewSubViewNameNotBlank {
+            get {
+                return ResourceManager.GetString("ConditionViewSubViewNameNotBlank", resourceCulture);
+            }
+        }
+        
         internal static string ErrorRulePartMissing {
             get {
                 return ResourceManager.GetString("ErrorRulePartMissing", resourceCulture);
