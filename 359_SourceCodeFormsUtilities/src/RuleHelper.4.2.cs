@@ -510,9 +510,8 @@ namespace SourceCode.Forms.Utilities
                 context.RuleConditionName = "SubViewSimpleNotBlankViewParameterCondition";
                 ResolveExternalView(context, null);
                 ResolveViewParameter(context, formParameterName);
-                // This reuses the Blank text and passes OperatorValue, which is never set in this
-                // case.
-                context.ConditionFriendlyName = FormatConditionName(SourceCode.Forms.Utilities.Resources.RuleHelper.ConditionViewSubViewNameBlank, context.viewName, context.parameterName, context.OperatorValue, condition);
+                // OperatorValue is never set in this case.
+                context.ConditionFriendlyName = FormatConditionName(SourceCode.Forms.Utilities.Resources.RuleHelper.ConditionViewSubViewNameNotBlank, context.viewName, context.parameterName, context.OperatorValue, condition);
                 context.EventFriendlyName = GetEventFriendlyNameForSubForm(context.SubItemAction);
               }
               else
@@ -677,7 +676,7 @@ namespace SourceCode.Forms.Utilities
                 ResolveExternalForm(context, null);
                 ResolveFormView(context, condition.Validation);
                 ResolveViewParameter(context, formParameterName);
-                context.ConditionFriendlyName = FormatConditionName(SourceCode.Forms.Utilities.Resources.RuleHelper.ConditionSubFormViewParameterNotEquals, context.formName, context.viewName, context.parameterName, context.Operator, condition);
+                context.ConditionFriendlyName = FormatConditionName(SourceCode.Forms.Utilities.Resources.RuleHelper.ConditionSubFormViewParameterNotEquals, context.formName, context.viewName, context.parameterName, context.OperatorValue, condition);
                 context.EventFriendlyName = GetEventFriendlyNameForSubForm(context.SubItemAction);
               }
             }
