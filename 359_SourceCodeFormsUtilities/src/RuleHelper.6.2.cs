@@ -610,13 +610,14 @@ namespace SourceCode.Forms.Utilities
                         // any other context uses the current form's groups.
                         if (context == "View" || context == "Control")
                         {
-                            // An existing view group has its controls cleared, even for a
-                            // reference, and is refilled below only when this handler owns the
+                            // An existing view group keeps its controls for a reference, and is
+                            // cleared and refilled below only when this handler owns the
                             // condition.
                             if (ev.View.ValidationGroups.Contains(vgGuid))
                             {
                                 vg = ev.View.ValidationGroups[vgGuid];
-                                vg.Controls.Clear();
+                                if (!condition.IsReference)
+                                    vg.Controls.Clear();
                             }
 
                             else if (!condition.IsReference)
