@@ -710,7 +710,12 @@ namespace SourceCode.Forms.Utilities
 								vGroup = ev.View.ValidationGroups[vgID];
 								// A reused group's controls are rebuilt from the source nodes
 								// below rather than merged, so removed controls do not linger.
-								vGroup.Controls.Clear();
+								// Groups reached through a reference condition are left as they
+								// are on the view.
+								if (!condition.IsReference)
+								{
+									vGroup.Controls.Clear();
+								}
 							}
 							else
 							{
