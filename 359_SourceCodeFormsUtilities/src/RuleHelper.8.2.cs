@@ -245,9 +245,6 @@ namespace SourceCode.Forms.Utilities
     {
       XmlNode partListNode = this.BuildCommonActionParts(actionNode, context, false);
 
-      // Opened Form
-      partListNode.AppendChild(this.BuildPartNode(actionNode.OwnerDocument, this.GetGuidString(context.formGuid), context.formName, "Form"));
-
       if (context.RuleActionName == "FormNavigationViewMethodExecute")
       {
         // Method
@@ -264,6 +261,11 @@ namespace SourceCode.Forms.Utilities
         // tagged with its SubFormInstanceGuid.
         Guid viewInstanceGuid = context.Action.SubFormGuid == Guid.Empty ? context.Action.InstanceGuid : context.Action.SubFormInstanceGuid;
         this.BuildPartDataNode(actionNode.OwnerDocument, this.GetGuidString(viewInstanceGuid), this.GetGuidString(context.Action.SubFormGuid), context.viewName, null, "View", viewPartNode);
+      }
+      else
+      {
+        // Opened Form
+        partListNode.AppendChild(this.BuildPartNode(actionNode.OwnerDocument, this.GetGuidString(context.formGuid), context.formName, "Form"));
       }
 
       this.ValidatePartValues(partListNode, context);
