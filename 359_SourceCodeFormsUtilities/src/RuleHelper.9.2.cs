@@ -727,7 +727,7 @@ namespace SourceCode.Forms.Utilities
 		{
 			var partsNode = this.BuildCommonActionParts(actionNode, context, false);
 
-			if (string.IsNullOrEmpty(context.Action.Properties.GetDisplayValue("ActivityFullName")))
+			if (string.IsNullOrEmpty(context.Action.Properties.GetDisplayValue("ActivityFullName")) && context.Action.Properties["ActivityFullName"] != null)
 			{
 				var displayName = context.Action.Properties["ActivityFullName"].Substring(context.Action.Properties["ActivityFullName"].LastIndexOf('\\') + 1);
 			}
