@@ -215,8 +215,16 @@ namespace SourceCode.Forms.Utilities
     {
       if (string.IsNullOrEmpty(fullname))
         throw new ArgumentOutOfRangeException(nameof (fullname));
-      Workflow.Management.Process process = this.GetProcess(fullname);
-      processDisplayName = process == null ? fullname : process.FullName;
+      // The display name is kept on the process set, not on its process versions.
+      ProcessSet procSet = null;
+      try
+      {
+        procSet = this.WorkflowManager.GetProcSet(fullname);
+      }
+      catch
+      {
+      }
+      processDisplayName = procSet == null || string.IsNullOrEmpty(procSet.DisplayName) ? fullname : procSet.DisplayName;
       return true;
     }
 
