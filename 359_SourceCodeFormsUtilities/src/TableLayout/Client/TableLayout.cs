@@ -208,6 +208,9 @@ namespace SourceCode.Forms.Utilities.TableLayout.Client
 			for (int rowIndex = 0; rowIndex < gridLayout.Rows.Count; rowIndex++)
 			{
 				currentColIndex = 0;	// reset col index at each new row
+				// A row with no cells still gets its (empty) row, so later lookups by row index find it.
+				if (!tableArray.ContainsKey(currentRowIndex))
+					tableArray.Add(currentRowIndex, new Dictionary<int, CellInfo>());
 				for (int colIndex = 0; colIndex < gridLayout.Rows[rowIndex].Cells.Count; colIndex++)
 				{
 					GridCell gridCell = gridLayout.Rows[rowIndex].Cells[colIndex];
