@@ -12,6 +12,10 @@ namespace SourceCode.Forms.Utilities
         {
             // This starts on the first day of the transition month, at the transition time of day.
             DateTime value = new DateTime(year, transition.Month, 1, transition.TimeOfDay.Hour, transition.TimeOfDay.Minute, transition.TimeOfDay.Second, DateTimeKind.Utc);
+
+            if (transition.IsFixedDateRule) {
+                return value.AddDays(Math.Min(transition.Day, DateTime.DaysInMonth(year, transition.Month)) - 1);
+            }
             
             // This moves forward to the first matching weekday, for example from a Friday to the
             // next Monday, which is 3 days on.
