@@ -131,7 +131,7 @@ namespace SourceCode.Forms.Utilities.Translation
                         {
                             var targetProperty = so.GetMethod(methodName).InputProperties[actionParam.TargetID];
 
-                            if (targetProperty.Type != PropertyType.Time || targetProperty.Type != PropertyType.DateTime)
+                            if (targetProperty.Type != PropertyType.Time && targetProperty.Type != PropertyType.DateTime)
                             {
                                 return true;
                             }
