@@ -261,7 +261,7 @@ namespace SourceCode.SmartObjects.Services.SmartBox
 					// commands keep counting upward.
 					paramName = "@propvalue" + _position;
 					_position++;
-					command.Parameters.AddWithValue(paramName, filter.InnerXml);
+					command.Parameters.AddWithValue(paramName, filter.Value);
 					return paramName;
 				case "lessthan":
 					return " < ";
@@ -279,21 +279,21 @@ namespace SourceCode.SmartObjects.Services.SmartBox
 					// used. Its left and right branches are not walked by inorderTraverse, because
 					// the node name is in logicalFilter.
 					string startsmetric = QuoteColumnName(filter.SelectSingleNode(".//propertyexp").GetAttribute("name", ""));
-					string startleft = filter.SelectSingleNode(".//valueexp").InnerXml + "%";
+					string startleft = filter.SelectSingleNode(".//valueexp").Value + "%";
 					command.Parameters.AddWithValue(paramName, startleft);
 					return startsmetric + " like " + paramName;
 				case "endswith":
 					paramName = "@propvalue" + _position;
 					_position++;
 					string endsmetric = QuoteColumnName(filter.SelectSingleNode(".//propertyexp").GetAttribute("name", ""));
-					string endleft = "%" + filter.SelectSingleNode(".//valueexp").InnerXml;
+					string endleft = "%" + filter.SelectSingleNode(".//valueexp").Value;
 					command.Parameters.AddWithValue(paramName, endleft);
 					return endsmetric + " like " + paramName;
 				case "contains":
 					paramName = "@propvalue" + _position;
 					_position++;
 					string containsmetric = QuoteColumnName(filter.SelectSingleNode(".//propertyexp").GetAttribute("name", ""));
-					string containsleft = "%" + filter.SelectSingleNode(".//valueexp").InnerXml + "%";
+					string containsleft = "%" + filter.SelectSingleNode(".//valueexp").Value + "%";
 					command.Parameters.AddWithValue(paramName, containsleft);
 					return containsmetric + " like " + paramName;
 
