@@ -222,7 +222,7 @@ namespace SourceCode.Forms.AppFramework
                 else
                 {
                     context.Response.ContentType = "text/plain";
-                    context.Response.Write(ex);
+                    context.Response.Write("Failed To Build Resource");
                 }
             }
         }/* END METHOD: ProcessRequest. */
