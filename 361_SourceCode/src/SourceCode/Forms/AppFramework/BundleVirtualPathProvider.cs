@@ -87,7 +87,12 @@ namespace SourceCode.Forms.AppFramework
             // '$' field is a numeric index.
             if (path.Contains(_SPLIT_RESOURCE_SEPARATOR))
             {
-                return path.Substring(0, path.IndexOf(_SPLIT_RESOURCE_SEPARATOR));
+                string splitAssemblyName = path.Substring(0, path.IndexOf(_SPLIT_RESOURCE_SEPARATOR));
+                if (!BundlingUtility.EmbeddedBundledAssemblies.Contains(splitAssemblyName, StringComparer.OrdinalIgnoreCase))
+                {
+                    throw new FileNotFoundException("Assembly is not a bundled assembly.", splitAssemblyName);
+                }
+                return splitAssemblyName;
             }
 
             string[] parsedResourceData = path.Split(_ASSEMBLY_RESOURCE_SEPARATOR);
