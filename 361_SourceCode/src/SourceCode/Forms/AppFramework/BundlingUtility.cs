@@ -1559,12 +1559,12 @@ namespace SourceCode.Forms.AppFramework
 
                                 if (propertyControlInterface.FormattingPaths.Count > 0)
                                 {
-                                    // Unlike the other CSS checks, this call omits the CSS flag.
                                     if (StaticBundlesToGenerate.ContainsKey($"~/Bundles/Css/{assemblyFileBundleName}")
                                         || BundlingFileGenerator.Instance.CheckCreatePhysicalBundle(
                                             assemblyFileBundleName,
                                             controlAssembly,
-                                            assembliesHash))
+                                            assembliesHash,
+                                            true))
                                     {
                                         AddEmbeddedCssToBundle(propertyControlInterface.FormattingPaths, bundleFilePrefixDesignCode, sAssemblyName, sClassName, cssBundles, assemblyDesignCssFiles, cssTransform);
                                         UpdateStaticBundlesToGenerate(
@@ -1726,7 +1726,7 @@ namespace SourceCode.Forms.AppFramework
                 bundle = ControlUtils.Instance.ControlJsBundles[bundle];
                 if (bundle.StartsWith("~"))
                 {
-                    bundle = $"{HttpContext.Current.Request.ApplicationPath}{bundle.TrimStart('~')}";
+                    bundle = $"{HttpContext.Current.Request.ApplicationPath.TrimEnd('/')}{bundle.TrimStart('~')}";
                 }
             }
             else
