@@ -548,7 +548,7 @@ namespace SourceCode.Forms.AppFramework
 
 			AddMediaSegmentParametersToDictionary(combinedDictionary, mediaSegment, isNotQuery);
 
-			foreach(var parameter in combinedDictionary.Keys)
+			foreach(var parameter in combinedDictionary.Keys.ToList())
 			{
 				if (parameter.Contains("max"))
 				{
@@ -760,7 +760,7 @@ namespace SourceCode.Forms.AppFramework
 
 			string mediaTypePart = null;
 
-			if (mediaParameters.IndexOf('(') > 0)
+			if (mediaParameters.IndexOf('(') >= 0)
 			{
 				mediaTypePart = mediaParameters.Substring(0, mediaParameters.IndexOf('('));
 			}
@@ -787,6 +787,10 @@ namespace SourceCode.Forms.AppFramework
 				if (mediaTypePart.IndexOf(' ') > 0)
 				{
 					mediaType = mediaTypePart.Substring(0, mediaTypePart.IndexOf(' '));
+				}
+				else if (mediaTypePart.Length > 0)
+				{
+					mediaType = mediaTypePart;
 				}
 			}
 			return mediaType;
