@@ -364,7 +364,7 @@ namespace SourceCode.Forms.AppFramework
 
             // Warming runs only once a background request finishes, so a URL may be requested more
             // than once before then.
-            if (PreRequestCombinedUrls && !_preRequestedUrls.Contains(combinedCssUrl))
+            if (PreRequestCombinedUrls && !IsPreRequested(combinedCssUrl))
                 PreRequestResource(combinedCssUrl);
         }
 
@@ -383,7 +383,7 @@ namespace SourceCode.Forms.AppFramework
                 var combinedJsUrl = CombinedResourceUtility.GetCombinedResourceUrl(_scriptReferences[i], "j");
                 _writer.Write(string.Format("<script type=\"text/javascript\" src=\"{0}\"></script>", HttpUtility.HtmlEncode(combinedJsUrl)));
 
-                if (PreRequestCombinedUrls && !_preRequestedUrls.Contains(combinedJsUrl))
+                if (PreRequestCombinedUrls && !IsPreRequested(combinedJsUrl))
                     PreRequestResource(combinedJsUrl);
 
                 foreach (var tag in _afterScripts[i])
@@ -429,8 +429,19 @@ namespace SourceCode.Forms.AppFramework
             ThreadPool.QueueUserWorkItem(x =>
             {
                 var response = CombinedResourceUtility.RetrieveResource((CombinedResourceUtility.RelativeRootOverride ?? _webSiteRoot) + combinedUrl);
-                _preRequestedUrls.Add(combinedUrl);
+                lock (_preRequestedUrls)
+                {
+                    _preRequestedUrls.Add(combinedUrl);
+                }
             });
+        }
+
+        private static bool IsPreRequested(string url)
+        {
+            lock (_preRequestedUrls)
+            {
+                return _preRequestedUrls.Contains(url);
+            }
         }
 
         /// <summary>
