@@ -167,6 +167,7 @@ namespace SourceCode.Forms.AppFramework
 						response.Filter = new DeflateStream(stream, CompressionMode.Compress);
 						response.AppendHeader("Content-Encoding", "deflate");
 					}
+					break;
 				}
 			}
 			return;
