@@ -83,7 +83,7 @@ namespace SourceCode.Forms.AppFramework
                     output.Write(buffer, 0, num);
                 }
             }
-            while (num == buffer.Length);
+            while (num > 0);
         }
     }
 }
