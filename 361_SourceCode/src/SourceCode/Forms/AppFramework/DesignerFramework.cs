@@ -3439,9 +3439,7 @@ namespace SourceCode.Forms.AppFramework
 						writer.WriteAttributeString("IsSystem", false.ToString().ToLowerInvariant());
 						writer.WriteElementString("Name", workflow.Name.Substring(workflow.Name.LastIndexOf(@"\") + 1));
 						writer.WriteElementString("SystemName", workflow.Name);
-						// This calls ToString on Description, unlike the workflow list, which
-						// writes the description directly.
-						writer.WriteElementString("Description", workflow.Description.ToString());
+						writer.WriteElementString("Description", workflow.Description);
 						writer.WriteElementString("Status", workflow.Status);
 						writer.WriteStartElement("Modified");
 						writer.WriteAttributeString("Date", workflow.ModifiedDate.ToString("g"));
