@@ -403,7 +403,8 @@ namespace SourceCode.Forms.AppFramework
 
             // The path must stay under the root, end in ".temp", and contain no invalid characters
             // in either the path or the file name. Any failure gives a 403.
-            if (!fullPath.StartsWith(LocalStoragePath)
+            var rootPath = LocalStoragePath.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()) ? LocalStoragePath : LocalStoragePath + System.IO.Path.DirectorySeparatorChar;
+            if (!fullPath.StartsWith(rootPath)
               || !System.IO.Path.GetExtension(fullPath).Equals(TEMP_EXTENSION, StringComparison.Ordinal)
               || fullPath.IndexOfAny(System.IO.Path.GetInvalidPathChars()) >= 0
               || System.IO.Path.GetFileNameWithoutExtension(fullPath).IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0)
@@ -791,14 +792,16 @@ namespace SourceCode.Forms.AppFramework
                         if (!Exists(path))
                         {
                             Stream remoteFileContents = null;
+                            // The server answers false (and an empty stream) when it holds no contents for the hash.
+                            if (!ConnectionClass.GetInternalFormsManager().TryGetFileContents(hash, out remoteFileContents))
+                            {
+                                return true;
+                            }
+
+                            using (remoteFileContents)
                             using (Stream stream = Open(path, FileMode.Create, FileAccess.Write))
                             {
-                                ConnectionClass.GetInternalFormsManager().TryGetFileContents(hash, out remoteFileContents);
-
-                                using (remoteFileContents)
-                                {
-                                    remoteFileContents.CopyTo(stream);
-                                }
+                                remoteFileContents.CopyTo(stream);
                             }
                         }
                         return true;
