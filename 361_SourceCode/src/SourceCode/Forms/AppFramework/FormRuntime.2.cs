@@ -213,7 +213,7 @@ namespace SourceCode.Forms.AppFramework
 
 			foreach (BrokerAssociation assoc in smartObject.Associations)
 			{
-				if (!string.IsNullOrEmpty(assoc.AssociationMethod) && GuidHelper.TryParse(assoc.AssociationSO, out Guid withAssocGuid))
+				if (GuidHelper.TryParse(assoc.AssociationSO, out Guid withAssocGuid))
 				{
 					if (!string.IsNullOrEmpty(assoc.AssociationMethod) || !string.IsNullOrEmpty(assoc.DisplayMethod))
 					{
@@ -224,7 +224,8 @@ namespace SourceCode.Forms.AppFramework
 						}
 						if (!string.IsNullOrEmpty(assoc.DisplayMethod))
 						{
-							assoc.DisplayMethod = DecryptSmoMethodText(assoc.DisplayMethod, assocSmo.Guid, assocSmo.Name);
+							SmartObject displaySmo = GuidHelper.TryParse(assoc.DisplaySO, out Guid displayGuid) ? GetSmartObjectFromGuid(displayGuid) : assocSmo;
+							assoc.DisplayMethod = DecryptSmoMethodText(assoc.DisplayMethod, displaySmo.Guid, displaySmo.Name);
 						}
 					}
 				}
