@@ -194,8 +194,8 @@ namespace SourceCode.Forms.AppFramework
 		}
 
 		/// <summary>
-		/// Association and display methods are checked against the associated object's guid and
-		/// name, not the parent's.
+		/// Association methods are checked against the associated object's guid and name, and
+		/// display methods against the display object's, not the parent's.
 		/// </summary>
 		public void DecryptSmartObjectMethodNames(BrokerSmartObject smartObject)
 		{
@@ -205,7 +205,7 @@ namespace SourceCode.Forms.AppFramework
 				smartObject.Method.Name = DecryptSmoMethodText(smartObject.Method.Name, so.Guid, so.Name);
 			foreach (BrokerAssociation association in smartObject.Associations)
 			{
-				if (!String.IsNullOrEmpty(association.AssociationMethod) && GuidHelper.TryParse(association.AssociationSO, out Guid assocGuid))
+				if (GuidHelper.TryParse(association.AssociationSO, out Guid assocGuid))
 				{
 					if (!String.IsNullOrEmpty(association.AssociationMethod) || !String.IsNullOrEmpty(association.DisplayMethod))
 					{
@@ -213,7 +213,10 @@ namespace SourceCode.Forms.AppFramework
 						if (!String.IsNullOrEmpty(association.AssociationMethod))
 							association.AssociationMethod = DecryptSmoMethodText(association.AssociationMethod, assocSo.Guid, assocSo.Name);
 						if (!String.IsNullOrEmpty(association.DisplayMethod))
-							association.DisplayMethod = DecryptSmoMethodText(association.DisplayMethod, assocSo.Guid, assocSo.Name);
+						{
+							SmartObject displaySo = GuidHelper.TryParse(association.DisplaySO, out Guid displayGuid) ? GetSmartObjectFromGuid(displayGuid) : assocSo;
+							association.DisplayMethod = DecryptSmoMethodText(association.DisplayMethod, displaySo.Guid, displaySo.Name);
+						}
 					}
 				}
 			}
