@@ -69,7 +69,7 @@ namespace SourceCode.Forms.AppFramework
                             // if any excluded url, skip it
                             if (ExcludedPatterns.Length > 0)
                                 foreach (string s in ExcludedPatterns)
-                                    if (url.Contains(s))
+                                    if (url.Contains(s.ToLower()))
                                         return;
 
                             // Exclusions are checked first, so a URL that matches both lists is
@@ -81,7 +81,7 @@ namespace SourceCode.Forms.AppFramework
                                 // check if needed to process the url
                                 foreach (string s in PathPatterns)
                                 {
-                                    if (url.Contains(s))
+                                    if (url.Contains(s.ToLower()))
                                     {
                                         // url is a match to process
                                         processUrl = true;
