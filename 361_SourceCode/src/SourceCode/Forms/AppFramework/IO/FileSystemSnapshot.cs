@@ -55,8 +55,12 @@ namespace SourceCode.Forms.AppFramework.IO
       // or Local prefix.
       var mutexName = snapshotFilePath.Replace("\\", ".").Replace("\\", ".");
       _mutex = new MutexFactory().GetMutex(mutexName);
-      // Waits up to 120000 ms, i.e. two minutes. Load runs whether or not the wait succeeds.
-      _mutex.WaitOne(120000);
+      // Waits up to 120000 ms, i.e. two minutes. If the wait does not succeed, construction fails.
+      if (!_mutex.WaitOne(120000))
+      {
+        _mutex.Dispose();
+        throw new TimeoutException("Timed out waiting for the snapshot mutex.");
+      }
       Load();
     }
 
