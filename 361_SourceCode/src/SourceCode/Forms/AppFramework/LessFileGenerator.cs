@@ -135,11 +135,12 @@ namespace SourceCode.Forms.AppFramework
                         Snapshot = new FileSystemSnapshot(_snapshotPath, pathsInvoker, hashAlgorithm);
                     }
 
-                    // The using block disposes the snapshot, including the one held in the
-                    // Snapshot property, before the background Take below finishes. A later Init
-                    // call would reuse that disposed object.
+                    // The using block releases the snapshot, and its mutex, on this thread, which
+                    // owns the mutex. The background Take below runs on a snapshot of its own, which
+                    // takes the mutex once it is released here. A later Init call creates a new one.
                     using (IFileSystemSnapshot snapshot = Snapshot)
                     {
+                        Snapshot = null;
                         Logging.Instance.WriteToLog(LogType.Info, LoggingCategoryType.WebServerCommon, nameof(LessFileGenerator), nameof(Init), $"Checking for changes since last startup...");                        
                         if (snapshot.HasChanged())
                         {
@@ -158,7 +159,10 @@ namespace SourceCode.Forms.AppFramework
                             // Taking the snapshot runs in the background, so startup does not wait
                             // for every file to be hashed.
                             Task.Run(() => {
-                                snapshot.Take();
+                                using (IFileSystemSnapshot newSnapshot = new FileSystemSnapshot(_snapshotPath, pathsInvoker, hashAlgorithm))
+                                {
+                                    newSnapshot.Take();
+                                }
                                 Logging.Instance.WriteToLog(LogType.Info, LoggingCategoryType.WebServerCommon, nameof(LessFileGenerator), nameof(Init), $"Taking less stylesheets snapshot complete");
                             });
                           
