@@ -217,10 +217,10 @@ namespace SourceCode.Forms.AppFramework.Runtime.Definition
 			{
 				int columnIndex = -1;
 				//eg. when there are cases where the template already has existing controls embedded in it... 
-				if (view.Type == ViewType.Canvas && ctrl.Template != ControlTemplateType.None)
+				if (view.Type == ViewType.Canvas && ctrl.Template != ControlTemplateType.None && controlIndexDictionary.TryGetValue(ctrl.Guid, out int sectionIndex))
 				{
 					//we need to know what the index is for the control as defined in the sectionLayout...
-					columnIndex = controlIndexDictionary[ctrl.Guid] + 1;
+					columnIndex = sectionIndex + 1;
 				}
 
 				BuildViewControlDefinition(view, form, viewController, viewOnly, areaItemId, xmlControls, xmlAssociations, ctrl, columnIndex);
