@@ -225,8 +225,7 @@ namespace SourceCode.Forms.AppFramework.Runtime.Definition
                 if (control == null)
                 {
                     // The containers are searched only if no earlier step assigned an area item.
-                    // An area item found without a control, such as one from
-                    // GetControlFromFormViews, is kept as the prefix.
+                    // An area item found without a control is kept as the prefix.
                     if (areaItemID == Guid.Empty)
                     {
                         control = LocateControlFromContainers(controlID, form, view, ref instanceID, ref areaItemID);
@@ -524,6 +523,7 @@ namespace SourceCode.Forms.AppFramework.Runtime.Definition
                     {
                         // By using the areaitem guid we are ensuring a single instance of the view, so as to be independent of AreaItems which get get messed up!
                         instanceID = viewInstance.AreaItem.Guid;
+                        control = viewInstance.View.Controls[controlID];
                     }
                 }
             }
