@@ -243,7 +243,7 @@ namespace SourceCode.Forms.AppFramework.Runtime.Mail
             // The encoding check runs on the raw inner XML before the value is extracted, because
             // the extracted value has already had its entities resolved.
             bool encoded = this.IsHtmlEncoded(message.InnerXml);
-            string bodyValue = this.GetMessageProperties(message);
+            string bodyValue = this.GetMessageProperties(message) ?? string.Empty;
 
             if (encoded)
             {
