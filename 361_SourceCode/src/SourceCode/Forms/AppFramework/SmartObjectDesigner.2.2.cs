@@ -205,10 +205,10 @@ namespace SourceCode.Forms.AppFramework
 				soDef.AddSmartObjectProperties(newProperties);
 
 			//General nodelist
-			var generalNodes = nav.Select("SmartObject/Props/Prop");
+			var generalNodes = nav.Select("SmartObject/Props/Prop[not(@status = 'deleted')]");
 
 			// i1 is the target position, taken from the order of the Prop nodes in the document.
-			// Deleted nodes also advance it, because the XPath selects every Prop.
+			// Deleted nodes do not advance it, because the XPath leaves them out.
 			i1 = 0;
 			foreach (XPathNavigator propNode in generalNodes)
 			{
