@@ -198,7 +198,7 @@ namespace SourceCode.Forms.AppFramework
             }
 
             //adjust order
-            XPathNodeIterator allProList = navigator.Select("SmartObject/Props/Prop");
+            XPathNodeIterator allProList = navigator.Select("SmartObject/Props/Prop[not(@status = 'deleted')]");
             int index2 = 0;
             foreach (XPathNavigator node in allProList)
             {
