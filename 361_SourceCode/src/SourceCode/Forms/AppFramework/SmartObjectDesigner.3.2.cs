@@ -36,7 +36,7 @@ namespace SourceCode.Forms.AppFramework
         private void UpdateCompositeProperties(XmlDocument xdoc, XPathNavigator xnav, SmartObjectDefinition soDef)
         {
             // go through all deleted nodes
-            var added = xdoc.SelectNodes("SmartObject/Props/Prop[@status != 'added']");
+            var added = xdoc.SelectNodes("SmartObject/Props/Prop[@status != 'added' and @status != 'deleted']");
 
             // The index advances only when a property is kept; after a removal the next property
             // shifts into slot i, so incrementing there would skip it.
