@@ -27,7 +27,7 @@ namespace SourceCode.Forms.AppFramework
 
       ///Delete properties that were deleted in designer
 
-      XmlNodeList docProperties = xdoc.SelectNodes(@"SmartObject/Props/Prop[@status != 'added']");
+      XmlNodeList docProperties = xdoc.SelectNodes(@"SmartObject/Props/Prop[@status != 'added' and @status != 'deleted']");
       // The index only advances when the property is kept, because removing item i moves the next
       // property into slot i.
       for (int i = 0; i < soDef.Properties.Count;)
@@ -36,9 +36,9 @@ namespace SourceCode.Forms.AppFramework
         bool found = false;
         for (int j = 0; j < docProperties.Count; j++)
         {
-          // Names are compared case-sensitively. Document properties marked 'added' are excluded,
-          // so a definition property matched only by an 'added' entry counts as not found and is
-          // removed.
+          // Names are compared case-sensitively. Document properties marked 'added' or 'deleted' are
+          // excluded, so a definition property matched only by such an entry counts as not found and
+          // is removed.
           if (docProperties.Item(j).Attributes["name"].Value == propName)
           {
             found = true;
