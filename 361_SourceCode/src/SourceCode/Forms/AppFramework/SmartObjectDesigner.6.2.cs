@@ -225,23 +225,20 @@ namespace SourceCode.Forms.AppFramework
 
                 var assocSO = AssociationSmartObject.Create(_managementServer.GetAssociationSmartObject(soGuid));
 
+                // The old association is removed once, before it is re-added under the same name.
+                soDef.RemoveAssociation(soDef.Associations[assocName], false, false);
+                // The old reverse link on newSoDef is removed once, before it is rebuilt with that name.
+                if (newSoDef != null)
+                    newSoDef.RemoveAssociation(newSoDef.Associations[assocName], false, false);
+
                 foreach (XPathNavigator prop in assoc.Select("Props/Prop"))
                 {
                     string inputProp = prop.SelectSingleNode("Name").Value;
                     string outputProp = prop.SelectSingleNode("Map").Value;
 
-                    // The old association is removed before it is re-added under the same name.
-                    // This runs on every Prop, so from the second Prop on, the association being
-                    // removed is the one added in the previous pass.
-                    soDef.RemoveAssociation(soDef.Associations[assocName], false, false);
-
                     if (newSoDef != null)
                     {
                         soDef.AddAssociation(newSoDef, newSoDef.Properties[inputProp], soDef.Properties[outputProp], assocType, assocName, new Display(assocDisplayName));
-
-                        // Removes, through soDef, the newSoDef association just named assocName
-                        // before newSoDef gets the reverse one-to-one link with that name.
-                        soDef.RemoveAssociation(newSoDef.Associations[assocName], false, false);
 
                         newSoDef.AddAssociation(soDef, soDef.Properties[outputProp], newSoDef.Properties[inputProp], AssociationType.OneToOne, assocName, new Display(assocDisplayName));
 
