@@ -235,21 +235,22 @@ namespace SourceCode.Forms.AppFramework
 
                 newProperty = AssociationSmartObject.Create(_managementServer.GetAssociationSmartObject(soGuid));
 
+                // The old association, and the target's old back-link, are removed by name once, so
+                // the mapping of every Prop below is added to the new one.
+                soDef.RemoveAssociation(soDef.Associations[associationName], false, false);
+                if (newPropertyDef != null)
+                    newPropertyDef.RemoveAssociation(newPropertyDef.Associations[associationName], false, false);
+
                 foreach (XPathNavigator prop in assoc.Select("Props/Prop"))
                 {
 
                     string metaName = prop.SelectSingleNode("Name").Value;
                     string map = prop.SelectSingleNode("Map").Value;
 
-                    // The association is removed by name before every add. With several Props,
-                    // only the mapping from the last Prop remains after the loop.
-                    soDef.RemoveAssociation(soDef.Associations[associationName], false, false);
-
                     if (newPropertyDef != null)
                     {
                         soDef.AddAssociation(newPropertyDef, newPropertyDef.Properties[metaName], soDef.Properties[map], type, associationName, new Display(displayName));
 
-                        soDef.RemoveAssociation(newPropertyDef.Associations[associationName], false, false);
                         newPropertyDef.AddAssociation(soDef, soDef.Properties[map], newPropertyDef.Properties[metaName], AssociationType.OneMany, associationName, new Display(displayName));
 
                         publishPackage.SmartObjects.Add(newPropertyDef);
