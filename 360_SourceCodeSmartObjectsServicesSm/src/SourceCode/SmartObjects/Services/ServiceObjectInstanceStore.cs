@@ -444,7 +444,7 @@ namespace SourceCode.SmartObjects.Services
 
 								if (idProperties.Count > 0)
 								{
-									selectCommand.CommandText = _queryBuilder.SelectEntry(idProperties, idProperties, _tableName, selectCommand, _username);
+									selectCommand.CommandText = _queryBuilder.SelectEntry(idProperties, null, _tableName, selectCommand, _username);
 
 									using (var reader = selectCommand.ExecuteReader())
 									{
@@ -773,7 +773,7 @@ namespace SourceCode.SmartObjects.Services
 							if (property.Name == name)
 							{
 								propertyTmp = property;
-								if (property.Value.ToString().ToLower().Equals(id.Value.ToLower()))
+								if (property.Value != null && property.Value.ToString().ToLower().Equals(id.Value.ToLower()))
 								{
 									notAllowed = false;
 								}
