@@ -1056,11 +1056,9 @@ namespace SourceCode.SmartObjects.Services.SmartBox
                 {
                     filterString += " and ";
                 }
-                filterString = filterString + " " + search.ToString();
-
-                // Runs after the property search is appended, so bracketed names in both parts get
-                // decryption expressions.
-                filterText = CheckListDecryption(filterString, ref requiresDecryption, properties);
+                // Decryption runs on the filter text only, because the property search already
+                // carries its decryption expressions.
+                filterText = CheckListDecryption(filterString, ref requiresDecryption, properties) + " " + search.ToString();
 
                 if (!String.IsNullOrEmpty(securityWhereClause))
                 {
@@ -1132,7 +1130,8 @@ namespace SourceCode.SmartObjects.Services.SmartBox
             // Each reader row supplies a column name (field 0) and an XML list of allowed ids
             // (field 1), shaped as <ids><id>..</id></ids>. The ids within one row are ORed
             // together, and the rows are ANDed together. For example, two rows give "([Dept] =
-            // @secdata0 or [Dept] = @secdata1) and ([Region] = @secdata0)".
+            // @secdata0 or [Dept] = @secdata1) and ([Region] = @secdata2)".
+            int parameterIndex = 0;
             while (reader.Read())
             {
                 string column = reader.GetString(0);
@@ -1164,9 +1163,10 @@ namespace SourceCode.SmartObjects.Services.SmartBox
                     }
 
                     whereClause.Append(QuoteName(column, false));
-                    // Parameter numbering restarts at 0 for every reader row.
-                    whereClause.AppendLine(" = @secdata" + counter);
-                    command.Parameters.AddWithValue("@secdata" + counter, element.Value);
+                    // Parameter numbering continues across reader rows.
+                    whereClause.AppendLine(" = @secdata" + parameterIndex);
+                    command.Parameters.AddWithValue("@secdata" + parameterIndex, element.Value);
+                    parameterIndex++;
                     counter++;
                 }
             }
@@ -1243,8 +1243,6 @@ namespace SourceCode.SmartObjects.Services.SmartBox
 
             foreach (Property property in properties)
             {
-                counter++;
-
                 switch (property.ValueBehaviour)
                 {
                     case ValueBehaviour.Default:
@@ -1273,24 +1271,22 @@ namespace SourceCode.SmartObjects.Services.SmartBox
                     string propertyName = property.Name;
                     command.Parameters.AddWithValue("@" + propertyName, GetValueAsMappingSystemType(property));
 
-                    sets.AppendFormat(
-                        "{0} = {1}", QuoteName(propertyName, false),
-                        CheckEncryption("@" + propertyName, property, ref requiresEncryption));
-
-                    if (properties.Count > counter)
+                    if (sets.Length > 0)
                     {
                         sets.Append(", ");
                     }
+
+                    sets.AppendFormat(
+                        "{0} = {1}", QuoteName(propertyName, false),
+                        CheckEncryption("@" + propertyName, property, ref requiresEncryption));
                 }
             }
 
-            // Joins the value assignments to the null assignments. It is checked against the input
-            // count rather than the text actually built, so the assignments written earlier decide
-            // whether the joined list reads correctly.
-            if (properties.Count > 0 && deleteProperties.Count > 0) // Need to set different fields differently.
+            // Joins the value assignments to the null assignments. It is checked against the text
+            // actually built, so a separator is added only after a written assignment.
+            if (sets.Length > 0 && deleteProperties.Count > 0) // Need to set different fields differently.
                 sets.Append(", ");
 
-            counter = 0;
             foreach (Property property in deleteProperties)
             {
                 counter++;
