@@ -47,9 +47,9 @@ namespace SourceCode.Forms.Authoring
 
 				_caseInsensitive.Add(name, value);
 				_caseSensitive.Add(name, value);
-				// Enum members sharing one value would make this Add throw, so T must not have
-				// aliased values.
-				_valueNames.Add(value, name);
+				// Where members share one value, the first name is kept for that value.
+				if (!_valueNames.ContainsKey(value))
+					_valueNames.Add(value, name);
 			}
 		}
 

@@ -32,9 +32,9 @@ namespace SourceCode.Forms.Utilities
 
                 _caseInsensitive.Add(currName, currVal);
                 _caseSensitive.Add(currName, currVal);
-                // Enums where two names share one value make this Add throw, and the static
-                // constructor fails with it.
-                _valueNames.Add(currVal, currName);
+                // Where two names share one value, the first name is kept for that value.
+                if (!_valueNames.ContainsKey(currVal))
+                    _valueNames.Add(currVal, currName);
             }
         }
 
