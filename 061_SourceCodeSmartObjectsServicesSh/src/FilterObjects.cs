@@ -213,9 +213,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Common
                 // A not without a predicate element falls through and returns null.
                 if (predicateElement != null)
                 {
-                    // The predicate's first child is treated as a leaf, so an and/or placed
-                    // directly under not gives a null predicate.
-                    return new Not(CreateExpressions(predicateElement.Elements().First()));
+                    // The predicate's first child goes through CreateLogicalFilter, so an and/or
+                    // placed directly under not is rebuilt as a logical filter.
+                    return new Not(CreateLogicalFilter(predicateElement.Elements().First()));
                 }
             }
             else if (expression.Equals("ISNULL", StringComparison.OrdinalIgnoreCase))
