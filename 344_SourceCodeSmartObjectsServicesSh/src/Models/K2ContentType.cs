@@ -102,8 +102,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common.Models
                         break;
                     case "Fields":
                         // A deferred Fields collection makes CreateK2FieldsFromJson return null,
-                        // so the foreach throws here.
-                        foreach (var field in K2Field.CreateK2FieldsFromJson(property.Value as JObject))
+                        // which adds no fields.
+                        foreach (var field in K2Field.CreateK2FieldsFromJson(property.Value as JObject) ?? new List<K2Field>())
                         {
                             k2ContentType.Fields.Add(field);
                         }
