@@ -72,7 +72,7 @@ namespace SourceCode.ServiceObjectModel.Server.Runtime.Classes
 				object value = this.GetType().InvokeMember(properties[curProp].Name, BindingFlags.GetProperty, null, this, new object[]{});
 				// Values are written by column position, which works because the columns were
 				// added in the same property order just above.
-				aRow[curProp] = value;
+				aRow[curProp] = value ?? DBNull.Value;
 			}
 			aDataTable.Rows.Add(aRow);
 			return aDataTable;
