@@ -393,7 +393,7 @@ namespace SourceCode.SmartObjects.Services.Exchange.Client
                 return;
             foreach (var address in addresses.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(a => a.Trim()))
             {
-                if (!attendees.Any(a => string.Equals(a.EmailAddress?.Address, address, StringComparison.OrdinalIgnoreCase)))
+                if (address.Length > 0 && !attendees.Any(a => string.Equals(a.EmailAddress?.Address, address, StringComparison.OrdinalIgnoreCase)))
                     attendees.Add(new Attendee { EmailAddress = new EmailAddress { Address = address }, Type = type });
             }
         }
