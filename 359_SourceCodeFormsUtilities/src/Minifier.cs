@@ -12,9 +12,8 @@ namespace SourceCode.Forms.Utilities
         private readonly Lazy<INodeJsProcess> _nodeJsProcess;
 
         /// <summary>
-        /// When true, Dispose also disposes the process. The default constructor sets it for the
-        /// shared NodeJsProcess.Instance, so disposing such a Minifier disposes the process that
-        /// every other default Minifier uses.
+        /// When true, Dispose also disposes the process. The default constructor leaves it false:
+        /// the shared NodeJsProcess.Instance serves every other default Minifier too.
         /// </summary>
         private readonly bool _ownsNodeJsProcess;
 
@@ -23,7 +22,7 @@ namespace SourceCode.Forms.Utilities
         public Minifier()
         {
             _nodeJsProcess = new Lazy<INodeJsProcess>(() => NodeJsProcess.Instance);
-            _ownsNodeJsProcess = true;
+            _ownsNodeJsProcess = false;
         }
 
         /// <summary>
