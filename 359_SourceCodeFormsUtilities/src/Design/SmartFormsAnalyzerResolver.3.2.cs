@@ -494,7 +494,7 @@ namespace SourceCode.Forms.Utilities.Design
                 {
                     // In the name-only case SourceID and SourceName are kept equal, because the
                     // name is what identifies the source.
-                    reference.NameReference = new Accessor<string>(() => instance.SourceName, value =>
+                    reference.NameReference = new Accessor<string>(() => instance.SourceID, value =>
                     {
                         instance.SourceID = value;
                         instance.SourceName = value;

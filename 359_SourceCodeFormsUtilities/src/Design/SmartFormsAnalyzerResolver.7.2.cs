@@ -612,6 +612,7 @@ namespace SourceCode.Forms.Utilities.Design
             if (IsGlobalReferenceType(type))
             {
                 lookupParentReference = null;
+                parentReference = null;
                 globalRuleTemp = default(GlobalRule);
                 parentReferenceSub = null;
             }
