@@ -321,7 +321,7 @@ namespace SourceCode.Forms.AppFramework
             // Each posted Prop in document order gives its target position i2, and an added or
             // reordered property is moved there one Swap at a time. For example, with index 4 and
             // i2 1, it swaps with positions 3, 2, then 1.
-            XPathNodeIterator nodeIterator = rootNav.Select("SmartObject/Props/Prop");
+            XPathNodeIterator nodeIterator = rootNav.Select("SmartObject/Props/Prop[not(@status = 'deleted')]");
             int i2 = 0;
             foreach (XPathNavigator propNav in nodeIterator)
             {
@@ -348,8 +348,8 @@ namespace SourceCode.Forms.AppFramework
                         }
                     }
                 }
-                // i2 counts every posted Prop, moved or not, so it stays equal to that Prop's
-                // position in the posted list.
+                // i2 counts every posted Prop that is not deleted, moved or not, so it stays equal
+                // to that Prop's position in the posted list.
                 i2++;
             }
 

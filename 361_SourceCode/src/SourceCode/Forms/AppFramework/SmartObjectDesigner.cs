@@ -249,12 +249,12 @@ namespace SourceCode.Forms.AppFramework
 
             UpdateCompositeMethods(xDoc, navigator, definition, tempMethodGuids);
 
-            XPathNodeIterator props = navigator.Select("SmartObject/Props/Prop");
+            XPathNodeIterator props = navigator.Select("SmartObject/Props/Prop[not(@status = 'deleted')]");
             int propsCounter = 0;
-            // propsCounter is the property's position in the posted list. Each reordered or added
-            // property is moved there by adjacent swaps, for example from index 4 to target 1 by
-            // swapping with 3, 2 and then 1. Unflagged properties stay where they are, but they
-            // still advance the counter.
+            // propsCounter is the property's position in the posted list, deleted properties left
+            // out. Each reordered or added property is moved there by adjacent swaps, for example
+            // from index 4 to target 1 by swapping with 3, 2 and then 1. Unflagged properties stay
+            // where they are, but they still advance the counter.
             foreach (XPathNavigator property in props)
             {
                 if (property.GetAttribute("orderChanged", "") == "true" || property.GetAttribute("status", "") == "added")
