@@ -169,5 +169,17 @@ namespace SourceCode.Tests
                 Assert.Equal(1, cache.Count);
             }
         }
+
+        [Fact]
+        public void CacheWithoutACheckIntervalStillAsksTheExpiryFunction()
+        {
+            using (var cache = new Cache<string, int>(0, null, TimeSpan.Zero, (k, v) => v < 0))
+            {
+                cache["stale"] = -1;
+
+                int value;
+                Assert.False(cache.TryGetValue("stale", out value));
+            }
+        }
     }
 }

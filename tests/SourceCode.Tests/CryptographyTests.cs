@@ -27,6 +27,14 @@ namespace SourceCode.Tests
         }
 
         [Fact]
+        public void LargeSaltedItemReadsBackFromBase64()
+        {
+            var item = new SaltedItem("h", new byte[20000], new byte[16]);
+
+            Assert.Equal(20000, SaltedItem.FromBase64(item.ToBase64()).Data.Length);
+        }
+
+        [Fact]
         public void TamperedCipherTextIsRejected()
         {
             using (var protector = new SymmetricProtector(MasterKey))

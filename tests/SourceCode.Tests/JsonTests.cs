@@ -55,6 +55,16 @@ namespace SourceCode.Tests
         }
 
         [Fact]
+        public void ReaderJoinsASurrogatePairWrittenAsTwoEscapes()
+        {
+            var reader = new JsonReader("[\"\\ud83d\\ude00!\"]");
+            reader.Read();
+            reader.ReadStartArray();
+
+            Assert.Equal("\ud83d\ude00!", reader.ReadString());
+        }
+
+        [Fact]
         public void ReadingTheWrongTokenNamesWhatWasFound()
         {
             var reader = new JsonReader("[true]");

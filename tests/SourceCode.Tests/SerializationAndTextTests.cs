@@ -35,6 +35,27 @@ namespace SourceCode.Tests
             Assert.Equal("View", copy.Previous.Name);
         }
 
+        [Serializable]
+        public class TypeHolder
+        {
+            public Type Kind;
+            public List<int> Numbers;
+        }
+
+        [Fact]
+        public void FormatterRoundTripsOpenAndClosedGenericTypes()
+        {
+            var formatter = new FastBinaryFormatter();
+            var stream = new MemoryStream();
+
+            formatter.Serialize(stream, new TypeHolder { Kind = typeof(Dictionary<,>), Numbers = new List<int> { 4, 5 } });
+            stream.Position = 0;
+            var copy = (TypeHolder)formatter.Deserialize(stream);
+
+            Assert.Equal(typeof(Dictionary<,>), copy.Kind);
+            Assert.Equal(new[] { 4, 5 }, copy.Numbers);
+        }
+
         [Fact]
         public void PacketCoderReadsValuesBackInOrderIncludingCompressedStrings()
         {
@@ -60,6 +81,19 @@ namespace SourceCode.Tests
             Assert.False(Wildcard.Create("Forms/*").IsMatch("Forms/sub/Leave"));
             Assert.True(new Wildcard("a*c", WildcardOptions.None).IsMatch("ab/bc"));
             Assert.False(new Wildcard("a*c", WildcardOptions.None).IsMatch("ab/bC"));
+        }
+
+        [Fact]
+        public void PathStyleStarBeforeLiteralTextStaysInItsSegment()
+        {
+            Assert.False(Wildcard.Create("Forms/*.xml").IsMatch("Forms/sub/Leave.xml"));
+        }
+
+        [Fact]
+        public void DecimalFormatAcceptsFractionalNumbers()
+        {
+            var lookup = new Dictionary<string, int> { { "days", 0 } };
+            Assert.Equal(2.5d.ToString() + " days", FriendlyStringFormat.Format("{days DECIMAL} days", lookup, 2.5d));
         }
 
         [Fact]
