@@ -36,6 +36,20 @@ namespace SourceCode.ServiceObjectModel.Tests
             Assert.IsType<SqlException>(ex.InnerException);
         }
 
+        [Fact]
+        public void PlainHostServerConnectionStringWithTheHostKeyIsReturnedAsStored()
+        {
+            const string plain = "Integrated=True;IsPrimaryLogin=True;Authenticate=True;EncryptedPassword=False;Host=erp01;Port=5555";
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Core.Configuration.Registry.SoftwareKey() + @"SourceCode\connect\configuration", true))
+            {
+                key.SetValue("HostServerConnectionString", plain);
+
+                Assert.Equal(plain, Core.Configuration.Registry.GetHostServerConnectionString());
+                // The value written back encrypted goes to the hive's folder now, before the run removes it.
+                key.Flush();
+            }
+        }
+
         /// <summary>
         /// The console reaches the server's component repository over the gtcp channel the server publishes it on,
         /// as RemoteHostService does; the repository answers, and its first database read fails on the server.

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Reflection;
 using SourceCode.ServiceObjectModel.Core.Metadata;
+using SourceCode.ServiceObjectModel.Core.Remoting.Interfaces;
 using SourceCode.ServiceObjectModel.Selections.Query;
 using SourceCode.ServiceObjectModel.Server.Runtime.Attributes;
 using SourceCode.ServiceObjectModel.Server.Runtime.Backend;
@@ -61,6 +62,18 @@ namespace SourceCode.ServiceObjectModel.Tests
             Assert.Equal("SalesDocument", Assert.Single(server.CalledParameters).Name);
         }
 
+        [Fact]
+        public void RfcCallsLeaveOutTheParametersTheServiceItemExcludes()
+        {
+            RecordingServer server = new RecordingServer();
+            OrdersItem item = new OrdersItem();
+            item.SetExcludedParams(new[] { "Language" });
+
+            server.ServiceObjectModelInvoke(item, "GetDetail", new BackendConnectionInformation(), new object[] { "0000100", "EN" });
+
+            Assert.Equal("SalesDocument", Assert.Single(server.CalledParameters).Name);
+        }
+
         [ServiceObjectModelCommunicationMode("QUERY")]
         public class OrdersQuery
         {
@@ -79,6 +92,15 @@ namespace SourceCode.ServiceObjectModel.Tests
         {
             [ServiceObjectModelMethod("BAPI_SALESORDER_GETDETAIL")]
             public void GetDetail([ServiceObjectModelMethodParameter("SALESDOCUMENT", ServiceObjectModelTypes.Flat, InterfaceDirection.In)] string SalesDocument) { }
+        }
+
+        [ServiceObjectModelCommunicationMode("RFC")]
+        public class OrdersItem : ServiceItem
+        {
+            [ServiceObjectModelMethod("BAPI_SALESORDER_GETDETAIL")]
+            public void GetDetail(
+                [ServiceObjectModelMethodParameter("SALESDOCUMENT", ServiceObjectModelTypes.Flat, InterfaceDirection.In)] string SalesDocument,
+                [ServiceObjectModelMethodParameter("LANGUAGE", ServiceObjectModelTypes.Flat, InterfaceDirection.In)] string Language) { }
         }
 
         public class RecordingServer : ServiceObjectModelServer

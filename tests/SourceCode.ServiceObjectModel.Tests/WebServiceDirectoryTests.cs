@@ -12,10 +12,10 @@ namespace SourceCode.ServiceObjectModel.Tests
     {
         /// <summary>
         /// A local listener answers get_serviceDetail as a UDDI registry would: one binding with two descriptions
-        /// and an http access point, one with a mailto access point.
+        /// and an http access point, one with a mailto access point, one with an https access point.
         /// </summary>
         [Fact]
-        public void DescriptionUrlsAreTheHttpAccessPointsOncePerDescription()
+        public void DescriptionUrlsAreTheWebAccessPointsOncePerBinding()
         {
             int port = TestSettings.FreePort();
             HttpListener listener = new HttpListener();
@@ -31,6 +31,7 @@ namespace SourceCode.ServiceObjectModel.Tests
                     "<serviceDetail generic=\"2.0\" xmlns=\"urn:uddi-org:api_v2\"><businessService serviceKey=\"k1\"><bindingTemplates>" +
                     "<bindingTemplate><description>SOAP</description><description>WSDL</description><accessPoint URLType=\"http\">http://127.0.0.1/orders.asmx</accessPoint></bindingTemplate>" +
                     "<bindingTemplate><description>Mail</description><accessPoint URLType=\"mailto\">mailto:orders@example.org</accessPoint></bindingTemplate>" +
+                    "<bindingTemplate><description>Secure</description><accessPoint URLType=\"https\">https://127.0.0.1/orders.asmx</accessPoint></bindingTemplate>" +
                     "</bindingTemplates></businessService></serviceDetail></soap:Body></soap:Envelope>");
                 context.Response.ContentType = "text/xml";
                 context.Response.OutputStream.Write(answer, 0, answer.Length);
@@ -42,7 +43,7 @@ namespace SourceCode.ServiceObjectModel.Tests
 
                 serve.Wait(10000);
                 Assert.Contains("<serviceKey>k1</serviceKey>", request);
-                Assert.Equal(new[] { "http://127.0.0.1/orders.asmx", "http://127.0.0.1/orders.asmx" }, urls.ToArray());
+                Assert.Equal(new[] { "http://127.0.0.1/orders.asmx", "https://127.0.0.1/orders.asmx" }, urls.ToArray());
             }
             finally
             {
