@@ -87,6 +87,17 @@ namespace SourceCode.Forms.Utilities.Tests
         }
 
         [Fact]
+        public void FixDirtyGridLayouts_ViewRowWithNoCells_GetsItsCells()
+        {
+            View view = GetView(2, 0, 2);
+            var grid = (GridLayout)view.Canvas.Layout;
+
+            ClientTableLayout.FixDirtyGridLayouts(view);
+
+            Assert.Equal(2, grid.Rows[1].Cells.Count);
+        }
+
+        [Fact]
         public void FixDirtyDataInLayout_RowWiderThanTheColumns_AddsTheMissingColumns()
         {
             View view = GetView(3, 1);

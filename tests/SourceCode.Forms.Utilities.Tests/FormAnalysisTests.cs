@@ -2,9 +2,11 @@ using System;
 using System.Linq;
 using SourceCode.Clients.Tests;
 using SourceCode.Forms.Authoring;
+using SourceCode.Forms.Authoring.Eventing;
 using SourceCode.Forms.Controls.Web.Utilities;
 using SourceCode.Forms.Utilities.Design;
 using Xunit;
+using Action = SourceCode.Forms.Authoring.Eventing.Action;
 using View = SourceCode.Forms.Authoring.View;
 
 namespace SourceCode.Forms.Utilities.Tests
@@ -92,6 +94,41 @@ namespace SourceCode.Forms.Utilities.Tests
                 Assert.Equal(SourceCode.Framework.ValidationStatus.Error, view.Source.Validation.Status & SourceCode.Framework.ValidationStatus.Error);
                 Assert.True(analyzer.ContainsErrors(view));
             }
+        }
+
+        // The references of a form with one rule whose one action has the given property.
+        private static ReferenceCollection AnalyzeRuleAction(string property, string value, string nameValue)
+        {
+            var form = new Form("Order", "An order form");
+            var action = new Action(Guid.NewGuid()) { ActionType = ActionType.Validate };
+            action.Properties.Set(property, value, nameValue, null);
+            var handler = new Handler();
+            handler.Actions.Add(action);
+            var rule = new Event { EventType = EventType.Rule, Name = "Init", SourceGuid = form.Guid, SourceType = EventSourceType.Form };
+            rule.Handlers.Add(handler);
+            form.Events.Add(rule);
+            using (Analyzer analyzer = ConnectionClass.GetAnalyzer(new FakeHostServer((m, a) => Answer(EmployeeView(), m, a)), null))
+                return analyzer.Analyze(form, bypassMarks: true);
+        }
+
+        [Fact]
+        public void Analyze_ValidationGroupReboundToAnotherGroup_KeepsTheGroupGuid()
+        {
+            ReferenceItem group = Find(AnalyzeRuleAction("GroupID", Guid.NewGuid().ToString(), "Group1"), ReferenceType.ValidationGroup).Items[0];
+            Guid other = Guid.NewGuid();
+
+            group.Rebind(new Reference { ReferenceType = ReferenceType.ValidationGroup, Guid = other, Name = "Group2" });
+
+            Assert.Equal(other, group.GuidReference.Value);
+            Assert.Equal("Group2", group.NameReference.Value);
+        }
+
+        [Fact]
+        public void Analyze_SorterNamedByItsSourceId_TakesThatName()
+        {
+            ReferenceCollection references = AnalyzeRuleAction("Order", "<Sorters><Sorter SourceType=\"ObjectProperty\" SourceID=\"LastName\" /></Sorters>", null);
+
+            Assert.Equal("LastName", Find(references, ReferenceType.ObjectMethodReturn).Items[0].NameReference.Value);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using SourceCode.Forms.Authoring;
 using SourceCode.Forms.Authoring.Filters;
 using SourceCode.Forms.Utilities.Translation;
@@ -34,6 +35,25 @@ namespace SourceCode.Forms.Utilities.Tests
         }
 
         [Fact]
+        public void FixDirtyDataInLayout_RowWithNoCells_GetsItsCells()
+        {
+            var grid = new GridLayout(2, 3);
+            grid.Rows[1].Cells.Clear();
+
+            AuthoringTableLayout.FixDirtyDataInLayout(grid);
+
+            Assert.Equal(2, grid.Rows[1].Cells.Count);
+        }
+
+        [Fact]
+        public void GetTransitionDateTime_FixedDateRule_FallsOnItsDay()
+        {
+            var transition = TimeZoneInfo.TransitionTime.CreateFixedDateRule(new DateTime(1, 1, 1, 2, 0, 0), 3, 15);
+
+            Assert.Equal(new DateTime(1, 3, 15, 2, 0, 0), TimeZoneHelper.GetTransitionDateTime(transition));
+        }
+
+        [Fact]
         public void TemplateBuilder_ValuesAndContexts_BecomeANumberedTemplate()
         {
             var templates = new TemplateBuilderCollection();
@@ -62,6 +82,25 @@ namespace SourceCode.Forms.Utilities.Tests
             Assert.False(visitor.Visit(new ValueExpression("Hello")));
             Assert.Equal("Hello", key);
             Assert.True(visitor.Visit(new PropertyExpression(PropertyExpressionSourceType.Control, "x", ExpressionType.Text)));
+        }
+
+        private enum Size { Small, Little = Small, Large }
+
+        [Fact]
+        public void EnumParser_EnumWithTwoNamesForOneValue_ParsesTheSecondName()
+        {
+            Assert.Equal(Size.Small, EnumParser<Size>.Parse("Little"));
+        }
+
+        [Fact]
+        public void ToJson_CalledTwice_ListsEachChildOnce()
+        {
+            var form = new Item(Guid.Empty, 0, "Order", null, null, null, ItemType.Form, null);
+            form.Items.Add(new Item(Guid.Empty, 0, "Employee", null, null, null, ItemType.View, null));
+
+            string first = form.ToJson();
+
+            Assert.Equal(first, form.ToJson());
         }
     }
 }
