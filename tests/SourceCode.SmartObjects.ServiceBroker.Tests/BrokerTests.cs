@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
+using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using SourceCode.SmartObjects.ServiceBrokerStore;
@@ -158,6 +160,57 @@ namespace SourceCode.SmartObjects.ServiceBroker.Tests
             var instance = result.Element("serviceinstances").Element("serviceinstance");
             Assert.Equal("Greetings", (string)instance.Attribute("name"));
             Assert.NotEmpty((string)instance.Element("exception").Element("messages").Element("message"));
+        }
+
+        [Fact]
+        public void Definition_IsReadPastAnEmptyFirstElement()
+        {
+            var definition = new ExecuteSmartObject("<smartobjectroot name=\"Greeting\" guid=\"" + Guid.NewGuid() + "\" version=\"1\"><metadata/>" +
+                "<properties><property name=\"FirstName\" type=\"text\"/></properties></smartobjectroot>");
+            Assert.Equal("FirstName", definition.Properties.Single().Name);
+        }
+
+        [Fact]
+        public void ServiceFilter_RenamesAPropertyThatTwoBlocksMapFromTheSameName()
+        {
+            var package = Package(new Broker(null, null, null), TransactionType.Stop,
+                new ExecutionBlock(InstanceGuid, "Greetings", "GreetingService", "Greeter", "Greet", null, null),
+                new ExecutionBlock(InstanceGuid, "Greetings", "GreetingService", "Greeter", "Greet", null, null));
+            foreach (var block in package.ExecutionBlocks)
+            {
+                var name = new ExecutionBlockProperty("Name", "System.String", PropertyType.Text);
+                name.Mappings.Add(new Mapping { Type = MappingType.property, Name = "FirstName" });
+                block.Properties.Add(name);
+            }
+            package.Method.Filter = "<filterexp><equals><left><propertyexp name=\"FirstName\"/></left><right><valueexp>Ann</valueexp></right></equals></filterexp>";
+
+            Assert.Equal("Name", (string)XElement.Parse(package.GetServiceFilter()).Descendants("propertyexp").Single().Attribute("name"));
+        }
+
+        [Fact]
+        public void InputTableClone_KeepsTheParameterMappingsOfItsBlocks()
+        {
+            var block = new ExecutionBlock(InstanceGuid, "Greetings", "GreetingService", "Greeter", "Greet", null, null);
+            var salutation = new ExecutionBlockParameter("Salutation", "System.String", PropertyType.Text);
+            salutation.Mappings.Add(new Mapping { Type = MappingType.parameter, Name = "Salutation" });
+            block.Parameters.Add(salutation);
+
+            var clone = Package(new Broker(null, null, null), TransactionType.Continue, block).CloneForInputTable();
+
+            Assert.Equal("Salutation", clone.ExecutionBlocks.Single().Parameters.Single().Mappings.Single().Name);
+        }
+
+        [Fact]
+        public void MergedList_WithStartAndMaxRecords_SelectsThoseRows()
+        {
+            var broker = new Broker(null, null, null);
+            var reader = new SmartObjectResultReader(null, Package(broker, TransactionType.Stop), 0, 0, 10, 5, null, broker);
+            var select = new StringBuilder();
+
+            reader.BuildFilteredNonDirectExecutionQuery(select, new StringBuilder(), "[__TempTable01__]", new Dictionary<string, string>(), null, "[Name]", "[Name]");
+
+            Assert.Contains("WHERE RowNum > 10", select.ToString());
+            Assert.Contains("AND RowNum <= 15", select.ToString());
         }
 
         [Fact]
