@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using SourceCode.PersistableObjects.Dom;
 using Xunit;
@@ -95,6 +97,38 @@ namespace SourceCode.PersistableObjects.Tests
 		}
 
 		[Fact]
+		public void ReplaceChild_RefusesANodeThatAnotherContainerHolds()
+		{
+			var name = new PoObject("Name", null, null, "A");
+			var first = new PoObject("First", null, null, name);
+			var old = new PoObject("Old", null, null);
+			var second = new PoObject("Second", null, null, old);
+
+			Assert.Throws<InvalidOperationException>(() => second.ReplaceChild(old, name));
+			Assert.Same(first, name.Parent);
+			Assert.Same(old, second.Nodes().Single());
+		}
+
+		[Fact]
+		public void Dates_KeepTheirTextFormUnderACultureWithAnotherTimeSeparator()
+		{
+			var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+			culture.DateTimeFormat.TimeSeparator = ".";
+			var saved = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = culture;
+			try
+			{
+				var when = new DateTime(2020, 1, 2, 3, 4, 5, 600);
+				Assert.Equal("2020-01-02T03:04:05.6000000", PoConvert.ChangeType<string>(when));
+				Assert.Equal(when, PoConvert.ChangeType<DateTime>("2020-01-02T03:04:05.6000000"));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = saved;
+			}
+		}
+
+		[Fact]
 		public void Document_FindsObjectsByGuidThroughReplacementsAndDropsRepeatedInstances()
 		{
 			var guid = Guid.NewGuid();
@@ -122,7 +156,7 @@ namespace SourceCode.PersistableObjects.Tests
 			Assert.True(type == other);
 			Assert.Equal(type.GetHashCode(), other.GetHashCode());
 			Assert.False(type == PoType.GetType("Test.Design, Version=2.0.0.0", "Test.Design.Step"));
-			Assert.Throws<FormatException>(() => PoType.GetType("Test.Design.Step"));
+			Assert.Equal("Test.Design.Step", (string)PoType.GetType("Test.Design.Step"));
 			Assert.Same(PoAssembly.GetPoAssembly("Test.Design, Version=1.0.0.0"), type.Assembly);
 			Assert.Throws<FileLoadException>(() => PoAssembly.GetPoAssembly("Bad, Version=x"));
 		}
