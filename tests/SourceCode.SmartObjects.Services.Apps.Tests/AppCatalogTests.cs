@@ -61,6 +61,18 @@ namespace SourceCode.SmartObjects.Services.Apps.Tests
             _listener.Close();
         }
 
+        /// <summary>
+        /// The client offers a certificate of the machine's root store by its thumbprint.
+        /// </summary>
+        static string Thumbprint()
+        {
+            using (var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
+            {
+                store.Open(OpenFlags.OpenExistingOnly);
+                return store.Certificates[0].Thumbprint;
+            }
+        }
+
         BrokerHost Host()
         {
             var logger = Fake<ILogger>.Create((name, args) =>
@@ -74,18 +86,11 @@ namespace SourceCode.SmartObjects.Services.Apps.Tests
             var host = new BrokerHost(typeof(AppCatalogInstallerService),
                 Fake<IServiceMarshalling>.Create((name, args) => name == "GetHostedService" ? logger : name == "GetSecurityManagerContext" ? (object)security : null),
                 Fake<IServerMarshaling>.Create((name, args) => name == "GetSessionManagerContext" ? session : null));
-            // The client offers a certificate of the machine's root store by its thumbprint.
-            string thumbprint;
-            using (var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
-            {
-                store.Open(OpenFlags.OpenExistingOnly);
-                thumbprint = store.Certificates[0].Thumbprint;
-            }
             host.Describe(new Dictionary<string, string>
             {
                 ["Base URI"] = _baseUrl,
                 ["CDN Endpoint"] = "https://cdn.example",
-                ["Thumbprint"] = thumbprint,
+                ["Thumbprint"] = Thumbprint(),
                 ["AccessKey"] = "0f6c1e2d-3b4a-4c5d-8e9f-0a1b2c3d4e5f"
             });
             return host;
@@ -112,6 +117,17 @@ namespace SourceCode.SmartObjects.Services.Apps.Tests
             Assert.Equal("https://cdn.example/img/l1.png", row["ImageLarge1"]);
             Assert.Equal(DBNull.Value, row["ImageThumb2"] ?? DBNull.Value);
             Assert.StartsWith("GET /api/apps/getappdetails?appDetailId=" + AppId + "&accessKey=0f6c1e2d-3b4a-4c5d-8e9f-0a1b2c3d4e5f", Assert.Single(_requests));
+        }
+
+        [Fact]
+        public void CatalogClient_EncodesTheValuesItPutsInTheQuery()
+        {
+            _body = "[]";
+            using (var client = new SourceCode.Apps.Catalog.Client(new Uri(_baseUrl), Thumbprint()))
+                Assert.Empty(client.GetApps("Cloud", "5.0", Guid.Empty, Guid.Empty, Guid.Empty, "ann", "Dev tenant", "R&D", "a=b"));
+
+            var request = Assert.Single(_requests);
+            Assert.Contains("&owner=R%26D&info=a%3Db ", request);
         }
 
         [Fact]

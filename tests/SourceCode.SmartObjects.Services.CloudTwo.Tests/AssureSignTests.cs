@@ -56,6 +56,19 @@ namespace SourceCode.SmartObjects.Services.CloudTwo.Tests
         }
 
         [Fact]
+        public void GetEnvelope_ReturnsTheCompletionDate()
+        {
+            using (var api = new SecureStandIn((request, body) => SignIn(request, call => StandIn.Ok("{\"result\":{\"envelope\":{\"envelopeID\":\"env-1\",\"completionDate\":\"2024-05-06T07:08:09\"}}}"))))
+            {
+                var host = Host();
+                var rows = host.Execute("Envelope", "GetEnvelope", new Dictionary<string, string> { ["envelopeID"] = "env-1" }, "completionDate");
+
+                Assert.True(rows != null, host.Messages);
+                Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), Convert.ToDateTime(rows[0]["completionDate"]));
+            }
+        }
+
+        [Fact]
         public void Describe_TakesTheHostOfAKnownEnvironment_AndRefusesOtherHostsAndRefusedSignIns()
         {
             Tuple<int, string> answer = null;

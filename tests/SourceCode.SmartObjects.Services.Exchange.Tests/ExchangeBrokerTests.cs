@@ -36,11 +36,7 @@ namespace SourceCode.SmartObjects.Services.Exchange.Tests
         [Fact]
         public void DescribesItsObjects_AndCreateTaskSavesTheTaskInTheMailbox()
         {
-            // The client first finds the mailbox's address from its inbox id.
-            _ews.Answer("GetFolder", "<m:GetFolderResponse><m:ResponseMessages><m:GetFolderResponseMessage ResponseClass=\"Success\"><m:ResponseCode>NoError</m:ResponseCode>" +
-                    "<m:Folders><t:Folder><t:FolderId Id=\"AQInbox\" ChangeKey=\"AQ\"/></t:Folder></m:Folders></m:GetFolderResponseMessage></m:ResponseMessages></m:GetFolderResponse>")
-                .Answer("ConvertId", "<m:ConvertIdResponse><m:ResponseMessages><m:ConvertIdResponseMessage ResponseClass=\"Success\"><m:ResponseCode>NoError</m:ResponseCode>" +
-                    "<m:AlternateId Format=\"EwsId\" Id=\"AQInbox\" Mailbox=\"ann@corp.test\"/></m:ConvertIdResponseMessage></m:ResponseMessages></m:ConvertIdResponse>")
+            AnswerTheMailbox()
                 .Answer("CreateItem", "<m:CreateItemResponse><m:ResponseMessages><m:CreateItemResponseMessage ResponseClass=\"Success\"><m:ResponseCode>NoError</m:ResponseCode>" +
                     "<m:Items><t:Task><t:ItemId Id=\"AAMkTask1\" ChangeKey=\"EQ\"/></t:Task></m:Items></m:CreateItemResponseMessage></m:ResponseMessages></m:CreateItemResponse>");
             var host = new HostedBroker(typeof(Broker));
@@ -58,6 +54,48 @@ namespace SourceCode.SmartObjects.Services.Exchange.Tests
             Assert.Contains("<t:Subject>File report</t:Subject>", create);
             Assert.Contains("<t:Contacts><t:String>Bob</t:String><t:String>Eve</t:String></t:Contacts>", create);
             Assert.Contains("<t:Status>InProgress</t:Status>", create);
+        }
+
+        [Fact]
+        public void AutomaticReplyUpdateWithDatesSchedulesAMailboxThatHadNoDuration()
+        {
+            AnswerTheMailbox()
+                .Answer("GetUserOofSettings", "<m:GetUserOofSettingsResponse><m:ResponseMessage ResponseClass=\"Success\"><m:ResponseCode>NoError</m:ResponseCode></m:ResponseMessage>" +
+                    "<t:OofSettings><t:OofState>Disabled</t:OofState><t:ExternalAudience>None</t:ExternalAudience></t:OofSettings></m:GetUserOofSettingsResponse>")
+                .Answer("SetUserOofSettings", "<m:SetUserOofSettingsResponse><m:ResponseMessage ResponseClass=\"Success\"><m:ResponseCode>NoError</m:ResponseCode></m:ResponseMessage></m:SetUserOofSettingsResponse>");
+            var host = new HostedBroker(typeof(Broker));
+            host.Describe(new Dictionary<string, string> { ["EwsUrl"] = _ews.Url });
+
+            var rows = host.Execute("AutomaticReply", "Update", new Dictionary<string, string> { ["StartDate"] = "2030-05-01T09:00:00", ["EndDate"] = "2030-05-03T17:00:00" });
+            Assert.True(rows != null, host.Messages);
+            string set = _ews.Requests.Last();
+            Assert.Contains("<t:OofState>Scheduled</t:OofState>", set);
+            Assert.Contains("<t:Duration><t:StartTime>2030-05-01T09:00:00", set);
+        }
+
+        [Fact]
+        public void AppointmentCreateSkipsABlankAttendeeInTheList()
+        {
+            AnswerTheMailbox()
+                .Answer("CreateItem", "<m:CreateItemResponse><m:ResponseMessages><m:CreateItemResponseMessage ResponseClass=\"Success\"><m:ResponseCode>NoError</m:ResponseCode>" +
+                    "<m:Items><t:CalendarItem><t:ItemId Id=\"AAMkAppt1\" ChangeKey=\"EQ\"/></t:CalendarItem></m:Items></m:CreateItemResponseMessage></m:ResponseMessages></m:CreateItemResponse>");
+            var host = new HostedBroker(typeof(Broker));
+            host.Describe(new Dictionary<string, string> { ["EwsUrl"] = _ews.Url });
+
+            var rows = host.Execute("Appointment", "Create", new Dictionary<string, string> { ["Subject"] = "Review", ["StartDate"] = "2030-05-01T09:00:00",
+                ["EndDate"] = "2030-05-01T10:00:00", ["TimeZone"] = "UTC", ["RequiredAttendees"] = "bob@corp.test; ;eve@corp.test; " }, "Id");
+            Assert.True(rows != null, host.Messages);
+            string create = _ews.Requests.Last();
+            Assert.Equal(2, create.Split(new[] { "<t:Attendee>" }, StringSplitOptions.None).Length - 1);
+        }
+
+        // The client first finds the mailbox's address from its inbox id.
+        EwsStandIn AnswerTheMailbox()
+        {
+            return _ews.Answer("GetFolder", "<m:GetFolderResponse><m:ResponseMessages><m:GetFolderResponseMessage ResponseClass=\"Success\"><m:ResponseCode>NoError</m:ResponseCode>" +
+                    "<m:Folders><t:Folder><t:FolderId Id=\"AQInbox\" ChangeKey=\"AQ\"/></t:Folder></m:Folders></m:GetFolderResponseMessage></m:ResponseMessages></m:GetFolderResponse>")
+                .Answer("ConvertId", "<m:ConvertIdResponse><m:ResponseMessages><m:ConvertIdResponseMessage ResponseClass=\"Success\"><m:ResponseCode>NoError</m:ResponseCode>" +
+                    "<m:AlternateId Format=\"EwsId\" Id=\"AQInbox\" Mailbox=\"ann@corp.test\"/></m:ConvertIdResponseMessage></m:ResponseMessages></m:ConvertIdResponse>");
         }
     }
 }

@@ -111,7 +111,7 @@ namespace SourceCode.SmartObjects.Services.Management.Tests
             var rows = new List<Dictionary<string, object>>();
             using (var reader = result.GetDataReader())
             {
-                while (reader.Read())
+                while (reader != null && reader.Read())
                     rows.Add(Enumerable.Range(0, reader.FieldCount).ToDictionary(reader.GetName, reader.GetValue));
             }
             return rows;

@@ -1,5 +1,7 @@
 using System;
+using SourceCode.SmartObjects.Client.Filters;
 using SourceCode.SmartObjects.Services.ServiceSDK.Types;
+using SourceCode.SmartObjects.Services.SharePoint15.Common;
 using SourceCode.SmartObjects.Services.SharePoint15.Common.Constants;
 using SourceCode.SmartObjects.Services.SharePoint15.Common.Models;
 using SourceCode.SmartObjects.Services.SharePoint15.Common.Models.Definitions.Properties;
@@ -30,6 +32,26 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Tests
             Assert.Throws<ArgumentNullException>(() => K2List.GetDefaultContentType(deferredOrder));
             var unknownType = K2List.CreateNew(ListReply.Replace("0x0108\"}]}", "0x0101\"}]}"));
             Assert.Throws<ArgumentException>(() => K2List.GetDefaultContentType(unknownType));
+        }
+
+        [Fact]
+        public void ListReplyWithDeferredFieldsGivesAListWithoutFields()
+        {
+            var list = K2List.CreateNew(ListReply.Replace("\"Title\":\"Tasks\",", "\"Title\":\"Tasks\",\"Fields\":{\"__deferred\":{\"uri\":\"x\"}},"));
+
+            Assert.Equal("Tasks", list.GetProperty<string>("Title"));
+            Assert.Empty(list.Fields);
+        }
+
+        [Fact]
+        public void NotOverAndKeepsBothComparisons()
+        {
+            const string Comparison = "<equals><left><propertyexp name=\"{0}\" sotype=\"Text\"/></left><right><valueexp sotype=\"Text\">x</valueexp></right></equals>";
+            var filter = FilterObjects.GetLogicalFilter("<not><predicate><and><left>" + string.Format(Comparison, "A") + "</left><right>" + string.Format(Comparison, "B") + "</right></and></predicate></not>");
+
+            var and = Assert.IsType<And>(Assert.IsType<Not>(filter).Predicate);
+            Assert.NotNull(and.Left);
+            Assert.NotNull(and.Right);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Linq;
 using System.ServiceModel.Channels;
 using System.Xml;
 using System.Xml.Linq;
+using SourceCode.SmartObjects.Services.Endpoints.Common.Extensions;
 using SourceCode.SmartObjects.Services.Endpoints.Common.Extensions.Security;
 using Xunit;
 using UsernameToken = SourceCode.SmartObjects.Services.Endpoints.Common.UsernameToken;
@@ -67,6 +68,12 @@ namespace SourceCode.SmartObjects.Services.Tests
             Assert.False(BrokerHost.Execute(typeof(QuoteBroker), Describe(true), "GetQuote", "Read", doc, new Dictionary<string, string>(), parameters).Status);
             Assert.StartsWith("System.ArgumentException: A symbol is required.", BrokerHost.Messages(doc));
             Assert.Contains("Quotes.GetQuote", BrokerHost.Messages(doc));
+        }
+
+        [Fact]
+        public void ConvertValue_ConvertsToANullableSimpleType()
+        {
+            Assert.Equal(5, typeof(int?).ConvertValue("5"));
         }
 
         [Fact]
