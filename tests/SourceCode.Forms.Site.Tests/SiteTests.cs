@@ -109,6 +109,31 @@ namespace SourceCode.Forms.Site.Tests
         }
 
         /// <summary>
+        /// The resource script handler asked for a resource the site does not hold: it answers 500 with its fixed
+        /// message, not the exception with its stack.
+        /// </summary>
+        [Fact]
+        public void ResourceScriptHandlerAnswersAFailureWithoutTheException()
+        {
+            Serve("JsonResources.axd?resources=Nope", (response, body) =>
+            {
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                Assert.Equal("Failed To Build Resource", body);
+            });
+        }
+
+        /// <summary>
+        /// A mail message whose body element is empty is read with an empty body.
+        /// </summary>
+        [Fact]
+        public void MailMessageWithAnEmptyBodyIsRead()
+        {
+            var mail = new SourceCode.Forms.AppFramework.Runtime.Mail.MailModel();
+            mail.FromXml("<mailmessage><body></body></mailmessage>");
+            Assert.Equal(string.Empty, mail.Body);
+        }
+
+        /// <summary>
         /// The package resolve page of the SharePoint deployment site, on the forms site's base page: it registers the
         /// anti-XSRF settings as the script variables its requests read, then the common script bundle.
         /// </summary>

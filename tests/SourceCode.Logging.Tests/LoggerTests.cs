@@ -149,5 +149,18 @@ namespace SourceCode.Logging.Tests
             Assert.DoesNotContain("Secret1", text);
             Assert.Contains("Password=[Redacted Password]", text);
         }
+
+        [Fact]
+        public void ConfiguredHashAlgorithmWritesTheChecksumFile()
+        {
+            Logger logger = CreateLogger("", "<Property Name='HashAlgorithm' Value='MD5' />", DefaultDebug);
+
+            logger.LogInfoMessage("S", "Hashed entry");
+
+            string file = (string)logger.GetExtension("FileExtension").GetProperty("QualifiedLogFileName");
+            string checksum = Path.ChangeExtension(file, ".MD5");
+            Assert.True(File.Exists(checksum));
+            Assert.Contains("\"" + file + "\"", File.ReadAllText(checksum));
+        }
     }
 }
