@@ -796,6 +796,7 @@ namespace SourceCode.Workflow.Wizards.References.Project
                 if (string.IsNullOrEmpty(result))
                 {
                     AssemblyName assemblyName = CompileProxy(objFolderPath, tempPath, configFileName, outputFileName);
+                    // The proxy item is added only when compilation returned a name.
                     if (assemblyName == null)
                     {
                         return null;
@@ -803,17 +804,13 @@ namespace SourceCode.Workflow.Wizards.References.Project
                     List<ReferenceItem> referenceItems;
                     try
                     {
-                        // The proxy item is added only when compilation returned a name.
                         _serviceReferenceItem = new ReferenceItem();
-                        if (assemblyName != null)
-                        {
-                            string assemblyFileName = _serviceName + ".dll";
-                            string assemblyPath = Path.Combine(objFolderPath, assemblyFileName);
-                            _serviceReferenceItem.Location = assemblyPath;
-                            _serviceReferenceItem.AdditionalInfo.Add("AssemblyName", assemblyName);
-                            _serviceReferenceItem.Version = assemblyName.Version.ToString();
-                            _serviceReferenceItem.Name = assemblyName.Name;
-                        }
+                        string assemblyFileName = _serviceName + ".dll";
+                        string assemblyPath = Path.Combine(objFolderPath, assemblyFileName);
+                        _serviceReferenceItem.Location = assemblyPath;
+                        _serviceReferenceItem.AdditionalInfo.Add("AssemblyName", assemblyName);
+                        _serviceReferenceItem.Version = assemblyName.Version.ToString();
+                        _serviceReferenceItem.Name = assemblyName.Name;
                     }
                     catch
                     { }
