@@ -471,10 +471,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
             _bIsNewItem = true;
 
             // A fresh item is created for every run, in any wizard mode.
-            {
-                SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
-                SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.Group;
-            }
+            SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
+            SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.Group;
             RunSharePointGroupMiniWizard(SharePointPeopleAndGroupsItem);
         }
 
@@ -487,10 +485,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         {
             _bIsNewItem = true;
 
-            {
-                SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
-                SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.Site;
-            }
+            SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
+            SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.Site;
             RunMiniWizard(SharePointPeopleAndGroupsItem);
         }
 
@@ -502,10 +498,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         private void RunSharePointListMiniWizard_Click(object sender, RoutedEventArgs e)
         {
             _bIsNewItem = true;
-            {
-                SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
-                SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.List;
-            }
+            SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
+            SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.List;
             RunMiniWizard(SharePointPeopleAndGroupsItem);
         }
 
@@ -517,10 +511,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         private void RunSharePointFolderMiniWizard_Click(object sender, RoutedEventArgs e)
         {
             _bIsNewItem = true;
-            {
-                SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
-                SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.Folder;
-            }
+            SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
+            SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.Folder;
             RunMiniWizard(SharePointPeopleAndGroupsItem);
         }
 
@@ -532,10 +524,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         private void RunSharePointListItemMiniWizard_Click(object sender, RoutedEventArgs e)
         {
             _bIsNewItem = true;
-            {
-                SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
-                SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.ListItem;
-            }
+            SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
+            SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.ListItem;
             RunMiniWizard(SharePointPeopleAndGroupsItem);
         }
 
@@ -547,10 +537,8 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
         private void RunK2FieldMiniWizard_Click(object sender, RoutedEventArgs e)
         {
             _bIsNewItem = true;
-            {
-                SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
-                SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.K2Process;
-            }
+            SharePointPeopleAndGroupsItem = new SharePointPeopleAndGroupsItem();
+            SharePointPeopleAndGroupsItem.SharePointItemType = SharePointPeopleAndGroupsItem.eSharePointItemType.K2Process;
             RunK2FieldMiniWizard(SharePointPeopleAndGroupsItem);
         }
 
@@ -876,73 +864,71 @@ namespace SourceCode.Workflow.Wizards.SharePoint.PeopleAndGroups.Pages
                 _peopleAndGroupsTable.Columns.Add(dataColumn);
             }
             // Rows are produced for every item in the collection, in any wizard mode.
+            foreach (SharePointPeopleAndGroupsItem spItem in SharePointPeopleAndGroupsItemCollection)
             {
-                foreach (SharePointPeopleAndGroupsItem spItem in SharePointPeopleAndGroupsItemCollection)
+                // A SharePoint item yields one row for each user or group and one for each K2
+                // user or group. For example, 2 users and 1 K2 user give 3 rows, all sharing
+                // the item's InternalID.
+                if (spItem.SharePointItemType != SharePointPeopleAndGroupsItem.eSharePointItemType.K2Process)
                 {
-                    // A SharePoint item yields one row for each user or group and one for each K2
-                    // user or group. For example, 2 users and 1 K2 user give 3 rows, all sharing
-                    // the item's InternalID.
-                    if (spItem.SharePointItemType != SharePointPeopleAndGroupsItem.eSharePointItemType.K2Process)
+                    foreach (UserOrGroup currentUser in spItem.UserOrGroupCollection)
                     {
-                        foreach (UserOrGroup currentUser in spItem.UserOrGroupCollection)
-                        {
-                            _peopleAndGroupsRow = _peopleAndGroupsTable.NewRow();
-                            _peopleAndGroupsRow[0] = currentUser.Type.ToString();
-                            _peopleAndGroupsRow[1] = currentUser.LoginName;
+                        _peopleAndGroupsRow = _peopleAndGroupsTable.NewRow();
+                        _peopleAndGroupsRow[0] = currentUser.Type.ToString();
+                        _peopleAndGroupsRow[1] = currentUser.LoginName;
 
-                            CreateSharePointItemRow(_peopleAndGroupsRow, spItem);
+                        CreateSharePointItemRow(_peopleAndGroupsRow, spItem);
 
-                            _peopleAndGroupsRow[7] = spItem.InternalID;
+                        _peopleAndGroupsRow[7] = spItem.InternalID;
 
-                            _peopleAndGroupsTable.Rows.Add(_peopleAndGroupsRow);
-                        }
-
-                        foreach (K2UserOrGroup currentK2User in spItem.K2UserOrGroupCollection)
-                        {
-                            _peopleAndGroupsRow = _peopleAndGroupsTable.NewRow();
-                            // K2 entries are labelled with a fixed source string, because there is
-                            // no Type value to show.
-                            _peopleAndGroupsRow[0] = "K2UserOrGroup";
-                            _peopleAndGroupsRow[1] = currentK2User.K2Field;
-
-                            CreateSharePointItemRow(_peopleAndGroupsRow, spItem);
-
-                            _peopleAndGroupsRow[7] = spItem.InternalID;
-
-                            _peopleAndGroupsTable.Rows.Add(_peopleAndGroupsRow);
-                        }
+                        _peopleAndGroupsTable.Rows.Add(_peopleAndGroupsRow);
                     }
-                    else if (spItem.SharePointItemType == SharePointPeopleAndGroupsItem.eSharePointItemType.K2Process)
+
+                    foreach (K2UserOrGroup currentK2User in spItem.K2UserOrGroupCollection)
                     {
-                        // A K2Process item yields one row per pair of K2SharePointItem and user.
-                        // For example, 2 K2SharePointItems and 3 users give 6 rows. The
-                        // K2SharePointItem field is placed in the ListItem column, index 5, and
-                        // the Site to Folder columns are left empty.
-                        foreach (K2SharePointItem k2SharePointItem in spItem.K2SharePointItemCollection)
+                        _peopleAndGroupsRow = _peopleAndGroupsTable.NewRow();
+                        // K2 entries are labelled with a fixed source string, because there is
+                        // no Type value to show.
+                        _peopleAndGroupsRow[0] = "K2UserOrGroup";
+                        _peopleAndGroupsRow[1] = currentK2User.K2Field;
+
+                        CreateSharePointItemRow(_peopleAndGroupsRow, spItem);
+
+                        _peopleAndGroupsRow[7] = spItem.InternalID;
+
+                        _peopleAndGroupsTable.Rows.Add(_peopleAndGroupsRow);
+                    }
+                }
+                else if (spItem.SharePointItemType == SharePointPeopleAndGroupsItem.eSharePointItemType.K2Process)
+                {
+                    // A K2Process item yields one row per pair of K2SharePointItem and user.
+                    // For example, 2 K2SharePointItems and 3 users give 6 rows. The
+                    // K2SharePointItem field is placed in the ListItem column, index 5, and
+                    // the Site to Folder columns are left empty.
+                    foreach (K2SharePointItem k2SharePointItem in spItem.K2SharePointItemCollection)
+                    {
+                        foreach (UserOrGroup currentItem in spItem.UserOrGroupCollection)
                         {
-                            foreach (UserOrGroup currentItem in spItem.UserOrGroupCollection)
-                            {
-                                _peopleAndGroupsRow = _peopleAndGroupsTable.NewRow();
-                                _peopleAndGroupsRow[0] = currentItem.Type.ToString();
-                                _peopleAndGroupsRow[1] = currentItem.LoginName;
-                                _peopleAndGroupsRow[5] = k2SharePointItem.K2Field;
+                            _peopleAndGroupsRow = _peopleAndGroupsTable.NewRow();
+                            _peopleAndGroupsRow[0] = currentItem.Type.ToString();
+                            _peopleAndGroupsRow[1] = currentItem.LoginName;
+                            _peopleAndGroupsRow[5] = k2SharePointItem.K2Field;
 
-                                _peopleAndGroupsRow[7] = spItem.InternalID;
+                            _peopleAndGroupsRow[7] = spItem.InternalID;
 
-                                _peopleAndGroupsTable.Rows.Add(_peopleAndGroupsRow);
-                            }
+                            _peopleAndGroupsTable.Rows.Add(_peopleAndGroupsRow);
+                        }
 
-                            foreach (K2UserOrGroup k2UserOrGroup in spItem.K2UserOrGroupCollection)
-                            {
-                                _peopleAndGroupsRow = _peopleAndGroupsTable.NewRow();
-                                _peopleAndGroupsRow[0] = "K2UserOrGroup";
-                                _peopleAndGroupsRow[1] = k2UserOrGroup.K2Field;
-                                _peopleAndGroupsRow[5] = k2SharePointItem.K2Field;
+                        foreach (K2UserOrGroup k2UserOrGroup in spItem.K2UserOrGroupCollection)
+                        {
+                            _peopleAndGroupsRow = _peopleAndGroupsTable.NewRow();
+                            _peopleAndGroupsRow[0] = "K2UserOrGroup";
+                            _peopleAndGroupsRow[1] = k2UserOrGroup.K2Field;
+                            _peopleAndGroupsRow[5] = k2SharePointItem.K2Field;
 
-                                _peopleAndGroupsRow[7] = spItem.InternalID;
+                            _peopleAndGroupsRow[7] = spItem.InternalID;
 
-                                _peopleAndGroupsTable.Rows.Add(_peopleAndGroupsRow);
-                            }
+                            _peopleAndGroupsTable.Rows.Add(_peopleAndGroupsRow);
                         }
                     }
                 }
