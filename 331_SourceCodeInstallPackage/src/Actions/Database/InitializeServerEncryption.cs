@@ -184,7 +184,6 @@ namespace SourceCode.Install.Package.Actions.Database
         private void InstallCertificate(string thumbprint)
         {
             var certificateFile = _certFile;
-            var password = _password;
 
             if (!string.IsNullOrEmpty(certificateFile))
             {
@@ -196,7 +195,7 @@ namespace SourceCode.Install.Package.Actions.Database
                     Log.Write($"Cert does not exist, installing certificate: {certificateFile}");
 
                     // CDS certificates generated from Azure blob store has no password 
-                    var newcert = string.IsNullOrEmpty(password) ? new X509Certificate2(certificateFile, (string)null, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet) : new X509Certificate2(certificateFile, password, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
+                    var newcert = new X509Certificate2(certificateFile, string.IsNullOrEmpty(_password) ? null : _password, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
                     // The same certificate is added to both the personal and the trusted root
                     // stores of the local machine.
                     Certificates.InstallCert(newcert, StoreName.My, StoreLocation.LocalMachine);
