@@ -131,7 +131,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
 
             File file = listItem.File;
 
-            Stream contents;
+            byte[] contents;
             // Major version above 14 opens the binary through the object model in one query;
             // otherwise the contents are read with OpenBinaryDirect, which fetches the file by its
             // server-relative URL outside the batched query.
@@ -139,15 +139,15 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             {
                 ClientResult<Stream> stream = file.OpenBinaryStream();
                 Context.ClientContext.ExecuteQuery();
-                contents = stream.Value;
+                contents = FileFunctions.GetFileContents(stream.Value);
             }
             else
             {
                 using (FileInformation fileInfo = File.OpenBinaryDirect(Context.ClientContext, file.ServerRelativeUrl))
-                    return new FileInfoStruct(file, FileFunctions.GetFileContents(fileInfo.Stream), file.ListItemAllFields);
+                    contents = FileFunctions.GetFileContents(fileInfo.Stream);
             }
 
-            return new FileInfoStruct(file, FileFunctions.GetFileContents(contents), file.ListItemAllFields);
+            return new FileInfoStruct(file, contents, file.ListItemAllFields);
         }
 
         #endregion
