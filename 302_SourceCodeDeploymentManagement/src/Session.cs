@@ -909,15 +909,11 @@ namespace SourceCode.Deployment.Management
 							throw request.LastException;
 						}
 					}
-					else if ((this._active == true) && (this._cancelling == false))
+					else if ((this._active == true) || (this._cancelling == true))
 					{
 						// The AutoResetEvent is set by Enqueue and by Dispose. Either one wakes
-						// this wait early.
-						this._sendWaitHandle.WaitOne(heartBeatPeriod);
-					}
-					else if (this._cancelling == true)
-					{
-						// Keep waiting so a checkpoint queued by the cancelling thread is still run.
+						// this wait early. The wait goes on during a cancel, so a checkpoint
+						// queued by the cancelling thread is still run.
 						this._sendWaitHandle.WaitOne(heartBeatPeriod);
 					}
 				}
