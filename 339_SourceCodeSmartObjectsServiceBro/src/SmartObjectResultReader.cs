@@ -213,6 +213,16 @@ namespace SourceCode.SmartObjects.ServiceBroker
         }
 
         /// <summary>
+        /// A result filter needs both values non-negative and at least one non-zero. For example,
+        /// start 0 with max 0 means no filter, and start 10 with max 0 means all rows after the
+        /// tenth.
+        /// </summary>
+        bool IsResultFilter
+        {
+            get { return _startRecord >= 0 && _maxRecords >= 0 && (_startRecord != 0 || _maxRecords != 0); }
+        }
+
+        /// <summary>
         /// Is the result from one SmartObject?
         /// </summary>
         public bool IsSingle
@@ -390,10 +400,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
                     // several results the rows are merged and paged here.
                     bool serviceHandledPaging = _results.Count == 1 &&
                                                 _results[0].ServiceHandledPaging;
-                    // A result filter needs both values non-negative and at least one non-zero.
-                    // For example, start 0 with max 0 means no filter, and start 10 with max 0
-                    // means all rows after the tenth.
-                    bool isResultFilter = _startRecord >= 0 && _maxRecords >= 0 && (_startRecord != 0 || _maxRecords != 0);
+                    bool isResultFilter = IsResultFilter;
                     bool isPaging = _pageNumber > 0 && _pageSize > 0;
                     // && binds before ||, so this reads (no filter and no paging) or
                     // service-handled paging.
@@ -1045,7 +1052,7 @@ namespace SourceCode.SmartObjects.ServiceBroker
                 AppendLine(string.Format("SELECT COUNT(1) AS [{0}]", TotalRecordsColumnName), totalRecordsCommand);
             }
             AppendLine(string.Format("FROM {0}", "[__TempTable02__]"), selectCommand, totalRecordsCommand);
-            if (_startRecord >= 0 && _maxRecords >= 0 && (_startRecord != 0 || _maxRecords != 0))
+            if (IsResultFilter)
             {
                 AppendLine(string.Format("WHERE RowNum > {0}", _startRecord), selectCommand);
                 if (_maxRecords > 0)
