@@ -27,8 +27,9 @@ namespace SourceCode.Forms.AppFramework
             // names' exact casing.
             HeadersToRemove = new HashSet<string>((ConfigurationManager.AppSettings["Forms.Headers.Remove"] ?? "ETag;Last-Modified;Server;Date")
                 .Split(tokenSplit, StringSplitOptions.RemoveEmptyEntries));
-            PathPatterns = (ConfigurationManager.AppSettings["Forms.Headers.PathPatterns"] ?? "").Split(tokenSplit, StringSplitOptions.RemoveEmptyEntries);
-            ExcludedPatterns = (ConfigurationManager.AppSettings["Forms.Headers.ExcludedPatterns"] ?? "").Split(tokenSplit, StringSplitOptions.RemoveEmptyEntries);
+            // Patterns are lowercased once here, as the request URL they are matched against is.
+            PathPatterns = (ConfigurationManager.AppSettings["Forms.Headers.PathPatterns"] ?? "").ToLower().Split(tokenSplit, StringSplitOptions.RemoveEmptyEntries);
+            ExcludedPatterns = (ConfigurationManager.AppSettings["Forms.Headers.ExcludedPatterns"] ?? "").ToLower().Split(tokenSplit, StringSplitOptions.RemoveEmptyEntries);
 
             // Init runs for each HttpApplication instance, so the static settings are reassigned
             // each time with the same config values.
@@ -69,7 +70,7 @@ namespace SourceCode.Forms.AppFramework
                             // if any excluded url, skip it
                             if (ExcludedPatterns.Length > 0)
                                 foreach (string s in ExcludedPatterns)
-                                    if (url.Contains(s.ToLower()))
+                                    if (url.Contains(s))
                                         return;
 
                             // Exclusions are checked first, so a URL that matches both lists is
@@ -81,7 +82,7 @@ namespace SourceCode.Forms.AppFramework
                                 // check if needed to process the url
                                 foreach (string s in PathPatterns)
                                 {
-                                    if (url.Contains(s.ToLower()))
+                                    if (url.Contains(s))
                                     {
                                         // url is a match to process
                                         processUrl = true;
