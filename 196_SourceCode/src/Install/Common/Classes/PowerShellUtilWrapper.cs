@@ -42,10 +42,9 @@ namespace SourceCode.Install.Common.Classes
 
                 Process wrapper = new Process() { StartInfo = procInfo };
                 wrapper.Start();
-                // Waits with no timeout before reading stdout; output large enough to fill the
-                // pipe would block both processes.
+                var output = wrapper.StandardOutput.ReadToEnd();
                 wrapper.WaitForExit();
-                SC_Trace.Write(wrapper.StandardOutput.ReadToEnd());
+                SC_Trace.Write(output);
                 SC_Trace.Write("Exit Code: {0}", wrapper.ExitCode);
                 
                 // A missing helper or a non-.NET 4 system returns false without running anything.
