@@ -234,10 +234,9 @@ namespace SourceCode.Forms.AppFramework
             bool isCreatedDefaultService = false;
 
             XPathNodeIterator createdPropertiesNodeIterator = rootNav.Select("SmartObject/Props/Prop[@status = 'added']");
-            // The array is sized by a separate count of added props with Smartbox 'true', so every
-            // slot is filled only if that count matches the entries that pass the case-insensitive
-            // check below.
-            SmartPropertyDefinition[] Smartprops = new SmartPropertyDefinition[rootNav.Select("SmartObject/Props/Prop[@status = 'added' and Smartbox = 'true']").Count];
+            // The array is sized by a separate count of added props with Smartbox 'true' in any
+            // letter case, the same ones the case-insensitive check below fills in.
+            SmartPropertyDefinition[] Smartprops = new SmartPropertyDefinition[rootNav.Select("SmartObject/Props/Prop[@status = 'added' and translate(Smartbox, 'TRUE', 'true') = 'true']").Count];
             int i1 = 0;
             foreach (XPathNavigator propNav in createdPropertiesNodeIterator)
             {
