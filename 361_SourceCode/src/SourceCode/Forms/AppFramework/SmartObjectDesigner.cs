@@ -174,7 +174,7 @@ namespace SourceCode.Forms.AppFramework
             XPathNodeIterator newProps = navigator.Select("SmartObject/Props/Prop[@status = 'added']");
             // The array is sized to the number of added properties flagged Smartbox, and each one
             // is filled in at the loop below.
-            SmartPropertyDefinition[] sbProperties = new SmartPropertyDefinition[navigator.Select("SmartObject/Props/Prop[@status = 'added' and Smartbox = 'true']").Count];
+            SmartPropertyDefinition[] sbProperties = new SmartPropertyDefinition[navigator.Select("SmartObject/Props/Prop[@status = 'added' and translate(Smartbox, 'TRUE', 'true') = 'true']").Count];
             int sbIndex = 0;
 
             foreach (XPathNavigator property in newProps)
