@@ -249,7 +249,7 @@ namespace SourceCode.Forms.AppFramework
 		/// </summary>
 		/// <returns></returns>
 		public int GetVersionHashCode()
-			=> 0 ^ this.CreateDate.GetHashCode() ^ this.Hash.GetHashCode() ^ this.ModifiedDate.GetHashCode() ^ this.Size.GetHashCode() ^ this.UseMinifiedFiles.GetHashCode();
+			=> 0 ^ (this.CreateDate?.GetHashCode() ?? 0) ^ (this.Hash?.GetHashCode() ?? 0) ^ (this.ModifiedDate?.GetHashCode() ?? 0) ^ (this.Size?.GetHashCode() ?? 0) ^ this.UseMinifiedFiles.GetHashCode();
 
 		public override int GetHashCode()
 			=> 0 ^ this.CreateDate.GetHashCode() ^ this.FilePath.GetHashCode() ^ this.Hash.GetHashCode() ^ this.ModifiedDate.GetHashCode() ^ this.Size.GetHashCode() ^ this.UseMinifiedFiles.GetHashCode();
