@@ -160,7 +160,7 @@ namespace SourceCode.Forms.AppStudio
                             // denied.
                             bool canViewCategory = (objectsRights[smartObject.Guid] & (long)UserRight.Right.CanViewRelatedCategories) == (long)UserRight.Right.CanViewRelatedCategories;
 
-                            bool? canViewCategoryRelation = CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser);
+                            bool? canViewCategoryRelation = category != null ? CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser) : (bool?)null;
 
                             if (!canViewCategory || !canViewCategoryRelation.HasValue || !canViewCategoryRelation.Value)
                             {
@@ -239,7 +239,7 @@ namespace SourceCode.Forms.AppStudio
                         {
                             bool canViewCategory = (objectsRights[view.Guid] & (long)UserRight.Right.CanViewRelatedCategories) == (long)UserRight.Right.CanViewRelatedCategories;
 
-                            bool? canViewCategoryRelation = CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser);
+                            bool? canViewCategoryRelation = category != null ? CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser) : (bool?)null;
 
                             if (!canViewCategory || !canViewCategoryRelation.HasValue || !canViewCategoryRelation.Value)
                             {
@@ -365,7 +365,7 @@ namespace SourceCode.Forms.AppStudio
                         {
                             bool canViewCategory = (objectsRights[form.Guid] & (long)UserRight.Right.CanViewRelatedCategories) == (long)UserRight.Right.CanViewRelatedCategories;
 
-                            bool? canViewCategoryRelation = CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser);
+                            bool? canViewCategoryRelation = category != null ? CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser) : (bool?)null;
 
                             if (!canViewCategory || !canViewCategoryRelation.HasValue || !canViewCategoryRelation.Value)
                             {
@@ -467,11 +467,11 @@ namespace SourceCode.Forms.AppStudio
 
                         // For style profiles, editAll is cleared whenever rights are found, so
                         // "moveto" appears only if no style profile appears in the rights result.
-                        // The category check's return value is ignored, and a null category throws
-                        // here.
+                        // The category check's return value is ignored, and it is skipped for a null
+                        // category.
                         if (objectsRights.ContainsKey(styleProfile.Guid))
                         {
-                            CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser);
+                            if (category != null) CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser);
 
                             editAll = false;
 
@@ -605,7 +605,7 @@ namespace SourceCode.Forms.AppStudio
                                         {
                                             bool canViewCategory = (objectsRights[view.Guid] & (long)UserRight.Right.CanViewRelatedCategories) == (long)UserRight.Right.CanViewRelatedCategories;
 
-                                            bool? canViewCategoryRelation = CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser);
+                                            bool? canViewCategoryRelation = category != null ? CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser) : (bool?)null;
 
                                             if (!canViewCategory || !canViewCategoryRelation.HasValue || !canViewCategoryRelation.Value)
                                             {
@@ -655,7 +655,7 @@ namespace SourceCode.Forms.AppStudio
                                         {
                                             bool canViewCategory = (objectsRights[form.Guid] & (long)UserRight.Right.CanViewRelatedCategories) == (long)UserRight.Right.CanViewRelatedCategories;
 
-                                            bool? canViewCategoryRelation = CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser);
+                                            bool? canViewCategoryRelation = category != null ? CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser) : (bool?)null;
 
                                             if (!canViewCategory || !canViewCategoryRelation.HasValue || !canViewCategoryRelation.Value)
                                             {
@@ -779,7 +779,7 @@ namespace SourceCode.Forms.AppStudio
                                         // KeyNotFoundException here rather than being skipped.
                                         bool canViewCategory = (objectsRights[smartobjects.SmartObjects[0].Guid] & (long)UserRight.Right.CanViewRelatedCategories) == (long)UserRight.Right.CanViewRelatedCategories;
 
-                                        bool? canViewCategoryRelation = CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser);
+                                        bool? canViewCategoryRelation = category != null ? CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser) : (bool?)null;
 
                                         if (!canViewCategory || !canViewCategoryRelation.HasValue || !canViewCategoryRelation.Value)
                                         {
@@ -813,7 +813,7 @@ namespace SourceCode.Forms.AppStudio
 
                                     bool canViewCategory = (objectsRights[view.Guid] & (long)UserRight.Right.CanViewRelatedCategories) == (long)UserRight.Right.CanViewRelatedCategories;
 
-                                    bool? canViewCategoryRelation = CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser);
+                                    bool? canViewCategoryRelation = category != null ? CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser) : (bool?)null;
 
                                     if (!canViewCategory || !canViewCategoryRelation.HasValue || !canViewCategoryRelation.Value)
                                     {
@@ -846,7 +846,7 @@ namespace SourceCode.Forms.AppStudio
 
                                     bool canViewCategory = (objectsRights[form.Guid] & (long)UserRight.Right.CanViewRelatedCategories) == (long)UserRight.Right.CanViewRelatedCategories;
 
-                                    bool? canViewCategoryRelation = CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser);
+                                    bool? canViewCategoryRelation = category != null ? CheckUserObjectRight(category.Guid, GeneralRights.CanViewSmartObject, currentUser) : (bool?)null;
 
                                     if (!canViewCategory || !canViewCategoryRelation.HasValue || !canViewCategoryRelation.Value)
                                     {
