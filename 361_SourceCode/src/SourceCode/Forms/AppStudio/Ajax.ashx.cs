@@ -119,7 +119,7 @@ namespace SourceCode.Forms.AppStudio
             // Creating on all requires two things: the CreateSubObject bit on the object itself,
             // and the Checkout right on the category that contains it. A null answer from the
             // category check counts the same as false.
-            bool? hasRightsToCreateOnRoot = CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
+            bool? hasRightsToCreateOnRoot = category == null ? (bool?)null : CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
             if (!hasRightsToCreate || !hasRightsToCreateOnRoot.HasValue || !hasRightsToCreateOnRoot.Value)
             {
               hasRightsToCreateOnAll = false;
@@ -193,7 +193,7 @@ namespace SourceCode.Forms.AppStudio
           if (userObjectsRights.ContainsKey(view.Guid))
           {
             bool hasRightsToCreate = (userObjectsRights[view.Guid] & (long)GeneralRights.CreateSubObject) == (long)GeneralRights.CreateSubObject;
-            bool? hasRightsToCreateInCategory = CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
+            bool? hasRightsToCreateInCategory = category == null ? (bool?)null : CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
             if (!hasRightsToCreate || !hasRightsToCreateInCategory.HasValue || !hasRightsToCreateInCategory.Value)
             {
               hasRightsToCreateOnAll = false;
@@ -311,7 +311,7 @@ namespace SourceCode.Forms.AppStudio
           if (userObjectsRights.ContainsKey(form.Guid))
           {
             bool hasRightsToCreate = (userObjectsRights[form.Guid] & (long)GeneralRights.CreateSubObject) == (long)GeneralRights.CreateSubObject;
-            bool? hasRightsToCreateInCategory = CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
+            bool? hasRightsToCreateInCategory = category == null ? (bool?)null : CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
             if (!hasRightsToCreate || !hasRightsToCreateInCategory.HasValue || !hasRightsToCreateInCategory.Value)
             {
               hasRightsToCreateOnAll = false;
@@ -413,8 +413,11 @@ namespace SourceCode.Forms.AppStudio
           if (userObjectsRights.ContainsKey(style.Guid))
           {
             bool hasRightsToCreate = (userObjectsRights[style.Guid] & (long)GeneralRights.CreateSubObject) == (long)GeneralRights.CreateSubObject;
-            bool? hasRightsToCreateInCategory = CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
-            hasRightsToCreateOnAll = false;
+            bool? hasRightsToCreateInCategory = category == null ? (bool?)null : CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
+            if (!hasRightsToCreate || !hasRightsToCreateInCategory.HasValue || !hasRightsToCreateInCategory.Value)
+            {
+              hasRightsToCreateOnAll = false;
+            }
             if ((userObjectsRights[style.Guid] & (long)GeneralRights.Checkout) != (long)GeneralRights.Checkout)
             {
               hasRightsToManageOnAll = false;
@@ -498,8 +501,11 @@ namespace SourceCode.Forms.AppStudio
           if (userObjectsRights.ContainsKey(link.Guid))
           {
             bool hasRightsToCreate = (userObjectsRights[link.Guid] & (long)GeneralRights.CreateSubObject) == (long)GeneralRights.CreateSubObject;
-            bool? hasRightsToCreateInCategory = CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
-            hasRightsToCreateOnAll = false;
+            bool? hasRightsToCreateInCategory = category == null ? (bool?)null : CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
+            if (!hasRightsToCreate || !hasRightsToCreateInCategory.HasValue || !hasRightsToCreateInCategory.Value)
+            {
+              hasRightsToCreateOnAll = false;
+            }
             if ((userObjectsRights[link.Guid] & (long)GeneralRights.Delete) != (long)GeneralRights.Delete)
             {
               hasRightsToDeleteOnAll = false;
@@ -588,7 +594,7 @@ namespace SourceCode.Forms.AppStudio
                       hasRightsToUseAllCategories = false;
                     }
                     bool hasRightsToCreate = (userObjectsRights[smartObjectExplorer.SmartObjects[0].Guid] & (long)GeneralRights.CreateSubObject) == (long)GeneralRights.CreateSubObject;
-                    bool? hasRightsToCreateInCategory = CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
+                    bool? hasRightsToCreateInCategory = category == null ? (bool?)null : CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
                     if (!hasRightsToCreate || !hasRightsToCreateInCategory.HasValue || !hasRightsToCreateInCategory.Value)
                     {
                       hasRightsToCreateOnAll = false;
@@ -617,7 +623,7 @@ namespace SourceCode.Forms.AppStudio
                       hasRightsToUseAllCategories = false;
                     }
                     bool hasRightsToCreate = (userObjectsRights[view.Guid] & (long)GeneralRights.CreateSubObject) == (long)GeneralRights.CreateSubObject;
-                    bool? hasRightsToCreateInCategory = CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
+                    bool? hasRightsToCreateInCategory = category == null ? (bool?)null : CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
                     if (!hasRightsToCreate || !hasRightsToCreateInCategory.HasValue || !hasRightsToCreateInCategory.Value)
                     {
                       hasRightsToCreateOnAll = false;
@@ -646,7 +652,7 @@ namespace SourceCode.Forms.AppStudio
                       hasRightsToUseAllCategories = false;
                     }
                     bool hasRightsToCreate = (userObjectsRights[form.Guid] & (long)GeneralRights.CreateSubObject) == (long)GeneralRights.CreateSubObject;
-                    bool? hasRightsToCreateInCategory = CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
+                    bool? hasRightsToCreateInCategory = category == null ? (bool?)null : CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
                     if (!hasRightsToCreate || !hasRightsToCreateInCategory.HasValue || !hasRightsToCreateInCategory.Value)
                     {
                       hasRightsToCreateOnAll = false;
@@ -748,7 +754,7 @@ namespace SourceCode.Forms.AppStudio
                     if (userObjectsRights.ContainsKey(view.Guid))
                     {
                       bool hasRightsToCreate = (userObjectsRights[view.Guid] & (long)GeneralRights.CreateSubObject) == (long)GeneralRights.CreateSubObject;
-                      bool? hasRightsToCreateInCategory = CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
+                      bool? hasRightsToCreateInCategory = category == null ? (bool?)null : CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
                       if (!hasRightsToCreate || !hasRightsToCreateInCategory.HasValue || !hasRightsToCreateInCategory.Value)
                       {
                         hasRightsToCreateOnAll = false;
@@ -792,7 +798,7 @@ namespace SourceCode.Forms.AppStudio
                     if (userObjectsRights.ContainsKey(form.Guid))
                     {
                       bool hasRightsToCreate = (userObjectsRights[form.Guid] & (long)GeneralRights.CreateSubObject) == (long)GeneralRights.CreateSubObject;
-                      bool? hasRightsToCreateInCategory = CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
+                      bool? hasRightsToCreateInCategory = category == null ? (bool?)null : CheckUserObjectRight(category.Guid, GeneralRights.Checkout, currentUser);
                       if (!hasRightsToCreate || !hasRightsToCreateInCategory.HasValue || !hasRightsToCreateInCategory.Value)
                       {
                         hasRightsToCreateOnAll = false;
