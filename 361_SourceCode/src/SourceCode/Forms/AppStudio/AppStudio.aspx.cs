@@ -102,12 +102,19 @@ namespace SourceCode.Forms.AppStudio
             {
                 if (_formsManager == null)
                 {
-                    // Created once per page instance and reused; this page never disposes it,
-                    // unlike the separate manager opened in Page_Load.
+                    // Created once per page instance and reused; it is disposed when the page
+                    // unloads, separately from the manager opened in Page_Load.
                     _formsManager = ConnectionClass.GetFormsManager();
                 }
                 return _formsManager;
             }
+        }
+
+        protected override void OnUnload(EventArgs e)
+        {
+            _formsManager?.Dispose();
+            _formsManager = null;
+            base.OnUnload(e);
         }
 
         protected void Page_Load(object sender, EventArgs e)
