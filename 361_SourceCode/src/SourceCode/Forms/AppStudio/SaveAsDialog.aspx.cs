@@ -456,6 +456,8 @@ namespace SourceCode.Forms.AppStudio
         result = true;
       }
 
+      ConnectionClass.Cleanup(formsManager);
+
       return result;
     }
 
