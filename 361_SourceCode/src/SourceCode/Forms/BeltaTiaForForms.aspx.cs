@@ -112,13 +112,15 @@ namespace SourceCode.Forms
                 return input;
             }
 
-            // Each %uXXXX becomes the UTF-8 bytes of that code point; for example %u00E9 becomes
-            // %C3%A9. A lone surrogate value such as %uD800 makes ConvertFromUtf32 throw.
-            return System.Text.RegularExpressions.Regex.Replace(input, @"%u([0-9A-Fa-f]{4})", match =>
+            // Each run of %uXXXX becomes the UTF-8 bytes of those UTF-16 units; for example %u00E9 becomes
+            // %C3%A9. A lone surrogate value such as %uD800 is encoded as U+FFFD.
+            return System.Text.RegularExpressions.Regex.Replace(input, @"(?:%u([0-9A-Fa-f]{4}))+", match =>
                 string.Concat(
                     Encoding.UTF8
                         .GetBytes(
-                            char.ConvertFromUtf32(int.Parse(match.Groups[1].Value, System.Globalization.NumberStyles.HexNumber))
+                            match.Groups[1].Captures.Cast<System.Text.RegularExpressions.Capture>()
+                                .Select(c => (char)int.Parse(c.Value, System.Globalization.NumberStyles.HexNumber))
+                                .ToArray()
                         )
                         .Select(b => string.Format("%{0:X2}", b))
                         .ToArray())
