@@ -29,11 +29,6 @@ namespace SourceCode.Forms.Caching
         private static string[] _runtimeUrls;
 
         /// <summary>
-        /// DesignerUrl
-        /// </summary>
-        private static string _designerUrl;
-
-        /// <summary>
         /// LastSmartObjectServerVersion
         /// </summary>
         private static int? _lastSmartObjectServerVersion;
@@ -503,10 +498,8 @@ namespace SourceCode.Forms.Caching
         {
             // Local Cache InMemory
             _runtimeUrl = null;
-            // Only these in-process statics are reset here. The designer URL is rebuilt from
-            // whichever request next calls GetDesignerRuntimeUrl.
+            // Only these in-process statics are reset here.
             _runtimeUrls = null;
-            _designerUrl = null;
             // Setting the last version to null makes the next version refresh treat the cache as
             // stale, which clears every SmartObject entry.
             _lastSmartObjectServerVersion = null;
@@ -627,10 +620,9 @@ namespace SourceCode.Forms.Caching
         {
             if (configuration.Enabled)
             {
-                // This overload formats the key itself and never appends the culture suffix,
-                // unlike CacheKey. Callers that read through CacheGet with parameters only find
-                // this entry when Localize is off.
-                string key = string.Format(configuration.CacheKeyFormat, parameters);
+                // This overload builds the key with CacheKey, so the culture suffix applies here
+                // and CacheGet with the same parameters finds this entry.
+                string key = CacheKey(configuration, parameters);
 
                 Logging.Instance.WriteToLog(LoggingCategoryType.Processing, "CacheUtility", "CacheSet", key, LogType.Debug);
 
