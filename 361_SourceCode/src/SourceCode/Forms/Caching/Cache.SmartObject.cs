@@ -502,8 +502,8 @@ namespace SourceCode.Forms.Caching
 
                         if (!string.IsNullOrEmpty(url))
                         {
-                            // With two arguments, this binds to the params overload, so the key is
-                            // the bare format text with no culture suffix.
+                            // With two arguments, this binds to the params overload, which builds
+                            // the key with CacheKey, as the read above does.
                             CacheSet(RuntimeUrlCacheConfiguration, url);
                         }
                     }
@@ -564,29 +564,21 @@ namespace SourceCode.Forms.Caching
         }
 
         /// <summary>
-        /// Gets cached designer url to be used in the runtime.
+        /// Gets the designer url, from the current request, to be used in the runtime.
         /// </summary>
         /// <returns>URL.</returns>
         public static string GetDesignerRuntimeUrl()
         {
-            if (string.IsNullOrEmpty(_designerUrl))
-            {
-                HttpRequest request = HttpContext.Current.Request;
+            HttpRequest request = HttpContext.Current.Request;
 
-                if (request.Url.Port == 80 || request.Url.Port == 443)
-                {
-                    // The URL comes from the first request that reaches this method and is reused
-                    // for every later request until Clear. The host a request used afterwards does
-                    // not affect it.
-                    _designerUrl = request.Url.Scheme + "://" + request.Url.Host + request.ApplicationPath.TrimEnd(new char[] { '/' });
-                }
-                else
-                {
-                    _designerUrl = request.Url.Scheme + "://" + request.Url.Host + ":" + request.Url.Port.ToString() + request.ApplicationPath.TrimEnd(new char[] { '/' });
-                }
+            if (request.Url.Port == 80 || request.Url.Port == 443)
+            {
+                // The URL is built from the current request and is not stored, so the host
+                // one request used does not affect any other request.
+                return request.Url.Scheme + "://" + request.Url.Host + request.ApplicationPath.TrimEnd(new char[] { '/' });
             }
 
-            return _designerUrl;
+            return request.Url.Scheme + "://" + request.Url.Host + ":" + request.Url.Port.ToString() + request.ApplicationPath.TrimEnd(new char[] { '/' });
         }
 
         /// <summary>
