@@ -120,6 +120,7 @@ namespace SourceCode.Forms.Caching
                 {
                     // A read extends only the relevant expiry, the entry's or the cache's, and
                     // never shortens it.
+                    var expired = entry.IsExpired;
                     var now = Configuration.SlidingExpiration;
                     if (Configuration.PerItemExpiration)
                     {
@@ -136,7 +137,7 @@ namespace SourceCode.Forms.Caching
                         }
                     }
 
-                    if (!entry.IsExpired)
+                    if (!expired)
                     {
                         return entry.Item;
                     }
