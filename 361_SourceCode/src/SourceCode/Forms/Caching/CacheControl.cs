@@ -61,7 +61,7 @@ namespace SourceCode.Forms.Caching
             Sync = new object();
             _ignoreProxy = XmlConvert.ToBoolean((System.Configuration.ConfigurationManager.AppSettings["Forms.CacheControl.IgnoreProxy"] ?? "true").ToLowerInvariant());
             _warmupPageUrl = System.Configuration.ConfigurationManager.AppSettings["WarmupPageUrl"] ?? "~/Warmup.aspx";
-            _warmupPageUrl = _warmupPageUrl.Replace("~", HttpRuntime.AppDomainAppVirtualPath);
+            _warmupPageUrl = _warmupPageUrl.Replace("~", HttpRuntime.AppDomainAppVirtualPath == "/" ? "" : HttpRuntime.AppDomainAppVirtualPath);
         }
 
         /// <summary>
