@@ -388,7 +388,7 @@ namespace SourceCode.Forms
             {
                 // A missing key counts as disabled here ("true"), the opposite default to
                 // FeatureEnabled.
-                return Convert.ToBoolean(ConfigurationManager.AppSettings[feature] ?? "true").ToString().ToLowerInvariant();
+                return (!Convert.ToBoolean(ConfigurationManager.AppSettings[feature] ?? "false")).ToString().ToLowerInvariant();
             }
         }
 
