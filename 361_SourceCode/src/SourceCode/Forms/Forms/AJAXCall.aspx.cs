@@ -253,56 +253,62 @@ namespace SourceCode.Forms.Forms
         /// </summary>
         private string CloneForm(string formID, string formName, string categoryPath, string checkIn, string cloneViews, string viewIDs, string viewNames)
         {
-            FormsManager manager = ConnectionClass.GetFormsManager();
-            Guid id = new Guid(formID);
-            string definition = manager.GetFormDefinition(id);
-
-            if (string.IsNullOrEmpty(definition))
+            using (FormsManager manager = ConnectionClass.GetFormsManager())
             {
-                throw new Exception(string.Format(Resources.ExceptionHandler.FormNotFound, formName));
-            }
+                Guid id = new Guid(formID);
+                string definition = manager.GetFormDefinition(id);
 
-            FormsHelper helper = ConnectionClass.GetFormsHelper(Global.EnabledFeatures);
-            Definitions definitions = new Definitions();
-
-            if (cloneViews == "true")
-            {
-                //Views
-                XmlDocument xml = XmlHelper.CreateXmlDocument(definition);
-                string[] viewIDsArray = viewIDs.Split(',');
-                string[] viewNameArray = viewNames.Split(',');
-                for (int i = 0; i < viewIDsArray.Length; i++)
+                if (string.IsNullOrEmpty(definition))
                 {
-                    // Ids are upper-cased before matching, so the ViewID attributes in the
-                    // definition must be stored upper-case to match. Ids that are not found are
-                    // skipped silently, and no view is cloned for them.
-                    if (xml.SelectSingleNode("//Item[@ViewID=" + XmlHelper.XPathParameterEncode(viewIDsArray[i].ToUpper()) + "]") is XmlElement element)
-                    {
-                        Authoring.View view = GetClonedView(viewIDsArray[i], viewNameArray[i]);
-                        // The form item is repointed to the clone's new Guid before the definition
-                        // is re-serialized, so the cloned form refers to the cloned views.
-                        element.SetAttribute("ViewID", view.Guid.ToString());
-                        definitions.Add(view);
-                    }
+                    throw new Exception(string.Format(Resources.ExceptionHandler.FormNotFound, formName));
                 }
-                definition = xml.OuterXml;
+
+                FormsHelper helper = ConnectionClass.GetFormsHelper(Global.EnabledFeatures);
+                Definitions definitions = new Definitions();
+
+                if (cloneViews == "true")
+                {
+                    //Views
+                    XmlDocument xml = XmlHelper.CreateXmlDocument(definition);
+                    string[] viewIDsArray = viewIDs.Split(',');
+                    string[] viewNameArray = viewNames.Split(',');
+                    for (int i = 0; i < viewIDsArray.Length; i++)
+                    {
+                        // Ids are matched against the ViewID attributes in the definition without
+                        // regard to case. Ids that are not found are skipped silently, and no view
+                        // is cloned for them.
+                        if (xml.SelectSingleNode("//Item[translate(@ViewID,'abcdef','ABCDEF')=" + XmlHelper.XPathParameterEncode(viewIDsArray[i].ToUpper()) + "]") is XmlElement element)
+                        {
+                            Authoring.View view = GetClonedView(viewIDsArray[i], viewNameArray[i]);
+                            // The form item is repointed to the clone's new Guid before the definition
+                            // is re-serialized, so the cloned form refers to the cloned views.
+                            element.SetAttribute("ViewID", view.Guid.ToString());
+                            definitions.Add(view);
+                        }
+                    }
+                    definition = xml.OuterXml;
+                }
+                // The form is cloned after the view ids are rewritten, so the clone carries the new
+                // references. A unique system name is required, while the display name is taken as
+                // given.
+                Form clone = (Form)((ICloneable)new Form(definition)).Clone();
+                clone.DisplayName = formName;
+                clone.Name = helper.GetUniqueFormSystemName(formName);
+                definitions.Add(clone);
+                // Views and form go out in one definitions batch. checkIn must parse as a boolean: a
+                // null gives false, and any other text throws.
+                manager.Deploy(definitions.ToXml(), categoryPath, Convert.ToBoolean(checkIn));
+                return "true";
             }
-            // The form is cloned after the view ids are rewritten, so the clone carries the new
-            // references. A unique system name is required, while the display name is taken as
-            // given.
-            Form clone = (Form)((ICloneable)new Form(definition)).Clone();
-            clone.DisplayName = formName;
-            clone.Name = helper.GetUniqueFormSystemName(formName);
-            definitions.Add(clone);
-            // Views and form go out in one definitions batch. checkIn must parse as a boolean: a
-            // null gives false, and any other text throws.
-            manager.Deploy(definitions.ToXml(), categoryPath, Convert.ToBoolean(checkIn));
-            return "true";
         }
 
         private Authoring.View GetClonedView(string viewID, string viewName)
         {
-            string definition = ConnectionClass.GetFormsManager().GetViewDefinition(new Guid(viewID));
+            string definition;
+            using (FormsManager viewManager = ConnectionClass.GetFormsManager())
+            {
+                definition = viewManager.GetViewDefinition(new Guid(viewID));
+            }
 
             if (string.IsNullOrEmpty(definition))
             {
@@ -322,9 +328,12 @@ namespace SourceCode.Forms.Forms
         private string GetFormViews(string FormID)
         {
             StringBuilder sb = new StringBuilder();
-            FormsManager manager = ConnectionClass.GetFormsManager();
-            Guid formID = new Guid(FormID);
-            ViewExplorer viewExplorer = manager.GetViewsForForm(formID);
+            ViewExplorer viewExplorer;
+            using (FormsManager manager = ConnectionClass.GetFormsManager())
+            {
+                Guid formID = new Guid(FormID);
+                viewExplorer = manager.GetViewsForForm(formID);
+            }
 
             using (XmlWriter writer = XmlHelper.CreateXmlWriter(sb))
             {
