@@ -266,7 +266,7 @@ namespace SourceCode.Forms.Forms
                     pgName.CssClass = "unAuthorized";
                 }
                 else
-                if (categoryId > 1 /*for backwards compatibility*/)
+                if (categoryId > 1 /*for backwards compatibility*/ && category != null)
                 {
                     pgCategoryId.Value = category.Id.ToString();
                     pgCategoryDisplayPath.Value = category.FullPath;
