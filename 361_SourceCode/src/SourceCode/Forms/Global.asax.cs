@@ -374,7 +374,7 @@ namespace SourceCode.Forms
             {
                 string url = Request.FilePath;
 
-                if (!url.EndsWith(".aspx") && !url.EndsWith(".ashx"))
+                if (!url.EndsWith(".aspx", StringComparison.OrdinalIgnoreCase) && !url.EndsWith(".ashx", StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
