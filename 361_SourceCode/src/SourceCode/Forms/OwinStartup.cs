@@ -31,7 +31,7 @@ namespace SourceCode.Forms
             {
                 // Replaces the whole protocol set for every outgoing ServicePointManager
                 // connection in the process.
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             }
 
             if (showpii)
