@@ -248,15 +248,14 @@ namespace SourceCode.Forms
                         }
                         else
                         {
-                            // The last matching value wins; if no value matches, the display stays
+                            // The last matching entry wins; if no entry matches, the display stays
                             // empty.
-                            for (int j = 0; j < Values.Length; j++)
+                            for (int j = 0; j < Entry.Length; j++)
                             {
-                                if (Values[j] == _vallist)
+                                if (Entry[j] == _vallist)
                                 {
-                                    // Indexing Entry with a position from Values assumes both
-                                    // lists are the same length; a longer SelectionValue throws
-                                    // here.
+                                    // The stored text is the display text, so it is matched
+                                    // against the entries, as the options below are.
                                     _display = HttpUtility.HtmlEncode(Entry[j]);
                                 }
                             }
@@ -287,8 +286,8 @@ namespace SourceCode.Forms
                                     _val = Entry[j];
                                 }
 
-                                // The selected option is matched on display text, unlike the span
-                                // above, which matches on value.
+                                // The selected option is matched on display text, like the span
+                                // above.
                                 if (Entry[j] == this.GetValueFromNode())
                                 {//<option value="value">display</option>
                                     writer.Write("<option value=\"{1}\" selected=\"selected\">{0}</option>", HttpUtility.HtmlEncode(Entry[j]), HttpUtility.HtmlEncode(_val));
@@ -484,6 +483,7 @@ namespace SourceCode.Forms
                 _itemList.Add("'" + item.controlid.Replace(this.ClientID + "_", string.Empty) + "'");
             }
             _addtionalScript.Append(string.Format("{0} = new PropertyGrid('{0}');", this.ClientID));
+            this.Page.ClientScript.RegisterStartupScript(typeof(PropertyGrid), this.ClientID, _addtionalScript.ToString(), true);
 
             base.OnPreRender(e);
         }
