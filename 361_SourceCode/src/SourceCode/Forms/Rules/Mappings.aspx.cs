@@ -75,6 +75,8 @@ namespace SourceCode.Forms.Rules
             // produce duplicate IDs.
             step.ID = settingName + "_wizard_step";
 
+            this.AddStepContainersPanes(step, settingsSubMethodText, settingName);
+
             RuleMappingWizard.Steps.Add(step);
         }
 
