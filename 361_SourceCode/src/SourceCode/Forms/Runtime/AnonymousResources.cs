@@ -19,8 +19,7 @@ namespace SourceCode.Forms.Runtime
     {
       string result = null;
 
-      // The result of the base call is discarded, so this override always returns null.
-      base.ProcessAdditionalMethods(method, context, entry);
+      result = base.ProcessAdditionalMethods(method, context, entry);
 
       return result;
     }
