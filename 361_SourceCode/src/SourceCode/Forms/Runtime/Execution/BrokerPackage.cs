@@ -72,14 +72,14 @@ namespace SourceCode.Forms.Runtime.Execution
 		#region ICloneable
 
 		/// <summary>
-		/// Throws NullReferenceException when Item or MetaData is null, for example when the
-		/// package had no "metadata" property.
+		/// Throws NullReferenceException when Item is null. A null MetaData, for example when the
+		/// package had no "metadata" property, is copied as null.
 		/// </summary>
 		internal BrokerPackage Clone()
 		{
 			return new BrokerPackage
 			{
-				Item = (BrokerItem) Item.Clone(), MetaData = (BrokerMetaData) MetaData.Clone()
+				Item = (BrokerItem) Item.Clone(), MetaData = MetaData == null ? null : (BrokerMetaData) MetaData.Clone()
 			};
 		}
 
