@@ -326,12 +326,14 @@ namespace SourceCode.Forms.Runtime.Execution
 			if(!String.IsNullOrEmpty(this.StartDate))
 				writer.WriteNameValue("StartDate", this.StartDate);
 
-			// ProcInstID is never written, so it is missing from JSON read back from the browser.
 			if ( !String.IsNullOrEmpty(this.ActID) )
 				writer.WriteNameValue("ActID", this.ActID);
 
 			if ( !String.IsNullOrEmpty(this.ActInstID) )
 				writer.WriteNameValue("ActInstID", this.ActInstID);
+
+			if ( !String.IsNullOrEmpty(this.ProcInstID) )
+				writer.WriteNameValue("ProcInstID", this.ProcInstID);
 
 			if ( !String.IsNullOrEmpty(this.MetaData) )
 				writer.WriteNameValue("MetaData", this.MetaData);
