@@ -372,6 +372,9 @@ namespace SourceCode.Forms.Runtime.Execution
 			if(this.ExpectedDuration != null && !string.IsNullOrEmpty(this.ExpectedDuration.Value))
 				writer.WriteNameValue("ExpectedDuration", this.ExpectedDuration.Value);
 
+			if(!string.IsNullOrEmpty(this.Folder))
+				writer.WriteNameValue("Folder", this.Folder);
+
 			if(this.Folio != null && !string.IsNullOrEmpty(this.Folio.Value))
 				writer.WriteNameValue("Folio", this.Folio.Value);
 
