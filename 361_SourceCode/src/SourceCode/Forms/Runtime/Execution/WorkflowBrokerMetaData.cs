@@ -81,7 +81,7 @@ namespace SourceCode.Forms.Runtime.Execution
       if (!string.IsNullOrEmpty(Type))
         writer.WriteNameValue("actualvalue", Type);
       if (!string.IsNullOrEmpty(Value))
-        writer.WriteNameValue("value", Type);
+        writer.WriteNameValue("value", Value);
     }
     #endregion
 
