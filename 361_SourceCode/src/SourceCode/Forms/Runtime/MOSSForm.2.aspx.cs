@@ -22,7 +22,7 @@ namespace SourceCode.Forms.Runtime
                 foreach (string qry in Request.QueryString)
                 {
                     if (i > 0) { concanator = "&"; }
-                    url = url + concanator + qry + "=" + Request.QueryString[qry];
+                    url = url + concanator + HttpUtility.UrlEncode(qry) + "=" + HttpUtility.UrlEncode(Request.QueryString[qry]);
                     i++;
                 }
                 iframeRuntimeForm.Attributes["src"] = HttpUtility.HtmlAttributeEncode(url);
