@@ -93,7 +93,7 @@ namespace SourceCode.Forms.Runtime
                 {
                     if (nodeIte.Current.MoveToChild("body", string.Empty))
                     {
-                        StringBuilder sb = new StringBuilder(getMessageProperties(nodeIte.Current));
+                        StringBuilder sb = new StringBuilder(HttpUtility.HtmlEncode(getMessageProperties(nodeIte.Current)));
                         sb.Replace("\n", "<br/>");
                         sb.Replace("\r", "<br/>");
                         this.MessageBody.InnerHtml = sb.ToString();
@@ -103,7 +103,7 @@ namespace SourceCode.Forms.Runtime
                     if (nodeIte.Current.MoveToChild("heading", string.Empty))
                     {
                         messageHeader = getMessageProperties(nodeIte.Current);
-                        this.MessageHeading.InnerHtml = messageHeader;
+                        this.MessageHeading.InnerHtml = HttpUtility.HtmlEncode(messageHeader);
                         nodeIte.Current.MoveToParent();
                     }
 
