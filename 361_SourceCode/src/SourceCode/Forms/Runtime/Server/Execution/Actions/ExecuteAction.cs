@@ -256,7 +256,7 @@ namespace SourceCode.Forms.Runtime.Server.Execution.Actions
           else if (sourceType == Client.Eventing.MappingSourceType.ViewField)
           {
             // The SourceID must be a GUID here, or the parse throws.
-            var fieldDefinition = this.Controller.Fields.FirstOrDefault(f => f.Guid == Guid.Parse(sourceID));
+            var fieldDefinition = this.Controller?.Fields.FirstOrDefault(f => f.Guid == Guid.Parse(sourceID));
             if (fieldDefinition != null)
             {
               // For example, ContextType Primary, context C and object O give "Primary_C_O", which
@@ -484,7 +484,7 @@ namespace SourceCode.Forms.Runtime.Server.Execution.Actions
         {
           viewData.ControlId = controlID;
         }
-        else if (this.Controller.ViewType != "Capture")
+        else if (this.Controller != null && this.Controller.ViewType != "Capture")
         {
           viewData.PreviousActionGuid = this.Action.Guid;
         }
@@ -516,7 +516,7 @@ namespace SourceCode.Forms.Runtime.Server.Execution.Actions
     private void UpdateControlSelection(string controlId, RuntimeServerViewData viewData)
     {
       // After executing a control, make sure we have selected a value to preview.
-      var control = this.Controller.Controls
+      var control = this.Controller?.Controls
                                 .FirstOrDefault(c => c.ControlId == controlId
                                                      && c.Properties.Get("AllowEmptySelection") != null
                                                      && c.Properties.GetValues("AllowEmptySelection") != null
@@ -552,7 +552,7 @@ namespace SourceCode.Forms.Runtime.Server.Execution.Actions
       var viewData = this.ExecutionData.ViewData
         .LastOrDefault(vd => vd.ViewGuid == viewGuid && vd.InstanceGuid == this.Action.InstanceGuid);
 
-      if (viewData != null)
+      if (viewData != null && this.Controller != null)
       {
         var viewFields = this.ExecutionData.FieldValues.EnsureCollectionItems(this.Action.InstanceGuid.ToString());
         // Only fields already present for this instance are updated. A null value from the data
