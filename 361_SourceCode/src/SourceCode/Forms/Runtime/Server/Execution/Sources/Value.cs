@@ -17,15 +17,16 @@ namespace SourceCode.Forms.Runtime.Server.Execution.Sources
 			if (!string.IsNullOrEmpty(value))
 			{
 
-				// The double backslash is replaced first, so a sequence such as
+				// The text is split at each double backslash first, so a sequence such as
 				// backslash-backslash-n becomes backslash followed by n, and other sequences are
 				// left as they are.
-				value = value.Replace("\\\\", "\\")
+				value = string.Join("\\", Array.ConvertAll(value.Split(new[] { "\\\\" }, StringSplitOptions.None),
+								part => part
 									.Replace("\\r", "\r")
 									.Replace("\\n", "\n")
 									.Replace("\\t", "\t")
 									.Replace(@"\'", "'")
-									.Replace("\\\"", "\"");
+									.Replace("\\\"", "\"")));
 			}
 			return value;
 		}
