@@ -66,7 +66,6 @@ namespace SourceCode.Forms.Runtime.Xlsx
             {
                 var name = reader.ReadName();
 
-                // Names other than Display and Datatype have their values left unread here.
                 switch (name.ToUpperInvariant())
                 {
                     case "DISPLAY":
@@ -74,6 +73,9 @@ namespace SourceCode.Forms.Runtime.Xlsx
                         break;
                     case "DATATYPE":
                         this.Datatype = reader.ReadString();
+                        break;
+                    default:
+                        reader.Skip();
                         break;
                 }
             }
