@@ -278,7 +278,7 @@ namespace SourceCode.Forms.SmartObjects
                 // call.
                 soXml = soDoc.OuterXml;
               }
-              else if (!string.IsNullOrEmpty(cat.Attributes["Catid"].Value))
+              else if (cat != null && !string.IsNullOrEmpty(cat.Attributes["Catid"].Value))
               {
                 var df = new AppFramework.DesignerFramework();
                 // Catid must be an integer string; otherwise int.Parse throws.
