@@ -354,6 +354,7 @@ namespace SourceCode.Forms.Utilities.Design
                     this.Analyzer.NameLookup[item.Key] = item.Value;
                 }
 
+                List<IBaseNamedObject> checkedItems = new List<IBaseNamedObject>();
                 foreach (IBaseNamedObject item in items)
                 {
                     Type type = item.GetType();
@@ -365,10 +366,13 @@ namespace SourceCode.Forms.Utilities.Design
                     
                     this.Analyzer.GuidLookup[new Key<string, Guid>(type.FullName, item.Guid)] = item;
                     this.Analyzer.NameLookup[new Key<string, string>(type.FullName, item.Name)] = item;
+                    checkedItems.Add(item);
+                }
 
-                    // Each item is registered in the lookups before it is checked, so an item is
-                    // visible to itself. An item checked early in the loop cannot see items that
-                    // come after it.
+                foreach (IBaseNamedObject item in checkedItems)
+                {
+                    // Every item is registered in the lookups before any is checked, so an item
+                    // can see itself and all the other supplied items.
                     if (this.Analyzer.ContainsErrors(item))
                     {
                         itemsWithErrors[item.Guid] = item;
