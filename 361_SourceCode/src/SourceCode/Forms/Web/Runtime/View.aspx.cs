@@ -433,6 +433,10 @@ namespace SourceCode.Forms.Web.Runtime
 						Response.Cache.SetCacheability(HttpCacheability.NoCache);
 					}
 				}
+				catch (ThreadAbortException)
+				{
+					throw;
+				}
 				catch (Exception ex)
 				{
 					Logging.Instance.LogException(ex);
