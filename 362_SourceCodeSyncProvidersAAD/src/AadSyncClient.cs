@@ -251,7 +251,7 @@ namespace SourceCode.Sync.Providers.AAD
                             }
                         } while (moreJsonPagesToBeRetrieved);
                     }
-                    catch (OperationCanceledException)
+                    catch (OperationCanceledException) when (cancelToken.IsCancellationRequested)
                     { /* ignore */ }
                     catch (Exception)
                     {
