@@ -109,12 +109,15 @@ namespace SourceCode.EventBus.Scheduler.Server
         {
             // Reverting drops the session user's identity so the schedule is read under the
             // service account; the session user is impersonated again before returning.
-            _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            Schedule schedule = Admin.GetSchedule(id);
-
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-
-            return schedule;
+            try
+            {
+                _securityManager.RevertSessionUserToSelf(_sessionCookie);
+                return Admin.GetSchedule(id);
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
         /// <summary>
@@ -156,13 +159,12 @@ namespace SourceCode.EventBus.Scheduler.Server
                     ScheduleProcessing.RemoveMissingIgnore(schedule.ID);
                 }
 
-                // Impersonation is restored on this path only; the finally block does nothing but
-                // dispose the admin.
-                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 return scheduleInstanceID;
             }
             finally
             {
+                // Impersonation is restored on every path before the admin is disposed.
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 if (admin != null)
                 {
                     admin.Dispose();
@@ -186,11 +188,10 @@ namespace SourceCode.EventBus.Scheduler.Server
                 _securityManager.RevertSessionUserToSelf(_sessionCookie);
 
                 admin.DeleteSchedule(id);
-
-                _securityManager.ImpersonateSessionUser(_sessionCookie);
             }
             finally
             {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 if (admin != null)
                 {
                     admin.Dispose();
