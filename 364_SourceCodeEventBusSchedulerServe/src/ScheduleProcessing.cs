@@ -212,14 +212,14 @@ namespace SourceCode.EventBus.Scheduler.Server
 
                     ServerImplimentation.logMessage(className + MethodName, 7519, scheduleInstance.ID.ToString());
 
-                    // The event fires when the schedule has no occurrence limit (zero or less),
-                    // when runs so far are below the limit, or when the end date is not after now.
+                    // The event fires when the schedule has no occurrence limit (zero or less) or
+                    // its runs so far are below the limit, and its end date is still after now.
                     try
                     {
                         //check the end date time stamp
-                        if (scheduleInstance.Schedule.RecurrenceRange.Occurrences <= 0 ||
-                            (scheduleInstance.Schedule.SuccessfulCount + scheduleInstance.Schedule.FailedCount) < scheduleInstance.Schedule.RecurrenceRange.Occurrences ||
-                            !(scheduleInstance.Schedule.RecurrenceRange.EndDate > DateTime.Now))
+                        if ((scheduleInstance.Schedule.RecurrenceRange.Occurrences <= 0 ||
+                            (scheduleInstance.Schedule.SuccessfulCount + scheduleInstance.Schedule.FailedCount) < scheduleInstance.Schedule.RecurrenceRange.Occurrences) &&
+                            scheduleInstance.Schedule.RecurrenceRange.EndDate > DateTime.Now)
                         {
                             schedulerEvents.RaiseScheduleExecute(new ScheduleEventArgs(scheduleInstance.ScheduleID.ToString(), scheduleInstance.Schedule.Name));
 
