@@ -163,7 +163,7 @@ namespace SourceCode.EventBus.Scheduler.Server
                         schedule.RecurrencePatternDaily.ID = (int)dataRow["RecurencePatternID"];
                         schedule.RecurrencePatternDaily.EveryXDays = (int)dataRow["EveryXDays"];
                         schedule.RecurrencePatternDaily.EveryWeekDay = (bool)dataRow["EveryWeekDay"];
-                        schedule.RecurrencePatternDaily.StartTime = dataRow["StartTime"] == null ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
+                        schedule.RecurrencePatternDaily.StartTime = dataRow["StartTime"] == DBNull.Value ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
                         break;
 
                     case 2://weekly
@@ -177,7 +177,7 @@ namespace SourceCode.EventBus.Scheduler.Server
                         schedule.RecurrencePatternWeekly.Friday = (bool)dataRow["Friday"];
                         // The column name is spelled as the query returns it.
                         schedule.RecurrencePatternWeekly.Saturday = (bool)dataRow["Saterday"];
-                        schedule.RecurrencePatternWeekly.StartTime = dataRow["StartTime"] == null ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
+                        schedule.RecurrencePatternWeekly.StartTime = dataRow["StartTime"] == DBNull.Value ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
                         break;
 
                     case 3://monthly
@@ -186,7 +186,7 @@ namespace SourceCode.EventBus.Scheduler.Server
                         schedule.RecurrencePatternMonthly.EveryXMonth = (int)dataRow["EveryXMonth"];
                         schedule.RecurrencePatternMonthly.WeekX = (int)dataRow["WeekX"];
                         schedule.RecurrencePatternMonthly.DayType = (int)dataRow["DayType"];
-                        schedule.RecurrencePatternMonthly.StartTime = dataRow["StartTime"] == null ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
+                        schedule.RecurrencePatternMonthly.StartTime = dataRow["StartTime"] == DBNull.Value ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
                         break;
 
                     case 4://yearly
@@ -197,7 +197,7 @@ namespace SourceCode.EventBus.Scheduler.Server
                         schedule.RecurrencePatternYearly.DayX = (int)dataRow["YearDayX"];
                         schedule.RecurrencePatternYearly.WeekX = (int)dataRow["YearWeekX"];
                         schedule.RecurrencePatternYearly.DayType = (int)dataRow["YearDayType"];
-                        schedule.RecurrencePatternYearly.StartTime = dataRow["StartTime"] == null ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
+                        schedule.RecurrencePatternYearly.StartTime = dataRow["StartTime"] == DBNull.Value ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
                         break;
 
                 }
