@@ -245,16 +245,14 @@ namespace SourceCode.Viewflow.HTML5Viewer.Model
         /// </summary>
         internal void UpdateWebViewLatestEventStatus()
         {
-            // The running maximum is reset for each activity, not for each event. It carries
-            // across that activity's events. An event's status changes only when one of its
-            // instances is at least as high as every instance seen for the earlier events of the
-            // same activity.
+            // The running maximum is reset for each event, so each event's status follows its
+            // own newest instance.
             int _latestEventInst = 0;
             foreach (Activity _act in Activities)
             {
-                _latestEventInst = 0;
                 foreach (Event _evt in _act.Events)
                 {
+                    _latestEventInst = 0;
                     foreach (EventInstance _evtStatus in _evt.EventInst)
                     {
                         _latestEventInst = _latestEventInst < _evtStatus.EventInstID ? _evtStatus.EventInstID : _latestEventInst;
@@ -722,7 +720,8 @@ namespace SourceCode.Viewflow.HTML5Viewer.Model
 
                     _coordinates.Add(String.Format("{0},{1}", _pointX, _pointY));
 
-                    _coordinates.Add(String.Format("{0},{1}", _pointX, (defaultEndY - 15)));
+                    _pointY = defaultEndY - 15;
+                    _coordinates.Add(String.Format("{0},{1}", _pointX, _pointY));
                 }
 
                 _coordinates.Add(String.Format("{0},{1}", defaultEndX, _pointY));
@@ -1190,9 +1189,9 @@ namespace SourceCode.Viewflow.HTML5Viewer.Model
             int _latestEventInst = 0;
             foreach (Activity _act in Activities)
             {
-                _latestEventInst = 0;
                 foreach (Event _evt in _act.Events)
                 {
+                    _latestEventInst = 0;
                     foreach (EventInstance _evtStatus in _evt.EventInst)
                     {
                         if (_latestEventInst < _evtStatus.EventInstID)
