@@ -66,7 +66,7 @@ namespace SourceCode.Sync.Identity
             || !string.IsNullOrWhiteSpace(DisplayName)
             || !string.IsNullOrWhiteSpace(Description)
             || !string.IsNullOrWhiteSpace(Email)
-            || ManagerKey.HasValue
+            || ManagerKey?.HasValue == true
             || IdentityType != IdentityType.Unknown
             || IdentityStatus != IdentityStatus.None;
 
@@ -112,8 +112,8 @@ namespace SourceCode.Sync.Identity
             DisplayName = displayName;
             Description = description;
             Email = email;
-            // A null manager is stored as given, and ManagerKey.HasValue in HasValue would then
-            // throw. The overloads without a manager pass null here.
+            // A null manager is stored as given, and HasValue then treats the manager as having no
+            // value. The overloads without a manager pass null here.
             ManagerKey = managerKey;
             // Overloads that pass default end up with the zero value of each enum.
             IdentityType = type;
