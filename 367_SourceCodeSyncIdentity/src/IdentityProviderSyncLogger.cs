@@ -140,11 +140,11 @@ namespace SourceCode.Sync.Identity
         /// <param name="methodName">The method name this logging method is called from. This will be automatically populated via the <see cref="CallerMemberNameAttribute"/> attribute.</param>
         public void LogJson(string message, (string Key, object Value)[] additionalInfo = null, [CallerMemberName] string methodName = "")
         {
-            // Although named LogJson, this writes at Warning level. The dictionary is also passed
-            // as a single template argument, so only a placeholder in message would pick it up.
+            // Although named LogJson, this writes at Warning level. The message is passed as a
+            // template argument, so its braces are not read as placeholders.
             using (_logger?.BeginScope(Concat(methodName, additionalInfo)))
             {
-                _logger?.LogWarning(message, Concat(methodName, additionalInfo));
+                _logger?.LogWarning("{message}", message);
             }
         }
 
