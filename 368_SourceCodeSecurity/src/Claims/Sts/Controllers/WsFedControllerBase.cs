@@ -131,8 +131,8 @@ namespace SourceCode.Security.Claims.Sts.Controllers
                 var CheckHashTime = hashtime.GetValue(0).ToString();
                 var HashCounter = int.Parse(hashtime.GetValue(1).ToString());
 
-                // The stored value is a time of day only, so Parse attaches today's date.
-                DateTime cachedTime = DateTime.Parse(CheckHashTime);
+                // The stored value is a time of day only, so today's UTC date is attached.
+                DateTime cachedTime = DateTime.UtcNow.Date.Add(DateTime.Parse(CheckHashTime).TimeOfDay);
                 // A stored time later than now, as when it parses to 23:59:58 just after midnight,
                 // resets the count.
                 if (cachedTime > DateTime.UtcNow)
@@ -229,7 +229,7 @@ namespace SourceCode.Security.Claims.Sts.Controllers
 
         /// <summary>
         /// Hosts may be separated by commas, semicolons or pipes. "a.com, b.com" becomes
-        /// ^(?i)http(s)?://(a.com|b.com)(:|/), so a colon or slash must follow the host.
+        /// ^(?i)http(s)?://(a\.com|b\.com)(:\d+)?(/|$), so only a port, a slash or the end may follow the host.
         /// </summary>
         internal static void ConfigureDefaultReplyUrlHosts(string defaulReplyUrlHosts)
         {
@@ -237,8 +237,8 @@ namespace SourceCode.Security.Claims.Sts.Controllers
             {
                 defaulReplyUrlHosts = "localhost|127.0.0.1";
             }
-            defaulReplyUrlHosts = defaulReplyUrlHosts.Replace(" ", "").Replace(",", "|").Replace(";", "|");
-            DefaultReplyUrlsRegEx = new Regex(String.Format(@"^(?i)http(s)?://({0})(:|/)", defaulReplyUrlHosts));
+            defaulReplyUrlHosts = String.Join("|", Array.ConvertAll(defaulReplyUrlHosts.Replace(" ", "").Split(',', ';', '|'), Regex.Escape));
+            DefaultReplyUrlsRegEx = new Regex(String.Format(@"^(?i)http(s)?://({0})(:\d+)?(/|$)", defaulReplyUrlHosts));
         }
     }
 }
