@@ -30,8 +30,8 @@ namespace SourceCode.SmartObjects.Services.Endpoints.WebService.Extensions
 
 				if (schemaInclude != null && !String.IsNullOrEmpty(schemaInclude.SchemaLocation))
 				{
-					// Relative schema locations resolve against the WSDL address, also at deeper
-					// levels, since wsdlLocation is passed down unchanged.
+					// Relative schema locations resolve against the address of the including
+					// document; deeper levels receive the address of the schema that includes them.
 					Uri wsdlUri = new Uri(wsdlLocation);
 					Uri schemaUri = new Uri(wsdlUri, schemaInclude.SchemaLocation);
 
@@ -50,7 +50,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.WebService.Extensions
 							using (Stream stream = webClient.OpenRead(schemaUri))
 							{
 								XmlSchema schema = XmlSchema.Read(stream, null);
-								serviceInstance.AddTypeSchema(importer, schema, wsdlLocation, schemas);
+								serviceInstance.AddTypeSchema(importer, schema, schemaUri.AbsoluteUri, schemas);
 
 								importer.Schemas.Add(schema);
 							}
@@ -180,7 +180,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.WebService.Extensions
 		{
 			try
 			{
-				webClient.OpenRead(url);
+				webClient.OpenRead(url)?.Dispose();
 
 				return true;
 			}
