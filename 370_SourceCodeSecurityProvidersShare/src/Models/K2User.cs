@@ -55,8 +55,8 @@ namespace SourceCode.Security.Providers.SharePoint.Models
 
         private string GetPropertyForName(string name)
         {
-            // A null stored value would throw on ToString before the emptiness check.
-            if (Properties != null && Properties.ContainsKey(name) && !string.IsNullOrEmpty(Properties[name].ToString()))
+            // A null stored value is checked before ToString and read as empty.
+            if (Properties != null && Properties.ContainsKey(name) && !string.IsNullOrEmpty(Properties[name]?.ToString()))
                 return Properties[name].ToString();
             else
                 return string.Empty;
