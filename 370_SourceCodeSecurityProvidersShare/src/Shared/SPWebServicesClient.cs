@@ -42,6 +42,7 @@ namespace SourceCode.Security.Providers.SharePoint.Shared
                     SourceCode.SharePoint.WebServices.K2SPSites splcheck = new SourceCode.SharePoint.WebServices.K2SPSites();
                     splcheck.Credentials = GetCredentials(_sharePointSiteURL);
                     splcheck.Url = CombinePaths(_sharePointSiteURL, "_vti_bin/K2SPSites.asmx");
+                    Utils.GetCertificateForSsl(splcheck, _certificateList, _providerUserProperties);
                     _isClaimsSite = splcheck.IsClaimsSite();
                 }
                 return _isClaimsSite;
@@ -90,7 +91,7 @@ namespace SourceCode.Security.Providers.SharePoint.Shared
                     // switch to the default label.
                     fqName = GetFQNameFromClaimsInfo(spGroup.LoginName == null ? spGroup.Name : spGroup.LoginName, (spGroup.ClaimInfo == null ? string.Empty :spGroup.ClaimInfo.OriginalIssuer), (spGroup.ClaimInfo == null ? string.Empty : spGroup.ClaimInfo.Value), fqName.Label, false);
                     // A null FQN means the name was not resolved, so no group is returned.
-                    if (fqName.FQN != null)
+                    if (fqName != null && fqName.FQN != null)
                     {
                         groupProps.Add("ID", fqName.FullName);
                         groupProps.Add("Name", fqName.FullName);
