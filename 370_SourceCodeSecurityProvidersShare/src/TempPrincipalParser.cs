@@ -55,7 +55,7 @@ namespace SourceCode.Security.Providers.SharePoint
       get
       {
         // Built once per process; changes to the config section need a restart to take effect.
-        if (_exclusionSet == null)
+        if (_exclusionSet == null && Exclusions != null)
         {
           _exclusionSet = new HashSet<string>();
           foreach (GroupProviderConfigurationExclusionElement exclusion in Exclusions)
@@ -272,7 +272,7 @@ namespace SourceCode.Security.Providers.SharePoint
 
       var upn = loginName;
       // If the profile has no UPN, the login name passed in is returned unchanged.
-      if (profileProperties.Count() > 0)
+      if (!string.IsNullOrEmpty(profileProperties.FirstOrDefault()))
       {
         upn = profileProperties.First();
       }
