@@ -208,6 +208,12 @@ namespace SourceCode.Forms.SP15.Artifacts
                     context.Response.Cache.SetCacheability(HttpCacheability.NoCache);
                     context.Response.Write(response);
                 }
+
+                if (_connection != null)
+                {
+                    _connection.Dispose();
+                    _connection = null;
+                }
             }
         }
 
@@ -557,6 +563,9 @@ namespace SourceCode.Forms.SP15.Artifacts
                     DeleteSharePointIntegrationWorkflow.Properties["SiteURL"].Value = siteUrl;
                     DeleteSharePointIntegrationWorkflow.Properties["ListId"].Value = listId;
                     server.ExecuteScalar(DeleteSharePointIntegrationWorkflow);
+
+                    server.Connection.Dispose();
+                    WorkflowManager.Connection.Dispose();
                 }
                 #endregion
 
@@ -679,6 +688,8 @@ namespace SourceCode.Forms.SP15.Artifacts
 
             bool bHasAccess = false;
             bool.TryParse(result.Properties["HasAccess"].Value, out bHasAccess);
+
+            server.Connection.Dispose();
 
             return bHasAccess;
         }
