@@ -144,8 +144,8 @@ namespace SourceCode.Forms.SP15.Artifacts
 
         public string SetDetailsHeader()
         {
-            // The path is not encoded here, unlike the name in SetCatName.
-            return "CALRELIO Designer > All Items > " + _catPath;
+            // The path is HTML-encoded, like the name in SetCatName.
+            return "CALRELIO Designer > All Items > " + Server.HtmlEncode(_catPath);
         }
 
         public string SetMessage()
