@@ -16,17 +16,18 @@ namespace SourceCode.SmartObjects.Services.WorkflowImporter.Clients
         {
             get
             {
-                // The field is set before the connection opens, so if opening throws, later calls
-                // reuse the half-opened server instead of trying again.
+                // The field is set only after the connection opens, so if opening throws, later calls
+                // try again.
                 if (_serviceManagementServer == null)
                 {
                     var secMgr = _serverMarshaling.GetSecurityManagerContext();
                     var sessionMgr = _serverMarshaling.GetSessionManagerContext();
                     var connString = secMgr.GetSessionConnectionString(sessionMgr.CurrentSessionCookie);
-                    _serviceManagementServer = new ServiceManagementServer();
-                    _serviceManagementServer.CreateConnection();
-                    _serviceManagementServer.Connection.Open(connString);
-                    _serviceManagementServer.Connection.ImpersonateIfPassThrough(_serverMarshaling, _serverMarshaling.GetSessionManagerContext().CurrentSessionCookie);
+                    var server = new ServiceManagementServer();
+                    server.CreateConnection();
+                    server.Connection.Open(connString);
+                    server.Connection.ImpersonateIfPassThrough(_serverMarshaling, _serverMarshaling.GetSessionManagerContext().CurrentSessionCookie);
+                    _serviceManagementServer = server;
                 }
 
                 return _serviceManagementServer;
