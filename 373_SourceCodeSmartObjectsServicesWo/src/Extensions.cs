@@ -52,9 +52,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowImporter
                 case SoType.File:
                     return "System.String";
                 case SoType.Image:
-                    // "System.Bool" is returned as written here; callers get exactly this string
-                    // back.
-                    return "System.Bool";
+                    return "System.String";
             }
 
             return "System.String";
