@@ -11,18 +11,18 @@ namespace SourceCode.Configuration.Client.Models
     public class ServiceTypeResponse
     {
         /// <summary>
-        /// Get-only auto-properties have no setter that a serializer could call through the
-        /// property.
+        /// Private setters let the serializer assign the values while callers can only read
+        /// them.
         /// </summary>
         [DataMember(Name = "ID")]
-        public Guid ID { get; }
+        public Guid ID { get; private set; }
         [DataMember(Name = "DisplayName")]
-        public string DisplayName { get; }
+        public string DisplayName { get; private set; }
         [DataMember(Name = "Endpoint")]
-        public string Endpoint { get;  }
+        public string Endpoint { get; private set; }
         [DataMember(Name = "Enabled")]
-        public bool Enabled { get; }
+        public bool Enabled { get; private set; }
         [DataMember(Name = "TimeoutInMinutes")]
-        public int TimeoutInMinutes { get;  }
+        public int TimeoutInMinutes { get; private set; }
     }
 }
