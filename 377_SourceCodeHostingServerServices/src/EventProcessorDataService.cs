@@ -118,12 +118,10 @@ namespace SourceCode.Hosting.Server.Services
             Guid assemblyID = Guid.NewGuid();
             using (Dac dacHostServer = this.CreateDac())
             {
-                // The leading spaces in the AssemblyID parameter name are passed as written to the
-                // Dac layer; the generated id is returned only after the procedure runs without
-                // throwing.
+                // The generated id is returned only after the procedure runs without throwing.
                 dacHostServer.ExecuteNonQuery(
                     "[HostServer].[AddAssemblyRegistration]",
-                    "   AssemblyID", assemblyID,
+                    "AssemblyID", assemblyID,
                     "AssemblyName", assemblyName,
                     "PublicKeyToken", publicKeyToken,
                     "Enabled", enabled);
@@ -425,9 +423,7 @@ namespace SourceCode.Hosting.Server.Services
                             webhooksHelperMethods.Methods[methodName].InputProperties["SiteURL"].Value = subscription.SiteURL;
                             webhooksHelperMethods.Methods[methodName].InputProperties["ListId"].Value = subscription.ListId;
                             webhooksHelperMethods.Methods[methodName].InputProperties["SubscriptionId"].Value = subscription.SubscriptionId;
-                            // A stored expiration is sent as is; only an empty one falls back to
-                            // the date five months ahead.
-                            webhooksHelperMethods.Methods[methodName].InputProperties["ExpirationDateTime"].Value = string.IsNullOrEmpty(subscription.ExpirationDate) ? expirationDate.ToString() : subscription.ExpirationDate;
+                            webhooksHelperMethods.Methods[methodName].InputProperties["ExpirationDateTime"].Value = expirationDate.ToString();
                             webhooksHelperMethods.Methods[methodName].InputProperties["NotificationURL"].Value = notificationUrl;
 
 
@@ -435,8 +431,7 @@ namespace SourceCode.Hosting.Server.Services
                             if (result.Properties["k2_Int_Result"].Value == "Success")
                             {
                                 // On success the stored expiration becomes the newly computed
-                                // date, even when a stored ExpirationDate was sent to the service
-                                // instead.
+                                // date that was sent to the service.
                                 UpdateWebhookDetails(Guid.Parse(subscription.ListId), Guid.Parse(subscription.SubscriptionId), expirationDate);
                                 isSuccess = true;
                             }
