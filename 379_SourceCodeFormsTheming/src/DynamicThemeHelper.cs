@@ -338,14 +338,7 @@ namespace SourceCode.Forms.Theming
 
 		private List<VariableDeclaration> GetThemeVariables(string jsonstring)
 		{
-			if (!string.IsNullOrEmpty(jsonstring))
-			{
-				return GetThemeVariablesFromJSON(jsonstring);
-			}
-
-			// A null list reaching GetAllowedVariables would throw, so an empty JSON string cannot
-			// be compiled.
-			return null;
+			return GetThemeVariablesFromJSON(jsonstring);
 		}
 
 		private List<VariableDeclaration> GetThemeVariablesFromJSON(string json)
