@@ -16,10 +16,10 @@ namespace SourceCode.Forms.Theming
 			this.VariableName=name;
 		}
 
-		public ThemeElement Page => new ThemeElement("Page-Background-Color");
-		public ThemeElement Form => new ThemeElement("Form-Background-Color");
-		public ThemeElement View => new ThemeElement("View-Background-Color");
-		public ThemeElement Toolbar => new ThemeElement("Toolbar-Background-Color");
-		public ThemeElement ListRow => new ThemeElement("List-Item-Background-Color");
+		public static ThemeElement Page => new ThemeElement("Page-Background-Color");
+		public static ThemeElement Form => new ThemeElement("Form-Background-Color");
+		public static ThemeElement View => new ThemeElement("View-Background-Color");
+		public static ThemeElement Toolbar => new ThemeElement("Toolbar-Background-Color");
+		public static ThemeElement ListRow => new ThemeElement("List-Item-Background-Color");
 	}
 }
