@@ -417,7 +417,7 @@ namespace SourceCode.Forms.Theming
             new UserDefineableVariable("Progress-Step-Selected-Background-Color", "var(--progress-step-selected-background-color)", "Progress Step Selected Background Color", "Primary-Button-Background-Color"),
             new UserDefineableVariable("Progress-Step-Hover-Background-Color", "var(--progress-step-hover-background-color)", "Progress Step Hover Background Color"),
             new UserDefineableVariable("Progress-Step-Completed-Hover-Background-Color", "var(--progress-step-completed-hover-background-color)", "Progress Step Completed Hover Background Color"),
-            new UserDefineableVariable("Progress-Step-Paused-Background-Color", "var(--progress-step-paused-hover-background-color)", "Progress Step Paused Hover Background Color"),
+            new UserDefineableVariable("Progress-Step-Paused-Hover-Background-Color", "var(--progress-step-paused-hover-background-color)", "Progress Step Paused Hover Background Color"),
             new UserDefineableVariable("Progress-Step-In-Error-Hover-Background-Color", "var(--progress-step-in-error-hover-background-color)", "Progress Step In Error Hover Background Color"),
             new UserDefineableVariable("Progress-Step-In-Progress-Hover-Background-Color", "var(--progress-step-in-progress-hover-background-color)", "Progress Step In Progress Hover Background Color"),
             new UserDefineableVariable("Quiet-Button-Background-Color", "var(--quiet-button-background-color)", "Quiet Button Background Color"),
