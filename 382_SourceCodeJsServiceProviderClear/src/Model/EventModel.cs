@@ -1,11 +1,14 @@
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.ClearScript;
+using SourceCode.JsServiceProvider.Clearscript.Services;
 using SourceCode.JsServiceProvider.Domain.Models;
 
 namespace SourceCode.JsServiceProvider.Clearscript.Model;
 
 public class EventModel : IEventModel
 {
+    internal ScriptService ScriptService = new();
+
     [SetsRequiredMembers]
     public EventModel(string systemName)
     {
@@ -26,9 +29,9 @@ public class EventModel : IEventModel
         }
 
         // Missing displayName, description or associatedMethod become empty strings, not null.
-        DisplayName = item.GetProperty("displayName")?.ToString() ?? string.Empty;
-        Description = item.GetProperty("description")?.ToString() ?? string.Empty;
-        AssociatedMethod = item.GetProperty("associatedMethod")?.ToString() ?? string.Empty;
+        DisplayName = ScriptService.GetPropertyValue<string>(item, "displayName") ?? string.Empty;
+        Description = ScriptService.GetPropertyValue<string>(item, "description") ?? string.Empty;
+        AssociatedMethod = ScriptService.GetPropertyValue<string>(item, "associatedMethod") ?? string.Empty;
         List<string> propertyList = [];
         // Only the property names are kept and their values are ignored, e.g. { id: 1, name: 2 }
         // gives ["id", "name"].
