@@ -302,22 +302,19 @@ namespace SourceCode.JsServiceProvider.Clearscript.Services
 
             ValidateAndAddAuthRequestHeader(state, request, addAuthorization);
 
-            // The linked source is disposed when this block exits, yet sends enlisted from here
-            // run later on the event loop with its token. Disposal does not cancel that token, but
-            // the timeout and the external token still reach it only through this source.
-            using (CancellationTokenSource cts = GetCombinedCancellationTokenSource(_token, _scriptSettings.XHRTimeout))
-            {
-                CancellationToken cancellationToken = cts.Token;
-                bool setContentRequestHeaders = ConfigureRequestContent(state, request, contentType, contentRequestHeaders, cancellationToken);
+            // The linked source is not disposed here, since sends enlisted from here run later on
+            // the event loop with its token. The timeout and the external token reach that token
+            // only through this source.
+            CancellationToken cancellationToken = GetCombinedCancellationTokenSource(_token, _scriptSettings.XHRTimeout).Token;
+            bool setContentRequestHeaders = ConfigureRequestContent(state, request, contentType, contentRequestHeaders, cancellationToken);
 
-                // When the body is an attachment, headers are applied and the request is sent
-                // later in ProcessAttachment after the stream loads. Sending here as well would
-                // send the request twice.
-                if (!setContentRequestHeaders)
-                {
-                    SetContentRequestHeaders(request, contentRequestHeaders);
-                    SendRequestIfAllowed(state, request, cancellationToken);
-                }
+            // When the body is an attachment, headers are applied and the request is sent
+            // later in ProcessAttachment after the stream loads. Sending here as well would
+            // send the request twice.
+            if (!setContentRequestHeaders)
+            {
+                SetContentRequestHeaders(request, contentRequestHeaders);
+                SendRequestIfAllowed(state, request, cancellationToken);
             }
         }
 
@@ -425,7 +422,7 @@ namespace SourceCode.JsServiceProvider.Clearscript.Services
                     });
 
                     // The check runs after headers and Loading are already queued, so the script
-                    // sees Loading before this error. No Done state follows this path.
+                    // sees Loading before this error. Done follows the error.
                     if (_scriptSettings.DisableAttachments)
                     {
                         throw new Exception("Attachments support is disabled.");
@@ -443,6 +440,8 @@ namespace SourceCode.JsServiceProvider.Clearscript.Services
                         el.QueueCallback(() =>
                         {
                             state.setError(ConvertExceptionToJsError(ex));
+                            state.send = false;
+                            state.setState(XhrReadyState.Done);
                         });
                     }
                 }
@@ -510,6 +509,8 @@ namespace SourceCode.JsServiceProvider.Clearscript.Services
                         el.QueueCallback(() =>
                         {
                             state.setError(ConvertExceptionToJsError(ex));
+                            state.send = false;
+                            state.setState(XhrReadyState.Done);
                         });
                     }
                 }
