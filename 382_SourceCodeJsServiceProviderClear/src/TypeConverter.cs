@@ -24,7 +24,17 @@ internal class TypeConverter : ITypeConverter
         }
 
         // The unboxing cast must match exactly: decimal asks for Types.Decimal, which returns a
-        // double, so ConvertFromJs<decimal> throws InvalidCastException.
+        // double, so it is converted to decimal here; a Guid held as a string is parsed here.
+        if (typeof(T) == typeof(decimal))
+        {
+            return (T)(object)Convert.ToDecimal(result);
+        }
+
+        if (typeof(T) == typeof(Guid) && result is string guidText)
+        {
+            return (T)(object)Guid.Parse(guidText);
+        }
+
         return (T)result;
     }
 
