@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Security;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc.Infrastructure;
@@ -18,6 +19,7 @@ namespace SourceCode.JsServiceProvider.Host.Config;
 internal static class ConfigurationClientFactory
 {
     private static readonly TimeSpan s_oneMinuteTimeSpan = TimeSpan.FromSeconds(60);
+    private static readonly RemoteCertificateValidationCallback s_acceptAnyCertificate = (_, _, _, _) => true;
 
     public static async Task<IConfigurationClient> Create(IServiceProvider provider)
     {
@@ -96,7 +98,11 @@ internal static class ConfigurationClientFactory
         var certificate = await certLoader.LoadCertificateAsync(certInfo, cancellationToken);
 
         // Need this to allow self signed certificates to be accepted.
-        ServicePointManager.ServerCertificateValidationCallback += (_, _, _, _) => { return true; };
+        if (allowInvalid)
+        {
+            ServicePointManager.ServerCertificateValidationCallback -= s_acceptAnyCertificate;
+            ServicePointManager.ServerCertificateValidationCallback += s_acceptAnyCertificate;
+        }
 
         return ConfigurationClient.Create(endpoint, environmentId, certificate);
     }
