@@ -51,6 +51,8 @@ namespace SourceCode.JsServiceProvider.Host.Config
                     description = Configuration["SwaggerDefaults:" + parameter.Name];
 					_checked[parameter.Name] = description;
                 }
+
+                parameter.Description ??= description;
             }
 		}
 	}
