@@ -1,6 +1,7 @@
 namespace SourceCode.JsServiceProvider.Host.Services.Periodic
 {
   using System;
+  using System.Diagnostics;
   using System.Threading;
   using System.Threading.Tasks;
 
@@ -33,7 +34,14 @@ namespace SourceCode.JsServiceProvider.Host.Services.Periodic
       {
         while (!ct.IsCancellationRequested)
         {
-          await Action(ct);
+          try
+          {
+            await Action(ct);
+          }
+          catch (Exception ex) when (ex is not OperationCanceledException)
+          {
+            Trace.TraceError($"Periodic action failed: {ex}");
+          }
           await Task.Delay(_interval, ct);
         }
       }
