@@ -68,7 +68,7 @@ public class AttachmentStorageService : IAttachmentStorageService, IAsyncDisposa
             // Flushed before the Uri is returned so readers see all the bytes.
             await fileStream.FlushAsync(cancellationToken).ConfigureAwait(false);
             _logger.LogTrace("Attachment written at " + newPath);
-            // A file Uri is returned; GetAttachment later reads it back through AbsolutePath.
+            // A file Uri is returned; GetAttachment later reads it back through LocalPath.
             return new Uri(newPath);
         }
         finally
@@ -87,7 +87,7 @@ public class AttachmentStorageService : IAttachmentStorageService, IAsyncDisposa
 
     public Stream GetAttachment(Uri fileUri)
     {
-        if (fileUri == null || !_fileSystem.File.Exists(fileUri.AbsolutePath))
+        if (fileUri == null || !_fileSystem.File.Exists(fileUri.LocalPath))
         {
             _logger.LogError(Resources.FileNotFoundErrorLog + " " + fileUri?.AbsolutePath);
             // A missing file gives an empty stream rather than an exception, so callers cannot
@@ -96,7 +96,7 @@ public class AttachmentStorageService : IAttachmentStorageService, IAsyncDisposa
         }
 
         // Only the latest opened stream is kept for disposal; earlier ones are left to the caller.
-        _stream = _fileSystem.FileStream.New(fileUri.AbsolutePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+        _stream = _fileSystem.FileStream.New(fileUri.LocalPath, FileMode.Open, FileAccess.Read, FileShare.Read);
         _logger.LogTrace("File stream fetched from " + fileUri.AbsolutePath);
         return _stream;
     }
