@@ -138,8 +138,13 @@ public class ExecutionStrategyFactory : IExecutionStrategyFactory
             script.SerializedVersion = _javascriptEngine.Version;
             await _jsServiceProviderRepository.UpsertScript(script, cancellationToken).ConfigureAwait(false);
             // The entry is replaced so later requests see the new serialized form. This Set
-            // carries no expiry, so the configured cache time no longer applies to it.
-            _memoryCache.Set(key, script);
+            // applies the configured cache time when it is positive, as the initial entry does.
+            var entryOptions = new MemoryCacheEntryOptions();
+            if (_scriptSettings.ScriptCacheTimeInSeconds > 0)
+            {
+                entryOptions.AbsoluteExpirationRelativeToNow = TimeSpan.FromSeconds(_scriptSettings.ScriptCacheTimeInSeconds);
+            }
+            _memoryCache.Set(key, script, entryOptions);
             _logger.LogTrace("Serialized source updated for {scriptId} for environment {environmentId}.", scriptId, environmentId);
         }
         _logger.MethodComplete(new { environmentId, scriptId });
