@@ -25,5 +25,7 @@ public class AzureQueueJavascriptLogger : BaseJavascriptLogger, IJavascriptLogge
 
             await _queueService.AddMessage(message);
         }
+
+        _logBuffer.Clear();
     }
 }
