@@ -11,32 +11,41 @@ namespace SourceCode.JsServiceProvider.Host.V1.Services.Logging
     public abstract class BaseJavascriptLogger : PeriodicService, IBufferedJavascriptLogger
     {
         protected readonly List<ScriptLog> _logBuffer = new List<ScriptLog>();
+        private readonly SemaphoreSlim _bufferLock = new SemaphoreSlim(1, 1);
 
         protected BaseJavascriptLogger() : base(TimeSpan.FromMilliseconds(100))
         {
         }
 
         /// <summary>
-        /// Completes synchronously; the token is not consulted, the entry only joins the buffer.
+        /// May wait for a running flush; the token is not consulted, the entry only joins the buffer.
         /// </summary>
         public async Task Log(ScriptLog log, CancellationToken ct = default)
         {
-            _logBuffer.Add(log);
+            await _bufferLock.WaitAsync();
+            try { _logBuffer.Add(log); }
+            finally { _bufferLock.Release(); }
         }
 
         public async Task Log(List<ScriptLog> logs, CancellationToken ct = default)
         {
-            _logBuffer.AddRange(logs);
+            await _bufferLock.WaitAsync();
+            try { _logBuffer.AddRange(logs); }
+            finally { _bufferLock.Release(); }
         }
 
         public void Log(ScriptLog log)
         {
-            _logBuffer.Add(log);
+            _bufferLock.Wait();
+            try { _logBuffer.Add(log); }
+            finally { _bufferLock.Release(); }
         }
 
         public void Log(List<ScriptLog> logs)
         {
-            _logBuffer.AddRange(logs);
+            _bufferLock.Wait();
+            try { _logBuffer.AddRange(logs); }
+            finally { _bufferLock.Release(); }
         }
 
         /// <summary>
@@ -45,7 +54,9 @@ namespace SourceCode.JsServiceProvider.Host.V1.Services.Logging
         /// </summary>
         protected override async Task Action(CancellationToken ct = default)
         {
-            await FlushBufferAsync(ct);
+            await _bufferLock.WaitAsync();
+            try { await FlushBufferAsync(ct); }
+            finally { _bufferLock.Release(); }
         }
 
         public abstract Task FlushBufferAsync(CancellationToken ct = default);
