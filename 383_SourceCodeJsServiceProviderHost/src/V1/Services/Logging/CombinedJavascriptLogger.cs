@@ -16,6 +16,7 @@ namespace SourceCode.JsServiceProvider.Host.V1.Services.Logging
         private readonly IQueueStorageService _queueService;
 
         private readonly List<ScriptLog> _logBuffer = new List<ScriptLog>();
+        private readonly object _bufferLock = new object();
 
         public CombinedJavascriptLogger(IDatabaseLoggerRepository loggerRepository, IQueueStorageService queueService) : base(TimeSpan.FromMilliseconds(500))
         {
@@ -27,22 +28,22 @@ namespace SourceCode.JsServiceProvider.Host.V1.Services.Logging
 
         public async Task Log(ScriptLog log, CancellationToken ct)
         {
-            _logBuffer.Add(log);
+            lock (_bufferLock) { _logBuffer.Add(log); }
         }
 
         public async Task Log(List<ScriptLog> logs, CancellationToken ct)
         {
-            _logBuffer.AddRange(logs);
+            lock (_bufferLock) { _logBuffer.AddRange(logs); }
         }
 
         public void Log(ScriptLog log)
         {
-            _logBuffer.Add(log);
+            lock (_bufferLock) { _logBuffer.Add(log); }
         }
 
         public void Log(List<ScriptLog> logs)
         {
-            _logBuffer.AddRange(logs);
+            lock (_bufferLock) { _logBuffer.AddRange(logs); }
         }
 
         protected override async Task Action(CancellationToken ct = default)
@@ -51,24 +52,31 @@ namespace SourceCode.JsServiceProvider.Host.V1.Services.Logging
         }
         public async Task FlushBufferAsync(CancellationToken ct = default)
         {
+            List<ScriptLog> batch = null;
             try
             {
-                // Nothing to write, so neither the repository nor the queue is called.
-                if (_logBuffer.Count == 0)
+                lock (_bufferLock)
                 {
-                    return;
+                    // Nothing to write, so neither the repository nor the queue is called.
+                    if (_logBuffer.Count == 0)
+                    {
+                        return;
+                    }
+
+                    batch = new List<ScriptLog>(_logBuffer);
+                    _logBuffer.Clear();
                 }
 
-                // Both writers read the same buffer at once, so it must not be cleared until both
-                // finish.
-                await Task.WhenAll(WriteToDatabase(_logBuffer, ct), WriteToQueue(_logBuffer, ct));
-
-                // Reached only when both writes succeeded; on any failure the entries stay
-                // buffered and are retried on the next tick, so some may be written twice.
-                _logBuffer.Clear();
+                // Both writers read the same batch at once; on any failure the entries go back
+                // into the buffer and are retried on the next tick, so some may be written twice.
+                await Task.WhenAll(WriteToDatabase(batch, ct), WriteToQueue(batch, ct));
             }
             catch (Exception ex)
             {
+                if (batch != null)
+                {
+                    lock (_bufferLock) { _logBuffer.InsertRange(0, batch); }
+                }
                 Console.WriteLine(ex);
                 // Rethrown after printing so the caller of the flush still sees the failure.
                 throw;
