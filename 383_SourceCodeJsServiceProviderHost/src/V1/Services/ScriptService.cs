@@ -26,6 +26,7 @@ public class ScriptService : IScriptService
         _logger.MethodStart(new { uri });
 
         var response = await _httpClient.GetAsync(uri).ConfigureAwait(false);
+        response.EnsureSuccessStatusCode();
         var scriptText = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
         _logger.MethodComplete(new { uri });
