@@ -63,7 +63,7 @@ namespace SourceCode.MigrationTool.Helpers
                 {
                     try
                     {
-                        Task.WhenAny(_tasks).Dispose();
+                        Task.WaitAll(_tasks.ToArray());
                     }
                     catch (Exception)
                     {
