@@ -58,7 +58,7 @@ namespace SourceCode.MigrationTool.Core
         /// </summary>
         private bool _retryAll;
         /// <summary>
-        /// Set by Recover on any failure and never cleared on this instance. ExecuteRecoverAll
+        /// Set by Recover on any failure; Migrate clears it before its reverts. ExecuteRecoverAll
         /// stops at the first run that sets it.
         /// </summary>
         private bool _revertFailed;
@@ -266,7 +266,7 @@ namespace SourceCode.MigrationTool.Core
                     MigratePossible = false;
                     foreach(var item in results)
                     {
-                        _messenger.Send(new SiteMigrationErrorMessage(item.SiteURL));
+                        _messenger?.Send(new SiteMigrationErrorMessage(item.SiteURL));
                     }
                     
                 }
@@ -285,6 +285,7 @@ namespace SourceCode.MigrationTool.Core
         public void LatestScanResult()
         {
             var scanResults = SqliteDataBaseAccess.GetLastScanLog();
+            settingListsDic.Clear();
             var results = SqliteDataBaseAccess.GetLastScanResultsProcessSettings(scanResults.RunID);
             legacySharePointWorkflowEventSettingsIDs = SqliteDataBaseAccess.GetLastScanResultsWorkflowSettings(scanResults.RunID);
 
@@ -371,7 +372,7 @@ namespace SourceCode.MigrationTool.Core
                 }
 
                 // Sent only after PopulateUI finished without throwing.
-                _messenger.Send(new ScanSuccessfulMessage());
+                _messenger?.Send(new ScanSuccessfulMessage());
 
 
                 CreateLogsMessage("***All artifacts scanned successfully.***");
@@ -385,13 +386,13 @@ namespace SourceCode.MigrationTool.Core
                 if (ex.InnerException != null && !string.IsNullOrEmpty(ex.InnerException.Message))
                 {
                     var exception = ex.Message + " with Inner Exception: " + ex.InnerException.Message;
-                    _messenger.Send(new ScanConnectionErrorMessage(exception));
+                    _messenger?.Send(new ScanConnectionErrorMessage(exception));
                     CreateLogsMessage(exception, 1);
                     SqliteDataBaseAccess.UpdateScanLogStatusBulk(scanRunID, "Error");
                     return;
                 }
 
-                _messenger.Send(new ScanConnectionErrorMessage(ex.Message));
+                _messenger?.Send(new ScanConnectionErrorMessage(ex.Message));
                 CreateLogsMessage(ex.Message, 1);
                 SqliteDataBaseAccess.UpdateScanLogStatusBulk(scanRunID, "Error");
             }
@@ -411,6 +412,8 @@ namespace SourceCode.MigrationTool.Core
             {
                 bool migrationFailed = false;
                 var completedSiteUrlList = new List<string>();
+
+                _revertFailed = false;
 
                 if (operation == "RetryAll")
                 {
@@ -454,6 +457,11 @@ namespace SourceCode.MigrationTool.Core
                             Recover(item.RunID, item.SiteURL);
                         }
                     }
+                }
+
+                if (_revertFailed)
+                {
+                    throw new Exception("A revert did not complete, so the migration was stopped.");
                 }
 
                 // Injection point 1. It no longer fires once Recover has run on this instance.
@@ -522,8 +530,6 @@ namespace SourceCode.MigrationTool.Core
                             return;
                         }
 
-                        Dictionary<string, string> propertyValues = new Dictionary<string, string>();
-
                         CreateLogsMessage("Start workflow migration process");
 
                         CancellationTokenSource cts = new CancellationTokenSource();
@@ -540,12 +546,12 @@ namespace SourceCode.MigrationTool.Core
                         try
                         {
                             // One iteration per site collection. The iterations share this
-                            // instance, so fields they write, such as exceptionSettingListCounter
-                            // and propertyValues, are touched from several threads. Log file
-                            // writes are serialised by logLock.
+                            // instance, so fields they write, such as exceptionSettingListCounter,
+                            // are touched from several threads. Log file writes are serialised by logLock.
                             Parallel.ForEach(settingListsDic.AsEnumerable(), parallelOptions, (settingList, state) =>
                             {
                                 string mainLogsKey = string.Empty;
+                                Dictionary<string, string> propertyValues = new Dictionary<string, string>();
 
                                 try
                                 {
