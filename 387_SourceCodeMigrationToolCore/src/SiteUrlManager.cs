@@ -31,6 +31,7 @@ namespace SourceCode.MigrationTool.Core
             siteUrl = siteUrl.TrimEnd('/');
             var defaultValues = GetGeneralSetting(siteUrl, "RootSiteUrl");
             SubSiteRelativeUrl = string.Empty;
+            IsSubSiteUrl = false;
 
             InstanceSiteUrl = siteUrl;
             OriginalSiteUrl = siteUrl;
@@ -62,12 +63,12 @@ namespace SourceCode.MigrationTool.Core
         }
             
         /// <summary>
-        /// Loads the settings once and caches them; Core must be set before the first call. Returns
-        /// the first match or null.
+        /// Loads the settings once Core is set and caches them. Returns the first match or null,
+        /// also while Core is not set.
         /// </summary>
         private Tuple<string, string, string> GetGeneralSetting(string siteUrl, string type)
         {
-            if (_settings == null)
+            if (_settings == null && Core != null)
                 _settings = Core.GetSharePointGeneralSettings();
 
             if(_settings == null) return null;
