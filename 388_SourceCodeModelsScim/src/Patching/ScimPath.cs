@@ -537,7 +537,7 @@ namespace SourceCode.Models.Scim.Patching
                     {
                         // if parent is null or empty create container
                         InitializeNullAttributes(target, out var targetItem, attributeWorkingSet);
-                        SetSingleValueAttribute(targetItem.Parent, targetItem, updateValue as JProperty, attributeWorkingSet.Current); // set the value
+                        SetSingleValueAttribute(targetItem?.Parent, targetItem, updateValue as JProperty, attributeWorkingSet.Current); // set the value
                     }
                     else
                     {
