@@ -57,7 +57,7 @@ namespace SourceCode.Models.Scim.RegularExpressions
         /// Used to match filters that contain "pr" as operator only.
         /// </summary>
         private const string filterPresentOnlyOperationPattern =
-        @"(?:\s*)(?<prProperty>\$ref|\w+)(?:\s*)(?<prOperator>pr(?:\s*))(?:\s))";
+        @"((?:\s*)(?<prProperty>\$ref|\w+)(?:\s*)(?<prOperator>pr(?:\s*))(?:\s))";
 
         /// <summary>
         /// Attribute Filter and Sub-Attribute pattern string e.g. addresses[streetAddress "855 Eu Av"].streetAddress 
@@ -75,7 +75,7 @@ namespace SourceCode.Models.Scim.RegularExpressions
         /// Path segment pattern without filter but with sub-attribute  e.g. emails.value 
         /// </summary>         
         private const string pathSegmentNoFilterNonUrnSubPattern =
-        @"^(?<attrPath>[\w]+)\.(?<subAttr>[\w]+)";
+        @"^(?<attrPath>[\w]+)\.(?<subAttr>\$ref|[\w]+)";
         /// <summary>
         /// Path segment pattern without filter but with non @urn attribute sub-attribute  e.g. emails 
         /// </summary>        
