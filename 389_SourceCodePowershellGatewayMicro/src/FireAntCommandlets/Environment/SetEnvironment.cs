@@ -8,6 +8,7 @@ namespace SourceCode.Powershell.GatewayMicro.FireAntCommandlets.Environment
     /// Updates one environment's enabled state through the FireAnt gateway and writes a
     /// SetEnvironmentOutput built from the gateway's response.
     /// </summary>
+    [Cmdlet(VerbsCommon.Set, "Environment")]
     [OutputType(typeof(SetEnvironmentOutput))]
     public class SetEnvironment : PSCmdlet
     {
