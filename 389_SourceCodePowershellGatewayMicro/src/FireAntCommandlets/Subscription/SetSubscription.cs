@@ -12,22 +12,19 @@ namespace SourceCode.Powershell.GatewayMicro.FireAntCommandlets.Subscription
     [OutputType(typeof (AddSubscriptionOutput))]
     public class SetSubscription : PSCmdlet
     {
-        /// <summary>
-        /// TenantId and SubscriptionId both declare position 0.
-        /// </summary>
         [Parameter(Position = 0, Mandatory = true, HelpMessage = "The Id of the Tenant")]
         public Guid TenantId { get; set; }
 
-        [Parameter(Position = 0, Mandatory = true, HelpMessage = "The Id of the Subscription")]
+        [Parameter(Position = 1, Mandatory = true, HelpMessage = "The Id of the Subscription")]
         public Guid SubscriptionId { get; set; }
 
         /// <summary>
         /// Name and Description are optional; when omitted they go to the gateway as null.
         /// </summary>
-        [Parameter(Position = 1, Mandatory = false, HelpMessage = "The name of the subscription")]
+        [Parameter(Position = 2, Mandatory = false, HelpMessage = "The name of the subscription")]
         public string Name { get; set; }
 
-        [Parameter(Position = 2, Mandatory = false, HelpMessage = "Description of the subscription")]
+        [Parameter(Position = 3, Mandatory = false, HelpMessage = "Description of the subscription")]
         public string Description { get; set; }
 
         SetSubscriptionOutput _setSubscriptionOutput;
