@@ -160,6 +160,7 @@ namespace SourceCode.SharePoint.Administration
                 {
                     // Every web in every site collection, and every list in each web, is visited.
                     foreach (SPWeb web in site.AllWebs)
+                    using (web)
                     {
                         foreach (SPList list in web.Lists)
                         {
