@@ -212,6 +212,10 @@ namespace SourceCode.SharePoint.Administration
                     }
                 }
 
+                if (maxItems > 0 && counter.Equals(maxItems))
+                {
+                    break;
+                }
             }
 
             return siteList.ToArray();
@@ -945,9 +949,7 @@ namespace SourceCode.SharePoint.Administration
 				// we are retracting the solution
 				case "retract":
 					// check the DeploymentState
-                    if (solution.DeploymentState == SPSolutionDeploymentState.GlobalAndWebApplicationDeployed
-                        || solution.DeploymentState == SPSolutionDeploymentState.GlobalDeployed
-                        || solution.DeploymentState != SPSolutionDeploymentState.WebApplicationDeployed)
+                    if (solution.DeploymentState == SPSolutionDeploymentState.NotDeployed)
 					{
 						return false;
 					}
