@@ -143,6 +143,7 @@ namespace SourceCode.SharePoint
                                 foreach (SPWeb parentWeb in targetSite.Webs)
                                 {
                                     AddFeatureOnSubWebs(parentWeb, featureDef.Id);
+                                    parentWeb.Dispose();
                                 }
                             }
                         }
@@ -184,6 +185,7 @@ namespace SourceCode.SharePoint
                     foreach (SPWeb web in parentWeb.Webs)
                     {
                         AddFeatureOnSubWebs(web, featureId);
+                        web.Dispose();
                     }
                 }
             }
