@@ -350,10 +350,11 @@ namespace SourceCode.SharePoint
         /// <param name="ServerURL">The server URL.</param>
         public void NewConnection(string ServerURL)
         {
-            // Objects opened here are not marked as managed, so Dispose does not release this site
-            // or its root web.
+            // Objects opened here are marked as managed, so Dispose releases this site and its
+            // root web.
             Site = new SPSite(ServerURL);
             Web = Site.RootWeb;
+            _managedObjects = true;
             _isConnected = true;
         }
 
@@ -369,7 +370,7 @@ namespace SourceCode.SharePoint
             bool UseUniquePermissions, SPWebTemplate WebTemplate)
         {
             //Adds a new website that is using the specified WebTemplate            
-            _currentSPWeb.Webs.Add("Test Site", Title, Description, 1033, WebTemplate,
+            _currentSPWeb.Webs.Add(URL, Title, Description, 1033, WebTemplate,
             UseUniquePermissions,false);
         }
 
