@@ -8,7 +8,7 @@ namespace SourceCode.SharePoint
         {
             // Returns an empty string both when the field is missing and when its value is null,
             // so callers cannot tell the two apart.
-            if (item.Fields.GetField(fieldName) != null)
+            if (item.Fields.ContainsField(fieldName))
             {
                 if (item[fieldName] != null)
                 {
