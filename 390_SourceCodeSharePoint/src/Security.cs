@@ -156,13 +156,28 @@ namespace SourceCode.SharePoint
             bool status = false;
             // The group is looked up by name in the current web, while roles are read from the
             // root web.
-            SPGroup group = this._context.Web.SiteGroups[groupName];
+            SPGroup group;
+            try
+            {
+                group = this._context.Web.SiteGroups[groupName];
+            }
+            catch (SPException)
+            {
+                return false;
+            }
             SPRoleDefinition roleDef = null;
             SPRoleAssignment roleAssignment = null;
 
             if (group != null)
             {
-                roleAssignment = this._context.Site.RootWeb.RoleAssignments.GetAssignmentByPrincipal(group);
+                try
+                {
+                    roleAssignment = this._context.Site.RootWeb.RoleAssignments.GetAssignmentByPrincipal(group);
+                }
+                catch (ArgumentException)
+                {
+                    return false;
+                }
                 roleDef = this._context.Site.RootWeb.RoleDefinitions.GetByType(roleType);
                 // A group with no roles returns false without inspecting its assignment.
                 if (group.Roles.Count > 0)
@@ -566,24 +581,31 @@ namespace SourceCode.SharePoint
                 // external entities.
                 permsReader.DtdProcessing = DtdProcessing.Prohibit;
                 permsReader.XmlResolver = null;
-                while (permsReader.Read())
+                try
                 {
-                    if (permsReader.HasAttributes)
+                    while (permsReader.Read())
                     {
-                        if (permsReader.MoveToAttribute("LoginName"))
+                        if (permsReader.HasAttributes)
                         {
-                            // IsSiteAdmin is read only on the element whose LoginName matches
-                            // case-insensitively; the first match reporting "true" returns.
-                            if (permsReader.Value.Equals(userName, StringComparison.InvariantCultureIgnoreCase))
+                            if (permsReader.MoveToAttribute("LoginName"))
                             {
-                                permsReader.MoveToAttribute("IsSiteAdmin");
-                                if (permsReader.Value.Equals("true", StringComparison.InvariantCultureIgnoreCase))
+                                // IsSiteAdmin is read only on the element whose LoginName matches
+                                // case-insensitively; the first match reporting "true" returns.
+                                if (permsReader.Value.Equals(userName, StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    return true;
+                                    permsReader.MoveToAttribute("IsSiteAdmin");
+                                    if (permsReader.Value.Equals("true", StringComparison.InvariantCultureIgnoreCase))
+                                    {
+                                        return true;
+                                    }
                                 }
                             }
                         }
                     }
+                }
+                finally
+                {
+                    permsReader.Close();
                 }
             }
             catch
