@@ -118,6 +118,7 @@ namespace SourceCode.SharePoint
         public void DeactivateAllWorkflowIntegrationFeatures()
         {
             XmlNode workflowIntegrationNode = null;
+            List<Guid> featureIds = new List<Guid>();
 
             // Uses the same matching rule as GetK2WorkflowIntegrationFeatures, but read errors are
             // not caught, so one bad definition stops the whole run.
@@ -134,11 +135,16 @@ namespace SourceCode.SharePoint
                 {
                     if (workflowIntegrationNode.Attributes["Value"].InnerText == "WorkflowIntegration")
                     {
-                        // Removal goes through DeactivateFeature, so a failure on one feature is
-                        // logged rather than thrown.
-                        this.DeactivateFeature(featureDefinition.Id);
+                        featureIds.Add(featureDefinition.Id);
                     }
                 }
+            }
+
+            // Removal goes through DeactivateFeature, so a failure on one feature is
+            // logged rather than thrown.
+            foreach (Guid featureId in featureIds)
+            {
+                this.DeactivateFeature(featureId);
             }
         }
         #endregion
