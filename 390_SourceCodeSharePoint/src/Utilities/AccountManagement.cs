@@ -130,17 +130,19 @@ namespace SourceCode.SharePoint.Utilities
             if (groupPrincple == null)
                 return;
 
-            // Parent groups are collected by Name but looked up again by SAM account name, which
-            // only works where the two are the same.
-            var grpList = groupPrincple.GetGroups().ToList().Select(grp => grp.Name).ToList();
+            // Parent groups are collected by SAM account name, the same identity used to look
+            // them up again.
+            var grpList = groupPrincple.GetGroups().ToList().Where(grp => grp.SamAccountName != null)
+                .Select(grp => grp.SamAccountName).ToList();
 
             // Except also removes duplicates within grpList, so each name is added only once.
-            groups.AddRange(grpList.Except(groups));
+            var newGroups = grpList.Except(groups).ToList();
+            groups.AddRange(newGroups);
 
-            foreach (var grp in grpList)
+            foreach (var grp in newGroups)
             {
-                // Every parent is recursed even when it was already in the list, so cyclic group
-                // nesting never terminates.
+                // Only parents not already in the list are recursed, so cyclic group nesting
+                // terminates.
                 RecurseGroup(context, grp, groups);
             }
         }
