@@ -9,10 +9,10 @@ namespace SourceCode.SharePoint
     public class Webs : IDisposable
     {
         /// <summary>
-        /// Dispose closes and disposes this web whichever constructor supplied it, including the
-        /// current context's web.
+        /// Dispose closes and disposes this web unless it is the current context's web.
         /// </summary>
         private SPWeb _spWeb = null;
+        private bool _ownsWeb = true;
 
         #region Webs
         #region Webs()
@@ -22,6 +22,7 @@ namespace SourceCode.SharePoint
         public Webs()
         {
             _spWeb = Microsoft.SharePoint.SPContext.Current.Web;
+            _ownsWeb = false;
             if (_spWeb == null)
             {
                 throw new NullReferenceException("No context was given, and SPContext.Current.Web is null. ");
@@ -127,11 +128,13 @@ namespace SourceCode.SharePoint
         /// <param name="siteURL"></param>
         public void DeactivateWorkflowIntegrationFeatures(string siteURL)
         {
-            string[] urlParts = siteURL.Replace("http://", "").Split('/');
-            SPSite site = new SPSite(siteURL);
-            SPWeb web = site.OpenWeb(siteURL.Replace("http://", "").Replace(urlParts.GetValue(0).ToString(), ""));
+            string[] urlParts = siteURL.Replace("http://", "").Replace("https://", "").Split('/');
+            using (SPSite site = new SPSite(siteURL))
+            using (SPWeb web = site.OpenWeb(siteURL.Replace("http://", "").Replace("https://", "").Replace(urlParts.GetValue(0).ToString(), "")))
+            {
 
             XmlNode workflowIntegrationNode = null;
+            List<Guid> featureIds = new List<Guid>();
 
             foreach (SPFeature spFeature in web.Site.Features)
             {
@@ -146,11 +149,14 @@ namespace SourceCode.SharePoint
                 {
                     if (workflowIntegrationNode.Attributes["Value"].InnerText == "WorkflowIntegration")
                     {
-                        // The feature is removed from the site collection, not from the web that
-                        // was opened.
-                        web.Site.Features.Remove(featureDefinition.Id);
+                        // The feature is queued for removal from the site collection, not from the
+                        // web that was opened.
+                        featureIds.Add(featureDefinition.Id);
                     }
                 }
+            }
+            foreach (Guid featureId in featureIds)
+                web.Site.Features.Remove(featureId);
             }
         }
         #endregion
@@ -188,6 +194,7 @@ namespace SourceCode.SharePoint
         public void Dispose()
         {
             // Close is called before Dispose. Both act on the web held in the field.
+            if (!_ownsWeb) return;
             _spWeb.Close();
             _spWeb.Dispose();
         }
