@@ -9,11 +9,14 @@ namespace Microsoft.SharePoint
     /// </summary>
     public class SPField
     {
+        SPFieldType _type;
+        SPFieldType _newType;
+
         public SPField(string title, SPFieldType type, bool required)
         {
             Title = title;
             InternalName = title;
-            Type = type;
+            _type = _newType = type;
             Required = required;
             Id = Guid.NewGuid();
         }
@@ -42,8 +45,24 @@ namespace Microsoft.SharePoint
 
         public string InternalName { get; private set; }
 
-        public SPFieldType Type { get; set; }
+        /// <summary>
+        /// The type saved with the list. A type set here is held on the field until Update saves
+        /// it.
+        /// </summary>
+        public SPFieldType Type
+        {
+            get { return _type; }
+            set { _newType = value; }
+        }
 
         public bool Required { get; set; }
+
+        /// <summary>
+        /// Saves the type set on the field into its list.
+        /// </summary>
+        public void Update()
+        {
+            _type = _newType;
+        }
     }
 }

@@ -231,7 +231,9 @@ namespace SourceCode.SharePoint.Workflow.Integration
             {
                 // Folio is converted to a multi-line Note field in place, because older lists may
                 // hold it as single-line Text.
-                list.Fields["Folio"].Type = SPFieldType.Note;
+                SPField folioField = list.Fields["Folio"];
+                folioField.Type = SPFieldType.Note;
+                folioField.Update();
             }
             if (!Lists.CheckFieldExists(fields, "MetaDataDetail"))
             {
@@ -392,6 +394,7 @@ namespace SourceCode.SharePoint.Workflow.Integration
                 // event list only contains it as part of a longer value. Returns the first match
                 // only.
                 if (listItem["ListTitle"].ToString().ToLower().Trim().Equals(sourceListTitle.ToLower().Trim()) &&
+                    listItem["Events"] != null &&
                     listItem["Events"].ToString().ToLower().Trim().Contains(events.ToLower().Trim()))
                 {
                     item.UpdateItem(listItem);
@@ -511,10 +514,10 @@ namespace SourceCode.SharePoint.Workflow.Integration
                 this._rootWeb.AllowUnsafeUpdates = true;
                 foreach (SPListItem item in _integrationList.Items)
                 {
-                    // A null ListTitle or Events value throws here. The catch then reports false,
+                    // A null ListTitle value throws here. The catch then reports false,
                     // even if an earlier item was processed.
                     if (item["ListTitle"].ToString().ToLower().Trim().Equals(sourceListTitle.ToLower().Trim()) &&
-                        item["Events"].ToString() != string.Empty)
+                        item["Events"] != null && item["Events"].ToString() != string.Empty)
                     {
                         K2IntegrationItem k2listitem = new K2IntegrationItem();
                         k2listitem.UpdateItem(item);
@@ -552,7 +555,7 @@ namespace SourceCode.SharePoint.Workflow.Integration
                 foreach (SPListItem item in _integrationList.Items)
                 {
                     if (item["ListTitle"].ToString().ToLower().Trim().Equals(sourceListTitle.ToLower().Trim()) &&
-                        item["Events"].ToString() != string.Empty)
+                        item["Events"] != null && item["Events"].ToString() != string.Empty)
                     {
                         bool mustRemove = false;
                         if (item.Fields.ContainsField("Associations") && item["Associations"] != null && !String.IsNullOrEmpty(item["Associations"].ToString()))
@@ -572,6 +575,8 @@ namespace SourceCode.SharePoint.Workflow.Integration
 
                                     // Saves the shortened association list first, so the item is
                                     // deleted only once no webs remain.
+                                    item["Associations"] = k2item.Associations;
+                                    item.Update();
                                     AddOrUpdateItem(k2item);
 
                                     // no more associations => remove
