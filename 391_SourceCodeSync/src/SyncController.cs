@@ -43,10 +43,9 @@ namespace SourceCode.Sync
         public int BatchSize { get; }
 
         /// <summary>
-        /// Compares for equality, so a flush fires when adding an instruction brings the count
-        /// exactly to PageSize.
+        /// A flush fires when adding an instruction brings the count to PageSize or beyond.
         /// </summary>
-        internal bool ShouldFlush => ResultCount == PageSize;
+        internal bool ShouldFlush => ResultCount >= PageSize;
 
         internal int ResultCount
         {
@@ -64,8 +63,8 @@ namespace SourceCode.Sync
         internal bool HasValue => ResultCount > 0;
 
         /// <summary>
-        /// A single page object is reused on every flush, so its contents are replaced each time it
-        /// is handed to the repository.
+        /// A single page object is reused on every sync state flush, so its contents are replaced
+        /// each time it is handed to the repository.
         /// </summary>
         internal SyncRepositoryPage FlushPage;
 
@@ -145,15 +144,15 @@ namespace SourceCode.Sync
             {
                 // Copy and clear happen under one lock so no instruction added in between is lost
                 // or sent twice.
+                var page = new SyncRepositoryPage(ProviderName, ProviderInstanceName, ProviderType);
                 lock (_lock)
                 {
-                    FlushPage.SetState(Instructions, SyncState);
+                    page.SetState(Instructions, SyncState);
                     Instructions.Clear();
                 }
 
-                // Runs outside the lock, so a concurrent flush can overwrite FlushPage while the
-                // repository is still using it.
-                await ProviderRepository.ProcessAsync(FlushPage, token);
+                // Runs outside the lock; each flush hands its own page to the repository.
+                await ProviderRepository.ProcessAsync(page, token);
             }
         }
 

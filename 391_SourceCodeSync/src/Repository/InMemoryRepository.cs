@@ -25,8 +25,7 @@ namespace SourceCode.Sync.Repository
         /// <summary />
         public async Task ProcessAsync(SyncRepositoryPage page, CancellationToken cancellationToken)
         {
-            // Stores the page reference, not a copy. SyncController reuses one page object, so
-            // every entry points to that same object, which holds the latest contents.
+            // Stores the page reference, not a copy; SyncController hands each flush its own page.
             Pages.Add(page);
             await Task.CompletedTask;
         }
@@ -55,8 +54,6 @@ namespace SourceCode.Sync.Repository
 
             foreach (var page in Pages)
             {
-                // Counts the pages as they are now; with a reused page, one object is counted once
-                // for each time it was added.
                 result += page.InstructionCount;
             }
 
