@@ -132,9 +132,9 @@ namespace SourceCode.Sync
             {
                 syncRuntimeConfig.Add(runtimeEntry.ConfigKey, runtimeEntry.ConfigValue);
             }
-            // Added after the stored entries, so a stored "SkipDeleted" entry makes this Add
-            // throw.
-            syncRuntimeConfig.Add("SkipDeleted", skipDeleted);
+            // Set after the stored entries, so the parameter overrides a stored "SkipDeleted"
+            // entry.
+            syncRuntimeConfig["SkipDeleted"] = skipDeleted;
 
             ISyncContext syncContext = new SyncContext(_environmentId,
                 new ReadOnlyDictionary<string, object>(syncRuntimeConfig),
