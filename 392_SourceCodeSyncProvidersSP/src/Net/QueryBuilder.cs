@@ -12,6 +12,10 @@ namespace SourceCode.Sync.Providers.SP.Net
     /// </summary>
     internal static partial class QueryBuilder
     {
+        private static readonly ParameterExpression IdFilterGroupParameter = Expression.Parameter(typeof(Group), "Parameter Expression");
+
+        private static readonly ParameterExpression IdFilterUserParameter = Expression.Parameter(typeof(User), "Parameter Expression");
+
         /// <summary>
         /// Returns a query for obtaining changes for users, groups and membership thereby
         /// based on a token which indicates the most recent change.
@@ -100,7 +104,7 @@ namespace SourceCode.Sync.Providers.SP.Net
 
             if (whereExpression != null)
             {
-                ParameterExpression pe = Expression.Parameter(typeof(Group), "Parameter Expression");
+                ParameterExpression pe = IdFilterGroupParameter;
 
                 MethodCallExpression whereMethodCall = Expression.Call(
                     typeof(Queryable),
@@ -130,7 +134,7 @@ namespace SourceCode.Sync.Providers.SP.Net
 
             if (whereExpression != null)
             {
-                ParameterExpression pe = Expression.Parameter(typeof(User), "Parameter Expression");
+                ParameterExpression pe = IdFilterUserParameter;
 
                 MethodCallExpression whereMethodCall = Expression.Call(
                     typeof(Queryable),
@@ -190,11 +194,9 @@ namespace SourceCode.Sync.Providers.SP.Net
 
             // The flag is passed as true for groups and false for users, so the parameter type
             // matches the element type of the query being filtered.
-            Type objectType = isGroup ? typeof(Group) : typeof(User);
-            // Each call creates its own parameter; the lambda built by the caller binds a
-            // different ParameterExpression with the same name, so the body and the lambda
-            // parameter are distinct objects.
-            ParameterExpression pe = Expression.Parameter(objectType, "Parameter Expression");
+            // The shared parameter for the element type is used, so the lambda built by the
+            // caller binds the same ParameterExpression object as the body.
+            ParameterExpression pe = isGroup ? IdFilterGroupParameter : IdFilterUserParameter;
 
             // leftParamExpression - the left hand of the expression
             Expression leftParamExpression = null;
