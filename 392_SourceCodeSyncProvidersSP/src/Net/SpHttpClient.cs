@@ -183,7 +183,7 @@ namespace SourceCode.Sync.Providers.SP.Net
             catch (Exception ex)
             {
                 SpoIdentityProvider.Logger?.ExecuteQueryFailed(EnvironmentId, ex);
-                return new System.Collections.Concurrent.ConcurrentDictionary<int, SpUser>();
+                throw;
             }
             finally
             {
@@ -207,7 +207,7 @@ namespace SourceCode.Sync.Providers.SP.Net
             catch (Exception ex)
             {
                 SpoIdentityProvider.Logger?.ExecuteQueryFailed(EnvironmentId, ex);
-                return new System.Collections.Concurrent.ConcurrentDictionary<int, SpGroup>();
+                throw;
             }
             finally
             {
