@@ -60,8 +60,7 @@ internal sealed class SpoProviderLogger : ISpoProviderLogger
         // Using native EventSource logging.
         // See more: https://msdn.microsoft.com/en-us/library/dn904421(v=vs.110).aspx
         var providerName = EmptyIfNull(context?.Controller?.ProviderName);
-        // Only Controller is null-checked here, so a null Controller throws.
-        var instanceName = EmptyIfNull(context?.Controller.ProviderInstanceName);
+        var instanceName = EmptyIfNull(context?.Controller?.ProviderInstanceName);
 
         SpoEventSource.Log.SyncStart(environmentId, providerName, instanceName);
     }
@@ -120,8 +119,7 @@ internal sealed class SpoProviderLogger : ISpoProviderLogger
         // Using native EventSource logging.
         // See more: https://msdn.microsoft.com/en-us/library/dn904421(v=vs.110).aspx
         var providerName = EmptyIfNull(syncContext?.Controller?.ProviderName);
-        // As in SyncStart, a null Controller throws here.
-        var instanceName = EmptyIfNull(syncContext?.Controller.ProviderInstanceName);
+        var instanceName = EmptyIfNull(syncContext?.Controller?.ProviderInstanceName);
         var lastChangeToken = EmptyIfNull(changeLogResult?.LastChangeToken?.StringValue);
         var userCount = changeLogResult?.ChangedUserIds?.Count ?? 0;
         var groupCount = changeLogResult?.ChangedGroupIds?.Count ?? 0;
