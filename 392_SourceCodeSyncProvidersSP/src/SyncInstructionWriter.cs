@@ -418,8 +418,6 @@ namespace SourceCode.Sync.Providers.SP
 
             if (group.AllowRequestToJoinLeave.HasValue)
             {
-                // Bool values reach AddMappedProperties, which handles only string and int and
-                // throws for any other type.
                 properties.AddRange(AddMappedProperties(SpoIdentityProvider.MappedGroupProperties, "AllowRequestToJoinLeave", group.AllowRequestToJoinLeave.Value));
             }
 
@@ -496,10 +494,11 @@ namespace SourceCode.Sync.Providers.SP
 
             void AddIdentityProperty()
             {
-                // Dispatch is by exact runtime type name, so only string and int are accepted.
+                // Dispatch is by exact runtime type name, so only string, int and bool are accepted.
                 switch (propValue.GetType().FullName)
                 {
                     case "System.String":
+                    case "System.Boolean":
                         result.Add(new IdentityProperty(corePropType, targetPropName, propValue.ToString()));
                         break;
                     case "System.Int32":
