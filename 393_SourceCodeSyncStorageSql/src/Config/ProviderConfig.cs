@@ -88,6 +88,7 @@ namespace SourceCode.Sync.Storage.Sql.Config
 			configSettings[SyncBatchSizeKey] = SyncBatchSize.ToString();
 			configSettings[SyncProviderSlotsKey] = SyncProviderSlots.ToString();
 			configSettings[SyncProviderInstructionPageSizeKey] = SyncProviderInstructionPageSize.ToString();
+			configSettings[SyncProviderInstanceDefaultIntervalMinutesKey] = SyncProviderInstanceDefaultIntervalMinutes.ToString();
 			configSettings[SyncProviderUseMSGraphProviderTypeKey] = SyncProviderUseMSGraphProviderType.ToString();
 		}
 	}
