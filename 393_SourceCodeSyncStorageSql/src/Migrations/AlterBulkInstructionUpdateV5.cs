@@ -258,7 +258,7 @@ BEGIN
 		MERGE [SyncEngine].[IdentityProperty] WITH (HOLDLOCK) AS target
 		USING @Properties AS source
 			ON target.[HashKey] = source.[HashKey]
-				AND target.[Name] = source.[Name]
+				AND target.[Name] = CASE WHEN source.[Name] = 'Badger|LoginName' THEN 'K2Sync|SPLoginName' ELSE source.[Name] END
 				AND target.[ProviderInstanceID] = @ProviderInstanceID
 		WHEN NOT MATCHED BY TARGET
 			AND source.[SyncOperation] IN (0) -- Merge
