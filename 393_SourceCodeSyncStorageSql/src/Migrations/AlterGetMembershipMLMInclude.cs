@@ -152,12 +152,12 @@ namespace SourceCode.Sync.Storage.Sql.Migrations
 															  AND [ITarget].[HashKey] = [ILMLM].[TargetHashKey] 
 															  AND [ITarget].[Type] = [ILMLM].[TargetType]
 	WHERE 
-        [IL].[Type] = 1 AND 
+        [IL].[Type] = 1 AND (
         ([IL].[LastModified] > @Start AND [IL].[LastModified] <= @End) OR --Timbox IdentityLink
         ([IL].[LastModified] <= @Start AND (
 			([ISource].[LastModified] > @Start AND [ISource].[LastModified] <= @End) OR ([ITarget].[LastModified] > @Start AND [ITarget].[LastModified] <= @End) -- Include Timeboxed Member Identities 
 			OR ([ITargetLink].[Type] = 6) --Include FSP
-		))
+		)))
 	ORDER BY
 		[LastModified]
 	--END - Return final result With MLM applied
