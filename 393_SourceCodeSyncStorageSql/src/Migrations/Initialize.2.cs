@@ -37,7 +37,7 @@ namespace SourceCode.Sync.Storage.Sql.Migrations
 			migrationBuilder.DropProcedure("SyncEngine", "GetMembership");
 			migrationBuilder.DropProcedure("SyncEngine", "SaveIdentities");
 			migrationBuilder.Sql("DROP TYPE [SyncEngine].[IdentityBatch]", false);
-			migrationBuilder.DropProcedure("SyncEngine", "SaveMembers]");
+			migrationBuilder.DropProcedure("SyncEngine", "SaveMembers");
 			migrationBuilder.Sql("DROP TYPE [SyncEngine].[MembershipBatch]", false);
 		}
 
