@@ -335,8 +335,8 @@ namespace SourceCode.Sync.Storage.Sql.Migrations
 
             // This table has no primary key, so the schema does not reject a repeated source and
             // target pair; any de-duplication must happen in code. Both columns reference
-            // ProviderObjectProperty, and deleting either end is set to cascade to the mapping
-            // row.
+            // ProviderObjectProperty, but only the target column carries a foreign key: deleting
+            // a target property cascades to the mapping row, deleting a source property does not.
             migrationBuilder.CreateTable(
                 name: "ProviderObjectPropertyMapping",
                 schema: "SyncEngine",
@@ -347,13 +347,6 @@ namespace SourceCode.Sync.Storage.Sql.Migrations
                 },
                 constraints: table =>
                 {
-                    table.ForeignKey(
-                        name: "FK_ProviderObjectPropertyMapping_ProviderObjectProperty_SourceProviderObjectPropertyID",
-                        column: x => x.SourceProviderObjectPropertyID,
-                        principalSchema: "SyncEngine",
-                        principalTable: "ProviderObjectProperty",
-                        principalColumn: "ID",
-                        onDelete: ReferentialAction.Cascade);
                     table.ForeignKey(
                         name: "FK_ProviderObjectPropertyMapping_ProviderObjectProperty_TargetProviderObjectPropertyID",
                         column: x => x.TargetProviderObjectPropertyID,
