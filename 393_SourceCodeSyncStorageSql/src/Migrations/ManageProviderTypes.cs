@@ -29,7 +29,7 @@ namespace SourceCode.Sync.Storage.Sql.Migrations
         /// </summary>
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            Common.ManageProviderType("AzureAD", "SourceCode.Identity.Providers.AAD.AadIdentityProvider, SourceCode.Identity.Providers.AAD, Culture=neutral, PublicKeyToken=c323d472a7df518e, Culture=neutral, PublicKeyToken=c323d472a7df518e", migrationBuilder);
+            Common.ManageProviderType("AzureAD", "SourceCode.Identity.Providers.AAD.AadIdentityProvider, SourceCode.Identity.Providers.AAD, Culture=neutral, PublicKeyToken=c323d472a7df518e", migrationBuilder);
             Common.ManageProviderType("SharePoint", "SourceCode.Identity.Providers.SP.SpoIdentityProvider, SourceCode.Identity.Providers.SP, Culture=neutral, PublicKeyToken=c323d472a7df518e", migrationBuilder);
             Common.ManageProviderType("AD", "SourceCode.Identity.Providers.AD.Provider, SourceCode.Identity.Providers.AD, Culture=neutral, PublicKeyToken=c323d472a7df518e", migrationBuilder);
         }
