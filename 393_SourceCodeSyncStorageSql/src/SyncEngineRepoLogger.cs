@@ -2133,7 +2133,7 @@ namespace SourceCode.Sync.Storage.Sql
                 public const EventTask SaveIdentities = (EventTask)36;
                 public const EventTask Validation = (EventTask)37;
                 public const EventTask GetMembership = (EventTask)38;
-                public const EventTask SaveMembership = (EventTask)38;
+                public const EventTask SaveMembership = (EventTask)44;
                 public const EventTask ListProviderObject = (EventTask)39;
                 public const EventTask DeleteByNameProvider = (EventTask)40;
                 public const EventTask DeleteByNameProviderInstance = (EventTask)41;
