@@ -676,8 +676,8 @@ namespace SourceCode.Xml
             XmlReaderSettings readerSettings = new XmlReaderSettings();
             readerSettings.IgnoreWhitespace = !preserveWhitespace;
 
-            // The settings overload rewinds the stream before loading, so any prior read position
-            // is lost.
+            // The settings overload rewinds a seekable stream before loading, so any prior read
+            // position is lost.
             document.LoadXmlDocument(stream, readerSettings);
         }
 
@@ -707,7 +707,10 @@ namespace SourceCode.Xml
             }
 
             // Reset the position.
-            stream.Position = 0;
+            if (stream.CanSeek)
+            {
+                stream.Position = 0;
+            }
 
             document.PreserveWhitespace = !settings.IgnoreWhitespace;
             using (XmlReader reader = stream.CreateXmlReader(settings))
