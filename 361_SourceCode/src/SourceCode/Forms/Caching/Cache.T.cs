@@ -96,20 +96,17 @@ namespace SourceCode.Forms.Caching
             {
                 lock (_sync)
                 {
-                    if (_entry != null)
+                    if (_entry != null && !_entry.IsExpired)
                     {
-                        // Reading the item pushes its expiry out to the sliding limit and never pulls
-                        // it in.
+                        // Reading an unexpired item pushes its expiry out to the sliding limit and
+                        // never pulls it in.
                         var now = Configuration.SlidingExpiration;
                         if (now > _entry.Expires)
                         {
                             _entry.Expires = now;
                         }
 
-                        if (!_entry.IsExpired)
-                        {
-                            return _entry.Item;
-                        }
+                        return _entry.Item;
                     }
                 }
 
