@@ -89,6 +89,13 @@ namespace SourceCode.Forms
             }
         }
 
+        protected override void OnUnload(EventArgs e)
+        {
+            _formsManager?.Dispose();
+            _formsManager = null;
+            base.OnUnload(e);
+        }
+
         public bool SystemObjectsEnabled
         {
             get
