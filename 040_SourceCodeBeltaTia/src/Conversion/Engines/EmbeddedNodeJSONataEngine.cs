@@ -146,7 +146,7 @@ readStdin((input) => {{
             const json = JSON.parse(parsed.data);
             const bindings = parsed.bindings ? JSON.parse(parsed.bindings) : {{}};
             const result = await expr.evaluate(json, bindings);
-            process.stdout.write(JSON.stringify(result));
+            if (result !== undefined) process.stdout.write(JSON.stringify(result));
         }} catch (e) {{
             process.stderr.write(e.message);
             process.exit(1);
