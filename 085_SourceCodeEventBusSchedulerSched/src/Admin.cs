@@ -297,7 +297,7 @@ namespace SourceCode.EventBus.Scheduler.ScheduleAdmin
 					schedule.RecurrencePatternDaily.EveryWeekDay = (bool)row["EveryWeekDay"];
 					// The stored string is parsed back by Time, mirroring the StartTime.ToString()
 					// written by UpdateSchedule.
-					schedule.RecurrencePatternDaily.StartTime = row["StartTime"] == null ? new Time(0, 0) : new Time((string)row["StartTime"]);
+					schedule.RecurrencePatternDaily.StartTime = row["StartTime"] == DBNull.Value ? new Time(0, 0) : new Time((string)row["StartTime"]);
 					break;
 
 				case (int)RecurrenceType.Weekly:
@@ -312,7 +312,7 @@ namespace SourceCode.EventBus.Scheduler.ScheduleAdmin
 					// The column is spelled "Saterday", matching the parameter name used when
 					// saving.
 					schedule.RecurrencePatternWeekly.Saturday = (bool)row["Saterday"];
-					schedule.RecurrencePatternWeekly.StartTime = row["StartTime"] == null ? new Time(0, 0) : new Time((string)row["StartTime"]);
+					schedule.RecurrencePatternWeekly.StartTime = row["StartTime"] == DBNull.Value ? new Time(0, 0) : new Time((string)row["StartTime"]);
 					break;
 
 				case (int)RecurrenceType.Monthly:
@@ -321,7 +321,7 @@ namespace SourceCode.EventBus.Scheduler.ScheduleAdmin
 					schedule.RecurrencePatternMonthly.EveryXMonth = (int)row["EveryXMonth"];
 					schedule.RecurrencePatternMonthly.WeekX = (int)row["WeekX"];
 					schedule.RecurrencePatternMonthly.DayType = (int)row["DayType"];
-					schedule.RecurrencePatternMonthly.StartTime = row["StartTime"] == null ? new Time(0, 0) : new Time((string)row["StartTime"]);
+					schedule.RecurrencePatternMonthly.StartTime = row["StartTime"] == DBNull.Value ? new Time(0, 0) : new Time((string)row["StartTime"]);
 					break;
 
 				case (int)RecurrenceType.Yearly:
@@ -332,7 +332,7 @@ namespace SourceCode.EventBus.Scheduler.ScheduleAdmin
 					schedule.RecurrencePatternYearly.DayX = (int)row["YearDayX"];
 					schedule.RecurrencePatternYearly.WeekX = (int)row["YearWeekX"];
 					schedule.RecurrencePatternYearly.DayType = (int)row["YearDayType"];
-					schedule.RecurrencePatternYearly.StartTime = row["StartTime"] == null ? new Time(0, 0) : new Time((string)row["StartTime"]);
+					schedule.RecurrencePatternYearly.StartTime = row["StartTime"] == DBNull.Value ? new Time(0, 0) : new Time((string)row["StartTime"]);
 					break;
 			}
 

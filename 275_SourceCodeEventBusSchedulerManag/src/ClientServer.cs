@@ -355,7 +355,7 @@ namespace SourceCode.EventBus.Scheduler.ManagementServer
                     Schedule.RecurrencePatternDaily.ID = (int)dataRow["RecurencePatternID"];
                     Schedule.RecurrencePatternDaily.EveryXDays = (int)dataRow["EveryXDays"];
                     Schedule.RecurrencePatternDaily.EveryWeekDay = (bool)dataRow["EveryWeekDay"];
-                    Schedule.RecurrencePatternDaily.StartTime = dataRow["StartTime"] == null ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
+                    Schedule.RecurrencePatternDaily.StartTime = dataRow["StartTime"] == DBNull.Value ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
                     break;
                 case (int)Schedule.RecurrenceType.Weekly:
                     Schedule.RecurrencePatternWeekly.ID = (int)dataRow["RecurencePatternID"];
@@ -367,7 +367,7 @@ namespace SourceCode.EventBus.Scheduler.ManagementServer
                     Schedule.RecurrencePatternWeekly.Thursday = (bool)dataRow["Thursday"];
                     Schedule.RecurrencePatternWeekly.Friday = (bool)dataRow["Friday"];
                     Schedule.RecurrencePatternWeekly.Saturday = (bool)dataRow["Saterday"];
-                    Schedule.RecurrencePatternWeekly.StartTime = dataRow["StartTime"] == null ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
+                    Schedule.RecurrencePatternWeekly.StartTime = dataRow["StartTime"] == DBNull.Value ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
                     break;
                 case (int)Schedule.RecurrenceType.Monthly:
                     Schedule.RecurrencePatternMonthly.ID = (int)dataRow["RecurencePatternID"];
@@ -375,7 +375,7 @@ namespace SourceCode.EventBus.Scheduler.ManagementServer
                     Schedule.RecurrencePatternMonthly.EveryXMonth = (int)dataRow["EveryXMonth"];
                     Schedule.RecurrencePatternMonthly.WeekX = (int)dataRow["WeekX"];
                     Schedule.RecurrencePatternMonthly.DayType = (int)dataRow["DayType"];
-                    Schedule.RecurrencePatternMonthly.StartTime = dataRow["StartTime"] == null ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
+                    Schedule.RecurrencePatternMonthly.StartTime = dataRow["StartTime"] == DBNull.Value ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
                     break;
                 case (int)Schedule.RecurrenceType.Yearly:
                     Schedule.RecurrencePatternYearly.ID = (int)dataRow["RecurencePatternID"];
@@ -383,7 +383,7 @@ namespace SourceCode.EventBus.Scheduler.ManagementServer
                     Schedule.RecurrencePatternYearly.DayX = (int)dataRow["YearDayX"];
                     Schedule.RecurrencePatternYearly.WeekX = (int)dataRow["YearWeekX"];
                     Schedule.RecurrencePatternYearly.DayType = (int)dataRow["YearDayType"];
-                    Schedule.RecurrencePatternYearly.StartTime = dataRow["StartTime"] == null ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
+                    Schedule.RecurrencePatternYearly.StartTime = dataRow["StartTime"] == DBNull.Value ? new Time(0, 0) : new Time((string)dataRow["StartTime"]);
                     break;
             }
 
