@@ -167,6 +167,7 @@ namespace SourceCode.SharePoint
                                 foreach (SPWeb cWeb in subWeb.Webs)
                                 {
                                     this.AddFeatureOnSubWebs(cWeb, specifiedFeature.Id);
+                                    cWeb.Dispose();
                                 }
                             }
                         }
@@ -203,6 +204,7 @@ namespace SourceCode.SharePoint
                     foreach (SPWeb cWeb in parentWeb.Webs)
                     {
                         this.AddFeatureOnSubWebs(cWeb, featureId);
+                        cWeb.Dispose();
                     }
                 }
             }

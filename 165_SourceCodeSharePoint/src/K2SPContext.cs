@@ -414,9 +414,10 @@ namespace SourceCode.SharePoint
     /// <param name="ServerURL">The server URL.</param>
     public void NewConnection(string ServerURL)
     {
-      // _managedObjects is not set, so Dispose does not release this site.
+      // The site is opened here, so _managedObjects is set and Dispose releases it.
       Site = new SPSite(ServerURL);
       this.Web = Site.RootWeb;
+      this._managedObjects = true;
 
       _isConnected = true;
     }

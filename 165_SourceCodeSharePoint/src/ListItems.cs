@@ -9,7 +9,7 @@ namespace SourceCode.SharePoint
         {
             // Checks that the field exists before indexing, because the item indexer throws for an
             // unknown field name.
-            if (item.Fields.GetField(fieldName) != null)
+            if (item.Fields.ContainsField(fieldName))
             {
                 if (item[fieldName] != null)
                 {

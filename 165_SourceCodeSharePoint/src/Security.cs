@@ -156,12 +156,27 @@ namespace SourceCode.SharePoint
         {
             // The group is looked up in the current web's site groups, but the assignment and role
             // definition come from the root web.
-            SPGroup group = _context.Web.SiteGroups[groupName];
+            SPGroup group;
+            try
+            {
+                group = _context.Web.SiteGroups[groupName];
+            }
+            catch (SPException)
+            {
+                return false;
+            }
             SPRoleDefinition roleDef = null;
             SPRoleAssignment roleAssignment = null;
             if (group != null)
             {
-                roleAssignment = _context.Site.RootWeb.RoleAssignments.GetAssignmentByPrincipal(group);
+                try
+                {
+                    roleAssignment = _context.Site.RootWeb.RoleAssignments.GetAssignmentByPrincipal(group);
+                }
+                catch (ArgumentException)
+                {
+                    return false;
+                }
                 roleDef = _context.Site.RootWeb.RoleDefinitions.GetByType(roleType);
                 // A group with no roles returns false without checking bindings.
                 if (group.Roles.Count > 0)
@@ -564,26 +579,33 @@ namespace SourceCode.SharePoint
                 // Resolving external resources is disabled, so the response cannot make the parser
                 // fetch DTDs or entities.
                 xmlReader.XmlResolver = null;
-                while (xmlReader.Read())
+                try
                 {
-                    if (xmlReader.HasAttributes)
+                    while (xmlReader.Read())
                     {
-                        //The element that contains the user login name is irrelevant, all we need to retrieve is the one that stores information about the user.
-                        if (xmlReader.MoveToAttribute("LoginName"))
+                        if (xmlReader.HasAttributes)
                         {
-                            if (xmlReader.Value.Equals(userName, StringComparison.InvariantCultureIgnoreCase))
+                            //The element that contains the user login name is irrelevant, all we need to retrieve is the one that stores information about the user.
+                            if (xmlReader.MoveToAttribute("LoginName"))
                             {
-                                // If IsSiteAdmin is missing, the move fails and Value stays the
-                                // LoginName, which is not "true" unless the login name itself is
-                                // "true".
-                                xmlReader.MoveToAttribute("IsSiteAdmin");
-                                if (xmlReader.Value.Equals("true", StringComparison.InvariantCultureIgnoreCase))
+                                if (xmlReader.Value.Equals(userName, StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    return true;
+                                    // If IsSiteAdmin is missing, the move fails and Value stays the
+                                    // LoginName, which is not "true" unless the login name itself is
+                                    // "true".
+                                    xmlReader.MoveToAttribute("IsSiteAdmin");
+                                    if (xmlReader.Value.Equals("true", StringComparison.InvariantCultureIgnoreCase))
+                                    {
+                                        return true;
+                                    }
                                 }
                             }
                         }
                     }
+                }
+                finally
+                {
+                    xmlReader.Close();
                 }
             }
             catch {}

@@ -91,6 +91,7 @@ namespace SourceCode.SharePoint
         public void DeactivateAllWorkflowIntegrationFeatures()
         {
             XmlNode node = null;
+            List<Guid> featureIds = new List<Guid>();
 
             foreach (SPFeature currentFeature in this._spSite.Features)
             {
@@ -102,9 +103,14 @@ namespace SourceCode.SharePoint
 
                     if (node != null && node.Attributes["Value"].InnerText == "WorkflowIntegration")
                     {
-                        this.DeactivateFeature(featureDefinition.Id);
+                        featureIds.Add(featureDefinition.Id);
                     }
                 }
+            }
+
+            foreach (Guid featureId in featureIds)
+            {
+                this.DeactivateFeature(featureId);
             }
         }
 

@@ -22,9 +22,10 @@ namespace SourceCode.SharePoint
     {
         /// <summary>
         /// The web every lookup and feature change runs against; Dispose closes and disposes it,
-        /// including a web passed in by the caller.
+        /// including a web passed in by the caller, but not the current request's web.
         /// </summary>
         SPWeb _spWeb;
+        bool _ownsWeb = true;
         /// <summary>
         /// Base webs class constructor
         /// Defaults to the context of the SharePoint environment within which the site collection is installed
@@ -34,6 +35,7 @@ namespace SourceCode.SharePoint
             // Binds to the web of the current request, so this constructor only works inside a
             // portal request.
             _spWeb = SPContext.Current.Web;
+            _ownsWeb = false;
 
             if (_spWeb == null)
                 throw new NullReferenceException("No context was given, and SPContext.Current.Web is null. ");
@@ -129,10 +131,13 @@ namespace SourceCode.SharePoint
         /// <param name="siteURL">The site URL.</param>
         public void DeactivateWorkflowIntegrationFeatures(string siteURL)
         {
-            string[] URI = siteURL.Replace("http://", "").Split('/');
-            SPWeb web = new SPSite(siteURL).OpenWeb(siteURL.Replace("http://", "").Replace(URI.GetValue(0).ToString(), ""));
+            string[] URI = siteURL.Replace("http://", "").Replace("https://", "").Split('/');
+            using (SPSite site = new SPSite(siteURL))
+            using (SPWeb web = site.OpenWeb(siteURL.Replace("http://", "").Replace("https://", "").Replace(URI.GetValue(0).ToString(), "")))
+            {
             XmlNode node = null;
             SPFeatureDefinition feature = null;
+            List<Guid> featureIds = new List<Guid>();
 
             // Only features scoped to the site collection are checked. A feature is removed when
             // its definition XML has a "K2Feature" property whose Value is "WorkflowIntegration".
@@ -148,10 +153,16 @@ namespace SourceCode.SharePoint
                         // A "K2Feature" property without a Value attribute would throw here.
                         if (node.Attributes["Value"].InnerText == "WorkflowIntegration")
                         {
-                            web.Site.Features.Remove(feature.Id);
+                            featureIds.Add(feature.Id);
                         }
                     }
                 }
+            }
+
+            foreach (Guid featureId in featureIds)
+            {
+                web.Site.Features.Remove(featureId);
+            }
             }
         }
 
@@ -194,6 +205,8 @@ namespace SourceCode.SharePoint
 
         public void Dispose()
         {
+            if (!_ownsWeb)
+                return;
             _spWeb.Close();
             _spWeb.Dispose();
         }

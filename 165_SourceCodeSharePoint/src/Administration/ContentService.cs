@@ -157,6 +157,7 @@ namespace SourceCode.SharePoint.Administration
 						// Each list is handled with its own events integration object, and the
 						// shared context is pointed at the current site and web before each list.
 						foreach (SPWeb web in site.AllWebs)
+						using (web)
 						{
 							foreach (SPList list in web.Lists)
 							{

@@ -171,13 +171,14 @@ namespace SourceCode.SharePoint.Administration
         /// <param name="siteURL">The URL of the site.</param>
         public void DeactivateWorkflowIntegrationFeatures(string siteURL)
         {
-            string[] tempArr = siteURL.Replace("http://", "").Split('/');
-            SPSite tempSite = new SPSite(siteURL);
-            SPWeb tempWeb = tempSite.OpenWeb(siteURL.Replace("http://", "").Replace(tempArr.GetValue(0).ToString(), ""));
-
+            string[] tempArr = siteURL.Replace("http://", "").Replace("https://", "").Split('/');
+            using (SPSite tempSite = new SPSite(siteURL))
+            using (SPWeb tempWeb = tempSite.OpenWeb(siteURL.Replace("http://", "").Replace("https://", "").Replace(tempArr.GetValue(0).ToString(), "")))
+            {
             XmlNode propertyNode = null;
-            // Features are removed from the collection while it is being enumerated, which can
-            // throw once the collection changes.
+            List<Guid> featureIds = new List<Guid>();
+            // Features are collected first and removed after the loop, as removing them while the
+            // collection is enumerated would throw.
             foreach (SPFeature feature in tempWeb.Site.Features)
             {
                 SPFeatureDefinition featureDef = feature.Definition;
@@ -186,9 +187,15 @@ namespace SourceCode.SharePoint.Administration
                     propertyNode = XMLUtil.GetPropertyNode(featureDef.GetXmlDefinition(Thread.CurrentThread.CurrentCulture), "K2Feature");
                     if (propertyNode != null && propertyNode.Attributes["Value"].InnerText == "WorkflowIntegration")
                     {
-                        tempWeb.Site.Features.Remove(featureDef.Id);
+                        featureIds.Add(featureDef.Id);
                     }
                 }
+            }
+
+            foreach (Guid featureId in featureIds)
+            {
+                tempWeb.Site.Features.Remove(featureId);
+            }
             }
         }
 

@@ -106,13 +106,13 @@ namespace SourceCode.SharePoint.Utilities
                 return;
                 }
 
-            // Parents are added by Name but later looked up by SAM account name. A group whose two
-            // names differ comes back null and is not expanded further.
+            // Parents are added by SAM account name, the same name they are looked up by.
             List<string> addedGroups =
                 (from adgrp in userToLookFor
                         .GetGroups()
                         .ToList()
-                                    select adgrp.Name)
+                                    where adgrp.SamAccountName != null
+                                    select adgrp.SamAccountName)
                         .ToList();
 
             // Only names not already present are added and recursed into. This keeps the result
