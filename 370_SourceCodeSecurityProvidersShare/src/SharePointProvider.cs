@@ -771,9 +771,8 @@ namespace SourceCode.Security.Providers.SharePoint
 
         private string GetPropertyForName(string name)
         {
-            // Missing keys and values whose text is empty both give string.Empty; a null stored
-            // value throws on ToString.
-            if (Properties != null && Properties.ContainsKey(name) && !string.IsNullOrEmpty(Properties[name].ToString()))
+            // Missing keys, null values and values whose text is empty all give string.Empty.
+            if (Properties != null && Properties.ContainsKey(name) && !string.IsNullOrEmpty(Properties[name]?.ToString()))
             {
                 return Properties[name].ToString();
             }
