@@ -42,6 +42,8 @@ internal sealed class SwaggerDefaultValues(IConfiguration configuration) : IOper
                 value = Configuration["SwaggerDefaults:" + parameter.Name];
                 _checked[parameter.Name] = value;
                 }
+
+            parameter.Description ??= value;
             }
         }
     }

@@ -266,7 +266,7 @@ public sealed class MultipartService : IMultipartService
                 ContentType = "application/octet-stream",
                 FileName = attachment.FileName,
                 Id = attachment.Id,
-                Stream = _fileSystem.File.Open(attachment.Uri.AbsolutePath, FileMode.Open, FileAccess.Read)
+                Stream = _fileSystem.File.Open(attachment.Uri.LocalPath, FileMode.Open, FileAccess.Read)
             };
 
             // add content to multipart result
