@@ -81,5 +81,17 @@ namespace SourceCode.Forms.Site.Tests
             Assert.Equal(Path.Combine(styles, "site.css"), results.Single().CompiledFiles.Single());
             Assert.Contains(".title { color: #123456; }", File.ReadAllText(Path.Combine(styles, "site.css")));
         }
+
+        /// <summary>
+        /// A bundle's version list read back from a five-field row of an older version file (no hash field)
+        /// still gives its composite version hash.
+        /// </summary>
+        [Fact]
+        public void VersionHashOfAFiveFieldRowIsComputed()
+        {
+            var stored = StaticBundleFileVersionInfo.GenerateVersionInfoItemFromCsv("Scripts/a.js,False,20240101-000000,20240101-000000,10");
+
+            StaticBundleFileVersionInfo.GetVersionHashCode(new List<StaticBundleFileVersionInfo> { stored });
+        }
     }
 }

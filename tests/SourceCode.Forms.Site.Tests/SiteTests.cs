@@ -81,6 +81,55 @@ namespace SourceCode.Forms.Site.Tests
         }
 
         /// <summary>
+        /// The process objects of the runtime's broker write what they read back from the browser: the instance's
+        /// folder, the destination's process instance id and the workflow metadata's value.
+        /// </summary>
+        [Fact]
+        public void BrokerProcessObjectsWriteWhatTheyRead()
+        {
+            var json = new System.Text.StringBuilder();
+            using (var writer = new SourceCode.Json.JsonWriter(json))
+            {
+                writer.WriteStartArray();
+                new SourceCode.Forms.Runtime.Execution.BrokerProcessInstance { Folder = "Sales", Originator = { DisplayName = "Ann" } }.WriteJson(writer);
+                new SourceCode.Forms.Runtime.Execution.BrokerProcessActivityInstanceDestination { ProcInstID = "42" }.WriteJson(writer);
+                writer.WriteStartObject();
+                new SourceCode.Forms.Runtime.Execution.WorkflowBrokerMetaData { Type = "Text", Value = "Approved" }.WriteJson(writer);
+                writer.WriteEndObject();
+                writer.WriteEndArray();
+            }
+
+            Assert.Contains("\"Folder\":\"Sales\"", json.ToString());
+            Assert.Contains("\"ProcInstID\":\"42\"", json.ToString());
+            Assert.Contains("\"value\":\"Approved\"", json.ToString());
+        }
+
+        /// <summary>
+        /// A literal rule value is unescaped as a script string: an escaped backslash stays a backslash, even before
+        /// a letter such as n.
+        /// </summary>
+        [Fact]
+        public void LiteralValueKeepsAnEscapedBackslash()
+        {
+            var value = new SourceCode.Forms.Runtime.Server.Execution.Sources.Value();
+            value.Initialize(new SourceCode.Forms.Runtime.Server.Model.SourceModel(@"C:\\new\tfolder"), null, null);
+
+            Assert.Equal("C:\\new\tfolder", value.Evaluate());
+        }
+
+        /// <summary>
+        /// A list posted for a workbook whose cells carry their id besides their display text and data type: the
+        /// cells are read.
+        /// </summary>
+        [Fact]
+        public void WorkbookListCellsWithAnIdAreRead()
+        {
+            var document = new SourceCode.Forms.Runtime.Xlsx.Document("{\"rows\":[{\"cells\":[{\"id\":\"c1\",\"display\":\"Ann\",\"datatype\":\"Text\"},{\"display\":\"Bob\"}]}]}");
+
+            Assert.Equal(new[] { "Ann", "Bob" }, document.Rows[0].Cells.Select(c => c.Display));
+        }
+
+        /// <summary>
         /// The combined resource handler the site registers: the style sheets a combined URL names are fetched from
         /// the site and joined, in order, in one style sheet response.
         /// </summary>
@@ -474,6 +523,20 @@ namespace SourceCode.Forms.Site.Tests
         }
 
         /// <summary>
+        /// The message page shows a heading and body that hold markup characters as text.
+        /// </summary>
+        [Fact]
+        public void MessagePageShowsTheMessageTextAsText()
+        {
+            string message = Uri.EscapeDataString(Uri.EscapeDataString("<message><heading>Tom &amp; Jerry</heading><body>1 &lt; 2</body></message>"));
+            Serve("Runtime/Message.aspx?message=" + message, (response, body) =>
+            {
+                Assert.Contains("<h1 id=\"MessageHeading\">Tom &amp; Jerry</h1>", body);
+                Assert.Contains("<div id=\"MessageBody\">1 &lt; 2</div>", body);
+            });
+        }
+
+        /// <summary>
         /// The view page asked for a view whose id the anonymous check cannot read (it leaves the request to the page): the
         /// page registers its scripts, then runs its render path up to the forms server (none here), whose user design
         /// versions it checks the view against first; the failure is the request's error.
@@ -553,6 +616,26 @@ namespace SourceCode.Forms.Site.Tests
                 Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
                 Assert.Contains("The SmartForms Category ID could not be parsed.", body);
             });
+        }
+
+        /// <summary>
+        /// The artifact page's header writes the category's path HTML-encoded, as it writes the category's name.
+        /// </summary>
+        [Fact]
+        public void ArtifactPageHeaderEncodesTheCategoryPath()
+        {
+            var page = new SourceCode.Forms.SP15.Artifacts.ArtifactPage();
+            typeof(SourceCode.Forms.SP15.Artifacts.ArtifactPage).GetField("_catPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(page, "Sales & Marketing");
+            HttpContext.Current = new HttpContext(new HttpRequest("AppDesigner.aspx", "http://localhost/AppDesigner.aspx", ""), new HttpResponse(TextWriter.Null));
+            try
+            {
+                Assert.EndsWith("All Items > Sales &amp; Marketing", page.SetDetailsHeader());
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
         }
 
         /// <summary>
