@@ -1,3 +1,7 @@
+using SourceCode.JsServiceProvider.Domain;
+using SourceCode.JsServiceProvider.Domain.Services;
+using SourceCode.JsServiceProvider.Host.V1.Services.Logging;
+using SourceCode.JsServiceProvider.Repository.SqlDapper;
 using Xunit;
 
 namespace SourceCode.JsServiceProvider.Tests;
@@ -61,5 +65,49 @@ public class QueueLoggingTests
         Assert.Equal(500, result.Status);
         Assert.Contains("must point to the outbound internet over HTTPS", result.Body);
         Assert.Empty(queue.Requests);
+    }
+
+    [Fact]
+    public async Task Logs_whose_first_flush_fails_are_written_on_a_later_tick()
+    {
+        var repository = new FailingOnceRepository();
+        await using var logger = new CombinedJavascriptLogger(repository, new NoQueue());
+        logger.Log(new ScriptLog { LogLevel = "info", Message = "adding" });
+
+        for (var i = 0; i < 50 && repository.Written.Count == 0; i++)
+        {
+            await Task.Delay(100);
+        }
+
+        Assert.Equal("adding", Assert.Single(repository.Written).Message);
+    }
+
+    /// <summary>
+    /// A database that refuses the first write, as one briefly unreachable does.
+    /// </summary>
+    private sealed class FailingOnceRepository : IDatabaseLoggerRepository
+    {
+        private int _calls;
+
+        public List<ScriptLog> Written { get; } = new();
+
+        public Task WriteLogsAsync(IEnumerable<ScriptLog> messages, CancellationToken ct = default)
+        {
+            if (Interlocked.Increment(ref _calls) == 1)
+            {
+                throw new TimeoutException("The database did not answer.");
+            }
+            lock (Written) Written.AddRange(messages);
+            return Task.CompletedTask;
+        }
+
+        public Task WriteLogAsync(ScriptLog message, CancellationToken ct = default) => WriteLogsAsync(new[] { message }, ct);
+    }
+
+    private sealed class NoQueue : IQueueStorageService
+    {
+        public void Setup(string connectionString) { }
+
+        public Task AddMessage(string message) => Task.CompletedTask;
     }
 }
