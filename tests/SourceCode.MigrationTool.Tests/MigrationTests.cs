@@ -76,6 +76,23 @@ namespace SourceCode.MigrationTool.Tests
         }
 
         [Fact]
+        public void CoreFromTheSettingsAloneBlocksMigrationAndReportsAFailedScanWithoutAMessenger()
+        {
+            using (var tool = new Tool())
+            {
+                SqliteDataBaseAccess.CreateRunLogEntry(new MigrationRunModel { RunID = "run-1", SiteURL = Site, DateTime = "2024-03-05 10:00:00.000", Status = Execute.SiteMigrationIncomplete });
+
+                using (var core = new Execute())
+                {
+                    Assert.False(core.MigratePossible);
+                    Assert.Equal(string.Empty, core.GetScanResult());
+                }
+
+                Assert.Contains("Error Authentication Exception occurred with Smartobject name: SharePoint_Integration_Workflow_Helper_Methods and SmartObject method: GetLegacySharePointWorkflowEventSettingsIDs", tool.LogWritten());
+            }
+        }
+
+        [Fact]
         public void RevertOfASiteSkipsWebhooksNeverSubscribedAndMarksTheSiteReverted()
         {
             using (var tool = new Tool())
