@@ -80,6 +80,21 @@ namespace SourceCode.Sync.Providers.Tests
             Assert.Equal((RunStatus.Completed, 2, 1), (store.Runs.Single().RunStatus, store.Runs.Single().IdentityCount, store.Runs.Single().LinkCount));
         }
 
+        [Fact]
+        public void AnAzureRunWhoseWriteTimesOutFailsAndKeepsNoDeltaLink()
+        {
+            var store = AadStore();
+            store.WriteFailure = new TaskCanceledException();
+            using (new SecureSite(request => "{\"aad.deltaLink\":\"https://graph.stand-in/contoso.com/directoryObjects?deltaLink=d3\",\"value\":["
+                + "{\"odata.type\":\"Microsoft.DirectoryServices.User\",\"objectId\":\"" + Sue + "\",\"userPrincipalName\":\"Sue@contoso.com\",\"displayName\":\"Sue\",\"accountEnabled\":true}]}"))
+            {
+                Assert.NotNull(Record.Exception(() => Run(store)));
+            }
+
+            Assert.Null(store.State);
+            Assert.Equal(RunStatus.Failed, store.Runs.Single().RunStatus);
+        }
+
         internal static SyncStore SharePointStore(LocalSite site)
         {
             var store = new SyncStore("Denallix SP", "SharePoint", typeof(SpoIdentityProvider));

@@ -70,6 +70,8 @@ namespace SourceCode.Sync.Providers.Tests
         public readonly List<ISyncInstruction> Written = new List<ISyncInstruction>();
         public readonly List<RunHistory> Runs = new List<RunHistory>();
         public string State;
+        /// <summary>When set, each instruction page written fails with it.</summary>
+        public Exception WriteFailure;
 
         public SyncStore(string providerName, string typeName, Type executingType, string instanceName = "I1")
         {
@@ -92,6 +94,8 @@ namespace SourceCode.Sync.Providers.Tests
                     return Objects;
                 case "GetProviderInstanceRuntimeConfigEntries":
                     return Settings.Select(s => new ProviderInstanceRuntimeConfig { ConfigKey = s.Key, ConfigValue = s.Value }).ToList();
+                case "ProcessAsync" when WriteFailure != null:
+                    return Task.FromException(WriteFailure);
                 case "ProcessAsync":
                 case "ProcessSyncStateAsync":
                     var page = (SyncRepositoryPage)args[0];

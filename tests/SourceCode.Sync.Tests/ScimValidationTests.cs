@@ -17,7 +17,7 @@ namespace SourceCode.Sync.Tests
     {
         private readonly ScimStore _store = new ScimStore();
 
-        private static string Patch(string op, string path, string value)
+        internal static string Patch(string op, string path, string value)
             => "{\"schemas\":[\"" + ScimPatch.Urn + "\"],\"Operations\":[{\"op\":\"" + op + "\",\"path\":\"" + path + "\",\"value\":" + value + "}]}";
 
         private ScimRequestProcessingException Refusal(IValidator validator)

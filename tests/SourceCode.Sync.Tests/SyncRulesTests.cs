@@ -34,6 +34,18 @@ namespace SourceCode.Sync.Tests
         }
 
         [Fact]
+        public void EachFullPageReachesTheRepositoryWithItsOwnInstructions()
+        {
+            var repository = new InMemoryRepository();
+            var controller = new SyncController("Denallix", Enums.ProviderType.AD, "denallix.com", null, repository, 1);
+
+            controller.WriteAsync(new IdentityInstruction(SyncKey.Create("sue"), "sue"), CancellationToken.None).GetAwaiter().GetResult();
+            controller.WriteAsync(new IdentityInstruction(SyncKey.Create("bob"), "bob"), CancellationToken.None).GetAwaiter().GetResult();
+
+            Assert.Equal(new[] { "bob", "sue" }, repository.Pages.Select(p => p.Instructions.Single().Key.StringValue).OrderBy(k => k));
+        }
+
+        [Fact]
         public void TheIdentityETLTakesOnlyIdentitiesOfEnabledProvidersWithAUsableName()
         {
             var repository = new IdentityRepository(Guid.NewGuid(), "Data Source=127.0.0.1;Initial Catalog=K2;Integrated Security=True");
