@@ -50,6 +50,23 @@ namespace SourceCode.Scim.Viewflow.Tests
         }
 
         [Fact]
+        public void EachEventOfAnActivityTakesTheStatusOfItsOwnNewestInstance()
+        {
+            // The activity ran its task and its mail, then went back to the task.
+            string layout =
+                "<ViewProcess><Process Name=\"Leave\" /><Act Name=\"Approve\" Loc=\"200,20\" Size=\"120,80\">" +
+                "<Evt Name=\"Task\" Type=\"clientevent\" /><Evt Name=\"Mail\" Type=\"serverevent\" /></Act>" +
+                "<EventInst ActName=\"Approve\" EventName=\"Task\" EventInstID=\"6\" Status=\"Completed\" />" +
+                "<EventInst ActName=\"Approve\" EventName=\"Mail\" EventInstID=\"7\" Status=\"Completed\" />" +
+                "<EventInst ActName=\"Approve\" EventName=\"Task\" EventInstID=\"8\" Status=\"Active\" />" +
+                "</ViewProcess>";
+            var events = JArray.Parse(new ViewFlow().CreateViewProcess("processview", null, layout))[0]["Act"][0]["Evt"];
+
+            Assert.Equal((int)EventStatus.Active, (int)events[0]["Status"]);
+            Assert.Equal((int)EventStatus.Completed, (int)events[1]["Status"]);
+        }
+
+        [Fact]
         public void AnUnknownViewGivesNothingAndTheWebViewNeedsTheInstance()
         {
             Assert.Equal(string.Empty, new ViewFlow().CreateViewProcess("ShapesView", null, Layout));

@@ -33,6 +33,53 @@ namespace SourceCode.SharePoint.Server.Tests
             Assert.Equal(new[] { @"Orders\Notify" }, integration.GetIntegrationItemsForList("Orders").Select(i => i.ProcFullName).ToArray());
         }
 
+        static K2IntegrationItem Item(string process, string events)
+        {
+            return new K2IntegrationItem { ProcFullName = process, SourceListTitle = "Orders", Events = events, K2ServerName = "k2", K2ManagementServerName = "k2", SharePointRuntimeServiceSiteURL = "http://events.test/" };
+        }
+
+        [Fact]
+        public void AnItemWithoutEventsIsPassedOverWhenFindingOrRemovingAProcess()
+        {
+            SPSite site = new SPSite("http://noevents.test/");
+            K2IntegrationList integration = new K2IntegrationList(new K2SPContext { Site = site, Web = site.RootWeb });
+            integration.AddOrUpdateItem(Item(@"Orders\Draft", null));
+            integration.AddOrUpdateItem(Item(@"Orders\Approve", "ItemAdded"));
+
+            Assert.Equal(@"Orders\Approve", integration.GetIntegrationItemForEvents("Orders", "ItemAdded").ProcFullName);
+            Assert.True(integration.RemoveItem("Orders", @"Orders\Approve"));
+        }
+
+        [Fact]
+        public void RemovingOneWebsAssociationKeepsTheProcessForTheOtherWebsOnly()
+        {
+            SPSite site = new SPSite("http://associations.test/");
+            K2IntegrationList integration = new K2IntegrationList(new K2SPContext { Site = site, Web = site.RootWeb });
+            integration.AddOrUpdateItem(Item(@"Orders\Approve", "ItemAdded"));
+            SPList list = site.RootWeb.Lists[site.RootWeb.ID.ToString()];
+            list.Fields.Add("Associations", SPFieldType.Note, false);
+            Guid kept = Guid.NewGuid(), removed = Guid.NewGuid();
+            list.Items[0]["Associations"] = kept + "," + removed;
+            list.Items[0].Update();
+
+            Assert.True(integration.RemoveItem(removed, "Orders", @"Orders\Approve"));
+
+            Assert.Empty(integration.GetIntegrationItemsForList(removed, "Orders"));
+            Assert.Single(integration.GetIntegrationItemsForList(kept, "Orders"));
+        }
+
+        [Fact]
+        public void CreatingTheListOverAnOlderOneMakesItsFolioMultiLine()
+        {
+            SPSite site = new SPSite("http://folio.test/");
+            SPList list = site.RootWeb.Lists[site.RootWeb.Lists.Add(site.RootWeb.ID.ToString(), "", SPListTemplateType.ExtendedList)];
+            list.Fields.Add("Folio", SPFieldType.Text, false);
+
+            new K2IntegrationList(new K2SPContext { Site = site, Web = site.RootWeb }).CreateList();
+
+            Assert.Equal(SPFieldType.Note, list.Fields["Folio"].Type);
+        }
+
         static void Register(SPList list, string name, SPEventReceiverType type)
         {
             SPEventReceiverDefinition definition = list.EventReceivers.Add();

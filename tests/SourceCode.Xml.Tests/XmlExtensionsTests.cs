@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Text;
 using System.Xml;
 using SourceCode.Xml;
@@ -23,6 +24,23 @@ namespace SourceCode.Xml.Tests
             XmlDocument document = builder.ToString().CreateXmlDocument();
 
             Assert.Equal("Leave", document.DocumentElement.GetAttribute("name"));
+        }
+
+        [Fact]
+        public void DocumentLoadsFromAStreamThatCannotSeek()
+        {
+            var packed = new MemoryStream();
+            using (var zip = new GZipStream(packed, CompressionMode.Compress, true))
+            {
+                byte[] xml = Encoding.UTF8.GetBytes("<process name=\"Leave\"/>");
+                zip.Write(xml, 0, xml.Length);
+            }
+
+            packed.Position = 0;
+            using (var stream = new GZipStream(packed, CompressionMode.Decompress))
+            {
+                Assert.Equal("Leave", stream.CreateXmlDocument().DocumentElement.GetAttribute("name"));
+            }
         }
 
         [Fact]
