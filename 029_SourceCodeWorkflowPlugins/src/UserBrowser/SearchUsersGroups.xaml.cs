@@ -929,7 +929,7 @@ namespace SourceCode.Workflow.Plugins.UserBrowser
 
         public void Dispose()
         {
-            this.Dispose(false);
+            this.Dispose(true);
         }
 
         /// <summary>
