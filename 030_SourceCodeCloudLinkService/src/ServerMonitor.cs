@@ -132,6 +132,7 @@ namespace SourceCode.CloudLinkService
             // test constructor sets the cookie to 0, which means nothing is registered.
             var to = Interlocked.Exchange(ref _serverManager, null);
             if (_cookie != 0 && to != null) to.UnregisterFromLoadBalancedEvents(_cookie);
+            _checkTimer.Dispose();
         }
 
         void ISupportLoadBalancedEvents.OnServerShutdown(ILoadBalancedServer server)
