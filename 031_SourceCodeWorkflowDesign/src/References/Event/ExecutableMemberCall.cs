@@ -368,6 +368,10 @@ namespace SourceCode.Workflow.Design.References.Event
             }
             else
             {
+                if (string.IsNullOrEmpty(_typeFullName) && _executableMethodItem != null && _executableMethodItem.ReflectedType != null)
+                {
+                    _typeFullName = _executableMethodItem.ReflectedType.FullName;
+                }
                 content.SetProperty(_Type, _typeFullName);
             }
 
