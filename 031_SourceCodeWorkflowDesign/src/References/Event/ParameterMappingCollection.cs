@@ -35,7 +35,11 @@ namespace SourceCode.Workflow.Design.References.Event
             }
             set
             {
-                this[info] = value;
+                ParameterMapping existing = this[info];
+                if (existing != null)
+                    this[IndexOf(existing)] = value;
+                else
+                    Add(value);
             }
         }
 
