@@ -51,7 +51,11 @@ namespace SourceCode.Workflow.Design.References.Event
 
             set
             {
-                this[info] = value;
+                PropertyMapping existing = this[info];
+                if (existing == null)
+                    Add(value);
+                else
+                    this[IndexOf(existing)] = value;
             }
         }
 
