@@ -159,7 +159,8 @@ namespace SourceCode.SocketService
 
             var oex = ex as OperationCanceledException;
             // A cancellation after the loop has been stopped is expected and not logged.
-            if (oex != null && _stop.IsCancellationRequested)
+            var stop = _stop;
+            if (oex != null && (stop == null || stop.IsCancellationRequested))
                 return;
 
             var sex = ex as SocketException;
