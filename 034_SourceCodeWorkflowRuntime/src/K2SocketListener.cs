@@ -19,7 +19,7 @@ namespace SourceCode.Workflow.Runtime
             m_SocketListener = new SocketListener(this, logger);
 
             //Get settings from configurator
-            m_SocketListener.m_Port = SetupReader.GetInt(Setup, "Port", "Value");
+            m_SocketListener.m_Port = SetupReader.GetInt(Setup, "Port", "Value", m_SocketListener.m_Port);
 
             // Start the listener
             m_SocketListener.Start();
