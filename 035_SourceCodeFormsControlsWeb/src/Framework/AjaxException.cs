@@ -8,6 +8,7 @@ namespace SourceCode.Forms.Controls.Web.Framework
   /// Every constructor without a status code uses 500. FriendlyMessage stays null unless it is
   /// passed in.
   /// </summary>
+  [Serializable]
   public class AjaxException : Exception
   {
     public string FriendlyMessage { get; private set; }
@@ -76,19 +77,19 @@ namespace SourceCode.Forms.Controls.Web.Framework
 
     protected AjaxException(SerializationInfo info, StreamingContext context) : base(info, context)
     {
-      // Runs while deserializing, before the properties are read back, so StatusCode and
-      // FriendlyMessage come back with their defaults.
-      info.AddValue("StatusCode", (int)StatusCode);
-      info.AddValue("FriendlyMessage", FriendlyMessage);
+      // Runs while deserializing and reads StatusCode and FriendlyMessage back from the keys
+      // written by GetObjectData.
+      StatusCode = (HttpStatusCode)info.GetInt32("StatusCode");
+      FriendlyMessage = info.GetString("FriendlyMessage");
     }
 
     public override void GetObjectData(SerializationInfo info, StreamingContext context)
     {
       base.GetObjectData(info, context);
-      // GetObjectData writes the base state and then reads these keys from the same info, so this
-      // relies on them being present.
-      FriendlyMessage = info.GetString("FriendlyMessage");
-      StatusCode = (HttpStatusCode)info.GetInt32("StatusCode");
+      // GetObjectData writes the base state and then these keys, which the deserialization
+      // constructor reads back.
+      info.AddValue("StatusCode", (int)StatusCode);
+      info.AddValue("FriendlyMessage", FriendlyMessage);
     }
   }
 }
