@@ -410,55 +410,52 @@ namespace SourceCode.Forms.Controls.Web.Shared
             // type. Two control types sharing a resource are resolved and cached separately.
             Key<string, string> lookup = new Key<string, string>(resourceName, controlType.FullName);
             Type resolvedType;
-            // The first read is done without the lock, then repeated under the lock. Only one
-            // thread fills in a given resource/type pair, and the common hit path takes no lock.
-            if (!_resolvedResourceTypes.TryGetValue(lookup, out resolvedType))
+            // Every read and write is done under the lock, so only one thread fills in a given
+            // resource/type pair.
+            lock (_syncResourceType)
             {
-                lock (_syncResourceType)
+                if (!_resolvedResourceTypes.TryGetValue(lookup, out resolvedType))
                 {
-                    if (!_resolvedResourceTypes.TryGetValue(lookup, out resolvedType))
+                    resolvedType = controlType;
+
+                    HashSet<string> allProcessedAssemblies = new HashSet<string>();
+
+                    // The walk goes from the control type up through its base types and stops
+                    // before BaseControl. Each assembly's manifest is checked only once per
+                    // walk.
+                    while (resolvedType != null && resolvedType.FullName != _baseControlTypeFullName)
                     {
-                        resolvedType = controlType;
-
-                        HashSet<string> allProcessedAssemblies = new HashSet<string>();
-
-                        // The walk goes from the control type up through its base types and stops
-                        // before BaseControl. Each assembly's manifest is checked only once per
-                        // walk.
-                        while (resolvedType != null && resolvedType.FullName != _baseControlTypeFullName)
+                        System.Reflection.Assembly currentAssembly = resolvedType.Assembly;
+                        if (!allProcessedAssemblies.Contains(currentAssembly.FullName))
                         {
-                            System.Reflection.Assembly currentAssembly = resolvedType.Assembly;
-                            if (!allProcessedAssemblies.Contains(currentAssembly.FullName))
+                            HashSet<string> resourceNames;
+                            if (!_assemblyResourceNames.TryGetValue(currentAssembly.FullName, out resourceNames))
                             {
-                                HashSet<string> resourceNames;
-                                if (!_assemblyResourceNames.TryGetValue(currentAssembly.FullName, out resourceNames))
-                                {
-                                    resourceNames =
-                                        new HashSet<string>(currentAssembly.GetManifestResourceNames());
-                                    _assemblyResourceNames.Add(currentAssembly.FullName, resourceNames);
-                                }
-
-                                // The ContainsKey check stops a duplicate Add from throwing if the
-                                // key is already present. The walk stops at the first type up the
-                                // hierarchy whose assembly holds the resource.
-                                if (resourceNames.Contains(resourceName) && !_resolvedResourceTypes.ContainsKey(lookup))
-                                {
-                                    _resolvedResourceTypes.Add(lookup, resolvedType);
-                                    break;
-                                }
-
-                                allProcessedAssemblies.Add(currentAssembly.FullName);
+                                resourceNames =
+                                    new HashSet<string>(currentAssembly.GetManifestResourceNames());
+                                _assemblyResourceNames.Add(currentAssembly.FullName, resourceNames);
                             }
 
-                            resolvedType = resolvedType.BaseType;
+                            // The ContainsKey check stops a duplicate Add from throwing if the
+                            // key is already present. The walk stops at the first type up the
+                            // hierarchy whose assembly holds the resource.
+                            if (resourceNames.Contains(resourceName) && !_resolvedResourceTypes.ContainsKey(lookup))
+                            {
+                                _resolvedResourceTypes.Add(lookup, resolvedType);
+                                break;
+                            }
+
+                            allProcessedAssemblies.Add(currentAssembly.FullName);
                         }
 
-                        // If no assembly in the chain holds the resource, the control type itself
-                        // is cached. Later lookups then return it without searching again.
-                        if (!_resolvedResourceTypes.ContainsKey(lookup))
-                        {
-                            _resolvedResourceTypes.Add(lookup, controlType);
-                        }
+                        resolvedType = resolvedType.BaseType;
+                    }
+
+                    // If no assembly in the chain holds the resource, the control type itself
+                    // is cached. Later lookups then return it without searching again.
+                    if (!_resolvedResourceTypes.ContainsKey(lookup))
+                    {
+                        _resolvedResourceTypes.Add(lookup, controlType);
                     }
                 }
             }
@@ -524,10 +521,9 @@ namespace SourceCode.Forms.Controls.Web.Shared
 
         internal void LoadControlAssemblies(IEnumerable<SourceCode.Forms.Management.ControlTypeInfo> controlTypes, FileInfoCollection files)
         {
-            if (_controlAssemblies == null)
-            {
-                _controlAssemblies = new Dictionary<string, System.Reflection.Assembly>();
-            }
+            Dictionary<string, System.Reflection.Assembly> controlAssemblies = _controlAssemblies == null
+                ? new Dictionary<string, System.Reflection.Assembly>()
+                : new Dictionary<string, System.Reflection.Assembly>(_controlAssemblies);
 
             // All assemblies are loaded from their uploaded bytes before any entry is recorded. A
             // failing Assembly.Load therefore leaves _controlAssemblies without new entries for
@@ -542,7 +538,7 @@ namespace SourceCode.Forms.Controls.Web.Shared
                     {
                         // Keys are file hashes, so a file shared by several implementations or
                         // control types is recorded only once.
-                        if (!_controlAssemblies.ContainsKey(controlTypeFile.Hash))
+                        if (!controlAssemblies.ContainsKey(controlTypeFile.Hash))
                         {
                             if (files.Contains(controlTypeFile.Hash))
                             {
@@ -560,13 +556,15 @@ namespace SourceCode.Forms.Controls.Web.Shared
                                         // a null reference one, and we'll want to know why it happens
                                         throw new Exception(string.Format(Resources.ErrorAssemblyNotLoadedForFile, file.Name));
                                     }
-                                    _controlAssemblies.Add(controlTypeFile.Hash, assembly);
+                                    controlAssemblies.Add(controlTypeFile.Hash, assembly);
                                 }
                             }
                         }
                     }
                 }
             }
+
+            _controlAssemblies = controlAssemblies;
         }
 
         private IDictionary<string, System.Reflection.Assembly> GetLoadedAssemblies(IEnumerable<SourceCode.Forms.Management.ControlTypeInfo> controlTypes, FileInfoCollection files)
@@ -760,6 +758,11 @@ namespace SourceCode.Forms.Controls.Web.Shared
 
         public bool HasJavaScript(Page page, string path)
         {
+            if (page.Header == null)
+            {
+                return false;
+            }
+
             foreach (Control ctrl in page.Header.Controls)
             {
                 HtmlGenericControl gCtrl = ctrl as HtmlGenericControl;
