@@ -141,10 +141,9 @@ namespace SourceCode.Forms.Controls.Web.Shared
         /// </summary>
         public void ClearControlAssemblies()
         {
-            // This assigns an empty map rather than null. EnsureControlAssembliesLoaded and
-            // LoadControlAssemblies only load when the field is null, so after this call they
-            // treat the assemblies as loaded and do not reload.
-            _controlAssemblies = new Dictionary<string, Assembly>();
+            // EnsureControlAssembliesLoaded and LoadControlAssemblies only load when the field is
+            // null, so after this call they load the assemblies again.
+            _controlAssemblies = null;
         }
         #endregion
 
@@ -509,52 +508,49 @@ namespace SourceCode.Forms.Controls.Web.Shared
             // A lazy loader
             var key = new Key<string, string>(resourceName, controlType.FullName);
 
-            // The cache is read first without the lock. The second lookup inside the lock ensures
-            // that only one thread walks the hierarchy and adds the entry for a given resource
-            // name and control type name.
-            if (!_resolvedResourceTypes.TryGetValue(key, out var result))
+            // The cache is read and filled under the lock, which ensures that only one thread walks
+            // the hierarchy and adds the entry for a given resource name and control type name.
+            Type result;
+            lock(_syncResourceType)
             {
-                lock(_syncResourceType)
+                if (!_resolvedResourceTypes.TryGetValue(key, out result))
                 {
-                    if (!_resolvedResourceTypes.TryGetValue(key, out result))
+                    result = controlType;
+                    var traversedAssemblies = new HashSet<string>();
+                    // The walk climbs base types until it reaches BaseControl, which is itself
+                    // never searched, or runs out of base types. Each assembly's manifest is
+                    // checked at most once per walk, even when several types in the chain live
+                    // in the same assembly.
+                    for (; result != null && result.FullName != _baseControlTypeFullName; result = result.BaseType)
                     {
-                        result = controlType;
-                        var traversedAssemblies = new HashSet<string>();
-                        // The walk climbs base types until it reaches BaseControl, which is itself
-                        // never searched, or runs out of base types. Each assembly's manifest is
-                        // checked at most once per walk, even when several types in the chain live
-                        // in the same assembly.
-                        for (; result != null && result.FullName != _baseControlTypeFullName; result = result.BaseType)
+                        var assembly = result.Assembly;
+                        if (!traversedAssemblies.Contains(assembly.FullName))
                         {
-                            var assembly = result.Assembly;
-                            if (!traversedAssemblies.Contains(assembly.FullName))
+                            if (!_assemblyResourceNames.TryGetValue(assembly.FullName, out _))
                             {
-                                if (!_assemblyResourceNames.TryGetValue(assembly.FullName, out _))
-                                {
-                                    // Manifest resource names are cached per assembly full name,
-                                    // so later lookups from any control type avoid reading the
-                                    // manifest again.
-                                    _assemblyResourceNames.Add(assembly.FullName, new HashSet<string>(assembly.GetManifestResourceNames()));
-                                }
-
-                                // Optimistic calculation.
-                                if (_assemblyResourceNames[assembly.FullName].Contains(resourceName) && !_resolvedResourceTypes.ContainsKey(key))
-                                {
-                                    _resolvedResourceTypes.Add(key, result);
-                                    break;
-                                }
-
-                                traversedAssemblies.Add(assembly.FullName);
+                                // Manifest resource names are cached per assembly full name,
+                                // so later lookups from any control type avoid reading the
+                                // manifest again.
+                                _assemblyResourceNames.Add(assembly.FullName, new HashSet<string>(assembly.GetManifestResourceNames()));
                             }
-                        }
 
-                        if (!_resolvedResourceTypes.ContainsKey(key))
-                        {
-                            // When no assembly in the chain holds the resource, the control type
-                            // itself is cached as the answer. Later calls return it without
-                            // repeating the walk.
-                            _resolvedResourceTypes.Add(key, controlType);
+                            // Optimistic calculation.
+                            if (_assemblyResourceNames[assembly.FullName].Contains(resourceName) && !_resolvedResourceTypes.ContainsKey(key))
+                            {
+                                _resolvedResourceTypes.Add(key, result);
+                                break;
+                            }
+
+                            traversedAssemblies.Add(assembly.FullName);
                         }
+                    }
+
+                    if (!_resolvedResourceTypes.ContainsKey(key))
+                    {
+                        // When no assembly in the chain holds the resource, the control type
+                        // itself is cached as the answer. Later calls return it without
+                        // repeating the walk.
+                        _resolvedResourceTypes.Add(key, controlType);
                     }
                 }
             }
