@@ -67,10 +67,16 @@ namespace SourceCode.Workflow.Plugins.Forms
             {
               if (control.Type.Category == ControlTypeCategory.Input || control.Type.Category == ControlTypeCategory.Listing)
               {
-                // SortedList.Add throws on a duplicate name, so two controls with the same name
-                // make loading fail.
+                // Controls in different views may share a name, so the key is made unique to keep
+                // each of them in the list.
                 if (this.IsInContextPath(control.Name))
-                  this._controls.Add(control.Name, control);
+                {
+                  string key = control.Name;
+                  int n = 1;
+                  while (this._controls.ContainsKey(key))
+                    key = control.Name + " " + (++n);
+                  this._controls.Add(key, control);
+                }
               }
             }
           }
