@@ -63,9 +63,9 @@ namespace SourceCode.Workflow.Plugins.Forms
         if (_fields == null)
         {
           _fields = new Dictionary<string, Field>();
-          // Filled under the Parameter context, while HasItems checks the Field context; both must
-          // be enabled for children to show.
-          if (this.IsAvailableInContext(FormsContextEnum.Parameter))
+          // Filled under the Field context, which HasItems also checks; it must be enabled for
+          // children to show.
+          if (this.IsAvailableInContext(FormsContextEnum.Field))
           {
             foreach (Field field in this.CurrentSource.Fields)
             {
