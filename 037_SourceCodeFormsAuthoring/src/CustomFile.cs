@@ -95,6 +95,9 @@ namespace SourceCode.Forms.Authoring
 
 			if (content.HasProperty("IsDisabled"))
 				IsDisabled = content.GetPropertyAsBoolean("IsDisabled");
+
+			if (content.HasProperty("Type"))
+				Type = (CustomFileType) Enum.Parse(typeof (CustomFileType), content.GetPropertyAsString("Type"), true);
     }
 
     protected override void OnSave(ISerializationInfo content)
@@ -108,6 +111,8 @@ namespace SourceCode.Forms.Authoring
 
 			if (IsDisabled)
 				content.SetProperty("IsDisabled", IsDisabled.ToString(), true);
+
+			content.SetProperty("Type", Type.ToString());
     }
 
     #endregion
