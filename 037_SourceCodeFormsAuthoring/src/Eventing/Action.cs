@@ -514,6 +514,8 @@ namespace SourceCode.Forms.Authoring.Eventing
 		{
 			base.OnSave(content);
 
+			content.SetProperty("DefinitionID", DefinitionGuid);
+
 			// The enums are always stored by name; OnLoad parses them back case-insensitively.
 			content.SetProperty("ActionType", ActionType.ToString());
 			content.SetProperty("ExecutionType", ExecutionType.ToString());
