@@ -282,6 +282,8 @@ namespace SourceCode.Forms.Authoring.Eventing
 
             // Only non-default values are written, matching the defaults OnLoad restores when a
             // property is missing.
+            if (!this.DefinitionGuid.Equals(Guid.Empty))
+                content.SetProperty("DefinitionID", this.DefinitionGuid);
             if (!this.IsEnabled)
                 content.SetProperty("IsEnabled", this.IsEnabled);
             if (this.IsReference)
