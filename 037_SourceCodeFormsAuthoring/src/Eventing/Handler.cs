@@ -280,10 +280,14 @@ namespace SourceCode.Forms.Authoring.Eventing
                 content.GetListProperty("Conditions", this.Conditions);
             if (content.HasProperty("Actions"))
                 content.GetListProperty("Actions", this.Actions);
-            // The function is loaded into the existing instance, so nothing is filled in while
+            // The function is loaded into the existing instance, which is created first when
             // Function is still null.
             if (content.HasProperty("Function"))
+            {
+                if (this.Function == null)
+                    this.Function = new HandlerFunction();
                 content.GetPropertyAsPersistableObject("Function", this.Function);
+            }
         }
 
         /// <summary>
