@@ -213,9 +213,8 @@ namespace SourceCode.Forms.Authoring.Eventing
 		}
 
 		/// <summary>
-		/// SourceType is always written. The Guids, SourceID and SourcePath are written only when
-		/// SourceID is non-empty, so a source with no ID loses its path on save even when one is
-		/// set.
+		/// SourceType is always written. The Guids and SourceID are written only when SourceID is
+		/// non-empty, and SourcePath is written whenever it is non-empty.
 		/// </summary>
 		protected override void OnSave(ISerializationInfo content)
 		{
@@ -232,7 +231,7 @@ namespace SourceCode.Forms.Authoring.Eventing
 			}
 			if (!string.IsNullOrEmpty(SourceName)) { content.SetProperty("SourceName", SourceName); }
 			if (!string.IsNullOrEmpty(SourceDisplayName)) { content.SetProperty("SourceDisplayName", SourceDisplayName); }
-			if (!string.IsNullOrEmpty(SourceID)) { content.SetProperty("SourcePath", SourcePath); }
+			if (!string.IsNullOrEmpty(SourcePath)) { content.SetProperty("SourcePath", SourcePath); }
 			if (!string.IsNullOrEmpty(SourcePathName)) { content.SetProperty("SourcePathName", SourcePathName); }
 			if (!string.IsNullOrEmpty(SourcePathDisplayName)) { content.SetProperty("SourcePathDisplayName", SourcePathDisplayName); }
 			if (!string.IsNullOrEmpty(SourceValue)) { content.SetProperty("SourceValue", SourceValue); }
@@ -545,8 +544,7 @@ namespace SourceCode.Forms.Authoring.Eventing
 			clonedSource._sourceID = this._sourceID;
 			clonedSource._sourceName = this._sourceName;
 			clonedSource._sourceSubFormGuid = this._sourceSubFormGuid;
-			// _sourceSubFormInstanceGuid is not copied here, so the copy keeps whatever value
-			// base.Clone produced for it.
+			clonedSource._sourceSubFormInstanceGuid = this._sourceSubFormInstanceGuid;
 			clonedSource._sourceInstanceGuid = this._sourceInstanceGuid;
 
 			if (_resourceStrings != null)
