@@ -846,6 +846,12 @@ namespace SourceCode.Forms.Authoring.Eventing
 				this._events.WriteXml(writer);
 				writer.WriteEndElement();
 			}
+			if ((this._states != null) && (this._states.Count > 0))
+			{
+				writer.WriteStartElement(COLLECTION_NODE_NAME);
+				this._states.WriteXml(writer);
+				writer.WriteEndElement();
+			}
 		}
 
 		#endregion
