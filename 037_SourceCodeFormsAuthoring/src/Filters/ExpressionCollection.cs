@@ -90,7 +90,7 @@ namespace SourceCode.Forms.Authoring.Filters
 			while (reader.NodeType != XmlNodeType.EndElement)
 			{
 				Expression expression = Expression.FromXml(reader);
-				Add(expression);
+				if (expression != null) Add(expression);
 			}
 
 			reader.ReadEndElement();
