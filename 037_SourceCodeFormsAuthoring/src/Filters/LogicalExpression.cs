@@ -32,9 +32,9 @@ namespace SourceCode.Forms.Authoring.Filters
 		{
 			if (reader.HasAttributes)
 			{
-				// Set to true when TemplateName is found. The loop condition then stops, so any
-				// attributes after it are not read.
-				bool readAtt = true;
+				// Set to true when TemplateName is found. The loop condition then stops; the base
+				// operator reads every attribute itself.
+				bool readAtt = false;
 				reader.MoveToFirstAttribute();
 
 				do
@@ -47,11 +47,6 @@ namespace SourceCode.Forms.Authoring.Filters
 							this.TemplateName = reader.Value;
 
 							readAtt = true;
-							break;
-
-						default:
-							// Other attributes are passed to the base operator.
-							base.ReadXmlAttribute(reader);
 							break;
 					}
 
