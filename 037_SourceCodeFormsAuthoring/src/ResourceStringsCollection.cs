@@ -86,7 +86,9 @@ namespace SourceCode.Forms.Authoring
 			{
 				while (enumerator.MoveNext())
 				{
+					writer.WriteStartElement(ResourceStrings.ITEM_NODE_NAME);
 					(((PersistableObjectDictionaryEntry)enumerator.Current).Value as ResourceStrings).WriteXml(writer);
+					writer.WriteEndElement();
 				}
 			}
 			finally
