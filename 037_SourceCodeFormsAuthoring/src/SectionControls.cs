@@ -373,13 +373,15 @@ namespace SourceCode.Forms.Authoring
             while (reader.NodeType != XmlNodeType.EndElement)
             {
                 // Each section is added to the collection before its XML is read, so it already
-                // has its container while its attributes and layout load. Elements that are not
-                // sections are skipped.
+                // has its container while its attributes and layout load. Its type is checked for
+                // duplicates once it has been read. Elements that are not sections are skipped.
                 if (reader.Name.Equals(Section.ITEM_NODE_NAME))
                 {
                     Section section = new Section();
-                    this.Add(section);
+                    base.Add(section);
                     section.ReadXml(reader);
+                    if (this.GetItemIndexByType(section.SectionType) != base.Count - 1)
+                        throw new ArgumentException(SR.GetString("ErrorSectionTypeExists", section.SectionType));
                 }
                 else
                     reader.Skip();
