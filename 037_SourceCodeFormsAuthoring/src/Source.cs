@@ -80,7 +80,7 @@ namespace SourceCode.Forms.Authoring
             }
 
         public Source(String name, ViewSourceType sourceType, String sourceID, int sourceVersion, ViewSourceContextType contextType, String contextID)
-            : this(name, null, null, sourceType, sourceID, 0, contextType, contextID)
+            : this(name, null, null, sourceType, sourceID, sourceVersion, contextType, contextID)
             {  
             }
 
