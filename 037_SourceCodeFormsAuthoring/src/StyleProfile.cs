@@ -298,6 +298,11 @@ namespace SourceCode.Forms.Authoring
             content.GetListProperty(nameof(Variables), Variables);
          }
 
+         if (content.HasProperty(nameof(Files)))
+         {
+            content.GetListProperty(nameof(Files), Files);
+         }
+
          if (content.HasProperty(nameof(Flags)))
          {
             // The integer is cast to the enum without checking, so bits with no defined flag are
