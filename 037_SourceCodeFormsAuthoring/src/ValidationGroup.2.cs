@@ -466,8 +466,8 @@ namespace SourceCode.Forms.Authoring
     {
       for (int i = 0; i < Count; i++)
       {
-        // Names are matched ignoring case; a group with a null Name throws here.
-        if (this[i].Name.Equals(name, StringComparison.OrdinalIgnoreCase))
+        // Names are matched ignoring case; a group with a null Name does not match a named lookup.
+        if (string.Equals(this[i].Name, name, StringComparison.OrdinalIgnoreCase))
           return i;
       }
       return -1;
