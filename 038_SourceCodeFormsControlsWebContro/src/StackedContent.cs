@@ -310,7 +310,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 
                 string scrollStyle = string.Format(" scrolling='{0}' style='{1};{2}'",scrolling, scrollStyle1, scrollStyle2);
 
-                lc = new LiteralControl(string.Format("<iframe class='content-control-iframe mainiframe' src='{0}' frameborder='0' allowtransparency='true' {1} tabindex='{2}'></iframe>", correctURL, scrollStyle, TabIndex));
+                lc = new LiteralControl(string.Format("<iframe class='content-control-iframe mainiframe' src='{0}' frameborder='0' allowtransparency='true' {1} tabindex='{2}'></iframe>", HttpUtility.HtmlAttributeEncode(correctURL), scrollStyle, TabIndex));
 
                 PanelInternal overlayPanel = new PanelInternal();
                 overlayPanel.CssClass = "overlayLoader";
@@ -324,7 +324,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
             {//markup
                 Attributes.Add("tabindex", TabIndex.ToString());
 
-                lc = new LiteralControl(string.Format("<div class='framemark-spacer'></div><div class='framemark-inner'><span class='theme-entry input-control-watermark framemark-watermark' >{0}</span></div>", Text));
+                lc = new LiteralControl(string.Format("<div class='framemark-spacer'></div><div class='framemark-inner'><span class='theme-entry input-control-watermark framemark-watermark' >{0}</span></div>", HttpUtility.HtmlEncode(Text)));
                 wrapperPanel.Controls.Add(lc);
             }
             else
