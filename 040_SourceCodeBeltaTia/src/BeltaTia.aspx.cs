@@ -73,8 +73,11 @@ namespace SourceCode.BeltaTia
                 {
                     var major = version.Groups[1].Value;
                     var minor = version.Groups[2].Value;
-                    if (!SupportedBrowsers.Contains(parts[0]))
-                        SupportedBrowsers.Add(parts[0], new object[] {int.Parse(major), double.Parse(minor)});
+                    lock (SupportedBrowsers)
+                    {
+                        if (!SupportedBrowsers.Contains(parts[0]))
+                            SupportedBrowsers.Add(parts[0], new object[] {int.Parse(major), double.Parse(minor)});
+                    }
 
                 }
             }
@@ -205,8 +208,12 @@ namespace SourceCode.BeltaTia
                 }
             }
 
-            if (!SupportedBrowsers.Contains(name)) return true;
-            var array = (object[])SupportedBrowsers[name];
+            object[] array;
+            lock (SupportedBrowsers)
+            {
+                if (!SupportedBrowsers.Contains(name)) return true;
+                array = (object[])SupportedBrowsers[name];
+            }
 
             if ((int)array[0] < major) return false;
             if ((int)array[0] == major && (double)array[1] <= minor)
