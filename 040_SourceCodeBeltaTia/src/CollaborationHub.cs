@@ -30,11 +30,11 @@ namespace SourceCode.BeltaTia
             try
             {
                 processId = controller.Post(model);
-                Clients.All.Response(JsonConvert.SerializeObject(new { success = true, message = processId }));
+                Clients.Caller.Response(JsonConvert.SerializeObject(new { success = true, message = processId }));
             }
             catch (Exception e)
             {
-                Clients.All.Response(JsonConvert.SerializeObject(new { success = false, message = e.Message }));
+                Clients.Caller.Response(JsonConvert.SerializeObject(new { success = false, message = e.Message }));
             }
             finally
             {
