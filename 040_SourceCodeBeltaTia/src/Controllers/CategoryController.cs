@@ -63,9 +63,9 @@ namespace SourceCode.BeltaTia.Controllers
             }
             catch (System.Exception ex)
             {
-                // Failures come back as a success response carrying a serialized exception object,
-                // so clients must check for the "exception" property.
-                return JsonConvert.SerializeObject(new { exception = ex });
+                // Failures come back as a success response carrying the exception's message under
+                // an "exception" property, so clients must check for it.
+                return JsonConvert.SerializeObject(new { exception = new { Message = ex.Message } });
             }
         }
 
@@ -90,7 +90,7 @@ namespace SourceCode.BeltaTia.Controllers
             }
             catch (System.Exception ex)
             {
-                return JsonConvert.SerializeObject(new { exception = ex });
+                return JsonConvert.SerializeObject(new { exception = new { Message = ex.Message } });
             }
         }
 
@@ -116,7 +116,7 @@ namespace SourceCode.BeltaTia.Controllers
             }
             catch (System.Exception ex)
             {
-                return JsonConvert.SerializeObject(new { exception = ex });
+                return JsonConvert.SerializeObject(new { exception = new { Message = ex.Message } });
             }
         }
 
@@ -141,7 +141,7 @@ namespace SourceCode.BeltaTia.Controllers
             }
             catch (System.Exception ex)
             {
-                return JsonConvert.SerializeObject(new { exception = ex });
+                return JsonConvert.SerializeObject(new { exception = new { Message = ex.Message } });
             }
         }
 
@@ -171,7 +171,7 @@ namespace SourceCode.BeltaTia.Controllers
             }
             catch (System.Exception ex)
             {
-                return JsonConvert.SerializeObject(new { exception = ex });
+                return JsonConvert.SerializeObject(new { exception = new { Message = ex.Message } });
             }
         }
 
@@ -198,7 +198,7 @@ namespace SourceCode.BeltaTia.Controllers
             }
             catch (System.Exception ex)
             {
-                return JsonConvert.SerializeObject(new { exception = ex });
+                return JsonConvert.SerializeObject(new { exception = new { Message = ex.Message } });
             }
         }
     }
