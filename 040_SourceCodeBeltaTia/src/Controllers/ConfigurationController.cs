@@ -39,14 +39,14 @@ namespace SourceCode.BeltaTia.Controllers
         {
             try
             {
-                // Any provider failure is turned into a 500 whose body is the full exception text.
+                // Any provider failure is turned into a 500 with a generic message body.
                 return _configurationProvider.RetrieveConfiguration();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 var resp = new HttpResponseMessage
                 {
-                    Content = new StringContent(ex.ToString()),
+                    Content = new StringContent("An error occurred while retrieving the configuration."),
                     StatusCode = HttpStatusCode.InternalServerError
                 };
                 // HttpResponseException bypasses the usual Web API error formatting and returns
@@ -94,11 +94,11 @@ namespace SourceCode.BeltaTia.Controllers
                 // GetWorkingHours.
                 return _configurationProvider.GetProcessDefinitionPlugins();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 var resp = new HttpResponseMessage
                 {
-                    Content = new StringContent(ex.ToString()),
+                    Content = new StringContent("An error occurred while retrieving the workflow definition plugins configuration."),
                     StatusCode = HttpStatusCode.InternalServerError
                 };
                 throw new HttpResponseException(resp);
