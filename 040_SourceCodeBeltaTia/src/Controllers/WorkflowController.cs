@@ -164,9 +164,9 @@ namespace SourceCode.BeltaTia.Controllers
                               
 
                 _logger.Error(e, message);
-                // The exception is serialized into the body under error_description and returned
-                // as a normal string result, not as an error status.
-                return JsonConvert.SerializeObject(new { error_description = e });
+                // A generic error description is put into the body under error_description and
+                // returned as a normal string result, not as an error status.
+                return JsonConvert.SerializeObject(new { error_description = "Error getting workflows." });
             }
         }
 
@@ -200,7 +200,7 @@ namespace SourceCode.BeltaTia.Controllers
                               
 
                 _logger.Error(e, message);
-                return JsonConvert.SerializeObject(new { error_description = e });
+                return JsonConvert.SerializeObject(new { error_description = "Error getting fields by name." });
             }
         }
 
@@ -224,7 +224,7 @@ namespace SourceCode.BeltaTia.Controllers
 
                 // Failures are returned the same way as in GetWorkflows, as a JSON object with
                 // error_description.
-                return JsonConvert.SerializeObject(new { error_description = e });
+                return JsonConvert.SerializeObject(new { error_description = "Error getting workflow settings." });
             }
         }
 
