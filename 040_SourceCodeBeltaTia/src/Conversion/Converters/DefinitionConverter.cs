@@ -166,10 +166,17 @@ namespace SourceCode.BeltaTia.Conversion.Converters
                             // Write to .jsonata file for future use
                             string jsonataFilePathNew = Path.Combine(specPath, $"{definitionResult.DocumentType}.jsonata");
 
-                            // Requires write access to the spec directory. A failure here throws
-                            // after the expression has already been cached in memory.
-                            File.WriteAllText(jsonataFilePathNew, jsonataExpression);
-                            _logger.Information("Definition Conversion - JSONata expression file created: {JsonataFilePath}", jsonataFilePathNew);
+                            // Requires write access to the spec directory. A failure here is logged
+                            // and the expression cached in memory is still used.
+                            try
+                            {
+                                File.WriteAllText(jsonataFilePathNew, jsonataExpression);
+                                _logger.Information("Definition Conversion - JSONata expression file created: {JsonataFilePath}", jsonataFilePathNew);
+                            }
+                            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                            {
+                                _logger.Warning(ex, "Definition Conversion - Could not write JSONata expression file: {JsonataFilePath}", jsonataFilePathNew);
+                            }
                         }
                         else
                         {
