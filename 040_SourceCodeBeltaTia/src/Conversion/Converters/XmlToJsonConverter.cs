@@ -42,8 +42,9 @@ namespace SourceCode.BeltaTia.Conversion.Converters
         }
 
         /// <summary>
-        /// Walks the tree recursively. A child whose text parses as a complete XML document has its
-        /// content replaced by that document's root element, which is not descended into further.
+        /// Walks the tree recursively. A child element with no child elements whose text parses as a
+        /// complete XML document has its content replaced by that document's root element, which is
+        /// not descended into further.
         /// </summary>
         public static void FindAndReplaceSerializedXml(XmlNode node)
         {
@@ -66,7 +67,7 @@ namespace SourceCode.BeltaTia.Conversion.Converters
                 }
 
                 // Check if child text is XML
-                if (XmlToJsonConverter.IsSerializedXml(child.InnerText))
+                if (child.NodeType == XmlNodeType.Element && child.SelectSingleNode("*") == null && XmlToJsonConverter.IsSerializedXml(child.InnerText))
                 {
                     // Remove BOM if present
                     child.InnerText = RemoveBOM(child.InnerText);
