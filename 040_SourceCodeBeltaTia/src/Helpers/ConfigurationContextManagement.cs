@@ -71,9 +71,9 @@ namespace SourceCode.BeltaTia.Helpers
             // Remove the weight (bits after the semicolon) from the string.
             if (acceptedLocales.Contains(";"))
             {
-                // Everything after the first semicolon is dropped, so "fr-FR,fr;q=0.9,en;q=0.8"
-                // becomes "fr-FR,fr" and later locales are never tried.
-                acceptedLocales = acceptedLocales.Substring(0, acceptedLocales.IndexOf(";"));
+                // The weight is dropped from each entry, so "fr-FR,fr;q=0.9,en;q=0.8"
+                // becomes "fr-FR,fr,en" and later locales are still tried.
+                acceptedLocales = string.Join(",", Array.ConvertAll(acceptedLocales.Split(','), l => l.Contains(";") ? l.Substring(0, l.IndexOf(";")) : l));
             }
 
             var language = string.Empty;
