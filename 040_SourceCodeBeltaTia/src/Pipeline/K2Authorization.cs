@@ -2,6 +2,7 @@ namespace SourceCode.BeltaTia.Pipeline
 {
   using System;
   using System.Collections.Concurrent;
+  using System.Diagnostics;
   using System.Security.Principal;
   using System.Threading;
 
@@ -19,11 +20,11 @@ namespace SourceCode.BeltaTia.Pipeline
       public readonly long Expiry;
       public readonly bool IsAuthorized;
 
-      public bool IsValid => this.Expiry > Environment.TickCount;
+      public bool IsValid => this.Expiry > Stopwatch.GetTimestamp();
 
       public AuthorizationEntry(bool isAuthorized)
       {
-        this.Expiry = Environment.TickCount + CacheExpiry;
+        this.Expiry = Stopwatch.GetTimestamp() + CacheExpiry * Stopwatch.Frequency / 1000;
         this.IsAuthorized = isAuthorized;
       }
     }
