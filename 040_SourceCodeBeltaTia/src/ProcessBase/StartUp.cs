@@ -42,8 +42,8 @@ namespace SourceCode.BeltaTia.ProcessBase
             HttpConfiguration httpConfig = new HttpConfiguration();
 
             // The action route is mapped first, so "api/{controller}/{action}" is tried before the
-            // id route for two-segment paths.
-            httpConfig.Routes.MapHttpRoute("ApiRouteWithAction", "api/{controller}/{action}");
+            // id route for two-segment paths whose second segment has the form of an action name.
+            httpConfig.Routes.MapHttpRoute("ApiRouteWithAction", "api/{controller}/{action}", null, new { action = @"[A-Za-z_]\w*" });
             httpConfig.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{id}", new { id = RouteParameter.Optional });
 
             ContainerBuilder builder = new ContainerBuilder();
