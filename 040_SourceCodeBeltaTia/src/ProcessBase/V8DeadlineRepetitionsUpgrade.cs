@@ -55,8 +55,8 @@ namespace SourceCode.BeltaTia.ProcessBase
         }
 
         /// <summary>
-        /// Never set in this class, so Upgraded() reports false even after the definition is
-        /// rewritten.
+        /// Set when a deadline's repeat settings are moved, so Upgraded() reports true after the
+        /// definition is rewritten.
         /// </summary>
         private bool _upgraded;
         private IDesignerClient _manager;
@@ -116,6 +116,7 @@ namespace SourceCode.BeltaTia.ProcessBase
                                     deadline.deadlineEmailAction.repeatInfinitely = false;
                                     deadline.deadlineEmailAction.repeatMinutes = null;
                                     deadline.deadlineEmailAction.repeatSeconds = null;
+                                    _upgraded = true;
                                 }
                             }
                         }
