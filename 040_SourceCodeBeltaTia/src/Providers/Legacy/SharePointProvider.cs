@@ -38,69 +38,51 @@ namespace SourceCode.BeltaTia.Providers.Legacy
 
         public string AutoConfingureSharePointEvents(string host, string workflowName, Guid listId, string siteUrl, Guid settingId, string smartObjectName, bool isDocumentLibrary)
         {
-            using (DesignerClient)
-            {
-                // The server matches the argument array by position, so the order here must follow
-                // the remote method's parameter order, not this method's own signature.
-                IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { workflowName, listId, siteUrl, settingId, smartObjectName, isDocumentLibrary }) { Host = host, Method = "AutoConfingureSharePointEvents", ClassId = _classId, Id = _id };
-                // The "as" cast returns null when the reply is not a string, so callers must
-                // handle a null result as well as an empty one.
-                return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
-            }
+            // The server matches the argument array by position, so the order here must follow
+            // the remote method's parameter order, not this method's own signature.
+            IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { workflowName, listId, siteUrl, settingId, smartObjectName, isDocumentLibrary }) { Host = host, Method = "AutoConfingureSharePointEvents", ClassId = _classId, Id = _id };
+            // The "as" cast returns null when the reply is not a string, so callers must
+            // handle a null result as well as an empty one.
+            return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
         }
 
         public string GetEventsForWorkflowSetting(string host, Guid settingId, string workflowName)
         {
-            using (DesignerClient)
-            {
-                // The arguments go in as settingId, then workflowName.
-                IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { settingId, workflowName }) { Host = host, Method = "GetEventsForWorkflowSetting", ClassId = _classId, Id = _id };
-                return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
-            }
+            // The arguments go in as settingId, then workflowName.
+            IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { settingId, workflowName }) { Host = host, Method = "GetEventsForWorkflowSetting", ClassId = _classId, Id = _id };
+            return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
         }
 
         public string GetItemReferences(string host, string smartObjectSystemName, bool isDocLib)
         {
-            using (DesignerClient)
-            {
-                IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { smartObjectSystemName, isDocLib }) { Host = host, Method = "GetItemReferences", ClassId = _classId, Id = _id };
-                return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
-            }
+            IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { smartObjectSystemName, isDocLib }) { Host = host, Method = "GetItemReferences", ClassId = _classId, Id = _id };
+            return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
         }
 
         public string GetListSmartObjectName(string host, Guid settingId)
         {
-            using (DesignerClient)
-            {
-                // The lookup is by setting id; GetListSmartObjectNameByListId does the same lookup
-                // by list id.
-                IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { settingId }) { Host = host, Method = "GetListSmartObjectName", ClassId = _classId, Id = _id };
-                return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
-            }
+            // The lookup is by setting id; GetListSmartObjectNameByListId does the same lookup
+            // by list id.
+            IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { settingId }) { Host = host, Method = "GetListSmartObjectName", ClassId = _classId, Id = _id };
+            return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
         }
 
         public string GetListSmartObjectNameByListId(string host, Guid listId)
         {
-            using (DesignerClient)
-            {
-                IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { listId }) { Host = host, Method = "GetListSmartObjectNameByListId", ClassId = _classId, Id = _id };
-                return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
-            }
+            IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { listId }) { Host = host, Method = "GetListSmartObjectNameByListId", ClassId = _classId, Id = _id };
+            return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
         }
 
         public string GetSecondaryItemReferenceXmlForRuntime(string host, string smartObjectSystemName)
         {
-            using (DesignerClient)
-            {
-                IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { smartObjectSystemName })
-                                  {
-                                      Host = host,
-                                      Method = "GetSecondaryItemReferenceXmlForRuntime",
-                                      ClassId = _classId,
-                                      Id = _id
-                };
-                return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
-            }
+            IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { smartObjectSystemName })
+                              {
+                                  Host = host,
+                                  Method = "GetSecondaryItemReferenceXmlForRuntime",
+                                  ClassId = _classId,
+                                  Id = _id
+            };
+            return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
         }
 
         public string GetSharePointAvailableEvents(string host)
@@ -112,74 +94,53 @@ namespace SourceCode.BeltaTia.Providers.Legacy
                 throw new ArgumentNullException("host");
             }
 
-            using (DesignerClient)
-            {
-                // The remote method takes no arguments, so an empty array is sent rather than
-                // null.
-                IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[0]) { Host = host, Method = "GetSharePointAvailableEvents", ClassId = _classId, Id = _id };
+            // The remote method takes no arguments, so an empty array is sent rather than
+            // null.
+            IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[0]) { Host = host, Method = "GetSharePointAvailableEvents", ClassId = _classId, Id = _id };
 
-                return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
-            }
+            return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
         }
 
         public string GetSharePointPluginDetails(string host, string workflowName)
         {
-            using (DesignerClient)
-            {
-                IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { workflowName }) { Host = host, Method = "GetSharePointPluginDetails", ClassId = _classId, Id = _id };
-                return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
-            }
+            IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { workflowName }) { Host = host, Method = "GetSharePointPluginDetails", ClassId = _classId, Id = _id };
+            return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
         }
 
         public string GetSharePointSettingEvents(string host, Guid settingId)
         {
-            using (DesignerClient)
-            {
-                IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { settingId }) { Host = host, Method = "GetSharePointSettingEvents", ClassId = _classId, Id = _id };
-                return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
-            }
+            IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { settingId }) { Host = host, Method = "GetSharePointSettingEvents", ClassId = _classId, Id = _id };
+            return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
         }
 
         public string ManageEventReceivers(string host, Guid workflowId, Guid settingId, string eventReceivers, string siteUrl, Guid listId)
         {
-            using (DesignerClient)
-            {
-                // A null or empty eventReceivers is always sent as "", so the server never
-                // receives null in this position.
-                IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { workflowId, settingId, String.IsNullOrEmpty(eventReceivers) ? "" : eventReceivers, siteUrl, listId }) { Host = host, Method = "ManageEventReceivers", ClassId = _classId, Id = _id };
-                return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
-            }
+            // A null or empty eventReceivers is always sent as "", so the server never
+            // receives null in this position.
+            IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { workflowId, settingId, String.IsNullOrEmpty(eventReceivers) ? "" : eventReceivers, siteUrl, listId }) { Host = host, Method = "ManageEventReceivers", ClassId = _classId, Id = _id };
+            return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
         }
 
         public string RegisterRemoteEventReceivers(string host, string siteUrl, Guid listId, string eventReceiverTypes)
         {
-            using (DesignerClient)
-            {
-                IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { siteUrl, listId, eventReceiverTypes }) { Host = host, Method = "RegisterRemoteEventReceivers", ClassId = _classId, Id = _id };
-                return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
-            }
+            IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { siteUrl, listId, eventReceiverTypes }) { Host = host, Method = "RegisterRemoteEventReceivers", ClassId = _classId, Id = _id };
+            return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
         }
 
         public string RemoveWorkFlowEventReceiverForSpecificWorkflow(string host, Guid workflowId, Guid settingId, string eventReceivers, string siteUrl, Guid listId, string workflowName)
         {
-            using (DesignerClient)
-            {
-                // eventReceivers is normalised to "" as in ManageEventReceivers, and workflowName
-                // is appended last.
-                IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { workflowId, settingId, String.IsNullOrEmpty(eventReceivers) ? "" : eventReceivers, siteUrl, listId, workflowName }) { Host = host, Method = "RemoveWorkFlowEventReceiverForSpecificWorkflow", ClassId = _classId, Id = _id };
-                return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
-            }
+            // eventReceivers is normalised to "" as in ManageEventReceivers, and workflowName
+            // is appended last.
+            IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { workflowId, settingId, String.IsNullOrEmpty(eventReceivers) ? "" : eventReceivers, siteUrl, listId, workflowName }) { Host = host, Method = "RemoveWorkFlowEventReceiverForSpecificWorkflow", ClassId = _classId, Id = _id };
+            return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
         }
 
         public string SaveSharePointSettings(string host, string serviceInstance, Guid listId, string relativeUrl = "")
         {
-            using (DesignerClient)
-            {
-                // relativeUrl defaults to "", so callers that omit it send an empty string, not
-                // null.
-                IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { serviceInstance, listId, relativeUrl }) { Host = host, Method = "SaveSharePointSettings", ClassId = _classId, Id = _id };
-                return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
-            }
+            // relativeUrl defaults to "", so callers that omit it send an empty string, not
+            // null.
+            IFrameworkMethodInfo methodInfo = new FrameworkMethodInfo(new object[] { serviceInstance, listId, relativeUrl }) { Host = host, Method = "SaveSharePointSettings", ClassId = _classId, Id = _id };
+            return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
         }
 
         /// <summary>
@@ -188,22 +149,19 @@ namespace SourceCode.BeltaTia.Providers.Legacy
         /// </summary>
         public string SaveSharePointWorkflowSetting(string host, string workflowName, string listId, string siteUrl, string settingsId, string smartObjectName, bool isDocumentLibrary, string eventReceivers)
         {
-            using (DesignerClient)
-            {
-                IFrameworkMethodInfo methodInfo =
-                    new FrameworkMethodInfo(new object[]
-                    {
-                        workflowName,
-                        listId,
-                        siteUrl,
-                        settingsId,
-                        smartObjectName,
-                        isDocumentLibrary,
-                        eventReceivers
-                    })
-                    {Host = host, Method = "SaveSharePointWorkflowSetting", ClassId = _classId, Id = _id};
-                return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
-            }
+            IFrameworkMethodInfo methodInfo =
+                new FrameworkMethodInfo(new object[]
+                {
+                    workflowName,
+                    listId,
+                    siteUrl,
+                    settingsId,
+                    smartObjectName,
+                    isDocumentLibrary,
+                    eventReceivers
+                })
+                {Host = host, Method = "SaveSharePointWorkflowSetting", ClassId = _classId, Id = _id};
+            return DesignerClient.ExecuteFrameworkMethod(methodInfo) as string;
         }
     }
 }
