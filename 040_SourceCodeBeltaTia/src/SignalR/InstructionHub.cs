@@ -265,6 +265,7 @@ namespace SourceCode.BeltaTia.SignalR
 			{
 				exception = ex;
 				Log(exception, "Error loading process from Collab DB");
+				throw;
 			}
 			finally
 			{
@@ -778,7 +779,7 @@ namespace SourceCode.BeltaTia.SignalR
 					openProject.ProjectId = Convert.ToInt32(result.SavedId);
 
 					if (result.Errors.Count > 0)
-						Log(LogEventLevel.Information, $"Deployment first exception: {result.Exceptions.First().ToString()}");
+						Log(LogEventLevel.Information, $"Deployment first exception: {result.Exceptions.FirstOrDefault()}");
 				}
 			}
 			catch (SaveProcessException saveProcException)
@@ -832,6 +833,9 @@ namespace SourceCode.BeltaTia.SignalR
 
 			IRootObject rootObject = null;
 			var project = LoadFromProcessDatabase(host, solutionId, projectId, false, out rootObject);
+
+			if (project == null)
+				throw BuildSignalRError(_loadProgress.Exception);
 
 			return new Guid(project.ObjectId);
 		}
