@@ -46,11 +46,13 @@ namespace SourceCode.BeltaTia.SignalR
             //Web API routes
             config.Routes.MapHttpRoute(
                 name: "ApiRouteWithAction",
-                routeTemplate: "api/{controller}/{action}");
+                routeTemplate: "api/{controller}/{action}",
+                defaults: new { },
+                constraints: new { action = @"[A-Za-z_]\w*" });
 
             // Routes are matched in the order added, so "api/{controller}/{action}" is tried
-            // first. A two-segment URL such as api/items/5 matches that route with action "5", not
-            // this one with id 5.
+            // first. Its action segment must be an identifier, so a two-segment URL such as
+            // api/items/5 falls through to this route with id 5.
             config.Routes.MapHttpRoute(
                 name: "DefaultApi",
                 routeTemplate: "api/{controller}/{id}",
