@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Web;
 
 namespace SourceCode.WebDesigner.WebServices
@@ -28,13 +29,16 @@ namespace SourceCode.WebDesigner.WebServices
             HttpContext.Current.Response.Cache.SetCacheability(HttpCacheability.Public);
             HttpContext.Current.Response.Cache.SetMaxAge(new TimeSpan(1, 0, 0));
 
-            // Any non-empty If-Modified-Since header is treated as a cache hit; its date is not
-            // compared with anything.
+            // An If-Modified-Since header is treated as a cache hit only while its date is within
+            // the one hour max age set above.
             var modifiedIM = HttpContext.Current.Request.Headers.Get("If-Modified-Since");
-            if (String.IsNullOrEmpty(modifiedIM))
+            DateTime modifiedSince;
+            if (String.IsNullOrEmpty(modifiedIM)
+                || !DateTime.TryParse(modifiedIM, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out modifiedSince)
+                || DateTime.UtcNow - modifiedSince >= new TimeSpan(1, 0, 0))
             {
                 // Stamping the current time means the browser sends If-Modified-Since on its next
-                // request, which the else branch then answers with 304.
+                // request, which the else branch answers with 304 while that date is within the max age.
                 HttpContext.Current.Response.Cache.SetLastModified(DateTime.Now);
             }
             else
