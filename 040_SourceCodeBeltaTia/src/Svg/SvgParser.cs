@@ -51,9 +51,9 @@ namespace SourceCode.BeltaTia.Svg
         {
             SvgSymbolResult result = new SvgSymbolResult();
             XNamespace ns = "http://www.w3.org/2000/svg";
-            // Creates an upper-case "Symbol" element, unlike the lower-case "symbol" made by
+            // Creates a lower-case "symbol" element, like the one made by
             // ParseSimple.
-            XElement elSymbol = new XElement(ns + "Symbol");
+            XElement elSymbol = new XElement(ns + "symbol");
             // handle Viewbox and viewport seperately - shouldn't create css variables for these values
             foreach (XAttribute attribute in elSvg.Attributes())
             {
@@ -154,7 +154,7 @@ namespace SourceCode.BeltaTia.Svg
                         var lStyleValues = styleAttr.Value.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
                         foreach (var val in lStyleValues)
                         {
-                            if (val.Trim().ToUpper().StartsWith(replaceName.ToUpper()))
+                            if (val.Split(':')[0].Trim().Equals(replaceName, StringComparison.OrdinalIgnoreCase))
                             {
                                 var variableValue = val.Split(':')[1].Trim();
                                 // Values that already use var() are kept, so parsing the same
