@@ -389,64 +389,72 @@ namespace SourceCode.BeltaTia.TemplateCaching
         {
             Dictionary<string, TemplateFileItem> templateCache = new Dictionary<string, TemplateFileItem>();
 
-            // Sets the UI culture of the current request thread for the rest of that request, not
-            // only for this render.
+            // Sets the UI culture of the current request thread for this render only; the
+            // previous culture is restored afterwards.
+            CultureInfo previousUICulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
             System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo(culture);
 
-            foreach (string url in templateFiles)
+            try
             {
-                string aspxPath = this.GetFixedPath(url);
-
-                // HTML files are stored verbatim without running ASP.NET; any url containing
-                // ".html" takes this branch.
-                if (url.Contains(".html"))
+                foreach (string url in templateFiles)
                 {
-                    using (var reader = new System.IO.StreamReader(aspxPath))
-                    {
-                        string md5 = this.GetHash(reader.BaseStream);
-                        // Hashing reads the stream to its end, so it is rewound before the content
-                        // is read.
-                        reader.BaseStream.Position = 0; // reset the stream position
-                        string fileContent = reader.ReadToEnd();
-                        // Line breaks are removed from the content, which is what the cache
-                        // serves; the hash is taken from the raw file.
-                        templateCache[url] = new TemplateFileItem() { Content = fileContent.Replace(Environment.NewLine, ""), Md5Hash = md5 };
-                        continue;
-                    }
-                }
+                    string aspxPath = this.GetFixedPath(url);
 
-                using (StringWriter txt = new StringWriter())
-                {
-                    try
+                    // HTML files are stored verbatim without running ASP.NET; any url containing
+                    // ".html" takes this branch.
+                    if (url.Contains(".html"))
                     {
-                        string filePath = url.Insert(0, "~/");
-                        // Server.Execute runs the page in the current culture, and the rendered
-                        // markup is written to the StringWriter.
-                        Server.Execute(filePath, txt, false); // much more efficient that dealing with string, return a StringBuilder instance
-
-                        string md5 = null;
-                        using (FileStream file = File.OpenRead(aspxPath))
+                        using (var reader = new System.IO.StreamReader(aspxPath))
                         {
-                            md5 = this.GetHash(file);
+                            string md5 = this.GetHash(reader.BaseStream);
+                            // Hashing reads the stream to its end, so it is rewound before the content
+                            // is read.
+                            reader.BaseStream.Position = 0; // reset the stream position
+                            string fileContent = reader.ReadToEnd();
+                            // Line breaks are removed from the content, which is what the cache
+                            // serves; the hash is taken from the raw file.
+                            templateCache[url] = new TemplateFileItem() { Content = fileContent.Replace(Environment.NewLine, ""), Md5Hash = md5 };
+                            continue;
                         }
-
-                        StringBuilder content = txt.GetStringBuilder();
-                        content.Replace(Environment.NewLine, "");
-
-                        templateCache[url] = new TemplateFileItem() { Content = content.ToString(), Md5Hash = md5 };
-
-                        continue;
                     }
-                    catch (Exception ex)
+
+                    using (StringWriter txt = new StringWriter())
                     {
-                        // A page that fails to render is logged and left out of the result, so for
-                        // a stale page the older cached entry stays in place.
-                        Logger.LogException(ex, string.Format("Error parsing ASPX file, {0}", url), new SessionLogInfo(), "GenerateFromFiles");
-                        continue;
+                        try
+                        {
+                            string filePath = url.Insert(0, "~/");
+                            // Server.Execute runs the page in the current culture, and the rendered
+                            // markup is written to the StringWriter.
+                            Server.Execute(filePath, txt, false); // much more efficient that dealing with string, return a StringBuilder instance
+
+                            string md5 = null;
+                            using (FileStream file = File.OpenRead(aspxPath))
+                            {
+                                md5 = this.GetHash(file);
+                            }
+
+                            StringBuilder content = txt.GetStringBuilder();
+                            content.Replace(Environment.NewLine, "");
+
+                            templateCache[url] = new TemplateFileItem() { Content = content.ToString(), Md5Hash = md5 };
+
+                            continue;
+                        }
+                        catch (Exception ex)
+                        {
+                            // A page that fails to render is logged and left out of the result, so for
+                            // a stale page the older cached entry stays in place.
+                            Logger.LogException(ex, string.Format("Error parsing ASPX file, {0}", url), new SessionLogInfo(), "GenerateFromFiles");
+                            continue;
+                        }
                     }
+
+
                 }
-
-
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentUICulture = previousUICulture;
             }
 
             return templateCache;
