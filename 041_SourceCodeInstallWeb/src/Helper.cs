@@ -191,10 +191,11 @@ namespace SourceCode.Install.Web
         /// <returns></returns>
         public static string GetResourceFilesString(XDocument xDoc, string configPath)
         {
-            // Every location element must carry a path attribute, or the Value lookup throws; when
-            // the document has no root, location is null and the loop below throws.
+            // Location elements without a path attribute are skipped; when the document has no
+            // root, location is null and the loop below throws.
             var location =
                xDoc.Root?.Elements("location")
+               .Where(l => l.Attribute("path") != null)
                .Select(l => l.Attribute("path").Value)
                .Select(l => new { path = Path.Combine(Path.GetDirectoryName(configPath), l)
                                 , IsExtensionless = Regex.IsMatch(l, @"[^\.]+\.[^\.]+\b$")});
