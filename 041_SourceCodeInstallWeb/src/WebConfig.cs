@@ -136,14 +136,14 @@ namespace SourceCode.Install.Web
 			// Unlocking happens first so that a locked section can be set; when no unlock level is
 			// given, this step counts as success.
 			var result = !string.IsNullOrEmpty(unlockLevel)
-			    ? ProcessWrapper.ExecuteSimpleAppCmd(string.Format("unlock config {0} /section:{1} /commit:{2}", sitePath, section, unlockLevel))
+			    ? ProcessWrapper.ExecuteSimpleAppCmd(string.Format("unlock config \"{0}\" /section:{1} /commit:{2}", sitePath, section, unlockLevel))
 			    : true;
 
 		    var commitStr = !string.IsNullOrEmpty(commitLevel) ? string.Format("/commit:{0}", commitLevel) : string.Empty;
 
-			// Arguments are not quoted, so a path or value containing spaces is split into
-			// separate tokens.
-			var strParams = string.Format("set config {0} /section:{1} /{2}:{3} {4}", sitePath, section, property, value, commitStr);
+			// The path and value are quoted, so a path or value containing spaces stays a
+			// single token.
+			var strParams = string.Format("set config \"{0}\" /section:{1} /{2}:\"{3}\" {4}", sitePath, section, property, value, commitStr);
 
 			// The set runs even when the unlock failed; the result is true only if both succeed.
 			result &= ProcessWrapper.ExecuteSimpleAppCmd(strParams);
@@ -186,14 +186,13 @@ namespace SourceCode.Install.Web
 			if (!string.IsNullOrEmpty(unlockLevel))
             {
                 var unlockStr = $"/commit:{unlockLevel}";
-                // Unlike the set command below, the site path is quoted here.
                 rtn = ProcessWrapper.ExecuteSimpleAppCmd($"unlock config \"{sitePath}\" /section:{section} {unlockStr}");
             }
 
             var commitStr = !string.IsNullOrEmpty(commitLevel) ? string.Format("/commit:{0}", commitLevel) : string.Empty;
 
             // The prefix is joined straight to the collection text, e.g. "/+[name='x']".
-            var strParams = string.Format("set config {0} /section:{1} /{2}{3} {4}", sitePath, section, actionAppCmd, configurationCollection, commitStr);
+            var strParams = string.Format("set config \"{0}\" /section:{1} /{2}{3} {4}", sitePath, section, actionAppCmd, configurationCollection, commitStr);
             rtn &= ProcessWrapper.ExecuteSimpleAppCmd(strParams);
             return rtn;
         }
