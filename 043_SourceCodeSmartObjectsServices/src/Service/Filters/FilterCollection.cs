@@ -93,7 +93,7 @@ namespace SourceCode.SmartObjects.Services.Service.Filters
 
         public int IndexOf(FilterExp filter, int index)
         {
-            return IndexOf(filter, index, this.Count);
+            return IndexOf(filter, index, this.Count - index);
         }
 
         public int IndexOf(FilterExp filter, int index, int count)
@@ -127,16 +127,14 @@ namespace SourceCode.SmartObjects.Services.Service.Filters
 
         public int LastIndexOf(FilterExp filter)
         {
-            // Searches backwards from index 0 across Count items, which throws on a list of two or
-            // more items.
-            return LastIndexOf(filter, 0, this.Count);
+            // Searches backwards from the last item across all Count items.
+            return LastIndexOf(filter, this.Count - 1, this.Count);
         }
 
         public int LastIndexOf(FilterExp filter, int index)
         {
-            // Passes the full Count from the given start index, which throws unless index is at
-            // least Count - 1.
-            return LastIndexOf(filter, index, this.Count);
+            // Searches backwards from the given start index to the start of the list.
+            return LastIndexOf(filter, index, index + 1);
         }
 
         public int LastIndexOf(FilterExp filter, int index, int count)
