@@ -141,6 +141,13 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK
                         _mruList.RemoveLast();
                         _items.Remove(removeKey);
                     }
+
+                    // A trimmed MRU node is no longer in the list, so the shortcut is reset.
+                    if (_mruEntry.node != null && _mruEntry.node.List == null)
+                    {
+                        _mruEntry.value = default(TValue);
+                        _mruEntry.node = null;
+                    }
                 }
             }
 
