@@ -104,11 +104,11 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects {
             // read and the reader does not move.
             if (reader.IsStartElement(ServiceLookupResource.Property)) {
                 // Attributes must be read before ReadStartElement, because afterwards the reader
-                // sits on the child content. An empty property element is skipped, so its name and
-                // mapping attributes are not read.
+                // sits on the child content. An empty property element keeps its name and mapping
+                // attributes and is then skipped.
+                AssociatedPropertyName = reader.GetAttribute(ServiceLookupResource.Name);
+                MapToPropertyName = reader.GetAttribute(ServiceLookupResource.MapTo);
                 if (!reader.IsEmptyElement) {
-                    AssociatedPropertyName = reader.GetAttribute(ServiceLookupResource.Name);
-                    MapToPropertyName = reader.GetAttribute(ServiceLookupResource.MapTo);
                     reader.ReadStartElement();
                     if (reader.IsStartElement( ServiceLookupResource.MetaData )) {
                         XmlSerializer metadataSerializer = SerializerCache.Instance.GetSerializer<MetaData>();
@@ -525,9 +525,9 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects {
         }
 
         public void ReadXml(System.Xml.XmlReader reader) {
-            // This tests for the association element name rather than an associations wrapper, and
-            // reads association children from inside it.
-            if (reader.IsStartElement(ServiceLookupResource.Association) && !reader.IsEmptyElement) {
+            // This tests for the associations wrapper element and reads association children from
+            // inside it.
+            if (reader.IsStartElement(ServiceLookupResource.Associations) && !reader.IsEmptyElement) {
                 XmlSerializer associationSerializer = SerializerCache.Instance.GetSerializer<Association>();
                 reader.ReadStartElement();
                 while (reader.IsStartElement(ServiceLookupResource.Association))
