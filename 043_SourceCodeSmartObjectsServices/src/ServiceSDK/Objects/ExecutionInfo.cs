@@ -120,7 +120,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
             writer.WriteAttributeString(ServiceLookupResource.Successfull, _isSuccessfull.ToString().ToLowerInvariant());
             // Uses the same builder as the Exception property, so the serialized message matches
             // what callers read there.
-            writer.WriteElementString(ServiceLookupResource.Message, ExceptionMessageBuilder(_exception));
+            writer.WriteElementString(ServiceLookupResource.Message, _exception == null ? string.Empty : ExceptionMessageBuilder(_exception));
         }
 
         #endregion
