@@ -170,13 +170,9 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
             return _input.IndexOf(obj, startindex);
         }
 
-        /// <summary>
-        /// The third argument goes to List.IndexOf as a count, not an end index. For example,
-        /// (name, 2, 3) searches positions 2 to 4.
-        /// </summary>
         public int IndexOf(string obj, int startindex, int endindex)
         {
-            return _input.IndexOf(obj, startindex, endindex);
+            return _input.IndexOf(obj, startindex, endindex - startindex + 1);
         }
 
         public int IndexOf(Property obj)
@@ -316,6 +312,9 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
 
                         if (val != null)
                             type = Type.GetType(val, false);
+
+                        if (type != null && !typeof(ExtendTypes).IsAssignableFrom(type))
+                            type = null;
 
                         XmlSerializer serializer = SerializerCache.Instance.GetSerializer(type == null ? typeof(ExtendTypes).TypeHandle : type.TypeHandle);
                         ExtendTypes = (ExtendTypes)serializer.Deserialize(reader);
