@@ -170,7 +170,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
 
         public int IndexOf(ExtendMethod obj, int startindex, int endindex)
         {
-            return _methods.IndexOf(obj, startindex, endindex);
+            return _methods.IndexOf(obj, startindex, endindex - startindex + 1);
         }
 
         public void Insert(int index, string name)
@@ -257,9 +257,14 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
                             Type newType = null;
                             string val = reader.GetAttribute(ServiceLookupResource.Class);
 
-                            if (val != null && val != type.AssemblyQualifiedName)
+                            if (val == null)
+                                val = typeof(ExtendMethod).AssemblyQualifiedName;
+
+                            if (val != type.AssemblyQualifiedName)
                             {
                                 newType = Type.GetType(val, false);
+                                if (newType != null && !typeof(ExtendMethod).IsAssignableFrom(newType))
+                                    newType = null;
 
                                 if (type != newType)
                                 {
