@@ -170,7 +170,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
 
         public int IndexOf(ExtendObject obj, int startindex, int endindex)
         {
-            return _objects.IndexOf(obj, startindex, endindex);
+            return _objects.IndexOf(obj, startindex, endindex - startindex + 1);
         }
 
         public void Insert(int index, string name)
@@ -256,9 +256,14 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
                             Type newType = null;
                             string val = reader.GetAttribute(ServiceLookupResource.Class);
 
-                            if (val != null && val != type.AssemblyQualifiedName)
+                            if (val == null)
+                                val = typeof(ExtendObject).AssemblyQualifiedName;
+
+                            if (val != type.AssemblyQualifiedName)
                             {
                                 newType = Type.GetType(val, false);
+                                if (newType != null && !typeof(ExtendObject).IsAssignableFrom(newType))
+                                    newType = null;
 
                                 if (type != newType)
                                 {
