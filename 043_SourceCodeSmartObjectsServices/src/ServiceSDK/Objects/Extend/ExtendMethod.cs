@@ -67,6 +67,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
 				throw new ArgumentNullException("progenitor");
 			_parent = parent;
 
+			_isdefined = progenitor._isdefined;
 			_name = progenitor._name;
 			_type = progenitor._type;
 			if (progenitor._metadata != null)
