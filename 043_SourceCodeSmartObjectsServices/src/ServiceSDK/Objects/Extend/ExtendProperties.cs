@@ -171,9 +171,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
         }
         public int IndexOf(ExtendProperty obj, int startindex, int endindex)
         {
-            // The third argument goes to List.IndexOf as a count of elements to search, not as an
-            // end index.
-            return _properties.IndexOf(obj, startindex, endindex);
+            return _properties.IndexOf(obj, startindex, endindex - startindex + 1);
         }
 
         public void Insert(int index, string name)
@@ -244,9 +242,9 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
 							// A "class" attribute can name a subclass of ExtendProperty; a name
 							// that does not resolve, or resolves to a type not derived from
 							// ExtendProperty, falls back to the base serializer.
-							if (requestedtype != null && requestedtype != default_type.AssemblyQualifiedName)
+							if (requestedtype != default_type.AssemblyQualifiedName)
 							{
-								node_type = Type.GetType(requestedtype, false);
+								node_type = requestedtype != null ? Type.GetType(requestedtype, false) : null;
 								if (node_type != null && !typeof(ExtendProperty).IsAssignableFrom(node_type))
 								{
 									node_type = null;
