@@ -121,17 +121,17 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
 		{
 			if (reader.IsStartElement(ServiceLookupResource.ExtendProperty))
 			{
+				Name = reader.GetAttribute(ServiceLookupResource.Name);
+				string extendtype = reader.GetAttribute(ServiceLookupResource.ExtendType);
+				// An attribute that is present but empty still goes to Enum.Parse, which
+				// throws.
+				if (extendtype != null)
+					_type = (ExtendType)Enum.Parse(typeof(ExtendType), extendtype, true);
+				string sotype = reader.GetAttribute(ServiceLookupResource.SOType);
+				if (sotype != null)
+					SoType = (SoType)Enum.Parse(typeof(SoType), sotype, true);
 				if (!reader.IsEmptyElement)
 				{
-					Name = reader.GetAttribute(ServiceLookupResource.Name);
-					string extendtype = reader.GetAttribute(ServiceLookupResource.ExtendType);
-					// An attribute that is present but empty still goes to Enum.Parse, which
-					// throws.
-					if (extendtype != null)
-						_type = (ExtendType)Enum.Parse(typeof(ExtendType), extendtype, true);
-					string sotype = reader.GetAttribute(ServiceLookupResource.SOType);
-					if (sotype != null)
-						SoType = (SoType)Enum.Parse(typeof(SoType), sotype, true);
 					reader.ReadStartElement(ServiceLookupResource.ExtendProperty);
 
 					// A missing metadata element sets MetaData to null, unlike
@@ -146,7 +146,10 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
 					reader.ReadEndElement();
 				}
 				else
+				{
+					MetaData = null;
 					reader.Skip();
+				}
 			}
 		}
 
