@@ -316,7 +316,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 			}
 			if (source.Validation != null)
 			{
-				_validation = new Validation();
+				if (_validation == null) { _validation = new Validation(); }
 				Validation.Merge(source._validation);
 			}
 		}
