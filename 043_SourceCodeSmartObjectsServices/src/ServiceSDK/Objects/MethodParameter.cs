@@ -164,7 +164,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 			get { return _value; }
 			set
 			{
-				if (value != null && value.ToString().ToLower() == "scnull") { _isClear = true; }
+				if (value != null) { _isClear = value.ToString().ToLower() == "scnull"; }
 				_value = value;
 			}
 		}
@@ -357,6 +357,12 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 			{
 				System.Xml.Serialization.XmlSerializer meta = SerializerCache.Instance.GetSerializer<MetaData>();
 				meta.Serialize(writer, MetaData);
+			}
+
+			if (_mapping != null)
+			{
+				XmlSerializer mapping = SerializerCache.Instance.GetSerializer<Mapping>();
+				mapping.Serialize(writer, _mapping);
 			}
 
 			if (Value != null)
