@@ -100,10 +100,10 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
                 foreach (var prop in progenitor._properties)
                     _properties.Add(prop.DeepClone(this));
             }
-            // The outer dictionary is copied, but its index lists are shared with the progenitor,
-            // so changing an index list here also changes it there.
+            // The dictionary and its index lists are copied, so changing an index list here
+            // leaves the progenitor alone.
             if (progenitor._names != null)
-                _names = new Dictionary<string, List<int>>(progenitor._names, StringComparer.CurrentCultureIgnoreCase);
+                _names = progenitor._names.ToDictionary(kv => kv.Key, kv => kv.Value == null ? null : new List<int>(kv.Value), StringComparer.CurrentCultureIgnoreCase);
         }
 
         public ServiceObject Parent
@@ -177,9 +177,12 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
                         List<int> idxList;
                         if (_names.TryGetValue(name, out idxList) && idxList != null)
                         {
-                            // With the same name, the index is added again, so the list holds it
-                            // twice.
-                            idxList.Add(index);
+                            // With the same name, the index is already there and is not added
+                            // again.
+                            if (!idxList.Contains(index))
+                            {
+                                idxList.Add(index);
+                            }
                         }
                         else
                         {
@@ -315,11 +318,10 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
                     (x, y) => x.Merge(y));
 
                 var i = 0;
+                _names.Clear();
                 foreach (var prop in _properties)
                 {
                     List<int> idxs;
-                    // Existing index lists are not cleared first, so indexes recorded before the
-                    // merge stay beside the new ones.
                     if (!_names.TryGetValue(prop.Name, out idxs))
                     {
                         _names.Add(prop.Name, idxs = new List<int>());
@@ -757,7 +759,11 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
                         // chooses a subtype. Enum.Parse throws on an unknown SOType value.
                         var t = reader.GetAttribute(ServiceLookupResource.Class);
                         if (!String.IsNullOrEmpty(t))
+                        {
                             type = Type.GetType(t, false);
+                            if (type != null && !typeof(Property).IsAssignableFrom(type))
+                                type = null;
+                        }
                         else
                         {
                             // Check for SOType
