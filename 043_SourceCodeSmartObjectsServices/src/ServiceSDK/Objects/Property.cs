@@ -244,13 +244,14 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
             set
             {
                 // Any value whose text is "scnull" in any casing clears the property instead of
-                // being stored. It sets IsClear and leaves the value null. IsClear is never reset
-                // to false here, so a later non-null value keeps the clear flag set.
+                // being stored. It sets IsClear and leaves the value null. A later non-null value
+                // resets the clear flag.
                 if (value != null && value.ToString().ToLowerInvariant() == "scnull")
                 {
                     _value = null; _isClear = true;
                     return;
                 }
+                if (value != null) _isClear = false;
                 _value = value;
             }
         }
@@ -654,6 +655,9 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 
             if (this.MetaData != null)
                 SerializerCache.Instance.GetSerializer<MetaData>().Serialize(writer, this.MetaData);
+
+            if (_mapping != null)
+                SerializerCache.Instance.GetSerializer<Mapping>().Serialize(writer, _mapping);
 
             if (Value != null)
             {
