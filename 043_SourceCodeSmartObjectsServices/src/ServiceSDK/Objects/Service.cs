@@ -80,6 +80,9 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 
 		public void Merge(Service service)
 		{
+			if (object.ReferenceEquals(service, this)) {
+				return;
+			}
 			this._dictionary.Clear();
 			foreach (object key in service._dictionary.Keys)
 			{
