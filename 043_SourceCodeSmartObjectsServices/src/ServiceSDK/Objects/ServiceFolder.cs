@@ -284,7 +284,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
         /// <param name="endindex"></param>
         public int IndexOf(string name, int startindex, int endindex)
         {
-            return _objects.IndexOf(name, startindex, endindex);
+            return _objects.IndexOf(name, startindex, endindex - startindex + 1);
         }
 
         /// <summary>
@@ -314,7 +314,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
         /// <param name="endindex"></param>
         public int IndexOf(ServiceObject obj, int startindex, int endindex)
         {
-            return _objects.IndexOf(obj.Name, startindex, endindex);
+            return _objects.IndexOf(obj.Name, startindex, endindex - startindex + 1);
         }
 
         /// <summary>
