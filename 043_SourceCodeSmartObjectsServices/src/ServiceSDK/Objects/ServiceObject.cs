@@ -316,11 +316,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 			DataTable dt = Parent.Parent.Parent.ServicePackage.ResultTable;
 			IEnumerator enumerator = null;
 
-			if (result.GetType().IsEnum)
-			{
-				enumerator = (IEnumerator)result;
-			}
-			else
+			if (!result.GetType().IsEnum)
 			{
 				MethodInfo mi = result.GetType().GetMethod(ServiceLookupResource.GetEnumerator);
 
@@ -348,10 +344,9 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 
 		public override int GetHashCode()
 		{
-			// Matches Equals only by name and version case-insensitively. Equals ignores the
-			// version when either side lacks one, so such objects can compare equal with different
-			// hash codes.
-			return StringComparer.OrdinalIgnoreCase.GetHashCode(this.Name) ^ StringComparer.OrdinalIgnoreCase.GetHashCode(this.Version) * 7;
+			// Hashes the name alone, case-insensitively. Equals ignores the version when either
+			// side lacks one, so the version cannot take part in the hash code.
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(this.Name ?? string.Empty);
 		}
 
 		public override bool Equals(object obj)
