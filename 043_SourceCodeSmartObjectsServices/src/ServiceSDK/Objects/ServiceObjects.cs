@@ -38,6 +38,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
         /// </summary>
         public ServiceObjects(Assembly assembly, bool inhert)
         {
+            _objects = new List<ServiceObject>();
             foreach (Type type in assembly.GetTypes())
             {
                 var serviceObjectType = new ServiceObject(type, inhert);
