@@ -131,7 +131,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
         {
             // Quotes are doubled in every value except Xml and Default; Default values are escaped
             // in Default(ValueExp).
-            if (value.SoType != SoType.Xml && value.SoType != SoType.Default)
+            if (value.SoType != SoType.Xml && value.SoType != SoType.Default && value.Value != null)
             {
                 // This writes the escaped text back into the tree node, so visiting the same node
                 // twice doubles the quotes twice.
@@ -143,7 +143,8 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 
         public override string Default(ValueExp value)
         {
-            value.Value = EscapeStringValue(value.Value.ToString());
+            if (value.Value != null)
+                value.Value = EscapeStringValue(value.Value.ToString());
 
             return base.Default(value);
         } // public virtual string Default(ValueExp value)
