@@ -268,9 +268,9 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
                         {
                             Type valueType = null;
                             var typeName = reader.GetAttribute(ServiceLookupResource.Class);
-                            if (typeName != null && typeName != serializerType.AssemblyQualifiedName)
+                            if (typeName != serializerType.AssemblyQualifiedName)
                             {
-                                valueType = Type.GetType(typeName, false);
+                                valueType = typeName == null ? null : Type.GetType(typeName, false);
                                 if (valueType != null && !typeof(XPath).IsAssignableFrom(valueType))
                                     valueType = null;
                                 if (serializerType != valueType)
