@@ -140,9 +140,8 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 
                 if (comparer.Data == null)
                 {
-                    // This condition is always true, so a null Data on the argument always returns
-                    // a Path comparison here.
-                    if (comparer.Path != null || comparer.Path != string.Empty)
+                    // A null Data on the argument with a Path set returns a Path comparison here.
+                    if (comparer.Path != null && comparer.Path != string.Empty)
                         return comparer.Path == this.Path;
                 }
 
