@@ -77,11 +77,9 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
         public XmlProperty(string name, MetaData metadata, XmlSchema schema, XPaths xpaths)
             : base(name, typeof(String).FullName, SoType.Xml, metadata)
         {
-            // The condition checks this.XPaths, which is still null at this point, so a new XPaths
-            // is always used and the xpaths argument is dropped.
             Schema = schema;
             // the XPaths will never be null
-            this.XPaths = (this.XPaths != null) ? xpaths : new XPaths();
+            this.XPaths = (xpaths != null) ? xpaths : new XPaths();
         }
 
         /// <summary>
