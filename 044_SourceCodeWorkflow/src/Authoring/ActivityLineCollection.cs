@@ -79,7 +79,8 @@ namespace SourceCode.Workflow.Authoring
 
         IEnumerator<PersistableContainerObject> IEnumerable<PersistableContainerObject>.GetEnumerator()
         {
-            return (IEnumerator<PersistableContainerObject>)GetEnumerator();
+            foreach (object item in InnerList)
+                yield return (PersistableContainerObject)item;
         }
 
         #endregion
