@@ -549,7 +549,7 @@ namespace SourceCode.Workflow.Authoring
 
             if (_procView != null)
             {
-                if (_procView.ActivitiesLayoutData.Count > 0)
+                if (_procView.ActivitiesLayoutData.Count > 0 && kprLine.FinishActivity != null)
                 {
                     ProcessViewLineLayoutData kprProcLayoutData = _procView.LineLayoutData(kprLine);
                     // Layout entries are keyed by the activity Guid in "B" format (braces and
