@@ -377,7 +377,14 @@ namespace SourceCode.Workflow.Authoring
 		{
 			// Reading untokenizes every time, so the result follows the extender's current tokens
 			// and can merge a pending template.
-			get { return Untokenize(_content); }
+			get
+			{
+				bool merging = Extender != null && _template != null && _shouldUntokenizeTemplate;
+				string result = Untokenize(_content);
+				if (merging)
+					_content = result;
+				return result;
+			}
 			set
 			{
 				// The template keeps the raw value so it can be merged into its "$content$" slot
