@@ -30,7 +30,7 @@ namespace SourceCode.Workflow.Authoring
             get
             {
                 // The Condition, Then and Else getters create their field lazily. Then and Else
-                // copy IsList at creation, so they start out matching the part.
+                // copy IsList and ValueType at creation, so they start out matching the part.
                 if (_condition == null)
                 {
                     _condition = new K2Field();
@@ -54,6 +54,7 @@ namespace SourceCode.Workflow.Authoring
                 {
                     _then = new K2Field();
                     _then.IsList = IsList;
+                    _then.ValueType = ValueType;
                 }
                 return _then;
             }
@@ -74,6 +75,7 @@ namespace SourceCode.Workflow.Authoring
                 {
                     _else = new K2Field();
                     _else.IsList = IsList;
+                    _else.ValueType = ValueType;
                 }
                 return _else;
             }
