@@ -457,14 +457,13 @@ namespace SourceCode.Workflow.Authoring.Design.Serialization
             // The increment adds 0, so it never changes testInt. Only the false branch of the
             // condition below can end the loop.
             loop.IncrementStatement = new CodeAssignStatement(testInt, new CodeBinaryOperatorExpression(testInt, CodeBinaryOperatorType.Add, new CodePrimitiveExpression(0)));
-            // When the condition is false, testInt is set to 1 and a literal "continue;" jumps to
-            // the test, which then fails and leaves the loop. When it is true, the empty true
-            // branch falls through to the body. The snippet is C# text, so this form suits only C#
-            // output.
-            loop.Statements.Add(new CodeConditionStatement(condition, new CodeStatement[] { }, new CodeStatement[] { new CodeAssignStatement(testInt, new CodePrimitiveExpression(1)), new CodeSnippetStatement("continue;") }));
-            // The body runs after the condition check on every pass, which gives while semantics:
-            // zero passes if the condition is false at the start.
-            loop.Statements.AddRange(executeStatements);
+            // When the condition is false, testInt is set to 1, so the test then fails and leaves
+            // the loop. When it is true, the body runs, which gives while semantics: zero passes if
+            // the condition is false at the start. No snippet is used, so this form suits every
+            // output language.
+            CodeConditionStatement check = CreateIfStatement(condition, executeStatements);
+            check.FalseStatements.Add(new CodeAssignStatement(testInt, new CodePrimitiveExpression(1)));
+            loop.Statements.Add(check);
             return loop;
         }
 
