@@ -108,6 +108,7 @@ namespace SourceCode.Workflow.Authoring.Design.Serialization
             internal const string ClassName = "ExtenderConfig";
 
             CodeMemberField _contextMemberField;
+            CodeParameterDeclarationExpression _contextParameter;
 
             // Context Constructor field assignment
             static CodeArgumentReferenceExpression _contextArgRef;
@@ -148,7 +149,8 @@ namespace SourceCode.Workflow.Authoring.Design.Serialization
 
                 _contextMemberField = CodeGenHelper.CreateMemberField(_item.Class.Name, "_context", MemberAttributes.Private);
                 this.Class.Members.Add(_contextMemberField);
-                this.Constructor.Parameters.Add(new CodeParameterDeclarationExpression(_item.Class.Name, "context"));
+                _contextParameter = new CodeParameterDeclarationExpression(_item.Class.Name, "context");
+                this.Constructor.Parameters.Add(_contextParameter);
 
                 // These expression objects are static, built once and shared by every generated
                 // ExtenderConfig class. A change to one shows up in all generated classes.
@@ -206,6 +208,7 @@ namespace SourceCode.Workflow.Authoring.Design.Serialization
             {
                 // Set context member field type as new type
                 this._contextMemberField.Type.BaseType = this._item.Class.Name;
+                this._contextParameter.Type.BaseType = this._item.Class.Name;
                 // The nested ExtenderConfig class is re-attached in case the outer class's members
                 // were rebuilt since construction.
                 if (!this._item.Class.Members.Contains(this.Class))
