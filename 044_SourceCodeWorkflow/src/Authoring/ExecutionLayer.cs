@@ -92,8 +92,8 @@ namespace SourceCode.Workflow.Authoring
 				if (ReferenceEquals(value, this))
 					throw new InvalidOperationException(Resources.ErrorCannotInheritFromItSelf);
 				
-				// Setting the instance does not update the stored name, but the getter prefers an
-				// already set instance.
+				// Setting the instance clears the stored name, so the getter returns the set instance.
+				_baseLayerName = null;
 				OnNotifyPropertyChanged(nameof(BaseLayer), ref _baseLayer, value, true);
 			}
 		}
