@@ -142,11 +142,11 @@ namespace SourceCode.Workflow.Authoring
                         if (kvp.Value != null && kvp.Value.Container == null)
                             kvp.Value.Dispose();
                     }
-                }
 
-                // Must run before _configs is nulled below; afterwards Clear would throw
-                // ObjectDisposedException.
-                Clear();
+                    // Must run before _configs is nulled below; afterwards Clear would throw
+                    // ObjectDisposedException.
+                    Clear();
+                }
             }
 
             _configs = null;
