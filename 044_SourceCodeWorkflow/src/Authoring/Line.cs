@@ -326,14 +326,13 @@ namespace SourceCode.Workflow.Authoring
 
                 OnNotifyPropertyChanged(nameof(StartActivity), ref _startActivity, value, true);
 
-                // Setting a null start activity while an outcome is set throws, because value is
-                // dereferenced here.
+                // Setting a null start activity while an outcome is set clears the outcome.
                 if (!isSameActivity && Outcome != null)
                 {
                     // An outcome of the same name on the new activity is kept; when there is none
                     // the outcome is cleared. For example, moving from A to B keeps "Approve" only
                     // if B also has an outcome called "Approve".
-                    if (value.Outcomes.Contains(Outcome.Name))
+                    if (value != null && value.Outcomes.Contains(Outcome.Name))
                         Outcome = value.Outcomes[Outcome.Name];
                     else
                         Outcome = null;
