@@ -1520,7 +1520,7 @@ namespace SourceCode.Workflow.Authoring
                 {
                     layerName = content.GetPropertyAsString("DefaultExecutionLayer");
 
-                    if (string.IsNullOrEmpty(layerName) && !this.ExecutionLayers.Contains(layerName))
+                    if (string.IsNullOrEmpty(layerName) || !this.ExecutionLayers.Contains(layerName))
                     {
                         layerName = Resources.DefaultExecutionLayerName;
                     }
@@ -2896,7 +2896,12 @@ namespace SourceCode.Workflow.Authoring
             ProjectFile file = null;
             IProjectFilesContainer container = GetExtenderFilesContainer(codeFile.Extender, true);
 
-            if (container != null && !container.Files.Contains(codeFile.FileName))
+            if (container == null)
+            {
+                return;
+            }
+
+            if (!container.Files.Contains(codeFile.FileName))
             {
                 string extenderFolder = string.Empty;
 
