@@ -214,7 +214,7 @@ namespace SourceCode.Workflow.Authoring.Revision
                     {
                         result.m_DeletedItems.Add(revision);
                     }
-                    revision.CompareStructure(result, destRevision);
+                    revision.CompareStructure(result, destRevisions == null ? null : new EventRevision(m_Parent));
                 }
                 else
                 {
