@@ -814,20 +814,19 @@ namespace SourceCode.Workflow.Authoring.Revision
 
                     if (escRevision.Name == name)
                     {
-                        // The first test picks the owning activity or process and the second picks
-                        // the event, but both compare the same direct parent. So passing both an
-                        // event name and an activity name matches only when those two names are
-                        // equal.
-                        if (activityName == null && escRevision.Parent is ProcessRevision ||
-                            activityName != null && escRevision.Parent.Name == activityName)
+                        // Without an event name the direct parent is the process or the named
+                        // activity; with an event name the direct parent is the event and its
+                        // parent is the named activity.
+                        if (eventName == null)
                         {
-                            // A null event name accepts only escalations whose direct parent is an
-                            // activity; together with a null activity name, which requires a
-                            // process parent, a process-level escalation never matches.
-                            if (eventName == null && escRevision.Parent is ActivityRevision ||
-                                eventName != null && escRevision.Parent.Name == eventName)
+                            if (activityName == null && escRevision.Parent is ProcessRevision ||
+                                activityName != null && escRevision.Parent is ActivityRevision &&
+                                escRevision.Parent.Name == activityName)
                                 return item.Value;
                         }
+                        else if (escRevision.Parent is EventRevision && escRevision.Parent.Name == eventName &&
+                            escRevision.Parent.Parent.Name == activityName)
+                            return item.Value;
                     }
                 }
             }
