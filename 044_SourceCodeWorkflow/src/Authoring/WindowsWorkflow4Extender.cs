@@ -273,8 +273,9 @@ namespace SourceCode.Workflow.Authoring
                 // by setting the flag, so later changes to the process default no longer apply.
                 if (Process != null && _hasLanguageBeenSet == false)
                 {
+                    _language = Process.DefaultLanguage;
                     _hasLanguageBeenSet = true;
-                    return Process.DefaultLanguage;
+                    return _language;
                 }
                 else if (_hasLanguageBeenSet == false)
                 {
