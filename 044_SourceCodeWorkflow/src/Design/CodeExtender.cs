@@ -175,15 +175,16 @@ namespace SourceCode.Workflow.Design
 
         public override SourceCode.Framework.SupportedLanguages Language
         {
-            // The first read with a process attached marks the language as set while _language
-            // stays unchanged; every later read then returns _language, not the process language.
+            // The first read with a process attached stores the process language in _language and
+            // marks it as set; every later read then returns _language.
             get
             {
                 // Track the langauge, default it to the process language if a process is set. 
                 if (this.Process != null && _hasLanguageBeenSet == false)
                 {
                     _hasLanguageBeenSet = true;
-                    return this.Process.DefaultLanguage;
+                    _language = this.Process.DefaultLanguage;
+                    return _language;
                 }
 
                 if (_hasLanguageBeenSet == false)
