@@ -146,6 +146,10 @@ namespace SourceCode.Workflow.Design
             DirectoryInfo directoryInfo = ResolveCodeFileDirectory(false);
             if (directoryInfo == null)
             {
+                directoryInfo = ResolveCodeFileDirectory(true);
+            }
+            if (directoryInfo == null)
+            {
                 return new SourceCode.Workflow.Authoring.CodeFile[0];
             }
 
