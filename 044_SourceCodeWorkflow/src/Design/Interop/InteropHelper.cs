@@ -46,7 +46,7 @@ namespace SourceCode.Workflow.Design.Interop
         var sourcePath = Path.GetDirectoryName(Configuration.ConfigurationManager.ConfigurationFolder);
         sourcePath = Path.Combine(sourcePath, INTEROP_ASSEMBLY);
 
-        element = new Configuration.WizardElement(Resources.InteropPropertyWizardDefinitionConfigurationName, "SourceCode.Workflow.Wizards.Interop.InteropPropertyWizard", sourcePath);
+        element = new Configuration.PropertyWizardElement(Resources.InteropPropertyWizardDefinitionConfigurationName, "SourceCode.Workflow.Wizards.Interop.InteropPropertyWizard", sourcePath);
       }
       if (element == null) return null;
       return new InteropPropertyWizardDefinition(element);
