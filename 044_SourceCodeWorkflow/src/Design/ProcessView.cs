@@ -753,7 +753,7 @@ namespace SourceCode.Workflow.Design
 						if (component is Activity && component != primaryActivity)
 						{
 							ProcessViewActivityLayoutData childActivityData = ActivityLayoutData((Activity)component);
-							childActivityData.Location = new Point(childActivityData.Location.X + childActivityData.UserSize.Width / 2 - primaryActivityData.UserSize.Width / 2, primaryActivityData.Location.Y);
+							childActivityData.Location = new Point(childActivityData.Location.X, primaryActivityData.Location.Y + primaryActivityData.UserSize.Height / 2 - childActivityData.UserSize.Height / 2);
 						}
 					}
 					break;
@@ -1458,10 +1458,10 @@ namespace SourceCode.Workflow.Design
 				content.SetListProperty("NotesLayoutData", NotesLayoutData);
 			}
 
-			if (_gridSize.Width != 6)
+			if (_gridSize.Width != 16)
 				content.SetProperty("GridSizeWidth", _gridSize.Width);
 
-			if (_gridSize.Height != 6)
+			if (_gridSize.Height != 16)
 				content.SetProperty("GridSizeHeight", _gridSize.Height);
 
 			// The canvas size is written only when it differs from DefaultCanvasSize (2000x2000).
