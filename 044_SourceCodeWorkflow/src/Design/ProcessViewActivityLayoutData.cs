@@ -581,9 +581,9 @@ namespace SourceCode.Workflow.Design
         content.SetProperty("IsMinimized", _isMinimized);
       }
 
-      // IsMinimizedLabelVisible defaults to true, so saving only true means a false value is never
-      // written, and on reload it returns to true.
-      if (_isMinimizedLabelVisible)
+      // IsMinimizedLabelVisible defaults to true, so it is written only when false, and an absent
+      // key returns to true on reload.
+      if (!_isMinimizedLabelVisible)
       {
         content.SetProperty("IsMinimizedLabelVisible", _isMinimizedLabelVisible);
       }
