@@ -394,22 +394,24 @@ namespace SourceCode.Workflow.Design
 
         public override T Clone<T>()
         {
-            // The base clone is filled in by hand below; StartOffsetMinimized,
-            // EndDirectionMinimized, EndOffsetMinimized and LabelDragged are not among the values
-            // copied.
+            // The base clone is filled in by hand below.
             ProcessViewLineLayoutData lineLayoutData = base.Clone<ProcessViewLineLayoutData>();
 
             lineLayoutData.StartDirectionMaximized = this.StartDirectionMaximized;
             lineLayoutData.StartDirectionMinimized = this.StartDirectionMinimized;
             lineLayoutData.StartOffsetMaximized = this.StartOffsetMaximized;
+            lineLayoutData.StartOffsetMinimized = this.StartOffsetMinimized;
 
             lineLayoutData.EndDirectionMaximized = this.EndDirectionMaximized;
+            lineLayoutData.EndDirectionMinimized = this.EndDirectionMinimized;
             lineLayoutData.EndOffsetMaximized = this.EndOffsetMaximized;
+            lineLayoutData.EndOffsetMinimized = this.EndOffsetMinimized;
 
             lineLayoutData.Label = this.Label;
             lineLayoutData.LabelLocked = this.LabelLocked;
             lineLayoutData.LabelVisible = this.LabelVisible;
             lineLayoutData.LabelLocation = this.LabelLocation;
+            lineLayoutData.LabelDragged = this.LabelDragged;
 
             lineLayoutData.Color = this.Color;
             lineLayoutData.SelectionColor = this.SelectionColor;
