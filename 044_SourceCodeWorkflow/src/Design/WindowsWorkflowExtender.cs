@@ -224,7 +224,8 @@ namespace SourceCode.Workflow.Design
 				if (this.Process != null && !_hasLanguageBeenSet)
 				{
 					this._hasLanguageBeenSet = true;
-					return this.Process.DefaultLanguage;
+					this._language = this.Process.DefaultLanguage;
+					return this._language;
 				}
 				else if (!_hasLanguageBeenSet)
 				{
