@@ -274,11 +274,12 @@ namespace SourceCode.SmartObjects.Services.Oracle.Data
 
         public void SetupService()
         {
-            // The value after "Data Source=" must end with ';'. Without one, IndexOf returns -1
-            // and Substring throws.
+            // The value after "Data Source=" runs to the next ';', or to the end of the string
+            // when there is none.
             int index = connectionString.IndexOf("Data Source") + 11;
             index = connectionString.IndexOf("=", index) + 1;
             int endIndex = connectionString.IndexOf(";", index);
+            if (endIndex < 0) { endIndex = connectionString.Length; }
             string dataSource = connectionString.Substring(index, endIndex - index).Trim();
 
             using (DataAccess dataAccess = new DataAccess(broker))
@@ -1195,7 +1196,7 @@ namespace SourceCode.SmartObjects.Services.Oracle.Data
 
                                 string dataType = rdr["DATA_TYPE"].ToString();
                                 string precision = rdr["DATA_PRECISION"].ToString();
-                                if (string.Compare(dataType, "FLOAT", true) == 0)
+                                if (string.Compare(dataType, "FLOAT", true) == 0 && !string.IsNullOrEmpty(precision))
                                 { precision = Math.Round(int.Parse(rdr["DATA_PRECISION"].ToString(), CultureInfo.InvariantCulture) * .30103).ToString(); }
                                 string maxLength = rdr["DATA_LENGTH"].ToString();
                                 // VARCHAR2 arguments report no length, so 4000 is used to give
@@ -1659,6 +1660,7 @@ namespace SourceCode.SmartObjects.Services.Oracle.Data
                                     totalRecordCountBuilder.AppendLine("SELECT");
                                     totalRecordCountBuilder.AppendLine("COUNT(*)");
                                     totalRecordCountBuilder.AppendLine("FROM");
+                                    totalRecordCountBuilder.AppendLine("(SELECT * FROM");
                                     totalRecordCountBuilder.AppendLine(fullname);
                                 }
 
@@ -1751,6 +1753,7 @@ namespace SourceCode.SmartObjects.Services.Oracle.Data
                                 {
                                     // The count query runs first on the same command and
                                     // parameters, then CommandText is replaced by the row query.
+                                    totalRecordCountBuilder.AppendLine(")");
                                     cmd.CommandText = totalRecordCountBuilder.ToString();
                                     var result = cmd.ExecuteScalar();
                                     int temp;
