@@ -75,9 +75,11 @@ namespace SourceCode.SmartObjects.Services.ExchangeAdminService.EXO
 
                 psSession.Commands = command;
 
-                // Non-terminating cmdlet errors go to Streams.Error without throwing, so such a
-                // run returns normally.
+                // Non-terminating cmdlet errors go to Streams.Error without throwing, so the
+                // stream is checked and reported through the catch below.
                 psSession.Invoke();
+                if (psSession.Streams.Error.Count > 0)
+                    throw new InvalidOperationException();
             }
             catch (Exception err)
             {
@@ -160,8 +162,10 @@ namespace SourceCode.SmartObjects.Services.ExchangeAdminService.EXO
 
                 psSession.Commands = command;
 
-                // Same as enable: errors written without throwing are not reported to the caller.
+                // Same as enable: errors written without throwing are reported through the catch.
                 psSession.Invoke();
+                if (psSession.Streams.Error.Count > 0)
+                    throw new InvalidOperationException();
             }
             catch (Exception err)
             {
