@@ -176,9 +176,9 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
                 writer.Close();
                 outStream.Close();
             }
-            catch (Exception)
+            catch (Exception oex)
             {
-
+                EventLogAssist.WriteErrorToLog(EventLogAssist.workflowIntegrationSource, "[ClientEventServiceFunctions:CopyBytesToFile], Error writing file :" + oex.ToString());
             }
         }
     }
