@@ -59,7 +59,7 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
 		
 		    // True for a non-Windows identity with "Federation" authentication, or for any
 		    // identity type whose name contains "claimsidentity".
-		    return (identity.AuthenticationType.Equals("Federation", StringComparison.OrdinalIgnoreCase) && !(identity is WindowsIdentity) || identity.GetType().ToString().ToLowerInvariant().Contains("claimsidentity"));
+		    return (string.Equals(identity.AuthenticationType, "Federation", StringComparison.OrdinalIgnoreCase) && !(identity is WindowsIdentity) || identity.GetType().ToString().ToLowerInvariant().Contains("claimsidentity"));
 		}
   
 	}
