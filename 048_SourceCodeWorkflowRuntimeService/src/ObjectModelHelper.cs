@@ -294,12 +294,13 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
                 WorklistItem.ProcessInstance.Folio = K2Worklist.ProcessInstance.Folio;
                 WorklistItem.ProcessInstance.Priority = K2Worklist.ProcessInstance.Priority;
 
-                // Unlike CopyProcess, this direction has no binary check and no MustUpdate filter,
-                // so the reserved XML fields can be overwritten here.
+                // As in CopyProcess, binary fields are skipped and reserved XML fields are filtered
+                // by MustUpdate.
                 foreach (RuntimeServices.Objects.K2DataField df in K2Worklist.ProcessInstance.DataFields)
                 {
                     if (WorklistItem.ProcessInstance.DataFields[df.Name] != null && WorklistItem.ProcessInstance.DataFields[df.Name].Value != null &&
-                        df.Value != null && !WorklistItem.ProcessInstance.DataFields[df.Name].Value.Equals(df.Value))
+                        df.Value != null && !WorklistItem.ProcessInstance.DataFields[df.Name].Value.Equals(df.Value) &&
+                        WorklistItem.ProcessInstance.DataFields[df.Name].ValueType != Client.DataType.TypeBinary)
                     {
                         WorklistItem.ProcessInstance.DataFields[df.Name].Value = df.Value;
                     }
@@ -308,7 +309,7 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
                 foreach (RuntimeServices.Objects.K2XmlField xmlf in K2Worklist.ProcessInstance.XmlFields)
                 {
                     if (WorklistItem.ProcessInstance.XmlFields[xmlf.Name] != null && WorklistItem.ProcessInstance.XmlFields[xmlf.Name].Value != null &&
-                        xmlf.Value != null && !WorklistItem.ProcessInstance.XmlFields[xmlf.Name].Value.Equals(xmlf.Value))
+                        xmlf.Value != null && !WorklistItem.ProcessInstance.XmlFields[xmlf.Name].Value.Equals(xmlf.Value) && MustUpdate(xmlf.Name))
                     {
                         WorklistItem.ProcessInstance.XmlFields[xmlf.Name].Value = xmlf.Value;
                     }
@@ -359,10 +360,11 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
             {
                 foreach (RuntimeServices.Objects.K2DataField df in K2Process.DataFields)
                 {
-                    // Same rule as the reverse CopyProcess, minus the binary check: only existing,
-                    // non-null, changed values are written.
+                    // Same rule as the reverse CopyProcess: only existing, non-null, changed,
+                    // non-binary values are written.
                     if (ProcessInstance.DataFields[df.Name] != null && ProcessInstance.DataFields[df.Name].Value != null &&
-                        df.Value != null && !ProcessInstance.DataFields[df.Name].Value.Equals(df.Value))
+                        df.Value != null && !ProcessInstance.DataFields[df.Name].Value.Equals(df.Value) &&
+                        ProcessInstance.DataFields[df.Name].ValueType != Client.DataType.TypeBinary)
                     {
                         ProcessInstance.DataFields[df.Name].Value = df.Value;
                     }
