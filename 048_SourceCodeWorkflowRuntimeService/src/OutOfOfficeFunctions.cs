@@ -100,11 +100,14 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
             }
             finally
             {
-                // If the SqlConnection constructor itself threw, cn is still null here and Close
-                // raises a new exception from the finally block.
-                cn.Close();
-                cn.Dispose();
-                cn = null;
+                // If the SqlConnection constructor itself threw, cn is still null here and there
+                // is nothing to close.
+                if (cn != null)
+                {
+                    cn.Close();
+                    cn.Dispose();
+                    cn = null;
+                }
                 // Undo must run last so the caller's identity is restored even when the database
                 // call fails.
                 ctx.Undo();
@@ -200,9 +203,12 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
             }
             finally
             {
-                cn.Close();
-                cn.Dispose();
-                cn = null;
+                if (cn != null)
+                {
+                    cn.Close();
+                    cn.Dispose();
+                    cn = null;
+                }
                 ctx.Undo();
             }
 
