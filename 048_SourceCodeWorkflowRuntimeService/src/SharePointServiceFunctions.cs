@@ -25,7 +25,9 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
     {
         private const string procXml = @"<Items Type=""""><Item ID=""""><SiteURL /><ListURL /><FolderURL /><Item /><URL /><Source /></Item></Items>";
 
+        [ThreadStatic]
         static string _claimUserName = string.Empty;
+        [ThreadStatic]
         static string _managedUser = string.Empty;
         private string _k2ServerName = string.Empty;
         private string _k2managmentServerName = string.Empty;
@@ -38,7 +40,14 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
         public static string GetK2Actions(string k2ServerName, string serialNr, string userName)
         {
             _claimUserName = userName;
-            return GetK2Actions(k2ServerName, serialNr);
+            try
+            {
+                return GetK2Actions(k2ServerName, serialNr);
+            }
+            finally
+            {
+                _claimUserName = string.Empty;
+            }
         }
 
         public static string GetK2Actions(string K2ServerName, string SerialNr)
@@ -407,6 +416,7 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
                     {
                         string ErrMsg = "[SharePointServiceFunctions:ActionWFIntegrationWLI], Problem on FinishWFIntegrationWLI" + ex.ToString();
                         EventLogAssist.WriteWarningToLog(EventLogAssist.workflowIntegrationSource, ErrMsg);
+                        throw;
                     }
                 }
                 catch (Exception)
@@ -424,7 +434,14 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
         public static System.Collections.ArrayList GetWorkListSharedUsers(string K2Server, string LoggedInUser, string SharedUser, String ManagedUser, string Serial, String MetaData)
         {
             _managedUser = ManagedUser;
-            return GetWorkListSharedUsers(K2Server, LoggedInUser, SharedUser, Serial, MetaData);
+            try
+            {
+                return GetWorkListSharedUsers(K2Server, LoggedInUser, SharedUser, Serial, MetaData);
+            }
+            finally
+            {
+                _managedUser = string.Empty;
+            }
         }
 
         public static System.Collections.ArrayList GetWorkListSharedUsers(string K2Server, string LoggedInUser, string SharedUser, string Serial, String MetaData)
@@ -630,23 +647,14 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
                     }
 
                     WLI = cnn.OpenWorklistItem(SerialNr, PlatForm);
-
-                    try
-                    {
-                        WLI.Actions[defaultAction].Execute(true);
-                    }
-                    catch (Exception ex)
-                    {
-                        ErrorMsg = "";
-                        ErrorMsg = "[SharePointServiceFunctions:FinishWFIntegrationWLI], Problem on FinishWFIntegrationWLI :" + ex.ToString();
-                        EventLogAssist.WriteWarningToLog(EventLogAssist.workflowIntegrationSource, ErrorMsg);
-                    }
+                    WLI.Actions[defaultAction].Execute(true);
                 }
                 catch (Exception ex)
                 {
                     ErrorMsg = "";
                     ErrorMsg = "[SharePointServiceFunctions:FinishWFIntegrationWLI], Problem on FinishWFIntegrationWLI :" + ex.ToString();
                     EventLogAssist.WriteWarningToLog(EventLogAssist.workflowIntegrationSource, ErrorMsg);
+                    throw;
                 }
                 finally
                 {
@@ -758,7 +766,14 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
         public static string GetK2ProcessComments(string k2ServerName, string serialNr, string userName)
         {
             _claimUserName = userName;
-            return GetK2ProcessComments(k2ServerName, serialNr);
+            try
+            {
+                return GetK2ProcessComments(k2ServerName, serialNr);
+            }
+            finally
+            {
+                _claimUserName = string.Empty;
+            }
         }
     
         public static string GetK2ProcessComments(string K2ServerName, string serialNr)
@@ -796,11 +811,11 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
                         cSetup.ConnectionString = K2ServerName;
 
                         cnn.Open(cSetup);
+                    }
 
-                        if (Common.IsClaims && !string.IsNullOrEmpty(_claimUserName))
-                        {
-                            Common.ImpersonateUserIfRequired(ref cnn, ref _claimUserName);
-                        }
+                    if (Common.IsClaims && !string.IsNullOrEmpty(_claimUserName))
+                    {
+                        Common.ImpersonateUserIfRequired(ref cnn, ref _claimUserName);
                     }
                 }
                 catch (Exception ex)
@@ -1782,7 +1797,7 @@ namespace SourceCode.Workflow.RuntimeServices.Functions
                 strBuilder.Append("<FullName>" + procInst.FullName + "</FullName>");
                 strBuilder.Append("<Priority>" + procInst.Priority.ToString() + "</Priority>");
                 strBuilder.Append("<Status>" + procInst.Status1.ToString() + "</Status>");
-                strBuilder.Append("<Folio>" + procInst.Folio + "</Folio>");
+                strBuilder.Append("<Folio>" + System.Security.SecurityElement.Escape(procInst.Folio) + "</Folio>");
                 strBuilder.Append("<StartDate>" + procInst.StartDate.ToString() + "</StartDate>");
                 strBuilder.Append("<Originator></Originator>");
                 strBuilder.Append("<Duration>");
