@@ -1447,7 +1447,10 @@ namespace SourceCode.Security.Claims
 
             dbParameters.Add("@ClaimType", claimType);
 
-            SqlDal.ExecuteWithNonQuery(_sqlConnection, Properties.Resources.ClaimType_Insert, dbParameters, CommandType.Text);
+            lock (_sqlConnection)
+            {
+                SqlDal.ExecuteWithNonQuery(_sqlConnection, Properties.Resources.ClaimType_Insert, dbParameters, CommandType.Text);
+            }
 
             return true;
         }
@@ -1456,18 +1459,21 @@ namespace SourceCode.Security.Claims
         {
             List<string> claimTypes = null;
 
-            using (SqlCommand dbCommand = SqlDal.GetSqlCommand(_sqlConnection, Properties.Resources.ClaimType_Select, null, CommandType.Text))
+            lock (_sqlConnection)
             {
-                using (SqlDataReader sqldr = dbCommand.ExecuteReader())
+                using (SqlCommand dbCommand = SqlDal.GetSqlCommand(_sqlConnection, Properties.Resources.ClaimType_Select, null, CommandType.Text))
                 {
-                    // claimTypes stays null when the query returns no rows.
-                    if (sqldr.HasRows)
+                    using (SqlDataReader sqldr = dbCommand.ExecuteReader())
                     {
-                        claimTypes = new List<string>();
-                    }
-                    while (sqldr.Read())
-                    {
-                        claimTypes.Add(sqldr["ClaimType"].ToString());
+                        // claimTypes stays null when the query returns no rows.
+                        if (sqldr.HasRows)
+                        {
+                            claimTypes = new List<string>();
+                        }
+                        while (sqldr.Read())
+                        {
+                            claimTypes.Add(sqldr["ClaimType"].ToString());
+                        }
                     }
                 }
             }
