@@ -128,6 +128,7 @@ namespace SourceCode.Security.Claims
 
 			_command = new SqlCommand();
 			_command.Connection = _connection;
+			_command.Transaction = _transaction;
 		}
 
 		/// <summary>
@@ -209,9 +210,10 @@ namespace SourceCode.Security.Claims
                 _connection.Open();
             }
 
-            // With CloseConnection, closing the reader also closes this instance's connection. The
-            // caller must close the reader before running anything else on this connection.
-            return _command.ExecuteReader(CommandBehavior.CloseConnection);
+            // Without a transaction, CloseConnection makes closing the reader also close this
+            // instance's connection; with a transaction the connection stays open until Dispose.
+            // The caller must close the reader before running anything else on this connection.
+            return _command.ExecuteReader(_transaction != null ? CommandBehavior.Default : CommandBehavior.CloseConnection);
 		}
 
 		#endregion
