@@ -241,11 +241,10 @@ namespace SourceCode.DeploymentTasks.Deployment.FormsGenerationClientEvent
             try
             {
                 // The IIS 6 Create reports problems through errString rather than by throwing. The
-                // retValue flag starts true, so it stays true whatever errString holds.
+                // retValue flag is set from whether errString holds any text.
                 iisVirtualRoot.Create("IIS://" + sIP + "/W3SVC/" + iSiteID.ToString() + "/Root", sWebFileDir, sWebVirtualName, out errString);
 
-                if (errString == "")
-                    retValue = true;
+                retValue = string.IsNullOrEmpty(errString);
 
                 if (retValue)
                 {
@@ -300,9 +299,8 @@ namespace SourceCode.DeploymentTasks.Deployment.FormsGenerationClientEvent
                 vd = new DirectoryEntry("IIS://" + sIP + "/W3SVC/" + iSiteID.ToString() + "/Root/" + vDir);
             }
             
-            // Inserts the path at index 0 of the Path property collection, and CommitChanges
-            // writes it to the metabase.
-            vd.Properties["Path"].Insert(0, sPath);
+            // Replaces the value of the Path property, and CommitChanges writes it to the metabase.
+            vd.Properties["Path"].Value = sPath;
             vd.CommitChanges();
         }
 
