@@ -115,11 +115,9 @@ namespace SourceCode.DeploymentTasks.InfoPath {
 									}
 								}
 								// The reader is created after the writer block has closed, and
-								// closing that writer also closes the shared MemoryStream. This
-								// depends on MemoryStream still returning its buffer after close,
-								// so moving these blocks around can break the read.
-								using (StreamReader tR = new StreamReader(stream)) {
-									stream.Position = 0;
+								// closing that writer also closes the shared MemoryStream, so the
+								// reader works on a copy of the buffer returned after close.
+								using (StreamReader tR = new StreamReader(new MemoryStream(stream.ToArray()))) {
 									newSoMethods = tR.ReadToEnd();
 									tR.Close();
 								}
@@ -153,8 +151,8 @@ namespace SourceCode.DeploymentTasks.InfoPath {
 
 		void ReplaceEnviromentFields(XmlElement formTemplateXml) {
 			ReplaceEnviromentField("k2Server", "k2ServerDescription", formTemplateXml);
-			ReplaceEnviromentField("infoPathWebServiceSiteUrl", "infoPathWebServiceSiteUrlDescription", formTemplateXml);
 			ReplaceEnviromentField("deploymentSPSiteUrl", "deploymentSPSiteUrlDescription", formTemplateXml);
+			ReplaceEnviromentField("infoPathWebServiceSiteUrl", "infoPathWebServiceSiteUrlDescription", formTemplateXml);
 			XmlDocument soaMethodsDoc = new XmlDocument();
 			soaMethodsDoc.LoadXml(formTemplateXml.GetElementsByTagName("soMethods")[0].InnerText);
 			foreach (XmlNode xn in soaMethodsDoc.GetElementsByTagName("PersistableObjectDictionaryEntry")) {
