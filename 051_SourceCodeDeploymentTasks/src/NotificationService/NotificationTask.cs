@@ -66,9 +66,11 @@ namespace SourceCode.DeploymentTasks.NotificationService
                 }
                 finally
                 {
-                    // If construction failed, _common is still null here, and this call throws a
-                    // NullReferenceException that replaces the original exception.
-                    _common.Dispose();
+                    // If construction failed, _common is still null here, so there is nothing to dispose.
+                    if (_common != null)
+                    {
+                        _common.Dispose();
+                    }
                     _common = null;
                 }
             }
