@@ -48,14 +48,14 @@ namespace SourceCode.DeploymentTasks.SharePoint
     }
 
     /// <summary>
-    /// The match is exact and case-sensitive, unlike the case-insensitive grouping in Execute.
+    /// The match ignores case, as the grouping in Execute does.
     /// </summary>
     public class ListFilter
     {
         string listname;
         public bool FilterByList(SharePointEventItem emp)
         {
-            return (emp.List == listname) ? true : false;
+            return string.Compare(emp.List, listname, true) == 0;
         }
         public ListFilter(string value)
         {
@@ -64,14 +64,14 @@ namespace SourceCode.DeploymentTasks.SharePoint
     }
 
     /// <summary>
-    /// The match is exact and case-sensitive, unlike the upper-casing comparison in Execute.
+    /// The match ignores case, as the upper-casing comparison in Execute does.
     /// </summary>
     public class SiteURLFilter
     {
         string siteURLname;
         public bool FilterBySiteURL(SharePointEventItem emp)
         {
-            return (emp.SiteURL == siteURLname) ? true : false;
+            return string.Compare(emp.SiteURL, siteURLname, true) == 0;
         }
         public SiteURLFilter(string value)
         {
@@ -134,8 +134,7 @@ namespace SourceCode.DeploymentTasks.SharePoint
             foreach (SharePointEventItem eventItem in eventsObj.SPEventItems)
             {
                 // After sorting, equal URLs are adjacent, so this is true once per site, ignoring
-                // case. The later FindAll is case-sensitive, so URLs that differ only in case lose
-                // the items that do not match the first one's casing.
+                // case. The later FindAll also ignores case, so every item of the site is collected.
                 if (TempSiteURL.ToUpper() != eventItem.SiteURL.ToUpper())
                 {
                     TempSiteURL = eventItem.SiteURL;
@@ -150,8 +149,7 @@ namespace SourceCode.DeploymentTasks.SharePoint
 
                     foreach (SharePointEventItem innerEventItem in EventItemsByList)
                     {
-                        // Grouping by list ignores case, but the ListFilter below is exact. Items
-                        // whose list name differs only in case from the first one are skipped.
+                        // Grouping by list ignores case, and so does the list filter below.
                         if (innerEventItem.List.ToUpper() != tempListName.ToUpper())
                         {
                             tempListName = innerEventItem.List;
@@ -218,7 +216,7 @@ namespace SourceCode.DeploymentTasks.SharePoint
                                                 }
                                             }
                                             //Add Events from the dialog to SharePoint list 
-                                            if (eventItem.EventSourceType == "ContentType")
+                                            if (innerEventItem.EventSourceType == "ContentType")
                                             {
                                                 AddEventsForContentTypes(eventsObj, innerEventItem);
                                             }
@@ -250,7 +248,7 @@ namespace SourceCode.DeploymentTasks.SharePoint
                                     else
                                     {
                                         //Add Events from the dialog to SharePoint list 
-                                        if (eventItem.EventSourceType == "ContentType")
+                                        if (innerEventItem.EventSourceType == "ContentType")
                                         {
                                             AddEventsForContentTypes(eventsObj, innerEventItem);
                                         }
