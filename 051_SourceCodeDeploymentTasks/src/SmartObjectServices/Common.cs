@@ -157,8 +157,9 @@ namespace SourceCode.DeploymentTasks.SmartObjectServices
             // ReSharper restore RedundantAssignment
             try
             {
-                // One publish package serves the whole run. It is cleared only after a successful
-                // publish, so in test mode the definitions from each resource stay in it.
+                // One publish package serves the whole run. It is cleared after a successful
+                // publish or a failed resource, so in test mode the definitions from each resource
+                // stay in it until a resource fails.
                 defsToPublish = new SourceCode.SmartObjects.Authoring.SmartObjectDefinitionsPublish();
 
                 // connect to servers
@@ -798,7 +799,8 @@ namespace SourceCode.DeploymentTasks.SmartObjectServices
                                         Deployment.SmartObjectServices.Resource.TaskLoggerMessage_Publish_Try);
                                     // All definitions built for this resource are sent in one
                                     // call. If the call throws, none of this resource's items are
-                                    // counted as published, and the package is not cleared.
+                                    // counted as published, and the package is cleared by the
+                                    // resource's error handling.
                                     this._soManagementServer.PublishSmartObjects(defsToPublish.ToPublishXml());
                                     defsToPublish.SmartObjects.Clear();
                                     this.WriteTaskMessage(
@@ -830,11 +832,13 @@ namespace SourceCode.DeploymentTasks.SmartObjectServices
                     catch (SourceCode.SmartObjects.Authoring.SmartObjectDefinitionException smartObjectDefinitionException)
                     {
                         isSuccess = false;
+                        defsToPublish.SmartObjects.Clear();
                         this.WriteTaskError(GetSmartObjectDefinitionExceptionMessage(smartObjectDefinitionException));
                     }
                     catch (Exception exception)
                     {
                         isSuccess = false;
+                        defsToPublish.SmartObjects.Clear();
                         this.WriteTaskError(exception.Message);
                     }
                 }
