@@ -16,6 +16,7 @@ namespace SourceCode.Common
     {
         private XmlSchema _mainSchema;
         private List<String> _referencedNames = new List<String>();
+        private readonly List<XmlSchemaComplexType> _typesInProgress = new List<XmlSchemaComplexType>();
         private SmartObjectXmlServicePropertySchemaProperty _rootProperty;
         private bool _isDisposed;
 
@@ -362,6 +363,11 @@ namespace SourceCode.Common
         /// </summary>
         private void WriteXmlSchemaComplexType(XmlSchemaComplexType complexType, SmartObjectXmlServicePropertySchemaProperty parentNode, string xpath)
         {
+            // A type already being expanded on the current path is not expanded again.
+            if (_typesInProgress.Contains(complexType))
+            {
+                return;
+            }
 
             if (complexType.ContentModel != null)
             {
@@ -372,17 +378,40 @@ namespace SourceCode.Common
             {
                 if (complexType.Attributes.Count > 0)
                 {
-                    foreach (object attr in complexType.Attributes)
-                    {
-                        var attribute = (XmlSchemaAttribute)attr;
-                        WriteXmlSchemaAttribute(attribute, parentNode, xpath);
-                    }
+                    WriteXmlSchemaAttributes(complexType.Attributes, parentNode, xpath);
                 }
 
                 if (complexType.Particle != null)
                 {
-                    WriteXmlSchemaParticle(complexType.Particle, parentNode, xpath);
+                    _typesInProgress.Add(complexType);
+                    try
+                    {
+                        WriteXmlSchemaParticle(complexType.Particle, parentNode, xpath);
+                    }
+                    finally
+                    {
+                        _typesInProgress.Remove(complexType);
+                    }
                 }
+            }
+        }
+
+        private void WriteXmlSchemaAttributes(XmlSchemaObjectCollection attributes, SmartObjectXmlServicePropertySchemaProperty parentNode, string xpath)
+        {
+            foreach (XmlSchemaObject attr in attributes)
+            {
+                var attribute = attr as XmlSchemaAttribute;
+                if (attribute != null)
+                {
+                    WriteXmlSchemaAttribute(attribute, parentNode, xpath);
+                    continue;
+                }
+                var groupRef = attr as XmlSchemaAttributeGroupRef;
+                if (groupRef == null)
+                    continue;
+                var group = MainSchema.AttributeGroups[groupRef.RefName] as XmlSchemaAttributeGroup;
+                if (group != null)
+                    WriteXmlSchemaAttributes(group.Attributes, parentNode, xpath);
             }
         }
 
@@ -395,11 +424,7 @@ namespace SourceCode.Common
             if (model != null)
             {
                 var simpleType = model;
-                foreach (object attr in simpleType.Attributes)
-                {
-                    var attribute = (XmlSchemaAttribute)attr;
-                    WriteXmlSchemaAttribute(attribute, parentnode, xpath);
-                }
+                WriteXmlSchemaAttributes(simpleType.Attributes, parentnode, xpath);
             }
         }
 
