@@ -137,7 +137,7 @@ namespace SourceCode.DeploymentTasks
             string errorCode = "";
 
             // Parse error code out of exception message
-            System.Text.RegularExpressions.Match Matches = System.Text.RegularExpressions.Regex.Match(message, "([0-9]+) ");
+            System.Text.RegularExpressions.Match Matches = System.Text.RegularExpressions.Regex.Match(message, "^([0-9]+) ");
             if( Matches.Success )
             {
                 errorCode = message.Substring(Matches.Index, Matches.Length-1);
