@@ -20,6 +20,7 @@ namespace SourceCode.IdentityModel.Tokens
 
         static SamlSecurityTokenHandler _samlSecurityTokenHandler;
         static List<IssuingAuthority> _issuingAuthorities;
+        internal static readonly Object _issuersLock = new Object();
         public static SecurityTokenHandlerConfiguration SamlSecurityTokenHandlerConfiguration { get; set; }
 
         public ClaimsTokenType ClaimsTokenType
@@ -105,9 +106,14 @@ namespace SourceCode.IdentityModel.Tokens
 
         public Task<ValidatedTokenContext> ValidateToken(String tokenString, Object issuers, Boolean validateAudience = true)
         {
-            CombineIssuers((IEnumerable<Issuer>)issuers);
-            var validatedToken = ReadToken(tokenString);
-            var claimsIdentity = _samlSecurityTokenHandler.ValidateToken(validatedToken);
+            SecurityToken validatedToken;
+            System.Collections.ObjectModel.ReadOnlyCollection<System.Security.Claims.ClaimsIdentity> claimsIdentity;
+            lock (_issuersLock)
+            {
+                CombineIssuers((IEnumerable<Issuer>)issuers);
+                validatedToken = ReadToken(tokenString);
+                claimsIdentity = _samlSecurityTokenHandler.ValidateToken(validatedToken);
+            }
             claimsIdentity[0].BootstrapContext = new BootstrapContext(tokenString);
             var claimsPrincipal = new System.Security.Claims.ClaimsPrincipal(claimsIdentity);
             return Task.FromResult(new ValidatedTokenContext { ClaimsPrincipal = claimsPrincipal, Token = validatedToken, TokenString = tokenString, TokenType = this.ClaimsTokenType });
