@@ -310,8 +310,8 @@ namespace SourceCode.WebDesigner.Designer.Events.Exchange.CreateMailbox
             try
             {
                 activityName = activity.DisplayName;
-                // Any parse failure or missing or duplicate property in this block is only
-                // reported, and the method carries on with the fields read so far.
+                // Any missing or duplicate property in this block is only reported, and the method
+                // carries on with the fields read so far; an unparsable document stops it.
                 _xDocEventData = XDocument.Parse(activity.WizardEventXml);
 
                 // _propertyList is a deferred query over _xDocEventData, so ApplyToActivity writes
@@ -342,6 +342,8 @@ namespace SourceCode.WebDesigner.Designer.Events.Exchange.CreateMailbox
             {
                 if (!windowClosed)
                     Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(exe.Message, false);
+                if (_xDocEventData == null)
+                    return;
             }
 
             xmlDoc = null;
@@ -610,6 +612,9 @@ namespace SourceCode.WebDesigner.Designer.Events.Exchange.CreateMailbox
             if (args.Error != null)
             {
                 Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(args.Error.Message + "\r\n" + args.Error.StackTrace, false);
+                disableRectangle.Visibility = Visibility.Collapsed;
+                loaderServer.StopAnimation();
+                _serverLoaderShouldBeAnimating = false;
                 return;
             }
 
@@ -701,6 +706,19 @@ namespace SourceCode.WebDesigner.Designer.Events.Exchange.CreateMailbox
             // request. It is reattached at the end of this method.
             ServerExpressionComboBox.ValueChangedHandler = null;
             ServerExpressionComboBox.ClearItems();
+
+            if (args.Error != null)
+            {
+                if (!windowClosed)
+                    Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(args.Error.Message, false);
+                ServerExpressionComboBox.ComboVisible = false;
+                ServerExpressionComboBox.SetValue(_exServer);
+                ServerExpressionComboBox.ValueChangedHandler = ServerValueChanged;
+                loaderServer.StopAnimation();
+                _serverLoaderShouldBeAnimating = false;
+                disableRectangle.Visibility = Visibility.Collapsed;
+                return;
+            }
 
             XElement doc = XElement.Parse(args.Result);
             // On a service exception or an empty reply, all three fields fall back to the stored
