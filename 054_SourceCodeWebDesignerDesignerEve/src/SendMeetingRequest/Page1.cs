@@ -111,8 +111,8 @@ namespace SourceCode.WebDesigner.Designer.Events.Exchange.SendMeetingRequest
 
                 // The visible control decides the stored form: a visible picker stores
                 // SelectedDate as plain text, otherwise the expression XML is stored. Initialize
-                // reads it back the same way, taking only text holding a simple expression with an
-                // ExpressionField as an expression.
+                // reads it back the same way, taking text holding a simple expression as an
+                // expression.
                 if (this._dtStartDate.Visibility == Visibility.Visible)
                 {
                     // SelectedDate.ToString() uses the current culture, and Initialize parses it
@@ -623,11 +623,10 @@ namespace SourceCode.WebDesigner.Designer.Events.Exchange.SendMeetingRequest
                     this.txtLocation.SetValue(XElement.Parse(txtLocation));
                 }
 
-                // Text that is not a simple expression holding an ExpressionField is treated as a
-                // fixed date.
+                // Text that is not a simple expression is treated as a fixed date.
                 if (startDate.Length > 0)
                 {
-                    if (startDate.Length > 0 && startDate.Contains("<Expression Simple=\"True\"") && XElement.Parse(startDate).Element("ExpressionField") != null)
+                    if (startDate.Length > 0 && startDate.Contains("<Expression Simple=\"True\""))
                     {
                         this.btnStartDateToggle.ShowExpression = true;
                         this._dtStartDate.Visibility = Visibility.Collapsed;
@@ -645,7 +644,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Exchange.SendMeetingRequest
 
                 if (endDate.Length > 0)
                 {
-                    if (endDate.Length > 0 && endDate.Contains("<Expression Simple=\"True\"") && XElement.Parse(endDate).Element("ExpressionField") != null)
+                    if (endDate.Length > 0 && endDate.Contains("<Expression Simple=\"True\""))
                     {
                         this.btnDueDateToggle.ShowExpression = true;
                         this._dtEndDate.Visibility = Visibility.Collapsed;
