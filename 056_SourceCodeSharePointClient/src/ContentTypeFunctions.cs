@@ -171,6 +171,7 @@ namespace SourceCode.SharePoint.Client
             // The field is fetched by internal name or title in one query; a name matching neither
             // fails inside ExecuteQuery rather than returning null.
             Field field = contentType.Fields.GetByInternalNameOrTitle(titleOrInternalName);
+            _context.ClientContext.Load(field);
             _context.ClientContext.ExecuteQuery();
             return field;
         }
