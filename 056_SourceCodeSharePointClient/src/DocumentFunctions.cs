@@ -120,14 +120,12 @@ namespace SourceCode.SharePoint.Client
             file = ff.uploadDocument(fileName, folder, Convert.FromBase64String(fileContents), contentType, metadataFields, overwrite);
             // After upload, a file still checked out is checked in and released (retainCheckOut
             // false). It becomes a minor version when the list allows minor versions, and a major
-            // version otherwise. Without versioning the file is left as uploaded.
-            if (List.EnableVersioning) {
-                if (!file.CheckOutType.Equals(CheckOutType.None)) {
-                    if (List.EnableMinorVersions) {
-                        CheckInDocument(file, versionComment, CheckinType.MinorCheckIn, false);
-                    } else {
-                        CheckInDocument(file, versionComment, CheckinType.MajorCheckIn, false);
-                    }
+            // version otherwise. Without versioning it is checked in as a major version.
+            if (!file.CheckOutType.Equals(CheckOutType.None)) {
+                if (List.EnableMinorVersions) {
+                    CheckInDocument(file, versionComment, CheckinType.MinorCheckIn, false);
+                } else {
+                    CheckInDocument(file, versionComment, CheckinType.MajorCheckIn, false);
                 }
             }
             return file;
@@ -306,6 +304,14 @@ namespace SourceCode.SharePoint.Client
                 }
                 destinationPath = UrlFunctions.GetFormattedRelativeUrl(destFolder.ServerRelativeUrl, false, true) + fileName;
                 destinationFileArr = new[] { destSiteURL + destinationPath };
+                if (!overwrite) {
+                    File existingFile = destCtx.ClientContext.Web.GetFileByServerRelativeUrl("/" + destinationPath);
+                    destCtx.ClientContext.Load(existingFile, f => f.Exists);
+                    destCtx.ClientContext.ExecuteQuery();
+                    if (existingFile.Exists) {
+                        throw new Exception(string.Format(Resources.error_FileAlreadyExist, fileName));
+                    }
+                }
             }
             var source = docSiteUrl + UrlFunctions.GetFormattedRelativeUrl(currItem.FieldValues["FileRef"].ToString(), false);
             CopyServiceFieldInformation[] destfieldInfo = null;
@@ -333,6 +339,8 @@ namespace SourceCode.SharePoint.Client
                         throw new Exception(result.ErrorMessage);
                     }
                 }
+            } else {
+                throw new Exception(string.Format("CopyIntoItems returned status {0}.", ret));
             }
             return destFile;
         }
