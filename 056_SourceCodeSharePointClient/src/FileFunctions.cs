@@ -95,6 +95,10 @@ namespace SourceCode.SharePoint.Client
 
             foreach (Microsoft.SharePoint.Client.File file in loadedFiles)
             {
+                if (fileNames != null && fileNames.Length > 0 && !fileNames.Contains(file.Name, StringComparer.OrdinalIgnoreCase))
+                    continue;
+                if (rowlimit > 0 && fileInfoStructList.Count >= rowlimit)
+                    break;
                 using (FileInformation fileInfo = Microsoft.SharePoint.Client.File.OpenBinaryDirect(this._context.ClientContext, file.ServerRelativeUrl))
                 {
                     fileInfoStructList.Add(new FileInfoStruct(file, getFileContents(fileInfo.Stream), file.ListItemAllFields));
