@@ -186,9 +186,12 @@ namespace SourceCode.SharePoint.Client
 
         public void RemoveContentType(List list, ContentType contentType)
         {
-            // The content type is looked up on the list by the id of the one passed in. It must
-            // already be on the list, or the server round trip fails.
-            list.ContentTypes.GetById(contentType.Id.ToString()).DeleteObject();
+            // The content type is looked up on the list by the id of the one passed in, or by the
+            // id of its parent. It must already be on the list, or the server round trip fails.
+            var listContentTypes = this.Context.ClientContext.LoadQuery(list.ContentTypes.Include(ct => ct.Id, ct => ct.Parent.Id));
+            this.Context.ClientContext.ExecuteQuery();
+            var listContentType = listContentTypes.FirstOrDefault(ct => ct.Id.ToString() == contentType.Id.ToString() || ct.Parent.Id.ToString() == contentType.Id.ToString());
+            (listContentType ?? list.ContentTypes.GetById(contentType.Id.ToString())).DeleteObject();
             this.Context.ClientContext.ExecuteQuery();
         }
 
@@ -205,8 +208,8 @@ namespace SourceCode.SharePoint.Client
                 Convert.FromBase64String(fileContents),
                 true);
 
-            // No list.Update() is queued here, unlike in DeleteDocumentTemplate.
             list.DocumentTemplateUrl = rootUrl;
+            list.Update();
             this.Context.ClientContext.ExecuteQuery();
 
             return list.DocumentTemplateUrl;
@@ -314,10 +317,9 @@ namespace SourceCode.SharePoint.Client
             if (!string.IsNullOrEmpty(folderPath))
             {
                 // A path that already starts with the list's root URL is cut down to a
-                // list-relative path. The cut is made on a lower-cased copy, so the folder names
-                // that remain are lower-cased too.
+                // list-relative path. The folder names that remain keep their case.
                 if (folderPath.StartsWith(list.RootFolder.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase))
-                    folderPath = folderPath.ToLower().Replace(list.RootFolder.ServerRelativeUrl.ToLower(), string.Empty);
+                    folderPath = folderPath.Substring(list.RootFolder.ServerRelativeUrl.Length);
 
                 // Once one folder level is missing, every deeper level must be missing as well, so
                 // from then on folders are created without any lookup first.
