@@ -630,13 +630,18 @@ namespace SourceCode.SharePoint.Client
         /// <param name="inputField">The input field.</param>
         internal void assignUserFieldTypeMulti (ListItem listItem, RuntimeField inputField)
         {
-            // Unlike the lookup version, empty parts are not skipped here. Each empty part goes to
-            // getUserId, which then searches by display name.
+            // As in the lookup version, empty parts, such as the one after a trailing ';', are
+            // skipped.
             string[] splitValues = inputField.Value.ToString ().Split (new char[] { ';' });
             List<FieldUserValue> fuvs = new List<FieldUserValue> (splitValues.Length);
 
             foreach (String value in splitValues)
             {
+                if (string.IsNullOrEmpty (value))
+                {
+                    continue;
+                }
+
                 FieldUserValue flv = new FieldUserValue ();
 
                 flv.LookupId = this.getUserId (value);
