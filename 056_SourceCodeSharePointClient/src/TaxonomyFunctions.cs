@@ -316,7 +316,7 @@ namespace SourceCode.SharePoint.Client
                 ServiceFunctions.CreateWSClient(serviceClient, this.Context, Resources.TaxonomyWebService);
                 // Parsing, attribute patching and filtering all happen inside the try, so any
                 // error in them gives an empty array instead of an exception.
-                XDocument doc = XDocument.Parse(serviceClient.GetTermSets(ParameterFormatter.TermStoreId(termStoreId.ToString()), ParameterFormatter.TermSetId(termSetId), localeId, ParameterFormatter.Version(0), ParameterFormatter.Timestamp(0),out dict));
+                XDocument doc = XDocument.Parse(serviceClient.GetTermSets(ParameterFormatter.TermStoreId(termStoreId.ToString()), ParameterFormatter.TermSetId(termSetId), localeId, ParameterFormatter.Timestamp(0), ParameterFormatter.Version(0),out dict));
 
                 IEnumerable<Term> terms = getTerms(labelValue, defaultTerm, hasChildTerms, termId, doc, parentTermId, parentTermLabel, path);
 
@@ -407,12 +407,12 @@ namespace SourceCode.SharePoint.Client
 
         private IEnumerable<Term> getTerms(string labelValue, string defaultTerm, string hasChildTerms, Guid termId, XDocument doc)
         {
-            // This filter reads a69 without first filling in missing values. It depends on every
-            // TM in this document carrying that attribute.
+            // This filter reads a69 without first filling in missing values. A TM without that
+            // attribute is treated as having no child terms.
             return doc.Descendants("TL").OrderByDescending(term => term.Attribute("a31").Value)
                 .Where(term => term.Attribute("a32").Value.Equals(string.IsNullOrEmpty(labelValue) ? term.Attribute("a32").Value : labelValue) &&
                                term.Attribute("a31").Value.Equals(string.IsNullOrEmpty(defaultTerm) ? term.Attribute("a31").Value : defaultTerm.ToLower()) &&
-                               term.Parent.Parent.Element("TMS").Element("TM").Attribute("a69").Value.Equals(string.IsNullOrEmpty(hasChildTerms) ? term.Parent.Parent.Element("TMS").Element("TM").Attribute("a69").Value : hasChildTerms.ToLower()) &&
+                               (string.IsNullOrEmpty(hasChildTerms) || hasChildTerms.ToLower().Equals((string)term.Parent.Parent.Element("TMS").Element("TM").Attribute("a69") ?? "false")) &&
                                term.Parent.Parent.Attribute("a9").Value.Equals(termId == Guid.Empty ? term.Parent.Parent.Attribute("a9").Value : termId.ToString()))
                                .Select(term => new Term
                                 {
@@ -455,17 +455,16 @@ namespace SourceCode.SharePoint.Client
                 eDoc.Add(new XAttribute("a25", ""));
             }
 
-            // Each filter compares a value with itself when its argument is null, empty or
-            // Guid.Empty, so that argument matches everything. Label, parent label and path are
-            // compared exactly and case-sensitively. Guids are compared as ToString() text, for
-            // example "0cf73ca6-94a8-4fff-8ccd-3457bbf57bb5", so the attribute must use the same
-            // lowercase hyphenated form.
+            // Each filter matches everything when its argument is null, empty or Guid.Empty.
+            // Label, parent label and path are compared exactly and case-sensitively. Guids are
+            // compared as ToString() text, for example "0cf73ca6-94a8-4fff-8ccd-3457bbf57bb5", so
+            // the attribute must use the same lowercase hyphenated form.
             return doc.Descendants("TL").OrderByDescending(term => term.Attribute("a31").Value)
                 .Where(term => term.Attribute("a32").Value.Equals(string.IsNullOrEmpty(labelValue) ? term.Attribute("a32").Value : labelValue) &&
                                term.Attribute("a31").Value.Equals(string.IsNullOrEmpty(defaultTerm) ? term.Attribute("a31").Value : defaultTerm.ToLower()) &&
                                term.Parent.Parent.Attribute("a9").Value.Equals(termId == Guid.Empty ? term.Parent.Parent.Attribute("a9").Value : termId.ToString()) &&
-                               term.Parent.Parent.Element("TMS").Element("TM").Attribute("a40").Value.Equals(string.IsNullOrEmpty(parentTermLabel) ? term.Parent.Parent.Element("TMS").Element("TM").Attribute("a40").Value : parentTermLabel) &&
-                               term.Parent.Parent.Element("TMS").Element("TM").Attribute("a45").Value.Equals(string.IsNullOrEmpty(path) ? term.Parent.Parent.Element("TMS").Element("TM").Attribute("a45").Value : path) &&
+                               (string.IsNullOrEmpty(parentTermLabel) || parentTermLabel.Equals((string)term.Parent.Parent.Element("TMS").Element("TM").Attribute("a40"))) &&
+                               (string.IsNullOrEmpty(path) || path.Equals((string)term.Parent.Parent.Element("TMS").Element("TM").Attribute("a45"))) &&
                                term.Parent.Parent.Element("TMS").Element("TM").Attribute("a69").Value.Equals(string.IsNullOrEmpty(hasChildTerms) ? term.Parent.Parent.Element("TMS").Element("TM").Attribute("a69").Value : hasChildTerms.ToLower()) &&
                                term.Parent.Parent.Element("TMS").Element("TM").Attribute("a25").Value.Equals(parentTermId == Guid.Empty ? term.Parent.Parent.Element("TMS").Element("TM").Attribute("a25").Value : parentTermId.ToString()))
                                .Select(term => new Term
