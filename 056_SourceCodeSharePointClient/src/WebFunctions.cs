@@ -88,7 +88,7 @@ namespace SourceCode.SharePoint.Client
 
             // When ignoreIfExist is false this existence check must run before Webs.Add; otherwise
             // creating a duplicate URL would fail on the server and not with the resource message.
-            var tempWeb = this.TryAndGetWeb(UrlFunctions.CombineRelativeUrl(_context.ClientContext.Web.ServerRelativeUrl, relativeUrl));
+            var tempWeb = this.TryAndGetWeb(relativeUrl);
 
             // An existing web is returned only after its basic properties and
             // HasUniqueRoleAssignments are loaded, so callers get the same fields as a new web.
@@ -123,23 +123,22 @@ namespace SourceCode.SharePoint.Client
             tempWeb = _context.ClientContext.Web.Webs.Add(creationInformation);
             tempWeb.QuickLaunchEnabled = true;
             tempWeb.Navigation.UseShared = parentTopLinkBar;
-            // One flag being true is enough to add the link to both the top bar and quick launch,
-            // as long as each collection is not null.
+            // The link goes to the top bar and to quick launch each only when its own flag is set,
+            // as long as that collection is not null.
             if (displayOnQuickLaunch || displayOnTopNavbar)
             {
                 NavigationNodeCreationInformation navNodeTop = new NavigationNodeCreationInformation();
-                // The title is read from the queued web and not from the title parameter.
-                navNodeTop.Title = tempWeb.Title;
+                navNodeTop.Title = title;
                 // Builds an absolute link from the client context URL plus the formatted new
                 // relative URL, so the link does not depend on the parent's relative path.
                 navNodeTop.Url = UrlFunctions.GetFormattedRelativeUrl(_context.ClientContext.Url, false, true) + UrlFunctions.GetFormattedRelativeUrl(creationInformation.Url, false);
                 navNodeTop.AsLastNode = true;
-                if (_context.ClientContext.Web.Navigation.TopNavigationBar != null)
+                if (displayOnTopNavbar && _context.ClientContext.Web.Navigation.TopNavigationBar != null)
                 {
                     _context.ClientContext.Web.Navigation.TopNavigationBar.Add(navNodeTop);
                 }
 
-                if (_context.ClientContext.Web.Navigation.QuickLaunch != null)
+                if (displayOnQuickLaunch && _context.ClientContext.Web.Navigation.QuickLaunch != null)
                 {
                     // Looks up one quick launch node by a fixed Id so the new link can sit under
                     // it as a child; this needs its own round trip because the result decides
@@ -373,7 +372,7 @@ namespace SourceCode.SharePoint.Client
                         listTemplates = listTemplates.Where(listTemplate => listTemplate.FeatureId.Equals(new Guid(filterField.Value.ToString())));
                         break;
                     case "Hidden":
-                        listTemplates = listTemplates.Where(listTemplate => listTemplate.Hidden);
+                        listTemplates = listTemplates.Where(listTemplate => listTemplate.Hidden == IsTrue(filterField.Value));
                         break;
                     case "ImageUrl":
                         listTemplates = listTemplates.Where(listTemplate => listTemplate.ImageUrl.Equals(filterField.Value.ToString(), StringComparison.InvariantCultureIgnoreCase));
@@ -382,7 +381,7 @@ namespace SourceCode.SharePoint.Client
                         listTemplates = listTemplates.Where(listTemplate => listTemplate.InternalName.Equals(filterField.Value.ToString(), StringComparison.InvariantCultureIgnoreCase));
                         break;
                     case "IsCustomTemplate":
-                        listTemplates = listTemplates.Where(listTemplate => listTemplate.IsCustomTemplate);
+                        listTemplates = listTemplates.Where(listTemplate => listTemplate.IsCustomTemplate == IsTrue(filterField.Value));
                         break;
                     case "ListTemplateTypeKind":
                         int targetTypeKind;
@@ -394,10 +393,10 @@ namespace SourceCode.SharePoint.Client
                         }
                         break;
                     case "OnQuickLaunch":
-                        listTemplates = listTemplates.Where(listTemplate => listTemplate.OnQuickLaunch);
+                        listTemplates = listTemplates.Where(listTemplate => listTemplate.OnQuickLaunch == IsTrue(filterField.Value));
                         break;
                     case "Unique":
-                        listTemplates = listTemplates.Where(listTemplate => listTemplate.Unique);
+                        listTemplates = listTemplates.Where(listTemplate => listTemplate.Unique == IsTrue(filterField.Value));
                         break;
                 }
             }
@@ -455,6 +454,11 @@ namespace SourceCode.SharePoint.Client
                 }
             }
             throw new Exception(string.Format(Resources.error_WebTemplateNotFound, webTitleOrName));
+        }
+        private static bool IsTrue(object value)
+        {
+            bool result;
+            return bool.TryParse(value.ToString(), out result) && result;
         }
         #endregion
         #region Update
