@@ -353,7 +353,10 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages.CallEditor
 
 			ErrorRow.Height = new GridLength(0);
 			borderIcon.Visibility = Visibility.Hidden;
-			_loadingExceptions.Clear();
+			lock (_loadingExceptions)
+			{
+				_loadingExceptions.Clear();
+			}
 			_fullError = null;
 
 			methodsTreeView.Items.Clear();
@@ -383,30 +386,33 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages.CallEditor
 
 			StringBuilder builder = new StringBuilder();
 
-			foreach (KeyValuePair<string, Exception> pair in _loadingExceptions)
+			lock (_loadingExceptions)
 			{
-				builder.AppendLine("Assembly:");
-				builder.AppendLine(pair.Key);
-
-				if (pair.Value is ReflectionTypeLoadException)
+				foreach (KeyValuePair<string, Exception> pair in _loadingExceptions)
 				{
-					ReflectionTypeLoadException ex = (ReflectionTypeLoadException)pair.Value;
-					builder.AppendLine(@"Error:");
-					builder.AppendLine(pair.Value.Message);
+					builder.AppendLine("Assembly:");
+					builder.AppendLine(pair.Key);
 
-					builder.AppendLine(@"Loader exceptions:");
-					foreach (Exception exx in ex.LoaderExceptions)
+					if (pair.Value is ReflectionTypeLoadException)
 					{
-						builder.AppendLine(exx.Message);
-					}
-				}
-				else
-				{
-					builder.AppendLine(@"Error:");
-					builder.AppendLine(pair.Value.Message);
-				}
+						ReflectionTypeLoadException ex = (ReflectionTypeLoadException)pair.Value;
+						builder.AppendLine(@"Error:");
+						builder.AppendLine(pair.Value.Message);
 
-				builder.AppendLine();
+						builder.AppendLine(@"Loader exceptions:");
+						foreach (Exception exx in ex.LoaderExceptions)
+						{
+							builder.AppendLine(exx.Message);
+						}
+					}
+					else
+					{
+						builder.AppendLine(@"Error:");
+						builder.AppendLine(pair.Value.Message);
+					}
+
+					builder.AppendLine();
+				}
 			}
 
 			_fullError = builder.ToString();
@@ -437,10 +443,13 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages.CallEditor
 				if (ex.Message == null || !ex.Message.Contains("PublicKeyToken=16a2c5aaaa1b130d"))
 				{
 					// Keyed by assembly full name; a repeat failure replaces the earlier entry.
-					if (_loadingExceptions.ContainsKey(asm.FullName))
-						_loadingExceptions.Remove(asm.FullName);
+					lock (_loadingExceptions)
+					{
+						if (_loadingExceptions.ContainsKey(asm.FullName))
+							_loadingExceptions.Remove(asm.FullName);
 
-					_loadingExceptions.Add(asm.FullName, ex);
+						_loadingExceptions.Add(asm.FullName, ex);
+					}
 					Helpers.Dispatch(this, ParseLoadingErrors);
 				}
 			}
