@@ -20,8 +20,8 @@ namespace SourceCode.Workflow.ReferenceEvent
     {
         private ReferenceEvent _event;
         /// <summary>
-        /// Static, so it is shared across wizard instances, and GetProcess prefers it over any
-        /// context passed in.
+        /// Static, so it is shared across wizard instances, and GetProcess falls back to it when
+        /// the context passed in gives no process.
         /// </summary>
         private static Process _process;
 
@@ -83,9 +83,6 @@ namespace SourceCode.Workflow.ReferenceEvent
 
         protected override bool OnFinish(IWizardHostService host)
         {
-            // The handler is removed even if Finish is then refused because of an error page.
-            // Pages used afterwards lose this resolver.
-            RuntimeTypeInformation.ResolveAssembly -= new ResolveEventHandler(RuntimeTypeInformation_ResolveAssembly);
             bool result = base.OnFinish(host);
 
             // Check the pages for errors. Move to the page with the error if one is found.
@@ -99,6 +96,9 @@ namespace SourceCode.Workflow.ReferenceEvent
                 result = false;
             }
 
+            // The handler is removed only when Finish is accepted, so pages keep the resolver otherwise.
+            if (result)
+                RuntimeTypeInformation.ResolveAssembly -= new ResolveEventHandler(RuntimeTypeInformation_ResolveAssembly);
             return result;
         }
 
@@ -110,13 +110,12 @@ namespace SourceCode.Workflow.ReferenceEvent
 
         public static Process GetProcess(object context)
         {
-            // A process cached by any earlier initialization takes precedence over context.
-            if (_process != null) return _process;
             if (context is Process) return context as Process;
             if (context is Activity) return (context as Activity).Process;
-            // An event without an activity throws here.
-            if (context is Event) return (context as Event).Activity.Process;
-            return null;
+            // An event without an activity falls back to the cached process.
+            if (context is Event && (context as Event).Activity != null) return (context as Event).Activity.Process;
+            // A process cached by an earlier initialization is used when context gives none.
+            return _process;
         }
 
         public override void InitializeForDelayedExecution(WizardInitializeArgs e)
