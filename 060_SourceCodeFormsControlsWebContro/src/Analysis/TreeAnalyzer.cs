@@ -180,7 +180,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Analysis
         foreach (TreeDataSourceTemplate template in source.DisplayTemplate)
         {
           //Changing a Fixed Data element in the Display template Data property to dynamic causes an invalid cast to a string, hence it needs to be cleared
-          if (template.Data.GetType() != typeof(String))
+          if (template.Data != null && template.Data.GetType() != typeof(String))
           {
             // Only non-string Data carries its own ValidationMessages. Fixed text stays a plain
             // string and is left alone.
@@ -343,7 +343,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Analysis
 
           // This check is case-insensitive, while the earlier check that creates parentSourceItem
           // is case-sensitive.
-          if (!string.Equals(source.ParentSmartObject.ToString(), "(NONE)", StringComparison.OrdinalIgnoreCase))
+          if (!string.Equals(source.ParentSmartObject.ToString(), "(NONE)", StringComparison.OrdinalIgnoreCase) && parentSourceItem != null)
           {
             Reference parentSourceReEnsureference = null;
             var innerReference23 = this.EnsureReference(out parentSourceReEnsureference, RefAs.TreeSourceParent, parentSourceItem, ReferenceType.Object, parentSourceItem.Guid, parentSourceItem.Name, parentSourceItem.DisplayName);
@@ -367,18 +367,18 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Analysis
         {
           TreeDataSourceTemplate template = source.DisplayTemplate[i];
 
-          // The key is source.Id as a string and must match a key added to the schema dictionary
-          // in design-reference mode.
-          Reference schemaReference = properties[source.Id.ToString()];
+          // The key is source.Id as a string. The schema dictionary only holds entries added in
+          // design-reference mode.
+          Reference schemaReference = null;
+          properties.TryGetValue(source.Id.ToString(), out schemaReference);
 
           Item templateItem = null;
           Reference templateReference = null;
           this.EnsureCurrentItemAndReference(template, RefType.TreeSourceDisplayTemplate, Guid.Empty, template.Text, null, sourceItem, sourceReference, out templateItem, out templateReference);
 
           //Check for the dynamic bound properties and add respective references of properties that doesn't exist in integration
-          if (template.Data.GetType() != typeof(string) &&
-            (template.Data != null &&
-            string.Equals((template.Data as TreeDataSourceTemplateData)?.SourceType, "ObjectProperty", StringComparison.OrdinalIgnoreCase)))
+          if (template.Data != null && template.Data.GetType() != typeof(string) &&
+            string.Equals((template.Data as TreeDataSourceTemplateData)?.SourceType, "ObjectProperty", StringComparison.OrdinalIgnoreCase))
           {
             dynamic data = template.Data;
             Item templateDataItem = null;
