@@ -89,7 +89,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
         {
             // When loading fails, CreateNewCacheItem returns null and GetIcons turns that into an
             // empty list.
-            CacheItem item = null;
+            CacheItem item = GetCacheItem(id, method, idProperty, imageProperty, nameProperty);
             if (item == null)
             {
                 item = CreateNewCacheItem(id, method, idProperty, imageProperty, nameProperty);
@@ -226,8 +226,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
         }
 
         /// <summary>
-        /// Matching ignores case and does not compare the method. A null or empty id, or a null
-        /// idProperty, never matches.
+        /// Matching ignores case. A null or empty id, or a null idProperty, never matches.
         /// </summary>
         private CacheItem GetCacheItem(string id, string method, string idProperty, string imageProperty, string nameProperty)
         {
@@ -239,6 +238,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
             foreach (var i in _imageCache)
             {
                 if (i.Id.ToUpper() == id.ToUpper()
+                    && StringCompare(i.Method, method)
                     && StringCompare(i.ImageProperty, imageProperty)
                     && StringCompare(i.NameProperty, nameProperty)
                     && idProperty != null && StringCompare(i.IdProperty, idProperty))
