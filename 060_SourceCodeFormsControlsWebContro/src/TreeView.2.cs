@@ -98,6 +98,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
                             }
                             else if (reader.JsonType == Json.JsonReaderTypes.String)
                                 this.Data = reader.ReadString();
+                            else
+                                reader.ReadString();
                             break;
                         case "VALIDATIONMESSAGES":
                             base.ReadJson(reader);
