@@ -241,19 +241,19 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
                             Item root = new Item();
                             foreach (Tuple<string, string> entry in values)
                             {
-                                bool isEntryAParent = false;
+                                bool isParentAnEntry = false;
                                 foreach (Tuple<string, string> entry2 in values)
                                 {
-                                    if (entry.Item1 == entry2.Item2)
+                                    if (entry.Item2 == entry2.Item1)
                                     {
-                                        isEntryAParent = true;
+                                        isParentAnEntry = true;
                                         break;
                                     }
                                 }
 
-                                if (!isEntryAParent && !root.ParentValues.Contains(entry.Item1))
+                                if (!isParentAnEntry && !root.ParentValues.Contains(entry.Item2))
                                 {
-                                    root.ParentValues.Add(entry.Item1);
+                                    root.ParentValues.Add(entry.Item2);
                                 }
                             }
 
