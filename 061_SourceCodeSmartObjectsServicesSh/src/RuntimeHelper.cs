@@ -175,7 +175,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Common
             double minimumValue = int.MinValue;
             double maximumValue = int.MaxValue;
             // A percentage is entered as 0 to 100 and stored as a fraction, for example 45 becomes
-            // 0.45. A negative value leaves the field null without throwing.
+            // 0.45. A negative value is out of range and throws.
             if (isPercentage)
             {
                 if (value >= 0)
@@ -189,6 +189,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Common
                     {
                         paramsOutOfRange = true;
                     }
+                }
+                else
+                {
+                    paramsOutOfRange = true;
                 }
             }
             else
