@@ -49,8 +49,8 @@ namespace SourceCode.Security.AccountManagement
         public bool Enabled
         {
             // A missing AccountDisabled key counts as enabled. When the key is present, this
-            // returns its parsed value, which is the disabled flag, not its negation.
-            get { return !ContainsKey("AccountDisabled") || this["AccountDisabled"].ToBoolean(); }
+            // returns the negation of its parsed value, since the key holds the disabled flag.
+            get { return !ContainsKey("AccountDisabled") || !this["AccountDisabled"].ToBoolean(); }
         }
 
         public bool ChangePasswordAtLogon
