@@ -86,9 +86,7 @@ namespace SourceCode.Security.AccountManagement
         public string Department { get { return ExtensionGet<string>("department"); } set { ExtensionSet("department", value); } }
 
         /// <summary>
-        /// Read-only multi-valued attribute joined with ';'. ExtensionGet returns only the first
-        /// stored element, so whether more than one entry comes back depends on how that element is
-        /// shaped.
+        /// Read-only multi-valued attribute joined with ';'. Every stored element is included.
         /// </summary>
         [DirectoryProperty("directReports")]
         public string DirectReports { get { return ExtensionGet<string[]>("directReports").ToString(';'); } }
@@ -270,9 +268,9 @@ namespace SourceCode.Security.AccountManagement
             return (ADUser)FindByIdentityWithType(principalContext, typeof(ADUser), samAccountName);
         }
         /// <summary>
-        /// Returns the first value of a possibly multi-valued attribute, or default(T) when the
-        /// attribute is missing or empty. For int this means 0, so "absent" and "zero" look the
-        /// same.
+        /// Returns the first value of a possibly multi-valued attribute, or every value when T is
+        /// string[], or default(T) when the attribute is missing or empty. For int this means 0,
+        /// so "absent" and "zero" look the same.
         /// </summary>
         protected T ExtensionGet<T>(string name)
         {
@@ -280,7 +278,7 @@ namespace SourceCode.Security.AccountManagement
             var v = base.ExtensionGet(name);
             if (v != null && v.Length > 0)
             {
-                ret = (T)v[0];
+                ret = typeof(T) == typeof(string[]) ? (T)(object)v.Cast<string>().ToArray() : (T)v[0];
             }
             return ret;
         }
