@@ -51,10 +51,10 @@ namespace SourceCode.Security.AccountManagement
 					// The flag arithmetic assumes the first save left both bits 2 and 32 set; if
 					// either was clear, subtracting 34 corrupts other flags.
 					newUser.UserAccountControl = newUser.UserAccountControl - 34;
-					// Bit 2 is put back only when the account reads as enabled after the first
+					// Bit 2 is put back only when the account reads as disabled after the first
 					// save, so the enabled state that the first save produced decides the final
 					// flags.
-					if (!newUser.AccountDisabled)
+					if (newUser.AccountDisabled)
 						newUser.UserAccountControl = newUser.UserAccountControl + 2;
 
 					// The second save is needed because the flag change happens after the object
