@@ -131,12 +131,11 @@ namespace SourceCode.WebDesigner.Framework.Forms
             }
         }
         internal IEnumerable<ProcessWizardUser> GetAllWizardUsers() {
-            using (Dac dac = CreateDac()) {
-                using (IDataReader reader = dac.ExecuteReader(
-                    "[Designer].[GetEventRestrictions]")) {
-                    return GetWizardUsersFromDataReader(reader).ToList();
-                }
-            }
+            // The wizards are read in full first so their connection is closed before each
+            // wizard's users are read.
+            return GetAllWizards().ToList()
+                .SelectMany(wizard => GetWizardUsers(wizard.Id))
+                .ToList();
         }
 
         IEnumerable<ProcessWizardUser> GetWizardUsersFromDataReader(IDataReader reader) {
