@@ -89,7 +89,7 @@ namespace SourceCode.WebDesigner.Framework.Forms
                 string strSiteContext = "";
                 string strSiteURLEnvironmentField = "";
                 string strCurrentEnvironment = "";
-                string strNameReadonly = "false";
+                string strNameReadonly = (Params.ContainsKey("ReadOnly") && Params["ReadOnly"].ToLower() == "true") ? "true" : "false";
                 string strEnvironmentFieldValue = string.Empty;
 
                 strSiteContext = "none";
@@ -969,9 +969,8 @@ namespace SourceCode.WebDesigner.Framework.Forms
 
                 // #########################################
 
-                if (Params.ContainsKey("ReadOnly") && Params["ReadOnly"].ToLower() == "true")
+                if (strNameReadonly == "true")
                 {
-                    strNameReadonly = "true";
                     strVisible = "Disable";
                 }
 
