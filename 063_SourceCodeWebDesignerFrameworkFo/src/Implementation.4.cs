@@ -244,7 +244,11 @@ namespace SourceCode.WebDesigner.Framework.Forms
                 if (userList != null)
                     userList = null;
                 if (wfms != null)
+                {
+                    if (wfms.Connection != null)
+                        wfms.Connection.Close();
                     wfms = null;
+                }
                 if (processSet != null)
                     processSet = null;
                 if (permissions != null)
