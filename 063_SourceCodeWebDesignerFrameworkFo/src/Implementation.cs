@@ -70,7 +70,7 @@ namespace SourceCode.WebDesigner.Framework.Forms
 
             using (WindowsIdentity wi = WindowsIdentity.GetCurrent())
             {
-                if (!wi.Name.Equals(UserName.Split(':')[1]))
+                if (UserName != null && !wi.Name.Equals(UserName.Contains(":") ? UserName.Split(':')[1] : UserName))
                 {
                     ImpersonateUser(UserName, _hostServerConnection);
                 }
