@@ -57,8 +57,7 @@ namespace SourceCode.Security.Claims
         /// </summary>
         public void AddOrUpdateClaimTypeMap(ClaimTypeMap claimTypeMap)
         {
-            // A null ClaimMappingType on an existing entry makes the lookup throw, because Equals
-            // is called on it.
+            // An existing entry with a null ClaimMappingType matches only a null type.
             ClaimTypeMap map = GetClaimTypeMap(claimTypeMap.ClaimMappingType);
             if (map == null)
             {
@@ -70,7 +69,7 @@ namespace SourceCode.Security.Claims
         {
             // SingleOrDefault throws if two entries share a type ignoring case, so the list must
             // hold at most one per type.
-            return ClaimTypeMaps.SingleOrDefault(c => c.ClaimMappingType.Equals(claimMappingType, StringComparison.OrdinalIgnoreCase));
+            return ClaimTypeMaps.SingleOrDefault(c => string.Equals(c.ClaimMappingType, claimMappingType, StringComparison.OrdinalIgnoreCase));
         }
 
         public void RemoveClaimTypeMaps()
