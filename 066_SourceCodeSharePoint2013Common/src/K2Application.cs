@@ -323,6 +323,7 @@ namespace SourceCode.SharePoint2013.Common
 							.Replace("[APP_PATH]", appPath)
 							.Replace("[CATALOGURL]", appCatalogUrl)
 							.Replace("[APP_NAME]", userSearchAppName)
+							.Replace("[APP_VERSION]", AppVersionFormatter(appVersion))
 							.Replace("[APP_TITLE]", userSearchAppTitle)
 							.Replace("[APP_APPSHORTDESC]", Resources.label_US_AppShortDesc)
 							.Replace("[APP_APPDESC]", Resources.label_US_AppDesc)
