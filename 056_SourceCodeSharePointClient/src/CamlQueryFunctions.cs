@@ -232,7 +232,7 @@ namespace SourceCode.SharePoint.Client
 			if (queryFields.Count > 0)
 			{
                 // Every dictionary entry becomes a condition; entries with null values are skipped
-                // later but still count toward the nesting depth.
+                // later and do not count toward the nesting depth.
                 var runtimeFields = queryFields.Select(field => new RuntimeField(field.Key, field.Value));
 
                 buildQuery(runtimeFields.ToArray(), comparison, viewBuilder, null);
@@ -276,6 +276,12 @@ namespace SourceCode.SharePoint.Client
 		    var andCounter = 1;
 			var camlFilters = new CamlFilters(filter);
 		    var camlFilter = camlFilters.GetCamlQueryFilter();
+		    // With no field condition and no usable filter, no Where is written: an empty one
+		    // makes the query invalid.
+		    if (!queryFields.Any() && (String.IsNullOrEmpty(camlFilter) || camlFilter.Equals("NotSupported", StringComparison.OrdinalIgnoreCase)))
+		    {
+		        return;
+		    }
 		    // The wrapping And is needed only when both the logical filter and field conditions
 		    // are present; CAML And takes exactly two children.
 		    var hasFilter = !String.IsNullOrEmpty(camlFilter) && !camlFilter.Equals("NotSupported", StringComparison.OrdinalIgnoreCase) && queryFields.Any();
