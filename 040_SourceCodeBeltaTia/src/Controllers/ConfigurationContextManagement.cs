@@ -70,12 +70,11 @@ namespace SourceCode.BeltaTia.Controllers
                 fileWrapper = new FileWrapper();
             }
             
-            // Everything from the first ';' on is dropped. For example, "en-US,en;q=0.9,fr;q=0.8"
-            // becomes "en-US,en", so only entries before the first quality weight are tried, in
-            // the order given.
+            // The quality weight is dropped from each entry. For example, "en-US,en;q=0.9,fr;q=0.8"
+            // becomes "en-US,en,fr", so every entry is tried, in the order given.
             if (acceptedLocales.Contains(";"))
             {
-                acceptedLocales = acceptedLocales.Substring(0, acceptedLocales.IndexOf(";"));
+                acceptedLocales = string.Join(",", System.Array.ConvertAll(acceptedLocales.Split(','), l => l.Contains(";") ? l.Substring(0, l.IndexOf(";")) : l));
             }
             var localeFile = string.Empty;
 
