@@ -534,9 +534,9 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
                             // that cannot be resolved, or that resolves to a type which is not a
                             // MethodParameter, is treated as absent.
                             string className = reader.GetAttribute(ServiceLookupResource.Class);
-                            if (className != null && className != serializedType.AssemblyQualifiedName)
+                            if (className != serializedType.AssemblyQualifiedName)
                             {
-                                type = Type.GetType(className, false);
+                                type = className != null ? Type.GetType(className, false) : null;
                                 if (type != null && !typeof(MethodParameter).IsAssignableFrom(type))
                                     type = null;
                                 // The serializer is replaced only when the resolved type changes,

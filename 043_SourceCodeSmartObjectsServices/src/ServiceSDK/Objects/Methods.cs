@@ -530,9 +530,9 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
                             // The class attribute is looked at only when it names something other
                             // than the serializer currently in use. Unresolvable names, and types
                             // that are not Method, fall back to the base Method serializer.
-                            if (className != null && className != serializedType.AssemblyQualifiedName)
+                            if (className != serializedType.AssemblyQualifiedName)
                             {
-                                type = Type.GetType(className, false);
+                                type = className != null ? Type.GetType(className, false) : null;
                                 if (type != null && !typeof(Method).IsAssignableFrom(type))
                                     type = null;
                                 if (serializedType != type)

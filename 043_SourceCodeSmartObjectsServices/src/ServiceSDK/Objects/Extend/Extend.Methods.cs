@@ -169,12 +169,9 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
             return _parameters.IndexOf(obj, startindex);
         }
 
-        /// <summary>
-        /// The last argument is passed to List.IndexOf as a count of elements, not an end position.
-        /// </summary>
         public int IndexOf(ExtendMethodParameter obj, int startindex, int endindex)
         {
-            return _parameters.IndexOf(obj, startindex, endindex);
+            return _parameters.IndexOf(obj, startindex, endindex - startindex + 1);
         }
 
         public void Insert(int index, string name)
@@ -235,9 +232,9 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
 
         /// <summary>
         /// Deserializer switching: the current serializer is kept until a class attribute names a
-        /// different type. A resolvable type becomes current. An unresolvable one reverts to the
-        /// base type, except while the current type is Property. Empty parameter elements are
-        /// skipped and produce nothing.
+        /// different type; a missing one names the base type. A resolvable type becomes current.
+        /// An unresolvable one reverts to the base type, except while the current type is
+        /// Property. Empty parameter elements are skipped and produce nothing.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
@@ -257,9 +254,14 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
                             Type newType = null;
                             string val = reader.GetAttribute(ServiceLookupResource.Class);
 
-                            if (val != null && val != type.AssemblyQualifiedName)
+                            if (val == null)
+                                val = typeof(ExtendMethodParameter).AssemblyQualifiedName;
+
+                            if (val != type.AssemblyQualifiedName)
                             {
                                 newType = Type.GetType(val, false);
+                                if (newType != null && !typeof(ExtendMethodParameter).IsAssignableFrom(newType))
+                                    newType = null;
 
                                 if (type != newType)
                                 {

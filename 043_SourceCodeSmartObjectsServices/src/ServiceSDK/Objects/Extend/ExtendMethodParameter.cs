@@ -120,21 +120,20 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
 
 		public void ReadXml(XmlReader reader)
 		{
-			// Acts only on a parameter element. An empty element is skipped, so its attributes are
-			// not read.
+			// Acts only on a parameter element. An empty element keeps its attributes and is then
+			// skipped.
 			if (reader.IsStartElement(ServiceLookupResource.ExtendParameter))
 			{
+				Name = reader.GetAttribute(ServiceLookupResource.Name);
+				// Set to null when the type attribute is missing.
+				Type = reader.GetAttribute(ServiceLookupResource.Type);
+				string sotype = reader.GetAttribute(ServiceLookupResource.SOType);
+				// A missing or empty sotype keeps the current value. Parsing is
+				// case-insensitive.
+				if (!String.IsNullOrEmpty(sotype))
+					SoType = (SoType)Enum.Parse(typeof(SoType), sotype, true);
 				if (!reader.IsEmptyElement)
 				{
-					Name = reader.GetAttribute(ServiceLookupResource.Name);
-					// Set to null when the type attribute is missing.
-					Type = reader.GetAttribute(ServiceLookupResource.Type);
-					string sotype = reader.GetAttribute(ServiceLookupResource.SOType);
-					// A missing or empty sotype keeps the current value. Parsing is
-					// case-insensitive.
-					if (!String.IsNullOrEmpty(sotype))
-						SoType = (SoType)Enum.Parse(typeof(SoType), sotype, true);
-
 					reader.ReadStartElement(ServiceLookupResource.ExtendParameter);
 
 					// A missing metadata element keeps the existing MetaData rather than clearing

@@ -171,8 +171,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
         }
         public int IndexOf(string obj, int startindex, int endindex)
         {
-            // The third argument is a count passed to List.IndexOf, not an end index.
-            return _required.IndexOf(obj, startindex, endindex);
+            return _required.IndexOf(obj, startindex, endindex - startindex + 1);
         }
         public int IndexOf(Property obj)
         {

@@ -114,7 +114,7 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects.Extend
         }
         public int IndexOf(ExtendType obj, int startindex, int endindex)
         {
-            return _extendtype.IndexOf(obj, startindex, endindex);
+            return _extendtype.IndexOf(obj, startindex, endindex - startindex + 1);
         }
 
         public void Insert(int index, ExtendType obj)
