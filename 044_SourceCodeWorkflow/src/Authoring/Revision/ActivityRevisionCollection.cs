@@ -48,7 +48,8 @@ namespace SourceCode.Workflow.Authoring.Revision
 
         /// <summary>
         /// Unmatched source activities are deleted or, when destRevisions is null, added. Their
-        /// structure is then reported against null, which marks all of their children as added.
+        /// children are reported the same way: against null as added, against an empty activity
+        /// as deleted.
         /// </summary>
         public void Compare(RevisionResult result, ActivityRevisionCollection destRevisions)
         {
@@ -70,7 +71,7 @@ namespace SourceCode.Workflow.Authoring.Revision
                     {
                         result.m_DeletedItems.Add(revision);
                     }
-                    revision.CompareStructure(result, destRevision);
+                    revision.CompareStructure(result, destRevisions == null ? null : new ActivityRevision(m_Parent));
                 }
                 else
                 {
