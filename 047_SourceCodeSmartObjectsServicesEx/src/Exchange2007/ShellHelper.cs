@@ -58,6 +58,11 @@ namespace SourceCode.SmartObjects.Services.ExchangeAdminService.Exchange2007
                 shell.Runspace = _runspace;
                 shell.Commands = command;
                 shell.Invoke();
+                // Non-terminating cmdlet errors go to Streams.Error without throwing.
+                if (shell.Streams.Error.Count > 0)
+                {
+                    throw new InvalidOperationException(shell.Streams.Error[0].Exception.Message);
+                }
             }
         }
 
