@@ -19,6 +19,7 @@ namespace SourceCode.Security.Claims
 	{
 		// SAML1.1 token
 		private static List<IssuingAuthority> _issuingAuthorities = new List<IssuingAuthority>();
+		private static readonly object _issuersLock = new object();
 		private static SecurityTokenHandlerConfiguration _configuration = new SecurityTokenHandlerConfiguration();
 
 		private static SamlSecurityTokenHandler _securityTokenHandler = new SamlSecurityTokenHandler();
@@ -74,12 +75,14 @@ namespace SourceCode.Security.Claims
 				tokenIdentities = valueTuple.Value;
 			if (tokenIdentities == null)
 			{
-				// Refresh allowed issuers and thumbprints
-				CombineIssuers(issuers);
 				// Creates instance of XmlReader object and functions that are available to read token xml
 				using (var sr = new StringReader(tokenXml))
 				using (var xr = XmlReader.Create(sr))
+				// The issuer lists are shared by every call, so they are refreshed and read under one lock.
+				lock (_issuersLock)
 				{
+					// Refresh allowed issuers and thumbprints
+					CombineIssuers(issuers);
 					// Reads the token and returns an instance of the type of token reader
 					var token =
 						handler.ReadToken(xr);

@@ -83,9 +83,16 @@ namespace SourceCode.IdentityModel.Tokens
 
         public Task<ValidatedTokenContext> ValidateToken(String tokenString, Object issuers, Boolean validateAudience = true)
         {
-            Saml11TokenValidator.CombineIssuers((IEnumerable<Issuer>)issuers);
-            var validatedToken = ReadToken(tokenString);
-            var claimsIdentity = _saml2SecurityTokenHandler.ValidateToken(validatedToken);
+            SecurityToken validatedToken;
+            System.Collections.ObjectModel.ReadOnlyCollection<System.Security.Claims.ClaimsIdentity> claimsIdentity;
+            // The issuers are shared with the SAML 1.1 validator, so they are combined and read
+            // under its lock.
+            lock (Saml11TokenValidator._issuersLock)
+            {
+                Saml11TokenValidator.CombineIssuers((IEnumerable<Issuer>)issuers);
+                validatedToken = ReadToken(tokenString);
+                claimsIdentity = _saml2SecurityTokenHandler.ValidateToken(validatedToken);
+            }
             claimsIdentity[0].BootstrapContext = new BootstrapContext(tokenString);
             var claimsPrincipal = new System.Security.Claims.ClaimsPrincipal(claimsIdentity);
             return Task.FromResult(new ValidatedTokenContext { ClaimsPrincipal = claimsPrincipal, Token = validatedToken, TokenString = tokenString, TokenType = this.ClaimsTokenType });
