@@ -113,7 +113,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Exchange.SendTask
                 else
                 {
                     // Otherwise the expression XML is stored. Initialize recognises it by the
-                    // Simple="True" marker and an ExpressionField child.
+                    // Simple="True" marker.
                     _propertyList.Single(tmp => tmp.Element("Name").Value.Equals("StartDate")).Element("Value").Value = _txtDateStart.GetXml();
                 }
                 //DueDate
@@ -576,10 +576,10 @@ namespace SourceCode.WebDesigner.Designer.Events.Exchange.SendTask
                 btnStartDateToggle.ShowExpression = false;
                 btnDueDateToggle.ShowExpression = false;
 
-                // A date is treated as an expression only if it is saved expression XML with a
-                // field. For example, the text "<Expression Simple="True">…<ExpressionField…"
-                // switches to the editor. Any other non-empty text is parsed as a fixed date.
-                if (startDate.Length>0 && startDate.Contains("<Expression Simple=\"True\"") && XElement.Parse(startDate).Element("ExpressionField")!=null)
+                // A date is treated as an expression if it is saved simple expression XML. For
+                // example, the text "<Expression Simple="True">…" switches to the editor. Any
+                // other non-empty text is parsed as a fixed date.
+                if (startDate.Length>0 && startDate.Contains("<Expression Simple=\"True\""))
                 {
                     btnStartDateToggle.ShowExpression = true;
                     _dtStartDate.Visibility = Visibility.Collapsed;
@@ -593,7 +593,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Exchange.SendTask
                 _dtStartDate.SelectedDate = Convert.ToDateTime(startDate);
                 }
 
-                if (dueDate.Length>0 && dueDate.Contains("<Expression Simple=\"True\"") && XElement.Parse(dueDate).Element("ExpressionField")!=null)
+                if (dueDate.Length>0 && dueDate.Contains("<Expression Simple=\"True\""))
                 {
                     btnDueDateToggle.ShowExpression = true;
                     _dtDueDate.Visibility = Visibility.Collapsed;
