@@ -47,8 +47,11 @@ namespace SourceCode.Workflow.ReferenceEvent
 
         protected override bool OnFinish(IWizardHostService host)
         {
-            RuntimeTypeInformation.ResolveAssembly -= new ResolveEventHandler(RuntimeTypeInformation_ResolveAssembly);
-            return base.OnFinish(host);
+            bool result = base.OnFinish(host);
+            // The handler is removed only when Finish is accepted, so pages keep the resolver otherwise.
+            if (result)
+                RuntimeTypeInformation.ResolveAssembly -= new ResolveEventHandler(RuntimeTypeInformation_ResolveAssembly);
+            return result;
         }
 
         protected override void Dispose(bool disposing)
