@@ -36,6 +36,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
         private SmartMethodDefinition _method;
         private XmlSchema _xmlSchema;
         private List<Image> _mappableProps = new List<Image>();
+        private readonly List<XmlSchemaComplexType> _typesInProgress = new List<XmlSchemaComplexType>();
         XmlQualifiedName[] _namespaces;
         private string _xpath = "";
         private string _xpathDisplay = "";
@@ -699,11 +700,15 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
         #region private void WriteXmlSchemaComplexType(XmlSchemaComplexType complexType, TreeViewItem parentNode, string xpath, int indent)
         /// <summary>
         /// A content model is written only through its simple-content extension attributes.
-        /// Otherwise the attributes are written first, then the particle. Every attribute here must
-        /// be an XmlSchemaAttribute, or the cast throws.
+        /// Otherwise the attributes are written first, then the particle. A type already being
+        /// expanded on the current path is not expanded again.
         /// </summary>
         private void WriteXmlSchemaComplexType(XmlSchemaComplexType complexType, TreeViewItem parentNode, string xpath, int indent)
         {
+            if (_typesInProgress.Contains(complexType))
+            {
+                return;
+            }
             if (complexType.ContentModel != null)
             {
                 WriteXmlContentModel(complexType.ContentModel, parentNode, xpath, indent);
@@ -712,18 +717,50 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             {
                 if (complexType.Attributes.Count > 0)
                 {
-                    foreach (XmlSchemaObject obj in complexType.Attributes)
-                    {
-                        XmlSchemaAttribute a = (XmlSchemaAttribute)obj;
-                        this.WriteXmlSchemaAttribute(a, parentNode, xpath);
-                    }
+                    WriteXmlSchemaAttributes(complexType.Attributes, parentNode, xpath);
                 }
                 if (complexType.Particle != null)
                 {
-                    WriteXmlSchemaParticle(complexType.Particle, parentNode, xpath, indent);
+                    _typesInProgress.Add(complexType);
+                    try
+                    {
+                        WriteXmlSchemaParticle(complexType.Particle, parentNode, xpath, indent);
+                    }
+                    finally
+                    {
+                        _typesInProgress.Remove(complexType);
+                    }
                 }
             }
 
+        }
+        #endregion
+
+        #region private void WriteXmlSchemaAttributes(XmlSchemaObjectCollection attributes, TreeViewItem parentNode, string xpath)
+        /// <summary>
+        /// Writes each attribute; an attribute group reference writes the attributes of the global
+        /// group it names.
+        /// </summary>
+        private void WriteXmlSchemaAttributes(XmlSchemaObjectCollection attributes, TreeViewItem parentNode, string xpath)
+        {
+            foreach (XmlSchemaObject obj in attributes)
+            {
+                if (obj is XmlSchemaAttribute)
+                {
+                    this.WriteXmlSchemaAttribute((XmlSchemaAttribute)obj, parentNode, xpath);
+                }
+                else if (obj is XmlSchemaAttributeGroupRef)
+                {
+                    foreach (XmlSchemaObject item in _xmlSchema.Items)
+                    {
+                        XmlSchemaAttributeGroup group = item as XmlSchemaAttributeGroup;
+                        if (group != null && group.Name == ((XmlSchemaAttributeGroupRef)obj).RefName.Name)
+                        {
+                            WriteXmlSchemaAttributes(group.Attributes, parentNode, xpath);
+                        }
+                    }
+                }
+            }
         }
         #endregion
 
@@ -737,11 +774,7 @@ namespace SourceCode.SmartObjects.Wizards.Methods.Pages
             XmlSchemaSimpleContentExtension simpleContent = xmlSchemaContentModel.Content as XmlSchemaSimpleContentExtension;
             if (simpleContent != null)
             {
-                foreach (XmlSchemaObject obj in simpleContent.Attributes)
-                {
-                    XmlSchemaAttribute a = (XmlSchemaAttribute)obj;
-                    this.WriteXmlSchemaAttribute(a, parentNode, xpath);
-                }
+                WriteXmlSchemaAttributes(simpleContent.Attributes, parentNode, xpath);
             }
         }
         #endregion
