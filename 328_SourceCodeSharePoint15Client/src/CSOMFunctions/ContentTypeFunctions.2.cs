@@ -232,6 +232,7 @@ namespace SourceCode.SharePoint15.Client.CSOMFunctions
             // This call and the ExecuteQuery below run one round trip per lookup. A name matching
             // neither title nor internal name surfaces as an exception from ExecuteQuery.
             var field = contentType.Fields.GetByInternalNameOrTitle(titleOrInternalName);
+            _context.ClientContext.Load(field);
             _context.ClientContext.ExecuteQuery();
             return field;
         }

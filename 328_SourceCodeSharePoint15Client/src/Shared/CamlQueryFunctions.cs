@@ -488,6 +488,12 @@ namespace SourceCode.SharePoint15.Client.Shared
             bool queryFieldFilter = !string.IsNullOrEmpty(filter) && !filter.Equals("NotSupported", StringComparison.OrdinalIgnoreCase) && fields.Any();
 
             fields = SplitUserMulti(fields);
+            // With no field condition and no usable filter, no Where is written: an empty one
+            // makes the query invalid.
+            if (!fields.Any() && (string.IsNullOrEmpty(filter) || filter.Equals("NotSupported", StringComparison.OrdinalIgnoreCase)))
+            {
+                return;
+            }
 
             int fieldCount = fields.Count;
             sb.Append("<Where>");
