@@ -145,8 +145,17 @@ namespace SourceCode.SmartObjects.Services.WorkflowImporter.Converters
                             _jsonataExpressions[docType.DocumentType] = jsonataExpression;
 
                             string newJsonataFilePath = Path.Combine(specDir, $"{docType.DocumentType}.jsonata");
-                            File.WriteAllText(newJsonataFilePath, jsonataExpression);
-                            _logger.Information("Definition Conversion - JSONata expression file created: {JsonataFilePath}", newJsonataFilePath);
+                            // A spec directory without write access is logged, and the expression
+                            // cached in memory is still used.
+                            try
+                            {
+                                File.WriteAllText(newJsonataFilePath, jsonataExpression);
+                                _logger.Information("Definition Conversion - JSONata expression file created: {JsonataFilePath}", newJsonataFilePath);
+                            }
+                            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                            {
+                                _logger.Warning(ex, "Definition Conversion - Could not write JSONata expression file: {JsonataFilePath}", newJsonataFilePath);
+                            }
                         }
                         else
                         { 
