@@ -91,6 +91,16 @@ namespace SourceCode.Forms.Controls.Tests
         }
 
         [Fact]
+        public void StackedContentWritesItsAddressEncodedAsTextAndAsTheFrameSource()
+        {
+            string html = Render(typeof(StackedContent), ControlState.Runtime, Values("Text", "example.com/?q=<b>'x'"));
+            Assert.Contains("framemark-watermark' >example.com/?q=&lt;b&gt;&#39;x&#39;</span>", html);
+
+            html = Render(typeof(StackedContent), ControlState.Preview, Values("Text", "example.com/?q=<b>'x'"));
+            Assert.Contains("src='http://example.com/?q=&lt;b>&#39;x&#39;'", html);
+        }
+
+        [Fact]
         public void UserCardFillsItsTemplateWithTheEncodedLoadingText()
         {
             string html = Render(typeof(UserCard), ControlState.Runtime, Values("LoadingText", "<Wait>"));
