@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Xml.Linq;
 using Microsoft.Web.Administration;
 using SourceCode.Install.IO;
 using SourceCode.Install.Logging;
@@ -60,6 +62,15 @@ namespace SourceCode.Install.Web.Tests
                 Assert.True(Website.Remove("Portal"));
             }
             Assert.True(PortHelper.IsPortFree("127.0.0.1", closed));
+        }
+
+        [Fact]
+        public void ResourceFilesAreTheLocationPathsBesideTheWebConfig()
+        {
+            var webConfig = XDocument.Parse("<configuration><location path=\"Resources.svc\" /><location inheritInChildApplications=\"false\" /></configuration>");
+            var site = Path.Combine(Path.GetTempPath(), "site");
+
+            Assert.Equal(Path.Combine(site, "Resources.svc"), Helper.GetResourceFilesString(webConfig, Path.Combine(site, "web.config")));
         }
     }
 }

@@ -67,6 +67,39 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Tests
             Assert.Equal(schema, broker.ToXml());
         }
 
+        /// <summary>A broker whose object carries an association with one property mapping and no metadata.</summary>
+        class GrowerBroker : ServiceAssemblyBase
+        {
+            public override string DescribeSchema()
+            {
+                var fruit = new ServiceObject(typeof(Fruit));
+                var grower = new Association { Name = "Grower", ServiceObjectName = "Farm" };
+                grower.AssociatedProperties.Add(new AssociatedProperty { AssociatedPropertyName = "Name", MapToPropertyName = "FarmName" });
+                fruit.Associations.Add(grower);
+                Service.ServiceObjects.Create(fruit);
+                return base.DescribeSchema();
+            }
+
+            public override void Extend()
+            {
+            }
+        }
+
+        [Fact]
+        public void DescribedAssociations_LoadBackWithTheirPropertyMappings()
+        {
+            var schema = new GrowerBroker().DescribeSchema("<serviceconfig/>");
+
+            var broker = new GrowerBroker();
+            broker.Init(schema);
+
+            var grower = Assert.Single(broker.Service.ServiceObjects.Single().Associations);
+            var mapping = Assert.Single(grower.AssociatedProperties);
+            Assert.Equal("Name", mapping.AssociatedPropertyName);
+            Assert.Equal("FarmName", mapping.MapToPropertyName);
+            Assert.Equal(schema, broker.ToXml());
+        }
+
         [Fact]
         public void FailedExecution_IsReportedInThePackageWithEveryExceptionMessage()
         {

@@ -76,5 +76,19 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Tests
             var row = Assert.Single(broker.ServicePackage.ResultTable.Rows.Cast<System.Data.DataRow>());
             Assert.Equal("Good day, World", row["Message"]);
         }
+
+        [Fact]
+        public void ChangingTheLoadedPropertiesLeavesTheNextLoadOfTheSameSchemaIntact()
+        {
+            var schema = new FruitBroker().DescribeSchema("<serviceconfig/>");
+            var first = new FruitBroker();
+            first.Init(schema);
+            first.Service.ServiceObjects[0].Properties.Remove("Name");
+
+            // The second broker gets its copy of the same cached instance.
+            var second = new FruitBroker();
+            second.Init(schema);
+            Assert.Equal("Stock", second.Service.ServiceObjects[0].Properties["Stock"].Name);
+        }
     }
 }
