@@ -51,6 +51,29 @@ namespace SourceCode.SharePoint.Tests
         }
 
         [Fact]
+        public void TheEventsDeployment_GroupsListNamesThatDifferOnlyInCase_WithAllTheirEvents()
+        {
+            var calls = new List<XElement>();
+            using (var site = Site(calls, name => name == "GetWeb" ? "<GetWebResult><ID>" + Guid.NewGuid() + "</ID></GetWebResult>" : ""))
+            {
+                var items = new[] { "<List>Leave</List><ContentType /><Events>ItemAdding</Events>", "<List>LEAVE</List><ContentType /><Events>ItemDeleting</Events>" }
+                    .Select(xml => SharePointEventItem.CreateObject("<SPEventItem><EventSourceType>List</EventSourceType><SiteURL>" + site.Url + "</SiteURL>" + xml
+                        + "<Folio>Leave|</Folio><MetaData /></SPEventItem>")).ToList();
+                items.ForEach(i => i.CredCache = new CredentialCache());
+                new EventsService().Execute(new EventsObject
+                {
+                    K2ServerName = "k2", K2ManagementServerName = "k2mgmt", SharePointServiceSiteURL = site.Url, WorkflowFullName = "HR\\Leave",
+                    SPEventItems = items
+                });
+            }
+
+            // One list, registered once, with the events of both items.
+            var events = calls.Single(c => c.Name.LocalName == "AddEventsToList").Element(Ns + "eventTypes").Elements().Select(e => e.Value).ToList();
+            Assert.Contains("ItemAdding", events);
+            Assert.Contains("ItemDeleting", events);
+        }
+
+        [Fact]
         public void TheWorkflowIntegration_AddsTheWorkflowFeature_WithItsInfoPathForms()
         {
             var featureId = Guid.NewGuid();

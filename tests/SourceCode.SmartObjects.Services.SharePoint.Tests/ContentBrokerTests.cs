@@ -48,6 +48,16 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Tests
             ["Folders"] = "{\"_ObjectType_\":\"SP.FolderCollection\",\"_Child_Items_\":[]}"
         };
 
+        // The taxonomy web service's term set: one term with children, and one without, for which
+        // the service leaves out the child flag (a69).
+        private static readonly string TermSet = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
+            + "<GetChildTermsInTermSetResponse xmlns=\"http://schemas.microsoft.com/sharepoint/taxonomy/soap/\"><GetChildTermsInTermSetResult>"
+            + System.Security.SecurityElement.Escape("<TermStore>"
+                + "<T a9=\"44444444-0000-4000-8000-000000000001\"><LS><TL a32=\"Europe\" a31=\"true\" /></LS><TMS><TM a24=\"55555555-0000-4000-8000-000000000001\" a69=\"true\" /></TMS></T>"
+                + "<T a9=\"44444444-0000-4000-8000-000000000002\"><LS><TL a32=\"Asia\" a31=\"true\" /></LS><TMS><TM a24=\"55555555-0000-4000-8000-000000000001\" /></TMS></T>"
+                + "</TermStore>")
+            + "</GetChildTermsInTermSetResult></GetChildTermsInTermSetResponse></soap:Body></soap:Envelope>";
+
         private static LocalService Site(List<string> requests)
         {
             return new LocalService((request, body) =>
@@ -56,6 +66,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Tests
                     requests.Add(request.HttpMethod + " " + request.Url.AbsolutePath);
                 if (request.Url.AbsolutePath == "/sites/team/_vti_bin/client.svc/ProcessQuery")
                     return Tuple.Create(200, "application/json", Answer(XElement.Parse(body)));
+                if (request.Url.AbsolutePath == "/sites/team/Taxonomy.asmx")
+                    return Tuple.Create(200, "text/xml; charset=utf-8", TermSet);
                 return Tuple.Create(404, "text/plain", "");
             });
         }
@@ -87,6 +99,25 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Tests
                 Assert.Contains("CreateListItem", tasks.Element("methods").Elements("method").Select(m => (string)m.Attribute("name")));
 
                 Assert.All(requests, request => Assert.Equal("POST /sites/team/_vti_bin/client.svc/ProcessQuery", request));
+            }
+        }
+
+        [Fact]
+        public void TheTaxonomy_ListsTheTermsOfATermSet_WithATermThatHasNoChildFlag()
+        {
+            var requests = new List<string>();
+            using (var site = Site(requests))
+            {
+                var instance = BrokerHost.Describe(typeof(ContentService), new Dictionary<string, string> { ["SiteUrl"] = site.Url + "sites/team", ["TermStoreId"] = "66666666-0000-4000-8000-000000000001" });
+
+                var doc = new System.Xml.XmlDocument();
+                var result = BrokerHost.Execute(typeof(ContentService), instance, "Taxonomy", "GetChildTermsInTermSet", doc,
+                    new Dictionary<string, string> { ["TermSetId"] = "55555555-0000-4000-8000-000000000001" });
+
+                Assert.True(result.Status, BrokerHost.Messages(doc));
+                var rows = BrokerHost.Rows(result);
+                Assert.Equal(new[] { "Europe", "Asia" }, rows.Select(row => row["Label"]));
+                Assert.Equal("False", rows[1]["HasChildTerms"].ToString());
             }
         }
     }
