@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using SourceCode.Framework;
@@ -85,6 +86,57 @@ namespace SourceCode.Workflow.Authoring.Tests
             line.FinishActivity = first;
             var loop = ((IValidationContainer)line).Validate().Single();
             Assert.True(loop.IsWarning);
+        }
+
+        [Fact]
+        public void ACodeFileKeepsTheTemplateItMergesWhenItsContentIsRead()
+        {
+            // Loading sets the content first and the template after it, as here.
+            var file = new CodeFile { OriginalFileName = "Rule.cs", Content = "return true;" };
+            new WindowsWorkflowExtender().CodeFiles.Add(file);
+            file.Template = new CodeFileTemplate("class Rule { $content$ }", "return true;");
+
+            Assert.Equal("class Rule { return true; }", file.Content);
+            Assert.Equal("class Rule { return true; }", file.Content);
+        }
+
+        [Fact]
+        public void DisconnectingTheStartOfALineClearsItsOutcome()
+        {
+            var activity = new DefaultActivity { Name = "Approve" };
+            var approved = new Outcome("Approved", "Approved");
+            activity.Outcomes.Add(approved);
+            var line = new DefaultLine { Name = "Next", StartActivity = activity, Outcome = approved };
+
+            line.StartActivity = null;
+
+            Assert.Null(line.StartActivity);
+            Assert.Null(line.Outcome);
+        }
+
+        [Fact]
+        public void TheDesignerLayoutKeepsTheUsersSettingsWhenSavedLoadedAndCopied()
+        {
+            var view = new ProcessView { GridSize = new Size(6, 6) };
+            Assert.Equal(new Size(6, 6), Kprx.Load<ProcessView>(Kprx.Save(view)).GridSize);
+
+            var activity = new ProcessViewActivityLayoutData { IsMinimizedLabelVisible = false };
+            Assert.False(Kprx.Load<ProcessViewActivityLayoutData>(Kprx.Save(activity)).IsMinimizedLabelVisible);
+
+            // The designer backs a line's layout up with a copy before a drag it may abort.
+            var line = new ProcessViewLineLayoutData
+            {
+                Name = Guid.NewGuid().ToString("B"),
+                StartOffsetMinimized = new Point(3, 4),
+                EndOffsetMinimized = new Point(5, 6),
+                EndDirectionMinimized = ProcessViewLineDirections.Left,
+                LabelDragged = true
+            };
+            var copy = line.Clone<ProcessViewLineLayoutData>();
+            Assert.Equal(new Point(3, 4), copy.StartOffsetMinimized);
+            Assert.Equal(new Point(5, 6), copy.EndOffsetMinimized);
+            Assert.Equal(ProcessViewLineDirections.Left, copy.EndDirectionMinimized);
+            Assert.True(copy.LabelDragged);
         }
 
         [Fact]

@@ -34,5 +34,16 @@ namespace SourceCode.Workflow.Design.Tests
             Assert.Contains("Type=\"ValueType\"", parts[1].Text);
             Assert.Equal(EnvironmentHost.ServerValue, item.Extender.Configuration["SmartObjectServerConnectionString"].DesignTimeValue);
         }
+
+        [Fact]
+        public void ACallMadeFromAMethodSavesTheTypeThatDeclaresIt()
+        {
+            var item = new ReferenceEventItem();
+            MethodInfo combine = typeof(Path).GetMethod("Combine", new[] { typeof(string), typeof(string) });
+            item.ExecutableMemberCalls.Add(new ExecutableMemberCall(item, combine) { Reference = "mscorlib" });
+
+            // The type name is what a reload resolves the method item from.
+            Assert.Contains("<_Type>System.IO.Path</_Type>", Kprx.Save(item));
+        }
     }
 }
