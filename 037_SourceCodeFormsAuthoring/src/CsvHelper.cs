@@ -216,16 +216,6 @@ namespace SourceCode.Forms.Authoring
 				bool isFirst = true;
 				foreach (T field in fields)
 				{
-					// Unlike the string overload, a null here is written without a separator, and
-					// isFirst is left unchanged.
-					if (field == null)
-					{
-						sb.Append(nullToken ?? String.Empty);
-						continue;
-					}
-
-					string value = field.ToString();
-
 					if (!isFirst)
 					{
 						sb.Append(SEPARATOR);
@@ -234,6 +224,15 @@ namespace SourceCode.Forms.Authoring
 					{
 						isFirst = false;
 					}
+
+					// As in the string overload, a null still takes a slot with its separator.
+					if (field == null)
+					{
+						sb.Append(nullToken ?? String.Empty);
+						continue;
+					}
+
+					string value = field.ToString();
 
 					if (IsEscapingRequired(value))
 					{
