@@ -85,7 +85,7 @@ namespace SourceCode.Forms.Authoring.Styling
             {
                 // Null when the two left corners differ, or when either corner has different
                 // horizontal and vertical radii, because its combined getter then returns null.
-                if (TopLeft == BottomLeft) return TopLeftVertical;
+                if (TopLeft != null && TopLeft == BottomLeft) return TopLeftVertical;
                 return null;
             }
             set
@@ -99,7 +99,7 @@ namespace SourceCode.Forms.Authoring.Styling
         {
             get
             {
-                if (TopRight == BottomRight) return TopRightVertical;
+                if (TopRight != null && TopRight == BottomRight) return TopRightVertical;
                 return null;
             }
             set
@@ -113,7 +113,7 @@ namespace SourceCode.Forms.Authoring.Styling
         {
             get
             {
-                if (TopLeft == TopRight) return TopLeftVertical;
+                if (TopLeft != null && TopLeft == TopRight) return TopLeftVertical;
                 return null;
             }
             set
@@ -181,7 +181,7 @@ namespace SourceCode.Forms.Authoring.Styling
         {
             get
             {
-                if (BottomLeft == BottomRight) return BottomLeftVertical;
+                if (BottomLeft != null && BottomLeft == BottomRight) return BottomLeftVertical;
                 return null;
             }
             set
