@@ -95,7 +95,7 @@ namespace SourceCode.Forms.Client.Styling
 		{
 			get
 			{
-				if (TopLeft == BottomLeft)
+				if (TopLeft != null && TopLeft == BottomLeft)
 					return this.TopLeftVertical;
 
 				return null;
@@ -114,7 +114,7 @@ namespace SourceCode.Forms.Client.Styling
 		{
 			get
 			{
-				if (TopRight == BottomRight)
+				if (TopRight != null && TopRight == BottomRight)
 					return this.TopRightVertical;
 				return null;
 			}
@@ -132,7 +132,7 @@ namespace SourceCode.Forms.Client.Styling
 		{
 			get
 			{
-				if (TopLeft == TopRight)
+				if (TopLeft != null && TopLeft == TopRight)
 					return this.TopLeftVertical;
 
 				return null;
@@ -223,7 +223,7 @@ namespace SourceCode.Forms.Client.Styling
 		{
 			get
 			{
-				if (BottomLeft == BottomRight)
+				if (BottomLeft != null && BottomLeft == BottomRight)
 					return this.BottomLeftVertical;
 				return null;
 			}

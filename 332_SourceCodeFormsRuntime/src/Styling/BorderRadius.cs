@@ -84,7 +84,7 @@ namespace SourceCode.Forms.Runtime.Styling
         {
             get
             {
-                if (TopLeft == BottomLeft)
+                if (TopLeft != null && TopLeft == BottomLeft)
                     return TopLeftVertical;
                 return null;
             }
@@ -99,7 +99,7 @@ namespace SourceCode.Forms.Runtime.Styling
         {
             get
             {
-                if (TopRight == BottomRight)
+                if (TopRight != null && TopRight == BottomRight)
                     return TopRightVertical;
                 return null;
             }
@@ -114,7 +114,7 @@ namespace SourceCode.Forms.Runtime.Styling
         {
             get
             {
-                if (TopLeft == TopRight)
+                if (TopLeft != null && TopLeft == TopRight)
                     return TopLeftVertical;
                 return null;
             }
@@ -187,7 +187,7 @@ namespace SourceCode.Forms.Runtime.Styling
         {
             get
             {
-                if (BottomLeft == BottomRight)
+                if (BottomLeft != null && BottomLeft == BottomRight)
                     return BottomLeftVertical;
                 return null;
             }
