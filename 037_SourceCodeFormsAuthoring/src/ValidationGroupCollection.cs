@@ -24,8 +24,9 @@ namespace SourceCode.Forms.Authoring
         {
             for (var i = 0; i < Count; i++)
             {
-                // Names match ignoring case and the first match wins; -1 means none.
-                if (this[i].Name.Equals(name, StringComparison.OrdinalIgnoreCase))
+                // Names match ignoring case and the first match wins; -1 means none. A group with
+                // a null Name does not match a named lookup.
+                if (string.Equals(this[i].Name, name, StringComparison.OrdinalIgnoreCase))
                 {
                     return i;
                 }

@@ -32,10 +32,10 @@ namespace SourceCode.Forms.Authoring.Filters
 
             while (XmlNodeType.EndElement != reader.NodeType)
             {
-                // The cast throws InvalidCastException if a child is not a logical expression, and
-                // a null result is added as a null item.
+                // The cast throws InvalidCastException if a child is not a logical expression; a
+                // null result is not added.
                 LogicalExpression item = (LogicalExpression)(Expression.FromXml(reader));
-                Add(item);
+                if (item != null) Add(item);
             }
 
             // Consumes the parent element's end tag, which the caller wrote.
