@@ -119,5 +119,20 @@ namespace SourceCode.Forms.Authoring.Tests
             Assert.Equal("c1", view.Events[0].Properties["Custom"]);
             Assert.DoesNotContain("Custom=", written);
         }
+
+        [Fact]
+        public void View_WithABodyAndAHeaderSection_ReadsBothSectionsBack()
+        {
+            var view = new View("Customer", "A customer view");
+            var layout = (SectionLayout)view.Canvas.Layout;
+            layout.Sections.Add(SectionType.Body);
+            layout.Sections.Add(SectionType.Header);
+
+            var back = new View(view.ToXml());
+
+            var sections = ((SectionLayout)back.Canvas.Layout).Sections;
+            Assert.Equal(2, sections.Count);
+            Assert.Equal(SectionType.Header, sections[1].SectionType);
+        }
     }
 }

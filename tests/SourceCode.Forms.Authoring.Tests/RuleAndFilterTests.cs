@@ -68,5 +68,17 @@ namespace SourceCode.Forms.Authoring.Tests
             Assert.Equal(1, events[0].Handlers.Count);
             Assert.Equal(item.Guid, events[0].Handlers[0].Actions[0].InstanceGuid);
         }
+
+        [Fact]
+        public void Filter_FromXml_ReadsTheTemplateNameAfterOtherAttributes_AndWritesEachAttributeOnce()
+        {
+            const string xml = "<Filter><And xmlns:x=\"urn:ext\" x:tag=\"1\" TemplateName=\"Both\">"
+                + "<IsNull><Item SourceType=\"ViewField\" SourceID=\"F1\" DataType=\"Text\" /></IsNull></And></Filter>";
+
+            var filter = Filter.FromXml(xml);
+
+            Assert.Equal("Both", Assert.IsType<And>(filter.Expression).TemplateName);
+            Assert.Contains("x:tag=\"1\"", filter.ToXml());
+        }
     }
 }

@@ -1,5 +1,7 @@
+using System.IO;
 using SourceCode.Forms.Authoring;
 using SourceCode.Forms.Authoring.Styling;
+using SourceCode.Framework;
 using Xunit;
 
 namespace SourceCode.Forms.Authoring.Tests
@@ -43,6 +45,22 @@ namespace SourceCode.Forms.Authoring.Tests
             Assert.Equal("#00f", back.Variables["accent"].Value);
             Assert.Equal(StyleProfileVariableType.Color, back.Variables["accent"].Type);
             Assert.Equal("theme.css", back.Files[0].Url);
+        }
+
+        [Fact]
+        public void StyleProfile_SavedAsProjectFileContent_LoadsBackItsFilesAndTheirTypes()
+        {
+            var profile = new StyleProfile("Blue", "A blue theme");
+            profile.Files.Add(new CustomFile { Url = "theme.js", Type = CustomFileType.Js });
+            var saved = new StringWriter();
+            ((IProjectFileContent)profile).Save(saved);
+
+            StyleProfile back;
+            using (var provider = new SerializationInfoProvider())
+                back = (StyleProfile)provider.Load(new StringReader(saved.ToString()));
+
+            Assert.Equal("theme.js", Assert.Single(back.Files).Url);
+            Assert.Equal(CustomFileType.Js, back.Files[0].Type);
         }
     }
 }
