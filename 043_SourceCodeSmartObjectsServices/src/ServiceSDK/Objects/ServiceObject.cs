@@ -316,14 +316,11 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
 			DataTable dt = Parent.Parent.Parent.ServicePackage.ResultTable;
 			IEnumerator enumerator = null;
 
-			if (!result.GetType().IsEnum)
-			{
-				MethodInfo mi = result.GetType().GetMethod(ServiceLookupResource.GetEnumerator);
+			MethodInfo mi = result.GetType().GetMethod(ServiceLookupResource.GetEnumerator);
 
-				if (mi != null)
-				{
-					enumerator = (IEnumerator)mi.Invoke(result, null);
-				}
+			if (mi != null)
+			{
+				enumerator = (IEnumerator)mi.Invoke(result, null);
 			}
 
 			if (enumerator != null)

@@ -36,9 +36,8 @@ namespace SourceCode.SmartObjects.Services.ServiceSDK.Objects
         /// Builds one service object per type in the assembly and keeps it only if at least one of
         /// its name, metadata, properties or methods is set.
         /// </summary>
-        public ServiceObjects(Assembly assembly, bool inhert)
+        public ServiceObjects(Assembly assembly, bool inhert) : this()
         {
-            _objects = new List<ServiceObject>();
             foreach (Type type in assembly.GetTypes())
             {
                 var serviceObjectType = new ServiceObject(type, inhert);
