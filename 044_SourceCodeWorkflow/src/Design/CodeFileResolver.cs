@@ -144,19 +144,10 @@ namespace SourceCode.Workflow.Design
         {
             List<SourceCode.Workflow.Authoring.CodeFile> collectedCodeFiles = new List<SourceCode.Workflow.Authoring.CodeFile>();
             DirectoryInfo directoryInfo = ResolveCodeFileDirectory(false);
-            if (directoryInfo == null)
-            {
-                directoryInfo = ResolveCodeFileDirectory(true);
-            }
-            if (directoryInfo == null)
-            {
-                return new SourceCode.Workflow.Authoring.CodeFile[0];
-            }
+            FileInfo[] files = directoryInfo == null ? new FileInfo[0] : directoryInfo.GetFiles();
 
-            FileInfo[] files = directoryInfo.GetFiles();
-
-            // An empty culture folder falls back to the en-US folder, which is resolved again from
-            // the root.
+            // A missing or empty culture folder falls back to the en-US folder, which is resolved
+            // again from the root.
             if (files.Length == 0)
             {
                 directoryInfo = ResolveCodeFileDirectory(true);
