@@ -276,15 +276,16 @@ namespace SourceCode.SharePoint.Client
 		    var andCounter = 1;
 			var camlFilters = new CamlFilters(filter);
 		    var camlFilter = camlFilters.GetCamlQueryFilter();
+		    var filterUsable = !String.IsNullOrEmpty(camlFilter) && !camlFilter.Equals("NotSupported", StringComparison.OrdinalIgnoreCase);
 		    // With no field condition and no usable filter, no Where is written: an empty one
 		    // makes the query invalid.
-		    if (!queryFields.Any() && (String.IsNullOrEmpty(camlFilter) || camlFilter.Equals("NotSupported", StringComparison.OrdinalIgnoreCase)))
+		    if (!queryFields.Any() && !filterUsable)
 		    {
 		        return;
 		    }
 		    // The wrapping And is needed only when both the logical filter and field conditions
 		    // are present; CAML And takes exactly two children.
-		    var hasFilter = !String.IsNullOrEmpty(camlFilter) && !camlFilter.Equals("NotSupported", StringComparison.OrdinalIgnoreCase) && queryFields.Any();
+		    var hasFilter = filterUsable && queryFields.Any();
 			
 			sb.Append("<Query>");
 			sb.Append("<Where>");
@@ -305,7 +306,7 @@ namespace SourceCode.SharePoint.Client
 
             // An unsupported filter is left out, so the query then returns every row matching the
             // field conditions alone.
-            if (!String.IsNullOrEmpty(camlFilter) && !camlFilter.Equals("NotSupported", StringComparison.OrdinalIgnoreCase))
+            if (filterUsable)
             {
                 sb.Append(camlFilter);
             }

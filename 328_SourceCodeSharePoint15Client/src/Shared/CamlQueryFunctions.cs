@@ -482,15 +482,16 @@ namespace SourceCode.SharePoint15.Client.Shared
             int getLoopCount = 1;
             CamlFilters camlFilters = new CamlFilters(camlLogicalFilter, clientExecutionPlanContext);
             string filter = camlFilters.GetCamlQueryFilter();
+            bool filterUsable = !string.IsNullOrEmpty(filter) && !filter.Equals("NotSupported", StringComparison.OrdinalIgnoreCase);
             // This flag is set only when both a usable logical filter and field conditions exist.
             // It adds one extra combination element to join the filter with the first field
             // condition.
-            bool queryFieldFilter = !string.IsNullOrEmpty(filter) && !filter.Equals("NotSupported", StringComparison.OrdinalIgnoreCase) && fields.Any();
+            bool queryFieldFilter = filterUsable && fields.Any();
 
             fields = SplitUserMulti(fields);
             // With no field condition and no usable filter, no Where is written: an empty one
             // makes the query invalid.
-            if (!fields.Any() && (string.IsNullOrEmpty(filter) || filter.Equals("NotSupported", StringComparison.OrdinalIgnoreCase)))
+            if (!fields.Any() && !filterUsable)
             {
                 return;
             }
@@ -513,7 +514,7 @@ namespace SourceCode.SharePoint15.Client.Shared
                 }
             }
 
-            if (!string.IsNullOrEmpty(filter) && !filter.Equals("NotSupported", StringComparison.OrdinalIgnoreCase))
+            if (filterUsable)
             {
                 sb.Append(filter);
             }
