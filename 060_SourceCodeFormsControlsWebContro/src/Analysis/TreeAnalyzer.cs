@@ -341,9 +341,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Analysis
             };
           }
 
-          // This check is case-insensitive, while the earlier check that creates parentSourceItem
-          // is case-sensitive.
-          if (!string.Equals(source.ParentSmartObject.ToString(), "(NONE)", StringComparison.OrdinalIgnoreCase) && parentSourceItem != null)
+          if (parentSourceItem != null)
           {
             Reference parentSourceReEnsureference = null;
             var innerReference23 = this.EnsureReference(out parentSourceReEnsureference, RefAs.TreeSourceParent, parentSourceItem, ReferenceType.Object, parentSourceItem.Guid, parentSourceItem.Name, parentSourceItem.DisplayName);
@@ -377,8 +375,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Analysis
           this.EnsureCurrentItemAndReference(template, RefType.TreeSourceDisplayTemplate, Guid.Empty, template.Text, null, sourceItem, sourceReference, out templateItem, out templateReference);
 
           //Check for the dynamic bound properties and add respective references of properties that doesn't exist in integration
-          if (template.Data != null && template.Data.GetType() != typeof(string) &&
-            string.Equals((template.Data as TreeDataSourceTemplateData)?.SourceType, "ObjectProperty", StringComparison.OrdinalIgnoreCase))
+          if (string.Equals((template.Data as TreeDataSourceTemplateData)?.SourceType, "ObjectProperty", StringComparison.OrdinalIgnoreCase))
           {
             dynamic data = template.Data;
             Item templateDataItem = null;
