@@ -279,7 +279,7 @@ namespace SourceCode.Forms.Forms
                         // is cloned for them.
                         if (xml.SelectSingleNode("//Item[translate(@ViewID,'abcdef','ABCDEF')=" + XmlHelper.XPathParameterEncode(viewIDsArray[i].ToUpper()) + "]") is XmlElement element)
                         {
-                            Authoring.View view = GetClonedView(viewIDsArray[i], viewNameArray[i]);
+                            Authoring.View view = GetClonedView(manager, viewIDsArray[i], viewNameArray[i]);
                             // The form item is repointed to the clone's new Guid before the definition
                             // is re-serialized, so the cloned form refers to the cloned views.
                             element.SetAttribute("ViewID", view.Guid.ToString());
@@ -302,13 +302,9 @@ namespace SourceCode.Forms.Forms
             }
         }
 
-        private Authoring.View GetClonedView(string viewID, string viewName)
+        private Authoring.View GetClonedView(FormsManager manager, string viewID, string viewName)
         {
-            string definition;
-            using (FormsManager viewManager = ConnectionClass.GetFormsManager())
-            {
-                definition = viewManager.GetViewDefinition(new Guid(viewID));
-            }
+            string definition = manager.GetViewDefinition(new Guid(viewID));
 
             if (string.IsNullOrEmpty(definition))
             {
