@@ -14,8 +14,8 @@ namespace SourceCode.Forms.Utilities.Tests
     {
         private const string GridType = "WorkflowInstancesGrid";
 
-        // The forms server's control types: one reporting grid whose registration names the reporting analyzer.
-        private static object Answer(string method)
+        // The forms server's control types: one control type whose registration names the given analyzer.
+        internal static object Answer(string method, string controlType, Type analyzer)
         {
             if (method != "GetControlTypesAx")
                 return null;
@@ -26,10 +26,10 @@ namespace SourceCode.Forms.Utilities.Tests
                 ax.AddGuid(Guid.NewGuid());
                 ax.AddInt32(0);
                 ax.AddInt32(0);
-                ax.AddString(GridType);
+                ax.AddString(controlType);
                 for (int i = 0; i < 16; i++)
                     ax.AddString(string.Empty);
-                ax.AddString(typeof(ReportingAnalyzer).AssemblyQualifiedName);
+                ax.AddString(analyzer.AssemblyQualifiedName);
                 for (int i = 0; i < 4; i++)
                     ax.AddBool(false);
                 ax.AddInt32(0); ax.AddInt32(0); ax.AddInt32(0); ax.AddBool(false);
@@ -51,7 +51,7 @@ namespace SourceCode.Forms.Utilities.Tests
             var view = new View("Instances", "Instances");
             view.Controls.Add(view.Name, "View").SetGuid(view.Guid);
             view.Controls.Add("Grid", GridType).Properties.Add("FullProcName", fullProcName);
-            using (Analyzer analyzer = ConnectionClass.GetAnalyzer(new FakeHostServer((m, a) => Answer(m)), null))
+            using (Analyzer analyzer = ConnectionClass.GetAnalyzer(new FakeHostServer((m, a) => Answer(m, GridType, typeof(ReportingAnalyzer))), null))
             {
                 var found = new List<Reference>();
                 Collect(analyzer.Analyze(view, resolveReferences: false, bypassMarks: true), ReferenceType.WorkflowProcess, found);
