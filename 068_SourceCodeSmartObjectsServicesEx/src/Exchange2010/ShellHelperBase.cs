@@ -28,6 +28,8 @@ namespace SourceCode.SmartObjects.Services.ExchangeMetadataService.Exchange2010
         private bool _isClientWindows;
         private bool _isServiceAccount;
         private string _ewsUri;
+        private readonly object _remotingSync = new object();
+        private int _activeRemoteCalls;
 
         /// <summary>
         /// Each thread gets its own context, so concurrent calls on one helper do not share it. It
@@ -222,6 +224,10 @@ namespace SourceCode.SmartObjects.Services.ExchangeMetadataService.Exchange2010
         /// <param name="serverName">Optional server name that overrides what is used for the `serverName` script parameter.</param>
         protected T InvokeWithURL<T, TState>(Func<ShellExecutionContext, TState, T> func, TState state, String url, String serverName = null)
         {
+            lock (_remotingSync)
+            {
+                _activeRemoteCalls++;
+            }
             try
             {
                 var username = (string)null;
@@ -295,10 +301,16 @@ namespace SourceCode.SmartObjects.Services.ExchangeMetadataService.Exchange2010
             finally
             {
                 // This runs after every attempt, including the retry. It clears the thread's
-                // context and disconnects this object, which was handed to the other app domain
-                // through Initialize.
+                // context and, once no other call is in progress, disconnects this object, which
+                // was handed to the other app domain through Initialize.
                 _context = null;
-                System.Runtime.Remoting.RemotingServices.Disconnect(this);
+                lock (_remotingSync)
+                {
+                    if (--_activeRemoteCalls == 0)
+                    {
+                        System.Runtime.Remoting.RemotingServices.Disconnect(this);
+                    }
+                }
             }
         }
 
