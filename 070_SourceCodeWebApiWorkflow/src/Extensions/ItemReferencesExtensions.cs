@@ -59,11 +59,15 @@ namespace SourceCode.Web.Api.Workflow.Extensions
                         // The item's Id is overwritten in place, so the model keeps the generated
                         // key after this call.
                         if (string.IsNullOrWhiteSpace(item.Id))
+                        {
                             item.Id = i.ToString();
+                            if (itemRef.Property(item.Id) != null)
+                                item.Id = Guid.NewGuid().ToString();
+                        }
 
-                        // Every item without an Id in the same reference gets the same key, so
-                        // only the first of them is written; later items with an already used key
-                        // are dropped without error.
+                        // The first item without an Id in a reference gets the reference's key and
+                        // later ones get a unique key; items whose own Id is already used are
+                        // dropped without error.
                         if (itemRef.Property(item.Id) == null)
                             itemRef.Add(new JProperty(item.Id, JToken.FromObject(itemObj)));
                     }
