@@ -285,10 +285,13 @@ namespace SourceCode.Web.Api.Workflow.Models.Profiles
             // reference produced by ToItemReferences or ExtractItemReference sets Items.
             foreach (ItemReferenceItem item in  itemReference.Items.Items)
             {
+                // Properties are looked up within the item of the same Id; an item without an Id
+                // uses the first item that has the property.
+                string itemPath = string.IsNullOrWhiteSpace(item.Id) ? "items/item" : "items/item[@id=\"" + item.Id + "\"]";
                 foreach (ItemReferenceItemProperties prop in item.ItemProperties)
                 {
                     // If a key item or property key item is not present at all, then create it, Item of a type other that SO might not have property keys so it might cause problems but still dealing with d Item References
-                    if (ir.XPathSelectElement("items/item/properties/property[@name=\"" + prop?.Property?.Name + "\"]") == null)
+                    if (ir.XPathSelectElement(itemPath + "/properties/property[@name=\"" + prop?.Property?.Name + "\"]") == null)
                     {
                         // CreateItemReferencesInXmlField changes ir in place within xDoc and
                         // returns the same element, so the edit shows up in the output.
@@ -300,10 +303,9 @@ namespace SourceCode.Web.Api.Workflow.Models.Profiles
                         {
                             if (prop.Property?.Value != null)
                             {
-                                // Only the first property with this name anywhere under the
-                                // reference is updated. A null value leaves the existing text
-                                // untouched.
-                                ir.XPathSelectElement($"items/item/properties/property[@name=\"{prop.Property?.Name}\"]")
+                                // Only the property with this name in the item is updated. A
+                                // null value leaves the existing text untouched.
+                                ir.XPathSelectElement($"{itemPath}/properties/property[@name=\"{prop.Property?.Name}\"]")
                                     .SetValue(prop.Property.Value);
                             }
                         }
@@ -349,16 +351,15 @@ namespace SourceCode.Web.Api.Workflow.Models.Profiles
             {
                 if (!string.IsNullOrWhiteSpace(item.Id))
                 {
-                    // The Id is spliced in unquoted, so it only matches when the XPath engine can
-                    // compare it as a number or a valid expression. Otherwise a new item element
-                    // is appended.
-                    XElement i = items.XPathSelectElement($"item[@id=" + item.Id + "]");
+                    // The Id is compared as a quoted string. When no item has it, a new item
+                    // element is appended.
+                    XElement i = items.XPathSelectElement($"item[@id=\"" + item.Id + "\"]");
                     if (i == null)
                     {
                         i = new XElement("item");
                         i.Add(new XAttribute("id", item.Id));
                         items.Add(i);
-                        i = ir.XPathSelectElement($"items/item" + "[@id=" + item.Id + "]");
+                        i = ir.XPathSelectElement($"items/item" + "[@id=\"" + item.Id + "\"]");
                     }
 
                     if (i != null && i.Attribute("id") == null)
@@ -366,22 +367,21 @@ namespace SourceCode.Web.Api.Workflow.Models.Profiles
                         i.Add(new XAttribute("id", item.Id));
                     }
 
-                    // The properties lookup and the property lookups below search the whole
-                    // reference, not the item i, so with several items every property lands under
-                    // the first properties element found.
-                    XElement props = ir.XPathSelectElement($"items/item/properties");
+                    // The properties lookup and the property lookups below search only within
+                    // the item i.
+                    XElement props = i.XPathSelectElement($"properties");
                     if (i != null && props == null)
                     {
                         i.Add(new XElement("properties"));
-                        props = ir.XPathSelectElement($"items/item/properties");
+                        props = i.XPathSelectElement($"properties");
                     }
 
                     if (item.ItemProperties != null)
                     {
                         foreach (var p in item.ItemProperties)
                         {
-                            XElement e = ir.XPathSelectElement(
-                                $"items/item/properties/property[@name=\"{p.Property.Name}\"]");
+                            XElement e = props.XPathSelectElement(
+                                $"property[@name=\"{p.Property.Name}\"]");
                             if (e == null)
                             {
                                 // For a null Value, the property element is created empty.
@@ -390,7 +390,7 @@ namespace SourceCode.Web.Api.Workflow.Models.Profiles
 
                                 props.Add(property);
                             }
-                            else
+                            else if (p.Property.Value != null)
                             {
                                 e.Value = p.Property.Value;
                             }
