@@ -127,9 +127,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 		/// </summary>
 		public string DatasourceValueAxis
 		{
-			get { return GetOption("datasourceValueAxis", string.Empty); }
-			// The setter writes "DatasourceValueAxis" with a capital D, while the getter reads
-			// "datasourceValueAxis" with a lower-case d.
+			get { return GetOption("DatasourceValueAxis", string.Empty); }
+			// The getter and setter both use the key "DatasourceValueAxis" with a capital D.
 			set { SetOption("DatasourceValueAxis", value, ""); }
 		}
 
@@ -680,7 +679,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 				// non-runtime state, so the id never repeats between renders. It is appended
 				// straight after the data-state attribute with no space between them, so both land
 				// in one run of text.
-				controlAttrs.AppendFormat("id='{0}'", new Guid());
+				controlAttrs.AppendFormat("id='{0}'", Guid.NewGuid());
 			}
 
 			// iframe
