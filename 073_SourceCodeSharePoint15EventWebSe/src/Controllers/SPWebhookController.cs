@@ -73,12 +73,12 @@ namespace SourceCode.SharePoint15.Event.WebService.Controllers
 			var content = Request.Content.ReadAsStringAsync().Result;
 			if (!String.IsNullOrEmpty(content))
 			{
-				SPWebhookNotification notification = null;
+				IEnumerable<SPWebhookNotification> notificationList = null;
 
 				try
 				{
 					SPWebhookContent notifications = JsonConvert.DeserializeObject<SPWebhookContent>(content);
-					notification = notifications.Value[0];
+					notificationList = notifications?.Value?.Where(n => n != null).ToList();
 				}
 				catch (JsonException jsonException)
 				{
@@ -91,20 +91,22 @@ namespace SourceCode.SharePoint15.Event.WebService.Controllers
 				}
 
 				// Got notifications parsed succesfully
-				if (notification != null)
+				if (notificationList != null && notificationList.Any())
 				{
-					Task.Factory.StartNew(() =>
+					foreach (SPWebhookNotification notification in notificationList)
 					{
-						// Get the first item in the notification list
-						// Get notification content from resource (i.e. get changes)
-						Guid listId = new Guid(notification.Resource);
+						Task.Factory.StartNew(() =>
+						{
+							// Get notification content from resource (i.e. get changes)
+							Guid listId = new Guid(notification.Resource);
 
-						//get list url
-						ListSubscription listSubscription = eventHubHelper.GetSharePointListSubscription(listId);
+							//get list url
+							ListSubscription listSubscription = eventHubHelper.GetSharePointListSubscription(listId);
 
-						//start process to dispatch event into eventbus
-						eventHubHelper.StartProcess(listId, listSubscription.SiteURL, listSubscription.ListDisplayName);
-					});
+							//start process to dispatch event into eventbus
+							eventHubHelper.StartProcess(listId, listSubscription.SiteURL, listSubscription.ListDisplayName);
+						});
+					}
 
 					resp = new HttpResponseMessage(HttpStatusCode.OK);
 				}
