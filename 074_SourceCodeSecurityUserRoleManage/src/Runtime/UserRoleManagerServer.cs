@@ -1038,20 +1038,20 @@ namespace SourceCode.Security.UserRoleManager.Runtime
             var returnString = string.Empty;
             try
             {
-                // The impersonation is restored only after a successful read; if GetRolesFromDB
-                // throws, the thread is left reverted.
+                // The impersonation is restored in the finally block, whether or not
+                // GetRolesFromDB throws.
                 if (this._isSqlIntegrated)
-                {
                     RevertToSelf();
-                    returnString = GetRolesFromDB(roleNames);
-                    ImpersonateLoggedInUser();
-                }
-                else
-                    returnString = GetRolesFromDB(roleNames);
+                returnString = GetRolesFromDB(roleNames);
             }
             catch (Exception)
             {
                 throw;
+            }
+            finally
+            {
+                if (this._isSqlIntegrated)
+                    ImpersonateLoggedInUser();
             }
 
             return returnString;
@@ -1071,14 +1071,16 @@ namespace SourceCode.Security.UserRoleManager.Runtime
                 if (this._isSqlIntegrated)
                     RevertToSelf();
                 returnString = GetRolesFromDBSearch(searchableName, 0, 0);
-                // As above, impersonation is restored only on success; an exception from the
-                // search skips it.
-                if (this._isSqlIntegrated)
-                    ImpersonateLoggedInUser();
             }
             catch (Exception)
             {
                 throw;
+            }
+            finally
+            {
+                // As above, impersonation is restored whether or not the search throws.
+                if (this._isSqlIntegrated)
+                    ImpersonateLoggedInUser();
             }
 
             return returnString;
@@ -1100,12 +1102,15 @@ namespace SourceCode.Security.UserRoleManager.Runtime
                 // An empty name with paging values searches across all roles one page at a time; a
                 // zero page number or size disables paging.
                 returnString = GetRolesFromDBSearch(string.Empty, pageNumber, pageSize);
-                if (this._isSqlIntegrated)
-                    ImpersonateLoggedInUser();
             }
             catch (Exception)
             {
                 throw;
+            }
+            finally
+            {
+                if (this._isSqlIntegrated)
+                    ImpersonateLoggedInUser();
             }
 
             return returnString;
@@ -1129,12 +1134,15 @@ namespace SourceCode.Security.UserRoleManager.Runtime
                 if (this._isSqlIntegrated)
                     RevertToSelf();
                 returnString = GetRolesFromDBSearch(searchableName, pageNumber, pageSize);
-                if (this._isSqlIntegrated)
-                    ImpersonateLoggedInUser();
             }
             catch (Exception)
             {
                 throw;
+            }
+            finally
+            {
+                if (this._isSqlIntegrated)
+                    ImpersonateLoggedInUser();
             }
 
             return returnString;
