@@ -109,9 +109,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             libraryList.Update();
 
             FormsServicesWebService fsWebService = new FormsServicesWebService();
-            // Forms Services needs the template's absolute URL, so the web URL is joined to the
+            // Forms Services needs the template's absolute URL, so the site builds it from the
             // file's server-relative URL.
-            fsWebService.BrowserEnableUserFormTemplate(Shared.CombineWebPaths(web.Url, template.ServerRelativeUrl));
+            fsWebService.BrowserEnableUserFormTemplate(web.Site.MakeFullUrl(template.ServerRelativeUrl));
             libraryList.Update();
 
             // Looks up the type by name in the root web. An existing type of that name is reused
@@ -130,7 +130,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             // the document template, the group and the new-document control.
             contentType.RequireClientRenderingOnNew = false;
             contentType.NewDocumentControl = "SharePoint.OpenXmlDocuments.2";
-            contentType.DocumentTemplate = Shared.CombineWebPaths(web.Url, template.ServerRelativeUrl);
+            contentType.DocumentTemplate = web.Site.MakeFullUrl(template.ServerRelativeUrl);
             contentType.Group = "InfoPath Content Types";
             contentType.Update();
 
