@@ -658,12 +658,12 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
                             case "LOOKUP":
                             case "LOOKUPMULTI":
-                                // This branch runs only when the stored value is an SPFieldLookup
+                                // This branch runs only when the field is an SPFieldLookup
                                 // object. Otherwise the raw value is written as-is in the
                                 // "id;#text" form.
-                                if (selectedDocSet.Item[selectedDocSet.Item.Fields.GetField(item.Title).InternalName] is SPFieldLookup)
+                                if (selectedDocSet.Item.Fields.GetField(item.Title) is SPFieldLookup)
                                 {
-                                    var lmetaData = (SPFieldLookup)selectedDocSet.Item[selectedDocSet.Item.Fields.GetField(item.Title).InternalName];
+                                    var lmetaData = (SPFieldLookup)selectedDocSet.Item.Fields.GetField(item.Title);
                                     // The second argument false means a missing lookup list
                                     // returns null instead of throwing.
                                     var lookupList = spObject.SPWeb.Lists.GetList(new Guid(lmetaData.LookupList), false);
@@ -695,6 +695,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                                             val.InnerText = item.Value;
                                             eq.AppendChild(val);
                                             root.AppendChild(eq);
+                                            querydoc.AppendChild(root);
                                             query.Query = querydoc.OuterXml;
                                             querydoc = null;
                                             eq = null;
@@ -726,6 +727,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                                 {
                                     selectedDocSet.Item[selectedDocSet.Item.Fields.GetField(item.Title).InternalName] = item.Value;
                                 }
+                                setData = true;
                                 break;
 
                             default:
@@ -868,20 +870,16 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                     {
                         // The value becomes "id;#login" pairs joined by ";#". Empty segments, such
                         // as one after a trailing ";", are skipped before the lookup.
-                        var arr = Regex.Split(metaDataValue, ";");
+                        var arr = Regex.Split(metaDataValue, ";").Where(s => !string.IsNullOrEmpty(s)).ToArray();
                         var count = 0;
                         foreach (var str in arr)
                         {
-                            var str2 = str;
-                            if (!string.IsNullOrEmpty(str2))
+                            var str2 = str.Trim();
+                            returnElement += K2SPUsersGroupsFunctions.GetPrincipalID(spObject, str2) + ";#" + K2SPUsersGroupsFunctions.GetPrincipalLoginName(spObject, str2);
+                            count++;
+                            if (!count.Equals(arr.Length))
                             {
-                                str2 = str2.Trim();
-                                returnElement += K2SPUsersGroupsFunctions.GetPrincipalID(spObject, str2) + ";#" + K2SPUsersGroupsFunctions.GetPrincipalLoginName(spObject, str2);
-                                count++;
-                                if (!count.Equals(arr.Length))
-                                {
-                                    returnElement += ";#";
-                                }
+                                returnElement += ";#";
                             }
                         }
                     }
@@ -1110,7 +1108,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             {
                 match = false;
                 // Any library whose template appears in TemplateTypes is excluded, hidden or not.
-                // All others are returned. With no TemplateTypes, every library is returned.
+                // All others are returned, hidden ones only when IncludeHidden is true.
                 foreach (K2SPListTemplateType B in TemplateTypes)
                 {
                     if (Convert.ToInt32(B) == Convert.ToInt32(list.BaseTemplate))
@@ -1124,7 +1122,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                         break;
                     }
                 }
-                if (!match)
+                if (!match && (!list.Hidden || IncludeHidden))
                 {
                     k2splists.Add(K2SPDocumentLibrary.CreateObject(((SPDocumentLibrary)list), includeObjects, IncludeFolders));
                 }
@@ -1556,7 +1554,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
             // The returned address is the library's root folder made absolute with the site's
             // host.
-            return web.Lists[guid].ParentWeb.Site.MakeFullUrl(web.Lists[guid].RootFolder.Url);
+            return web.Lists[guid].ParentWeb.Site.MakeFullUrl(web.Lists[guid].RootFolder.ServerRelativeUrl);
         }
 
         #endregion
