@@ -4,6 +4,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
     using System.Collections;
     using System.Collections.Generic;
     using System.IO;
+    using System.Security;
     using System.Text.RegularExpressions;
     using System.Web;
     using System.Web.Configuration;
@@ -517,16 +518,15 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                     SPList docLibrary = Shared.GetList(spObject, documentLibrary);
 
                     xmlContent += "<Document>";
-                    // Values are concatenated into the XML without escaping, so names containing
-                    // "&" or "<" produce malformed output.
-                    xmlContent += "<SiteURL>" + siteURL + "</SiteURL>";
-                    xmlContent += "<ListURL>" + docLibrary.RootFolder + "</ListURL>";
-                    xmlContent += "<FolderURL>" + documentLibraryFolder + "</FolderURL>";
-                    xmlContent += "<Item>" + documentName + "</Item>";
+                    // Values are XML-escaped before being concatenated into the output.
+                    xmlContent += "<SiteURL>" + SecurityElement.Escape(siteURL) + "</SiteURL>";
+                    xmlContent += "<ListURL>" + SecurityElement.Escape(docLibrary.RootFolder.ToString()) + "</ListURL>";
+                    xmlContent += "<FolderURL>" + SecurityElement.Escape(documentLibraryFolder) + "</FolderURL>";
+                    xmlContent += "<Item>" + SecurityElement.Escape(documentName) + "</Item>";
 
                     //use following nodes for parameter in Workflow
                     xmlContent += "<IsPartOfProcess>" + partOfProcess.ToString() + "</IsPartOfProcess>";
-                    xmlContent += "<ProcessFieldName>" + processFieldName + "</ProcessFieldName>";
+                    xmlContent += "<ProcessFieldName>" + SecurityElement.Escape(processFieldName) + "</ProcessFieldName>";
 
                     xmlContent += "</Document>";
                 }
@@ -624,9 +624,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
                     xmlContent += "<Document>";
                     xmlContent += "<SiteURL>" + siteURL + "</SiteURL>";
-                    xmlContent += "<ListURL>" + documentLibrary + "</ListURL>";
+                    xmlContent += "<ListURL>" + SecurityElement.Escape(documentLibrary) + "</ListURL>";
                     xmlContent += "<FolderURL>" + documentLibraryFolder + "</FolderURL>";
-                    xmlContent += "<DocumentName>" + documentName + "</DocumentName>";
+                    xmlContent += "<DocumentName>" + SecurityElement.Escape(documentName) + "</DocumentName>";
                     xmlContent += "<FileBase64String>" + Convert.ToBase64String(oByte) + "</FileBase64String>";
                     xmlContent += "<CheckOutDoc>" + checkOutDoc.ToString() + "</CheckOutDoc>";
                     xmlContent += "<FolderPath>" + folderPath + "</FolderPath>";
@@ -690,9 +690,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
                     xmlContent += "<Document>";
                     xmlContent += "<SiteURL>" + siteURL + "</SiteURL>";
-                    xmlContent += "<ListURL>" + documentLibrary + "</ListURL>";
+                    xmlContent += "<ListURL>" + SecurityElement.Escape(documentLibrary) + "</ListURL>";
                     xmlContent += "<FolderURL>" + documentLibraryFolder + "</FolderURL>";
-                    xmlContent += "<DocumentName>" + documentName + "</DocumentName>";
+                    xmlContent += "<DocumentName>" + SecurityElement.Escape(documentName) + "</DocumentName>";
                     xmlContent += "<FileBase64String>" + Convert.ToBase64String(oByte) + "</FileBase64String>";
                     xmlContent += "<CheckOutDoc>" + checkOutDoc.ToString() + "</CheckOutDoc>";
                     xmlContent += "<FieldName>" + fieldName + "</FieldName>";
@@ -770,9 +770,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
                     xmlContent += "<Document>";
                     xmlContent += "<SiteURL>" + siteURL + "</SiteURL>";
-                    xmlContent += "<ListURL>" + documentLibrary + "</ListURL>";
+                    xmlContent += "<ListURL>" + SecurityElement.Escape(documentLibrary) + "</ListURL>";
                     xmlContent += "<FolderURL>" + documentLibraryFolder + "</FolderURL>";
-                    xmlContent += "<DocumentName>" + documentName + "</DocumentName>";
+                    xmlContent += "<DocumentName>" + SecurityElement.Escape(documentName) + "</DocumentName>";
                     xmlContent += "<FileBase64String>" + Convert.ToBase64String(oByte) + "</FileBase64String>";
                     xmlContent += "<CheckOutDoc>" + checkOutDoc.ToString() + "</CheckOutDoc>";
                     xmlContent += "<AttachmentFieldName>" + attachmentFieldName + "</AttachmentFieldName>";
@@ -1184,9 +1184,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
                     xmlContent += "<Document>";
                     xmlContent += "<SiteURL>" + targetSiteURL + "</SiteURL>";
-                    xmlContent += "<ListURL>" + targetDocLibName + "</ListURL>";
+                    xmlContent += "<ListURL>" + SecurityElement.Escape(targetDocLibName) + "</ListURL>";
                     xmlContent += "<FolderURL>" + targetDocLibFolder + "</FolderURL>";
-                    xmlContent += "<Item>" + documentName + "</Item>";
+                    xmlContent += "<Item>" + SecurityElement.Escape(documentName) + "</Item>";
 
                     //use following nodes for parameter in Workflow
                     xmlContent += "<IsPartOfProcess>" + targetPartOfProcess.ToString() + "</IsPartOfProcess>";
@@ -1420,11 +1420,11 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
                     xmlContent += "<Document>";
                     xmlContent += "<SiteURL>" + siteURL + "</SiteURL>";
-                    xmlContent += "<ListURL>" + documentLibrary + "</ListURL>";
+                    xmlContent += "<ListURL>" + SecurityElement.Escape(documentLibrary) + "</ListURL>";
                     xmlContent += "<FolderURL>" + documentLibraryFolder + "</FolderURL>";
-                    xmlContent += "<Item>" + documentName + "</Item>";
+                    xmlContent += "<Item>" + SecurityElement.Escape(documentName) + "</Item>";
                     xmlContent += "<TargetSiteUrl>" + targetSiteURL + "</TargetSiteUrl>";
-                    xmlContent += "<TargetDocLibName>" + targetDocLibName + "</TargetDocLibName>";
+                    xmlContent += "<TargetDocLibName>" + SecurityElement.Escape(targetDocLibName) + "</TargetDocLibName>";
                     xmlContent += "<TargetDocLibFolder>" + targetDocLibFolder + "</TargetDocLibFolder>";
                     xmlContent += "<UpdateProcessField>" + updateProcessField.ToString() + "</UpdateProcessField>";
                     xmlContent += "<ProcessFieldName>" + processFieldName + "</ProcessFieldName>";
@@ -1953,12 +1953,10 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
                             case "LOOKUP":
                             case "LOOKUPMULTI":
-                                // The indexer returns the item's value, not the field definition,
-                                // so this check only passes if the stored value is itself an
-                                // SPFieldLookup.
-                                if (spFile.Item[fieldData.InternalName] is SPFieldLookup)
+                                // This branch runs only when the field is an SPFieldLookup.
+                                if (spFile.Item.Fields.GetFieldByInternalName(fieldData.InternalName) is SPFieldLookup)
                                 {
-                                    SPFieldLookup lookupfield = ((SPFieldLookup)spFile.Item[fieldData.InternalName]);
+                                    SPFieldLookup lookupfield = ((SPFieldLookup)spFile.Item.Fields.GetFieldByInternalName(fieldData.InternalName));
                                     Guid lookupListId = new Guid(lookupfield.LookupList);
                                     SPList lookupList = spObject.SPWeb.Lists.GetList(lookupListId, false);
                                     SPField f = lookupList.Fields[lookupfield.LookupField];
@@ -1983,6 +1981,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                                             value.InnerText = fieldData.Value;
                                             eq.AppendChild(value);
                                             where.AppendChild(eq);
+                                            xQuery.AppendChild(where);
                                             query.Query = xQuery.OuterXml;
                                             xQuery = null;
                                             eq = null;
@@ -2014,6 +2013,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                                     //set value as is
                                     spFile.Item[fieldData.InternalName] = fieldData.Value;
                                 }
+                                changesMade = true;
                                 break;
 
                             default:
@@ -2254,9 +2254,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
                             case "LOOKUP":
                             case "LOOKUPMULTI":
-                                if (spFile.Item[spFile.Item.Fields.GetField(fieldData.Title).InternalName] is SPFieldLookup)
+                                if (spFile.Item.Fields.GetField(fieldData.Title) is SPFieldLookup)
                                 {
-                                    SPFieldLookup lookupfield = ((SPFieldLookup)spFile.Item[spFile.Item.Fields.GetField(fieldData.Title).InternalName]);
+                                    SPFieldLookup lookupfield = ((SPFieldLookup)spFile.Item.Fields.GetField(fieldData.Title));
                                     Guid lookupListId = new Guid(lookupfield.LookupList);
                                     SPList lookupList = spObject.SPWeb.Lists.GetList(lookupListId, false);
                                     SPField f = lookupList.Fields[lookupfield.LookupField];
@@ -2281,6 +2281,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                                             value.InnerText = fieldData.Value;
                                             eq.AppendChild(value);
                                             where.AppendChild(eq);
+                                            xQuery.AppendChild(where);
                                             query.Query = xQuery.OuterXml;
                                             xQuery = null;
                                             eq = null;
@@ -2313,6 +2314,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                                     //set value as is
                                     spFile.Item[spFile.Item.Fields.GetField(fieldData.Title).InternalName] = fieldData.Value;
                                 }
+                                changesMade = true;
                                 break;
 
                             default:
@@ -3221,9 +3223,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
                     xmlContent += "<Document>";
                     xmlContent += "<SiteUrl>" + siteURL + "</SiteUrl>";
-                    xmlContent += "<DocLib>" + documentLibrary + "</DocLib>";
+                    xmlContent += "<DocLib>" + SecurityElement.Escape(documentLibrary) + "</DocLib>";
                     xmlContent += "<DocLibFolder>" + documentLibraryFolder + "</DocLibFolder>";
-                    xmlContent += "<DocumentName>" + documentName + "</DocumentName>";
+                    xmlContent += "<DocumentName>" + SecurityElement.Escape(documentName) + "</DocumentName>";
                     xmlContent += "</Document>";
                 }
             }
@@ -3438,17 +3440,19 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             }
 
             // The site and web are opened from the full URL, not from spObject, so the template
-            // may sit in another site. They are not disposed here.
-            SPSite spSite = new SPSite(fullFileUrl);
-            SPWeb spWeb = spSite.OpenWeb();
-            SPFile spFile = spWeb.GetFile(fullFileUrl);
-
-            if (!spFile.Exists)
+            // may sit in another site. They are disposed when this method returns.
+            using (SPSite spSite = new SPSite(fullFileUrl))
+            using (SPWeb spWeb = spSite.OpenWeb())
             {
-                throw new FileNotFoundException();
-            }
+                SPFile spFile = spWeb.GetFile(fullFileUrl);
 
-            return spFile.OpenBinary();
+                if (!spFile.Exists)
+                {
+                    throw new FileNotFoundException();
+                }
+
+                return spFile.OpenBinary();
+            }
         }
 
         /// <summary>
@@ -3503,11 +3507,15 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
         {
             SPWeb srcWeb = null;
             SPWeb tgtWeb = null;
+            SPSite srcSite = null;
+            SPSite tgtSite = null;
 
             try
             {
-                srcWeb = new SPSite(sourceSiteURL).OpenWeb();
-                tgtWeb = new SPSite(targetSiteURL).OpenWeb();
+                srcSite = new SPSite(sourceSiteURL);
+                srcWeb = srcSite.OpenWeb();
+                tgtSite = new SPSite(targetSiteURL);
+                tgtWeb = tgtSite.OpenWeb();
 
                 // A temporary SPObject is used only so GetFileUrl can resolve paths against each
                 // web in turn.
@@ -3531,7 +3539,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             }
             finally
             {
-                // Both webs are closed in finally so they are released even when the copy throws.
+                // Both webs and sites are released in finally even when the copy throws.
                 if (srcWeb != null)
                 {
                     srcWeb.Close();
@@ -3541,6 +3549,14 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                 {
                     tgtWeb.Close();
                     tgtWeb.Dispose();
+                }
+                if (srcSite != null)
+                {
+                    srcSite.Dispose();
+                }
+                if (tgtSite != null)
+                {
+                    tgtSite.Dispose();
                 }
             }
         }
