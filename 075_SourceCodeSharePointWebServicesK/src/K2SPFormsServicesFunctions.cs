@@ -272,9 +272,12 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                 }
             }
 
-            fItem.Uncache();
-            fItem.Delete();
-            fItem.Unprovision();
+            if (fItem != null)
+            {
+                fItem.Uncache();
+                fItem.Delete();
+                fItem.Unprovision();
+            }
 
             Shared.WriteInfo(@"RegisterFormTemplate", @"Register");
 
@@ -397,16 +400,16 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             {
                 throw new Exception(Resources.Resource.errorFormsServicesUnavailable);
             }
-            //reflect to find the type
-            Type type = Shared.GetInfopathAssembly().GetType("ConverterMessage.MessageType");
+            //reflect to find the values
+            Type type = typeof(ConverterMessage.MessageType);
             FieldInfo fieldError = type.GetField("Error");
             FieldInfo fieldWarning = type.GetField("Warning");
 
-            if (spMessageType == (int)fieldError.GetValue(type))
+            if (spMessageType == Convert.ToInt32(fieldError.GetValue(type)))
             {
                 return K2SPMessageType.Error;
             }
-            else if (spMessageType == (int)fieldWarning.GetValue(type))
+            else if (spMessageType == Convert.ToInt32(fieldWarning.GetValue(type)))
             {
                 return K2SPMessageType.Warning;
             }

@@ -8,7 +8,6 @@ using Microsoft.SharePoint;
 using System.Threading;
 using System.Web.Services;
 using System.Web.Services.Protocols;
-using System.Reflection;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Administration.Claims;
 using Microsoft.SharePoint.Utilities;
@@ -626,18 +625,6 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             }
         }
         #endregion SPListItem methods
-
-        /// <summary>
-        /// Loads the infopath assembly - Microsoft.Office.InfoPath.Server.Administration.dll, C:\Program Files\Common Files\Microsoft Shared\web server extensions\12\ISAPI
-        /// </summary>
-        /// <returns>Returns the infopath assembly.</returns>
-        internal static Assembly GetInfopathAssembly()
-        {
-            // LoadFrom resolves this name as a file path relative to the process's current
-            // directory, not through the global assembly cache.
-            Assembly infopathAssembly = Assembly.LoadFrom("Microsoft.Office.InfoPath.Server.Administration");
-            return infopathAssembly;
-        }
 
         /// <summary>
         /// Gets an SharePoint list.
