@@ -139,7 +139,12 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                 {
                     weburl.Substring(0, weburl.Length - 1);
                 }
-                if (spObject.SPSite.OpenWeb().Exists)
+                bool rootExists;
+                using (SPWeb rootWeb = spObject.SPSite.OpenWeb())
+                {
+                    rootExists = rootWeb.Exists;
+                }
+                if (rootExists)
                 {
                     return weburl;
                 }
@@ -155,9 +160,13 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                         if (weburl.LastIndexOf("/") > 0)
                         {
                             weburl = weburl.Substring(0, weburl.LastIndexOf("/"));
-                            if (spObject.SPSite.OpenWeb().Exists)
+                            using (SPSite trimmedSite = new SPSite(weburl))
+                            using (SPWeb trimmedWeb = trimmedSite.OpenWeb())
                             {
-                                return weburl;
+                                if (trimmedWeb.Exists)
+                                {
+                                    return weburl;
+                                }
                             }
                         }
                     }
