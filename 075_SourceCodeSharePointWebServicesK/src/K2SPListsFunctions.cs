@@ -353,16 +353,14 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             return false;
         }
         /// <summary>
-        /// Builds RootFolder.Url + "/" + relativeFolderURL and checks whether that folder exists.
+        /// Joins RootFolder.Url and relativeFolderURL with a "/" and checks that the folder exists.
         /// An unknown list throws from GetList instead of returning false.
         /// </summary>
         public static bool ListAndFolderExist(SPObject spObject, String listNameOrTitle, String relativeFolderURL)
         {
             var url = Shared.GetList(spObject, listNameOrTitle).RootFolder.Url;
-            // The separator is chosen by the end of relativeFolderURL, not by the end of the root
-            // URL. A folder ending in "/" is appended with no slash in between, so "Docs" with
-            // "A/" gives "DocsA/".
-            if (!relativeFolderURL.EndsWith("/"))
+            // A separator is added unless relativeFolderURL already starts with "/".
+            if (!relativeFolderURL.StartsWith("/"))
             {
                 url += "/";
             }
@@ -821,12 +819,12 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
         {
             SPWeb spWeb = spObject.SPWeb;
             SPList spList = spWeb.Lists[ListName];
-            // GetField looks up by title or internal name, so after the title change FieldName
-            // must still match, for example as the internal name, for the second lookup to find
-            // the field.
-            spList.Fields.GetField(FieldName).Title = NewFieldName;
+            // GetField looks up by title or internal name. The field is looked up once and the
+            // same instance is renamed and saved.
+            SPField field = spList.Fields.GetField(FieldName);
+            field.Title = NewFieldName;
             spWeb.AllowUnsafeUpdates = true;
-            spList.Fields.GetField(FieldName).Update();
+            field.Update();
         }
         public static K2SPList GetList(SPObject spObject, string listNameOrTitle, bool includeObjects, bool includeCollections)
         {
@@ -971,9 +969,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             return collection;
         }
         /// <summary>
-        /// isValidToAdd is set before the loop and not reset per list, so each list's result also
-        /// depends on the lists before it. Only the first entry of TemplateTypes is ever compared,
-        /// because both branches break.
+        /// Returns the lists whose template is not in TemplateTypes. Hidden lists are left out
+        /// unless includeHidden is set.
         /// </summary>
         public static List<K2SPList> GetAllListsExcludeTemplateTypes(SPObject spObject, bool includeHidden, bool includeObjects, bool includeCollections, K2SPListTemplateType[] TemplateTypes)
         {
@@ -982,20 +979,14 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             bool isValidToAdd = false;
             foreach (SPList list in lists)
             {
+                // isValidToAdd set to true means the list is left out.
+                isValidToAdd = list.Hidden && !includeHidden;
                 foreach (K2SPListTemplateType type in TemplateTypes)
                 {
-                    if (Convert.ToInt32(type) != Convert.ToInt32(list.BaseTemplate))
+                    if (Convert.ToInt32(type) == Convert.ToInt32(list.BaseTemplate))
                     {
-                        if (list.Hidden & includeHidden)
-                        {
-                            isValidToAdd = false;
-                            break;
-                        }
-                        else
-                        {
-                            isValidToAdd = true;
-                            break;
-                        }
+                        isValidToAdd = true;
+                        break;
                     }
                 }
                 if (!isValidToAdd)
@@ -1105,8 +1096,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                     {
 
                         // GetDocumentSet returns null for a folder that is not a document set.
-                        // Those folders are only added when they pass the content type check
-                        // below, so plain folders depend on that path.
+                        // Such plain folders are added as they are.
                         documentSet = DocumentSet.GetDocumentSet(folder);
 
                         //folder might not be a document set
@@ -1135,6 +1125,10 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                                     orderedFolders.Add(folder.Name, folder);
                                 }
                             }
+                        }
+                        else
+                        {
+                            orderedFolders.Add(folder.Name, folder);
                         }
                     }
                 }
@@ -1341,13 +1335,15 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
         {
             try
             {
-                // The receivers are deleted while the collection is being enumerated. If that
-                // breaks the enumeration, the catch below ends the loop quietly and leaves the
-                // remaining receivers in place.
+                // The receivers are copied first, so deleting one does not break the loop.
+                List<SPEventReceiverDefinition> receiverDefs = new List<SPEventReceiverDefinition>();
                 foreach (SPEventReceiverDefinition receivedDef in spList.EventReceivers)
                 {
+                    receiverDefs.Add(receivedDef);
+                }
+                foreach (SPEventReceiverDefinition receivedDef in receiverDefs)
+                {
                     receivedDef.Delete();
-                    receivedDef.Update();
                 }
             }
             catch
