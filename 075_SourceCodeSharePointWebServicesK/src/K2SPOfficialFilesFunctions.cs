@@ -127,7 +127,6 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                     // Save file to the final location rather than through Office Server web services
                     using (var memoryStream = new MemoryStream(fileBytes))
                     {
-                      memoryStream.Write(fileBytes, 0, fileBytes.Length);
                       file = EcmDocumentRouter.SaveFileToFinalLocation(fileUploadWeb, uploadFolder, memoryStream, FileName, "", fieldValues, fileCreator, true, "");
                     }
 
@@ -429,8 +428,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             fileName = tempNode.SelectSingleNode("Record").SelectSingleNode("Name").InnerText.ToString();
             fileName = HttpUtility.HtmlDecode(fileName);
 
-            listURL = listURL.Replace("/", "");
-            folderURL = folderURL.Replace("/", "");
+            listURL = listURL.Trim('/');
+            folderURL = folderURL.Trim('/');
 
             if (string.IsNullOrEmpty(listURL))
             {
@@ -580,25 +579,27 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
         string fileUrl = "";
         fileUrl = GetFullFileName(SiteURL, ListURL, FolderUrl, FileName);
 
-        SPSite spSite = new SPSite(SiteURL);
-        SPWeb spWeb = spSite.OpenWeb();
-        SPFile file = spWeb.GetFile(fileUrl);
-        if (file.Exists)
+        using (SPSite spSite = new SPSite(SiteURL))
+        using (SPWeb spWeb = spSite.OpenWeb())
         {
-          if (file.CheckOutStatus != SPFile.SPCheckOutStatus.None)
+          SPFile file = spWeb.GetFile(fileUrl);
+          if (file.Exists)
           {
-            throw new Exception("The file to be submited is not checked in:" + fileUrl);
+            if (file.CheckOutStatus != SPFile.SPCheckOutStatus.None)
+            {
+              throw new Exception("The file to be submited is not checked in:" + fileUrl);
+            }
           }
-        }
-        else
-        {
-          file = spWeb.GetFile(FileName);
-          if (!file.Exists)
+          else
           {
-            throw new Exception("The file to be submited does not exist:" + fileUrl);
+            file = spWeb.GetFile(FileName);
+            if (!file.Exists)
+            {
+              throw new Exception("The file to be submited does not exist:" + fileUrl);
+            }
           }
+          return file.OpenBinary();
         }
-        return file.OpenBinary();
       }
       catch (Exception ex)
       {
@@ -676,31 +677,31 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
           spFile = web.GetFile(fileUrl);
           fields = web.GetFile(fileUrl).Item.Fields;
           metaFields = new K2SPField[fields.Count];
-        }
-      }
-      i = 0;
-      foreach (SPField f in fields)
-      {
-        if (spFile.Item[f.Id] != null)
-        {
-          metaFields[i] = new K2SPField();
-          metaFields[i].Title = f.Title;
-          metaFields[i].Type = f.Type.ToString();
-          metaFields[i].InternalName = f.InternalName;
+          i = 0;
+          foreach (SPField f in fields)
+          {
+            if (spFile.Item[f.Id] != null)
+            {
+              metaFields[i] = new K2SPField();
+              metaFields[i].Title = f.Title;
+              metaFields[i].Type = f.Type.ToString();
+              metaFields[i].InternalName = f.InternalName;
 
-          metaFields[i].Value = (spFile.Item[f.Id]).ToString();
+              metaFields[i].Value = (spFile.Item[f.Id]).ToString();
 
-          i += 1;
-        }
-        else
-        {
-          metaFields[i] = new K2SPField();
-          metaFields[i].Title = f.Title;
-          metaFields[i].InternalName = f.InternalName;
-          metaFields[i].Type = f.Type.ToString();
-          metaFields[i].Value = "";
+              i += 1;
+            }
+            else
+            {
+              metaFields[i] = new K2SPField();
+              metaFields[i].Title = f.Title;
+              metaFields[i].InternalName = f.InternalName;
+              metaFields[i].Type = f.Type.ToString();
+              metaFields[i].Value = "";
 
-          i += 1;
+              i += 1;
+            }
+          }
         }
       }
 
@@ -825,7 +826,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
                   spObject.SPWeb.AllowUnsafeUpdates = true;
 
-                  foreach (SPListItem tempItem in tempLists[holdsListGuid].Items)
+                  foreach (SPListItem tempItem in new ArrayList(tempLists[holdsListGuid].Items))
                   {
                     if (tempItem[1] != null)
                     {
@@ -849,8 +850,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                   int tempHoldName = int.Parse(fields.SelectSingleNode("Name").InnerXml);
                   string tempHoldSiteURL = fields.SelectSingleNode("SiteURL").InnerXml;
 
-                  SPObject tempObj = new SPObject();
-                  tempObj.SPWeb = new SPSite(tempHoldSiteURL).OpenWeb();
+                  using SPObject tempObj = new SPObject();
+                  tempObj.SPSite = new SPSite(tempHoldSiteURL);
+                  tempObj.SPWeb = tempObj.SPSite.OpenWeb();
 
                   Hold.ReleaseHold(tempHoldName, tempObj.SPWeb, "");
                 }
@@ -864,8 +866,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
                   string tempHoldSiteURL = fields.SelectSingleNode("SiteURL").InnerXml;
 
-                  SPObject tempObj = new SPObject();
-                  tempObj.SPWeb = new SPSite(tempHoldSiteURL).OpenWeb();
+                  using SPObject tempObj = new SPObject();
+                  tempObj.SPSite = new SPSite(tempHoldSiteURL);
+                  tempObj.SPWeb = tempObj.SPSite.OpenWeb();
 
                   holdsListGuid = new System.Guid();
                   foreach (SPList tempList in tempObj.SPWeb.Lists)
