@@ -172,19 +172,20 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
         {
             SPPrincipal spPrincipal = K2SPUsersGroupsFunctions.GetSPPrincipal(spObject, Principal.ID);
             // The assignment is fetched before the list's inheritance is broken. Role definitions
-            // are bound and saved on it before it is added to the list.
+            // are bound on it, and saved when it already exists, before it is added to the list.
             SPRoleAssignment spRoleAssignment = K2SPUsersGroupsFunctions.GetSPRoleAssignment(spObject, K2SPObjectType.List, spPrincipal.ID);
+            bool newAssignment = spRoleAssignment == null;
+            if (newAssignment)
+                spRoleAssignment = new SPRoleAssignment(spPrincipal);
             foreach (K2SPRoleDefinition k2SPRoleDefinition in RoleDefinitions)
             {
-                if (spRoleAssignment != null)
-                {
-                    SPRoleDefinition spRoleDefinition = K2SPUsersGroupsFunctions.GetSPRoleDefinition(spObject, k2SPRoleDefinition.ID);
+                SPRoleDefinition spRoleDefinition = K2SPUsersGroupsFunctions.GetSPRoleDefinition(spObject, k2SPRoleDefinition.ID);
 
-                    if (spRoleDefinition != null && !spRoleAssignment.RoleDefinitionBindings.Contains(spRoleDefinition))
-                    {
-                        spRoleAssignment.RoleDefinitionBindings.Add(spRoleDefinition);
+                if (spRoleDefinition != null && !spRoleAssignment.RoleDefinitionBindings.Contains(spRoleDefinition))
+                {
+                    spRoleAssignment.RoleDefinitionBindings.Add(spRoleDefinition);
+                    if (!newAssignment)
                         spRoleAssignment.Update();
-                    }
                 }
             }
             SPList spList = spObject.SPWeb.Lists[ListID];
@@ -210,17 +211,18 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
         {
             SPPrincipal spPrincipal = K2SPUsersGroupsFunctions.GetSPPrincipal(spObject, Principal.ID);
             SPRoleAssignment spRoleAssignment = K2SPUsersGroupsFunctions.GetSPRoleAssignment(spObject, K2SPObjectType.Site, spPrincipal.ID);
+            bool newAssignment = spRoleAssignment == null;
+            if (newAssignment)
+                spRoleAssignment = new SPRoleAssignment(spPrincipal);
             foreach (K2SPRoleDefinition k2SPRoleDefinition in RoleDefinitions)
             {
-                if (spRoleAssignment != null)
-                {
-                    SPRoleDefinition spRoleDefinition = K2SPUsersGroupsFunctions.GetSPRoleDefinition(spObject, k2SPRoleDefinition.ID);
+                SPRoleDefinition spRoleDefinition = K2SPUsersGroupsFunctions.GetSPRoleDefinition(spObject, k2SPRoleDefinition.ID);
 
-                    if (spRoleDefinition != null && !spRoleAssignment.RoleDefinitionBindings.Contains(spRoleDefinition))
-                    {
-                        spRoleAssignment.RoleDefinitionBindings.Add(spRoleDefinition);
+                if (spRoleDefinition != null && !spRoleAssignment.RoleDefinitionBindings.Contains(spRoleDefinition))
+                {
+                    spRoleAssignment.RoleDefinitionBindings.Add(spRoleDefinition);
+                    if (!newAssignment)
                         spRoleAssignment.Update();
-                    }
                 }
             }
 
@@ -302,9 +304,12 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             foreach (K2SPListItem k2SPListItem in K2ListItems)
             {
                 SPListItem spListItem = spObject.SPWeb.Lists[k2SPListItem.ParentList.ID].GetItemById(k2SPListItem.ID);
-                // Breaking inheritance without copying leaves the item with no role assignments at
-                // all. That is how every user's access is revoked here.
+                // Breaking inheritance without copying and removing any remaining assignments
+                // leaves the item with no role assignments at all. That is how every user's access
+                // is revoked here.
                 spListItem.BreakRoleInheritance(false);
+                for (int i = spListItem.RoleAssignments.Count - 1; i >= 0; i--)
+                    spListItem.RoleAssignments.Remove(i);
             }
         }
 
@@ -323,11 +328,12 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
         {
             SPPrincipal spPrincipal = K2SPUsersGroupsFunctions.GetSPPrincipal(spObject, Principal.ID);
             spObject.SPList = spObject.SPWeb.Lists[ListID];
-            // The assignment is read before inheritance is broken. Breaking without copying leaves
-            // the list with only unique assignments.
+            // The assignment is read before and again after inheritance is broken. Breaking with
+            // copying keeps the existing assignments on the now unique list.
             SPRoleAssignment spRoleAssignment = spObject.SPList.RoleAssignments.GetAssignmentByPrincipal(spPrincipal);
 
-            spObject.SPList.BreakRoleInheritance(false);
+            spObject.SPList.BreakRoleInheritance(true);
+            spRoleAssignment = spObject.SPList.RoleAssignments.GetAssignmentByPrincipal(spPrincipal);
             foreach (K2SPRoleDefinition k2SPRoleDefinition in RoleDefinitions)
             {
                 SPRoleDefinition spRoleDefinition = K2SPUsersGroupsFunctions.GetSPRoleDefinition(spObject, k2SPRoleDefinition.ID);
@@ -1020,6 +1026,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                 foreach (string cu in logins)
                 {
                     spprincipal = GetSPPrincipal(spobject, cu, xmluserorgroup.SelectSingleNode("./Type").InnerText);
+                    sproleassignment = null;
                     if (spprincipal is SPUser)
                     {
                         if (xmlsharepointcontext.SelectSingleNode("./SharePointItemType").InnerText == "SHAREPOINTSITE")
