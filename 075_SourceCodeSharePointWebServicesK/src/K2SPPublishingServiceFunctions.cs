@@ -1139,9 +1139,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
                         // The stored raw value is parsed through the field into its complex type.
                         // A null stored value throws and is ignored by the catch below.
-                        _propertyValue = _field.GetFieldValue(_publishingPageSPFile.Item[_field.InternalName].ToString());
                         try
                         {
+                          _propertyValue = _field.GetFieldValue(_publishingPageSPFile.Item[_field.InternalName].ToString());
                           _child.SelectSingleNode(@"Value").InnerText = _xmldoc.CreateCDataSection(_propertyInfo.GetValue(Convert.ChangeType(_propertyValue, _field.FieldValueType), null).ToString()).Value;
                         }
                         catch { }
@@ -1290,8 +1290,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
       try
       {
-        WebResponse webResponse = _webRequest.GetResponse();
-        Stream _webStream = webResponse.GetResponseStream();
+        using (WebResponse webResponse = _webRequest.GetResponse())
+        using (Stream _webStream = webResponse.GetResponseStream())
         // The markup is read from the layout's stored file, not from the response stream opened
         // above. The response is never read.
         using (StreamReader sstreamReader = new StreamReader(_pageLayout.ListItem.File.OpenBinaryStream()))
@@ -1786,9 +1786,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
           try
           {
-            // On success the method returns the new item's UniqueId directly. The impersonation
-            // close below only runs on the fall-through paths.
-            return publishingpages.Add(pageName, _spFile, documentconverter.ConverterId, PageConversionPriority.Medium).ListItem.UniqueId;
+            // On success the new item's UniqueId is kept and returned after the impersonation
+            // close below.
+            guid = publishingpages.Add(pageName, _spFile, documentconverter.ConverterId, PageConversionPriority.Medium).ListItem.UniqueId;
           }
           catch (DocumentToPublishingPageConversionException exception)
           {
