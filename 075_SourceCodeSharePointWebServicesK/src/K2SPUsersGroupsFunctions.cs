@@ -173,21 +173,23 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 		}
 
 		/// <summary>
-		/// The folder is bound, but the principals still come from the list's role assignments.
+		/// The folder is bound, and the principals come from the folder item's role assignments;
+		/// the list's root folder has no item, so for it they come from the list.
 		/// </summary>
 		public static K2SPPrincipal[] GetPrincipalsForFolder(SPObject spObject, string listNameOrTitle, string relativeFolderURL, bool includeObjects, bool includeCollections)
 		{
 			spObject.SPList = Shared.GetList(spObject, listNameOrTitle);
 			spObject.SPFolder = Shared.GetListFolder(spObject, spObject.SPList.Title, relativeFolderURL);
-			List<K2SPPrincipal> alPrincipals = new List<K2SPPrincipal>(spObject.SPList.RoleAssignments.Count);
+			SPRoleAssignmentCollection roleAssignments = spObject.SPFolder.Item == null ? spObject.SPList.RoleAssignments : spObject.SPFolder.Item.RoleAssignments;
+			List<K2SPPrincipal> alPrincipals = new List<K2SPPrincipal>(roleAssignments.Count);
 
-			for (int i = 0; i < spObject.SPList.RoleAssignments.Count; i++)
+			for (int i = 0; i < roleAssignments.Count; i++)
 			{
-				SPUser spUser = spObject.SPList.RoleAssignments[i].Member as SPUser;
+				SPUser spUser = roleAssignments[i].Member as SPUser;
 				SPGroup spGroup = null;
 				if (spUser == null)
 				{
-					spGroup = spObject.SPList.RoleAssignments[i].Member as SPGroup;
+					spGroup = roleAssignments[i].Member as SPGroup;
 					if (!Security.IsLocalSTSUser(spGroup.LoginName))
 						alPrincipals.Add(K2SPPrincipal.CreateObject(spGroup, K2SPPrincipalType.Group, spGroup.Name, spGroup.Description, spGroup.DistributionGroupEmail, spGroup.Name, includeObjects, false));
 				}
@@ -229,7 +231,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 					}
 				}
 			}
-			return user;
+			return found ? user : null;
 		}
 
 		public static SPPrincipal GetSPPrincipalByID(SPObject spObject, int ID)
@@ -263,6 +265,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 						}
 					}
 				}
+				if (!found)
+					user = null;
 			}
 			return user;
 		}
@@ -731,7 +735,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 						// When true, members are removed before the group itself is deleted.
 						if (bool.Parse(removeUsersFromGroupNode.InnerText))
 						{
-							foreach (SPUser u in spGroup.Users)
+							foreach (SPUser u in spGroup.Users.Cast<SPUser>().ToList())
 							{
 								spGroup.Users.RemoveByID(u.ID);
 							}
@@ -954,6 +958,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 						//Part of support multiple properties
 						string principalLoginName = string.Empty;
 						SPUser principal = null;
+						spGroup = null;
 
 						// ** User **
 						if (string.Equals(userOrGroupNode.SelectSingleNode("./Type").InnerText, "USER", StringComparison.OrdinalIgnoreCase))
@@ -1671,7 +1676,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 		public static SPPrincipal GetSPPrincipal(SPObject spObject, string principalName)
 		{
 			if (principalName.Contains(";#"))
-				return GetSPPrincipal(spObject, principalName.Split(";#".ToCharArray())[1]);
+				return GetSPPrincipal(spObject, System.Text.RegularExpressions.Regex.Split(principalName, ";#")[1]);
 
 			// Encoded claims go straight to EnsureUser, which resolves and adds the principal.
 			// This check has to come before the colon test, because claims strings also contain
@@ -1845,7 +1850,12 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 								{
 									nameAttribute = nameAttribute.Substring(nameAttribute.IndexOf(@"\") + 1);
 								}
-								SPGroup spGroup = spObject.SPWeb.SiteGroups[nameAttribute];
+								SPGroup spGroup = null;
+								try
+								{
+									spGroup = spObject.SPWeb.SiteGroups[nameAttribute];
+								}
+								catch (SPException) { }
 								writer.WriteStartElement("i");
 								writer.WriteStartAttribute("n");
 								writer.WriteValue(identitiesReader.GetAttribute("n"));
