@@ -82,7 +82,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             // Only the direct children of the selected site are returned, not deeper descendants.
             // A site with no sub-sites gives an empty array.
             foreach (SPWeb spWeb in spWebs)
-                k2spWebs.Add(K2SPWeb.CreateObject(spWeb, includeObjects, includeCollections));
+                using (spWeb)
+                    k2spWebs.Add(K2SPWeb.CreateObject(spWeb, includeObjects, includeCollections));
 
             return k2spWebs.ToArray();
         }
@@ -101,7 +102,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
             // Sites are read by index, so the result keeps the order of the collection.
             for (int i = 0; i < spWebs.Count; i++)
-                k2spWebs.Add(K2SPWeb.CreateObject(spWebs[i], includeObjects, includeCollections));
+                using (SPWeb spWeb = spWebs[i])
+                    k2spWebs.Add(K2SPWeb.CreateObject(spWeb, includeObjects, includeCollections));
 
             return k2spWebs;
         }
@@ -156,10 +158,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
         /// </param>
         public static void CreateWeb(SPObject spObject, string webURL, string title, string description, string webTempate, bool useUniquePermissions, bool useNavigationInheritance)
         {
-            // Webs.Add with only a URL builds the new sub-site from the default settings. The
-            // webTempate argument is never passed on here, so it has no effect on the site that is
-            // created.
-            SPWeb spWeb = spObject.SPWeb.Webs.Add(webURL);
+            // Webs.Add builds the new sub-site from the webTempate argument, using the language of
+            // the parent site.
+            SPWeb spWeb = spObject.SPWeb.Webs.Add(webURL, title, description, spObject.SPWeb.Language, webTempate, false, false);
             spWeb.Title = title;
             spWeb.Description = description;
 
@@ -169,11 +170,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             if (useUniquePermissions)
                 spWeb.BreakRoleInheritance(true);
 
-            // The navigation flag is written to QuickLaunchEnabled here, while EditWebSettings
-            // writes the same flag to Navigation.UseShared. The two methods therefore change
-            // different settings for the same argument.
-            spWeb.QuickLaunchEnabled = useNavigationInheritance;
-            // Title, description and Quick Launch changes are not saved until this Update call
+            // The navigation flag is written to Navigation.UseShared, as EditWebSettings does.
+            spWeb.Navigation.UseShared = useNavigationInheritance;
+            // Title, description and navigation changes are not saved until this Update call
             // runs.
             spWeb.Update();
         }
