@@ -91,6 +91,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                 else
                 {
                     NotAllowStartOnMajorCheckIn(spObject);
+                    SetWorkflowStartOptions(spObject, startOptions);
                 }
                 // Association data is written for IP forms, and for any form type when start on
                 // major check-in is on.
@@ -248,9 +249,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             catch (Exception ex)
             {
                 Shared.WriteError("K2Workflows::AssociateWorkflowWithList", ex.Message);
-                // Errors are logged and a fresh random Guid is returned, so callers cannot tell a
-                // failure from success by the value.
-                return Guid.NewGuid();
+                // Errors are logged and rethrown to the caller.
+                throw;
             }
         }
 
@@ -408,10 +408,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                 XmlNode _aTaskFormNode = _XmlKeys.SelectSingleNode("//sp:Task0_FormURN", _NsMgr);
                 if (_aTaskFormNode == null)
                 {
-                    // The new node is created with no namespace, while the lookup above uses the
-                    // sp prefix. A later call therefore may not find this node and may append
-                    // another one.
-                    XmlNode _NewNode = _XmlKeys.CreateNode(XmlNodeType.Element, "Task0_FormURN", "");
+                    // The new node is created in the namespace of MetaData, so the lookup above
+                    // with the sp prefix finds it on a later call.
+                    XmlNode _NewNode = _XmlKeys.CreateNode(XmlNodeType.Element, "Task0_FormURN", _MetaData.NamespaceURI);
                     _NewNode.InnerText = TaskFormURN;
                     _MetaData.AppendChild(_NewNode);
                 }
@@ -452,14 +451,14 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
         /// <param name="taskListName">taskListName</param>
         private static void EnsureHistoryAndTaskListExist(SPObject spObject, string historyListName, string taskListName)
         {
+            // Names are compared ignoring case, since the same name would make both lookups
+            // below return one list.
+            if (taskListName.ToLower().Equals(historyListName.ToLower()))
+            {
+                throw new Exception("Task list and history list names cannot be the same");
+            }
             try
             {
-                // Names are compared ignoring case, since the same name would make both lookups
-                // below return one list.
-                if (taskListName.ToLower().Equals(historyListName.ToLower()))
-                {
-                    throw new Exception("Task list and history list names cannot be the same");
-                }
                 if (spObject.GetList(taskListName) == null)
                 {
                     // The task list is looked up by title right after being added, so it can be
@@ -477,7 +476,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             }
             catch (Exception ex)
             {
-                // Errors, including same-name lists, are only logged. The callers then index Lists
+                // Errors are only logged. The callers then index Lists
                 // by name, which fails there if the list could not be created.
                 Shared.WriteError("K2Workflows::AssociateWorkflowWithList", ex.Message);
             }
@@ -587,11 +586,14 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                 try
                 {
                     SPList _List = spObject.SPList;
-                    // Clearing sets manual-start permission back to an empty mask and detaches the
-                    // approval workflow from the list. Any error inside is discarded, so this
-                    // method returns normally.
+                    // Clearing sets manual-start permission back to an empty mask and detaches this
+                    // association from the list when it is the approval workflow. Any error inside
+                    // is discarded, so this method returns normally.
                     spObject.SPWorkflowAssociation.PermissionsManual = SPBasePermissions.EmptyMask;
-                    _List.DefaultContentApprovalWorkflowId = Guid.Empty;
+                    if (_List.DefaultContentApprovalWorkflowId == spObject.SPWorkflowAssociation.Id)
+                    {
+                        _List.DefaultContentApprovalWorkflowId = Guid.Empty;
+                    }
                     _List.Update();
                 }
                 catch { }
