@@ -739,12 +739,14 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 							SPTaskProperties["AssignedToUser"] = Destination;
 							try
 							{
-								// A failed alteration is ignored, and permissions are still reset
-								// for the task list below.
+								// A failed alteration is logged, and permissions are not reset
+								// for that task.
 								SPWorkflowTask.AlterTask(task, SPTaskProperties, true);
 							}
-							catch
+							catch (Exception alterEx)
 							{
+								Shared.WriteWarning("RedirectWorklistTask", "RedirectWorklistTask: " + alterEx.ToString());
+								continue;
 							}
 
 							// Replaces the list, item and workflow on the caller's spObject,
@@ -855,7 +857,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 				{
 					using (SourceCode.SharePoint.Common.SPObject spObject = new SourceCode.SharePoint.Common.SPObject())
 					{
-						spObject.SPWeb = spObject2.SPWeb;
+						spObject.SPSite = new SPSite(spObject2.SPWeb.Site.ID);
+						spObject.SPWeb = spObject.SPSite.OpenWeb(spObject2.SPWeb.ID);
 
 						foreach (SPWorkflowTask t in spObject2.SPWorkflow.Tasks)
 						{
