@@ -88,6 +88,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions.SharedClasses
 
         public void CopyItems()
         {
+            _move = false;
             ActionItems();
         }
 
@@ -237,7 +238,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions.SharedClasses
         {
             try{
                 SPImportObject importObj = (SPImportObject)e.DeploymentObject;
-                if (importObj != null && !sourceUrls.Any(x => x.EndsWith(importObj.SourceUrl, StringComparison.OrdinalIgnoreCase)) || importObj == null)
+                if (importObj != null && !sourceUrls.Any(x => importObj.SourceUrl.EndsWith(x, StringComparison.OrdinalIgnoreCase)) || importObj == null)
                 {
                     if (e.ErrorType == SPDeploymentErrorType.Error || e.ErrorType == SPDeploymentErrorType.Other)
                     {
@@ -313,6 +314,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions.SharedClasses
                                 XmlNamespaceManager nsmgr = new XmlNamespaceManager(xmlDocument.NameTable);
                                 nsmgr.AddNamespace("deployment", "urn:deployment-manifest-schema");
                                 XmlNode spObject = xmlDocument.SelectSingleNode("//deployment:SPObject[@Id='" + importObj.Id + "']", nsmgr);
+                                if (spObject == null) { continue; }
                                 // Keys are field ids and values are internal names. When an id
                                 // appears more than once, the first name seen is kept.
                                 Dictionary<string, string> allFieldIds = GetAllFieldIdsPerSPObject(spObject, nsmgr);
@@ -412,7 +414,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions.SharedClasses
         {
             try{
                 Dictionary<string, string> newFieldIds = new Dictionary<string, string>();
-                XmlNodeList fieldIDs = spObject.SelectNodes("//deployment:Field[@FieldId='" + oldId + "']", namespaceManager);
+                XmlNodeList fieldIDs = spObject.SelectNodes(".//deployment:Field[@FieldId='" + oldId + "']", namespaceManager);
                 if (fieldIDs != null)
                 {
                     foreach (XmlNode item in fieldIDs)
@@ -479,7 +481,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions.SharedClasses
             try
             {
                 Dictionary<string, string> fieldIDs = new Dictionary<string, string>();
-                XmlNodeList fieldIdNodes = spObject.SelectNodes("//deployment:Field[@FieldId]", namespaceManager);
+                XmlNodeList fieldIdNodes = spObject.SelectNodes(".//deployment:Field[@FieldId]", namespaceManager);
                 if (fieldIdNodes != null)
                 {
                     foreach (XmlNode field in fieldIdNodes)
@@ -1143,13 +1145,13 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions.SharedClasses
                                 if (sourceItem is SPListItem)
                                 {
                                     var sourceListItem = sourceItem as SPListItem;
-                                    ReplaceLinks(sourceListItem.BackwardLinks, site, e.SourceUrl, e.TargetUrl);
+                                    ReplaceLinks(sourceListItem.BackwardLinks, sourceSite, e.SourceUrl, e.TargetUrl);
                                     sourceListItem.Delete();
                                 }
                                 else if (sourceItem is SPFile)
                                 {
                                     var sourceFile = sourceItem as SPFile;
-                                    ReplaceLinks(sourceFile.BackwardLinks, site, e.SourceUrl, e.TargetUrl);
+                                    ReplaceLinks(sourceFile.BackwardLinks, sourceSite, e.SourceUrl, e.TargetUrl);
                                     sourceFile.Delete();
                                 }
                             }catch(Exception ex)
