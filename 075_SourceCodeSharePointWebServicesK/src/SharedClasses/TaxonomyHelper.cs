@@ -24,8 +24,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions.SharedClasses
         /// <returns>string</returns>
         public static string GetTaxonomyFieldTypeListItemValue(SPListItem listItem, SPField field)
         {
-            // A field not holding a single term value falls through to a plain ToString of the raw
-            // item value, which throws if that value is null.
+            // A field not holding a single term value falls through to the string form of the raw
+            // item value, which is empty if that value is null.
             TaxonomyFieldValue tmpFieldValue = listItem[field.Id] as TaxonomyFieldValue;
             if (tmpFieldValue != null)
             {
@@ -59,7 +59,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions.SharedClasses
 
             }
             else
-                return listItem[field.Id].ToString();
+                return Convert.ToString(listItem[field.Id]);
         }
 
 
@@ -110,7 +110,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions.SharedClasses
 
             }
             else
-                return listItem[field.Id].ToString();
+                return Convert.ToString(listItem[field.Id]);
         }
 
         /// <summary>
