@@ -17,18 +17,6 @@ namespace SourceCode.SharePoint.WebServices
             UserIdentity = null;
         }
 
-        /// <summary>
-        /// Finalizer restores the saved user identity if the caller never resumed, on whatever
-        /// thread runs finalizers.
-        /// </summary>
-        ~IdentitiyManager()
-        {
-            if (UserIdentity != null)
-            {
-                ResumeImpersonation();
-            }
-        }
-
         public WindowsIdentity UserIdentity;
 
         public void SuspendImpersonation()
@@ -57,7 +45,7 @@ namespace SourceCode.SharePoint.WebServices
             if (this.UserIdentity != null)
             {
                 this.UserIdentity.Impersonate();
-                // Cleared so a second resume, or the finalizer, does not impersonate again.
+                // Cleared so a second resume does not impersonate again.
                 this.UserIdentity = null;
             }
         }
