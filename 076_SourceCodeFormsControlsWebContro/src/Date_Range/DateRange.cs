@@ -269,9 +269,9 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Date_Range
         {
             DayOfWeek FirstDayOfWeek = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
             DayOfWeek SelectedDay = DateTime.Now.DayOfWeek;
-            // Subtracting DayOfWeek values gives the number of days since the culture's first day.
-            // On a Wednesday (3) with a Sunday start (0), this steps back 3 days.
-            _StartDate = DateTime.Today.AddDays(-(SelectedDay - FirstDayOfWeek));
+            // Subtracting DayOfWeek values, wrapped into 0 to 6, gives the number of days since the
+            // culture's first day. On a Wednesday (3) with a Sunday start (0), this steps back 3 days.
+            _StartDate = DateTime.Today.AddDays(-((7 + (SelectedDay - FirstDayOfWeek)) % 7));
             _EndDate = DateTime.Today;
             _EndDate = _EndDate.AddHours(23);
             _EndDate = _EndDate.AddMinutes(59);
@@ -389,7 +389,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Date_Range
 
             // This goes 7 days back from the start of the current week, giving the start of the
             // previous week.
-            _StartDate = DateTime.Today.AddDays(-7 - (SelectedDay-FirstDayOfWeek));
+            _StartDate = DateTime.Today.AddDays(-7 - ((7 + (SelectedDay-FirstDayOfWeek)) % 7));
             // The end is the first midnight of the current week, so it is seven whole days after
             // the start.
             _EndDate = _StartDate.AddDays(7);
@@ -458,12 +458,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Date_Range
                 case "hours":
                     _EndDate = DateTime.Now;
                     _StartDate = DateTime.Now;
-                    // One hour goes back a full hour. Larger counts go back N-1 hours, so 5 gives
-                    // 4 hours before now.
-                    if (lastnum == 1)
-                        _StartDate = _StartDate.AddHours(-lastnum);
-                    else
-                        _StartDate = _StartDate.AddHours(-(lastnum - 1));
+                    // Each count goes back that many full hours, so 5 gives 5 hours before now.
+                    _StartDate = _StartDate.AddHours(-lastnum);
 
 
                     break;
@@ -490,7 +486,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Date_Range
                     // This replaces the start set above. It goes to the first day of the current
                     // week, then N-1 whole weeks earlier. With N=3 on a Wednesday and a Sunday
                     // start, that is 14+3 = 17 days back.
-                    _StartDate = DateTime.Now.AddDays(-(7 * (lastnum-1)) - ((SelectedDay - FirstDayOfWeek))).Date;
+                    _StartDate = DateTime.Now.AddDays(-(7 * (lastnum-1)) - ((7 + (SelectedDay - FirstDayOfWeek)) % 7)).Date;
                     break;
                 case "months":
                     _EndDate = DateTime.Today;
@@ -498,15 +494,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Date_Range
                     _EndDate = _EndDate.AddMinutes(59);
                     _EndDate = _EndDate.AddSeconds(59);
                     // One month starts on the 1st of this month. Larger counts go back N-1 months
-                    // to the same day number, not to the 1st.
-                    if (lastnum - 1 == 0)
-                    {
-                        _StartDate = _StartDate.AddDays(-(_StartDate.Day - 1));//this is indeed month
-                    }
-                    else
-                    {
-                        _StartDate = _StartDate.AddMonths(-(lastnum - 1));
-                    }
+                    // from the 1st of this month.
+                    _StartDate = _StartDate.AddDays(-(_StartDate.Day - 1)).AddMonths(-(lastnum - 1));
                     break;
                 case "quarters":
                     _EndDate = DateTime.Today;
@@ -580,8 +569,12 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Date_Range
             DayOfWeek FirstDayOfWeek = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
             DayOfWeek SelectedDay = DateTime.Now.DayOfWeek;
 
-            // Only the start is set here. The end keeps whatever an earlier step left in it.
-            _StartDate = DateTime.Today.AddDays(-7 - (SelectedDay - FirstDayOfWeek));
+            // The end runs to the end of today.
+            _StartDate = DateTime.Today.AddDays(-7 - ((7 + (SelectedDay - FirstDayOfWeek)) % 7));
+            _EndDate = DateTime.Today;
+            _EndDate = _EndDate.AddHours(23);
+            _EndDate = _EndDate.AddMinutes(59);
+            _EndDate = _EndDate.AddSeconds(59);
         }
 
         /// <summary>
