@@ -91,15 +91,15 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
                             versionPass = reader["ProcessVersion"].ToString();
                         }
                         sb.Append("{");
-                        sb.AppendFormat("\"ActName\":\"{0}\",", (reader["ActivityName"]) + versionString);
-                        sb.AppendFormat("\"ActDisplayName\":\"{0}\",", (reader["ActivityDisplayName"]) + versionString);
-                        sb.AppendFormat("\"FullProcName\":\"{0}\",", (reader["ProcessSetFullName"]) + versionString);
+                        sb.AppendFormat("\"ActName\":\"{0}\",", HttpUtility.JavaScriptStringEncode((reader["ActivityName"]) + versionString));
+                        sb.AppendFormat("\"ActDisplayName\":\"{0}\",", HttpUtility.JavaScriptStringEncode((reader["ActivityDisplayName"]) + versionString));
+                        sb.AppendFormat("\"FullProcName\":\"{0}\",", HttpUtility.JavaScriptStringEncode((reader["ProcessSetFullName"]) + versionString));
                         sb.AppendFormat("\"Duration\":{0},", GetDays(totaldays, ref reader));
                         sb.AppendFormat("\"InstanceCount\":{0},", reader["InstanceCount"]);
                         sb.AppendFormat("\"ProcessVersion\":{0},", versionPass);
                         sb.AppendFormat("\"FormattedDuration\":\"{0}\",", stringDays);
-                        sb.AppendFormat("\"FullName\":\"{0}\",", reader["ProcessSetFullName"] + "\\" + reader["ActivityName"]);
-                        sb.AppendFormat("\"FullProcActName\":\"{0}\",", reader["ProcessSetFullName"] + "\\" + reader["ActivityName"]);
+                        sb.AppendFormat("\"FullName\":\"{0}\",", HttpUtility.JavaScriptStringEncode(reader["ProcessSetFullName"] + "\\" + reader["ActivityName"]));
+                        sb.AppendFormat("\"FullProcActName\":\"{0}\",", HttpUtility.JavaScriptStringEncode(reader["ProcessSetFullName"] + "\\" + reader["ActivityName"]));
                         sb.AppendFormat("\"FormattedInstances\":{0},", InstanceCount.ToString(CultureInfo.InvariantCulture));
                         // Max placeholders are filled after all rows, when the maxima over the
                         // whole set are known.
@@ -115,8 +115,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
             if (sb.Length > 2)
                 sb.Remove(sb.Length - 1, 1);
             sb.Append("]");
-            // Doubling backslashes keeps the "folder\name" values valid inside JSON strings.
-            sb.Replace(@"\", @"\\");
             sb.Replace("[MAXINSTANCECOUNT]", maxInstanceCount.ToString(CultureInfo.InvariantCulture));
             sb.Replace("[MAXDURATION]", max_val.ToString(CultureInfo.InvariantCulture));
             // noRecords is never set to true here; an empty result is answered with "[]" instead.
@@ -185,9 +183,9 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
         SmartObjectClientServer resport = new SmartObjectClientServer();
         resport = ConnectionClass.GetSmartObjectClient();
         string[] groupsplit = group.Split(':');
-        // The label is the text before the first ':', while the whole entry is matched as the
-        // group name.
-        string SQLGroupQuery = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSql(groupsplit[0]), EscapeSql(group));
+        // The label is the text before the first ':', and the rest of the entry is matched as
+        // the group name.
+        string SQLGroupQuery = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSql(groupsplit[0]), EscapeSql(groupsplit.Length > 1 ? group.Substring(groupsplit[0].Length + 1) : group));
         DataTable GroupUsers = resport.ExecuteSQLQueryDataTable(SQLGroupQuery);
         StringBuilder sb = new StringBuilder();
         foreach (DataRow dr in GroupUsers.Rows)
