@@ -68,7 +68,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
             SmartObjectClientServer resport = new SmartObjectClientServer();
             resport = ConnectionClass.GetSmartObjectClient();
             string[] groupsplit = group.Split(':');
-            var SQLGroupQuery = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSql(groupsplit[0]), EscapeSql(group));
+            var SQLGroupQuery = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSql(groupsplit[0]), EscapeSql(groupsplit.Length > 1 ? group.Substring(groupsplit[0].Length + 1) : group));
             DataTable GroupUsers = resport.ExecuteSQLQueryDataTable(SQLGroupQuery);
             StringBuilder sb = new StringBuilder();
             foreach (DataRow dr in GroupUsers.Rows)
@@ -126,11 +126,14 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
                 shortActName = SysActName;
             // A single "folder\name" process string is split at the first backslash, after
             // removing the ';' separators.
-            if (processstring != "(All)" && shortActName != "(All)")
+            if (processstring != "(All)")
             {
                 processstring = processstring.Replace(";", string.Empty);
-                processName = processstring.Substring(processstring.IndexOf('\\') + 1, processstring.Length - (processstring.IndexOf('\\') + 1));
-                actName = processstring.Substring(0, processstring.IndexOf('\\'));
+                if (processstring.IndexOf('\\') >= 0)
+                {
+                    processName = processstring.Substring(processstring.IndexOf('\\') + 1, processstring.Length - (processstring.IndexOf('\\') + 1));
+                    actName = processstring.Substring(0, processstring.IndexOf('\\'));
+                }
             }
                 SmartObjectClientServer reportingServer = ConnectionClass.GetSmartObjectClient();
                 SmartObjectReader row = null;
