@@ -49,9 +49,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
             }
             else
             {
-                // An empty participation value is what buildStringUsersSingle compares with "all";
-                // since this branch clears it, that comparison does not match the text "all" from
-                // here.
+                // "all" is sent as an empty participation value, which buildStringUsersSingle
+                // reads as "all".
                 starteditem = string.Empty;
             }
             SmartObjectReader reader = null;
@@ -201,9 +200,9 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
             SmartObjectClientServer cnn = new SmartObjectClientServer();
             cnn = Forms.Controls.Web.Utilities.ConnectionClass.GetSmartObjectClient();
             string[] split = group.Split(':');
-            // Label_Name is the text before the first ':' of the group, while Group_name receives
-            // the whole text including that label.
-            string sql = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSqlValue(split[0]), EscapeSqlValue(group));
+            // Label_Name is the text before the first ':' of the group, and Group_name receives
+            // the rest of the text after that label.
+            string sql = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSqlValue(split[0]), EscapeSqlValue(split.Length > 1 ? group.Substring(split[0].Length + 1) : group));
             DataTable tableData = cnn.ExecuteSQLQueryDataTable(sql);
             StringBuilder userList = new StringBuilder();
             foreach (DataRow row in tableData.Rows)
@@ -239,13 +238,13 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
 
         private string buildStringUsersSingle(string users, string participateAll)
         {
-            if (participateAll == "all")
+            if (participateAll == string.Empty)
             {
                 if ((users == "(All)") || (users == null))
                 {
 
-                    // "scnull" is the user value sent when participation is "all" and no users are
-                    // chosen. Otherwise no selection gives an empty string.
+                    // "scnull" is the user value sent when participation is "all" (empty here) and
+                    // no users are chosen. Otherwise no selection gives an empty string.
                     return "scnull";
                 }
             }
@@ -296,7 +295,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
             SmartObjectClientServer cnn = new SmartObjectClientServer();
             cnn = Forms.Controls.Web.Utilities.ConnectionClass.GetSmartObjectClient();
             string[] split = group.Split(':');
-            string sql = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSqlValue(split[0]), EscapeSqlValue(group));
+            string sql = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSqlValue(split[0]), EscapeSqlValue(split.Length > 1 ? group.Substring(split[0].Length + 1) : group));
             DataTable tableData = cnn.ExecuteSQLQueryDataTable(sql);
             StringBuilder userList = new StringBuilder();
             foreach (DataRow row in tableData.Rows)
