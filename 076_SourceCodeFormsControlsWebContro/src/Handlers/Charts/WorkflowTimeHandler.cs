@@ -385,11 +385,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
             if (RangeToken.ToLower() == "all")
                 startDate = minDate;
 
-            int seriesCount = 0;
-            // The loop continues past finishDate while some series entries are still unvisited. A
-            // period that never matches a key can keep it running until a date overflow is caught
-            // below.
-            while (startDate <= finishDate || seriesCount < SeriesDates.Count)
+            // The loop walks the periods up to finishDate.
+            while (startDate <= finishDate)
             {
                 // groupBy is already lower case by now. The case labels still match the original
                 // mixed-case names.
@@ -427,7 +424,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
                             {
                                 // A period with no data is emitted only when fullspread is set. It
                                 // gets 0.1 placeholders so the chart draws a near-zero point.
-                                // Otherwise the slot is skipped but still counted.
+                                // Otherwise the slot is skipped.
                                 if (fullspread)
                                 {
                                     ((SeriesObject)SeriesDates[startDate.DayOfYear.ToString() + startDate.Year.ToString()]).json = "{" +
@@ -445,7 +442,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
                                 usersJSON.Append(s.json);
                                 usersJSON.Append(",");
                             }
-                            seriesCount++;
                         }
                         startDate = startDate.AddDays(1);
                     }
@@ -476,7 +472,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
                                 usersJSON.Append(json.json);
                                 usersJSON.Append(",");
                             }
-                            seriesCount++;
                         }
                         startDate = startDate.AddHours(1);
                     }
@@ -530,7 +525,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
                                 usersJSON.Append(w.json);
                                 usersJSON.Append(",");
                             }
-                            seriesCount++;
                         }
                         // setup handler for next run - find start of next week
                         startDate = GetNextWeek(startDate, week);
@@ -561,7 +555,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
                                 usersJSON.Append(x.json);
                                 usersJSON.Append(",");
                             }
-                            seriesCount++;
                         }
                         // Steps to the first of the next month, so a mid-month start aligns after
                         // one iteration.
@@ -573,7 +566,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
                     {
                         // Same Month + 1 quarter lookup as CreateJSONObjects, so the keys agree.
                         int quarter = DateRange.GetQuarter(startDate.Month + 1);
-                        DateTime tempend = DateRange.GetStartOfQuarter(startDate.Year, quarter);
+                        DateTime tempend = DateRange.GetStartOfQuarter(startDate.Year, quarter).AddMonths(3);
                         if (SeriesDates.ContainsKey(quarter + startDate.Year.ToString()))
                         {
                             if (((SeriesObject)SeriesDates[quarter + startDate.Year.ToString()]).TimeItems.Count == 0)
@@ -595,16 +588,13 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
                                 usersJSON.Append(x.json);
                                 usersJSON.Append(",");
                             }
-                            // The quarter advances only when a matching key was found. Otherwise
-                            // the next start repeats the same quarter until the catch or a key
-                            // mismatch ends the loop.
-                            quarter++;
-                            if (quarter > 4)
-                            {
-                                quarter = 1;
-                                startDate = startDate.AddYears(1);
-                            }
-                            seriesCount++;
+                        }
+                        // Steps to the next quarter and rolls into the next year after Q4.
+                        quarter++;
+                        if (quarter > 4)
+                        {
+                            quarter = 1;
+                            startDate = startDate.AddYears(1);
                         }
                         startDate = DateRange.GetStartOfQuarter(startDate.Year, quarter);
                     }
@@ -634,7 +624,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
                                 usersJSON.Append(y.json);
                                 usersJSON.Append(",");
                             }
-                            seriesCount++;
                         }
                         startDate = startDate.AddYears(1);
                     }
@@ -767,7 +756,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
             var split = group.Split(':');
             string group_sql =
                 string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'",
-                    EscapeSqlValue(split[0]), EscapeSqlValue(group));
+                    EscapeSqlValue(split[0]), EscapeSqlValue(split.Length > 1 ? group.Substring(split[0].Length + 1) : group));
             DataTable dt = scs.ExecuteSQLQueryDataTable(group_sql);
             var output = new StringBuilder();
             foreach (DataRow dr in dt.Rows)
@@ -803,12 +792,12 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
 
         /// <summary>
         /// Builds the ';'-separated user list for the UserCsv parameter, with groups expanded into
-        /// member names. "(All)" or null gives "scnull" when participation is "all", otherwise an
-        /// empty string.
+        /// member names. "(All)" or null gives "scnull" when participation is "all" (sent empty),
+        /// otherwise an empty string.
         /// </summary>
         private string buildStringUsersSingle(string users, string participateAll)
         {
-            if (participateAll == "all")
+            if (participateAll == string.Empty)
             {
                 if (users == "(All)" || users == null)
                     return "scnull";
@@ -839,8 +828,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
                 }
             }
             // Drops the trailing ';'. A list made only of empty entries, such as ";", leaves
-            // output empty and Substring(0, -1) throws.
-            return output.ToString().Substring(0, output.Length - 1);
+            // output empty and gives an empty string.
+            return output.Length > 0 ? output.ToString().Substring(0, output.Length - 1) : string.Empty;
         }
 
         /// <summary>
@@ -854,7 +843,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
             var split = group.Split(':');
             string group_sql =
                 string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'",
-                    EscapeSqlValue(split[0]), EscapeSqlValue(group));
+                    EscapeSqlValue(split[0]), EscapeSqlValue(split.Length > 1 ? group.Substring(split[0].Length + 1) : group));
             DataTable dt = scs.ExecuteSQLQueryDataTable(group_sql);
             var output = new StringBuilder();
             foreach (DataRow dr in dt.Rows)
@@ -1422,7 +1411,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
                             // so empty-slot generation starts at the first data point rather than
                             // at the token's start date. The first record always resets minDate
                             // because its initial value is DateTime.Now.
-                            if (numrecords == 0 || dateRange.StartDate.Year > int.Parse(retVal["Year"].ToString()))
+                            if (numrecords == 0 || minDate.Year > int.Parse(retVal["Year"].ToString()))
                             {
                                 minDate = new DateTime(int.Parse(retVal["Year"].ToString()), 1, 1);
 
@@ -1593,7 +1582,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
 
                         if (dateRange.DateRangeToken.ToLower() == "all")
                         {
-                            if (numrecords == 0 || dateRange.StartDate.Year > int.Parse(retVal["Year"].ToString()))
+                            if (numrecords == 0 || minDate.Year > int.Parse(retVal["Year"].ToString()))
                             {
                                 minDate = new DateTime(int.Parse(retVal["Year"].ToString()), 1, 1);
 
