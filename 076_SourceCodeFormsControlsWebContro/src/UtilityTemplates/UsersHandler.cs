@@ -292,7 +292,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.UtilityTemplates
             return value == null ? null : value.Replace("'", "''");
         }
 
-        private static string JsonText(object value)
+        internal static string JsonText(object value)
         {
             return HttpUtility.JavaScriptStringEncode(Convert.ToString(value));
         }

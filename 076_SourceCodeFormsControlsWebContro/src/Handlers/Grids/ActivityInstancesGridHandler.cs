@@ -139,17 +139,17 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Grids
                     }
 
                     objectStr.Append("{");
-                    objectStr.AppendFormat("\"ActivityName\":\"{0}\",", results["ActivityName"]);
-                    objectStr.AppendFormat("\"ActivityDisplayName\":\"{0}\",", results["ActivityDisplayName"]);
+                    objectStr.AppendFormat("\"ActivityName\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(results["ActivityName"]));
+                    objectStr.AppendFormat("\"ActivityDisplayName\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(results["ActivityDisplayName"]));
                     objectStr.AppendFormat("\"Duration\":\"{0}\",", durationString);
                     objectStr.AppendFormat("\"StartDate\":\"{0}\",", startConvert.ToString("MM/dd/yyyy HH:mm:ss"));
                     objectStr.AppendFormat("\"FinishDate\":\"{0}\",", finishDateString);
-                    objectStr.AppendFormat("\"Priority\":\"{0}\",", results["Priority"]);
-                    objectStr.AppendFormat("\"Status\":\"{0}\",", results["Status"]);
-                    objectStr.AppendFormat("\"ActInstID\":\"{0}\",", results["ActivityInstanceID"]);
-                    objectStr.AppendFormat("\"ProcName\":\"{0}\",", results["ProcessSetName"]);
-                    objectStr.AppendFormat("\"Version\":\"{0}\",", results["ProcessVersion"]);
-                    objectStr.AppendFormat("\"WorkflowName\":\"{0}\"", results["ProcessSetFolder"] + "\\" + results["ProcessSetName"]);
+                    objectStr.AppendFormat("\"Priority\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(results["Priority"]));
+                    objectStr.AppendFormat("\"Status\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(results["Status"]));
+                    objectStr.AppendFormat("\"ActInstID\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(results["ActivityInstanceID"]));
+                    objectStr.AppendFormat("\"ProcName\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(results["ProcessSetName"]));
+                    objectStr.AppendFormat("\"Version\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(results["ProcessVersion"]));
+                    objectStr.AppendFormat("\"WorkflowName\":\"{0}\"", UtilityTemplates.UsersHandler.JsonText(results["ProcessSetFolder"] + "\\" + results["ProcessSetName"]));
                     // Placeholders are filled after the loop, once hasNextPage is known.
                     objectStr.Append(",\"count\":[ITEMCOUNT]");
                     objectStr.Append(",\"pagecount\":[PAGECOUNT]");
@@ -162,8 +162,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Grids
                     objectStr.Remove(objectStr.Length - 1, 1);
                 }
                 objectStr.Append("]");
-
-                objectStr.Replace(@"\", @"\\");
 
                 // The real total is unknown, so the count is int.MaxValue and the page count is
                 // int.MaxValue / pagesize; a pageSize of 0 throws here.
@@ -224,9 +222,9 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Grids
             SmartObjectClientServer client = new SmartObjectClientServer();
             client = ConnectionClass.GetSmartObjectClient();
             string[] splits = group.Split(':');
-            // The label is the text before the first ':' in the group name, while the whole string
-            // is passed as the group name.
-            var query = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSqlValue(splits[0]), EscapeSqlValue(group));
+            // The label is the text before the first ':' in the group name, and the rest of the
+            // string is passed as the group name.
+            var query = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSqlValue(splits[0]), EscapeSqlValue(splits.Length > 1 ? group.Substring(splits[0].Length + 1) : group));
             var groupusersTbl = client.ExecuteSQLQueryDataTable(query);
             StringBuilder objectStr = new StringBuilder();
             foreach (DataRow w in groupusersTbl.Rows)
