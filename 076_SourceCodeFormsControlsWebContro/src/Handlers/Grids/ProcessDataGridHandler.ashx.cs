@@ -104,6 +104,13 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Grids
 				// grid.
 				context.Response.Write("[]");
 			}
+			finally
+			{
+				if (reader != null)
+				{
+					reader.Close();
+				}
+			}
 
 		}
 
