@@ -111,14 +111,14 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Grids
 						else
 						{
 							// Users are joined with ';' and the final separator is trimmed on
-							// return; an empty result makes Substring throw.
+							// return; an empty result returns an empty string.
 							usersStringBuilder.Append(user + ";");
 						}
 					}
 				}
 			}
 
-			return usersStringBuilder.ToString().Substring(0, usersStringBuilder.Length - 1);
+			return usersStringBuilder.Length > 0 ? usersStringBuilder.ToString().Substring(0, usersStringBuilder.Length - 1) : string.Empty;
 		}
 
 		private string GetGroupUsers(string group)
@@ -127,7 +127,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Grids
 			_soClient = Utilities.ConnectionClass.GetSmartObjectClient();
 			string[] splitGroup = group.Split(':');
 
-			string gSQL = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSqlValue(splitGroup[0]), EscapeSqlValue(group));
+			string gSQL = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSqlValue(splitGroup[0]), EscapeSqlValue(splitGroup.Length > 1 ? group.Substring(splitGroup[0].Length + 1) : group));
 			DataTable dt = _soClient.ExecuteSQLQueryDataTable(gSQL);
 
 			StringBuilder sbusers = new StringBuilder();
@@ -150,7 +150,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Grids
 			_soClient = Utilities.ConnectionClass.GetSmartObjectClient();
 			string[] splitGroup = group.Split(':');
 
-			string gSQL = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSqlValue(splitGroup[0]), EscapeSqlValue(group));
+			string gSQL = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSqlValue(splitGroup[0]), EscapeSqlValue(splitGroup.Length > 1 ? group.Substring(splitGroup[0].Length + 1) : group));
 			DataTable dt = _soClient.ExecuteSQLQueryDataTable(gSQL);
 
 			StringBuilder sbusers = new StringBuilder();
@@ -347,7 +347,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Grids
 						((dateRange.DateRangeToken != "all")
 							? (" AND RangeEndDate = '" + dateRange.EndDate.ToString(@"yyyy-MM-ddTHH:mm:ss") + "'")
 							: " AND RangeEndDate = '" + DateTime.Now.ToString(@"yyyy-MM-ddTHH:mm:ss") + "'")
-						+     " AND UserCsv = '" + EscapeSqlValue(buildStringUsersSingle(users, startedonly)) + "'"
+						+     " AND UserCsv = '" + EscapeSqlValue(buildStringUsersSingle(users, form["startedonly"])) + "'"
 						+     ((versionNumber != "-1") ? (" AND ProcessVersion = '" + EscapeSqlValue(versionNumber) + "'") : string.Empty)
 						+     ((!string.IsNullOrEmpty(startedonly)) ? (" AND Participation = '" + startedonly + "'") : string.Empty) + " ORDER BY ProcessInstanceID";
 
