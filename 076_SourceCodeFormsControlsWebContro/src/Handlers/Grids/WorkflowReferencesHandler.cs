@@ -73,15 +73,15 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Grids
 						for (int i = 0; i < collection.Rows.Count; i++)
 						{
 							sb.Append("{");
-							sb.AppendFormat("\"Name\":\"{0}\"", collection.Rows[i]["objectName"]);
-							sb.AppendFormat(",\"DisplayName\":\"{0}\"", collection.Rows[i]["displayName"]);
-							sb.AppendFormat(",\"Value1\":\"{0}\"", collection.Rows[i]["value1"]);
-							sb.AppendFormat(",\"Value2\":\"{0}\"", collection.Rows[i]["value2"]);
-							sb.AppendFormat(",\"Value3\":\"{0}\"", collection.Rows[i]["value3"]);
-							sb.AppendFormat(",\"SMOMethodType\":\"{0}\"", collection.Rows[i]["methodType"]);
-							sb.AppendFormat(",\"Properties\":\"{0}\"", collection.Rows[i]["Properties"]);
-							sb.AppendFormat(",\"Parameters\":\"{0}\"", collection.Rows[i]["Parameters"]);
-							sb.AppendFormat(",\"ProcessInstanceID\":\"{0}\"", row["ProcessInstanceID"]);
+							sb.AppendFormat("\"Name\":\"{0}\"", UtilityTemplates.UsersHandler.JsonText(collection.Rows[i]["objectName"]));
+							sb.AppendFormat(",\"DisplayName\":\"{0}\"", UtilityTemplates.UsersHandler.JsonText(collection.Rows[i]["displayName"]));
+							sb.AppendFormat(",\"Value1\":\"{0}\"", UtilityTemplates.UsersHandler.JsonText(collection.Rows[i]["value1"]));
+							sb.AppendFormat(",\"Value2\":\"{0}\"", UtilityTemplates.UsersHandler.JsonText(collection.Rows[i]["value2"]));
+							sb.AppendFormat(",\"Value3\":\"{0}\"", UtilityTemplates.UsersHandler.JsonText(collection.Rows[i]["value3"]));
+							sb.AppendFormat(",\"SMOMethodType\":\"{0}\"", UtilityTemplates.UsersHandler.JsonText(collection.Rows[i]["methodType"]));
+							sb.AppendFormat(",\"Properties\":\"{0}\"", UtilityTemplates.UsersHandler.JsonText(collection.Rows[i]["Properties"]));
+							sb.AppendFormat(",\"Parameters\":\"{0}\"", UtilityTemplates.UsersHandler.JsonText(collection.Rows[i]["Parameters"]));
+							sb.AppendFormat(",\"ProcessInstanceID\":\"{0}\"", UtilityTemplates.UsersHandler.JsonText(row["ProcessInstanceID"]));
 							// Placeholders are filled after the loop, once hasNextPage is known
 							// for the whole page.
 							sb.Append(",\"count\":[ITEMCOUNT]");
@@ -101,7 +101,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Grids
 						sb.AppendFormat(",\"SMOMethodType\":\"{0}\"", "");
 						sb.AppendFormat(",\"Properties\":\"{0}\"", "");
 						sb.AppendFormat(",\"Parameters\":\"{0}\"", "");
-						sb.AppendFormat(",\"ProcessInstanceID\":\"{0}\"", row["ProcessInstanceID"]);
+						sb.AppendFormat(",\"ProcessInstanceID\":\"{0}\"", UtilityTemplates.UsersHandler.JsonText(row["ProcessInstanceID"]));
 						sb.Append(",\"count\":[ITEMCOUNT]");
 						sb.Append(",\"pagecount\":[PAGECOUNT]");
 						sb.Append(",\"hasNextPage\":[HASNEXTPAGE]");
@@ -114,9 +114,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Grids
 				if(sb.Length > 2)
 					sb.Remove(sb.Length - 1, 1);
 				sb.Append("]");
-				// Backslashes are doubled across the whole text before the placeholders are
-				// filled, so the filled values are not touched by this.
-				sb.Replace(@"\", @"\\");
+				// Values are escaped as they are written, so the filled placeholders are not
+				// touched by that escaping.
 				sb.Replace("[ITEMCOUNT]", "\"" + int.MaxValue + "\"");
                 // The item count is fixed at int.MaxValue, so the page count is derived from it,
                 // e.g. pageSize 10 gives 214748364. A pageSize of 0 throws here and the catch
@@ -131,6 +130,11 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Grids
                 // Any failure, including unparsable paging fields or a bad query, yields an empty
                 // JSON array.
                 context.Response.Write("[]");
+            }
+            finally
+            {
+                if (row != null)
+                    row.Close();
             }
 		}
 
