@@ -49,7 +49,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
             string[] stringArray = smartProperties.Split(new char[] { ';' });
             string[] stringArray2 = smartParameters.Split(new char[] { ';' });
 
-            SmartObjectReader reader;
+            SmartObjectReader reader = null;
            var dt =new DataTable();
             try
             {
@@ -166,8 +166,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
                         pageOptions.PageSize = pagesize;
 
                         var pageOptionscount = new ExecuteListReaderOptions { OmitRecordsAffected = false };
-                        pageOptionscount.PageNumber = newIndex;
-                        pageOptionscount.PageSize = pagesize + 1;
+                        pageOptionscount.PageNumber = newIndex + 1;
+                        pageOptionscount.PageSize = pagesize;
                
                         {
                             var dtFinal = new DataTable();
@@ -175,7 +175,9 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
                             {
                                 case "list":
                                     dt = client.ExecuteListDataTable(smo, pageOptions);
-                                    dtFinal = client.ExecuteListDataTable(smo, pageOptionscount);
+                                    var nextPage = client.ExecuteListDataTable(smo, pageOptionscount);
+                                    dtFinal = dt.Copy();
+                                    if (nextPage.Rows.Count > 0) dtFinal.ImportRow(nextPage.Rows[0]);
                                     reader = client.ExecuteListReader(smo, pageOptions);
                                     break;
                                 case "read":
@@ -312,6 +314,10 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
                     strbuilderNoMethod.Append("}]");
 
                     context.Response.Write(strbuilderNoMethod.ToString());
+                }
+                finally
+                {
+                    if (reader != null) reader.Close();
                 }
             }
             catch 
