@@ -107,11 +107,11 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
                     // when there is no backslash.
                     string[] groupNameSplits = w[2].ToString().Split('\\');
                     objectStr.Append("{");
-                    objectStr.AppendFormat("\"FQN\":\"{0}\",", w[0]);
-                    objectStr.AppendFormat("\"Name\":\"{0}\",", w[1]);
-                    objectStr.AppendFormat("\"Description\":\"{0}\",", w[3]);
-                    objectStr.AppendFormat("\"DisplayName\":\"{0}\",", groupNameSplits.Length > 1 ? groupNameSplits[1] : groupNameSplits[0]);
-                    objectStr.AppendFormat("\"Email\":\"{0}\",", w[4]);
+                    objectStr.AppendFormat("\"FQN\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[0]));
+                    objectStr.AppendFormat("\"Name\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[1]));
+                    objectStr.AppendFormat("\"Description\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[3]));
+                    objectStr.AppendFormat("\"DisplayName\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(groupNameSplits.Length > 1 ? groupNameSplits[1] : groupNameSplits[0]));
+                    objectStr.AppendFormat("\"Email\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[4]));
                     objectStr.AppendFormat("\"Manager\":\"{0}\",", string.Empty);
                     objectStr.AppendFormat("\"ObjectSID\":\"{0}\"", string.Empty);
                     objectStr.Append("},");
@@ -126,7 +126,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
             }
             objectStr.Append("]");
 
-            objectStr.Replace(@"\", @"\\");
             context.Response.Write(objectStr.ToString());
         }
 
@@ -152,9 +151,9 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
                 var sValue = new ValueExpression(textFilter, PropertyType.String);
                 userManagementObject.ListMethods["GetGroups"].Parameters["LabelName"].Value = currentUser;
                 userManagementObject.MethodToExecute = "GetGroups";
-                // With a filter token the list method runs with an optional GroupName filter; an
-                // unknown token still runs it, just without a filter.
-                if (filterToken != null)
+                // With a filter token and a non-empty text filter the list method runs with an
+                // optional GroupName filter; an unknown token still runs it, just without a filter.
+                if (filterToken != null && textFilter != string.Empty)
                 {
                     switch (filterToken.ToUpperInvariant())
                     {
@@ -191,13 +190,13 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
             foreach (DataRow w in tbl.Rows)
             {
                 objectStr.Append("{");
-                objectStr.AppendFormat("\"FQN\":\"{0}\",", w[0]);
-                objectStr.AppendFormat("\"Name\":\"{0}\",", w[1]);
-                objectStr.AppendFormat("\"Description\":\"{0}\",", w[2]);
-                objectStr.AppendFormat("\"DisplayName\":\"{0}\",", w[3]);
-                objectStr.AppendFormat("\"Email\":\"{0}\",", w[4]);
-                objectStr.AppendFormat("\"Manager\":\"{0}\",", w[5]);
-                objectStr.AppendFormat("\"ObjectSID\":\"{0}\"", w[6]);
+                objectStr.AppendFormat("\"FQN\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[0]));
+                objectStr.AppendFormat("\"Name\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[1]));
+                objectStr.AppendFormat("\"Description\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[2]));
+                objectStr.AppendFormat("\"DisplayName\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[3]));
+                objectStr.AppendFormat("\"Email\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[4]));
+                objectStr.AppendFormat("\"Manager\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[5]));
+                objectStr.AppendFormat("\"ObjectSID\":\"{0}\"", UtilityTemplates.UsersHandler.JsonText(w[6]));
                 objectStr.Append("},");
             }
             if (objectStr.Length > 2)
@@ -206,7 +205,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
             }
             objectStr.Append("]");
 
-            objectStr.Replace(@"\", @"\\");
             context.Response.Write(objectStr.ToString());
         }
 
@@ -292,24 +290,24 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
             foreach (DataRow w in tblu.Rows)
             {
                 objectStr.Append("{");
-                objectStr.AppendFormat("\"FQN\":\"{0}\",", w[0]);
-                objectStr.AppendFormat("\"Name\":\"{0}\",", w[1]);
-                objectStr.AppendFormat("\"Description\":\"{0}\",", w[2]);
-                objectStr.AppendFormat("\"DisplayName\":\"{0}\",", w[3]);
-                objectStr.AppendFormat("\"Email\":\"{0}\",", w[4]);
-                objectStr.AppendFormat("\"Manager\":\"{0}\",", w[5]);
-                objectStr.AppendFormat("\"ObjectSID\":\"{0}\"", w[6]);
+                objectStr.AppendFormat("\"FQN\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[0]));
+                objectStr.AppendFormat("\"Name\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[1]));
+                objectStr.AppendFormat("\"Description\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[2]));
+                objectStr.AppendFormat("\"DisplayName\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[3]));
+                objectStr.AppendFormat("\"Email\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[4]));
+                objectStr.AppendFormat("\"Manager\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[5]));
+                objectStr.AppendFormat("\"ObjectSID\":\"{0}\"", UtilityTemplates.UsersHandler.JsonText(w[6]));
                 objectStr.Append("},");
             }
             foreach (DataRow w in tblg.Rows)
             {
                 string[] groupNameSplits = w[2].ToString().Split('\\');
                 objectStr.Append("{");
-                objectStr.AppendFormat("\"FQN\":\"{0}\",", w[0] + "[Group]");
-                objectStr.AppendFormat("\"Name\":\"{0}\",", w[1]);
-                objectStr.AppendFormat("\"Description\":\"{0}\",", w[3]);
-                objectStr.AppendFormat("\"DisplayName\":\"{0}\",", groupNameSplits.Length > 1 ? groupNameSplits[1] : groupNameSplits[0]);
-                objectStr.AppendFormat("\"Email\":\"{0}\",", w[4]);
+                objectStr.AppendFormat("\"FQN\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[0] + "[Group]"));
+                objectStr.AppendFormat("\"Name\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[1]));
+                objectStr.AppendFormat("\"Description\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[3]));
+                objectStr.AppendFormat("\"DisplayName\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(groupNameSplits.Length > 1 ? groupNameSplits[1] : groupNameSplits[0]));
+                objectStr.AppendFormat("\"Email\":\"{0}\",", UtilityTemplates.UsersHandler.JsonText(w[4]));
                 objectStr.AppendFormat("\"Manager\":\"{0}\",", string.Empty);
                 objectStr.AppendFormat("\"ObjectSID\":\"{0}\"", string.Empty);
                 objectStr.Append("},");
@@ -320,9 +318,9 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
             }
             objectStr.Append("]");
 
-            objectStr.Replace(@"\", @"\\");
             context.Response.Write(objectStr.ToString());
         }
+
 
         /// <summary>
         /// Doubles single quotes so a value stays inside a quoted SQL literal, for example O'Neil
