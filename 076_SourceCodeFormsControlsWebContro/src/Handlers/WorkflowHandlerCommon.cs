@@ -62,7 +62,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers
             const string query = "SELECT * FROM UMUser.Get_Group_Users Having LabelName = @LabelNameFilter AND Group_name = @GroupNameFilter";
             var parameters = new List<DbParameter>();
             parameters.Add(new SqlParameter("@LabelNameFilter", groupname[0]));
-            parameters.Add(new SqlParameter("@GroupNameFilter", group));
+            parameters.Add(new SqlParameter("@GroupNameFilter", groupname.Length > 1 ? group.Substring(groupname[0].Length + 1) : group));
 
             var result = client.ExecuteSQLQueryDataTable(query, parameters.ToArray());
 
