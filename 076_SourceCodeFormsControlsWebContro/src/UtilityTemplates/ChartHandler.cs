@@ -161,6 +161,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.UtilityTemplates
             ColumnSeries serie1 = new ColumnSeries();
             serie1.DataFieldY = "data";
             serie1.Name = "name1";
+            this.chart1.PlotArea.Series.Add(serie1);
         }
 
         /// <summary>
