@@ -34,9 +34,9 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.UtilityTemplates
         var itemsCopy = new List<XElement>(itemsElement.Elements());
         foreach (var item in itemsCopy)
         {
-          // Only the display name is lowered, so search text that has capital letters never
-          // matches; an empty search text keeps every entry.
-          if (!item.Element("DisplayName").Value.ToLower().Contains(searchText))
+          // Both the display name and the search text are lowered, so matching ignores case;
+          // an empty search text keeps every entry.
+          if (!item.Element("DisplayName").Value.ToLower().Contains(searchText.ToLower()))
             item.Remove();
         }
       }
