@@ -484,7 +484,9 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.UtilityTemplates
 		}
         public void renderControl(Control control, HtmlTextWriter writer)
         {
-            foreach (Control c in control.Controls)
+            Control[] children = new Control[control.Controls.Count];
+            control.Controls.CopyTo(children, 0);
+            foreach (Control c in children)
             {
                 if (c.Controls.Count > 0)
                 {
