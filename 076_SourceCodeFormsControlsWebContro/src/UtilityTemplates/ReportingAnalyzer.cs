@@ -88,12 +88,12 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.UtilityTemplates
             var parentFullName = string.Join("\\", procParts.Take(procParts.Length - 1));
 
             // A value with no backslash is a bare activity name. The parent then comes from
-            // FullProcName, and the activity path is that name with ActivityName appended
-            // directly, with no separator added.
+            // FullProcName, and the activity path is that name and ActivityName joined by a
+            // backslash.
             if (procParts.Length < 2)
             {
                 parentFullName = control.Properties["FullProcName"];
-                procedureFullName = parentFullName + control.Properties["ActivityName"];
+                procedureFullName = parentFullName + "\\" + control.Properties["ActivityName"];
             }
             var wrkflwProcess = new WorkflowProcess()
             {
