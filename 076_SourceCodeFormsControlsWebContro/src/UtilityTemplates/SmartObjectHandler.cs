@@ -76,7 +76,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.UtilityTemplates
                     {
                         try
                         {
-                            sb.AppendFormat("\"" + prop.Name + "\":\"{0}\",", prop.Value);
+                            sb.AppendFormat("\"" + prop.Name + "\":\"{0}\",", UsersHandler.JsonText(prop.Value));
                         }
                         catch
                         {
@@ -91,7 +91,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.UtilityTemplates
                     if (sb.Length > 2)
                         sb.Remove(sb.Length - 1, 1);
                     sb.Append("]");
-                    sb.Replace("\\", "\\\\");
                     context.Response.Write(sb.ToString());
                 }
                 else
@@ -120,15 +119,15 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.UtilityTemplates
                         string columns = string.Empty;
 
                         //Calculating total page count
-                        int pagecount = (dt.Rows.Count /  5);
-                        pagecount = pagecount + ((dt.Rows.Count % 5) == 0 ? 0 : 1);
+                        int pagecount = (dt.Rows.Count /  PageSize);
+                        pagecount = pagecount + ((dt.Rows.Count % PageSize) == 0 ? 0 : 1);
 
 
                         foreach (SmartProperty prop in Object.Properties)
                        {
                             try
                             {
-                                sb.AppendFormat("\""+prop.Name+"\":\"{0}\",", dr[j]);
+                                sb.AppendFormat("\""+prop.Name+"\":\"{0}\",", UsersHandler.JsonText(dr[j]));
                             }
                             catch
                             {
@@ -144,10 +143,10 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.UtilityTemplates
                         sb.Append(",\"pagecount\":\"" + pagecount + "\"");
                         sb.Append("},");
                     }
+                    dr.Close();
                     if (sb.Length > 2)
                         sb.Remove(sb.Length - 1, 1);
                     sb.Append("]");
-                    sb.Replace("\\", "\\\\");
                     totalCount = dt.Rows.Count;
                     sb.Replace("[COUNT]", totalCount.ToString());
                     context.Response.Write(sb.ToString());
