@@ -538,10 +538,14 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyDocument
                 // New code for dynamic services
                 string serviceDetails = MainApplication.SelectSingleNode(activityWizardDetails.Root, "Event/EventPageDetails/WebServiceURL").Value.ToString();
                 // A relative service path is made absolute against the application root. An
-                // address that already starts with "http" is not assigned to the browser here.
+                // address that already starts with "http" is assigned to the browser as it stands.
                 if (!serviceDetails.ToLower().StartsWith("http"))
                 {
                     SharePointBrowser.WebServiceAddressUrl = MainApplication.MainApplicationControl.RootURL + serviceDetails;
+                }
+                else
+                {
+                    SharePointBrowser.WebServiceAddressUrl = serviceDetails;
                 }
 
                 if (MainApplication.SelectSingleNode(activityWizardDetails.Root, "/Event/EventItemProperties/Property/Property[Name='TargetProcessFieldName']/Value") != null)
