@@ -393,6 +393,10 @@ namespace SourceCode.WebDesigner.Designer.Events.CopyListItem
                 {
                     SharePointBrowser.WebServiceAddressUrl = where.MainApplication.MainApplicationControl.RootURL + inputUrl;
                 }
+                else
+                {
+                    SharePointBrowser.WebServiceAddressUrl = inputUrl;
+                }
 
                 notAllowedNode = where.MainApplication.SelectSingleNode(XDocument.Parse(activity.WizardEventXml).Root, "/Event/EventPageDetails/NotAllowedAfterInternalEventData");
                 //Get the related event information
