@@ -34,6 +34,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 		private XElement savedXMLTempFieldValues = null;
 		private XDocument docEventMetaDataFields = null;
 		private XDocument docSPFieldsXML = null;
+		private bool _saveFieldsFailed = false;
 		bool windowClosed = false;
 		private Panel _dragPanel;
 		public CreateDocSetPage1 _page1;
@@ -147,21 +148,24 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 			XElement tmpSP = null;
 			try
 			{
-				// Any Fields element already stored under MetaDataDetail is removed before the
-				// fresh one is added, so the event XML never holds two Fields sets after repeated
-				// saves.
-				tmpUI = MainApplication.SelectSingleNode(_page1.docWizardEventXML.Root, "/Event/EventItemProperties/Property/Property[Name='MetaDataDetail']/Value/Fields") as XElement;
-				if (tmpUI != null)
-				{
-					tmpUI.Remove();
-				}
 				// Passing true strips each Format node from the saved fields, so the configuration
 				// written to the activity carries only the values. If nothing was entered, this
 				// returns null and no Fields element is added.
 				tmpSP = SaveTempFieldValues(true);
-				if (tmpSP != null)
+				if (!_saveFieldsFailed)
 				{
-					((XElement)MainApplication.SelectSingleNode(_page1.docWizardEventXML.Root, "/Event/EventItemProperties/Property/Property[Name='MetaDataDetail']/Value")).Add(tmpSP);
+					// Any Fields element already stored under MetaDataDetail is removed before the
+					// fresh one is added, so the event XML never holds two Fields sets after repeated
+					// saves.
+					tmpUI = MainApplication.SelectSingleNode(_page1.docWizardEventXML.Root, "/Event/EventItemProperties/Property/Property[Name='MetaDataDetail']/Value/Fields") as XElement;
+					if (tmpUI != null)
+					{
+						tmpUI.Remove();
+					}
+					if (tmpSP != null)
+					{
+						((XElement)MainApplication.SelectSingleNode(_page1.docWizardEventXML.Root, "/Event/EventItemProperties/Property/Property[Name='MetaDataDetail']/Value")).Add(tmpSP);
+					}
 				}
 				// The whole page-1 event document is serialized here, so any change page 1 made to
 				// docWizardEventXML is written out together with the field values.
@@ -594,6 +598,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 		private XElement SaveTempFieldValues(bool RemoveFormatNode)
 		{
 			XElement tmpEle = null;
+			_saveFieldsFailed = false;
 
 			try
 			{
@@ -655,6 +660,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 			}
 			catch (Exception ex)
 			{
+				_saveFieldsFailed = true;
 				if (!windowClosed)
 				{
                     MainPage.ShowMessage(ex.Message, false);
