@@ -406,10 +406,14 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
                 }
                 string webAdd = MainApplication.SelectSingleNode(doc.Root, @"Event/EventPageDetails/WebServiceURL").Value.ToString();
                 // A relative web service address is made absolute with the application root; an
-                // address starting with "http" keeps the browser's own setting.
+                // address starting with "http" is used as saved.
                 if (!webAdd.ToLower().StartsWith("http"))
                 {
                     SharePointBrowser.WebServiceAddressUrl = MainApplication.MainApplicationControl.RootURL + webAdd;
+                }
+                else
+                {
+                    SharePointBrowser.WebServiceAddressUrl = webAdd;
                 }
 
                 // Called last so the browser starts with every saved value and setting already in
