@@ -53,6 +53,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
         private Panel _dragPanel;
         private XElement savedXMLTempFieldValues;
 		private XDocument docSPFieldsXML;
+		private bool _saveFieldsFailed = false;
         #endregion
 		public CreateListItemPage2()
 		{
@@ -140,12 +141,12 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
                 // The process field name always gets the "WD_" prefix; an empty expression text
                 // still yields "WD_", so item is never empty.
                 string item = "WD_" + MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value;
+                string oldItem = propertyValueWizardEventVariableName.Value;
                 propertyValueWizardEventVariableName.Value =item;
                 propertyValueListFolder.Value = _page1.SharePointBrowser.Folder;
 
-                // The name read back here is the same one just stored in item, so this condition
-                // is never true with the code as shown and the rename below does not run.
-                if ((item != string.Empty) && (item != "WD_"+MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value))
+                // The rename below runs only when the new name differs from the one saved before.
+                if ((item != string.Empty) && (item != oldItem))
                 {	// rename in process all those wizard's of this type 
                     _dropCheckedLines = new List<EventedList<Line>>();
                     renameContentFieldInProcess(_activity.Lines, "WD_"+MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value, _activity.Name);
@@ -156,12 +157,12 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
 				fieldNameValue2.Value = item;
 
 
-                // Old metadata Fields are removed before new ones are added, so saved values never
-                // accumulate across repeated applies.
-                contentTypeFieldsNode = MainApplication.SelectSingleNode(docWizardEventXMLContentCallLocal.Root, "/Event/EventItemProperties/Property/Property[Name='MetaDataDetail']/Value/Fields");
-				if ((contentTypeFieldsNode != null)) { contentTypeFieldsNode.Remove(); };//remove any old data fields
 				//create content types fields node and save to event xml
 				ContentTypeFields = SaveTempFieldValues(true);
+                // Old metadata Fields are removed before new ones are added, so saved values never
+                // accumulate across repeated applies; they are kept when saving the fields failed.
+                contentTypeFieldsNode = MainApplication.SelectSingleNode(docWizardEventXMLContentCallLocal.Root, "/Event/EventItemProperties/Property/Property[Name='MetaDataDetail']/Value/Fields");
+				if ((contentTypeFieldsNode != null) && !_saveFieldsFailed) { contentTypeFieldsNode.Remove(); };//remove any old data fields
 				if ((ContentTypeFields != null))
 				{
 					contentTypeNode = MainApplication.SelectSingleNode(docWizardEventXMLContentCallLocal.Root, "/Event/EventItemProperties/Property/Property[Name='MetaDataDetail']/Value");
@@ -396,10 +397,9 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
                     if (propertyValueWizardEventVariableName_local != null) propertyValueWizardEventVariableName_local = null;
                     if (fieldNameValueLocal != null) fieldNameValueLocal = null;
                     if (docWizardEventXMLContentCallLocal != null) docWizardEventXMLContentCallLocal = null;
-                    // The finally clears _dropCheckedLines after the outermost list is handled,
-                    // and also inside nested calls, so a later Contains on the cleared list
-                    // throws; callers must set a new list before each walk.
-                    if (_dropCheckedLines != null) _dropCheckedLines = null;
+                    // The finally clears _dropCheckedLines after the outermost list is handled;
+                    // callers must set a new list before each walk.
+                    if (_dropCheckedLines != null && _dropCheckedLines[0] == lines) _dropCheckedLines = null;
                 }
             }
 		}
@@ -852,6 +852,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
         private XElement SaveTempFieldValues(bool RemoveFormatNode)
         {
             XElement XMLDataFields = null;
+            _saveFieldsFailed = false;
             try
             {
                 //this code is going to save the values into a temp xml from the controls before every ok and apply is press
@@ -918,6 +919,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
             }
             catch (Exception ex)
             {
+                _saveFieldsFailed = true;
                 if (!windowClosed)
                 {
                     Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(ex.Message, false);
