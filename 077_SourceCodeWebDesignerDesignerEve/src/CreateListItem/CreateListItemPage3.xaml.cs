@@ -567,7 +567,8 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
         #region IEventWizardControl sub-procedures
         /// <summary>
         /// Builds a Fields element holding only the fields that have a non-empty value. It returns
-        /// null when no field has a value, and also on any exception. docSPFieldsXML must already
+        /// null when no field has a value, and also on any exception unless RemoveFormatNode is
+        /// true, when the exception is passed to the caller. docSPFieldsXML must already
         /// be loaded, so this needs generateControls to have succeeded. Adding eventField, which
         /// already has a parent, puts a copy into Fields. The Value change and any Format removal
         /// are made on the node in docSPFieldsXML before that, so they remain on it for later
@@ -585,8 +586,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
                 foreach (XElement eventField in docSPFieldsXML.Root.Elements())
                 {
                     // Both datatype and id attributes are required. A missing one makes .Value
-                    // throw a NullReferenceException, which is caught below and turns the whole
-                    // result into null.
+                    // throw a NullReferenceException, which is handled by the catch below.
                     string m_dataType = eventField.Attributes().FirstOrDefault(a => a.Name.LocalName == "datatype").Value.ToString().ToLower();
                     string m_id = eventField.Attributes().FirstOrDefault(a => a.Name.LocalName == "id").Value.ToString();
 
@@ -602,7 +602,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
                             // A dateonly field holding a literal (not a simple expression) is
                             // parsed and stored as a long date, so "2010-03-05 14:30" becomes the
                             // long date form of 5 March 2010, with the time dropped. Text that
-                            // DateTime.Parse cannot read throws, and the method returns null.
+                            // DateTime.Parse cannot read throws to the catch below.
                             if (eventField.Element("Format").Value.ToLower() == "dateonly" && !newValue.Contains("<Expression Simple=\"True\""))
                             {
                                 //then we need to strip the time off the date
@@ -648,6 +648,9 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
             }
             catch (Exception ex)
             {
+                // When applying to the activity, the caller reports the error and keeps the stored values.
+                if (RemoveFormatNode)
+                    throw;
                 if (!windowClosed)
                     MainPage.ShowMessage(ex.Message, false);
                 return null;
@@ -717,6 +720,10 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
 
 
                 activity.WizardEventXml = docWorkingWizardEventXML.ToString();
+
+                // Without fetched fields there are no current values, so the stored ones are kept.
+                if (docSPFieldsXML == null)
+                    return;
 
                 docEventWizardInfo = XDocument.Parse(activity.WizardEventXml);
                 XElement eventMetaDataDetailValueFieldsOld = MainApplication.SelectSingleNode(docEventWizardInfo.Root, "/Event/EventItemProperties/Property/Property[Name='MetaDataDetail']/Value/Fields");
