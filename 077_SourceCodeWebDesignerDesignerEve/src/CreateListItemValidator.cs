@@ -58,13 +58,18 @@ namespace SourceCode.WebDesigner.Designer.Events
                 XDocument wizardXml = null;
                 try
                 {
+                    // Without wizard XML there is no process field to compare, so there is no conflict.
+                    if (string.IsNullOrEmpty(activity.WizardEventXml)) return string.Empty;
                     wizardXml = XDocument.Parse(activity.WizardEventXml);
                     string errormessage = string.Empty;
                     // Stored in a field because checkProcessFieldNameExists compares every other
                     // activity's WizardEventName against it; it must be set before that call.
                     wizardEventName = activity.WizardEventName;
 
-                    string processField = MainApplication.SelectSingleNode(wizardXml.Root, "/Event/EventItemProperties/Property/Property[Name='ProcessFieldName']/Value").Value.ToString();
+                    var processFieldNode = MainApplication.SelectSingleNode(wizardXml.Root, "/Event/EventItemProperties/Property/Property[Name='ProcessFieldName']/Value");
+                    // Without a ProcessFieldName value there is nothing to compare, so there is no conflict.
+                    if (processFieldNode == null) return string.Empty;
+                    string processField = processFieldNode.Value.ToString();
 
                     if (checkProcessFieldNameExists(processField, activity.Name))
                         errormessage = Resources.ValidationContentFieldExistsInProcess.Replace("{0}", activity.DisplayName).Replace("{1}", processField.Replace("WD_", ""));
