@@ -258,11 +258,17 @@ namespace SourceCode.WebDesigner.Designer.Events
 			}
 			set
 			{
-				// The value is passed to the Select(object data) overload, so it goes through
-				// matching rather than being assigned directly.
+				// An item is selected directly. Null goes to the Select(object data) overload,
+				// which only clears the marks, and then the selection is emptied.
 				if (_selectedItem != value)
 				{
-					Select(value);
+					if (value != null)
+						Select(value);
+					else
+					{
+						Select((object)value);
+						_selectedItem = null;
+					}
 				}
 			}
 		}
