@@ -648,6 +648,9 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
 					}
 
                     Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(strError, false);
+					Loader.StopAnimation();
+					_isLoading = false;
+					disableRectangle.Visibility = System.Windows.Visibility.Collapsed;
 				}
 				else
 				{
@@ -734,6 +737,12 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
                         //Set to the selected Item (needed for dropdown" selection)
                         createContentType = cboContentType.SelectedItemData.ToString();
 					}
+					else
+					{
+						Loader.StopAnimation();
+						_isLoading = false;
+						disableRectangle.Visibility = System.Windows.Visibility.Collapsed;
+					}
 				}
 
 			}
@@ -783,6 +792,7 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
 					catch
 					{
                         createListSPSUrl = MainApplication.SelectSingleNode(doc.Root, "/Properties/Property[Name='SPSUrl']/Value").Value;
+						createSPSUrlXML = createListSPSUrl;
 					}
 
 					try
@@ -793,6 +803,7 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
 					catch
 					{
                         createListName = MainApplication.SelectSingleNode(doc.Root, "/Properties/Property[Name='ListName']/Value").Value;
+						createListNameXML = createListName;
 					}
 
                     createContentType = MainApplication.SelectSingleNode(doc.Root, "/Properties/Property[Name='ContentType']/Value").Value;
