@@ -14,8 +14,8 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
     public class EditListItemValidator : IEventWizardValidator
     {
         /// <summary>
-        /// Fails when every step that could supply the item is already in the not-allowed set,
-        /// meaning each candidate item was deleted earlier; only then is the creation check
+        /// Fails when the step that supplies the selected item is in the not-allowed set,
+        /// meaning that item was deleted earlier; only then is the creation check
         /// skipped.
         /// </summary>
         public string Validate(Process process, Activity activity)
@@ -47,18 +47,9 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
 
                 notAllowedAfterInternalEventData = generalHelper.NotAllowedAfterInternalEventData(activity.FromLines, XDocument.Parse(activity.WizardEventXml));
 
-                bool hasAfterItem = false;
-
-                // One related event outside the not-allowed set is enough, e.g. three candidates
-                // with two deleted still passes.
-                foreach (KeyValuePair<string, string> s in relatedEvents)
-                {
-                    if (!notAllowedAfterInternalEventData.ContainsKey(s.Key))
-                    {
-                        hasAfterItem = true;
-                        break;
-                    }
-                }
+                // Only the selected item counts; other related events outside the not-allowed set
+                // do not make a deleted selection pass.
+                bool hasAfterItem = !notAllowedAfterInternalEventData.ContainsKey(requiredInternalEventDataInList);
 
                 if (!hasAfterItem)
                     return Resources.ValidationNotAllowedEditAfterDelete.Replace("{0}", activity.DisplayName);
