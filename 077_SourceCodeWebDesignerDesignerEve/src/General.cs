@@ -120,18 +120,18 @@ namespace SourceCode.WebDesigner.Designer.Events
                             {
                                 if (MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='TargetProcessFieldName']/Value") != null)
                                 {
-                                    list.Add(child.From.Name.ToString().Replace("{", "").Replace("}", ""), MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='TargetProcessFieldName']/Value").Value.ToString().Replace("WD_",""));
+                                    list[child.From.Name.ToString().Replace("{", "").Replace("}", "")] = MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='TargetProcessFieldName']/Value").Value.ToString().Replace("WD_","");
                                 }
                             }
                             else
                             {
                                 if (MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='ProcessFieldName']/Value") != null)
                                 {
-                                    list.Add(child.From.Name.ToString().Replace("{", "").Replace("}", ""), MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='ProcessFieldName']/Value").Value.ToString().Replace("WD_", ""));
+                                    list[child.From.Name.ToString().Replace("{", "").Replace("}", "")] = MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='ProcessFieldName']/Value").Value.ToString().Replace("WD_", "");
                                 }
                                 else if (MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property[Name='Destination']") != null)
                                 {
-                                    list.Add(child.From.Name.ToString().Replace("{", "").Replace("}", ""), MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property[Name='Destination']/FieldName").Value.ToString().Replace("WD_", ""));
+                                    list[child.From.Name.ToString().Replace("{", "").Replace("}", "")] = MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property[Name='Destination']/FieldName").Value.ToString().Replace("WD_", "");
                                 }
                             }
                         }
@@ -148,18 +148,18 @@ namespace SourceCode.WebDesigner.Designer.Events
                         {
                             if (MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='TargetProcessFieldName']/Value") != null)
                             {
-                                list.Add(child.From.Name.ToString().Replace("{", "").Replace("}", ""), MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='TargetProcessFieldName']/Value").Value.ToString().Replace("WD_", ""));
+                                list[child.From.Name.ToString().Replace("{", "").Replace("}", "")] = MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='TargetProcessFieldName']/Value").Value.ToString().Replace("WD_", "");
                             }
                         }
                         else
                         {
                             if (MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='ProcessFieldName']/Value") != null)
                             {
-                                list.Add(child.From.Name.ToString().Replace("{", "").Replace("}", ""), MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='ProcessFieldName']/Value").Value.ToString().Replace("WD_", ""));
+                                list[child.From.Name.ToString().Replace("{", "").Replace("}", "")] = MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='ProcessFieldName']/Value").Value.ToString().Replace("WD_", "");
                             }
                             else if (MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property[Name='Destination']") != null)
                             {
-                                list.Add(child.From.Name.ToString().Replace("{", "").Replace("}", ""), MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property[Name='Destination']/FieldName").Value.ToString().Replace("WD_", ""));
+                                list[child.From.Name.ToString().Replace("{", "").Replace("}", "")] = MainApplication.SelectSingleNode(XDocument.Parse(child.From.WizardEventXml).Root, "/Event/EventItemProperties/Property[Name='Destination']/FieldName").Value.ToString().Replace("WD_", "");
                             }
                         }
                     }
@@ -851,6 +851,38 @@ namespace SourceCode.WebDesigner.Designer.Events
                                                     string ContentFieldName = MainApplication.SelectSingleNode(XElement.Parse(child.From.WizardEventXml), "/Event/EventItemProperties/Property[Name='Destination']/FieldName").Value;
                                                     string TargetSiteUrl = MainApplication.SelectSingleNode(XElement.Parse(child.From.WizardEventXml), "/Event/EventItemProperties/Property[Name='SiteUrl']/Value").Value;
                                                     string TargetLibraryName = MainApplication.SelectSingleNode(XElement.Parse(child.From.WizardEventXml), "/Event/EventItemProperties/Property[Name='SharePointList']/Value").Value;
+
+                                                    contentFielddetail = new StringBuilder();
+                                                    contentFielddetail.Append("<ContentFieldDetail>"); 
+                                                    contentFielddetail.Append("<ContentFieldName>");
+                                                    contentFielddetail.Append(ContentFieldName);
+                                                    contentFielddetail.Append("</ContentFieldName>"); 
+                                                    contentFielddetail.Append("<TargetSiteUrl>");
+                                                    contentFielddetail.Append(TargetSiteUrl);
+                                                    contentFielddetail.Append("</TargetSiteUrl>"); 
+                                                    contentFielddetail.Append("<TargetLibraryName>");
+                                                    contentFielddetail.Append(TargetLibraryName);
+                                                    contentFielddetail.Append("</TargetLibraryName>"); 
+                                                    contentFielddetail.Append("</ContentFieldDetail>"); 
+
+                                                    if (!list.Keys.Contains(Convert.ToString(contentFielddetail)))
+                                                    {
+                                                        list.Add(Convert.ToString(contentFielddetail), ContentFieldName.Replace("WD_", ""));
+                                                    }
+                                                }
+                                            }
+                                        }
+                                        else
+                                        if (child.From.WizardEventName.ToLower() == "createdocument" || child.From.WizardEventName.ToLower() == "convertdocuments")
+                                        {
+                                            if (MainApplication.SelectSingleNode(XElement.Parse(child.From.WizardEventXml), "/Event/EventItemProperties/Property[Name='ReferenceFieldName']") != null)
+                                            {
+                                                string contentfieldValue = MainApplication.SelectSingleNode(XElement.Parse(child.From.WizardEventXml), "/Event/EventItemProperties/Property[Name='ReferenceFieldName']/Value").Value;
+                                                if (!list.Keys.Contains(contentfieldValue))
+                                                {
+                                                    string ContentFieldName = MainApplication.SelectSingleNode(XElement.Parse(child.From.WizardEventXml), "/Event/EventItemProperties/Property[Name='ReferenceFieldName']/Value").Value;
+                                                    string TargetSiteUrl = MainApplication.SelectSingleNode(XElement.Parse(child.From.WizardEventXml), "/Event/EventItemProperties/Property[Name='OutputSharePointUrl']/Value").Value;
+                                                    string TargetLibraryName = MainApplication.SelectSingleNode(XElement.Parse(child.From.WizardEventXml), "/Event/EventItemProperties/Property[Name='OutputLibraryName']/Value").Value;
 
                                                     contentFielddetail = new StringBuilder();
                                                     contentFielddetail.Append("<ContentFieldDetail>"); 
