@@ -319,10 +319,10 @@ namespace SourceCode.WebDesigner.Designer.Events.MailEvent
                 {
                     if (string.Compare(lines[i].From.WizardEventName, strSplitEvent[cnt], StringComparison.CurrentCultureIgnoreCase) == 0)
                     {
-                        // Dictionary.Add throws on a duplicate key, so two matching steps reached
-                        // with the same activity name abort the whole walk, unlike the list walk,
-                        // which checks the key before adding.
-                        list.Add(lines[i].From.Name.ToString().Replace("{", "").Replace("}", ""), lines[i].From.DisplayName);
+                        // A matching step reached along more than one path is recorded once, as
+                        // in the list walk, which also checks the key before adding.
+                        if (!list.ContainsKey(lines[i].From.Name.ToString().Replace("{", "").Replace("}", "")))
+                            list.Add(lines[i].From.Name.ToString().Replace("{", "").Replace("}", ""), lines[i].From.DisplayName);
                     }
                 }
                 // The walk follows incoming lines backward, so it covers every step upstream of
@@ -514,13 +514,13 @@ namespace SourceCode.WebDesigner.Designer.Events.MailEvent
             {
                 // These lookups read the XML loaded by Initialize, not the edited values, so Cc
                 // and Bcc are checked only when the matching property node already existed at load
-                // time; otherwise .Parent throws a null reference.
+                // time; one that finishing adds carries no validation rule.
                 sbErrors.Append(oValidations.validateProperties(MainApplication.SelectSingleNode(this._activityXML.Root, "/Event/EventItemProperties/Property[Name='From']").Parent, mailControl.From, Events.Resources.MailRequiredFrom));
                 sbErrors.Append(oValidations.validateProperties(MainApplication.SelectSingleNode(this._activityXML.Root, "/Event/EventItemProperties/Property[Name='To']").Parent, mailControl.To, Events.Resources.MailRequiredTo));
 
-                if (mailControl.Cc != "")
+                if (mailControl.Cc != "" && MainApplication.SelectSingleNode(this._activityXML.Root, "/Event/EventItemProperties/Property[Name='Cc']") != null)
                     sbErrors.Append(oValidations.validateProperties(MainApplication.SelectSingleNode(this._activityXML.Root, "/Event/EventItemProperties/Property[Name='Cc']").Parent, mailControl.Cc, ""));
-                if (mailControl.Bcc != "")
+                if (mailControl.Bcc != "" && MainApplication.SelectSingleNode(this._activityXML.Root, "/Event/EventItemProperties/Property[Name='Bcc']") != null)
                     sbErrors.Append(oValidations.validateProperties(MainApplication.SelectSingleNode(this._activityXML.Root, "/Event/EventItemProperties/Property[Name='Bcc']").Parent, mailControl.Bcc, ""));
                 // The From count check always runs, even when the required From check above has
                 // already failed, so both messages can appear.
