@@ -415,12 +415,16 @@ namespace SourceCode.WebDesigner.Designer.Events.MoveDocument
                 }
 
                 // A relative web service URL is prefixed with RootURL, for example "/svc" becomes
-                // RootURL + "/svc". A value starting with "http" in any case is not assigned here.
+                // RootURL + "/svc". A value starting with "http" in any case is used as it is.
                 string wfixmlwebserviceurl = MainApplication.SelectSingleNode(wizXML.Root, "Event/EventPageDetails/WebServiceURL").Value.ToString();
 
 				if (!wfixmlwebserviceurl.ToLower().StartsWith("http"))
 				{
 					SharePointBrowser.WebServiceAddressUrl = MainApplication.MainApplicationControl.RootURL + wfixmlwebserviceurl;
+                }
+                else
+                {
+                    SharePointBrowser.WebServiceAddressUrl = wfixmlwebserviceurl;
                 }
                 
                 General gn = new General();
@@ -456,11 +460,6 @@ namespace SourceCode.WebDesigner.Designer.Events.MoveDocument
                     selectedFieldRefName = MainApplication.SelectSingleNode(
                                                            XDocument.Parse(activity.WizardEventXml).Root, 
                                                            "/Event/EventPageDetails/RequiredInternalEventDataValue").Value;
-                }
-                else if (string.Equals("document", contextType, 
-                                       StringComparison.OrdinalIgnoreCase))
-                {
-                    selectedFieldRefName = "WFIProcessField";
                 }
 
                 notAllowedAfters = null;
