@@ -179,8 +179,9 @@ namespace SourceCode.WebDesigner.Designer.Events.SetDataFields
         }
 
         /// <summary>
-        /// Rebuilds elMappingCollection from the ticked rows. It returns false when no row has both
-        /// a tick and a non-empty value, or when ValidateFields reports an error.
+        /// Rebuilds elMappingCollection from the ticked rows. It returns false when a row cannot be
+        /// read, when no row has both a tick and a non-empty value, or when ValidateFields reports
+        /// an error.
         /// </summary>
         public bool TryFinish()
         {
@@ -252,6 +253,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SetDataFields
             catch (Exception ex)
             {
                 MainPage.ShowMessage(ex.Message, false);
+                return false;
             }
 
             if (!blnMapingCreated)
@@ -374,9 +376,9 @@ namespace SourceCode.WebDesigner.Designer.Events.SetDataFields
             EventedListItemAddedEventArgs<DataField> e)
         {
             StringBuilder builder = new StringBuilder();
-            // The name and type are joined into XML without escaping, so a name containing a
-            // quote, '<' or '&' makes XElement.Parse throw.
-            builder.Append("<Field id=\"" + e.Value.Name + "\" required=\"False\" datatype=\"" + e.Value.Type + "\" type=\"" + e.Value.Type + "\" ><Title>" + e.Value.Name + "</Title><Name>" + e.Value.Name + "</Name><Type>" + e.Value.Type + "</Type><Value></Value>");
+            // The name and type are escaped before they are joined into XML, so a name containing
+            // a quote, '<' or '&' still parses.
+            builder.Append("<Field id=\"" + EscapeXml(e.Value.Name) + "\" required=\"False\" datatype=\"" + EscapeXml(e.Value.Type) + "\" type=\"" + EscapeXml(e.Value.Type) + "\" ><Title>" + EscapeXml(e.Value.Name) + "</Title><Name>" + EscapeXml(e.Value.Name) + "</Name><Type>" + EscapeXml(e.Value.Type) + "</Type><Value></Value>");
             builder.AppendLine("</Field>");
             _dataFieldsXml.Element("DataFields").Add(XElement.Parse(builder.ToString()));
             this.ObjectListBoxMetaData.AddItem(XElement.Parse(builder.ToString()), false, false);
@@ -402,7 +404,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SetDataFields
                 for (int i = 0; i < process.DataFields.Count; i++)
                 {
                     StringBuilder fieldBuilder = new StringBuilder();
-                    fieldBuilder.Append("<Field id=\"" + process.DataFields[i].Name + "\" required=\"False\" datatype=\"" + process.DataFields[i].Type + "\" type=\"" + process.DataFields[i].Type + "\" ><Title>" + process.DataFields[i].Name + "</Title><Name>" + process.DataFields[i].Name + "</Name><Type>" + process.DataFields[i].Type + "</Type><Value></Value>");
+                    fieldBuilder.Append("<Field id=\"" + EscapeXml(process.DataFields[i].Name) + "\" required=\"False\" datatype=\"" + EscapeXml(process.DataFields[i].Type) + "\" type=\"" + EscapeXml(process.DataFields[i].Type) + "\" ><Title>" + EscapeXml(process.DataFields[i].Name) + "</Title><Name>" + EscapeXml(process.DataFields[i].Name) + "</Name><Type>" + EscapeXml(process.DataFields[i].Type) + "</Type><Value></Value>");
                     fieldBuilder.AppendLine("</Field>");
                     this.ObjectListBoxMetaData.AddItem(XElement.Parse(fieldBuilder.ToString()), false, false);
                     builder.AppendLine(fieldBuilder.ToString());
@@ -451,6 +453,12 @@ namespace SourceCode.WebDesigner.Designer.Events.SetDataFields
 
         }
         #endregion
+
+        private static string EscapeXml(object value)
+        {
+            string text = Convert.ToString(value);
+            return text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;");
+        }
 
         private void UserControl_Loaded(System.Object sender, System.Windows.RoutedEventArgs e)
         {
