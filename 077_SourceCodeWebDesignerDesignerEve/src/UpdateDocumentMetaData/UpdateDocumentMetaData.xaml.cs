@@ -226,7 +226,7 @@ namespace SourceCode.WebDesigner.Designer.Events.UpdateDocumentMetaData
 
 			#region Main code block
 			//Generating xml to add as Fields in Metadta
-			foreach (XElement xmlElement in docSPFieldsXML.Root.Elements())
+			foreach (XElement xmlElement in docSPFieldsXML == null ? Enumerable.Empty<XElement>() : docSPFieldsXML.Root.Elements())
 			{
 				dataType = xmlElement.Attributes().FirstOrDefault(a => a.Name.LocalName == "datatype").Value.ToString().ToLower();
 				fieldID = xmlElement.Attributes().FirstOrDefault(a => a.Name.LocalName == "id").Value.ToString();
@@ -248,7 +248,15 @@ namespace SourceCode.WebDesigner.Designer.Events.UpdateDocumentMetaData
 								// they cannot be parsed as dates.
 								if(xmlElement.Element("Format").Value.ToLower() == "dateonly" && !strFieldValue.Contains("<Expression Simple=\"True\""))
 								{
-									DateTime = System.DateTime.Parse(strFieldValue).ToLongDateString();
+									try
+									{
+										DateTime = System.DateTime.Parse(strFieldValue).ToLongDateString();
+									}
+									catch (FormatException ex)
+									{
+										MainPage.ShowMessage(ex.Message, false);
+										return false;
+									}
 								}
 
 								xmlElement.Element("Format").Remove();
