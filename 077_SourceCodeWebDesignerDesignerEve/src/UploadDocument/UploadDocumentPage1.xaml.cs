@@ -270,11 +270,14 @@ namespace SourceCode.WebDesigner.Designer.Events.UploadDocument
 
                     string serviceURL = MainApplication.SelectSingleNode(docActivitySaved.Root, "Event/EventPageDetails/WebServiceURL").Value.ToString();
                     // A relative service path is resolved against the application root. An
-                    // absolute http or https URL is left for the browser to use from its own
-                    // setting, because WebServiceAddressUrl is not assigned in that case.
+                    // absolute http or https URL is used as it is.
                     if (!serviceURL.ToLower().StartsWith("http"))
                     {
                         SharePointBrowser.WebServiceAddressUrl = MainApplication.MainApplicationControl.RootURL + serviceURL;
+                    }
+                    else
+                    {
+                        SharePointBrowser.WebServiceAddressUrl = serviceURL;
                     }
 
                     // Runs last so the browser starts with all saved values and headings already
