@@ -469,15 +469,13 @@ namespace SourceCode.WebDesigner.Designer.Events.UploadDocument
             Point startingReferencePoint = e.GetPosition(txtDocumentName);
             Point startingAttachmentPoint = e.GetPosition(txtAttachment);
             
-            if (startingReferencePoint.X > 0 && startingReferencePoint.X < this.ActualWidth)
+            if (startingReferencePoint.X > 0 && startingReferencePoint.X < txtDocumentName.ActualWidth
+                && startingReferencePoint.Y > 0 && startingReferencePoint.Y <= txtDocumentName.ActualHeight)
             {
-                if (startingReferencePoint.Y > 0 && startingReferencePoint.Y <= this.ActualHeight)
-                {
-                    result = txtDocumentName.OnDragOver(dragData, e);
-                }
-            } else if (startingAttachmentPoint.X > 0 && startingAttachmentPoint.X < this.ActualWidth)
+                result = txtDocumentName.OnDragOver(dragData, e);
+            } else if (startingAttachmentPoint.X > 0 && startingAttachmentPoint.X < txtAttachment.ActualWidth)
             {
-                if (startingAttachmentPoint.Y > 0 && startingAttachmentPoint.Y <= this.ActualHeight)
+                if (startingAttachmentPoint.Y > 0 && startingAttachmentPoint.Y <= txtAttachment.ActualHeight)
                 {
                     // Only InfoPathContext templates may be dropped on the attachment field. Other
                     // data over it returns null, which means the drop is refused.
