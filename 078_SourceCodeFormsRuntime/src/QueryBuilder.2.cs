@@ -104,7 +104,7 @@ namespace SourceCode.Forms.Runtime
             LEFT JOIN [Form].[ViewSource] vs ON vs.[ViewID] = v.[ID] AND vs.[ContextTypeID] = 0
             WHERE NOT (v.[IsCheckedOut] = 1 AND v.[CheckedOutBy] = @__UserID)
         ) [View]
-        ON [View].[ID] = [Object].[ViewID] AND [View].[IsCheckedOut] = [Object].[IsCheckedOut]";
+        ON [View].[ID] = [Object].[ViewID]";
 
         private const string RELATED_VIEW_OBJECT_JOIN = @"
         INNER JOIN
@@ -143,7 +143,7 @@ namespace SourceCode.Forms.Runtime
         (
             SELECT f.[ID], f.[TypeID], f.[LayoutID], f.[ThemeID], f.[Name], f.[DisplayName], f.[Description], 
             CASE WHEN cat.[Path] IS NULL THEN cat.[DisplayName] ELSE cat.[Path] + '\' + cat.[DisplayName] END as [CategoryPath],
-            f.[Style], f.[Properties], f.[Parameters], f.[CreatedBy], f.[CreatedDate], f.[ModifiedBy], f.[ModifiedDate], f.[Version],CAST(1 as bit) AS [IsCheckedOut],f.[CheckedOutBy],f.[RenderVersion], -1 As [Permissions] FROM [Form].[Form_Design] f
+            f.[Styles], f.[Properties], f.[Parameters], f.[CreatedBy], f.[CreatedDate], f.[ModifiedBy], f.[ModifiedDate], f.[Version],CAST(1 as bit) AS [IsCheckedOut],f.[CheckedOutBy],f.[RenderVersion], -1 As [Permissions] FROM [Form].[Form_Design] f
             LEFT JOIN [Category].[Data] AS dat ON dat.[Guid] = f.[ID]
             LEFT JOIN [Category].[Category] AS cat ON dat.[CategoryId] = cat.[ID]
             WHERE (f.[CheckedOutBy] = @__UserID)
@@ -152,7 +152,7 @@ namespace SourceCode.Forms.Runtime
 
             SELECT f.[ID], f.[TypeID], f.[LayoutID], f.[ThemeID], f.[Name], f.[DisplayName], f.[Description], 
             CASE WHEN cat.[Path] IS NULL THEN cat.[DisplayName] ELSE cat.[Path] + '\' + cat.[DisplayName] END as [CategoryPath],
-            f.[Style], f.[Properties], f.[Parameters], f.[CreatedBy], f.[CreatedDate], f.[ModifiedBy], f.[ModifiedDate], f.[Version], f.[IsCheckedOut], f.[CheckedOutBy],f.[RenderVersion], -1 As [Permissions] FROM [Form].[Form] f
+            f.[Styles], f.[Properties], f.[Parameters], f.[CreatedBy], f.[CreatedDate], f.[ModifiedBy], f.[ModifiedDate], f.[Version], f.[IsCheckedOut], f.[CheckedOutBy],f.[RenderVersion], -1 As [Permissions] FROM [Form].[Form] f
             LEFT JOIN [Category].[Data] AS dat ON dat.[Guid] = f.[ID]
             LEFT JOIN [Category].[Category] AS cat ON dat.[CategoryId] = cat.[ID]
             WHERE NOT (f.[IsCheckedOut] = 1 AND f.[CheckedOutBy] = @__UserID)
@@ -599,8 +599,8 @@ namespace SourceCode.Forms.Runtime
         }
 
         /// <summary>
-        /// The group version of the column mapping. It has no StyleProfile cases, so grouping by a
-        /// StyleProfile property throws here even though GetRelatedType accepts it.
+        /// The group version of the column mapping. Every group property that GetRelatedType
+        /// accepts has a case here.
         /// </summary>
         internal static string GetColumn(GroupProperty property)
         {
@@ -692,6 +692,24 @@ namespace SourceCode.Forms.Runtime
                     return "[Process].[Name]";
                 case GroupProperty.ProcessMethod:
                     return "[Process].[Method]";
+                case GroupProperty.StyleProfileGuid:
+                    return "[StyleProfile].[ID]";
+                case GroupProperty.StyleProfileName:
+                    return "[StyleProfile].[Name]";
+                case GroupProperty.StyleProfileDescription:
+                    return "[StyleProfile].[Description]";
+                case GroupProperty.StyleProfileCreatedBy:
+                    return "[StyleProfile].[CreatedBy]";
+                case GroupProperty.StyleProfileCreatedDate:
+                    return "[StyleProfile].[CreatedDate]";
+                case GroupProperty.StyleProfileModifiedBy:
+                    return "[StyleProfile].[ModifiedBy]";
+                case GroupProperty.StyleProfileModifiedDate:
+                    return "[StyleProfile].[ModifiedDate]";
+                case GroupProperty.StyleProfileIsCheckedOut:
+                    return "[StyleProfile].[IsCheckedOut]";
+                case GroupProperty.StyleProfileCheckedOutBy:
+                    return "[StyleProfile].[CheckedOutBy]";
                 default:
                     throw new NotSupportedException(SR.GetString("ErrorGroupPropertyNotSupported", property));
             }
@@ -767,6 +785,10 @@ namespace SourceCode.Forms.Runtime
                 case SortProperty.FormIsOffline:
                 case SortProperty.FormIsGenerated:
                 case SortProperty.FormIsUserModified:
+                case SortProperty.FormDisplayName:
+                case SortProperty.FormCategoryPath:
+                case SortProperty.FormIsInternal:
+                case SortProperty.FormIsSystem:
                     return RelatedTypes.Form;
                 case SortProperty.ProcessName:
                 case SortProperty.ProcessMethod:
@@ -787,6 +809,10 @@ namespace SourceCode.Forms.Runtime
                 case SortProperty.ViewIsOffline:
                 case SortProperty.ViewIsGenerated:
                 case SortProperty.ViewIsUserModified:
+                case SortProperty.ViewDisplayName:
+                case SortProperty.ViewCategoryPath:
+                case SortProperty.ViewIsInternal:
+                case SortProperty.ViewIsSystem:
                         return RelatedTypes.View;
                 case SortProperty.StyleProfileGuid:
                 case SortProperty.StyleProfileVersion:
@@ -828,6 +854,15 @@ namespace SourceCode.Forms.Runtime
                 case GroupProperty.FormModifiedDate:
                 case GroupProperty.FormIsCheckedOut:
                 case GroupProperty.FormCheckedOutBy:
+                case GroupProperty.FormCategoryPath:
+                case GroupProperty.FormFlags:
+                case GroupProperty.FormIsAnonymous:
+                case GroupProperty.FormIsInternal:
+                case GroupProperty.FormIsSystem:
+                case GroupProperty.FormIsApplication:
+                case GroupProperty.FormIsOffline:
+                case GroupProperty.FormIsGenerated:
+                case GroupProperty.FormIsUserModified:
                     return RelatedTypes.Form;
                 case GroupProperty.ProcessName:
                 case GroupProperty.ProcessMethod:
@@ -843,6 +878,15 @@ namespace SourceCode.Forms.Runtime
                 case GroupProperty.ViewModifiedDate:
                 case GroupProperty.ViewIsCheckedOut:
                 case GroupProperty.ViewCheckedOutBy:
+                case GroupProperty.ViewCategoryPath:
+                case GroupProperty.ViewFlags:
+                case GroupProperty.ViewIsAnonymous:
+                case GroupProperty.ViewAllowStandalone:
+                case GroupProperty.ViewIsInternal:
+                case GroupProperty.ViewIsSystem:
+                case GroupProperty.ViewIsOffline:
+                case GroupProperty.ViewIsGenerated:
+                case GroupProperty.ViewIsUserModified:
                     return RelatedTypes.View;
                 case GroupProperty.StyleProfileGuid:
                 case GroupProperty.StyleProfileName:
@@ -1169,7 +1213,8 @@ namespace SourceCode.Forms.Runtime
                 case ResultType.StyleProfile:
                     return String.Format(CultureInfo.InvariantCulture, AUTHORIZATION_SELECT_RESULTS, AUTHORIZATION_STYLEPROFILE_CLASS, rights, ((criteria.Groupers.Count > 0 ? "[__Group], " : "") + GetCteColumns(resultType)));
                 default:
-                    return "SELECT (SELECT MAX([Results].[__RowNumber]) FROM [Results]) [__TotalResults], [Results].* FROM [Results]";
+                    return @", [Results] AS (SELECT * FROM [Query])
+        SELECT (SELECT MAX([Results].[__RowNumber]) FROM [Results]) [__TotalResults], [Results].* FROM [Results]";
             }
         }
 
