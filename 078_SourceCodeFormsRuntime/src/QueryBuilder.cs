@@ -95,8 +95,7 @@ namespace SourceCode.Forms.Runtime
         ON [Form].[ID] = [FormView].[FormID] AND [Form].[IsCheckedOut] = [FormView].[IsCheckedOut]";
 
         /// <summary>
-        /// Joins each object row to the view that uses it, matching design rows to design rows
-        /// through IsCheckedOut.
+        /// Joins each object row to the view that uses it, matching on the view ID.
         /// </summary>
         private const string RELATED_OBJECT_VIEW_JOIN = @"
         INNER JOIN
@@ -119,7 +118,7 @@ namespace SourceCode.Forms.Runtime
             LEFT JOIN [Form].[ViewSource] vs ON vs.[ViewID] = v.[ID] AND vs.[ContextTypeID] = 0
             WHERE NOT (v.[IsCheckedOut] = 1 AND v.[CheckedOutBy] = @__UserID)
         ) [View]
-        ON [View].[ID] = [Object].[ViewID] AND [View].[IsCheckedOut] = [Object].[IsCheckedOut]";
+        ON [View].[ID] = [Object].[ViewID]";
 
         /// <summary>
         /// Joins a view to its sources with SourceTypeID 0. The checked-out state must match, so a
@@ -162,7 +161,7 @@ namespace SourceCode.Forms.Runtime
         (
             SELECT f.[ID], f.[TypeID], f.[LayoutID], f.[ThemeID], f.[Name], f.[DisplayName], f.[Description], 
             CASE WHEN cat.[Path] IS NULL THEN cat.[DisplayName] ELSE cat.[Path] + '\' + cat.[DisplayName] END as [CategoryPath],
-            f.[Style], f.[Properties], f.[Parameters], f.[CreatedBy], f.[CreatedDate], f.[ModifiedBy], f.[ModifiedDate], f.[Version],CAST(1 as bit) AS [IsCheckedOut],f.[CheckedOutBy],f.[RenderVersion], -1 As [Permissions] FROM [Form].[Form_Design] f
+            f.[Styles], f.[Properties], f.[Parameters], f.[CreatedBy], f.[CreatedDate], f.[ModifiedBy], f.[ModifiedDate], f.[Version],CAST(1 as bit) AS [IsCheckedOut],f.[CheckedOutBy],f.[RenderVersion], -1 As [Permissions] FROM [Form].[Form_Design] f
             LEFT JOIN [Category].[Data] AS dat ON dat.[Guid] = f.[ID]
             LEFT JOIN [Category].[Category] AS cat ON dat.[CategoryId] = cat.[ID]
             WHERE (f.[CheckedOutBy] = @__UserID)
@@ -171,7 +170,7 @@ namespace SourceCode.Forms.Runtime
 
             SELECT f.[ID], f.[TypeID], f.[LayoutID], f.[ThemeID], f.[Name], f.[DisplayName], f.[Description], 
             CASE WHEN cat.[Path] IS NULL THEN cat.[DisplayName] ELSE cat.[Path] + '\' + cat.[DisplayName] END as [CategoryPath],
-            f.[Style], f.[Properties], f.[Parameters], f.[CreatedBy], f.[CreatedDate], f.[ModifiedBy], f.[ModifiedDate], f.[Version], f.[IsCheckedOut], f.[CheckedOutBy],f.[RenderVersion], -1 As [Permissions] FROM [Form].[Form] f
+            f.[Styles], f.[Properties], f.[Parameters], f.[CreatedBy], f.[CreatedDate], f.[ModifiedBy], f.[ModifiedDate], f.[Version], f.[IsCheckedOut], f.[CheckedOutBy],f.[RenderVersion], -1 As [Permissions] FROM [Form].[Form] f
             LEFT JOIN [Category].[Data] AS dat ON dat.[Guid] = f.[ID]
             LEFT JOIN [Category].[Category] AS cat ON dat.[CategoryId] = cat.[ID]
             WHERE NOT (f.[IsCheckedOut] = 1 AND f.[CheckedOutBy] = @__UserID)
@@ -540,9 +539,9 @@ namespace SourceCode.Forms.Runtime
                 case FilterProperty.LinkVersion:
                     return "[Link].[Version]";
                 case FilterProperty.LinkDescription:
-                    return "[Link].[Name]";
-                case FilterProperty.LinkName:
                     return "[Link].[DisplayName]";
+                case FilterProperty.LinkName:
+                    return "[Link].[Name]";
                 case FilterProperty.LinkCategoryPath:
                     return "[Link].[CategoryPath]";
                 case FilterProperty.LinkCreatedBy:
@@ -1475,7 +1474,8 @@ namespace SourceCode.Forms.Runtime
 
                 default:
                     // Without an authorisation step, the total is taken as the highest row number.
-                    return @"SELECT (SELECT MAX([Results].[__RowNumber]) FROM [Results]) [__TotalResults], [Results].* FROM [Results]";
+                    return @", [Results] AS (SELECT * FROM [Query])
+        SELECT (SELECT MAX([Results].[__RowNumber]) FROM [Results]) [__TotalResults], [Results].* FROM [Results]";
             }
         }
 
