@@ -562,8 +562,8 @@ namespace SourceCode.Forms.Runtime
 				foreach (var form in this.GetForms(userName, null, criteria, 1L << 25).Forms)
 				{
 					// Names are matched with string.Equals, which is case-sensitive. Only the
-					// first context with a matching name receives the Guid.
-					var context = results.FirstOrDefault(c => c.ContextType == ContextType.Form && c.Name.Equals(form.Name));
+					// first context still without a Guid and with a matching name receives it.
+					var context = results.FirstOrDefault(c => c.ContextType == ContextType.Form && c.Guid == Guid.Empty && string.Equals(c.Name, form.Name));
 					if (context != null)
 						context.Guid = form.Guid;
 				}
@@ -578,7 +578,7 @@ namespace SourceCode.Forms.Runtime
 				// Same rights value as the form lookup above.
 				foreach (var view in this.GetViews(userName, null, criteria, 1L << 25).Views)
 				{
-					var context = results.FirstOrDefault(c => c.ContextType == ContextType.View && c.Name.Equals(view.Name));
+					var context = results.FirstOrDefault(c => c.ContextType == ContextType.View && c.Guid == Guid.Empty && string.Equals(c.Name, view.Name));
 					if (context != null)
 						context.Guid = view.Guid;
 				}
