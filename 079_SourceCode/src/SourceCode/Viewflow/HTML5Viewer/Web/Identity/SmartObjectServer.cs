@@ -36,16 +36,30 @@ namespace SourceCode.Viewflow.HTML5Viewer.Web.Identity
             connectionString = GetConnectionString(false);
 
             var identity = System.Web.HttpContext.Current.User.Identity;
-            //if its not a Claims Identity, then impersonate
-            if (!IdentityHelper.IsClaimsIdentity(identity))
+            //if its a Windows identity and not a Claims Identity, then impersonate
+            if (!IdentityHelper.IsClaimsIdentity(identity) && identity is WindowsIdentity)
             {
-                // Impersonation stays active for this object's whole lifetime and is only undone
-                // in Dispose, so this object must always be disposed.
+                // Impersonation stays active for this object's whole lifetime and is undone in
+                // Dispose, or at once when the connection cannot be opened, so this object must
+                // always be disposed.
                 wic = ((WindowsIdentity)identity).Impersonate();
             }
-            server = new SourceCode.SmartObjects.Client.SmartObjectClientServer();
-            server.Connection = server.CreateConnection();
-            server.Connection.Open(connectionString);
+            try
+            {
+                server = new SourceCode.SmartObjects.Client.SmartObjectClientServer();
+                server.Connection = server.CreateConnection();
+                server.Connection.Open(connectionString);
+            }
+            catch
+            {
+                if (wic != null)
+                {
+                    wic.Undo();
+                    wic.Dispose();
+                    wic = null;
+                }
+                throw;
+            }
         }
 
 
