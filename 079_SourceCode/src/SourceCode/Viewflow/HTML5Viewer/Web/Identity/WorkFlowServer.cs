@@ -82,7 +82,16 @@ namespace SourceCode.Viewflow.HTML5Viewer.Web.Identity
                 conn.Open(string.Format("{0}:{1}", _HostName, _WFPort));
                 
             }
-            catch { throw; }
+            catch
+            {
+                if (wic != null)
+                {
+                    wic.Undo();
+                    wic.Dispose();
+                    wic = null;
+                }
+                throw;
+            }
         }
        public void Dispose()
         {
