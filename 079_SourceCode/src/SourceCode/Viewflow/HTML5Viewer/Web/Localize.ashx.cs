@@ -39,7 +39,19 @@ namespace SourceCode.Viewflow.HTML5Viewer.Web
         {
             // Only the first Accept-Language entry is used. CreateSpecificCulture turns a neutral
             // name such as "fr" into a specific culture.
-            CultureInfo culture = CultureInfo.CreateSpecificCulture(context.Request.UserLanguages[0]);
+            CultureInfo culture = CultureInfo.CurrentUICulture;
+            string[] userLanguages = context.Request.UserLanguages;
+            if (userLanguages != null && userLanguages.Length > 0 && !string.IsNullOrEmpty(userLanguages[0]))
+            {
+                try
+                {
+                    culture = CultureInfo.CreateSpecificCulture(userLanguages[0]);
+                }
+                catch (ArgumentException)
+                {
+                    // unknown culture name: keep the default culture
+                }
+            }
 
             //Get the Title resource key value
             object rsObj = HttpContext.GetGlobalResourceObject("ViewFlow"
