@@ -188,7 +188,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime
                         {
                             if (String.IsNullOrEmpty(controlValueString))
                             {
-                                controlValue = pinfo.GetValue(_K2Configuration, null);
+                                controlValue = pinfo.GetValue(_K2Configuration, null) ?? String.Empty;
                                 // String array properties are flattened with joinValues.
                                 if (controlValue.GetType().BaseType == typeof(System.Array))
                                 {
@@ -201,10 +201,12 @@ namespace SourceCode.Workflow.SmartWizards.Runtime
                             }
                             else
                             {
-                                controlValue = pinfo.GetValue(_K2Configuration, null);
+                                controlValue = pinfo.GetValue(_K2Configuration, null) ?? String.Empty;
                                 if (controlValue.GetType().BaseType == typeof(System.Array))
                                 {
-                                    controlValueString = joinValues(controlValue as string[]);
+                                    string joined = joinValues(controlValue as string[]);
+                                    if (!String.IsNullOrEmpty(joined))
+                                        controlValueString += ";" + joined;
                                     continue;
                                 }
                                 if (!String.IsNullOrEmpty(controlValue.ToString()))
@@ -216,7 +218,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime
                         else
                         {
                             object o = pinfo.GetValue(_K2Configuration, null);
-                            pinfo = o.GetType().GetProperty(propertyName);
+                            pinfo = o == null ? null : o.GetType().GetProperty(propertyName);
 
                             if (pinfo != null)
                             {
@@ -710,7 +712,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime
                     {
                         // DO not need to open the connection
                         PopulateReference(ir_load_systemName, ir_save_name, methodXpn);
-                        return;
+                        continue;
                     }
 
                     // SmartObject connection
@@ -1034,12 +1036,12 @@ namespace SourceCode.Workflow.SmartWizards.Runtime
                     if (smartMethod.InputProperties.Contains(possiblePropertyName))
                     {
                         // Load fills the input only while it is still empty. When MappingProperty
-                        // is given, the value comes from the stored property of that name rather
-                        // than from the same name.
+                        // is given, the value comes from the stored property of that name when it
+                        // is stored, and otherwise from the same name.
                         if (((propertyValuesToLoad.Keys.Contains(possiblePropertyName)) || (propertyValuesToLoad.Keys.Contains(possiblePropertyMapping))) &&
                             (String.IsNullOrEmpty(smartMethod.InputProperties[possiblePropertyName].Value)))
                         {
-                            if (!string.IsNullOrEmpty(possiblePropertyMapping))
+                            if (!string.IsNullOrEmpty(possiblePropertyMapping) && propertyValuesToLoad.Keys.Contains(possiblePropertyMapping))
                             {
                                 smartMethod.InputProperties[possiblePropertyName].Value = propertyValuesToLoad[possiblePropertyMapping].Value;
                             }
