@@ -151,7 +151,7 @@ namespace SourceCode.Workflow.SmartWizards.Framework
         {
             // The system name is matched in braces, "{name}", the tokenized form used in the
             // layout's Reference entries.
-            XPathNodeIterator nodeIterator = this._xpathnavigator.SelectChildren("/SmartWizard/References/Reference[@SystemName='{" + textBox.Name + "}']", "");
+            XPathNodeIterator nodeIterator = this._xpathnavigator.Select("/SmartWizard/References/Reference[@SystemName='{" + textBox.Name + "}']");
             while (nodeIterator.MoveNext())
             {
                 if (ItemReferences.Base.Utilities.ItemReferenceExists(this.ItemReferencesXmlField.Value, textBox.Name))
