@@ -189,6 +189,7 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                             using (var memStream = new MemoryStream())
                             {
                                 System.Drawing.Icon.FromHandle(Resource.PlaceHolder16.GetHicon()).Save(memStream);
+                                memStream.Position = 0;
                                 image16.BeginInit();
                                 image16.StreamSource = memStream;
                                 image16.EndInit();
