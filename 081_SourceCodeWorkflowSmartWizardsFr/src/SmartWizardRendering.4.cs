@@ -180,9 +180,9 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                 {
                     initialControl.Visibility = Visibility.Collapsed;
                     _untoggledControlsToIgnore.Add(initialControl);
-                    // InitialControls hidden here are added to the control set but taken out of
-                    // the name set, so the two sets do not always match.
-                    _untoggledControlsToIgnoreNames.Remove(initialControl.Name);
+                    // InitialControls hidden here are added to both the control set and the
+                    // name set, so the two sets match.
+                    _untoggledControlsToIgnoreNames.Add(initialControl.Name);
                 }
             }
             else
