@@ -213,7 +213,7 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                         // both treated as generated types.
                         if (doRequiredPropertiesCheck == false || Type.ToLower() != "autoguid" && Type.ToLower() != "autonumber")
                             returnobj.Add(fd);
-                        else if ((string.IsNullOrEmpty(methodtype) || methodtype.ToLower().Equals("create") && methodtype.ToLower().Equals("update")) || isReturnMapping)
+                        else if ((string.IsNullOrEmpty(methodtype) || !methodtype.ToLower().Equals("list") && !methodtype.ToLower().Equals("create")) || isReturnMapping)
                             returnobj.Add(fd);
                     }
 
