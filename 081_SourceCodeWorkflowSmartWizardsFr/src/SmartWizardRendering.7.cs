@@ -802,9 +802,16 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                         // This worker is always at the head of the queue, so removing the head
                         // removes it. The next worker, if any, starts only after this, so two
                         // mappings never run at the same time.
-                        _eventsQueue.Dequeue();
+                        bool queueEmpty;
+                        lock (_eventsQueue)
+                        {
+                            _eventsQueue.Dequeue();
+                            queueEmpty = _eventsQueue.Count == 0;
+                            if (!queueEmpty)
+                                _eventsQueue.Peek().RunWorkerAsync();
+                        }
 
-                        if (_eventsQueue.Count == 0)
+                        if (queueEmpty)
                         {
                             if (!string.IsNullOrEmpty(_currentPageName))
                             {
@@ -815,8 +822,6 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                                  }), null);
                             }
                         }
-                        else
-                            _eventsQueue.Peek().RunWorkerAsync();
                     }
 
 
@@ -825,10 +830,13 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                 // Workers run one at a time in arrival order. Only the worker that finds the queue
                 // empty starts itself; each later one is started from the finally block of the
                 // worker ahead of it.
-                _eventsQueue.Enqueue(wk);
-                if (_eventsQueue.Count == 1)
+                lock (_eventsQueue)
                 {
-                    wk.RunWorkerAsync();
+                    _eventsQueue.Enqueue(wk);
+                    if (_eventsQueue.Count == 1)
+                    {
+                        wk.RunWorkerAsync();
+                    }
                 }
             }
 
