@@ -116,8 +116,20 @@ namespace SourceCode.Workflow.SmartWizards.Framework
             BackgroundWorker bw = new BackgroundWorker();
             // This clears the busy state once each worker completes, including one that failed.
             // The queue-empty branch in DoWork clears it a second time, but only after the last
-            // queued mapping.
-            bw.RunWorkerCompleted += delegate { dispatcher.Invoke(new Action(() => (_wizardpages[_currentPageName] as ISmartWizardPage).onBusyChanged(false, ""))); };
+            // queued mapping. A failed worker is removed from the queue here and the next one started.
+            bw.RunWorkerCompleted += (s, e) =>
+            {
+                dispatcher.Invoke(new Action(() => (_wizardpages[_currentPageName] as ISmartWizardPage).onBusyChanged(false, "")));
+                if (e.Error != null)
+                {
+                    lock (_eventsQueue)
+                    {
+                        _eventsQueue.Dequeue();
+                        if (_eventsQueue.Count > 0)
+                            _eventsQueue.Peek().RunWorkerAsync();
+                    }
+                }
+            };
             bw.DoWork += delegate
             {
                 string dataMappingNodeDetail = "/SmartWizard/DataMappings/DataMappingSet[@Name='" + mappingName + "']/DataMapping";
@@ -379,25 +391,34 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                 }
                 // Each worker removes itself from the head of the queue when its work ends, then
                 // starts the next queued worker. This makes only one mapping run at a time, in the
-                // order requested. If DoWork throws, this line is never reached, so the queue
-                // keeps the failed worker and no later mapping starts.
-                _eventsQueue.Dequeue();
-                if (_eventsQueue.Count == 0)
+                // order requested. If DoWork throws, this line is never reached, so the completed
+                // handler removes the failed worker and starts the next one.
+                bool queueEmpty;
+                lock (_eventsQueue)
+                {
+                    _eventsQueue.Dequeue();
+                    queueEmpty = _eventsQueue.Count == 0;
+                    if (!queueEmpty)
+                        _eventsQueue.Peek().RunWorkerAsync();
+                }
+                if (queueEmpty)
                 {
                     if (!string.IsNullOrEmpty(_currentPageName))
                     {
                         dispatcher.Invoke(new Action(() => (_wizardpages[_currentPageName] as ISmartWizardPage).onBusyChanged(false, string.Empty)));
                     }
                 }
-                else _eventsQueue.Peek().RunWorkerAsync();
             };
 
             // The worker is queued before the count check. A count of one means nothing else is
-            // running, so it starts now. Otherwise the worker ahead of it starts it from line 326
-            // when that one finishes.
-            _eventsQueue.Enqueue(bw);
-            if (_eventsQueue.Count == 1)
-                bw.RunWorkerAsync();
+            // running, so it starts now. Otherwise the worker ahead of it starts it at the end of
+            // its DoWork, or from its completed handler when it failed.
+            lock (_eventsQueue)
+            {
+                _eventsQueue.Enqueue(bw);
+                if (_eventsQueue.Count == 1)
+                    bw.RunWorkerAsync();
+            }
         }
         /// <summary>
         /// Searches the crumb tree depth-first. A crumb matches if its text equals the value, or
