@@ -87,11 +87,12 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                         SmartObjectExplorer expl = man.GetSmartObjects(smartObjectNames.Distinct().ToArray());
                         var m_Publish = SmartObjectDefinitionsPublish.Create(man.GetSmartObjectDefinitions(expl.SmartObjectList.Select(i => i.Guid).ToArray(), true));
 
-                        string[] sertypes = serviceSubTypeToFind.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                        string[] sertypes2 = serviceTypeToFind.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                        string[] sertypes = (serviceSubTypeToFind ?? string.Empty).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                        string[] sertypes2 = (serviceTypeToFind ?? string.Empty).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
-                        // The type pass must run before the subtype pass, because the subtype pass
-                        // only updates names already in the dictionary and never adds them.
+                        // The type pass must run before the subtype pass, because when service
+                        // types are given the subtype pass only updates names already in the
+                        // dictionary and never adds them.
                         foreach (string serType in sertypes2)
                         {
                             // Only the first service object of each execution block decides the
@@ -125,9 +126,9 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                                                         where so.ServiceObjectType == serObjType
                                                         select s)
                             {
-                                // Objects that match a subtype but none of the requested service
-                                // types are not added here.
-                                if (dict.ContainsKey(smartObject.Name))
+                                // When service types are given, objects that match a subtype but
+                                // none of those types are not added here.
+                                if (dict.ContainsKey(smartObject.Name) || sertypes2.Length == 0)
                                 {
                                     dict[smartObject.Name] = true; 
                                 }
