@@ -90,8 +90,8 @@ namespace SourceCode.Workflow.SmartWizards.Framework
 			// Use try/catch here too.
 			try
 			{
-				// The stream stays open after loading. RenderWizard treats a non-null _filestream
-				// as proof that a wizard is loaded.
+				// The stream stays open after loading. RenderWizard treats a non-null
+				// _xpathnavigator as proof that a wizard is loaded.
 				_filestream = new FileStream(fullWizardFilePath,
 				  FileMode.Open);
 
@@ -154,10 +154,10 @@ namespace SourceCode.Workflow.SmartWizards.Framework
 			_disposed = false;
 			if (!string.IsNullOrEmpty(wizardXml))
 			{
-				// The string is turned into bytes with the system default code page before
-				// parsing. This path never sets _filestream, so RenderWizard still throws "Wizard
-				// File Not Loaded" afterwards.
-				using (var reader = new MemoryStream(Encoding.Default.GetBytes(wizardXml)))
+				// The string is parsed directly as text, so an encoding named in its declaration
+				// is not applied. This path never sets _filestream; RenderWizard only needs the
+				// navigator.
+				using (var reader = new StringReader(wizardXml))
 				{
 					_xpathdocument = new XPathDocument(reader);
 					_xpathnavigator = _xpathdocument.CreateNavigator();
@@ -239,7 +239,7 @@ namespace SourceCode.Workflow.SmartWizards.Framework
 			lblWizardHeader = ((Label)(mainwindow.FindName("lblWizardHeader")));
 			txbWelcomePageFooterDescription = ((TextBlock)(mainwindow.FindName("txbWelcomePageFooterDescription")));
 			cntBody = ((ContentControl)(mainwindow.FindName("cntBody")));
-			if (_filestream == null)
+			if (_xpathnavigator == null)
 				throw new Exception("Wizard File Not Loaded..");
 			//wizardHeader
 			XPathNavigator headerNavigator = _xpathnavigator.SelectSingleNode(wizardHeader);
@@ -388,13 +388,12 @@ namespace SourceCode.Workflow.SmartWizards.Framework
 
 		/// <summary>
 		/// Reads names written as "{Name}" from InitialControls, makes those controls visible and
-		/// adds them to the toggle's initial set. Runs of the pattern that capture no name,
-		/// including empty matches, are skipped.
+		/// adds them to the toggle's initial set. Each "{Name}" is matched on its own.
 		/// </summary>
 		private void ProcessToggleButtonInitialControls(K2Toggle k2Toggle, XPathNavigator xPathNavigator)
 		{
 			string controlNameCaptureRegEx = @"(?<={)\w*(?=})";
-			string controlNameRegEx = @"({\w*})*";
+			string controlNameRegEx = @"{\w*}";
 			string toggleControlsContent = xPathNavigator.GetAttribute("InitialControls", "");
 			foreach (Match match in Regex.Matches(toggleControlsContent, controlNameRegEx))
 			{
@@ -421,7 +420,7 @@ namespace SourceCode.Workflow.SmartWizards.Framework
 		private void ProcessToggleButtonToggleControls(K2Toggle k2Toggle, XPathNavigator xPathNavigator)
 		{
 			string controlNameCaptureRegEx = @"(?<={)\w*(?=})";
-			string controlNameRegEx = @"({\w*})*";
+			string controlNameRegEx = @"{\w*}";
 			string toggleControlsContent = xPathNavigator.GetAttribute("ToggleControls", "");
 			foreach (Match match in Regex.Matches(toggleControlsContent, controlNameRegEx))
 			{
