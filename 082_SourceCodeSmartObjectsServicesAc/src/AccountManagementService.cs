@@ -159,13 +159,13 @@ namespace SourceCode.SmartObjects.Services.ActiveDirectoryAccountManagement
             }
             else
             {
-                // Only the first two labels are kept: "corp.example.com" yields domain "corp" and
-                // suffix "example", dropping "com".
+                // The first label is the domain and the rest form the suffix: "corp.example.com"
+                // yields domain "corp" and suffix "example.com".
                 var domainConfig = configItem["DefaultDomain"].ToString().Split('.');
                 if (domainConfig.Length > 1)
                 {
                     _defaultDomain = domainConfig[0];
-                    _defaultDomainSuffix = domainConfig[1];
+                    _defaultDomainSuffix = string.Join(".", domainConfig, 1, domainConfig.Length - 1);
                 }
                 else
                 {
