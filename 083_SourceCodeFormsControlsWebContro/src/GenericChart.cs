@@ -531,9 +531,9 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 
             if (this.State == ControlState.Design)
             {
-                // In design state the id is default(Guid). Every instance rendered in design state
-                // gets this same value, so it is not a per-control id.
-                Guid tmpId = default(Guid);
+                // In design state the id is a new Guid, so each instance rendered in design state
+                // gets its own value.
+                Guid tmpId = Guid.NewGuid();
                 strBuilder.AppendFormat("id='{0}'", tmpId);
             }
 
