@@ -288,6 +288,7 @@ namespace SourceCode.QA.SmartFormsTester.AJAX
     {
       var server = GetServer();
       var smartObject = server.GetSmartObject(guid);
+      server.Connection.Close();
 
       if (!string.IsNullOrEmpty(identifier))
       {
@@ -303,6 +304,7 @@ namespace SourceCode.QA.SmartFormsTester.AJAX
     {
       var server = GetServer();
       var smartObject = server.GetSmartObject(guid);
+      server.Connection.Close();
 
       foreach (var kvp in properties)
       {
@@ -317,31 +319,33 @@ namespace SourceCode.QA.SmartFormsTester.AJAX
     private SmartObjectCollection ExecuteSmartObjectList(Guid guid, string method, string identifier = "", string identifierValue = "")
     {
       var smartObject = PrepareSmartObject(guid, method, identifier, identifierValue);
-      var list = GetServer().ExecuteList(smartObject);
-
-      return list.SmartObjectsList;
+      var server = GetServer();
+      try { return server.ExecuteList(smartObject).SmartObjectsList; }
+      finally { server.Connection.Close(); }
     }
 
     private SmartObjectCollection ExecuteSmartObjectList(Guid guid, string method, Dictionary<string, string> properties)
     {
       var smartObject = PrepareSmartObject(guid, method, properties);
-      var list = GetServer().ExecuteList(smartObject);
-
-      return list.SmartObjectsList;
+      var server = GetServer();
+      try { return server.ExecuteList(smartObject).SmartObjectsList; }
+      finally { server.Connection.Close(); }
     }
 
     private SmartObject ExecuteSmartObjectScalar(Guid guid, string method, string identifier = "", string identifierValue = "")
     {
       var smartObject = PrepareSmartObject(guid, method, identifier, identifierValue);
-
-      return GetServer().ExecuteScalar(smartObject);
+      var server = GetServer();
+      try { return server.ExecuteScalar(smartObject); }
+      finally { server.Connection.Close(); }
     }
 
     private SmartObject ExecuteSmartObjectScalar(Guid guid, string method, Dictionary<string, string> properties)
     {
       var smartObject = PrepareSmartObject(guid, method, properties);
-
-      return GetServer().ExecuteScalar(smartObject);
+      var server = GetServer();
+      try { return server.ExecuteScalar(smartObject); }
+      finally { server.Connection.Close(); }
     }
 
     private string ExportTests(string sTests)
@@ -2010,7 +2014,7 @@ namespace SourceCode.QA.SmartFormsTester.AJAX
         filter.Add("ID", id);
         filter.Add("Last_Run_Date", DateTime.UtcNow.ToString());
         filter.Add("State", "Failed");
-        filter.Add("Test_URL", string.Format("<a href='{0}'>{0}</a>", url));
+        filter.Add("Test_URL", string.Format("<a href='{0}'>{0}</a>", HttpUtility.HtmlEncode(url)));
 
         ExecuteSmartObjectScalar(TestCase.SmartObjectGuid, "Save", filter);
       }
@@ -2238,7 +2242,7 @@ namespace SourceCode.QA.SmartFormsTester.AJAX
 
       XmlDocument document = XmlHelper.CreateXmlDocument(definition);
       var elements = document.SelectNodes("//Controls/Control");
-      var option = "<option data-parameters=\"Drop\"{4}\"" + " data-controlType=\"{0}\" value=\"{1}\" data-category=\"{3}\">{2}</option>";
+      var option = "<option data-parameters=\"Drop\" data-context=\"{4}\"" + " data-controlType=\"{0}\" value=\"{1}\" data-category=\"{3}\">{2}</option>";
       string encodedContext = helper.HTMLEncodeString(context);
       string type = "";
       string name = "";
