@@ -149,7 +149,7 @@ namespace SourceCode.QA.SmartFormsTester.Popups.Configs.TestManagement
             {
                 ID = "TestManagement_IndividualSource_Radio",
                 Label = "Use different sources for each method",
-                Name = "TestManagement_IndividualSource_Radio",
+                Name = "TestManagement_GenericSource_Radio",
                 Checked = false
             };
             individual.Controls.Add(individualSource);
