@@ -323,7 +323,7 @@ namespace SourceCode.QA.SmartFormsTester.Popups.Configs.TestRepository
             // Identifier, Name, Description, Test, Script, Test Suite.
             FormField CreateTestMethodValueLookupField2 = new FormField()
             {
-                ID = "SFTester_CreateTestMethodValueLookupField",
+                ID = "SFTester_CreateTestMethodScriptLookupField",
                 Disabled = false,
                 Text = "Script:",
                 LabelWidth = FormField.LabelWidths.Large
@@ -331,7 +331,7 @@ namespace SourceCode.QA.SmartFormsTester.Popups.Configs.TestRepository
 
             DropDownListInternal TestCreateScriptDropdown = new DropDownListInternal()
             {
-                ID = "SFTester_CreateTestValueDropdown",
+                ID = "SFTester_CreateTestScriptDropdown",
                 Enabled = false,
                 CssClass = "smartforms-tester-test-repository-config-method-script-dropdown smartforms-tester-test-repository-config-dropdown"
             };
