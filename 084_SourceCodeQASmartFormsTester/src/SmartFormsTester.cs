@@ -218,18 +218,15 @@ namespace SourceCode.QA.SmartFormsTester
             //load script files
             try
             {
-                // Whether the folder exists is checked against "root\SmartForms Tester\Runtime
-                // Extension", a path relative to the process working directory. It is created with
-                // Server.MapPath, which resolves against the page's virtual path. These are two
-                // separate path bases.
-                string fullscriptDirectory = string.Format("root\\{0}", scriptDirectory);
+                // Whether the folder exists is checked against the path from Server.MapPath. The
+                // folder is created with the same mapped path, so both use one path base.
+                string fullscriptDirectory = this.Page.Server.MapPath(scriptDirectory);
                 //directory does not exist
                 if (!Directory.Exists(fullscriptDirectory))
                 {
-                    System.IO.Directory.CreateDirectory(this.Page.Server.MapPath(scriptDirectory));
-                    // When the folder is missing, the method returns before base.OnPreRender. The
-                    // base pre-render step is skipped on that request.
-                    return;
+                    System.IO.Directory.CreateDirectory(fullscriptDirectory);
+                    // When the folder is missing, it is created empty, so no extension scripts
+                    // are registered and the base pre-render below still runs.
                 }
 
                 // GetFiles lists only the top level of the folder. Scripts in subfolders are never
@@ -265,8 +262,7 @@ namespace SourceCode.QA.SmartFormsTester
             }
 
 
-            // The base pre-render runs only after the extension scripts are registered, and only
-            // when the folder already existed.
+            // The base pre-render runs after any extension scripts are registered.
             base.OnPreRender(e);
         }
 
