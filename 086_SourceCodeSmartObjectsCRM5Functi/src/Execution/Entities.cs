@@ -198,28 +198,26 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                             _CRMEntity[xRoutes.Element("Name").Value] = (bool)Boolean.Parse(xRoutes.Element("Value").Value);
                             break;
                         case "Money":
-                            _CRMEntity[xRoutes.Element("Name").Value] = Decimal.Parse(xRoutes.Element("Value").Value);
+                            _CRMEntity[xRoutes.Element("Name").Value] = new Money(Decimal.Parse(xRoutes.Element("Value").Value));
                             break;
                         case "Status":
-                            _CRMEntity[xRoutes.Element("Name").Value] = Int32.Parse(xRoutes.Element("Value").Value);
+                            _CRMEntity[xRoutes.Element("Name").Value] = new OptionSetValue(Int32.Parse(xRoutes.Element("Value").Value));
                             break;
                         case "Integer":
                             _CRMEntity[xRoutes.Element("Name").Value] = Int32.Parse(xRoutes.Element("Value").Value);
                             break;
                         case "Float":
-                            _CRMEntity[xRoutes.Element("Name").Value] = float.Parse(xRoutes.Element("Value").Value);
-                            break;
-                        // Decimal and Double inputs are both stored as decimal, so a value like
-                        // 1.5 for a Double field is sent as 1.5m.
-                        case "Decimal":
                         case "Double":
+                            _CRMEntity[xRoutes.Element("Name").Value] = double.Parse(xRoutes.Element("Value").Value);
+                            break;
+                        case "Decimal":
                             _CRMEntity[xRoutes.Element("Name").Value] = decimal.Parse(xRoutes.Element("Value").Value);
                             break;
                         case "PrimaryKey":
                             _CRMEntity[xRoutes.Element("Name").Value] = new Guid(xRoutes.Element("Value").Value);
                             break;
                         case "Picklist":
-                            _CRMEntity[xRoutes.Element("Name").Value] = Int32.Parse(xRoutes.Element("Value").Value);
+                            _CRMEntity[xRoutes.Element("Name").Value] = new OptionSetValue(Int32.Parse(xRoutes.Element("Value").Value));
                             break;
                         case "Memo":
                         case "Text":
@@ -292,9 +290,9 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                     switch (xRoutes.Attribute("Type").Value)
                     {
                         case "DateTime":
-                            // Here DateTime values are sent as the raw string, unlike the update
-                            // path which parses them.
-                            _CRMEntity[xRoutes.Element("Name").Value] = xRoutes.Element("Value").Value;
+                            // DateTime.Parse uses the current culture and the value is passed as
+                            // parsed, with no conversion to UTC.
+                            _CRMEntity[xRoutes.Element("Name").Value] = DateTime.Parse(xRoutes.Element("Value").Value);
                             break;
                         case "Lookup":
                             _CRMEntity[xRoutes.Element("Name").Value] = new Guid(xRoutes.Element("Value").Value);
@@ -303,22 +301,26 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                             _CRMEntity[xRoutes.Element("Name").Value] = (bool)Boolean.Parse(xRoutes.Element("Value").Value);
                             break;
                         case "Money":
-                            _CRMEntity[xRoutes.Element("Name").Value] = Decimal.Parse(xRoutes.Element("Value").Value);
+                            _CRMEntity[xRoutes.Element("Name").Value] = new Money(Decimal.Parse(xRoutes.Element("Value").Value));
                             break;
                         case "Status":
-                            _CRMEntity[xRoutes.Element("Name").Value] = Int32.Parse(xRoutes.Element("Value").Value);
+                            _CRMEntity[xRoutes.Element("Name").Value] = new OptionSetValue(Int32.Parse(xRoutes.Element("Value").Value));
                             break;
                         case "Integer":
                             _CRMEntity[xRoutes.Element("Name").Value] = Int32.Parse(xRoutes.Element("Value").Value);
                             break;
                         case "Float":
-                            _CRMEntity[xRoutes.Element("Name").Value] = float.Parse(xRoutes.Element("Value").Value);
+                        case "Double":
+                            _CRMEntity[xRoutes.Element("Name").Value] = double.Parse(xRoutes.Element("Value").Value);
+                            break;
+                        case "Decimal":
+                            _CRMEntity[xRoutes.Element("Name").Value] = decimal.Parse(xRoutes.Element("Value").Value);
                             break;
                         case "PrimaryKey":
                             _CRMEntity[xRoutes.Element("Name").Value] = new Guid(xRoutes.Element("Value").Value);
                             break;
                         case "Picklist":
-                            _CRMEntity[xRoutes.Element("Name").Value] = Int32.Parse(xRoutes.Element("Value").Value);
+                            _CRMEntity[xRoutes.Element("Name").Value] = new OptionSetValue(Int32.Parse(xRoutes.Element("Value").Value));
                             break;
                         case "Memo":
                         case "Text":
