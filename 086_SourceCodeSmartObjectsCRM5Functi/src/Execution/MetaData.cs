@@ -230,10 +230,10 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                                 _CRMEntity[xRoutes.Element("Name").Value] = Int32.Parse(xRoutes.Element("Value").Value);
                                 break;
                             case "Float":
-                                _CRMEntity[xRoutes.Element("Name").Value] = float.Parse(xRoutes.Element("Value").Value);
+                            case "Double":
+                                _CRMEntity[xRoutes.Element("Name").Value] = double.Parse(xRoutes.Element("Value").Value);
                                 break;
                             case "Decimal":
-                            case "Double":
                                 _CRMEntity[xRoutes.Element("Name").Value] = decimal.Parse(xRoutes.Element("Value").Value);
                                 break;
                             case "Uniqueidentifier":
@@ -341,10 +341,10 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                             _CRMEntity[xRoutes.Element("Name").Value] = Int32.Parse(xRoutes.Element("Value").Value);
                             break;
                         case "Float":
-                            _CRMEntity[xRoutes.Element("Name").Value] = float.Parse(xRoutes.Element("Value").Value);
+                        case "Double":
+                            _CRMEntity[xRoutes.Element("Name").Value] = double.Parse(xRoutes.Element("Value").Value);
                             break;
                         case "Decimal":
-                        case "Double":
                             _CRMEntity[xRoutes.Element("Name").Value] = decimal.Parse(xRoutes.Element("Value").Value);
                             break;
                         case "Uniqueidentifier":
