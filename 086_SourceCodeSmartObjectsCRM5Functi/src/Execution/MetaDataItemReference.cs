@@ -116,6 +116,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                             // by position.
                             if (entity.Attributes.Contains(attributeName))
                             {
+                                resultsRow = resultsTable.NewRow();
                                 //Handle DateTime Attributes
                                 if (entity.Attributes[attributeName].GetType().Name == "DateTime")
                                 {
@@ -278,11 +279,10 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                                     crmEntity[(string)element.Element("Name").Value] = int.Parse((string)element.Element("Value").Value);
                                     break;
                                 case "Float":
-                                    crmEntity[(string)element.Element("Name").Value] = float.Parse((string)element.Element("Value").Value);
+                                case "Double":
+                                    crmEntity[(string)element.Element("Name").Value] = double.Parse((string)element.Element("Value").Value);
                                     break;
                                 case "Decimal":
-                                case "Double":
-                                    // Double is parsed as decimal, like Decimal.
                                     crmEntity[(string)element.Element("Name").Value] = decimal.Parse((string)element.Element("Value").Value);
                                     break;
                                 case "Uniqueidentifier":
@@ -409,10 +409,10 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                                 crmEntity[(string)element.Element("Name").Value] = int.Parse((string)element.Element("Value").Value);
                                 break;
                             case "Float":
-                                crmEntity[(string)element.Element("Name").Value] = float.Parse((string)element.Element("Value").Value);
+                            case "Double":
+                                crmEntity[(string)element.Element("Name").Value] = double.Parse((string)element.Element("Value").Value);
                                 break;
                             case "Decimal":
-                            case "Double":
                                 crmEntity[(string)element.Element("Name").Value] = decimal.Parse((string)element.Element("Value").Value);
                                 break;
                             case "Uniqueidentifier":
