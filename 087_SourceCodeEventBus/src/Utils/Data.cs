@@ -38,21 +38,15 @@ namespace SourceCode.EventBus.Utils
                         {
                             switch (column.DataType.FullName)
                             {
-                                // Byte arrays become child elements holding base64 in CDATA; a
-                                // DBNull value here fails the cast.
+                                // Byte arrays become child elements holding base64 in CDATA; they
+                                // are written after all attributes of the row, since attributes
+                                // must be written before child elements.
                                 case "System.Byte[]":
-                                    // Attributes must be written before child elements, so a byte
-                                    // column before a later non-byte column makes the later
-                                    // WriteAttributeString throw.
-                                    xml.WriteStartElement(column.ColumnName.ToLower());
-                                    var base64String = Convert.ToBase64String((byte[])row[column]);
-                                    xml.WriteCData(base64String);                                    
-                                    xml.WriteEndElement();
                                     break;
                                 // Dates use the fixed "dd MMM yyyy HH:mm:ss" pattern; a DBNull
-                                // value fails the cast.
+                                // value is written as an empty string.
                                 case "System.DateTime":
-                                    xml.WriteAttributeString(column.ColumnName.ToLower(), Formatting.DateToDateTimeString((DateTime)row[column]));
+                                    xml.WriteAttributeString(column.ColumnName.ToLower(), row[column] == DBNull.Value ? string.Empty : Formatting.DateToDateTimeString((DateTime)row[column]));
                                     break;
                                 default:
                                     // All other values, including DBNull (written as an empty
@@ -60,6 +54,20 @@ namespace SourceCode.EventBus.Utils
                                     // culture.
                                     xml.WriteAttributeString(column.ColumnName.ToLower(), row[column].ToString());
                                     break;
+                            }
+                        }
+                        foreach (DataColumn column in row.Table.Columns)
+                        {
+                            if (column.DataType.FullName == "System.Byte[]")
+                            {
+                                // A DBNull value gives an empty element.
+                                xml.WriteStartElement(column.ColumnName.ToLower());
+                                if (row[column] != DBNull.Value)
+                                {
+                                    var base64String = Convert.ToBase64String((byte[])row[column]);
+                                    xml.WriteCData(base64String);
+                                }
+                                xml.WriteEndElement();
                             }
                         }
                         xml.WriteEndElement();
