@@ -52,6 +52,10 @@ namespace SourceCode.SmartObjects.Client
                 // Strings get special handling first because several target types cannot be
                 // reached from a string by Convert.ChangeType alone.
                 string stringValue = (string)value;
+                // An empty string converts to the default of the target, so "" gives null for
+                // nullable targets and zero for plain value types.
+                if(stringValue == string.Empty && t != typeof(string))
+                    return ChangeType<T>(null, cultureInfo);
                 if (t == typeof(System.Guid))
                     return ChangeType<T>(new Guid(stringValue), cultureInfo);
                 // Integer targets are parsed as long after dropping any decimal part, so "12.7"
@@ -59,11 +63,7 @@ namespace SourceCode.SmartObjects.Client
                 if(t == typeof(short) || t == typeof(int) || t == typeof(long))
                     return ChangeType<T>(long.Parse(stringValue.TrimDecimalPart(cultureInfo)), cultureInfo);
                 if(t == typeof(DateTimeOffset))
-                    return ChangeType<T>(DateTimeOffset.Parse(stringValue), cultureInfo);
-                // An empty string converts to the default of the target, so "" gives null for
-                // nullable targets and zero for plain value types.
-                if(stringValue == string.Empty && t != typeof(string))
-                    return ChangeType<T>(null, cultureInfo);
+                    return ChangeType<T>(DateTimeOffset.Parse(stringValue, cultureInfo), cultureInfo);
             }
             else if(typeof(T) == typeof(string))
             {
