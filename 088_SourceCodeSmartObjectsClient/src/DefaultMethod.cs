@@ -159,8 +159,8 @@ namespace SourceCode.SmartObjects.Client
             // The element is named after the default's name, for example a List default becomes a
             // List element.
             writer.WriteStartElement(_name);
-            // Writes _methodName, which is empty unless the default was loaded from an archive.
-            writer.WriteAttributeString("name", _methodName);
+            // Writes the assigned method's name, or _methodName when no method is assigned.
+            writer.WriteAttributeString("name", _method != null ? _method.Name : _methodName);
             writer.WriteEndElement();
         }
 
