@@ -65,13 +65,16 @@ namespace SourceCode.SmartObjects.Client.Filters
         }
 
         /// <summary>
-        /// Only the name attribute is read back; the sotype attribute written by WriteXml is
-        /// ignored, so Type keeps its default after a round trip.
+        /// Reads back the name and sotype attributes written by WriteXml; Type keeps its default
+        /// when no sotype attribute is present.
         /// </summary>
         void IXmlSerializable.ReadXml(XmlReader reader)
         {
             if (reader.IsStartElement(FilterResource.PropertyExp))
             {
+                string soType = reader.GetAttribute("sotype");
+                if (!string.IsNullOrEmpty(soType))
+                    Type = (PropertyType)Enum.Parse(typeof(PropertyType), soType, true);
                 if (!reader.IsEmptyElement)
                 {
                     // The attribute has to be read before ReadStartElement moves the reader past
