@@ -235,8 +235,8 @@ namespace SourceCode.SmartObjects.Client
 		{
 			if (metaData != null)
 			{
-				_displayName = metaData.SelectSingleNode("display/displayname").InnerXml;
-				_description = metaData.SelectSingleNode("display/description").InnerXml;
+				_displayName = metaData.SelectSingleNode("display/displayname").Value;
+				_description = metaData.SelectSingleNode("display/description").Value;
                 XPathNavigator service = metaData.SelectSingleNode("service");
                 if (service != null && service.HasChildren)
                 {
@@ -284,9 +284,8 @@ namespace SourceCode.SmartObjects.Client
 			XmlElement description = doc.CreateElement("description");
 			if (_description != String.Empty)
 			{
-				// The description is set as markup here, so it must be well-formed XML content,
-				// whereas the extended form writes it as text.
-				description.InnerXml = _description;
+				// The description is written as text, as in the extended form.
+				description.InnerText = _description;
 			}
 			display.AppendChild(description);
 
@@ -299,8 +298,8 @@ namespace SourceCode.SmartObjects.Client
 				{
 					XmlElement element = doc.CreateElement("key");
 					element.SetAttribute("name", sElement.Name);
-					// The value is inserted as markup, matching the way LoadDefinition reads it
-					// back with InnerXml.
+					// The value is inserted as markup, matching the way GetMetaData reads key
+					// values back with InnerXml.
 					element.InnerXml = sElement.Value;
 					service.AppendChild(element);
 				}
@@ -365,8 +364,7 @@ namespace SourceCode.SmartObjects.Client
 			{
 				xmlWriter.WriteStartElement("key");
 				xmlWriter.WriteAttributeString("name", element.Name);
-				// WriteString escapes the value, while LoadDefinition reads InnerXml. A value
-				// containing '&' or '<' therefore comes back in its escaped form.
+				// WriteString escapes the value, and LoadDefinition reads it back unescaped.
 				xmlWriter.WriteString(element.Value);
 				xmlWriter.WriteEndElement();
 			}
@@ -398,13 +396,13 @@ namespace SourceCode.SmartObjects.Client
 		{
 			XPathDocument xpdoc = new XPathDocument(new StringReader(xmlDefinition));
 			XPathNavigator xpn = xpdoc.CreateNavigator().SelectSingleNode("metadata");
-			_displayName = xpn.SelectSingleNode("display/displayname").InnerXml;
-			_description = xpn.SelectSingleNode("display/description").InnerXml;
+			_displayName = xpn.SelectSingleNode("display/displayname").Value;
+			_description = xpn.SelectSingleNode("display/description").Value;
 			foreach (XPathNavigator nav in xpn.Select("service/key"))
 			{
 				ServiceElement serviceElement = new ServiceElement();
 				serviceElement.Name = nav.GetAttribute("name", string.Empty);
-				serviceElement.Value = nav.InnerXml;
+				serviceElement.Value = nav.Value;
 				ServiceElements.Add(serviceElement);
 			}
 		}
