@@ -64,9 +64,11 @@ namespace SourceCode.SmartObjects.Client
             {
                 if (String.IsNullOrEmpty(_version)) return 0;
                 int subVersion;
-                // A version with no '.' such as "4" throws IndexOutOfRangeException here, because
-                // Split returns a single element.
-                Int32.TryParse(_version.Split('.')[1], out subVersion);
+                // A version with no '.' such as "4" has no minor segment, because
+                // Split returns a single element, so 0 is returned.
+                string[] segments = _version.Split('.');
+                if (segments.Length < 2) return 0;
+                Int32.TryParse(segments[1], out subVersion);
                 return subVersion; 
             }
         }
@@ -123,6 +125,7 @@ namespace SourceCode.SmartObjects.Client
                         // returns DateTime.MinValue.
                         Int64.TryParse(reader.GetAttribute("dateticks"), out _ticks);
                         reader.ReadStartElement("versioninfo");
+                        bool emptyMethods = reader.IsStartElement("methods") && reader.IsEmptyElement;
                         reader.ReadStartElement("methods");
                         _methods = new List<string>();
                         // Each ReadElementString moves to the next node, so the loop stops at the
@@ -132,8 +135,8 @@ namespace SourceCode.SmartObjects.Client
                         {
                             _methods.Add(reader.ReadElementString("method"));
                         }
-                        // The first call closes methods and the second closes versioninfo.
-                        reader.ReadEndElement(); // consume the end elem informatin
+                        // Unless methods was empty, the first call closes methods; the last closes versioninfo.
+                        if (!emptyMethods) reader.ReadEndElement(); // consume the end elem informatin
                         reader.ReadEndElement();
                     }
                 }
