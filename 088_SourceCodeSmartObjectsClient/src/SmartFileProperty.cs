@@ -127,9 +127,9 @@ namespace SourceCode.SmartObjects.Client
             xw.WriteAttributeString("type", _type.ToString());
 			xw.WriteAttributeString("unique", _isUnique.ToString());
 			xw.WriteAttributeString("system", IsSystem.ToString());
-            // WriteString escapes the metadata XML as text, so LoadDefinition must read it back
-            // through InnerXml.
-            xw.WriteString(_metaData.ToXml());
+            // WriteRaw writes the metadata XML as an element, so LoadDefinition can select it and
+            // read it back through OuterXml.
+            xw.WriteRaw(_metaData.ToXml());
 
             xw.WriteStartElement("filename");
             xw.WriteString(_fileName);
@@ -175,13 +175,12 @@ namespace SourceCode.SmartObjects.Client
 			_isSystem = Boolean.Parse(nav.GetAttribute("system", string.Empty));
 
             MetaData md = new MetaData();
-            md.LoadDefinition(nav.SelectSingleNode("metadata").InnerXml);
+            md.LoadDefinition(nav.SelectSingleNode("metadata").OuterXml);
             _metaData = md;
 
-            // InnerXml returns the text still entity-escaped, so characters such as '&' stay in
-            // their escaped form.
-            _fileName = nav.SelectSingleNode("filename").InnerXml;
-            _content = nav.SelectSingleNode("filecontent").InnerXml;
+            // Value returns the unescaped text, so characters such as '&' come back as written.
+            _fileName = nav.SelectSingleNode("filename").Value;
+            _content = nav.SelectSingleNode("filecontent").Value;
         }
         protected internal override void SetRuntimeData(ArchiveX ax, SmartMethodBase methodToExec)
         {
@@ -210,8 +209,8 @@ namespace SourceCode.SmartObjects.Client
                     ax.AddString(string.Empty);
                 }
 
-                // Unlike the name, a null content adds nothing, so the following field then takes
-                // the content slot.
+                // Like the name, a null content becomes an empty string, keeping the content slot
+                // always present.
                 if (_content == String.Empty)
                 {
                     ax.AddString(SCNULL);
@@ -219,6 +218,10 @@ namespace SourceCode.SmartObjects.Client
                 else if (_content != null)
                 {
                     ax.AddString(_content);
+                }
+                else
+                {
+                    ax.AddString(string.Empty);
                 }
 
                 // Behaviour is sent in lower case, for example "default".
