@@ -117,8 +117,8 @@ namespace SourceCode.SmartObjects.Client
             xw.WriteAttributeString("type", _type.ToString());
             xw.WriteAttributeString("unique", _isUnique.ToString());
             xw.WriteAttributeString("system", _isSystem.ToString());
-            // Metadata XML is written as escaped text and read back through InnerXml.
-            xw.WriteString(_metaData.ToXml());
+            // Metadata XML is written raw and read back through OuterXml.
+            xw.WriteRaw(_metaData.ToXml());
 
             xw.WriteStartElement("display");
             xw.WriteString(_display);
@@ -163,11 +163,11 @@ namespace SourceCode.SmartObjects.Client
             _isSystem = Boolean.Parse(nav.GetAttribute("system", string.Empty));
 
             MetaData md = new MetaData();
-            md.LoadDefinition(nav.SelectSingleNode("metadata").InnerXml);
+            md.LoadDefinition(nav.SelectSingleNode("metadata").OuterXml);
             _metaData = md;
 
-            _link = nav.SelectSingleNode("link").InnerXml;
-            _display = nav.SelectSingleNode("display").InnerXml;
+            _link = nav.SelectSingleNode("link").Value;
+            _display = nav.SelectSingleNode("display").Value;
         }
         protected internal override void SetRuntimeData(ArchiveX ax, SmartMethodBase methodToExec)
         {
