@@ -123,9 +123,8 @@ namespace SourceCode.SmartObjects.Client
             xw.WriteAttributeString("type", _type.ToString());
             xw.WriteAttributeString("unique", _isUnique.ToString());
             xw.WriteAttributeString("system", IsSystem.ToString());
-            // Metadata XML is written as escaped text and read back through InnerXml in
-            // LoadDefinition.
-            xw.WriteString(_metaData.ToXml());
+            // Metadata XML is written raw and read back through OuterXml in LoadDefinition.
+            xw.WriteRaw(_metaData.ToXml());
 
             xw.WriteStartElement("filename");
             xw.WriteString(_fileName);
@@ -170,11 +169,11 @@ namespace SourceCode.SmartObjects.Client
             _isSystem = Boolean.Parse(nav.GetAttribute("system", string.Empty));
 
             MetaData md = new MetaData();
-            md.LoadDefinition(nav.SelectSingleNode("metadata").InnerXml);
+            md.LoadDefinition(nav.SelectSingleNode("metadata").OuterXml);
             _metaData = md;
 
-            _fileName = nav.SelectSingleNode("filename").InnerXml;
-            _content = nav.SelectSingleNode("filecontent").InnerXml;
+            _fileName = nav.SelectSingleNode("filename").Value;
+            _content = nav.SelectSingleNode("filecontent").Value;
         }
         protected internal override void SetRuntimeData(ArchiveX ax, SmartMethodBase methodToExec)
         {
@@ -203,8 +202,8 @@ namespace SourceCode.SmartObjects.Client
                     ax.AddString(string.Empty);
                 }
 
-                // A null content adds no entry, shifting the behaviour string into the content
-                // slot.
+                // Empty content maps to the marker, null to an empty string, so the content slot
+                // is always written.
                 if (_content == String.Empty)
                 {
                     ax.AddString(SCNULL);
@@ -212,6 +211,10 @@ namespace SourceCode.SmartObjects.Client
                 else if (_content != null)
                 {
                     ax.AddString(_content);
+                }
+                else
+                {
+                    ax.AddString(string.Empty);
                 }
 
                 ax.AddString(ValueBehaviour.ToString().ToLowerInvariant());
