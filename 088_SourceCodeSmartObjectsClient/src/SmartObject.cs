@@ -1579,10 +1579,8 @@ namespace SourceCode.SmartObjects.Client
 
                 if (p != null)
                 {
-                    // The value is written to the first joined property with this name, found by
-                    // the name indexer. With the same name under two aliases, this can differ from
-                    // the one matched above.
-                    SmartProperty internalProperty = JoinedProperties[propertyName];
+                    // The value is written to the joined property matched above by name and alias.
+                    SmartProperty internalProperty = p;
                     if (internalProperty.GetType() == typeof(SmartImageProperty))
                     {
                         (internalProperty as SmartImageProperty).GetRuntimeData(propertyValue);
@@ -1843,7 +1841,7 @@ namespace SourceCode.SmartObjects.Client
                     case PropertyType.Autonumber:
                         if (!string.IsNullOrEmpty(smartProperty.Value))
                         {
-                            return Int32.Parse(smartProperty.Value);
+                            return Int64.Parse(smartProperty.Value);
                         }
                         break;
                     case PropertyType.Decimal:
@@ -2600,6 +2598,10 @@ namespace SourceCode.SmartObjects.Client
                         }
                         f.AppendChild(c);
                         pValue.AppendChild(f);
+                    }
+                    else
+                    {
+                        pValue.InnerXml = SCNULL;
                     }
                 }
                 else if (prop.GetType() == typeof(SmartHyperlinkProperty))
