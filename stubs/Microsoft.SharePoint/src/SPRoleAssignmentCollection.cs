@@ -51,6 +51,11 @@ namespace Microsoft.SharePoint
             _assignments.RemoveAll(a => a.Member == principal);
         }
 
+        public void Remove(int index)
+        {
+            _assignments.RemoveAt(index);
+        }
+
         internal void Clear()
         {
             _assignments.Clear();

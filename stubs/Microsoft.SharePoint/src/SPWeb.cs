@@ -68,6 +68,11 @@ namespace Microsoft.SharePoint
         /// </summary>
         public int WebTemplateId { get; private set; } = 1;
 
+        /// <summary>
+        /// The locale id of the web's language; 1033 (English) unless it was made with another.
+        /// </summary>
+        public uint Language { get; internal set; } = 1033;
+
         public void ApplyWebTemplate(SPWebTemplate webTemplate)
         {
             WebTemplate = webTemplate.Name;

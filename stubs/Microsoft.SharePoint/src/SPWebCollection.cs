@@ -63,6 +63,7 @@ namespace Microsoft.SharePoint
             if (_all)
                 return _parent.Webs.Add(strWebUrl, strTitle, strDescription, nLCID, strWebTemplate, useUniquePermissions, bConvertIfThere);
             SPWeb web = new SPWeb(_parent.Site, _parent, _parent.Url.TrimEnd('/') + "/" + strWebUrl.Trim('/'), strTitle);
+            web.Language = nLCID;
             _webs.Add(web);
             return web;
         }
