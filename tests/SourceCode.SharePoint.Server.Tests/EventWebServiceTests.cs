@@ -31,6 +31,19 @@ namespace SourceCode.SharePoint.Server.Tests
         }
 
         [Fact]
+        public void EveryNotificationOfABatchedWebhookCallStartsItsListAndAnEmptyBatchIsRefused()
+        {
+            Guid first = Guid.NewGuid(), second = Guid.NewGuid();
+            var hub = new RecordingEventHub();
+            HttpResponseMessage response = Post(new SPWebhookController(hub), "", "{\"value\":[{\"subscriptionId\":\"s1\",\"resource\":\"" + first + "\"},{\"subscriptionId\":\"s2\",\"resource\":\"" + second + "\"}]}");
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.True(SpinWait.SpinUntil(() => hub.ListIds.Count == 2, 10000));
+            Assert.Equal(new[] { first, second }.OrderBy(g => g), hub.ListIds.OrderBy(g => g));
+            Assert.Equal(HttpStatusCode.BadRequest, Post(new SPWebhookController(hub), "", "{\"value\":[]}").StatusCode);
+        }
+
+        [Fact]
         public void AWebhookValidationEchoesTheTokenAndABadBodyIsRefused()
         {
             var hub = new RecordingEventHub();
@@ -111,6 +124,7 @@ namespace SourceCode.SharePoint.Server.Tests
         sealed class RecordingEventHub : IEventHubHelper
         {
             public readonly ManualResetEventSlim Started = new ManualResetEventSlim();
+            public readonly System.Collections.Concurrent.ConcurrentQueue<Guid> ListIds = new System.Collections.Concurrent.ConcurrentQueue<Guid>();
             public Guid ListId;
             public string SiteAndList;
 
@@ -123,6 +137,7 @@ namespace SourceCode.SharePoint.Server.Tests
             {
                 ListId = listId;
                 SiteAndList = siteUrl + "|" + listDisplayName;
+                ListIds.Enqueue(listId);
                 Started.Set();
             }
         }

@@ -89,6 +89,32 @@ namespace SourceCode.SharePoint.Server.Tests
         }
 
         [Fact]
+        public void ListPermissionsAreGrantedToAUserWithNoAssignmentYet()
+        {
+            SPObject spObject = OpenSite("wsgrant");
+            SPList list = AddList(spObject, "Expenses");
+            spObject.SPList = list;
+            K2SPPrincipal bob = K2SPUsersGroupsFunctions.GetPrincipalFromLoginName(spObject, @"corp\bob");
+            K2SPRoleDefinition reader = K2SPRoleDefinition.CreateObject(spObject.SPWeb.RoleDefinitions.GetByType(SPRoleType.Reader), false, false);
+
+            K2SPPermissionsFunctions.SetListPermissions(spObject, list.ID, bob, new[] { reader }, false);
+
+            SPRoleAssignment assignment = Assert.Single(list.RoleAssignments.Cast<SPRoleAssignment>());
+            Assert.Equal(@"corp\bob", assignment.Member.LoginName);
+            Assert.True(assignment.RoleDefinitionBindings.Contains(spObject.SPWeb.RoleDefinitions.GetByType(SPRoleType.Reader)));
+        }
+
+        [Fact]
+        public void APrincipalIdOfNoUserOrGroupFindsNoPrincipal()
+        {
+            SPObject spObject = OpenSite("wsprincipal");
+            spObject.SPWeb.EnsureUser(@"corp\ann");
+            spObject.SPWeb.SiteGroups.Add("Approvers", null, null, "");
+
+            Assert.Null(K2SPUsersGroupsFunctions.GetSPPrincipal(spObject, 999));
+        }
+
+        [Fact]
         public void AUsersManagerIsReadFromTheProfiles()
         {
             SPObject spObject = OpenSite("wsprofile");

@@ -87,6 +87,29 @@ namespace SourceCode.Web.Api.Tests
         }
 
         [Fact]
+        public void EachItemOfAnItemReferenceKeepsItsOwnProperties()
+        {
+            string body = Profiles.Common.MergeItemReferencesWithPriority(
+                "<itemReferences><itemReference name='Order'><items /></itemReference></itemReferences>",
+                Profiles.Common.ToItemReferences(JObject.Parse("{Order: {'1': {ID: '70'}, '2': {ID: '80'}}}")));
+
+            var items = System.Xml.Linq.XDocument.Parse(body).Descendants("item");
+            Assert.Equal(new[] { "1|70", "2|80" }, items.Select(i => (string)i.Attribute("id") + "|" + string.Concat(i.Descendants("property").Select(p => p.Value))));
+        }
+
+        [Fact]
+        public void ItemsWithoutAnIdAreAllWrittenToTheItemReferencesJson()
+        {
+            var references = Profiles.Common.ExtractItemReferences(
+                "<itemReferences><itemReference name='Order' type='SmartObjectItem'><settings><method><objectName>Orders</objectName></method></settings>"
+                + "<items><item><properties><property name='ID'>7</property></properties></item><item><properties><property name='ID'>8</property></properties></item></items>"
+                + "</itemReference></itemReferences>");
+
+            JObject order = (JObject)references.ToJson(new WorkflowDataContext())["Order"];
+            Assert.Equal(new[] { "7", "8" }, order.Properties().Where(p => p.Value is JObject && p.Value["ID"] != null).Select(p => (string)p.Value["ID"]));
+        }
+
+        [Fact]
         public void TheApiIsEnabledOnlyByATrueWorkflowSetting()
         {
             var cache = new ApplicationCache(new ConcurrentDictionary<object, object>());
