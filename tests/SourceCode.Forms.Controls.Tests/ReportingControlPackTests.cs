@@ -124,6 +124,19 @@ namespace SourceCode.Forms.Controls.Tests
         }
 
         [Fact]
+        public void ProcessFilterMatchesSearchTextAsDisplayedWhateverItsCase()
+        {
+            IHttpHandler handler = AjaxHandler(typeof(WorkflowInstancesGrid), "/Runtime/FilterProcessHandler.sdk");
+            HttpContext context = Post("text=Leave&xml=<Items><Folder><Items><Item><DisplayName>Leave Request</DisplayName></Item><Item><DisplayName>Expense Claim</DisplayName></Item></Items></Folder></Items>");
+
+            handler.ProcessRequest(context);
+
+            string xml = context.Response.Output.ToString();
+            Assert.Contains("Leave Request", xml);
+            Assert.DoesNotContain("Expense Claim", xml);
+        }
+
+        [Fact]
         public void DateRangeTokensGiveTheRangeTheGridsQuery()
         {
             var specific = new Web.ControlPack.Reporting.Date_Range.DateRange("2024-03-01|2024-03-31");
@@ -135,6 +148,14 @@ namespace SourceCode.Forms.Controls.Tests
             Assert.Equal(DateTime.Today.AddDays(-2), lastDays.StartDate);
             Assert.Equal(DateTime.Today.AddSeconds(86399), lastDays.EndDate);
             Assert.Equal("Last 3 days", lastDays.pretty);
+        }
+
+        [Fact]
+        public void PreviousAndCurrentWeekRunsToTheEndOfToday()
+        {
+            var weeks = new Web.ControlPack.Reporting.Date_Range.DateRange("previous_and_current_week");
+
+            Assert.Equal(DateTime.Today.AddSeconds(86399), weeks.EndDate);
         }
     }
 }

@@ -66,6 +66,22 @@ namespace SourceCode.Forms.Utilities.Tests
         }
 
         [Fact]
+        public void Analyze_ReportingControl_ReferencesABareActivityNameUnderItsProcess()
+        {
+            var view = new View("Instances", "Instances");
+            view.Controls.Add(view.Name, "View").SetGuid(view.Guid);
+            var chart = view.Controls.Add("Chart", GridType);
+            chart.Properties.Add("FullProcName", @"Finance\Leave");
+            chart.Properties.Add("ActivityName", "Approve");
+            using (Analyzer analyzer = ConnectionClass.GetAnalyzer(new FakeHostServer((m, a) => Answer(m, GridType, typeof(ReportingAnalyzer))), null))
+            {
+                var found = new List<Reference>();
+                Collect(analyzer.Analyze(view, resolveReferences: false, bypassMarks: true), ReferenceType.WorkflowProcessActivity, found);
+                Assert.Contains(@"Finance\Leave\Approve", found.Select(r => r.Name));
+            }
+        }
+
+        [Fact]
         public void Analyze_ReportingGrid_OnAllProcessesReferencesNone()
         {
             Assert.Empty(ProcessesNamedBy("(All)"));
