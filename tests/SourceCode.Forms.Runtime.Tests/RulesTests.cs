@@ -40,6 +40,19 @@ namespace SourceCode.Forms.Runtime.Tests
             Assert.StartsWith("Filter property '", unsupported.Message);
         }
 
+        [Fact]
+        public void ListsSortedAndGroupedByAnyColumnTheStoreMapsBecomeQueries()
+        {
+            var forms = new Criteria(20, 0, null);
+            forms.Sorters.Add(new Sorter(SortProperty.FormDisplayName, SortDirection.Ascending));
+            forms.Groupers.Add(new Grouper(GroupProperty.FormCategoryPath));
+            var styleProfiles = new Criteria(20, 0, null);
+            styleProfiles.Groupers.Add(new Grouper(GroupProperty.StyleProfileName));
+
+            Assert.Contains("ORDER BY [Form].[DisplayName]", QueryBuilder.BuildCommandText("ann", QueryBuilder.ResultType.Form, forms, 0x2000000L, out object[] parameters));
+            Assert.Contains("CAST([StyleProfile].[Name] AS NVARCHAR(MAX))", QueryBuilder.BuildCommandText("ann", QueryBuilder.ResultType.StyleProfile, styleProfiles, 0x2000000L, out parameters));
+        }
+
         private sealed class Source : ITranslationSource
         {
             public Dictionary<string, string> Texts = new Dictionary<string, string>();

@@ -76,6 +76,18 @@ namespace SourceCode.Scim.Viewflow.Tests
         }
 
         [Fact]
+        public void TheHtml5ViewerTextsScriptAnswersABrowserThatNamesNoLanguage()
+        {
+            using (var site = new Site("079_SourceCode/site"))
+            {
+                var request = (HttpWebRequest)WebRequest.Create(site.Url + "Localize.ashx");
+                request.Proxy = null;
+                using (var response = (HttpWebResponse)request.GetResponse())
+                    Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            }
+        }
+
+        [Fact]
         public void TheSilverlightViewerHostAnswersALayoutRequestItCannotServeWithAnErrorElement()
         {
             using (var site = new Site("116_SourceCodeViewflowSLViewerWeb/site"))

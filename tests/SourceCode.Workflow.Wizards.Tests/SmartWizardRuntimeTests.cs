@@ -17,6 +17,11 @@ namespace SourceCode.Workflow.Wizards.Tests
             public string WizardXML { get; set; }
         }
 
+        public class FolioConfiguration : Configuration
+        {
+            public string Folio { get; set; }
+        }
+
         private const string WizardXml =
             "<SmartWizard><Runtime><RuntimeSteps><Step Event='Next' /></RuntimeSteps></Runtime>" +
             "<Events><Event Name='Next' Type='SmartObjectMapping' Target='NextOrder' /></Events>" +
@@ -73,6 +78,14 @@ namespace SourceCode.Workflow.Wizards.Tests
             Resolve(destination);
             Assert.Equal("false", fields["More"].Value);
             Assert.Equal(0, fields["Index"].Value);
+        }
+
+        [Fact]
+        public void AnUnsetSettingResolvesToAnEmptyValue()
+        {
+            SmartWizardResolver resolver = new SmartWizardResolver(Destination(), new FolioConfiguration { WizardXML = WizardXml });
+
+            Assert.Equal(string.Empty, resolver.getControlValue("Folio", string.Empty));
         }
     }
 }
