@@ -64,6 +64,25 @@ namespace SourceCode.SmartObjects.Client.Tests
         }
 
         [Fact]
+        public void DefaultMethodNamesAreWrittenToTheXml()
+        {
+            Assert.Contains("<Read name=\"Load\" /><List name=\"GetList\" />", Employee().ToXml());
+        }
+
+        [Fact]
+        public void EmptyStringConvertsToTheDefaultNumber()
+        {
+            Assert.Equal(0, Converter.ChangeType<int>(string.Empty, null));
+        }
+
+        [Fact]
+        public void ServerInfoWithoutMethodsIsReadBackFromItsXml()
+        {
+            ServerInfo info = ServerInfo.Create(new ServerInfo("SmartObjects", "4.7", 1, new System.Collections.Generic.List<string>()).ToXml());
+            Assert.Equal(new object[] { "SmartObjects", 7, 0 }, new object[] { info.Name, info.MinorVersion, info.Methods.Count });
+        }
+
+        [Fact]
         public void FilterIsWrittenAsXmlAndReadBack()
         {
             Filter filter = new And(
