@@ -338,7 +338,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                     switch (element.Attribute("Type").Value)
                     {
                         case "DateTime":
-                            crmEntity[(string)element.Element("Name").Value] = (string)element.Element("Value").Value;
+                            crmEntity[(string)element.Element("Name").Value] = DateTime.Parse((string)element.Element("Value").Value);
                             break;
                         case "Lookup":
                             crmEntity[(string)element.Element("Name").Value] = new Guid((string)element.Element("Value").Value);
@@ -347,22 +347,26 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                             crmEntity[(string)element.Element("Name").Value] = Boolean.Parse((string)element.Element("Value").Value);
                             break;
                         case "Money":
-                            crmEntity[(string)element.Element("Name").Value] = decimal.Parse((string)element.Element("Value").Value);
+                            crmEntity[(string)element.Element("Name").Value] = new Money(decimal.Parse((string)element.Element("Value").Value));
                             break;
                         case "Status":
-                            crmEntity[(string)element.Element("Name").Value] = int.Parse((string)element.Element("Value").Value);
+                            crmEntity[(string)element.Element("Name").Value] = new OptionSetValue(int.Parse((string)element.Element("Value").Value));
                             break;
                         case "Integer":
                             crmEntity[(string)element.Element("Name").Value] = int.Parse((string)element.Element("Value").Value);
                             break;
                         case "Float":
-                            crmEntity[(string)element.Element("Name").Value] = float.Parse((string)element.Element("Value").Value);
+                        case "Double":
+                            crmEntity[(string)element.Element("Name").Value] = double.Parse((string)element.Element("Value").Value);
+                            break;
+                        case "Decimal":
+                            crmEntity[(string)element.Element("Name").Value] = decimal.Parse((string)element.Element("Value").Value);
                             break;
                         case "PrimaryKey":
                             crmEntity[(string)element.Element("Name").Value] = new Guid((string)element.Element("Value").Value);
                             break;
                         case "Picklist":
-                            crmEntity[(string)element.Element("Name").Value] = int.Parse((string)element.Element("Value").Value);
+                            crmEntity[(string)element.Element("Name").Value] = new OptionSetValue(int.Parse((string)element.Element("Value").Value));
                             break;
                         case "Memo":
                         case "Text":
