@@ -80,11 +80,11 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Grids
 		{
 			SourceCode.SmartObjects.Client.SmartObjectClientServer _soClient = new SourceCode.SmartObjects.Client.SmartObjectClientServer();
 			_soClient = Utilities.ConnectionClass.GetSmartObjectClient();
-			// The text before the first ':' is used as the label name, while the whole string is
+			// The text before the first ':' is used as the label name, and the rest of the string is
 			// matched as the group name.
 			string[] splitGroup = group.Split(':');
 
-			string gSQL = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSqlValue(splitGroup[0]), EscapeSqlValue(group));
+			string gSQL = string.Format("SELECT * FROM UMUser.Get_Group_Users Having Label_Name = '{0}' AND Group_name = '{1}'", EscapeSqlValue(splitGroup[0]), EscapeSqlValue(splitGroup.Length > 1 ? group.Substring(splitGroup[0].Length + 1) : group));
 			DataTable dt = _soClient.ExecuteSQLQueryDataTable(gSQL);
 
 			StringBuilder sbusers = new StringBuilder();
