@@ -600,6 +600,10 @@ namespace SourceCode.Runtime.Services.SmartObjects
                 {
                     ax.AddString(imageProperty.Content);
                 }
+                else
+                {
+                    ax.AddString(string.Empty);
+                }
                 ax.AddString(imageProperty.ValueBehaviour.ToString().ToLower());
             }
         }
@@ -636,6 +640,10 @@ namespace SourceCode.Runtime.Services.SmartObjects
                 else if (fileProperty.Content != null)
                 {
                     ax.AddString(fileProperty.Content);
+                }
+                else
+                {
+                    ax.AddString(string.Empty);
                 }
                 ax.AddString(fileProperty.ValueBehaviour.ToString().ToLower());
             }
@@ -674,6 +682,10 @@ namespace SourceCode.Runtime.Services.SmartObjects
                 else if (hyperlinkProperty.Link != null)
                 {
                     ax.AddString(hyperlinkProperty.Link);
+                }
+                else
+                {
+                    ax.AddString(string.Empty);
                 }
                 ax.AddString(hyperlinkProperty.ValueBehaviour.ToString().ToLower());
             }
