@@ -82,7 +82,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                     // Throws if sourceUrl does not resolve to a site, which happens before
                     // anything is added to the job.
                     sourceSite = new SPSite(sourceUrl);
-                    sourceSite.OpenWeb().GetFile(sourceUrl);                     
+                    using (SPWeb sourceWeb = sourceSite.OpenWeb())
+                        sourceWeb.GetFile(sourceUrl);
                     job.AddFile(sourceUrl, destinationUrl);
                     // Start only queues the job with Word Automation Services; conversion happens
                     // asynchronously, so the output file may not exist when this method returns.

@@ -38,7 +38,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPObjects
                 result.Lists = lists.ToArray();
                 List<K2SPWeb> webs = new List<K2SPWeb>();
                 foreach (SPWeb subWeb in web.Webs)
-                    webs.Add(K2SPWeb.CreateObject(subWeb, includeObjects, false));
+                    using (subWeb)
+                        webs.Add(K2SPWeb.CreateObject(subWeb, includeObjects, false));
                 result.Webs = webs.ToArray();
             }
             return result;
