@@ -71,9 +71,18 @@ namespace SourceCode.Workflow.TaskList
                 // gives none.
                 if (page.Request.UserLanguages != null)
                     lan = page.Request.UserLanguages[0];
+                CultureInfo culture = CultureInfo.CreateSpecificCulture("en");
+                try
+                {
+                    culture = CultureInfo.CreateSpecificCulture(lan);
+                }
+                catch (ArgumentException)
+                {
+                    // unknown culture name: keep the default culture
+                }
                 // The resource set falls back to parent cultures, so keys missing from the user's
                 // language come from the neutral resources.
-                foreach (DictionaryEntry de in rmInner.GetResourceSet(CultureInfo.CreateSpecificCulture(lan), true, true))
+                foreach (DictionaryEntry de in rmInner.GetResourceSet(culture, true, true))
                 {
                     if (de.Key.ToString().ToUpper().StartsWith("JS_"))
                     {

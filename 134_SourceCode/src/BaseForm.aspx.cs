@@ -55,12 +55,21 @@ public class BaseForm : Page
                     if (Request.UserLanguages != null)
                     {
                         // Only the first browser language is used. A value that carries a quality
-                        // suffix, or an unknown tag, may make CreateSpecificCulture throw.
+                        // suffix, or an unknown tag, keeps the "en" culture.
                         userLanguage = Request.UserLanguages[0];
+                    }
+                    CultureInfo culture = CultureInfo.CreateSpecificCulture("en");
+                    try
+                    {
+                        culture = CultureInfo.CreateSpecificCulture(userLanguage);
+                    }
+                    catch (ArgumentException)
+                    {
+                        // unknown culture name: keep the default culture
                     }
 
                     //create java variables for all the resource keys
-                    ResourceSet resourceSet = rm.GetResourceSet(CultureInfo.CreateSpecificCulture(userLanguage), true, true);
+                    ResourceSet resourceSet = rm.GetResourceSet(culture, true, true);
                     System.Collections.IDictionaryEnumerator enumerator = resourceSet.GetEnumerator();
 
                     try

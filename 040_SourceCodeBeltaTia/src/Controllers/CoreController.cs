@@ -143,7 +143,16 @@ namespace SourceCode.BeltaTia.Controllers
         [ActionName("GetResxFile")]
         public string GetResource(string resourceName) {
             var resourceManager = new ResourceManager("Resources." + resourceName, Assembly.Load("App_GlobalResources"));
-            System.Resources.ResourceSet resourceSet = resourceManager.GetResourceSet(new System.Globalization.CultureInfo(HttpContext.Current.Request.UserLanguages[0]), true, true);
+            var culture = new System.Globalization.CultureInfo(DefaultLocal);
+            var userLanguages = HttpContext.Current.Request.UserLanguages;
+            if(userLanguages != null && userLanguages.Length > 0 && !string.IsNullOrEmpty(userLanguages[0])) {
+                try {
+                    culture = new System.Globalization.CultureInfo(userLanguages[0]);
+                } catch(ArgumentException) {
+                    // unknown culture name: keep the default culture
+                }
+            }
+            System.Resources.ResourceSet resourceSet = resourceManager.GetResourceSet(culture, true, true);
             return JsonConvert.SerializeObject(resourceSet.Cast<System.Collections.DictionaryEntry>().ToDictionary(x => x.Key.ToString(), x => x.Value.ToString()));
         }
 
