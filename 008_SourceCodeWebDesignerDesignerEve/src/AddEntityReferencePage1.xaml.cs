@@ -244,10 +244,14 @@ namespace SourceCode.WebDesigner.Designer.Events.CRM
 
             WebServiceURL = MainApplication.SelectSingleNode(XDocEventData.Root, "Event/EventPageDetails/WebServiceURL").Value.ToString();
             // A relative service path is prefixed with the application's root URL. An absolute URL
-            // is not assigned to WebServiceUrl here, so the value it already holds is used.
+            // is used as it is.
             if (!WebServiceURL.ToLower().StartsWith("http"))
             {
                 this.WebServiceUrl = MainApplication.MainApplicationControl.RootURL + WebServiceURL;
+            }
+            else
+            {
+                this.WebServiceUrl = WebServiceURL;
             }
 
             endPoint = new EndpointAddress(this.WebServiceUrl);
@@ -348,6 +352,10 @@ namespace SourceCode.WebDesigner.Designer.Events.CRM
                 if (!WebServiceURL.ToLower().StartsWith("http"))
                 {
                     this.WebServiceUrl = MainApplication.MainApplicationControl.RootURL + WebServiceURL;
+                }
+                else
+                {
+                    this.WebServiceUrl = WebServiceURL;
                 }
 
                 endPoint = new EndpointAddress(this.WebServiceUrl);

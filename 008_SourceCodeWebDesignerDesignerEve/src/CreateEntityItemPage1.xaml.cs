@@ -234,6 +234,10 @@ namespace SourceCode.WebDesigner.Designer.Events.CRM
             {
                 WebServiceUrl = MainApplication.MainApplicationControl.RootURL + _webServiceUrl;
             }
+            else
+            {
+                WebServiceUrl = _webServiceUrl;
+            }
             _endPointAddress = new EndpointAddress(WebServiceUrl);
             // An https endpoint needs Transport security; plain http uses None.
             BasicHttpBinding _binding = GetWebServiceBinding(_endPointAddress.Uri.AbsoluteUri.ToLower().StartsWith("https") ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None);
@@ -323,6 +327,10 @@ namespace SourceCode.WebDesigner.Designer.Events.CRM
                 if (!_webServiceUrl.ToLower().StartsWith("http"))
                 {
                     WebServiceUrl = MainApplication.MainApplicationControl.RootURL + _webServiceUrl;
+                }
+                else
+                {
+                    WebServiceUrl = _webServiceUrl;
                 }
                 _endPointAddress = new EndpointAddress(WebServiceUrl);
                 BasicHttpBinding _binding = GetWebServiceBinding(_endPointAddress.Uri.AbsoluteUri.ToLower().StartsWith("https") ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None);
