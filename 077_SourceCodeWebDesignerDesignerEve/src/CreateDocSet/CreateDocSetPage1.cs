@@ -475,10 +475,14 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 
 				string webServiceUrlRoot = MainApplication.SelectSingleNode(this.docWizardEventXML.Root, "Event/EventPageDetails/WebServiceURL").Value.ToString();
 				// A relative service URL is joined to the application root. An absolute http or
-				// https URL is left for the browser to handle itself.
+				// https URL is used as it is.
 				if (!webServiceUrlRoot.ToLower().StartsWith("http"))
 				{
 					SharePointBrowser.WebServiceAddressUrl = MainApplication.MainApplicationControl.RootURL + webServiceUrlRoot;
+				}
+				else
+				{
+					SharePointBrowser.WebServiceAddressUrl = webServiceUrlRoot;
 				}
 
 				// Must run after all the Saved* and URL settings above, since Initialize reads
@@ -628,7 +632,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 
 		/// <summary>
 		/// Passes the drag to the first child under the pointer: description first, then name, then
-		/// the browser. The bounds use the page's own size, not the child's.
+		/// the browser. The bounds use each child's own size.
 		/// </summary>
 		public Sourcecode.WebDesigner.Designer.DragDrop.IDragDrop OnDragOver(object dragData, MouseEventArgs e)
 		{
@@ -637,15 +641,15 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateDocSet
 			Point pointName = e.GetPosition(this.txtDocSetName);
 			Point pointBrowser = e.GetPosition(this.SharePointBrowser);
 
-			if ((pointDesc.X > 0) && (pointDesc.X < this.ActualWidth) && (pointDesc.Y > 0) && (pointDesc.Y <= this.ActualHeight))
+			if ((pointDesc.X > 0) && (pointDesc.X < this.txtDescription.ActualWidth) && (pointDesc.Y > 0) && (pointDesc.Y <= this.txtDescription.ActualHeight))
 			{
 				target = txtDescription.OnDragOver(dragData, e);
 			}
-			else if ((pointName.X > 0) && (pointName.X < this.ActualWidth) && (pointName.Y > 0) && (pointName.Y <= this.ActualHeight))
+			else if ((pointName.X > 0) && (pointName.X < this.txtDocSetName.ActualWidth) && (pointName.Y > 0) && (pointName.Y <= this.txtDocSetName.ActualHeight))
 			{
 				target = txtDocSetName.OnDragOver(dragData, e);
 			}
-			else if ((pointBrowser.X > 0) && (pointBrowser.X < this.ActualWidth) && (pointBrowser.Y > 0) && (pointBrowser.Y <= this.ActualHeight))
+			else if ((pointBrowser.X > 0) && (pointBrowser.X < this.SharePointBrowser.ActualWidth) && (pointBrowser.Y > 0) && (pointBrowser.Y <= this.SharePointBrowser.ActualHeight))
 			{
 				target = this.SharePointBrowser.OnDragOver(dragData, e);
 			}

@@ -366,11 +366,14 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateFolder
 
                 // A relative web service path such as a path starting with "/" is prefixed with
                 // the application's root URL; the check ignores case, so a value starting with
-                // "HTTP" is kept as given. An absolute value leaves WebServiceAddressUrl unset
-                // here.
+                // "HTTP" is kept as given. An absolute value is used as saved.
                 if (!testValue.ToLower().StartsWith("http"))
                 {
                     SharePointBrowser.WebServiceAddressUrl = MainApplication.MainApplicationControl.RootURL + testValue;
+                }
+                else
+                {
+                    SharePointBrowser.WebServiceAddressUrl = testValue;
                 }
 
                 // Must come after all the Saved and Default properties are set, so the browser

@@ -286,11 +286,15 @@ public partial class CreateListItemPage1 : System.Windows.Controls.UserControl, 
 
                     string remoteAccessServiceURL = MainApplication.SelectSingleNode(xmlDoc.Root, "Event/EventPageDetails/WebServiceURL").Value.ToString();
                     // A relative service address is joined to the application root URL. The check
-                    // ignores case and also matches https. Absolute addresses are not assigned
-                    // here, so the browser keeps its own address.
+                    // ignores case and also matches https. Absolute addresses are used as they
+                    // are.
                     if (!remoteAccessServiceURL.ToLower().StartsWith("http"))
                     {
                         SharePointBrowser.WebServiceAddressUrl = MainApplication.MainApplicationControl.RootURL + remoteAccessServiceURL;
+                    }
+                    else
+                    {
+                        SharePointBrowser.WebServiceAddressUrl = remoteAccessServiceURL;
                     }
 
                     // This runs last so that the headings, browser type, saved site, list and

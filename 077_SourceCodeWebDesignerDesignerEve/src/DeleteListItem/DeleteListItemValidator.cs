@@ -14,8 +14,8 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteListItem
     public class DeleteListItemValidator : IEventWizardValidator
     {
         /// <summary>
-        /// Same rule as the edit validator, reporting the delete-specific message when every
-        /// candidate item has already been deleted.
+        /// Same rule as the edit validator, reporting the delete-specific message when the
+        /// selected item has already been deleted.
         /// </summary>
         public string Validate(Process process, Activity activity)
         {
@@ -44,23 +44,14 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteListItem
 
                 notAllowedAfterInternalEventData = generalHelper.NotAllowedAfterInternalEventData(activity.FromLines, XDocument.Parse(activity.WizardEventXml));
 
-                bool hasAfterItem = false;
-
-                // Stops at the first related event not listed as not allowed; order does not
-                // matter for the result.
-                foreach (KeyValuePair<string, string> s in relatedEvents)
-                {
-                    if (!notAllowedAfterInternalEventData.ContainsKey(s.Key))
-                    {
-                        hasAfterItem = true;
-                        break;
-                    }
-                }
+                // Only the selected item counts; other related events outside the not-allowed set
+                // do not make a deleted selection pass.
+                bool hasAfterItem = !notAllowedAfterInternalEventData.ContainsKey(requiredInternalEventDataInList);
 
                 if (!hasAfterItem)
                     return Resources.ValidationNotAllowedDeleteListAfterDelete.Replace("{0}", activity.DisplayName);
 
-                // Only reached when at least one candidate survived, so the delete-after-delete
+                // Only reached when the selected item survived, so the delete-after-delete
                 // message takes priority over the no-create message.
                 return ValidateIfCreated(process, activity);
             }
