@@ -117,11 +117,11 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE
                                 {
                                     // The key is the source step's GUID with braces removed. The
                                     // value is the process field name with every "WD_" removed.
-                                    list.Add(line.From.Name.ToString().Replace("{", "").Replace("}", ""),
+                                    list[line.From.Name.ToString().Replace("{", "").Replace("}", "")] =
                                                           Sourcecode.WebDesigner.Designer.MainApplication.SelectSingleNode(
                                                               XDocument.Parse(
                                                                   line.From.WizardEventXml).Root,
-                                                              "/Event/EventItemProperties/Property[Name='TargetProcessFieldName']/Value").Value.ToString().Replace("WD_", ""));
+                                                              "/Event/EventItemProperties/Property[Name='TargetProcessFieldName']/Value").Value.ToString().Replace("WD_", "");
                                 }
                             }
                             else
@@ -130,11 +130,11 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE
                                     Sourcecode.WebDesigner.Designer.MainApplication.SelectSingleNode(XDocument.Parse(line.From.WizardEventXml).Root,
                                         "/Event/EventPageDetails/ProcessFieldName[Name='ProcessFieldName']/Value") != null)
                                 {
-                                    list.Add(line.From.Name.ToString().Replace("{", "").Replace("}", ""),
+                                    list[line.From.Name.ToString().Replace("{", "").Replace("}", "")] =
                                               Sourcecode.WebDesigner.Designer.MainApplication.SelectSingleNode(
                                               XDocument.Parse(
                                                   line.From.WizardEventXml).Root,
-                                              "/Event/EventPageDetails/ProcessFieldName[Name='ProcessFieldName']/Value").Value.ToString().Replace("WD_", ""));
+                                              "/Event/EventPageDetails/ProcessFieldName[Name='ProcessFieldName']/Value").Value.ToString().Replace("WD_", "");
                                 }
                             }
                         }
@@ -155,11 +155,11 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE
                                     XDocument.Parse(line.From.WizardEventXml).Root,
                                     "/Event/EventItemProperties/Property[Name='TargetProcessFieldName']/Value") != null)
                             {
-                                list.Add(line.From.Name.ToString().Replace("{", "").Replace("}", ""),
+                                list[line.From.Name.ToString().Replace("{", "").Replace("}", "")] =
                                                           Sourcecode.WebDesigner.Designer.MainApplication.SelectSingleNode(
                                                               XDocument.Parse(
                                                                   line.From.WizardEventXml).Root,
-                                                              "/Event/EventItemProperties/Property[Name='TargetProcessFieldName']/Value").Value.ToString().Replace("WD_", ""));
+                                                              "/Event/EventItemProperties/Property[Name='TargetProcessFieldName']/Value").Value.ToString().Replace("WD_", "");
                             }
                         }
                         else
@@ -168,11 +168,11 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE
                                 Sourcecode.WebDesigner.Designer.MainApplication.SelectSingleNode(XDocument.Parse(line.From.WizardEventXml).Root,
                                     "/Event/EventPageDetails/ProcessFieldName[Name='ProcessFieldName']/Value") != null)
                             {
-                                list.Add(line.From.Name.ToString().Replace("{", "").Replace("}", ""),
+                                list[line.From.Name.ToString().Replace("{", "").Replace("}", "")] =
                                                           Sourcecode.WebDesigner.Designer.MainApplication.SelectSingleNode(
                                                               XDocument.Parse(
                                                                   line.From.WizardEventXml).Root,
-                                                              "/Event/EventPageDetails/ProcessFieldName[Name='ProcessFieldName']/Value").Value.ToString().Replace("WD_", ""));
+                                                              "/Event/EventPageDetails/ProcessFieldName[Name='ProcessFieldName']/Value").Value.ToString().Replace("WD_", "");
                             }
                         }
                     }

@@ -344,11 +344,15 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
                 }
 
                 // A relative service path is prefixed with the application root URL. Any value
-                // starting with "http" (including "https") leaves WebServiceAddressUrl unchanged.
+                // starting with "http" (including "https") is used as it is.
                 // The ToLower makes the check case-insensitive.
                 if (!webServiceURL.ToLower().StartsWith("http"))
                 {
                     SharePointBrowser.WebServiceAddressUrl = Sourcecode.WebDesigner.Designer.MainApplication.MainApplicationControl.RootURL + webServiceURL;
+                }
+                else
+                {
+                    SharePointBrowser.WebServiceAddressUrl = webServiceURL;
                 }
 
                 General GT = new General();

@@ -873,6 +873,10 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertMultipleDocuments
 				{
 					SharePointBrowser.WebServiceAddressUrl = MainApplication.MainApplicationControl.RootURL + baseURL;
 				}
+				else
+				{
+					SharePointBrowser.WebServiceAddressUrl = baseURL;
+				}
 				_address = new EndpointAddress(SharePointBrowser.WebServiceAddressUrl);
 				// BasicHttpBinding needs Transport security for an https address and none for
 				// http.

@@ -498,10 +498,14 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
                 contentType = xd.Element("Event").Element("EventPageDetails").Element("ContentType").Value;
                 string webServicePath = (MainApplication.SelectSingleNode(xd.Root, "Event/EventPageDetails/WebServiceURL") as XElement).Value.ToString();
                 // A relative path is prefixed with the application root URL. A path starting with
-                // "http" or "https" leaves the browser's address unchanged.
+                // "http" or "https" is used as it is.
                 if (!webServicePath.ToLower().StartsWith("http"))
                 {
                     SharePointBrowser.WebServiceAddressUrl = MainApplication.MainApplicationControl.RootURL + webServicePath;
+                }
+                else
+                {
+                    SharePointBrowser.WebServiceAddressUrl = webServicePath;
                 }
 
                 _address = new EndpointAddress(SharePointBrowser.WebServiceAddressUrl);
