@@ -57,10 +57,17 @@ namespace SourceCode.WebDesigner.Designer.Events.InfoPath
             this.spBrowser.SharePointBrowserType = SharePointBrowser.BrowserType.Document;
             this.spBrowser.ExcludeDocSets = false;
 
-            // Throws if Event/EventPageDetails/WebServiceURL is missing. The value is appended to
-            // the root URL.
+            // Throws if Event/EventPageDetails/WebServiceURL is missing. A relative value is
+            // appended to the root URL; an absolute one is used as it is.
             String webServiceURL = this.WizardEventXml.Element("Event").Element("EventPageDetails").Element("WebServiceURL").Value;
-            this.spBrowser.WebServiceAddressUrl = MainApplicationControl.RootURL + webServiceURL;
+            if (!webServiceURL.ToLower().StartsWith("http"))
+            {
+                this.spBrowser.WebServiceAddressUrl = MainApplicationControl.RootURL + webServiceURL;
+            }
+            else
+            {
+                this.spBrowser.WebServiceAddressUrl = webServiceURL;
+            }
             this.spBrowser.SavedLibrary = this.PageModel.DestinationDocumentLibrary;
             this.spBrowser.SavedFolder = this.PageModel.DestinationDocumentLibraryFolder;
             // Called after every setting above is assigned, so the browser starts with them.

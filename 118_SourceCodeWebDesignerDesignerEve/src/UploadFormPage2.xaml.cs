@@ -110,10 +110,10 @@ namespace SourceCode.WebDesigner.Designer.Events.InfoPath
                 this.PageModel.FormTemplateName = formTemplateName;
             }
 
-            // Throws if Event/EventPageDetails/WebServiceURL is missing. The value is appended to
-            // the root URL.
+            // Throws if Event/EventPageDetails/WebServiceURL is missing. A relative value is
+            // appended to the root URL; an absolute one is used as it is.
             String webServiceURL = this.WizardEventXml.Element("Event").Element("EventPageDetails").Element("WebServiceURL").Value;
-            _silverlightService = ServiceHelper.GetSilverlightServiceSoapClient(MainApplicationControl.RootURL + webServiceURL);
+            _silverlightService = ServiceHelper.GetSilverlightServiceSoapClient(webServiceURL.ToLower().StartsWith("http") ? webServiceURL : MainApplicationControl.RootURL + webServiceURL);
 
             this.ctlHeader.Header = Resource.Page2Header;
             this.txbColField.Text = Resource.Page2ColField;
