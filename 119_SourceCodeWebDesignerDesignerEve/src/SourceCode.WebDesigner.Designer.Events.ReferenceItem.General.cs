@@ -146,16 +146,15 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem
                                 {
                                     // The key is the source activity's Name without braces. The
                                     // value has every "WD_" removed, so "WD_0001" becomes "0001".
-                                    // Dictionary.Add throws ArgumentException if the same key is
-                                    // added again.
-                                    list.Add(l.From.Name.ToString().Replace("{", "").Replace("}", ""), MainApplication.SelectSingleNode(XDocument.Parse(l.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='TargetProcessFieldName']/Value").Value.ToString().Replace("WD_", ""));
+                                    // A key reached again is set again, with the same value.
+                                    list[l.From.Name.ToString().Replace("{", "").Replace("}", "")] = MainApplication.SelectSingleNode(XDocument.Parse(l.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='TargetProcessFieldName']/Value").Value.ToString().Replace("WD_", "");
                                 }
                             }
                             else
                             {
                                 if (MainApplication.SelectSingleNode(XDocument.Parse(l.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='ProcessFieldName']/Value") != null)
                                 {
-                                    list.Add(l.From.Name.ToString().Replace("{", "").Replace("}", ""), MainApplication.SelectSingleNode(XDocument.Parse(l.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='ProcessFieldName']/Value").Value.ToString().Replace("WD_", ""));
+                                    list[l.From.Name.ToString().Replace("{", "").Replace("}", "")] = MainApplication.SelectSingleNode(XDocument.Parse(l.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='ProcessFieldName']/Value").Value.ToString().Replace("WD_", "");
                                 }
                             }
                         }
@@ -175,14 +174,14 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem
                         {
                             if (MainApplication.SelectSingleNode(XDocument.Parse(l.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='TargetProcessFieldName']/Value") != null)
                             {
-                                list.Add(l.From.Name.ToString().Replace("{", "").Replace("}", ""), MainApplication.SelectSingleNode(XDocument.Parse(l.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='TargetProcessFieldName']/Value").Value.ToString().Replace("WD_", ""));
+                                list[l.From.Name.ToString().Replace("{", "").Replace("}", "")] = MainApplication.SelectSingleNode(XDocument.Parse(l.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='TargetProcessFieldName']/Value").Value.ToString().Replace("WD_", "");
                             }
                         }
                         else
                         {
                             if (MainApplication.SelectSingleNode(XDocument.Parse(l.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='ProcessFieldName']/Value") != null)
                             {
-                                list.Add(l.From.Name.ToString().Replace("{", "").Replace("}", ""), MainApplication.SelectSingleNode(XDocument.Parse(l.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='ProcessFieldName']/Value").Value.ToString().Replace("WD_", ""));
+                                list[l.From.Name.ToString().Replace("{", "").Replace("}", "")] = MainApplication.SelectSingleNode(XDocument.Parse(l.From.WizardEventXml).Root, "/Event/EventItemProperties/Property/Property[Name='ProcessFieldName']/Value").Value.ToString().Replace("WD_", "");
                             }
                         }
                     }

@@ -177,10 +177,14 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddDocumentRefere
 
                 string _webServiceAddressUrl = MainApplication.SelectSingleNode(_displayControlProperties.Root, "Event/EventPageDetails/WebServiceURL").Value.ToString();
                 // A relative address is prefixed with the application root; an address already
-                // starting with "http" in any case is not assigned to the browser here.
+                // starting with "http" in any case is assigned to the browser as it stands.
                 if (!_webServiceAddressUrl.ToLower().StartsWith("http"))
                 {
                     this.SharePointBrowser.WebServiceAddressUrl = MainApplicationControl.RootURL + _webServiceAddressUrl;
+                }
+                else
+                {
+                    this.SharePointBrowser.WebServiceAddressUrl = _webServiceAddressUrl;
                 }
 
                 // Must follow all property assignments so the browser starts with the saved

@@ -279,10 +279,14 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
 
                 // A relative web service path is prefixed with the application's root URL, so
                 // "/_vti_bin/x" becomes RootURL + "/_vti_bin/x". An address starting with "http"
-                // (which covers "https") leaves WebServiceAddressUrl unset here.
+                // (which covers "https") is used as it is.
                 if (!_webServiceUrl.ToLower().StartsWith("http"))
                 {
                     this.SharePointBrowser.WebServiceAddressUrl = Sourcecode.WebDesigner.Designer.MainApplication.MainApplicationControl.RootURL + _webServiceUrl;
+                }
+                else
+                {
+                    this.SharePointBrowser.WebServiceAddressUrl = _webServiceUrl;
                 }
                 #endregion 
 
