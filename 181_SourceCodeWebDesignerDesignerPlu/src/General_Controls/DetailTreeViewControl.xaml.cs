@@ -222,9 +222,15 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
             {
                 if (_selectedItem != value)
                 {
-                    // The setter calls the object overload, so the value is matched by its data
-                    // reference and not by control identity.
-                    Select(value);
+                    // An item is selected directly. Null goes to the Select(object data) overload,
+                    // which only clears the marks, and then the selection is emptied.
+                    if (value != null)
+                        Select(value);
+                    else
+                    {
+                        Select((object)value);
+                        _selectedItem = null;
+                    }
                 }
             }
         }
