@@ -562,11 +562,15 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertDocument
 						this.SharePointUrl = docXMLResults.Root.Elements("Property").Elements().Where(tmp => tmp.Name == "Name" && tmp.Value == "SiteUrl").Single().Parent.Element("Value").Value;
 					}
 				}
-				// A relative service path is prefixed with the application root. For an absolute
-				// "http..." path, webSerUrl keeps its previous value, which starts out empty.
+				// A relative service path is prefixed with the application root. An absolute
+				// "http..." path is used as it is.
 				if (!(webservicepath.ToLower().StartsWith("http")))
 				{
 					webSerUrl = MainApplication.MainApplicationControl.RootURL + webservicepath;
+				}
+				else
+				{
+					webSerUrl = webservicepath;
 				}
 
 				gen = new General();
