@@ -30,30 +30,12 @@ namespace SourceCode.Forms.Authoring.Filters
 
 		internal override void ReadXml(XmlReader reader)
 		{
-			if (reader.HasAttributes)
-			{
-				// Set to true when TemplateName is found. The loop condition then stops; the base
-				// operator reads every attribute itself.
-				bool readAtt = false;
-				reader.MoveToFirstAttribute();
+			// Only TemplateName is read here; the base operator reads every attribute itself.
+			string templateName = reader.GetAttribute("TemplateName");
+			if (templateName != null)
+				this.TemplateName = templateName;
 
-				do
-				{
-					string attribName = reader.Name;
-
-					switch (attribName)
-					{
-						case "TemplateName":
-							this.TemplateName = reader.Value;
-
-							readAtt = true;
-							break;
-					}
-
-				} while (reader.MoveToNextAttribute() && !readAtt);
-			}
-
-			// Called after the attribute pass so the base reads the children.
+			// Called afterwards so the base reads the attributes and the children.
 			base.ReadXml(reader);
 		}
 

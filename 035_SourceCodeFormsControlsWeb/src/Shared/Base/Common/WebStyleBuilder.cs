@@ -119,12 +119,12 @@ namespace SourceCode.Forms.Controls.Web.Shared.Base.Common
         }
 
         pattern = format.Pattern;
-      }
 
-      // The pattern is validated only after culture and pattern have been read, and a non-date
-      // format fails here with a FormatException instead of producing text.
-      if(format != null && !IsValidDateFormat(format))
-          throw new FormatException("Invalid date pattern");
+        // The pattern is validated only after culture and pattern have been read, and a non-date
+        // format fails here with a FormatException instead of producing text.
+        if(!IsValidDateFormat(format))
+            throw new FormatException("Invalid date pattern");
+      }
 
       // A null culture or an empty pattern is passed on as is; the overload below fills both in.
       return ApplyDateFormat(culture, pattern, dataType, dateTime);
