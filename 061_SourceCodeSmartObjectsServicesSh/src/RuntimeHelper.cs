@@ -178,17 +178,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Common
             // 0.45. A negative value is out of range and throws.
             if (isPercentage)
             {
-                if (value >= 0)
+                value = value / 100;
+                if (value >= 0 && value <= 1)
                 {
-                    value = value / 100;
-                    if (value >= 0 && value <= 1)
-                    {
-                        runtimeField = new RuntimeField(prop.MetaData.DisplayName, prop.Name, typeAsString, readOnly, hidden, value, "");
-                    }
-                    else
-                    {
-                        paramsOutOfRange = true;
-                    }
+                    runtimeField = new RuntimeField(prop.MetaData.DisplayName, prop.Name, typeAsString, readOnly, hidden, value, "");
                 }
                 else
                 {
