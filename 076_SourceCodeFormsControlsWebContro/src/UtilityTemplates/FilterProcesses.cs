@@ -23,7 +23,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.UtilityTemplates
     {
       var formParams = context.Request.Form;
 
-      string searchText = formParams["text"].ToString();
+      string searchText = formParams["text"].ToString().ToLower();
       XDocument xdoc = XDocument.Parse(formParams["xml"].ToString());
 
       foreach (var element in xdoc.Document.Element("Items").Elements())
@@ -36,7 +36,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.UtilityTemplates
         {
           // Both the display name and the search text are lowered, so matching ignores case;
           // an empty search text keeps every entry.
-          if (!item.Element("DisplayName").Value.ToLower().Contains(searchText.ToLower()))
+          if (!item.Element("DisplayName").Value.ToLower().Contains(searchText))
             item.Remove();
         }
       }

@@ -129,10 +129,11 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Charts
             if (processstring != "(All)")
             {
                 processstring = processstring.Replace(";", string.Empty);
-                if (processstring.IndexOf('\\') >= 0)
+                int slash = processstring.IndexOf('\\');
+                if (slash >= 0)
                 {
-                    processName = processstring.Substring(processstring.IndexOf('\\') + 1, processstring.Length - (processstring.IndexOf('\\') + 1));
-                    actName = processstring.Substring(0, processstring.IndexOf('\\'));
+                    processName = processstring.Substring(slash + 1);
+                    actName = processstring.Substring(0, slash);
                 }
             }
                 SmartObjectClientServer reportingServer = ConnectionClass.GetSmartObjectClient();

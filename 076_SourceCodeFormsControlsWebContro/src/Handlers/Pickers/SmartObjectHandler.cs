@@ -170,14 +170,13 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
                         pageOptionscount.PageSize = pagesize;
                
                         {
-                            var dtFinal = new DataTable();
+                            int finalCount = 0;
                             switch (sotype.ToLower())
                             {
                                 case "list":
                                     dt = client.ExecuteListDataTable(smo, pageOptions);
                                     var nextPage = client.ExecuteListDataTable(smo, pageOptionscount);
-                                    dtFinal = dt.Copy();
-                                    if (nextPage.Rows.Count > 0) dtFinal.ImportRow(nextPage.Rows[0]);
+                                    finalCount = dt.Rows.Count + (nextPage.Rows.Count > 0 ? 1 : 0);
                                     reader = client.ExecuteListReader(smo, pageOptions);
                                     break;
                                 case "read":
@@ -193,7 +192,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
                                 bool isGood = false;
                                 if (reader != null)
                                 {
-                                    while (reader.Read() || cont < dtFinal.Rows.Count + 1)
+                                    while (reader.Read() || cont < finalCount + 1)
                                     {
 
                                         int i = 0;
@@ -204,7 +203,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
                                     
                                         pagenumber = pagenumber + (dt.Rows.Count % 5 == 0 ? 0 : 1);
 
-                                        if (cont > pagesize || cont > dtFinal.Rows.Count + 1)
+                                        if (cont > pagesize || cont > finalCount + 1)
                                         {
                                             isGood = true;
 

@@ -321,7 +321,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Handlers.Pickers
             context.Response.Write(objectStr.ToString());
         }
 
-
         /// <summary>
         /// Doubles single quotes so a value stays inside a quoted SQL literal, for example O'Neil
         /// becomes O''Neil; null stays null.
