@@ -149,7 +149,7 @@ namespace SourceCode.WebDesigner.Designer.Events.CreateListItem
                 if ((item != string.Empty) && (item != oldItem))
                 {	// rename in process all those wizard's of this type 
                     _dropCheckedLines = new List<EventedList<Line>>();
-                    renameContentFieldInProcess(_activity.Lines, "WD_"+MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value, _activity.Name);
+                    renameContentFieldInProcess(_activity.Lines, item, _activity.Name);
                 }
 				// Both the ProcessField FieldName and the first EventFields Field Name receive the
 				// prefixed name, keeping the two references to the new item's field in step.

@@ -16,6 +16,7 @@ using Sourcecode.WebDesigner.Designer.DragDrop;
 using System.ServiceModel;
 using SourceCode.WebDesigner.Designer;
 using System.Text;
+using System.Security;
 
 using static Sourcecode.WebDesigner.Designer.Page;
 
@@ -378,7 +379,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SetDataFields
             StringBuilder builder = new StringBuilder();
             // The name and type are escaped before they are joined into XML, so a name containing
             // a quote, '<' or '&' still parses.
-            builder.Append("<Field id=\"" + EscapeXml(e.Value.Name) + "\" required=\"False\" datatype=\"" + EscapeXml(e.Value.Type) + "\" type=\"" + EscapeXml(e.Value.Type) + "\" ><Title>" + EscapeXml(e.Value.Name) + "</Title><Name>" + EscapeXml(e.Value.Name) + "</Name><Type>" + EscapeXml(e.Value.Type) + "</Type><Value></Value>");
+            builder.Append("<Field id=\"" + SecurityElement.Escape(e.Value.Name) + "\" required=\"False\" datatype=\"" + SecurityElement.Escape(e.Value.Type) + "\" type=\"" + SecurityElement.Escape(e.Value.Type) + "\" ><Title>" + SecurityElement.Escape(e.Value.Name) + "</Title><Name>" + SecurityElement.Escape(e.Value.Name) + "</Name><Type>" + SecurityElement.Escape(e.Value.Type) + "</Type><Value></Value>");
             builder.AppendLine("</Field>");
             _dataFieldsXml.Element("DataFields").Add(XElement.Parse(builder.ToString()));
             this.ObjectListBoxMetaData.AddItem(XElement.Parse(builder.ToString()), false, false);
@@ -404,7 +405,7 @@ namespace SourceCode.WebDesigner.Designer.Events.SetDataFields
                 for (int i = 0; i < process.DataFields.Count; i++)
                 {
                     StringBuilder fieldBuilder = new StringBuilder();
-                    fieldBuilder.Append("<Field id=\"" + EscapeXml(process.DataFields[i].Name) + "\" required=\"False\" datatype=\"" + EscapeXml(process.DataFields[i].Type) + "\" type=\"" + EscapeXml(process.DataFields[i].Type) + "\" ><Title>" + EscapeXml(process.DataFields[i].Name) + "</Title><Name>" + EscapeXml(process.DataFields[i].Name) + "</Name><Type>" + EscapeXml(process.DataFields[i].Type) + "</Type><Value></Value>");
+                    fieldBuilder.Append("<Field id=\"" + SecurityElement.Escape(process.DataFields[i].Name) + "\" required=\"False\" datatype=\"" + SecurityElement.Escape(process.DataFields[i].Type) + "\" type=\"" + SecurityElement.Escape(process.DataFields[i].Type) + "\" ><Title>" + SecurityElement.Escape(process.DataFields[i].Name) + "</Title><Name>" + SecurityElement.Escape(process.DataFields[i].Name) + "</Name><Type>" + SecurityElement.Escape(process.DataFields[i].Type) + "</Type><Value></Value>");
                     fieldBuilder.AppendLine("</Field>");
                     this.ObjectListBoxMetaData.AddItem(XElement.Parse(fieldBuilder.ToString()), false, false);
                     builder.AppendLine(fieldBuilder.ToString());
@@ -453,12 +454,6 @@ namespace SourceCode.WebDesigner.Designer.Events.SetDataFields
 
         }
         #endregion
-
-        private static string EscapeXml(object value)
-        {
-            string text = Convert.ToString(value);
-            return text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;");
-        }
 
         private void UserControl_Loaded(System.Object sender, System.Windows.RoutedEventArgs e)
         {
