@@ -37,21 +37,7 @@ namespace SourceCode.Viewflow.HTML5Viewer.Web
         /// <param name="context">The <see cref="HttpContext"/> of the ASHX request.</param>
         public void ProcessRequest(HttpContext context)
         {
-            // Only the first Accept-Language entry is used. CreateSpecificCulture turns a neutral
-            // name such as "fr" into a specific culture.
-            CultureInfo culture = CultureInfo.CurrentUICulture;
-            string[] userLanguages = context.Request.UserLanguages;
-            if (userLanguages != null && userLanguages.Length > 0 && !string.IsNullOrEmpty(userLanguages[0]))
-            {
-                try
-                {
-                    culture = CultureInfo.CreateSpecificCulture(userLanguages[0]);
-                }
-                catch (ArgumentException)
-                {
-                    // unknown culture name: keep the default culture
-                }
-            }
+            CultureInfo culture = RequestCulture(context.Request);
 
             //Get the Title resource key value
             object rsObj = HttpContext.GetGlobalResourceObject("ViewFlow"
@@ -101,6 +87,28 @@ namespace SourceCode.Viewflow.HTML5Viewer.Web
             // Set explicitly so that non-ASCII translations reach the browser intact.
             context.Response.ContentEncoding = Encoding.UTF8;
             context.Response.Write(sbLocalize.ToString());
+        }
+
+        /// <summary>
+        /// Only the first Accept-Language entry is used. CreateSpecificCulture turns a neutral
+        /// name such as "fr" into a specific culture; with no name or an unknown one, the current
+        /// UI culture is kept.
+        /// </summary>
+        internal static CultureInfo RequestCulture(HttpRequest request)
+        {
+            string[] userLanguages = request.UserLanguages;
+            if (userLanguages != null && userLanguages.Length > 0 && !string.IsNullOrEmpty(userLanguages[0]))
+            {
+                try
+                {
+                    return CultureInfo.CreateSpecificCulture(userLanguages[0]);
+                }
+                catch (ArgumentException)
+                {
+                    // unknown culture name: keep the default culture
+                }
+            }
+            return CultureInfo.CurrentUICulture;
         }
 
         #region declare IHTTPhandler members

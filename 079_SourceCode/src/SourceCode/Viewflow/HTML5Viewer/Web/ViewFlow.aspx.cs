@@ -60,19 +60,7 @@ namespace SourceCode.Viewflow.HTML5Viewer.Web
                 }
 
                 //set culture information
-                CultureInfo culture = CultureInfo.CurrentUICulture;
-                string[] userLanguages = Request.UserLanguages;
-                if (userLanguages != null && userLanguages.Length > 0 && !string.IsNullOrEmpty(userLanguages[0]))
-                {
-                    try
-                    {
-                        culture = CultureInfo.CreateSpecificCulture(userLanguages[0]);
-                    }
-                    catch (ArgumentException)
-                    {
-                        // unknown culture name: keep the default culture
-                    }
-                }
+                CultureInfo culture = Localize.RequestCulture(Request);
                 //set culture date time
                 DateCulture.Value = culture.DateTimeFormat.ShortDatePattern.ToString();
                 //set culture time
