@@ -202,16 +202,10 @@ namespace SourceCode.Workflow.SmartWizards.Runtime
                             else
                             {
                                 controlValue = pinfo.GetValue(_K2Configuration, null) ?? String.Empty;
-                                if (controlValue.GetType().BaseType == typeof(System.Array))
+                                string value = controlValue.GetType().BaseType == typeof(System.Array) ? joinValues(controlValue as string[]) : controlValue.ToString();
+                                if (!String.IsNullOrEmpty(value))
                                 {
-                                    string joined = joinValues(controlValue as string[]);
-                                    if (!String.IsNullOrEmpty(joined))
-                                        controlValueString += ";" + joined;
-                                    continue;
-                                }
-                                if (!String.IsNullOrEmpty(controlValue.ToString()))
-                                {
-                                    controlValueString += ";" + controlValue.ToString();
+                                    controlValueString += ";" + value;
                                 }
                             }
                         }

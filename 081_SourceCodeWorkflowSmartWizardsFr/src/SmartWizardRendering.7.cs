@@ -802,16 +802,7 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                         // This worker is always at the head of the queue, so removing the head
                         // removes it. The next worker, if any, starts only after this, so two
                         // mappings never run at the same time.
-                        bool queueEmpty;
-                        lock (_eventsQueue)
-                        {
-                            _eventsQueue.Dequeue();
-                            queueEmpty = _eventsQueue.Count == 0;
-                            if (!queueEmpty)
-                                _eventsQueue.Peek().RunWorkerAsync();
-                        }
-
-                        if (queueEmpty)
+                        if (DequeueAndStartNextWorker())
                         {
                             if (!string.IsNullOrEmpty(_currentPageName))
                             {

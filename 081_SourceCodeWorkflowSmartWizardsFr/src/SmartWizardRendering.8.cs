@@ -121,14 +121,7 @@ namespace SourceCode.Workflow.SmartWizards.Framework
             {
                 dispatcher.Invoke(new Action(() => (_wizardpages[_currentPageName] as ISmartWizardPage).onBusyChanged(false, "")));
                 if (e.Error != null)
-                {
-                    lock (_eventsQueue)
-                    {
-                        _eventsQueue.Dequeue();
-                        if (_eventsQueue.Count > 0)
-                            _eventsQueue.Peek().RunWorkerAsync();
-                    }
-                }
+                    DequeueAndStartNextWorker();
             };
             bw.DoWork += delegate
             {
@@ -393,15 +386,7 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                 // starts the next queued worker. This makes only one mapping run at a time, in the
                 // order requested. If DoWork throws, this line is never reached, so the completed
                 // handler removes the failed worker and starts the next one.
-                bool queueEmpty;
-                lock (_eventsQueue)
-                {
-                    _eventsQueue.Dequeue();
-                    queueEmpty = _eventsQueue.Count == 0;
-                    if (!queueEmpty)
-                        _eventsQueue.Peek().RunWorkerAsync();
-                }
-                if (queueEmpty)
+                if (DequeueAndStartNextWorker())
                 {
                     if (!string.IsNullOrEmpty(_currentPageName))
                     {
@@ -418,6 +403,22 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                 _eventsQueue.Enqueue(bw);
                 if (_eventsQueue.Count == 1)
                     bw.RunWorkerAsync();
+            }
+        }
+
+        /// <summary>
+        /// Removes the finished worker from the head of the queue and starts the next one, if any.
+        /// Returns true when the queue is left empty.
+        /// </summary>
+        private bool DequeueAndStartNextWorker()
+        {
+            lock (_eventsQueue)
+            {
+                _eventsQueue.Dequeue();
+                if (_eventsQueue.Count == 0)
+                    return true;
+                _eventsQueue.Peek().RunWorkerAsync();
+                return false;
             }
         }
         /// <summary>
