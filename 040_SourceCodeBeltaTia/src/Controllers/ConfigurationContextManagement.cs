@@ -71,11 +71,8 @@ namespace SourceCode.BeltaTia.Controllers
             }
             
             // The quality weight is dropped from each entry. For example, "en-US,en;q=0.9,fr;q=0.8"
-            // becomes "en-US,en,fr", so every entry is tried, in the order given.
-            if (acceptedLocales.Contains(";"))
-            {
-                acceptedLocales = string.Join(",", System.Array.ConvertAll(acceptedLocales.Split(','), l => l.Contains(";") ? l.Substring(0, l.IndexOf(";")) : l));
-            }
+            // gives "en-US", "en", "fr", so every entry is tried, in the order given.
+            var locales = System.Array.ConvertAll(acceptedLocales.Split(','), l => l.Contains(";") ? l.Substring(0, l.IndexOf(";")) : l);
             var localeFile = string.Empty;
 
             // searchLocation is joined as given, so it must end with a path separator. With
@@ -85,7 +82,7 @@ namespace SourceCode.BeltaTia.Controllers
             var commandSearchLocation = searchLocation + "commands.";
             // Entries are not trimmed, so "en-US, en" tries " en" with a leading space. The first
             // existing file wins. If none exists, locale stays empty.
-            foreach (string locale in acceptedLocales.Split(','))
+            foreach (string locale in locales)
             {
                 if (fileWrapper.Exists(localizationSearchLocation + locale + ".json"))
                 {
@@ -97,7 +94,7 @@ namespace SourceCode.BeltaTia.Controllers
             var commandsFile = string.Empty;
             // Searched separately from strings, so locale and commands may resolve to different
             // languages or one may be empty.
-            foreach (var commands in acceptedLocales.Split(','))
+            foreach (var commands in locales)
             {
                 if (fileWrapper.Exists(commandSearchLocation + commands + ".json"))
                 {

@@ -68,13 +68,9 @@ namespace SourceCode.BeltaTia.Helpers
                 fileWrapper = new FileWrapper();
             }
 
-            // Remove the weight (bits after the semicolon) from the string.
-            if (acceptedLocales.Contains(";"))
-            {
-                // The weight is dropped from each entry, so "fr-FR,fr;q=0.9,en;q=0.8"
-                // becomes "fr-FR,fr,en" and later locales are still tried.
-                acceptedLocales = string.Join(",", Array.ConvertAll(acceptedLocales.Split(','), l => l.Contains(";") ? l.Substring(0, l.IndexOf(";")) : l));
-            }
+            // The weight (bits after the semicolon) is dropped from each entry, so
+            // "fr-FR,fr;q=0.9,en;q=0.8" gives "fr-FR", "fr", "en" and later locales are still tried.
+            var locales = Array.ConvertAll(acceptedLocales.Split(','), l => l.Contains(";") ? l.Substring(0, l.IndexOf(";")) : l);
 
             var language = string.Empty;
             // The "strings." prefix decides the locale and the "commands." prefix decides
@@ -84,7 +80,7 @@ namespace SourceCode.BeltaTia.Helpers
 
             // Locales are tried in header order and the first one whose file exists wins; if none
             // match, locale stays empty.
-            foreach (var locale in acceptedLocales.Split(','))
+            foreach (var locale in locales)
             {
                 // Tokens are not trimmed, so a space after a comma becomes part of the file name
                 // and that locale will not match.
@@ -98,7 +94,7 @@ namespace SourceCode.BeltaTia.Helpers
 
             // Chosen independently of the strings file, so locale and commands can end up as
             // different languages.
-            foreach (var locale in acceptedLocales.Split(','))
+            foreach (var locale in locales)
             {
                 if (fileWrapper.Exists(extensionFilePrefix + locale + ".json"))
                 {
