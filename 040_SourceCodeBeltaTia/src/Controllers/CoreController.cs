@@ -92,9 +92,6 @@ namespace SourceCode.BeltaTia.Controllers
                 {
                     acceptLanuage = string.IsNullOrWhiteSpace(fallback) ? DefaultLocal : fallback;
                 }
-                if (acceptLanuage.Contains(";")) {
-                    acceptLanuage = acceptLanuage.Substring(0, acceptLanuage.IndexOf(";"));
-                }
 
                 // Remove extension
                 filePath = filePath.TrimEnd("json".ToCharArray());
@@ -103,7 +100,8 @@ namespace SourceCode.BeltaTia.Controllers
                 var fullPath = basePath + filePath;
 
                 var found = false;
-                foreach(var culture in acceptLanuage.Split(',')) {
+                foreach(var entry in acceptLanuage.Split(',')) {
+                    var culture = entry.Contains(";") ? entry.Substring(0, entry.IndexOf(";")) : entry;
                     if(culture.IndexOfAny(Path.GetInvalidFileNameChars()) > -1) {
                         throw new ArgumentException(string.Format(Resources.Resources.Invalid_Header, "Accept-Language"));
                     }
