@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Text;
 using System.Xml;
 using System.Web.Services;
@@ -400,16 +399,11 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             {
                 throw new Exception(Resources.Resource.errorFormsServicesUnavailable);
             }
-            //reflect to find the values
-            Type type = typeof(ConverterMessage.MessageType);
-            FieldInfo fieldError = type.GetField("Error");
-            FieldInfo fieldWarning = type.GetField("Warning");
-
-            if (spMessageType == Convert.ToInt32(fieldError.GetValue(type)))
+            if (spMessageType == (int)ConverterMessage.MessageType.Error)
             {
                 return K2SPMessageType.Error;
             }
-            else if (spMessageType == Convert.ToInt32(fieldWarning.GetValue(type)))
+            else if (spMessageType == (int)ConverterMessage.MessageType.Warning)
             {
                 return K2SPMessageType.Warning;
             }

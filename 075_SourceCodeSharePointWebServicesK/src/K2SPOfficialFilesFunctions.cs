@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Web;
 
@@ -826,7 +827,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
                   spObject.SPWeb.AllowUnsafeUpdates = true;
 
-                  foreach (SPListItem tempItem in new ArrayList(tempLists[holdsListGuid].Items))
+                  foreach (SPListItem tempItem in tempLists[holdsListGuid].Items.Cast<SPListItem>().ToList())
                   {
                     if (tempItem[1] != null)
                     {

@@ -236,39 +236,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
 		public static SPPrincipal GetSPPrincipalByID(SPObject spObject, int ID)
 		{
-			SPPrincipal user = null;
-
 			// An ID of 0 is treated as "no principal" and returns null without searching.
-			if (ID != 0)
-			{
-				bool found = false;
-
-				for (int i = 0; i < spObject.SPWeb.SiteUsers.Count; i++)
-				{
-					user = spObject.SPWeb.SiteUsers[i];
-					if (user.ID.Equals(ID))
-					{
-						found = true;
-						break;
-					}
-				}
-
-				if (!found)
-				{
-					for (int i = 0; i < spObject.SPWeb.SiteGroups.Count; i++)
-					{
-						user = spObject.SPWeb.SiteGroups[i];
-						if (user.ID.Equals(ID))
-						{
-							found = true;
-							break;
-						}
-					}
-				}
-				if (!found)
-					user = null;
-			}
-			return user;
+			return ID != 0 ? GetSPPrincipal(spObject, ID) : null;
 		}
 
 		public static SPPrincipal GetSPPrincipalByName(SPObject spObject, string Name)

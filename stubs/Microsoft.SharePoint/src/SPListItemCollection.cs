@@ -8,7 +8,7 @@ namespace Microsoft.SharePoint
     /// <summary>
     /// Items of a list, or those a query selected.
     /// </summary>
-    public class SPListItemCollection : ICollection
+    public class SPListItemCollection : IEnumerable
     {
         readonly SPList _list;
         readonly List<SPListItem> _items;
@@ -46,21 +46,6 @@ namespace Microsoft.SharePoint
         public SPListItem this[int index]
         {
             get { return _items[index]; }
-        }
-
-        public bool IsSynchronized
-        {
-            get { return false; }
-        }
-
-        public object SyncRoot
-        {
-            get { return this; }
-        }
-
-        public void CopyTo(System.Array array, int index)
-        {
-            ((ICollection)_items).CopyTo(array, index);
         }
 
         public IEnumerator GetEnumerator()
