@@ -877,6 +877,7 @@ namespace SourceCode.SmartObjects.Client
         /// <returns>A SmartObjectReader for the reading the results of the SQL query.  Must use the SmartObjectReader.Read() method to begin reading the data.  As well, the reader must be closed upon completion of reading the results of the sql query.</returns>
         public SmartObjectReader ExecuteSQLQueryReader(string sqlString, ExecuteSQLQueryReaderOptions options, DbParameter[] dbParameters)
         {
+            this.CheckReader();
             // The lock serialises the whole exchange with the server and the building of the
             // reader, so two threads cannot interleave their requests on the shared session.
             lock (this._lock)
