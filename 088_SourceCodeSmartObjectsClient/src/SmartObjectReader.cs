@@ -229,13 +229,13 @@ namespace SourceCode.SmartObjects.Client
                 return false;
             }
             // Offsets past RecordsAffected are clamped to the last record.
-            if (offset > _recordsAffected)
+            if (_recordsAffected >= 0 && offset > _recordsAffected)
                 offset = _recordsAffected;
             // Offsets are 1-based. Example: with a batch size of 50 and an offset of 120,
             // targetRecordBatch is 2, so the loop fetches two more batches and targetRecord is 120
             // - 100 = 20, the 20th line of that batch. A _transferRecords of 0 makes this division
             // throw.
-            int targetRecordBatch = offset / _transferRecords;
+            int targetRecordBatch = (offset - 1) / _transferRecords;
             int currentBatch = 1;
             // Batches are counted from the current position. Seek does not rewind, so it only
             // works forward from the start of the data.
@@ -251,9 +251,9 @@ namespace SourceCode.SmartObjects.Client
             if (_xmlReader.IsStartElement(Resources.LineSeperator))
             {
                 int targetRecord = offset - (targetRecordBatch * _transferRecords);
-                // An offset that is an exact multiple of the batch size falls on the last line of
-                // the previous batch. Example: offset 100 with a batch size of 50 gives
-                // targetRecord 50.
+                // targetRecord runs from 1 to the batch size, so an offset that is an exact
+                // multiple of the batch size is the last line of its batch. Example: offset 100
+                // with a batch size of 50 gives targetRecord 50. Only an offset below 1 gives 0.
                 if (targetRecord == 0)
                     targetRecord = _transferRecords;
                 for (int i = 1; i < targetRecord; i++)
@@ -849,7 +849,7 @@ namespace SourceCode.SmartObjects.Client
                 //So I am using RecordsAffected here (Must remember this is the number of records affected per call, 
                 //when the datareader is called batches of records are requested from the server so RecordsAffected says how many
                 //have been affected since the last call..)
-                return RecordsAffected > 0;
+                return RecordsAffected != 0;
             }
         }
 
