@@ -822,11 +822,10 @@ namespace SourceCode.SmartObjects.Client
 										}
 										else
 										{
-											// Without a mappings element a mapping child is
-											// required here, unlike the input and validation scans
-											// that first check the child count.
+											// Without a mappings element a direct mapping child is
+											// used when present; an unmapped property is skipped.
 											XmlNode propertyMappingsNode = soPropertyNode.SelectSingleNode("./mapping");
-											if (propertyMappingsNode.Attributes["type"].Value.ToLowerInvariant() == "property")
+											if (propertyMappingsNode != null && propertyMappingsNode.Attributes["type"].Value.ToLowerInvariant() == "property")
 											{
 												outPropMappingProperty = propertyMappingsNode["property"].Attributes["name"].Value;
 											}
