@@ -66,9 +66,23 @@ namespace SourceCode.SmartObjects.Client
                 {
                     newValue = value.DeepClone() as SmartObject;
                 }
-                // This setter only replaces the list entry and does not update the guid or name
-                // maps, so those maps still point to the replaced object.
-                _smartObjects[index] = newValue;
+                // This setter replaces the list entry and moves the guid and name maps from the
+                // replaced object to the new one.
+                lock (_lock)
+                {
+                    SmartObject oldValue = _smartObjects[index];
+                    if (oldValue != null)
+                    {
+                        _dictionary.Remove(oldValue.Guid);
+                        _nameLookup.Remove(oldValue.Name);
+                    }
+                    _smartObjects[index] = newValue;
+                    if (newValue != null)
+                    {
+                        _dictionary[newValue.Guid] = newValue;
+                        _nameLookup[newValue.Name] = newValue.Guid;
+                    }
+                }
             }
         }
 
@@ -320,10 +334,14 @@ namespace SourceCode.SmartObjects.Client
         public void Insert(int index, SmartObject item)
         {
             // Unlike Add, Insert does not remove an existing entry first. A duplicate guid or name
-            // throws after the list has already been changed.
+            // throws before anything is changed.
             SmartObject cloned = item.DeepClone() as SmartObject;
             lock (_lock)
             {
+                if (_dictionary.ContainsKey(cloned.Guid) || _nameLookup.ContainsKey(cloned.Name))
+                {
+                    throw new ArgumentException("An item with the same guid or name already exists: " + GetType().ToString());
+                }
                 _smartObjects.Insert(index, cloned);
                 _dictionary.Add(cloned.Guid, cloned);
                 _nameLookup.Add(cloned.Name, cloned.Guid);
