@@ -82,7 +82,8 @@ namespace SourceCode.SmartObjects.Client
         {
             // Matches by name only, ignoring case, not by reference. Any property with an equal
             // name counts as contained.
-            return _names.ContainsKey(item.Name);
+            List<int> idx;
+            return _names.TryGetValue(item.Name, out idx) && idx != null && idx.Count > 0;
         }
 
         /// <summary>
@@ -190,8 +191,8 @@ namespace SourceCode.SmartObjects.Client
                 List<int> idx;
                 if (_names.TryGetValue(sp.Name, out idx) && idx != null && idx.Count > 0)
                 {
-                    // Only the removed position is dropped from the name map. Positions recorded
-                    // for later items are left as they are.
+                    // The removed position is dropped from the name map. Positions recorded
+                    // for later items are shifted down by Remove, which base.RemoveAt calls.
                     idx.Remove(index);
                 }
                 base.RemoveAt (index);
@@ -213,6 +214,32 @@ namespace SourceCode.SmartObjects.Client
                     idx.Remove(i);
                 }
                 base.Remove(item);
+                if (i > -1)
+                {
+                    ShiftPositionsAfter(i);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Moves every recorded position above the removed one down by one.
+        /// </summary>
+        /// <param name="index">The position that was removed.</param>
+        private void ShiftPositionsAfter(int index)
+        {
+            foreach (List<int> list in _names.Values)
+            {
+                if (list == null)
+                {
+                    continue;
+                }
+                for (int j = 0; j < list.Count; j++)
+                {
+                    if (list[j] > index)
+                    {
+                        list[j]--;
+                    }
+                }
             }
         }
 
