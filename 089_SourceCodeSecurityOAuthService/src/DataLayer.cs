@@ -421,8 +421,8 @@ namespace SourceCode.Security.OAuth.Service
 							oAuthIdentity.RefreshToken = refreshToken;
 						}
 
-						oAuthIdentity.RefreshTokenUpdatedUtc = (DateTime) (reader["RefreshTokenUpdatedUtc"] ?? SqlDateTime.MaxValue.Value);
-						oAuthIdentity.RefreshTokenInvalidUtc = (DateTime) (reader["RefreshTokenInvalidUtc"] ?? SqlDateTime.MinValue.Value);
+						oAuthIdentity.RefreshTokenUpdatedUtc = reader["RefreshTokenUpdatedUtc"] is DBNull ? SqlDateTime.MaxValue.Value : (DateTime) reader["RefreshTokenUpdatedUtc"];
+						oAuthIdentity.RefreshTokenInvalidUtc = reader["RefreshTokenInvalidUtc"] is DBNull ? SqlDateTime.MinValue.Value : (DateTime) reader["RefreshTokenInvalidUtc"];
 					}
 				}
 			}
@@ -558,8 +558,8 @@ namespace SourceCode.Security.OAuth.Service
 						AmbientTransactionOption.Suppress,
 						tran =>
 						{
-							// An exception inside the body is logged and not rethrown, so Commit
-							// is never reached and the caller is not told that the write failed.
+							// An exception inside the body is logged and rethrown, so Commit
+							// is never reached and the caller is told that the write failed.
 							// Callers that need the new identity ID should check OAuthIdentityID
 							// afterwards.
 							try
@@ -591,16 +591,18 @@ namespace SourceCode.Security.OAuth.Service
 							}
 							catch (Exception ex)
 							{
-								_logger.LogErrorMessage(Type + ".AddOAuthIdentityAndToken", String.Format(Resources.Transaction_Rolled_Back, ex.Message));
+								if (_logger != null) _logger.LogErrorMessage(Type + ".AddOAuthIdentityAndToken", String.Format(Resources.Transaction_Rolled_Back, ex.Message));
+								throw;
 							}
 						});
 				}
 				catch (Exception ex)
 				{
-					// This outer handler only sees failures raised by ExecuteInTransaction itself,
-					// such as opening or rolling back the transaction. Failures from the
-					// procedures are already handled inside.
-					_logger.LogErrorMessage(Type + ".AddOAuthIdentityAndToken", String.Format(Resources.Error_Rolling_Back, ex.Message));
+					// This outer handler sees failures raised by ExecuteInTransaction, such as
+					// opening or rolling back the transaction, and failures rethrown from the
+					// procedures. It logs them and rethrows.
+					if (_logger != null) _logger.LogErrorMessage(Type + ".AddOAuthIdentityAndToken", String.Format(Resources.Error_Rolling_Back, ex.Message));
+					throw;
 				}
 			}
 		}
@@ -628,7 +630,7 @@ namespace SourceCode.Security.OAuth.Service
 
 						// The identity's refresh token and the user's access token are updated
 						// together in one transaction. Neither is committed unless both procedures
-						// succeed. Errors are logged and swallowed in the same way as in
+						// succeed. Errors are logged and rethrown in the same way as in
 						// AddOAuthIdentityAndToken.
 						dataAccess.ExecuteInTransaction(
 							AmbientTransactionOption.Suppress,
@@ -654,13 +656,15 @@ namespace SourceCode.Security.OAuth.Service
 								}
 								catch (Exception ex)
 								{
-									_logger.LogErrorMessage(Type + ".UpdateOAuthToken", String.Format(Resources.Transaction_Rolled_Back, ex.Message));
+									if (_logger != null) _logger.LogErrorMessage(Type + ".UpdateOAuthToken", String.Format(Resources.Transaction_Rolled_Back, ex.Message));
+									throw;
 								}
 							});
 					}
 					catch (Exception ex)
 					{
-						_logger.LogErrorMessage(Type + ".UpdateOAuthToken", String.Format(Resources.Error_Rolling_Back, ex.Message));
+						if (_logger != null) _logger.LogErrorMessage(Type + ".UpdateOAuthToken", String.Format(Resources.Error_Rolling_Back, ex.Message));
+						throw;
 
 					}
 				}
