@@ -139,7 +139,7 @@ namespace SourceCode.Security.OAuth.Service
             _monitor.ThisServerDeallocated += new EventHandler(OnServerDeallocated);
             _monitor.Start();
 
-            _logger.LogMessage($"{TYPE}.Init", 1006, TYPE);
+            _logger?.LogMessage($"{TYPE}.Init", 1006, TYPE);
         }
 
         public override void Unload()
@@ -297,19 +297,32 @@ namespace SourceCode.Security.OAuth.Service
         void RefreshTokenExpirationWorker()
         {
             DateTime lastUpdated = DateTime.MinValue;
-            NotificationData notification = _oAuthServiceDelegate.GetNotification(OAuthEventType.LastExpirationCheckEvent);
-            if (notification != null)
+            IEventService eventService = null;
+            try
             {
-                lastUpdated = notification.LastUpdatedUTC;
-            }
+                NotificationData notification = _oAuthServiceDelegate.GetNotification(OAuthEventType.LastExpirationCheckEvent);
+                if (notification != null)
+                {
+                    lastUpdated = notification.LastUpdatedUTC;
+                }
 
-            // The event service is resolved once, before the loop, and reused on every pass.
-            IEventService eventService = (IEventService)_serviceMarshalling.GetHostedService(EVENT_SERVICE_TYPE);
+                // The event service is resolved before the loop, and reused on every pass once
+                // it has been obtained.
+                eventService = (IEventService)_serviceMarshalling.GetHostedService(EVENT_SERVICE_TYPE);
+            }
+            catch (Exception ex)
+            {
+                _logger?.LogErrorMessage($"{TYPE}.RefreshTokenExpirationWorker", ex.Message);
+            }
 
             while (_isRunning)
             {
                 try
                 {
+                    if (eventService == null)
+                    {
+                        eventService = (IEventService)_serviceMarshalling.GetHostedService(EVENT_SERVICE_TYPE);
+                    }
                     // The check runs once the interval has passed since the last recorded run.
                     // With no stored notification, lastUpdated is DateTime.MinValue, so the first
                     // pass runs at once. For example, with 24 hours and a last run at 08:00, the
@@ -339,7 +352,7 @@ namespace SourceCode.Security.OAuth.Service
                 }
                 catch (Exception ex)
                 {
-                    _logger.LogErrorMessage($"{TYPE}.RefreshTokenExpirationWorker", ex.Message);
+                    _logger?.LogErrorMessage($"{TYPE}.RefreshTokenExpirationWorker", ex.Message);
                 }
 
                 //Check again every 60 seconds.
@@ -391,7 +404,7 @@ namespace SourceCode.Security.OAuth.Service
             }
             catch (Exception ex)
             {
-                _logger.LogErrorMessage($"{TYPE}.OnServerAllocated", ex.Message, new MessageIdentityObject("system", Dns.GetHostEntry("").AddressList[0].ToString()));
+                _logger?.LogErrorMessage($"{TYPE}.OnServerAllocated", ex.Message, new MessageIdentityObject("system", Dns.GetHostEntry("").AddressList[0].ToString()));
             }
         }
 
@@ -407,7 +420,7 @@ namespace SourceCode.Security.OAuth.Service
             }
             catch (Exception ex)
             {
-                _logger.LogErrorMessage($"{TYPE}.OnServerDeallocated", ex.Message, new MessageIdentityObject("system", Dns.GetHostEntry("").AddressList[0].ToString()));
+                _logger?.LogErrorMessage($"{TYPE}.OnServerDeallocated", ex.Message, new MessageIdentityObject("system", Dns.GetHostEntry("").AddressList[0].ToString()));
             }
         }
 
@@ -421,7 +434,7 @@ namespace SourceCode.Security.OAuth.Service
                 }
                 catch (Exception ex)
                 {
-                    _logger.LogErrorMessage($"{TYPE}.OAuthSessionStateWorker", ex.Message);
+                    _logger?.LogErrorMessage($"{TYPE}.OAuthSessionStateWorker", ex.Message);
                 }
 
                 //Run once every hour
