@@ -81,7 +81,7 @@ namespace SourceCode.Security.OAuth.Service
                     Allocate(serverID);
                 }
                 // Another server holds the role, so drop any local allocation.
-                if (serverID != _myId)
+                else
                 {
                     Deallocate();
                 }
