@@ -89,7 +89,7 @@ namespace SourceCode.Security.Providers.K2UMProvider
     {
       get
       {
-        return (IGroup)_collection[index];
+        return (IGroup)_collection[index + 1];
       }
     }
 
@@ -201,7 +201,7 @@ namespace SourceCode.Security.Providers.K2UMProvider
         string assemblyName = impl.GetAttribute("assembly", string.Empty);
         string typeName = impl.GetAttribute("type", string.Empty);
         // The user manager is created only once. If the role provider Init has already created it,
-        // this path throws instead of loading it again.
+        // this path keeps it instead of loading it again.
         if (_userManager == null)
         {
           Type objType = null; ;
@@ -230,10 +230,6 @@ namespace SourceCode.Security.Providers.K2UMProvider
           {
             throw new Exception(global::SourceCode.Security.Providers.K2UMProvider.Properties.Resources.errorInterfaceNotFound);
           }
-        }
-        else
-        {
-          throw new Exception("K2UMProvider for label " + label + "failed to initialize. Auth init data not found");
         }
       }
     }
@@ -267,8 +263,8 @@ namespace SourceCode.Security.Providers.K2UMProvider
         XPathNavigator impl = nav.SelectSingleNode("implementation");
         string assemblyName = impl.GetAttribute("assembly", string.Empty);
         string typeName = impl.GetAttribute("type", string.Empty);
-        // Runs only when no user manager has been loaded yet. If one already exists, the property
-        // lists and the label are left as they were, apart from the label assignment at the end.
+        // The user manager is loaded only when none exists yet. The property lists are built
+        // either way.
         if (_userManager == null)
         {
           Type objType = null;
@@ -294,6 +290,7 @@ namespace SourceCode.Security.Providers.K2UMProvider
           {
             throw new Exception(global::SourceCode.Security.Providers.K2UMProvider.Properties.Resources.errorInterfaceNotFound);
           }
+        }
 
           // load the type for the User
           if (_userManager is IK2UserManager2)
@@ -364,7 +361,6 @@ namespace SourceCode.Security.Providers.K2UMProvider
             _groupPropertyList.Add(SourceCode.Security.Providers.K2UMProvider.Properties.Resources.pName, SourceCode.Security.Providers.K2UMProvider.Properties.Resources.typeString);
             _groupPropertyList.Add(SourceCode.Security.Providers.K2UMProvider.Properties.Resources.pDescription, SourceCode.Security.Providers.K2UMProvider.Properties.Resources.typeString);
           }
-        }
       }
       else
       {
@@ -845,7 +841,7 @@ namespace SourceCode.Security.Providers.K2UMProvider
         foreach (var identity in cachedIdentities)
         {
           var members = new HashSet<IdentityData>();
-          foreach (IGroup group in thisRole.FindGroups(identity.FullyQualifiedName.FullName, providerProperties, identity.ProviderData))
+          foreach (IGroup group in thisRole.FindGroups(identity.FullyQualifiedName.FullName, providerProperties, identity.ProviderData) ?? new K2GroupCollection())
           {
             members.Add(new IdentityData(new FQName(identity.FullyQualifiedName.Label, group.GroupName), IdentityType.Group, group.Properties));
           }
