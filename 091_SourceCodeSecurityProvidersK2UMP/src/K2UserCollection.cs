@@ -26,7 +26,7 @@ namespace SourceCode.Security.Providers.K2UMProvider
     {
       get
       {
-        return (IUser)_collection[index];
+        return (IUser)_collection[index + 1];
       }
     }
 
