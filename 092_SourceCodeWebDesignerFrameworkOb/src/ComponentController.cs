@@ -31,6 +31,11 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Core
         private HashSet<Tuple<string, Type>> _notFoundReferenceCache;
 
         /// <summary>
+        /// The root that the reference caches currently belong to
+        /// </summary>
+        private object _cacheRoot;
+
+        /// <summary>
         /// A dictionary of all loaded assemblies to prevent multiple loads
         /// </summary>
         public Dictionary<string, Assembly> LoadedAssemblyNames { get; private set; } = new Dictionary<string, Assembly>();
@@ -230,6 +235,12 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Core
 
             // this is a bit of a performance jump. We could do some caching here so that we dont have to do a full json query if we ask for the same reference multiple times.
             // this Hash is of the key, since the key person is in charge of calling the method to get the correct types. (the value)
+            if (!ReferenceEquals(root, _cacheRoot))
+            {
+                _resolvedReferenceCache.Clear();
+                _notFoundReferenceCache.Clear();
+                _cacheRoot = root;
+            }
             var cacheKey = Tuple.Create(reference, typeof(T));
             // Misses are keyed by reference and requested type, so a path that failed for one T is
             // still tried for another T.
@@ -239,9 +250,8 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Core
                 return default(T);
             }
             object result = null;
-            // Hits are keyed by reference text alone and ignore the root, so a path resolved
-            // against one root is returned for any later root, including one passed to
-            // ResolveReferenceWithObject. A hit cached under one T that is not a T comes back as
+            // Hits are keyed by reference text, and both caches are cleared whenever the root
+            // changes. A hit cached under one T that is not a T comes back as
             // null from the "as" cast.
             if (!_resolvedReferenceCache.TryGetValue(reference, out result))
             {
@@ -355,8 +365,9 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Core
                 // Every clause name must be a property of the item, or GetProperty returns null
                 // and GetValue throws.
                 dynamic propert = item.GetType().GetProperty(criterion.Name).GetValue(item);
-                // The comparison uses dynamic dispatch between the property value and a JToken.
-                if (propert != criterion.Value)
+                // The JSON clause value is converted to the property's runtime type before
+                // comparing, as in GetListReference; a null property matches no clause.
+                if (propert == null || propert != Convert.ChangeType(criterion.Value, propert.GetType()))
                 {
                     result = false;
                     break;
@@ -428,7 +439,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Core
             // as null for the top-level component.
             var objectInstance = (T)Activator.CreateInstance(objectType, this, null, ParseJSON(json));
             // Loading replaces ComponentObject, which is the root that the one-argument
-            // ResolveReference uses next. Cached references from an earlier root are not cleared.
+            // ResolveReference uses next. Cached references from an earlier root are cleared on the next resolve.
             ComponentObject = (Component)objectInstance;
             return (T)ComponentObject;
         }
@@ -445,9 +456,9 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Core
                 return 0;
 
             int id = 0;
-            // An explicit componentId in the JSON wins. Otherwise the id comes from a
+            // An explicit componentId in a JSON object wins. Otherwise the id comes from a
             // ComponentAttribute on the type's interfaces.
-            if (((item.Type != JTokenType.Null) && (((dynamic)item).componentId != null)))
+            if (((item.Type == JTokenType.Object) && (((dynamic)item).componentId != null)))
             {
                 id = (int)((dynamic)item).componentId;
             }
@@ -506,7 +517,7 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Core
             else
             {
                 // If it is a plain JSON data setup a dictionary of object and return that object
-                if (tokenObject is JProperty)
+                if ((typeof(T) == typeof(object)) && (tokenObject is JObject))
                 {
                     var parentDict = new VariantDictionaryCollection<string, object>();
                     foreach (var token in tokenObject.Children())
@@ -516,6 +527,10 @@ namespace SourceCode.WebDesigner.Framework.ObjectModel.Core
                         parentDict.Add(((dynamic)token).Name, GetObject<object>(this, token.First));
                     }
                     objectInstance = (T)(object)parentDict;
+                }
+                else if ((typeof(T) == typeof(object)) && (tokenObject is JValue))
+                {
+                    objectInstance = (T)((JValue)tokenObject).Value;
                 }
                 else
                 {
