@@ -74,9 +74,8 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4.Filters
         {
             FilterFormat = "{0}";
             EqualFormat = "{0} eq {1}";
-            // substringof takes the searched value first and the property second, so {1} comes
-            // before {0} here.
-            ContainsFormat = "substringof({1}, {0}) eq true";
+            // contains takes the property first and the searched value second.
+            ContainsFormat = "contains({0}, {1}) eq true";
             GreaterThanFormat = "{0} gt {1}";
             LessThanFormat = "{0} lt {1}";
             OrFormat = "({0} or {1})";
@@ -104,16 +103,16 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4.Filters
             // Booleans and dates are rendered through their own providers before being placed into
             // the formats below.
             YesNoFormatProvider = new ServiceSDK.Objects.SqlBoolean();
-            DateTimeFormat = "datetime'{0}'";
+            DateTimeFormat = "{0}";
             DateTimeFormatProvider = new ServiceSDK.Objects.SqlDate();
             ImageFormat = "'{0}'";
             FileFormat = "'{0}'";
             HyperLinkFormat = "{0}";
             MultiValueFormat = "'{0}'";
-            AutoGuidFormat = "guid'{0}'";
-            GuidFormat = "guid'{0}'";
+            AutoGuidFormat = "{0}";
+            GuidFormat = "{0}";
             // With UseValueFormat false, values are formatted by type, which puts text in quotes
-            // and GUIDs in guid'...'.
+            // and leaves GUIDs bare.
             UseValueFormat = false;
 
             // Set last, so text values are escaped by ODataTextFormatProvider.
