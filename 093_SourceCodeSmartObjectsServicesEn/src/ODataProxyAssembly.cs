@@ -98,7 +98,6 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
                         WebRequestAuthHelper.AddAuthHeaders(request, _odataServiceSettings.ServiceConfiguration);
                     }
 
-                    WebRequestAuthHelper.AddAuthHeaders(request, _odataServiceSettings.ServiceConfiguration);
                     _odataServiceSettings.AddOrReplaceHeaders(request);
 
                     // The client certificate is attached whether or not auth headers were added.
@@ -148,7 +147,7 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4
                 {
                     CodeGeneratorFactory = new ODataT4CodeGeneratorFactory();
                     var codeGenerator = CodeGeneratorFactory.Create();
-                    codeGenerator.MetadataDocumentUri = metadataUri;
+                    codeGenerator.MetadataDocumentUri = string.IsNullOrEmpty(metadataUri) ? tempMetadataFile : metadataUri;
                     codeGenerator.TargetLanguage = ODataT4CodeGenerator.LanguageOption.CSharp;
                     // Unknown elements and attributes in the metadata are skipped instead of
                     // failing generation.
