@@ -446,7 +446,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                 Crumb previous = _root;
                 if (value != null)
                 {
-                    // Folder mode turns every entry into a crumb, and only the last one updates
+                    // Folder mode turns each non-null entry into a crumb; only the last updates
                     // the list. Otherwise the last entry is the selected item and not a crumb, so
                     // only entries up to Count-2 become crumbs. Neither branch skips a leading
                     // Root entry, so a path read from SelectedPath adds a second Root crumb.
@@ -454,11 +454,11 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                     {
                         foreach (BreadCrumbData item in value)
                         {
-                            if (index < value.Count)
+                            if (index < value.Count && item != null)
                             {
                                 Crumb tmp = new Crumb(item.Id, item.Item, item.Description, item.AllowDrillDown);
                                 previous.Add(tmp);
-                                AddCrumb(tmp, index == value.Count - 1);
+                                AddCrumb(tmp, index == value.Count - 1 || (index == value.Count - 2 && value[value.Count - 1] == null));
                                 previous = tmp;
                             }
                             index++;
