@@ -310,7 +310,10 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 
                 if (creds.CredentialsRadio.IsChecked ?? false)
                 {
-                    newConnectionString.Password = creds._password;
+                    if (creds._hasPasswordChanged)
+                    {
+                        newConnectionString.Password = creds._password;
+                    }
                     newConnectionString.SecurityLabelName = creds._securityLabel;
                     newConnectionString.WindowsDomain = creds._domain;
                     newConnectionString.UserID = creds._username;
@@ -385,10 +388,9 @@ namespace SourceCode.Workflow.WizardFramework.Controls
         {
             if (this.Validate())
             {
-                // OK returns true only for anonymous or a changed password, so accepting the
-                // untouched placeholder returns false and the stored password is never replaced by
-                // it.
-                _result = _hasPasswordChanged || AnonymousRadio.IsChecked.GetValueOrDefault();
+                // OK returns true; when the placeholder is untouched, ShowDialog keeps the stored
+                // password, so it is never replaced by the placeholder.
+                _result = true;
                 Close();
             }
         }
@@ -439,7 +441,10 @@ namespace SourceCode.Workflow.WizardFramework.Controls
         void _dragMoveArea_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {           
                 // DragMove needs the left button held down; other buttons make it throw.
-                DragMove();
+                if (e.ChangedButton == MouseButton.Left && e.LeftButton == MouseButtonState.Pressed)
+                {
+                    DragMove();
+                }
         }
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
