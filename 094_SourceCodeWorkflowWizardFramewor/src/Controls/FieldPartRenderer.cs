@@ -25,6 +25,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
         public static readonly DependencyProperty K2FieldProperty = DependencyProperty.Register(name: "K2Field", propertyType: typeof(K2Field), ownerType: typeof(FieldPartRenderer), typeMetadata: new UIPropertyMetadata(null));
         private TextBlock _text;
         EventHandler _k2FieldChangedEvent;
+        private K2Field _hookedK2Field;
         #region Constructors
 
         public FieldPartRenderer()
@@ -83,6 +84,13 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 
         private void UpdateUI()
         {
+            if (_hookedK2Field != null)
+            {
+                _hookedK2Field.AnyItemAdded -= value_AnyItemAdded;
+                _hookedK2Field.AnyItemPropertyChanged -= value_AnyItemPropertyChanged;
+                _hookedK2Field.AnyItemRemoved -= value_AnyItemRemoved;
+                _hookedK2Field = null;
+            }
             // Clearing comes before the null check, so a null field leaves the text empty.
             _text.Inlines.Clear();
             if (K2Field == null)
@@ -116,6 +124,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
             K2Field.AnyItemAdded += value_AnyItemAdded;
             K2Field.AnyItemPropertyChanged += value_AnyItemPropertyChanged;
             K2Field.AnyItemRemoved += value_AnyItemRemoved;
+            _hookedK2Field = K2Field;
 
             // The tooltip is only set, never cleared. An empty description keeps the tooltip from
             // the previous field.
