@@ -74,7 +74,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
         public event SelectionChangedEventHandler FontFamilyChanged;
         private void tglLineSpacingIncrease_Click(object sender, RoutedEventArgs e)
         {
-            if (this._k2TextBox.Base.CaretPosition.Paragraph != null)
+            if (this._k2TextBox != null && this._k2TextBox.Base.CaretPosition.Paragraph != null)
                 this._k2TextBox.Base.CaretPosition.Paragraph.TextIndent = 50.0;
         }
 
