@@ -35,6 +35,8 @@ namespace SourceCode.Workflow.WizardFramework.Controls
         public K2ImageView()
         {
             _items = new List<K2ImageViewItem>();
+            _imageHeight = 60;
+            _imageWidth = 60;
             _imagePanel = new WrapPanel();
             _imagePanel.Margin = new Thickness(10, 10, 10, 10);
             _imagePanel.Orientation = Orientation.Horizontal;
@@ -108,10 +110,6 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                 Canvas.SetTop(this, top);
                 Canvas.SetLeft(this, left);
             }
-            // Image size is set only by this constructor; the parameterless one leaves both at 0,
-            // so items added afterwards get zero size until ImageWidth and ImageHeight are set.
-            _imageHeight = 60;
-            _imageWidth = 60;
         }
 
         /// <summary>
