@@ -89,16 +89,13 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                 if (selectedIndex == -1)
                     selectedIndex = 0;
 
-                // Scrolls one line for each index between the selected item and the target, and
-                // only when the target lies below. When nothing is selected, the count starts from
-                // the first item. For example, selected 2 and target 5 give three LineDown calls.
+                // Brings the target into view from the current scroll position, and only when the
+                // target lies below the selected item. When nothing is selected, the comparison
+                // starts from the first item.
                 int sign = Math.Sign(itemIndex - selectedIndex);
                 if (sign == 1)
                 {
-                    for (int i = 0; i < Math.Abs(selectedIndex - itemIndex); i++)
-                    {
-                        _scrollView.LineDown();
-                    }
+                    ((FrameworkElement)item).BringIntoView();
                 }
 
             }
