@@ -193,9 +193,9 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 						{
 							// no margin so we need to check to see whether we should set the home grid row
 							// and column width
-							if (iGridColumn < gd.ColumnDefinitions.Count)
+							if (iGridColumn < gd.ColumnDefinitions.Count && gd.ColumnDefinitions[iGridColumn].Width.IsAbsolute)
 								this.Width = gd.ColumnDefinitions[iGridColumn].Width.Value;
-							if (iGridRow < gd.RowDefinitions.Count)
+							if (iGridRow < gd.RowDefinitions.Count && gd.RowDefinitions[iGridRow].Height.IsAbsolute)
 								this.Height = gd.RowDefinitions[iGridRow].Height.Value;
 						}
 						
@@ -223,9 +223,9 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 
 					for (int i = 0; i < stack.Children.Count; i++)
 					{
-						// Matching is by Content reference, so every Button sharing the same
-						// content object is replaced by this control, not only the one passed in.
-						if (stack.Children[i] is Button && ((Button) stack.Children[i]).Content == button.Content)                        
+						// Matching is by reference to the button passed in, so only that button
+						// is replaced by this control.
+						if (stack.Children[i] == button)                        
 							uiElementCollection[i] = this;											
 						else                        
 							uiElementCollection[i] = stack.Children[i];						
