@@ -388,31 +388,49 @@ namespace SourceCode.Workflow.WizardFramework.Controls
             {
             }
 
-            Header = CreateVisual(header);
+            Header = AddIcon(CreateVisual(header), img);
         }
         public void SetContent(string header, ImageSource iconSource)
         {
             System.Windows.Controls.Image img = new System.Windows.Controls.Image();
             img.Source = iconSource;
-            Header = CreateVisual(header);
+            Header = AddIcon(CreateVisual(header), img);
         }
         public void SetContent(string header, Bitmap bitmap, ImageFormat format)
         {
             System.Windows.Controls.Image img = new System.Windows.Controls.Image();
             img.Source = CommonMethods.CreateBitmapFromSource(bitmap, format);
-            Header = CreateVisual(header);
+            Header = AddIcon(CreateVisual(header), img);
         }
         public void SetContent(string header, System.Windows.Controls.Image icon)
         {
-            Header = CreateVisual(header);
+            Header = AddIcon(CreateVisual(header), icon);
+        }
+
+        private Grid AddIcon(Grid grid, System.Windows.Controls.Image img)
+        {
+            ColumnDefinition iconCol = new ColumnDefinition();
+            iconCol.Width = GridLength.Auto;
+            grid.ColumnDefinitions.Insert(0, iconCol);
+            foreach (UIElement child in grid.Children)
+            {
+                Grid.SetColumn(child, Grid.GetColumn(child) + 1);
+            }
+            img.VerticalAlignment = VerticalAlignment.Center;
+            grid.Children.Insert(0, img);
+            Grid.SetColumn(img, 0);
+            return grid;
         }
 
         public string GetContentString()
         {
-            if (Header is Grid &&
-                (Header as Grid).Children[1] is TextBlock)
+            if (Header is Grid)
             {
-                return ((Header as Grid).Children[1] as TextBlock).Text;
+                foreach (UIElement child in (Header as Grid).Children)
+                {
+                    if (child is TextBlock)
+                        return (child as TextBlock).Text;
+                }
             }
             return "";
         }
