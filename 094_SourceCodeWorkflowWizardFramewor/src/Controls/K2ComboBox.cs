@@ -139,7 +139,8 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 
         private void AllowDropEvent_Changed(object sender, EventArgs e)
         {
-            InfoMessage = GenerateInfoMessage();
+            if (!OverrideInfoMessage)
+                InfoMessage = GenerateInfoMessage();
         }
 
         /// <summary>
@@ -196,6 +197,13 @@ namespace SourceCode.Workflow.WizardFramework.Controls
             _textBoxBase = (K2TextBoxBase)GetTemplateChild("PART_K2TextBoxBase");
             _textBoxBase.Context = _context;
             _textBoxBase.ParentWindow = _window;
+            // Runs before the buffered field and selection are applied, so a Clear called before
+            // the template existed keeps whatever they insert.
+            if (_clearPending)
+            {
+                _textBoxBase.Document.Blocks.Clear();
+                _clearPending = false;
+            }
             if (_pendingK2Field != null)
             {
                 _textBoxBase.K2Field = _pendingK2Field;
@@ -228,14 +236,6 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                 }
             }
 
-            // Runs after the buffered selection is applied, so a Clear called before the template
-            // existed also empties any text that the replayed selection just set.
-            if (_clearPending)
-            {
-                _textBoxBase.Document.Blocks.Clear();
-                _clearPending = false;
-            }
-
             // ExecuteWizard is switched off before GetDefaultField inserts a part, so a default
             // field added while wizards are disabled does not start one. The final assignment
             // below sets the value again in either case.
@@ -244,7 +244,8 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                 _textBoxBase.ExecuteWizard = false;
             }
 
-            InfoMessage = GenerateInfoMessage();
+            if (!OverrideInfoMessage)
+                InfoMessage = GenerateInfoMessage();
             // Handlers are attached only after the replayed values are set, so replaying the
             // buffered field raises no TextChanged on this control and does not clear
             // SelectedIndex.
@@ -429,6 +430,16 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                     if (pluginTreeViewFactory.Context != _context)
                     {
                         pluginTreeViewFactory.Context = _context;
+                    }
+                    if (_pluginTreeView != null)
+                    {
+                        _pluginTreeView.ItemDoubleClick -= _pluginTreeView_ItemDoubleClick;
+                        if (ReferenceEquals(_contextWindow.Content, _pluginTreeView))
+                        {
+                            _contextWindow.Content = null;
+                        }
+                        _pluginTreeView.Dispose();
+                        _pluginTreeView = null;
                     }
                     _pluginTreeView = pluginTreeViewFactory.CreateContextBrowser(this.PluginContext, serviceProvider);
                     _showWindow = true;
@@ -885,6 +896,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                 return;
             }
             _clearPending = true;
+            _pendingK2Field = null;
         }
 
         /// <summary>
@@ -917,7 +929,8 @@ namespace SourceCode.Workflow.WizardFramework.Controls
         {
             if (_defaultType != null)
             {
-                EnvironmentField field = EnvironmentLibrary.CurrentEnvironment.GetDefaultField(DefaultTypeToSelect);
+                EnvironmentSettingsManager library = EnvironmentLibrary;
+                EnvironmentField field = library != null ? library.CurrentEnvironment.GetDefaultField(DefaultTypeToSelect) : null;
 
                 if (field != null)
                 {
@@ -991,6 +1004,10 @@ namespace SourceCode.Workflow.WizardFramework.Controls
         {
             get
             {
+                if (SelectedItem == null)
+                {
+                    return null;
+                }
                 if (SelectedItem is FieldPartRenderer)
                 {
                     return (SelectedItem as FieldPartRenderer).K2Field;
@@ -1221,7 +1238,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 
         /// <summary>
         /// Resolved lazily from PluginContext and cached once found. It stays null, and is retried
-        /// on the next access, while no provider can be found.
+        /// on the next access, while no provider or environment service can be found.
         /// </summary>
         private EnvironmentSettingsManager EnvironmentLibrary
         {
@@ -1233,7 +1250,10 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                     if (serviceProvider != null)
                     {
                         IEnvironmentLibraryService service = (IEnvironmentLibraryService)serviceProvider.GetService(typeof(IEnvironmentLibraryService));
-                        _environmentLibrary = service.EnvironmentSettingsManager;
+                        if (service != null)
+                        {
+                            _environmentLibrary = service.EnvironmentSettingsManager;
+                        }
                     }
                 }
                 return _environmentLibrary;
