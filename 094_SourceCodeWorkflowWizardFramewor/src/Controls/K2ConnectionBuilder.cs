@@ -40,10 +40,10 @@ namespace SourceCode.Workflow.WizardFramework.Controls
         {
             Loaded -= K2ConnectionBuilder_Loaded;
             // Runs only once because the handler removes itself first. Reading the
-            // ConnectionWindow property instead of the field would create the window if it is
-            // missing; the field is null here unless something read ConnectionWindow or set it
+            // ConnectionWindow property instead of the field creates the window if it is
+            // missing, which happens when nothing read ConnectionWindow or set it
             // before Load.
-            _connectionWindow.WindowHandle = this.WindowHandle;
+            this.ConnectionWindow.WindowHandle = this.WindowHandle;
         }
 
         /// <param name="isWorkflow"></param>
