@@ -334,8 +334,8 @@ namespace SourceCode.Workflow.WizardFramework.Controls
     }
 
     /// <summary>
-    /// Enter and Escape raise OkClick and CancelClick directly. They skip the validation in
-    /// btnOk_Click and do not hide the window or set ConnectionString.
+    /// Enter runs btnOk_Click, which validates, sets ConnectionString, hides the window and raises
+    /// OkClick. Escape raises CancelClick directly and does not hide the window.
     /// </summary>
     protected override void OnPreviewKeyDown(KeyEventArgs e)
     {
@@ -348,7 +348,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
           if (OkClick != null)
           {
             RoutedEventArgs args = new RoutedEventArgs(e.RoutedEvent);
-            OkClick(this, args);
+            btnOk_Click(this, args);
           }
         }
       }
