@@ -108,10 +108,13 @@ namespace SourceCode.Workflow.WizardFramework.Controls
         {
             // Only an adorner already added to an adorner layer has a layer to refresh; before
             // that the call does nothing.
-            AdornerLayer layer = this.Parent as AdornerLayer;
+            AdornerLayer layer = VisualTreeHelper.GetParent(this) as AdornerLayer;
 
             if (layer != null)
+            {
                 layer.Update(this.AdornedElement);
+                this.InvalidateVisual();
+            }
         }
 
         #endregion  
