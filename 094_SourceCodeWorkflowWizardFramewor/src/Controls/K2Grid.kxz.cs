@@ -235,6 +235,8 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                         }
                         // A definition of neither column type, or a Path the item lacks, leaves
                         // element null.
+                        if (element == null)
+                            continue;
                         Grid.SetColumn(element, _columnDefinitions.IndexOf(columndefinition) + 1);
                         Grid.SetRow(element, rowIndex);
                         _gridContentColumns.Children.Add(element);
