@@ -96,11 +96,11 @@ namespace SourceCode.Workflow.WizardFramework.Controls
         {
             if (e.Delta > 0) //Scroll up
             {
-                _itemHost.ScrollToVerticalOffset(40);
+                _itemHost.ScrollToVerticalOffset(_itemHost.VerticalOffset - 40);
             }
             else //Scroll down
             {
-                _itemHost.ScrollToVerticalOffset(-40);
+                _itemHost.ScrollToVerticalOffset(_itemHost.VerticalOffset + 40);
             }
         }
 
