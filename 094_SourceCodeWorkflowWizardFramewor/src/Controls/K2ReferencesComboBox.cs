@@ -131,7 +131,8 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 
 		void AllowDropEvent_Changed(object sender, EventArgs e)
 		{
-			this.InfoMessage = GenerateInfoMessage();
+			if (!this.OverrideInfoMessage)
+				this.InfoMessage = GenerateInfoMessage();
 		}
 
 		/// <summary>
@@ -195,6 +196,13 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 			PART_K2TextBoxBase = (K2TextBoxBase)GetTemplateChild("PART_K2TextBoxBase");
 			PART_K2TextBoxBase.Context = _context;
 			PART_K2TextBoxBase.ParentWindow = _window;
+			// A Clear() that came before the template runs before the pending field and selection
+			// are applied, so whatever they insert is kept.
+			if (_clearPending)
+			{
+				PART_K2TextBoxBase.Document.Blocks.Clear();
+				_clearPending = false;
+			}
 			if (_pendingK2Field != null)
 			{
 				PART_K2TextBoxBase.K2Field = _pendingK2Field;
@@ -235,14 +243,6 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 
 			}
 
-			// A Clear() that came before the template runs after the pending field and selection
-			// are applied. As a result, it empties whatever they just inserted.
-			if (_clearPending)
-			{
-				PART_K2TextBoxBase.Document.Blocks.Clear();
-				_clearPending = false;
-			}
-
 			if (!_pendingExecuteWizard)
 			{
 				PART_K2TextBoxBase.ExecuteWizard = false;
@@ -250,9 +250,8 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 
 			#endregion
 
-			// InfoMessage is regenerated here even when OverrideInfoMessage is set, which replaces
-			// any caller-supplied message.
-			InfoMessage = GenerateInfoMessage();		//--- generate info message
+			if (!OverrideInfoMessage)
+				InfoMessage = GenerateInfoMessage();		//--- generate info message
 			PART_K2TextBoxBase.TextChanged += new System.Windows.Controls.TextChangedEventHandler(PART_K2TextBoxBase_TextChanged);		//--- Add event handler for TextChanged
 			PART_K2TextBoxBase.AddingFieldPart += new AddingPartHandler(PART_K2TextBoxBase_AddingFieldPart);
 			PART_K2TextBoxBase.FieldPartAdded += new FieldPartAddedHandler(PART_K2TextBoxBase_FieldPartAdded);
@@ -446,6 +445,17 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 					if (service.Context != _context)
 					{
 						service.Context = _context;
+					}
+
+					if (_pluginTreeView != null)
+					{
+						_pluginTreeView.ItemDoubleClick -= new EventHandler<ContextBrowserEventArgs>(_pluginTreeView_ItemDoubleClick);
+						if (ReferenceEquals(this._contextWindow.Content, _pluginTreeView))
+						{
+							this._contextWindow.Content = null;
+						}
+						_pluginTreeView.Dispose();
+						_pluginTreeView = null;
 					}
 
 					//--- create a new context browser instance for each control
@@ -854,6 +864,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 			else
 			{
 				_clearPending = true;
+				_pendingK2Field = null;
 			}
 		}
 		bool _clearPending = false;
@@ -883,10 +894,10 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 		/// </summary>
 		public void GetDefaultField()
 		{
-			if (_defaultType != null)
+			if (_defaultType != null && this.EnvironmentLibrary != null)
 			{
                 // EnvironmentLibrary is null when no service provider is found from PluginContext,
-                // and this line then throws.
+                // and no default field is inserted then.
                 var field = this.EnvironmentLibrary.CurrentEnvironment.GetDefaultField(this.DefaultTypeToSelect);
 				if (field != null)
 				{
@@ -997,7 +1008,11 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 		{
 			get
 			{
-				// If SelectedItem is null, the ToString call below throws.
+				// If SelectedItem is null, there is no selected field.
+				if (this.SelectedItem == null)
+				{
+					return null;
+				}
 				if (this.SelectedItem is FieldPartRenderer)
 				{
 					return (this.SelectedItem as FieldPartRenderer).K2Field;
@@ -1251,8 +1266,8 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 		}
 
 		/// <summary>
-		/// Resolved lazily from PluginContext and cached once found. lib is not null-checked, so a
-		/// provider without the service throws.
+		/// Resolved lazily from PluginContext and cached once found. A provider without the
+		/// service leaves it null.
 		/// </summary>
 		private SourceCode.EnvironmentSettings.Client.EnvironmentSettingsManager EnvironmentLibrary
 		{
@@ -1264,7 +1279,10 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 					if (service != null)
 					{
 						IEnvironmentLibraryService lib = (IEnvironmentLibraryService)service.GetService(typeof(IEnvironmentLibraryService));
-						_environmentLibrary = lib.EnvironmentSettingsManager;
+						if (lib != null)
+						{
+							_environmentLibrary = lib.EnvironmentSettingsManager;
+						}
 					}
 				}
 				return _environmentLibrary;
