@@ -239,9 +239,13 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 
         public string GetContentString()
         {
-            if ((Header is Grid) && ((Header as Grid).Children[1] is TextBlock))
+            if (Header is Grid)
             {
-                return ((Header as Grid).Children[1] as TextBlock).Text;
+                foreach (UIElement child in (Header as Grid).Children)
+                {
+                    if (child is TextBlock)
+                        return (child as TextBlock).Text;
+                }
             }
             return "";
         }
