@@ -300,7 +300,8 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 				_isReadOnlyEvent = ((d, e) =>
 				{
 					_k2TextBoxBase.IsReadOnly = IsReadOnly;
-					InfoMessage = GenerateInfoMessage();
+					if (!OverrideInfoMessage)
+						InfoMessage = GenerateInfoMessage();
 				});
 				hasContentPropertyDescriptor.AddValueChanged(this, _isReadOnlyEvent);
 			}
@@ -370,7 +371,8 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 			{
 				_allowDropEvent = ((d, e) =>
 				{
-					InfoMessage = GenerateInfoMessage();
+					if (!OverrideInfoMessage)
+						InfoMessage = GenerateInfoMessage();
 					_k2TextBoxBase.AllowDrop = AllowDrop;
 				});
 				hasContentPropertyDescriptor.AddValueChanged(this, _allowDropEvent);
@@ -804,7 +806,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 					Hyperlink hl = inline as Hyperlink;
 					GenPlainTextFromInlines(hl.Inlines, target, ref tw, indent);
 					tw.Write("<");
-					tw.Write(hl.NavigateUri.ToString());
+					tw.Write(hl.NavigateUri != null ? hl.NavigateUri.ToString() : "");
 					tw.Write(">");
 				}
 				else
@@ -1056,7 +1058,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 				if (inline is Hyperlink)
 				{
 					Hyperlink hl = inline as Hyperlink;
-					string hyperlinkOpeningTag = "<a href='" + hl.NavigateUri.OriginalString + "' ";
+					string hyperlinkOpeningTag = "<a href='" + (hl.NavigateUri != null ? hl.NavigateUri.OriginalString : "") + "' ";
 					// These fields collect the text and the first run style of one hyperlink. They
 					// are reset for each link because GenHyperLinkInlines only appends to them.
 					_hyperLinkRun = "";
@@ -1319,7 +1321,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 								section.Blocks.Add(newSection);
 							}
 
-				if (currentPart.Text.Contains("<div"))
+				if (currentPart.Text.Contains("</div"))
 					break;
 			}
 
@@ -2312,6 +2314,14 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 					if (contextBrowserService.Context != _context)
 						contextBrowserService.Context = _context;
 
+					if (_pluginTreeView != null)
+					{
+						_pluginTreeView.ItemDoubleClick -= new EventHandler<ContextBrowserEventArgs>(_pluginTreeView_ItemDoubleClick);
+						if (ReferenceEquals(_contextWindow.Content, _pluginTreeView))
+							_contextWindow.Content = null;
+						_pluginTreeView.Dispose();
+						_pluginTreeView = null;
+					}
 					_pluginTreeView = contextBrowserService.CreateContextBrowser(PluginContext, serviceProvider);
 
 					// The window is shown only when a context browser service is found. Otherwise
