@@ -692,7 +692,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                             else
                                 tr = new TextRange(inl.ContentStart, inl.ContentEnd);
 
-                            textBoxText += "<Run>" + tr.Text + "</Run>";
+                            textBoxText += "<Run>" + System.Security.SecurityElement.Escape(tr.Text) + "</Run>";
                         }
                         else
                         {
