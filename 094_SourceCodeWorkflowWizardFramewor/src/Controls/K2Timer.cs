@@ -48,7 +48,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 			{
 				// TimeSpan ticks are 100 ns, so 10000 ticks make one millisecond; 250 becomes
 				// 2,500,000 ticks. Zero gives a zero interval.
-				_timer.Interval = new TimeSpan(10000 * value);
+				_timer.Interval = new TimeSpan(10000L * value);
 			}
 		}
 
