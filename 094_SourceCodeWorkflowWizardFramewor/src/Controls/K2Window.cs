@@ -21,8 +21,8 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 		/// </summary>
         public K2Window()
         {
-            // A local value set here overrides any Background from the default style.
-            this.Background = Brushes.Pink;
+            // A current value set here gives way to any Background from the default style.
+            this.SetCurrentValue(BackgroundProperty, Brushes.Pink);
         }
     }
 }
