@@ -137,10 +137,10 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                 // The count limit stops the walk even if the parent chain never reaches a Window.
                 while (parent != null && count < 100)
                 {
-                    parent = parent.Parent as FrameworkElement;
-
                     if (parent is Window)
                         break;
+
+                    parent = parent.Parent as FrameworkElement;
 
                     count++;
                 }
@@ -438,6 +438,9 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 
             // Add popup closed event handler
              PopUpClosed += ModalDialog_PopUpClosed;
+
+            if (_breadCrumbControl != null)
+                _breadCrumbControl.Loaded += BreadCrumbControl_Loaded;
         }
 
         /// <summary>
