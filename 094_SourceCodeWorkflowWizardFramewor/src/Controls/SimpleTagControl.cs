@@ -117,7 +117,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                 // Keeps the text ending in a delimiter. For "a;b" the trimmed length is 3 and
                 // LastIndexOf(";") + 1 is 2, so ";" is appended. Empty text gives 0 and -1 + 1 =
                 // 0, so nothing is added.
-                if (!_trim.Length.Equals(this.Text.LastIndexOf(_cDelimiter) + 1))
+                if (!_trim.Length.Equals(_trim.LastIndexOf(_cDelimiter) + 1))
                 {
                     // Setting Text raises TextChanged again. On that pass "a;b;" has length 4,
                     // which equals 3 + 1, so the recursion stops.
