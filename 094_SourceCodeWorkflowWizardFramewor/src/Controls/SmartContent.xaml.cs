@@ -254,11 +254,11 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 			HideK2Error(lstReturns);
 
 			int counter = 0;
-			foreach (string name in _smartData.Properties.Inputs.Keys)
+			foreach (DataRowView dr in lstInputs.Items)
 			{
 				// The Count guard skips required checks until the boxes are found. Past that point
-				// it assumes there is one box for each input.
-				if (_smartData.Properties.Inputs[name].IsRequired && _smartBoxes.Count > 0 && K2Field.IsNullOrEmpty(_smartBoxes[counter].K2TextBox.K2Field))
+				// it assumes there is one box for each input row.
+				if (_smartData.Properties.Inputs[dr["colName"].ToString()].IsRequired && _smartBoxes.Count > 0 && K2Field.IsNullOrEmpty(_smartBoxes[counter].K2TextBox.K2Field))
 				{
 					ShowK2Error(lstInputs, "Not all required input(s) specified.");
 					valid = false;
