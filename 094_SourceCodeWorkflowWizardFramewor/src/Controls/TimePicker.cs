@@ -199,7 +199,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
 
             foreach (Key key in _numberKeys)
             {   
-                if (key == e.Key)
+                if (key == e.Key && (Keyboard.Modifiers & ModifierKeys.Shift) == 0)
                 {
                     isHandled = true;
                     break;
@@ -356,7 +356,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
         /// </summary>
         public int Hours
         {
-            // An empty hours box reads as 1, while empty minutes and seconds read as 0.
+            // An empty hours box reads as 0, like empty minutes and seconds.
             get
             {
                 if (!string.IsNullOrEmpty(PART_Hours.Text))
@@ -364,7 +364,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                     return Convert.ToInt32(PART_Hours.Text);
                 }
 
-                return 1;
+                return 0;
             }
             set
             {
