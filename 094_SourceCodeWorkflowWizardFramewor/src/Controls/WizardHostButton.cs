@@ -17,7 +17,7 @@ namespace SourceCode.Workflow.WizardFramework.Controls
                 "CornerRadius",
                 typeof(CornerRadius),
                 typeof(WizardHostButton),
-                new UIPropertyMetadata(null));
+                new UIPropertyMetadata(default(CornerRadius)));
 
         #region Constructor
 
