@@ -16,7 +16,7 @@ namespace SourceCode.Workflow.WizardFramework.Localization
     {
         /// <summary>
         /// The culture is resolved lazily. A _cultInfoId of -1 means none was given, and on first
-        /// use the current thread culture is taken.
+        /// use the current thread UI culture is taken.
         /// </summary>
         private Assembly _execAssembly = Assembly.GetExecutingAssembly();
         private CultureInfo _cultInfo;
@@ -41,9 +41,12 @@ namespace SourceCode.Workflow.WizardFramework.Localization
                 {
                     if(this._cultInfoId == -1)
                     {
-                        this._cultInfoId = System.Threading.Thread.CurrentThread.CurrentCulture.LCID;
+                        _cultInfo = System.Threading.Thread.CurrentThread.CurrentUICulture;
                     }
-                    _cultInfo = new CultureInfo(this._cultInfoId);
+                    else
+                    {
+                        _cultInfo = new CultureInfo(this._cultInfoId);
+                    }
                 }
                 return _cultInfo;
             }
@@ -361,7 +364,7 @@ namespace SourceCode.Workflow.WizardFramework.Localization
             if(obj is CheckBox)
             {
                 CheckBox checkBox = (CheckBox)obj;
-                checkBox.Content = GetString(checkBox.Name, CultInfo);
+                checkBox.Content = GetString(checkBox.Name, CultInfo) ?? checkBox.Content;
                 if(checkBox.Content != null)
                 {
                     this.SetControlResources(checkBox.Content);
