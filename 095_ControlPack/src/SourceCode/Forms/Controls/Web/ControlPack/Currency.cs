@@ -374,7 +374,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 			{
 				TagName = "span"
 			};
-			arrow.Attributes.Add("class", "currency-dropdown-arrow" + ((ReadOnly || CurrencyReadOnly || !Enabled || IsParentEnabled || !IsParentReadOnly || State == Shared.ControlState.Preview) ? " hidden" : ""));
+			arrow.Attributes.Add("class", "currency-dropdown-arrow" + ((ReadOnly || CurrencyReadOnly || !Enabled || !IsParentEnabled || IsParentReadOnly || State == Shared.ControlState.Preview) ? " hidden" : ""));
 
 			button.Controls.Add(flag);
 			button.Controls.Add(c1);
