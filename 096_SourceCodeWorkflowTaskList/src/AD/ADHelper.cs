@@ -58,9 +58,9 @@ namespace SourceCode.Workflow.TaskList.AD
             StringCollection scValues = new StringCollection();
             // The searcher has no search root set, so it searches from the default domain of the
             // current context.
-            DirectorySearcher dssearch = new DirectorySearcher(pSearchFilter);
-
-            foreach (SearchResult result in dssearch.FindAll())
+            using (DirectorySearcher dssearch = new DirectorySearcher(pSearchFilter))
+            using (SearchResultCollection results = dssearch.FindAll())
+            foreach (SearchResult result in results)
             {
                 // Failures are swallowed for each result and each value, so a bad entry drops only
                 // that value and the method still returns the rest.
@@ -136,9 +136,10 @@ namespace SourceCode.Workflow.TaskList.AD
             List<ADUserData> lUsers = new List<ADUserData>();
             // Wildcards are kept, so "jo*" matches every account whose samAccountName starts with
             // jo.
-            DirectorySearcher dssearch = new DirectorySearcher("(&(samAccountName=" + EscapeLdapFilterValue(pUserName, true) + ")(objectCategory=person)(objectClass=user))");
             ADUserData user;
-            foreach (SearchResult result in dssearch.FindAll())
+            using (DirectorySearcher dssearch = new DirectorySearcher("(&(samAccountName=" + EscapeLdapFilterValue(pUserName, true) + ")(objectCategory=person)(objectClass=user))"))
+            using (SearchResultCollection results = dssearch.FindAll())
+            foreach (SearchResult result in results)
             {
                 user = new ADUserData();
                 try
@@ -163,9 +164,8 @@ namespace SourceCode.Workflow.TaskList.AD
         public static ADUserData GetUserInformation(string pUser)
         {
             ADUserData user = new ADUserData();
-            DirectorySearcher dssearch = new DirectorySearcher("(&(samAccountName=" + EscapeLdapFilterValue(pUser.Split(new char[] { '\\' })[1], false) + ")(objectCategory=person)(objectClass=user))");
-            SearchResultCollection result = dssearch.FindAll();
-
+            using (DirectorySearcher dssearch = new DirectorySearcher("(&(samAccountName=" + EscapeLdapFilterValue(pUser.Split(new char[] { '\\' })[1], false) + ")(objectCategory=person)(objectClass=user))"))
+            using (SearchResultCollection result = dssearch.FindAll())
             // If nothing is found, an empty ADUserData is returned, never null. UPN is not filled
             // here.
             if (result.Count > 0)
