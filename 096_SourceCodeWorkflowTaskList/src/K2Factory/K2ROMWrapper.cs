@@ -57,6 +57,14 @@ namespace SourceCode.Workflow.TaskList.K2Factory
 					{
 						ReturnValue.Add(ManagedUser);
 					}
+					K2Connection.Close();
+					K2Connection.Dispose();
+					K2Connection = null;
+					if (K2Impersonated != null)
+					{
+						K2Impersonated.Undo();
+						K2Impersonated = null;
+					}
 				}
 			}
 			catch 
@@ -64,7 +72,7 @@ namespace SourceCode.Workflow.TaskList.K2Factory
 			}
 			finally 
 			{
-				// Only the connection from the last server in the loop is closed here.
+				// Only a connection left open by a failure in the loop is closed here.
 				if (K2Connection != null)
 				{
 					// This will clear the allocated items in the worklist, if original dest is used.
@@ -149,6 +157,8 @@ namespace SourceCode.Workflow.TaskList.K2Factory
 			{
 				// A new connection is made for each server in the ';'-separated list.
 				Connection K2Connection = new Connection();
+				try
+                {
 				if (pConfiguration.ConnectionString.Equals(string.Empty))
 				{
                     K2Impersonated = Impersonate();
@@ -160,8 +170,6 @@ namespace SourceCode.Workflow.TaskList.K2Factory
 				}
 				// A failure on one server is swallowed, so rows from the other servers are still
 				// returned.
-				try
-                {
 					foreach (WorklistItem WI in K2Connection.OpenWorklist(pConfiguration.Criteria))
 					{
 						if (Counter < pConfiguration.MaximumItems)
@@ -298,6 +306,7 @@ namespace SourceCode.Workflow.TaskList.K2Factory
                                 ReturnValue.Rows.Add(RowToAdd);
 							}
 						}
+						Counter++;
                     }
                 }
                 catch
@@ -499,7 +508,7 @@ namespace SourceCode.Workflow.TaskList.K2Factory
 			SerializableWorkList ReturnValue = new SerializableWorkList();
 			if (!string.IsNullOrEmpty(System.Configuration.ConfigurationManager.AppSettings["LoadWorkList"]) && !bool.Parse(System.Configuration.ConfigurationManager.AppSettings["LoadWorkList"]))
 			{
-				return ReturnValue.WorkList[0];
+				return null;
 			}
 			bool addData = false;
 			if (!string.IsNullOrEmpty(System.Configuration.ConfigurationManager.AppSettings["LoadWorkListData"]))
@@ -608,7 +617,7 @@ namespace SourceCode.Workflow.TaskList.K2Factory
 				}
 			}
 			// The single match is returned as the first entry of the list.
-			return ReturnValue.WorkList[0];
+			return ReturnValue.WorkList.Count > 0 ? ReturnValue.WorkList[0] : null;
 		}
 		#endregion
 
@@ -1396,8 +1405,10 @@ namespace SourceCode.Workflow.TaskList.K2Factory
 				{
 					K2Impersonated.Undo();
 				}
-				// RevertUser is called on the connection, which this method never closes.
+				// RevertUser is called on the connection before it is closed.
 				K2Connection.RevertUser();
+				K2Connection.Close();
+				K2Connection.Dispose();
 				if (CurrentWLI != null)
 				{
 					CurrentWLI = null;
