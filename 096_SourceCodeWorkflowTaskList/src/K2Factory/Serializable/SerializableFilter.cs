@@ -84,7 +84,7 @@ namespace SourceCode.Workflow.TaskList.K2Factory.Serializable
 		{
 			if (!this.disposed)
 			{
-				if (this.Filter != null)
+				if (disposing && this.Filter != null)
 				{
 					// Disposing an item also disposes its criteria.
 					foreach (SerializableFilterItem filter in this.Filter)
