@@ -93,7 +93,7 @@ namespace SourceCode.Workflow.TaskList.K2Factory.Serializable
 		{
 			if (!this.disposed)
 			{
-				if (this.filterCriteria != null)
+				if (disposing && this.filterCriteria != null)
 				{
                     this.filterCriteria.Dispose();
                     this.filterCriteria = null;
