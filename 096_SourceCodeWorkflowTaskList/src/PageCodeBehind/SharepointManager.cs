@@ -56,7 +56,7 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
             int start = Text.ToLower().IndexOf("<label>");
             int end = Text.ToLower().IndexOf("</label>");
             start = start + 7;//strlen (<label>) = 7
-            return Text.Substring(start,end-start);
+            return System.Web.HttpUtility.HtmlDecode(Text.Substring(start,end-start));
         }
 
         //takes a XML string and returns either the type or outerhtml
@@ -115,11 +115,11 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
                 string userDetails = string.Empty;
                 if (!string.IsNullOrEmpty(user[1]))
                 {
-                    userDetails = IMContactTaskList.GeneratePresenceIcon(user[1], imagesPath) + "<label>" + user[0] + "</label>";
+                    userDetails = IMContactTaskList.GeneratePresenceIcon(user[1], imagesPath) + "<label>" + System.Web.HttpUtility.HtmlEncode(user[0]) + "</label>";
                 }
                 else
                 {
-                    userDetails = @"<span></span><label>" + user[0] + "</label>";
+                    userDetails = @"<span></span><label>" + System.Web.HttpUtility.HtmlEncode(user[0]) + "</label>";
                 }
                 List<string> passActions = actions;
                 
