@@ -209,8 +209,9 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
                     else
                     {
                         LogicalFilter left = logicalFilters[0];
-                        LogicalFilter right = logicalFilters[1];
-                        logicalFilter = returnAnd(left, right);
+                        for (int i = 1; i < logicalFilters.Count; i++)
+                            left = returnAnd(left, logicalFilters[i]);
+                        logicalFilter = left;
                     }
                 }
             }
