@@ -194,7 +194,7 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
                 // property XML is URL-encoded. This keeps the quotes and angle brackets from
                 // breaking the single-quoted JavaScript argument inside the onclick attribute.
                 // Both layers are needed.
-                props.Add("FilterCriteria", HttpUtility.HtmlEncode(filter.Serialize()));
+                props.Add("FilterCriteria", HttpUtility.HtmlEncode(filter != null ? filter.Serialize() : string.Empty));
                 string onclick = "PerformPopAction('PopFilterConfig', '" + CurrentConfiguration.ASPFolderRelativePath + "controls/FilterConfig.aspx', '" + StateObjectID + "', null, 'Configuration', '" + HttpUtility.UrlEncode(props.Xml) + "', '530px', '700px');";
                 #endregion
 
