@@ -1280,6 +1280,8 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
         private string ExtractLabel(string fqn)
         {
             int separatorIndex = fqn.IndexOf(':');
+            if (separatorIndex < 0)
+                return string.Empty;
             return fqn.Substring(0, separatorIndex);
         }
 
