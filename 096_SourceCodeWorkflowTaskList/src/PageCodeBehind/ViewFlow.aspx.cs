@@ -64,6 +64,11 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
                         _k2ProcessInstanceID = Convert.ToInt32(Request.QueryString["ProcessID"]);
                     }
                     
+                    if (!Array.Exists(System.Configuration.ConfigurationManager.AppSettings["K2WorklistServer"].ToString().Split(';'), server => String.Equals(_K2Server, server, StringComparison.OrdinalIgnoreCase)))
+                    {
+                        throw new Exception("The requested workflow server is not the configured workflow server.");
+                    }
+
                     SCConnectionStringBuilder oConnectionBuilder = new SCConnectionStringBuilder();
 
                     if (_K2Server.Contains(":"))
