@@ -204,7 +204,7 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
                 HostServerName = System.Configuration.ConfigurationManager.AppSettings["HostingService"].ToString();
             }
 
-            if (!String.IsNullOrEmpty(Request.QueryString["K2Server"]))
+            if (!String.IsNullOrEmpty(Request.QueryString["K2Server"]) && Array.Exists(System.Configuration.ConfigurationManager.AppSettings["K2WorklistServer"].Split(';'), server => String.Equals(Request.QueryString["K2Server"], server, StringComparison.OrdinalIgnoreCase)))
             {
                 K2Server = Request.QueryString["K2Server"];
             }
