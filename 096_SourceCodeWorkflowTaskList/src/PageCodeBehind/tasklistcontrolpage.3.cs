@@ -145,7 +145,7 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
                                         CurrentConfiguration.Criteria.AddFilterField(Logical,
                                             Resolver.Resolver.ResolveField(filteritem.Field),
                                             Resolver.Resolver.ResolveCompare(filteritem.Field, "Greater And Equal"),
-                                            Resolver.Resolver.ResolveValue(filteritem.Field, "GreaterOrEqual", Resolver.DateTypes.BeginThisWeek));
+                                            Resolver.Resolver.ResolveValue(filteritem.Field, "GreaterOrEqual", Resolver.DateTypes.BeginThisMonth));
 
                                         CurrentConfiguration.Criteria.AddFilterField(Logical,
                                             Resolver.Resolver.ResolveField(filteritem.Field),
