@@ -43,7 +43,7 @@ namespace SourceCode.Workflow.TaskList.Tables.Columns
                                             (pConfiguration.OpenInNewWindow ?
                                                 "'TaskWindow'" :
                                                  "'_self'") +
-                                            ",'','','','','','','','','','','','" + sOriginalDestination.Replace("\\","\\\\").Replace("'","\\'") + "', '"+ pConfiguration.Criteria.ManagedUser.Replace("\\","\\\\").Replace("'","\\'") + "');");
+                                            ",'','','','','','','','','','','','" + sOriginalDestination.Replace("\\","\\\\").Replace("'","\\'") + "', '"+ (pConfiguration.Criteria.ManagedUser ?? "").Replace("\\","\\\\").Replace("'","\\'") + "');");
         }
 
         #region Constructors
