@@ -24,25 +24,26 @@ namespace SourceCode.Workflow.TaskList.Tables.Columns
                                             , string pCellText, string pFilter, string pSelectedColumn)
         {
             System.Web.UI.WebControls.Image tmpImage = new System.Web.UI.WebControls.Image();
-            tmpImage.ImageUrl = pConfiguration.ImageFolderRelativePath + Tables.Columns.PriorityColumn.PriorityImageName(Convert.ToInt32(pCellText));
+            SourceCode.Workflow.Client.WorklistStatus tmpStatus = (SourceCode.Workflow.Client.WorklistStatus)Enum.Parse(typeof(SourceCode.Workflow.Client.WorklistStatus), pCellText);
+            tmpImage.ImageUrl = pConfiguration.ImageFolderRelativePath + PriorityImageName(tmpStatus);
 
-            if (pCellText == SourceCode.Workflow.Client.WorklistStatus.Allocated.ToString())
+            if (tmpStatus == SourceCode.Workflow.Client.WorklistStatus.Allocated)
             { 
                 tmpImage.AlternateText = "Allocated"; 
             }
-            else if (pCellText == SourceCode.Workflow.Client.WorklistStatus.Available.ToString())
+            else if (tmpStatus == SourceCode.Workflow.Client.WorklistStatus.Available)
             {
                 tmpImage.AlternateText = "Available";
             }
-            else if (pCellText == SourceCode.Workflow.Client.WorklistStatus.Completed.ToString())
+            else if (tmpStatus == SourceCode.Workflow.Client.WorklistStatus.Completed)
             {
                 tmpImage.AlternateText = "Completed";
             }
-            else if (pCellText == SourceCode.Workflow.Client.WorklistStatus.Open.ToString())
+            else if (tmpStatus == SourceCode.Workflow.Client.WorklistStatus.Open)
             {
                 tmpImage.AlternateText = "Open";
             }
-            else if (pCellText == SourceCode.Workflow.Client.WorklistStatus.Sleep.ToString())
+            else if (tmpStatus == SourceCode.Workflow.Client.WorklistStatus.Sleep)
             {
                 tmpImage.AlternateText = "Sleep";
             }
