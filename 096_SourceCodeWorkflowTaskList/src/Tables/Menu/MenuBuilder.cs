@@ -73,7 +73,7 @@ namespace SourceCode.Workflow.TaskList.Tables.Menu
                 }
                 else
                 {
-                    if((("," + pActions).ToUpper()).IndexOf("," + newActions[i].ToUpper()) ==-1)
+                    if((("," + pActions + ",").ToUpper()).IndexOf("," + newActions[i].ToUpper() + ",") ==-1)
                     {
                         pActions = pActions + "," + newActions[i];
                     }
@@ -185,7 +185,7 @@ namespace SourceCode.Workflow.TaskList.Tables.Menu
                                             (pConfiguration.OpenInNewWindow ?
                                                 "'ActionWindow'" :
                                                  "'_self'") +
-                                            ",'','','','','','','','','','','','" + sOriginalDestination.Replace("\\","\\\\").Replace("'","\\'") + "', '"+ pConfiguration.Criteria.ManagedUser.Replace("\\","\\\\").Replace("'","\\'") + "');",
+                                            ",'','','','','','','','','','','','" + sOriginalDestination.Replace("\\","\\\\").Replace("'","\\'") + "', '"+ (pConfiguration.Criteria.ManagedUser ?? "").Replace("\\","\\\\").Replace("'","\\'") + "');",
                                             lcloMenuBuilder.Root);
                 lcloMenuBuilder.AddSeparator(lcloMenuBuilder.Root);
             }
@@ -452,7 +452,7 @@ namespace SourceCode.Workflow.TaskList.Tables.Menu
                                                     (pConfiguration.OpenInNewWindow ?
                                                         "'ActionWindow'" :
                                                         "'_self'") +
-                                                        ",'','','','','','','','','','','','" + sOriginalDestination.Replace("\\", "\\\\").Replace("'", "\\'") + "', '" + pConfiguration.Criteria.ManagedUser.Replace("\\", "\\\\").Replace("'", "\\'") + "');",
+                                                        ",'','','','','','','','','','','','" + sOriginalDestination.Replace("\\", "\\\\").Replace("'", "\\'") + "', '" + (pConfiguration.Criteria.ManagedUser ?? "").Replace("\\", "\\\\").Replace("'", "\\'") + "');",
                                                 root);
                 }
             }
