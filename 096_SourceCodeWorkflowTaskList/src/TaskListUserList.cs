@@ -730,7 +730,7 @@ namespace SourceCode.Workflow.TaskList
 
         #region callback
 
-        string _returnResult;//holds the results of the callback
+        string _returnResult = string.Empty;//holds the results of the callback
         /// <summary>
         /// This function will return the result of the callback
         /// </summary>
