@@ -352,11 +352,14 @@ namespace SourceCode.Workflow.TaskList.WebPart.Editors
                 }
                 else
                 {
-                    activeGroupBy.SelectedValue = pCurrentPart.Configuration.GroupBy;
                     // A saved GroupBy that is no longer in this list falls back to "None".
-                    if (activeGroupBy.SelectedItem == null)
+                    if (activeGroupBy.Items.FindByValue(pCurrentPart.Configuration.GroupBy) == null)
                     {
                         activeGroupBy.SelectedValue = string.Empty;
+                    }
+                    else
+                    {
+                        activeGroupBy.SelectedValue = pCurrentPart.Configuration.GroupBy;
                     }
                 }
                     
