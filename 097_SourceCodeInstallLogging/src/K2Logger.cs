@@ -155,7 +155,7 @@ namespace SourceCode.Install.Logging
             Console.ForegroundColor = ConsoleColor.Red;
             // Errors always reach standard error, even with no logger, LogToConsole off, or the
             // logger disabled, and they are not redacted.
-            Console.Error.WriteLine(msg, messageArgs);
+            Console.Error.WriteLine(messageArgs?.Length > 0 ? string.Format(msg, messageArgs) : msg);
             Logger?.WriteError(msg, messageArgs);
             Console.ResetColor();
         }
