@@ -56,7 +56,7 @@ namespace SourceCode.Install.Logging
 			string important = "!" + msg;
 			// Important messages also go straight to the console, even when the logger is
 			// disabled.
-			System.Console.WriteLine(important);
+			System.Console.WriteLine(RedactionStore.RedactMessage(important));
 			Write(important);
 		}
 
