@@ -587,9 +587,9 @@ public abstract class ClientEventBase
             foreach (XmlNode param in inlineFunction.SelectNodes("Parameters/Parameter"))
             {
                 FunctionInput input = new FunctionInput();
-                // Any type text without "system." in any case gets a "System." prefix. For
-                // example, "Int32" becomes System.Int32.
-                if (param.SelectSingleNode("Type").InnerText.ToLower().IndexOf("system.") == -1)
+                // Any type text without "system." in any case, other than the RuntimeData name,
+                // gets a "System." prefix. For example, "Int32" becomes System.Int32.
+                if (param.SelectSingleNode("Type").InnerText.ToLower().IndexOf("system.") == -1 && param.SelectSingleNode("Type").InnerText != "SourceCode.Framework.Data.RuntimeData")
                 {
                     input.Type = Type.GetType("System." + param.SelectSingleNode("Type").InnerText);
                 }
@@ -829,7 +829,7 @@ public abstract class ClientEventBase
         foreach (XmlNode input_item in InputList)
         {
             K2Field field = new K2Field();
-            _dynamicEvents.GetResolverValueForExpression(input_item.SelectSingleNode("Value").InnerText, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, field, false, _CurrentEnvironment, false);
+            _dynamicEvents.GetResolverValueForExpression(input_item.SelectSingleNode("Value").SelectSingleNode("*") != null ? input_item.SelectSingleNode("Value").InnerXml : input_item.SelectSingleNode("Value").InnerText, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, field, false, _CurrentEnvironment, false);
             Input si = new Input(input_item.SelectSingleNode("Name").InnerText, field);
             si.Type = input_item.SelectSingleNode("Type").InnerText;
             // Inputs are keyed by name, so a repeated name replaces the earlier input.
