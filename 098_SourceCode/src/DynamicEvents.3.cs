@@ -57,8 +57,8 @@ public partial class DynamicEvents : IDisposable
             {
                 case "SourceCode.Workflow.Authoring.K2FieldPartCollection":
 
-                    // Here "Value/Assembly" is what is checked, yet "Assembly" and "Object" are
-                    // then read from the property node itself. Both must be present at that level
+                    // Here "Value/Assembly" is what is checked, and "Assembly" and "Object" are
+                    // then read from under the Value node. Both must be present at that level
                     // or InnerText throws a NullReferenceException.
                     if (PropertyNode.SelectSingleNode("Value").SelectSingleNode("Assembly") != null)
                     {   
@@ -75,16 +75,16 @@ public partial class DynamicEvents : IDisposable
                                object[] objArr=null;
                                objArr= new object[1];
                                objArr[0] = procDef ;
-                                item = DynamicEvents.ReflectionUtils.GetAssemblyTypeInstance(PropertyNode.SelectSingleNode("Assembly").InnerText, PropertyNode.SelectSingleNode("Object").InnerText, objArr);
+                                item = DynamicEvents.ReflectionUtils.GetAssemblyTypeInstance(PropertyNode.SelectSingleNode("Value").SelectSingleNode("Assembly").InnerText, PropertyNode.SelectSingleNode("Value").SelectSingleNode("Object").InnerText, objArr);
                             }
                             else
                             {
-                                item = DynamicEvents.ReflectionUtils.GetAssemblyTypeInstance(PropertyNode.SelectSingleNode("Assembly").InnerText, PropertyNode.SelectSingleNode("Object").InnerText, null);
+                                item = DynamicEvents.ReflectionUtils.GetAssemblyTypeInstance(PropertyNode.SelectSingleNode("Value").SelectSingleNode("Assembly").InnerText, PropertyNode.SelectSingleNode("Value").SelectSingleNode("Object").InnerText, null);
                             }
                             // The instance is built only so its runtime type can be used to parse
                             // the Value text into an enum member. A name that is not a member of
                             // that enum throws an ArgumentException.
-                            target = Enum.Parse(item.GetType(), PropertyNode.SelectSingleNode("Value").InnerText);
+                            target = Enum.Parse(item.GetType(), PropertyNode.SelectSingleNode("Value").SelectSingleNode("Value").InnerText);
                             K2Field k2Field1 = new K2Field();
 
                             // The field part stores the enum member's name, for example "High",
@@ -106,7 +106,7 @@ public partial class DynamicEvents : IDisposable
 
                                 // Each child Property node is resolved recursively, using the same
                                 // process, activity and event context as this call.
-                                object value1 = SetPropertySubValue(propTypeDefProp, propertyNodeList[i], xmlProcess, newProcess, newActivity, propType, propInfo, eventItem, CurrentEnvironment);
+                                object value1 = SetPropertySubValue(procDef, propertyNodeList[i], xmlProcess, newProcess, newActivity, propType, propInfo, eventItem, CurrentEnvironment);
 
                                 if (propertyNodeList[i].SelectSingleNode("Method") != null)
                                 {
@@ -129,17 +129,17 @@ public partial class DynamicEvents : IDisposable
                                             // For "Collection" nodes the named method is invoked
                                             // on the object returned by the property getter, so
                                             // the getter must return a non-null collection.
-                                            object collection = propInfo.GetGetMethod().Invoke(propTypeDefProp, null);
-                                            method.Invoke(collection, new object[] { value1 });
+                                            object collection = propInfo.GetGetMethod().Invoke(procDef, null);
+                                            collection.GetType().GetMethod(propertyNodeList[i].SelectSingleNode("Method").InnerText, types1).Invoke(collection, new object[] { value1 });
                                         }
                                         else
                                         {
-                                            method.Invoke(propInfo, new object[] { value1 });
+                                            method.Invoke(procDef, new object[] { value1 });
                                         }
                                     }
                                     else
                                     {
-                                        method.Invoke(propInfo, new object[] { value1 });
+                                        method.Invoke(procDef, new object[] { value1 });
                                     }
                                 }
                                 else
@@ -189,16 +189,16 @@ public partial class DynamicEvents : IDisposable
                                     {
 
                                         object collection = propInfo.GetGetMethod().Invoke(instance, null);
-                                        method.Invoke(collection, new object[] { value1 });
+                                        collection.GetType().GetMethod(propertyNodeList[i].SelectSingleNode("Method").InnerText, types1).Invoke(collection, new object[] { value1 });
                                     }
                                     else
                                     {
-                                        method.Invoke(propInfo, new object[] { value1 });
+                                        method.Invoke(instance, new object[] { value1 });
                                     }
                                 }
                                 else
                                 {
-                                    method.Invoke(propInfo, new object[] { value1 });
+                                    method.Invoke(instance, new object[] { value1 });
                                 }
                             }
                             else
@@ -532,7 +532,7 @@ public partial class DynamicEvents : IDisposable
                             PropertyInfo propInfo = propTypeDefProp.GetProperty(propertyNodeList[i].SelectSingleNode("Name").InnerText);
                             Type propType = propInfo.PropertyType;
 
-                            object value1 = SetPropertySubValue(propTypeDefProp, propertyNodeList[i], xmlProcess, newProcess, newActivity, propType, propInfo, eventItem, CurrentEnvironment);
+                            object value1 = SetPropertySubValue(procDef, propertyNodeList[i], xmlProcess, newProcess, newActivity, propType, propInfo, eventItem, CurrentEnvironment);
 
                             if (propertyNodeList[i].SelectSingleNode("Method") != null)
                             {
@@ -549,24 +549,23 @@ public partial class DynamicEvents : IDisposable
                                     {
 
                                         object collection = propInfo.GetGetMethod().Invoke(procDef, null);
-                                        method.Invoke(collection, new object[] { value1 });
+                                        collection.GetType().GetMethod(propertyNodeList[i].SelectSingleNode("Method").InnerText, types1).Invoke(collection, new object[] { value1 });
                                     }
                                     else
                                     {
-                                        method.Invoke(propInfo, new object[] { value1 });
+                                        method.Invoke(procDef, new object[] { value1 });
                                     }
                                 }
                                 else
                                 {
-                                    method.Invoke(propInfo, new object[] { value1 });
+                                    method.Invoke(procDef, new object[] { value1 });
                                 }
                             }
                             else
                             {
-                                // This SetValue call passes propTypeDefProp, a Type object, as the
-                                // instance, unlike the other branches, which pass the object being
-                                // filled.
-                                propInfo.SetValue(propTypeDefProp, value1, null);
+                                // This SetValue call passes procDef, the object being filled, as
+                                // the instance.
+                                propInfo.SetValue(procDef, value1, null);
                             }
                         }
                         target = procDef;
@@ -685,16 +684,16 @@ public partial class DynamicEvents : IDisposable
                                     {
                                         
                                         object collection = propInfo.GetGetMethod().Invoke(restuls, null);
-                                        method.Invoke(collection, new object[] { value1 });
+                                        collection.GetType().GetMethod(propertyNodeList[i].SelectSingleNode("Method").InnerText, types1).Invoke(collection, new object[] { value1 });
                                     }
                                     else
                                     {
-                                        method.Invoke(propInfo, new object[] { value1 });
+                                        method.Invoke(restuls, new object[] { value1 });
                                     }
                                 }
                                 else
                                 {
-                                    method.Invoke(propInfo, new object[] { value1 });
+                                    method.Invoke(restuls, new object[] { value1 });
                                 }
                             }
                             else
@@ -702,9 +701,9 @@ public partial class DynamicEvents : IDisposable
                                 propInfo.SetValue(restuls, value1, null);
                             }
                         }
-                        // This returns procDef converted to the target type, not the object that
-                        // was just populated.
-                        target = Convert.ChangeType(procDef, propTypeDefProp);
+                        // This returns the object that was just populated, converted to the
+                        // target type.
+                        target = Convert.ChangeType(restuls, propTypeDefProp);
 
                     }
                 }
