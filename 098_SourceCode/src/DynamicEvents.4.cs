@@ -438,7 +438,7 @@ namespace SourceCode.WebDesigner.DynamicEvents;
                                                 }
                                                 // Each "\n" becomes <br/> and any "\r" stays in the
                                                 // text. So "a\r\nb" gives "a\r<br/>b".
-                                                myFieldParts.Parts.Add(new ValueTypePart(xxmlNode.InnerText.Replace("\n", "<br/>")));
+                                                myFieldParts.Parts.Add(new ValueTypePart(System.Net.WebUtility.HtmlEncode(xxmlNode.InnerText).Replace("\n", "<br/>")));
                                                 myFieldParts.Parts.Add(new ValueTypePart("</span>"));
 
 
@@ -739,7 +739,7 @@ namespace SourceCode.WebDesigner.DynamicEvents;
                                             }
                                             }
                                         // Newlines in text become <br/> tags.
-                                        myFieldParts.Parts.Add(new ValueTypePart(xxmlNode.InnerText.Replace("\n", "<br/>")));
+                                        myFieldParts.Parts.Add(new ValueTypePart(System.Net.WebUtility.HtmlEncode(xxmlNode.InnerText).Replace("\n", "<br/>")));
                                         myFieldParts.Parts.Add(new ValueTypePart("</span>"));
 
                                     }
