@@ -34,9 +34,7 @@ public partial class DynamicEvents : IDisposable
       // the switch.
       bool resolveNow = ResolveUserGroup;
 
-      // Only drags with ten or more segments reach the site block, and that block reads segments 9
-      // and 10. With exactly ten segments, segment 10 does not exist and an
-      // IndexOutOfRangeException is thrown.
+      // Only drags with ten or more segments reach the site block, and that block reads segment 9.
       if (SmartObjectDragData.Length > 9) // SharePoint property
       {
           // Get the Site 
@@ -55,7 +53,6 @@ public partial class DynamicEvents : IDisposable
                       SOSite = _inputData.SelectSingleNode("InputData/Property[Name='SharePointRootWebUrl']/Value").InnerText;
                   }
                   SOTemplate = SmartObjectDragData[9];
-                  string EnvironmentSmartObject = SmartObjectDragData[10];
                   // The field must be a list so the iterator works over the list result. The
                   // e-mail branches set this back to false because they join the result into one
                   // string.
@@ -620,13 +617,20 @@ public partial class DynamicEvents : IDisposable
               }
               break;
           // When soPart was passed but is not an ItemReferenceFieldPart, fieldPartItemReference is
-          // null here and a null part is added.
+          // null here and soPart itself is added.
           default:
               if (currentField.ValueType == null)
               {
                   currentField.ValueType = Type.GetType(eventDropData[0], false, true);
               }
-              currentField.Parts.Add(fieldPartItemReference);
+              if (fieldPartItemReference != null)
+              {
+                  currentField.Parts.Add(fieldPartItemReference);
+              }
+              else
+              {
+                  currentField.Parts.Add(soPart);
+              }
               break;
       }
 
