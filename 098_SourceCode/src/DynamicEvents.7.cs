@@ -512,9 +512,9 @@ public partial class DynamicEvents : IDisposable
         inlineMethod.ValueType = Type.GetType(fieldType, false, true);
         inlineMethod.ReturnType = Type.GetType(fieldType, false, true);
 
-        // An unresolvable return type name makes Type.GetType return null here and this line throw
-        // NullReferenceException.
-        if (Type.GetType(fieldType, false, true).IsArray)
+        // An unresolvable return type name makes Type.GetType return null, and the part is then
+        // not a list.
+        if (Type.GetType(fieldType, false, true) != null && Type.GetType(fieldType, false, true).IsArray)
         {
             inlineMethod.IsList = true;
         }
@@ -690,7 +690,7 @@ public partial class DynamicEvents : IDisposable
         // Existing values are left untouched; only an empty field gets a generated sample.
         if (string.IsNullOrEmpty(xField.Value))
         {
-            XmlSampleGenerator generator = new XmlSampleGenerator(new XmlSchema { SourceUri = xField.SchemaURI }, XmlQualifiedName.Empty);
+            XmlSampleGenerator generator = new XmlSampleGenerator(GetSchemas(xField), XmlQualifiedName.Empty);
             // MaxThreshold 1 limits repeated elements to one instance in the sample.
             generator.MaxThreshold = 1;
             //Generate the sample file
