@@ -185,9 +185,8 @@ namespace SourceCode.WebDesigner.DynamicEvents;
 
                     para[0] = value.GetType();
 
-                    // In the Collection branch below, the getter is called on the event object
-                    // (obj), not on WizardDefinition. For this to work, the property found on the
-                    // wizard definition type must also be readable from the event object.
+                    // In the Collection branch below, the getter is called on WizardDefinition
+                    // and the method is invoked on the object it returns.
                     if (n.SelectSingleNode("Type") != null)
                     {
                         if (n.SelectSingleNode("Type").InnerText == "Collection")
@@ -196,7 +195,7 @@ namespace SourceCode.WebDesigner.DynamicEvents;
 
                             method = tType.GetMethod(n.SelectSingleNode("Method").InnerText, para);
 
-                            object add = (object)par.GetGetMethod().Invoke(obj, null);
+                            object add = (object)par.GetGetMethod().Invoke(WizardDefinition, null);
 
                             method.Invoke(add, new object[] { value });
                         }
@@ -499,6 +498,7 @@ namespace SourceCode.WebDesigner.DynamicEvents;
                             else if (n.SelectSingleNode("Type").InnerText == "Dictionary")
                             {
                                 //special case for dictionary
+                                method = tType.GetMethod(n.SelectSingleNode("Method").InnerText, new Type[] { typeof(string), value.GetType() });
                                 object add = (object)par.GetGetMethod().Invoke(eventItem, null);
 
                                 // For a Dictionary, the XML property Name is used as the key and
@@ -515,14 +515,14 @@ namespace SourceCode.WebDesigner.DynamicEvents;
                         }
                         else
                         {
-                            method.Invoke(par, new object[] { value });
+                            method.Invoke(par.GetValue(eventItem, null), new object[] { value });
                         }
 
 
                     }
                     else
                     {
-                        method.Invoke(par, new object[] { value });
+                        method.Invoke(par.GetValue(eventItem, null), new object[] { value });
                     }
                 }
                 else
@@ -552,7 +552,7 @@ namespace SourceCode.WebDesigner.DynamicEvents;
                 MethodInfo mInfo = eventItem.GetType().GetMethod(n.SelectSingleNode("Name").InnerText);
 
                 //Get Parameters
-                XmlNodeList NodesForParam = xml.SelectNodes("Parameters/Parameter");
+                XmlNodeList NodesForParam = n.SelectNodes("Parameters/Parameter");
 
                 // If there are no parameter nodes, objParameter stays null. Invoke then calls a
                 // method that takes no parameters.
