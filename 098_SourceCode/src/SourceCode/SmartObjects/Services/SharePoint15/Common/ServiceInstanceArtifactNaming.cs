@@ -93,9 +93,11 @@ namespace SourceCode.SmartObjects.Services.SharePoint15.Common
               return removedBaseUri;
             }
 
-            // The base path is used as a regex pattern and every case-insensitive match is
-            // removed. For example, "/site/Lists/A/" minus "/site/" gives "Lists/A/".
-            removedBaseUri = System.Text.RegularExpressions.Regex.Replace(combinedUri.AbsolutePath, baseUri.AbsolutePath, string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            // The base path is removed once from the start when it matches case-insensitively.
+            // For example, "/site/Lists/A/" minus "/site/" gives "Lists/A/".
+            removedBaseUri = combinedUri.AbsolutePath.StartsWith(baseUri.AbsolutePath, StringComparison.OrdinalIgnoreCase)
+              ? combinedUri.AbsolutePath.Substring(baseUri.AbsolutePath.Length)
+              : combinedUri.AbsolutePath;
           }
 
           removedBaseUri = stripStartAndTrailingSlash ? removedBaseUri.TrimStart('/').TrimEnd('/') : removedBaseUri;
