@@ -233,12 +233,12 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                             {
                                                 for (int i = 0; i < PropertyNode.SelectNodes("Property").Count; i++)
                                                 {
-                                                    PropertyInfo tempProp = propTypeDefProp.GetType().GetProperty(PropertyNode.SelectNodes("Property")[i].SelectSingleNode("Name").InnerText);
+                                                    PropertyInfo tempProp = propTypeDefProp.GetProperty(PropertyNode.SelectNodes("Property")[i].SelectSingleNode("Name").InnerText);
 
                                                     Type pType = tempProp.PropertyType;
 
                                                     object tempVal;
-                                                    tempVal = SetPropertySubValue(propTypeDefProp, PropertyNode.SelectNodes("Property")[i], xmlProcess, newProcess, newActivity, pType, tempProp, eventItem, CurrentEnvironment);
+                                                    tempVal = SetPropertySubValue(procDef, PropertyNode.SelectNodes("Property")[i], xmlProcess, newProcess, newActivity, pType, tempProp, eventItem, CurrentEnvironment);
 
                                                     if (PropertyNode.SelectSingleNode("Method") != null)
                                                     {
@@ -256,7 +256,7 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                                             }
                                                             else if (PropertyNode.SelectSingleNode("Method").InnerText == "Add")
                                                             {
-                                                                if (val.GetType().ToString() == "SourceCode.Workflow.Design.ValueTypePart")
+                                                                if (tempVal.GetType().ToString() == "SourceCode.Workflow.Design.ValueTypePart")
                                                                 {
                                                                     object propVal = null;
                                                                     propVal = tempProp.GetGetMethod().Invoke(procDef, null);
@@ -275,12 +275,12 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                                             }
                                                             else
                                                             {
-                                                                method.Invoke(tempProp, new object[] { tempVal });
+                                                                method.Invoke(tempProp.GetValue(procDef, null), new object[] { tempVal });
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            method.Invoke(tempProp, new object[] { tempVal });
+                                                            method.Invoke(tempProp.GetValue(procDef, null), new object[] { tempVal });
                                                         }
                                                     }
                                                     else
@@ -311,7 +311,7 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                     {
                                         for (int i = 0; i < PropertyNode.SelectNodes("Property").Count; i++)
                                         {
-                                            PropertyInfo tempProp = propInfoDefProp.GetType().GetProperty(PropertyNode.SelectNodes("Property")[i].SelectSingleNode("Name").InnerText);
+                                            PropertyInfo tempProp = propTypeDefProp.GetProperty(PropertyNode.SelectNodes("Property")[i].SelectSingleNode("Name").InnerText);
 
                                             Type pType = tempProp.PropertyType;
 
@@ -333,7 +333,7 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                                     else if (PropertyNode.SelectSingleNode("Method").InnerText == "Add")
                                                     {
 
-                                                        if (val.GetType().ToString() == "SourceCode.Workflow.Design.ValueTypePart")
+                                                        if (procDefProp.GetType().ToString() == "SourceCode.Workflow.Design.ValueTypePart")
                                                         {
                                                             object propVal = null;
                                                             propVal = tempProp.GetGetMethod().Invoke(procDef, null);
@@ -352,12 +352,12 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                                     }
                                                     else
                                                     {
-                                                        method.Invoke(tempProp, new object[] { procDefProp });
+                                                        method.Invoke(tempProp.GetValue(procDef, null), new object[] { procDefProp });
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    method.Invoke(tempProp, new object[] { procDefProp });
+                                                    method.Invoke(tempProp.GetValue(procDef, null), new object[] { procDefProp });
                                                 }
                                             }
                                             else
@@ -531,7 +531,7 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                     Type pType = tempProp.PropertyType;
 
                                     object tempVal;
-                                    tempVal = SetPropertySubValue(propTypeDefProp, PropertyNode.SelectNodes("Property")[i], xmlProcess,newProcess,newActivity,pType, tempProp,eventItem,CurrentEnvironment);
+                                    tempVal = SetPropertySubValue(procDef, PropertyNode.SelectNodes("Property")[i], xmlProcess,newProcess,newActivity,pType, tempProp,eventItem,CurrentEnvironment);
 
                                     if (PropertyNode.SelectNodes("Property")[i].SelectSingleNode("Method") != null)
                                     {
@@ -539,7 +539,7 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                         param2 = new Type[1];
                                         param2[0] = tempVal.GetType();
 
-                                        MethodInfo method = propTypeDefProp.GetMethod(PropertyNode.SelectNodes("Property")[i].SelectSingleNode("Method").InnerText, param2);
+                                        MethodInfo method = pType.GetMethod(PropertyNode.SelectNodes("Property")[i].SelectSingleNode("Method").InnerText, param2);
                                         if (PropertyNode.SelectNodes("Property")[i].SelectSingleNode("Type") != null)
                                         {
                                             if (PropertyNode.SelectNodes("Property")[i].SelectSingleNode("Type").InnerText == "Collection")
@@ -549,12 +549,12 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                             }
                                             else
                                             {
-                                                method.Invoke(tempProp, new object[] { tempVal });
+                                                method.Invoke(tempProp.GetValue(procDef, null), new object[] { tempVal });
                                             }
                                         }
                                         else
                                         {
-                                            method.Invoke(tempProp, new object[] { tempVal });
+                                            method.Invoke(tempProp.GetValue(procDef, null), new object[] { tempVal });
                                         }
                                     }
                                     else
@@ -659,7 +659,7 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                 param2 = new Type[1];
                                 param2[0] = tempVal.GetType();
 
-                                MethodInfo method = propTypeDefProp.GetMethod(oNodes[i].SelectSingleNode("Method").InnerText, param2);
+                                MethodInfo method = pType.GetMethod(oNodes[i].SelectSingleNode("Method").InnerText, param2);
                                 if (oNodes[i].SelectSingleNode("Type") != null)
                                 {
                                     if (oNodes[i].SelectSingleNode("Type").InnerText == "Collection")
@@ -669,12 +669,12 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                     }
                                     else
                                     {
-                                        method.Invoke(tempProp, new object[] { tempVal });
+                                        method.Invoke(tempProp.GetValue(newObj, null), new object[] { tempVal });
                                     }
                                 }
                                 else
                                 {
-                                    method.Invoke(tempProp, new object[] { tempVal });
+                                    method.Invoke(tempProp.GetValue(newObj, null), new object[] { tempVal });
                                 }
                             }
                             else
@@ -719,7 +719,7 @@ namespace SourceCode.WebDesigner.DynamicEvents
                             param2 = new Type[1];
                             param2[0] = tempVal.GetType();
 
-                            MethodInfo method = propTypeDefProp.GetMethod(oNodes[i].SelectSingleNode("Method").InnerText, param2);
+                            MethodInfo method = pType.GetMethod(oNodes[i].SelectSingleNode("Method").InnerText, param2);
                             if (oNodes[i].SelectSingleNode("Type") != null)
                             {
                                 if (oNodes[i].SelectSingleNode("Type").InnerText == "Collection")
@@ -729,12 +729,12 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                 }
                                 else
                                 {
-                                    method.Invoke(tempProp, new object[] { tempVal });
+                                    method.Invoke(tempProp.GetValue(newObj, null), new object[] { tempVal });
                                 }
                             }
                             else
                             {
-                                method.Invoke(tempProp, new object[] { tempVal });
+                                method.Invoke(tempProp.GetValue(newObj, null), new object[] { tempVal });
                             }
                         }
                         else
