@@ -460,9 +460,11 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                     paramArray = new Type[1];
                                     paramArray[0] = collectionObject.GetType();
                                     ObjectToSetPropertyOn.GetType().GetMethod(PropertyXmlNode.ParentNode.SelectSingleNode("Method").InnerText, paramArray);
-                                    // property and type here are the values left by earlier steps
-                                    // in this call. The getter result must expose a "Parts"
+                                    // property and type here are looked up from this node's
+                                    // "Name". The getter result must expose a "Parts"
                                     // property whose type has an Add taking a ValueTypePart.
+                                    property = ObjectToSetPropertyOn.GetType().GetProperty(PropertyXmlNode.SelectSingleNode("Name").InnerText);
+                                    type = property.PropertyType;
                                     var valueFiedd1 = property.GetGetMethod().Invoke(ObjectToSetPropertyOn, null);
                                     var pi1 = type.GetProperty("Parts");
                                     var itemA = pi1.PropertyType.GetMethod("Add", paramArray);
@@ -597,6 +599,8 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                     paramArray = new Type[1];
                                     paramArray[0] = setObject.GetType();
                                     ObjectToSetPropertyOn.GetType().GetMethod(PropertyXmlNode.ParentNode.SelectSingleNode("Method").InnerText, paramArray);
+                                    property = ObjectToSetPropertyOn.GetType().GetProperty(PropertyXmlNode.SelectSingleNode("Name").InnerText);
+                                    type = property.PropertyType;
                                     var valueFiedd1 = property.GetGetMethod().Invoke(ObjectToSetPropertyOn, null);
                                     var pi1 = type.GetProperty("Parts");
                                     var itemA = pi1.PropertyType.GetMethod("Add", paramArray);
@@ -870,7 +874,7 @@ namespace SourceCode.WebDesigner.DynamicEvents
                             Type[] paramArray = null;
                             paramArray = new Type[1];
                             paramArray[0] = ObjectToSetPropertyOn.GetType();
-                            ParentObjectToSetPropertyOn.GetType().GetMethod(PropertyXmlNode.ParentNode.SelectSingleNode("Method").InnerText, paramArray).Invoke(property, new object[] { value });
+                            ParentObjectToSetPropertyOn.GetType().GetMethod(PropertyXmlNode.ParentNode.SelectSingleNode("Method").InnerText, paramArray).Invoke(ParentObjectToSetPropertyOn, new object[] { value });
                         }
                     }
                     else
@@ -879,7 +883,7 @@ namespace SourceCode.WebDesigner.DynamicEvents
                         Type[] paramArray = null;
                         paramArray = new Type[1];
                         paramArray[0] = ObjectToSetPropertyOn.GetType();
-                        ParentObjectToSetPropertyOn.GetType().GetMethod(PropertyXmlNode.ParentNode.SelectSingleNode("Method").InnerText, paramArray).Invoke(property, new object[] { value });
+                        ParentObjectToSetPropertyOn.GetType().GetMethod(PropertyXmlNode.ParentNode.SelectSingleNode("Method").InnerText, paramArray).Invoke(ParentObjectToSetPropertyOn, new object[] { value });
                     }
                 }
             }
