@@ -281,8 +281,8 @@ namespace SourceCode.WebDesigner.DynamicEvents
                             functionFieldPart.ValueType = Type.GetType(methodReturnType, false, true);
                             functionFieldPart.ReturnType = Type.GetType(methodReturnType, false, true);
                             // If the return type name does not resolve, GetType returns null and
-                            // reading IsArray throws.
-                            if (Type.GetType(methodReturnType, false, true).IsArray || Type.GetType(methodReturnType, false, true) == Type.GetType("System.Array"))
+                            // the part is not a list.
+                            if (Type.GetType(methodReturnType, false, true) != null && Type.GetType(methodReturnType, false, true).IsArray || Type.GetType(methodReturnType, false, true) == Type.GetType("System.Array"))
                             {
                                 functionFieldPart.IsList = true;
                             }
@@ -295,10 +295,10 @@ namespace SourceCode.WebDesigner.DynamicEvents
                                 // resolved as "System.String". The generic RuntimeData name is
                                 // mapped to the closed RuntimeData<object> type, because the saved
                                 // text may carry a "`1[System.Object]" suffix.
-                                if (param.SelectSingleNode("Type").InnerText.ToLower().IndexOf("system.") == -1)
-                                    functionInput.Type = Type.GetType("System." + param.SelectSingleNode("Type").InnerText, false, true);
-                                else if (param.SelectSingleNode("Type").InnerText.Replace("`1[System.Object]", "") == "SourceCode.Framework.Data.RuntimeData")
+                                if (param.SelectSingleNode("Type").InnerText.Replace("`1[System.Object]", "") == "SourceCode.Framework.Data.RuntimeData")
                                     functionInput.Type = typeof(SourceCode.Framework.Data.RuntimeData<object>);
+                                else if (param.SelectSingleNode("Type").InnerText.ToLower().IndexOf("system.") == -1)
+                                    functionInput.Type = Type.GetType("System." + param.SelectSingleNode("Type").InnerText, false, true);
                                 else
                                     functionInput.Type = Type.GetType(param.SelectSingleNode("Type").InnerText, false, true);
                                 // Name, Description and Optional must all be present; a missing
