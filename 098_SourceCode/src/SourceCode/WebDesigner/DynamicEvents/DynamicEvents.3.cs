@@ -34,7 +34,7 @@ namespace SourceCode.WebDesigner.DynamicEvents
             fieldPart.ValueType = Type.GetType(ReturnType, false, true);
             fieldPart.ReturnType = Type.GetType(ReturnType, false, true);
 
-            if (Type.GetType(ReturnType, false, true).IsArray)
+            if (Type.GetType(ReturnType, false, true) != null && Type.GetType(ReturnType, false, true).IsArray)
             {
                 fieldPart.IsList = true;
             }
