@@ -232,7 +232,7 @@ public partial class DynamicEvents : IDisposable
 		Resolvers.Add(sXmlData);
 
 		// Text is split only when the node has no child markup. Text nodes beside child elements
-		// are skipped in the loop below.
+		// are emitted in order by the loop below.
 		if(CurrentNode.InnerXml.IndexOf("<") == -1)
 		{
 			int CheckPoint = 0;
@@ -282,6 +282,10 @@ public partial class DynamicEvents : IDisposable
 			if(sNode.NodeType != System.Xml.XmlNodeType.Text)
 			{
 				GetValueFromXml(sNode, ref Resolvers);
+			}
+			else if(CurrentNode.InnerXml.IndexOf("<") != -1)
+			{
+				Resolvers.Add(sNode.Value);
 			}
 		}
 
