@@ -87,9 +87,9 @@ namespace SourceCode.Security.UserRoleManager.Management
 				XPathNavigator extraData = group.SelectSingleNode("extradata");
 				if(extraData != null)
 				{
-					// InnerXml keeps escaped text as written, so characters that GetData escaped
-					// come back still escaped.
-					ExtraData = extraData.InnerXml;
+					// Value returns the unescaped text, so characters that GetData escaped
+					// come back as the original characters.
+					ExtraData = extraData.Value;
 				}
 				else
 				{
