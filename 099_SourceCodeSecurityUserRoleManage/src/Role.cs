@@ -227,7 +227,7 @@ namespace SourceCode.Security.UserRoleManager.Management
 				if(roleExtraData != null)
 				{
 					//Add content from <extradata> in <role> to RoleItem
-					ExtraData = roleExtraData.InnerXml;
+					ExtraData = roleExtraData.Value;
 				}
 
 				string displayName = role.GetAttribute("displayName", string.Empty);
