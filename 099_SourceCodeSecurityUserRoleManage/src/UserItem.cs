@@ -77,7 +77,7 @@ namespace SourceCode.Security.UserRoleManager.Management
 				XPathNavigator extraData = user.SelectSingleNode("extradata");
 				if (extraData != null)
 				{
-					ExtraData = extraData.InnerXml;
+					ExtraData = extraData.Value;
 				}
 				else
 				{
