@@ -80,22 +80,22 @@ namespace SourceCode.Security.UserRoleManager.Management.UserRoleCriteria
 				// ' not like ' is tested before ' like ', which it contains, and ' is not ' is
 				// likewise tested before ' is '.
 				comp = Comparison.NotLike;
-				index = lowerExp.IndexOf("not like");
+				index = lowerExp.IndexOf(" not like ");
 			}
 			else if (lowerExp.Contains(" like "))
 			{
 				comp = Comparison.Like;
-				index = lowerExp.IndexOf("like");
+				index = lowerExp.IndexOf(" like ");
 			}
 			else if (lowerExp.Contains(" is not "))
 			{
 				comp = Comparison.IsNot;
-				index = lowerExp.IndexOf("is not");
+				index = lowerExp.IndexOf(" is not ");
 			}
 			else if (lowerExp.Contains(" is "))
 			{
 				comp = Comparison.Is;
-				index = lowerExp.IndexOf("is");
+				index = lowerExp.IndexOf(" is ");
 			}
 
 			// Good match
@@ -105,9 +105,9 @@ namespace SourceCode.Security.UserRoleManager.Management.UserRoleCriteria
 				// 4 and column "Age".
 				string fullColumnName = expression.Substring(0, index).Trim();
 				string opString = GetComparisonOperator(comp);
-				// The value is what is left after removing the column name and the trimmed
-				// operator text, ignoring case, e.g. "Name like 'bob%'" gives "'bob%'".
-				string columnValue = Utility.FastReplace(Utility.FastReplace(expression, fullColumnName, string.Empty,StringComparison.InvariantCultureIgnoreCase), opString.Trim(),string.Empty,StringComparison.InvariantCultureIgnoreCase).Trim();
+				// The value is the trimmed text that follows the operator, e.g. "Name like 'bob%'"
+				// gives "'bob%'".
+				string columnValue = TextAfterOperator(expression.Substring(index), opString);
 
 				search = new RegularFilter();
 				search.ColumnName = fullColumnName;
@@ -118,6 +118,18 @@ namespace SourceCode.Security.UserRoleManager.Management.UserRoleCriteria
 
 			// Null when no operator was found in the expression.
 			return search;
+		}
+
+		private static string TextAfterOperator(string text, string op)
+		{
+			int pos = 0;
+			foreach (char c in op)
+			{
+				if (c == ' ') continue;
+				while (pos < text.Length && char.IsWhiteSpace(text[pos])) pos++;
+				pos++;
+			}
+			return text.Substring(Math.Min(pos, text.Length)).Trim();
 		}
 
 		#endregion
