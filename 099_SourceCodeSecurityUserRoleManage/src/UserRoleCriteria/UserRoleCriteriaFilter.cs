@@ -314,8 +314,8 @@ namespace SourceCode.Security.UserRoleManager.Management.UserRoleCriteria
                 // This runs after the SQL text has been built, so the WHERE already holds " NULL"
                 // for these filters. Afterwards they are gone from the collection, so
                 // buildParameterDictionary no longer returns them. Filters whose value is a plain
-                // null stay in the collection.
-                if (regularfilters[i].ParameterValue == System.DBNull.Value)
+                // null are removed the same way.
+                if (regularfilters[i].ParameterValue == System.DBNull.Value || regularfilters[i].ParameterValue == null)
                 {
                     regularfilters.RemoveAt(i);
                 }
@@ -565,11 +565,11 @@ namespace SourceCode.Security.UserRoleManager.Management.UserRoleCriteria
 
                             var cleanse = ValueAddOn.ToString().Split(' ');
 
-                            // Values such as "1/2/2020 10:00:00 AM" split into three or more
-                            // parts, so only the date is kept. Shorter values are left whole, and
-                            // a value that is already a date range joined by ^ keeps that form for
-                            // the Between case.
-                            if (cleanse.GetUpperBound(0) > 1) //Has the Time
+                            // Values such as "1/2/2020 10:00:00 AM" or "1/2/2020 10:00:00" split
+                            // into two or more parts, so only the date is kept. A value with no
+                            // space is left whole, and a value that is already a date range joined
+                            // by ^ keeps that form for the Between case.
+                            if (cleanse.GetUpperBound(0) > 0) //Has the Time
                             {
                                 ValueAddOn = cleanse[0];
                             }
