@@ -63,7 +63,7 @@ namespace SourceCode.EventBus.MSMQSource
                     {
 
                         logMessage(className + ".TestConnectivity", (long)EventBusInterfaceEventCodes.EventBusInterfaceMSMQCreateFailed, queueData, ex.Message);
-                        returnValue = false;
+                        return false;
                     }
                 }
 
