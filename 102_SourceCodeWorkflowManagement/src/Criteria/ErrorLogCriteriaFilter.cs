@@ -44,15 +44,17 @@ namespace SourceCode.Workflow.Management.Criteria
 				else
 					commaStat = ", ";
 
-				// The separator is appended even when the declaration below is skipped for a null
-				// or DBNull value, so a skipped filter still leaves its comma behind.
-				ParameterInfo += commaStat;
+				// The separator is appended only with a declaration, so a filter skipped for a
+				// null or DBNull value leaves no comma behind.
 				if(rf.ParameterValue != DBNull.Value && rf.ParameterValue != null)
+				{
+					ParameterInfo += commaStat;
 					ParameterInfo += rf.ParameterName + " " + Utility.GetSqlDBType(rf.DbType);
 				
-				// After the first filter every later item gets a leading comma, whichever loop it
-				// comes from.
-				isFirstPass = false;
+					// After the first declared filter every later item gets a leading comma,
+					// whichever loop it comes from.
+					isFirstPass = false;
+				}
 			}
 			foreach(BetweenDateFilter bf in betweendatefilters)
 			{
@@ -453,7 +455,7 @@ namespace SourceCode.Workflow.Management.Criteria
 							// If there is a Time portion in the default, drop it.
 							String[] tempDateStringArray = obj.ToString().Split(' ');
 							// If there are more than 1, then we know there is a date and some other time portion
-							if(tempDateStringArray.GetUpperBound(0) > 1)
+							if(tempDateStringArray.GetUpperBound(0) > 0)
 									obj = tempDateStringArray[0];
 							switch(comp)
 							{
@@ -479,20 +481,20 @@ namespace SourceCode.Workflow.Management.Criteria
 									// These branches pass the combined date-time as a string and
 									// not a DateTime, so the conversion happens further along with
 									// the filter's DbType.
-									REGULAR_FILTER ( Field, comp, obj + " 23:59:59 PM");
+									REGULAR_FILTER ( Field, comp, obj + " 23:59:59 PM", condition);
 									break;
 								case Comparison.GreaterOrEquals:
-									REGULAR_FILTER ( Field, comp, obj + " 00:00:00 AM");
+									REGULAR_FILTER ( Field, comp, obj + " 00:00:00 AM", condition);
 									break;
 								case Comparison.LessThan:
-									REGULAR_FILTER ( Field, comp, obj + " 00:00:00 AM");
+									REGULAR_FILTER ( Field, comp, obj + " 00:00:00 AM", condition);
 									break;
 								case Comparison.LessOrEquals:
-									REGULAR_FILTER ( Field, comp, obj + " 23:59:59 PM");
+									REGULAR_FILTER ( Field, comp, obj + " 23:59:59 PM", condition);
 									break;
 								// Anything not coverd here will be treated as standard items
 								default:
-									REGULAR_FILTER ( Field, comp, obj);
+									REGULAR_FILTER ( Field, comp, obj, condition);
 									break;
 							}
 							break;
