@@ -66,14 +66,14 @@ namespace SourceCode.Workflow.Management.Criteria
                     separator = "";
                 else
                     separator = ", ";
-                parameterlist += separator;
                 // A null or DBNull value contributes no declaration. The type text comes from the
                 // column's DbType, which was captured when the filter was added.
                 if (tRule.ParameterValue != DBNull.Value && tRule.ParameterValue != null)
                 {
+                    parameterlist += separator;
                     parameterlist += tRule.ParameterName + " " + Utility.GetSqlDBType(tRule.DbType);
+                    isFirstPass = false;
                 }
-                isFirstPass = false;
             }//end "other" fields
             // Between filters come after all regular filters. Each one declares two DateTime
             // parameters: the start name, then the end name.
@@ -644,11 +644,11 @@ namespace SourceCode.Workflow.Management.Criteria
                                     Convert.ToDateTime(tColumn.ResolveValue("Begin Last Month", true)), condition);
                             break;
                         default:
-                            // A literal date that splits on spaces into three or more parts, such
-                            // as "d hh:mm:ss tt", keeps only d. The time of day is dropped before
-                            // the day bounds are appended.
+                            // A literal date that splits on spaces into two or more parts, such
+                            // as "d hh:mm:ss" or "d hh:mm:ss tt", keeps only d. The time of day is
+                            // dropped before the day bounds are appended.
                             string[] vals = val.ToString().Split(' ');
-                            if (vals.GetUpperBound(0) > 1)
+                            if (vals.GetUpperBound(0) > 0)
                             {
                                 val = vals[0];
                             }
@@ -685,21 +685,21 @@ namespace SourceCode.Workflow.Management.Criteria
                                 // therefore includes or excludes whole days. These bounds are
                                 // passed as text, not as a parsed DateTime.
                                 case Comparison.GreaterThan:
-                                    this.REGULAR_FILTER(column, op, (val + " 23:59:59 PM"));
+                                    this.REGULAR_FILTER(column, op, (val + " 23:59:59 PM"), condition);
                                     break;
                                 case Comparison.GreaterOrEquals:
-                                    this.REGULAR_FILTER(column, op, (val + " 00:00:00 AM"));
+                                    this.REGULAR_FILTER(column, op, (val + " 00:00:00 AM"), condition);
                                     break;
                                 case Comparison.LessThan:
-                                    this.REGULAR_FILTER(column, op, (val + " 00:00:00 AM"));
+                                    this.REGULAR_FILTER(column, op, (val + " 00:00:00 AM"), condition);
                                     break;
                                 case Comparison.LessOrEquals:
-                                    this.REGULAR_FILTER(column, op, (val + " 23:59:59 PM"));
+                                    this.REGULAR_FILTER(column, op, (val + " 23:59:59 PM"), condition);
                                     break;
                                 default:
                                     // Operators with no day-bound rule pass the date value through
                                     // unchanged.
-                                    this.REGULAR_FILTER(column, op, val);
+                                    this.REGULAR_FILTER(column, op, val, condition);
                                     break;
                             }
                             break;
