@@ -210,9 +210,8 @@ namespace SourceCode.Workflow.Management
 				SqlConnection cn = new SqlConnection();
 				SqlCommand cd = new SqlCommand();
 				cd.Connection = cn;
-				// The command timeout is 5 seconds, unlike the unlimited timeout used for restore.
-				// Long export batches in Archive.sql are subject to this limit.
-				cd.CommandTimeout = 5;
+				// A timeout of 0 means the export batches never time out, as for restore.
+				cd.CommandTimeout = 0;
 
 				string CreateScript = null;
 
