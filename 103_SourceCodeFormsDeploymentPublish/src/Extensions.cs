@@ -612,7 +612,7 @@ namespace SourceCode.Forms.Deployment.Publish
 					}
 					else if (index < handlerCount - 1 && rule.Handlers[index + 1].HandlerType == HandlerType.When && rule.Handlers[index + 1].Conditions.Count == 0)
 					{
-						handler = rule.Handlers[index];
+						handler = rule.Handlers[index + 1];
 					}
 					else
 					{
