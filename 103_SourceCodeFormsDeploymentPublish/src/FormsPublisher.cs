@@ -25,8 +25,7 @@ namespace SourceCode.Forms.Deployment.Publish
 		/// </summary>
 		private static Dictionary<string, DateTime> _deploymentLookup = new Dictionary<string, DateTime>();
 		/// <summary>
-		/// Keyed by the requested FormID, so when only a name was given every such form shares the
-		/// Guid.Empty entry.
+		/// Keyed by the server form Guid, so forms requested only by name do not share an entry.
 		/// </summary>
 		private Dictionary<Guid, FormInfo> _formInfoCache = new Dictionary<Guid, FormInfo>();
 		/// <summary>
@@ -225,12 +224,12 @@ namespace SourceCode.Forms.Deployment.Publish
 		/// </summary>
 		public virtual void GetResources()
 		{
-			_message = new StringBuilder();
-
 			_formInfo = null;
 			State = null;
 			ServerModifiedDate = DateTime.MinValue;
 			ServerDefinition = null;
+			SkipFormUpdate = false;
+			SelfConfigured = false;
 
 			string versionString = GetStringResource("Version");
 
@@ -264,7 +263,7 @@ namespace SourceCode.Forms.Deployment.Publish
 			else
 			{
 				// SkipFormUpdate and SelfConfigured are read only for valid resources, and they
-				// keep their earlier values when the key is absent.
+				// stay false when the key is absent.
 				object skipFormUpdateObject = GetObjectResource("SkipFormUpdate");
 
 				if (skipFormUpdateObject != null)
@@ -324,9 +323,9 @@ namespace SourceCode.Forms.Deployment.Publish
 				return;
 			}
 
-			if (!_formInfoCache.ContainsKey(FormID))
+			if (!_formInfoCache.ContainsKey(_formInfo.Guid))
 			{
-				_formInfoCache.Add(FormID, _formInfo);
+				_formInfoCache.Add(_formInfo.Guid, _formInfo);
 			}
 
 			if (string.IsNullOrEmpty(FormName))
@@ -488,6 +487,7 @@ namespace SourceCode.Forms.Deployment.Publish
 
 			//Used to keep track of all the forms that have been updated
 			List<Guid> formIds = new List<Guid>();
+			bool allValid = true;
 
 			using (FormsManager formsManager = new FormsManager())
 			{
@@ -497,8 +497,8 @@ namespace SourceCode.Forms.Deployment.Publish
 					{
 						_formResources = resource;
 
-						// IsValid is reset for each resource, so the check after the loop reflects
-						// only the last resource processed.
+						// IsValid is reset for each resource; any failure is kept in allValid for
+						// the check after the loop.
 						IsValid = true;
 						GetResources();
 
@@ -541,9 +541,14 @@ namespace SourceCode.Forms.Deployment.Publish
 								CheckSharepointDeployment(formsManager.Connection);
 							}
 						}
+
+						if (!IsValid)
+						{
+							allValid = false;
+						}
 					}
 
-					if (!IsValid)
+					if (!allValid)
 					{
 						AppendMessage();
 
@@ -562,8 +567,8 @@ namespace SourceCode.Forms.Deployment.Publish
 						// deployed once.
 						foreach (Guid id in (formIds.Distinct()))
 						{
-							// _formInfoCache is keyed by requested FormID but read here by server
-							// Guid; this works only when the two match.
+							// _formInfoCache is keyed by server Guid, matching the ids collected
+							// here.
 							if (!_formInfoCache[id].IsCheckedOut)
 							{
 								formsManager.CheckOutForm(id);
