@@ -70,7 +70,7 @@ namespace SourceCode.Forms.Deployment.Publish
 			RuleSubformID = (Guid)(GetObjectResource("RuleSubformID"));
 			ActionID = (Guid)(GetObjectResource("ActionID"));
 			// MakeDefaultState, like the Guid keys, must be present; MoveAction is optional and
-			// keeps its earlier value when absent.
+			// is false when absent.
 			MakeDefaultState = (bool)(GetObjectResource("MakeDefaultState"));
 			FolioXml = GetStringResource("Folio");
 			OverridesXml = GetStringResource("ItemOverrides");
@@ -94,6 +94,7 @@ namespace SourceCode.Forms.Deployment.Publish
 			Handler = null;
 			FollowingAction = null;
 			Action = null;
+			MoveAction = false;
 		}
 
 		/// <summary>
@@ -232,8 +233,7 @@ namespace SourceCode.Forms.Deployment.Publish
 		/// <returns>action instance</returns>
 		private Authoring.Eventing.Action FindAction(Authoring.Eventing.Action existingAction, HandlerCollection handlers, bool moveAction)
 		{
-			// The return value reflects only the top level: matches found in nested handlers set
-			// the properties but do not update existingAction here.
+			// Matches found in nested handlers set the properties and also update existingAction.
 			foreach (Handler handler in handlers)
 			{
 				if (handler.DefinitionGuid == HandlerID)
@@ -264,7 +264,7 @@ namespace SourceCode.Forms.Deployment.Publish
 
 					if (action.ActionType == ActionType.Handler)
 					{ // handle child actions within child handlers recursively
-						FindAction(existingAction, action.Handlers, moveAction);
+						existingAction = FindAction(existingAction, action.Handlers, moveAction);
 					}
 				}
 			}
@@ -364,8 +364,6 @@ namespace SourceCode.Forms.Deployment.Publish
 
 											if (found)
 											{
-												UpdateSharePointWorkflowInfo(connection, ProcessName);
-
 												isSharepointForm = true;
 
 												break;
@@ -397,6 +395,11 @@ namespace SourceCode.Forms.Deployment.Publish
 					{
 						break;
 					}
+				}
+
+				if (isSharepointForm)
+				{
+					UpdateSharePointWorkflowInfo(connection, ProcessName);
 				}
 			}
 		}
