@@ -130,7 +130,6 @@ namespace SourceCode.Forms.Deployment.Publish
       this.SubmitActionID = (Guid)this.GetObjectResource("SubmitActionID");
       this.SubmitOverridesXml = this.GetStringResource("SubmitItemOverrides");
       this.SubmitHandlerID = (Guid)this.GetObjectResource("SubmitHandlerID");
-      this.SubmitPreviousHandlerID = (Guid)this.GetObjectResource("SubmitPreviousHandlerID");
       this.SubmitPrecedingActionID = (Guid)this.GetObjectResource("SubmitPrecedingActionID");
       this.SubmitMappingsXml = this.GetStringResource("SubmitActionParameters");
 
@@ -252,6 +251,8 @@ namespace SourceCode.Forms.Deployment.Publish
       this.OutcomesControlXml = null;
       this.ActivityName = null;
       this.ActivityDisplayName = null;
+      this.AllocateWorkflow = false;
+      this.MoveAction = false;
     }
 
     protected override void AppendMessage()
@@ -889,9 +890,12 @@ namespace SourceCode.Forms.Deployment.Publish
         }
       }
 
-      // The handler is appended to the rule's handlers on every call, including when it was found
-      // in that collection already.
-      this.SubmitRule.Handlers.Add(this.SubmitHandler);
+      // The handler is appended to the rule's handlers only when it is not in that collection
+      // already.
+      if (!this.SubmitRule.Handlers.Contains(this.SubmitHandler))
+      {
+        this.SubmitRule.Handlers.Add(this.SubmitHandler);
+      }
     }
 
     /// <summary>
