@@ -609,8 +609,9 @@ namespace SourceCode.MessageBus.Ews.Destination
 							{
 								// Create email
 								ITokenFactory tokenFactory = (ITokenFactory)this._svcM.GetHostedService(typeof(ITokenFactory));
+								Uri serviceUrl = service.Url;
 								service = ewsConnectionStringBuilder.ExchangeServiceFactory(tokenFactory);
-								service.Url = ewsConnectionStringBuilder.Url;
+								service.Url = serviceUrl;
 								tempMessage = this.CreateEmail(service, title, extended, attachments, messageBodies);
 							}
 							else
@@ -681,6 +682,7 @@ namespace SourceCode.MessageBus.Ews.Destination
 				{
 					DebugLogger.Instance.WriteToLog(FILTER_NAME, "SendMessage", string.Format("Email Send Failed: {0}.", ex1.ToString()), LogTypeEnum.Error);
 					this._logger.Log<EwsMessageDestination>(MessageBusMessages.ERROR, String.Format("SourceCode.MessageBus.EwsDestination: Email Send Falied, Error: {0}", ex1.ToString()));
+					throw;
 				}
 				DebugLogger.Instance.WriteToLog(FILTER_NAME, "SendMessage", string.Format("Exception: {0}.", ex1.ToString()), LogTypeEnum.Error);
 			}
