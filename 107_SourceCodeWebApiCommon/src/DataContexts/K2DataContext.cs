@@ -118,7 +118,7 @@ namespace SourceCode.Web.Api.Common.DataContexts
                 // A null permissions object counts as not admin.
                 return (permissions != null) && permissions.Admin;
             }
-            catch (TargetInvocationException ex)
+            catch (Exception ex)
             {
                 DevLog.Warn(ex, $"Failed to get permissions for '{authenticatedUser.Identity.Name}'");
                 // default admin = false
