@@ -24,8 +24,8 @@ namespace SourceCode.Web.Api.Common.Pipeline
 		public override Task ExecuteBindingAsync(ModelMetadataProvider metadataProvider, HttpActionContext actionContext, CancellationToken cancellationToken)
 		{
 			// Query keys are upper-cased before lookup so "Status", "status" and "STATUS" all
-			// match; two keys differing only by case make ToDictionary throw.
-			if (!actionContext.Request.GetQueryNameValuePairs().ToDictionary(x => x.Key.ToUpper(), y => y.Value).TryGetValue(Descriptor.ParameterName.ToUpper(), out string value))
+			// match; when a key repeats, the first occurrence is used.
+			if (!actionContext.Request.GetQueryNameValuePairs().GroupBy(x => x.Key.ToUpper()).ToDictionary(g => g.Key, g => g.First().Value).TryGetValue(Descriptor.ParameterName.ToUpper(), out string value))
 			{
 				// An absent parameter falls back to the descriptor's default value and adds no
 				// model error.
