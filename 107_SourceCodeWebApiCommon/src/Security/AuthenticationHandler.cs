@@ -64,10 +64,14 @@ namespace SourceCode.Web.Api.Common.Security
 
             // Check if already authorized, and just re-auth against the server
             K2AuthenticationIdentity k2Identity = null;
-            // When the request is already authenticated k2Identity stays null, and Authenticate
-            // with null returns false, so such requests are challenged.
+            // When the request is already authenticated the identity is taken from its principal;
+            // otherwise it is parsed from the authorization header.
             var isAuthenticated = request.IsAuthenticated();
-            if (!isAuthenticated)
+            if (isAuthenticated)
+            {
+                K2AuthenticationIdentity.TryCast(request.GetRequestContext()?.Principal, out k2Identity);
+            }
+            if (k2Identity == null)
             {
                 if (!TryParseAuthorizationHeader(request.Headers?.Authorization, out k2Identity))
                 {
