@@ -652,6 +652,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
                         error = elemError.Value;
                     }
                     MainPage.ShowMessage(error, false);
+                    errorOccured(this, EventArgs.Empty);
 
                 }
                 else
@@ -791,9 +792,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
         private void HtlmList_SelectionChanged(object sender, EventArgs e)
         {
             var webserviceURL =  MainApplicationControl.RootURL + "EventWeb/SilverlightService.asmx";
-            // This request uses the SiteUrl from InputData, not the site picked in SiteTree, and
-            // does not apply the DefaultSiteUrlEnvironmentFieldValue override.
-            var siteurl = XDocument.Parse(MainApplicationControl.InputData).Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "SiteUrl").Parent.Element("Value").Value;
+            // This request uses the site stored by the last site selection, or the start-up value
+            // (with any DefaultSiteUrlEnvironmentFieldValue override) if no site was chosen yet.
+            var siteurl = this.siteUrl;
             EndpointAddress endpoint = null;
             BasicHttpBinding binding = null;
             try
