@@ -330,9 +330,12 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
             {
                 result.Add(new XElement("Subject", XElement.Parse(_subject)));
                 result.Add(new XElement("Message", XElement.Parse(_message)));
-                result.Add(new XElement("Cc", XElement.Parse(_cc)));
-                result.Add(new XElement("Bcc", XElement.Parse(_bcc)));
-                result.Add(new XElement("Attachments", XElement.Parse(_attachments)));
+                if (!String.IsNullOrEmpty(_cc))
+                    result.Add(new XElement("Cc", XElement.Parse(_cc)));
+                if (!String.IsNullOrEmpty(_bcc))
+                    result.Add(new XElement("Bcc", XElement.Parse(_bcc)));
+                if (!String.IsNullOrEmpty(_attachments))
+                    result.Add(new XElement("Attachments", XElement.Parse(_attachments)));
             }
             return result.ToString();
         }
@@ -599,7 +602,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
             ExpressionBuilder eb = sender as ExpressionBuilder;
             // A ProcessComments field dropped into the body is renamed to its formatted variant
             // before the drop completes.
-            if (eb.dragData != null && ((eb.dragData as ContextRuleTemplate).Name == "ProcessComments"))
+            if (eb.dragData is ContextRuleTemplate && ((eb.dragData as ContextRuleTemplate).Name == "ProcessComments"))
             {
                 (eb.dragData as ContextRuleTemplate).Name = "ProcessCommentsFormatted";
             }
