@@ -458,7 +458,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 
         /// <summary>
         /// Clears grandchildren before disposing each child, then empties the stack. This node's
-        /// _items list is left as it was.
+        /// _items list is emptied as well.
         /// </summary>
         internal void Clear()
         {
@@ -469,6 +469,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
                 c.Dispose();
             }
             ItemsStack.Children.Clear();
+            _items.Clear();
 
         }
 
