@@ -580,9 +580,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
             XElement xml = LinkButtonsXml;
 
-            // A plain control looks up its entries by an item/id path. Otherwise the Data string
-            // itself is evaluated as the XPath.
-            if ((IsPlainBreadCrumbControl && xml.XPathSelectElement("item[id='" + data + "']") == null) || xml.XPathSelectElement(data) == null)
+            // Entries are looked up by comparing the Id element of each crumb Item (one with a
+            // name, which is how its button is removed again) with the Data string.
+            if (!xml.Elements("Item").Any(i => i.Attribute("name") != null && (string)i.Element("Id") == data))
             {
                 // add element in xml
                 XElement item = new XElement("Item");
@@ -664,7 +664,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
         private void infoContent_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            MessageControl mc = new MessageControl(string.Format(this.InfoText), this.InfoControlHeight, this.InfoControlWidth);
+            MessageControl mc = new MessageControl(this.InfoText, this.InfoControlHeight, this.InfoControlWidth);
             Popup popup = MainPage.ShowPopup(mc, null, true, false);
             EventHandler EH = null;
             // EH captures itself so the closed handler can unsubscribe once it has run.
