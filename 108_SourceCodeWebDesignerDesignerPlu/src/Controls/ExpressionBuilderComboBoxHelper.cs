@@ -223,7 +223,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
         {
             if (DropDownComboBox.Visibility == Visibility.Visible)
             {
-                return DropDownComboBox.SelectedItemData.ToString();
+                return DropDownComboBox.SelectedItemData == null ? string.Empty : DropDownComboBox.SelectedItemData.ToString();
 
             }
             return ExpressionBuilderTextBox.GetXml();
