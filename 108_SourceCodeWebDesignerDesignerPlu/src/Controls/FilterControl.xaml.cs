@@ -120,7 +120,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 			}
 			foreach (SmartObject.SmartObjectFilterLine line in linesToBeRemoved)
 			{
-				foreach (var group in _groupings)
+				foreach (var group in _groupings.ToList())
 				{
 					if (group.Start == line || group.Stop == line)
 					{
@@ -129,7 +129,6 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 						for (int y = start; y <= stop; y++)
 							((SmartObject.SmartObjectFilterLine)ItemsStack.Children[y]).RemoveGroup(group);
 						_groupings.Remove(group);
-						break;
 					}
 				}
 				line.Dispose();
@@ -589,7 +588,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 				}
 
 				inputs = new List<SmartObjectInput>();
-				foreach (XElement element in root.Elements())
+				foreach (XElement element in (root != null ? root.Elements() : Enumerable.Empty<XElement>()))
 				{
 					XElement savedInput = null;
 					if (inputValues != null)
