@@ -88,16 +88,18 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                 {
                     friendlyUrl = XDocument.Parse(txtUrl.GetXml());
                 }
-                // When the description has content but the URL is empty, friendlyUrl is still null
-                // and this line throws a NullReferenceException.
+                // When the description has content but the URL is empty, an empty URL expression
+                // is used ahead of the separator.
                 if (!txtDescription.IsEmpty())
                 {
+                    if (friendlyUrl == null)
+                        friendlyUrl = new XDocument(XElement.Parse("<Expression Simple=\"True\" RichText=\"False\" MailTemplate=\"False\"></Expression>"));
                     friendlyUrl.Root.Add(XElement.Parse("<Text><![CDATA[, ]]></Text>"));
                     foreach (XElement item in url.Root.Elements())
                         friendlyUrl.Root.Add(item);
                 }
-                // When both boxes are empty, friendlyUrl is null and this line throws.
-                return friendlyUrl.ToString();
+                // When both boxes are empty, friendlyUrl is null and null is returned.
+                return friendlyUrl == null ? null : friendlyUrl.ToString();
             }
             catch (Exception ex)
             {
