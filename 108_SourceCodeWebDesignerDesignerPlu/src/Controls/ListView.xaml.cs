@@ -160,7 +160,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                         item.Visibility = Visibility.Visible;
                         if (txtFilter.GetText().Length > 0)
                         {
-                            if (item.lblHeader.Text.ToLower().StartsWith(txtFilter.GetText().ToLower().Substring(0, 1)))
+                            if (item.lblHeader.Text.ToLower().StartsWith(txtFilter.GetText().ToLower()))
                             {
                                 item.lblTitle.Text = item.lblHeader.Text.Substring(0, txtFilter.GetText().Length);
                                 // UpdateLayout has to run before ActualWidth is read; otherwise
