@@ -167,7 +167,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                             {
                                 if (c.SelectedItemData == this.SelectedItemData)
                                 {
-                                    selectedItems.Remove(this);
+                                    selectedItems.Remove(c);
                                     // Leaving the loop right after Remove avoids enumerating a
                                     // list that has just changed, which would throw.
                                     break;
