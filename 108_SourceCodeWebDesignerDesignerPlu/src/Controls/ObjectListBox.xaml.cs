@@ -470,15 +470,14 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                         {
                             if (this.txtFilter.GetText().Length > 0)
                             {
-                                // When the name starts with the first character of the search
-                                // text, the highlight begins at position 0. Its width is measured
-                                // by placing the same leading substring into the hidden
-                                // lblTitleWidth. This test is case-sensitive, while the next
-                                // branch is not.
-                                if (newObjListBoxControl.DisplayName.StartsWith(this.txtFilter.GetText().Substring(0, 1)))
+                                // When the name starts with the search text, the highlight begins
+                                // at position 0. Its width is measured by placing the same
+                                // leading substring into the hidden lblTitleWidth. This test is
+                                // case-sensitive, while the next branch is not.
+                                if (newObjListBoxControl.DisplayName.StartsWith(this.txtFilter.GetText()))
                                 {
-                                    // Substring throws if the search text is longer than the
-                                    // display name.
+                                    // The name starts with the search text, so it is at least as
+                                    // long as the search text.
                                     lblTitleWidth.Text = newObjListBoxControl.DisplayName.Substring(0, this.txtFilter.GetText().Length);
                                     lblTitleWidth.UpdateLayout();
                                     
@@ -673,11 +672,12 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 			if(_collection == null)
 			{
 				_collection = new List<FrameworkElement>();
+			}
+			_collection.Clear();
 
-				foreach(FrameworkElement element in this.stackObjectControls.Children)
-				{
-					_collection.Add(element);
-				}
+			foreach(FrameworkElement element in this.stackObjectControls.Children)
+			{
+				_collection.Add(element);
 			}
 			// The children are cleared and then re-added in sorted order. Placeholders sort along
 			// with the real rows.
@@ -789,13 +789,13 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 				this.UpdateColumnSeparator.Visibility = Visibility.Visible;
 			}
 
-			// Every child is cast to ObjectListBoxControl, so this loop assumes there are no
-			// placeholders in the list.
+			// The as-cast gives null for a placeholder, which is skipped.
 			for(int i = 0; i < this.stackObjectControls.Children.Count; i++)
 			{
 				ObjectListBoxControl item = this.stackObjectControls.Children[i] as ObjectListBoxControl;
 
-				item.UpdateCheckboxVisibility(_hideCheckbox);
+				if (item != null)
+					item.UpdateCheckboxVisibility(_hideCheckbox);
 			}
 		}
 
@@ -810,11 +810,10 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
 			for (int i = 0; i < this.stackObjectControls.Children.Count; i++)
 			{
-				// The as-cast gives null for a placeholder, so the ID access that follows requires
-				// that every child here is a real row.
+				// The as-cast gives null for a placeholder, which is skipped.
 				ObjectListBoxControl newObjListBoxControl = this.stackObjectControls.Children[i] as ObjectListBoxControl;
 
-				if (newObjListBoxControl.ID == id)
+				if (newObjListBoxControl != null && newObjListBoxControl.ID == id)
 				{
 					if (newObjListBoxControl.GetDefaultControl() != null)
 					{
@@ -1277,9 +1276,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 			// Check Required Fields
 			for (int i = 0; i < this.stackObjectControls.Children.Count; i++)
 			{
-				// Every child is cast before the type check, so this assumes every child is a real
-				// row.
-				if ((((ObjectListBoxControl)this.stackObjectControls.Children[i]).chkEdit.IsChecked == true && Checkable) || !Checkable)
+				// The type is checked before the cast, so placeholders are never cast here.
+				if ((this.stackObjectControls.Children[i] is ObjectListBoxControl && ((ObjectListBoxControl)this.stackObjectControls.Children[i]).chkEdit.IsChecked == true && Checkable) || !Checkable)
 				{
 					checkValidation = true;
 				}
@@ -1491,7 +1489,10 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             this._isDisposed = true;
             for (int i = 0; i < this.stackObjectControls.Children.Count; i++)
             {
-                ((ObjectListBoxControl)this.stackObjectControls.Children[i]).Dispose();
+                if (this.stackObjectControls.Children[i] is ObjectListBoxControl)
+                {
+                    ((ObjectListBoxControl)this.stackObjectControls.Children[i]).Dispose();
+                }
             }
             this.stackObjectControls.Children.Clear();
 
@@ -1969,16 +1970,16 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                     if (index >= 0)
                     {
                         double cummulativeHeight = 0;
-                        // Adds up the heights of the visible rows up to and including this
+                        // Adds up the heights of the visible rows up to, but not including, this
                         // placeholder. Collapsed rows add nothing, so the running total follows
                         // the filtered layout and not the full list.
                         foreach (FrameworkElement item in this.stackObjectControls.Children)
                         {
+                            if (item == placeholder) break;
                             if (item.Visibility == Visibility.Visible)
                             {
                                 cummulativeHeight += item.ActualHeight;
                             }
-                            if (item == placeholder) break;
                         }
 
                         // The row's extent is taken as the running total plus the placeholder's
@@ -1997,12 +1998,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
                             ItemInfo info = placeholder.Info;
                             XElement valueElement = info.Element.Element("Value");
-                            if (valueElement != null)
+                            if (valueElement != null && !info.PopulateWithDefaultValues)
                             {
-                                // The element's Value is blanked before the row is built. Its
-                                // default therefore does not pre-fill the control, and any value
-                                // that was set while the row was deferred is applied afterwards
-                                // through SetValueById.
+                                // When defaults are not wanted, the element's Value is blanked
+                                // before the row is built. Any value that was set while the row
+                                // was deferred is applied afterwards through SetValueById.
                                 valueElement.SetValue(string.Empty);
                             }
 
@@ -2144,10 +2144,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                         // Populate the combo box with the data on the passed in XElement
                         foreach (XElement choice in el.Element("Choices").Elements())
                         {
-                            // This duplicate test looks up the choice's whole text. For CRM fields
-                            // the key is the Name element, so a repeated Name can still reach Add
-                            // and throw.
-                            if (!dictionary.ContainsKey(choice.Value))
+                            // This duplicate test looks up the same key that Add uses: the Name
+                            // element for CRM fields and the choice's whole text otherwise.
+                            if (!dictionary.ContainsKey(isCrmFields ? choice.Element("Name").Value : choice.Value))
                             {
                                 if (isCrmFields)
                                 {
@@ -2335,8 +2334,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
                         ((FrameworkElement)expressionBuilder).Name = id;
 
-                        // A default is applied only when it is non-empty. A deferred row's Value
-                        // is blanked before this point, so it skips this step.
+                        // A default is applied only when it is non-empty. A deferred row keeps
+                        // its Value when defaults are wanted.
                         if (populateWithDefaultValues && el.Element("Value").Value.ToString().Length > 0)
                         {
                             expressionBuilder.SetValue(el.Element("Value").Value);
