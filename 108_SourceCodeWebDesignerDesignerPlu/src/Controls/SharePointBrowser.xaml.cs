@@ -699,9 +699,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
         {
             if (e.Key == Key.Enter)
             {
-                // Enter always reloads the list tree, whatever the browser type, and does not
-                // check the URL is valid.
-                populateListTree();
+                // Enter reloads the tree matching the browser type, and does not check the URL
+                // is valid.
+                populateTree();
             }
         }
 
@@ -736,6 +736,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             {
                 if (e.Error != null || e.Result.StartsWith("<Error>"))
                 {
+                    if (Loader != null)
+                        Loader.StopAnimation();
+                    if (disableRectangle != null)
+                        disableRectangle.Visibility = Visibility.Collapsed;
+                    _isLoading = false;
                     string errorMessage = string.Empty; ;
                     if (e.Error != null)
                         errorMessage = e.Error.Message;
@@ -796,8 +801,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
                 MainPage.ShowMessage(sender.ToString(), false);
                 // The error handler detaches itself after the first error, so later helper errors
-                // are not shown until a new helper is hooked up.
+                // are not shown until the handler is hooked up again.
                 _helper.ErrorOccured -= _errorOccured;
+                _errorOccured = null;
 
                 // The "no data" label shows only when the tree is both empty and visible; in text
                 // input mode it stays hidden.
@@ -913,6 +919,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                     {
                         errorMessage = XElement.Parse(asyncResult).Value;
                     }
+                    if (disableRectangle != null)
+                        disableRectangle.Visibility = Visibility.Collapsed;
 
                     MainPage.ShowMessage(errorMessage, false);
                 }
@@ -1013,6 +1021,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                 MainPage.ShowMessage(General.Resources.SpecifyValidUrl,false);
                 return;
             }
+            populateTree();
+         }
+
+        private void populateTree()
+        {
             switch (SharePointBrowserType)
             {
                         case BrowserType.Sites:
