@@ -118,11 +118,12 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                 foreach (XElement item in this._docSitesXML.Root.Elements())
                 {
                     string parentId = item.Element("ParentId").Value;
-                    // An item counts as a root when its parent is not in the tree or it is its own
-                    // parent.
-                    if (!treeview.Contains(parentId) || parentId == item.Element("Id").Value)
+                    // An item counts as a root when its parent is not in the site list or it is its
+                    // own parent. Each root gets its sub sites as it is added.
+                    if (!this._docSitesXML.Root.Elements().Any(s => s.Element("Id").Value == parentId) || parentId == item.Element("Id").Value)
                     {
                         baseItem = treeview.AddItem(item.Element("Title").Value, item, "Sites.png");
+                        PopulateSubSharePointSites(baseItem, treeview);
                         //If the selected site has a URL which is one of the main sites, break out of the loop
                         if (selectedSiteUrl.ToLower() == (item.Element("Url").Value.ToLower()))
                         {
@@ -137,7 +138,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                         }
 
                         else if (!string.IsNullOrEmpty(selectedSiteUrl) || !string.IsNullOrEmpty(defaultSiteUrl))
-                            break;
+                            continue;
                         //Else just select the first item
                         else
                         {
@@ -149,8 +150,6 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                     }
                 }
 
-                //Populate the sub sites of this site->Recursion
-                PopulateSubSharePointSites(baseItem, treeview);
                 //2. Expand the selected site
                 if (baseItem != null)
                     baseItem.ExpandItem();
@@ -225,6 +224,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                 this._selectedLibrary = selectedLibrary;
                 this._selectedSite = selectedSite;
                 this._excludeDocSets = excludeDocSets;
+                this.folderLevelOnLoad = 0;
 
                 treeview.Clear();
                 this._librariesXml = XDocument.Parse(libraryXml);
@@ -348,7 +348,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                     // Each call builds a new client, so the header behavior is attached to a fresh
                     // endpoint every time.
                     webservice.Endpoint.Behaviors.Add(new CustomHeaderBehavior(smoConnectionString));
-                    webservice.getFoldersCompleted += new EventHandler<getFoldersCompletedEventArgs>(getFolders);
+                    TreeViewItemControl expandedItem = _expandedTreeviewItem;
+                    webservice.getFoldersCompleted += (s, args) => getFolders(expandedItem, args);
                     if (this._treeType == TreeType.Library)
                     {
                         // Library root nodes carry a name string as Data while folder nodes carry
@@ -399,9 +400,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             }
             else
             {
-                // The results go under whichever node expanded last, so overlapping expansions can
-                // place folders under the wrong node.
-                addFolders(XDocument.Parse(e.Result), this._expandedTreeviewItem);
+                // The results go under the node whose expansion started this call.
+                addFolders(XDocument.Parse(e.Result), (TreeViewItemControl)sender);
             }
         }
 
@@ -412,6 +412,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
         private void addFolders(XDocument docFolders, TreeViewItemControl treeItem)
         {
             TreeViewItemControl baseItem = null;
+            bool walkedDeeper = false;
 
             try
             {
@@ -441,12 +442,18 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                             if (_treeType == TreeType.Library)
                             {
                                 if (item.Element("Url").Value.Split('/')[folderLevelOnLoad + 1].ToLower().Equals(splittedFolders[folderLevelOnLoad].ToLower()))
+                                {
                                     PopulateFoldersOrDocSets(baseItem, EventArgs.Empty);
+                                    walkedDeeper = true;
+                                }
                             }
                             else
                             {
                                 if (item.Element("Url").Value.Split('/')[folderLevelOnLoad + 2].ToLower().Equals(splittedFolders[folderLevelOnLoad].ToLower()))
+                                {
                                     PopulateFoldersOrDocSets(baseItem, EventArgs.Empty);
+                                    walkedDeeper = true;
+                                }
                             }
                         }
                     }
@@ -467,8 +474,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             }
             finally
             {
-                // Reset in finally, so the increment above is always undone before the next call.
-                folderLevelOnLoad = 0;
+                // Reset in finally unless a deeper level is still being loaded.
+                if (!walkedDeeper)
+                    folderLevelOnLoad = 0;
                 if (baseItem != null)
                     baseItem = null;
                 if (FinishedLoading != null)
