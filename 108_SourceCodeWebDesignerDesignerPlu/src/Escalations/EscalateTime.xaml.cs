@@ -312,11 +312,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 				}
 				else if (EscalateAfterRepeat.IsChecked.Value)
 				{
-					double val = 0;
+					int val = 0;
 
 					// The repeat count must parse as a number greater than zero, so "0", "-2" and
 					// "abc" all fail.
-					if (!double.TryParse(EscalateAfterRepeatCount.Text, out val) || val <= 0)
+					if (!int.TryParse(EscalateAfterRepeatCount.Text, out val) || val <= 0)
 					{
 						if (showMessages)
 						{
@@ -388,9 +388,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 					}
 					else if (EscalateOnRepeat.IsChecked.Value)
 					{
-						double val = 0;
+						int val = 0;
 
-						if (!double.TryParse(EscalateOnRepeatCount.Text, out val) || val <= 0)
+						if (!int.TryParse(EscalateOnRepeatCount.Text, out val) || val <= 0)
 						{
 							if (showMessages)
 							{
@@ -791,9 +791,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Escalations
 					result.EscalateOnDateAfter = false;
 				}
 
-				// Here the repeat count is read from its own checkbox alone, without checking
-				// repeat-after.
-				if (EscalateOnRepeat.IsChecked.Value)
+				// Here the repeat count is read only when both repeat-after and repeat are checked.
+				if (EscalateOnRepeatAfter.IsChecked.Value && EscalateOnRepeat.IsChecked.Value)
 				{
 					result.EscalateRepeat = int.Parse(EscalateOnRepeatCount.Text);
 				}
