@@ -914,7 +914,18 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions
                                 sb.Append(ef.GetXml());
                             }
                         }
-                        else
+                        else if (child is C1Span)
+                        {
+                            // A formatted span gives the text of its runs.
+                            foreach (C1Inline inline in (child as C1Span).Inlines)
+                            {
+                                if (inline is C1Run)
+                                {
+                                    sb.Append((inline as C1Run).Text);
+                                }
+                            }
+                        }
+                        else if (child is C1InlineUIContainer)
                         {
 
                             var chunk = Convert.FromBase64String(((((child as C1InlineUIContainer).Child as Grid).Children[1]) as TextBlock).Text);
