@@ -130,7 +130,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions
             if (String.Equals(_internalName, "GetProcessAttachments", StringComparison.OrdinalIgnoreCase))
             {
                 ExpressionBuilder builder = sender as ExpressionBuilder;
-                if (builder.dragData != null && (builder.dragData as ContextRuleTemplate).Name == "ProcessAttachments")
+                if (builder.dragData is ContextRuleTemplate && (builder.dragData as ContextRuleTemplate).Name == "ProcessAttachments")
                 {
                     (builder.dragData as ContextRuleTemplate).Name = "ProcessAttachmentsFunction";
                 }
@@ -385,8 +385,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions
             sb.Append("<InternalName>" + _internalName + "</InternalName>");
             sb.Append("<ImageName>" + _imageName + "</ImageName>");
             sb.Append("<Name><![CDATA[" + _name + "]]></Name>");
-            sb.Append("<OrigType>" + _originalType + "</OrigType>");
-            sb.Append("<Type>" + _type + "</Type>");
+            sb.Append(new XElement("OrigType", _originalType).ToString(SaveOptions.DisableFormatting));
+            sb.Append(new XElement("Type", _type).ToString(SaveOptions.DisableFormatting));
             sb.Append("<CustType><![CDATA[" + (FunctionTypeCombo.Visibility == System.Windows.Visibility.Visible).ToString() + "]]></CustType>");
             sb.Append("<CustName><![CDATA[" + _customName.ToString() + "]]></CustName>");
             sb.Append("<OrigName><![CDATA[" + _originalName + "]]></OrigName>");
@@ -445,7 +445,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions
             sbDataFieldInlineFunctionXml.Append("<InternalName>" + datafieldInternalName + "</InternalName>");
             sbDataFieldInlineFunctionXml.Append("<ImageName>" + imageName + "</ImageName>");
             sbDataFieldInlineFunctionXml.Append("<Name><![CDATA[" + datafieldName + "]]></Name>");
-            sbDataFieldInlineFunctionXml.Append("<Type>" + datafieldType + "</Type>");
+            sbDataFieldInlineFunctionXml.Append(new XElement("Type", datafieldType).ToString(SaveOptions.DisableFormatting));
             sbDataFieldInlineFunctionXml.Append("<CustType><![CDATA[false]]></CustType>");
             sbDataFieldInlineFunctionXml.Append("<CustName><![CDATA[true]]></CustName>");
             sbDataFieldInlineFunctionXml.Append("<OrigName><![CDATA[" + datafieldOriginalName + "]]></OrigName>");
@@ -942,8 +942,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions
                     }
                     else
                     {
-                        Hour.SelectedItemText = FixComboSelection(dateResult.Hour.ToString(), "00");
-                        Hour.SelectedItemData = FixComboSelection(dateResult.Hour.ToString(), "00");
+                        Hour.SelectedItemText = FixComboSelection((dateResult.Hour > 12 ? dateResult.Hour - 12 : dateResult.Hour).ToString(), "00");
+                        Hour.SelectedItemData = FixComboSelection((dateResult.Hour > 12 ? dateResult.Hour - 12 : dateResult.Hour).ToString(), "00");
                     }
                 }
             }
