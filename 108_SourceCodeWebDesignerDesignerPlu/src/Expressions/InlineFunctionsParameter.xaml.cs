@@ -246,18 +246,17 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions
         }
 
         /// <summary>
-        /// Values are concatenated without escaping, so the parameter's name, type and description
-        /// are written into the XML as they are; the result is the shape the XElement constructor
-        /// reads back.
+        /// The parameter's name, type and description are written as escaped XML text; the result
+        /// is the shape the XElement constructor reads back.
         /// </summary>
         internal string GetXml()
         {
             StringBuilder builder = new System.Text.StringBuilder();
 
             builder.Append("<Parameter>");
-            builder.Append("<Name>" + _name + "</Name>");
-            builder.Append("<Type>" + _type + "</Type>");
-            builder.Append("<Description>" + _description + "</Description>");
+            builder.Append(new XElement("Name", _name).ToString(SaveOptions.DisableFormatting));
+            builder.Append(new XElement("Type", _type).ToString(SaveOptions.DisableFormatting));
+            builder.Append(new XElement("Description", _description).ToString(SaveOptions.DisableFormatting));
             builder.Append("<Optional>" + _isOptional.ToString() + "</Optional>");
             builder.Append("<Value>" + GetValueXml() + "</Value>");
             builder.Append("</Parameter>");
