@@ -30,11 +30,13 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Helpers
             string oldPrimarySmoDisplayName = primarySmoDisplayName;
             string oldPrimaryItemReference = string.Empty;
             string oldPrimaryItemReferenceDisplayName = string.Empty;
+            ReferenceField oldPrimaryField = null;
             foreach (ReferenceField rf in MainApplication.MainApplicationControl.Process.ReferenceFields)
             {
                 if (rf.Primary)
                 {
                     oldPrimaryItemReference = rf.Name;
+                    oldPrimaryField = rf;
                     oldPrimaryItemReferenceDisplayName = rf.DisplayName;
 
                     // Only the first primary reference is looked at. The loop breaks on it whether
@@ -62,6 +64,10 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Helpers
                                      (useOldPrimaryItemReferenceName ? oldPrimaryItemReference : oldPrimaryItemReferenceName),
                                      (useOldPrimaryItemReferenceName ? oldPrimaryItemReferenceDisplayName : oldPrimarySmoDisplayName));
             }
+            else if (oldPrimaryField != null && oldSecondaryItemRefs != null)
+            {
+                MainApplication.MainApplicationControl.Process.ReferenceFields.Add(oldPrimaryField);
+            }
 
             if (secondaryItemRefs != null)
             {
@@ -87,8 +93,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Helpers
 
             foreach (XElement smo in secondaryXml.Element("SecondaryItemRef").Elements("SmartObject"))
             {
-                // These are reset for every object. The name and display name above are not reset,
-                // so a missing element keeps the previous object's value.
+                // These are reset for every object, as are the name and display name above.
+                secondaryItemRefName = string.Empty;
+                secondaryItemRefDisplayName = string.Empty;
                 bool useoldReferenceName = false;
                 string oldItemReferenceName=string.Empty;
                 string oldItemReferenceDisplayName=string.Empty;
@@ -218,13 +225,13 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Helpers
                 IEnumerable<XElement> oldSecondaryItemReferenceList =
                     oldSecondaryItemReferences.XPathSelectElements("SecondaryItemRef/SmartObject/ItemReferenceName");
 
-                for (int i = 0; i < MainApplication.MainApplicationControl.Process.ReferenceFields.Count; i++)
+                for (int i = MainApplication.MainApplicationControl.Process.ReferenceFields.Count - 1; i >= 0; i--)
                 {
                     // Remove previous primary
-                    if (MainApplication.MainApplicationControl.Process.ReferenceFields[i].Primary)
+                    if (i < MainApplication.MainApplicationControl.Process.ReferenceFields.Count && MainApplication.MainApplicationControl.Process.ReferenceFields[i].Primary)
                     {
-                        // Removing at index i without stepping back skips the entry that moves
-                        // into slot i.
+                        // Walking from the end means a removal never moves an unvisited entry
+                        // past slot i.
                         MainApplication.MainApplicationControl.Process.ReferenceFields.Remove(MainApplication.MainApplicationControl.Process.ReferenceFields[i]);
                     }
 
