@@ -69,6 +69,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
     /// </summary>
     public override void StartAsynchronousValidation(Process process, string xmlData)
     {
+      _result = new List<string>();
       ValidateItemreferences(process);
       base.StartAsynchronousValidation(process, xmlData);
       MainApplication.MainApplicationControl.Dispatcher.BeginInvoke(
@@ -101,8 +102,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
         catch (Exception error)
         {
           // Any error before the async call is recorded as a message. The completion handler is
-          // then never attached, so nothing reports completion from this path.
+          // then never attached, so completion is reported here instead.
           _result.Add(error.Message);
+          base.OnAsynchronouseValidationCompleted(_result);
         }
         finally
         {
