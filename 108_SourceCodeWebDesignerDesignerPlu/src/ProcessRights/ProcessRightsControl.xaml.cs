@@ -47,7 +47,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.ProcessRights
 
         bool _deleteOnDrop = false;
         bool loaded = false;
-        List<string> DeletedItems = null;
+        List<string> DeletedItems = new List<string>();
         #endregion
 
         public ProcessRightsControl()
@@ -530,7 +530,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.ProcessRights
         #region events
         /// <summary>
         /// Queues every row as deleted, skipping keys already queued (lower-cased), then empties
-        /// the list. DeletedItems is created by the server sync.
+        /// the list. DeletedItems is reset by the server sync.
         /// </summary>
         private void RemoveAllButton_Click(object sender, RoutedEventArgs e)
         {
@@ -706,9 +706,10 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.ProcessRights
                 if (sbDeletedRights != null && sbDeletedRights.Length > 0)
                 {
                     string itemValue = el.Element("Destination").Element("Value").Value;
-                    // The deletion list is rebuilt from the builder on each row pass, so root
-                    // holds the state after the last row.
-                    root = XDocument.Parse("<Root>" + sbDeletedRights.ToString() + "</Root>");
+                    // The deletion list is parsed from the builder once, on the first row pass,
+                    // and each row removes its match from it.
+                    if (root == null)
+                        root = XDocument.Parse("<Root>" + sbDeletedRights.ToString() + "</Root>");
                     string deletedValue = string.Empty;
                     foreach (XElement item1 in root.Root.Elements())
                     {
