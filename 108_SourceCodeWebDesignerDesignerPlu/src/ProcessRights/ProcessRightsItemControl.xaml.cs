@@ -20,6 +20,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.ProcessRights
     private bool _loadedAdminRight;
     private bool _isSelected;
     private string _action;
+    private string _loadedPluginData;
 
     /// <summary>
     /// Builds a row from a saved right and records its checkbox states so RightsChanged can compare
@@ -27,9 +28,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.ProcessRights
     /// </summary>
     public ProcessRightsItemControl(ProcessRightsControl parent, ProcessStartRight right)
     {
-      // Copies the saved destination into a fresh template with id 0 and no plugin, so
-      // GetProcessStartRight writes an empty PluginData for rows built this way.
+      // Copies the saved destination into a fresh template with id 0 and no plugin, so the
+      // saved PluginData is kept aside for GetProcessStartRight to write back for rows built
+      // this way.
       _destinationTemplate = new DestinationTemplate(0, right.Destination.Name, right.Destination.DisplayName, right.Destination.Type, right.Destination.DisplayType, right.Destination.DestinationType, right.Destination.Email, right.Destination.Label, right.Destination.Resolver, right.Destination.Data, null, right.Destination.ImageName);
+      _loadedPluginData = right.Destination.PluginData;
       _parent = parent;
       // InitializeComponent must run before the named text blocks and checkboxes are touched,
       // since they are null until then.
@@ -222,7 +225,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.ProcessRights
           Resolver = _destinationTemplate.Resolver,
           ImageName = _destinationTemplate.ImageName,
           Data = _destinationTemplate.Data,
-          PluginData = (_destinationTemplate.Plugin != null) ? _destinationTemplate.Plugin.GetXml() : string.Empty,
+          PluginData = (_destinationTemplate.Plugin != null) ? _destinationTemplate.Plugin.GetXml() : (_loadedPluginData ?? string.Empty),
           Type = _destinationTemplate.Type,
           DisplayType = _destinationTemplate.DisplayType,
           DestinationType = _destinationTemplate.DestinationType,
