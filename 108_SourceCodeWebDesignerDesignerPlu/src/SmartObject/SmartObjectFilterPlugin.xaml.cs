@@ -123,7 +123,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
             //1. Groupings cannot be half selected, we always need the complete Grouping to be removed.
             foreach (SmartObjectFilterLine sofl in removeItems)
             {
-                foreach (SmartObjectGrouping current in _groupings)
+                foreach (SmartObjectGrouping current in _groupings.ToList())
                 {
                     if (current.Start == sofl || current.Stop == sofl)
                     {
@@ -139,9 +139,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
                         }
 
                         _groupings.Remove(current);
-                        // The break is required as well as sufficient here. Removing from
-                        // _groupings inside its own foreach would make the next iteration throw.
-                        break; //we dont need to keep searching.
+                        // The loop runs over a copy, so removing from _groupings here is safe and
+                        // every grouping that starts or stops on this line is removed.
                     }
                 }
                 // Lines are only disposed in this loop. They stay in ItemsStack until the next
@@ -595,7 +594,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObject
                 }
             }
 
-            if (!isErrorInFieldData)
+            if (!isErrorInFieldData && serviceFields != null)
             {
                 XDocument extraData = null;
                 IEnumerable<XElement> inputs = null;
