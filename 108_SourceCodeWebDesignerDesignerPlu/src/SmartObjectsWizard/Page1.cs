@@ -81,6 +81,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.SmartObjectsWizard {
             if (xdoc.Root.Element("EventItemProperties").Element("SmartObject").Element("Inputs") != null) {
                 int cnt = 0;
                 foreach (XElement fieldEl in xdoc.Root.Element("EventItemProperties").Element("SmartObject").Element("Inputs").Elements()) {
+                    if (!bool.Parse(fieldEl.Element("Exposed").Value)) {
+                        continue;
+                    }
                     var tmp = EnhancedList.FindValueByName(cnt.ToString());
                     var val = tmp.Value;
 
