@@ -7,7 +7,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Validation
     /// </summary>
     public class EmailValidator : ValidatorBase
     {
-        private static readonly Regex _regularExpression = new Regex(@"[a-zA-Z0-9._%+-]+@[a-zA-Z0-9.-]+\.[a-zA-Z]{2,10}");
+        private static readonly Regex _regularExpression = new Regex(@"\A[a-zA-Z0-9._%+-]+@[a-zA-Z0-9.-]+\.[a-zA-Z]{2,10}\z");
         
         /// <summary>
         /// Initializes a new instance of the <see cref="EmailValidator"/> class.
