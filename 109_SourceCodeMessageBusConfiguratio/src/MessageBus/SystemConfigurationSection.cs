@@ -40,7 +40,7 @@ namespace SourceCode.MessageBus.Configuration.MessageBus
     /// <summary>
     /// Used to switch off listeners.
     /// </summary>
-    [ConfigurationProperty("enableListeners")]
+    [ConfigurationProperty("enableListeners", DefaultValue = true)]
     public bool EnableListeners
     {
       get
@@ -71,7 +71,7 @@ namespace SourceCode.MessageBus.Configuration.MessageBus
       set { this["enableListeners"] = value; }
     }
 
-    [ConfigurationProperty("allowAmbiguity", IsRequired = true, DefaultValue = true)]
+    [ConfigurationProperty("allowAmbiguity", IsRequired = false, DefaultValue = true)]
     public bool AllowAmbiguity
     {
       // A missing value counts as true.
