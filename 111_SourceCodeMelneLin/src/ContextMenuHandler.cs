@@ -342,10 +342,9 @@ namespace SourceCode.MelneLin
                                 menus[1].Enabled = true;
                             }
 
-                            // The extension is the text after the first dot: "form.xsn" gives
-                            // "xsn", but "my.form.xsn" gives "form". A name without a dot throws
-                            // IndexOutOfRangeException. xsn files get only the remove item.
-                            if ((projectFile.FileName.Split('.')[1]) == "xsn")
+                            // The extension is the text after the last dot; a name without a dot
+                            // has none. xsn files get only the remove item.
+                            if (System.IO.Path.GetExtension(projectFile.FileName) == ".xsn")
                             {
                                 contextMenu.Items.Add(menus[2]);
                             }
