@@ -127,6 +127,7 @@ namespace SourceCode.MelneLin.Environment
                     }
                     catch
                     {
+                        _applicationManager.Wait = string.Empty;
                         connectionTestResult = ConnectionTestResult.ConnectionTestFailed;
                     }
                     finally
