@@ -353,9 +353,9 @@ namespace SourceCode.MelneLin.Environment.Services
                 // The direct cast throws if the IK2Environment service is registered with a type
                 // other than K2Environment.
                 K2Environment environment = (K2Environment)Site.GetService(typeof(IK2Environment));
-                // The cast to Process throws if the active root component is some other type,
-                // rather than returning null.
-                if (environment != null && environment.ActiveItem != null && (Workflow.Authoring.Process)environment.ActiveItem.RootComponent != null)
+                // Only a Process root component is asked for a host; any other type is skipped
+                // and null is returned.
+                if (environment != null && environment.ActiveItem != null && environment.ActiveItem.RootComponent is Workflow.Authoring.Process)
                     result = ((Workflow.Authoring.Process)environment.ActiveItem.RootComponent).GetService(typeof(IDesignerHost)) as IDesignerHost;
             }
 
