@@ -92,7 +92,11 @@ namespace SourceCode.MelneLin
                 // close window and join thread
                 if (thread != null)
                 {
-                    progressWindow.UnloadWindow();
+                    frmInProgressWindow window = progressWindow;
+                    if (window != null)
+                    {
+                        window.UnloadWindow();
+                    }
                     thread.Join();
                 }
             }
