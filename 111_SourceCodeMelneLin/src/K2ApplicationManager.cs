@@ -118,6 +118,8 @@ namespace SourceCode.MelneLin
         // The current project is closed only after the chosen file has passed validation, so
         // choosing an invalid file leaves the open project untouched.
         CloseProject();
+        if (SolutionExplorer.TreeView1.Nodes.Count > 0 && ActiveFileTypeHandler != null)
+          return;
         Shared.CheckReadOnly(OpenFile.FileName, false);
         this.IK2Environment.OpenProject(Shared.FileName(OpenFile.FileName, false), Shared.FilePath(OpenFile.FileName));
 
@@ -136,6 +138,8 @@ namespace SourceCode.MelneLin
       // Here the current project is closed before the path is validated, so an invalid path leaves
       // no project open.
       CloseProject();
+      if (SolutionExplorer.TreeView1.Nodes.Count > 0 && ActiveFileTypeHandler != null)
+        return;
       LastActivated = string.Empty;
       NewlyActivatedProjectItemName = string.Empty;
       // Designer loaders are keyed by item, so the map starts empty for the project being opened.
@@ -320,8 +324,8 @@ namespace SourceCode.MelneLin
             }
           }
         }
-      // Destination and the bare file name are joined with no separator added.
-      LastActivated = Destination + SourceFileName;
+      // Destination and the full file name are joined into the item's path.
+      LastActivated = System.IO.Path.Combine(Destination, projectFile);
       #endregion
       if (Cleanup)
         System.IO.File.Delete(SourcePath + projectFile);
@@ -352,10 +356,10 @@ namespace SourceCode.MelneLin
         {
           if (ProjectFile.FileName == file.FileName)
           {
-            if (SolutionExplorer.TreeView1.SelectedNode != null)
+            if (SolutionExplorer.TreeView1.SelectedNode != null && ActiveFileTypeHandler != null)
             {
               // The open designer is closed before its file is deleted.
-              ActiveFileTypeHandler.Close();
+              if (!ActiveFileTypeHandler.Close()) return;
             }
 
             if (this.K2Environment.ActiveProject.Files.Count == 0) // Last item being deleted
@@ -389,14 +393,14 @@ namespace SourceCode.MelneLin
 
         #region Delete Folder
         // The selected node's text is compared against folder names, so a folder is deleted only
-        // when its name equals that text.
+        // when its name equals that text and the node is a folder.
         if (SolutionExplorer.TreeView1.SelectedNode != null)
         {
           string Folder = SolutionExplorer.TreeView1.SelectedNode.Text;
           I = 0;
           foreach (ProjectFolder ProjectFolder in this.K2Environment.ActiveProject.Folders)
           {            
-            if (ProjectFolder.Name == Folder)
+            if (ProjectFolder.Name == Folder && SolutionExplorer.TreeView1.SelectedNode.Tag is ProjectFolder)
             {              
               if (this.K2Environment.ActiveProject.Folders[I].Files.Count > 0)
               {
@@ -424,7 +428,7 @@ namespace SourceCode.MelneLin
                       Wait = "Delete project item";
                       this.K2Environment.ActiveProject.Folders[I].Delete();
                       Wait = string.Empty;
-                      // hasReadOnly records that the folder was already deleted inside the loop,
+                      // hasReadOnly records that the folder was already handled inside the loop,
                       // so the delete below is skipped.
                       hasReadOnly = true;
                       frmErrorMsg.Dispose();
@@ -433,6 +437,7 @@ namespace SourceCode.MelneLin
                     }
                     else
                     {
+                      hasReadOnly = true;
                       frmErrorMsg.Dispose();
                       frmErrorMsg = null;
                       break;
@@ -486,7 +491,7 @@ namespace SourceCode.MelneLin
           {
             // The designer is closed only when the item being deleted is the one last activated.
             // If Close returns false, the whole delete is cancelled.
-            if (LastActivated == file.FullFileName)
+            if (LastActivated == file.FullFileName && ActiveFileTypeHandler != null)
               if (!ActiveFileTypeHandler.Close()) return;
             if (this.K2Environment.ActiveProject.Folders.Count == 0 || this.K2Environment.ActiveProject.Folders[FolderName].Files.Count == 0) // Last item being deleted
             {
@@ -545,7 +550,7 @@ namespace SourceCode.MelneLin
           {
             if (file1.FileName == file.FileName)
             {
-              if (SolutionExplorer.TreeView1.SelectedNode != null)
+              if (SolutionExplorer.TreeView1.SelectedNode != null && ActiveFileTypeHandler != null)
                 if (!ActiveFileTypeHandler.Close()) return;
               Wait = "Delete project item";
               this.K2Environment.ActiveProject.Files[I].Delete();
@@ -561,7 +566,7 @@ namespace SourceCode.MelneLin
           {
             if (file1.FileName == file.FileName)
             {
-              if (LastActivated == file.FullFileName)
+              if (LastActivated == file.FullFileName && ActiveFileTypeHandler != null)
                 if (!ActiveFileTypeHandler.Close()) return;
               Wait = "Delete project item";
               this.K2Environment.ActiveProject.Folders[FolderName].Files[I].Delete();
