@@ -688,10 +688,17 @@ namespace SourceCode.MelneLin
 				DisplayDeploymentErrorWindow(deploymentResults);
 				return;
 			}
-			deploymentResults = (DeploymentResults)e.Result;
-
 			ApplicationManager.Wait = string.Empty;
 			_inProgressWindow.CloseProgressWindow();
+
+			if (e.Error != null)
+			{
+				deploymentResults = new DeploymentResults();
+				deploymentResults.Output.Add(e.Error.Message);
+				DisplayDeploymentErrorWindow(deploymentResults);
+				return;
+			}
+			deploymentResults = (DeploymentResults)e.Result;
 
 			// A failed compile stops here, and nothing is deployed.
 			if (!deploymentResults.Successful)
