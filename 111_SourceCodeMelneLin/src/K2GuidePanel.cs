@@ -61,7 +61,7 @@ namespace SourceCode.MelneLin
 		/// </summary>
 		public int Width
 		{
-			get { return _kryptonSplitContainer.SplitterDistance; }
+			get { return _kryptonSplitContainer.Panel1.Width + _kryptonSplitContainer.Panel2.Width - _kryptonSplitContainer.SplitterDistance; }
 			set
 			{
 				// A width of -1 collapses Panel1 instead, so the guide pane fills the whole
@@ -84,7 +84,7 @@ namespace SourceCode.MelneLin
 		/// </summary>
 		public int WidthPercentage
 		{
-			get { return _kryptonSplitContainer.SplitterDistance; }
+			get { return 100 - (int)System.Math.Round(_kryptonSplitContainer.SplitterDistance * 100.0 / (_kryptonSplitContainer.Panel1.Width + _kryptonSplitContainer.Panel2.Width)); }
 			set 
 			{
 				// A value of 100 means the guide takes all the space, so Panel1 is collapsed
