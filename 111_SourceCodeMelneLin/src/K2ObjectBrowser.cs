@@ -112,7 +112,11 @@ namespace SourceCode.MelneLin
 		/// </summary>
 		public void DestroyObjectBrowserContext()
 		{
-			(ApplicationManager.GetService(typeof(IObjectBrowserService)) as IObjectBrowserService).Context = null;
+			IObjectBrowserService service = ApplicationManager.GetService(typeof(IObjectBrowserService)) as IObjectBrowserService;
+			if (service != null)
+			{
+				service.Context = null;
+			}
 		}
 
 		public void Dispose()
