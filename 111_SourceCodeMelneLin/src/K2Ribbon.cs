@@ -222,7 +222,8 @@ namespace SourceCode.MelneLin
                         {
                             return obj as KryptonRibbonGroupTriple;
                         }
-                        else if (TripleName.Equals(TripleName, StringComparison.InvariantCultureIgnoreCase))
+                        // A triple is named by its site, as the designer names its components.
+                        else if (((KryptonRibbonGroupTriple)obj).Site != null && TripleName.Equals(((KryptonRibbonGroupTriple)obj).Site.Name, StringComparison.InvariantCultureIgnoreCase))
                         {
                             return obj as KryptonRibbonGroupTriple;
                         }
