@@ -750,14 +750,10 @@ namespace SourceCode.MelneLin
             try
             {
 
-                foreach (Project project in this.K2Environment.Projects)
-                {
-                    newnode = new TreeNode(project.Name);
-                    //Store the project.
-
-                    newnode.Tag = project;
-                    newnode.ImageKey = Resource2.String_AppMngr_NodeSolutionImageKey;
-                }
+                // The new root takes the passed node's project, name and image key.
+                newnode = new TreeNode(node.Text);
+                newnode.Tag = node.Tag;
+                newnode.ImageKey = node.ImageKey;
 
                 // SortFiles and SortFolders move the child nodes of node into a temporary tree to
                 // sort them, and then clear that tree. Both must run before the lists are read
@@ -1055,7 +1051,7 @@ namespace SourceCode.MelneLin
                             {
                                 if (node.Tag is ProjectFolder && this.sourceNode.Tag is ProjectFolder)
                                     match = true;
-                                else if (node.Tag is ProjectFile && this.sourceNode.Tag is ProjectFile)
+                                else if (node.Tag is ProjectNodeItem && this.sourceNode.Tag is ProjectNodeItem)
                                     match = true;
                             }
                         }
