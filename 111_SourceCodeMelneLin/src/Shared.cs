@@ -852,8 +852,8 @@ namespace SourceCode.MelneLin
                     Uri.TryCreate(root, UriKind.Relative, out uriRoot);
                 }
 
-                String sUriUri = uriUri.GetComponents(UriComponents.AbsoluteUri, UriFormat.SafeUnescaped);
-                String sUriRoot = uriRoot.GetComponents(UriComponents.AbsoluteUri, UriFormat.SafeUnescaped);
+                String sUriUri = uriUri.IsAbsoluteUri ? uriUri.GetComponents(UriComponents.AbsoluteUri, UriFormat.SafeUnescaped) : uriUri.OriginalString;
+                String sUriRoot = uriRoot.IsAbsoluteUri ? uriRoot.GetComponents(UriComponents.AbsoluteUri, UriFormat.SafeUnescaped) : uriRoot.OriginalString;
 
                 if (sUriUri.StartsWith(sUriRoot, StringComparison.OrdinalIgnoreCase))
                 {
@@ -935,13 +935,17 @@ namespace SourceCode.MelneLin
             try
             {
                 DirectorySecurity dSecurity = System.IO.Directory.GetAccessControl(directorypath);
+                WindowsIdentity currentUser = WindowsIdentity.GetCurrent();
                 AuthorizationRuleCollection rules = dSecurity.GetAccessRules(true, true,
-                    typeof(NTAccount));
+                    typeof(SecurityIdentifier));
 
                 foreach (FileSystemAccessRule rule in rules)
                 {
-                    AccessControlType = rule.AccessControlType;
-                    break;
+                    if (rule.IdentityReference.Equals(currentUser.User) || (currentUser.Groups != null && currentUser.Groups.Contains(rule.IdentityReference)))
+                    {
+                        AccessControlType = rule.AccessControlType;
+                        break;
+                    }
                 }
                 return AccessControlType;
             }
