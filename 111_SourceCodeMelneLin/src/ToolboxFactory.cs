@@ -122,8 +122,8 @@ namespace SourceCode.MelneLin
                 {
                     foreach (KeyValuePair<string, CategoryPanel> panel in CategoryPanels)
                     {
-                        // Collapses the panels. The first Maximized set also fixes each panel's
-                        // expanded height from the buttons it holds at that moment.
+                        // Collapses the panels. A Maximized set after buttons are added also fixes
+                        // each panel's expanded height from the buttons it holds at that moment.
                         panel.Value.Maximized = false;
                     }
                 }
@@ -212,7 +212,7 @@ namespace SourceCode.MelneLin
             {
                 if (this._maxSize == 0)
                 {
-                    // Computed once, e.g. 4 items with a 20-pixel header give 4*20+20 = 100.
+                    // Computed when unset, e.g. 4 items with a 20-pixel header give 4*20+20 = 100.
                     this._maxSize = (this._kPanelContent.Controls.Count * this.lnkCategoryLabel.Height) + this.lnkCategoryLabel.Height;
                 }
 
@@ -251,6 +251,7 @@ namespace SourceCode.MelneLin
         {
             this._kPanelContent.Controls.Add(button);
             this.Buttons.Add(button);
+            this._maxSize = 0;
         }
 
         /// <summary>
