@@ -72,8 +72,8 @@ namespace SourceCode.MelneLin
         }
 
         /// <summary>
-        /// Maps a zoom percentage to a slider position: 100 gives 0, 60 gives -80 and 180 gives 20.
-        /// Integer division drops remainders above 100, so 103 gives 0.
+        /// Maps a zoom percentage to a slider position: 100 gives 0, 60 gives -80 and 190 gives 30.
+        /// Integer division drops remainders above 100, so 104 gives 1.
         /// </summary>
         private int GetZoomDisplayLevel(int level)
         {
@@ -91,7 +91,7 @@ namespace SourceCode.MelneLin
                 }
                 else
                 {
-                    result = (level - 100) / 4;
+                    result = (level - 100) / 3;
                 }
             }
 
@@ -170,7 +170,7 @@ namespace SourceCode.MelneLin
             // While dragging, positions within 15 of the centre snap to 0 (100%). Step buttons
             // bypass the snap so 10-step positions stay reachable. Setting 0 re-enters this
             // handler once, so Zoom can be raised from both calls.
-            if (Math.Abs(this.trkTrackBar.Value) < _mouseTolerance && !isBtnClick)
+            if (Math.Abs(this.trkTrackBar.Value) < _mouseTolerance && this.trkTrackBar.Focused)
             {
                 this.trkTrackBar.Value = 0;
             }
