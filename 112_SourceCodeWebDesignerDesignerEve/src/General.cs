@@ -699,7 +699,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE
                             if (
                                 Sourcecode.WebDesigner.Designer.MainApplication.SelectSingleNode(
                                     XElement.Parse(line.From.WizardEventXml),
-                                    "/Event/EventItemProperties/Property/[Name='ReferenceFieldName']") != null)
+                                    "/Event/EventItemProperties/Property[Name='ReferenceFieldName']") != null)
                             {
                                 var _rdoc = Sourcecode.WebDesigner.Designer.MainApplication.SelectSingleNode(
                                     XElement.Parse(line.From.WizardEventXml),
@@ -778,7 +778,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE
                         if (
                             Sourcecode.WebDesigner.Designer.MainApplication.SelectSingleNode(
                                 XElement.Parse(line.From.WizardEventXml),
-                                "/Event/EventItemProperties/Property/[Name='ReferenceFieldName']") != null)
+                                "/Event/EventItemProperties/Property[Name='ReferenceFieldName']") != null)
                         {
                             var _rdoc = Sourcecode.WebDesigner.Designer.MainApplication.SelectSingleNode(
                                 XElement.Parse(line.From.WizardEventXml),
