@@ -449,7 +449,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.UpdateDocumentContentContro
         /// </summary>
         public string ContextBrowserType
         {
-            get { return "Wizards"; }
+            get { return contextBrowser; }
         }
         /// <summary>
         /// used to get context browser headline
