@@ -97,7 +97,7 @@ namespace SourceCode.Management.Controls
                 var underlyingItem = (ComplexType)UnderlyingItem;
                 // Visible references that link to this node already show it, so the node itself is
                 // hidden to avoid showing the type twice.
-                var references = ((AddItemView)Model).FindNodesByNameNamespace(underlyingItem.Name, underlyingItem.Namespace).Where(x => (x is AddItemViewComplexTypeNodeRef) && ((AddItemViewComplexTypeNodeRef)x).LinkedNode.Equals(this) && x.Visible);
+                var references = ((AddItemView)Model).FindNodesByNameNamespace(underlyingItem.Name, underlyingItem.Namespace).Where(x => (x is AddItemViewComplexTypeNodeRef) && ((AddItemViewComplexTypeNodeRef)x).LinkedNode != null && ((AddItemViewComplexTypeNodeRef)x).LinkedNode.Equals(this) && x.Visible);
                 Visible = IsDeployable && references.Any() == false && this.CanBeCategorised() == false;
 
                 // A newly visible type lands under the uncategorised node, which is refreshed so
