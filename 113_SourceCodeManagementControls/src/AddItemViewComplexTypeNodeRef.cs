@@ -79,7 +79,7 @@ namespace SourceCode.Management.Controls
                                 // Only a node with a resolved item gets its check state synced.
                                 if (child.UnderlyingItem != null)
                                 {
-                                    nodes.SetNodeCheckState(this, nodes.CheckedStateFunction(this));
+                                    nodes.SetNodeCheckState(LinkedNode, nodes.CheckedStateFunction(LinkedNode));
                                 }
                             }
                         }
