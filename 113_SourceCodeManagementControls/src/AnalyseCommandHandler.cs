@@ -82,7 +82,7 @@ namespace SourceCode.Management.Controls
             var menuCommand = e.MenuCommand;
             // BusyAnalysing is set as soon as AnalyseAll is called, so the commands stay disabled
             // while the work waits in the queue as well as while it runs.
-            if (viewModel == null || session.ComparisonInProgress || BusyAnalysing)
+            if (viewModel == null || session == null || session.ComparisonInProgress || BusyAnalysing)
             {
                 menuCommand.Enabled = false;
                 e.Handled = true;
