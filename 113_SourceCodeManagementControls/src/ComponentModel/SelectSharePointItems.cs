@@ -212,42 +212,47 @@ namespace SourceCode.Management.Controls.ComponentModel
         context.SpinnerActive = true;
         _provider.GetService<IAsyncTaskManagerService>().Enqueue(QueuePriority.Normal, () =>
           {
-            var compareContext = _provider.GetService<IQueryContext>();
-
-            // Save the item on background
-            var selectedItem = this.selectSharePointItemControl.SelectedSharePointTreeItem;
-            if (selectedItem is SelectSharePointSiteTreeItem)
+            try
             {
-              var selectedSite = (SharePointSiteInfo)(((SelectSharePointSiteTreeItem)selectedItem).InfoItem);
-              var siteItem = (SharePointSiteTreeItem)this.selectSharePointItemControl.SharePointTreeItem;
+              var compareContext = _provider.GetService<IQueryContext>();
 
-              // Hierarchy of SharePointTreeItem and its children in mapping level
-              siteItem.AutoMapChildItems = autoMapChildItems;
-              // This must come before SetTarget. It compares the current target with the new one,
-              // and after SetTarget the names would match, so the list mappings would not be
-              // cleared.
-              ClearListMappings(siteItem, selectedSite);
-              siteItem.Mapping.SetTarget(selectedSite, compareContext);
-
-              // Then, do automapping for sub sites
-              if (autoMapChildItems)
+              // Save the item on background
+              var selectedItem = this.selectSharePointItemControl.SelectedSharePointTreeItem;
+              if (selectedItem is SelectSharePointSiteTreeItem)
               {
-                // This must follow SetTarget, because AutoMapSubSites builds names from
-                // siteItem.Mapping.Target.Name.
-                AutoMapSubSites(autoMapChildItems, compareContext);
+                var selectedSite = (SharePointSiteInfo)(((SelectSharePointSiteTreeItem)selectedItem).InfoItem);
+                var siteItem = (SharePointSiteTreeItem)this.selectSharePointItemControl.SharePointTreeItem;
+
+                // Hierarchy of SharePointTreeItem and its children in mapping level
+                siteItem.AutoMapChildItems = autoMapChildItems;
+                // This must come before SetTarget. It compares the current target with the new one,
+                // and after SetTarget the names would match, so the list mappings would not be
+                // cleared.
+                ClearListMappings(siteItem, selectedSite);
+                siteItem.Mapping.SetTarget(selectedSite, compareContext);
+
+                // Then, do automapping for sub sites
+                if (autoMapChildItems)
+                {
+                  // This must follow SetTarget, because AutoMapSubSites builds names from
+                  // siteItem.Mapping.Target.Name.
+                  AutoMapSubSites(autoMapChildItems, compareContext);
+                }
+              }
+              else
+              {
+                // This branch casts the selection to a list item and the source to a list tree item.
+                // Any other pairing throws an InvalidCastException.
+                var packageManager = _provider.GetService<PackageDeploymentManager>();
+                var baseAPIConnection = _provider.GetRequiredService<SourceCode.ComponentModel.IHostServerConnectionService>().BaseAPIConnection;
+                var selectedList = (SharePointListInfo)((SelectSharePointListTreeItem)selectedItem).InfoItem;
+                ((SharePointListTreeItem)selectSharePointItemControl.SharePointTreeItem).Mapping.SetTarget(selectedList, compareContext, packageManager, baseAPIConnection);
               }
             }
-            else
+            finally
             {
-              // This branch casts the selection to a list item and the source to a list tree item.
-              // Any other pairing throws an InvalidCastException.
-              var packageManager = _provider.GetService<PackageDeploymentManager>();
-              var baseAPIConnection = _provider.GetRequiredService<SourceCode.ComponentModel.IHostServerConnectionService>().BaseAPIConnection;
-              var selectedList = (SharePointListInfo)((SelectSharePointListTreeItem)selectedItem).InfoItem;
-              ((SharePointListTreeItem)selectSharePointItemControl.SharePointTreeItem).Mapping.SetTarget(selectedList, compareContext, packageManager, baseAPIConnection);
+              busy = false;
             }
-
-            busy = false;
           });
 
         // The loop ends when the queued task sets busy to false.
