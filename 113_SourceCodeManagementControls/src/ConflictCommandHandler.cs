@@ -146,7 +146,7 @@ namespace SourceCode.Management.Controls
                             // Every matching node must allow a new version against its resolved
                             // target. A single node whose target is missing or has a mismatched
                             // Guid disables the command for the whole selection.
-                            supportsNewVersion = !nodesThatMatch.OfType<ModelViewNodeBase>().Select(x => SupportCreateNewVersion(((ComplexType)x.UnderlyingItem), (ComplexType)GetComplexTypeFromTypeRef(x.ComparisonResult.Target).FirstOrDefault<INamedItem>()))
+                            supportsNewVersion = !nodesThatMatch.OfType<ModelViewNodeBase>().Where(x => x.ComparisonResult != null).Select(x => SupportCreateNewVersion(((ComplexType)x.UnderlyingItem), (ComplexType)GetComplexTypeFromTypeRef(x.ComparisonResult.Target).FirstOrDefault<INamedItem>()))
                             .Where(x => !x).Any();
 
                             if (supportsNewVersion)
@@ -243,7 +243,7 @@ namespace SourceCode.Management.Controls
                 && (x.ComparisonResult.ConflictType == ConflictType.Conflict && !(x is ISupportConditionalResolving && !((ISupportConditionalResolving)x).IsConflictResolvingEnabled)))
                 .ToList();
 
-            nodesThatMatch.AddRange(selectedNodes.Where(x => x.ComparisonResult != null && x.ComparisonResult.ConflictType == ConflictType.Conflict).Cast<MemberItemNode>());
+            nodesThatMatch.AddRange(selectedNodes.Where(x => x.ComparisonResult != null && x.ComparisonResult.ConflictType == ConflictType.Conflict && !(x is ISupportConditionalResolving && !((ISupportConditionalResolving)x).IsConflictResolvingEnabled)).Cast<MemberItemNode>());
 
             if (nodesThatMatch.Count > 0)
             {
