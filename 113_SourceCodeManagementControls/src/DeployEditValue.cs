@@ -90,7 +90,7 @@ namespace SourceCode.Management.Controls
                         }
                         else
                         {
-                            rdoNo.Checked = (value is bool) ? (bool)value : Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+                            rdoNo.Checked = !((value is bool) ? (bool)value : Convert.ToBoolean(value, CultureInfo.InvariantCulture));
                         }
                         // Exactly one of the two radio buttons ends up checked.
                         rdoYes.Checked = !rdoNo.Checked;
@@ -118,7 +118,7 @@ namespace SourceCode.Management.Controls
                         }
                         else
                         {
-                            dateTimePicker1.Value = Convert.ToDateTime(value);
+                            dateTimePicker1.Value = dt;
                         }
                         return;
 
@@ -174,7 +174,7 @@ namespace SourceCode.Management.Controls
                 _dataType = p.ReturnType.DataType;
             }
 
-            object value = p.Value.GetValueRefFromReference().Value;
+            object value = (p.Value != null) ? p.Value.GetValueRefFromReference().Value : null;
 
             // Must follow the _dataType assignment, since the setter writes through the
             // type-specific NewValue branch.
