@@ -343,7 +343,7 @@ namespace SourceCode.Management.Controls
         private SessionLoadSideEffects BeginUpload()
         {
             _hostService.SpinnerActive = false;
-            using (FileStream fileReader = new FileStream(txtFileLocation.Text, FileMode.Open, FileAccess.Read))
+            using (FileStream fileReader = new FileStream((string)this.Invoke(new Func<string>(() => txtFileLocation.Text)), FileMode.Open, FileAccess.Read))
             {
                 try
                 {
@@ -358,9 +358,12 @@ namespace SourceCode.Management.Controls
                     // Clearing _previousPackage forces Finish to reload even if the same path is
                     // chosen again. _cancel makes Finish return false.
                     _previousPackage = String.Empty;
-                    this.txtFileLocation.Text = string.Empty;
-                    this.txtName.Text = string.Empty;
-                    this.lblPackageSignStatus.Text = string.Empty;
+                    this.Invoke(new MethodInvoker(() =>
+                    {
+                        this.txtFileLocation.Text = string.Empty;
+                        this.txtName.Text = string.Empty;
+                        this.lblPackageSignStatus.Text = string.Empty;
+                    }));
                     _cancel = true;
 
                     #endregion
