@@ -86,9 +86,9 @@ namespace SourceCode.Workflow.TaskList
                 {
                     if (de.Key.ToString().ToUpper().StartsWith("JS_"))
                     {
-                        // Values go inside single quotes without escaping, so a quote in a
-                        // resource value breaks the generated script.
-                        jsVarScript.Append(string.Format("var Generic_{0}='{1}';", de.Key.ToString(), de.Value.ToString()));
+                        // Values go inside single quotes, so backslashes, quotes and line
+                        // breaks in a resource value are escaped.
+                        jsVarScript.Append(string.Format("var Generic_{0}='{1}';", de.Key.ToString(), System.Web.HttpUtility.JavaScriptStringEncode(de.Value.ToString())));
                     }
                 }
 
