@@ -239,7 +239,7 @@ namespace SourceCode.Install.Logging
         public override void WriteImportant(string msg)
         {
             var important = "!" + msg;
-            System.Console.WriteLine(important);
+            System.Console.WriteLine(RedactionStore.RedactMessage(important));
             Write(important);
         }
 
