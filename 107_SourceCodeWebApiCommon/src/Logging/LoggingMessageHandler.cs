@@ -44,10 +44,19 @@ namespace SourceCode.Web.Api.Common.Logging
 			{
 				// Awaits the response and reads its whole body as a string just to measure it;
 				// the timing block records how long that takes.
-				var result = task == null ? null : await task.ConfigureAwait(false);
-				var response = result?.Content == null ? null : await result.Content.ReadAsStringAsync().ConfigureAwait(false);
-				// A null body is counted as the byte length of "<NULL>", which is 6.
-				logger.ExecuteRequestStop(scope, System.Text.Encoding.UTF8.GetByteCount(response ?? "<NULL>"));
+				HttpResponseMessage result = null;
+				string response = null;
+				try
+				{
+					result = task == null ? null : await task.ConfigureAwait(false);
+					response = result?.Content == null ? null : await result.Content.ReadAsStringAsync().ConfigureAwait(false);
+				}
+				finally
+				{
+					// A null body, or a failure further down, is counted as the byte length of
+					// "<NULL>", which is 6.
+					logger.ExecuteRequestStop(scope, System.Text.Encoding.UTF8.GetByteCount(response ?? "<NULL>"));
+				}
 				return result;
 			}
 		}
