@@ -205,7 +205,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 		}
 
 		/// <summary>
-		/// Unlike Dispose, this also clears each item before disposing it, and empties _items.
+		/// Unlike Dispose, this also clears each item before disposing it, and empties _items and
+		/// the selection.
 		/// </summary>
 		internal void Clear()
 		{
@@ -216,6 +217,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client
 			}
 			ItemsStack.Children.Clear();
 			_items.Clear();
+			_selectedItem = null;
 		}
 		#endregion
 
