@@ -537,8 +537,9 @@ namespace SourceCode.MessageBus.Ews.Destination
                             if (email.Id == null)
                             {
                                 var svcmServiceToken = (ITokenFactory)_svcM.GetHostedService(typeof(ITokenFactory));
+                                var serviceUrl = service.Url;
                                 service = ewsConnectionStringBuilder.ExchangeServiceFactory(svcmServiceToken);
-                                service.Url = ewsConnectionStringBuilder.Url;
+                                service.Url = serviceUrl;
 
                                 emailToSend = CreateEmail(service, title, extended, attachments, messageBodies);
                             }
@@ -586,7 +587,10 @@ namespace SourceCode.MessageBus.Ews.Destination
 
                 // log error in file
                 if (!isEmailSent)
+                {
                     _logger.Log<EwsMessageDestination>(LoggingLevel.Error, "SourceCode.MessageBus.EwsDestination: Email Send Falied, Error: " + ex.ToString());
+                    throw;
+                }
             }
         }
     }
