@@ -422,7 +422,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertDocument
 
 		public string ContextBrowserType
 		{
-			get { return "Wizards"; }
+			get { return contextBrowser; }
 		}
 
 		public string ContextBrowserHeading
@@ -592,7 +592,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertDocument
 				docXMLResults = XDocument.Parse(MainApplication.MainApplicationControl.InputData);
                 // Braces are removed from the list name so that the "{0}" placeholder in the label
                 // does not show them. Line 596 then overwrites the field with the raw name again.
-                currentListName = docXMLResults.Root.Elements("Property").Elements().Where(tmp => tmp.Name == "Name" && tmp.Value == "ListName").Single().Parent.Element("Value").Value.Replace("{", "").Replace("}", "");
+                currentListName = docXMLResults.Root.Elements("Property").Elements().Where(tmp => tmp.Name == "Name" && tmp.Value == "ListName").Select(tmp => tmp.Parent.Element("Value").Value.Replace("{", "").Replace("}", "")).SingleOrDefault() ?? string.Empty;
 				// Makes sure the current document is always offered as a source, even when the
 				// related-field lookup did not return it.
 				if (!(allowedReferences.Keys.Contains("WFIProcessField")))
@@ -601,8 +601,8 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertDocument
 				}
 
 
-				this.siteUrl = docXMLResults.Root.Elements("Property").Elements().Where(tmp => tmp.Name == "Name" && tmp.Value == "SiteUrl").Single().Parent.Element("Value").Value;
-				this.currentListName = docXMLResults.Root.Elements("Property").Elements().Where(tmp => tmp.Name == "Name" && tmp.Value == "ListName").Single().Parent.Element("Value").Value;
+				this.siteUrl = docXMLResults.Root.Elements("Property").Elements().Where(tmp => tmp.Name == "Name" && tmp.Value == "SiteUrl").Select(tmp => tmp.Parent.Element("Value").Value).SingleOrDefault() ?? string.Empty;
+				this.currentListName = docXMLResults.Root.Elements("Property").Elements().Where(tmp => tmp.Name == "Name" && tmp.Value == "ListName").Select(tmp => tmp.Parent.Element("Value").Value).SingleOrDefault() ?? string.Empty;
 				Dictionary<string, string> notAllowed = null;
 				notAllowed = gen.NotAllowedAfterInternalEventData(activity.FromLines, XDocument.Parse(activity.WizardEventXml));
 
