@@ -597,8 +597,11 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
             }
             finally
             {
-                // Set even after an error, so the Loaded handler can remove the overlay.
+                // Even after an error the overlay is removed here, whether the reply comes before
+                // or after the control has loaded.
                 loaded = true;
+                disableRectangle.Visibility = Visibility.Collapsed;
+                loaderLists.StopAnimation();
                 if (xDocContentTypes != null)
                     xDocContentTypes = null;
                 if (xElement != null)
