@@ -83,13 +83,12 @@ public class BaseForm : Page
                                 // for example "var Common_JS_Save='Save';".
                                 if (enumerator.Key.ToString().ToUpper().StartsWith("JS_"))
                                 {
-                                    // Values go between single quotes with no escaping, so a value
-                                    // holding a quote or a line break ends the string literal
-                                    // early in the page script.
+                                    // Values go between single quotes, so backslashes, quotes and
+                                    // line breaks in a value are escaped.
                                     strJS.Append(string.Format("var {0}_{1}='{2}';",
                                         arrayOfResources[p],
                                         enumerator.Key.ToString(),
-                                        enumerator.Value.ToString()));
+                                        System.Web.HttpUtility.JavaScriptStringEncode(enumerator.Value.ToString())));
                                 }
                             }
                         }
@@ -100,7 +99,7 @@ public class BaseForm : Page
                                 strJS.Append(string.Format("var {0}_{1}='{2}';",
                                     arrayOfResources[p],
                                     enumerator.Key.ToString(),
-                                    enumerator.Value.ToString()));
+                                    System.Web.HttpUtility.JavaScriptStringEncode(enumerator.Value.ToString())));
                             }
                         }
                     }
