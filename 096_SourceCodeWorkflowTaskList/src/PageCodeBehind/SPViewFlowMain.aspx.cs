@@ -73,7 +73,7 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
         public override void LoadServerDetails()
         {
             //'K2Server (Workspace Server)
-            if (!string.IsNullOrEmpty(Request.QueryString["K2Server"]))
+            if (!string.IsNullOrEmpty(Request.QueryString["K2Server"]) && string.Equals(Request.QueryString["K2Server"], string.Format("{0}:{1}", _connSettings.WorkflowServer, _connSettings.WorkflowServerPort), StringComparison.OrdinalIgnoreCase))
             {
                 this.K2Server = Request.QueryString["K2Server"];
             }
