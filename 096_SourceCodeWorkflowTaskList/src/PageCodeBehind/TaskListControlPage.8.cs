@@ -445,7 +445,7 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
 
                                     if (email == string.Empty)
                                     {
-                                        Destinations += "|<span></span><label>" + DestinationUser.Name + "</label>~~" +
+                                        Destinations += "|<span></span><label>" + HttpUtility.HtmlEncode(DestinationUser.Name) + "</label>~~" +
                                                         DestinationUser.DestinationType.ToString() + "~~";
                                     }
                                     else
@@ -454,13 +454,13 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
                                         // imimages folder under the image path takes the place of
                                         // the empty span.
                                         Destinations += "|" + IMContactTaskList.GeneratePresenceIcon(email, GetImagePath() + "imimages") +
-                                                        "<label>" + DestinationUser.Name + "</label>~~" +
+                                                        "<label>" + HttpUtility.HtmlEncode(DestinationUser.Name) + "</label>~~" +
                                                         DestinationUser.DestinationType.ToString() + "~~";
                                     }
                                 }
                                 else
                                 {
-                                    Destinations += "|<span></span><label>" + DestinationUser.Name + "</label>~~" +
+                                    Destinations += "|<span></span><label>" + HttpUtility.HtmlEncode(DestinationUser.Name) + "</label>~~" +
                                                     DestinationUser.DestinationType.ToString() + "~~";
                                 }
 
