@@ -145,7 +145,7 @@ namespace SourceCode.Workflow.TaskList.K2Factory.Serializable
 		{
 			if (!this.disposed)
 			{
-				if (this.WorkList != null)
+				if (disposing && this.WorkList != null)
 				{
 					foreach (SerializableWorkListItem workItem in this.WorkList)
 					{

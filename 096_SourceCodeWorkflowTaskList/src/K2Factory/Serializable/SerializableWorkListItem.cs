@@ -377,7 +377,7 @@ namespace SourceCode.Workflow.TaskList.K2Factory.Serializable
         /// </summary>
         private void Dispose(bool disposing)
 		{
-			if (!this.disposed)
+			if (!this.disposed && disposing)
 			{
 				if (this.mProcessInstance != null)
 				{
