@@ -149,9 +149,9 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                 {
                     FunctionInput newtextvalpart = new FunctionInput();
                     // The check is case-insensitive and matches anywhere in the name, so "String"
-                    // becomes "System.String". The RuntimeData name reaches the next branch only
-                    // because its generic argument "System.Object" contains "system.".
-                    if (parm.SelectSingleNode("Type").InnerText.ToLower().IndexOf("system.") == -1)
+                    // becomes "System.String". The RuntimeData name, with or without its generic
+                    // suffix, goes to the next branch.
+                    if (parm.SelectSingleNode("Type").InnerText.ToLower().IndexOf("system.") == -1 && parm.SelectSingleNode("Type").InnerText != "SourceCode.Framework.Data.RuntimeData")
                     {
                         newtextvalpart.Type = Type.GetType("System." + parm.SelectSingleNode("Type").InnerText);
                     }

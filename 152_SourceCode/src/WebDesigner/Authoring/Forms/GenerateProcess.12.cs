@@ -689,9 +689,10 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                 foreach (XmlNode inputNode in inlineNode.SelectNodes("Parameters/Parameter"))
                 {
                     FunctionInput functionInput = new FunctionInput();
-                    // A type name without "system." anywhere, in any case, is prefixed with
-                    // "System.", so "String" becomes System.String.
-                    if (inputNode.SelectSingleNode("Type").InnerText.ToLower().IndexOf("system.") == -1)
+                    // A type name without "system." anywhere, in any case, other than the
+                    // RuntimeData name, is prefixed with "System.", so "String" becomes
+                    // System.String.
+                    if (inputNode.SelectSingleNode("Type").InnerText.ToLower().IndexOf("system.") == -1 && inputNode.SelectSingleNode("Type").InnerText != "SourceCode.Framework.Data.RuntimeData")
                         functionInput.Type = Type.GetType("System." + inputNode.SelectSingleNode("Type").InnerText);
                     else if (inputNode.SelectSingleNode("Type").InnerText.Replace("`1[System.Object]", "") == "SourceCode.Framework.Data.RuntimeData")
                         functionInput.Type = typeof(SourceCode.Framework.Data.RuntimeData<Object>);
