@@ -11,10 +11,11 @@ namespace SourceCode.SmartObjects.Services.Endpoints.OData.Extensions
     /// </summary>
     internal static class ServicePackageExtensions
     {
+        [ThreadStatic]
         private static string[] ExcludeParametersList;
         internal static string GetPagingQueryOptions(this ServicePackage servicePackage, string excludeParameters)
         {
-            // The list is kept in a static field, so concurrent calls can overwrite each other's
+            // The list is kept in a thread-static field, so each thread works with its own
             // list. Matching is exact after lowercasing, so entries must not carry spaces.
             ExcludeParametersList = excludeParameters.ToLower().Split(',');
             var filter = new StringBuilder();
