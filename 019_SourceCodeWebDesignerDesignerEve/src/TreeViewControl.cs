@@ -232,6 +232,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
 
             this.ItemsStack.Children.Clear();
             _items.Clear();
+            _selectedItem = null;
         }
 
         public bool ShowBorder

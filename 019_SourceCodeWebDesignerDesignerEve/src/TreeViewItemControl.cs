@@ -440,6 +440,7 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
             }
 
             this.ItemsStack.Children.Clear();
+            _items.Clear();
         }
 
         internal TreeViewItemControl Select(object data)
