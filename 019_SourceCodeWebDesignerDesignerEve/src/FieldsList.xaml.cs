@@ -278,11 +278,11 @@ namespace SourceCode.WebDesigner.Designer.Events.Controls
                         // with the name's font.
                         if (this.txtFilter.GetText().Length > 0)
                         {
-                            // A name starting with the filter's first character is highlighted
+                            // A name starting with the filter text is highlighted
                             // from offset zero over the filter's length; other names use a
                             // case-insensitive search, and the rectangle is shifted right by the
                             // measured width of the text before the match.
-                            if (field.FieldDisplayName.StartsWith(this.txtFilter.GetText().Substring(0, 1)))
+                            if (field.FieldDisplayName.StartsWith(this.txtFilter.GetText()))
                             {
                                 this.lblTitleWidth.Text = field.FieldDisplayName.Substring(0, this.txtFilter.GetText().Length);
                                 this.lblTitleWidth.UpdateLayout();
