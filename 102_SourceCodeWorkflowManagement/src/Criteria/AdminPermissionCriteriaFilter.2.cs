@@ -60,17 +60,15 @@ namespace SourceCode.Workflow.Management.Criteria
                     listDivider = ", ";
                 }
 
-                // The divider is written even when the declaration below is skipped. A filter with
-                // a null or DBNull value therefore still adds ", " with no name after it.
-                ret += listDivider;
-                // Filters with no value get no declaration here, but buildParameterDictionary
-                // still adds them. The two outputs can therefore differ in count.
+                // Filters with no value get no declaration and no divider here, but
+                // buildParameterDictionary still adds them. The two outputs can therefore differ
+                // in count.
                 if (filter.ParameterValue != (object)DBNull.Value && filter.ParameterValue != null)
                 {
+                    ret += listDivider;
                     ret += filter.ParameterName + " " + Utility.GetSqlDBType(filter.DbType);
+                    isFirstPass = false;
                 }
-
-                isFirstPass = false;
             }
 
             foreach (BetweenDateFilter filter in betweendatefilters)

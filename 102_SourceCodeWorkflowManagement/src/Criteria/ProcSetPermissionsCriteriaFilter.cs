@@ -57,13 +57,14 @@ namespace SourceCode.Workflow.Management.Criteria
 				{
 				    desiredOperator = ", ";
 				}
-				paramList = paramList + desiredOperator;
 				// A regular filter whose value is null or DBNull contributes no declaration here.
 				if(rf.ParameterValue != DBNull.Value && rf.ParameterValue != null)
+				{
+					paramList = paramList + desiredOperator;
                     paramList = paramList + rf.ParameterName + " " 
                         + Utility.GetSqlDBType(rf.DbType);
-				
-                isFirstPass = false;
+                    isFirstPass = false;
+				}
 			}
 			
 			// Each between-date filter declares two DateTime parameters, start first and then end.

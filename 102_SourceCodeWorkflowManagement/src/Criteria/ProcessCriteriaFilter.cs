@@ -32,12 +32,12 @@ namespace SourceCode.Workflow.Management.Criteria
             string parameterList = " ";
             foreach (RegularFilter filter in regularfilters)
             {
-                parameterList += isFirstPass ? string.Empty : ", ";
                 if (filter.ParameterValue != DBNull.Value && filter.ParameterValue != null)
                 {
+                    parameterList += isFirstPass ? string.Empty : ", ";
                     parameterList += filter.ParameterName + " " + Utility.GetSqlDBType(filter.DbType);
+                    isFirstPass = false;
                 }
-                isFirstPass = false;
             }
 
             foreach (BetweenDateFilter filter in betweendatefilters)

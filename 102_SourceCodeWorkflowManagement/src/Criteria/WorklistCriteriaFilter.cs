@@ -57,15 +57,13 @@ namespace SourceCode.Workflow.Management.Criteria
                     _type = "";
                 }
 
-                _theList = _theList + _type;
-
                 // Only filters with a non-null, non-DBNull value get a declaration.
                 if (RF.ParameterValue != System.DBNull.Value && RF.ParameterValue != null)
                 {
+                    _theList = _theList + _type;
                     _theList = _theList + RF.ParameterName + " " + Utility.GetSqlDBType(RF.DbType);
+                    isFirstPass = false;
                 }
-
-                isFirstPass = false;
             }
 
             foreach (BetweenDateFilter bdf in betweendatefilters)
@@ -625,10 +623,9 @@ namespace SourceCode.Workflow.Management.Criteria
                             //strip the parameter value of any day try implementations
                             string[] _params = _parameter.ToString().Split(' ');
 
-                            // GetUpperBound(0) > 1 means three or more space-separated parts; only
-                            // then is the value cut to its first part. A two-part value is kept
-                            // whole.
-                            if (_params.GetUpperBound(0) > 1)
+                            // GetUpperBound(0) > 0 means two or more space-separated parts, a date
+                            // with a time; only then is the value cut to its first part, the date.
+                            if (_params.GetUpperBound(0) > 0)
                                 _parameter = _params[0];
 
                             switch (_newcomp)
@@ -659,28 +656,28 @@ namespace SourceCode.Workflow.Management.Criteria
 
                                 case Comparison.GreaterThan:
                                     // These four pass the text with a time appended, not a parsed
-                                    // DateTime, and use the default AND condition. > and <= use
+                                    // DateTime, with the caller's condition. > and <= use
                                     // the day's last second so the whole day counts; >= and < use
                                     // its first.
-                                    this.REGULAR_FILTER(_field, _newcomp, _parameter + " 23:59:59 PM");
+                                    this.REGULAR_FILTER(_field, _newcomp, _parameter + " 23:59:59 PM", _condition);
                                     break;
 
                                 case Comparison.GreaterOrEquals:
-                                    this.REGULAR_FILTER(_field, _newcomp, _parameter + " 00:00:00 AM");
+                                    this.REGULAR_FILTER(_field, _newcomp, _parameter + " 00:00:00 AM", _condition);
                                     break;
 
                                 case Comparison.LessThan:
-                                    this.REGULAR_FILTER(_field, _newcomp, _parameter + " 00:00:00 AM");
+                                    this.REGULAR_FILTER(_field, _newcomp, _parameter + " 00:00:00 AM", _condition);
                                     break;
 
                                 case Comparison.LessOrEquals:
-                                    this.REGULAR_FILTER(_field, _newcomp, _parameter + " 23:59:59 PM");
+                                    this.REGULAR_FILTER(_field, _newcomp, _parameter + " 23:59:59 PM", _condition);
                                     break;
 
                                 default:
-                                    // Other comparisons pass the value unchanged, with the default
-                                    // AND condition.
-                                    this.REGULAR_FILTER(_field, _newcomp, _parameter);
+                                    // Other comparisons pass the value unchanged, with the caller's
+                                    // condition.
+                                    this.REGULAR_FILTER(_field, _newcomp, _parameter, _condition);
                                     break;
                             }
                         }
