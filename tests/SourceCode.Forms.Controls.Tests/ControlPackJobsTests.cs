@@ -101,6 +101,14 @@ namespace SourceCode.Forms.Controls.Tests
         }
 
         [Fact]
+        public void CurrencyShowsItsDropDownArrowOnAWritableForm()
+        {
+            string html = Render(typeof(Currency), ControlState.Runtime);
+
+            Assert.Contains("class=\"currency-dropdown-arrow\"", html);
+        }
+
+        [Fact]
         public void UserCardFillsItsTemplateWithTheEncodedLoadingText()
         {
             string html = Render(typeof(UserCard), ControlState.Runtime, Values("LoadingText", "<Wait>"));
