@@ -49,5 +49,23 @@ namespace SourceCode.Forms.Runtime.Tests
             Assert.False(publisher.Publish());
             Assert.Contains("Form not chosen.", publisher.Message.ToString());
         }
+
+        [Fact]
+        public void AnEarlierResourceWithoutAFormStopsThePublishOfTheLaterOnes()
+        {
+            var publisher = Publisher(null, "Base");
+            publisher.ResourceList.Add(new Dictionary<string, object>(publisher.ResourceList[0]) { ["FormName"] = "Leave Request", ["SkipFormUpdate"] = true });
+            Assert.False(publisher.Publish());
+            Assert.Contains("Form not chosen.", publisher.Message.ToString());
+        }
+
+        [Fact]
+        public void AClientEventWithoutASubmitPreviousHandlerIsPublished()
+        {
+            var publisher = Publisher("Leave Request", "Base");
+            publisher.ResourceList[0].Remove("SubmitPreviousHandlerID");
+            var error = Assert.ThrowsAny<Exception>(() => publisher.Publish());
+            Assert.IsType<SocketException>(error.GetBaseException());
+        }
     }
 }
