@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using SourceCode.Install.Logging;
 using Xunit;
@@ -67,6 +68,40 @@ namespace SourceCode.Install.Tests
                 Assert.Equal("Value {1}. Args: , a", scratch.Logger.LogList[0]);
                 Assert.Equal("Null param received", scratch.Logger.LogList[1]);
                 Assert.Equal("Values NULL", scratch.Logger.LogList[2]);
+            }
+        }
+
+        [Fact]
+        public void ErrorsWithBracesAndNoArgumentsAreLogged()
+        {
+            using (var scratch = new Scratch())
+            {
+                Log.WriteError("Unexpected token {id} in settings");
+
+                Assert.Equal("Logged Error: Unexpected token {id} in settings", scratch.Logger.LoggedErrors[0]);
+            }
+        }
+
+        [Fact]
+        public void ImportantMessagesAreRedactedOnTheConsole()
+        {
+            using (var scratch = new Scratch())
+            {
+                var console = Console.Out;
+                var output = new StringWriter();
+                Console.SetOut(output);
+                try
+                {
+                    RedactionStore.AddRedaction("imp0rtant-pw", "*Redacted: [SETUPPASS]*");
+                    Log.WriteImportant("Sign in with imp0rtant-pw");
+                }
+                finally
+                {
+                    Console.SetOut(console);
+                }
+
+                Assert.Contains("!Sign in with *Redacted: [SETUPPASS]*", output.ToString());
+                Assert.DoesNotContain("imp0rtant-pw", output.ToString());
             }
         }
     }
