@@ -16,7 +16,8 @@ namespace SourceCode.MelneLin.Tests
     /// <summary>
     /// Starts the studio through its start for ShellWindowsTests, under the display it is given, with the studio's own
     /// configuration file, and writes what it sees; "new" (with a project folder) and "open" click the ribbon's New and
-    /// Open, and "menu" its application button, as a user does, through the display.
+    /// Open, and "menu" its application button, as a user does, through the display; "zoom" and "toolbox" drive the
+    /// zoom control and a toolbox category panel on their own.
     /// </summary>
     public static class Program
     {
@@ -35,6 +36,12 @@ namespace SourceCode.MelneLin.Tests
                     AppDomain studio = AppDomain.CreateDomain("MelneLin", null, setup);
                     studio.SetData("folder", args.Length > 1 ? args[1] : null);
                     studio.DoCallBack(args[0] == "new" ? ClickNew : args[0] == "open" ? ClickOpen : args[0] == "menu" ? ClickApplicationButton : (CrossAppDomainDelegate)ShowStudio);
+                    return 0;
+                case "zoom":
+                    SetZoom();
+                    return 0;
+                case "toolbox":
+                    ExpandCategory();
                     return 0;
                 default:
                     return 1;
@@ -102,6 +109,38 @@ namespace SourceCode.MelneLin.Tests
                 Console.WriteLine("solution explorer " + string.Join(", ", tree.Nodes.Cast<TreeNode>().Select(n => n.Text)));
                 return true;
             });
+        }
+
+        /// <summary>
+        /// Sets the zoom of the studio's zoom control, as a designer does, to 190 and to 95 percent, and writes what its
+        /// zoom button then shows.
+        /// </summary>
+        private static void SetZoom()
+        {
+            using (var zoom = new ctlTrackBar())
+            {
+                foreach (int percent in new[] { 190, 95 })
+                {
+                    zoom.Value = percent;
+                    Console.WriteLine(percent + " shows " + zoom.Controls["btnZoom"].Text);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Fills a toolbox category panel as the toolbox does over two pages, one button before its panels are collapsed
+        /// and one after, then expands it and writes how many rows of its header's height it shows.
+        /// </summary>
+        private static void ExpandCategory()
+        {
+            var panel = new CategoryPanel { Name = "General" };
+            panel.Build();
+            int header = panel.Height;
+            panel.AddButton(new KryptonLinkLabel { Text = "Default Process" });
+            panel.Maximized = false;
+            panel.AddButton(new KryptonLinkLabel { Text = "Default Activity" });
+            panel.Maximized = true;
+            Console.WriteLine("expanded rows " + panel.Height / header);
         }
 
         /// <summary>

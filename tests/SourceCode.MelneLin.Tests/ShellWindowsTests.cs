@@ -103,6 +103,19 @@ namespace SourceCode.MelneLin.Tests
         }
 
         [Fact]
+        public void AZoomSetOnTheZoomControlShowsThatZoom()
+        {
+            Assert.Equal(new[] { "190 shows 190%", "95 shows 95%" }, Show("zoom"));
+        }
+
+        [Fact]
+        public void ACategoryPanelFilledOverTwoPagesExpandsToShowEveryButton()
+        {
+            // The header and both buttons.
+            Assert.Equal(new[] { "expanded rows 3" }, Show("toolbox"));
+        }
+
+        [Fact]
         public void AClickOnTheRibbonsOpenGivesTheStudiosMessageForAFileThatIsNoProject()
         {
             Assert.Equal(new[] { "open-file dialog", "message App Mngr Main Form Text: Appmngr Msg Incorrect Prj File" }, Show("open"));
