@@ -52,7 +52,9 @@ namespace SourceCode.Security.OAuth.Tests
         public WebResponse GetResponseFromWebRequest(WebRequest webRequest, byte[] data) => _web.GetResponseFromWebRequest(webRequest, data);
         public OAuthToken GetOAuthTokenFromWebResponse(WebResponse response) => _web.GetOAuthTokenFromWebResponse(response);
 
-        public int AllocateServer(int? oldID, int? newID) => throw new NotSupportedException();
+        /// <summary>The server that holds the OAuth role; a claim from the holder it names takes it over.</summary>
+        public int Holder = 999;
+        public int AllocateServer(int? oldID, int? newID) => newID.HasValue && oldID == Holder ? Holder = newID.Value : Holder;
         public NotificationData GetNotification(OAuthEventType eventType) => throw new NotSupportedException();
         public void UpdateNotification(NotificationData notification) => throw new NotSupportedException();
         public void SetRefreshTokenInvalidUtc(OAuthIdentity oAuthIdentity, DateTime refreshTokenInvalidUtc) => throw new NotSupportedException();

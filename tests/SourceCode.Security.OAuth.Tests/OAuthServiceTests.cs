@@ -34,6 +34,22 @@ namespace SourceCode.Security.OAuth.Tests
         }
 
         [Fact]
+        public void AServerThatTakesTheRoleFromAnUnknownHolderKeepsIt()
+        {
+            using (var host = new Host())
+            using (var monitor = new ServerMonitor(host.Engine.GetServiceMarshallingContext(), host.Data))
+            {
+                var events = new System.Collections.Generic.List<string>();
+                monitor.ThisServerAllocated += (s, e) => events.Add("allocated");
+                monitor.ThisServerDeallocated += (s, e) => events.Add("deallocated");
+                monitor.Start();
+
+                Assert.Equal(new[] { "allocated" }, events);
+                Assert.Equal(monitor._myId, host.Data.Holder);
+            }
+        }
+
+        [Fact]
         public void TheManagementServerHandsTheAuthorizationCodeToTheServiceWhichExchangesItThroughTheResourcesExtension()
         {
             using (var host = new Host())
