@@ -35,6 +35,46 @@ namespace SourceCode.Security.UserRoleManager.Tests
         }
 
         [Fact]
+        public void ExtraDataWithMarkupCharactersComesBackAsItWasSaved()
+        {
+            const string data = "a & b <c>";
+            var role = new Role("K2:Approvers") { ExtraData = data };
+            role.RoleItems.Add(new UserItem("K2:ann") { ExtraData = data });
+            role.RoleItems.Add(new GroupItem("K2:Sales") { ExtraData = data });
+            var api = new Management.UserRoleManager();
+
+            Role read = api.GetRoleObject(api.GetRoleData(role));
+
+            Assert.Equal(new[] { data, data, data }, new[] { read.ExtraData, read.RoleItems[0].ExtraData, read.RoleItems["K2:Sales"].ExtraData });
+        }
+
+        [Fact]
+        public void AFilterOnANullValueIsWrittenAsNullAndSendsNoParameter()
+        {
+            var filter = new UserRoleCriteriaFilter();
+            filter.REGULAR_FILTER(UserRoleFields.UserName, Comparison.Is, null);
+            filter.REGULAR_FILTER(UserRoleFields.Type, Comparison.Equals, "2");
+
+            object[] sent = null;
+            var api = new Management.UserRoleManager { Connection = new Wire((type, method, args) => { sent = args; return new Role("K2:Approvers"); }) };
+            api.GetRole("K2:Approvers", filter);
+
+            Assert.Equal(new object[] { "[#includeTable].[name] IS  NULL AND [#includeTable].[type] = @Type1", " @Type1 int ", " , @Type1 ", new Dictionary<string, object> { { "@Type1", "2" } } },
+                new[] { sent[1], sent[3], sent[4], sent[5] });
+        }
+
+        [Fact]
+        public void AnExpressionIsSplitAtItsOperatorOnly()
+        {
+            var history = RegularFilter.ParseExpression("History is null", RegularFilter.FilterCondition.AND, null);
+            var age = RegularFilter.ParseExpression("Age > = 18", RegularFilter.FilterCondition.AND, null);
+            var name = RegularFilter.ParseExpression("Name like 'Name like%'", RegularFilter.FilterCondition.AND, null);
+
+            Assert.Equal(new object[] { "History", Comparison.Is, "null", "Age", Comparison.GreaterOrEquals, "18", "Name", Comparison.Like, "'Name like%'" },
+                new[] { history.ColumnName, history.Comparison, history.ParameterValue, age.ColumnName, age.Comparison, age.ParameterValue, name.ColumnName, name.Comparison, name.ParameterValue });
+        }
+
+        [Fact]
         public void ACriteriaFilterIsSentToTheServerAsWhereOrderAndParameters()
         {
             var filter = new UserRoleCriteriaFilter();
