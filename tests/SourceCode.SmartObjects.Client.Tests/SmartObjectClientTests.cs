@@ -282,6 +282,57 @@ namespace SourceCode.SmartObjects.Client.Tests
             Assert.Equal(new[] { "ExecuteList", "ReturnResultsText" }, server.Calls.Take(2).Select(c => c.Method));
         }
 
+        /// <summary>
+        /// A list answer without a record count (-1): two pages of two rows, the second sent on request.
+        /// </summary>
+        private static SmartObjectClientServer PagedList(out FakeHostServer server) => FakeHostServer.Connect<SmartObjectClientServer>((method, args) =>
+        {
+            if (method == "ReturnResultsText")
+                return Page(false, "<result><l><r>3</r><r>Cy</r></l><l><r>4</r><r>Di</r></l></result>");
+            if (method != "ExecuteList")
+                return null;
+            return FakeHostServer.Answer(ax =>
+            {
+                ax.AddBool(true);
+                ax.AddBool(true);
+                ax.AddInt64(-1);
+                ax.AddInt32(-1);
+                ax.AddInt64(2);
+                ax.AddString("ID");
+                ax.AddString("Name");
+                ax.AddInt32(2);
+                ax.AddByteArray(Page(true, "<result><l><r>1</r><r>Ann</r></l><l><r>2</r><r>Bo</r></l></result>"));
+            });
+        }, out server);
+
+        [Fact]
+        public void SeekWithoutARecordCountReadsTheAskedRecord()
+        {
+            SmartObject so = Employee();
+            so.MethodToExecute = "GetList";
+
+            using (SmartObjectReader reader = PagedList(out _).ExecuteListReader(so))
+            {
+                Assert.True(reader.HasRows);
+                Assert.True(reader.Seek(2));
+                Assert.Equal("Bo", reader["Name"]);
+            }
+        }
+
+        [Fact]
+        public void SqlQueryIsRefusedWhileAListReaderIsOpen()
+        {
+            SmartObjectClientServer client = PagedList(out FakeHostServer server);
+            SmartObject so = Employee();
+            so.MethodToExecute = "GetList";
+
+            using (client.ExecuteListReader(so))
+            {
+                Assert.Throws<Exception>(() => client.ExecuteSQLQueryReader("SELECT ID FROM Employee", null, false));
+            }
+            Assert.DoesNotContain("ExecuteSQLQuery", server.Calls.Select(c => c.Method));
+        }
+
         [Fact]
         public void SqlQuerySendsItsParametersAndReadsTheColumns()
         {
