@@ -122,6 +122,33 @@ namespace SourceCode.SmartObjects.Services.Endpoints.Tests
         }
 
         /// <summary>
+        /// A metadata file path configured for the instance is the source the proxies are
+        /// generated from; the service's own $metadata is not asked for.
+        /// </summary>
+        [Fact]
+        public void TheODataV4Broker_DescribesTheServiceFromAConfiguredMetadataFile()
+        {
+            var requests = new List<string>();
+            var file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, V4Metadata);
+            using (var service = V4Service(requests))
+            {
+                try
+                {
+                    var broker = typeof(SourceCode.SmartObjects.Services.EndpointsV4.OData.Broker);
+                    var instance = BrokerHost.Describe(broker, new Dictionary<string, string> { ["OData Service URL"] = service.Url + "shop/", ["Metadata URL or file path"] = file });
+                    var names = instance.Element("serviceobject").Element("objects").Elements("object").Select(o => (string)o.Attribute("name")).ToList();
+                    Assert.True(names.Contains("Product"), string.Join(", ", names) + "\n" + instance);
+                    Assert.DoesNotContain("/shop/$metadata", requests);
+                }
+                finally
+                {
+                    System.IO.File.Delete(file);
+                }
+            }
+        }
+
+        /// <summary>
         /// Load names the entity by its key in the URL; a key the service does not know is no
         /// row, as the instance ignores resources not found.
         /// </summary>
