@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Reflection;
 using System.Security.Principal;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Filters;
@@ -15,6 +18,7 @@ using SourceCode.Security.Web;
 using SourceCode.SmartObjects.Client;
 using SourceCode.Web.Api.Common;
 using SourceCode.Web.Api.Common.DataContexts;
+using SourceCode.Web.Api.Common.Pipeline;
 using SourceCode.Web.Api.Common.Security;
 using SourceCode.Web.Api.Workflow.Handlers;
 using Xunit;
@@ -71,7 +75,8 @@ namespace SourceCode.Web.Api.Tests
             public string FormatUsername(string name, string label) => name.Contains("\\") ? name : "DOM\\" + name;
             public SmartObject GetSmartObject(string smartObjectName) => throw new NotSupportedException();
             public bool IsAdminUser(IPrincipal authenticatedUser) => throw new NotSupportedException();
-            public bool Authenticate(K2AuthenticationIdentity k2Identity) => throw new NotSupportedException();
+            public Func<K2AuthenticationIdentity, bool> OnAuthenticate;
+            public bool Authenticate(K2AuthenticationIdentity k2Identity) => OnAuthenticate != null ? OnAuthenticate(k2Identity) : throw new NotSupportedException();
             public Guid GetEnvironmentID() => throw new NotSupportedException();
             public List<OAuthResource> GetOAuthValidationResources() => throw new NotSupportedException();
             public void RunAsAppPool(Action action) => throw new NotSupportedException();
@@ -98,6 +103,61 @@ namespace SourceCode.Web.Api.Tests
             Assert.Equal("OTHER", Parse("OTHER\\ann:pw").Domain);
             Assert.Null(Parse("nopassword"));
             Assert.Null(Parse(":pw"));
+        }
+
+        private enum Shade { Light, Dark }
+
+        private static void Paint(Shade shade)
+        {
+        }
+
+        [Fact]
+        public void AnEnumQueryParameterGivenTwiceBindsItsFirstValue()
+        {
+            var method = typeof(PipelineRulesTests).GetMethod(nameof(Paint), BindingFlags.NonPublic | BindingFlags.Static);
+            var parameter = new ReflectedHttpActionDescriptor(new HttpControllerDescriptor { Configuration = new HttpConfiguration() }, method).GetParameters()[0];
+            var context = ActionContext(null);
+            context.Request.RequestUri = new Uri("http://localhost/tasks?shade=dark&Shade=light");
+
+            new EnumMatchAttribute().GetBinding(parameter).ExecuteBindingAsync(null, context, CancellationToken.None).Wait();
+
+            Assert.Equal(Shade.Dark, context.ActionArguments["shade"]);
+        }
+
+        private class Answer : HttpMessageHandler
+        {
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) => Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK));
+        }
+
+        private class Resolver : System.Web.Http.Dependencies.IDependencyResolver
+        {
+            private readonly IDataContext _dataContext;
+            public Resolver(IDataContext dataContext) { _dataContext = dataContext; }
+            public object GetService(Type serviceType) => serviceType == typeof(IDataContext) ? _dataContext : null;
+            public IEnumerable<object> GetServices(Type serviceType) => new object[0];
+            public System.Web.Http.Dependencies.IDependencyScope BeginScope() => this;
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public void ARequestAlreadySignedInIsAuthenticatedAgainWithItsOwnIdentity()
+        {
+            var identity = new K2AuthenticationIdentity("K2", null, "bob", "pw");
+            K2AuthenticationIdentity authenticated = null;
+            var request = ActionContext(null).Request;
+            request.SetRequestContext(new HttpRequestContext { Principal = new GenericPrincipal(identity, null) });
+            var resolver = GlobalConfiguration.Configuration.DependencyResolver;
+            GlobalConfiguration.Configuration.DependencyResolver = new Resolver(new Labels { OnAuthenticate = i => (authenticated = i) != null });
+            try
+            {
+                var response = new HttpMessageInvoker(new Common.Security.AuthenticationHandler { InnerHandler = new Answer() }).SendAsync(request, CancellationToken.None).Result;
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Same(identity, authenticated);
+            }
+            finally
+            {
+                GlobalConfiguration.Configuration.DependencyResolver = resolver;
+            }
         }
     }
 }
