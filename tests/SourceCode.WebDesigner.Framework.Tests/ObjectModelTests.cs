@@ -41,5 +41,37 @@ namespace SourceCode.WebDesigner.Framework.Tests
                 }
             }
         }
+
+        [Fact]
+        public void PlainJsonBecomesADictionaryOfItsValues()
+        {
+            using (var controller = new ComponentController())
+            {
+                var data = (SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections.VariantDictionaryCollection<string, object>)controller.GetObject<object>(null, Newtonsoft.Json.Linq.JToken.Parse("{ 'days': 3, 'note': 'away' }"));
+                Assert.Equal(new object[] { 3L, "away" }, new[] { data["days"], data["note"] });
+            }
+        }
+
+        [Fact]
+        public void ReferencesResolveAgainstTheComponentLoadedLast()
+        {
+            using (var controller = new ComponentController())
+            {
+                controller.LoadFromJson<K2Process>(ProcessJson);
+                Assert.Equal("Leave Request", controller.ResolveReference<string>("title"));
+                controller.LoadFromJson<K2Process>(ProcessJson.Replace("Leave Request", "Expenses"));
+                Assert.Equal("Expenses", controller.ResolveReference<string>("title"));
+            }
+        }
+
+        [Fact]
+        public void ABracketedClauseSelectsAClassValuedProperty()
+        {
+            using (var controller = new ComponentController())
+            {
+                var process = controller.LoadFromJson<K2Process>(ProcessJson);
+                Assert.Equal("Days", controller.ResolveReference<DataField>("configuration[{\"componentId\":" + process.configuration.componentId + "}].dataFields[{\"internalId\":7}]").title);
+            }
+        }
     }
 }
