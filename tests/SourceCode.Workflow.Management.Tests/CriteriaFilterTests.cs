@@ -55,5 +55,27 @@ namespace SourceCode.Workflow.Management.Tests
             Assert.Equal("Originator IS NULL AND ProcSetID = @ProcSetID1", filter.BuildWhere());
             Assert.Equal(new Dictionary<string, object> { { "@ProcSetID1", 7 } }, filter.buildParameterDictionary());
         }
+
+        [Fact]
+        public void AnErrorLogFilterDeclaresOnlyItsValuedParametersAndTakesADateWithA24HourTime()
+        {
+            var filter = new ErrorLogCriteriaFilter();
+            filter.REGULAR_FILTER(ErrorLogFields.Source, Comparison.Is, null);
+            filter.BuildRegularQuery("Date", "AND", "=", "2024/01/02 14:30:00");
+
+            Assert.Equal("ErrorLog.Source IS NULL AND ErrorLog.ErrorDate BETWEEN @StartXDate0 AND @EndXDate0", filter.BuildWhere());
+            Assert.Equal(" @StartXDate0 DATETIME, @EndXDate0 DATETIME ", filter.buildParameterList(true));
+            Assert.Equal(new DateTime(2024, 1, 2, 23, 59, 59), filter.buildParameterDictionary()["@EndXDate0"]);
+        }
+
+        [Fact]
+        public void AProcessInstanceFilterAfterADateKeepsTheOrItWasGiven()
+        {
+            var filter = new ProcessInstanceCriteriaFilter();
+            filter.REGULAR_FILTER(ProcessInstanceFields.FolioType, "PO-1");
+            filter.BuildRegularQuery("Start Date", "OR", ">", "2024/01/02");
+
+            Assert.Equal("Folio = @FolioType0 OR StartDate > @StartDate1", filter.BuildWhere());
+        }
     }
 }
