@@ -11,30 +11,27 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4.Extensions
     /// </summary>
     internal static class ServicePackageExtensions
     {
-        [ThreadStatic]
-        private static string[] ExcludeParametersList;
         internal static string GetPagingQueryOptions(this ServicePackage servicePackage, string excludeParameters)
         {
-            // The list is kept in a thread-static field, so each thread works with its own
-            // list. Matching is exact after lowercasing, so entries must not carry spaces.
-            ExcludeParametersList = excludeParameters.ToLower().Split(',');
+            // Matching is exact after lowercasing, so entries must not carry spaces.
+            var excluded = excludeParameters.ToLower().Split(',');
             var filter = new StringBuilder();
             // Paging applies only when both page number and page size are non-zero. Page 3 with
             // size 20 gives "$skip=40&$top=20".
             if (servicePackage.PageNumber != 0 && servicePackage.PageSize != 0)
             {
                 // The first page needs no $skip.
-                if (servicePackage.PageNumber != 1 && !IsExcludeParameter("$skip"))
+                if (servicePackage.PageNumber != 1 && !IsExcludeParameter(excluded, "$skip"))
                     filter.Append("$skip=").Append((servicePackage.PageNumber - 1) * servicePackage.PageSize);
                 // Excluding $skip also drops $top, so paging is skipped entirely.
-                if(!IsExcludeParameter("$skip") && !IsExcludeParameter("$top"))
+                if(!IsExcludeParameter(excluded, "$skip") && !IsExcludeParameter(excluded, "$top"))
                 { 
                     if (filter.Length != 0)
                         filter.Append("&");
                     filter.Append("$top=").Append(servicePackage.PageSize);
                 }
             }
-            if (servicePackage.OrderBy.Any() && !IsExcludeParameter("$orderby"))
+            if (servicePackage.OrderBy.Any() && !IsExcludeParameter(excluded, "$orderby"))
             {
                 var orderByClause = new StringBuilder();
                 foreach (var kvp in servicePackage.OrderBy)
@@ -51,9 +48,9 @@ namespace SourceCode.SmartObjects.Services.Endpoints.ODataV4.Extensions
             }
             return filter.ToString();
         }
-        private static bool IsExcludeParameter(string excludeParameter)
+        private static bool IsExcludeParameter(string[] excluded, string excludeParameter)
         {
-            return Array.Exists(ExcludeParametersList, element => element == excludeParameter);
+            return Array.Exists(excluded, element => element == excludeParameter);
         }
     }
 }
