@@ -1580,23 +1580,7 @@ namespace SourceCode.SmartObjects.Client
                 if (p != null)
                 {
                     // The value is written to the joined property matched above by name and alias.
-                    SmartProperty internalProperty = p;
-                    if (internalProperty.GetType() == typeof(SmartImageProperty))
-                    {
-                        (internalProperty as SmartImageProperty).GetRuntimeData(propertyValue);
-                    }
-                    else if (internalProperty.GetType() == typeof(SmartFileProperty))
-                    {
-                        (internalProperty as SmartFileProperty).GetRuntimeData(propertyValue);
-                    }
-                    else if (internalProperty.GetType() == typeof(SmartHyperlinkProperty))
-                    {
-                        (internalProperty as SmartHyperlinkProperty).GetRuntimeData(propertyValue);
-                    }
-                    else
-                    {
-                        internalProperty.GetRuntimeData(propertyValue);
-                    }
+                    p.GetRuntimeData(propertyValue);
                 }
                 else
                 {

@@ -82,8 +82,7 @@ namespace SourceCode.SmartObjects.Client
         {
             // Matches by name only, ignoring case, not by reference. Any property with an equal
             // name counts as contained.
-            List<int> idx;
-            return _names.TryGetValue(item.Name, out idx) && idx != null && idx.Count > 0;
+            return GetItemIndexByName(item.Name) > -1;
         }
 
         /// <summary>
