@@ -669,15 +669,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
         /// <param name="filterMode">The filter mode.</param>
         private void Filter(FilterMode filterMode)
         {
-			if(_collection == null)
-			{
-				_collection = new List<FrameworkElement>();
-			}
-			_collection.Clear();
+			var collection = new List<FrameworkElement>();
 
 			foreach(FrameworkElement element in this.stackObjectControls.Children)
 			{
-				_collection.Add(element);
+				collection.Add(element);
 			}
 			// The children are cleared and then re-added in sorted order. Placeholders sort along
 			// with the real rows.
@@ -687,7 +683,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             {
                 case FilterMode.ASC:
 
-					_collection.Sort(
+					collection.Sort(
                         (FrameworkElement x, FrameworkElement y) =>
                         {
                             string x1 = ((IObjectListBoxControl)x).DisplayName;
@@ -700,7 +696,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
                 case FilterMode.DESC:
 
-					_collection.Sort(
+					collection.Sort(
 							(FrameworkElement x, FrameworkElement y) =>
 							{
                                 string x1 = ((IObjectListBoxControl)x).DisplayName;
@@ -716,7 +712,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 				// order may change.
 				case FilterMode.UnSelected:
 
-					_collection.Sort(
+					collection.Sort(
 						(FrameworkElement x, FrameworkElement y) =>
 						{
 							bool x1 = ((IObjectListBoxControl)x).IsChecked();
@@ -731,7 +727,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 
 				case FilterMode.Selected:
 
-					_collection.Sort(
+					collection.Sort(
 						(FrameworkElement x, FrameworkElement y) =>
 						{
 							bool x1 = ((IObjectListBoxControl)x).IsChecked();
@@ -745,7 +741,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
 					break;
             }
 
-			foreach (var obj in _collection)
+			foreach (var obj in collection)
 			{
 				this.stackObjectControls.Children.Add(obj);
 			}
@@ -1495,12 +1491,6 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                 }
             }
             this.stackObjectControls.Children.Clear();
-
-			if (_collection != null)
-			{
-				_collection.Clear();
-				_collection = null;
-			}
         }
 
         /// <summary>
@@ -1519,13 +1509,6 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             // The placeholder list is cleared along with the children, so SyncDelayedItems never
             // acts on rows that are gone.
             this._delayedItems.Clear();
-
-			if (_collection != null)
-			{
-				_collection.Clear();
-				// Resetting the snapshot lets the next sort capture the new set of rows.
-				_collection = null;
-			}
         }
 
         /// <summary>
@@ -1899,8 +1882,6 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             public bool IgnoreRequired { get; set; }
             public PlaceholderItem Placeholder { get; set; }
         }
-
-        private List<FrameworkElement> _collection;
 
         /// <summary>
         /// When delayed loading is on and the panel already holds MAX_IMMEDIATE_CONTROLS (25)

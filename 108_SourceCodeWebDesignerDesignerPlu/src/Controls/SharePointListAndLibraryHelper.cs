@@ -137,10 +137,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
                             break;
                         }
 
-                        else if (!string.IsNullOrEmpty(selectedSiteUrl) || !string.IsNullOrEmpty(defaultSiteUrl))
-                            continue;
-                        //Else just select the first item
-                        else
+                        //With neither URL given, just select the first item
+                        else if (string.IsNullOrEmpty(selectedSiteUrl) && string.IsNullOrEmpty(defaultSiteUrl))
                         {
                             treeview.Select(baseItem);
                             break;

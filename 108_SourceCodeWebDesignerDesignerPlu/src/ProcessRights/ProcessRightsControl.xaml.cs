@@ -691,7 +691,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.ProcessRights
             if (!string.IsNullOrEmpty(_oldProcessName))
                 _processNameChanged = MainApplicationControl.Process.Name != _oldProcessName;
             StringBuilder sb = new StringBuilder();
+            // The deletion list is parsed from the builder once, and each row removes its match
+            // from it.
             XDocument root = null;
+            if (sbDeletedRights != null && sbDeletedRights.Length > 0)
+                root = XDocument.Parse("<Root>" + sbDeletedRights.ToString() + "</Root>");
             foreach (ProcessRightsItemControl item in ItemsStack.Children)
             {
                 XElement el = System.Xml.Linq.XElement.Parse(item.GetProcessStartRight().GetXml());
@@ -703,13 +707,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.ProcessRights
                         el.Attribute("action").Value = "change";
                 }
                 sb.Append(el.ToString());
-                if (sbDeletedRights != null && sbDeletedRights.Length > 0)
+                if (root != null)
                 {
                     string itemValue = el.Element("Destination").Element("Value").Value;
-                    // The deletion list is parsed from the builder once, on the first row pass,
-                    // and each row removes its match from it.
-                    if (root == null)
-                        root = XDocument.Parse("<Root>" + sbDeletedRights.ToString() + "</Root>");
                     string deletedValue = string.Empty;
                     foreach (XElement item1 in root.Root.Elements())
                     {
@@ -736,12 +736,6 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.ProcessRights
                         }
                     }
                 }
-            }
-            // With no rows the loop never builds root, so the deletions are parsed here to still
-            // be emitted.
-            if (ItemsStack.Children.Count == 0 && sbDeletedRights != null && sbDeletedRights.Length > 0)
-            {
-                root = XDocument.Parse("<Root>" + sbDeletedRights.ToString() + "</Root>");
             }
             if (root != null)
             {
