@@ -590,9 +590,10 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertDocument
 
 
 				docXMLResults = XDocument.Parse(MainApplication.MainApplicationControl.InputData);
+				string listName = docXMLResults.Root.Elements("Property").Elements().Where(tmp => tmp.Name == "Name" && tmp.Value == "ListName").Select(tmp => tmp.Parent.Element("Value").Value).SingleOrDefault() ?? string.Empty;
                 // Braces are removed from the list name so that the "{0}" placeholder in the label
-                // does not show them. Line 596 then overwrites the field with the raw name again.
-                currentListName = docXMLResults.Root.Elements("Property").Elements().Where(tmp => tmp.Name == "Name" && tmp.Value == "ListName").Select(tmp => tmp.Parent.Element("Value").Value.Replace("{", "").Replace("}", "")).SingleOrDefault() ?? string.Empty;
+                // does not show them. The field is set to the raw name again further down.
+                currentListName = listName.Replace("{", "").Replace("}", "");
 				// Makes sure the current document is always offered as a source, even when the
 				// related-field lookup did not return it.
 				if (!(allowedReferences.Keys.Contains("WFIProcessField")))
@@ -602,7 +603,7 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.ConvertDocument
 
 
 				this.siteUrl = docXMLResults.Root.Elements("Property").Elements().Where(tmp => tmp.Name == "Name" && tmp.Value == "SiteUrl").Select(tmp => tmp.Parent.Element("Value").Value).SingleOrDefault() ?? string.Empty;
-				this.currentListName = docXMLResults.Root.Elements("Property").Elements().Where(tmp => tmp.Name == "Name" && tmp.Value == "ListName").Select(tmp => tmp.Parent.Element("Value").Value).SingleOrDefault() ?? string.Empty;
+				this.currentListName = listName;
 				Dictionary<string, string> notAllowed = null;
 				notAllowed = gen.NotAllowedAfterInternalEventData(activity.FromLines, XDocument.Parse(activity.WizardEventXml));
 

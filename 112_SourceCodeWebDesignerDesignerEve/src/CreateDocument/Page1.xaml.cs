@@ -56,7 +56,6 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
         private string contentType = string.Empty;
         private string currentDocName = string.Empty;
         private SilverlightServiceSoapClient _soapClient;
-        private Boolean loaded = false;
 
         public Page1()
         {
@@ -599,7 +598,6 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
             {
                 // Even after an error the overlay is removed here, whether the reply comes before
                 // or after the control has loaded.
-                loaded = true;
                 disableRectangle.Visibility = Visibility.Collapsed;
                 loaderLists.StopAnimation();
                 if (xDocContentTypes != null)
@@ -607,17 +605,6 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
                 if (xElement != null)
                     xElement = null;
 
-            }
-        }
-
-        private void UserControl_Loaded(object sender, RoutedEventArgs e)
-        {
-            // Hides the overlay and stops the loader only if the content types arrived before the
-            // control finished loading.
-            if (loaded)
-            {
-                disableRectangle.Visibility = Visibility.Collapsed;
-                loaderLists.StopAnimation();
             }
         }
 
@@ -699,8 +686,6 @@ namespace SourceCode.WebDesigner.Designer.Events.WDE.CreateDocument
 
         private void SharePointBrowser_ValueChanged(object sender, EventArgs e)
         {
-            // Cleared until the content type request started below completes.
-            loaded = false;
             if (!string.IsNullOrEmpty(SharePointBrowser.Library))
             {
                 StringBuilder defaultRefDocName = new StringBuilder();
