@@ -52,8 +52,12 @@ namespace SourceCode.WebDesigner.Designer.Events.DeleteListItem
                     return Resources.ValidationNotAllowedDeleteListAfterDelete.Replace("{0}", activity.DisplayName);
 
                 // Only reached when the selected item survived, so the delete-after-delete
-                // message takes priority over the no-create message.
-                return ValidateIfCreated(process, activity);
+                // message takes priority over the no-create message. Same check as
+                // ValidateIfCreated, reusing the related events built above.
+                if (!relatedEvents.ContainsKey(requiredInternalEventDataInList))
+                    return Resources.ValidationNotAllowedDeleteAfterNoCreate.Replace("{0}", activity.DisplayName);
+
+                return String.Empty;
             }
             finally
             {

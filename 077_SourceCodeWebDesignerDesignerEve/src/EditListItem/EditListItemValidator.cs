@@ -54,9 +54,11 @@ namespace SourceCode.WebDesigner.Designer.Events.EditListItem
                 if (!hasAfterItem)
                     return Resources.ValidationNotAllowedEditAfterDelete.Replace("{0}", activity.DisplayName);
 
-                // The creation check reparses the same config and event XML rather than reusing
-                // the values built here.
-                return ValidateIfCreated(process, activity);
+                // Same check as ValidateIfCreated, reusing the related events built above.
+                if (!relatedEvents.ContainsKey(requiredInternalEventDataInList))
+                    return Resources.ValidationNotAllowedEditAfterNoCreate.Replace("{0}", activity.DisplayName);
+
+                return String.Empty;
             }
             finally
             {
