@@ -478,14 +478,13 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Reporting.Date_Range
                     DayOfWeek SelectedDay = DateTime.Now.DayOfWeek;
                     DayOfWeek LastDayOfWeek = info.DateTimeFormat.FirstDayOfWeek;
 
-                    _StartDate = DateTime.Now.AddDays(-(SelectedDay - FirstDayOfWeek)).Date;
                     _EndDate = DateTime.Today;
                     _EndDate = _EndDate.AddHours(23);
                     _EndDate = _EndDate.AddMinutes(59);
                     _EndDate = _EndDate.AddSeconds(59);
-                    // This replaces the start set above. It goes to the first day of the current
-                    // week, then N-1 whole weeks earlier. With N=3 on a Wednesday and a Sunday
-                    // start, that is 14+3 = 17 days back.
+                    // This goes to the first day of the current week, then N-1 whole weeks
+                    // earlier. With N=3 on a Wednesday and a Sunday start, that is 14+3 = 17 days
+                    // back.
                     _StartDate = DateTime.Now.AddDays(-(7 * (lastnum-1)) - ((7 + (SelectedDay - FirstDayOfWeek)) % 7)).Date;
                     break;
                 case "months":
