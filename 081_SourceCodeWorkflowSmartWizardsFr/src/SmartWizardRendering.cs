@@ -392,23 +392,18 @@ namespace SourceCode.Workflow.SmartWizards.Framework
 		/// </summary>
 		private void ProcessToggleButtonInitialControls(K2Toggle k2Toggle, XPathNavigator xPathNavigator)
 		{
-			string controlNameCaptureRegEx = @"(?<={)\w*(?=})";
-			string controlNameRegEx = @"{\w*}";
+			string controlNameRegEx = @"{(\w*)}";
 			string toggleControlsContent = xPathNavigator.GetAttribute("InitialControls", "");
 			foreach (Match match in Regex.Matches(toggleControlsContent, controlNameRegEx))
 			{
-				Match controlNameMatch = Regex.Match(match.Value, controlNameCaptureRegEx);
-				if (controlNameMatch.Success)
-				{
-                    // The indexer throws KeyNotFoundException for a name that is not in _controls,
-                    // so the null check does not cover unknown names.
-                    FrameworkElement fw = _controls[controlNameMatch.Value];
-                    if (fw != null)
-                    {
-                        k2Toggle.InitialControls.Add(fw);
-                        fw.Visibility = Visibility.Visible;
-                    }
-				}
+                // The indexer throws KeyNotFoundException for a name that is not in _controls,
+                // so the null check does not cover unknown names.
+                FrameworkElement fw = _controls[match.Groups[1].Value];
+                if (fw != null)
+                {
+                    k2Toggle.InitialControls.Add(fw);
+                    fw.Visibility = Visibility.Visible;
+                }
 			}
 		}
 
@@ -419,23 +414,18 @@ namespace SourceCode.Workflow.SmartWizards.Framework
 		/// </summary>
 		private void ProcessToggleButtonToggleControls(K2Toggle k2Toggle, XPathNavigator xPathNavigator)
 		{
-			string controlNameCaptureRegEx = @"(?<={)\w*(?=})";
-			string controlNameRegEx = @"{\w*}";
+			string controlNameRegEx = @"{(\w*)}";
 			string toggleControlsContent = xPathNavigator.GetAttribute("ToggleControls", "");
 			foreach (Match match in Regex.Matches(toggleControlsContent, controlNameRegEx))
 			{
-				Match controlNameMatch = Regex.Match(match.Value, controlNameCaptureRegEx);
-				if (controlNameMatch.Success)
-				{
-                    FrameworkElement fw = _controls[controlNameMatch.Value];
-                    if (fw != null)
-                    {
-                        k2Toggle.ToggleControls.Add(fw);
-                        fw.Visibility = Visibility.Collapsed;
-                        _untoggledControlsToIgnore.Add(fw);
-                        _untoggledControlsToIgnoreNames.Add(fw.Name);
-                    }
-				}
+                FrameworkElement fw = _controls[match.Groups[1].Value];
+                if (fw != null)
+                {
+                    k2Toggle.ToggleControls.Add(fw);
+                    fw.Visibility = Visibility.Collapsed;
+                    _untoggledControlsToIgnore.Add(fw);
+                    _untoggledControlsToIgnoreNames.Add(fw.Name);
+                }
 			}
 		}
 
