@@ -661,9 +661,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                                 // This branch runs only when the field is an SPFieldLookup
                                 // object. Otherwise the raw value is written as-is in the
                                 // "id;#text" form.
-                                if (selectedDocSet.Item.Fields.GetField(item.Title) is SPFieldLookup)
+                                if (selectedDocSet.Item.Fields.GetField(item.Title) is SPFieldLookup lmetaData)
                                 {
-                                    var lmetaData = (SPFieldLookup)selectedDocSet.Item.Fields.GetField(item.Title);
                                     // The second argument false means a missing lookup list
                                     // returns null instead of throwing.
                                     var lookupList = spObject.SPWeb.Lists.GetList(new Guid(lmetaData.LookupList), false);

@@ -1954,9 +1954,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                             case "LOOKUP":
                             case "LOOKUPMULTI":
                                 // This branch runs only when the field is an SPFieldLookup.
-                                if (spFile.Item.Fields.GetFieldByInternalName(fieldData.InternalName) is SPFieldLookup)
+                                if (spFile.Item.Fields.GetFieldByInternalName(fieldData.InternalName) is SPFieldLookup lookupfield)
                                 {
-                                    SPFieldLookup lookupfield = ((SPFieldLookup)spFile.Item.Fields.GetFieldByInternalName(fieldData.InternalName));
                                     Guid lookupListId = new Guid(lookupfield.LookupList);
                                     SPList lookupList = spObject.SPWeb.Lists.GetList(lookupListId, false);
                                     SPField f = lookupList.Fields[lookupfield.LookupField];
@@ -2254,9 +2253,8 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
 
                             case "LOOKUP":
                             case "LOOKUPMULTI":
-                                if (spFile.Item.Fields.GetField(fieldData.Title) is SPFieldLookup)
+                                if (spFile.Item.Fields.GetField(fieldData.Title) is SPFieldLookup lookupfield)
                                 {
-                                    SPFieldLookup lookupfield = ((SPFieldLookup)spFile.Item.Fields.GetField(fieldData.Title));
                                     Guid lookupListId = new Guid(lookupfield.LookupList);
                                     SPList lookupList = spObject.SPWeb.Lists.GetList(lookupListId, false);
                                     SPField f = lookupList.Fields[lookupfield.LookupField];

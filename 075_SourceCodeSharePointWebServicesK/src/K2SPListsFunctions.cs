@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using SourceCode.SharePoint.Common;
 using SourceCode.SharePoint.WebServices.K2SPObjects;
 using Microsoft.SharePoint;
@@ -1336,12 +1337,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             try
             {
                 // The receivers are copied first, so deleting one does not break the loop.
-                List<SPEventReceiverDefinition> receiverDefs = new List<SPEventReceiverDefinition>();
-                foreach (SPEventReceiverDefinition receivedDef in spList.EventReceivers)
-                {
-                    receiverDefs.Add(receivedDef);
-                }
-                foreach (SPEventReceiverDefinition receivedDef in receiverDefs)
+                foreach (SPEventReceiverDefinition receivedDef in spList.EventReceivers.Cast<SPEventReceiverDefinition>().ToList())
                 {
                     receivedDef.Delete();
                 }

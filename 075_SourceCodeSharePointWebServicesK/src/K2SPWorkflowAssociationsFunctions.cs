@@ -81,11 +81,13 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                     spObject.SPWorkflowAssociation.SetTaskList(taskList);
                     spObject.SPWorkflowAssociation.SetHistoryList(historyList);
                 }
-                // Start options are applied before the check-in settings, because
-                // AllowStartOnMajorCheckIn overwrites PermissionsManual.
-                SetWorkflowStartOptions(spObject, startOptions);
+                // With start on major check-in, start options are applied before the check-in
+                // settings, because AllowStartOnMajorCheckIn overwrites PermissionsManual with
+                // ViewPages. Without it they are applied after, because NotAllowStartOnMajorCheckIn
+                // clears PermissionsManual and a requested ManageLists must survive.
                 if (startOptions.AllowStartOnMajorCheckIn)
                 {
+                    SetWorkflowStartOptions(spObject, startOptions);
                     AllowStartOnMajorCheckIn(spObject);
                 }
                 else
