@@ -291,24 +291,18 @@ namespace SourceCode.Web.Api.Workflow.Models.Profiles
                 foreach (ItemReferenceItemProperties prop in item.ItemProperties)
                 {
                     // If a key item or property key item is not present at all, then create it, Item of a type other that SO might not have property keys so it might cause problems but still dealing with d Item References
-                    if (ir.XPathSelectElement(itemPath + "/properties/property[@name=\"" + prop?.Property?.Name + "\"]") == null)
+                    XElement existing = ir.XPathSelectElement(itemPath + "/properties/property[@name=\"" + prop?.Property?.Name + "\"]");
+                    if (existing == null)
                     {
                         // CreateItemReferencesInXmlField changes ir in place within xDoc and
                         // returns the same element, so the edit shows up in the output.
                         ir = CreateItemReferencesInXmlField(ir, itemReference.Items);
                     }
-                    else // Update Item Reference
+                    else if (prop?.Property?.Value != null) // Update Item Reference
                     {
-                        if (prop != null)
-                        {
-                            if (prop.Property?.Value != null)
-                            {
-                                // Only the property with this name in the item is updated. A
-                                // null value leaves the existing text untouched.
-                                ir.XPathSelectElement($"{itemPath}/properties/property[@name=\"{prop.Property?.Name}\"]")
-                                    .SetValue(prop.Property.Value);
-                            }
-                        }
+                        // Only the property with this name in the item is updated. A null value
+                        // leaves the existing text untouched.
+                        existing.SetValue(prop.Property.Value);
                     }
                 }
 
@@ -362,15 +356,10 @@ namespace SourceCode.Web.Api.Workflow.Models.Profiles
                         i = ir.XPathSelectElement($"items/item" + "[@id=\"" + item.Id + "\"]");
                     }
 
-                    if (i != null && i.Attribute("id") == null)
-                    {
-                        i.Add(new XAttribute("id", item.Id));
-                    }
-
                     // The properties lookup and the property lookups below search only within
                     // the item i.
                     XElement props = i.XPathSelectElement($"properties");
-                    if (i != null && props == null)
+                    if (props == null)
                     {
                         i.Add(new XElement("properties"));
                         props = i.XPathSelectElement($"properties");
