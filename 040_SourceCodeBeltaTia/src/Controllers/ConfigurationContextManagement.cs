@@ -48,6 +48,16 @@ namespace SourceCode.BeltaTia.Controllers
         }
 
         /// <summary>
+        /// Splits an Accept-Language style list on ',' and drops the quality weight from each
+        /// entry. For example, "en-US,en;q=0.9,fr;q=0.8" gives "en-US", "en", "fr". Entries are
+        /// not trimmed.
+        /// </summary>
+        internal static string[] SplitLocales(string acceptedLocales)
+        {
+            return System.Array.ConvertAll(acceptedLocales.Split(','), l => l.Contains(";") ? l.Substring(0, l.IndexOf(";")) : l);
+        }
+
+        /// <summary>
         /// acceptedLocales is an Accept-Language style list. It returns JSON with the first
         /// matching strings locale, the first matching commands locale and the app version. Throws
         /// ArgumentException when the list is null, empty or whitespace.
@@ -70,9 +80,9 @@ namespace SourceCode.BeltaTia.Controllers
                 fileWrapper = new FileWrapper();
             }
             
-            // The quality weight is dropped from each entry. For example, "en-US,en;q=0.9,fr;q=0.8"
-            // gives "en-US", "en", "fr", so every entry is tried, in the order given.
-            var locales = System.Array.ConvertAll(acceptedLocales.Split(','), l => l.Contains(";") ? l.Substring(0, l.IndexOf(";")) : l);
+            // The quality weight is dropped from each entry, so every entry is tried, in the order
+            // given.
+            var locales = SplitLocales(acceptedLocales);
             var localeFile = string.Empty;
 
             // searchLocation is joined as given, so it must end with a path separator. With

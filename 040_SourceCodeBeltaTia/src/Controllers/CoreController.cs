@@ -100,8 +100,7 @@ namespace SourceCode.BeltaTia.Controllers
                 var fullPath = basePath + filePath;
 
                 var found = false;
-                foreach(var entry in acceptLanuage.Split(',')) {
-                    var culture = entry.Contains(";") ? entry.Substring(0, entry.IndexOf(";")) : entry;
+                foreach(var culture in ConfigurationContextManagement.SplitLocales(acceptLanuage)) {
                     if(culture.IndexOfAny(Path.GetInvalidFileNameChars()) > -1) {
                         throw new ArgumentException(string.Format(Resources.Resources.Invalid_Header, "Accept-Language"));
                     }
