@@ -73,13 +73,14 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
         public override void LoadServerDetails()
         {
             //'K2Server (Workspace Server)
-            if (!string.IsNullOrEmpty(Request.QueryString["K2Server"]) && string.Equals(Request.QueryString["K2Server"], string.Format("{0}:{1}", _connSettings.WorkflowServer, _connSettings.WorkflowServerPort), StringComparison.OrdinalIgnoreCase))
+            string configuredK2Server = string.Format("{0}:{1}", _connSettings.WorkflowServer, _connSettings.WorkflowServerPort);
+            if (!string.IsNullOrEmpty(Request.QueryString["K2Server"]) && string.Equals(Request.QueryString["K2Server"], configuredK2Server, StringComparison.OrdinalIgnoreCase))
             {
                 this.K2Server = Request.QueryString["K2Server"];
             }
             else
             {
-                this.K2Server = string.Format("{0}:{1}", _connSettings.WorkflowServer, _connSettings.WorkflowServerPort);
+                this.K2Server = configuredK2Server;
             }
 
             //'HostServerName

@@ -202,17 +202,9 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
 
                 if (logicalFilters != null)
                 {
-                    if (logicalFilters.Count == 1)
-                    {
-                        logicalFilter = logicalFilters[0];
-                    }
-                    else
-                    {
-                        LogicalFilter left = logicalFilters[0];
-                        for (int i = 1; i < logicalFilters.Count; i++)
-                            left = returnAnd(left, logicalFilters[i]);
-                        logicalFilter = left;
-                    }
+                    logicalFilter = logicalFilters[0];
+                    for (int i = 1; i < logicalFilters.Count; i++)
+                        logicalFilter = returnAnd(logicalFilter, logicalFilters[i]);
                 }
             }
             catch (Exception ex)

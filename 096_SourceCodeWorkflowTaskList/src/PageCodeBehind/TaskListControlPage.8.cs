@@ -427,6 +427,7 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
                             if (DestinationUser.AllowedActions.Count > 0
                                 && !DestinationUser.Name.Equals(Utils.GetCurrentUser(CurrentConfiguration), StringComparison.OrdinalIgnoreCase))
                             {
+                                string icon = "<span></span>";
                                 if (DestinationUser.DestinationType == DestinationType.User)
                                 {
                                     email = string.Empty;
@@ -443,26 +444,17 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
                                         email = ((IDictionary<string, object>)User.Properties)["Email"].ToString();
                                     }
 
-                                    if (email == string.Empty)
-                                    {
-                                        Destinations += "|<span></span><label>" + HttpUtility.HtmlEncode(DestinationUser.Name) + "</label>~~" +
-                                                        DestinationUser.DestinationType.ToString() + "~~";
-                                    }
-                                    else
+                                    if (email != string.Empty)
                                     {
                                         // When an email is found, a presence icon that uses the
                                         // imimages folder under the image path takes the place of
                                         // the empty span.
-                                        Destinations += "|" + IMContactTaskList.GeneratePresenceIcon(email, GetImagePath() + "imimages") +
-                                                        "<label>" + HttpUtility.HtmlEncode(DestinationUser.Name) + "</label>~~" +
-                                                        DestinationUser.DestinationType.ToString() + "~~";
+                                        icon = IMContactTaskList.GeneratePresenceIcon(email, GetImagePath() + "imimages");
                                     }
                                 }
-                                else
-                                {
-                                    Destinations += "|<span></span><label>" + HttpUtility.HtmlEncode(DestinationUser.Name) + "</label>~~" +
-                                                    DestinationUser.DestinationType.ToString() + "~~";
-                                }
+
+                                Destinations += "|" + icon + "<label>" + HttpUtility.HtmlEncode(DestinationUser.Name) + "</label>~~" +
+                                                DestinationUser.DestinationType.ToString() + "~~";
 
                                 if (AWorkItem.Actions != null)
                                 {
