@@ -587,25 +587,22 @@ public abstract class ClientEventBase
             foreach (XmlNode param in inlineFunction.SelectNodes("Parameters/Parameter"))
             {
                 FunctionInput input = new FunctionInput();
-                // Any type text without "system." in any case, other than the RuntimeData name,
-                // gets a "System." prefix. For example, "Int32" becomes System.Int32.
-                if (param.SelectSingleNode("Type").InnerText.ToLower().IndexOf("system.") == -1 && param.SelectSingleNode("Type").InnerText != "SourceCode.Framework.Data.RuntimeData")
+                string typeName = param.SelectSingleNode("Type").InnerText;
+                // The generic RuntimeData type name is matched with its "`1[System.Object]"
+                // suffix removed and mapped to RuntimeData<object>, instead of being resolved
+                // by name. Any other type text without "system." in any case gets a "System."
+                // prefix. For example, "Int32" becomes System.Int32.
+                if (typeName.Replace("`1[System.Object]", "") == "SourceCode.Framework.Data.RuntimeData")//replacing the 1[system.object
                 {
-                    input.Type = Type.GetType("System." + param.SelectSingleNode("Type").InnerText);
+                    input.Type = typeof(RuntimeData<object>);//setting the type to runtimedata
                 }
-                else // Dont type the runtimedata field like that, thats why replace it
+                else if (typeName.ToLower().IndexOf("system.") == -1)
                 {
-                    // The generic RuntimeData type name is matched with its "`1[System.Object]"
-                    // suffix removed and mapped to RuntimeData<object>, instead of being resolved
-                    // by name.
-                    if (param.SelectSingleNode("Type").InnerText.Replace("`1[System.Object]", "") == "SourceCode.Framework.Data.RuntimeData")//replacing the 1[system.object
-                    {
-                        input.Type = typeof(RuntimeData<object>);//setting the type to runtimedata
-                    }
-                    else
-                    {
-                        input.Type = Type.GetType(param.SelectSingleNode("Type").InnerText);
-                    }
+                    input.Type = Type.GetType("System." + typeName);
+                }
+                else
+                {
+                    input.Type = Type.GetType(typeName);
                 }
                 input.Name = param.SelectSingleNode("Name").InnerText;
                 input.Description = param.SelectSingleNode("Description").InnerText;

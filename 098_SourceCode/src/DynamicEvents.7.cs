@@ -509,12 +509,13 @@ public partial class DynamicEvents : IDisposable
         inlineMethod.WizardDefinition = new FunctionFieldPartDefinition(wizardElement);
         inlineMethod.Name = methodName;
         inlineMethod.MethodDescription = methodDesc;
-        inlineMethod.ValueType = Type.GetType(fieldType, false, true);
-        inlineMethod.ReturnType = Type.GetType(fieldType, false, true);
+        Type resolvedType = Type.GetType(fieldType, false, true);
+        inlineMethod.ValueType = resolvedType;
+        inlineMethod.ReturnType = resolvedType;
 
         // An unresolvable return type name makes Type.GetType return null, and the part is then
         // not a list.
-        if (Type.GetType(fieldType, false, true) != null && Type.GetType(fieldType, false, true).IsArray)
+        if (resolvedType != null && resolvedType.IsArray)
         {
             inlineMethod.IsList = true;
         }

@@ -233,7 +233,8 @@ public partial class DynamicEvents : IDisposable
 
 		// Text is split only when the node has no child markup. Text nodes beside child elements
 		// are emitted in order by the loop below.
-		if(CurrentNode.InnerXml.IndexOf("<") == -1)
+		bool hasChildMarkup = CurrentNode.InnerXml.IndexOf("<") != -1;
+		if(!hasChildMarkup)
 		{
 			int CheckPoint = 0;
 			int EndPoint = 0;
@@ -283,7 +284,7 @@ public partial class DynamicEvents : IDisposable
 			{
 				GetValueFromXml(sNode, ref Resolvers);
 			}
-			else if(CurrentNode.InnerXml.IndexOf("<") != -1)
+			else if(hasChildMarkup)
 			{
 				Resolvers.Add(sNode.Value);
 			}

@@ -278,11 +278,12 @@ namespace SourceCode.WebDesigner.DynamicEvents
                             if (customName != methodName)
                                 functionFieldPart.CustomName = customName;
                             functionFieldPart.MethodDescription = methodDescription;
-                            functionFieldPart.ValueType = Type.GetType(methodReturnType, false, true);
-                            functionFieldPart.ReturnType = Type.GetType(methodReturnType, false, true);
+                            Type resolvedType = Type.GetType(methodReturnType, false, true);
+                            functionFieldPart.ValueType = resolvedType;
+                            functionFieldPart.ReturnType = resolvedType;
                             // If the return type name does not resolve, GetType returns null and
                             // the part is not a list.
-                            if (Type.GetType(methodReturnType, false, true) != null && Type.GetType(methodReturnType, false, true).IsArray || Type.GetType(methodReturnType, false, true) == Type.GetType("System.Array"))
+                            if (resolvedType != null && resolvedType.IsArray || resolvedType == Type.GetType("System.Array"))
                             {
                                 functionFieldPart.IsList = true;
                             }

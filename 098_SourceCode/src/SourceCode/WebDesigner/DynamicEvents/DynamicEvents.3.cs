@@ -31,10 +31,11 @@ namespace SourceCode.WebDesigner.DynamicEvents
             fieldPart.Name = MethodName;
             // Type names resolve case-insensitively, and an unresolved name gives null here
             // instead of throwing.
-            fieldPart.ValueType = Type.GetType(ReturnType, false, true);
-            fieldPart.ReturnType = Type.GetType(ReturnType, false, true);
+            Type resolvedType = Type.GetType(ReturnType, false, true);
+            fieldPart.ValueType = resolvedType;
+            fieldPart.ReturnType = resolvedType;
 
-            if (Type.GetType(ReturnType, false, true) != null && Type.GetType(ReturnType, false, true).IsArray)
+            if (resolvedType != null && resolvedType.IsArray)
             {
                 fieldPart.IsList = true;
             }
