@@ -117,8 +117,7 @@ namespace SourceCode.MelneLin
         }
         // The current project is closed only after the chosen file has passed validation, so
         // choosing an invalid file leaves the open project untouched.
-        CloseProject();
-        if (SolutionExplorer.TreeView1.Nodes.Count > 0 && ActiveFileTypeHandler != null)
+        if (!CloseProject())
           return;
         Shared.CheckReadOnly(OpenFile.FileName, false);
         this.IK2Environment.OpenProject(Shared.FileName(OpenFile.FileName, false), Shared.FilePath(OpenFile.FileName));
@@ -137,8 +136,7 @@ namespace SourceCode.MelneLin
     {
       // Here the current project is closed before the path is validated, so an invalid path leaves
       // no project open.
-      CloseProject();
-      if (SolutionExplorer.TreeView1.Nodes.Count > 0 && ActiveFileTypeHandler != null)
+      if (!CloseProject())
         return;
       LastActivated = string.Empty;
       NewlyActivatedProjectItemName = string.Empty;
@@ -428,20 +426,13 @@ namespace SourceCode.MelneLin
                       Wait = "Delete project item";
                       this.K2Environment.ActiveProject.Folders[I].Delete();
                       Wait = string.Empty;
-                      // hasReadOnly records that the folder was already handled inside the loop,
-                      // so the delete below is skipped.
-                      hasReadOnly = true;
-                      frmErrorMsg.Dispose();
-                      frmErrorMsg = null;
-                      break;
                     }
-                    else
-                    {
-                      hasReadOnly = true;
-                      frmErrorMsg.Dispose();
-                      frmErrorMsg = null;
-                      break;
-                    }
+                    // hasReadOnly records that the folder was already handled inside the loop,
+                    // so the delete below is skipped.
+                    hasReadOnly = true;
+                    frmErrorMsg.Dispose();
+                    frmErrorMsg = null;
+                    break;
                   }
                 }
                 #endregion
@@ -650,7 +641,10 @@ namespace SourceCode.MelneLin
       }
     }    
 
-    public void CloseProject()
+    /// <summary>
+    /// Closes the current project. Returns false only when the active designer refuses to close.
+    /// </summary>
+    public bool CloseProject()
     {
       // With an empty tree there is no project to close, and the method does nothing.
       if (SolutionExplorer.TreeView1.Nodes.Count > 0)
@@ -662,7 +656,7 @@ namespace SourceCode.MelneLin
         if (ActiveFileTypeHandler != null)
           if (!ActiveFileTypeHandler.Close())
           {
-            return;
+            return false;
           }
         // tell object browser to unload its stuff
         if (this.K2ObjectBrowser != null)
@@ -710,6 +704,7 @@ namespace SourceCode.MelneLin
         
         this.Wait = string.Empty;        
       }
+      return true;
     }
     #endregion
 
