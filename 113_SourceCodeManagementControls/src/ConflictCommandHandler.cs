@@ -93,8 +93,7 @@ namespace SourceCode.Management.Controls
                 // item can appear twice.
                 IEnumerable<ViewModelNode> nodesThatMatch = selectedNodesNoCategriesAndReferences.Where(x => x is MemberItemNode).Cast<MemberItemNode>()
                     .Concat(selectedMemberRefNodeLinked)
-                    .Where(x => x.ComparisonResult != null
-                    && (x.ComparisonResult.ConflictType == ConflictType.Conflict && !(x is ISupportConditionalResolving && !((ISupportConditionalResolving)x).IsConflictResolvingEnabled))
+                    .Where(x => IsResolvableConflict(x)
                     || x.UnderlyingItem is ComplexType && ((ComplexType)x.UnderlyingItem).Flags.Contains(ComplexTypeFlags.ProcessDataGroup))
                     .OfType<ViewModelNode>();
 
@@ -239,11 +238,10 @@ namespace SourceCode.Management.Controls
             // Unlike the query step, ProcessDataGroup items without a conflict are not included
             // here. Cast throws if a selected conflicting node is not a MemberItemNode.
             var nodesThatMatch = selectedMemberRefNodeLinked
-                .Where(x => x.ComparisonResult != null
-                && (x.ComparisonResult.ConflictType == ConflictType.Conflict && !(x is ISupportConditionalResolving && !((ISupportConditionalResolving)x).IsConflictResolvingEnabled)))
+                .Where(IsResolvableConflict)
                 .ToList();
 
-            nodesThatMatch.AddRange(selectedNodes.Where(x => x.ComparisonResult != null && x.ComparisonResult.ConflictType == ConflictType.Conflict && !(x is ISupportConditionalResolving && !((ISupportConditionalResolving)x).IsConflictResolvingEnabled)).Cast<MemberItemNode>());
+            nodesThatMatch.AddRange(selectedNodes.Where(IsResolvableConflict).Cast<MemberItemNode>());
 
             if (nodesThatMatch.Count > 0)
             {
@@ -457,6 +455,17 @@ namespace SourceCode.Management.Controls
                     yield return Tuple.Create(string.Format(Resources.ActionUseExisting, itemType), ConflictAction.UseExisting, Resources.ActionUseExisting);
                 }
             }
+        }
+
+        /// <summary>
+        /// True when the node has a Conflict result and, if it supports conditional resolving, has
+        /// conflict resolving enabled.
+        /// </summary>
+        private static bool IsResolvableConflict(ModelViewNodeBase x)
+        {
+            return x.ComparisonResult != null
+                && x.ComparisonResult.ConflictType == ConflictType.Conflict
+                && !(x is ISupportConditionalResolving && !((ISupportConditionalResolving)x).IsConflictResolvingEnabled);
         }
 
         /// <summary>

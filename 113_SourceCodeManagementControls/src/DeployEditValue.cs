@@ -163,18 +163,19 @@ namespace SourceCode.Management.Controls
 
             Property p = (Property)_node.UnderlyingItem;
 
-            // Use the referenced value's type, and fall back to the property's return type when no
-            // value is set.
+            // Use the referenced value's type and value, and fall back to the property's return type
+            // and a null value when no value is set.
+            object value = null;
             if (p.Value != null)
             {
-                _dataType = p.Value.GetValueRefFromReference().DataType;
+                ValueRef valueRef = p.Value.GetValueRefFromReference();
+                _dataType = valueRef.DataType;
+                value = valueRef.Value;
             }
             else
             {
                 _dataType = p.ReturnType.DataType;
             }
-
-            object value = (p.Value != null) ? p.Value.GetValueRefFromReference().Value : null;
 
             // Must follow the _dataType assignment, since the setter writes through the
             // type-specific NewValue branch.
