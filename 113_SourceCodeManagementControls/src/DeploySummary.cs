@@ -179,8 +179,6 @@ namespace SourceCode.Management.Controls
 			if (_session.DeploymentInProgress)
 			{
 				_session.CancelDeploy();
-				if (_observerSession != null)
-					_observerSession.Dispose();
 				return false;
 			}
 			else
@@ -459,8 +457,11 @@ namespace SourceCode.Management.Controls
 				var uiService = this.GetService<IUIFrameworkService>();
 				if (uiService != null)
 					uiService.ShowError(ex, ex.Message, this);
-				SetUIState(true, DeploymentResultStatus.Fail);
-				_viewModel.RootNode.Nodes[0].StatusImage = UIModelConstants.ConflictErrorImage;
+				if (_viewModel != null)
+				{
+					SetUIState(true, DeploymentResultStatus.Fail);
+					_viewModel.RootNode.Nodes[0].StatusImage = UIModelConstants.ConflictErrorImage;
+				}
 			}
 			finally
 			{
@@ -484,20 +485,19 @@ namespace SourceCode.Management.Controls
 			// which is why SetUIState marshals itself.
 			_session.BeginDeploy();
 			_synchroniseDeployment = SyncDeployment;
-			_asyncResult = _synchroniseDeployment.BeginInvoke(null, null);
+			_asyncResult = _synchroniseDeployment.BeginInvoke(ar => { _asyncResult = ar; EndDeployment(); }, null);
 		}
 
 		private void SyncDeployment()
 		{
 			_session.SynchroniseDeployment();
-			EndDeployment();
 		}
 
 		private void EndDeployment()
 		{
 			try
 			{
-				// This runs inside the delegate that is being ended. Any exception is shown and
+				// This runs in the completion callback of the delegate. Any exception is shown and
 				// the page is set to the failed state. The subscription is always released
 				// afterwards.
 				_synchroniseDeployment.EndInvoke(_asyncResult);
