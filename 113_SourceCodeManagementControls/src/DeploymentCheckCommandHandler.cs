@@ -436,13 +436,14 @@ namespace SourceCode.Management.Controls
                                         if (refAsModelItem != null && !nodeIdsToCheck.Contains(refAsModelItem.Id))
                                             processNodeIdsToCheck.Add(refAsModelItem.Id);
 
-                                        // refAsModelItem is used here even when the null check
-                                        // above failed.
-                                        foreach (uint subscriberId in refAsModelItem.Model.GetNodeIdsSubscribedToNodeId(refAsModelItem.Id))
-                                        {
-                                            if (!nodeIdsToCheck.Contains(subscriberId))
-                                                processNodeIdsToCheck.Add(subscriberId);
-                                        }
+                                        // Subscribers are only gathered when the linked node
+                                        // exists.
+                                        if (refAsModelItem != null)
+                                            foreach (uint subscriberId in refAsModelItem.Model.GetNodeIdsSubscribedToNodeId(refAsModelItem.Id))
+                                            {
+                                                if (!nodeIdsToCheck.Contains(subscriberId))
+                                                    processNodeIdsToCheck.Add(subscriberId);
+                                            }
                                         break;
                                     }
                                 case CategoryNode categoryNode:
