@@ -6,10 +6,10 @@ namespace SourceCode.Management.Controls
     public partial class DeploymentIntentControl : UserControl
     {
         public static readonly DependencyProperty CreateNewCheckedProperty =
-            DependencyProperty.Register("CreateNewChecked", typeof(bool), typeof(DeploymentIntentControl), new PropertyMetadata(null));
+            DependencyProperty.Register("CreateNewChecked", typeof(bool), typeof(DeploymentIntentControl), new PropertyMetadata(false));
 
         public static readonly DependencyProperty UpdateCheckedProperty =
-            DependencyProperty.Register("UpdateChecked", typeof(bool), typeof(DeploymentIntentControl), new PropertyMetadata(null));
+            DependencyProperty.Register("UpdateChecked", typeof(bool), typeof(DeploymentIntentControl), new PropertyMetadata(false));
 
         private IPage _parentPage;
 
