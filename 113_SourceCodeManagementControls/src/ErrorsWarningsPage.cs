@@ -93,8 +93,9 @@ public class ErrorsWarningsPage : UserControl, IPage, IServiceProvider
 			if (node.Tag is ValidationDetailsNode)
 				strCopyToClipboard.AppendLine(((ValidationDetailsNode)node.Tag).ValidationMessage);
 		}
-		// Clipboard.SetText throws on an empty string, so copying with no validation nodes fails.
-		Clipboard.SetText(strCopyToClipboard.ToString());
+		// Clipboard.SetText throws on an empty string, so nothing is copied when there are no validation nodes.
+		if (strCopyToClipboard.Length > 0)
+			Clipboard.SetText(strCopyToClipboard.ToString());
 	}
 
 	private void OpenDetails()
