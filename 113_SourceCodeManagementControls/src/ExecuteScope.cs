@@ -128,12 +128,18 @@ namespace SourceCode.Management.Controls
             return (TValue)mappedValue;
           }
         }
+        else
+        {
+          _visited.Add(item, mapping = new Dictionary<RuntimeTypeHandle, object>());
+        }
+
+        // Cache a placeholder so a re-entrant visit of this item returns it instead of recursing.
+        mapping.Add(typeHandle, default(TValue));
       }
 
-      // The visit runs outside the lock so a recursive or concurrent visit cannot block on it. Two
-      // visits of the same item can therefore both run, and whichever stores last wins. A
-      // re-entrant visit of an item whose first visit has not yet returned finds no cached value
-      // and runs again.
+      // The visit runs outside the lock so a recursive or concurrent visit cannot block on it. A
+      // re-entrant or concurrent visit of an item whose first visit has not yet returned gets the
+      // placeholder value instead of running again.
       var returnValue = visit(item);
       lock(_visited)
       {
