@@ -54,6 +54,7 @@ namespace SourceCode.Management.Controls.Framework
                         current = null;
                         break;
                     default:
+                        current = null;
                         break;
                 }
             }
