@@ -350,6 +350,13 @@ namespace SourceCode.Management.Controls.Framework
         /// </summary>
         public void Activate()
         {
+            // A worker that has already left its loop is waited for, so it is not mistaken for a running one.
+            var oldWorker = _worker;
+            if (oldWorker != null && oldWorker != Thread.CurrentThread && Interlocked.Read(ref _cancelled) == 1)
+            {
+                oldWorker.Join();
+            }
+
             // The flags are cleared first, so IsAvailable is true for the check below.
             _isClosing = 0;
             _isClosed = 0;
@@ -361,7 +368,7 @@ namespace SourceCode.Management.Controls.Framework
 
             // A new thread is started only when the old one has stopped, which avoids having two
             // workers on the same queue.
-            if (_worker == null || _worker.ThreadState == ThreadState.Stopped)
+            if (_worker == null || !_worker.IsAlive)
             {
                 _worker = new Thread(ProcessAsyncQueue);
                 _worker.Name = "AsyncProcessor";
