@@ -9,9 +9,9 @@ namespace SourceCode.Management.Controls.Framework
     public enum UIDisplayOptions
     {
         None = 0,
-        HideToolbars = 1 << 0,
+        HideToolbars = 1 << 12,
         /// <summary>
-        /// This has the same bit as HideToolbars, so the two cannot be told apart.
+        /// Uses bit 0, which no other single option shares.
         /// </summary>
         EnableAutoParentCheck = 1 << 0,
         EnableAutoChildCheck = 1 << 2,
