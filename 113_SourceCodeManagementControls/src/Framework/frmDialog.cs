@@ -107,6 +107,7 @@ namespace SourceCode.Management.Controls.Framework
             if (_isClosing == false)
             {
                 Cancel(true);
+                e.Cancel = !_isClosing;
             }
             else
             {
