@@ -80,9 +80,9 @@ namespace SourceCode.Management.Controls
         // Gives up after 20000 ms, that is 20 seconds.
         request.Timeout = 20000;
         request.Credentials = CredentialCache.DefaultCredentials;
-        var temp = request.GetResponse() as HttpWebResponse;
         // The browser is opened only after the address answered with status OK, and only for an
         // absolute http or https address.
+        using (var temp = request.GetResponse() as HttpWebResponse)
         if (temp != null && temp.StatusCode.ToString().Equals("OK"))
         {
           Uri resourceUri;
