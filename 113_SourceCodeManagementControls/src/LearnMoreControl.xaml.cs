@@ -10,10 +10,10 @@ namespace SourceCode.Management.Controls
             DependencyProperty.Register("Description", typeof (string), typeof (LearnMoreControl), new PropertyMetadata(null));
         
         public static readonly DependencyProperty HeadingSizeProperty =
-            DependencyProperty.Register("HeadingSize", typeof(double), typeof(LearnMoreControl), new PropertyMetadata(null));
+            DependencyProperty.Register("HeadingSize", typeof(double), typeof(LearnMoreControl), new PropertyMetadata(11.0));
 
         public static readonly DependencyProperty HeadingWeightProperty =
-            DependencyProperty.Register("HeadingWeight", typeof(FontWeight), typeof(LearnMoreControl), new PropertyMetadata(null));
+            DependencyProperty.Register("HeadingWeight", typeof(FontWeight), typeof(LearnMoreControl), new PropertyMetadata(FontWeights.Normal));
 
         private IPage _parentPage;
 
