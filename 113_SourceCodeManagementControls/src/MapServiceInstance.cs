@@ -148,8 +148,14 @@ namespace SourceCode.Management.Controls
                     .GetService<IAsyncTaskManagerService>()
                     .Enqueue(QueuePriority.Normal, () =>
                     {
-                        ApplyChanges(serviceInstanceMappings);
-                        applyingChanges = false;
+                        try
+                        {
+                            ApplyChanges(serviceInstanceMappings);
+                        }
+                        finally
+                        {
+                            applyingChanges = false;
+                        }
                     });
 
                 // Finish returns only after the queued ApplyChanges has cleared the flag. DoEvents
@@ -227,27 +233,27 @@ namespace SourceCode.Management.Controls
 
                                     if (processSettingRef == null)
                                     {
-                                        // Returning false here ends the whole scan, and Finish
-                                        // goes on without checking the remaining mappings. The
-                                        // same applies to the two returns below.
-                                        return false;
+                                        // A workflow setting without a process is skipped, and
+                                        // the scan goes on with the remaining mappings. The
+                                        // same applies to the two checks below.
+                                        continue;
                                     }
 
                                     var processSetting = _session.Model.GetItem(GetItemOptions.CreateInclude(processSettingRef, GetOptionFlags.References)).Result as ComplexType;
 
                                     if (processSetting == null)
                                     {
-                                        return false;
+                                        continue;
                                     }
 
                                     sourceList = listMapping.Source.Reference.Name;
                                     targetList = listMapping.Target.Reference.Name;
 
-                                    // The check stops only when both names are empty. If just one
+                                    // This setting is skipped only when both names are empty. If just one
                                     // is empty, the comparison below is skipped.
                                     if (string.IsNullOrEmpty(sourceList) && string.IsNullOrEmpty(targetList))
                                     {
-                                        return false;
+                                        continue;
                                     }
 
                                     var cleanSourceList = ConfigureListSettingCommandHandler.GetCleanName(sourceList).Trim();
