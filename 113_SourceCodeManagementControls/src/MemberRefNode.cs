@@ -55,6 +55,7 @@ namespace SourceCode.Management.Controls
                     {
                         if (node is MemberItemNode)
                         {
+                            UnsubscribeLinkedNode();
                             _linkedNode = (ModelViewNodeBase)node;
                             break;
                         }
@@ -88,10 +89,20 @@ namespace SourceCode.Management.Controls
 
         protected override void OnDeactivate()
         {
-            // The link is cleared here but the handler and the flag stay, so the next activation
-            // does not subscribe again.
+            // The handler is detached and the link cleared here, so the next activation
+            // subscribes again.
+            UnsubscribeLinkedNode();
             _linkedNode = null;
             base.OnDeactivate();
+        }
+
+        private void UnsubscribeLinkedNode()
+        {
+            if (_linkedNode != null && _linkedNodeSubscribed)
+            {
+                _linkedNode.PropertyChanged -= OnLinkedNodePropertyChanged;
+            }
+            _linkedNodeSubscribed = false;
         }
 
         protected internal override void OnLinkedNodeAdded(ViewModelNode linkedNode)
@@ -100,6 +111,7 @@ namespace SourceCode.Management.Controls
             // link, so the same node added twice does nothing.
             if (linkedNode is MemberItemNode && ((MemberItemNode)linkedNode).CanRemove && _linkedNode != linkedNode)
             {
+                UnsubscribeLinkedNode();
                 _linkedNode = (ModelViewNodeBase)linkedNode;
 
                 if (_linkedNode != null)
@@ -202,6 +214,7 @@ namespace SourceCode.Management.Controls
 
         protected override void Dispose(bool disposing)
         {
+            UnsubscribeLinkedNode();
             _linkedNode = null;
             base.Dispose(disposing);
         }
