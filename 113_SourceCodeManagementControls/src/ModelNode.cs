@@ -165,19 +165,28 @@ namespace SourceCode.Management.Controls
                     break;
                 case NotifyCollectionChangedAction.Replace:
                     var categoryNode = Model.CreateNode(this, (INamedItem)e.NewItems[0]);
-                    // Only categories can be replaced at the root, because each root child matches
-                    // its index in Members.
+                    // Only categories can be replaced at the root; the replaced node is found by its
+                    // underlying item among the root children.
                     if (!(categoryNode is CategoryNode))
                     {
                         throw new InvalidOperationException(Resources.ReplaceNonCategoryInCategorisedView);
                     }
+                    int rootIndex = -1;
+                    for (int i = 0; i < this.Nodes.Count; i++)
+                    {
+                        if (object.Equals(((ViewModelNode)this.Nodes[i]).UnderlyingItem, e.OldItems[0]))
+                        {
+                            rootIndex = i;
+                            break;
+                        }
+                    }
                     if (categoryNode != null)
                     {
-                        this.Nodes[e.OldStartingIndex] = categoryNode;
+                        this.Nodes[rootIndex] = categoryNode;
                     }
                     else
                     {
-                        this.Nodes[e.OldStartingIndex] = null;
+                        this.Nodes[rootIndex] = null;
                     }
                     break;
                 default:
