@@ -205,8 +205,7 @@ namespace SourceCode.Management.Controls
 			_model = model;
 			_popupDialog = popupDialog;
 
-		    // This is a static event, so the handler stays attached to AnalyseCommandHandler for
-		    // as long as that class holds it.
+		    // This is a static event, so the handler is detached again in Dispose.
 		    AnalyseCommandHandler.BusyAnalysingChanged += BusyAnalysingChanged;
         }
         
@@ -2238,6 +2237,8 @@ namespace SourceCode.Management.Controls
 	            {
 	                _menuCommandService.Dispose();
 	            }
+
+	            AnalyseCommandHandler.BusyAnalysingChanged -= BusyAnalysingChanged;
 
 	            if (components != null)
 	            {
