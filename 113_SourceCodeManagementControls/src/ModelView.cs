@@ -153,8 +153,7 @@ namespace SourceCode.Management.Controls
                                                      // Walks to the topmost base type, so complex types
                                                      // under the uncategorised node group by root type
                                                      // rather than sorting flat. A type with no BaseType
-                                                     // leaves this null, and the Name access below would
-                                                     // throw.
+                                                     // leaves this null and is treated as its own root.
                                                      while (typeRefX != null && typeRefX.BaseType != null)
                                                        typeRefX = typeRefX.BaseType;
                                                      var typeRefY = ((ComplexType) y.UnderlyingItem).BaseType;
@@ -164,7 +163,9 @@ namespace SourceCode.Management.Controls
                                                      // Types that share a root compare equal here, so
                                                      // their relative order is whatever the sort leaves,
                                                      // with no name tiebreak.
-                                                     return typeRefX.Name.CompareTo(typeRefY.Name);
+                                                     var rootNameX = (typeRefX != null) ? typeRefX.Name : ((ComplexType) x.UnderlyingItem).Name;
+                                                     var rootNameY = (typeRefY != null) ? typeRefY.Name : ((ComplexType) y.UnderlyingItem).Name;
+                                                     return rootNameX.CompareTo(rootNameY);
                                                    }
                                                                     
                                                    var result = ((ModelViewNodeBase)x).SortingPriority.CompareTo(((ModelViewNodeBase) y).SortingPriority);
