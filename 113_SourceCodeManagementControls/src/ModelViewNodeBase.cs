@@ -104,7 +104,7 @@ namespace SourceCode.Management.Controls
             && result != null
             && result.Type == ValidationResultType.Error
             && result.ConflictType == ConflictType.RequiredTarget
-            && result.Status != ComparisonResultStatus.None)
+            && result.Status == ComparisonResultStatus.MissingTarget)
             {
                 IncrementParentDirectErrorCount();
 
@@ -129,7 +129,7 @@ namespace SourceCode.Management.Controls
             if (disposing)
             {
                 _validationResults = null;
-                ComparisonResult = null;
+                SetComparisonResult(null);
             }
             base.Dispose(disposing);
         }
@@ -793,7 +793,7 @@ namespace SourceCode.Management.Controls
                         }
                         else
                         {
-                            Nodes[e.OldStartingIndex] = null;
+                            Nodes.RemoveAt(e.OldStartingIndex);
                         }
 
                         return;
