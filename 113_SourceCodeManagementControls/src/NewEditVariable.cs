@@ -306,8 +306,11 @@ namespace SourceCode.Management.Controls
                 }
 
                 if (_variable == null)
+                {
                     _variable = new Variable(txtName.Text, variableNS,
                                              new TypeRef((DataType)cbTypes.SelectedValue), valref);
+                    _variable.Description = txtDescription.Text;
+                }
                 else
                 {
                     _variable.Description = txtDescription.Text;
