@@ -623,8 +623,8 @@ namespace SourceCode.Management.Controls
 
 		/// <summary>
 		/// Resolves every item to a ComplexType and expands categories. All changes go into one
-		/// changeset against the model of the first item, so every selected item is assumed to
-		/// share that model.
+		/// changeset against the model of the first item that has a model, so every selected item
+		/// is assumed to share that model.
 		/// </summary>
 		protected void ExecuteOnItems(IList<ViewModelNode> items, Action<ComplexType> operation)
 		{
@@ -632,7 +632,11 @@ namespace SourceCode.Management.Controls
 			{
 				return;
 			}
-			var model = ((IModelItem)items.First().UnderlyingItem).Model;
+			var model = items.Select(x => ((IModelItem)x.UnderlyingItem).Model).FirstOrDefault(x => x != null);
+			if (model == null)
+			{
+				return;
+			}
 			var list = new List<ComplexType>();
 			var list2 = new List<ComplexType>();
 			foreach (var item in items)
