@@ -60,9 +60,9 @@ namespace SourceCode.Management.Controls
 
             if (node != null)
             {
-                // Names and types compare exactly but the value ignores case; a null value on
-                // either node throws here.
-                return Name.Equals(node.Name) && Type.Equals(node.Type) && _value.Equals(node.Value.ToString(), StringComparison.OrdinalIgnoreCase);
+                // Names and types compare exactly but the value ignores case; two null values
+                // are equal.
+                return Name.Equals(node.Name) && Type.Equals(node.Type) && string.Equals(_value, node.Value == null ? null : node.Value.ToString(), StringComparison.OrdinalIgnoreCase);
             }
 
             return false;
