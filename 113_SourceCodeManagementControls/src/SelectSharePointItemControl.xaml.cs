@@ -91,9 +91,9 @@ namespace SourceCode.Management.Controls
             {
                 SelectedSharePointTreeItem = (TreeItem)e.NewValue;
             }
-            // BeginInvoke runs the handlers asynchronously on a thread-pool thread, so subscribers
-            // must not touch UI elements directly.
-            ItemSelected?.BeginInvoke(this, e, null, null);
+            // The handlers run synchronously on the UI thread, so subscribers
+            // may touch UI elements directly.
+            ItemSelected?.Invoke(this, e);
         }
 
 
@@ -151,7 +151,7 @@ namespace SourceCode.Management.Controls
                 if (SelectedSharePointTreeItem == viewModel && textBlock.Text.Equals(
                     SelectedSharePointTreeItem.InfoItem.DisplayName, StringComparison.OrdinalIgnoreCase))
                 {
-                    ItemSelected?.BeginInvoke(this, new RoutedPropertyChangedEventArgs<object>(null, viewModel), null, null);
+                    ItemSelected?.Invoke(this, new RoutedPropertyChangedEventArgs<object>(null, viewModel));
                 }
             }
         }
