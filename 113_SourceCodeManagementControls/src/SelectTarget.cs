@@ -397,7 +397,7 @@ namespace SourceCode.Management.Controls
             }
             else
             {
-                _possibleSelections = FindRelatedItems().OfType<MemberRefBase>();
+                _possibleSelections = (FindRelatedItems() ?? Enumerable.Empty<TypedItemRefBase>()).OfType<MemberRefBase>();
                 LoadFlatListForm(_possibleSelections);
                 sbSearchBox.Visible = true;
             }
