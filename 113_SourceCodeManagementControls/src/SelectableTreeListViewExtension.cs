@@ -61,8 +61,8 @@ namespace SourceCode.Management.Controls
         private static bool TrySelectItem(TreeViewItem itemContainer, TreeItem item, string name)
         {
             var selected = false;
-            // A null container here would throw once the names match.
-            if (item.Name.Equals(name, StringComparison.OrdinalIgnoreCase))
+            // A null container has nothing to select yet, so the item is skipped.
+            if (itemContainer != null && item.Name.Equals(name, StringComparison.OrdinalIgnoreCase))
             {
                 itemContainer.Dispatcher.Invoke((Action)(() => itemContainer.IsSelected = true));
                 selected = true;
