@@ -175,10 +175,18 @@ namespace SourceCode.Management.Controls
                 // Status moves to Checking at once, but the real comparison only runs through
                 // SetCheckStatus().
                 SetCheckStatus(CheckStatusEnum.Checking);
+                SetCheckStatus();
                 // BeginInvoke raises the event asynchronously on a thread-pool thread, so
                 // subscribers must not assume the UI thread or that they finish before this setter
                 // returns.
-                TargetServiceInstanceSelected?.BeginInvoke(this, EventArgs.Empty, null, null);
+                EventHandler selected = TargetServiceInstanceSelected;
+                if (selected != null)
+                {
+                    foreach (EventHandler handler in selected.GetInvocationList())
+                    {
+                        handler.BeginInvoke(this, EventArgs.Empty, null, null);
+                    }
+                }
                 NotifyPropertyChanged("Target");
             }
         }
@@ -195,9 +203,10 @@ namespace SourceCode.Management.Controls
                 return;
             }
 
-            // With no target there is nothing to compare, so the previous check status is kept.
+            // With no target there is nothing to compare, so the check status is Action.
             if (Target == null)
             {
+                SetCheckStatus(CheckStatusEnum.Action);
                 return;
             }
 
