@@ -67,7 +67,9 @@ namespace SourceCode.Management.Controls
         {
             // Hashes the same name and namespace that Equals compares. This keeps Distinct and
             // dictionary lookups consistent with Equals.
-            return AdvancedMath.CalculateHashCode(new object[] { this.Reference.Name, this.Reference.Namespace });
+            return AdvancedMath.CalculateHashCode(new object[] {
+                this.Reference.Name == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(this.Reference.Name),
+                this.Reference.Namespace == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(this.Reference.Namespace) });
         }
         #endregion
 
