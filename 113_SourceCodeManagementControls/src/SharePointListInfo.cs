@@ -50,9 +50,8 @@ namespace SourceCode.Management.Controls
         {
             var sp = obj as SharePointListInfo;
             // A list is equal to another only when the base name and namespace match and both have
-            // equal sites. Comparing against a non-list object throws, because sp is null and
-            // sp.Site is then dereferenced.
-            return obj != null && base.Equals(obj) && sp.Site.Equals(this.Site);
+            // equal sites. Comparing against a non-list object returns false.
+            return sp != null && base.Equals(obj) && sp.Site.Equals(this.Site);
         }
 
 
