@@ -27,7 +27,7 @@ namespace SourceCode.Management.Controls
 		protected internal override void CheckVisibility()
 		{
 			var link = this.UnderlyingItem as MemberRefBase;
-			if (link != null && this.Model.CompareContext == null)
+			if (link != null && this.Model != null && this.Model.CompareContext == null)
 			{
 				if (this.Parent is SmartObjectNode || this.Parent is SmartObjectNodeRef)
 				{
