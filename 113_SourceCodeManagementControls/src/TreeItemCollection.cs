@@ -38,7 +38,7 @@ namespace SourceCode.Management.Controls
             if (Items.Contains(item) == false)
             {
                 item.Parent = _owner;
-                Items.Add(item);
+                base.Add(item);
             }
         }
     }
