@@ -24,9 +24,13 @@ namespace SourceCode.Management.Controls
 
         public int GetHashCode(TypeRef obj)
         {
-            // Equal references must hash alike; this hashes the raw strings, so values differing
-            // only in case can hash differently.
-            return AdvancedMath.CalculateHashCode(obj.Name, obj.DisplayName, obj.Namespace);
+            // Equal references must hash alike; the strings are case-folded before hashing.
+            return AdvancedMath.CalculateHashCode(Fold(obj.Name), Fold(obj.DisplayName), Fold(obj.Namespace));
+        }
+
+        private static string Fold(string value)
+        {
+            return value == null ? null : value.ToUpperInvariant();
         }
 
         #endregion
