@@ -128,15 +128,25 @@ namespace SourceCode.Management.Controls
 						Nodes.Add(addNode);
 					break;
 				case NotifyCollectionChangedAction.Replace:
-					// A replacement that creates no node leaves a null entry at the old index,
-					// which keeps indexes aligned with the model.
+					// The old node is found by its item, since category members have no node here
+					// and model indexes do not match node indexes; a replacement that creates no
+					// node removes the old one.
 					ViewModelNode replaceNode = Model.CreateNode(this, (INamedItem)e.NewItems[0]);
+					int oldIndex = -1;
+					for (int i = 0; i < Nodes.Count; i++)
+						if (Equals(Nodes[i].UnderlyingItem, e.OldItems[0]))
+							oldIndex = i;
 					if (replaceNode is CategoryNode)
 						throw new InvalidOperationException(Res.ReplaceCategoryInUncategorisedView);
 					else if (replaceNode != null)
-						this.Nodes[e.OldStartingIndex] = replaceNode;
-					else
-						this.Nodes[e.OldStartingIndex] = null;
+					{
+						if (oldIndex >= 0)
+							this.Nodes[oldIndex] = replaceNode;
+						else
+							Nodes.Add(replaceNode);
+					}
+					else if (oldIndex >= 0)
+						Nodes.Remove(Nodes[oldIndex]);
 					break;
 				default:
 					base.OnModelItemCollectionChanged(sender, e);
