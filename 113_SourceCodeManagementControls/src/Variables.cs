@@ -204,7 +204,7 @@ namespace SourceCode.Management.Controls
 					var item = new ListViewItem(new string[]
 					{
 						newVar.Name, GetNameFromReturnTypeName(newVar.ReturnType.Name),
-						newVar.Value.GetValueRefFromReference().Value.ToString(),
+						newVar.Value != null ? newVar.Value.GetValueRefFromReference().Value.ToString() : string.Empty,
 						string.Format(Resources.VariablesUsedBy, val.Count().ToString())
 					});
 
@@ -254,7 +254,7 @@ namespace SourceCode.Management.Controls
 					// Only the name, value and tag are refreshed. The type and Used by cells keep
 					// their earlier text.
 					lvItem.SubItems[0].Text = sc.Variable.Name;
-					lvItem.SubItems[2].Text = sc.Variable.Value.GetValueRefFromReference().Value.ToString();
+					lvItem.SubItems[2].Text = sc.Variable.Value != null ? sc.Variable.Value.GetValueRefFromReference().Value.ToString() : string.Empty;
 					lvItem.Tag = sc.Variable;
 				}
 
