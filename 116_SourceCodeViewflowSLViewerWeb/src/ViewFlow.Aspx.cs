@@ -33,7 +33,7 @@ namespace SourceCode.Viewflow.SLViewer.Web
                 ViewType.Value = Request.QueryString["ViewTypeName"];
 
             string tmp = Request.Url.AbsoluteUri.Replace(Request.Url.AbsolutePath, String.Empty);
-            tmp = tmp.Replace("?" + Server.UrlDecode(this.Page.Request.QueryString.ToString()), "") + Request.Url.AbsolutePath.Replace(Request.Url.Segments[Request.Url.Segments.Length - 1], String.Empty);
+            tmp = tmp.Replace("?" + Request.Url.Query.TrimStart('?'), "") + Request.Url.AbsolutePath.Replace(Request.Url.Segments[Request.Url.Segments.Length - 1], String.Empty);
             WebSiteUrl.Value = tmp;
             WebServiceURL.Value = tmp + "WSViewFlow.asmx";
             ViewFlowRefreshTime.Value = ConfigurationManager.AppSettings["ViewFlowRefreshTime"];
