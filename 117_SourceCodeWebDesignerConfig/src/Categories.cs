@@ -125,10 +125,10 @@ namespace SourceCode.WebDesigner.Config {
                 rootAssetItem.Add(CreateAsset(cat.Name, cat.Name, cat.Id.ToString(), AssetItemTypes.category));
 
                 // Walks up parent links, prepending each ancestor, so the list reads from the top
-                // down. The loop stops at the first category whose parent id is 1, which means
-                // category 1 itself is never added. First() throws if a parent id is missing from
-                // the loaded set.
-                while (cat.ParentCatId != 1) {
+                // down. The loop stops at the first category whose parent id is 1 or not positive,
+                // which means category 1 itself is never added. First() throws if a parent id is
+                // missing from the loaded set.
+                while (cat.ParentCatId > 0 && cat.ParentCatId != 1) {
                     cat = categories.Categories.Where(x => x.Id.Equals(cat.ParentCatId)).First();
                     rootAssetItem.Insert(0, CreateAsset(cat.Name, cat.Name, cat.Id.ToString(), AssetItemTypes.category));
                 }
