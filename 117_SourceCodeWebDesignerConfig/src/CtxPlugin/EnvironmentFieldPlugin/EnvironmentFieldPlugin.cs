@@ -34,7 +34,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.EnvironmentFieldPlugin
 
             List<CategoryHash> allCategoryHashes = new List<CategoryHash>();
 
-            List<int> allCategoryIds = new List<int>();
+            List<string> allCategoryIds = new List<string>();
 
             VariantListCollection<EnvironmentItem> removeItems = new VariantListCollection<EnvironmentItem>();
 
@@ -129,7 +129,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.EnvironmentFieldPlugin
                                     // these ids decide which caller categories survive the removal
                                     // pass.
                                     if (hashes.ContainsKey(itemById.FieldName))
-                                        allCategoryIds.Add(hashes[itemById.FieldName]);
+                                        allCategoryIds.Add(itemById.FieldName);
                                 }
                                 // A field is skipped only when both the type id and the name "MAIL
                                 // SERVER" match; either one alone still lists the field.
@@ -176,13 +176,12 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.EnvironmentFieldPlugin
                     }
                 }
 
-                // Any caller category whose hash value was not collected above is reported for
+                // Any caller category whose name was not collected above is reported for
                 // removal, by name only.
                 foreach (KeyValuePair<string, int> keyValuePair in hashes)
                 {
-                    // Matching is by hash value, not name, so two categories sharing a hash value
-                    // stand or fall together.
-                    if (!allCategoryIds.Contains(keyValuePair.Value))
+                    // Matching is by name, so each category stands or falls on its own.
+                    if (!allCategoryIds.Contains(keyValuePair.Key))
                     {
                         EnvironmentItem environmentItem = new EnvironmentItem()
                         {
