@@ -111,9 +111,8 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.FormsControlsPlugin
             ItemProviderResult<FormsControlItem> result = new ItemProviderResult<FormsControlItem>();
             result.update = item;
 
-            // Serializes the root item directly, whereas the other two methods serialize the
-            // wrapping result.
-            return general.SerializeObject(item);
+            // Serializes the wrapping result, as the other two methods do.
+            return general.SerializeObject(result);
         }
 
         /// <summary>
@@ -216,7 +215,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.FormsControlsPlugin
 
                                         if (view.XPathSelectElement("Items") != null)
                                         {
-                                            foreach (XElement control in view.XPathSelectElement("Item/Items").Elements())
+                                            foreach (XElement control in view.XPathSelectElement("Items").Elements())
                                             {
                                                 // ItemType is compared in lower case, so any casing
                                                 // of "control" matches. A ControlType value that
