@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using SourceCode.Forms.Authoring;
@@ -127,6 +128,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.FormsPlugin
                             var xml = XElement.Parse(collection.ToXml());
                             if (xml.XPathSelectElement("Item/Items") != null)
                             {
+                                var viewItems = new List<FormsItem>();
                                 // Loop around Views
                                 foreach (var xElement in xml.XPathSelectElement("Item/Items").Elements())
                                 {
@@ -144,6 +146,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.FormsPlugin
                                         };
 
                                         subItem = viewItem;
+                                        viewItems.Add(viewItem);
 
                                         // First do Sources
                                         using (var view = new View(formsManager.GetViewDefinition(Guid.Parse(xElement.Attribute("Guid").Value))))
@@ -171,8 +174,10 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.FormsPlugin
 
 
                                 // Now do the form controls
+                                var viewIndex = 0;
                                 foreach (var xElement in xml.XPathSelectElement("Item/Items").Elements())
                                 {
+                                    subItem = viewItems[viewIndex++];
                                     // Each view element is expected to have an Items child.
                                     // XPathSelectElement returns null when it is absent, and
                                     // calling Elements on that null throws.
@@ -208,9 +213,9 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.FormsPlugin
                                         }
                                     }
                                 }
-                                if (subItem != null)
+                                foreach (var viewItem in viewItems)
                                 {
-                                    mainItem.items.Add(subItem);
+                                    mainItem.items.Add(viewItem);
                                 }
                             }
                         }
