@@ -42,7 +42,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.InlineFunctionPlugin
         private CtxPluginException exception = new CtxPluginException();
         private Dictionary<string, int> dbDictionary = new Dictionary<string, int>();
         private Dictionary<string, int> inputDictionary = new Dictionary<string, int>();
-        private List<int> removedInputs = new List<int>();
+        private List<string> removedInputs = new List<string>();
         private List<CategoryHash> listOfHasedToAddToDB = new List<CategoryHash>();
         private VariantListCollection<InlineFunctionItem> itemsToRemove = new VariantListCollection<InlineFunctionItem>();
         
@@ -137,11 +137,11 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.InlineFunctionPlugin
                     savedFunctionsItem.checksum = newChecksum;
                     customFunctionTypes.Add(savedFunctionsItem);
                 }
-                // The browser's SavedFunctions checksum is marked as handled whether or not the
+                // The browser's SavedFunctions category is marked as handled whether or not the
                 // item was resent, so it is not queued for removal below.
                 if (inputDictionary.ContainsKey("SavedFunctions"))
                 {
-                   removedInputs.Add(inputDictionary["SavedFunctions"]);
+                   removedInputs.Add("SavedFunctions");
                 }
 
                 // This will check to see if there are new hashes to add to the database
@@ -181,20 +181,18 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.InlineFunctionPlugin
                     InlineFunctionItem linq = InlineFunctionItem;
                     customFunctionTypes.Add(linq);
                 }
-                // Marks the browser's Expression checksum as handled so the loop below keeps it.
+                // Marks the browser's Expression category as handled so the loop below keeps it.
                 if (inputDictionary.ContainsKey("Expression"))
                 {
-                    removedInputs.Add(inputDictionary["Expression"]);
+                    removedInputs.Add("Expression");
                 }
 
                 //This will remove the dlls that do not have a match in the database
                 foreach (KeyValuePair<string, int> key in inputDictionary)
                 {
-                    // Entries are matched by checksum value, not by category name. A browser
-                    // category whose checksum equals that of any handled category (for example
-                    // another category also stored with checksum 0) counts as handled and is not
-                    // sent for removal.
-                    if (!removedInputs.Contains(key.Value))
+                    // Entries are matched by category name, so a browser category counts as
+                    // handled only when that category itself was handled above.
+                    if (!removedInputs.Contains(key.Key))
                     {
                         InlineFunctionItem itmRemove = new InlineFunctionItem();
                         itmRemove.name = key.Key;
@@ -486,8 +484,12 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.InlineFunctionPlugin
                                 }
                                 else if (inputDictionary.ContainsKey(catName))
                                 {
-                                    removedInputs.Add(inputDictionary[catName]);
+                                    removedInputs.Add(catName);
                                 }
+                            }
+                            else
+                            {
+                                removedInputs.Add(catName);
                             }
                         }
                     }
