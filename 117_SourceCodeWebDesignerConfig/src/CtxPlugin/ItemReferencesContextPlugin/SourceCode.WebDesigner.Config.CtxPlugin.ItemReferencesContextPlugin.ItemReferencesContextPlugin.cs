@@ -151,6 +151,10 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.ItemReferencesContextPlugin
       {
         return exception.BuildErrorFromException(e);
       }
+      finally
+      {
+        _smartObjectClientServer = null;
+      }
 
       return general.SerializeObject(result);
     }
@@ -211,8 +215,8 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.ItemReferencesContextPlugin
                   type = propertyType,
                   defaultType = propertyType
                 };
+                head.items.Add(field);
               }
-              head.items.Add(field);
               if (propertyType == SmartObjectItemTypes.MemoFile)
               {
                 field.items = CreateFileProperties(propName, propDisplayName, PropertyType.Image, methodSystemName, smoSystemName);
