@@ -66,6 +66,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.SmartFormsPlugin
                                     item.name = form.Name;
                                     item.title = form.DisplayName;
                                     item.formGuid = form.Guid.ToString();
+                                    category.items.Add(item);
                                 }
                                 addedFormGuids.Add(singleFormGuid);
                             }
@@ -148,6 +149,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.SmartFormsPlugin
                                                 subItem.name = smo.Name;
                                                 subItem.title = smo.Metadata.DisplayName;
                                                 subItem.smoGuid = smo.Guid.ToString();
+                                                category.items.Add(subItem);
                                             }
                                         }
                                     }
@@ -224,38 +226,38 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.SmartFormsPlugin
                                 }
                             }
                             category.items.Add(methodItem);
+                        }
 
-                            //Only support read as a smartobject also supports create and delete
-                            foreach (var m in smartObject.Methods)
+                        //Only support read as a smartobject also supports create and delete
+                        foreach (var m in smartObject.Methods)
+                        {
+                            // Only methods of the Read type are listed here. Other method
+                            // types are passed over.
+                            if (m.Type == MethodType.Read)
                             {
-                                // Only methods of the Read type are listed here. Other method
-                                // types are passed over.
-                                if (m.Type == MethodType.Read)
+                                var readMethodSubItem = new SmartFormsItem();
+                                readMethodSubItem.name = m.Name;
+                                readMethodSubItem.title = m.Metadata.DisplayName;
+                                // Each read method gets its own node, added once its
+                                // properties have been read.
+                                methodItem = readMethodSubItem;
+
+                                foreach (var rp in m.ReturnProperties)
                                 {
-                                    var readMethodSubItem = new SmartFormsItem();
-                                    readMethodSubItem.name = m.Name;
-                                    readMethodSubItem.title = m.Metadata.DisplayName;
-                                    // If the object has several read methods, only the last one
-                                    // remains in methodItem when the node is added below.
-                                    methodItem = readMethodSubItem;
-
-                                    foreach (var rp in m.ReturnProperties)
+                                    var propertyType = rp.Type;
+                                    string sType = propertyType.ToString().ToLower();
+                                    if (sType != "file" && sType != "image") // Exclude file and image types where inline btns are not supported.
                                     {
-                                        var propertyType = rp.Type;
-                                        string sType = propertyType.ToString().ToLower();
-                                        if (sType != "file" && sType != "image") // Exclude file and image types where inline btns are not supported.
-                                        {
-                                            var propertySubItem = new SmartFormsItem();
-                                            propertySubItem.name = rp.Name;
-                                            propertySubItem.title = rp.Metadata.DisplayName;
-                                            propertyItem = propertySubItem;
+                                        var propertySubItem = new SmartFormsItem();
+                                        propertySubItem.name = rp.Name;
+                                        propertySubItem.title = rp.Metadata.DisplayName;
+                                        propertyItem = propertySubItem;
 
-                                            methodItem.items.Add(propertyItem);
-                                        }
+                                        methodItem.items.Add(propertyItem);
                                     }
                                 }
+                                category.items.Add(methodItem);
                             }
-                            category.items.Add(methodItem);
                         }
                     }
 
