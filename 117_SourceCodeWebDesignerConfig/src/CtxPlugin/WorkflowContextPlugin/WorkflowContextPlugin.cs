@@ -24,7 +24,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.WorkflowContextPlugin
         /// </summary>
         public string GetList(string hostEnvironment, string hashesString)
         {
-            var usedCatHashs = new List<int>();
+            var usedCatHashs = new List<string>();
             var missingCatHashs = new List<CategoryHash>();
             // The environment id is needed only when a stored hash is missing; it is fetched again
             // at each such point.
@@ -169,11 +169,11 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.WorkflowContextPlugin
                 rootItem.items.Add(wfCat);
             }
 
-            // The client's own hash is recorded whether or not the category was rebuilt. That
+            // The client's category name is recorded whether or not the category was rebuilt. That
             // keeps the entry out of the removal pass below.
             if (webHashTable.ContainsKey("Workflow"))
             {
-                usedCatHashs.Add(webHashTable["Workflow"]);
+                usedCatHashs.Add("Workflow");
             }
 
             // Process Workflow Originator Context
@@ -217,7 +217,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.WorkflowContextPlugin
 
             if (webHashTable.ContainsKey("WorkflowOriginator"))
             {
-                usedCatHashs.Add(webHashTable["WorkflowOriginator"]);
+                usedCatHashs.Add("WorkflowOriginator");
             }
 
             // Process Workflow Originator Manager Context
@@ -257,7 +257,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.WorkflowContextPlugin
 
             if (webHashTable.ContainsKey("OriginatorManager"))
             {
-                usedCatHashs.Add(webHashTable["OriginatorManager"]);
+                usedCatHashs.Add("OriginatorManager");
             }
 
             // Process Workflow Step Context
@@ -333,7 +333,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.WorkflowContextPlugin
 
             if (webHashTable.ContainsKey("Step"))
             {
-                usedCatHashs.Add(webHashTable["Step"]);
+                usedCatHashs.Add("Step");
             }
 
             // Process Workflow TaskUser Context
@@ -377,7 +377,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.WorkflowContextPlugin
 
             if (webHashTable.ContainsKey("TaskUser"))
             {
-                usedCatHashs.Add(webHashTable["TaskUser"]);
+                usedCatHashs.Add("TaskUser");
             }
 
             // Process Workflow Task Context
@@ -493,7 +493,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.WorkflowContextPlugin
 
             if (webHashTable.ContainsKey("Task"))
             {
-                usedCatHashs.Add(webHashTable["Task"]);
+                usedCatHashs.Add("Task");
             }
 
             // Process Workflow MultiStep Context
@@ -534,7 +534,7 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.WorkflowContextPlugin
 
             if (webHashTable.ContainsKey(catName))
             {
-                usedCatHashs.Add(webHashTable[catName]);
+                usedCatHashs.Add(catName);
             }
   
             // if it doesnt exist go ahead and create our categories
@@ -566,13 +566,12 @@ namespace SourceCode.WebDesigner.Config.CtxPlugin.WorkflowContextPlugin
 
             // work out missing categories
             var remove = new VariantListCollection<WorkflowContextItem>();
-            // A client entry is marked for removal when its hash value is not in usedCatHashs. The
-            // test is on values, not names, so any client entry whose number equals that of a
-            // category sent for a known name is kept. For example, if the client sent {Workflow:
-            // 4, Old: 9}, "Old" is removed. If it sent {Workflow: 4, Old: 4}, nothing is removed.
+            // A client entry is marked for removal when its category name is not in usedCatHashs.
+            // The test is on names, not values. For example, if the client sent {Workflow: 4,
+            // Old: 9} or {Workflow: 4, Old: 4}, "Old" is removed.
             foreach (KeyValuePair<string, int> key in webHashTable)
             {
-                if (!usedCatHashs.Contains(key.Value))
+                if (!usedCatHashs.Contains(key.Key))
                 {
                     // A removal entry carries only the category name; the client matches on that.
                     var keyValuePair = new WorkflowContextItem { name = key.Key };
