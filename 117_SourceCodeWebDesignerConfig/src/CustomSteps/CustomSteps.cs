@@ -214,7 +214,7 @@ namespace SourceCode.WebDesigner.Config.CustomSteps
                 //Anything that was in the list. Should contain only Categories that were created.
                 if (categoryList.Count > 0)
                 {
-                    RollbackCategories(categoryList, customStep.Name);
+                    RollbackCategories(categoryList, stepGuid.ToString());
                 }
 
                 // Rethrowing with "throw ex" resets the stack trace to this method.
@@ -223,6 +223,8 @@ namespace SourceCode.WebDesigner.Config.CustomSteps
 
 
             //Create Designer stuff
+            try
+            {
             using (var dac = _dacSettingsWorkflowDesignerSql.Create())
             {
                 var designerStepCategoryId = -1;
@@ -239,6 +241,20 @@ namespace SourceCode.WebDesigner.Config.CustomSteps
 
                     trans.Commit();
                 });
+            }
+            }
+            catch
+            {
+                // Undo the authorization object and category work done above so nothing is left
+                // behind when the designer rows could not be written.
+                if (authObject != null)
+                {
+                    RollbackAuthorization(authObject);
+                }
+
+                RollbackCategories(categoryList, stepGuid.ToString());
+
+                throw;
             }
         }
 
@@ -863,23 +879,19 @@ namespace SourceCode.WebDesigner.Config.CustomSteps
         /// Pop removes categories in reverse creation order, child before parent, so no parent is
         /// deleted while it still holds a child created in this save.
         /// </summary>
-        private void RollbackCategories(Stack<Category> categories, string customStepName)
+        private void RollbackCategories(Stack<Category> categories, string stepData)
         {
-            if (categories.Count > 0)
+            var catServer = ServerConnectionClass.GetBaseApi<CategoryServer>();
+            using (catServer.Connection)
             {
-                var catServer = ServerConnectionClass.GetBaseApi<CategoryServer>();
-                using (catServer.Connection)
-                {
-                    var category = categories.Peek();
-                    // Category data is removed by step name before the categories, so the leaf is
-                    // empty when it is deleted.
-                    catServer.DeleteCategoryData(customStepName, CategoryServer.dataType.XML);
+                // The step's category data (its Guid) is removed before the categories, so
+                // the leaf is empty when it is deleted.
+                catServer.DeleteCategoryData(stepData, CategoryServer.dataType.XML);
 
-                    while (categories.Count > 0)
-                    {
-                        var cat = categories.Pop();
-                        catServer.DeleteCategory(cat);
-                    }
+                while (categories.Count > 0)
+                {
+                    var cat = categories.Pop();
+                    catServer.DeleteCategory(cat);
                 }
             }
         }
