@@ -115,10 +115,9 @@ namespace SourceCode.WebDesigner.Config.CustomSteps
             //Solves the case in which the styles are written in class style section, so first copies to inline section and then remove the class style section
             CopyStylesInline(svgElements);
 
-            // This selects every text node, not just comments (comments are already dropped by
-            // IgnoreComments). Element text such as text content is removed as well, including
-            // CDATA, since XCData derives from XText.
-            var comments = xDoc.DescendantNodes().OfType<XText>();
+            // This selects only comment nodes (comments are normally already dropped by
+            // IgnoreComments). Element text such as text content is kept.
+            var comments = xDoc.DescendantNodes().OfType<XComment>();
             comments?.Remove();
 
             //Remove inline width and height elements from root svg element
@@ -194,9 +193,9 @@ namespace SourceCode.WebDesigner.Config.CustomSteps
             {
                 foreach (var classElement in classElements)
                 {
-                    // This is a case-insensitive substring test on the whole class attribute. Key
-                    // "cls-1" also matches class "cls-10", so that element receives both styles.
-                    if (classElement.Attribute("class").Value.ToUpper().Contains(style.Key.ToUpper()))
+                    // This is a case-insensitive test against each whitespace-separated class name,
+                    // so key "cls-1" does not match class "cls-10".
+                    if (classElement.Attribute("class").Value.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Any(c => string.Equals(c, style.Key, StringComparison.OrdinalIgnoreCase)))
                     {
                         string classStyle = "";
 
