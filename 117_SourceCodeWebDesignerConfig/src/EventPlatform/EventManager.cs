@@ -91,16 +91,7 @@ namespace SourceCode.WebDesigner.Config.EventPlatform
             {
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-                HttpResponseMessage result = null;
-
-                try
-                {
-                    result = this.Http.PutAsync(uri, content, EntityTagHeaderValue.Any).Result;
-                }
-                catch (Exception ex)
-                {
-                    var e = ex.Message;
-                }
+                HttpResponseMessage result = this.Http.PutAsync(uri, content, EntityTagHeaderValue.Any).Result;
 
                 return new SubscriptionResult()
                 {
@@ -209,7 +200,8 @@ namespace SourceCode.WebDesigner.Config.EventPlatform
                     break;
                 }
             }
-            handler.ClientCertificates.Add(cert);
+            if (cert != null)
+                handler.ClientCertificates.Add(cert);
 
             // Every request asks for JSON and times out after 30 seconds.
             var client2 = new HttpClient(handler)
