@@ -51,7 +51,7 @@ namespace SourceCode.WebDesigner.Config.EventPlatform
         }
 
         /// <summary>
-        /// Also needs an absolute requestUri. The etag is sent as If-None-Match, as in PutAsync.
+        /// Also needs an absolute requestUri. The etag is sent as If-Match.
         /// </summary>
         public Task<HttpResponseMessage> DeleteAsync(string requestUri, EntityTagHeaderValue etag = null)
         {
@@ -61,7 +61,7 @@ namespace SourceCode.WebDesigner.Config.EventPlatform
                 RequestUri = new Uri(requestUri)
             };
             if (etag != null)
-                message.Headers.IfNoneMatch.Add(etag);
+                message.Headers.IfMatch.Add(etag);
 
             return _client.SendAsync(message);
         }
