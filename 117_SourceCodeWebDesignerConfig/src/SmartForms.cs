@@ -42,10 +42,11 @@ namespace SourceCode.WebDesigner.Config
         {
             get
             {
-                // A null wrapper is fetched again here, so the using blocks below never receive an
-                // unrequested null.
+                // A null wrapper is fetched again here, from a new provider, since the provider
+                // hands out the same wrapper every time and an earlier call disposed it.
                 if (_formsManagerWrapper == null)
                 {
+                    _formsServiceProvider = null;
                     _formsManagerWrapper = FormsServiceProvider.GetService(typeof(IFormsManagerWrapper)) as IFormsManagerWrapper;
                 }
                 return _formsManagerWrapper;
@@ -63,6 +64,7 @@ namespace SourceCode.WebDesigner.Config
             {
                 using (FormsManagerWrapper.Connection)
                 {
+                    _formsManagerWrapper = null;
                     var methodProvider = new Methods(FormsServiceProvider);
                     // An Asset key must parse as an integer, or int.Parse throws FormatException;
                     // an Item key is passed through as text.
@@ -102,6 +104,7 @@ namespace SourceCode.WebDesigner.Config
             {
                 using (FormsManagerWrapper.Connection)
                 {
+                    _formsManagerWrapper = null;
                     return JsonConvert.SerializeObject(new Methods(FormsServiceProvider).GetFormContent(formId, workflowName, isStartEvent, string.IsNullOrEmpty(ruleId) ? Guid.Empty : Guid.Parse(ruleId)), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, DefaultValueHandling = DefaultValueHandling.Ignore });
                 }
             }
@@ -117,6 +120,7 @@ namespace SourceCode.WebDesigner.Config
             {
                 using (FormsManagerWrapper.Connection)
                 {
+                    _formsManagerWrapper = null;
                     return JsonConvert.SerializeObject(new Methods(FormsServiceProvider).GetFormParameters(formId), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, DefaultValueHandling = DefaultValueHandling.Ignore });
                 }
             }
@@ -132,6 +136,7 @@ namespace SourceCode.WebDesigner.Config
             {
                 using (FormsManagerWrapper.Connection)
                 {
+                    _formsManagerWrapper = null;
                     return JsonConvert.SerializeObject(new Methods(FormsServiceProvider).GetFormStates(formId), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, DefaultValueHandling = DefaultValueHandling.Ignore });
                 }
             }
@@ -150,6 +155,7 @@ namespace SourceCode.WebDesigner.Config
             {
                 using (FormsManagerWrapper.Connection)
                 {
+                    _formsManagerWrapper = null;
                     return JsonConvert.SerializeObject(new Methods(FormsServiceProvider).GetRules(formId, stateId, isStartEvent), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, DefaultValueHandling = DefaultValueHandling.Ignore });
                 }
             }
@@ -189,6 +195,7 @@ namespace SourceCode.WebDesigner.Config
             {
                 using (FormsManagerWrapper.Connection)
                 {
+                    _formsManagerWrapper = null;
                     return JsonConvert.SerializeObject(new Methods(FormsServiceProvider).GetRuleHandlersConditionsAndActions(formId, stateId, Guid.Parse(ruleId), ruleName, Guid.Parse(instanceId), fqn, isStartEvent), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, DefaultValueHandling = DefaultValueHandling.Ignore });
                 }
             }
@@ -208,6 +215,7 @@ namespace SourceCode.WebDesigner.Config
             {
                 using (FormsManagerWrapper.Connection)
                 {
+                    _formsManagerWrapper = null;
                     ProcessPublish xml = JsonConvert.DeserializeObject<ProcessPublish>(content);
                     new Methods(FormsServiceProvider).UpateForm(xml, ServerProvider.ConnectionClass.GetHostServerConnectionString());
                 }
@@ -227,6 +235,7 @@ namespace SourceCode.WebDesigner.Config
             {
                 using (FormsManagerWrapper.Connection)
                 {
+                    _formsManagerWrapper = null;
                     ClientEventPublish clientEventPublish = JsonConvert.DeserializeObject<ClientEventPublish>(clientEventPublishInfo);
                     new Methods(FormsServiceProvider).PublishClientEvent(clientEventPublish, ServerProvider.ConnectionClass.GetHostServerConnectionString());
                 }
@@ -242,6 +251,7 @@ namespace SourceCode.WebDesigner.Config
             {
                 using (FormsManagerWrapper.Connection)
                 {
+                    _formsManagerWrapper = null;
                     return JsonConvert.SerializeObject(new Methods(FormsServiceProvider).GetFormCategoryAndName(form), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, DefaultValueHandling = DefaultValueHandling.Ignore });
                 }
             }
@@ -272,6 +282,7 @@ namespace SourceCode.WebDesigner.Config
             {
                 using (FormsManagerWrapper.Connection)
                 {
+                    _formsManagerWrapper = null;
                     return JsonConvert.SerializeObject(new Methods(FormsServiceProvider).GetStartWorkflowForms(processName, intendedForms), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, DefaultValueHandling = DefaultValueHandling.Ignore });
                 }
             }
@@ -299,6 +310,7 @@ namespace SourceCode.WebDesigner.Config
             {
                 using (FormsManagerWrapper.Connection)
                 {
+                    _formsManagerWrapper = null;
                     new Methods(FormsServiceProvider).RemoveWorkflowIntegration(formId, Guid.Parse(actionId), Guid.Parse(stateId), deleteAction, deleteState, deleteItemReferenceMappings, workflowName);
                     return "Successful";
                 }
@@ -322,6 +334,7 @@ namespace SourceCode.WebDesigner.Config
             {
                 using (FormsManagerWrapper.Connection)
                 {
+                    _formsManagerWrapper = null;
                     var result = new Methods(FormsServiceProvider).CanIntegrateWithForm(Guid.Parse(formGuid), workflowName);
                     return result.ToString();
                 }
@@ -341,6 +354,7 @@ namespace SourceCode.WebDesigner.Config
             {
                 using (FormsManagerWrapper.Connection)
                 {
+                    _formsManagerWrapper = null;
                     var result = new Methods(FormsServiceProvider).CheckIfSharePointIntegrationExists(workflowName);
                     return result.ToString();
                 }
