@@ -168,6 +168,7 @@ namespace SourceCode.WebDesigner.Designer.Events.InfoPath
             if (e.Error != null)
             {
                 MainPage.ShowMessage(e.Error.Message, false);
+                this.StopContentLoader();
                 return;
             }
 
@@ -189,10 +190,15 @@ namespace SourceCode.WebDesigner.Designer.Events.InfoPath
                 {
                     XElement xResult = XElement.Parse(result);
                     MainPage.ShowMessage(xResult.Value, false);
+                    this.StopContentLoader();
                     return;
                 }
 
                 this.ProcessAsyncResult(result, e.UserState);
+            }
+            else
+            {
+                this.StopContentLoader();
             }
         }
 
