@@ -146,7 +146,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddDocumentRefere
                 elFieldName = MainApplication.SelectSingleNode(docInputData.Root, "/Event/EventFields/Field/Name");
 
                 //Replace the node containing the Sharepoint field filters
-                MainApplication.SelectSingleNode(docInputData.Root, "/Event/EventItemProperties/Property[Name='SPMetadataFilters']").Parent.ReplaceWith(_elRoot);
+                MainApplication.SelectSingleNode(docInputData.Root, "/Event/EventItemProperties/Property[Name='SPMetadataFilters']").ReplaceWith(_elRoot);
 
                 //Set the return one or all
                 MainApplication.SelectSingleNode(docInputData.Root, "/Event/EventItemProperties/Property[Name='ReturnOnlyFirstItem']/Value").Value = rdbOnlyFirst.IsChecked.ToString();
@@ -1057,7 +1057,8 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddDocumentRefere
             finally
             {
                 disablePanel.Visibility = Visibility.Collapsed;
-                Loader.StopAnimation();
+                if (Loader != null)
+                    Loader.StopAnimation();
                 if (elFromWebService != null)
                 {
                     elFromWebService = null;
