@@ -133,7 +133,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
                 string newContent = ("WD_" + MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value);
                 contentFieldValue.Value = newContent;
 
-                if (newContent != string.Empty && newContent != ("WD_" + MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value))
+                if (newContent != string.Empty && newContent != this.contentFieldName)
                 {
                     this._dropCheckedLines = new List<EventedList<Line>>();
                     renameContentFieldInProcess(this._activity.Lines, ("WD_" + MainApplication.SelectSingleNode(XElement.Parse(txtContentField.GetXml()), "Expression/Text").Value), this._activity.Name);
@@ -429,9 +429,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
                 if (docTemp != null)
                     docTemp = null;
 
-                // The visited list is cleared in finally after every call, including the nested
-                // ones.
-                if (this._dropCheckedLines != null)
+                // The visited list is cleared in finally once the outermost call, which added
+                // the first entry, finishes.
+                if (this._dropCheckedLines != null && this._dropCheckedLines[0] == Lines)
                     this._dropCheckedLines = null;
 
             }
@@ -966,7 +966,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
                 // The filter element read from the stored event is only parsed when it has child
                 // elements, so a new event with an empty filter leaves any earlier parsed copy in
                 // place.
-                if (_elRoot.Elements().Count() > 0)
+                if (_elRoot != null && _elRoot.Elements().Count() > 0)
                     docEventMetaDataFields = XDocument.Parse(propertyList.Single(tmp => tmp.Element("Name").Value == "SPMetadataFilters").Element("Property").ToString());
 
                 // The old filter controls are removed before the request, so a reply that fails
@@ -1054,7 +1054,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
                     else
                     {
                         // initially populate them from the source file
-                        if (_elRoot.Elements().Count() > 0)
+                        if (_elRoot != null && _elRoot.Elements().Count() > 0)
                         {
                             ObjectListBoxMetaData.PopulateSPMetadataFilters(_elRoot.Parent);
                         }
@@ -1073,7 +1073,8 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
                 // The overlay and loader are cleared in finally so the page becomes usable even
                 // after an error.
                 this.disablePanel.Visibility = System.Windows.Visibility.Collapsed;
-                Loader.StopAnimation();
+                if (Loader != null)
+                    Loader.StopAnimation();
 
                 if (root2 != null)
                     root2 = null;
