@@ -548,12 +548,13 @@ namespace SourceCode.Forms.Design.Merging.Hashing
     /// <summary>
     /// Camel-cases JSON names and leaves out the members named, matched by their C# member name.
     /// </summary>
-    public class CustomPropertiesResolver : CamelCasePropertyNamesContractResolver
+    public class CustomPropertiesResolver : DefaultContractResolver
     {
         private readonly HashSet<string> _ignoreProps;
 
         public CustomPropertiesResolver(params string[] propNamesToIgnore)
         {
+            NamingStrategy = new CamelCaseNamingStrategy { ProcessDictionaryKeys = true, OverrideSpecifiedNames = true };
             _ignoreProps = new HashSet<string>(propNamesToIgnore);
         }
 
