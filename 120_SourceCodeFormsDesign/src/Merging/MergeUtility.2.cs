@@ -1456,8 +1456,7 @@ namespace SourceCode.Forms.Design.Merging
     }
 
     /// <summary>
-    /// Depth-first search. A match found in a nested state breaks out only at its own level, so a
-    /// later sibling can overwrite the result.
+    /// Depth-first search. The first match found, at any depth, ends the search and is returned.
     /// </summary>
     private State GetState(StateCollection states, bool isBase, bool isDefault, string name)
     {
@@ -1484,6 +1483,9 @@ namespace SourceCode.Forms.Design.Merging
         }
 
         sState = GetState(state.States, isBase, isDefault, name);
+
+        if (sState != null)
+          break;
       }
 
       return sState;
