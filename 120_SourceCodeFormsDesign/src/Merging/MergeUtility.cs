@@ -1761,6 +1761,11 @@ namespace SourceCode.Forms.Design.Merging
 				}
 
 				result = GetState(state.States, isBase, isDefault, name);
+
+				if (result != null)
+				{
+					break;
+				}
 			}
 
 			return result;
