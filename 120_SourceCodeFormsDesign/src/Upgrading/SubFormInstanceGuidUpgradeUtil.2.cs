@@ -149,6 +149,8 @@ namespace SourceCode.Forms.Design.Upgrading
         {
             foreach (Handler handler in items)
             {
+                UpgradeConditions(handler.Conditions);
+                UpgradeHandlerFunction(handler.Function);
                 UpgradeActions(handler.Actions);
             }
         }
@@ -233,6 +235,10 @@ namespace SourceCode.Forms.Design.Upgrading
                         if (property.Value.StartsWith(SOURCE_PROPERTY_START_TAG, StringComparison.OrdinalIgnoreCase))
                         {
                             UpgradeSourceValue(property.Value, xml => { updatedValue = xml; });
+                        }
+                        else if (string.Equals(property.Name, FILTER_PROPERTY_NAME, StringComparison.OrdinalIgnoreCase))
+                        {
+                            UpgradeFilter(property.Value, xml => { updatedValue = xml; });
                         }
 
                         if (!string.IsNullOrEmpty(updatedValue))
