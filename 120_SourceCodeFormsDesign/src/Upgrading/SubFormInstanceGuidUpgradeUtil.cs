@@ -164,6 +164,8 @@ using Action = SourceCode.Forms.Authoring.Eventing.Action;
         {
             foreach (Handler item in items)
             {
+                UpgradeConditions(item.Conditions);
+                UpgradeHandlerFunction(item.Function);
                 UpgradeActions(item.Actions);
             }
         }
@@ -255,6 +257,10 @@ using Action = SourceCode.Forms.Authoring.Eventing.Action;
                         if (p.Value.StartsWith(SOURCE_PROPERTY_START_TAG, StringComparison.OrdinalIgnoreCase))
                         {
                             UpgradeSourceValue(p.Value, (xml) => updatedValue = xml);
+                        }
+                        else if (p.Name == FILTER_PROPERTY_NAME)
+                        {
+                            UpgradeFilter(p.Value, (xml) => updatedValue = xml);
                         }
 
                         if (!String.IsNullOrEmpty(updatedValue))
