@@ -509,10 +509,9 @@ namespace SourceCode.Forms.Design.Upgrading
 
         /// <summary>
         /// Any subform action that is not a reference and has a non-empty instance has that
-        /// instance cleared, and its subform-to-instance pair is remembered. Every event,
-        /// condition, action, parameter and result in the form that points at the same subform and
-        /// the same instance is then cleared as well, so no reference to the dropped instance is
-        /// left behind.
+        /// instance cleared, and the first such subform-to-instance pair for each subform is
+        /// remembered. Every event, condition, action, parameter and result in the form that still
+        /// pairs a remembered subform with its remembered instance is then cleared as well.
         /// </summary>
         static void ApplyTFS269276(Form form)
         {
@@ -535,10 +534,10 @@ namespace SourceCode.Forms.Design.Upgrading
 
                                     if (!empty.Equals(action.InstanceGuid))
                                     {
-                                        // Dictionary.Add throws if a second non-reference subform
-                                        // action uses the same subform, so each subform is
-                                        // expected to be invoked directly only once.
-                                        infectionVectors.Add(action.SubFormGuid, action.InstanceGuid);
+                                        // When several non-reference subform actions use the same
+                                        // subform, the first instance found is the one remembered.
+                                        if (!infectionVectors.ContainsKey(action.SubFormGuid))
+                                            infectionVectors.Add(action.SubFormGuid, action.InstanceGuid);
                                         action.InstanceGuid = Guid.Empty;
                                     }
                                 }
