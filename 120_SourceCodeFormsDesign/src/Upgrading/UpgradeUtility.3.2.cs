@@ -82,6 +82,7 @@ namespace SourceCode.Forms.Design.Upgrading
 						// IsEmptyElement must be read before ReadStartElement moves past the
 						// element. An empty <Items/> returns the input unchanged, not an empty
 						// JSON array.
+						sourceReader.MoveToContent();
 						bool isEmptyElement = sourceReader.IsEmptyElement;//Not to use ReadSubtree since may raise exception "Root element missing" when valid.
 						sourceReader.ReadStartElement("Items");
 						if (!isEmptyElement)
@@ -617,10 +618,10 @@ namespace SourceCode.Forms.Design.Upgrading
 														if (mapping.TargetType == MappingTargetType.SmartObjectMethodParameter && mapping.SourceType == MappingSourceType.DataField)
 														{
 															// The key is the data field and the value is the
-															// parameter guid. Dictionary.Add throws if two
-															// SmartObject method mappings read the same data
-															// field.
-															activityFormParams.Add(mapping.SourceID, mapping.TargetID);//Data field -> parameter guid
+															// parameter guid. If two SmartObject method
+															// mappings read the same data field, the later
+															// one wins.
+															activityFormParams[mapping.SourceID] = mapping.TargetID;//Data field -> parameter guid
 														}
 													}
 
