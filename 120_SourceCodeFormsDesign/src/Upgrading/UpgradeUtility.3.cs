@@ -628,7 +628,7 @@ namespace SourceCode.Forms.Design.Upgrading
 					if (!string.IsNullOrEmpty(translation.Value) && !string.Equals(decodedValue, translation.Value, StringComparison.Ordinal))
 					{
 						// We will be renaming this translation to its unencoded value.
-						if (translations.Cast<SourceCode.Forms.Authoring.Translation>().Any(t => !string.IsNullOrEmpty(t.Direction) && t.Direction.IndexOf("Event:", StringComparison.OrdinalIgnoreCase) < 0 && string.Equals(t.Value, decodedValue, StringComparison.Ordinal)))
+						if (translations.Cast<SourceCode.Forms.Authoring.Translation>().Any(t => !string.IsNullOrEmpty(t.Direction) && string.Equals(t.Value, decodedValue, StringComparison.Ordinal)))
 						{
 							// This translation we've decoded already exists, so we can just remove this one,
 							// as it's not fixable by decoding in-place.
