@@ -19,8 +19,8 @@ namespace SourceCode.Forms.Design.Upgrading
   {
     static void ApplyTFS269276(Form form)
     {
-      // Maps SubFormGuid to the InstanceGuid that was cleared from it. Add throws if two
-      // qualifying actions share a SubFormGuid.
+      // Maps SubFormGuid to the InstanceGuid that was cleared from it. When several qualifying
+      // actions share a SubFormGuid, the first instance found is the one remembered.
       var infectionVectors = new Dictionary<Guid, Guid>();
 
       foreach (State state in form.States)
@@ -38,9 +38,10 @@ namespace SourceCode.Forms.Design.Upgrading
                   var guid = Guid.Empty;
                   if (!guid.Equals(action.InstanceGuid))
                   {
-                    infectionVectors.Add(action.SubFormGuid, action.InstanceGuid);
+                    if (!infectionVectors.ContainsKey(action.SubFormGuid))
+                      infectionVectors.Add(action.SubFormGuid, action.InstanceGuid);
                     // Clearing happens while collecting, and the pass below then clears every
-                    // other reference that still pairs the same SubFormGuid with the old
+                    // other reference that still pairs the same SubFormGuid with the remembered
                     // InstanceGuid.
                     action.InstanceGuid = Guid.Empty;
                   }
@@ -233,6 +234,7 @@ namespace SourceCode.Forms.Design.Upgrading
         {
           // This must be read before ReadStartElement moves past the root. An empty <Items/> comes
           // back unchanged rather than as "[]".
+          reader.MoveToContent();
           var isEmpty = reader.IsEmptyElement;
           // Throws unless the root element is Items.
           reader.ReadStartElement("Items");
