@@ -45,6 +45,10 @@ namespace SourceCode.Forms.Design.Upgrading
 						{
 							foreach (XmlNode childNode in sectionNode.ChildNodes)
 							{
+								if (childNode.NodeType != XmlNodeType.Element)
+								{
+									continue;
+								}
 								string formParamName = childNode.Name;
 								string activityIdMatchingValue = childNode.Attributes["id"].Value;
 								string wfProcessDefinition = childNode.Attributes["wfProcessDefinition"].Value;
