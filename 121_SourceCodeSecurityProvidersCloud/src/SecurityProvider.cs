@@ -148,6 +148,13 @@ namespace SourceCode.Security.Providers.CloudElements
 
                 throw;
             }
+            finally
+            {
+                if (cert != null)
+                {
+                    cert.Reset();
+                }
+            }
 
             return Success;
         }
