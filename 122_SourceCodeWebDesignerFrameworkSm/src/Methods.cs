@@ -765,10 +765,8 @@ namespace SourceCode.WebDesigner.Framework.SmartForms
                         // the handler.
                         if (defaultHandler.actions.IndexOf(startWorkflowAction) > 0)
                         {
-                            // The index used here is that of startWorkflowAction itself, so
-                            // previousActionId ends up equal to the new action's id, which is
-                            // null.
-                            startWorkflowAction.previousActionId = defaultHandler.actions[defaultHandler.actions.IndexOf(startWorkflowAction)].id;
+                            // The previous action is the one just before startWorkflowAction.
+                            startWorkflowAction.previousActionId = defaultHandler.actions[defaultHandler.actions.IndexOf(startWorkflowAction) - 1].id;
                         }
                     }
                     else
@@ -1167,7 +1165,10 @@ namespace SourceCode.WebDesigner.Framework.SmartForms
                 // The form is checked out if it is free, but a checkout by another user is not
                 // overridden. The check below then stops the change before anything is written.
                 if(!form.IsCheckedOut)
+                {
                     _formsManager.CheckOutForm(formObject.Guid);
+                    form = GetFormInfo(formIdentifier);
+                }
 
                 var currentUser = this._formsManager.GetUser(null,true).FQN;
                 if (!String.Equals(form.CheckedOutBy, currentUser, StringComparison.OrdinalIgnoreCase))
