@@ -373,9 +373,9 @@ namespace SourceCode.Workflow.Runtime.Worklist
 
 					// An action already on the item stays allowed only while every row for it has
 					// eta set and eth clear. Once it is denied, later rows never allow it again.
-					if (ewa != null && !ewa.m_Denied)
+					if (ewa != null)
 					{
-						if ((eta && !eth))
+						if ((eta && !eth) && !ewa.m_Denied)
 						{
 							ewa.m_Denied = false;
 						}
@@ -391,7 +391,9 @@ namespace SourceCode.Workflow.Runtime.Worklist
 						{
 							if (action.m_Name.Equals(eaname, StringComparison.CurrentCultureIgnoreCase))
 							{
-								wi.m_Actions.Add(new Client.Action(action.m_Name, action.m_MetaData, action.m_Batchable));
+								var newaction = new Client.Action(action.m_Name, action.m_MetaData, action.m_Batchable);
+								newaction.m_Denied = !(eta && !eth);
+								wi.m_Actions.Add(newaction);
 								break;
 							}
 						}
@@ -750,7 +752,7 @@ namespace SourceCode.Workflow.Runtime.Worklist
 			// The count is read before the lock is taken. If it grew while this thread waited, the
 			// dictionary is checked again so that a definition another thread has just loaded is
 			// not fetched a second time.
-			while (!m_Processes.TryGetValue(id, out proc))
+			while (!TryGetCached(m_Processes, id, out proc))
 			{
 				lock (m_Processes)
 				{
@@ -932,6 +934,14 @@ namespace SourceCode.Workflow.Runtime.Worklist
 			return proc;
 		}
 
+		private static bool TryGetCached<T>(Dictionary<int, T> cache, int id, out T item)
+		{
+			lock (cache)
+			{
+				return cache.TryGetValue(id, out item);
+			}
+		}
+
 		/// <summary>
 		/// Works in the same way as GetProcess, using kWorklistGetActivity. The first result set is
 		/// the activity, and the next holds its data and XML field rows.
@@ -953,7 +963,7 @@ namespace SourceCode.Workflow.Runtime.Worklist
 			string procname;
 
 			var actcount = m_Activities.Count;
-			while (!m_Activities.TryGetValue(id, out act))
+			while (!TryGetCached(m_Activities, id, out act))
 			{
 				lock (m_Activities)
 				{
@@ -1130,7 +1140,7 @@ namespace SourceCode.Workflow.Runtime.Worklist
 			string procname;
 
 			var evtCount = m_Events.Count;
-			while (!m_Events.TryGetValue(id, out ev))
+			while (!TryGetCached(m_Events, id, out ev))
 			{
 				lock (m_Events)
 				{
@@ -1172,7 +1182,7 @@ namespace SourceCode.Workflow.Runtime.Worklist
 							// The action rows return Batchable in column 4, which GetBoolean
 							// reads. The event row fills that column with an empty string, and it
 							// is not read there.
-							sql = "SELECT ID, Name, Descr, MetaData, '' FROM [Server].[Event] WITH (NOLOCK) WHERE ID = @ID UNION ALL SELECT EventID, Name, '', MetaData, Batchable FROM [Server].[EventAction] WITH (NOLOCK) WHERE EventID = @ID ORDER BY ID";
+							sql = "SELECT ID, Name, Descr, MetaData, '', 0 AS RowKind FROM [Server].[Event] WITH (NOLOCK) WHERE ID = @ID UNION ALL SELECT EventID, Name, '', MetaData, Batchable, 1 FROM [Server].[EventAction] WITH (NOLOCK) WHERE EventID = @ID ORDER BY ID, RowKind";
 							cmd = CreateCommand();
 							cmd.Connection = con;
 							cmd.CommandType = CommandType.Text;
@@ -1425,14 +1435,14 @@ namespace SourceCode.Workflow.Runtime.Worklist
 
 				for (int i = 0; i < groups.Count; i++)
 				{
+					var group = (string)groups[i];
+
 					// A comma is added only after text has been written. An empty first entry
 					// therefore never causes a leading comma.
-					if ((i > 0) && ((*groupnames).Length > 0))
+					if ((i > 0) && ((*groupnames).Length > 0) && !string.IsNullOrEmpty(group))
 					{
 						(*groupnames).Append(',');
 					}
-
-					var group = (string)groups[i];
 
 					if (!string.IsNullOrEmpty(group))
 					{
