@@ -187,12 +187,12 @@ namespace SourceCode.Workflow.Client
         }
 
         /// <summary>
-        /// SaveOld writes m_ActID after the ID, but this reader goes straight from the ID to the
-        /// name. The two sides are not symmetric.
+        /// SaveOld writes m_ActID after the ID, and this reader reads it back in the same order.
         /// </summary>
         internal void LoadOld(Runtime.ArchiveX ar)
         {
             m_ID = ar.GetInt32();
+            m_ActID = ar.GetInt32();
             m_Name = ar.GetString();
             m_Description = ar.GetString();
             m_MetaData = ar.GetString();
