@@ -51,7 +51,8 @@ namespace SourceCode.Workflow.Client
             lock (m_Pool)
             {
                 ConnectionPoolItem item = (ConnectionPoolItem)state;
-                Dictionary<ConnectionPoolItem, int> list = m_Pool[item.m_ConStr];
+                Dictionary<ConnectionPoolItem, int> list;
+                m_Pool.TryGetValue(item.m_ConStr, out list);
                 // The item may already have been removed, in which case nothing is closed.
                 if (list != null && list.ContainsKey(item))
                 {
