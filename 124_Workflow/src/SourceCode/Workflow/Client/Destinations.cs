@@ -56,9 +56,8 @@ namespace SourceCode.Workflow.Client
 		{
 			get
             {
-                // Looks up the upper-cased name, so it only finds destinations whose stored key is
-                // already upper case.
-                Destination d = (Destination) m_Items[Index.ToUpper()];
+                // Looks up the name as given, then the upper-cased name.
+                Destination d = (Destination) (m_Items[Index] ?? m_Items[Index.ToUpper()]);
                 if (d == null)
                     throw new Exception("Destination " + Index + " not found");
 
@@ -138,7 +137,7 @@ namespace SourceCode.Workflow.Client
 		public Destination GetItem(string Index)
 		{
 			// Returns null when nothing matches, unlike the string indexer, which throws.
-			return (Destination) m_Items[Index.ToUpper()];
+			return (Destination) (m_Items[Index] ?? m_Items[Index.ToUpper()]);
 		}
 
 		/// <summary>
