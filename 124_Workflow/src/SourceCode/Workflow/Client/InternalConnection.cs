@@ -189,23 +189,19 @@ namespace SourceCode.Workflow.Client {
           m_IsFallbackEnabled = response.GetBool();
           m_IsPartOfDomain = response.GetBool();
         } else {
-          m_IsFallbackEnabled = false;
-          // Older servers leave IsPartOfDomain false here, because this branch sets only the
-          // fallback field.
           m_IsFallbackEnabled = true;
+          // Older servers send neither flag: fallback is reported enabled so they pass the
+          // Kerberos check, and IsPartOfDomain is set false.
+          m_IsPartOfDomain = false;
         }
 
         // Servers older than version 26 serialize messages in a way that is not compatible with this client
         if (26 > m_Version)
         {
-          // This exception is swallowed by the catch below, so an old server does not fail the
-          // connect here; m_Version stays at whatever the server sent.
+          // This exception fails the connect for an old server; m_Version stays at whatever the
+          // server sent.
           throw new ClientException("This version of the SourceCode.Workflow.Client is incompatible with the older version of the CALRELIO Server. Please upgrade your server software.");
         }
-      } catch (Exception) {
-        // in case the server is older than the client then
-        // we assume that the connection is not influenced by
-        // the need to be part of a domain
       }
       finally {
         if (info != null) {
