@@ -334,12 +334,12 @@ namespace SourceCode.Workflow.Client
 			{
 				// This needs a seekable stream with a known Length, and reads from the current
 				// position.
-				contents = new byte[content.Length];
+				contents = new byte[content.Length - content.Position];
 				// Disposing the reader also closes the given stream, so it cannot be read a second
 				// time.
 				using (BinaryReader br = new BinaryReader(content))
 				{
-					for (int i = 0; i < content.Length; i++)
+					for (int i = 0; i < contents.Length; i++)
 					{
 						contents[i] = br.ReadByte();
 					}
