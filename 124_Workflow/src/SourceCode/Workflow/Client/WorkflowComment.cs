@@ -108,6 +108,8 @@ namespace SourceCode.Workflow.Client
 				using (Runtime.ArchiveX ar = _connection.CallFunction(packet))
 				{
 					WorkflowComment wc = null;
+					if (ar == null)
+						return wc;
 					wc = new WorkflowComment(_connection);
 					wc.Load(ar);
 					return wc;
