@@ -721,8 +721,11 @@ namespace SourceCode.Workflow.Client
             {
 				// Denied actions are left out here; see Actions.SaveServer.
 				m_Actions.SaveServer(ar);
-				ar.AddString(m_Platform);
-				ar.AddString(m_AllocatedUser); 
+				if (ar.Version >= 12)
+				{
+					ar.AddString(m_Platform);
+					ar.AddString(m_AllocatedUser); 
+				}
                 if (ar.Version >= 31)
                 {
                     ar.AddString(m_instructionField);
