@@ -22,8 +22,7 @@ namespace SourceCode.Workflow.Client
 		{
 			get
 			{
-				// The string indexer upper-cases the key, but Add and Load store m_ID as given, so
-				// only upper-case ids can be found here.
+				// Add and Load key each share by its numeric m_ID as a string, the form looked up here.
 				WorklistShare w = m_Items[Index.ToUpper()] as WorklistShare;
 				if(w==null)
 					throw(new Exception(("WorklistShare " + Index) + " not found"));
@@ -67,7 +66,7 @@ namespace SourceCode.Workflow.Client
 			{
 				WorklistShare w = new WorklistShare();
 				w.Load(ar);
-				m_Items.Add(w.m_ID,w);
+				m_Items.Add(w.m_ID.ToString(),w);
 			}
 		}
 
@@ -88,7 +87,7 @@ namespace SourceCode.Workflow.Client
 
 		public void Add(WorklistShare data)
 		{
-			this.m_Items.Add(data.m_ID,data);
+			this.m_Items.Add(data.m_ID.ToString(),data);
 		}
 
 	}
