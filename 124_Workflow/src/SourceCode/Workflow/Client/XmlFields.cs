@@ -176,10 +176,9 @@ namespace SourceCode.Workflow.Client
         {
             m_ID = ar.GetInt32();
             m_Name = ar.GetString();
-            // LoadOld and LoadDB test version 1 or above for the on-demand flag and XSL, while
-            // SaveOld writes them only at 2 or above. Version 1 archives are read with fields this
-            // writer never produced.
-            if (ar.Version >= 1)
+            // LoadOld tests version 2 or above for the on-demand flag and XSL, as SaveOld writes
+            // them only at 2 or above.
+            if (ar.Version >= 2)
                 m_OnDemand = ar.GetBool();
 
             if (m_OnDemand == false)
@@ -189,7 +188,7 @@ namespace SourceCode.Workflow.Client
             }
             m_MetaData = ar.GetString();
             m_Schema = ar.GetString();
-            if (ar.Version >= 1)
+            if (ar.Version >= 2)
             {
                 m_Xsl = ar.GetString();
             }
@@ -205,8 +204,11 @@ namespace SourceCode.Workflow.Client
         {
             ar.AddInt32(m_ID);
             ar.AddString(m_Name);
-            ar.AddString(m_Category);
-            ar.AddBool(m_Hidden);
+            if (ar.Version >= 10)
+            {
+                ar.AddString(m_Category);
+                ar.AddBool(m_Hidden);
+            }
             // This writes m_Value directly without loading it first. An on-demand field that was
             // never read but was marked modified sends its unloaded value.
             ar.AddString(m_Value);
