@@ -87,7 +87,7 @@ public class SyncTimer
             else
             {
                 // A time already passed gives zero, so it fires at once.
-                ms = (int)m_Times[0].Subtract(DateTime.Now).TotalMilliseconds;
+                ms = (int)Math.Min(m_Times[0].Subtract(DateTime.Now).TotalMilliseconds, int.MaxValue);
                 ms = ms < 0 ? 0 : ms;				// no negative numbers please
                 // Remembered so a timeout can be checked against the head that was waited for.
                 oldstate = m_States[0];
@@ -106,8 +106,8 @@ public class SyncTimer
                 {
                     state = m_States[0];
 
-                    // Is it the same state? if not then restart the loop
-                    if (!state.Equals(oldstate))
+                    // Is it the same state and is it due? if not then restart the loop
+                    if (!object.Equals(state, oldstate) || m_Times[0] > DateTime.Now)
                     {
                         Monitor.Exit(m_Times);
                         continue;
