@@ -193,7 +193,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
             {
                 _strMessage.Append(ActiveDirectory.Resources.RequiredField.Replace("{0}", ActiveDirectory.Resources.CreateGroupPage1Email.Replace(":", "")) + Environment.NewLine);
             }
-            else if (XDocument.Parse(txtEmail.GetXml()).Element("Expression").Element("ExpressionField") == null)
+            else if (txtEmail.Visibility == Visibility.Visible && XDocument.Parse(txtEmail.GetXml()).Element("Expression").Element("ExpressionField") == null)
             {
 
                 Validation val = new Validation();
@@ -416,10 +416,6 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
                 {
                     txtDescription.SetValue(XElement.Parse(_description));
                 }
-                if (!string.IsNullOrEmpty(_email))
-                {
-                    txtEmail.SetValue(XElement.Parse(_email));
-                }
 
                 if (!string.IsNullOrEmpty(_itemReferenceFieldName))
                 {
@@ -479,6 +475,10 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
                 else
                 {
                     rdbSecurity.IsChecked = true;
+                }
+                if (!string.IsNullOrEmpty(_email))
+                {
+                    txtEmail.SetValue(XElement.Parse(_email));
                 }
             }
             catch (Exception ex)
@@ -630,9 +630,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
             txtEmail.Visibility = Visibility.Visible;
             reqEmail.Visibility = Visibility.Visible;
             lblEmail.Visibility = Visibility.Visible;
-            // Each time Distribution is selected, the e-mail box is cleared, so a value loaded in
-            // Initialize is replaced by an empty one when the radio button is set there. Switching
-            // back to Security only hides the box and leaves its text in place.
+            // Each time Distribution is selected, the e-mail box is cleared; Initialize sets the
+            // stored value after selecting the radio button there. Switching back to Security
+            // only hides the box and leaves its text in place.
             txtEmail.SetValue("");
         }
 
