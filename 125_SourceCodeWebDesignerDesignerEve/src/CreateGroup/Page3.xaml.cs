@@ -642,9 +642,8 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
 					}
 					else
 					{
-						// Resets the flag so the next root request opens a new popup again.
-						dataFieldPopup.buildTreeView(e.Result);
-						_refreshed = false;
+						if (dataFieldPopup != null)
+							dataFieldPopup.buildTreeView(e.Result);
 					}
 				}
 			}
@@ -661,6 +660,8 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateGroup
 				loader.Visibility = Visibility.Collapsed;
 				//Hide the disable rectangle
 				disableRectangle.Visibility = Visibility.Collapsed;
+				// Resets the flag so the next root request opens a new popup again.
+				_refreshed = false;
 				if (errorXml != null)
 					errorXml = null;
 			}
