@@ -632,6 +632,8 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser {
             XElement xe = null;
             try {
                 loaded = true;
+                bool refreshed = _refreshed;
+                _refreshed = false;
 
                 // Unlike the default handlers, this one shows the error even after the window has
                 // closed.
@@ -647,7 +649,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser {
                 } else {
                     // _refreshed tells a refresh from a first open. A refresh rebuilds the tree in
                     // the browser that is already open instead of opening a new popup.
-                    if (!_refreshed) {
+                    if (!refreshed) {
                         if (_adType == Page4.DOMAIN) {
                             // The root XML is cached per mode, according to which button started
                             // the call.
@@ -659,8 +661,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser {
                         }
                     } else {
                         //Refresh
-                        dataFieldPopup.buildTreeView(e.Result);
-                        _refreshed = false;
+                        if (dataFieldPopup != null) {
+                            dataFieldPopup.buildTreeView(e.Result);
+                        }
                     }
                 }
             } catch (Exception gle) {
