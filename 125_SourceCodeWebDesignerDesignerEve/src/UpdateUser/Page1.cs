@@ -320,6 +320,11 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.UpdateUser
 				 }
 			 catch (Exception ex)
 				 {
+				 if (_txtUserName == null)
+					 _txtUserName = new ExpressionBuilderComboBoxHelper(cboUsers, grdContentField);
+				 loading = false;
+				 loader.StopAnimation();
+				 disableRectangle.Visibility = System.Windows.Visibility.Collapsed;
 				 if (!windowClosed)
 					 Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(ex.Message, false);
 				 }
