@@ -28,7 +28,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory
       if (MainApplication.SelectSingleNode(el, "/Property/Validation") != null)
       {
         Regex rgx = new Regex(MainApplication.SelectSingleNode(el, "/Property/Validation/RegEx").Value);
-        if (MainApplication.SelectSingleNode(el, "/Property/Splitter").Value != null)
+        if (MainApplication.SelectSingleNode(el, "/Property/Splitter") != null)
         {
           // Convert.ToChar throws unless the splitter text is exactly one character.
           char splitter = Convert.ToChar(MainApplication.SelectSingleNode(el, "/Property/Splitter").Value);
