@@ -42,7 +42,7 @@ namespace SourceCode.Server.Extensibility.Configuration
             {
                 // A rooted configured path replaces the root entirely; a relative path is resolved
                 // under it.
-                string directoryPath = Path.Combine(rootDirectory, catalog.Path);
+                string directoryPath = Path.Combine(rootDirectory ?? string.Empty, catalog.Path);
                 // Existence is checked here so a missing directory is reported as a configuration
                 // error naming the resolved path.
                 if (!Directory.Exists(directoryPath))
