@@ -108,7 +108,9 @@ namespace SourceCode.Authorization.Filters
 			};
 			using(var xw = XmlWriter.Create(builder, settings))
 			{
+				xw.WriteStartElement(nameof(LogicalExpressionCollection));
 				WriteXml(xw);
+				xw.WriteEndElement();
 			}
 			return builder.ToString();
 		}
