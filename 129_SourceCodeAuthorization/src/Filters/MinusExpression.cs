@@ -82,17 +82,22 @@ namespace SourceCode.Authorization.Filters
                     throw new ArgumentNullException("value");
                 }
 
-                // Unlike the constructor, each setter checks only that its value is Number or
-                // DateTime. It does not require the value to match the other operand.
+                // Like the constructor, each setter checks that its value is Number or
+                // DateTime and that it matches the other operand, when one is set.
                 if (value.ExpressionType != ExpressionType.Number && value.ExpressionType != ExpressionType.DateTime)
                 {
                     throw new FilterException(
                                     String.Format(CultureInfo.CurrentCulture,
                                     Resources.ErrorWrongExpressionType, "DateTime|Number", value.ExpressionType));
                 }
+
+                if (Operands[1] != null && Operands[1].ExpressionType != value.ExpressionType)
+                {
+                    throw new FilterException(String.Format(CultureInfo.CurrentCulture,
+                                    Resources.ErrorSameExpressionTypeExpected));
+                }
                 
-                // The result type is taken from whichever operand was set last. Setting Left to
-                // DateTime and then Right to Number leaves the expression typed Number.
+                // The result type is the type shared by both operands.
                 ExpressionType = value.ExpressionType;
                 Operands[0] = value;
             }
@@ -116,8 +121,8 @@ namespace SourceCode.Authorization.Filters
                     throw new ArgumentNullException("value");
                 }
 
-                // Right accepts Number or DateTime on its own, without comparing against Left. An
-                // accepted value also overwrites the result type below.
+                // Right accepts Number or DateTime, and must match Left when Left is set. An
+                // accepted value also sets the result type below.
                 if (value.ExpressionType != ExpressionType.Number && value.ExpressionType != ExpressionType.DateTime)
                 {
                     throw new FilterException(
@@ -125,8 +130,13 @@ namespace SourceCode.Authorization.Filters
                                         Resources.ErrorWrongExpressionType, "DateTime|Number", value.ExpressionType));
                 }
 
-                // This overwrites whatever type Left established, so the order of assignment
-                // decides the final result type.
+                if (Operands[0] != null && Operands[0].ExpressionType != value.ExpressionType)
+                {
+                    throw new FilterException(String.Format(CultureInfo.CurrentCulture,
+                                        Resources.ErrorSameExpressionTypeExpected));
+                }
+
+                // This matches the type Left established, so the result type is the shared type.
                 ExpressionType = value.ExpressionType;
                 Operands[1] = value;
             }
