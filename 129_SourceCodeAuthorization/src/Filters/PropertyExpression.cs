@@ -229,14 +229,24 @@ namespace SourceCode.Authorization.Filters
 				throw new ArgumentNullException(nameof(writer));
 			}
 
-			// DataType is always written from the current ExpressionType. The stored copy is
-			// skipped below so the attribute is not written twice.
+			// DataType, SourceId and SourceType are always written from the current fields. The
+			// stored copies are skipped below so no attribute is written twice or stale.
 			writer.WriteAttributeString("DataType", ExpressionType.ToString());
+			if(_sourceId is not null)
+			{
+				writer.WriteAttributeString("SourceId", _sourceId);
+			}
+			if(_sourceType is not null)
+			{
+				writer.WriteAttributeString("SourceType", _sourceType);
+			}
 			if(_attributes is not null && _attributes.Count > 0)
 			{
 				foreach(var attr in _attributes)
 				{
-					if(!attr.Key.Equals("DataType") && !attr.Key.Equals("TreeType"))
+					if(!attr.Key.Equals("DataType") && !attr.Key.Equals("TreeType")
+						&& !attr.Key.Equals("SourceId") && !attr.Key.Equals("TreeNodeId")
+						&& !attr.Key.Equals("SourceType") && !attr.Key.Equals("ItemType"))
 					{
 						writer.WriteAttributeString(attr.Key, attr.Value);
 					}
@@ -410,7 +420,7 @@ namespace SourceCode.Authorization.Filters
 				case FilterProperty.ObjectParentId:
 					return "ParentId";
 				case FilterProperty.ObjectParentName:
-					return "ParenttName";
+					return "ParentName";
 				case FilterProperty.ObjectParentClassId:
 					return "ParentClassId";
 				case FilterProperty.ObjectParentClassName:
