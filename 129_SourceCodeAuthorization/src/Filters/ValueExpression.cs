@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Xml;
 using SourceCode.Serialization;
 
@@ -217,9 +218,8 @@ namespace SourceCode.Authorization.Filters
 			writer.WriteAttributeString("DataType", ExpressionType.ToString());
 			if(_value is not null)
 			{
-				// ToString() without arguments uses the current culture, so 1.5 may be written as
-				// "1,5" on some machines.
-				writer.WriteString(_value.ToString());
+				// The invariant culture is used, so 1.5 is written as "1.5" on every machine.
+				writer.WriteString(Convert.ToString(_value, CultureInfo.InvariantCulture));
 			}
 		}
 
