@@ -155,6 +155,8 @@ namespace SourceCode.Authorization.Interfaces
                     String value = record.Substring(i + 1, idx - i - 1).Replace("\"\"", "\"");
                     fieldData.Add(value);
 
+                    // Stops when a line break follows the closing quote.
+                    if (idx + 1 < record.Length && (record[idx + 1] == '\r' || record[idx + 1] == '\n')) { break; }
                     // Skips the closing quote and the delimiter after it.
                     i = idx + 2;
                     if (i >= record.Length) { continue; }
@@ -167,7 +169,7 @@ namespace SourceCode.Authorization.Interfaces
                 maxLength = record.IndexOfAny(new Char[] { '\r', '\n' }, i);
                 // A line break before the next comma ends the field, and parsing then stops at
                 // that line.
-                if (maxLength > 0 && maxLength < idx) { idx = maxLength; }
+                if (maxLength > 0 && (idx == -1 || maxLength < idx)) { idx = maxLength; }
 
                 if (idx == -1)
                 {
