@@ -315,10 +315,20 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
 		/// </summary>
 		private void llRefresh_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
-          if (isServiceInstanceRegistered())
-            RefreshService();
-          else
-            RegisterServiceInstance();
+          try
+          {
+            if (isServiceInstanceRegistered())
+              RefreshService();
+            else
+              RegisterServiceInstance();
+          }
+          catch (Exception ex)
+          {
+            MessageBox.Show(ex.Message,
+                            "Error",
+                            MessageBoxButtons.OK,
+                            MessageBoxIcon.Error);
+          }
 		}
 
         private void pictureBox2_Click_1(object sender, EventArgs e)
