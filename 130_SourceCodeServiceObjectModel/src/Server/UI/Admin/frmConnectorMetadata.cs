@@ -324,7 +324,7 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
 			ComboBox cmBox = (ComboBox)sender;
 			if(cmBox.Tag!=null)
 			{
-				dgProxyparameter[(string)cmBox.Tag].Value = (string)cmBox.SelectedItem;
+				dgProxyparameter[(string)cmBox.Tag].Datatype = (string)cmBox.SelectedItem;
 				dgProxyParams.DataSource = dgProxyparameter;
 			}
 		}
