@@ -986,7 +986,7 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
 		{
 			try
 			{
-				TreeNode _node = this.tvRemoteDestinations.SelectedNode;
+				TreeNode _node = e.Item as TreeNode;
 				if(_node != null)
 				{
 					if(_node.Tag is SourceCode.ServiceObjectModel.Server.Repository.Information.Destination)
