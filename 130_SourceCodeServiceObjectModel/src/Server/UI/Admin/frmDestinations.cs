@@ -635,6 +635,7 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
 			{
 				// Return and Escape trigger save and cancel from any control, since the image
 				// buttons cannot be set as accept or cancel buttons.
+				e.Handled = true;
 				this.button1_Click(null,null);
 			}
             if (e.KeyCode == Keys.Escape)
