@@ -444,6 +444,7 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
             switch (e.KeyCode)
             {
                 case Keys.Return:
+                    e.Handled = true;
                     pictureBox4_Click(null, null);
                     break;
                 case Keys.Escape:
