@@ -127,13 +127,20 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
                 {
                     // The setting is read a second time after the refresh, and generation runs
                     // only if it is still on.
-                    if (Core.Configuration.Registry.CreateSmartObject())
+                    try
                     {
-                        ShowStatusText("Generating SmartObject...");
-                        if (GenerateSmartObject(ComponentGUID))
-                        { 
-                            MessageBox.Show("SmartObject has been generated.", "Create SmartObject", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        if (Core.Configuration.Registry.CreateSmartObject())
+                        {
+                            ShowStatusText("Generating SmartObject...");
+                            if (GenerateSmartObject(ComponentGUID))
+                            { 
+                                MessageBox.Show("SmartObject has been generated.", "Create SmartObject", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            }
                         }
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, Runtime.Service.Information.MessageBoxHeader, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                 }
             }
