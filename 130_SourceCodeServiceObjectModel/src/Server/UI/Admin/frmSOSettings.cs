@@ -427,13 +427,20 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
         {
             // The same link both registers and refreshes; which one runs is decided again from the
             // server on each click, not from the link's current text.
-            if (this.isLocalCoordinatorServiceInstanceRegistered())
+            try
             {
-                RefreshService();
+                if (this.isLocalCoordinatorServiceInstanceRegistered())
+                {
+                    RefreshService();
+                }
+                else
+                {
+                    RegisterServiceInstance();
+                }
             }
-            else
+            catch (Exception ex)
             {
-                RegisterServiceInstance();
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -701,7 +708,7 @@ namespace SourceCode.ServiceObjectModel.Server.UI.Admin
                                 break;
                             }
                         }
-                        if (!String.IsNullOrEmpty(ServiceHelper.ServiceInstanceGUID))
+                        if (!String.IsNullOrEmpty(ServiceHelper.ServiceInstanceName))
                             fReturn = true;
                     }
                     catch
