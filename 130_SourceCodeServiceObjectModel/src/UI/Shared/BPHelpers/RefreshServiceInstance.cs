@@ -282,10 +282,8 @@ namespace SourceCode.ServiceObjectModel.UI.Shared.BPHelpers
 				// to disk.
 				if (value != _timeSpan.TotalSeconds)
 				{
-					// The rate is rebuilt in whole seconds through Int32.Parse of the double's
-					// text, so a fractional value such as 1.5 makes the parse throw rather than
-					// round.
-					_timeSpan = new TimeSpan(0, 0, Int32.Parse(value.ToString()));
+					// The rate is rebuilt from the value in seconds, keeping any fractional part.
+					_timeSpan = TimeSpan.FromSeconds(value);
 					if (_timer == null)
 					{
 						_timer = new System.Timers.Timer(_timeSpan.TotalMilliseconds);
