@@ -306,8 +306,10 @@ namespace SourceCode.ServiceObjectModel.UI.Shared.BPHelpers
 
                         XmlNodeList list = instances.SelectNodes(("serviceinstances/serviceinstance"));
 
-                        // Unlike the local check, ServiceInstanceGUID is not cleared here, and its
-                        // getter never returns an empty value.
+                        ServiceInstanceName = "";
+
+                        // ServiceInstanceGUID's getter never returns an empty value, so the name is
+                        // cleared and checked instead.
                         for (int i = 0; i < list.Count; i++)
                         {
                             string server = list[i].SelectSingleNode("serviceconfig/settings/key[@name='server']").InnerXml;
@@ -322,7 +324,7 @@ namespace SourceCode.ServiceObjectModel.UI.Shared.BPHelpers
                             }
                         }
 
-                        if (!(string.IsNullOrEmpty(ServiceInstanceGUID)))
+                        if (!(string.IsNullOrEmpty(ServiceInstanceName)))
                             isregistered = true;
                     }
                     catch
