@@ -224,13 +224,13 @@ namespace SourceCode.ServiceObjectModel.UI.Shared.BPHelpers
 
                                 ServiceObjectMethodParameter param = serviceObjectMethod.Parameters[paramArray[i].Name];
 
-                                // The existence check uses the bare parameter name, but a new
-                                // property is named method_parameter; for example parameter "Id"
-                                // on method "Load" becomes property "Load_Id", so the same
-                                // parameter is not found by this check on a later call.
-                                if (!sodef.Properties.ContainsName(param.Name))
+                                // The existence check uses both the bare parameter name and the
+                                // method_parameter name given to a new property; for example
+                                // parameter "Id" on method "Load" becomes property "Load_Id".
+                                string propName = serviceObjectMethod.Name + "_" + param.Name;
+                                if (!sodef.Properties.ContainsName(param.Name) && !sodef.Properties.ContainsName(propName))
                                 {
-                                    propDef.Name = serviceObjectMethod.Name + "_" + param.Name;
+                                    propDef.Name = propName;
                                     propDef.Metadata.DisplayName = serviceObjectMethod.DisplayName + " " + param.Metadata.DisplayName;
                                     propDef.Metadata.Description = param.Metadata.Description;
                                     propDef.Type = param.Type;
@@ -243,7 +243,7 @@ namespace SourceCode.ServiceObjectModel.UI.Shared.BPHelpers
                                 }
                                 else
                                 {
-                                    propDef = sodef.Properties[param.Name];
+                                    propDef = sodef.Properties.ContainsName(param.Name) ? sodef.Properties[param.Name] : sodef.Properties[propName];
                                 }
                                 // The old mapping for this parameter is cleared first so that the
                                 // block ends up with a single mapping, to the property.
