@@ -103,7 +103,7 @@ namespace SourceCode.Security.Claims.Web.AppFramework
                         // DateTime.Parse throws on a malformed header, which lands in the 500
                         // handler below.
                         if (!string.IsNullOrEmpty(ifModifiedSince) &&
-                            cacheEntry.LastModified <= DateTime.Parse(ifModifiedSince))
+                            cacheEntry.LastModified <= DateTime.Parse(ifModifiedSince).ToUniversalTime())
                         {
                             notModified = true;
                         }
@@ -159,13 +159,13 @@ namespace SourceCode.Security.Claims.Web.AppFramework
                     // Cache the response only if cacheability is not NoCache
                     if (cacheEntry.Cacheability != HttpCacheability.NoCache)
                     {
-                        // Absolute expiry at Expires with no sliding window. Cache.Add leaves an
-                        // existing entry in place if another request added the key first.
+                        // Absolute expiry at Expires (none when unset) with no sliding window. Cache.Add
+                        // leaves an existing entry in place if another request added the key first.
                         cache.Add(
                             cacheKey,
                             cacheEntry,
                             null,
-                            cacheEntry.Expires,
+                            cacheEntry.Expires != DateTime.MinValue ? cacheEntry.Expires : Cache.NoAbsoluteExpiration,
                             TimeSpan.Zero,
                             CacheItemPriority.Normal,
                             null);
