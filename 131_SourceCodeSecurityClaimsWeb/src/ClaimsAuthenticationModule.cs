@@ -130,6 +130,7 @@ namespace SourceCode.Security.Claims.Web
                                     // url.
                                     if (_claimsHandledErrors[errorId].RedirectUrl.ToUpperInvariant() != "FALSE")
                                     {
+                                        httpCtx.Server.ClearError();
                                         if (_claimsHandledErrors[errorId].RedirectUrl.ToUpperInvariant() == "REFRESH")
                                         {
                                             httpCtx.Response.Redirect(httpCtx.Request.Url.ToString());
