@@ -392,8 +392,8 @@ namespace SourceCode.Security.Claims.Web
             {
                 using (var user = UserPrincipal.FindByIdentity(principalContext, windowsLogonName))
                 {
-                    // Throws a NullReferenceException when no user is found.
-                    return user.UserPrincipalName;
+                    // Returns null when no user is found.
+                    return user != null ? user.UserPrincipalName : null;
                 }
             }
         }
