@@ -122,7 +122,8 @@ namespace SourceCode.Security.Claims.Web.Handlers
             else
             {
                 var signinClaimTypeMap = map.GetClaimTypeMap("IdentityProviderClaim");
-                if (!token.ClaimsPrincipal.Claims.FirstOrDefault(c => c.Type.Equals(signinClaimTypeMap.ClaimType, StringComparison.OrdinalIgnoreCase)).OriginalIssuer.Equals(signinClaimTypeMap.OriginalIssuer, StringComparison.OrdinalIgnoreCase))
+                var signinClaim = token.ClaimsPrincipal.Claims.FirstOrDefault(c => c.Type.Equals(signinClaimTypeMap.ClaimType, StringComparison.OrdinalIgnoreCase));
+                if (signinClaim == null || !signinClaim.OriginalIssuer.Equals(signinClaimTypeMap.OriginalIssuer, StringComparison.OrdinalIgnoreCase))
                 {
                     clearSession = true;
                 }
@@ -145,7 +146,7 @@ namespace SourceCode.Security.Claims.Web.Handlers
             if (claimTypeMap == null)
             {
                 claimTypeMap = Shared.ConnectionClass.GetClaimsManagement(true).GetClaimTypeMappings();
-                HttpContext.Current.Cache.Add("ClaimTypeMappings", claimTypeMap, null, absoluteExpiration, slidingExpiration, System.Web.Caching.CacheItemPriority.Default, null);
+                HttpContext.Current.Cache.Add("ClaimTypeMappings", claimTypeMap, null, slidingExpiration == TimeSpan.Zero ? absoluteExpiration : System.Web.Caching.Cache.NoAbsoluteExpiration, slidingExpiration, System.Web.Caching.CacheItemPriority.Default, null);
             }
 
             var map = claimTypeMap.Where(ctm => ctm.NameIdentityIssuer != null).SingleOrDefault(ctm => ctm.NameIdentityIssuer.Equals(nii, StringComparison.OrdinalIgnoreCase));
@@ -222,7 +223,7 @@ namespace SourceCode.Security.Claims.Web.Handlers
                 }
                 else
                 {
-                    claims.GetSignInMessage(reply + "&_spmod=3");
+                    _response.Redirect(claims.GetSignInMessage(reply + "&_spmod=3"), true);
                 }
             }
             catch (ThreadAbortException)
