@@ -149,7 +149,7 @@ namespace SourceCode.Security.Claims.Web
             
             string authorizeUrl;
             //Add UPN if configured
-            string redirectUrl = $@"_trust/spauthorize.aspx?session={sessionId}&trust={trust}&upn={HttpUtility.UrlEncode(upn)}&_spInt={sp_int.ToString()}";
+            string redirectUrl = $@"_trust/spauthorize.aspx?session={sessionId}&trust={HttpUtility.UrlEncode(trust)}&upn={HttpUtility.UrlEncode(upn)}&_spInt={sp_int.ToString()}";
             if (sp_int <= 1)
             {
                 //do a prompt=none redirect if upn is specified; we won't be prompted to acknowledge we trust IDP since the spauthorize and federationmetadata has already happened
@@ -164,13 +164,13 @@ namespace SourceCode.Security.Claims.Web
         }
 
         /// <summary>
-        /// ParseQueryString is given the full URL, so the first key includes the address. _spmod is
-        /// only found when it is not the first parameter.
+        /// ParseQueryString is given only the query part of the URL, so _spmod is found in any
+        /// position.
         /// </summary>
         internal static string cleanReturnUrlOfSPMod(string returnUrl)
         {
             //capture _SPMOD 'SharePoint Modification' parameter, then replace with _SPINT 'SharePoint Initialization' parameter
-            var col = HttpUtility.ParseQueryString(returnUrl);
+            var col = HttpUtility.ParseQueryString(returnUrl.Substring(returnUrl.IndexOf('?') + 1));
             var sp_mod = col[SPAuthModule.UrlFilter];
             if (!string.IsNullOrWhiteSpace(sp_mod))
             {
