@@ -498,12 +498,16 @@ namespace SourceCode.Security.Claims.Web.Shared
                     // the action sees the app pool account, not the request user.
                     Thread.CurrentPrincipal = new WindowsPrincipal(windowsIdentity);
 
-                    action();
+                    try
+                    {
+                        action();
+                    }
+                    finally
+                    {
+                        Thread.CurrentPrincipal = existing;
+                    }
                 }
 
-                // The caller's principal is put back after the action, so later code in the
-                // request runs as the request user again.
-                Thread.CurrentPrincipal = existing;
                 return;
             }
 
@@ -549,10 +553,8 @@ namespace SourceCode.Security.Claims.Web.Shared
                         }
                         catch
                         {
-                            // No Role provider - this is fine, we know for certain that at least
-                            // the actual user running the code has a valid UPN in DirectoryEntry,
-                            // so a worst case scenario would be for them to perform all operations
-                            // as themselves
+                            // No Role provider - the UPN stays unknown and the call is refused
+                            // below
                         }
                     }
 
@@ -585,6 +587,10 @@ namespace SourceCode.Security.Claims.Web.Shared
                                 }
                             }
                         }
+                    }
+                    else
+                    {
+                        throw new InvalidOperationException(Properties.Resources.ErrorCouldNotDetermineUserPrincipalName);
                     }
                 }
                 else
@@ -1180,7 +1186,8 @@ namespace SourceCode.Security.Claims.Web.Shared
         public static void OpenConnectionForAuthentication()
         {
             bool tokenApplied;
-            GetPoolConnection(null, false, out tokenApplied);
+            BaseAPIConnection connection = GetPoolConnection(null, false, out tokenApplied);
+            CleanupSharedConnection(connection);
         }
 
         #region Label Info
