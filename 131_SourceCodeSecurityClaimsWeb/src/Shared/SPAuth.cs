@@ -461,7 +461,7 @@ namespace SourceCode.Security.Claims.Web.Shared
             if (claimTypeMappings == null)
             {
                 claimTypeMappings = ConnectionClass.GetClaimsManagement(true).GetClaimTypeMappings();
-                HttpContext.Current.Cache.Add("ClaimTypeMappings", claimTypeMappings, null, absoluteExpiration, slidingExpiration, CacheItemPriority.Normal, null);
+                HttpContext.Current.Cache.Add("ClaimTypeMappings", claimTypeMappings, null, slidingExpiration == TimeSpan.Zero ? absoluteExpiration : Cache.NoAbsoluteExpiration, slidingExpiration, CacheItemPriority.Normal, null);
             }
 
             ClaimTypeMapping claimTypeMapping = claimTypeMappings.Where(ctm => ctm.NameIdentityIssuer != null).SingleOrDefault(ctm => ctm.NameIdentityIssuer.Equals(nii));
