@@ -111,7 +111,7 @@ namespace SourceCode.Security.Claims.Web._trust
             if (!configuredClaims.IsInitialized) { configuredClaims.Initialize(); }
 
             //if return url is a share point url
-            if (returnUrl.StartsWith(configuredClaims.Realm.ReplyUri, StringComparison.InvariantCultureIgnoreCase)) {
+            if (returnUrl != null && returnUrl.StartsWith(configuredClaims.Realm.ReplyUri, StringComparison.InvariantCultureIgnoreCase)) {
                 //Hack to deal with JIRA 138493, Sharepoint would have put the entire REturn url into a QueryString param
                 //Modern authentication in Sharepoint can sometimes have double encodings of the returnurl which leads to a 404 when redirecting back into Sharepoint
                 //So rather put the returnUrl into a seesion and transfer it sessionId instead
