@@ -71,7 +71,7 @@ namespace SourceCode.Security.Claims.Web._trust
             }
             catch (Exception ex)
             {
-                msgError.Text = ex.Message;
+                msgError.Text = HttpUtility.HtmlEncode(ex.Message);
             }
         }
 
