@@ -68,38 +68,39 @@ namespace SourceCode.Forms.Runtime
 				{
 					if (!_featuresloaded)
 					{
-						// Clearing first matters on a refresh, so features switched off since the
+						// Building a fresh set matters on a refresh, so features switched off since the
 						// last load drop out of the set.
-						_enabledFeatures.Clear();
-
-						_featuresloaded = true;
+						var features = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
 
 						// specify all features to check here
 						if (_configurationManager.GetFeatureStatus(SmartBoxPropertyEncryption))
-							_enabledFeatures.Add(SmartBoxPropertyEncryption);
+							features.Add(SmartBoxPropertyEncryption);
 
 						if (_configurationManager.GetFeatureStatus(GetFeatureStatusMethodResultPropName))
-							_enabledFeatures.Add(GetFeatureStatusMethodResultPropName);
+							features.Add(GetFeatureStatusMethodResultPropName);
 
 						if (_configurationManager.GetFeatureStatus(ServerSideRuleExecution))
-							_enabledFeatures.Add(ServerSideRuleExecution);
+							features.Add(ServerSideRuleExecution);
 
 						if (_configurationManager.GetFeatureStatus(StyleProfileEnabled))
-							_enabledFeatures.Add(StyleProfileEnabled);
+							features.Add(StyleProfileEnabled);
 
 						if (_configurationManager.GetFeatureStatus(SmartFormsAnonymousErrorHandling))
-							_enabledFeatures.Add(SmartFormsAnonymousErrorHandling);
+							features.Add(SmartFormsAnonymousErrorHandling);
 
 						if (_configurationManager.GetFeatureStatus(UserTranslationFeature))
-							_enabledFeatures.Add(UserTranslationFeature);
+							features.Add(UserTranslationFeature);
 
 						if (_configurationManager.GetFeatureStatus(SystemTranslationFeature))
-							_enabledFeatures.Add(SystemTranslationFeature);
+							features.Add(SystemTranslationFeature);
 
 						if (_configurationManager.GetFeatureStatus(DesignerTranslationsFeature))
-							_enabledFeatures.Add(DesignerTranslationsFeature);
+							features.Add(DesignerTranslationsFeature);
 						if (_configurationManager.GetFeatureStatus(DesignerTranslationsFeature))
-							_enabledFeatures.Add(DesignerTranslationsFeature);
+							features.Add(DesignerTranslationsFeature);
+
+						_enabledFeatures = features;
+						System.Threading.Volatile.Write(ref _featuresloaded, true);
 					}
 				}
 			}
