@@ -693,7 +693,7 @@ namespace SourceCode.Forms.Runtime
 			while (reader.Read())
 			{
 				// Only add if we actually got a translation from the database
-				string translatedValue = reader.GetString(vi);
+				string translatedValue = reader.IsDBNull(vi) ? null : reader.GetString(vi);
 				if (!string.IsNullOrWhiteSpace(translatedValue))
 				{
 					result.Add(reader.GetString(ki), translatedValue);
