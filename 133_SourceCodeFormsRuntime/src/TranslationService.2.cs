@@ -117,8 +117,8 @@ namespace SourceCode.Forms.Runtime
                         _systemEnabled = systemTranslationEnabled;
                         _userEnabled = userTranslationEnabled;
                         _translationCache.Refresh();
-                        _isLoaded = true;
                         _store = new FormsStore(Configuration.Settings.Data.ConnectionString, Configuration.Settings.Data.CommandTimeout);
+                        _isLoaded = true;
                     }
                 }
             }
@@ -246,7 +246,7 @@ namespace SourceCode.Forms.Runtime
             foreach (Mapping actionParam in handlerAction.Parameters)
             {
                 // Any filter that matches is enough to leave the source value untranslated.
-                if (!_ruleFilters.IsNonTranslatableControlPropertyMapping(actionParam, x => GetTranslatableProperties(x).Keys.Select(k => k.ToLowerInvariant()).ToList())
+                if (!_ruleFilters.IsNonTranslatableControlPropertyMapping(actionParam, x => GetTranslatableProperties(x)?.Keys.Select(k => k.ToLowerInvariant()).ToList() ?? new List<string>())
                     && !_ruleFilters.IsNonTranslatableShowMessageTarget(actionParam)
                     && !_ruleFilters.IsNonTranslatablePanelPropertyTarget(actionParam)
                     && !_ruleFilters.IsNonTranslatableControlMethodTarget(actionParam)
