@@ -145,9 +145,9 @@ namespace SourceCode.Forms.Runtime
 
                         _translationCache.Refresh();
 
-                        _isLoaded = true;
-
                         _store = new FormsStore(Configuration.Settings.Data.ConnectionString, Configuration.Settings.Data.CommandTimeout);
+
+                        _isLoaded = true;
                     }
                 }
             }
@@ -294,7 +294,7 @@ namespace SourceCode.Forms.Runtime
 
             foreach (var actionParam in handlerAction.Parameters)
             {
-                if (!_ruleFilters.IsNonTranslatableControlPropertyMapping(actionParam, (Control x) => GetTranslatableProperties(x).Keys.Select((k) => k.ToLowerInvariant()).ToList())
+                if (!_ruleFilters.IsNonTranslatableControlPropertyMapping(actionParam, (Control x) => GetTranslatableProperties(x)?.Keys.Select((k) => k.ToLowerInvariant()).ToList() ?? new List<string>())
                     && !_ruleFilters.IsNonTranslatableShowMessageTarget(actionParam)
                     && !_ruleFilters.IsNonTranslatableControlMethodTarget(actionParam)
                     && !_ruleFilters.IsNonTranslatablePanelPropertyTarget(actionParam)
