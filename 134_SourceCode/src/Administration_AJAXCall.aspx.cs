@@ -532,7 +532,9 @@ public class Administration_AJAXCall : System.Web.UI.Page
                             }
 
                             string strFile = files[i].ToString().Replace(strPath + "\\", "");
-                            Response.Write("<td><img id='" + strFile + "' src='" + strClientPath + strFile + "' style='width:18px; height:18px' onclick='selectThisImage(\"" + strFile + "\"); alt=\"" + strFile + "\"'/></td>");
+                            string strFileAttr = HttpUtility.HtmlAttributeEncode(strFile);
+                            string strFileScript = HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(strFile));
+                            Response.Write("<td><img id='" + strFileAttr + "' src='" + HttpUtility.HtmlAttributeEncode(strClientPath + strFile) + "' style='width:18px; height:18px' onclick='selectThisImage(\"" + strFileScript + "\"); alt=\"" + strFileScript + "\"'/></td>");
                             if (i == files.Length - 1)
                             {
                                 Response.Write("</tr>");
@@ -564,7 +566,7 @@ public class Administration_AJAXCall : System.Web.UI.Page
 
                 pageFW = null;
 
-                Response.Write(strValue);
+                Response.Write(HttpUtility.HtmlEncode(strValue));
             }
             catch (Exception ex)
             {
