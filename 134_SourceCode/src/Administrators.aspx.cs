@@ -126,13 +126,13 @@ public partial class Management_Plugins_OutOfOffice_Pages_Administrators : Syste
             if (Request.QueryString["viewType"] == "Functional")
             {
                 
-                lblProcName.Text = HostServerName + ":" + HostServerPort + " > " + GetGlobalResourceObject("Management","bcWorkflowServer") + " > "
+                lblProcName.Text = HttpUtility.HtmlEncode(HostServerName) + ":" + HttpUtility.HtmlEncode(HostServerPort) + " > " + GetGlobalResourceObject("Management","bcWorkflowServer") + " > "
                         + GetGlobalResourceObject("Management", "bcUsersGroups") + " > " + GetGlobalResourceObject("Management", "titleOutOfOfficeUsersManagement");
             }
             else
             {
                 lblProcName.Text = GetGlobalResourceObject("Management", "bcWorkflowServer")  + " > " +
-                    HostServerName + ":" + HostServerPort + " > " + GetGlobalResourceObject("Management", "bcUsersGroups") + " > "
+                    HttpUtility.HtmlEncode(HostServerName) + ":" + HttpUtility.HtmlEncode(HostServerPort) + " > " + GetGlobalResourceObject("Management", "bcUsersGroups") + " > "
                         + GetGlobalResourceObject("Management", "titleOutOfOfficeUsersManagement");
             }
 
