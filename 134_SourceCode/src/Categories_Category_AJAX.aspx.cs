@@ -201,7 +201,7 @@ public class Categories_Category_AJAX : System.Web.UI.Page
                         break;
 
                     default:
-                        throw new Exception("Parameter: soRequest ('" + soRequest + "') is invalid.");
+                        throw new Exception("Parameter: soRequest ('" + Server.HtmlEncode(soRequest) + "') is invalid.");
 
                 }
             }//end if
@@ -984,8 +984,11 @@ public class Categories_Category_AJAX : System.Web.UI.Page
                 string result = client.GetCustomEventsWithIDs(eventBusIds, "");
                 XmlDocument eventsDoc = new XmlDocument();
                 eventsDoc.LoadXml(result);
-                foreach (XmlNode dataNode in catObjDoc.SelectNodes("/categories/objects/object"))
+                XmlNodeList dataNodes = catObjDoc.SelectNodes("/categories/objects/object");
+                int dataNodeCount = dataNodes.Count;
+                for (int i = 0; i < dataNodeCount; i++)
                 {
+                    XmlNode dataNode = dataNodes[i];
                     if (dataNode.Attributes["datatype"] != null && dataNode.Attributes["datatype"].Value == SourceCode.Categories.Client.CategoryServer.dataType.Event.ToString())
                     {
                         bool found = false;
