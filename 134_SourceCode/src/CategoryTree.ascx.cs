@@ -31,7 +31,7 @@ public partial class PageDesigner_CategoryTree : System.Web.UI.UserControl
         treeID = this.ID;
         if (Request.QueryString["selectCatid"] != null)
         {
-            catID = int.Parse(Request.QueryString["selectCatid"]);
+            int.TryParse(Request.QueryString["selectCatid"], out catID);
         }
         else
         {
