@@ -137,10 +137,10 @@ public static class ConnectionClass
             builder.Host = host;
             builder.Port = port;
             
-            // This logging reads the session value _globalUser and throws if it is absent, even
+            // This logging reads the session value _globalUser, which may be absent, for example
             // under integrated logon.
             Logging.WriteToLog(Logging.CategoryType.Administration,
-                "GetConnectionStringBuilder: _globalUser - " + HttpContext.Current.Session["_globalUser"].ToString(),
+                "GetConnectionStringBuilder: _globalUser - " + Convert.ToString(HttpContext.Current.Session["_globalUser"]),
                 Logging.LogType.Info);
 
             if (ConfigurationManager.AppSettings["authenticationMode"] == "Forms")
