@@ -28,7 +28,7 @@ public partial class Profile_CredentialPromptAjax : System.Web.UI.Page
                     XmlNode tempNode = tempXmlDoc.SelectSingleNode("/authException/provider");
                     if (tempNode != null) provider = tempNode.InnerText;
 
-                    if (string.IsNullOrEmpty(provider))
+                    if (!string.IsNullOrEmpty(provider))
                     {
                         tempNode = tempXmlDoc.SelectSingleNode("/authException/user");
                         if (tempNode != null) user = tempNode.InnerText;
