@@ -52,6 +52,11 @@ public partial class EventBus_CustomEventLandingPage : System.Web.UI.Page
         {
             SourceCode.WorkSpace.Web.ApplicationFramework.ApplicationFramework af = new SourceCode.WorkSpace.Web.ApplicationFramework.ApplicationFramework();
 
+            if (Session["_globalUser"] == null)
+            {
+                Response.Redirect("../Error.aspx", true);
+            }
+
             try
             {
                 //Authenticate rights
