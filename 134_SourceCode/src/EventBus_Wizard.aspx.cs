@@ -78,6 +78,12 @@ public partial class EventBus_EventBus_Wizard : BaseForm
 
         if (!this.Page.IsPostBack)
         {
+            // For an edit request the permission check uses the type stored on the server.
+            // int.Parse throws if "id" is missing or not numeric. getEventType is not reached
+            // in that case and no catch surrounds this call.
+            if (Request.QueryString["request"] == "edit")
+                EventType = getEventType(int.Parse(Request.QueryString["id"])).ToString();
+
             ApplicationFramework AF = new ApplicationFramework();
             try
             {
@@ -121,10 +127,6 @@ public partial class EventBus_EventBus_Wizard : BaseForm
                 txtID.Text = Request.QueryString["id"];
                 txtSelectCatID.Text = Request.QueryString["selectCatid"];
                 txtTreeType.Text = Request.QueryString["treeType"];
-
-                // int.Parse throws if "id" is missing or not numeric. getEventType is not reached
-                // in that case and no catch surrounds this call.
-                EventType = getEventType(int.Parse(Request.QueryString["id"])).ToString();
             }
             else
             {
