@@ -104,7 +104,7 @@ public partial class EventBus_EventBus_Wizard_Ajax : System.Web.UI.Page
 
 					default:
 						// invalid parameter was passed in the request
-						throw new Exception(String.Format("Parameter: request ('{0}') is invalid.", strRequest));
+						throw new Exception(String.Format("Parameter: request ('{0}') is invalid.", Server.HtmlEncode(strRequest)));
 				}
 			}
 		}
@@ -934,21 +934,21 @@ public partial class EventBus_EventBus_Wizard_Ajax : System.Web.UI.Page
 		string customEventName = node.Attributes.GetNamedItem("customeventname").Value.ToString();
         string user = "";
 
-        if (System.Web.HttpContext.Current.Session != null)
+        if (System.Web.HttpContext.Current.Session != null && System.Web.HttpContext.Current.Session["_globalUser"] != null)
         {
             user = System.Web.HttpContext.Current.Session["_globalUser"].ToString();
         }
         else
         {
-            //load in the details if they do not exist. this is useful if the objects is being called in a page
-            //handler who cannot access the session varuales or just when they don't exist
+            //load in the details if they do not exist. without a session (a page handler who cannot
+            //access the session variables) there is nowhere to load them, so the user stays empty
 
-            if (System.Web.HttpContext.Current.Session["_globalUser"] == null)
+            if (System.Web.HttpContext.Current.Session != null && System.Web.HttpContext.Current.Session["_globalUser"] == null)
             {
                 SourceCode.WorkSpace.Web.Generic.loadUserAndSessionDetail();
             }
 
-            if (System.Web.HttpContext.Current.Session["_globalUser"].ToString().Length > 0)
+            if (System.Web.HttpContext.Current.Session != null && System.Web.HttpContext.Current.Session["_globalUser"] != null && System.Web.HttpContext.Current.Session["_globalUser"].ToString().Length > 0)
             {
                 user = System.Web.HttpContext.Current.Session["_globalUser"].ToString();
             }
@@ -1002,9 +1002,9 @@ public partial class EventBus_EventBus_Wizard_Ajax : System.Web.UI.Page
 
 				//Check if folder changed, if so remove from old category + Add to new category.
 
-				if (catID != "0")
+				if (catID != null)
 				{
-					if (editCatID != catID)
+					if (editCatID != (catID == "0" ? catMgr.RootCategory.Id.ToString() : catID))
 					{
 						catData = editCatInfo.DataList[EventBusID.ToString()];
                         if (eventtypeid == "2")
