@@ -1028,6 +1028,7 @@ using SourceCode.Workflow.Design;
                         newRow["height"] = newImage.Height;
                         newRow["width"] = newImage.Width;
 
+                        newImage.Dispose();
                         newImage = null;
 
                         imagesTable.Rows.Add(newRow);
