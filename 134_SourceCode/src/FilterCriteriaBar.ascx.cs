@@ -349,39 +349,43 @@ public partial class Management_Controls_FilterCriteriaBar : System.Web.UI.UserC
         if (_table != null)
         {
 
-            // "All" is always the first quick-search column, ahead of the table's own columns.
-            this.AddColumnItem(new ListItem("All"));
-
-
-
-            foreach (CriteriaColumn OnCol in _table.Columns)
+            // The lists keep their items in view state, so they are filled only on the first load.
+            if (!IsPostBack)
             {
-                // Only visible, filterable columns are offered. Quick search also needs
-                // CanQuickSearch, but every such column can still be sorted.
-                if (OnCol.IsVisible && OnCol.CanFilter)
+                // "All" is always the first quick-search column, ahead of the table's own columns.
+                this.AddColumnItem(new ListItem("All"));
+
+
+
+                foreach (CriteriaColumn OnCol in _table.Columns)
                 {
-                    // Captions come from the Management resources by ResourceName.
-                    string Text = Resources.Management.ResourceManager.GetString(OnCol.ResourceName);
-                    if (OnCol.CanQuickSearch)
+                    // Only visible, filterable columns are offered. Quick search also needs
+                    // CanQuickSearch, but every such column can still be sorted.
+                    if (OnCol.IsVisible && OnCol.CanFilter)
                     {
-                        // Quick search uses the column's Actual value, while sorting uses its
-                        // Name.
-                        this.AddColumnItem(new ListItem(Text, OnCol.Actual));
+                        // Captions come from the Management resources by ResourceName.
+                        string Text = Resources.Management.ResourceManager.GetString(OnCol.ResourceName);
+                        if (OnCol.CanQuickSearch)
+                        {
+                            // Quick search uses the column's Actual value, while sorting uses its
+                            // Name.
+                            this.AddColumnItem(new ListItem(Text, OnCol.Actual));
+                        }
+                        ddlSortColumn.Items.Add(new ListItem(Text, OnCol.Name));
                     }
-                    ddlSortColumn.Items.Add(new ListItem(Text, OnCol.Name));
                 }
-            }
 
-            // One sort option per enum name. The name "Ascending" maps to ASC and every other name
-            // maps to DESC.
-            foreach (string Name in Enum.GetNames(typeof(SourceCode.WorkSpace.Web.Filtering.SortDirection)))
-            {
-                string Value = " ASC".ToString().Trim();
-                if (Name != "Ascending")
-                    Value = " DESC".ToString().Trim();
+                // One sort option per enum name. The name "Ascending" maps to ASC and every other name
+                // maps to DESC.
+                foreach (string Name in Enum.GetNames(typeof(SourceCode.WorkSpace.Web.Filtering.SortDirection)))
+                {
+                    string Value = " ASC".ToString().Trim();
+                    if (Name != "Ascending")
+                        Value = " DESC".ToString().Trim();
 
-                ListItem Dli = new ListItem(Name, Value);
-                ddlSortOrder.Items.Add(Dli);
+                    ListItem Dli = new ListItem(Name, Value);
+                    ddlSortOrder.Items.Add(Dli);
+                }
             }
 
 
