@@ -16,6 +16,7 @@ public partial class Profile_ForgotPassword : System.Web.UI.Page
     }
     protected void PasswordRecovery1_SendMailError(object sender, SendMailErrorEventArgs e)
     {
+        e.Handled = true;
         try
         {
             PasswordRecovery1.SuccessText = e.Exception.Message;
