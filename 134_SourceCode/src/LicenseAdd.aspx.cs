@@ -123,7 +123,7 @@ public partial class Management_Plugins_Licensing_Pages_LicenseAdd : System.Web.
                 }
             }
 
-            if (ddlServerName.Items.Count > 1)
+            if (ddlServerName.Items.Count > 0)
             {
                 SystemKey.Text = licenseModel[ddlServerName.Items[0].ToString()].ToString();
             }
