@@ -454,7 +454,7 @@ using SourceCode.Workflow.Management;
 					// STValue for an edit is read from the raw form body and decoded only after
 					// fragments are rejoined, so a value that contains '&' keeps it.
 					System.Collections.Hashtable htRequestForm = SeparteRequestString(Request.Form.ToString());
-					API.EditStringTableEntry(Request.Form["StringTableName"], Request.Form["InitName"], Request.Form["STName"].Replace('☺', '|').Replace('☻', '~'), HttpUtility.UrlDecode(htRequestForm["STValue"].ToString().Replace('☺', '|').Replace('☻', '~')));
+					API.EditStringTableEntry(Request.Form["StringTableName"], Request.Form["InitName"], Request.Form["STName"].Replace('☺', '|').Replace('☻', '~'), HttpUtility.UrlDecode(htRequestForm["STValue"].ToString()).Replace('☺', '|').Replace('☻', '~'));
 				}
 				// The table is re-read and re-rendered after each change, so the response shows
 				// the stored state.
@@ -704,6 +704,7 @@ using SourceCode.Workflow.Management;
             } finally {
                 // Impersonation is undone even when opening the connection or reading the fields
                 // throws.
+                if (conn != null) conn.Close();
                 if (impersonationContext != null) impersonationContext.Undo();
             }
         }
@@ -744,12 +745,12 @@ using SourceCode.Workflow.Management;
             DataTable dtFields = GenerateDataFieldsDataTable();
             SourceCode.Workflow.Client.ProcessInstance instance = conn.OpenProcessInstance(procInstId);
             foreach (SourceCode.Workflow.Client.DataField df in instance.DataFields) {
-                // This overload reads an existing instance by id. Calling ToString on a null field
-                // value would throw here.
-                AddDataFieldsToDataTable(ref dtFields, Resources.Management.lblDataField, df.Name, df.Value.ToString());
+                // This overload reads an existing instance by id. A null field value is shown as
+                // an empty string.
+                AddDataFieldsToDataTable(ref dtFields, Resources.Management.lblDataField, df.Name, Convert.ToString(df.Value));
             }
             foreach (SourceCode.Workflow.Client.XmlField xf in instance.XmlFields) {
-                AddDataFieldsToDataTable(ref dtFields, Resources.Management.lblXMLField, xf.Name, xf.Value.ToString());
+                AddDataFieldsToDataTable(ref dtFields, Resources.Management.lblXMLField, xf.Name, Convert.ToString(xf.Value));
             }
             string html = GenerateDataSet(dtFields, new DataGridItemEventHandler(fieldsDataGrid_ItemDataBound), "tbDataFields", Unit.Percentage(100));
             Response.Write(html);
