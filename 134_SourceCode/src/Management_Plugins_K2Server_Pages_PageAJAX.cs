@@ -148,10 +148,11 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
                         // found.
                         if(actioner.ActionerType == ActionerType.Role)
                         {
-                            SourceCode.Security.UserRoleManager.Management.Role roleObject = RoleManager.GetRole(_userInformation[0]);
+                            SourceCode.Security.UserRoleManager.Management.UserRoleManager roleManager = RoleManager;
+                            SourceCode.Security.UserRoleManager.Management.Role roleObject = roleManager.GetRole(_userInformation[0]);
 
                             SourceCode.Workflow.Management.Role kplusRole = new SourceCode.Workflow.Management.Role();
-                            SourceCode.Workflow.Management.Roles kplusRoles = API.GetRoles(actionRight.ProcessName);
+                            SourceCode.Workflow.Management.Roles kplusRoles = API.GetRoles(actionRight.ProcessFolder);
 
                             //See if "imported" role exists already.
                             bool roleExistsInKPlusRoles = false;
@@ -180,11 +181,10 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
 
                                 API.CreateRole(kplusRole);
                             }
-                            // Each RoleManager get calls CreateConnection and Open again, so this
-                            // line opens a connection before closing it.
-                            if (RoleManager.Connection != null)
+                            // The connection opened for this role's lookup is closed here.
+                            if (roleManager.Connection != null)
                             {
-                                RoleManager.Connection.Close();
+                                roleManager.Connection.Close();
                             }
                         }
                     }
@@ -676,7 +676,7 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
 
             roleManager.Connection.Open(ConnectionClass.GetConnectionString(hostServerName, UInt32.Parse(hostServerPort)));
 
-            if (wii != null) { wii.Undo(); }
+            if (wii != null) { wii.Undo(); wii = null; }
 
             // Roles are read after impersonation ends, under the process identity.
             SourceCode.Security.UserRoleManager.Management.Role[] serverRoles = roleManager.GetRoles();
@@ -689,6 +689,7 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
         }
         finally {
             // Runs even when opening or listing throws, so the manager is always disposed.
+            if (wii != null) { wii.Undo(); }
             ConnectionClass.DisposeOfBaseApi(roleManager);
         }
     }
