@@ -1062,6 +1062,7 @@ public class Navigation_Navigation : BaseForm
 				actionRowCell.Controls.Add(nsttbl);
 				actionRow.Cells.Add(actionRowCell);
 
+				innerTbl.Rows.Add(actionRow);
 				//-----------------
 				//END ADD CATEGORY
 				//-----------------				
@@ -1624,6 +1625,8 @@ public class Navigation_Navigation : BaseForm
                     //Verify the user permissions when not using forms authentication
                     if (ConfigurationManager.AppSettings["authenticationMode"] != "Forms")
                     {
+                        if (HttpContext.Current.Session["_globalUser"] == null)
+                            SourceCode.WorkSpace.Web.Generic.loadUserAndSessionDetail();
                         appFrame.ActionPermissionsUserVerification(Session["_globalUser"].ToString(), User.Identity.Name, ConfigurationManager.AppSettings["DefaultSecurityLabel"].ToString());
                     }
 
