@@ -564,6 +564,9 @@ public class OOBReports_Criteria : System.Web.UI.Page
     private SODataReader SOExecutionResult(StringBuilder rptQuery, SOParameterCollection oParamCollection)
     {
         SOConnection oConnection = new SOConnection();
+        // The reader does not own the connection and is read after this returns, so the
+        // connection is released when the page unloads.
+        this.Unload += delegate { oConnection.Dispose(); };
         SODataReader oDataReader = new SODataReader();
         WindowsImpersonationContext wic = null;
 
