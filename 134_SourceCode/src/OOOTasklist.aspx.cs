@@ -461,7 +461,7 @@ public partial class Worklist : BaseForm
         e.IsAlive = true;
         if (System.Web.HttpContext.Current.Session != null)
         {
-            if (string.IsNullOrEmpty(System.Web.HttpContext.Current.Session["_globalUser"].ToString()))
+            if (System.Web.HttpContext.Current.Session["_globalUser"] == null || string.IsNullOrEmpty(System.Web.HttpContext.Current.Session["_globalUser"].ToString()))
             {
                 e.IsAlive = false;
             }
