@@ -198,7 +198,7 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : Page
             bool userAlreadyExists = false;
             string[] userGroup = selectedUsers[i].Split(";".ToCharArray());
             string userType = string.Empty;
-            if (userGroup == null)
+            if (userGroup.Length < 2)
             {
                 //This is here to fix the BUG 12424:if user-name consists of the ";" UserManagement will throw an error, (the ";" replaced with "☺").
                 userGroup = selectedUsers[i].Split("☺".ToCharArray());
@@ -206,8 +206,7 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : Page
             }
             else
             {
-                // An entry with no ';' gives a one-element array, and this index then throws
-                // IndexOutOfRangeException.
+                // Only an entry with a ';' reaches here, so the array has at least two elements.
                 userType = userGroup[1];
             }
 
@@ -467,10 +466,9 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : Page
             // Integer division, so h = 17 gives 8. The ":30" suffix comes from h % 2 below, giving
             // "08:30".
             float timeValue = h / 2;
-            string firstTime = timeValue.ToString("#.0").Split('.')[0] + ":";
-            // For h = 0 or 1, "#.0" formats 0 as ".0", so the hour part is empty. Padding turns
-            // ":" into "0:", and the result becomes "00:00" or "00:30".
-            if (firstTime.Length < 3) firstTime = "0" + firstTime;
+            string firstTime = timeValue.ToString("00", CultureInfo.InvariantCulture) + ":";
+            // The hour is always written with two digits, so h = 0 or 1 gives "00:00" or
+            // "00:30".
             firstTime += (h % 2 == 0) ? "00" : "30";
 
             sb.Append("<tr>");
