@@ -26,11 +26,9 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
                 int key = row.Key;
                 int val = row.Value;
                 
-                // A slot that is itself a range start, or lies strictly inside any range, settles
-                // the answer right away. Unlike the other days, the Sunday test does not check
-                // whether j is an end value, so an end slot matches only through the inclusive
-                // test below.
-                if (_sunday.ContainsKey(j) || j > key && j < val)
+                // A slot that is itself a range start or end, or lies strictly inside any range,
+                // settles the answer right away.
+                if (_sunday.ContainsKey(j) || _sunday.ContainsValue(j) || j > key && j < val)
                 {
                     bgColor = "sel";
                     break;
@@ -285,18 +283,19 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
                     
                     SourceCode.Workflow.Management.AvailabilityDate d = new SourceCode.Workflow.Management.AvailabilityDate();
                     DateTime specialDate = DateTime.Parse(date);
+
+                    // A start of "24:00" or "24.00" is treated as midnight for the work date,
+                    // TimeOfDay and the duration arithmetic below.
+                    if (string.Equals(time, "24:00", StringComparison.InvariantCultureIgnoreCase) ||
+                        string.Equals(time, "24.00", StringComparison.InvariantCultureIgnoreCase))
+                        time = "00:00";
+
                     TimeSpan specialTime = TimeSpan.Parse(time);
                     
                     // The work date takes its hour and minute from the start time. The seconds are
                     // always zero.
                     d.WorkDate = new DateTime(specialDate.Year, specialDate.Month, specialDate.Day, specialTime.Hours, specialTime.Minutes, 0);
                     d.IsNonWorkDate = false;
-                    
-                    // A start of "24:00" or "24.00" is treated as midnight for TimeOfDay and for
-                    // the duration arithmetic below.
-                    if (string.Equals(time, "24:00", StringComparison.InvariantCultureIgnoreCase) ||
-                        string.Equals(time, "24.00", StringComparison.InvariantCultureIgnoreCase))
-                        time = "00:00";
                     
                     d.TimeOfDay = TimeSpan.Parse(time);
                     durat = durat.Trim().TrimStart(' ').TrimEnd(' ').ToString();
@@ -797,9 +796,11 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
         DefZone = GetDefaultZone();
         _availZones = GetAllAvailableZones(false);
         DataTable dt = GenZoneUserDataTable();
+        dt.Columns.Add("Zone");
         // Searches users or groups by the posted group, name and email and renders the matches
         // with the zone users grid binder.
         AddSOUMDataToDataTable(ref dt, "", Request.Form["GroupName"], Request.Form["UserName"], "", Request.Form["Email"], "", true);
+        dt.Columns.RemoveAt(1);
         string table = GenerateDataSet(dt, new System.Web.UI.WebControls.DataGridItemEventHandler(zoneUsersDataGrid_ItemDataBound), "tbZone", Unit.Percentage(100));
         Response.Write(table);
     }
