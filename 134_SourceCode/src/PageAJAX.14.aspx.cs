@@ -503,6 +503,8 @@ public partial class Management_Plugins_OutOfOffice_Pages_PageAJAX : System.Web.
     private void dataGrid_ItemDataBound(Object sender, DataGridItemEventArgs e)
     {
         int i = e.Item.Cells.Count;
+        if (i < 4)
+            return;
 
         DataGridItem item;
 
