@@ -199,6 +199,7 @@ public partial class Management_Plugins_SmartObjects_Pages_PageAJAX : System.Web
 					this.ServerName = Request.Form["HostServerName"];
 					this.ServerPort = Request.Form["HostServerPort"];
 					string sSystemGuid = Request.Form["ServiceTypeGuid"];
+					impContext = Impersonate();
 					this.DeleteServiceType(new Guid(sSystemGuid), false);
 				}
 				else if(Request.Form["svcRequest"] == "GetAvailableServiceTypes")
