@@ -39,6 +39,7 @@ public partial class Management_Plugins_UserManagers_Pages_PageAJAX : System.Web
     protected long _gridCounter = 0;
     bool _useIntegrated;
     List<String> _list;
+    string _groupLabelName;
 
     #endregion
 
@@ -543,10 +544,11 @@ public partial class Management_Plugins_UserManagers_Pages_PageAJAX : System.Web
         try
         {
             secApi = CreateSecurityMgmntApi();
-            _list = secApi.GetLabelGroupProviders(Request.Form["SecurityLabelName"]);
+            string labelName = _groupLabelName ?? Request.Form["SecurityLabelName"];
+            _list = secApi.GetLabelGroupProviders(labelName);
             for (int i = 0; i < _list.Count; i++)
             {
-                string siteName = secApi.GetGroupProviderInit(Request.Form["SecurityLabelName"], _list[i]);
+                string siteName = secApi.GetGroupProviderInit(labelName, _list[i]);
 
                 siteXmldoc = new XmlDocument();
                 siteXmldoc.LoadXml(siteName);
@@ -696,6 +698,7 @@ public partial class Management_Plugins_UserManagers_Pages_PageAJAX : System.Web
                 siteName = siteName.Trim();
 
             secApi = CreateSecurityMgmntApi();
+            _groupLabelName = defaultLabel;
             _list = secApi.GetLabelGroupProviders(defaultLabel);
 
             for (int i = 0; i < _list.Count; i++)
@@ -781,6 +784,7 @@ public partial class Management_Plugins_UserManagers_Pages_PageAJAX : System.Web
                 initXml = @"<init><server name=""" + siteName + @""" label=""" + defaultLabel + @""" /></init>";
             }
 
+            _groupLabelName = defaultLabel;
             secApi.UpdateLabelSecurityProvider(
 			                    defaultLabel,
 			                    providerName,
@@ -814,6 +818,7 @@ public partial class Management_Plugins_UserManagers_Pages_PageAJAX : System.Web
             {
                 secApi = CreateSecurityMgmntApi();
 
+                _groupLabelName = defaultLabel;
                 secApi.RemoveLabelSecurityProvider(
                                     defaultLabel,
                                     providerName);
