@@ -279,7 +279,7 @@ public class Management_Plugins_EnvironmentLibrary_Pages_PageAJAX : System.Web.U
                 }
                 else if (Request.Form["PageType"].Equals("ShowExistingUsers", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    ShowExistingUsers(true);
+                    Response.Write(ShowExistingUsers(true));
                 }
                 else if (Request.Form["PageType"] == "GetSoumData")
                 {
@@ -2935,9 +2935,9 @@ public class Management_Plugins_EnvironmentLibrary_Pages_PageAJAX : System.Web.U
                 if (dtUser.Rows.Count > 0)
                 {
                     dtUser.Columns.Remove("Type");
-                    if (Request.Form[""] == "SysAction")
+                    if (Request.Form["ActionType"] == "SysAction")
                     {
-                        saveData = ManagementServer.SaveApplicationUserMappings(dtRole);
+                        saveData = ManagementServer.SaveApplicationUserMappings(dtUser);
                     }
                     else
                     {
@@ -3331,7 +3331,10 @@ public class Management_Plugins_EnvironmentLibrary_Pages_PageAJAX : System.Web.U
 
                     dRow[0] = uName.Replace(SecurityLabel, "");
                     dRow[1] = "false";
-                    dRow[2] = "Group";
+                    if (includeFieldType)
+                    {
+                        dRow[2] = "Group";
+                    }
                     dtSoum.Rows.Add(dRow);
                 }
 
