@@ -754,7 +754,8 @@ public partial class Management_Plugins_HostServer_Pages_PageAJAX : System.Web.U
                         so.PropertyName = eRoles[2];
                         foreach (string input in GetStringArr(eRoles[1], '☻'))
                         {
-                            so.Inputs.Add(GetStringArr(input, '☼')[0], new ValueItem(GetStringArr(input, '☼')[1], GetStringArr(input, '☼')[0]));
+                            if (!so.IsList || input.Contains("☼"))
+                                so.Inputs.Add(GetStringArr(input, '☼')[0], new ValueItem(GetStringArr(input, '☼')[1], GetStringArr(input, '☼')[0]));
                         }
                     }
                     if (IsRemove)
@@ -1611,7 +1612,7 @@ public partial class Management_Plugins_HostServer_Pages_PageAJAX : System.Web.U
                 listItem.Text = smartObject.Metadata.DisplayName;
                 listItem.Value = smartObject.Name;
                 listItem.Attributes.Add("title", smartObject.Metadata.DisplayName);
-                dlField.Attributes.Add("guid", smartObject.Guid.ToString());
+                listItem.Attributes.Add("guid", smartObject.Guid.ToString());
 
                 dlField.Items.Add(listItem);
             }
