@@ -473,6 +473,8 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
 					}
 					else
 					{
+						CriteriaFilter tempCriteriaFilter = new CriteriaFilter();
+						tempCriteriaFilter.SetLists();
 						foreach (CriteriaColumn workspaceColumn in ProcessRightsAccess.WorkspaceTable.Columns)
 						{
 							// Reset for each column. In the "All" search, text that matches
@@ -493,7 +495,7 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
 								{
 									WorkflowManagement.DoQuickSearch(
 										workspaceColumn,
-										ref filter,
+										ref tempCriteriaFilter,
 										type,
 										listName,
 										areReceived,
@@ -504,10 +506,8 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
 							}
 							else
 							{
-							// Each non-Type column gets its own bracketed OR group, added to the
-							// main filter one column at a time.
-							CriteriaFilter tempCriteriaFilter = new CriteriaFilter();
-							tempCriteriaFilter.SetLists();
+							// Each non-Type column adds an OR condition to the shared scratch
+							// filter, which is bracketed once after the loop.
 
 								WorkflowManagement.DoQuickSearch(
 									workspaceColumn,
@@ -519,13 +519,14 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
 									RegularFilter.FilterCondition.OR,
 									"");
 
-							// Add all the OR filter's to the original filter collection
-							WrapFiltersInBrackets(tempCriteriaFilter, true);
-							foreach (RegularFilter rf in tempCriteriaFilter.RegularFilterCollection)
-							{
-								filter.AddWhere(rf);
-							}
 						}
+						}
+
+						// Add all the OR filter's to the original filter collection
+						WrapFiltersInBrackets(tempCriteriaFilter, true);
+						foreach (RegularFilter rf in tempCriteriaFilter.RegularFilterCollection)
+						{
+							filter.AddWhere(rf);
 						}
 					}
 				}
