@@ -100,9 +100,8 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
 			// Process instance's startup options
 			bool startsync = bool.Parse(Request.Form["Sync"]);
 
-			// Start the process instance and close the connection
+			// Start the process instance
 			wfclient.StartProcessInstance(procinst, startsync);
-			wfclient.Close();
 
 			// Build output page with newly generated process instance grid
 			Response.Write(SetPagedListView());
@@ -122,11 +121,18 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
 		}
 		finally
 		{
-			// The impersonation is undone on every path, including failures while opening the
-			// connection or starting the run.
-			if (ctx != null)
+			// The connection is closed and the impersonation undone on every path, including
+			// failures while opening the connection or starting the run.
+			try
 			{
-				ctx.Undo();
+				wfclient.Close();
+			}
+			finally
+			{
+				if (ctx != null)
+				{
+					ctx.Undo();
+				}
 			}
 		}
 	}
@@ -194,6 +200,8 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
 				Connection wfclient = new Connection();
 				int hostport = API.GetWorkflowServerPort();
 				WindowsImpersonationContext ctx = null;
+				try
+				{
 				if (ConfigurationManager.AppSettings["authenticationMode"].ToLower() != "forms")
 				{
 					try
@@ -219,14 +227,24 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
 				// Process instance's startup options
 				bool startsync = bool.Parse(Request.Form["Sync"]);
 
-				// Start the process instance and close the connection
+				// Start the process instance
 				wfclient.StartProcessInstance(procinst, startsync);
-				wfclient.Close();
-				// Here the impersonation is undone only after a successful start. An exception
-				// before this point leaves it in place.
+				}
+				finally
+				{
+				// The connection is closed and the impersonation undone on every path, including
+				// failures while opening the connection or starting the run.
+				try
+				{
+					wfclient.Close();
+				}
+				finally
+				{
 				if (ctx != null)
 				{
 					ctx.Undo();
+				}
+				}
 				}
 			}
 			else
