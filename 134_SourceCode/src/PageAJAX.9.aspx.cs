@@ -396,8 +396,11 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
 
                     dr[0] = val;
                     dr[1] = "false";
-                    // This writes column 2 without checking includeFieldType.
-                    dr[2] = "Group";
+                    // This writes column 2 only when the table has a Type column.
+                    if (Equals(includeFieldType, true))//Security uses only Str
+                    {
+                        dr[2] = "Group";
+                    }
 
                     dtSoum.Rows.Add(dr);
                 }
