@@ -94,6 +94,8 @@ public partial class Management_PageAJAX : System.Web.UI.Page
                 Type type = GetManagementItemType(Request.Form["assembly"], Request.Form["type"]);
                 mgmtItem = Activator.CreateInstance(type, new string[] { Request.Form["Name"], Request.Form["Data"] });
                 Managementplugins.Management.ManagementItem temp = (Managementplugins.Management.ManagementItem)mgmtItem;
+                width = Request.Form["width"];
+                treeIndent = Request.Form["treeIndent"];
                 string item = GetPluginTreeItems(temp);
                 Response.Write(item + "CXMENUSTART:" + itemContextMenu);
             }
