@@ -1695,7 +1695,7 @@ public partial class Management_Plugins_SmartBox_Pages_PageAjax : System.Web.UI.
             #region cell6
 
             string mapButton = string.Format(@"<input style=""width:30px; height:15px;"" id=""btnMap_{0}"" onclick=""javascript:MapUserRights('{1}:{2}');"" type=""button"" class=""button"" value=""..."" />"
-                , _gridCounter, label.InnerText, usr.InnerText.Replace(@"\", @"\\"));
+                , _gridCounter, label.InnerText.Replace(@"\", @"\\").Replace("'", @"\'"), usr.InnerText.Replace(@"\", @"\\").Replace("'", @"\'"));
             dgi.Cells[6].Text = mapButton;
             dgi.Cells[6].Width = Unit.Pixel(30);
             dgi.Cells[6].HorizontalAlign = HorizontalAlign.Left;
@@ -1983,6 +1983,8 @@ public partial class Management_Plugins_SmartBox_Pages_PageAjax : System.Web.UI.
         string addHTML = string.Empty;
         string fullHtml = string.Empty;
         SmartBoxManager sbMngSvr = new SmartBoxManager(Request.Form["ConnString"]);
+        try
+        {
         sbMngSvr.CreateConnection();
         if (ConfigurationManager.AppSettings["authenticationMode"] == "Forms")
         {
@@ -2113,6 +2115,11 @@ public partial class Management_Plugins_SmartBox_Pages_PageAjax : System.Web.UI.
                 ConnectionClass.DisposeOfBaseApi(soClient);
             }
         }
+        }
+        finally
+        {
+            ConnectionClass.DisposeOfBaseApi(sbMngSvr);
+        }
     }
     private DataTable GenerateDataDataTable()
     {
@@ -2228,6 +2235,8 @@ public partial class Management_Plugins_SmartBox_Pages_PageAjax : System.Web.UI.
     private void SaveDataLevelUserMappings()
     {
         SmartBoxManager sbMngr = new SmartBoxManager(Request.Form["ConnString"]);
+        try
+        {
         sbMngr.CreateConnection();
         if (ConfigurationManager.AppSettings["authenticationMode"] == "Forms")
         {
@@ -2292,11 +2301,18 @@ public partial class Management_Plugins_SmartBox_Pages_PageAjax : System.Web.UI.
                 dsm.SecurityIds.Add(foreignKeyValue);
             }
         }
+        }
+        finally
+        {
+            ConnectionClass.DisposeOfBaseApi(sbMngr);
+        }
     }
     #endregion
     private void GetDataLevelMappedUsers()
     {
         SmartBoxManager sbMngr = new SmartBoxManager(Request.Form["ConnString"]);
+        try
+        {
         sbMngr.CreateConnection();
         if (ConfigurationManager.AppSettings["authenticationMode"] == "Forms")
         {
@@ -2332,6 +2348,11 @@ public partial class Management_Plugins_SmartBox_Pages_PageAjax : System.Web.UI.
             html = GenerateDataSet(dtSoum, new DataGridItemEventHandler(dlusersDataGrid_ItemDataBound), "tbSoumUsers", Unit.Percentage(100));
         }
         Response.Write(html);
+        }
+        finally
+        {
+            ConnectionClass.DisposeOfBaseApi(sbMngr);
+        }
     }
     #region private methods
     /// <summary>
