@@ -132,14 +132,14 @@ public partial class Profile_PageAjax : System.Web.UI.Page
             item.Cells[1].Controls.Add(txt);
             item.Cells[1].HorizontalAlign = HorizontalAlign.Center;
             item.Cells[1].Width = Unit.Percentage(60);
-            txt.InnerText = item.Cells[1].Text;
+            txt.InnerText = item.Cells[1].Text == "&nbsp;" ? String.Empty : item.Cells[1].Text;
 
             HtmlGenericControl imgX = new HtmlGenericControl();
             imgX.Attributes.Add("id", "x_" + _gridCounter);
             item.Cells[2].Controls.Add(imgX);
             item.Cells[2].HorizontalAlign = HorizontalAlign.Center;
             item.Cells[2].Width = Unit.Percentage(30);
-            imgX.InnerText = item.Cells[2].Text;
+            imgX.InnerText = item.Cells[2].Text == "&nbsp;" ? String.Empty : item.Cells[2].Text;
 
             _gridCounter++;
         }
