@@ -36,7 +36,7 @@ public class Management_Plugins_K2Server_Pages_PageDownload : System.Web.UI.Page
         }
 
         byte[] src;
-        if (ConfigurationManager.AppSettings["authenticationMode"] == "Forms")
+        if (ConfigurationManager.AppSettings["authenticationMode"].ToLower().ToString() == "forms")
         {
             string requestAccessLevel = HttpContext.Current.Profile["Access"].ToString();
             string requestSecurityLabel = HttpContext.Current.Profile["SecurityLabel"].ToString();
@@ -55,8 +55,11 @@ public class Management_Plugins_K2Server_Pages_PageDownload : System.Web.UI.Page
 
         try
         {
-            client = new WorkflowManagementServer(Request.QueryString["hostservername"], uint.Parse(Request.QueryString["hostserverport"]));
-            client.Open();
+            if (client == null)
+            {
+                client = new WorkflowManagementServer(Request.QueryString["hostservername"], uint.Parse(Request.QueryString["hostserverport"]));
+                client.Open();
+            }
         }
         catch (Exception)
         {
