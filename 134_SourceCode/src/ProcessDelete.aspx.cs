@@ -151,6 +151,8 @@ public class Management_Plugins_K2Server_Pages_PageAjax_ProcessDelete : System.W
                 Response.Flush();
 
                 ConnectionClass.DisposeOfBaseApi(workflowAPI);
+                ConnectionClass.DisposeOfBaseApi(eventBusAPI);
+                ConnectionClass.DisposeOfBaseApi(smartObjectAPI);
 
                 if (impersonationContext != null)
                     impersonationContext.Undo();
