@@ -100,8 +100,8 @@ namespace ReportFunctions
 			return dateList;
 		}
 		/// <summary>
-		/// Wed 2024-03-13 gives Mon 03-11 to Sun 03-17. The end here is Sunday at 00:00, not
-		/// 23:59:59 as in LastWeek and NextWeek.
+		/// Wed 2024-03-13 gives Mon 03-11 to Sun 03-17. The end here is Sunday at 23:59:59, as in
+		/// LastWeek and NextWeek.
 		/// </summary>
 		public ArrayList ThisWeek(DateTime currentDateTime)
 		{
@@ -109,7 +109,7 @@ namespace ReportFunctions
 			DateTime startDate = currentDateTime.AddDays((DayOfWeekNumber(currentDateTime.DayOfWeek)-1)*-1);
 			DateTime endDate = currentDateTime.AddDays((7- DayOfWeekNumber(currentDateTime.DayOfWeek)));
 			dateList.Add(new DateTime(startDate.Year,startDate.Month,startDate.Day).Date);
-			dateList.Add(new DateTime(endDate.Year,endDate.Month,endDate.Day).Date);
+			dateList.Add(new DateTime(endDate.Year,endDate.Month,endDate.Day).Date.AddSeconds(86399));
 			return dateList;
 		}
 		/// <summary>
