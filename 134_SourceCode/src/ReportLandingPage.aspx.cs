@@ -31,6 +31,8 @@ public partial class ReportDesigner_ReportLandingPage : System.Web.UI.Page
         catch (Exception ex)
         {
             Logging.WriteToLog(Logging.CategoryType.Application, "Report Landing", "Verify Permissions", ex.Message, Logging.LogType.Error);
+            if (!(ex is System.Threading.ThreadAbortException))
+                Response.Redirect("../Error.aspx", true);
         }
         finally
         {
