@@ -95,10 +95,10 @@ public partial class ReportDesigner_ReportWizard_ReportViewer : BaseForm
         WindowsImpersonationContext impersonationContext = null;
         try
         {
-            IIdentity iden = HttpContext.Current.User.Identity;
-            WindowsIdentity winIden = (WindowsIdentity)iden;
             if (System.Web.Configuration.WebConfigurationManager.AppSettings["authenticationMode"] != "Forms")
             {
+                IIdentity iden = HttpContext.Current.User.Identity;
+                WindowsIdentity winIden = (WindowsIdentity)iden;
                 impersonationContext = winIden.Impersonate();
             }
         }
@@ -534,11 +534,11 @@ public partial class ReportDesigner_ReportWizard_ReportViewer : BaseForm
         // FOR BUILD WHERE CLAUSE
         if (DataType == "Text" || DataType == "" || DataType == "YesNo" || DataType == "Memo" || DataType == "MultiValue")
         {
-            strValue = "'" + dataValue + "'";
+            strValue = "'" + dataValue.Replace("'", "''") + "'";
         }
         if (DataType == "System.String")
         {
-            strValue = "'" + dataValue + "'";
+            strValue = "'" + dataValue.Replace("'", "''") + "'";
         }
         if (DataType == "DateTime" && dataValue == "")
         {
@@ -546,7 +546,7 @@ public partial class ReportDesigner_ReportWizard_ReportViewer : BaseForm
         }
         if (DataType == "DateTime" && dataValue != "")
         {
-            strValue = "'" + dataValue + "'";
+            strValue = "'" + dataValue.Replace("'", "''") + "'";
         }
         if ((DataType == "Number" || DataType == "AutoNumber") && dataValue == "")
         {
@@ -1014,7 +1014,7 @@ public partial class ReportDesigner_ReportWizard_ReportViewer : BaseForm
                         if (xmlInAttbutes["Type"].Value == "DateTime")
                         {
                             paramWhere.Append(xmlAttbutes["Object"].Value + "." +xmlAttbutes["Method"].Value
-                            + "." + xmlInAttbutes["Name"].Value + " = '" + Convert.ToDateTime(xmlInAttbutes["Value"].Value.ToString()) + "'");
+                            + "." + xmlInAttbutes["Name"].Value + " = '" + Convert.ToDateTime(xmlInAttbutes["Value"].Value.ToString()).ToString("s") + "'");
                         }
                         else
                         {
