@@ -656,9 +656,9 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem
                         }
                         catch { contentField = tmp; }
 
-                        // The presence check uses the raw value, but the key added has its braces
-                        // removed. For example, "{abc}" is checked as "{abc}" and stored as "abc".
-                        if (!list.ContainsKey(contentField))
+                        // The presence check and the key added both have their braces removed.
+                        // For example, "{abc}" is checked and stored as "abc".
+                        if (!list.ContainsKey(contentField.ToString().Replace("{", "").Replace("}", "")))
                         {
                             // The value is the display name of the activity that supplies the
                             // field.
