@@ -1057,10 +1057,12 @@ namespace SourceCode.Workflow.Client
 			ar.AddString( m_Name );
 			// Add the data type
 			ar.AddByte( (byte)m_Type );
-			// Add the category
-			ar.AddString( m_Category );
-			// Add the hidden status
-			ar.AddBool( m_Hidden );
+			// Category and hidden status go out only from version 10 on, as LoadClient reads them
+			if (ar.Version >= 10)
+			{
+				ar.AddString( m_Category );
+				ar.AddBool( m_Hidden );
+			}
 			// Save the data field value to the archive
 			this.SaveValueToArchive( ar );
 		}
