@@ -1011,9 +1011,8 @@ namespace SourceCode.Workflow.Client
         {
             get
             {
-                // The lookup upper-cases the name, but Add stores the name as given. An item added
-                // with a lowercase or mixed-case name cannot be found here.
-                WorkTypeException local = (WorkTypeException) this.m_Items[Index.ToUpper()];
+                // Looks up the name as given, then the upper-cased name.
+                WorkTypeException local = (WorkTypeException) (this.m_Items[Index] ?? this.m_Items[Index.ToUpper()]);
                 if (local == null)
                 {
                     throw new Exception("WorkTypeException " + Index + " not found");
@@ -1066,7 +1065,7 @@ namespace SourceCode.Workflow.Client
         /// <returns>WorkTypeException.</returns>
         public WorkTypeException GetItem(string Index)
         {
-            return (WorkTypeException) this.m_Items[Index.ToUpper()];
+            return (WorkTypeException) (this.m_Items[Index] ?? this.m_Items[Index.ToUpper()]);
         }
 
         /// <summary>
@@ -1375,9 +1374,8 @@ namespace SourceCode.Workflow.Client
         {
             get
             {
-                // This matches on the upper-cased name, while Add keeps the name as given. The
-                // lookup succeeds only for names that were already stored in upper case.
-                WorkType local = (WorkType) this.m_Items[Index.ToUpper()];
+                // Looks up the name as given, then the upper-cased name.
+                WorkType local = (WorkType) (this.m_Items[Index] ?? this.m_Items[Index.ToUpper()]);
                 if (local == null)
                 {
                     throw new Exception("WorkType " + Index + " not found");
@@ -1429,7 +1427,7 @@ namespace SourceCode.Workflow.Client
         /// <returns>WorkType.</returns>
         public WorkType GetItem(string Index)
         {
-            return (WorkType) this.m_Items[Index.ToUpper()];
+            return (WorkType) (this.m_Items[Index] ?? this.m_Items[Index.ToUpper()]);
         }
 
         /// <summary>
