@@ -703,8 +703,8 @@ namespace SourceCode.Security.Claims.Web.Controls {
 
 	#region DropDownListInternal
 	/// <summary>
-	/// A drop-down whose name and id on the page are always ControlID. The rendered markup is a
-	/// styled box; the watermark text is shown as its label.
+	/// A drop-down whose name and id on the page are always ControlID. Unstyled, the list renders
+	/// itself with its options; styled, the markup is a box with the watermark text as its label.
 	/// </summary>
 	public class DropDownListInternal : DropDownList {
 		private Boolean _showStyledDropDown;
@@ -733,6 +733,10 @@ namespace SourceCode.Security.Claims.Web.Controls {
 			get { return _controlID; }
 		}
 		public override void RenderControl(HtmlTextWriter writer) {
+			if (!_showStyledDropDown) {
+				base.RenderControl(writer);
+				return;
+			}
 			System.Web.UI.WebControls.Literal c = new System.Web.UI.WebControls.Literal();
 			c.ID = _controlID;
 			// A non-empty watermark adds the "watermark" class, and a disabled list adds
@@ -954,8 +958,6 @@ namespace SourceCode.Security.Claims.Web.Controls {
 				writer.ExitStyle(style);
 			}
 			writer.Flush();
-			writer.Close();
-			writer.Dispose();
 		}
 	}
 
