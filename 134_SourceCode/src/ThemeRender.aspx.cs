@@ -25,6 +25,8 @@ public partial class Administration_ThemeRender : System.Web.UI.Page
         catch (Exception ex)
         {
             Logging.WriteToLog(Logging.CategoryType.Application, "Theme Render", "Verify Permissions", ex.Message, Logging.LogType.Error);
+            if (!(ex is System.Threading.ThreadAbortException))
+                Response.Redirect("../Error.aspx", true);
         }
         finally
         {
