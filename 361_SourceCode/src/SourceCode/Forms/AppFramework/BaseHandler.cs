@@ -81,7 +81,7 @@ namespace SourceCode.Forms.AppFramework
                         string ifModSinceHeader = request.Headers["If-Modified-Since"];
                         // DateTime.Parse throws on a malformed header; that exception reaches the
                         // outer catch and produces a 500 response.
-                        if (!String.IsNullOrEmpty(ifModSinceHeader) && entry.LastModified <= DateTime.Parse(ifModSinceHeader))
+                        if (!String.IsNullOrEmpty(ifModSinceHeader) && entry.LastModified <= DateTime.Parse(ifModSinceHeader).ToUniversalTime())
                         {
                             settingContentOnly = true;
                         }

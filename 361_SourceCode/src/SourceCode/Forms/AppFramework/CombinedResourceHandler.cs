@@ -131,7 +131,7 @@ namespace SourceCode.Forms.AppFramework
 						// Only consulted when no If-None-Match header is sent. A header that
 						// cannot be parsed as a date throws here and ends up in the 500 handler
 						// below.
-						if(!string.IsNullOrEmpty(currentTimestamp) && entry.LastModified <= DateTime.Parse(currentTimestamp))
+						if(!string.IsNullOrEmpty(currentTimestamp) && entry.LastModified <= DateTime.Parse(currentTimestamp).ToUniversalTime())
 						{
 							requiresHttpBodySent = true;
 						}
