@@ -40,7 +40,7 @@ namespace SourceCode.Viewflow.HTML5Viewer.Web
                 this.InstanceID.Value = intProcessID.ToString();
                 string strSiteUrl = Request.Url.AbsoluteUri.Replace(Request.Url.AbsolutePath, string.Empty);
 
-                strSiteUrl = strSiteUrl.Replace("?" + Server.UrlDecode(this.Page.Request.QueryString.ToString()), "") + Request.Url.AbsolutePath.Replace(Request.Url.Segments[Request.Url.Segments.Length - 1], string.Empty);
+                strSiteUrl = strSiteUrl.Replace("?" + Request.Url.Query.TrimStart('?'), "") + Request.Url.AbsolutePath.Replace(Request.Url.Segments[Request.Url.Segments.Length - 1], string.Empty);
                 WebSiteUrl.Value = strSiteUrl;
                 // Relies on strSiteUrl ending in "/".
                 WebServiceURL.Value = strSiteUrl + "WSViewFlow.asmx";
