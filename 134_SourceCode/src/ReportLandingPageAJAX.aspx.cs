@@ -85,7 +85,7 @@ public partial class ReportDesigner_ReportLandingPageAJAX : System.Web.UI.Page
                         }
                         break;
                     default:
-                        throw (new Exception("Parameter: Request ('" + requestType + "') is invalid."));
+                        throw (new Exception("Parameter: Request ('" + Server.HtmlEncode(requestType) + "') is invalid."));
                 }
 
             }
