@@ -1,6 +1,8 @@
 using System;
 using SourceCode.Forms.Authoring;
+using SourceCode.Forms.Authoring.Eventing;
 using SourceCode.Forms.Design.Merging;
+using SourceCode.Forms.Design.Merging.Hashing;
 using SourceCode.Forms.Design.Upgrading;
 using Xunit;
 using View = SourceCode.Forms.Authoring.View;
@@ -70,12 +72,78 @@ namespace SourceCode.Forms.Utilities.Tests
             Assert.NotEqual(sourceBox.Guid, target.Controls["AgeBox"].Guid);
         }
 
+        [Fact]
+        public void Merge_StateNestedUnderASourceStateWithLaterSiblings_TakesTheNestedSourceStateIdentity()
+        {
+            var source = new Form("Order", "Order form");
+            var sourceChild = source.States.Add("Editing").States.Add("Details");
+            source.States.Add("Closed");
+            var target = new Form(source.ToXml());
+            var targetChild = target.States["Editing"].States["Details"];
+            targetChild.SetGuid(Guid.NewGuid());
+
+            using (var merge = new MergeUtility(new NoLinkedDefinitions()))
+            {
+                merge.Merge(source, target, new MergeContext());
+            }
+
+            // The match is found inside "Editing"; searching "Closed" afterwards must not lose it.
+            Assert.Equal(sourceChild.Guid, targetChild.Guid);
+        }
+
+        [Fact]
+        public void MapToJson_PreHashIsLeftOutOnlyForAMapBuiltWithoutIt_WhateverMapWasWrittenFirst()
+        {
+            var view = new View("Customer", "Customer view");
+            view.States.Add("Editing");
+
+            Assert.DoesNotContain("\"preHash\"", new DefinitionMap(view).MapToJson());
+            Assert.Contains("\"preHash\"", new DefinitionMap(view, true).MapToJson());
+        }
+
+        [Fact]
+        public void SubFormInstanceUpgrade_RuleConditionOnASubFormView_PointsAtTheOpenedSubFormInstance()
+        {
+            var subForm = new Form("Lookup", "Lookup form");
+            var viewItem = new AreaItem(new View("Customer", "Customer view"));
+            subForm.Panels.Add("Main").Areas.Add().Items.Add(viewItem);
+
+            var form = new Form("Order", "Order form");
+            var handler = form.BaseState.Events.Add(EventType.User, "Click", Guid.NewGuid(), EventSourceType.Control).Handlers.Add();
+            Guid subFormGuid = Guid.NewGuid(), openedInstance = Guid.NewGuid();
+            var open = handler.Actions.Add(ActionType.SubForm);
+            open.SubFormGuid = subFormGuid;
+            open.InstanceGuid = openedInstance;
+            open.Properties.Add("FormID", subForm.Guid);
+            var condition = new Condition { SubFormGuid = subFormGuid, InstanceGuid = viewItem.Guid };
+            handler.Conditions.Add(condition);
+
+            // The version 21 upgrade step runs this helper on each definition.
+            using (var upgrade = new SubFormInstanceGuidUpgradeUtil(new SubFormDefinitions(subForm)))
+            {
+                upgrade.Upgrade(form);
+            }
+
+            Assert.Equal(openedInstance, condition.InstanceGuid);
+            Assert.Equal(viewItem.Guid, condition.SubFormInstanceGuid);
+        }
+
         private sealed class NoLinkedDefinitions : IMergeInfoProvider
         {
             public View GetView(Guid guid) => null;
             public Form GetForm(Guid guid) => null;
             public void MergeView(Guid guid) { }
             public void MergeForm(Guid guid) { }
+        }
+
+        private sealed class SubFormDefinitions : IInfoProvider
+        {
+            private readonly Form _subForm;
+            public SubFormDefinitions(Form subForm) { _subForm = subForm; }
+            public string GetFormDefinition(Guid guid) => guid == _subForm.Guid ? _subForm.ToXml() : null;
+            public string GetViewDefinition(Guid guid) => null;
+            public SourceCode.ComponentModel.ComplexType GetSmartObjectComplexType(Guid guid) => null;
+            public SourceCode.Forms.Management.ControlTypeInfo GetControlType(string name) => null;
         }
     }
 }
