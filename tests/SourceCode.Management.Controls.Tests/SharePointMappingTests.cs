@@ -180,5 +180,30 @@ namespace SourceCode.Management.Controls.Tests
             Assert.Equal("http://sp/sites/hr", details.SourceSite);
             Assert.Equal("http://sp/sites/finance", details.TargetSite);
         }
+
+        [Fact]
+        public void ChoosingOrClearingTheTargetServiceInstanceSettlesTheStatusInsteadOfLeavingItChecking()
+        {
+            var provider = new ServiceContainer();
+            provider.AddService(typeof(IAsyncTaskManagerService), new Inline());
+            var mapping = new ServiceInstanceMapping(provider, ServiceType.SharePoint, new ServiceInstanceInfo(Instance), new List<ServiceInstanceInfo>(), Package(Instance));
+
+            // No list has a target yet, so the chosen instance needs action.
+            mapping.Target = new ServiceInstanceInfo(new TypeRef("Intranet", Instance.Namespace, Instance.BaseType));
+            Assert.Equal(ServiceInstanceMappingStatus.Action, mapping.Status);
+
+            mapping.Target = null;
+            Assert.Equal(ServiceInstanceMappingStatus.Action, mapping.Status);
+        }
+
+        [Fact]
+        public void SitesNamedInOtherLetterCaseAreOneSiteAndAListNeverEqualsAnotherKindOfItem()
+        {
+            var orders = List("/sites/HR", "Orders");
+            var leave = List("/sites/hr", "Leave");
+
+            Assert.Single(new[] { orders.Site, leave.Site }.Distinct());
+            Assert.False(orders.Equals(new SharePointInfo(orders.Reference)));
+        }
     }
 }
