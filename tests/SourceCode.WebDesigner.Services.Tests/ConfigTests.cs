@@ -1,6 +1,12 @@
 using System;
 using System.Data.SqlClient;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading;
+using System.Threading.Tasks;
 using SourceCode.WebDesigner.Config;
+using SourceCode.WebDesigner.Config.EventPlatform;
 using Xunit;
 
 namespace SourceCode.WebDesigner.Services.Tests
@@ -28,6 +34,34 @@ namespace SourceCode.WebDesigner.Services.Tests
             finally
             {
                 AppDomain.Unload(domain);
+            }
+        }
+
+        [Fact]
+        public void TheEventPlatformProxyCreatesOnlyWhereNothingIsAndDeletesOnlyTheVersionItWasGiven()
+        {
+            var platform = new Recorder();
+            using (var proxy = new HttpProxy(new HttpClient(platform)))
+            {
+                // A subscription is created with If-None-Match: *, and deleted with the ETag its read returned.
+                proxy.PutAsync("http://127.0.0.1/subscriptions/1", new StringContent("{}"), EntityTagHeaderValue.Any).Wait();
+                Assert.Equal("*", platform.Last.Headers.IfNoneMatch.ToString());
+                Assert.Empty(platform.Last.Headers.IfMatch);
+
+                proxy.DeleteAsync("http://127.0.0.1/subscriptions/1", new EntityTagHeaderValue("\"7\"")).Wait();
+                Assert.Equal("\"7\"", platform.Last.Headers.IfMatch.ToString());
+                Assert.Empty(platform.Last.Headers.IfNoneMatch);
+            }
+        }
+
+        private class Recorder : HttpMessageHandler
+        {
+            public HttpRequestMessage Last;
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                Last = request;
+                return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK));
             }
         }
 

@@ -31,6 +31,22 @@ namespace SourceCode.WebDesigner.Services.Tests
         }
 
         [Fact]
+        public void SanitizingKeepsTheIconsTextAndGivesEachElementOnlyTheStylesOfItsOwnClasses()
+        {
+            var analyzer = new DefaultSvgAnalyzer();
+            var svg = Bytes("<svg xmlns=\"http://www.w3.org/2000/svg\">" +
+                "<style>.cls-1{fill:red;}.cls-10{stroke:blue;}</style>" +
+                "<rect class=\"cls-10\" width=\"5\" height=\"5\"/><text class=\"cls-1\">Approve</text></svg>");
+
+            var root = XElement.Parse(Encoding.UTF8.GetString(analyzer.Sanitize(svg)));
+
+            var text = root.Descendants().Single(e => e.Name.LocalName == "text");
+            Assert.Equal("Approve", text.Value);
+            Assert.Equal("fill:red;", text.Attribute("style").Value);
+            Assert.Equal("stroke:blue;", root.Descendants().Single(e => e.Name.LocalName == "rect").Attribute("style").Value);
+        }
+
+        [Fact]
         public void MalformedOrForeignXmlIsRefused()
         {
             var analyzer = new DefaultSvgAnalyzer();
