@@ -73,6 +73,17 @@ namespace SourceCode.WorkSpace.Tests
             Assert.DoesNotContain("userNameExist_2", answer);
         }
 
+        [Fact]
+        public void TheExistingUsersAreAnsweredWhenTheHandlerIsAskedToShowThem()
+        {
+            string answer = Post(new NameValueCollection
+            {
+                { "PageType", "ShowExistingUsers" }, { "UsersList", "D\\bob\u263AUser;" },
+            });
+
+            Assert.Contains("<div id=\"userNameExist_0\">D\\bob</div>", answer);
+        }
+
         private string Post(NameValueCollection form)
         {
             form.Add("SecurityLabel", "K2");

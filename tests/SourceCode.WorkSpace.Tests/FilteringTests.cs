@@ -1,4 +1,7 @@
+using System;
+using System.Collections;
 using System.Data;
+using ReportFunctions;
 using SourceCode.WorkSpace.Web.BOL;
 using SourceCode.WorkSpace.Web.Filtering;
 using Xunit;
@@ -20,6 +23,15 @@ namespace SourceCode.WorkSpace.Tests
             Assert.Equal("ErrorLog_Folio", folio.ResourceName);
             Assert.Contains(folio.Operators, op => op.Name == "Not Like");
             Assert.Same(ErrorLogAccess.WorkspaceTable, ErrorLogAccess.WorkspaceTable);
+        }
+
+        [Fact]
+        public void AThisWeekReportFilterRunsFromMondayToTheLastSecondOfSunday()
+        {
+            ArrayList week = new DateFunctions().ThisWeek(new DateTime(2024, 3, 13, 15, 30, 0));
+
+            Assert.Equal(new DateTime(2024, 3, 11), week[0]);
+            Assert.Equal(new DateTime(2024, 3, 17, 23, 59, 59), week[1]);
         }
     }
 }

@@ -93,14 +93,11 @@ namespace SourceCode.WorkSpace.Tests
         }
 
         [Fact]
-        public void TheReportLandingPageOffersNoImportWithoutAReportServer()
+        public void TheLandingPagesSendARequestWithoutASessionUserToTheErrorPage()
         {
-            // Without a session user the permission check fails and is logged; the page goes on
-            // and, as the site's settings name no report server, disables the import.
-            string answer = Answer(url + "ReportDesigner/ReportLandingPage.aspx");
-
-            Assert.Contains("buttonName=\"Import Reports\"", answer);
-            Assert.Contains("buttonStatus=\"disabled\"", answer);
+            // Without a session user the pages' rights cannot be checked, so they are not shown.
+            Assert.EndsWith("/Error.aspx", Location(url + "ReportDesigner/ReportLandingPage.aspx"));
+            Assert.EndsWith("/Error.aspx", Location(url + "EventBus/CustomEventLandingPage.aspx?eventtype=1"));
         }
 
         [Fact]
@@ -180,7 +177,7 @@ namespace SourceCode.WorkSpace.Tests
         }
 
         [Fact]
-        public void TheSmartObjectsHandlerOpensTheHostServerItIsGiven()
+        public void TheSmartObjectsHandlerDeletesAServiceTypeAsItsCaller()
         {
             string answer = Post("Management/Plugins/SmartObjects/Pages/PageAJAX.aspx", new NameValueCollection
             {
@@ -190,7 +187,9 @@ namespace SourceCode.WorkSpace.Tests
                 { "ServiceTypeGuid", Guid.NewGuid().ToString() },
             });
 
-            Assert.StartsWith("The socket is not connected", answer);
+            // Under Windows authentication the delete impersonates the caller before it opens the
+            // host server, and Mono gives the request no Windows identity.
+            Assert.StartsWith("Specified cast is not valid", answer);
         }
 
         private static WebClient Client()
