@@ -16,6 +16,7 @@ namespace SourceCode.Workflow.Tests
     internal sealed class LoopbackWorkflowServer : IDisposable
     {
         public const sbyte Version = 50;
+        public sbyte HandshakeVersion = Version;
         private readonly TcpListener _listener;
         private readonly Thread _thread;
         private readonly Dictionary<string, Func<ArchiveX, ArchiveX>> _functions = new Dictionary<string, Func<ArchiveX, ArchiveX>>();
@@ -60,7 +61,8 @@ namespace SourceCode.Workflow.Tests
                         if (target == 5)
                         {
                             // Handshake: version, language char, server name, fallback, domain.
-                            var info = Answer();
+                            var info = new ArchiveX();
+                            info.AddVersion(HandshakeVersion);
                             info.AddChar((char)Version);
                             info.AddString("loopback");
                             info.AddBool(true);

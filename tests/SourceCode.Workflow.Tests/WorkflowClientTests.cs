@@ -187,6 +187,75 @@ namespace SourceCode.Workflow.Tests
         }
 
         [Fact]
+        public void Open_ToAServerOlderThanVersion26_Throws()
+        {
+            using (var server = new LoopbackWorkflowServer { HandshakeVersion = 20 })
+            {
+                var error = Assert.Throws<ClientException>(() => Open(server).Dispose());
+
+                Assert.Contains("Please upgrade your server software.", error.Message);
+            }
+        }
+
+        [Fact]
+        public void GetCurrentSharingSettings_FindsTheShareItsWorkTypeAndDestinationByName()
+        {
+            using (var server = new LoopbackWorkflowServer())
+            using (var connection = Open(server))
+            {
+                server.On("GetCurrentSharingSettings", ar =>
+                {
+                    var answer = LoopbackWorkflowServer.Answer();
+                    answer.AddBool(true);
+                    answer.AddInt32(1);
+                    // The share: id, user, dates, type, then one work type.
+                    answer.AddInt32(5);
+                    answer.AddString("DOMAIN\\bob");
+                    answer.AddDateTime(new DateTime(2024, 6, 1));
+                    answer.AddDateTime(new DateTime(2024, 6, 30));
+                    answer.AddInt16((short)ShareType.OOF);
+                    answer.AddInt32(1);
+                    answer.AddInt32(3);
+                    answer.AddString("Sales");
+                    // Criteria with no filters or sorts.
+                    answer.AddString(string.Empty);
+                    answer.AddString(string.Empty);
+                    answer.AddInt32(0);
+                    answer.AddInt32(0);
+                    answer.AddInt32(0);
+                    answer.AddBool(false);
+                    answer.AddInt32(0);
+                    // One destination with no allowed actions, then no exceptions.
+                    answer.AddInt32(1);
+                    answer.AddInt32(4);
+                    answer.AddString("DOMAIN\\bob");
+                    answer.AddInt16((short)DestinationType.User);
+                    answer.AddInt32(0);
+                    answer.AddInt32(0);
+                    return answer;
+                });
+
+                WorklistShares shares = connection.GetCurrentSharingSettings(ShareType.OOF);
+
+                WorkType workType = shares["5"].WorkTypes["Sales"];
+                Assert.Equal("DOMAIN\\bob", workType.Destinations["DOMAIN\\bob"].Name);
+            }
+        }
+
+        [Fact]
+        public void SyncTimer_KeepsACallbackDueInAMonthWaiting()
+        {
+            var timer = new SyncTimer();
+            var soon = new System.Threading.ManualResetEvent(false);
+            var later = new System.Threading.ManualResetEvent(false);
+            timer.Add(state => later.Set(), "later", DateTime.Now.AddDays(30));
+            timer.Add(state => soon.Set(), "soon", DateTime.Now.AddMilliseconds(100));
+
+            Assert.True(soon.WaitOne(5000));
+            Assert.False(later.WaitOne(500));
+        }
+
+        [Fact]
         public void ConnectionSetup_ParsesDelimitersPasswordsAndTheOldForm()
         {
             var setup = new ConnectionSetup();
