@@ -42,14 +42,17 @@ namespace SourceCode.Forms.Authoring.Filters
 			{
 				if (value == null) throw new ArgumentNullException("value");
 
-				// Each side is checked only against Number and DateTime, not against the other
-				// side.
+				// Each side must be Number or DateTime and match the other side, when it is set.
 				if (value.ExpressionType != filters.ExpressionType.Number && value.ExpressionType != filters.ExpressionType.DateTime)
 				{
 					throw new FilterException(SR.GetString("ErrorWrongExpressionType", "DateTime|Number", value.ExpressionType));
 				}
+				if (Operands[1] != null && Operands[1].ExpressionType != value.ExpressionType)
+				{
+					throw new FilterException(SR.GetString("ErrorSameExpressionTypeExpected"));
+				}
 
-				// The result type follows whichever side was set last.
+				// The result type is the type both sides share.
 				ExpressionType = value.ExpressionType;
 				Operands[0] = value;
 			}
@@ -65,8 +68,12 @@ namespace SourceCode.Forms.Authoring.Filters
 				{
 					throw new FilterException(SR.GetString("ErrorWrongExpressionType", "DateTime|Number", value.ExpressionType));
 				}
+				if (Operands[0] != null && Operands[0].ExpressionType != value.ExpressionType)
+				{
+					throw new FilterException(SR.GetString("ErrorSameExpressionTypeExpected"));
+				}
 
-				// Setting Right alone can change the result type even when Left differs.
+				// Right must match Left, so the result type stays the shared type.
 				ExpressionType = value.ExpressionType;
 				Operands[1] = value;
 			}

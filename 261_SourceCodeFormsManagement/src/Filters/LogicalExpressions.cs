@@ -959,16 +959,20 @@ namespace SourceCode.Forms.Management.Filters
             {
                 ThrowHelper.CheckNull("value", value);
 
-                // Each side may be Number or DateTime. This setter does not compare the value with
-                // the right side's type.
+                // Each side may be Number or DateTime, and must match the right side's type once
+                // the right side is set.
                 if ((value.ExpressionType != ExpressionType.Number) && 
                     (value.ExpressionType != ExpressionType.DateTime))
                 {
                     throw new FilterException(SR.GetString(SR.ErrorWrongExpressionType, "DateTime|Number", value.ExpressionType));
                 }
 
-                // The expression's type follows the side assigned last. For example, setting Left
-                // to DateTime after a Number Right makes the whole expression DateTime.
+                if ((Operands[1] != null) && (Operands[1].ExpressionType != value.ExpressionType))
+                {
+                    throw new FilterException(SR.GetString(SR.ErrorSameExpressionTypeExpected));
+                }
+
+                // The expression's type is the type both sides share.
                 ExpressionType = value.ExpressionType;
                 Operands[0] = value;
             }
@@ -991,7 +995,12 @@ namespace SourceCode.Forms.Management.Filters
                     throw new FilterException(SR.GetString(SR.ErrorWrongExpressionType, "DateTime|Number", value.ExpressionType));
                 }
                 
-                // As with Left, the last side assigned decides ExpressionType.
+                if ((Operands[0] != null) && (Operands[0].ExpressionType != value.ExpressionType))
+                {
+                    throw new FilterException(SR.GetString(SR.ErrorSameExpressionTypeExpected));
+                }
+
+                // As with Left, ExpressionType is the type both sides share.
                 ExpressionType = value.ExpressionType;
                 Operands[1] = value;
             }

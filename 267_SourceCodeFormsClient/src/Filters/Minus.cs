@@ -47,13 +47,13 @@ namespace SourceCode.Forms.Client.Filters
          set
          {
             ThrowHelper.CheckNull<Expression>("value", value);
-            // Each side is checked only against Number or DateTime, not against the other side's
-            // type.
+            // Each side must be Number or DateTime, and must match the other side once it is set.
             if (value.ExpressionType != ExpressionType.Number && value.ExpressionType != ExpressionType.DateTime)
                throw new FilterException(SR.GetString("ErrorWrongExpressionType", "DateTime|Number", value.ExpressionType));
+            if ((Operands[1] != null) && (value.ExpressionType != Operands[1].ExpressionType))
+               throw new FilterException(SR.GetString("ErrorSameExpressionTypeExpected"));
 
-            // The result type follows the most recently set operand, so setting left to DateTime
-            // and right to Number ends with a Number result.
+            // The result type is the type both operands share.
             ExpressionType = value.ExpressionType;
             Operands[0] = value;
 
@@ -76,8 +76,10 @@ namespace SourceCode.Forms.Client.Filters
             ThrowHelper.CheckNull<Expression>("value", value);
             if (value.ExpressionType != ExpressionType.Number && value.ExpressionType != ExpressionType.DateTime)
                throw new FilterException(SR.GetString("ErrorWrongExpressionType", "DateTime|Number", value.ExpressionType));
+            if ((Operands[0] != null) && (value.ExpressionType != Operands[0].ExpressionType))
+               throw new FilterException(SR.GetString("ErrorSameExpressionTypeExpected"));
 
-            // As with the left setter, the result type follows whichever operand was set last.
+            // As with the left setter, the result type is the type both operands share.
             ExpressionType = value.ExpressionType;
             Operands[1] = value;
          }

@@ -29,12 +29,12 @@ namespace SourceCode.Forms.Runtime.Filters
             set
             {
                 ThrowHelper.CheckNull(nameof(value), value);
-                // Each side accepts a Number or a DateTime and is not compared with the other
-                // side.
+                // Each side accepts a Number or a DateTime that matches the other side, once set.
                 if (value.ExpressionType != ExpressionType.Number && value.ExpressionType != ExpressionType.DateTime)
                     throw new FilterException(SR.GetString("ErrorWrongExpressionType", "DateTime|Number", value.ExpressionType));
-                // The result type follows whichever operand was assigned last. For example,
-                // setting Left to Number and then Right to DateTime leaves the type as DateTime.
+                if (Operands[1] != null && value.ExpressionType != Operands[1].ExpressionType)
+                    throw new FilterException(SR.GetString("ErrorSameExpressionTypeExpected"));
+                // The result type is the type both operands share.
                 ExpressionType = value.ExpressionType;
                 Operands[0] = value;
             }
@@ -48,6 +48,8 @@ namespace SourceCode.Forms.Runtime.Filters
                 ThrowHelper.CheckNull(nameof(value), value);
                 if (value.ExpressionType != ExpressionType.Number && value.ExpressionType != ExpressionType.DateTime)
                     throw new FilterException(SR.GetString("ErrorWrongExpressionType", "DateTime|Number", value.ExpressionType));
+                if (Operands[0] != null && value.ExpressionType != Operands[0].ExpressionType)
+                    throw new FilterException(SR.GetString("ErrorSameExpressionTypeExpected"));
                 this.ExpressionType = value.ExpressionType;
                 Operands[1] = value;
             }

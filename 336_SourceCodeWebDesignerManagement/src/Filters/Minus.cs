@@ -38,12 +38,13 @@ namespace SourceCode.WebDesigner.Management.Filters
 				if (value == null)
 					throw new ArgumentNullException("value");
 
-				// Accepts Number or DateTime; the other side is not checked for a matching type.
+				// Accepts Number or DateTime that matches the other side, once that side is set.
 				if ((value.ExpressionType != ExpressionType.Number) && (value.ExpressionType != ExpressionType.DateTime))
 					throw new FilterException(SR.GetString("ErrorWrongExpressionType", "DateTime|Number", value.ExpressionType));
+				else if (this.Operands[1] != null && value.ExpressionType != this.Operands[1].ExpressionType)
+					throw new FilterException(SR.GetString("ErrorSameExpressionTypeExpected"));
 
-				// The result type follows whichever side was assigned last, so setting Left to
-				// DateTime after a Number Right makes the result DateTime.
+				// The result type is the type both sides share.
 				this.ExpressionType = value.ExpressionType;
 				this.Operands[0] = value;
 			}
@@ -60,8 +61,10 @@ namespace SourceCode.WebDesigner.Management.Filters
 
 				if ((value.ExpressionType != ExpressionType.Number) && (value.ExpressionType != ExpressionType.DateTime))
 					throw new FilterException(SR.GetString("ErrorWrongExpressionType", "DateTime|Number", value.ExpressionType));
+				else if (this.Operands[0] != null && value.ExpressionType != this.Operands[0].ExpressionType)
+					throw new FilterException(SR.GetString("ErrorSameExpressionTypeExpected"));
 
-				// As with Left, the latest assignment decides the result type.
+				// As with Left, the result type is the type both sides share.
 				this.ExpressionType = value.ExpressionType;
 				this.Operands[1] = value;
 			}
