@@ -16,7 +16,7 @@ namespace SourceCode.Forms.Client
 		private static readonly object _syncFeatures = new object();
 
 		/// <summary>
-		/// Set before the server call, so a failed call is not repeated and leaves none enabled.
+		/// Set once the server call ends, even when it fails, so a failed call is never retried and leaves none enabled.
 		/// </summary>
 		private static bool _featuresLoaded;
 
@@ -43,13 +43,19 @@ namespace SourceCode.Forms.Client
 				if (_featuresLoaded)
 					return;
 
-				_featuresLoaded = true;
-				var result = (byte[])client.DoSessionCall("GetFeaturesAx");
-				if (result != null)
+				try
 				{
-					var ax = new ArchiveX(result);
-					for (int count = ax.GetInt32(); count > 0; count--)
-						EnabledFeatures.Add(ax.GetString());
+					var result = (byte[])client.DoSessionCall("GetFeaturesAx");
+					if (result != null)
+					{
+						var ax = new ArchiveX(result);
+						for (int count = ax.GetInt32(); count > 0; count--)
+							EnabledFeatures.Add(ax.GetString());
+					}
+				}
+				finally
+				{
+					_featuresLoaded = true;
 				}
 			}
 		}
