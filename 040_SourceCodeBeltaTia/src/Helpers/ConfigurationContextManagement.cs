@@ -70,7 +70,7 @@ namespace SourceCode.BeltaTia.Helpers
 
             // The weight (bits after the semicolon) is dropped from each entry, so
             // "fr-FR,fr;q=0.9,en;q=0.8" gives "fr-FR", "fr", "en" and later locales are still tried.
-            var locales = Array.ConvertAll(acceptedLocales.Split(','), l => l.Contains(";") ? l.Substring(0, l.IndexOf(";")) : l);
+            var locales = SourceCode.BeltaTia.Controllers.ConfigurationContextManagement.SplitLocales(acceptedLocales);
 
             var language = string.Empty;
             // The "strings." prefix decides the locale and the "commands." prefix decides
