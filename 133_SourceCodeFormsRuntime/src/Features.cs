@@ -17,7 +17,7 @@ namespace SourceCode.Forms.Runtime
 		public const string UserTranslationFeature = "RuntimeUserLocalization";
 		public const string DesignerTranslationsFeature = "DesignerTranslations";
 
-		private static bool _featuresloaded = false;
+		private static volatile bool _featuresloaded = false;
 		private static readonly object _syncFeatures = new object();
 		private static readonly object _bindConfig = new object();
 		private static IConfigurationManager _configurationManager;
@@ -100,7 +100,7 @@ namespace SourceCode.Forms.Runtime
 							features.Add(DesignerTranslationsFeature);
 
 						_enabledFeatures = features;
-						System.Threading.Volatile.Write(ref _featuresloaded, true);
+						_featuresloaded = true;
 					}
 				}
 			}
