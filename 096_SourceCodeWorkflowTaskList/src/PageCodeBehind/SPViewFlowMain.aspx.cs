@@ -74,7 +74,7 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
         {
             //'K2Server (Workspace Server)
             string configuredK2Server = string.Format("{0}:{1}", _connSettings.WorkflowServer, _connSettings.WorkflowServerPort);
-            if (!string.IsNullOrEmpty(Request.QueryString["K2Server"]) && string.Equals(Request.QueryString["K2Server"], configuredK2Server, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(Request.QueryString["K2Server"], configuredK2Server, StringComparison.OrdinalIgnoreCase))
             {
                 this.K2Server = Request.QueryString["K2Server"];
             }
