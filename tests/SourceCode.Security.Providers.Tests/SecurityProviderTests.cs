@@ -27,11 +27,13 @@ namespace SourceCode.Security.Providers.Tests
         }
 
         /// <summary>
-        /// The provider with a security manager whose label holds the role init data.
+        /// The provider with a security manager whose label holds the role init data (and the
+        /// sign-in init data).
         /// </summary>
-        internal static IRoleProvider UserManagerProvider(string roleInit)
+        internal static IRoleProvider UserManagerProvider(string roleInit, string authInit = null)
         {
-            var securityManager = Fake<ISecurityManager>.Create((name, args) => name == "GetSecurityLabelItem" && (string)args[0] == "RoleInit" ? roleInit : null);
+            var securityManager = Fake<ISecurityManager>.Create((name, args) => name != "GetSecurityLabelItem" ? null
+                : (string)args[0] == "RoleInit" ? roleInit : (string)args[0] == "AuthInit" ? authInit : null);
             IHostableType provider = new K2UMProvider.K2UMProvider();
             provider.Init(Fake<IServiceMarshalling>.Create((name, args) => null), Fake<IServerMarshaling>.Create((name, args) => securityManager));
             return (IRoleProvider)provider;

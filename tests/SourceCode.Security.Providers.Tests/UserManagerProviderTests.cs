@@ -38,17 +38,14 @@ namespace SourceCode.Security.Providers.Tests
         public void UserManagerProvider_InitialisedForSignInFirst_FindsAGroupsUsersFromIndexZero()
         {
             const string init = "<init /><implementation assembly=\"SourceCode.Security.Providers.Tests\" type=\"SourceCode.Security.Providers.Tests.TwoUserManager\" />";
-            var securityManager = Fake<ISecurityManager>.Create((name, args) => name != "GetSecurityLabelItem" ? null
-                : (string)args[0] == "AuthInit" ? "<AuthInit>" + init + "</AuthInit>" : "<roleprovider>" + init + "</roleprovider>");
-            IHostableType provider = new K2UMProvider.K2UMProvider();
-            provider.Init(Fake<IServiceMarshalling>.Create((name, args) => null), Fake<IServerMarshaling>.Create((name, args) => securityManager));
+            IRoleProvider provider = SecurityProviderTests.UserManagerProvider("<roleprovider>" + init + "</roleprovider>", "<AuthInit>" + init + "</AuthInit>");
 
             // Sign-in is set up first, then roles, then sign-in again as a reload of the label does.
             ((IAuthenticationProvider)provider).Init("K2", null);
-            ((IRoleProvider)provider).Init("K2", null);
+            provider.Init("K2", null);
             ((IAuthenticationProvider)provider).Init("K2", null);
 
-            IUserCollection users = ((IRoleProvider)provider).FindUsers("K2:Sales", new Dictionary<string, object> { { "Name", null }, { "Description", null }, { "Email", null }, { "Manager", null } });
+            IUserCollection users = provider.FindUsers("K2:Sales", new Dictionary<string, object> { { "Name", null }, { "Description", null }, { "Email", null }, { "Manager", null } });
             Assert.Equal(new[] { "ann", "bob" }, new[] { users[0].UserName, users[1].UserName });
         }
     }
