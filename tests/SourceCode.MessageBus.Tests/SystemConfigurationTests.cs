@@ -8,7 +8,8 @@ namespace SourceCode.MessageBus.Tests
         [Fact]
         public void SystemSectionWithOnlySelfLoadsWithListenersAndAmbiguityOn()
         {
-            // The tests' App.config holds the host server's <system self="K2:MessageBus" />.
+            // The tests' App.config gives the system section only its self attribute, the host
+            // server's message bus name.
             var system = MessageBusConfigurationSectionGroup.Instance.System;
 
             Assert.Equal("K2:MessageBus", system.Self);
