@@ -39,7 +39,6 @@ public partial class Management_Plugins_UserManagers_Pages_PageAJAX : System.Web
     protected long _gridCounter = 0;
     bool _useIntegrated;
     List<String> _list;
-    string _groupLabelName;
 
     #endregion
 
@@ -133,7 +132,7 @@ public partial class Management_Plugins_UserManagers_Pages_PageAJAX : System.Web
                 }
                 else if (string.Equals(Request.Form["PageType"], "GetGroupProviderData", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    GetGroupProviderData();
+                    GetGroupProviderData(Request.Form["SecurityLabelName"]);
                 }
                 else if (string.Equals(Request.Form["PageType"], "GroupProviderExists", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -536,7 +535,7 @@ public partial class Management_Plugins_UserManagers_Pages_PageAJAX : System.Web
     /// <summary>
     /// On the start of the group provider tab, retrieving all the groups and set the page.
     /// </summary>
-    private void GetGroupProviderData()
+    private void GetGroupProviderData(string labelName)
     {
         DataTable dt = GenerateGroupProviderDataTable();
         SecurityManagementAPI secApi = null;
@@ -544,7 +543,6 @@ public partial class Management_Plugins_UserManagers_Pages_PageAJAX : System.Web
         try
         {
             secApi = CreateSecurityMgmntApi();
-            string labelName = _groupLabelName ?? Request.Form["SecurityLabelName"];
             _list = secApi.GetLabelGroupProviders(labelName);
             for (int i = 0; i < _list.Count; i++)
             {
@@ -698,7 +696,6 @@ public partial class Management_Plugins_UserManagers_Pages_PageAJAX : System.Web
                 siteName = siteName.Trim();
 
             secApi = CreateSecurityMgmntApi();
-            _groupLabelName = defaultLabel;
             _list = secApi.GetLabelGroupProviders(defaultLabel);
 
             for (int i = 0; i < _list.Count; i++)
@@ -739,7 +736,7 @@ public partial class Management_Plugins_UserManagers_Pages_PageAJAX : System.Web
             {
                 ConnectionClass.DisposeOfBaseApi(secApi);
             }
-            GetGroupProviderData();
+            GetGroupProviderData(defaultLabel);
 
         }
         catch (Exception ex)
@@ -784,13 +781,12 @@ public partial class Management_Plugins_UserManagers_Pages_PageAJAX : System.Web
                 initXml = @"<init><server name=""" + siteName + @""" label=""" + defaultLabel + @""" /></init>";
             }
 
-            _groupLabelName = defaultLabel;
             secApi.UpdateLabelSecurityProvider(
 			                    defaultLabel,
 			                    providerName,
 			                    initXml);
 
-            GetGroupProviderData();
+            GetGroupProviderData(defaultLabel);
         }
         catch (Exception ex)
         {
@@ -818,7 +814,6 @@ public partial class Management_Plugins_UserManagers_Pages_PageAJAX : System.Web
             {
                 secApi = CreateSecurityMgmntApi();
 
-                _groupLabelName = defaultLabel;
                 secApi.RemoveLabelSecurityProvider(
                                     defaultLabel,
                                     providerName);
@@ -829,7 +824,7 @@ public partial class Management_Plugins_UserManagers_Pages_PageAJAX : System.Web
             {
                 ConnectionClass.DisposeOfBaseApi(secApi);
             }
-            GetGroupProviderData();
+            GetGroupProviderData(defaultLabel);
 
         }
         catch (Exception ex)
