@@ -934,21 +934,16 @@ public partial class EventBus_EventBus_Wizard_Ajax : System.Web.UI.Page
 		string customEventName = node.Attributes.GetNamedItem("customeventname").Value.ToString();
         string user = "";
 
-        if (System.Web.HttpContext.Current.Session != null && System.Web.HttpContext.Current.Session["_globalUser"] != null)
-        {
-            user = System.Web.HttpContext.Current.Session["_globalUser"].ToString();
-        }
-        else
+        if (System.Web.HttpContext.Current.Session != null)
         {
             //load in the details if they do not exist. without a session (a page handler who cannot
             //access the session variables) there is nowhere to load them, so the user stays empty
-
-            if (System.Web.HttpContext.Current.Session != null && System.Web.HttpContext.Current.Session["_globalUser"] == null)
+            if (System.Web.HttpContext.Current.Session["_globalUser"] == null)
             {
                 SourceCode.WorkSpace.Web.Generic.loadUserAndSessionDetail();
             }
 
-            if (System.Web.HttpContext.Current.Session != null && System.Web.HttpContext.Current.Session["_globalUser"] != null && System.Web.HttpContext.Current.Session["_globalUser"].ToString().Length > 0)
+            if (System.Web.HttpContext.Current.Session["_globalUser"] != null)
             {
                 user = System.Web.HttpContext.Current.Session["_globalUser"].ToString();
             }
