@@ -202,6 +202,10 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
                 if (docXMLTrimmedDeli != null)
                     docXMLTrimmedDeli = null;
 
+                // The rename walk's visited list is dropped here, after the whole walk.
+                if (this._dropCheckedLines != null)
+                    this._dropCheckedLines = null;
+
             }
         }
 
@@ -428,11 +432,6 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem.AddListItemRefere
 
                 if (docTemp != null)
                     docTemp = null;
-
-                // The visited list is cleared in finally once the outermost call, which added
-                // the first entry, finishes.
-                if (this._dropCheckedLines != null && this._dropCheckedLines[0] == Lines)
-                    this._dropCheckedLines = null;
 
             }
 
