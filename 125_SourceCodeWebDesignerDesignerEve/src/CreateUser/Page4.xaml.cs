@@ -632,8 +632,6 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser {
             XElement xe = null;
             try {
                 loaded = true;
-                bool refreshed = _refreshed;
-                _refreshed = false;
 
                 // Unlike the default handlers, this one shows the error even after the window has
                 // closed.
@@ -649,7 +647,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser {
                 } else {
                     // _refreshed tells a refresh from a first open. A refresh rebuilds the tree in
                     // the browser that is already open instead of opening a new popup.
-                    if (!refreshed) {
+                    if (!_refreshed) {
                         if (_adType == Page4.DOMAIN) {
                             // The root XML is cached per mode, according to which button started
                             // the call.
@@ -676,6 +674,7 @@ namespace SourceCode.WebDesigner.Designer.Events.ActiveDirectory.CreateUser {
                 }
                 loader.Visibility = Visibility.Collapsed;
                 disableRectangle.Visibility = Visibility.Collapsed;
+                _refreshed = false;
             }
 
         }
