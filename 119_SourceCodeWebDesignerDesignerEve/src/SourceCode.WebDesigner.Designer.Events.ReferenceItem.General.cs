@@ -658,11 +658,12 @@ namespace SourceCode.WebDesigner.Designer.Events.ReferenceItem
 
                         // The presence check and the key added both have their braces removed.
                         // For example, "{abc}" is checked and stored as "abc".
-                        if (!list.ContainsKey(contentField.ToString().Replace("{", "").Replace("}", "")))
+                        var key = contentField.Replace("{", "").Replace("}", "");
+                        if (!list.ContainsKey(key))
                         {
                             // The value is the display name of the activity that supplies the
                             // field.
-                            list.Add(contentField.ToString().Replace("{", "").Replace("}", ""), l.From.DisplayName);
+                            list.Add(key, l.From.DisplayName);
                         }
                     }
 
