@@ -56,8 +56,7 @@ namespace SourceCode.Workflow.Client
 		{
 			get
             {
-                // Looks up the name as given, then the upper-cased name.
-                Destination d = (Destination) (m_Items[Index] ?? m_Items[Index.ToUpper()]);
+                Destination d = GetItem(Index);
                 if (d == null)
                     throw new Exception("Destination " + Index + " not found");
 
@@ -136,7 +135,8 @@ namespace SourceCode.Workflow.Client
 		/// </summary>
 		public Destination GetItem(string Index)
 		{
-			// Returns null when nothing matches, unlike the string indexer, which throws.
+			// Looks up the name as given, then the upper-cased name. Returns null when nothing
+			// matches, unlike the string indexer, which throws.
 			return (Destination) (m_Items[Index] ?? m_Items[Index.ToUpper()]);
 		}
 

@@ -1011,8 +1011,7 @@ namespace SourceCode.Workflow.Client
         {
             get
             {
-                // Looks up the name as given, then the upper-cased name.
-                WorkTypeException local = (WorkTypeException) (this.m_Items[Index] ?? this.m_Items[Index.ToUpper()]);
+                WorkTypeException local = this.GetItem(Index);
                 if (local == null)
                 {
                     throw new Exception("WorkTypeException " + Index + " not found");
@@ -1065,6 +1064,7 @@ namespace SourceCode.Workflow.Client
         /// <returns>WorkTypeException.</returns>
         public WorkTypeException GetItem(string Index)
         {
+            // Looks up the name as given, then the upper-cased name.
             return (WorkTypeException) (this.m_Items[Index] ?? this.m_Items[Index.ToUpper()]);
         }
 
@@ -1374,8 +1374,7 @@ namespace SourceCode.Workflow.Client
         {
             get
             {
-                // Looks up the name as given, then the upper-cased name.
-                WorkType local = (WorkType) (this.m_Items[Index] ?? this.m_Items[Index.ToUpper()]);
+                WorkType local = this.GetItem(Index);
                 if (local == null)
                 {
                     throw new Exception("WorkType " + Index + " not found");
@@ -1427,6 +1426,7 @@ namespace SourceCode.Workflow.Client
         /// <returns>WorkType.</returns>
         public WorkType GetItem(string Index)
         {
+            // Looks up the name as given, then the upper-cased name.
             return (WorkType) (this.m_Items[Index] ?? this.m_Items[Index.ToUpper()]);
         }
 
