@@ -382,7 +382,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             }
         }
         // Service call completed event, to add folders to tree view.
-        private void getFolders(object sender, getFoldersCompletedEventArgs e)
+        private void getFolders(TreeViewItemControl treeItem, getFoldersCompletedEventArgs e)
         {
             // The service reports failures either as a transport error or as a result that starts
             // with an Error element.
@@ -399,7 +399,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Controls
             else
             {
                 // The results go under the node whose expansion started this call.
-                addFolders(XDocument.Parse(e.Result), (TreeViewItemControl)sender);
+                addFolders(XDocument.Parse(e.Result), treeItem);
             }
         }
 
