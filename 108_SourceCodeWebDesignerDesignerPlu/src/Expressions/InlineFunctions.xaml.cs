@@ -942,8 +942,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Expressions
                     }
                     else
                     {
-                        Hour.SelectedItemText = FixComboSelection((dateResult.Hour > 12 ? dateResult.Hour - 12 : dateResult.Hour).ToString(), "00");
-                        Hour.SelectedItemData = FixComboSelection((dateResult.Hour > 12 ? dateResult.Hour - 12 : dateResult.Hour).ToString(), "00");
+                        int hour = dateResult.Hour > 12 ? dateResult.Hour - 12 : dateResult.Hour;
+                        Hour.SelectedItemText = FixComboSelection(hour.ToString(), "00");
+                        Hour.SelectedItemData = FixComboSelection(hour.ToString(), "00");
                     }
                 }
             }
