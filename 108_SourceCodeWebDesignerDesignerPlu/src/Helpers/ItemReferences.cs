@@ -88,14 +88,12 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Helpers
             string secondarymethodType = string.Empty;
             string secondarySmoName = string.Empty;
             string secondarySmoDisplayName = string.Empty;
-            string secondaryItemRefName = string.Empty;
-            string secondaryItemRefDisplayName = string.Empty;
 
             foreach (XElement smo in secondaryXml.Element("SecondaryItemRef").Elements("SmartObject"))
             {
-                // These are reset for every object, as are the name and display name above.
-                secondaryItemRefName = string.Empty;
-                secondaryItemRefDisplayName = string.Empty;
+                // These are reset for every object.
+                string secondaryItemRefName = string.Empty;
+                string secondaryItemRefDisplayName = string.Empty;
                 bool useoldReferenceName = false;
                 string oldItemReferenceName=string.Empty;
                 string oldItemReferenceDisplayName=string.Empty;
