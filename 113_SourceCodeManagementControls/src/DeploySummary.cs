@@ -485,7 +485,7 @@ namespace SourceCode.Management.Controls
 			// which is why SetUIState marshals itself.
 			_session.BeginDeploy();
 			_synchroniseDeployment = SyncDeployment;
-			_asyncResult = _synchroniseDeployment.BeginInvoke(ar => { _asyncResult = ar; EndDeployment(); }, null);
+			_synchroniseDeployment.BeginInvoke(ar => { _asyncResult = ar; EndDeployment(); }, null);
 		}
 
 		private void SyncDeployment()
