@@ -116,11 +116,8 @@ namespace SourceCode.Management.Controls
 
                 if (_linkedNode != null)
                 {
-                    if (!_linkedNodeSubscribed)
-                    {
-                        LinkedNode.PropertyChanged += OnLinkedNodePropertyChanged;
-                        _linkedNodeSubscribed = true;
-                    }
+                    LinkedNode.PropertyChanged += OnLinkedNodePropertyChanged;
+                    _linkedNodeSubscribed = true;
                     ResolveProperties();
                 }
                 else
@@ -189,8 +186,7 @@ namespace SourceCode.Management.Controls
             // The flag is cleared with the handler so a later link can subscribe again.
             if (_linkedNode != null && _linkedNodeSubscribed)
             {
-                _linkedNode.PropertyChanged -= OnLinkedNodePropertyChanged;
-                _linkedNodeSubscribed = false;
+                UnsubscribeLinkedNode();
                 HasExpandedOnce = false;
             }
             _linkedNode = null;
