@@ -254,7 +254,7 @@ public partial class ReportDesigner_ReportWizard_AjaxCall : System.Web.UI.Page
         {
             if (Request.Form["CatID"].ToString() != "0")
             {
-                _reID = _rw.SaveReportAs(Convert.ToInt16(Request.Form["ReportId"]), Request.Form["ReportName"], Request.Form["viewOption"]);
+                _reID = _rw.SaveReportAs(Convert.ToInt32(Request.Form["ReportId"]), Request.Form["ReportName"], Request.Form["viewOption"]);
                 _rw.saveReport(Request.Form["CatID"].ToString(), _reID.ToString(), Request.Form["TreeType"].ToString(),
                 Request.Form["ReportName"].ToString());
             }
@@ -521,13 +521,19 @@ public partial class ReportDesigner_ReportWizard_AjaxCall : System.Web.UI.Page
                     for (_i = 0; _i < foundRows.Length; _i++)
                     {
                         Guid g = new Guid(foundRows[_i].ItemArray[3].ToString());
+                        bool _skip = false;
                         foreach (Guid guid in guids)
                         {
                             string _methodName = foundRows[_i].ItemArray[4].ToString();
                             if (guid == g && !string.IsNullOrEmpty(_methodName))
                             {
-                                return _SB;
+                                _skip = true;
+                                break;
                             }
+                        }
+                        if (_skip)
+                        {
+                            continue;
                         }
                         _GetMe = getMethods(foundRows[_i].ItemArray[3].ToString());
                         if (_GetMe != "")
@@ -922,9 +928,9 @@ public partial class ReportDesigner_ReportWizard_AjaxCall : System.Web.UI.Page
                         // wizard always contains hidden category and this is not required -> lets not include it
                         if (!(string.Equals(name, "hidden", StringComparison.OrdinalIgnoreCase)))
                         {
-                            returnValue += "<category name=\"" + name + "\" id=\"" + name + "\">";
+                            returnValue += "<category name=\"" + System.Security.SecurityElement.Escape(name) + "\" id=\"" + System.Security.SecurityElement.Escape(name) + "\">";
                             returnValue += "<metadata>";
-                            returnValue += "<display><displayname>" + name + "</displayname></display>";
+                            returnValue += "<display><displayname>" + System.Security.SecurityElement.Escape(name) + "</displayname></display>";
                             returnValue += "</metadata>";
                             returnValue += buildChildCategories(items, _st, i);
                             returnValue += "<objects>";
@@ -958,9 +964,9 @@ public partial class ReportDesigner_ReportWizard_AjaxCall : System.Web.UI.Page
                     if (ci.Path.Substring(0, ci.Path.LastIndexOf('/')) == currentName)
                     {
                         i++;
-                        returnValue += "<object objectname=\"" + ci.Name + "\" id=\"" + i.ToString() + "\" path=\"" + ci.Path + "\" description=\"" + ci.Description + "\">";
+                        returnValue += "<object objectname=\"" + System.Security.SecurityElement.Escape(ci.Name) + "\" id=\"" + i.ToString() + "\" path=\"" + System.Security.SecurityElement.Escape(ci.Path) + "\" description=\"" + System.Security.SecurityElement.Escape(ci.Description) + "\">";
                         returnValue += "<metadata>";
-                        returnValue += "<display><displayname>" + ci.Name + "</displayname></display>";
+                        returnValue += "<display><displayname>" + System.Security.SecurityElement.Escape(ci.Name) + "</displayname></display>";
                         returnValue += "</metadata>";
                         returnValue += "</object>";
                     }
