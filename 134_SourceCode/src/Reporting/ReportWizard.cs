@@ -69,7 +69,6 @@ namespace Reporting
             public void createReportxmlSave()
             {
                 createReportxml(0, "View");
-                saveReport();
             }
 
             public int createReportxml(int rptID, string ViewOption)
@@ -263,7 +262,7 @@ namespace Reporting
                         attrCollection = nodeList.Item(i).Attributes;
 
                         //check the Name Node
-                        if (attrCollection["Name"].Value.ToString() == parameter[0].ToString())
+                        if (attrCollection["Name"] != null && attrCollection["Name"].Value.ToString() == parameter[0].ToString())
                         {
                             attrCollection["Value"].Value = parameter[1].ToString();
                         }
@@ -336,9 +335,9 @@ namespace Reporting
                         addAttribute("GUID", parsed_fields[1].ToString(), RowGroup);
                         addAttribute("Description", parsed_fields[0].ToString() + "." + parsed_fields[2].ToString() + "." + parsed_fields[3].ToString(), RowGroup);
 
-                        if (Aggregations[0].ToString() == "noAggr")
+                        if (Aggregations.Count < 2 || Aggregations[0].ToString() == "noAggr")
                         {
-                            addAttribute("Aggregation", Aggregations[0].ToString(), RowGroup);
+                            addAttribute("Aggregation", "noAggr", RowGroup);
                         }
                         else
                         {
@@ -472,7 +471,7 @@ namespace Reporting
                         {
                             while (dr.Read())
                             {
-                                rptID = Convert.ToInt16(dr.GetValue(0).ToString());
+                                rptID = Convert.ToInt32(dr.GetValue(0).ToString());
                             }
                         }
                     }
@@ -528,7 +527,7 @@ namespace Reporting
                         {
                             while (dr.Read())
                             {
-                                rptID = Convert.ToInt16(dr.GetValue(0).ToString());
+                                rptID = Convert.ToInt32(dr.GetValue(0).ToString());
                             }
                         }
                     }
@@ -577,7 +576,7 @@ namespace Reporting
                         {
                             while (dr.Read())
                             {
-                                rptID = Convert.ToInt16(dr.GetValue(0).ToString());
+                                rptID = Convert.ToInt32(dr.GetValue(0).ToString());
                             }
                         }
                     }
@@ -1146,7 +1145,7 @@ namespace Reporting
                             {
                                 while (dr.Read())
                                 {
-                                    rptArr.Add(Convert.ToInt16(dr.GetValue(0).ToString()));
+                                    rptArr.Add(Convert.ToInt32(dr.GetValue(0).ToString()));
 
                                 }
                             }
@@ -1240,7 +1239,7 @@ namespace Reporting
                             {
                                 while (dr.Read())
                                 {
-                                    rptArr.Add(Convert.ToInt16(dr.GetValue(0).ToString()));
+                                    rptArr.Add(Convert.ToInt32(dr.GetValue(0).ToString()));
 
                                 }
                             }
