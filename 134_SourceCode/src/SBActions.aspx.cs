@@ -193,10 +193,17 @@ public class Management_Plugins_SmartBox_Pages_SBActions : System.Web.UI.Page
             {
                 impContext = Impersonate();
             }
-            mgr.Connection.Open(ConnectionClass.GetConnectionString(HostServerName, UInt32.Parse(HostServerPort)));
-            if (impContext != null)
+            try
             {
-                impContext.Undo();
+                mgr.Connection.Open(ConnectionClass.GetConnectionString(HostServerName, UInt32.Parse(HostServerPort)));
+            }
+            finally
+            {
+                if (impContext != null)
+                {
+                    impContext.Undo();
+                    impContext.Dispose();
+                }
             }
             _actions = mgr.GetActions(UID);
         }
