@@ -180,10 +180,16 @@ public class Management_Plugins_SmartBox_Pages_SBSysActions : System.Web.UI.Page
             {
                 impContext = Impersonate();
             }
-            mgr.Connection.Open(ConnectionClass.GetConnectionString(HostServerName, UInt32.Parse(HostServerPort)));
-            if (impContext != null)
+            try
             {
-                impContext.Undo();
+                mgr.Connection.Open(ConnectionClass.GetConnectionString(HostServerName, UInt32.Parse(HostServerPort)));
+            }
+            finally
+            {
+                if (impContext != null)
+                {
+                    impContext.Undo();
+                }
             }
             _actions = mgr.GetSystemActions();
         }
