@@ -33,11 +33,13 @@ public partial class SFiFrame1 : System.Web.UI.Page
     {
         Dictionary<string, string> QS = Management.DeserializeQueryString(Request.QueryString["xdata"]);
 
-        helpBtn.Attributes.Add("onclick", "ShowK2Help('" + QS["HelpFileId"] + "')");
+        helpBtn.Attributes.Add("onclick", "ShowK2Help('" + HttpUtility.JavaScriptStringEncode(QS["HelpFileId"]) + "')");
         HostServerName = QS["HostServerName"];
         HostServerPort = QS["HostServerPort"];
 
-        hostFrame.Attributes.Add("src", QS["SFUrl"]);
-        lblHeader.Text = string.Format("{0}:{1}", HostServerName, HostServerPort) + QS["NavCrumb"];
+        Uri sfUri;
+        if (Uri.TryCreate(Request.Url, QS["SFUrl"], out sfUri) && (sfUri.Scheme == Uri.UriSchemeHttp || sfUri.Scheme == Uri.UriSchemeHttps))
+            hostFrame.Attributes.Add("src", sfUri.AbsoluteUri);
+        lblHeader.Text = HttpUtility.HtmlEncode(string.Format("{0}:{1}", HostServerName, HostServerPort) + QS["NavCrumb"]);
     }
 }
