@@ -442,6 +442,8 @@ public partial class Management_Plugins_SmartObjects_Pages_ServiceInstanceConfig
             }
             catch (Exception exp) {
                 string val = CreateException("GetNewServiceInstanceConfig", "Server", exp.Message, exp.StackTrace);
+                Response.Write(val);
+                Response.End();
             }
         }
     }
@@ -776,6 +778,8 @@ public partial class Management_Plugins_SmartObjects_Pages_ServiceInstanceCreden
             }
             catch (Exception exp) {
                 string val = CreateException("GetNewServiceInstanceConfig", "Server", exp.Message, exp.StackTrace);
+                Response.Write(val);
+                Response.End();
             }
         }
     }
