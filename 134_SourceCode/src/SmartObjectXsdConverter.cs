@@ -25,8 +25,8 @@ public class SmartObjectXsdConverter
     {
         _mappableProps = new StringBuilder();
 
-        // Namespace prefixes are taken from the schema here, but attribute handling later
-        // overwrites this list with the attribute's own namespaces.
+        // Namespace prefixes are taken from the schema here; attribute handling later
+        // overwrites this list only when the attribute declares namespaces of its own.
         _namespaces = _svcXmlSchema.Namespaces.ToArray();
         _xdoc = new XmlDocument();
         XmlElement xmltree = _xdoc.CreateElement("div");
@@ -158,7 +158,7 @@ public class SmartObjectXsdConverter
                     }
                     else
                     {
-                        complexTypeName = element.QualifiedName.Name; 
+                        complexTypeName = complexType.QualifiedName.Name; 
                     }
                     if (complexTypeName.Equals(element.SchemaTypeName.Name)
                         && complexType.QualifiedName.Namespace.Equals(element.SchemaTypeName.Namespace))
@@ -343,7 +343,8 @@ public class SmartObjectXsdConverter
         int indent, XmlElement parentElem)
     {
 
-        _namespaces = attribute.Namespaces.ToArray();
+        if (attribute.Namespaces.Count > 0)
+            _namespaces = attribute.Namespaces.ToArray();
         String name = "";
         if (String.IsNullOrEmpty(attribute.QualifiedName.Namespace))
         {
@@ -426,8 +427,9 @@ public class SmartObjectXsdConverter
             {
                 foreach (XmlSchemaObject i in complexType.Attributes)
                 {
-                    XmlSchemaAttribute attribute = (XmlSchemaAttribute)i;
-                    WriteXmlSchemaAttribute(attribute, xpath, indent, parentElem);
+                    XmlSchemaAttribute attribute = i as XmlSchemaAttribute;
+                    if (attribute != null)
+                        WriteXmlSchemaAttribute(attribute, xpath, indent, parentElem);
                 }
             }
             if (complexType.Particle != null)
@@ -444,8 +446,9 @@ public class SmartObjectXsdConverter
         {
             foreach (XmlSchemaObject i in simpleContentExt.Attributes)
             {
-                XmlSchemaAttribute attribute = (XmlSchemaAttribute)i;
-                WriteXmlSchemaAttribute(attribute, xpath, indent, parentElem);
+                XmlSchemaAttribute attribute = i as XmlSchemaAttribute;
+                if (attribute != null)
+                    WriteXmlSchemaAttribute(attribute, xpath, indent, parentElem);
             }
         }
     }
