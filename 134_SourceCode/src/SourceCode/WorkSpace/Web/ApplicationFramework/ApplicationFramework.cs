@@ -813,6 +813,7 @@ namespace SourceCode.WorkSpace.Web.ApplicationFramework
                     if (retVal.Split('|')[2].ToString() != "")
                     {
                         /*dependancy2 :Action*/
+                        ConnectionClass.DisposeOfBaseApi(deCli);
                         deCli = new DependancyClient();
 
                         // Create the properties of the From object
