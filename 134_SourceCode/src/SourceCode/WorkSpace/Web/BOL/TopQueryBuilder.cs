@@ -12,18 +12,6 @@ namespace SourceCode.WorkSpace.Web.BOL
 {
     public static class TopQueryBuilder
     {
-        /// <summary>
-        /// Static fields are shared by every request and user in the application domain; per-user
-        /// values are kept in Session under a key suffixed with the user.
-        /// </summary>
-        static string _userPageSize = "";
-
-        /// <summary>
-        /// This static is shared across concurrent requests, so each call replaces the value
-        /// another request may still be reading.
-        /// </summary>
-        static SourceCode.WorkSpace.Web.Filtering.CriteriaFilter Qitem;
-
         public static CriteriaFilter SetQueryGrid()
         {
             //Get a list of Objects.
@@ -41,13 +29,13 @@ namespace SourceCode.WorkSpace.Web.BOL
             CriteriaCollection qCollection = CriteriaCollection.DeserializeQueryCollection(queryCollectionXML);
             int ddlItemId = 0;
             Int32.TryParse(dropDownList, out ddlItemId);
-            Qitem = new CriteriaFilter();
+            CriteriaFilter Qitem = new CriteriaFilter();
             // 0 and -1 both mean no saved query is selected, so a new filter with default lists is
             // used.
             if (ddlItemId != 0 && ddlItemId != -1)
             {
 
-                Qitem = qCollection.FindQueryByGuid(ddlItemId); // Qitem is a static middle tear, we are holding the values in here because we dont want to keep hitting the browser we use the hidden field to hold the values.
+                Qitem = qCollection.FindQueryByGuid(ddlItemId); // Qitem is a middle tear, we are holding the values in here because we dont want to keep hitting the browser we use the hidden field to hold the values.
             }
             else
             {
@@ -203,22 +191,22 @@ namespace SourceCode.WorkSpace.Web.BOL
         {
             get
             {
-                // With no "_globalUser" in Session, the shared static is returned, which may hold
-                // another user's last value.
+                // With no "_globalUser" in Session, an empty string is returned.
+                string userPageSize = "";
                 if (HttpContext.Current.Session["_globalUser"] != null)
                 {
                     if (HttpContext.Current.Session["UserPageSize" + HttpContext.Current.Session["_globalUser"].ToString()] != null)
                     {
-                        _userPageSize = HttpContext.Current.Session["UserPageSize" + HttpContext.Current.Session["_globalUser"].ToString()].ToString();
+                        userPageSize = HttpContext.Current.Session["UserPageSize" + HttpContext.Current.Session["_globalUser"].ToString()].ToString();
                     }
                 }
 
-                return _userPageSize;
+                return userPageSize;
             }
             set
             {
-                // The setter needs "_globalUser" in Session; without it ToString is called on null
-                // and throws.
+                // The setter needs "_globalUser" in Session; without it the value is not kept.
+                if (HttpContext.Current.Session["_globalUser"] == null) return;
                 if (HttpContext.Current.Session["UserPageSize" + HttpContext.Current.Session["_globalUser"].ToString()] != null)
                 {
                     HttpContext.Current.Session["UserPageSize" + HttpContext.Current.Session["_globalUser"].ToString()] = value;
@@ -242,14 +230,16 @@ namespace SourceCode.WorkSpace.Web.BOL
 
             // The stored preference is loaded only when Session has no value, which avoids a
             // lookup on every request.
-            if (UserPageSize == string.Empty)
+            string userPageSize = UserPageSize;
+            if (userPageSize == string.Empty)
             {
-                UserPageSize = UserPreferences.GetUserPreferenceXML("WorkspacePageSize");
+                userPageSize = UserPreferences.GetUserPreferenceXML("WorkspacePageSize");
+                UserPageSize = userPageSize;
             }
 
-            if (UserPageSize != "")
+            if (!string.IsNullOrEmpty(userPageSize))
             {
-                Int32.TryParse(UserPageSize, out pg);
+                Int32.TryParse(userPageSize, out pg);
             }
 
             return pg;
