@@ -110,8 +110,8 @@ namespace SourceCode.WorkSpace.Web.BOL
         {
             DataTable dt = null;
 
-            // The cached DataTable is one instance shared by every caller and is cleared on each
-            // call, so concurrent requests can see each other's rows.
+            // The cached DataTable is one instance shared by every caller and only holds the
+            // schema; each call fills its own empty copy of it.
             if (GlobalCache.Get("UserRoleDataTable") == null)
             {
                 dt = GenerateUserRoleDataTable();
@@ -122,7 +122,7 @@ namespace SourceCode.WorkSpace.Web.BOL
             {
                 dt = (DataTable)GlobalCache.Get("UserRoleDataTable");
             }
-            dt.Rows.Clear();
+            dt = dt.Clone();
 
             if (rItems == null) return dt;
 
