@@ -748,7 +748,7 @@ namespace SourceCode.WorkSpace.Web.PropertyGrid
 
             private void RenderEditor(HtmlTextWriter writer)
             {
-                if (GetAttributeFromNode("IsReadOnly") != "" && (Convert.ToBoolean(GetAttributeFromNode("IsReadOnly")) || _parentControl.ReadOnly))
+                if ((GetAttributeFromNode("IsReadOnly") != "" && Convert.ToBoolean(GetAttributeFromNode("IsReadOnly"))) || _parentControl.ReadOnly)
                 {
                     writer.Write(@"<td><div class=""PGI_VALUE PGI_VALUE_{3} PropBorder""><span title=""{1}""><span id=""{0}"" style=""color:LightGrey"" helpText=""{2}"">{1}</span></span></div></td>", this.controlid, Encode(this.GetValueFromNode()), Encode(GetAttributeFromNode("HelpText")), _parentControl.ClientID);
                 }
@@ -910,7 +910,7 @@ namespace SourceCode.WorkSpace.Web.PropertyGrid
             protected override void Render(HtmlTextWriter writer)
             {
                 writer.Write(@"
-            <div class=""PGH PGH_{2}""><b>{0}</b><br>{1}", "GRID INITIALIZATION FAILED", _parentControl._errors.ToString(), _parentControl.ClientID);
+            <div class=""PGH PGH_{2}""><b>{0}</b><br>{1}", "GRID INITIALIZATION FAILED", HttpUtility.HtmlEncode(_parentControl._errors.ToString()).Replace("&lt;br&gt;", "<br>").Replace("&lt;b&gt;", "<b>").Replace("&lt;/b&gt;", "</b>"), _parentControl.ClientID);
 
                 writer.Write("</div>");
 
