@@ -201,6 +201,10 @@ namespace SourceCode.Workflow
 					searcher.Dispose();
 					searcher = null;
 				}
+				if (collection != null)
+				{
+					collection.Dispose();
+				}
 				collection = null;
 			}
 		}
