@@ -120,14 +120,17 @@ public partial class Management_Plugins_K2Server_Pages_StringTable : System.Web.
             K2Item = new K2OtherItem(EncodeText.Decode64(Request.QueryString["Name"]), QueryString);
         }
 
-        ProcessFolder = QueryString["ProcessFolder"];
-        ProcessName = QueryString["ProcessName"];
-        // int.Parse throws on a missing or non-numeric ProcSetId, which fails the page load.
-        ProcSetId = int.Parse(QueryString["ProcSetId"]);
-        HostServerName = QueryString["HostServerName"];
-        HostServerPort = QueryString["HostServerPort"];
+        if (QueryString != null)
+        {
+            ProcessFolder = QueryString["ProcessFolder"];
+            ProcessName = QueryString["ProcessName"];
+            // int.Parse throws on a missing or non-numeric ProcSetId, which fails the page load.
+            ProcSetId = int.Parse(QueryString["ProcSetId"]);
+            HostServerName = QueryString["HostServerName"];
+            HostServerPort = QueryString["HostServerPort"];
 
-        StringTableName = QueryString["StringTable"];
+            StringTableName = QueryString["StringTable"];
+        }
 
         CurrentProcess = ProcessFolder + " - String Table Management";
         // This re-assigns the initial value of 0; the grid counter is not kept across postbacks on
