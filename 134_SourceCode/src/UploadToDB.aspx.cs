@@ -41,6 +41,11 @@ public partial class Administration_UploadToDB : System.Web.UI.Page
             }
             if (filImage.HasFile)
             {
+                string extension = Path.GetExtension(filImage.FileName).ToLowerInvariant();
+                if (Array.IndexOf(new[] { ".png", ".jpg", ".jpeg", ".gif", ".bmp" }, extension) < 0)
+                {
+                    throw new UnauthorizedAccessException("Only image files may be uploaded.");
+                }
                 tempPath = Path.Combine(dirPath, filImage.FileName);
                 if (!IsWithinFolder(dirPath, tempPath))
                 {
