@@ -213,7 +213,14 @@ public partial class Profile_UserPreference : System.Web.UI.Page
                                 }
                                 break;
                             case "partLayout":
-                                 tblUserPreference.Attributes.Add("partLayout", "true");
+                                if (pref.Attributes["value"] != null && pref.Attributes["value"].Value.ToLower() != "null")
+                                {
+                                    tblUserPreference.Attributes.Add("partLayout", pref.Attributes["value"].Value);
+                                }
+                                else
+                                {
+                                    tblUserPreference.Attributes.Add("partLayout", "true");
+                                }
                                 break;
                             case "defaultApp":
                                 if (pref.Attributes["value"] != null && pref.Attributes["value"].Value.ToLower() != "null")
