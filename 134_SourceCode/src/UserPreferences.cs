@@ -98,14 +98,11 @@ public class UserPreferences : IDisposable
                 }
 
             //Validate the configuration values with the K2Config file
-                if (CurrentConfiguration.WebServiceServerURL != ConfigurationManager.AppSettings["WebServiceServerURL"].ToString())
+                if (ConfigurationManager.AppSettings["WebServiceServerURL"] != null && CurrentConfiguration.WebServiceServerURL != ConfigurationManager.AppSettings["WebServiceServerURL"].ToString())
                 {
                     blnAppSettingsChanged = true;
                     CurrentConfiguration.WebServiceServerURL = ConfigurationManager.AppSettings["WebServiceServerURL"].ToString();
                 }
-            // This assignment runs unconditionally, so the WebServiceServerURL setting must exist
-            // even in the branch below that checks for null.
-            CurrentConfiguration.WebServiceServerURL = ConfigurationManager.AppSettings["WebServiceServerURL"].ToString();
 
             if (ConfigurationManager.AppSettings["WebServiceServerURL"] != null)
             {
@@ -180,14 +177,16 @@ public class UserPreferences : IDisposable
             //Ensure that we have all the columns available - in case a new field has been added.
             List<SourceCode.Workflow.TaskList.Tables.Columns.ColumnInformation> milsiNewColumnSet = TaskListConfigurationProperties.RetrieveColumnSet(CurrentConfiguration.ColumnLayout);
             // Columns saved before ServerName existed are filled in by name from the current
-            // column set. If a name is no longer in that set, Find returns null and the next line
-            // throws.
+            // column set. If a name is no longer in that set, its ServerName is left unset.
             for (int i = 0; i < CurrentConfiguration.Columns.Count; i++)
             {
                 if ((CurrentConfiguration.Columns[i].ServerName) == null)
                 {
                     SourceCode.Workflow.TaskList.Tables.Columns.ColumnInformation objColumnInformation = milsiNewColumnSet.Find((SourceCode.Workflow.TaskList.Tables.Columns.ColumnInformation tempColumn) => { return tempColumn.Name == CurrentConfiguration.Columns[i].Name; });
-                    CurrentConfiguration.Columns[i].ServerName = objColumnInformation.ServerName;
+                    if (objColumnInformation != null)
+                    {
+                        CurrentConfiguration.Columns[i].ServerName = objColumnInformation.ServerName;
+                    }
                 }
             }
 
