@@ -220,8 +220,11 @@ public partial class Management_Plugins_K2Server_Pages_UsersGroups : System.Web.
         }
 
         // The host values are read only from the deserialized "xdata" dictionary.
-        HostServerName = QueryString["HostServerName"];
-        HostServerPort = QueryString["HostServerPort"];
+        if (QueryString != null)
+        {
+            HostServerName = QueryString["HostServerName"];
+            HostServerPort = QueryString["HostServerPort"];
+        }
 
         if (Request.QueryString["viewType"] == "Functional")
         {
