@@ -47,6 +47,7 @@ public partial class Management_Plugins_EnvironmentLibrary_Pages_UsersGroups : S
         }
         set
         {
+            this.RegisterRequiresViewStateEncryption();
             this.ViewState["ConnString"] = value;
             _connString = value;
         }
