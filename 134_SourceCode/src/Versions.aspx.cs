@@ -204,15 +204,18 @@ public partial class Management_Plugins_K2Server_Pages_Versions : System.Web.UI.
             args = Management.DeserializeQueryString(Request.QueryString["xdata"]);
             item = new SourceCode.Management.Plugins.K2Server.K2OtherItem(EncodeText.Decode64(Request.QueryString["Name"]), args);
         }
-        ProcessFolder = args["ProcessFolder"];
-        ProcessName = args["ProcessName"];
-        ProcSetId = int.Parse(args["ProcSetId"]);
-        ProcSetNumber.Value = args["ProcSetId"].ToString();
+        if (args != null)
+        {
+            ProcessFolder = args["ProcessFolder"];
+            ProcessName = args["ProcessName"];
+            ProcSetId = int.Parse(args["ProcSetId"]);
+            ProcSetNumber.Value = args["ProcSetId"].ToString();
+            HostServerName = args["HostServerName"];
+            HostServerPort = args["HostServerPort"];
+            ProcID = args["ProcId"];
+        }
         CurrentProcess = ProcessFolder + @"\\" + ProcessName;
         Counter = _gridCounter;
-        HostServerName = args["HostServerName"];
-        HostServerPort = args["HostServerPort"];
-        ProcID = args["ProcId"];
         if (Request.QueryString["viewType"] == "Functional")
         {
             lblProcName.Text = HttpUtility.HtmlEncode(HostServerName) + ":" + HttpUtility.HtmlEncode(HostServerPort) + " > " + GetGlobalResourceObject("Management", "bcWorkflowServer") + " > " + GetGlobalResourceObject("Management", "bcProcesses") + " > " + HttpUtility.HtmlEncode(ProcessFolder) + " > " + HttpUtility.HtmlEncode(ProcessName) + " > " + GetGlobalResourceObject("Management", "bcVersions");
