@@ -12,6 +12,9 @@ public partial class ReportDesigner_ViewSubform_Ajax : System.Web.UI.Page {
                 if (Request.Form["soRequest"] != null) {
                     string strprefix = string.Format("{0}{1}{2}", "<Info><Step>", Request.Form["soRequest"], "</Step><Content><![CDATA[");
                     subformpath = Request.Form["soRequest"];
+                    if (!System.Text.RegularExpressions.Regex.IsMatch(subformpath, "^[A-Za-z0-9_]+$")) {
+                        throw new ArgumentException("Invalid subform name.");
+                    }
                     using (StringWriter writer = new StringWriter()) {
                         using (HtmlTextWriter htmlwriter = new HtmlTextWriter(writer)) {
                             Control ctrl = this.Page.LoadControl(subformpath+".ascx");
