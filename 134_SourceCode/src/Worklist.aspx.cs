@@ -168,8 +168,11 @@ public partial class Management_Plugins_K2Server_Pages_Worklist : System.Web.UI.
                 args = Management.DeserializeQueryString(Request.QueryString["xdata"]);
                 item = new SourceCode.Management.Plugins.K2Server.K2OtherItem(EncodeText.Decode64(Request.QueryString["Name"]), args);
             }
-            HostServerName = args["HostServerName"];
-            HostServerPort = args["HostServerPort"];
+            if (args != null)
+            {
+                HostServerName = args["HostServerName"];
+                HostServerPort = args["HostServerPort"];
+            }
             if (Request.QueryString["viewType"] == "Functional")
             {
                 lblProcName.Text = HttpUtility.HtmlEncode(HostServerName) + ":" + HttpUtility.HtmlEncode(HostServerPort) + " > " + Resources.Management.bcWorkflowServer + " > " + Resources.Management.bcWorklists;
