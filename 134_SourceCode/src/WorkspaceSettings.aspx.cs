@@ -244,8 +244,11 @@ public partial class Management_Plugins_WorkspaceSettings_Pages_WorkspaceSetting
             item = new K2OtherItem(EncodeText.Decode64(Request.QueryString["Name"]), test);
         }
 
-        HostServerName = test["HostServerName"];
-        HostServerPort = test["HostServerPort"];
+        if (test != null)
+        {
+            HostServerName = test["HostServerName"];
+            HostServerPort = test["HostServerPort"];
+        }
 
         if (Request.QueryString["viewType"] == "Functional")
         {
