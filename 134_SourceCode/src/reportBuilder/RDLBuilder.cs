@@ -718,6 +718,21 @@ namespace reportBuilder
             createdRDL.WriteElementString("Nullable", null, "true");
             createdRDL.WriteElementString("Prompt", null, "");
             createdRDL.WriteEndElement();
+
+            //filters
+            foreach (string strFilter in filterReportList)
+            {
+                if (strFilter != "grp01" && strFilter != "grp02")
+                {
+                    createdRDL.WriteStartElement("ReportParameter");
+                    createdRDL.WriteAttributeString("Name", null, strFilter);
+                    createdRDL.WriteElementString("DataType", null, "String");
+                    createdRDL.WriteElementString("Nullable", null, "true");
+                    createdRDL.WriteElementString("AllowBlank", null, "true");
+                    createdRDL.WriteElementString("Prompt", null, strFilter);
+                    createdRDL.WriteEndElement();
+                }
+            }
             createdRDL.WriteEndElement();
         }
 
