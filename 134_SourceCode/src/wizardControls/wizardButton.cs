@@ -255,6 +255,10 @@ namespace wizardControls
             // Every attribute and style added before RenderBeginTag belongs to the next tag
             // opened. That is why all the table-level settings are queued before the Table tag is
             // opened, and each cell helper queues its own settings right before its Td.
+            if (!Visible)
+            {
+                return;
+            }
             ClientScriptManager csm = Page.ClientScript;
             string postRef = csm.GetPostBackEventReference(this, String.Empty);
             // The resource lookup runs only when both the file and the key are non-empty. When it
