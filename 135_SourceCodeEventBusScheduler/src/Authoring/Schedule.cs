@@ -330,7 +330,7 @@ namespace SourceCode.EventBus.Scheduler.Authoring
 		{
 			set
 			{
-				if (_recurrencePatternID == 0)
+				if (_recurrenceTypeID == 0)
 				{
 					_recurrencePatternInterval = value;
 				}
@@ -349,7 +349,7 @@ namespace SourceCode.EventBus.Scheduler.Authoring
 		{
 			set
 			{
-				if (_recurrencePatternID == 1)
+				if (_recurrenceTypeID == 1)
 				{
 					_recurrencePatternDaily = value;
 				}
@@ -368,7 +368,7 @@ namespace SourceCode.EventBus.Scheduler.Authoring
 		{
 			set
 			{
-				if (_recurrencePatternID == 2)
+				if (_recurrenceTypeID == 2)
 				{
 					_recurrencePatternWeekly = value;
 				}
@@ -387,7 +387,7 @@ namespace SourceCode.EventBus.Scheduler.Authoring
 		{
 			set
 			{
-				if (_recurrencePatternID == 3)
+				if (_recurrenceTypeID == 3)
 				{
 					_recurrencePatternMonthly = value;
 				}
@@ -406,7 +406,7 @@ namespace SourceCode.EventBus.Scheduler.Authoring
 		{
 			set
 			{
-				if (_recurrencePatternID == 4)
+				if (_recurrenceTypeID == 4)
 				{
 					_recurrencePatternYearly = value;
 				}
@@ -514,10 +514,11 @@ namespace SourceCode.EventBus.Scheduler.Authoring
 			{
 				if (first)
 				{
-					date = replaceDateDay(date, _recurrencePatternYearly.DayX);
+					date = replaceDateDay(date, 1);
 					// In yearly patterns EveryXMonth is the month number to run in, 1 to 12, not a
 					// step size.
 					date = replaceDateMonth(date, _recurrencePatternYearly.EveryXMonth);
+					date = replaceDateDay(date, _recurrencePatternYearly.DayX);
 
 					while (date < DateTime.Now || date < GetDateTime(_recurrenceRange.StartDate, _recurrencePatternYearly.StartTime))
 					{
@@ -540,7 +541,7 @@ namespace SourceCode.EventBus.Scheduler.Authoring
 			{
 				if (first)
 				{
-					date = replaceDateMonth(date, _recurrencePatternYearly.EveryXMonth);
+					date = replaceDateMonth(replaceDateDay(date, 1), _recurrencePatternYearly.EveryXMonth);
 					date = replaceDateDay(date, GetMonthlyDatePerSpecifiedWeekAndDay(date, _recurrencePatternYearly.WeekX,
 																						_recurrencePatternYearly.DayType));
 					while (date < DateTime.Now || date < GetDateTime(_recurrenceRange.StartDate, _recurrencePatternYearly.StartTime))
@@ -616,21 +617,22 @@ namespace SourceCode.EventBus.Scheduler.Authoring
 			{
 				if (first)
 				{
-					// DayX must exist in every month the loop visits. DateTime throws
-					// ArgumentOutOfRangeException otherwise, for example DayX = 31 in April.
-					date = replaceDateDay(date, _recurrencePatternMonthly.DayX);
+					// A DayX past the end of the month falls on its last day, for example DayX = 31
+					// in April gives the 30th.
+					date = replaceDateDay(date, Math.Min(_recurrencePatternMonthly.DayX, DateTime.DaysInMonth(date.Year, date.Month)));
 
 					while (date < DateTime.Now || date < GetDateTime(_recurrenceRange.StartDate, _recurrencePatternMonthly.StartTime))
 					{
 						// A first run moves one month at a time, whatever EveryXMonth says, so it
 						// finds the nearest month on or after the start.
 						date = date.AddMonths(1);
+						date = replaceDateDay(date, Math.Min(_recurrencePatternMonthly.DayX, DateTime.DaysInMonth(date.Year, date.Month)));
 					}
 				}
 				else
 				{
-					date = replaceDateDay(date, _recurrencePatternMonthly.DayX);
 					date = date.AddMonths(_recurrencePatternMonthly.EveryXMonth);
+					date = replaceDateDay(date, Math.Min(_recurrencePatternMonthly.DayX, DateTime.DaysInMonth(date.Year, date.Month)));
 
 					// With EveryXMonth = 0 the loop is skipped, and the date may be left in the
 					// past.
@@ -776,7 +778,7 @@ namespace SourceCode.EventBus.Scheduler.Authoring
 
 			if (_recurrenceRange.StartDate == DateTime.MinValue)
 			{
-				date = GetDateTime(DateTime.Now, _recurrencePatternDaily.StartTime);
+				date = GetDateTime(this.LastRunDate != DateTime.MinValue ? this.LastRunDate : DateTime.Now, _recurrencePatternDaily.StartTime);
 			}
 			else
 			{
@@ -804,8 +806,8 @@ namespace SourceCode.EventBus.Scheduler.Authoring
 				}
 			}
 
-			// Steps are counted from the start date, not from the last run, so the cadence stays
-			// on the start date. With EveryXDays = 3 and a Monday start, runs fall on Monday,
+			// Steps are counted from the start date (or the last run when there is no start date),
+			// so the cadence stays on that anchor. With EveryXDays = 3 and a Monday start, runs fall on Monday,
 			// Thursday, Sunday and so on. EveryXDays must be positive for this loop to end.
 			while (date < System.DateTime.Now)
 			{
