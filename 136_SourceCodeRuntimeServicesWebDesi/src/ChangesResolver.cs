@@ -110,7 +110,8 @@ namespace SourceCode.Runtime.Services.WebDesigner
         }
 
         /// <summary>
-        /// Recursive dispatch on element name, followed by recursion into every child. A matched
+        /// Recursive dispatch on element name, followed by recursion into every child, except an
+        /// Expression's ExpressionField children, which its own branch visits once. A matched
         /// element's children are visited again, so nested Value or DestinationSet elements are
         /// handled too.
         /// </summary>
@@ -253,7 +254,7 @@ namespace SourceCode.Runtime.Services.WebDesigner
             
             #endregion
 
-            foreach (var el in element.Elements())
+            foreach (var el in element.Elements().Where(x => element.Name != "Expression" || x.Name != "ExpressionField"))
             {
                 ResolveChildrenElementConflicts(el, sectionName, subSectionXpath);
             }
