@@ -233,8 +233,8 @@ namespace SourceCode.SetupManager
 				// Components without a parent are appended at the end; a child is placed straight
 				// after its parent once that parent is in the list. Example: queue [C(child of P),
 				// P] takes C, finds no P yet, requeues it, then adds P, then inserts C after P,
-				// giving [P, C]. A child whose parent never reaches the list is requeued forever
-				// and the loop never ends.
+				// giving [P, C]. A child whose parent is not among the components being sorted is
+				// appended at the end like a component without a parent.
 				Component component = queue.First();
 				queue.Remove(component);
 				if (component.HasParent)
@@ -242,10 +242,15 @@ namespace SourceCode.SetupManager
 					// Check if the parent has already been included
                     Component parent = sortedComponents.FirstOrDefault(c => c.ID == component.Parent);
 					
-                    if (parent == null)
+                    if (parent == null && queue.Any(c => c.ID == component.Parent))
 					{
 						// Requeue to be processed later
 						queue.Add(component);
+					}
+					else if (parent == null)
+					{
+						// The parent is not loaded, so place the component as a base component
+						sortedComponents.Add(component);
 					}
 					else
 					{
