@@ -435,7 +435,7 @@ namespace SourceCode.SetupManager
                                     SourceCodeLog.LogMsg("Database Variables", "--------------------------------------------------------", SourceCodeLog.MSG_ID.Info);
                                     foreach (var v in Global.ConfigVariables)
                                     {
-                                        if ((!v.Key.Contains("PASS]")))
+                                        if (!v.Key.Contains("PASS]") && !v.Key.Contains("CONNECTIONSTRING") && !v.Key.Contains("ConnString"))
                                         {
                                             SourceCodeLog.LogMsg("Database Variables", v.Key + ": " + v.Value + "               ", SourceCodeLog.MSG_ID.Info);
                                         }
@@ -2806,7 +2806,10 @@ namespace SourceCode.SetupManager
                     else if (tmp[0].ToString().Equals("FARM")) //Insert HostServerDB connection panel before the first FARM Panel, so it picks up the correct username on the SQL Security panel
                     {
                         tmpDec.Add(tmp);
-                        tmpDec.Add(hostserverDBConfig);
+                        if (hostserverDBConfig != null)
+                        {
+                            tmpDec.Add(hostserverDBConfig);
+                        }
                     }
                     else
                     {
@@ -2915,7 +2918,7 @@ namespace SourceCode.SetupManager
 
                             ConfigUpdateSettings file64 = null;
 
-                            var pathName64 = configFileValue.Replace("[COMMONFILESFOLDER]","[COMMONFILESFOLDER86]".Replace("[PROGRAMFILES]", Environment.GetEnvironmentVariable("ProgramFiles(x86)")));
+                            var pathName64 = configFileValue.Replace("[COMMONFILESFOLDER]","[COMMONFILESFOLDER86]").Replace("[PROGRAMFILES]", Environment.GetEnvironmentVariable("ProgramFiles(x86)"));
 
                             // An existing entry for the same file is reused, so several file nodes
                             // with the same name add to a single entry.
@@ -3044,7 +3047,7 @@ namespace SourceCode.SetupManager
                     ArrayList al = new ArrayList();
                     ArrayList al1 = new ArrayList();
                     string[] main = new string[7];
-                    XmlNode assNode = config.SelectSingleNode("//assembly");
+                    XmlNode assNode = config.SelectSingleNode(".//assembly");
                     if (assNode != null)
                     {
                         main[0] = assNode.Attributes["assembly"].Value;
