@@ -175,7 +175,7 @@ namespace SourceCode.SetupManager
             if (readOnly)
             {
                 // we want to have the value for copy and paste , but with no styling
-                var cellval = new DataGridViewTextBoxCell { Tag = cell };
+                var cellval = new DataGridViewTextBoxCell { Tag = cell, Value = cell.Value };
 
                 // The row now holds a plain text cell with the original in Tag. From here `cell`
                 // is the detached original, so the alignment below styles only that object.
@@ -253,10 +253,10 @@ namespace SourceCode.SetupManager
             if (!visible)
             {
                 // we want to have the value for copy and paste , but with no styling
-                var cellval = new DataGridViewTextBoxCell { Tag = cell };
+                var cellval = new DataGridViewTextBoxCell { Tag = cell, Value = cell.Value };
 
-                // Same swap as the read-only case. Value and alignment set on `cell` stay on the
-                // object kept in Tag.
+                // Same swap as the read-only case. Alignment set on `cell` stays on the object
+                // kept in Tag.
                 this.Rows[row].Cells[col] = cellval;
             }
 
