@@ -272,19 +272,25 @@ namespace SourceCode.SetupManager.Files
                         {
                             case "First":
                                 // "First" inserts the node before the document element's first
-                                // child, which sits at the front of the file only when node is the
-                                // document element. When node is some other element, firstNode is
-                                // not its child and InsertBefore throws.
+                                // child, replacing any node the XPath already selected.
                                 XmlNode firstNode = doc.DocumentElement.ChildNodes[0];
-                                node.InsertBefore(doc.ImportNode(preservedNode.Value, true), firstNode);
+                                doc.DocumentElement.InsertBefore(doc.ImportNode(preservedNode.Value, true), firstNode);
+                                if (node != doc.DocumentElement)
+                                {
+                                    node.ParentNode.RemoveChild(node);
+                                }
                                 break;
                             case "After":
                                 // "After" requires a second part after ':'. Without one,
                                 // positionParts[1] throws and the save for the whole file is
-                                // skipped. The anchor is resolved from the document element and
-                                // must be a child of node.
+                                // skipped. The anchor is resolved from the document element, and
+                                // any node the XPath already selected is replaced.
                                 XmlNode afterNode = doc.DocumentElement.SelectSingleNode(positionParts[1]);
-                                node.InsertAfter(doc.ImportNode(preservedNode.Value, true), afterNode);
+                                doc.DocumentElement.InsertAfter(doc.ImportNode(preservedNode.Value, true), afterNode);
+                                if (node != doc.DocumentElement)
+                                {
+                                    node.ParentNode.RemoveChild(node);
+                                }
                                 break;
                             default:
                                 // An attribute target keeps its own node and takes only the
@@ -608,10 +614,10 @@ namespace SourceCode.SetupManager.Files
 
             foreach (KeyValuePair<string, string> kvpNew in Global.ConfigVariables)
             {
-                // Variables whose names contain PASS], KEY] or _IV] are left out of the log so
-                // secrets are not written in plain text. A secret variable named any other way
-                // would be logged.
-                if (!kvpNew.Key.Contains("PASS]") && !kvpNew.Key.Contains("KEY]") && !kvpNew.Key.Contains("_IV]"))
+                // Variables whose names contain PASS], KEY], _IV], CONNECTIONSTRING or ConnString
+                // are left out of the log so secrets are not written in plain text. A secret
+                // variable named any other way would be logged.
+                if (!kvpNew.Key.Contains("PASS]") && !kvpNew.Key.Contains("KEY]") && !kvpNew.Key.Contains("_IV]") && !kvpNew.Key.Contains("CONNECTIONSTRING") && !kvpNew.Key.Contains("ConnString"))
                 {
                     SourceCodeLog.LogMsg("Setup Variables", kvpNew.Key + ": " + kvpNew.Value + "               ", SourceCodeLog.MSG_ID.MsgInfo);
                 }
@@ -1181,7 +1187,7 @@ namespace SourceCode.SetupManager.Files
         /// Configures one component class. It pushes all global settings and variables into cfg,
         /// registers the component's registry keys, runs pre scripts, the main work, post scripts
         /// and post configuration, and then records whether the component counts as configured.
-        /// Exceptions in the configuration steps are logged but leave _conFigSuccess unchanged.
+        /// Exceptions in the configuration steps are logged and mark the component as failed.
         /// </summary>
         private void ExecuteConfig(int currentConfig, ConfigureBase cfg, QueuedExecution qe)
         {
@@ -1332,7 +1338,7 @@ namespace SourceCode.SetupManager.Files
 
                 cfg.AdminUserChanged = Global.bAdminUserChanged;
                 cfg.SharepointUserChanged = Global.bSharepointUserChanged;
-                cfg.HostServerPortChanged = Global.bAdminUserChanged;
+                cfg.HostServerPortChanged = Global.bHostServerPortChanged;
                 cfg.WorkFlowServerPortChanged = Global.bWorkFlowServerPortChanged;
                 cfg.HostServerNameChanged = Global.bHostServerNameChanged;
                 cfg.DiscoveryServicePortChanged = Global.bDiscoveryServicePortChanged;
@@ -1442,6 +1448,7 @@ namespace SourceCode.SetupManager.Files
                 #region Configuration failed
 
                 SourceCodeLog.LogMsg(ToString(), cfg.CurrentConfig + " error: " + ex.Message, SourceCodeLog.MSG_ID.MsgError);
+                _conFigSuccess = false;
                 #endregion
             }
 
@@ -2387,9 +2394,8 @@ namespace SourceCode.SetupManager.Files
         }
 
         /// <summary>
-        /// Moves a copy of the existing node named by the preserved studio node to the front of the
-        /// studio config, after removing configSections. Without that node, configSections is still
-        /// removed and the file is saved.
+        /// Puts the preserved studio node at the front of the studio config in place of
+        /// configSections. Without a preserved node the file is saved unchanged.
         /// </summary>
         private void RestoreMelneLinConfig()
         {
@@ -2401,10 +2407,10 @@ namespace SourceCode.SetupManager.Files
                 doc.Load(file);
 
                 SC_Trace.Write("Restore section: CALRELIO Studio.exe.config : configSection");
-                XmlNode preserved = doc.DocumentElement.SelectSingleNode(Global.nPreserveMelneLin.Name);
+                XmlNode preserved = Global.nPreserveMelneLin;
                 XmlNode xmlConfigRoot = doc.DocumentElement;
                 XmlNode configSections = doc.DocumentElement.SelectSingleNode("configSections");
-                if (configSections != null)
+                if (configSections != null && preserved != null)
                 {
                     configSections.ParentNode.RemoveChild(configSections);
                 }
@@ -2424,7 +2430,7 @@ namespace SourceCode.SetupManager.Files
 
         /// <summary>
         /// Reads the connectionStrings section through the configuration API. On any failure it
-        /// returns an empty list, so callers see "no current strings" and not a partial list.
+        /// returns null, so callers never work with a partial list.
         /// </summary>
         private static List<Dictionary<string, string>> GetCurrentConnectionStrings(string configFile)
         {
@@ -2452,7 +2458,8 @@ namespace SourceCode.SetupManager.Files
             catch (Exception ex)
             {
                 SC_Trace.Write(string.Format("Could not load any current connection strings: {0}", ex));
-                currentConnectionStrings.Clear();
+                SC_Trace.WriteIndent("End, current connection strings could not be read");
+                return null;
             }
 
             SC_Trace.WriteIndent(string.Format("End, found {0} current connection strings", currentConnectionStrings.Count));
@@ -2480,7 +2487,7 @@ namespace SourceCode.SetupManager.Files
 
                 var currentConnectionStrings = GetCurrentConnectionStrings(configPath);
 
-                if (preservedConnectionstrings.Count > 0)
+                if (preservedConnectionstrings.Count > 0 && currentConnectionStrings != null)
                 {
                     XmlDocument doc = new XmlDocument();
                     doc.Load(configPath);
@@ -2537,12 +2544,11 @@ namespace SourceCode.SetupManager.Files
                             else
                             {
                                 SC_Trace.Write("Did not find existing value, creating..");
-                                // Values are inserted without XML escaping. A connection string
-                                // with a double quote or '&' makes ReadNode throw, and the file is
-                                // then not saved.
-                                var templatexml = string.Format("<add name=\"{0}\" connectionString=\"{1}\" providerName=\"{2}\" />", preserved["name"],
-                                    preserved["connectionString"],
-                                    preserved["providerName"]);
+                                // Values are XML escaped before they are inserted into the
+                                // template.
+                                var templatexml = string.Format("<add name=\"{0}\" connectionString=\"{1}\" providerName=\"{2}\" />", System.Security.SecurityElement.Escape(preserved["name"]),
+                                    System.Security.SecurityElement.Escape(preserved["connectionString"]),
+                                    System.Security.SecurityElement.Escape(preserved["providerName"]));
 
                                 newNode = doc.ReadNode(new XmlTextReader(new StringReader(templatexml)));
                                 connectionStringsNode.AppendChild(newNode);
