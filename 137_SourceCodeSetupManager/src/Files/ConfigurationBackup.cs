@@ -157,10 +157,9 @@ namespace SourceCode.SetupManager.Files
             {
                 foreach (string dirpath in Directory.GetDirectories(path))
                 {
-                    // The first underscore anywhere in the full path is taken, so an underscore in
-                    // a parent folder name makes the prefix never equal rootFolderName and that
-                    // folder is ignored.
-                    int separatorIndex = dirpath.IndexOf('_');
+                    // The last underscore in the full path separates the date prefix from the
+                    // index, so underscores in parent folder names do not matter.
+                    int separatorIndex = dirpath.LastIndexOf('_');
                     if (separatorIndex > -1)
                     {
                         if (dirpath.Substring(0, separatorIndex).Equals(rootFolderName))
@@ -284,10 +283,7 @@ namespace SourceCode.SetupManager.Files
                                 // The 32-bit copy is added only when running as a 64-bit process.
                                 if (duplicate64 && IntPtr.Size == 8)
                                 {
-                                    // The inner Replace acts on the literal
-                                    // "[COMMONFILESFOLDER86]", which contains no "[PROGRAMFILES]".
-                                    // So only the common files token changes in configFile.
-                                    string configFile86 = configFile.Replace("[COMMONFILESFOLDER]", "[COMMONFILESFOLDER86]".Replace("[PROGRAMFILES]", Environment.GetEnvironmentVariable("ProgramFiles(x86)")));
+                                    string configFile86 = configFile.Replace("[COMMONFILESFOLDER]", "[COMMONFILESFOLDER86]").Replace("[PROGRAMFILES]", Environment.GetEnvironmentVariable("ProgramFiles(x86)"));
                                     if (!filePaths.ContainsKey(configFile86))
                                     {
                                         ConfigUpdateSettings setting86 = new ConfigUpdateSettings(configFile86, true, false);
