@@ -111,18 +111,25 @@ namespace SourceCode.SetupManager.Files
                         switch (nodeParts[0])
                         {
                             case "First":
-                                // "First" always measures against the document element's first
-                                // child, whatever the XPath selected, so it only behaves as
-                                // intended when xpathNode is the root.
+                                // "First" always places the node before the document element's
+                                // first child, replacing any node the XPath already selected.
                                 XmlNode firstNode = doc.DocumentElement.ChildNodes[0];
-                                xpathNode.InsertBefore(doc.ImportNode(xmlnode.Value, true), firstNode);
+                                doc.DocumentElement.InsertBefore(doc.ImportNode(xmlnode.Value, true), firstNode);
+                                if (xpathNode != doc.DocumentElement)
+                                {
+                                    xpathNode.ParentNode.RemoveChild(xpathNode);
+                                }
                                 break;
                             case "After":
                                 // "After:name" needs text after the colon; an option of just
                                 // "After" would throw here and the whole restore would be
                                 // abandoned by the outer catch.
                                 XmlNode selectNode = doc.DocumentElement.SelectSingleNode(nodeParts[1]);
-                                xpathNode.InsertAfter(doc.ImportNode(xmlnode.Value, true), selectNode);
+                                doc.DocumentElement.InsertAfter(doc.ImportNode(xmlnode.Value, true), selectNode);
+                                if (xpathNode != doc.DocumentElement)
+                                {
+                                    xpathNode.ParentNode.RemoveChild(xpathNode);
+                                }
                                 break;
                             default:
 
@@ -356,15 +363,14 @@ namespace SourceCode.SetupManager.Files
 
                 Log.Write("Restore section: MelneLin.exe.config : configSection");
 
-                // Global.nPreserveMelneLin is only used for its Name; the node actually restored
-                // is read back from the current file.
-                XmlNode node = doc.DocumentElement.SelectSingleNode(Global.nPreserveMelneLin.Name);
+                // The node restored is the one preserved in Global.nPreserveMelneLin.
+                XmlNode node = Global.nPreserveMelneLin;
                 XmlNode root = doc.DocumentElement;
 
                 //Remove the first child first
                 XmlNode confignodes = doc.DocumentElement.SelectSingleNode("configSections");
 
-                if (confignodes != null)
+                if (confignodes != null && node != null)
                 {
                     // The existing configSections is removed first so it is not left beside the
                     // one inserted as the first child below.
@@ -404,7 +410,7 @@ namespace SourceCode.SetupManager.Files
                 ConnectionStringsSection connections = config.GetSection("connectionStrings") as ConnectionStringsSection;
 
                 // A file without a connectionStrings section gives null here; the exception is
-                // caught and an empty list is returned.
+                // caught and null is returned.
                 foreach (ConnectionStringSettings connection in connections.ConnectionStrings)
                 {
                     string name = connection.Name;
@@ -416,8 +422,8 @@ namespace SourceCode.SetupManager.Files
             catch (Exception ex)
             {
                 Log.Write($"Could not load any current connection strings: {ex}");
-                // The list is cleared on failure so callers never work with a partly read set.
-                existingConnectionStrings.Clear();
+                Log.WriteIndent("End, current connection strings could not be read");
+                return null;
             }
 
             Log.WriteIndent($"End, found {existingConnectionStrings.Count} current connection strings");
@@ -443,9 +449,9 @@ namespace SourceCode.SetupManager.Files
                 List<Dictionary<string, string>> existingConnectionStrings = GetCurrentConnectionStrings(configFile);
 
 
-                // With nothing preserved the file is left untouched, even if current connection
-                // strings exist.
-                if (preservedConnectionstrings.Count > 0)
+                // With nothing preserved, or when the current ones cannot be read, the file is
+                // left untouched.
+                if (preservedConnectionstrings.Count > 0 && existingConnectionStrings != null)
                 {
                     XmlDocument doc = new XmlDocument();
                     doc.Load(configFile);
