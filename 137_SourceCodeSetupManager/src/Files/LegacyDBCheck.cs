@@ -22,7 +22,7 @@ public static class LegacyDbCheck
             if (string.IsNullOrEmpty(connectionString))
                 connectionString = DefaultFolderPaths.GetInstalledConnectionStr(Path.Combine(DefaultFolderPaths.InstallDir, "Setup"));
 
-            SC_Trace.Write("Using connection string: {0}", connectionString);
+            SC_Trace.Write("Using connection string (value not logged).");
 
 
             var result = DBQuery.RunQuery(DBSnippets.GetDatabaseGuid, connectionString, true);
