@@ -25,6 +25,7 @@ namespace SourceCode.SetupManager.Files
         var pd = new PrintDocument();
         pd.BeginPrint += PrintDocumentBeginPrint;
         pd.PrintPage += PrintDocumentPrintPage;
+        dlg.Document = pd;
         dlg.UseEXDialog = true;
         if (dlg.ShowDialog() == DialogResult.OK)
         {
