@@ -2146,9 +2146,8 @@ namespace SourceCode.SetupManager
 
       public static void LogMsg(string sSource, string sMsg, SourceCodeLog.MSG_ID iType)
       {
-         // In silent mode with error level 0, these messages are suppressed. Initialize must have
-         // run, as AppArgs is read here.
-         if (ScenarioHandler.AppArgs.Switches.ContainsKey(AdditionalSwitch.Silent))
+         // In silent mode with error level 0, these messages are suppressed.
+         if (ScenarioHandler.AppArgs != null && ScenarioHandler.AppArgs.Switches.ContainsKey(AdditionalSwitch.Silent))
          {
             if (SourceCodeLog.iErrorLevel == 0)
             {
