@@ -629,13 +629,14 @@ namespace SourceCode.SetupManager
         /// </summary>
         public static void RemoveRegistryKey(string sPath, string sKey)
         {
-            Registry.LocalMachine.OpenSubKey(sPath).DeleteValue(sKey);
+            Registry.LocalMachine.OpenSubKey(sPath, true).DeleteValue(sKey);
         }
 
         /// <summary>
         /// An empty requirement always passes, and an empty product version always fails. Otherwise
-        /// it returns true as soon as any product part is numerically greater than the part at the
-        /// same position. Example: "4.7.1" against "4.6" is true at the second part, while "4.6"
+        /// parts are compared in order: it returns true at the first product part numerically greater
+        /// than the part at the same position, and false at the first one smaller. Example: "4.7.1"
+        /// against "4.6" is true at the second part, while "4.6"
         /// against "4.6" is false. A non-numeric part throws FormatException.
         /// </summary>
         public static bool CheckVersion(string sProductVersion, string sVersionRequired)
@@ -656,6 +657,10 @@ namespace SourceCode.SetupManager
                 if (aVersion.Length > i && aProduct.Length > i && Convert.ToInt32(aProduct[i]) > Convert.ToInt32(aVersion[i]))
                 {
                     return true;
+                }
+                if (aVersion.Length > i && Convert.ToInt32(aProduct[i]) < Convert.ToInt32(aVersion[i]))
+                {
+                    return false;
                 }
             }
 
@@ -979,8 +984,8 @@ namespace SourceCode.SetupManager
                             pVS.Kill();
                         }
                     }
-                    // aVS is the list from before the kills, so Visual Studio is reported whenever
-                    // it was running at the start, even if every instance was killed.
+                    // A fresh lookup after Kill. Only processes still present get reported.
+                    aVS = Process.GetProcessesByName("devenv", Environment.MachineName);
                     if (aVS.Length != 0)
                     {
                         if (string.IsNullOrEmpty(sFound))
