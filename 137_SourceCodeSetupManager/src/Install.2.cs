@@ -1256,13 +1256,13 @@ namespace SourceCode.SetupManager
                                             // The log shows only the patch file name: the text
                                             // from the last backslash onward, backslash included.
                                             // A path with no backslash is logged in full.
-                                            SourceCodeLog.LogMsg(ToString(), comp.Name + " update install success - " + update.Value.Substring(update.Value.LastIndexOf('\\')), SourceCodeLog.MSG_ID.Information);
+                                            SourceCodeLog.LogMsg(ToString(), comp.Name + " update install success - " + update.Value.Substring(Math.Max(0, update.Value.LastIndexOf('\\'))), SourceCodeLog.MSG_ID.Information);
                                             SC_Trace.WriteUnindent("Successfully applied update for component: " + comp.Name);
                                         }
                                         else
                                         {
                                             Global_Setup.bErrors = true;
-                                            SourceCodeLog.LogMsg(ToString(), comp.Name + " update install failed - " + update.Value.Substring(update.Value.LastIndexOf('\\')), SourceCodeLog.MSG_ID.Information);
+                                            SourceCodeLog.LogMsg(ToString(), comp.Name + " update install failed - " + update.Value.Substring(Math.Max(0, update.Value.LastIndexOf('\\'))), SourceCodeLog.MSG_ID.Information);
                                             updateSuccess = false;
 
                                             SC_Trace.WriteUnindent("Failed to apply update for component: " + comp.Name);
@@ -1947,7 +1947,7 @@ namespace SourceCode.SetupManager
             }
             catch (Exception ex)
             {
-                Global_Setup.bErrors = false;
+                Global_Setup.bErrors = true;
                 SourceCodeLog.LogMsg(ToString(), "Exception occurred in main install() method: " + ex.Message, SourceCodeLog.MSG_ID.Error);
                 SC_Trace.WriteUnindent("Exception occurred in main installer thread: " + ex.Message + " StackTrace: " + ex.StackTrace);
             }
