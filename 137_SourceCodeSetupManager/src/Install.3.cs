@@ -393,7 +393,7 @@ namespace SourceCode.SetupManager
 
                 XmlNamespaceManager _nsmgr = XmlGeneral.GetNameSpaceManager(_doc, "ns");
                 // Only the first system.webServer element is inspected; an element with that name
-                // nested inside it is moved up beside it and the outer one is removed.
+                // nested inside it has its children moved into the outer one and is then removed.
                 XmlNode _webRoot = _doc.SelectSingleNode("//ns:system.webServer", _nsmgr);
                 if (_webRoot != null)
                 {
@@ -401,8 +401,9 @@ namespace SourceCode.SetupManager
                     {
                         if (_childNode.Name == _webRoot.Name)
                         {
-                            _webRoot.ParentNode.AppendChild(_childNode);
-                            _webRoot.ParentNode.RemoveChild(_webRoot);
+                            while (_childNode.FirstChild != null)
+                                _webRoot.AppendChild(_childNode.FirstChild);
+                            _webRoot.RemoveChild(_childNode);
                         }
                     }
                 }
