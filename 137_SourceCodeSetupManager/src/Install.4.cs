@@ -196,7 +196,7 @@ namespace SourceCode.SetupManager
                             RegistryKey mChild = mParent.OpenSubKey(mParent.GetSubKeyNames()[i], true);
                             SC_Trace.Write("Opened subkey: {0}", mParent.Name);
 
-                            string value = mChild.GetValue("InstallDir").ToString();
+                            string value = Convert.ToString(mChild.GetValue("InstallDir"));
                             // Only an empty InstallDir is rewritten. A non-empty value is kept
                             // even if it differs from the configured install directory.
                             if (string.IsNullOrEmpty(value))
@@ -499,7 +499,7 @@ namespace SourceCode.SetupManager
             // installed and is the current one. Otherwise, the first entry of the first upgrade
             // item whose second entry matches the component type. Otherwise, the recorded current
             // GUID when the component's GUID is not installed. Otherwise, the component's GUID. If
-            // upgrade items exist but none matches, the GUID stays empty.
+            // upgrade items exist but none matches, the last two rules still apply.
             if (InstallChecker.IsProductInstalledByGUID(comp.Guid) && comp.Guid.Equals(comp.CurrentInstalledGUID))
             {
                 sCurInstalledGuid = comp.Guid;
@@ -522,6 +522,11 @@ namespace SourceCode.SetupManager
             else
             {
                 sCurInstalledGuid = comp.Guid;
+            }
+
+            if (string.IsNullOrEmpty(sCurInstalledGuid))
+            {
+                sCurInstalledGuid = InstallChecker.IsProductInstalledByGUID(comp.Guid) ? comp.Guid : comp.CurrentInstalledGUID;
             }
 
             // Removal is judged below by checking the install state again, not by a result from
