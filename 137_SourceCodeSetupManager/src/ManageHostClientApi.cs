@@ -113,7 +113,8 @@ namespace SourceCode.SetupManager
 
                     foreach (var backupFile in Directory.EnumerateFiles(backupPath, "*.dll", SearchOption.AllDirectories))
                     {
-                        if (!FileIsValidArchitecture(backupFile))
+                        var backupIs32 = Path.GetFileName(Path.GetDirectoryName(backupFile)) == "32";
+                        if (backupIs32 != (IntPtr.Size == 4))
                         {
                             continue;
                         }
@@ -173,7 +174,7 @@ namespace SourceCode.SetupManager
                 {
                     var file = kvp.Key;
                     // The bitness folder must match what FileIsValidArchitecture accepts, because
-                    // the restore only reinstalls backups that pass the same GAC_32 path check.
+                    // the restore only reinstalls backups whose bitness folder matches the process.
                     var bitness = Isx86File(file) ? "32" : "64";
 
                     if (!FileIsValidArchitecture(file))
