@@ -696,6 +696,7 @@ namespace SourceCode.SetupManager.Panels
 
         private static void SetVariables(string url)
         {
+            url = url.TrimEnd('/');
             var host = string.Empty;
             if (url.IndexOf("http://") >= 0)
             {
@@ -706,9 +707,8 @@ namespace SourceCode.SetupManager.Panels
                 host = url.Substring(8, url.Length - 8);
             }
 
-            // The virtual directory is taken as the last '/' segment. FinishPanel trims trailing
-            // slashes before the remote path calls this, so that segment is a name rather than an
-            // empty string.
+            // The virtual directory is taken as the last '/' segment. Trailing slashes are
+            // trimmed first, so that segment is a name rather than an empty string.
             var lurl = url.Split('/');
             // url of reportserver instance
             var vdir = lurl[lurl.Length - 1];
