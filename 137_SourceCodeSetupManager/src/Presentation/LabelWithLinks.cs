@@ -106,7 +106,7 @@ namespace SourceCode.SetupManager.Presentation
 				// identical match at once.
 				var index = text.IndexOf(match.Value);
 				text = text.Replace(match.Value, label);
-				Links.Add(index, label.Length).LinkData = URI;
+				Links.Add(index + text.Substring(0, index).Split('\\').Length - 1, label.Length + label.Split('\\').Length - 1).LinkData = URI;
 			}
 
 			Text = text;
