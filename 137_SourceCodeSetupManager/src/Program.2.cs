@@ -732,9 +732,9 @@ namespace SourceCode.SetupManager
                         installPath_ = installPath_.Trim(':');
                         break;
                     case "CONNECTIONSTRING":
-                        // Only the part up to the next ':' is kept, so a connection string holding
-                        // ':' (such as "tcp:host") is cut short.
-                        connectionString_ = strs[1];
+                        // All parts after the key are joined back with ':', so a connection string
+                        // holding ':' (such as "tcp:host") stays whole.
+                        connectionString_ = string.Join(":", strs, 1, strs.Length - 1);
                         break;
                     case "XMLFILE":
 
@@ -1337,10 +1337,10 @@ namespace SourceCode.SetupManager
 
             foreach (FileInfo file in source.GetFiles())
             {                
-                // This clears the attribute on the source file before copying, so read-only files
-                // can still be overwritten on later runs.
-                file.Attributes = FileAttributes.Normal; // Remove any read-only file settings
+                // This clears the attribute on the copied file, so read-only files can still be
+                // overwritten on later runs.
                 File.Copy(file.FullName, Path.Combine(target.FullName, file.Name), true);
+                File.SetAttributes(Path.Combine(target.FullName, file.Name), FileAttributes.Normal); // Remove any read-only file settings
                 st.UpdateProgress();
             }
 
@@ -1617,6 +1617,10 @@ namespace SourceCode.SetupManager
                             result = true;
                         }
                     }
+                    else
+                    {
+                        result = true;
+                    }
                 }
             }
             else
@@ -1813,10 +1817,9 @@ namespace SourceCode.SetupManager
         public static bool IsInstallerMutexRunning(int timeout)
         {
             string processName = Path.GetFileNameWithoutExtension(Process.GetCurrentProcess().MainModule.FileName);
-            // This condition is true for every name, because no name can equal both strings. So
-            // the method always returns true at this point, and the code below never runs.
+            // A renamed copy skips the checks below, matching the single-instance check.
             if (!processName.Equals("Setup", StringComparison.OrdinalIgnoreCase)
-                || !processName.Equals("SourceCode.SetupManager", StringComparison.OrdinalIgnoreCase))
+                && !processName.Equals("SourceCode.SetupManager", StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
