@@ -173,45 +173,44 @@ namespace SourceCode.SetupManager
 
         private void install_HeaderUpdateEvent(string message)
         {
-            // Raised without a null check, so if nothing has subscribed to HeaderUpdateEvent a
-            // NullReferenceException is thrown on the installing thread; the other forwarders
-            // below behave the same way.
-            HeaderUpdateEvent(message);
+            // Raised only when something has subscribed to HeaderUpdateEvent; the other
+            // forwarders below behave the same way.
+            HeaderUpdateEvent?.Invoke(message);
         }
 
         private void install_WorkerProcessFinishedEvent()
         {
-            WorkerProcessFinishedEvent();
+            WorkerProcessFinishedEvent?.Invoke();
         }
 
         public void install_ProgressMessageUpdateEvent(string message)
         {
-            ProgressMessageUpdateEvent(message);
+            ProgressMessageUpdateEvent?.Invoke(message);
         }
 
         public void install_UpdateComponentProgressEvent(int iProg, int iTotal, int iTick)
         {
-            UpdateComponentProgressEvent(iProg, iTotal, iTick);
+            UpdateComponentProgressEvent?.Invoke(iProg, iTotal, iTick);
         }
 
         private void install_TotalProgressSetEvent(int max)
         {
-            TotalProgressSetEvent(max);
+            TotalProgressSetEvent?.Invoke(max);
         }
 
         private void install_TotalProgressUpdateEvent(ProgressUpdateEventHandlerArgs args)
         {
-            TotalProgressUpdateEvent(args);
+            TotalProgressUpdateEvent?.Invoke(args);
         }
 
         private void install_ComponentProcessingFinished(ComponentEventHandlerArgs args)
         {
-            ComponentProcessingFinished(args);
+            ComponentProcessingFinished?.Invoke(args);
         }
 
         private void install_ComponentProcessingStarted(ComponentEventHandlerArgs args)
         {
-            ComponentProcessingStarted(args);
+            ComponentProcessingStarted?.Invoke(args);
         }
 
         #endregion Delegates
