@@ -107,12 +107,11 @@ namespace SourceCode.SetupManager.UI.Common
                     return false;
                 }
                 // An invalid entry shows a message and prompts again recursively. This call
-                // returns true whatever the inner call returns.
+                // returns whatever the inner call returns.
                 if (false == credentials.IsValid)
                 {
                     MsgBox.Show(ParentForm, Global.GetString("WEBSITE_INVALID_USER"), MsgBoxType.Failure);
-                    EnsurePassword(useraccountVariable, passwordVariable, ParentForm, Parent);
-                    return true;
+                    return EnsurePassword(useraccountVariable, passwordVariable, ParentForm, Parent);
                 }
                 // The password is stored with the same "PASSWORD" marker that
                 // UserLogon.SetPassword expects.
@@ -137,11 +136,13 @@ namespace SourceCode.SetupManager.UI.Common
                     if (string.IsNullOrEmpty(decrypt))
                     {
                         Config.SetVariable(passwordVariable, string.Empty);
-                        EnsurePassword(useraccountVariable, passwordVariable, ParentForm, Parent);
+                        return EnsurePassword(useraccountVariable, passwordVariable, ParentForm, Parent);
                     }
                 }
                 catch (System.Security.Cryptography.CryptographicException)
                 {
+                    Config.SetVariable(passwordVariable, string.Empty);
+                    return EnsurePassword(useraccountVariable, passwordVariable, ParentForm, Parent);
                 }
             }
             return true;
