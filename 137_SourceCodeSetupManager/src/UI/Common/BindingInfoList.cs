@@ -79,7 +79,7 @@ namespace SourceCode.SetupManager.UI.Common
           changedItem.Default = true;
         } else if (CurrentSelectedSSL != null) {
           CurrentSelectedSSL.Default = true;
-        } else {
+        } else if (CurrentSelected != null) {
           CurrentSelected.Default = true;
         }
       }
