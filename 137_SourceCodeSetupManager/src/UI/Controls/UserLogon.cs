@@ -196,6 +196,7 @@ namespace SourceCode.SetupManager.UI.Controls
                 }
                 else
                 {
+                    _valid = false;
                     if (false == string.IsNullOrEmpty(_user))
                     {
                         ValidateUser();
