@@ -309,7 +309,7 @@ namespace SourceCode.SetupManager.UI.Panels
                     // Global.sDbConnectionString by replacing the database name in its master
                     // string, so a missing database can be told apart from a server this login
                     // cannot reach.
-                    dbconnection = DatabaseFunctions.GetDBConnectionInfo(DatabaseFunctions.GetDBConnectionInfo(Global.sDbConnectionString).MasterConnectionString.Replace(dbconnection.DatabaseName, "master"));
+                    dbconnection = DatabaseFunctions.GetDBConnectionInfo(string.IsNullOrEmpty(dbconnection.DatabaseName) ? DatabaseFunctions.GetDBConnectionInfo(Global.sDbConnectionString).MasterConnectionString : DatabaseFunctions.GetDBConnectionInfo(Global.sDbConnectionString).MasterConnectionString.Replace(dbconnection.DatabaseName, "master"));
                     // A database counts toward a clean install only when it cannot be opened but
                     // master on the same server can; if master also fails the user is told the
                     // login lacks rights and that database is not counted.
@@ -711,11 +711,11 @@ namespace SourceCode.SetupManager.UI.Panels
                 {                    
                         Config.SetVariable("[SETPREFIX]", "false");
                 }
-                if (Convert.ToBoolean(Config.GetVariable("[SETPREFIX]")) && !dbconnection.DatabaseName.ToLower().StartsWith(prefix.ToLower()))
+                if (!Config.VariableEmpty("[SETPREFIX]") && Convert.ToBoolean(Config.GetVariable("[SETPREFIX]")) && !dbconnection.DatabaseName.ToLower().StartsWith(prefix.ToLower()))
                 {
                     dbconnection.DatabaseName = prefix + dbconnection.DatabaseName;
                 }
-                        else if (!Convert.ToBoolean(Config.GetVariable("[SETPREFIX]")) && dbconnection.DatabaseName.ToLower().StartsWith(prefix.ToLower()))
+                        else if (!Config.VariableEmpty("[SETPREFIX]") && !Convert.ToBoolean(Config.GetVariable("[SETPREFIX]")) && dbconnection.DatabaseName.ToLower().StartsWith(prefix.ToLower()))
                 {
                     // Strips a prefix left from an earlier run when prefixing is now off; with an
                     // empty prefix StartsWith is always true and Substring(0) leaves the name as
