@@ -33,6 +33,7 @@ namespace SourceCode.SetupManager.UI.Panels {
         public bool HasUpdatedLicenseKey;
 
         private bool _firstRun = true;
+        private bool _progressHandlersAdded;
 
         private XpProgressBar TotalProgress;
         private Label CurrentProgress;
@@ -80,8 +81,9 @@ namespace SourceCode.SetupManager.UI.Panels {
             {
                 if (!Program.InTestMode)
                 {
-                    // This is subscribed only on the first run, so repeated activations do not
-                    // stack Refresh handlers.
+                    // Removed first, because while patching every activation is a first run; so
+                    // Refresh handlers do not stack.
+                    InstallForm.btnRefresh.SC_Button_Clicked -= RefreshTree;
                     InstallForm.btnRefresh.SC_Button_Clicked += RefreshTree;
                 }
 
@@ -92,14 +94,19 @@ namespace SourceCode.SetupManager.UI.Panels {
                     // These subscriptions happen once, on the first execution-mode run.
                     // Subscribing on every activation would fire each handler several times per
                     // target.
-                    Component.BeforeTargetBegins += (target, args) =>
+                    if (!_progressHandlersAdded)
                     {
-                        UpdateHelper.RestoreHostServerConnectionStringsIfNeccesary(target);
-                    };
+                        _progressHandlersAdded = true;
 
-                    ProgressCounter.Completed += TargetCompleted;
-                    ProgressCounter.Progress += TargetProgress;
-                    ProgressCounter.Started += TargetStarted;
+                        Component.BeforeTargetBegins += (target, args) =>
+                        {
+                            UpdateHelper.RestoreHostServerConnectionStringsIfNeccesary(target);
+                        };
+
+                        ProgressCounter.Completed += TargetCompleted;
+                        ProgressCounter.Progress += TargetProgress;
+                        ProgressCounter.Started += TargetStarted;
+                    }
 
                     // This should only be run if the Connection string is not already set..
                     string connection = "";
@@ -714,7 +721,7 @@ namespace SourceCode.SetupManager.UI.Panels {
         // Build completed progress method...
         private void TargetCompleted(object obj, EventArgs e)
         {
-            TotalProgress.Position += 1;
+            UIHelper.SetControlPropertyThreadSafe(TotalProgress, "Position", TotalProgress.Position + 1);
         }
 
         private void TargetProgress(object message, EventArgs e)
