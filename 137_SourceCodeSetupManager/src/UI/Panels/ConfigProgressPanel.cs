@@ -184,6 +184,11 @@ namespace SourceCode.SetupManager.UI.Panels
 
         private void _worker_TotalProgressSetEvent( int max )
         {
+            if ( InvokeRequired )
+            {
+                Invoke( new ProgressSetEventHandler( _worker_TotalProgressSetEvent ), new object[] { max } );
+                return;
+            }
             TotalProgress.PositionMin = 0;
             // The range is one step longer than the worker's count, so increments alone stop just
             // short of full and the bar only fills when the finish handler sets it to PositionMax.
@@ -194,19 +199,32 @@ namespace SourceCode.SetupManager.UI.Panels
 
         private void _worker_TotalProgressUpdateEvent( ProgressUpdateEventHandlerArgs args )
         {
+            if ( InvokeRequired )
+            {
+                Invoke( new ProgressUpdateEventHandler( _worker_TotalProgressUpdateEvent ), new object[] { args } );
+                return;
+            }
             TotalProgress.Position += args.Increment;
         }
 
         private void _worker_UpdateComponentProgressEvent( int iProg, int iTotal, int iTick )
         {
+            if ( InvokeRequired )
+            {
+                Invoke( new UpdateComponentProgressEventHandler( _worker_UpdateComponentProgressEvent ), new object[] { iProg, iTotal, iTick } );
+                return;
+            }
             UpdateProg( iProg, iTotal, iTick );
         }
 
         private void _worker_WorkerProcessFinishedEvent()
         {
             // Both bars are forced to full at the end, whatever increments actually arrived.
-            TotalProgress.Position = TotalProgress.PositionMax;
-            ComponentProgress.Position = ComponentProgress.PositionMax;
+            Invoke( new MethodInvoker( delegate
+            {
+                TotalProgress.Position = TotalProgress.PositionMax;
+                ComponentProgress.Position = ComponentProgress.PositionMax;
+            } ) );
 
             // The half-second pause lets the full bars show before the page moves on.
             Thread.Sleep( 500 );
