@@ -449,7 +449,7 @@ namespace SourceCode.SetupManager.UI.Panels
                 Global_Setup.MsgBox(InstallForm, Global.Language.GetVariable("DESTINATION_MGR_MESSAGE"), Global.Language.GetVariable("HOSTSERVER_SPN_WARN_TITLE"), MessageBoxButtons.OK);
                 Log.Write("No user manager selected");
             }
-            else if (pnlUser.Visible)
+            else if (pnlUser.Visible && cbMgr.Text != "Active Directory User Manager")
             {
                 Global.UType = Network.UserManagerType.UMTYPE_SQLUM;
                 Config.SetVariable("[INST_Label]", "K2SQL");
