@@ -60,6 +60,8 @@ namespace SourceCode.SetupManager.UI.Panels.LanguagePack
                         // match below.
                         if (arg.StartsWith("r:"))
                             packageOperation = "r:";
+                        else if (arg.StartsWith("-f"))
+                            packageOperation = "-f";
                         else
                             packageOperation = arg;
 
@@ -77,6 +79,7 @@ namespace SourceCode.SetupManager.UI.Panels.LanguagePack
                                 // This is reset for every component, so the uninstall prompt
                                 // appears once per component, not once per package.
                                 var userConfirmed = true;
+                                validinputs = true;
 
                                 switch (packageOperation)
                                 {
@@ -90,16 +93,15 @@ namespace SourceCode.SetupManager.UI.Panels.LanguagePack
                                             {
                                                 userConfirmed = false;
                                                 Console.WriteLine("You are about to uninstall {0}. Continue? Y/N", package.FriendlyName);
-                                                // Only an exact "N" cancels; "n", an empty line or
-                                                // anything else continues. ReadLine returns null
-                                                // when input is redirected and ends, which makes
-                                                // Equals throw; the outer catch then handles it.
+                                                // "N" or "n" cancels; an empty line or anything
+                                                // else continues. ReadLine returns null when input
+                                                // is redirected and ends, which also cancels.
                                                 var response = Console.ReadLine();
-                                                if (response.Equals("N"))
+                                                if (response == null || response.Equals("N", StringComparison.OrdinalIgnoreCase))
                                                 {
-                                                    // This flag is never set back to true, so after one
-                                                    // refusal or invalid package, no later component in
-                                                    // this run is executed.
+                                                    // This flag is set back to true for each component, so
+                                                    // a refusal or invalid package only skips the current
+                                                    // component.
                                                     validinputs = false;
                                                 }
                                             }
