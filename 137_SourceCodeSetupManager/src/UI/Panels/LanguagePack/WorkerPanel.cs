@@ -125,10 +125,9 @@ namespace SourceCode.SetupManager.UI.Panels.LanguagePack
 
 						if ((comp.ComponentAction == ComponentAction.Install) || (comp.ComponentAction == ComponentAction.Uninstall))
 						{
-							// Component nodes are looked up by the raw DisplayName, but
-							// ActivatePanel named them with underscores replaced, so a DisplayName
-							// that has an underscore will not be found here.
-							var cNode = this.ComponentsTree.Nodes.Find(p.Name.Replace("_", " "), true)[0].Nodes.Find(comp.DisplayName, true)[0];
+							// Component nodes are looked up by DisplayName with underscores
+							// replaced, the same key ActivatePanel gave them.
+							var cNode = this.ComponentsTree.Nodes.Find(p.Name.Replace("_", " "), true)[0].Nodes.Find(comp.DisplayName.Replace("_", " "), true)[0];
 							this.ComponentsTree.Invoke(new SetVisibleDelegate(this.EnsureNodeVisibility), cNode);
 							componentsExecuted++;
 							this.ComponentsTree.Invoke(new SetImageIndexDelegate(SetImageIndex), cNode, 2);
