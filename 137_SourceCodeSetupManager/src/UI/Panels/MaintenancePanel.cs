@@ -59,13 +59,15 @@ namespace SourceCode.SetupManager.UI.Panels
             Focus();
 
             InitializeComponent();
+            var detectedPath = Global.ScenarioHandler.ExecutionPath;
+            var detectedInstallType = Global.ProductConfig.InstallType;
             LocalizePanel();
 
             // Setting a radio button's Checked below raises its CheckedChanged handler. Each
             // handler rewrites the global path and install type only when the path differs, so
             // re-checking the current mode does nothing.
-            Global.ScenarioHandler.ExecutionPath = ExecutionPaths.Configure;
-            Global.ProductConfig.InstallType = INSTALLTYPE.Configure;
+            Global.ScenarioHandler.ExecutionPath = detectedPath;
+            Global.ProductConfig.InstallType = detectedInstallType;
 
             switch (Global.ScenarioHandler.ExecutionPath)
             {
@@ -792,8 +794,8 @@ namespace SourceCode.SetupManager.UI.Panels
                 }
                 else
                 {
-                    // The "t" format is the short time pattern of the current culture.
-                    lblBackupWarning1.Text = $"CALRELIO recommends backing up the database before upgrading. The last time any CALRELIO database was backed up was on {mostRecentBackup.ToString("t")}.";
+                    // The "g" format is the short date and time pattern of the current culture.
+                    lblBackupWarning1.Text = $"CALRELIO recommends backing up the database before upgrading. The last time any CALRELIO database was backed up was on {mostRecentBackup.ToString("g")}.";
                 }
             }
             catch (Exception ex)
