@@ -72,6 +72,10 @@ namespace SourceCode.SetupManager.UI.Panels.Simple
                         {
                             cmdOption = "r:";
                         }
+                        else if (lang.StartsWith("-f"))
+                        {
+                            cmdOption = "-f";
+                        }
                         else
                         {
                             cmdOption = lang;
@@ -88,6 +92,7 @@ namespace SourceCode.SetupManager.UI.Panels.Simple
                                 // Reset for each component, so the confirmation is asked once per
                                 // component, not once per package.
                                 var prompt = true;
+                                continous = true;
                                 switch (cmdOption)
                                 {
                                     case "r:":
@@ -106,11 +111,11 @@ namespace SourceCode.SetupManager.UI.Panels.Simple
 											{
 												prompt = false;
 												Console.WriteLine(string.Format("You are about to uninstall {0}. Continue? Y/N", package.FriendlyName));
-												// Only an exact "N" stops; "n" or any other answer
-												// continues. Once the flag is false it is never set
-												// back, so all later components and packages are
-												// skipped too.
-												if (Console.ReadLine().Equals("N"))
+												// "N" or "n" stops, and so does the end of redirected
+												// input; any other answer continues. The flag is set
+												// back for each component, so only this one is skipped.
+												var response = Console.ReadLine();
+												if (response == null || response.Equals("N", StringComparison.OrdinalIgnoreCase))
 												{
 													continous = false;
 												}
@@ -121,7 +126,7 @@ namespace SourceCode.SetupManager.UI.Panels.Simple
                                         {
                                             silentWriteError(string.Format("{0} is not installed. Please specify valid parameters", package.FriendlyName));
                                             // A removal requested for a language that is not
-                                            // installed also stops every later component.
+                                            // installed skips this component.
                                             continous = false;
                                         }
                                         break;
