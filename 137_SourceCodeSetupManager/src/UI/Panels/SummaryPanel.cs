@@ -730,6 +730,7 @@ namespace SourceCode.SetupManager.UI.Panels
                     // dump messages that are currently in memory
                     SC_Trace.CopyLog(Path.Combine(Global.ProductConfig.SetupDir, "Log"));
                     Application.Exit();
+                    return false;
                 }
             }
 
