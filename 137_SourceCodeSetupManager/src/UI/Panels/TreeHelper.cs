@@ -209,7 +209,7 @@ namespace SourceCode.SetupManager.UI.Panels
                 depNode.ImageIndex = parentNode.ImageIndex = (int)Icons.Error;
                 if (!string.IsNullOrEmpty(dependency.HelpLink) || !string.IsNullOrEmpty(dependency.DownloadLink))
                 {
-                    depNode.NodeFont = new Font(parentNode.NodeFont.FontFamily, 8, FontStyle.Underline);
+                    depNode.NodeFont = new Font((parentNode.NodeFont ?? parentNode.TreeView?.Font ?? Control.DefaultFont).FontFamily, 8, FontStyle.Underline);
                     depNode.ForeColor = Color.Blue;
                 }
 
