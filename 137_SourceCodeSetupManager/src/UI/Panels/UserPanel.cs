@@ -155,7 +155,7 @@ namespace SourceCode.SetupManager.UI.Panels
                 // handled. In every other case it is hidden.
                 if ((Config.GetVariable("[ISNLB]").ToLower() == "true") && !Global.bSPNShown)
                 {
-                    if (cbSPN.Enabled)
+                    if (Global.bLimitedUI && Global.bFirstNode)
                     {
                         cbSPN.enabled = true;
                         cbSPN.Checked = true;
