@@ -245,6 +245,10 @@ namespace SourceCode.EnvironmentSettings.Client
 		/// </summary>
 		public virtual void Remove(T item)
 		{
+			if (!InnerList.Contains(item))
+			{
+				return;
+			}
 			ItemChangeEventArgs args = new ItemChangeEventArgs(item, Parent);
 			OnAnyItemRemoving(args);
 			item.Container = null;
