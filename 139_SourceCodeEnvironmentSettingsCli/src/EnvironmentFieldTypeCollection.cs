@@ -82,15 +82,23 @@ namespace SourceCode.EnvironmentSettings.Client
                     throw new Exception(Resources.errorDuplicateFieldType);
                 
                 // The item is already in the local list when the server is called. If that call
-                // throws, the item stays.
+                // throws, the item is taken out again.
                 int index = Add(newFieldType, true);
 
                 // The server is called whatever the connection state. A missing manager is an
                 // error.
-                if (EnvironmentSettingsManager != null)
-                    EnvironmentSettingsManager.EnvironmentSettingsServer.AddFieldType(newFieldType);
-                else
-                    throw new Exception(Resources.assertFieldTypeCollection);
+                try
+                {
+                    if (EnvironmentSettingsManager != null)
+                        EnvironmentSettingsManager.EnvironmentSettingsServer.AddFieldType(newFieldType);
+                    else
+                        throw new Exception(Resources.assertFieldTypeCollection);
+                }
+                catch
+                {
+                    Remove(newFieldType, true);
+                    throw;
+                }
                 
                 Sort();
 
