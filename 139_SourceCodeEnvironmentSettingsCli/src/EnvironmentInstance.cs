@@ -237,7 +237,7 @@ namespace SourceCode.EnvironmentSettings.Client
                 EnvironmentField ef = null;
                 if (_environmentFields != null)
                 {
-                    if (_environmentFields.Count <= 0)
+                    if (_environmentFields.Count <= 0 && EnvironmentTemplate != null)
                     {
                         // ok it is possible at this point, that we have not loaded
                         // the fields for this object yet, so lets at least try to load
@@ -408,7 +408,7 @@ namespace SourceCode.EnvironmentSettings.Client
         /// <returns></returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (_environmentId == null) ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(_environmentId);
         }
 
         #endregion "Overrides"
