@@ -85,15 +85,23 @@ namespace SourceCode.EnvironmentSettings.Client
                     throw new Exception(Resources.errorDuplicatePluginType);
                 
                 // The item is already in the local list when the server is called. If that call
-                // throws, the exception propagates and the item is still held locally.
+                // throws, the item is taken back out of the local list and the exception propagates.
                 int index = Add(newPluginType, true);
 
                 // The server is called whatever the connection state. A missing manager is an
                 // error, not a local-only add.
-                if (EnvironmentSettingsManager != null)
-                    EnvironmentSettingsManager.EnvironmentSettingsServer.AddPluginType(newPluginType);
-                else
-                    throw new Exception(Resources.assertPluginTypeCollection);
+                try
+                {
+                    if (EnvironmentSettingsManager != null)
+                        EnvironmentSettingsManager.EnvironmentSettingsServer.AddPluginType(newPluginType);
+                    else
+                        throw new Exception(Resources.assertPluginTypeCollection);
+                }
+                catch
+                {
+                    Remove(newPluginType, true);
+                    throw;
+                }
                 
                 Sort();
 
