@@ -35,9 +35,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Extensions.ServiceSDKExten
             // URL resolves from the host root.
             var relativeWebUrl = new Uri(string.Format(CultureInfo.InvariantCulture, "/{0}", serviceObject.MetaData.ServiceProperties["RelativeSiteUrl"].ToString().Trim('/')), UriKind.Relative);
             Uri absoluteWebUrl = new Uri(siteServiceAbsoluteUrl, relativeWebUrl);
-            // Assumes the absolute URL begins with rootWebUrl exactly as given, since Substring
+            // Assumes the absolute URL begins with the normalised root URL, since Substring
             // cuts by its length.
-            string relativeUrl = absoluteWebUrl.ToString().Substring(rootWebUrl.Length);
+            string relativeUrl = absoluteWebUrl.ToString().Substring(siteServiceAbsoluteUrl.ToString().Length);
 
             var listName = serviceObject.MetaData.ServiceProperties["ListTitle"].ToString();
             // Checked after the URL work, so a bad RelativeSiteUrl fails before an empty title is
