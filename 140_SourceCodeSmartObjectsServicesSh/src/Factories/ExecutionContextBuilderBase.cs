@@ -186,9 +186,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Factories
         inputProperties,
         "NOTSET");
 
-      // This check runs only when a site URL is configured. Unlike the sub-site check, it does not
-      // skip an empty value, and the "NOTSET" sentinel itself never matches.
-      if (!string.IsNullOrEmpty(siteUrl) &&
+      // When a site URL is configured, unlike the sub-site check, it does not skip an empty value;
+      // otherwise an empty value is skipped. The "NOTSET" sentinel itself never matches.
+      if ((!string.IsNullOrEmpty(siteUrl) || !string.IsNullOrEmpty(relativeUrl)) &&
         _traversalCharRegEx.IsMatch(HttpUtility.UrlDecode(HttpUtility.UrlDecode(relativeUrl))))
       {
         throw new ArgumentException(
