@@ -69,6 +69,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.Describe.Builde
         public IList<ServiceObject> CreateHierarchialServiceObjectsStructure(IK2Web k2Web)
         {
             var serviceObjects = new List<ServiceObject>();
+            if (k2Web == null)
+            {
+                return serviceObjects;
+            }
             foreach (var x in k2Web.Lists)
             {
                 var isHiddenList = x.GetProperty<bool>(Constants.SharePointList.Hidden);
