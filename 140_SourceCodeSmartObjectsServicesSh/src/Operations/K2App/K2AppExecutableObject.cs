@@ -1900,11 +1900,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
         /// </summary>
         private XElement addMethodPropertyMetadata(XElement serviceObjectXml, XElement methodsXml)
         {
-            // Outside the loop, so a method without a validation element reuses the required list
-            // of the previous method that had one.
-            List<string> methodRequiredProps = null; // Needs to be defined outside the loop
             foreach (var methodXml in methodsXml.Elements())
             {
+                List<string> methodRequiredProps = null;
                 if (methodXml.Element("validation") != null)
                 {
                     var validationXml = methodXml.Element("validation");
@@ -1912,7 +1910,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.K2App
                     {
                         methodRequiredProps = new List<string>();
                         // A validation element with children but no requiredproperties gives an
-                        // empty list, clearing any previous method's requirements.
+                        // empty list.
                         foreach (var reqPropXml in methodXml.Element("validation")?.Element("requiredproperties")?.Elements() ?? Enumerable.Empty<XElement>())
                         {
                             if (!methodRequiredProps.Contains(reqPropXml.Attribute("name").Value))
