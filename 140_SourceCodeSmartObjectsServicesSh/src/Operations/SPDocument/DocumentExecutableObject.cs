@@ -2830,9 +2830,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument
             var errorMessageBuilder = new StringBuilder();
             errorMessageBuilder.Append(string.Format(CultureInfo.InvariantCulture, Resources.error_ListValidationErrorMessage));
 
-            // Last throws when no input has a validation formula. The separator rule below depends
-            // on finding the last such property.
-            var lastPropertyInErrorList = inputs.Last(p => p.MetaData.ServiceProperties["validationformula"] != null);
+            // LastOrDefault gives null when no input has a validation formula. The separator rule
+            // below depends on finding the last such property.
+            var lastPropertyInErrorList = inputs.LastOrDefault(p => p.MetaData.ServiceProperties["validationformula"] != null);
 
             foreach (var property in inputs.Where(p => p.MetaData.ServiceProperties["validationformula"] != null))
             {
