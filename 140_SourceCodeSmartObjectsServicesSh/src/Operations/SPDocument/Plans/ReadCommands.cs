@@ -47,13 +47,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument.Plan
         /// <returns>Client command for this purpose.</returns>
         public static SPClientCommand GetVersionCommand(ClientExecutionPlanContext clientExecutionPlanContext, bool isTerminal = true)
         {
-            // The caller's flag is written onto the shared context, so any other command built
-            // from this same context object sees the new IsTerminal value.
-            clientExecutionPlanContext.IsTerminal = isTerminal;
             RunResultQuery<K2FileVersion> delegateGetVersion = (new ListItemFunctions()).GetVersion;
-            // The command itself is always built with true; the caller's choice reaches it only
-            // through the context set above.
-            return new SPClientCommand(true, delegateGetVersion, clientExecutionPlanContext);
+            // The command is built with the caller's terminal flag, like the sibling builders.
+            return new SPClientCommand(isTerminal, delegateGetVersion, clientExecutionPlanContext);
         }
 
     }
