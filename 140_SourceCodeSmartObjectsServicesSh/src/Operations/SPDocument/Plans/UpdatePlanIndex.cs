@@ -106,7 +106,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocument.Plan
                 // Only the first populated match is handled.
                 if (field.InternalName.ToLower().Equals("contenttype") && field.Value != null)
                 {
-                    Operations.SPContentTypes.Plans.ReadCommands.GetContentTypeByNameOrId(base.ClientExecutionPlanContext, field.Value.ToString(), listId, false);
+                    ep.Commands.Add(Operations.SPContentTypes.Plans.ReadCommands.GetContentTypeByNameOrId(base.ClientExecutionPlanContext, field.Value.ToString(), listId, false));
                     // Taking the field out keeps the content type from being written as an
                     // ordinary field value by the update. The loop breaks straight after RemoveAt,
                     // so the shifted indices are never used.
