@@ -635,7 +635,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocumentSet.B
                 string fieldRequired = documentSetField.GetProperty<string>(SharePointField.TypeAsString);
 
                 // Verifying if it is a content type field.
-                var k2ContentTypeField = _k2ContentType.Fields.GetK2FieldByInternalName(fieldInternalName);
+                var k2ContentTypeField = _k2ContentType?.Fields.GetK2FieldByInternalName(fieldInternalName);
                 if (k2ContentTypeField != null)
                 {
                     // The content type name is read only once a field matching the content type
@@ -651,6 +651,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocumentSet.B
 
                 // These values evaluate the the required state of the attributes for the list property.
                 if (readOnlyField || hiddenField)
+                    continue;
+
+                // A field without a matching list service property cannot be offered as an input.
+                if (documentSetProp == null)
                     continue;
 
                 // LinkFilename and Folder are exempt from the service-defined exclusion. They must
@@ -700,6 +704,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPDocumentSet.B
         {
             var retProps = new List<Property>();
             string contentTypeName = string.Empty;
+
+            if (_k2ContentType == null)
+                return retProps;
 
             _k2ContentType.TryGetProperty("Name", out contentTypeName);
 
