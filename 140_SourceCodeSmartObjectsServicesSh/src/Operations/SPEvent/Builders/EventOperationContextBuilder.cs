@@ -100,20 +100,17 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPEvent.Builder
 
         if (token != null)
         {
-          // The token-based context is built with a 12000 timeout argument and disposed when this
-          // block ends, yet it is stored in Context and in the operation context, so the plan
-          // below is located with a disposed context.
-          using (var context = new Context(Context.SiteUrl, token.AccessToken, 12000))
+          // The token-based context is built with a 12000 timeout argument and is stored in
+          // Context and in the operation context, so the plan below is located with it.
+          var context = new Context(Context.SiteUrl, token.AccessToken, 12000);
+          executionContext = new EventOperationContext(InputProperties, ReturnProperties, Parameters, context, Logger, Method, ServiceAssemblyBase);
+
+          Result = new List<IOperationContext>
           {
-            executionContext = new EventOperationContext(InputProperties, ReturnProperties, Parameters, context, Logger, Method, ServiceAssemblyBase);
+            executionContext
+          };
 
-            Result = new List<IOperationContext>
-            {
-              executionContext
-            };
-
-            Context = context;
-          }
+          Context = context;
         }
       }
 
