@@ -78,6 +78,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPEvent
                         resultTable = CallListMethod();
                         break;
                     case MethodType.Execute:
+                    case MethodType.Create:
                         CallExecuteMethod();
                         break;
                 }
