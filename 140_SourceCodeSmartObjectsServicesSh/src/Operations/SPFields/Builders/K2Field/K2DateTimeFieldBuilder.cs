@@ -29,8 +29,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFields.Builde
       string displayFormat = field.GetProperty<int>("DisplayFormat") == 0 ? "dateonly" : "datetime";
       field.SetProperty(Constants.SharePointField.DisplayFormat, displayFormat);
 
-      // Zero maps to "standard" and any other value maps to "friendly".
-      string friendlyDisplayFormat = field.GetProperty<int>("FriendlyDisplayFormat") == 0 ? "standard" : "friendly";
+      // Zero and one (disabled) map to "standard" and any other value maps to "friendly".
+      int friendlyFormatValue = field.GetProperty<int>("FriendlyDisplayFormat");
+      string friendlyDisplayFormat = friendlyFormatValue == 0 || friendlyFormatValue == 1 ? "standard" : "friendly";
       field.SetProperty(Constants.SharePointField.FriendlyDisplayFormat, friendlyDisplayFormat);
 
       return new List<IK2Field>
