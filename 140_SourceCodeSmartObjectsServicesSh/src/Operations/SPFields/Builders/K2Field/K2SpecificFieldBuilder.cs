@@ -199,7 +199,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFields.Builde
             IK2Field k2Field = new K2Field();
 
             k2Field.SetProperty(SharePointField.Id, Guid.NewGuid());
-            k2Field.SetProperty(SharePointField.Title, "Version");
+            k2Field.SetProperty(SharePointField.Title, "Check In Comment");
             k2Field.SetProperty(SharePointField.InternalName, "_CheckinComment");
             k2Field.SetProperty(SharePointField.StaticName, "_CheckinComment");
             // The lookup reads the CheckinComment value, and LookupParentField below points back
