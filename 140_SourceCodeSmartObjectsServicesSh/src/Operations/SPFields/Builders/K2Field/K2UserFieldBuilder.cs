@@ -60,8 +60,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPFields.Builde
                 var enforceUniqueValue = !enforceUniqueValueNode.Any() ? "false" : enforceUniqueValueNode.First().Value;
                 k2Field.SetProperty(SharePointField.EnforceUniqueValues, enforceUniqueValue);
 
-                // A missing Mult attribute counts as allowing multiple values.
-                var allowMuliple = !multNode.Any() ? "true" : multNode.First().Value;
+                // A missing Mult attribute counts as single selection.
+                var allowMuliple = !multNode.Any() ? "false" : multNode.First().Value;
                 k2Field.SetProperty(SharePointField.AllowMultipleValues, allowMuliple);
 
                 var userSelectionMode = !userSelectionModeNode.Any() ? "PeopleAndGroups" : userSelectionModeNode.First().Value;
