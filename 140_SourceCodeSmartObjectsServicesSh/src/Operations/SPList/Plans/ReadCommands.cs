@@ -231,10 +231,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans
             planData.FieldInternalName = fieldInternalName;
             planData.ContentTypeId = contentTypeId;
 
-            // The cache is keyed by list id only, so a cached entry built for one content type is
-            // reused for requests naming another. Set rebuildListFieldCache to force a fresh REST
-            // read.
-            if (!rebuildListFieldCache && _listFieldCache.ContainsEntry(listId))
+            // The cache is keyed by list id only and holds the unfiltered field set, so requests
+            // naming a content type always read fresh. Set rebuildListFieldCache to force a fresh
+            // REST read.
+            if (!rebuildListFieldCache && string.IsNullOrWhiteSpace(contentTypeId) && _listFieldCache.ContainsEntry(listId))
             {
                 var getCachedFieldDelegate = new RunResultQuery<IEnumerable<IK2Field>>(fieldsCache =>
                 {
@@ -321,7 +321,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans
                 var fields = listFieldsHelper.GetListFields(listId).ToList();
                 // The full, unfiltered field set is cached so later cached calls can filter by
                 // different name, title or type; it overwrites any earlier entry for this list.
-                _cache[listId] = fields;
+                // Content-type-filtered sets are not cached.
+                string contentTypeId = planData.ContentTypeId;
+                if (string.IsNullOrWhiteSpace(contentTypeId))
+                    _cache[listId] = fields;
 
                 string fieldInternalName = planData.FieldInternalName;
                 string fieldTitle = planData.FieldTitle;
@@ -378,15 +381,15 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans
                 public IEnumerable<IK2Field> GetListFields(Guid listId)
                 {
                     K2List k2List = null;
-                    // Runs the REST call on a pool thread and blocks until it ends; any exception
-                    // other than WebException surfaces as an AggregateException from WaitAll.
+                    // Runs the REST call on a pool thread and blocks until it ends; any exception,
+                    // including WebException, surfaces as an AggregateException from WaitAll.
                     Task.WaitAll(Task.Factory.StartNew(() =>
                     {
                         k2List = GetListFieldsREST(listId) as K2List;
                     }));
 
-                    // A failed REST call yields null here, and RefreshListFields then calls ToList
-                    // on it, so the failure still ends in an exception rather than an empty list.
+                    // A null result here makes RefreshListFields call ToList on it, so it ends in
+                    // an exception rather than an empty list.
                     if (k2List == null)
                     {
                         return null;
@@ -543,7 +546,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans
                     }
                     catch (System.Net.WebException)
                     {
-                        return null;
+                        throw;
                     }
 
                     #endregion
