@@ -207,6 +207,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Base
             switch (runtimeField.TypeAsString.ToUpper(CultureInfo.InvariantCulture))
             {
                 case "BOOLEAN":
+                    if (runtimeField.Value == null)
+                        break;
                     // A yes/no value is true only for "1", "yes" or "true", ignoring case for the
                     // words. Any other text, such as "0", "no" or "Y", is written as false rather
                     // than left empty.
@@ -274,6 +276,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Base
                     newRow[prop.Name] = numberValue;
                     break;
                 case "MULTICHOICE":
+                    if (runtimeField.Value == null)
+                        break;
                     newRow[prop.Name] = (runtimeField.Value).ToString();
                     break;
                 // Computed fields write nothing here. Columns that depend on them are filled by
