@@ -599,6 +599,19 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Base
             }
             else
             {
+                foreach (var rf in runtimeField.AssociatedRuntimeFields)
+                {
+                    foreach (var assRuntimeField in rf.AssociatedRuntimeFields)
+                    {
+                        if (assRuntimeField.EntityPropertyName.Equals("Title"))
+                        {
+                            //Add VALUE
+                            propValue.Append(assRuntimeField.Value);
+                            propValue.Append(";");
+                        }
+                    }
+                }
+
                 //remove the last semi-colon
                 var propvaluetemp = propValue.ToString();
                 propvaluetemp = propvaluetemp.Length > 0 ? propvaluetemp.Substring(0, propvaluetemp.Length - 1) : "";
