@@ -47,15 +47,18 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Base
 			// libraries and the item ID as text otherwise, so the returns must define whichever
 			// column applies.
 			dataRow[keyColumn] = keyValue;
-			dataRow["_UIVersionString"] = k2FileVersion.VersionLabel;
-			// The version's Created time is converted using the site's regional time zone so
-			// Modified matches what the site shows.
-			dataRow["Modified"] = SourceCode.SharePoint15.Client.Shared.DateTimeFunctions.ConvertFromSharePointDateTime(k2FileVersion.Created, SourceCode.SharePoint15.Client.Shared.RegionalSettings.SharePointRegionalSettings.SharePointTimeZoneInfo.SharePointTimeZoneId);
-			// Editor holds the user ID and Editor_Value the login name of whoever created this
-			// version.
-			dataRow["Editor"] = k2FileVersion.CreatedBy.Id;
-			dataRow["Editor_Value"] = k2FileVersion.CreatedBy.LoginName;
-			dataRow["_CheckinComment"] = k2FileVersion.CheckInComment;
+			if (k2FileVersion != null)
+			{
+				dataRow["_UIVersionString"] = k2FileVersion.VersionLabel;
+				// The version's Created time is converted using the site's regional time zone so
+				// Modified matches what the site shows.
+				dataRow["Modified"] = SourceCode.SharePoint15.Client.Shared.DateTimeFunctions.ConvertFromSharePointDateTime(k2FileVersion.Created, SourceCode.SharePoint15.Client.Shared.RegionalSettings.SharePointRegionalSettings.SharePointTimeZoneInfo.SharePointTimeZoneId);
+				// Editor holds the user ID and Editor_Value the login name of whoever created this
+				// version.
+				dataRow["Editor"] = k2FileVersion.CreatedBy.Id;
+				dataRow["Editor_Value"] = k2FileVersion.CreatedBy.LoginName;
+				dataRow["_CheckinComment"] = k2FileVersion.CheckInComment;
+			}
 			dataTable.Rows.Add(dataRow);
 			return dataTable;
 		}
