@@ -53,11 +53,11 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Buil
                 foreach (IK2Field field in contentType.Fields)
                 {
                     // Matches on internal name ignoring case. A field that appears in several
-                    // content types finds the same Property instance each time, so its display
-                    // name can change again.
+                    // content types finds the same Property instance each time, so it is only
+                    // handled the first time.
                     Property fspField = FieldServiceProperties.FirstOrDefault(prop => prop.Name.Equals(field.GetProperty<string>(SharePointField.InternalName), StringComparison.OrdinalIgnoreCase));
 
-                    if (fspField != null)
+                    if (fspField != null && !serviceObject.Properties.Any(p => ReferenceEquals(p, fspField)))
                     {
                         // Default content type: the display name gets a numeric suffix until it is
                         // unique among properties already on the object.
