@@ -24,9 +24,9 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListTemplate.
 
             if (!clientExecutionPlanContext.PropertyExistsInPlanData("ListTemplateRetrievals"))
             {
-                Expression<Func<ListTemplate, object>>[] listTemplateRetrievals = PropertyRetrievals.GetDefaultListTemplateRetrievals();
+                Expression<Func<ListTemplateCollection, object>>[] listTemplateRetrievals = { c => c.Include(PropertyRetrievals.GetDefaultListTemplateRetrievals()) };
 
-                planData.ListRetrievals = listTemplateRetrievals;
+                planData.ListTemplateRetrievals = listTemplateRetrievals;
             }
 
             RunResultQuery<ListTemplateCollection> getCustomListTemplates = new ListTemplateFunctions().GetCustomListTemplates;
