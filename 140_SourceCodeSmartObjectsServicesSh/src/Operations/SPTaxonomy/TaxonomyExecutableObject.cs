@@ -646,14 +646,17 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPTaxonomy
         }
 
         /// <summary>
-        /// This writes every term set column unconditionally. It fills results for both GetTermSets
-        /// and GetTermSet.
+        /// This writes every term set column, and the store columns only when present. It fills
+        /// results for both GetTermSets and GetTermSet.
         /// </summary>
         private void CreateTableRowForFields(DataTable dt, TermSet termSet)
         {
             DataRow dr = dt.NewRow();
-            dr["TermStoreId"] = termSet.TermStoreId;
-            dr["TermStoreName"] = termSet.TermStoreName;
+            if (dt.Columns.Contains("TermStoreId"))
+            {
+                dr["TermStoreId"] = termSet.TermStoreId;
+                dr["TermStoreName"] = termSet.TermStoreName;
+            }
             dr["TermSetId"] = termSet.Id;
             dr["Name"] = termSet.Name;
             dr["Description"] = termSet.Description;
