@@ -33,7 +33,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPTaxonomyField
             // system name, so it must stay as it is.
             var getAllTermsInTermSetMethod = new Method("GetAllChildTermsInTermSet")
             {
-                Type = MethodType.Read,
+                Type = MethodType.List,
                 MetaData =
                 {
                     DisplayName = Resources.GetTermsInTermSet,
