@@ -16,6 +16,11 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.DataAccess
         private SqlConnection? _sqlConnection;
 
         /// <summary>
+        /// Number of current holds on the open connection.
+        /// </summary>
+        private int _openCount;
+
+        /// <summary>
         /// A generic sql data client for querying data
         /// </summary>
         /// <param name="connectionString">sql connection string</param>
@@ -35,8 +40,13 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.DataAccess
         /// <returns></returns>
         public IDbConnection OpenConnection()
         {
-            // A closed connection is reopened; in any other state a new connection replaces the
-            // field, and the previous one is dropped without being closed.
+            // An open connection is shared and gains one hold; a closed connection is reopened;
+            // in any other state a new connection replaces the field.
+            if (_sqlConnection != null && _sqlConnection.State == ConnectionState.Open)
+            {
+                _openCount++;
+                return _sqlConnection;
+            }
             if (_sqlConnection != null && _sqlConnection.State == ConnectionState.Closed)
             {
                 _sqlConnection.Open();
@@ -47,6 +57,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.DataAccess
                 _sqlConnection.Open();
             }
 
+            _openCount = 1;
             return _sqlConnection;
         }
 
@@ -55,13 +66,19 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.DataAccess
         /// </summary>
         public void CloseConnection()
         {
-            // Only an open connection is closed and disposed; one in another state stays in the
-            // field.
+            // A shared connection only loses one hold. Otherwise only an open connection is closed
+            // and disposed; one in another state stays in the field.
+            if (_openCount > 1)
+            {
+                _openCount--;
+                return;
+            }
             if (_sqlConnection != null && _sqlConnection.State == ConnectionState.Open)
             {
                 _sqlConnection.Close();
                 _sqlConnection.Dispose();
                 _sqlConnection = null;
+                _openCount = 0;
             }
         }
 
@@ -177,21 +194,34 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.DataAccess
         /// <returns></returns>
         public IDataReader QueryReader(string sqlString)
         {
+            bool shared = false;
             try
             {
                 OpenConnection();
+                shared = _openCount > 1;
+                if (shared)
+                {
+                    CloseConnection();
+                }
                 SqlCommand sqlCommand = new SqlCommand(sqlString, _sqlConnection);
-                // The connection stays open after return, and CloseConnection ends it when the
-                // caller closes or disposes the reader. The field still refers to it afterwards,
-                // so the next OpenConnection finds it closed and reopens it.
-                IDataReader reader = sqlCommand.ExecuteReader(CommandBehavior.CloseConnection);
+                // The connection stays open after return. Unless it is shared, the reader owns it:
+                // CloseConnection ends it when the caller closes or disposes the reader, and the
+                // field lets go of it, so later calls open their own while the reader is open.
+                IDataReader reader = sqlCommand.ExecuteReader(shared ? CommandBehavior.Default : CommandBehavior.CloseConnection);
+                if (!shared)
+                {
+                    _sqlConnection = null;
+                }
                 return reader;
             }
             catch
             {
-                // Closes only when opening or executing throws; on success the reader owns the
-                // connection.
-                CloseConnection();
+                // Closes only when opening or executing throws and the connection is not shared;
+                // on success the reader owns the connection.
+                if (!shared)
+                {
+                    CloseConnection();
+                }
                 throw;
             }
         }
@@ -215,8 +245,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.DataAccess
             {
                 if (reader != null)
                 {
-                    // Closing the reader also closes the connection through
-                    // CommandBehavior.CloseConnection.
+                    // Closing the reader also closes an unshared connection through
+                    // CommandBehavior.CloseConnection; a shared one stays with its holder.
                     reader.Close();
                 }
             }
