@@ -53,8 +53,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.SPConfig
         /// </summary>
         internal ContentTypeExpressionFilter(IK2ContentType contentType) : this()
         {
-            // Only Id is set from the REST model; every other property is null, so Equals and
-            // GetHashCode throw on such a filter.
+            // Only Id is set from the REST model; every other property is null.
             Id = contentType.GetProperty<string>("Id");
         }
 
@@ -72,18 +71,18 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.SPConfig
                 return false;
 
 
-            // Each comparison calls Equals on this instance's value, so a null property (not
-            // loaded, or REST-built) throws NullReferenceException instead of returning false.
-            return Id.Equals(otherTypeFilter.Id, StringComparison.InvariantCultureIgnoreCase) &&
-                Name.Equals(otherTypeFilter.Name, StringComparison.InvariantCultureIgnoreCase) &&
-                    Hidden.Equals(otherTypeFilter.Hidden, StringComparison.InvariantCultureIgnoreCase) &&
-                        Id.Equals(otherTypeFilter.Id, StringComparison.InvariantCultureIgnoreCase) &&
-                            DisplayFormTemplateName.Equals(otherTypeFilter.DisplayFormTemplateName, StringComparison.InvariantCultureIgnoreCase) &&
-                                DisplayFormUrl.Equals(otherTypeFilter.DisplayFormUrl, StringComparison.InvariantCultureIgnoreCase) &&
-                                    EditFormTemplateName.Equals(otherTypeFilter.EditFormTemplateName, StringComparison.InvariantCultureIgnoreCase) &&
-                                        EditFormUrl.Equals(otherTypeFilter.EditFormUrl, StringComparison.InvariantCultureIgnoreCase) &&
-                                            NewFormTemplateName.Equals(otherTypeFilter.NewFormTemplateName, StringComparison.InvariantCultureIgnoreCase) &&
-                                                NewFormUrl.Equals(otherTypeFilter.NewFormUrl, StringComparison.InvariantCultureIgnoreCase);
+            // Each comparison uses the static string.Equals, so a null property (not loaded, or
+            // REST-built) equals only another null.
+            return string.Equals(Id, otherTypeFilter.Id, StringComparison.InvariantCultureIgnoreCase) &&
+                string.Equals(Name, otherTypeFilter.Name, StringComparison.InvariantCultureIgnoreCase) &&
+                    string.Equals(Hidden, otherTypeFilter.Hidden, StringComparison.InvariantCultureIgnoreCase) &&
+                        string.Equals(Id, otherTypeFilter.Id, StringComparison.InvariantCultureIgnoreCase) &&
+                            string.Equals(DisplayFormTemplateName, otherTypeFilter.DisplayFormTemplateName, StringComparison.InvariantCultureIgnoreCase) &&
+                                string.Equals(DisplayFormUrl, otherTypeFilter.DisplayFormUrl, StringComparison.InvariantCultureIgnoreCase) &&
+                                    string.Equals(EditFormTemplateName, otherTypeFilter.EditFormTemplateName, StringComparison.InvariantCultureIgnoreCase) &&
+                                        string.Equals(EditFormUrl, otherTypeFilter.EditFormUrl, StringComparison.InvariantCultureIgnoreCase) &&
+                                            string.Equals(NewFormTemplateName, otherTypeFilter.NewFormTemplateName, StringComparison.InvariantCultureIgnoreCase) &&
+                                                string.Equals(NewFormUrl, otherTypeFilter.NewFormUrl, StringComparison.InvariantCultureIgnoreCase);
         }
 
         public override bool Equals(object obj)
@@ -99,20 +98,20 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.SPConfig
         }
 
         /// <summary>
-        /// Case-sensitive hashes next to case-insensitive Equals; any null property throws.
+        /// Hashes ignore case like Equals; a null property hashes as empty.
         /// </summary>
         public override int GetHashCode()
         {
             return
-                Id.GetHashCode() ^
-                Name.GetHashCode() ^
-                Hidden.GetHashCode() ^
-                DisplayFormTemplateName.GetHashCode() ^
-                DisplayFormUrl.GetHashCode() ^
-                EditFormTemplateName.GetHashCode() ^
-                EditFormUrl.GetHashCode() ^
-                NewFormTemplateName.GetHashCode() ^
-                NewFormUrl.GetHashCode();
+                StringComparer.InvariantCultureIgnoreCase.GetHashCode(Id ?? string.Empty) ^
+                StringComparer.InvariantCultureIgnoreCase.GetHashCode(Name ?? string.Empty) ^
+                StringComparer.InvariantCultureIgnoreCase.GetHashCode(Hidden ?? string.Empty) ^
+                StringComparer.InvariantCultureIgnoreCase.GetHashCode(DisplayFormTemplateName ?? string.Empty) ^
+                StringComparer.InvariantCultureIgnoreCase.GetHashCode(DisplayFormUrl ?? string.Empty) ^
+                StringComparer.InvariantCultureIgnoreCase.GetHashCode(EditFormTemplateName ?? string.Empty) ^
+                StringComparer.InvariantCultureIgnoreCase.GetHashCode(EditFormUrl ?? string.Empty) ^
+                StringComparer.InvariantCultureIgnoreCase.GetHashCode(NewFormTemplateName ?? string.Empty) ^
+                StringComparer.InvariantCultureIgnoreCase.GetHashCode(NewFormUrl ?? string.Empty);
         }
     }
 }
