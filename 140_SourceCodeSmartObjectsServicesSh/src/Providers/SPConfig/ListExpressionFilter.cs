@@ -64,32 +64,37 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.SPConfig
                 return false;
             }
 
-            // Every field compares without regard to case, and a field left null on this side
-            // throws NullReferenceException rather than giving false.
-            return AllowContentTypes.Equals(f.AllowContentTypes, StringComparison.InvariantCultureIgnoreCase) &&
-                BaseType.Equals(f.BaseType, StringComparison.InvariantCultureIgnoreCase) &&
-                BaseTemplate.Equals(f.BaseTemplate, StringComparison.InvariantCultureIgnoreCase) &&
-                Id.Equals(f.Id, StringComparison.InvariantCultureIgnoreCase) &&
-                Hidden.Equals(f.Hidden, StringComparison.InvariantCultureIgnoreCase) &&
-                Title.Equals(f.Title, StringComparison.InvariantCultureIgnoreCase) &&
-                RootFolderServerRelativeUrl.Equals(f.RootFolderServerRelativeUrl, StringComparison.InvariantCultureIgnoreCase) &&
-                RootFolderName.Equals(f.RootFolderName, StringComparison.InvariantCultureIgnoreCase);
+            // Every field compares without regard to case, and a field left null matches only
+            // another null.
+            return string.Equals(AllowContentTypes, f.AllowContentTypes, StringComparison.InvariantCultureIgnoreCase) &&
+                string.Equals(BaseType, f.BaseType, StringComparison.InvariantCultureIgnoreCase) &&
+                string.Equals(BaseTemplate, f.BaseTemplate, StringComparison.InvariantCultureIgnoreCase) &&
+                string.Equals(Id, f.Id, StringComparison.InvariantCultureIgnoreCase) &&
+                string.Equals(Hidden, f.Hidden, StringComparison.InvariantCultureIgnoreCase) &&
+                string.Equals(Title, f.Title, StringComparison.InvariantCultureIgnoreCase) &&
+                string.Equals(RootFolderServerRelativeUrl, f.RootFolderServerRelativeUrl, StringComparison.InvariantCultureIgnoreCase) &&
+                string.Equals(RootFolderName, f.RootFolderName, StringComparison.InvariantCultureIgnoreCase);
         }
 
         public override bool Equals(object obj) => obj is null ? false : obj is ListExpressionFilter && this.Equals((IExpressionFilter)obj);
 
         public override int GetHashCode()
         {
-            // GetHashCode is case-sensitive while Equals is not, so "Tasks" and "tasks" are equal
-            // but can hash differently in a dictionary or set.
-            return AllowContentTypes.GetHashCode() ^
-                BaseType.GetHashCode() ^
-                BaseTemplate.GetHashCode() ^
-                Id.GetHashCode() ^
-                Hidden.GetHashCode() ^
-                Title.GetHashCode() ^
-                RootFolderServerRelativeUrl.GetHashCode() ^
-                RootFolderName.GetHashCode();
+            // GetHashCode ignores case like Equals, so "Tasks" and "tasks" hash alike in a
+            // dictionary or set.
+            return Hash(AllowContentTypes) ^
+                Hash(BaseType) ^
+                Hash(BaseTemplate) ^
+                Hash(Id) ^
+                Hash(Hidden) ^
+                Hash(Title) ^
+                Hash(RootFolderServerRelativeUrl) ^
+                Hash(RootFolderName);
+        }
+
+        private static int Hash(string value)
+        {
+            return value == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(value);
         }
     }
 }
