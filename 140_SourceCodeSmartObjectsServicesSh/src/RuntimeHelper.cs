@@ -583,7 +583,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint
             }
 
             string listIdString = GetMethodParameterValue(operationContext.Parameters, ParameterDefinitions.ListId.Name)?.Trim();
-            if (fallbackToServiceProperty && !Guid.TryParse(listIdString, out listId))
+            if (!Guid.TryParse(listIdString, out listId) && fallbackToServiceProperty)
             {
                 // The service-property list ID is used only as a fallback when the parameter does
                 // not hold a valid GUID.
@@ -1676,10 +1676,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint
             };
 
             // The string value starts with the appropriate value - the rest of the string is ignored.
-            foreach (KeyValuePair<string, string> contentType in contentTypes)
+            foreach (KeyValuePair<string, string> contentType in contentTypes.OrderByDescending(ct => ct.Key.Length))
             {
-                // Returns the content type name for the first key, in enumeration order, that is a
-                // prefix of the given ID. The comparison is case-sensitive and culture-sensitive.
+                // Returns the content type name for the longest key that is a prefix of the given
+                // ID. The comparison is case-sensitive and culture-sensitive.
                 // An ID that matches no key returns null.
                 if (stringId.StartsWith(contentType.Key))
                 {
