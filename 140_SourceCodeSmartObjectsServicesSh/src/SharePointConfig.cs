@@ -13,7 +13,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint
     public static class SharePointConfig
     {
         private static SharePointDbConfigProvider _sharePointDbConfigProvider;
-        private static IClientConfig _clientConfig;
+        private static IClientConfig _client14Config;
+        private static IClientConfig _client15Config;
 
         /// <summary>
         /// Builds a config for the requested version from the inclusion and exclusion tables.
@@ -141,14 +142,12 @@ namespace SourceCode.SmartObjects.Services.SharePoint
         {
             get
             {
-                // The first property read decides the version for every later read, since both
-                // getters share one _clientConfig; reading Client15Config after Client14Config
-                // returns the Version14 config.
-                if (_clientConfig == null)
+                // Each getter keeps its own cached config, so the order of reads does not matter.
+                if (_client14Config == null)
                 {
                     InitializeConfig(SharePointVersion.Version14);
                 }
-                return _clientConfig;
+                return _client14Config;
             }
         }
 
@@ -159,11 +158,11 @@ namespace SourceCode.SmartObjects.Services.SharePoint
         {
             get
             {
-                if (_clientConfig == null)
+                if (_client15Config == null)
                 {
                     InitializeConfig(SharePointVersion.Version15);
                 }
-                return _clientConfig;
+                return _client15Config;
             }
         }
 
@@ -178,9 +177,17 @@ namespace SourceCode.SmartObjects.Services.SharePoint
                 // The provider must be set before ProcessClientConfiguration runs, since that
                 // method reads it directly.
                 _sharePointDbConfigProvider = SharePointDbConfigProvider.Instance;
-                // Replaces any cached config unconditionally, so calling this directly switches
-                // the version seen by both getters.
-                _clientConfig = ProcessClientConfiguration(sharePointVersion);
+                // Replaces any cached config for the requested version unconditionally, so calling
+                // this directly reloads the config seen by that version's getter.
+                IClientConfig clientConfig = ProcessClientConfiguration(sharePointVersion);
+                if (sharePointVersion == SharePointVersion.Version14)
+                {
+                    _client14Config = clientConfig;
+                }
+                else
+                {
+                    _client15Config = clientConfig;
+                }
             }
             catch (Exception ex)
             {
@@ -215,8 +222,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint
         }
 
         /// <summary>
-        /// Always reads through Client15Config, so if Client14Config was read first, the templates
-        /// come from the Version14 config. Each Value must parse as an Int32, otherwise Convert
+        /// Always reads through Client15Config, so the templates come from the Version15
+        /// config. Each Value must parse as an Int32, otherwise Convert
         /// throws FormatException; a null Value gives 0.
         /// </summary>
         internal static List<int> GetIncludedListTemplateIds()
