@@ -227,8 +227,8 @@ namespace SourceCode.SmartObjects.Services.SharePoint
 
         /// <summary>
         /// Uses a numeric Retry-After header when the innermost exception is a WebException with a
-        /// response; otherwise uses DelayMilliSeconds. A value that does not fit in a short falls
-        /// back as well.
+        /// response; otherwise uses DelayMilliSeconds. A wait longer than short.MaxValue
+        /// milliseconds is cut to it.
         /// </summary>
         internal static short DetermineDelayInterval(Exception ex)
         {
@@ -239,11 +239,12 @@ namespace SourceCode.SmartObjects.Services.SharePoint
             {
                 if (webException.Response.Headers["Retry-After"] != null)
                 {
-                    // Retry-After is given in seconds but the value is returned unchanged for a
-                    // millisecond sleep, so a header of 5 waits 5 ms.
-                    if (short.TryParse(webException.Response.Headers["Retry-After"], out delayInterval))
+                    // Retry-After is given in seconds and is converted to milliseconds for the
+                    // sleep, so a header of 5 waits 5000 ms.
+                    if (short.TryParse(webException.Response.Headers["Retry-After"], out delayInterval)
+                        && delayInterval * 1000 >= short.MinValue)
                     {
-                        return delayInterval;
+                        return (short)Math.Min(delayInterval * 1000, short.MaxValue);
                     }
                 }
             }
