@@ -542,7 +542,6 @@ namespace SourceCode.Runtime.Services.SmartWizards.ItemReferences
 
             if (itemReferencesNode != null)
             {
-                var displayNameAttribute = itemReferencesNode.Attribute("displayName");
                 var objectNameValue = itemReferencesNode.Elements("settings").Elements("method").Elements("objectName").FirstOrDefault();
                 var methodValue = itemReferencesNode.Elements("settings").Elements("method").Elements("methodName").FirstOrDefault();
                 var methodTypeValue = itemReferencesNode.Elements("settings").Elements("method").Elements("methodType").FirstOrDefault();
@@ -557,17 +556,20 @@ namespace SourceCode.Runtime.Services.SmartWizards.ItemReferences
 
                 if (!string.IsNullOrEmpty(displayName))
                 {
-                    displayNameAttribute.Value = displayName;
+                    itemReferencesNode.SetAttributeValue("displayName", displayName);
                 }
             }
 
-            // The objectName element in the part's own Settings is read but never rewritten; only
-            // the method name and type are.
+            // The part's own Settings get the same object name, method name and type as the
+            // process XML.
             if (settings != null)
             {
                 var objectNameValue = settings.Elements("method").Elements("objectName").FirstOrDefault();
                 var methodValue = settings.Elements("method").Elements("methodName").FirstOrDefault();
                 var methodTypeValue = settings.Elements("method").Elements("methodType").FirstOrDefault();
+
+                if (objectNameValue != null)
+                    objectNameValue.Value = newSmoName;
 
                 if (methodValue != null)
                     methodValue.Value = methodName;
