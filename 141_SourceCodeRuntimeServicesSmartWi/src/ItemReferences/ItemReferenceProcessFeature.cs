@@ -63,7 +63,7 @@ namespace SourceCode.Runtime.Services.SmartWizards.ItemReferences
                 string itemReferenceNamespace = itemReferenceComplexType.CreateNamespace();
 
                 // Add the identification property, as well as a reference back to the reference type.
-                itemReferencesType.Members.Add(new Property("ItemReferenceType", itemReferenceNamespace,
+                itemReferenceComplexType.Members.Add(new Property("ItemReferenceType", itemReferenceNamespace,
                     new TypeRef(DataType.Enum),
                     AssignableModifiers.ReadOnly,
                     new ValueRef(itemReferenceTypeName), false));
@@ -150,17 +150,17 @@ namespace SourceCode.Runtime.Services.SmartWizards.ItemReferences
             var objectName = itemReferenceNode.Elements("settings").Elements("method").Elements("objectName").FirstOrDefault();
             var methodName = itemReferenceNode.Elements("settings").Elements("method").Elements("methodName").FirstOrDefault();
             var methodType = itemReferenceNode.Elements("settings").Elements("method").Elements("methodType").FirstOrDefault();
-            // Unlike DescribeSmartObjectItem, this reads the name attribute and objectName value
-            // directly, so a node missing either throws a NullReferenceException.
-            string itemReferenceName = itemReferenceNode.Attribute("name").Value;
+            // As in DescribeSmartObjectItem, the name attribute and objectName value are read
+            // through casts, so a node missing either does not throw here.
+            string itemReferenceName = (string)itemReferenceNode.Attribute("name");
 
-            remap.IfRemapped(objectName.Value, delegate (string newName)
+            remap.IfRemapped((string)objectName, delegate (string newName)
             {
                 // Refactor value to match new SO name.
                 objectName.Value = newName;
             });
 
-            var itemReferenceComplexType = itemReferences == null ? null :
+            var itemReferenceComplexType = itemReferences == null || itemReferenceName == null ? null :
                 itemReferences.GetMember<ComplexType>(itemReferenceName);
             if (itemReferenceComplexType != null)
             {
