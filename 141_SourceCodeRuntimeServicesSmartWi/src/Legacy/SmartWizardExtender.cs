@@ -147,10 +147,9 @@ namespace SourceCode.Runtime.Services.SmartWizards.Legacy
                 }
             }
 
-            // Throws when wizardAssemblyItem is null, since the earlier null checks do not guard
-            // this line.
-            var rootComplexType = wizardAssemblyItem.GetRootParentOfType<ComplexType>();
-            var itemRefReferences = ReferenceVisitor.GetReferences(rootComplexType).OfType<TypeRef>().Where(x => x.IsInheritedFrom("WorkflowSetting", "urn:SourceCode/SharePoint"));
+            // Null when wizardAssemblyItem is null; the reference pass below is then skipped.
+            var rootComplexType = wizardAssemblyItem != null ? wizardAssemblyItem.GetRootParentOfType<ComplexType>() : null;
+            var itemRefReferences = rootComplexType != null ? ReferenceVisitor.GetReferences(rootComplexType).OfType<TypeRef>().Where(x => x.IsInheritedFrom("WorkflowSetting", "urn:SourceCode/SharePoint")) : null;
             // changesMade is still false here, so this pass runs whenever the design holds at
             // least one WorkflowSetting reference; its out value decides whether the item
             // references XML is written back below.
@@ -260,13 +259,13 @@ namespace SourceCode.Runtime.Services.SmartWizards.Legacy
                                             var val = ((PoContainer)((PoContainer)((PoContainer)((PoContainer)((PoContainer)persistableObjectDictionaryEntry).Property("Value")).Property("Parts")).Property("ValueTypePart")).Property("Value")).Values().FirstOrDefault();
                                             if (val != null)
                                             {
-                                                val.ReplaceWith(new PoValue(method_name));
+                                                val.ReplaceWith(new PoValue(so));
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        mapping.Attribute(SmartObject).Value = method_name;
+                                        mapping.Attribute(SmartObject).Value = so;
                                     }
                                 }
                             }
@@ -281,7 +280,7 @@ namespace SourceCode.Runtime.Services.SmartWizards.Legacy
             Dictionary<string, string> alreadyAppliedChanges = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             // Only types inheriting SmartWizardItemRef with item references XML present are
             // updated; anything else returns an empty dictionary.
-            if (!string.IsNullOrEmpty(itemRefXml) && parentCt != null && parentCt.IsInheritedFrom("SmartWizardItemRef", "urn:SourceCode/ItemReferences"))
+            if (!string.IsNullOrEmpty(itemRefXml) && parentCt != null && parentCt.IsInheritedFrom("SmartWizardItemRef", "urn:SourceCode/SmartWizards"))
             {
                 var method = parentCt.References.OfType<MethodRef>().FirstOrDefault();
                 if (method != null)
