@@ -190,11 +190,10 @@ namespace SourceCode.Runtime.Services.SmartWizards
 							var actualSmartObjectName = controlSmartObjectName;
 
 							// Discover any nested smart object attached in the project
-							if (smartWizardXml.Descendants().Any(x => x.Name.LocalName == "K2ReferenceList" && (string)x.Attribute("Name") == controlSmartObjectName))
+							if (processSmartObjectReferenceItem != null && smartWizardXml.Descendants().Any(x => x.Name.LocalName == "K2ReferenceList" && (string)x.Attribute("Name") == controlSmartObjectName))
 							{
 								// This dereference depends on the MyFields entry found above,
-								// since a K2ReferenceList name is only kept when that entry
-								// exists.
+								// which the condition requires to exist.
 								actualSmartObjectName = (string) processSmartObjectReferenceItem.Properties("Value").Properties("Parts").Properties("ValueTypePart").Properties("Value").FirstOrDefault();
 								if (itemReferencesXml != null)
 								{
