@@ -458,8 +458,7 @@ namespace SourceCode.Security.Providers.LdapProvider.Trusted
 
         /// <summary>
         /// Returns false for an empty name or password. A failed bind throws instead of returning
-        /// false, so true means the bind succeeded, or that auto-bind is on and no explicit bind
-        /// was made.
+        /// false, so true means the bind succeeded.
         /// </summary>
         public bool AuthenticateUser(String userName, String password, String extraData)
         {
@@ -482,11 +481,8 @@ namespace SourceCode.Security.Providers.LdapProvider.Trusted
                 connection.AuthType = _authInit.LdapConnection.LdapAuthTypeAuthenticateUser;
                 connection.Credential = new NetworkCredential(this.CalculateProviderUserName(userName, connection), password);
 
-                //If AutoBind is disabled, perform the default bind
-                if (!_authInit.LdapConnection.LdapAutoBind)
-                {
-                    connection.Bind();
-                }
+                //Always bind with the user's credentials
+                connection.Bind();
                 rtnValue = true;
             }
             return rtnValue;
@@ -579,8 +575,8 @@ namespace SourceCode.Security.Providers.LdapProvider.Trusted
 
                         if (user != null && user.Properties != null && user.Properties.ContainsKey("DistinguishedName"))
                         {
-                            // The DN is inserted into the member filter without escaping.
-                            query2 += String.Format(CultureInfo.InvariantCulture, _authInit.LdapGroupMemberSearchFormatString, user.Properties["DistinguishedName"].ToString());
+                            // The DN is escaped before it is inserted into the member filter.
+                            query2 += String.Format(CultureInfo.InvariantCulture, _authInit.LdapGroupMemberSearchFormatString, EscapeSpecialCharacters(user.Properties["DistinguishedName"].ToString()));
                         }
                         else
                         {
@@ -675,6 +671,7 @@ namespace SourceCode.Security.Providers.LdapProvider.Trusted
 
                 bool userGroupSet = true;
                 string primaryGroupId = string.Empty;
+                string groupQuery = string.Empty;
 
                 if (!String.IsNullOrEmpty(groupName))
                 {
@@ -686,7 +683,7 @@ namespace SourceCode.Security.Providers.LdapProvider.Trusted
                         object distinguishedName = group.Properties["DistinguishedName"];
                         if (distinguishedName != null)
                         {
-                            query2.Append(String.Format(CultureInfo.InvariantCulture, _authInit.LdapUserGroupSearchFormatString, distinguishedName.ToString()));
+                            groupQuery = String.Format(CultureInfo.InvariantCulture, _authInit.LdapUserGroupSearchFormatString, EscapeSpecialCharacters(distinguishedName.ToString()));
                         }
                     }
                     else
@@ -701,13 +698,13 @@ namespace SourceCode.Security.Providers.LdapProvider.Trusted
 
                     if (string.IsNullOrEmpty(primaryGroupId))
                     {
-                        query = "(&" + String.Format(CultureInfo.InvariantCulture, _authInit.LdapUserSearchFormatString, "*") + query2 + ")";
+                        query = "(&" + String.Format(CultureInfo.InvariantCulture, _authInit.LdapUserSearchFormatString, "*") + query2 + groupQuery + ")";
                     }
                     else
                     {
                         // Users whose primary group is this group are not listed as members of it,
                         // so they are matched by primaryGroupId as well.
-                        query = "(|(&" + String.Format(CultureInfo.InvariantCulture, _authInit.LdapUserSearchFormatString, "*") + query2 + ")(primaryGroupId=" + primaryGroupId + "))";
+                        query = "(&" + String.Format(CultureInfo.InvariantCulture, _authInit.LdapUserSearchFormatString, "*") + query2 + "(|" + groupQuery + "(primaryGroupId=" + primaryGroupId + ")))";
                     }
 
                     Action<SearchResultEntry> addEntry = (x =>
