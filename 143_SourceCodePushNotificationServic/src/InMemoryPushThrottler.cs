@@ -35,6 +35,7 @@ namespace SourceCode.PushNotification.Service
         private bool _hasLoggedFullQueue;
         private const string FULL_QUEUE_ERRORMESSAGE = "Notification Queue Is Full";
         private volatile Queue<Action> _throttlingQueue = new Queue<Action>();
+        private readonly object _queueLock = new object();
         private Stopwatch _stopwatch = new Stopwatch();
         private const int PUSH_SEND_ERROR = 31006;
 
@@ -60,32 +61,40 @@ namespace SourceCode.PushNotification.Service
         /// </summary>
         private void QueueingTimerTick(object sender, ElapsedEventArgs e)
         {
-            if (_throttlingQueue.Count > 0)
+            Action next = null;
+            lock (_queueLock)
             {
-                _throttlingQueue.Dequeue()?.Invoke();
-            }
+                if (_throttlingQueue.Count > 0)
+                {
+                    next = _throttlingQueue.Dequeue();
+                }
 
-            if (_throttlingQueue.Count == 0)
-            {
-                _timer.Stop();
+                if (_throttlingQueue.Count == 0)
+                {
+                    _timer.Stop();
+                }
             }
+            next?.Invoke();
         }
 
         public void OnEventReceived(Action action)
         {
             // The full-queue message is logged once per overflow episode and re-armed after the
             // next accepted event.
-            if (ShouldQueue())
+            lock (_queueLock)
             {
-                _hasLoggedFullQueue = false;
-                _throttlingQueue.Enqueue(action);
-            }else if (!_hasLoggedFullQueue)
-            {
-                _hasLoggedFullQueue = true;
-                _logger?.LogMessage(typeof(InMemoryPushThrottler).FullName, PUSH_SEND_ERROR, new string[] {FULL_QUEUE_ERRORMESSAGE});
-            }
+                if (ShouldQueue())
+                {
+                    _hasLoggedFullQueue = false;
+                    _throttlingQueue.Enqueue(action);
+                }else if (!_hasLoggedFullQueue)
+                {
+                    _hasLoggedFullQueue = true;
+                    _logger?.LogMessage(typeof(InMemoryPushThrottler).FullName, PUSH_SEND_ERROR, new string[] {FULL_QUEUE_ERRORMESSAGE});
+                }
 
-            if(!_timer.Enabled) _timer.Start();
+                if(!_timer.Enabled) _timer.Start();
+            }
         }
 
         /// <summary>
