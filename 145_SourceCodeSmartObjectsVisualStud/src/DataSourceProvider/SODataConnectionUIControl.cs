@@ -118,7 +118,7 @@ namespace SourceCode.SmartObjects.VisualStudio.DataSourceProvider
 				}
 
 				// ok we do not have the list, lets get them
-				if (_selectorUI == null)
+				if (_selectorUI == null && !string.IsNullOrEmpty(ConnectionProperties["Server"] as string))
 				{
 					// Runs before the reader lock below is taken, because LoadSmartObjects takes
 					// the writer lock.
@@ -409,6 +409,8 @@ namespace SourceCode.SmartObjects.VisualStudio.DataSourceProvider
 			{
 				PrepareLoading();
 				LoadSmartObjects(true, string.Empty);
+				// The completion handler fills the text once the objects are loaded.
+				return;
 			}
 			// check if we have a connection error
 			_rwLock.AcquireReaderLock(Timeout.Infinite);
@@ -435,7 +437,7 @@ namespace SourceCode.SmartObjects.VisualStudio.DataSourceProvider
 				else
 				{
 					// check if the current selected SO is the same as the all list
-					if (SelectedSmartObjects.Equals(AllSmartObjects, StringComparison.CurrentCultureIgnoreCase)) // do not allow *
+					if ((SelectedSmartObjects ?? string.Empty).Equals(AllSmartObjects, StringComparison.CurrentCultureIgnoreCase)) // do not allow *
 					{
 						txtSmartObjects.Text = string.Empty;
 					}
@@ -550,7 +552,7 @@ namespace SourceCode.SmartObjects.VisualStudio.DataSourceProvider
 			{
 				_chkIsAssigned = true;
 				// The comparison ignores case. For example, "A;B" and "a;b" both count as all.
-				if (SelectedSmartObjects.Equals(AllSmartObjects, StringComparison.CurrentCultureIgnoreCase))
+				if ((SelectedSmartObjects ?? string.Empty).Equals(AllSmartObjects, StringComparison.CurrentCultureIgnoreCase))
 				{
 					chkBoxAllObjects.Checked = true;
 				}
@@ -583,7 +585,7 @@ namespace SourceCode.SmartObjects.VisualStudio.DataSourceProvider
 			//load done, stop the loading timer again
 			_loadTimer.Enabled = false;
 			_txtIsAssigned = true;
-			txtSmartObjects.Text = SelectedSmartObjects;
+			txtSmartObjects.Text = chkBoxAllObjects.Checked ? AllSmartObjects : SelectedSmartObjects;
 			_txtIsAssigned = false;
 			// enable UI
 			btnSelect.Enabled = true;
