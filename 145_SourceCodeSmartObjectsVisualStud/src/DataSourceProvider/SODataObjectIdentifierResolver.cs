@@ -74,9 +74,9 @@ namespace SourceCode.SmartObjects.VisualStudio.DataSourceProvider
 
             if (typeName == "StoredProcedure" || typeName == "Table")
             {
-                // Tables and procedures read their name from index 2, so partialIdentifier must
-                // have at least three elements.
-                identifier[2] = StrUtils.GetValidIdentifier(partialIdentifier[2].ToString());
+                // Tables and procedures read their name from the last element of
+                // partialIdentifier.
+                identifier[2] = StrUtils.GetValidIdentifier(partialIdentifier[partialIdentifier.Length - 1].ToString());
             }
             else
             {
