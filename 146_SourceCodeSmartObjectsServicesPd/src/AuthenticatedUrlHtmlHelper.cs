@@ -48,11 +48,18 @@ namespace SourceCode.SmartObjects.Services.PdfConverter
             {
                 wasRedirected = true;
                 string redirectHtml = ProcessResponse(returnValue);
+                Uri redirectUri = returnValue.ResponseUri;
                 returnValue?.Dispose();
+                if (!_formPostAction.IsMatch(redirectHtml ?? string.Empty))
+                {
+                    HttpWebRequest pageRequest = CreateRequest(redirectUri, cookieJar);
+                    pageRequest.Method = "GET";
+                    return (HttpWebResponse)await Task.Factory.FromAsync(pageRequest.BeginGetResponse, pageRequest.EndGetResponse, TaskCreationOptions.LongRunning);
+                }
                 if (wasRedirected)
                 {
                     ErrorMessageLogger.Log(string.Format(System.Globalization.CultureInfo.CurrentCulture, "Authentication requested for url: ({0})", uri.AbsoluteUri));
-                    return await PostHtmlStream(redirectHtml, cookieJar);
+                    return await PostHtmlStream(redirectHtml, cookieJar, redirectUri);
                 }
             }
 
@@ -116,11 +123,11 @@ namespace SourceCode.SmartObjects.Services.PdfConverter
             return returnValue;
         }
 
-        private static async Task<HttpWebResponse> PostHtmlStream(string html, CookieContainer cookieJar)
+        private static async Task<HttpWebResponse> PostHtmlStream(string html, CookieContainer cookieJar, Uri baseUri)
         {
             byte[] postData = GetPostData(html);
             Uri urlToCreate;
-            Uri.TryCreate(GetPostAction(html), UriKind.Absolute, out urlToCreate);
+            Uri.TryCreate(baseUri, GetPostAction(html), out urlToCreate);
             HttpWebRequest request = CreateRequest(urlToCreate, cookieJar);
             request.Method = "POST";
 
