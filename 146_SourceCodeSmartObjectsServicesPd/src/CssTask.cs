@@ -32,7 +32,7 @@ namespace SourceCode.SmartObjects.Services.PdfConverter
                                 hashAlg, CryptoStreamMode.Write))
                             {
                                 byte[] buffer = Encoding.UTF8.GetBytes(resultBuilder.ToString());
-                                await cs.WriteAsync(buffer, 0, buffer.Length);
+                                cs.Write(buffer, 0, buffer.Length);
                                 cs.FlushFinalBlock();
                                 hashString = BitConverter.ToString(hashAlg.Hash);
                             }
