@@ -26,7 +26,6 @@ namespace SourceCode.SmartObjects.Services.PdfConverter
                             using (CryptoStream cs = new CryptoStream(fileStream,
                                 hashAlg, CryptoStreamMode.Write))
                             {
-                                await result.CopyToAsync(cs);
                                 result.CopyTo(cs);
                                 cs.FlushFinalBlock();
                                 hashString = BitConverter.ToString(hashAlg.Hash);
