@@ -898,8 +898,10 @@ namespace SourceCode.SmartObjects.Services.PdfConverter
                 Uri uri;
                 Uri.TryCreate(URL, UriKind.Absolute, out uri);
 
-                HttpWebResponse httpWebResponse = await AuthenticatedUrlHtmlHelper.GetHtmlStreamFromUri(uri, cookieContainer);
-                return httpWebResponse != null;
+                using (HttpWebResponse httpWebResponse = await AuthenticatedUrlHtmlHelper.GetHtmlStreamFromUri(uri, cookieContainer))
+                {
+                    return httpWebResponse != null;
+                }
             }
             catch (WebException ex)
             {
