@@ -267,7 +267,7 @@ namespace SourceCode.SmartObjects.Services.PdfConverter
                 StringBuilder dictionaryContents = new StringBuilder();
                 foreach (KeyValuePair<string, Task<string>> keyValuePair in WebRequestTask.CachedResources)
                 {
-                    dictionaryContents.AppendFormat("{0},{1}{2}", keyValuePair.Key, keyValuePair.Value.Result, Environment.NewLine);
+                    dictionaryContents.AppendFormat("{0},{1}{2}", keyValuePair.Key, keyValuePair.Value.Status == TaskStatus.RanToCompletion ? keyValuePair.Value.Result : keyValuePair.Value.Status.ToString(), Environment.NewLine);
                 }
                 string outputDictionaryFileName = BaseWebProcessingTask.LogFilePath + _currentTimeStamp + "PDFConversionDictionary" + ".csv";
 
