@@ -80,6 +80,7 @@ namespace K2SalesReportGenerate
             } // sqlFilePath now holds the SQL text from the given file or from the embedded script
 
             string sqlScript = sqlFilePath;
+            var writtenFiles = new List<string>();
             try
             {
                 using (SqlConnection connection = new SqlConnection(connectionString))
@@ -134,6 +135,7 @@ namespace K2SalesReportGenerate
                                 // result sets than there are names throws here.
                                 string fileName = resultSetNames[resultSetNumber - 1] + ".csv";
                                 SaveDataTableToCsv(dataTable, fileName);
+                                writtenFiles.Add(fileName);
                                 Console.WriteLine($"Result set {resultSetNumber} saved to {fileName}");
                                 resultSetNumber++;
                             }
@@ -151,11 +153,8 @@ namespace K2SalesReportGenerate
                     hashWriter.WriteLine($"ExeHash,{SignData(exeContents, rsa)}");
                     hashWriter.WriteLine($"SQLHash,{SignData(sqlScript, rsa)}");
 
-                    string[] csvFiles = Directory.GetFiles(Directory.GetCurrentDirectory(), "*.csv");
-                    // The hash file is excluded because it also matches *.csv and is still being
-                    // written. Every other .csv in the working directory is signed, not only the
-                    // ones this run wrote.
-                    foreach (var file in csvFiles.Where(f => !Path.GetFileName(f).Equals(hashFileName, StringComparison.OrdinalIgnoreCase)))
+                    // Only the .csv files that this run wrote are signed.
+                    foreach (var file in writtenFiles)
                     {
                         string fileContents = File.ReadAllText(file);
                         string signedHash = SignData(fileContents, rsa);
@@ -166,13 +165,13 @@ namespace K2SalesReportGenerate
                     hashWriter.Flush();
                     hashWriter.Close();
                 }
+                writtenFiles.Add(hashFileName);
 
                 // The zip is built only after the hash writer has closed, so HashResultSets.csv is
                 // complete when it is packed. FileMode.Create overwrites an earlier report.
                 using (ZipArchive zip = new ZipArchive(new FileStream("K2EnvReport.zip", FileMode.Create), ZipArchiveMode.Create))
                 {
-                    string[] csvFiles = Directory.GetFiles(Directory.GetCurrentDirectory(), "*.csv");
-                    foreach (var file in csvFiles)
+                    foreach (var file in writtenFiles)
                     {
                         zip.CreateEntryFromFile(file, Path.GetFileName(file));
                     }
@@ -185,10 +184,8 @@ namespace K2SalesReportGenerate
                 }
 
                 // Clean up: Delete the CSV files after zipping
-                string[] filesToDelete = Directory.GetFiles(Directory.GetCurrentDirectory(), "*.csv");
-                // This deletes every .csv in the working directory, including files that this run
-                // did not create.
-                foreach (var file in filesToDelete)
+                // This deletes only the .csv files that this run created.
+                foreach (var file in writtenFiles)
                 {
                     File.Delete(file);
                 }
@@ -223,6 +220,12 @@ namespace K2SalesReportGenerate
             return Convert.ToBase64String(signature);
         }
 
+        private static string EscapeCsv(string value)
+        {
+            if (value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0) return value;
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
+        }
+
         static void SaveDataTableToCsv(DataTable dataTable, string filePath)
         {
             using (StreamWriter writer = new StreamWriter(filePath))
@@ -240,9 +243,9 @@ namespace K2SalesReportGenerate
                 {
                     for (int i = 0; i < dataTable.Columns.Count; i++)
                     {
-                        // Values are written unquoted, so a comma or line break inside a value
-                        // shifts the columns. DBNull becomes an empty field.
-                        writer.Write(row[i].ToString());
+                        // Values holding a comma, quote or line break are quoted. DBNull becomes
+                        // an empty field.
+                        writer.Write(EscapeCsv(row[i].ToString()));
                         if (i < dataTable.Columns.Count - 1) writer.Write(",");
                     }
                     writer.WriteLine();
