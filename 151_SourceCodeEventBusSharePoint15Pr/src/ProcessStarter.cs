@@ -594,6 +594,11 @@ namespace SourceCode.EventBus.SharePoint15.ProcessStarter
                     }
                 }
 
+                if (itemReferences == null)
+                {
+                    return;
+                }
+
                 // A non-empty InputXML data field switches to secondary references described by
                 // that XML. Without it, secondary references are filled from SmartObject
                 // association metadata.
