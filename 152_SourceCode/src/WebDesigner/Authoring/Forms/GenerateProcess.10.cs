@@ -53,6 +53,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
 
                         if (node.Attributes["andafter"] != null && node.Attributes["andafter"].Value.ToLower() == "true")
                         {
+                            onEscalation.EscalateThenAfter = true;
                             XmlNode after = onTime.SelectSingleNode("After");
                             // Only the part named by Unit gets the value, and the other three are
                             // set to zero. Unit "Hours" with Time 4 gives 0 days, 4 hours, 0
