@@ -135,9 +135,6 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                             newLine.LineRule = newLineRule;
                         }
                     }
-                }
-                if (OutcomeXMLList.Count > 0)
-                {
                     newLine.WizardDefinition.Status = WizardStatus.Completed;
                 }
             }
