@@ -547,9 +547,10 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                     if (lineNode != null)
                     {
                         XElement activityEl = new XElement("Activity");
-                        // The guid attribute is rewritten in braced "B" form, for example
+                        // The guid attribute, when present, is rewritten in braced "B" form, for example
                         // {0f8fad5b-d9cb-469f-a165-70867728950e}, whatever form the source uses.
-                        activityEl.Add(new XAttribute("guid", new Guid(actions[n].Attributes["guid"].Value).ToString("B")));
+                        if (actions[n].Attributes["guid"] != null)
+                            activityEl.Add(new XAttribute("guid", new Guid(actions[n].Attributes["guid"].Value).ToString("B")));
                         activityEl.Add(new XAttribute("name", actions[n].Attributes["name"].Value));
                         activityEl.Add(new XAttribute("displayname", actions[n].Attributes["displayname"].Value));
                         activityEl.Add(new XAttribute("templatetype", actions[n].Attributes["templatetype"].Value));
