@@ -316,6 +316,10 @@ namespace SourceCode.WebDesigner.Authoring.Forms
 								procDefSF.StateID = form.States[i].Guid;
 								formPart.StateName = form.States[i].Name;
 								found = true;
+								if (stateNode.Attributes["makeDefault"] != null && stateNode.Attributes["makeDefault"].Value.ToLower() == "true")
+								{
+									procDefSF.MakeDefaultState = true;
+								}
 								break;
 							}
 							else
