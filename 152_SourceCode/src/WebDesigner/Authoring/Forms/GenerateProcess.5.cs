@@ -197,6 +197,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                         formPart.StateName = stateNode.SelectSingleNode("Name").InnerText;
                     }
                     //--
+                }
 
                     WorkflowRule workflowRule = new WorkflowRule();
                     WorkflowAction workflowAction = new WorkflowAction();
@@ -691,7 +692,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                     workflowRule.Action = workflowAction;
                     clientEventItem.LoadRule = workflowRule;
 
-                    XmlNode submitRuleNode = actionSettings.SelectSingleNode("RuleSettings/SelectedRule/Rule");
+                    XmlNode submitRuleNode = actionSettings != null ? actionSettings.SelectSingleNode("RuleSettings/SelectedRule/Rule") : null;
                     if (submitRuleNode != null)
                     {
                         string sName = submitRuleNode.SelectSingleNode("Name").InnerText;
@@ -940,7 +941,6 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                     //Set the submit as the 
                     submitWorkflowRule.Action = submitWorkflowAction;
                     clientEventItem.SubmitRule = submitWorkflowRule;
-                }
 
                 #endregion
 
