@@ -17,8 +17,8 @@ namespace SourceCode.WebDesigner.Authoring.Forms
 	public partial class GenerateProcess
 	{
 		/// <summary>
-		/// Maps each form event guid to its definition guid across all states. Dictionary.Add
-		/// throws ArgumentException if a key is already present.
+		/// Maps each form event guid to its definition guid across all states. An event guid
+		/// seen again in a later state keeps the definition guid of its first state.
 		/// </summary>
 		private Dictionary<Guid, Guid> GetRuleIds(SourceCode.Forms.Authoring.Form form)
 		{
@@ -27,7 +27,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
 			{
 				foreach (SourceCode.Forms.Authoring.Eventing.Event formEvent in state.Events)
 				{
-					var eventIds = ruleIds.Where((entry) => { return entry.Key == formEvent.Guid; }).Select((entry) => { return entry.Value; });
+					var eventIds = ruleIds.Where((entry) => { return entry.Key == formEvent.Guid; }).Select((entry) => { return entry.Key; });
 					if (eventIds != null && !eventIds.Contains(formEvent.Guid))
 						ruleIds.Add(formEvent.Guid, formEvent.DefinitionGuid);
 				}
@@ -47,7 +47,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
 				{
 					foreach (SourceCode.Forms.Authoring.AreaItem item in area.Items)
 					{
-						var areaItemIds = viewIds.Where((entry) => { return entry.Key == item.Guid; }).Select((entry) => { return entry.Value; });
+						var areaItemIds = viewIds.Where((entry) => { return entry.Key == item.Guid; }).Select((entry) => { return entry.Key; });
 						if (areaItemIds != null && !areaItemIds.Contains(item.Guid))
 							viewIds.Add(item.Guid, item.ViewGuid);
 					}
