@@ -577,12 +577,11 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                                 }
                         }
 
-                        // This query starts from the activity, not from setDestNode, so it runs
-                        // once for every destination handled by the switch above. Each pass adds
-                        // every SmartObject destination of the activity to defaultSet again.
+                        // This query starts from setDestNode itself, so each SmartObject
+                        // destination is handled once, on its own pass of the loop.
                         // SmartObject nodes fall through the switch without a match, so this loop
                         // is the only place they are handled.
-                        foreach (XmlNode soNode in activity.SelectNodes("Destinations/DestinationSet/Destination[(@type='SmartObject')]"))
+                        foreach (XmlNode soNode in setDestNode.SelectNodes("self::Destination[(@type='SmartObject')]"))
                         {
                             Destination soDest = new Destination();
                             string soName = "";
@@ -612,9 +611,8 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                                 // the other two SmartObject blocks require exactly eight.
                                 if (soInit.Length >= 8 && soInit[7].ToLower() != "list") { soPart.IsListMethod = false; }
                                 string returnOption = "None";
-                                // Here Return, Order and OrderProp are read from
-                                // ContextTemplatePlugin directly under the destination. The Index
-                                // setting below still uses the TemplatePluginData prefix.
+                                // Here Return, Index, Order and OrderProp are read from
+                                // ContextTemplatePlugin directly under the destination.
                                 if (soPart.IsListMethod && soNode.SelectSingleNode("ContextTemplatePlugin/UserData/Settings/Return") != null)
                                 {
                                     returnOption = soNode.SelectSingleNode("ContextTemplatePlugin/UserData/Settings/Return").InnerText;
@@ -625,7 +623,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                                 if (soPart.SingleItemOption == SingleItemOption.Index)
                                 {
                                     K2Field indexField = new K2Field();
-                                    _dynamicEvents.GetResolverValueForExpression(soNode.SelectSingleNode("TemplatePluginData/ContextTemplatePlugin/UserData/Settings/Index").InnerXml, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, indexField, false, _CurrentEnvironment);
+                                    _dynamicEvents.GetResolverValueForExpression(soNode.SelectSingleNode("ContextTemplatePlugin/UserData/Settings/Index").InnerXml, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, indexField, false, _CurrentEnvironment);
                                     soPart.SingleItemIndex = indexField;
                                 }
 
@@ -733,11 +731,13 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                             }
                         }
 
-                        // These four steps sit inside the per-destination loop, so they run once
-                        // for every destination in the set. Each pass builds a fresh rule around
-                        // the same defaultSet and assigns it again. The rule left on the activity
-                        // is the one from the last pass.
-                        singleSetRule.DestinationSets.Add(defaultSet);
+                        // These steps sit inside the per-destination loop, so they run once
+                        // for every destination in the set. The defaultSet is added to the rule
+                        // only on the first pass, and the rule is assigned again on each pass.
+                        if (singleSetRule.DestinationSets.Count == 0)
+                        {
+                            singleSetRule.DestinationSets.Add(defaultSet);
+                        }
                         singleSetRule.Slots = new K2Field(new ValueTypePart(slots));
                         singleSetRule.SingleInstance = false;
                         newActivity.DestinationRule = singleSetRule;
@@ -809,10 +809,6 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                                         _dynamicEvents.GetResolverValueForExpression(ruleNode.SelectSingleNode("RightFieldPluginData/ContextTemplatePlugin/UserData").InnerXml, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, rightField, false, _CurrentEnvironment);
                                         break;
                                     default:
-                                        // In this case the left side is resolved again from
-                                        // LeftField, replacing whatever the left-side switch
-                                        // produced.
-                                        leftField = new K2Field(_dynamicEvents.GetResolverValue(ruleNode.SelectSingleNode("LeftField").InnerText, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, _CurrentEnvironment));
                                         rightField = new K2Field(_dynamicEvents.GetResolverValue(ruleNode.SelectSingleNode("RightField").InnerText, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, _CurrentEnvironment));
                                         break;
                                 }
@@ -1054,11 +1050,11 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                                     filterValue.Operation = (FilterOperation)Enum.Parse(typeof(FilterOperation), filterNode.SelectSingleNode("Operator").InnerText);
                                     if (filterNode.SelectSingleNode("Right/ExpressionField") != null)
                                     {
-                                        // In named sets an ExpressionField on the right side is
-                                        // resolved from the Right node's inner text through
-                                        // GetValue. The other two SmartObject blocks pass the
-                                        // Right inner XML to the expression resolver.
-                                        filterValue.Right = _dynamicEvents.GetValue(filterNode.SelectSingleNode("Right").InnerText, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, false, _CurrentEnvironment);
+                                        // As in the other two SmartObject blocks, the Right
+                                        // inner XML is passed to the expression resolver.
+                                        K2Field rightValue = new K2Field();
+                                        _dynamicEvents.GetResolverValueForExpression(filterNode.SelectSingleNode("Right").InnerXml, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, rightValue, false, _CurrentEnvironment);
+                                        filterValue.Right = rightValue;
                                     }
                                     else
                                     {
