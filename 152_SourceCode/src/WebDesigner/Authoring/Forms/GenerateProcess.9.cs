@@ -205,10 +205,9 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                                 if (OOMethod.SingleItemOption == SingleItemOption.Index)
                                 {
                                     K2Field Index = new K2Field();
-                                    // The Index setting is read from a path that starts with
-                                    // TemplatePluginData, not from the mailDestinationNode path
-                                    // used by the other settings.
-                                    this._dynamicEvents.GetResolverValueForExpression(mailDestinationNode.SelectSingleNode("TemplatePluginData/ContextTemplatePlugin/UserData/Settings/Index").InnerXml, newProcess, newActivity, this.SmartObjectServer.Clone<K2Field>(), this._ContextType, Index, false, this._CurrentEnvironment, false);
+                                    // The Index setting is read from the same mailDestinationNode
+                                    // path used by the other settings.
+                                    this._dynamicEvents.GetResolverValueForExpression(mailDestinationNode.SelectSingleNode("ContextTemplatePlugin/UserData/Settings/Index").InnerXml, newProcess, newActivity, this.SmartObjectServer.Clone<K2Field>(), this._ContextType, Index, false, this._CurrentEnvironment, false);
                                     OOMethod.SingleItemIndex = Index;
                                 }
                             }
@@ -319,8 +318,8 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                             ds.Destinations.Add(newDestinationAD);
                         }
                     }
-                    newRedirectAction.DestinationSets.Add(ds);
                 }
+                newRedirectAction.DestinationSets.Add(ds);
             }
             
         }
