@@ -580,7 +580,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
 								}
 
 								//Deploy Events
-								this.formsManager.DeployForms(form.ToXml(), processXML.SelectSingleNode("/Process/WebWorkflowView/CategoryFullPath").Value, true);
+								this.formsManager.DeployForms(form.ToXml(), processXML.SelectSingleNode("/Process/WebWorkflowView/CategoryFullPath").InnerText, true);
 							}
 						}
 					}
