@@ -109,7 +109,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms.SharePoint15
         {
             if (inputData != null)
             {
-                XElement startOption = inputData.Element("StartOption");
+                XElement startOption = inputData.Descendants("StartOption").FirstOrDefault();
                 if (startOption != null)
                 {
                     return startOption.Value;
