@@ -58,7 +58,7 @@ namespace SourceCode.Install.SQL
 		[CommonAttribute.AvailableAsVariable]
 		public static bool IsSqlConnectionString(string connectionstring)
 		{
-			var connection = new SqlConnectionStringBuilder();
+			var connection = new SqlConnectionStringBuilder(connectionstring);
 			return ((connection.Authentication == SqlAuthenticationMethod.SqlPassword));
 		}
 
