@@ -317,6 +317,13 @@ namespace SourceCode.Install.SQL
 			var machineVariable = GetVariableFromDb(VariableHelper.MachineVariable, connectionString);
 			if (string.IsNullOrEmpty(machineVariable))
 			{
+				// An empty read is confirmed against the stored row; a failing query throws here
+				// instead of letting the stored block be replaced.
+				machineVariable = DBQuery.RunQuery("SELECT [VariableValue] FROM [HostServer].[Configuration] WHERE [VariableToken] = @token", connectionString, 5, true, System.Data.CommandType.Text, new SqlParameter("@token", VariableHelper.MachineVariable)).FirstResult;
+			}
+
+			if (string.IsNullOrEmpty(machineVariable))
+			{
 				// With no block stored yet, a bare Var element becomes the root and new entries
 				// are appended under it.
 				machineVariable = "<Var />";
