@@ -307,9 +307,9 @@ namespace SmartObjectService.Web.DataContexts
                         {
                             if (!string.IsNullOrWhiteSpace(methodName))
                             {
-                                // Add throws on a duplicate id, which aborts the loop through the
-                                // catch and returns false.
-                                ConfiguredSmartObjectListMethods.Add(smartObjectGuid, methodName);
+                                // The indexer lets a later record for the same id replace an
+                                // earlier method without throwing.
+                                ConfiguredSmartObjectListMethods[smartObjectGuid] = methodName;
                             }
                         }
                     }
