@@ -592,26 +592,25 @@ namespace SmartObjectService.Web.Extensions
                 return smartObjectsFacade;
             }
 
+            // When paging without $orderby, the records are sorted by the first declared key
+            // before skipping, so that pages stay in a stable order across requests.
+            if (options.Top != null && options.OrderBy == null)
+            {
+                var key = options.DeclaredKey().FirstOrDefault().Name;
+
+                // Key values are compared as objects. A record that lacks the key property
+                // makes FirstOrDefault return null, and reading .Value from it throws.
+                smartObjectsFacade = smartObjectsFacade.OrderBy(s => s.Properties.FirstOrDefault(p => p.Name == key).Value);
+            }
+
             return smartObjectsFacade.Skip(options.Skip.Value);
         }
 
         private static IEnumerable<SmartObjectFacade> Top(this ODataQueryOptions options, IEnumerable<SmartObjectFacade> smartObjectsFacade)
         {
-            // Take is applied only when $skip is also present. With $top alone, the sequence is
-            // returned unchanged.
-            if (options.Top != null && options.Skip != null)
+            // Take is applied whenever $top is present.
+            if (options.Top != null)
             {
-                // Without $orderby, the records are sorted by the first declared key so that pages
-                // stay in a stable order across requests.
-                if (options.OrderBy == null)
-                {
-                    var key = options.DeclaredKey().FirstOrDefault().Name;
-
-                    // Key values are compared as objects. A record that lacks the key property
-                    // makes FirstOrDefault return null, and reading .Value from it throws.
-                    smartObjectsFacade = smartObjectsFacade.OrderBy(s => s.Properties.FirstOrDefault(p => p.Name == key).Value);
-                }
-
                 return smartObjectsFacade.Take(options.Top.Value);
             }
 
