@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Web.Http.OData.Query;
@@ -451,11 +452,10 @@ namespace SmartObjectService.Web.OData
                 whereClause.AppendFormat("@{0}", paramName);
 
                 // Add the foreign key value to the parameter
-                string stringFilterKeyValue = _filterKeyValue as string;
                 dbParameters.Add(new SqlParameter
                 {
                     ParameterName = paramName,
-                    Value = !string.IsNullOrWhiteSpace(stringFilterKeyValue) ? EscapeLikeClauseWildcardCharacters(stringFilterKeyValue) : _filterKeyValue
+                    Value = _filterKeyValue
                 });
 
                 if (isAssociation)
@@ -527,9 +527,9 @@ namespace SmartObjectService.Web.OData
             {
                 var constantNode = binaryOperatorNode.Right as ConstantNode ?? binaryOperatorNode.Left as ConstantNode;
 
-                // Only a false constant negates. Any other constant, or no constant at all, gives
-                // the plain LIKE test.
-                if (constantNode != null && constantNode.Value.Equals(false))
+                // A false constant with eq, or a true constant with ne, negates. No constant at all
+                // gives the plain LIKE test.
+                if (constantNode != null && (constantNode.Value.Equals(false) != (opStr == "!=")))
                 {
                     whereClause.Append(" NOT ");
                 }
@@ -569,7 +569,7 @@ namespace SmartObjectService.Web.OData
             string propertyNodeName = propertyAccessNode.Property?.Name.AsSmartObjectField();
 
             // make sure others input properties are required -- shortcut
-            if (!_inputProperties.Cast<SmartProperty>().Intersect(_requiredProperties.Cast<SmartProperty>()).ToList()
+            if (_inputProperties.Cast<SmartProperty>().Intersect(_requiredProperties.Cast<SmartProperty>()).ToList()
                                  .All(p => p.Name != propertyNodeName))
             {
                 return false;
@@ -598,8 +598,21 @@ namespace SmartObjectService.Web.OData
             if (valueNode.TypeReference is EdmStringTypeReference)
             {
                 // The HAVING value is inlined as a literal, not a parameter. Single quotes are
-                // doubled for string values, and other types use their ToString form.
+                // doubled for string values. Dates, times and guids are quoted in an invariant
+                // form, and other types use their ToString form.
                 val = " '" + (valueNode.Value as string)?.Replace("'", "''") + "' ";
+            }
+            else if (valueNode.Value is DateTime dateValue)
+            {
+                val = " '" + dateValue.ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture) + "' ";
+            }
+            else if (valueNode.Value is DateTimeOffset dateOffsetValue)
+            {
+                val = " '" + dateOffsetValue.ToString("yyyy-MM-ddTHH:mm:ss.fffzzz", CultureInfo.InvariantCulture) + "' ";
+            }
+            else if (valueNode.Value is TimeSpan || valueNode.Value is Guid)
+            {
+                val = " '" + string.Format(CultureInfo.InvariantCulture, "{0}", valueNode.Value) + "' ";
             }
             else
             {
@@ -719,7 +732,9 @@ namespace SmartObjectService.Web.OData
                 dbParameters.Add(new SqlParameter
                 {
                     ParameterName = paramName,
-                    Value = (constantNode.TypeReference is EdmStringTypeReference)
+                    Value = (constantNode.TypeReference is EdmStringTypeReference &&
+                             (whereClause.ToString().EndsWith(" LIKE @" + paramName, StringComparison.Ordinal) ||
+                              whereClause.ToString().EndsWith(" LIKE '%'+@" + paramName, StringComparison.Ordinal)))
                         ? EscapeLikeClauseWildcardCharacters(constantNode.Value as string)
                         : constantNode.Value
                 });
