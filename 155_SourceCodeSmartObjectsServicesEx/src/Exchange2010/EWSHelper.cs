@@ -143,9 +143,12 @@ namespace SourceCode.SmartObjects.Services.ExchangeManagementService.Exchange201
         private bool RedirectionUrlValidationCallback(String redirectionurl)
         {
             // This is passed to AutodiscoverUrl and decides whether a redirection is followed.
-            // Only redirects whose URL ends in the standard autodiscover XML path are accepted;
-            // any other target stops discovery.
-            return redirectionurl.EndsWith("/autodiscover/autodiscover.xml");
+            // Only HTTPS redirects whose path ends in the standard autodiscover XML path, in any
+            // letter case, are accepted; any other target stops discovery.
+            Uri redirectionUri;
+            return Uri.TryCreate(redirectionurl, UriKind.Absolute, out redirectionUri)
+                && redirectionUri.Scheme == Uri.UriSchemeHttps
+                && redirectionUri.AbsolutePath.EndsWith("/autodiscover/autodiscover.xml", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
