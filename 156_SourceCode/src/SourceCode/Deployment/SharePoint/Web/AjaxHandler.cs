@@ -492,14 +492,14 @@ namespace SourceCode.Deployment.SharePoint.Web
 
                         var baseObjCollection = (BaseObject[])JsonConvert.DeserializeObject(jstring, typeof(BaseObject[]));
                         // An empty array skips the call entirely; only the first element is used
-                        // and the rest are ignored. Values are passed on still HTML-encoded,
-                        // unlike ResolveMultiple.
+                        // and the rest are ignored. Values are HTML-decoded before being passed
+                        // on, as in ResolveMultiple.
                         if (baseObjCollection.Length > 0)
 					    {
-                            smartObj.Properties["SourceItemName"].Value = baseObjCollection[0].Name;
-					        smartObj.Properties["SourceItemNamespace"].Value = baseObjCollection[0].Namespace;
-					        smartObj.Properties["ExistingItemName"].Value = baseObjCollection[0].ExistingItemName;
-					        smartObj.Properties["ExistingItemNamespace"].Value = baseObjCollection[0].ExistingItemNamespace;
+                            smartObj.Properties["SourceItemName"].Value = HttpContext.Current.Server.HtmlDecode(baseObjCollection[0].Name);
+					        smartObj.Properties["SourceItemNamespace"].Value = HttpContext.Current.Server.HtmlDecode(baseObjCollection[0].Namespace);
+					        smartObj.Properties["ExistingItemName"].Value = HttpContext.Current.Server.HtmlDecode(baseObjCollection[0].ExistingItemName);
+					        smartObj.Properties["ExistingItemNamespace"].Value = HttpContext.Current.Server.HtmlDecode(baseObjCollection[0].ExistingItemNamespace);
 					        SmartObjectClientServer.ExecuteScalar(smartObj);
 					    }
 
