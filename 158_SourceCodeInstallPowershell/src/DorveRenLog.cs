@@ -22,7 +22,7 @@ namespace SourceCode.Install.Powershell
 
         /// <summary>
         /// Priority: an explicit LogFile, then the List switch, then the current logger file, then
-        /// the oldest log found.
+        /// the latest log found.
         /// </summary>
         protected override void ProcessRecord()
         {
@@ -41,9 +41,9 @@ namespace SourceCode.Install.Powershell
             var logFile = Logging.Log.LogFile;
             if (string.IsNullOrEmpty(logFile) || !File.Exists(logFile))
             {
-                // Falls back to the first entry of the date-sorted list, which is the oldest log;
+                // Falls back to the most recently written log;
                 // First throws when no logs are found.
-                logFile = GetAllLogs().First().Key;
+                logFile = GetAllLogs().OrderByDescending(l => l.Value).First().Key;
             }
 
             var log = new InstallLog(logFile);
@@ -78,8 +78,9 @@ namespace SourceCode.Install.Powershell
         public static Dictionary<string, DateTime> GetLogs(string folder)
         {
             var logs = new Dictionary<string, DateTime>();
-            // Directory.GetFiles throws when the folder does not exist, so both log folders must
-            // be present.
+            // A missing folder contributes no logs.
+            if (!Directory.Exists(folder))
+                return logs;
             foreach (var file in Directory.GetFiles(folder, "InstallerTrace*.log"))
             {
                 logs.Add(file, new FileInfo(file).LastWriteTimeUtc);
