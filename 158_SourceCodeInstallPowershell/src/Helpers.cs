@@ -78,8 +78,7 @@ namespace SourceCode.Install.Powershell
 
             if (String.IsNullOrEmpty(ConnectionString))
             {
-                // This value is assigned to ConnectionString, but the Open call below reads
-                // [K2HOSTCONNECTIONSTRING] from the variable store instead.
+                // This value is assigned to ConnectionString, which the Open call below uses.
                 ConnectionString = Package.VariableHelper.GetVariableFromDb("[K2HOSTCONNECTIONSTRING]", Windows.DefaultFolderPaths.GetHostServerConnectionString());
             }
             try
@@ -90,7 +89,7 @@ namespace SourceCode.Install.Powershell
                 // open attempt is done.
                 using (_serverConnection.CreateConnection())
                 {
-                    serverRunning = _serverConnection.Connection.Open(VariableStore.Store.GetVariable("[K2HOSTCONNECTIONSTRING]"));
+                    serverRunning = _serverConnection.Connection.Open(ConnectionString);
                 }
             }
             catch
