@@ -101,9 +101,9 @@ namespace SourceCode.Security.Identity.WebServices.Areas.Authorize.Controllers
                     sb.Append("&");
                 }
 
-                sb.Append(key);
+                sb.Append(System.Web.HttpUtility.UrlEncode(key.ToString()));
                 sb.Append("=");
-                sb.Append(Request[key.ToString()]);
+                sb.Append(System.Web.HttpUtility.UrlEncode(Request[key.ToString()]));
             }
 
             return sb.ToString();
