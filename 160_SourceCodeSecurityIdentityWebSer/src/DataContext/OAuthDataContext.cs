@@ -128,6 +128,9 @@ namespace SourceCode.Security.Identity.WebServices.DataContext
                 }
             }
 
+            if (url != null && !customValues.AllKeys.Contains("return_uri"))
+                sessionState.OAuthState.CustomValues.Add("return_uri", HttpUtility.UrlDecode(url));
+
             return OAuthMgmt.AddOAuthSessionState(sessionState).ToString("N");
         }
 
