@@ -140,9 +140,9 @@ namespace SourceCode.Authorization
             ax.AddInt64(ace.InheritedGranted);
             ax.AddInt64(ace.InheritedDenied);
             ax.AddAuthorizationEntity(entity);
-            // The class entity is written without a null substitute, unlike entity and
+            // A null class entity is written as the empty class entity, like entity and
             // authoritative entity.
-            ax.AddAuthorizationEntity(ace.ClassEntity);
+            ax.AddAuthorizationEntity(ace.ClassEntity ?? AuthorizationClass.EmptyEntity);
             ax.AddAuthorizationEntity(authEntity);
             // Missing identities are written as a user identity with ID 0 and an empty name, since
             // the reader always expects two identities.
