@@ -62,9 +62,9 @@ namespace SourceCode.Authorization
         public override int GetHashCode()
         {
             // A null and an empty name hash the same, matching Equals, which treats them alike.
-            // The hash is case-sensitive, so names differing only in case can hash differently.
+            // The hash ignores case in the same way Equals compares names.
             var name = string.IsNullOrEmpty(Name) ? "" : Name;
-            return name.GetHashCode() + ClassId.GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(name) + ClassId.GetHashCode();
         }
 
         /// <summary>
