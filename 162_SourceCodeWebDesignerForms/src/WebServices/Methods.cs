@@ -1303,9 +1303,12 @@ namespace SourceCode.WebDesigner.Forms.WebServices
   										#region BEGIN Smart Object fields
 
   										//NOW ENTER THE DSOURCES AS A NODE UNDER SEPEARATE SMARTOBJECT NAME
-  										smartServer = new SmartObjectManagementServer();
-  										smartServer.CreateConnection();
-  										smartServer.Connection.Open(SmartObjectServer);
+  										if (smartServer == null)
+  										{
+  											smartServer = new SmartObjectManagementServer();
+  											smartServer.CreateConnection();
+  											smartServer.Connection.Open(SmartObjectServer);
+  										}
   										ArrayList sourceIds = new ArrayList();
 
   										//AND ITERATE THROUGH THE DSOURCES
@@ -1860,6 +1863,8 @@ namespace SourceCode.WebDesigner.Forms.WebServices
         CategoryServer categoryServer = new CategoryServer();
         categoryServer.CreateConnection();
         categoryServer.Connection.Open(ConnectionString);
+        try
+        {
         int[] intFormCategory = categoryServer.GetCategoriesByDataId(ProcessID.ToString(), Categories.CategoryServer.dataType.process.ToString());
         if (intFormCategory.Count() > 0)
         {
@@ -1880,6 +1885,16 @@ namespace SourceCode.WebDesigner.Forms.WebServices
           xmlCategoryInfo.Add(xmlCategoryPath);
           XElement xmlCategoryId = new XElement("Id", categoryID);
           xmlCategoryInfo.Add(xmlCategoryId);
+        }
+        }
+        finally
+        {
+          if (categoryServer.Connection.IsConnected)
+          {
+            categoryServer.Connection.Close();
+            categoryServer.Connection.Dispose();
+            categoryServer.Connection = null;
+          }
         }
         return xmlCategoryInfo.ToString();
       }
@@ -2279,6 +2294,9 @@ namespace SourceCode.WebDesigner.Forms.WebServices
   		public string GetFormSmartObjectForItemReferenceXML(string ConnectionString, string FormID, string FormName)
   		{
   			FormsManager formsManager = new FormsManager(ConnectionString);
+  			SmartObjectClientServer smartServer = null;
+  			try
+  			{
   			Guid[] formGuids = { new Guid(FormID) };
   			FormExplorer formExplorer = formsManager.GetForms(formGuids);
   			XElement xmlForms = new XElement("Forms");
@@ -2287,7 +2305,7 @@ namespace SourceCode.WebDesigner.Forms.WebServices
   			if (formExplorer.Forms.Count > 0)
   			{
   				FormsHelper _helper = new FormsHelper(ConnectionString);
-  				SmartObjectClientServer smartServer = new SmartObjectClientServer();
+  				smartServer = new SmartObjectClientServer();
   				smartServer.CreateConnection();
   				smartServer.Connection.Open(ConnectionString);
 
@@ -2393,8 +2411,7 @@ namespace SourceCode.WebDesigner.Forms.WebServices
   																		xmlMethod.Add(new XElement("Name", method.Name));
   																		xmlMethod.Add(new XElement("DisplayName", method.Metadata.DisplayName.Replace("~", "_").Replace("|", "_")));
   																		xmlMethod.Add(new XElement("Type", method.Type));
-  																		// This last fallback does not set foundDefault, so a
-  																		// method chosen here is never attached below.
+  																		foundDefault = true;
   																		break;
   																	}
   																}
@@ -2458,6 +2475,16 @@ namespace SourceCode.WebDesigner.Forms.WebServices
   			} // endif formExplorer.Forms.Count > 0
 
   			return xmlForms.ToString();
+  			}
+  			finally
+  			{
+  				if (smartServer != null && smartServer.Connection != null && smartServer.Connection.IsConnected)
+  				{
+  					smartServer.Connection.Close();
+  					smartServer.Connection.Dispose();
+  				}
+  				formsManager.Dispose();
+  			}
   		} // end  method
 
   		/// <summary>
@@ -2479,6 +2506,8 @@ namespace SourceCode.WebDesigner.Forms.WebServices
   			SmartObjectClientServer smartObjectClientServer = new SmartObjectClientServer();
   			smartObjectClientServer.CreateConnection();
   			smartObjectClientServer.Connection.Open(SmartObjectServer);
+  			using (smartObjectClientServer.Connection)
+  			{
   			SourceCode.SmartObjects.Client.SmartObject smartObject = smartObjectClientServer.GetSmartObject(new Guid(SmartObjectID));
 
   			foreach (SmartMethod item in smartObject.Methods)
@@ -2512,6 +2541,7 @@ namespace SourceCode.WebDesigner.Forms.WebServices
   					}// if the method type matches
   				} // if the method has the same name
   			} // for each method
+  			}
 
   			xmlMain.Add(xmlInputs);
 
