@@ -471,7 +471,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Content
             // The key is the LinkFilename input value. ToString throws if the value is null.
             string keyValue =
                 inputs.First(input => input.Name.Equals("LinkFilename")).Value.ToString();
-            string folder = "";
+            string folder = GetFolderValue(inputs);
 
             switch (method.Name)
             {
@@ -698,7 +698,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Content
             var functions = new DocumentSetFunctions(Context, List, ContentType);
             string keyValue =
                 inputs.First(input => input.Name.Equals("LinkFilename")).Value.ToString();
-            string folder = "";
+            string folder = GetFolderValue(inputs);
 
 
             // Delete returns no table, so the caller's result is null.
@@ -715,7 +715,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Content
             // A missing new name reaches RenameDocumentSet as whatever GetPropertyValue returns.
             // Validation requires the property, so normal calls always supply it.
             string newName = ServiceObjectHelper.GetPropertyValue("K2_Int_NewName", inputs);
-            string folder = "";
+            string folder = GetFolderValue(inputs);
 
             return BuildLinkToItemTable(functions.RenameDocumentSet(keyValue, folder, newName));
         }
