@@ -369,10 +369,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Content
 
         private List<Field> getContentTypesFields()
         {
-            // Collects the fields of all of the list's content types so each field can be checked
-            // against them by internal name.
+            // Collects the fields of the chosen content type so each field of the list's content
+            // types can be checked against them by internal name.
             var contentTypeFields = new List<Field>();
-            foreach (var contentType in _list.ContentTypes)
+            foreach (var contentType in new[] { _contentType })
             {
                 for (int index = 0; index < contentType.Fields.Count - 1; index++)
                 {
