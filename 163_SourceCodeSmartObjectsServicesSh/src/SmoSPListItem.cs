@@ -107,8 +107,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Content
                 addAttachment.MethodParameters.Add(ServiceObjectHelper.SiteUrlParameter());
             }
 
-            // The overwrite flag is offered as an input, but executeAddAttachmentMethod always
-            // passes false to AddAttachment and never reads it.
+            // The overwrite flag is offered as an input and passed on to AddAttachment.
             addAttachment.InputProperties.Add(ServiceObjectHelper.OverwriteExistingFileProp(Resources.label_OverwriteExistingFile));
 
             /* Add Input Property Holders */
@@ -185,9 +184,10 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Content
             ListItemFunctions operations = new ListItemFunctions(Context, List);
             int itemId = int.Parse((ServiceObjectHelper.GetProperty("ID", inputs).Value).ToString());
             FileProperty fileProp = ServiceObjectHelper.GetProperty("FileLeafRef", inputs) as FileProperty;
+            bool overwrite = ServiceObjectHelper.GetPropertyValue("Overwrite", inputs, false);
             // The file input is cast with "as", so a FileLeafRef value that is not a FileProperty
             // leaves fileProp null and this line throws.
-            return buildLinkToAttachmentTable(operations.AddAttachment(itemId, fileProp.FileName, fileProp.Content, false));
+            return buildLinkToAttachmentTable(operations.AddAttachment(itemId, fileProp.FileName, fileProp.Content, overwrite));
         }
 
         public DataTable executeGetAttachmentMethod(Property[] inputs, Property[] returns)
