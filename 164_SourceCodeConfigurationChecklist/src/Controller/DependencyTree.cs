@@ -144,8 +144,10 @@ namespace SourceCode.Configuration.Checklist.Controller
             if (index >= _tasks.Count)
             {
                 level = new List<Task>();
-                // Index is at most one past the end, because it derives from existing levels;
-                // placement is made in one step.
+                // Index can lie past the end, such as level 1 when only skipped dependencies
+                // exist; missing earlier levels are added empty first.
+                while (_tasks.Count < index)
+                    _tasks.Add(new List<Task>());
                 _tasks.Insert(index, level);
             }
             else
