@@ -423,7 +423,17 @@ namespace SourceCode.SharePoint.Client
         {
             FileFunctions fileFunc = new FileFunctions(this.Context, this.List);
 
-            // The overwrite flag is not passed to the upload call.
+            // The upload call takes no overwrite flag, so an existing attachment of that name is
+            // deleted first when overwriting.
+            if (overwrite)
+            {
+                Microsoft.SharePoint.Client.File existing = this.Context.ClientContext.Web.GetFileByServerRelativeUrl(
+                    UrlFunctions.GetFormattedRelativeUrl(this.List.RootFolder.ServerRelativeUrl, true, true) + "Attachments/" + listItemId + "/" + fileName);
+                this.Context.ClientContext.Load(existing, f => f.Exists);
+                this.Context.ClientContext.ExecuteQuery();
+                if (existing.Exists)
+                    this.DeleteAttachment(listItemId, fileName);
+            }
             return fileFunc.uploadAttachment(listItemId, fileName, fileContents);
         }
 
