@@ -103,11 +103,13 @@ public partial class Management_Plugins_OutOfOffice_Pages_Administrators : Syste
             }
 
 
-            HostServerName = reverseYellowPages["HostServerName"];
-            HostServerPort = reverseYellowPages["HostServerPort"];
-
             SourceCode.Workflow.TaskList.PageCodeBehind.TaskListOOOControl taskListControl = new SourceCode.Workflow.TaskList.PageCodeBehind.TaskListOOOControl();
-            taskListControl.K2Server = reverseYellowPages["ServerName"];
+            if (reverseYellowPages != null)
+            {
+                HostServerName = reverseYellowPages["HostServerName"];
+                HostServerPort = reverseYellowPages["HostServerPort"];
+                taskListControl.K2Server = reverseYellowPages["ServerName"];
+            }
             taskListControl.K2HostServer = HostServerName;
             taskListControl.K2HostServerPort = Convert.ToUInt16(HostServerPort);
             taskListControl.ImagePath = "../../../../TasklistControl/Images/";
