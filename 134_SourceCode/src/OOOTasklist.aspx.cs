@@ -85,14 +85,11 @@ public partial class Worklist : BaseForm
                 CurrentConfiguration.K2Server = System.Configuration.ConfigurationManager.AppSettings["K2WorklistServer"].ToString();
             }
 
-            if (CurrentConfiguration.WebServiceServerURL != System.Configuration.ConfigurationManager.AppSettings["WebServiceServerURL"].ToString())
+            if ((object)System.Configuration.ConfigurationManager.AppSettings["WebServiceServerURL"] != null && CurrentConfiguration.WebServiceServerURL != System.Configuration.ConfigurationManager.AppSettings["WebServiceServerURL"].ToString())
             {
                 bUpdateWorklist = true;
                 CurrentConfiguration.WebServiceServerURL = System.Configuration.ConfigurationManager.AppSettings["WebServiceServerURL"].ToString();
             }
-
-            //Just to make sure that the WebServiceServerUrl is reset to New Workspace Web App Server With Each Load
-            CurrentConfiguration.WebServiceServerURL = System.Configuration.ConfigurationManager.AppSettings["WebServiceServerURL"].ToString();
 
             if ((object)System.Configuration.ConfigurationManager.AppSettings["WebServiceServerURL"] != null)
             {
@@ -165,7 +162,10 @@ public partial class Worklist : BaseForm
                 if ((object)CurrentConfiguration.Columns[i].ServerName == null)
                 {
                     ColumnInformation TempColumn = ColSetupCurrent.Find(delegate(ColumnInformation tempColumn) { return tempColumn.Name == CurrentConfiguration.Columns[i].Name; });
-                    CurrentConfiguration.Columns[i].ServerName = TempColumn.ServerName;
+                    if (TempColumn != null)
+                    {
+                        CurrentConfiguration.Columns[i].ServerName = TempColumn.ServerName;
+                    }
                 }
             }
         }
