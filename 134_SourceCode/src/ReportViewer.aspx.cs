@@ -175,11 +175,11 @@ public partial class ReportDesigner_ReportWizard_ReportViewer : BaseForm
             viewOption.Value = Request.QueryString["viewOption"];
             if (Request.QueryString["viewOption"] == "Preview")
             {
-                rptXML.LoadXml(rptObj.getPreviewXML(Convert.ToInt16(Request.QueryString["ReportID"])).OuterXml);
+                rptXML.LoadXml(rptObj.getPreviewXML(Convert.ToInt32(Request.QueryString["ReportID"])).OuterXml);
             }
             else
             {
-                rptXML.LoadXml(rptObj.getReportXML(Convert.ToInt16(Request.QueryString["ReportID"])).OuterXml);
+                rptXML.LoadXml(rptObj.getReportXML(Convert.ToInt32(Request.QueryString["ReportID"])).OuterXml);
             }
 
             rdlObj.reportType = rptXML.SelectSingleNode("Report/ReportInfo/Type").InnerText.ToString();

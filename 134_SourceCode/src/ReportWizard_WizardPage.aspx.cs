@@ -72,16 +72,16 @@ public partial class ReportDesigner_ReportWizard_WizardPage : BaseForm {
             XmlDocument XMLReportDoc = new XmlDocument();
             if (Request.QueryString["viewOption"] != null) {
                 if (Request.QueryString["viewOption"] == "Preview") {
-                     XMLReportDoc = objReportwizard.getPreviewXML(Convert.ToInt16(Request.QueryString["ReportId"]));
+                     XMLReportDoc = objReportwizard.getPreviewXML(Convert.ToInt32(Request.QueryString["ReportId"]));
                 }
                 else
                 {
-                    XMLReportDoc = objReportwizard.getReportXML(Convert.ToInt16(Request.QueryString["ReportId"]));
+                    XMLReportDoc = objReportwizard.getReportXML(Convert.ToInt32(Request.QueryString["ReportId"]));
                 }
 
             }
             else {
-                XMLReportDoc = objReportwizard.getReportXML(Convert.ToInt16(Request.QueryString["ReportId"]));
+                XMLReportDoc = objReportwizard.getReportXML(Convert.ToInt32(Request.QueryString["ReportId"]));
             }
                 ReportInfo.Value = getRptInfo(XMLReportDoc.SelectNodes("Report/ReportInfo"));
                 RptDataset.Value = getRptDataSet(XMLReportDoc.SelectNodes("Report/DataSet"));
