@@ -129,9 +129,8 @@ namespace SourceCode.SetupManager.Panels
 			}
 			else if(Config.GetVariable("[ISNLB]").ToLower() == "true" && !Global.bSPNShown)
 			{
-                // This checks the designer-set Enabled property, which starts false. The separate
-                // lowercase enabled member is set below.
-                if (cbSPN.Enabled)
+                // Pre-ticked only on the first node of a limited UI, where the box is not hidden.
+                if (Global.bLimitedUI && Global.bFirstNode)
                 {
                     this.cbSPN.enabled = true;
                     this.cbSPN.Checked = true;
