@@ -145,6 +145,10 @@ namespace SourceCode.EnvironmentSettings.Client
 		/// </summary>
 		public virtual void Remove(TItem item)
 		{
+			if (!InnerList.Contains(item))
+			{
+				return;
+			}
 			Parent.OnAnyItemRemoving(new ItemChangeEventArgs(item, Parent));
 			item.Container = null;
 			InnerList.Remove(item);
