@@ -108,11 +108,20 @@ namespace SourceCode.EnvironmentSettings.Client
                         .EnvironmentSettingsManager.CurrentUserName;
                     newEnvironment.CreateTime = DateTime.Now;
 
-                    environmentTemplate.EnvironmentSettingsManager.EnvironmentSettingsServer.AddEnvironment(
-                        environmentTemplate, newEnvironment);
+                    try
+                    {
+                        environmentTemplate.EnvironmentSettingsManager.EnvironmentSettingsServer.AddEnvironment(
+                            environmentTemplate, newEnvironment);
+                    }
+                    catch
+                    {
+                        Remove(newEnvironment, true);
+                        throw;
+                    }
                 }
                 else
                 {
+                    Remove(newEnvironment, true);
                     throw new Exception(Resources.assertEnvironmentCollection);
                 }
                 Sort();

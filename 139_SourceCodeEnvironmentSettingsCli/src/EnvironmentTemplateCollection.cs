@@ -90,11 +90,20 @@ namespace SourceCode.EnvironmentSettings.Client
 
                     if (environmentSettingsManager.ConnectionState == EnvironmentSettingsHelper.ConnectionState.Online)
                     {
-                        environmentSettingsManager.EnvironmentSettingsServer.AddTemplate(newTemplate);
+                        try
+                        {
+                            environmentSettingsManager.EnvironmentSettingsServer.AddTemplate(newTemplate);
+                        }
+                        catch
+                        {
+                            Remove(newTemplate, true);
+                            throw;
+                        }
                     }
                 }
                 else
                 {
+                    Remove(newTemplate, true);
                     throw new Exception(Resources.assertTemplateCollection);
                 }
 
