@@ -209,13 +209,16 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Base
 
             var dr = result.NewRow();
             dr[idFieldName] = idFieldValue;
-            dr["_UIVersionString"] = itemVersion.VersionLabel;
-            // Same time zone conversion as in the version history, so one version reads the same
-            // here as in the full list.
-            dr["Modified"] = DateTimeFunctions.ConvertFromSharePointDateTime(itemVersion.Created, SharePointRegionalSettings.SharePointTimeZoneInfo.SharePointTimeZoneId);
-            dr["Editor"] = itemVersion.CreatedBy.Id;
-            dr["Editor_Value"] = itemVersion.CreatedBy.LoginName;
-            dr["_CheckinComment"] = itemVersion.CheckInComment;
+            if (itemVersion != null)
+            {
+                dr["_UIVersionString"] = itemVersion.VersionLabel;
+                // Same time zone conversion as in the version history, so one version reads the same
+                // here as in the full list.
+                dr["Modified"] = DateTimeFunctions.ConvertFromSharePointDateTime(itemVersion.Created, SharePointRegionalSettings.SharePointTimeZoneInfo.SharePointTimeZoneId);
+                dr["Editor"] = itemVersion.CreatedBy.Id;
+                dr["Editor_Value"] = itemVersion.CreatedBy.LoginName;
+                dr["_CheckinComment"] = itemVersion.CheckInComment;
+            }
             result.Rows.Add(dr);
             return result;
         }
