@@ -216,32 +216,31 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.SPConfig
             else
                 return false;
 
-            // Comparison runs on this instance's values, so any null property throws
-            // NullReferenceException. SchemaXml and Scope are compared case-sensitively and the
-            // rest with culture-invariant case folding.
-            return DefaultValue.Equals(otherFieldFilter.DefaultValue, StringComparison.InvariantCultureIgnoreCase) &&
-                Description.Equals(otherFieldFilter.Description, StringComparison.InvariantCultureIgnoreCase) &&
-                    EnforceUniqueValues.Equals(otherFieldFilter.EnforceUniqueValues, StringComparison.InvariantCultureIgnoreCase) &&
-                        FieldTypeKind.Equals(otherFieldFilter.FieldTypeKind, StringComparison.InvariantCultureIgnoreCase) &&
-                            FromBaseType.Equals(otherFieldFilter.FromBaseType, StringComparison.InvariantCultureIgnoreCase) &&
-                                Group.Equals(otherFieldFilter.Group, StringComparison.InvariantCultureIgnoreCase) &&
-                                    Hidden.Equals(otherFieldFilter.Hidden, StringComparison.InvariantCultureIgnoreCase) &&
-                                        Id.Equals(otherFieldFilter.Id, StringComparison.InvariantCultureIgnoreCase) &&
-                                            InternalName.Equals(otherFieldFilter.InternalName, StringComparison.InvariantCultureIgnoreCase) &&
-                                                ReadOnlyField.Equals(otherFieldFilter.ReadOnlyField, StringComparison.InvariantCultureIgnoreCase) &&
-                                                    Required.Equals(otherFieldFilter.Required, StringComparison.InvariantCultureIgnoreCase) &&
-                                                        SchemaXml.Equals(otherFieldFilter.SchemaXml) && Scope.Equals(otherFieldFilter.Scope) &&
-                                                            Sealed.Equals(otherFieldFilter.Sealed, StringComparison.InvariantCultureIgnoreCase) &&
-                                                                Sortable.Equals(otherFieldFilter.Sortable, StringComparison.InvariantCultureIgnoreCase) &&
-                                                                    StaticName.Equals(otherFieldFilter.StaticName, StringComparison.InvariantCultureIgnoreCase) &&
-                                                                        TypeAsString.Equals(otherFieldFilter.TypeAsString, StringComparison.InvariantCultureIgnoreCase) &&
-                                                                            JSLink.Equals(otherFieldFilter.JSLink, StringComparison.InvariantCultureIgnoreCase) &&
-                                                                                TypeDisplayName.Equals(otherFieldFilter.TypeDisplayName, StringComparison.InvariantCultureIgnoreCase) &&
-                                                                                    TypeShortDescription.Equals(otherFieldFilter.TypeShortDescription, StringComparison.InvariantCultureIgnoreCase) &&
-                                                                                        SchemaXmlWithResourceTokens.Equals(otherFieldFilter.SchemaXmlWithResourceTokens, StringComparison.InvariantCultureIgnoreCase) &&
-                                                                                            Filterable.Equals(otherFieldFilter.Filterable, StringComparison.InvariantCultureIgnoreCase) &&
-                                                                                                EntityPropertyName.Equals(otherFieldFilter.EntityPropertyName, StringComparison.InvariantCultureIgnoreCase) &&
-                                                                                                    CanBeDeleted.Equals(otherFieldFilter.CanBeDeleted, StringComparison.InvariantCultureIgnoreCase);
+            // A null property matches only another null. SchemaXml and Scope are compared
+            // case-sensitively and the rest with culture-invariant case folding.
+            return string.Equals(DefaultValue, otherFieldFilter.DefaultValue, StringComparison.InvariantCultureIgnoreCase) &&
+                string.Equals(Description, otherFieldFilter.Description, StringComparison.InvariantCultureIgnoreCase) &&
+                    string.Equals(EnforceUniqueValues, otherFieldFilter.EnforceUniqueValues, StringComparison.InvariantCultureIgnoreCase) &&
+                        string.Equals(FieldTypeKind, otherFieldFilter.FieldTypeKind, StringComparison.InvariantCultureIgnoreCase) &&
+                            string.Equals(FromBaseType, otherFieldFilter.FromBaseType, StringComparison.InvariantCultureIgnoreCase) &&
+                                string.Equals(Group, otherFieldFilter.Group, StringComparison.InvariantCultureIgnoreCase) &&
+                                    string.Equals(Hidden, otherFieldFilter.Hidden, StringComparison.InvariantCultureIgnoreCase) &&
+                                        string.Equals(Id, otherFieldFilter.Id, StringComparison.InvariantCultureIgnoreCase) &&
+                                            string.Equals(InternalName, otherFieldFilter.InternalName, StringComparison.InvariantCultureIgnoreCase) &&
+                                                string.Equals(ReadOnlyField, otherFieldFilter.ReadOnlyField, StringComparison.InvariantCultureIgnoreCase) &&
+                                                    string.Equals(Required, otherFieldFilter.Required, StringComparison.InvariantCultureIgnoreCase) &&
+                                                        string.Equals(SchemaXml, otherFieldFilter.SchemaXml) && string.Equals(Scope, otherFieldFilter.Scope) &&
+                                                            string.Equals(Sealed, otherFieldFilter.Sealed, StringComparison.InvariantCultureIgnoreCase) &&
+                                                                string.Equals(Sortable, otherFieldFilter.Sortable, StringComparison.InvariantCultureIgnoreCase) &&
+                                                                    string.Equals(StaticName, otherFieldFilter.StaticName, StringComparison.InvariantCultureIgnoreCase) &&
+                                                                        string.Equals(TypeAsString, otherFieldFilter.TypeAsString, StringComparison.InvariantCultureIgnoreCase) &&
+                                                                            string.Equals(JSLink, otherFieldFilter.JSLink, StringComparison.InvariantCultureIgnoreCase) &&
+                                                                                string.Equals(TypeDisplayName, otherFieldFilter.TypeDisplayName, StringComparison.InvariantCultureIgnoreCase) &&
+                                                                                    string.Equals(TypeShortDescription, otherFieldFilter.TypeShortDescription, StringComparison.InvariantCultureIgnoreCase) &&
+                                                                                        string.Equals(SchemaXmlWithResourceTokens, otherFieldFilter.SchemaXmlWithResourceTokens, StringComparison.InvariantCultureIgnoreCase) &&
+                                                                                            string.Equals(Filterable, otherFieldFilter.Filterable, StringComparison.InvariantCultureIgnoreCase) &&
+                                                                                                string.Equals(EntityPropertyName, otherFieldFilter.EntityPropertyName, StringComparison.InvariantCultureIgnoreCase) &&
+                                                                                                    string.Equals(CanBeDeleted, otherFieldFilter.CanBeDeleted, StringComparison.InvariantCultureIgnoreCase);
         }
 
         public override bool Equals(object obj)
@@ -257,36 +256,41 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.SPConfig
         }
 
         /// <summary>
-        /// XOR of case-sensitive hashes, while Equals ignores case, and Sortable is left out.
-        /// Because Scope always equals SchemaXml on the REST path, their two hashes cancel each
-        /// other. Any null property throws.
+        /// XOR of hashes that ignore case like Equals, and Sortable is left out. Because Scope
+        /// always equals SchemaXml on the REST path, their two hashes cancel each other. A null
+        /// property hashes as 0.
         /// </summary>
         public override int GetHashCode()
         {
             return
-                DefaultValue.GetHashCode() ^
-                Description.GetHashCode() ^
-                EnforceUniqueValues.GetHashCode() ^
-                FieldTypeKind.GetHashCode() ^
-                FromBaseType.GetHashCode() ^
-                Group.GetHashCode() ^
-                Hidden.GetHashCode() ^
-                Id.GetHashCode() ^
-                JSLink.GetHashCode() ^
-                InternalName.GetHashCode() ^
-                ReadOnlyField.GetHashCode() ^
-                Required.GetHashCode() ^
-                SchemaXml.GetHashCode() ^
-                Scope.GetHashCode() ^
-                Sealed.GetHashCode() ^
-                StaticName.GetHashCode() ^
-                TypeAsString.GetHashCode() ^
-                TypeDisplayName.GetHashCode() ^
-                TypeShortDescription.GetHashCode() ^
-                SchemaXmlWithResourceTokens.GetHashCode() ^
-                Filterable.GetHashCode() ^
-                EntityPropertyName.GetHashCode() ^
-                CanBeDeleted.GetHashCode();
+                Hash(DefaultValue) ^
+                Hash(Description) ^
+                Hash(EnforceUniqueValues) ^
+                Hash(FieldTypeKind) ^
+                Hash(FromBaseType) ^
+                Hash(Group) ^
+                Hash(Hidden) ^
+                Hash(Id) ^
+                Hash(JSLink) ^
+                Hash(InternalName) ^
+                Hash(ReadOnlyField) ^
+                Hash(Required) ^
+                Hash(SchemaXml) ^
+                Hash(Scope) ^
+                Hash(Sealed) ^
+                Hash(StaticName) ^
+                Hash(TypeAsString) ^
+                Hash(TypeDisplayName) ^
+                Hash(TypeShortDescription) ^
+                Hash(SchemaXmlWithResourceTokens) ^
+                Hash(Filterable) ^
+                Hash(EntityPropertyName) ^
+                Hash(CanBeDeleted);
+        }
+
+        private static int Hash(string value)
+        {
+            return value == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(value);
         }
     }
 }
