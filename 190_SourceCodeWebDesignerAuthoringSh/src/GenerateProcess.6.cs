@@ -924,8 +924,9 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                             if (soPart.SingleItemOption == SingleItemOption.FirstOrLast)
                             {
                                 K2Field indexField = new K2Field();
-                                // The index expression is read from the TemplatePluginData path.
-                                _dynamicEvents.GetResolverValueForExpression(destinationNode.SelectSingleNode("TemplatePluginData/ContextTemplatePlugin/UserData/Settings/Index").InnerXml, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, indexField, false, _CurrentEnvironment, false);
+                                // The index expression is read from the ContextTemplatePlugin path,
+                                // as the return option is.
+                                _dynamicEvents.GetResolverValueForExpression(destinationNode.SelectSingleNode("ContextTemplatePlugin/UserData/Settings/Index").InnerXml, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, indexField, false, _CurrentEnvironment, false);
                                 soPart.SingleItemIndex = indexField;
                             }
 
