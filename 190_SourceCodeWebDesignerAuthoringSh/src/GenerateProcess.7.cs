@@ -336,8 +336,8 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
 							destinationSet.Destinations.Add(destination);
 						}
 					}
-					newRedirectAction.DestinationSets.Add(destinationSet);
 				}
+				newRedirectAction.DestinationSets.Add(destinationSet);
 			}
 		}
 
