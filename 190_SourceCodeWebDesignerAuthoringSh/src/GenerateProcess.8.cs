@@ -196,6 +196,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         {
                             if (escal.Attributes["andafter"].Value.ToLower() == "true")
                             {
+                                newRule.EscalateThenAfter = true;
                                 // The delay for "and after" is read from the After node inside On,
                                 // unlike the after-type branch, which reads After directly from
                                 // the escalation.
