@@ -83,8 +83,7 @@ namespace SourceCode.Install.Common
 
                 set
                 {
-                    Classes.SC_Trace.Write("Old connection {0}", _connectionString);
-                    Classes.SC_Trace.Write("New connection {0}", value);
+                    Classes.SC_Trace.Write("Connection string changed.");
                     _connectionString = value;
                     _valid = false;
                 }
@@ -373,14 +372,14 @@ namespace SourceCode.Install.Common
             // whitespace between the words and require a word boundary after "Azure".
             if (Regex.IsMatch(sqlVersion, @"Microsoft\sSQL\sAzure\b"))
             {
-                Classes.SC_Trace.Write("Is Azure database. {0}", connectionString);
+                Classes.SC_Trace.Write("Is Azure database.");
                 return true;
             }
             // An empty version string means the query failed. Nothing is traced in that case, and
             // the method reports false.
             if (sqlVersion != string.Empty)
             {
-                Classes.SC_Trace.Write("Is not Azure database. {0}", connectionString);
+                Classes.SC_Trace.Write("Is not Azure database.");
             }
 
             return false;
@@ -395,7 +394,7 @@ namespace SourceCode.Install.Common
                 return true;
             }
 
-            Classes.SC_Trace.Write("Check if {0} points to a 'Hostserver' database", connection);
+            Classes.SC_Trace.Write("Check if the connection points to a 'Hostserver' database");
 
             // GetDbGuid returns an empty string on any failure, which never matches the list
             // below, so the result is false.
@@ -427,7 +426,7 @@ namespace SourceCode.Install.Common
         /// </summary>
         public static bool ValidDbConnectionString(string dbConnectionString)
         {
-            Classes.SC_Trace.Write("Testing for valid DB connection string: {0}", dbConnectionString);
+            Classes.SC_Trace.Write("Testing for valid DB connection string (value not logged).");
             try
             {
                 System.Data.Common.DbConnectionStringBuilder test = new System.Data.Common.DbConnectionStringBuilder();
@@ -459,7 +458,7 @@ namespace SourceCode.Install.Common
                 }
                 catch (Exception ex)
                 {
-                    Classes.SC_Trace.Write("SQL Connection failed, ConnectionString:{0}, Error:{1}", sDBConnectionString, ex.Message);
+                    Classes.SC_Trace.Write("SQL Connection failed, Error:{0}", ex.Message);
                     return false;
                 }
             }
