@@ -295,15 +295,15 @@ namespace SmartObjectService.Web.DataContexts
           }
 
           // A list method is recorded only when the record does not mark the default list as in
-          // use (flag absent-parse or false) and names a method; Add throws on a repeated Guid,
-          // which aborts the remaining records.
+          // use (flag absent-parse or false) and names a method; a repeated Guid keeps the last
+          // method.
           if (publishSmartObjectsProperty.TryGetValue(SmartObjectDefaultMethodField, out var listMethodIsDefaultList) &&
               publishSmartObjectsProperty.TryGetValue(SmartObjectMethodField, out var listMethod) &&
               !(bool.TryParse(listMethodIsDefaultList, out bool isDefaultList) && isDefaultList) &&
               !string.IsNullOrWhiteSpace(listMethod)
              )
           {
-            ConfiguredSmartObjectListMethods.Add(guid, listMethod);
+            ConfiguredSmartObjectListMethods[guid] = listMethod;
           }
 
           // Same rule for keys: the explicit key is kept only when the first field is not marked
