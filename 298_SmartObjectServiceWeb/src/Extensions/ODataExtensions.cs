@@ -296,6 +296,14 @@ namespace SmartObjectService.Web.Extensions
                 return smartObjectsFacade;
             }
 
+            // When paging without $orderby, the records are sorted by the first declared key
+            // before skipping, so that pages stay in a stable order across requests.
+            if (options.Top != null && options.OrderBy == null)
+            {
+                var key = options.DeclaredKey().FirstOrDefault().Name;
+                smartObjectsFacade = smartObjectsFacade.OrderBy(s => s.Properties.FirstOrDefault(p => p.Name == key).Value);
+            }
+
             return smartObjectsFacade.Skip(options.Skip.Value);
         }
 
@@ -307,14 +315,8 @@ namespace SmartObjectService.Web.Extensions
         /// <returns>The top results.</returns>
         private static IEnumerable<SmartObjectFacade> Top(this ODataQueryOptions options, IEnumerable<SmartObjectFacade> smartObjectsFacade)
         {
-            if (options.Top != null && options.Skip != null)
+            if (options.Top != null)
             {
-                if (options.OrderBy == null)
-                {
-                    var key = options.DeclaredKey().FirstOrDefault().Name;
-                    smartObjectsFacade = smartObjectsFacade.OrderBy(s => s.Properties.FirstOrDefault(p => p.Name == key).Value);
-                }
-
                 return smartObjectsFacade.Take(options.Top.Value);
             }
 
