@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using SourceCode.Web.Api.Common.Extensions;
@@ -435,11 +436,10 @@ namespace SmartObjectService.Web.OData
                 var filterDbParameterName = GetUniqueDbParameterName(dbParameters, DbParamName);
                 whereClause.AppendFormat("@{0}", filterDbParameterName);
 
-                var filterKeyString = _filterKeyValue as string;
                 dbParameters.Add(new SqlParameter
                 {
                     ParameterName = filterDbParameterName,
-                    Value = !string.IsNullOrWhiteSpace(filterKeyString) ? EscapeLikeClauseWildcardCharacters(filterKeyString) : _filterKeyValue
+                    Value = _filterKeyValue
                 });
 
                 if (useAssociation)
@@ -505,8 +505,8 @@ namespace SmartObjectService.Web.OData
             var functionCallNode = binaryOperatorNode.Left as SingleValueFunctionCallNode ?? binaryOperatorNode.Right as SingleValueFunctionCallNode;
 
             // A text-matching function compared with = or != is written as a bare LIKE predicate.
-            // The comparison constant is dropped, and NOT is added only when that constant is
-            // false. Both operand orders are accepted.
+            // The comparison constant is dropped, and NOT is added when it is false with = or true
+            // with !=. Both operand orders are accepted.
             if (functionCallNode != null && ODataFunctionsThatUseSqlLikeOperator.Contains(functionCallNode.Name.ToUpper()))
             {
                 // Looking for only the false condition e.g. 560!=startswith(SomeProperty,'SomeValueToCheck')
@@ -514,7 +514,7 @@ namespace SmartObjectService.Web.OData
                 {
                     var constantNode = binaryOperatorNode.Right as ConstantNode ?? binaryOperatorNode.Left as ConstantNode;
 
-                    if (constantNode != null && constantNode.Value.Equals(false))
+                    if (constantNode != null && (constantNode.Value.Equals(false) != (@operator == "!=")))
                     {
                         whereClause.Append(" NOT ");
                     }
@@ -594,8 +594,11 @@ namespace SmartObjectService.Web.OData
 
             // HAVING values are written into the SQL as literals, not as parameters. String values
             // are quoted and embedded single quotes are doubled, so O'Neil becomes 'O''Neil'.
-            // Other values use ToString().
-            var valueString = constantNode.TypeReference is EdmStringTypeReference ? $" '{(constantNode.Value as string)?.Replace("'", "''")}' " : constantNode.Value.ToString();
+            // Dates, times and guids are quoted in an invariant form. Other values use ToString().
+            var valueString = constantNode.TypeReference is EdmStringTypeReference ? $" '{(constantNode.Value as string)?.Replace("'", "''")}' "
+                : constantNode.Value is DateTimeOffset dateTimeOffset ? $" '{dateTimeOffset.ToString("yyyy-MM-ddTHH:mm:ss.fffzzz", CultureInfo.InvariantCulture)}' "
+                : constantNode.Value is Date || constantNode.Value is TimeOfDay || constantNode.Value is TimeSpan || constantNode.Value is Guid ? string.Format(CultureInfo.InvariantCulture, " '{0}' ", constantNode.Value)
+                : constantNode.Value.ToString();
 
             _havingClause.Append('=').Append(valueString);
 
@@ -706,11 +709,15 @@ namespace SmartObjectService.Web.OData
                 return;
             }
 
-            // Escape the Like clause wildcards for string params
+            // Escape the Like clause wildcards for string params of a LIKE
             dbParameters.Add(new SqlParameter
             {
                 ParameterName = dbParamName,
-                Value = constantNode.TypeReference is EdmStringTypeReference ? EscapeLikeClauseWildcardCharacters(constantNode.Value as string) : constantNode.Value
+                Value = constantNode.TypeReference is EdmStringTypeReference &&
+                        (whereClause.ToString().EndsWith(" LIKE @" + dbParamName, StringComparison.Ordinal) ||
+                         whereClause.ToString().EndsWith(" LIKE '%'+@" + dbParamName, StringComparison.Ordinal))
+                    ? EscapeLikeClauseWildcardCharacters(constantNode.Value as string)
+                    : constantNode.Value
             });
         }
 
