@@ -185,5 +185,13 @@ namespace SourceCode.EnvironmentSettings.Tests
             Assert.Throws<ArgumentNullException>(() => manager.GetDefaultEnvironmentFieldByName(""));
             Assert.Equal(calls, _host.Calls.Count);
         }
+
+        [Fact]
+        public void AnEnvironmentOutsideATemplateHasNoDefaultField()
+        {
+            var environment = new EnvironmentInstance("Local", "");
+            Assert.Empty(environment.EnvironmentFields);
+            Assert.Null(environment.GetDefaultField(typeof(TextField)));
+        }
     }
 }
