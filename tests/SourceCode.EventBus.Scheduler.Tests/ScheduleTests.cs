@@ -51,9 +51,10 @@ namespace SourceCode.EventBus.Scheduler.Tests
             Assert.Equal(new DateTime(2099, 1, 19, 8, 0, 0), weekly.GetNextExecutionDate());
         }
 
-        private static DateTime Monthly(int dayX, WeekX weekX, DayType dayType)
+        private static DateTime Monthly(int dayX, WeekX weekX, DayType dayType, DateTime? start = null, DateTime? lastRun = null)
         {
-            var schedule = Create(RecurrenceType.Monthly, new DateTime(2099, 1, 10));
+            var schedule = Create(RecurrenceType.Monthly, start ?? new DateTime(2099, 1, 10));
+            schedule.LastRunDate = lastRun ?? DateTime.MinValue;
             schedule.RecurrencePatternMonthly.DayX = dayX;
             schedule.RecurrencePatternMonthly.WeekX = (int)weekX;
             schedule.RecurrencePatternMonthly.DayType = (int)dayType;
@@ -80,6 +81,21 @@ namespace SourceCode.EventBus.Scheduler.Tests
             Assert.Equal(new DateTime(2099, 3, 15, 6, 0, 0), yearly.GetNextExecutionDate());
             yearly.LastRunDate = new DateTime(2099, 3, 15, 6, 0, 1);
             Assert.Equal(new DateTime(2100, 3, 15, 6, 0, 0), yearly.GetNextExecutionDate());
+        }
+
+        [Fact]
+        public void DayThirtyOneFallsInShortMonthsWithoutFailing()
+        {
+            // Monthly on the 31st: from an April start, and after a run on 28 February.
+            Assert.Equal(new DateTime(2099, 4, 30, 7, 15, 0), Monthly(31, 0, 0, new DateTime(2099, 4, 10)));
+            Assert.Equal(new DateTime(2099, 3, 31, 7, 15, 0), Monthly(31, 0, 0, new DateTime(2099, 1, 10), new DateTime(2099, 2, 28, 7, 15, 1)));
+
+            // Yearly on 31 January, first worked out from an April start.
+            var yearly = Create(RecurrenceType.Yearly, new DateTime(2099, 4, 10));
+            yearly.RecurrencePatternYearly.EveryXMonth = 1;
+            yearly.RecurrencePatternYearly.DayX = 31;
+            yearly.RecurrencePatternYearly.StartTime = new Time(6, 0);
+            Assert.Equal(new DateTime(2100, 1, 31, 6, 0, 0), yearly.GetNextExecutionDate());
         }
 
         [Fact]
