@@ -31,6 +31,17 @@ namespace SourceCode.Install.Tests
         }
 
         [Fact]
+        public void AnUnreadableMachineBlockIsNotOverwritten()
+        {
+            using (var scratch = new Scratch())
+            {
+                Assert.ThrowsAny<System.Exception>(() => DatabaseVariableHelper.UpdateHostserverDb("[PRIMARY_WORKSPACE]", "x", NoServer));
+
+                Assert.DoesNotContain(scratch.Logger.LogList, l => l.Contains("UPDATE [Configuration]"));
+            }
+        }
+
+        [Fact]
         public void TransactionalScriptKeepsASnapshotBesideTheLogAndFails()
         {
             using (var scratch = new Scratch())
