@@ -88,6 +88,18 @@ namespace SourceCode.SetupManager.Tests
             Assert.Equal("XmlUpdates", TaskLoader.PrepName("xml-updates"));
         }
 
+        [Fact]
+        public void ATaskThatDependsOnlyOnASkippedTaskIsPlacedOnTheFirstLevel()
+        {
+            WriteTasks("<information id=\"after\" dep=\"skipped\" />");
+            var tree = new DependencyTree();
+            tree.Add(new TaskLoader().Load());
+            tree.SkipDependancy("skipped");
+            tree.Resolve();
+
+            Assert.Equal("after", tree.Single().Single().Identifier);
+        }
+
         private class RecordingView : ITaskView
         {
             public readonly List<Task> Added = new List<Task>();
