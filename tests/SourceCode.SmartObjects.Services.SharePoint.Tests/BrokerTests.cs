@@ -107,6 +107,16 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Tests
     
 
         /// <summary>
+        /// A list's own content type id extends its parent's, so it is named after the longest
+        /// known prefix: a task, not an item.
+        /// </summary>
+        [Fact]
+        public void AContentTypeId_IsNamedAfterItsLongestKnownPrefix()
+        {
+            Assert.Equal("Task", RuntimeHelper.GetContentTypeNameFromStringId("0x010800A1B2C3D4E5F60718293A4B5C6D7E8F90"));
+        }
+
+        /// <summary>
         /// Describing the site's lists reads the web, its lists and their fields in one REST
         /// request, then the inclusion rules from the host server database, which is not here:
         /// the describe stops there with no objects.
