@@ -80,6 +80,7 @@ namespace SourceCode.SmartObjects.VisualStudio.Tests
             Assert.Equal(new object[] { "so", null, "Customer.GetList", "Name" },
                 resolver.ExpandIdentifier("TableColumn", new object[] { "Customer.GetList", "Name" }));
             Assert.Throws<InvalidOperationException>(() => resolver.ExpandIdentifier("TableColumn", new object[] { "a", "b", "c", "d", "e" }));
+            Assert.Equal(new object[] { "so", null, "Customer" }, resolver.ExpandIdentifier("Table", new object[] { "Customer" }));
         }
 
         [Fact]
