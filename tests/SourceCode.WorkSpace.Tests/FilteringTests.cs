@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Linq;
 using ReportFunctions;
+using SourceCode.Security.UserRoleManager.Management;
 using SourceCode.WorkSpace.Web.BOL;
 using SourceCode.WorkSpace.Web.Filtering;
 using Xunit;
@@ -23,6 +25,20 @@ namespace SourceCode.WorkSpace.Tests
             Assert.Equal("ErrorLog_Folio", folio.ResourceName);
             Assert.Contains(folio.Operators, op => op.Name == "Not Like");
             Assert.Same(ErrorLogAccess.WorkspaceTable, ErrorLogAccess.WorkspaceTable);
+        }
+
+        [Fact]
+        public void EachRoleListKeepsItsOwnRows()
+        {
+            Role first = new Role("a"), second = new Role("b");
+            first.RoleItems.Add(new UserItem("u1"));
+            second.RoleItems.Add(new UserItem("u2"));
+
+            DataTable firstRows = new UserRoleAccess(first, "User", "", "", "Group").GetDataTable();
+            DataTable secondRows = new UserRoleAccess(second, "User", "", "", "Group").GetDataTable();
+
+            Assert.Equal("u1", Assert.Single(firstRows.Rows.Cast<DataRow>())["userName"]);
+            Assert.Equal("u2", Assert.Single(secondRows.Rows.Cast<DataRow>())["userName"]);
         }
 
         [Fact]
