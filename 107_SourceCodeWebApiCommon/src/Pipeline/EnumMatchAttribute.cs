@@ -25,7 +25,8 @@ namespace SourceCode.Web.Api.Common.Pipeline
 		{
 			// Query keys are upper-cased before lookup so "Status", "status" and "STATUS" all
 			// match; when a key repeats, the first occurrence is used.
-			if (!actionContext.Request.GetQueryNameValuePairs().GroupBy(x => x.Key.ToUpper()).ToDictionary(g => g.Key, g => g.First().Value).TryGetValue(Descriptor.ParameterName.ToUpper(), out string value))
+			var pair = actionContext.Request.GetQueryNameValuePairs().FirstOrDefault(x => x.Key.ToUpper() == Descriptor.ParameterName.ToUpper());
+			if (pair.Key == null)
 			{
 				// An absent parameter falls back to the descriptor's default value and adds no
 				// model error.
@@ -38,7 +39,7 @@ namespace SourceCode.Web.Api.Common.Pipeline
 					object enumValue;
 					// Enum.Parse with ignoreCase also accepts numeric strings, so "1" binds even
 					// when no member is named that.
-					enumValue = Enum.Parse(Descriptor.ParameterType, value, true);
+					enumValue = Enum.Parse(Descriptor.ParameterType, pair.Value, true);
 					actionContext.ActionArguments[Descriptor.ParameterName] = enumValue;
 				}
 				catch (Exception)
