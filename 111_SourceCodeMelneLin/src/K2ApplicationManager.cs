@@ -392,13 +392,13 @@ namespace SourceCode.MelneLin
         #region Delete Folder
         // The selected node's text is compared against folder names, so a folder is deleted only
         // when its name equals that text and the node is a folder.
-        if (SolutionExplorer.TreeView1.SelectedNode != null)
+        if (SolutionExplorer.TreeView1.SelectedNode != null && SolutionExplorer.TreeView1.SelectedNode.Tag is ProjectFolder)
         {
           string Folder = SolutionExplorer.TreeView1.SelectedNode.Text;
           I = 0;
           foreach (ProjectFolder ProjectFolder in this.K2Environment.ActiveProject.Folders)
           {            
-            if (ProjectFolder.Name == Folder && SolutionExplorer.TreeView1.SelectedNode.Tag is ProjectFolder)
+            if (ProjectFolder.Name == Folder)
             {              
               if (this.K2Environment.ActiveProject.Folders[I].Files.Count > 0)
               {
