@@ -31,7 +31,6 @@ namespace SourceCode.Management.Controls
 		private TimeSpan _totalDuration;
 		private bool _modelLoaded;
 		private Action _synchroniseDeployment;
-		private IAsyncResult _asyncResult;
         private DateTime deployedTime = DateTime.Now;
 
         public DeploySummary()
@@ -485,7 +484,7 @@ namespace SourceCode.Management.Controls
 			// which is why SetUIState marshals itself.
 			_session.BeginDeploy();
 			_synchroniseDeployment = SyncDeployment;
-			_synchroniseDeployment.BeginInvoke(ar => { _asyncResult = ar; EndDeployment(); }, null);
+			_synchroniseDeployment.BeginInvoke(EndDeployment, null);
 		}
 
 		private void SyncDeployment()
@@ -493,15 +492,14 @@ namespace SourceCode.Management.Controls
 			_session.SynchroniseDeployment();
 		}
 
-		private void EndDeployment()
+		private void EndDeployment(IAsyncResult asyncResult)
 		{
 			try
 			{
 				// This runs in the completion callback of the delegate. Any exception is shown and
 				// the page is set to the failed state. The subscription is always released
 				// afterwards.
-				_synchroniseDeployment.EndInvoke(_asyncResult);
-				_asyncResult = null;
+				_synchroniseDeployment.EndInvoke(asyncResult);
 				_session.EndDeploy();
 			}
 			catch (Exception ex)
