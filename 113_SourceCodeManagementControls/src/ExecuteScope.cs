@@ -143,16 +143,8 @@ namespace SourceCode.Management.Controls
       var returnValue = visit(item);
       lock(_visited)
       {
-        Dictionary<RuntimeTypeHandle, object> mapping;
-
-        if(!_visited.TryGetValue(item, out mapping))
-        {
-          _visited.Add(item, mapping = new Dictionary<RuntimeTypeHandle, object>());
-        }
-
-        // Remove the prior value, if one exists
-        mapping.Remove(typeHandle);
-        mapping.Add(typeHandle, returnValue);
+        // The first lock added this item's mapping with a placeholder; the result replaces it.
+        _visited[item][typeHandle] = returnValue;
       }
 
       return (TValue)returnValue;
