@@ -375,11 +375,7 @@ namespace SourceCode.Workflow.Runtime.Worklist
 					// eta set and eth clear. Once it is denied, later rows never allow it again.
 					if (ewa != null)
 					{
-						if ((eta && !eth) && !ewa.m_Denied)
-						{
-							ewa.m_Denied = false;
-						}
-						else
+						if (!(eta && !eth))
 						{
 							ewa.m_Denied = true;
 						}
@@ -1439,13 +1435,12 @@ namespace SourceCode.Workflow.Runtime.Worklist
 
 					// A comma is added only after text has been written. An empty first entry
 					// therefore never causes a leading comma.
-					if ((i > 0) && ((*groupnames).Length > 0) && !string.IsNullOrEmpty(group))
-					{
-						(*groupnames).Append(',');
-					}
-
 					if (!string.IsNullOrEmpty(group))
 					{
+						if ((i > 0) && ((*groupnames).Length > 0))
+						{
+							(*groupnames).Append(',');
+						}
 						(*groupnames).Append('N');
 						(*groupnames).Append('\'');
 						(*groupnames).Append(group.Replace("'", "''"));
