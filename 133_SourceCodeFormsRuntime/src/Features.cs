@@ -96,8 +96,6 @@ namespace SourceCode.Forms.Runtime
 
 						if (_configurationManager.GetFeatureStatus(DesignerTranslationsFeature))
 							features.Add(DesignerTranslationsFeature);
-						if (_configurationManager.GetFeatureStatus(DesignerTranslationsFeature))
-							features.Add(DesignerTranslationsFeature);
 
 						_enabledFeatures = features;
 						_featuresloaded = true;
