@@ -85,12 +85,6 @@ public partial class Worklist : BaseForm
                 CurrentConfiguration.K2Server = System.Configuration.ConfigurationManager.AppSettings["K2WorklistServer"].ToString();
             }
 
-            if ((object)System.Configuration.ConfigurationManager.AppSettings["WebServiceServerURL"] != null && CurrentConfiguration.WebServiceServerURL != System.Configuration.ConfigurationManager.AppSettings["WebServiceServerURL"].ToString())
-            {
-                bUpdateWorklist = true;
-                CurrentConfiguration.WebServiceServerURL = System.Configuration.ConfigurationManager.AppSettings["WebServiceServerURL"].ToString();
-            }
-
             if ((object)System.Configuration.ConfigurationManager.AppSettings["WebServiceServerURL"] != null)
             {
                 if (CurrentConfiguration.WebServiceServerURL != System.Configuration.ConfigurationManager.AppSettings["WebServiceServerURL"].ToString())

@@ -97,13 +97,6 @@ public class UserPreferences : IDisposable
                     CurrentConfiguration.K2Server = ConfigurationManager.AppSettings["K2WorklistServer"].ToString();
                 }
 
-            //Validate the configuration values with the K2Config file
-                if (ConfigurationManager.AppSettings["WebServiceServerURL"] != null && CurrentConfiguration.WebServiceServerURL != ConfigurationManager.AppSettings["WebServiceServerURL"].ToString())
-                {
-                    blnAppSettingsChanged = true;
-                    CurrentConfiguration.WebServiceServerURL = ConfigurationManager.AppSettings["WebServiceServerURL"].ToString();
-                }
-
             if (ConfigurationManager.AppSettings["WebServiceServerURL"] != null)
             {
                 if (CurrentConfiguration.WebServiceServerURL != ConfigurationManager.AppSettings["WebServiceServerURL"].ToString())
