@@ -297,7 +297,7 @@ public partial class Management_Plugins_K2Server_Pages_PageAJAX : System.Web.UI.
                     d.WorkDate = new DateTime(specialDate.Year, specialDate.Month, specialDate.Day, specialTime.Hours, specialTime.Minutes, 0);
                     d.IsNonWorkDate = false;
                     
-                    d.TimeOfDay = TimeSpan.Parse(time);
+                    d.TimeOfDay = specialTime;
                     durat = durat.Trim().TrimStart(' ').TrimEnd(' ').ToString();
                     
                     // An end of "24:00" means end of day. It is mapped to "00:00" so the branch
