@@ -521,17 +521,7 @@ public partial class ReportDesigner_ReportWizard_AjaxCall : System.Web.UI.Page
                     for (_i = 0; _i < foundRows.Length; _i++)
                     {
                         Guid g = new Guid(foundRows[_i].ItemArray[3].ToString());
-                        bool _skip = false;
-                        foreach (Guid guid in guids)
-                        {
-                            string _methodName = foundRows[_i].ItemArray[4].ToString();
-                            if (guid == g && !string.IsNullOrEmpty(_methodName))
-                            {
-                                _skip = true;
-                                break;
-                            }
-                        }
-                        if (_skip)
+                        if (guids.Count > 0 && !string.IsNullOrEmpty(foundRows[_i].ItemArray[4].ToString()) && guids.Contains(g))
                         {
                             continue;
                         }
