@@ -108,21 +108,7 @@ namespace SourceCode.WorkSpace.Web.BOL
 
         public DataTable GetDataTable()
         {
-            DataTable dt = null;
-
-            // The cached DataTable is one instance shared by every caller and only holds the
-            // schema; each call fills its own empty copy of it.
-            if (GlobalCache.Get("UserRoleDataTable") == null)
-            {
-                dt = GenerateUserRoleDataTable();
-
-                GlobalCache.SetSlidingExpiration("UserRoleDataTable", dt, new TimeSpan(23, 23, 23));
-            }
-            else
-            {
-                dt = (DataTable)GlobalCache.Get("UserRoleDataTable");
-            }
-            dt = dt.Clone();
+            DataTable dt = GenerateUserRoleDataTable();
 
             if (rItems == null) return dt;
 
