@@ -29,7 +29,6 @@ namespace SourceCode.SetupManager.UI.Panels.LanguagePack
             var lastPanel = new LastPanel();
             var hasError = false;
             var packageOperation = string.Empty;
-            var validinputs = true;
             
             Log.Write("Start LanguagePack Silent install");
             Console.WriteLine("Start LanguagePack Silent install");
@@ -79,7 +78,7 @@ namespace SourceCode.SetupManager.UI.Panels.LanguagePack
                                 // This is reset for every component, so the uninstall prompt
                                 // appears once per component, not once per package.
                                 var userConfirmed = true;
-                                validinputs = true;
+                                var validinputs = true;
 
                                 switch (packageOperation)
                                 {

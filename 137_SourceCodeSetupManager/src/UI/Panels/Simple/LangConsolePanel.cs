@@ -30,7 +30,6 @@ namespace SourceCode.SetupManager.UI.Panels.Simple
             var lastPanel = new LastPanel();
             bool alreadyCommitted = false;
             var cmdOption = string.Empty;
-            bool continous = true;
 
             
 
@@ -92,7 +91,7 @@ namespace SourceCode.SetupManager.UI.Panels.Simple
                                 // Reset for each component, so the confirmation is asked once per
                                 // component, not once per package.
                                 var prompt = true;
-                                continous = true;
+                                bool continous = true;
                                 switch (cmdOption)
                                 {
                                     case "r:":
