@@ -127,7 +127,7 @@ namespace SourceCode.SetupManager.UI.Panels.LanguagePack
 						{
 							// Component nodes are looked up by DisplayName with underscores
 							// replaced, the same key ActivatePanel gave them.
-							var cNode = this.ComponentsTree.Nodes.Find(p.Name.Replace("_", " "), true)[0].Nodes.Find(comp.DisplayName.Replace("_", " "), true)[0];
+							var cNode = pNode.Nodes.Find(comp.DisplayName.Replace("_", " "), true)[0];
 							this.ComponentsTree.Invoke(new SetVisibleDelegate(this.EnsureNodeVisibility), cNode);
 							componentsExecuted++;
 							this.ComponentsTree.Invoke(new SetImageIndexDelegate(SetImageIndex), cNode, 2);
