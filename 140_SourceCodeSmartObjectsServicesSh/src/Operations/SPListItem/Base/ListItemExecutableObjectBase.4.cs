@@ -555,33 +555,33 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Base
                         prop.MetaData.ServiceProperties["isrelationship"].ToString().ToLower(CultureInfo.InvariantCulture));
             }
 
-            if (isPropertyRelationship)
+            foreach (var rf in runtimeField.AssociatedRuntimeFields)
             {
-                foreach (var rf in runtimeField.AssociatedRuntimeFields)
+                foreach (var assRuntimeField in rf.AssociatedRuntimeFields)
                 {
-                    foreach (var assRuntimeField in rf.AssociatedRuntimeFields)
+                    if (assRuntimeField.EntityPropertyName.Equals("Id"))
                     {
-                        if (assRuntimeField.EntityPropertyName.Equals("Id"))
-                        {
-                            //Add ID
-                            propID.Append(assRuntimeField.Value);
-                            propID.Append(";");
-                        }
-                        else if (assRuntimeField.EntityPropertyName.Equals("Title"))
-                        {
-                            //Add VALUE
-                            propValue.Append(assRuntimeField.Value);
-                            propValue.Append(";");
-                        }
-                        else if (assRuntimeField.EntityPropertyName.Equals(entityPropertyName, StringComparison.OrdinalIgnoreCase))
-                        {
-                            // The key values are collected but not written to the row here.
-                            propableKey.Append(assRuntimeField.Value);
-                            propableKey.Append(";");
-                        }
+                        //Add ID
+                        propID.Append(assRuntimeField.Value);
+                        propID.Append(";");
+                    }
+                    else if (assRuntimeField.EntityPropertyName.Equals("Title"))
+                    {
+                        //Add VALUE
+                        propValue.Append(assRuntimeField.Value);
+                        propValue.Append(";");
+                    }
+                    else if (assRuntimeField.EntityPropertyName.Equals(entityPropertyName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        // The key values are collected but not written to the row here.
+                        propableKey.Append(assRuntimeField.Value);
+                        propableKey.Append(";");
                     }
                 }
+            }
 
+            if (isPropertyRelationship)
+            {
                 //remove the last semi-colon
                 var propidb = propID.ToString();
                 propidb = propidb.Length > 0 ? propidb.Substring(0, propidb.Length - 1) : "";
@@ -599,19 +599,6 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Base
             }
             else
             {
-                foreach (var rf in runtimeField.AssociatedRuntimeFields)
-                {
-                    foreach (var assRuntimeField in rf.AssociatedRuntimeFields)
-                    {
-                        if (assRuntimeField.EntityPropertyName.Equals("Title"))
-                        {
-                            //Add VALUE
-                            propValue.Append(assRuntimeField.Value);
-                            propValue.Append(";");
-                        }
-                    }
-                }
-
                 //remove the last semi-colon
                 var propvaluetemp = propValue.ToString();
                 propvaluetemp = propvaluetemp.Length > 0 ? propvaluetemp.Substring(0, propvaluetemp.Length - 1) : "";
