@@ -57,7 +57,7 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPListItem.Buil
                     // handled the first time.
                     Property fspField = FieldServiceProperties.FirstOrDefault(prop => prop.Name.Equals(field.GetProperty<string>(SharePointField.InternalName), StringComparison.OrdinalIgnoreCase));
 
-                    if (fspField != null && !serviceObject.Properties.Any(p => ReferenceEquals(p, fspField)))
+                    if (fspField != null && serviceObject.Properties.IndexOf(fspField) < 0)
                     {
                         // Default content type: the display name gets a numeric suffix until it is
                         // unique among properties already on the object.
