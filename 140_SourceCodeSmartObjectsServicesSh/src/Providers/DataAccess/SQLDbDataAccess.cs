@@ -194,14 +194,12 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.DataAccess
         /// <returns></returns>
         public IDataReader QueryReader(string sqlString)
         {
-            bool shared = false;
+            bool shared = _sqlConnection != null && _sqlConnection.State == ConnectionState.Open;
             try
             {
-                OpenConnection();
-                shared = _openCount > 1;
-                if (shared)
+                if (!shared)
                 {
-                    CloseConnection();
+                    OpenConnection();
                 }
                 SqlCommand sqlCommand = new SqlCommand(sqlString, _sqlConnection);
                 // The connection stays open after return. Unless it is shared, the reader owns it:
