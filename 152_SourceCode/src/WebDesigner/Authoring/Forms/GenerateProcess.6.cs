@@ -27,8 +27,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
 			{
 				foreach (SourceCode.Forms.Authoring.Eventing.Event formEvent in state.Events)
 				{
-					var eventIds = ruleIds.Where((entry) => { return entry.Key == formEvent.Guid; }).Select((entry) => { return entry.Key; });
-					if (eventIds != null && !eventIds.Contains(formEvent.Guid))
+					if (!ruleIds.ContainsKey(formEvent.Guid))
 						ruleIds.Add(formEvent.Guid, formEvent.DefinitionGuid);
 				}
 			}
@@ -47,8 +46,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
 				{
 					foreach (SourceCode.Forms.Authoring.AreaItem item in area.Items)
 					{
-						var areaItemIds = viewIds.Where((entry) => { return entry.Key == item.Guid; }).Select((entry) => { return entry.Key; });
-						if (areaItemIds != null && !areaItemIds.Contains(item.Guid))
+						if (!viewIds.ContainsKey(item.Guid))
 							viewIds.Add(item.Guid, item.ViewGuid);
 					}
 				}
