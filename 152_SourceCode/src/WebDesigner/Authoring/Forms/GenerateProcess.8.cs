@@ -577,12 +577,12 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                                 }
                         }
 
-                        // This query starts from setDestNode itself, so each SmartObject
-                        // destination is handled once, on its own pass of the loop.
-                        // SmartObject nodes fall through the switch without a match, so this loop
+                        // Each SmartObject destination is handled here, on its own pass of the loop.
+                        // SmartObject nodes fall through the switch without a match, so this block
                         // is the only place they are handled.
-                        foreach (XmlNode soNode in setDestNode.SelectNodes("self::Destination[(@type='SmartObject')]"))
+                        if (setDestNode.Attributes["type"].Value == "SmartObject")
                         {
+                            XmlNode soNode = setDestNode;
                             Destination soDest = new Destination();
                             string soName = "";
                             string soDisplayName = "";
