@@ -372,17 +372,14 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Content
             // Collects the fields of the chosen content type so each field of the list's content
             // types can be checked against them by internal name.
             var contentTypeFields = new List<Field>();
-            foreach (var contentType in new[] { _contentType })
+            for (int index = 0; index < _contentType.Fields.Count - 1; index++)
             {
-                for (int index = 0; index < contentType.Fields.Count - 1; index++)
+                try
                 {
-                    try
-                    {
-                        contentTypeFields.Add(contentType.Fields[index]);
-                    }
-                    catch (InvalidCastException)
-                    {
-                    }
+                    contentTypeFields.Add(_contentType.Fields[index]);
+                }
+                catch (InvalidCastException)
+                {
                 }
             }
 
