@@ -140,18 +140,11 @@ namespace SourceCode.Configuration.Checklist.Controller
 
         private void Add(Task t, int index)
         {
-            List<Task> level = null;
-            if (index >= _tasks.Count)
-            {
-                level = new List<Task>();
-                // Index can lie past the end, such as level 1 when only skipped dependencies
-                // exist; missing earlier levels are added empty first.
-                while (_tasks.Count < index)
-                    _tasks.Add(new List<Task>());
-                _tasks.Insert(index, level);
-            }
-            else
-                level = _tasks[index];
+            // Index can lie past the end, such as level 1 when only skipped dependencies
+            // exist; missing levels are added empty first.
+            while (_tasks.Count <= index)
+                _tasks.Add(new List<Task>());
+            List<Task> level = _tasks[index];
             level.Add(t);
             // Duplicate identifiers throw here, since the dictionary key must be unique.
             _positions.Add(t.Identifier, level);
