@@ -23,18 +23,23 @@ namespace SourceCode.Services.Web.Tests
         [Fact]
         public void AContainsFilterLooksForTheTextInTheProperty()
         {
-            var builder = new ODataConventionModelBuilder();
-            builder.EntitySet<Item>("Items");
-            var config = new HttpConfiguration();
-            config.EnableDependencyInjection();
-            var request = new HttpRequestMessage(HttpMethod.Get, "http://localhost/Items?$filter=contains(Name,'ab')");
-            request.SetConfiguration(config);
-            var options = new ODataQueryOptions(new ODataQueryContext(builder.GetEdmModel(), typeof(Item), new ODataPath()), request);
+            var options = Filter("contains(Name,'ab')");
 
             var filter = (Contains)((ClientServerExecutionFilter)new SmartObjectFilterMapper(options).GetFilter()).Filter;
 
             Assert.Equal("Name", Assert.IsType<PropertyExpression>(filter.Left).Name);
             Assert.IsType<ValueExpression>(filter.Right);
+        }
+
+        internal static ODataQueryOptions Filter(string filter)
+        {
+            var builder = new ODataConventionModelBuilder();
+            builder.EntitySet<Item>("Items");
+            var config = new HttpConfiguration();
+            config.EnableDependencyInjection();
+            var request = new HttpRequestMessage(HttpMethod.Get, "http://localhost/Items?$filter=" + filter);
+            request.SetConfiguration(config);
+            return new ODataQueryOptions(new ODataQueryContext(builder.GetEdmModel(), typeof(Item), new ODataPath()), request);
         }
     }
 }
