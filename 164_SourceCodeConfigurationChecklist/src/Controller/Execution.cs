@@ -223,21 +223,34 @@ namespace SourceCode.Configuration.Checklist.Controller
         #endregion
 
         /// <summary>
-        /// Records the result before signalling, so waiters in later levels see it. EndInvoke
-        /// rethrows any exception from the action on this callback.
+        /// Records the result before signalling, so waiters in later levels see it. An exception
+        /// from the action, rethrown by EndInvoke, becomes the task's ExceptionResult on this callback.
         /// </summary>
         private void ChildWorkerFinished(IAsyncResult result)
         {
             var state = (ExecutionInfo)result.AsyncState;
-            state.ExecuteAction.EndInvoke(result);
-            lock (_runningTasks)
+            try
             {
-                if (_runningTasks.ContainsKey(state.Task.Identifier))
-                    _runningTasks[state.Task.Identifier] = state.Task.Result;
-                else
-                    _runningTasks.Add(state.Task.Identifier, state.Task.Result);
+                state.ExecuteAction.EndInvoke(result);
             }
-            ((ManualResetEvent)state.Handle).Set();
+            catch (Exception ex)
+            {
+                new ExceptionResult(state.Task, ex);
+            }
+            try
+            {
+                lock (_runningTasks)
+                {
+                    if (_runningTasks.ContainsKey(state.Task.Identifier))
+                        _runningTasks[state.Task.Identifier] = state.Task.Result;
+                    else
+                        _runningTasks.Add(state.Task.Identifier, state.Task.Result);
+                }
+            }
+            finally
+            {
+                ((ManualResetEvent)state.Handle).Set();
+            }
         }
         Task _selectedTask;
     }
