@@ -79,7 +79,7 @@ namespace SourceCode.Configuration.Checklist
         /// </summary>
         public static void RunScriptAsync(string scriptfile, params CommandParameter[] commandParemeters)
         {
-            using (PowerShell PowerShellInstance = PowerShell.Create())
+            PowerShell PowerShellInstance = PowerShell.Create();
             {
                 RunspaceInvoke scriptInvoker = new RunspaceInvoke(PowerShellInstance.Runspace);
 
@@ -105,6 +105,11 @@ namespace SourceCode.Configuration.Checklist
 
         private static void ps_InvocationStateChanged(object sender, PSInvocationStateChangedEventArgs e)
         {
+            PSInvocationState state = e.InvocationStateInfo.State;
+            if (state == PSInvocationState.Completed || state == PSInvocationState.Failed || state == PSInvocationState.Stopped)
+            {
+                ((PowerShell)sender).Dispose();
+            }
         }
 
         /// <summary>
