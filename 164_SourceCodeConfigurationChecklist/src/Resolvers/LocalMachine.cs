@@ -1,4 +1,5 @@
 using System;
+using System.Net.NetworkInformation;
 
 namespace SourceCode.Configuration.Checklist.Resolvers
 {
@@ -10,11 +11,12 @@ namespace SourceCode.Configuration.Checklist.Resolvers
 		#region Properties and Accessors
 		protected override string GetValue()
 		{
-			// "fqn" gives MACHINE.DOMAIN using the current user's domain. Any other argument gives
+			// "fqn" gives MACHINE.DOMAIN using the machine's DNS domain. Any other argument gives
 			// the bare machine name.
 			if(base.GetValue() == "fqn")
 			{
-				return Environment.MachineName + "." + Environment.UserDomainName;
+				string domain = IPGlobalProperties.GetIPGlobalProperties().DomainName;
+				return domain.Length > 0 ? Environment.MachineName + "." + domain : Environment.MachineName;
 			}
 			return Environment.MachineName;
 		}
