@@ -25,7 +25,7 @@ namespace SourceCode.Configuration.Checklist.Resolvers
             {//we are running 64 bit OS
                 if (Platform == "32")
                 {//we want the 32 bit directory
-                    return "%PROGRAMW6432%";
+                    return "%PROGRAMFILES(X86)%";
                 }
                 else
                 {//we want the 64 bit directory, which automatically maps to "Program Files"
