@@ -93,6 +93,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
             var poolUser = string.Empty;
             // Only the error from this run should be shown, so the message is cleared first.
             _errorMessage = string.Empty;
+            _appPoolDetected = true;
 
             SecurityIdentifier sidAccount;
             try
