@@ -21,8 +21,8 @@ namespace SourceCode.Configuration.Checklist.Tasks
     {
 
         /// <summary>
-        /// These flags start true and are cleared only on failure paths, and the same task instance
-        /// runs every validation.
+        /// _appPoolDetected is set again on each validation; _appExists is read from IIS whenever a
+        /// pool is found.
         /// </summary>
         protected bool _appExists = true;
         protected bool _appPoolDetected = true;
@@ -40,6 +40,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
         {
             SC_Trace.WriteIndent("Start ApplicationPoolPipelineMode Validate");
             _errorMessage = string.Empty;
+            _appPoolDetected = true;
             SC_Trace.Write("Get appPool via web functions.");
             var wf = new WebFunctions();
             _applicationPool = GetSiteAppPool(wf);
