@@ -213,12 +213,12 @@ namespace SourceCode.Configuration.Checklist.Tasks
 				}
 				else
 				{
-					// Users who fail the membership check see the success text even when the check
-					// failed.
+					// Users who fail the membership check see the failure with the privilege message
+					// and no repair option.
 					if (!userIsDomainAdmin())
 					{
-						view.CreateText(Resources.Line1Pass).ForeColor = System.Drawing.Color.Green;
-						view.CreateText(string.Format(task._successMessage.ToString(), task._spn, sidString));
+						view.CreateText(Resources.Line1Fail).ForeColor = System.Drawing.Color.Red;
+						view.CreateText(string.Format(task._failureMessagePrivalage.ToString(), task._spn, sidString));
 					}
 					else
 					{
