@@ -178,8 +178,8 @@ namespace SourceCode.Configuration.Checklist.Tasks
 
         /// <summary>
         /// Starts the helper with URL, organisation, connection string and command as
-        /// space-separated arguments and returns true when it exits with code 0. A value containing
-        /// a space would split into extra arguments.
+        /// space-separated arguments and returns true when it exits with code 0. The values are
+        /// quoted, so a value containing a space stays one argument.
         /// </summary>
         private static bool RunServiceRegister(string command)
         {
@@ -189,7 +189,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
                 RedirectStandardOutput = true,
                 CreateNoWindow = true,
                 WindowStyle = ProcessWindowStyle.Hidden,
-                Arguments = $"{_crmUrl} {_crmOrganization} {_hostConnectionString} {command}",
+                Arguments = $"\"{_crmUrl}\" \"{_crmOrganization}\" \"{_hostConnectionString}\" {command}",
             };
 
             SC_Trace.Write("Instance arguments: {0}", startInfo.Arguments);
