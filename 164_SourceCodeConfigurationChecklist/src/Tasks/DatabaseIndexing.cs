@@ -254,6 +254,11 @@ namespace SourceCode.Configuration.Checklist.Tasks
 								}
 							}
 						}
+
+						if (_agentError)
+						{
+							ServiceControl(true);
+						}
 					}
 				}
 				else
