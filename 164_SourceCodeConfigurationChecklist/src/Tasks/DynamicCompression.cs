@@ -160,16 +160,10 @@ namespace SourceCode.Configuration.Checklist.Tasks
 			{
 				query = "Enable-WindowsOptionalFeature " + FeatureName + " -Online";
 			}
-			// On servers this overwrites the Add-WindowsFeature query with a Get query.
-			if (osInfo.OSProductType != OSProductType.Workstation)
-			{
-				FeatureName = "Web-Dyn-Compression";
-				query = "Get-WindowsOptionalFeature " + FeatureName;
-			}
 
-			PowerShellUtilWrapper.ExecuteCommand(query);
-			// Success is reported no matter what the command returned.
-			new MyResult(this, true);
+			var succeeded = PowerShellUtilWrapper.ExecuteCommand(query);
+			// Success is reported from what the command returned.
+			new MyResult(this, succeeded);
 			SC_Trace.Write("Install complete");
 		}
 
