@@ -1,6 +1,7 @@
 using SourceCode.Configuration.Checklist.Model;
 using System;
 using System.Xml;
+using System.Security.Principal;
 using SourceCode.Configuration.Checklist.Resolvers;
 using SourceCode.Configuration.Checklist.View;
 using SourceCode.Configuration.Checklist.Properties;
@@ -8,7 +9,7 @@ using SourceCode.Configuration.Checklist.Properties;
 namespace SourceCode.Configuration.Checklist.Tasks
 {
 	/// <summary>
-	/// Reports whether a named group exists, as decided while the element is loaded.
+	/// Reports whether a named group exists, as checked on each validation.
 	/// </summary>
 	public class GroupExists : Task
 	{
@@ -31,8 +32,16 @@ namespace SourceCode.Configuration.Checklist.Tasks
 
 		protected override void OnValidate()
 		{
-			// _groupExists is never set to true in this class, so this result is only a pass if
-			// Task sets it.
+			// The group exists when its name, or the account its SID names, resolves to a SID.
+			try
+			{
+				new NTAccount(AccountControl.FriendlyName(_groupName)).Translate(typeof(SecurityIdentifier));
+				_groupExists = true;
+			}
+			catch(SystemException)
+			{
+				_groupExists = false;
+			}
 			new MyResult(this, _groupExists);
 		}
 
