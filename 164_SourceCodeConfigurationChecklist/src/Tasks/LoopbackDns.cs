@@ -26,7 +26,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
 			SC_Trace.WriteIndent("Start LoopbackDns Validate");
 			//1.	Open RegEdit.exe
 			//2.	Navigate to the following key :   HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Lsa\MSV1_0
-			//3.	If the subkey:  BackConnectionHostNames does NOT exist, create it.
+			//3.	If the value:  BackConnectionHostNames does NOT exist, create it.
 
 			try
 			{
@@ -35,7 +35,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
 				{
 					// A missing key makes OpenSubKey return null; the exception is caught below
 					// and the check counts as false.
-					result = result | Contains(a.GetSubKeyNames(), @"BackConnectionHostNames");
+					result = result | Contains(a.GetValueNames(), @"BackConnectionHostNames");
 					SC_Trace.Write(@"Check if registry key '{0}' contains sub key 'BackConnectionHostNames'. Result: '{1}'.", regKeyA, result);
 				}
 			}
@@ -103,11 +103,11 @@ namespace SourceCode.Configuration.Checklist.Tasks
 				SC_Trace.Write(@"Opening regestry Key '{0}' to check for sub key 'BackConnectionHostNames'.", regKeyA);
 				using (RegistryKey a = Registry.LocalMachine.OpenSubKey(regKeyA, true))
 				{
-					if (!Contains(a.GetSubKeyNames(), @"BackConnectionHostNames"))
+					if (!Contains(a.GetValueNames(), @"BackConnectionHostNames"))
 					{
 						SC_Trace.Write(@"Regestry key '{0}' does not contain sub key 'BackConnectionHostNames'", regKeyA);
 						SC_Trace.Write(@"Create 'BackConnectionHostNames' sub key under '{0}'.", regKeyA);
-						a.CreateSubKey(@"BackConnectionHostNames");
+						a.SetValue(@"BackConnectionHostNames", new string[0], RegistryValueKind.MultiString);
 					}
 					else
 					{
