@@ -5,6 +5,7 @@ using System.IO;
 using System.ServiceProcess;
 using System.Windows.Forms;
 using System.Xml;
+using System.Management;
 using SourceCode.Configuration.Checklist.Model;
 using SourceCode.Configuration.Checklist.Resolvers;
 using SourceCode.Configuration.Checklist.View;
@@ -199,14 +200,16 @@ namespace SourceCode.Configuration.Checklist.Tasks
                     _controller.Refresh();
                     if (_controller.Status == ServiceControllerStatus.StartPending)
                     {
+                        // Without orProcess the service's own process is found by its process id.
+                        int serviceProcessId = _processName != null ? 0 : GetServiceProcessId();
                         foreach (Process process in Process.GetProcesses())
                         {
 
                             try
                             {
-                                // Matches by executable file name using _processName, which is
-                                // only set when orProcess was configured.
-                                if (Path.GetFileName(process.MainModule.FileName).ToUpperInvariant() == _processName.ToString().ToUpperInvariant())
+                                // Matches by executable file name using _processName when orProcess
+                                // was configured, otherwise by the service's process id.
+                                if (_processName != null ? Path.GetFileName(process.MainModule.FileName).ToUpperInvariant() == _processName.ToString().ToUpperInvariant() : process.Id == serviceProcessId)
                                 {
                                     process.Kill();
                                     SC_Trace.Write("Killed K2Hostserver.exe process");
@@ -258,6 +261,15 @@ namespace SourceCode.Configuration.Checklist.Tasks
             // Validating again replaces the result with the post-repair state.
             Validate();
             SC_Trace.WriteUnindent("End ServiceIsRunning Repair.");
+        }
+
+        private int GetServiceProcessId()
+        {
+            using (var service = new ManagementObject(string.Format("Win32_Service.Name='{0}'", _controller.ServiceName)))
+            {
+                service.Get();
+                return Convert.ToInt32(service["ProcessId"]);
+            }
         }
 
         protected override void OnLoad(XmlElement element, XmlNamespaceManager mgr)
