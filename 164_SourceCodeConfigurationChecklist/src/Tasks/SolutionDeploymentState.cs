@@ -83,8 +83,8 @@ namespace SourceCode.Configuration.Checklist.Tasks
 
         protected override void OnValidate()
         {
-            // The dictionary is never cleared, so validating twice throws a duplicate-key
-            // exception for any solution already added.
+            // The dictionary is cleared first, so each validation lists only the current state.
+            _stateDictionary.Clear();
             if (!string.IsNullOrEmpty(_configFile))
             {
 				var doc = new XmlDocument();
