@@ -111,11 +111,11 @@ namespace SourceCode.Configuration.Checklist.Tasks
             public MyResult(Task parent, bool success) : base(parent, success)
             {
                 IsInformation = false;
-                // When the check failed no object was stored, and the success flag passed in from
+                // When the check failed any stored object is ignored, and the success flag passed in from
                 // the base stays as is.
                 var psObj = (Parent as PowerShellTask).PowerShellResultObject;
 
-                if (psObj != null)
+                if (success && psObj != null)
                 {
                     if (psObj.Members["ServiceApplication"].Value != null)
                     {
