@@ -25,7 +25,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
 
         protected override void OnLoad(XmlElement element, XmlNamespaceManager mgr)
         {
-            var InErrorResolver = new Resolver(element.SelectSingleNode("@inError") as XmlAttribute);
+            var InErrorResolver = new Resolver(element.SelectSingleNode("@inError") as XmlAttribute, "false");
             FilePath = (string)new Resolver(element.SelectSingleNode("@filePath") as XmlAttribute);
             XPaths = (string)new Resolver(element.SelectSingleNode("@xPaths") as XmlAttribute);
             Values = (string)new Resolver(element.SelectSingleNode("@values") as XmlAttribute);
@@ -35,7 +35,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
 
             // A missing inError attribute counts as "false"; any text other than true or false
             // makes bool.Parse throw.
-            InError = bool.Parse((string)(InErrorResolver ?? (Resolver)"false"));
+            InError = bool.Parse((string)InErrorResolver);
         }
 
         protected override void OnValidate()
