@@ -125,16 +125,19 @@ namespace SourceCode.SharePoint.Administration
         {
             List<string> processes = new List<string>();
 
-            // webId is passed only to the integration lookup. The list itself is still resolved on
-            // the context's web.
-            SPList list = _context.Web.Lists[eventHostId];
-            if (list != null)
+            // The list is resolved on the web identified by webId, which is also passed to the
+            // integration lookup.
+            using (SPWeb web = _context.Site.OpenWeb(webId))
             {
-                K2IntegrationList k2List = new K2IntegrationList(_context);
-                foreach (K2IntegrationItem item in k2List.GetIntegrationItemsForList(webId, list.Title))
+                SPList list = web.Lists[eventHostId];
+                if (list != null)
                 {
-                    if (!processes.Contains(item.ProcFullName))
-                        processes.Add(item.ProcFullName);
+                    K2IntegrationList k2List = new K2IntegrationList(_context);
+                    foreach (K2IntegrationItem item in k2List.GetIntegrationItemsForList(webId, list.Title))
+                    {
+                        if (!processes.Contains(item.ProcFullName))
+                            processes.Add(item.ProcFullName);
+                    }
                 }
             }
 
