@@ -1245,7 +1245,7 @@ namespace SourceCode.SharePoint.Administration
                 {
                     //Call the overloaded Retract overload passing the Web Applications being a parameter of the call
                     //If they are not passed, the solution will throw an exception
-                    solution.Retract(time, this.GetWebApplications(true));
+                    solution.Retract(time, solution.DeployedWebApplications);
                 }
                 else
                 {
