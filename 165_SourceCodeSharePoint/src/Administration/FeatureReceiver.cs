@@ -30,12 +30,12 @@ namespace SourceCode.SharePoint.Administration
                 {
                     TraceLogger.WriteLine("Initialize context", "Administration");
                     context.InitializeAdminContext();
-                    // Both menus are cleared of any existing entry first; nothing in this method
-                    // adds one back, so after activation neither menu holds the entry.
-                    RemoveNodeIfExists(context.AdminWeb.Navigation.TopNavigationBar.Parent);
-                    // Only the first quick launch heading is searched; an entry under any other
-                    // heading is left in place.
-                    RemoveNodeIfExists(context.AdminWeb.Navigation.QuickLaunch[0]);
+                    // The entry is added to both menus unless one with the same title is already
+                    // there.
+                    AddSPNavigationNode(context.AdminWeb.Navigation.TopNavigationBar.Parent);
+                    // Only the first quick launch heading is searched, and the entry is added
+                    // under that heading.
+                    AddSPNavigationNode(context.AdminWeb.Navigation.QuickLaunch[0]);
 
                     TraceLogger.WriteLine("Add connection settings", "Administration");
                     Common.AddGeneralSettings(context, logger, LogSourceTypes.K2SharePointAdministration);
