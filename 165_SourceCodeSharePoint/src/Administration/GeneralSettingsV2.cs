@@ -61,7 +61,7 @@ namespace SourceCode.SharePoint.Administration
                 {
                     // Labels are looked up by name as "label" plus the enum name, so each enum
                     // member needs a matching resource key.
-                    if (resources.ResourceManager.GetString("label" + productType, _cultInfo) == item.ToString())
+                    if (resources.ResourceManager.GetString("label" + productType, _cultInfo) == Convert.ToString(item["Value"]))
                     {
                         InstalledProduct = (ProductType)Enum.Parse(typeof(ProductType), productType);
                         return;
