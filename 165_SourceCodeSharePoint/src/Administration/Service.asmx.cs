@@ -553,6 +553,7 @@ namespace SourceCode.SharePoint.Administration
 		[WebMethod]
 		public void CreateOrUpdateVirtualFoldersAndSetAppPool(string siteUrl, string appPoolName)
 		{
+			CheckPermission();
 			SourceCode.SharePoint.Configuration.ConfigManagement config = new SourceCode.SharePoint.Configuration.ConfigManagement();
 			config.CreateOrUpdateVirtualFoldersAndSetAppPool(siteUrl, appPoolName);
 		}
