@@ -767,13 +767,6 @@ namespace SourceCode.SharePoint.Configuration
                 pdSettings.ConfigurationManagerData = generalSettings.GetSetting("Process Designer", "ConfigurationManagerData").Value;
             }
 
-            // This checks the key under "General" but reads the value from "Process Designer". If
-            // the "Process Designer" key is absent, GetSetting is called for a missing item.
-            if (generalSettings.ItemExists("General", "ConnectionString"))
-            {
-                pdSettings.ConnectionString = generalSettings.GetSetting("Process Designer", "ConnectionString").Value;
-            }
-
             // The pool name and target URL always come from the arguments, never from the stored
             // settings.
             pdSettings.DeploymentApplicationPool = applicationPoolName;
