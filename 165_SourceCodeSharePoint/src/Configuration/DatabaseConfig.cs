@@ -409,7 +409,7 @@ namespace SourceCode.SharePoint.Configuration {
 
 					// retValue is either the group-check string or, when there are no groups, the
 					// value from the dbo lookup; only the string "1" counts as access.
-					if (retValue.Equals("1"))
+					if (retValue != null && retValue.Equals("1"))
 					{
 						return true;
 					}
