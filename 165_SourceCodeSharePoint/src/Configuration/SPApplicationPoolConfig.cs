@@ -55,7 +55,7 @@ namespace SourceCode.SharePoint.Configuration
 					//if the update flag is set to true then update the app pool
 					if (HasSPAppPool(pool.Name) & update)
 						UpdateSPApplicationPool(pool);
-					else
+					else if (!HasSPAppPool(pool.Name))
 					{
 						SPWebService.ContentService.ApplicationPools.Add(pool);
 						SPWebService.ContentService.Update();
@@ -76,7 +76,7 @@ namespace SourceCode.SharePoint.Configuration
 					if (HasSPAppPool(appPoolName) & update)
 						//app pool should be updated
 						UpdateSPApplicationPool(appPoolName, username, password);
-					else
+					else if (!HasSPAppPool(appPoolName))
 					{
 						var appPool = new SPApplicationPool(appPoolName, SPWebService.ContentService);
 						appPool.Name = appPoolName;
