@@ -125,11 +125,11 @@ namespace SourceCode.SharePoint.HelperClasses
 					if (spFile.Exists)
 					{
 						SPList list = spFile.Item.ParentList;
-						// Scans every item in the library for a name match; the first item whose
-						// file name equals the one given wins, regardless of folder.
+						// Scans every item in the library for the item whose file URL matches the
+						// document, so same-named files in other folders are not taken.
 						foreach (SPListItem currentItem in list.Items)
 						{
-							if (currentItem.File != null && currentItem.File.Name == file.FileName)
+							if (currentItem.File != null && currentItem.File.Url == spFile.Url)
 							{
 								spFile = currentItem.File;
 								//Get the fields for the list item
@@ -175,10 +175,9 @@ namespace SourceCode.SharePoint.HelperClasses
 						File file = new File();
 						file.FileName = spFile.Name;
 						file.FolderAndFileURL = spFile.Url;
-                        // Every file gets the library root folder, even when stored in a
-                        // subfolder, so same-named files in different subfolders collapse to one
-                        // entry in Add.
-                        file.Folder = spList.RootFolder.Url;
+                        // Every file gets the folder it is actually stored in, so same-named
+                        // files in different subfolders stay separate entries in Add.
+                        file.Folder = spFile.ParentFolder.Url;
 						file.SiteUrl = GetSiteURL(spList.ParentWeb.ServerRelativeUrl);
 						file.ServerUrl = GetServerUrlOnly(spList.ParentWeb.Url);
 						file.FileFullURL = spList.ParentWeb.Url + "/" + spFile.Url;
