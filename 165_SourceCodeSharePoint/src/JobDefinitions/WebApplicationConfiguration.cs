@@ -148,17 +148,20 @@ namespace SourceCode.SharePoint.JobDefinitions
 
 			XmlNode currentNode = null;
 			
-			string safeControlExists = @"/configuration/SharePoint/SafeControls/SafeControl[@Assembly='SourceCode.SharePoint.ApplicationPages, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d']" +
-				 @"[@Namespace='SourceCode.SharePoint.ApplicationPages.WebControls'][@TypeName='*'][@Safe='True']";
-			XmlNode safeControlNode = xmlDocument.SelectSingleNode(safeControlExists);
 			bool update = false;
-
-			if (safeControlNode != null)
+			foreach (string nameSpace in new string[] { "SourceCode.SharePoint.ApplicationPages", "SourceCode.SharePoint.ApplicationPages.WebControls" })
 			{
-				// Remove Safe Control
-				currentNode = xmlDocument.SelectSingleNode(@"/configuration/SharePoint/SafeControls");
-				currentNode.RemoveChild(safeControlNode);
-				update = true;
+				string safeControlExists = @"/configuration/SharePoint/SafeControls/SafeControl[@Assembly='SourceCode.SharePoint.ApplicationPages, Version=4.0.0.0, Culture=neutral, PublicKeyToken=16a2c5aaaa1b130d']" +
+					 @"[@Namespace='" + nameSpace + @"'][@TypeName='*'][@Safe='True']";
+				XmlNode safeControlNode = xmlDocument.SelectSingleNode(safeControlExists);
+
+				if (safeControlNode != null)
+				{
+					// Remove Safe Control
+					currentNode = xmlDocument.SelectSingleNode(@"/configuration/SharePoint/SafeControls");
+					currentNode.RemoveChild(safeControlNode);
+					update = true;
+				}
 			}
 
 			// If web.config needs to be updated then save.
