@@ -125,9 +125,10 @@ namespace SourceCode.SharePoint.Settings
 			{
 				if (view.Name == viewName)
 				{
+					foreach (View other in _views)
+						other.IsDefault = false;
 					_selectedView = view;
-					// Marks the new selection as default but leaves the flag on any earlier
-					// default, so GetSelectedView may still pick an earlier one.
+					// Marks the new selection as the only default, so GetSelectedView picks it.
 					_selectedView.IsDefault = true;
 					break;
 				}
