@@ -195,9 +195,9 @@ namespace SourceCode.SharePoint.UI.Template
         private string GetTokenNames(DataRowView DRV)
         { 
             string returnValue = string.Empty;
-            // Returns an empty string unless the setting contains a comma. A single "name=field"
-            // pair with no comma therefore produces nothing.
-            if ((!string.IsNullOrEmpty(_tokenNameAndValueFields) )&& _tokenNameAndValueFields.Contains(","))
+            // Returns an empty string when the setting is empty or holds neither a comma nor an
+            // '='. A single "name=field" pair with no comma produces one pair.
+            if ((!string.IsNullOrEmpty(_tokenNameAndValueFields) )&& (_tokenNameAndValueFields.Contains(",") || _tokenNameAndValueFields.Contains("=")))
             {
                 string[] tokens = _tokenNameAndValueFields.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 bool flag = true;
