@@ -37,7 +37,7 @@ namespace SourceCode.SharePoint.Utilities {
 
             //User wants to use the default credentials
             if (username == string.Empty && password == string.Empty) {
-                return (this.AddCredentials(null, null, serverUrl));
+                return (this.AddCredentials(currentCache, null, serverUrl));
             }
 
             //User passed in credentials with the username
