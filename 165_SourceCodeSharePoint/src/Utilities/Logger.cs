@@ -60,6 +60,7 @@ namespace SourceCode.SharePoint.Utilities
         /// Overridden constructor used to initialize a Logger instance with specified log level and verbosity level
         /// </summary>
         public Logger(LogLevel[] level, LogVerbosity verbosity)
+            : this()
         {
             // The array is kept as passed, not copied, so later changes by the caller to its
             // elements change which levels are enabled.
