@@ -20,11 +20,11 @@ namespace SourceCode.SharePoint.Utilities
 
         /// <summary>
         /// Returns "" both for an unknown field and for an empty value, so callers cannot tell the
-        /// two apart. GetField finds the field by title or internal name.
+        /// two apart. ContainsField finds the field by title or internal name.
         /// </summary>
         public static string GetFieldValue(SPListItem item, string fieldName)
         {
-            if (item.Fields.GetField(fieldName) != null)
+            if (item.Fields.ContainsField(fieldName))
             {
                 if (item[fieldName] != null)
                     return item[fieldName].ToString();
