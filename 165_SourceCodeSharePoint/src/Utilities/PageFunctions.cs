@@ -176,8 +176,8 @@ namespace SourceCode.SharePoint.Utilities
 
         public static void EndSPLongOperation(Page currentPage, SPLongOperation pageSPLongOperation, string strRedirectPage)
         {
-            // Only browsers reported as IE are handled. For any other browser the long operation
-            // is neither ended nor disposed here.
+            // Browsers reported as IE get version-specific handling. For any other browser the
+            // long operation is ended with the redirect.
             if (currentPage.Request.Browser.Browser == "IE")
             {
                 // Before version 7 the redirect argument is registered as a startup script, so
@@ -191,6 +191,8 @@ namespace SourceCode.SharePoint.Utilities
                 else
                     pageSPLongOperation.End(strRedirectPage);
             }
+            else
+                pageSPLongOperation.End(strRedirectPage);
         }
 
         /// <summary>
@@ -201,29 +203,26 @@ namespace SourceCode.SharePoint.Utilities
         /// <param name="strRedirectPage"></param>
         public static void EndModalPopupSPLongOperation(Page currentPage, SPLongOperation pageSPLongOperation, string strRedirectPage, string modalReturnValue)
         {
-            if (currentPage.Request.Browser.Browser == "IE")
+            if (currentPage.Request.Browser.Browser == "IE" && currentPage.Request.Browser.MajorVersion < 7)
             {
-                if (currentPage.Request.Browser.MajorVersion < 7)
-                {
-                    pageSPLongOperation.Dispose();
-                    currentPage.ClientScript.RegisterStartupScript(currentPage.GetType(),
+                pageSPLongOperation.Dispose();
+                currentPage.ClientScript.RegisterStartupScript(currentPage.GetType(),
             "InvokeWindowClose", strRedirectPage, true);
-                }
-                else
-                {
-                    //Page will be closed when returning from modal popup (window.close())
-                    HttpContext context = HttpContext.Current;
-                    // Encoded so the return value can sit safely inside the single-quoted
-                    // JavaScript string.
-                    String scriptEncodedResult = SPEncode.ScriptEncode(modalReturnValue);
+            }
+            else
+            {
+                //Page will be closed when returning from modal popup (window.close())
+                HttpContext context = HttpContext.Current;
+                // Encoded so the return value can sit safely inside the single-quoted
+                // JavaScript string.
+                String scriptEncodedResult = SPEncode.ScriptEncode(modalReturnValue);
 
-                    context.Response.Write("<script type='text/javascript'>window.returnValue = '" + scriptEncodedResult + "';window.close();</script>");
-                    context.Response.Flush();
-                    // Response.End stops the request by throwing ThreadAbortException, so the
-                    // Dispose after it does not run in the normal case.
-                    context.Response.End();
-                    pageSPLongOperation.Dispose();
-                }
+                context.Response.Write("<script type='text/javascript'>window.returnValue = '" + scriptEncodedResult + "';window.close();</script>");
+                context.Response.Flush();
+                // Response.End stops the request by throwing ThreadAbortException, so the
+                // Dispose after it does not run in the normal case.
+                context.Response.End();
+                pageSPLongOperation.Dispose();
             }
         }
         #endregion
