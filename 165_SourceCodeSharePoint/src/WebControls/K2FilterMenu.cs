@@ -164,8 +164,8 @@ namespace SourceCode.SharePoint.WebControls
         {
             if (!string.IsNullOrEmpty(_tokenNameAndValueFields))
             {
-                // A spec without a comma, even a single pair, adds no token attribute.
-                if (_tokenNameAndValueFields.Contains(","))
+                // A spec with neither a comma nor an '=' adds no token attribute.
+                if (_tokenNameAndValueFields.Contains(",") || _tokenNameAndValueFields.Contains("="))
                 {
                     string[] tokenFields = _tokenNameAndValueFields.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                    
