@@ -295,9 +295,8 @@ namespace SourceCode.SharePoint.WebControls
                 sortColumns = sortExpression.Split(",".ToCharArray());
             }
 
-            // This is a substring test, so a column whose name is contained in another sorted
-            // column's name is treated as already present.
-            if (sortExpression.IndexOf(e.SortExpression) > 0 || sortExpression.StartsWith(e.SortExpression))
+            // The column counts as present only when a whole entry matches it with a direction.
+            if (sortColumns != null && (Array.IndexOf(sortColumns, e.SortExpression + " ASC ") >= 0 || Array.IndexOf(sortColumns, e.SortExpression + " DESC ") >= 0))
             {
                 sortExpression = ModifySortExpression(sortColumns, e.SortExpression);
             }
@@ -340,9 +339,10 @@ namespace SourceCode.SharePoint.WebControls
             sortOrderNo = -1;
             for (int i = 0; i < sortColumns.Length; i++)
             {
-                // This is a prefix match, and the last matching entry wins. The order number is
-                // the one-based position in the expression.
-                if (sortColumns[i].Trim().StartsWith(sortColumn))
+                // The entry must hold the whole column name, alone or before its direction, and
+                // the last matching entry wins. The order number is the one-based position in the
+                // expression.
+                if ((sortColumns[i].Trim() + " ").StartsWith(sortColumn + " "))
                 {
                     sortOrderNo = i + 1;
                     sortOrder = sortColumns[i].Trim().Substring(sortColumn.Length).Trim();
