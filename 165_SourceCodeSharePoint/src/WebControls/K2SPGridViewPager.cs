@@ -58,7 +58,7 @@ namespace SourceCode.SharePoint.WebControls
         protected virtual void OnClickLast(EventArgs args)
         {
             if (GridViewControl != null)
-                ((GridView)GridViewControl).PageIndex = TotalPages;
+                ((GridView)GridViewControl).PageIndex = TotalPages - 1;
 
             if (this.ClickLast != null)
                 ClickLast(this, args);
