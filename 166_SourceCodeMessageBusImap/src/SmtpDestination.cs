@@ -220,7 +220,7 @@ namespace SourceCode.MessageBus.Imap
 			string email;
 			// A dictionary without Email yields null, which callers treat as "no address"; a
 			// DisplayName, when present, becomes the friendly name.
-			if(!collection.TryGetValue("Email", out email)) return null;
+			if(!collection.TryGetValue("Email", out email) || string.IsNullOrEmpty(email)) return null;
 			string displayName;
 			if(collection.TryGetValue("DisplayName", out displayName)) return new MailAddress(email, displayName);
 			return new MailAddress(email);
