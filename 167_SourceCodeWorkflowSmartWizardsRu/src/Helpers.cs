@@ -31,9 +31,11 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
 
         /// <summary>
         /// Static, so every Helpers instance shares the list set by the most recently constructed
-        /// one, and the static ResolveToken reads it.
+        /// one, and the public static ResolveToken reads it.
         /// </summary>
         private static ExternalDefinitionsList _externalReferenceDefinitionList;
+
+        private ExternalDefinitionsList _instanceExternalReferenceDefinitionList;
 
         private object _configuration;
 
@@ -57,6 +59,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
         {
             _smartWizardDefinition = smartWizardDefinition;
             _externalReferenceDefinitionList = externalReferenceDefinitionList;
+            _instanceExternalReferenceDefinitionList = externalReferenceDefinitionList;
             _configuration = configuration;
         }
 
@@ -195,13 +198,13 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
                             // then be non-null.
                             if (!string.IsNullOrEmpty(itemRefName) && itemRefName.Equals(controlValue, StringComparison.OrdinalIgnoreCase))
                             {
-                                string resolvedToken = Helpers.ResolveToken(controlValue);
+                                string resolvedToken = ResolveInstanceToken(controlValue);
                                 controlValue = (referenceXml.XPathSelectElement(@"itemReference[@name='" + resolvedToken + "']/settings/method/objectName")).Value;
                                 controlValue = ResolveTokenizedControlName(controlValue, true);
                             }
                             else if (isSmartObject && IsExternalDefinitionToken(controlValue))
                             {
-                                controlValue = Helpers.ResolveToken(controlValue);
+                                controlValue = ResolveInstanceToken(controlValue);
                             }
                             retVal.Append(controlValue);
                         }
@@ -360,7 +363,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
                     // before returning.
                     if(string.IsNullOrEmpty(loadReferenceName) && IsExternalDefinitionToken(retVal))
                     {
-                        return Helpers.ResolveToken(retVal);
+                        return ResolveInstanceToken(retVal);
                     }
 
                     return retVal;
@@ -377,6 +380,19 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
         /// </summary>
         public static string ResolveToken(string token)
         {
+          return ResolveToken(token, _externalReferenceDefinitionList);
+        }
+
+        /// <summary>
+        /// Resolves the token against this instance's definition list.
+        /// </summary>
+        internal string ResolveInstanceToken(string token)
+        {
+          return ResolveToken(token, _instanceExternalReferenceDefinitionList);
+        }
+
+        private static string ResolveToken(string token, ExternalDefinitionsList externalReferenceDefinitionList)
+        {
           if (string.IsNullOrEmpty(token))
           {
             return token;
@@ -387,14 +403,14 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
 
           if (IsExternalDefinitionToken(returnValue))
           {
-            ExternalReferenceDefinition externalReferenceDefinition = controller.ResolveReferenceWithObject<ExternalReferenceDefinition>(returnValue, _externalReferenceDefinitionList);
+            ExternalReferenceDefinition externalReferenceDefinition = controller.ResolveReferenceWithObject<ExternalReferenceDefinition>(returnValue, externalReferenceDefinitionList);
             if (externalReferenceDefinition != null)
             {
               returnValue = ((dynamic)externalReferenceDefinition).systemName;
             }
             else
             {
-              WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.ItemReference itemReferenceDefinition = controller.ResolveReferenceWithObject<WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.ItemReference>(returnValue.Replace("configuration.", ""), _externalReferenceDefinitionList);
+              WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.ItemReference itemReferenceDefinition = controller.ResolveReferenceWithObject<WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.ItemReference>(returnValue.Replace("configuration.", ""), externalReferenceDefinitionList);
               if (itemReferenceDefinition != null)
               {
                 returnValue = itemReferenceDefinition.systemName;
@@ -468,7 +484,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
                     {
                         if (resolveToken)
                         {
-                            retVal = ResolveToken(retVal);
+                            retVal = ResolveInstanceToken(retVal);
                         }
 
                         // A token result returns early and skips the character replacement below.
@@ -531,7 +547,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
             string resolvedMethodName = ResolveTokenizedControlName(methodName, true);
             if (IsExternalDefinitionToken(resolvedMethodName))
             {
-                resolvedMethodName = ResolveToken(resolvedMethodName);
+                resolvedMethodName = ResolveInstanceToken(resolvedMethodName);
             }
 
             // Matching against smart object method names is exact and case-sensitive; no match
