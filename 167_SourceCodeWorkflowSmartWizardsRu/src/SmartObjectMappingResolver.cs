@@ -417,7 +417,11 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
 					}
 					
 					// NORMAL EXECUTION
-					this.ExecuteSmartObject(smartObjectClientServer, smartObject, smartObjectMappingMethod, propertyValuesToLoad, saveProperties, saveReferenceSystemName, saveReferenceSettings, loadReferenceItems.Count > 0 ? loadReferenceItems[i] : null);
+					this.ExecuteSmartObject(smartObjectClientServer, smartObject, smartObjectMappingMethod, propertyValuesToLoad, saveProperties, saveReferenceSystemName, saveReferenceSettings, loadReferenceItems != null && loadReferenceItems.Count > 0 ? loadReferenceItems[i] : null);
+				}
+				else if (this._propertyValuesToClear != null && loadReferenceItems != null && loadReferenceItems.Count > 0)
+				{
+					this.ClearReferenceProperties(loadReferenceItems[i]);
 				}
 			}
 			// Runs after every pass, so the saved reference's settings and the ItemReferences
@@ -437,15 +441,16 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
 			// An empty dictionary yields <filter><filterexp/></filter>. The caller only builds a
 			// filter when the count is above zero.
 			XElement filterXml = new XElement("filterexp");
+			LogicalFilter combinedFilter = null;
 			foreach (string propertyName in propertiesRequiringFilters.Keys)
 			{
 				PropertyExpression propertyExpression = new PropertyExpression(propertyName, propertiesRequiringFilters[propertyName].Type);
 				ValueExpression valueExpression = new ValueExpression(propertiesRequiringFilters[propertyName].Value, propertiesRequiringFilters[propertyName].Type);
 				Equals equalsFilter = new Equals(propertyExpression, valueExpression);
-				// Each pass replaces filterXml instead of combining with it, so only the last
-				// property in the dictionary ends up in the returned filter. With two properties A
-				// and B, the result filters on B alone.
-				filterXml = XElement.Parse(new FilterExp(equalsFilter).GetFilterXml().OuterXml);
+				// Each pass joins the new condition to the earlier ones with And, so the returned
+				// filter matches on every property in the dictionary.
+				combinedFilter = combinedFilter == null ? (LogicalFilter)equalsFilter : new And(combinedFilter, equalsFilter);
+				filterXml = XElement.Parse(new FilterExp(combinedFilter).GetFilterXml().OuterXml);
 			}
 			return new XElement("filter", filterXml);
 		}
@@ -490,7 +495,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
 		{
 			if (Helpers.IsExternalDefinitionToken(propName))
 			{
-				return Helpers.ResolveToken(propName);
+				return this._helpers.ResolveInstanceToken(propName);
 			}
 			return propName;
 		}
@@ -1450,7 +1455,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
 				string property = orderByXml.Attribute("property").Value;
 				if (Helpers.IsExternalDefinitionToken(property))
 				{
-					property = Helpers.ResolveToken(property);
+					property = this._helpers.ResolveInstanceToken(property);
 				}
 				string direction = orderByXml.Attribute("direction").Value.ToUpperInvariant();
 				if (direction == "DESCENDING")
