@@ -233,11 +233,14 @@ namespace SourceCode.Hosting.Server.Runtime
         public virtual void UnregisterFromLoadBalancedEvents(uint cookie)
         {
             // Unregistering leaves a null in the slot rather than removing it, so the indexes of
-            // other cookies stay valid; an out-of-range cookie is ignored. This runs without the
+            // other cookies stay valid; an out-of-range cookie is ignored. This runs under the
             // Subscribers lock.
-            if ((uint)Subscribers.Count > cookie)
+            lock (Subscribers)
             {
-                Subscribers[(int)cookie] = null;
+                if ((uint)Subscribers.Count > cookie)
+                {
+                    Subscribers[(int)cookie] = null;
+                }
             }
         }
 
