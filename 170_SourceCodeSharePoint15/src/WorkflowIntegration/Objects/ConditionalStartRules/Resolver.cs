@@ -199,8 +199,8 @@ namespace SourceCode.SharePoint15.WorkflowIntegration.Objects.ConditionalStartRu
           var type = leftField.FieldSmartObjectPropertyType;
           var leftTakeBeforeValue = leftField.BeforeProperty;
           bool rightTakeBeforeValue = false;
-          // Right may be null here; only Left is null-checked.
-          if (filterLine.Right.Source is SharePointField)
+          // Right may be null here; Changed does not need it.
+          if (filterLine.Right != null && filterLine.Right.Source is SharePointField)
           {
             rightTakeBeforeValue = (filterLine.Right.Source as SharePointField).BeforeProperty;
           }
@@ -564,6 +564,10 @@ namespace SourceCode.SharePoint15.WorkflowIntegration.Objects.ConditionalStartRu
     {
       // Reverses the group's items in place, so calling this twice on the same group flips the
       // order back.
+      if (filterGroup.Items.Count == 0)
+      {
+        return filterGroup;
+      }
       filterGroup.Items.Reverse();
       IResolvable filterGroupResult = Resolve(filterGroup.Items.ToList());
       filterGroup.Resolved = filterGroupResult.Resolved;
