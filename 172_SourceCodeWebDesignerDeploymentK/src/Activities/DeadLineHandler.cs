@@ -388,10 +388,9 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
 			// Zone here.
 			escalateOnRule.UseZones = modelBeforeDeadline.withinWorkingHoursOnly;
 			escalateOnRule.UseDefaultZone = modelBeforeDeadline.isDefaultWorkingHours;
-			// The zone on/off flags come from the reminder, but the branch test here uses the
-			// parent deadline's withinWorkingHoursOnly, and any dynamic zone is taken from the
-			// parent deadline.
-			if (modelDeadline.withinWorkingHoursOnly && !modelBeforeDeadline.isDefaultWorkingHours)
+			// The zone on/off flags and the branch test come from the reminder, and any dynamic
+			// zone is taken from the parent deadline.
+			if (modelBeforeDeadline.withinWorkingHoursOnly && !modelBeforeDeadline.isDefaultWorkingHours)
 			{
 				if (modelDeadline.dynamicWorkingHours?.isDynamic ?? false)
 				{
@@ -521,7 +520,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
 
 			escalateOnRule.UseZones = modelBeforeDeadline.withinWorkingHoursOnly;
 			escalateOnRule.UseDefaultZone = modelBeforeDeadline.isDefaultWorkingHours;
-			// Unlike the Date option, this branch tests the reminder's own working-hours flag.
+			// As in the Date option, this branch tests the reminder's own working-hours flag.
 			// Dynamic hours are still read from the parent deadline.
 			if (modelBeforeDeadline.withinWorkingHoursOnly && !modelBeforeDeadline.isDefaultWorkingHours)
 			{
