@@ -107,6 +107,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
             DefaultActivity defaultActivity = CreateDefaultActivity(modelActivity);
 
             defaultActivity.Type = ActivityTypes.NotSet;
+            bool outcomesGenerated = false;
 
             // With no child events, the activity is registered as a placeholder shape and no
             // event-level rules are built.
@@ -129,9 +130,13 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
                         SetActivityDestinations(defaultActivity, clientEventConfiguration);
                         SetClientEventConditionalOutcomeSucceedingRules(defaultActivity, clientEventConfiguration, deployedEvent, modelActivity.configuration.outcomes);
                         SetUserTaskSlotData(defaultActivity, clientEventConfiguration, deployedEvent);
-                        // GenerateOutcomes runs once for each client event, so an activity with
-                        // two client events gets its outcome list added twice.
-                        GenerateOutcomes(defaultActivity, modelActivity);
+                        // GenerateOutcomes runs only for the first client event, so the outcome
+                        // list is added once.
+                        if (!outcomesGenerated)
+                        {
+                            GenerateOutcomes(defaultActivity, modelActivity);
+                            outcomesGenerated = true;
+                        }
 
                         // Deadline
                         if (clientEventConfiguration.reminder != null && clientEventConfiguration.reminder.deadlines.Count > 0)
@@ -187,7 +192,14 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities
             // configuration null checks that follow.
             if ((modelActivity.configuration.outcomeRule.statements.Count > 0) && (!mergeActivity))
             {
-                ConfigureOutcomeRules(defaultActivity, modelActivity);
+                if (outcomesGenerated)
+                {
+                    SetDecisionStepConditionalOutcomeActivityFinishRule(defaultActivity, modelActivity);
+                }
+                else
+                {
+                    ConfigureOutcomeRules(defaultActivity, modelActivity);
+                }
             }
 
 
