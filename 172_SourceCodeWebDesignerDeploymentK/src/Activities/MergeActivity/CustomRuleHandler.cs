@@ -539,7 +539,9 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.MergeActivity
                 // NotEqual check it against the split activity's outcomes.
                 case MergeRuleRightOperand.NotTaken:
                     {
-                        simpleRule.Expressions.Add(new ExpressionLevelPair(CreateComparisonListExpression(CheckPathTitle(modelMergeExpression.pathTitle, authMergeActivity))));
+                        List<SourceCode.Workflow.Functions.Design.FunctionFieldPart> notTakenParts = CheckPathTitle(modelMergeExpression.pathTitle, authMergeActivity);
+                        DefaultRuleHandler.CreateNotFunctionFieldPart(notTakenParts);
+                        simpleRule.Expressions.Add(new ExpressionLevelPair(CreateComparisonListExpression(notTakenParts)));
                     }
 
                     break;
