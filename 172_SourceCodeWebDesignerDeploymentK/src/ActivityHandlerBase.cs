@@ -103,10 +103,10 @@ namespace SourceCode.WebDesigner.Deployment.K2Process
                         this.LoadActivityEscalationToClientEvent(authoringViewActivity, modelActivity);
                     }
 
-                    // The mapped view item is read even when obj is not a model Activity, in which
-                    // case modelActivity is null and this block would dereference it.
+                    // The mapped view item is read even when obj is not a model Activity; in that
+                    // case modelActivity is null and this block is skipped.
                     ShapeViewItem shapeViewItem = this.GetMappedViewItem<ShapeViewItem>();
-                    if (shapeViewItem != null)
+                    if (shapeViewItem != null && modelActivity != null)
                     {
                         modelActivity.internalId = shapeViewItem.InternalId;
 
