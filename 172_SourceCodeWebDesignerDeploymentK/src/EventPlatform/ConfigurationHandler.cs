@@ -104,9 +104,8 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.EventPlatform
 
     ShapeSubscription subscription = shapeSubscription;
 
-    // Field mappings are always read from the first subscription of the configuration, so every
-    // subscription receives a copy of that first subscription's field list.
-    this.AddFieldMapping(subscription.ShapeMapping.ShapeData.ShapeMappingCollection, modelEventPlatformConfiguration);
+    // Each subscription receives its own field mappings.
+    this.AddFieldMapping(subscription.ShapeMapping.ShapeData.ShapeMappingCollection, modelSubscription);
 
     shapeEventPlatformConfiguration.ShapeSubscriptionCollection.Add(subscription);
    }
@@ -115,15 +114,14 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.EventPlatform
   }
 
   /// <summary>
-  /// Appends one shape field mapping per model field mapping; an empty subscription list makes the
-  /// index throw before any mapping is added.
+  /// Appends one shape field mapping per model field mapping of the subscription.
   /// </summary>
-  private void AddFieldMapping(ShapeMappingCollection shapeMappingCollection, EventPlatformConfiguration configuration)
+  private void AddFieldMapping(ShapeMappingCollection shapeMappingCollection, EventPlatformSubscription subscription)
   {
-   if (configuration == null)
-    throw new ArgumentNullException("configuration");
+   if (subscription == null)
+    throw new ArgumentNullException("subscription");
 
-   foreach (WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.SetDataFields.SetDataFieldMapping fieldMapping in configuration.subscriptions[0].mapping.data.fields)
+   foreach (WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.SetDataFields.SetDataFieldMapping fieldMapping in subscription.mapping.data.fields)
    {
     // The folio entry gets a fixed title because there is no data field to take a title from.
     if (fieldMapping.dataFieldReference == FolioFlag)
