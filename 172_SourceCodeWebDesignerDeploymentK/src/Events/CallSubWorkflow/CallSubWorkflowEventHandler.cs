@@ -454,14 +454,14 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.CallSubWorkflow
 
 
         /// <summary>
-        /// Reads the calling type saved by SetCallSubWorkflowCallingType. ShapesView is used
-        /// without a null check, so a null ShapesView throws here, and this is not guarded.
+        /// Reads the calling type saved by SetCallSubWorkflowCallingType. Without a ShapesView
+        /// nothing is read, and the model default is left in place.
         /// </summary>
         internal void LoadCallingType(Workflow.Design.Shapes.SubProcessEventItem subProcessEventItem,
             WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.CallSubWorkflow.
                 CallSubWorkflowEventConfiguration modelCallSubWorkflowEventConfiguration)
         {
-            var vi = ShapesView.ItemData.GetViewItem<Workflow.Design.ShapeViewItem>(subProcessEventItem);
+            var vi = ShapesView?.ItemData.GetViewItem<Workflow.Design.ShapeViewItem>(subProcessEventItem);
 
             if (vi == null || vi.ShapeEventItemData == null)
             {
