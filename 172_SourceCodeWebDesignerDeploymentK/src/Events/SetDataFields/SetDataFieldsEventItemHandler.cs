@@ -127,9 +127,9 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SetDataFields
                     var configuredSmartFieldMapping = new SetDataFieldMapping();
                     configuredSmartFieldMapping.value = expressionSource;
 
-                    // Unlike LoadLegacy, this path does not check ShapesView for null before using
-                    // it.
-                    var destinationViewItem = this.ShapesView.ItemData.GetViewItem<ShapeViewItem>(mapping.Destination);
+                    // Unlike LoadLegacy, a missing shapes view does not fail the load; the mapping
+                    // keeps only its value.
+                    var destinationViewItem = this.ShapesView?.ItemData.GetViewItem<ShapeViewItem>(mapping.Destination);
                     if (destinationViewItem != null)
                     {
                         ShapeItemString dataFieldReference;
