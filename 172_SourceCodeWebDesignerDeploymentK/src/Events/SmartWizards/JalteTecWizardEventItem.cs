@@ -122,7 +122,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards {
                     // Throws if ItemReferencesConfigurationJson holds text that is not valid JSON.
                     // If it is null or empty, the deserializer yields null and the item references
                     // list is null.
-                    var list = new JalteTecWizardEventItem.ExternalDefinitionsList(externalReferenceDefinitionList, JsonConvert.DeserializeObject<VariantListCollection<ItemReference>>(this.ItemReferencesConfigurationJson));
+                    var list = new JalteTecWizardEventItem.ExternalDefinitionsList(externalReferenceDefinitionList, JsonConvert.DeserializeObject<VariantListCollection<ItemReference>>(this.ItemReferencesConfigurationJson ?? string.Empty));
                     foreach (string key in Grid.Keys) {
                         if (!string.IsNullOrEmpty(key)) {
                             // A grid key is split on underscores: only the text after the last
