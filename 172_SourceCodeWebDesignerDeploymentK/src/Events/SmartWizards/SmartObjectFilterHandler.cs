@@ -540,9 +540,22 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 				}
 				else if (expression is ConfiguredComplexLogicalGroupExpression)
 				{
-					// The sub-group's items continue from the current filter, so an operator left
-					// open before the group is not closed by it.
-					smartObjectFilter = CreateSmartObjectFilter((expression as ConfiguredComplexLogicalGroupExpression).expressions, smartObjectFilter, resolvePropertyReferences);
+					// An operator left open before the group takes the sub-group as its right
+					// operand and is closed after it.
+					var groupExpressions = (expression as ConfiguredComplexLogicalGroupExpression).expressions;
+					if (booleanField != null)
+					{
+						booleanField.Parts.Add(CreateSmartObjectFilter(groupExpressions, null, resolvePropertyReferences));
+						ValueTypePart groupEndValueTypePart = new ValueTypePart($@"</right></{configuredGroupOperator.expressionOperator.ToString()}>");
+						booleanField.Parts.Add(groupEndValueTypePart);
+						SetFilterTextValueMetaData(groupEndValueTypePart, _handler.ShapesView);
+						smartObjectFilter = booleanField;
+						booleanField = null;
+					}
+					else
+					{
+						smartObjectFilter = CreateSmartObjectFilter(groupExpressions, smartObjectFilter, resolvePropertyReferences);
+					}
 				}
 			}
 
