@@ -321,10 +321,13 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 								
 								// The shape is marked IsAutoWrapped so Load can recognise this
 								// generated function and unwrap it.
-								var viewItem = ShapesView.AddShapeViewItem(File_Function_Field_Name, fileFromContentFunction, expressions.Value.value.internalId);
-								var shapeExpression = new ShapeExpressionItem();
-								shapeExpression.IsAutoWrapped = true;
-								viewItem.ShapeExpressionItem = shapeExpression;
+								var viewItem = ShapesView?.AddShapeViewItem(File_Function_Field_Name, fileFromContentFunction, expressions.Value.value.internalId);
+								if (viewItem != null)
+								{
+									var shapeExpression = new ShapeExpressionItem();
+									shapeExpression.IsAutoWrapped = true;
+									viewItem.ShapeExpressionItem = shapeExpression;
+								}
 								return fileFromContentFunction;
 							}
                         }
@@ -419,9 +422,8 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 
 				foreach (PersistableObjectDictionaryEntry control in smartWizardEventItem.Fields)
 				{					
-					// WrappedFields is read with no null check, so Load expects the shape data to
-					// be present whenever Fields holds entries.
-					modelSmartEventWizardConfiguration.controlValues.Add(control.Key, GetModelControlValue(wizardDefinition, control, shapeSmartWizardEventItem.WrappedFields));
+					// Without shape data no wrapped fields are known, so no Join is unwrapped.
+					modelSmartEventWizardConfiguration.controlValues.Add(control.Key, GetModelControlValue(wizardDefinition, control, shapeSmartWizardEventItem?.WrappedFields));
 				}
 
 				// Item references and external reference definitions must be resolved into the new
@@ -442,7 +444,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 					ControlValueCollection controlCollection = new ControlValueCollection();
 
 					var exp = CreateModelObject<Expression>(modelWizardControl.Value, ShapesView);
-                    var shapeAuthoringModel =(ShapeViewItem)ShapesView.ItemData.GetViewItem(modelWizardControl.Value);
+                    var shapeAuthoringModel =(ShapeViewItem)ShapesView?.ItemData.GetViewItem(modelWizardControl.Value);
 
                     if (exp != null)
 					{
@@ -595,7 +597,10 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 			{
 				// The wrapped control is recorded so GetModelControlValue can unwrap the Join on
 				// load.
-				shapeSmartWizardEventItem.WrappedFields.Add(new ShapeItemString(controlName));
+				if (shapeSmartWizardEventItem != null)
+				{
+					shapeSmartWizardEventItem.WrappedFields.Add(new ShapeItemString(controlName));
+				}
 				var wrappedField = WrapInJoinFunction(fieldValue);
 				return wrappedField;
 			}
@@ -669,7 +674,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 					var isDynamic = false;
 					// Unwraps a Join added on deploy by taking its Values input back out, and
 					// flags the value as dynamic again.
-					if (wrappedFields.Contains(controlEntry.Key) && authoringField.Parts.Count > 0)
+					if (wrappedFields != null && wrappedFields.Contains(controlEntry.Key) && authoringField.Parts.Count > 0)
 					{
 						var wrappedFict = authoringField.Parts[0] as FunctionFieldPart;
 						if (wrappedFict != null)
