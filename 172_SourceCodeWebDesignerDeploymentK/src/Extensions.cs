@@ -21,8 +21,8 @@ namespace SourceCode.WebDesigner.Deployment.K2Process
                 // addItem is true only when no item existed for this object, so calling this again
                 // for the same object updates it in place and never adds a duplicate.
                 var shapeViewItem = AddUpdateShapeViewItemInternal(displayName, shapesView, persitableObject, internalId, out addItem);
-                // The outcome setter appends to the quick reference collection, so each update on
-                // an existing item adds another set of four entries rather than replacing them.
+                // The outcome setter replaces the quick reference collection, so each update on
+                // an existing item leaves a single set of four entries.
                 shapeViewItem.SetShapeViewItem(modelOutcome);
 
                 if (addItem)
@@ -59,8 +59,8 @@ namespace SourceCode.WebDesigner.Deployment.K2Process
             {
                 bool addItem = false;
                 var shapeViewItem = AddUpdateShapeViewItemInternal(displayName, shapesView, persitableObject, internalId, out addItem);
-                // Ports are appended, not replaced, so updating an existing item adds its ports a
-                // second time.
+                // Ports are replaced, not appended, so updating an existing item keeps a single
+                // copy of its ports.
                 shapeViewItem.SetShapeViewItem(modleActivityUI);
 
                 if (addItem)
@@ -171,8 +171,8 @@ namespace SourceCode.WebDesigner.Deployment.K2Process
             viewItem.ShapeArtifactUIData.CustomPath = modelArtefactLinkUI.customPath;
         }
         /// <summary>
-        /// Appends every model port to the target collection. The target must not be null; a null
-        /// model list makes the foreach throw NullReferenceException.
+        /// Replaces the target collection's contents with the model ports. The target must not be
+        /// null; a null model list makes the foreach throw NullReferenceException.
         /// </summary>
         private static void SetShapeViewItemPortsData(ShapePortDataCollection shapePortsData, WebDesigner.Framework.ObjectModel.Core.Collections.VariantListCollection<WebDesigner.Framework.ObjectModel.Workflow.Process.ArtefactNodePort> modelArtefactNodePorts)
         {
@@ -180,6 +180,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process
             {
                 throw new System.ArgumentNullException("shapePortsData");
             }
+            shapePortsData.Clear();
             foreach (var modelPortData in modelArtefactNodePorts)
             {
                 var portData = SetShapeViewItemPortData(modelPortData);
@@ -223,6 +224,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process
         /// </summary>
         private static void SetShapeViewItem(this ShapeViewItem viewItem, Outcome modelOutcome)
         {
+            viewItem.ShapeOutcomeReferenceData.QuickReferenceCollection.Clear();
             viewItem.ShapeOutcomeReferenceData.QuickReferenceCollection.Add(new ShapeItemString("linkedActionReference", modelOutcome.linkedActionReference));
             viewItem.ShapeOutcomeReferenceData.QuickReferenceCollection.Add(new ShapeItemString("linkedOutcomeReference", modelOutcome.linkedOutcomeReference));
             viewItem.ShapeOutcomeReferenceData.QuickReferenceCollection.Add(new ShapeItemString("outcomeRuleReference", modelOutcome.outcomeRuleReference));
