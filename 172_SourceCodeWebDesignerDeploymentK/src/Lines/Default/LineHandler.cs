@@ -122,7 +122,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Lines.Default
             }
 
             var outcomeModel = Helper.ResolveReference<Framework.ObjectModel.Workflow.Process.K2Process.Outcome>(this._controller, associatedOutcomeReference);
-            if (outcomeModel != null)
+            if (outcomeModel != null && line.StartActivity != null)
             {
                 var outcomeTitle = OutcomeHandler.GetOutcomeTitle(controller, outcomeModel);
 
