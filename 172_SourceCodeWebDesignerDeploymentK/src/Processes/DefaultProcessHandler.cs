@@ -446,7 +446,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Processes
 				}
 				if (process.Views["ProcessView"] is ProcessView view)
 				{
-					orderedActivityCollection.OrderByDescending(act => view.ActivityLayoutData(act).Location.Y);
+					orderedActivityCollection = orderedActivityCollection.OrderByDescending(act => view.ActivityLayoutData(act).Location.Y).ToList();
 				}
 			}
 
