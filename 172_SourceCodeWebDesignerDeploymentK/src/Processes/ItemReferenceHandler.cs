@@ -227,10 +227,10 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Processes
                     var items = new XElement("items");
                     if (modelItemReference.properties != null && modelItemReference.properties.Count > 0)
                     {
-                        // Writing properties requires shape data, and that data exists only when a
-                        // ShapesView is present. Without one, a reference that has properties
-                        // makes AddItemReferencePropertyNodes throw ArgumentNullException.
-                        this.AddItemReferencePropertyNodes(modelItemReference, items, shapeItemReferenceData);
+                        // Writing properties also registers them on shape data, and that data exists
+                        // only when a ShapesView is present. Without one, a detached
+                        // ShapeItemReference receives them instead.
+                        this.AddItemReferencePropertyNodes(modelItemReference, items, shapeItemReferenceData ?? new SourceCode.Workflow.Design.ShapeItemReference());
                     }
                     // The items element is always written, even when empty. Load checks HasValues
                     // on it rather than its presence.
@@ -604,15 +604,15 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Processes
                                     {
                                         // Properties are read from items/item/properties. Each
                                         // child is a JProperty whose value holds "@name", "@title"
-                                        // and "#text".
+                                        // and "#text". Repeated property elements arrive as one
+                                        // JProperty whose value is an array; each element is read
+                                        // in turn.
                                         var method = (rootObject["itemReference"]["items"]["item"] != null && rootObject["itemReference"]["items"]["item"].HasValues) ? rootObject["itemReference"]["items"]["item"]["properties"] : null;
 
                                         if (method != null)
                                         {
-                                            foreach (var item in method)
+                                            foreach (var methodItem in method.Children<JProperty>().SelectMany(p => p.Value is JArray ? p.Value.Children().AsEnumerable() : new[] { p.Value }))
                                             {
-                                                var methodItem = ((JProperty)item).Value;
-
                                                 var name = methodItem.Value<string>("@name");
                                                 modelItemReference.properties.Add(
                                                 new ItemReferenceProperty()
