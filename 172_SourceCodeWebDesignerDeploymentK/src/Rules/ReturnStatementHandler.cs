@@ -110,9 +110,10 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
       }
 
       var retVal = new ConfiguredReturnStatement();
-      // The created expression is used only as a gate for reading the view item; it is not stored
-      // on the returned statement.
+      // The created expression gates reading the view item and is stored as the returned
+      // statement's value.
       var modelObj = this.CreateModelObject<Expression>(persistableObject as K2Field, this.ShapesView, this.ProcessView);
+      retVal.value = modelObj;
 
       if (modelObj != null)
       {
