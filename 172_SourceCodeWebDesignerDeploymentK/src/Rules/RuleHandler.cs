@@ -2155,7 +2155,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Rules
                 {
                     directive = ResultStatementDirective,
                     value = this.CreateModelObject<Expression>(k2Field, this.ShapesView, base.ProcessView),
-                    internalId = this.ShapesView.ItemData.GetViewItem<ShapeViewItem>(k2Field).InternalId,
+                    internalId = (this.ShapesView.ItemData.GetViewItem<ShapeViewItem>(k2Field) ?? viewData)?.InternalId ?? 0,
                 };
             }
 
