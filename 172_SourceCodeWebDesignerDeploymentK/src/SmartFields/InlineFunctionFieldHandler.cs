@@ -109,7 +109,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
             }
 
             FunctionFieldPart functionFieldPart = new FunctionFieldPart();
-            Type methodReturnType = Type.GetType(modelInlineFunctionField.methodReturnType);
+            Type methodReturnType = Type.GetType(modelInlineFunctionField.methodReturnType) ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(modelInlineFunctionField.methodReturnType)).FirstOrDefault(t => t != null);
             if (methodReturnType == null)
             {
                 throw new ArgumentNullException("Could not resolve the model item type");
@@ -145,10 +145,10 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
                 }
                 else
                 {
-                    // Type.GetType returns null for a name it cannot resolve, which then makes
-                    // SetInlineFunctionParameterValueIsList throw a NullReferenceException on
-                    // Type.
-                    inputObject.Type = Type.GetType(parameter.parameterType);
+                    // A full name outside the core library is looked up in the loaded assemblies;
+                    // a name that still does not resolve makes SetInlineFunctionParameterValueIsList
+                    // throw a NullReferenceException on Type.
+                    inputObject.Type = Type.GetType(parameter.parameterType) ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(parameter.parameterType)).FirstOrDefault(t => t != null);
                 }
 
                 inputObject.Description = parameter.description;
