@@ -190,7 +190,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
                         var viewItem = ShapesView.AddShapeViewItem("FilterValueViewItem", filterValue, filterExpr.internalId);
                         // The unresolved property string is kept so that LoadFilters can return
                         // the original reference instead of the resolved system name.
-                        viewItem.QuickReferenceCollection.Add(new SourceCode.Workflow.Design.ShapeItemString(string.Format("{0}", "property"), filterExpr.property));
+                        viewItem?.QuickReferenceCollection.Add(new SourceCode.Workflow.Design.ShapeItemString(string.Format("{0}", "property"), filterExpr.property));
                     }
                 }
                 else if (item is ConfiguredRules.ConfiguredGroupOperator filterOperator)
@@ -282,7 +282,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
 
         /// <summary>
         /// When list options are null the field is left unmarked and no "orderedByProperty" entry
-        /// is written. LoadListOptions still reads that entry, so loading such a field fails.
+        /// is written. LoadListOptions then finds neither and returns null.
         /// </summary>
         private void ApplyListOptions(SmartObjectListOptions listOptions, SourceCode.Workflow.Design.SmartObjectFieldPart fieldPart, SourceCode.Workflow.Design.ShapeViewItem viewData)
         {
@@ -343,7 +343,11 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
                 opt.index = (int)fieldPart.SingleItemIndex.Parts[0].Value;
             }
 
-            opt.orderedByProperty = viewData.QuickReferenceCollection["orderedByProperty"].Value;
+            SourceCode.Workflow.Design.ShapeItemString orderedByPropertyReference = null;
+            if (viewData.QuickReferenceCollection.TryGetValue("orderedByProperty", out orderedByPropertyReference))
+                opt.orderedByProperty = orderedByPropertyReference.Value;
+            else if (!fieldPart.IsListOptionsSet)
+                return null;
 
             return opt;
         }
