@@ -105,7 +105,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
                 part.Properties.Inputs.Add(refProperty.systemName, input);
                 this.ShapesView?.AddShapeViewItem("SmartObjectFieldPartInputProperty", input, tmp.internalId);
                 // concat-ing strings (instead of NameValueCollection) to prevent collisions and extract values from the actual shape view item, not this one. this one is not saved anywhere
-                viewForSmartField.ShapeSmartFieldData.QuickReferenceCollection.Add(new Design.ShapeItemString($"{nameof(configuredModel.method.inputProperties)}:{EscapeName(refProperty.systemName)}", tmp.externalReference));
+                viewForSmartField?.ShapeSmartFieldData.QuickReferenceCollection.Add(new Design.ShapeItemString($"{nameof(configuredModel.method.inputProperties)}:{EscapeName(refProperty.systemName)}", tmp.externalReference));
             }
             for (int jjj = 0; jjj < configuredModel.method.parameters.Count; jjj++)
             {
@@ -117,7 +117,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
                 part.Properties.Inputs.Add(refParameter.systemName, input);
                 this.ShapesView?.AddShapeViewItem("SmartObjectFieldPartParameter", input, tmp.internalId);
                 // concat-ing strings (instead of NameValueCollection) to prevent collisions and extract values from the actual shape view item, not this one. this one is not saved anywhere
-                viewForSmartField.ShapeSmartFieldData.QuickReferenceCollection.Add(new Design.ShapeItemString($"{nameof(configuredModel.method.parameters)}:{EscapeName(refParameter.systemName)}", tmp.externalReference));
+                viewForSmartField?.ShapeSmartFieldData.QuickReferenceCollection.Add(new Design.ShapeItemString($"{nameof(configuredModel.method.parameters)}:{EscapeName(refParameter.systemName)}", tmp.externalReference));
             }
 
             var returnProperty = configuredModel.method.returnProperty;
@@ -129,7 +129,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
             // find it.
             Design.Return returnNode = new Design.Return() { Name = refReturnProperty.systemName, DisplayName = refReturnProperty.displayName, Value = this.CreateAuthoringModel<K2Field>(returnProperty.value), IsSelected = true, Type = refType.ToString() };
             part.Properties.Returns.Add(refReturnProperty.systemName, returnNode);
-            viewForSmartField.ShapeSmartFieldData.QuickReferenceCollection.Add(new Design.ShapeItemString(nameof(configuredModel.method.returnProperty), returnProperty.externalReference));
+            viewForSmartField?.ShapeSmartFieldData.QuickReferenceCollection.Add(new Design.ShapeItemString(nameof(configuredModel.method.returnProperty), returnProperty.externalReference));
 
             // filter
             string filterType = configuredModel.method?.filter?.filterType;
@@ -225,7 +225,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
             fieldPart.ListType = SourceCode.Framework.Data.ListType.Array;
             fieldPart.SingleItemOption = Design.SingleItemOption.Collection;
 
-            if (!String.IsNullOrEmpty(model.filter?.filterType))
+            if (shapeViewItem != null && !String.IsNullOrEmpty(model.filter?.filterType))
             {
                 // Ordering options are stored only when the method's own filter has a type. That
                 // filter is also the case where Deploy attached a ShapeSmartObjectSmartField.
