@@ -49,9 +49,9 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Activities.EndActivity
         /// <returns></returns>
         public static bool HandlesType(ShapeViewItem mappedViewItem, PersistableObject persistableObject)
         {
-            // Only activities that have a preceding rule are claimed. An end path with no rule is
+            // Only activities that have a terminate preceding rule are claimed. An end path with no rule is
             // handled elsewhere.
-            return (persistableObject as Activity)?.PrecedingRule != null;
+            return (persistableObject as Activity)?.PrecedingRule is TerminatePrecedingRule;
         }
 
         internal object Deploy(ComponentController controller, EndActivity modelItem)
