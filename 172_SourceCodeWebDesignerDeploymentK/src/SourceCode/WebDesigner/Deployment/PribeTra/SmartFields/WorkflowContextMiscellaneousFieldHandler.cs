@@ -138,7 +138,8 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
                 if (itemToModify?.ShapeSmartFieldData != null)
                 {
                     var modelWorkflowContextField = new WorkflowContextField();
-                    // Any other smart field type still returns a field, but with no field name.
+                    // Step and task fields give a field with no field name, which the text field
+                    // handler completes; any other smart field type is not claimed and gives null.
                     switch (itemToModify.ShapeSmartFieldData.SmartFieldType)
                     {
                         case SmartFieldTypes.SerialNumber:
@@ -177,6 +178,13 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
                             {
                                 modelWorkflowContextField.fieldName = WorkflowContextProperty.RecipientName.ToString();
                                 break;
+                            }
+                        case SmartFieldTypes.WFContextParent:
+                        case SmartFieldTypes.WFContextTask:
+                            break;
+                        default:
+                            {
+                                return null;
                             }
                     }
                     return modelWorkflowContextField;
