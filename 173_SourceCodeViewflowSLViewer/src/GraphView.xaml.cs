@@ -112,6 +112,7 @@ namespace SourceCode.Viewflow.SLViewer
             // less become 15 seconds.
             _refreshtime = Convert.ToInt32(HtmlPage.Document.GetElementById("ViewFlowRefreshTime").GetAttribute("value"));
             GenerateView();
+            StopTimer();
             _myDispatcherTimer = new DispatcherTimer();
             _myDispatcherTimer.Tick += new EventHandler(Each_Tick);
             if (_refreshtime > 15)
@@ -127,7 +128,7 @@ namespace SourceCode.Viewflow.SLViewer
 
         private void LayoutRoot_Unloaded(object sender, RoutedEventArgs e)
         {
-
+            StopTimer();
         }
 
         /// <summary>
