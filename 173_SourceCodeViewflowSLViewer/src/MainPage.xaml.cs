@@ -128,6 +128,14 @@ namespace SourceCode.Viewflow.SLViewer
             currentContainer.SubProcessClicked += new EventHandler(this.SubProcess_Click);
             currentContainer.CloseAnimCompleted += new EventHandler(this.closeAnim_Completed);
             currentContainer.CloseAndDeleteCompleted += new EventHandler(this.CloseAndDeleteAnim_Completed);
+            this.LayoutRoot.Width = this.ActualWidth;
+            this.LayoutRoot.Height = this.ActualHeight;
+            this.currentContainer.Width = this.ActualWidth;
+            this.currentContainer.Height = this.ActualHeight;
+            for (int i = 0; i < masterlist.Count; i++)
+            {
+                currentContainer.Breadcrumbs.Add(i, masterlist[i].ProcessName.Text);
+            }
             LayoutRoot.Children.Add(currentContainer);
             masterlist.Add(currentContainer);
         }
