@@ -252,6 +252,11 @@ namespace SourceCode.Viewflow.SLViewer
                 // activities whose strip is open are then adjusted for that strip.
                 if (_processLines != null)
                 {
+                    if (_processActivities == null)
+                    {
+                        CreateActivityList();
+                    }
+
                     foreach (StudioActivity studioActivity in _processActivities)
                     {
                         studioActivity.CalculateAttachedLines(_processLines);
