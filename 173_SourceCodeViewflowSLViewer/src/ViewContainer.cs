@@ -250,6 +250,7 @@ namespace SourceCode.Viewflow.SLViewer
             _myDispatcherTimer.Tick += new EventHandler(Each_Tick);
             // Refresh intervals of 15 seconds or less, including zero, fall back to 15 seconds.
             // For example, 30 gives 30 s and 10 gives 15 s.
+            _refreshtime = Convert.ToInt32(HtmlPage.Document.GetElementById("ViewFlowRefreshTime").GetAttribute("value"));
             if (_refreshtime > 15)
             {
                 _myDispatcherTimer.Interval = new TimeSpan(0, 0, 0, _refreshtime, 0);
@@ -299,9 +300,6 @@ namespace SourceCode.Viewflow.SLViewer
             {
                 this.ResolveDetailsFromUrl();
             }
-            
-            // Get the refresh time set
-            _refreshtime = Convert.ToInt32(HtmlPage.Document.GetElementById("ViewFlowRefreshTime").GetAttribute("value"));
         }
 
         /// <summary>
@@ -418,7 +416,7 @@ namespace SourceCode.Viewflow.SLViewer
             try
             {
                 // Once stopped, the timer is dropped to null. OpenView, CloseView and
-                // CloseAndDelete call Start or Stop on it without a null check.
+                // CloseAndDelete check it for null before calling Start or Stop.
                 if (this._myDispatcherTimer != null)
                 {
                     this._myDispatcherTimer.Stop();
@@ -449,7 +447,8 @@ namespace SourceCode.Viewflow.SLViewer
             AnimateSize(.5, .5, 0);
             // The status refresh runs only while the view is open; CloseView and CloseAndDelete
             // stop it.
-            this._myDispatcherTimer.Start();
+            if (this._myDispatcherTimer != null)
+                this._myDispatcherTimer.Start();
             VisualStateManager.GoToState(this, "OpenNext", true);
             HtmlPage.Document.SetProperty("title", ProcName);
         }
@@ -479,7 +478,8 @@ namespace SourceCode.Viewflow.SLViewer
             // Completion of the "Closed" storyboard raises CloseAnimCompleted, through
             // WireUpStoryboardEventHandlers.
             VisualStateManager.GoToState(this, "Closed", true);
-            this._myDispatcherTimer.Stop();
+            if (this._myDispatcherTimer != null)
+                this._myDispatcherTimer.Stop();
         }
 
         /// <summary>
@@ -495,7 +495,8 @@ namespace SourceCode.Viewflow.SLViewer
             AnimateSize(.45, .45, 0);
             // Completion of the "CloseAndDelete" storyboard raises CloseAndDeleteCompleted.
             VisualStateManager.GoToState(this, "CloseAndDelete", true);
-            this._myDispatcherTimer.Stop();
+            if (this._myDispatcherTimer != null)
+                this._myDispatcherTimer.Stop();
         }
 
         /// <summary>
@@ -1191,7 +1192,7 @@ namespace SourceCode.Viewflow.SLViewer
                             actIns.Status = Int32.Parse(x.Attribute("Status").Value);
 
                             // as lines are based off activity status must ensure last activity status is bound to the activity        
-                            if (Convert.ToInt16(x.Attribute("ActInstID").Value) > maxIDProtect)
+                            if (actIns.ID > maxIDProtect)
                             {
                                 maxIDProtect = actIns.ID;
                                 act.Status = actIns.Status;
@@ -1285,10 +1286,10 @@ namespace SourceCode.Viewflow.SLViewer
                             ls.FinishActInstID = Int32.Parse(atts.Single(tmp => tmp.Name == "FinishActInstID").Value);
 
                             // Assign Status
-                            if (Convert.ToInt16(atts.Single(tmp => tmp.Name == "LineInstID").Value) > maxID)
+                            if (ls.ID > maxID)
                             {
                                 line.Status = Int32.Parse(atts.Single(tmp => tmp.Name == "Result").Value);
-                                maxID = Convert.ToInt16(ls.ID);
+                                maxID = ls.ID;
                             }
 
                             // Add instance to the collection of instances
@@ -1372,9 +1373,9 @@ namespace SourceCode.Viewflow.SLViewer
                             }
                             
                             // as lines are based off activity status must ensure last activity status is bound to the activity  
-                            if (Convert.ToInt16(x.Attribute("EventInstID").Value) > maxIDProtect)
+                            if (eventInst.ID > maxIDProtect)
                             {
-                                eventTemp.Status = Int32.Parse(x.Attribute("Status").Value);
+                                eventTemp.Status = eventInst.Status;
                                 maxIDProtect = eventInst.ID;
                             }
                             if (x.Attributes().Any(tmp => tmp.Name == "StartDate") && !String.IsNullOrEmpty(x.Attribute("StartDate").Value))
@@ -2016,7 +2017,7 @@ namespace SourceCode.Viewflow.SLViewer
 
 
                             // as lines are based off activity status must ensure last activity status is bound to the activity        
-                            if (Convert.ToInt16(p.Attribute("ActInstID").Value) > maxIDProtect)
+                            if (actIns.ID > maxIDProtect)
                             {
                                 maxIDProtect = actIns.ID;
                                 if (act.Status != actIns.Status)
@@ -2070,8 +2071,8 @@ namespace SourceCode.Viewflow.SLViewer
                                         evt.ID = Int32.Parse(evtNode.Attributes().Single(tmp => tmp.Name == "EventID").Value);
                                         if (evtNode.Attributes().Any(x => x.Name == "EventInstID"))
                                         {
-                                            evtInst.ID = (int)Convert.ToInt16(evtNode.Attribute("EventInstID").Value);
-                                            if (Convert.ToInt16(evtNode.Attribute("EventInstID").Value) > maxIDProtectEvt)
+                                            evtInst.ID = Int32.Parse(evtNode.Attribute("EventInstID").Value);
+                                            if (evtInst.ID > maxIDProtectEvt)
                                             {
                                                 maxIDProtectEvt = evtInst.ID;
                                                 if (evt.Status != evtInst.Status)
@@ -2178,11 +2179,11 @@ namespace SourceCode.Viewflow.SLViewer
                             };
 
                             // Assign Status
-                            if (Convert.ToInt16(atts.Single(tmp => tmp.Name == "LineInstID").Value) > maxID)
+                            if (ls.ID > maxID)
                             {
 
                                 line.Status = Int32.Parse(atts.Single(tmp => tmp.Name == "Result").Value);
-                                maxID = Convert.ToInt16(ls.ID);
+                                maxID = ls.ID;
                             }
 
                             // Add instance to the collection of instances
