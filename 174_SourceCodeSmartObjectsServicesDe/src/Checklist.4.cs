@@ -92,7 +92,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                             //update list allowable configuration reference in List setting
                             var targetlistSetting = target.References.OfType<TypeRef>().Where(x => x.BaseType.Name.Equals("List Allowable Configuration", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
                             if (targetlistSetting != null)
-                                if (!targetlistSetting.Name.Equals(oldlistSetting.Name, StringComparison.OrdinalIgnoreCase) && !targetlistSetting.Namespace.Equals(oldlistSetting.Namespace, StringComparison.OrdinalIgnoreCase))
+                                if (!targetlistSetting.Name.Equals(oldlistSetting.Name, StringComparison.OrdinalIgnoreCase) || !targetlistSetting.Namespace.Equals(oldlistSetting.Namespace, StringComparison.OrdinalIgnoreCase))
                                 {
                                     oldlistSetting.Name = targetlistSetting.Name;
                                     oldlistSetting.Namespace = targetlistSetting.Namespace;
