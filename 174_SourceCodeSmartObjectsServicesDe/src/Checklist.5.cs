@@ -253,6 +253,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                 }
                             }
 
+                            var previousValue = propRef.Value;
                             //Refactor the field property value
                             if (!propRef.Value.Equals(fieldData.Value))
                             {
@@ -279,7 +280,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                     {
                                         // When the property itself was renamed, the old value is
                                         // read from the recorded Name change. Otherwise it is read
-                                        // from the current property value before it is
+                                        // from the property value saved before it was
                                         // overwritten.
                                         var changedName = propRef.GetChanges().OfType<PropertyChangeInstruction>().FirstOrDefault(x => x.Property.Name.Equals("Name", StringComparison.OrdinalIgnoreCase));
                                         if (changedName != null)
@@ -291,7 +292,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                                 oldValue = ((ValueRef)changedName.OldValue).GetValueRefFromReference().Value.ToString();
                                             }
 
-                                            if (!oldValue.Equals(newValueRef.ToString()))
+                                            if (!string.Equals(oldValue, newValueRef.ToString()))
                                             {
                                                 propRef.Value = primListField.Value;
                                                 if (soToRefactor != null)
@@ -306,7 +307,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                         }
                                         else
                                         {
-                                            var oldValue = propRef.Value.GetValueRefFromReference().Value.ToString();
+                                            var oldValue = previousValue.GetValueRefFromReference().Value.ToString();
                                             var newValue = primListField.Value.GetValueRefFromReference().Value.ToString();
 
                                             if (!oldValue.Equals(newValue.ToString()))
