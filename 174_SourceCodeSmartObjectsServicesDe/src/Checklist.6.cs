@@ -591,10 +591,10 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
 				if (newQuery.Where(x => x.SourceId == currentItem.SourceId).Any())
 				{
-					// When the current item has an outstanding error, it counts as resolved only
-					// if it was reached directly and is not a SharePoint field. At the Indirect
-					// depth, an error always makes the item unresolved.
-					resolved = state != ValidationSection.Indirect && !currentItem.Source.IsInheritedFrom("Field", "urn:SourceCode/SharePoint");
+					// When the current item has an outstanding error, it counts as unresolved
+					// unless it is a SharePoint field. At the Indirect depth, an error does not
+					// make the item unresolved.
+					resolved = state == ValidationSection.Indirect || currentItem.Source.IsInheritedFrom("Field", "urn:SourceCode/SharePoint");
 				}
 				else
 				{
