@@ -226,6 +226,10 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 {
                     string temp3 = string.Empty;
 
+                    // The spaced old list name does not occur in this name, so there is no prefix to take.
+                    if (x.Name.IndexOf(temp2) < 0)
+                        continue;
+
                     //Something odd in the code that may never happen.
                     if (string.IsNullOrEmpty(x.Name.Substring(0, x.Name.IndexOf(temp2))))
                     {
