@@ -626,7 +626,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                 // remains. If it is still used, no row is returned.
                                 if (!session.Model.GetModelItemsByName<VariableRef>(variableRef.Name, variableRef.Namespace).Any())
                                 {
-                                    variable.GetParentOfType<IModelItemSet>().Remove(variable);
+                                    variable?.GetParentOfType<IModelItemSet>().Remove(variable);
                                     // 0 tells the caller the variable was deleted.
                                     resultTable.Rows.Add(0);
                                 }
@@ -635,7 +635,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                             {
                                 // When the variable is kept, its id is returned so the caller can
                                 // still refer to it.
-                                resultTable.Rows.Add(variable.Id);
+                                resultTable.Rows.Add(variable != null ? variable.Id : 0);
                             }
 
                             changeset.Commit();
