@@ -356,7 +356,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 			var name = broker.Service.ServiceObjects[Session.Name].Properties[Session.PropertyNames.Name].Value as string;
 
 			using (var manager = broker.GetManagerInstance())
-			using (var session = OpenSession(manager, name, false))
+			using (var session = OpenSession(manager, name, true))
 			{
 				session.Deploy();
 			}
