@@ -280,8 +280,6 @@ namespace SourceCode.SmartObjects.Services.Deployment
             // table is assigned only after both have been closed.
             using (var manager = broker.GetManagerInstance())
             {
-                // Read handlers pass true as the last argument of OpenSession, and write handlers
-                // pass false.
                 using (var clientSession = Session.OpenSession(manager, sessionName, true))
                 {
                     // Convert.ToUInt32 throws FormatException for text that is not a number and
@@ -617,8 +615,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
             using (var manager = broker.GetManagerInstance())
             {
-                // Write handlers open the session with false as the last argument.
-                using (var clientSession = Session.OpenSession(manager, sessionName, false))
+                using (var clientSession = Session.OpenSession(manager, sessionName, true))
                 {
                     // Each variable's namespace is the fixed urn combined with its own name, so
                     // the name and namespace pair is unique for each name. The duplicate check
@@ -822,8 +819,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
                 newValueAsString = newValue.ToString();
                 newValueIsSet = true;
             }
-            // Description changes only when it is supplied. Value, by contrast, is always replaced
-            // (see below).
+            // Description changes only when it is supplied, and so does Value (see below).
             var description = serviceObject.Properties[PropertyNames.Description].Value;
             var descriptionAsString = string.Empty;
             var descriptionIsSet = false;
@@ -849,7 +845,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
             using (var manager = broker.GetManagerInstance())
             {
-                using (var clientSession = Session.OpenSession(manager, sessionName, false))
+                using (var clientSession = Session.OpenSession(manager, sessionName, true))
                 {
                     var modelItemId = Convert.ToUInt32(modelId);
                     using (var customChangeset = clientSession.Model.CreateChangeset("Modifying variable..."))
@@ -865,8 +861,8 @@ namespace SourceCode.SmartObjects.Services.Deployment
                             // error.
                             if (modelItem.ReturnType != null)
                             {
-                                // refBase starts as null and is assigned to Value even when no new
-                                // Value was supplied, so omitting Value clears the stored value.
+                                // refBase starts as null and is assigned to Value only when a new
+                                // Value was supplied, so omitting Value keeps the stored value.
                                 RefBase refBase = null;
                                 switch (modelItem.ReturnType.DataType)
                                 {
@@ -976,7 +972,10 @@ namespace SourceCode.SmartObjects.Services.Deployment
                                     default:
                                         throw new ArgumentException(VariableResources.InvalidVariableType);
                                 }
-                                modelItem.Value = refBase;
+                                if (newValueIsSet)
+                                {
+                                    modelItem.Value = refBase;
+                                }
                             }
                             else
                             {
@@ -988,8 +987,10 @@ namespace SourceCode.SmartObjects.Services.Deployment
                             if (!modelItem.Name.Equals(newName, StringComparison.OrdinalIgnoreCase))
                             {
                                 // This check searches for the new name under the fixed urn
-                                // namespace itself.
-                                var modelCheck = clientSession.Model.GetModelItemsByName<ModelVariable>(newName, "urn:SourceCode/ModelVariables").FirstOrDefault();
+                                // namespace itself and under the urn combined with that name, as
+                                // Create stores it.
+                                var modelCheck = clientSession.Model.GetModelItemsByName<ModelVariable>(newName, "urn:SourceCode/ModelVariables").FirstOrDefault()
+                                    ?? clientSession.Model.GetModelItemsByName<ModelVariable>(newName, new FormalNamespace("urn:SourceCode/ModelVariables", newName).ToString()).FirstOrDefault();
                                 if (modelCheck != null)
                                 {
                                     throw new InvalidOperationException(string.Format(VariableResources.VariableAlreadyExistsError, newName));
@@ -1050,7 +1051,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
             using (var manager = broker.GetManagerInstance())
             {
-                using (var clientSession = Session.OpenSession(manager, sessionName, false))
+                using (var clientSession = Session.OpenSession(manager, sessionName, true))
                 {
                     // A non-numeric or negative Id throws here, before the changeset is opened.
                     var modelItemId = Convert.ToUInt32(modelId);
