@@ -190,7 +190,7 @@ namespace Sourcecode.WebDesigner.Designer
                             swc.Dispose();
                             swc = null;
                         }
-                        else
+                        else if (emailPlugins != null)
                         {
                             // Reached only on the plugin path, where emailPlugins stays null if
                             // plugin creation threw.
