@@ -362,6 +362,8 @@ namespace Sourcecode.WebDesigner.Designer {
                     }
                 }
             }
+            else
+                _origHeight = this.ActualHeight;
         }
 
         void textBox_SearchInvoked(object sender, EventArgs e)
@@ -558,11 +560,11 @@ namespace Sourcecode.WebDesigner.Designer {
                     _activity.DestinationSets[0].Destinations.Clear();
 
 
-                // An activity is created only when an option box is ticked. The
+                // An activity is created only when an option box is ticked or recipients are selected. The
                 // _mustSpecifyUsersAtRuntime flag from an earlier runtime drop is copied onto the
                 // new activity.
                 if (_activity == null)
-                    if (SpecifyUsersCheck.IsChecked.Value || SerialActivityCheck.IsChecked.Value || NotifyPeople.IsChecked.Value)
+                    if (SpecifyUsersCheck.IsChecked.Value || SerialActivityCheck.IsChecked.Value || NotifyPeople.IsChecked.Value || SelectionStack.Children.Count > 0)
                     {
                         _activity = _parent.CreateActivity();
 
@@ -590,7 +592,7 @@ namespace Sourcecode.WebDesigner.Designer {
                             destination.Type = item.DestinationTemplate.Type;
                             destination.DisplayType = item.DestinationTemplate.DisplayType;
                             destination.DestinationType = item.DestinationTemplate.DestinationType;
-                            destination.DisplayName = destination.DisplayName;
+                            destination.DisplayName = item.DestinationTemplate.DisplayName;
                             _activity.DestinationSets[0].Destinations.Add(destination);
                         }
                     }
@@ -606,7 +608,7 @@ namespace Sourcecode.WebDesigner.Designer {
                     _activity.Notification = NotifyPeople.IsChecked.Value;
                 }
 
-                if (AddFavouriteUsersCheck.IsChecked.Value)
+                if (AddFavouriteUsersCheck.IsChecked.Value && _activity != null)
                 {
                     foreach (Destination item in _activity.DestinationSets[0].Destinations)
                     {
@@ -653,7 +655,7 @@ namespace Sourcecode.WebDesigner.Designer {
                 destination.Type = item.DestinationTemplate.Type;
                 destination.DisplayType = item.DestinationTemplate.DisplayType;
                 destination.DestinationType = item.DestinationTemplate.DestinationType;
-                destination.DisplayName = destination.DisplayName;
+                destination.DisplayName = item.DestinationTemplate.DisplayName;
                 doc.Append(destination.GetXml());
             }
 
