@@ -280,6 +280,7 @@ namespace Sourcecode.WebDesigner.Designer
                 this._oldDragUserControl = null;
             }
             this._mustUpdateDragIcon = false;
+            this._deleteOnDrop = false;
 
             if (dragData is DestinationTemplate)
             {
