@@ -180,7 +180,7 @@ namespace Sourcecode.WebDesigner.Designer {
                     // "<Error>" payload so loading state and the animation are reset the same way
                     // as for an asynchronous failure. The user state carries the same "type|id"
                     // key, so the id check there still passes.
-                    this.c_GetContextFieldsCompleted(null, new GetContextFieldsCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, null));
+                    this.c_GetContextFieldsCompleted(null, new GetContextFieldsCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, type + "|" + _currentContextLoadId));
                 }
             }
             else {
