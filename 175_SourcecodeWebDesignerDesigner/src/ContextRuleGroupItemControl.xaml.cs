@@ -321,14 +321,14 @@ namespace Sourcecode.WebDesigner.Designer
           {
             XDocument doc = XDocument.Parse(result);
             // A root element named "error" or "Error" means the delete failed. Any other XML
-            // counts as success, and the item is removed from its parent Grid.
+            // counts as success, and the item is removed from its parent panel.
             if (doc.Root.Name == "error" || doc.Root.Name == "Error")
             {
               Page.MainPage.ShowMessage(errorMessage + " - " + Page.GetErrorMessage(doc), false);
             }
             else
             {
-              (this.Parent as Grid).Children.Remove(this);
+              (this.Parent as Panel).Children.Remove(this);
             }
           }
         }
