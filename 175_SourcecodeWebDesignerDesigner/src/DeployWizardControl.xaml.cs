@@ -566,9 +566,11 @@ namespace Sourcecode.WebDesigner.Designer
             else
             {
                 string exceptionString = "Unknown error";
-                XDocument errorXml = XDocument.Parse(result);
+                XDocument errorXml = null;
+                try { errorXml = XDocument.Parse(result); }
+                catch (System.Xml.XmlException) { }
 
-                if (errorXml.Root.Name == "error" || errorXml.Root.Name == "Error")
+                if (errorXml != null && (errorXml.Root.Name == "error" || errorXml.Root.Name == "Error"))
                 {
                     exceptionString = Page.GetErrorMessage(errorXml);
                 }
@@ -841,8 +843,10 @@ namespace Sourcecode.WebDesigner.Designer
                 {
                     if (!String.IsNullOrEmpty(e.Result))
                     {
-                        XDocument errorDoc = XDocument.Parse(e.Result);
-                        if (errorDoc.Root.Name == "error" || errorDoc.Root.Name == "Error")
+                        XDocument errorDoc = null;
+                        try { errorDoc = XDocument.Parse(e.Result); }
+                        catch (System.Xml.XmlException) { }
+                        if (errorDoc != null && (errorDoc.Root.Name == "error" || errorDoc.Root.Name == "Error"))
                         {
                             Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToSaveProcess + " - " + Page.GetErrorMessage(errorDoc), false);
                         }
@@ -1818,7 +1822,7 @@ namespace Sourcecode.WebDesigner.Designer
                     {
                         if (string.IsNullOrEmpty(activity.WizardEventXml)) //== mvc wiz
                         {
-                            if (validator is PluginActivityValidatorBase && !(validator as PluginActivityValidatorBase).IsAsynchronousValidation)
+                            if (validator is PluginActivityValidatorBase && (validator as PluginActivityValidatorBase).IsAsynchronousValidation && !_asynchronousActivityValidators.ContainsKey(validator as PluginActivityValidatorBase))
                             {
                                 PluginActivityValidatorBase asynchronousValidator = validator as PluginActivityValidatorBase;
                                 asynchronousValidator.ValidationId = _validationID;
