@@ -940,6 +940,14 @@ namespace Sourcecode.WebDesigner.Designer
             (StartActivity.Parent as Panel).Children.Remove(StartActivity);
             RenderRoot.Children.Add(StartActivity);
 
+            if (_colCounts != null)
+            {
+                foreach (Grid levelGrid in _colCounts.Values)
+                {
+                    ClearRelativeGrid(levelGrid);
+                    RenderRoot.Children.Remove(levelGrid);
+                }
+            }
             _colCounts = new Dictionary<long, Grid>();
             Grid.SetColumnSpan(ContentContainer, 2);
             Grid.SetColumnSpan(SelectionRectangle, 2);
@@ -1256,9 +1264,9 @@ namespace Sourcecode.WebDesigner.Designer
                     // are removed, leaving one root branch.
                     while (minYList.Count > 1)
                     {
-                        var p0 = e.GetPosition(minYList[0]);
-                        var p1 = e.GetPosition(minYList[1]);
-                        if (Math.Abs(p0.Y - _dragDownPoint.Y) < Math.Abs(p1.Y - _dragDownPoint.Y))
+                        var p0 = minYList[0].TransformToVisual(this).Transform(new Point());
+                        var p1 = minYList[1].TransformToVisual(this).Transform(new Point());
+                        if (Math.Abs(p0.Y - _dragDownPoint.Y) > Math.Abs(p1.Y - _dragDownPoint.Y))
                         {
                             RemoveFromSelection(minYList[0].Activity);
                             minYList.Remove(minYList[0]);
@@ -1289,20 +1297,26 @@ namespace Sourcecode.WebDesigner.Designer
 		}
 
 		/// <summary>
-		/// Recurses along outgoing lines. A cycle in the process would make this recurse without
-		/// end.
+		/// Recurses along outgoing lines. Each activity is visited once, so a cycle in the process
+		/// ends the walk.
 		/// </summary>
 		private void RemoveFromSelection(Activity activity)
 		{
-			if (activity == null)
+			RemoveFromSelection(activity, new List<Activity>());
+		}
+
+		private void RemoveFromSelection(Activity activity, List<Activity> visited)
+		{
+			if (activity == null || visited.Contains(activity))
 				return;
+			visited.Add(activity);
 
 			if (_process.SelectionService.Selection.Contains(activity))
 				_process.SelectionService.Remove(activity);
 
 			foreach (Line l in activity.Lines)
 			{
-				RemoveFromSelection(l.To);
+				RemoveFromSelection(l.To, visited);
 			}
 		}
 
