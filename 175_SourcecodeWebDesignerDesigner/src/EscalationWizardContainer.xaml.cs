@@ -364,9 +364,9 @@ namespace Sourcecode.WebDesigner.Designer
         /// <summary>
         /// The "after" mode needs a total delay above zero, for example 0 days, 0 hours, 5 minutes,
         /// 0 seconds passes and all zeros fails. The else branch covers both "No escalation" and
-        /// "Escalate on". There, a delay is checked only when "Then escalate after" is ticked, so
-        /// "No escalation" is always complete. Convert.ToInt64 treats a null string as 0 and throws
-        /// FormatException on non-numeric text.
+        /// "Escalate on". There, a delay is checked only in "on" mode when "Then escalate after" is
+        /// ticked, so "No escalation" is always complete. Convert.ToInt64 treats a null string as 0
+        /// and throws FormatException on non-numeric text.
         /// </summary>
         public bool IsComplete(bool showMessages)
         {
@@ -386,10 +386,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
             else
             {
-                valid = this.EscalateOnAfter.IsChecked != true || ((Convert.ToInt64(this.EscalateOnAfterDays.Value) > 0 ||
-                    Convert.ToInt64(this.EscalateOnAfterHours.Value) > 0 ||
-                    Convert.ToInt64(this.EscalateOnAfterMinutes.Value) > 0 ||
-                    Convert.ToInt64(this.EscalateOnAfterSeconds.Value) > 0));
+                valid = this.EscalateOnRadio.IsChecked != true || this.EscalateOnAfter.IsChecked != true || this.HasEscalateOnAfterDelay();
 
                 if (!valid && showMessages)
                 {
@@ -397,6 +394,14 @@ namespace Sourcecode.WebDesigner.Designer
                 }
             }
             return valid;
+        }
+
+        private bool HasEscalateOnAfterDelay()
+        {
+            return Convert.ToInt64(this.EscalateOnAfterDays.Value) > 0 ||
+                Convert.ToInt64(this.EscalateOnAfterHours.Value) > 0 ||
+                Convert.ToInt64(this.EscalateOnAfterMinutes.Value) > 0 ||
+                Convert.ToInt64(this.EscalateOnAfterSeconds.Value) > 0;
         }
 
         #endregion
@@ -697,8 +702,9 @@ namespace Sourcecode.WebDesigner.Designer
         #region EscalateOnAfterDays TextChanged
 
         /// <summary>
-        /// Keeps "Then escalate after" in step with this field. A positive value ticks it, while
-        /// zero or text that does not parse (then reset to "0") unticks it. Unticking runs
+        /// Keeps "Then escalate after" in step with this field. A positive value ticks it, zero
+        /// unticks it only when no other delay field is positive, and text that does not parse
+        /// (then reset to "0") unticks it. Unticking runs
         /// EscalateOnAfter_Unchecked, which zeroes all four delay fields and the repeat count.
         /// Empty text is left alone.
         /// </summary>
@@ -715,7 +721,7 @@ namespace Sourcecode.WebDesigner.Designer
                     }
                     else
                     {
-                        this.EscalateOnAfter.IsChecked = false;
+                        this.EscalateOnAfter.IsChecked = this.HasEscalateOnAfterDelay();
 
                     }
                 }
@@ -748,7 +754,7 @@ namespace Sourcecode.WebDesigner.Designer
                     }
                     else
                     {
-                        this.EscalateOnAfter.IsChecked = false;
+                        this.EscalateOnAfter.IsChecked = this.HasEscalateOnAfterDelay();
                     }
                 }
                 else
@@ -780,7 +786,7 @@ namespace Sourcecode.WebDesigner.Designer
                     }
                     else
                     {
-                        this.EscalateOnAfter.IsChecked = false;
+                        this.EscalateOnAfter.IsChecked = this.HasEscalateOnAfterDelay();
                     }
                 }
                 else
@@ -812,7 +818,7 @@ namespace Sourcecode.WebDesigner.Designer
                     }
                     else
                     {
-                        this.EscalateOnAfter.IsChecked = false;
+                        this.EscalateOnAfter.IsChecked = this.HasEscalateOnAfterDelay();
                     }
                 }
                 else
