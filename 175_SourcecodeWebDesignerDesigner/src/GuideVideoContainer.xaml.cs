@@ -29,7 +29,7 @@ namespace Sourcecode.WebDesigner.Designer
             InitializeComponent();
             if (!_url.ToLower().StartsWith("http:") && !_url.ToLower().StartsWith("https:"))
             {
-                _url = HtmlPage.Document.DocumentUri.AbsoluteUri.Substring(0, HtmlPage.Document.DocumentUri.AbsoluteUri.IndexOf(HtmlPage.Document.DocumentUri.AbsolutePath)) + "/" + _url;
+                _url = HtmlPage.Document.DocumentUri.AbsoluteUri.Substring(0, HtmlPage.Document.DocumentUri.AbsoluteUri.IndexOf(HtmlPage.Document.DocumentUri.AbsolutePath, HtmlPage.Document.DocumentUri.AbsoluteUri.IndexOf("://") + 3)) + "/" + _url;
             }
             MediaPlayer.MediaFailed += new EventHandler<ExceptionRoutedEventArgs>(MediaPlayer_MediaFailed);
             MediaPlayer.AutoPlay = false;
