@@ -539,7 +539,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
             else
             {
-                if (dragData is Activity)
+                if (dragData is Activity && _line.To != null)
                 {
                     Point ctrlLocation = e.GetPosition(InsertButtonGrid);
                     if (ctrlLocation.X > 0 && ctrlLocation.X < InsertButtonGrid.Width
@@ -591,17 +591,27 @@ namespace Sourcecode.WebDesigner.Designer
 
         /// <summary>
         /// Follows incoming lines recursively to find whether the activity lies upstream of this
-        /// line. There is no visited set, so the recursion relies on upstream paths ending.
+        /// line. Lines already visited are skipped, so loop-back lines do not recurse forever.
         /// </summary>
         bool FindActivity(Line line, Activity activity)
         {
+            return FindActivity(line, activity, new List<Line>());
+        }
+
+        private bool FindActivity(Line line, Activity activity, List<Line> visited)
+        {
+            if (visited.Contains(line))
+            {
+                return false;
+            }
+            visited.Add(line);
             if (line.From == activity)
             {
                 return true;
             }
             foreach (Line l in line.From.FromLines)
             {
-                if (FindActivity(l, activity))
+                if (FindActivity(l, activity, visited))
                 {
                     return true;
                 }
@@ -612,7 +622,8 @@ namespace Sourcecode.WebDesigner.Designer
         /// <summary>
         /// Without Ctrl a drop moves the step, but it is refused when the step already appears
         /// upstream of this line, since moving it would form a cycle. With Ctrl a copy/move menu
-        /// opens, and its answer is applied when it closes.
+        /// opens, and its answer is applied when it closes; a move is refused there too when the
+        /// step is upstream.
         /// </summary>
         void DoDropActivity(Activity act, MouseEventArgs e)
         {
@@ -643,7 +654,10 @@ namespace Sourcecode.WebDesigner.Designer
                     // each menu.
                     closed = new EventHandler(delegate(object a, EventArgs b)
                         {
-                            DoCopyOrMove(rct.CopyMoveResult, act);
+                            if (!(rct.CopyMoveResult == CopyMoveResults.Move && FindActivity(_line, act)))
+                            {
+                                DoCopyOrMove(rct.CopyMoveResult, act);
+                            }
                             rct.Dispose();
                             p.IsOpen = false;
                             rct.Closed -= closed;
@@ -1106,9 +1120,9 @@ namespace Sourcecode.WebDesigner.Designer
                                 break;
                             }
                         }
-                        if (!inboundFound)
+                        if (!inboundFound && a.FromLines.Any())
                         {
-                            a.Level--;
+                            a.Level = a.FromLines.Any(fl => fl.From.Level < a.Level - 1) ? a.Level - 1 : a.FromLines.Min(fl => fl.From.Level) + 1;
                             levelAdjusted = true;
                             break;
                         }
@@ -1643,7 +1657,7 @@ namespace Sourcecode.WebDesigner.Designer
         {
             // Two releases within 400 ms count as a double click and remove the width limit. The
             // width is read from the dashed outline minus the 4 it adds.
-            if (Environment.TickCount - _mouseDownTimeStamp < 400)
+            if (unchecked((uint)(Environment.TickCount - _mouseDownTimeStamp)) < 400)
             {
                 TextContainer.MaxWidth = double.MaxValue;
                 TextContainer.Height = double.NaN;
