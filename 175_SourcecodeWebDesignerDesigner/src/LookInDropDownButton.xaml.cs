@@ -50,11 +50,10 @@ namespace Sourcecode.WebDesigner.Designer
             // throws.
             foreach (XElement xe in _destinationTypes)
             {
-                // Tag is "Type,Label,Value+ExtraData"; the selection handler splits it on commas
-                // and reads index 3, so it relies on the element value or extra data adding at
-                // least one comma.
+                // Tag is "Type,Label,Value,ExtraData"; the selection handler splits it on commas
+                // and reads index 3.
                 lb.AddItem(xe.Value, xe.Attributes().Single(tmp => tmp.Name == "Type").Value + "," + xe.Attributes().Single(tmp => tmp.Name == "Label").Value +
-                    "," + xe.Value + xe.Attributes().Single(tmp => tmp.Name == "ExtraData").Value);
+                    "," + xe.Value + "," + xe.Attributes().Single(tmp => tmp.Name == "ExtraData").Value);
             }
             _popUp = Page.MainPage.ShowPopup(lb, this, false, PopupAnimations.Slide, new Point(0.0d, 0.0d));
             EventHandler del = null;
