@@ -30,7 +30,7 @@ namespace Sourcecode.WebDesigner.Designer.MVC
 			// element; Single throws if Plugin is absent or repeated.
 			_pluginXml = element.Elements().Single(tmp => tmp.Name == "Plugin").Elements().First().ToString();
 
-			string initData = element.Elements().Single(tmp => tmp.Name == "InitData").Value;
+			string initData = string.Concat(element.Elements().Single(tmp => tmp.Name == "InitData").Nodes().Select(tmp => tmp.ToString(SaveOptions.DisableFormatting)));
 			_initData = initData;
 
 			int countUserData = element.Elements().Single(tmp => tmp.Name == "UserData").Elements().Count();
