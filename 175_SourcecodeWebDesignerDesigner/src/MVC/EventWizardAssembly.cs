@@ -202,8 +202,8 @@ namespace Sourcecode.WebDesigner.Designer.MVC
         }
 
         /// <summary>
-        /// Any deferred load is raised here with the popup just passed in. _mustLoad stays set, so
-        /// later calls raise the event again.
+        /// Any deferred load is raised here with the popup just passed in. _mustLoad is cleared, so
+        /// later calls do not raise the event again.
         /// </summary>
         internal void SetWizardPopup(Popup wizPopup)
         {
@@ -211,6 +211,7 @@ namespace Sourcecode.WebDesigner.Designer.MVC
             _hasSetWizardPopup = true;
             if (_mustLoad)
             {
+                _mustLoad = false;
                 if (EventWizardAssemblyLoaded != null)
                 {
                     EventWizardAssemblyLoaded(this, new EventWizardAssemblyLoadedEventArgs(_document, _wizardContainer, _activity, wizPopup, this));
