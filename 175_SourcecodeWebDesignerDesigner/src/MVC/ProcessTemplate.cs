@@ -69,9 +69,9 @@ namespace Sourcecode.WebDesigner.Designer.MVC
 		internal string GetXml()
 		{
 			StringBuilder strb = new StringBuilder();
-			// Attribute values are inserted without escaping, so a quote in the name or
-			// description produces broken XML.
-			strb.Append("<template id=\"" + Id + "\" name=\"" + Name + "\" description=\"" + Description + "\" timeStamp=\"" + TimeStamp.ToString() + "\">" + HttpUtility.HtmlEncode(Xml) + "</template>");
+			// Name and description are encoded so that quotes and markup characters stay
+			// inside their attribute values.
+			strb.Append("<template id=\"" + Id + "\" name=\"" + HttpUtility.HtmlEncode(Name) + "\" description=\"" + HttpUtility.HtmlEncode(Description) + "\" timeStamp=\"" + TimeStamp.ToString() + "\">" + HttpUtility.HtmlEncode(Xml) + "</template>");
 			return strb.ToString();
 		}
 
