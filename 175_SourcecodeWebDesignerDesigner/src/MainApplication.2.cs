@@ -884,8 +884,8 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 foreach (string requiredEvent in requiredEvents.Split('|'))
                 {
-                    // found is not reset between required events, so once one event is found the
-                    // later ones pass without their own check.
+                    // found is reset for each required event, so every event gets its own check.
+                    found = false;
                     this.CheckRequiredDropEvent(lines, requiredEvent, ref found);
                     if (!found)
                     {
