@@ -43,8 +43,9 @@ namespace Sourcecode.WebDesigner.Designer
         {
             try
             {
-                // Re-entry guard. The flag is cleared only inside the Closed handlers below, so a
-                // second request while a settings wizard is open is ignored.
+                // Re-entry guard. The flag is cleared inside the Closed handlers below, after the
+                // silent auto-configure path and when setup fails, so a second request while a
+                // settings wizard is open is ignored.
                 if (_isShowingProcessSettings) //can happen when opened simultaneously from the wecome screen and the MainApplication_Loaded
                 {
                     return;
@@ -71,6 +72,7 @@ namespace Sourcecode.WebDesigner.Designer
                         // Cleared here so the next call goes to the normal wizard. On the wizard
                         // branch it is cleared in that wizard's Closed handler.
                         _firstTimeAutoConfigure = false;
+                        _isShowingProcessSettings = false;
                         return;
                     }
                 }
@@ -342,6 +344,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
             catch (Exception ex)
             {
+                _isShowingProcessSettings = false;
                 Page.MainPage.ShowMessage(ex.Message);
             }
         }
@@ -498,6 +501,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
             catch (Exception ex)
             {
+                _isShowingProcessSettings = false;
                 Page.MainPage.ShowMessage(ex.Message);
             }
         }
