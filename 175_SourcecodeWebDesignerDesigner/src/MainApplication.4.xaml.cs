@@ -383,7 +383,7 @@ namespace Sourcecode.WebDesigner.Designer
                     if (String.Compare(tmp.Name, systemName, StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         count++;
-                        systemName = originalName + count.ToString();
+                        systemName = StripIllegalCharacters(originalName) + count.ToString();
                         existingActivityExists = true;
                         break;
                     }
