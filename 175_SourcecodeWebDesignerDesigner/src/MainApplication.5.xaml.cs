@@ -46,7 +46,8 @@ namespace Sourcecode.WebDesigner.Designer
             try
             {
                 // Re-entrancy guard: a second request while a wizard is open is ignored. The flag
-                // is cleared only when the wizard closes or when no popup ends up being shown.
+                // is cleared when the wizard closes, when no popup ends up being shown, or when
+                // setup fails.
                 if (this._isShowingActivityWizard)
                 {
                     return;
@@ -74,6 +75,7 @@ namespace Sourcecode.WebDesigner.Designer
                     if (doc.Root.Attributes().Count(tmp => tmp.Name == "description") > 0)
                         activityName = doc.Root.Attributes().Single(tmp => tmp.Name == "description").Value;
 
+                    activityName = StripIllegalCharacters(activityName);
                     string activityOrgName = activityName;
                     int cnt = 0;
                     bool renamed = true;
@@ -99,7 +101,7 @@ namespace Sourcecode.WebDesigner.Designer
                         }
                     }
 
-                    activity.DisplayName = StripIllegalCharacters(activityName);
+                    activity.DisplayName = activityName;
                     // The original base name, not the numbered one, is passed on as the seed for
                     // the system name.
                     EnsureUniqueActivitySystemName(ref activity, activityOrgName);
@@ -298,13 +300,13 @@ namespace Sourcecode.WebDesigner.Designer
                     }
                 }
 
-                // Custom-client activities skipped this step above, or are finished by the
-                // plugin-loaded callback.
-                if (!activity.CustomClient)
-                    ConfigureCallBackAndOutcomes(activity, isClient, goToEventPage, isShowingSilverlightEventsWithPages, assembly, deleteOnCancel);
+                // Custom-client activities whose plugin is loading returned above and are finished
+                // by the plugin-loaded callback.
+                ConfigureCallBackAndOutcomes(activity, isClient, goToEventPage, isShowingSilverlightEventsWithPages, assembly, deleteOnCancel);
             }
             catch (Exception ex)
             {
+                this._isShowingActivityWizard = false;
                 Page.MainPage.ShowMessage(ex.Message, false);
             }
         }
