@@ -212,10 +212,10 @@ namespace Sourcecode.WebDesigner.Designer
 
         private void CheckSaveResultToDatafieldReturnType()
         {
-            // The result may go into the field only if it is an object type or matches the
-            // existing field's type exactly. The callback then receives the template XML.
+            // The result may go into the field only if the result or the existing field is an
+            // object type, or the types match exactly. The callback then receives the template XML.
             if (SourceCode.WebDesigner.Designer.ObjectModel.Utilities.IsObject(_saveObjectForLaterUseStateDF.ReturnType) ||
-                SourceCode.WebDesigner.Designer.ObjectModel.Utilities.IsObject(_saveObjectForLaterUseStateDF.ReturnType) ||
+                SourceCode.WebDesigner.Designer.ObjectModel.Utilities.IsObject(_saveObjectForLaterUseStateDF.DataField.Type) ||
                 _saveObjectForLaterUseStateDF.ReturnType == _saveObjectForLaterUseStateDF.DataField.Type)
             {
                 // The state is cleared after every outcome, so a following request starts fresh.
