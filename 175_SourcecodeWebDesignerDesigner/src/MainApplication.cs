@@ -8,6 +8,7 @@ using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer.MVC;
 using Sourcecode.WebDesigner.Designer.ProcessNavigator;
 using SourceCode.WebDesigner.Designer.ObjectModel;
+using System.Xml;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Collections.Generic;
@@ -42,11 +43,12 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 if (!string.IsNullOrEmpty(result))
                 {
-                    // A non-numeric result that is not XML makes Parse throw, so the user sees no
-                    // message and ProcessSaved is not raised.
-                    XDocument errorXml = XDocument.Parse(result);
+                    // A non-numeric result that is not XML is reported as an unspecified error.
+                    XDocument errorXml = null;
+                    try { errorXml = XDocument.Parse(result); }
+                    catch (XmlException) { }
 
-                    if (errorXml.Root.Name == "error" || errorXml.Root.Name == "Error") // Is this designer error? if so, let user know it happened and why.
+                    if (errorXml != null && (errorXml.Root.Name == "error" || errorXml.Root.Name == "Error")) // Is this designer error? if so, let user know it happened and why.
                         Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToSaveProcess + " - " + Page.GetErrorMessage(errorXml), false);
                     else
                         Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToSaveProcess + " - An unspecified error has occurred.", false);
@@ -309,7 +311,7 @@ namespace Sourcecode.WebDesigner.Designer
                 var returnParameters = GetReturnParameters();
                 string oldEscapeString = "%5C";
                 string escapeStringReplacement = "%5C%5C";
-                returnUrl = returnUrl + "?" + string.Join("&", returnParameters
+                returnUrl = returnUrl + (returnUrl.Contains("?") ? "&" : "?") + string.Join("&", returnParameters
                  .Select(m => m.Key + "=" + (m.Key.Equals("spuser") && CheckForDoubleSlash(m.Value) ? Uri.EscapeDataString(m.Value).Replace(oldEscapeString, escapeStringReplacement) : Uri.EscapeDataString(m.Value))));
             }
 
