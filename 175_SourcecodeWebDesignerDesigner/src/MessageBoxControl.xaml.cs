@@ -206,7 +206,8 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 if (OKButton1.IsEnabled)
                 {
-                    if (OKButton1.Visibility == Visibility.Visible)
+                    if (OKButton1.Visibility == Visibility.Visible &&
+                        OKGrid.Visibility == Visibility.Visible)
                     {
                         OKButton_Click(null, null);
                     }
