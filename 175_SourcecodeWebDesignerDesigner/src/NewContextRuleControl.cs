@@ -499,6 +499,10 @@ namespace Sourcecode.WebDesigner.Designer
         {
           _contextRule.ValuePluginData = new ContextTemplatePlugin(template.PluginXml, template.ExtraData, string.Empty, template.ImageName).GetXml();
         }
+        else
+        {
+          _contextRule.ValuePluginData = string.Empty;
+        }
         _contextRule.Value = string.Empty;
 
         OptionsGrid.Visibility = Visibility.Collapsed;
@@ -573,6 +577,7 @@ namespace Sourcecode.WebDesigner.Designer
 
     private void ShowPlugin(ContextRuleTemplate template, bool isNew, bool isLeft)
     {
+      bool wasShowingPlugin = _isShowingPlugin;
       _isShowingPlugin = true;
 
       // The right side passes the field's type to the plugin, so a value plugin needs a field set;
@@ -590,6 +595,10 @@ true))
       {
         _isLeft = isLeft;
         _isPluginNew = isNew;
+      }
+      else
+      {
+        _isShowingPlugin = wasShowingPlugin;
       }
 
     }
