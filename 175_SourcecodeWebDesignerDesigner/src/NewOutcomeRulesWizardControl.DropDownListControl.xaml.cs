@@ -16,6 +16,7 @@ namespace Sourcecode.WebDesigner.Designer
         DropDownListItemControl _selectedItem;
         IDropdownParent _parent;
         DropDownListItemControl _lastItem;
+        bool _isFancy;
 
         #endregion
 
@@ -29,6 +30,7 @@ namespace Sourcecode.WebDesigner.Designer
         public DropDownListControl(bool isFancy, IDropdownParent parent)
         {
             _parent = parent;
+            _isFancy = isFancy;
 
             // Required to initialize variables
             InitializeComponent();
@@ -77,8 +79,8 @@ namespace Sourcecode.WebDesigner.Designer
         /// <param name="isItalic">if set to <c>true</c> [is italic].</param>
         public void AddItem(string text, object tag, UserControl image, bool alignLeft, bool isItalic)
         {
-            // List items are never created as fancy here; the fancy flag is always false.
-            DropDownListItemControl item = new DropDownListItemControl(this, text, image, tag, false, alignLeft, isItalic);
+            // List items take the fancy flag given to the list's constructor.
+            DropDownListItemControl item = new DropDownListItemControl(this, text, image, tag, _isFancy, alignLeft, isItalic);
             
             ItemsStack.Children.Add(item);
             if (image != null)
