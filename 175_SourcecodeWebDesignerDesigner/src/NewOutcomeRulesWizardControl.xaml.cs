@@ -256,6 +256,7 @@ namespace Sourcecode.WebDesigner.Designer
 						else if (OutcomeRulesStack.Children.Count > 2)
 						{
 							OutcomeRulesStack.Children.RemoveAt(indexOf + 1);
+							ClearPreceedingOperator(OutcomeRulesStack.Children[indexOf + 1]);
 						}
 						OutcomeRulesStack.Children.Remove(child);
 						removed = true;
@@ -277,6 +278,7 @@ namespace Sourcecode.WebDesigner.Designer
 						else if (OutcomeRulesStack.Children.Count > 2)
 						{
 							OutcomeRulesStack.Children.RemoveAt(indexOf + 1);
+							ClearPreceedingOperator(OutcomeRulesStack.Children[indexOf + 1]);
 						}
 						OutcomeRulesStack.Children.Remove(child);
 						removed = true;
@@ -286,6 +288,14 @@ namespace Sourcecode.WebDesigner.Designer
 				}
 			}
 			CheckButtons();
+		}
+
+		private void ClearPreceedingOperator(UIElement element)
+		{
+			if (element is NewActionRuleControl)
+				(element as NewActionRuleControl).Rule.PreceedingOperator = 0;
+			else if (element is NewContextRuleControl)
+				(element as NewContextRuleControl).Rule.PreceedingOperator = 0;
 		}
 
 		private void RemoveAllButton_Click(object sender, RoutedEventArgs e)
