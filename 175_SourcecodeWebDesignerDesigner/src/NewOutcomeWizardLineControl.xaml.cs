@@ -94,8 +94,8 @@ namespace Sourcecode.WebDesigner.Designer
             foreach (Activity loopedActivity in process.Activities)
             {
                 // An activity without a display name falls back to its first incoming line's name.
-                // This throws when FromLines is empty, and that exception escapes the constructor.
-                AddSelectableDestination(string.IsNullOrEmpty(loopedActivity.DisplayName) ? loopedActivity.FromLines[0].DisplayName : loopedActivity.DisplayName, level, (int)loopedActivity.Level, loopedActivity, linkedActivity);
+                // When FromLines is empty, the activity's own display name is used as it is.
+                AddSelectableDestination(string.IsNullOrEmpty(loopedActivity.DisplayName) && loopedActivity.FromLines.Count > 0 ? loopedActivity.FromLines[0].DisplayName : loopedActivity.DisplayName, level, (int)loopedActivity.Level, loopedActivity, linkedActivity);
 
                 foreach (Line childLine in loopedActivity.Lines)
                 {
