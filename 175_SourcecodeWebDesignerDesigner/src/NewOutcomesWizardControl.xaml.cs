@@ -1165,7 +1165,6 @@ namespace Sourcecode.WebDesigner.Designer
 						lineToEdit.Rules = ruleEditor.GetRules();
 						lineToEdit.DontDelete = true;
 						lineToEdit.OutcomeName.Text = ruleEditor.OutcomeName;
-						this._currentRulesEditor = null;
 						ruleEditor.Dispose();
 						ruleEditor = null;
 					}
@@ -1181,6 +1180,7 @@ namespace Sourcecode.WebDesigner.Designer
 				}
 				_isEnabled = true;
 
+				this._currentRulesEditor = null;
 				popContainer.Dispose();
 				popup.IsOpen = false;
 				popup.Child = null;
