@@ -816,17 +816,17 @@ namespace Sourcecode.WebDesigner.Designer
             {
                 foreach (Popup sp in _popups)
                 {
-                    // Child index 1 is the content only because the background layer was added at
-                    // index 0. ModalLoaderControl popups are skipped so a loader does not drive
-                    // the cascade.
-                    if (sp.Child != null && (string)sp.Tag == "Modal" && !(((sp.Child as Grid).Children[1]) is ModalLoaderControl))
+                    // The content is at index 1 after the background layer, or at index 0 without
+                    // one. ModalLoaderControl popups are skipped so a loader does not drive the
+                    // cascade.
+                    if (sp.Child != null && (string)sp.Tag == "Modal" && !(((sp.Child as Grid).Children[Math.Min(1, (sp.Child as Grid).Children.Count - 1)]) is ModalLoaderControl))
                     {
                         try
                         {
                             // When the earlier modal's screen position can be read, it is used in
                             // place of its margin, which suits windows that were dragged or
                             // aligned to the centre.
-                            MatrixTransform trans = ((sp.Child as Grid).Children[1] as FrameworkElement).TransformToVisual(this) as System.Windows.Media.MatrixTransform;
+                            MatrixTransform trans = ((sp.Child as Grid).Children[Math.Min(1, (sp.Child as Grid).Children.Count - 1)] as FrameworkElement).TransformToVisual(this) as System.Windows.Media.MatrixTransform;
                             oldY = trans.Matrix.OffsetY;
                             oldX = trans.Matrix.OffsetX;
                         }
@@ -838,8 +838,8 @@ namespace Sourcecode.WebDesigner.Designer
                         // Each new modal cascades 27 pixels right and down from the last modal
                         // that has content. For example, an earlier window with margin left 40
                         // puts the new one at 67.
-                        moveX = ((sp.Child as Grid).Children[1] as FrameworkElement).Margin.Left + 27;
-                        moveY = ((sp.Child as Grid).Children[1] as FrameworkElement).Margin.Top + 27;
+                        moveX = ((sp.Child as Grid).Children[Math.Min(1, (sp.Child as Grid).Children.Count - 1)] as FrameworkElement).Margin.Left + 27;
+                        moveY = ((sp.Child as Grid).Children[Math.Min(1, (sp.Child as Grid).Children.Count - 1)] as FrameworkElement).Margin.Top + 27;
                     }
                 }
             }
@@ -1205,7 +1205,7 @@ namespace Sourcecode.WebDesigner.Designer
             // the page edge.
             if (myContent.Margin.Top + myContent.Height > ActualHeight)
             {
-                myContent.Margin = new Thickness(myContent.Margin.Left, ActualHeight - myContent.ActualHeight, 0, 0);
+                myContent.Margin = new Thickness(myContent.Margin.Left, ActualHeight - myContent.Height, 0, 0);
             }
 
             p.IsOpen = true;
