@@ -26,6 +26,7 @@ namespace Sourcecode.WebDesigner.Designer
         /// </summary>
         private int _selectedHistoryId = -1;
         private bool _selectedItemIsCurrent = false;
+        private bool _historyLoaded = false;
 
         public ProcessHistoryControl(string processName, int processId)
         {
@@ -97,6 +98,8 @@ namespace Sourcecode.WebDesigner.Designer
                         processListItemControl.FlagAsCurrent();
                 }
             }
+
+            _historyLoaded = true;
 
             // The callback is cleared after one call so the host is notified at most once.
             if (_onInitializationCompleted != null)
@@ -298,6 +301,11 @@ namespace Sourcecode.WebDesigner.Designer
         public void NotifyHostWhenInitialized(WizardContainer.PageInitializationCompleted onInitializationCompleted)
         {
             _onInitializationCompleted = onInitializationCompleted;
+            if (_historyLoaded && _onInitializationCompleted != null)
+            {
+                _onInitializationCompleted(this);
+                _onInitializationCompleted = null;
+            }
         }
 
         #endregion
