@@ -35,7 +35,7 @@ namespace Sourcecode.WebDesigner.Designer
             
             // TickCount is in milliseconds; the initial stamp of 0 makes a first click count as a
             // single click except in the first 300 ms after system start.
-            if (Environment.TickCount - _previousMouseDownTimeStamp < 300)
+            if (unchecked((uint)(Environment.TickCount - _previousMouseDownTimeStamp)) < 300)
                 _parent.InvokeLoad(this);
             
             _previousMouseDownTimeStamp = Environment.TickCount;
