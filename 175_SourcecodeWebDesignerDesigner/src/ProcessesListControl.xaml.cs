@@ -112,6 +112,7 @@ namespace Sourcecode.WebDesigner.Designer
         private void Load()
         {
             ProcessesStack.Children.Clear();
+            this._selectedProcess = null;
             this.LoaderAnimation.StartAnimation();
             this.WhiteOut.Visibility = System.Windows.Visibility.Visible;
             try
