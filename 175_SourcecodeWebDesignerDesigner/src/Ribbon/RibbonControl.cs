@@ -180,6 +180,7 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
                 item.Dispose();
             }
             ProcessGuidesStack.Children.Clear();
+            _hasLoadedGuides = false;
         }
         private void DisableRibbon()
         {
@@ -473,7 +474,11 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         private void c_DeleteFavoriteUserCompleted(object sender, Sourcecode.WebDesigner.Designer.FrameworkInterop.DeleteFavoriteUserCompletedEventArgs e)
         {
             // An empty result means the server deleted the favourite. Otherwise the tile stays.
-            if (string.IsNullOrEmpty(e.Result))
+            if (e.Error != null)
+            {
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
+            }
+            else if (string.IsNullOrEmpty(e.Result))
             {
                 foreach (RibbonTabItem item in FavoritesStack.Children)
                 {
@@ -751,7 +756,11 @@ namespace Sourcecode.WebDesigner.Designer.Ribbon
         {
             // An empty result means success. The template is then removed from both the list and
             // the stack.
-            if (string.IsNullOrEmpty(e.Result))
+            if (e.Error != null)
+            {
+                Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress().ToString() + "\r" + e.Error.Message, false);
+            }
+            else if (string.IsNullOrEmpty(e.Result))
             {
                 foreach (Sourcecode.WebDesigner.Designer.MVC.ProcessTemplate processTemplate in ProcessTemplates)
                 {
