@@ -245,9 +245,9 @@ namespace Sourcecode.WebDesigner.Designer
                 //The levels have to be rationalised now
                 var rationalised = false;
                 // Lowers one activity's level by one per pass and restarts the scan, so levels
-                // settle only when every non-start activity has at least one incoming line from
-                // the level directly above it. Each pass changes a single level, so a long chain
-                // that was pushed down takes one pass per step.
+                // settle only when every non-start activity with incoming lines has at least one
+                // from the level directly above it. An activity with no source above it moves to
+                // just below its shallowest source instead. Each pass changes a single level.
                 while (!rationalised)
                 {
                     rationalised = true;
@@ -266,9 +266,9 @@ namespace Sourcecode.WebDesigner.Designer
                                     break;
                                 }
                             }
-                            if (!foundLevel)
+                            if (!foundLevel && a.FromLines.Any())
                             {
-                                a.Level--;
+                                a.Level = a.FromLines.Any(fl => fl.From.Level < a.Level - 1) ? a.Level - 1 : a.FromLines.Min(fl => fl.From.Level) + 1;
                                 rationalised = false;
                                 break;
                             }
