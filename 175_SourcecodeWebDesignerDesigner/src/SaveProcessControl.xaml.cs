@@ -332,7 +332,7 @@ namespace Sourcecode.WebDesigner.Designer
     {
 		// On a single-page wizard there is no Next step, so the rename warning has to be raised
 		// here. With several pages, BeforeNext raises it.
-		if(_wizardContainer.Pages.Count == 1){
+		if(_wizardContainer.Pages.Count == 1 && showMessages && _applyChanges){
 		// Added check on process name here
       if (WarnProcessRenaming())
       {
