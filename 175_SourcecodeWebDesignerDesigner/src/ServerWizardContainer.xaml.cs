@@ -103,7 +103,7 @@ namespace Sourcecode.WebDesigner.Designer
             catch (Exception ex)
             {
                 ((ScriptObject)HtmlPage.Window).Invoke("alert", new object[] { Sourcecode.WebDesigner.Designer.Resources.Message_ErrorInvokingFinishCommand + "\r\r" + ex.Message + "\r\r" + ex.StackTrace });
-                returnVal = true;
+                returnVal = false;
             }
             return returnVal;
         }
