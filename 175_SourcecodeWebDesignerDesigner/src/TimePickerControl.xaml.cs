@@ -56,7 +56,7 @@ namespace Sourcecode.WebDesigner.Designer
 			get
 			{
 				DateTime time = DateTime.MinValue;
-				if (Hour.SelectedItemData != null || Minute.SelectedItemData != null || AMPM.SelectedItemData != null)
+				if (IsValid)
 					time = DateTime.ParseExact(Hour.SelectedItemText + ":" + Minute.SelectedItemText + " " + AMPM.SelectedItemText, "hh:mm tt", System.Globalization.CultureInfo.InvariantCulture);
 				return time.ToString("HH:mm: ss.fffffff");
 			}
