@@ -582,7 +582,11 @@ namespace Sourcecode.WebDesigner.Designer
                     int idx = _removedPages[page];
                     _removedPages.Remove(page);
                     if (idx <= _pages.Count)
+                    {
                         _pages.Insert(idx, page);
+                        if (idx < _currentPage)
+                            _currentPage++;
+                    }
                     else
                         _pages.Add(page);
                     CheckButtons();
@@ -594,7 +598,11 @@ namespace Sourcecode.WebDesigner.Designer
                     // the end of the list.
                     _removedPages.Remove(page);
                     if (paramIndex <= _pages.Count)
+                    {
                         _pages.Insert(paramIndex, page);
+                        if (paramIndex < _currentPage)
+                            _currentPage++;
+                    }
                     else
                         _pages.Add(page);
                     CheckButtons();
@@ -767,7 +775,7 @@ namespace Sourcecode.WebDesigner.Designer
                 break;
             }
 
-            if (_pages[_currentPage - 1].BeforeBack())
+            if (_pages[_currentPage - 1].BeforeBack() && _currentPage > 1)
             {
                 _pages[_currentPage - 1].OnDeactivated();
                 // A resize is only needed when the height changes. When it is needed, the content
@@ -1129,10 +1137,10 @@ namespace Sourcecode.WebDesigner.Designer
         private int GetNextPage(int currentPage)
         {
             int nextPage = currentPage + 1;
+            if (nextPage > _pages.Count)
+                return -1;
             while (SkipWizardControl(_pages[nextPage - 1]))
             {
-                if (nextPage + 1 == _pages.Count)
-                    break;
                 nextPage++;
                 if (_pages.Count == nextPage - 1)
                     return -1;
@@ -1869,8 +1877,11 @@ namespace Sourcecode.WebDesigner.Designer
             if (!_pages.Contains(page))
                 return;
 
-            _removedPages.Add(page, _pages.IndexOf(page));
+            int removedIndex = _pages.IndexOf(page);
+            _removedPages.Add(page, removedIndex);
             _pages.Remove(page);
+            if (removedIndex < _currentPage - 1)
+                _currentPage--;
             CheckButtons();
         }
 
