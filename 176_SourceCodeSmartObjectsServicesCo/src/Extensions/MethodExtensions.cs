@@ -107,16 +107,20 @@ namespace SourceCode.SmartObjects.Services.Common.Extensions
             Requires.NotNull(method, "method");
             Requires.NotNullOrWhiteSpace(name, "name");
 
-            // When an optional parameter is missing, value stays null and is still passed to
-            // Convert.ChangeType below.
+            // When an optional parameter is missing, value stays null and the default of T is
+            // returned below.
             if (!method.TryGetParameterValue(name, out object value) && required)
             {
                 throw new BrokerException(string.Format(
                     CultureInfo.InvariantCulture, CommonException.NullOrEmptyRequiredProperty, name));
             }
 
-            // Conversion uses the current culture; a null value becomes default for reference
-            // types but throws for value types such as int.
+            // Conversion uses the current culture; a null value becomes the default of T.
+            if (value == null)
+            {
+                return default(T);
+            }
+
             return (T)Convert.ChangeType(value, typeof(T));
         }
     }
