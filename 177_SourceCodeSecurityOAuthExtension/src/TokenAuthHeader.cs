@@ -23,7 +23,7 @@ namespace SourceCode.Security.OAuth.Extensions
     /// </summary>
     public override WebRequest CustomizeTokenWebRequest(WebRequest tokenRequest, OAuthResource oAuthResource)
     {
-      _logger.LogDebugMessage(GetType().ToString() + ".CustomizeTokenWebRequest", string.Format("Customize for {0}", tokenRequest.RequestUri));
+      _logger?.LogDebugMessage(GetType().ToString() + ".CustomizeTokenWebRequest", string.Format("Customize for {0}", tokenRequest.RequestUri));
 
       string clientId = OAuthResource.GetResourceValue<string>(oAuthResource.TokenValues, "client_id");
 
@@ -36,14 +36,14 @@ namespace SourceCode.Security.OAuth.Extensions
       string encodedCustomerValue = Convert.ToBase64String(Encoding.ASCII.GetBytes(customerValue));
 
       tokenRequest.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", encodedCustomerValue));
-      _logger.LogDebugMessage(GetType().ToString() + ".CustomizeTokenWebRequest", string.Format("Added authentication header for request"));
+      _logger?.LogDebugMessage(GetType().ToString() + ".CustomizeTokenWebRequest", string.Format("Added authentication header for request"));
 
       return tokenRequest;
     }
 
     public override WebRequest CustomizeRefreshWebRequest(WebRequest tokenRequest, OAuthResource oAuthResource)
     {
-      _logger.LogDebugMessage(GetType().ToString() + ".CustomizeRefreshWebRequest", string.Format("Customize for {0}", tokenRequest.RequestUri));
+      _logger?.LogDebugMessage(GetType().ToString() + ".CustomizeRefreshWebRequest", string.Format("Customize for {0}", tokenRequest.RequestUri));
 
       string clientId = OAuthResource.GetResourceValue<string>(oAuthResource.TokenValues, "client_id");
 
@@ -55,7 +55,7 @@ namespace SourceCode.Security.OAuth.Extensions
       string encodedCustomerValue = Convert.ToBase64String(Encoding.ASCII.GetBytes(customerValue));
 
       tokenRequest.Headers.Add(HttpRequestHeader.Authorization, string.Format("Basic {0}", encodedCustomerValue));
-      _logger.LogDebugMessage(GetType().ToString() + ".CustomizeRefreshWebRequest", string.Format("Added authentication header for request"));
+      _logger?.LogDebugMessage(GetType().ToString() + ".CustomizeRefreshWebRequest", string.Format("Added authentication header for request"));
 
       return tokenRequest;
     }
