@@ -1230,6 +1230,17 @@ namespace SourceCode.SmartObjects.Services
         #endregion
 
         /// <summary>
+        /// Throws with the error description when a rollback call returned an sferror result.
+        /// </summary>
+        private void checkRollbackResult(string result)
+        {
+            XmlDocument resultDoc = new XmlDocument();
+            resultDoc.LoadXml(result);
+            XmlElement errorElement = (XmlElement)resultDoc.DocumentElement.SelectSingleNode("*/sferror");
+            if (errorElement != null) { throw new Exception(errorElement.GetAttribute("sferrordescription")); }
+        }
+
+        /// <summary>
         /// Maps the literal "scnull" to "-nill-" and passes every other value through unchanged,
         /// including the empty string.
         /// </summary>
@@ -1359,7 +1370,7 @@ namespace SourceCode.SmartObjects.Services
 
                                     // sfRollbackInput here is the delete document that ExecuteSF
                                     // built after the create.
-                                    invokeSalesforceDelete(sfRollbackInput, inputUserName, inputPassword, inputDeleteFullName, inputWSDLFullName, ref sessionID, ref sessionURL);
+                                    checkRollbackResult(invokeSalesforceDelete(sfRollbackInput, inputUserName, inputPassword, inputDeleteFullName, inputWSDLFullName, ref sessionID, ref sessionURL));
                                     break;
 
                                 /* UPDATE special */
@@ -1378,7 +1389,7 @@ namespace SourceCode.SmartObjects.Services
                                     /* build input object */
                                     String inputSFInput = sfRollbackInput;
                                     /* Invoke SF update */
-                                    invokeSalesforceUpdate(inputSFInput, inputUserName, inputPassword, inputUpdateFullName, inputWSDLFullName, ref sessionID, ref sessionURL);
+                                    checkRollbackResult(invokeSalesforceUpdate(inputSFInput, inputUserName, inputPassword, inputUpdateFullName, inputWSDLFullName, ref sessionID, ref sessionURL));
                                     break;
 
                             }
@@ -1526,6 +1537,10 @@ namespace SourceCode.SmartObjects.Services
                                     // first returned row. If the read failed, this is the sferror
                                     // element that packException produced.
                                     XmlElement readElements = (XmlElement)readDoc.DocumentElement.SelectSingleNode("*/*");
+                                    if (readElements == null || readElements.Name == "sferror")
+                                    {
+                                        throw new Exception(readElements == null ? "No record found to read before update." : readElements.GetAttribute("sferrordescription"));
+                                    }
 
                                     foreach (XmlElement propertyNode in updateSFPropertyNodes)
                                     {
