@@ -120,6 +120,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.AutoConfigure
 
         private void webServices_GetSmoItemReferenceCompleted(object sender, EventArgs e)
         {
+            bool UpdateFolio = false;
             try
             {
                 // Detached first so a later completion of the shared service does not run this
@@ -132,7 +133,6 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.AutoConfigure
                 itemBase.Add(new XAttribute("mapped", true));
 
                 SmartObjectItemReference sir = sender as SmartObjectItemReference;
-                bool UpdateFolio = false;
                 // Folio lookup starts here, and PopulateDefaultFolio then publishes the settings
                 // and raises CallsCompleted.
                 if (sir != null)
@@ -148,8 +148,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.AutoConfigure
                     formWebServiceClient.GetFormViewsFieldsXmlCompleted += new EventHandler<GetFormViewsFieldsXmlCompletedEventArgs>(PopulateDefaultFolio);
                     formWebServiceClient.GetFormViewsFieldsXmlAsync(formId, formName, titleField, sir.ViewID, smoConnection);
                 }
-                // A null sir also lands in the catch, via the dereference here; in that case
-                // CallsCompleted is never raised.
+                // A null sir also lands in the catch, via the dereference here; the catch then
+                // raises CallsCompleted when no folio lookup was started.
                 if (!sir.Valid)
                 {
                     throw new Exception();
@@ -184,13 +184,17 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.AutoConfigure
             catch
             {
                 _successful = false;
+                if (!UpdateFolio && CallsCompleted != null)
+                {
+                    CallsCompleted.Invoke(null, EventArgs.Empty);
+                }
             }
         }
 
         private void PopulateDefaultFolio(object sender, GetFormViewsFieldsXmlCompletedEventArgs e)
         {
-            // An error result is shown, but CallsCompleted is not raised and no defaults are
-            // published on this path.
+            // An error result is shown, then the defaults gathered so far are published and
+            // CallsCompleted is raised.
             if (e.Error != null || e.Result.StartsWith("<Error>"))
             {
                 string xeMessage = string.Empty;
@@ -203,6 +207,12 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.AutoConfigure
                     xeMessage = XElement.Parse(e.Result).Value;
                 }
                 MainPage.ShowMessage(xeMessage, false);
+                if (CallsCompleted != null)
+                {
+                    CallsCompleted.Invoke(null, EventArgs.Empty);
+                }
+                MainScreenSettingsPluginControl.DefaultValue = _elDefaultValue;
+                MainApplicationControl.ShowStartEvent = true;
             }
             else
             {
