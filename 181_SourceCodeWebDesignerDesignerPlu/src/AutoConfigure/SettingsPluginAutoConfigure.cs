@@ -232,9 +232,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.AutoConfigure
 
                     if (previousAction.IsNavigate)
                     {
-                        // If no action has index one lower, FirstOrDefault returns null and the
-                        // .Id throws.
-                        xePrevActionsGuid.Value = actions.FirstOrDefault(x => x.Index == (previousAction.Index - 1)).Id;
+                        // If no action has index one lower, the previous action guid is left empty.
+                        Action actionBefore = actions.FirstOrDefault(x => x.Index == (previousAction.Index - 1));
+                        xePrevActionsGuid.Value = actionBefore != null ? actionBefore.Id : string.Empty;
                     }
                 }
 
@@ -243,10 +243,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.AutoConfigure
                 if (string.IsNullOrEmpty(xePrevActionsGuid.Value) && string.IsNullOrEmpty(xeHandlerGuid.Value))
                 {
                     var handlers = elHandlers.XPathSelectElements("Handler");
-                    if (handlers != null)
+                    if (handlers != null && handlers.Any())
                     {
-                        // With no Handler elements LastOrDefault returns null and this call
-                        // throws.
+                        // At least one Handler element exists here, so LastOrDefault is not null.
                         XElement lastHandler = handlers.LastOrDefault().XPathSelectElement("Actions");
                         if (lastHandler != null)
                         {
