@@ -104,9 +104,10 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms
                         message = XElement.Parse(e.Result).Value;
                     }
 
-                    // Shows the message to the user instead of adding it to the result list, so
-                    // the completion call gets the errors collected earlier, not this one.
+                    // Shows the message to the user and reports it as the only error of this
+                    // run, so the completion call gets this error.
                     MainPage.ShowMessage(message, false);
+                    result = new List<string> { message };
                 }
                 else
                 {
