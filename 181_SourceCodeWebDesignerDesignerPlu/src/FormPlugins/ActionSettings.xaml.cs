@@ -784,9 +784,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.FormPlugins
 
                     if (ActionCommand.Equals(ActionSettings.ActionCommand.CallARule.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
-                        // definitionGuid is read without a null check here, unlike the load paths
-                        // which fall back to an empty string.
-                        if (elSavedValue.Element("Rule").Attribute("definitionGuid").Value != elActions.XPathSelectElement("WFAfterSubmitEventID").Value)
+                        // definitionGuid falls back to an empty string when absent, as in the load
+                        // paths.
+                        if (((string)elSavedValue.Element("Rule").Attribute("definitionGuid") ?? String.Empty) != elActions.XPathSelectElement("WFAfterSubmitEventID").Value)
                             return true;
                     }
                     else if (ActionCommand.Equals(ActionSettings.ActionCommand.NavigateTo.ToString(), StringComparison.OrdinalIgnoreCase))
