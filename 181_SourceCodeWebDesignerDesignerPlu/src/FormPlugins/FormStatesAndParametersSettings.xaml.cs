@@ -494,7 +494,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.FormPlugins
         {
             if (_formParameters != null && e.Success)
             {
-                List<ParameterSettingsClass.Parameter> defaultParameters = null;
+                List<ParameterSettingsClass.Parameter> defaultParameters = new List<ParameterSettingsClass.Parameter>();
                 if (_formParameters.ParameterSettings != null && _formParameters.ParameterSettings.Parameters != null)
                 {
                     defaultParameters = _formParameters.ParameterSettings.Parameters;
