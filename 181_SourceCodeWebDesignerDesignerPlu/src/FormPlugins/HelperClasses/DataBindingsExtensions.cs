@@ -189,8 +189,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.FormPlugins.HelperClasses
         {
             var ReturnValue = true;
 
-            if (!expressionfield1.Text.Equals(expressionfield2.Text, StringComparison.InvariantCultureIgnoreCase) &&
-                !expressionfield1.TemplateName.Equals(expressionfield2.TemplateName, StringComparison.InvariantCultureIgnoreCase) &&
+            if (!expressionfield1.Text.Equals(expressionfield2.Text, StringComparison.InvariantCultureIgnoreCase) ||
+                !expressionfield1.TemplateName.Equals(expressionfield2.TemplateName, StringComparison.InvariantCultureIgnoreCase) ||
                 !expressionfield1.Template.Equals(expressionfield2.Template, StringComparison.InvariantCultureIgnoreCase)) return false;
 
             return ReturnValue;
