@@ -31,7 +31,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.FormPlugins.HelperClasses
 
             return new ParameterSettingsClass()
             {
-                Parameters = parameterSettingsFromXml.Element("Parameters").Elements("Parameter").Select(x => new Parameter()
+                Parameters = parameterSettingsFromXml.Elements("Parameters").Elements("Parameter").Select(x => new Parameter()
                 {
                     Name = x.Element("Name").Value,
                     DefaultValue = (x.Element("DefaultValue") != null) ? x.Element("DefaultValue").Value : string.Empty,
