@@ -1636,10 +1636,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.FormPlugins
 
             // rule settings
             XElement elRuleSettings = GetRuleSettingsResultElement();
-            // XContainer.Add copies an element that already has a parent, such as one selected out
-            // of _elSettings. An element without a parent is attached as it is.
+            // A copy is added, so the ActionId/ConditionId blanking below changes only the output,
+            // never the cached rule settings.
             if (elRuleSettings != null)
             {
+                elRuleSettings = new XElement(elRuleSettings);
                 elsettings.Add(elRuleSettings);
             }
 
@@ -2974,7 +2975,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.FormPlugins
                 if (this._elDefaultRuleSettings == null || this._elDefaultRuleSettings.IsEmpty)
                 {
                     this._loadStatus.SetTaskLoadingVariable(GetUserStateString(userState), LoadStatus.LoadVariable.RuleSettings, true);
-                    this.BuildDefaultRuleSettings();
+                    this.BuildDefaultRuleSettings(userState);
                 }
                 else
                 {
@@ -3998,11 +3999,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.FormPlugins
                 }
                 if (dataBindingsResultDataBindingsSettingsClassLoadFormControlItems != 0 && initialDataBindingsResultDataBindingsSettingsClassLoadFormControlItems != 0)
                 {
-                    ok = CompareControlItems(dataBindingsResults, initialDataBindings);
+                    ok = ok && CompareControlItems(dataBindingsResults, initialDataBindings);
                 }
                 if (dataBindingsResultDataBindingsSettingsClassLoadFormFieldItems != 0 && initialDataBindingsResultDataBindingsSettingsClassLoadFormFieldItems != 0)
                 {
-                    ok = CompareFieldItems(dataBindingsResults, initialDataBindings);
+                    ok = ok && CompareFieldItems(dataBindingsResults, initialDataBindings);
                 }
             }
             if (!ok)
