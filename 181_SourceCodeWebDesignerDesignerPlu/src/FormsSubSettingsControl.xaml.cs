@@ -444,6 +444,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms
 		private void InitWebServiceParams(string FormID, string FormName)
 		{
 			txtItemRef.Clear();
+			soapClient.GetFormSmartObjectForItemReferenceCompleted -= GetItemReferences;
 			soapClient.GetFormSmartObjectForItemReferenceCompleted += GetItemReferences;
 			if (!string.IsNullOrEmpty(FormID) && !string.IsNullOrEmpty(FormName))
 			{
@@ -678,6 +679,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms
 			{
 				container.Height = container.ActualHeight - 128.0;
 				(container as SaveProcessControl)._wizardContainer.RefreshCurrentPageSize();
+				this.FindParent<MainScreenSettingsPluginControl>().Height -= 128.0;
 			}
 			else if (container is PluginContainer)
 			{
@@ -937,15 +939,15 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms
 			Point position = e.GetPosition(txtForm);
 			Point position2 = e.GetPosition(txtNewState);
 			Point position3 = e.GetPosition(txtItemRef);
-			if (position.X > 0.0 && position.X < base.ActualWidth && position.Y > 0.0 && position.Y <= base.ActualHeight)
+			if (position.X > 0.0 && position.X < txtForm.ActualWidth && position.Y > 0.0 && position.Y <= txtForm.ActualHeight)
 			{
 				return txtForm.OnDragOver(dragData, e);
 			}
-			if (position2.X > 0.0 && position2.X < base.ActualWidth && position2.Y > 0.0 && position2.Y <= base.ActualHeight)
+			if (position2.X > 0.0 && position2.X < txtNewState.ActualWidth && position2.Y > 0.0 && position2.Y <= txtNewState.ActualHeight)
 			{
 				return txtNewState.OnDragOver(dragData, e);
 			}
-			if (position3.X > 0.0 && position3.X < base.ActualWidth && position3.Y > 0.0 && position3.Y <= base.ActualHeight)
+			if (position3.X > 0.0 && position3.X < txtItemRef.ActualWidth && position3.Y > 0.0 && position3.Y <= txtItemRef.ActualHeight)
 			{
 				return txtItemRef.OnDragOver(dragData, e);
 			}
@@ -957,8 +959,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms
 		}
 
 		/// <summary>
-		/// Detaches the states handler and aborts the client so a late reply cannot reach a
-		/// disposed panel.
+		/// Detaches the states and item-reference handlers and aborts the client so a late reply
+		/// cannot reach a disposed panel.
 		/// </summary>
 		public void Dispose()
 		{
@@ -968,6 +970,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms
 				{
 					soapClient.GetFormStatesXmlCompleted -= _getFormStatesXmlCompletedEventArgs;
 				}
+				soapClient.GetFormSmartObjectForItemReferenceCompleted -= GetItemReferences;
 				soapClient.Abort();
 				soapClient = null;
 			}
