@@ -127,7 +127,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
             Loader.StopAnimation();
             if (e.Error != null)
             {
-                xml = "<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + MainApplicationControl.RootURL +"EventWeb/FormsWebService.asmx\r"+ e.Error.Message + "</Error>";
+                xml = new XElement("Error", Resources.Message_ErrorConnectingToWebService + "\r" + MainApplicationControl.RootURL +"EventWeb/FormsWebService.asmx\r"+ e.Error.Message).ToString();
             }
             else
             {
@@ -178,7 +178,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
             Loader.StopAnimation(); 
             if (e.Error != null)
             {
-                xml = "<Error>" + Resources.Message_ErrorConnectingToWebService + "\r" + MainApplicationControl.RootURL + "EventWeb/FormsWebService.asmx\r" + e.Error.Message + "</Error>";
+                xml = new XElement("Error", Resources.Message_ErrorConnectingToWebService + "\r" + MainApplicationControl.RootURL + "EventWeb/FormsWebService.asmx\r" + e.Error.Message).ToString();
             }
             else
             {
