@@ -329,6 +329,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.FormPlugins {
 
         private bool _isDisposed = false;
         public void Dispose () {
+            dfControl.Dispose();
             _isDisposed = true;
         }
 

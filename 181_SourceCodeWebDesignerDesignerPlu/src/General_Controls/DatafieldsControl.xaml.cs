@@ -53,8 +53,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
             // No item is selected at construction, so Edit and Remove start disabled; Add and
             // Remove All are always enabled.
             SetButtonStates(false);
-            // The subscription is to a process-wide list, so the control stays referenced for as
-            // long as that list is.
+            // The subscription is to a process-wide list, so it is dropped in Dispose.
             MainApplicationControl.Process.DataFields.ItemAdded += AddDataFieldFromContextBrowser;
         }
 
@@ -232,6 +231,12 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
         public bool IsDisposed
         {
             get { return _isDisposed; }
+        }
+
+        public void Dispose()
+        {
+            MainApplicationControl.Process.DataFields.ItemAdded -= AddDataFieldFromContextBrowser;
+            _isDisposed = true;
         }
 
         public void OnDragLeave(object dragdata, MouseEventArgs e)

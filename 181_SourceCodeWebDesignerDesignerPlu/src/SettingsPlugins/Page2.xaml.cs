@@ -215,6 +215,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins
         public void Dispose()
         {
             txtFolio.Dispose();
+            dfControl.Dispose();
             _isDisposed = true;
         }
     }
