@@ -247,6 +247,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                 item.Dispose();
             }
             ItemsStack.Children.Clear();
+            _items.Clear();
         }
 
         /// <summary>
