@@ -412,9 +412,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
             generateTempControl(false);
         }
         /// <summary>
-        /// The local _isSelected is set ahead of the tree's Select, and Select then sets IsSelected
-        /// to true, which finds no change, so SelectionRectangle stays hidden on the path through
-        /// this method.
+        /// The tree's Select deselects every item first, so the IsSelected it then sets shows
+        /// SelectionRectangle.
         /// </summary>
         public void generateTempControl( bool focus)
         {
@@ -453,6 +452,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
             }
 
             ItemsStack.Children.Clear();
+            _items.Clear();
         }
        
 
