@@ -430,9 +430,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                 _parent.Select(this);
             }
 
-            // Two presses less than 300 ms apart count as a double click. TickCount wraps, but the
-            // difference still works when subtracted as int.
-            if ((Environment.TickCount - _previousMouseLeftDownStamp) < DOUBLECLICK_MAX_DURATION_MS)
+            // Two presses less than 300 ms apart count as a double click. TickCount wraps, so the
+            // difference is read as unsigned.
+            if (unchecked((uint)(Environment.TickCount - _previousMouseLeftDownStamp)) < DOUBLECLICK_MAX_DURATION_MS)
             {
                 //Its a double click
                 Toggle();
@@ -449,8 +449,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
 
         }
         /// <summary>
-        /// Starts at zero, so the first click counts as a double click only when TickCount is under
-        /// 300.
+        /// Starts at zero, so the first click counts as a double click only when TickCount is between
+        /// 0 and 300.
         /// </summary>
         int _previousMouseLeftDownStamp;
         const int DOUBLECLICK_MAX_DURATION_MS = 300;
@@ -478,6 +478,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.General_Controls
                 item.Dispose();
             }
             ItemsStack.Children.Clear();
+            _items.Clear();
         }
 
         internal TreeviewItemControl Select(object data)
