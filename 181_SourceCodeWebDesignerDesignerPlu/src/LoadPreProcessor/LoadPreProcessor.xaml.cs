@@ -659,8 +659,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.LoadPreProcessor
                     }
 
                     // A check-in error is listed on the page and completes validation. Any other
-                    // error only shows a message, so ValidationCompleted is not called and _isDone
-                    // stays false.
+                    // error shows a message and then completes validation.
                     if (checkInError)
                     {
                         AddMessage(errorMessage, true);
@@ -669,6 +668,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.LoadPreProcessor
                     else
                     {
                         MainPage.ShowMessage(errorMessage, false);
+                        ValidationCompleted(false);
                     }
                 }
                 else
