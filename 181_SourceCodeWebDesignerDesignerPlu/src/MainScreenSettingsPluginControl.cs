@@ -952,7 +952,10 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms
                     {
                         form = settings.Element("Form");
                     }
-                    MainApplicationControl.Process.SettingsData = "<FormSettings>" + form.ToString() + "</FormSettings>";
+                    if (form != null)
+                    {
+                        MainApplicationControl.Process.SettingsData = "<FormSettings>" + form.ToString() + "</FormSettings>";
+                    }
                 }
             }
 
