@@ -1,4 +1,5 @@
 using SourceCode.WebDesigner.Designer;
+using System.Xml;
 using System.Xml.Linq;
 
 namespace SourceCode.WebDesigner.DesignerPlugin.Forms
@@ -12,8 +13,16 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms
         public bool IsProcessValid(Designer.ObjectModel.Process process, string xmlData, out string message)
         {
             // Only checks that the settings parse as XML once wrapped in a root; a parse failure
-            // throws instead of returning false.
-            XDocument.Parse("<root>" + process.SettingsData + "</root>");
+            // returns false with the parser's message.
+            try
+            {
+                XDocument.Parse("<root>" + process.SettingsData + "</root>");
+            }
+            catch (XmlException ex)
+            {
+                message = "The settings data is not valid XML: " + ex.Message;
+                return false;
+            }
 
             message = "";
             
