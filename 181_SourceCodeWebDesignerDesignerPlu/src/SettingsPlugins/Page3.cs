@@ -107,7 +107,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins
                 resultXML = XElement.Parse(resultXMLTemp);
             }
 
-            return resultXML.ToString();
+            return resultXML != null ? resultXML.ToString() : String.Empty;
         }
 
         public int HelpId
@@ -513,10 +513,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins
             else 
             {
                 // The held summary page is added back whenever changes exist. summaryPageTemp is
-                // not cleared, so later calls that find changes add the same page again.
+                // cleared once added, so later calls that find changes do not add it again.
                 if (summaryPageTemp != null)
                 {
                     _wizardContainer.AddPage(summaryPageTemp);
+                    summaryPageTemp = null;
                     _wizardContainer.ResetButtonStates();
                     _wizardContainer.OverrideButtonStates(true, true, false, true);
                 }
