@@ -153,8 +153,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins
                 soapClient.PublishFormChangesCompleted += _publishFormChangesCompletedEventArgs;
             }
 
-            // All wizard buttons are disabled while the call runs; ResetButtonStates in OnActivate
-            // is the only place shown that turns them back on.
+            // All wizard buttons are disabled while the call runs; ResetButtonStates in OnActivate,
+            // or closing the message of a failed call, turns them back on.
             this._wizardContainer.OverrideButtonStates(false, false, false, false);
 
             // elResult must already hold the Settings element built in OnActivate; called before
@@ -183,7 +183,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins
                 }
                 MainPage.ShowMessage(strError,false).Closed += delegate(object sndr, EventArgs args)
                 {
-                    this._wizardContainer.InvokeFinish();
+                    rectOverlay.Visibility = Visibility.Collapsed;
+                    loader.Visibility = Visibility.Collapsed;
+                    this._wizardContainer.ResetButtonStates();
                 };
                 return;
             }
@@ -293,6 +295,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.SettingsPlugins
 
             // A lone change that only disables the start action or its rule needs no check-in, so
             // publishing is skipped and finishing closes the wizard at once.
+            this._publishedForm = true;
             if (changes.Count == 1)
             {
                 if (changes[0].Type == ChangeType.StartActionDisabled || changes[0].Type == ChangeType.StartActionRuleDisabled)
