@@ -76,8 +76,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.SmartObjectsWizard
 			doc.XPathSelectElement("Event/EventItemProperties/SmartObject/Locals/Local[Name='MethodType']/Value").Value = _methodType;
 
 			// docSmoDetails is set only in populateSmoDetails; if saving runs before the details
-			// load, this dereference throws.
-			if (((XContainer)docSmoDetails.Element("Properties")).Element("Inputs") != null)
+			// load, the saved Inputs block is left as it is.
+			if (docSmoDetails != null && ((XContainer)docSmoDetails.Element("Properties")).Element("Inputs") != null)
 			{
 				int i = 0;
 				// The counter i advances only over exposed inputs, so it lines up with the ids
