@@ -91,7 +91,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms
                         else if (xml.XPathSelectElement("SmartObject[ViewType='Capture']") != null
                                     && xml.XPathSelectElements("SmartObject[ViewType='Capture']").Count() == 1)
                         {
-                            methodElement = xml.XPathSelectElement("SmartObject[ViewType='Capture']/Method");
+                            smoElement = xml.XPathSelectElement("SmartObject[ViewType='Capture']");
+                            methodElement = smoElement.XPathSelectElement("Method");
 
                             if (methodElement != null && methodElement.XPathSelectElement("Name") != null && smoElement != null)
                             {
