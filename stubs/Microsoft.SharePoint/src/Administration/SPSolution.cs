@@ -22,6 +22,8 @@ namespace Microsoft.SharePoint.Administration
 
         public bool ContainsWebApplicationResource { get; private set; }
 
+        public Collection<SPWebApplication> DeployedWebApplications { get; private set; }
+
         public void Deploy(DateTime dateToDeploy, bool globalInstallWPPackDlls, bool force)
         {
             throw new SPFarmNotAvailableException("Solution deployment");
