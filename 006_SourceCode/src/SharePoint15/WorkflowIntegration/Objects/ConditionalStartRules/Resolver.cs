@@ -188,7 +188,7 @@ namespace SourceCode.SharePoint15.WorkflowIntegration.Objects.ConditionalStartRu
                 bool sourceBeforeProp = sharePointDataLeft.BeforeProperty;
 
                 bool destinationBeforeProp = false;
-                if (filterLine.Right.Source is SharePointField)
+                if (filterLine.Right != null && filterLine.Right.Source is SharePointField)
                 {
                     destinationBeforeProp = (filterLine.Right.Source as SharePointField).BeforeProperty;
                 }
@@ -574,6 +574,10 @@ namespace SourceCode.SharePoint15.WorkflowIntegration.Objects.ConditionalStartRu
         {
             // Reverse changes the group's own item list in place, so each call flips its order
             // again.
+            if (filterGroup.Items.Count == 0)
+            {
+                return filterGroup;
+            }
             filterGroup.Items.Reverse();
             var resolvable = Resolve(filterGroup.Items.ToList());
             filterGroup.Resolved = resolvable.Resolved;
