@@ -32,8 +32,7 @@ namespace SourceCode.Security.OAuth.Extensions
         {
             _securityManager = serverMarshaling.GetSecurityManagerContext();
 
-            // The logger is resolved only when the host exposes it; any use of _logger assumes it
-            // was found.
+            // The logger is resolved only when the host exposes it; otherwise nothing is logged.
             if (serviceMarshalling.IsServiceHosted(typeof(Logger).ToString()))
                 _logger = serviceMarshalling.GetHostedService(typeof(ILogger)) as ILogger;
 
@@ -122,10 +121,8 @@ namespace SourceCode.Security.OAuth.Extensions
                     }
                     catch (Exception ex)
                     {
-                        // _logger is set in Init only when the logging service is hosted; if it is
-                        // null this line throws NullReferenceException and hides the original
-                        // exception.
-                        _logger.LogErrorMessage(this.GetType().ToString() + ".IssueAppOnlyToken", ex.Message);
+                        // _logger is set in Init only when the logging service is hosted.
+                        _logger?.LogErrorMessage(this.GetType().ToString() + ".IssueAppOnlyToken", ex.Message);
                         throw;
                     }
                 }
@@ -295,7 +292,7 @@ namespace SourceCode.Security.OAuth.Extensions
             if (isUrl)
                 resourceAudience = resourceUrl.Authority;
             else
-                _logger.LogErrorMessage(this.GetType().ToString() + ".BuildResourceAudience", string.Format(Resources.InvalidAudienceUri, resourceAudience));
+                _logger?.LogErrorMessage(this.GetType().ToString() + ".BuildResourceAudience", string.Format(Resources.InvalidAudienceUri, resourceAudience));
 
             // Rebuilds the audience in the configured shape, e.g. host "sp", audience
             // "contoso.example:8443" and realm "r1" give "sp/contoso.example:8443@r1".

@@ -64,9 +64,8 @@ namespace SourceCode.Security.OAuth.Extensions
             }
             catch (Exception ex)
             {
-                // Assumes a logger was hosted at Init; if not, this line throws instead of logging
-                // the original error.
-                _logger.LogExceptionMsg(GetType() + ".IssueAppOnlyToken", 1, new string[] { ex.Message }, ex);
+                // Logs only when a logger was hosted at Init.
+                _logger?.LogExceptionMsg(GetType() + ".IssueAppOnlyToken", 1, new string[] { ex.Message }, ex);
                 throw;
             }
         }

@@ -130,14 +130,14 @@ namespace SourceCode.Security.OAuth.Extensions
             catch (AdalServiceException adalEx)
             {
                 string message = string.Format(Resources.Adal_Error_Message, adalEx.ErrorCode, adalEx.Message, adalEx.StatusCode);
-                _logger.LogExceptionMsg(this.GetType().ToString() + ".IssueAppOnlyToken", 1, new string[] { message }, adalEx);
+                _logger?.LogExceptionMsg(this.GetType().ToString() + ".IssueAppOnlyToken", 1, new string[] { message }, adalEx);
                 // Both handlers log and rethrow, so callers still see the failure and never
                 // receive the empty token created above.
                 throw;
             }
             catch (Exception ex)
             {
-                _logger.LogExceptionMsg(this.GetType().ToString() + ".IssueAppOnlyToken", 1, new string[] { ex.Message }, ex);
+                _logger?.LogExceptionMsg(this.GetType().ToString() + ".IssueAppOnlyToken", 1, new string[] { ex.Message }, ex);
                 throw;
             }
 
