@@ -175,6 +175,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             // Title, description and navigation changes are not saved until this Update call
             // runs.
             spWeb.Update();
+            spWeb.Dispose();
         }
 
         /// <summary>
