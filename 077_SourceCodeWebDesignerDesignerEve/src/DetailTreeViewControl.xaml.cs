@@ -280,6 +280,7 @@ namespace SourceCode.WebDesigner.Designer.Events
 				item.Dispose();
 			}
 			ItemsStack.Children.Clear();
+			_items.Clear();
 		}
 		#endregion
 

@@ -412,6 +412,7 @@ namespace SourceCode.WebDesigner.Designer.Events
             }
 
             ItemsStack.Children.Clear();
+            _items.Clear();
         }
 
         /// <summary>
