@@ -404,7 +404,7 @@ namespace Sourcecode.WebDesigner.Designer
             // press first selects the item through the tree. A single press therefore both selects
             // and stamps the time, so the second press of a double click selects again before the
             // event fires.
-            if (Environment.TickCount - _previousMouseLeftDownStamp < 300)
+            if (unchecked((uint)(Environment.TickCount - _previousMouseLeftDownStamp)) < 300)
             {
                 // we have a double click
                 if (doubleClick != null)
@@ -412,7 +412,7 @@ namespace Sourcecode.WebDesigner.Designer
             }
             // The stamp is taken after the check so the current press is compared with the
             // previous one. Environment.TickCount is in milliseconds and wraps, and the
-            // subtraction is done in int. Example: presses at 1000 and 1250 give 250, which is
+            // difference is read as unsigned. Example: presses at 1000 and 1250 give 250, which is
             // under 300, so doubleClick fires.
             _previousMouseLeftDownStamp = Environment.TickCount;
         }
@@ -450,6 +450,7 @@ namespace Sourcecode.WebDesigner.Designer
                 groupItem.Dispose();
             }
             ItemsStack.Children.Clear();
+            _items.Clear();
         }
 
         internal TreeviewItemControl Select(object data)
