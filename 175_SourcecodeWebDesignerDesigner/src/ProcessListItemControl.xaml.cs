@@ -223,7 +223,7 @@ namespace Sourcecode.WebDesigner.Designer
             // asks the parent to load, which makes a double-click. For example, presses at tick
             // 1000 and 1250 are 250 ms apart, so the second one loads. The stamp starts at 0, so
             // the first press after start-up never counts as a double-click.
-            if ((Environment.TickCount - _previousMouseLeftDownStamp) < 300)
+            if (unchecked((uint)(Environment.TickCount - _previousMouseLeftDownStamp)) < 300)
             {
                 _parentControl.InvokeLoad();
             }
