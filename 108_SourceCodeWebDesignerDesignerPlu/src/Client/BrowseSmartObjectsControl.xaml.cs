@@ -119,7 +119,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client {
             if (e.Error != null) {
                 // A transport failure is wrapped in an <Error> element, so the same root-name
                 // check below handles both server-reported and connection errors.
-                xmlResult = "<Error>" + global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + webSerUrl + "\r" + e.Error.Message + "</Error>";
+                xmlResult = new XElement("Error", global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + webSerUrl + "\r" + e.Error.Message).ToString();
             } else {
                 xmlResult = e.Result;
             }
@@ -165,7 +165,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client {
             this.Loader.StopAnimation();
 
             if (e.Error != null) {
-                xmlResult = "<Error>" + global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + webSerUrl + "\r" + e.Error.Message + "</Error>";
+                xmlResult = new XElement("Error", global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + webSerUrl + "\r" + e.Error.Message).ToString();
             } else {
                 xmlResult = e.Result;
             }
@@ -204,7 +204,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.Client {
             this.Loader.StopAnimation();
 
             if (e.Error != null) {
-                xmlResult = "<Error>" + global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + webSerUrl + "\r" + e.Error.Message + "</Error>";
+                xmlResult = new XElement("Error", global::SourceCode.WebDesigner.DesignerPlugin.General.Resources.Message_ErrorConnectingToWebService + "\r" + webSerUrl + "\r" + e.Error.Message).ToString();
             } else {
                 xmlResult = e.Result;
             }
