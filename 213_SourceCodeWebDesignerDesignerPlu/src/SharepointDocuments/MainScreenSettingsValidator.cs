@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 using SourceCode.WebDesigner.Designer.ObjectModel;
 
@@ -16,7 +17,16 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharepointDocuments
             // The settings are sibling elements with no root, so they are wrapped before parsing.
             // A missing flag defaults to manual true and to created or changed false. A duplicated
             // flag makes Single throw.
-            XDocument updatedData = XDocument.Parse("<root>" + process.SettingsData + "</root>");
+            XDocument updatedData;
+            try
+            {
+                updatedData = XDocument.Parse("<root>" + process.SettingsData + "</root>");
+            }
+            catch (XmlException ex)
+            {
+                message = "The settings data is not valid XML: " + ex.Message;
+                return false;
+            }
 
            
             var allowStartManually = (updatedData.Root.Elements().Where(tmp => tmp.Name == "AllowStartManually").Count() > 0) ?
