@@ -45,6 +45,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
             SC_Trace.Write("Start UserProfileTaskServiceApplication.ps1");
             // Path
             string path = Path.Combine(Common.GetExecutionDir(true), psFileName);
+            task.PowerShellResultObject = null;
 
             try
             {
