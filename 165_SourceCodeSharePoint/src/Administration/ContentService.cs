@@ -70,6 +70,10 @@ namespace SourceCode.SharePoint.Administration
 														  "Unable to add the CALRELIO Settings feature to the following site collecton: " + spWeb.Url +
 														  Environment.NewLine + Environment.NewLine + "Error details: " + ex.Message);
 						}
+						finally
+						{
+							spWeb.Dispose();
+						}
 					}
 					SPSecurity.CatchAccessDeniedException = catchAccessDeniedException;
 				}
@@ -81,7 +85,8 @@ namespace SourceCode.SharePoint.Administration
 		{
 			// Site-scoped activations are removed first, and only then the farm definitions, so no
 			// definition is removed while a site still has it active.
-			foreach (SPSite site in GetSiteCollections()) {
+			foreach (SPSite site in GetSiteCollections())
+			using (site) {
 				// site scoped features
 				RemoveFeature(site, new Guid("4CBCCF95-EB10-4c74-AF69-32419D4D0C7C")); // CALRELIO Settings Feature
 				RemoveFeature(site, new Guid("6A8D1313-1D91-40fe-B916-6710BECB92EA")); // CALRELIO Site Columns
@@ -110,7 +115,8 @@ namespace SourceCode.SharePoint.Administration
 		/// </summary>
 		public void DeactivateK2LegacyFeatures()
 		{
-			foreach (SPSite site in GetSiteCollections()) {
+			foreach (SPSite site in GetSiteCollections())
+			using (site) {
 				RemoveFeature(site, new Guid("4CBCCF95-EB10-4c74-AF69-32419D4D0C7C")); //CALRELIO Settings Feature
 				RemoveFeature(site, new Guid("6A8D1313-1D91-40fe-B916-6710BECB92EA")); //CALRELIO Site Columns
 			}
@@ -141,6 +147,7 @@ namespace SourceCode.SharePoint.Administration
 				public void DeactivateAllDeployedWorkflowIntegrationFeatures()
 				{
 					foreach (SPSite site in GetSiteCollections())
+					using (site)
 					{
 						Sites sites = new Sites(site);
 						sites.DeactivateAllWorkflowIntegrationFeatures();
@@ -153,6 +160,7 @@ namespace SourceCode.SharePoint.Administration
 				{
 
 					foreach (SPSite site in GetSiteCollections())
+					using (site)
 					{
 						// Each list is handled with its own events integration object, and the
 						// shared context is pointed at the current site and web before each list.

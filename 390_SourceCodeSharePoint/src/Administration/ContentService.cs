@@ -63,6 +63,10 @@ namespace SourceCode.SharePoint.Administration
                 {
                     logger.LogError(LogSourceTypes.SPSystem, "Unable to add the CALRELIO Settings feature to the following site collecton: " + site.Url + Environment.NewLine + Environment.NewLine + "Error details: " + e.Message);
                 }
+                finally
+                {
+                    site.Dispose();
+                }
             }
 
             // This restore is skipped if a logger call throws, because it is not in a finally
@@ -77,6 +81,7 @@ namespace SourceCode.SharePoint.Administration
         public void DeactivateAllK2FeaturesOnAllSiteCollections()
         {
             foreach (SPSite site in this.GetSiteCollections())
+            using (site)
             {
                 // Each identifier is removed only if active on this site, so missing features are
                 // skipped rather than failing.
@@ -105,6 +110,7 @@ namespace SourceCode.SharePoint.Administration
         public void DeactivateK2LegacyFeatures()
         {
             foreach (SPSite site in this.GetSiteCollections())
+            using (site)
             {
                 RemoveFeature(site, new Guid("4CBCCF95-EB10-4c74-AF69-32419D4D0C7C"));
                 RemoveFeature(site, new Guid("6A8D1313-1D91-40fe-B916-6710BECB92EA"));
@@ -142,6 +148,7 @@ namespace SourceCode.SharePoint.Administration
             SPSite[] allSiteCollections = this.GetSiteCollections();
 
             foreach (SPSite site in allSiteCollections)
+            using (site)
             {
                 Sites incomingSPSite = new Sites(site);
                 incomingSPSite.DeactivateAllWorkflowIntegrationFeatures();
@@ -157,6 +164,7 @@ namespace SourceCode.SharePoint.Administration
 
                 //for each siteCollection
                 foreach (SPSite site in allSiteCollections)
+                using (site)
                 {
                     // Every web in every site collection, and every list in each web, is visited.
                     foreach (SPWeb web in site.AllWebs)
