@@ -434,7 +434,7 @@ namespace SourceCode.SharePoint
     {
       // The sub-site is always created with LCID 1033, whatever the current culture. The second
       // overload uses the UI culture instead.
-      this._currentSPWeb.Webs.Add(URL, Title, Description, 1033, WebTemplate, UseUniquePermissions, false);
+      this._currentSPWeb.Webs.Add(URL, Title, Description, 1033, WebTemplate, UseUniquePermissions, false).Dispose();
     }
 
     /// <summary>
@@ -617,9 +617,9 @@ namespace SourceCode.SharePoint
           //for this scope we need to set the parent and then
           //get the web from the context.
           context.Site = feature.Parent as SPSite;
-          // The new context's _managedObjects stays false, so its Dispose does not release this
-          // web or its site.
-          context.Web = context.Site.OpenWeb();
+          // The root web belongs to the feature's site, so the new context's Dispose does not
+          // release this web or its site.
+          context.Web = context.Site.RootWeb;
         }
         else
           if (feature.Definition.Scope.Equals(SPFeatureScope.Web))

@@ -371,7 +371,7 @@ namespace SourceCode.SharePoint
         {
             //Adds a new website that is using the specified WebTemplate            
             _currentSPWeb.Webs.Add(URL, Title, Description, 1033, WebTemplate,
-            UseUniquePermissions,false);
+            UseUniquePermissions,false).Dispose();
         }
 
         /// <summary>
@@ -527,9 +527,9 @@ namespace SourceCode.SharePoint
             else if (feature.Definition.Scope.Equals(SPFeatureScope.Site))
             {
                 context.Site = feature.Parent as SPSite;
-                // The web opened here is not marked as managed, so the new context's Dispose does
-                // not release it.
-                context.Web = context.Site.OpenWeb();
+                // The root web belongs to the feature's site, so the new context's Dispose does not
+                // release it.
+                context.Web = context.Site.RootWeb;
             }
             else if (feature.Definition.Scope.Equals(SPFeatureScope.Web))
             {
