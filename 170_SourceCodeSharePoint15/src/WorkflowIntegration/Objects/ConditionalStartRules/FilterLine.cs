@@ -143,9 +143,8 @@ namespace SourceCode.SharePoint15.WorkflowIntegration.Objects.ConditionalStartRu
                 }
                 else
                 {
-                    // Assumes Left.Source is a SharePointField: if Left or its source is null, or
-                    // FieldSmartObjectPropertyType is null, this throws NullReferenceException.
-                    if ((this.Left.Source as SharePointField).FieldSmartObjectPropertyType.Equals("System.DateTime", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(Convert.ToString(this.Right.Value)))
+                    // Date formatting applies only when Left.Source is a SharePointField of DateTime type.
+                    if (this.Left != null && this.Left.Source is SharePointField && (this.Left.Source as SharePointField).FieldSmartObjectPropertyType.Equals("System.DateTime", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(Convert.ToString(this.Right.Value)))
                     {
                         // The value is read with invariant date format and printed with the
                         // current culture's default DateTime format.
