@@ -564,6 +564,7 @@ namespace Sourcecode.WebDesigner.Designer
                         // connector is removed from the stack but not disposed, unlike the
                         // connector above a later rule.
                         OutcomeRulesStack.Children.RemoveAt(indexOfControl + 1);
+                        (OutcomeRulesStack.Children[indexOfControl + 1] as NewContextRuleControl).Rule.PreceedingOperator = 0;
                     }
 
                     // Removing two elements inside this forward loop moves the next element into
