@@ -63,7 +63,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.SmartObjectsWizard
 			XDocument doc = XDocument.Parse(activity.WizardEventXml);
 			// Returns are read from Page1's docSmoDetails, so this page saves data only after
 			// Page1 has loaded the details.
-			if (((XContainer)_page1.docSmoDetails.Element("Properties")).Element("Returns") != null)
+			if (_page1.docSmoDetails != null && ((XContainer)_page1.docSmoDetails.Element("Properties")).Element("Returns") != null)
 			{
 				int i = 0;
 				// As on Page1, i counts only exposed returns and has to match the ids given out in
