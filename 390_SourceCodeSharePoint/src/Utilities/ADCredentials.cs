@@ -67,8 +67,7 @@ namespace SourceCode.SharePoint.Utilities
             // username fails at the IndexOf below.
             if (username == string.Empty && password == string.Empty)
             {
-                // The supplied currentCache is ignored on this path and a new cache is returned.
-                return AddCredentials(null, null, serverUrl);
+                return AddCredentials(currentCache, null, serverUrl);
             }
             else
             {

@@ -58,7 +58,7 @@ namespace SourceCode.Web.Authentication
             if (username == string.Empty && password == string.Empty)
             {
                 // If the username and password are not set, just return credentials to come from the current logged on user
-                return this.AddCredentials(null, null, serverUrl);
+                return this.AddCredentials(currentCache, null, serverUrl);
             }
 
             // First, check to see if the username contains the domain name
@@ -83,8 +83,7 @@ namespace SourceCode.Web.Authentication
                 networkCredentials = new NetworkCredential(username, password, domain);
             }
 
-            // Explicit credentials go into the cache the caller passed in, whereas the
-            // empty-credentials branch above always starts from a new cache.
+            // Explicit credentials go into the cache the caller passed in.
             return this.AddCredentials(currentCache, networkCredentials, serverUrl);
         }
 
