@@ -145,8 +145,11 @@ namespace SourceCode.Hosting.Server.Runtime
         {
             // A cookie at or beyond the list length is ignored. Unregistering nulls the slot
             // instead of removing it, so other cookies keep their indexes.
-            if (this.m_Subscribers.Count > cookie)
-                m_Subscribers[(int)cookie] = null;
+            lock (this.m_Subscribers)
+            {
+                if (this.m_Subscribers.Count > cookie)
+                    m_Subscribers[(int)cookie] = null;
+            }
         }
 
         public virtual void BroadcastMessage(string typeName, string methodName, object[] parameters, Type[] paramTypes, DateTime effectiveDate, int priority, [MarshalAs(UnmanagedType.U1)] bool persisted, [MarshalAs(UnmanagedType.U1)] bool encrypted)
