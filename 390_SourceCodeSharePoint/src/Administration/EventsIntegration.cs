@@ -121,16 +121,19 @@ namespace SourceCode.SharePoint.Administration
         public string[] GetSelectedListsProcesses(Guid webId, Guid eventHostId)
         {
             List<string> processes = new List<string>();
-            SPList selectedList = this._context.Web.Lists[eventHostId];
-            if (selectedList != null)
+            using (SPWeb web = this._context.Site.OpenWeb(webId))
             {
-                K2IntegrationList k2il = new K2IntegrationList(this._context);
-                // Restricts the lookup to the given web id, unlike the single-argument overload.
-                K2IntegrationItem[] k2iItems = k2il.GetIntegrationItemsForList(webId, selectedList.Title);
-                foreach (K2IntegrationItem k2ii in k2iItems)
+                SPList selectedList = web.Lists[eventHostId];
+                if (selectedList != null)
                 {
-                    if (processes.Contains(k2ii.ProcFullName) == false)
-                        processes.Add(k2ii.ProcFullName);
+                    K2IntegrationList k2il = new K2IntegrationList(this._context);
+                    // Restricts the lookup to the given web id, unlike the single-argument overload.
+                    K2IntegrationItem[] k2iItems = k2il.GetIntegrationItemsForList(webId, selectedList.Title);
+                    foreach (K2IntegrationItem k2ii in k2iItems)
+                    {
+                        if (processes.Contains(k2ii.ProcFullName) == false)
+                            processes.Add(k2ii.ProcFullName);
+                    }
                 }
             }
             return (processes.ToArray());
