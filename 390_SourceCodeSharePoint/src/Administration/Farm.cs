@@ -1045,9 +1045,8 @@ namespace SourceCode.SharePoint.Administration
 				// Determine if a web application resource is contained within the solution
 				if (webAppResource)
 				{
-					// Retraction targets include the administration web applications, unlike
-					// deployment.
-					solution.Retract(time, GetWebApplications(true));
+					// Retraction targets the web applications the solution is deployed to.
+					solution.Retract(time, solution.DeployedWebApplications);
 				}
                 else
 				{
