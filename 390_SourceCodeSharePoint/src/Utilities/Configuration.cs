@@ -50,12 +50,11 @@ namespace SourceCode.SharePoint.Utilities
 
         public void CreateSPApplicationPool(string appPoolName, string username, SecureString password, bool update)
         {
-            // A pool that exists is only updated when update is true; when update is false the
-            // create path runs even if the name is taken, unlike the three-argument overload,
-            // which throws.
+            // A pool that exists is only updated when update is true; when update is false it is
+            // left as it is.
             if (HasSPAppPool(appPoolName) && update)
                 UpdateSPApplicationPool(appPoolName, username, password);
-            else
+            else if (!HasSPAppPool(appPoolName))
             {
                 SPApplicationPool appPool = new SPApplicationPool(appPoolName, SPWebService.ContentService);
                 appPool.Name = appPoolName;
