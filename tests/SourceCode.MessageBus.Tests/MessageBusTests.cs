@@ -170,6 +170,20 @@ namespace SourceCode.MessageBus.Tests
         }
 
         [Fact]
+        public void SmtpDestinationSkipsARecipientWhoseAddressIsEmpty()
+        {
+            using (var smtp = new SmtpServer())
+            {
+                var smtpDestination = Destinations().OfType<SmtpDestination>().Single();
+                var extended = Extended(Address("bus@example.com"), Address(string.Empty), Address("alice@example.com"));
+
+                Assert.True(smtpDestination.Send("Order 7", extended, null, new MessageBodyReader("text/plain", "Shipped")));
+
+                Assert.Contains("To: alice@example.com", smtp.Mails.Single());
+            }
+        }
+
+        [Fact]
         public void EwsDestinationSendsTheMessageAsACreateItemRequest()
         {
             using (var ews = new EwsServer())
