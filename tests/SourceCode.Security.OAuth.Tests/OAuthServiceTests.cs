@@ -198,6 +198,18 @@ namespace SourceCode.Security.OAuth.Tests
         }
 
         [Fact]
+        public void ExtensionsOfAHostWithoutTheLoggingServiceStillSignTheirRequestsAndBuildTheirAudiences()
+        {
+            // Their Init takes a logger only when the logging service is hosted.
+            OAuthResource resource = OAuthData.Of(typeof(TokenAuthHeader), "http://127.0.0.1:1/token");
+            WebRequest request = new TokenAuthHeader().CustomizeTokenWebRequest(WebRequest.Create(resource.TokenEndpoint), resource);
+            Assert.Equal("Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("abc:x y")), request.Headers[HttpRequestHeader.Authorization]);
+
+            OAuthData.Add(resource.TokenValues, "resource", "sp/*@realm-1", false);
+            Assert.Equal("sp/contoso@realm-1", new SharePoint().BuildResourceAudience(resource, "contoso"));
+        }
+
+        [Fact]
         public void SharePointExtensionsBuildTheAudienceOfASiteFromTheirConfiguredPrincipalAndRealm()
         {
             using (var host = new Host())
