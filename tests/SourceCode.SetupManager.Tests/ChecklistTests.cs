@@ -100,6 +100,39 @@ namespace SourceCode.SetupManager.Tests
             Assert.Equal("after", tree.Single().Single().Identifier);
         }
 
+        [Fact]
+        public void ASettingsTaskWithoutTheInErrorAttributeLoadsAndChecksTheFile()
+        {
+            WriteTasks($"<xml-updates id=\"mode\" filePath=\"{_config}\" xPaths=\"/configuration/@mode\" values=\"Off\" />");
+            var task = new TaskLoader().Load().Single();
+            task.Validate();
+
+            Assert.True(task.Result.IsSuccess);
+        }
+
+        [Fact]
+        public void ATaskWhoseActionThrowsFailsItsDependentsAndTheRunCompletes()
+        {
+            WriteTasks("<information id=\"first\" /><information id=\"after\" dep=\"first\" />");
+            var view = new RecordingView();
+            var execution = new Execution(view) { ExecuteAction = t => throw new InvalidOperationException(t.Identifier) };
+            execution.Add(new TaskLoader().Load());
+            execution.Execute();
+
+            Assert.True(view.Done.WaitOne(30000));
+            Assert.Equal("after", view.DependencyFailed.Single().Identifier);
+        }
+
+        [Fact]
+        public void AGroupNamedByTheSidOfAnExistingGroupIsFound()
+        {
+            WriteTasks("<group-exists id=\"admins\" name=\"S-1-5-32-544\" />");
+            var task = new TaskLoader().Load().Single();
+            task.Validate();
+
+            Assert.True(task.Result.IsSuccess);
+        }
+
         private class RecordingView : ITaskView
         {
             public readonly List<Task> Added = new List<Task>();
