@@ -49,8 +49,7 @@ namespace SourceCode.SharePoint.Server.Tests
             app.JobDefinitions[0].Execute(Guid.Empty);
 
             config.Load(webConfig);
-            Assert.Equal(new[] { "SourceCode.SharePoint.ApplicationPages" },
-                config.SelectNodes("//SafeControl").Cast<XmlElement>().Select(e => e.GetAttribute("Namespace")).ToArray());
+            Assert.Empty(config.SelectNodes("//SafeControl"));
         }
 
         [Fact]

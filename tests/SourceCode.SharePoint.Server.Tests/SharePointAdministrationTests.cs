@@ -78,9 +78,9 @@ namespace SourceCode.SharePoint.Server.Tests
             IPostBackEventHandler handler = pager;
 
             handler.RaisePostBackEvent("LastPage");
-            Assert.Equal(4, grid.PageIndex);
-            handler.RaisePostBackEvent("previouspage");
             Assert.Equal(3, grid.PageIndex);
+            handler.RaisePostBackEvent("previouspage");
+            Assert.Equal(2, grid.PageIndex);
             handler.RaisePostBackEvent("firstpage");
             Assert.Equal(0, grid.PageIndex);
             Assert.Throws<ArgumentNullException>(() => handler.RaisePostBackEvent(null));

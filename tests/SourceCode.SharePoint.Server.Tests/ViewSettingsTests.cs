@@ -22,5 +22,19 @@ namespace SourceCode.SharePoint.Server.Tests
             Assert.True(loaded.SelectedView.ShowFilterPanel);
             Assert.Equal(new[] { "Folio", "Priority" }, loaded.GetDataFields());
         }
+
+        [Fact]
+        public void TheViewAUserSwitchesToIsTheOneLoadedBack()
+        {
+            ViewSettings settings = new ViewSettings().CreateDefaultSettings(new View { Name = "My Tasks", IsDefault = true }, "2", true);
+            settings.AddView(new View { Name = "All Tasks" });
+
+            settings.SelectedViewName = "All Tasks";
+
+            // As LoadCurrentSettings does: the stored views go into a new instance.
+            ViewSettings loaded = new ViewSettings();
+            loaded.AddViewRange(new ViewSettings().Deserialize(settings.Serialize()).Views);
+            Assert.Equal("All Tasks", loaded.SelectedView.Name);
+        }
     }
 }
