@@ -77,6 +77,13 @@ namespace SourceCode.SmartObjects.Services.Tests
         }
 
         [Fact]
+        public void AnOptionalMethodParameterWithoutAValue_GivesTheDefaultOfAValueType()
+        {
+            var method = SoFactory.CreateMethod("Get", null, MethodType.Read, null).CreateParameter("Count", null, SoType.Number, false);
+            Assert.Equal(0, method.GetValue<int>("Count", false));
+        }
+
+        [Fact]
         public void Validate_AcceptsOnlyAbsoluteWebUrlsAndExactMailAddresses()
         {
             Assert.True(Validate.IsUrl("https://mail.example.com/EWS/Exchange.asmx"));
