@@ -60,5 +60,21 @@ namespace SourceCode.WebDesigner.Deployment.Tests
                 Assert.Equal("Tom & Ann", element.text);
             }
         }
+
+        [Fact]
+        public void ATextPartTaggedWithAContextTypeNoHandlerClaimsLoadsBackAsText()
+        {
+            using (var controller = new ComponentController())
+            {
+                var text = new TextField { text = "Approve" };
+                var view = new ShapesView();
+                var part = (ValueTypePart)controller.GetExporter<IDeploy>(text, controller, view, null).DeployWithErrorContext<object>(text);
+                view.ItemData.GetViewItem<ShapeViewItem>(part).ShapeSmartFieldData.SmartFieldType = SmartFieldTypes.WFContextActivity;
+
+                var loaded = controller.GetImporter<ILoad>(part, controller, view, null).Load<object>(part);
+
+                Assert.Equal("Approve", Assert.IsType<TextField>(loaded).text);
+            }
+        }
     }
 }

@@ -1,9 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using SourceCode.Workflow.Design;
 using SourceCode.Designer.Client;
+using SourceCode.WebDesigner.Deployment.K2Process.EventPlatform;
+using SourceCode.WebDesigner.Deployment.K2Process.Processes;
 using SourceCode.WebDesigner.Framework.ObjectModel.Core;
+using SourceCode.WebDesigner.Framework.ObjectModel.Core.Collections;
+using SourceCode.WebDesigner.Framework.ObjectModel.Core.ConfiguredSmartFields;
+using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.ConfiguredSmartFields;
 using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process;
+using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.EventPlatform;
+using SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.Events.SetDataFields;
+using SourceCode.Workflow.Design.EventPlatform;
 using SourceCode.Workflow.Authoring;
 using Xunit;
 using ModelDataField = SourceCode.WebDesigner.Framework.ObjectModel.Workflow.Process.K2Process.DataField;
@@ -93,6 +102,46 @@ namespace SourceCode.WebDesigner.Deployment.Tests
                 Assert.True(activity.Exception is SourceCode.Workflow.Design.Shapes.Rules.BasicExceptionRule);
                 // Its event is found by its own component id too: a default event is built as a data event.
                 Assert.Equal("Note", Assert.IsType<SourceCode.Workflow.Design.DataEvent.DataEvent>(Assert.Single(activity.Events)).Name);
+            }
+        }
+
+        [Fact]
+        public void EachEventPlatformSubscriptionDeploysItsOwnFieldMappings()
+        {
+            using (var controller = new ComponentController())
+            {
+                var configuration = new EventPlatformConfiguration();
+                foreach (var folio in new[] { "First", "Second" })
+                {
+                    var value = new Expression();
+                    value.smartFields.Add(new TextField { text = folio });
+                    var subscription = new Subscription();
+                    // The folio entry needs no data field to resolve.
+                    subscription.mapping.data.fields.Add(new SetDataFieldMapping { dataFieldReference = "09dfaa24-ac04-4827-8082-646bc8918f80", value = value });
+                    configuration.subscriptions.Add(subscription);
+                }
+
+                var deployed = (ShapeEventPlatformConfiguration)new ConfigurationHandler(controller, null, null).Deploy(controller, configuration);
+
+                var second = deployed.ShapeSubscriptionCollection.Cast<ShapeSubscription>().Last();
+                Assert.Equal("Second", Assert.Single(second.ShapeMapping.ShapeData.ShapeMappingCollection.Cast<ShapeFieldMapping>()).Value.Text);
+            }
+        }
+
+        [Fact]
+        public void AnItemReferenceWithTwoPropertiesLoadsBackBothOfThem()
+        {
+            using (var controller = new ComponentController())
+            {
+                var reference = new ItemReference { systemName = "Order", title = "Order", type = ItemReferenceItemTypes.StaticItem };
+                reference.properties.Add(new ItemReferenceProperty { name = "Id", value = "1" });
+                reference.properties.Add(new ItemReferenceProperty { name = "Name", value = "Tom" });
+                var view = new ShapesView();
+                var field = new ItemReferenceHandler(controller, view, null).Deploy<XmlField>(new VariantListCollection<ItemReference> { reference });
+
+                var loaded = new ItemReferenceHandler(controller, view, null).Load<List<ItemReference>>(field);
+
+                Assert.Equal(new[] { "Id", "Name" }, Assert.Single(loaded).properties.Select(p => p.name));
             }
         }
     }
