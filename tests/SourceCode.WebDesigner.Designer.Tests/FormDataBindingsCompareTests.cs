@@ -21,5 +21,16 @@ namespace SourceCode.WebDesigner.Designer.Tests
             Assert.False(a.CompareTo(other, true));
             Assert.False(a.CompareTo(b));
         }
+
+        [Fact]
+        public void DataFieldCompare_TellsExpressionFieldsApartByTextAlone()
+        {
+            const string value = "<Expression><ExpressionField><Text>{0}</Text><TemplateName>DataField</TemplateName>" +
+                "<Template>T</Template><ImageName /><DesigntimeValue /><Tooltip /></ExpressionField></Expression>";
+            var a = new DataFieldItem("Field1", string.Format(value, "Amount"));
+
+            Assert.True(a.CompareTo(new DataFieldItem("Field1", string.Format(value, "AMOUNT")), true));
+            Assert.False(a.CompareTo(new DataFieldItem("Field1", string.Format(value, "Total")), true));
+        }
     }
 }
