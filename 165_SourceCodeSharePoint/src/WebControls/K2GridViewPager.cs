@@ -74,7 +74,7 @@ namespace SourceCode.SharePoint.WebControls
             if (GridViewControl != null && GridViewControl is K2GridView)
             {
                 K2GridView gridView = (K2GridView)GridViewControl;
-                gridView.PageIndex = gridView.TotalPages;
+                gridView.PageIndex = gridView.TotalPages - 1;
             }
 
             if (this.ClickLast != null)
