@@ -562,12 +562,12 @@ namespace SourceCode.SharePoint15.WorkflowIntegration.Objects.ConditionalStartRu
     /// <returns></returns>
     public IResolvable ResolveFilterGroup(FilterGroup filterGroup)
     {
-      // Reverses the group's items in place, so calling this twice on the same group flips the
-      // order back.
       if (filterGroup.Items.Count == 0)
       {
         return filterGroup;
       }
+      // Reverses the group's items in place, so calling this twice on the same group flips the
+      // order back.
       filterGroup.Items.Reverse();
       IResolvable filterGroupResult = Resolve(filterGroup.Items.ToList());
       filterGroup.Resolved = filterGroupResult.Resolved;

@@ -572,12 +572,12 @@ namespace SourceCode.SharePoint15.WorkflowIntegration.Objects.ConditionalStartRu
         /// <returns></returns>
         public IResolvable ResolveFilterGroup(FilterGroup filterGroup)
         {
-            // Reverse changes the group's own item list in place, so each call flips its order
-            // again.
             if (filterGroup.Items.Count == 0)
             {
                 return filterGroup;
             }
+            // Reverse changes the group's own item list in place, so each call flips its order
+            // again.
             filterGroup.Items.Reverse();
             var resolvable = Resolve(filterGroup.Items.ToList());
             filterGroup.Resolved = resolvable.Resolved;
