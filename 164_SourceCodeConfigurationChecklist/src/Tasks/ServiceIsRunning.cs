@@ -200,7 +200,6 @@ namespace SourceCode.Configuration.Checklist.Tasks
                     _controller.Refresh();
                     if (_controller.Status == ServiceControllerStatus.StartPending)
                     {
-                        // Without orProcess the service's own process is found by its process id.
                         int serviceProcessId = _processName != null ? 0 : GetServiceProcessId();
                         foreach (Process process in Process.GetProcesses())
                         {
