@@ -419,7 +419,7 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
 					// NORMAL EXECUTION
 					this.ExecuteSmartObject(smartObjectClientServer, smartObject, smartObjectMappingMethod, propertyValuesToLoad, saveProperties, saveReferenceSystemName, saveReferenceSettings, loadReferenceItems != null && loadReferenceItems.Count > 0 ? loadReferenceItems[i] : null);
 				}
-				else if (this._propertyValuesToClear != null && loadReferenceItems != null && loadReferenceItems.Count > 0)
+				else
 				{
 					this.ClearReferenceProperties(loadReferenceItems[i]);
 				}
