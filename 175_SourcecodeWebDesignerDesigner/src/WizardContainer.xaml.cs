@@ -1877,10 +1877,9 @@ namespace Sourcecode.WebDesigner.Designer
             if (!_pages.Contains(page))
                 return;
 
-            int removedIndex = _pages.IndexOf(page);
-            _removedPages.Add(page, removedIndex);
+            _removedPages.Add(page, _pages.IndexOf(page));
             _pages.Remove(page);
-            if (removedIndex < _currentPage - 1)
+            if (_removedPages[page] < _currentPage - 1)
                 _currentPage--;
             CheckButtons();
         }
