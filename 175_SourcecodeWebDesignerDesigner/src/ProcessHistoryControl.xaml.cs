@@ -300,12 +300,10 @@ namespace Sourcecode.WebDesigner.Designer
 
         public void NotifyHostWhenInitialized(WizardContainer.PageInitializationCompleted onInitializationCompleted)
         {
-            _onInitializationCompleted = onInitializationCompleted;
-            if (_historyLoaded && _onInitializationCompleted != null)
-            {
-                _onInitializationCompleted(this);
-                _onInitializationCompleted = null;
-            }
+            if (_historyLoaded)
+                onInitializationCompleted(this);
+            else
+                _onInitializationCompleted = onInitializationCompleted;
         }
 
         #endregion
