@@ -103,8 +103,8 @@ namespace Sourcecode.WebDesigner.Designer
             this.EscalateOnSecond.Value = activity.EscalateTimeSecond.ToString();
             this.EscalateOnSecond.SetMinMax(0, 59);
             // This comes after the delay values on purpose. Each EscalateOnAfter* ValueChanged
-            // handler also sets this box, checking it for a positive value and clearing it for
-            // zero, so assigning it last makes the stored flag win.
+            // handler also sets this box, checking it for a positive value and clearing it when
+            // no delay is positive, so assigning it last makes the stored flag win.
             this.EscalateOnAfter.IsChecked = activity.EscalateOnDateAfter;
 
             // Hands the date control a reference to this page.

@@ -220,7 +220,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
 					else
 					{
 						// The service stays stopped while the jobs run; a later validation that
-						// finds every index present starts it again.
+						// finds every index present starts it again, or below when a job fails to start.
 						ServiceControl(false);
 
 						foreach (var index in _indexes)

@@ -44,8 +44,8 @@ namespace SourceCode.SharePoint.Utilities
         /// </summary>
         public Logger()
         {
-            // Only this constructor creates the EventLog instance that the LogXxx methods and
-            // Dispose write through.
+            // Creates the EventLog instance that the LogXxx methods and Dispose write through;
+            // the other constructor chains to this one.
             _eventLog = new EventLog();
         }
 

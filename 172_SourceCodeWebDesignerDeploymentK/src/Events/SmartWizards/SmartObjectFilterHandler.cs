@@ -418,8 +418,8 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 		/// <summary>
 		/// Rebuilds filter markup from the flat infix list that LoadFilters produces. A group
 		/// operator wraps the filter built so far as
-		/// &lt;op&gt;&lt;left&gt;...&lt;/left&gt;&lt;right&gt;. The next filter expression closes
-		/// that wrapper. So a, and, b gives
+		/// &lt;op&gt;&lt;left&gt;...&lt;/left&gt;&lt;right&gt;. The next filter expression or
+		/// sub-group closes that wrapper. So a, and, b gives
 		/// &lt;And&gt;&lt;left&gt;a&lt;/left&gt;&lt;right&gt;b&lt;/right&gt;&lt;/And&gt;, and
 		/// longer chains nest to the left. Markup text parts are tagged as data fields so
 		/// BuildFilterXmlString copies them verbatim when reading back.
