@@ -309,7 +309,8 @@ namespace SourceCode.SetupManager.UI.Panels
                     // Global.sDbConnectionString by replacing the database name in its master
                     // string, so a missing database can be told apart from a server this login
                     // cannot reach.
-                    dbconnection = DatabaseFunctions.GetDBConnectionInfo(string.IsNullOrEmpty(dbconnection.DatabaseName) ? DatabaseFunctions.GetDBConnectionInfo(Global.sDbConnectionString).MasterConnectionString : DatabaseFunctions.GetDBConnectionInfo(Global.sDbConnectionString).MasterConnectionString.Replace(dbconnection.DatabaseName, "master"));
+                    string masterConnectionString = DatabaseFunctions.GetDBConnectionInfo(Global.sDbConnectionString).MasterConnectionString;
+                    dbconnection = DatabaseFunctions.GetDBConnectionInfo(string.IsNullOrEmpty(dbconnection.DatabaseName) ? masterConnectionString : masterConnectionString.Replace(dbconnection.DatabaseName, "master"));
                     // A database counts toward a clean install only when it cannot be opened but
                     // master on the same server can; if master also fails the user is told the
                     // login lacks rights and that database is not counted.
