@@ -729,12 +729,12 @@ namespace SmartObjectService.Web.OData
                 // Add the constant value as a parameter value for the following cases:
                 // 1) Constant value doesn't have a type - as is the case for filtering a TypeProperty, e.g., $filter=Address/City eq 'Redmond'
                 // 2) Constant value type is String
+                var sql = constantNode.TypeReference is EdmStringTypeReference ? whereClause.ToString() : string.Empty;
                 dbParameters.Add(new SqlParameter
                 {
                     ParameterName = paramName,
-                    Value = (constantNode.TypeReference is EdmStringTypeReference &&
-                             (whereClause.ToString().EndsWith(" LIKE @" + paramName, StringComparison.Ordinal) ||
-                              whereClause.ToString().EndsWith(" LIKE '%'+@" + paramName, StringComparison.Ordinal)))
+                    Value = (sql.EndsWith(" LIKE @" + paramName, StringComparison.Ordinal) ||
+                             sql.EndsWith(" LIKE '%'+@" + paramName, StringComparison.Ordinal))
                         ? EscapeLikeClauseWildcardCharacters(constantNode.Value as string)
                         : constantNode.Value
                 });

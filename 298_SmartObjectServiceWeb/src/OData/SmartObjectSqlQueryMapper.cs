@@ -710,12 +710,12 @@ namespace SmartObjectService.Web.OData
             }
 
             // Escape the Like clause wildcards for string params of a LIKE
+            var sql = constantNode.TypeReference is EdmStringTypeReference ? whereClause.ToString() : string.Empty;
             dbParameters.Add(new SqlParameter
             {
                 ParameterName = dbParamName,
-                Value = constantNode.TypeReference is EdmStringTypeReference &&
-                        (whereClause.ToString().EndsWith(" LIKE @" + dbParamName, StringComparison.Ordinal) ||
-                         whereClause.ToString().EndsWith(" LIKE '%'+@" + dbParamName, StringComparison.Ordinal))
+                Value = sql.EndsWith(" LIKE @" + dbParamName, StringComparison.Ordinal) ||
+                        sql.EndsWith(" LIKE '%'+@" + dbParamName, StringComparison.Ordinal)
                     ? EscapeLikeClauseWildcardCharacters(constantNode.Value as string)
                     : constantNode.Value
             });
