@@ -821,12 +821,13 @@ namespace Sourcecode.WebDesigner.Designer
                     // cascade.
                     if (sp.Child != null && (string)sp.Tag == "Modal" && !(((sp.Child as Grid).Children[Math.Min(1, (sp.Child as Grid).Children.Count - 1)]) is ModalLoaderControl))
                     {
+                        FrameworkElement earlierContent = (sp.Child as Grid).Children[Math.Min(1, (sp.Child as Grid).Children.Count - 1)] as FrameworkElement;
                         try
                         {
                             // When the earlier modal's screen position can be read, it is used in
                             // place of its margin, which suits windows that were dragged or
                             // aligned to the centre.
-                            MatrixTransform trans = ((sp.Child as Grid).Children[Math.Min(1, (sp.Child as Grid).Children.Count - 1)] as FrameworkElement).TransformToVisual(this) as System.Windows.Media.MatrixTransform;
+                            MatrixTransform trans = earlierContent.TransformToVisual(this) as System.Windows.Media.MatrixTransform;
                             oldY = trans.Matrix.OffsetY;
                             oldX = trans.Matrix.OffsetX;
                         }
@@ -838,8 +839,8 @@ namespace Sourcecode.WebDesigner.Designer
                         // Each new modal cascades 27 pixels right and down from the last modal
                         // that has content. For example, an earlier window with margin left 40
                         // puts the new one at 67.
-                        moveX = ((sp.Child as Grid).Children[Math.Min(1, (sp.Child as Grid).Children.Count - 1)] as FrameworkElement).Margin.Left + 27;
-                        moveY = ((sp.Child as Grid).Children[Math.Min(1, (sp.Child as Grid).Children.Count - 1)] as FrameworkElement).Margin.Top + 27;
+                        moveX = earlierContent.Margin.Left + 27;
+                        moveY = earlierContent.Margin.Top + 27;
                     }
                 }
             }
