@@ -2410,12 +2410,10 @@ namespace SourceCode.SetupManager.Files
                 XmlNode preserved = Global.nPreserveMelneLin;
                 XmlNode xmlConfigRoot = doc.DocumentElement;
                 XmlNode configSections = doc.DocumentElement.SelectSingleNode("configSections");
-                if (configSections != null && preserved != null)
-                {
-                    configSections.ParentNode.RemoveChild(configSections);
-                }
                 if (preserved != null)
                 {
+                    if (configSections != null)
+                        configSections.ParentNode.RemoveChild(configSections);
                     XmlNode firstNode = doc.DocumentElement.ChildNodes[0];
                     xmlConfigRoot.InsertBefore(doc.ImportNode(preserved, true), firstNode);
                 }

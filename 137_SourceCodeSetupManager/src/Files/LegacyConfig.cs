@@ -370,16 +370,12 @@ namespace SourceCode.SetupManager.Files
                 //Remove the first child first
                 XmlNode confignodes = doc.DocumentElement.SelectSingleNode("configSections");
 
-                if (confignodes != null && node != null)
-                {
-                    // The existing configSections is removed first so it is not left beside the
-                    // one inserted as the first child below.
-                    confignodes.ParentNode?.RemoveChild(confignodes);
-                }
-
                 // Check if the node exists
                 if (node != null)
                 {
+                    // The existing configSections is removed first so it is not left beside the
+                    // one inserted as the first child below.
+                    confignodes?.ParentNode?.RemoveChild(confignodes);
                     // configSections has to be the first child of the configuration element, so
                     // the node goes in before the current first child.
                     XmlNode firstNode = doc.DocumentElement.ChildNodes[0];
