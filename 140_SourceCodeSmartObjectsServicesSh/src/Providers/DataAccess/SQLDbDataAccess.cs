@@ -194,32 +194,28 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Providers.DataAccess
         /// <returns></returns>
         public IDataReader QueryReader(string sqlString)
         {
-            bool shared = _sqlConnection != null && _sqlConnection.State == ConnectionState.Open;
+            // A connection already open is shared: the reader does not own it, and it stays with
+            // its holder.
+            if (_sqlConnection != null && _sqlConnection.State == ConnectionState.Open)
+            {
+                return new SqlCommand(sqlString, _sqlConnection).ExecuteReader();
+            }
             try
             {
-                if (!shared)
-                {
-                    OpenConnection();
-                }
+                OpenConnection();
                 SqlCommand sqlCommand = new SqlCommand(sqlString, _sqlConnection);
-                // The connection stays open after return. Unless it is shared, the reader owns it:
-                // CloseConnection ends it when the caller closes or disposes the reader, and the
-                // field lets go of it, so later calls open their own while the reader is open.
-                IDataReader reader = sqlCommand.ExecuteReader(shared ? CommandBehavior.Default : CommandBehavior.CloseConnection);
-                if (!shared)
-                {
-                    _sqlConnection = null;
-                }
+                // The connection stays open after return, and the reader owns it: CloseConnection
+                // ends it when the caller closes or disposes the reader, and the field lets go of
+                // it, so later calls open their own while the reader is open.
+                IDataReader reader = sqlCommand.ExecuteReader(CommandBehavior.CloseConnection);
+                _sqlConnection = null;
                 return reader;
             }
             catch
             {
-                // Closes only when opening or executing throws and the connection is not shared;
-                // on success the reader owns the connection.
-                if (!shared)
-                {
-                    CloseConnection();
-                }
+                // Closes only when opening or executing throws; on success the reader owns the
+                // connection.
+                CloseConnection();
                 throw;
             }
         }
