@@ -450,6 +450,9 @@ namespace SourceCode.Workflow.SmartWizards.Runtime.Resolver
 				// Each pass joins the new condition to the earlier ones with And, so the returned
 				// filter matches on every property in the dictionary.
 				combinedFilter = combinedFilter == null ? (LogicalFilter)equalsFilter : new And(combinedFilter, equalsFilter);
+			}
+			if (combinedFilter != null)
+			{
 				filterXml = XElement.Parse(new FilterExp(combinedFilter).GetFilterXml().OuterXml);
 			}
 			return new XElement("filter", filterXml);
