@@ -1811,13 +1811,20 @@ namespace SourceCode.SmartObjects.Services.SmartObjectServiceFunctions.Execution
                     if (!String.IsNullOrEmpty(parentCategory) && currentElement.Parent.Parent.Name.LocalName != "servicefolder")
                     {
                         // Builds a two-step path from the grandparent category to this one, then
-                        // prefixes the path that the grandparent itself resolves to. Example:
+                        // prefixes the path that the grandparent itself resolves to, less its
+                        // closing step for the grandparent, which the two-step path holds. Example:
                         // folder B (included) sits inside folder A, and A sits in the folders
                         // element of the servicefolder node. This gives
                         // "/folders/folder[@name='A']/folders/folder[@name='B']". A's own lookup
                         // adds nothing, because A's grandparent is the servicefolder node.
-                        XPath = string.Format("/folders/folder[@name={0}]/folders/folder[@name={1}]", GetConcatXPath(parentCategory), GetConcatXPath(currentCategory)) + XPath;
-                        XPath = getXPathToRoot(currentElement.Parent.Parent) + XPath;
+                        string rootXPath = getXPathToRoot(currentElement.Parent.Parent);
+                        string parentStep = string.Format("/folders/folder[@name={0}]", GetConcatXPath(parentCategory));
+                        if (rootXPath.EndsWith(parentStep, StringComparison.Ordinal))
+                        {
+                            rootXPath = rootXPath.Substring(0, rootXPath.Length - parentStep.Length);
+                        }
+                        XPath = parentStep + string.Format("/folders/folder[@name={0}]", GetConcatXPath(currentCategory)) + XPath;
+                        XPath = rootXPath + XPath;
 
                         // A path becomes a breadcrumb row only once per call of
                         // ExecuteGetSmartObjectsForServiceFolders. When the path is already
