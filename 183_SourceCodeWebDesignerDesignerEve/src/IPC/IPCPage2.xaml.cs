@@ -421,6 +421,7 @@ namespace SourceCode.WebDesigner.Designer.Events.IPC
                
                 this.disableRectangle.Visibility = Visibility.Collapsed;
                 loader.StopAnimation();
+                loaded = true;
             }
         }
 
