@@ -189,9 +189,8 @@ namespace SourceCode.Workflow.Runtime
 
             reader = command.ExecuteReader();
 
-            // Rows are added directly to the shared list. If a read fails partway, the IDs already
-            // added stay there and the retry adds its rows after them, so the list can hold
-            // duplicates.
+            // IDs added before a failed read are cleared so that a retry starts from an empty list.
+            list.Clear();
             while (reader.Read())
               list.Add(reader.GetInt32(0));
 
@@ -300,8 +299,9 @@ namespace SourceCode.Workflow.Runtime
             // order: the ID at 0 and then the image at 1.
             reader = command.ExecuteReader(System.Data.CommandBehavior.SequentialAccess);
 
-            // As in GetLogProcInsts, items added before a failed read stay in the list across
-            // retries.
+            // Items added before a failed read are cleared so that a retry starts from an empty
+            // list.
+            items.Clear();
             while (reader.Read())
             {
               LogItem item = new LogItem();
@@ -617,8 +617,8 @@ namespace SourceCode.Workflow.Runtime
               }
 
               // Rethrown here so that a SqlException reaches the rollback and retry handler below.
-              // Any other exception type skips that handler: the finally block then commits
-              // whatever has already run, and the exception propagates.
+              // Any other exception type is rolled back by the handler after it and propagates
+              // without a retry.
               if (firstException != null)
                 throw firstException;
 
@@ -641,6 +641,12 @@ namespace SourceCode.Workflow.Runtime
               }
               else
                 TestLogConnection();
+            }
+            catch
+            {
+              doCommit = false;
+              RollbackTransaction(transaction);
+              throw;
             }
           }
           finally
