@@ -181,14 +181,16 @@ namespace SourceCode.Workflow.Design.Forms.FieldParts
         {
             FormPart copy = base.Clone<FormPart>();
             copy.StateName = _stateName;
-            // The parameter dictionary is shared with the original, not copied, so editing one
-            // part's parameters also changes the clone's.
-            copy.FormParameters = _formParameters;
+            // The parameter dictionary is copied with cloned fields, so the clone's parameters
+            // can be edited independently of the original's.
+            copy.FormParameters = new PersistableObjectDictionary<K2Field>();
+            foreach (string key in FormParameters.Keys)
+                copy.FormParameters.Add(key, FormParameters[key].Clone<K2Field>());
             if (_formsServerField != null)
                 copy.FormsServerField = _formsServerField.Clone<K2Field>();
             if (_runtimeUrl != null)
                 copy.RuntimeUrl = _runtimeUrl.Clone<K2Field>();
-            // The tree path array is shared by reference as well.
+            // The tree path array is shared by reference.
             copy.TreePath = TreePath;
             return copy as T;
 
