@@ -73,9 +73,9 @@ namespace SourceCode.Workflow.Design.Forms
 		{
 			WorkflowMapping clonedMap = base.Clone<WorkflowMapping>();
 
-			// Throws NullReferenceException if either field was never set.
-			clonedMap.Source = this._source.Clone<K2Field>();
-			clonedMap.Target = this._target.Clone<K2Field>();
+			// Either field may be null if it was never set.
+			clonedMap.Source = this._source != null ? this._source.Clone<K2Field>() : null;
+			clonedMap.Target = this._target != null ? this._target.Clone<K2Field>() : null;
 
 			return clonedMap as T;
 		}
