@@ -194,6 +194,7 @@ namespace SourceCode.Workflow.Wizards.Forms.Controls
                 {
                     important.WorkflowMessage = txtShowMessage.K2Field;
                     important.WorkflowAfterSubmitID = Guid.Empty;
+                    important.WorkflowNavigateUrl = null;
                     important.WorkflowActionsControl = null;
                 }
                 else if (radCallRule.IsChecked.Value)
