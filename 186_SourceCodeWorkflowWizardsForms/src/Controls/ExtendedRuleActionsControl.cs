@@ -228,8 +228,8 @@ namespace SourceCode.Workflow.Wizards.Forms.Controls
 						}
 						else if (actionIndex != movableGroup.ActionStart)
 						{
-							// move it to the first place
-							movableGroup.MoveItem(actionIndex, 0, actions);
+							// move it to the first action place
+							movableGroup.MoveItem(actionIndex, movableGroup.ActionStart, actions);
 							this._groupHandler.CreateGroups(actions, false);
 						}
 					}
