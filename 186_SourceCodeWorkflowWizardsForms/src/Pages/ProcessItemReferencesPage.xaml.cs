@@ -117,8 +117,8 @@ namespace SourceCode.Workflow.Wizards.Forms.Pages
         // checkbox is restored as checked.
         this.chkCreateItemRef.IsChecked = true;
 
-        SourceCode.Forms.Authoring.Eventing.Action action = (SourceCode.Forms.Authoring.Eventing.Action)this.ProcessWizard.Action.InnerItem;
-        if (action.Parameters.Count > 0)
+        SourceCode.Forms.Authoring.Eventing.Action action = this.ProcessWizard.Action != null ? (SourceCode.Forms.Authoring.Eventing.Action)this.ProcessWizard.Action.InnerItem : null;
+        if (action != null && action.Parameters.Count > 0)
         {
           foreach (SourceCode.Forms.Authoring.Eventing.Mapping mapping in action.Parameters)
           {
