@@ -881,9 +881,9 @@ namespace SourceCode.Workflow.Wizards.Forms
                         actionHandler = new Handler();
                         evt.Handlers.Add(actionHandler);
                     }
-
-                    actionHandler.Actions.Add(action);
                 }
+
+                actionHandler.Actions.Add(action);
 
                 actionModel = new ActionModel(action, helper, false, true);
                 actions.Add(actionModel);
@@ -1018,24 +1018,34 @@ namespace SourceCode.Workflow.Wizards.Forms
                 path.Push(formPart.DisplayName);
                 CategoryServer server = new CategoryServer();
                 server.CreateConnection();
-                server.Connection.Open(wizard.FormsServerField.ConnectionString);
-                var categoryIds = server.GetCategoriesByDataId(formPart.ID.ToString(), CategoryServer.dataType.Folder.ToString());
-                var catIds = new List<int>();
-                if (categoryIds.Count() > 0)
+                try
                 {
-                    catIds.Add(categoryIds[0]);
-                    if (categoryIds.Length > 0)
+                    server.Connection.Open(wizard.FormsServerField.ConnectionString);
+                    var categoryIds = server.GetCategoriesByDataId(formPart.ID.ToString(), CategoryServer.dataType.Folder.ToString());
+                    var catIds = new List<int>();
+                    if (categoryIds.Count() > 0)
                     {
-                        int catId = categoryIds[0];
-                        CategoryExplorer ce = server.GetCategoryExplorer(1, false, "");
-                        // Category id 1 is treated as the root. The walk goes from the form's
-                        // folder up to it, pushing each name, so the root ends up nearest the top.
-                        while (catId != 1)
+                        catIds.Add(categoryIds[0]);
+                        if (categoryIds.Length > 0)
                         {
-                            var cat = ce.Categories.GetCategoryById(catId);
-                            path.Push(cat.Metadata.DisplayName);
-                            catId = cat.ParentCatId;
+                            int catId = categoryIds[0];
+                            CategoryExplorer ce = server.GetCategoryExplorer(1, false, "");
+                            // Category id 1 is treated as the root. The walk goes from the form's
+                            // folder up to it, pushing each name, so the root ends up nearest the top.
+                            while (catId != 1)
+                            {
+                                var cat = ce.Categories.GetCategoryById(catId);
+                                path.Push(cat.Metadata.DisplayName);
+                                catId = cat.ParentCatId;
+                            }
                         }
+                    }
+                }
+                finally
+                {
+                    if (server.Connection != null)
+                    {
+                        server.Connection.Close();
                     }
                 }
 
