@@ -188,23 +188,6 @@ namespace SourceCode.Deployment.PowerShell
                                     message = string.Format(Resources.WarnUseTarget, Utilities.GetTypeFromNamespace(type.Namespace).PadRight(TypePadding), item.Name.PadRight(NamePadding), ((INamedItem)result.Target).Name);
                                 }
 
-                                // Order is Important - Fix the result's conflicting settings
-                                if (result.Status != ComparisonResultStatus.Unchanged)
-                                {
-                                    // This runs after the branch above, so a changed result has
-                                    // its target applied again and the message is overwritten.
-                                    if (result != null && result.Target != null)
-                                    {
-                                        ResolveResultToUseTarget(result, result.Target, session, ref totalDeploymentCounter, logger);
-                                        message = string.Format(Resources.WarnUseTarget, Utilities.GetTypeFromNamespace(type.Namespace).PadRight(TypePadding), item.Name.PadRight(NamePadding), ((INamedItem)result.Target).Name);
-                                    }
-                                    else
-                                    {
-                                        result.UseSource(result.Source);
-                                        message = string.Format(Resources.WarnUseSource, Utilities.GetTypeFromNamespace(item.Namespace).PadRight(TypePadding), item.Name.PadRight(NamePadding));
-                                    }
-                                }
-
                                 logger.LogMessage(MessageType.Verbose, message);
                             }
                             else if (type.IsInheritedFrom("Service Instance", "urn:SourceCode/SmartObjects"))
