@@ -64,7 +64,7 @@ namespace SourceCode.Deployment.PowerShell
         /// <summary>
         /// Required. Gets and sets the full path and name of file to deploy to this environment
         /// </summary>
-        [Parameter(Mandatory = true, HelpMessage = "Specify the full path and name of file to deploy to this environment.", Position = 0)]
+        [Parameter(Mandatory = true, HelpMessage = "Specify the full path and name of file to deploy to this environment.", Position = 1)]
         [ValidateNotNullOrEmpty]
         public string TargetFileName
         {
@@ -110,7 +110,7 @@ namespace SourceCode.Deployment.PowerShell
         {
             try
             {
-                CreateLogFile(SourceFileName);
+                CreateLogFile(GetUnresolvedProviderPathFromPSPath(SourceFileName));
                 string connectionString = BuildConnectionString();
 
                 if (connectionString == null)
@@ -209,7 +209,7 @@ namespace SourceCode.Deployment.PowerShell
                             packageSession.PackageItems(packageItemOptions);
                             // FileMode.Create overwrites an existing target file, so a rerun with
                             // the same TargetFileName replaces the earlier refreshed package.
-                            using (FileStream stream = new FileStream(this._TargetFileName, FileMode.Create))
+                            using (FileStream stream = new FileStream(GetUnresolvedProviderPathFromPSPath(this._TargetFileName), FileMode.Create))
                             {
                                 packageSession.Model.Save(stream);
                             }
@@ -250,8 +250,6 @@ namespace SourceCode.Deployment.PowerShell
                 // Stop can arrive while ProcessRecord is still polling for deployment. Cancelling
                 // compare, deploy and validate lets DeploymentInProgress clear so that the wait
                 // loop can end.
-                SetProgressState(ProgressRecordType.Completed);
-
                 //Cancel all remaining async operations
                 if (_session != null)
                 {
@@ -516,7 +514,7 @@ namespace SourceCode.Deployment.PowerShell
                 _manager.CloseSession(sessionName);
                 // Opening the file with FileShare.Read lets other readers open the package during
                 // the upload. The stream is handed to CreateSession and is not closed here.
-                return _manager.CreateSession(sessionName, File.Open(_SourceFileName, FileMode.Open, FileAccess.Read, FileShare.Read));
+                return _manager.CreateSession(sessionName, File.Open(GetUnresolvedProviderPathFromPSPath(_SourceFileName), FileMode.Open, FileAccess.Read, FileShare.Read));
             }
             catch (Exception ex)
             {
@@ -686,9 +684,8 @@ namespace SourceCode.Deployment.PowerShell
                         }
                         else if (resolveAction.Value == ResolveAction.Deploy)
                         {
-                            // For Deploy the compared target item is passed to UseSource, as the
-                            // code stands.
-                            ResolveResultUseSource(result, result.Target);
+                            // For Deploy the compared source item is passed to UseSource.
+                            ResolveResultUseSource(result, result.Source);
                         }
                     }
                 }
@@ -814,9 +811,6 @@ namespace SourceCode.Deployment.PowerShell
                                 }
                                 else if (ct.IsInheritedFrom("Field", "urn:SourceCode/EnvironmentSettings"))
                                 {
-                                    // The Miscellaneous Field branch is decided again by the block
-                                    // below, which applies to all Field types and overwrites this
-                                    // message.
                                     if (item.IsInheritedFrom("Miscellaneous Field", "urn:SourceCode/EnvironmentSettings"))
                                     {
                                         if (result != null && result.Target != null)
@@ -841,20 +835,10 @@ namespace SourceCode.Deployment.PowerShell
                                         {
                                             //Set the result to target with the configured defaultType
                                             UseDefaultEnvironmentField(result, item as ComplexType);
+                                            ResolveResultToUseTarget(result, result.Target);
                                         }
 
                                         message = string.Format(Resources.WarnUseTarget, Utilities.GetTypeFromNamespace(ct.Namespace).PadRight(TypePadding), item.Name.PadRight(NamePadding), result.Target.Name);
-                                    }
-
-                                    if (result != null && result.Target != null)
-                                    {
-                                        ResolveResultToUseTarget(result, result.Target);
-                                        message = string.Format(Resources.WarnUseTarget, Utilities.GetTypeFromNamespace(ct.Namespace).PadRight(TypePadding), item.Name.PadRight(NamePadding), result.Target.Name);
-                                    }
-                                    else
-                                    {
-                                        result.UseSource(result.Source as ITypedItem);
-                                        message = string.Format(Resources.WarnUseSource, Utilities.GetTypeFromNamespace(item.Namespace).PadRight(TypePadding), item.Name.PadRight(NamePadding));
                                     }
 
                                     LogMessage(MessageType.Verbose, message);
