@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 
@@ -11,10 +10,19 @@ namespace SourceCode.Deployment.PowerShell {
         public string Namespace { get; set; }
         public override string Source { get { return base.Source; } set { base.Source = value; } }
         /// <summary>
-        /// Data is replaced wholesale only when both Name and Namespace are set; otherwise the base
-        /// dictionary is used and anything added to it is kept.
+        /// When both Name and Namespace are set they are written into the base dictionary; the base
+        /// dictionary is always used and anything added to it is kept.
         /// </summary>
-        public override IDictionary Data => !String.IsNullOrEmpty(Name) && !String.IsNullOrEmpty(Namespace) ? new Dictionary<string, string> { { "Name", Name }, { "Namespace", Namespace } } : base.Data;
+        public override IDictionary Data {
+            get {
+                IDictionary data = base.Data;
+                if (!String.IsNullOrEmpty(Name) && !String.IsNullOrEmpty(Namespace)) {
+                    data["Name"] = Name;
+                    data["Namespace"] = Namespace;
+                }
+                return data;
+            }
+        }
         /// <summary>
         /// With both values set the message names the property and namespace; otherwise the
         /// unformatted ErrorItemNotFound text is returned, placeholders included.
