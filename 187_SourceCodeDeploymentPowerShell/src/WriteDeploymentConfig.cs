@@ -144,7 +144,7 @@ namespace SourceCode.Deployment.PowerShell
 
             using var wi = WindowsIdentity.GetCurrent();
 
-            using var fs = new FileStream(InputFile, FileMode.Open, FileAccess.Read);
+            using var fs = new FileStream(GetUnresolvedProviderPathFromPSPath(InputFile), FileMode.Open, FileAccess.Read);
 
             var user = new FQName("CALRELIO", wi.Name);
             // The session key is the user's full name plus the current UTC time, so each run gets
@@ -212,7 +212,7 @@ namespace SourceCode.Deployment.PowerShell
             CreateSpecificOptions(specificOptionsElement, filteredModel, deployableItemsCounter);
             CreateReferenceOptions(referenceOptionsElement, (Model)session.Model, deployableItemsCounter);
 
-            xdoc.Save(_outputFile);
+            xdoc.Save(GetUnresolvedProviderPathFromPSPath(_outputFile));
 
             _progress.PercentComplete = 100;
             _progress.StatusDescription = Resources.ProgressCompleted;

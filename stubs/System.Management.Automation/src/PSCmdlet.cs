@@ -10,5 +10,11 @@ namespace System.Management.Automation
         public PSHost Host { get; } = new PSHost();
 
         public CommandInvocationIntrinsics InvokeCommand { get; } = new CommandInvocationIntrinsics();
+
+        /// <summary>
+        /// No provider drives are here: the session's location is the process's current directory,
+        /// so a relative path is resolved against it.
+        /// </summary>
+        public string GetUnresolvedProviderPathFromPSPath(string path) => IO.Path.GetFullPath(path);
     }
 }
