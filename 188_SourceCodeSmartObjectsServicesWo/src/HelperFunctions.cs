@@ -318,11 +318,11 @@ namespace SourceCode.SmartObjects.Services.Workflow
 
         public static bool CompareDateTimeToNearestSecond(DateTime first, DateTime second)
         {
-            // Subtracting the millisecond component truncates both values to whole seconds, so
+            // Subtracting the sub-second ticks truncates both values to whole seconds, so
             // 10:00:05.900 and 10:00:05.100 compare equal while 10:00:05.900 and 10:00:06.000 do
-            // not; ticks finer than a millisecond are not removed.
-            first = first.AddMilliseconds(-first.Millisecond);
-            second = second.AddMilliseconds(-second.Millisecond);
+            // not.
+            first = first.AddTicks(-(first.Ticks % TimeSpan.TicksPerSecond));
+            second = second.AddTicks(-(second.Ticks % TimeSpan.TicksPerSecond));
 
             return (first - second).TotalSeconds == 0;
         }
