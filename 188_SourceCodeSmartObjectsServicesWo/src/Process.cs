@@ -160,11 +160,11 @@ namespace SourceCode.SmartObjects.Services.Workflow
 				#region Create Procress Instance
 				if(!String.IsNullOrEmpty(_fullName))
 				{
-					// Both branches make the same call, so Version does not change which
-					// definition is started.
+					// A positive Version starts that version of the definition; otherwise the
+					// default version is started.
 					if (_version > 0)
 					{
-						wfProcInstance = conn.CreateProcessInstance(_fullName);
+						wfProcInstance = conn.CreateProcessInstance(_fullName, _version);
 					}
 					else
 					{
