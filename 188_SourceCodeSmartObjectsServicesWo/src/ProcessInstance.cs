@@ -179,9 +179,8 @@ namespace SourceCode.SmartObjects.Services.Workflow
                     if (dataReader.Read())
                     {
                         this._expectedDuration = dataReader.GetInt32(nExpectedDuration);
-                        // GetDateTime throws on a database null, so an instance with no FinishDate
-                        // cannot be loaded this way.
-                        this._finishDate = dataReader.GetDateTime(nFinishDate);
+                        // An instance with no FinishDate gets DateTime.MinValue.
+                        this._finishDate = dataReader.IsDBNull(nFinishDate) ? DateTime.MinValue : dataReader.GetDateTime(nFinishDate);
                         this._folio = dataReader.GetString(nFolio);
                         this._fullName = dataReader.GetString(nFullName);
                         this._name = dataReader.GetString(nName);
@@ -328,7 +327,7 @@ namespace SourceCode.SmartObjects.Services.Workflow
                         ProcessInstance pi = new ProcessInstance(_workflowDacSettings);
                         pi.Name = dataReader.GetString(nName);
                         pi.ExpectedDuration = dataReader.GetInt32(nExpectedDuration);
-                        pi.FinishDate = dataReader.GetDateTime(nFinishDate);
+                        pi.FinishDate = dataReader.IsDBNull(nFinishDate) ? DateTime.MinValue : dataReader.GetDateTime(nFinishDate);
                         pi.Folio = dataReader.GetString(nFolio);
                         // FullName comes from the argument, not from the row.
                         pi.FullName = procFullName;
