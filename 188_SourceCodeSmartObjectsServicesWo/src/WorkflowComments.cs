@@ -231,6 +231,16 @@ namespace SourceCode.SmartObjects.Services.Workflow
                 throw new Exception(string.Format(Resources.exEmptyValue, "ProcessInstanceID"));
             }
 
+            if ((commentId != null) && commentId.ToString().Equals("scnull"))
+            {
+                commentId = null;
+            }
+
+            if ((commentCreatedDate != null) && commentCreatedDate.ToString().Equals("scnull"))
+            {
+                commentCreatedDate = null;
+            }
+
             // Each unset optional filter must convert to its "no filter" value:
             // Convert.ToInt32(null) gives 0 and Convert.ToDateTime(null) gives DateTime.MinValue,
             // which the query treats as "match all".
