@@ -1595,10 +1595,8 @@ namespace SourceCode.SmartObjects.Services.Workflow
                                 else
                                 {
                                     // ViewFlow is not read from the item but built from the
-                                    // ProcessInstanceID already placed in this row, so
-                                    // ProcessInstanceID must come before ViewFlow in the return
-                                    // list and must be among the method's return properties.
-                                    row[wlProp] = GetViewFlowValue(int.Parse(row["ProcessInstanceID"].ToString()));
+                                    // item's own ProcessInstanceID.
+                                    row[wlProp] = GetViewFlowValue(wlItem.ProcessInstanceID);
                                 }
                             }
                         }
