@@ -486,9 +486,9 @@ namespace SourceCode.SmartObjects.Services.Workflow
                 #region process xml fields
                 foreach (XMLField xfp in _processXMLFields)
                 {
-                    // Any exception for one XML field is swallowed, for example from malformed XML
-                    // or an XPath that does not parse. That field keeps its server value and the
-                    // loop moves on to the next field.
+                    // Any exception for one XML field is rethrown, for example from malformed XML
+                    // or an XPath that does not parse. The method then ends before the action
+                    // executes.
                     try
                     {
                         // Fields that are empty on the server are skipped entirely, since there is
@@ -534,7 +534,7 @@ namespace SourceCode.SmartObjects.Services.Workflow
                             xfp.Value = xd.OuterXml;
                         }
                     }
-                    catch { }
+                    catch { throw; }
                 }
                 #endregion
 
@@ -545,7 +545,7 @@ namespace SourceCode.SmartObjects.Services.Workflow
                     {
                         // The activity XML fields follow the same rules as the process XML fields
                         // above: empty server values are skipped, empty data is ignored, unmatched
-                        // paths are ignored, and any exception drops only that field.
+                        // paths are ignored, and any exception is rethrown.
                         if (wli.ActivityInstanceDestination.XmlFields[xfp.WorkflowName].Value != string.Empty)
                         {
                             XmlDocument xd = wli.ActivityInstanceDestination.XmlFields[xfp.WorkflowName].Value.CreateXmlDocument(false);
@@ -576,7 +576,7 @@ namespace SourceCode.SmartObjects.Services.Workflow
                             xfp.Value = xd.OuterXml;
                         }
                     }
-                    catch { }
+                    catch { throw; }
                 }
                 #endregion
 
