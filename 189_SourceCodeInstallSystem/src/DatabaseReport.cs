@@ -53,16 +53,16 @@ namespace SourceCode.Install.System
         }
             
         /// <summary>
-        /// Always writes the report itself; with deep set, it also writes one file per table,
-        /// function, procedure, view and synonym under "Left" and "Right" folders named after the
-        /// report path.
+        /// Always writes the report itself; with deep set and both databases known, it also writes
+        /// one file per table, function, procedure, view and synonym under "Left" and "Right"
+        /// folders named after the report path.
         /// </summary>
         public void Save(string path, bool deep)
         {
             SerializationHelper.Save(path, this);
 
             // Deep output needs both databases, which are set only by the comparing constructor.
-            if (!deep) return;
+            if (!deep || LeftDb == null || RightDb == null) return;
 
             // Strips the extension to get the folder name, so "out\report.xml" becomes
             // "out\report". The replace affects every occurrence of that text in the path, not
