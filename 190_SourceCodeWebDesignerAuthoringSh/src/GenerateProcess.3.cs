@@ -365,9 +365,9 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
 			// The metadata is written back only when the ResultCompare node exists;
 			// AddMergeRuleDataFields creates that node, so it has to run first for the comparison
 			// to be stored.
-			if (xmlWorkflowMetadata.SelectSingleNode("ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/ResultCompare") != null)
+			if (xmlWorkflowMetadata.SelectSingleNode("ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/ResultCompare") != null)
 			{
-				xmlWorkflowMetadata.SelectSingleNode("ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/ResultCompare").InnerText = MergeRuleOutcomes;
+				xmlWorkflowMetadata.SelectSingleNode("ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/ResultCompare").InnerText = MergeRuleOutcomes;
 				//update workflow metadata xml in process
 				newProcess.XmlFields["WorkflowMetadata"].Value = xmlWorkflowMetadata.OuterXml;
 			}
@@ -392,7 +392,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
 			//=======================================================================================
 			// Create Activity
 			//=======================================================================================
-			XmlNode xLine = xmlProcess.SelectSingleNode("Process/Lines/Line[@endactivity='" + activity.Attributes["name"].Value + "']");
+			XmlNode xLine = xmlProcess.SelectSingleNode("Process/Lines/Line[@endactivity=" + XPathLiteral(activity.Attributes["name"].Value) + "]");
 			if (xLine == null && activity.Attributes["guid"] != null)
 			{
 				xLine = xmlProcess.SelectSingleNode("Process/Lines/Line[@endactivity='" + activity.Attributes["guid"].Value + "']");
@@ -487,9 +487,9 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
 			//set merge rule data fields in the workflow metadata !
 			XmlDocument xmlWorkflowMetadata = new XmlDocument();
 			xmlWorkflowMetadata.LoadXml(newProcess.XmlFields["WorkflowMetadata"].Value);
-			// The displayname lookup uses the activity Name, and both are put into the XPath
-			// without escaping, so a name containing an apostrophe breaks the query.
-			XmlNode xMetadataActivity = xmlWorkflowMetadata.SelectSingleNode("ReferenceFields/Activity[@displayname='" + newActivity.Name + "']");
+			// The displayname lookup uses the activity Name, which is quoted as an XPath
+			// string literal.
+			XmlNode xMetadataActivity = xmlWorkflowMetadata.SelectSingleNode("ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]");
 			// The ResultRecorder and ResultCompare elements are each added only when missing, so
 			// repeated calls do not duplicate them. An activity not found in the metadata is left
 			// unchanged.
@@ -505,6 +505,18 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
 				//update workflow metadata xml in process
 				newProcess.XmlFields["WorkflowMetadata"].Value = xmlWorkflowMetadata.OuterXml;
 			}
+		}
+
+		/// <summary>
+		/// Returns the value as an XPath string literal, whatever quotes it contains.
+		/// </summary>
+		private static string XPathLiteral(string value)
+		{
+			if (!value.Contains("'"))
+				return "'" + value + "'";
+			if (!value.Contains("\""))
+				return "\"" + value + "\"";
+			return "concat('" + value.Replace("'", "',\"'\",'") + "')";
 		}
 
 		/// <summary>
