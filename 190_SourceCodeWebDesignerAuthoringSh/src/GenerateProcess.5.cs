@@ -228,8 +228,8 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
             }
             else
             {
-                // No Outcomes node at all: same single default outcome as the empty case, except
-                // that no line is created for it.
+                // No Outcomes node at all: same single default outcome as the empty case, and as
+                // there no line is created for it.
                 outcomeItem = new OutcomeItem();
                 outcomeItem.Name = Resources.ActionName;
 
@@ -321,9 +321,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
         /// </summary>
         private void CreateActivityProcessLayout(XmlDocument xmlProcess, XmlNode activity, Activity newActivity, ProcessView newProcView, bool Start)
         {
-            // The activity name is inserted straight into the XPath, so a name containing an
-            // apostrophe breaks the query.
-            string query = "Process/WebWorkflowView/ActivitiesLayoutData/WebWorkflowActivityLayoutData[@name='" + activity.Attributes["name"].Value + "']";
+            string query = "Process/WebWorkflowView/ActivitiesLayoutData/WebWorkflowActivityLayoutData[@name=" + XPathLiteral(activity.Attributes["name"].Value) + "]";
             XmlNode selectedActivity = xmlProcess.SelectSingleNode(query);
             if (selectedActivity != null)
             {
@@ -374,9 +372,9 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
         /// </summary>
         private void CreateActivityWebViewLayout(XmlDocument xmlProcess, XmlNode activity, Activity newActivity, WebView newWebView)
         {
-            string query = "Process/WebWorkflowView/ActivitiesLayoutData/WebWorkflowActivityLayoutData[@name='" + activity.Attributes["name"].Value + "']";
-            string queryCustomIcon = "/Process/Activities/Activity[@name='" + activity.Attributes["name"].Value + "']/Event/EventPageDetails/DropImage";
-            string queryEventDisplay = "/Process/Activities/Activity[@name='" + activity.Attributes["name"].Value + "']";
+            string query = "Process/WebWorkflowView/ActivitiesLayoutData/WebWorkflowActivityLayoutData[@name=" + XPathLiteral(activity.Attributes["name"].Value) + "]";
+            string queryCustomIcon = "/Process/Activities/Activity[@name=" + XPathLiteral(activity.Attributes["name"].Value) + "]/Event/EventPageDetails/DropImage";
+            string queryEventDisplay = "/Process/Activities/Activity[@name=" + XPathLiteral(activity.Attributes["name"].Value) + "]";
 
             XmlNode selectedActivity = xmlProcess.SelectSingleNode(query);
 
@@ -433,7 +431,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                     wvLayoutData.Height = 53;
                 }
 
-                string queryEventWizard = "/Process/Activities/Activity[@name='" + activity.Attributes["name"].Value + "']/Event/EventWizard/EventObject";
+                string queryEventWizard = "/Process/Activities/Activity[@name=" + XPathLiteral(activity.Attributes["name"].Value) + "]/Event/EventWizard/EventObject";
 
                 // The event type is set only when the event wizard names an event object;
                 // otherwise it keeps its default.
