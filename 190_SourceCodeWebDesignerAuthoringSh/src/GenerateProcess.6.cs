@@ -102,10 +102,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                     else
                     {
                         Destination safeUsersNode = new Destination();
-                        // The activity name is concatenated into an XPath predicate inside single
-                        // quotes. A name that contains an apostrophe ends the literal early and
-                        // changes the query.
-                        XmlFieldPart userPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/Destination[(not(@type) or @type='user') and not(Value)]", "");
+                        XmlFieldPart userPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/Destination[(not(@type) or @type='user') and not(Value)]", "");
                         userPart.IsList = true;
                         K2Field valueField = new K2Field(new K2FieldPart[] { userPart });
                         valueField.IsList = true;
@@ -119,7 +116,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         // Each kind is read twice. Destinations without a Value child give their
                         // own text, while those with one give the Value text. Together the two
                         // cover both shapes the designer writes.
-                        XmlFieldPart userValuePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/Destination[(not(@type) or @type='user') and (Value)]/Value", "");
+                        XmlFieldPart userValuePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/Destination[(not(@type) or @type='user') and (Value)]/Value", "");
                         userValuePart.IsList = true;
                         K2Field valueUserField = new K2Field(new K2FieldPart[] { userValuePart });
                         valueUserField.IsList = true;
@@ -130,7 +127,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         Destination safeSmartObjectGroupNode = new Destination();
                         // The fourth argument repeats the path with local-name() tests, so
                         // elements match whatever namespace the metadata carries.
-                        XmlFieldPart smartObjectGroupPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/Destination[(@type='group') and ((not(@resolver)) or @resolver='K2') and not(Value)]", "/*[local-name()='Destinations']/*[local-name()='Destination'][(@type='group') and ((not(@resolver)) or @resolver='K2') and not(Value)]");
+                        XmlFieldPart smartObjectGroupPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/Destination[(@type='group') and ((not(@resolver)) or @resolver='K2') and not(Value)]", "/*[local-name()='Destinations']/*[local-name()='Destination'][(@type='group') and ((not(@resolver)) or @resolver='K2') and not(Value)]");
                         smartObjectGroupPart.IsList = true;
                         K2Field valueSmartObjectGroupField = new K2Field(new K2FieldPart[] { smartObjectGroupPart });
                         valueSmartObjectGroupField.IsList = true;
@@ -141,7 +138,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         Destination safeSmartObjectGroupWithUsersNode = new Destination();
                         // This is the Value-carrying counterpart of the group query above.
                         // Together they match every K2-resolved group.
-                        XmlFieldPart smartObjectGroupWithUsersPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/Destination[(@type='group') and ((not(@resolver)) or @resolver='K2') and (Value)]/Value", "");
+                        XmlFieldPart smartObjectGroupWithUsersPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/Destination[(@type='group') and ((not(@resolver)) or @resolver='K2') and (Value)]/Value", "");
                         smartObjectGroupWithUsersPart.IsList = true;
                         K2Field valueSmartObjectGroupWithUsersField = new K2Field(new K2FieldPart[] { smartObjectGroupWithUsersPart });
                         valueSmartObjectGroupWithUsersField.IsList = true;
@@ -150,7 +147,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         dSet.Destinations.Add(safeSmartObjectGroupWithUsersNode);
 
                         Destination safeRolesNode = new Destination();
-                        XmlFieldPart rolePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/Destination[(@type='role') and not(Value)]", "");
+                        XmlFieldPart rolePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/Destination[(@type='role') and not(Value)]", "");
                         rolePart.IsList = true;
                         K2Field valueRoleField = new K2Field(new K2FieldPart[] { rolePart });
                         valueRoleField.IsList = true;
@@ -160,7 +157,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
 
                         Destination safeRoleValueNode = new Destination();
                         // This is the Value-carrying counterpart of the role query above.
-                        XmlFieldPart rolevaluePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/Destination[(@type='role') and (Value)]/Value", "");
+                        XmlFieldPart rolevaluePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/Destination[(@type='role') and (Value)]/Value", "");
                         rolevaluePart.IsList = true;
                         K2Field valueRoleValueField = new K2Field(new K2FieldPart[] { rolevaluePart });
                         valueRoleValueField.IsList = true;
@@ -228,11 +225,11 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         // result is always added even if no group matches then.
                         if (activity.SelectSingleNode("Destinations").Attributes["frontend"].Value.ToLower() == "true")
                         {
-                            XmlFieldPart userPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/Destination[(@type='group') and (@resolver='SO') and not(Value)]", "");
+                            XmlFieldPart userPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/Destination[(@type='group') and (@resolver='SO') and not(Value)]", "");
                             userPart.IsList = true;
                             safegroupField.Parts.Add(userPart);
 
-                            XmlFieldPart valuePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/Destination[(@type='group') and (@resolver='SO') and (Value)]/Value", "");
+                            XmlFieldPart valuePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/Destination[(@type='group') and (@resolver='SO') and (Value)]/Value", "");
                             valuePart.IsList = true;
                             safegroupField.Parts.Add(valuePart);
 
@@ -557,9 +554,10 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                     newActivity.DestinationRule = rule;
                 }
                 
-                // Zero or one DestinationSet yields a single unconditioned "Default" set. If the
-                // previous block also ran, the rule assigned here replaces its rule.
-                if (activity.SelectNodes("Destinations/DestinationSet").Count <= 1)
+                // Zero or one DestinationSet yields a single unconditioned "Default" set. With no
+                // DestinationSet this runs only when the previous block built no rule. With one,
+                // the rule assigned here replaces any earlier rule.
+                if (activity.SelectNodes("Destinations/DestinationSet").Count == 1 || (activity.SelectNodes("Destinations/DestinationSet").Count == 0 && newActivity.DestinationRule == null))
                 {
                     SimpleDestinationRule rule = new SimpleDestinationRule();
                     rule.ResolveQueuesToUsers = true;
@@ -643,7 +641,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         Destination safeUsersNode = new Destination();
                         // When "frontend" is true, recipients are not fixed now. They are read at
                         // runtime from WorkflowMetadata under the single DestinationSet.
-                        XmlFieldPart userPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/DestinationSet/Destination[(not(@type) or @type='user') and not(Value)]", "");
+                        XmlFieldPart userPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/DestinationSet/Destination[(not(@type) or @type='user') and not(Value)]", "");
                         userPart.IsList = true;
                         K2Field valueField = new K2Field(new K2FieldPart[] { userPart });
                         valueField.IsList = true;
@@ -654,7 +652,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         Destination safeUserValueNode = new Destination();
                         // This is the Value-carrying half of the user pair. The other half reads
                         // the element text itself.
-                        XmlFieldPart userValuePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/DestinationSet/Destination[(not(@type) or @type='user') and (Value)]/Value", "");
+                        XmlFieldPart userValuePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/DestinationSet/Destination[(not(@type) or @type='user') and (Value)]/Value", "");
                         userValuePart.IsList = true;
                         K2Field valueUserField = new K2Field(new K2FieldPart[] { userValuePart });
                         valueUserField.IsList = true;
@@ -665,7 +663,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         Destination safeSmartObjectGroupNode = new Destination();
                         // Namespace-agnostic form of the same path. It matches
                         // Destinations/DestinationSet/Destination by local name only.
-                        XmlFieldPart smartObjectGroupPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/DestinationSet/Destination[(@type='group') and ((not(@resolver)) or @resolver='K2') and not(Value)]", "/*[local-name()='Destinations']/*[local-name()='DestinationSet']/*[local-name()='Destination'][(@type='group') and ((not(@resolver)) or @resolver='K2') and not(Value)]");
+                        XmlFieldPart smartObjectGroupPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/DestinationSet/Destination[(@type='group') and ((not(@resolver)) or @resolver='K2') and not(Value)]", "/*[local-name()='Destinations']/*[local-name()='DestinationSet']/*[local-name()='Destination'][(@type='group') and ((not(@resolver)) or @resolver='K2') and not(Value)]");
                         smartObjectGroupPart.IsList = true;
                         K2Field valueSmartObjectGroupField = new K2Field(new K2FieldPart[] { smartObjectGroupPart });
                         valueSmartObjectGroupField.IsList = true;
@@ -674,7 +672,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         dSet.Destinations.Add(safeSmartObjectGroupNode);
 
                         Destination safeSmartObjectGroupWithUsersNode = new Destination();
-                        XmlFieldPart smartObjectGroupWithUsersPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/DestinationSet/Destination[(@type='group') and ((not(@resolver)) or @resolver='K2') and (Value)]/Value", "");
+                        XmlFieldPart smartObjectGroupWithUsersPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/DestinationSet/Destination[(@type='group') and ((not(@resolver)) or @resolver='K2') and (Value)]/Value", "");
                         smartObjectGroupWithUsersPart.IsList = true;
                         K2Field valueSmartObjectGroupWithUsersField = new K2Field(new K2FieldPart[] { smartObjectGroupWithUsersPart });
                         valueSmartObjectGroupWithUsersField.IsList = true;
@@ -683,7 +681,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         dSet.Destinations.Add(safeSmartObjectGroupWithUsersNode);
 
                         Destination safeRolesNode = new Destination();
-                        XmlFieldPart rolePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/DestinationSet/Destination[(@type='role') and not(Value)]", "");
+                        XmlFieldPart rolePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/DestinationSet/Destination[(@type='role') and not(Value)]", "");
                         rolePart.IsList = true;
                         K2Field valueRoleField = new K2Field(new K2FieldPart[] { rolePart });
                         valueRoleField.IsList = true;
@@ -692,7 +690,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         dSet.Destinations.Add(safeRolesNode);
 
                         Destination safeRoleValueNode = new Destination();
-                        XmlFieldPart rolevaluePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/DestinationSet/Destination[(@type='role') and (Value)]/Value", "");
+                        XmlFieldPart rolevaluePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/DestinationSet/Destination[(@type='role') and (Value)]/Value", "");
                         rolevaluePart.IsList = true;
                         K2Field valueRoleValueField = new K2Field(new K2FieldPart[] { rolevaluePart });
                         valueRoleValueField.IsList = true;
@@ -768,11 +766,11 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         safegroupPart.MethodName = new K2Field(new ValueTypePart("GetUsersInGroupsWithLabels"));
                         if (activity.SelectSingleNode("Destinations").Attributes["frontend"].Value.ToLower() == "true")
                         {
-                            XmlFieldPart userPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/DestinationSet/Destination[(@type='group') and (@resolver='SO') and not(Value)]", "");
+                            XmlFieldPart userPart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/DestinationSet/Destination[(@type='group') and (@resolver='SO') and not(Value)]", "");
                             userPart.IsList = true;
                             safegroupField.Parts.Add(userPart);
 
-                            XmlFieldPart valuePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/DestinationSet/Destination[(@type='group') and (@resolver='SO') and (Value)]/Value", "");
+                            XmlFieldPart valuePart = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/DestinationSet/Destination[(@type='group') and (@resolver='SO') and (Value)]/Value", "");
                             valuePart.IsList = true;
                             safegroupField.Parts.Add(valuePart);
 
@@ -906,10 +904,10 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                             }
 
                             string returnOption = "None";
-                            // In this block the return option is read from ContextTemplatePlugin,
-                            // not TemplatePluginData.
-                            if (soPart.IsListMethod && destinationNode.SelectSingleNode("ContextTemplatePlugin/UserData/Settings/Return") != null)
-                                returnOption = destinationNode.SelectSingleNode("ContextTemplatePlugin/UserData/Settings/Return").InnerText;
+                            // In this block the return option is read from TemplatePluginData, as
+                            // the index is.
+                            if (soPart.IsListMethod && destinationNode.SelectSingleNode("TemplatePluginData/ContextTemplatePlugin/UserData/Settings/Return") != null)
+                                returnOption = destinationNode.SelectSingleNode("TemplatePluginData/ContextTemplatePlugin/UserData/Settings/Return").InnerText;
                             
                             // Parsing ignores case. "None" leaves the list settings untouched.
                             soPart.SingleItemOption = (SingleItemOption)Enum.Parse(typeof(SingleItemOption), returnOption, true);
@@ -924,18 +922,18 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                             if (soPart.SingleItemOption == SingleItemOption.FirstOrLast)
                             {
                                 K2Field indexField = new K2Field();
-                                // The index expression is read from the ContextTemplatePlugin path,
-                                // as the return option is.
-                                _dynamicEvents.GetResolverValueForExpression(destinationNode.SelectSingleNode("ContextTemplatePlugin/UserData/Settings/Index").InnerXml, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, indexField, false, _CurrentEnvironment, false);
+                                // The index expression is read from TemplatePluginData, as the
+                                // return option is.
+                                _dynamicEvents.GetResolverValueForExpression(destinationNode.SelectSingleNode("TemplatePluginData/ContextTemplatePlugin/UserData/Settings/Index").InnerXml, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, indexField, false, _CurrentEnvironment, false);
                                 soPart.SingleItemIndex = indexField;
                             }
 
                             // Order is parsed ignoring case against the SmartObjects client
                             // OrderByDirection, and the property to sort on comes from OrderProp.
-                            if (soPart.IsListMethod && destinationNode.SelectSingleNode("ContextTemplatePlugin/UserData/Settings/Order") != null)
+                            if (soPart.IsListMethod && destinationNode.SelectSingleNode("TemplatePluginData/ContextTemplatePlugin/UserData/Settings/Order") != null)
                             {
-                                soPart.OrderBy = (SourceCode.SmartObjects.Client.OrderByDirection)Enum.Parse(typeof(SourceCode.SmartObjects.Client.OrderByDirection), destinationNode.SelectSingleNode("ContextTemplatePlugin/UserData/Settings/Order").InnerText, true);
-                                soPart.OrderByPropertyName = destinationNode.SelectSingleNode("ContextTemplatePlugin/UserData/Settings/OrderProp/Field/Name").InnerText;
+                                soPart.OrderBy = (SourceCode.SmartObjects.Client.OrderByDirection)Enum.Parse(typeof(SourceCode.SmartObjects.Client.OrderByDirection), destinationNode.SelectSingleNode("TemplatePluginData/ContextTemplatePlugin/UserData/Settings/Order").InnerText, true);
+                                soPart.OrderByPropertyName = destinationNode.SelectSingleNode("TemplatePluginData/ContextTemplatePlugin/UserData/Settings/OrderProp/Field/Name").InnerText;
                             }
 
                             MethodFilter algFilter = null;
@@ -1058,7 +1056,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                     // Assigning here replaces any rule built by the root-level block above.
                     newActivity.DestinationRule = rule;
                 }
-                else
+                else if (activity.SelectNodes("Destinations/DestinationSet").Count > 1)
                 {
                     /*There are multiple sets, run this*/
                     SimpleDestinationRule rule = new SimpleDestinationRule();
@@ -1250,10 +1248,9 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
 
                         #region SmartObject Destinations
 
-                        // In multi-set mode the group lookup is added only when the set has at
-                        // least one SO group with a Value child. Groups without Value are included
-                        // in the lookup only in that case.
-                        if (procDefWFI != null && setNode.SelectSingleNode("Destination[(@type='group') and (@resolver='SO') and (Value)]/Value") != null)
+                        // In multi-set mode the group lookup is added when the set has at least
+                        // one SO group, with or without a Value child.
+                        if (procDefWFI != null && setNode.SelectSingleNode("Destination[(@type='group') and (@resolver='SO')]") != null)
                         {
                             Destination safeResultNode = new Destination();
                             SmartObjectFieldPart safegroupPart = new SmartObjectFieldPart();
@@ -1436,11 +1433,12 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                                     // a FilterOperation member exactly.
                                     fItem.Operation = (FilterOperation)Enum.Parse(typeof(FilterOperation), fNode.SelectSingleNode("Operator").InnerText);
                                     // In this branch the expression is resolved from the Right
-                                    // node's InnerText through GetValue, and the result replaces
-                                    // the field directly.
+                                    // node's inner XML into a new field.
                                     if (fNode.SelectSingleNode("Right/ExpressionField") != null)
                                     {
-                                        fItem.Right = _dynamicEvents.GetValue(fNode.SelectSingleNode("Right").InnerText, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, false, _CurrentEnvironment);
+                                        K2Field rightField = new K2Field();
+                                        _dynamicEvents.GetResolverValueForExpression(fNode.SelectSingleNode("Right").InnerXml, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, rightField, false, _CurrentEnvironment, false);
+                                        fItem.Right = rightField;
                                     }
                                     else
                                     {
