@@ -692,10 +692,10 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
             for (int i = 0; i < nlActivities.Count; i++)
             {
                 XmlNode oRefNode = null;
-                // The value is placed straight inside single quotes in the XPath, so a name that
-                // contains an apostrophe makes the expression invalid. An activity is recorded
+                // The name is written as an XPath literal, so a name that contains an apostrophe
+                // still gives a valid expression. An activity is recorded
                 // only if some line ends on it, matched first by name and then by guid.
-                oRefNode = xmlProcess.SelectSingleNode("Process/Lines/Line[@endactivity='" + nlActivities[i].Attributes["name"].Value + "']");
+                oRefNode = xmlProcess.SelectSingleNode("Process/Lines/Line[@endactivity=" + XPathLiteral(nlActivities[i].Attributes["name"].Value) + "]");
 
                 if (oRefNode == null && nlActivities[i].Attributes["guid"] != null)
                 {
@@ -725,32 +725,20 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         if (sa.SelectSingleNode("/Destinations").Attributes["frontend"].Value.ToLower() == "true")
                         {
                             XmlNode tempNode = null;
-                            tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='SmartObject')]");
-                            if (tempNode != null)
+                            while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='SmartObject')]")) != null)
                                 tempNode.ParentNode.RemoveChild(tempNode);
                             tempNode = null;
-                            tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='data')]");
-                            if (tempNode != null)
+                            while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='data')]")) != null)
                                 tempNode.ParentNode.RemoveChild(tempNode);
                             tempNode = null;
-                            tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='Expression')]");
-                            if (tempNode != null)
+                            while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='Expression')]")) != null)
                                 tempNode.ParentNode.RemoveChild(tempNode);
                             tempNode = null;
-                            tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='InlineFunction')]");
-                            if (tempNode != null)
+                            while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='InlineFunction')]")) != null)
                                 tempNode.ParentNode.RemoveChild(tempNode);
-                            // This repeats the same query as the lines above, so a second
-                            // Destination of type InlineFunction is also taken out; each
-                            // SelectSingleNode call removes only the first match it finds.
-                            tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='InlineFunction')]");
-                            if (tempNode != null)
+                            while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='ORIGINATOR')]")) != null)
                                 tempNode.ParentNode.RemoveChild(tempNode);
-                            tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='ORIGINATOR')]");
-                            if (tempNode != null)
-                                tempNode.ParentNode.RemoveChild(tempNode);
-                            tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='ORIGINATORMANAGER')]");
-                            if (tempNode != null)
+                            while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='ORIGINATORMANAGER')]")) != null)
                                 tempNode.ParentNode.RemoveChild(tempNode);
                             oActivityRefNode.Add(XElement.Parse(sa.OuterXml));
                         }
