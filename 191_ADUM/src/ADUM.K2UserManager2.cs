@@ -677,8 +677,7 @@ namespace ADUM
                 {
                     searcher.ClientTimeout = DirectorySearchTimeout;
 
-                    SearchResults = searcher.FindAll();
-
+                    using (SearchResults = searcher.FindAll())
                     foreach (System.DirectoryServices.SearchResult emailAccount in SearchResults)
                     {
                         string email = GetProperty(emailAccount, "mail");
@@ -869,10 +868,10 @@ namespace ADUM
                 {
                     searcher.ClientTimeout = DirectorySearchTimeout;
 
-                    SearchResults = searcher.FindAll();
                     // The collection is recreated just before it is filled, so only groups from
                     // this search are returned.
                     rGroups = new K2UserManager2.K2Groups();
+                    using (SearchResults = searcher.FindAll())
                     foreach (System.DirectoryServices.SearchResult grp in SearchResults)
                     {
                         // Each group name is prefixed with the domain name of the search root, not
@@ -929,7 +928,8 @@ namespace ADUM
                         searcher.SizeLimit = SearchLimit;
 
                     string domainName = GetDomainName(rootDirectoryEntry, DomainHolder);
-                    foreach (System.DirectoryServices.SearchResult grp in searcher.FindAll())
+                    using (SearchResultCollection groupResults = searcher.FindAll())
+                    foreach (System.DirectoryServices.SearchResult grp in groupResults)
                     {
                         rGroups.Add(new K2Group(domainName + GetProperty(grp, "samAccountname"), GetProperty(grp, "description"), GetProperty(grp, "displayName"), GetProperty(grp, "mail")));
                     }
