@@ -18,8 +18,8 @@ namespace ADUM
 {
 	/// <summary>
 	/// Looks up AD users, groups, OUs and managers. Domain credentials come from DomainHolder, and
-	/// one instance keeps recursion state in UsersGroupsAddedSoFar, so reusing an instance carries
-	/// skipped DNs from one call into the next.
+	/// one instance keeps recursion state in UsersGroupsAddedSoFar, which each group member search
+	/// starts empty.
 	/// </summary>
 	public class DSHelper
 	{
@@ -207,6 +207,8 @@ namespace ADUM
 		public static string ADPath = "LDAP://";
 
 		private Hashtable UsersGroupsAddedSoFar;
+
+		private Hashtable GroupsBeingExpanded = new Hashtable();
 
 		/// <summary>
 		/// With DefaultLDAPDomain, RootDSE is queried at construction. mDomainHolder is still null
@@ -411,7 +413,7 @@ namespace ADUM
 			DirectoryEntry result2;
 			try
 			{
-				result2 = new DirectoryEntry(EscapeSlash(FixTheDomainReference(psDomainReference, DomainHolder)), domainName, domainPass, AuthenticationTypes.ReadonlyServer);
+				result2 = new DirectoryEntry(EscapeSlash(FixTheDomainReference(psDomainReference, DomainHolder)), domainName, domainPass, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer);
 				// Reading Name forces the bind. If the escaped path fails, the unescaped path is
 				// tried next, but that second entry is not bound here.
 				string name = result2.Name;
@@ -420,7 +422,7 @@ namespace ADUM
 			{
 				ProjectData.SetProjectError(ex);
 				Exception ex2 = ex;
-				result2 = new DirectoryEntry(FixTheDomainReference(psDomainReference, DomainHolder), domainName, domainPass, AuthenticationTypes.ReadonlyServer);
+				result2 = new DirectoryEntry(FixTheDomainReference(psDomainReference, DomainHolder), domainName, domainPass, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer);
 				ProjectData.ClearProjectError();
 			}
 			result = result2;
@@ -737,12 +739,9 @@ namespace ADUM
 					PropertyValueCollection propertyValueCollection = directoryEntry.Properties[value];
 					foreach (object current in propertyValueCollection)
 					{
-						// Each entry is disposed as soon as it is added, so the collection holds
-						// disposed DirectoryEntry objects.
-						using (DirectoryEntry directoryObject = GetDirectoryObject(Conversions.ToString(current), DomainHolder))
-						{
-							col.Add(directoryObject, null, null, null);
-						}
+						// Each entry added to the collection is owned by the caller.
+						DirectoryEntry directoryObject = GetDirectoryObject(Conversions.ToString(current), DomainHolder);
+						col.Add(directoryObject, null, null, null);
 					}
 				}
 				directoryEntry.Close();
@@ -923,7 +922,7 @@ namespace ADUM
 
 		public DataSet GetGroups()
 		{
-			return GetGroups(GetLDAPDomain().ToString(), System.DirectoryServices.SearchScope.Subtree);
+			return GetGroups((ADServer.Trim().Length == 0 || ADServer.ToUpper().Contains("DC=")) ? ADServer : GetLDAPDomain().ToString(), System.DirectoryServices.SearchScope.Subtree);
 		}
 
 		public DataSet GetGroups(string psDomainReference)
@@ -1008,6 +1007,12 @@ namespace ADUM
 		public Collection GetUsersForGroup(string psDomainReference, System.DirectoryServices.SearchScope pSearchScope)
 		{
 			Collection result;
+			string groupKey = (psDomainReference ?? string.Empty).ToLower();
+			if (GroupsBeingExpanded.ContainsKey(groupKey))
+			{
+				return new Collection();
+			}
+			GroupsBeingExpanded.Add(groupKey, groupKey);
 			try
 			{
 				using (DirectoryEntry directoryObject = GetDirectoryObject(psDomainReference, DomainHolder))
@@ -1028,19 +1033,21 @@ namespace ADUM
 						}
 						else if (string.Compare(directoryObject2.SchemaClassName.ToLower(), "group", false) == 0 && pSearchScope == System.DirectoryServices.SearchScope.Subtree)
 						{
-							// Nested groups are searched with the default Subtree scope. There is
-							// no visited set, so a group cycle recurses without end.
+							// Nested groups are searched with the default Subtree scope. A group
+							// already being expanded up the call chain is skipped, so a cycle ends.
 							Collection usersForGroup = GetUsersForGroup(directoryObject2.Path);
 							foreach (object current in usersForGroup)
 							{
-								directoryObject2 = (DirectoryEntry)current;
-								collection.Add(directoryObject2, null, null, null);
+								collection.Add((DirectoryEntry)current, null, null, null);
 							}
 						}
-						// This closes the nested group's entry only when that group had no users.
-						// Otherwise it closes the last user entry already added to the result.
-						directoryObject2.Close();
-						directoryObject2.Dispose();
+						// Entries added to the result stay open. Any other entry, such as a
+						// nested group's, is closed here.
+						if (string.Compare(directoryObject2.SchemaClassName.ToLower(), "user", false) != 0)
+						{
+							directoryObject2.Close();
+							directoryObject2.Dispose();
+						}
 						directoryObject2 = null;
 					}
 					result = collection;
@@ -1051,6 +1058,10 @@ namespace ADUM
 				ProjectData.SetProjectError(ex);
 				Exception ex2 = ex;
 				throw ex2;
+			}
+			finally
+			{
+				GroupsBeingExpanded.Remove(groupKey);
 			}
 			return result;
 		}
@@ -1083,12 +1094,9 @@ namespace ADUM
 					foreach (object current in allMembers)
 					{
 						string text = Conversions.ToString(current);
-						// Each member entry is disposed right after being added, so callers
-						// receive disposed entries that rebind when next used.
-						using (DirectoryEntry directoryObject2 = GetDirectoryObject(GetLDAPPath(psDomainReference) + text.Trim(), DomainHolder))
-						{
-							collection.Add(directoryObject2, null, null, null);
-						}
+						// Each member entry added to the collection is owned by the caller.
+						DirectoryEntry directoryObject2 = GetDirectoryObject(GetLDAPPath(psDomainReference) + text.Trim(), DomainHolder);
+						collection.Add(directoryObject2, null, null, null);
 						// DoEvents keeps a hosting WinForms UI responsive during long member
 						// lists. Events handled here can re-enter this object.
 						Application.DoEvents();
@@ -1246,7 +1254,7 @@ namespace ADUM
 					{
 						if (string.Compare(DSHelper.GetDCName(current.Path).ToLower().Trim(), DSHelper.GetDCName(psDomainReference).ToLower().Trim(), false) == 0)
 						{
-							directoryEntry = new DirectoryEntry(current.Path, current.UserName, current.Password, AuthenticationTypes.ReadonlyServer);
+							directoryEntry = new DirectoryEntry(current.Path, current.UserName, current.Password, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer);
 							break;
 						}
 					}
@@ -1389,7 +1397,7 @@ namespace ADUM
 										// This search is rooted at the ForeignSecurityPrincipals
 										// container of the member's own DC path, using that
 										// domain's stored credentials.
-										directoryEntry = new DirectoryEntry("LDAP://CN=ForeignSecurityPrincipals," + text4, text5, text6, AuthenticationTypes.ReadonlyServer);
+										directoryEntry = new DirectoryEntry("LDAP://CN=ForeignSecurityPrincipals," + text4, text5, text6, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer);
 										using (DirectorySearcher directorySearcher2 = new DirectorySearcher(directoryEntry))
 										{
 											// The filter is the member DN up to, but not
@@ -1417,7 +1425,7 @@ namespace ADUM
 														// match ends the loop.
 														if (string.Compare(DSHelper.GetDCName(current3.Path).ToLower(), text4.ToLower(), false) != 0)
 														{
-															directoryEntry = new DirectoryEntry(current3.Path, current3.UserName, current3.Password, AuthenticationTypes.ReadonlyServer);
+															directoryEntry = new DirectoryEntry(current3.Path, current3.UserName, current3.Password, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer);
 															using (DirectorySearcher directorySearcher3 = new DirectorySearcher(directoryEntry))
 															{
 																text2 = "(objectSid=" + text7 + ")";
@@ -1472,7 +1480,7 @@ namespace ADUM
 										{
 											if (string.Compare(DSHelper.GetDCName(current4.Path).ToLower(), text4.ToLower(), false) == 0)
 											{
-												directoryEntry = new DirectoryEntry(current4.Path, current4.UserName, current4.Password, AuthenticationTypes.ReadonlyServer);
+												directoryEntry = new DirectoryEntry(current4.Path, current4.UserName, current4.Password, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer);
 												if (directoryEntry != null)
 												{
 													using (DirectorySearcher directorySearcher4 = new DirectorySearcher(directoryEntry))
@@ -1549,6 +1557,7 @@ namespace ADUM
 		{
 			Collection result;
 			DirectoryEntry directoryEntry = null;
+			this.UsersGroupsAddedSoFar.Clear();
 			try
 			{
 				DirectoryEntry directoryObject = GetDirectoryObject(psDomainReference, this.DomainHolder);
@@ -1596,7 +1605,7 @@ namespace ADUM
 					// a match, directoryEntry stays null and the collection comes back empty.
 					if (string.Compare(DSHelper.GetDCName(current2.Path).ToLower().Trim(), DSHelper.GetDCName(psDomainReference).ToLower().Trim(), false) == 0)
 					{
-						directoryEntry = new DirectoryEntry(current2.Path, current2.UserName, current2.Password, AuthenticationTypes.ReadonlyServer);
+						directoryEntry = new DirectoryEntry(current2.Path, current2.UserName, current2.Password, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer);
 						ErrorFile.LogDebugMessage("GetAllGroupMembersWithSearch", string.Format("New Domain Object ({0}) initialized.", current2.Path));
 						break;
 					}
@@ -1784,7 +1793,7 @@ namespace ADUM
 									string text5;
 									string text6;
 									DSHelper.GetLDAPConnectionDataFromDomain(DSHelper.GetDomainNameFromLDAP(text3), DomainHolder, out text5, out text6);
-									directoryEntry = new DirectoryEntry("LDAP://CN=ForeignSecurityPrincipals," + text4, text5, text6, AuthenticationTypes.ReadonlyServer);
+									directoryEntry = new DirectoryEntry("LDAP://CN=ForeignSecurityPrincipals," + text4, text5, text6, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer);
 									using (DirectorySearcher directorySearcher2 = new DirectorySearcher(directoryEntry))
 									{
 										directorySearcher2.Filter = Strings.Mid(text3, 1, Strings.InStr(text3, "CN=ForeignSecurityPrincipals", CompareMethod.Binary) - 2);
@@ -1799,7 +1808,7 @@ namespace ADUM
 											{
 												if (!Information.IsNothing(current6) && string.Compare(DSHelper.GetDCName(current6.Path).ToLower(), text4.ToLower(), false) != 0)
 												{
-													directoryEntry = new DirectoryEntry(current6.Path, current6.UserName, current6.Password, AuthenticationTypes.ReadonlyServer);
+													directoryEntry = new DirectoryEntry(current6.Path, current6.UserName, current6.Password, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer);
 													using (DirectorySearcher directorySearcher3 = new DirectorySearcher(directoryEntry))
 													{
 														// This matches either the FSP's DN or its SID, so
@@ -1860,7 +1869,7 @@ namespace ADUM
 										{
 											if (string.Compare(DSHelper.GetDCName(current7.Path).ToLower(), text4.ToLower(), false) == 0)
 											{
-												directoryEntry = new DirectoryEntry(current7.Path, current7.UserName, current7.Password, AuthenticationTypes.ReadonlyServer);
+												directoryEntry = new DirectoryEntry(current7.Path, current7.UserName, current7.Password, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer);
 												if (directoryEntry != null)
 												{
 													using (DirectorySearcher directorySearcher4 = new DirectorySearcher(directoryEntry))
@@ -2165,9 +2174,14 @@ namespace ADUM
 							if (aDTypeFromClassObject == DSHelper.ADType.OrganizationalUnit || aDTypeFromClassObject == DSHelper.ADType.Container)
 							{
 								// OUs and containers are keyed by Name, while groups and users are
-								// keyed by DN. Two OUs with the same Name make Add throw, and the
-								// catch then returns a partial collection.
-								sortedList.Add(searchResult.Properties["Name"][0].ToString(), searchResult);
+								// keyed by DN. A Name already used gets the DN appended to keep the
+								// key unique.
+								string text = searchResult.Properties["Name"][0].ToString();
+								if (sortedList.ContainsKey(text))
+								{
+									text += searchResult.Properties["distinguishedName"][0].ToString();
+								}
+								sortedList.Add(text, searchResult);
 							}
 							else if (aDTypeFromClassObject == DSHelper.ADType.Group)
 							{
@@ -2269,7 +2283,7 @@ namespace ADUM
 			// Credentials come from the holder entry whose name matches the process user's domain.
 			// With no match, both are null and RootDSE binds as the current account.
 			GetLDAPConnectionDataFromDomain(Environment.UserDomainName, mDomainHolder, out userName, out password);
-			using (DirectoryEntry rootDse = new DirectoryEntry("LDAP://RootDSE", userName, password, AuthenticationTypes.ReadonlyServer))
+			using (DirectoryEntry rootDse = new DirectoryEntry("LDAP://RootDSE", userName, password, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer))
 			{
 				try
 				{
