@@ -299,30 +299,30 @@ namespace ADUM.InternalSharedClasses
             switch (this.GetThisKind(modopLower))
             {
                 case myNodeSortType.originator:
-                    // The item must be present in its sorted list. When the name is missing,
-                    // IndexOfKey gives -1 and RemoveAt throws.
-                    this.oSL_Orig.RemoveAt(this.oSL_Orig.IndexOfKey(Item.Name));
+                    // The item may be missing from its sorted list, for example when no tree
+                    // existed at add time or after ClearColls. Remove then does nothing.
+                    this.oSL_Orig.Remove(Item.Name);
                     break;
                 case myNodeSortType.organizationalunit:
-                    this.oSL_OU.RemoveAt(this.oSL_OU.IndexOfKey(Item.Name));
+                    this.oSL_OU.Remove(Item.Name);
                     break;
                 case myNodeSortType.group:
-                    this.oSL_Group.RemoveAt(this.oSL_Group.IndexOfKey(Item.Name));
+                    this.oSL_Group.Remove(Item.Name);
                     break;
                 case myNodeSortType.user:
-                    this.oSL_User.RemoveAt(this.oSL_User.IndexOfKey(Item.Name));
+                    this.oSL_User.Remove(Item.Name);
                     break;
                 case myNodeSortType.destq:
-                    this.oSL_DestQ.RemoveAt(this.oSL_DestQ.IndexOfKey(Item.Name));
+                    this.oSL_DestQ.Remove(Item.Name);
                     break;
                 case myNodeSortType.datafield:
-                    this.oSL_DataField.RemoveAt(this.oSL_DataField.IndexOfKey(Item.Name));
+                    this.oSL_DataField.Remove(Item.Name);
                     break;
                 case myNodeSortType.xmlfield:
-                    this.oSL_XmlField.RemoveAt(this.oSL_XmlField.IndexOfKey(Item.Name));
+                    this.oSL_XmlField.Remove(Item.Name);
                     break;
                 case myNodeSortType.unknown:
-                    this.oSL_Unknown.RemoveAt(this.oSL_Unknown.IndexOfKey(Item.Name));
+                    this.oSL_Unknown.Remove(Item.Name);
                     break;
             }
         }
