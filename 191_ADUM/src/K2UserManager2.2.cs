@@ -12,9 +12,9 @@ namespace ADUM
     {
         #region Convert methods
         /// <summary>
-        /// SID layout: byte 0 is the revision, bytes 1-6 the authority, byte 7 the sub-authority
-        /// count, then one 4-byte little-endian sub-authority per count starting at offset 8. Any
-        /// index past the end of the array is caught, and the method returns "".
+        /// SID layout: byte 0 is the revision, byte 1 the sub-authority count, bytes 2-7 the
+        /// big-endian authority, then one 4-byte little-endian sub-authority per count starting
+        /// at offset 8. Any index past the end of the array is caught, and the method returns "".
         /// </summary>
         private static string ConvertByteToStringSid(byte[] sidBytes)
         {
@@ -27,23 +27,23 @@ namespace ADUM
                 strSid.Append(sidBytes[0]);
 
                 //next six bytes are SID authority value.
-                if (sidBytes[6] != 0 || sidBytes[5] != 0)
+                if (sidBytes[2] != 0 || sidBytes[3] != 0)
                 {
-                    string strAuthority = string.Format("0x{0:2x}{1:2x}{2:2x}{3:2x}{4:2x}{5:2x}", (Int16)sidBytes[1], (Int16)sidBytes[2], (Int16)sidBytes[3], (Int16)sidBytes[4], (Int16)sidBytes[5], (Int16)sidBytes[6]);
+                    string strAuthority = string.Format("0x{0:2x}{1:2x}{2:2x}{3:2x}{4:2x}{5:2x}", (Int16)sidBytes[2], (Int16)sidBytes[3], (Int16)sidBytes[4], (Int16)sidBytes[5], (Int16)sidBytes[6], (Int16)sidBytes[7]);
                     strSid.Append("-");
                     strSid.Append(strAuthority);
                 }
                 else
                 {
-                    // Used when bytes 5 and 6 are both zero. The value is assembled from bytes
-                    // 1-4, with byte 1 as the lowest byte.
-                    Int64 iVal = (UInt32)((sidBytes[1]) + (sidBytes[2] << 8) + (sidBytes[3] << 16) + (sidBytes[4] << 24));
+                    // Used when bytes 2 and 3 are both zero. The value is assembled from bytes
+                    // 4-7, with byte 7 as the lowest byte.
+                    Int64 iVal = (UInt32)((sidBytes[7]) + (sidBytes[6] << 8) + (sidBytes[5] << 16) + (sidBytes[4] << 24));
                     strSid.Append("-");
                     strSid.Append(iVal.ToString());
                 }
 
                 //Get sub authority count...
-                int iSubCount = Convert.ToInt32(sidBytes[7]);
+                int iSubCount = Convert.ToInt32(sidBytes[1]);
                 int idxAuth = 0;
                 for (int i = 0; i < iSubCount; i++)
                 {
@@ -234,7 +234,7 @@ namespace ADUM
                     string ldapPwd;
 
                     DSHelper.GetLDAPConnectionDataFromDomain(Environment.UserDomainName, DomainHolder, out ldapUser, out ldapPwd);
-                    using (DirectoryEntry rootDSE = new DirectoryEntry("LDAP://RootDSE", ldapUser, ldapPwd, AuthenticationTypes.ReadonlyServer))
+                    using (DirectoryEntry rootDSE = new DirectoryEntry("LDAP://RootDSE", ldapUser, ldapPwd, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer))
                     {
                         string TmpBiosName = tmpDSHelper.GetNetBiosName(REF_PREF + rootDSE.Properties["defaultNamingContext"][0].ToString());
                         if ((TmpBiosName != null))
@@ -279,7 +279,7 @@ namespace ADUM
                 string ldapPwd;
 
                 DSHelper.GetLDAPConnectionDataFromDomain(Environment.UserDomainName, DomainHolder, out ldapUser, out ldapPwd);
-                using (DirectoryEntry rootDSE = new DirectoryEntry("LDAP://RootDSE", ldapUser, ldapPwd, AuthenticationTypes.ReadonlyServer))
+                using (DirectoryEntry rootDSE = new DirectoryEntry("LDAP://RootDSE", ldapUser, ldapPwd, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer))
                 {
                     return REF_PREF + rootDSE.Properties["defaultNamingContext"][0].ToString();
                 }
