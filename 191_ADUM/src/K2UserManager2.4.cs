@@ -195,6 +195,7 @@ namespace ADUM
                                     if (results.Properties.Contains("directreports"))
                                     {
                                         ResultPropertyValueCollection Mangedusers = results.Properties["directreports"];
+                                        if (thisUser.mManagedUsers == null) thisUser.mManagedUsers = new System.Collections.ArrayList();
                                         foreach (object Managedusr in Mangedusers)
                                         {
                                             string Managedusr2 = Conversions.ToString(Managedusr);
@@ -352,7 +353,7 @@ namespace ADUM
                                                     {
 
 
-                                                        using (DirectoryEntry entry = new DirectoryEntry(d.Path, d.UserName, d.Password, AuthenticationTypes.ReadonlyServer))
+                                                        using (DirectoryEntry entry = new DirectoryEntry(d.Path, d.UserName, d.Password, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer))
                                                         {
 
 
@@ -475,7 +476,7 @@ namespace ADUM
                                                                 ProtocolTransition swapserver = new ProtocolTransition();
                                                                 SPath = swapserver.GetPath(SPath, DomainHolder.ConvertAll(Translate.ConvertDomains));
 
-                                                                using (DirectoryEntry entry = new DirectoryEntry(SPath, d.UserName, d.Password, AuthenticationTypes.ReadonlyServer))
+                                                                using (DirectoryEntry entry = new DirectoryEntry(SPath, d.UserName, d.Password, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer))
                                                                 {
                                                                     using (DirectorySearcher search = new DirectorySearcher(entry))
                                                                     {
@@ -574,7 +575,7 @@ namespace ADUM
                                                                                 allResults = null;
 
 
-                                                                                using (DirectoryEntry groupEntry = new DirectoryEntry(d.Path, d.UserName, d.Password, AuthenticationTypes.ReadonlyServer))
+                                                                                using (DirectoryEntry groupEntry = new DirectoryEntry(d.Path, d.UserName, d.Password, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer))
                                                                                 {
 
 
