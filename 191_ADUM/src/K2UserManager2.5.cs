@@ -275,6 +275,7 @@ namespace ADUM
                     if (Result.Properties.Contains("directreports"))
                     {
                         System.DirectoryServices.ResultPropertyValueCollection DirectReports = Result.Properties["directreports"];
+                        if (User.mManagedUsers == null) User.mManagedUsers = new ArrayList();
                         // A direct report that fails to translate is logged and skipped. The other
                         // reports are still added.
                         foreach (object DRname in DirectReports)
@@ -381,7 +382,7 @@ namespace ADUM
 
                                         try
                                         {
-                                            using (System.DirectoryServices.DirectoryEntry Entryobj = new System.DirectoryServices.DirectoryEntry(curDom.Path, curDom.UserName, curDom.Password, System.DirectoryServices.AuthenticationTypes.ReadonlyServer))
+                                            using (System.DirectoryServices.DirectoryEntry Entryobj = new System.DirectoryServices.DirectoryEntry(curDom.Path, curDom.UserName, curDom.Password, System.DirectoryServices.AuthenticationTypes.Secure | System.DirectoryServices.AuthenticationTypes.ReadonlyServer))
                                             {
                                                 using (System.DirectoryServices.DirectorySearcher Searcherobj = new System.DirectoryServices.DirectorySearcher(Entryobj))
                                                 {
@@ -469,10 +470,11 @@ namespace ADUM
                                                 // together with every configured domain, converted
                                                 // to the ADManager Domain type, and produces the
                                                 // path that is bound.
-                                                using (System.DirectoryServices.DirectoryEntry Entryobj = new System.DirectoryServices.DirectoryEntry(pt.GetPath(BasedDCName, DomainHolder.ConvertAll<SourceCode.Security.ADManager.Domain>(Translate.ConvertDomains)), curDom.UserName, curDom.Password, System.DirectoryServices.AuthenticationTypes.ReadonlyServer))
+                                                using (System.DirectoryServices.DirectoryEntry Entryobj = new System.DirectoryServices.DirectoryEntry(pt.GetPath(BasedDCName, DomainHolder.ConvertAll<SourceCode.Security.ADManager.Domain>(Translate.ConvertDomains)), curDom.UserName, curDom.Password, System.DirectoryServices.AuthenticationTypes.Secure | System.DirectoryServices.AuthenticationTypes.ReadonlyServer))
                                                 {
                                                     using (System.DirectoryServices.DirectorySearcher Searcherobj = new System.DirectoryServices.DirectorySearcher(Entryobj))
                                                     {
+                                                        checkUserAppDomain = User.ObjectSID;
                                                         filterQ = "objectSid=" + checkUserAppDomain;
                                                         Searcherobj.Filter = filterQ;
                                                         Searcherobj.CacheResults = false;
@@ -505,7 +507,7 @@ namespace ADUM
                                                     {
                                                         try
                                                         {
-                                                            using (System.DirectoryServices.DirectoryEntry Entryobj = new System.DirectoryServices.DirectoryEntry(curDom.Path, curDom.UserName, curDom.Password, System.DirectoryServices.AuthenticationTypes.ReadonlyServer))
+                                                            using (System.DirectoryServices.DirectoryEntry Entryobj = new System.DirectoryServices.DirectoryEntry(curDom.Path, curDom.UserName, curDom.Password, System.DirectoryServices.AuthenticationTypes.Secure | System.DirectoryServices.AuthenticationTypes.ReadonlyServer))
                                                             {
                                                                 using (System.DirectoryServices.DirectorySearcher Searcherobj = new System.DirectoryServices.DirectorySearcher(Entryobj))
                                                                 {
