@@ -81,6 +81,7 @@ namespace ADUM {
                         string property2 = GetProperty(searchResult, "description");
                         organizationalUnits.Add(new K2UserManager2.OrganizationalUnit(property, property2));
                     }
+                    searchResultCollection.Dispose();
                     result = organizationalUnits;
                 }
             }
@@ -619,6 +620,7 @@ namespace ADUM {
                                     directorySearcher2.PropertiesToLoad.Add("name");
                                     directorySearcher2.PropertiesToLoad.Add("mail");
                                 }
+                                directorySearcher2.PageSize = 1000;
                                 directorySearcher2.SearchScope = System.DirectoryServices.SearchScope.Subtree;
                                 directorySearcher2.ClientTimeout = DirectorySearchTimeout;
                                 searchResultCollection = directorySearcher2.FindAll();
@@ -633,7 +635,10 @@ namespace ADUM {
                             }
                             if (oType == 0)
                             {
-                                k2Users = new K2UserManager2.K2Users();
+                                if (k2Users == null)
+                                {
+                                    k2Users = new K2UserManager2.K2Users();
+                                }
                                 System.Collections.IEnumerator enumerator2 = searchResultCollection.GetEnumerator();
                                 using (enumerator2 as System.IDisposable)
                                 {
@@ -842,7 +847,10 @@ namespace ADUM {
                             }
                             else if (oType == 1)
                             {
-                                k2Groups = new K2UserManager2.K2Groups();
+                                if (k2Groups == null)
+                                {
+                                    k2Groups = new K2UserManager2.K2Groups();
+                                }
                                 System.Collections.IEnumerator enumerator3 = searchResultCollection.GetEnumerator();
                                 using (enumerator3 as System.IDisposable)
                                 {
