@@ -24,20 +24,19 @@ namespace ADUM
         {
             string mDescription = string.Empty;
             /// <summary>
-            /// DomainHolder is never assigned in any constructor here. Directory lookups in
-            /// GetManagedUsers receive whatever value this field holds.
+            /// DomainHolder is assigned by the constructors that take a domain list. Directory
+            /// lookups in GetManagedUsers receive whatever value this field holds.
             /// </summary>
             List<Domain> DomainHolder;
             string mEmail = string.Empty;
             string mManager = string.Empty;
             string mName = string.Empty;
             /// <summary>
-            /// mManagedUsers starts as an empty list rather than null, so ManagedUsers returns it
-            /// without querying the directory. The lazy lookup runs only after the field has been
-            /// set to null.
+            /// mManagedUsers starts as null, so the first read of ManagedUsers queries the
+            /// directory. The lazy lookup runs again whenever the field is null.
             /// </summary>
             public ArrayList mGroups = new ArrayList();
-            public ArrayList mManagedUsers = new ArrayList();
+            public ArrayList mManagedUsers = null;
             string mSipAccount = string.Empty;
             string mObjectSID = string.Empty;
             Dictionary<string, object> mProperties = new Dictionary<string, object>();
@@ -53,9 +52,9 @@ namespace ADUM
             }
 
             /// <summary>
-            /// UserPath and DomainHolder are accepted but not stored. Name, Email, Description and
-            /// Manager are set before InitializeProperties runs, so their values are copied into
-            /// the dictionary.
+            /// UserPath is accepted but not stored; DomainHolder is stored. Name, Email,
+            /// Description and Manager are set before InitializeProperties runs, so their values
+            /// are copied into the dictionary.
             /// </summary>
             public K2User(string Name, string Email, string Description, string Manager, string UserPath, List<Domain> DomainHolder)
             {
@@ -63,6 +62,7 @@ namespace ADUM
                 this.Email = Email;
                 this.Description = Description;
                 this.Manager = Manager;
+                this.DomainHolder = DomainHolder;
                 InitializeProperties();
             }
 
@@ -74,6 +74,7 @@ namespace ADUM
                 mManager = Manager;
                 mSipAccount = SipAccount;
                 mObjectSID = ObjectSID;
+                this.DomainHolder = DomainHolder;
                 InitializeProperties();
             }
 
@@ -88,6 +89,7 @@ namespace ADUM
                 mGroupName = PrimaryGroup;
                 mDisplayName = DisplayName;
                 mOU = ou;
+                this.DomainHolder = DomainHolder;
                 InitializeProperties();
             }
 
@@ -110,6 +112,7 @@ namespace ADUM
                 mOU = ou;
                 this.CommonName = CommonName;
                 this.UserPrincipalName = UserPrincipalName;
+                this.DomainHolder = DomainHolder;
                 Properties = props;
             }
 
@@ -998,10 +1001,9 @@ namespace ADUM
                             {
                                 throw new Exception(string.Format("User Principal Name [{0}] does not match against LDAPPath for provider [{1}] .", upnSuffix, nameDomain.Path));
                             }
-                            // This is a substring test on the whole name, not only on the suffix.
-                            // A short domain name can therefore match inside the user part, and
-                            // the order of DomainHolder decides which match wins.
-                            if (name.ToUpper().Contains(nameDomain.Name.ToUpper()))
+                            // This is a substring test on the UPN suffix only, so the user part
+                            // cannot match; the order of DomainHolder decides which match wins.
+                            if (upnSuffix.ToUpper().Contains(nameDomain.Name.ToUpper()))
                             {
                                 domain = nameDomain.Name.ToUpper();
                                 break;
