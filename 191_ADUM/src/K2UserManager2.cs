@@ -142,17 +142,13 @@ namespace ADUM
                 string value;
                 if (indexOfChar >= 0)
                 {
-                    // The trimmed name is discarded, since strings are immutable and the result is
-                    // not assigned.
-                    token.Substring(0, indexOfChar).Trim();
+                    key = token.Substring(0, indexOfChar).Trim();
                     value = token.Substring(indexOfChar + 1).Trim();
-                    key = value;
                 }
                 else
                 {
-                    token.Trim();
+                    key = token.Trim();
                     value = "";
-                    key = value;
                 }
                 if (!csList.ContainsKey(key))
                 {
@@ -533,19 +529,17 @@ namespace ADUM
         {
             // Leading and trailing wildcards are taken off before escaping, so they stay wildcards
             // instead of turning into an escaped literal asterisk. Asterisks inside the string are
-            // escaped. A filter of just "*" is both leading and trailing and shrinks to an empty
+            // escaped. A filter of just "*" counts only as a leading star and shrinks to an empty
             // string before escaping.
             string result = filter;
 
             // get rid of leading and trailing stars (we add them back in later):
             bool leadingStar = filter.StartsWith("*");
-            bool trailingStar = filter.EndsWith("*");
-            // Both IIf branches are evaluated before the choice is made, so Substring runs even
-            // when there is no star. Called on an empty filter, Substring(1) throws.
-            result = (string)Interaction.IIf(leadingStar, result.Substring(1), result);
-            // This runs on the already shortened result. For "*" the first step leaves "", and
-            // Substring(0, -1) would then throw, so a lone star is not a supported input.
-            result = (string)Interaction.IIf(trailingStar, result.Substring(0, result.Length - 1), result);
+            bool trailingStar = filter.Length > 1 && filter.EndsWith("*");
+            // Substring only runs when there is a star to take off.
+            result = leadingStar ? result.Substring(1) : result;
+            // This runs on the already shortened result.
+            result = trailingStar ? result.Substring(0, result.Length - 1) : result;
 
             result = DSHelper.EscapeFilterChars(result);
 
@@ -570,7 +564,7 @@ namespace ADUM
                     // case. With no match, the exception below is swallowed and "" is returned.
                     if (GetDCName(domain.Path.Trim()).ToLower() == GetDCName(UserDN).ToLower())
                     {
-                        dirEntry = new DirectoryEntry(domain.Path, domain.UserName, domain.Password, AuthenticationTypes.ReadonlyServer);
+                        dirEntry = new DirectoryEntry(domain.Path, domain.UserName, domain.Password, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer);
                         break;
                     }
                 }
@@ -667,7 +661,7 @@ namespace ADUM
             string passwordString = null;
             DSHelper.GetLDAPConnectionDataFromDomain(domain.Replace("\\\\", ""), DomainHolder, out userName, out passwordString);
 
-            using (DirectoryEntry primaryGroup = new DirectoryEntry(provider.GetPath(groupSearchString, DomainHolder.ConvertAll<SourceCode.Security.ADManager.Domain>((new Converter<Domain, SourceCode.Security.ADManager.Domain>(Translate.ConvertDomains))), domain), userName, passwordString, AuthenticationTypes.ReadonlyServer))
+            using (DirectoryEntry primaryGroup = new DirectoryEntry(provider.GetPath(groupSearchString, DomainHolder.ConvertAll<SourceCode.Security.ADManager.Domain>((new Converter<Domain, SourceCode.Security.ADManager.Domain>(Translate.ConvertDomains))), domain), userName, passwordString, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer))
             {
                 // The suffix is added after the entry is built, so the lookup itself gets the
                 // domain as passed. Only the returned "DOMAIN\name" gets the separator, and it is
@@ -703,7 +697,7 @@ namespace ADUM
             string passwordString = null;
             DSHelper.GetLDAPConnectionDataFromDomain(domain.Replace("\\\\", ""), DomainHolder, out userName, out passwordString);
 
-            using (DirectoryEntry primaryGroup = new DirectoryEntry(provider.GetPath(groupSearchString, DomainHolder.ConvertAll<SourceCode.Security.ADManager.Domain>((new Converter<Domain, SourceCode.Security.ADManager.Domain>(Translate.ConvertDomains))), domain), userName, passwordString, AuthenticationTypes.ReadonlyServer))
+            using (DirectoryEntry primaryGroup = new DirectoryEntry(provider.GetPath(groupSearchString, DomainHolder.ConvertAll<SourceCode.Security.ADManager.Domain>((new Converter<Domain, SourceCode.Security.ADManager.Domain>(Translate.ConvertDomains))), domain), userName, passwordString, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer))
             {
                 if (!domain.EndsWith("\\"))
                 {
