@@ -505,7 +505,7 @@ namespace SourceCode.Install.Security
             // for the later CreatePFX call to succeed.
             var privateKey = new CX509PrivateKey
             {
-                ProviderName = "Microsoft Base Cryptographic Provider v1.0",
+                ProviderName = "Microsoft Enhanced RSA and AES Cryptographic Provider",
                 MachineContext = true,
                 Length = 2048,
                 KeySpec = X509KeySpec.XCN_AT_SIGNATURE,
@@ -665,12 +665,12 @@ namespace SourceCode.Install.Security
             {
                 if (cert.HasCngKey())
                 {
-                    string keyUsage = cert.GetCngPrivateKey().KeyUsage.ToString();
+                    var keyUsage = cert.GetCngPrivateKey().KeyUsage;
                     Log.Write("Check KeyExchange");
                     Log.Write($"KeyUsage: {keyUsage}");
-                    // Compares the text of the flags enum, so it passes whenever the Decryption
-                    // name appears in the combined value.
-                    if (!keyUsage.Contains(CngKeyUsages.Decryption.ToString()))
+                    // Tests the Decryption bit of the flags enum, so combined values such as
+                    // AllUsages pass.
+                    if ((keyUsage & CngKeyUsages.Decryption) == 0)
                     {
                         throw new CryptographicException("Certificate is not purposed for encryption");
                     }
