@@ -82,7 +82,7 @@ namespace SourceCode.Install.Security
             try
             {
                 var localMachine = System.DirectoryServices.ActiveDirectory.Domain.GetComputerDomain().GetDirectoryEntry();
-                return GetGroup(group, localMachine);
+                return GetAdItem(group, localMachine);
             }
             catch
             {
