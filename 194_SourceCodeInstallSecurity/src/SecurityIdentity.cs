@@ -81,13 +81,15 @@ namespace SourceCode.Install.Security
 
 				Principal principal;
 				// Find the name in local or domain context.
-				if (domainName == "." || domainName.Split('.')[0].Equals(Environment.MachineName, StringComparison.OrdinalIgnoreCase))
+				if (domainName == "BUILTIN" || domainName == "." || domainName.Split('.')[0].Equals(Environment.MachineName, StringComparison.OrdinalIgnoreCase))
 				{
 					principal = FindLocalPrincipal(identity);
 					
-					// An account that is not found yields an empty string rather than null;
-					// callers see empty as "no SID".
-					return principal?.Sid.Value ?? string.Empty;
+					// An account that is not found falls through to the directory search below.
+					if (principal != null)
+					{
+						return principal.Sid.Value;
+					}
 				}
 				else if (!string.IsNullOrEmpty(domainName) && !domainName.Split('.')[0].Equals(Environment.MachineName, StringComparison.OrdinalIgnoreCase))
 				{
@@ -97,7 +99,10 @@ namespace SourceCode.Install.Security
 					if (principal == null)
 					{
 						principal = FindDomainPrincipal(identity);
-						return principal?.Sid.Value ?? string.Empty;
+						if (principal != null)
+						{
+							return principal.Sid.Value;
+						}
 					}
 					else
 					{
@@ -112,7 +117,10 @@ namespace SourceCode.Install.Security
 					if (principal == null)
 					{
 						principal = FindDomainPrincipal(identity);
-						return principal?.Sid.Value ?? string.Empty;
+						if (principal != null)
+						{
+							return principal.Sid.Value;
+						}
 					}
 					else
 					{
@@ -125,8 +133,7 @@ namespace SourceCode.Install.Security
 			}
 
 			// This condition is always true, so the directory search below runs whenever the
-			// lookup above returned nothing through an exception; a lookup that simply finds no
-			// account has already returned.
+			// lookup above finds no account or throws.
 			if (string.IsNullOrEmpty(""))
 			{
 				try
