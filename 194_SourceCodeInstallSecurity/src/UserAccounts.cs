@@ -457,13 +457,9 @@ namespace SourceCode.Install.Security
 				else
 				{
 					sUserName = GetValidUsername(userName, Environment.UserDomainName);
-					if (IsValidWinUser(userName))
+					if (string.IsNullOrEmpty(sUserName) && IsValidWinUser(userName))
 					{
 						sUserName = userName;
-					}
-					else
-					{
-						sUserName = string.Empty;
 					}
 				}
 
@@ -583,7 +579,19 @@ namespace SourceCode.Install.Security
 		{
 			DirectoryEntry localMachine = new DirectoryEntry("WinNT://" + Environment.UserDomainName);
 			if (localMachine != null)
-				return GetAdItem(group, localMachine);
+			{
+				// A directory searcher cannot search the WinNT provider, so the children are walked.
+				try
+				{
+					foreach (DirectoryEntry child in localMachine.Children)
+					{
+						var sid = child.Properties["objectSid"].Value as byte[];
+						if (sid != null && new SecurityIdentifier(sid, 0).Equals(group))
+							return child;
+					}
+				}
+				catch { }
+			}
 
 			return null;
 		}
@@ -601,7 +609,7 @@ namespace SourceCode.Install.Security
 				{
 					dsLookForBilly.Filter = "(&(objectClass=user)" +
 												"(objectCategory=person)" +
-												"(cn=" + EscapeLdapFilter(userArray[userArray.Length - 1]) + "*))";
+												"(sAMAccountName=" + EscapeLdapFilter(userArray[userArray.Length - 1]) + "*))";
 				}
 				dsLookForBilly.PropertiesToLoad.Add("SAMAccountName");
 
