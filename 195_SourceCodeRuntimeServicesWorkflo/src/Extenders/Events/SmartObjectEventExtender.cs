@@ -217,13 +217,19 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.Events
                                 var displayNameContainer = soObject.PersistableObjectDictionaryEntry("DisplayName").Properties("Value").Properties("Parts").Properties("ValueTypePart").Properties("Value").FirstOrDefault();
 
                                 // Clear each container and add the Name and GUID values.
-                                nameContainer.Clear();
-                                nameContainer.Append(new PoValue(soInstanceTr.Name));
+                                if (nameContainer != null)
+                                {
+                                    nameContainer.Clear();
+                                    nameContainer.Append(new PoValue(soInstanceTr.Name));
+                                }
 
-                                guidContainer.Clear();
-                                // The "D" format writes 32 hex digits in hyphenated groups with no
-                                // braces.
-                                guidContainer.Append(new PoValue(guidValue.ToString("D")));
+                                if (guidContainer != null)
+                                {
+                                    guidContainer.Clear();
+                                    // The "D" format writes 32 hex digits in hyphenated groups with no
+                                    // braces.
+                                    guidContainer.Append(new PoValue(guidValue.ToString("D")));
+                                }
 
                                 if (displayNameContainer != null)
                                 {
