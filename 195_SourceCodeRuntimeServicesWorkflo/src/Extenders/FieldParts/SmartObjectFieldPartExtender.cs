@@ -98,11 +98,12 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.FieldParts
 					{
 						//notice we're swapping these refrences 
 						mtr = targetMTR;
-						// name and ctFNS follow the resolved type, but FNS is not rebuilt, so
-						// property references still use the namespace of the stored name.
+						// name, ctFNS and FNS follow the resolved type, so property references
+						// use the namespace of the resolved name.
 						name = mtr.Name;
 						//and redo the FNS 
 						ctFNS = new FormalNamespace(SmartObjectInstanceNs, name);
+						FNS = new FormalNamespace(ctFNS, new FormalNamespaceAtom("Properties"));
 					}
 					//Otherwise, we leave the original mtr so the system will "find the target" 
 					//The "next time we compile the shape".
@@ -353,14 +354,17 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.FieldParts
 											.Properties("Parts")
 												.Properties("ValueTypePart")
 													.Properties("Value").FirstOrDefault();
-								// Name and Guid entries are assumed present; DisplayName is
-								// checked since it may be absent from the stored field.
+								// The Name entry is assumed present; Guid and DisplayName are
+								// checked since they may be absent from the stored field.
 								dictNameValue.Clear();
 								dictNameValue.Append(new PoValue(smoTypeRef.Name));
-								dictGuidValue.Clear();
-								// "D" format writes the Guid as 32 hex digits with hyphens and no
-								// braces.
-								dictGuidValue.Append(new PoValue(g.ToString("D")));
+								if (dictGuidValue != null)
+								{
+									dictGuidValue.Clear();
+									// "D" format writes the Guid as 32 hex digits with hyphens and no
+									// braces.
+									dictGuidValue.Append(new PoValue(g.ToString("D")));
+								}
 								if (dictDisplayValue != null)
 								{
 									dictDisplayValue.Clear();
