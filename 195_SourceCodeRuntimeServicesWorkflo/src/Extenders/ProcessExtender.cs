@@ -405,11 +405,11 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders
                     case "DisplayName":
                         // Only the activity whose Name equals the changed item's name is edited.
                         targets = targets.Properties("Activities").Properties("Activity").Where(x => (string)x.PropertyValue("Name") == alterInfo.ChangedItem.Name);
-                        if (targets == null)
+                        var objToModify = targets.Properties("DisplayName").FirstOrDefault();
+                        if (objToModify == null)
                         {
                             return;
                         }
-                        var objToModify = targets.Properties("DisplayName").First();
                         // Clear then Append replaces the stored display name rather than adding to
                         // it.
                         objToModify.Clear();
