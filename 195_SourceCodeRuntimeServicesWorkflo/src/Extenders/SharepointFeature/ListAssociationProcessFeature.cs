@@ -205,9 +205,9 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.SharepointFeature
 
         private void UpdateSharepointXml(PoAlterInformation context, string siteUrl, string listDisplayName)
         {
-            // The whole list address is escaped as one data string, so the slashes in it are
-            // escaped too, for example "/" becomes "%2F".
-            string listUrlValue = Uri.EscapeDataString(siteUrl + "/lists/" + listDisplayName);
+            // Only the list display name is escaped as a data string; the site address and the
+            // "/lists/" path are kept as they are.
+            string listUrlValue = siteUrl + "/lists/" + Uri.EscapeDataString(listDisplayName);
 
             var sharepointXmlValue = (PoObject)context.Replacement.Properties("XmlFields").Properties("XmlField").Where(x => (string)x.Property("Name") == "K2_Sharepoint").Properties("Value").FirstOrDefault();
 
@@ -244,8 +244,8 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.SharepointFeature
 
             if (sourceUrlValue != null)
             {
-                // The Source parameter is URL-encoded once more on top of the already escaped list
-                // address.
+                // The Source parameter is URL-encoded once more on top of the list address, whose
+                // name part is already escaped.
                 sourceUrlValue.Value = WebUtility.UrlEncode("&Source=" + listUrlValue + AllItemsSuffix);
             }
 
