@@ -163,14 +163,15 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.WebDesigner
                                    .Elements("Destination")
                                    .Where(x => (string)x.Element("Value") == (string)propChange.OldValue)
                                    .Elements("Value")
-                                   .FirstOrDefault();   // since the new value is unique...
+                                   .ToList();   // every destination holding the old value
 
 
-            if (ele == null)
+            if (ele.Count == 0)
                 return;
 
             // apply the change
-            ele.Value = (string)propChange.NewValue;
+            foreach (var value in ele)
+                value.Value = (string)propChange.NewValue;
             // The stored value is replaced as a whole with unformatted XML, so the field stays a
             // single value.
             xmlFieldPO.Clear();
