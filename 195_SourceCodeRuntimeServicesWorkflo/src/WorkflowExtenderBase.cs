@@ -69,10 +69,8 @@ namespace SourceCode.Runtime.Services.Workflow
         case DataType.Decimal:
           value = PoConvert.ChangeType(value, typeof(decimal));
           break;
-        // DataType.Double is converted to float here, so a value such as 0.1 keeps only single
-        // precision.
         case DataType.Double:
-          value = PoConvert.ChangeType(value, typeof(float));
+          value = PoConvert.ChangeType(value, typeof(double));
           break;
         case DataType.Guid:
           value = PoConvert.ChangeType(value, typeof(Guid));
