@@ -12,12 +12,11 @@ public class AccessSection : ConfigurationSection
     {
         get
         {
-            // Attribute key is "SslFlags", unlike the camel-cased "showFlags" below.
-            return ((Int32)(this["SslFlags"]));
+            return ((Int32)(this["sslFlags"]));
         }
         set
         {
-            this["SslFlags"] = value;
+            this["sslFlags"] = value;
         }
     }
 
