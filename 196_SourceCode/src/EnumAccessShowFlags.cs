@@ -7,5 +7,5 @@ public enum EnumAccessShowFlags
     Ssl                 = 0x00000008,
     SslNegotiateCert    = 0x00000020,
     SslRequireCert      = 0x00000040,
-    Ssl128              = 0x00000080
+    Ssl128              = 0x00000100
 }
