@@ -938,8 +938,8 @@ public class IIS7WebFunctions
     }
 
     /// <summary>
-    /// True when any binding's second field (the port) is non-empty. With the usual "ip:port:host"
-    /// form this holds for almost every binding, not only ones with a host name.
+    /// True when any binding's third field (the host) is non-empty, in the usual "ip:port:host"
+    /// form.
     /// </summary>
     private static bool isSiteHostHeader(int ID)
     {
@@ -950,8 +950,8 @@ public class IIS7WebFunctions
                     foreach (Binding binding in site.Bindings)
                     {
                         var arBindingInformation = binding.BindingInformation.ToString().Split(':');
-                        if (arBindingInformation.Length > 1)
-                            if (!arBindingInformation[1].Equals(string.Empty))
+                        if (arBindingInformation.Length > 2)
+                            if (!arBindingInformation[2].Equals(string.Empty))
                                 return true;
                     }
         }
@@ -1021,8 +1021,9 @@ public class IIS7WebFunctions
                     {
                         foreach (Binding binding in site.Bindings)
                         {
-                            // CertificateHash is null on http bindings, which makes this throw
-                            // into the catch below.
+                            // CertificateHash is null on http bindings, which are skipped.
+                            if (binding.CertificateHash == null)
+                                continue;
                             string hash = BitConverter.ToString(binding.CertificateHash).Replace("-", string.Empty);
                             var currentBinding = binding.BindingInformation.Split(':')[1] + "|" + hash; //return IP:Port
                             ret.Add(currentBinding);
@@ -2535,8 +2536,9 @@ public class IIS7WebFunctions
         {
             foreach (Site site in mgr.Sites)
                 if (site.Id.Equals(siteID))
-                    foreach (Binding binding in site.Bindings)
+                    for (int i = site.Bindings.Count - 1; i >= 0; i--)
                     {
+                        Binding binding = site.Bindings[i];
                         var arBindingInformation = binding.BindingInformation.Split(':');
                         if (arBindingInformation[2].Equals(sHeader, StringComparison.OrdinalIgnoreCase))
                             site.Bindings.Remove(binding);
@@ -3093,7 +3095,7 @@ public class IIS7WebFunctions
 
                         // The existence check uses a fresh ServerManager, so it does not see
                         // applications added but not yet committed in this loop.
-                        if (!ApplicationDirectoryExists(ID, currentPath))
+                        if (!ApplicationDirectoryExists(ID, currentPath.Substring(1)))
                             site.Applications.Add(currentPath, sPath);
                     }
                 }
@@ -3167,8 +3169,9 @@ public class IIS7WebFunctions
                 {
                     if (!header.Equals(string.Empty))
                     {
-                        foreach (Binding binding in site.Bindings)
+                        for (int i = site.Bindings.Count - 1; i >= 0; i--)
                         {
+                            Binding binding = site.Bindings[i];
                             var arBindingInformation = binding.BindingInformation.ToString().Split(':');
                             if (arBindingInformation[2].Equals(header, StringComparison.OrdinalIgnoreCase))
                             {
@@ -3346,8 +3349,8 @@ public class IIS7WebFunctions
 
     /// <summary>
     /// Creates one application per backslash-separated segment, all using sWebFileDir. On
-    /// InvalidOperationException, removes a root virtual directory of the same path and tries again
-    /// with the same retryCount, so that path does not use up an attempt.
+    /// InvalidOperationException, removes a root virtual directory of the same path and tries again.
+    /// Each such retry uses up an attempt, and the exception is rethrown once none are left.
     /// </summary>
     public static bool CreateVirtualDirectory(int ID, string sWebFileDir, string sWebVirtualName, int retryCount = 0)
     {
@@ -3383,11 +3386,13 @@ public class IIS7WebFunctions
         catch (InvalidOperationException ex)
         {
             SC_Trace.Write("The following exception was thrown while trying to add the web app. Exception: {0}", ex.Message);
+            if (retryCount >= MaxRetry)
+                throw;
             SC_Trace.Write("Removing the virtual directory before trying to create the web application");
             RemoveVirtualDirectory(ID, effectivePaths);
 
             SC_Trace.Write("Retry to create the {0} web app.", sWebVirtualName);
-            return CreateVirtualDirectory(ID, sWebFileDir, sWebVirtualName, retryCount);
+            return CreateVirtualDirectory(ID, sWebFileDir, sWebVirtualName, retryCount + 1);
         }
         catch (Exception exception)
         {
