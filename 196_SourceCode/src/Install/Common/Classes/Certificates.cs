@@ -350,12 +350,12 @@ namespace SourceCode.Install.Common.Classes
                 // that has a key exchange algorithm.
                 if (cert.HasCngKey())
                 {
-                    var keyUsage = cert.GetCngPrivateKey().KeyUsage.ToString();
+                    var keyUsage = cert.GetCngPrivateKey().KeyUsage;
 
                     SC_Trace.Write("Check KeyExchange");
                     SC_Trace.Write("KeyUsage: {0}", keyUsage);
 
-                    if (!keyUsage.Contains(CngKeyUsages.Decryption.ToString()))
+                    if ((keyUsage & CngKeyUsages.Decryption) == 0)
                     {
                         throw new CryptographicException("Certificate is not purposed for encryption");
                     }
@@ -454,8 +454,8 @@ namespace SourceCode.Install.Common.Classes
             var trimmedSubject = GetCertificateSubject(cert);
             SC_Trace.Write("Trimmed subject: {0}", trimmedSubject);
 
-            // The pattern is not anchored, so it can match any part of the host. For example, a
-            // subject of "web" matches "web01.corp".
+            // The pattern is anchored, so it must match the whole host. For example, a
+            // subject of "web" does not match "web01.corp".
             var regEx = WildcardToRegex(trimmedSubject);
 
             var result = false;
@@ -511,7 +511,7 @@ namespace SourceCode.Install.Common.Classes
 
             var privateKey = new CX509PrivateKeyClass();
 
-            privateKey.ProviderName = "Microsoft Base Cryptographic Provider v1.0";
+            privateKey.ProviderName = "Microsoft Enhanced RSA and AES Cryptographic Provider";
             privateKey.MachineContext = true;
             privateKey.Length = 2048;
             // This is a 2048-bit signature key in the machine context. Plaintext export is allowed
@@ -613,13 +613,13 @@ namespace SourceCode.Install.Common.Classes
 
         /// <summary>
         /// Turns certificate wildcards into a regex. For example, "*.contoso.com" becomes
-        /// ".*\.contoso\.com" and "?" matches one character.
+        /// "^.*\.contoso\.com$" and "?" matches one character.
         /// </summary>
         private static string WildcardToRegex(string pattern)
         {
-            return System.Text.RegularExpressions.Regex.Escape(pattern).
+            return "^" + System.Text.RegularExpressions.Regex.Escape(pattern).
                 Replace(@"\*", ".*").
-                Replace(@"\?", ".");
+                Replace(@"\?", ".") + "$";
         }
     }
 }
