@@ -149,9 +149,13 @@ namespace SourceCode.Install.Common.Classes
 
                         SC_Trace.Write("Find issuer");
                         // Looked up by thumbprint alone before the update below. If no row has
-                        // this thumbprint the result is null, and issuer.ID throws further down
-                        // after the realm and audiences have already been written.
+                        // this thumbprint, the web.config issuer is added to the table first.
                         Issuer issuer = GetClaimIssuer(sqlConnection, _realm.Issuers.First().Thumbprint);
+                        if (issuer is null)
+                        {
+                            issuer = _realm.Issuers.First();
+                            issuer.ID = AddClaimIssuer(sqlConnection, issuer);
+                        }
 
                         // The update matches on both thumbprint and issuer name, so it only
                         // changes a row whose name already equals the web.config issuer name.
