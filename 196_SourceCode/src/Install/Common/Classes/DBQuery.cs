@@ -37,7 +37,7 @@ namespace SourceCode.Install.Common.Classes
 		/// <returns></returns>
 		public static List<string> GetScriptSectionsFromFile(string fileName)
 		{
-			List<string> scriptSections = Regex.Split(File.ReadAllText(fileName), @"(?i-msnx:\b(?<!-{2,}.*)GO[^a-zA-Z])").ToList();
+			List<string> scriptSections = Regex.Split(File.ReadAllText(fileName), @"(?i-msnx:\b(?<!-{2,}.*)GO(?:[^a-zA-Z]|$))").ToList();
 			//Trim whitespace and drop empty script sections.
 			for (int i = scriptSections.Count - 1; i >= 0; i--)
 			{
@@ -58,10 +58,16 @@ namespace SourceCode.Install.Common.Classes
 		/// <param name="connectionString"> Connection String to the DB </param>
 		public static void RunQuery(List<string> queryStrings, string connectionString, bool log = true)
 		{
+			string lastError = string.Empty;
 			foreach (string queryString in queryStrings)
 			{
 				RunQuery(queryString, connectionString, log);
+				if (!string.IsNullOrEmpty(LastException))
+				{
+					lastError = LastException;
+				}
 			}
+			LastException = lastError;
 		}
 
 		/// <summary>
