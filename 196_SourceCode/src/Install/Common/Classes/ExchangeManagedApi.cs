@@ -40,9 +40,17 @@ namespace SourceCode.Install.Common.Classes
             // later credential choice falls back to WebCredentials.
             if (!ForceOnline)
             {
-                // This placeholder principal keeps _userPrinciple non-null even if GetAdUserInfo
-                // finds nobody. A lookup that returns null still overwrites it.
-                _userPrinciple = new UserPrincipal(new PrincipalContext(ContextType.Domain));
+                // When the domain is reachable, this placeholder principal keeps _userPrinciple
+                // non-null even if GetAdUserInfo finds nobody. A lookup that returns null still
+                // overwrites it.
+                try
+                {
+                    _userPrinciple = new UserPrincipal(new PrincipalContext(ContextType.Domain));
+                }
+                catch (Exception domainException)
+                {
+                    SC_Trace.Write("Error: {0}, assuming no domain connection", domainException.ToString());
+                }
                 GetAdUserInfo(email);
             }
 
