@@ -11,12 +11,11 @@ namespace SourceCode.Install.Common.Classes
         private Runspace _shellRunspace;
 
         /// <summary>
-        /// These fields are static, so a new instance overwrites the session and credentials used
-        /// by every existing instance.
+        /// Each instance keeps its own session and credentials.
         /// </summary>
-        private static PSObject _session;
-        private static string _username;
-        private static string _password;
+        private PSObject _session;
+        private string _username;
+        private string _password;
 
         public Runspace ShellRunspace
         {
@@ -55,8 +54,8 @@ namespace SourceCode.Install.Common.Classes
         }
 
         /// <summary>
-        /// Returns true even when the script produced errors, because RunScript swallows its own
-        /// exceptions. Only an exception while building the command returns false.
+        /// Returns false when the script returns no output, because RunScript swallows its own
+        /// exceptions. An exception while building the command also returns false.
         /// </summary>
         public bool AddImpersonationPermissions(string user)
         {
@@ -73,7 +72,10 @@ namespace SourceCode.Install.Common.Classes
                               " -Role: ApplicationImpersonation -User: " +
                               QuoteLiteral(user) + "}";
 
-                RunScript(command, user);
+                if (RunScript(command, user).Count == 0)
+                {
+                    return false;
+                }
             }
             catch (Exception)
             {
