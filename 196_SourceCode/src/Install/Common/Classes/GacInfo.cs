@@ -140,7 +140,7 @@ namespace SourceCode.Install.Common.Classes
                 Version assemblyVersion = GetAssemblyVersion(assembly);
 
                 SC_Trace.Write("File version: {0}", checkAgainstVersion.ToString());
-                SC_Trace.Write("Assembly version: {0}", assemblyVersion.ToString());
+                SC_Trace.Write("Assembly version: {0}", assemblyVersion?.ToString());
 
                 Dictionary<string, Version> versions = GetAllVersionsForAssembly(assembly, false);
                 SC_Trace.Write("Versions found for assembly: {0}", versions.Count);
@@ -148,7 +148,7 @@ namespace SourceCode.Install.Common.Classes
                 foreach (var assemblyAndFiles in versions)
                 {
                     Version ver = assemblyAndFiles.Value;
-                    SC_Trace.Write("Check version: {0}", ver.ToString());
+                    SC_Trace.Write("Check version: {0}", ver?.ToString());
                     // Version equality compares values, so two null versions also count as a
                     // match.
                     if (ver == assemblyVersion)
