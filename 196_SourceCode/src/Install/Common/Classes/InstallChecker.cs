@@ -200,8 +200,17 @@ namespace SourceCode.Install.Common.Classes
                                     // name carries no trailing version or bracket.
                                     match = Regex.IsMatch(product, $@"^{nameWithIdentifier}$");
                                     SC_Trace.Write(string.Format(@"Match {0}, {1}, {2}", match, product, nameWithIdentifier));
+                                    if (match)
+                                    {
+                                        break;
+                                    }
                                     SC_Trace.Write("No match.");
                                 }
+                            }
+
+                            if (!match)
+                            {
+                                break;
                             }
                         }
                         else
@@ -798,7 +807,7 @@ namespace SourceCode.Install.Common.Classes
 
             RunspaceInvoke scriptInvoker = new RunspaceInvoke(runspace);
             // Changes the execution policy before the pipeline runs.
-            scriptInvoker.Invoke("Set-ExecutionPolicy Unrestricted");
+            scriptInvoker.Invoke("Set-ExecutionPolicy Unrestricted -Scope Process");
 
             Pipeline pipeline = runspace.CreatePipeline();
             pipeline.Commands.Add("get-hotfix");
