@@ -38,9 +38,9 @@ namespace SourceCode.Install.Common.Classes.ProductConfig
         {
             bool success = false;
             var sourceFile = Path.Combine(installDir, AddKey);
-            // Only ".reg" text is rewritten. A file without it yields the same path, and the
-            // tokenized write would overwrite the source.
-            var destFile = sourceFile.Replace(".reg", "_tokenized.reg");
+            // The tokenized copy gets "_tokenized" inserted before the file's extension.
+            var sourceExt = Path.GetExtension(sourceFile);
+            var destFile = sourceFile.Substring(0, sourceFile.Length - sourceExt.Length) + "_tokenized" + sourceExt;
             IOHelper.DeleteFile(destFile, false);
             File.WriteAllText(destFile, ReplaceVars(File.ReadAllText(sourceFile), configVariables));
             success = SC_Registry.ExecuteRegedit(destFile);
