@@ -30,9 +30,8 @@ namespace SourceCode.Install.Common.Classes.ProductConfig
             _condition = Helper.GetAttributeValue(node, "condition", false);
 
             string window = Helper.GetAttributeValue(node, "restoreWindow", false);
-            // restoreWindow is read as optional but parsed unconditionally, so leaving it out
-            // makes Enum.Parse throw in the constructor.
-            _restoreWindow = (RestorationWindow)Enum.Parse(typeof(RestorationWindow), window);
+            // restoreWindow is optional; when left out, values are restored at the end of the install.
+            _restoreWindow = string.IsNullOrEmpty(window) ? RestorationWindow.EndOfInstall : (RestorationWindow)Enum.Parse(typeof(RestorationWindow), window);
 
             foreach (XmlNode x in node.ChildNodes)
             {
@@ -182,10 +181,9 @@ namespace SourceCode.Install.Common.Classes.ProductConfig
                         switch (conversionStringCommand)
                         {
                             case "First":
-                                // Replaces the root's first child, not a child of the matched
-                                // node; parent and insertion point must agree or InsertBefore
-                                // throws.
-                                XmlNode firstChild = xd.DocumentElement.ChildNodes[0];
+                                // Replaces the first child of the matched node's parent; parent
+                                // and insertion point must agree or InsertBefore throws.
+                                XmlNode firstChild = xNode.ParentNode.ChildNodes[0];
                                 xNode.ParentNode.InsertBefore(xd.ImportNode(pair.Value, true), firstChild);
                                 xNode.ParentNode.RemoveChild(firstChild);
                                 break;
