@@ -218,12 +218,12 @@ namespace SourceCode.Install.Common.Classes
 
         /// <summary>
         /// Returns a two-element array: [0] is the first URL and [1] is the second URL, or empty.
-        /// Elements stay null if the instance is not found or an error occurs.
+        /// Elements stay empty if the instance is not found or an error occurs.
         /// </summary>
         private string[] getV10ReportServerUrls(string ns, string instanceName, out string msg)
         {
             msg = string.Empty;
-            string[] urls = new string[2];
+            string[] urls = new string[] { string.Empty, string.Empty };
             ManagementClass serverClass = null;
             try
             {
@@ -265,7 +265,7 @@ namespace SourceCode.Install.Common.Classes
                             msg += (Environment.NewLine + " Instance " + instanceName + " url property names: ");
                             // When uSchemes or urlValues is null, the foreach throws a
                             // NullReferenceException; the outer catch then logs it and the URLs
-                            // stay null.
+                            // stay empty.
                             foreach (string uScheme in uSchemes)
                             {
                                 msg += (uScheme + ",");
