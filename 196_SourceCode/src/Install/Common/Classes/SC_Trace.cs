@@ -260,8 +260,9 @@ namespace SourceCode.Install.Common.Classes
 
 			// This prefix is the marker that ParseTrace and the legend's search text rely on.
 			msg = "Logged Warning: " + msg;
-			LoggedWarnings.Add(FormatMessage(msg, messageArgs));
-			Write(FormatMessage(msg, messageArgs));
+			if (messageArgs == null || messageArgs.Length > 0) msg = FormatMessage(msg, messageArgs);
+			LoggedWarnings.Add(msg);
+			Write(msg);
 
 			SetConsoleColor();
 		}
@@ -275,8 +276,9 @@ namespace SourceCode.Install.Common.Classes
 			SetConsoleColor(ConsoleColor.Red);
 
 			msg = "Logged Error: " + msg;
-			LoggedErrors.Add(FormatMessage(msg, messageArgs));
-			Write(FormatMessage(msg, messageArgs));
+			if (messageArgs == null || messageArgs.Length > 0) msg = FormatMessage(msg, messageArgs);
+			LoggedErrors.Add(msg);
+			Write(msg);
 
 			SetConsoleColor();
 		}
