@@ -249,7 +249,7 @@ namespace SourceCode.Install.Common.Classes
                         caps = caps | SmtpCapabilities.ExchangeServer;
 
                     // Send EHLO
-                    writer.WriteLine("EHLO");
+                    writer.WriteLine("EHLO " + Dns.GetHostName());
                     HashSet<string> capabilities = ParseEHLO(reader);
 
                     // Check if STARTTLS is supported
@@ -298,7 +298,7 @@ namespace SourceCode.Install.Common.Classes
                         reader = new StreamReader(stream, Encoding.ASCII);
 
                         // Send EHLO again
-                        writer.WriteLine("EHLO");
+                        writer.WriteLine("EHLO " + Dns.GetHostName());
                         capabilities = ParseEHLO(reader);
 
                         if (capabilities.Contains("AUTH") || capabilities.Contains("AUTH NTLM") ||
