@@ -95,6 +95,7 @@ namespace SourceCode.Install.Common.Classes
             encryption.GetEncryptionInfo(sqlTxn);
             encryption.DecryptData(sqlTxn);
             encryption.SetEncryptionInfo(sqlTxn, thumbPrint);
+            encryption.GetEncryptionInfo(sqlTxn);
             encryption.EncryptData(sqlTxn);
         }
     }
