@@ -390,13 +390,9 @@ namespace SourceCode.Install.Common.Classes
 
             sUsername = GetValidUsername(userName, Environment.UserDomainName);
 
-          if (IsValidWinUser(userName))
+          if (string.IsNullOrEmpty(sUsername) && IsValidWinUser(userName))
           {
             sUsername = userName;
-          }
-          else
-          {
-            sUsername = string.Empty;
           }
 
         }
@@ -510,7 +506,17 @@ namespace SourceCode.Install.Common.Classes
       var localMachine = new DirectoryEntry("WinNT://" + Environment.UserDomainName);
       if(localMachine != null)
       {
-        return GetAdItem(group, localMachine);
+        // A directory searcher cannot search the WinNT provider, so the children are walked.
+        try
+        {
+          foreach (DirectoryEntry child in localMachine.Children)
+          {
+            var sid = child.Properties["objectSid"].Value as byte[];
+            if (sid != null && new SecurityIdentifier(sid, 0).Equals(group))
+              return child;
+          }
+        }
+        catch {}
       }
 
       return null;
@@ -529,7 +535,7 @@ namespace SourceCode.Install.Common.Classes
 
             if (split[split.Length-1].Length > 1)
             {
-                objDirSearcher.Filter = "(&(objectClass=user)(objectCategory=person)(cn=" + EscapeLdapFilter(split[split.Length - 1]) + "*))";
+                objDirSearcher.Filter = "(&(objectClass=user)(objectCategory=person)(sAMAccountName=" + EscapeLdapFilter(split[split.Length - 1]) + "))";
             }
 
             objDirSearcher.PropertiesToLoad.Add("SAMAccountName");
