@@ -74,7 +74,7 @@ namespace SourceCode.Install.Common.Classes
                 Shortcut myShortCut = new Shortcut()
                     {
                         Path = sAppPath,
-                        WorkingDirectory = Path.GetFullPath(sAppPath),
+                        WorkingDirectory = Path.GetDirectoryName(Path.GetFullPath(sAppPath)),
                         Arguments = sArgs,
                         Description = sName
                     };
