@@ -31,7 +31,7 @@ namespace SourceCode.Install.Common
 
         /// <summary>
         /// The dictionary is kept by reference; the host-server migration reads "[INST_Label]" from
-        /// it, so that key must be present when such a file is updated.
+        /// it, falling back to the default label when that key is missing.
         /// </summary>
         public ConfigFunctions(Dictionary<string, string> vars)
         {
@@ -77,7 +77,7 @@ namespace SourceCode.Install.Common
         /// <summary>
         /// Renaming is a delete followed by an append, so the renamed attribute moves to the end of
         /// the attribute list. A missing source attribute still yields the new name, with an empty
-        /// value.
+        /// value when that name is not already present.
         /// </summary>
         private void changeAttributeName(XmlNode node, string attName, string newAttName)
         {
@@ -87,7 +87,8 @@ namespace SourceCode.Install.Common
             //if the attribute does not exist, create it without a value
             if (att == null)
             {
-                createAttribute(node, newAttName, string.Empty);
+                if (node.Attributes.GetNamedItem(newAttName) == null)
+                    createAttribute(node, newAttName, string.Empty);
                 return;
             }
 
@@ -325,6 +326,10 @@ namespace SourceCode.Install.Common
 
             //The namespaceManager will lookup the namespace prefixes
             XmlNode rootNode = doc.SelectSingleNode("/*");
+            if (rootNode == null)
+            {
+                return _nsmgr;
+            }
 
             foreach (XmlAttribute nsAttribute in rootNode.Attributes)
             {
@@ -469,9 +474,9 @@ namespace SourceCode.Install.Common
                                     if (defaultSecurityLabel == null)
                                     {
                                         defaultSecurityLabel = outputContent.CreateAttribute("defaultSecurityLabel");
-                                        // Falls back to "K2" only when the variable is empty; a
-                                        // missing key throws and lands in the catch below.
-                                        defaultSecurityLabel.Value = string.IsNullOrEmpty(_vars["[INST_Label]"]) ? "K2" : _vars["[INST_Label]"];
+                                        // Falls back to the default label when the variable is missing or empty.
+                                        string instLabel;
+                                        defaultSecurityLabel.Value = (!_vars.TryGetValue("[INST_Label]", out instLabel) || string.IsNullOrEmpty(instLabel)) ? "K2" : instLabel;
                                         smoNodes.Attributes.Append(defaultSecurityLabel);
                                     }
 
@@ -563,7 +568,7 @@ namespace SourceCode.Install.Common
                             if (!_xmlPrefix.Equals(string.Empty))
                             {
                                 // With prefix "//a:", "x/y" becomes "//a:x//a:y".
-                                cue.XPath = _xmlPrefix + cue.XPath.Replace("/", _xmlPrefix);
+                                cue.XPath = _xmlPrefix + cue.XPath.TrimStart('/').Replace("/", _xmlPrefix);
                             }
                             SC_Trace.Write(@"Applying update to XPATH: {0}", cue.XPath);
                             var configNode = outputContent.DocumentElement.SelectSingleNode(cue.XPath, nsManager);
@@ -696,6 +701,7 @@ namespace SourceCode.Install.Common
                             XmlNode removeSmoNode = outputContent.DocumentElement.SelectSingleNode("smoServices");
                             if (removeSmoNode != null)
                             {
+                                smoNodeString = removeSmoNode.OuterXml;
                                 outputContent.DocumentElement.RemoveChild(removeSmoNode);
                             }
                             XmlNode systemServiceModelNode = outputContent.DocumentElement.SelectSingleNode("system.serviceModel");
@@ -756,7 +762,7 @@ namespace SourceCode.Install.Common
                 {
                     if (!_xmlPrefix.Equals(string.Empty))
                     {
-                        cue.XPath = _xmlPrefix + cue.XPath.Replace("/", _xmlPrefix);
+                        cue.XPath = _xmlPrefix + cue.XPath.TrimStart('/').Replace("/", _xmlPrefix);
                     }
                     if (doc.DocumentElement != null)
                     {
