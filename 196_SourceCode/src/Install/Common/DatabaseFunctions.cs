@@ -756,19 +756,17 @@ namespace SourceCode.Install.Common
                                 System.Data.SqlTypes.SqlString fqnGroup = reader.GetSqlString(reader.GetOrdinal("name"));
 
                                 System.Security.Principal.NTAccount groupAccount;
+                                string groupFQID;
                                 try
                                 {
                                     groupAccount = new System.Security.Principal.NTAccount(fqnGroup.Value);
+                                    groupFQID = groupAccount.Translate(typeof(System.Security.Principal.SecurityIdentifier)).ToString();
                                 }
                                 catch
                                 {
                                     // No need to error out due to unknown groups.  We are actually testing for directly assigned user Rights.
                                     continue;
                                 }
-
-                                // Translate can throw for a group that cannot be resolved. That
-                                // exception is not caught here and is rethrown to the caller.
-                                var groupFQID = groupAccount.Translate(typeof(System.Security.Principal.SecurityIdentifier)).ToString();
 
                                 if (userFQID == groupFQID)
                                 {
@@ -1341,9 +1339,8 @@ namespace SourceCode.Install.Common
                     return CONNECTION.WRONG_DB_VERSION;
                 }
 
-                // This checks the initial connection's database, not dbinfo's, so every iteration
-                // repeats the same check.
-                if (DatabaseReadonly(initialConnInfo.DatabaseName, initialConnectionString))
+                // Checks whether the configured database of this iteration is read-only.
+                if (DatabaseReadonly(dbinfo.MainConnection.RuntimeDbInfo.DatabaseName, dbinfo.MainConnection.RuntimeDbInfo.ConnectionString))
                 {
                     Classes.SC_Trace.Write("Database is read only");
                     return CONNECTION.READ_ONLY;
@@ -1470,14 +1467,9 @@ namespace SourceCode.Install.Common
                 return true;
             }
 
-            string lowVersion = "1.0.0.0";
-            foreach (Version ver in dbinfo.Scripts.Keys)
-            {
-                // The name lowVersion is misleading: the swap happens when ver is greater than or
-                // equal to the current value, so the loop keeps the highest script version,
-                // starting from 1.0.0.0. With keys 4.6 and 4.7 it ends at "4.7".
-                if (ValidateVersion(lowVersion, ver.ToString())) lowVersion = ver.ToString();
-            }
+            // The lowest script version, the oldest release the scripts upgrade from; Scripts is
+            // sorted, so it is the first key. With keys 4.6 and 4.7 it is "4.6".
+            string lowVersion = dbinfo.Scripts.Count > 0 ? dbinfo.Scripts.Keys[0].ToString() : "1.0.0.0";
 
             using (SqlConnection conn = new SqlConnection(sConnection))
             {
@@ -1496,7 +1488,7 @@ namespace SourceCode.Install.Common
                         while (reader.Read())
                         {
                             // Passes only when the stored Version is at least lowVersion, so a
-                            // database older than the newest script key is rejected. If no row
+                            // database older than the oldest script key is rejected. If no row
                             // exists or the query fails, the method falls through to false.
                             if (ValidateVersion(reader[0].ToString(), lowVersion))
                             {
