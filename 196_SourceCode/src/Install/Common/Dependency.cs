@@ -362,7 +362,7 @@ namespace SourceCode.Install.Common
                                         {
                                             try
                                             {
-                                                if (checkISSSubComponents(7, "IIS 7.0 with IIS 6.0 Compatibility"))
+                                                if (checkISSSubComponents(7, "IIS 7.0 Management Tools"))
                                                     return true;
                                             }
                                             catch
