@@ -15,10 +15,10 @@ namespace SourceCode.Install.Common
             string[] array = sSetting.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string text in array)
             {
-                // Splitting on every '=' keeps only the text between the first and second '=', so
-                // "Key=a=b" is read as "Key=a", and an empty value such as "Key=" leaves one part
-                // and is dropped.
-                string[] array2 = text.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                // Splitting at the first '=' keeps the rest of the text as the value, so
+                // "Key=a=b" is read as key "Key" and value "a=b", and an empty value such as "Key="
+                // leaves one part and is dropped.
+                string[] array2 = text.Split(new[] { '=' }, 2, StringSplitOptions.RemoveEmptyEntries);
                 if (array2.Length < 2)
                 {
                     continue;
