@@ -117,9 +117,9 @@ namespace SourceCode.Install.Common
                             return 1;
                         else if (sRet.Contains(s1))
                         {
-                            // A 32-bit header with the ILONLY flag is platform-neutral, so it is
-                            // reported as MSIL rather than 32-bit.
-                            if (sRet.Contains("ILONLY"))
+                            // A 32-bit header with the ILONLY flag and without 32BITREQUIRED is
+                            // platform-neutral, so it is reported as MSIL rather than 32-bit.
+                            if (sRet.Contains("ILONLY") && !sRet.Contains("32BITREQUIRED"))
                             {
                                 return 0;
                             }
