@@ -184,10 +184,10 @@ namespace SourceCode.Install.Common
             {
                 throw new Exception("Release number is too high");
             }
-            // Takes the first four characters of "000" followed by the number: 7 gives "0007", but
-            // 42 gives "0004".
+            // Takes the last four characters of "000" followed by the number: 7 gives "0007", and
+            // 42 gives "0042".
             string sTemp = "000" + iReleaseNumber.ToString();
-            sGuid = sGuid + "-" + sTemp.Substring(0, 4);
+            sGuid = sGuid + "-" + sTemp.Substring(sTemp.Length - 4, 4);
             sGuid = sGuid + "-" + sVersion;
             // Short types are right-padded with zeros to five characters; longer ones are cut to
             // five, so the tail of the last group is always five characters.
