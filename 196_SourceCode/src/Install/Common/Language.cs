@@ -143,6 +143,9 @@ namespace SourceCode.Install.Common
         {
             try
             {
+                string sValue;
+                if (_languageVariables.TryGetValue(sToken, out sValue))
+                    return sValue;
                 return Resource.GetString(sToken);
             }
             catch
