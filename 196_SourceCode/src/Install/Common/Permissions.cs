@@ -38,16 +38,7 @@ namespace SourceCode.Install.Common
 
 		public static DirectoryEntry GetDomainGroup(SecurityIdentifier group)
 		{
-			var domain = System.DirectoryServices.ActiveDirectory.Domain.GetComputerDomain();
-
-			if (domain != null) {
-				var domainDEntry = domain.GetDirectoryEntry();
-				if (domainDEntry != null) {
-					return GetGroup(group, domainDEntry);
-				}
-			}
-
-			return null;
+			return UserAccounts.GetDomainAdItem(group);
 		}
 
 		private static DirectoryEntry GetGroup(SecurityIdentifier group, DirectoryEntry localMachine)
@@ -55,7 +46,7 @@ namespace SourceCode.Install.Common
 			DirectoryEntry found = null;
 
 			// Walks every child of the container and compares SIDs as strings; the first match
-			// wins. On a domain container this checks only direct children.
+			// wins.
 			foreach (DirectoryEntry child in localMachine.Children) {
 				byte[] sidBytes = (byte[])child.Properties["objectSid"].Value;
 				if (sidBytes != null) {
@@ -317,6 +308,7 @@ namespace SourceCode.Install.Common
 				// All the rules for user in this folder must have been deleted by an install script, ensure the folder isn't denied.
 				SourceCodeLog.LogMsg("SetFolderPermissions", string.Format("User has been denied rights to folder '{0}'.", folderpath), SourceCodeLog.MSG_ID.MSG_INFO);
 				removeFolderPermissions(user, folderpath, AccessControlType.Deny);
+				directorySecurity = dirInfo.GetAccessControl(AccessControlSections.Access);
 				SourceCodeLog.LogMsg("SetFolderPermissions", string.Format("Deny flags removed from folder '{0}'.", folderpath), SourceCodeLog.MSG_ID.MSG_INFO);
 			}
 
@@ -431,10 +423,10 @@ namespace SourceCode.Install.Common
 
 					// A rule counts only when its SID is the user's own SID and that SID is also
 					// among the memberships; rules granted through groups are not added up here.
-					if (chkuser.Equals(uservar)) {
+					if (chkuser.Equals(uservar) && rule.AccessControlType == AccessControlType.Allow) {
 						if (userGroupRights.Contains(uservar)) {
-							// Returns the rights of the first matching rule only, whatever its
-							// type; no match, or any failure, gives 0.
+							// Returns the rights of the first matching allow rule only; no
+							// match, or any failure, gives 0.
 							return rule.FileSystemRights;
 						}
 					}
@@ -716,9 +708,9 @@ namespace SourceCode.Install.Common
 					} else {
 						domain = string.Empty;
 					}
-					// "." or a domain whose first label is the machine name means a local account;
-					// that case never falls back to the domain.
-					if (domain == "." || domain.Split(new[] { '.' })[0].Equals(Environment.MachineName, StringComparison.OrdinalIgnoreCase)) {
+					// "BUILTIN", "." or a domain whose first label is the machine name means a local
+					// account; that case never falls back to the domain.
+					if (domain == "BUILTIN" || domain == "." || domain.Split(new[] { '.' })[0].Equals(Environment.MachineName, StringComparison.OrdinalIgnoreCase)) {
 						prin = FindLocalPrincipal(identity);
 						if (prin == null) {
 							sid = string.Empty;
@@ -756,10 +748,6 @@ namespace SourceCode.Install.Common
 						}
 					}
 				}
-
-				// This return is reached whenever the block above runs without throwing, even with
-				// an empty SID; the LDAP lookup below runs only after an exception.
-				return sid;
 			} catch {
 				sid = string.Empty;
 			}
