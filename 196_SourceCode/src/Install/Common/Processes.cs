@@ -107,7 +107,7 @@ namespace SourceCode.Install.Common
 
                 
                 pProcess.WaitForExit(iMaxWaitForExitTime * 1000);
-                return pProcess.StandardOutput.ReadToEnd();
+                return bHidden ? pProcess.StandardOutput.ReadToEnd() : String.Empty;
             }
             catch (Exception ex)
             {
@@ -140,10 +140,16 @@ namespace SourceCode.Install.Common
 
             foreach (Process theprocess in processlist)
             {
-                if (theprocess.ProcessName.Equals(sProcessName, StringComparison.OrdinalIgnoreCase) &&
-                   theprocess.MainModule.FileVersionInfo.FileDescription.Equals(sProcessDescription, StringComparison.OrdinalIgnoreCase) &&
-                    (theprocess.MainWindowTitle.Equals(String.Empty) == false))
-                    return true;
+                try
+                {
+                    if (theprocess.ProcessName.Equals(sProcessName, StringComparison.OrdinalIgnoreCase) &&
+                       String.Equals(theprocess.MainModule.FileVersionInfo.FileDescription, sProcessDescription, StringComparison.OrdinalIgnoreCase) &&
+                        (theprocess.MainWindowTitle.Equals(String.Empty) == false))
+                        return true;
+                }
+                catch (Win32Exception)
+                {
+                }
             }
 
             return false;
@@ -155,9 +161,15 @@ namespace SourceCode.Install.Common
 
             foreach (Process theprocess in processlist)
             {
-                if (theprocess.ProcessName.Equals(sProcessName, StringComparison.OrdinalIgnoreCase) &&
-                    (theprocess.MainWindowTitle.Equals(String.Empty) == false))
-                    return theprocess.MainModule.FileVersionInfo.FileDescription;
+                try
+                {
+                    if (theprocess.ProcessName.Equals(sProcessName, StringComparison.OrdinalIgnoreCase) &&
+                        (theprocess.MainWindowTitle.Equals(String.Empty) == false))
+                        return theprocess.MainModule.FileVersionInfo.FileDescription;
+                }
+                catch (Win32Exception)
+                {
+                }
             }
 
             return String.Empty;
