@@ -1439,9 +1439,9 @@ namespace SourceCode.Install.Common
             if (File.Exists(configFile))
             {
                 xconfigDoc.Load(configFile);
-                // Unlike the reader in IsComponentConfigured, this uses the plain lower-cased type
-                // without the sqlreport and web mapping. A missing configs element throws.
-                var nNode = xconfigDoc.DocumentElement.SelectSingleNode("configs").SelectSingleNode(this.ComponentType.ToLower());
+                // Like the reader in IsComponentConfigured, this maps REPORTS and WORKSPACE to
+                // sqlreport and web. A missing configs element throws.
+                var nNode = xconfigDoc.DocumentElement.SelectSingleNode("configs").SelectSingleNode(this.ComponentType == "REPORTS" ? "sqlreport" : this.ComponentType == "WORKSPACE" ? "web" : this.ComponentType.ToLower());
                 if (nNode != null)
                 {
                     var addAttr = xconfigDoc.CreateAttribute("configured");
