@@ -2464,7 +2464,7 @@ namespace SourceCode.Install.Common
                                             var mPath = productPah.Substring(0, productPah.LastIndexOf(@"\"));
                                             _oldConfigurationConfig = Path.Combine(mPath, "Configuration.Config");
                                             var xDoc = new XmlDocument();
-                                            xDoc.Load(Path.Combine(productPah, "Product.config"));
+                                            xDoc.Load(productPah);
                                             var root2 = xDoc.DocumentElement;
                                             _currentInstalledProduct = root2.SelectSingleNode("product").Attributes.GetNamedItem("name").Value.ToString() + " (" + root2.SelectSingleNode("product").Attributes.GetNamedItem("version").Value.ToString() + ")";
                                             InstallDir = mPath.Substring(0, mPath.LastIndexOf(@"\"));
