@@ -144,7 +144,7 @@ namespace SourceCode.Install.Common
         {
             try
             {
-                string sKey = @"SOFTWARE\Microsoft\Net Framework Setup\NDP\v4.5";
+                string sKey = @"SOFTWARE\Microsoft\Net Framework Setup\NDP\v4\Full";
                 return Registry.LocalMachine.OpenSubKey(sKey).GetValue("version").ToString();
             }
             catch
