@@ -292,10 +292,6 @@ namespace SourceCode.Install.Common
 							return true;
 						}
 					}
-					else
-					{
-						return false;
-					}
 
 				}
 			}
@@ -336,8 +332,8 @@ namespace SourceCode.Install.Common
 								}
 							}
 						}
+						return false;
 					}
-					return false;
 					
 				}
 			}
@@ -1053,9 +1049,9 @@ namespace SourceCode.Install.Common
 						bindings = entry.Properties["ServerBindings"][0].ToString();
 						//remove trailing :
 						bindings = bindings.Substring(0, bindings.Length - 1);
-						// Only a site whose first binding is exactly ":80:" matches. The sPortNo
-						// argument plays no part in the test, and the last such site wins.
-						if (bindings == ":80")
+						// Only the first binding is compared with sPortNo, colons ignored, and the
+						// last such site wins.
+						if (bindings.Replace(":", "") == sPortNo.Replace(":", ""))
 						{
 							sComment = entry.Properties["ServerComment"].Value.ToString();
 						}
@@ -1142,18 +1138,18 @@ namespace SourceCode.Install.Common
 					{
 						foreach (object site in entry.Properties["ServerBindings"])
 						{
-                            // Takes four characters starting at the first colon. For ":80:" that
-                            // is ":80:", which splits into three parts and is kept.
-                            if (site.ToString().Substring(site.ToString().IndexOf(':'),4).Split(':').Length > 2)
+                            // Takes the text from the first colon through the second. For ":80:"
+                            // that is ":80:", and for ":443:" it is ":443:".
+                            if (site.ToString().Split(':').Length > 2)
                             {
-							    aList.Add(site.ToString().Substring(site.ToString().IndexOf(':'),4));
+							    aList.Add(":" + site.ToString().Split(':')[1] + ":");
                             }
 						}
 						foreach (object secure in entry.Properties["SecureBindings"])
 						{
-                            if (secure.ToString().Substring(secure.ToString().IndexOf(':'), 4).Split(':').Length > 2)
+                            if (secure.ToString().Split(':').Length > 2)
                             {
-							    aList.Add(secure.ToString().Substring(secure.ToString().IndexOf(':'), 4));
+							    aList.Add(":" + secure.ToString().Split(':')[1] + ":");
                             }
 						}
 					}
@@ -1202,12 +1198,12 @@ namespace SourceCode.Install.Common
                             // Only the first ServerBindings entry is read. A missing entry leaves
                             // the result null.
                             sSitePort = entry.Properties["ServerBindings"][0].ToString();
-                            // A binding of the form "IP:port:host" has three colon parts. Four
-                            // characters from the first colon keep a two-digit port with its
-                            // colons. For example, ":80:" stays ":80:".
+                            // A binding of the form "IP:port:host" has three colon parts. The text
+                            // from the first colon through the second keeps the port with its
+                            // colons. For example, ":80:" stays ":80:" and ":443:" stays ":443:".
                             if (sSitePort.Split(':').Length > 2)
                             {
-                                sSitePort = sSitePort.Substring(sSitePort.IndexOf(':'), 4);
+                                sSitePort = ":" + sSitePort.Split(':')[1] + ":";
                             }
                         }
                         catch
@@ -1502,8 +1498,7 @@ namespace SourceCode.Install.Common
 			webSite.Invoke("Put", new object[] { "ServerBindings", sServerBindings });
 			webSite.Invoke("Put", new object[] {"ServerState",2});// start site
 			webSite.Invoke("Put", new object[] { "FrontPageWeb", 1 });
-            foreach (var page in defaultDoc.ToString().Split(','))
-                webSite.Invoke("Put", new object[] { "DefaultDoc",page });
+            webSite.Invoke("Put", new object[] { "DefaultDoc", defaultDoc.ToString() });
 			webSite.Invoke("Put", new object[] { "SecureBindings", sSecureBindings });
 			webSite.Invoke("Put", new object[] { "ServerAutoStart", 1 });
 			webSite.Invoke("Put", new object[] { "ServerSize", 1 });
@@ -1566,8 +1561,7 @@ namespace SourceCode.Install.Common
 			webSite.Invoke("Put", new object[] { "ServerBindings", sServerBindings });
 			webSite.Invoke("Put", new object[] { "ServerState", 2 });
 			webSite.Invoke("Put", new object[] { "FrontPageWeb", 1 });
-			foreach (var page in defaultDoc.ToString().Split(','))
-			    webSite.Invoke("Put", new object[] { "DefaultDoc",page });
+			webSite.Invoke("Put", new object[] { "DefaultDoc", defaultDoc.ToString() });
 			webSite.Invoke("Put", new object[] { "SecureBindings", sSecureBindings });
 			webSite.Invoke("Put", new object[] { "ServerAutoStart", 1 });
 			webSite.Invoke("Put", new object[] { "ServerSize", 1 });
@@ -1679,6 +1673,7 @@ namespace SourceCode.Install.Common
 			// creating it. Each level becomes the parent of the next.
 			foreach (string folder in sfolder.Split('/'))
 			{
+				d = null;
 				foreach (DirectoryEntry child in dir.Children)
 				{
 					if (child.Name.Equals(folder, StringComparison.OrdinalIgnoreCase) && child.SchemaClassName.Equals("IIsWebDirectory", StringComparison.OrdinalIgnoreCase))
@@ -2043,8 +2038,7 @@ namespace SourceCode.Install.Common
                     
                     DirectoryEntry root = new DirectoryEntry("IIS://" + sIP + "/W3SVC/" + iSiteID.ToString() + "/Root/" + sWebVirtualName);
 
-                    foreach (var page in defaultDoc.ToString().Split(','))
-                        root.Invoke("Put", new object[] { "DefaultDoc",page });
+                    root.Invoke("Put", new object[] { "DefaultDoc", defaultDoc.ToString() });
 				}
 			}
 			catch
@@ -2471,8 +2465,7 @@ namespace SourceCode.Install.Common
             {
                 vDir2 = new DirectoryEntry("IIS://" + sIP + "/W3SVC/" + iSiteID.ToString() + "/Root/" + vDir);
             }
-            // Puts the new path at index 0 of the property's values.
-            vDir2.Properties["Path"].Insert(0, sPath);
+            vDir2.Properties["Path"].Value = sPath;
             vDir2.CommitChanges();
         }
 
@@ -2533,7 +2526,7 @@ namespace SourceCode.Install.Common
                         }
 
                         // The identity type is compared as the string "3", meaning configurable.
-                        if (entry.Properties["AppPoolIdentityType"][0].Equals("3"))
+                        if (entry.Properties["AppPoolIdentityType"][0].ToString().Equals("3"))
                         {
                             //"Configurable"
                             return false;
