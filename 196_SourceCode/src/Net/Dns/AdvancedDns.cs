@@ -229,7 +229,7 @@ namespace SourceCode.Net.Dns
                 // zero when no list is returned.
                 uint result = NativeMethods.DnsQuery(hostname, request.RecordTypes, queryType, IntPtr.Zero, ref ptr, IntPtr.Zero);
                 // Handle the result.
-                if (result == 9561)
+                if (result == 9501)
                 {
                     // If no DNS records were found, then it might not be a FQDN, so we'll attempt
                     // to insert our domain name into the query and try again.
@@ -283,10 +283,8 @@ namespace SourceCode.Net.Dns
         private static void GetData(IntPtr ptr, ref ApiDnsRecord dnsrec, ref Object Data)
         {
             if (ptr == IntPtr.Zero) return;
-            // The record data is laid out straight after the fixed header. ToInt32 truncates
-            // pointers in a 64-bit process, so the address arithmetic is only valid when the
-            // process runs as 32-bit.
-            int addr = ptr.ToInt32() + Marshal.SizeOf(dnsrec);
+            // The record data is laid out straight after the fixed header.
+            long addr = ptr.ToInt64() + Marshal.SizeOf(dnsrec);
             ptr = new IntPtr(addr);
             switch (dnsrec.RecordType)
             {
