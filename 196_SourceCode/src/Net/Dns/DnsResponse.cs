@@ -76,9 +76,10 @@ namespace SourceCode.Net.Dns
 
 			var minpri = srvs.Select(x => x.Value.Priority).Min();
 			var maxWeight = srvs.Where(x => x.Value.Priority == minpri).Select(x => x.Value.Weight).Sum(x => (int)x);
+			var allZeroWeight = maxWeight <= 0;
 			// With every weight at zero the sum is zero, and Random.Next(0) would always return 0;
 			// forcing 1 keeps the draw defined.
-			if (maxWeight <= 0) maxWeight = 1;
+			if (allZeroWeight) maxWeight = 1;
 			var selectedWeight = _random.Next(maxWeight);
 
 			maxWeight = 0;
@@ -89,10 +90,9 @@ namespace SourceCode.Net.Dns
 				{
 					maxWeight += server.Weight;
 					// Running sums pick a server: weights 10 and 30 give sums 10 and 40, so a draw
-					// of 0 to 9 picks the first and 10 to 39 picks the second. The zero check
-					// makes a zero-weight entry that is reached before any weight has been added
-					// win at once.
-					if (selectedWeight < maxWeight || maxWeight == 0)
+					// of 0 to 9 picks the first and 10 to 39 picks the second. When every weight
+					// is zero, the first entry reached wins at once.
+					if (selectedWeight < maxWeight || allZeroWeight)
 					{
 						if (removeItem)
 							RemoveAt(srv.Key);
