@@ -26,7 +26,7 @@ namespace SourceCode.Web
             objweb.Credentials = (ICredentials)c.GetCredentials(webSiteUrl);
 			// GetResponse throws a WebException for error statuses and unreachable hosts, so a
 			// stopped site surfaces as an exception rather than a false return.
-			WebResponse objres = objweb.GetResponse();
+			using (WebResponse objres = objweb.GetResponse())
 			if (((HttpWebResponse)objres).StatusCode == HttpStatusCode.OK)
 			{
 				return true;
