@@ -20,7 +20,7 @@ namespace SourceCode.Install.IO
 			if (!string.IsNullOrEmpty(matchRegExp))
 			{
 				// Compile the regex if it's not in the cache.
-				var regex = ExpensiveTypeCache<string, Regex>.GetOrAdd(matchRegExp, x => new Regex(patchInfo.ApplyVariables(x), RegexOptions.Compiled | RegexOptions.Multiline));
+				var regex = ExpensiveTypeCache<string, Regex>.GetOrAdd(patchInfo.ApplyVariables(matchRegExp), x => new Regex(x, RegexOptions.Compiled | RegexOptions.Multiline));
 
 				bool changed = true;
 				while (changed)
