@@ -67,8 +67,8 @@ namespace SourceCode.Install.IO.ConfigFunctions
         }
 
         /// <summary>
-        /// With no old attribute present, the new attribute is created with an empty value instead
-        /// of failing.
+        /// With no old attribute present, a missing new attribute is created with an empty value
+        /// instead of failing.
         /// </summary>
         private void changeAttributeName(XmlNode node, string attName, string newAttName)
         {
@@ -77,7 +77,8 @@ namespace SourceCode.Install.IO.ConfigFunctions
             if (att == null)
             {
                 // Attribute does not exist on this node - bomb out inconclusively
-                createAttribute(node, newAttName, string.Empty);
+                if (node.Attributes.GetNamedItem(newAttName) == null)
+                    createAttribute(node, newAttName, string.Empty);
                 return;
             }
 
@@ -517,11 +518,10 @@ namespace SourceCode.Install.IO.ConfigFunctions
                             if (attDefaultSecurityLabel == null)
                             {
                                 attDefaultSecurityLabel = doc.CreateAttribute("defaultSecurityLabel");
-                                // Throws KeyNotFoundException when "[INST_Label]" is missing, for
-                                // example with the parameterless constructor; the catch below
-                                // turns that into a warning and leaves the rest of the migration
-                                // undone.
-                                attDefaultSecurityLabel.Value = string.IsNullOrEmpty(_vars["[INST_Label]"]) ? "CALRELIO" : _vars["[INST_Label]"];
+                                // Falls back to the default label when "[INST_Label]" is missing
+                                // or empty, for example with the parameterless constructor.
+                                string instLabel;
+                                attDefaultSecurityLabel.Value = (!_vars.TryGetValue("[INST_Label]", out instLabel) || string.IsNullOrEmpty(instLabel)) ? "CALRELIO" : instLabel;
                                 smoService.Attributes.Append(attDefaultSecurityLabel);
                             }
 
@@ -563,8 +563,9 @@ namespace SourceCode.Install.IO.ConfigFunctions
                                 smoService.PrependChild(wcfNode);
                             }
 
-                            // The migrated node's markup is captured before the entries run; it is
-                            // used later if no system.serviceModel node exists.
+                            // The migrated node's markup is captured before the entries run and
+                            // refreshed after them; it is used later if no system.serviceModel
+                            // node exists.
                             restHostServerInnerXml = smoService.OuterXml;
                             smoServicesNode = smoService;
                         }
@@ -592,7 +593,7 @@ namespace SourceCode.Install.IO.ConfigFunctions
                         {
                             // Turns "/a/b" into "//a:a//a:b", which searches descendants at each
                             // step instead of direct children.
-                            entry.XPath = xmlPrefix + entry.XPath.Replace("/", xmlPrefix);
+                            entry.XPath = xmlPrefix + entry.XPath.TrimStart('/').Replace("/", xmlPrefix);
                         }
 
                         Log.Write("Applying update to XPATH: {0}", entry.XPath);
@@ -728,7 +729,10 @@ namespace SourceCode.Install.IO.ConfigFunctions
                     //reordering of nodes in config file 
                     XmlNode smoServices = doc.DocumentElement.SelectSingleNode("smoServices");
                     if (smoServices != null)
+                    {
+                        restHostServerInnerXml = smoServices.OuterXml;
                         doc.DocumentElement.RemoveChild(smoServices);
+                    }
                     
                     XmlNode serviceModel = doc.DocumentElement.SelectSingleNode("system.serviceModel");
                     if (serviceModel != null && smoServicesNode != null)
@@ -779,7 +783,7 @@ namespace SourceCode.Install.IO.ConfigFunctions
                         {
                             // Uses the same "//a:" rewrite as UpdateConfig so the lookup works in
                             // default-namespaced files.
-                            entry.XPath = xmlPrefix + entry.XPath.Replace("/", xmlPrefix);
+                            entry.XPath = xmlPrefix + entry.XPath.TrimStart('/').Replace("/", xmlPrefix);
                         }
 
                         XmlNode node = doc.DocumentElement.SelectSingleNode(entry.XPath, oNSMGR);
