@@ -229,14 +229,14 @@ namespace SourceCode.Install.IO
                 var assemblyFileVersion = new Version(FileVersionInfo.GetVersionInfo(assembly).FileVersion);
                 var assemblyVersion = GetAssemblyVersion(assembly);
                 Log.Write("File version: {0}", assemblyFileVersion.ToString());
-                Log.Write("Assembly version: {0}", assemblyVersion.ToString());
+                Log.Write("Assembly version: {0}", assemblyVersion);
 
                 var versionsFound = GetAllAssemblyVersionsForAssembly(assembly);
                 Log.Write("Versions found for assembly: {0}", versionsFound.Count);
                 foreach (var version in versionsFound)
                 {
                     var versionInGac = version.Value;
-                    Log.Write("Check version: {0}", versionInGac.ToString());
+                    Log.Write("Check version: {0}", versionInGac);
                     if (versionInGac != assemblyVersion) continue;
                     Log.Write("Assembly version match found.");
                     var gacFileVersion = new Version(FileVersionInfo.GetVersionInfo(version.Key).FileVersion);
@@ -411,9 +411,9 @@ namespace SourceCode.Install.IO
                     ReleaseAssembly(Path.GetFileNameWithoutExtension(search));
                     Log.Write("File found, remove.");
                     IOHelper.DeleteFile(search, false, true);
-                    // Deletes the folder two levels up, root\Foo, together with any other versions
-                    // it holds.
-                    IOHelper.DeleteFolder(Directory.GetParent(Path.GetDirectoryName(search)).FullName);
+                    // Deletes the version folder that held the file, leaving any other versions
+                    // under root\Foo.
+                    IOHelper.DeleteFolder(Path.GetDirectoryName(search));
                     // Every root is checked, and true means the file was found and deleted in at
                     // least one of them.
                     removed = true;
