@@ -103,6 +103,8 @@ namespace SourceCode.Install.IO
 
             var returnDoc = new XmlDocument();
             returnDoc.LoadXml(sb.ToString());
+            if (doc.FirstChild is XmlDeclaration originalDecl && returnDoc.FirstChild is XmlDeclaration newDecl)
+                newDecl.Encoding = originalDecl.Encoding;
             return returnDoc;
         }
 
@@ -272,7 +274,8 @@ namespace SourceCode.Install.IO
                     }
 
                     // And now we copy
-                    CopyFile(s, targetFile);
+                    if (!CopyFile(s, targetFile))
+                        returnValue = false;
                 }
             }
             else
@@ -354,6 +357,7 @@ namespace SourceCode.Install.IO
             catch (Exception e)
             {
                 var skipLog = false;
+                var retrySucceeded = false;
 
                 var lockingProcesses = Handle.WhatIsLocking(filename);
                 foreach (var process in lockingProcesses)
@@ -374,20 +378,20 @@ namespace SourceCode.Install.IO
                         IISController.Stop();
 
                         Log.Write($"Retry file delete.");
-                        DeleteFile(filename, true);
+                        retrySucceeded = DeleteFile(filename, true);
 
                         IISController.Start();
                     }
                 }
 
                 // After an IIS retry, this method's own error is not logged, because the retry
-                // logs its own outcome. The result is still reported as false.
+                // logs its own outcome. The result is the retry's outcome, or false without one.
                 if (!skipLog)
                 {
                     Log.Write("An error occurred while trying to delete file: {0}\nError:\n{1}", filename,
                         e);
                 }
-                returnValue = false;
+                returnValue = retrySucceeded;
             }
 
             if (log) {
@@ -570,6 +574,8 @@ namespace SourceCode.Install.IO
             // GetCompressedFileSizeW splits the size into two 32-bit halves. The high half is
             // shifted left by 32 and combined with the low half to form the full 64-bit size.
             var low = GetCompressedFileSizeW(file, out uint high);
+            if (unitSize == 0)
+                return (long)((ulong)high << 32 | low);
             // Rounds the compressed or allocated size up to a whole number of volume blocks. For
             // example, a 5000 byte file on a volume with a BlockSize of 4096 gives (5000 + 4095) /
             // 4096 * 4096 = 8192.
