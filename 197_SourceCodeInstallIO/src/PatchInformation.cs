@@ -473,7 +473,7 @@ namespace SourceCode.Install.IO
 				// When no element matches, origNode is null, so ensure and recreate add a new one
 				// while delete and replace do nothing.
 				origNode =
-					orig.Elements().Where(x => ApplyVariables(XPathEvaluateSingleValue(x, nav, node)) == patchValue).
+					orig.Elements(patch.Name).Where(x => ApplyVariables(XPathEvaluateSingleValue(x, nav, node)) == patchValue).
 						FirstOrDefault();
 			}
 			return ApplyPatchElement(patch, orig, action, origNode);
@@ -679,9 +679,9 @@ namespace SourceCode.Install.IO
 							element.AddFirst(newNode);
 						else
 							_lastNode.AddAfterSelf(newNode);
-					}
 
-					_lastNode = newNode;
+						_lastNode = newNode;
+					}
 				}
 			}
 
@@ -694,7 +694,7 @@ namespace SourceCode.Install.IO
 			_lastNode = null;
 			// Meta nodes run against the target and their output is written back into patchNode.
 			// Nodes that report success are removed from the patch.
-			foreach (var node in patchNode.Elements().Where(x => x.Name.Namespace == XmlPatch))
+			foreach (var node in patchNode.Elements().Where(x => x.Name.Namespace == XmlPatch).ToArray())
 			{
 				IMetaNode metaNode;
 				if (MetaNodes.TryGetValue(node.Name.LocalName, out metaNode))
