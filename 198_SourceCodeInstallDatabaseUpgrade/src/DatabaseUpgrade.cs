@@ -126,7 +126,10 @@ namespace SourceCode.Install.DatabaseUpgrade
                 DatabaseFunctions.FakeAzure = true;
 
                 // deploy the DAC package
-                if (!nodac) DeployDac(cfgDb.VarArray["[HOSTSERVERCONNECTIONSTRING]"], cfgDb.VarArray["[HOSTSERVERDBNAME]"], string.Format(@"Scripts\{0}", "SourceCode.Data.All.dacpac"));
+                if (!nodac && !DeployDac(cfgDb.VarArray["[HOSTSERVERCONNECTIONSTRING]"], cfgDb.VarArray["[HOSTSERVERDBNAME]"], string.Format(@"Scripts\{0}", "SourceCode.Data.All.dacpac")))
+                {
+                    throw new InvalidOperationException("Dac package deployment failed.");
+                }
 
                 // Variables are not written back during DoWork; they are written only when
                 // updateVariables is set, and then for every entry of the original dictionary.
@@ -349,7 +352,7 @@ namespace SourceCode.Install.DatabaseUpgrade
                         // so it does not stay open on the connection.
                         commandBuilder.AppendFormat("OPEN SYMMETRIC KEY [SCSSOKey] DECRYPTION BY CERTIFICATE [SCHostServerCert]; " +
                                 "SELECT CONVERT(NVARCHAR(MAX), DecryptByKey(VariableValue)) AS 'Decrypted' " +
-                                "FROM Configuration WHERE [VariableToken]='{0}' " +
+                                "FROM [HostServer].[Configuration] WHERE [VariableToken]='{0}' " +
                                 "CLOSE SYMMETRIC KEY SCSSOKey; ",
                             variableToken.Replace("'", "''"));
                         DBQueryResultList queryResult2 = DBQuery.RunQuery(commandBuilder.ToString(), connectionString, true);
