@@ -42,17 +42,17 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Configuration.Navigation
             // Group matches are pooled with role matches, so one hit in either ExcludeRoles or
             // ExcludeGroups denies access.
             excludedbyRoles.AddRange(userConfig.Groups.Where(g => ExcludeGroups.Contains(g)));
-            if (excludedbyRoles.Count > 0)
+            if (excludedbyRoles.Count > 0 || ExcludeUsers.Contains(userConfig.UserFQN))
                 return false;
             // include
             List<string> includedbyRoles = userConfig.Roles.Where(r => IncludeRoles.Contains(r)).ToList();
             includedbyRoles.AddRange(userConfig.Groups.Where(g => IncludeGroups.Contains(g)));
-            // Example: IncludeRoles {"A"} and user roles {"B"} denies access. With both include
+            // Example: IncludeRoles {"A"} and user roles {"B"} denies access. With all include
             // lists empty, the same user is allowed.
-            if (includedbyRoles.Count == 0)
+            if (includedbyRoles.Count == 0 && !IncludeUsers.Contains(userConfig.UserFQN))
             {
                 // avoid condition where we only has intent to exclude
-                if (IncludeGroups.Count > 0 || IncludeRoles.Count > 0)
+                if (IncludeGroups.Count > 0 || IncludeRoles.Count > 0 || IncludeUsers.Count > 0)
                 {
                     //we need to exclude this user
                     return false;
