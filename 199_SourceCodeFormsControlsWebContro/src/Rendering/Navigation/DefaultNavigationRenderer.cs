@@ -92,8 +92,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Rendering.Navigation
             HtmlGenericControlInternal usersection = new HtmlGenericControlInternal() { TagName = "div" };
 
             string userSectionClass = "navigation-usermenu closed navigation-expand-panel";
-            // The "disabled" class is added when UserMenuEnabled is true.
-            if (_parentControl.UserMenuEnabled)
+            if (!_parentControl.UserMenuEnabled)
             {
                 userSectionClass = userSectionClass + " disabled";
             }
@@ -163,9 +162,9 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Rendering.Navigation
 
                 if (group.ShowHeader)
                 {
-                    // The header template content is used as a format string, so literal braces in
-                    // it would make AppendFormat throw.
-                    innerHtml.AppendFormat(replacementsMenuGroupHeader.Content);
+                    // The header template content is appended as literal text, so braces in it
+                    // are kept as they are.
+                    innerHtml.Append(replacementsMenuGroupHeader.Content);
                 }
 
                 foreach (Configuration.Navigation.MenuItem section in group.Items)
