@@ -195,10 +195,7 @@ namespace SourceCode.Azure.ActiveDirectory
                         {
                             groupQueue.Enqueue(followingGroup);
                             groupOjectIdSet.Add(followingGroup.Id);
-                            if (currentGroup.Id != group.Id)
-                            {
-                                retGroups.Add(currentGroup);
-                            }
+                            retGroups.Add(followingGroup);
                         }
                     }
                 }
@@ -279,9 +276,9 @@ namespace SourceCode.Azure.ActiveDirectory
 
                 }
             } catch (AggregateException ex) {
-                // Only an inner exception whose type is exactly ServiceException is unwrapped
+                // Only an inner exception that is a ServiceException is unwrapped
                 // here.
-                if (ex.InnerException != null && ex.InnerException.GetType() == typeof(ServiceException)) {
+                if (ex.InnerException is ServiceException) {
                     ServiceException serviceEx = (ServiceException)ex.InnerException;
                     if (serviceEx.StatusCode == HttpStatusCode.NotFound) {
                         //Not Supposed To Throw Errors in this scenario, return null so lookup smart object works
@@ -291,6 +288,7 @@ namespace SourceCode.Azure.ActiveDirectory
 
                     }
                 }
+                throw;
             }
 
             AADUser aadUser = new AADUser(_graphConnection);
