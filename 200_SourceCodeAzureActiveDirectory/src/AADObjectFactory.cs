@@ -106,14 +106,14 @@ namespace SourceCode.Azure.ActiveDirectory
                                 if (sb.Length > 0) {
                                     sb.Append(" and ");
                                 }
-                                sb.Append(String.Format("startsWith({0}, '{1}')", aadProperty.GraphPropertyName, value));
+                                sb.Append(String.Format(aadProperty.GraphPropertyName == "businessPhones" ? "{0}/any(p:startsWith(p, '{1}'))" : "startsWith({0}, '{1}')", aadProperty.GraphPropertyName, value));
                             } else {
 
                                 if (sb.Length > 0) {
                                     sb.Append(" and ");
                                 }
 
-                                sb.Append(String.Format("{0} eq '{1}'", aadProperty.GraphPropertyName, property.Value.ToString().Replace("'", "''")));
+                                sb.Append(String.Format(aadProperty.GraphPropertyName == "businessPhones" ? "{0}/any(p:p eq '{1}')" : "{0} eq '{1}'", aadProperty.GraphPropertyName, property.Value.ToString().Replace("'", "''")));
                             }
                         }
                     }
