@@ -174,6 +174,10 @@ namespace SourceCode.Security.OAuth
 		{
 			// e.Response is null for failures with no HTTP reply, such as DNS or connection
 			// errors, and the cast below assumes an HTTP response.
+			if (e.Response == null)
+			{
+				return new OAuthError { Message = e.Message };
+			}
 			using (WebResponse resp = e.Response)
 			{
 				Console.WriteLine(@"HTTP RESPONSE: " + ((HttpWebResponse) resp).StatusDescription);
