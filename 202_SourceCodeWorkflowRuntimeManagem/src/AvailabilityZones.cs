@@ -239,7 +239,7 @@ namespace SourceCode.Workflow.Runtime.Management
             {
                 zoneID = internalGetZoneID(zoneName);
 
-                if (zoneID == null)
+                if (string.IsNullOrEmpty(zoneID))
                 {
                     throw new Exception("Zone " + zoneName + " does not exist");
                 }
@@ -272,7 +272,7 @@ namespace SourceCode.Workflow.Runtime.Management
             List<string> results = new List<string>();
 
             string zoneID = internalGetZoneID(zoneName);
-            if (zoneID == null)
+            if (string.IsNullOrEmpty(zoneID))
             {
                 throw new Exception("Zone " + zoneName + " does not exist");
             }
