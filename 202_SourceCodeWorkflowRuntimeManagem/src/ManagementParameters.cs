@@ -20,12 +20,12 @@ namespace SourceCode.Workflow.Runtime.Management
         }
 
         /// <summary>
-        /// The name is both the dictionary key and the SQL parameter name. A null array sends a
-        /// null table value.
+        /// The name is both the dictionary key and the SQL parameter name. A null or empty array
+        /// sends a null table value.
         /// </summary>
         public void AddNVarCharArray(string name, string[] values)
         {
-            var tvp = values == null ? null : CreateTvp(values);
+            var tvp = values == null || values.Length == 0 ? null : CreateTvp(values);
             var parameter = new SqlParameter(name, tvp)
             {
                 SqlDbType = SqlDbType.Structured,
