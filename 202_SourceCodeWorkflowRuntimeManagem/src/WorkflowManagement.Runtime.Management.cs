@@ -35,7 +35,7 @@ namespace SourceCode.Workflow.Runtime.Management
   [Serializable]
   public class WorkflowArchiving : IDisposable
   {
-    private string[] m_ArchiveInfo = new string[] {
+    private static readonly string[] s_ArchiveSteps = new string[] {
       "Initialize Log Database",
       "Initialize Archive Database",
       "Dropping Indexes",
@@ -75,7 +75,8 @@ namespace SourceCode.Workflow.Runtime.Management
       "Running Workspace Scripts",
       "Archiving completed successfully"
     };
-    private string[] m_RestoreInfo = new string[] {
+    private string[] m_ArchiveInfo = (string[])s_ArchiveSteps.Clone();
+    private static readonly string[] s_RestoreSteps = new string[] {
       "Verifying Log Database",
       "Verifying Archive Database",
       "Update _Archive Information",
@@ -112,6 +113,7 @@ namespace SourceCode.Workflow.Runtime.Management
       "Import ProcInst",
       "Restore completed successfully"
     };
+    private string[] m_RestoreInfo = (string[])s_RestoreSteps.Clone();
     private bool _cancel = false;
     private string[] Params = new string[] { "", "" };
     private enum Action : int { Archive, Restore };
@@ -321,6 +323,7 @@ namespace SourceCode.Workflow.Runtime.Management
           // The flag is reset here so a cancel requested during an earlier run does not abort this
           // one.
           _cancel = false;
+          m_ArchiveInfo = (string[])s_ArchiveSteps.Clone();
           cd.CommandTimeout = TimeOut;
           string QueryText = null;
 
@@ -605,6 +608,7 @@ namespace SourceCode.Workflow.Runtime.Management
         try
         {
           _cancel = false;
+          m_RestoreInfo = (string[])s_RestoreSteps.Clone();
           cd.CommandTimeout = TimeOut;
           string QueryText = null;
 
