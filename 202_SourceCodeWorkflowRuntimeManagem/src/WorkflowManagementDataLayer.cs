@@ -727,6 +727,16 @@ namespace SourceCode.Workflow.Runtime.Management
             return string.Join(",", parts);
         }
 
+        private int ExecuteTextNonQuery(string commandText, ManagementParameters parameters)
+        {
+            ConnectToDB();
+            using (SqlCommand command = this._connection.CreateCommand(commandText, CommandType.Text, _workflowTimeout))
+            {
+                AddParametersToCommand(parameters, command);
+                return command.ExecuteNonQuery();
+            }
+        }
+
         #endregion
 
         #region IDisposable Members
@@ -1115,14 +1125,16 @@ namespace SourceCode.Workflow.Runtime.Management
 
         public void DeleteWorkTypeShare(int id)
         {
+            Parameters.Clear();
             Parameters.Add("@ID", id);
-            this.ExecuteNonQuery("DELETE [Server].[WorkTypeShare] WITH (ROWLOCK) WHERE [ID] = @ID", Parameters);
+            this.ExecuteTextNonQuery("DELETE [Server].[WorkTypeShare] WITH (ROWLOCK) WHERE [ID] = @ID", Parameters);
         }
 
         public void DeleteWorkTypeExceptionShare(int id)
         {
+            Parameters.Clear();
             Parameters.Add("@ID", id);
-            this.ExecuteNonQuery("DELETE [Server].[WorkTypeExceptionShare] WITH (ROWLOCK) WHERE [ID] = @ID", Parameters);
+            this.ExecuteTextNonQuery("DELETE [Server].[WorkTypeExceptionShare] WITH (ROWLOCK) WHERE [ID] = @ID", Parameters);
         }
 
         public SqlDataReader GetUsers(string shareType)
@@ -1174,6 +1186,10 @@ namespace SourceCode.Workflow.Runtime.Management
 
             // Runs as text inside one transaction, against the database of the current connection.
             // The USE in UseDB runs before ConnectToDB has replaced that connection's value here.
+            if (this._connection == null)
+            {
+                ConnectToDB();
+            }
             this.ExecuteSQLCommand(wholeSQL.ToString(), this._connection.Database);
         }
 
