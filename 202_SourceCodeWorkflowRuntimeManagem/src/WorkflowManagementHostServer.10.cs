@@ -28,7 +28,7 @@ namespace SourceCode.Workflow.Runtime.Management
         /// <summary>
         /// Returns a role-manager server with its connection opened under the process identity; the
         /// session user is impersonated again before returning. If setup fails, the exception is
-        /// logged and rethrown, and the session user is not re-impersonated.
+        /// logged and rethrown, and the session user is still re-impersonated.
         /// </summary>
         private UserRoleManagerServer GetUserRoleManagerServer(bool isPassThrough)
         {
@@ -50,9 +50,6 @@ namespace SourceCode.Workflow.Runtime.Management
                 // Integrated setting is kept.
                 newConnStr.Integrated = isPassThrough ? isPassThrough : newConnStr.Integrated;
                 server.Connection.Open(newConnStr.ConnectionString);
-                // Impersonation is restored only on the success path. The catch block below does
-                // not undo the revert.
-                ImpersonateLoggedInUser();
                 return server;
             }
             catch (Exception ex)
@@ -62,6 +59,10 @@ namespace SourceCode.Workflow.Runtime.Management
                     ex.Message
                 });
                 throw;
+            }
+            finally
+            {
+                ImpersonateLoggedInUser();
             }
         }
 
@@ -772,10 +773,16 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    reader = dal.GetActionerStatus(user);
-                    // The reader is consumed after the session user is re-impersonated. If the
-                    // query throws, no re-impersonation happens here.
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        reader = dal.GetActionerStatus(user);
+                        // The reader is consumed after the session user is re-impersonated, which
+                        // also happens if the query throws.
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                     reader = dal.GetActionerStatus(user);
@@ -827,8 +834,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    result = dal.SetActionerStatus(user, statusid);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        result = dal.SetActionerStatus(user, statusid);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                     result = dal.SetActionerStatus(user, statusid);
@@ -874,56 +887,61 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    worklist._id = dal.UpdateWorklistShare(worklist);
-                    result = true;
-                    // Each id list starts with "0," so it is never empty. For example, shares 5
-                    // and 9 give "0,5,9" once the trailing comma is trimmed.
-                    StringBuilder sId = new StringBuilder("0,");
-                    StringBuilder sSharesId = null;
-                    StringBuilder sExceptionsId = null;
-                    StringBuilder sExceptionsSharesId = null;
-                    int j;
-                    for (int i = 0; i < worklist.WorkTypes.Count; i++)
+                    try
                     {
-                        WorkType worktype = worklist.WorkTypes[i];
-                        // The share and exception lists are rebuilt for every work type, because
-                        // RemoveOrphans prunes per work type.
-                        sSharesId = new StringBuilder("0,");
-                        sExceptionsId = new StringBuilder("0,");
-                        sExceptionsSharesId = new StringBuilder("0,");
-                        // Each assigned id is written back onto the object before its children are
-                        // saved, so they link to the new or existing parent id.
-                        sId.Append(worktype._id = j = dal.UpdateWorkType(worklist._userName, worktype, worklist._id)).Append(",");
-                        foreach (Destination d in worktype.Destinations)
-                            sSharesId.Append(d._id = j = dal.UpdateWorkTypeShare(worktype._id, d)).Append(",");
-
-                        for (int k = 0; k < worktype.WorkTypeExceptions.Count; k++)
+                        worklist._id = dal.UpdateWorklistShare(worklist);
+                        result = true;
+                        // Each id list starts with "0," so it is never empty. For example, shares 5
+                        // and 9 give "0,5,9" once the trailing comma is trimmed.
+                        StringBuilder sId = new StringBuilder("0,");
+                        StringBuilder sSharesId = null;
+                        StringBuilder sExceptionsId = null;
+                        StringBuilder sExceptionsSharesId = null;
+                        int j;
+                        for (int i = 0; i < worklist.WorkTypes.Count; i++)
                         {
-                            WorkTypeException exception = worktype.WorkTypeExceptions[k];
-                            sExceptionsId.Append(exception._id = j = dal.UpdateWorkTypeException(worktype._id, exception)).Append(",");
-                            foreach (Destination d in exception.Destinations)
-                                sExceptionsSharesId.Append(d._id = j = dal.UpdateWorkTypeExceptionShare(exception._id, d)).Append(",");
+                            WorkType worktype = worklist.WorkTypes[i];
+                            // The share and exception lists are rebuilt for every work type, because
+                            // RemoveOrphans prunes per work type.
+                            sSharesId = new StringBuilder("0,");
+                            sExceptionsId = new StringBuilder("0,");
+                            sExceptionsSharesId = new StringBuilder("0,");
+                            // Each assigned id is written back onto the object before its children are
+                            // saved, so they link to the new or existing parent id.
+                            sId.Append(worktype._id = j = dal.UpdateWorkType(worklist._userName, worktype, worklist._id)).Append(",");
+                            foreach (Destination d in worktype.Destinations)
+                                sSharesId.Append(d._id = j = dal.UpdateWorkTypeShare(worktype._id, d)).Append(",");
+
+                            for (int k = 0; k < worktype.WorkTypeExceptions.Count; k++)
+                            {
+                                WorkTypeException exception = worktype.WorkTypeExceptions[k];
+                                sExceptionsId.Append(exception._id = j = dal.UpdateWorkTypeException(worktype._id, exception)).Append(",");
+                                foreach (Destination d in exception.Destinations)
+                                    sExceptionsSharesId.Append(d._id = j = dal.UpdateWorkTypeExceptionShare(exception._id, d)).Append(",");
+                            }
+
+                            // Rows under this work type whose ids are not in these lists are removed.
+                            // The lists must be complete before this call.
+                            dal.RemoveOrphans(worktype._id, TrimTrailingComma(sSharesId).ToString(), TrimTrailingComma(sExceptionsId).ToString(), TrimTrailingComma(sExceptionsSharesId).ToString());
+                            // Instances are updated only after orphans are removed, so processing sees
+                            // the final share set.
+                            dal.UpdateInstances(worktype._id);
+
+                            //All worklist details are loaded into the database at this point, processing the instances now
+                            arx = new ArchiveX();
+                            arx.AddVersion((sbyte)WMVariant.GetProjectReferences);
+                            arx.AddString("CheckAsync");
+                            arx.AddDateTime(DateTime.Now);
+                            arx.Update();
+                            // One CheckAsync is sent per work type, after that work type's database
+                            // work is complete.
+                            SendArchiveX(arx);
                         }
-
-                        // Rows under this work type whose ids are not in these lists are removed.
-                        // The lists must be complete before this call.
-                        dal.RemoveOrphans(worktype._id, TrimTrailingComma(sSharesId).ToString(), TrimTrailingComma(sExceptionsId).ToString(), TrimTrailingComma(sExceptionsSharesId).ToString());
-                        // Instances are updated only after orphans are removed, so processing sees
-                        // the final share set.
-                        dal.UpdateInstances(worktype._id);
-
-                        //All worklist details are loaded into the database at this point, processing the instances now
-                        arx = new ArchiveX();
-                        arx.AddVersion((sbyte)WMVariant.GetProjectReferences);
-                        arx.AddString("CheckAsync");
-                        arx.AddDateTime(DateTime.Now);
-                        arx.Update();
-                        // One CheckAsync is sent per work type, after that work type's database
-                        // work is complete.
-                        SendArchiveX(arx);
                     }
-                    // Re-impersonation is skipped if anything in the loop throws.
-                    this.ImpersonateLoggedInUser();
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -972,6 +990,7 @@ namespace SourceCode.Workflow.Runtime.Management
                 // saved one.
                 worklist = new WorklistShare();
                 worklist.Save(receiveArchive);
+                receiveArchive.Update();
                 return receiveArchive.Buffer;
             }
             catch (Exception ex)
@@ -1006,8 +1025,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    result = dal.UnShareAll(user);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        result = dal.UnShareAll(user);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                     result = dal.UnShareAll(user);
@@ -1050,13 +1075,19 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    foreach (WorkType w in dal.GetWorkTypes(receiveArchive.GetString(), 0))
+                    try
                     {
-                        worktypes.Add(w);
-                        foreach (WorkTypeException ws in dal.GetWorkTypeExceptions(w._id))
-                            w.WorkTypeExceptions.Add(ws);
+                        foreach (WorkType w in dal.GetWorkTypes(receiveArchive.GetString(), 0))
+                        {
+                            worktypes.Add(w);
+                            foreach (WorkTypeException ws in dal.GetWorkTypeExceptions(w._id))
+                                w.WorkTypeExceptions.Add(ws);
+                        }
                     }
-                    ImpersonateLoggedInUser();
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
