@@ -60,35 +60,41 @@ namespace SourceCode.Workflow.Runtime.Management
        if (_useIntegrated)
        {
         RevertToSelf();
-        workType._id = wmDataLayer.UpdateWorkType(sourceCategory, workType, 0);
-        // Sharing
-        StringBuilder keepShares = new StringBuilder("0,");
-        foreach (Destination share in workType.Destinations)
-				{
-         keepShares.Append(share._id = (Int32)wmDataLayer.UpdateWorkTypeShare(workType._id, share)).Append(",");
-				}
-        // Exceptions
-        StringBuilder worktypeExceptionIDs = new StringBuilder("0,");
-        StringBuilder shareExceptions = new StringBuilder("0,");
-        foreach (WorkTypeException workTypeException in workType.WorkTypeExceptions)
+        try
         {
-         worktypeExceptionIDs.Append(workTypeException._id = (Int32)wmDataLayer.UpdateWorkTypeException(workType._id, workTypeException)).Append(",");
-         foreach (Destination shareException in workTypeException.Destinations)
+         workType._id = wmDataLayer.UpdateWorkType(sourceCategory, workType, 0);
+         // Sharing
+         StringBuilder keepShares = new StringBuilder("0,");
+         foreach (Destination share in workType.Destinations)
+				{
+          keepShares.Append(share._id = (Int32)wmDataLayer.UpdateWorkTypeShare(workType._id, share)).Append(",");
+				}
+         // Exceptions
+         StringBuilder worktypeExceptionIDs = new StringBuilder("0,");
+         StringBuilder shareExceptions = new StringBuilder("0,");
+         foreach (WorkTypeException workTypeException in workType.WorkTypeExceptions)
          {
-          shareExceptions.Append(shareException._id = (Int32)wmDataLayer.UpdateWorkTypeExceptionShare(workTypeException._id, shareException)).Append(",");
+          worktypeExceptionIDs.Append(workTypeException._id = (Int32)wmDataLayer.UpdateWorkTypeException(workType._id, workTypeException)).Append(",");
+          foreach (Destination shareException in workTypeException.Destinations)
+          {
+           shareExceptions.Append(shareException._id = (Int32)wmDataLayer.UpdateWorkTypeExceptionShare(workTypeException._id, shareException)).Append(",");
+          }
          }
-        }
-        wmDataLayer.RemoveOrphans(workType._id, TrimTrailingComma(keepShares).ToString(), TrimTrailingComma(worktypeExceptionIDs).ToString(), TrimTrailingComma(shareExceptions).ToString());
-        wmDataLayer.UpdateInstances(workType._id);
+         wmDataLayer.RemoveOrphans(workType._id, TrimTrailingComma(keepShares).ToString(), TrimTrailingComma(worktypeExceptionIDs).ToString(), TrimTrailingComma(shareExceptions).ToString());
+         wmDataLayer.UpdateInstances(workType._id);
 			
-        this.arx = new ArchiveX();
-        this.arx.AddVersion(SourceCode.Clients.HandlerArchive.Version16);
-        this.arx.AddString("CheckAsync");
-        this.arx.AddDateTime(DateTime.Now);
-        this.arx.Update();
-        SendArchiveX(this.arx);
+         this.arx = new ArchiveX();
+         this.arx.AddVersion(SourceCode.Clients.HandlerArchive.Version16);
+         this.arx.AddString("CheckAsync");
+         this.arx.AddDateTime(DateTime.Now);
+         this.arx.Update();
+         SendArchiveX(this.arx);
 				
-        ImpersonateLoggedInUser();
+        }
+        finally
+        {
+         ImpersonateLoggedInUser();
+        }
        }
        else
        {
@@ -161,14 +167,20 @@ namespace SourceCode.Workflow.Runtime.Management
        if (_useIntegrated)
        {
         RevertToSelf();
-        success = wmDataLayer.DeleteWorkType(workTypeID);
-        this.arx = new ArchiveX();
-        this.arx.AddVersion(SourceCode.Clients.HandlerArchive.Version16);
-        this.arx.AddString("CheckAsync");
-        this.arx.AddDateTime(DateTime.Now);
-        this.arx.Update();
-        SendArchiveX(this.arx);				
-        ImpersonateLoggedInUser();
+        try
+        {
+         success = wmDataLayer.DeleteWorkType(workTypeID);
+         this.arx = new ArchiveX();
+         this.arx.AddVersion(SourceCode.Clients.HandlerArchive.Version16);
+         this.arx.AddString("CheckAsync");
+         this.arx.AddDateTime(DateTime.Now);
+         this.arx.Update();
+         SendArchiveX(this.arx);				
+        }
+        finally
+        {
+         ImpersonateLoggedInUser();
+        }
        }
        else
        {
@@ -221,8 +233,14 @@ namespace SourceCode.Workflow.Runtime.Management
        if (_useIntegrated)
        {
         RevertToSelf();
-        worklistShares =  wmDataLayer.GetActionerShares(sourceCategory, worklistItemID);
-        ImpersonateLoggedInUser();
+        try
+        {
+         worklistShares =  wmDataLayer.GetActionerShares(sourceCategory, worklistItemID);
+        }
+        finally
+        {
+         ImpersonateLoggedInUser();
+        }
        }
        else
        {
@@ -277,14 +295,20 @@ namespace SourceCode.Workflow.Runtime.Management
        if (_useIntegrated)
        {
         RevertToSelf();
-        success = wmDataLayer.UnShareWorklist(sourceCategoryName, worklistItemID);
-        this.arx = new ArchiveX();
-        this.arx.AddVersion(SourceCode.Clients.HandlerArchive.Version16);
-        this.arx.AddString("CheckAsync");
-        this.arx.AddDateTime(DateTime.Now);
-        this.arx.Update();
-        SendArchiveX(this.arx);
-        ImpersonateLoggedInUser();
+        try
+        {
+         success = wmDataLayer.UnShareWorklist(sourceCategoryName, worklistItemID);
+         this.arx = new ArchiveX();
+         this.arx.AddVersion(SourceCode.Clients.HandlerArchive.Version16);
+         this.arx.AddString("CheckAsync");
+         this.arx.AddDateTime(DateTime.Now);
+         this.arx.Update();
+         SendArchiveX(this.arx);
+        }
+        finally
+        {
+         ImpersonateLoggedInUser();
+        }
        }
        else
        {
@@ -336,8 +360,14 @@ namespace SourceCode.Workflow.Runtime.Management
        if (_useIntegrated)
        {
         RevertToSelf();
-        wmDataLayer.DeleteWorkTypeShare(destinationID);
-        ImpersonateLoggedInUser();
+        try
+        {
+         wmDataLayer.DeleteWorkTypeShare(destinationID);
+        }
+        finally
+        {
+         ImpersonateLoggedInUser();
+        }
        }
        else
        {
@@ -383,8 +413,14 @@ namespace SourceCode.Workflow.Runtime.Management
        if (_useIntegrated)
        {
         RevertToSelf();
-        wmDataLayer.DeleteWorkTypeExceptionShare(destinationID);
-        ImpersonateLoggedInUser();
+        try
+        {
+         wmDataLayer.DeleteWorkTypeExceptionShare(destinationID);
+        }
+        finally
+        {
+         ImpersonateLoggedInUser();
+        }
        }
        else
        {
@@ -428,8 +464,14 @@ namespace SourceCode.Workflow.Runtime.Management
        if (_useIntegrated)
        {
         RevertToSelf();
-        reader = wmDataLayer.GetUsers(userNamePart);
-        ImpersonateLoggedInUser();
+        try
+        {
+         reader = wmDataLayer.GetUsers(userNamePart);
+        }
+        finally
+        {
+         ImpersonateLoggedInUser();
+        }
        }
        else
        {
@@ -501,8 +543,14 @@ namespace SourceCode.Workflow.Runtime.Management
        if (_useIntegrated)
        {
         RevertToSelf();
-        reader = wmDataLayer.FindUsers(userNamePart);
-        ImpersonateLoggedInUser();
+        try
+        {
+         reader = wmDataLayer.FindUsers(userNamePart);
+        }
+        finally
+        {
+         ImpersonateLoggedInUser();
+        }
        }
        else
        {
@@ -613,6 +661,7 @@ namespace SourceCode.Workflow.Runtime.Management
           arx.AddInt32(processSet.ProcID);
           arx.AddInt32(processSet.ProcSetID);
         }
+        arx.Update();
         
         return arx.Buffer;
       }
@@ -664,6 +713,7 @@ namespace SourceCode.Workflow.Runtime.Management
 		{
 		 act.Save(arx);
 		}
+		arx.Update();
 		
         return arx.Buffer;
       }
