@@ -72,8 +72,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if(_useIntegrated)
                 {
                     RevertToSelf();
-                    rdr = mgr.ExecuteSQLCommand("[Server].[mProcInstancesGetAllFilter]",mgr.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        rdr = mgr.ExecuteSQLCommand("[Server].[mProcInstancesGetAllFilter]",mgr.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -167,8 +173,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if(_useIntegrated)
                 {
                     RevertToSelf();
-                    rdr = mgr.ExecuteSQLCommand("[Server].[mProcInstancesGetAllFilter]",mgr.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        rdr = mgr.ExecuteSQLCommand("[Server].[mProcInstancesGetAllFilter]",mgr.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -253,8 +265,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if(_useIntegrated)
                 {
                     RevertToSelf();
-                    rdr = mgr.ExecuteSQLCommand("[Server].[mProcInstancesGetFilter]",mgr.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        rdr = mgr.ExecuteSQLCommand("[Server].[mProcInstancesGetFilter]",mgr.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -290,10 +308,6 @@ namespace SourceCode.Workflow.Runtime.Management
             {
                 ValidateAdminRights();
                 ProcessInstances source = GetProcessInstances(pid, "");
-                foreach (ProcessInstance procInst in source)
-                {
-                    source.Add(procInst);
-                }
                 return source[pid];
             }
             catch (Exception ex)
@@ -319,8 +333,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if(_useIntegrated)
                 {
                     RevertToSelf();
-                    rdr = mgr.ExecuteReader("[Server].[mGetProcessEventsFromName]",mgr.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        rdr = mgr.ExecuteReader("[Server].[mGetProcessEventsFromName]",mgr.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -537,34 +557,44 @@ namespace SourceCode.Workflow.Runtime.Management
                             if (_useIntegrated)
                             {
                                 RevertToSelf();
-                                if (!procInstanceStatusCount.ContainsKey(statusValue))
+                                try
                                 {
-                                    SqlDataReader rdr = mgr.ExecuteReader("[Server].[mGetProcInstStatusCount]", mgr.Parameters);
-                                    int counter = 0;
-                                    if (rdr != null)
+                                    if (!procInstanceStatusCount.ContainsKey(statusValue))
                                     {
-                                        while (rdr.Read())
+                                        int counter = 0;
+                                        using (SqlDataReader rdr = mgr.ExecuteReader("[Server].[mGetProcInstStatusCount]", mgr.Parameters))
                                         {
-                                            counter = int.Parse(rdr[0].ToString());
-                                            break;
+                                            if (rdr != null)
+                                            {
+                                                while (rdr.Read())
+                                                {
+                                                    counter = int.Parse(rdr[0].ToString());
+                                                    break;
+                                                }
+                                            }
                                         }
+                                        procInstanceStatusCount.Add(statusValue, counter);
                                     }
-                                    procInstanceStatusCount.Add(statusValue, counter);
                                 }
-                                ImpersonateLoggedInUser();
+                                finally
+                                {
+                                    ImpersonateLoggedInUser();
+                                }
                             }
                             else
                             {
                                 if (!procInstanceStatusCount.ContainsKey(statusValue))
                                 {
-                                    SqlDataReader rdr = mgr.ExecuteReader("[Server].[mGetProcInstStatusCount]", mgr.Parameters);
                                     int counter = 0;
-                                    if (rdr != null)
+                                    using (SqlDataReader rdr = mgr.ExecuteReader("[Server].[mGetProcInstStatusCount]", mgr.Parameters))
                                     {
-                                        while (rdr.Read())
+                                        if (rdr != null)
                                         {
-                                            counter = int.Parse(rdr[0].ToString());
-                                            break;
+                                            while (rdr.Read())
+                                            {
+                                                counter = int.Parse(rdr[0].ToString());
+                                                break;
+                                            }
                                         }
                                     }
                                     procInstanceStatusCount.Add(statusValue, counter);
@@ -579,34 +609,44 @@ namespace SourceCode.Workflow.Runtime.Management
                         if (_useIntegrated)
                         {
                             RevertToSelf();
-                            if (!procInstanceStatusCount.ContainsKey(procInstStatus))
+                            try
                             {
-                                SqlDataReader rdr = mgr.ExecuteReader("[Server].[mGetProcInstStatusCount]", mgr.Parameters);
-                                int counter = 0;
-                                if (rdr != null)
+                                if (!procInstanceStatusCount.ContainsKey(procInstStatus))
                                 {
-                                    while (rdr.Read())
+                                    int counter = 0;
+                                    using (SqlDataReader rdr = mgr.ExecuteReader("[Server].[mGetProcInstStatusCount]", mgr.Parameters))
                                     {
-                                        counter = int.Parse(rdr[0].ToString());
-                                        break;
+                                        if (rdr != null)
+                                        {
+                                            while (rdr.Read())
+                                            {
+                                                counter = int.Parse(rdr[0].ToString());
+                                                break;
+                                            }
+                                        }
                                     }
+                                    procInstanceStatusCount.Add(procInstStatus, counter);
                                 }
-                                procInstanceStatusCount.Add(procInstStatus, counter);
                             }
-                            ImpersonateLoggedInUser();
+                            finally
+                            {
+                                ImpersonateLoggedInUser();
+                            }
                         }
                         else
                         {
                             if (!procInstanceStatusCount.ContainsKey(procInstStatus))
                             {
-                                SqlDataReader rdr = mgr.ExecuteReader("[Server].[mGetProcInstStatusCount]", mgr.Parameters);
                                 int counter = 0;
-                                if (rdr != null)
+                                using (SqlDataReader rdr = mgr.ExecuteReader("[Server].[mGetProcInstStatusCount]", mgr.Parameters))
                                 {
-                                    while (rdr.Read())
+                                    if (rdr != null)
                                     {
-                                        counter = int.Parse(rdr[0].ToString());
-                                        break;
+                                        while (rdr.Read())
+                                        {
+                                            counter = int.Parse(rdr[0].ToString());
+                                            break;
+                                        }
                                     }
                                 }
                                 procInstanceStatusCount.Add(procInstStatus, counter);
