@@ -563,8 +563,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    reader = manager.ExecuteCommandTextWithPaging(sqlcommand, manager.Parameters, "ProcessInstance", out totalRecordCount);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        reader = manager.ExecuteCommandTextWithPaging(sqlcommand, manager.Parameters, "ProcessInstance", out totalRecordCount);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
