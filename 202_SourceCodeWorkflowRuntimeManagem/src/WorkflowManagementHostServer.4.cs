@@ -198,8 +198,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    sr = dataLayer.ExecuteCommandTextWithPaging(sqlText, dataLayer.Parameters, "AdminRights", out totalRows);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        sr = dataLayer.ExecuteCommandTextWithPaging(sqlText, dataLayer.Parameters, "AdminRights", out totalRows);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -286,8 +292,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    sr = dataLayer.ExecuteCommandTextWithPaging(SQLText, dataLayer.Parameters, "Permissions", out totalRows);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        sr = dataLayer.ExecuteCommandTextWithPaging(SQLText, dataLayer.Parameters, "Permissions", out totalRows);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -402,8 +414,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    sr = dataLayer.ExecuteCommandTextWithPaging(sqlText, dataLayer.Parameters, "Permissions", out totalRows);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        sr = dataLayer.ExecuteCommandTextWithPaging(sqlText, dataLayer.Parameters, "Permissions", out totalRows);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -589,8 +607,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    sr = dataLayer.ExecuteCommandTextWithPaging(SQLText, dataLayer.Parameters, "Permissions", out totalRows);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        sr = dataLayer.ExecuteCommandTextWithPaging(SQLText, dataLayer.Parameters, "Permissions", out totalRows);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -722,8 +746,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    dataReader = dataLayer.ExecuteSQLCommand("[Server].[mGetActivityDataFields]", dataLayer.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        dataReader = dataLayer.ExecuteSQLCommand("[Server].[mGetActivityDataFields]", dataLayer.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -792,8 +822,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    sr = dataLayer.ExecuteSQLCommand("[Server].[mGetActivityXmlFields]", dataLayer.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        sr = dataLayer.ExecuteSQLCommand("[Server].[mGetActivityXmlFields]", dataLayer.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
