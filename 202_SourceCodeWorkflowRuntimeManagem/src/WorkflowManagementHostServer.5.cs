@@ -233,8 +233,14 @@ namespace SourceCode.Workflow.Runtime.Management
           // The stored procedure runs under the process identity. The logged-in user is
           // impersonated again straight after the reader is opened, before any rows are read.
           RevertToSelf();
-          reader = mgr.ExecuteSQLCommand("[Server].[mWorkListItemsGetFilter]", mgr.Parameters);
-          ImpersonateLoggedInUser();
+          try
+          {
+            reader = mgr.ExecuteSQLCommand("[Server].[mWorkListItemsGetFilter]", mgr.Parameters);
+          }
+          finally
+          {
+            ImpersonateLoggedInUser();
+          }
         }
         else
           reader = mgr.ExecuteSQLCommand("[Server].[mWorkListItemsGetFilter]", mgr.Parameters);
@@ -411,8 +417,14 @@ namespace SourceCode.Workflow.Runtime.Management
           if (_useIntegrated)
           {
             RevertToSelf();
-            reader = mgr.ExecuteSQLCommand("[Server].[mAdminUsersGet]", mgr.Parameters);
-            ImpersonateLoggedInUser();
+            try
+            {
+              reader = mgr.ExecuteSQLCommand("[Server].[mAdminUsersGet]", mgr.Parameters);
+            }
+            finally
+            {
+              ImpersonateLoggedInUser();
+            }
           }
           else
             reader = mgr.ExecuteSQLCommand("[Server].[mAdminUsersGet]", mgr.Parameters);
@@ -472,8 +484,14 @@ namespace SourceCode.Workflow.Runtime.Management
         if (_useIntegrated)
         {
           RevertToSelf();
-          reader = mgr.ExecuteSQLCommand("[Server].[mAdminUserGet]", mgr.Parameters);
-          ImpersonateLoggedInUser();
+          try
+          {
+            reader = mgr.ExecuteSQLCommand("[Server].[mAdminUserGet]", mgr.Parameters);
+          }
+          finally
+          {
+            ImpersonateLoggedInUser();
+          }
         }
         else
              reader = mgr.ExecuteSQLCommand("[Server].[mAdminUserGet]", mgr.Parameters);
@@ -898,8 +916,14 @@ namespace SourceCode.Workflow.Runtime.Management
         if (_useIntegrated)
         {
           RevertToSelf();
-          reader = mgr.ExecuteSQLCommand("[Server].[mProcPermissionsUserGet]", mgr.Parameters);
-          ImpersonateLoggedInUser();
+          try
+          {
+            reader = mgr.ExecuteSQLCommand("[Server].[mProcPermissionsUserGet]", mgr.Parameters);
+          }
+          finally
+          {
+            ImpersonateLoggedInUser();
+          }
         }
         else
              reader = mgr.ExecuteSQLCommand("[Server].[mProcPermissionsUserGet]", mgr.Parameters);
