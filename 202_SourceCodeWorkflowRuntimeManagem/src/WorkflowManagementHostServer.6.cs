@@ -70,8 +70,14 @@ namespace SourceCode.Workflow.Runtime.Management
                     // identity, not the impersonated caller. The caller is impersonated again
                     // right after the reader is opened.
                     RevertToSelf();
-                    reader = dataLayer.ExecuteSQLCommand("[Server].[mProcPermissionsUserGet]", dataLayer.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        reader = dataLayer.ExecuteSQLCommand("[Server].[mProcPermissionsUserGet]", dataLayer.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -211,8 +217,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    reader = dataLayer.ExecuteSQLCommand("[Server].[mUserPermissionsProcSetGet]", dataLayer.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        reader = dataLayer.ExecuteSQLCommand("[Server].[mUserPermissionsProcSetGet]", dataLayer.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -263,8 +275,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    reader = dataLayer.ExecuteSQLCommand("[Server].[mGroupPermissionsProcSetGet]", dataLayer.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        reader = dataLayer.ExecuteSQLCommand("[Server].[mGroupPermissionsProcSetGet]", dataLayer.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -315,8 +333,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    reader = dataLayer.ExecuteSQLCommand("[Server].[mProcPermissionsGroupGet]", dataLayer.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        reader = dataLayer.ExecuteSQLCommand("[Server].[mProcPermissionsGroupGet]", dataLayer.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -541,8 +565,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    reader = dataLayer.ExecuteSQLCommand("[Server].[mIPCErrorGet]", dataLayer.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        reader = dataLayer.ExecuteSQLCommand("[Server].[mIPCErrorGet]", dataLayer.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -598,8 +628,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    reader = dataLayer.ExecuteSQLCommand("[Server].[mIPCReturnErrorGet]", dataLayer.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        reader = dataLayer.ExecuteSQLCommand("[Server].[mIPCReturnErrorGet]", dataLayer.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -658,8 +694,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    result = wmDataLayer.ExecuteSQLCommand("[Server].[kRepairError]", wmDataLayer.Parameters, true);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        result = wmDataLayer.ExecuteSQLCommand("[Server].[kRepairError]", wmDataLayer.Parameters, true);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -778,10 +820,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 // The marshalled call runs under the service identity. The caller is impersonated
                 // again afterwards.
                 RevertToSelf();
-
-                _serverMarshaller.SingletonMarshal("K2Server", "RetryErrorSpecificVersion", args, _sessionID);
-
-                ImpersonateLoggedInUser();
+                try
+                {
+                    _serverMarshaller.SingletonMarshal("K2Server", "RetryErrorSpecificVersion", args, _sessionID);
+                }
+                finally
+                {
+                    ImpersonateLoggedInUser();
+                }
 
                 return true;
             }
