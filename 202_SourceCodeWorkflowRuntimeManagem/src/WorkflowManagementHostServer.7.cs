@@ -40,17 +40,22 @@ namespace SourceCode.Workflow.Runtime.Management
                     bool hasResults = false;
 
                     // RevertToSelf switches to the process identity so the procedure runs under
-                    // it. The caller's identity is restored right after the call. If the call
-                    // throws, ImpersonateLoggedInUser is skipped.
+                    // it. The caller's identity is restored right after the call, even if the
+                    // call throws.
                     if (_useIntegrated)
                     {
                         //Need to revert to the process identity so that we can impersonate the 
                         //underlying current thread identity.
                         RevertToSelf();
 
-                        hasResults = dataLayer.ExecuteSQLCommand("[Server].[mServerSettingsSave]", dataLayer.Parameters, true);
-
-                        ImpersonateLoggedInUser();
+                        try
+                        {
+                            hasResults = dataLayer.ExecuteSQLCommand("[Server].[mServerSettingsSave]", dataLayer.Parameters, true);
+                        }
+                        finally
+                        {
+                            ImpersonateLoggedInUser();
+                        }
                     }
                     else
                     {
@@ -94,10 +99,14 @@ namespace SourceCode.Workflow.Runtime.Management
                         //Need to revert to the process identity so that we can impersonate the 
                         //underlying current thread identity.
                         RevertToSelf();
-
-                        rs = dataLayer.ExecuteSQLCommand("[Server].[mGetDomains]", new ManagementParameters());
-
-                        ImpersonateLoggedInUser();
+                        try
+                        {
+                            rs = dataLayer.ExecuteSQLCommand("[Server].[mGetDomains]", new ManagementParameters());
+                        }
+                        finally
+                        {
+                            ImpersonateLoggedInUser();
+                        }
                     }
                     else
                     {
@@ -174,10 +183,14 @@ namespace SourceCode.Workflow.Runtime.Management
                         //Need to revert to the process identity so that we can impersonate the 
                         //underlying current thread identity.
                         RevertToSelf();
-
-                        rs = dataLayer.ExecuteSQLCommand("[Server].[mCodeGet]", dataLayer.Parameters);
-
-                        ImpersonateLoggedInUser();
+                        try
+                        {
+                            rs = dataLayer.ExecuteSQLCommand("[Server].[mCodeGet]", dataLayer.Parameters);
+                        }
+                        finally
+                        {
+                            ImpersonateLoggedInUser();
+                        }
                     }
                     else
                     {
@@ -186,10 +199,11 @@ namespace SourceCode.Workflow.Runtime.Management
 
                     while (rs.Read())
                     {
-                        codeItem.CodeName = "";
-                        codeItem.CodeText = "";
-                        codeItem.CodeType = 0;
-                        codeItem.ID = 0;
+                        codeItem.CodeName = rs["CodeName"].ToString();
+                        codeItem.CodeText = rs["Code"].ToString();
+                        codeItem.CodeType = Convert.ToInt32(rs["CodeType"]);
+                        codeItem.ID = Convert.ToInt32(rs["ID"]);
+                        codeItem.ProcID = Convert.ToInt32(rs["ProcID"]);
                     }
 
                     return codeItem;
@@ -229,10 +243,14 @@ namespace SourceCode.Workflow.Runtime.Management
                         //Need to revert to the process identity so that we can impersonate the 
                         //underlying current thread identity.
                         RevertToSelf();
-
-                        rs = dataLayer.ExecuteSQLCommand("[Server].[mCodeGet]", dataLayer.Parameters);
-
-                        ImpersonateLoggedInUser();
+                        try
+                        {
+                            rs = dataLayer.ExecuteSQLCommand("[Server].[mCodeGet]", dataLayer.Parameters);
+                        }
+                        finally
+                        {
+                            ImpersonateLoggedInUser();
+                        }
                     }
                     else
                     {
@@ -343,14 +361,13 @@ namespace SourceCode.Workflow.Runtime.Management
 
         public Server GetServerData()
         {
+            ValidateAdminRights();
             try
             {
-                ValidateAdminRights();
                 // In integrated mode the whole method runs under the process identity from this
-                // point. That includes reading the configuration file. The caller's identity is
-                // restored only after the database block finishes, and again inside it around each
-                // command. If an exception is thrown before that, the caller's identity is not
-                // restored by this method.
+                // point. That includes reading the configuration file. The finally block restores
+                // the caller's identity on every exit; the database block also restores it around
+                // each command.
                 if (_useIntegrated)
                 {
                     RevertToSelf();
@@ -435,10 +452,14 @@ namespace SourceCode.Workflow.Runtime.Management
                         if (_useIntegrated)
                         {
                             RevertToSelf();
-
-                            rs = dataLayer.ExecuteSQLCommand("[Server].[mServerSettingsGet]", dataLayer.Parameters);
-
-                            ImpersonateLoggedInUser();
+                            try
+                            {
+                                rs = dataLayer.ExecuteSQLCommand("[Server].[mServerSettingsGet]", dataLayer.Parameters);
+                            }
+                            finally
+                            {
+                                ImpersonateLoggedInUser();
+                            }
                         }
                         else
                         {
@@ -500,10 +521,14 @@ namespace SourceCode.Workflow.Runtime.Management
                         if (_useIntegrated)
                         {
                             RevertToSelf();
-
-                            rs = dataLayer.ExecuteSQLCommand("[Server].[kServer]", dataLayer.Parameters);
-
-                            ImpersonateLoggedInUser();
+                            try
+                            {
+                                rs = dataLayer.ExecuteSQLCommand("[Server].[kServer]", dataLayer.Parameters);
+                            }
+                            finally
+                            {
+                                ImpersonateLoggedInUser();
+                            }
                         }
                         else
                         {
@@ -538,16 +563,18 @@ namespace SourceCode.Workflow.Runtime.Management
                     }
                 }
 
-                if (_useIntegrated)
-                {
-                    ImpersonateLoggedInUser();
-                }
-
                 return server;
             }
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                if (_useIntegrated)
+                {
+                    ImpersonateLoggedInUser();
+                }
             }
         }
 
@@ -575,8 +602,14 @@ namespace SourceCode.Workflow.Runtime.Management
                     if (_useIntegrated)
                     {
                         RevertToSelf();
-                        dataLayer.ExecuteNonQuery("[Server].[mServerSettingsSave]", dataLayer.Parameters);
-                        ImpersonateLoggedInUser();
+                        try
+                        {
+                            dataLayer.ExecuteNonQuery("[Server].[mServerSettingsSave]", dataLayer.Parameters);
+                        }
+                        finally
+                        {
+                            ImpersonateLoggedInUser();
+                        }
                     }
                     else
                     {
@@ -589,8 +622,14 @@ namespace SourceCode.Workflow.Runtime.Management
                     // This call always runs under the process identity, whether or not integrated
                     // security is on.
                     RevertToSelf();
-                    _serverMarshaller.SingletonMarshal("K2Server", "ManagedUsersForWorklist", param, _sessionID);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        _serverMarshaller.SingletonMarshal("K2Server", "ManagedUsersForWorklist", param, _sessionID);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
 
                     //Load Server Config XML
                     XmlDocument xdoc = new XmlDocument();
@@ -665,17 +704,19 @@ namespace SourceCode.Workflow.Runtime.Management
                     xdoc.Save(Path.Combine(_configMgr.AssemblyExecutionPath, K2ConfigFile));
                     xdoc = null;
 
-                    if (_useIntegrated)
-                    {
-                        ImpersonateLoggedInUser();
-                    }
-
                     return true;
                 }
                 catch (Exception ex)
                 {
                     logMessage(GetType().ToString(), "SaveServerData [string[] names]", 15101, new string[] { ex.Message });
                     throw ex;
+                }
+                finally
+                {
+                    if (_useIntegrated)
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
             }
         }
@@ -761,10 +802,14 @@ namespace SourceCode.Workflow.Runtime.Management
                         //Need to revert to the process identity so that we can impersonate the 
                         //underlying current thread identity.
                         RevertToSelf();
-
-                        rs = dataLayer.ExecuteSQLCommand("[Server].[kActionsRightsGetAll]", dataLayer.Parameters);
-
-                        ImpersonateLoggedInUser();
+                        try
+                        {
+                            rs = dataLayer.ExecuteSQLCommand("[Server].[kActionsRightsGetAll]", dataLayer.Parameters);
+                        }
+                        finally
+                        {
+                            ImpersonateLoggedInUser();
+                        }
                     }
                     else
                     {
@@ -816,10 +861,14 @@ namespace SourceCode.Workflow.Runtime.Management
                         //Need to revert to the process identity so that we can impersonate the 
                         //underlying current thread identity.
                         RevertToSelf();
-
-                        rs = dataLayer.ExecuteSQLCommand("[Server].[mActionsRightsGetAll]", dataLayer.Parameters);
-
-                        ImpersonateLoggedInUser();
+                        try
+                        {
+                            rs = dataLayer.ExecuteSQLCommand("[Server].[mActionsRightsGetAll]", dataLayer.Parameters);
+                        }
+                        finally
+                        {
+                            ImpersonateLoggedInUser();
+                        }
                     }
                     else
                     {
@@ -870,10 +919,14 @@ namespace SourceCode.Workflow.Runtime.Management
                         //Need to revert to the process identity so that we can impersonate the 
                         //underlying current thread identity.
                         RevertToSelf();
-
-                        rs = dataLayer.ExecuteSQLCommand("[Server].[kActionsRightsGet]", dataLayer.Parameters);
-
-                        ImpersonateLoggedInUser();
+                        try
+                        {
+                            rs = dataLayer.ExecuteSQLCommand("[Server].[kActionsRightsGet]", dataLayer.Parameters);
+                        }
+                        finally
+                        {
+                            ImpersonateLoggedInUser();
+                        }
                     }
                     else
                     {
@@ -924,10 +977,14 @@ namespace SourceCode.Workflow.Runtime.Management
                         //Need to revert to the process identity so that we can impersonate the 
                         //underlying current thread identity.
                         RevertToSelf();
-
-                        rs = dataLayer.ExecuteSQLCommand("[Server].[kActionRightsAllowed]", dataLayer.Parameters);
-
-                        ImpersonateLoggedInUser();
+                        try
+                        {
+                            rs = dataLayer.ExecuteSQLCommand("[Server].[kActionRightsAllowed]", dataLayer.Parameters);
+                        }
+                        finally
+                        {
+                            ImpersonateLoggedInUser();
+                        }
                     }
                     else
                     {
@@ -976,10 +1033,14 @@ namespace SourceCode.Workflow.Runtime.Management
                         //Need to revert to the process identity so that we can impersonate the 
                         //underlying current thread identity.
                         RevertToSelf();
-
-                        rs = dataLayer.ExecuteSQLCommand("[Server].[kActionRightsDenied]", dataLayer.Parameters);
-
-                        ImpersonateLoggedInUser();
+                        try
+                        {
+                            rs = dataLayer.ExecuteSQLCommand("[Server].[kActionRightsDenied]", dataLayer.Parameters);
+                        }
+                        finally
+                        {
+                            ImpersonateLoggedInUser();
+                        }
                     }
                     else
                     {
