@@ -44,11 +44,17 @@ namespace SourceCode.Workflow.Runtime.Management
 
                 if (_useIntegrated)
                 {
-                    // The procedure runs as the process identity; an exception before
-                    // ImpersonateLoggedInUser leaves the thread reverted.
+                    // The procedure runs as the process identity; the caller is impersonated
+                    // again even if it throws.
                     RevertToSelf();
-                    result = dL.ExecuteSQLCommand("[Server].[kActionsRightsDelete]", dL.Parameters, true);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        result = dL.ExecuteSQLCommand("[Server].[kActionsRightsDelete]", dL.Parameters, true);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -91,8 +97,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    dR = dL.ExecuteSQLCommand("[Server].[mGetActionInstanceRights]", dL.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        dR = dL.ExecuteSQLCommand("[Server].[mGetActionInstanceRights]", dL.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -202,7 +214,7 @@ namespace SourceCode.Workflow.Runtime.Management
                                 // The lookup by action name and actioner name skips actions the
                                 // actioner already has, so each pair appears at most once across
                                 // direct and dependent rights.
-                                if (actInstRights[Action.Name, ActInstRight.Actioner.Name] == null)
+                                if (actInstRights[Action.Name, ActInstRight.Actioner.Name] == null && dependantActions[Action.Name, ActInstRight.Actioner.Name] == null)
                                 {
                                     // A right counts as dependent only when the original
                                     // destination already holds the same action through a group or
@@ -408,11 +420,17 @@ namespace SourceCode.Workflow.Runtime.Management
             {
                 object[] param = new object[] { procInstID, actInstDestID, actionerName, (int)actionerType };
 
-                // The marshal call runs under the process identity; if it throws,
-                // ImpersonateLoggedInUser is never reached and the thread stays reverted.
+                // The marshal call runs under the process identity; the caller is
+                // impersonated again even if it throws.
                 RevertToSelf();
-                _serverMarshaller.SingletonMarshal("K2Server", "NotifyInstanceRightsAdded", param, _sessionID);
-                ImpersonateLoggedInUser();
+                try
+                {
+                    _serverMarshaller.SingletonMarshal("K2Server", "NotifyInstanceRightsAdded", param, _sessionID);
+                }
+                finally
+                {
+                    ImpersonateLoggedInUser();
+                }
             }
             catch (Exception e)
             {
@@ -449,15 +467,20 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    // The slot removal and the notification share the reverted identity; an
-                    // exception between RevertToSelf and ImpersonateLoggedInUser leaves the thread
-                    // running as the process identity.
-                    if(removeSlot)
+                    // The slot removal and the notification share the reverted identity; the
+                    // caller is impersonated again even if either throws.
+                    try
                     {
-                        dL.ExecuteNonQuery("[Server].[kWorklistSlotRemove]", dL.Parameters);
+                        if(removeSlot)
+                        {
+                            dL.ExecuteNonQuery("[Server].[kWorklistSlotRemove]", dL.Parameters);
+                        }
+                        _serverMarshaller.SingletonMarshal("K2Server", "NotifyInstanceRightsRemoved", param, _sessionID);
                     }
-                    _serverMarshaller.SingletonMarshal("K2Server", "NotifyInstanceRightsRemoved", param, _sessionID);
-                    ImpersonateLoggedInUser();
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -553,8 +576,14 @@ namespace SourceCode.Workflow.Runtime.Management
                     if (_useIntegrated)
                     {
                         RevertToSelf();
-                        nRow = dL.ExecuteNonQuery("[Server].[kActionDeleteInstRights]", dL.Parameters);
-                        ImpersonateLoggedInUser();
+                        try
+                        {
+                            nRow = dL.ExecuteNonQuery("[Server].[kActionDeleteInstRights]", dL.Parameters);
+                        }
+                        finally
+                        {
+                            ImpersonateLoggedInUser();
+                        }
                     }
                     else
                     {
@@ -608,8 +637,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    nRow = dL.ExecuteNonQuery("[Server].[kActionDeleteAllInstRights]", dL.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        nRow = dL.ExecuteNonQuery("[Server].[kActionDeleteAllInstRights]", dL.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -656,14 +691,20 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    // The ArchiveTo table in the ServerLog schema marks logDB as a log database
-                    // that supports archiving; without it dR stays null and the call fails with
-                    // the invalid-archive message.
-                    if (Convert.ToInt32(dL.ExecuteSQLCommand("SELECT COUNT(1) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'ArchiveTo' and [TABLE_SCHEMA] = 'ServerLog';", logDB)) > 0)
+                    try
                     {
-                        dR = dL.ExecuteSQLCommand("[ServerLog].[mGetArchivedSets]", dL.Parameters, logDB);
+                        // The ArchiveTo table in the ServerLog schema marks logDB as a log database
+                        // that supports archiving; without it dR stays null and the call fails with
+                        // the invalid-archive message.
+                        if (Convert.ToInt32(dL.ExecuteSQLCommand("SELECT COUNT(1) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'ArchiveTo' and [TABLE_SCHEMA] = 'ServerLog';", logDB)) > 0)
+                        {
+                            dR = dL.ExecuteSQLCommand("[ServerLog].[mGetArchivedSets]", dL.Parameters, logDB);
+                        }
                     }
-                    ImpersonateLoggedInUser();
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else if (Convert.ToInt32(dL.ExecuteSQLCommand("SELECT COUNT(1) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'ArchiveTo' and [TABLE_SCHEMA] = 'ServerLog';", logDB)) > 0)
                 {
@@ -730,11 +771,17 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    if (Convert.ToInt32(dL.ExecuteSQLCommand("SELECT COUNT(1) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'ArchiveTo' and [TABLE_SCHEMA] = 'ServerLog';", logDB)) > 0)
+                    try
                     {
-                        dR = dL.ExecuteSQLCommand("[ServerLog].[mGetArchivedSet]", dL.Parameters, logDB);
+                        if (Convert.ToInt32(dL.ExecuteSQLCommand("SELECT COUNT(1) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'ArchiveTo' and [TABLE_SCHEMA] = 'ServerLog';", logDB)) > 0)
+                        {
+                            dR = dL.ExecuteSQLCommand("[ServerLog].[mGetArchivedSet]", dL.Parameters, logDB);
+                        }
                     }
-                    ImpersonateLoggedInUser();
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else if (Convert.ToInt32(dL.ExecuteSQLCommand("SELECT COUNT(1) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'ArchiveTo' and [TABLE_SCHEMA] = 'ServerLog';", logDB)) > 0)
                 {
@@ -800,15 +847,20 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    // The _archivefrom object marks archiveDB as an archive database that can be
-                    // restored from; without it the method returns null instead of an empty set.
-                    isValidUpgradedDB = Convert.ToInt32(dL.ExecuteSQLCommand("SELECT COUNT(1) FROM sysobjects where name = '_archivefrom'", archiveDB));
-                    if (isValidUpgradedDB > 0)
+                    try
                     {
-                        dR = dL.ExecuteSQLCommand("[mGetRestoreSets]", dL.Parameters, archiveDB);
+                        // The _archivefrom object marks archiveDB as an archive database that can be
+                        // restored from; without it the method returns null instead of an empty set.
+                        isValidUpgradedDB = Convert.ToInt32(dL.ExecuteSQLCommand("SELECT COUNT(1) FROM sysobjects where name = '_archivefrom'", archiveDB));
+                        if (isValidUpgradedDB > 0)
+                        {
+                            dR = dL.ExecuteSQLCommand("[mGetRestoreSets]", dL.Parameters, archiveDB);
+                        }
                     }
-
-                    ImpersonateLoggedInUser();
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -886,8 +938,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    dR = dL.ExecuteSQLCommand("[ServerLog].[mGetRestoreSet]", dL.Parameters, archiveDB, connectionString);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        dR = dL.ExecuteSQLCommand("[ServerLog].[mGetRestoreSet]", dL.Parameters, archiveDB, connectionString);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -959,8 +1017,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    dRsult = wfArchiveWorking.Archive(connectionString, logDatabase, archiveDatabase, fromDate, toDate);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        dRsult = wfArchiveWorking.Archive(connectionString, logDatabase, archiveDatabase, fromDate, toDate);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -1004,8 +1068,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    result = wfArchiveWorking.Restore(connectionString, logDatabase, archiveDatabase, archiveID);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        result = wfArchiveWorking.Restore(connectionString, logDatabase, archiveDatabase, archiveID);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -1057,21 +1127,26 @@ namespace SourceCode.Workflow.Runtime.Management
                     if (_useIntegrated)
                     {
                         RevertToSelf();
-
-                        conn.Reopen();
-                        // Only the integrated path sets the workflow timeout; the other path keeps
-                        // the command default.
-                        cmd.CommandTimeout = _workflowTimeout;
-                        System.Data.SqlClient.SqlDataReader dR = cmd.ExecuteReader();
-
-                        while (dR.Read())
+                        System.Data.SqlClient.SqlDataReader dR;
+                        try
                         {
-                            retList.Add((dR["Name"].ToString()));
+                            conn.Reopen();
+                            // Only the integrated path sets the workflow timeout; the other path keeps
+                            // the command default.
+                            cmd.CommandTimeout = _workflowTimeout;
+                            dR = cmd.ExecuteReader();
+
+                            while (dR.Read())
+                            {
+                                retList.Add((dR["Name"].ToString()));
+                            }
                         }
-                        // Impersonation is restored before the reader is disposed; if reading
-                        // throws, the thread stays reverted because the finally block only closes
-                        // the connection.
-                        ImpersonateLoggedInUser();
+                        finally
+                        {
+                            // Impersonation is restored before the reader is disposed, even if
+                            // reading throws.
+                            ImpersonateLoggedInUser();
+                        }
                         dR.Dispose();
                         dR = null;
                     }
@@ -1114,15 +1189,17 @@ namespace SourceCode.Workflow.Runtime.Management
                 // RevertToSelf is called here whether or not integrated security is on, unlike the
                 // other methods.
                 RevertToSelf();
-
-                // The connection string is set on a static member, so it is shared by every caller
-                // of AvailabilityZones.
-                AvailabilityZones._connectionString = _connectionString;
-                List<string> zones = AvailabilityZones.ZoneListAll();
-
-                ImpersonateLoggedInUser();
-
-                return zones;
+                try
+                {
+                    // The connection string is set on a static member, so it is shared by every caller
+                    // of AvailabilityZones.
+                    AvailabilityZones._connectionString = _connectionString;
+                    return AvailabilityZones.ZoneListAll();
+                }
+                finally
+                {
+                    ImpersonateLoggedInUser();
+                }
             }
             catch (Exception e)
             {
