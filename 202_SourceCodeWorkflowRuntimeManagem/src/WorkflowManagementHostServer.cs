@@ -203,10 +203,16 @@ namespace SourceCode.Workflow.Runtime.Management
                 {
                     // RevertToSelf and ImpersonateLoggedInUser bracket only the execute call, so
                     // rows are read after the caller's identity is restored. If the execute
-                    // throws, ImpersonateLoggedInUser is not reached here.
+                    // throws, ImpersonateLoggedInUser still runs before the exception leaves.
                     RevertToSelf();
-                    reader = wfMgmtDataLayer.ExecuteSQLCommand("[Server].[mStringTableGet]", wfMgmtDataLayer.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        reader = wfMgmtDataLayer.ExecuteSQLCommand("[Server].[mStringTableGet]", wfMgmtDataLayer.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -257,8 +263,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    reader = wfMgmtDataLayer.ExecuteSQLCommand("[Server].[mStringTablesGet]", new ManagementParameters());
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        reader = wfMgmtDataLayer.ExecuteSQLCommand("[Server].[mStringTablesGet]", new ManagementParameters());
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -663,8 +675,14 @@ namespace SourceCode.Workflow.Runtime.Management
                     // The same revert and re-impersonate pattern applies here: the execute runs
                     // under the service account, and the rows are read back under the caller.
                     RevertToSelf();
-                    reader = wfMgmtDataLayer.ExecuteSQLCommand("[Server].[mErrorLogGet]", wfMgmtDataLayer.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        reader = wfMgmtDataLayer.ExecuteSQLCommand("[Server].[mErrorLogGet]", wfMgmtDataLayer.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
 
                 }
                 else
@@ -759,8 +777,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    reader = wfMgmtDataLayer.ExecuteSQLCommand("[Server].[mErrorGet]", wfMgmtDataLayer.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        reader = wfMgmtDataLayer.ExecuteSQLCommand("[Server].[mErrorGet]", wfMgmtDataLayer.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
@@ -813,8 +837,14 @@ namespace SourceCode.Workflow.Runtime.Management
                 if (_useIntegrated)
                 {
                     RevertToSelf();
-                    reader = wfMgmtDataLayer.ExecuteSQLCommand("[Server].[mErrorGet]", wfMgmtDataLayer.Parameters);
-                    ImpersonateLoggedInUser();
+                    try
+                    {
+                        reader = wfMgmtDataLayer.ExecuteSQLCommand("[Server].[mErrorGet]", wfMgmtDataLayer.Parameters);
+                    }
+                    finally
+                    {
+                        ImpersonateLoggedInUser();
+                    }
                 }
                 else
                 {
