@@ -553,12 +553,18 @@ namespace SourceCode.Workflow.Runtime.Management
                     {
                         _securityManager.RevertSessionUserToSelf(_sessionID);
                     }
-                    // If the query throws here, ImpersonateSessionUser is not reached, and the
-                    // thread keeps the reverted identity while the exception is rethrown.
-                    dr = dl.ExecuteSQLCommand("[Server].[mWorkListItemsGetUsers]", dl.Parameters);
-                    if (!String.IsNullOrEmpty(_sessionID))
+                    // If the query throws here, the session user is still impersonated again
+                    // before the exception is rethrown.
+                    try
                     {
-                        _securityManager.ImpersonateSessionUser(_sessionID);
+                        dr = dl.ExecuteSQLCommand("[Server].[mWorkListItemsGetUsers]", dl.Parameters);
+                    }
+                    finally
+                    {
+                        if (!String.IsNullOrEmpty(_sessionID))
+                        {
+                            _securityManager.ImpersonateSessionUser(_sessionID);
+                        }
                     }
                 }
                 else
@@ -883,6 +889,7 @@ namespace SourceCode.Workflow.Runtime.Management
                     wt._id = id;
                     wt.Name = dr.GetString(1);
                     man_id.Add(id, wt);
+                    workTypes.Add(wt);
                 }
                 Destination de = new Destination();
                 de._id = dr.GetInt32(6);
