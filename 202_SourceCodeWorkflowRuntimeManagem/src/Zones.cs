@@ -45,8 +45,8 @@ namespace SourceCode.Workflow.Runtime.Management
         public DateTime CalculateUser(DateTime StartDateTime, TimeSpan DurationRequested, string username)
         {
             string zonename = AvailabilityZones.UserGetZone(username);
-            // A user with no zone gets default(DateTime), which is DateTime.MinValue, not the
-            // start plus the duration. The default zone name read below is not used.
+            // A user with no zone falls back to the default-zone calculation, or to the start plus
+            // the duration when there is no default zone.
             if (zonename != null)
             {
                 AvailabilityZone zone = AvailabilityZones.ZoneLoad(zonename);
@@ -54,8 +54,7 @@ namespace SourceCode.Workflow.Runtime.Management
             }
             else
             {
-                AvailabilityZones.ZoneGetDefault();
-                return default(DateTime);
+                return CalculateZone(StartDateTime, DurationRequested);
             }
         }
 
