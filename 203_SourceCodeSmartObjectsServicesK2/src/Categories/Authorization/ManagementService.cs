@@ -415,6 +415,11 @@ namespace SourceCode.SmartObjects.Services.K2Management.Categories.Authorization
 		[AccessMethod(BrokerType.Management, AuthorizationInfo.Everyone)]
 		public Permissions GetUserEffectiveRights(string Username, Guid ID)
 		{
+			if (!this.BrokerBase.UserName.Equals(Username, StringComparison.InvariantCultureIgnoreCase))
+			{
+				CheckUserAccess(ID);
+			}
+
 			AuthorizationClient authClient = GetBaseAPIServer<AuthorizationClient>();
 
 			Permissions PermissionsObj = new Permissions();
