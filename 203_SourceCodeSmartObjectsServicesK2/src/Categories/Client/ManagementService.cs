@@ -65,8 +65,9 @@ namespace SourceCode.SmartObjects.Services.K2Management.Categories.Client
 							case CategoryServer.dataType.Form:
 								formCategory.Count++;
 								break;
-							// Process instances and worklist items both add to the single
+							// Processes, process instances and worklist items all add to the single
 							// Workflows total; any other data type is ignored.
+							case CategoryServer.dataType.Process:
 							case CategoryServer.dataType.ProcessInstance:
 								workflowCategory.Count++;
 								break;
