@@ -82,8 +82,8 @@ ORDER BY [SmartObjectName], [UserName]";
                     .Select(smos => new
                     {
                         User = smos.Key,
-                        SmartObjects = smos.GroupBy(smo => smo.SMOName, a => new { Action = a.Action })
-                            .ToDictionary(smo => smo.Key, a => a.Select(f => f.Action).ToArray()),
+                        SmartObjects = smos.GroupBy(smo => smo.SMOName, a => new { Action = a.Action }, StringComparer.InvariantCultureIgnoreCase)
+                            .ToDictionary(smo => smo.Key, a => a.Select(f => f.Action).ToArray(), StringComparer.InvariantCultureIgnoreCase),
                     });
 
                 // Shared out variable for TryGetValue inside the lambda; it is only read right
