@@ -182,6 +182,7 @@ FROM [{_databaseSchema}].[{_objectPrefix}RecentListForUser]
             if (!string.IsNullOrWhiteSpace(recentItem.Type))
             {
                 queryStringBuilder.Append("AND (");
+                bool typeWritten = false;
                 // Type may hold several values separated by ';'. Each non-blank one becomes an OR
                 // term with its own parameter, named after its position. For example "a;;b" gives
                 // [Type] = @Type0 OR [Type] = @Type2.
@@ -191,15 +192,20 @@ FROM [{_databaseSchema}].[{_objectPrefix}RecentListForUser]
                     string type = types[index];
                     if (!string.IsNullOrWhiteSpace(type))
                     {
-                        // The OR is keyed on position rather than on the terms already written. If
-                        // the first entry is blank, as in ";a", the group starts with OR.
-                        if (index != 0)
+                        // The OR is keyed on the terms already written, so a blank first entry,
+                        // as in ";a", does not start the group with OR.
+                        if (typeWritten)
                         {
                             queryStringBuilder.AppendLine().Append("OR");
                         }
                         queryStringBuilder.AppendFormat($@"[Type] = @Type{index}");
                         command.Parameters.AddWithValue($@"Type{index}", type.Trim());
+                        typeWritten = true;
                     }
+                }
+                if (!typeWritten)
+                {
+                    queryStringBuilder.Append("1 = 1");
                 }
                 queryStringBuilder.Append(")");
             }
