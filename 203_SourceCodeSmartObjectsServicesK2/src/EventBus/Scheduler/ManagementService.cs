@@ -444,6 +444,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.EventBus.Scheduler
                         if (deleteSchedule)
                         {
                             eventBusAuthoringServer.DeleteCustomEventWithMappings(customEventId);
+                            customEventId = 0;
                         }
                         else
                         {
@@ -463,7 +464,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.EventBus.Scheduler
                 customEvent.ActionPolicyMappings.Add(
                     ProcessScheduleDefinition.CreatePolicyMapping(ProcessScheduleDefinition.DataFields));
 
-                // After a one-time recreate this still holds the deleted event's ID.
+                // After a one-time recreate this is 0, so a new event is created.
                 customEvent.ID = customEventId;
                 eventBusAuthoringServer.UpdateCustomEvent(customEvent);
 
