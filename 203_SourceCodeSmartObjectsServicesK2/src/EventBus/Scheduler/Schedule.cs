@@ -24,14 +24,13 @@ namespace SourceCode.SmartObjects.Services.K2Management.EventBus.Scheduler
 {
     /// <summary>
     /// A one-time run is stored as a yearly schedule limited to a single occurrence, and read back
-    /// from that yearly pattern.
+    /// from its range and that yearly pattern.
     /// </summary>
     public class RecurrencePatternOnce : Recurrence
     {
         /// <summary>
-        /// The year is not kept in the stored pattern, so the current year is assumed; a stored
-        /// month/day such as 2/29 throws when the current year is not a leap year. Seconds are
-        /// always zero.
+        /// The year is not kept in the stored pattern, so the date is taken from the stored
+        /// recurrence range and the time from the pattern. Seconds are always zero.
         /// </summary>
         internal static RecurrencePatternOnce Convert(Schedule value)
         {
@@ -41,7 +40,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.EventBus.Scheduler
             return new RecurrencePatternOnce()
             {
                 HasNoEnd = true,
-                StartDate = new DateTime(DateTime.Now.Year, value.RecurrencePatternYearly.EveryXMonth, value.RecurrencePatternYearly.DayX, value.RecurrencePatternYearly.StartTime.Hour, value.RecurrencePatternYearly.StartTime.Minute, 0)
+                StartDate = new DateTime(value.RecurrenceRange.StartDate.Year, value.RecurrenceRange.StartDate.Month, value.RecurrenceRange.StartDate.Day, value.RecurrencePatternYearly.StartTime.Hour, value.RecurrencePatternYearly.StartTime.Minute, 0)
             };
         }
 
