@@ -35,8 +35,8 @@ namespace SourceCode.SmartObjects.Services.K2Management.Forms
         }
 
         /// <summary>
-        /// Yields one item for each form that has exactly one matching recent entry; forms without
-        /// a match are skipped, and either input being null yields nothing.
+        /// Yields one item for each form that has a matching recent entry, using the first one;
+        /// forms without a match are skipped, and either input being null yields nothing.
         /// </summary>
         public static IEnumerable<SmartFormRecentItem> GetEnumerable(IEnumerable<FormInfo> formInfos, IEnumerable<RecentItem> recentItems)
         {
@@ -50,8 +50,8 @@ namespace SourceCode.SmartObjects.Services.K2Management.Forms
                 foreach (FormInfo loadedForm in formInfos)
                 {
                     // This match is case-sensitive, unlike the check in Convert, and
-                    // SingleOrDefault throws if two recent entries name the same form.
-                    RecentItem loadedInitiatorForm = recentItems.SingleOrDefault(recent => recent.Value.Equals(loadedForm.Name));
+                    // takes the first recent entry that names the form.
+                    RecentItem loadedInitiatorForm = recentItems.FirstOrDefault(recent => recent.Value.Equals(loadedForm.Name));
                     if (loadedInitiatorForm != null)
                     {
                         yield return SmartFormRecentItem.Convert(loadedForm, loadedInitiatorForm);
