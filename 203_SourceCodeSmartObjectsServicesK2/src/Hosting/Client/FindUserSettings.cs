@@ -37,9 +37,9 @@ namespace SourceCode.SmartObjects.Services.K2Management.Hosting.Client
         {
             FindUserSettings settings = new FindUserSettings();
             // The first entry starting with "size", ignoring case, wins. When no entry matches,
-            // FirstOrDefault returns null and the Split call throws.
+            // FirstOrDefault returns null and size stays null.
             string size = xml.XPathSelectElement(NodeXPath).Value.Split(';').DefaultIfEmpty(string.Empty)
-                .FirstOrDefault(x => x != null && x.StartsWith(SizeLabel, StringComparison.OrdinalIgnoreCase)).Split('=')
+                .FirstOrDefault(x => x != null && x.StartsWith(SizeLabel, StringComparison.OrdinalIgnoreCase))?.Split('=')
                 .DefaultIfEmpty(string.Empty).LastOrDefault();
 
             // Zero or an unparsable value means no limit. For example, "size=0" gives LimitSize
