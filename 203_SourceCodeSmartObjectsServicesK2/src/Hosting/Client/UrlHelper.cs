@@ -33,11 +33,13 @@ namespace SourceCode.SmartObjects.Services.K2Management.Hosting.Client
                 _setSslCertificates(request);
             }
 
-            // The response is not disposed here.
-            var response = request.GetResponse() as HttpWebResponse;
-            if (response == null || response.StatusCode != HttpStatusCode.OK)
+            // The response is disposed once its status has been read.
+            using (var response = request.GetResponse() as HttpWebResponse)
             {
-                throw new WebException(response != null ? $"{response.StatusCode} - {response.StatusDescription}" : Resources.ErrorNullHttpResponse);
+                if (response == null || response.StatusCode != HttpStatusCode.OK)
+                {
+                    throw new WebException(response != null ? $"{response.StatusCode} - {response.StatusDescription}" : Resources.ErrorNullHttpResponse);
+                }
             }
         }
     }
