@@ -668,9 +668,10 @@ namespace SourceCode.SmartObjects.Services.K2Management.Security.OAuth
             using (baseAPIServer.Connection)
             {
                 // The resource is found by ID to get its name, because replacement values are
-                // keyed by resource name and parameter name; an unknown ID makes resource null and
-                // the next line throws.
+                // keyed by resource name and parameter name; an unknown ID returns false.
                 var resource = baseAPIServer.GetOAuthResource(OAuthTokenReplacementValue.ResourceID);
+                if (resource == null)
+                    return false;
                 var oldOAuthTokenReplacementValue = baseAPIServer.GetOAuthTokenReplacementValue(resource.ResourceName,OAuthTokenReplacementValue.ParameterName);
 
                 return oldOAuthTokenReplacementValue != null && baseAPIServer.UpdateOAuthTokenReplacementValue(oldOAuthTokenReplacementValue, Security.OAuth.OAuthTokenReplacementValue.Convert(OAuthTokenReplacementValue));
