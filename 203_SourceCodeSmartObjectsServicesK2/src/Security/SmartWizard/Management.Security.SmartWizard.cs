@@ -29,8 +29,8 @@ namespace SourceCode.SmartObjects.Services.K2Management.Security.SmartWizard
             }
 
             // Fallback takes the part after the first backslash, e.g. "DOMAIN\jdoe" gives "jdoe";
-            // an FQN with no backslash throws IndexOutOfRangeException here.
-            if (string.IsNullOrEmpty(value.DisplayName)) value.DisplayName = value.FQN.Split('\\')[1];
+            // an FQN with no backslash is used as it is.
+            if (string.IsNullOrEmpty(value.DisplayName)) value.DisplayName = value.FQN.Contains("\\") ? value.FQN.Split('\\')[1] : value.FQN;
 
             return new ProcessWizardUser
             {
@@ -54,7 +54,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Security.SmartWizard
                 value.DisplayName = usercache.GetUserGroupDisplayName(value.FQN);
             }
 
-            if (string.IsNullOrEmpty(value.DisplayName)) value.DisplayName = value.FQN.Split('\\')[1];
+            if (string.IsNullOrEmpty(value.DisplayName)) value.DisplayName = value.FQN.Contains("\\") ? value.FQN.Split('\\')[1] : value.FQN;
 
             return new WebDesigner.Framework.Forms.ProcessWizardUser
             {
