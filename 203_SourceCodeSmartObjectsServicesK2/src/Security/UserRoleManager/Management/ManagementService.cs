@@ -212,7 +212,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Security.UserRoleManager
         /// <param name="Username">Name of user.</param>
         [AccessMethod(BrokerType.Management, AuthorizationInfo.WorkflowAdmin)]
         public bool IsUserMemberOfRole(string RoleName, string Username) {
-            return GetUserRole(RoleName).RoleItems.Any(x => string.Equals(x.Name, Username, StringComparison.OrdinalIgnoreCase));
+            return GetUserRole(RoleName)?.RoleItems.Any(x => string.Equals(x.Name, Username, StringComparison.OrdinalIgnoreCase)) ?? false;
         }
 
         /// <summary>
