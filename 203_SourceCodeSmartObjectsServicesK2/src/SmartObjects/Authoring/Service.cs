@@ -265,9 +265,8 @@ namespace SourceCode.SmartObjects.Services.K2Management.SmartObjects.Authoring
             {
                 foreach (var svcObj in filteredServiceObjects)
                 {
-                    // The outer Count is the number of folders, so this condition holds only when
-                    // the instance has no folders at all.
-                    if (!(allServiceInstanceFolders.Select(x => x.ServiceObjects.Select(y => y.Name.Equals(svcObj.Name, System.StringComparison.InvariantCultureIgnoreCase)).Count() > 0).Count() > 0))
+                    // Only service objects that no folder holds, matched by name, are returned here.
+                    if (!allServiceInstanceFolders.Any(x => x.ServiceObjects.Any(y => y.Name.Equals(svcObj.Name, System.StringComparison.InvariantCultureIgnoreCase))))
                     {
                         yield return Convert(svcObj, null);
                     }
