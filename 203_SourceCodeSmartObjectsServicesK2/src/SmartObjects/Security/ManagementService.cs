@@ -411,7 +411,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.SmartObjects.Security
                 PrimaryKeyValue[] PrimaryKeyValue = null;
                 try
                 {
-                    PrimaryKeyValue = JsonConvert.DeserializeObject<PrimaryKeyValue[]>(PrimaryKeyValuesJson);
+                    PrimaryKeyValue = PrimaryKeyValuesJson == null ? null : JsonConvert.DeserializeObject<PrimaryKeyValue[]>(PrimaryKeyValuesJson);
                 }
                 catch (Exception ex)
                 {
