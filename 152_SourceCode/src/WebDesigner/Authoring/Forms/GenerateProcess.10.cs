@@ -340,7 +340,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                             // The endactivity value is matched against an activity's name first
                             // and only then against its guid. If neither matches, EndActivity
                             // stays null and reading its level throws.
-                            EndActivity = xmlProcess.SelectSingleNode("/Process/Activities/Activity[@name='" + lineNodes[i].Attributes["endactivity"].Value + "']");
+                            EndActivity = xmlProcess.SelectSingleNode("/Process/Activities/Activity[@name=" + XPathLiteral(lineNodes[i].Attributes["endactivity"].Value) + "]");
                             if (EndActivity == null)
                             {
                                 EndActivity = xmlProcess.SelectSingleNode("/Process/Activities/Activity[@guid='" + lineNodes[i].Attributes["endactivity"].Value + "']");

@@ -354,7 +354,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
             XmlNode activityNode = xmlProcess.SelectSingleNode(processActivityXPath);
             if (activityNode == null)
             {
-                processActivityXPath = "Process/Activities/Activity[@name='" + activityId + "']";
+                processActivityXPath = "Process/Activities/Activity[@name=" + XPathLiteral(activityId) + "]";
                 activityNode = xmlProcess.SelectSingleNode(processActivityXPath);
             }
 

@@ -540,7 +540,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                     // Only activities that are the end of some line are listed. Lines may refer to
                     // an activity by name or by guid, so name is tried first and guid second; an
                     // activity with no incoming line, such as a start activity, is left out.
-                    lineNode = xmlProcess.SelectSingleNode("Process/Lines/Line[@endactivity='" + actions[n].Attributes["name"].Value + "']");
+                    lineNode = xmlProcess.SelectSingleNode("Process/Lines/Line[@endactivity=" + XPathLiteral(actions[n].Attributes["name"].Value) + "]");
                     //if no lines for activities try again with the guid
                     if (lineNode == null && actions[n].Attributes["guid"] != null)
                         lineNode = xmlProcess.SelectSingleNode("Process/Lines/Line[@endactivity='" + actions[n].Attributes["guid"].Value + "']");

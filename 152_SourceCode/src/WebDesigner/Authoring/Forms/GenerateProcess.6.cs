@@ -186,9 +186,9 @@ namespace SourceCode.WebDesigner.Authoring.Forms
 			result.LoadXml(newProcess.XmlFields["WorkflowMetadata"].Value);
 			// ResultCompare is updated only if the metadata already holds that node for this
 			// activity name. AddMergeRuleDataFields creates it.
-			if (result.SelectSingleNode("ReferenceFields/Activity[@name='" + newActivity.Name + "']/ResultCompare") != null)
+			if (result.SelectSingleNode("ReferenceFields/Activity[@name=" + XPathLiteral(newActivity.Name) + "]/ResultCompare") != null)
 			{
-				result.SelectSingleNode("ReferenceFields/Activity[@name='" + newActivity.Name + "']/ResultCompare").InnerText = outcomeResultMatch;
+				result.SelectSingleNode("ReferenceFields/Activity[@name=" + XPathLiteral(newActivity.Name) + "]/ResultCompare").InnerText = outcomeResultMatch;
 				newProcess.XmlFields["WorkflowMetadata"].Value = result.OuterXml;
 			}
 
@@ -209,7 +209,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
 			System.Xml.XmlNode prevNode = null;
 			// The incoming line is looked up first by activity name and then by guid, so either
 			// form of endactivity reference is accepted.
-			prevNode = xmlProcess.SelectSingleNode("Process/Lines/Line[@endactivity='" + activity.Attributes["name"].Value + "']");
+			prevNode = xmlProcess.SelectSingleNode("Process/Lines/Line[@endactivity=" + XPathLiteral(activity.Attributes["name"].Value) + "]");
 			if (prevNode == null && activity.Attributes["guid"] != null)
 			{
 				prevNode = xmlProcess.SelectSingleNode("Process/Lines/Line[@endactivity='" + activity.Attributes["guid"].Value + "']");
@@ -298,7 +298,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
 			XmlDocument result = new XmlDocument();
 			result.LoadXml(newProcess.XmlFields["WorkflowMetadata"].Value);
 			// This lookup matches on the displayname attribute against the activity Name.
-			XmlNode activityNodeMetaData = result.SelectSingleNode("ReferenceFields/Activity[@displayname='" + newActivity.Name + "']");
+			XmlNode activityNodeMetaData = result.SelectSingleNode("ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]");
 			if (activityNodeMetaData != null)
 			{
 				// The ResultRecorder and ResultCompare nodes are added only when absent, so
@@ -316,6 +316,15 @@ namespace SourceCode.WebDesigner.Authoring.Forms
 				newProcess.XmlFields["WorkflowMetadata"].Value = result.OuterXml;
 			}
 			#endregion
+		}
+
+		private static string XPathLiteral(string value)
+		{
+			if (!value.Contains("'"))
+				return "'" + value + "'";
+			if (!value.Contains("\""))
+				return "\"" + value + "\"";
+			return "concat('" + value.Replace("'", "',\"'\",'") + "')";
 		}
 		private void CreateActivityDataFields(string Field, Activity newActivity, string Value)
 		{

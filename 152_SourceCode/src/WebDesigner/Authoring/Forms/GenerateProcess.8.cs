@@ -78,7 +78,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                         Destination dest5 = new Destination();
                         // The empty last argument leaves this part with no namespace-agnostic
                         // path. Only the group-without-Value part below supplies one.
-                        XmlFieldPart xfp5 = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/Destination[(not(@type) or @type='user') and not(Value)]", "");
+                        XmlFieldPart xfp5 = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/Destination[(not(@type) or @type='user') and not(Value)]", "");
                         // IsList must be set on both the part and the K2Field so the field is
                         // treated as a list of names rather than a single value.
                         xfp5.IsList = true;
@@ -104,7 +104,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                     else
                     {
                         Destination dest6 = new Destination();
-                        XmlFieldPart xfp6 = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/Destination[(not(@type) or @type='user') and (Value)]/Value", "");
+                        XmlFieldPart xfp6 = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/Destination[(not(@type) or @type='user') and (Value)]/Value", "");
                         xfp6.IsList = true;
                         K2Field k2f6 = new K2Field(xfp6);
                         k2f6.IsList = true;
@@ -132,7 +132,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                         // Unlike the other frontend parts, this one also passes a second path
                         // written with local-name() tests. That path matches Destinations and
                         // Destination elements whatever their namespace.
-                        XmlFieldPart xfp3 = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/Destination[(@type='group') and ((not(@resolver)) or @resolver='K2') and not(Value)]", "/*[local-name()='Destinations']/*[local-name()='Destination'][(@type='group') and ((not(@resolver)) or @resolver='K2') and not(Value)]");
+                        XmlFieldPart xfp3 = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/Destination[(@type='group') and ((not(@resolver)) or @resolver='K2') and not(Value)]", "/*[local-name()='Destinations']/*[local-name()='Destination'][(@type='group') and ((not(@resolver)) or @resolver='K2') and not(Value)]");
                         xfp3.IsList = true;
                         K2Field k2f3 = new K2Field(xfp3);
                         k2f3.IsList = true;
@@ -153,7 +153,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                     else
                     {
                         Destination dest4 = new Destination();
-                        XmlFieldPart xfp4 = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/Destination[(@type='group') and ((not(@resolver)) or @resolver='K2') and (Value)]/Value", "");
+                        XmlFieldPart xfp4 = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/Destination[(@type='group') and ((not(@resolver)) or @resolver='K2') and (Value)]/Value", "");
                         xfp4.IsList = true;
                         K2Field k2f4 = new K2Field(xfp4);
                         k2f4.IsList = true;
@@ -175,7 +175,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                     else
                     {
                         Destination dest1 = new Destination();
-                        XmlFieldPart xfp1 = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/Destination[(@type='role') and not(Value)]", "");
+                        XmlFieldPart xfp1 = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/Destination[(@type='role') and not(Value)]", "");
                         xfp1.IsList = true;
                         K2Field k2f1 = new K2Field(xfp1);
                         k2f1.IsList = true;
@@ -196,7 +196,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
                     else
                     {
                         Destination dest2 = new Destination();
-                        XmlFieldPart xfp2 = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname='" + newActivity.Name + "']/Destinations/Destination[(@type='role') and (Value)]/Value", "");
+                        XmlFieldPart xfp2 = new XmlFieldPart("Process", "WorkflowMetadata", "/ReferenceFields/Activity[@displayname=" + XPathLiteral(newActivity.Name) + "]/Destinations/Destination[(@type='role') and (Value)]/Value", "");
                         xfp2.IsList = true;
                         K2Field k2f2 = new K2Field(xfp2);
                         k2f2.IsList = true;
