@@ -249,22 +249,14 @@ namespace SourceCode.DeploymentTasks.Deployment.FormsGenerationClientEvent
                 if (retValue)
                 {
                     //### STEP 2: Copy the default documents of the web server into the new virtual directory.
-                    string[] defDocs;
-
                     DirectoryEntry w3svc = new DirectoryEntry("IIS://localhost/w3svc");
                     // Reads the server-wide default document list, a comma-separated string, so
                     // the new directory can be given the same entries.
                     Object objDefDoc = w3svc.Invoke("Get", new object[] { "DefaultDoc" });
-                    defDocs = objDefDoc.ToString().Split(',');
 
                     DirectoryEntry dirTo = new DirectoryEntry("IIS://" + sIP + "/W3SVC/" + iSiteID.ToString() + "/Root/" + sWebVirtualName);
 
-                    foreach (String defDoc in defDocs)
-                    {
-                        // Put is called once per document, and each call replaces the previous
-                        // value. Only the last name in the list remains set.
-                        dirTo.Invoke("Put", new object[] { "DefaultDoc", defDoc });
-                    }
+                    dirTo.Invoke("Put", new object[] { "DefaultDoc", objDefDoc.ToString() });
                 }
             }
             catch
@@ -440,7 +432,7 @@ namespace SourceCode.DeploymentTasks.Deployment.FormsGenerationClientEvent
                             //only substring if not localhost
                             if (sPort.Split(':').Length > 2)
                             {
-                                sPort = sPort.Substring(sPort.IndexOf(':'), 4);
+                                sPort = ":" + sPort.Split(':')[1] + ":";
                             }
                         }
                         catch
