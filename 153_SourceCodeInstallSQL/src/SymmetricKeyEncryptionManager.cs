@@ -104,6 +104,7 @@ namespace SourceCode.Install.SQL
 			// could not be read under the new thumbprint.
 			encryption.DecryptData(sqlTxn);
 			encryption.SetEncryptionInfo(sqlTxn, thumbPrint);
+			encryption.GetEncryptionInfo(sqlTxn);
 			encryption.EncryptData(sqlTxn);
 		}
 	}

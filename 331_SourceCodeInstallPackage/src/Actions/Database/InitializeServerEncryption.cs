@@ -296,6 +296,7 @@ namespace SourceCode.Install.Package.Actions.Database
             encryption.DecryptData(sqlTxn);  //Perform the actual conversion
 
             encryption.SetEncryptionInfo(sqlTxn, thumbPrint);    //Generates the master key, encrypt it with the certificate and store it.
+            encryption.GetEncryptionInfo(sqlTxn);    //This will load the single key into memory
             encryption.EncryptData(sqlTxn);   //Perform the actual conversion
         }
 
