@@ -250,8 +250,7 @@ public class K2SqlShared
     }
 
     /// <summary>
-    /// A null result gives 0. A DBNull result is not null and is passed to Convert.ToInt32, which
-    /// returns 0 for it as well.
+    /// A null result gives 0. A DBNull result gives 0 as well.
     /// </summary>
     internal static int ExecuteScalar(SqlCommand cd)
     {
