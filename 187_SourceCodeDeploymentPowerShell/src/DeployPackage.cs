@@ -191,7 +191,7 @@ namespace SourceCode.Deployment.PowerShell
 			try
 			{
 				// Create the log file before doing anything else, we want to log everything to file if it's possible.
-				CreateLogFile(FileName);
+				CreateLogFile(GetUnresolvedProviderPathFromPSPath(FileName));
 
 				_logger = new Logger(
 					(type, message) => LogMessage(type, message), 
@@ -355,7 +355,6 @@ namespace SourceCode.Deployment.PowerShell
 		{
 			try
 			{
-				SetProgressState(ProgressRecordType.Completed);
 				_session.CancelCompare();
 				_session.CancelDeploy();
 				_session.CancelValidate();
@@ -551,6 +550,7 @@ namespace SourceCode.Deployment.PowerShell
 			// file is missing, the command only warns and deploys with the default resolution.
 			if (string.IsNullOrEmpty(configFile))
 				configFile = Path.ChangeExtension(sourceFile, ".xml");
+			configFile = GetUnresolvedProviderPathFromPSPath(configFile);
 
 			if (!File.Exists(configFile))
 			{
@@ -784,7 +784,7 @@ namespace SourceCode.Deployment.PowerShell
 
 			// Loading the package starts the upload. PackageUploadProgress then reports progress
 			// from 0 to 100.
-			session.Load(File.Open(FileName, FileMode.Open, FileAccess.Read, FileShare.Read));
+			session.Load(File.Open(GetUnresolvedProviderPathFromPSPath(FileName), FileMode.Open, FileAccess.Read, FileShare.Read));
 
 			return session;
 		}
@@ -907,7 +907,7 @@ namespace SourceCode.Deployment.PowerShell
 						}
 						else if (remainingItems.Value == ResolveAction.Deploy)
 						{
-							DeployPacakgeLogic.ResolveResultUseSource(result, result.Target, _session);
+							DeployPacakgeLogic.ResolveResultUseSource(result, result.Source, _session);
 						}
 					}
 				}
