@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 
@@ -12,9 +11,17 @@ namespace SourceCode.Deployment.PowerShell
         public string FieldType { get; set; }
         public override string Source { get { return base.Source; } set { base.Source = value; } }
         /// <summary>
-        /// Without a FieldType the base Data dictionary is used.
+        /// The base Data dictionary is always used; a FieldType is added to it.
         /// </summary>
-        public override IDictionary Data => !string.IsNullOrEmpty(FieldType) ? new Dictionary<string, string> { { "FieldType", FieldType } } : base.Data;
+        public override IDictionary Data
+        {
+            get
+            {
+                var data = base.Data;
+                if (!string.IsNullOrEmpty(FieldType)) data["FieldType"] = FieldType;
+                return data;
+            }
+        }
         /// <summary>
         /// Message is null when FieldType is null or empty, unlike the base Exception message.
         /// </summary>
