@@ -174,7 +174,7 @@ namespace SourceCode.Deployment.PowerShell
 
                 using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
                 {
-                    using (FileStream uploadStream = new FileStream(this.InputFile, FileMode.Open, FileAccess.Read))
+                    using (FileStream uploadStream = new FileStream(GetUnresolvedProviderPathFromPSPath(this.InputFile), FileMode.Open, FileAccess.Read))
                     {
                         SourceCode.Hosting.Server.Interfaces.FQName fqName = new SourceCode.Hosting.Server.Interfaces.FQName("K2", identity.Name);
 
@@ -244,7 +244,7 @@ namespace SourceCode.Deployment.PowerShell
 
                             // The file is written only after every element is built; an exception
                             // earlier leaves any existing output file untouched.
-                            xml.Save(_outputFile);
+                            xml.Save(GetUnresolvedProviderPathFromPSPath(_outputFile));
 
                             _progress.PercentComplete = 100;
                             _progress.StatusDescription = Resources.ProgressCompleted;
