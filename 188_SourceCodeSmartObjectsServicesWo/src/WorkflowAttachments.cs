@@ -281,6 +281,10 @@ namespace SourceCode.SmartObjects.Services.Workflow
 
             if (procInstID == null || procInstID.ToString().Equals("scnull"))
                 throw new Exception(string.Format(Resources.exEmptyValue, PropertyNames.ProcInstId));
+            if (id != null && id.ToString().Equals("scnull"))
+                id = null;
+            if (createdDate != null && createdDate.ToString().Equals("scnull"))
+                createdDate = null;
 
             // IncludeFile is cast to string, so a non-string value throws; only "true", ignoring
             // case, turns on file content.
