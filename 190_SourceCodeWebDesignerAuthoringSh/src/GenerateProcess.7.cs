@@ -76,9 +76,8 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
 						smartObjectPart.SmartObjectGuid = new Guid("BEC8254E-2EF9-4AFC-95EF-977EC3964419");
 						smartObjectPart.MethodName = new K2Field(new ValueTypePart("GetUsersInGroupsWithLabels"));
 						XElement groupsXML = new XElement("Groups",new XElement("Group",new XAttribute("Name",destinationNode.SelectSingleNode("Value").InnerText)));
-						// The GroupName input starts with an empty value and is only declared
-						// here. The group name itself is held in groupsXML.
-						Input inGroupName = new Input("GroupName", new K2Field(new ValueTypePart()));
+						// The GroupName input carries the group name, wrapped in groupsXML.
+						Input inGroupName = new Input("GroupName", new K2Field(new ValueTypePart(groupsXML.ToString())));
 						inGroupName.Type = "Text";
 						inGroupName.IsRequired = true;
 						smartObjectPart.Properties.Inputs["GroupName"] = inGroupName;
