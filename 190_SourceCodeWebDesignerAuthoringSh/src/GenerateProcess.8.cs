@@ -192,7 +192,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                             // can be a field or expression rather than only a literal.
                             newRule.EscalateDateTime = _dynamicEvents.GetValue(On.SelectSingleNode("Date").InnerXml, newProcess, newActivity, SmartObjectServer.Clone<K2Field>(), _ContextType, false, _CurrentEnvironment);
                         }
-                        if (escal.Attributes["andafter"] != null)
+                        if (On != null && escal.Attributes["andafter"] != null)
                         {
                             if (escal.Attributes["andafter"].Value.ToLower() == "true")
                             {
