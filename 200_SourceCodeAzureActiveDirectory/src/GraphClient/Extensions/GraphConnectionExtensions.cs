@@ -221,12 +221,13 @@ namespace SourceCode.Azure.ActiveDirectory.GraphClient.Extensions
             catch (AggregateException ex)
             {
                 // if ther is no user behind this username it will throw this error message
-                if( ex.InnerException != null && ex.InnerException.GetType() == typeof(ServiceException) )
+                if( ex.InnerException is ServiceException )
                 {
-                    // Only a ServiceException inside the AggregateException is rethrown; any other
-                    // inner exception is swallowed and null is returned.
+                    // A ServiceException inside the AggregateException is rethrown on its own; any
+                    // other error is rethrown as it is.
                     throw (ServiceException)ex.InnerException;
                 }
+                throw;
             }
 
             return ret;

@@ -50,9 +50,8 @@ namespace SourceCode.Azure.ActiveDirectory.GraphClient.Extensions
             }
             catch (AggregateException ex)
             {
-                // An AggregateException without a ServiceException inside is swallowed, leaving
-                // Manager unchanged.
-                if( ex.InnerException != null && ex.InnerException.GetType() == typeof(ServiceException) )
+                // An AggregateException without a ServiceException inside is rethrown.
+                if( ex.InnerException is ServiceException )
                 {
                     var thisEx = (ServiceException)ex.InnerException;
                     if( thisEx.StatusCode == HttpStatusCode.NotFound )
@@ -63,6 +62,10 @@ namespace SourceCode.Azure.ActiveDirectory.GraphClient.Extensions
                     {
                         throw thisEx;
                     }
+                }
+                else
+                {
+                    throw;
                 }
             }
         }
