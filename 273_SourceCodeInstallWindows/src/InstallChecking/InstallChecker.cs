@@ -791,7 +791,7 @@ namespace SourceCode.Install.Windows.InstallChecking
 			Runspace runspace = RunspaceFactory.CreateRunspace(RunspaceConfiguration.Create());
 			runspace.Open();
 			RunspaceInvoke invoker = new RunspaceInvoke(runspace);
-			invoker.Invoke("Set-ExecutionPolicy Unrestricted");
+			invoker.Invoke("Set-ExecutionPolicy Unrestricted -Scope Process");
 			Pipeline pipeline = runspace.CreatePipeline();
 			pipeline.Commands.Add("get-hotfix"); //Get updates
 
