@@ -86,5 +86,20 @@ namespace SourceCode.Install.Tests
                 Assert.False(File.Exists(Path.Combine(scratch.Folder, "none.config")));
             }
         }
+
+        [Fact]
+        public void AbsolutePathsMatchInDefaultNamespacedFiles()
+        {
+            using (var scratch = new Scratch())
+            {
+                var file = scratch.File("web.config", "<configuration xmlns=\"urn:test\"><system.web><compilation debug=\"true\" /></system.web></configuration>");
+
+                new ConfigFunctions().UpdateConfig(file, "/configuration/system.web/compilation", "debug", "false", "", "", XmlNodeActions.ChangeAttributeValue, false);
+
+                var ns = new XmlNamespaceManager(new NameTable());
+                ns.AddNamespace("t", "urn:test");
+                Assert.Equal("false", Load(file).SelectSingleNode("//t:compilation/@debug", ns).Value);
+            }
+        }
     }
 }

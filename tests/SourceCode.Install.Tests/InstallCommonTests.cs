@@ -82,5 +82,33 @@ namespace SourceCode.Install.Tests
             Assert.Equal("p@ss word", Encryption.SaltedDecrypt(secret, "machine-a"));
             Assert.NotEqual("p@ss word", Encryption.SaltedDecrypt(secret, "machine-b"));
         }
+
+        [Fact]
+        public void ASettingValueKeepsItsEqualsSigns()
+        {
+            Assert.Equal("cHc9PQ==", EnvironmentSettings.GetEnvironmentSetting("Password=cHc9PQ==").Password);
+        }
+
+        [Fact]
+        public void AConfigEntryOfAMissingFileIsEmpty()
+        {
+            using (var scratch = new Scratch())
+            {
+                var file = Path.Combine(scratch.Folder, "missing.config");
+
+                Assert.Equal(string.Empty, new ConfigFunctions().GetConfigEntry(file, "/configuration/appSettings/add[@key='Port']", "value", "", "", new[] { "0" }, false));
+            }
+        }
+
+        [Fact]
+        public void LanguageVariablesComeFromTheConfigFile()
+        {
+            using (var scratch = new Scratch())
+            {
+                var file = scratch.File("Language.config", "<LANGUAGES><LANG name=\"English\" LCID=\"1033\"><VARIABLES><add key=\"BTN_OK\" value=\"OK\" /></VARIABLES></LANG></LANGUAGES>");
+
+                Assert.Equal("OK", new Language(file, 1033).GetVariable("BTN_OK"));
+            }
+        }
     }
 }
