@@ -155,6 +155,14 @@ namespace SourceCode.Runtime.Services.Workflow.Tests
 		}
 
 		[Fact]
+		public void FloatDataFields_KeepDoublePrecision()
+		{
+			var process = Shred(Compose(Model.Create("Expenses")), Load(Field("Rate", "Float", "0.1")));
+
+			Assert.Equal(0.1, process.GetMember<Property>("Rate").Value.GetValueTypeFromReference<double>());
+		}
+
+		[Fact]
 		public void AssemblyReferences_LinkTheLatestStoredVersionOfEachCopiedAssembly()
 		{
 			var model = Model.Create("Expenses");
