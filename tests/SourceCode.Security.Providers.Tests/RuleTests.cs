@@ -54,6 +54,22 @@ namespace SourceCode.Security.Providers.Tests
         }
 
         [Fact]
+        public void DirectoryUserManager_KeysAnLdapPathByAttributeName()
+        {
+            var parts = new ADUM.K2UserManager2().LoadLDAPPath("LDAP://dc1/CN=Users,DC=corp,DC=com");
+            Assert.Equal(("Users", "corp"), (parts["CN"], parts["DC"]));
+        }
+
+        [Fact]
+        public void DirectoryUserManager_TakesThePrincipalNameDomainFromTheSuffixOnly()
+        {
+            var manager = new ADUM.K2UserManager2();
+            manager.DomainHolder.Add(new ADUM.Domain("LDAP://DC=sales,DC=com", "SALES"));
+            manager.DomainHolder.Add(new ADUM.Domain("LDAP://DC=corp,DC=com", "CORP"));
+            Assert.Equal("CORP\\salesbob", manager.FormatItemName("salesbob@corp.com"));
+        }
+
+        [Fact]
         public void AzureNames_DownLevelNamesBecomePrincipalNames_AndKeysMustFitAUrl()
         {
             Assert.Equal("jdoe@CONTOSO", AzureCommon.ParseUpn("CONTOSO\\jdoe"));
