@@ -1,7 +1,12 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using SourceCode.SmartObjects.Services.K2Management;
+using SourceCode.SmartObjects.Services.K2Management.Hosting.Client;
 using Xunit;
 
 namespace SourceCode.SmartObjects.Services.Management.Tests
@@ -38,6 +43,42 @@ namespace SourceCode.SmartObjects.Services.Management.Tests
 
             Assert.True(Describes(host, "GetInstallType"));
             Assert.False(Describes(host, "NewGuid"));
+        }
+
+        [Fact]
+        public void FindUserSettings_AFilterWithoutASizeEntry_ReadsAsNoLimit()
+        {
+            var xml = XDocument.Parse("<serviceinstance><serviceconfig><settings><key name=\"FindUsersDefaultFilter\">mode=all</key></settings></serviceconfig></serviceinstance>");
+
+            Assert.False(FindUserSettings.Create(xml).LimitSize);
+        }
+
+        [Fact]
+        public void UrlHelper_ChecksTheSameEndpointTwice_OnASingleConnection()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            var uri = new Uri($"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/");
+            port.Stop();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(uri.ToString());
+                listener.Start();
+                Task.Run(() =>
+                {
+                    while (listener.IsListening)
+                    {
+                        var context = listener.GetContext();
+                        context.Response.OutputStream.Write(new byte[] { 79, 75 }, 0, 2);
+                        context.Response.Close();
+                    }
+                });
+                ServicePointManager.FindServicePoint(uri).ConnectionLimit = 1;
+                var helper = new UrlHelper(null);
+
+                // The second check waits for the connection the first one holds until its response is closed.
+                Assert.True(Task.Run(() => { helper.VerifyEndpoint(uri); helper.VerifyEndpoint(uri); }).Wait(10000));
+            }
         }
     }
 }

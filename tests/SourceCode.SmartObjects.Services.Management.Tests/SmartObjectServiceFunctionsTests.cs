@@ -1,5 +1,9 @@
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using System.Xml.XPath;
 using SourceCode.SmartObjects.Services.SmartObjectServiceFunctions;
 using Xunit;
 
@@ -22,6 +26,24 @@ namespace SourceCode.SmartObjects.Services.Management.Tests
 
             Assert.Null(rows);
             Assert.Contains("refused", host.Messages);
+        }
+
+        [Fact]
+        public void TheBreadcrumbPathOfAServiceObjectThreeIncludedFoldersDeepFindsItsFolder()
+        {
+            const string Included = "<metadata><service><key name='IncludeForSmartWizardBreadCrumbControl'>true</key></service></metadata>";
+            XElement serviceFolders = XElement.Parse("<servicefolder><folders><folder name='A'>" + Included + "<folders><folder name='B'>" + Included +
+                "<folders><folder name='C'>" + Included + "<objects><object name='Leave' /></objects></folder></folders></folder></folders></folder></folders></servicefolder>");
+            var functions = new SmartObjectServiceFunctions.Execution.SmartObjectServiceFunctions("");
+            var table = new DataTable();
+            foreach (string column in new[] { "ParentCategory", "ParentCategoryFullPath", "SmartObjectGuid", "SmartObjectName", "SmartObjectDisplayName", "SmartObjectDescription", "SmartObjectValue" })
+                table.Columns.Add(column, column == "SmartObjectGuid" ? typeof(System.Guid) : typeof(string));
+            functions.GetType().GetField("_dt", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(functions, table);
+            functions.GetType().GetField("_addedCategories", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(functions, new List<string>());
+
+            string path = functions.getXPathToRoot(serviceFolders.Descendants("object").Single());
+
+            Assert.Equal("C", (string)serviceFolders.XPathSelectElement(path).Attribute("name"));
         }
     }
 }
