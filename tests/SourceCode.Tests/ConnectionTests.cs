@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using SourceCode.Net.Dns;
 using SourceCode.Net.Mail;
 using Xunit;
 
@@ -29,6 +30,19 @@ namespace SourceCode.Tests
 
             var none = Assert.Throws<InvalidOperationException>(() => new SmtpConnection().CreateClient());
             Assert.StartsWith("Cannot connect because there is no connection string", none.Message);
+        }
+
+        [Fact]
+        public void AZeroWeightServerIsNotPickedBesideWeightedOnes()
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                var response = new DnsResponse();
+                response.Add(new DnsRecord(DnsRecordTypes.Server, new ServerRecord { Name = "spare", Priority = 1, Weight = 0 }));
+                response.Add(new DnsRecord(DnsRecordTypes.Server, new ServerRecord { Name = "main", Priority = 1, Weight = 10 }));
+
+                Assert.Equal("main", response.PickServer(false).Value.Name);
+            }
         }
     }
 }
