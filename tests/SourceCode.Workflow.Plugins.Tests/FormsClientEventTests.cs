@@ -115,5 +115,30 @@ namespace SourceCode.Workflow.Plugins.Tests
                 mappings.Write());
             Assert.Equal(string.Empty, item.LoadRule.Action.Mappings.Write());
         }
+
+        [Fact]
+        public void AClonedFormPartHasItsOwnParameters()
+        {
+            FormPart form = Form("Review");
+            form.FormParameters.Add("Ref", new K2Field(new ValueTypePart("LR-1")));
+
+            FormPart copy = form.Clone<FormPart>();
+            copy.FormParameters.Add("Days", new K2Field(new ValueTypePart("3")));
+
+            Assert.Equal(new[] { "Ref" }, form.FormParameters.Keys.Cast<string>());
+            Assert.Equal("LR-1", copy.FormParameters["Ref"].DesignTimeValue);
+            Assert.NotSame(form.FormParameters["Ref"], copy.FormParameters["Ref"]);
+        }
+
+        [Fact]
+        public void AMappingWithoutATargetCanBeCloned()
+        {
+            var mapping = new WorkflowMapping { Source = new K2Field(new ValueTypePart("Approved")) };
+
+            WorkflowMapping copy = mapping.Clone<WorkflowMapping>();
+
+            Assert.Equal("Approved", copy.Source.DesignTimeValue);
+            Assert.Null(copy.Target);
+        }
     }
 }
