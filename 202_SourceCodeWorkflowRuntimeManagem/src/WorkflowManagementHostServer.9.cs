@@ -55,15 +55,20 @@ namespace SourceCode.Workflow.Runtime.Management
                     ValidateAdminRights();
 
                     // The data access below runs under the service identity, so it reverts from
-                    // the caller first. The caller's identity is restored once the work is done.
+                    // the caller first. The finally block restores the caller's identity, also on errors.
                     this.RevertToSelf();
-                    // The zone store keeps its connection string in a static field, so every entry
-                    // point sets it again before use.
-                    AvailabilityZones._connectionString = _connectionString;
+                    try
+                    {
+                        // The zone store keeps its connection string in a static field, so every entry
+                        // point sets it again before use.
+                        AvailabilityZones._connectionString = _connectionString;
 
-                    AvailabilityZones.ZoneCreateNew(zone);
-
-                    this.ImpersonateLoggedInUser();
+                        AvailabilityZones.ZoneCreateNew(zone);
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -79,13 +84,18 @@ namespace SourceCode.Workflow.Runtime.Management
                     ValidateAdminRights();
 
                     this.RevertToSelf();
-                    AvailabilityZones._connectionString = _connectionString;
+                    try
+                    {
+                        AvailabilityZones._connectionString = _connectionString;
 
-                    AvailabilityZone zone = AvailabilityZones.ZoneLoad(zoneName);
+                        AvailabilityZone zone = AvailabilityZones.ZoneLoad(zoneName);
 
-                    this.ImpersonateLoggedInUser();
-
-                    return zone;
+                        return zone;
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -101,11 +111,16 @@ namespace SourceCode.Workflow.Runtime.Management
                     ValidateAdminRights();
 
                     this.RevertToSelf();
-                    AvailabilityZones._connectionString = _connectionString;
+                    try
+                    {
+                        AvailabilityZones._connectionString = _connectionString;
 
-                    AvailabilityZones.ZoneSave(zone);
-
-                    this.ImpersonateLoggedInUser();
+                        AvailabilityZones.ZoneSave(zone);
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -121,11 +136,16 @@ namespace SourceCode.Workflow.Runtime.Management
                     ValidateAdminRights();
 
                     this.RevertToSelf();
-                    AvailabilityZones._connectionString = _connectionString;
+                    try
+                    {
+                        AvailabilityZones._connectionString = _connectionString;
 
-                    AvailabilityZones.ZoneSave(originalZoneName, zone);
-
-                    this.ImpersonateLoggedInUser();
+                        AvailabilityZones.ZoneSave(originalZoneName, zone);
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -143,11 +163,16 @@ namespace SourceCode.Workflow.Runtime.Management
                     bool boolZoneExists = false;
 
                     this.RevertToSelf();
-                    AvailabilityZones._connectionString = _connectionString;
+                    try
+                    {
+                        AvailabilityZones._connectionString = _connectionString;
 
-                    boolZoneExists = AvailabilityZones.ZoneExists(zoneName);
-
-                    this.ImpersonateLoggedInUser();
+                        boolZoneExists = AvailabilityZones.ZoneExists(zoneName);
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
 
                     return boolZoneExists;
                 }
@@ -165,11 +190,16 @@ namespace SourceCode.Workflow.Runtime.Management
                     ValidateAdminRights();
 
                     this.RevertToSelf();
-                    AvailabilityZones._connectionString = _connectionString;
+                    try
+                    {
+                        AvailabilityZones._connectionString = _connectionString;
 
-                    AvailabilityZones.ZoneDelete(zoneName);
-
-                    this.ImpersonateLoggedInUser();
+                        AvailabilityZones.ZoneDelete(zoneName);
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -185,11 +215,16 @@ namespace SourceCode.Workflow.Runtime.Management
                     ValidateAdminRights();
 
                     this.RevertToSelf();
-                    AvailabilityZones._connectionString = _connectionString;
+                    try
+                    {
+                        AvailabilityZones._connectionString = _connectionString;
 
-                    AvailabilityZones.ZoneSetDefault(zoneName);
-
-                    this.ImpersonateLoggedInUser();
+                        AvailabilityZones.ZoneSetDefault(zoneName);
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -204,13 +239,18 @@ namespace SourceCode.Workflow.Runtime.Management
                     ValidateAdminExportRights("ZoneGetDefault");
 
                     this.RevertToSelf();
-                    AvailabilityZones._connectionString = _connectionString;
+                    try
+                    {
+                        AvailabilityZones._connectionString = _connectionString;
 
-                    string strDefaultZone = AvailabilityZones.ZoneGetDefault();
+                        string strDefaultZone = AvailabilityZones.ZoneGetDefault();
 
-                    this.ImpersonateLoggedInUser();
-
-                    return strDefaultZone;
+                        return strDefaultZone;
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -228,12 +268,17 @@ namespace SourceCode.Workflow.Runtime.Management
                     List<string> usersList = new List<string>();
 
                     this.RevertToSelf();
-                    AvailabilityZones._connectionString = _connectionString;
-                    // An unknown zone name returns an empty list instead of querying its users.
-                    if (AvailabilityZones.ZoneExists(zoneName))
-                    { usersList = AvailabilityZones.ZoneListUsers(zoneName); }
-
-                    this.ImpersonateLoggedInUser();
+                    try
+                    {
+                        AvailabilityZones._connectionString = _connectionString;
+                        // An unknown zone name returns an empty list instead of querying its users.
+                        if (AvailabilityZones.ZoneExists(zoneName))
+                        { usersList = AvailabilityZones.ZoneListUsers(zoneName); }
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
 
                     return usersList;
                 }
@@ -251,10 +296,16 @@ namespace SourceCode.Workflow.Runtime.Management
                     ValidateAdminRights();
 
                     this.RevertToSelf();
-                    DateTime requesteddate = Zones.Calculate(StartDateTime, DurationRequested);
-                    this.ImpersonateLoggedInUser();
+                    try
+                    {
+                        DateTime requesteddate = Zones.Calculate(StartDateTime, DurationRequested);
 
-                    return requesteddate;
+                        return requesteddate;
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -270,11 +321,17 @@ namespace SourceCode.Workflow.Runtime.Management
                     ValidateAdminRights();
 
                     this.RevertToSelf();
-                    AvailabilityZones._connectionString = _connectionString;
-                    DateTime requesteddate = Zones.Calculate(zonename, StartDateTime, DurationRequested);
-                    this.ImpersonateLoggedInUser();
+                    try
+                    {
+                        AvailabilityZones._connectionString = _connectionString;
+                        DateTime requesteddate = Zones.Calculate(zonename, StartDateTime, DurationRequested);
 
-                    return requesteddate;
+                        return requesteddate;
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -294,11 +351,16 @@ namespace SourceCode.Workflow.Runtime.Management
                     ValidateAdminRights();
 
                     this.RevertToSelf();
-                    AvailabilityZones._connectionString = _connectionString;
+                    try
+                    {
+                        AvailabilityZones._connectionString = _connectionString;
 
-                    AvailabilityZones.UserSetZone(username, zonename);
-
-                    this.ImpersonateLoggedInUser();
+                        AvailabilityZones.UserSetZone(username, zonename);
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -316,11 +378,16 @@ namespace SourceCode.Workflow.Runtime.Management
                     String zoneName = String.Empty;
 
                     this.RevertToSelf();
-                    AvailabilityZones._connectionString = _connectionString;
+                    try
+                    {
+                        AvailabilityZones._connectionString = _connectionString;
 
-                    zoneName = AvailabilityZones.UserGetZone(username);
-
-                    this.ImpersonateLoggedInUser();
+                        zoneName = AvailabilityZones.UserGetZone(username);
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
 
                     return zoneName;
                 }
@@ -338,11 +405,16 @@ namespace SourceCode.Workflow.Runtime.Management
                     ValidateAdminRights();
 
                     this.RevertToSelf();
-                    AvailabilityZones._connectionString = _connectionString;
+                    try
+                    {
+                        AvailabilityZones._connectionString = _connectionString;
 
-                    AvailabilityZones.UserDeleteZone(username);
-
-                    this.ImpersonateLoggedInUser();
+                        AvailabilityZones.UserDeleteZone(username);
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -358,10 +430,16 @@ namespace SourceCode.Workflow.Runtime.Management
                     ValidateAdminRights();
 
                     this.RevertToSelf();
-                    DateTime requesteddate = Zones.Calculate(StartDateTime, DurationRequested, username);
-                    this.ImpersonateLoggedInUser();
+                    try
+                    {
+                        DateTime requesteddate = Zones.Calculate(StartDateTime, DurationRequested, username);
 
-                    return requesteddate;
+                        return requesteddate;
+                    }
+                    finally
+                    {
+                        this.ImpersonateLoggedInUser();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -545,15 +623,21 @@ namespace SourceCode.Workflow.Runtime.Management
 		        {
 
 			        this.RevertToSelf();
-			        if (String.IsNullOrEmpty(messageSource))
+			        try
 			        {
-				        _logger.LogMessage(messageSource + " [" + methodName + "]", messageCode, messageParameters);
+				        if (String.IsNullOrEmpty(messageSource))
+				        {
+					        _logger.LogMessage(messageSource + " [" + methodName + "]", messageCode, messageParameters);
+				        }
+				        else
+				        {
+					        _logger.LogMessage("SourceCode.Workflow.Runtime.Management [" + methodName + "]", messageCode, messageParameters);
+				        }
 			        }
-			        else
+			        finally
 			        {
-				        _logger.LogMessage("SourceCode.Workflow.Runtime.Management [" + methodName + "]", messageCode, messageParameters);
+				        this.ImpersonateLoggedInUser();
 			        }
-			        this.ImpersonateLoggedInUser();
 		        }
 	        }
 
@@ -564,8 +648,14 @@ namespace SourceCode.Workflow.Runtime.Management
 	        {
 		        // This requires _logger to have been set by Init.
 		        this.RevertToSelf();
-		        _logger.LogErrorMessage(ex.GetType().ToString(), ex.Source, ex.Message);
-		        this.ImpersonateLoggedInUser();
+		        try
+		        {
+			        _logger.LogErrorMessage(ex.GetType().ToString(), ex.Source, ex.Message);
+		        }
+		        finally
+		        {
+			        this.ImpersonateLoggedInUser();
+		        }
 	        }
 
 	        /// <summary>
@@ -986,8 +1076,8 @@ namespace SourceCode.Workflow.Runtime.Management
 		        UserRoleManagerServer server = GetUserRoleManagerServer(session.IsPassThroughActive);
 		        try
 		        {
-			        // The identity is switched only with integrated security. The inner finally
-			        // switches it back under the same condition.
+			        // The identity is switched only with integrated security. The outer finally
+			        // switches it back under the same condition, also when reading properties fails.
 			        if (_useIntegrated)
 			        {
 				        this.RevertToSelf();
@@ -1025,16 +1115,13 @@ namespace SourceCode.Workflow.Runtime.Management
 			        {
 				        throw ex;
 			        }
-			        finally
-			        {
-				        if (_useIntegrated)
-				        {
-					        this.ImpersonateLoggedInUser();
-				        }
-			        }
 		        }
 		        finally
 		        {
+			        if (_useIntegrated)
+			        {
+				        this.ImpersonateLoggedInUser();
+			        }
 			        // The role manager connection is closed and disposed whether the lookup
 			        // succeeds or fails.
 			        if (server != null)
@@ -1217,8 +1304,14 @@ namespace SourceCode.Workflow.Runtime.Management
 			        string strLabel = string.Empty;
 			        // The default label is read under the service identity.
 			        this.RevertToSelf();
-			        strLabel = _securityManager.GetDefaultSecurityLabel();
-			        this.ImpersonateLoggedInUser();
+			        try
+			        {
+				        strLabel = _securityManager.GetDefaultSecurityLabel();
+			        }
+			        finally
+			        {
+				        this.ImpersonateLoggedInUser();
+			        }
 			        return strLabel;
 		        }
 	        }
