@@ -108,6 +108,7 @@ namespace SourceCode.Deployment.PowerShell
 				_session = CreateSession();
 
 				//create the logic that actually creates and packages the solution
+				_fileName = GetUnresolvedProviderPathFromPSPath(_fileName);
 				var packager = new PackageManager(this, _session, _manager, _excludeDependencies, _fileName, _description);
 
 				if (_logValidationMessages)
@@ -134,7 +135,7 @@ namespace SourceCode.Deployment.PowerShell
 					WriteObject(validationMessage);
 				};
 
-				var pkgOptions = packager.CreatePackageItemOptions(_inputFileName);
+				var pkgOptions = packager.CreatePackageItemOptions(GetUnresolvedProviderPathFromPSPath(_inputFileName));
 
 				// The package file is saved only when every item was packaged; the session is
 				// closed either way.
