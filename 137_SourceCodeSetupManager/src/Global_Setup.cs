@@ -652,15 +652,12 @@ namespace SourceCode.SetupManager
             string[] aProduct = sProductVersion.Split('.');
             string[] aVersion = sVersionRequired.Split('.');
 
-            for (int i = 0; i < aProduct.Length; i++)
+            for (int i = 0; i < aProduct.Length && i < aVersion.Length; i++)
             {
-                if (aVersion.Length > i && aProduct.Length > i && Convert.ToInt32(aProduct[i]) > Convert.ToInt32(aVersion[i]))
+                int p = Convert.ToInt32(aProduct[i]), v = Convert.ToInt32(aVersion[i]);
+                if (p != v)
                 {
-                    return true;
-                }
-                if (aVersion.Length > i && Convert.ToInt32(aProduct[i]) < Convert.ToInt32(aVersion[i]))
-                {
-                    return false;
+                    return p > v;
                 }
             }
 
