@@ -619,20 +619,20 @@ namespace SourceCode.EventBus.Scheduler.Authoring
 				{
 					// A DayX past the end of the month falls on its last day, for example DayX = 31
 					// in April gives the 30th.
-					date = replaceDateDay(date, Math.Min(_recurrencePatternMonthly.DayX, DateTime.DaysInMonth(date.Year, date.Month)));
+					date = replaceDateDayClamped(date, _recurrencePatternMonthly.DayX);
 
 					while (date < DateTime.Now || date < GetDateTime(_recurrenceRange.StartDate, _recurrencePatternMonthly.StartTime))
 					{
 						// A first run moves one month at a time, whatever EveryXMonth says, so it
 						// finds the nearest month on or after the start.
 						date = date.AddMonths(1);
-						date = replaceDateDay(date, Math.Min(_recurrencePatternMonthly.DayX, DateTime.DaysInMonth(date.Year, date.Month)));
+						date = replaceDateDayClamped(date, _recurrencePatternMonthly.DayX);
 					}
 				}
 				else
 				{
 					date = date.AddMonths(_recurrencePatternMonthly.EveryXMonth);
-					date = replaceDateDay(date, Math.Min(_recurrencePatternMonthly.DayX, DateTime.DaysInMonth(date.Year, date.Month)));
+					date = replaceDateDayClamped(date, _recurrencePatternMonthly.DayX);
 
 					// With EveryXMonth = 0 the loop is skipped, and the date may be left in the
 					// past.
@@ -1060,6 +1060,14 @@ namespace SourceCode.EventBus.Scheduler.Authoring
 		{
 			// The time of day is kept. The day must be valid for the month, or DateTime throws.
 			return new DateTime(date.Year, date.Month, day, date.Hour, date.Minute, date.Second);
+		}
+
+		/// <summary>
+		/// Change only day in date; a day past the end of the month gives its last day.
+		/// </summary>
+		private DateTime replaceDateDayClamped(DateTime date, int day)
+		{
+			return replaceDateDay(date, Math.Min(day, DateTime.DaysInMonth(date.Year, date.Month)));
 		}
 
 		/// <summary>
