@@ -183,13 +183,14 @@ public partial class Profile_UserPreference : System.Web.UI.Page
                         switch (prefKey)
                         {
                             case "pin":
+                            case "partLayout":
                                 if (pref.Attributes["value"] != null && pref.Attributes["value"].Value.ToLower() != "null")
                                 {
-                                    tblUserPreference.Attributes.Add("pin", pref.Attributes["value"].Value);
+                                    tblUserPreference.Attributes.Add(prefKey, pref.Attributes["value"].Value);
                                 }
                                 else
                                 {
-                                    tblUserPreference.Attributes.Add("pin", "true");
+                                    tblUserPreference.Attributes.Add(prefKey, "true");
                                 }
                                 break;
                             case "menuWidth":
@@ -210,16 +211,6 @@ public partial class Profile_UserPreference : System.Web.UI.Page
                                 else
                                 {
                                     tblUserPreference.Attributes.Add("Layout", "Columns");
-                                }
-                                break;
-                            case "partLayout":
-                                if (pref.Attributes["value"] != null && pref.Attributes["value"].Value.ToLower() != "null")
-                                {
-                                    tblUserPreference.Attributes.Add("partLayout", pref.Attributes["value"].Value);
-                                }
-                                else
-                                {
-                                    tblUserPreference.Attributes.Add("partLayout", "true");
                                 }
                                 break;
                             case "defaultApp":
