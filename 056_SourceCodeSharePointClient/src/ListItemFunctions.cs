@@ -427,8 +427,7 @@ namespace SourceCode.SharePoint.Client
             // deleted first when overwriting.
             if (overwrite)
             {
-                Microsoft.SharePoint.Client.File existing = this.Context.ClientContext.Web.GetFileByServerRelativeUrl(
-                    UrlFunctions.GetFormattedRelativeUrl(this.List.RootFolder.ServerRelativeUrl, true, true) + "Attachments/" + listItemId + "/" + fileName);
+                Microsoft.SharePoint.Client.File existing = this.Context.ClientContext.Web.GetFileByServerRelativeUrl(AttachmentPath(listItemId, fileName));
                 this.Context.ClientContext.Load(existing, f => f.Exists);
                 this.Context.ClientContext.ExecuteQuery();
                 if (existing.Exists)
@@ -459,16 +458,18 @@ namespace SourceCode.SharePoint.Client
         /// <param name="fileName">Attachment file name.</param>
         public void DeleteAttachment(int listItemId, string fileName)
         {
-            // The file path is <root>/Attachments/<id>/<fileName>, and it relies on the list root
-            // folder URL having been loaded already.
-            string rootUrl = UrlFunctions.GetFormattedRelativeUrl(this.List.RootFolder.ServerRelativeUrl, true, true);
-            string relativeUrl = "Attachments" + "/" + (listItemId).ToString();
-
-            string filePath = rootUrl + relativeUrl + @"/" + fileName;
+            string filePath = AttachmentPath(listItemId, fileName);
 
             this.Context.ClientContext.Web.GetFileByServerRelativeUrl(filePath).DeleteObject();
             this.Context.ClientContext.ExecuteQuery();
 
+        }
+
+        private string AttachmentPath(int listItemId, string fileName)
+        {
+            // The file path is <root>/Attachments/<id>/<fileName>, and it relies on the list root
+            // folder URL having been loaded already.
+            return UrlFunctions.GetFormattedRelativeUrl(this.List.RootFolder.ServerRelativeUrl, true, true) + "Attachments/" + listItemId + "/" + fileName;
         }
 
         /// <summary>
