@@ -429,10 +429,11 @@ namespace SourceCode.DeploymentTasks.Deployment.FormsGenerationClientEvent
                         try
                         {
                             sPort = site.Properties["ServerBindings"][0].ToString();
+                            string[] parts = sPort.Split(':');
                             //only substring if not localhost
-                            if (sPort.Split(':').Length > 2)
+                            if (parts.Length > 2)
                             {
-                                sPort = ":" + sPort.Split(':')[1] + ":";
+                                sPort = ":" + parts[1] + ":";
                             }
                         }
                         catch
