@@ -1437,7 +1437,7 @@ namespace SourceCode.Workflow.Runtime.Worklist
 					// therefore never causes a leading comma.
 					if (!string.IsNullOrEmpty(group))
 					{
-						if ((i > 0) && ((*groupnames).Length > 0))
+						if ((*groupnames).Length > 0)
 						{
 							(*groupnames).Append(',');
 						}
