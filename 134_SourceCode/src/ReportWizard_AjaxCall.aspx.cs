@@ -918,9 +918,10 @@ public partial class ReportDesigner_ReportWizard_AjaxCall : System.Web.UI.Page
                         // wizard always contains hidden category and this is not required -> lets not include it
                         if (!(string.Equals(name, "hidden", StringComparison.OrdinalIgnoreCase)))
                         {
-                            returnValue += "<category name=\"" + System.Security.SecurityElement.Escape(name) + "\" id=\"" + System.Security.SecurityElement.Escape(name) + "\">";
+                            string xmlName = System.Security.SecurityElement.Escape(name);
+                            returnValue += "<category name=\"" + xmlName + "\" id=\"" + xmlName + "\">";
                             returnValue += "<metadata>";
-                            returnValue += "<display><displayname>" + System.Security.SecurityElement.Escape(name) + "</displayname></display>";
+                            returnValue += "<display><displayname>" + xmlName + "</displayname></display>";
                             returnValue += "</metadata>";
                             returnValue += buildChildCategories(items, _st, i);
                             returnValue += "<objects>";
