@@ -388,13 +388,6 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans
                         k2List = GetListFieldsREST(listId) as K2List;
                     }));
 
-                    // A null result here makes RefreshListFields call ToList on it, so it ends in
-                    // an exception rather than an empty list.
-                    if (k2List == null)
-                    {
-                        return null;
-                    }
-                    
                     var contentTypeFields = new List<IK2Field>();
 
                     dynamic planData = _clientExecutionPlanContext.PlanData;
@@ -497,57 +490,50 @@ namespace SourceCode.SmartObjects.Services.SharePoint.Operations.SPList.Plans
 
                 private IK2List GetListFieldsREST(Guid listId)
                 {
-                    try
-                    {
-                        var queryStringBuilder = new StringBuilder();
+                    var queryStringBuilder = new StringBuilder();
 
-                        var restQueryFunctions =
-                            new ODataOperations(_clientExecutionPlanContext.Context.ServiceTimeOut,
-                                _clientExecutionPlanContext.Context.SiteUrl);
+                    var restQueryFunctions =
+                        new ODataOperations(_clientExecutionPlanContext.Context.ServiceTimeOut,
+                            _clientExecutionPlanContext.Context.SiteUrl);
 
-                        // Query String
-                        queryStringBuilder.Append(restQueryFunctions.PrepareListBaseQuery(
-                            _clientExecutionPlanContext.Context.SiteUrl, listId));
-                        // Select uses the Normal parameter style but expand uses ODataV3, so the
-                        // two options are built differently. Any navigation path added to select
-                        // that needs data also has to appear in expand.
-                        queryStringBuilder.Append(restQueryFunctions.AddSelectQueryOption(
-                            new[] {
-                                "ContentTypesEnabled",
-                                "EnableVersioning",
-                                "BaseType",
-                                "BaseTemplate",
-                                "Fields",
-                                "RootFolder",
-                                "RootFolder/ContentTypeOrder",
-                                "ContentTypes",
-                                "ContentTypes/Id",
-                                "ContentTypes/Name",
-                                "ContentTypes/Hidden",
-                                "ContentTypes/Fields"
-                            },
-                            QueryStringParameterType.Normal));
-                        queryStringBuilder.Append(restQueryFunctions.AddExpandQueryOption(
-                            new[] {
-                                "Fields",
-                                "RootFolder/ContentTypeOrder",
-                                "ContentTypes",
-                                "ContentTypes/Fields"
-                            },
-                            QueryStringParameterType.ODataV3));
+                    // Query String
+                    queryStringBuilder.Append(restQueryFunctions.PrepareListBaseQuery(
+                        _clientExecutionPlanContext.Context.SiteUrl, listId));
+                    // Select uses the Normal parameter style but expand uses ODataV3, so the
+                    // two options are built differently. Any navigation path added to select
+                    // that needs data also has to appear in expand.
+                    queryStringBuilder.Append(restQueryFunctions.AddSelectQueryOption(
+                        new[] {
+                            "ContentTypesEnabled",
+                            "EnableVersioning",
+                            "BaseType",
+                            "BaseTemplate",
+                            "Fields",
+                            "RootFolder",
+                            "RootFolder/ContentTypeOrder",
+                            "ContentTypes",
+                            "ContentTypes/Id",
+                            "ContentTypes/Name",
+                            "ContentTypes/Hidden",
+                            "ContentTypes/Fields"
+                        },
+                        QueryStringParameterType.Normal));
+                    queryStringBuilder.Append(restQueryFunctions.AddExpandQueryOption(
+                        new[] {
+                            "Fields",
+                            "RootFolder/ContentTypeOrder",
+                            "ContentTypes",
+                            "ContentTypes/Fields"
+                        },
+                        QueryStringParameterType.ODataV3));
 
-                        string queryString = queryStringBuilder.ToString();
+                    string queryString = queryStringBuilder.ToString();
 
-                        const HTTPMethodType queryType = HTTPMethodType.GET;
-                        string response = restQueryFunctions.ExecuteRESTSingleResultQueryWithoutParsing(queryString,
-                            queryType, _clientExecutionPlanContext.Context.OAuthToken);
+                    const HTTPMethodType queryType = HTTPMethodType.GET;
+                    string response = restQueryFunctions.ExecuteRESTSingleResultQueryWithoutParsing(queryString,
+                        queryType, _clientExecutionPlanContext.Context.OAuthToken);
 
-                        return K2List.CreateNew(response);
-                    }
-                    catch (System.Net.WebException)
-                    {
-                        throw;
-                    }
+                    return K2List.CreateNew(response);
 
                     #endregion
                 }
