@@ -694,18 +694,10 @@ namespace SourceCode.Security.Providers.LdapProvider.Trusted
 
                 if (userGroupSet)
                 {
-                    string query = String.Empty;
-
-                    if (string.IsNullOrEmpty(primaryGroupId))
-                    {
-                        query = "(&" + String.Format(CultureInfo.InvariantCulture, _authInit.LdapUserSearchFormatString, "*") + query2 + groupQuery + ")";
-                    }
-                    else
-                    {
-                        // Users whose primary group is this group are not listed as members of it,
-                        // so they are matched by primaryGroupId as well.
-                        query = "(&" + String.Format(CultureInfo.InvariantCulture, _authInit.LdapUserSearchFormatString, "*") + query2 + "(|" + groupQuery + "(primaryGroupId=" + primaryGroupId + ")))";
-                    }
+                    // Users whose primary group is this group are not listed as members of it,
+                    // so they are matched by primaryGroupId as well.
+                    string memberFilter = string.IsNullOrEmpty(primaryGroupId) ? groupQuery : "(|" + groupQuery + "(primaryGroupId=" + primaryGroupId + "))";
+                    string query = "(&" + String.Format(CultureInfo.InvariantCulture, _authInit.LdapUserSearchFormatString, "*") + query2 + memberFilter + ")";
 
                     Action<SearchResultEntry> addEntry = (x =>
                     {
