@@ -53,15 +53,15 @@ namespace SourceCode.SharePoint.Configuration
 				{
 					//If the app pool already exists
 					//if the update flag is set to true then update the app pool
-					if (HasSPAppPool(pool.Name) & update)
-						UpdateSPApplicationPool(pool);
-					else if (!HasSPAppPool(pool.Name))
+					if (!HasSPAppPool(pool.Name))
 					{
 						SPWebService.ContentService.ApplicationPools.Add(pool);
 						SPWebService.ContentService.Update();
 						pool.Provision();
 						pool.Deploy();
 					}
+					else if (update)
+						UpdateSPApplicationPool(pool);
 				}
 				
 				/// <summary>
@@ -73,21 +73,11 @@ namespace SourceCode.SharePoint.Configuration
 				/// <param name="update">if set to <c>true</c> [update].</param>
 				public void CreateSPApplicationPool(string appPoolName, string username, SecureString password, bool update)
 				{
-					if (HasSPAppPool(appPoolName) & update)
+					if (!HasSPAppPool(appPoolName))
+						CreateSPApplicationPool(appPoolName, username, password);
+					else if (update)
 						//app pool should be updated
 						UpdateSPApplicationPool(appPoolName, username, password);
-					else if (!HasSPAppPool(appPoolName))
-					{
-						var appPool = new SPApplicationPool(appPoolName, SPWebService.ContentService);
-						appPool.Name = appPoolName;
-						appPool.CurrentIdentityType = IdentityType.SpecificUser;
-						appPool.Username = username;
-						appPool.SetPassword(password);
-						SPWebService.ContentService.ApplicationPools.Add(appPool);
-						SPWebService.ContentService.Update();
-						appPool.Provision();
-						appPool.Deploy();
-					}
 				}
 
 				/// <summary>
