@@ -52,23 +52,10 @@ namespace SourceCode.SharePoint.Utilities
         {
             // A pool that exists is only updated when update is true; when update is false it is
             // left as it is.
-            if (HasSPAppPool(appPoolName) && update)
+            if (!HasSPAppPool(appPoolName))
+                CreateSPApplicationPool(appPoolName, username, password);
+            else if (update)
                 UpdateSPApplicationPool(appPoolName, username, password);
-            else if (!HasSPAppPool(appPoolName))
-            {
-                SPApplicationPool appPool = new SPApplicationPool(appPoolName, SPWebService.ContentService);
-                appPool.Name = appPoolName;
-                appPool.CurrentIdentityType = IdentityType.SpecificUser;
-                appPool.Username = username;
-                appPool.Password = K2SecureString.ToString(password);
-
-                SPWebService.AdministrationService.ApplicationPools.Add(appPool);
-                SPWebService.AdministrationService.Update();
-                SPWebService.ContentService.ApplicationPools.Add(appPool);
-                SPWebService.ContentService.Update();
-                appPool.Provision();
-                appPool.Deploy();
-            }
         }
 
         public void UpdateSPApplicationPool(string appPoolName, string username, SecureString password)
