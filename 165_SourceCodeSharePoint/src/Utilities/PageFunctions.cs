@@ -178,18 +178,13 @@ namespace SourceCode.SharePoint.Utilities
         {
             // Browsers reported as IE get version-specific handling. For any other browser the
             // long operation is ended with the redirect.
-            if (currentPage.Request.Browser.Browser == "IE")
+            if (currentPage.Request.Browser.Browser == "IE" && currentPage.Request.Browser.MajorVersion < 7)
             {
                 // Before version 7 the redirect argument is registered as a startup script, so
                 // strRedirectPage must hold script text, not a URL.
-                if (currentPage.Request.Browser.MajorVersion < 7)
-                {
-                    pageSPLongOperation.Dispose();
-                    currentPage.ClientScript.RegisterStartupScript(currentPage.GetType(),
+                pageSPLongOperation.Dispose();
+                currentPage.ClientScript.RegisterStartupScript(currentPage.GetType(),
             "InvokeWindowClose", strRedirectPage, true);
-                }
-                else
-                    pageSPLongOperation.End(strRedirectPage);
             }
             else
                 pageSPLongOperation.End(strRedirectPage);
