@@ -507,13 +507,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 
 					if (booleanField != null)
 					{
-						booleanField.Parts.Add(decoratedField);
-						// Closing tags use the enum name, so the written casing comes from
-						// ComplexOperator and not from the lookup strings.
-						ValueTypePart operatorEndValueTypePart = new ValueTypePart($@"</right></{configuredGroupOperator.expressionOperator.ToString()}>");
-						booleanField.Parts.Add(operatorEndValueTypePart);
-						SetFilterTextValueMetaData(operatorEndValueTypePart, _handler.ShapesView);
-						smartObjectFilter = booleanField;
+						smartObjectFilter = CloseGroupOperator(booleanField, decoratedField, configuredGroupOperator);
 						booleanField = null;
 					}
 					else
@@ -545,11 +539,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 					var groupExpressions = (expression as ConfiguredComplexLogicalGroupExpression).expressions;
 					if (booleanField != null)
 					{
-						booleanField.Parts.Add(CreateSmartObjectFilter(groupExpressions, null, resolvePropertyReferences));
-						ValueTypePart groupEndValueTypePart = new ValueTypePart($@"</right></{configuredGroupOperator.expressionOperator.ToString()}>");
-						booleanField.Parts.Add(groupEndValueTypePart);
-						SetFilterTextValueMetaData(groupEndValueTypePart, _handler.ShapesView);
-						smartObjectFilter = booleanField;
+						smartObjectFilter = CloseGroupOperator(booleanField, CreateSmartObjectFilter(groupExpressions, null, resolvePropertyReferences), configuredGroupOperator);
 						booleanField = null;
 					}
 					else
@@ -560,6 +550,17 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.Events.SmartWizards
 			}
 
 			return smartObjectFilter;
+		}
+
+		private K2Field CloseGroupOperator(K2Field booleanField, K2Field rightOperand, ConfiguredGroupOperator configuredGroupOperator)
+		{
+			booleanField.Parts.Add(rightOperand);
+			// Closing tags use the enum name, so the written casing comes from
+			// ComplexOperator and not from the lookup strings.
+			ValueTypePart operatorEndValueTypePart = new ValueTypePart($@"</right></{configuredGroupOperator.expressionOperator.ToString()}>");
+			booleanField.Parts.Add(operatorEndValueTypePart);
+			SetFilterTextValueMetaData(operatorEndValueTypePart, _handler.ShapesView);
+			return booleanField;
 		}
 
 		/// <summary>
