@@ -109,7 +109,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
             }
 
             FunctionFieldPart functionFieldPart = new FunctionFieldPart();
-            Type methodReturnType = Type.GetType(modelInlineFunctionField.methodReturnType) ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(modelInlineFunctionField.methodReturnType)).FirstOrDefault(t => t != null);
+            Type methodReturnType = ResolveType(modelInlineFunctionField.methodReturnType);
             if (methodReturnType == null)
             {
                 throw new ArgumentNullException("Could not resolve the model item type");
@@ -148,7 +148,7 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
                     // A full name outside the core library is looked up in the loaded assemblies;
                     // a name that still does not resolve makes SetInlineFunctionParameterValueIsList
                     // throw a NullReferenceException on Type.
-                    inputObject.Type = Type.GetType(parameter.parameterType) ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(parameter.parameterType)).FirstOrDefault(t => t != null);
+                    inputObject.Type = ResolveType(parameter.parameterType);
                 }
 
                 inputObject.Description = parameter.description;
@@ -179,6 +179,11 @@ namespace SourceCode.WebDesigner.Deployment.K2Process.SmartFields
 
             this.ShapesView.AddShapeViewItem("FunctionFieldPart", functionFieldPart, modelInlineFunctionField.internalId);
             return functionFieldPart;
+        }
+
+        private static Type ResolveType(string typeName)
+        {
+            return Type.GetType(typeName) ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
         }
 
         internal void SetInlineFunctionParameterValueIsList(FunctionInput functionInput)
