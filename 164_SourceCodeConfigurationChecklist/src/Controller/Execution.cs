@@ -237,20 +237,14 @@ namespace SourceCode.Configuration.Checklist.Controller
             {
                 new ExceptionResult(state.Task, ex);
             }
-            try
+            lock (_runningTasks)
             {
-                lock (_runningTasks)
-                {
-                    if (_runningTasks.ContainsKey(state.Task.Identifier))
-                        _runningTasks[state.Task.Identifier] = state.Task.Result;
-                    else
-                        _runningTasks.Add(state.Task.Identifier, state.Task.Result);
-                }
+                if (_runningTasks.ContainsKey(state.Task.Identifier))
+                    _runningTasks[state.Task.Identifier] = state.Task.Result;
+                else
+                    _runningTasks.Add(state.Task.Identifier, state.Task.Result);
             }
-            finally
-            {
-                ((ManualResetEvent)state.Handle).Set();
-            }
+            ((ManualResetEvent)state.Handle).Set();
         }
         Task _selectedTask;
     }
