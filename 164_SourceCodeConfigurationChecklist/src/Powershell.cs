@@ -80,25 +80,23 @@ namespace SourceCode.Configuration.Checklist
         public static void RunScriptAsync(string scriptfile, params CommandParameter[] commandParemeters)
         {
             PowerShell PowerShellInstance = PowerShell.Create();
-            {
-                RunspaceInvoke scriptInvoker = new RunspaceInvoke(PowerShellInstance.Runspace);
+            RunspaceInvoke scriptInvoker = new RunspaceInvoke(PowerShellInstance.Runspace);
 
-                Command scriptfilename = new Command(scriptfile.Replace(Environment.NewLine, String.Empty));
-
-
-                PowerShellInstance.Commands.AddCommand(scriptfilename);
+            Command scriptfilename = new Command(scriptfile.Replace(Environment.NewLine, String.Empty));
 
 
-                // prepare a new collection to store output stream objects
-                PSDataCollection<PSObject> outputCollection = new PSDataCollection<PSObject>();
-                outputCollection.DataAdded += output_DataAdded;
+            PowerShellInstance.Commands.AddCommand(scriptfilename);
 
-                // the streams (Error, Debug, Progress, etc) are available on the PowerShell instance.
-                // we can review them during or after execution.
-                PowerShellInstance.InvocationStateChanged += new EventHandler<PSInvocationStateChangedEventArgs>(ps_InvocationStateChanged);
 
-                IAsyncResult result = PowerShellInstance.BeginInvoke<PSObject, PSObject>(null, outputCollection);
-            } 
+            // prepare a new collection to store output stream objects
+            PSDataCollection<PSObject> outputCollection = new PSDataCollection<PSObject>();
+            outputCollection.DataAdded += output_DataAdded;
+
+            // the streams (Error, Debug, Progress, etc) are available on the PowerShell instance.
+            // we can review them during or after execution.
+            PowerShellInstance.InvocationStateChanged += new EventHandler<PSInvocationStateChangedEventArgs>(ps_InvocationStateChanged);
+
+            IAsyncResult result = PowerShellInstance.BeginInvoke<PSObject, PSObject>(null, outputCollection);
         }
 
 
