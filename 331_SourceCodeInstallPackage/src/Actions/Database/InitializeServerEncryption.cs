@@ -292,12 +292,9 @@ namespace SourceCode.Install.Package.Actions.Database
             if (string.IsNullOrEmpty(thumbPrint))
                 throw new Exception("Thumbprint cannot be null or empty");
 
-            encryption.GetEncryptionInfo(sqlTxn);    //This will load the single key into memory
-            encryption.DecryptData(sqlTxn);  //Perform the actual conversion
-
+            Decrypt(sqlTxn, encryption);
             encryption.SetEncryptionInfo(sqlTxn, thumbPrint);    //Generates the master key, encrypt it with the certificate and store it.
-            encryption.GetEncryptionInfo(sqlTxn);    //This will load the single key into memory
-            encryption.EncryptData(sqlTxn);   //Perform the actual conversion
+            Encrypt(sqlTxn, encryption);
         }
 
         public enum EncryptionAction
