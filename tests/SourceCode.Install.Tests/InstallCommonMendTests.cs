@@ -12,28 +12,30 @@ namespace SourceCode.Install.Tests
         [Fact]
         public void AFinalBatchSeparatorAtTheEndOfTheFileIsNotKeptInTheLastSection()
         {
-            string file = Path.GetTempFileName();
-            File.WriteAllText(file, "SELECT 1\nGO\nSELECT 2\nGO");
+            using (var scratch = new Scratch())
+            {
+                var file = scratch.File("script.sql", "SELECT 1\nGO\nSELECT 2\nGO");
 
-            Assert.Equal(new[] { "SELECT 1", "SELECT 2" }, DBQuery.GetScriptSectionsFromFile(file));
-            File.Delete(file);
+                Assert.Equal(new[] { "SELECT 1", "SELECT 2" }, DBQuery.GetScriptSectionsFromFile(file));
+            }
         }
 
         [Fact]
         public void ARegistryFileWithAnUpperCaseExtensionIsTokenizedBesideItsSource()
         {
-            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "keys.REG"), "[PORT]");
-            var node = new XmlDocument();
-            node.LoadXml("<registry add=\"keys.REG\" remove=\"remove.REG\" />");
+            using (var scratch = new Scratch())
+            {
+                string dir = scratch.Folder;
+                scratch.File("keys.REG", "[PORT]");
+                var node = new XmlDocument();
+                node.LoadXml("<registry add=\"keys.REG\" remove=\"remove.REG\" />");
 
-            // regedit is missing here, so the import itself fails after the tokenized copy is written.
-            Record.Exception(() => new ComponentRegistry(node.DocumentElement).InstallKey(dir, new Dictionary<string, string> { { "[PORT]", "5555" } }));
+                // regedit is missing here, so the import itself fails after the tokenized copy is written.
+                Record.Exception(() => new ComponentRegistry(node.DocumentElement).InstallKey(dir, new Dictionary<string, string> { { "[PORT]", "5555" } }));
 
-            Assert.Equal("[PORT]", File.ReadAllText(Path.Combine(dir, "keys.REG")));
-            Assert.Equal("5555", File.ReadAllText(Path.Combine(dir, "keys_tokenized.REG")));
-            Directory.Delete(dir, true);
+                Assert.Equal("[PORT]", File.ReadAllText(Path.Combine(dir, "keys.REG")));
+                Assert.Equal("5555", File.ReadAllText(Path.Combine(dir, "keys_tokenized.REG")));
+            }
         }
 
         [Fact]
