@@ -620,60 +620,42 @@ namespace Sourcecode.WebDesigner.Designer
         }
 
         /// <summary>
-        /// Without Ctrl a drop moves the step, but it is refused when the step already appears
-        /// upstream of this line, since moving it would form a cycle. With Ctrl a copy/move menu
-        /// opens, and its answer is applied when it closes; a move is refused there too when the
-        /// step is upstream.
+        /// Without Ctrl a drop moves the step. With Ctrl a copy/move menu opens, and its answer is
+        /// applied when it closes.
         /// </summary>
         void DoDropActivity(Activity act, MouseEventArgs e)
         {
-            bool copyMode = true;
-            if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control) copyMode = false;
-            bool loopCheck = true;
-            if (copyMode)
+            if ((Keyboard.Modifiers & ModifierKeys.Control) != ModifierKeys.Control)
             {
-                if (FindActivity(_line, act))
-                {
-                    loopCheck = false;
-                }
+                DoCopyOrMove(CopyMoveResults.Move, act);
             }
-
-            if (loopCheck)
+            else
             {
-                if (copyMode)
-                {
-                    DoCopyOrMove(CopyMoveResults.Move, act);
-                }
-                else
-                {
-                    RightClickControl rct = new RightClickControl();
-                    rct.SetCopyMoveOnly();
-                    Popup p = Page.MainPage.ShowPopup(rct, null, false, e.GetPosition(null));
-                    EventHandler closed = null;
-                    // The handler removes itself and releases the popup, so it runs only once for
-                    // each menu.
-                    closed = new EventHandler(delegate(object a, EventArgs b)
-                        {
-                            if (!(rct.CopyMoveResult == CopyMoveResults.Move && FindActivity(_line, act)))
-                            {
-                                DoCopyOrMove(rct.CopyMoveResult, act);
-                            }
-                            rct.Dispose();
-                            p.IsOpen = false;
-                            rct.Closed -= closed;
-                            rct = null;
-                            p = null;
-                        });
-                    rct.Closed += closed;
-                }
+                RightClickControl rct = new RightClickControl();
+                rct.SetCopyMoveOnly();
+                Popup p = Page.MainPage.ShowPopup(rct, null, false, e.GetPosition(null));
+                EventHandler closed = null;
+                // The handler removes itself and releases the popup, so it runs only once for
+                // each menu.
+                closed = new EventHandler(delegate(object a, EventArgs b)
+                    {
+                        DoCopyOrMove(rct.CopyMoveResult, act);
+                        rct.Dispose();
+                        p.IsOpen = false;
+                        rct.Closed -= closed;
+                        rct = null;
+                        p = null;
+                    });
+                rct.Closed += closed;
             }
         }
 
         /// <summary>
         /// Copy picks the first free name "Name1", "Name2", ... by comparing names
-        /// case-insensitively, then inserts a copy one level below this line's source. Move
-        /// detaches every incoming line, moves the step and its descendants to the new level, then
-        /// inserts it.
+        /// case-insensitively, then inserts a copy one level below this line's source. Move is
+        /// refused when the step already appears upstream of this line, since moving it would form
+        /// a cycle; otherwise it detaches every incoming line, moves the step and its descendants
+        /// to the new level, then inserts it.
         /// </summary>
         private void DoCopyOrMove(CopyMoveResults result, Activity sourceActivity)
         {
@@ -706,6 +688,7 @@ namespace Sourcecode.WebDesigner.Designer
                     }
                     break;
                 case CopyMoveResults.Move:
+                    if (FindActivity(_line, sourceActivity)) break;
                     // Each assignment of null is expected to take the line out of FromLines; the
                     // Clear afterwards empties the list in any case.
                     while (sourceActivity.FromLines.Count > 0)
