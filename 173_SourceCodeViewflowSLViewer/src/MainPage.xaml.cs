@@ -71,7 +71,15 @@ namespace SourceCode.Viewflow.SLViewer
             subClick = ipc;
             previousContainer = currentContainer;
             previousContainer.CloseView();
-            currentContainer = new ViewContainer(ipc, true);
+            AddSubProcessContainer();
+        }
+
+        /// <summary>
+        /// Stacks a new container for the IPC in subClick, sized to this page.
+        /// </summary>
+        private void AddSubProcessContainer()
+        {
+            currentContainer = new ViewContainer(subClick, true);
             currentContainer.SubProcessClicked += new EventHandler(this.SubProcess_Click);
             currentContainer.CloseAnimCompleted += new EventHandler(this.closeAnim_Completed);
             currentContainer.CloseAndDeleteCompleted += new EventHandler(this.CloseAndDeleteAnim_Completed);
@@ -124,20 +132,7 @@ namespace SourceCode.Viewflow.SLViewer
             ViewContainer header = sender as ViewContainer;
             previousContainer = header;
             previousContainer.CloseView();
-            currentContainer = new ViewContainer(subClick, true);
-            currentContainer.SubProcessClicked += new EventHandler(this.SubProcess_Click);
-            currentContainer.CloseAnimCompleted += new EventHandler(this.closeAnim_Completed);
-            currentContainer.CloseAndDeleteCompleted += new EventHandler(this.CloseAndDeleteAnim_Completed);
-            this.LayoutRoot.Width = this.ActualWidth;
-            this.LayoutRoot.Height = this.ActualHeight;
-            this.currentContainer.Width = this.ActualWidth;
-            this.currentContainer.Height = this.ActualHeight;
-            for (int i = 0; i < masterlist.Count; i++)
-            {
-                currentContainer.Breadcrumbs.Add(i, masterlist[i].ProcessName.Text);
-            }
-            LayoutRoot.Children.Add(currentContainer);
-            masterlist.Add(currentContainer);
+            AddSubProcessContainer();
         }
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
