@@ -110,13 +110,13 @@ namespace SourceCode.Viewflow.SLViewer
 
             try
             {
+                if (_processActivities == null)
+                {
+                    CreateActivityList();
+                }
+
                 foreach (Line line in main.LineCol)
                 {
-
-                    if (_processActivities == null)
-                    {
-                        CreateActivityList();
-                    }
 
                     newLine = new StudioLine();
                     newLine.DisplayName = line.DisplayName;
@@ -252,11 +252,6 @@ namespace SourceCode.Viewflow.SLViewer
                 // activities whose strip is open are then adjusted for that strip.
                 if (_processLines != null)
                 {
-                    if (_processActivities == null)
-                    {
-                        CreateActivityList();
-                    }
-
                     foreach (StudioActivity studioActivity in _processActivities)
                     {
                         studioActivity.CalculateAttachedLines(_processLines);
