@@ -207,12 +207,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.AutoConfigure
                     xeMessage = XElement.Parse(e.Result).Value;
                 }
                 MainPage.ShowMessage(xeMessage, false);
-                if (CallsCompleted != null)
-                {
-                    CallsCompleted.Invoke(null, EventArgs.Empty);
-                }
-                MainScreenSettingsPluginControl.DefaultValue = _elDefaultValue;
-                MainApplicationControl.ShowStartEvent = true;
+                PublishDefaults();
             }
             else
             {
@@ -258,14 +253,19 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.AutoConfigure
                 }
                 finally
                 {
-                    if (CallsCompleted != null)
-                    {
-                        CallsCompleted.Invoke(null, EventArgs.Empty);
-                    }
-                    MainScreenSettingsPluginControl.DefaultValue = _elDefaultValue;
-                    MainApplicationControl.ShowStartEvent = true;
+                    PublishDefaults();
                 }
             }
+        }
+
+        private void PublishDefaults()
+        {
+            if (CallsCompleted != null)
+            {
+                CallsCompleted.Invoke(null, EventArgs.Empty);
+            }
+            MainScreenSettingsPluginControl.DefaultValue = _elDefaultValue;
+            MainApplicationControl.ShowStartEvent = true;
         }
 
         #endregion
