@@ -827,16 +827,12 @@ namespace SourceCode.Deployment.PowerShell
                                     else
                                     {
                                         //UseExisting and then the next UseDefaultIfSourceIsMissing
-                                        if (result.Target != null)
-                                        {
-                                            ResolveResultToUseTarget(result, result.Target);
-                                        }
-                                        else
+                                        if (result.Target == null)
                                         {
                                             //Set the result to target with the configured defaultType
                                             UseDefaultEnvironmentField(result, item as ComplexType);
-                                            ResolveResultToUseTarget(result, result.Target);
                                         }
+                                        ResolveResultToUseTarget(result, result.Target);
 
                                         message = string.Format(Resources.WarnUseTarget, Utilities.GetTypeFromNamespace(ct.Namespace).PadRight(TypePadding), item.Name.PadRight(NamePadding), result.Target.Name);
                                     }
