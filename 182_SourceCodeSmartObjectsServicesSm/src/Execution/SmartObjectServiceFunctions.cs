@@ -1810,21 +1810,19 @@ namespace SourceCode.SmartObjects.Services.SmartObjectServiceFunctions.Execution
 
                     if (!String.IsNullOrEmpty(parentCategory) && currentElement.Parent.Parent.Name.LocalName != "servicefolder")
                     {
-                        // Builds a two-step path from the grandparent category to this one, then
-                        // prefixes the path that the grandparent itself resolves to, less its
-                        // closing step for the grandparent, which the two-step path holds. Example:
+                        // Builds the grandparent's own path, adding the grandparent step unless
+                        // that path already ends with it, then this category's step. Example:
                         // folder B (included) sits inside folder A, and A sits in the folders
                         // element of the servicefolder node. This gives
                         // "/folders/folder[@name='A']/folders/folder[@name='B']". A's own lookup
                         // adds nothing, because A's grandparent is the servicefolder node.
                         string rootXPath = getXPathToRoot(currentElement.Parent.Parent);
                         string parentStep = string.Format("/folders/folder[@name={0}]", GetConcatXPath(parentCategory));
-                        if (rootXPath.EndsWith(parentStep, StringComparison.Ordinal))
+                        if (!rootXPath.EndsWith(parentStep, StringComparison.Ordinal))
                         {
-                            rootXPath = rootXPath.Substring(0, rootXPath.Length - parentStep.Length);
+                            rootXPath += parentStep;
                         }
-                        XPath = parentStep + string.Format("/folders/folder[@name={0}]", GetConcatXPath(currentCategory)) + XPath;
-                        XPath = rootXPath + XPath;
+                        XPath = rootXPath + string.Format("/folders/folder[@name={0}]", GetConcatXPath(currentCategory)) + XPath;
 
                         // A path becomes a breadcrumb row only once per call of
                         // ExecuteGetSmartObjectsForServiceFolders. When the path is already
