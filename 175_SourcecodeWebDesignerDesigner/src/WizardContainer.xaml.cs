@@ -574,40 +574,22 @@ namespace Sourcecode.WebDesigner.Designer
 
             if (_removedPages.ContainsKey(page))
             {
-                // The page goes back at its recorded index. If the list has since shrunk below
-                // that index, it goes at the end. Example: removed at 3 while the list now holds 2
-                // pages, so it is appended.
-                if (!useParamIndex)
+                // The page goes back at its recorded index, or at the caller's index when
+                // useParamIndex is set. If the list has since shrunk below that index, it goes at
+                // the end. Example: removed at 3 while the list now holds 2 pages, so it is
+                // appended.
+                int idx = useParamIndex ? paramIndex : _removedPages[page];
+                _removedPages.Remove(page);
+                if (idx <= _pages.Count)
                 {
-                    int idx = _removedPages[page];
-                    _removedPages.Remove(page);
-                    if (idx <= _pages.Count)
-                    {
-                        _pages.Insert(idx, page);
-                        if (idx < _currentPage)
-                            _currentPage++;
-                    }
-                    else
-                        _pages.Add(page);
-                    CheckButtons();
-                    return;
+                    _pages.Insert(idx, page);
+                    if (idx < _currentPage)
+                        _currentPage++;
                 }
                 else
-                {
-                    // Here the caller's index overrides the recorded one, with the same clamp to
-                    // the end of the list.
-                    _removedPages.Remove(page);
-                    if (paramIndex <= _pages.Count)
-                    {
-                        _pages.Insert(paramIndex, page);
-                        if (paramIndex < _currentPage)
-                            _currentPage++;
-                    }
-                    else
-                        _pages.Add(page);
-                    CheckButtons();
-                    return;
-                }
+                    _pages.Add(page);
+                CheckButtons();
+                return;
             }
             _pages.Add(page);
             page.SetDragPanel(_dragPanel);
@@ -1137,15 +1119,9 @@ namespace Sourcecode.WebDesigner.Designer
         private int GetNextPage(int currentPage)
         {
             int nextPage = currentPage + 1;
-            if (nextPage > _pages.Count)
-                return -1;
-            while (SkipWizardControl(_pages[nextPage - 1]))
-            {
+            while (nextPage <= _pages.Count && SkipWizardControl(_pages[nextPage - 1]))
                 nextPage++;
-                if (_pages.Count == nextPage - 1)
-                    return -1;
-            }
-            return nextPage;
+            return nextPage > _pages.Count ? -1 : nextPage;
         }
 
         private void OnAsynchronousIsCompleteFinished(bool isFinished)
@@ -1877,9 +1853,10 @@ namespace Sourcecode.WebDesigner.Designer
             if (!_pages.Contains(page))
                 return;
 
-            _removedPages.Add(page, _pages.IndexOf(page));
+            int idx = _pages.IndexOf(page);
+            _removedPages.Add(page, idx);
             _pages.Remove(page);
-            if (_removedPages[page] < _currentPage - 1)
+            if (idx < _currentPage - 1)
                 _currentPage--;
             CheckButtons();
         }
