@@ -369,7 +369,8 @@ namespace Sourcecode.WebDesigner.Designer
         {
             // Matching ignores case. For example, if "Step" and "Step1" exist, the loop tries
             // "Step", then "Step1", and settles on "Step2".
-            string systemName = StripIllegalCharacters(originalName);
+            string baseName = StripIllegalCharacters(originalName);
+            string systemName = baseName;
             int count = 0;
 
             bool existingActivityExists = true;
@@ -383,7 +384,7 @@ namespace Sourcecode.WebDesigner.Designer
                     if (String.Compare(tmp.Name, systemName, StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         count++;
-                        systemName = StripIllegalCharacters(originalName) + count.ToString();
+                        systemName = baseName + count.ToString();
                         existingActivityExists = true;
                         break;
                     }
