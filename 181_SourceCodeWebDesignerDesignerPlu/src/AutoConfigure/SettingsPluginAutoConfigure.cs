@@ -242,11 +242,10 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.AutoConfigure
                 // case both values stay empty.
                 if (string.IsNullOrEmpty(xePrevActionsGuid.Value) && string.IsNullOrEmpty(xeHandlerGuid.Value))
                 {
-                    var handlers = elHandlers.XPathSelectElements("Handler");
-                    if (handlers != null && handlers.Any())
+                    XElement lastHandlerElement = elHandlers.XPathSelectElements("Handler").LastOrDefault();
+                    if (lastHandlerElement != null)
                     {
-                        // At least one Handler element exists here, so LastOrDefault is not null.
-                        XElement lastHandler = handlers.LastOrDefault().XPathSelectElement("Actions");
+                        XElement lastHandler = lastHandlerElement.XPathSelectElement("Actions");
                         if (lastHandler != null)
                         {
                             XElement lastAction = lastHandler.XPathSelectElements("Action").LastOrDefault();
@@ -255,7 +254,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Forms.AutoConfigure
                             if (lastAction != null && !changeNav)
                             {
                                 xePrevActionsGuid.Value = lastAction.Attribute("id").Value;
-                                xeHandlerGuid.Value = handlers.LastOrDefault().Attribute("id").Value;
+                                xeHandlerGuid.Value = lastHandlerElement.Attribute("id").Value;
                             }
                         }
                     }
