@@ -566,11 +566,9 @@ namespace Sourcecode.WebDesigner.Designer
             else
             {
                 string exceptionString = "Unknown error";
-                XDocument errorXml = null;
-                try { errorXml = XDocument.Parse(result); }
-                catch (System.Xml.XmlException) { }
+                XDocument errorXml = Page.ParseErrorXml(result);
 
-                if (errorXml != null && (errorXml.Root.Name == "error" || errorXml.Root.Name == "Error"))
+                if (errorXml != null)
                 {
                     exceptionString = Page.GetErrorMessage(errorXml);
                 }
@@ -843,10 +841,8 @@ namespace Sourcecode.WebDesigner.Designer
                 {
                     if (!String.IsNullOrEmpty(e.Result))
                     {
-                        XDocument errorDoc = null;
-                        try { errorDoc = XDocument.Parse(e.Result); }
-                        catch (System.Xml.XmlException) { }
-                        if (errorDoc != null && (errorDoc.Root.Name == "error" || errorDoc.Root.Name == "Error"))
+                        XDocument errorDoc = Page.ParseErrorXml(e.Result);
+                        if (errorDoc != null)
                         {
                             Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToSaveProcess + " - " + Page.GetErrorMessage(errorDoc), false);
                         }

@@ -8,7 +8,6 @@ using Sourcecode.WebDesigner.Designer.DragDrop;
 using Sourcecode.WebDesigner.Designer.MVC;
 using Sourcecode.WebDesigner.Designer.ProcessNavigator;
 using SourceCode.WebDesigner.Designer.ObjectModel;
-using System.Xml;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Collections.Generic;
@@ -44,11 +43,9 @@ namespace Sourcecode.WebDesigner.Designer
                 if (!string.IsNullOrEmpty(result))
                 {
                     // A non-numeric result that is not XML is reported as an unspecified error.
-                    XDocument errorXml = null;
-                    try { errorXml = XDocument.Parse(result); }
-                    catch (XmlException) { }
+                    XDocument errorXml = Page.ParseErrorXml(result);
 
-                    if (errorXml != null && (errorXml.Root.Name == "error" || errorXml.Root.Name == "Error")) // Is this designer error? if so, let user know it happened and why.
+                    if (errorXml != null) // Is this designer error? if so, let user know it happened and why.
                         Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToSaveProcess + " - " + Page.GetErrorMessage(errorXml), false);
                     else
                         Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_UnableToSaveProcess + " - An unspecified error has occurred.", false);

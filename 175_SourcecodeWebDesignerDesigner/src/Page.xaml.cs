@@ -219,6 +219,18 @@ namespace Sourcecode.WebDesigner.Designer
             return doc.Root.Value;
         }
 
+        /// <summary>
+        /// Parses a designer error document, one whose root is "error" or "Error". Text that is
+        /// not XML, or has another root, gives null.
+        /// </summary>
+        internal static XDocument ParseErrorXml(string text)
+        {
+            XDocument doc = null;
+            try { doc = XDocument.Parse(text); }
+            catch (System.Xml.XmlException) { }
+            return doc != null && (doc.Root.Name == "error" || doc.Root.Name == "Error") ? doc : null;
+        }
+
         internal static void DeleteIsolatedStorageFile(string file)
         {
             try
