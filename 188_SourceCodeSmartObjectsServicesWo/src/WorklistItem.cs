@@ -486,97 +486,88 @@ namespace SourceCode.SmartObjects.Services.Workflow
                 #region process xml fields
                 foreach (XMLField xfp in _processXMLFields)
                 {
-                    // Any exception for one XML field is rethrown, for example from malformed XML
-                    // or an XPath that does not parse. The method then ends before the action
-                    // executes.
-                    try
+                    // Any exception for one XML field, for example from malformed XML or an XPath
+                    // that does not parse, ends the method before the action executes.
+                    // Fields that are empty on the server are skipped entirely, since there is
+                    // no document to select from. XPath data given for such a field is never
+                    // applied.
+                    if (wli.ProcessInstance.XmlFields[xfp.WorkflowName].Value != string.Empty)
                     {
-                        // Fields that are empty on the server are skipped entirely, since there is
-                        // no document to select from. XPath data given for such a field is never
-                        // applied.
-                        if (wli.ProcessInstance.XmlFields[xfp.WorkflowName].Value != string.Empty)
+                        XmlDocument xd = wli.ProcessInstance.XmlFields[xfp.WorkflowName].Value.CreateXmlDocument(false);
+                        foreach (XPath xpath in xfp.XPaths)
                         {
-                            XmlDocument xd = wli.ProcessInstance.XmlFields[xfp.WorkflowName].Value.CreateXmlDocument(false);
-                            foreach (XPath xpath in xfp.XPaths)
+                            // An empty Data string leaves the node as it is, so this path
+                            // cannot set a value to empty.
+                            if (xpath.Data != string.Empty)
                             {
-                                // An empty Data string leaves the node as it is, so this path
-                                // cannot set a value to empty.
-                                if (xpath.Data != string.Empty)
-                                {
-                                    XmlNode temp = xd.SelectSingleNode(xpath.Path);
-                                    // An XPath that matches no node is ignored, and only the first
-                                    // matching node is changed.
-                                    if (temp != null)
-                                        switch (temp.NodeType)
-                                        {
-                                            case XmlNodeType.Attribute:
-                                                temp.Value = xpath.Data;
-                                                break;
-                                            case XmlNodeType.Element:
-                                                // For an element, the data is parsed as markup and
-                                                // replaces the node's children. "<b>x</b>" becomes a
-                                                // child element, while text with a bare "&" or "<"
-                                                // throws and drops every change to this field.
-                                                temp.InnerXml = xpath.Data;
-                                                break;
-                                            case XmlNodeType.Text:
-                                                temp.InnerText = xpath.Data;
-                                                break;
-                                            default:
-                                                temp.InnerText = xpath.Data;
-                                                break;
-                                        }
-                                }
+                                XmlNode temp = xd.SelectSingleNode(xpath.Path);
+                                // An XPath that matches no node is ignored, and only the first
+                                // matching node is changed.
+                                if (temp != null)
+                                    switch (temp.NodeType)
+                                    {
+                                        case XmlNodeType.Attribute:
+                                            temp.Value = xpath.Data;
+                                            break;
+                                        case XmlNodeType.Element:
+                                            // For an element, the data is parsed as markup and
+                                            // replaces the node's children. "<b>x</b>" becomes a
+                                            // child element, while text with a bare "&" or "<"
+                                            // throws and drops every change to this field.
+                                            temp.InnerXml = xpath.Data;
+                                            break;
+                                        case XmlNodeType.Text:
+                                            temp.InnerText = xpath.Data;
+                                            break;
+                                        default:
+                                            temp.InnerText = xpath.Data;
+                                            break;
+                                    }
                             }
-                            wli.ProcessInstance.XmlFields[xfp.WorkflowName].Value = xd.OuterXml;
-                            // The local value is updated to the XML that was written, so this
-                            // object matches what was set on the item.
-                            xfp.Value = xd.OuterXml;
                         }
+                        wli.ProcessInstance.XmlFields[xfp.WorkflowName].Value = xd.OuterXml;
+                        // The local value is updated to the XML that was written, so this
+                        // object matches what was set on the item.
+                        xfp.Value = xd.OuterXml;
                     }
-                    catch { throw; }
                 }
                 #endregion
 
                 #region activity xml fields
                 foreach (XMLField xfp in _activityXMLFields)
                 {
-                    try
+                    // The activity XML fields follow the same rules as the process XML fields
+                    // above: empty server values are skipped, empty data is ignored, unmatched
+                    // paths are ignored, and any exception ends the method.
+                    if (wli.ActivityInstanceDestination.XmlFields[xfp.WorkflowName].Value != string.Empty)
                     {
-                        // The activity XML fields follow the same rules as the process XML fields
-                        // above: empty server values are skipped, empty data is ignored, unmatched
-                        // paths are ignored, and any exception is rethrown.
-                        if (wli.ActivityInstanceDestination.XmlFields[xfp.WorkflowName].Value != string.Empty)
+                        XmlDocument xd = wli.ActivityInstanceDestination.XmlFields[xfp.WorkflowName].Value.CreateXmlDocument(false);
+                        foreach (XPath xpath in xfp.XPaths)
                         {
-                            XmlDocument xd = wli.ActivityInstanceDestination.XmlFields[xfp.WorkflowName].Value.CreateXmlDocument(false);
-                            foreach (XPath xpath in xfp.XPaths)
+                            if (xpath.Data != string.Empty)
                             {
-                                if (xpath.Data != string.Empty)
-                                {
-                                    XmlNode temp = xd.SelectSingleNode(xpath.Path);
-                                    if (temp != null)
-                                        switch (temp.NodeType)
-                                        {
-                                            case XmlNodeType.Attribute:
-                                                temp.Value = xpath.Data;
-                                                break;
-                                            case XmlNodeType.Element:
-                                                temp.InnerXml = xpath.Data;
-                                                break;
-                                            case XmlNodeType.Text:
-                                                temp.InnerText = xpath.Data;
-                                                break;
-                                            default:
-                                                temp.InnerText = xpath.Data;
-                                                break;
-                                        }
-                                }
+                                XmlNode temp = xd.SelectSingleNode(xpath.Path);
+                                if (temp != null)
+                                    switch (temp.NodeType)
+                                    {
+                                        case XmlNodeType.Attribute:
+                                            temp.Value = xpath.Data;
+                                            break;
+                                        case XmlNodeType.Element:
+                                            temp.InnerXml = xpath.Data;
+                                            break;
+                                        case XmlNodeType.Text:
+                                            temp.InnerText = xpath.Data;
+                                            break;
+                                        default:
+                                            temp.InnerText = xpath.Data;
+                                            break;
+                                    }
                             }
-                            wli.ActivityInstanceDestination.XmlFields[xfp.WorkflowName].Value = xd.OuterXml;
-                            xfp.Value = xd.OuterXml;
                         }
+                        wli.ActivityInstanceDestination.XmlFields[xfp.WorkflowName].Value = xd.OuterXml;
+                        xfp.Value = xd.OuterXml;
                     }
-                    catch { throw; }
                 }
                 #endregion
 
