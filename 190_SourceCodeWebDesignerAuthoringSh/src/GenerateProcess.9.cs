@@ -727,13 +727,10 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                             XmlNode tempNode = null;
                             while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='SmartObject')]")) != null)
                                 tempNode.ParentNode.RemoveChild(tempNode);
-                            tempNode = null;
                             while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='data')]")) != null)
                                 tempNode.ParentNode.RemoveChild(tempNode);
-                            tempNode = null;
                             while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='Expression')]")) != null)
                                 tempNode.ParentNode.RemoveChild(tempNode);
-                            tempNode = null;
                             while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='InlineFunction')]")) != null)
                                 tempNode.ParentNode.RemoveChild(tempNode);
                             while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='ORIGINATOR')]")) != null)
