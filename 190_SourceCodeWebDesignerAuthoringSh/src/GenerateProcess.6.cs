@@ -554,10 +554,11 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                     newActivity.DestinationRule = rule;
                 }
                 
+                int setCount = activity.SelectNodes("Destinations/DestinationSet").Count;
                 // Zero or one DestinationSet yields a single unconditioned "Default" set. With no
                 // DestinationSet this runs only when the previous block built no rule. With one,
                 // the rule assigned here replaces any earlier rule.
-                if (activity.SelectNodes("Destinations/DestinationSet").Count == 1 || (activity.SelectNodes("Destinations/DestinationSet").Count == 0 && newActivity.DestinationRule == null))
+                if (setCount == 1 || (setCount == 0 && newActivity.DestinationRule == null))
                 {
                     SimpleDestinationRule rule = new SimpleDestinationRule();
                     rule.ResolveQueuesToUsers = true;
@@ -1056,7 +1057,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                     // Assigning here replaces any rule built by the root-level block above.
                     newActivity.DestinationRule = rule;
                 }
-                else if (activity.SelectNodes("Destinations/DestinationSet").Count > 1)
+                else if (setCount > 1)
                 {
                     /*There are multiple sets, run this*/
                     SimpleDestinationRule rule = new SimpleDestinationRule();
