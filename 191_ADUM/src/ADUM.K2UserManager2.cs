@@ -650,7 +650,6 @@ namespace ADUM
             query = TranslateContextualQuery(query, DSHelper.GetDomainNameFromLDAP(path));
 
             K2Users rUsers = new K2Users();
-            SearchResultCollection SearchResults = null;
 
             // Handles the OU search addition
             string OuFromQuery = GetOUFromQuery(query);
@@ -677,7 +676,7 @@ namespace ADUM
                 {
                     searcher.ClientTimeout = DirectorySearchTimeout;
 
-                    using (SearchResults = searcher.FindAll())
+                    using (SearchResultCollection SearchResults = searcher.FindAll())
                     foreach (System.DirectoryServices.SearchResult emailAccount in SearchResults)
                     {
                         string email = GetProperty(emailAccount, "mail");
@@ -861,7 +860,6 @@ namespace ADUM
             // be run once per domain.
             query = TranslateContextualQuery(query, DSHelper.GetDomainNameFromLDAP(path));
 
-            SearchResultCollection SearchResults = null;
             using (DirectoryEntry rootDirectoryEntry = GetDirectoryEntry(path))
             {
                 using (DirectorySearcher searcher = new DirectorySearcher(rootDirectoryEntry, query, _PropertiesToLoad, SearchScope.Subtree))
@@ -871,7 +869,7 @@ namespace ADUM
                     // The collection is recreated just before it is filled, so only groups from
                     // this search are returned.
                     rGroups = new K2UserManager2.K2Groups();
-                    using (SearchResults = searcher.FindAll())
+                    using (SearchResultCollection SearchResults = searcher.FindAll())
                     foreach (System.DirectoryServices.SearchResult grp in SearchResults)
                     {
                         // Each group name is prefixed with the domain name of the search root, not
