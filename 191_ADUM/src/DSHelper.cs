@@ -1031,20 +1031,19 @@ namespace ADUM
 						{
 							collection.Add(directoryObject2, null, null, null);
 						}
-						else if (string.Compare(directoryObject2.SchemaClassName.ToLower(), "group", false) == 0 && pSearchScope == System.DirectoryServices.SearchScope.Subtree)
+						else
 						{
-							// Nested groups are searched with the default Subtree scope. A group
-							// already being expanded up the call chain is skipped, so a cycle ends.
-							Collection usersForGroup = GetUsersForGroup(directoryObject2.Path);
-							foreach (object current in usersForGroup)
+							if (string.Compare(directoryObject2.SchemaClassName.ToLower(), "group", false) == 0 && pSearchScope == System.DirectoryServices.SearchScope.Subtree)
 							{
-								collection.Add((DirectoryEntry)current, null, null, null);
+								// Nested groups are searched with the default Subtree scope. A group
+								// already being expanded up the call chain is skipped, so a cycle ends.
+								Collection usersForGroup = GetUsersForGroup(directoryObject2.Path);
+								foreach (object current in usersForGroup)
+								{
+									collection.Add((DirectoryEntry)current, null, null, null);
+								}
 							}
-						}
-						// Entries added to the result stay open. Any other entry, such as a
-						// nested group's, is closed here.
-						if (string.Compare(directoryObject2.SchemaClassName.ToLower(), "user", false) != 0)
-						{
+							// Entries not added to the result, such as a nested group's, are closed here.
 							directoryObject2.Close();
 							directoryObject2.Dispose();
 						}
