@@ -84,48 +84,23 @@ namespace SourceCode.Install.Security
 				if (domainName == "BUILTIN" || domainName == "." || domainName.Split('.')[0].Equals(Environment.MachineName, StringComparison.OrdinalIgnoreCase))
 				{
 					principal = FindLocalPrincipal(identity);
-					
-					// An account that is not found falls through to the directory search below.
-					if (principal != null)
-					{
-						return principal.Sid.Value;
-					}
 				}
 				else if (!string.IsNullOrEmpty(domainName) && !domainName.Split('.')[0].Equals(Environment.MachineName, StringComparison.OrdinalIgnoreCase))
 				{
-					principal = FindDomainPrincipal(identity, domainName);
 					// If the named domain cannot be reached or holds no match, fall back to the
 					// domain of the current machine.
-					if (principal == null)
-					{
-						principal = FindDomainPrincipal(identity);
-						if (principal != null)
-						{
-							return principal.Sid.Value;
-						}
-					}
-					else
-					{
-						return principal.Sid.Value;
-					}
+					principal = FindDomainPrincipal(identity, domainName) ?? FindDomainPrincipal(identity);
 				}
 				else
 				{
 					// A bare name with no domain part is tried locally first, then in the current
 					// machine's domain.
-					principal = FindLocalPrincipal(identity);
-					if (principal == null)
-					{
-						principal = FindDomainPrincipal(identity);
-						if (principal != null)
-						{
-							return principal.Sid.Value;
-						}
-					}
-					else
-					{
-						return principal.Sid.Value;
-					}
+					principal = FindLocalPrincipal(identity) ?? FindDomainPrincipal(identity);
+				}
+				// An account that is not found falls through to the directory search below.
+				if (principal != null)
+				{
+					return principal.Sid.Value;
 				}
 			}
 			catch
