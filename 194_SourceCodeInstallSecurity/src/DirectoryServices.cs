@@ -79,15 +79,7 @@ namespace SourceCode.Install.Security
 
         public static DirectoryEntry GetDomainGroup(SecurityIdentifier group)
         {
-            try
-            {
-                var localMachine = System.DirectoryServices.ActiveDirectory.Domain.GetComputerDomain().GetDirectoryEntry();
-                return GetAdItem(group, localMachine);
-            }
-            catch
-            {
-                return null;
-            }
+            return GetDomainAdItem(group);
         }
 
         public static DirectoryEntry GetDomainUser(SecurityIdentifier user)
