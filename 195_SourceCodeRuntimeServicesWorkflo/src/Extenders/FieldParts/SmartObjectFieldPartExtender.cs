@@ -77,7 +77,6 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.FieldParts
 				// ctFNS is the SmartObject instance namespace for this name; FNS adds a Properties
 				// atom and is what input and return properties are referenced under.
 				FormalNamespace ctFNS = new FormalNamespace(SmartObjectInstanceNs, name);
-				FormalNamespace FNS = new FormalNamespace(ctFNS, new FormalNamespaceAtom("Properties"));
 
 				var mtr = new TypeRef(name, SmartObjectInstanceNs.ToString(), new TypeRef("SmartObject", "urn:SourceCode/SmartObjects"));
 
@@ -103,11 +102,11 @@ namespace SourceCode.Runtime.Services.Workflow.Extenders.FieldParts
 						name = mtr.Name;
 						//and redo the FNS 
 						ctFNS = new FormalNamespace(SmartObjectInstanceNs, name);
-						FNS = new FormalNamespace(ctFNS, new FormalNamespaceAtom("Properties"));
 					}
 					//Otherwise, we leave the original mtr so the system will "find the target" 
 					//The "next time we compile the shape".
 				}
+				FormalNamespace FNS = new FormalNamespace(ctFNS, new FormalNamespaceAtom("Properties"));
 
 				// Add reference to method
 				if (!string.IsNullOrEmpty(methodName))
