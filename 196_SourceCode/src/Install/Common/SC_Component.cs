@@ -678,6 +678,10 @@ namespace SourceCode.Install.Common
             }
         }
 
+        // Two component types map to different config element names. Every other type uses its
+        // lower-cased name.
+        private string ConfigNodeName => this.ComponentType == "REPORTS" ? "sqlreport" : this.ComponentType == "WORKSPACE" ? "web" : this.ComponentType.ToLower();
+
         /// <summary>
         /// method used to check whether or not the component is configured. Uses the configs node in the configuration file to check whether the configured attr is set.
         /// </summary>
@@ -692,26 +696,7 @@ namespace SourceCode.Install.Common
                 var xconfigurations = xconfig.DocumentElement.SelectSingleNode("configs");
                 XmlNode xcomponentNode;
 
-                string type;
-
-                // Two component types map to different config element names. Every other type uses
-                // its lower-cased name.
-                switch (this.ComponentType)
-                {
-                    case "REPORTS":
-                        type = "sqlreport";
-                        break;
-
-                    case "WORKSPACE":
-                        type = "web";
-                        break;
-
-                    default:
-                        type = this.ComponentType.ToLower();
-                        break;
-                }
-
-                xcomponentNode = xconfigurations.SelectSingleNode(type);
+                xcomponentNode = xconfigurations.SelectSingleNode(ConfigNodeName);
                 
                 // This leaves the field false if the file, the element or the attribute is
                 // missing. Any of those throws and is only traced.
@@ -1439,9 +1424,8 @@ namespace SourceCode.Install.Common
             if (File.Exists(configFile))
             {
                 xconfigDoc.Load(configFile);
-                // Like the reader in IsComponentConfigured, this maps REPORTS and WORKSPACE to
-                // sqlreport and web. A missing configs element throws.
-                var nNode = xconfigDoc.DocumentElement.SelectSingleNode("configs").SelectSingleNode(this.ComponentType == "REPORTS" ? "sqlreport" : this.ComponentType == "WORKSPACE" ? "web" : this.ComponentType.ToLower());
+                // A missing configs element throws.
+                var nNode = xconfigDoc.DocumentElement.SelectSingleNode("configs").SelectSingleNode(ConfigNodeName);
                 if (nNode != null)
                 {
                     var addAttr = xconfigDoc.CreateAttribute("configured");
