@@ -77,8 +77,7 @@ namespace SourceCode.Install.IO.ConfigFunctions
             if (att == null)
             {
                 // Attribute does not exist on this node - bomb out inconclusively
-                if (node.Attributes.GetNamedItem(newAttName) == null)
-                    createAttribute(node, newAttName, string.Empty);
+                changeAttributeValue(node, newAttName, string.Empty, true);
                 return;
             }
 
