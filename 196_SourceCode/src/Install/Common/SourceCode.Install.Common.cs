@@ -1140,16 +1140,18 @@ namespace SourceCode.Install.Common
 						{
                             // Takes the text from the first colon through the second. For ":80:"
                             // that is ":80:", and for ":443:" it is ":443:".
-                            if (site.ToString().Split(':').Length > 2)
+                            string[] parts = site.ToString().Split(':');
+                            if (parts.Length > 2)
                             {
-							    aList.Add(":" + site.ToString().Split(':')[1] + ":");
+							    aList.Add(":" + parts[1] + ":");
                             }
 						}
 						foreach (object secure in entry.Properties["SecureBindings"])
 						{
-                            if (secure.ToString().Split(':').Length > 2)
+                            string[] parts = secure.ToString().Split(':');
+                            if (parts.Length > 2)
                             {
-							    aList.Add(":" + secure.ToString().Split(':')[1] + ":");
+							    aList.Add(":" + parts[1] + ":");
                             }
 						}
 					}
@@ -1201,9 +1203,10 @@ namespace SourceCode.Install.Common
                             // A binding of the form "IP:port:host" has three colon parts. The text
                             // from the first colon through the second keeps the port with its
                             // colons. For example, ":80:" stays ":80:" and ":443:" stays ":443:".
-                            if (sSitePort.Split(':').Length > 2)
+                            string[] parts = sSitePort.Split(':');
+                            if (parts.Length > 2)
                             {
-                                sSitePort = ":" + sSitePort.Split(':')[1] + ":";
+                                sSitePort = ":" + parts[1] + ":";
                             }
                         }
                         catch
