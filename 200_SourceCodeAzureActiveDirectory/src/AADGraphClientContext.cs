@@ -275,20 +275,15 @@ namespace SourceCode.Azure.ActiveDirectory
                     throw ex;
 
                 }
-            } catch (AggregateException ex) {
-                // Only an inner exception that is a ServiceException is unwrapped
-                // here.
-                if (ex.InnerException is ServiceException) {
-                    ServiceException serviceEx = (ServiceException)ex.InnerException;
-                    if (serviceEx.StatusCode == HttpStatusCode.NotFound) {
-                        //Not Supposed To Throw Errors in this scenario, return null so lookup smart object works
-                        return null;
-                    } else {
-                        throw serviceEx;
+            } catch (AggregateException ex) when (ex.InnerException is ServiceException) {
+                ServiceException serviceEx = (ServiceException)ex.InnerException;
+                if (serviceEx.StatusCode == HttpStatusCode.NotFound) {
+                    //Not Supposed To Throw Errors in this scenario, return null so lookup smart object works
+                    return null;
+                } else {
+                    throw serviceEx;
 
-                    }
                 }
-                throw;
             }
 
             AADUser aadUser = new AADUser(_graphConnection);

@@ -218,16 +218,10 @@ namespace SourceCode.Azure.ActiveDirectory.GraphClient.Extensions
             {
                 ret = AsyncHelper.RunSync(async () => await graphConnection.Users[k2Fqn.Name].Request().GetAsync());
             }
-            catch (AggregateException ex)
+            catch (AggregateException ex) when (ex.InnerException is ServiceException)
             {
                 // if ther is no user behind this username it will throw this error message
-                if( ex.InnerException is ServiceException )
-                {
-                    // A ServiceException inside the AggregateException is rethrown on its own; any
-                    // other error is rethrown as it is.
-                    throw (ServiceException)ex.InnerException;
-                }
-                throw;
+                throw (ServiceException)ex.InnerException;
             }
 
             return ret;

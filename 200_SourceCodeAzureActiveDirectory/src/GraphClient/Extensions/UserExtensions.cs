@@ -48,24 +48,16 @@ namespace SourceCode.Azure.ActiveDirectory.GraphClient.Extensions
                     throw;
                 }
             }
-            catch (AggregateException ex)
+            catch (AggregateException ex) when (ex.InnerException is ServiceException)
             {
-                // An AggregateException without a ServiceException inside is rethrown.
-                if( ex.InnerException is ServiceException )
+                var thisEx = (ServiceException)ex.InnerException;
+                if( thisEx.StatusCode == HttpStatusCode.NotFound )
                 {
-                    var thisEx = (ServiceException)ex.InnerException;
-                    if( thisEx.StatusCode == HttpStatusCode.NotFound )
-                    {
-                        value.Manager = null;
-                    }
-                    else
-                    {
-                        throw thisEx;
-                    }
+                    value.Manager = null;
                 }
                 else
                 {
-                    throw;
+                    throw thisEx;
                 }
             }
         }
