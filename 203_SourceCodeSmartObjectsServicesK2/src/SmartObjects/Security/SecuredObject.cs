@@ -87,9 +87,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.SmartObjects.Security
                 // Skip the parent of the first item
                 if (i > 0)
                 {
-                    // The first item gets an empty parent. Each later item records its own GUID as
-                    // its parent, not the GUID of the item before it.
-                    parent = value;
+                    parent = securedObject.SmartObjectGuidPath[i - 1];
                 }
 
                 items[i] = new SecuredObjectPathItem
