@@ -46,7 +46,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Categories.Client
         /// <summary>
         /// Order matters: checkouts are undone before items are deleted, and items before
         /// categories, because a category is only removed when nothing recorded as failed still
-        /// belongs to it. With throwException set, any collected exception raises an
+        /// belongs to it. With throwException set, any collected exception or failed item raises an
         /// AggregateException and success returns null; otherwise a CategoryInformation is always
         /// returned, with empty error fields when nothing failed.
         /// </summary>
@@ -91,8 +91,8 @@ namespace SourceCode.SmartObjects.Services.K2Management.Categories.Client
             //finally delete the category from bottom up, can't be sure how the caller is ordering them
             try
             {
-                // A single try wraps the whole loop, so the first failed category delete stops
-                // every remaining delete, including shallower parents.
+                // Each category delete has its own try, so one failed delete does not stop the
+                // remaining deletes.
                 foreach (var item in catDeleteOrder)
                 {
                     foreach (var category in item.Value)
@@ -112,7 +112,17 @@ namespace SourceCode.SmartObjects.Services.K2Management.Categories.Client
                             }
                         }
                         if (!hasFailures)
-                            server.DeleteCategory(category.Id);
+                        {
+                            try
+                            {
+                                server.DeleteCategory(category.Id);
+                            }
+                            catch (Exception ex)
+                            {
+                                Log.WriteEntry(ex.Message, Services.LogLevel.Info);
+                                _exceptions.Add(ex);
+                            }
+                        }
                     }
                 }
             }
@@ -122,11 +132,11 @@ namespace SourceCode.SmartObjects.Services.K2Management.Categories.Client
                 _exceptions.Add(ex);
             }
 
-            // Failure lists are not consulted here: a failed item that raised no exception, such
-            // as a workflow locked by another user, still gives null with no throw.
+            // Failure lists are consulted too: a failed item that raised no exception, such
+            // as a workflow locked by another user, also causes a throw.
             if (throwException)
             {
-                if (_exceptions.Count > 0)
+                if (_exceptions.Count > 0 || failures.Count > 0)
                     throw new AggregateException(string.Format(Properties.Resources.CategoryDelete_ErrorMessage, categoryFriendlyName), _exceptions);
 
                 return null;
@@ -433,14 +443,21 @@ namespace SourceCode.SmartObjects.Services.K2Management.Categories.Client
                 }
             }
 
-            // This loop has no catch, so a failing log delete leaves the method and skips the form
-            // and view batch delete.
+            // A failing log delete is collected so the form and view batch delete still runs.
             foreach (var proc in spObjectNames)
             {
                 //if process couldnt be deleted / process set, ignore the log delete
                 if (!ProcSetNames.Contains(proc))
                 {
-                    wfServer.DeleteProcessDefinition(proc, 0, deleteLogs);
+                    try
+                    {
+                        wfServer.DeleteProcessDefinition(proc, 0, deleteLogs);
+                    }
+                    catch (Exception ex)
+                    {
+                        this._exceptions.Add(ex);
+                        Log.WriteEntry(ex.Message, Services.LogLevel.Info);
+                    }
                 }
             }
 
