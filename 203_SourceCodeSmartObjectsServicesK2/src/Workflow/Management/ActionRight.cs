@@ -47,7 +47,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
                 throw new ArgumentOutOfRangeException(nameof(ActionerType));
             }
 
-            var actioner = new Actioner
+            var actioner = new SourceCode.Workflow.Management.Actioner
             {
                 ActionerType = actionerType,
                 Name = value.ActionerName
