@@ -78,9 +78,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
             DateTime timeResult = DateTime.MinValue;
             TimeSpan startTimeSpan = TimeSpan.MinValue;
             DateTime startTimeResult = DateTime.MinValue;
-            // Parsed with the current culture; only hours, minutes and seconds survive, so
-            // "1.02:00:00" style values from the outbound direction do not parse back as they
-            // were.
+            // Parsed with the current culture; only hours, minutes and seconds survive.
             if (DateTime.TryParse(date.StartTime, out timeResult))
             {
                 startTimeSpan = new TimeSpan(timeResult.Hour, timeResult.Minute, timeResult.Second);
@@ -88,11 +86,16 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
 
             DateTime endTimeResult = DateTime.MinValue;
             TimeSpan endTimeSpan = TimeSpan.MinValue;
-            // An unparsable time stays TimeSpan.MinValue; with both unparsable the difference is
+            // An end past midnight, such as "1.02:00:00", is read as a "c"-format TimeSpan. An
+            // unparsable time stays TimeSpan.MinValue; with both unparsable the difference is
             // zero and the range check below throws.
             if (DateTime.TryParse(date.EndTime, out endTimeResult))
             {
                 endTimeSpan = new TimeSpan(endTimeResult.Hour, endTimeResult.Minute, endTimeResult.Second);
+            }
+            else if (TimeSpan.TryParseExact(date.EndTime, @"c", CultureInfo.InvariantCulture, out TimeSpan parsedEndTimeSpan))
+            {
+                endTimeSpan = parsedEndTimeSpan;
             }
 
             TimeSpan durationTimeSpan = endTimeSpan.Subtract(startTimeSpan);
