@@ -64,7 +64,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
             using (server.Connection)
             {
                 var zone = AvailabilityZone.Convert(server.ZoneLoad(ZoneName));
-                zone.Hours.ToList().Add(Hour);
+                zone.Hours = zone.Hours.Concat(new[] { Hour }).ToArray();
                 SetAvailabilityZone(zone);
             }
         }
@@ -632,6 +632,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
         /// </summary>
         public Server[] GetFarmServers(String Host = null)
         {
+            Host = Host ?? Dns.GetHostName();
             return Server.GetEnumerable(Host, Dns.GetHostAddresses(Host)).ToArray();
         }
 
@@ -681,7 +682,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
                     {
                         var processSet = managementServer.GetProcSet(ProcessFullName);
 
-                        managementService.GetDefaultVersion(processSet.ProcSetID);
+                        var defaultVersion = managementService.GetDefaultVersion(processSet.ProcSetID);
 
                         //We JUST want to list what will be deleted. The deletion option is based on the VersionNumber number. (-1 for Just This 0 For All, else delete the specific version)
                         var workflowManagementDeleteOption = ProcessDependencyFactory.ParseToWorkflowManagementProcessDeleteOption(Version);
@@ -709,7 +710,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
                             SmartObjectManagementServer = smartObjectManagementServer,
                             WorkflowManagementServer = managementServer,
                             Version = Version,
-                            DefaultVersion = Version,
+                            DefaultVersion = defaultVersion,
                             ProcessVersions = processVersions,
                             ProcessIPCOrphans = ipcOrphans,
                             Events = eventBusManagementCustomEvents
@@ -1729,9 +1730,9 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
             var server = GetBaseAPIServer();
             using (server.Connection)
             {
-                server.ShareWorkLists(
-                    (SourceCode.Workflow.Management.WorklistShares)WorklistShare.GetEnumarable(WorklistShares)
-                    .Cast<SourceCode.Workflow.Management.WorklistShares>());
+                var shares = new SourceCode.Workflow.Management.WorklistShares();
+                shares.AddRange(WorklistShare.GetEnumarable(WorklistShares));
+                server.ShareWorkLists(shares);
             }
         }
 
