@@ -151,7 +151,7 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workspace.Management
             List<NavigationLink> existingLinks = links.Where(l => l != null).OrderBy(l => l.Sequence).ToList();
 
             // this should always be the header, because the requested sequence always goes under either a header or another link
-            int maxSequence = existingLinks[existingLinks.Count - 1].Sequence;
+            int maxSequence = existingLinks.Count - 1 + BaseSequenceNumber;
 
             // resolves up to find link
             NavigationLink sequenceMatchedLink = new NavigationLink(); // => Target
