@@ -320,6 +320,10 @@ namespace SourceCode.Runtime.Services.SmartObjects
             writer.WriteAttributeString("guid", Guid.ToString());
             writer.WriteAttributeString("compositeobject", CompositeObject);
             writer.WriteAttributeString("compositeguid", CompositeObjectGuid.ToString());
+            if (CompositeAssociation != null)
+            {
+                writer.WriteAttributeString("compositeassociation", CompositeAssociation);
+            }
             writer.WriteAttributeString("associationtype", AssociationType.ToString().ToLower());
             writer.WriteAttributeString("delete", Delete.ToString().ToLower());
 
