@@ -95,7 +95,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     }
                 }
                 //replace service instance metadata
-                serviceObjectElementSet = Association.Metadata.ServiceElements["serviceobject"];
+                serviceObjectElementSet = Association.Metadata.ServiceElements["serviceinstance"];
                 if (serviceObjectElementSet != null)
                 {
                     TypeRef serviceInstanceTypeRef = complexTypeForResult.References.OfType<TypeRef>().Where(x => x.IsInheritedFrom("Service Instance", "urn:SourceCode/SmartObjects")).FirstOrDefault();
