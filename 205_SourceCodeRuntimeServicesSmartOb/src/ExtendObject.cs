@@ -176,7 +176,6 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     xmlWriter.WriteEndElement();
                     xmlWriter.WriteEndElement();
                     xmlWriter.WriteEndElement();
-                    xmlWriter.WriteEndElement();
                 }
                 return writer.ToString();
             }
