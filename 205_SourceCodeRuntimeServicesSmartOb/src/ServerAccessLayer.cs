@@ -48,7 +48,6 @@ namespace SourceCode.Runtime.Services.SmartObjects
         [Import(typeof(IQueryContext))]
         internal IQueryContext _queryContext;
 
-        private string _connectionString;
         private ServiceBrokerStoreAccessLayer _serviceBrokerStoreAccessLayer;
 
         private ISmartObjectDataService _dataAccessLayer;
@@ -128,15 +127,9 @@ namespace SourceCode.Runtime.Services.SmartObjects
         {
             get
             {
-                // The string is resolved from the current session cookie the first time it is
-                // needed, then cached for the life of this instance. Later sessions reuse that
-                // first value.
-                if (string.IsNullOrEmpty(_connectionString))
-                {
-                    _connectionString = _serverMarshaling.GetSecurityManagerContext().GetSessionConnectionString(_serverMarshaling.GetSessionManagerContext().CurrentSessionCookie);
-                }
-
-                return _connectionString;
+                // The string is resolved from the current session cookie on every call, so each
+                // session gets its own value.
+                return _serverMarshaling.GetSecurityManagerContext().GetSessionConnectionString(_serverMarshaling.GetSessionManagerContext().CurrentSessionCookie);
             }
         }
 
@@ -796,9 +789,9 @@ namespace SourceCode.Runtime.Services.SmartObjects
             SourceCode.SmartObjects.Client.SmartObject clientSmartObject = ((ClientSmartObject)smartObject).SmartObject;
 
             // A copy of the current rows is taken before the service object is recreated, because
-            // recreating it deletes its data. If listing fails with a SmartObjectException the
-            // copy is an empty table, and no rows can be restored.
-            using (DataTable backupTable = ExecuteListDataTable(clientSmartObject))
+            // recreating it deletes its data. If listing fails, the exception is passed on and the
+            // service object is not recreated.
+            using (DataTable backupTable = GetAllData(new ClientSmartObject(clientSmartObject)))
             {
                 backupTable.TableName = clientSmartObject.Name;
                 // Recreation happens inside the using block but before the try. If recreation
@@ -814,20 +807,19 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     dataTable.Load(dataReader);
                     ExecuteScalar(clientSmartObject, dataTable);
                 }
-                catch (SmartObjectException ex)
-                {
-                    throw CreateFriendlyException(ex);
-                }
-                catch
+                catch (Exception ex)
                 {
                     // The backup is reinserted only when it has rows. An empty backup leaves the
-                    // recreated, empty object as it is. The original exception is then rethrown
-                    // unchanged.
+                    // recreated, empty object as it is. A SmartObjectException is then rethrown as
+                    // a friendly exception, any other exception unchanged.
                     if (backupTable != null && backupTable.Rows.Count > 0)
                     {
                         clientSmartObject.MethodToExecute = clientSmartObject.GetCreateMethod();
                         ExecuteScalar(clientSmartObject, backupTable);
                     }
+
+                    if (ex is SmartObjectException smartObjectException)
+                        throw CreateFriendlyException(smartObjectException);
 
                     throw;
                 }
