@@ -81,7 +81,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
             // nodes. Any other value is written as escaped text.
             if (Value.Contains("</object>"))
             {
-                byte[] byteArray = Encoding.ASCII.GetBytes(Value);
+                byte[] byteArray = Encoding.UTF8.GetBytes(Value);
                 MemoryStream stream = new MemoryStream(byteArray);
 
                 XmlReader xtr = XmlReader.Create(stream);
