@@ -153,6 +153,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                                 else
                                 {
                                     IsExtendible = false;
+                                    reader.Skip();
                                 }
                             }
 
