@@ -287,8 +287,8 @@ namespace SourceCode.Runtime.Services.SmartObjects
             get
             {
                 var e = Metadata.ServiceElements[USEDEPLOYMENTCATEGORY];
-                // A missing element reads as true; the setter stores only false, so setting true
-                // after false leaves the stored false in place.
+                // A missing element reads as true; the setter stores only false and removes the
+                // element when set to true.
                 return e == null || bool.Parse(e.Value);
             }
             set
@@ -296,6 +296,8 @@ namespace SourceCode.Runtime.Services.SmartObjects
                 //Since it's True by default we only add/modify it if it's False.
                 if (!value)
                     AddServiceElement(USEDEPLOYMENTCATEGORY, value.ToString());
+                else
+                    RemoveServiceElement(USEDEPLOYMENTCATEGORY);
             }
         }
 
@@ -592,7 +594,6 @@ namespace SourceCode.Runtime.Services.SmartObjects
                     Name = systemName;
                     // For extendible objects, the base service object element, the service
                     // objects and the extending object that match the old name take the new name.
-                    // ExtendingObject must be non-null here.
                     if (IsExtendible)
                     {
                         var sElement = Metadata.ServiceElements["serviceobject"];
@@ -605,7 +606,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
                                 s.Name = systemName;
 
                         //We update all the ExtendObjects names that match the current name
-                        if (ExtendingObject.Name == currentSystemName)
+                        if (ExtendingObject != null && ExtendingObject.Name == currentSystemName)
                             ExtendingObject.Name = systemName;
                     }
                 }
@@ -713,7 +714,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
             // The lookup is written only when it has a method, so a lookup with no method is not
             // saved.
-            if (Lookup.Method != null)
+            if (Lookup != null && Lookup.Method != null)
                 Lookup.WriteXml(writer);
 
             Associations.WriteXml(writer);
