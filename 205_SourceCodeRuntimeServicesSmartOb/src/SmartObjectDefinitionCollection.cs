@@ -41,8 +41,7 @@ internal class SmartObjectDefinitionCollection : CollectionBaseXmlTextSerializab
 
         writer.WriteEndElement();
 
-        // Composite definitions are collected so their associations are written a second time
-        // after all others.
+        // Composite definitions are collected so their associations are written after all others.
         List<SmartObjectDefinition> publishDependents = new();
 
         //Write association list
@@ -50,18 +49,14 @@ internal class SmartObjectDefinitionCollection : CollectionBaseXmlTextSerializab
 
         foreach (SmartObjectDefinition smartObject in this)
         {
-            foreach (SmartObjectDefinitionType soType in smartObject.Types)
-            {
-                // An object listing Composite more than once is added once per listing.
-                if (soType == SmartObjectDefinitionType.Composite)
-                    publishDependents.Add(smartObject);
-            }
-
-            // Every object writes its associations in the first pass, composite or not.
-            smartObject.WriteAssociationsPublishXml(writer);
+            // Composite objects write their associations in the second pass below.
+            if (smartObject.Types.Contains(SmartObjectDefinitionType.Composite))
+                publishDependents.Add(smartObject);
+            else
+                smartObject.WriteAssociationsPublishXml(writer);
         }
 
-        // Composite objects repeat their associations after the rest, inside the same
+        // Composite objects write their associations after the rest, inside the same
         // "associationspublish" element.
         foreach (SmartObjectDefinition smartObject in publishDependents)
         {
