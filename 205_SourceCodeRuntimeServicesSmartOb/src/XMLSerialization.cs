@@ -266,7 +266,7 @@ public static class XMLHelper
         //This behavior is not ideal, but necessary with how the xml serialization has been coded for this hierarchy.
         if (reader.IsStartElement(colName) || colName == string.Empty)
         {
-            if (!reader.IsEmptyElement)//empty collection sometimes are coming back with attributes, so we ignore checking for attributeCount
+            if (colName == string.Empty || !reader.IsEmptyElement)//empty collection sometimes are coming back with attributes, so we ignore checking for attributeCount
             {
                 if (colName != string.Empty)
                     reader.ReadStartElement();
