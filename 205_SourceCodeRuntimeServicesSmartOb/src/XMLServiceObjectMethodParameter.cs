@@ -178,10 +178,28 @@ namespace SourceCode.Runtime.Services.SmartObjects
 
             #region mappings
             // The mappings element is omitted when there are none. The schema and document are
-            // never written back.
+            // written only when present.
             if (Mappings.Count > 0)
             {
                 Mappings.WriteXml(writer);
+            }
+            #endregion
+
+            #region schema
+            if (_schema != null)
+            {
+                writer.WriteStartElement("schema");
+                _schema.Write(writer);
+                writer.WriteEndElement();
+            }
+            #endregion
+
+            #region xmldocument
+            if (_xmlDocument != null && _xmlDocument.DocumentElement != null)
+            {
+                writer.WriteStartElement("xmldocument");
+                _xmlDocument.DocumentElement.WriteTo(writer);
+                writer.WriteEndElement();
             }
             #endregion
 
