@@ -127,25 +127,43 @@ namespace SourceCode.EventBus.Server
         {
             string userName = GetUserName();
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            string result = SourceCode.EventBus.EventAdmin.Admin.GetCustomEventsPerFilter(filter, userName);
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return result;
+            try
+            {
+                string result = SourceCode.EventBus.EventAdmin.Admin.GetCustomEventsPerFilter(filter, userName);
+                return result;
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
         public string GetCustomEventsPerFilterAllUsers(string filter)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            string result = SourceCode.EventBus.EventAdmin.Admin.GetCustomEventsPerFilter(filter, null);
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return result;
+            try
+            {
+                string result = SourceCode.EventBus.EventAdmin.Admin.GetCustomEventsPerFilter(filter, null);
+                return result;
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
         public string GetCustomEventsWithIDs(string ids, string filter)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            string result = SourceCode.EventBus.EventAdmin.Admin.GetCustomEventsWithIDs(ids, filter);
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return result;
+            try
+            {
+                string result = SourceCode.EventBus.EventAdmin.Admin.GetCustomEventsWithIDs(ids, filter);
+                return result;
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
         public void QueueMessage(object contextData, string providerID, string eventName, string data)
@@ -162,34 +180,40 @@ namespace SourceCode.EventBus.Server
         public static CustomEvent GetCustomEventWithMappings(int id)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            CustomEvent customEvent = SourceCode.EventBus.EventAdmin.Admin.GetCustomEventWithMappings(id);
-            Mapper mapper;
-            PolicyMapping policyMapping = null;
-            for (int i = 0; i < customEvent.ConditionalPolicyMappings.Count; i++)
+            try
             {
-                policyMapping = customEvent.ConditionalPolicyMappings[i];
-                mapper = Serialization.DeSerialize(policyMapping.MappingData);
-                setMappingData(ref policyMapping, mapper, (int)PolicyTypeID.ConditionalPolicy);
-                customEvent.ConditionalPolicyMappings[i] = policyMapping;
-            }
-            mapper = null;
-            for (int i = 0; i < customEvent.ActionPolicyMappings.Count; i++)
-            {
-                policyMapping = customEvent.ActionPolicyMappings[i];
-                if (policyMapping.MappingData == null)
+                CustomEvent customEvent = SourceCode.EventBus.EventAdmin.Admin.GetCustomEventWithMappings(id);
+                Mapper mapper;
+                PolicyMapping policyMapping = null;
+                for (int i = 0; i < customEvent.ConditionalPolicyMappings.Count; i++)
                 {
-                    PolicyMapping defaultMailPolicyMapping = Event.GetDefaultMailNotificationPolicyMapping(MessageBusConfigurationSectionGroup.Instance.System.EnableListeners);
-                    defaultMailPolicyMapping.MappingData = GetMappingDataInternal(defaultMailPolicyMapping, new Mapper());
-                    mapper = Serialization.DeSerialize(defaultMailPolicyMapping.MappingData);
-                }
-                else
+                    policyMapping = customEvent.ConditionalPolicyMappings[i];
                     mapper = Serialization.DeSerialize(policyMapping.MappingData);
-                setMappingData(ref policyMapping, mapper, (int)PolicyTypeID.ActionPolicy);
-                customEvent.ActionPolicyMappings[i] = policyMapping;
+                    setMappingData(ref policyMapping, mapper, (int)PolicyTypeID.ConditionalPolicy);
+                    customEvent.ConditionalPolicyMappings[i] = policyMapping;
+                }
+                mapper = null;
+                for (int i = 0; i < customEvent.ActionPolicyMappings.Count; i++)
+                {
+                    policyMapping = customEvent.ActionPolicyMappings[i];
+                    if (policyMapping.MappingData == null)
+                    {
+                        PolicyMapping defaultMailPolicyMapping = Event.GetDefaultMailNotificationPolicyMapping(MessageBusConfigurationSectionGroup.Instance.System.EnableListeners);
+                        defaultMailPolicyMapping.MappingData = GetMappingDataInternal(defaultMailPolicyMapping, new Mapper());
+                        mapper = Serialization.DeSerialize(defaultMailPolicyMapping.MappingData);
+                    }
+                    else
+                        mapper = Serialization.DeSerialize(policyMapping.MappingData);
+                    setMappingData(ref policyMapping, mapper, (int)PolicyTypeID.ActionPolicy);
+                    customEvent.ActionPolicyMappings[i] = policyMapping;
+                }
+                mapper = null;
+                return customEvent;
             }
-            mapper = null;
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return customEvent;
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
         public int UpdateCustomEventWithMappings(CustomEvent customEvent)
@@ -261,11 +285,11 @@ namespace SourceCode.EventBus.Server
                 adminManager = new Admin();
                 int customEventID;
                 customEventID = adminManager.UpdateCustomEventWithMappings(customEvent, userName);
-                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 return customEventID;
             }
             finally
             {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 mapper = null;
                 if (adminManager != null)
                 {
@@ -326,11 +350,11 @@ namespace SourceCode.EventBus.Server
                 counter = 0;
                 adminManager = new Admin();
                 int customEventID = adminManager.UpdateCustomEventWithMappings(customEvent, userName);
-                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 return customEventID;
             }
             finally
             {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 mapper = null;
                 if (adminManager != null)
                 {
@@ -355,11 +379,11 @@ namespace SourceCode.EventBus.Server
                 policyMapping.MappingData = mappingData;
                 adminManager = new Admin();
                 int policyMappingID = adminManager.UpdateEventPolicyMapping(customEventID, policyMapping, policyTypeID);
-                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 return policyMappingID;
             }
             finally
             {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 if (adminManager != null)
                 {
                     adminManager.Dispose();
@@ -372,15 +396,15 @@ namespace SourceCode.EventBus.Server
         public void DeleteCustomEventWithMappings(int id)
         {
             Admin adminManager = null;
+            _securityManager.RevertSessionUserToSelf(_sessionCookie);
             try
             {
-                _securityManager.RevertSessionUserToSelf(_sessionCookie);
                 adminManager = new Admin();
                 adminManager.DeleteCustomEventWithMappings(id);
-                _securityManager.ImpersonateSessionUser(_sessionCookie);
             }
             finally
             {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 if (adminManager != null)
                 {
                     adminManager.Dispose();
@@ -391,15 +415,15 @@ namespace SourceCode.EventBus.Server
         public void DeleteEventPolicyMapping(int id)
         {
             Admin adminManager = null;
+            _securityManager.RevertSessionUserToSelf(_sessionCookie);
             try
             {
-                _securityManager.RevertSessionUserToSelf(_sessionCookie);
                 adminManager = new Admin();
                 adminManager.DeleteEventPolicyMapping(id);
-                _securityManager.ImpersonateSessionUser(_sessionCookie);
             }
             finally
             {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 if (adminManager != null)
                 {
                     adminManager.Dispose();
@@ -479,21 +503,27 @@ namespace SourceCode.EventBus.Server
                 }
 
                 _securityManager.RevertSessionUserToSelf(_sessionCookie);
-                foreach (string procFullName in procs)
+                try
                 {
-                    //remove unnecessary custom event
-                    eventNames = Admin.GetNotificationEventsFromDescription(procFullName);
-                    runningNotificationEvents = GetProcRunningEvents(procFullName.Substring(8));
-                    if (eventNames != null)
+                    foreach (string procFullName in procs)
                     {
-                        foreach (KeyValuePair<int, string> eventPair in eventNames)
+                        //remove unnecessary custom event
+                        eventNames = Admin.GetNotificationEventsFromDescription(procFullName);
+                        runningNotificationEvents = GetProcRunningEvents(procFullName.Substring(8));
+                        if (eventNames != null)
                         {
-                            if (!notificationEvents.Contains(eventPair.Value) && !runningNotificationEvents.Contains(eventPair.Value))
-                                new Admin().DeleteCustomEventWithMappings(eventPair.Key);
+                            foreach (KeyValuePair<int, string> eventPair in eventNames)
+                            {
+                                if (!notificationEvents.Contains(eventPair.Value) && !runningNotificationEvents.Contains(eventPair.Value))
+                                    new Admin().DeleteCustomEventWithMappings(eventPair.Key);
+                            }
                         }
                     }
                 }
-                _securityManager.ImpersonateSessionUser(_sessionCookie);
+                finally
+                {
+                    _securityManager.ImpersonateSessionUser(_sessionCookie);
+                }
                 return true;
             }
             catch (Exception ex)
@@ -548,12 +578,18 @@ namespace SourceCode.EventBus.Server
             try
             {
                 _securityManager.RevertSessionUserToSelf(_sessionCookie);
-                admin = new Admin();
-                admin.DeleteCustomEventForNotification("bc76ec99-6acd-4e9a-8dd8-db05b6be30ee",
-                    String.Format("{0}\\{1}{4}{2}{4}{3}", worklistItemIdentifier.ProcessServerFolderPath,
-                    worklistItemIdentifier.ProcessName, worklistItemIdentifier.ActivityName, worklistItemIdentifier.EventName, Delemiter),
-                    eventData);
-                _securityManager.ImpersonateSessionUser(_sessionCookie);
+                try
+                {
+                    admin = new Admin();
+                    admin.DeleteCustomEventForNotification("bc76ec99-6acd-4e9a-8dd8-db05b6be30ee",
+                        String.Format("{0}\\{1}{4}{2}{4}{3}", worklistItemIdentifier.ProcessServerFolderPath,
+                        worklistItemIdentifier.ProcessName, worklistItemIdentifier.ActivityName, worklistItemIdentifier.EventName, Delemiter),
+                        eventData);
+                }
+                finally
+                {
+                    _securityManager.ImpersonateSessionUser(_sessionCookie);
+                }
                 if (admin != null)
                 {
                     admin.Dispose();
@@ -588,10 +624,16 @@ namespace SourceCode.EventBus.Server
                     mappingData = null;
                 customEvent.ActionPolicyMappings[0].MappingData = mappingData;
                 _securityManager.RevertSessionUserToSelf(_sessionCookie);
-                adminManager = new Admin();
-                int customEventID = adminManager.UpdateCustomEventWithMappings(customEvent, userName);
-                _securityManager.ImpersonateSessionUser(_sessionCookie);
-                return customEventID;
+                try
+                {
+                    adminManager = new Admin();
+                    int customEventID = adminManager.UpdateCustomEventWithMappings(customEvent, userName);
+                    return customEventID;
+                }
+                finally
+                {
+                    _securityManager.ImpersonateSessionUser(_sessionCookie);
+                }
             }
             catch
             {
@@ -633,9 +675,15 @@ namespace SourceCode.EventBus.Server
         public AssembliesInfo GetAssemblies(string filter)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            AssembliesInfo result = ReflectionUtils.GetAssemblies(filter);
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return result;
+            try
+            {
+                AssembliesInfo result = ReflectionUtils.GetAssemblies(filter);
+                return result;
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
         public TypesInfo GetAssemblyClasses(string assemblyFullName, bool publicOnly)
@@ -649,9 +697,15 @@ namespace SourceCode.EventBus.Server
         public TypesInfo GetAssemblyClasses(string assemblyFullName, bool publicOnly, string filter)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            TypesInfo result = ReflectionUtils.GetAssemblyClasses(assemblyFullName, publicOnly, filter);
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return result;
+            try
+            {
+                TypesInfo result = ReflectionUtils.GetAssemblyClasses(assemblyFullName, publicOnly, filter);
+                return result;
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
         public MethodsInfo GetMethods(string assemblyFullName, string typeFullName, bool publicOnly, bool staticOnly)
@@ -665,33 +719,57 @@ namespace SourceCode.EventBus.Server
         public MethodsInfo GetMethods(string assemblyFullName, string typeFullName, bool publicOnly, bool staticOnly, string filter)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            MethodsInfo result = ReflectionUtils.GetMethods(assemblyFullName, typeFullName, publicOnly, staticOnly, filter);
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return result;
+            try
+            {
+                MethodsInfo result = ReflectionUtils.GetMethods(assemblyFullName, typeFullName, publicOnly, staticOnly, filter);
+                return result;
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
         public ParametersInfo GetParameters(string assemblyFullName, string typeFullName, string methodSignature)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            ParametersInfo result = ReflectionUtils.GetParameters(assemblyFullName, typeFullName, methodSignature);
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return result;
+            try
+            {
+                ParametersInfo result = ReflectionUtils.GetParameters(assemblyFullName, typeFullName, methodSignature);
+                return result;
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
         public MethodInfo GetMethodBySignature(string assemblyFullName, string typeFullName, string methodSignature)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            MethodInfo result = ReflectionUtils.GetMethodBySignature(assemblyFullName, typeFullName, methodSignature);
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return result;
+            try
+            {
+                MethodInfo result = ReflectionUtils.GetMethodBySignature(assemblyFullName, typeFullName, methodSignature);
+                return result;
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
         public MethodInfo GetMethodBySignature(string assemblyFullName, string typeFullName, string methodSignature, bool publicOnly, bool staticOnly)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            MethodInfo result = ReflectionUtils.GetMethodBySignature(assemblyFullName, typeFullName, methodSignature, publicOnly, staticOnly);
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return result;
+            try
+            {
+                MethodInfo result = ReflectionUtils.GetMethodBySignature(assemblyFullName, typeFullName, methodSignature, publicOnly, staticOnly);
+                return result;
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
         #endregion
@@ -699,22 +777,40 @@ namespace SourceCode.EventBus.Server
         public void RetryLogCustomEventInstance(int logCustomEventInstanceID)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            EventQueueProcessing.RetryItem(logCustomEventInstanceID);
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
+            try
+            {
+                EventQueueProcessing.RetryItem(logCustomEventInstanceID);
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
         public string GetCustomEventsInErrorQueue()
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            string resultStr = EventQueueProcessing.GetCustomEventsInErrorQueue();
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return resultStr;
+            try
+            {
+                string resultStr = EventQueueProcessing.GetCustomEventsInErrorQueue();
+                return resultStr;
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
         public bool RetryQueueErrorItem(string messageID)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            bool result = EventQueueProcessing.RetryQueueErrorItem(messageID);
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return result;
+            try
+            {
+                bool result = EventQueueProcessing.RetryQueueErrorItem(messageID);
+                return result;
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
         #endregion 
         #region Custom Event History
@@ -722,16 +818,16 @@ namespace SourceCode.EventBus.Server
         public bool ChangeCustomEventVersion(int logCustomEventID)
         {
             Admin adminManager = null;
+            _securityManager.RevertSessionUserToSelf(_sessionCookie);
             try
             {
-                _securityManager.RevertSessionUserToSelf(_sessionCookie);
                 adminManager = new Admin();
                 bool result = adminManager.ChangeCustomEventVersion(logCustomEventID, GetUserName());
-                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 return result;
             }
             finally
             {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 if (adminManager != null)
                 {
                     adminManager.Dispose();
@@ -751,9 +847,15 @@ namespace SourceCode.EventBus.Server
         public string GetDistinctEventingProcesses(string processFullName)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            string result = Admin.GetDistinctEventingProcesses(processFullName);
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return result;
+            try
+            {
+                string result = Admin.GetDistinctEventingProcesses(processFullName);
+                return result;
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
 
@@ -768,9 +870,15 @@ namespace SourceCode.EventBus.Server
         public string GetCustomEventsByProcessFullName(string processFullName)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            string result = Admin.GetCustomEventsByProcessFullName(processFullName);
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return result;
+            try
+            {
+                string result = Admin.GetCustomEventsByProcessFullName(processFullName);
+                return result;
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
 
@@ -782,61 +890,74 @@ namespace SourceCode.EventBus.Server
         public string GetCustomEventsWithMappings(List<int> customEventIDs)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            CustomEvent customEvent = null;
-            StringWriter sw = new StringWriter();
-            XmlTextWriter xtw = new XmlTextWriter(sw);
-            xtw.WriteStartElement("data");
-
-            foreach (int id in customEventIDs)
+            try
             {
-                customEvent = Admin.GetCustomEventWithMappings(id);
-                foreach (PolicyMapping policyMapping in customEvent.ActionPolicyMappings)
-                    if (policyMapping.MappingData == null)
-                    {
-                        PolicyMapping tempDefaultMapping = null;
-                        tempDefaultMapping = Event.GetDefaultMailNotificationPolicyMapping(MessageBusConfigurationSectionGroup.Instance.System.EnableListeners);
-                        tempDefaultMapping.MappingData = GetMappingDataInternal(tempDefaultMapping, new Mapper());
-                        Serialization.DeSerialize(tempDefaultMapping.MappingData);
-                        policyMapping.MappingData = tempDefaultMapping.MappingData;
-                    }
-                byte[] rawData = SerializeCustomEvent(customEvent);
-                xtw.WriteStartElement("item");
-                xtw.WriteAttributeString("length", rawData.Length.ToString());
-                xtw.WriteBase64(rawData, 0, rawData.Length);
+                CustomEvent customEvent = null;
+                StringWriter sw = new StringWriter();
+                XmlTextWriter xtw = new XmlTextWriter(sw);
+                xtw.WriteStartElement("data");
+
+                foreach (int id in customEventIDs)
+                {
+                    customEvent = Admin.GetCustomEventWithMappings(id);
+                    foreach (PolicyMapping policyMapping in customEvent.ActionPolicyMappings)
+                        if (policyMapping.MappingData == null)
+                        {
+                            PolicyMapping tempDefaultMapping = null;
+                            tempDefaultMapping = Event.GetDefaultMailNotificationPolicyMapping(MessageBusConfigurationSectionGroup.Instance.System.EnableListeners);
+                            tempDefaultMapping.MappingData = GetMappingDataInternal(tempDefaultMapping, new Mapper());
+                            Serialization.DeSerialize(tempDefaultMapping.MappingData);
+                            policyMapping.MappingData = tempDefaultMapping.MappingData;
+                        }
+                    byte[] rawData = SerializeCustomEvent(customEvent);
+                    xtw.WriteStartElement("item");
+                    xtw.WriteAttributeString("length", rawData.Length.ToString());
+                    xtw.WriteBase64(rawData, 0, rawData.Length);
+                    xtw.WriteEndElement();
+                }
                 xtw.WriteEndElement();
+                string result = sw.ToString();
+                return result;
             }
-            xtw.WriteEndElement();
-            string result = sw.ToString();
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return result;
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
 
         public List<CustomEvent> GetCustomEventsWithMappings(string data)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            List<CustomEvent> customEvents = new List<CustomEvent>();
-
-            CustomEvent customEvent = null;
-            StringReader sr = new StringReader(data);
-            XmlTextReader xtr = new XmlTextReader(sr);
-            xtr.Read();
-            xtr.ReadStartElement("data");
-            while (!xtr.EOF)
+            try
             {
-                xtr.MoveToAttribute("length");
-                int length = int.Parse(xtr.GetAttribute("length").ToString());
-                xtr.MoveToElement();
-                byte[] rawData = new byte[length];
-                xtr.ReadBase64(rawData, 0, length);
-                customEvent = DeserializeCustomEvent(rawData);
-                customEvents.Add(customEvent);
-                rawData = null;
-                customEvent = null;
-                xtr.ReadToNextSibling("item");
+                List<CustomEvent> customEvents = new List<CustomEvent>();
+
+                CustomEvent customEvent = null;
+                StringReader sr = new StringReader(data);
+                XmlTextReader xtr = new XmlTextReader(sr);
+                xtr.DtdProcessing = DtdProcessing.Prohibit;
+                xtr.Read();
+                xtr.ReadStartElement("data");
+                while (xtr.IsStartElement("item"))
+                {
+                    xtr.MoveToAttribute("length");
+                    int length = int.Parse(xtr.GetAttribute("length").ToString());
+                    xtr.MoveToElement();
+                    byte[] rawData = new byte[length];
+                    xtr.ReadBase64(rawData, 0, length);
+                    customEvent = DeserializeCustomEvent(rawData);
+                    customEvents.Add(customEvent);
+                    rawData = null;
+                    customEvent = null;
+                    xtr.ReadToNextSibling("item");
+                }
+                return customEvents;
             }
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
-            return customEvents;
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
 
@@ -874,11 +995,11 @@ namespace SourceCode.EventBus.Server
             {
                 adminManager = new Admin();
                 int id = adminManager.DeployCustomEvent(customEvent, userName);
-                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 return id;
             }
             finally
             {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
                 if (adminManager != null)
                 {
                     adminManager.Dispose();
@@ -923,13 +1044,19 @@ namespace SourceCode.EventBus.Server
         private void getNotificationTemplate(ref string notificationPart1, ref string notificationPart2)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
-            StreamReader reader = File.OpenText(EventBusConfiguration.NotificationTemplatePath);
-            string template = reader.ReadToEnd();
-            notificationPart1 = template.Substring(0, template.IndexOf("[UrlWithSN]"));
-            notificationPart2 = template.Substring(template.IndexOf("[UrlWithSN]") + 11);
-            reader.Close();
-            reader.Dispose();
-            _securityManager.ImpersonateSessionUser(_sessionCookie);
+            try
+            {
+                StreamReader reader = File.OpenText(EventBusConfiguration.NotificationTemplatePath);
+                string template = reader.ReadToEnd();
+                notificationPart1 = template.Substring(0, template.IndexOf("[UrlWithSN]"));
+                notificationPart2 = template.Substring(template.IndexOf("[UrlWithSN]") + 11);
+                reader.Close();
+                reader.Dispose();
+            }
+            finally
+            {
+                _securityManager.ImpersonateSessionUser(_sessionCookie);
+            }
         }
 
         #region Mapper functions
