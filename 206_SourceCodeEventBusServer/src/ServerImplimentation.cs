@@ -155,15 +155,14 @@ namespace SourceCode.EventBus.Server
         {
             try
             {
-                // Checks only for the Running state. A thread that is sleeping or waiting is left
-                // alone, and any exception, including a null thread, is swallowed by the empty
-                // catch.
-                if (EventQueueProcessing.msmqThread.ThreadState == ThreadState.Running)
+                // The queue thread is aborted only in the Running state; the dependency thread is
+                // aborted whenever it is alive. Any exception is swallowed by the empty catch.
+                if (EventQueueProcessing.msmqThread != null && EventQueueProcessing.msmqThread.ThreadState == ThreadState.Running)
                 {
                     EventQueueProcessing.msmqThread.Abort();
                     EventQueueProcessing.msmqThread = null;
                 }
-                if (_dependencyThread.ThreadState == ThreadState.Running)
+                if (_dependencyThread != null && _dependencyThread.IsAlive)
                 {
                     _dependencyThread.Abort();
                     _dependencyThread = null;
