@@ -371,21 +371,24 @@ namespace SourceCode.ComponentModel
             GetItemResult result = new GetItemResult();
 
             var key = new Tuple<string, string>(options.Item.Name, options.Item.Namespace);
+            bool added = false;
             try
             {
                 // The key guards against re-entrant lookups of the same name and namespace, such
                 // as a type whose resolution leads back to itself. A nested call for a key already
                 // in progress returns an empty result instead of recursing.
-                if (_getRecursionList.Add(key))
+                added = _getRecursionList.Add(key);
+                if (added)
                     result = GetItemInternal(options).CreateClone();
                 
                 return result;
             }
             finally
             {
-                // Always release the key, even when the lookup throws, so later calls for the same
-                // item are not silently answered as empty.
-                _getRecursionList.Remove(key);
+                // Always release the key this call added, even when the lookup throws, so later
+                // calls for the same item are not silently answered as empty.
+                if (added)
+                    _getRecursionList.Remove(key);
             }
         }
 
@@ -920,6 +923,9 @@ namespace SourceCode.ComponentModel
                             else
                                 success = false;
                         }
+
+                        if (!success)
+                            result = null;
 
                         return success;
                     }
