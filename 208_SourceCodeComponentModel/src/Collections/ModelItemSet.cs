@@ -587,7 +587,8 @@ namespace SourceCode.ComponentModel.Collections
                 {
                     item = ((ICloneable)item).CreateClone() as TItem;
                 }
-                else if (item.ParentItem == null)
+
+                if (item.ParentItem == null)
                 {
                     item.ParentItem = this;
                 }
@@ -1018,10 +1019,13 @@ namespace SourceCode.ComponentModel.Collections
 
             if (disposing)
             {
-                // Every held item is disposed, whether or not this set is its parent.
+                // Only held items whose parent is this set are disposed.
                 foreach (var item in _items)
                 {
-                    item.Dispose();
+                    if (item.ParentItem == this)
+                    {
+                        item.Dispose();
+                    }
                 }
 
                 _items.Clear();
