@@ -123,6 +123,8 @@ namespace SourceCode.ComponentModel
                 (!x.BaseType.IsEqual(y.BaseType, this)) ||
                 (!x.Members.IsEqual(y.Members, this)) ||
                 (!x.References.IsEqual(y.References, this)) ||
+                (!x.Version.IsEqual(y.Version)) ||
+                (x.Flags != y.Flags) ||
                 ((x.Flags & ComplexTypeFlags.Abstract) == 0 && !x.Definition.IsEqual(y.Definition)))
             {
                 return false;
@@ -133,9 +135,8 @@ namespace SourceCode.ComponentModel
 
         public int GetHashCode(ComplexType obj)
         {
-            // Version and the MemberItemBase hash (which includes DisplayName) take part in the
-            // hash but not in Equals. Two types that compare equal can therefore hash differently,
-            // so this pairing is unreliable as a dictionary key.
+            // Version and the MemberItemBase hash (which includes DisplayName) take part in both
+            // the hash and Equals.
             return AdvancedMath.CalculateHashCode
             (
                 GetHashCode((MemberItemBase)obj),
@@ -450,11 +451,13 @@ namespace SourceCode.ComponentModel
             for (int i = 0; i < obj.Count; i++)
             {
                 int hashcode;
-                // The switch reads the set's own ItemType, not the ItemType of the element obj[i].
-                // There is also no File case, although the Equals overload above compares FileItem
-                // members.
-                switch (obj.ItemType)
+                // Same cases as the Equals overload above.
+                switch (obj[i].ItemType)
                 {
+                    case ItemTypes.File:
+                        hashcode = GetHashCode((FileItem)obj[i]);
+                        hashcodes[i] = hashcode;
+                        break;
                     case ItemTypes.ComplexType:
                         hashcode = GetHashCode((ComplexType)obj[i]);
                         hashcodes[i] = hashcode;
@@ -559,8 +562,9 @@ namespace SourceCode.ComponentModel
 
         public bool Equals(MemberItemBase x, MemberItemBase y)
         {
-            // DisplayName is absent here but included in the matching GetHashCode.
+            // DisplayName is compared here as it is included in the matching GetHashCode.
             return ((TypedItemBase)x).IsEqual((TypedItemBase)y, this) &&
+                StringComparer.Ordinal.Equals(x.DisplayName, y.DisplayName) &&
                 x.Scope == y.Scope;
         }
 
@@ -629,9 +633,10 @@ namespace SourceCode.ComponentModel
 
         public bool Equals(MethodRef x, MethodRef y)
         {
-            // Return type is not compared, but the hash includes it.
+            // Return type is compared, as the hash includes it.
             return ((MemberRefBase)x).IsEqual((MemberRefBase)y, this) &&
                 x.ItemType == y.ItemType &&
+                x.ReturnType.IsEqual(y.ReturnType, this) &&
                 x.Parameters.IsEqual(y.Parameters, this);
         }
 
