@@ -323,7 +323,8 @@ namespace SourceCode.ComponentModel
                 if (_sourceId != value)
                 {
                     _sourceId = value;
-                    // The cached owner is cleared so it is looked up again for the new id.
+                    // The cached source and owner are cleared so they are looked up again for the new id.
+                    _source = null;
                     _sourceOwner = null;
                     OnPropertyChanged("SourceId");
                 }
