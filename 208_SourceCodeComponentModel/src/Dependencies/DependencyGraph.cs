@@ -199,7 +199,7 @@ namespace SourceCode.ComponentModel.Dependencies
       HashSet<TKey> seen = new HashSet<TKey>();
       HashSet<TKey> keys = new HashSet<TKey>(GetDependenciesRecursive(key, recursive, seen));
 
-      foreach (TKey d in GetDependentsRecursive(key, recursive, seen))
+      foreach (TKey d in GetDependentsRecursive(key, recursive, new HashSet<TKey>()))
       {
         keys.Add(d);
       }
