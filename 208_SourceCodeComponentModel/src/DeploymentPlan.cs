@@ -116,8 +116,7 @@ namespace SourceCode.ComponentModel
     public class DeploymentPlan : ReadOnlyCollection<DeploymentStep>, ISerializable
     {
         /// <summary>
-        /// Suffix on every serialization key. It stays 0 in a freshly restored plan and goes up by
-        /// one after each GetObjectData call.
+        /// Suffix on every serialization key. It stays 0, the suffix the constructor reads.
         /// </summary>
         private int _baseVersion;
         private List<DeploymentItem> _items = new List<DeploymentItem>();
@@ -203,9 +202,6 @@ namespace SourceCode.ComponentModel
                         info.AddValue("DeploymentItem+" + i + "+" + j + "+" + _baseVersion, innerDeploymentItem.Id);
                     }
                 }
-
-                // Changes the key suffix for any later call on the same instance.
-                _baseVersion++;
             }
         }
     }
