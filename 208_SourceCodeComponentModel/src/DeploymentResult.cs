@@ -182,11 +182,12 @@ namespace SourceCode.ComponentModel
         {
             lock (this)
             {
-                // A second result with the same SourceId is silently dropped, and no change
+                // A second result with the same non-zero SourceId is silently dropped, and no change
                 // notification is raised for it.
-                if (this._results.ContainsKey(item.SourceId))
+                if (item.SourceId != 0 && this._results.ContainsKey(item.SourceId))
                     return;
-                this._results.Add(item.SourceId, (DeploymentResult)item);
+                if (item.SourceId != 0)
+                    this._results.Add(item.SourceId, (DeploymentResult)item);
                 ((DeploymentResult)item).Container = this._container;
                 base.InsertItem(index, item);
             }
