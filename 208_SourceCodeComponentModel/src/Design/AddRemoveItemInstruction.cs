@@ -145,8 +145,7 @@ namespace SourceCode.ComponentModel.Design
 				}
 				else
 				{
-					// mi[_index] is read without first checking Count.
-					if (mi[_index].Equals(originalItem))
+					if (mi.Count > _index && mi[_index].Equals(originalItem))
 					{
 						mi.RemoveAt(_index);
 						return new InstructionResult(ResultStatus.Success);
@@ -200,9 +199,8 @@ namespace SourceCode.ComponentModel.Design
 		/// </returns>
 		public override int GetHashCode()
 		{
-			// This combines the same fields that Equals compares, so equal instructions give the
-			// same hash code.
-			return AdvancedMath.CalculateHashCode(base.GetHashCode(), _index, _previousItemStream, _remove);
+			// The stream is left out, as Equals compares its bytes rather than its reference.
+			return AdvancedMath.CalculateHashCode(base.GetHashCode(), _index, _remove);
 		}
 
 		/// <summary>
