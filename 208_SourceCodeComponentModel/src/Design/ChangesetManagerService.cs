@@ -295,7 +295,7 @@ namespace SourceCode.ComponentModel.Design
                 return new List<IModelChangeset>();
 
             if (fromVersion == 0 && toVersion == 0)
-                toVersion = LatestVersion;
+                toVersion = CurrentVersion;
 
             if (fromVersion > toVersion)
                 throw new ArgumentOutOfRangeException("fromVersion", Resources.ErrorVersionGreaterThanCurrentVersion);
@@ -353,7 +353,7 @@ namespace SourceCode.ComponentModel.Design
                 return new List<IModelChange>();
 
             if (fromVersion == 0 && toVersion == 0)
-                toVersion = LatestVersion;
+                toVersion = CurrentVersion;
 
             if (fromVersion > toVersion)
                 throw new ArgumentOutOfRangeException("fromVersion", Resources.ErrorVersionGreaterThanCurrentVersion);
