@@ -157,8 +157,8 @@ namespace SourceCode.ComponentModel.Design
         public override int GetHashCode()
         {
             return AdvancedMath.CalculateHashCode(base.GetHashCode()
-                , this._newContent.GetHashCode()
-                , this._oldContent.GetHashCode());
+                , (this._newContent == null ? 0 : this._newContent.Length)
+                , (this._oldContent == null ? 0 : this._oldContent.Length));
         }
 
         /// <summary>
@@ -187,10 +187,12 @@ namespace SourceCode.ComponentModel.Design
 
             using (BinaryWriter writer = new BinaryWriter(new ProtectedStream(stream)))
             {
-                writer.Write(_oldContent.Length);
-                writer.Write(_oldContent);
-                writer.Write(_newContent.Length);
-                writer.Write(_newContent);
+                writer.Write(_oldContent == null ? -1 : _oldContent.Length);
+                if (_oldContent != null)
+                    writer.Write(_oldContent);
+                writer.Write(_newContent == null ? -1 : _newContent.Length);
+                if (_newContent != null)
+                    writer.Write(_newContent);
             }
         }
 
@@ -205,9 +207,9 @@ namespace SourceCode.ComponentModel.Design
             using (BinaryReader reader = new BinaryReader(new ProtectedStream(stream)))
             {
                 int oldLength = reader.ReadInt32();
-                _oldContent = reader.ReadBytes(oldLength);
+                _oldContent = oldLength < 0 ? null : reader.ReadBytes(oldLength);
                 int newLength = reader.ReadInt32();
-                _newContent = reader.ReadBytes(newLength);
+                _newContent = newLength < 0 ? null : reader.ReadBytes(newLength);
             }
         }
     }
