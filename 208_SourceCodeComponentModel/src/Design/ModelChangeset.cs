@@ -214,8 +214,8 @@ namespace SourceCode.ComponentModel.Design
                     }
                     else if (_items != null)
                     {
-                        // Reverts here run first to last, unlike Revert, which walks backwards.
-                        for (int n = 0; n < _items.Count; n++)
+                        // Reverts here run last to first, like Revert.
+                        for (int n = _items.Count - 1; n >= 0; n--)
                         {
                             _items[n].Revert(_model);
                             _items[n].Dispose();
