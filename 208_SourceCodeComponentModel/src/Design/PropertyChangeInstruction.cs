@@ -99,7 +99,10 @@ namespace SourceCode.ComponentModel.Design
                     (currentValue != null && currentValue.Equals(oldValue)))
                     return new InstructionResult(ResultStatus.None);
 
-                _property.SetValue(target, oldValue, null);
+                if (oldValue is RefBase)
+                    _property.SetValue(target, ((RefBase)oldValue).CreateClone(), null);
+                else
+                    _property.SetValue(target, oldValue, null);
                 return new InstructionResult(ResultStatus.Success);
             }
             else
