@@ -135,7 +135,7 @@ namespace SourceCode.ComponentModel.Design
         /// </returns>
         public override int GetHashCode()
         {
-            return AdvancedMath.CalculateHashCode(base.GetHashCode(), _index, _oldStream, _newStream);
+            return AdvancedMath.CalculateHashCode(base.GetHashCode(), _index);
         }
 
         /// <summary>
