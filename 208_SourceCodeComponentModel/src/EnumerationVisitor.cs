@@ -68,10 +68,11 @@ namespace SourceCode.ComponentModel
 
         protected virtual IEnumerable<TResult> OnFind(ParameterRef item)
         {
-            // Unlike the other overloads, this one does not check ReturnType for null before
-            // walking it.
-            foreach (TResult result in OnFind(item.ReturnType))
-                yield return result;
+            if (item.ReturnType != null)
+            {
+                foreach (TResult result in OnFind(item.ReturnType))
+                    yield return result;
+            }
         }
 
         protected virtual IEnumerable<TResult> OnFind(PropertyRef item)
