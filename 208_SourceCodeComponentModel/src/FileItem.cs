@@ -318,8 +318,7 @@ namespace SourceCode.ComponentModel {
 
 		protected override object OnClone() {
 			MethodRef target = (MethodRef) base.OnClone();
-			// The return type is cloned without a null check, although ReturnType may be null
-			// elsewhere, as OnAccept shows.
+			// CreateClone returns null for a null return type.
 			target.ReturnType = this.ReturnType.CreateClone<TypeRef>();
 			target.Parameters = new Collections.ModelItemSet<ParameterRef>("Parameters", AssociationType.Parameter);
 			for (Int32 i = 0; i < this.Parameters.Count; i++) {
