@@ -881,9 +881,14 @@ namespace SourceCode.ComponentModel
 		/// </summary>
 		public override Int32 GetHashCode()
 		{
-			// The hash is ordinal over the printed text, while Equals ignores case for root and
-			// object. Values that differ only in case can be equal yet hash differently.
-			return StringComparer.Ordinal.GetHashCode(ToString());
+			// The hash ignores case for root and object, as Equals does, and uses only the atom
+			// count, so equal values always hash the same.
+			unchecked
+			{
+				var hash = _rootName == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(_rootName);
+				hash = hash * 31 + (_objectName == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(_objectName));
+				return hash * 31 + AtomCount;
+			}
 		}
 
 		/// <summary>
@@ -897,9 +902,9 @@ namespace SourceCode.ComponentModel
 			if (other == null
 				|| !String.Equals(_rootName, other._rootName, StringComparison.OrdinalIgnoreCase)
 				|| !String.Equals(_objectName, other._objectName, StringComparison.OrdinalIgnoreCase)) return false;
-			// A null array and an empty array count as different, so an Object namespace from
-			// Parse does not equal one built by a constructor.
-			if (_atoms == null && other._atoms == null) return true;
+			// A null array and an empty array count as the same, so an Object namespace from
+			// Parse equals one built by a constructor.
+			if (AtomCount == 0 && other.AtomCount == 0) return true;
 			if (_atoms == null && other._atoms != null) return false;
 			if (_atoms != null && other._atoms == null) return false;
 			if (_atoms != null && other._atoms != null && _atoms.Length == other._atoms.Length)
