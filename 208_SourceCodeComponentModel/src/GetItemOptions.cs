@@ -88,9 +88,8 @@ namespace SourceCode.ComponentModel
 		}
 		public void Exclude(GetOptionFlags options)
 		{
-			// XOR toggles bits: a flag that is not already set is switched on instead of removed.
-			// Exclude is therefore only a removal for flags that are currently set.
-			IncludeFlags ^= options;
+			// Clears the given bits; a flag that is not set stays off.
+			IncludeFlags &= ~options;
 		}
 		public bool Contains(GetOptionFlags flag)
 		{
