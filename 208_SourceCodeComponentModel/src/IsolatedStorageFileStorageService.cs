@@ -103,7 +103,7 @@ namespace SourceCode.ComponentModel
     public IEnumerable<String> GetFileNames(String path)
     {
       lock (_isoStore)
-        return _isoStore.GetFileNames(Path.Combine(_rootPath, path));
+        return _isoStore.GetFileNames(Path.Combine(_rootPath, path, "*"));
     }
 
     /// <summary>
@@ -114,7 +114,7 @@ namespace SourceCode.ComponentModel
     public IEnumerable<String> GetDirectoryNames(String path)
     {
       lock (_isoStore)
-        return _isoStore.GetDirectoryNames(Path.Combine(_rootPath, path.Replace('/', Path.DirectorySeparatorChar)));
+        return _isoStore.GetDirectoryNames(Path.Combine(_rootPath, path.Replace('/', Path.DirectorySeparatorChar), "*"));
     }
 
     private void Dispose(Boolean disposing)
