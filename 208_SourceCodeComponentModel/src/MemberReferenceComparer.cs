@@ -32,10 +32,8 @@ namespace SourceCode.ComponentModel
             {
                 return false;
             }
-            if (x.Name.IsEqual(y.Name) && x.Namespace.IsEqual(y.Namespace))
+            if (x.Name.IsEqual(y.Name) && x.Namespace.IsEqual(y.Namespace) && x.ItemType == y.ItemType)
             {
-                // Both casts assume y is the same kind of reference as x; a different kind makes
-                // the cast throw.
                 switch (x.ItemType)
                 {
                     case ItemTypes.PropertyReference:
