@@ -212,8 +212,7 @@ namespace SourceCode.ComponentModel
 
         /// <summary>
         /// Return type and value are cloned rather than shared, so editing the clone leaves the
-        /// original untouched. Both must be non-null here, as CreateClone is called on them
-        /// directly.
+        /// original untouched. CreateClone returns null for a missing one.
         /// </summary>
         protected override object OnClone()
         {
@@ -236,8 +235,7 @@ namespace SourceCode.ComponentModel
         public override bool Equals(object obj)
         {
             PropertyRef pr = obj as PropertyRef;
-            // Equals calls IsEqual on this object's return type and value, so a null in the other
-            // reference's members is reached through those calls.
+            // IsEqual counts two nulls as equal and a null beside a value as unequal.
             return pr != null && base.Equals(pr) && pr._returnType.IsEqual(_returnType) && pr._value.IsEqual(_value) && pr._modifierAttributes == _modifierAttributes;
         }
 
