@@ -73,7 +73,7 @@ namespace SourceCode.ComponentModel
           RefactorNamespace(ci);
       }
 
-      base.OnVisit(ci);
+      base.OnVisit(item);
 
     }
 
@@ -267,13 +267,14 @@ namespace SourceCode.ComponentModel
           case ItemTypes.TypeReference:
           case ItemTypes.VariableReference:
           case ItemTypes.ModelReference:
-            if (_oldNamespace.Equals(itemNs) && item.Name == _oldName)
+            // Without an old namespace, a name-only refactor matches on name and item type alone.
+            if ((_oldNamespace == null || _oldNamespace.Equals(itemNs)) && item.Name == _oldName)
             {
               item.Name = _newName;
 
               // The namespace follows the rename only when the old namespace names an object and
               // it equals the item's own object name.
-              if (_oldNamespace.ObjectName != null)
+              if (_oldNamespace != null && _oldNamespace.ObjectName != null && _newNamespace != null)
                 if (_oldNamespace.ObjectName == itemNs.ObjectName)
                   item.Namespace = new FormalNamespace(_newNamespace.RootNamespace, _newNamespace.ObjectName, itemNs).ToString();
             }
