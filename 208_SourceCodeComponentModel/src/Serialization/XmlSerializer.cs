@@ -117,9 +117,8 @@ namespace SourceCode.ComponentModel.Serialization
 				break;
 			}
 
-			// _isRoot is cleared only after the whole subtree is written, so every nested element
-			// is written while it is still true. Only elements that pass _isRoot get the
-			// namespace, but "apiver" is written on every nested item as well, not just the root.
+			// _isRoot is cleared once the root's attributes are written, and also here for an
+			// item type with no case, so nested elements get no namespace or "apiver".
 			_isRoot = false;
 		}
 
@@ -459,6 +458,7 @@ namespace SourceCode.ComponentModel.Serialization
 			// Only the root element should carry "apiver", which tells the deserializer the format
 			// version.
 			if (this._isRoot) _writer.WriteAttributeString("apiver", this.CurrentSerializationVersion.ToString());
+			this._isRoot = false;
 		}
 		private void WriteXmlAttributes(TypedItemBase item)
 		{
