@@ -60,7 +60,9 @@ namespace SourceCode.ComponentModel
 				uint sourceId;
 				if (UInt32.TryParse(entry.Name, NumberStyles.Integer, CultureInfo.InvariantCulture, out sourceId))
 				{
-					_results.Add(sourceId, (ComparisonResult)entry.Value);
+					var result = (ComparisonResult)entry.Value;
+					_results.Add(sourceId, result);
+					AdjustCount(false, result);
 				}
 			}
 		}
@@ -379,7 +381,7 @@ namespace SourceCode.ComponentModel
 					// The keys are copied with ToList before removal, because a dictionary cannot
 					// be changed while it is being enumerated.
 					foreach (var sourceId in _results.Where(x => x.Value.ConflictType == ConflictType.MissingReference).Select(x => x.Key).ToList())
-						_results.Remove(sourceId);
+						Remove(_results[sourceId]);
 				}
 
 				foreach (ComparisonResult result in newResults)
