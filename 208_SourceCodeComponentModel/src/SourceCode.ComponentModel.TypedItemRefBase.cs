@@ -98,7 +98,7 @@ namespace SourceCode.ComponentModel
 
 				// Wildcard and empty namespaces are returned as they are. A parsed namespace with
 				// no object name gets the target's name as its object name.
-				if (!result.Contains("*") && !String.IsNullOrEmpty(result))
+				if (!String.IsNullOrEmpty(result) && !result.Contains("*"))
 				{
 					FormalNamespace fullNamespace = FormalNamespace.Parse(result);
 					if (string.IsNullOrEmpty(fullNamespace.ObjectName))
