@@ -288,7 +288,7 @@ namespace SourceCode.ComponentModel
                     return value == null ? new DateTime() : Convert.ToDateTime(value);
 
                 case DataType.Time:
-                    return value == null ? new DateTime().TimeOfDay : Convert.ToDateTime(value).TimeOfDay;
+                    return value == null ? new DateTime().TimeOfDay : value is TimeSpan ? value : Convert.ToDateTime(value).TimeOfDay;
 
                 case DataType.Decimal:
                 case DataType.Number:
