@@ -31,6 +31,7 @@ namespace SourceCode.Data.Common
         private SortedList<string, List<string>> _lhsObjects;
         private SortedList<string, List<string>> _rhsObjects;
         private Match                   _curMatch;
+        private bool                    _operandsSwapped;
 
         #endregion
 
@@ -403,6 +404,7 @@ namespace SourceCode.Data.Common
             // Special case: When lhs and rhs are both Values, make lhs a Property
             bool rhsIsValue = false;
             bool lhsIsValue = false;
+            _operandsSwapped = false;
 
             // Get LHS property name value
             string[] lhsType = null;
@@ -452,7 +454,10 @@ namespace SourceCode.Data.Common
                     else if (_curMatch.Groups["property"].Captures[0].Index < _curMatch.Groups["value"].Captures[1].Index)
                         rhsType = new string[1] { _curMatch.Groups["value"].Captures[1].Value };
                     else
+                    {
                         rhsType = new string[1] { _curMatch.Groups["value"].Captures[0].Value };
+                        _operandsSwapped = true;
+                    }
 
                     // Remove quotes, if any
                     if (StrUtils.GetQuoteType(rhsType[0]) == StrUtils.QuoteType.SingleQuotes)
@@ -917,6 +922,10 @@ namespace SourceCode.Data.Common
             // Only the first operator capture is used, and NOT, LIKE, NULL and CONTAINS forms are
             // normalized first.
             string match = ValidateOperator(_curMatch.Groups["operator"].Captures[0].Value);
+            // A literal written before the property was moved to the right, so the operator is
+            // reversed with it.
+            if (_operandsSwapped)
+                match = ReverseOperator(match);
 
             switch (match)
             {
@@ -1088,6 +1097,18 @@ namespace SourceCode.Data.Common
             }
             else
                 return curOperator;
+        }
+
+        private static string ReverseOperator(string op)
+        {
+            switch (op)
+            {
+                case "<": return ">";
+                case ">": return "<";
+                case "<=": return ">=";
+                case ">=": return "<=";
+                default: return op;
+            }
         }
 
         #endregion
