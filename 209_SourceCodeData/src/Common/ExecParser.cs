@@ -206,7 +206,7 @@ namespace SourceCode.Data.Common
 							// implied by the command name.
 							string strMethodDir = StrUtils.GetMatchRHSValue(match, 1);
 							if (string.IsNullOrEmpty(strMethodDir))
-								strMethodDir = System.Text.RegularExpressions.Regex.Replace(method, "GETMETHOD(?<Direction>IN|OUT|REQUIRED)\\w+", "${Direction}");
+								strMethodDir = System.Text.RegularExpressions.Regex.Replace(method, "GETMETHOD(?<Direction>IN|OUT|REQUIRED)\\w+", "${Direction}", RegexOptions.IgnoreCase);
 
 							GetMethodProperties(GetMethodIOMembers[0], GetMethodIOMembers[1], strMethodDir);
 						}
