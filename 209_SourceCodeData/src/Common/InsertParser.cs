@@ -99,7 +99,7 @@ namespace SourceCode.Data.Common
 
 				string _value = @"(?<value>(?:\bDEFAULT\b){1}|(?:\bNULL\b){1}|" + parameter + @"{1}|" + text + @"{1}|" + number + @"{1})";
 
-				string _insert = @"^\s*(?:INSERT\b){1}\s+(?:\bINTO\b)?\s+" + _object + @"{1}\s*(?:\x28{1}\s*" + _column + @"{1}\s*(?:,{1}\s*" + _column + @"{1}\s*)*\x29{1})?\s*(?:(?:\bVALUES\b){1}\s*\x28{1}\s*" + _value + @"{1}\s*(?:,\s*" + _value + @"{1}\s*)*\x29{1}){1}";
+				string _insert = @"^\s*(?:INSERT\b){1}\s+(?:\bINTO\b\s+)?" + _object + @"{1}\s*(?:\x28{1}\s*" + _column + @"{1}\s*(?:,{1}\s*" + _column + @"{1}\s*)*\x29{1})?\s*(?:(?:\bVALUES\b){1}\s*\x28{1}\s*" + _value + @"{1}\s*(?:,\s*" + _value + @"{1}\s*)*\x29{1}){1}";
 				return _insert;
 			}
 		}
@@ -172,10 +172,10 @@ namespace SourceCode.Data.Common
 					foreach( Capture colCap in m.Groups["column"].Captures )
 					{
 						string value = m.Groups["value"].Captures[idx].Value;
-						// A value starting with '@' names a command parameter whose value the
-						// caller already set; it is skipped, but idx still advances so later
-						// values stay paired with their columns by position.
-						if( value.StartsWith("@") )
+						// A value starting with '@', or a positional '?', names a command parameter
+						// whose value the caller already set; it is skipped, but idx still advances
+						// so later values stay paired with their columns by position.
+						if( value.StartsWith("@") || value.StartsWith("?") )
 						{
 							idx++;
 							continue;
@@ -207,7 +207,7 @@ namespace SourceCode.Data.Common
 					int idx = 0;
 					foreach( Capture valCap in m.Groups["value"].Captures )
 					{
-						if( valCap.Value.StartsWith("@") )
+						if( valCap.Value.StartsWith("@") || valCap.Value.StartsWith("?") )
 						{
 							idx++;
 							continue;
