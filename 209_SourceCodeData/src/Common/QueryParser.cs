@@ -113,7 +113,7 @@ namespace SourceCode.Data.Common
 			Match m = Regex.Match(_query, this.Pattern, RegexOptions.IgnoreCase);
 			if (m.Success)
 			{
-				switch (m.Groups["query"].Value.ToUpper(CultureInfo.CurrentCulture))
+				switch (m.Groups["query"].Value.ToUpper(CultureInfo.InvariantCulture))
 				{
                     case "DELETE":
                         DoDelete();
@@ -198,7 +198,7 @@ namespace SourceCode.Data.Common
             Match m = Regex.Match(_query, this.Pattern, RegexOptions.IgnoreCase);
             if (m.Success)
             {
-                switch (m.Groups["query"].Value.ToUpper(CultureInfo.CurrentCulture))
+                switch (m.Groups["query"].Value.ToUpper(CultureInfo.InvariantCulture))
                 {
                     case "DELETE":
                     case "EXECUTE":
