@@ -430,7 +430,7 @@ namespace SourceCode.Data.Common
 								// Three rows are mapped to 1, 2 or 3 by comparing against thirds.
 								// For example, 50 PERCENT gives 0.5, which is above 1/3 and not
 								// above 2/3, so 2 rows are kept. Other row counts truncate: 25
-								// PERCENT of 10 rows keeps 2.
+								// PERCENT of 10 rows keeps 2, and a positive percentage keeps at least 1.
 								if (quantity == 3)
 								{
 									double total = quantity;
@@ -443,13 +443,17 @@ namespace SourceCode.Data.Common
 										quantity = 3;
 								}
 								else
+								{
 									quantity = (int)(quantity * quantityD / 100);
+									if (quantity == 0 && quantityD > 0)
+										quantity = 1;
+								}
 							}
 						}
 						else
 							quantity = (int)quantityD;
 
-						if (quantity > 0 && _data.Rows.Count > quantity)
+						if (quantity >= 0 && _data.Rows.Count > quantity)
 						{
 							// Rows are deleted from the end backwards so the remaining view
 							// indexes stay valid. ToTable then copies only the rows still in the
@@ -501,7 +505,7 @@ namespace SourceCode.Data.Common
 				{
 					// make sure that auto join is off since we are using JOIN statements
 					_autoJoin = false;
-					joinTypeParts[0] = joinTypeParts[0].ToUpper(CultureInfo.CurrentCulture);
+					joinTypeParts[0] = joinTypeParts[0].ToUpper(CultureInfo.InvariantCulture);
 				}
 				ConditionParser joinCondition = null;
 				if (!joinTypeParts[0].Equals("CROSS", StringComparison.Ordinal))
@@ -657,7 +661,7 @@ namespace SourceCode.Data.Common
 				@"^(?:(?<object_name>(?:" + StrUtils.Identifier +
 				@"{1}\x2E?){1,2}){1}" +
 				@"(?:\s+(?:\bAS\b\s+)?(?<alias_name>" +
-				StrUtils.Identifier + @"{1}){1})?)$");
+				StrUtils.Identifier + @"{1}){1})?)$", RegexOptions.IgnoreCase);
 			string aliasName = String.Empty;
 			if (match.Groups["alias_name"].Captures.Count > 0)
 				aliasName = match.Groups["alias_name"].Captures[0].Value;
