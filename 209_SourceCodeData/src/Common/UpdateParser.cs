@@ -211,7 +211,7 @@ namespace SourceCode.Data.Common
                         string val = m.Groups["value"].Captures[ind].Value;
 
                         // Values given as parameters are already in the collection
-                        if (val.StartsWith("@", StringComparison.Ordinal))
+                        if (val.StartsWith("@", StringComparison.Ordinal) || val.StartsWith("?", StringComparison.Ordinal))
                         {
                             ind++;
                             continue;
