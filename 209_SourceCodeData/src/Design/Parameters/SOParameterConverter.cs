@@ -10,7 +10,7 @@ namespace SourceCode.Data.Design.Parameters
 {
     /// <summary>
     /// Lets designer code serializers write an SOParameter as a constructor call. ConvertTo picks
-    /// the smallest SOParameter constructor that carries the values that are set.
+    /// the smallest SOParameter constructor for the values that are set.
     /// </summary>
     class SOParameterConverter : TypeConverter
     {
@@ -43,6 +43,11 @@ namespace SourceCode.Data.Design.Parameters
                 if (param.Size != 0)
                     state |= 0x8;
 
+                // What the chosen constructor leaves out (a DbType beside a value, a value beside a
+                // size, a direction or a source column) is written as property sets after it.
+                bool complete = param.Direction == ParameterDirection.Input && string.IsNullOrEmpty(param.SourceColumn)
+                    && (param.IsNull || (state & 0xa) == 0);
+
                 switch (state)
                 {
                     case 0x0: //0000
@@ -58,7 +63,7 @@ namespace SourceCode.Data.Design.Parameters
                     case 0x6: //0110
                     case 0x7: //0111
                         // With a value and zero size, the value is written and DbType is not
-                        // passed, so 0x7 emits (name, value).
+                        // passed, so 0x7 emits (name, value) and sets DbType afterwards.
                         argTypes = new Type[] { typeof(string), typeof(object) };
                         args = new object[] { param.ParameterName, param.Value };
                         break;
@@ -72,7 +77,7 @@ namespace SourceCode.Data.Design.Parameters
                     case 0xe: //1110
                     case 0xf: //1111
                         // A non-zero size always selects this overload, whatever the other bits
-                        // are, so the value is not written.
+                        // are, so a value is set afterwards.
                         argTypes = new Type[] { typeof(string), typeof(DbType), typeof(int) };
                         args = new object[] { param.ParameterName, param.DbType, param.Size };
                         break;
@@ -87,7 +92,7 @@ namespace SourceCode.Data.Design.Parameters
                 // If SOParameter has no public constructor with these argument types, conversion
                 // falls through to the base converter.
                 if (ctor != null)
-                    return new InstanceDescriptor(ctor, args);
+                    return new InstanceDescriptor(ctor, args, complete);
             }
 
             return base.ConvertTo(context, culture, value, destinationType);
