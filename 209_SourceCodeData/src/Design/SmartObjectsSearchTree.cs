@@ -411,23 +411,13 @@ namespace SourceCode.Data.Design
 
 		private void WorkerDoWork(Object sender, DoWorkEventArgs args)
 		{
-			SOConnection connection = null;
-			try
-			{
-				this._worker.ReportProgress(00);
-				String server = (String)((Object[])args.Argument)[0];
-				Int32 port = (Int32)((Object[])args.Argument)[1];
-				connection = new SOConnection(server, port);
-				connection.Open();
+			this._worker.ReportProgress(00);
+			String server = (String)((Object[])args.Argument)[0];
+			Int32 port = (Int32)((Object[])args.Argument)[1];
+			SOConnection connection = new SOConnection(server, port);
+			connection.Open();
 
-				this._worker.ReportProgress(10);
-			}
-			catch
-			{
-				// Sets the signal on failure too, so callers waiting on it do not spin forever.
-				this._signal.Set();
-				throw;
-			}
+			this._worker.ReportProgress(10);
 
 			// The writer lock keeps readers from seeing the tables while they are being replaced.
 			this._rwLock.AcquireWriterLock(-1);
@@ -457,11 +447,6 @@ namespace SourceCode.Data.Design
 
 				this._worker.ReportProgress(99);
 			}
-			catch
-			{
-				this._signal.Set();
-				throw;
-			}
 			finally
 			{
 				this._rwLock.ReleaseWriterLock();
@@ -478,6 +463,7 @@ namespace SourceCode.Data.Design
 				this.cmdCancel.Enabled = true;
 				this.searchBox.Enabled = false;
 				this.Cursor = Cursors.Default;
+				this._signal.Set();
 			}
 			else
 			{
@@ -696,7 +682,9 @@ namespace SourceCode.Data.Design
 			{
 				TreeNode rootCategoryNode = new TreeNode(category["Name"].ToString(), 1, 1);
 				rootCategoryNode.Tag = category;
-				PopulateSubCategories(rootCategoryNode);
+				List<TreeNode> nodes = PopulateSubCategories(rootCategoryNode);
+				if (nodes.Count > 0)
+					rootCategoryNode.Nodes.AddRange(nodes.ToArray());
 				if (rootCategoryNode.Nodes.Count > 0)
 					soObjectsTree.Nodes.Add(rootCategoryNode);
 			}
