@@ -53,10 +53,9 @@ namespace SourceCode.Data.SmartObjectsClient {
         [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Usage", "CA1801:ReviewUnusedParameters", MessageId="state")]
         internal SOClientPermission(String connectionString) : 
         base(PermissionState.None) {
-            // Passing an empty restrictions string routes through the Add override below, which
-            // throws ArgumentNullException for empty restrictions. That means this constructor
-            // always throws.
-            this.Add(connectionString, "", KeyRestrictionBehavior.AllowOnly);
+            // The empty restrictions string goes straight to the base Add, since the Add override
+            // below throws ArgumentNullException for empty restrictions.
+            base.Add(connectionString, "", KeyRestrictionBehavior.AllowOnly);
         }
         
         /// <summary>
