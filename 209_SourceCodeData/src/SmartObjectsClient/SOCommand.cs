@@ -152,9 +152,9 @@ namespace SourceCode.Data.SmartObjectsClient
 
                 try
                 {
-                    // Only text that parses exactly as an SOCommandType name maps to a value. Any
-                    // other text, including a built EXEC statement, yields Empty.
-                    return (SOCommandType)Enum.Parse(typeof(SOCommandType), CommandText);
+                    // Only text that parses as an SOCommandType name, ignoring case, maps to a value.
+                    // Any other text, including a built EXEC statement, yields Empty.
+                    return (SOCommandType)Enum.Parse(typeof(SOCommandType), CommandText, true);
                 }
                 catch (ArgumentException)
                 {
@@ -234,10 +234,9 @@ namespace SourceCode.Data.SmartObjectsClient
         {
             if (_disposed)
                 throw new ObjectDisposedException(this.ToString());
-            // CommandBehavior is a flags enum, and this check accepts only numeric values from 0
-            // through CloseConnection (32). A combination such as SingleRow | CloseConnection (40)
-            // is rejected, even though each flag alone is accepted.
-            if (behavior < CommandBehavior.Default || behavior > CommandBehavior.CloseConnection)
+            // CommandBehavior is a flags enum, so any combination of the defined flags is accepted
+            // and only bits outside them are rejected.
+            if ((behavior & ~(CommandBehavior.SingleResult | CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo | CommandBehavior.SingleRow | CommandBehavior.SequentialAccess | CommandBehavior.CloseConnection)) != 0)
                 throw new InvalidEnumArgumentException("behavior", (int)behavior, typeof(CommandBehavior));
             return (SODataReader)ExecuteDbDataReader(behavior, startRecord, maxRecords);
         }
