@@ -687,7 +687,7 @@ namespace SourceCode.Data.SmartObjectsClient
 			_password = connection._password;
 			_securityLabelName = connection._securityLabelName;
 			_userID = connection._userID;
-			_connectionString = connection._connectionString;
+			_connectionString.ConnectionString = connection._connectionString.ConnectionString;
 			_version = connection._version;
 		}
 
