@@ -328,8 +328,7 @@ namespace SourceCode.Data.SmartObjectsClient
 			get { return _password; }
 			set
 			{
-				// Null and empty both become an empty string, because SetValue calls Trim and
-				// cannot take null.
+				// Null and empty both become an empty string.
 				if (string.IsNullOrEmpty(value))
 				{
 					_password = string.Empty;
@@ -468,6 +467,7 @@ namespace SourceCode.Data.SmartObjectsClient
 					// The slot is emptied but kept, so the slots recorded for the other custom
 					// keys stay valid.
 					Reset(Keywords.Custom + _customKeywords[keyword]);
+					base.Remove(keyword);
 					return _customKeywords.Remove(keyword);
 				}
 			}
@@ -484,7 +484,7 @@ namespace SourceCode.Data.SmartObjectsClient
 			{
 				throw new ArgumentNullException("connectionStringBuilder");
 			}
-			if ((GetType() != connectionStringBuilder.GetType()) || (Values.Count != connectionStringBuilder.Values.Count))
+			if ((GetType() != connectionStringBuilder.GetType()) || (Keys.Count != connectionStringBuilder.Keys.Count))
 			{
 				return false;
 			}
@@ -705,7 +705,7 @@ namespace SourceCode.Data.SmartObjectsClient
 					{
 						// The custom slot is the enum value minus Custom, so 10 maps to slot 2.
 						int i = (int)index - (int)Keywords.Custom;
-						if (i < _customValues.Count)
+						if (i >= 0 && i < _customValues.Count)
 						{
 							return _customValues[(int)i];
 						}
@@ -758,7 +758,12 @@ namespace SourceCode.Data.SmartObjectsClient
 
 		private void SetValue(string keyword, string value)
 		{
-			// value cannot accept null here
+			// A null value removes the keyword from the base.
+			if (null == value)
+			{
+				base.Remove(keyword);
+				return;
+			}
 			base[keyword] = value.Trim();
 		}
 
