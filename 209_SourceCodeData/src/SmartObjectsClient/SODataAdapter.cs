@@ -1259,7 +1259,7 @@ namespace SourceCode.Data.SmartObjectsClient
 									throw errors;
 								}
 
-								if (AcceptChangesDuringUpdate)
+								if (AcceptChangesDuringUpdate && (errors == null))
 								{
 									row.AcceptChanges();
 								}
