@@ -445,9 +445,9 @@ namespace SourceCode.Data.SmartObjectsClient
 		IEnumerator<System.Data.IDataReader> IEnumerable<IDataReader>.GetEnumerator()
 		{
 			if (IsReader)
-				return (IEnumerator<IDataReader>)_smartObjectReader.GetEnumerator();
+				return ((IEnumerable<IDataReader>)_smartObjectReader).GetEnumerator();
 			else
-				return (IEnumerator<IDataReader>)_dataRetriever.GetEnumerator();
+				return ((IEnumerable<IDataReader>)_dataRetriever).GetEnumerator();
 		}
 		#endregion
 
@@ -668,9 +668,10 @@ namespace SourceCode.Data.SmartObjectsClient
 				// Substring throws when fieldoffset exceeds the text length. An empty remainder
 				// copies nothing.
 				string value = _queryResults.Rows[_curRow].ItemArray[i].ToString().Substring((int)fieldoffset);
-				if (value.Length > 0)
-					value.CopyTo(0, buffer, bufferoffset, length);
-				return buffer.Length;
+				int count = Math.Min(length, value.Length);
+				if (count > 0)
+					value.CopyTo(0, buffer, bufferoffset, count);
+				return count;
 			}
 
 			public override string GetDataTypeName(int i)
@@ -1065,7 +1066,8 @@ namespace SourceCode.Data.SmartObjectsClient
 
 			IEnumerator<IDataReader> IEnumerable<IDataReader>.GetEnumerator()
 			{
-				return (IEnumerator<IDataReader>)new DbEnumerator(this);
+				while (Read())
+					yield return this;
 			}
 			#endregion
 
