@@ -387,9 +387,9 @@ namespace SourceCode.Data.SmartObjectsClient
 
             foreach (SOParameter parameter in _parameters)
             {
-                // Matches on a parameter's Value by reference, not on the parameter itself. Two
-                // separately boxed value types, such as two boxed 5s, never match.
-                if (parameter.Value == value) return true;
+                // Matches either the parameter itself or a parameter whose Value equals the given
+                // value, so two separately boxed value types, such as two boxed 5s, match.
+                if (ReferenceEquals(parameter, value) || Equals(parameter.Value, value)) return true;
             }
 
             return false;
