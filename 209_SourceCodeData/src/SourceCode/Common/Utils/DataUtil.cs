@@ -172,6 +172,8 @@ namespace SourceCode.Common.Utils
             for (int i = 0; i < secondTable.Columns.Count; i++)
             {
                 DataColumn newColumn = CloneDataColumn(secondTable.Columns[i]);
+                // Unmatched left rows pad second-table columns with DBNull.
+                newColumn.AllowDBNull = true;
                 if (!result.Columns.Contains(newColumn.ColumnName))
                 {
                     result.Columns.Add(newColumn);
@@ -332,10 +334,20 @@ namespace SourceCode.Common.Utils
 
             // Enumerates in sorted key order, not column order. Only columns whose current name
             // differs from the chosen name are renamed.
+            Dictionary<int, string> oldNames = new Dictionary<int, string>();
             foreach (KeyValuePair<string, int> item in columnNames)
             {
-                string oldName = srcTable.Columns[item.Value].ColumnName;
-                if (!oldName.Equals(item.Key, System.StringComparison.CurrentCulture))
+                DataColumn column = srcTable.Columns[item.Value];
+                if (!column.ColumnName.Equals(item.Key, System.StringComparison.CurrentCulture))
+                {
+                    oldNames[item.Value] = column.ColumnName;
+                    column.ColumnName = Guid.NewGuid().ToString("N");
+                }
+            }
+            foreach (KeyValuePair<string, int> item in columnNames)
+            {
+                string oldName;
+                if (oldNames.TryGetValue(item.Value, out oldName))
                 {
                     srcTable.Columns[item.Value].ColumnName = item.Key;
                     // Update all aliases in other expressions
