@@ -23,12 +23,10 @@ namespace SourceCode.SmartObjects.Services.DocuSign.Cache
 
             lock (PadLock)
             {
-                // Absolute time is fixed when this constructor runs, so the policy is an instant
-                // about an hour after startup, and every envelope added with the default policy
-                // after that point is already expired.
+                // Envelopes stay while used at least once every hour.
                 var envelopePolicy = new CacheItemPolicy
                 {
-                    AbsoluteExpiration = DateTimeOffset.UtcNow.AddMinutes(60)
+                    SlidingExpiration = TimeSpan.FromMinutes(60)
                 };
 
                 EnvelopeCache = new MemoryCacheProvider<EnvelopeStatus>(EnvelopeCacheName, envelopePolicy);
