@@ -387,7 +387,7 @@ namespace SourceCode.SmartObjects.Services.DocuSign {
             if (settings.AuthenticationMode == AuthMode.OAuth) {
                 autHeader = new SourceCode.SmartObjects.Services.DocuSign.Messaging.Parameter(AuthHeaderKeyOauth, SourceCode.SmartObjects.Services.DocuSign.Messaging.ParameterType.HttpHeader, string.Format(AuthHeaderFormatOauth, settings.OAuthToken));
             } else if (settings.AuthenticationMode == AuthMode.Static) {
-                autHeader = new SourceCode.SmartObjects.Services.DocuSign.Messaging.Parameter(AuthHeaderKey, SourceCode.SmartObjects.Services.DocuSign.Messaging.ParameterType.HttpHeader, string.Format(AuthHeaderFormat, settings.Username, settings.Password, settings.IntegratorKey));
+                autHeader = new SourceCode.SmartObjects.Services.DocuSign.Messaging.Parameter(AuthHeaderKey, SourceCode.SmartObjects.Services.DocuSign.Messaging.ParameterType.HttpHeader, string.Format(AuthHeaderFormat, System.Security.SecurityElement.Escape(settings.Username), System.Security.SecurityElement.Escape(settings.Password), settings.IntegratorKey));
             }
             if (autHeader != null) { request.AddParameter(autHeader); } else { ThrowHelper.ThrowServiceAuthenticationModeNotSupported(settings.AuthenticationMode.ToString()); }
         }
@@ -573,8 +573,8 @@ namespace SourceCode.SmartObjects.Services.DocuSign {
 
         public List<SourceCode.SmartObjects.Services.DocuSign.Data.EnvelopeStatusChange> GetEnvelopeStatusChanges(DateTime fromDate, DateTime toDate = default) {
             var request = new SourceCode.SmartObjects.Services.DocuSign.Messaging.RestRequest(CachedUserItem.BaseUri.Combine(SourceCode.SmartObjects.Services.DocuSign.Messaging.Paths.Envelopes));
-            request.AddParameter(ParamFromDate, fromDate, SourceCode.SmartObjects.Services.DocuSign.Messaging.ParameterType.QueryString);
-            if (toDate != default) { request.AddParameter(ParamToDate, toDate, SourceCode.SmartObjects.Services.DocuSign.Messaging.ParameterType.QueryString); }
+            request.AddParameter(ParamFromDate, fromDate.ToString(System.Globalization.CultureInfo.InvariantCulture), SourceCode.SmartObjects.Services.DocuSign.Messaging.ParameterType.QueryString);
+            if (toDate != default) { request.AddParameter(ParamToDate, toDate.ToString(System.Globalization.CultureInfo.InvariantCulture), SourceCode.SmartObjects.Services.DocuSign.Messaging.ParameterType.QueryString); }
 
             AddAuthHeader(request, DsContext);
 
@@ -596,8 +596,8 @@ namespace SourceCode.SmartObjects.Services.DocuSign {
             var request = new SourceCode.SmartObjects.Services.DocuSign.Messaging.RestRequest(CachedUserItem.BaseUri.Combine(SourceCode.SmartObjects.Services.DocuSign.Messaging.Paths.Envelopes));
             request.AddParameter(ParamEnvelopeId, envelopeId, SourceCode.SmartObjects.Services.DocuSign.Messaging.ParameterType.QueryString);
             if (fromDate != default) {
-                request.AddParameter(ParamFromDate, fromDate, SourceCode.SmartObjects.Services.DocuSign.Messaging.ParameterType.QueryString);
-                if (toDate != default) { request.AddParameter(ParamToDate, toDate, SourceCode.SmartObjects.Services.DocuSign.Messaging.ParameterType.QueryString); }
+                request.AddParameter(ParamFromDate, fromDate.ToString(System.Globalization.CultureInfo.InvariantCulture), SourceCode.SmartObjects.Services.DocuSign.Messaging.ParameterType.QueryString);
+                if (toDate != default) { request.AddParameter(ParamToDate, toDate.ToString(System.Globalization.CultureInfo.InvariantCulture), SourceCode.SmartObjects.Services.DocuSign.Messaging.ParameterType.QueryString); }
             }
             AddAuthHeader(request, DsContext);
 
@@ -710,11 +710,11 @@ namespace SourceCode.SmartObjects.Services.DocuSign {
             // A from date without a valid later to date gets today as its to date. A to date given
             // alone is ignored.
             if (search.FromDate != null) {
-                request.AddParameter(ParamFromDate, search.FromDate.Value.ToShortDateString(), Messaging.ParameterType.QueryString);
+                request.AddParameter(ParamFromDate, search.FromDate.Value.ToString("d", System.Globalization.CultureInfo.InvariantCulture), Messaging.ParameterType.QueryString);
                 if (search.ToDate != null && search.ToDate > search.FromDate) {
-                    request.AddParameter(ParamToDate, search.ToDate.Value.ToShortDateString(), Messaging.ParameterType.QueryString);
+                    request.AddParameter(ParamToDate, search.ToDate.Value.ToString("d", System.Globalization.CultureInfo.InvariantCulture), Messaging.ParameterType.QueryString);
                 } else {
-                    request.AddParameter(ParamToDate, DateTime.Now.ToShortDateString(), Messaging.ParameterType.QueryString);
+                    request.AddParameter(ParamToDate, DateTime.Now.ToString("d", System.Globalization.CultureInfo.InvariantCulture), Messaging.ParameterType.QueryString);
                 }
             }
             if (!string.IsNullOrEmpty(search.OwnerEmail)) {
@@ -747,9 +747,11 @@ namespace SourceCode.SmartObjects.Services.DocuSign {
                     result = folder;
                     break;
                 } else if (folder.Folders != null && folder.Folders.Count > 0) {
-                    // A later sibling overwrites a match found in an earlier subtree, so a nested
-                    // match is returned only if no folder after it in the same list is searched.
+                    // A match found in a subtree ends the search.
                     result = GetFolder(folder.Folders, folderId);
+                    if (result != null) {
+                        break;
+                    }
                 }
             }
             return result;
