@@ -19,9 +19,9 @@ namespace SourceCode.SmartObjects.Services.DocuSign.Messaging
 		{
 			restResponse.Headers = webResponse.Headers;
 			// Setting StatusCode maps it to a Status; the next line then overrides that, so any
-			// code other than 200 ends up as Error.
+			// code outside the 2xx range ends up as Error.
 			restResponse.StatusCode = webResponse.StatusCode;
-			restResponse.Status = webResponse.StatusCode != HttpStatusCode.OK ? ResponseStatus.Error : ResponseStatus.Success;
+			restResponse.Status = ((int)webResponse.StatusCode < 200 || (int)webResponse.StatusCode >= 300) ? ResponseStatus.Error : ResponseStatus.Success;
 			if(includeResponseStream)
 				restResponse.ContentString = ReadStream(webResponse.GetResponseStream());
 		}
@@ -65,10 +65,11 @@ namespace SourceCode.SmartObjects.Services.DocuSign.Messaging
 			}
 			if (typeof (T) == typeof (string))
 			{
-				restResponse.ResponseObject = null;
+				restResponse.ResponseObject = restResponse.ContentString as T;
+				restResponse.Status = ResponseStatus.Success;
+				return restResponse;
 			}
-			// This runs for string as well, so T = string needs the body to be a JSON string
-			// literal.
+			// Other types are deserialized from the JSON body.
 			restResponse.ResponseObject = JsonConvert.DeserializeObject<T>(restResponse.ContentString);
 			restResponse.Status = ResponseStatus.Success;
 			return restResponse;
