@@ -74,11 +74,11 @@ namespace SourceCode.SmartObjects.Services.DocuSign.Messaging
 		{
 			if (Parameters.Count == 0)
 				return string.Empty;
-			// Names and values go in unencoded and in the order they were added, e.g.
+			// Names go in unencoded, values are escaped, and both keep the order they were added, e.g.
 			// "from_date=x&status=sent".
 			var queryStrings = from p in Parameters
 				where !string.IsNullOrEmpty(p.Value.ToString()) && p.Type == ParameterType.QueryString
-				select string.Format("{0}={1}", p.Name, p.Value);
+				select string.Format("{0}={1}", p.Name, Uri.EscapeDataString(p.Value.ToString()));
 			return string.Join("&", queryStrings);
 		}
 
