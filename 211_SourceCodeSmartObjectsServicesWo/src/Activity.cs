@@ -238,9 +238,10 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                     item.Duration = int.Parse(row["Duration"].ToString());
                     item.ExpectedDuration = int.Parse(row["ExpectedDuration"].ToString());
                     item.ActivityDisplayName = row["ActivityDisplayName"].ToString();
-                    // The direct DateTime casts throw if StartDate or FinishDate is DBNull.
                     item.StartDate = HelperFunctions.CorrectMilliseconds((DateTime)row["StartDate"]);
-                    item.FinishDate = HelperFunctions.CorrectMilliseconds((DateTime)row["FinishDate"]);
+                    // A DBNull FinishDate, as for a running instance, is left unset.
+                    if (row["FinishDate"] != DBNull.Value)
+                        item.FinishDate = HelperFunctions.CorrectMilliseconds((DateTime)row["FinishDate"]);
                     item.ActivityName = row["ActivityName"].ToString();
                     item.Priority = row["Priority"].ToString();
                     item.Status = row["Status"].ToString();
@@ -261,7 +262,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
         public string GetActivityInstancesSQL(string user, System.Collections.Generic.Dictionary<string, string> filter, string filterString, SourceCode.SmartObjects.Services.ServiceSDK.Objects.SqlExecute se, string containers)
         {
             XmlDocument document = GetType().Assembly.GetManifestResourceStream(@"SourceCode.SmartObjects.Services.WorkflowReporting.Reports.AllActivityInstances.xml").CreateXmlDocument();
-            se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+            se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
             se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Proc", "None"));
             se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
 
