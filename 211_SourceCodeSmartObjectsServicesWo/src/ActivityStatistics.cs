@@ -149,16 +149,13 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
             try
             {
                 // report definition
-                Dictionary<string, string> specialParameters = new Dictionary<string, string>();
                 // Each pair swaps a token in the report query for its SQL text; the second one
                 // points at a parameter name.
                 string[,] specialFilters = { {"[NOT EQUAL]", "<>"}, {"[IncludeDeletedStatus]", "@InputPropIncludeDeletedStatus" } };
 
                 XmlDocument xmldoc = XmlExtensions.CreateXmlDocument(this.GetType().Assembly.GetManifestResourceStream("SourceCode.SmartObjects.Services.WorkflowReporting.Reports.ActivityStatistics.xml"), false);
 
-                // The "[Where Clause]" token is removed, so only the filters the report query
-                // already holds apply.
-                SourceCode.Data.DacClient.DacCommand cmd = _workflowLogDacSettings.CreateCommand(HelperFunctions.GetReportQuery(xmldoc, specialFilters, specialParameters).Replace("[Where Clause]", ""), CommandType.Text);
+                SourceCode.Data.DacClient.DacCommand cmd = _workflowLogDacSettings.CreateCommand(HelperFunctions.GetReportQuery(xmldoc, specialFilters, filter).Replace("[Where Clause]", ""), CommandType.Text);
                 HelperFunctions.AddCommandParameters(ref cmd, xmldoc, filter);
                 cmd.Parameters.AddWithValue("@User", user);
                 cmd.Parameters.AddWithValue("@Containers", containers);
@@ -246,7 +243,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 // literal braces in the query text would make string.Format throw.
                 query = string.Format(query, dbPrefix);
 
-                se.Parameters.Add(new SqlParameter("@User", user));
+                se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new SqlParameter("@Containers", containers));
                 HelperFunctions.AddSqlQueryParameters(ref se, xmldoc, filter);
 
