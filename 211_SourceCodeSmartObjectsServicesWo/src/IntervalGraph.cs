@@ -134,7 +134,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 DataTable dtReport = new DataTable("result");
 
                 //Create Dynamic query and filter by
-                DacCommand dacCommand = _workflowLogDacSettings.CreateCommand(query: HelperFunctions.GetReportQuery(xmlDoc: xmlReportQuerySchemaDoc, filter: new Dictionary<string, string>()).Replace("[Where Clause]", ""), commandType: System.Data.CommandType.Text);
+                DacCommand dacCommand = _workflowLogDacSettings.CreateCommand(query: HelperFunctions.GetReportQuery(xmlDoc: xmlReportQuerySchemaDoc, filter: filter).Replace("[Where Clause]", ""), commandType: System.Data.CommandType.Text);
 
                 //Add command parameters based on the filters
                 HelperFunctions.AddCommandParameters(command: ref dacCommand, xmlDoc: xmlReportQuerySchemaDoc, filter: filter);
@@ -213,7 +213,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FromDate", fromDate));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@ToDate", toDate));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Period", period));
-                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@InputFullName", fullName));
                 // Status is passed as a string, so the SQL side compares it as text or converts
