@@ -211,7 +211,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 filters[4, 1] = "<>";
 
                 //Create Dynamic query and filter by
-                DacCommand dacCommand = _workflowLogDacSettings.CreateCommand(query: HelperFunctions.GetReportQuery(xmlDoc: xmlReportQuerySchemaDoc, filters: filters, filter: new Dictionary<string, string>()).Replace("[Where Clause]", ""), commandType: System.Data.CommandType.Text);
+                DacCommand dacCommand = _workflowLogDacSettings.CreateCommand(query: HelperFunctions.GetReportQuery(xmlDoc: xmlReportQuerySchemaDoc, filters: filters, filter: filter).Replace("[Where Clause]", ""), commandType: System.Data.CommandType.Text);
 
                 //Add command parameters based on the filters
                 HelperFunctions.AddCommandParameters(command: ref dacCommand, xmlDoc: xmlReportQuerySchemaDoc, filter: filter);
@@ -224,7 +224,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 dacCommand.Parameters.AddWithValue(parameterName: "@Containers", value: containers);
                 dacCommand.Parameters.AddWithValue(parameterName: "@InputProcs", value: procs.ToString());
                 dacCommand.Parameters.AddWithValue(parameterName: "@InputStatus", value: status.ToString());
-                dacCommand.Parameters.AddWithValue(parameterName: "@InputStartedOnly", value: false);
+                dacCommand.Parameters.AddWithValue(parameterName: "@InputStartedOnly", value: startedOnly);
                 // Uses the [ServerLog].[ProcSetType] table type. The SQL path below uses
                 // [SmartBroker].[ProcSetType] instead, and both have a single FullName column.
                 dacCommand.Parameters.AddWithValue(parameterName: "@InputFullNameTable", value: DbArrayValue.FromTable(tableTypeName: "[ServerLog].[ProcSetType]", table: dtProcNameList));
@@ -272,9 +272,6 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
         }
 
 
-        /// <summary>
-        /// Unlike the direct path, this one binds the startedOnly value the caller passes in.
-        /// </summary>
         public string GetProcessActivityInstancesSQL(string user, Dictionary<string, string> filter, int procs, string fullName, DateTime fromDate, DateTime toDate, int status, bool startedOnly, string filterString, SqlExecute se, string containers)
         {
             ProcessInformationList newProcessInformationList = new ProcessInformationList("", ""); ;
@@ -333,7 +330,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FromDate", fromDate));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@ToDate", toDate));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FullName", fullName));
-                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@InputProcs", procs.ToString()));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@InputStatus", status.ToString()));
