@@ -77,7 +77,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 replacements[4, 0] = "[NOT EQUAL]";
                 replacements[4, 1] = "<>";
 
-                command = _workflowLogDacSettings.CreateCommand(ConcatQuery(HelperFunctions.GetReportQuery(xdoc, replacements, new Dictionary<string,string>()).Replace("[Where Clause]", ""), selectedUser), CommandType.Text);
+                command = _workflowLogDacSettings.CreateCommand(ConcatQuery(HelperFunctions.GetReportQuery(xdoc, replacements, filter).Replace("[Where Clause]", ""), selectedUser), CommandType.Text);
 
                 HelperFunctions.AddCommandParameters(ref command, xdoc, filter);
                 command.Parameters.AddWithValue("@FromDate", fromDate);
@@ -87,7 +87,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 command.Parameters.AddWithValue("@Containers", containers);
                 command.Parameters.AddWithValue("@InputProcs", procs.ToString());
                 command.Parameters.AddWithValue("@InputStatus", status.ToString());
-                command.Parameters.AddWithValue("@InputStartedOnly", false);
+                command.Parameters.AddWithValue("@InputStartedOnly", startedOnly);
                 command.Parameters.AddWithValue("@ViewFlow", viewFlow);
                 command.Parameters.AddWithValue("@InputFullNameTable", DbArrayValue.FromTable("[ServerLog].[ProcSetType]",procNameList));
                 if (string.IsNullOrEmpty(selectedUser))
@@ -97,7 +97,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 else
                 {
                     string[] selected_users = selectedUser.Split(';');
-                    if (selected_users.Length < 1)
+                    if (selected_users.Length < 2)
                         selected_users = selectedUser.Split(',');
                     int i = 0;
                     foreach (string s in selected_users)
@@ -124,7 +124,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
             if (!string.IsNullOrEmpty(selected_user))
             {
                 string[] selected_users = selected_user.Split(';');
-                if (selected_users.Length < 1)
+                if (selected_users.Length < 2)
                     selected_users = selected_user.Split(',');
                 StringBuilder sb = new StringBuilder();
                 int i = 0;
@@ -148,7 +148,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
             if (!string.IsNullOrEmpty(selected_user))
             {
                 string[] selected_users = selected_user.Split(';');
-                if (selected_users.Length < 1)
+                if (selected_users.Length < 2)
                     selected_users = selected_user.Split(',');
                 StringBuilder sb = new StringBuilder();
                 for (int i=0;i < selected_users.Length;i++)
@@ -206,7 +206,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
             if (!string.IsNullOrEmpty(selected_user))
             {
                 string[] selected_users = selected_user.Split(';');
-                if (selected_users.Length < 1)
+                if (selected_users.Length < 2)
                     selected_users = selected_user.Split(',');
                 StringBuilder sb = new StringBuilder();
                 int i = 0;
@@ -265,7 +265,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
             if (!string.IsNullOrEmpty(selected_user))
             {
                 string[] selected_users = selected_user.Split(';');
-                if (selected_users.Length < 1)
+                if (selected_users.Length < 2)
                     selected_users = selected_user.Split(',');
                 StringBuilder sb = new StringBuilder();
                 int i = 0;
@@ -362,7 +362,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FromDate", fromDate));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@ToDate", toDate));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FullName", fullName));
-                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@InputProcs", procs.ToString()));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@InputStatus", status.ToString()));
@@ -375,7 +375,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 else
                 {
                     string[] selected_users = selectedUser.Split(';');
-                    if (selected_users.Length < 1)
+                    if (selected_users.Length < 2)
                         selected_users = selectedUser.Split(',');
                     int i = 0;
                     foreach (string s in selected_users)
@@ -467,7 +467,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FromDate", fromDate));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@ToDate", toDate));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FullName", fullName));
-                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@InputProcs", procs.ToString()));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@InputStatus", status.ToString()));
@@ -480,7 +480,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 else
                 {
                     string[] selected_users = selectedUser.Split(';');
-                    if (selected_users.Length < 1)
+                    if (selected_users.Length < 2)
                         selected_users = selectedUser.Split(',');
                     int i = 0;
                     foreach (string s in selected_users)
@@ -573,7 +573,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FromDate", fromDate));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@ToDate", toDate));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FullName", fullName));
-                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@InputProcs", procs.ToString()));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@InputStatus", status.ToString()));
@@ -586,7 +586,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 else
                 {
                     string[] selected_users = selectedUser.Split(';');
-                    if (selected_users.Length < 1)
+                    if (selected_users.Length < 2)
                         selected_users = selectedUser.Split(',');
                     int i = 0;
                     foreach (string s in selected_users)
@@ -695,7 +695,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FromDate", fromDate));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@ToDate", toDate));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FullName", fullName));
-                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@InputProcs", procs.ToString()));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@InputStatus", status.ToString()));
@@ -709,7 +709,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 else
                 {
                     string[] selected_users = selectedUser.Split(';');
-                    if (selected_users.Length < 1)
+                    if (selected_users.Length < 2)
                         selected_users = selectedUser.Split(',');
                     int i = 0;
                     foreach (string s in selected_users)
@@ -821,7 +821,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FromDate", fromDate));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@ToDate", toDate));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@FullName", fullName));
-                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@InputProcs", procs.ToString()));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@InputStatus", status.ToString()));
@@ -843,7 +843,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 else
                 {
                     string[] selected_users = selectedUser.Split(';');
-                    if (selected_users.Length < 1)
+                    if (selected_users.Length < 2)
                         selected_users = selectedUser.Split(',');
                     int i = 0;
                     foreach (string s in selected_users)
