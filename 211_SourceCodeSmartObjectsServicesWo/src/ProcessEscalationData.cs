@@ -147,13 +147,11 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 
                 DataTable dtReport = new DataTable("result");
                 //Create Dynamic query and filter by
-                DacCommand dacCommand = _workflowLogDacSettings.CreateCommand(query: HelperFunctions.GetReportQuery(xmlDoc: xmlReportQuerySchemaDoc, filter: filter), commandType: CommandType.Text);
+                DacCommand dacCommand = _workflowLogDacSettings.CreateCommand(query: HelperFunctions.GetReportQuery(xmlDoc: xmlReportQuerySchemaDoc, filter: filter).Replace("{0}", string.Empty), commandType: CommandType.Text);
                 
                 dacCommand.Parameters.AddWithValue(parameterName: "@User", value: user);
                 dacCommand.Parameters.AddWithValue(parameterName: "@Containers", value: containers);
 
-                // Unlike the event report, the {0} placeholder is not stripped here. The query is
-                // used exactly as GetReportQuery returns it.
                 using (dacCommand)
                 {
                     dtReport = dacCommand.ExecuteDataTable();
@@ -231,7 +229,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 //Add SQL parameters based on the filters
                 HelperFunctions.AddSqlQueryParameters(se: ref se, xmlDoc: xmlReportQuerySchemaDoc, filter: filter);
 
-                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
                 xmlReportQuerySchemaDoc.RemoveAll();
                 xmlReportQuerySchemaDoc = null;
