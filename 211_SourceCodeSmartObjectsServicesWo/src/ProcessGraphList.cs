@@ -135,7 +135,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 				// Initialize data set.
 				System.Data.DataTable dt = new System.Data.DataTable("result");
 				// Init command.
-				SourceCode.Data.DacClient.DacCommand cmd = _workflowLogDacSettings.CreateCommand(HelperFunctions.GetReportQuery(doc, customparam, new System.Collections.Generic.Dictionary<string, string>()).Replace("[Where Clause]", ""), System.Data.CommandType.Text);
+				SourceCode.Data.DacClient.DacCommand cmd = _workflowLogDacSettings.CreateCommand(HelperFunctions.GetReportQuery(doc, customparam, filter).Replace("[Where Clause]", ""), System.Data.CommandType.Text);
 
 				// Add Query params.
 				HelperFunctions.AddCommandParameters(ref cmd, doc, filter);
@@ -258,7 +258,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 				se.Parameters.Add(new SqlParameter("@FromDate", fromDate));
 				se.Parameters.Add(new SqlParameter("@ToDate", toDate));
 				se.Parameters.Add(new SqlParameter("@FullName", fullName));
-				se.Parameters.Add(new SqlParameter("@User", user));
+				se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
 				se.Parameters.Add(new SqlParameter("@Containers", containers));
 				se.Parameters.Add(new SqlParameter("@InputProcs", procs.ToString()));
 				se.Parameters.Add(new SqlParameter("@InputStatus", status.ToString()));
