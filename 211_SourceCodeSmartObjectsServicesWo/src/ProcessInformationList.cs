@@ -179,7 +179,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 			DataTable dt = new DataTable("result");
 		
 			// Init command.
-			SourceCode.Data.DacClient.DacCommand cmd = _workflowLogDacSettings.CreateCommand(HelperFunctions.GetReportQuery(doc, customparam, new System.Collections.Generic.Dictionary<string, string>()).Replace("[Where Clause]", ""), System.Data.CommandType.Text);
+			SourceCode.Data.DacClient.DacCommand cmd = _workflowLogDacSettings.CreateCommand(HelperFunctions.GetReportQuery(doc, customparam, filter).Replace("[Where Clause]", ""), System.Data.CommandType.Text);
 
 			// Add Query params.
 			HelperFunctions.AddCommandParameters(ref cmd, doc, filter);
@@ -336,7 +336,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 			se.Parameters.Add(new SqlParameter("@FromDate", fromDate));
 			se.Parameters.Add(new SqlParameter("@ToDate", toDate));
 			se.Parameters.Add(new SqlParameter("@FullName", fullName));
-			se.Parameters.Add(new SqlParameter("@User", user));
+			se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
 			se.Parameters.Add(new SqlParameter("@Containers", containers));
 			se.Parameters.Add(new SqlParameter("@InputPropProcs", procs.ToString()));
 			// Type names use the SmartBroker schema, while the direct query uses ServerLog; the
