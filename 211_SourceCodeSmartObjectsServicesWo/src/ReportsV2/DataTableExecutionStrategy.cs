@@ -47,13 +47,23 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting.ReportsV2
         }
 
         /// <summary>
-        /// The reader is returned after its dac is disposed.
+        /// Every result set is read into memory, so the returned reader outlives its dac.
         /// </summary>
         internal IDataReader ExecuteReader(String sqlQuery)
         {
             if (String.IsNullOrWhiteSpace(sqlQuery)) throw new ArgumentNullException("sqlQuery");
             using (var dac = dacSettings.Create())
-                return dac.ExecuteReader(CommandType.Text, sqlQuery, Parameters);
+            using (var dataReader = dac.ExecuteReader(CommandType.Text, sqlQuery, Parameters))
+            {
+                var dataSet = new DataSet();
+                while (!dataReader.IsClosed)
+                {
+                    var table = new DataTable();
+                    dataSet.Tables.Add(table);
+                    table.Load(dataReader);
+                }
+                return dataSet.CreateDataReader();
+            }
         }
 
         /// <summary>
