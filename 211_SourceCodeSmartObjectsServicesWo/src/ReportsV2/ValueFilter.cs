@@ -37,7 +37,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting.ReportsV2
             {
                 this.AddFilter(propertyName, (T)propValue);
             }
-            else if (Enum.TryParse(propValue.ToString(), true, out convertedValue))
+            else if (typeof(T).IsEnum && Enum.TryParse(propValue.ToString(), true, out convertedValue))
             {
                 this.AddFilter(propertyName, convertedValue);
             }
