@@ -184,9 +184,9 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
       if (v is sbyte || v is byte || v is short || v is ushort || v is int || v is uint ||
           v is long || v is ulong || v is float || v is double || v is decimal)
       {
-        // Uses the current culture, so a decimal such as 1.5 can render as 1,5 under a
-        // comma-decimal culture.
-        return v.ToString();
+        // Uses the invariant culture, so a decimal such as 1.5 always renders as 1.5
+        // whatever the current culture.
+        return Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture);
       }
       return "N'" + v.ToString().Replace("'", "''") + "'";
     }
