@@ -1038,7 +1038,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 							_useSqlExecution = false;
 							base.IsSqlExecute = false;
 							base.SqlQueryExecute = null;
-							dataTable = ListProcessActivityInstancesAllGraph(serviceObject, userName, identityContainersAsString);
+							dataTable = ListActivityInstancesAllGraph(serviceObject, userName, identityContainersAsString);
 							break;
 						case "ListProcessActivityInstancesGraphDuration":
 							if (_useSqlExecution)
@@ -1050,7 +1050,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 							_useSqlExecution = false;
 							base.IsSqlExecute = false;
 							base.SqlQueryExecute = null;
-							dataTable = ListProcessActivityInstancesAllGraph(serviceObject, userName, identityContainersAsString);
+							dataTable = ListProcessActivityInstancesAllGraphDuration(serviceObject, userName, identityContainersAsString);
 							break;
 						case "ListActivityInstancesAll":
 							if (!_useSqlExecution)
@@ -1058,7 +1058,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 								_useSqlExecution = false;
 								base.IsSqlExecute = false;
 								base.SqlQueryExecute = null;
-								dataTable = ListProcessActivityInstancesAllGraph(serviceObject, userName, identityContainersAsString);
+								dataTable = ListActivityInstancesAll(serviceObject, userName, identityContainersAsString);
 							}
 							else
 							{
