@@ -316,8 +316,8 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 retTable.Columns.Add(propCol);
             }
 
-            // Check that the method instance exists
-            if (actSlotXML != null)
+            // Does the collection contain something useful ?
+            if (actSlotXMLArr != null)
             {
                 // Each item's public properties are copied by name into the columns listed under
                 // "ListActivitySlotXML".
