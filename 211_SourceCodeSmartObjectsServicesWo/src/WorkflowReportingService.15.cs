@@ -854,9 +854,8 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
             ProcessPerformanceActivities oProcessPerformanceActivitiesCollection = new ProcessPerformanceActivities(oConfiguration["Workflow LogDB Connection String"].ToString());
             ProcessPerformanceActivities oProcessPerformanceActivities = oProcessPerformanceActivitiesCollection.GetProcessPerformanceYearOnYearActivity(user, propdic, filter, cachedcontainers);
 
-            // This lookup passes only the method name, so the columns come from the definition
-            // alone.
-            DataTableProperties columns = GetDataTableReturnProps("ListProcessPerformanceYearOnYearActivity");
+            // The column set is looked up with the service object as well as the method name.
+            DataTableProperties columns = GetDataTableReturnProps("ListProcessPerformanceYearOnYearActivity", so);
 
             foreach (DataTableProperty column in columns)
             {
