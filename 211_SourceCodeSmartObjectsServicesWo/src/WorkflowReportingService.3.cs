@@ -1180,9 +1180,12 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                         // carries over from one object to the next.
                         Process proc = new Process(_workflowServerLogDacSettings, _workflowServerDacSettings);
                         // On refresh, each existing object is matched to a workflow process
-                        // through the "ProcessFullName" entry in its service metadata. That entry
-                        // is read with ToString(), so an object without it throws here, and the
-                        // outer catch then fails the whole describe.
+                        // through the "ProcessFullName" entry in its service metadata. Objects
+                        // without that entry, such as the fixed reporting objects, are skipped.
+                        if (sob.MetaData.ServiceProperties["ProcessFullName"] == null)
+                        {
+                            continue;
+                        }
                         proc.GetProcess(sob.MetaData.ServiceProperties["ProcessFullName"].ToString());
                         // An empty ProcessFullName after GetProcess means no matching process was
                         // loaded. Such an object is left as it is rather than being described
