@@ -255,7 +255,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 				case "processInstanceXMLAudit":
 					props.Add(new WorkflowProperty("Process Name", "ProcName", "System.String", SoType.Text));
 					props.Add(new WorkflowProperty("Process Instance ID", "ProcInstID", "System.Int32", SoType.Number));
-					props.Add(new WorkflowProperty("Name", "Name", "System.String", SoType.Number));
+					props.Add(new WorkflowProperty("Name", "Name", "System.String", SoType.Text));
 					props.Add(new WorkflowProperty("Folio", "Folio", "System.String", SoType.Text));
 					props.Add(new WorkflowProperty("User Name", "UserName", "System.String", SoType.Text));
 					props.Add(new WorkflowProperty("Location", "Location", "System.String", SoType.Text));
@@ -338,7 +338,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 				// "ActName", and it has no Process ID or Activity Display Name fields. Copying
 				// lines between the two lists changes the field names a report exposes.
 				case "escalationData":
-					props.Add(new WorkflowProperty("Execution Date", "ExecutionDate", "System.DateTime", SoType.Number));
+					props.Add(new WorkflowProperty("Execution Date", "ExecutionDate", "System.DateTime", SoType.DateTime));
 					props.Add(new WorkflowProperty("Process Instance ID", "ProcInstID", "System.Int32", SoType.Number));
 					props.Add(new WorkflowProperty("Activity Instance ID", "ActInstID", "System.Int32", SoType.Number));
 					props.Add(new WorkflowProperty("Activity ID", "ActID", "System.Int32", SoType.Number));
