@@ -14,7 +14,7 @@ namespace SourceCode.WebDesigner.Framework.CodeGen.Workflow.Process.K2Process.Ev
         /// <summary>
         /// Gets or sets mappings
         /// </summary>
-        [PropertyDefinition(IsComponent = false)]
+        [PropertyDefinition(IsComponent = true)]
         List<ISetDataFieldMapping> mappings { get; set; }
     }
 }
