@@ -24,7 +24,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Infopath
         public SettingsValidator() : base()
         {
             // Validation finishes only when OnAsynchronouseValidationCompleted is called, from the
-            // completion handlers or from the branch for empty settings data.
+            // completion handlers, from the branch for empty settings data or from the error handler.
             _isAsynchronousValidation = true;
         }
 
@@ -63,79 +63,87 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Infopath
             base.StartAsynchronousValidation(process, xmlData);
 
             // The work runs on the UI dispatcher because it reads MainApplicationControl state;
-            // any exception thrown inside this lambda skips OnAsynchronouseValidationCompleted.
+            // any exception thrown inside this lambda is reported through
+            // OnAsynchronouseValidationCompleted.
             MainApplication.MainApplicationControl.Dispatcher.BeginInvoke(() =>
             {
-                // Single throws if SiteUrl, ListName or FormContentTypeName is missing or appears
-                // more than once, so all three are required exactly once.
-                var settings = XDocument.Parse(MainApplication.MainApplicationControl.InputData);
-                var siteUrl =
-                    settings.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "SiteUrl").Parent.Element("Value").
-                        Value;
-
-                var sharepointListName = settings.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "ListName").Parent.Element(
-                    "Value").Value;
-
-                var infoPathContentTypeId = settings.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "FormContentTypeName").Parent.Element(
-                    "Value").Value;
-
-                // ListId is optional; when it is absent, an empty id is sent to
-                // getInfoPathViewsAndFieldsAsync.
-                var sharePointListId = string.Empty;
-                if (settings.Root.Elements("Property").Elements().Count(tmp => tmp.Name == "Name" && tmp.Value == "ListId") > 0)
+                try
                 {
-                    sharePointListId = settings.Root.Elements("Property").Elements().First(tmp => tmp.Name == "Name" && tmp.Value == "ListId").Parent.Element(
-                        "Value").Value;
-                }
-
-                XDocument processSetting = null;
-                if (!string.IsNullOrEmpty(process.SettingsData))
-                {
-                    // The settings data is wrapped in a root element because it may hold several
-                    // sibling elements. Exactly one child is treated as no usable settings.
-                    processSetting = XDocument.Parse("<root>" + process.SettingsData + "</root>");
-                    if (processSetting.Root.Elements().Count() == 1)
-                    {
-                        // This cleared value is never read again, and the web service is still
-                        // called below.
-                        processSetting = null;
-                    }
-
-                    var addr = new System.ServiceModel.EndpointAddress(MainApplication.MainApplicationControl.RootURL + "EventWeb/SilverlightService.asmx");
-
-                    // Transport security is chosen when the service address begins with "https",
-                    // case-insensitively; otherwise the binding has no security.
-                    var soapClient = new SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.SilverlightServiceSoapClient(GetWebServiceBinding(addr.Uri.AbsoluteUri.ToLower().StartsWith("https") ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None), addr);
-
-                    // The connection string is read once per validator instance and then reused on
-                    // later validations.
-                    if (string.IsNullOrEmpty(smoConnectionString))
-                    {
-                        smoConnectionString = settings.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "SmartObjectServer").Parent.Element("Value").
+                    // Single throws if SiteUrl, ListName or FormContentTypeName is missing or appears
+                    // more than once, so all three are required exactly once.
+                    var settings = XDocument.Parse(MainApplication.MainApplicationControl.InputData);
+                    var siteUrl =
+                        settings.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "SiteUrl").Parent.Element("Value").
                             Value;
-                    }
-                    soapClient.Endpoint.Behaviors.Add(new CustomHeaderBehavior(smoConnectionString));
 
-                    // If a form template location is given, the template is looked up by path. The
-                    // parameter is split on '|', and parts 1 and 2 are joined with "/". For
-                    // example, "x|Lists/Forms|template.xsn" becomes "Lists/Forms/template.xsn".
-                    // Fewer than three parts throws.
-                    if (MainApplication.MainApplicationControl.Process.ContextBrowserParameters.ContainsKey("InfoPathFormTemplate"))
+                    var sharepointListName = settings.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "ListName").Parent.Element(
+                        "Value").Value;
+
+                    var infoPathContentTypeId = settings.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "FormContentTypeName").Parent.Element(
+                        "Value").Value;
+
+                    // ListId is optional; when it is absent, an empty id is sent to
+                    // getInfoPathViewsAndFieldsAsync.
+                    var sharePointListId = string.Empty;
+                    if (settings.Root.Elements("Property").Elements().Count(tmp => tmp.Name == "Name" && tmp.Value == "ListId") > 0)
                     {
-                        soapClient.getInfoPathViewsAndFieldsFromLocationCompleted += soapClient_getInfoPathFieldsFromLocationCompleted;
-                        soapClient.getInfoPathViewsAndFieldsFromLocationAsync(siteUrl, MainApplication.MainApplicationControl.Process.ContextBrowserParameters["InfoPathFormTemplate"].Split('|')[1] + "/" + MainApplication.MainApplicationControl.Process.ContextBrowserParameters["InfoPathFormTemplate"].Split('|')[2]);
+                        sharePointListId = settings.Root.Elements("Property").Elements().First(tmp => tmp.Name == "Name" && tmp.Value == "ListId").Parent.Element(
+                            "Value").Value;
+                    }
+
+                    XDocument processSetting = null;
+                    if (!string.IsNullOrEmpty(process.SettingsData))
+                    {
+                        // The settings data is wrapped in a root element because it may hold several
+                        // sibling elements. Exactly one child is treated as no usable settings.
+                        processSetting = XDocument.Parse("<root>" + process.SettingsData + "</root>");
+                        if (processSetting.Root.Elements().Count() == 1)
+                        {
+                            // This cleared value is never read again, and the web service is still
+                            // called below.
+                            processSetting = null;
+                        }
+
+                        var addr = new System.ServiceModel.EndpointAddress(MainApplication.MainApplicationControl.RootURL + "EventWeb/SilverlightService.asmx");
+
+                        // Transport security is chosen when the service address begins with "https",
+                        // case-insensitively; otherwise the binding has no security.
+                        var soapClient = new SourceCode.WebDesigner.DesignerPlugin.Sharepoint.Service.SilverlightServiceSoapClient(GetWebServiceBinding(addr.Uri.AbsoluteUri.ToLower().StartsWith("https") ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None), addr);
+
+                        // The connection string is read once per validator instance and then reused on
+                        // later validations.
+                        if (string.IsNullOrEmpty(smoConnectionString))
+                        {
+                            smoConnectionString = settings.Root.Elements("Property").Elements().Single(tmp => tmp.Name == "Name" && tmp.Value == "SmartObjectServer").Parent.Element("Value").
+                                Value;
+                        }
+                        soapClient.Endpoint.Behaviors.Add(new CustomHeaderBehavior(smoConnectionString));
+
+                        // If a form template location is given, the template is looked up by path. The
+                        // parameter is split on '|', and parts 1 and 2 are joined with "/". For
+                        // example, "x|Lists/Forms|template.xsn" becomes "Lists/Forms/template.xsn".
+                        // Fewer than three parts throws.
+                        if (MainApplication.MainApplicationControl.Process.ContextBrowserParameters.ContainsKey("InfoPathFormTemplate"))
+                        {
+                            soapClient.getInfoPathViewsAndFieldsFromLocationCompleted += soapClient_getInfoPathFieldsFromLocationCompleted;
+                            soapClient.getInfoPathViewsAndFieldsFromLocationAsync(siteUrl, MainApplication.MainApplicationControl.Process.ContextBrowserParameters["InfoPathFormTemplate"].Split('|')[1] + "/" + MainApplication.MainApplicationControl.Process.ContextBrowserParameters["InfoPathFormTemplate"].Split('|')[2]);
+                        }
+                        else
+                        {
+                            soapClient.getInfoPathViewsAndFieldsCompleted += soapClient_getInfoPathFieldsCompleted;
+                            soapClient.getInfoPathViewsAndFieldsAsync(siteUrl, sharePointListId, infoPathContentTypeId);
+                        }
                     }
                     else
                     {
-                        soapClient.getInfoPathViewsAndFieldsCompleted += soapClient_getInfoPathFieldsCompleted;
-                        soapClient.getInfoPathViewsAndFieldsAsync(siteUrl, sharePointListId, infoPathContentTypeId);
+                        // Without process settings data there is nothing to validate, so validation
+                        // completes with no errors.
+                        OnAsynchronouseValidationCompleted(null);
                     }
                 }
-                else
+                catch (System.Exception ex)
                 {
-                    // Without process settings data there is nothing to validate, so validation
-                    // completes with no errors.
-                    OnAsynchronouseValidationCompleted(null);
+                    OnAsynchronouseValidationCompleted(new List<string> { ex.Message });
                 }
             });
         }
