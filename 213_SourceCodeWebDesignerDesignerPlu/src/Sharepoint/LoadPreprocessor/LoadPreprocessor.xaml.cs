@@ -17,6 +17,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.LoadPreprocessor
         private bool _isDone;
         private WizardContainer _wizardContainer;
         private string smoConnectionString = string.Empty;
+        private readonly HashSet<Activity> _trimmedActivities = new HashSet<Activity>();
 
 
         #region Constructor and setters
@@ -49,7 +50,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.LoadPreprocessor
         }
 
         /// <summary>
-        /// This returns false until the service callback has run, whatever showMessage says.
+        /// This returns false until the service call completes or fails, whatever showMessage says.
         /// </summary>
         public override bool CanFinish( bool showMessage )
         {
@@ -107,7 +108,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.LoadPreprocessor
             _isDone = false;
             _wizardContainer = wizardContainer as WizardContainer;
 
-            // All buttons stay disabled until the service call completes.
+            // All buttons stay disabled until the service call completes or fails.
             _wizardContainer.OverrideButtonStates( false, false, false, false );
 
             Loader.StartAnimation();
@@ -135,9 +136,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.LoadPreprocessor
                         XElement eventWizard = EventXml.Element( "EventPageDetails" ).Element( "SilverlightWizard" );
                         XElement allpages = eventWizard.Element( "Pages" );
                         // Only a page list with more than three entries is trimmed, and by exactly
-                        // one node. The check runs on every activation, so a list with five pages
-                        // loses one page each time this step is shown until three remain.
-                        if ( allpages.Elements().Count() > 3 )
+                        // one node. Each activity is trimmed at most once by this step.
+                        if ( allpages.Elements().Count() > 3 && _trimmedActivities.Add( act ) )
                         {
                             allpages.LastNode.Remove();
                             // Both XML strings are written back from the same modified tree.
@@ -155,8 +155,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.LoadPreprocessor
                 XDocument doc = XDocument.Parse( MainApplication.MainApplicationControl.InputData );
                 // Single throws if the input has no property named SmartObjectServer or
                 // CurrentEnvironment, or more than one. The catch below then shows the message,
-                // but _isDone stays false and all buttons stay disabled, so the wizard cannot move
-                // on.
+                // marks the step done and enables the third button.
                 string site = doc.Root.Elements( "Property" ).Elements().Single( tmp => tmp.Name == "Name" && tmp.Value == "SmartObjectServer" ).Parent.Element( "Value" ).Value;
                 string type = doc.Root.Elements( "Property" ).Elements().Single( tmp => tmp.Name == "Name" && tmp.Value == "CurrentEnvironment" ).Parent.Element( "Value" ).Value;
 
@@ -179,15 +178,17 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.LoadPreprocessor
                 // behaviors are applied when the channel opens.
                 Client.Endpoint.Behaviors.Add( new CustomHeaderBehavior( smoConnectionString ) );
                 Client.getSharePointSiteAndRecordCentresEnvironmentFieldsCompleted += new EventHandler<Service.getSharePointSiteAndRecordCentresEnvironmentFieldsCompletedEventArgs>( soapClient_getSharePointSiteAndRecordCentresEnvironmentFieldsCompleted );
-                // The call is asynchronous. Completion, success or failure, is handled only in the
-                // Completed handler, which is the one place that sets _isDone and re-enables a
-                // button.
+                // The call is asynchronous. Completion, success or failure, is handled in the
+                // Completed handler, which sets _isDone and re-enables a button.
                 Client.getSharePointSiteAndRecordCentresEnvironmentFieldsAsync( type, site );
 
             }
             catch ( Exception ex )
             {
                 MainPage.ShowMessage( ex.Message, false );
+                _isDone = true;
+                Loader.StopAnimation();
+                _wizardContainer.OverrideButtonStates( false, false, true, false );
             }
             finally
             {
@@ -197,6 +198,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.LoadPreprocessor
 
         void soapClient_getSharePointSiteAndRecordCentresEnvironmentFieldsCompleted( object sender, Service.getSharePointSiteAndRecordCentresEnvironmentFieldsCompletedEventArgs e )
         {
+            bool failed = false;
             try
             {
                 // Short-circuit order matters here: e.Result is only read when e.Error is null,
@@ -217,13 +219,14 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.LoadPreprocessor
                     }
 
                     MainPage.ShowMessage( errorDescription, false );
+                    failed = true;
                 }
                 else
                 {
                     //Update the values in the DroppedTemplateMetaData that have a type of environment field
                     XDocument EnvironmentFieldsResult = XDocument.Parse( e.Result );
                     // Each returned element must have Name and Value children. A missing one
-                    // throws, the catch shows the message, and the step still finishes below.
+                    // throws, the catch shows the message, and the step is still marked done below.
                     foreach ( XElement envField in EnvironmentFieldsResult.Root.Elements() )
                     {
                         string value = envField.Element( "Value" ).Value;
@@ -277,6 +280,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.LoadPreprocessor
             catch ( Exception ex )
             {
                 MainPage.ShowMessage( ex.Message, false );
+                failed = true;
             }
 
 
@@ -290,10 +294,10 @@ namespace SourceCode.WebDesigner.DesignerPlugin.Sharepoint.LoadPreprocessor
             _wizardContainer.OverrideButtonStates( false, false, true, false );
 
             //If no errors then just finished
-            if ( ItemsStack.Children.Count == 0 )
+            if ( ItemsStack.Children.Count == 0 && !failed )
             {
                 // Only AddError adds children to ItemsStack in this class. With no listed problems
-                // the wizard finishes on its own, even if an exception message was shown.
+                // and no error message shown, the wizard finishes on its own.
                 _wizardContainer.InvokeFinish();
             }
         }
