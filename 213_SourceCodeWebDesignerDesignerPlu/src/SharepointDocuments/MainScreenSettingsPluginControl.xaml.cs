@@ -104,9 +104,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharepointDocuments
                 {
                     folioValue.Append("<Expression Simple=\"True\" RichText=\"False\" MailTemplate=\"False\"> ");
                     folioValue.Append("<ExpressionField Type=\"template\">");
-                    folioValue.Append("<Text>" + settingsValue + "</Text>");
+                    folioValue.Append("<Text>" + new XText(settingsValue).ToString() + "</Text>");
                     folioValue.Append("<TemplateName>Title</TemplateName>");
-                    folioValue.Append("<Template>System.String~SharePoint.Columns.SmartObjectFieldPart~Title~" + settingsValue + "~</Template>");
+                    folioValue.Append("<Template>System.String~SharePoint.Columns.SmartObjectFieldPart~Title~" + new XText(settingsValue).ToString() + "~</Template>");
                     folioValue.Append("<ImageName>Edit16.png</ImageName>");
                     folioValue.Append("</ExpressionField>");
                     folioValue.Append("</Expression>");
