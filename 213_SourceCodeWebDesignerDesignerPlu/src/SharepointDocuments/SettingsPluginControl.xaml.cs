@@ -152,6 +152,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharepointDocuments
                                 }
                             }
                         }
+
+                        _originalDataFields[d.Guid] = d.Name;
                     }
                 }
             }
