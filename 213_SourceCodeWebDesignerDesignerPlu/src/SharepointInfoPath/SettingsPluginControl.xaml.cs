@@ -253,12 +253,12 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharepointInfoPath
 
             if (_selectedItem != null)
             {
-                xml.Append(String.Format("<View value=\"{0}\"><![CDATA[{1}]]></View>", _selectedItem as string, _selectedText));
+                xml.Append(new XElement("View", new XAttribute("value", _selectedItem as string ?? string.Empty), new XCData(_selectedText ?? string.Empty)));
             }
 
             if (_selectedFormTemplateItem != null)
             {
-                xml.Append(String.Format("<InfoPathForm value=\"{0}\" />", _selectedFormTemplateItem as string));
+                xml.Append(new XElement("InfoPathForm", new XAttribute("value", _selectedFormTemplateItem as string ?? string.Empty)));
             }
 
             if (_selectedFormTemplatePluginItemControl != null)
