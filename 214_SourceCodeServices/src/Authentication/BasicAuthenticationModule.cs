@@ -152,7 +152,10 @@ namespace SourceCode.Services.Authentication
 				// Check cache
 				if (this.IsCredentialCached(username, password))
 				{
-					BasicAuthenticationModule.SetPrincipal(username);
+					FQName fq = new FQName(username);
+					if (string.IsNullOrEmpty(fq.Label))
+						fq = new FQName(this.Configuration.DefaultSecurityLabel, username);
+					BasicAuthenticationModule.SetPrincipal(fq.FQN);
 					return true;
 				}
 				// Validate
@@ -274,9 +277,9 @@ namespace SourceCode.Services.Authentication
 
 			//Decode Header
 			string authHeaderValue = authHeader.Substring("Basic".Length + 1);
-			// Bad Base64 throws a FormatException, which ends the request as a 500. ASCII decoding
-			// turns non-ASCII bytes into '?'.
-			string usernamePassword = System.Text.Encoding.ASCII.GetString(System.Convert.FromBase64String(authHeaderValue));
+			// Bad Base64 throws a FormatException, which ends the request as a 500. The decoded
+			// bytes are read as UTF-8.
+			string usernamePassword = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(authHeaderValue));
 
 			//Split Username password
 			int passwordPos = usernamePassword.LastIndexOf(':');
