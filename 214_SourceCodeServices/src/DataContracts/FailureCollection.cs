@@ -12,7 +12,7 @@ namespace SourceCode.Services.DataContracts
 	/// A list of failures in response to an operation applied to multiple resources.
 	/// </summary>
 	[XmlRoot(ElementName = "BatchFailureCollection", Namespace = "http://schemas.k2.com/framework/d1")]
-	[DataContract(Name = "FailureCollection", Namespace = "http://schemas.k2.com/framework/d1")]
+	[CollectionDataContract(Name = "FailureCollection", Namespace = "http://schemas.k2.com/framework/d1")]
 	public class FailureCollection : Collection<Failure>, IConvertible<SyndicationFeed>
 	{
 		/// <summary>
