@@ -244,7 +244,7 @@ namespace SourceCode.Services
 			// retrieve auth header
 			var authString = authHeader.Substring(6);
 			// decode base64 password
-			string idAndPassword = Encoding.ASCII.GetString(Convert.FromBase64String(authString));
+			string idAndPassword = Encoding.UTF8.GetString(Convert.FromBase64String(authString));
 
 			// split out the id & password
 			int seperator = idAndPassword.LastIndexOf(':');
@@ -1457,8 +1457,8 @@ namespace SourceCode.Services
 
 		public ActivityInstanceDestination OpenWorklistItemActivityInstanceDestination(String serialNumber, Boolean actDataField, Boolean actXmlField)
 		{
-			ODataContext.Current.AddBoolean("piDataField", actDataField);
-			ODataContext.Current.AddBoolean("piXmlField", actXmlField);
+			ODataContext.Current.AddBoolean("actDataField", actDataField);
+			ODataContext.Current.AddBoolean("actXmlField", actXmlField);
 			return OpenWorklistItem(serialNumber, false, false, false, false, false).ActivityInstanceDestination;
 		}
 
@@ -1523,7 +1523,7 @@ namespace SourceCode.Services
 			int idx = 0;
 			// A parsed index outside DelegatedUsers throws from the indexer, and the catch below
 			// turns that into a failure.
-			if (!Int32.TryParse(index, NumberStyles.Integer, CultureInfo.InvariantCulture, out idx) && idx < 0)
+			if (!Int32.TryParse(index, NumberStyles.Integer, CultureInfo.InvariantCulture, out idx) || idx < 0)
 				throw Helpers.CreateFailure(new ArgumentOutOfRangeException("index"));
 
 			ForceNoData();
