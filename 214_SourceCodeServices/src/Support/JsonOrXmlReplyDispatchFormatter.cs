@@ -79,8 +79,8 @@ namespace SourceCode.Services.Support
                 }
                 else if (WebOperationContext.Current.IncomingRequest != null && WebOperationContext.Current.IncomingRequest.Accept != null && WebOperationContext.Current.IncomingRequest.Accept.Contains("/atom+xml"))
                 {
-                    // Accept with Atom switches to Atom even when supportAtom is false.
-                    supportsAtom = true;
+                    // Accept with Atom switches to Atom only when supportAtom is true.
+                    supportsAtom = supportAtom;
                 }
                 else if(WebOperationContext.Current.IncomingRequest.UriTemplateMatch.QueryParameters.HasKeys())
                 {
