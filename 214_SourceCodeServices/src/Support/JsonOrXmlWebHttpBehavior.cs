@@ -102,7 +102,8 @@ namespace SourceCode.Services.Support
             if (op1 != null)
             {
                 operationDescription.Behaviors.Add(op1);
-                operationDescription.Behaviors.Add(op2);
+                if (op2 != null)
+                    operationDescription.Behaviors.Add(op2);
                 if (op3 != null)
                 {
                     operationDescription.Behaviors.Remove(op3);
@@ -191,6 +192,7 @@ namespace SourceCode.Services.Support
                         return;
 
                     fault = Message.CreateMessage(version, "fault", detail, _jsonSerializer);
+                    fault.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
                 }
                 else
                 {
