@@ -188,7 +188,7 @@ namespace SourceCode.Workflow.Common
 		{
 			XmlNode cNode = parentCommentsNode.CloneNode(true);
 			cNode.Attributes["EventName"].InnerText = eventName;
-			UpdateCommentNode(userName, displayName, dateTime, body, action, cNode);
+			UpdateCommentNode(userName, displayName, dateTime, body, action, cNode.SelectSingleNode("Comment"));
 			return cNode;
 		}
 
