@@ -407,7 +407,7 @@ namespace SourceCode.Workflow.Common.HostedServers
                                 fileProp.Content = (string)propValue.ToString();
                                 break;
                             case "XML":
-                                propCollection[propName].Value = propValue.ToString();
+                                fileProp.Value = propValue.ToString();
                                 break;
                         }
                         
@@ -424,7 +424,7 @@ namespace SourceCode.Workflow.Common.HostedServers
                                 imageProp.Content = (string)propValue.ToString();
                                 break;
                             case "XML":
-                                propCollection[propName].Value = propValue.ToString();
+                                imageProp.Value = propValue.ToString();
                                 break;
                         }
                         break;
@@ -1682,7 +1682,7 @@ namespace SourceCode.Workflow.Common.HostedServers
             {
                 return String.Compare((obj1 as SmartListMethod).Metadata.DisplayName, (obj2 as SmartListMethod).Metadata.DisplayName, true);
             }
-            else if (obj1.GetType().Equals(typeof(SmartProperty)))
+            else if (obj1 is SmartProperty)
             {
                 return String.Compare((obj1 as SmartProperty).Metadata.DisplayName, (obj2 as SmartProperty).Metadata.DisplayName, true);
             }
