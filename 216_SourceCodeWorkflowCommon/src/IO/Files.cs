@@ -40,7 +40,7 @@ namespace SourceCode.Workflow.Common.IO
         {
             try
             {
-                // Overwrites any existing file. Errors are swallowed, and the writer stays open if
+                // Overwrites any existing file. Errors reach the caller, and the writer stays open if
                 // Write throws.
                 System.IO.StreamWriter sw = new System.IO.StreamWriter(File);
                 sw.Write(Value);
@@ -48,6 +48,7 @@ namespace SourceCode.Workflow.Common.IO
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -78,7 +79,7 @@ namespace SourceCode.Workflow.Common.IO
                 bw = new System.IO.BinaryWriter(fs);
 
                 // Closing the writer happens only on success; if Write throws, the stream is left
-                // open and the error is swallowed.
+                // open and the error is passed to the caller.
                 bw.Write(buffer);
                 bw.Close();
                 fs.Close();
@@ -86,7 +87,7 @@ namespace SourceCode.Workflow.Common.IO
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
     }
