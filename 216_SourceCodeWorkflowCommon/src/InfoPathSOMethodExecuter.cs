@@ -80,12 +80,13 @@ namespace SourceCode.Workflow.Common
                     }
                     else
                     {
-                        soReturnProperty.InnerText = getSOPropertyValue(smartProp);
+                        soReturnProperty.InnerXml = getSOPropertyValue(smartProp);
 
                         xmlreturnproperties.AppendChild(soReturnProperty);
                     }
                 }
             }
+            smart_object.Dispose();
             return soInput;
         }
 
