@@ -100,16 +100,16 @@ namespace SourceCode.Workflow.Common.SmartFunctions
         public static System.Xml.XmlNode[] GetModifiedNodes(System.Xml.XmlDocument xmldoc1, System.Xml.XmlDocument xmldoc2, string xpath)
         {
             // Nodes are paired by position, not by name: the two documents must list the same
-            // fields in the same order. If the modified document has fewer matches, Item returns
-            // null and the comparison throws; extra nodes in it are never checked.
+            // fields in the same order. Original nodes with no counterpart are skipped, and extra
+            // nodes in the modified document are reported as modified.
             System.Xml.XmlNodeList orignalNodes = xmldoc1.SelectNodes(xpath);
             System.Xml.XmlNodeList modifiedNodes = xmldoc2.SelectNodes(xpath);
             List<System.Xml.XmlNode> nodes = new List<System.Xml.XmlNode>();
-            for (int x = 0; x < orignalNodes.Count; x++)
+            for (int x = 0; x < modifiedNodes.Count; x++)
             {
                 // The comparison ignores case, so a change that only alters letter case, such as
                 // "Yes" to "yes", is not reported.
-                if (String.Compare(orignalNodes.Item(x).InnerText, modifiedNodes.Item(x).InnerText, StringComparison.InvariantCultureIgnoreCase) != 0)
+                if (x >= orignalNodes.Count || String.Compare(orignalNodes.Item(x).InnerText, modifiedNodes.Item(x).InnerText, StringComparison.InvariantCultureIgnoreCase) != 0)
                 {
                     nodes.Add(modifiedNodes.Item(x));
                 }
