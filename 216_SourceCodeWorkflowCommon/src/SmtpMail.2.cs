@@ -244,6 +244,7 @@ namespace SourceCode.Workflow.Common
                                     else
                                     {
                                         logger.LogInfoMessage("SourceCode.Workflow.Common.EWS: ", string.Format(Resources.errrorEmailFailedAfterRetry, connectionStringBuilder.Retries));
+                                        return;
                                     }
                                 }
                                 else
@@ -499,7 +500,7 @@ namespace SourceCode.Workflow.Common
                 }
             }
 
-            if (fromAddress != null && fromAddress.Contains('@'))
+            if (connectionStringSettings == null && fromAddress != null && fromAddress.Contains('@'))
             {
                 try
                 {
@@ -976,8 +977,8 @@ namespace SourceCode.Workflow.Common
         }
 
         /// <summary>
-        /// Builds the Graph JSON request. SaveToSentItems follows saveEmail, and the same payload
-        /// is used for both sendMail and draft creation.
+        /// Builds the Graph JSON request. SaveToSentItems follows saveEmail. Draft creation uses
+        /// only the message part of this payload.
         /// </summary>
         private static string GetEmailMessage(MailMessage mailMessage, bool saveEmail)
         {
@@ -1016,7 +1017,7 @@ namespace SourceCode.Workflow.Common
             };
 
             var serializer = new JavaScriptSerializer();
-            return serializer.Serialize(emailMessage);
+            return saveEmail ? serializer.Serialize(message) : serializer.Serialize(emailMessage);
         }
 
         private static List<RecipientDto> BuildRecipients(MailAddressCollection addresses)
