@@ -220,6 +220,7 @@ namespace SourceCode.Workflow.Common
                                             throw new Exception("SourceCode.Workflow.Common.EWS: " + string.Format(Resources.errrorEmailFailedAfterRetry, exchangeWebServicesConnection.Retries));
                                         }
                                         logger.LogInfoMessage("SourceCode.Workflow.Common.EWS: ", string.Format(Resources.errrorEmailFailedAfterRetry, exchangeWebServicesConnection.Retries));
+                                        return;
                                     }
                                     else
                                     {
@@ -369,41 +370,8 @@ namespace SourceCode.Workflow.Common
             if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None)
                 return true;
 
-            // If there are errors in the certificate chain, look at each error to determine the cause.
-            if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors)
-            {
-                if (chain != null && chain.ChainStatus != null)
-                {
-                    foreach (System.Security.Cryptography.X509Certificates.X509ChainStatus status in chain.ChainStatus)
-                    {
-                        if ((certificate.Subject == certificate.Issuer) &&
-                           (status.Status == X509ChainStatusFlags.UntrustedRoot))
-                        {
-                            // Self-signed certificates with an untrusted root are valid. 
-                            continue;
-                        }
-                        else
-                        {
-                            if (status.Status != X509ChainStatusFlags.NoError)
-                            {
-                                // If there are any other errors in the certificate chain, the certificate is invalid,
-                                // so the method returns false.
-                                return false;
-                            }
-                        }
-                    }
-                }
-
-                // When processing reaches this line, the only errors in the certificate chain are 
-                // untrusted root errors for self-signed certificates. These certificates are valid
-                // for default Exchange server installations, so return true.
-                return true;
-            }
-            else
-            {
-                // In all other cases, return false.
-                return false;
-            }
+            // In all other cases, return false.
+            return false;
         }
 
         private static string LocateSmtpConnectionString(string fromAddress)
@@ -478,7 +446,7 @@ namespace SourceCode.Workflow.Common
             }
 
             // Try for email:<hostname> key
-            if (fromAddress != null && fromAddress.Contains('@'))
+            if (connectionStringSettings == null && fromAddress != null && fromAddress.Contains('@'))
             {
                 try
                 {
@@ -981,7 +949,8 @@ namespace SourceCode.Workflow.Common
             {
                 serializer.MaxJsonLength = 73400320; // Some safe value to avoid exceptions
             }
-            return serializer.Serialize(request);
+            // A draft is created from the message alone; sendMail takes the wrapper.
+            return saveEmail ? serializer.Serialize(emailMessage) : serializer.Serialize(request);
         }
 
         private static List<RecipientDto> BuildRecipients(MailAddressCollection addresses)
