@@ -255,7 +255,10 @@ namespace SourceCode.ServerManagement
             // the instance can still reconnect if it is used again.
             if (_securityManagementAPI != null)
             {
-                _securityManagementAPI.Connection.Dispose();
+                if (_securityManagementAPI.Connection != null)
+                {
+                    _securityManagementAPI.Connection.Dispose();
+                }
                 _securityManagementAPI = null;
                 _connectionIsOpen = false;
             }
