@@ -105,7 +105,11 @@ namespace SourceCode.Workflow.Common.Validation
                 connectionBuilder.Authenticate = false;
                 connectionBuilder.IsPrimaryLogin = true;
                 connectionBuilder.Host = workflowServerAddress;
-                connectionBuilder.Port = (uint)workflowServerPort;
+                // Without a port, the client connects to the workflow server's default port.
+                if (workflowServerPort >= 0)
+                {
+                    connectionBuilder.Port = (uint)workflowServerPort;
+                }
                 con = new Connection();
                 // Integrated login without authentication is enough to prove that the server is
                 // reachable.
@@ -162,7 +166,8 @@ namespace SourceCode.Workflow.Common.Validation
                 connectionBuilder.Authenticate = false;
                 connectionBuilder.IsPrimaryLogin = true;
                 connectionBuilder.Host = workflowServerAddress;
-                connectionBuilder.Port = (uint)workflowServerPort;
+                // A plain host name gets the host server's default port.
+                connectionBuilder.Port = workflowServerPort >= 0 ? (uint)workflowServerPort : 5555;
                 API = new BaseAPI();
                 API.CreateConnection();
                 API.Connection.Open(connectionBuilder.ConnectionString);
@@ -196,6 +201,8 @@ namespace SourceCode.Workflow.Common.Validation
             string workflowServerAddress = string.Empty;
             int workflowServerPort = -1;
             SplitServerName(serverName, out workflowServerAddress, out workflowServerPort);
+            // A plain host name gets the host server's default port.
+            if (workflowServerPort < 0) workflowServerPort = 5555;
 
             HostedServers.SmartObjects oSmartObjects = null;
             try
