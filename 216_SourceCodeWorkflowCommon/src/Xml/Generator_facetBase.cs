@@ -82,7 +82,7 @@ namespace SourceCode.Workflow.Common.Xml
             int indexlength = index.ToString().Length;
             // Leaves room for the index's digits. With length 8 and index 12, the target is 6, so
             // "abcdefgh" becomes "abcdef" and "abc" becomes "abc___".
-            int tempLength = length - indexlength;
+            int tempLength = Math.Max(0, length - indexlength);
             if (genStringLength > tempLength)
             {
                 genString.Remove(tempLength, genStringLength - tempLength);
@@ -120,7 +120,7 @@ namespace SourceCode.Workflow.Common.Xml
             int genStringLength = genString.Length;
             int indexlength = index.ToString().Length;
             // Only truncates. With maxLength 5 and index 7, the target is 4.
-            int tempLength = maxLength - indexlength;
+            int tempLength = Math.Max(0, maxLength - indexlength);
             if (genStringLength > tempLength)
             {
                 genString.Remove(tempLength, genStringLength - tempLength);
