@@ -204,7 +204,7 @@ namespace SourceCode.Runtime.Services.Categories {
 
                 // Stored paths leave out the root folder. For example, "/root/A/" becomes "/A/",
                 // and "/root/" becomes "/".
-                path = path.Replace("/root", string.Empty);
+                path = path.StartsWith("/root/", StringComparison.Ordinal) ? path.Substring("/root".Length) : path;
 
 
                 // Get the CategoryID for this cat complex type
@@ -665,7 +665,7 @@ namespace SourceCode.Runtime.Services.Categories {
                     var descriptionString = x.Metadata.Description == null ? string.Empty : x.Metadata.Description;
                     var returnVal = new List<Property>();
 
-                    if (valRef == null) {
+                    if (wcPropValue == null) {
                         // the search parameters are looking for properties of the category type
                         if (wcPropName.IsMatch("Description")) {
                             returnVal.Add(new Property("Description", new FormalNamespace("urn:SourceCode/Categories", x.Name).ToString(), new TypeRef(DataType.ShortText), AssignableModifiers.ReadOnly, new ValueRef(descriptionString), propagateToInstances: false));
@@ -776,9 +776,9 @@ namespace SourceCode.Runtime.Services.Categories {
 
         /// <summary>
         /// Builds a category complex type from its namespace path and name. The name "root" with
-        /// the path "/" is treated as id 1; every other category is resolved by path, with "/root"
-        /// removed. A category that is not found, or any exception, gives an empty result. Returned
-        /// types disable client caching, so contents are always fetched fresh.
+        /// the path "/" is treated as id 1; every other category is resolved by path, with the
+        /// leading "/root" removed. A category that is not found, or any exception, gives an empty
+        /// result. Returned types disable client caching, so contents are always fetched fresh.
         /// </summary>
         private GetItemResult GetComplexType(GetItemOptions options) {
             TypeRef itemRef = (TypeRef)options.Item;
@@ -801,7 +801,7 @@ namespace SourceCode.Runtime.Services.Categories {
                 }
                 else {
                     string newPath =
-                        path.Replace("/root", string.Empty) + EscapeCategory(name);
+                        (path.StartsWith("/root/", StringComparison.Ordinal) ? path.Substring("/root".Length) : path) + EscapeCategory(name);
                     catID = GetCategoryIdByPath(newPath, "/");
                 }
                 var cat = _manager.Categories.GetCategoryById(catID);
