@@ -79,20 +79,19 @@ namespace SourceCode.WebDesigner.FrameworkForms
                     sOP +=
                         "<Process>" +
                         "<Id>" + SqlReader["ID"] + "</Id>" +
-                        "<Name>" + SqlReader["ProcessName"] + "</Name>" +
+                        "<Name>" + System.Security.SecurityElement.Escape(SqlReader["ProcessName"].ToString()) + "</Name>" +
                         "<Status>" + SqlReader["Status"] + "</Status>" +
                         "<Shared>" + SqlReader["IsShared"] + "</Shared>" +
                         "<Version>" + SqlReader["Version"] + "</Version>" +
                         "<Locked>" + SqlReader["Locked"] + "</Locked>" +
-                        "<LockedBy>" + SqlReader["LockedBy"] + "</LockedBy>" +
+                        "<LockedBy>" + System.Security.SecurityElement.Escape(SqlReader["LockedBy"].ToString()) + "</LockedBy>" +
                         "<ShareType>" + processType + "</ShareType>" +
                         "</Process>";
                 }
                 sOP += "</Processes>";
 
-                // The concatenated text is reparsed here, so any reader value holding markup
-                // characters such as '<' or '&' makes LoadXml throw and the method returns an
-                // error instead of a list.
+                // The concatenated text is reparsed here; the process name and lock user are
+                // escaped, and the other reader values are written as they are.
                 xd.LoadXml(sOP);
 
                 NameValueCollection LockUsers = new NameValueCollection();
@@ -108,14 +107,26 @@ namespace SourceCode.WebDesigner.FrameworkForms
 
                 //Resolve the users
                 SmartObjectClientServer soCon = new SmartObjectClientServer();
-                GeneralUtils.CreateSmartObjectClient(ref soCon, serverName);
-
-                for (int i = 0; i < LockUsers.Count; ++i)
+                try
                 {
-                    // Each distinct lock user is looked up once on the SmartObject server and the
-                    // key's value is replaced with the display name; a failed lookup throws and
-                    // the whole call returns an error document.
-                    LockUsers.Set(LockUsers.GetKey(i), GetUserDisplayName(LockUsers.GetKey(i), ref soCon, securityLabelName));
+                    GeneralUtils.CreateSmartObjectClient(ref soCon, serverName);
+
+                    for (int i = 0; i < LockUsers.Count; ++i)
+                    {
+                        // Each distinct lock user is looked up once on the SmartObject server and the
+                        // key's value is replaced with the display name; a failed lookup throws and
+                        // the whole call returns an error document.
+                        LockUsers.Set(LockUsers.GetKey(i), GetUserDisplayName(LockUsers.GetKey(i), ref soCon, securityLabelName));
+                    }
+                }
+                finally
+                {
+                    if (soCon.Connection != null)
+                    {
+                        if (soCon.Connection.IsConnected)
+                            soCon.Connection.Close();
+                        soCon.Connection.Dispose();
+                    }
                 }
 
                 // Every process gets a LockedByFullName element: empty when unlocked, the resolved
@@ -340,17 +351,17 @@ namespace SourceCode.WebDesigner.FrameworkForms
                         //Get all the output
                         foreach (SmartProperty smoProperty in so.GetMethod(soMethodName).ReturnProperties)
                         {
-                            // This document is built as plain text, so only Title and SpecialTitle
-                            // are wrapped in CDATA; the other values are written as they are.
+                            // This document is built as plain text, so Title and SpecialTitle
+                            // are wrapped in CDATA and Name and ExtraData are escaped.
                             sb.AppendLine("<Field drag=\"true\">");
-                            sb.AppendLine("<Name>" + smoProperty.Name + "</Name>");
+                            sb.AppendLine("<Name>" + System.Security.SecurityElement.Escape(smoProperty.Name) + "</Name>");
                             sb.AppendLine("<Title><![CDATA[" + smoProperty.Metadata.DisplayName + "]]></Title>");
                             sb.AppendLine("<Type>" + GetDotNetType(smoProperty.Type.ToString()) + "</Type>");
                             sb.AppendLine("<SOType>" + smoProperty.Type + "</SOType>");
                             // ExtraData is rebuilt in the same pipe order the methods read back:
                             // GUID, name, display name, method, then the property name from
                             // element 4.
-                            sb.AppendLine("<ExtraData>" + so.Guid.ToString() + "|" + so.Name + "|" + soDescription + "|" + soMethodName + "|" + soPropertyName + "</ExtraData>");
+                            sb.AppendLine("<ExtraData>" + System.Security.SecurityElement.Escape(so.Guid.ToString() + "|" + so.Name + "|" + soDescription + "|" + soMethodName + "|" + soPropertyName) + "</ExtraData>");
                             sb.AppendLine("<ContextType>SmartObject</ContextType>");
                             sb.AppendLine("<SpecialTitle><![CDATA[" + smoProperty.Metadata.DisplayName + "]]></SpecialTitle>");
                             sb.AppendLine("<Plugin>");
