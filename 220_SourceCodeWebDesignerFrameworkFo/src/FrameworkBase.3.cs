@@ -284,6 +284,8 @@ namespace SourceCode.WebDesigner.FrameworkForms
                         list = null;
                         list = xmlDoc.SelectNodes("/StartRights/StartRight[Destination[@type='group']]");
 
+                        bool userOpResult = opResult;
+
                         newProcPermissions = new SourceCode.Workflow.Management.Permissions();
 
                         if (list.Count > 0)
@@ -339,7 +341,7 @@ namespace SourceCode.WebDesigner.FrameworkForms
                             opResult = true;
                         }
 
-                        if (opResult)
+                        if (opResult && userOpResult)
                             result = "";
                         else
                         {
@@ -573,8 +575,8 @@ namespace SourceCode.WebDesigner.FrameworkForms
                 {
                     result = result + "<return TemplateId=\"";
                     result = result + SqlReader["TemplateId"].ToString() + "\" ";
-                    result = result + "TemplateName=\"" + SqlReader["TemplateName"].ToString() + "\" ";
-                    result = result + "Description=\"" + SqlReader["Description"].ToString() + "\" />";
+                    result = result + "TemplateName=\"" + System.Security.SecurityElement.Escape(SqlReader["TemplateName"].ToString()) + "\" ";
+                    result = result + "Description=\"" + System.Security.SecurityElement.Escape(SqlReader["Description"].ToString()) + "\" />";
                 }
 
                 if (SqlReader != null && !SqlReader.IsClosed)
@@ -691,7 +693,7 @@ namespace SourceCode.WebDesigner.FrameworkForms
                             break;
                     }
 
-                    result += "<user type=\"" + shareType + "\" ><name>" + sqlReader["UserName"].ToString() + "</name></user>";
+                    result += "<user type=\"" + shareType + "\" ><name>" + System.Security.SecurityElement.Escape(sqlReader["UserName"].ToString()) + "</name></user>";
                 }
 
                 result += "</sharing>";
@@ -709,12 +711,23 @@ namespace SourceCode.WebDesigner.FrameworkForms
                 }
 
                 SourceCode.SmartObjects.Client.SmartObjectClientServer smoClient = new SourceCode.SmartObjects.Client.SmartObjectClientServer();
-
-                SourceCode.WebDesigner.Utils.GeneralUtils.CreateSmartObjectClient(ref smoClient, JalteTecObjectServer);
-
-                for (int i = 0; i < cache.Count; i++)
+                try
                 {
-                    cache.Set(cache.GetKey(i), GetUserDisplayName(cache.GetKey(i), ref smoClient, SecurityLabel));
+                    SourceCode.WebDesigner.Utils.GeneralUtils.CreateSmartObjectClient(ref smoClient, JalteTecObjectServer);
+
+                    for (int i = 0; i < cache.Count; i++)
+                    {
+                        cache.Set(cache.GetKey(i), GetUserDisplayName(cache.GetKey(i), ref smoClient, SecurityLabel));
+                    }
+                }
+                finally
+                {
+                    if (smoClient.Connection != null)
+                    {
+                        if (smoClient.Connection.IsConnected)
+                            smoClient.Connection.Close();
+                        smoClient.Connection.Dispose();
+                    }
                 }
 
                 foreach (System.Xml.XmlNode n in xmlDoc.SelectNodes("sharing/user"))
@@ -886,7 +899,7 @@ namespace SourceCode.WebDesigner.FrameworkForms
 
                 while (sqlReader.Read())
                 {
-                    result.AppendLine("<item id=\"" + sqlReader["Id"].ToString() + "\" name=\"" + sqlReader["FullName"].ToString().Trim() + "\" >");
+                    result.AppendLine("<item id=\"" + sqlReader["Id"].ToString() + "\" name=\"" + System.Security.SecurityElement.Escape(sqlReader["FullName"].ToString().Trim()) + "\" >");
 
                     if (sqlReader["Xml"].ToString() == "")
                     {
