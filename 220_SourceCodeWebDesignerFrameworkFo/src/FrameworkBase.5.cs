@@ -179,12 +179,10 @@ namespace SourceCode.WebDesigner.FrameworkForms
                             while (DTReader.Read())
                             {
                                 // Matches saved rows against SmartObject elements anywhere under
-                                // the tree, by the Guid attribute's string form. SingleOrDefault
-                                // throws if the same object appears twice, which the per-category
-                                // duplicate check does not rule out across different categories.
-                                XElement elObject = elRootElement.Descendants().Where(x => x.Name == "SmartObject" && x.Attribute("Guid").Value == DTReader["SmartObjectId"].ToString()).SingleOrDefault();
-
-                                if (elObject != null)
+                                // the tree, by the Guid attribute's string form. Every match is
+                                // marked, because the per-category duplicate check does not rule
+                                // out the same object appearing in different categories.
+                                foreach (XElement elObject in elRootElement.Descendants().Where(x => x.Name == "SmartObject" && x.Attribute("Guid").Value == DTReader["SmartObjectId"].ToString()))
                                 {
                                     // Sets Checked once per element. A repeated saved row for the
                                     // same object leaves the value at "true" instead of adding a
