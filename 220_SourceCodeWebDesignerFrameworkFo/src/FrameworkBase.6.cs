@@ -609,9 +609,6 @@ namespace SourceCode.WebDesigner.FrameworkForms
                 {
                     using (SqlCommand cmd = new SqlCommand("[Designer].[ProcessGetProcessExtendedEvents]", conn))
                     {
-                        // Starting with an empty name makes the first row always open a category,
-                        // so Category is set before the first Event is added, unless the first
-                        // row's CategoryName is itself empty.
                         string categoryname = "";
 
                         cmd.CommandType = System.Data.CommandType.StoredProcedure;
@@ -624,11 +621,12 @@ namespace SourceCode.WebDesigner.FrameworkForms
 
                         XElement Events = new XElement("Events");
 
+                        // Set by the first row, even when its CategoryName is empty.
                         XElement Category = null;
 
                         while (DTReader.Read())
                         {
-                            if (categoryname != DTReader["CategoryName"].ToString())
+                            if (Category == null || categoryname != DTReader["CategoryName"].ToString())
                             {
                                 Category = new XElement("Category");
 
