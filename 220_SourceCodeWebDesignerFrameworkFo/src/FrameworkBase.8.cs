@@ -75,6 +75,7 @@ namespace SourceCode.WebDesigner.FrameworkForms
                         sqlCommand.Parameters.AddWithValue("@Id", Id);
                         sqlCommand.Parameters.AddWithValue("@Name", Name);
                         sqlCommand.Parameters.AddWithValue("@Description", Description);
+                        sqlCommand.Parameters.AddWithValue("@Xml", Xml);
                         sqlCommand.Parameters.AddWithValue("@Image", Image);
                         sqlCommand.Parameters.AddWithValue("@DropImage", DropImage);
                         sqlCommand.Parameters.AddWithValue("@WizardImage", WizardImage);
