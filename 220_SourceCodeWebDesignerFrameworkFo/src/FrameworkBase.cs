@@ -57,8 +57,8 @@ namespace SourceCode.WebDesigner.FrameworkForms
 
                 while (myDataReader.Read())
                 {
-                    retVal += "<view id=\"" + myDataReader["Id"] + "\" name=\"" + myDataReader["Name"] +
-                        "\" description=\"" + myDataReader["Description"] + "\" type=\"" + myDataReader["Type"] +
+                    retVal += "<view id=\"" + myDataReader["Id"] + "\" name=\"" + System.Security.SecurityElement.Escape(myDataReader["Name"].ToString()) +
+                        "\" description=\"" + System.Security.SecurityElement.Escape(myDataReader["Description"].ToString()) + "\" type=\"" + myDataReader["Type"] +
                         "\" image=\"" + myDataReader["Image"] + "\" droptype=\"" + myDataReader["DropType"] +"\" />";
                 }
 
@@ -121,8 +121,8 @@ namespace SourceCode.WebDesigner.FrameworkForms
                 while (myDataReader.Read())
                 {
                     retVal += "<process id=\"" + myDataReader["TemplateId"] + "\"" +
-                        "  name=\"" + myDataReader["ProcessName"] + "\"" +
-                        "  description=\"" + myDataReader["Description"] + "\">" +
+                        "  name=\"" + System.Security.SecurityElement.Escape(myDataReader["ProcessName"].ToString()) + "\"" +
+                        "  description=\"" + System.Security.SecurityElement.Escape(myDataReader["Description"].ToString()) + "\">" +
                         "</process>";
                 }
 
@@ -244,15 +244,14 @@ namespace SourceCode.WebDesigner.FrameworkForms
                 XmlDocument retValXml = new XmlDocument();
                 XmlElement eventsList = retValXml.CreateElement("Events");
                 retValXml.AppendChild(eventsList);
-                // Stays null until the first row whose CategoryName differs from the starting
-                // empty value.
+                // Set by the first row, even when its CategoryName is empty.
                 XmlElement category = null;
 
                 while (myDataReader.Read())
                 {
                     // The category id, image and description are taken only from the first row of
                     // each group. Values on later rows of the same category are ignored.
-                    if (currCat != myDataReader["CategoryName"].ToString())
+                    if (category == null || currCat != myDataReader["CategoryName"].ToString())
                     {
                         if (currCat != "")
                         {
@@ -639,8 +638,8 @@ namespace SourceCode.WebDesigner.FrameworkForms
                 {
                     retVal += "<Process><Id>" + myDataReader["ID"].ToString() + "</Id><HistoryId>"
                         + myDataReader["historyid"].ToString()
-                        + "</HistoryId><UserName>" + myDataReader["UserName"].ToString()
-                        + "</UserName><SaveDate>" + myDataReader["SaveDate"].ToString()+"</SaveDate><Owner>"+ myDataReader["owner"].ToString()
+                        + "</HistoryId><UserName>" + System.Security.SecurityElement.Escape(myDataReader["UserName"].ToString())
+                        + "</UserName><SaveDate>" + myDataReader["SaveDate"].ToString()+"</SaveDate><Owner>"+ System.Security.SecurityElement.Escape(myDataReader["owner"].ToString())
                         + "</Owner></Process>";
                 }
                 retVal += "</Processes>";
@@ -664,13 +663,25 @@ namespace SourceCode.WebDesigner.FrameworkForms
                     }
                 }
                 SourceCode.SmartObjects.Client.SmartObjectClientServer ocontext = new SourceCode.SmartObjects.Client.SmartObjectClientServer();
-                SourceCode.WebDesigner.Utils.GeneralUtils.CreateSmartObjectClient(ref ocontext, serverUrl);
-                for (int i = 0; i < usersArray.Count; i++)
+                try
                 {
-                    // Replaces the placeholder "" with the display name. The display name can
-                    // itself be empty, and the replacement below still happens then, because the
-                    // key exists.
-                    usersArray.Set(usersArray.GetKey(i), GetUserDisplayName(usersArray.GetKey(i), ref ocontext, securityLabelName));
+                    SourceCode.WebDesigner.Utils.GeneralUtils.CreateSmartObjectClient(ref ocontext, serverUrl);
+                    for (int i = 0; i < usersArray.Count; i++)
+                    {
+                        // Replaces the placeholder "" with the display name. The display name can
+                        // itself be empty, and the replacement below still happens then, because the
+                        // key exists.
+                        usersArray.Set(usersArray.GetKey(i), GetUserDisplayName(usersArray.GetKey(i), ref ocontext, securityLabelName));
+                    }
+                }
+                finally
+                {
+                    if (ocontext.Connection != null)
+                    {
+                        if (ocontext.Connection.IsConnected)
+                            ocontext.Connection.Close();
+                        ocontext.Connection.Dispose();
+                    }
                 }
                 foreach (XmlNode processUser in inputData.SelectNodes("Processes/Process"))
                 {
@@ -823,10 +834,10 @@ namespace SourceCode.WebDesigner.FrameworkForms
                     // returned as an error div.
                     string History = int.Parse(myDataReader["HistoryCount"].ToString()) > 0 ? "true" : "false";
 
-                    retVal += "<Process><Id>" + myDataReader["ID"].ToString() + "</Id><Name>" + myDataReader["ProcessName"].ToString()
+                    retVal += "<Process><Id>" + myDataReader["ID"].ToString() + "</Id><Name>" + System.Security.SecurityElement.Escape(myDataReader["ProcessName"].ToString())
                         + "</Name><Status>" + myDataReader["Status"].ToString() + "</Status><Shared>" + myDataReader["IsShared"].ToString() +
                         "</Shared><Version>" + myDataReader["Version"].ToString()  + "</Version><Locked>" +
-                        myDataReader ["Locked"].ToString()  + "</Locked><LockedBy>" + myDataReader ["LockedBy"].ToString()  + "</LockedBy><Share>" + 
+                        myDataReader ["Locked"].ToString()  + "</Locked><LockedBy>" + System.Security.SecurityElement.Escape(myDataReader ["LockedBy"].ToString())  + "</LockedBy><Share>" + 
                         myDataReader["ShareShareType"].ToString() + "</Share><Reuse>" + myDataReader["ReuseShareType"].ToString() + 
                         "</Reuse><History>" + History + "</History>"
                         + "<ShareContext>" + myDataReader["ShareContext"].ToString() + "</ShareContext></Process>";
@@ -848,10 +859,22 @@ namespace SourceCode.WebDesigner.FrameworkForms
                 }
                 // One client is created per call and shared by every lookup through ref.
                 SourceCode.SmartObjects.Client.SmartObjectClientServer ocontext = new SourceCode.SmartObjects.Client.SmartObjectClientServer();
-                SourceCode.WebDesigner.Utils.GeneralUtils.CreateSmartObjectClient(ref ocontext, serverUrl);
-                for (int i = 0; i < usersArray.Count; i++)
+                try
                 {
-                    usersArray.Set(usersArray.GetKey(i), GetUserDisplayName(usersArray.GetKey(i), ref ocontext, securityLabelName));
+                    SourceCode.WebDesigner.Utils.GeneralUtils.CreateSmartObjectClient(ref ocontext, serverUrl);
+                    for (int i = 0; i < usersArray.Count; i++)
+                    {
+                        usersArray.Set(usersArray.GetKey(i), GetUserDisplayName(usersArray.GetKey(i), ref ocontext, securityLabelName));
+                    }
+                }
+                finally
+                {
+                    if (ocontext.Connection != null)
+                    {
+                        if (ocontext.Connection.IsConnected)
+                            ocontext.Connection.Close();
+                        ocontext.Connection.Dispose();
+                    }
                 }
                 foreach (XmlNode processUser in inputData.SelectNodes("Processes/Process"))
                 {
@@ -980,10 +1003,10 @@ namespace SourceCode.WebDesigner.FrameworkForms
                     }
 
                     retVal += "<Process><Id>" + myDataReader["ID"].ToString() + "</Id><Name>" +
-                            myDataReader["ProcessName"].ToString() + "</Name><Status>" + myDataReader["Status"].ToString()
+                            System.Security.SecurityElement.Escape(myDataReader["ProcessName"].ToString()) + "</Name><Status>" + myDataReader["Status"].ToString()
                             + "</Status><Shared>" + myDataReader["IsShared"].ToString() + "</Shared><Version>" +
                             myDataReader["Version"].ToString() + "</Version><Locked>" + myDataReader["Locked"].ToString() +
-                            "</Locked><LockedBy>" + myDataReader["LockedBy"].ToString() +
+                            "</Locked><LockedBy>" + System.Security.SecurityElement.Escape(myDataReader["LockedBy"].ToString()) +
                             "</LockedBy><ShareType>" + shareType + "</ShareType></Process>";
                 }
                 retVal += "</Processes>";
@@ -1000,10 +1023,22 @@ namespace SourceCode.WebDesigner.FrameworkForms
                     }
                 }
                 SourceCode.SmartObjects.Client.SmartObjectClientServer ocontext = new SourceCode.SmartObjects.Client.SmartObjectClientServer();
-                SourceCode.WebDesigner.Utils.GeneralUtils.CreateSmartObjectClient(ref ocontext, serverUrl);
-                for (int i = 0; i < usersArray.Count; i++)
+                try
                 {
-                    usersArray.Set(usersArray.GetKey(i), GetUserDisplayName(usersArray.GetKey(i), ref ocontext, securityLabelName));
+                    SourceCode.WebDesigner.Utils.GeneralUtils.CreateSmartObjectClient(ref ocontext, serverUrl);
+                    for (int i = 0; i < usersArray.Count; i++)
+                    {
+                        usersArray.Set(usersArray.GetKey(i), GetUserDisplayName(usersArray.GetKey(i), ref ocontext, securityLabelName));
+                    }
+                }
+                finally
+                {
+                    if (ocontext.Connection != null)
+                    {
+                        if (ocontext.Connection.IsConnected)
+                            ocontext.Connection.Close();
+                        ocontext.Connection.Dispose();
+                    }
                 }
                 foreach (XmlNode processUser in inputData.SelectNodes("Processes/Process"))
                 {
