@@ -807,12 +807,27 @@ namespace SourceCode.WebDesigner.FrameworkForms
                 bldr.IsPrimaryLogin = true;
 
                 SecurityManagementAPI oConnection = new SecurityManagementAPI();
-                oConnection.CreateConnection();
-                oConnection.Connection.Open(bldr.ConnectionString);
+                SourceCode.Workflow.Management.WorkflowManagementServer oWFConnection = null;
+                try
+                {
+                    oConnection.CreateConnection();
+                    oConnection.Connection.Open(bldr.ConnectionString);
 
-                SourceCode.Workflow.Management.WorkflowManagementServer oWFConnection = new SourceCode.Workflow.Management.WorkflowManagementServer(connBuilder.Host, connBuilder.Port);
-                oWFConnection.Open();
-                strReturn = oWFConnection.GetWorkflowRunAsIdentifier(bldr.UserID, bldr.Password, bldr.SecurityLabelName).ToString();
+                    oWFConnection = new SourceCode.Workflow.Management.WorkflowManagementServer(connBuilder.Host, connBuilder.Port);
+                    oWFConnection.Open();
+                    strReturn = oWFConnection.GetWorkflowRunAsIdentifier(bldr.UserID, bldr.Password, bldr.SecurityLabelName).ToString();
+                }
+                finally
+                {
+                    if (oWFConnection != null && oWFConnection.Connection.IsConnected)
+                    {
+                        oWFConnection.Connection.Close();
+                    }
+                    if (oConnection.Connection != null && oConnection.Connection.IsConnected)
+                    {
+                        oConnection.Connection.Close();
+                    }
+                }
             }
             catch (SocketException ex)
             {
