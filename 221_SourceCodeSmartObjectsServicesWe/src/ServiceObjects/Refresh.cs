@@ -163,9 +163,19 @@ namespace SourceCode.SmartObjects.Services.WebApiSettings.ServiceObjects
       // Both the preview and the v1 workflow endpoints are refreshed; when the endpoint has no
       // preview path, the same URL is called twice.
       var endpointV1 = Broker.WorkflowRefreshEndpoint?.Replace("/api/workflow/preview", "/api/workflow/v1");
-      // Both refreshes always run, since the overloaded & is not short-circuiting; the combined
-      // result keeps the failure if exactly one failed.
-      return RefreshService(Broker.WorkflowRefreshEndpoint) & RefreshService(endpointV1);
+      // Both refreshes always run; the result keeps the failure if exactly one failed.
+      RefreshService(Broker.WorkflowRefreshEndpoint);
+      var firstStatus = HttpStatusCode;
+      var firstMessage = Message;
+      RefreshService(endpointV1);
+      if (firstStatus >= 300 && HttpStatusCode < 300)
+      {
+        HttpStatusCode = firstStatus;
+        Message = firstMessage;
+        UpdateServicePackage(false);
+      }
+
+      return this;
     }
 
     private Refresh RefreshService(string endpoint)
