@@ -74,7 +74,7 @@ namespace SourceCode.SmartObjects.Services.WebApiSettings.ServiceObjects
             if (_currentCorsSettings != null)
             {
                 // have the checksums changed between the Cors table and the endpoint?
-                corsChecksum = unchecked((int?)_currentCorsSettings.Sum(s => s?.LastModified.Ticks));
+                corsChecksum = unchecked((int?)_currentCorsSettings.Aggregate(0L, (sum, s) => sum + (s?.LastModified.Ticks ?? 0)));
                 var endpointCorsChecksum = _serviceObject?.CorsChecksum ?? 0;
                 if ((corsChecksum ?? 0) != endpointCorsChecksum || result.Any())
                 {
@@ -193,9 +193,7 @@ namespace SourceCode.SmartObjects.Services.WebApiSettings.ServiceObjects
             {
                 var publishedObjects = _k2DbContext?.GetPublishedObjects();
                 var excludedSmos = publishedObjects?.Where(po => po.ODataIsExcluded.HasValue && po.ODataIsExcluded.Value && po.SmartObjectGUID.HasValue)?.Select(po => po.SmartObjectGUID.Value)?.ToList();
-                // Unlike the other modes this does not filter on SmartObjectGUID having a value,
-                // so a changed row with no GUID throws here.
-                var deletedSmos = publishedObjects?.Where(a => a.LastModified > previousCheck)?.Select(po => po.SmartObjectGUID.Value)?.ToList();
+                var deletedSmos = publishedObjects?.Where(a => a.LastModified > previousCheck && a.SmartObjectGUID.HasValue)?.Select(po => po.SmartObjectGUID.Value)?.ToList();
                 if (previousChecksumMissing || currentChecksumMissing)
                 {
                     smoSettings.Modified = currentSmoKeys?.Except(excludedSmos)?.ToList();
