@@ -106,9 +106,14 @@ namespace SourceCode.Data.Resolvers
 
         private SmartObject GetSmartObject(string server, string smartObjectName, string methodName)
         {
-            // The scalar result is cached by server, object and method only, so a later call with
-            // different Inputs gets the earlier cached object.
-            int hashCode = server.GetHashCode() + smartObjectName.GetHashCode() + methodName.GetHashCode();
+            // The scalar result is cached by server, object, method and input values, so a later
+            // call with different Inputs executes again.
+            string hashCode = string.Format("SOSCALAR_{0}:{1}|{2}:{3}|{4}:{5}", server.Length, server, smartObjectName.Length, smartObjectName, methodName.Length, methodName);
+            foreach (KeyValuePair<string, IResolvedValue> pair in Inputs)
+            {
+                string inputValue = pair.Value.Value.ToString();
+                hashCode += string.Format("|{0}:{1}={2}:{3}", pair.Key.Length, pair.Key, inputValue.Length, inputValue);
+            }
             SmartObject so = null;
 
             if (ResolverManager.Cache.ContainsKey(hashCode))
