@@ -89,7 +89,7 @@ namespace SourceCode.Workflow.Data.Resolvers
 					if (obj != null && obj.GetType().IsArray)
 						foreach (object o in (obj as System.Collections.ICollection))
 							r.Add(codeFunc(o.ToString()));
-					else
+					else if (obj != null)
 						r.Add(codeFunc(obj.ToString()));
 					return r.ToArray();
 				}
@@ -171,14 +171,13 @@ namespace SourceCode.Workflow.Data.Resolvers
 								else
 									sb.AppendFormat("<{0}>", elementname);
 
-								// Only the multiple-rows branch passes values through EncodeXml;
-								// values here are inserted as they are.
+								// EncodeXml leaves quotes, so attribute values escape them here.
 								for (int ix = 0; ix < (objrow as Array).Length; ix++)
 								{
 									if (childasattribute)
-										sb.AppendFormat(" {0}=\"{1}\"", childelementnames[ix], (objrow as Array).GetValue(ix).ToString());
+										sb.AppendFormat(" {0}=\"{1}\"", childelementnames[ix], EncodeXml((objrow as Array).GetValue(ix).ToString()).Replace("\"", "&quot;"));
 									else
-										sb.AppendFormat("<{0}>{1}</{0}>", childelementnames[ix], (objrow as Array).GetValue(ix).ToString());
+										sb.AppendFormat("<{0}>{1}</{0}>", childelementnames[ix], EncodeXml((objrow as Array).GetValue(ix).ToString()));
 								}
 
 								for (int ix = (objrow as Array).Length; ix < childelementnames.Length; ix++)
@@ -215,7 +214,7 @@ namespace SourceCode.Workflow.Data.Resolvers
 										sb.AppendFormat("<{0}>", elementname);
 
 									if (childasattribute)
-										sb.AppendFormat(" {0}=\"{1}\"", childelementnames[0], EncodeXml((objrow as Array).GetValue(ix).ToString()));
+										sb.AppendFormat(" {0}=\"{1}\"", childelementnames[0], EncodeXml((objrow as Array).GetValue(ix).ToString()).Replace("\"", "&quot;"));
 									else
 										sb.AppendFormat("<{0}>{1}</{0}>", childelementnames[0], EncodeXml((objrow as Array).GetValue(ix).ToString()));
 
