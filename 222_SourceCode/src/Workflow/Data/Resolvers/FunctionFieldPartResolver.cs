@@ -57,9 +57,8 @@ namespace SourceCode.Workflow.Data.Resolvers
             XElement methodPath = definition.Elements().First(x => x.Name == "MethodPath");
             Type coersionType = null;
 
-            // First throws rather than returning null when there is no ValueType element, so this
-            // element is required and the null check that follows never fails.
-            XElement methodValueResolverType = definition.Elements().First(x => x.Name == "ValueType");
+            // The ValueType element is optional; when it is absent no coercion type is set.
+            XElement methodValueResolverType = definition.Elements().FirstOrDefault(x => x.Name == "ValueType");
             if (methodValueResolverType != null)
                 coersionType = Type.GetType(methodValueResolverType.Value);
 
@@ -255,11 +254,12 @@ namespace SourceCode.Workflow.Data.Resolvers
 
                     //execute with inputs if it exists
                     object methodResult = null;
+                    string methodName = methodSig.Split('(')[0].Trim();
                     // Methods with parameters are matched by parameter types. Methods with none
-                    // are looked up by name alone.
+                    // take the parameterless overload of that name.
                     if (inputValues.Count > 0)
                     {
-                        MethodInfo mi = GetMethod(methodInputTypes, type.GetMethods(), methodSig);
+                        MethodInfo mi = GetMethod(methodInputTypes, type.GetMethods(), methodName);
                         if (mi == null)
                             throw CreateException(Resources.Functions_MethodNotFound, methodSig, null, null);
                         try
@@ -275,7 +275,7 @@ namespace SourceCode.Workflow.Data.Resolvers
                     else
                     {
                         //execute with no inputs
-                        MethodInfo mi = type.GetMethod(methodSig);
+                        MethodInfo mi = type.GetMethod(methodName, Type.EmptyTypes);
                         if (mi == null)
                             throw CreateException(Resources.Functions_MethodNotFound, methodSig, null, null);
                         try
@@ -290,12 +290,12 @@ namespace SourceCode.Workflow.Data.Resolvers
 
                     // For list results, the raw result is returned without conversion. Otherwise
                     // ValueType takes precedence over ReturnType. A null result with ReturnType
-                    // set throws NullReferenceException at GetType.
+                    // set is returned as null.
                     if (base.IsList)
                         return methodResult;
                     else if (coersionType != null)
                         return Convert.ChangeType(methodResult, coersionType);
-                    else if (outputType != null && methodResult.GetType() != outputType)
+                    else if (outputType != null && methodResult != null && methodResult.GetType() != outputType)
                         return Convert.ChangeType(methodResult, outputType);
                     else
                         return methodResult;
@@ -480,9 +480,9 @@ namespace SourceCode.Workflow.Data.Resolvers
             for (int i = 0; i < sigParams.Length; ++i)
             {
                 // Parameters are converted in place. For example, the string "3" becomes 3 for an
-                // Int32 parameter. The comparison is with ParameterInfo's own type, so every
-                // non-object parameter goes through ChangeType.
-                if (sigParams[i] != null && sigParams[i].ParameterType != typeof(object) && sigParams[i].ParameterType != sigParams[i].GetType())
+                // Int32 parameter. Only arguments that are not already instances of the parameter
+                // type go through ChangeType.
+                if (sigParams[i] != null && sigParams[i].ParameterType != typeof(object) && !sigParams[i].ParameterType.IsInstanceOfType(parameters[i]))
                 {
                     parameters[i] = Convert.ChangeType(parameters[i], sigParams[i].ParameterType);
                 }
