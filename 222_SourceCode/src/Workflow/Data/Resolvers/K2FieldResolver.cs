@@ -109,12 +109,13 @@ namespace SourceCode.Workflow.Data.Resolvers
                                     {
                                         // Falls back to a static Parse(string) on the value's own
                                         // type. This returns that same type, so the final
-                                        // ChangeType pass still does the conversion to valueType.
+                                        // ChangeType pass still does the conversion to valueType,
+                                        // as it does for any other IConvertible value.
                                         if (newValue.GetType().GetMethod("Parse", new Type[] { typeof(String) }) is MethodInfo method)
                                         {
                                             newValue = method.Invoke(newValue, new Object[] { newValue.ToString() });
                                         }
-                                        else
+                                        else if (!(newValue is IConvertible))
                                         {
                                             throw new InvalidCastException("Unable to cast result.");
                                         }
@@ -152,7 +153,10 @@ namespace SourceCode.Workflow.Data.Resolvers
                                 (item as Array).CopyTo(realList.GetValue(i) as Array, 0);
                             }
                             else
-                                realList.SetValue(item, i);
+                            {
+                                realList.SetValue(Array.CreateInstance(valueType, 1), i);
+                                (realList.GetValue(i) as Array).SetValue(item, 0);
+                            }
                         }
                     }
                     return realList;
