@@ -711,16 +711,18 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
         private static object Apply(byte a, string bs, Operation op)
         {
             
-            // The text is parsed before the switch, so every operation here, Concat included,
+            // Concat appends the original text, not the parsed value, so 5 and "007" give
+            // "5007".
+            if (op == Operation.Concat)
+            {
+                return a + bs;
+            }
+            // The text is parsed before the switch, so every operation here other than Concat
             // needs bs to parse as a whole number in Int64 range. Other text throws
             // FormatException or OverflowException before any result is built.
             var b = Convert.ToInt64(bs);
             switch (op)
             {
-                // Concat appends the original text, not the parsed value, so 5 and "007" give
-                // "5007".
-                case Operation.Concat:
-                    return a + bs;
                 case Operation.Add:
                     return a + b;
                 case Operation.And:
@@ -1009,16 +1011,18 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
         }
         /// <summary>
         /// The parsed text is a long, so results are long: (short)5 + "3" gives 8L. The parse runs
-        /// first even for Concat.
+        /// first for every operation except Concat.
         /// </summary>
         private static object Apply(short a, string bs, Operation op)
         {
+            if (op == Operation.Concat)
+            {
+                return a + bs;
+            }
             
             var b = Convert.ToInt64(bs);
             switch (op)
             {
-                case Operation.Concat:
-                    return a + bs;
                 case Operation.Add:
                     return a + b;
                 case Operation.And:
@@ -1307,16 +1311,18 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
 
         /// <summary>
         /// The parsed text is a long, so results are long: 5 + "3" gives 8L. Parsing runs before
-        /// the switch, so Concat also needs numeric text.
+        /// the switch for every operation except Concat, which needs no numeric text.
         /// </summary>
         private static object Apply(int a, string bs, Operation op)
         {
+            if (op == Operation.Concat)
+            {
+                return a + bs;
+            }
             
             var b = Convert.ToInt64(bs);
             switch (op)
             {
-                case Operation.Concat:
-                    return a + bs;
                 case Operation.Add:
                     return a + b;
                 case Operation.And:
@@ -1605,15 +1611,17 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
         }
 
         /// <summary>
-        /// The text is parsed as Int64 before the switch, for every operation.
+        /// The text is parsed as Int64 before the switch, for every operation except Concat.
         /// </summary>
         private static object Apply(long a, string bs, Operation op)
         {
+            if (op == Operation.Concat)
+            {
+                return a + bs;
+            }
             var b = Convert.ToInt64(bs);
             switch (op)
             {
-                case Operation.Concat:
-                    return a + bs;
                 case Operation.Add:
                     return a + b;
                 case Operation.And:
@@ -1878,17 +1886,19 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
         }
 
         /// <summary>
-        /// The text is parsed as decimal in the current culture before the switch, so even Concat
-        /// needs parsable text. Concat uses the decimal's own text with its scale, so 1.50m and "2"
+        /// The text is parsed as decimal in the current culture before the switch, except for
+        /// Concat. Concat uses the decimal's own text with its scale, so 1.50m and "2"
         /// give "1.502".
         /// </summary>
         private static object Apply(decimal a, string bs, Operation op)
         {
+            if (op == Operation.Concat)
+            {
+                return a + bs;
+            }
             var b = Convert.ToDecimal(bs);
             switch (op)
             {
-                case Operation.Concat:
-                    return a + bs;
                 case Operation.Add:
                     return a + b;
                 case Operation.Divide:
@@ -2147,11 +2157,13 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
 
         private static object Apply(double a, string bs, Operation op)
         {
+            if (op == Operation.Concat)
+            {
+                return a + bs;
+            }
             var b = Convert.ToDouble(bs);
             switch (op)
             {
-                case Operation.Concat:
-                    return a + bs;
                 case Operation.Add:
                     return a + b;
                 case Operation.Divide:
@@ -2409,15 +2421,17 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
         }
 
         /// <summary>
-        /// The text is parsed as float in the current culture before the switch, Concat included.
+        /// The text is parsed as float in the current culture before the switch, Concat excepted.
         /// </summary>
         private static object Apply(float a, string bs, Operation op)
         {
+            if (op == Operation.Concat)
+            {
+                return a + bs;
+            }
             var b = Convert.ToSingle(bs);
             switch (op)
             {
-                case Operation.Concat:
-                    return a + bs;
                 case Operation.Add:
                     return a + b;
                 case Operation.Divide:
@@ -2565,14 +2579,16 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
         private static object Apply(string a, byte b, Operation op)
         {
 
-            // The text is parsed before the switch, so even Concat needs a to parse as an Int64.
-            // Text that does not parse throws from Convert.
+            // Concat keeps the original text, so "007" and 5 give "0075".
+            if (op == Operation.Concat)
+            {
+                return a + b;
+            }
+            // The text is parsed before the switch, so every other operation needs a to parse as
+            // an Int64. Text that does not parse throws from Convert.
             var sa = Convert.ToInt64(a);
             switch (op)
             {
-                // Concat keeps the original text rather than sa, so "007" and 5 give "0075".
-                case Operation.Concat:
-                    return a + b;
                 case Operation.Add:
                     return sa + b;
                 case Operation.And:
@@ -2609,14 +2625,16 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
         /// </summary>
         private static object Apply(string a, short b, Operation op)
         {
+            // The original text is kept, so "01" and (short)2 give "012".
+            if (op == Operation.Concat)
+            {
+                return a + b;
+            }
             
             var sa = Convert.ToInt64(a);
             
             switch (op)
             {
-                // The original text is kept, so "01" and (short)2 give "012".
-                case Operation.Concat:
-                    return a + b;
                 case Operation.Add:
                     return sa + b;
                 case Operation.And:
@@ -2652,13 +2670,15 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
         /// </summary>
         private static object Apply(string a, int b, Operation op)
         {
+            if (op == Operation.Concat)
+            {
+                return a + b;
+            }
             
             var sa = Convert.ToInt64(a);
             
             switch (op)
             {
-                case Operation.Concat:
-                    return a + b;
                 case Operation.Add:
                     return sa + b;
                 case Operation.And:
@@ -2694,11 +2714,13 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
         /// </summary>
         private static object Apply(string a, long b, Operation op)
         {
+            if (op == Operation.Concat)
+            {
+                return a + b;
+            }
             var sa = Convert.ToInt64(a);
             switch (op)
             {
-                case Operation.Concat:
-                    return a + b;
                 case Operation.Add:
                     return sa + b;
                 case Operation.And:
@@ -2735,12 +2757,14 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
         /// </summary>
         private static object Apply(string a, decimal b, Operation op)
         {
+            if (op == Operation.Concat)
+            {
+                return a + b;
+            }
             var sa = Convert.ToDecimal(a);
             
             switch (op)
             {
-                case Operation.Concat:
-                    return a + b;
                 case Operation.Add:
                     return sa + b;
                 case Operation.Divide:
@@ -2770,12 +2794,14 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
         /// </summary>
         private static object Apply(string a, double b, Operation op)
         {
+            if (op == Operation.Concat)
+            {
+                return a + b;
+            }
             var sa = Convert.ToDouble(a);
             
             switch (op)
             {
-                case Operation.Concat:
-                    return a + b;
                 case Operation.Add:
                     return sa + b;
                 case Operation.Divide:
@@ -2801,16 +2827,18 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
         }
 
         /// <summary>
-        /// The text is parsed as float before the switch, so Concat also requires it to parse.
+        /// The text is parsed as float before the switch for every operation except Concat.
         /// </summary>
         private static object Apply(string a, float b, Operation op)
         {
+            if (op == Operation.Concat)
+            {
+                return a + b;
+            }
         	var sa = Convert.ToSingle(a);
             
             switch (op)
             {
-                case Operation.Concat:
-            	    return a + b;
                 case Operation.Add:
                     return sa + b;
                 case Operation.Divide:
@@ -2837,15 +2865,16 @@ namespace SourceCode.Workflow.Data.Resolvers.Resolvers.Expressions.V1
 
         private static object Apply(string a, bool b, Operation op)
         {
+            if (op == Operation.Concat)
+            {
+                return a + b;
+            }
         	// Convert.ToBoolean accepts only "True" or "False", ignoring case and surrounding
-        	// white space. Any other text throws FormatException before the switch, Concat
-        	// included.
+        	// white space. Any other text throws FormatException before the switch.
         	var sa = Convert.ToBoolean(a);
             
             switch (op)
             {
-                case Operation.Concat:
-                    return a + b;
                 // Add concatenates exactly like Concat and never touches sa, so "true" and false
                 // give "trueFalse".
                 case Operation.Add:
