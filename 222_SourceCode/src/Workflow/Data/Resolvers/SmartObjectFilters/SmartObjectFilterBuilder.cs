@@ -117,7 +117,7 @@ namespace SourceCode.Workflow.Data.Resolvers.SmartObjectFilters
                         }
                     }
                     else
-                        filterValue.Right = new ValueExpression(string.Empty, PropertyType.String);
+                        filterValue.Right = string.Empty;
                     XElement X_ValueLevel = X_Item.Elements().First(x => x.Name == "Level");
                     filterValue.Level = Convert.ToInt32(X_ValueLevel.Value);
                     filterItems.Add(filterValue);
