@@ -114,7 +114,7 @@ namespace SourceCode.Workflow.Data.Resolvers
 						// tag and resolved, and it stays -1 if the result does not parse as an
 						// integer.
 						XElement xe = XElement.Parse(node.InnerText.Replace("<Field>", "").Replace("</Field>", ""));
-						int.TryParse(ResolverManager.GetValue(xe.Value).ToString(), out listIndex);
+						if (!int.TryParse(ResolverManager.GetValue(xe.Value).ToString(), out listIndex)) listIndex = -1;
 					}
 				}
 			}
