@@ -280,11 +280,11 @@ namespace SourceCode.Workflow.Data.Resolvers
                 case WorkflowContexts.ActivityInstanceStatus:
                     return ai.Status.ToString();
                 case WorkflowContexts.ActivityInstanceDestId:
-                    return aid.ID;
+                    return ai != null ? (object)ai.Destinations.Cast<ActivityInstanceDestination>().Select(d => (object)d.ID).ToArray() : aid.ID;
                 case WorkflowContexts.ActivityInstanceDestStartDate:
-                    return aid.StartDate;
+                    return ai != null ? (object)ai.Destinations.Cast<ActivityInstanceDestination>().Select(d => (object)d.StartDate).ToArray() : aid.StartDate;
                 case WorkflowContexts.ActivityInstanceDestFinishDate:
-                    return aid.FinishDate;
+                    return ai != null ? (object)ai.Destinations.Cast<ActivityInstanceDestination>().Select(d => (object)d.FinishDate).ToArray() : aid.FinishDate;
                 case WorkflowContexts.ActivityInstanceDestUserEmail:
                 case WorkflowContexts.ActivityInstanceDestUserName:
                 case WorkflowContexts.ActivityInstanceDestUserDescription:
@@ -426,9 +426,9 @@ namespace SourceCode.Workflow.Data.Resolvers
                     if (isWorklistInstanceContext)
                         return ((SourceCode.KO.Eventing.WorklistItemContext)wiiContext).Platform;
                     return wiContext.Platform;
-                // Unlike the neighbouring cases there is no empty fallback here, so a context with
-                // neither worklist type passes null to GetDestinations.
                 case WorkflowContexts.WorkFlowItemContextEventDestinations:
+                    if (wiContext == null && wiiContext == null)
+                        return "";
                     if (isWorklistInstanceContext)
                         return GetDestinations(wiiContext);
                     return GetDestinations(wiContext);
@@ -464,6 +464,11 @@ namespace SourceCode.Workflow.Data.Resolvers
                         return FormatConfiguredActions(wiContext, false);
                     }
                 case WorkflowContexts.WorklistConfiguredActionsWithDescriptions:
+                    if (base.ResolverManager.Context is SourceCode.KO.EventEscalationActionContext && !isWorklistInstanceContext && wiContext == null)
+                    {
+                        eagContext = base.ResolverManager.Context as SourceCode.KO.EventEscalationActionContext;
+                        return FormatConfiguredActions(eagContext.EventInstance.ActivityInstanceDestination.WorklistData, true);
+                    }
                     wiContext = (SourceCode.KO.Eventing.WorklistItemContext)base.ResolverManager.Context;
                     return FormatConfiguredActions(wiContext, true);
 
