@@ -17,7 +17,7 @@ namespace SourceCode.WebDesigner.Process
             }
             return JsonConvert.SerializeObject(new ErrorMessage
             {
-                error = exception.ToString()
+                error = exception.Message
             });
         }
     }
