@@ -68,9 +68,9 @@ namespace SourceCode.Web.Api.Common.Extensions
             {
                 if (!ApiConstants.BlackListHeadersFromLogs.Any(a => a.Equals(key, StringComparison.OrdinalIgnoreCase)))
                 {
-                    // GetValues returns null for a key with no values, which string.Join turns
-                    // into an empty string.
-                    sb.AppendLine($"{key}:{string.Join(";", collection.GetValues(key))}");
+                    // GetValues returns null for a key with no values, which is written as
+                    // an empty string.
+                    sb.AppendLine($"{key}:{string.Join(";", collection.GetValues(key) ?? new string[0])}");
                 }
             }
 
