@@ -111,9 +111,7 @@ namespace SourceCode.Web.Api.Common.Security
 
             try
             {
-                // Decodes with the system's default ANSI code page, so non-ASCII credentials
-                // depend on the server locale.
-                authHeaderValue = Encoding.Default.GetString(Convert.FromBase64String(authHeaderValue));
+                authHeaderValue = Encoding.UTF8.GetString(Convert.FromBase64String(authHeaderValue));
             }
             catch (FormatException)
             {
