@@ -71,7 +71,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.PickerCollection
             string label = vars["label"];
             filterToken = vars["filterToken"];
             this.textFilter = vars["textFilter"].Trim();
-            textFilter = textFilter.Replace("'", "\\'");
             System.Data.DataTable dt = this.GetUsers(label);
 
             StringBuilder jsonData = new StringBuilder();
@@ -80,13 +79,13 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.PickerCollection
             foreach (System.Data.DataRow dr in dt.Rows)
             {
                 jsonData.Append("{");
-                jsonData.AppendFormat("\"FQN\":\"{0}\",", dr[0]);
-                jsonData.AppendFormat("\"Name\":\"{0}\",", dr[1]);
+                jsonData.AppendFormat("\"FQN\":\"{0}\",", EncodeJsString(dr[0].ToString()));
+                jsonData.AppendFormat("\"Name\":\"{0}\",", EncodeJsString(dr[1].ToString()));
                 jsonData.AppendFormat("\"Description\":\"{0}\",", HttpUtility.UrlEncode(dr[2].ToString()));
-                jsonData.AppendFormat("\"DisplayName\":\"{0}\",", dr[3]);
-                jsonData.AppendFormat("\"Email\":\"{0}\",", dr[4]);
-                jsonData.AppendFormat("\"Manager\":\"{0}\",", dr[5]);
-                jsonData.AppendFormat("\"ObjectSID\":\"{0}\"", dr[6]);
+                jsonData.AppendFormat("\"DisplayName\":\"{0}\",", EncodeJsString(dr[3].ToString()));
+                jsonData.AppendFormat("\"Email\":\"{0}\",", EncodeJsString(dr[4].ToString()));
+                jsonData.AppendFormat("\"Manager\":\"{0}\",", EncodeJsString(dr[5].ToString()));
+                jsonData.AppendFormat("\"ObjectSID\":\"{0}\"", EncodeJsString(dr[6].ToString()));
                 jsonData.Append("},");
             }
 
@@ -96,8 +95,6 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.PickerCollection
             }
 
             jsonData.Append("]");
-
-            jsonData.Replace("\\", "\\\\");
 
             context.Response.SetNoCaching();
             context.Response.Write(jsonData.ToString());
