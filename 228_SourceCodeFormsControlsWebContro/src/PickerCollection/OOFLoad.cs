@@ -105,6 +105,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.PickerCollection
                         {
                             WorkTypeExceptions workTypeExceptions = workType.WorkTypeExceptions;
 
+                            if (sbResponse[sbResponse.Length - 1] != ',') sbResponse.Append(",");
+
                             sbResponse.Append("\"exceptions\":").Append(jSearializer.Serialize(workTypeExceptions));
                         }
 
