@@ -15,7 +15,7 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service.Configuration
 		#region Fields (1) 
 
 		// Cache the hash for lookpus
-		private HashSet<string> _cache;
+		private volatile HashSet<string> _cache;
 
 		#endregion
 
@@ -115,14 +115,16 @@ namespace SourceCode.Forms.Controls.Web.ControlPack.Service.Configuration
 
 			// The set is built once on the first call, so entries changed afterwards are not seen
 			// by later lookups.
-			if (_cache == null)
+			HashSet<string> cache = _cache;
+			if (cache == null)
 			{
-				_cache = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
+				cache = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
 				foreach (InclusionConfigurationElement e in this)
-					_cache.Add(e.Category);
+					cache.Add(e.Category);
+				_cache = cache;
 			}
 
-			return _cache.Contains(category);
+			return cache.Contains(category);
 		}
 
 		#endregion
