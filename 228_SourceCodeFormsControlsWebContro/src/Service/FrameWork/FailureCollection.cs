@@ -13,7 +13,7 @@ using System.Xml.Serialization;
 namespace SourceCode.Forms.Controls.Web.ControlPack.Service.FrameWork
 {
 	[XmlRoot(ElementName = "BatchFailureCollection", Namespace = "http://schemas.k2.com/framework/d1")]
-	[DataContract(Name = "FailureCollection", Namespace = "http://schemas.k2.com/framework/d1")]
+	[CollectionDataContract(Name = "FailureCollection", Namespace = "http://schemas.k2.com/framework/d1")]
 	public class FailureCollection : Collection<Failure>, IConvertible<SyndicationFeed>
 	{
 		#region IConvertible<SyndicationFeed> Members
