@@ -604,8 +604,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
         [SupportedRuntimeModes(SupportedRuntimeModes.FormEdit)]
         public String ColumnLayoutConfiguration
         {
-            get { return base.GetOption<string>("activityName", "Simple"); }
-            set { base.SetOption<string>("activityName", value, "Simple"); }
+            get { return base.GetOption<string>("columnLayoutConfiguration", "Simple"); }
+            set { base.SetOption<string>("columnLayoutConfiguration", value, "Simple"); }
         }
         [Description("This Property holds information about, Worklist columns configuration")]
         
