@@ -413,10 +413,11 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                     // guarantees a space is found when USER is the last token. Example: "ASHOST=h
                     // USER=a" becomes "ASHOST=h USER=a ", then "ASHOST=h  ".
                     connstr = connstr.Remove(userindex, (connstr.IndexOf(" ", userindex, connstr.Length - userindex)) - userindex);
-                    // Runs only when USER= was found; if PASSWD= is absent, IndexOf returns -1,
-                    // Remove throws, and the catch below empties the whole connection string.
                     int passwdindex = connstr.IndexOf("PASSWD=", StringComparison.OrdinalIgnoreCase);
-                    connstr = connstr.Remove(passwdindex, (connstr.IndexOf(" ", passwdindex, connstr.Length - passwdindex)) - passwdindex);
+                    if (passwdindex >= 0)
+                    {
+                        connstr = connstr.Remove(passwdindex, (connstr.IndexOf(" ", passwdindex, connstr.Length - passwdindex)) - passwdindex);
+                    }
                 }
             }
             catch
