@@ -42,6 +42,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                     // The column is chosen by the property's name, so the element name must equal
                     // a column name of the collection.
                     r[p.Name] = Convert.ChangeType(p.Value, Type.GetType(p.Type));
+                    tab.Rows.Add(r);
                     
                 }
                 tempcol.SetDataTable(tab);
@@ -476,6 +477,7 @@ namespace SourceCode.SmartObjects.Services.ConnectService
                     Property p = props[ElementName];
 
                     r[p.Name] = Convert.ChangeType(p.Value, Type.GetType(p.Type));
+                    tab.Rows.Add(r);
                 }
                 tempcol.SetDataTable(tab);
             }
