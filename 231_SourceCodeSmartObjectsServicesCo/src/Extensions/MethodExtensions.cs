@@ -66,7 +66,10 @@ namespace SourceCode.SmartObjects.Services.ConnectService.Extensions
 
                     var xElement = property.Element(xmlSchemaElement);
                     if (xElement == null)
+                    {
+                        p.Value = null;
                         continue;
+                    }
 
                     // Empty elements are ignored for non-string properties, which then keep the
                     // value from the previous row; string properties take the empty text.
