@@ -80,9 +80,11 @@ namespace SourceCode.Workflow.Design
             {
                 content.SetProperty("Path", Path);
             }
-            // CustomPath and ShowLabel are always written, so false values are stored explicitly.
+            // CustomPath, ShowLabel and CustomLabelOffset are always written, so false values are
+            // stored explicitly.
             content.SetProperty("CustomPath", CustomPath);
             content.SetProperty("ShowLabel", ShowLabel);
+            content.SetProperty("CustomLabelOffset", CustomLabelOffset);
             // Location, label location and label offset are each skipped at (0,0), because
             // Point.IsEmpty treats the origin as unset. A shape placed exactly at the origin
             // therefore round-trips as (0,0) through the default value.
@@ -159,6 +161,10 @@ namespace SourceCode.Workflow.Design
             if (content.HasProperty("ShowLabel"))
             {
                 ShowLabel = content.GetPropertyAsBoolean("ShowLabel");
+            }
+            if (content.HasProperty("CustomLabelOffset"))
+            {
+                CustomLabelOffset = content.GetPropertyAsBoolean("CustomLabelOffset");
             }
             // Each point is rebuilt when either of its coordinates is present. The save side
             // always writes both coordinates together.
