@@ -40,9 +40,11 @@ namespace SourceCode.Workflow.Design
             {
                 if (!_lookupSynced)
                 {
-                    // The dictionary is rebuilt from the list on first lookup. ToDictionary throws
-                    // if two items share an AuthoringObjectId.
-                    _lookup = InnerList.Cast<ShapeItemBase>().ToDictionary(x => x.AuthoringObjectId, y => y);
+                    // The dictionary is rebuilt from the list on first lookup. A later item with
+                    // the same AuthoringObjectId replaces the earlier one.
+                    _lookup = new Dictionary<Guid, ShapeItemBase>();
+                    foreach (ShapeItemBase x in InnerList)
+                        { _lookup[x.AuthoringObjectId] = x; }
                     _lookupSynced = true;
                 }
 
