@@ -57,8 +57,7 @@ namespace SourceCode.Workflow.Design.Shapes
             this.BindType = (BindFieldTypes)content.GetPropertyAsEnum("BindType", typeof(BindFieldTypes));
             if (content.HasProperty("SourceFieldName"))
             {
-                // The stored object is cast to K2Field and assigned to a K2FieldPart property.
-                this.SourceFieldName = (K2Field)content.GetPropertyAsPersistableObject("SourceFieldName");
+                this.SourceFieldName = (K2FieldPart)content.GetPropertyAsPersistableObject("SourceFieldName");
             }
         }
 
