@@ -172,12 +172,20 @@ namespace SourceCode.Workflow.Design.Shapes
 			if (_listOptions != null)
 				instance.ListOptions = _listOptions.Clone<K2Field>();
 
-			// Inputs and Returns are assigned by reference, so the clone and the source share one
-			// dictionary each and edits to either show in both.
+			// Inputs and Returns are copied into new dictionaries with cloned fields, so the clone
+			// and the source can be edited independently.
 			if (Inputs != null)
-				instance.Inputs = Inputs;
+			{
+				instance.Inputs = new PersistableObjectDictionary<K2Field>();
+				foreach (string key in Inputs.Keys)
+					instance.Inputs[key] = Inputs[key].Clone<K2Field>();
+			}
 			if (Returns != null)
-				instance.Returns = Returns;
+			{
+				instance.Returns = new PersistableObjectDictionary<K2Field>();
+				foreach (string key in Returns.Keys)
+					instance.Returns[key] = Returns[key].Clone<K2Field>();
+			}
 
 			return instance as T;
 		}
@@ -196,8 +204,6 @@ namespace SourceCode.Workflow.Design.Shapes
 				Filter.Dispose();
 				ListOptions.Dispose();
 
-				// Because clones share these dictionaries, disposing one instance disposes the
-				// dictionaries of its clones too.
 				Inputs.Dispose();
 				Returns.Dispose();
 			}
