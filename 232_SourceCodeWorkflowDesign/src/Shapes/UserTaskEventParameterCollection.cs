@@ -18,7 +18,7 @@ namespace SourceCode.Workflow.Design.Shapes
             {
                 // Keys are matched without regard to case, so "Name" and "name" find the same
                 // entry. The first match wins.
-                if (this[i].Key.Equals(name, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(this[i].Key, name, StringComparison.OrdinalIgnoreCase))
                 {
                     return i;
                 }
