@@ -55,9 +55,8 @@ namespace SourceCode.Workflow.LogExtensions
 
         public override int GetHashCode()
         {
-            // The hash includes InstanceID although Equals ignores it, so two equal instances with
-            // different InstanceID can hash differently.
-            return AdvancedMath.CalculateHashCode(ProcInstID, InputList, InstanceID);
+            // The hash uses only the fields that Equals compares; InstanceID is left out.
+            return AdvancedMath.CalculateHashCode(ProcInstID, InputList);
         }
         #endregion
 
