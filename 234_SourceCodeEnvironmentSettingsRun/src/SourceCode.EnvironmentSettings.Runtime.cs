@@ -211,18 +211,24 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.AddField(
-                            environmentId,
-                            templateId,
-                            fieldName,
-                            fieldDescription,
-                            active,
-                            value,
-                            typeId,
-                            userName,
-                            fieldId,
-                            createDateTime);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.AddField(
+                                environmentId,
+                                templateId,
+                                fieldName,
+                                fieldDescription,
+                                active,
+                                value,
+                                typeId,
+                                userName,
+                                fieldId,
+                                createDateTime);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -276,15 +282,21 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.AddFieldType(
-                            fieldTypeId,
-                            pluginId,
-                            typeFriendlyName,
-                            fieldTypeName,
-                            fieldTypeAssembly,
-                            typeDescription,
-                            isAddedByDefault);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.AddFieldType(
+                                fieldTypeId,
+                                pluginId,
+                                typeFriendlyName,
+                                fieldTypeName,
+                                fieldTypeAssembly,
+                                typeDescription,
+                                isAddedByDefault);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -333,13 +345,19 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.AddPluginType(
-                        pluginTypeId,
-                        typeFriendlyName,
-                        pluginTypeAssembly,
-                        pluginTypeName,
-                        pluginDescription);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.AddPluginType(
+                            pluginTypeId,
+                            typeFriendlyName,
+                            pluginTypeAssembly,
+                            pluginTypeName,
+                            pluginDescription);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -388,15 +406,21 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.AddEnvironment(
-                        environmentName,
-                        environmentId,
-                        environmentDescription,
-                        owner,
-                        isDefault,
-                        createdBy,
-                        createTime);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.AddEnvironment(
+                            environmentName,
+                            environmentId,
+                            environmentDescription,
+                            owner,
+                            isDefault,
+                            createdBy,
+                            createTime);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -446,14 +470,20 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.AddTemplate(
-                        templateName,
-                        templateId,
-                        templateDescription,
-                        isDefault,
-                        createdBy,
-                        createTime);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.AddTemplate(
+                            templateName,
+                            templateId,
+                            templateDescription,
+                            isDefault,
+                            createdBy,
+                            createTime);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -504,8 +534,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    dsEnvironmentData = DataLayer.GetEnvironmentData();
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        dsEnvironmentData = DataLayer.GetEnvironmentData();
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -713,8 +749,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    dsEnvironmentFieldData = DataLayer.GetEnvironmentFieldData(environmentId, fieldTypeId);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        dsEnvironmentFieldData = DataLayer.GetEnvironmentFieldData(environmentId, fieldTypeId);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -807,8 +849,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    dsTemplateFieldData = DataLayer.GetTemplateFields(templateId, fieldTypeId);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        dsTemplateFieldData = DataLayer.GetTemplateFields(templateId, fieldTypeId);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -896,8 +944,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    dsEnvironmentFieldTypeData = DataLayer.GetEnvironmentFieldTypes();
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        dsEnvironmentFieldTypeData = DataLayer.GetEnvironmentFieldTypes();
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -963,8 +1017,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    dsEnvironmentPluginTypeData = DataLayer.GetEnvironmentPluginTypes();
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        dsEnvironmentPluginTypeData = DataLayer.GetEnvironmentPluginTypes();
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -1025,8 +1085,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.UpdatePluginType(pluginTypeId, pluginTypeAssembly, pluginTypeName, modifiedBy, modifyTime);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.UpdatePluginType(pluginTypeId, pluginTypeAssembly, pluginTypeName, modifiedBy, modifyTime);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -1070,15 +1136,21 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.UpdateFieldType(
-                            fieldTypeId,
-                            pluginId,
-                            typeFriendlyName,
-                            fieldTypeName,
-                            fieldTypeAssembly,
-                            typeDescription,
-                            isAddedByDefault);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.UpdateFieldType(
+                                fieldTypeId,
+                                pluginId,
+                                typeFriendlyName,
+                                fieldTypeName,
+                                fieldTypeAssembly,
+                                typeDescription,
+                                isAddedByDefault);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -1132,18 +1204,24 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.UpdateField(
-                            environmentId,
-                            templateId,
-                            fieldId,
-                            fieldTypeId,
-                            isDefault,
-                            fieldName,
-                            fieldDescription,
-                            value,
-                            modifiedBy,
-                            modifyTime);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.UpdateField(
+                                environmentId,
+                                templateId,
+                                fieldId,
+                                fieldTypeId,
+                                isDefault,
+                                fieldName,
+                                fieldDescription,
+                                value,
+                                modifiedBy,
+                                modifyTime);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -1197,15 +1275,21 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.UpdateEnvironment(
-                            environmentName,
-                            environmentId,
-                            environmentDescription,
-                            owner,
-                            isDefault,
-                            modifiedBy,
-                            modifyTime);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.UpdateEnvironment(
+                                environmentName,
+                                environmentId,
+                                environmentDescription,
+                                owner,
+                                isDefault,
+                                modifiedBy,
+                                modifyTime);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -1255,8 +1339,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.UpdateTemplate(templateName, templateId, templateDescription, isDefault, modifiedBy, modifyTime);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.UpdateTemplate(templateName, templateId, templateDescription, isDefault, modifiedBy, modifyTime);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -1294,8 +1384,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.MarkFieldAsDefault(environmentId, templateId, fieldId, fieldTypeId, modifiedBy, modifyTime);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.MarkFieldAsDefault(environmentId, templateId, fieldId, fieldTypeId, modifiedBy, modifyTime);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -1333,8 +1429,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.RemoveFieldType(fieldTypeId);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.RemoveFieldType(fieldTypeId);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -1372,8 +1474,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.RemovePluginType(pluginTypeId);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.RemovePluginType(pluginTypeId);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -1411,8 +1519,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.RemoveField(fieldId);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.RemoveField(fieldId);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -1450,8 +1564,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.RemoveEnvironment(environmentId);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.RemoveEnvironment(environmentId);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -1489,8 +1609,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
                 if (IsIntegrated)
                 {
                     m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                    DataLayer.RemoveTemplate(templateId);
-                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    try
+                    {
+                        DataLayer.RemoveTemplate(templateId);
+                    }
+                    finally
+                    {
+                        m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                    }
                 }
                 else
                 {
@@ -1581,12 +1707,15 @@ namespace SourceCode.EnvironmentSettings.Runtime
                                                         OBJECT_ACTION,
                                                         true,
                                                         securityLabel);
-                m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
                 return hasPermission;
             }
             catch (Exception permissionError)
             {
                 throw permissionError;
+            }
+            finally
+            {
+                m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
             }
         }
 
@@ -1626,19 +1755,25 @@ namespace SourceCode.EnvironmentSettings.Runtime
             try
             {
                 m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                var dtObjectUserMappings =
-                    (DataTable)(object)m_ServerMarshaling.SessionMarshal(
-                        "SourceCode.Hosting.Servers.SecurityManagement",
-                        "GetObjectUserMappings",
-                        new object[]
-                        {
-                            dtActions,
-                            objectId,
-                            APPLICATION_NAME,
-                            CurrentDomain
-                        }, m_SessionCookie);
-
-                m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                DataTable dtObjectUserMappings;
+                try
+                {
+                    dtObjectUserMappings =
+                        (DataTable)(object)m_ServerMarshaling.SessionMarshal(
+                            "SourceCode.Hosting.Servers.SecurityManagement",
+                            "GetObjectUserMappings",
+                            new object[]
+                            {
+                                dtActions,
+                                objectId,
+                                APPLICATION_NAME,
+                                CurrentDomain
+                            }, m_SessionCookie);
+                }
+                finally
+                {
+                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                }
                 var dataRows = dtObjectUserMappings.Select(
                     null,
                     "[" + dtObjectUserMappings.Columns[0].ColumnName + "] asc");
@@ -1669,19 +1804,25 @@ namespace SourceCode.EnvironmentSettings.Runtime
             try
             {
                 m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                var dtObjectRoleMappings =
-                    (DataTable)(object)m_ServerMarshaling.SessionMarshal(
-                        "SourceCode.Hosting.Servers.SecurityManagement",
-                        "GetObjectRoleMappings",
-                        new object[]
-                        {
-                            dtActions,
-                            objectId,
-                            APPLICATION_NAME,
-                            CurrentDomain
-                        }, m_SessionCookie);
-
-                m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                DataTable dtObjectRoleMappings;
+                try
+                {
+                    dtObjectRoleMappings =
+                        (DataTable)(object)m_ServerMarshaling.SessionMarshal(
+                            "SourceCode.Hosting.Servers.SecurityManagement",
+                            "GetObjectRoleMappings",
+                            new object[]
+                            {
+                                dtActions,
+                                objectId,
+                                APPLICATION_NAME,
+                                CurrentDomain
+                            }, m_SessionCookie);
+                }
+                finally
+                {
+                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                }
                 var dataRows = dtObjectRoleMappings.Select(
                     null,
                     "[" + dtObjectRoleMappings.Columns[0].ColumnName + "] asc");
@@ -1712,19 +1853,25 @@ namespace SourceCode.EnvironmentSettings.Runtime
             try
             {
                 m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                var blnIsSuccess =
-                    (bool)(object)m_ServerMarshaling.SessionMarshal(
-                        "SourceCode.Hosting.Servers.SecurityManagement",
-                        "SaveApplicationRoleMappings",
-                        new object[]
-                        {
-                            dtActions,
-                            objectId,
-                            APPLICATION_NAME,
-                            CurrentDomain
-                        }, m_SessionCookie);
-
-                m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                bool blnIsSuccess;
+                try
+                {
+                    blnIsSuccess =
+                        (bool)(object)m_ServerMarshaling.SessionMarshal(
+                            "SourceCode.Hosting.Servers.SecurityManagement",
+                            "SaveApplicationRoleMappings",
+                            new object[]
+                            {
+                                dtActions,
+                                objectId,
+                                APPLICATION_NAME,
+                                CurrentDomain
+                            }, m_SessionCookie);
+                }
+                finally
+                {
+                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                }
                 return blnIsSuccess;
             }
             catch (Exception savingError)
@@ -1744,19 +1891,25 @@ namespace SourceCode.EnvironmentSettings.Runtime
             try
             {
                 m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                var blnIsSuccess =
-                    (bool)(object)m_ServerMarshaling.SessionMarshal(
-                        "SourceCode.Hosting.Servers.SecurityManagement",
-                        "SaveObjectRoleMappings",
-                        new object[]
-                        {
-                            dtActions,
-                            objectId,
-                            APPLICATION_NAME,
-                            CurrentDomain
-                        }, m_SessionCookie);
-
-                m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                bool blnIsSuccess;
+                try
+                {
+                    blnIsSuccess =
+                        (bool)(object)m_ServerMarshaling.SessionMarshal(
+                            "SourceCode.Hosting.Servers.SecurityManagement",
+                            "SaveObjectRoleMappings",
+                            new object[]
+                            {
+                                dtActions,
+                                objectId,
+                                APPLICATION_NAME,
+                                CurrentDomain
+                            }, m_SessionCookie);
+                }
+                finally
+                {
+                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                }
                 return blnIsSuccess;
             }
             catch (Exception savingError)
@@ -1775,18 +1928,24 @@ namespace SourceCode.EnvironmentSettings.Runtime
             try
             {
                 m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                var blnIsSuccess =
-                    (bool)(object)m_ServerMarshaling.SessionMarshal(
-                        "SourceCode.Hosting.Servers.SecurityManagement",
-                        "SaveApplicationUserMappings", 
-                        new object[]
-                        {
-                            dtActions,
-                            APPLICATION_NAME,
-                            CurrentDomain
-                        }, m_SessionCookie);
-
-                m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                bool blnIsSuccess;
+                try
+                {
+                    blnIsSuccess =
+                        (bool)(object)m_ServerMarshaling.SessionMarshal(
+                            "SourceCode.Hosting.Servers.SecurityManagement",
+                            "SaveApplicationUserMappings", 
+                            new object[]
+                            {
+                                dtActions,
+                                APPLICATION_NAME,
+                                CurrentDomain
+                            }, m_SessionCookie);
+                }
+                finally
+                {
+                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                }
                 return blnIsSuccess;
             }
             catch (Exception savingError)
@@ -1805,18 +1964,24 @@ namespace SourceCode.EnvironmentSettings.Runtime
             try
             {
                 m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                var dtObjectUserMappings =
-                        (DataTable)(object)m_ServerMarshaling.SessionMarshal(
-                                                        "SourceCode.Hosting.Servers.SecurityManagement",
-                                                        "GetApplicationRoleMappings",
-                                                        new object[]
-                                                        {
-                                                            dtActions,
-                                                            APPLICATION_NAME,
-                                                            CurrentDomain
-                                                        }, m_SessionCookie);
-
-                m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                DataTable dtObjectUserMappings;
+                try
+                {
+                    dtObjectUserMappings =
+                            (DataTable)(object)m_ServerMarshaling.SessionMarshal(
+                                                            "SourceCode.Hosting.Servers.SecurityManagement",
+                                                            "GetApplicationRoleMappings",
+                                                            new object[]
+                                                            {
+                                                                dtActions,
+                                                                APPLICATION_NAME,
+                                                                CurrentDomain
+                                                            }, m_SessionCookie);
+                }
+                finally
+                {
+                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                }
                 var dataRows = dtObjectUserMappings.Select(
                     null,
                     "[" + dtObjectUserMappings.Columns[0].ColumnName + "] asc");
@@ -1846,18 +2011,24 @@ namespace SourceCode.EnvironmentSettings.Runtime
             try
             {
                 m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                var dtObjectUserMappings =
-                        (DataTable)(object)m_ServerMarshaling.SessionMarshal(
-                                                        "SourceCode.Hosting.Servers.SecurityManagement",
-                                                        "GetApplicationUserMappings",
-                                                        new object[]
-                                                        {
-                                                            dtActions,
-                                                            APPLICATION_NAME,
-                                                            CurrentDomain
-                                                        }, m_SessionCookie);
-
-                m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                DataTable dtObjectUserMappings;
+                try
+                {
+                    dtObjectUserMappings =
+                            (DataTable)(object)m_ServerMarshaling.SessionMarshal(
+                                                            "SourceCode.Hosting.Servers.SecurityManagement",
+                                                            "GetApplicationUserMappings",
+                                                            new object[]
+                                                            {
+                                                                dtActions,
+                                                                APPLICATION_NAME,
+                                                                CurrentDomain
+                                                            }, m_SessionCookie);
+                }
+                finally
+                {
+                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                }
                 var dataRows = dtObjectUserMappings.Select(
                     null,
                     "[" + dtObjectUserMappings.Columns[0].ColumnName + "] asc");
@@ -1888,20 +2059,26 @@ namespace SourceCode.EnvironmentSettings.Runtime
             try
             {
                 m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                var blnIsSuccess =
-                    (bool)(object)m_ServerMarshaling.SessionMarshal(
-                        "SourceCode.Hosting.Servers.SecurityManagement",
-                        "SaveObjectUserMappings",
-                        new object[]
-                        {
-                            dtActions,
-                            objectId,
-                            APPLICATION_NAME,
-                            CurrentDomain
+                bool blnIsSuccess;
+                try
+                {
+                    blnIsSuccess =
+                        (bool)(object)m_ServerMarshaling.SessionMarshal(
+                            "SourceCode.Hosting.Servers.SecurityManagement",
+                            "SaveObjectUserMappings",
+                            new object[]
+                            {
+                                dtActions,
+                                objectId,
+                                APPLICATION_NAME,
+                                CurrentDomain
 
-                        }, m_SessionCookie);
-
-                m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                            }, m_SessionCookie);
+                }
+                finally
+                {
+                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                }
                 return blnIsSuccess;
             }
             catch (Exception savingError)
@@ -2123,8 +2300,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
             if (IsIntegrated)
             {
                 m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                dsRealmsDataSet = DataLayer.GetRelyingPartyRealmsForAutoDiscover();
-                m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                try
+                {
+                    dsRealmsDataSet = DataLayer.GetRelyingPartyRealmsForAutoDiscover();
+                }
+                finally
+                {
+                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                }
             }
             else
             {
@@ -2187,8 +2370,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
             if (IsIntegrated)
             {
                 m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                dsEnvironmentFieldData = DataLayer.GetEnvironmentFieldDataForAutoDiscover();
-                m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                try
+                {
+                    dsEnvironmentFieldData = DataLayer.GetEnvironmentFieldDataForAutoDiscover();
+                }
+                finally
+                {
+                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                }
             }
             else
             {
@@ -2236,8 +2425,14 @@ namespace SourceCode.EnvironmentSettings.Runtime
             if (IsIntegrated)
             {
                 m_SecurityManager.RevertSessionUserToSelf(m_SessionCookie);
-                InstallType = this.InstallType;
-                m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                try
+                {
+                    InstallType = this.InstallType;
+                }
+                finally
+                {
+                    m_SecurityManager.ImpersonateSessionUser(m_SessionCookie);
+                }
             }
             else
             {
