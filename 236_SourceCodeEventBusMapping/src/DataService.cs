@@ -156,6 +156,12 @@ namespace SourceCode.EventBus.Mapping
 
                                 _connection.Open(_connectionString);
                             }
+                            catch
+                            {
+                                // Releases this reference, so the next AddRef opens a new connection.
+                                Dispose();
+                                throw;
+                            }
                             finally
                             {
                                 if (current != null)
