@@ -68,7 +68,7 @@ namespace SourceCode.EventBus.Mapping.OutOfOffice
             }
             else
             {
-                return FormatActions(actions as string[]);
+                return FormatActions(actions as string[] ?? new string[0]);
             }
         }
 
