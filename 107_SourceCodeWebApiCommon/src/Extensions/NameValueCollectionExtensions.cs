@@ -64,7 +64,7 @@ namespace SourceCode.Web.Api.Common.Extensions
 				{
 					continue;
 				}
-				stringBuilder.AppendLine($"{key}:{string.Join(";", collection.GetValues(key))}");
+				stringBuilder.AppendLine($"{key}:{string.Join(";", collection.GetValues(key) ?? new string[0])}");
 			}
 
 			return stringBuilder.ToString();

@@ -110,9 +110,8 @@ namespace SourceCode.Web.Api.Common.Security
             if (string.IsNullOrEmpty(userLabelDomainPair))
                 return false;
 
-            // The payload is decoded with the system default code page; bad base64 throws rather
-            // than returning false.
-            var param = Encoding.Default.GetString(Convert.FromBase64String(userLabelDomainPair));
+            // The payload is decoded as UTF-8; bad base64 throws rather than returning false.
+            var param = Encoding.UTF8.GetString(Convert.FromBase64String(userLabelDomainPair));
             // Accepts "label:user:password" or "user:password"; splitting into at most three parts
             // keeps colons inside the password.
             var authTokens = param.Split(new[] { ':' }, 3);

@@ -61,7 +61,7 @@ namespace SourceCode.Services.WebApi.Attributes
                 return null;
             }
 
-            credentials = Encoding.Default.GetString(Convert.FromBase64String(credentials));
+            credentials = Encoding.UTF8.GetString(Convert.FromBase64String(credentials));
             string[] parts = credentials.Split(new char[] { ':' }, 3);
 
             if (parts.Length < 2)
