@@ -45,8 +45,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
         }
 
         /// <summary>
-        /// showMessage is ignored; finishing is allowed only after the service callback has run and
-        /// set _isDone.
+        /// showMessage is ignored; finishing is allowed only once _isDone is set, after the service
+        /// call completes or fails.
         /// </summary>
         public override bool CanFinish(bool showMessage)
         {
@@ -104,8 +104,8 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
         {
             base.OnActivate(wizardContainer, parent, allPages);
 
-            // Reset on every activation. All wizard buttons stay disabled until the callback
-            // re-enables them. The cast runs outside the try, so a container of another type
+            // Reset on every activation. All wizard buttons stay disabled until the service call
+            // completes or fails. The cast runs outside the try, so a container of another type
             // throws to the caller.
             _isDone = false;
             _wizardContainer = wizardContainer as Sourcecode.WebDesigner.Designer.WizardContainer;
@@ -121,8 +121,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
             {
                 // InputData holds Property elements, each with a Name and a Value child. Single
                 // throws when no Name, or more than one Name, has the given text. The catch below
-                // then shows the message, but the callback is never registered. The page therefore
-                // keeps _isDone false and the buttons disabled.
+                // then shows the message, marks the step done and enables the third button.
                 var xmlDoc = XDocument.Parse(Sourcecode.WebDesigner.Designer.MainApplication.MainApplicationControl.InputData);
                 var site =
                     xmlDoc.Root.Elements("Property")
@@ -170,6 +169,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
             catch (System.Exception ex)
             {
                 Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(ex.Message, false);
+                _isDone = true;
+                this.Loader.StopAnimation();
+                _wizardContainer.OverrideButtonStates(false, false, true, false);
             }
             finally
             {
@@ -179,6 +181,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
 
         void soapClient_getSharePointSiteAndRecordCentresEnvironmentFieldsCompleted(object sender, getSharePointSiteAndRecordCentresEnvironmentFieldsCompletedEventArgs e)
         {
+            bool failed = false;
             try
             {
                 // Short-circuit order matters: reading Result on completed-event args that carry
@@ -199,6 +202,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
                     }
 
                     Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(error, false);
+                    failed = true;
                 }
                 else
                 {
@@ -258,6 +262,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
             catch (System.Exception ex)
             {
                 Sourcecode.WebDesigner.Designer.Page.MainPage.ShowMessage(ex.Message, false);
+                failed = true;
             }
 
             // Runs after success and failure alike, so the loader always stops and _isDone is set.
@@ -267,9 +272,9 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.LoadPreprocessor
             this.Loader.StopAnimation();
             _wizardContainer.OverrideButtonStates(false, false, true, false);
 
-            // Finishes on its own only when no error line was added. Messages shown through
-            // ShowMessage do not go into ItemsStack, so they do not block this.
-            if (this.ItemsStack.Children.Count == 0)
+            // Finishes on its own only when no error line was added and no error message was
+            // shown.
+            if (this.ItemsStack.Children.Count == 0 && !failed)
             {
                 _wizardContainer.InvokeFinish();
             }
