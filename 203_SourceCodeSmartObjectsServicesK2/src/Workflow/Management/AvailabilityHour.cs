@@ -65,6 +65,10 @@ namespace SourceCode.SmartObjects.Services.K2Management.Workflow.Management
             {
                 endTimeSpan = new TimeSpan(endTimeResult.Hour, endTimeResult.Minute, endTimeResult.Second);
             }
+            else if (TimeSpan.TryParseExact(hour.EndTime, @"c", System.Globalization.CultureInfo.InvariantCulture, out TimeSpan parsedEndTimeSpan))
+            {
+                endTimeSpan = parsedEndTimeSpan;
+            }
 
             SourceCode.Workflow.Management.AvailabilityHours returnValue = new SourceCode.Workflow.Management.AvailabilityHours()
             {
