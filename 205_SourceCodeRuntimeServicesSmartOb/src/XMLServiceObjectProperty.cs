@@ -207,6 +207,24 @@ namespace SourceCode.Runtime.Services.SmartObjects
             }
             #endregion
 
+            #region schema
+            if (_xmlSchema != null)
+            {
+                writer.WriteStartElement("schema");
+                _xmlSchema.Write(writer);
+                writer.WriteEndElement();
+            }
+            #endregion
+
+            #region xmldocument
+            if (_xmlDocument != null && _xmlDocument.DocumentElement != null)
+            {
+                writer.WriteStartElement("xmldocument");
+                _xmlDocument.DocumentElement.WriteTo(writer);
+                writer.WriteEndElement();
+            }
+            #endregion
+
             writer.WriteEndElement();
         }
         #endregion
