@@ -327,8 +327,8 @@ namespace SourceCode.Runtime.Services.SmartObjects
                         }
                     }
 
-                    // ExtendingObject is only accessed when the definition is extendible.
-                    if (definition.IsExtendible && definition.ExtendingObject.Name.Equals(typeBasedOnNameChange.OldValue.ToString(), StringComparison.OrdinalIgnoreCase))
+                    // ExtendingObject is only accessed when the definition is extendible and has one.
+                    if (definition.IsExtendible && definition.ExtendingObject != null && definition.ExtendingObject.Name.Equals(typeBasedOnNameChange.OldValue.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
                         definition.ExtendingObject.Name = typeBasedOnNameChange.NewValue.ToString();
                     }

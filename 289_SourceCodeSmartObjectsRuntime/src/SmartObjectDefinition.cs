@@ -395,9 +395,7 @@ namespace SourceCode.SmartObjects.Runtime
                         }
                     }
 
-                    // ExtendingObject must be set for extendible objects here, or this dereference
-                    // throws.
-                    if (ExtendingObject.Name == oldName)
+                    if (ExtendingObject != null && ExtendingObject.Name == oldName)
                     {
                         ExtendingObject.Name = systemName;
                     }
