@@ -712,7 +712,10 @@ namespace SourceCode.SmartObjects.Authoring
                                 }
                             }
                             else
+                            {
                                 IsExendible = false;
+                                reader.Skip();
+                            }
                         }
                         if (reader.IsStartElement("serviceconfig"))
                             reader.Skip();

@@ -190,6 +190,7 @@ namespace SourceCode.SmartObjects.Runtime
                             else
                             {
                                 IsExendible = false;
+                                reader.Skip();
                             }
                         }
 
