@@ -1030,7 +1030,7 @@ namespace SourceCode.SmartObjects.Runtime
             // element, so no start or end tag is consumed for it.
             if (reader.IsStartElement(colName) || colName == string.Empty)
             {
-                if (!reader.IsEmptyElement)
+                if (colName == string.Empty || !reader.IsEmptyElement)
                 {
                     if (colName != string.Empty)
                         reader.ReadStartElement(); //<colName>??

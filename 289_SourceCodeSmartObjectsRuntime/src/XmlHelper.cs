@@ -49,7 +49,7 @@ public static class XMLHelper
     {
         if (reader.IsStartElement(colName) || colName == string.Empty)
         {
-            if (!reader.IsEmptyElement)
+            if (colName == string.Empty || !reader.IsEmptyElement)
             {
                 // An empty colName means the items sit directly under the current element, with no
                 // wrapper element to enter or close.
