@@ -105,8 +105,7 @@ namespace SourceCode.ComponentModel
         public static QueryItemOptions CreateExclude(TypedItemRefBase item, QueryItemOptionFlags flags)
         {
             QueryItemOptions options = new QueryItemOptions(item);
-            // Toggles the given bits against Default (References), so passing References removes
-            // it and passing any other flag adds it.
+            // Clears the given bits from Default (References).
             options.Exclude(flags);
             return options;
         }
@@ -125,8 +124,8 @@ namespace SourceCode.ComponentModel
         }
         public void Exclude(QueryItemOptionFlags options)
         {
-            // XOR toggles bits, so excluding a flag that is not set turns it on.
-            this.IncludeFlags ^= options;
+            // Clears the given bits; a flag that is not set stays off.
+            this.IncludeFlags &= ~options;
         }
         public static QueryItemOptions Create(TypedItemRefBase item, int rowCount) { return new QueryItemOptions(item, rowCount, null); }
         #endregion

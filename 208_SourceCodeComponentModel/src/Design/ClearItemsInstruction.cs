@@ -144,7 +144,7 @@ namespace SourceCode.ComponentModel.Design
         /// </returns>
         public override int GetHashCode()
         {
-            return AdvancedMath.CalculateHashCode(base.GetHashCode(), _previousItemStream); 
+            return base.GetHashCode();
         }
 
         /// <summary>
