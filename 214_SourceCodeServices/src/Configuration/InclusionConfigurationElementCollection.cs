@@ -15,7 +15,7 @@ namespace SourceCode.Services.Configuration
 	{
 		#region Instance Fields.
 
-		private HashSet<string> _cache;
+		private volatile HashSet<string> _cache;
 
 		#endregion
 
@@ -148,17 +148,19 @@ namespace SourceCode.Services.Configuration
 
 			// Built once, on first use, from the entries present at that moment. Later changes to
 			// the collection are not seen by this method.
-			if (_cache == null)
+			HashSet<string> cache = _cache;
+			if (cache == null)
 			{
 				// Case-insensitive, so "Users" and "users" count as the same category.
-				_cache = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
+				cache = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
 				foreach (InclusionConfigurationElement element in this)
 				{
-					_cache.Add(element.Category);
+					cache.Add(element.Category);
 				}
+				_cache = cache;
 			}
 			
-			return _cache.Contains(category);
+			return cache.Contains(category);
 		}
 	}
 }
