@@ -630,6 +630,7 @@ namespace SourceCode.Workflow.Shapes.Execution.Mail
                                 {
                                     logger.LogInfoMessage("SourceCode.Workflow.Shapes.EwsMail: ", string.Format(Resources.ErrorEmailFailedAfterRetry, ewsConnectionStringBuilder.Retries));
                                     DebugLogger.Instance.WriteToLog(FILTER_NAME, "SendWithEWS", "ServiceResponseException: ErrorEmailFailedAfterRetry.", LogTypeEnum.Error, false);
+                                    return;
                                 }
                             }
                             else
@@ -698,8 +699,7 @@ namespace SourceCode.Workflow.Shapes.Execution.Mail
                         }
 
                         // Invalid recipients are only logged. Any other response error still
-                        // unsent at this point is rethrown as a general error. This includes busy
-                        // retries that ran out without StopWorkfllow.
+                        // unsent at this point is rethrown as a general error.
                         if (exRespException.ErrorCode == ServiceError.ErrorInvalidRecipients)
                         {
                             logger.LogErrorMessage($"SourceCode.Workflow.Shapes.EwsMail: {processInstanceIdentifier}", string.Format(Resources.ErrorInvalidRecipients));

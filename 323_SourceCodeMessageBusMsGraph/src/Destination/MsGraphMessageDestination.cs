@@ -232,7 +232,7 @@ namespace SourceCode.MessageBus.MsGraph.Destination
                 }
             }
 
-            if (email != null && email.Contains ('@'))
+            if (setting == null && email != null && email.Contains ('@'))
             {
                 try
                 {
