@@ -1452,7 +1452,7 @@ public class FrameworkInterop : WebService
             using (XmlTextWriter xmlWriter = new XmlTextWriter(sw))
             {
                 xmlWriter.WriteStartElement("Error");
-                xmlWriter.WriteCData(exception.ToString());
+                xmlWriter.WriteCData(exception.Message);
                 xmlWriter.WriteEndElement();
             }
         }
