@@ -86,6 +86,14 @@ namespace SourceCode.ComponentModel.Tests
 			Assert.Equal(12.5m, ((ValueRef)((ComplexType)copy).GetMember<Property>("Total", Ns).Value).Value);
 		}
 
+		[Fact]
+		public void ValueRef_ClonesATimeValue()
+		{
+			var start = new ValueRef(DataType.Time, "10:30");
+
+			Assert.Equal(new TimeSpan(10, 30, 0), start.CreateClone().Value);
+		}
+
 		private static void Write(FileItem file, string text)
 		{
 			using (var stream = file.OpenWrite())
@@ -217,6 +225,17 @@ namespace SourceCode.ComponentModel.Tests
 		}
 
 		[Fact]
+		public void DependencyGraph_GetAllHoldsTheDependenciesAndTheDependents()
+		{
+			var graph = new Dependencies.DependencyGraph<uint>();
+			graph.Add(3u, 2u);
+			graph.Add(2u, 1u);
+			graph.Add(1u);
+
+			Assert.Equal(new uint[] { 1u, 2u, 3u }, graph.GetAll(2u, true).OrderBy(k => k));
+		}
+
+		[Fact]
 		public void ModelItemSet_RejectsADeclarationOwnedByAnotherParent()
 		{
 			var model = BuildModel();
@@ -245,6 +264,23 @@ namespace SourceCode.ComponentModel.Tests
 			Assert.Throws<InvalidOperationException>(() => changeset.Commit());
 			((IDisposable)changeset).Dispose();
 			Assert.Throws<ArgumentOutOfRangeException>(() => model.GetRequiredService<IChangesetManagerService>().Revert(5));
+		}
+
+		[Fact]
+		public void Changesets_ListTheCurrentOnesAfterARevert()
+		{
+			var model = BuildModel();
+			foreach (var total in new[] { 20m, 30m })
+				using (var changeset = model.CreateChangeset("Raise total"))
+				{
+					Total(model).Value = new ValueRef(total);
+					changeset.Commit();
+				}
+			var changesets = model.GetRequiredService<IChangesetManagerService>();
+			changesets.Revert(1);
+
+			Assert.Single(changesets.GetChangesets(0, 0));
+			Assert.Single(changesets.GetChanges(Total(model).Id, 0, 0));
 		}
 	}
 }
