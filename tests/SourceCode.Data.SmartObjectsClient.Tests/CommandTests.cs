@@ -269,6 +269,26 @@ namespace SourceCode.Data.SmartObjectsClient.Tests
         }
 
         [Fact]
+        public void SelectWithTheValueBeforeThePropertyKeepsTheComparisonsDirection()
+        {
+            var sent = Run(command => command.ExecuteNonQuery(), "SELECT ID, Name FROM Employee WHERE 1 < ID");
+
+            Assert.Contains("<greaterthan><left><propertyexp name=\"ID\"", Assert.Single(sent).Filter);
+        }
+
+        [Fact]
+        public void UpdateTakesAPositionalValueFromItsParameter()
+        {
+            var sent = Run(command =>
+            {
+                command.Parameters.Add(new SOParameter("@Name", "Rob"));
+                return command.ExecuteNonQuery();
+            }, "UPDATE Employee SET Name = ? WHERE ID = 7");
+
+            Assert.Equal("Rob", Assert.Single(sent).Values["Name"]);
+        }
+
+        [Fact]
         public void InsertUpdateAndDeleteRunTheMethodOfTheirKindWithTheirValues()
         {
             object created = null;

@@ -41,5 +41,14 @@ namespace SourceCode.Data.SmartObjectsClient.Tests
             Assert.True(copy.IsSubsetOf(permission));
             Assert.False(copy.IsSubsetOf(new SOClientPermission(PermissionState.None)));
         }
+
+        [Fact]
+        public void ConnectionStringBuilder_DropsARemovedCustomKeywordFromTheConnectionString()
+        {
+            var builder = new SOConnectionStringBuilder("Server=a;Port=5555;Timeout=30");
+
+            Assert.True(builder.Remove("Timeout"));
+            Assert.DoesNotContain("Timeout", builder.ConnectionString, StringComparison.OrdinalIgnoreCase);
+        }
     }
 }

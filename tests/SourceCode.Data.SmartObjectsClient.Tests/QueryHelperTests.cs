@@ -80,6 +80,19 @@ namespace SourceCode.Data.SmartObjectsClient.Tests
         }
 
         [Fact]
+        public void SetColumnNames_SwapsTheNamesOfTwoColumnsWhoseCaptionsAreExchanged()
+        {
+            var table = new DataTable();
+            table.Columns.Add("Name").Caption = "Title";
+            table.Columns.Add("Title").Caption = "Name";
+
+            DataUtil.SetColumnNames(table);
+
+            Assert.Equal("Title", table.Columns[0].ColumnName);
+            Assert.Equal("Name", table.Columns[1].ColumnName);
+        }
+
+        [Fact]
         public void GetValidIdentifier_QuotesOnlyWhatIsNotAPlainIdentifier()
         {
             Assert.Equal("Customer", StrUtils.GetValidIdentifier("Customer", null));
