@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.Data.SqlClient;
 using SourceCode.EnvironmentSettings.Client;
+using SourceCode.EnvironmentSettings.Runtime;
 using SourceCode.Hosting.Exceptions;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Serialization;
@@ -39,6 +42,25 @@ namespace SourceCode.EnvironmentSettings.Tests
             Assert.Equal(0, answer.GetInt32());
 
             Assert.ThrowsAny<SqlException>(() => broker.SingletonMarshal(HostFixture.ServerName, "GetDefaultEnvironmentFieldByName", new object[] { "Mail Server" }));
+        }
+
+        [Fact]
+        public void TheSessionUserIsImpersonatedAgainWhenTheMappingCallFails()
+        {
+            var calls = new List<string>();
+            var security = Fake<ISecurityManager>.Create((name, args) => { calls.Add(name); return null; });
+            var marshaling = Fake<IServerMarshaling>.Create((name, args) =>
+            {
+                if (name == "SessionMarshal")
+                    throw new InvalidOperationException("Security management is unreachable.");
+                return name == "GetSecurityManagerContext" ? security : null;
+            });
+            var server = new EnvironmentSettingsHostableServer();
+            server.Init(Fake<IServiceMarshalling>.Create(), marshaling);
+
+            Assert.Throws<InvalidOperationException>(() => server.GetObjectUserMappings(new DataTable(), "env-1"));
+
+            Assert.Equal(new[] { "RevertSessionUserToSelf", "ImpersonateSessionUser" }, calls);
         }
     }
 }
