@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml.Schema;
 using SourceCode.ComponentModel;
 using Xunit;
 
@@ -12,7 +13,7 @@ namespace SourceCode.Runtime.Services.SmartObjects.Tests
     /// </summary>
     public class ComparisonTests
     {
-        private static string Display(string name)
+        internal static string Display(string name)
         {
             return "<metadata><display><displayname>" + name + "</displayname><description/></display></metadata>";
         }
@@ -57,6 +58,24 @@ namespace SourceCode.Runtime.Services.SmartObjects.Tests
             // A service object read back from its own XML has no differences.
             var read = SmartObjects.ServiceObject.Create(package);
             Assert.Empty(new ServiceObjectComparer().Compare(read, SmartObjects.ServiceObject.Create(read.ToXml())));
+        }
+
+        [Fact]
+        public void AnXmlPropertyAndParameterKeepTheirSchemaAndDocumentWhenTheirServiceObjectIsWrittenAndReadBack()
+        {
+            const string xml = "<schema><xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:element name=\"order\" /></xs:schema></schema><xmldocument><order id=\"7\" /></xmldocument>";
+            var property = "<property name=\"Order\" type=\"System.String\" sotype=\"xml\">" + Display("Order") + xml + "</property>";
+            var method = "<method name=\"Load\" type=\"read\">" + Display("Load") + "<parameters><parameter name=\"Filter\" sotype=\"xml\" type=\"System.String\">" + Display("Filter") + xml + "</parameter></parameters></method>";
+            var read = SmartObjects.ServiceObject.Create(ServiceObject("Customer", property, method));
+
+            var copy = SmartObjects.ServiceObject.Create(read.ToXml());
+
+            var copied = (XmlServiceObjectProperty)copy.Properties[0];
+            Assert.Equal("order", ((XmlSchemaElement)copied.Schema.Items[0]).Name);
+            Assert.Equal("7", copied.XmlDocument.DocumentElement.GetAttribute("id"));
+            var parameter = (XmlServiceObjectMethodParameter)copy.Methods[0].Parameters[0];
+            Assert.Equal("order", ((XmlSchemaElement)parameter.Schema.Items[0]).Name);
+            Assert.Equal("7", parameter.XmlDocument.DocumentElement.GetAttribute("id"));
         }
 
         private static string Hash(string definition)
