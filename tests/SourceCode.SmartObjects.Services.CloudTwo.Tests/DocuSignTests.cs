@@ -70,5 +70,19 @@ namespace SourceCode.SmartObjects.Services.CloudTwo.Tests
                 Assert.Equal("An internal error occurred: Service down", refused(Tuple.Create(503, "Service down")));
             }
         }
+
+        [Fact]
+        public void SignIn_SendsAPasswordWithAnAmpersandAsTheTextOfItsElement()
+        {
+            StandIn api = null;
+            using (api = Api((request, body) => Accounts(api, Account)))
+            {
+                Host(api, a => { a.Element("username").Value = "ann@example.com"; a.Element("password").Value = "salt&pepper"; });
+
+                var credentials = XElement.Parse(api.Headers.Single()["X-DocuSign-Authentication"]);
+                Assert.Equal("salt&pepper", (string)credentials.Element("Password"));
+                Assert.Equal("key", (string)credentials.Element("IntegratorKey"));
+            }
+        }
     }
 }

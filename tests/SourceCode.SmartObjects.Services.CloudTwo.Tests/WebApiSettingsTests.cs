@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Security.UserRoleManager.Tests;
 using SourceCode.SmartObjects.Services.Management.Tests;
+using SourceCode.SmartObjects.Services.ServiceSDK.Objects;
 using SourceCode.SmartObjects.Services.WebApiSettings;
 using SourceCode.SmartObjects.Services.WebApiSettings.Data.Models;
 using SourceCode.SmartObjects.Services.WebApiSettings.Interfaces;
@@ -30,6 +32,24 @@ namespace SourceCode.SmartObjects.Services.CloudTwo.Tests
                 Assert.Null(host.Execute("Refresh", "RefreshWorkflowService", new Dictionary<string, string>(), "HttpStatusCode", "Message"));
                 Assert.NotEqual(string.Empty, host.Messages);
                 Assert.Empty(api.Requests);
+            }
+        }
+
+        [Fact]
+        public void RefreshWorkflowService_ReportsTheFailure_WhenOnlyThePreviewEndpointFails()
+        {
+            using (var api = new StandIn((request, body) => request.Contains("/preview/") ? Tuple.Create(500, "{\"Message\":\"Failed\"}") : StandIn.Ok("{\"Message\":\"Refreshed\"}")))
+            {
+                var broker = new Broker { Service = new ServiceInstance(), ServicePackage = new ServicePackage() };
+                typeof(Broker).GetProperty("WorkflowRefreshEndpoint", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, api.Url + "api/workflow/preview/op/refresh");
+                var refresh = new Refresh(Fake<IToken>.Create((name, args) => "token"), Fake<IK2DbContext>.Create((name, args) => null)) { ServiceConfiguration = broker.Service.ServiceConfiguration };
+
+                refresh.RefreshWorkflowService();
+
+                Assert.Equal(new[] { "GET /api/workflow/preview/op/refresh", "GET /api/workflow/v1/op/refresh" }, api.Requests);
+                Assert.Equal(500, refresh.HttpStatusCode);
+                Assert.Equal("Failed", refresh.Message);
+                Assert.False(broker.ServicePackage.IsSuccessful);
             }
         }
 
@@ -72,6 +92,21 @@ namespace SourceCode.SmartObjects.Services.CloudTwo.Tests
                 Newtonsoft.Json.Linq.JObject.Parse(settings)["$values"].Select(s => s["Name"] + "=" + s["Value"]));
 
             Assert.Equal(string.Empty, Manager(changed, checksum).GetSettings(changed, out checksum));
+        }
+
+        [Fact]
+        public void RefreshManager_ChecksumsManyCorsSettings()
+        {
+            var changed = new DateTime(2024, 5, 1, 0, 0, 0, DateTimeKind.Utc);
+            var cors = Enumerable.Range(0, 20).Select(i => new CorsSetting { Value = "https://app" + i + ".example.com", LastModified = changed }).ToList();
+            var db = Fake<IK2DbContext>.Create((name, args) =>
+                name == "GetSettings" ? new List<Setting> { new Setting { Name = "OData_ENABLE", Value = "True", LastModified = changed } }
+                : name == "GetCorsSettings" ? (object)cors : null);
+            var manager = new RefreshManager(new Refresh(Fake<IToken>.Create((name, args) => null), db), db);
+
+            var settings = manager.GetSettings(changed, out var checksum);
+            Assert.Equal(unchecked((int)(changed.Ticks * 20)), checksum);
+            Assert.Equal(20, Newtonsoft.Json.Linq.JObject.Parse(settings)["$values"].Count());
         }
     }
 }
