@@ -1,6 +1,12 @@
+using System;
+using System.IO;
 using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization.Json;
+using System.Text;
 using System.Threading.Tasks;
 using SourceCode.Services;
+using SourceCode.Services.Authentication;
 using SourceCode.Services.DataContracts;
 using Xunit;
 
@@ -62,6 +68,35 @@ namespace SourceCode.Web.Api.Tests
             var plain = new Failure(new ClientException("Not a number first"));
             Assert.Equal(-1, plain.Code);
             Assert.Equal("Not a number first", plain.Message);
+        }
+
+        [Fact]
+        public void ABatchResultKeepsItsFailuresWhenWrittenAsJson()
+        {
+            var result = new MultipleOperationResult();
+            result.AddFailure(7, new Failure("Item locked", "client-failure", 26030));
+            result.AddSuccess(8);
+
+            using (var stream = new MemoryStream())
+            {
+                new DataContractJsonSerializer(typeof(MultipleOperationResult)).WriteObject(stream, result);
+                string json = Encoding.UTF8.GetString(stream.ToArray());
+                Assert.Contains("\"Message\":\"Item locked\"", json);
+                Assert.Contains("\"ID\":7", json);
+            }
+        }
+
+        [Fact]
+        public void BasicCredentialsKeepTheirNonAsciiCharacters()
+        {
+            // Browsers send Basic credentials as UTF-8.
+            var header = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("DOM\\josé:pässwörd"));
+            var parse = typeof(BasicAuthenticationModule).GetMethod("ParseAuthHeader", BindingFlags.NonPublic | BindingFlags.Instance);
+            var args = new object[] { header, null, null };
+
+            Assert.True((bool)parse.Invoke(new BasicAuthenticationModule(), args));
+            Assert.Equal("DOM\\josé", args[1]);
+            Assert.Equal("pässwörd", args[2]);
         }
     }
 }
