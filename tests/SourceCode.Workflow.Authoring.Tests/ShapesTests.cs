@@ -50,5 +50,23 @@ namespace SourceCode.Workflow.Authoring.Tests
             Assert.Equal(DeadlineOption.Time, loaded.DeadlineOption);
             Assert.Equal(DeadlineType.ExpireOnDeadline, loaded.DeadlineType);
         }
+
+        [Fact]
+        public void AFolioMappingFromAFieldPartIsLoadedBack()
+        {
+            var mapping = new FolioFieldMapping { SourceFieldName = new ValueTypePart("Order") };
+
+            var loaded = Kprx.Load<FolioFieldMapping>(Kprx.Save(mapping));
+
+            Assert.Equal("Order", Assert.IsType<ValueTypePart>(loaded.SourceFieldName).Text);
+        }
+
+        [Fact]
+        public void AnArtifactKeepsItsCustomLabelOffset()
+        {
+            var loaded = Kprx.Load<ShapeArtifactUI>(Kprx.Save(new ShapeArtifactUI { CustomLabelOffset = true }));
+
+            Assert.True(loaded.CustomLabelOffset);
+        }
     }
 }
