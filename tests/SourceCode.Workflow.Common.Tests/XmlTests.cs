@@ -52,6 +52,21 @@ namespace SourceCode.Workflow.Common.Tests
         }
 
         [Fact]
+        public void ACommentForANewEventIsAddedBesideTheEventsAlreadyThere()
+        {
+            var comments = new CommentsCollector("<FormComments><Comments EventName=\"\"><Comment><UserName /><DisplayName /><DateTime />" +
+                "<Body /><Action /><SerialNumber /></Comment></Comments></FormComments>");
+
+            comments.Add("Review", "ann", "Ann", "1/2/2024", "Looks fine", "Approve");
+            comments.Add("Sign", "bob", "Bob", "1/3/2024", "Signed", "Sign");
+
+            var doc = new XmlDocument();
+            doc.LoadXml(comments.CommentsXML);
+            Assert.Equal("Looks fine", doc.SelectSingleNode("//Comments[@EventName='Review']/Comment/Body").InnerText);
+            Assert.Equal("Signed", doc.SelectSingleNode("//Comments[@EventName='Sign']/Comment/Body").InnerText);
+        }
+
+        [Fact]
         public void NamesNumbersAndEncodedNodesFollowTheirRules()
         {
             Assert.Equal("Task4", General.GetNewName("Task", "Task3"));
@@ -102,6 +117,20 @@ namespace SourceCode.Workflow.Common.Tests
             Assert.Equal(new Dictionary<string, object> { { "Process,Total", "2" }, { "Destination,Note", "y" } }, dataFields.Written);
             Assert.Equal("<a>2</a>", xmlFields.Written["Process,Doc"]);
             Assert.True(dataFields.Committed && xmlFields.Committed);
+        }
+
+        [Fact]
+        public void TheContextDiffTakesAModifiedContextWithFewerOrMoreFields()
+        {
+            var original = new XmlDocument();
+            original.LoadXml("<Context><F name=\"a\">1</F><F name=\"b\">2</F></Context>");
+            var fewer = new XmlDocument();
+            fewer.LoadXml("<Context><F name=\"a\">5</F></Context>");
+            var more = new XmlDocument();
+            more.LoadXml("<Context><F name=\"a\">1</F><F name=\"b\">2</F><F name=\"c\">3</F></Context>");
+
+            Assert.Equal("a", Assert.Single(SmartFunctionMethods.GetModifiedNodes(original, fewer, "Context/F")).Attributes["name"].Value);
+            Assert.Equal("c", Assert.Single(SmartFunctionMethods.GetModifiedNodes(original, more, "Context/F")).Attributes["name"].Value);
         }
     }
 }
