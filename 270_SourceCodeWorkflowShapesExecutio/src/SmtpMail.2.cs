@@ -504,42 +504,8 @@ namespace SourceCode.Workflow.Shapes.Execution.Mail
 
 		private static bool CertificateValidationCallBack(Object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
 		{
-			// If the certificate is a valid, signed certificate, return true.
-			if (sslPolicyErrors == SslPolicyErrors.None)
-			{
-				return true;
-			}
-			//Do special validation for self-signed certs
-
-			if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors)
-			{
-				if (chain != null && chain.ChainStatus != null)
-				{
-					foreach (var status in chain.ChainStatus)
-					{
-						if ((certificate.Subject == certificate.Issuer) && (status.Status == X509ChainStatusFlags.UntrustedRoot))
-						{
-							// Self-signed certificates with an untrusted root are valid. 
-							continue;
-						}
-						else
-						{
-							if (status.Status != X509ChainStatusFlags.NoError)
-							{
-								// If there are any other errors in the certificate chain, the certificate is invalid, 
-								// so the method returns false.
-								return false;
-							}
-						}
-					}
-				}
-				// When processing reaches this line, the only errors in the certificate chain are  
-				// untrusted root errors for self-signed certificates. These certificates are valid
-				// for default Exchange server installations, so return true.
-				return true;
-			}
-			// In all other cases, return false.
-			return false;
+			// Only a valid, signed certificate is accepted.
+			return sslPolicyErrors == SslPolicyErrors.None;
 		}
 
 		private static string LocateSmtpConnectionString(string fromAddress)

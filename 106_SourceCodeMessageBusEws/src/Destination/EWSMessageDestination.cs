@@ -467,39 +467,8 @@ namespace SourceCode.MessageBus.Ews.Destination
 
 		private static Boolean CertificateValidationCallBack(Object sender, X509Certificate certificate, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
 		{
-			// If the certificate is a valid, signed certificate, return true: There are no problems with the certificate
-			if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None)
-			{
-				return true;
-			}
-
-			// If there are errors in the certificate chain, look at the each error to determine the cause
-			if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors)
-			{
-				if (chain != null && chain.ChainStatus != null)
-				{
-					foreach (X509ChainStatus status in chain.ChainStatus)
-					{
-						if (!(certificate.Subject == certificate.Issuer) ||
-						   status.Status != X509ChainStatusFlags.UntrustedRoot)
-						{
-							// If there is a status error that is not about the chain terminating in an untrusted root, return false                            
-							if (status.Status != X509ChainStatusFlags.NoError)
-							{
-								return false;
-							}
-						}
-					}
-				}
-
-				// Otherwise return true as the root cert errors can be ignored
-				return true;
-			}
-			else
-			{
-				// In all other cases, return false
-				return false;
-			}
+			// Only a valid, signed certificate is accepted.
+			return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
 		}
 
 		/// <summary>Creates the message object suitable for sending.</summary>

@@ -366,49 +366,8 @@ namespace SourceCode.MessageBus.Ews.Destination
     X509Chain chain,
     SslPolicyErrors sslPolicyErrors)
         {
-            // If the certificate is a valid, signed certificate, return true.
-            if (sslPolicyErrors == SslPolicyErrors.None)
-            {
-                return true;
-            }
-
-            // If there are errors in the certificate chain, look at each error to determine the cause.
-            if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors)
-            {
-                if (chain != null && chain.ChainStatus != null)
-                {
-                    foreach (X509ChainStatus status in chain.ChainStatus)
-                    {
-                        if ((certificate.Subject == certificate.Issuer) &&
-                           (status.Status == X509ChainStatusFlags.UntrustedRoot))
-                        {
-                            // Self-signed certificates with an untrusted root are valid. 
-                            continue;
-                        }
-                        else
-                        {
-                            if (status.Status != X509ChainStatusFlags.NoError)
-                            {
-                                // If there are any other errors in the certificate chain, the certificate is invalid,
-                                // so the method returns false.
-                                return false;
-                            }
-                        }
-                    }
-
-                    // When processing reaches this line, the only errors in the certificate chain are 
-                    // untrusted root errors for self-signed certificates. These certificates are valid
-                    // for default Exchange server installations (the user can click OK on a messagebox).
-                    return true;
-                }
-            }
-            else
-            {
-                // In all other cases, return false.
-                return false;
-            }
-
-            return true;
+            // Only a valid, signed certificate is accepted.
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
 
         private EmailMessage CreateEmail(ExchangeService service, string title, MessageExtendedInformation extended, IEnumerable<Attachment> attachments, params MessageBodyReader[] messageBodies)
