@@ -247,7 +247,7 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharepointInfoPath
             // The value attribute on the root is what Initialize reads back as the saved
             // selection. An empty string is returned when no view is selected.
             if (_selectedItem != null)
-                return @"<View value=""" + (_selectedItem as string) + @"""><![CDATA[" + _selectedText + @"]]></View>";
+                return new XElement("View", new XAttribute("value", _selectedItem as string ?? string.Empty), new XCData(_selectedText ?? string.Empty)).ToString();
             else
                 return string.Empty;
             
