@@ -133,7 +133,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 
                 // The caller's se receives @User, @Proc and @Containers before the filter
                 // parameters, so a second call on the same se adds these names again.
-                se.Parameters.Add(new SqlParameter("@User", user));
+                se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new SqlParameter("@Proc", "None"));
                 se.Parameters.Add(new SqlParameter("@Containers", containers));
                 

@@ -104,7 +104,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 else
                     queryString = HelperFunctions.GetReportQuery(document, null, filter);
 
-                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Proc", "None"));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
 

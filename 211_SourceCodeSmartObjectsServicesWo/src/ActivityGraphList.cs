@@ -205,7 +205,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 se.Parameters.Add(new SqlParameter("@FromDate", fromDate));
                 se.Parameters.Add(new SqlParameter("@ToDate", toDate));
                 se.Parameters.Add(new SqlParameter("@FullName", fullName));
-                se.Parameters.Add(new SqlParameter("@User", user));
+                se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new SqlParameter("@Containers", containers));
                 se.Parameters.Add(new SqlParameter("@InputStatus", status.ToString()));
                 se.Parameters.Add(new SqlParameter("@InputEventType", EventType.ToString()));

@@ -109,7 +109,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 else
                     queryString = HelperFunctions.GetReportQuery(document, extendedReplaceStrings, filter);
 
-                se.Parameters.Add(new SqlParameter("@User", user));
+                se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new SqlParameter("@Containers", containers));
 
                 String serverSchema = String.Empty;

@@ -130,7 +130,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 
                 // Adds @User, @Proc and @Containers to the caller's se; calling again on the same
                 // se adds duplicate names.
-                se.Parameters.Add(new SqlParameter("@User", user));
+                se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new SqlParameter("@Proc", "None"));
                 se.Parameters.Add(new SqlParameter("@Containers", containers));
                 

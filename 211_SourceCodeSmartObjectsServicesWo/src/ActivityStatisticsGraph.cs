@@ -188,7 +188,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 se.Parameters.Add(new SqlParameter("@ToDate", toDate));
                 se.Parameters.Add(new SqlParameter("@FullName", fullName));
                 se.Parameters.Add(new SqlParameter("@Version", version));
-                se.Parameters.Add(new SqlParameter("@User", user));
+                se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new SqlParameter("@Containers", containers));
                 se.Parameters.Add(new SqlParameter("@InputValueType", valueType));
                 se.Parameters.Add(new SqlParameter("@InputVersion", version));

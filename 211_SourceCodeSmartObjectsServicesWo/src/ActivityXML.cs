@@ -131,7 +131,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 
                 // The parameters are appended to the caller's se; @User, @Proc and @Containers go
                 // in first, then the filter parameters after the placeholder is replaced.
-                se.Parameters.Add(new SqlParameter("@User", user));
+                se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new SqlParameter("@Proc", "None"));
                 se.Parameters.Add(new SqlParameter("@Containers", containers));
 

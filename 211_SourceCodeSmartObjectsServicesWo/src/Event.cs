@@ -194,7 +194,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 else
                     query = HelperFunctions.GetReportQuery(doc, otherFilterInfo, filter);
 
-                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
 
                 string serverName = string.Empty;

@@ -156,7 +156,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 //Add SQL parameters based on the filters
                 HelperFunctions.AddSqlQueryParameters(se: ref se, xmlDoc: xmlReportQuerySchemaDoc, filter: filter);
 
-                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
                 // Clears the loaded report schema document once the query and parameters have been
                 // taken from it.

@@ -286,7 +286,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
             else
                 query = HelperFunctions.GetReportQuery(xmlDoc, inputParAttribute, filter);
 
-            se.Parameters.Add(new SqlParameter("@User", user));
+            se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
             se.Parameters.Add(new SqlParameter("@Proc", "None"));
             se.Parameters.Add(new SqlParameter("@Containers", containers));
 
@@ -399,7 +399,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
             else
                 query = HelperFunctions.GetReportQuery(xmlDoc, inputParAttribute, filter);
 
-            se.Parameters.Add(new SqlParameter("@User", user));
+            se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
             se.Parameters.Add(new SqlParameter("@Proc", "None"));
             se.Parameters.Add(new SqlParameter("@Containers", containers));
 

@@ -215,7 +215,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                     sql = HelperFunctions.GetReportQuery(doc, null, filter);
                 }
                 // Now add some more parameters
-                se.Parameters.Add(new SqlParameter("@User", user));
+                se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
                 // se is changed in place, so the caller must run the returned SQL with this same
                 // se for these parameters to be bound.
                 se.Parameters.Add(new SqlParameter("@Proc", "None"));

@@ -227,7 +227,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 
                 // Parameters are appended to se, so calling this twice with the same se adds them
                 // twice.
-                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Proc", "None"));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
 

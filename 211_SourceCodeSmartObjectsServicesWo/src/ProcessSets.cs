@@ -117,7 +117,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 query = HelperFunctions.GetReportQuery(doc, null, filter);
             }
 
-            se.Parameters.Add(new SqlParameter("@User", user));
+            se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
             se.Parameters.Add(new SqlParameter("@Proc", "None"));
             se.Parameters.Add(new SqlParameter("@Containers", containers));
             string strLogSQL = string.Empty;

@@ -263,7 +263,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 // @Containers is added both here and again below, so se ends up with two
                 // parameters of that name.
                 se.Parameters.Add(new SqlParameter("@Containers", containers));
-                se.Parameters.Add(new SqlParameter("@User", user));
+                se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new SqlParameter("@Containers", containers));
                 se.Parameters.Add(new SqlParameter("@InputPeriod", period));
                 se.Parameters.Add(new SqlParameter("@InputValueType", valueType));

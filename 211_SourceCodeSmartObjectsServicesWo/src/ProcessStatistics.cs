@@ -241,7 +241,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 
 
                 HelperFunctions.AddSqlQueryParameters(ref se, xmlDoc, filter);
-                se.Parameters.Add(new SqlParameter("@User", user));
+                se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new SqlParameter("@Containers", containers));
                 xmlDoc.RemoveAll();
                 xmlDoc = null;

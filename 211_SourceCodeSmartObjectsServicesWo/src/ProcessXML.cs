@@ -133,7 +133,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                     query = HelperFunctions.GetReportQuery(xmlDoc, null, filter);
                 }
 
-                se.Parameters.Add(new SqlParameter("@User", user));
+                se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new SqlParameter("@Proc", "None"));
                 se.Parameters.Add(new SqlParameter("@Containers", containers));
                 string strLogSQL = string.Empty;

@@ -281,7 +281,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 // Filter parameters are added before @User and @Containers, so a template
                 // parameter with one of those names clashes with them.
                 HelperFunctions.AddSqlQueryParameters(ref se, doc, filter);
-                se.Parameters.Add(new SqlParameter("@User", user));
+                se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new SqlParameter("@Containers", containers));
                 doc.RemoveAll();
                 doc = null;

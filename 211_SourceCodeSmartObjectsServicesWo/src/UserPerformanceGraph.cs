@@ -196,7 +196,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 query = String.Format(query, serverName);
                 se.Parameters.Add(new SqlParameter("@DateFrom", fromDate));
                 se.Parameters.Add(new SqlParameter("@DateTo", toDate));
-                se.Parameters.Add(new SqlParameter("@User", user));
+                se.Parameters.Add(new SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new SqlParameter("@ActName", actName));
                 se.Parameters.Add(new SqlParameter("@ProcName", procName));
                 se.Parameters.Add(new SqlParameter("@ProcFolder", procFolder));

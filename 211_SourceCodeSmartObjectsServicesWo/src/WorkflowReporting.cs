@@ -147,7 +147,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                     myString = HelperFunctions.GetReportQuery(x, null, filter);
                 }
 
-                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
                 string dbSource = string.Empty;
 
@@ -320,7 +320,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                     myString = HelperFunctions.GetReportQuery(x, null, filter);
                 }
 
-                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", user));
+                se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@User", (object)user ?? DBNull.Value));
                 se.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Containers", containers));
                 string dbSource = string.Empty;
 
