@@ -95,10 +95,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
 
                 // Query the database.
                 DataTable result = new DataTable("result");
-                // An empty dictionary goes to GetReportQuery and "[Where Clause]" is stripped, so
-                // filter values never narrow the query text, but AddCommandParameters still adds
-                // them as parameters.
-                DacCommand cmd = _workflowLogDacSettings.CreateCommand(HelperFunctions.GetReportQuery(document, extendedReplaceStrings, new System.Collections.Generic.Dictionary<string, string>()).Replace("[Where Clause]", ""), CommandType.Text);
+                DacCommand cmd = _workflowLogDacSettings.CreateCommand(HelperFunctions.GetReportQuery(document, extendedReplaceStrings, filter).Replace("[Where Clause]", ""), CommandType.Text);
 
                 HelperFunctions.AddCommandParameters(ref cmd, document, filter);
 

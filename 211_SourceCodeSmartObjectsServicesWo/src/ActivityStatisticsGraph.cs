@@ -85,16 +85,13 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
             {
                 XmlDocument xmldoc = XmlExtensions.CreateXmlDocument(this.GetType().Assembly.GetManifestResourceStream("SourceCode.SmartObjects.Services.WorkflowReporting.Reports.ActivityStatisticsGraph.xml"), false);
 
-                Dictionary<string, string> specialParameters = new Dictionary<string, string>();
                 // "[DateTo]" maps to @ToDate here, while the SQL variant maps it to @InputToDate.
                 // Both end up bound to toDate.
                 string[,] specialFilters = { { "[FullName]", "@FullName" }, { "[ValueType]", "@InputValueType" }, { "[Version]", "@InputVersion" }, { "[DateTo]", "@ToDate" }, { "[Status]", "@InputStatus" }, { "[EventType]", "@InputEventType" }, { "[NOT EQUAL]", "<>" }, { "[IncludeDeletedStatus]", "@InputPropIncludeDeletedStatus" } };
 
                 DataTable dt = new DataTable("result");
 
-                // The "[Where Clause]" token is removed, so only the filters in the report
-                // definition apply.
-                DacCommand cmd = _workflowLogDacSettings.CreateCommand(HelperFunctions.GetReportQuery(xmldoc, specialFilters, specialParameters).Replace("[Where Clause]", ""), CommandType.Text);
+                DacCommand cmd = _workflowLogDacSettings.CreateCommand(HelperFunctions.GetReportQuery(xmldoc, specialFilters, filter).Replace("[Where Clause]", ""), CommandType.Text);
 
                 HelperFunctions.AddCommandParameters(ref cmd, xmldoc, filter);
                 cmd.Parameters.AddWithValue("@FromDate", fromDate);

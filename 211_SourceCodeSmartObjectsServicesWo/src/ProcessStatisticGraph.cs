@@ -141,9 +141,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 additionalArguments[11, 0] = "[Greater]";
                 additionalArguments[11, 1] = ">";
                 DataTable response = new DataTable("result");
-                // No filter conditions are applied; the "[Where Clause]" token is removed from the
-                // query text.
-                DacCommand cmd = DacCommandExtensions.CreateCommand(_workflowLogDacSettings, HelperFunctions.GetReportQuery(xmlDoc, additionalArguments, new Dictionary<string, string>()).Replace("[Where Clause]", ""));
+                DacCommand cmd = DacCommandExtensions.CreateCommand(_workflowLogDacSettings, HelperFunctions.GetReportQuery(xmlDoc, additionalArguments, filter).Replace("[Where Clause]", ""));
 
                 HelperFunctions.AddCommandParameters(ref cmd, xmlDoc, filter);
                 // @EndDate and @TDate both take toDate, and @StartDate and @CalcDate both take

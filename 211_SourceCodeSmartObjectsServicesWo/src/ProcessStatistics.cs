@@ -156,9 +156,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 additionalArguments[1, 1] = "@InputPropIncludeDeletedStatus";
 
                 DataTable response = new DataTable("result");
-                // An empty filter dictionary is passed and the "[Where Clause]" token is removed,
-                // so the query has no extra filter conditions.
-                DacCommand cmd = DacCommandExtensions.CreateCommand(_workflowLogDacSettings, HelperFunctions.GetReportQuery(xmlDoc, additionalArguments, new Dictionary<string, string>()).Replace("[Where Clause]", ""));
+                DacCommand cmd = DacCommandExtensions.CreateCommand(_workflowLogDacSettings, HelperFunctions.GetReportQuery(xmlDoc, additionalArguments, filter).Replace("[Where Clause]", ""));
                 HelperFunctions.AddCommandParameters(ref cmd, xmlDoc, filter);
                 cmd.Parameters.AddWithValue("@User", user);
                 cmd.Parameters.AddWithValue("@Containers", containers);

@@ -202,9 +202,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 replacements[1, 0] = "[IncludeDeletedStatus]"; replacements[1, 1] = "@InputPropIncludeDeletedStatus";
 
                 DataTable Documentation = new DataTable("result");
-                // The query is built with an empty filter and the where-clause token removed, so
-                // filtering happens only through the parameters added from the template.
-                DacCommand Command = _workflowLogDacSettings.CreateCommand(HelperFunctions.GetReportQuery(doc, replacements, new Dictionary<string, string>()).Replace("[Where Clause]", ""), CommandType.Text);
+                DacCommand Command = _workflowLogDacSettings.CreateCommand(HelperFunctions.GetReportQuery(doc, replacements, filter).Replace("[Where Clause]", ""), CommandType.Text);
                 HelperFunctions.AddCommandParameters(ref Command, doc, filter);
                 Command.Parameters.AddWithValue("@User", user);
                 Command.Parameters.AddWithValue("@Containers", containers);

@@ -127,7 +127,7 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                 replacements[1, 0] = "[NOT EQUAL]"; replacements[1, 1] = "<>";
                 replacements[2, 0] = "[IncludeDeletedStatus]"; replacements[2, 1] = "@InputPropIncludeDeletedStatus";
                             
-                DacCommand Command = _workflowLogDacSettings.CreateCommand(HelperFunctions.GetReportQuery(doc, replacements, new Dictionary<string, string>()).Replace("[Where Clause]", ""), CommandType.Text);
+                DacCommand Command = _workflowLogDacSettings.CreateCommand(HelperFunctions.GetReportQuery(doc, replacements, filter).Replace("[Where Clause]", ""), CommandType.Text);
                 HelperFunctions.AddCommandParameters(ref Command, doc, filter);
                 Command.Parameters.AddWithValue("@DateFrom", fromDate);
                 Command.Parameters.AddWithValue("@DateTo", toDate);
