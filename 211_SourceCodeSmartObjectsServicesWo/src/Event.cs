@@ -138,8 +138,12 @@ namespace SourceCode.SmartObjects.Services.WorkflowReporting
                             ei.Destination = dr["Destination"].ToString();
                             ei.Duration = Int32.Parse(dr["Duration"].ToString());
                             ei.EventName = dr["EventName"].ToString();
-                            var finishDate = (DateTime)dr["FinishDate"];
-                            ei.FinishDate = finishDate.Millisecond > 499 ? finishDate.AddSeconds(1) : finishDate;
+                            // A DBNull FinishDate, as for a running instance, is left unset.
+                            if (dr["FinishDate"] != DBNull.Value)
+                            {
+                                var finishDate = (DateTime)dr["FinishDate"];
+                                ei.FinishDate = finishDate.Millisecond > 499 ? finishDate.AddSeconds(1) : finishDate;
+                            }
                             ei.IPCID = Int32.Parse(dr["IPCID"].ToString());
                             ei.Priority = dr["Priority"].ToString();
                             var startDate = (DateTime)dr["StartDate"];
