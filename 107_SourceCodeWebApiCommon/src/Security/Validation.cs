@@ -94,7 +94,8 @@ namespace SourceCode.Web.Api.Common.Security
 			}
 
 			// we manually decode the base64 instead of using authorizationHeader.GetCredentials() to avoid garbled special chars.
-			var credentialParts = Encoding.UTF8.GetString(Convert.FromBase64String(encoded)).Split(new[] { ':' }, 3);
+			var decoded = Encoding.UTF8.GetString(Convert.FromBase64String(encoded));
+			var credentialParts = decoded.Split(new[] { ':' }, 3);
 			if (credentialParts.Length < 2)
 			{
 				DevLog.Warn("Credentials are not in expected format.");
@@ -104,7 +105,7 @@ namespace SourceCode.Web.Api.Common.Security
 			// Check the first item, if it is not a valid label then default to a split on 2, rather than 3
 			if (!dataContext.SecurityLabels.Contains(credentialParts[0]))
 			{
-				credentialParts = Encoding.UTF8.GetString(Convert.FromBase64String(encoded)).Split(new[] { ':' }, 2);
+				credentialParts = decoded.Split(new[] { ':' }, 2);
 			}
 
 			string securityLabel;
