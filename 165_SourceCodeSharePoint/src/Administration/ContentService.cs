@@ -50,6 +50,7 @@ namespace SourceCode.SharePoint.Administration
 					bool catchAccessDeniedException = SPSecurity.CatchAccessDeniedException;
 					SPSecurity.CatchAccessDeniedException = false;
 					foreach (SPSite spWeb in GetSiteCollections())
+					using (spWeb)
 					{
 						try
 						{
@@ -69,10 +70,6 @@ namespace SourceCode.SharePoint.Administration
 							logger.LogError(LogSourceTypes.K2SharePointAdministration,
 														  "Unable to add the CALRELIO Settings feature to the following site collecton: " + spWeb.Url +
 														  Environment.NewLine + Environment.NewLine + "Error details: " + ex.Message);
-						}
-						finally
-						{
-							spWeb.Dispose();
 						}
 					}
 					SPSecurity.CatchAccessDeniedException = catchAccessDeniedException;
