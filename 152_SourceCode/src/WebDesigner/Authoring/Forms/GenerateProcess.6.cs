@@ -186,9 +186,10 @@ namespace SourceCode.WebDesigner.Authoring.Forms
 			result.LoadXml(newProcess.XmlFields["WorkflowMetadata"].Value);
 			// ResultCompare is updated only if the metadata already holds that node for this
 			// activity name. AddMergeRuleDataFields creates it.
-			if (result.SelectSingleNode("ReferenceFields/Activity[@name=" + XPathLiteral(newActivity.Name) + "]/ResultCompare") != null)
+			XmlNode resultCompare = result.SelectSingleNode("ReferenceFields/Activity[@name=" + XPathLiteral(newActivity.Name) + "]/ResultCompare");
+			if (resultCompare != null)
 			{
-				result.SelectSingleNode("ReferenceFields/Activity[@name=" + XPathLiteral(newActivity.Name) + "]/ResultCompare").InnerText = outcomeResultMatch;
+				resultCompare.InnerText = outcomeResultMatch;
 				newProcess.XmlFields["WorkflowMetadata"].Value = result.OuterXml;
 			}
 

@@ -378,8 +378,8 @@ namespace SourceCode.WebDesigner.Authoring.Forms
         private void CreateActivityWebViewLayout(XmlDocument xmlProcess, XmlNode activity, Activity newActivity, WebView newWebView)
         {
             string activityLayoutDataPath = "Process/WebWorkflowView/ActivitiesLayoutData/WebWorkflowActivityLayoutData[@name=" + XPathLiteral(activity.Attributes["name"].Value) + "]";
-            string imagePath = "/Process/Activities/Activity[@name=" + XPathLiteral(activity.Attributes["name"].Value) + "]/Event/EventPageDetails/DropImage";
             string activityPath = "/Process/Activities/Activity[@name=" + XPathLiteral(activity.Attributes["name"].Value) + "]";
+            string imagePath = activityPath + "/Event/EventPageDetails/DropImage";
             XmlNode activityLayoutData = xmlProcess.SelectSingleNode(activityLayoutDataPath);
             if (activityLayoutData != null)
             {
@@ -426,7 +426,7 @@ namespace SourceCode.WebDesigner.Authoring.Forms
 
                 // EventType is set only when the event wizard names an event object. Otherwise it
                 // keeps its default.
-                string EventTypePath = "/Process/Activities/Activity[@name=" + XPathLiteral(activity.Attributes["name"].Value) + "]/Event/EventWizard/EventObject";
+                string EventTypePath = activityPath + "/Event/EventWizard/EventObject";
                 if (xmlProcess.SelectSingleNode(EventTypePath) != null)
                     layoutDataItem.EventType = xmlProcess.SelectSingleNode(EventTypePath).InnerText;
             }
