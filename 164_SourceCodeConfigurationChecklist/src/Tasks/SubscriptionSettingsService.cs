@@ -46,6 +46,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
         {
             SC_Trace.Write("Start SubscriptionSettingServiceTask.ps1");
             string PowerShellScriptPath = Path.Combine(Common.GetExecutionDir(true), "SubscriptionSettingServiceTask.ps1");
+            task.PowerShellResultObject = null;
 
             
             try
@@ -81,7 +82,7 @@ namespace SourceCode.Configuration.Checklist.Tasks
                 }
 
                 // No Service value in the output counts as failure, and PowerShellResultObject
-                // keeps whatever value it had before.
+                // stays null.
                 return false;
             }
             catch (Exception x)
@@ -111,11 +112,11 @@ namespace SourceCode.Configuration.Checklist.Tasks
             public MyResult(Task parent, bool success) : base(parent, success)
             {
                 IsInformation = false;
-                // When the check failed any stored object is ignored, and the success flag passed in from
+                // When the check failed no object was stored, and the success flag passed in from
                 // the base stays as is.
                 var psObj = (Parent as PowerShellTask).PowerShellResultObject;
 
-                if (success && psObj != null)
+                if (psObj != null)
                 {
                     if (psObj.Members["ServiceApplication"].Value != null)
                     {
