@@ -1288,7 +1288,7 @@ namespace SourceCode.Viewflow.SLViewer
                             // Assign Status
                             if (ls.ID > maxID)
                             {
-                                line.Status = Int32.Parse(atts.Single(tmp => tmp.Name == "Result").Value);
+                                line.Status = ls.Status;
                                 maxID = ls.ID;
                             }
 
@@ -2182,7 +2182,7 @@ namespace SourceCode.Viewflow.SLViewer
                             if (ls.ID > maxID)
                             {
 
-                                line.Status = Int32.Parse(atts.Single(tmp => tmp.Name == "Result").Value);
+                                line.Status = ls.Status;
                                 maxID = ls.ID;
                             }
 
