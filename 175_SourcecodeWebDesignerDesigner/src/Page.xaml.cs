@@ -831,9 +831,12 @@ namespace Sourcecode.WebDesigner.Designer
                     // The content is at index 1 after the background layer, or at index 0 without
                     // one. ModalLoaderControl popups are skipped so a loader does not drive the
                     // cascade.
-                    if (sp.Child != null && (string)sp.Tag == "Modal" && !(((sp.Child as Grid).Children[Math.Min(1, (sp.Child as Grid).Children.Count - 1)]) is ModalLoaderControl))
+                    if (sp.Child == null || (string)sp.Tag != "Modal")
+                        continue;
+                    UIElementCollection modalChildren = (sp.Child as Grid).Children;
+                    FrameworkElement earlierContent = modalChildren[Math.Min(1, modalChildren.Count - 1)] as FrameworkElement;
+                    if (!(earlierContent is ModalLoaderControl))
                     {
-                        FrameworkElement earlierContent = (sp.Child as Grid).Children[Math.Min(1, (sp.Child as Grid).Children.Count - 1)] as FrameworkElement;
                         try
                         {
                             // When the earlier modal's screen position can be read, it is used in
