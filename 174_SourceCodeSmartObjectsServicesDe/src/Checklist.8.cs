@@ -227,11 +227,12 @@ namespace SourceCode.SmartObjects.Services.Deployment
                     string temp3 = string.Empty;
 
                     // The spaced old list name does not occur in this name, so there is no prefix to take.
-                    if (x.Name.IndexOf(temp2) < 0)
+                    int oldNameIndex = x.Name.IndexOf(temp2);
+                    if (oldNameIndex < 0)
                         continue;
 
                     //Something odd in the code that may never happen.
-                    if (string.IsNullOrEmpty(x.Name.Substring(0, x.Name.IndexOf(temp2))))
+                    if (string.IsNullOrEmpty(x.Name.Substring(0, oldNameIndex)))
                     {
                         //We could not find the Workflow name within the SO name. Something is very odd in the original solution.
                         return;
@@ -239,7 +240,7 @@ namespace SourceCode.SmartObjects.Services.Deployment
 
                     // Takes the text before the spaced old list name, minus the one separator
                     // character in front of it; that prefix is then replaced by the site name.
-                    temp3 = x.Name.Substring(0, x.Name.IndexOf(temp2) - 1);
+                    temp3 = x.Name.Substring(0, oldNameIndex - 1);
 
                     string temp4 = RemoveSpecialCharacters(siteName, true);
 
