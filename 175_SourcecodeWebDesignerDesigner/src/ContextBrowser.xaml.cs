@@ -169,10 +169,11 @@ namespace Sourcecode.WebDesigner.Designer {
             // data behind for this type.
             if (refreshCache || !_contextBrowserCache.ContainsKey(type)) {
                 _contextBrowserCache.Remove(type);
+                string loadKey = type + "|" + _currentContextLoadId;
                 try {
                     FrameworkInteropSoapClient c = Page.GetFrameworkInteropSoapClient();
                     c.GetContextFieldsCompleted += new EventHandler<GetContextFieldsCompletedEventArgs>(c_GetContextFieldsCompleted);
-                    c.GetContextFieldsAsync(MainApplication.MainApplicationControl.InputData, type, MainApplication.MainApplicationControl.QueryString, type + "|" + _currentContextLoadId);
+                    c.GetContextFieldsAsync(MainApplication.MainApplicationControl.InputData, type, MainApplication.MainApplicationControl.QueryString, loadKey);
                 } catch (Exception ex) {
                     _isLoaded = false;
                     Page.MainPage.ShowMessage(Sourcecode.WebDesigner.Designer.Resources.Message_ErrorConnectingToWebService + "\r" + Page.GetWebServiceEndpoingAddress() + "\r" + ex.Message);
@@ -180,7 +181,7 @@ namespace Sourcecode.WebDesigner.Designer {
                     // "<Error>" payload so loading state and the animation are reset the same way
                     // as for an asynchronous failure. The user state carries the same "type|id"
                     // key, so the id check there still passes.
-                    this.c_GetContextFieldsCompleted(null, new GetContextFieldsCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, type + "|" + _currentContextLoadId));
+                    this.c_GetContextFieldsCompleted(null, new GetContextFieldsCompletedEventArgs(new object[] { "<Error>" + ex.Message + "</Error>" }, ex, false, loadKey));
                 }
             }
             else {
