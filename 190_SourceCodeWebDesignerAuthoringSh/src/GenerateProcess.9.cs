@@ -725,17 +725,7 @@ namespace SourceCode.WebDesigner.Authoring.SharePoint
                         if (sa.SelectSingleNode("/Destinations").Attributes["frontend"].Value.ToLower() == "true")
                         {
                             XmlNode tempNode = null;
-                            while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='SmartObject')]")) != null)
-                                tempNode.ParentNode.RemoveChild(tempNode);
-                            while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='data')]")) != null)
-                                tempNode.ParentNode.RemoveChild(tempNode);
-                            while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='Expression')]")) != null)
-                                tempNode.ParentNode.RemoveChild(tempNode);
-                            while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='InlineFunction')]")) != null)
-                                tempNode.ParentNode.RemoveChild(tempNode);
-                            while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='ORIGINATOR')]")) != null)
-                                tempNode.ParentNode.RemoveChild(tempNode);
-                            while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[(@type='ORIGINATORMANAGER')]")) != null)
+                            while ((tempNode = sa.SelectSingleNode("/Destinations/Destination[@type='SmartObject' or @type='data' or @type='Expression' or @type='InlineFunction' or @type='ORIGINATOR' or @type='ORIGINATORMANAGER']")) != null)
                                 tempNode.ParentNode.RemoveChild(tempNode);
                             oActivityRefNode.Add(XElement.Parse(sa.OuterXml));
                         }
