@@ -513,7 +513,7 @@ namespace SourceCode.SmartObjects.Services.Workflow
                                             // For an element, the data is parsed as markup and
                                             // replaces the node's children. "<b>x</b>" becomes a
                                             // child element, while text with a bare "&" or "<"
-                                            // throws and drops every change to this field.
+                                            // throws, which ends the method as above.
                                             temp.InnerXml = xpath.Data;
                                             break;
                                         case XmlNodeType.Text:
