@@ -87,8 +87,7 @@ namespace SourceCode.Install.Common
             //if the attribute does not exist, create it without a value
             if (att == null)
             {
-                if (node.Attributes.GetNamedItem(newAttName) == null)
-                    createAttribute(node, newAttName, string.Empty);
+                changeAttributeValue(node, newAttName, string.Empty, true);
                 return;
             }
 
