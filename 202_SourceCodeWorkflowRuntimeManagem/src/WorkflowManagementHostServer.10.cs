@@ -885,68 +885,13 @@ namespace SourceCode.Workflow.Runtime.Management
                 bool result = false;
 
                 if (_useIntegrated)
-                {
                     RevertToSelf();
-                    try
-                    {
-                        worklist._id = dal.UpdateWorklistShare(worklist);
-                        result = true;
-                        // Each id list starts with "0," so it is never empty. For example, shares 5
-                        // and 9 give "0,5,9" once the trailing comma is trimmed.
-                        StringBuilder sId = new StringBuilder("0,");
-                        StringBuilder sSharesId = null;
-                        StringBuilder sExceptionsId = null;
-                        StringBuilder sExceptionsSharesId = null;
-                        int j;
-                        for (int i = 0; i < worklist.WorkTypes.Count; i++)
-                        {
-                            WorkType worktype = worklist.WorkTypes[i];
-                            // The share and exception lists are rebuilt for every work type, because
-                            // RemoveOrphans prunes per work type.
-                            sSharesId = new StringBuilder("0,");
-                            sExceptionsId = new StringBuilder("0,");
-                            sExceptionsSharesId = new StringBuilder("0,");
-                            // Each assigned id is written back onto the object before its children are
-                            // saved, so they link to the new or existing parent id.
-                            sId.Append(worktype._id = j = dal.UpdateWorkType(worklist._userName, worktype, worklist._id)).Append(",");
-                            foreach (Destination d in worktype.Destinations)
-                                sSharesId.Append(d._id = j = dal.UpdateWorkTypeShare(worktype._id, d)).Append(",");
-
-                            for (int k = 0; k < worktype.WorkTypeExceptions.Count; k++)
-                            {
-                                WorkTypeException exception = worktype.WorkTypeExceptions[k];
-                                sExceptionsId.Append(exception._id = j = dal.UpdateWorkTypeException(worktype._id, exception)).Append(",");
-                                foreach (Destination d in exception.Destinations)
-                                    sExceptionsSharesId.Append(d._id = j = dal.UpdateWorkTypeExceptionShare(exception._id, d)).Append(",");
-                            }
-
-                            // Rows under this work type whose ids are not in these lists are removed.
-                            // The lists must be complete before this call.
-                            dal.RemoveOrphans(worktype._id, TrimTrailingComma(sSharesId).ToString(), TrimTrailingComma(sExceptionsId).ToString(), TrimTrailingComma(sExceptionsSharesId).ToString());
-                            // Instances are updated only after orphans are removed, so processing sees
-                            // the final share set.
-                            dal.UpdateInstances(worktype._id);
-
-                            //All worklist details are loaded into the database at this point, processing the instances now
-                            arx = new ArchiveX();
-                            arx.AddVersion((sbyte)WMVariant.GetProjectReferences);
-                            arx.AddString("CheckAsync");
-                            arx.AddDateTime(DateTime.Now);
-                            arx.Update();
-                            // One CheckAsync is sent per work type, after that work type's database
-                            // work is complete.
-                            SendArchiveX(arx);
-                        }
-                    }
-                    finally
-                    {
-                        this.ImpersonateLoggedInUser();
-                    }
-                }
-                else
+                try
                 {
                     worklist._id = dal.UpdateWorklistShare(worklist);
                     result = true;
+                    // Each id list starts with "0," so it is never empty. For example, shares 5
+                    // and 9 give "0,5,9" once the trailing comma is trimmed.
                     StringBuilder sId = new StringBuilder("0,");
                     StringBuilder sSharesId = null;
                     StringBuilder sExceptionsId = null;
@@ -955,9 +900,13 @@ namespace SourceCode.Workflow.Runtime.Management
                     for (int i = 0; i < worklist.WorkTypes.Count; i++)
                     {
                         WorkType worktype = worklist.WorkTypes[i];
+                        // The share and exception lists are rebuilt for every work type, because
+                        // RemoveOrphans prunes per work type.
                         sSharesId = new StringBuilder("0,");
                         sExceptionsId = new StringBuilder("0,");
                         sExceptionsSharesId = new StringBuilder("0,");
+                        // Each assigned id is written back onto the object before its children are
+                        // saved, so they link to the new or existing parent id.
                         sId.Append(worktype._id = j = dal.UpdateWorkType(worklist._userName, worktype, worklist._id)).Append(",");
                         foreach (Destination d in worktype.Destinations)
                             sSharesId.Append(d._id = j = dal.UpdateWorkTypeShare(worktype._id, d)).Append(",");
@@ -970,7 +919,11 @@ namespace SourceCode.Workflow.Runtime.Management
                                 sExceptionsSharesId.Append(d._id = j = dal.UpdateWorkTypeExceptionShare(exception._id, d)).Append(",");
                         }
 
+                        // Rows under this work type whose ids are not in these lists are removed.
+                        // The lists must be complete before this call.
                         dal.RemoveOrphans(worktype._id, TrimTrailingComma(sSharesId).ToString(), TrimTrailingComma(sExceptionsId).ToString(), TrimTrailingComma(sExceptionsSharesId).ToString());
+                        // Instances are updated only after orphans are removed, so processing sees
+                        // the final share set.
                         dal.UpdateInstances(worktype._id);
 
                         //All worklist details are loaded into the database at this point, processing the instances now
@@ -979,8 +932,15 @@ namespace SourceCode.Workflow.Runtime.Management
                         arx.AddString("CheckAsync");
                         arx.AddDateTime(DateTime.Now);
                         arx.Update();
+                        // One CheckAsync is sent per work type, after that work type's database
+                        // work is complete.
                         SendArchiveX(arx);
                     }
+                }
+                finally
+                {
+                    if (_useIntegrated)
+                        this.ImpersonateLoggedInUser();
                 }
                 receiveArchive.Reset();
                 receiveArchive = new SourceCode.Serialization.ArchiveX();
@@ -1073,23 +1033,8 @@ namespace SourceCode.Workflow.Runtime.Management
                 string user = receiveArchive.GetString();
                 dal.ConnectionString = _connectionString;
                 if (_useIntegrated)
-                {
                     RevertToSelf();
-                    try
-                    {
-                        foreach (WorkType w in dal.GetWorkTypes(receiveArchive.GetString(), 0))
-                        {
-                            worktypes.Add(w);
-                            foreach (WorkTypeException ws in dal.GetWorkTypeExceptions(w._id))
-                                w.WorkTypeExceptions.Add(ws);
-                        }
-                    }
-                    finally
-                    {
-                        ImpersonateLoggedInUser();
-                    }
-                }
-                else
+                try
                 {
                     foreach (WorkType w in dal.GetWorkTypes(receiveArchive.GetString(), 0))
                     {
@@ -1097,6 +1042,11 @@ namespace SourceCode.Workflow.Runtime.Management
                         foreach (WorkTypeException ws in dal.GetWorkTypeExceptions(w._id))
                             w.WorkTypeExceptions.Add(ws);
                     }
+                }
+                finally
+                {
+                    if (_useIntegrated)
+                        ImpersonateLoggedInUser();
                 }
                 receiveArchive.Reset();
                 receiveArchive = new SourceCode.Serialization.ArchiveX();

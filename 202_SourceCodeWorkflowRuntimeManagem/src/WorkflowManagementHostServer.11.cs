@@ -58,45 +58,8 @@ namespace SourceCode.Workflow.Runtime.Management
        wmDataLayer.ConnectionString = _connectionString;
  
        if (_useIntegrated)
-       {
         RevertToSelf();
-        try
-        {
-         workType._id = wmDataLayer.UpdateWorkType(sourceCategory, workType, 0);
-         // Sharing
-         StringBuilder keepShares = new StringBuilder("0,");
-         foreach (Destination share in workType.Destinations)
-				{
-          keepShares.Append(share._id = (Int32)wmDataLayer.UpdateWorkTypeShare(workType._id, share)).Append(",");
-				}
-         // Exceptions
-         StringBuilder worktypeExceptionIDs = new StringBuilder("0,");
-         StringBuilder shareExceptions = new StringBuilder("0,");
-         foreach (WorkTypeException workTypeException in workType.WorkTypeExceptions)
-         {
-          worktypeExceptionIDs.Append(workTypeException._id = (Int32)wmDataLayer.UpdateWorkTypeException(workType._id, workTypeException)).Append(",");
-          foreach (Destination shareException in workTypeException.Destinations)
-          {
-           shareExceptions.Append(shareException._id = (Int32)wmDataLayer.UpdateWorkTypeExceptionShare(workTypeException._id, shareException)).Append(",");
-          }
-         }
-         wmDataLayer.RemoveOrphans(workType._id, TrimTrailingComma(keepShares).ToString(), TrimTrailingComma(worktypeExceptionIDs).ToString(), TrimTrailingComma(shareExceptions).ToString());
-         wmDataLayer.UpdateInstances(workType._id);
-			
-         this.arx = new ArchiveX();
-         this.arx.AddVersion(SourceCode.Clients.HandlerArchive.Version16);
-         this.arx.AddString("CheckAsync");
-         this.arx.AddDateTime(DateTime.Now);
-         this.arx.Update();
-         SendArchiveX(this.arx);
-				
-        }
-        finally
-        {
-         ImpersonateLoggedInUser();
-        }
-       }
-       else
+       try
        {
         workType._id = wmDataLayer.UpdateWorkType(sourceCategory, workType, 0);
         // Sharing
@@ -125,6 +88,11 @@ namespace SourceCode.Workflow.Runtime.Management
         this.arx.AddDateTime(DateTime.Now);
         this.arx.Update();
         SendArchiveX(this.arx);     
+       }
+       finally
+       {
+        if (_useIntegrated)
+         ImpersonateLoggedInUser();
        }
 		
        _arx.Reset();
@@ -165,24 +133,8 @@ namespace SourceCode.Workflow.Runtime.Management
        Boolean success = false;
  
        if (_useIntegrated)
-       {
         RevertToSelf();
-        try
-        {
-         success = wmDataLayer.DeleteWorkType(workTypeID);
-         this.arx = new ArchiveX();
-         this.arx.AddVersion(SourceCode.Clients.HandlerArchive.Version16);
-         this.arx.AddString("CheckAsync");
-         this.arx.AddDateTime(DateTime.Now);
-         this.arx.Update();
-         SendArchiveX(this.arx);				
-        }
-        finally
-        {
-         ImpersonateLoggedInUser();
-        }
-       }
-       else
+       try
        {
         success = wmDataLayer.DeleteWorkType(workTypeID);
         this.arx = new ArchiveX();
@@ -191,6 +143,11 @@ namespace SourceCode.Workflow.Runtime.Management
         this.arx.AddDateTime(DateTime.Now);
         this.arx.Update();
         SendArchiveX(this.arx);
+       }
+       finally
+       {
+        if (_useIntegrated)
+         ImpersonateLoggedInUser();
        }
 		
        argXX.Reset();
@@ -293,24 +250,8 @@ namespace SourceCode.Workflow.Runtime.Management
        Boolean success = false;
  
        if (_useIntegrated)
-       {
         RevertToSelf();
-        try
-        {
-         success = wmDataLayer.UnShareWorklist(sourceCategoryName, worklistItemID);
-         this.arx = new ArchiveX();
-         this.arx.AddVersion(SourceCode.Clients.HandlerArchive.Version16);
-         this.arx.AddString("CheckAsync");
-         this.arx.AddDateTime(DateTime.Now);
-         this.arx.Update();
-         SendArchiveX(this.arx);
-        }
-        finally
-        {
-         ImpersonateLoggedInUser();
-        }
-       }
-       else
+       try
        {
         success = wmDataLayer.UnShareWorklist(sourceCategoryName, worklistItemID);
         this.arx = new ArchiveX();
@@ -319,6 +260,11 @@ namespace SourceCode.Workflow.Runtime.Management
         this.arx.AddDateTime(DateTime.Now);
         this.arx.Update();
         SendArchiveX(this.arx);
+       }
+       finally
+       {
+        if (_useIntegrated)
+         ImpersonateLoggedInUser();
        }
        _arx.Reset();
        SourceCode.Serialization.ArchiveX newArgX = new SourceCode.Serialization.ArchiveX();
