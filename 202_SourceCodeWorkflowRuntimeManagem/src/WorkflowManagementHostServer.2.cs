@@ -554,104 +554,14 @@ namespace SourceCode.Workflow.Runtime.Management
                             mgr.Parameters.Add("@ProcSetID", procSetId);
                             mgr.Parameters.Add("@Status", (Int32)System.Enum.Parse(typeof(ProcessInstanceStatus), statusValue.ToString()));
 
-                            if (_useIntegrated)
-                            {
-                                RevertToSelf();
-                                try
-                                {
-                                    if (!procInstanceStatusCount.ContainsKey(statusValue))
-                                    {
-                                        int counter = 0;
-                                        using (SqlDataReader rdr = mgr.ExecuteReader("[Server].[mGetProcInstStatusCount]", mgr.Parameters))
-                                        {
-                                            if (rdr != null)
-                                            {
-                                                while (rdr.Read())
-                                                {
-                                                    counter = int.Parse(rdr[0].ToString());
-                                                    break;
-                                                }
-                                            }
-                                        }
-                                        procInstanceStatusCount.Add(statusValue, counter);
-                                    }
-                                }
-                                finally
-                                {
-                                    ImpersonateLoggedInUser();
-                                }
-                            }
-                            else
-                            {
-                                if (!procInstanceStatusCount.ContainsKey(statusValue))
-                                {
-                                    int counter = 0;
-                                    using (SqlDataReader rdr = mgr.ExecuteReader("[Server].[mGetProcInstStatusCount]", mgr.Parameters))
-                                    {
-                                        if (rdr != null)
-                                        {
-                                            while (rdr.Read())
-                                            {
-                                                counter = int.Parse(rdr[0].ToString());
-                                                break;
-                                            }
-                                        }
-                                    }
-                                    procInstanceStatusCount.Add(statusValue, counter);
-                                }
-                            }
+                            procInstanceStatusCount.Add(statusValue, ReadProcInstStatusCount(mgr));
                         }
                     }
                     else
                     {
                         mgr.Parameters.Add("@ProcSetID", procSetId);
                         mgr.Parameters.Add("@Status", procInstStatus);
-                        if (_useIntegrated)
-                        {
-                            RevertToSelf();
-                            try
-                            {
-                                if (!procInstanceStatusCount.ContainsKey(procInstStatus))
-                                {
-                                    int counter = 0;
-                                    using (SqlDataReader rdr = mgr.ExecuteReader("[Server].[mGetProcInstStatusCount]", mgr.Parameters))
-                                    {
-                                        if (rdr != null)
-                                        {
-                                            while (rdr.Read())
-                                            {
-                                                counter = int.Parse(rdr[0].ToString());
-                                                break;
-                                            }
-                                        }
-                                    }
-                                    procInstanceStatusCount.Add(procInstStatus, counter);
-                                }
-                            }
-                            finally
-                            {
-                                ImpersonateLoggedInUser();
-                            }
-                        }
-                        else
-                        {
-                            if (!procInstanceStatusCount.ContainsKey(procInstStatus))
-                            {
-                                int counter = 0;
-                                using (SqlDataReader rdr = mgr.ExecuteReader("[Server].[mGetProcInstStatusCount]", mgr.Parameters))
-                                {
-                                    if (rdr != null)
-                                    {
-                                        while (rdr.Read())
-                                        {
-                                            counter = int.Parse(rdr[0].ToString());
-                                            break;
-                                        }
-                                    }
-                                }
-                                procInstanceStatusCount.Add(procInstStatus, counter);
-                            }
-                        }
+                        procInstanceStatusCount.Add(procInstStatus, ReadProcInstStatusCount(mgr));
                     }
 
                     return procInstanceStatusCount;
@@ -667,6 +577,31 @@ namespace SourceCode.Workflow.Runtime.Management
                 logMessage(this.GetType().ToString(), "DeleteProcessInstances [string[] names]", 15121, new string[] { ex.Message });
                 throw new Exception(ex.Message);
             }
+        }
+
+        /// <summary>
+        /// Runs the status-count procedure with the parameters already set on mgr and returns the
+        /// first column of the first row, or 0 when there is no row.
+        /// </summary>
+        private int ReadProcInstStatusCount(WorkflowManagementDataLayer mgr)
+        {
+            int counter = 0;
+            if (_useIntegrated)
+                RevertToSelf();
+            try
+            {
+                using (SqlDataReader rdr = mgr.ExecuteReader("[Server].[mGetProcInstStatusCount]", mgr.Parameters))
+                {
+                    if (rdr != null && rdr.Read())
+                        counter = int.Parse(rdr[0].ToString());
+                }
+            }
+            finally
+            {
+                if (_useIntegrated)
+                    ImpersonateLoggedInUser();
+            }
+            return counter;
         }
 
         #endregion
