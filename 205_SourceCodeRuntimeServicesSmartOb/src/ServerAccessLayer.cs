@@ -791,7 +791,7 @@ namespace SourceCode.Runtime.Services.SmartObjects
             // A copy of the current rows is taken before the service object is recreated, because
             // recreating it deletes its data. If listing fails, the exception is passed on and the
             // service object is not recreated.
-            using (DataTable backupTable = GetAllData(new ClientSmartObject(clientSmartObject)))
+            using (DataTable backupTable = GetAllData(smartObject))
             {
                 backupTable.TableName = clientSmartObject.Name;
                 // Recreation happens inside the using block but before the try. If recreation
