@@ -368,27 +368,22 @@ namespace SourceCode.ComponentModel
         /// <returns>An item if it exists otherwise null.</returns>
         public GetItemResult GetItem(GetItemOptions options)
         {
-            GetItemResult result = new GetItemResult();
-
             var key = new Tuple<string, string>(options.Item.Name, options.Item.Namespace);
-            bool added = false;
+            // The key guards against re-entrant lookups of the same name and namespace, such
+            // as a type whose resolution leads back to itself. A nested call for a key already
+            // in progress returns an empty result instead of recursing.
+            if (!_getRecursionList.Add(key))
+                return new GetItemResult();
+
             try
             {
-                // The key guards against re-entrant lookups of the same name and namespace, such
-                // as a type whose resolution leads back to itself. A nested call for a key already
-                // in progress returns an empty result instead of recursing.
-                added = _getRecursionList.Add(key);
-                if (added)
-                    result = GetItemInternal(options).CreateClone();
-                
-                return result;
+                return GetItemInternal(options).CreateClone();
             }
             finally
             {
                 // Always release the key this call added, even when the lookup throws, so later
                 // calls for the same item are not silently answered as empty.
-                if (added)
-                    _getRecursionList.Remove(key);
+                _getRecursionList.Remove(key);
             }
         }
 
@@ -898,7 +893,6 @@ namespace SourceCode.ComponentModel
                     if (_propertyCache.TryGetValue(Tuple.Create(options.Item.Name, options.Item.Namespace), out prop))
                     {
                         bool success = true;
-                        result = new GetItemResult(prop);
                         // A property is accepted only if its declaring type equals the requested
                         // target. Return type and value are checked only after that. Without a
                         // target or declaring parent, any cached property with the key is
@@ -924,8 +918,8 @@ namespace SourceCode.ComponentModel
                                 success = false;
                         }
 
-                        if (!success)
-                            result = null;
+                        if (success)
+                            result = new GetItemResult(prop);
 
                         return success;
                     }
