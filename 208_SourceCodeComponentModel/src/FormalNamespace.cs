@@ -905,18 +905,13 @@ namespace SourceCode.ComponentModel
 			// A null array and an empty array count as the same, so an Object namespace from
 			// Parse equals one built by a constructor.
 			if (AtomCount == 0 && other.AtomCount == 0) return true;
-			if (_atoms == null && other._atoms != null) return false;
-			if (_atoms != null && other._atoms == null) return false;
-			if (_atoms != null && other._atoms != null && _atoms.Length == other._atoms.Length)
+			if (AtomCount != other.AtomCount) return false;
+			for (Int32 i = 0; i < _atoms.Length; i++)
 			{
-				for (Int32 i = 0; i < _atoms.Length; i++)
-				{
-					// Atoms are compared in order, using IsEqual on each pair.
-					if (!_atoms[i].IsEqual(other._atoms[i])) return false;
-				}
-				return true;
+				// Atoms are compared in order, using IsEqual on each pair.
+				if (!_atoms[i].IsEqual(other._atoms[i])) return false;
 			}
-			return false;
+			return true;
 		}
 
 
