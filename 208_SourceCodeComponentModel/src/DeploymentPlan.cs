@@ -118,7 +118,7 @@ namespace SourceCode.ComponentModel
         /// <summary>
         /// Suffix on every serialization key. It stays 0, the suffix the constructor reads.
         /// </summary>
-        private int _baseVersion;
+        private const int _baseVersion = 0;
         private List<DeploymentItem> _items = new List<DeploymentItem>();
         private List<DeploymentStep> _steps = new List<DeploymentStep>();
 
