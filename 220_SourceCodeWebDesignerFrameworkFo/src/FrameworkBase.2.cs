@@ -106,28 +106,10 @@ namespace SourceCode.WebDesigner.FrameworkForms
                 }
 
                 //Resolve the users
-                SmartObjectClientServer soCon = new SmartObjectClientServer();
-                try
-                {
-                    GeneralUtils.CreateSmartObjectClient(ref soCon, serverName);
-
-                    for (int i = 0; i < LockUsers.Count; ++i)
-                    {
-                        // Each distinct lock user is looked up once on the SmartObject server and the
-                        // key's value is replaced with the display name; a failed lookup throws and
-                        // the whole call returns an error document.
-                        LockUsers.Set(LockUsers.GetKey(i), GetUserDisplayName(LockUsers.GetKey(i), ref soCon, securityLabelName));
-                    }
-                }
-                finally
-                {
-                    if (soCon.Connection != null)
-                    {
-                        if (soCon.Connection.IsConnected)
-                            soCon.Connection.Close();
-                        soCon.Connection.Dispose();
-                    }
-                }
+                // Each distinct lock user is looked up once on the SmartObject server and the
+                // key's value is replaced with the display name; a failed lookup throws and
+                // the whole call returns an error document.
+                ResolveUserDisplayNames(LockUsers, serverName, securityLabelName);
 
                 // Every process gets a LockedByFullName element: empty when unlocked, the resolved
                 // name when locked, so the client can read the element without checking it exists.

@@ -710,25 +710,7 @@ namespace SourceCode.WebDesigner.FrameworkForms
                     }
                 }
 
-                SourceCode.SmartObjects.Client.SmartObjectClientServer smoClient = new SourceCode.SmartObjects.Client.SmartObjectClientServer();
-                try
-                {
-                    SourceCode.WebDesigner.Utils.GeneralUtils.CreateSmartObjectClient(ref smoClient, JalteTecObjectServer);
-
-                    for (int i = 0; i < cache.Count; i++)
-                    {
-                        cache.Set(cache.GetKey(i), GetUserDisplayName(cache.GetKey(i), ref smoClient, SecurityLabel));
-                    }
-                }
-                finally
-                {
-                    if (smoClient.Connection != null)
-                    {
-                        if (smoClient.Connection.IsConnected)
-                            smoClient.Connection.Close();
-                        smoClient.Connection.Dispose();
-                    }
-                }
+                ResolveUserDisplayNames(cache, JalteTecObjectServer, SecurityLabel);
 
                 foreach (System.Xml.XmlNode n in xmlDoc.SelectNodes("sharing/user"))
                 {

@@ -662,27 +662,10 @@ namespace SourceCode.WebDesigner.FrameworkForms
                         }
                     }
                 }
-                SourceCode.SmartObjects.Client.SmartObjectClientServer ocontext = new SourceCode.SmartObjects.Client.SmartObjectClientServer();
-                try
-                {
-                    SourceCode.WebDesigner.Utils.GeneralUtils.CreateSmartObjectClient(ref ocontext, serverUrl);
-                    for (int i = 0; i < usersArray.Count; i++)
-                    {
-                        // Replaces the placeholder "" with the display name. The display name can
-                        // itself be empty, and the replacement below still happens then, because the
-                        // key exists.
-                        usersArray.Set(usersArray.GetKey(i), GetUserDisplayName(usersArray.GetKey(i), ref ocontext, securityLabelName));
-                    }
-                }
-                finally
-                {
-                    if (ocontext.Connection != null)
-                    {
-                        if (ocontext.Connection.IsConnected)
-                            ocontext.Connection.Close();
-                        ocontext.Connection.Dispose();
-                    }
-                }
+                // Replaces each placeholder "" with the display name. The display name can
+                // itself be empty, and the replacement below still happens then, because the
+                // key exists.
+                ResolveUserDisplayNames(usersArray, serverUrl, securityLabelName);
                 foreach (XmlNode processUser in inputData.SelectNodes("Processes/Process"))
                 {
                     if (processUser.SelectSingleNode("UserName").InnerText != "")
@@ -857,25 +840,7 @@ namespace SourceCode.WebDesigner.FrameworkForms
                         }
                     }
                 }
-                // One client is created per call and shared by every lookup through ref.
-                SourceCode.SmartObjects.Client.SmartObjectClientServer ocontext = new SourceCode.SmartObjects.Client.SmartObjectClientServer();
-                try
-                {
-                    SourceCode.WebDesigner.Utils.GeneralUtils.CreateSmartObjectClient(ref ocontext, serverUrl);
-                    for (int i = 0; i < usersArray.Count; i++)
-                    {
-                        usersArray.Set(usersArray.GetKey(i), GetUserDisplayName(usersArray.GetKey(i), ref ocontext, securityLabelName));
-                    }
-                }
-                finally
-                {
-                    if (ocontext.Connection != null)
-                    {
-                        if (ocontext.Connection.IsConnected)
-                            ocontext.Connection.Close();
-                        ocontext.Connection.Dispose();
-                    }
-                }
+                ResolveUserDisplayNames(usersArray, serverUrl, securityLabelName);
                 foreach (XmlNode processUser in inputData.SelectNodes("Processes/Process"))
                 {
                     if (processUser.SelectSingleNode("LockedBy").InnerText != "")
@@ -921,6 +886,33 @@ namespace SourceCode.WebDesigner.FrameworkForms
                 myDataReader = null;
             }
             return retVal;
+        }
+
+        /// <summary>
+        /// Replaces the value of every key in users with the key's display name. One client is
+        /// created per call and shared by every lookup through ref; its connection is closed
+        /// afterwards, also when a lookup throws.
+        /// </summary>
+        private void ResolveUserDisplayNames(System.Collections.Specialized.NameValueCollection users, string server, string securityLabel)
+        {
+            SourceCode.SmartObjects.Client.SmartObjectClientServer client = new SourceCode.SmartObjects.Client.SmartObjectClientServer();
+            try
+            {
+                SourceCode.WebDesigner.Utils.GeneralUtils.CreateSmartObjectClient(ref client, server);
+                for (int i = 0; i < users.Count; i++)
+                {
+                    users.Set(users.GetKey(i), GetUserDisplayName(users.GetKey(i), ref client, securityLabel));
+                }
+            }
+            finally
+            {
+                if (client.Connection != null)
+                {
+                    if (client.Connection.IsConnected)
+                        client.Connection.Close();
+                    client.Connection.Dispose();
+                }
+            }
         }
 
 		/// <summary>
@@ -1022,24 +1014,7 @@ namespace SourceCode.WebDesigner.FrameworkForms
                         }
                     }
                 }
-                SourceCode.SmartObjects.Client.SmartObjectClientServer ocontext = new SourceCode.SmartObjects.Client.SmartObjectClientServer();
-                try
-                {
-                    SourceCode.WebDesigner.Utils.GeneralUtils.CreateSmartObjectClient(ref ocontext, serverUrl);
-                    for (int i = 0; i < usersArray.Count; i++)
-                    {
-                        usersArray.Set(usersArray.GetKey(i), GetUserDisplayName(usersArray.GetKey(i), ref ocontext, securityLabelName));
-                    }
-                }
-                finally
-                {
-                    if (ocontext.Connection != null)
-                    {
-                        if (ocontext.Connection.IsConnected)
-                            ocontext.Connection.Close();
-                        ocontext.Connection.Dispose();
-                    }
-                }
+                ResolveUserDisplayNames(usersArray, serverUrl, securityLabelName);
                 foreach (XmlNode processUser in inputData.SelectNodes("Processes/Process"))
                 {
                     if (processUser.SelectSingleNode("LockedBy").InnerText != "")
