@@ -38,18 +38,11 @@ namespace SourceCode.Workflow.Common.IO
         /// <param name="File">The file.</param>
         public static void WriteStringToFile(string Value, string File)
         {
-            try
-            {
-                // Overwrites any existing file. Errors reach the caller, and the writer stays open if
-                // Write throws.
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(File);
-                sw.Write(Value);
-                sw.Close();
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            // Overwrites any existing file. Errors reach the caller, and the writer stays open if
+            // Write throws.
+            System.IO.StreamWriter sw = new System.IO.StreamWriter(File);
+            sw.Write(Value);
+            sw.Close();
         }
 
         /// <summary>
@@ -70,25 +63,14 @@ namespace SourceCode.Workflow.Common.IO
         /// <param name="output">The output.</param>
         public static void CopyBytesToFile(byte[] buffer, string output)
         {
-            System.IO.FileStream fs = null;
-            System.IO.BinaryWriter bw = null;
+            System.IO.FileStream fs = new System.IO.FileStream(output, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+            System.IO.BinaryWriter bw = new System.IO.BinaryWriter(fs);
 
-            try
-            {
-                fs = new System.IO.FileStream(output, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-                bw = new System.IO.BinaryWriter(fs);
-
-                // Closing the writer happens only on success; if Write throws, the stream is left
-                // open and the error is passed to the caller.
-                bw.Write(buffer);
-                bw.Close();
-                fs.Close();
-
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            // Closing the writer happens only on success; if Write throws, the stream is left
+            // open and the error is passed to the caller.
+            bw.Write(buffer);
+            bw.Close();
+            fs.Close();
         }
     }
 }
