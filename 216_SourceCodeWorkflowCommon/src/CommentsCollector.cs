@@ -187,8 +187,7 @@ namespace SourceCode.Workflow.Common
 		private XmlNode CreateNewCommentsNode(string eventName, string userName, string displayName, string dateTime, string body, string action, XmlNode parentCommentsNode)
 		{
 			XmlNode cNode = parentCommentsNode.CloneNode(true);
-			cNode.Attributes["EventName"].InnerText = eventName;
-			UpdateCommentNode(userName, displayName, dateTime, body, action, cNode.SelectSingleNode("Comment"));
+			UpdateCommentsNode(eventName, userName, displayName, dateTime, body, action, cNode);
 			return cNode;
 		}
 
