@@ -453,24 +453,18 @@ namespace SourceCode.Workflow.Data.Resolvers
                 // An escalation context is used only when no worklist context was found. Every
                 // other context is cast directly to WorklistItemContext.
                 case WorkflowContexts.WorklistConfiguredActions:
+                case WorkflowContexts.WorklistConfiguredActionsWithDescriptions:
+                    bool addDescriptions = koProp == WorkflowContexts.WorklistConfiguredActionsWithDescriptions;
                     if (base.ResolverManager.Context is SourceCode.KO.EventEscalationActionContext && !isWorklistInstanceContext && wiContext == null)
                     {
                         eagContext = base.ResolverManager.Context as SourceCode.KO.EventEscalationActionContext;
-                        return FormatConfiguredActions(eagContext.EventInstance.ActivityInstanceDestination.WorklistData, false);
+                        return FormatConfiguredActions(eagContext.EventInstance.ActivityInstanceDestination.WorklistData, addDescriptions);
                     }
                     else
                     {
                         wiContext = (SourceCode.KO.Eventing.WorklistItemContext)base.ResolverManager.Context;
-                        return FormatConfiguredActions(wiContext, false);
+                        return FormatConfiguredActions(wiContext, addDescriptions);
                     }
-                case WorkflowContexts.WorklistConfiguredActionsWithDescriptions:
-                    if (base.ResolverManager.Context is SourceCode.KO.EventEscalationActionContext && !isWorklistInstanceContext && wiContext == null)
-                    {
-                        eagContext = base.ResolverManager.Context as SourceCode.KO.EventEscalationActionContext;
-                        return FormatConfiguredActions(eagContext.EventInstance.ActivityInstanceDestination.WorklistData, true);
-                    }
-                    wiContext = (SourceCode.KO.Eventing.WorklistItemContext)base.ResolverManager.Context;
-                    return FormatConfiguredActions(wiContext, true);
 
                 // TextValue takes delegates, so the configured message text is read only when the
                 // plain or HTML form is actually requested.
