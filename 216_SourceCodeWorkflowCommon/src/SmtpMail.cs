@@ -366,12 +366,9 @@ namespace SourceCode.Workflow.Common
           X509Chain chain,
           SslPolicyErrors sslPolicyErrors)
         {
-            // If the certificate is a valid, signed certificate, return true.
-            if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None)
-                return true;
-
-            // In all other cases, return false.
-            return false;
+            // Accepts a server certificate only when the chain and name checks report no errors at
+            // all.
+            return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
         }
 
         private static string LocateSmtpConnectionString(string fromAddress)
