@@ -977,8 +977,8 @@ namespace SourceCode.Workflow.Common
         }
 
         /// <summary>
-        /// Builds the Graph JSON request. SaveToSentItems follows saveEmail. Draft creation uses
-        /// only the message part of this payload.
+        /// Builds the Graph JSON request. sendMail gets the wrapper with SaveToSentItems false; a
+        /// draft gets the message alone.
         /// </summary>
         private static string GetEmailMessage(MailMessage mailMessage, bool saveEmail)
         {
