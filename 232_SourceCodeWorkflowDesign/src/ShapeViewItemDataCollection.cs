@@ -2,7 +2,6 @@ namespace SourceCode.Workflow.Design
 {
     using System;
     using System.Collections.Generic;
-    using System.Linq;
     using SourceCode.Framework;
 
     /// <summary>
