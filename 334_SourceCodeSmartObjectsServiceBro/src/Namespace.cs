@@ -1,4 +1,4 @@
-// Store_1.cs, Store.cs, Store.4.cs, Store.5.cs, SerializationExtensions.cs and five model classes
+// Store_1.cs, Store.cs, Store.PublicApi.cs, Store.ReadersAndCache.cs, SerializationExtensions.cs and five model classes
 // import these namespaces but use none of their types; no assembly of the build holds them. These
 // declarations give those using directives their namespaces.
 namespace SourceCode.Authorization.Common

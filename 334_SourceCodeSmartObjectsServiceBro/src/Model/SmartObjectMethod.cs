@@ -1,234 +1,251 @@
-namespace SourceCode.SmartObjects.ServiceBrokerStore.Model;
-
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Xml;
+using SourceCode.SmartObjects.ServiceBrokerStore.Extensions;
+using SourceCode.SmartObjects.ServiceBrokerStore.Tools;
 
-/// <summary>
-/// Wrapper for one list-type method that keeps its parameters and, once prepared, the return
-/// properties chosen by the caller.
-/// </summary>
-public class DirectListMethod : ICloneable
+namespace SourceCode.SmartObjects.ServiceBrokerStore.Model
 {
-    public string Name { get; private set; }
-
-    public DirectSmartPropertyCollection Parameters { get; } = new();
-
-    public DirectSmartPropertyCollection ReturnProperties
+    /// <summary>
+    /// Method of a smart object, loaded either from stored XML or from a database row, and compared
+    /// by value and by checksum.
+    /// </summary>
+    public class SmartObjectMethod : IBaseXmlSerializable, ICheckSum
     {
-        get
+        public int ExecutionBlockNumber { get; internal set; }
+        public int ID { get; internal set; }
+        public int SmartObjectID { get; internal set; }
+
+        public string Description
         {
-            // Return properties are built only on request through UpdateSmartObjectMethod; reading
-            // them before that call always throws.
-            if (_returnProperties == null)
-                throw new Exception(
-                    "Execute method UpdateSmartObjectMethod() before using ReturnProperties.  This is for efficiency that the InputProperties and ReturnProperties does not get extracted for all methods, but just when Aliasing, adding Property Values and Paging");
-            return _returnProperties;
-        }
-    }
-
-    private DirectSmartPropertyCollection _returnProperties;
-
-    private bool _updated;
-
-    public object Clone()
-    {
-        var clone = new DirectListMethod { Name = this.Name, _updated = this._updated };
-        clone.Parameters.AddRange((DirectSmartPropertyCollection)this.Parameters.Clone());
-        if (this._returnProperties != null)
-            clone._returnProperties = (DirectSmartPropertyCollection)this._returnProperties.Clone();
-        return clone;
-    }
-
-    public void Load(SmartObjectMethod smartObjectMethod)
-    {
-        // A null method leaves the wrapper empty. A method without parameters still gets its name.
-        if (smartObjectMethod == null)
-            return;
-        this.Name = smartObjectMethod.Name;
-        if (smartObjectMethod.Parameters == null)
-            return;
-        foreach (var parameter in smartObjectMethod.Parameters)
-        {
-            var directSmartProperty = new DirectSmartProperty();
-            directSmartProperty.Name = parameter.Name;
-            directSmartProperty.Type = parameter.Type;
-            this.Parameters.Add(directSmartProperty);
-        }
-    }
-
-    public void UpdateSmartObjectMethod(List<string> returnProperties, DirectSmartObject parentDirectSmartObject)
-    {
-        // Runs only once: later calls are ignored even when they pass a different list.
-        if (this._updated) return;
-
-        this._returnProperties = new DirectSmartPropertyCollection();
-        foreach (var name in returnProperties)
-            this._returnProperties.Add(parentDirectSmartObject.Properties[name]);
-        this._updated = true;
-    }
-}
-
-public class DirectListMethodCollection : List<DirectListMethod>, ICloneable
-{
-    public DirectListMethod this[string name]
-    {
-        get
-        {
-            foreach (var listMethod in this)
-                if (listMethod.Name.ToUpperInvariant() == name.ToUpperInvariant()) return listMethod;
-            return null;
-        }
-    }
-
-    public object Clone()
-    {
-        var result = new DirectListMethodCollection();
-        foreach (var listMethod in this)
-            result.Add((DirectListMethod)listMethod.Clone());
-        return result;
-    }
-
-    internal void Load(System.Collections.Generic.IEnumerable<SmartObjectMethod> methods)
-    {
-        if (methods == null) return;
-        foreach (var smartObjectMethod in methods)
-        {
-            // Only List methods are wrapped; every other method type is left out.
-            if (smartObjectMethod.Type == MethodType.List)
+            get => Metadata?.Description;
+            // Creates Metadata on first write so the setter works on a method read without a
+            // metadata element.
+            set
             {
-                var directListMethod = new DirectListMethod();
-                directListMethod.Load(smartObjectMethod);
-                this.Add(directListMethod);
+                if (Metadata == null)
+                    Metadata = new Metadata();
+
+                Metadata.Description = value;
             }
         }
-    }
-}
 
-/// <summary>
-/// Execution view of a SmartObject: its properties plus its list methods, with MethodToExecute
-/// choosing which one ExecuteMethod returns.
-/// </summary>
-public class DirectSmartObject : ICloneable
-{
-    public string DefaultListMethod => this.SmartObject?.DefaultMethodList;
-
-    /// <summary>
-    /// Returns null when MethodToExecute names no list method.
-    /// </summary>
-    public DirectListMethod ExecuteMethod => this.ListMethods[this.MethodToExecute];
-
-    public DirectSmartPropertyCollection ExecuteMethodInputProperties
-    {
-        get
+        public string DisplayName
         {
-            // Builds a new collection on each read. Object properties come first, then the
-            // selected method's parameters, and a name present in both appears twice.
-            var result = new DirectSmartPropertyCollection();
-            result.AddRange(this.Properties.ToArray());
-            result.AddRange(this.ExecuteMethod.Parameters.ToArray());
-            return result;
+            get => Metadata?.DisplayName;
+            set
+            {
+                if (Metadata == null)
+                    Metadata = new Metadata();
+
+                Metadata.DisplayName = value;
+            }
         }
-    }
 
-    /// <summary>
-    /// An object counts as existing only when it has a loaded SmartObject with a non-empty name;
-    /// Guid and Version fall back to empty and 0 otherwise.
-    /// </summary>
-    public bool Exists => !string.IsNullOrEmpty(this.Name);
-
-    public Guid Guid => this.Exists ? this.SmartObject.Guid : Guid.Empty;
-
-    public DirectListMethodCollection ListMethods { get; private set; }
-
-    public string MethodToExecute { get; set; }
-
-    public string Name => this.SmartObject?.Name;
-
-    public DirectSmartPropertyCollection Properties { get; private set; }
-
-    public string ResultName { get; set; }
-
-    public SmartObject SmartObject { get; private set; }
-
-    public long Version => this.Exists ? this.SmartObject.Version : 0;
-
-    public object Clone()
-    {
-        // The SmartObject is shared with the clone; the property and method collections are copied
-        // so values set on the clone do not show up in the original's lists.
-        var clobj = (DirectSmartObject)MemberwiseClone();
-        clobj.SmartObject = this.SmartObject;
-        if (this.Properties != null)
-            clobj.Properties = (DirectSmartPropertyCollection)this.Properties.Clone();
-        if (this.ListMethods != null)
-            clobj.ListMethods = (DirectListMethodCollection)this.ListMethods.Clone();
-        return clobj;
-    }
-
-    public void Load(SmartObject smartObject)
-    {
-        // A null input leaves the current state as it is.
-        if (smartObject == null) return;
-        this.SmartObject = smartObject;
-        this.Properties = new DirectSmartPropertyCollection();
-        this.Properties.Load(this.SmartObject?.Properties);
-        this.ListMethods = new DirectListMethodCollection();
-        this.ListMethods.Load(this.SmartObject?.Methods);
-    }
-}
-
-public class DirectSmartProperty : ICloneable
-{
-    public string Name { get; internal set; }
-
-    public SmartObjectDataType Type { get; internal set; }
-
-    public string Value { get; set; }
-
-    public object Clone() => MemberwiseClone();
-
-    internal void Load(SmartObjectProperty property)
-    {
-        if (property == null)
-            return;
-
-        this.Name = property.Name;
-        this.Type = property.Type;
-    }
-}
-
-public class DirectSmartPropertyCollection : List<DirectSmartProperty>, ICloneable
-{
-    public DirectSmartProperty this[string name]
-    {
-        get
+        public IEnumerable<ServiceKey> ServiceKeys
         {
-            // Case-insensitive match on name; returns null when nothing matches.
-            foreach (var listMethod in this)
-                if (listMethod.Name.ToUpperInvariant() == name.ToUpperInvariant()) return listMethod;
-            return null;
+            get => Metadata?.ServiceKeyCollection;
+            // Replacing keys also rebuilds the name-to-value lookup held by Metadata, so both
+            // views stay in step.
+            internal set
+            {
+                if (Metadata == null)
+                    Metadata = new Metadata();
+
+                Metadata.ReplaceServiceKeys(value);
+            }
         }
-    }
 
-    public object Clone()
-    {
-        var result = new DirectSmartPropertyCollection();
-        foreach (var property in this)
-            result.Add((DirectSmartProperty)property.Clone());
-        return result;
-    }
+        public string Name { get; internal set; }
+        public IList<SmartObjectMethodParameter> Parameters { get; internal set; }
+        public IList<ExecutionBlock> ExecutionBlocks { get; internal set; }
+        public ServiceJoinDetailsFrom ServiceJoinDetailsFrom { get; internal set; }
+        public TransactionType Transaction { get; internal set; }
+        public MethodType Type { get; internal set; }
+        internal Metadata Metadata { get; set; }
 
-    public void Load(System.Collections.Generic.IEnumerable<SmartObjectProperty> properties)
-    {
-        // A null sequence leaves the collection unchanged.
-        if (properties == null)
-            return;
-
-        foreach (var property in properties)
+        /// <summary>
+        /// Compares every stored field, including parameter and execution block order, so the same
+        /// items in another order are not equal.
+        /// </summary>
+        public bool Equals(SmartObjectMethod other) 
         {
-            var directSmartProperty = new DirectSmartProperty();
-            directSmartProperty.Load(property);
-            this.Add(directSmartProperty);
+            return other != null &&
+                Name == other.Name &&
+                Type == other.Type &&
+                Transaction == other.Transaction &&
+                ExecutionBlockNumber == other.ExecutionBlockNumber &&
+                Metadata.EqualsWithNullCheck(other.Metadata) &&
+                ServiceJoinDetailsFrom.EqualsWithNullCheck(other.ServiceJoinDetailsFrom) &&
+                Parameters.SequenceEqualWithNullCheck(other.Parameters) &&
+                ExecutionBlocks.SequenceEqualWithNullCheck(other.ExecutionBlocks);
         }
+
+        public override bool Equals(object other)
+        {
+            return Equals(other as SmartObjectMethod);
+        }
+
+        /// <summary>
+        /// Folds the same fields as Equals in a fixed order, so reordering these calls changes
+        /// every stored checksum.
+        /// </summary>
+        public int GetCheckSum()
+        {
+            return 17
+                .Hash(Name)
+                .Hash(Type)
+                .Hash(Transaction)
+                .Hash(ExecutionBlockNumber)
+                .CheckSum(this.Metadata)
+                .CheckSum(ServiceJoinDetailsFrom)
+                .CheckSumEnumerable(Parameters)
+                .CheckSumEnumerable(ExecutionBlocks);
+        }
+
+        /// <summary>
+        /// Hashes only Name, which keeps equal methods on equal hash codes while changes to other
+        /// fields leave the code unchanged.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return 17.Hash(Name);
+        }
+
+        public void ReadXml(XmlReader reader)
+        {
+            reader.ThrowIfNull(nameof(reader));
+            if (reader.HasAttributes)
+            {
+                reader.MoveToFirstAttribute();
+
+                do
+                {
+                    switch (reader.Name)
+                    {
+                        case "name":
+                            Name = reader.Value;
+                            break;
+                        case "type":
+                            Type = EnumLookupCache<MethodType>.Parse(reader.Value);
+                            break;
+                        case "transaction":
+                            // An empty attribute leaves Transaction at its current value.
+                            if (!string.IsNullOrEmpty(reader.Value))
+                            {
+                                // Accepts either an enum name or a boolean, where true maps to
+                                // Rollback and false to Continue; a value that is neither is
+                                // ignored.
+                                if (EnumLookupCache<TransactionType>.TryParse(reader.Value, out var transaction))
+                                    Transaction = transaction;
+                                else if (bool.TryParse(reader.Value, out var isAtomic))
+                                    Transaction = isAtomic ? TransactionType.Rollback : TransactionType.Continue;
+                            }
+                            break;
+                        case "execblockno":
+                            ExecutionBlockNumber = XmlConvert.ToInt32(reader.Value);
+                            break;
+                    }
+                } while (reader.MoveToNextAttribute());
+
+                // Returns to the element node so that the start tag can be read next.
+                reader.MoveToElement();
+            }
+
+            var endElementName = reader.Name;
+            // Must be read before ReadStartElement, since an empty element has no end tag to
+            // consume.
+            var isEmpty = reader.IsEmptyElement;
+            reader.ReadStartElement();
+            if (isEmpty)
+                return;
+
+            // Loops until the end tag of this same element, so nested elements with other names do
+            // not stop the loop.
+            while (reader.NodeType != XmlNodeType.EndElement || reader.Name != endElementName)
+            {
+                switch (reader.Name)
+                {
+                    case "metadata":
+                        Metadata = reader.ReadObject<Metadata>();
+                        break;
+                    case "serviceinstances":
+                        ExecutionBlocks = reader.ReadCollection<ExecutionBlock>("serviceinstance");
+                        break;
+                    case "servicejoindetails":
+                        ReadServiceJoinDetails(reader);
+                        break;
+                    case "parameters":
+                        Parameters = reader.ReadCollection<SmartObjectMethodParameter>("parameter");
+                        break;
+                    default:
+                        // Unknown child elements are skipped whole, so the loop always moves
+                        // forward.
+                        reader.Skip();
+                        break;
+                }
+            }
+
+            reader.ReadEndElement();
+        }
+
+        private void ReadServiceJoinDetails(XmlReader reader)
+        {
+            reader.ThrowIfNull(nameof(reader));
+            var endElementName = reader.Name;
+            var isEmpty = reader.IsEmptyElement;
+            reader.ReadStartElement();
+            if (isEmpty)
+                return;
+
+            while (reader.NodeType != XmlNodeType.EndElement || reader.Name != endElementName)
+            {
+                switch (reader.Name)
+                {
+                    case "from":
+                        ServiceJoinDetailsFrom = reader.ReadObject<ServiceJoinDetailsFrom>();
+                        break;
+                    default:
+                        reader.Skip();
+                        break;
+                }
+            }
+
+            reader.ReadEndElement();
+        }
+
+        /// <summary>
+        /// Parameters and execution blocks start empty here, because a database row holds only the
+        /// method's own columns.
+        /// </summary>
+        internal void Parse(IDataReader dataReader)
+        {
+            ID = dataReader.GetInt32(nameof(ID)).GetValueOrDefault();
+            SmartObjectID = dataReader.GetInt32(nameof(SmartObjectID)).GetValueOrDefault();
+            Name = dataReader.GetString("Name");
+
+            Metadata = new Metadata();
+            Metadata.Parse(dataReader);
+
+            // A null column becomes block number 0.
+            ExecutionBlockNumber = dataReader.GetInt32("ExecutionBlockNumber").GetValueOrDefault();
+            Transaction = EnumLookupCache<TransactionType>.Parse(dataReader.GetString("Transaction"));
+            Type = EnumLookupCache<MethodType>.Parse(dataReader.GetString("Type"));
+
+            var serviceJoinDetailsXml = dataReader.GetString("ServiceJoinDetailsXML");
+            // Join details stay null when the column is null or empty.
+            if (!string.IsNullOrEmpty(serviceJoinDetailsXml))
+            {
+                ServiceJoinDetailsFrom = new ServiceJoinDetailsFrom();
+                XmlHelper.FromXml(ServiceJoinDetailsFrom.ReadXml, serviceJoinDetailsXml);
+            }
+                
+
+            ExecutionBlocks = new List<ExecutionBlock>();
+            Parameters = new List<SmartObjectMethodParameter>();
+        }
+
     }
 }
