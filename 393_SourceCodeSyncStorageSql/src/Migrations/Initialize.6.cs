@@ -1,8 +1,0 @@
-using Microsoft.EntityFrameworkCore.Migrations;
-
-namespace SourceCode.Sync.Storage.Sql.Migrations
-{
-    public partial class Initialize : Migration
-    {
-    }
-}
