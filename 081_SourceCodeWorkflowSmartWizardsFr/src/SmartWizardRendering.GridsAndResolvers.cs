@@ -282,12 +282,12 @@ namespace SourceCode.Workflow.SmartWizards.Framework
                             string controlValue = getValue ? getControlValue(m.Value.Substring(1), string.Empty, dispatcher) : m.Value;
                             if (getValue)
                             {
-                                bool fale = false;
+                                bool parsedValue = false;
                                 // A boolean control value is inverted ("True" gives "False"). A
                                 // non-boolean value is kept with a leading "!".
-                                if (bool.TryParse(controlValue, out fale))
+                                if (bool.TryParse(controlValue, out parsedValue))
                                 {
-                                    sb.Append((!fale).ToString());
+                                    sb.Append((!parsedValue).ToString());
                                 }
                                 else
                                 {
