@@ -617,7 +617,7 @@ internal partial class K2Sql : K2SqlShared
   }
 
   /// <summary>
-  /// OldUser identifies the row and NewUser is the value built from it by Module1.aqs. The sibling
+  /// OldUser identifies the row and NewUser is the value built from it by Module1.AddDefaultDomain. The sibling
   /// methods below use the same pattern.
   /// </summary>
   internal static void MDDestQueueUser(int qid, string user)
@@ -636,7 +636,7 @@ internal partial class K2Sql : K2SqlShared
         cd = K2SqlShared.CreateCommand("[Server].[uDestQueueUser]", cn);
         cd.Parameters.AddWithValue("@QueueID", (object) qid);
         cd.Parameters.AddWithValue("@OldUser", (object) user);
-        cd.Parameters.AddWithValue("@NewUser", (object) Module1.aqs(user));
+        cd.Parameters.AddWithValue("@NewUser", (object) Module1.AddDefaultDomain(user));
         cd.ExecuteNonQuery();
         break;
       }
@@ -690,7 +690,7 @@ internal partial class K2Sql : K2SqlShared
         cd = K2SqlShared.CreateCommand("[Server].[uProcUser]", cn);
         cd.Parameters.AddWithValue("@ProcSetID", (object) psid);
         cd.Parameters.AddWithValue("@OldUser", (object) user);
-        cd.Parameters.AddWithValue("@NewUser", (object) Module1.aqs(user));
+        cd.Parameters.AddWithValue("@NewUser", (object) Module1.AddDefaultDomain(user));
         cd.ExecuteNonQuery();
         break;
       }
@@ -743,7 +743,7 @@ internal partial class K2Sql : K2SqlShared
         cn = K2SqlShared.OpenConnection();
         cd = K2SqlShared.CreateCommand("[Server].[uServerUser]", cn);
         cd.Parameters.AddWithValue("@OldUser", (object) user);
-        cd.Parameters.AddWithValue("@NewUser", (object) Module1.aqs(user));
+        cd.Parameters.AddWithValue("@NewUser", (object) Module1.AddDefaultDomain(user));
         cd.ExecuteNonQuery();
         break;
       }
@@ -799,7 +799,7 @@ internal partial class K2Sql : K2SqlShared
         cn = K2SqlShared.OpenConnection();
         cd = K2SqlShared.CreateCommand("[Server].[uWorklist]", cn);
         cd.Parameters.AddWithValue("@ID", (object) id);
-        cd.Parameters.AddWithValue("@User", (object) Module1.aqs(user));
+        cd.Parameters.AddWithValue("@User", (object) Module1.AddDefaultDomain(user));
         cd.ExecuteNonQuery();
         break;
       }

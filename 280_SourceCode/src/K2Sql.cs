@@ -29,13 +29,13 @@ internal partial class K2Sql : K2SqlShared
 	{
 		// Both are declared outside the try so the catch can roll back and the finally can close
 		// and dispose them, even when the failure happens before they are opened.
-		SqlConnection constrg = default(SqlConnection);
-		SqlTransaction traxrg = default(SqlTransaction);
+		SqlConnection cn = default(SqlConnection);
+		SqlTransaction trans = default(SqlTransaction);
 		try
 		{
 			XmlDocument xmldoc = new XmlDocument();
 			xmldoc.LoadXml(Xml);
-			string naul = Module1.GetAttribute(xmldoc.DocumentElement, "Root");
+			string root = Module1.GetAttribute(xmldoc.DocumentElement, "Root");
 			string name = Module1.GetAttribute(xmldoc.DocumentElement, "Name");
 			string descr = Module1.GetAttribute(xmldoc.DocumentElement, "Desc");
 			string sVer = Module1.GetAttribute(xmldoc.DocumentElement, "ClientVersion", null);
@@ -55,226 +55,226 @@ internal partial class K2Sql : K2SqlShared
 				string vo = K2ExportConverter.Convert(xmldoc.OuterXml);
 				xmldoc.LoadXml(vo);
 			}
-			constrg = OpenConnection();
-			traxrg = constrg.BeginTransaction(IsolationLevel.ReadCommitted);
+			cn = OpenConnection();
+			trans = cn.BeginTransaction(IsolationLevel.ReadCommitted);
 			// The returned id is passed to ExportProc for each process and to ExportAss for each
 			// leftover assembly.
-			int nulimv = Export(constrg, traxrg, user, name, descr);
+			int exportId = Export(cn, trans, user, name, descr);
 			// Package-level working hours use 0 as the parent. Each process then passes this id
 			// down as its own parent, and activities use the process id as theirs.
-			int parenotb = ExportWorkingHours(constrg, traxrg, xmldoc.DocumentElement, 0, naul);
+			int packageWorkId = ExportWorkingHours(cn, trans, xmldoc.DocumentElement, 0, root);
 			List<ProcSetInfo> info = new List<ProcSetInfo>();
-			IEnumerator processesxk = null;
-			XmlNode processesp = xmldoc.DocumentElement.SelectSingleNode("Processes");
-			// flage is true when there is no Processes node, meaning a single Proc element sits
+			IEnumerator processes = null;
+			XmlNode processesHost = xmldoc.DocumentElement.SelectSingleNode("Processes");
+			// singleProc is true when there is no Processes node, meaning a single Proc element sits
 			// directly under the root. The loop then runs only once: the break at the end of the
 			// body stops it after the first pass.
-			bool flage = true;
-			if (processesp != null)
+			bool singleProc = true;
+			if (processesHost != null)
 			{
-				processesxk = processesp.GetEnumerator();
-				flage = false;
+				processes = processesHost.GetEnumerator();
+				singleProc = false;
 			}
-			// When flage is true, short-circuit evaluation skips MoveNext, so the null enumerator
+			// When singleProc is true, short-circuit evaluation skips MoveNext, so the null enumerator
 			// is never touched.
-			while (flage || processesxk.MoveNext())
+			while (singleProc || processes.MoveNext())
 			{
 				XmlNode proc = null;
-				if (flage)
+				if (singleProc)
 					proc = xmldoc.DocumentElement.SelectSingleNode("Proc");
 				else
-					proc = (XmlNode)processesxk.Current;
+					proc = (XmlNode)processes.Current;
 				string proNam = Module1.GetAttribute(proc, "Name");
 				string proFol = Module1.GetAttribute(proc, "Folder");
 				// The full name is Folder\Name. The same form is rebuilt later for the cluster
 				// broadcast, and the two must stay identical.
 				string proName = proFol + @"\" + proNam;
-				string SYSrg = Module1.GetAttribute(proc, "Descr");
+				string proDescr = Module1.GetAttribute(proc, "Descr");
 				string categoryPath = Module1.GetAttribute(proc, "CategoryPath");
 				bool deployToCategory = Convert.ToBoolean(Module1.GetAttribute(proc, "DeployToCategory", "True")); //Defaulted in case old XML file
-				bool istexhs = Convert.ToBoolean(Module1.GetAttribute(proc, "DefaultVersion", "True"));
-				string visrtring;
+				bool defaultVersion = Convert.ToBoolean(Module1.GetAttribute(proc, "DefaultVersion", "True"));
+				string stringTableName;
 				// Only the default version sets the process-set string table, falling back to the
 				// Root name. Any other version passes null.
-				if (istexhs)
-					visrtring = Module1.GetAttribute(proc, "StringTable", naul);
+				if (defaultVersion)
+					stringTableName = Module1.GetAttribute(proc, "StringTable", root);
 				else
-					visrtring = null;
-				int vifsrd = ExportProcSet(constrg, traxrg, proNam, proName, proFol, SYSrg, visrtring);
-				ExportLogProcSet(constrg, traxrg, vifsrd, proNam, proName, proFol, SYSrg);
+					stringTableName = null;
+				int procSetId = ExportProcSet(cn, trans, proNam, proName, proFol, proDescr, stringTableName);
+				ExportLogProcSet(cn, trans, procSetId, proNam, proName, proFol, proDescr);
 				ProcSetInfo desc = new ProcSetInfo();
 				desc.Category = categoryPath;
 				desc.DeployToCategory = deployToCategory;
 				desc.Name = proNam;
 				desc.ProcSetFullName = proName;
 				info.Add(desc);
-				int procafi = ExportWorkingHours(constrg, traxrg, proc, parenotb, proName);
-				ArrayList woork = new ArrayList();
-				// woork starts with the process working-hours id. Distinct activity ids are
+				int procWorkId = ExportWorkingHours(cn, trans, proc, packageWorkId, proName);
+				ArrayList workIds = new ArrayList();
+				// workIds starts with the process working-hours id. Distinct activity ids are
 				// appended later, and each one is linked to the process in ExportProcWork.
-				woork.Add(procafi);
-				Guid procss = new Guid(Module1.GetAttribute(proc, "Guid"));
-				string metaByrrg = Module1.GetAttribute(proc, "MetaData");
-				int priothab = Convert.ToInt32(Module1.GetAttribute(proc, "Priority"));
-				int expDurrrrg = Convert.ToInt32(Module1.GetAttribute(proc, "ExpectedDuration"));
-				string busddtx = Module1.GetAttribute(proc, "BusinessOwner");
-				string techhhno = Module1.GetAttribute(proc, "TechnicalOwner");
-				string stakkrt = Module1.GetAttribute(proc, "StartActivity");
+				workIds.Add(procWorkId);
+				Guid procGuid = new Guid(Module1.GetAttribute(proc, "Guid"));
+				string procMetaData = Module1.GetAttribute(proc, "MetaData");
+				int procPriority = Convert.ToInt32(Module1.GetAttribute(proc, "Priority"));
+				int procExpDuration = Convert.ToInt32(Module1.GetAttribute(proc, "ExpectedDuration"));
+				string businessOwner = Module1.GetAttribute(proc, "BusinessOwner");
+				string technicalOwner = Module1.GetAttribute(proc, "TechnicalOwner");
+				string startActivity = Module1.GetAttribute(proc, "StartActivity");
 				// An all-zero Guid means "no exception rule". Activities, events and lines that
 				// leave theirs empty inherit this one.
-				Guid expErt = new Guid(Module1.GetAttribute(proc, "Exception", "00000000000000000000000000000000"));
-				Guid defaultExcepOfProcxx = expErt;
+				Guid procExcep = new Guid(Module1.GetAttribute(proc, "Exception", "00000000000000000000000000000000"));
+				Guid defaultExcepOfProc = procExcep;
 				// Any value other than "CSharp" (case-insensitive), including a missing one,
 				// selects VB.
-				Language langrxq = String.Compare(Module1.GetAttribute(proc, "Language"), "CSharp", true) != 0 ? Language.VB : Language.CSharp;
-				Guid starRrtRuleg = new Guid(Module1.GetAttribute(proc, "StartRule", "00000000000000000000000000000000"));
-				Guid finxrRuleg = new Guid(Module1.GetAttribute(proc, "FinishRule", "00000000000000000000000000000000"));
-				string procreDef = Module1.GetAttribute(proc, "ProcDef");
-				string defauhtrt = Module1.GetAttribute(proc, "DefaultView", null);
+				Language lang = String.Compare(Module1.GetAttribute(proc, "Language"), "CSharp", true) != 0 ? Language.VB : Language.CSharp;
+				Guid procStartRule = new Guid(Module1.GetAttribute(proc, "StartRule", "00000000000000000000000000000000"));
+				Guid procFinishRule = new Guid(Module1.GetAttribute(proc, "FinishRule", "00000000000000000000000000000000"));
+				string procDef = Module1.GetAttribute(proc, "ProcDef");
+				string defaultView = Module1.GetAttribute(proc, "DefaultView", null);
 				bool updateExisting = Convert.ToBoolean(Module1.GetAttribute(proc, "UpdateMode", "false"));
-				byte[] procDefBytxzx = new byte[0];
-				if (!string.IsNullOrEmpty(procreDef))
+				byte[] procDefBytes = new byte[0];
+				if (!string.IsNullOrEmpty(procDef))
 				{
 					// The key is upper-cased to match how Refs is keyed. Removing the entry here
 					// keeps this definition assembly out of the general assembly loop after the
 					// process loop.
-					ExportAssembly assmvr = (ExportAssembly)Refs[procreDef.ToUpper()];
-					procDefBytxzx = assmvr.m_Assembly;
-					Refs.Remove(procreDef.ToUpper());
+					ExportAssembly exportAssembly = (ExportAssembly)Refs[procDef.ToUpper()];
+					procDefBytes = exportAssembly.m_Assembly;
+					Refs.Remove(procDef.ToUpper());
 				}
                 int procVersionID = 0;
                 if (updateExisting)
                 {
                     // In update mode a revision is recorded before the process row is written.
                     // procVersionID is not read again in this method.
-                    procVersionID = ExportProcRev(constrg, traxrg, procss, user);
+                    procVersionID = ExportProcRev(cn, trans, procGuid, user);
                 }
-                int procBdsfgcd = ExportProc(constrg, traxrg, vifsrd, nulimv, procss, metaByrrg, priothab, expDurrrrg, procafi, busddtx, techhhno, langrxq, expErt, starRrtRuleg, finxrRuleg, procDefBytxzx, istexhs);
+                int procId = ExportProc(cn, trans, procSetId, exportId, procGuid, procMetaData, procPriority, procExpDuration, procWorkId, businessOwner, technicalOwner, lang, procExcep, procStartRule, procFinishRule, procDefBytes, defaultVersion);
 				// Unlike the surrounding calls, this one takes no connection or transaction.
-				ExportProcRights(vifsrd, user);
-				ExportLogProc(constrg, traxrg, procBdsfgcd, vifsrd, metaByrrg, priothab, expDurrrrg, busddtx, techhhno, istexhs);
-				XmlNode viewssg = proc.SelectSingleNode("Views");
-				if (viewssg != null)
+				ExportProcRights(procSetId, user);
+				ExportLogProc(cn, trans, procId, procSetId, procMetaData, procPriority, procExpDuration, businessOwner, technicalOwner, defaultVersion);
+				XmlNode viewsHost = proc.SelectSingleNode("Views");
+				if (viewsHost != null)
 				{
-					IEnumerator viewsg = viewssg.GetEnumerator();
-					bool flageg = true;
-					while (viewsg.MoveNext())
+					IEnumerator views = viewsHost.GetEnumerator();
+					bool firstView = true;
+					while (views.MoveNext())
 					{
-						XmlNode view = (XmlNode)viewsg.Current;
+						XmlNode view = (XmlNode)views.Current;
 						string viewName = Module1.GetAttribute(view, "Name");
 						byte[] viewData = Encoding.UTF8.GetBytes(view.InnerText);
 						bool isDefault = false;
 						// A view is the default when its name matches DefaultView. If no
-						// DefaultView is given, the first view is the default: flageg is cleared
+						// DefaultView is given, the first view is the default: firstView is cleared
 						// after the first iteration.
-						if ((string.IsNullOrEmpty(defauhtrt) && flageg) || string.Compare(viewName, defauhtrt, StringComparison.CurrentCultureIgnoreCase) == 0)
+						if ((string.IsNullOrEmpty(defaultView) && firstView) || string.Compare(viewName, defaultView, StringComparison.CurrentCultureIgnoreCase) == 0)
 							isDefault = true;
-						ExportProcView(constrg, traxrg, procBdsfgcd, viewName, viewData, isDefault);
-						ExportLogProcView(constrg, traxrg, procBdsfgcd, viewName, viewData, isDefault);
-						flageg = false;
+						ExportProcView(cn, trans, procId, viewName, viewData, isDefault);
+						ExportLogProcView(cn, trans, procId, viewName, viewData, isDefault);
+						firstView = false;
 					}
 				}
-				if (istexhs)
+				if (defaultVersion)
 				{
                     // Only the default version is placed in the default-version cache.
-                    SaveProcVerDefaultCache(proName, procBdsfgcd);
+                    SaveProcVerDefaultCache(proName, procId);
 				}
-				XmlNode strttctsxr = proc.SelectSingleNode("Activities");
-				IEnumerator activityseg = strttctsxr.GetEnumerator();
-				while (activityseg.MoveNext())
+				XmlNode activitiesHost = proc.SelectSingleNode("Activities");
+				IEnumerator activities = activitiesHost.GetEnumerator();
+				while (activities.MoveNext())
 				{
-					XmlNode activity = (XmlNode)activityseg.Current;
+					XmlNode activity = (XmlNode)activities.Current;
 					// Activity working hours are saved with the process hours as parent. An id is
-					// added to woork only when it differs from the process id, so the process link
+					// added to workIds only when it differs from the process id, so the process link
 					// is not written twice.
-					int activityHot = ExportWorkingHours(constrg, traxrg, activity, procafi, proName);
-					if (activityHot != procafi)
-						woork.Add(activityHot);
-					string tgeowNamxn = Module1.GetAttribute(activity, "Name");
-                    string ftpfDescr = Module1.GetAttribute(activity, "Descr");
-                    string NTFYsDoc = Module1.GetAttribute(activity, "MetaData");
-					string displayName = Module1.GetAttribute(activity, "DisplayName", tgeowNamxn);
-					int tgeowPriority = Convert.ToInt32(Module1.GetAttribute(activity, "Priority"));
-					int trywrsxExpDuration = Convert.ToInt32(Module1.GetAttribute(activity, "ExpectedDuration"));
-					int Tsddgype = Convert.ToInt32(Module1.GetAttribute(activity, "Type"));
-					int syrsurSlots = Convert.ToInt32(Module1.GetAttribute(activity, "Slots"));
-					bool trrsUseTsrran = Convert.ToBoolean(Module1.GetAttribute(activity, "UseTran"));
-					Guid artsExxxption = new Guid(Module1.GetAttribute(activity, "Exception", "00000000000000000000000000000000"));
-					Guid expPssoInAcstg = artsExxxption;
+					int actWorkId = ExportWorkingHours(cn, trans, activity, procWorkId, proName);
+					if (actWorkId != procWorkId)
+						workIds.Add(actWorkId);
+					string nodeName = Module1.GetAttribute(activity, "Name");
+                    string nodeDescr = Module1.GetAttribute(activity, "Descr");
+                    string metaData = Module1.GetAttribute(activity, "MetaData");
+					string displayName = Module1.GetAttribute(activity, "DisplayName", nodeName);
+					int priority = Convert.ToInt32(Module1.GetAttribute(activity, "Priority"));
+					int expDuration = Convert.ToInt32(Module1.GetAttribute(activity, "ExpectedDuration"));
+					int type = Convert.ToInt32(Module1.GetAttribute(activity, "Type"));
+					int slots = Convert.ToInt32(Module1.GetAttribute(activity, "Slots"));
+					bool useTran = Convert.ToBoolean(Module1.GetAttribute(activity, "UseTran"));
+					Guid actExcep = new Guid(Module1.GetAttribute(activity, "Exception", "00000000000000000000000000000000"));
+					Guid actEffectiveExcep = actExcep;
 					// Exception inheritance follows the nesting. Here the activity falls back to
 					// the process exception; events later fall back to the activity value, which
 					// may itself be inherited.
-					if (artsExxxption == Guid.Empty)
-						expPssoInAcstg = defaultExcepOfProcxx;
+					if (actExcep == Guid.Empty)
+						actEffectiveExcep = defaultExcepOfProc;
 					// With no StartActivity given, each activity is tested as it is read. The
 					// first one that no Line finishes on becomes the start. The name is spliced
 					// into the XPath as-is, so a name containing an apostrophe produces an invalid
 					// expression, which throws and rolls back the whole deployment.
-					if (stakkrt == string.Empty
-						&& proc.SelectSingleNode("Lines/Line[@Finish = '" + tgeowNamxn + "']") == null)
-						stakkrt = tgeowNamxn;
+					if (startActivity == string.Empty
+						&& proc.SelectSingleNode("Lines/Line[@Finish = '" + nodeName + "']") == null)
+						startActivity = nodeName;
 					// The name comparison ignores case, so "Approve" and "approve" both match
 					// StartActivity.
-					bool starrtgt = (string.Compare(stakkrt, tgeowNamxn, true) == 0);
-					Guid FinishArthRulg = new Guid(Module1.GetAttribute(activity, "FinishRule", "00000000000000000000000000000000"));
-					Guid SucdRulfdsse = new Guid(Module1.GetAttribute(activity, "SucRule", "00000000000000000000000000000000"));
-					Guid coothgfggd = new Guid(Module1.GetAttribute(activity, "DestRule", "00000000000000000000000000000000"));
-					Guid Startxlfsdgg = new Guid(Module1.GetAttribute(activity, "StartRule", "00000000000000000000000000000000"));
-					Guid PrecRussslfsg = new Guid(Module1.GetAttribute(activity, "PrecRule", "00000000000000000000000000000000"));
-					int traw = ExportAct(constrg, traxrg, procBdsfgcd, tgeowNamxn, displayName, ftpfDescr, NTFYsDoc, tgeowPriority, trywrsxExpDuration, Tsddgype, activityHot, syrsurSlots, trrsUseTsrran, PrecRussslfsg, Startxlfsdgg, coothgfggd, SucdRulfdsse, expPssoInAcstg, FinishArthRulg, starrtgt);
-					ExportLogAct(constrg, traxrg, traw, procBdsfgcd, tgeowNamxn, displayName, ftpfDescr, NTFYsDoc, tgeowPriority, trywrsxExpDuration, Tsddgype, syrsurSlots, trrsUseTsrran, Module1.GetAttribute(activity, "Rect"), Convert.ToBoolean(Module1.GetAttribute(activity, "Maximized", "False")), starrtgt);
-					XmlNode exxcve = activity.SelectSingleNode("Events");
+					bool isStartActivity = (string.Compare(startActivity, nodeName, true) == 0);
+					Guid finishRule = new Guid(Module1.GetAttribute(activity, "FinishRule", "00000000000000000000000000000000"));
+					Guid sucRule = new Guid(Module1.GetAttribute(activity, "SucRule", "00000000000000000000000000000000"));
+					Guid destRule = new Guid(Module1.GetAttribute(activity, "DestRule", "00000000000000000000000000000000"));
+					Guid startRule = new Guid(Module1.GetAttribute(activity, "StartRule", "00000000000000000000000000000000"));
+					Guid precRule = new Guid(Module1.GetAttribute(activity, "PrecRule", "00000000000000000000000000000000"));
+					int actId = ExportAct(cn, trans, procId, nodeName, displayName, nodeDescr, metaData, priority, expDuration, type, actWorkId, slots, useTran, precRule, startRule, destRule, sucRule, actEffectiveExcep, finishRule, isStartActivity);
+					ExportLogAct(cn, trans, actId, procId, nodeName, displayName, nodeDescr, metaData, priority, expDuration, type, slots, useTran, Module1.GetAttribute(activity, "Rect"), Convert.ToBoolean(Module1.GetAttribute(activity, "Maximized", "False")), isStartActivity);
+					XmlNode eventsHost = activity.SelectSingleNode("Events");
 					// An activity with no Events node gets an empty enumerator, so its
 					// escalations, data fields, XML fields and outcomes are still written. The
 					// Escalations check below works the same way.
-					IEnumerator eventseg = new ArrayList().GetEnumerator();
-					if (exxcve != null)
-						eventseg = exxcve.GetEnumerator();
+					IEnumerator events = new ArrayList().GetEnumerator();
+					if (eventsHost != null)
+						events = eventsHost.GetEnumerator();
 					// Event order comes from document order. The first event is numbered 1 and
 					// each following one adds 1.
 					int seqNum = 1;
-					while (eventseg.MoveNext())
+					while (events.MoveNext())
 					{
-						XmlNode eventVt = (XmlNode)eventseg.Current;
-						// The activity-level locals are reused for each event. tgeowNamxn and the
+						XmlNode evt = (XmlNode)events.Current;
+						// The activity-level locals are reused for each event. nodeName and the
 						// rest no longer hold the activity's values after this point.
-						tgeowNamxn = Module1.GetAttribute(eventVt, "Name");
-						ftpfDescr = Module1.GetAttribute(eventVt, "Descr");
-						NTFYsDoc = Module1.GetAttribute(eventVt, "MetaData");
-						tgeowPriority = Convert.ToInt32(Module1.GetAttribute(eventVt, "Priority"));
-						trywrsxExpDuration = Convert.ToInt32(Module1.GetAttribute(eventVt, "ExpectedDuration"));
-						Tsddgype = Convert.ToInt32(Module1.GetAttribute(eventVt, "Type"));
-						trrsUseTsrran = Convert.ToBoolean(Module1.GetAttribute(eventVt, "UseTran"));
-						Guid expErtu = new Guid(Module1.GetAttribute(eventVt, "Exception", "00000000000000000000000000000000"));
-						Guid expPssoInEvtx = expErtu;
-						Guid eveSucdRulfdsse = new Guid(Module1.GetAttribute(eventVt, "SucRule", "00000000000000000000000000000000"));
-						if (expErtu == Guid.Empty)
-							expPssoInEvtx = expPssoInAcstg;
-						Guid coosdry = new Guid(Module1.GetAttribute(eventVt, "Code", "00000000000000000000000000000000"));
-						int event_typevw = ExportEvent(constrg, traxrg, procBdsfgcd, traw, tgeowNamxn, ftpfDescr, NTFYsDoc, tgeowPriority, trywrsxExpDuration, seqNum, Tsddgype, trrsUseTsrran, coosdry, expPssoInEvtx, eveSucdRulfdsse);
-						ExportLogEvent(constrg, traxrg, event_typevw, procBdsfgcd, traw, tgeowNamxn, ftpfDescr, NTFYsDoc, tgeowPriority, trywrsxExpDuration, seqNum, Tsddgype, trrsUseTsrran);
+						nodeName = Module1.GetAttribute(evt, "Name");
+						nodeDescr = Module1.GetAttribute(evt, "Descr");
+						metaData = Module1.GetAttribute(evt, "MetaData");
+						priority = Convert.ToInt32(Module1.GetAttribute(evt, "Priority"));
+						expDuration = Convert.ToInt32(Module1.GetAttribute(evt, "ExpectedDuration"));
+						type = Convert.ToInt32(Module1.GetAttribute(evt, "Type"));
+						useTran = Convert.ToBoolean(Module1.GetAttribute(evt, "UseTran"));
+						Guid excep = new Guid(Module1.GetAttribute(evt, "Exception", "00000000000000000000000000000000"));
+						Guid effectiveExcep = excep;
+						Guid eventSucRule = new Guid(Module1.GetAttribute(evt, "SucRule", "00000000000000000000000000000000"));
+						if (excep == Guid.Empty)
+							effectiveExcep = actEffectiveExcep;
+						Guid eventCode = new Guid(Module1.GetAttribute(evt, "Code", "00000000000000000000000000000000"));
+						int eventId = ExportEvent(cn, trans, procId, actId, nodeName, nodeDescr, metaData, priority, expDuration, seqNum, type, useTran, eventCode, effectiveExcep, eventSucRule);
+						ExportLogEvent(cn, trans, eventId, procId, actId, nodeName, nodeDescr, metaData, priority, expDuration, seqNum, type, useTran);
 						seqNum++;
-						XmlNode actssxvcds = eventVt.SelectSingleNode("Actions");
-						if (actssxvcds != null)
+						XmlNode actionsHost = evt.SelectSingleNode("Actions");
+						if (actionsHost != null)
 						{
-							IEnumerator evActionssrdf = actssxvcds.GetEnumerator();
-							while (evActionssrdf.MoveNext())
+							IEnumerator actions = actionsHost.GetEnumerator();
+							while (actions.MoveNext())
 							{
-								XmlNode evActionvdsa = (XmlNode)evActionssrdf.Current;
-								string evActioNxsfam = Module1.GetAttribute(evActionvdsa, "Name");
-								bool evActioBdsch = (Module1.GetAttribute(evActionvdsa, "Batched", "FALSE").ToUpper() == "TRUE" ? true : false);
-								Guid coossfdry = new Guid(Module1.GetAttribute(evActionvdsa, "Code", "00000000000000000000000000000000"));
-								ExportAction(constrg, traxrg, procBdsfgcd, event_typevw, evActioNxsfam, Module1.GetAttribute(evActionvdsa, "MetaData", evActioNxsfam), evActioBdsch, coossfdry, updateExisting);
+								XmlNode action = (XmlNode)actions.Current;
+								string actionName = Module1.GetAttribute(action, "Name");
+								bool actionBatched = (Module1.GetAttribute(action, "Batched", "FALSE").ToUpper() == "TRUE" ? true : false);
+								Guid actionCode = new Guid(Module1.GetAttribute(action, "Code", "00000000000000000000000000000000"));
+								ExportAction(cn, trans, procId, eventId, actionName, Module1.GetAttribute(action, "MetaData", actionName), actionBatched, actionCode, updateExisting);
 								// In update mode, a cached worklist entry for this event is
 								// dropped so it is reloaded with the new actions. ContainsKey is
 								// checked outside the lock, so Remove is the only step that runs
 								// under it.
-								if (updateExisting && K2WorklistSql.m_Events.ContainsKey(event_typevw))
+								if (updateExisting && K2WorklistSql.m_Events.ContainsKey(eventId))
 								{
 									Monitor.Enter(K2WorklistSql.m_Events);
 									try
 									{
-										K2WorklistSql.m_Events.Remove(event_typevw);
+										K2WorklistSql.m_Events.Remove(eventId);
 									}
 									finally
 									{
@@ -283,136 +283,136 @@ internal partial class K2Sql : K2SqlShared
 								}
 							}
 						}
-						XmlNode exssvcc = eventVt.SelectSingleNode("Escalations");
-						if (exssvcc != null)
+						XmlNode eventEscalationsHost = evt.SelectSingleNode("Escalations");
+						if (eventEscalationsHost != null)
 						{
-							IEnumerator evEscssdffd = exssvcc.GetEnumerator();
-							while (evEscssdffd.MoveNext())
+							IEnumerator eventEscalations = eventEscalationsHost.GetEnumerator();
+							while (eventEscalations.MoveNext())
 							{
-								XmlNode escd = (XmlNode)evEscssdffd.Current;
-								Guid coosmsdry = new Guid(Module1.GetAttribute(escd, "Action", "00000000000000000000000000000000"));
-								Guid coossdcgfry = new Guid(Module1.GetAttribute(escd, "Rule", "00000000000000000000000000000000"));
-								int evEscvdsad = ExportEventEsc(constrg, traxrg, procBdsfgcd, event_typevw, Module1.GetAttribute(escd, "Name"), Module1.GetAttribute(escd, "Descr"), Module1.GetAttribute(escd, "MetaData"), coossdcgfry, coosmsdry);
-								ExportLogEventEsc(constrg, traxrg, evEscvdsad, procBdsfgcd, event_typevw, Module1.GetAttribute(escd, "Name"), Module1.GetAttribute(escd, "Descr"), Module1.GetAttribute(escd, "MetaData"));
+								XmlNode escalation = (XmlNode)eventEscalations.Current;
+								Guid escAction = new Guid(Module1.GetAttribute(escalation, "Action", "00000000000000000000000000000000"));
+								Guid escRule = new Guid(Module1.GetAttribute(escalation, "Rule", "00000000000000000000000000000000"));
+								int escId = ExportEventEsc(cn, trans, procId, eventId, Module1.GetAttribute(escalation, "Name"), Module1.GetAttribute(escalation, "Descr"), Module1.GetAttribute(escalation, "MetaData"), escRule, escAction);
+								ExportLogEventEsc(cn, trans, escId, procId, eventId, Module1.GetAttribute(escalation, "Name"), Module1.GetAttribute(escalation, "Descr"), Module1.GetAttribute(escalation, "MetaData"));
 							}
 						}
 					}
-					XmlNode aceaxvcsxsr = activity.SelectSingleNode("Escalations");
-					IEnumerator escsefaActue = new ArrayList().GetEnumerator();
-					if (aceaxvcsxsr != null)
-						escsefaActue = aceaxvcsxsr.GetEnumerator();
-					while (escsefaActue.MoveNext())
+					XmlNode actEscalationsHost = activity.SelectSingleNode("Escalations");
+					IEnumerator actEscalations = new ArrayList().GetEnumerator();
+					if (actEscalationsHost != null)
+						actEscalations = actEscalationsHost.GetEnumerator();
+					while (actEscalations.MoveNext())
 					{
-						XmlNode escalxvssrdf = (XmlNode)escsefaActue.Current;
-						Guid escxvdsacAcCoris = new Guid(Module1.GetAttribute(escalxvssrdf, "Action", "00000000000000000000000000000000"));
-						Guid corssocvxcdfs = new Guid(Module1.GetAttribute(escalxvssrdf, "Rule", "00000000000000000000000000000000"));
-						int escxvdsa = ExportEsc(constrg, traxrg, procBdsfgcd, traw, Module1.GetAttribute(escalxvssrdf, "Name"), Module1.GetAttribute(escalxvssrdf, "Descr"), Module1.GetAttribute(escalxvssrdf, "MetaData"), corssocvxcdfs, escxvdsacAcCoris);
-						ExportLogEsc(constrg, traxrg, escxvdsa, procBdsfgcd, traw, Module1.GetAttribute(escalxvssrdf, "Name"), Module1.GetAttribute(escalxvssrdf, "Descr"), Module1.GetAttribute(escalxvssrdf, "MetaData"));
+						XmlNode escalation = (XmlNode)actEscalations.Current;
+						Guid escAction = new Guid(Module1.GetAttribute(escalation, "Action", "00000000000000000000000000000000"));
+						Guid escRule = new Guid(Module1.GetAttribute(escalation, "Rule", "00000000000000000000000000000000"));
+						int escId = ExportEsc(cn, trans, procId, actId, Module1.GetAttribute(escalation, "Name"), Module1.GetAttribute(escalation, "Descr"), Module1.GetAttribute(escalation, "MetaData"), escRule, escAction);
+						ExportLogEsc(cn, trans, escId, procId, actId, Module1.GetAttribute(escalation, "Name"), Module1.GetAttribute(escalation, "Descr"), Module1.GetAttribute(escalation, "MetaData"));
 					}
-					XmlNode ydsvcsdatafsdsx = activity.SelectSingleNode("DataFields");
+					XmlNode actDataFieldsHost = activity.SelectSingleNode("DataFields");
 					// DataFields and XmlFields are required on every activity that reaches this
 					// point. A missing node throws and the whole deployment rolls back.
-					IEnumerator drsacdsteg = ydsvcsdatafsdsx.GetEnumerator();
-					while (drsacdsteg.MoveNext())
+					IEnumerator actFields = actDataFieldsHost.GetEnumerator();
+					while (actFields.MoveNext())
 					{
-						XmlNode datagfads = (XmlNode)drsacdsteg.Current;
-						ExportActDataField(constrg, traxrg, traw, Module1.GetAttribute(datagfads, "Name")
-							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "Hidden"))
-							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "Audit"))
-							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "OnDemand", "False"))
-							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "ActScope", "False"))
-							, Convert.ToInt32(Module1.GetAttribute(datagfads, "Type"))
-							, Module1.GetAttribute(datagfads, "Value")
-							, Module1.GetAttribute(datagfads, "MetaData")
-							, Module1.GetAttribute(datagfads, "Category"));
-						ExportLogActDataField(constrg, traxrg, traw, Module1.GetAttribute(datagfads, "Name")
-							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "Hidden"))
-							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "Audit"))
-							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "OnDemand", "False"))
-							, Convert.ToBoolean(Module1.GetAttribute(datagfads, "ActScope", "False"))
-							, Convert.ToInt32(Module1.GetAttribute(datagfads, "Type"))
-							, Module1.GetAttribute(datagfads, "Value")
-							, Module1.GetAttribute(datagfads, "MetaData")
-							, Module1.GetAttribute(datagfads, "Category"));
+						XmlNode data = (XmlNode)actFields.Current;
+						ExportActDataField(cn, trans, actId, Module1.GetAttribute(data, "Name")
+							, Convert.ToBoolean(Module1.GetAttribute(data, "Hidden"))
+							, Convert.ToBoolean(Module1.GetAttribute(data, "Audit"))
+							, Convert.ToBoolean(Module1.GetAttribute(data, "OnDemand", "False"))
+							, Convert.ToBoolean(Module1.GetAttribute(data, "ActScope", "False"))
+							, Convert.ToInt32(Module1.GetAttribute(data, "Type"))
+							, Module1.GetAttribute(data, "Value")
+							, Module1.GetAttribute(data, "MetaData")
+							, Module1.GetAttribute(data, "Category"));
+						ExportLogActDataField(cn, trans, actId, Module1.GetAttribute(data, "Name")
+							, Convert.ToBoolean(Module1.GetAttribute(data, "Hidden"))
+							, Convert.ToBoolean(Module1.GetAttribute(data, "Audit"))
+							, Convert.ToBoolean(Module1.GetAttribute(data, "OnDemand", "False"))
+							, Convert.ToBoolean(Module1.GetAttribute(data, "ActScope", "False"))
+							, Convert.ToInt32(Module1.GetAttribute(data, "Type"))
+							, Module1.GetAttribute(data, "Value")
+							, Module1.GetAttribute(data, "MetaData")
+							, Module1.GetAttribute(data, "Category"));
 					}
-					XmlNode xcvsdaatafdds = activity.SelectSingleNode("XmlFields");
-					drsacdsteg = xcvsdaatafdds.GetEnumerator();
-					while (drsacdsteg.MoveNext())
+					XmlNode actXmlFieldsHost = activity.SelectSingleNode("XmlFields");
+					actFields = actXmlFieldsHost.GetEnumerator();
+					while (actFields.MoveNext())
 					{
-						XmlNode xmdfdfldsfey = (XmlNode)drsacdsteg.Current;
-						ExportActXmlField(constrg, traxrg, traw, Module1.GetAttribute(xmdfdfldsfey, "Name")
-							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "Hidden"))
-							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "Audit"))
-							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "OnDemand", "False"))
-							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "ActScope", "False"))
-							, Module1.GetAttribute(xmdfdfldsfey, "Value", "")
-							, Module1.GetAttribute(xmdfdfldsfey, "MetaData")
-							, Module1.GetAttribute(xmdfdfldsfey, "Schema")
-							, Module1.GetAttribute(xmdfdfldsfey, "Xsl")
-							, Module1.GetAttribute(xmdfdfldsfey, "Category"));
-						ExportLogActXmlField(constrg, traxrg, traw, Module1.GetAttribute(xmdfdfldsfey, "Name")
-							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "Hidden"))
-							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "Audit"))
-							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "OnDemand", "False"))
-							, Convert.ToBoolean(Module1.GetAttribute(xmdfdfldsfey, "ActScope", "False"))
-							, Module1.GetAttribute(xmdfdfldsfey, "MetaData")
-							, Module1.GetAttribute(xmdfdfldsfey, "Schema")
-							, Module1.GetAttribute(xmdfdfldsfey, "Xsl")
-							, Module1.GetAttribute(xmdfdfldsfey, "Category"));
+						XmlNode xmldata = (XmlNode)actFields.Current;
+						ExportActXmlField(cn, trans, actId, Module1.GetAttribute(xmldata, "Name")
+							, Convert.ToBoolean(Module1.GetAttribute(xmldata, "Hidden"))
+							, Convert.ToBoolean(Module1.GetAttribute(xmldata, "Audit"))
+							, Convert.ToBoolean(Module1.GetAttribute(xmldata, "OnDemand", "False"))
+							, Convert.ToBoolean(Module1.GetAttribute(xmldata, "ActScope", "False"))
+							, Module1.GetAttribute(xmldata, "Value", "")
+							, Module1.GetAttribute(xmldata, "MetaData")
+							, Module1.GetAttribute(xmldata, "Schema")
+							, Module1.GetAttribute(xmldata, "Xsl")
+							, Module1.GetAttribute(xmldata, "Category"));
+						ExportLogActXmlField(cn, trans, actId, Module1.GetAttribute(xmldata, "Name")
+							, Convert.ToBoolean(Module1.GetAttribute(xmldata, "Hidden"))
+							, Convert.ToBoolean(Module1.GetAttribute(xmldata, "Audit"))
+							, Convert.ToBoolean(Module1.GetAttribute(xmldata, "OnDemand", "False"))
+							, Convert.ToBoolean(Module1.GetAttribute(xmldata, "ActScope", "False"))
+							, Module1.GetAttribute(xmldata, "MetaData")
+							, Module1.GetAttribute(xmldata, "Schema")
+							, Module1.GetAttribute(xmldata, "Xsl")
+							, Module1.GetAttribute(xmldata, "Category"));
 					}
 					// Outcomes are collected into a table and written in one call. Nothing is
 					// written when the node is missing or empty.
-					DataTable dsdfsd = new DataTable("ActOutcomes");
-					dsdfsd.Locale = CultureInfo.InvariantCulture;
-					dsdfsd.Columns.Add("ActID");
-					dsdfsd.Columns.Add("Name");
-					dsdfsd.Columns.Add("DisplayName");
-					dsdfsd.Columns.Add("Descr");
-					XmlNode popOssutyco = activity.SelectSingleNode("Outcomes");
-					if (popOssutyco != null)
+					DataTable outcomesTable = new DataTable("ActOutcomes");
+					outcomesTable.Locale = CultureInfo.InvariantCulture;
+					outcomesTable.Columns.Add("ActID");
+					outcomesTable.Columns.Add("Name");
+					outcomesTable.Columns.Add("DisplayName");
+					outcomesTable.Columns.Add("Descr");
+					XmlNode outcomesHost = activity.SelectSingleNode("Outcomes");
+					if (outcomesHost != null)
 					{
-						IEnumerator popuOtcome = popOssutyco.GetEnumerator();
-						while (popuOtcome.MoveNext())
+						IEnumerator outcomes = outcomesHost.GetEnumerator();
+						while (outcomes.MoveNext())
 						{
-							XmlNode popOtucome = (XmlNode)popuOtcome.Current;
-							dsdfsd.Rows.Add(new object[] {
-							traw,
-							Module1.GetAttribute(popOtucome, "Name"),
-							Module1.GetAttribute(popOtucome, "DisplayName"),
-							Module1.GetAttribute(popOtucome, "Descr")
+							XmlNode outcome = (XmlNode)outcomes.Current;
+							outcomesTable.Rows.Add(new object[] {
+							actId,
+							Module1.GetAttribute(outcome, "Name"),
+							Module1.GetAttribute(outcome, "DisplayName"),
+							Module1.GetAttribute(outcome, "Descr")
 						});
 						}
-						if (dsdfsd.Rows.Count > 0)
-							ExportActOutcomes(constrg, traxrg, dsdfsd);
+						if (outcomesTable.Rows.Count > 0)
+							ExportActOutcomes(cn, trans, outcomesTable);
 					}
 				}
-				XmlNode linesxpo = proc.SelectSingleNode("Lines");
-				IEnumerator linesxpoo = linesxpo.GetEnumerator();
-				while (linesxpoo.MoveNext())
+				XmlNode linesHost = proc.SelectSingleNode("Lines");
+				IEnumerator lines = linesHost.GetEnumerator();
+				while (lines.MoveNext())
 				{
-					XmlNode line = (XmlNode)linesxpoo.Current;
-					string tgeowNamxn = Module1.GetAttribute(line, "Name");
-					string ftpfDescr = Module1.GetAttribute(line, "Descr");
-					string NTFYsDoc = Module1.GetAttribute(line, "MetaData");
+					XmlNode line = (XmlNode)lines.Current;
+					string nodeName = Module1.GetAttribute(line, "Name");
+					string nodeDescr = Module1.GetAttribute(line, "Descr");
+					string metaData = Module1.GetAttribute(line, "MetaData");
 					string startActNam = Module1.GetAttribute(line, "Start");
 					string finishActNaame = Module1.GetAttribute(line, "Finish");
-					Guid expErtu = new Guid(Module1.GetAttribute(line, "Exception", "00000000000000000000000000000000"));
-					Guid expPssoInEvtx = expErtu;
+					Guid excep = new Guid(Module1.GetAttribute(line, "Exception", "00000000000000000000000000000000"));
+					Guid effectiveExcep = excep;
 					string outcome = Module1.GetAttribute(line, "Outcome", null);
-					if (expErtu == Guid.Empty)
-						expPssoInEvtx = defaultExcepOfProcxx;
+					if (excep == Guid.Empty)
+						effectiveExcep = defaultExcepOfProc;
 					Guid lineRule = new Guid(Module1.GetAttribute(line, "LineRule", "00000000000000000000000000000000"));
 					// A line with no exception inherits the process exception, not the one from
 					// its start activity.
-					int lineId = ExportLine(constrg, traxrg, procBdsfgcd, tgeowNamxn, ftpfDescr, NTFYsDoc, startActNam, finishActNaame, lineRule, expPssoInEvtx, outcome);
-					ExportLogLine(constrg, traxrg, lineId, procBdsfgcd, tgeowNamxn, ftpfDescr, NTFYsDoc, startActNam, finishActNaame, Module1.GetAttribute(line, "Coordinates"), Module1.GetAttribute(line, "Type"), Module1.GetAttribute(line, "Lbl"), Module1.GetAttribute(line, "LblRect"), Module1.GetAttribute(line, "LblOffset"), Convert.ToBoolean(Module1.GetAttribute(line, "LblStart", "False")), Convert.ToBoolean(Module1.GetAttribute(line, "LblPos", "False")), Convert.ToInt32(Module1.GetAttribute(line, "LblStartOr", "0")), Convert.ToInt32(Module1.GetAttribute(line, "LblFinishOr", "0")), outcome);
+					int lineId = ExportLine(cn, trans, procId, nodeName, nodeDescr, metaData, startActNam, finishActNaame, lineRule, effectiveExcep, outcome);
+					ExportLogLine(cn, trans, lineId, procId, nodeName, nodeDescr, metaData, startActNam, finishActNaame, Module1.GetAttribute(line, "Coordinates"), Module1.GetAttribute(line, "Type"), Module1.GetAttribute(line, "Lbl"), Module1.GetAttribute(line, "LblRect"), Module1.GetAttribute(line, "LblOffset"), Convert.ToBoolean(Module1.GetAttribute(line, "LblStart", "False")), Convert.ToBoolean(Module1.GetAttribute(line, "LblPos", "False")), Convert.ToInt32(Module1.GetAttribute(line, "LblStartOr", "0")), Convert.ToInt32(Module1.GetAttribute(line, "LblFinishOr", "0")), outcome);
 				}
-				XmlNode dadaasfdsfsf = proc.SelectSingleNode("DataFields");
-				IEnumerator drsssstseg = dadaasfdsfsf.GetEnumerator();
-				while (drsssstseg.MoveNext())
+				XmlNode procDataFieldsHost = proc.SelectSingleNode("DataFields");
+				IEnumerator procFields = procDataFieldsHost.GetEnumerator();
+				while (procFields.MoveNext())
 				{
-					XmlNode data = (XmlNode)drsssstseg.Current;
-					ExportProcDataField(constrg, traxrg, procBdsfgcd, Module1.GetAttribute(data, "Name")
+					XmlNode data = (XmlNode)procFields.Current;
+					ExportProcDataField(cn, trans, procId, Module1.GetAttribute(data, "Name")
 						, Convert.ToBoolean(Module1.GetAttribute(data, "Hidden"))
 						, Convert.ToBoolean(Module1.GetAttribute(data, "Audit"))
 						, Convert.ToBoolean(Module1.GetAttribute(data, "OnDemand", "False"))
@@ -420,7 +420,7 @@ internal partial class K2Sql : K2SqlShared
 						, Module1.GetAttribute(data, "Value")
 						, Module1.GetAttribute(data, "MetaData")
 						, Module1.GetAttribute(data, "Category"));
-					ExportLogProcDataField(constrg, traxrg, procBdsfgcd, Module1.GetAttribute(data, "Name")
+					ExportLogProcDataField(cn, trans, procId, Module1.GetAttribute(data, "Name")
 						, Convert.ToBoolean(Module1.GetAttribute(data, "Hidden"))
 						, Convert.ToBoolean(Module1.GetAttribute(data, "Audit"))
 						, Convert.ToBoolean(Module1.GetAttribute(data, "OnDemand", "False"))
@@ -429,12 +429,12 @@ internal partial class K2Sql : K2SqlShared
 						, Module1.GetAttribute(data, "MetaData")
 						, Module1.GetAttribute(data, "Category"));
 				}
-				XmlNode xcvdsfsdfxmldatafsdsx = proc.SelectSingleNode("XmlFields");
-				drsssstseg = xcvdsfsdfxmldatafsdsx.GetEnumerator();
-				while (drsssstseg.MoveNext())
+				XmlNode procXmlFieldsHost = proc.SelectSingleNode("XmlFields");
+				procFields = procXmlFieldsHost.GetEnumerator();
+				while (procFields.MoveNext())
 				{
-					XmlNode xmldata = (XmlNode)drsssstseg.Current;
-					ExportProcXmlField(constrg, traxrg, procBdsfgcd, Module1.GetAttribute(xmldata, "Name")
+					XmlNode xmldata = (XmlNode)procFields.Current;
+					ExportProcXmlField(cn, trans, procId, Module1.GetAttribute(xmldata, "Name")
 						, Convert.ToBoolean(Module1.GetAttribute(xmldata, "Hidden"))
 						, Convert.ToBoolean(Module1.GetAttribute(xmldata, "Audit"))
 						, Convert.ToBoolean(Module1.GetAttribute(xmldata, "OnDemand", "False"))
@@ -443,7 +443,7 @@ internal partial class K2Sql : K2SqlShared
 						, Module1.GetAttribute(xmldata, "Schema")
 						, Module1.GetAttribute(xmldata, "Xsl")
 						, Module1.GetAttribute(xmldata, "Category"));
-					ExportLogProcXmlField(constrg, traxrg, procBdsfgcd, Module1.GetAttribute(xmldata, "Name")
+					ExportLogProcXmlField(cn, trans, procId, Module1.GetAttribute(xmldata, "Name")
 						, Convert.ToBoolean(Module1.GetAttribute(xmldata, "Hidden"))
 						, Convert.ToBoolean(Module1.GetAttribute(xmldata, "Audit"))
 						, Convert.ToBoolean(Module1.GetAttribute(xmldata, "OnDemand", "False"))
@@ -452,81 +452,81 @@ internal partial class K2Sql : K2SqlShared
 						, Module1.GetAttribute(xmldata, "Xsl")
 						, Module1.GetAttribute(xmldata, "Category"));
 				}
-				XmlNode ecavsscaladtssdsssfsx = proc.SelectSingleNode("Escalations");
+				XmlNode procEscalationsHost = proc.SelectSingleNode("Escalations");
 				// A process with no Escalations node gets an empty enumerator, so ExportProcWork
 				// and the update-mode RemoveProcess still run for this process.
-				IEnumerator evEsdscEsacalatioefdfdsn = new ArrayList().GetEnumerator();
-				if (ecavsscaladtssdsssfsx != null)
-					evEsdscEsacalatioefdfdsn = ecavsscaladtssdsssfsx.GetEnumerator();
-				while (evEsdscEsacalatioefdfdsn.MoveNext())
+				IEnumerator procEscalations = new ArrayList().GetEnumerator();
+				if (procEscalationsHost != null)
+					procEscalations = procEscalationsHost.GetEnumerator();
+				while (procEscalations.MoveNext())
 				{
-					XmlNode evEscalatioefdfdsn = (XmlNode)evEsdscEsacalatioefdfdsn.Current;
-					Guid coosmsdrsfsdfdfy = new Guid(Module1.GetAttribute(evEscalatioefdfdsn, "Action", "00000000000000000000000000000000"));
-					Guid coossdcgfrsdfsfdy = new Guid(Module1.GetAttribute(evEscalatioefdfdsn, "Rule", "00000000000000000000000000000000"));
-					int evEscvdsad = ExportProcEsc(constrg, traxrg, procBdsfgcd, Module1.GetAttribute(evEscalatioefdfdsn, "Name"), Module1.GetAttribute(evEscalatioefdfdsn, "Descr"), Module1.GetAttribute(evEscalatioefdfdsn, "MetaData"), coossdcgfrsdfsfdy, coosmsdrsfsdfdfy);
-					ExportLogProcEsc(constrg, traxrg, evEscvdsad, procBdsfgcd, Module1.GetAttribute(evEscalatioefdfdsn, "Name"), Module1.GetAttribute(evEscalatioefdfdsn, "Descr"), Module1.GetAttribute(evEscalatioefdfdsn, "MetaData"));
+					XmlNode escalation = (XmlNode)procEscalations.Current;
+					Guid escAction = new Guid(Module1.GetAttribute(escalation, "Action", "00000000000000000000000000000000"));
+					Guid escRule = new Guid(Module1.GetAttribute(escalation, "Rule", "00000000000000000000000000000000"));
+					int escId = ExportProcEsc(cn, trans, procId, Module1.GetAttribute(escalation, "Name"), Module1.GetAttribute(escalation, "Descr"), Module1.GetAttribute(escalation, "MetaData"), escRule, escAction);
+					ExportLogProcEsc(cn, trans, escId, procId, Module1.GetAttribute(escalation, "Name"), Module1.GetAttribute(escalation, "Descr"), Module1.GetAttribute(escalation, "MetaData"));
 				}
-				for (int i = 0; i < woork.Count; i++)
+				for (int i = 0; i < workIds.Count; i++)
 				{
-					int asdasr = (int)woork[i];
-					ExportProcWork(constrg, traxrg, procBdsfgcd, asdasr);
+					int workId = (int)workIds[i];
+					ExportProcWork(cn, trans, procId, workId);
 				}
 				if (updateExisting)
 				{
 					// In update mode the process is removed from the runtime caches with this id.
 					// The removal happens before commit, so it is not undone if the transaction
 					// later rolls back.
-					RemoveProcess(procBdsfgcd, true);
+					RemoveProcess(procId, true);
 				}
-				if (flage)
+				if (singleProc)
 					break;
 			}
 			//************************ ASSEMBLY NODE *********************
-			IEnumerator srdst = Refs.Values.GetEnumerator();
+			IEnumerator assemblies = Refs.Values.GetEnumerator();
 			// Only assemblies that no process claimed as its definition remain here. They are
 			// stored against the package id.
-			while (srdst.MoveNext())
+			while (assemblies.MoveNext())
 			{
-				ExportAssembly assembezzz = (ExportAssembly)srdst.Current;
-				ExportAss(constrg, traxrg, nulimv, assembezzz.m_Name, assembezzz.m_Date, assembezzz.m_Assembly);
+				ExportAssembly exportAssembly = (ExportAssembly)assemblies.Current;
+				ExportAss(cn, trans, exportId, exportAssembly.m_Name, exportAssembly.m_Date, exportAssembly.m_Assembly);
 			}
 			//******************************** Layers Node ***************
 			XmlNode layersHost = xmldoc.DocumentElement.SelectSingleNode("Layers");
 			if (layersHost != null)
 			{
-				IEnumerator saddslayers = layersHost.GetEnumerator();
-				while (saddslayers.MoveNext())
+				IEnumerator layers = layersHost.GetEnumerator();
+				while (layers.MoveNext())
 				{
-					XmlNode layer = (XmlNode)saddslayers.Current;
-					Guid strsteGuid = new Guid(Module1.GetAttribute(layer, "ProcGuid", "00000000000000000000000000000000"));
-					int layerId = ExportLayer(constrg, traxrg, Module1.GetAttribute(layer, "Name"), Module1.GetAttribute(layer, "Descr"), Module1.GetAttribute(layer, "MetaData"), Module1.GetAttribute(layer, "Parent"), strsteGuid);
+					XmlNode layer = (XmlNode)layers.Current;
+					Guid procGuid = new Guid(Module1.GetAttribute(layer, "ProcGuid", "00000000000000000000000000000000"));
+					int layerId = ExportLayer(cn, trans, Module1.GetAttribute(layer, "Name"), Module1.GetAttribute(layer, "Descr"), Module1.GetAttribute(layer, "MetaData"), Module1.GetAttribute(layer, "Parent"), procGuid);
 					XmlNode layerEntryHost = layer.SelectSingleNode("LayerEntries");
 					IEnumerator layerEntries = layerEntryHost.GetEnumerator();
 					while (layerEntries.MoveNext())
 					{
 						XmlNode layerEntry = (XmlNode)layerEntries.Current;
-						Guid strssCetredentialGuid = new Guid(Module1.GetAttribute(layerEntry, "CredentialGuid", "00000000000000000000000000000000"));
-						Guid layeresaEntryGuid = new Guid(Module1.GetAttribute(layerEntry, "Guid"));
-						ExportLayerEntry(constrg, traxrg, layerId, layeresaEntryGuid, Module1.GetAttribute(layerEntry, "ExtenderName"), Module1.GetAttribute(layerEntry, "ExtenderData"), strssCetredentialGuid);
+						Guid credentialGuid = new Guid(Module1.GetAttribute(layerEntry, "CredentialGuid", "00000000000000000000000000000000"));
+						Guid layerEntryGuid = new Guid(Module1.GetAttribute(layerEntry, "Guid"));
+						ExportLayerEntry(cn, trans, layerId, layerEntryGuid, Module1.GetAttribute(layerEntry, "ExtenderName"), Module1.GetAttribute(layerEntry, "ExtenderData"), credentialGuid);
 					}
-					XmlNode referenceHosfdst = layer.SelectSingleNode("References");
-					if (referenceHosfdst != null)
+					XmlNode referencesHost = layer.SelectSingleNode("References");
+					if (referencesHost != null)
 					{
-						IEnumerator layerRefs = referenceHosfdst.GetEnumerator();
+						IEnumerator layerRefs = referencesHost.GetEnumerator();
 						while (layerRefs.MoveNext())
 						{
 							XmlNode layerRef = (XmlNode)layerRefs.Current;
-							ExportLayerRef(constrg, traxrg, layerId, Module1.GetAttribute(layerRef, "Name"), Convert.ToBoolean(Module1.GetAttribute(layerRef, "GlobalAssemblyCache")), Module1.GetAttribute(layerRef, "FullName"));
+							ExportLayerRef(cn, trans, layerId, Module1.GetAttribute(layerRef, "Name"), Convert.ToBoolean(Module1.GetAttribute(layerRef, "GlobalAssemblyCache")), Module1.GetAttribute(layerRef, "FullName"));
 						}
 					}
-					XmlNode importHossgfst = layer.SelectSingleNode("Imports");
-					if (importHossgfst != null)
+					XmlNode importsHost = layer.SelectSingleNode("Imports");
+					if (importsHost != null)
 					{
-						IEnumerator imports = importHossgfst.GetEnumerator();
+						IEnumerator imports = importsHost.GetEnumerator();
 						while (imports.MoveNext())
 						{
 							XmlNode import = (XmlNode)imports.Current;
-							ExportLayerImp(constrg, traxrg, layerId, Module1.GetAttribute(import, "Name"));
+							ExportLayerImp(cn, trans, layerId, Module1.GetAttribute(import, "Name"));
 						}
 					}
 				}
@@ -549,10 +549,10 @@ internal partial class K2Sql : K2SqlShared
 					if (string.IsNullOrEmpty(queData))
 						fqname = new FQName(queNam);
 					else
-						fqname = new FQName(K2Server.m_SecurityManager.GetDefaultSecurityLabel(), Path.Combine(naul, queNam));
+						fqname = new FQName(K2Server.m_SecurityManager.GetDefaultSecurityLabel(), Path.Combine(root, queNam));
 					// Each queue is refreshed right after its row is written, still inside the
 					// open transaction.
-					K2DestQueue.RefreshDestQueue(ExportDestQueue(constrg, traxrg, naul, queNam, queData, 600, createOnRem));
+					K2DestQueue.RefreshDestQueue(ExportDestQueue(cn, trans, root, queNam, queData, 600, createOnRem));
 				}
 			}
 			//************************** StringTables ************
@@ -565,34 +565,34 @@ internal partial class K2Sql : K2SqlShared
 					XmlNode stringTable = (XmlNode)stringTables.Current;
 					// A string table without a Name falls back to the package Root name. The same
 					// fallback is repeated after commit, so both passes reach the same table.
-					string stNam = Module1.GetAttribute(stringTable, "Name", naul);
+					string stNam = Module1.GetAttribute(stringTable, "Name", root);
 					IEnumerator strings = stringTable.GetEnumerator();
 					while (strings.MoveNext())
 					{
 						XmlNode st = (XmlNode)strings.Current;
-						ExportStringTable(constrg, traxrg, stNam, Module1.GetAttribute(st, "Name"), Module1.GetAttribute(st, "Value"));
+						ExportStringTable(cn, trans, stNam, Module1.GetAttribute(st, "Name"), Module1.GetAttribute(st, "Value"));
 					}
 				}
 			}
 
 			// Caches are refreshed and other nodes notified only after commit, so they never load
 			// rows that could still roll back.
-			CommitTransaction(traxrg);
+			CommitTransaction(trans);
 			if (stringsTablesHost != null)
 			{
 				IEnumerator stringTables = stringsTablesHost.GetEnumerator();
 				while (stringTables.MoveNext())
 				{
 					XmlNode stringTable = (XmlNode)stringTables.Current;
-					string stNam = Module1.GetAttribute(stringTable, "Name", naul);
+					string stNam = Module1.GetAttribute(stringTable, "Name", root);
 					K2StringTable.RefreshStringTable(stNam, true);
 				}
 			}
 			if (K2Cluster.m_Cluster)
 			{
-				// processesp is null in single-Proc mode, so the single Proc element is used
+				// processesHost is null in single-Proc mode, so the single Proc element is used
 				// instead.
-				foreach (XmlNode proc in (processesp != null ? (IEnumerable)processesp : new XmlNode[] { xmldoc.DocumentElement.SelectSingleNode("Proc") }))
+				foreach (XmlNode proc in (processesHost != null ? (IEnumerable)processesHost : new XmlNode[] { xmldoc.DocumentElement.SelectSingleNode("Proc") }))
 				{
 					string procNam = Module1.GetAttribute(proc, "Folder") + @"\" + Module1.GetAttribute(proc, "Name");
 
@@ -608,26 +608,26 @@ internal partial class K2Sql : K2SqlShared
 			}
 			return info;
 		}
-		catch (Exception xvter)
+		catch (Exception ex)
 		{
 			K2Server.GetLogger().LogExceptionMsg("K2Sql.Export", 1L, new string[] {
-				xvter.Message
-			}, xvter);
+				ex.Message
+			}, ex);
 			// The original failure is logged first, then the transaction is rolled back, then a
 			// new error is thrown carrying the message. The caller sees that exception, not a null
 			// return.
-			RollbackTransaction(traxrg);
+			RollbackTransaction(trans);
 			K2Server.GetLogger().ThrowLogMessage("K2Sql.Export", 24129L, new string[] {
-				xvter.Message.ToString()
+				ex.Message.ToString()
 			});
 		}
 		finally
 		{
 			// The connection is closed before the transaction is disposed, and both are disposed
 			// on success and on failure.
-			CloseConnection(constrg);
-			if (traxrg != null) ((IDisposable)traxrg).Dispose();
-			if (constrg != null) ((IDisposable)constrg).Dispose();
+			CloseConnection(cn);
+			if (trans != null) ((IDisposable)trans).Dispose();
+			if (cn != null) ((IDisposable)cn).Dispose();
 		}
 		// Reached only if ThrowLogMessage returns without throwing.
 		return null;

@@ -82,7 +82,7 @@ class Module1
     /// <summary>
     /// Qualifies a user name stored without a domain with the server's default domain.
     /// </summary>
-    internal static string aqs(string user)
+    internal static string AddDefaultDomain(string user)
     {
         return K2Server.m_DefaultDomain + "\\" + user;
     }
