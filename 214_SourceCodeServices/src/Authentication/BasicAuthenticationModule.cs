@@ -152,10 +152,7 @@ namespace SourceCode.Services.Authentication
 				// Check cache
 				if (this.IsCredentialCached(username, password))
 				{
-					FQName fq = new FQName(username);
-					if (string.IsNullOrEmpty(fq.Label))
-						fq = new FQName(this.Configuration.DefaultSecurityLabel, username);
-					BasicAuthenticationModule.SetPrincipal(fq.FQN);
+					BasicAuthenticationModule.SetPrincipal(this.Qualify(username).FQN);
 					return true;
 				}
 				// Validate
@@ -177,6 +174,15 @@ namespace SourceCode.Services.Authentication
 			return false;
 		}
 
+		// A name without a label gets DefaultSecurityLabel.
+		private FQName Qualify(string username)
+		{
+			FQName fq = new FQName(username);
+			if (string.IsNullOrEmpty(fq.Label))
+				fq = new FQName(this.Configuration.DefaultSecurityLabel, username);
+			return fq;
+		}
+
 		private bool ValidateUser(string username, string password, out string newUser)
 		{
 			// The indexer returns null if there is no "HostServer" connection string, so this line
@@ -186,10 +192,7 @@ namespace SourceCode.Services.Authentication
 
 		private bool ValidateUser(string username, string password, string connectionString, out string newUser)
 		{
-			// A name without a label gets DefaultSecurityLabel.
-			FQName fq = new FQName(username);
-			if (string.IsNullOrEmpty(fq.Label))
-				fq = new FQName(this.Configuration.DefaultSecurityLabel, username);
+			FQName fq = this.Qualify(username);
 			newUser = fq.FQN;
 
 			SCConnectionStringBuilder cs = new SCConnectionStringBuilder(connectionString);
