@@ -202,9 +202,8 @@ namespace SourceCode.Runtime.Services.Categories {
                     }
                 }
 
-                // Stored paths leave out the root folder. For example, "/root/A/" becomes "/A/",
-                // and "/root/" becomes "/".
-                path = path.StartsWith("/root/", StringComparison.Ordinal) ? path.Substring("/root".Length) : path;
+                // Stored paths leave out the root folder.
+                path = WithoutRoot(path);
 
 
                 // Get the CategoryID for this cat complex type
@@ -775,6 +774,13 @@ namespace SourceCode.Runtime.Services.Categories {
         }
 
         /// <summary>
+        /// Removes the leading "/root" of a category path: "/root/A/" gives "/A/", and "/root/" gives "/".
+        /// </summary>
+        private static string WithoutRoot(string path) {
+            return path.StartsWith("/root/", StringComparison.Ordinal) ? path.Substring("/root".Length) : path;
+        }
+
+        /// <summary>
         /// Builds a category complex type from its namespace path and name. The name "root" with
         /// the path "/" is treated as id 1; every other category is resolved by path, with the
         /// leading "/root" removed. A category that is not found, or any exception, gives an empty
@@ -801,7 +807,7 @@ namespace SourceCode.Runtime.Services.Categories {
                 }
                 else {
                     string newPath =
-                        (path.StartsWith("/root/", StringComparison.Ordinal) ? path.Substring("/root".Length) : path) + EscapeCategory(name);
+                        WithoutRoot(path) + EscapeCategory(name);
                     catID = GetCategoryIdByPath(newPath, "/");
                 }
                 var cat = _manager.Categories.GetCategoryById(catID);
