@@ -72,12 +72,7 @@ namespace SourceCode.ComponentModel.Design
                     return new InstructionResult(ResultStatus.None);
 
 
-                // RefBase values are cloned before assignment so the model never shares the
-                // instance kept in this change.
-                if (newValue is RefBase)
-                    _property.SetValue(target, ((RefBase)newValue).CreateClone(), null);
-                else
-                    _property.SetValue(target, newValue, null);
+                AssignValue(target, newValue);
 
                 return new InstructionResult(ResultStatus.Success);
             }
@@ -99,14 +94,21 @@ namespace SourceCode.ComponentModel.Design
                     (currentValue != null && currentValue.Equals(oldValue)))
                     return new InstructionResult(ResultStatus.None);
 
-                if (oldValue is RefBase)
-                    _property.SetValue(target, ((RefBase)oldValue).CreateClone(), null);
-                else
-                    _property.SetValue(target, oldValue, null);
+                AssignValue(target, oldValue);
                 return new InstructionResult(ResultStatus.Success);
             }
             else
                 return new InstructionResult(ResultStatus.Error, string.Format(Resources.ErrorMissingModelItem, TargetItemUniqueName, TargetItemId, model.Name));
+        }
+
+        // RefBase values are cloned before assignment so the model never shares the
+        // instance kept in this change.
+        private void AssignValue(INamedItem target, object value)
+        {
+            if (value is RefBase)
+                _property.SetValue(target, ((RefBase)value).CreateClone(), null);
+            else
+                _property.SetValue(target, value, null);
         }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
