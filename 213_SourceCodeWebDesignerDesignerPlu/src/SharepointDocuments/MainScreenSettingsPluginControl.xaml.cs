@@ -102,11 +102,12 @@ namespace SourceCode.WebDesigner.DesignerPlugin.SharepointDocuments
                 // document name from the document context.
                 if (settingsXml.Element("Title").Attribute("contextType").Value == "list")
                 {
+                    string title = new XText(settingsValue).ToString();
                     folioValue.Append("<Expression Simple=\"True\" RichText=\"False\" MailTemplate=\"False\"> ");
                     folioValue.Append("<ExpressionField Type=\"template\">");
-                    folioValue.Append("<Text>" + new XText(settingsValue).ToString() + "</Text>");
+                    folioValue.Append("<Text>" + title + "</Text>");
                     folioValue.Append("<TemplateName>Title</TemplateName>");
-                    folioValue.Append("<Template>System.String~SharePoint.Columns.SmartObjectFieldPart~Title~" + new XText(settingsValue).ToString() + "~</Template>");
+                    folioValue.Append("<Template>System.String~SharePoint.Columns.SmartObjectFieldPart~Title~" + title + "~</Template>");
                     folioValue.Append("<ImageName>Edit16.png</ImageName>");
                     folioValue.Append("</ExpressionField>");
                     folioValue.Append("</Expression>");
