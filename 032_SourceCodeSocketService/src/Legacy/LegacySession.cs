@@ -2,8 +2,11 @@ namespace SourceCode.SocketService.Legacy
 {
   using System;
   using System.Globalization;
+  using System.IO;
   using System.Net;
   using System.Runtime.CompilerServices;
+  using System.Runtime.Serialization;
+  using System.Runtime.Serialization.Formatters.Binary;
   using System.Threading;
   using System.Threading.Tasks;
   using SourceCode.Hosting.Client.BaseAPI;
@@ -507,14 +510,14 @@ namespace SourceCode.SocketService.Legacy
       int paramCount = incomingPacket.GetInt32();
       if (paramCount > 0)
       {
-        Type[] paramTypes = incomingPacket.Version >= Versions.v4612 ? incomingPacket.GetTypeArray() : (Type[])incomingPacket.GetObject();
+        Type[] paramTypes = incomingPacket.Version >= Versions.v4612 ? incomingPacket.GetTypeArray() : (Type[])GetOlderList(incomingPacket);
         paramValues = new object[paramCount];
         for (int i = 0; i < paramCount; ++i)
         {
           paramValues[i] = incomingPacket.GetTypeOf(paramTypes[i]);
         }
 
-        nullValues = incomingPacket.Version >= Versions.v4612 ? incomingPacket.GetBoolArray() : (bool[])incomingPacket.GetObject();
+        nullValues = incomingPacket.Version >= Versions.v4612 ? incomingPacket.GetBoolArray() : (bool[])GetOlderList(incomingPacket);
       }
 
       var returnValue = await ServerMarshalAsync(sessionCall, typeName, methodName, paramValues, nullValues);
@@ -532,6 +535,40 @@ namespace SourceCode.SocketService.Legacy
 
       response.Update();
       return response;
+    }
+
+    /// <summary>
+    /// Before v4612 the type list and the null list travel binary-formatted: only a Type[] (its
+    /// types as unity holders) or a bool[] is read.
+    /// </summary>
+    private static object GetOlderList(ArchiveX incomingPacket)
+    {
+      byte[] bytes = incomingPacket.GetByteArray();
+      if (bytes == null)
+      {
+        return null;
+      }
+
+      using (var stream = new MemoryStream(bytes))
+      {
+        return new BinaryFormatter { Binder = new TypeListBinder() }.Deserialize(stream);
+      }
+    }
+
+    private sealed class TypeListBinder : SerializationBinder
+    {
+      private static readonly Type _unityHolderType = typeof(Type).Assembly.GetType("System.UnitySerializationHolder");
+
+      public override Type BindToType(string assemblyName, string typeName)
+      {
+        Type type = Type.GetType(typeName + ", " + assemblyName);
+        if (type == typeof(Type) || type == _unityHolderType)
+        {
+          return type;
+        }
+
+        throw new SerializationException(string.Format(CultureInfo.CurrentCulture, "The type {0} is not allowed in a call packet.", typeName));
+      }
     }
 
     private async Task<object> ServerMarshalAsync(bool sessionCall, string typeName, string methodName, object[] paramValues, bool[] nullValues)

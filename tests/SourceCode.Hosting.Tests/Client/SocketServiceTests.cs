@@ -184,6 +184,48 @@ namespace SourceCode.Hosting.Tests.Client
             }
         }
 
+        [Fact]
+        public void OlderCallPacketTakesItsTypeListAndRefusesAnyOtherSerializedType()
+        {
+            ushort messageType;
+            ArchiveX answer = SendOlderCall(new[] { typeof(string) }, out messageType);
+            Assert.Equal(0x100, messageType);
+            Assert.True(answer.GetBool());
+            Assert.Equal(false, answer.GetObject());
+
+            answer = SendOlderCall(new Version(4, 6), out messageType);
+            Assert.Equal(0xFF00, messageType);
+            Assert.IsType<System.Runtime.Serialization.SerializationException>(answer.GetObject());
+        }
+
+        private ArchiveX SendOlderCall(object parameterTypes, out ushort messageType)
+        {
+            var packet = new ArchiveX();
+            packet.AddVersion(8);
+            packet.AddString("SourceCode.Hosting.Servers.SecurityManagement");
+            packet.AddString("CheckSecurityEntry");
+            packet.AddInt32(1);
+            packet.AddObject(parameterTypes);
+            packet.AddString("Other");
+            packet.AddObject(new[] { false });
+            packet.Update();
+            using (var client = new TcpClient("127.0.0.1", _server.Port))
+            {
+                NetworkStream stream = client.GetStream();
+                var header = new BinaryWriter(stream);
+                header.Write(0x44484353u);
+                header.Write((ushort)1);
+                header.Write((ushort)8);
+                header.Write(0u);
+                header.Write((uint)packet.Size);
+                header.Write(packet.Buffer, 0, packet.Size);
+
+                byte[] response = ReadExactly(stream, 16);
+                messageType = BitConverter.ToUInt16(response, 6);
+                return new ArchiveX(ReadExactly(stream, (int)BitConverter.ToUInt32(response, 12)));
+            }
+        }
+
         private static byte[] ReadExactly(Stream stream, int count)
         {
             var buffer = new byte[count];
