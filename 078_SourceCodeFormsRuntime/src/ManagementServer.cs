@@ -130,6 +130,7 @@ namespace SourceCode.Forms.Runtime
             this._runningInSession = true;
             this._sessionCookie = SessionCookie;
             this._sessionUser = null;
+            this._sessionUserContainers = null;
         }
 
         private bool _authRequired = true;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Text;
 using SourceCode.Forms.Client;
@@ -86,6 +87,18 @@ namespace SourceCode.Forms.Runtime.Tests
             Assert.Equal(LicensedObjectType.Form, forms.ObjectType);
 
             Assert.ThrowsAny<SqlException>(() => _engine.GetServerMarshallingContext().SingletonMarshal(LicenseManagement, "GetObjectCountForLicenses", null));
+        }
+
+        [Fact]
+        public void ANewSessionOnTheManagementServerDoesNotKeepTheGroupsOfTheUserBefore()
+        {
+            var server = new ManagementServer();
+            ((IHostableServerBase)server).RegisterSession("first");
+            server._sessionUserContainers = new HashSet<string> { @"Domain\Designers" };
+
+            ((IHostableServerBase)server).RegisterSession("second");
+
+            Assert.Null(server._sessionUserContainers);
         }
 
         [Fact]
