@@ -584,7 +584,7 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
             byte[] formTemplateFileByteArray = Convert.FromBase64String(base64FormTemplateFile);
 
             //save the file to the system
-            FileInfo fileInfo = new FileInfo(fileFullName);
+            FileInfo fileInfo = new FileInfo(CombineWithinFolder(Path.GetTempPath(), fileFullName));
 
             fileInfo.Refresh();
 
