@@ -520,11 +520,11 @@ public partial class Management_Plugins_SmartObjects_Pages_PageAJAX : System.Web
 		xauth.SetAttribute("oauthresourceaudience", sAuthResAud);
 
 		XmlElement xuser = xdoc.CreateElement("username");
-		xuser.InnerXml = sUserName;
+		xuser.InnerText = sUserName;
 		XmlElement xpass = xdoc.CreateElement("password");
-		xpass.InnerXml = sPassword;
+		xpass.InnerText = sPassword;
 		XmlElement xextra = xdoc.CreateElement("extra");
-		xextra.InnerXml  = sExtra;
+		xextra.InnerText  = sExtra;
 		xauth.AppendChild(xuser);
 		xauth.AppendChild(xpass);
 		xauth.AppendChild(xextra);
