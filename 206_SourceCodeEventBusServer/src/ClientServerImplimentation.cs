@@ -52,7 +52,7 @@ namespace SourceCode.EventBus.Server
         /// Register the server with an RSA Key
         /// </summary>
         private RSACryptoServiceProvider _RSACSP = null;
-        private static string _sessionCookie = "";
+        private string _sessionCookie = "";
         public void RegisterRSAKeyPair(string XMLKeyPair, int KeySize)
         {
             CspParameters CP = new CspParameters();
@@ -177,7 +177,7 @@ namespace SourceCode.EventBus.Server
         }
         #endregion
         #region Public Custom Event region
-        public static CustomEvent GetCustomEventWithMappings(int id)
+        public CustomEvent GetCustomEventWithMappings(int id)
         {
             _securityManager.RevertSessionUserToSelf(_sessionCookie);
             try

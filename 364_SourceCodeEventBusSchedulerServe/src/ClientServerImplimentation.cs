@@ -34,7 +34,7 @@ namespace SourceCode.EventBus.Scheduler.Server
         /// <summary>
         /// The session cookie
         /// </summary>
-        static string _sessionCookie = "";
+        string _sessionCookie = "";
         #endregion
 
         #region Public Methods
@@ -64,8 +64,7 @@ namespace SourceCode.EventBus.Scheduler.Server
         /// <param name="SessionCookie">The session cookie.</param>
         public void RegisterSession(string SessionCookie)
         {
-            // The cookie is held in a static field, so every instance and every static method acts
-            // on the most recently registered session.
+            // The cookie is held per instance, so each instance acts on the session registered on it.
             _sessionCookie = SessionCookie;
         }
 
@@ -105,7 +104,7 @@ namespace SourceCode.EventBus.Scheduler.Server
         /// </summary>
         /// <param name="id">The id.</param>
         /// <returns></returns>
-        public static Schedule GetSchedule(int id)
+        public Schedule GetSchedule(int id)
         {
             // Reverting drops the session user's identity so the schedule is read under the
             // service account; the session user is impersonated again before returning.

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using SourceCode.EventBus.Scheduler.Authoring;
 using SourceCode.EventBus.Scheduler.Management;
 using SourceCode.EventBus.Scheduler.ManagementServer;
@@ -96,6 +98,48 @@ namespace SourceCode.EventBus.Scheduler.Tests
                 server.Init(engine.GetServiceMarshallingContext(), engine.GetServerMarshallingContext());
                 Assert.Throws<SqlException>(() => server.DeleteSchedule(1));
             });
+        }
+
+        /// <summary>
+        /// The host's managers as a stand-in: the security manager notes the session of each call.
+        /// </summary>
+        private class Managers<T> : RealProxy
+        {
+            private readonly Func<IMethodCallMessage, object> _answer;
+
+            public Managers(Func<IMethodCallMessage, object> answer) : base(typeof(T)) { _answer = answer; }
+
+            public T Create() { return (T)GetTransparentProxy(); }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                return new ReturnMessage(_answer(call), null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void EachSchedulerServerInstanceRevertsAndImpersonatesTheSessionRegisteredOnIt()
+        {
+            var sessions = new List<string>();
+            ISecurityManager security = new Managers<ISecurityManager>(call =>
+            {
+                lock (sessions)
+                    sessions.Add((string)call.InArgs[0]);
+                return false;
+            }).Create();
+            IServiceMarshalling services = new Managers<IServiceMarshalling>(call => false).Create();
+            IServerMarshaling server = new Managers<IServerMarshaling>(call => security).Create();
+
+            var first = new ClientServerImplimentation();
+            first.Init(services, server);
+            first.RegisterSession("first");
+            var second = new ClientServerImplimentation();
+            second.Init(services, server);
+            second.RegisterSession("second");
+
+            Assert.Throws<SqlException>(() => first.DeleteSchedule(1));
+            Assert.Equal(new[] { "first", "first" }, sessions);
         }
 
         [Fact]

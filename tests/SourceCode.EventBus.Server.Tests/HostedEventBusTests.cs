@@ -4,6 +4,8 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using SourceCode.EventBus.ClientAPI;
 using SourceCode.EventBus.Interfaces;
 using SourceCode.Hosting.Exceptions;
@@ -134,8 +136,50 @@ namespace SourceCode.EventBus.Server.Tests
             WithHost(engine =>
             {
                 Assert.Throws<SqlException>(() => new ClientRecorder.Event().RaiseEvent("context", "provider-1", "OrderShipped", "data"));
-                Assert.Throws<SqlException>(() => ClientServerImplimentation.GetCustomEventWithMappings(1));
+                Assert.Throws<SqlException>(() => new ClientServerImplimentation().GetCustomEventWithMappings(1));
             });
+        }
+
+        /// <summary>
+        /// The host's managers as a stand-in: the security manager notes the session of each call.
+        /// </summary>
+        private class Managers<T> : RealProxy
+        {
+            private readonly Func<IMethodCallMessage, object> _answer;
+
+            public Managers(Func<IMethodCallMessage, object> answer) : base(typeof(T)) { _answer = answer; }
+
+            public T Create() { return (T)GetTransparentProxy(); }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                return new ReturnMessage(_answer(call), null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void EachServerInstanceRevertsAndImpersonatesTheSessionRegisteredOnIt()
+        {
+            var sessions = new List<string>();
+            ISecurityManager security = new Managers<ISecurityManager>(call =>
+            {
+                lock (sessions)
+                    sessions.Add((string)call.InArgs[0]);
+                return false;
+            }).Create();
+            IServiceMarshalling services = new Managers<IServiceMarshalling>(call => false).Create();
+            IServerMarshaling server = new Managers<IServerMarshaling>(call => security).Create();
+
+            var first = new ClientServerImplimentation();
+            first.Init(services, server);
+            first.RegisterSession("first");
+            var second = new ClientServerImplimentation();
+            second.Init(services, server);
+            second.RegisterSession("second");
+
+            Assert.Throws<SqlException>(() => first.GetCustomEventsWithIDs("1", null));
+            Assert.Equal(new[] { "first", "first" }, sessions);
         }
 
         [Fact]
