@@ -125,5 +125,26 @@ namespace SourceCode.EventBus.Server.Tests
             Assert.True(service.IsMatch(criteria, "sales\\order", "APPROVE"));
             Assert.False(service.IsMatch(criteria, "Sales\\Order", "Ship"));
         }
+
+        /// <summary>
+        /// Stored mapping data is read back with its inputs and returns; data that names a type no
+        /// mapping is made of is refused before that type is built.
+        /// </summary>
+        [Fact]
+        public void StoredMappingDataIsReadBackAndAnotherTypeIsRefused()
+        {
+            var mapper = new Mapper();
+            mapper.Inputs.Add(Input("subject", "System.String", "{0}", Value("urgent")));
+            mapper.Returns.Add(new Mapping.Common.Return("approved", new Mapping.Common.Field(new Mapping.Common.FieldPart("yes"))));
+
+            Mapper read = Mapping.Serialization.DeSerialize(Convert.ToBase64String(Mapping.Serialization.Serialize(mapper)));
+
+            Assert.Equal(Value("urgent"), read.Inputs[0].SourceFields[0].SourceFieldParts[0].RuntimeData);
+            Assert.Equal("yes", read.Returns[0].Fields[0].FieldParts[0].RuntimeData);
+
+            var other = new System.IO.MemoryStream();
+            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(other, new System.Collections.Hashtable());
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => Mapping.Serialization.DeSerialize(other.ToArray()));
+        }
     }
 }
