@@ -8,6 +8,7 @@ using System.Web.Http;
 
 namespace SourceCode.Services.WebApi.Controllers.V1_1
 {
+    [K2WebApiAuthenticationFilter]
     public class SettingController : ApiController
     {
         private WorkspaceManagement workspaceManagement;
