@@ -439,26 +439,14 @@ namespace SourceCode.BeltaTia
 
             bool requiresValidation = false;
             Type handlerType = handler.GetType();
-            // Type decisions are computed once and cached; the file-path part of that decision is
-            // taken from whichever request first hits the type, so a type served under several
-            // paths keeps the first path's answer.
+            // Type decisions are computed once and cached; the file-path part of the decision is
+            // taken from each request.
             if (!HandlerValidateTokenCache.TryGetValue(handlerType, out requiresValidation))
             {
                 // Determine if this handler type requires XSRF validation
                 if (handlerType.GetCustomAttributes(typeof(ValidateAntiXSRFTokenAttribute), true).Length > 0)
                 {
                     requiresValidation = true;
-                }
-
-                // Checking whether current handler should be ignored
-                foreach (string ignorefilePath in XSRFIgnoreFilePathList)
-                {
-                    // Suffix match, so an entry "Foo.ashx" also exempts "/x/MyFoo.ashx".
-                    if (request.FilePath.EndsWith(ignorefilePath, StringComparison.OrdinalIgnoreCase))
-                    {
-                        requiresValidation = false;
-                        break;
-                    }
                 }
 
                 List<KeyValuePair<string, string>> conditions = new List<KeyValuePair<string, string>>();
@@ -491,6 +479,18 @@ namespace SourceCode.BeltaTia
                 if (conditions.Count > 0)
                 {
                     HandlerIgnoreValidateTokenCache.TryAdd(handlerType, conditions);
+                }
+            }
+
+            // Checking whether current request's path should be ignored, for each request, as one
+            // handler type can serve several paths
+            foreach (string ignorefilePath in XSRFIgnoreFilePathList)
+            {
+                // Suffix match, so an entry "Foo.ashx" also exempts "/x/MyFoo.ashx".
+                if (request.FilePath.EndsWith(ignorefilePath, StringComparison.OrdinalIgnoreCase))
+                {
+                    requiresValidation = false;
+                    break;
                 }
             }
 

@@ -124,5 +124,34 @@ namespace SourceCode.BeltaTia.Tests
                 File.Delete(Path.Combine(Folder, name + ".json"));
             }
         }
+
+        /// <summary>
+        /// A path of the anti-forgery ignore list skips the check of the site's module for that path alone: a
+        /// handler type first seen on an ignored path is still checked on its other paths. The list is the one the
+        /// module reads from the configuration, which System.Web's configuration hides once other tests start it.
+        /// </summary>
+        [Fact]
+        public void AnIgnoredPathSkipsTheAntiForgeryCheckForThatPathAlone()
+        {
+            new DefaultHttpModule();
+            var ignoreList = (System.Collections.Generic.HashSet<string>)typeof(DefaultHttpModule).GetField("XSRFIgnoreFilePathList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            ignoreList.Add("Export.ashx");
+            var handler = new TokenValidatingHandler();
+            Func<string, AntiXsrfCheckResult> check = path =>
+                DefaultHttpModule.ValidateRequestHandler(new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, path, "", TextWriter.Null)), new System.Web.HttpCookieCollection(), handler);
+
+            Assert.Equal(AntiXsrfCheckResult.PASSED, check("Export.ashx"));
+            Assert.Equal(AntiXsrfCheckResult.COOKIE_NOT_SUPPLIED, check("Search.ashx"));
+        }
+
+        [ValidateAntiXSRFToken]
+        private class TokenValidatingHandler : System.Web.IHttpHandler
+        {
+            public bool IsReusable => false;
+
+            public void ProcessRequest(System.Web.HttpContext context)
+            {
+            }
+        }
     }
 }

@@ -249,6 +249,34 @@ namespace SourceCode.Forms.Site.Tests
         }
 
         /// <summary>
+        /// A path of the anti-forgery ignore list skips the check for that path alone: a handler type first seen
+        /// on an ignored path is still checked on its other paths.
+        /// </summary>
+        [Fact]
+        public void AnIgnoredPathSkipsTheAntiForgeryCheckForThatPathAlone()
+        {
+            var settings = new System.Collections.Specialized.NameValueCollection(SourceCode.Forms.AppFramework.ConfigurationHelper.ConfigManager.AppSettings);
+            settings["AntiXSRF.IgnoreFilePathList"] = "Export.ashx";
+            SourceCode.Forms.AppFramework.ConfigurationHelper.ConfigManager = new Settings(settings);
+            SourceCode.Forms.AppFramework.XSRFModule.InitConfig();
+            SourceCode.Forms.AppFramework.ConfigurationHelper.ConfigManager = null;
+
+            var handler = new TokenValidatingHandler();
+            Func<string, SourceCode.Forms.AppFramework.AntiXsrfCheckResult> check = path =>
+                SourceCode.Forms.AppFramework.XSRFModule.CheckForValidXSRFToken(new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", AppDomain.CurrentDomain.BaseDirectory, path, "", TextWriter.Null)), new HttpCookieCollection(), handler);
+
+            Assert.Equal(SourceCode.Forms.AppFramework.AntiXsrfCheckResult.PASSED, check("Export.ashx"));
+            Assert.Equal(SourceCode.Forms.AppFramework.AntiXsrfCheckResult.COOKIE_NOT_SUPPLIED, check("AJAXCall.ashx"));
+        }
+
+        private class Settings : SourceCode.Forms.Utilities.IConfigurationManager
+        {
+            public Settings(System.Collections.Specialized.NameValueCollection appSettings) { AppSettings = appSettings; }
+
+            public System.Collections.Specialized.NameValueCollection AppSettings { get; }
+        }
+
+        /// <summary>
         /// The date picker's calendar handler: a month is drawn from the configured first day of the week on or
         /// before the month's first day, seven rows of day numbers in the format culture's names.
         /// </summary>

@@ -295,27 +295,14 @@ namespace SourceCode.Forms.AppFramework
 
             bool hasattribute = false;
             Type handlerType = handler.GetType();
-            // The cached flag already reflects the ignore-path list and attribute exclusions, so
-            // those are evaluated only once per handler type.
+            // The cached flag reflects the attribute exclusions, so those are evaluated only once
+            // per handler type.
             if (!HandlerValidateTokenCache.TryGetValue(handlerType, out hasattribute))
             {
                 if (handlerType.GetCustomAttributes(typeof(ClientAjaxHandlerAttribute), true).Length > 0 ||
                     handlerType.GetCustomAttributes(typeof(ValidateAntiXSRFTokenAttribute), true).Length > 0)
                 {
                     hasattribute = true;
-                }
-
-                // The ignore list is checked against the file path of the first request seen for
-                // this handler type, and the result is cached for every later request of that
-                // type.
-                foreach (string filePath in XSRFIgnoreFilePathList)
-                {
-                    if (request.FilePath.EndsWith(filePath, StringComparison.OrdinalIgnoreCase))
-                    {
-                        Logging.Instance.LogMessage(true, "Ignoring requests to handler {0} as found item {1} in the IgnoreList", handler.ToString(), filePath);
-                        hasattribute = false;
-                        break;
-                    }
                 }
 
                 List<IgnoreItemCriteria> ignoreItemCriteriaList = new List<IgnoreItemCriteria>();
@@ -345,6 +332,18 @@ namespace SourceCode.Forms.AppFramework
                 HandlerValidateTokenCache.TryAdd(handlerType, hasattribute);
                 if (ignoreItemCriteriaList.Count > 0)
                     HandlerIgnoreValidateTokenCache.TryAdd(handlerType, ignoreItemCriteriaList);
+            }
+
+            // The ignore list is checked against the file path of each request, as one handler
+            // type can serve several paths.
+            foreach (string filePath in XSRFIgnoreFilePathList)
+            {
+                if (request.FilePath.EndsWith(filePath, StringComparison.OrdinalIgnoreCase))
+                {
+                    Logging.Instance.LogMessage(true, "Ignoring requests to handler {0} as found item {1} in the IgnoreList", handler.ToString(), filePath);
+                    hasattribute = false;
+                    break;
+                }
             }
 
             if (!hasattribute)
