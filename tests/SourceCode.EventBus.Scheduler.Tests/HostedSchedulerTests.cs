@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using SourceCode.EventBus.Scheduler.Authoring;
 using SourceCode.EventBus.Scheduler.Management;
 using SourceCode.EventBus.Scheduler.ManagementServer;
@@ -12,6 +10,7 @@ using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Hosting.Server.Runtime;
 using SourceCode.Logging;
 using SourceCode.Logging.Extension;
+using SourceCode.Security.UserRoleManager.Tests;
 using Xunit;
 
 // Host engines share their logger and the scheduler keeps its state in static fields.
@@ -100,36 +99,18 @@ namespace SourceCode.EventBus.Scheduler.Tests
             });
         }
 
-        /// <summary>
-        /// The host's managers as a stand-in: the security manager notes the session of each call.
-        /// </summary>
-        private class Managers<T> : RealProxy
-        {
-            private readonly Func<IMethodCallMessage, object> _answer;
-
-            public Managers(Func<IMethodCallMessage, object> answer) : base(typeof(T)) { _answer = answer; }
-
-            public T Create() { return (T)GetTransparentProxy(); }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                return new ReturnMessage(_answer(call), null, 0, call.LogicalCallContext, call);
-            }
-        }
-
         [Fact]
         public void EachSchedulerServerInstanceRevertsAndImpersonatesTheSessionRegisteredOnIt()
         {
             var sessions = new List<string>();
-            ISecurityManager security = new Managers<ISecurityManager>(call =>
+            ISecurityManager security = Fake<ISecurityManager>.Create((name, args) =>
             {
                 lock (sessions)
-                    sessions.Add((string)call.InArgs[0]);
-                return false;
-            }).Create();
-            IServiceMarshalling services = new Managers<IServiceMarshalling>(call => false).Create();
-            IServerMarshaling server = new Managers<IServerMarshaling>(call => security).Create();
+                    sessions.Add((string)args[0]);
+                return null;
+            });
+            IServiceMarshalling services = Fake<IServiceMarshalling>.Create((name, args) => null);
+            IServerMarshaling server = Fake<IServerMarshaling>.Create((name, args) => security);
 
             var first = new ClientServerImplimentation();
             first.Init(services, server);

@@ -4,8 +4,6 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using SourceCode.EventBus.ClientAPI;
 using SourceCode.EventBus.Interfaces;
 using SourceCode.Hosting.Exceptions;
@@ -14,6 +12,7 @@ using SourceCode.Hosting.Server.Runtime;
 using SourceCode.Logging;
 using SourceCode.Logging.Extension;
 using SourceCode.SocketService;
+using SourceCode.Security.UserRoleManager.Tests;
 using Xunit;
 
 // Host engines share their logger and the event bus server keeps its state in static fields.
@@ -140,36 +139,18 @@ namespace SourceCode.EventBus.Server.Tests
             });
         }
 
-        /// <summary>
-        /// The host's managers as a stand-in: the security manager notes the session of each call.
-        /// </summary>
-        private class Managers<T> : RealProxy
-        {
-            private readonly Func<IMethodCallMessage, object> _answer;
-
-            public Managers(Func<IMethodCallMessage, object> answer) : base(typeof(T)) { _answer = answer; }
-
-            public T Create() { return (T)GetTransparentProxy(); }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                return new ReturnMessage(_answer(call), null, 0, call.LogicalCallContext, call);
-            }
-        }
-
         [Fact]
         public void EachServerInstanceRevertsAndImpersonatesTheSessionRegisteredOnIt()
         {
             var sessions = new List<string>();
-            ISecurityManager security = new Managers<ISecurityManager>(call =>
+            ISecurityManager security = Fake<ISecurityManager>.Create((name, args) =>
             {
                 lock (sessions)
-                    sessions.Add((string)call.InArgs[0]);
-                return false;
-            }).Create();
-            IServiceMarshalling services = new Managers<IServiceMarshalling>(call => false).Create();
-            IServerMarshaling server = new Managers<IServerMarshaling>(call => security).Create();
+                    sessions.Add((string)args[0]);
+                return null;
+            });
+            IServiceMarshalling services = Fake<IServiceMarshalling>.Create((name, args) => null);
+            IServerMarshaling server = Fake<IServerMarshaling>.Create((name, args) => security);
 
             var first = new ClientServerImplimentation();
             first.Init(services, server);
