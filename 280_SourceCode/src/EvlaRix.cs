@@ -347,7 +347,8 @@ internal partial class EvlaRix
                     AuthenticateIIdentity(ocon, arRes);
                     return;
                 }
-                else if (string.Compare(sOutTempStr, "RecvIPCReturn", true) != 0 && string.Compare(sOutTempStr, "RecvIPCSync", true) != 0 && string.Compare(sOutTempStr, "RecvIPCReturnRemove", true) != 0)
+                // Only the in-process IPC connection, marked Authenticated, may make the IPC calls before signing on.
+                else if (ocon0.m_AuthState != AuthState.Authenticated || (string.Compare(sOutTempStr, "RecvIPCReturn", true) != 0 && string.Compare(sOutTempStr, "RecvIPCSync", true) != 0 && string.Compare(sOutTempStr, "RecvIPCReturnRemove", true) != 0))
                 {
                     d = new string[1];
                     d[0] = ocon0.m_User.FQN;

@@ -50,6 +50,43 @@ namespace SourceCode.KO.Tests
         private static readonly MethodInfo CreateConnection = typeof(K2IPC).GetMethod("CreateConnection");
 
         [Fact]
+        public void ACallToStartAnInstanceOnAConnectionThatHasNotSignedOnIsRefused()
+        {
+            var sent = new ArrayList();
+            var connection = new ClientConnection { m_Version = 19, m_Connection = Fake<IK2Connection>.Create((name, args) => { sent.Add(name); return null; }) };
+            bool anonymous = K2Server.m_Anonymous;
+            K2Server.m_Anonymous = true;
+            try
+            {
+                // An anonymous sign-on whose rights cannot be read leaves the connection with
+                // its user but not signed on.
+                connection.m_RecvBuf = Call("AuthConStr", call => call.AddString("Anonymous"));
+                EvlaRix.Marshal(connection);
+            }
+            finally
+            {
+                K2Server.m_Anonymous = anonymous;
+            }
+            Assert.NotEqual(AuthState.Ok, connection.m_AuthState);
+            sent.Clear();
+
+            connection.m_RecvBuf = Call("RecvIPCSync", call => { new IPC().Save(call); call.AddString("Label:someone"); });
+            Assert.ThrowsAny<Exception>(() => EvlaRix.Marshal(connection));
+            Assert.Equal("Anonymous", connection.m_User.FQN);
+            Assert.Empty(sent);
+        }
+
+        private static byte[] Call(string method, Action<ArchiveX> arguments)
+        {
+            var call = new ArchiveX();
+            call.AddVersion(19);
+            call.AddString(method);
+            arguments(call);
+            call.Update();
+            return call.GetBytes();
+        }
+
+        [Fact]
         public void ThresholdChangesBroadcastToTheClusterAreReadBackByTheirOwnKind()
         {
             var sent = new ArrayList();
