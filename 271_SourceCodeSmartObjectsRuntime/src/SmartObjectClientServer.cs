@@ -104,6 +104,10 @@ namespace SourceCode.SmartObjects.Runtime
 
 		const string SERVER_NAME = "SmartObject Runtime";
 		const string TYPE = "SourceCode.SmartObjects.Runtime";
+		const string InsertTableTypeNamespace = "urn:schemas-microsoft-com:xml-msdata";
+		static readonly HashSet<Type> InsertTableTypes = new HashSet<Type> { typeof(bool), typeof(char), typeof(sbyte), typeof(byte), typeof(short), typeof(ushort), typeof(int), typeof(uint), typeof(long), typeof(ulong), typeof(float), typeof(double), typeof(decimal), typeof(DateTime), typeof(DateTimeOffset), typeof(TimeSpan), typeof(string), typeof(Guid), typeof(object), typeof(Uri),
+			typeof(System.Data.SqlTypes.SqlBinary), typeof(System.Data.SqlTypes.SqlBoolean), typeof(System.Data.SqlTypes.SqlByte), typeof(System.Data.SqlTypes.SqlBytes), typeof(System.Data.SqlTypes.SqlChars), typeof(System.Data.SqlTypes.SqlDateTime), typeof(System.Data.SqlTypes.SqlDecimal), typeof(System.Data.SqlTypes.SqlDouble),
+			typeof(System.Data.SqlTypes.SqlGuid), typeof(System.Data.SqlTypes.SqlInt16), typeof(System.Data.SqlTypes.SqlInt32), typeof(System.Data.SqlTypes.SqlInt64), typeof(System.Data.SqlTypes.SqlMoney), typeof(System.Data.SqlTypes.SqlSingle), typeof(System.Data.SqlTypes.SqlString) };
 		#endregion
 		#endregion
 
@@ -475,13 +479,30 @@ namespace SourceCode.SmartObjects.Runtime
                         if (insertTable != null)
                         {
                             // The insert table arrives as an archive holding one byte array: a
-                            // gzip-compressed XmlSerializer form of a DataTable.
+                            // gzip-compressed XmlSerializer form of a DataTable. Its schema and values
+                            // can name a .NET type; only the plain value types are read.
                             var archive = new ArchiveX(insertTable);
                             dt = new DataTable();
                             using (var ms = new MemoryStream(archive.GetByteArray()))
                             using (var gz = new System.IO.Compression.GZipStream(ms, System.IO.Compression.CompressionMode.Decompress))
+                            using (var xml = new MemoryStream())
                             {
-                                dt = (DataTable)new System.Xml.Serialization.XmlSerializer(typeof(DataTable)).Deserialize(gz);
+                                gz.CopyTo(xml);
+                                xml.Position = 0;
+                                using (var reader = XmlReader.Create(xml, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
+                                {
+                                    while (reader.Read())
+                                    {
+                                        foreach (string typeName in new[] { reader.GetAttribute("DataType", InsertTableTypeNamespace), reader.GetAttribute("InstanceType", InsertTableTypeNamespace) })
+                                        {
+                                            Type type = typeName == null ? null : Type.GetType(typeName, false);
+                                            if (typeName != null && (type == null || !InsertTableTypes.Contains(type.IsArray ? type.GetElementType() : type)))
+                                                throw new System.Runtime.Serialization.SerializationException(string.Format(CultureInfo.CurrentCulture, "The type {0} is not allowed in an insert table.", typeName));
+                                        }
+                                    }
+                                }
+                                xml.Position = 0;
+                                dt = (DataTable)new System.Xml.Serialization.XmlSerializer(typeof(DataTable)).Deserialize(xml);
                             }
                         }
 

@@ -1,10 +1,16 @@
 using System;
+using System.Data;
 using System.Data.Common;
+using System.IO;
+using System.IO.Compression;
+using System.Runtime.Serialization;
+using System.Xml.Serialization;
 using SourceCode.Hosting.Exceptions;
 using SourceCode.Hosting.Server.Interfaces;
 using SourceCode.Data.DacClient;
 using SourceCode.SmartObjects.Client;
 using SourceCode.SmartObjects.Interfaces;
+using SourceCode.Serialization;
 using Xunit;
 
 namespace SourceCode.SmartObjects.Runtime.Tests
@@ -39,6 +45,40 @@ namespace SourceCode.SmartObjects.Runtime.Tests
                 var queryError = Assert.ThrowsAny<Exception>(() => service.ExecuteSQLQueryReader("SELECT * FROM [Employee]", new DacParameterCollection(), false, null));
                 Assert.IsAssignableFrom<DbException>(queryError.GetBaseException());
             }
+        }
+
+        [Fact]
+        public void AnInsertTableOfPlainValuesIsReadAndOneWhoseSchemaNamesAnyOtherTypeIsRefused()
+        {
+            using (var host = new Host())
+            {
+                host.Serve(Host.ClientServer);
+
+                var plain = Assert.ThrowsAny<Exception>(() => host.Broker.SingletonMarshal(Host.ClientServer, "ExecuteInstance", new object[] { new byte[0], InsertTable(typeof(Guid), Guid.Empty) }));
+                Assert.IsNotType<SerializationException>(plain.GetBaseException());
+
+                var other = Assert.ThrowsAny<Exception>(() => host.Broker.SingletonMarshal(Host.ClientServer, "ExecuteInstance", new object[] { new byte[0], InsertTable(typeof(Version), new Version(1, 2)) }));
+                Assert.IsType<SerializationException>(other.GetBaseException());
+            }
+        }
+
+        /// <summary>
+        /// The insert table as the SmartObject client sends it: a gzip-compressed XmlSerializer
+        /// form of the table, in an archive.
+        /// </summary>
+        private static byte[] InsertTable(Type columnType, object value)
+        {
+            var table = new DataTable("Employee");
+            table.Columns.Add("Value", columnType);
+            table.Rows.Add(value);
+            var archive = new ArchiveX();
+            using (var stream = new MemoryStream())
+            {
+                using (var gz = new GZipStream(stream, CompressionMode.Compress))
+                    new XmlSerializer(typeof(DataTable)).Serialize(gz, table);
+                archive.AddByteArray(stream.ToArray());
+            }
+            return archive.Buffer;
         }
 
         [Fact]
