@@ -216,6 +216,25 @@ namespace SourceCode.Data.SmartObjectsClient.Tests
         }
 
         [Fact]
+        public void ExecFiltersTheListByAValueHoldingAQuoteAsAWholeValue()
+        {
+            Execution sent = null;
+            using (SOConnection connection = Open((method, args) =>
+            {
+                if (method != "ExecuteList")
+                    return Definition(args);
+                sent = new Execution((byte[])args[0], true);
+                return Rows("3", "O'Brien");
+            }, out FakeHostServer server))
+            using (SOCommand command = new SOCommand("EXEC Employee.GetList @Name='O''Brien'", connection))
+            using (SODataReader reader = command.ExecuteReader())
+            {
+                Assert.Contains("<equals><left><propertyexp name=\"Name\"", sent.Filter);
+                Assert.Contains("O'Brien", sent.Filter);
+            }
+        }
+
+        [Fact]
         public void SelectGoesToTheServerAsTextAndIsReadStraightFromItsReader()
         {
             object[] sent = null;

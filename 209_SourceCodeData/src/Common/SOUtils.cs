@@ -2569,7 +2569,7 @@ namespace SourceCode.Data.Common
 									else
 									{
 										conditionText.Append("'");
-										conditionText.Append(soParamValue);
+										conditionText.Append(soParamValue.Replace("'", "''"));
 										conditionText.Append("'");
 									}
 								}
