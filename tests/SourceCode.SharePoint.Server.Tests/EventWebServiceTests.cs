@@ -22,6 +22,7 @@ namespace SourceCode.SharePoint.Server.Tests
         {
             Guid listId = Guid.NewGuid();
             var hub = new RecordingEventHub();
+            hub.Subscriptions[listId] = "s1";
             HttpResponseMessage response = Post(new SPWebhookController(hub), "", "{\"value\":[{\"subscriptionId\":\"s1\",\"resource\":\"" + listId + "\"}]}");
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
@@ -35,12 +36,25 @@ namespace SourceCode.SharePoint.Server.Tests
         {
             Guid first = Guid.NewGuid(), second = Guid.NewGuid();
             var hub = new RecordingEventHub();
+            hub.Subscriptions[first] = "s1";
+            hub.Subscriptions[second] = "s2";
             HttpResponseMessage response = Post(new SPWebhookController(hub), "", "{\"value\":[{\"subscriptionId\":\"s1\",\"resource\":\"" + first + "\"},{\"subscriptionId\":\"s2\",\"resource\":\"" + second + "\"}]}");
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             Assert.True(SpinWait.SpinUntil(() => hub.ListIds.Count == 2, 10000));
             Assert.Equal(new[] { first, second }.OrderBy(g => g), hub.ListIds.OrderBy(g => g));
             Assert.Equal(HttpStatusCode.BadRequest, Post(new SPWebhookController(hub), "", "{\"value\":[]}").StatusCode);
+        }
+
+        [Fact]
+        public void ANotificationFromAnotherSubscriptionThanTheListsStartsNothing()
+        {
+            Guid listId = Guid.NewGuid();
+            var hub = new RecordingEventHub();
+            hub.Subscriptions[listId] = "s1";
+            Post(new SPWebhookController(hub), "", "{\"value\":[{\"subscriptionId\":\"s9\",\"resource\":\"" + listId + "\"}]}");
+
+            Assert.False(hub.Started.Wait(2000));
         }
 
         [Fact]
@@ -125,12 +139,13 @@ namespace SourceCode.SharePoint.Server.Tests
         {
             public readonly ManualResetEventSlim Started = new ManualResetEventSlim();
             public readonly System.Collections.Concurrent.ConcurrentQueue<Guid> ListIds = new System.Collections.Concurrent.ConcurrentQueue<Guid>();
+            public readonly System.Collections.Concurrent.ConcurrentDictionary<Guid, string> Subscriptions = new System.Collections.Concurrent.ConcurrentDictionary<Guid, string>();
             public Guid ListId;
             public string SiteAndList;
 
             public ListSubscription GetSharePointListSubscription(Guid listId)
             {
-                return new ListSubscription { ListId = listId.ToString(), SiteURL = "http://sp.test/sites/orders", ListDisplayName = "Orders" };
+                return new ListSubscription { ListId = listId.ToString(), SiteURL = "http://sp.test/sites/orders", ListDisplayName = "Orders", SubscriptionId = Subscriptions.TryGetValue(listId, out string subscriptionId) ? subscriptionId : null };
             }
 
             public void StartProcess(Guid listId, string siteUrl, string listDisplayName)

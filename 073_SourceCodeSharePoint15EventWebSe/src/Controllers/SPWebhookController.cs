@@ -103,6 +103,12 @@ namespace SourceCode.SharePoint15.Event.WebService.Controllers
 							//get list url
 							ListSubscription listSubscription = eventHubHelper.GetSharePointListSubscription(listId);
 
+							// Only the subscription stored for the list may start its process.
+							if (string.IsNullOrEmpty(listSubscription.SubscriptionId) || !string.Equals(notification.SubscriptionId, listSubscription.SubscriptionId, StringComparison.OrdinalIgnoreCase))
+							{
+								return;
+							}
+
 							//start process to dispatch event into eventbus
 							eventHubHelper.StartProcess(listId, listSubscription.SiteURL, listSubscription.ListDisplayName);
 						});
