@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
 using SourceCode.SmartObjects.Services.WorkflowImporter.Interfaces;
@@ -24,15 +26,15 @@ namespace SourceCode.SmartObjects.Services.WorkflowImporter.Engines
 
             // Extract node.exe to temp directory if not already present
             _nodePath = Path.Combine(tempDir, "node.exe");
-            // An existing node.exe in the shared temp folder is reused without checking it, so a
-            // partial or different file from earlier is not replaced.
-            if (!File.Exists(_nodePath))
+            // An existing node.exe in the shared temp folder is reused only when it matches the
+            // embedded one byte for byte; a partial or different file is replaced.
+            if (!File.Exists(_nodePath) || !MatchesEmbeddedNode(_nodePath))
             {
                 // The resource name must match the assembly's default namespace plus folder path,
                 // or the lookup returns null.
                 using (var nodeStream = typeof(EmbeddedNodeJSONataEngine).Assembly
                     .GetManifestResourceStream("SourceCode.SmartObjects.Services.WorkflowImporter.Engines.node.exe"))
-                using (var fileStream = File.OpenWrite(_nodePath))
+                using (var fileStream = File.Create(_nodePath))
                 {
                     if (nodeStream == null)
                         throw new InvalidOperationException("Embedded resource 'node.exe' not found.");
@@ -94,6 +96,17 @@ namespace SourceCode.SmartObjects.Services.WorkflowImporter.Engines
 
         public void Dispose()
         {
+        }
+
+        private static bool MatchesEmbeddedNode(string path)
+        {
+            using (var sha = SHA256.Create())
+            using (var nodeStream = typeof(EmbeddedNodeJSONataEngine).Assembly
+                .GetManifestResourceStream("SourceCode.SmartObjects.Services.WorkflowImporter.Engines.node.exe"))
+            using (var fileStream = File.OpenRead(path))
+            {
+                return nodeStream != null && sha.ComputeHash(nodeStream).SequenceEqual(sha.ComputeHash(fileStream));
+            }
         }
 
         private string EnsureJsonataScript(string baseDir)

@@ -5,6 +5,8 @@ using SourceCode.BeltaTia.Conversion.Interfaces;
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 
 namespace SourceCode.BeltaTia.Conversion.Engines
@@ -26,12 +28,12 @@ namespace SourceCode.BeltaTia.Conversion.Engines
 
             // Extract node.exe
             _nodePath = Path.Combine(baseDir, "node.exe");
-            // An existing node.exe is reused without checking its content, so a stale or partly
-            // written file stays in place.
-            if (!File.Exists(_nodePath))
+            // An existing node.exe is reused only when it matches the embedded one byte for byte;
+            // a stale or partly written file is replaced.
+            if (!File.Exists(_nodePath) || !MatchesEmbeddedNode(_nodePath))
             {
                 using Stream? resourceStream = typeof(EmbeddedNodeJSONataEngine).Assembly.GetManifestResourceStream("SourceCode.BeltaTia.Conversion.Engines.node.exe");
-                using FileStream fileStream = File.OpenWrite(_nodePath);
+                using FileStream fileStream = File.Create(_nodePath);
                 if (resourceStream == null) throw new InvalidOperationException("Embedded resource 'node.exe' not found.");
                 resourceStream.CopyTo(fileStream);
             }
@@ -108,6 +110,14 @@ namespace SourceCode.BeltaTia.Conversion.Engines
         /// The runner is rewritten every time an engine is constructed, so the embedded library and
         /// the script always stay in step.
         /// </summary>
+        private static bool MatchesEmbeddedNode(string path)
+        {
+            using SHA256 sha = SHA256.Create();
+            using Stream? resourceStream = typeof(EmbeddedNodeJSONataEngine).Assembly.GetManifestResourceStream("SourceCode.BeltaTia.Conversion.Engines.node.exe");
+            using FileStream fileStream = File.OpenRead(path);
+            return resourceStream != null && sha.ComputeHash(resourceStream).SequenceEqual(sha.ComputeHash(fileStream));
+        }
+
         private string EnsureJsonataScript(string baseDir)
         {
             var scriptDir = Path.Combine(Path.GetTempPath(), "JSONataEngine");
