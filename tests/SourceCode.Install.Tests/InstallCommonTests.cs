@@ -74,6 +74,37 @@ namespace SourceCode.Install.Tests
         }
 
         [Fact]
+        public void AnAutodiscoverLookupSendsNoPasswordOverPlainHttp()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string server = "127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port;
+            port.Stop();
+
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://" + server + "/autodiscover/");
+                listener.Start();
+                var authorizations = new List<string>();
+                Task.Run(() =>
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        authorizations.Add(context.Request.Headers["Authorization"]);
+                        context.Response.StatusCode = 401;
+                        context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"mail\"");
+                        context.Response.Close();
+                    }
+                });
+
+                Assert.Null(ExchangeAutodiscover.Autodiscover("user@example.com", "user", "secret", 0, server));
+                Assert.NotEmpty(authorizations);
+                Assert.All(authorizations, Assert.Null);
+            }
+        }
+
+        [Fact]
         public void SaltedEncryptionRoundTripsOnlyWithTheSameSalt()
         {
             string secret = Encryption.SaltedEncrypt("p@ss word", "machine-a");

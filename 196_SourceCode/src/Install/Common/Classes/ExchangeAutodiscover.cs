@@ -249,12 +249,12 @@ namespace SourceCode.Install.Common.Classes
 
 			if (request != null)
 			{
-				//Use the default credentials or the ones given by the username.
+				//Use the default credentials or the ones given by the username; a given password goes over HTTPS only.
 				if(string.IsNullOrEmpty(username))
 				{
 					httpRequest.UseDefaultCredentials = true;
 				}
-				else
+				else if (httpRequest.RequestUri.Scheme == System.Uri.UriSchemeHttps)
 				{
 					//First check for domain from the username. Domain\User or Just User.
 					string[] split = username.Split(new[] { '\\' }, 2);
