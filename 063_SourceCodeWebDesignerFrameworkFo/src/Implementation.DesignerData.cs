@@ -1131,6 +1131,9 @@ namespace SourceCode.WebDesigner.Framework.Forms
                     System.Xml.XPath.Extensions.XPathSelectElement(xmlRoot, "Property/Value/Menu/Share").Value = "Disable";
                 }
 
+                // The SQL connection string is for the SharePoint step above alone; it is not sent to the designer.
+                xmlRoot.Elements("Property").Where(p => (string)p.Element("Name") == "SqlConnectionString").Remove();
+
                 // set return value to designer xml document
                 strReturnValue = xmlRoot.ToString();
             }
