@@ -56,21 +56,21 @@ namespace SourceCode.PushNotification
         /// </summary>
         private async void SendPushImpl(string to)
         {
-            var tos = this.DestinationExtractor.BuildDestinationFromEmails(to);
-            // tos is never null, so this only skips sending when no usable address remains.
-            if (tos?.Count < 1)
-            {
-                return;
-            }
-
-            // The hub expands these values into registered templates; an empty message with
-            // contentAvailable set makes a silent push.
-            var templateParamList = new Dictionary<string, string>();
-            templateParamList["messageParam"] = string.Empty;
-            templateParamList["contentAvailable"] = "true";
-
             try
             {
+                var tos = this.DestinationExtractor.BuildDestinationFromEmails(to);
+                // tos is never null, so this only skips sending when no usable address remains.
+                if (tos?.Count < 1)
+                {
+                    return;
+                }
+
+                // The hub expands these values into registered templates; an empty message with
+                // contentAvailable set makes a silent push.
+                var templateParamList = new Dictionary<string, string>();
+                templateParamList["messageParam"] = string.Empty;
+                templateParamList["contentAvailable"] = "true";
+
                 await Hub.SendTemplateNotificationAsync(templateParamList, tos);
 
             }

@@ -82,6 +82,21 @@ namespace SourceCode.MessageBus.Tests
         }
 
         [Fact]
+        public void NoRecipientAtAllIsLoggedAndSendsNothing()
+        {
+            var recorded = Record();
+            var logger = (Logger)_host.Engine.GetServiceMarshallingContext().GetHostedService(typeof(Logger).ToString());
+            using (var hub = new HubServer())
+            {
+                var settings = new Settings();
+                new PushNotifications(settings, settings, logger).SendPush(null);
+
+                Assert.True(Logged(recorded, 31006));
+                Assert.Empty(hub.Requests);
+            }
+        }
+
+        [Fact]
         public void HostedServiceHearsOfNewWorklistItemsAndStopsWhereItReadsThePushSettings()
         {
             var recorded = Record();
