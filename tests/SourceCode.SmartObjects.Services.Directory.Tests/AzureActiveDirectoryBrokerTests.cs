@@ -54,6 +54,24 @@ namespace SourceCode.SmartObjects.Services.Directory.Tests
         }
     
         [Fact]
+        public void UserUpdate_SendsAClearedPropertyAsEmpty_AsAClearedParameterIs()
+        {
+            using (var graph = new GraphStandIn())
+            {
+                graph.Answer("GET /v1.0/users/" + UserId, "{\"id\":\"" + UserId + "\",\"jobTitle\":\"Clerk\",\"accountEnabled\":true}");
+                graph.Answer("PATCH /v1.0/users/" + UserId, "{}");
+                graph.Answer("GET /v1.0/users/" + UserId + Select, "{\"id\":\"" + UserId + "\",\"userPrincipalName\":\"ann@contoso.example\",\"accountEnabled\":true}");
+                var instance = Describe(graph);
+
+                var doc = new XmlDocument();
+                var result = BrokerHost.Execute(typeof(AadServiceBroker), instance, "User", "Update", doc, new Dictionary<string, string> { ["Account"] = UserId, ["JobTitle"] = "scnull" });
+
+                Assert.True(result.Status, BrokerHost.Messages(doc) + string.Join("\n", graph.Requests));
+                Assert.Contains("\"jobTitle\":\"\"", graph.Bodies[graph.Requests.IndexOf("PATCH /v1.0/users/" + UserId)].Replace(" ", ""));
+            }
+        }
+
+        [Fact]
         public void UserGet_TurnsAGuestsPrincipalNameBackIntoItsMail_AtTheLastUnderscore()
         {
             using (var graph = new GraphStandIn())

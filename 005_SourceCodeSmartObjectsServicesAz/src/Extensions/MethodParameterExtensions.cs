@@ -66,8 +66,7 @@ namespace SourceCode.SmartObjects.Services.AzureActiveDirectory.Extensions
         /// <returns>The value.</returns>
         public static object GetValue(this MethodParameter parameter)
         {
-            // Clear maps to the type's empty value here, while the Property version maps Clear to
-            // null and SetNull to the empty value.
+            // Clear maps to the type's empty value and SetNull to null, as in the Property version.
             switch (parameter.GetDerivedValueBehaviour())
             {
                 case ValueBehaviour.Clear:

@@ -68,14 +68,14 @@ namespace SourceCode.SmartObjects.Services.AzureActiveDirectory.Extensions
         /// <returns>The value.</returns>
         public static object GetValue(this Property property)
         {
-            // Omit and Clear both return null, so the caller cannot tell them apart from the
+            // Omit and SetNull both return null, so the caller cannot tell them apart from the
             // result alone.
             switch (property.GetDerivedValueBehaviour())
             {
                 case ValueBehaviour.Clear:
-                    return null;
-                case ValueBehaviour.SetNull:
                     return property.GetEmptyValue();
+                case ValueBehaviour.SetNull:
+                    return null;
                 case ValueBehaviour.Omit:
                     return null;
                 case ValueBehaviour.User:
