@@ -485,16 +485,15 @@ namespace SourceCode.Workflow.Design.IPC
         }
 
         /// <summary>
-        /// process is never assigned here, so this method always returns an empty string.
+        /// The run-time field's design-time value when every part has one, else the stored
+        /// design-time value, else an empty string.
         /// </summary>
         public string GetProcessDesignTimeValue(IPCEventItem eventItem)
         {
-            Process process = null;
-
-            if (HasDesignTimeValue(eventItem.ProcessRunTime) && process != null)
+            if (HasDesignTimeValue(eventItem.ProcessRunTime))
                 return this.GetDesignTimeValue(eventItem.ProcessRunTime);
 
-            if (process != null)
+            if (eventItem.ProcessDesignTime != null)
                 return eventItem.ProcessDesignTime;
 
             return string.Empty;
