@@ -84,9 +84,10 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataSource
             if (e.PropertyName.CompareTo("SoapAction") == 0 || e.PropertyName.CompareTo("InputSourceContent") == 0)
             {
                 // The operation's parent is the adapter, and the adapter's parent is the data
-                // object, so Parent.Parent gives the object whose element is rebuilt.
+                // object, so Parent.Parent gives the object whose element is rebuilt. The new value
+                // is not stored yet, so it is passed on with the event.
                 XmlElement node = GetDataConnectionElement((sender as WebServiceOperation).Parent.Parent as DataObject);
-                UpdateDataAdapterChild(node, (sender as WebServiceOperation).Parent);
+                UpdateDataAdapterChild(node, (sender as WebServiceOperation).Parent, e);
             }
         }
 
@@ -95,7 +96,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataSource
             if (e.PropertyName.CompareTo("InputSourceContent") == 0)
             {
                 XmlElement node = GetDataConnectionElement((sender as XmlFileAdapter).Parent as DataObject);
-                foreach (XmlNode child in node.ChildNodes)
+                foreach (XmlNode child in node.ChildNodes.Cast<XmlNode>().ToList())
                     child.CreateNavigator().DeleteSelf();
                 node.AppendChild(CreateXmlFileAdapterChild((XmlDocument)e.NewValue));
             }
@@ -146,7 +147,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataSource
             dataConnection.Attributes["Name"].Value = obj.Name;
 
             if (obj.Adapter is WebServiceAdapter)
-                dataConnection.AppendChild(CreateWebServiceAdapterChild(obj.Adapter as WebServiceAdapter));
+                dataConnection.AppendChild(CreateWebServiceAdapterChild(obj.Adapter as WebServiceAdapter, null));
 
             else if (obj.Adapter is XmlFileAdapter)
                 dataConnection.AppendChild(CreateXmlFileAdapterChild(obj.Adapter as XmlFileAdapter));
@@ -154,13 +155,16 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataSource
             return dataConnection;
         }
 
-        private XmlElement CreateWebServiceAdapterChild(WebServiceAdapter adapter)
+        private XmlElement CreateWebServiceAdapterChild(WebServiceAdapter adapter, PropertyEventArgs change)
         {
+            // A pending change of the operation's content or SOAP action is taken from the event.
+            XmlDocument content = change != null && change.PropertyName.CompareTo("InputSourceContent") == 0 ? (XmlDocument)change.NewValue : null;
+            string soapAction = change != null && change.PropertyName.CompareTo("SoapAction") == 0 ? (string)change.NewValue : adapter.Operation.SoapAction;
             // The input source is loaded on demand when its content has not been read yet.
-            if (adapter.Operation.InputSource.Content == null)
+            if (content == null && adapter.Operation.InputSource.Content == null)
                 adapter.Operation.InputSource.Load();
             // add a copy of the soap-request/response root as a child to dataConnection
-            XmlElement copy = _xml.ImportNode(adapter.Operation.InputSource.Content.DocumentElement, true) as XmlElement;
+            XmlElement copy = _xml.ImportNode((content ?? adapter.Operation.InputSource.Content).DocumentElement, true) as XmlElement;
             // With a null manager, these namespace declarations go onto the copied element only,
             // not the document's resolver.
             Utilities.AddGeneralWsAdapterNss(copy, null, _formatVersion);
@@ -198,7 +202,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataSource
                 foreach (XmlNode requiredAny in requestRequiredAnys)
                 {
                     schemaNamespaces.AppendChild(CreateNamespaceElement(requiredAny.LocalName, requiredAny.NamespaceURI));
-                    requiredAnys.AppendChild(CreateRequiredAnyElement(requiredAny, adapter));
+                    requiredAnys.AppendChild(CreateRequiredAnyElement(requiredAny, soapAction));
                 }
             }
 
@@ -215,7 +219,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataSource
                 foreach (XmlNode requiredAny in responseRequiredAnys)
                 {
                     schemaNamespaces.AppendChild(CreateNamespaceElement(requiredAny.LocalName, requiredAny.NamespaceURI));
-                    requiredAnys.AppendChild(CreateRequiredAnyElement(requiredAny, adapter));
+                    requiredAnys.AppendChild(CreateRequiredAnyElement(requiredAny, soapAction));
                 }
             }
             
@@ -255,7 +259,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataSource
             return resultElement;
         }
 
-        private XmlElement CreateRequiredAnyElement(XmlNode param, WebServiceAdapter adapter)
+        private XmlElement CreateRequiredAnyElement(XmlNode param, string soapAction)
         {
             XmlElement result = _xml.CreateElement(Utilities.InfoPath2003Namespace.Name, "RequiredAny", Utilities.InfoPath2003Namespace.Namespace);
             result.Attributes.Append(_xml.CreateAttribute("SOM_Path"));
@@ -263,7 +267,7 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataSource
             // parent name; for namespace "urn:x", request "Req" and method "Add" this gives
             // "{urn:x}Req/{urn:x}Add/##any[1]".
             result.Attributes["SOM_Path"].Value = String.Format("{0}{2}{1}{3}/{0}{2}{1}{4}/##any[1]",
-                "{", "}", WebServiceOperation.GetNamespace(adapter.Operation.SoapAction),
+                "{", "}", WebServiceOperation.GetNamespace(soapAction),
                 param.ParentNode.ParentNode.LocalName, param.ParentNode.LocalName);
             result.Attributes.Append(_xml.CreateAttribute("LocalName"));
             result.Attributes["LocalName"].Value = param.LocalName;
@@ -301,16 +305,15 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.DataSource
             return results;
         }
 
-        private void UpdateDataAdapterChild(XmlElement dataConnection, DataAdapter adapter)
+        private void UpdateDataAdapterChild(XmlElement dataConnection, DataAdapter adapter, PropertyEventArgs change)
         {
-            // Removing a node while looping over the live ChildNodes list can skip the node that
-            // follows it; the entry holds a single adapter child when built by
-            // CreateDataConnectionElement.
-            foreach (XmlNode child in dataConnection.ChildNodes)
+            // The children are copied first: removing a node while looping over the live ChildNodes
+            // list would end the loop, leaving the adapter child behind a whitespace node.
+            foreach (XmlNode child in dataConnection.ChildNodes.Cast<XmlNode>().ToList())
                 child.CreateNavigator().DeleteSelf();
 
             if (adapter is WebServiceAdapter)
-                dataConnection.AppendChild(CreateWebServiceAdapterChild(adapter as WebServiceAdapter));
+                dataConnection.AppendChild(CreateWebServiceAdapterChild(adapter as WebServiceAdapter, change));
             else if (adapter is XmlFileAdapter)
                 dataConnection.AppendChild(CreateXmlFileAdapterChild(adapter as XmlFileAdapter));
         }
