@@ -678,9 +678,17 @@ namespace SourceCode.Workflow.Design.InfoPath
             if (xml != null && xml.Count == 1) {
                 _k2Server = xml[0].InnerText;
             }
-            xml = xmlDoc.GetElementsByTagName("k2ServerFieldDescription");
+            xml = xmlDoc.GetElementsByTagName("k2ServerDescription");
             if (xml != null && xml.Count == 1) {
                 _k2ServerDescription = xml[0].InnerText;
+            }
+            xml = xmlDoc.GetElementsByTagName("sharePointEnvironmentLibraryUrl");
+            if (xml != null && xml.Count == 1) {
+                _sharePointEnvironmentLibraryUrl = xml[0].InnerText;
+            }
+            xml = xmlDoc.GetElementsByTagName("sharePoinEnvironmentLibraryUrlDescription");
+            if (xml != null && xml.Count == 1) {
+                _sharePoinEnvironmentLibraryUrlDescription = xml[0].InnerText;
             }
             xml = xmlDoc.GetElementsByTagName("processName");
             if (xml != null && xml.Count == 1) {

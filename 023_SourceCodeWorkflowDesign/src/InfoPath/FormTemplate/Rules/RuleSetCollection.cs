@@ -45,11 +45,11 @@ namespace SourceCode.Workflow.Design.InfoPath.FormTemplate.Rules {
 				List<Rule> result = new List<Rule>();
 
 				foreach(RuleSet ruleSet in this) {
-					// Every rule of a set holding an invalid rule is added, valid rules of that
-					// set included.
+					// Only the rules holding an invalid action are added.
 					if(ruleSet.Rules.HasInValidRules) {
 						foreach(Rule rule in ruleSet.Rules) {
-							result.Add(rule);
+							if(rule.Actions.ContainsInvalidActions)
+								result.Add(rule);
 						}
 					}
 				}
