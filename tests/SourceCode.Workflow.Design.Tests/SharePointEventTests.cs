@@ -70,5 +70,13 @@ namespace SourceCode.Workflow.Design.Tests
             Assert.Equal("Approve", mapping.Name);
             Assert.Equal("Outcome", mapping.K2Field.DesignTimeValue);
         }
+
+        [Fact]
+        public void DisposingAListItemsCreateRowsLeavesTheEventItemInUse()
+        {
+            var item = new SharePoint.ListItems.ListItemEventItem();
+            new SharePoint.ListItems.CreateCollection(item).Dispose();
+            Assert.False(item.IsDisposed);
+        }
     }
 }

@@ -120,10 +120,8 @@ namespace SourceCode.Workflow.Design.SharePoint.ListItems
 		/// </param>
 		protected override void Dispose(bool disposing)
 		{
-			// Unlike the other action collections, this one disposes the owning event item when
-			// disposed directly, so that item cannot be used afterwards.
-			if (disposing && _listItemEventItem != null)
-				_listItemEventItem.Dispose();
+			// Only the reference is dropped; the owning event item is not disposed here, since
+			// this collection does not own it.
 			_listItemEventItem = null;
 			base.Dispose(disposing);
 		}
