@@ -66,9 +66,8 @@ namespace SourceCode.Workflow.Design.SmartObjects
 			SmartObjectEventItem item = base.Clone<SmartObjectEventItem>();
 			if (_properties!=null)
 				item.Properties = _properties.Clone<SmartFormatProperties>();
-			// The flag is copied only when it is false. A true value stays at whatever base.Clone
-			// produced.
-			if(!_runAdvanceMode)
+			// The flag is copied only when it is true; a new item already holds false.
+			if(_runAdvanceMode)
 				item.RunAdvanceMode = _runAdvanceMode;
 
 			return item as T;
@@ -138,9 +137,9 @@ namespace SourceCode.Workflow.Design.SmartObjects
 			base.OnSave(content);
 			if(_properties!=null)
 				content.SetProperty("Properties",_properties);
-			// RunAdvanceMode is written only when false, and TemplateVersion only when non-zero.
+			// RunAdvanceMode is written only when true, and TemplateVersion only when non-zero.
 			// An unstamped item therefore loads back as version 0.
-			if (!_runAdvanceMode)
+			if (_runAdvanceMode)
 				content.SetProperty("RunAdvanceMode", _runAdvanceMode);
 			if (_templateVersion!=0)
 				content.SetProperty("TemplateVersion",_templateVersion);
