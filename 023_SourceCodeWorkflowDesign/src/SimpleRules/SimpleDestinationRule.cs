@@ -141,7 +141,7 @@ namespace SourceCode.Workflow.Design.SimpleRules
                 }
             }
 
-            // Destinations are only checked when the activity has an error event; without one no
+            // Destinations are only checked when the activity has a client event; without one no
             // destination errors are reported.
             if (raiseErrorHit && _destinationSets != null)
             {
