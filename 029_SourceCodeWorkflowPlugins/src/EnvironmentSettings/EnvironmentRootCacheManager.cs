@@ -155,13 +155,16 @@ namespace SourceCode.Workflow.Plugins.EnvironmentSettings
                 root = CreateNewRootItem(fieldId, fieldTypeId);
             }
             // The field instance and caption are reset on every call, so reused containers show
-            // the current environment's field. If GetField returns null, reading DisplayName
-            // throws.
+            // the current environment's field. With no current environment the field is not
+            // found, and the container keeps its caption.
             if (root is EnvironmentPluginField)
             {
                 EnvironmentPluginField epf = root as EnvironmentPluginField;
                 epf.EnvironmentFieldInstance = GetField(fieldId);
-                root.Text = epf.EnvironmentFieldInstance.DisplayName;
+                if (epf.EnvironmentFieldInstance != null)
+                {
+                    root.Text = epf.EnvironmentFieldInstance.DisplayName;
+                }
             }
             return root;
         }
