@@ -115,8 +115,16 @@ namespace SourceCode.Forms.Authoring
 
 			while (!(reader.NodeType == XmlNodeType.EndElement && reader.Name == nodeName))
 			{
-				// Child elements are skipped, so the string values are not loaded by this method.
-				reader.Skip();
+				// Each string takes this culture, since the strings carry no Culture attribute of
+				// their own; other child elements are skipped.
+				if (reader.Name.Equals(ResourceString.ITEM_NODE_NAME))
+				{
+					ResourceString item = new ResourceString(Culture);
+					item.ReadXml(reader);
+					Values.Add(item.Name, item);
+				}
+				else
+					reader.Skip();
 			}
 
 			#endregion // Skip Element
