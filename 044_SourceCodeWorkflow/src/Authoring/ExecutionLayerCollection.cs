@@ -74,11 +74,6 @@ namespace SourceCode.Workflow.Authoring
 			//remove all layers that inherit from this one.
 			if (Parent.DefaultExecutionLayer != item)
 			{
-				// When the current layer is removed, its base becomes current so the process keeps
-				// a valid layer.
-				if (item == Parent.CurrentExecutionLayer)
-					Parent.CurrentExecutionLayer = item.BaseLayer;
-
 				// Walks backwards because layers are removed during the loop; each removal
 				// recurses to remove layers inheriting from that one.
 				for (int i = Parent.ExecutionLayers.Count - 1; i >= 0; i--)
@@ -87,6 +82,12 @@ namespace SourceCode.Workflow.Authoring
 					if (layer != item && layer.BaseLayer == item)
 						Parent.ExecutionLayers.Remove(layer);
 				}
+
+				// When the current layer is removed, its base becomes current so the process keeps
+				// a valid layer. Checked after the inheriting layers are removed, as removing a
+				// current one of them makes this layer current.
+				if (item == Parent.CurrentExecutionLayer)
+					Parent.CurrentExecutionLayer = item.BaseLayer;
 			}
 
 			base.Remove(item);
