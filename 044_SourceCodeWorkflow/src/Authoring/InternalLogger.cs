@@ -14,14 +14,10 @@ namespace SourceCode.Workflow.Authoring
         public InternalLogger(String fileName)
         {
             _fileName = fileName;
-        }
 
-        public override void Initialize(IEventSource eventSource)
-        {
-            base.Initialize(eventSource);
-
-            ApplyParameter("LOGFILE", _fileName);
-            ApplyParameter("APPEND", "true");
+            // The base logger reads these when it is initialized, by either Initialize overload,
+            // and opens the file then.
+            Parameters = "LOGFILE=" + _fileName + ";APPEND";
         }
     }
 }
