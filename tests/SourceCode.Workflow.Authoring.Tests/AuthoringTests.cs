@@ -140,6 +140,16 @@ namespace SourceCode.Workflow.Authoring.Tests
         }
 
         [Fact]
+        public void AnActivityKeepsDaylightSavingTurnedOffInItsOwnWorkingHoursWhenSavedAndLoaded()
+        {
+            var activity = new DefaultActivity { Name = "Approve" };
+            activity.WorkingHours.UseParentSettings = false;
+            activity.WorkingHours.SupportDayLightSavings = false;
+
+            Assert.False(Kprx.Load<DefaultActivity>(Kprx.Save(activity)).WorkingHours.SupportDayLightSavings);
+        }
+
+        [Fact]
         public void AClientEventHandsOutReadOnlyPlaceHoldersAndTakesBackTheChannelsItSends()
         {
             var item = new ClientEventItem { SendToInternet = true, InternetUrl = new K2Field(new ValueTypePart("http://tasks/")) };

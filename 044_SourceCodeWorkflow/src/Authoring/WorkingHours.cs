@@ -309,10 +309,7 @@ namespace SourceCode.Workflow.Authoring
 				if (_timeZone != 0)
 					content.SetProperty("TimeZone", _timeZone);
 
-				// Only true is written. A false value is never saved, so after reloading it comes
-				// back as the constructor default of true.
-				if (_supportDayLightSavings)
-					content.SetProperty("SupportDayLightSavings", _supportDayLightSavings);
+				content.SetProperty("SupportDayLightSavings", _supportDayLightSavings);
 
 				// The backing fields are tested so that saving does not create days that were
 				// never read.
