@@ -55,12 +55,11 @@ namespace SourceCode.Workflow.Design.Interop
       {
         if (this.RegisteredItem.Name == propertyWizardName)
         {
-          // The resource bytes are decoded as UTF-8 text before being passed to the image.
-          return new K2Image(System.Text.Encoding.UTF8.GetString(Resources.K2net2003PropertyTemplates48));
+          return new K2Image(Resources.K2net2003PropertyTemplates48);
         }
         else if (this.RegisteredItem.Name == escalationPropertyWizardName)
         {
-          return new K2Image(System.Text.Encoding.UTF8.GetString(Resources.K2net2003EscalationPropertyTemplate48));
+          return new K2Image(Resources.K2net2003EscalationPropertyTemplate48);
         }
       }
 
