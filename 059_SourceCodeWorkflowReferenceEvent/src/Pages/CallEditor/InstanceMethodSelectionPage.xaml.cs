@@ -68,18 +68,19 @@ namespace SourceCode.Workflow.ReferenceEvent.Pages.CallEditor
       // Leaving the page is blocked unless both an instance and a method are selected.
       if (method != null && instance != null)
       {
-        // The step is rebuilt only when the method signature changes. Going back and forward with
-        // the same method keeps the existing ResultStep and any mappings made on it. Choosing a
-        // different instance with the same signature also keeps the old step.
-        if (_previousMethod != method.MethodSignature)
+        // The step is rebuilt only when the method signature or the instance's type changes. Going
+        // back and forward with the same method keeps the existing ResultStep and any mappings made
+        // on it, also when a different instance of the same type is chosen.
+        if (_previousMethod != method.MethodSignature || ResultStep.InstanceType.TypeName != instance.RuntimeTypeInformation.TypeName)
         {
           _previousMethod = method.MethodSignature;
 
-          // The step is created from the chosen instance's type. InstanceCall then links the step
-          // to that stored instance by its StoreName.
+          // The step is created from the chosen instance's type.
           ResultStep = method.CreateStep(instance.RuntimeTypeInformation);
-          ResultStep.InstanceCall = instance.StoreName;
         }
+
+        // InstanceCall links the step to the chosen stored instance by its StoreName.
+        ResultStep.InstanceCall = instance.StoreName;
 
         return base.OnDeactivate();
       }
