@@ -7,6 +7,7 @@ using SourceCode.Web.Api.Common;
 using SourceCode.Web.Api.Common.Caching;
 using SourceCode.Web.Api.Workflow.DataContext;
 using SourceCode.Web.Api.Workflow.Extensions;
+using SourceCode.Web.Api.Workflow.Interfaces;
 using SourceCode.Web.Api.Workflow.Models;
 using Profiles = SourceCode.Web.Api.Workflow.Models.Profiles;
 using SourceCode.Workflow.Client;
@@ -107,6 +108,31 @@ namespace SourceCode.Web.Api.Tests
 
             JObject order = (JObject)references.ToJson(new WorkflowDataContext())["Order"];
             Assert.Equal(new[] { "7", "8" }, order.Properties().Where(p => p.Value is JObject && p.Value["ID"] != null).Select(p => (string)p.Value["ID"]));
+        }
+
+        private class XmlFieldList : List<IXmlField>, IXmlFields
+        {
+            public IXmlField this[string name] => Find(f => f.Name == name);
+        }
+
+        private class TestXmlField : IXmlField
+        {
+            public string Category { get; set; }
+            public bool Hidden { get; set; }
+            public string MetaData { get; set; }
+            public string Name { get; set; }
+            public string Schema { get; set; }
+            public string Value { get; set; }
+            public string Xsl { get; set; }
+        }
+
+        [Fact]
+        public void AnyTestsEachXmlFieldAgainstThePredicate()
+        {
+            IXmlFields fields = new XmlFieldList { new TestXmlField { Name = "Order" } };
+
+            Assert.True(fields.Any(f => f.Name == "Order"));
+            Assert.False(fields.Any(f => f.Name == "Invoice"));
         }
 
         [Fact]

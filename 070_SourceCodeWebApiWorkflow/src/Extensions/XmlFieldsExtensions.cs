@@ -16,13 +16,13 @@ namespace SourceCode.Web.Api.Workflow.Extensions
         /// <param name="xmlFields">This <see cref="IXmlFields" />.</param>
         /// <param name="predicate">A function to test each element for a condition.</param>
         /// <returns>Returns true if any element passes the test.</returns>
-        internal static bool Any(this IXmlFields xmlFields, Func<IDataField, bool> predicate)
+        internal static bool Any(this IXmlFields xmlFields, Func<IXmlField, bool> predicate)
         {
             // A null or empty collection gives false without calling the predicate.
             if (xmlFields == null || xmlFields.Count < 1)
                 return false;
 
-            return xmlFields.Cast<IDataField>().Any(predicate);
+            return xmlFields.Cast<IXmlField>().Any(predicate);
         }
 
         /// <summary>
