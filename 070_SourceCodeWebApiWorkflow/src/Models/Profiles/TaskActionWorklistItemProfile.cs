@@ -83,9 +83,8 @@ namespace SourceCode.Web.Api.Workflow.Models.Profiles
 
           foreach (IXmlField f in dest.ProcessInstance.XmlFields)
           {
-            // Every process XML field receives the same value, built from the whole item reference
-            // list.
-            f.Value = Mapper.Map<System.Collections.Generic.List<ItemReference>, IXmlField>(src.ItemReferences?.ToList()).Value;
+            // The whole item reference list is merged into each process XML field's own value.
+            f.Value = Common.MergeItemReferencesWithPriority(f.Value, src.ItemReferences.ToList());
           }
         });
     }
