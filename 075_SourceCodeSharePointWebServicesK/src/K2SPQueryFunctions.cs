@@ -825,11 +825,9 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                             row["URL"] = url;
                         }
                     }
-
-                    // Rows are added only in this branch, so Records and Pages rows built above
-                    // are not added to the table.
-                    siteDataTable.Rows.Add(row);
                 }
+
+                siteDataTable.Rows.Add(row);
             }
 
             return siteDataTable;

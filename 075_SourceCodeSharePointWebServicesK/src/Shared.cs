@@ -1249,20 +1249,18 @@ namespace SourceCode.SharePoint.WebServices.K2SPFunctions
                             filterStatement.Append("and");
                         }
 
-                        // The comparison values come from the first row already in the matched
-                        // group (group.SelectSingleNode), not from the current row. The query then
+                        // The comparison values come from the current row. The query then
                         // looks for any existing row of the same element name whose
                         // duplicateTestFields all equal those values, case-insensitively. Every
-                        // duplicate test field must exist in that stored row.
-                        filterStatement.AppendFormat(" translate({0}, '{1}' , '{2}')='{3}' ", value, upperChars, lowerChars, group.SelectSingleNode(subNode.Name + "/" + value).InnerText.ToLower());
+                        // duplicate test field must exist in the current row.
+                        filterStatement.AppendFormat(" translate({0}, '{1}' , '{2}')='{3}' ", value, upperChars, lowerChars, subNode.SelectSingleNode(value).InnerText.ToLower());
 
                     }
                     filterStatement.Append("]");
 
                     // This searches every Group in the collection, not only the one matched above.
                     // A hit means the row counts as a duplicate and gets its own new Group.
-                    group = groups.SelectSingleNode(filterStatement.ToString());
-                    if (group != null)
+                    if (groups.SelectSingleNode(filterStatement.ToString()) != null)
                     {
                         dupCheck = true;
                     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 using Microsoft.Office.Server;
 using Microsoft.Office.Server.UserProfiles;
 using Microsoft.SharePoint;
@@ -157,6 +158,31 @@ namespace SourceCode.SharePoint.Server.Tests
             List<K2SPListItem> holds = K2SPOfficialFilesFunctions.GetRecordHolds(spObject, false);
 
             Assert.Equal(new[] { "Litigation", "Audit" }, holds.Select(h => h.Title));
+        }
+
+        [Fact]
+        public void AListQueryReturnsRecordFiles()
+        {
+            SPObject spObject = OpenSite("wsrecords");
+            spObject.SPWeb.WebTemplate = "OFFILE";
+            SPList list = AddList(spObject, "Filed", "r");
+            // The stand-in joins no file to a list item, so the record's file is set on it here.
+            typeof(SPListItem).GetProperty("File").SetValue(list.Items[0], list.RootFolder.Files.Add("Report_AB12CD.docx", new byte[0], null, true));
+
+            List<KeyValueCollection> rows = K2SPQueryFunctions.GetSiteData(spObject, "Filed", "", "Records", "", 0, "");
+
+            Assert.Contains(Assert.Single(rows).KeyValuePairs, p => p.Key == "Item" && p.Value == "Report_AB12CD.docx");
+        }
+
+        [Fact]
+        public void RowsMatchingAGroupJoinItUnlessTheyDuplicateARow()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<Documents><Document><Site>a</Site><Name>x</Name></Document><Document><Site>a</Site><Name>y</Name></Document><Document><Site>a</Site><Name>x</Name></Document></Documents>");
+
+            XmlNode groups = Shared.GroupXml(doc.DocumentElement, "Document", new List<string> { "Site" }, new List<string> { "Name" });
+
+            Assert.Equal(new[] { 2, 1 }, groups.SelectNodes("Group").Cast<XmlNode>().Select(g => g.SelectNodes("Document").Count));
         }
     }
 }
