@@ -526,7 +526,7 @@ namespace SourceCode.WebDesigner.Designer.Events.IPDataEvent
                         trot.txtValue.HideBorder();
 
                         // An upper bound above zero means ExtraData has at least two parts. Items
-                        // without a second part get no Id and no saved value.
+                        // without a second part get no Id, no saved value and no children.
                         if (el.Element("ExtraData").Value.Split('|').GetUpperBound(0) > 0)
                         {
                             string strLoadName = el.Element("ExtraData").Value.Split('|')[1];
@@ -539,9 +539,9 @@ namespace SourceCode.WebDesigner.Designer.Events.IPDataEvent
                                 // mapped field is visible when the page opens.
                                 trot.ExpandAllParentItems();
                             }
-                        }
 
-                        PopulateTree(trot);
+                            PopulateTree(trot);
+                        }
                     }
                 }
             }
