@@ -714,20 +714,16 @@ namespace SourceCode.QA.SmartFormsTester.Helpers
             {
                 count++;
                 HandlerObject handlerObject = new HandlerObject();
-                // The first handler supplies the rule's event name and definition id, while its
-                // own handler text, enabled flag and write flag stay at their defaults. From the
-                // second handler on, the handler fields are filled in.
+                // The first handler also supplies the rule's event name and definition id. Every
+                // handler, the first included, has its handler fields filled in.
                 if (count == 1)
                 {
                     rule.EventName = processor.GetEventFriendlyName(evt, false);
                     rule.DefinitionID = evt.DefinitionGuid;
                 }
-                else
-                {
-                    handlerObject.HandlerText = processor.GetHandlerFriendlyName(handler);
-                    handlerObject.IsEnabled = handler.IsEnabled;
-                    handlerObject.WriteHandler = handler.HandlerType != HandlerType.Immediate;
-                }
+                handlerObject.HandlerText = processor.GetHandlerFriendlyName(handler);
+                handlerObject.IsEnabled = handler.IsEnabled;
+                handlerObject.WriteHandler = handler.HandlerType != HandlerType.Immediate;
                 foreach (Condition cond in handler.Conditions)
                 {
                     ConditionObject condition = new ConditionObject();
