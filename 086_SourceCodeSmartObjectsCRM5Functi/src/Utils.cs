@@ -265,6 +265,18 @@ namespace SourceCode.SmartObjects.CRM5Functions
 		}
 
 		/// <summary>
+		/// A Lookup or Customer value as the CRM takes it: the record id with the logical name of
+		/// the entity the attribute points to, read from the attribute's metadata. Where the
+		/// attribute has several targets (a Customer takes account or contact) the first is used.
+		/// </summary>
+		internal static EntityReference GetLookupReference(IOrganizationService service, string entityName, string attributeName, string id)
+		{
+			Microsoft.Xrm.Sdk.Messages.RetrieveAttributeRequest request = new Microsoft.Xrm.Sdk.Messages.RetrieveAttributeRequest { EntityLogicalName = entityName, LogicalName = attributeName };
+			Microsoft.Xrm.Sdk.Metadata.LookupAttributeMetadata lookup = (Microsoft.Xrm.Sdk.Metadata.LookupAttributeMetadata)((Microsoft.Xrm.Sdk.Messages.RetrieveAttributeResponse)service.Execute(request)).AttributeMetadata;
+			return new EntityReference(lookup.Targets[0], new Guid(id));
+		}
+
+		/// <summary>
 		/// Discovers the organizations that the calling user belongs to.
 		/// </summary>
 		/// <param name="service">A Discovery service proxy instance.</param>

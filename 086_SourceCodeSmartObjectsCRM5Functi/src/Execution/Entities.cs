@@ -192,7 +192,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                             _CRMEntity[xRoutes.Element("Name").Value] = DateTime.Parse(xRoutes.Element("Value").Value);
                             break;
                         case "Lookup":
-                            _CRMEntity[xRoutes.Element("Name").Value] = new Guid(xRoutes.Element("Value").Value);
+                            _CRMEntity[xRoutes.Element("Name").Value] = Utils.GetLookupReference(_service, _EntityType, xRoutes.Element("Name").Value, xRoutes.Element("Value").Value);
                             break;
                         case "Boolean":
                             _CRMEntity[xRoutes.Element("Name").Value] = (bool)Boolean.Parse(xRoutes.Element("Value").Value);
@@ -295,7 +295,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                             _CRMEntity[xRoutes.Element("Name").Value] = DateTime.Parse(xRoutes.Element("Value").Value);
                             break;
                         case "Lookup":
-                            _CRMEntity[xRoutes.Element("Name").Value] = new Guid(xRoutes.Element("Value").Value);
+                            _CRMEntity[xRoutes.Element("Name").Value] = Utils.GetLookupReference(_service, _EntityType, xRoutes.Element("Name").Value, xRoutes.Element("Value").Value);
                             break;
                         case "Boolean":
                             _CRMEntity[xRoutes.Element("Name").Value] = (bool)Boolean.Parse(xRoutes.Element("Value").Value);

@@ -205,11 +205,11 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                                 DateTime tgtDt = TimeZoneInfo.ConvertTimeToUtc(locDt, TimeZoneInfo.Local);
                                 _CRMEntity[xRoutes.Element("Name").Value] = tgtDt;
                                 break;
-                            // Customer and Lookup values are sent as a bare Guid, not as an entity
-                            // reference with a logical name.
+                            // Customer and Lookup values are sent as an entity reference to the
+                            // attribute's target entity.
                             case "Customer":
                             case "Lookup":
-                                _CRMEntity[xRoutes.Element("Name").Value] = new Guid(xRoutes.Element("Value").Value);
+                                _CRMEntity[xRoutes.Element("Name").Value] = Utils.GetLookupReference(_service, _EntityType, xRoutes.Element("Name").Value, xRoutes.Element("Value").Value);
                                 break;
                             case "Boolean":
                                 _CRMEntity[xRoutes.Element("Name").Value] = (bool)Boolean.Parse(xRoutes.Element("Value").Value);
@@ -324,7 +324,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                             break;
                         case "Customer":
                         case "Lookup":
-                            _CRMEntity[xRoutes.Element("Name").Value] = new Guid(xRoutes.Element("Value").Value);
+                            _CRMEntity[xRoutes.Element("Name").Value] = Utils.GetLookupReference(_service, _EntityType, xRoutes.Element("Name").Value, xRoutes.Element("Value").Value);
                             break;
                         case "Boolean":
                             _CRMEntity[xRoutes.Element("Name").Value] = (bool)Boolean.Parse(xRoutes.Element("Value").Value);

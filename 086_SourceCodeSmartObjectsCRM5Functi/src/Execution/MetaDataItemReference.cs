@@ -259,8 +259,8 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                                 case "Customer":
                                 case "Lookup":
                                     // Customer and Lookup values must be Guid text, and are stored
-                                    // as a bare Guid.
-                                    crmEntity[(string)element.Element("Name").Value] = new Guid((string)element.Element("Value").Value);
+                                    // as an entity reference to the attribute's target entity.
+                                    crmEntity[(string)element.Element("Name").Value] = Utils.GetLookupReference(crmService, entityName, (string)element.Element("Name").Value, (string)element.Element("Value").Value);
                                     break;
                                 case "Boolean":
                                     crmEntity[(string)element.Element("Name").Value] = Boolean.Parse((string)element.Element("Value").Value);
@@ -392,7 +392,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                                 break;
                             case "Customer":
                             case "Lookup":
-                                crmEntity[(string)element.Element("Name").Value] = new Guid((string)element.Element("Value").Value);
+                                crmEntity[(string)element.Element("Name").Value] = Utils.GetLookupReference(crmService, entityName, (string)element.Element("Name").Value, (string)element.Element("Value").Value);
                                 break;
                             case "Boolean":
                                 crmEntity[(string)element.Element("Name").Value] = Boolean.Parse((string)element.Element("Value").Value);

@@ -341,7 +341,7 @@ namespace SourceCode.SmartObjects.CRM5Functions.Execution
                             crmEntity[(string)element.Element("Name").Value] = DateTime.Parse((string)element.Element("Value").Value);
                             break;
                         case "Lookup":
-                            crmEntity[(string)element.Element("Name").Value] = new Guid((string)element.Element("Value").Value);
+                            crmEntity[(string)element.Element("Name").Value] = Utils.GetLookupReference(crmService, entityType, (string)element.Element("Name").Value, (string)element.Element("Value").Value);
                             break;
                         case "Boolean":
                             crmEntity[(string)element.Element("Name").Value] = Boolean.Parse((string)element.Element("Value").Value);
