@@ -25,6 +25,7 @@ namespace SourceCode.SmartObjects.Client
             {
                 IncludeTotalRecordCount = false,
                 OmitRecordsAffected = true,
+                ExecutionData = options.ExecutionData,
                 PageNumber = options.PageNumber,
                 PageSize = options.PageSize,
                 TransferRecords = options.TransferRecords

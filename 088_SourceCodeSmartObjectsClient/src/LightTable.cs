@@ -157,9 +157,9 @@ namespace SourceCode.SmartObjects.Client
 			LightTable retVal = (LightTable)MemberwiseClone();
 			retVal._columnNames = (string[])this.Columns.Clone();
 			retVal._rows = new List<string[]>();
-			// Only the list is new. The row arrays are shared, so SetPropertyValue on the clone
-			// also changes the original.
-			retVal._rows.AddRange(_rows.ToArray());
+			// Each row array is copied, so SetPropertyValue on the clone leaves the original as it is.
+			foreach (string[] row in _rows)
+				retVal._rows.Add((string[])row.Clone());
 			return retVal;
 		}
 

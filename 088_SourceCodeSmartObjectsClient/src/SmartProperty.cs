@@ -627,6 +627,7 @@ namespace SourceCode.SmartObjects.Client
                     }
                 }
             }
+            writer.WriteEndElement(); //</associations>
 
             //Write out the defaultvalue if present
             if (DefaultValue != null)
@@ -636,8 +637,6 @@ namespace SourceCode.SmartObjects.Client
                 writer.WriteEndElement();
             }
             
-
-            writer.WriteEndElement(); //</associations>
 
             writer.WriteEndElement(); //</property>
 

@@ -70,6 +70,13 @@ namespace SourceCode.SmartObjects.Client.Tests
         }
 
         [Fact]
+        public void DefaultValueWrittenToTheXmlIsReadBack()
+        {
+            SmartObject read = new SmartObjectClientServer().GetSmartObjectInstance(Employee().ToXml());
+            Assert.Contains("<defaultvalue>2020-01-01T00:00:00</defaultvalue>", read.ToXml());
+        }
+
+        [Fact]
         public void EmptyStringConvertsToTheDefaultNumber()
         {
             Assert.Equal(0, Converter.ChangeType<int>(string.Empty, null));
@@ -317,6 +324,32 @@ namespace SourceCode.SmartObjects.Client.Tests
                 Assert.True(reader.Seek(2));
                 Assert.Equal("Bo", reader["Name"]);
             }
+        }
+
+        [Fact]
+        public void ListExecutionDataIsSentWithTheListOptions()
+        {
+            SmartObject so = Employee();
+            so.MethodToExecute = "GetList";
+            PagedList(out FakeHostServer server).ExecuteList(so, new ExecuteListOptions { ExecutionData = "hint" });
+
+            ArchiveX options = new ArchiveX((byte[])server.Calls.First(c => c.Method == "ExecuteList").Args[1]);
+            options.GetBool(); options.GetBool();
+            Assert.Equal("hint", options.GetString());
+        }
+
+        [Fact]
+        public void ValueSetOnADeepCloneOfAListLeavesTheListAsItIs()
+        {
+            SmartObject so = Employee();
+            so.MethodToExecute = "GetList";
+            SmartObjectList list = PagedList(out _).ExecuteList(so);
+
+            SmartObjectList copy = (SmartObjectList)list.DeepClone();
+            copy.SmartObjectsList[0].Properties["Name"].Value = "Zed";
+
+            Assert.Equal("Zed", copy.SmartObjectsList[0].Properties["Name"].Value);
+            Assert.Equal("Ann", list.SmartObjectsList[0].Properties["Name"].Value);
         }
 
         [Fact]
