@@ -80,84 +80,84 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
 
             // Each localized text becomes a global script variable that the included scripts read
             // by name. Renaming a variable here breaks the script code that uses it.
-            sjs.Append(string.Format("var JSSearch='{0}';", Resources.GetAvailableResources().GetString("lblSearch")));
-            sjs.Append(string.Format("var JSSelectionAction='{0}';", Resources.GetAvailableResources().GetString("JSSelectionAction")));
-            sjs.Append(string.Format("var JSPerformAction='{0}';", Resources.GetAvailableResources().GetString("JSPerformAction")));
-            sjs.Append(string.Format("var JSPerformAction2='{0}';", Resources.GetAvailableResources().GetString("JSPerformAction2")));
-            sjs.Append(string.Format("var JSOK='{0}';", Resources.GetAvailableResources().GetString("JSOK")));
-            sjs.Append(string.Format("var JSCancel='{0}';", Resources.GetAvailableResources().GetString("JSCancel")));
-            sjs.Append(string.Format("var JSClose='{0}';", Resources.GetAvailableResources().GetString("JSClose")));
-            sjs.Append(string.Format("var JSPerformActionHeading='{0}';", Resources.GetAvailableResources().GetString("JSPerformActionHeading")));
-            sjs.Append(string.Format("var JSPerformActionRedirectHeading='{0}';", Resources.GetAvailableResources().GetString("JSPerformActionRedirectHeading")));
-            sjs.Append(string.Format("var JSPerformActionSleepHeading='{0}';", Resources.GetAvailableResources().GetString("JSPerformActionSleepHeading")));
-            sjs.Append(string.Format("var JSPerformActionReleaseHeading='{0}';", Resources.GetAvailableResources().GetString("JSPerformActionReleaseHeading")));
-            sjs.Append(string.Format("var JSNoDataAvailable='{0}';", Resources.GetAvailableResources().GetString("JSNoDataAvailable")));
-            sjs.Append(string.Format("var JSPerformRelease='{0}';", Resources.GetAvailableResources().GetString("JSPerformRelease")));
-            sjs.Append(string.Format("var JSDataFields='{0}';", Resources.GetAvailableResources().GetString("JSDataFields")));
-            sjs.Append(string.Format("var JSConfirmation='{0}';", Resources.GetAvailableResources().GetString("JSConfirmation")));
-            sjs.Append(string.Format("var JSError='{0}';", Resources.GetAvailableResources().GetString("JSError")));
-            sjs.Append(string.Format("var JSInformation='{0}';", Resources.GetAvailableResources().GetString("JSInformation")));
-            sjs.Append(string.Format("var JSPerformActionDelegateHeading='{0}';", Resources.GetAvailableResources().GetString("JSPerformActionDelegateHeading")));
-            sjs.Append(string.Format("var JSPerformDeleteItem='{0}';", Resources.GetAvailableResources().GetString("JSPerformDeleteItem")));
-            sjs.Append(string.Format("var JSSelectDelegate='{0}';", Resources.GetAvailableResources().GetString("JSSelectDelegate")));
-            sjs.Append(string.Format("var JSSelectDelegationUser='{0}';", Resources.GetAvailableResources().GetString("JSSelectDelegationUser")));
-            sjs.Append(string.Format("var JSSelectDelegationUserHeading='{0}';", Resources.GetAvailableResources().GetString("JSSelectDelegationUserHeading")));
-            sjs.Append(string.Format("var JSDelegate='{0}';", Resources.GetAvailableResources().GetString("JSDelegate")));
-            sjs.Append(string.Format("var JSType='{0}';", Resources.GetAvailableResources().GetString("JSType")));
-            sjs.Append(string.Format("var JSConfiguration='{0}';", Resources.GetAvailableResources().GetString("JSConfiguration")));
-            sjs.Append(string.Format("var JSOOOConfiguration='{0}';", Resources.GetAvailableResources().GetString("JSOOOConfiguration")));
-            sjs.Append(string.Format("var JSOOOCreateExceptionRule='{0}';", Resources.GetAvailableResources().GetString("JSOOOCreateExceptionRule")));
-            sjs.Append(string.Format("var JStitleOutOfOfficeUsersManagement='{0}';", Resources.GetAvailableResources().GetString("titleOutOfOfficeUsersManagement")));
-            sjs.Append(string.Format("var JStitleOutOfOfficeFwdAllUsers='{0}';", Resources.GetAvailableResources().GetString("titleOutOfOfficeFwdAllUsers")));
-            sjs.Append(string.Format("var JStitleOutOfOfficeExceptionUsers='{0}';", Resources.GetAvailableResources().GetString("titleOutOfOfficeExceptionUsers")));
-            sjs.Append(string.Format("var JSBack='{0}';", Resources.GetAvailableResources().GetString("JSBack")));
-            sjs.Append(string.Format("var JSNext='{0}';", Resources.GetAvailableResources().GetString("JSNext")));
-            sjs.Append(string.Format("var JSFinish='{0}';", Resources.GetAvailableResources().GetString("JSFinish")));
-            sjs.Append(string.Format("var JSWarning='{0}';", Resources.GetAvailableResources().GetString("JSWarning")));
-            sjs.Append(string.Format("var JSSpecifyDate='{0}';", Resources.GetAvailableResources().GetString("JSSpecifyDate")));
-            sjs.Append(string.Format("var JSFilterCriteria='{0}';", Resources.GetAvailableResources().GetString("JSFilterCriteria")));
-            sjs.Append(string.Format("var JSFilterCriteriaItem='{0}';", Resources.GetAvailableResources().GetString("JSFilterCriteriaItem")));
-            sjs.Append(string.Format("var JSRedirectUnsuccessful='{0}';", Resources.GetAvailableResources().GetString("JSRedirectUnsuccessful")));
-            sjs.Append(string.Format("var JSSelectUser='{0}';", Resources.GetAvailableResources().GetString("JSSelectUser")));
-            sjs.Append(string.Format("var JSUsernotfound='{0}';", Resources.GetAvailableResources().GetString("JSUsernotfound")));
-            sjs.Append(string.Format("var JSAddUser='{0}';", Resources.GetAvailableResources().GetString("JSAddUser")));
-            sjs.Append(string.Format("var JSSelectUserAdd='{0}';", Resources.GetAvailableResources().GetString("JSSelectUserAdd")));
-            sjs.Append(string.Format("var JSRemoveUser='{0}';", Resources.GetAvailableResources().GetString("JSRemoveUser")));
-            sjs.Append(string.Format("var JSSelectUserRemove='{0}';", Resources.GetAvailableResources().GetString("JSSelectUserRemove")));
-            sjs.Append(string.Format("var JSFilterExists='{0}';", Resources.GetAvailableResources().GetString("JSFilterExists")));
+            sjs.Append(string.Format("var JSSearch='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("lblSearch"))));
+            sjs.Append(string.Format("var JSSelectionAction='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSSelectionAction"))));
+            sjs.Append(string.Format("var JSPerformAction='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSPerformAction"))));
+            sjs.Append(string.Format("var JSPerformAction2='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSPerformAction2"))));
+            sjs.Append(string.Format("var JSOK='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOK"))));
+            sjs.Append(string.Format("var JSCancel='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSCancel"))));
+            sjs.Append(string.Format("var JSClose='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSClose"))));
+            sjs.Append(string.Format("var JSPerformActionHeading='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSPerformActionHeading"))));
+            sjs.Append(string.Format("var JSPerformActionRedirectHeading='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSPerformActionRedirectHeading"))));
+            sjs.Append(string.Format("var JSPerformActionSleepHeading='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSPerformActionSleepHeading"))));
+            sjs.Append(string.Format("var JSPerformActionReleaseHeading='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSPerformActionReleaseHeading"))));
+            sjs.Append(string.Format("var JSNoDataAvailable='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSNoDataAvailable"))));
+            sjs.Append(string.Format("var JSPerformRelease='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSPerformRelease"))));
+            sjs.Append(string.Format("var JSDataFields='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSDataFields"))));
+            sjs.Append(string.Format("var JSConfirmation='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSConfirmation"))));
+            sjs.Append(string.Format("var JSError='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSError"))));
+            sjs.Append(string.Format("var JSInformation='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSInformation"))));
+            sjs.Append(string.Format("var JSPerformActionDelegateHeading='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSPerformActionDelegateHeading"))));
+            sjs.Append(string.Format("var JSPerformDeleteItem='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSPerformDeleteItem"))));
+            sjs.Append(string.Format("var JSSelectDelegate='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSSelectDelegate"))));
+            sjs.Append(string.Format("var JSSelectDelegationUser='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSSelectDelegationUser"))));
+            sjs.Append(string.Format("var JSSelectDelegationUserHeading='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSSelectDelegationUserHeading"))));
+            sjs.Append(string.Format("var JSDelegate='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSDelegate"))));
+            sjs.Append(string.Format("var JSType='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSType"))));
+            sjs.Append(string.Format("var JSConfiguration='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSConfiguration"))));
+            sjs.Append(string.Format("var JSOOOConfiguration='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOConfiguration"))));
+            sjs.Append(string.Format("var JSOOOCreateExceptionRule='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOCreateExceptionRule"))));
+            sjs.Append(string.Format("var JStitleOutOfOfficeUsersManagement='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("titleOutOfOfficeUsersManagement"))));
+            sjs.Append(string.Format("var JStitleOutOfOfficeFwdAllUsers='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("titleOutOfOfficeFwdAllUsers"))));
+            sjs.Append(string.Format("var JStitleOutOfOfficeExceptionUsers='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("titleOutOfOfficeExceptionUsers"))));
+            sjs.Append(string.Format("var JSBack='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSBack"))));
+            sjs.Append(string.Format("var JSNext='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSNext"))));
+            sjs.Append(string.Format("var JSFinish='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSFinish"))));
+            sjs.Append(string.Format("var JSWarning='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSWarning"))));
+            sjs.Append(string.Format("var JSSpecifyDate='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSSpecifyDate"))));
+            sjs.Append(string.Format("var JSFilterCriteria='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSFilterCriteria"))));
+            sjs.Append(string.Format("var JSFilterCriteriaItem='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSFilterCriteriaItem"))));
+            sjs.Append(string.Format("var JSRedirectUnsuccessful='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSRedirectUnsuccessful"))));
+            sjs.Append(string.Format("var JSSelectUser='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSSelectUser"))));
+            sjs.Append(string.Format("var JSUsernotfound='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSUsernotfound"))));
+            sjs.Append(string.Format("var JSAddUser='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSAddUser"))));
+            sjs.Append(string.Format("var JSSelectUserAdd='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSSelectUserAdd"))));
+            sjs.Append(string.Format("var JSRemoveUser='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSRemoveUser"))));
+            sjs.Append(string.Format("var JSSelectUserRemove='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSSelectUserRemove"))));
+            sjs.Append(string.Format("var JSFilterExists='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSFilterExists"))));
 
 
-            sjs.Append(string.Format("var JSOOOValidateUsersAlreadyInExceptionRule='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateUsersAlreadyInExceptionRule")));
+            sjs.Append(string.Format("var JSOOOValidateUsersAlreadyInExceptionRule='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateUsersAlreadyInExceptionRule"))));
 
-            sjs.Append(string.Format("var JSOOOValidateUsersAlreadyInForwardAll='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateUsersAlreadyInForwardAll")));
-            sjs.Append(string.Format("var JSOOOValidateDeleteForwardAll='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateDeleteForwardAll")));
-            sjs.Append(string.Format("var JSOOOValidateDeleteException='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateDeleteException")));
-            sjs.Append(string.Format("var JSOOOValidateEditException='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateEditException")));
+            sjs.Append(string.Format("var JSOOOValidateUsersAlreadyInForwardAll='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateUsersAlreadyInForwardAll"))));
+            sjs.Append(string.Format("var JSOOOValidateDeleteForwardAll='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateDeleteForwardAll"))));
+            sjs.Append(string.Format("var JSOOOValidateDeleteException='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateDeleteException"))));
+            sjs.Append(string.Format("var JSOOOValidateEditException='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateEditException"))));
 
-            sjs.Append(string.Format("var JSOOOValidateWorkTypeName='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateWorkTypeName")));
-            sjs.Append(string.Format("var JSOOOValidateWorkTypeNameSpaces='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateWorkTypeNameSpaces")));
-            sjs.Append(string.Format("var JSOOOValidateWorkTypeNameExistsBegin='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateWorkTypeNameExistsBegin")));
-            sjs.Append(string.Format("var JSOOOValidateWorkTypeNameExistsEnd='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateWorkTypeNameExistsEnd")));
+            sjs.Append(string.Format("var JSOOOValidateWorkTypeName='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateWorkTypeName"))));
+            sjs.Append(string.Format("var JSOOOValidateWorkTypeNameSpaces='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateWorkTypeNameSpaces"))));
+            sjs.Append(string.Format("var JSOOOValidateWorkTypeNameExistsBegin='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateWorkTypeNameExistsBegin"))));
+            sjs.Append(string.Format("var JSOOOValidateWorkTypeNameExistsEnd='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateWorkTypeNameExistsEnd"))));
 
-            sjs.Append(string.Format("var JSOOOValidateActivitySelected='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateActivitySelected")));
-            sjs.Append(string.Format("var JSOOOValidateWorkItemAlreadyUsed='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateWorkItemAlreadyUsed")));
+            sjs.Append(string.Format("var JSOOOValidateActivitySelected='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateActivitySelected"))));
+            sjs.Append(string.Format("var JSOOOValidateWorkItemAlreadyUsed='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateWorkItemAlreadyUsed"))));
 
-            sjs.Append(string.Format("var JSOOOValidateDestinationUser='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateDestinationUser")));
-            sjs.Append(string.Format("var JSOOOErrorTreeLoad='{0}';", Resources.GetAvailableResources().GetString("JSOOOErrorTreeLoad")));
-            sjs.Append(string.Format("var JSOOOValidateStartDateGTEndDate='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateStartDateGTEndDate")));
-            sjs.Append(string.Format("var JSOOOValidateEndDateSTCurrentDate='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateEndDateSTCurrentDate")));
+            sjs.Append(string.Format("var JSOOOValidateDestinationUser='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateDestinationUser"))));
+            sjs.Append(string.Format("var JSOOOErrorTreeLoad='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOErrorTreeLoad"))));
+            sjs.Append(string.Format("var JSOOOValidateStartDateGTEndDate='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateStartDateGTEndDate"))));
+            sjs.Append(string.Format("var JSOOOValidateEndDateSTCurrentDate='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateEndDateSTCurrentDate"))));
 
-            sjs.Append(string.Format("var JSOOOValidateAtLeastOneDestinationUser='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateAtLeastOneDestinationUser")));
+            sjs.Append(string.Format("var JSOOOValidateAtLeastOneDestinationUser='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateAtLeastOneDestinationUser"))));
 
-            sjs.Append(string.Format("var JSOOOValidateAttemptToShareToSelf='{0}';", Resources.GetAvailableResources().GetString("JSOOOValidateAttemptToShareToSelf")));
-            sjs.Append(string.Format("var JSConfirmDelegateToOutOfOfficeUser='{0}';", Resources.GetAvailableResources().GetString("JSConfirmDelegateToOutOfOfficeUser")));
-            sjs.Append(string.Format("var JSOOOOnlyExceptionRulesAndInOffice='{0}';", Resources.GetAvailableResources().GetString("JSOOOOnlyExceptionRulesAndInOffice")));
-            sjs.Append(string.Format("var JSOOOConfirmDeleteExceptionUser='{0}';", Resources.GetAvailableResources().GetString("JSOOOConfirmDeleteExceptionUser")));
+            sjs.Append(string.Format("var JSOOOValidateAttemptToShareToSelf='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOValidateAttemptToShareToSelf"))));
+            sjs.Append(string.Format("var JSConfirmDelegateToOutOfOfficeUser='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSConfirmDelegateToOutOfOfficeUser"))));
+            sjs.Append(string.Format("var JSOOOOnlyExceptionRulesAndInOffice='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOOnlyExceptionRulesAndInOffice"))));
+            sjs.Append(string.Format("var JSOOOConfirmDeleteExceptionUser='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOConfirmDeleteExceptionUser"))));
 
-            sjs.Append(string.Format("var JSOOOConfirmDeleteForwardAllUser='{0}';", Resources.GetAvailableResources().GetString("JSOOOConfirmDeleteForwardAllUser")));
-            sjs.Append(string.Format("var JSOOOConfirmDeleteException='{0}';", Resources.GetAvailableResources().GetString("JSOOOConfirmDeleteException")));
-            sjs.Append(string.Format("var JSOOOEditExceptionRule='{0}';", Resources.GetAvailableResources().GetString("JSOOOEditExceptionRule")));
-            sjs.Append(string.Format("var JSOOOWorkTypeName='{0}';", Resources.GetAvailableResources().GetString("JSOOOWorkTypeName")));
+            sjs.Append(string.Format("var JSOOOConfirmDeleteForwardAllUser='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOConfirmDeleteForwardAllUser"))));
+            sjs.Append(string.Format("var JSOOOConfirmDeleteException='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOConfirmDeleteException"))));
+            sjs.Append(string.Format("var JSOOOEditExceptionRule='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOEditExceptionRule"))));
+            sjs.Append(string.Format("var JSOOOWorkTypeName='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("JSOOOWorkTypeName"))));
 
 
             // The key is fixed, so the block is registered once per page. All task list controls

@@ -174,7 +174,7 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
             {
                 Page.ClientScript.RegisterClientScriptBlock(
                 this.GetType(), "UserPickerResources",
-                    string.Format("var JSlblAll='{0}';", Resources.GetAvailableResources().GetString("lblAll")), true);
+                    string.Format("var JSlblAll='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("lblAll"))), true);
             }
 
             //Java Script Include
@@ -187,7 +187,7 @@ namespace SourceCode.Workflow.TaskList.PageCodeBehind
                      (this.GetType(), this.UniqueID + ";", "RegisterUserPickerStartUp('" + this.UniqueID + "');", true);
 
             StringBuilder strScriptBuilder = new StringBuilder();
-            strScriptBuilder.Append(string.Format("var JSSearch='{0}';", Resources.GetAvailableResources().GetString("lblSearch")));
+            strScriptBuilder.Append(string.Format("var JSSearch='{0}';", HttpUtility.JavaScriptStringEncode(Resources.GetAvailableResources().GetString("lblSearch"))));
             if (!Page.ClientScript.IsClientScriptBlockRegistered("UserPickerResources"))
             {
                 Page.ClientScript.RegisterClientScriptBlock(
