@@ -106,10 +106,6 @@ namespace SourceCode.BeltaTia.Conversion.Engines
             // nothing to dispose now
         }
 
-        /// <summary>
-        /// The runner is rewritten every time an engine is constructed, so the embedded library and
-        /// the script always stay in step.
-        /// </summary>
         private static bool MatchesEmbeddedNode(string path)
         {
             using SHA256 sha = SHA256.Create();
@@ -118,6 +114,10 @@ namespace SourceCode.BeltaTia.Conversion.Engines
             return resourceStream != null && sha.ComputeHash(resourceStream).SequenceEqual(sha.ComputeHash(fileStream));
         }
 
+        /// <summary>
+        /// The runner is rewritten every time an engine is constructed, so the embedded library and
+        /// the script always stay in step.
+        /// </summary>
         private string EnsureJsonataScript(string baseDir)
         {
             var scriptDir = Path.Combine(Path.GetTempPath(), "JSONataEngine");
