@@ -69,6 +69,30 @@ namespace SourceCode.Workflow.Management.Tests
         }
 
         [Fact]
+        public void AFilterWithANullValueIsNotPassedAsAnUndeclaredParameter()
+        {
+            var filter = new ProcSetPermissionsCriteriaFilter();
+            filter.REGULAR_FILTER(ProcSetPermissionsFields.UserGroup, Comparison.Is, null);
+            filter.REGULAR_FILTER(ProcSetPermissionsFields.ProcSetID, 7);
+
+            Assert.Equal("[UserGroup] IS NULL AND [ProcSetID] = @ProcSetID1", filter.BuildWhere());
+            Assert.Equal(" @ProcSetID1 INT ", filter.buildParameterList(true));
+            Assert.Equal(new Dictionary<string, object> { { "@ProcSetID1", 7 } }, filter.buildParameterDictionary());
+        }
+
+        [Fact]
+        public void ASavedQueryCollectionKeepsTheNameTheUserGaveIt()
+        {
+            var admin = new AdminPermissionCriteriaCollection { new AdminPermissionCriteriaFilter() };
+            admin.UserDefinedName = "My admins";
+            var saved = new CriteriaCollection { new CriteriaFilter() };
+            saved.UserDefinedName = "Open orders";
+
+            Assert.Equal("My admins", AdminPermissionCriteriaCollection.DeserializeQueryCollection(admin.SerializeQueryCollection()).UserDefinedName);
+            Assert.Equal("Open orders", CriteriaCollection.DeserializeQueryCollection(saved.SerializeQueryCollection()).UserDefinedName);
+        }
+
+        [Fact]
         public void AProcessInstanceFilterAfterADateKeepsTheOrItWasGiven()
         {
             var filter = new ProcessInstanceCriteriaFilter();

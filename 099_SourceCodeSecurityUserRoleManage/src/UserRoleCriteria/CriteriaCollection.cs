@@ -12,7 +12,8 @@ namespace SourceCode.Security.UserRoleManager.Management.UserRoleCriteria
     public class CriteriaCollection : List<CriteriaFilter>
     {
         /// <summary>
-        /// A public field and the property read and write the same value.
+        /// A public field and the property read and write the same value. XmlSerializer writes only
+        /// the items of a list, so the name is kept in an attribute of the root element.
         /// </summary>
         public string userDefinedName;
 
@@ -29,7 +30,11 @@ namespace SourceCode.Security.UserRoleManager.Management.UserRoleCriteria
             System.IO.StringWriter stringWriter = new System.IO.StringWriter();
             System.Xml.Serialization.XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(CriteriaCollection));
 
-            xmlSerializer.Serialize(stringWriter, this);
+            System.Xml.Linq.XDocument document = new System.Xml.Linq.XDocument();
+            using (System.Xml.XmlWriter xmlWriter = document.CreateWriter())
+                xmlSerializer.Serialize(xmlWriter, this);
+            document.Root.SetAttributeValue("UserDefinedName", userDefinedName);
+            document.Save(stringWriter);
             return stringWriter.ToString();
         }
 
@@ -40,7 +45,11 @@ namespace SourceCode.Security.UserRoleManager.Management.UserRoleCriteria
             using (System.Xml.XmlReader reader = SourceCode.Xml.XmlExtensions.CreateXmlReader(QueryXML, false))
             {
                 System.Xml.Serialization.XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(CriteriaCollection));
-                return (CriteriaCollection)xmlSerializer.Deserialize(reader);
+                reader.MoveToContent();
+                string name = reader.GetAttribute("UserDefinedName");
+                CriteriaCollection collection = (CriteriaCollection)xmlSerializer.Deserialize(reader);
+                collection.UserDefinedName = name;
+                return collection;
             }
         }
     }

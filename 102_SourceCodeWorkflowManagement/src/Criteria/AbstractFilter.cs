@@ -80,7 +80,7 @@ namespace SourceCode.Workflow.Management.Criteria
         }
 
         /// <summary>
-        /// Builds the WHERE clause and then drops the filters whose value is DBNull, so the
+        /// Builds the WHERE clause and then drops the filters whose value is null or DBNull, so the
         /// parameter list and dictionary built afterwards leave them out.
         /// </summary>
         public string BuildWhere()
@@ -132,7 +132,7 @@ namespace SourceCode.Workflow.Management.Criteria
 
             if (removeNullFilters)
             {
-                regularfilters.RemoveAll(filter => filter.ParameterValue == DBNull.Value);
+                regularfilters.RemoveAll(filter => filter.ParameterValue == null || filter.ParameterValue == DBNull.Value);
             }
 
             return where.ToString();

@@ -2,21 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
+using System.Xml.Linq;
 using System.Xml.Serialization;
 
 namespace SourceCode.Workflow.Management.Criteria
 {
     /// <summary>
-    /// Filter collection that round-trips through XmlSerializer, which writes public fields and
-    /// properties.
+    /// Filter collection that round-trips through XmlSerializer, which writes only the items of a
+    /// list, so the user-defined name goes in an attribute of the root element.
     /// </summary>
     [Serializable]
     public class AdminPermissionCriteriaCollection : List<AdminPermissionCriteriaFilter>
     {
-        /// <summary>
-        /// Both the public field and the property are public, so XmlSerializer may write this value
-        /// twice.
-        /// </summary>
         public string userDefinedName;
 
         public string UserDefinedName
@@ -32,7 +29,11 @@ namespace SourceCode.Workflow.Management.Criteria
                 XmlSerializer serializer = new XmlSerializer(typeof(AdminPermissionCriteriaCollection));
                 try
                 {
-                    serializer.Serialize(writer, this);
+                    XDocument document = new XDocument();
+                    using (XmlWriter xmlWriter = document.CreateWriter())
+                        serializer.Serialize(xmlWriter, this);
+                    document.Root.SetAttributeValue("UserDefinedName", userDefinedName);
+                    document.Save(writer);
                     serializer = null;
                     return writer.ToString();
                 }
@@ -59,7 +60,11 @@ namespace SourceCode.Workflow.Management.Criteria
                     settings.XmlResolver = null;
                     using (XmlReader xmlReader = XmlReader.Create(reader, settings))
                     {
-                        return (AdminPermissionCriteriaCollection)serializer.Deserialize(xmlReader);
+                        xmlReader.MoveToContent();
+                        string name = xmlReader.GetAttribute("UserDefinedName");
+                        AdminPermissionCriteriaCollection collection = (AdminPermissionCriteriaCollection)serializer.Deserialize(xmlReader);
+                        collection.UserDefinedName = name;
+                        return collection;
                     }
                 }
                 finally

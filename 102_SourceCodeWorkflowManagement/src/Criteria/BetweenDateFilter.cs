@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Xml;
+using System.Xml.Linq;
 using System.Xml.Serialization;
 namespace SourceCode.Workflow.Management.Criteria
 {
@@ -401,8 +403,8 @@ namespace SourceCode.Workflow.Management.Criteria
 	public class CriteriaCollection :  List<CriteriaFilter>
 	{
 		/// <summary>
-		/// The public field and the property both get serialized, so the name shows up twice in the
-		/// XML. Both map to the same value, so this causes no conflict on reading back.
+		/// XmlSerializer writes only the items of a list, so the name is kept in an attribute of
+		/// the root element.
 		/// </summary>
 		public string userDefinedName;
 
@@ -418,7 +420,11 @@ namespace SourceCode.Workflow.Management.Criteria
 			XmlSerializer ser = new XmlSerializer(typeof(CriteriaCollection));
 			try
 			{
-				ser.Serialize(tw, this);
+				XDocument doc = new XDocument();
+				using (XmlWriter xw = doc.CreateWriter())
+					ser.Serialize(xw, this);
+				doc.Root.SetAttributeValue("UserDefinedName", userDefinedName);
+				doc.Save(tw);
 			}
 			finally
 			{
@@ -433,7 +439,12 @@ namespace SourceCode.Workflow.Management.Criteria
 			XmlSerializer ser = new XmlSerializer(typeof(CriteriaCollection));
 			try
 			{
-				return (CriteriaCollection) ser.Deserialize(rdr);
+				XmlReader xr = XmlReader.Create(rdr);
+				xr.MoveToContent();
+				string name = xr.GetAttribute("UserDefinedName");
+				CriteriaCollection cc = (CriteriaCollection) ser.Deserialize(xr);
+				cc.UserDefinedName = name;
+				return cc;
 			}
 			finally
 			{

@@ -5,6 +5,7 @@ namespace SourceCode.Workflow.Management.Criteria
     using System.Xml.Serialization;
     using System.IO;
     using System.Xml;
+    using System.Xml.Linq;
 
     /// <summary>
     /// Class is generic List {...}, WHICH MEANS that all generic list methods are available here...
@@ -17,7 +18,8 @@ namespace SourceCode.Workflow.Management.Criteria
     {
         /// <summary>
         /// Held as both a public field and a property over that field, so either can be used to set
-        /// the name.
+        /// the name. XmlSerializer writes only the items of a list, so the name is kept in an
+        /// attribute of the root element.
         /// </summary>
         public string userDefinedName = null;
         public string UserDefinedName
@@ -37,7 +39,11 @@ namespace SourceCode.Workflow.Management.Criteria
                 try
                 {
                     mySerializer = new XmlSerializer(typeof(ErrorLogCriteriaCollection));
-                    mySerializer.Serialize(stringWriter, this);
+                    XDocument document = new XDocument();
+                    using (XmlWriter xmlWriter = document.CreateWriter())
+                        mySerializer.Serialize(xmlWriter, this);
+                    document.Root.SetAttributeValue("UserDefinedName", userDefinedName);
+                    document.Save(stringWriter);
                     return stringWriter.ToString();
                 }
                 finally
@@ -66,7 +72,11 @@ namespace SourceCode.Workflow.Management.Criteria
                     settings.XmlResolver = null;
                     using (XmlReader xmlReader = XmlReader.Create(stringReader, settings))
                     {
-                        return (ErrorLogCriteriaCollection)mySerializer.Deserialize(xmlReader);
+                        xmlReader.MoveToContent();
+                        string name = xmlReader.GetAttribute("UserDefinedName");
+                        ErrorLogCriteriaCollection collection = (ErrorLogCriteriaCollection)mySerializer.Deserialize(xmlReader);
+                        collection.UserDefinedName = name;
+                        return collection;
                     }
                 }
                 finally

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Security;
+using System.Xml;
+using System.Xml.Linq;
 using System.Xml.Serialization;
 using System.IO;
 
@@ -23,7 +25,8 @@ namespace SourceCode.Workflow.Management.Criteria
 
         /// <summary>
         /// A new XmlSerializer is built on each call. The result is the XML text of the filters in
-        /// list order.
+        /// list order, with the user-defined name as an attribute of the root element, since
+        /// XmlSerializer writes only the items of a list.
         /// </summary>
         public string SerializeQueryCollection()
         {
@@ -32,7 +35,11 @@ namespace SourceCode.Workflow.Management.Criteria
                 XmlSerializer serial = new XmlSerializer(typeof(ProcSetPermissionsCriteriaCollection));
                 try
                 {
-                    serial.Serialize(writer, this);
+                    XDocument document = new XDocument();
+                    using (XmlWriter xmlWriter = document.CreateWriter())
+                        serial.Serialize(xmlWriter, this);
+                    document.Root.SetAttributeValue("UserDefinedName", userDefinedName);
+                    document.Save(writer);
                     return writer.ToString();
                 }
                 finally
@@ -52,7 +59,14 @@ namespace SourceCode.Workflow.Management.Criteria
                 XmlSerializer serial = new XmlSerializer(typeof(ProcSetPermissionsCriteriaCollection));
                 try
                 {
-                    return (ProcSetPermissionsCriteriaCollection)serial.Deserialize(reader);
+                    using (XmlReader xmlReader = XmlReader.Create(reader))
+                    {
+                        xmlReader.MoveToContent();
+                        string name = xmlReader.GetAttribute("UserDefinedName");
+                        ProcSetPermissionsCriteriaCollection collection = (ProcSetPermissionsCriteriaCollection)serial.Deserialize(xmlReader);
+                        collection.UserDefinedName = name;
+                        return collection;
+                    }
                 }
                 finally
                 {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Xml;
+using System.Xml.Linq;
 using System.Xml.Serialization;
 namespace SourceCode.Workflow.Management.Criteria
 {
@@ -25,7 +27,8 @@ namespace SourceCode.Workflow.Management.Criteria
         #region Serialization Methods
 
         /// <summary>
-        /// Writes the list's items to an XML string with a new XmlSerializer on each call.
+        /// Writes the list's items to an XML string with a new XmlSerializer on each call. The
+        /// serializer writes only the items, so the user-defined name goes in a root attribute.
         /// </summary>
         public string SerializeQueryCollection()
         {
@@ -34,7 +37,11 @@ namespace SourceCode.Workflow.Management.Criteria
 				XmlSerializer serializer = new XmlSerializer(typeof(WorklistCriteriaCollection));
 				try
 				{
-					serializer.Serialize(writer, this);
+					XDocument document = new XDocument();
+					using (XmlWriter xmlWriter = document.CreateWriter())
+						serializer.Serialize(xmlWriter, this);
+					document.Root.SetAttributeValue("UserDefinedName", userDefinedName);
+					document.Save(writer);
 					return writer.ToString();
 				}
 				finally
@@ -55,7 +62,14 @@ namespace SourceCode.Workflow.Management.Criteria
 				XmlSerializer serializer = new XmlSerializer(typeof(WorklistCriteriaCollection));
 				try
 				{
-                    return (WorklistCriteriaCollection)serializer.Deserialize(reader);
+                    using (XmlReader xmlReader = XmlReader.Create(reader))
+                    {
+                        xmlReader.MoveToContent();
+                        string name = xmlReader.GetAttribute("UserDefinedName");
+                        WorklistCriteriaCollection collection = (WorklistCriteriaCollection)serializer.Deserialize(xmlReader);
+                        collection.UserDefinedName = name;
+                        return collection;
+                    }
 				}
 				finally
 				{
