@@ -105,11 +105,11 @@ namespace SourceCode.WebDesigner.DesignerPlugin.General.ProcessRights
             {
                 // If building the client or starting the call throws, completion is raised at once
                 // with a null sender, because no callback will come.
+                _successful = false;
                 if (CallsCompleted != null)
                 {
                     CallsCompleted(null, EventArgs.Empty);
                 }
-                _successful = false;
             }
         }
         /// <summary>
