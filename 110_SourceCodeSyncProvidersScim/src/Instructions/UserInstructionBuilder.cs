@@ -425,7 +425,7 @@ namespace SourceCode.Sync.Providers.Scim.Instructions
 
       if (scimPhotos != null)
       {
-        results.Add(new IdentityProperty(CoreProperty.ThumbnailUrl, "Photo", scimPhotos.Any(a => a.Kind.Equals("thumbnail", StringComparison.OrdinalIgnoreCase)) ? scimPhotos.First(f => f.Kind.Equals("thumbnail", StringComparison.OrdinalIgnoreCase)).Value.ToString() : string.Empty));
+        results.Add(new IdentityProperty(CoreProperty.ThumbnailUrl, "Photo", scimPhotos.Any(a => string.Equals(a.Kind, "thumbnail", StringComparison.OrdinalIgnoreCase)) ? scimPhotos.First(f => string.Equals(f.Kind, "thumbnail", StringComparison.OrdinalIgnoreCase)).Value.ToString() : string.Empty));
 
         for (var i = 0; i < scimPhotos.Length; i++)
         {
