@@ -159,10 +159,11 @@ namespace SourceCode.Workflow.Client
 			// The size goes out as 64-bit but Load narrows it back to int.
 			ar.AddInt64(_fileSize);
 
-			// A flag tells whether content bytes follow.
+			// A loaded flag, then a flag telling whether content bytes follow, as Load reads them.
 			if (_file != null)
 			{
 				ar.AddBool(true);    //loaded
+				ar.AddBool(true);
 				byte[] content = ReadBytesFromStream(_file);
 				ar.AddByteArray(content, 0, content == null ? 0 : content.Length);
 			}
