@@ -1854,18 +1854,15 @@ namespace SourceCode.Runtime.Services.WebDesigner
         }
 
         /// <summary>
-        /// Fills the shared old→new map from the model's changeset history once, and later calls
-        /// reuse it. Keys are the text of each old value and compare without case. A later change
+        /// Fills the shared old→new map afresh from the model's changeset history, once for each
+        /// deployment. Keys are the text of each old value and compare without case. A later change
         /// with the same old text overwrites an earlier one. Changes whose old value is null are
         /// skipped, so a newly set property never becomes a key.
         /// </summary>
         private void LoadModelChanges(Model model)
         {
-            // Returns at once if the map already has entries, so the first model loaded decides
-            // the map contents. An empty history leaves the map empty, and the next call scans
-            // again.
-            if (_allModelChanges.Count > 0)
-                return;
+            // The map is emptied first, so an earlier deployment's changes never reach this model.
+            _allModelChanges.Clear();
 
             foreach (var item in model.GetService<IChangesetManagerService>().OfType<PropertyChangeInstruction>())
             {
