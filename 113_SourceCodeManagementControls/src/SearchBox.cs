@@ -40,10 +40,10 @@ namespace SourceCode.Management.Controls
         {
             if (!DeleteMode)
             {
+                btnSearch.Image = Resources.SearchReset;
                 if (!string.IsNullOrEmpty(txtSearch.Text) 
                     && !txtSearch.AutoCompleteCustomSource.Contains(txtSearch.Text))
                 {
-                    btnSearch.Image = Resources.SearchReset;
                     // Each non-empty search is remembered once. Repeats are skipped.
                     txtSearch.AutoCompleteCustomSource.Add(txtSearch.Text);
                 }

@@ -81,9 +81,9 @@ namespace SourceCode.Management.Controls
                 // on even if the query throws.
                 DeactivateModelEvents();
 
-                // Created only on the first expansion. Later expansions skip this block, even
-                // after Refresh or OnDeactivate have cleared Nodes.
-                if (_uncatNode == null)
+                // Created on the first expansion, and again on one after Refresh or OnDeactivate
+                // have cleared Nodes.
+                if (_uncatNode == null || !base.Nodes.Contains(_uncatNode))
                 {
                     _uncatNode = new SelectTargetUncategorisedNode(UnderlyingItem as Model);
                     if (_uncatNode != null && !base.Nodes.Contains(_uncatNode))

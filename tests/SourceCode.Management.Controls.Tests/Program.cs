@@ -25,6 +25,8 @@ namespace SourceCode.Management.Controls.Tests
                     return RunDialog();
                 case "additem":
                     return AddItemViewHost.Run();
+                case "search":
+                    return RunSearch();
                 default:
                     return 2;
             }
@@ -90,6 +92,21 @@ namespace SourceCode.Management.Controls.Tests
             }));
             DialogResult result = host.ShowDialog();
             Console.WriteLine("closed: {0}, {1}", result, content.Closed);
+            return 0;
+        }
+
+        private static int RunSearch()
+        {
+            var box = new SearchBox { Text = "ord" };
+            var button = box.Controls.OfType<PictureBox>().Single();
+            var converter = new System.Drawing.ImageConverter();
+            box.Clear();
+            string reset = Convert.ToBase64String((byte[])converter.ConvertTo(button.Image, typeof(byte[])));
+            box.Clear();
+            // The same text searched a second time.
+            box.Text = "ord";
+            box.Clear();
+            Console.WriteLine("delete mode {0}, reset image {1}", box.DeleteMode, reset == Convert.ToBase64String((byte[])converter.ConvertTo(button.Image, typeof(byte[]))));
             return 0;
         }
 
