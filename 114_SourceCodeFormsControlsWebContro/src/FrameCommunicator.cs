@@ -30,8 +30,8 @@ namespace SourceCode.Forms.Controls.Web.ControlPack
 		}
 		protected override void CreateChildControls()
 		{
-			// The label literal is added only when State is not Design.
-			bool state = base.State != ControlState.Designtime;
+			// The label literal is added only when State is Design.
+			bool state = base.State == ControlState.Designtime;
 			if (state)
 			{
 				LiteralControl literalControl = new LiteralControl("Frame Communicator");

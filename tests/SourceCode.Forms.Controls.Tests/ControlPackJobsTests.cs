@@ -191,6 +191,13 @@ namespace SourceCode.Forms.Controls.Tests
         }
 
         [Fact]
+        public void FrameCommunicatorShowsItsLabelOnlyInTheDesigner()
+        {
+            Assert.Contains("Frame Communicator", Render(typeof(FrameCommunicator), ControlState.Designtime));
+            Assert.DoesNotContain("Frame Communicator", Render(typeof(FrameCommunicator), ControlState.Runtime));
+        }
+
+        [Fact]
         public void ChoiceTakesItsHeightOnlyForCheckBoxesAndRadios()
         {
             Assert.Contains("style=\"width:100%; height:50px\"", Render(typeof(Choice), ControlState.Runtime, Values("DisplayType", "checkbox", "Height", "50px")));
