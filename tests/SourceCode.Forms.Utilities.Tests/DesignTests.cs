@@ -128,6 +128,23 @@ namespace SourceCode.Forms.Utilities.Tests
             Assert.Equal(viewItem.Guid, condition.SubFormInstanceGuid);
         }
 
+        [Fact]
+        public void SubFormInstanceUpgrade_MappingOfALiteralValue_KeepsTheValue()
+        {
+            var form = new Form("Order", "Order form");
+            var handler = form.BaseState.Events.Add(EventType.User, "Click", Guid.NewGuid(), EventSourceType.Control).Handlers.Add();
+            var action = handler.Actions.Add(ActionType.Execute);
+            var mapping = new Mapping { SourceType = MappingSourceType.Value, SourceValue = "R&D <North>", TargetType = MappingTargetType.Control };
+            action.Parameters.Add(mapping);
+
+            using (var upgrade = new SubFormInstanceGuidUpgradeUtil(new SubFormDefinitions(new Form("Lookup", "Lookup form"))))
+            {
+                upgrade.Upgrade(form);
+            }
+
+            Assert.Equal("R&D <North>", mapping.SourceValue);
+        }
+
         private sealed class NoLinkedDefinitions : IMergeInfoProvider
         {
             public View GetView(Guid guid) => null;

@@ -302,11 +302,11 @@ namespace SourceCode.Forms.Design.Upgrading
 
         /// <summary>
         /// Serializes again only when a mapping changed, to avoid rewriting XML that is already
-        /// current. An empty value is a no-op.
+        /// current. An empty value, or a literal one that is not source mapping XML, is a no-op.
         /// </summary>
         private void UpgradeSourceValue(string sourceValueXml, Action<string> onUpdatedXml)
         {
-            if (string.IsNullOrEmpty(sourceValueXml))
+            if (string.IsNullOrEmpty(sourceValueXml) || !sourceValueXml.StartsWith(SOURCE_PROPERTY_START_TAG, StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }

@@ -325,7 +325,7 @@ using Action = SourceCode.Forms.Authoring.Eventing.Action;
 
         private void UpgradeSourceValue(string sourceValueXml, Action<string> onUpdatedXml)
         {
-            if (String.IsNullOrEmpty(sourceValueXml)) return;
+            if (String.IsNullOrEmpty(sourceValueXml) || !sourceValueXml.StartsWith(SOURCE_PROPERTY_START_TAG, StringComparison.OrdinalIgnoreCase)) return;
 
             var source = new SourceMappingCollection();
 

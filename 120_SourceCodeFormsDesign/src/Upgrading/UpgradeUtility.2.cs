@@ -307,12 +307,12 @@ namespace SourceCode.Forms.Design.Upgrading
 					{
 						control.Properties["DataType"] = type;
 					}
-
-					// TFS 477163 - Remove any encoded '&lt;br&gt;' to be more compatible with the API
-					// TFS 477328 - Remove the CDATA from property values
-					Apply_TFS477163ReplaceEncodedBRWithNewlines_TFS477328RemoveCDATAFromProperties(view.States);
 				}
 			}
+
+			// TFS 477163 - Remove any encoded '&lt;br&gt;' to be more compatible with the API
+			// TFS 477328 - Remove the CDATA from property values
+			Apply_TFS477163ReplaceEncodedBRWithNewlines_TFS477328RemoveCDATAFromProperties(view.States);
 		}
 
 		void UpgradeToVersion4(IBaseNamedObject item)

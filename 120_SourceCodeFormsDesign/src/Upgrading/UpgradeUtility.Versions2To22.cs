@@ -380,11 +380,11 @@ namespace SourceCode.Forms.Design.Upgrading
 					{
 						control.Properties["DataType"] = initialControlDataType;
 					}
-
-					Apply_TFS477163ReplaceEncodedBRWithNewlines_TFS477328RemoveCDATAFromProperties(view.States);
 				}
 
 			}
+
+			Apply_TFS477163ReplaceEncodedBRWithNewlines_TFS477328RemoveCDATAFromProperties(view.States);
 		}
 
 		private void UpgradeToVersion4(IBaseNamedObject item)
