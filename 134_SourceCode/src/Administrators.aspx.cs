@@ -109,9 +109,9 @@ public partial class Management_Plugins_OutOfOffice_Pages_Administrators : Syste
                 HostServerName = reverseYellowPages["HostServerName"];
                 HostServerPort = reverseYellowPages["HostServerPort"];
                 taskListControl.K2Server = reverseYellowPages["ServerName"];
+                taskListControl.K2HostServerPort = Convert.ToUInt16(HostServerPort);
             }
             taskListControl.K2HostServer = HostServerName;
-            taskListControl.K2HostServerPort = Convert.ToUInt16(HostServerPort);
             taskListControl.ImagePath = "../../../../TasklistControl/Images/";
             taskListControl.StyleSheetPath = "../../../../Styles/";
             taskListControl.JavascriptPath = "../../../../TasklistControl/Script/";

@@ -33,10 +33,12 @@ public partial class Management_Plugins_K2Server_Pages_ErrorLogs : System.Web.UI
     {
         get
         {
+            if (ViewState["ErrLogID"] != null) _errLogID = ViewState["ErrLogID"].ToString();
             return _errLogID;
         }
         set
         {
+            ViewState["ErrLogID"] = value;
             _errLogID = value;
             ErrorLogNo.Value = _errLogID;
         }
@@ -112,10 +114,12 @@ public partial class Management_Plugins_K2Server_Pages_ErrorLogs : System.Web.UI
     {
         get
         {
+            if (ViewState["HostServerPort"] != null) _hostServerPort = ViewState["HostServerPort"].ToString();
             return _hostServerPort;
         }
         set
         {
+            ViewState["HostServerPort"] = value;
             _hostServerPort = value;
         }
     }
@@ -123,10 +127,12 @@ public partial class Management_Plugins_K2Server_Pages_ErrorLogs : System.Web.UI
     {
         get
         {
+            if (ViewState["HostServerName"] != null) _hostServerName = ViewState["HostServerName"].ToString();
             return _hostServerName;
         }
         set
         {
+            ViewState["HostServerName"] = value;
             _hostServerName = value;
         }
     }
@@ -147,8 +153,8 @@ public partial class Management_Plugins_K2Server_Pages_ErrorLogs : System.Web.UI
     #endregion
     #region Events Load
     /// <summary>
-    /// Query values are read only on the first request, but the filter bar and grid are rebuilt on
-    /// every request, postbacks included.
+    /// Query values are read only on the first request and kept in view state; the filter bar and
+    /// grid are rebuilt on every request, postbacks included.
     /// </summary>
     protected void Page_Load(object sender, System.EventArgs e)
     {

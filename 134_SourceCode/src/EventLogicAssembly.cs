@@ -127,7 +127,7 @@ using SourceCode.Workflow.Design;
                     // The text here must match the policytype value sent by the page exactly; a
                     // value matching none of these cases leaves the mapping type at 0 and is still
                     // passed to the server.
-                    case "Excveption":
+                    case "Exception":
                         iEventPolicyMappingType = 3;
                         break;
                 }

@@ -201,7 +201,7 @@ namespace SourceCode.WorkSpace.Web
             try
             {
                 XmlDocument xmlDoc = new XmlDocument();
-                // If UserPref has fewer than seven values, the returned document is empty, and the
+                // If UserPref has fewer than eight values, the returned document is empty, and the
                 // empty string is what gets saved.
                 xmlDoc = CreateUserPreferenceLayout(UserPref);
 
@@ -331,9 +331,7 @@ namespace SourceCode.WorkSpace.Web
                 attrm.Value = "defaultAction";
                 defaultActionNode.Attributes.Append(attrm);
                 attrm = xmlDoc.CreateAttribute("value");
-                // Index 5 is read again here, so defaultAction gets the same value as
-                // defaultCategory. modeTypes below reads index 6.
-                attrm.Value = I.GetValue(5).ToString();
+                attrm.Value = I.GetValue(6).ToString();
                 defaultActionNode.Attributes.Append(attrm);
                 mainXMLNode.AppendChild(defaultActionNode);
 
@@ -342,7 +340,7 @@ namespace SourceCode.WorkSpace.Web
                 attrm.Value = "modeTypes";
                 modeTypesNode.Attributes.Append(attrm);
                 attrm = xmlDoc.CreateAttribute("value");
-                attrm.Value = I.GetValue(6).ToString();
+                attrm.Value = I.GetValue(7).ToString();
                 modeTypesNode.Attributes.Append(attrm);
                 mainXMLNode.AppendChild(modeTypesNode);
 
