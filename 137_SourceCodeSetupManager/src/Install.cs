@@ -511,6 +511,8 @@ namespace SourceCode.SetupManager
                             SourceCodeLog.LogMsg(ToString(), "Skipping restore of node: " + nodeName);
                         }
                     }
+
+                    xmlDoc.Save(sPreserveK2ServicesNewPath);
                 }
                 catch
                 {
@@ -518,10 +520,6 @@ namespace SourceCode.SetupManager
                 }
                 finally
                 {
-                    // The save runs in finally, so even after an exception the partly restored
-                    // document is written back. If Load itself failed, this saves an empty
-                    // document over the file.
-                    xmlDoc.Save(sPreserveK2ServicesNewPath);
                     xmlDoc = null;
                 }
             }

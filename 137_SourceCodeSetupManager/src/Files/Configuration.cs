@@ -2604,6 +2604,8 @@ namespace SourceCode.SetupManager.Files
                     {
                         SourceCodeLog.LogMsg(ToString(), "Skipping restore of node: sourcecode.security.claims ", SourceCodeLog.MSG_ID.MsgInfo, true);
                     }
+
+                    doc.Save(file);
                 }
                 catch (Exception ex)
                 {
@@ -2611,7 +2613,6 @@ namespace SourceCode.SetupManager.Files
                 }
                 finally
                 {
-                    doc.Save(file);
                     doc = null;
                 }
             }

@@ -87,10 +87,12 @@ namespace SourceCode.SetupManager.Panels
 				var temp = new Dictionary<string, BasePanel>();
 				bool flag = false;
 
-				// The hidden entry goes just ahead of currentPanelId's entry. If currentPanelId is
+				// The hidden entry goes just after currentPanelId's entry. If currentPanelId is
 				// absent, nothing is added.
 				foreach(var dialog in Global.DialogList)
 				{
+					temp.Add(dialog.Key, dialog.Value);
+
 					if(dialog.Key == currentPanelId)
 						flag = true;
 
@@ -106,7 +108,6 @@ namespace SourceCode.SetupManager.Panels
 						}
 						flag = false;
 					}
-					temp.Add(dialog.Key, dialog.Value);
 				}
 				// A new dictionary is built because DialogList cannot change while it is being
 				// enumerated.

@@ -63,7 +63,7 @@ namespace SourceCode.SetupManager.UI.Panels
         /// <param name="currentPanelId">The panelId of the current panel</param>
         protected void UnhidePanel(string unhidePanelName, string currentPanelId, string unhidePanelId)
         {
-            // Rebuilds DialogList with the hidden page placed just before the currentPanelId
+            // Rebuilds DialogList with the hidden page placed just after the currentPanelId
             // entry; if currentPanelId is absent, nothing is inserted. unhidePanelId must be in
             // HiddenDialogList, or the lookup throws.
             var main = ParentForm as Main;
@@ -90,6 +90,8 @@ namespace SourceCode.SetupManager.UI.Panels
                 var insertNext = false;
                 foreach (var panel in Global.DialogList)
                 {
+                    newPanels.Add(panel.Key, panel.Value);
+
                     if (panel.Key == currentPanelId)
                         insertNext = true;
 
@@ -108,8 +110,6 @@ namespace SourceCode.SetupManager.UI.Panels
                         }
                         insertNext = false;
                     }
-
-                    newPanels.Add(panel.Key, panel.Value);
                 }
 
                 Global.DialogList = newPanels;

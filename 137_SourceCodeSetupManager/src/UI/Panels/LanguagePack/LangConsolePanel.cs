@@ -85,7 +85,7 @@ namespace SourceCode.SetupManager.UI.Panels.LanguagePack
                                     case "r:":
                                         if (FirstPanel.GetInstalledLanguagePacks().Contains(package.FriendlyName))
                                         {
-                                            component.ComponentAction = ComponentAction.Upgrade;
+                                            component.ComponentAction = ComponentAction.Uninstall;
                                             FirstPanel.SelectedLanguages.Remove(package.FriendlyName);
                                             FirstPanel.InstalledLanguages.Add(package.FriendlyName);
                                             if (userConfirmed)

@@ -214,11 +214,9 @@ namespace SourceCode.SetupManager.UI.Panels.LanguagePack
                 setupDir, shortcutdir,k2dir
             };
 
-            // A failure on one directory stops processing of the remaining ones, because the catch
-            // wraps the whole loop.
-            try
+            foreach (string dir in dirOfInterest)
             {
-                foreach (string dir in dirOfInterest)
+                try
                 {
                     if (Directory.Exists(dir))
                     {
@@ -235,11 +233,11 @@ namespace SourceCode.SetupManager.UI.Panels.LanguagePack
                         dirInfo.Delete(true);
                     }
                 }
-            }
 
-            catch (Exception e)
-            {
-                Log.WriteWarning("Couldnt remove entries after full uninstall. Exception occurred {0}", e);
+                catch (Exception e)
+                {
+                    Log.WriteWarning("Couldnt remove entries after full uninstall. Exception occurred {0}", e);
+                }
             }
         }
 

@@ -100,7 +100,7 @@ namespace SourceCode.SetupManager.UI.Panels.Simple
 
 
 
-                                            component.ComponentAction = ComponentAction.Repair;
+                                            component.ComponentAction = ComponentAction.Uninstall;
 
                                             firstPanel.SelectedLanguages.Remove(package.FriendlyName);
                                             // mark InstalledLanguages as selected installed languages

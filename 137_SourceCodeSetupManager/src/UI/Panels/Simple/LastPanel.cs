@@ -155,8 +155,8 @@ namespace SourceCode.SetupManager.UI.Panels.Simple
 
         public void fileCleanup()
         {
-            // Each folder is checked for existence first, so missing folders are skipped. One
-            // failure ends the whole loop with only a warning logged.
+            // Each folder is checked for existence first, so missing folders are skipped. A
+            // failure on one folder logs a warning and the loop goes on to the next.
             var setupDir = Path.Combine(installdir, @"CALRELIO Language Pack");
             var uninstallDir = Path.Combine(installdir, @"CALRELIO Language Pack Setup");
             var shortcutDir = Path.Combine(folder, @"CALRELIO belbera\CALRELIO Language Pack");
@@ -166,9 +166,9 @@ namespace SourceCode.SetupManager.UI.Panels.Simple
             files.Add(uninstallDir);
             files.Add(shortcutDir);
             files.Add(setupDir);
-            try
+            foreach (string file in files)
             {
-                foreach (string file in files)
+                try
                 {
                     if (Directory.Exists(file))
                     {
@@ -182,10 +182,10 @@ namespace SourceCode.SetupManager.UI.Panels.Simple
                         setupFiles.Delete(true);
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                SC_Trace.WriteWarning("Couldnt remove entries after full uninstall. Exception occurred {0}", ex);
+                catch (Exception ex)
+                {
+                    SC_Trace.WriteWarning("Couldnt remove entries after full uninstall. Exception occurred {0}", ex);
+                }
             }
         }
 
